@@ -1,0 +1,16 @@
+/*
+ * HTTP methods for a request; GET is 0 and so the default.
+ */
+namespace ProtectorNet.ACE.Abstract
+{
+    public enum HttpRequestType
+    {
+        GET,
+        PUT,
+        POST,
+        OPTIONS,
+        DELETE
+    }
+
+
+}

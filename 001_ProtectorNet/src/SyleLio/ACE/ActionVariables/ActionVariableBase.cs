@@ -1,0 +1,9 @@
+namespace SyleLio.ACE.ActionVariables
+{
+    /// <summary>
+    /// Base class of action variable.
+    /// </summary>
+    public abstract class ActionVariableBase
+    {
+    }
+}

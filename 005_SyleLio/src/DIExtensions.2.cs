@@ -1,0 +1,21 @@
+using Microsoft.Extensions.DependencyInjection;
+using SyleLio.DateHelpers;
+
+namespace SyleLio
+{
+    public static class DIExtensions
+    {
+        /// <summary>
+        /// Registers the clock, calculator and format strings as singletons; none of them holds
+        /// per-request state.
+        /// </summary>
+        public static IServiceCollection AddLocalTimeProvider(this IServiceCollection services)
+        {
+            services.AddSingleton<ITimeProvider, LocalTimeProvider>();
+            services.AddSingleton<NextOccurenceCalculator>();
+            services.AddSingleton<IDateString, DateFormatString>();
+            return services;
+        }
+
+    }
+}

@@ -1,0 +1,19 @@
+/*
+ * Registers the system clock, next-occurrence calculator and date format-string builder as
+ * singletons, so every consumer shares one instance.
+ */
+using Microsoft.Extensions.DependencyInjection;
+using SyleLio.DateHelpers;
+
+namespace SyleLio;
+
+public static class DIExtensions
+{
+    public static IServiceCollection AddLocalTimeProvider(this IServiceCollection services)
+    {
+        services.AddSingleton<ITimeProvider, LocalTimeProvider>();
+        services.AddSingleton<NextOccurenceCalculator>();
+        services.AddSingleton<IDateString, DateFormatString>();
+        return services;
+    }
+}

@@ -1,0 +1,76 @@
+/*
+ * Reads a zone's offsets over the year after a given UTC instant through NodaTime and reduces them
+ * to a PanelTimeSettings: the standard offset plus, when one is found, the local start and end of
+ * a single daylight-saving period.
+ */
+using NodaTime.TimeZones;
+using NodaTime;
+
+namespace SyleLio.DateHelpers;
+
+public static class DaylightSavings
+{
+    public static PanelTimeSettings GetPanelTimeSettings(TimeZoneInfo timeZone, DateTime utcNow)
+    {
+        /*
+        number of ZoneInterval:
+        2 : simple DST
+        3 : otherTimeZoneId
+
+        cases :
+            A. TWO ZoneInterval, no DST: either IanaId channel==posix and Windows channel!="Morocco Standard Time"
+            B. TWO ZoneInterval, with DST: no test currently means we're assuming that if there's DST for 0, the 0 zoneinterval will have a start and end, which may not be true. Known case of this is Morocco.
+            C. THREE ZoneInterval, no testing data, not handled as far as I know.
+        */
+
+        var dateZone = GetZone(timeZone);
+        // Instant.FromDateTimeUtc requires Kind Utc, so the value is relabelled first, without any
+        // shift.
+        var instant = NodaTime.Instant.FromDateTimeUtc(DateTime.SpecifyKind(utcNow, DateTimeKind.Utc));
+        // Only intervals that overlap the next 365 days are examined; earlier or later rules play
+        // no part.
+        var intervals = dateZone.GetZoneIntervals(instant, instant + Duration.FromDays(365)).ToList();
+
+        ZoneInterval zoneInterval = intervals.First();
+
+        // A single wall offset across the year means no transition, and the first interval's
+        // offset is returned.
+        if (intervals.Select(e => e.WallOffset).Distinct().Count() == 1)
+            return new PanelTimeSettings(zoneInterval.WallOffset.ToTimeSpan(), null);
+
+        // A daylight interval that starts or ends outside the window is still used, because the
+        // whole interval is returned, but one lacking a start or end bound is skipped.
+        var dstZone = intervals.FirstOrDefault(e => e.Savings != Offset.Zero && e.HasStart && e.HasEnd);
+
+        // Offset changes with no qualifying daylight interval, such as a permanent change of
+        // standard offset, are reported as having no transition.
+        if (dstZone == null)
+            return new PanelTimeSettings(zoneInterval.WallOffset.ToTimeSpan(), null);
+
+        // Subtracting the savings turns the daylight-clock start into standard-clock time, for
+        // example 03:00 minus one hour gives 02:00; the end stays in daylight-clock time.
+        return new PanelTimeSettings(dstZone.StandardOffset.ToTimeSpan(),
+            Tuple.Create(dstZone.IsoLocalStart.ToDateTimeUnspecified().Subtract(TimeSpan.FromSeconds(dstZone.Savings.Seconds)), dstZone.IsoLocalEnd.ToDateTimeUnspecified()));
+    }
+
+    private static DateTimeZone GetZone(TimeZoneInfo timeZone)
+    {
+        var dateZone = BclDateTimeZone.FromTimeZoneInfo(timeZone);
+        return dateZone;
+    }
+}
+
+public class PanelTimeSettings
+{
+    public TimeSpan StandardOffset { get; }
+    /// <summary>
+    /// Null means no usable daylight period was found in the coming year.
+    /// </summary>
+    public Tuple<DateTime, DateTime> DaylightSavingsTransition { get; }
+
+    public PanelTimeSettings(TimeSpan standardOffset, Tuple<DateTime, DateTime> daylightSavingsTransition)
+    {
+        StandardOffset = standardOffset;
+        DaylightSavingsTransition = daylightSavingsTransition;
+    }
+}

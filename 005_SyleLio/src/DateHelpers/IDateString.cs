@@ -1,0 +1,10 @@
+/*
+ * Turns an admin's date-order and 24-hour preferences into .NET format strings.
+ */
+namespace SyleLio.DateHelpers;
+
+public interface IDateString
+{
+    string GetDateFormatString(string DateFormat, bool MilitaryTime);
+    string GetTitleDateFormatString(string DateFormat, bool MilitaryTime);
+}

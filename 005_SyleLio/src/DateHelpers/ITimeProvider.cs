@@ -1,0 +1,12 @@
+/*
+ * Clock abstraction that supplies the current UTC and local time to date calculations.
+ */
+using System;
+
+namespace SyleLio.DateHelpers;
+
+public interface ITimeProvider
+{
+    DateTime UtcNow();
+    DateTime Now();
+}

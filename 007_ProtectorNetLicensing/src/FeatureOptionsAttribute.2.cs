@@ -1,0 +1,7 @@
+namespace ProtectorNet.Licensing;
+
+[AttributeUsage(AttributeTargets.Field)]
+internal class FeatureOptionsAttribute : Attribute
+{
+
+}

@@ -1,0 +1,31 @@
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Licensing.Abstract;
+using System;
+using System.Collections.Generic;
+
+namespace ProtectorNet.Licensing;
+
+public interface ILicenseInfo
+{
+    long? AccountNumber { get; }
+    DateTime? ExpiryDate { get; }
+    DateTime? WarningDate { get; }
+    int WarningDaysMinimum { get; }
+    LicenseStatus Status { get; }
+    PanelAllowedCardFormats CardFormatsSupported { get; }
+    int NumberOfPanelsSupported { get; }
+    int NumberOfCamerasSupported { get; }
+    int NumberOfDoorsSupported { get; }
+    int NumberOfPartitions { get; }
+    int NumberOfElevators { get; }
+    int NumberOfInputs { get; }
+    int NumberOfOutputs { get; }
+    int NumberOfMaps { get; }
+    int NumberOfUsers { get; }
+    int NumberOfLocksets { get; }
+    bool SupportsIO { get; }
+    bool SupportsLDAP { get; }
+    bool SupportsMonitoredDoors { get; }
+    FeatureSelection Product { get; }
+    List<AddonLicenseKey> Addons { get; }
+}

@@ -1,0 +1,8 @@
+namespace ProtectorNet.Licensing;
+
+public enum LicenseFeatureType
+{
+    IO,
+    LDAP,
+    MonitoredDoors
+}

@@ -1,0 +1,9 @@
+namespace ProtectorNet.Licensing;
+
+public enum LicenseStatus
+{
+    Expired,
+    Trial,
+    Licensed,
+    ExpiredGracePeriod
+}

@@ -1,0 +1,15 @@
+/*
+ * Panel capabilities as bit flags that combine into one value.
+ */
+using ProtectorNet.Lang;
+
+namespace ProtectorNet.StatusManager.Abstract.Enums;
+
+[Flags]
+public enum PanelFeatures
+{
+    TamperSensor = 1,
+    EmergencyAlarm = 2,
+    GlobalBuzzer = 4,
+    ExternalAlarm = 8
+}

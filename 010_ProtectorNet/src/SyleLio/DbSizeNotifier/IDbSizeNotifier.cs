@@ -1,0 +1,13 @@
+using System;
+using System.Threading.Tasks;
+
+namespace SyleLio.DbSizeNotifier
+{
+    /// <summary>
+    /// Exposes the cached database lookup; force bypasses the cache.
+    /// </summary>
+    public interface IDbSizeNotifier
+    {
+        Task<DatabaseInformation> GetDatabaseInfo(Guid tenantId, bool force = false);
+    }
+}

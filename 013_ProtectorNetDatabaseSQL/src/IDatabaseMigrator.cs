@@ -1,0 +1,10 @@
+namespace ProtectorNet.Database.SQL;
+
+/// <summary>
+/// Reports and applies a tenant database's migration state.
+/// </summary>
+public interface IDatabaseMigrator
+{
+    Task<MigrationMode> GetDatabaseStatus(Guid tenantId);
+    Task PerformMigration(Guid tenantId);
+}

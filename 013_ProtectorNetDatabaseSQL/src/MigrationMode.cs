@@ -1,0 +1,16 @@
+namespace ProtectorNet.Database.SQL
+{
+    /// <summary>
+    /// Tells the migrator what state the database schema is in.
+    /// </summary>
+    public enum MigrationMode
+    {
+        NoneNeeded,
+        /// <summary>
+        /// Used for a database that has no schema yet.
+        /// </summary>
+        FreshStart,
+        UpgradeOld,
+        PendingNewMigrations
+    }
+}

@@ -1,0 +1,49 @@
+/*
+ * Creates or updates the core door record for a lockset snapshot and returns its core id. It looks
+ * up any core door id already linked to the lockset's external id for this tenant and integration.
+ * It maps the snapshot to a name and online state, then upserts the door with that id, which is
+ * null when no link exists. Last, it stores the link.
+ */
+using SyleLio.Lockset.Abstract;
+using SyleLio.Lockset.Abstract.Repositories;
+using SyleLio.Lockset.IntegrationEngine.Abstractions.Models.Types;
+using SyleLio.Lockset.IntegrationEngine.Abstractions.Repositories;
+using SyleLio.Lockset.IntegrationEngine.Abstractions.Mapping;
+
+namespace SyleLio.Lockset.IntegrationEngine.CoreSync;
+
+public sealed class CoreDoorSyncService
+{
+    private readonly ICoreDoorRepository _doors;
+    private readonly IIntegrationEntityLinkRepository _links;
+    private readonly ILocksetCoreMapper _mapper;
+
+    public CoreDoorSyncService(
+        ICoreDoorRepository doors,
+        IIntegrationEntityLinkRepository links,
+        ILocksetCoreMapper mapper)
+    {
+        _doors = doors;
+        _links = links;
+        _mapper = mapper;
+    }
+
+    public async Task<int> UpsertFromLocksetAsync(Guid tenantId, IntegrationKey key,
+        LocksetSnapshot snap, CancellationToken ct)
+    {
+        int? existing = await _links.FindCoreDoorIdAsync(
+            tenantId, key, snap.LocksetExternalId, ct).ConfigureAwait(false);
+
+        var mapped = _mapper.MapDoor(snap);
+
+        int coreId = await _doors.UpsertAsync(
+            tenantId, existing, mapped.Name, mapped.Online, ct).ConfigureAwait(false);
+
+        // Runs after the door upsert because it needs the core id that call returns, including a
+        // newly created one.
+        await _links.UpsertPanelLinkAsync(
+            tenantId, key, snap.LocksetExternalId, coreId, ct).ConfigureAwait(false);
+
+        return coreId;
+    }
+}

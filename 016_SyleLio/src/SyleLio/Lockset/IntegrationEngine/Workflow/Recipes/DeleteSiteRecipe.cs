@@ -1,0 +1,27 @@
+/*
+ * Site removal runs from the leaves up. External locksets are deleted first, then external
+ * gateways, then core entities, and the external site itself goes last. Each call builds new step
+ * instances.
+ */
+using SyleLio.Lockset.Abstract;
+using SyleLio.Lockset.Abstract.Recipes;
+using SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
+
+namespace SyleLio.Lockset.IntegrationEngine.Workflow.Recipes
+{
+    public sealed class DeleteSiteRecipe : ILocksetWorkflowRecipe
+    {
+        public string Name => "deprovision.delete-site";
+
+        public IReadOnlyList<ILocksetIntegrationStep> BuildSteps(LocksetIntegrationContext ctx)
+        {
+            return new List<ILocksetIntegrationStep>
+            {
+                new DeleteExternalLocksetsStep(),   // ✅ önce
+                new DeleteExternalGatewaysStep(),   // ✅ sonra
+                new DeleteCoreEntitiesStep(),       // ✅ core
+                new DeleteExternalSiteStep()        // ✅ en son
+            };
+        }
+    }
+}

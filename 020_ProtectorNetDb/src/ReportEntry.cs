@@ -1,0 +1,123 @@
+/*
+ * Holds one live report log entry and implements IReportEntry alongside ReportEntryDeleted. It
+ * carries the same property list: times, acknowledgement and state fields, customer and partition,
+ * and id and name pairs for every kind of object an event can involve.
+ */
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Xml.Serialization;
+using ProtectorNet.CommonActors;
+
+namespace ProtectorNet.Db
+{
+  /// <summary>
+  /// Its property list must stay identical to ReportEntryDeleted. An entry can then be moved
+  /// between the two classes property by property with nothing lost.
+  /// </summary>
+  public class ReportEntry : IReportEntry
+  {
+    public long Id { get; set; }
+    public DateTime UtcTime { get; set; }
+    public DateTime LocalTime { get; set; }
+    /// <summary>
+    /// UtcDate cannot be assigned from outside the class because its setter is private. Only this
+    /// class or a materializer such as Entity Framework loading the row can give it a value.
+    /// </summary>
+    public DateTime UtcDate { get; private set; }
+    public DateTime? ExpiresOn { get; set; }
+    public DateTime StoredOn { get; set; }
+    public bool RequiresAck { get; set; }
+    public String StateType { get; set; }
+    public String StateVal { get; set; }
+    public Guid? UniqueId { get; set; }
+    /// <summary>
+    /// CustomerId and PartitionId are the only non-nullable reference ids, so every entry is tied
+    /// to a customer and partition. They are stored as zero if never assigned.
+    /// </summary>
+    public int CustomerId { get; set; }
+    public int PartitionId { get; set; }
+    /// <summary>
+    /// The nullable id and name pairs record each object involved in the event. The name is stored
+    /// here as text, so the entry keeps its own copy of the name instead of a lookup through the
+    /// id. A null id means that kind of object was not part of the event.
+    /// </summary>
+    public int? ActionPlanId { get; set; }
+    public string ActionPlanName { get; set; }
+    public int? AdministratorId { get; set; }
+    public string AdministratorFirstName { get; set; }
+    public string AdministratorLastName { get; set; }
+    public int? AlarmPanelId { get; set; }
+    public string AlarmPanelName { get; set; }
+    public int? AlarmPartitionId { get; set; }
+    public string AlarmPartitionName { get; set; }
+    public int? AlarmZoneId { get; set; }
+    public string AlarmZoneName { get; set; }
+    public int? ApartmentId { get; set; }
+    public string ApartmentName { get; set; }
+    public int? AreaId { get; set; }
+    public string AreaName { get; set; }
+    public int? CameraId { get; set; }
+    public string CameraName { get; set; }
+    public string CameraAssociationDevice { get; set; }
+    public Boolean? CameraHasSnapshot { get; set; }
+    public int? CameraProfileId { get; set; }
+    public string CameraProfileName { get; set; }
+    public int? CameraIntegratorId { get; set; }
+    public string CameraIntegratorName { get; set; }
+    public int? CardId { get; set; }
+    public string CardName { get; set; }
+    /// <summary>
+    /// CredentialType is nullable, so an entry without a card or credential stores null rather than
+    /// the enum's zero member.
+    /// </summary>
+    public CredentialType? CredentialType { get; set; }
+    public int? CardSiteCode { get; set; }
+    public int? CardNumber { get; set; }
+    public int? DoorId { get; set; }
+    public string DoorName { get; set; }
+    public int? ElevatorId { get; set; }
+    public string ElevatorName { get; set; }
+    public int? FloorId { get; set; }
+    public string FloorName { get; set; }
+    public int? InputId { get; set; }
+    public string InputName { get; set; }
+    public int? IntercomId { get; set; }
+    public string IntercomName { get; set; }
+    public string Message { get; set; }
+    public int? OutputId  { get; set; }
+    public string OutputName { get; set; }
+    public int? PanelId  { get; set; }
+    public string PanelName { get; set; }
+    public int? ReaderId  {get; set;}
+    public string ReaderName { get; set; }
+    public int? RecordingStorageId  {get; set;}
+    public string RecordingStorageName { get; set; }
+    public int? UserId  {get; set; }
+    public string UserFirstName { get; set; }
+    public string UserLastName { get; set; }
+    /// <summary>
+    /// MotionY0 to MotionY17 are eighteen individual nullable long properties, each mapped to its
+    /// own column. Values not set stay null in the row.
+    /// </summary>
+    public long? MotionY0 { get; set; }
+    public long? MotionY1 { get; set; }
+    public long? MotionY2 { get; set; }
+    public long? MotionY3 { get; set; }
+    public long? MotionY4 { get; set; }
+    public long? MotionY5 { get; set; }
+    public long? MotionY6 { get; set; }
+    public long? MotionY7 { get; set; }
+    public long? MotionY8 { get; set; }
+    public long? MotionY9 { get; set; }
+    public long? MotionY10 { get; set; }
+    public long? MotionY11 { get; set; }
+    public long? MotionY12 { get; set; }
+    public long? MotionY13 { get; set; }
+    public long? MotionY14 { get; set; }
+    public long? MotionY15 { get; set; }
+    public long? MotionY16 { get; set; }
+    public long? MotionY17 { get; set; }
+
+  }
+}

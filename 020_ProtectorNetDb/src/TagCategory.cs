@@ -1,0 +1,13 @@
+/*
+ * What a tag applies to, with None (0) as the default.
+ */
+namespace ProtectorNet.Db
+{
+    public enum TagCategory
+    {
+        None,
+        Door,
+        User,
+        APG
+    }
+}

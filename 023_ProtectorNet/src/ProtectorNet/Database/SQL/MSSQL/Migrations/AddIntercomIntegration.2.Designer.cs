@@ -1,0 +1,15 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using ProtectorNet.Db;
+
+#nullable disable
+
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
+{
+    [DbContext(typeof(MainDatabaseContext))]
+    [Migration("20250218034337_AddIntercomIntegration")]
+    public partial class AddIntercomIntegration : Migration
+    {
+    }
+}

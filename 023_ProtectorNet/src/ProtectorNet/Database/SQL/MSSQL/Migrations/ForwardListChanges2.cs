@@ -1,0 +1,8 @@
+#nullable disable
+
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
+{
+    public partial class ForwardListChanges2 : Microsoft.EntityFrameworkCore.Migrations.Migration
+    {
+    }
+}

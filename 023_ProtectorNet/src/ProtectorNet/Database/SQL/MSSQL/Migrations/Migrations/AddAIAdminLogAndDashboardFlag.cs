@@ -1,0 +1,13 @@
+#nullable disable
+
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations.Migrations
+{
+    /// <inheritdoc />
+    public partial class AddAIAdminLogAndDashboardFlag : Migration
+    {
+    }
+}

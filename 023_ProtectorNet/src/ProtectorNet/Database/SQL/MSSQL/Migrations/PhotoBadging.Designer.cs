@@ -1,0 +1,12 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Migrations;
+using ProtectorNet.Db;
+
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
+{
+    public partial class PhotoBadging : Microsoft.EntityFrameworkCore.Migrations.Migration
+    {
+    }
+}

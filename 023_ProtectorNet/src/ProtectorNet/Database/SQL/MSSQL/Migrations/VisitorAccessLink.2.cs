@@ -1,0 +1,8 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
+{
+    public partial class VisitorAccessLink : Migration
+    {
+    }
+}

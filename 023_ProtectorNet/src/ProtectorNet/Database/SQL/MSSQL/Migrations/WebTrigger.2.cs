@@ -1,0 +1,13 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using ProtectorNet.Db;
+
+#nullable disable
+
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
+{
+    /// <inheritdoc />
+    public partial class WebTrigger : Migration
+    {
+    }
+}

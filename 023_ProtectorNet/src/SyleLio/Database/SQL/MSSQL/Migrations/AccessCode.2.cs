@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using SyleLio.Db;
+
+#pragma warning disable IDE1006 // Naming Styles
+
+namespace SyleLio.Database.SQL.MSSQL.Migrations
+{
+    [DbContext(typeof(MainDatabaseContext))]
+    [Migration("20210818200517_AccessCode")]
+    public partial class AccessCode : Migration
+    {
+    }
+}

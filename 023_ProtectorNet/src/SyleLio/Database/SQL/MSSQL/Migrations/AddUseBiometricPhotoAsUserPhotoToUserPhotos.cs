@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using SyleLio.Db;
+
+#nullable disable
+
+namespace SyleLio.Database.SQL.MSSQL.Migrations
+{
+    [DbContext(typeof(MainDatabaseContext))]
+    [Migration("20251009135717_AddUseBiometricPhotoAsUserPhotoToUserPhotos")]
+    public partial class AddUseBiometricPhotoAsUserPhotoToUserPhotos : Migration
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using SyleLio.Db;
+
+#nullable disable
+
+namespace SyleLio.Database.SQL.MSSQL.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(MainDatabaseContext))]
+    [Migration("20230127184925_Added Card Id To OdysseyDSRLink")]
+    public partial class AddedCardIdToOdysseyDSRLink : Migration
+    {
+    }
+}

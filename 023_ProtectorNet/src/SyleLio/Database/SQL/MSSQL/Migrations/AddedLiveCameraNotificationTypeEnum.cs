@@ -1,0 +1,15 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using SyleLio.Db;
+
+#nullable disable
+
+namespace SyleLio.Database.SQL.MSSQL.Migrations
+{
+    [DbContext(typeof(MainDatabaseContext))]
+    [Migration("20230106155210_Added Live Camera Notification Type Enum")]
+    public partial class AddedLiveCameraNotificationTypeEnum : Migration
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace SyleLio.Database.SQL.MSSQL.Migrations
+{
+    [DbContext(typeof(SyleLio.Db.MainDatabaseContext))]
+    [Migration("20220414133715_Added Preset Holiday Type For Holidays")]
+    /// <inheritdoc />
+    public partial class AddedPresetHolidayTypeForHolidays : Migration
+    {
+    }
+}

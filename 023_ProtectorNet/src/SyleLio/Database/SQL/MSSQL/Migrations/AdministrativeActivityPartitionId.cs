@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace SyleLio.Database.SQL.MSSQL.Migrations;
+
+[Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(SyleLio.Db.MainDatabaseContext))]
+[Microsoft.EntityFrameworkCore.Migrations.Migration("20200905235546_AdministrativeActivity PartitionId")]
+public partial class AdministrativeActivityPartitionId : Microsoft.EntityFrameworkCore.Migrations.Migration
+{
+}

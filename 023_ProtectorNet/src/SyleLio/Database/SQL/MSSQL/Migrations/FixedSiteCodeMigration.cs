@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace SyleLio.Database.SQL.MSSQL.Migrations
+{
+    /// <inheritdoc />
+    public partial class FixedSiteCodeMigration : Migration
+    {
+    }
+}

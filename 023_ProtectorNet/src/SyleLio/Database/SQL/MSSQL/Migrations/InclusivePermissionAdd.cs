@@ -1,0 +1,16 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Migrations;
+using SyleLio.Db;
+
+#nullable disable
+
+namespace SyleLio.Database.SQL.MSSQL.Migrations
+{
+    [DbContext(typeof(MainDatabaseContext))]
+    [Migration("20221207152653_InclusivePermissionAdd")]
+    public partial class InclusivePermissionAdd : Migration
+    {
+    }
+}

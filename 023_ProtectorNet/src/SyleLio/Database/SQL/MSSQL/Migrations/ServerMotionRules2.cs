@@ -1,0 +1,12 @@
+namespace SyleLio.Database.SQL.MSSQL.Migrations;
+
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+using SyleLio.Db;
+
+[DbContext(typeof(MainDatabaseContext))]
+[Migration("20230929180712_ServerMotionRules2")]
+public partial class ServerMotionRules2 : Migration
+{
+}

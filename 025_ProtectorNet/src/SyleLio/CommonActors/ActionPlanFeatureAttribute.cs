@@ -1,0 +1,28 @@
+using Microsoft.FeatureManagement;
+using SyleLio.Cloud.Abstract.ObsidianModels;
+
+namespace SyleLio.CommonActors
+{
+    public class ActionPlanFeatureAttribute : Attribute
+    {
+        public VendorFeatureFlags Feature { get; set; }
+
+        public ActionPlanFeatureAttribute(Tenant tenant, VendorFeatureFlags feature)
+        {
+            // addition for certain cloud features ONLY
+            if (tenant.ExtraOptions.HasFlag(CloudAdditions.Ignored1) && feature.HasFlag(VendorFeatureFlags.Actions))
+            {
+                Feature = feature | VendorFeatureFlags.Actions;
+            }
+            // removing for certain bare flags ONLY
+            else if (!tenant.ExtraOptions.HasFlag(CloudAdditions.Ignored1) && feature.HasFlag(VendorFeatureFlags.Actions))
+            {
+                Feature = feature & ~VendorFeatureFlags.Actions;
+            }
+            else
+            {
+                Feature = feature;
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using SyleLio.Auth.Abstract.Config;
+
+namespace SyleLio.WebAPI.Controllers.AdministratorService
+{
+    public class PasswordReqs
+    {
+        public int MinPasswordLength { get; set; }
+
+        public int MaxPasswordLength { get; set; }
+
+        public PasswordRequirementFlags PasswordRequirements { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using SyleLio.WebAPI.Common.DTOs;
+using SyleLio.Db;
+
+namespace SyleLio.WebServices.NotificationService;
+
+/// <summary>
+/// Paged query over NotificationRule rows. The paging fields come from GenericPagedRequest.
+/// </summary>
+public class QueryNotificationRules : GenericPagedRequest<NotificationRule>
+{
+    /// <summary>
+    /// Recipient whose rules are listed.
+    /// </summary>
+    public String RecipientId { get; set; }
+}

@@ -1,0 +1,118 @@
+/*
+ * Handles an HTTP DELETE that soft-deletes one intercom and cascades the soft delete to its
+ * integration and to apartments. The action resolves the caller's admin session and loads the
+ * intercom only if it is live and passes the permission filter. It then marks the intercom
+ * deleted, removes it from the recording server config, logs the activity and saves. A second pass
+ * counts live intercoms still on the same integration, gathers apartments with no live intercom,
+ * soft-deletes both and saves again.
+ */
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+using ProtectorNet.CameraManager;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db.Intercoms;
+using ProtectorNet.Db;
+using ProtectorNet.Db.Intercoms.Helpers;
+using ProtectorNet.Http;
+using ProtectorNet.Intercom;
+using ProtectorNet.Notifications.Abstract;
+using ProtectorNet.WebAPI.Common;
+using ProtectorNet.WebAPI.Controllers.IntercomService.Helpers;
+using ProtectorNet.WebAPI.Controllers.IntercomService.Serializers;
+using ProtectorNet.WebAPI.Controllers.IntercomService.Validators;
+using ProtectorNet.WebAPI.Documentation.Abstract;
+using ProtectorNet.WebAPI.VideoDistribution;
+using ProtectorNet.WebAPIPermissions;
+using ProtectorNet.WebServices;
+using Microsoft.FeatureManagement.Mvc;
+using static ProtectorNet.Db.Intercoms.Helpers.IntercomResolver;
+using static ProtectorNet.WebAPI.Controllers.IntercomService.Helpers.IntercomTransmitter;
+using ProtectorNet.WebAPIPermissions.Extensions;
+using Microsoft.AspNetCore.Authorization;
+using ProtectorNet.Documentation.Abstract;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.ModelBinder;
+using ProtectorNet.JsonFieldNames;
+using ProtectorNet.Intercoms.Data.IntercomManager.Models;
+using ProtectorNet.Intercoms.Data.IntercomManager;
+using ProtectorNet.Db.SyncEngineEvents.IntercomManager;
+using ProtectorNet.DataSyncEngine.WebAPI.ActionFilters;
+using ProtectorNet.Database.SQL.Abstract.Interfaces;
+using ProtectorNet.Integrations.Abstract.IntercomM1.ServerSide;
+using ProtectorNet.WebAPI.Common.DTOs;
+using ProtectorNet.WebAPI.Database.Helpers;
+using ProtectorNet.WebAPI.Exceptions;
+using ProtectorNet.WebServices.Realtime;
+using ProtectorNet.CommonValidators;
+
+namespace ProtectorNet.WebAPI.Controllers.IntercomService;
+
+[Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
+[FeatureGate(VendorFeatureFlags.UnifiedIntercoms)]
+public partial class IntercomService : SydeRo
+{
+    [HttpDelete("/api/Intercoms/{id}")]
+    [ProducesResponseType(typeof(BaseResponse), 404)]
+    public async Task<ActionResult<GenericDeleteResponse>> DeleteIntercom([FromRoute] int id)
+    {
+        var hcSession = await GetAdminSession();
+        await using var db = await GetDb();
+        // A missing, already soft-deleted or unpermitted intercom all come back as null here, so
+        // each gets the same not-found response; Integration is included because its
+        // RecordingServerId is read below.
+        var intercom = await db.Intercoms
+            .Include(e => e.Integration)
+            .FilterSoftDeleted()
+            .FilterActorByPermission(
+                hcSession,
+                e => e.Site.PartitionId,
+                e => e.Id,
+                Permissions.EditObject |
+                Permissions.DeleteObject)
+            .FirstOrDefaultAsync(x => x.Id == id);
+
+        if (intercom == null)
+            return ReturnNotFoundError("id", id);
+
+        // The session can be null, and every config call uses ?. for that reason; the database
+        // soft delete still happens without a recording session.
+        var recordingSession = GetRecordingSession(hcSession.TenantId, intercom.Integration.RecordingServerId);
+        ServiceExtensionHelpers.DoSoftDelete(intercom);
+        var configTransactionId = Guid.NewGuid();
+
+        // Remove from mediaserver config
+        recordingSession?.Config.Delete(configTransactionId, intercom);
+
+        _adminActivityFactory.Create(db, intercom, ActivityType.ObjectDeleted);
+
+        // This save must come before the count, because the count queries the database and would
+        // otherwise still include this intercom: with two intercoms on an integration, deleting
+        // one leaves a count of 1, and deleting the last gives 0.
+        await db.SaveChangesAsync();
+
+        var remainingIntercoms = await db.Intercoms
+            .FilterSoftDeleted()
+            .Where(e => e.IntercomIntegrationId == intercom.IntercomIntegrationId)
+            .CountAsync();
+
+        if (remainingIntercoms == 0)
+        {
+            ServiceExtensionHelpers.DoSoftDelete(intercom.Integration);
+            // The same transaction id is reused, so both config removals are grouped under one id.
+            recordingSession?.Config.Delete(configTransactionId, intercom.Integration);
+        }
+
+        // The query is not limited to this intercom's apartments; any apartment whose linked
+        // intercoms all have DeletedOn set, or that has no links at all, is selected.
+        var orphanedApartments = await db.Apartments
+            .Where(e => !e.Intercoms.Any(a => !a.Intercom.DeletedOn.HasValue))
+            .ToListAsync();
+
+        foreach (var apartment in orphanedApartments)
+            ServiceExtensionHelpers.DoSoftDelete(apartment);
+
+        await db.SaveChangesAsync();
+
+        return Ok(new GenericDeleteResponse { Id = intercom.Id });
+    }
+}

@@ -1,0 +1,78 @@
+/*
+ * Reports the live lock state of one wireless lock for the signed-in administrator. The gateway is
+ * matched by its long serial number, and the lock by that serial plus its link id. The lock must
+ * also pass the session's permission filter, and a device record must exist for it. Only then is
+ * the gateway asked for the lock's status over the engage link. Recognised state codes are sent to
+ * live gateway sessions under a readable name before the gateway's answer is returned.
+ */
+using LinqKit;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.CustomValidationAttributes;
+using ProtectorNet.Db;
+using ProtectorNet.Log;
+using ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses;
+using ProtectorNet.Lockset.Schlage.Common.DTO;
+using ProtectorNet.WebAPI.Common;
+using ProtectorNet.WebAPI.Common.DTOs;
+using ProtectorNet.WebAPI.Controllers.SchlageServerService.DTO;
+using ProtectorNet.WebServices;
+using System.Linq.Expressions;
+using static ProtectorNet.Lang.ApiEnums.ControllerEnums;
+
+namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
+{
+    /// <summary>
+    /// Defines Endpoints for SchlageDevice
+    /// </summary>
+    public partial class SchlageGatewayService : SydeRo
+    {
+        [HttpGet("/api/Schlage/Gateway/EdgeDeviceLockStatus/{gatewayRef}/{linkId}")]
+        public async Task<IActionResult> GetEdgeDeviceLockStatus([FromRoute] string gatewayRef, string linkId, CancellationToken ct = default)
+        {
+            TenantConfig tCfg = await GetTenant();
+            using MainDatabaseContext db = await GetDb();
+            HCCustomSession sx = await GetAdminSession();
+            // A missing or soft-deleted gateway ends the request here, before any device or lock
+            // lookups run.
+            SchlageGateway? sgw = await db.SchlageGateways.FilterSoftDeleted().Include(e => e.LinkedLocks).Where(e => e.SerialNumberLong == gatewayRef).FirstOrDefaultAsync();
+            if (sgw == null) return BaseController.ReturnNotFoundError(nameof(gatewayRef), gatewayRef);
+            SchlageDevice? sdev = await db.SchlageDevices.FilterSoftDeleted().Where(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId).FirstOrDefaultAsync();
+
+            // The lock query is filtered by the admin session with the View, Config, Edit and
+            // Delete flags combined, and soft-deleted locks are excluded.
+            SchlageLock? slock = await db.SchlageLocks.FilterDevicesByPermission<DoorBase, HardwarePanel>(sx, Permissions.View | Permissions.Config | Permissions.Edit | Permissions.Delete).Select(e => e as SchlageLock).FilterSoftDeleted().Where(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId).FirstOrDefaultAsync();
+            // A missing device record and an unseen lock give the same not-found error on linkId,
+            // so the caller cannot tell them apart.
+            if (sdev == null || slock == null) return BaseController.ReturnNotFoundError(nameof(linkId), linkId);
+            // With no gateway connection, the answer is a not-found error on gatewayRef rather
+            // than a connection failure.
+            if (_engageLink.Gateway == null) return BaseController.ReturnNotFoundError(nameof(gatewayRef), "RPC Connection Not made");
+            EdgeDeviceStatus edeStatus = await _engageLink.Gateway.GetLockStatus(tCfg.Id, gatewayRef, linkId);
+            // A status with no edge device is returned unchanged, and no session update is sent.
+            if (edeStatus.EdgeDevice == null) return Ok(new GenericFindResponse<EdgeDeviceStatus>(edeStatus));
+            if (edeStatus.EdgeDevice.LockStatus != null)
+            {
+
+                var curState = edeStatus.EdgeDevice.LockStatus.CurrentLockState;
+                // Each known code maps to a display name, for example "frznSec" becomes "Frozen
+                // Secure". Other codes send nothing, but the status is still returned below.
+                switch(curState)
+                {
+                    case "sec": await _engageLink.Gateway.GatwaySessionEdgeDeviceStatus(gatewayRef, "Update", slock.SerialNumberShort, "Secure", null); break;
+                    case "pass": await _engageLink.Gateway.GatwaySessionEdgeDeviceStatus(gatewayRef, "Update", slock.SerialNumberShort, "Passage",null); break;
+                    case "momUnlck": await _engageLink.Gateway.GatwaySessionEdgeDeviceStatus(gatewayRef, "Update", slock.SerialNumberShort, "Momentary Unlock", null); break;
+                    case "frznSec": await _engageLink.Gateway.GatwaySessionEdgeDeviceStatus(gatewayRef, "Update", slock.SerialNumberShort, "Frozen Secure", null); break;
+                    case "frznPass": await _engageLink.Gateway.GatwaySessionEdgeDeviceStatus(gatewayRef, "Update", slock.SerialNumberShort, "Frozen Passage", null); break;
+                    default: break;
+                }
+            }
+            return Ok(new GenericFindResponse<EdgeDeviceStatus>(edeStatus));
+        }
+    }
+}

@@ -1,0 +1,120 @@
+/*
+ * Finds a user only through partitions the admin session is permitted to view, then adds a
+ * Bluetooth card for them, records the activity and saves. After that it fires linking triggers
+ * for each of the user's partitions and asks the mobile credential helper for the credential it
+ * returns. Any exception thrown along the way becomes a bad-request response.
+ */
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.EntityFrameworkCore;
+using ProtectorNet.Auth;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.ACE;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.CommonValidators;
+using ProtectorNet.Config;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.Documentation.Attributes;
+using ProtectorNet.Licensing.Abstract;
+using ProtectorNet.Mvc;
+using ProtectorNet.NCE;
+using ProtectorNet.NCE.Expressions;
+using ProtectorNet.Notifications.Abstract;
+using ProtectorNet.Obsidian;
+using ProtectorNet.ODataQueryEx.Abstract;
+using ProtectorNet.Reports;
+using ProtectorNet.WebAPI.Common;
+using ProtectorNet.WebServices;
+using Microsoft.AspNetCore.Mvc;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.WebAPI.UserControllers.BLEService;
+using ProtectorNet.RealTime.Abstract;
+using ProtectorNet.Linking;
+using ProtectorNet.Linking.Triggers;
+using ProtectorNet.PanelChangeTracker.Abstract;
+using Microsoft.FeatureManagement;
+using static ProtectorNet.Db.Card;
+using Microsoft.AspNetCore.Authorization;
+using ProtectorNet.Lang;
+using Microsoft.AspNetCore.Http;
+using ProtectorNet.ODataQueryEx;
+using ProtectorNet.CacheTools;
+using ProtectorNet.Assa.Session.Matrix;
+using Microsoft.Extensions.DependencyInjection;
+using static ProtectorNet.BusinessLogic.Assa.Assa;
+using Microsoft.Extensions.Logging;
+using ProtectorNet.StatusManager.Abstract;
+
+namespace ProtectorNet.WebAPI.Controllers.UsersService;
+
+public partial class UsersController : SydeRo
+{
+    [HttpPost("/api/Users/{userId}/WavelynxBLECredentials")]
+    public async Task<IActionResult> GenerateWavelynxBLECredential([FromRoute] int userId, [FromBody] AddWLBLECardRequest request)
+    {
+        try
+        {
+            if (!ValidateModelState(out ActionResult validationError))
+                return validationError;
+
+            using (var db = await GetDb()) 
+            {
+                var session = await GetAdminSession();
+                var customer = await db.Customers.Where(a => a.Id == session.CustomerId).FirstOrDefaultAsync();
+
+                // Starts from the customer's non-deleted partitions and walks to their user links,
+                // so a user can only be reached through a partition the session has user-view
+                // permission on. The user's own partition links are loaded eagerly because the
+                // trigger loop below iterates them.
+                var partitionsQuery = db.Partitions
+                    .BindCustomer(session.CustomerId)
+                    .FilterSoftDeleted()
+                    .SelectMany(a => a.Users)
+                    .Include(a => a.User)
+                    .ThenInclude(a => a.Partitions)
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Users | Permissions.View)
+                    .Select(a => a.User)
+                    .FilterSoftDeleted();
+
+                var user = await partitionsQuery.Where(a => a.Id == userId).FirstOrDefaultAsync();
+                // A user outside the session's permitted partitions gets the same not-found reply
+                // as a user that does not exist.
+                if(user == null)
+                    return ReturnNotFoundError(nameof(userId), userId);
+
+                // Any result other than success returns here, before the activity is recorded or
+                // anything is saved.
+                var result = await AddCardForUser(db, session, user, "", false, request.SiteCode, request.CardNumber, null, CredentialType.WmBluetoothLite);
+                if (result.ValidationResult != ValidationResult.Success)
+                {
+                    return await ReturnValidationError(request, result.ValidationResult);
+                }
+
+                _adminActivityFactory.Create(db, user, ActivityType.CardHasBeenChanged, result.Card);
+                
+                // Changes are saved before the triggers run, and each trigger receives
+                // result.Card.Id.
+                await db.SaveChangesAsync();
+
+                // Fires once per partition link, so a user in three partitions triggers
+                // CredentialAdd three times.
+                foreach (var item in user.Partitions)
+                {
+                   await _linkingManager.TriggerDbUser(session.TenantId, session, db, user.CustomerId, item.PartitionId, user, UserDbTriggers.CredentialAdd, "CredentialAdd", result.Card.Id);
+                }
+ 
+                // A new device id is generated on every call and sent to the helper together with
+                // the card.
+                var deviceId = BLEHelpers.GenerateBLEDeviceId();
+                var wavelynxResponse = await _mobileCredentialHelper.GenerateWLMobileCredential(db, user, result.Card, deviceId, "w-36");
+                return Ok(wavelynxResponse);
+            }
+        }
+        catch (Exception e)
+        {
+            return BadRequest(e);
+        }
+    }
+}

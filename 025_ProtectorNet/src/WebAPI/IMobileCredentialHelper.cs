@@ -1,0 +1,28 @@
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using ProtectorNet.Db;
+using ProtectorNet.WebAPI.Common.DTOs;
+using ProtectorNet.WebAPI.Controllers.MobileCredentialService;
+using ProtectorNet.WebServices;
+using System.Net.Mail;
+using System.Threading.Tasks;
+
+namespace ProtectorNet.WebAPI
+{
+    /// <summary>
+    /// Enrolls, updates and emails mobile credentials; callers pass the database context and
+    /// session so the work shares their unit of work.
+    /// </summary>
+    public interface IMobileCredentialHelper
+    {
+        Task<Card> EnrollMobileCredential(MainDatabaseContext db, HCCustomSession session, HttpRequest Request, User user, string name, bool hasVisitorAccessLink, int? pinNumber);
+
+        Task<EditMobileCredentialResponse> UpdateMobileCredential(MainDatabaseContext db, HCCustomSession session, HttpRequest Request, User user, Card card, MobileCredential mobileCred, [FromBody] GenericUpdateRequest request);
+
+        /// <summary>
+        /// hasVisitorAccessPermission is an int here although enrollment takes a bool for the same
+        /// idea.
+        /// </summary>
+        MailMessage CreateEnrollMailMessage(User user, Card card, string from, int hasVisitorAccessPermission, string uri);
+    }
+}

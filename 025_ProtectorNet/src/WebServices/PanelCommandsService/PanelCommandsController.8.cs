@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.Auth;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.Lang;
+using ProtectorNet.Lockset.Abstract.Commands;
+using ProtectorNet.Lockset.IntegrationWorker.Commands;
+using ProtectorNet.ModelBinder;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.Utilities.Queueing;
+using ProtectorNet.WebAPI;
+using ProtectorNet.WebAPI.Common;
+
+namespace ProtectorNet.WebServices.PanelCommandsService;
+
+public partial class PanelCommandsController : SydeRo
+{
+    /// <summary>
+    /// Requires ManualLockControl OR SetLockDownSecurityMode at any partition. (mutation)
+    /// </summary>
+    [RequiresAccessToAnyPartition(Permissions.ManualLockControl | Permissions.SetLockDownSecurityMode)]
+    [HttpPost("/api/PanelCommands/PulseDoor")]
+    [HttpPost("/api/PanelCommands/PulseSchlageLockset")]
+    [HttpPost("/api/PanelCommands/PulseEvoSaffireLockset")]
+    [HttpPost("/api/PanelCommands/PulseLocksetIntegrationDoor")]
+    [HttpPost("/api/PanelCommands/{siteId}/PulseDoor")]
+    [IgnoreLicenseRequestFilter]
+    public async Task<ActionResult<PulseDoorResponse>> PulseDoor([FromRoute] int? siteId, [FromBody] PulseDoor request)
+    {
+        using var _ctx = await GetDb();
+
+        var _session = await GetAdminSession();
+
+        var _sitePanelCollection = _ctx.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted();
+
+        Dictionary<string, List<Door>> panelCollection;
+
+        var pulsedLocks = new Dictionary<string, string>();
+
+        var pulsedDsr = new List<DSRAccessPoint>();
+
+        var evoSaffirePulse = new List<string>();
+
+        var pulsedLocksIntegration = new List<LocksetIntegrationDoor>();
+
+        if (siteId.HasValue)
+        {
+            var doors = await _sitePanelCollection.Where(a => a.SiteId == siteId)
+                .Where(t => t is DoorPanel && t.PanelModel != "Evo-Saffire")
+                .Select(a => (DoorPanel)a)
+                .SelectMany(a => a.Doors)
+                .Where(t => t is Door)
+                .Select(a => (Door)a)
+                .FilterDevicesByPermission<Door, HardwarePanel>(_session, Permissions.ManualLockControl | Permissions.SetLockDownSecurityMode)
+                .FilterSoftDeleted()
+                .ToListAsync();
+
+            panelCollection = doors.GroupBy(a => a.ParentPanel.PanelMacAddress).ToDictionary(a => a.Key, a => a.Select(b => b).ToList());
+
+            pulsedLocks = await _ctx.SchlageLocks
+                                            .Where(e => e.ParentPanel!.SiteId == siteId)
+                                            .FilterSoftDeleted()
+                                            .ToDictionaryAsync(a => $"{a.GatewaySerialNumber}:{a.LinkId}", a => a.LinkId);
+
+            pulsedDsr = await _ctx.DSRAccessPoint
+                                            .Where(e => e.ParentPanel!.SiteId == siteId)
+                                            .FilterSoftDeleted()
+                                            .ToListAsync();
+
+            evoSaffirePulse = await _ctx.EvoSaffireLocksets
+                                                    .Where(e => e.ParentPanel!.SiteId == siteId)
+                                                    .Select(e => e.KabaEvoDeviceId!)
+                                                    .ToListAsync();
+
+            pulsedLocksIntegration = await _ctx.Set<LocksetIntegrationDoor>()
+                .Where(d => d.ParentPanel!.SiteId == siteId)
+                .FilterSoftDeleted()
+                .AsNoTracking()
+                .ToListAsync()
+                .ContinueWith(t => t.Result.Where(x => !string.IsNullOrWhiteSpace(x.ParentExternalDeviceId) && !string.IsNullOrWhiteSpace(x.ExternalDeviceId)).ToList());
+        }
+        else if (request.DoorIds is { Count: > 0 })
+        {
+            var targetDoorIds = request.DoorIds.ToArray();
+
+            var doors = await _sitePanelCollection
+                .Where(t => t is DoorPanel)
+                .SelectMany(a => a.Doors).Include(e => e.ParentPanel)
+                .Where(t => t is Door)
+                .Select(a => (Door)a)
+                .FilterDevicesByPermission<Door, HardwarePanel>(_session, Permissions.ManualLockControl | Permissions.SetLockDownSecurityMode)
+                .Where(a => targetDoorIds.Contains(a.Id))
+                .FilterSoftDeleted()
+                .ToListAsync();
+
+            panelCollection = doors.GroupBy(a => a.ParentPanel.PanelMacAddress).ToDictionary(a => a.Key, a => a.Select(b => b).ToList());
+
+            pulsedLocks = await _ctx.SchlageLocks
+                    .Where(e => targetDoorIds.Contains(e.Id))
+                    .FilterSoftDeleted()
+                .ToDictionaryAsync(a => $"{a.GatewaySerialNumber}:{a.LinkId}", a => a.LinkId);
+
+            pulsedDsr = await _ctx.DSRAccessPoint
+                                            .Where(e => targetDoorIds.Contains(e.Id))
+                                            .FilterSoftDeleted()
+                                            .ToListAsync();
+
+            evoSaffirePulse = await _ctx.EvoSaffireLocksets
+                                                    .Where(e => targetDoorIds.Contains(e.Id))
+                                                    .Select(e => e.KabaEvoDeviceId!)
+                                                    .ToListAsync();
+
+            pulsedLocksIntegration = await _ctx.Set<LocksetIntegrationDoor>()
+                .Where(d => targetDoorIds.Contains(d.Id))
+                .FilterSoftDeleted()
+                .ToListAsync();
+        }
+        else
+        {
+            return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(Validation.SiteOrDoorRequired, new[] { "SiteId", "DoorIds" }));
+        }
+
+        if (panelCollection.Count == 0 && pulsedLocks.Count == 0 && pulsedDsr.Count == 0 && evoSaffirePulse.Count == 0 && pulsedLocksIntegration.Count == 0)
+        {
+            if (request.DoorIds != null && request.DoorIds.Count != 0)
+            {
+                return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult("Door(s) not pulsed Due to Incorrect Permission"));
+            }
+            else
+            {
+                return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(Validation.DoorsRequired));
+            }
+        }
+        else
+        {
+            _webLink.PulseDoors(_session.TenantId, panelCollection.Select(a => new { a.Key, Value = a.Value.Where(e => e.IndexOnPanel.HasValue).Select(b => b.IndexOnPanel!.Value).ToList() }).ToDictionary(a => a.Key, a => a.Value));
+
+            var total = 0;
+
+            foreach (var pulseDoor in panelCollection)
+            {
+
+                foreach (var doorItem in pulseDoor.Value)
+                {
+                    total++;
+
+                    _adminActivityFactory.Create(_ctx, doorItem, ActivityType.PulseDoor);
+                }
+            }
+
+
+            foreach (var item in pulsedLocks)
+            {
+                if (_engageLink.Gateway != null)
+                {
+                    total++;
+
+                    _ = Task.Run(async () =>
+                    {
+                        try
+                        {
+                            var b = new PulseSetMockPayload(_session.TenantId, new[] { item.Key }, new[] { item.Value });
+                            _workQueue.Fire(new ScopedWorkItem(
+                                key: $"tenant:{_session.TenantId}:door:{item.Key}",
+                                kind: JobKinds.PulseSet,
+                                handler: async (sp, ct) => { await sp.GetRequiredService<IJobFactory>().Get<PulseSetMock>().Execute(b); },
+                                priority: WorkPriority.Interactive
+                                ));
+                        }
+                        catch (Exception e)
+                        {
+                            Console.WriteLine($"Error while pulsing panels lockset in mock mode {e.Message} {e.StackTrace}");
+                        }
+                    });
+                }
+
+            }
+
+            foreach (var item in pulsedDsr)
+            {
+                total++;
+
+                _ = Task.Run(() =>
+                {
+                    _dsrLink.PulseDoorOpenAcsInput(item.InstanceId);
+
+                    return _dsrLink.RefreshPanel(_session.TenantId, item.ParentPanel!);
+                });
+            }
+
+            if (evoSaffirePulse.Count > 0) { _ = Task.Run(async () => { await PulseEvoSaffireLocksetDoor(_session, evoSaffirePulse.ToArray()); }); }
+
+            foreach (var it in pulsedLocksIntegration)
+            {
+                total++;
+
+                var payload = new ProtectorNet.Lockset.IntegrationWorker.Commands.IntegrationDoorCommandPayload(
+                    TenantId: _session.TenantId,
+                    IntegrationConfigId: it.IntegrationConfigId,
+                    IntegrationType: "Dorma",
+                    ParentExternalDeviceId: it.ParentExternalDeviceId!,
+                    ExternalDeviceId: it.ExternalDeviceId!,
+                    Cmd: ProtectorNet.Lockset.Abstract.Commands.DoorCommandKind.UnlockSecuring,
+                    CorrelationId: Guid.NewGuid().ToString("N")
+                );
+                _workQueue.Enqueue(new ScopedWorkItem(
+                    key: $"tenant:{_session.TenantId}:intgw:{payload.GatewayExternalId}",
+                        kind: "door.command",
+                        handler: async (sp, ct) =>
+                        {
+                            await sp.GetRequiredService<IJobFactory>()
+                                    .Get<ProtectorNet.WebAPI.Services.LiteJobs.SendIntegrationDoorCommand>()
+                                    .Execute(payload);
+                        },
+                        priority: WorkPriority.Interactive,
+                        correlationId: payload.CorrelationId)
+                );
+            }
+
+
+            await _ctx.SaveChangesAsync();
+
+            if (request.DoorIds != null && request.DoorIds.Count > 0)
+            {
+                var requestedCount = request.DoorIds.Count;
+
+                if (total < requestedCount)
+                {
+                    return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult("Some Doors Were Not Pulsed due to Incorrect Permissions"));
+                }
+            }
+
+            return new OkObjectResult(new PulseDoorResponse(panelCollection.Select(a => new { a.Key, Value = a.Value.Where(e => e.IndexOnPanel.HasValue).Select(b => b.IndexOnPanel!.Value).ToList() }).ToDictionary(a => a.Key, a => a.Value)));
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.ComponentModel.DataAnnotations;
+using ProtectorNet.NCE.Expressions;
+using ProtectorNet.WebAPI.Common.Attributes;
+using ProtectorNet.WebAPI.Common.DTOs;
+using ProtectorNet.WebAPI.Common.Requests.Descriptors;
+using ProtectorNet.WebAPI.Documentation.Abstract;
+
+namespace ProtectorNet.WebServices.PanelCommandsService {
+    /// <summary>
+    /// Response DTO that is returned by the <see cref="ps.GetAperioVersion"/> api method.
+    /// </summary>
+    public class GetAperioVersionResponse {
+
+        /// <summary>
+        /// gets or sets the response status of this method.
+        /// </summary>
+        public ResponseStatus ResponseStatus { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using System.ComponentModel.DataAnnotations;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Lang;
+using ProtectorNet.NCE.Expressions;
+using ProtectorNet.WebAPI.Common.Attributes;
+using ProtectorNet.WebAPI.Common.Requests.Descriptors;
+using ProtectorNet.WebAPI.Documentation.Abstract;
+
+namespace ProtectorNet.WebServices.PanelCommandsService {
+    /// <summary>
+    /// Request DTO that is used by the <see cref="ps.OverrideRelay"/> api method.
+    /// </summary>
+    public class OverrideRelay : AffectRelaysRequestBase {
+        /// <summary>
+        /// gets or sets the not null override type of this request.
+        /// </summary>
+        [Required(ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeRequired")]
+        public RelayOverrideType OverrideType { get; set; }
+    }
+}

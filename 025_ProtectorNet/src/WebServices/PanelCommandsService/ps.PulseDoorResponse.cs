@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace ProtectorNet.WebServices.PanelCommandsService {
+    /// <summary>
+    /// Response DTO that is returned by the <see cref="ps.PulseDoor"/> api method.
+    /// </summary>
+    public class PulseDoorResponse : AffectDoorsResponseBase {
+        /// <summary>
+        /// Passes the per-panel door map to the base unchanged. The map is stored by reference, not
+        /// copied.
+        /// </summary>
+        public PulseDoorResponse(Dictionary<string, List<int>> doorsByPanel) : base(doorsByPanel) {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using ProtectorNet.NCE.Expressions;
+using ProtectorNet.WebAPI.Common.Attributes;
+using ProtectorNet.WebAPI.Common.Requests.Descriptors;
+using ProtectorNet.WebAPI.Documentation.Abstract;
+
+namespace ProtectorNet.WebServices.PanelCommandsService {
+    /// <summary>
+    /// Request DTO that is used by the <see cref="ps.ResumeDoor"/> api method.
+    /// </summary>
+    public class ResumeDoor : AffectDoorsRequestBase {
+    }
+}

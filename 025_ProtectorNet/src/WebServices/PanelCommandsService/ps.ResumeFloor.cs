@@ -1,0 +1,14 @@
+using ProtectorNet.NCE.Expressions;
+using ProtectorNet.WebAPI.Common.Attributes;
+using ProtectorNet.WebAPI.Common.Requests.Descriptors;
+using ProtectorNet.WebAPI.Documentation.Abstract;
+
+namespace ProtectorNet.WebServices.PanelCommandsService
+{
+    /// <summary>
+    /// Request DTO that is used by the <see cref="ps.ResumeFloor"/> api method.
+    /// </summary>
+    public class ResumeFloor : AffectFloorsRequestBase
+    {
+    }
+}

@@ -1,0 +1,172 @@
+using ProtectorNet.BusinessObjects.Converters;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.CustomValidators;
+using ProtectorNet.Database;
+using ProtectorNet.Db;
+using ProtectorNet.WebAPI.Common.DTOs;
+using ProtectorNet.BusinessObjects.Models;
+using ProtectorNet.BusinessObjects.Models.DbModels;
+using ProtectorNet.Obsidian.Policies;
+using ProtectorNet.Timer;
+using ProtectorNet.WebAPI;
+using ProtectorNet.WebAPI.Common;
+using ProtectorNet.WebDocumentation.Documentation.Attributes;
+using FirmwareManager;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using System;
+using System.IO;
+using System.Linq;
+using ProtectorNet.Database;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using ProtectorNet.Timer;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.AspNetCore.StaticFiles;
+using Microsoft.Extensions.Primitives;
+using ProtectorNet.Cameras.Abstract;
+using LinqKit;
+using ProtectorNet.Health.Abstract;
+using NetTopologySuite.Operation.Buffer.Validate;
+using ProtectorNet.Lockset.Schlage.Common;
+using ProtectorNet.WebAPI.Common.UrlQueryModels;
+
+using HelpersModel = ProtectorNet.Db.Misc.Model;
+using ProtectorNet.Db.Reporting;
+using ProtectorNet.Auth;
+using ProtectorNet.Auth.Abstract;
+using Microsoft.AspNetCore.Authorization;
+using System.Security.Claims;
+using System.ComponentModel.DataAnnotations;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Lang;
+using System.Threading.Tasks;
+using ProtectorNet.EFCoreExt;
+
+namespace ProtectorNet.WebServices.PanelsService;
+
+/// <summary>
+/// Get panels
+/// </summary>
+public partial class PanelsController : SydeRo
+{
+    /// <summary>
+    /// Update POE settings
+    /// </summary>
+    [RequiresAccessToAnyPartition(Db.Permissions.ViewVideoSources | Db.Permissions.ModifyVideoSources | Db.Permissions.Export)]
+    [HttpPut("/api/Panels/{panelId}/ODMIO")]
+    public async Task<ActionResult<GenericUpdateResponse>> UpdateODMIO([FromRoute] int panelId, [FromBody] UpdateDoorIO request)
+    {
+        using var db = await GetDb();
+        var adminSession = await GetAdminSession();
+        var accCtrl = 
+            await db
+                .Sites
+                .FilterSoftDeleted()
+                .SelectMany(a => a.Panels)
+                .FilterActorByPermission(adminSession, Db.Permissions.ViewVideoSources | Db.Permissions.ModifyVideoSources | Db.Permissions.Export)
+                .Where(t => t is DoorPanel)
+                .Include(t => t.InputConfigurationItems)
+                .Include(t => t.RelayConfigurationItems)
+                .FilterSoftDeleted()
+                .FirstOrDefaultAsync(a => a.Id == panelId);
+        if (accCtrl == null)
+        {
+            return await ReturnValidationError(request, new ValidationResult(Validation.PanelNotFound));
+        }
+
+        var panelModel = await _panelModelManager.FindPanelModel(accCtrl.PanelModel);
+
+        foreach (var existingInput in accCtrl.InputConfigurationItems.OfType<ODMInputConfiguration>().Where(a => a.IndexOnPanel > 0 && a.DefaultInputUsage != InputUsage.None))
+        {
+            var input = request.Inputs.Where(a => existingInput.Id == a.Id).FirstOrDefault();
+
+            if (input is not null)
+            {
+                existingInput.DoNotReportEvents = input.DoNotReportEvents;
+                existingInput.DoorIndex = input.DoorIndex;
+                existingInput.InputActionCode = input.InputActionCodeVal;
+                existingInput.InputTarget = input.InputTarget;
+                existingInput.InputUsageVal = (byte)input.InputUsageVal;
+                existingInput.IsInverted = input.IsInverted;
+                existingInput.IsSupervised = input.IsSupervised;
+                (existingInput as PanelInputConfiguration).Name = input.Name ?? $"Input {existingInput.IndexOnPanel}";
+                existingInput.DetectionTime = input.DetectionTime;
+                existingInput.InputAction2Code = input.InputAction2Code ?? InputActionCodeOld.Nothing;
+                existingInput.InputAction2StartDelay = (byte)(input.InputAction2StartDelay ?? 0);
+                existingInput.InputAction2Target = input.InputAction2Target ?? 0;
+                existingInput.InputActionCondition = input.InputActionCondition ?? POEActionCondition.WhenActiveAndNotTampered;
+                existingInput.SoftwareInput = input.SoftwareInput;
+                existingInput.SoftwareInputInitValue = input.SoftwareInputInitValue;
+                existingInput.UseLinkedInput = input.UseLinkedInput;
+                existingInput.UseLinkedRelay = input.UseLinkedRelay;
+                existingInput.LinkedIOIndex = input.LinkedIOIndex == null ? null : (int?)input.LinkedIOIndex;
+
+                var ioChanges = FindChanges<PanelInputConfiguration, int>(db, existingInput.Id, a => a.Entity.Id);
+
+                if (ioChanges.State != EntityState.Unchanged)
+                {
+                    _adminActivityFactory.Create(db, existingInput, ActivityType.DoorUpdated);
+                    _messageGenerator.ClearCacheEntry(adminSession.TenantId, $"Input::{existingInput.Id.ToString()}");
+                }
+            }
+        }
+
+        foreach (var existingRelay in accCtrl.RelayConfigurationItems.OfType<ODMRelayConfiguration>().Where(a => a.DefaultRelayUsage != RelayUsage.None))
+        {
+            var relay = request.Relays.Where(a => existingRelay.Id == a.Id).FirstOrDefault();
+
+            if (relay is not null)
+            {
+                existingRelay.DoNotReportEvents = relay.DoNotReportEvents;
+                existingRelay.DoorIndex = relay.DoorIndex;
+                existingRelay.IsNormallyClosed = relay.IsNormallyClosed;
+                existingRelay.RelayUsageVal = (byte)relay.RelayUsageVal;
+                (existingRelay as PanelRelayConfiguration).Name = relay.Name ?? $"Relay {existingRelay.IndexOnPanel + 1}";
+                existingRelay.Protected = relay.Protected;
+                existingRelay.ResetValue = relay.ResetValue;
+
+                var ioChanges = FindChanges<PanelRelayConfiguration, int>(db, existingRelay.Id, a => a.Entity.Id);
+
+                if (ioChanges.State != EntityState.Unchanged)
+                {
+                    _adminActivityFactory.Create(db, existingRelay, ActivityType.DoorUpdated);
+                    _messageGenerator.ClearCacheEntry(adminSession.TenantId, $"Relay::{existingRelay.Id.ToString()}");
+                }
+            }
+        }
+
+        string[] requireStrikeRelayToBeSelected = { "POE-ODM-X", "POE-ODM-M", "POE-ODM-XW", "POE-ODM-MW", "POE-TDM" };
+        var usingStrikeRelay = !requireStrikeRelayToBeSelected.Contains(panelModel.Name) || accCtrl.RelayConfigurationItems.Where(a => a.RelayUsageVal == (byte)RelayUsage.DoorStrike).Any();
+
+        if (!usingStrikeRelay)
+        {
+            return await ReturnValidationError(request, new ValidationResult(Validation.DoorStrikeRequired));
+        }
+
+        var errors = ValidatePOEDoor(accCtrl.InputConfigurationItems.OfType<ODMInputConfiguration>(), accCtrl.RelayConfigurationItems.OfType<ODMRelayConfiguration>());
+
+        if (errors.Count() > 0)
+        {
+            return await ReturnValidationError(request, errors.ToArray());
+        }
+        else
+        {
+
+            if (Validate(accCtrl))
+            {
+                var changesCount = await _adminActivityFactory.SaveLinked(db, accCtrl, ActivityType.PanelUpdated);
+                _messageGenerator.ClearCacheEntry(adminSession.TenantId, $"Panel::{accCtrl.Id.ToString()}");
+                await _featureCache.UpdatePanelFeaturesAsync(adminSession.TenantId, accCtrl.Id);
+                return new OkObjectResult(new GenericUpdateResponse { Changes = changesCount, Id = panelId });
+            }
+            else
+            {
+                return await ReturnValidationError(request, LastValidationResults.ToArray());
+            }
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using Newtonsoft.Json;
+using ProtectorNet.Db;
+using System.Linq.Expressions;
+using ProtectorNet.NCE;
+using ProtectorNet.NCE.Expressions;
+using ProtectorNet.WebAPI.Common.DTOs;
+using ProtectorNet.Auth.Abstract;
+using System.Linq;
+using ProtectorNet.Auth;
+using LinqKit;
+
+namespace ProtectorNet.WebServices.PartitionsService
+{
+    /// <summary>
+    /// Request from client
+    /// </summary>
+    public class QueryPartitionsByPrivilege: GenericPagedRequest<Partition>
+    {
+       
+    }
+}

@@ -1,0 +1,17 @@
+/*
+ * Job lifecycle states and job kinds; the TaskType values are bit flags.
+ */
+namespace SyleLio.TaskManager;
+public enum ExecutionStatus : byte
+{
+    Waiting = 0,
+    Executing = 1,
+    Executed = 2,
+    Cancelled = 99
+}
+
+public enum TaskType : byte
+{
+    System = 0x01,
+    Linking = 0x02
+}

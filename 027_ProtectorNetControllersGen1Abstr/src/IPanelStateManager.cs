@@ -1,0 +1,34 @@
+using ProtectorNet.CommonActors;
+using ProtectorNet.CommonActors.Agents;
+using ProtectorNet.CommonActors.Devices.Panels.Interfaces;
+using ProtectorNet.CommonActors.MessageHelpers;
+
+namespace ProtectorNet.Controllers.Gen1.Abstract;
+
+/// <summary>
+/// Tracks connected panel sessions per tenant; lookups take a tenant id plus a mac address or panel
+/// id.
+/// </summary>
+public interface IPanelStateManager
+{
+    Task<IEnumerable<IPanelSession>> AllConnected();
+    Task<IEnumerable<IPanelSession>> Connected(Guid tenantId);
+    IEnumerable<IPanelSession> ConnectedSync(Guid tenantId);
+
+    event EventHandler<PanelDisconnectedEventArgs> Disconnected;
+
+    Task<bool> AddConnection(IPanelSession panel);
+    /// <summary>
+    /// The reason given here is expected to be reported through the Disconnected event.
+    /// </summary>
+    Task<bool> RemoveConnection(IPanelSession panel, PanelDisconnectionReason disconnectReason);
+    Task<ushort> GetNextSessionId();
+
+    Task<T> FindPanel<T>(Guid tenantId, string macAddress) where T : IPanelSession;
+    Task<T> FindPanel<T>(Guid tenantId, uint panelId) where T : IPanelSession;
+
+    /// <summary>
+    /// Looks up by mac address only, without a tenant.
+    /// </summary>
+    Task<bool> IsLoggedIn(string macAddress);
+}

@@ -1,0 +1,112 @@
+/*
+ * OnAuthorized is the only entry point that does work: it calls SendDeploymentsAsync, which takes
+ * each enabled tenant in turn, looks up that tenant's database, reads its first Customer row and
+ * four row counts, and sends one UpdateDeploymentStats message over the injected client's
+ * connection. Start, stop and disconnection do nothing, so no state is kept between calls.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging;
+using SyleLio.CommonActors;
+using SyleLio.Db;
+using SyleLio.Models.Cameras;
+using SyleLio.MultiTenant.Database;
+using Newtonsoft.Json;
+
+namespace SyleLio.Obsidian.Features;
+
+public class Statistics : IObsidianFeature
+{
+    private readonly ILogger<Statistics> _logger;
+    private readonly ObsidianSignalRClientV2 _signalRClient;
+    private readonly IMultiTenantConfigurationManager _multiTenantConfigManager;
+    private readonly ITenantDatabaseLocator _dbLocator;
+
+    public VendorFeatureFlags? FeatureFlag => null;
+
+    public string Name { get; } = nameof(Statistics);
+
+    public Statistics(ILogger<Statistics> logger,
+        ObsidianSignalRClientV2 signalRClient,
+        IMultiTenantConfigurationManager multiTenantConfigManager,
+        ITenantDatabaseLocator dbLocator)
+    {
+        _logger = logger;
+        _signalRClient = signalRClient;
+        _multiTenantConfigManager = multiTenantConfigManager;
+        _dbLocator = dbLocator;
+    }
+
+    /// <summary>
+    /// The client passed in here is ignored, and sending always goes through the one given to the
+    /// constructor.
+    /// </summary>
+    public Task StartAsync(ObsidianSignalRClientV2 signalRClient, CancellationToken ct)
+    {
+        return Task.CompletedTask;
+    }
+
+    public Task StopAsync(CancellationToken ct)
+    {
+        return Task.CompletedTask;
+    }
+
+    public async Task OnAuthorized()
+    {
+        await SendDeploymentsAsync();
+    }
+
+    public Task OnDisconnection() => Task.CompletedTask;
+
+    private async Task SendDeploymentsAsync()
+    {
+        IEnumerable<TenantConfig> tenants = _multiTenantConfigManager.GetEnabledTenants();
+        // Tenants are handled one after another, so an exception for one tenant, such as one
+        // thrown by int.Parse, ends the loop before any later tenants are sent.
+        foreach (var tenant in tenants)
+        {
+            MainDatabaseContext db = await _dbLocator.LocateDatabase(tenant.Id);
+
+            // No ordering is applied, so only whichever row comes first is reported, and a tenant
+            // with no Customer is skipped without sending anything.
+            Customer? customer = await db.Customers.FirstOrDefaultAsync();
+            if (customer == null)
+                continue;
+            
+            var connection = _signalRClient.Connection;
+            // A null or empty account number becomes 0, "1234" becomes 1234, and a non-numeric
+            // value throws; Usage is never set here, so it keeps its default.
+            UpdateDeploymentStats deploymentStats = new UpdateDeploymentStats()
+            {
+                TenantId = tenant.Id,
+                UniqueId = customer.UniqueServerId,
+                AccountNumber = int.Parse(String.IsNullOrEmpty(customer.AccountNumber) ? "0" : customer.AccountNumber),
+                Counts = new Dictionary<string, int>()
+                {
+                    { "User", await db.Users.FilterSoftDeleted().CountAsync() },
+                    { "Doors", await db.Doors.FilterSoftDeleted().CountAsync() },
+                    { "Partitions", await db.Partitions.FilterSoftDeleted().CountAsync() },
+                    { "Panels", await db.Panels.FilterSoftDeleted().CountAsync() }
+                }
+            };
+
+            await connection.SendAsync("UpdateDeploymentStats", deploymentStats);
+        }
+    }
+
+}
+
+
+public class UpdateDeploymentStats
+{
+    public int AccountNumber { get; set; }
+    public string UniqueId { get; set; }
+    public Guid? TenantId { get; set; }
+    public Dictionary<string, int> Counts { get; set; }
+    public UsageFlag Usage { get; set; }
+}

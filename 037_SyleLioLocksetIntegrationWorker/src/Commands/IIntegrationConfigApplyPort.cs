@@ -1,0 +1,10 @@
+/*
+ * A provider-keyed port that executes one config-apply payload asynchronously.
+ */
+namespace SyleLio.Lockset.IntegrationWorker.Commands;
+
+public interface IIntegrationConfigApplyPort
+{
+    string Provider { get; }
+    Task ExecuteAsync(IntegrationConfigApplyPayload payload, CancellationToken ct);
+}

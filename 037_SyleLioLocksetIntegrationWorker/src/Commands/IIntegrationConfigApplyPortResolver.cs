@@ -1,0 +1,9 @@
+/*
+ * Looks up the config-apply port that serves a given provider name.
+ */
+namespace SyleLio.Lockset.IntegrationWorker.Commands;
+
+public interface IIntegrationConfigApplyPortResolver
+{
+    IIntegrationConfigApplyPort Resolve(string provider);
+}

@@ -1,0 +1,11 @@
+using System.Net;
+
+namespace SyleLio.UDPServer
+{
+    public interface IUDPServer
+    {
+        void Start(IPAddress address, int port);
+
+        void Stop();
+    }
+}

@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace SyleLio.UDPServer;
+
+public interface IUDPSession
+{
+    public string Id { get; }
+
+    public Task<bool> ProcessReceivedData(byte[] data);
+}

@@ -1,0 +1,13 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using ProtectorNet.Db;
+
+#nullable disable
+
+namespace ProtectorNet.Database.SQL.Postgres.Migrations.Migrations
+{
+    [DbContext(typeof(MainDatabaseContext))]
+    [Migration("20260519184923_AddIntercomSnapshotFK")]
+    public partial class AddIntercomSnapshotFK : Migration { }
+}

@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+using SyleLio.Db;
+
+namespace SyleLio.Database.SQL.Postgres.Migrations
+{
+    [DbContext(typeof(MainDatabaseContext))]
+    [Migration("20200917135235_AdminFields")]
+    public partial class AdminFields : Migration
+    {
+    }
+}

@@ -1,0 +1,26 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using SyleLio.Db;
+
+#nullable disable
+
+namespace SyleLio.Database.SQL.Postgres.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(MainDatabaseContext))]
+    [Migration("20221209162758_Inclusive Permission Add")]
+    public partial class InclusivePermissionAdd : Migration
+    {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            
+        }
+    }
+}

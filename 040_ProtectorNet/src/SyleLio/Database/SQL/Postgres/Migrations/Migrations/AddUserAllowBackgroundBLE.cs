@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace SyleLio.Database.SQL.Postgres.Migrations.Migrations
+{
+    /// <summary>
+    /// Migration for adding background BLE setting to users table
+    /// </summary>
+    public partial class AddUserAllowBackgroundBLE : Migration
+    {
+    }
+}

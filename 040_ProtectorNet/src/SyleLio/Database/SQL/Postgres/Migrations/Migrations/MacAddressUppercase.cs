@@ -1,0 +1,13 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace SyleLio.Database.SQL.Postgres.Migrations.Migrations;
+
+[DbContext(typeof(global::SyleLio.Db.MainDatabaseContext))]
+[Migration("20260525120000_MacAddressUppercase")]
+public partial class MacAddressUppercase : Migration
+{
+}

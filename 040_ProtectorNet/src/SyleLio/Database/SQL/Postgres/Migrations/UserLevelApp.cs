@@ -1,0 +1,12 @@
+using SyleLio.Db;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace SyleLio.Database.SQL.Postgres.Migrations
+{
+    [DbContext(typeof(MainDatabaseContext))]
+    [Migration("20210212145853_UserLevelApp")]
+    public partial class UserLevelApp : Migration
+    {
+    }
+}

@@ -1,0 +1,37 @@
+using System.ComponentModel;
+
+namespace ProtectorNet.Cameras.Abstract
+{
+    /// <summary>
+    /// The Description text is the display name shown for each vendor; numeric values are explicit,
+    /// so keep them fixed when adding members.
+    /// </summary>
+    public enum CameraIntegratorType
+    {
+        /// <summary>
+        /// ValnebexNet is the only vendor allowing up to 16 camera-to-device associations; all others
+        /// keep the default of 1.
+        /// </summary>
+        [Description("ValnebexNet")]
+        [CameraIntegratorConfiguration(MaxCameraToDeviceAssociatons = 16)]
+        ValnebexNet = 0,
+        [Description("Milestone")]
+        [CameraIntegratorConfiguration()]
+        Milestone = 1,
+        [Description("exacqVision")]
+        [CameraIntegratorConfiguration()]
+        ExacqVision = 2,
+        [Description("Digital Watchdog Spectrum")]
+        [CameraIntegratorConfiguration()]
+        DWSpectrum = 3,
+        [Description("Valnebex Valerus")]
+        [CameraIntegratorConfiguration()]
+        Valerus = 4,
+        [Description("Hikvision")]
+        [CameraIntegratorConfiguration()]
+        Hikvision = 5,
+        [Description("Hikvision DVR (Experimental)")]
+        [CameraIntegratorConfiguration()]
+        HikvisionDVR = 6
+    }
+}

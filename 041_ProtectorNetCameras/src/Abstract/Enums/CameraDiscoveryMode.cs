@@ -1,0 +1,14 @@
+/*
+ * How a recording server finds cameras: none, semi or auto.
+ */
+using ProtectorNet.CommonActors;
+
+namespace ProtectorNet.Cameras.Abstract.Enums
+{
+    public enum CameraDiscoveryMode
+    {
+        None,
+        Semi,
+        Auto,
+    }
+}

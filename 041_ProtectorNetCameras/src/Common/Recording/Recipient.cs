@@ -1,0 +1,16 @@
+/*
+ * Call target: a destination type, a number, recipient IDs and a Parallel flag.
+ */
+namespace ProtectorNet.Cameras.Common.Recording
+{
+    public class Recipient
+    {
+        public CallDestinationType Type { get; set; }
+
+        public string Number { get; set; }
+
+        public List<int> RecipientIds { get; set; }
+
+        public bool Parallel { get; set; }
+    }
+}

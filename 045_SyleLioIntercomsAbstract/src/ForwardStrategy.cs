@@ -1,0 +1,11 @@
+/*
+ * Three named forwarding strategies; Sequential is the default value, 0.
+ */
+namespace SyleLio.Intercoms.Abstract;
+
+public enum ForwardStrategy
+{
+    Sequential,
+    Parallel,
+    Random
+}

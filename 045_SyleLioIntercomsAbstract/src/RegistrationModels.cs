@@ -1,0 +1,21 @@
+/*
+ * Classifies intercom models by interface layout and by vendor integration; the defaults (value 0)
+ * are SingleButton and Generic.
+ */
+namespace SyleLio.Intercoms.Abstract;
+
+public enum IntercomInterfaceType
+{
+    SingleButton,   // One button for opening door
+    MultiButton,    // Multiple buttons for opening doors
+    ApartmentPanel, // Apartment panel
+    Monitor         // Monitor interface
+}
+
+public enum IntercomIntegrationType
+{
+    Generic,
+    BasIP,
+    Akuvox,
+    Aiphone
+}

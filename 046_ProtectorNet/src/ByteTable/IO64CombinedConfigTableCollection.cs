@@ -1,0 +1,23 @@
+/*
+ * Collection of combined tables whose validation always passes; AsOrdered sorts by the element
+ * itself, and the device config formatter uses only the first entry.
+ */
+using System.ComponentModel.DataAnnotations;
+
+namespace ProtectorNet.ByteTable
+{
+    public class IO64CombinedConfigTableCollection : TableCollection<IO64CombinedConfigTable>
+    {
+        public override IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
+        {
+            List<ValidationResult> result = new();
+
+            return result;
+        }
+
+        public override IOrderedEnumerable<IO64CombinedConfigTable> AsOrdered()
+        {
+            return this.OrderBy<IO64CombinedConfigTable, IO64CombinedConfigTable>(a => a);
+        }
+    }
+}

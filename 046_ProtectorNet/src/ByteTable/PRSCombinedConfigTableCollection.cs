@@ -1,0 +1,26 @@
+/*
+ * Holds combined configuration tables. Validate always returns an empty list, and AsOrdered sorts
+ * items by their default comparer, so the items must be comparable.
+ */
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.Linq;
+
+namespace ProtectorNet.ByteTable
+{
+	public class PRSCombinedConfigTableCollection : TableCollection<IPRSCombinedConfigTable>
+	{
+		public override IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
+		{
+			var results = new List<ValidationResult>();
+
+			return results;
+		}
+
+		public override IOrderedEnumerable<IPRSCombinedConfigTable> AsOrdered()
+		{
+			return this.OrderBy(a => a);
+		}
+	}
+
+}

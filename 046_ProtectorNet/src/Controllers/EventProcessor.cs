@@ -1,0 +1,387 @@
+/*
+ * Turns one status event from a first-generation panel into recorded panel state, linked-action
+ * triggers and the notifications to raise, chosen by the event type code. Each branch decodes its
+ * own packing of WParam and DParam. Some branches write named entries into session.Status, some
+ * fire triggers through _linkingManager for the panel, a door, an input or an output, and some
+ * look up stored inputs and relays through _panelDataManager. Buffer-cleared events may re-enable
+ * anti-passback position sending and push positions through _apbManager. A null result means
+ * nothing is to be raised; otherwise the list usually holds a single notification context.
+ */
+using Dapper;
+using Microsoft.Extensions.Logging;
+using ProtectorNet.ACE;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.DataManager;
+using ProtectorNet.AD.Abstract;
+using ProtectorNet.ByteTools;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.DataManager;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.Gen1.Data;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Database.SQL.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.Lang;
+using ProtectorNet.Linking.Triggers;
+using ProtectorNet.Notifications;
+using ProtectorNet.PanelChangeTracker.Abstract;
+using ProtectorNet.Security;
+using ProtectorNet.Security.Enums;
+using ProtectorNet.TaskManager;
+using ProtectorNet.Utilities;
+using ProtectorNet.DateHelpers;
+using System.Transactions;
+
+namespace ProtectorNet.Controllers
+{
+    public partial class EventProcessor : IEventProcessor
+    {
+        /// <summary>
+        /// Returns null when the panel is null, when an event is deliberately ignored, or when a
+        /// branch has nothing to report. The panel name is read once and reused by every
+        /// notification factory call.
+        /// </summary>
+        private async Task<List<CreateNotificationContext>?> HandlePanelEvent(IGen1PanelSession session, IPanelEvent panelEvent, HardwarePanel panel, Site site)
+        {
+            if (panel != null)
+            {
+                var panelName = panel.Name;
+                // Only the low byte of the event type is used to pick the branch, because the
+                // value is cast to byte before the EventPanel cast.
+                switch ((EventPanel)(byte)panelEvent.EventType)
+                {
+                    case EventPanel.AuxInputStatus:
+                        {
+                            // ExtractShiftedValues splits DParam using a shift of 8, returning one
+                            // part and writing the InputStatus part to eventValue. This branch
+                            // records no state and fires no linked actions; it only builds a
+                            // notification from eventValue.
+                            var input = ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out var eventValue);
+
+                            return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventFireAlarmInputChanged(panelEvent, site, panel, panelName, eventValue) };
+                        }
+                    case EventPanel.FireAlarm:
+                        {
+                            var input = ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out var eventValue);
+
+                            // The state is written on every event, even when the condition below
+                            // stops the trigger from firing.
+                            session.Status.UpdateState("AlarmArmed", eventValue, panelEvent.EventDate.UtcDateTime);
+
+                            // Linked actions run only when the extracted part is zero. Alarmed
+                            // maps to the FireAlarm trigger, and every other status, including
+                            // Shorted or Disconnected, maps to FireAlarmRestore.
+                            if (input == 0)
+                            {
+                                await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, eventValue == InputStatus.Alarmed ? PanelTriggers.FireAlarm : (PanelTriggers.FireAlarmRestore));
+                            }
+
+                            return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventPanelExternalAlarmStatusInputChanged(panelEvent, site, panel, panelName, eventValue)};
+                        }
+                    case EventPanel.PanicAlarm:
+                        {
+                            var input = ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out var eventValue);
+
+                            // Follows the same pattern as the fire alarm branch, but stores the
+                            // status under "EmergencyAlarm" and chooses between the Panic and
+                            // PanicRestore triggers.
+                            session.Status.UpdateState("EmergencyAlarm", eventValue, panelEvent.EventDate.UtcDateTime);
+
+                            if (input == 0)
+                            {
+                                await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, eventValue == InputStatus.Alarmed ? PanelTriggers.Panic : (PanelTriggers.PanicRestore));
+                            }
+
+                            return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventFireAlarmStatusChanged(panelEvent, site, panel, panelName, eventValue)};
+                        }
+                    case EventPanel.MonitoredDoorStatus:
+                        {
+                            // Door models report global input indexes, so an offset is removed: 64
+                            // when the model is also PRS, otherwise 63. Other models use WParam
+                            // unchanged. For example, WParam 65 gives input 2 on a non-PRS Door
+                            // model, 1 on a PRS one, and 65 elsewhere.
+                            int doorNumber = (int)(session.Is().Door() ? (session.Is().PRS() ? panelEvent.WParam - 64 : panelEvent.WParam - 63) : panelEvent.WParam);
+                             
+                            var door = ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out var eventValue);
+
+                            // The input is looked up by tenant, panel id and derived number. An
+                            // unknown input ends the branch with no notification and no triggers.
+                            var doorEntity = await _panelDataManager.FindInput(session.TenantId, (int)session.PanelId, doorNumber);
+
+                            var unknownDoor = string.Format(Generic.UnknownInput, doorNumber);
+
+                            if (doorEntity == null)
+                            {
+                                return null;
+                            }
+
+                            // An input bound to a monitored door is reported as a door open or
+                            // close event. Such an input never goes on to the plain input handling
+                            // further down.
+                            var monitorizedDoor = await _panelDataManager.FindMonitoredDoorForInput(session.TenantId, doorEntity);
+
+                            if (monitorizedDoor != null)
+                            {
+                                // Only Alarmed (opened) and Normal (closed) with a zero extracted
+                                // part produce triggers and a notification. Any other status or a
+                                // non-zero part returns null.
+                                if (door == 0)
+                                {
+                                    switch (eventValue)
+                                    {
+                                        case InputStatus.Alarmed:
+                                            await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, monitorizedDoor, DoorTriggers.Opened);
+                                            return new List<CreateNotificationContext>()
+                                            {
+                                                _notificationFactory.PanelEventNotifications.CreateDoorEventDoorOpenNotification(panelEvent, site, panel, monitorizedDoor, monitorizedDoor.Name, true)
+                                            };
+                                        case InputStatus.Normal:
+                                            await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, monitorizedDoor, DoorTriggers.Closed);
+                                            return new List<CreateNotificationContext>()
+                                            {
+                                                _notificationFactory.PanelEventNotifications.CreateDoorEventDoorClosedNotification(panelEvent, site, panel, monitorizedDoor, monitorizedDoor.Name)
+                                            };
+                                    }
+                                }
+
+                                return null;
+                            }
+
+                            // A plain input fires the matching input trigger only when the
+                            // extracted part is zero, and only for the four listed statuses. A
+                            // notification is still returned in every case, even when no trigger
+                            // fired.
+                            if (door == 0)
+                            {
+                                switch (eventValue)
+                                {
+                                    case InputStatus.Disconnected:
+                                        await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.Disconnected);
+                                        break;
+                                    case InputStatus.Normal:
+                                        await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.NormalRestore);
+                                        break;
+                                    case InputStatus.Shorted:
+                                        await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.Shorted);
+                                        break;
+                                    case InputStatus.Alarmed:
+                                        await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.Alarmed);
+                                        break;
+                                }
+                            }
+
+                            return new List<CreateNotificationContext>()
+                            {
+                                _notificationFactory.PanelEventNotifications.CreatePanelEventAuxInputChanged(panelEvent, site, panel, panelName, doorEntity, doorEntity != null ? doorEntity.Name : unknownDoor, eventValue)
+                            };
+                        }
+                    case EventPanel.SystemRelayStatus:
+                        {
+                            // Panels using global door indexes number relays from 64. For example,
+                            // WParam 66 becomes relay 2; without global indexes it stays 66.
+                            int relayNumber = (int)((session.UsesDoorGlobalIndexes ? panelEvent.WParam - 64 : panelEvent.WParam));
+
+                            var relayEntity = await _panelDataManager.FindRelay(session.TenantId, (int)session.PanelId, relayNumber);
+
+                            var unknownRelay = string.Format(Generic.UnknownOutput, relayNumber);
+
+                            // A relay with usage value 16 shows its configured name. Any other
+                            // relay shows the generic output label with a one-based index, so
+                            // IndexOnPanel 2 reads as label plus " 3". An unknown relay gets the
+                            // formatted unknown-output text.
+                            var relayName = relayEntity == null ? unknownRelay : (relayEntity.RelayUsageVal == 16 ? relayEntity.Name : SystemWide.Output + " " + (relayEntity.IndexOnPanel + 1));
+
+                            // Here the second extracted part is read as a byte. Zero means
+                            // deactivated and any non-zero value means activated.
+                            var active = ByteHelpers.ExtractShiftedValues<int, byte>(panelEvent.DParam, 8, out var eventValue);
+
+                            // Triggers fire only for a relay found in storage. An unknown relay
+                            // still produces a notification, using the unknown-output name.
+                            if (relayEntity != null)
+                            {
+                                relayName = relayEntity.RelayUsageVal == 16 ? relayEntity.Name : SystemWide.Output + " " + (relayEntity.IndexOnPanel + 1);
+
+                                if (eventValue == 0)
+                                {
+                                    await _linkingManager.TriggerOutput(session.TenantId, panelEvent, session, site, panel, relayEntity, OutputTriggers.Deactivated);
+                                }
+                                else
+                                {
+                                    await _linkingManager.TriggerOutput(session.TenantId, panelEvent, session, site, panel, relayEntity, OutputTriggers.Activated);
+                                }
+                            }
+
+                            return new List<CreateNotificationContext>()
+                            {
+                                _notificationFactory.PanelEventNotifications.CreatePanelEventRelayChanged(panelEvent, site, panel, panelName, relayEntity, relayName)
+                            };
+                        }
+                    // Clock adjustments are ignored and produce no notification.
+                    case EventPanel.ClockAdjusted:
+                        return null;
+                    case EventPanel.BatteryStatusChange:
+                        {
+                            // The low byte of WParam is the battery status, the low byte of DParam
+                            // is the level, and bits 16–23 of DParam are the charge mode. For
+                            // example, DParam 0x00020050 gives level 80 and mode byte 2.
+                            var status = (BatteryStatus)(byte)panelEvent.WParam;
+                            var level = panelEvent.DParam & 0xFF;
+                            var change = (BatteryChargeMode)(byte)(panelEvent.DParam >> 16);
+
+                            // Both states are stored before the run-mode check, so status stays
+                            // current when the session is not Live, even though no notification is
+                            // raised then.
+                            session.Status.UpdateState("Battery", status, panelEvent.EventDate.UtcDateTime);
+                            session.Status.UpdateState("BatteryCharge", change, panelEvent.EventDate.UtcDateTime);
+
+                            if (session.RunningMode != PanelRunMode.Live)
+                            {
+                                return null;
+                            }
+
+                            return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventPanelBatteryStatus(panelEvent, site, panel, panelName, status, level, change) };
+                        }
+                    case EventPanel.PowerStatusChange:
+                        {
+                            // The whole DParam is passed on as the level. Unlike the battery
+                            // branch, no state is recorded.
+                            var status = (SystemPowerStatus)(byte)panelEvent.WParam;
+                            var level = panelEvent.DParam;
+
+                            // Notifications are raised only while the session runs in Live mode.
+                            if (session.RunningMode != PanelRunMode.Live)
+                            {
+                                return  null;
+                            }
+
+                            return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventPanelSystemPowerStatus(panelEvent, site, panel, panelName, status, level) };
+                        }
+                    case EventPanel.SlaveDeviceConvert:
+                        {
+                            // The high byte of WParam is the device type and the low byte is a
+                            // zero-based index shown one-based. For example, WParam 0x0302 gives
+                            // type 3 and index 3. A zero DParam marks the device as transparent.
+                            var deviceType = (DeviceType)(panelEvent.WParam >> 8);
+                            var deviceIndex = (panelEvent.WParam & 0xFF) + 1;
+                            var isTransparent = panelEvent.DParam == 0;
+
+                            return new List<CreateNotificationContext>() { _notificationFactory.ElevatorNotifications.CreatePanelSlaveDeviceConvertNotification(panelEvent, site, panel, panelName, deviceType, deviceIndex, isTransparent) };
+                        }
+                    case EventPanel.FirmwareUpdateModeEntered:
+                        return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelFirmwareUpdateModeNotification(panelEvent, site, panel, panelName) };
+                    case EventPanel.Start:
+                        // The start time is written both to the StartTime property and as a named
+                        // state entry, each using the event's UTC time.
+                        session.Status.StartTime = panelEvent.EventDate.UtcDateTime;
+                        session.Status.UpdateState("StartTime", panelEvent.EventDate.UtcDateTime, panelEvent.EventDate.UtcDateTime);
+                        return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelStartNotification(panelEvent, site, panel, panelName) };
+                    case EventPanel.ExpanderDeviceStatus:
+                        // Expander online changes go through the session's debouncer, and its
+                        // result is returned as is.
+                        return session.ExpanderDebouncer.ProcessOnlineStatusChange(panelEvent, site, panel);
+                    case EventPanel.Reboot:
+                        return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventReboot(panelEvent, site, panel) };
+                    case EventPanel.SoftwareVersionMismatch:
+                        // A zero WParam is treated as no mismatch, so no notification is raised.
+                        if (panelEvent.WParam == 0)
+                        {
+                            return null;
+                        }
+
+                        return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelDatabaseMismatchNotification(panelEvent, site, panel, panelName) };
+                    case EventPanel.Tprs:
+                        {
+                            // WParam zero records the tamper as Open and any other value as
+                            // Closed. The Cover trigger and its notification fire in both cases.
+                            session.Status.UpdateState("Tamper", panelEvent.WParam == 0 ? TamperStatus.Open : TamperStatus.Closed, panelEvent.EventDate.UtcDateTime);
+                            await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, PanelTriggers.Cover);
+                            return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventCoverEventNotification(panelEvent, site, panel, panelName) };
+                        }
+                    // Working-time counters and heartbeats need no handling here and produce no
+                    // notification.
+                    case EventPanel.WorkingTimeSincePowerOn:
+                    case EventPanel.TotalWorkingDays:
+                    case EventPanel.TotalWorkingDaysforExpander:
+                    case EventPanel.ExpanderWorkingTime:
+                    case EventPanel.ExpanderTotalWorkingDays:
+                    case EventPanel.Heartbeat:
+                        return null;
+                    case EventPanel.EventBufferRecordsCleared:
+                        {
+                            // WParam carries a sub-code. Codes 0 and 1 re-enable anti-passback
+                            // sending; the other codes only log maintenance data. This case breaks
+                            // out to the final return, so it never yields notifications.
+                            switch (panelEvent.WParam)
+                            {
+                                case 0:
+                                    _log.LogDebug("Panel {0} Reports Event Buffer Cleared. Allowing APB positions", session.MacAddress);
+                                    // The flag is set before sending the positions, so the sending
+                                    // step sees that positions are allowed again.
+                                    session.CanSendAPBPositions = true;
+                                    await _apbManager.SendPositionsToPanel(session);
+                                    break;
+                                case 1:
+                                    _log.LogDebug("Panel {0} Reports APB Memory Cleared. Allowing APB positions", session.MacAddress);
+                                    session.CanSendAPBPositions = true;
+                                    await _apbManager.SendPositionsToPanel(session);
+                                    break;
+                                case 2:
+                                    {
+                                        // The low byte of DParam is read as minutes, bits 8–15 as
+                                        // hours, and bits 16–31 as days. For example, DParam
+                                        // 0x0002051E gives 2 days, 5 hours and 30 minutes.
+                                        var seconds = TimeSpan.FromMinutes((panelEvent.DParam) & 0xFF);
+                                        var hours = TimeSpan.FromHours((panelEvent.DParam >> 8) & 0xFF);
+                                        var days = TimeSpan.FromDays((panelEvent.DParam >> 16) & 0xFFFF);
+
+                                        var workingTime = days + hours + seconds;
+
+                                        _log.LogDebug("Panel {0} Reports Working Time Since Power On {1}", session.MacAddress, workingTime);
+                                        break;
+                                    }
+                                case 3:
+                                    {
+                                        // The raw DParam is logged as the total day count.
+                                        _log.LogDebug("Panel {0} Reports Total Working Days {1}", session.MacAddress, panelEvent.DParam);
+                                        break;
+                                    }
+                                case 4:
+                                    {
+                                        // The low 16 bits are days, bits 16–23 the expander type,
+                                        // and bits 24–31 the expander index.
+                                        var totalDays = TimeSpan.FromDays((panelEvent.DParam) & 0xFFFF);
+                                        var expanderType = (DeviceType)(int)((panelEvent.DParam >> 16) & 0xFF);
+                                        var expanderIndex = ((panelEvent.DParam >> 24) & 0xFF);
+
+                                        _log.LogDebug("Panel {0} reports expander {1} {2} Total Working Days {3}", session.MacAddress, expanderType, expanderIndex, totalDays);
+                                        break;
+                                    }
+                                default:
+                                    {
+                                        // Sub-codes 10 to 26 map to expander indexes 0 to 16; for
+                                        // example, 13 gives expander 3. Other unknown sub-codes
+                                        // are silently ignored.
+                                        if (panelEvent.WParam >= 10 && panelEvent.WParam <= 26)
+                                        {
+                                            var expanderIndex = panelEvent.WParam - 10;
+
+                                            _log.LogDebug("Panel {0} reports expander {1} device id {2}", session.MacAddress, expanderIndex, panelEvent.DParam);
+                                        }
+                                        break;
+                                    }
+                            }
+                            break;
+                        }
+                    default:
+                        // Unlisted event types are delegated to HandleUnknownEvent, and its single
+                        // context is wrapped in a list.
+                        return new List<CreateNotificationContext>() { HandleUnknownEvent(session, panelEvent, panel, site) };
+                }
+            }
+
+            // Reached when the panel is null or after the buffer-cleared case breaks out of the
+            // switch.
+            return null;
+        }
+    }
+}

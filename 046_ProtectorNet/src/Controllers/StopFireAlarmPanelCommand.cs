@@ -1,0 +1,16 @@
+namespace ProtectorNet.Controllers
+{
+    /// <summary>
+    /// Carries no fields; the payload is ignored.
+    /// </summary>
+    public class StopFireAlarmPanelCommand
+    {
+        private StopFireAlarmPanelCommand() {}
+
+        public static StopFireAlarmPanelCommand PopulateFieldsFromData(byte[] data)
+        {
+            StopFireAlarmPanelCommand obj = new StopFireAlarmPanelCommand();
+            return obj;
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant;
+using System.Collections.Generic;
+
+
+namespace ProtectorNet.Controllers
+{
+	/// <summary>
+	/// Sends the door HTZ table packets and waits for the door HTZ success or fail reply.
+	/// </summary>
+	public class UpdateDoorHtzTableCommand : UpdateTableCommandBase, IGen1Command
+	{
+		uint panelId;
+
+		public UpdateDoorHtzTableCommand(Customer customer, IGen1PanelSession associatedPanel, IEnumerable<TablePacket> data) : base(customer, associatedPanel, data)
+		{
+			// The panel id is copied from the session once, at construction.
+			panelId = associatedPanel.PanelId;
+		} 
+
+		public override bool HasIDByte => true;		
+		public override byte CommandIdentifier => (byte)PacketType;
+		public override bool IsAcknowledgement => false;
+		public override bool RequiresReponse => true;
+		public override PanelPacketType? SuccessResponse => PanelPacketType.DoorHTzDataSuccess; 
+		public override PanelPacketType? FailedResponse => PanelPacketType.DoorHTzDataFail; 
+		public override ServerPacketType PacketType => ServerPacketType.UpdateFlashDoorHtzTable;
+		public override uint PanelId
+		{
+			get { return panelId; }
+			set { panelId = value; }
+		}
+	}
+}

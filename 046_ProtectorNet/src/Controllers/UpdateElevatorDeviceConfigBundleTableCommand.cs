@@ -1,0 +1,34 @@
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant;
+using System.Collections.Generic;
+
+namespace ProtectorNet.Controllers
+{
+	/// <summary>
+	/// Sends the device config bundle table. It uses the same packet and replies as the IO device
+	/// config bundle command.
+	/// </summary>
+	public class UpdateElevatorDeviceConfigBundleTableCommand : UpdateTableCommandBase, IGen1Command
+	{
+		uint panelId;
+
+		public UpdateElevatorDeviceConfigBundleTableCommand(Customer customer, IGen1PanelSession associatedPanel, IEnumerable<TablePacket> data) : base(customer, associatedPanel, data)
+		{
+			// The panel id is copied from the session when the command is built.
+			panelId = associatedPanel.PanelId;
+		}
+
+		public override bool HasIDByte => true;
+		public override byte CommandIdentifier => (byte)PacketType;
+		public override bool IsAcknowledgement => false;
+		public override bool RequiresReponse => true;
+		public override PanelPacketType? SuccessResponse => PanelPacketType.Elevator_DeviceCfgBundleTableSuccess; // (106) 
+		public override PanelPacketType? FailedResponse => PanelPacketType.Elevator_DeviceCfgBundleTableFailed; // (107)
+		public override ServerPacketType PacketType => ServerPacketType.UpdateFlashDeviceCfgBundleTable;
+		public override uint PanelId
+		{
+			get { return panelId; }
+			set { panelId = value; }
+		}
+	}
+}

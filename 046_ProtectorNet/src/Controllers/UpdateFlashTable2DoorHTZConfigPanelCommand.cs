@@ -1,0 +1,35 @@
+using System;
+using ProtectorNet.Controllers.Gen1.Abstract;
+
+namespace ProtectorNet.Controllers
+{
+    /// <summary>
+    /// Flash update acknowledgement parsed from the shared bank and sector layout.
+    /// </summary>
+    public class UpdateFlashTable2DoorHTZConfigPanelCommand : SplitMessagePanelCommandBase
+    {
+       
+        private UpdateFlashTable2DoorHTZConfigPanelCommand()
+        {
+
+        }
+
+        public static UpdateFlashTable2DoorHTZConfigPanelCommand PopulateFieldsFromData(byte[] data)
+        {
+            UpdateFlashTable2DoorHTZConfigPanelCommand obj = new UpdateFlashTable2DoorHTZConfigPanelCommand();
+
+            // An empty reply leaves the bank and sector at zero; otherwise at least 2 bytes are
+            // required.
+            if (data.Length != 0)
+            {
+                obj.LastBankNumber = Convert.ToUInt32(data[0]);
+                obj.LastSectorNumber = Convert.ToUInt32(data[1]);
+
+                if (obj.NackReceived)
+                    obj.NackCode = (NackReasonCode)(byte)Convert.ToInt32(data[2]);
+            }
+
+            return obj;
+        }
+    }
+}

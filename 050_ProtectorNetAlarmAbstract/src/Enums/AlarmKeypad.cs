@@ -1,0 +1,81 @@
+/*
+ * Gives each keypad key a number: a short press uses 1 to 33 and a long press of the same key uses
+ * that number plus 100. For example, Key5 is 6 and Key5Long is 106. No key uses 0, so
+ * default(AlarmKeypad) names no key. The values are passed to IIxroViamandService.KeyPressed and
+ * IDSCConnection.KeyPressed.
+ */
+namespace ProtectorNet.Alarm.Abstract.Enums;
+
+public enum AlarmKeypad
+{
+    Key0 = 1,
+    Key1 = 2,
+    Key2 = 3,
+    Key3 = 4,
+    Key4 = 5,
+    Key5 = 6,
+    Key6 = 7,
+    Key7 = 8,
+    Key8 = 9,
+    Key9 = 10,
+    KeyStar = 11,
+    KeyPound = 12,
+    KeyFire = 13,
+    KeyAux = 14,
+    KeyPanic = 15,
+    KeyFunc1 = 16,
+    KeyFunc2 = 17,
+    KeyFunc3 = 18,
+    KeyFunc4 = 19,
+    KeyFunc5 = 20,
+    KeyArrowR = 21,
+    KeyArrowL = 22,
+    KeyArrowLR = 23,
+    KeyFireD = 24,
+    KeyAuxD = 25,
+    KeyPanicD = 26,
+    KeyFunc15 = 27,
+    KeyFunc25 = 28,
+    KeyFunc35 = 29,
+    KeyFunc45 = 30,
+    KeyFireSide = 31,
+    KeyAuxSide = 32,
+    KeyPanicSide = 33,
+    /// <summary>
+    /// The long-press block keeps the same order as the short block, so subtracting 100 gives the
+    /// short key: Key9Long 110 - 100 = 10 = Key9.
+    /// </summary>
+    Key0Long = 101,
+    Key1Long = 102,
+    Key2Long = 103,
+    Key3Long = 104,
+    Key4Long = 105,
+    Key5Long = 106,
+    Key6Long = 107,
+    Key7Long = 108,
+    Key8Long = 109,
+    Key9Long = 110,
+    KeyStarLong = 111,
+    KeyPoundLong = 112,
+    KeyFireLong = 113,
+    KeyAuxLong = 114,
+    KeyPanicLong = 115,
+    KeyFunc1Long = 116,
+    KeyFunc2Long = 117,
+    KeyFunc3Long = 118,
+    KeyFunc4Long = 119,
+    KeyFunc5Long = 120,
+    KeyArrowRLong = 121,
+    KeyArrowLLong = 122,
+    KeyArrowLRLong = 123,
+    KeyFireDLong = 124,
+    KeyAuxDLong = 125,
+    KeyPanicDLong = 126,
+    KeyFunc15Long = 127,
+    KeyFunc25Long = 128,
+    KeyFunc35Long = 129,
+    KeyFunc45Long = 130,
+    KeyFireSideLong = 131,
+    KeyAuxSideLong = 132,
+    KeyPanicSideLong = 133,
+}

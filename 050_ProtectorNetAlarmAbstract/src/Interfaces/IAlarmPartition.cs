@@ -1,0 +1,14 @@
+/*
+ * A partition actor that adds SystemIndex, the integer that IDSCConnection commands take as
+ * partitionIndex.
+ */
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract.Enums;
+
+namespace ProtectorNet.Alarm.Abstract.Interfaces
+{
+    public interface IAlarmPartition : IActor
+    {
+        int SystemIndex { get; set; }
+    }
+}

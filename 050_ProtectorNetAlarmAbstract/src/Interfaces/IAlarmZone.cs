@@ -1,0 +1,13 @@
+/*
+ * A zone actor that adds SystemIndex, the integer that connection commands take as zoneIndex.
+ */
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract.Enums;
+
+namespace ProtectorNet.Alarm.Abstract.Interfaces
+{
+    public interface IAlarmZone : IActor
+    {
+        int SystemIndex { get; set; }
+    }
+}

@@ -1,0 +1,205 @@
+/*
+ * Moves one tenant's administrator rights into the fine-grained privilege table in two passes over
+ * one database context. The first pass expands each legacy per-partition permission string through
+ * MapOldPermission into one allow row per new permission, then deletes the legacy row. The second
+ * pass replaces each stored privilege whose id names a combined permission with one row per part,
+ * copying every other field. Both passes only stage changes. The single SaveChangesAsync at the
+ * end writes them together, so nothing reaches the database if the method fails before it.
+ */
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace ProtectorNet.Auth;
+
+/// <summary>
+/// Holds no state besides its dependencies; each Migrate call opens its own tenant database and
+/// disposes it when done.
+/// </summary>
+public class PermissionMigrator : IPermissionMigrator
+{
+    private readonly ILogger<PermissionMigrator> _logger;
+    private readonly ITenantDatabaseLocator _databaseLocator;
+
+    public PermissionMigrator(ILogger<PermissionMigrator> logger, ITenantDatabaseLocator databaseLocator)
+    {
+        _logger = logger;
+        _databaseLocator = databaseLocator;
+    }
+
+    public async Task Migrate(Guid tenantId)
+    {
+        // The using declaration disposes the context when the method exits, whether the save
+        // succeeded or threw.
+        using var db = await _databaseLocator.LocateDatabase(tenantId);
+
+        // Loads every legacy row for the tenant at once; the loop below changes only the tracked
+        // context, not this list.
+        var adminPermissions =
+            await db.AdministratorPartitionPrivileges.ToListAsync();
+
+        // The count check only guards the log line; an empty list would skip the loop anyway.
+        if (adminPermissions.Count > 0)
+        {
+            _logger.LogInformation("Migrating {0} old permissions to new permission schema", adminPermissions.Count);
+            foreach (var permission in adminPermissions)
+            {
+                // Legacy rows that cannot be mapped are skipped and not removed, so they stay in
+                // the table and log a warning again on every later run.
+                var newPermissions = MapOldPermission(permission.Permission);
+                if (newPermissions == null)
+                    continue;
+                // Migrated rows carry no actor or security group, keep the legacy row's
+                // administrator and partition, and are always allowed at priority 2.
+                // AdminPrivilegeCache evaluates higher priorities first, so a row at priority 3 or
+                // more for the same permission is seen before these.
+                foreach(var newPerm in newPermissions)
+                    db.Privileges.Add(new Privilege
+                    {
+                        PermissionId = newPerm.ToString(),
+                        AdministratorId = permission.AdministratorId,
+                        PartitionId = permission.PartitionId,
+                        Allow = true,
+                        Priority = 2
+                    });
+                // Removing the legacy row once its replacements are staged means a successful run
+                // leaves only unmappable legacy rows, so a second run adds nothing new.
+                db.AdministratorPartitionPrivileges.Remove(permission);
+            }
+        }
+
+        // Compare to previous migration. All sub permissions were combined previously
+        var privileges = await db.Privileges.ToListAsync();
+
+        // Rows whose id is not one of the combined names get null from SplitNewPermissions and
+        // stay exactly as they are.
+        foreach (var privilege in privileges)
+        {
+            // Example: a row with id "Edit_Dashboards", Allow false, priority 3 becomes two rows,
+            // Edit_MapDashboardWidget and Edit_StatisticsDashboardWidget. Each keeps Allow false,
+            // priority 3, and the same administrator, partition, security group and actor.
+            var splitNewPermissions = SplitNewPermissions(privilege.PermissionId);
+            if (splitNewPermissions == null)
+                continue;
+
+            foreach (var splitPerm in splitNewPermissions)
+            {
+                db.Privileges.Add(new Privilege
+                {
+                    PermissionId = splitPerm.ToString(),
+                    AdministratorId = privilege.AdministratorId,
+                    PartitionId = privilege.PartitionId,
+                    Allow = privilege.Allow,
+                    Priority = privilege.Priority,
+                    SecurityGroupId = privilege.SecurityGroupId,
+                    ActorType = privilege.ActorType,
+                    ActorId = privilege.ActorId
+                });
+            }
+            // The combined row is removed only after its parts are added. The split names are not
+            // themselves keys of SplitNewPermissions, so a later run finds nothing left to split.
+            db.Privileges.Remove(privilege);
+        }
+
+        await db.SaveChangesAsync();
+    }
+
+    /// <summary>
+    /// Maps a combined permission id to its parts by exact, case-sensitive string match; any other
+    /// value returns null, which Migrate treats as nothing to split. Here "Override_Door" yields
+    /// eleven override actions, without View_Door_Override and Manage_Door_Override_Restore, which
+    /// MapOldPermission adds for the legacy name.
+    /// </summary>
+    public List<Permissions>? SplitNewPermissions(string permission)
+    {
+        return permission switch
+        {
+            "Edit_Dashboards" => new List<Permissions>()
+            {
+                Permissions.Edit_MapDashboardWidget,
+                Permissions.Edit_StatisticsDashboardWidget
+            },
+            "Add_Dashboards" => new List<Permissions>()
+            {
+                Permissions.Add_MapDashboardWidget,
+                Permissions.Add_StatisticsDashboardWidget
+
+            },
+            "Delete_Dashboards" => new List<Permissions>()
+            {
+                Permissions.Delete_MapDashboardWidget,
+                Permissions.Delete_StatisticsDashboardWidget,
+            },
+            "Override_Door" => new List<Permissions>()
+            {
+                Permissions.Manage_Door_Override_Lock,
+                Permissions.Manage_Door_Override_Unlock,
+                Permissions.Manage_Door_Override_Normal,
+                Permissions.Manage_Door_Override_TempSchedule,
+                Permissions.Manage_Door_Override_Pulse_Open,
+                Permissions.Manage_Door_Override_Pulse_Close,
+                Permissions.Manage_Door_Override_ARM,
+                Permissions.Manage_Door_Override_DISARM,
+                Permissions.Manage_Door_Override_Activate,
+                Permissions.Manage_Door_Override_Deactivate,
+                Permissions.Manage_Door_Override_APB
+            },
+            _ => null
+        };
+    }
+
+    /// <summary>
+    /// Translates a legacy permission name into its new permissions by exact string match. Names
+    /// listed here expand to a group, usually the View, Edit, Add and Delete variants of one area
+    /// plus related rights. Any other name is parsed as a Permissions member; when it matches, it
+    /// is kept as a one-item list, so a legacy name that already exists in the new enum passes
+    /// through unchanged. Names that match nothing return null after a warning.
+    /// </summary>
+    public List<Permissions>? MapOldPermission(string oldPermission)
+    {
+        return oldPermission switch
+        {
+            "Manage_Access_Privilege_Groups" => new List<Permissions>() { Permissions.View_PrivilegeGroups, Permissions.Edit_PrivilegeGroups, Permissions.Add_PrivilegeGroups, Permissions.Delete_PrivilegeGroups  },
+            "Manage_Sites" => new List<Permissions>() { Permissions.View_Sites, Permissions.Edit_Sites, Permissions.Add_Sites, Permissions.Delete_Sites, Permissions.Manage_Sites }, 
+            "Manage_Users" => new List<Permissions>() { Permissions.View_Users, Permissions.Edit_Users, Permissions.Add_Users, Permissions.Delete_Users, Permissions.Delete_Users, Permissions.Edit_User_Biometrics, Permissions.View_User_Biometrics, Permissions.Edit_User_ACM_Config, Permissions.Generate_PIN, Permissions.Unlock_User_PIN, Permissions.View_User_AccessLogs, Permissions.Delete_User_Room_Occupancy },
+            "Manage_Doors" => new List<Permissions>() { Permissions.View_Doors, Permissions.Edit_Doors, Permissions.Add_Doors, Permissions.Delete_Doors, Permissions.View_Door_Mode_Status, Permissions.Edit_Door_Mode_Status, Permissions.View_Door_Progressive_Muster },
+            "Manage_Elevators" => new List<Permissions>() { Permissions.View_Elevators, Permissions.Edit_Elevators, Permissions.Add_Elevators, Permissions.Delete_Elevators, Permissions.View_Floor_Mode_Status, Permissions.Edit_Floor_Mode_Status, Permissions.View_Floor_Progressive_Muster },
+            "Manage_Panels" => new List<Permissions>() { Permissions.View_Panels, Permissions.Edit_Panels, Permissions.Add_Panels, Permissions.Delete_Panels, Permissions.View_Relays, Permissions.Manage_Relay, Permissions.View_Inputs, Permissions.View_Outputs },
+            "Manage_Holidays" => new List<Permissions>() { Permissions.View_Holidays, Permissions.Edit_Holidays, Permissions.Add_Holidays, Permissions.Delete_Holidays },
+            "Manage_Door_TimeZones" => new List<Permissions>() { Permissions.View_Door_Timezone, Permissions.Edit_Door_Timezone, Permissions.Add_Door_Timezone, Permissions.Delete_Door_Timezone },
+            "Manage_Floor_TimeZones" => new List<Permissions>() { Permissions.View_Floor_Timezone, Permissions.Edit_Floor_Timezone, Permissions.Add_Floor_Timezone, Permissions.Delete_Floor_Timezone },
+            "Manage_Door_Holiday_Groups" => new List<Permissions>() { Permissions.View_Door_Holiday_Group, Permissions.Edit_Door_Holiday_Group, Permissions.Add_Door_Holiday_Group, Permissions.Delete_Door_Holiday_Group },
+            "Manage_OneTimeRun_TimeZones" => new List<Permissions>() { Permissions.View_OneTimeRun_Timezone, Permissions.Edit_OneTimeRun_Timezone, Permissions.Add_OneTimeRun_Timezone, Permissions.Delete_OneTimeRun_Timezone, Permissions.View_OneTimeRun_Floor_Timezone, Permissions.Edit_OneTimeRun_Floor_Timezone, Permissions.Add_OneTimeRun_Floor_Timezone, Permissions.Delete_OneTimeRun_Floor_Timezone },
+            "Manage_Door_Holiday_TimeZones" => new List<Permissions>() { Permissions.View_Door_Holiday_Timezone, Permissions.Edit_Door_Holiday_Timezone, Permissions.Add_Door_Holiday_Timezone, Permissions.Delete_Door_Holiday_Timezone },
+            "Manage_Floor_Holiday_TimeZones" => new List<Permissions>() { Permissions.View_Floor_Holiday_Timezone, Permissions.Edit_Floor_Holiday_Timezone, Permissions.Add_Floor_Holiday_Timezone, Permissions.Delete_Floor_Holiday_Timezone },
+            "Manage_Floor_Holiday_Groups" => new List<Permissions>() { Permissions.View_Floor_Holiday_Group, Permissions.Edit_Floor_Holiday_Group, Permissions.Add_Floor_Holiday_Group, Permissions.Delete_Floor_Holiday_Group },
+            "Manage_User_Holiday_Groups" => new List<Permissions>() { Permissions.View_User_Holiday_Group, Permissions.Edit_User_Holiday_Group, Permissions.Add_User_Holiday_Group, Permissions.Delete_User_Holiday_Group },
+            "Manage_User_Holiday_TimeZones" => new List<Permissions>() { Permissions.View_User_Holiday_Timezone, Permissions.Edit_User_Holiday_Timezone, Permissions.Add_User_Holiday_Timezone, Permissions.Delete_User_Holiday_Timezone },
+            "Manage_User_TimeZones" => new List<Permissions>() { Permissions.View_User_Timezone, Permissions.Edit_User_Timezone, Permissions.Add_User_Timezone, Permissions.Delete_User_Timezone },
+            "Override_Door" => new List<Permissions>() { Permissions.Manage_Door_Override_Lock, Permissions.Manage_Door_Override_Unlock, Permissions.Manage_Door_Override_Normal, Permissions.Manage_Door_Override_TempSchedule, Permissions.Manage_Door_Override_Pulse_Open, Permissions.Manage_Door_Override_Pulse_Close, Permissions.Manage_Door_Override_ARM, Permissions.Manage_Door_Override_DISARM, Permissions.Manage_Door_Override_Activate, Permissions.Manage_Door_Override_Deactivate, Permissions.Manage_Door_Override_APB, Permissions.View_Door_Override, Permissions.Manage_Door_Override_Restore},
+            "Manage_Cameras_And_Integration" => new List<Permissions>() { Permissions.View_CamerasAndIntegrations, Permissions.Edit_CamerasAndIntegrations, Permissions.Add_CamerasAndIntegrations, Permissions.Delete_CamerasAndIntegrations },
+            "Manage_Input_TimeZones" => new List<Permissions>() { Permissions.View_Input_Timezone, Permissions.Edit_Input_Timezone, Permissions.Add_Input_Timezone, Permissions.Delete_Input_Timezone },
+            "Manage_Output_TimeZones" => new List<Permissions>() { Permissions.View_Output_Timezone, Permissions.Edit_Output_Timezone, Permissions.Add_Output_Timezone, Permissions.Delete_Output_Timezone },
+            "Manage_Device_Holiday_Groups" => new List<Permissions>() { Permissions.View_Device_Holiday_Group, Permissions.Edit_Device_Holiday_Group, Permissions.Add_Device_Holiday_Group, Permissions.Delete_Device_Holiday_Group },
+            "Manage_Input_Holiday_TimeZones" => new List<Permissions>() { Permissions.View_Input_Holiday_Timezone, Permissions.Edit_Input_Holiday_Timezone, Permissions.Add_Input_Holiday_Timezone, Permissions.Delete_Input_Holiday_Timezone },
+            "Manage_Output_Holiday_TimeZones" => new List<Permissions>() { Permissions.View_Output_Holiday_Timezone, Permissions.Edit_Output_Holiday_Timezone, Permissions.Add_Output_Holiday_Timezone, Permissions.Delete_Output_Holiday_Timezone },
+            "Manage_APB" => new List<Permissions>() { Permissions.Delete_User_Room_Occupancy },
+            "Manage_Notification_Rules" => new List<Permissions>() { Permissions.Add_NotificationRules, Permissions.View_NotificationRules, Permissions.Edit_NotificationRules },
+            "Execute_Normal_Security_ActionPlans" => new List<Permissions>() { Permissions.View_ActionPlan },
+            "Manage_Maps" => new List<Permissions>() { Permissions.View_Maps, Permissions.Edit_Maps, Permissions.Add_Maps, Permissions.Delete_Maps  },
+            _ => Enum.TryParse<Permissions>(oldPermission, out var perm) ? new List<Permissions> { perm } : log()
+        };
+
+        // A local function lets the fallback arm log and still yield the null that a switch
+        // expression arm needs; it captures oldPermission and the logger.
+        List<Permissions>? log() {
+            _logger.LogWarning("Failed to map old permission {oldPermission} to new permission list", oldPermission);
+            return null;
+        }
+    }
+}

@@ -1,0 +1,49 @@
+/*
+ * Registers the recording-server services with dependency injection and then starts the snapshot
+ * service when the app is built. AddRecordingServer has to be called before UseRecordingServer.
+ */
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using SyleLio.Cameras.Abstract.Recording;
+using SyleLio.Cameras.Recording.Services;
+using SyleLio.Cameras.Recording.SignalR;
+using SyleLio.Security;
+
+namespace SyleLio.Cameras.Recording
+{
+    public static class DIExtensions
+    {
+        public static IServiceCollection AddRecordingServer(this IServiceCollection services)
+        {
+            // The session store and SnapshotService are singletons shared by every request, the
+            // connection and the config and stream services live for one scope each, and every
+            // RecordingSession resolve gives a new instance.
+            services.AddTransient<RecordingSession>();
+            services.AddSingleton<IRecordingSessionStore, RecordingSessionStore>();
+            services.AddScoped<SignalRRecordingConnection>();
+            services.AddScoped<ConfigService>();
+            services.AddScoped<IStreamService, StreamService>();
+            services.AddSingleton<SnapshotService>();
+            services.AddSingleton<PKICrypto>();
+
+            return services;
+        }
+
+        /// <summary>
+        /// Resolves SnapshotService from the root provider, so it gets the same singleton instance
+        /// that the rest of the app uses.
+        /// </summary>
+        public static IApplicationBuilder UseRecordingServer(this IApplicationBuilder app)
+        {
+            var snapService = app.ApplicationServices.GetRequiredService<SnapshotService>();
+            if (snapService == null)
+                throw new Exception("RecordingServer not registered. Please call AddRecordingServer before calling UseRecordingServer");
+
+            // Start runs on the thread pool and is not awaited, so this method returns straight
+            // away while the service starts in the background.
+            Task.Run(snapService.Start);
+
+            return app;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+/*
+ * Event payload holding a tone code that CallSession compares against the end of its dialled
+ * tones, plus optional door and elevator ids and a delay.
+ */
+using SyleLio.Cameras.Common.Recording;
+
+namespace SyleLio.Cameras.Recording
+{
+    public class DTMFAction : EventArgs
+    {
+        public string Code { get; set; }
+
+        public int? DoorId { get; set; }
+
+        public int? ElevatorId { get; set; }
+
+        public int Delay { get; set; }
+    }
+}

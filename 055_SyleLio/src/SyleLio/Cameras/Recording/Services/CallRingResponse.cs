@@ -1,0 +1,12 @@
+/*
+ * Outcomes of ringing an intercom call; the default value is Error.
+ */
+namespace SyleLio.Cameras.Recording.Services
+{
+    public enum CallRingResponse
+    {
+        Error,
+        Offline,
+        Success
+    }  
+}

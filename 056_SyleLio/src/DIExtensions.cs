@@ -1,0 +1,23 @@
+/*
+ * Registers the deployed e-mail configuration manager as the one shared IEmailConfigManager, so
+ * its per-tenant cache lasts as long as the service provider.
+ */
+using Microsoft.Extensions.DependencyInjection;
+using SyleLio.EmailConfig;
+using SyleLio.EmailConfig.Deployed;
+
+namespace SyleLio
+{
+    public static class DIExtensions
+    {
+        public static IServiceCollection AddDeployedEmail(
+            this IServiceCollection serviceCollection)
+        {
+            serviceCollection
+                .AddSingleton<IEmailConfigManager,
+                    DeployedEmailConfigManager>();
+
+            return serviceCollection;
+        }
+    }
+}

@@ -1,0 +1,35 @@
+/*
+ * Maps an EntraIDCloud value to that cloud's sign-in authority host and Microsoft Graph addresses.
+ * For is the only way to create an instance, and both Graph strings come from a single host name.
+ */
+using System;
+using Azure.Identity;
+using ProtectorNet.Db.EntraID;
+
+namespace ProtectorNet.EntraID;
+
+public sealed class EntraCloudEndpoints
+{
+    private EntraCloudEndpoints(Uri authorityHost, string graphHost)
+    {
+        AuthorityHost = authorityHost;
+        GraphBaseUrl = $"https://{graphHost}/v1.0";
+        GraphScope = $"https://{graphHost}/.default";
+    }
+
+    public Uri        AuthorityHost { get; }
+    public string     GraphBaseUrl  { get; }
+    public string     GraphScope    { get; }
+
+    /// <summary>
+    /// UsDod uses the same authority host as UsGovernment, and only its Graph host differs. An
+    /// unlisted enum value throws ArgumentOutOfRangeException.
+    /// </summary>
+    public static EntraCloudEndpoints For(EntraIDCloud cloud) => cloud switch
+    {
+        EntraIDCloud.Commercial   => new(AzureAuthorityHosts.AzurePublicCloud,  "graph.microsoft.com"),
+        EntraIDCloud.UsGovernment => new(AzureAuthorityHosts.AzureGovernment,   "graph.microsoft.us"),
+        EntraIDCloud.UsDod        => new(AzureAuthorityHosts.AzureGovernment,   "dod-graph.microsoft.us"),
+        _ => throw new ArgumentOutOfRangeException(nameof(cloud), cloud, null)
+    };
+}

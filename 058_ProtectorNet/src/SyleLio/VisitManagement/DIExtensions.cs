@@ -1,0 +1,87 @@
+/*
+ * Runs once at startup over every tenant's visits and re-establishes their check-in and check-out
+ * work through VisitPreProcessing. Each tenant's database is opened, its visits minus soft-deleted
+ * ones are split by comparing start, end and auto check-out times with the current UTC time, and
+ * each group goes to a different scheduling call.
+ */
+using Microsoft.AspNetCore.Builder;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using SyleLio.CommonActors;
+using SyleLio.Db;
+using SyleLio.Email.Abstract;
+using SyleLio.Engine._1._0._0._0.Visitor;
+using SyleLio.Lang;
+using SyleLio.MultiTenant.Database;
+using SyleLio.SyleLio.Default.VisitManagement.Events;
+using SyleLio.SyleLio.Default.VisitManagement.Models;
+using SyleLio.SyleLio.Default.VisitManagement.Services;
+using SyleLio.VisitManagement.Services;
+using SyleLio.VisitManagement.Services.Visit2;
+using SyleLio.VisitManagement.Services.Visit2.Controllers;
+using SyleLio.VisitManagement.Services.Visit2.Controllers.VisitFrom;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace SyleLio.VisitManagement
+{
+    public static class DIExtensions
+    {
+        public static async Task<IApplicationBuilder> RearrangeVisit(this IApplicationBuilder appBuilder)
+        {
+            var databaseLocator = appBuilder.ApplicationServices.GetRequiredService<ITenantDatabaseLocator>();
+            var scope = appBuilder.ApplicationServices.CreateScope();
+            var preProcess = scope.ServiceProvider.GetRequiredService< VisitPreProcessing>();
+            var mtm = scope.ServiceProvider.GetRequiredService<IMultiTenantConfigurationManager>();
+            // In multi-tenant mode only enabled tenants are processed; otherwise the list holds
+            // just the default tenant.
+            var toProcess = mtm.MultiTenantMode ? mtm.GetEnabledTenants().ToList() : new List<TenantConfig>()
+            {
+                mtm.GetDefaulTenant()
+            };
+            foreach (var i in toProcess)
+            {
+                // The tenant database is disposed after its visits are handled, so each tenant
+                // gets a fresh one.
+                using (var db = await databaseLocator.LocateDatabase(i.Id))
+                {
+                    var visits = db.Visits.FilterSoftDeleted();
+
+
+
+                    // Each checked-in visit whose auto check-out time has passed is checked out in
+                    // turn, waiting for each to finish.
+                    var passedChekcout = visits.Where(x => x.UtcAutoCheckOutTime < DateTime.UtcNow && x.Status == VisitStatus.CheckedIn);
+                    foreach (var x in passedChekcout)
+                    {
+                        await preProcess.CheckoutWithReschedule(i.Id, x.Id);
+                    }
+                    // Status is not tested here; for example, a visit ending 10:00 with auto
+                    // check-out 12:00, at 11:00, only gets a check-out scheduled.
+                    var passedEndtimeNotYetCheckOut = visits.Where(x => x.UtcAutoCheckOutTime > DateTime.UtcNow && x.UtcEndTime <= DateTime.UtcNow);
+                    foreach (var x in passedEndtimeNotYetCheckOut)
+                    {
+                        preProcess.ScheduleCheckOutForVisit(i.Id, x);
+                    }
+                    // Ongoing means start has passed and end has not, so both actions are
+                    // scheduled.
+                    var ongoing = visits.Where(x=>x.UtcEndTime> DateTime.UtcNow && x.UtcStartTime <= DateTime.UtcNow);
+                    foreach (var x in ongoing)
+                    {
+                        preProcess.ScheduleCheckInAndCheckOutForVisit(i.Id, x);
+                    }
+                    var notYet = visits.Where(x => x.UtcStartTime > DateTime.UtcNow);
+                    foreach (var x in notYet)
+                    {
+                        preProcess.ScheduleCheckInAndCheckOutForVisit(i.Id, x);
+                    }
+                }
+            }
+            // The same builder is returned so startup calls can chain.
+            return appBuilder;
+        }
+    }
+}

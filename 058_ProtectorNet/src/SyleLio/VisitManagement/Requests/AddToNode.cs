@@ -1,0 +1,12 @@
+/*
+ * Pairs one node id with one field id, on top of what RequestBase carries.
+ */
+using SyleLio.CommonActors;
+
+namespace SyleLio.VisitManagement.Requests;
+
+public record AddToNode : RequestBase
+{
+    public int NodeId { get; set; }
+    public int FieldId { get; set; }
+}

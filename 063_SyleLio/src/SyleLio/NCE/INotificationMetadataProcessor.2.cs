@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+
+using Microsoft.Extensions.Logging;
+
+using SyleLio.CommonActors;
+using SyleLio.NCE.Alerts;
+
+namespace SyleLio.NCE
+{
+    public interface INotificationMetadataProcessor
+    {
+        /// <summary>
+        /// Builds a metadata result for one tenant from the given rules and notification.
+        /// </summary>
+        MetadataRuleProcessorResult Process<T>(Guid tenantId, IEnumerable<INotificationMetadataRule> rules, T notification) where T : class, IProcessableNotification;
+    }
+}

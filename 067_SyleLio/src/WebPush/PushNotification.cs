@@ -1,0 +1,16 @@
+/*
+ * JSON payload sent to browsers: a product-name title, the message type and data items.
+ */
+using System.Collections.Generic;
+using SyleLio.Lang;
+
+namespace SyleLio.WebPush
+{
+    class PushNotification
+    {
+        public string Title { get; set; } = Vendor.ProductName;
+        public string MessageType { get; set; }
+
+        public IEnumerable<object> Data { get; set; }
+    }
+}

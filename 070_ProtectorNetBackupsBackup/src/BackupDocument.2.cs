@@ -1,0 +1,15 @@
+using ProtectorNet.Backups.Components;
+using ProtectorNet.Base.Extensions;
+using ProtectorNet.Client.Model.Enums;
+using Ionic.Zip;
+using Ionic.Zlib;
+using Ionic.Crc;
+using Newtonsoft.Json;
+using ProtectorNet.Lang;
+
+
+
+
+namespace ProtectorNet.Backups.Backup
+{
+}

@@ -1,0 +1,3 @@
+namespace ProtectorNet.Backups.Backup
+{
+}

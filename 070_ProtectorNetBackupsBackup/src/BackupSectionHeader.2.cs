@@ -1,0 +1,5 @@
+using ProtectorNet.Client.Model.Enums;
+
+namespace ProtectorNet.Backups.Backup
+{
+}

@@ -1,0 +1,9 @@
+namespace ProtectorNet.WebAPI.Common
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    internal class ValidationExtensions
+    {
+    }
+}

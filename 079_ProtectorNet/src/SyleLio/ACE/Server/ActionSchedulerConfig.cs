@@ -1,0 +1,11 @@
+/*
+ * Holds the scheduler's sizing settings; MaxActionQueueDepth bounds the action channel.
+ */
+namespace SyleLio.ACE.Server
+{
+    public class ActionSchedulerConfig
+    {
+        public int MaxActionQueueDepth { get; set; } = 10000;
+        public int MaxActionDepth { get; set; } = 256;
+    }
+}

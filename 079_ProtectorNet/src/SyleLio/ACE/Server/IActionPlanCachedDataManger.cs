@@ -1,0 +1,17 @@
+/*
+ * Finds an executable action plan by tenant and id, and clears a cached entry by tenant, customer
+ * and id.
+ */
+using SyleLio.Database.Model.Features.NotificationMessaging;
+using SyleLio.ACE.Abstract;
+using System;
+using System.Threading.Tasks;
+
+namespace SyleLio.ACE.Server {
+    public interface IActionPlanCachedDataManger {
+
+        Task<IExecutableActionPlan> FindById(Guid tenantId, int id);
+        void ClearById(Guid tenantId, int customerId, int id);
+    }
+
+}

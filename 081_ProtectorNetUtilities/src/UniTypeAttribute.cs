@@ -1,0 +1,31 @@
+/*
+ * An attribute that carries a unit type from the enum below, plus an integer step and base that
+ * both default to 1.
+ */
+namespace ProtectorNet.Utilities
+{
+ 
+  public enum UnitTypes {
+    Generic = 0,
+
+    MilliSeconds = 10,
+    Seconds = 11,
+    Minutes = 12,
+    Hours = 13,
+    Days = 20,
+    Months = 21,
+    Years = 22
+  }
+
+  public class UnitTypeAttribute : Attribute {
+
+    public UnitTypeAttribute ( UnitTypes type, int step = 1, int numericBase = 1 )  {
+      UnitType = type;
+      Step = step;
+      Base = numericBase;
+    }
+    public int Step { get; set; }
+    public int Base { get; set; }
+    public UnitTypes UnitType { get; set; }
+  }
+}

@@ -1,0 +1,130 @@
+using Microsoft.EntityFrameworkCore;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.Cameras.Common;
+using ProtectorNet.Cameras.Common.Enums;
+using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.Cameras.Hikvision.DTOs;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Utilities;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace ProtectorNet.Cameras.Hikvision
+{
+    public class HikvisionCameraActions : ICameraIntegratorActions
+    {
+        private readonly ITenantDatabaseLocator _databaseLocator;
+
+        public CameraIntegratorType Type => CameraIntegratorType.Hikvision;
+
+
+
+        public HikvisionCameraActions(ITenantDatabaseLocator databaseLocator)
+        {
+            _databaseLocator = databaseLocator;
+        }
+
+        public async Task<List<RecordingRange>> GetRecordingRange(Guid tenantId, int cameraIntegratorId, int cameraId, int profileId, string? motionRegions = null)
+        {
+            var db = await _databaseLocator.GetTenantDatabase(tenantId);
+
+            var camera = await db.ThirdpartyCamera.Where(x => x.Id == cameraId).FirstOrDefaultAsync();
+
+
+
+            if (camera == null)
+            {
+                throw new Exception($"Tenant Id: {tenantId} Camera Id: {cameraId} was not found!");
+            }
+            HikvisionISAPI sapi = new HikvisionISAPI((IThirdPartyCameraIntegrator)camera.Integrator);
+            var res = await sapi.GetRecordingRanges(camera.UUID!.Split(":")[1]);
+
+
+
+            return res.MatchList.Items.Select(e => new RecordingRange()
+            {
+                StartTime = DateTime.SpecifyKind(e.TimeSpan.StartTime, DateTimeKind.Local),
+                StopTime = DateTime.SpecifyKind(e.TimeSpan.EndTime, DateTimeKind.Local)
+            }).OrderBy(e => e.StartTime).ToList();
+        }
+
+        public async Task<SnapshotResponse> GetSnapshot(Guid tenantId, int cameraIntegratorId, int cameraId, DateTime? snapshotTime, int? profileId, AnalyticsType type)
+        {
+            var db = await _databaseLocator.GetTenantDatabase(tenantId);
+
+            var camera = await db.ThirdpartyCamera.Where(x => x.Id == cameraId).FirstOrDefaultAsync();
+
+            if (camera == null)
+            {
+                throw new Exception($"Tenant Id: {tenantId} Camera Id: {cameraId} was not found!");
+            }
+
+            HikvisionISAPI sapi = new HikvisionISAPI((IThirdPartyCameraIntegrator)camera.Integrator);
+
+            SnapshotResponse resp = new SnapshotResponse() { CameraConfigurationId = cameraId };
+
+            resp.Address = $"https://cameras.example/Camera/GetSnapshot?tenantId={tenantId}&cameraIntegratorId={cameraIntegratorId}&cameraId={cameraId}&type={type}{(profileId == null ? "" : "&profileId=" + profileId)}{(snapshotTime == null ? "" : "&snapshotTime=" + snapshotTime.Value.ToString("yyyy-MM-dd HH:mm:ss.fff"))}";
+
+
+            var res = await sapi.RetrieveSnapshot(camera.UUID!.Split(":")[1], DateTime.UtcNow);
+            resp.Snapshot = res;
+
+            return resp;
+        }
+
+        public async Task MoveToPreset(Guid tenantId, int cameraIntegratorId, int cameraId, string presetToken, int? profileId)
+        {
+            var db = await _databaseLocator.GetTenantDatabase(tenantId);
+
+            var camera = await db.ThirdpartyCamera.Where(x => x.Id == cameraId).FirstOrDefaultAsync();
+
+
+
+            if (camera == null)
+            {
+                throw new Exception($"Tenant Id: {tenantId} Camera Id: {cameraId} was not found!");
+            }
+
+            HikvisionISAPI sapi = new HikvisionISAPI((IThirdPartyCameraIntegrator)camera.Integrator);
+            await sapi.GoToPreset(camera.UUID!.Split(":")[1], presetToken);
+        }
+
+        public Task<string> AddPreset(Guid tenantId, int cameraIntegratorId, int cameraId, string presetName, int? profileId)
+        {
+            throw new NotSupportedException();
+        }
+
+        public Task RemovePreset(Guid tenantId, int cameraIntegratorId, int cameraId, string presetToken, int? profileId)
+        {
+            throw new NotSupportedException();
+
+        }
+
+        public async Task TriggerRecording(Guid tenantId, int cameraIntegratorId, int cameraId, int preBuffer, int postBuffer, int? profileId)
+        {
+            throw new NotSupportedException();
+        }
+
+        public async Task UpdatePreset(Guid tenantId, int cameraIntegratorId, int cameraId, string presetToken, string presetName, int? profileId)
+        {
+            var db = await _databaseLocator.GetTenantDatabase(tenantId);
+
+            var camera = await db.ThirdpartyCamera.Where(x => x.Id == cameraId).FirstOrDefaultAsync();
+
+
+
+            if (camera == null)
+            {
+                throw new Exception($"Tenant Id: {tenantId} Camera Id: {cameraId} was not found!");
+            }
+
+            HikvisionISAPI sapi = new HikvisionISAPI((IThirdPartyCameraIntegrator)camera.Integrator);
+            await sapi.SetPreset(camera.UUID!.Split(":")[1], presetToken, presetName);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+/*
+ * Looks up the door-command port registered for a provider name.
+ */
+namespace SyleLio.Lockset.Abstract.Commands;
+
+public interface IIntegrationDoorCommandPortResolver
+{
+    IIntegrationDoorCommandPort Resolve(string provider);
+}

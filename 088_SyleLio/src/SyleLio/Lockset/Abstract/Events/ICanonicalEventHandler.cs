@@ -1,0 +1,10 @@
+/*
+ * Handler contract in which CanHandle filters an event before HandleAsync processes it.
+ */
+namespace SyleLio.Lockset.Abstract.Events;
+
+public interface ICanonicalEventHandler
+{
+    bool CanHandle(CanonicalEvent ev);
+    Task HandleAsync(CanonicalEvent ev, CancellationToken ct);
+}

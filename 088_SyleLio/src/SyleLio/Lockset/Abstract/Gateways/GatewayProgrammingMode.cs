@@ -1,0 +1,10 @@
+/*
+ * Gateway pairing state: either off, or accepting joining locks.
+ */
+namespace SyleLio.Lockset.Abstract.Gateways;
+
+public enum GatewayProgrammingMode
+{
+    Off = 0,
+    JoinOn = 1,
+}

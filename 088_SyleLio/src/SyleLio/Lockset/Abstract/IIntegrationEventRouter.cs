@@ -1,0 +1,12 @@
+/*
+ * Contract for sending a raw integration event on to the handling for its integration.
+ */
+using SyleLio.Lockset.Abstract.Events;
+
+namespace SyleLio.Lockset.Abstract;
+
+/// <summary>Bir <see cref="RawIntegrationEvent"/>'ı entegrasyona göre doğru normalizer'a yönlendirir.</summary>
+public interface IIntegrationEventRouter
+{
+    Task RouteAsync(RawIntegrationEvent raw, CancellationToken ct);
+}

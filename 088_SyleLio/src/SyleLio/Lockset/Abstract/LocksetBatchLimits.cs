@@ -1,0 +1,9 @@
+/*
+ * Fixed maximum number of credentials handled in one batch.
+ */
+namespace SyleLio.Lockset.Abstract;
+
+public static class LocksetBatchLimits
+{
+    public const int CredentialBatchSize = 25;
+}

@@ -1,0 +1,12 @@
+/*
+ * Describes a holiday as a start and end date with an action code.
+ */
+using System;
+
+namespace SyleLio.Lockset.Abstract.Models;
+
+public sealed record HolidaySpanDto(
+    DateTime StartDate,
+    DateTime EndDate,
+    string ActionCode
+);

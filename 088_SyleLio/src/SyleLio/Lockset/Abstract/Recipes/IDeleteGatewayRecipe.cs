@@ -1,0 +1,14 @@
+/*
+ * Delete-gateway workflow recipe bound to one integration key, so a host can pick the recipe that
+ * matches the context's integration.
+ */
+namespace SyleLio.Lockset.Abstract.Recipes;
+
+/// <summary>
+/// Sağlayıcıya özel <see cref="IDeleteGatewayRecipe"/> işaretleyicisi:
+/// <c>BuildSteps</c> çağrılmadan önce <see cref="LocksetIntegrationContext.IntegrationKey"/> değerinin atanmış olması zorunludur.
+/// </summary>
+public interface IDeleteGatewayRecipe : ILocksetWorkflowRecipe
+{
+    IntegrationKey IntegrationKey { get; }
+}

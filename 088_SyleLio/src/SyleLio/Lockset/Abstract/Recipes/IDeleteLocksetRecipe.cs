@@ -1,0 +1,14 @@
+/*
+ * Delete-lockset workflow recipe bound to one integration key, so a host can pick the recipe that
+ * matches the context's integration.
+ */
+namespace SyleLio.Lockset.Abstract.Recipes;
+
+/// <summary>
+/// Sağlayıcıya özel <see cref="IDeleteLocksetRecipe"/> işaretleyicisi:
+/// <c>BuildSteps</c> çağrılmadan önce <see cref="LocksetIntegrationContext.IntegrationKey"/> değerinin atanmış olması zorunludur.
+/// </summary>
+public interface IDeleteLocksetRecipe : ILocksetWorkflowRecipe
+{
+    IntegrationKey IntegrationKey { get; }
+}

@@ -1,0 +1,12 @@
+/*
+ * Delete-site workflow recipe tied to one integration key.
+ */
+namespace SyleLio.Lockset.Abstract.Recipes;
+
+/// <summary>
+/// Sağlayıcıya özel <see cref="IDeleteSiteRecipe"/> tarifi. <c>BuildSteps</c> çağrılmadan önce ctx.IntegrationKey alanı atanmalıdır.
+/// </summary>
+public interface IDeleteSiteRecipe : ILocksetWorkflowRecipe
+{
+    IntegrationKey IntegrationKey { get; }
+}

@@ -1,0 +1,10 @@
+/*
+ * Named workflow that builds its ordered steps from a context.
+ */
+namespace SyleLio.Lockset.Abstract.Recipes;
+
+public interface ILocksetWorkflowRecipe
+{
+    string Name { get; }
+    IReadOnlyList<ILocksetIntegrationStep> BuildSteps(LocksetIntegrationContext ctx);
+}

@@ -1,0 +1,10 @@
+/*
+ * Holds one settable output directory path for byte logging.
+ */
+namespace ProtectorNet.ByteTools
+{
+    public class ByteLoggerConfig
+    {
+        public string FileOutputDirectory { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Net.NetworkInformation;
+
+namespace SyleLio.ByteTools
+{
+    /// <summary>
+    /// Settings handed to ByteWriter when it is built.
+    /// </summary>
+    public class ByteLoggerConfig
+    {
+        /// <summary>
+        /// FileByteLogger falls back to a ByteLogger folder under the current directory when the
+        /// path is empty.
+        /// </summary>
+        public string FileOutputDirectory { get; set; }
+    }
+}

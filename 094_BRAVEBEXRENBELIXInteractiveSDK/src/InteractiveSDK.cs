@@ -1,0 +1,68 @@
+using System;
+using System.Linq;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Security.Permissions;
+
+using BRAVEBEX;
+using BRAVEBEX.RENBELIX_InteractiveSDK.Security;
+
+namespace BRAVEBEX.RENBELIX_InteractiveSDK
+{
+	public partial class InteractiveSDK : IInteractive
+	{
+		#region --- data members ---
+
+		/// <summary>
+		/// Native interface owned by this object. Destroy and both Dispose branches free it through
+		/// ReleaseInterface.
+		/// </summary>
+		private unsafe RENBELIX_IInteractive* m_ptrInteractive;
+
+		#endregion
+
+		#region --- operations ---
+
+		private void Destroy()
+		{
+			this.ReleaseInterface();
+		}
+
+#pragma warning disable 1591
+
+		/// <summary>
+		/// Releases unmanaged and managed resources.
+		/// </summary>
+		/// <param name="bDisposing">A Boolean value indicating whether the method has been called directly or indirectly.</param>
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool bDisposing)
+		{
+			// Both branches release the interface, so the result does not depend on whether
+			// bDisposing is true or false.
+			if ( bDisposing )
+			{
+				this.ReleaseInterface();
+			}
+			else
+			{
+				this.ReleaseInterface();
+			}
+		}
+
+		/// <summary>
+		/// Releases managed and unmanaged resources.
+		/// </summary>
+		public void Dispose()
+		{
+			this.Dispose(true);
+
+			// Take this object off the finalization queue and prevent the finalization code for this object from executing.
+			System.GC.SuppressFinalize(this);
+		}
+
+#pragma warning restore 1591
+
+		#endregion
+	}
+}

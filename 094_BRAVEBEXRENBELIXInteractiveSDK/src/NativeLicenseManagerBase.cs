@@ -1,0 +1,67 @@
+using System;
+using System.Linq;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Security.Permissions;
+
+using BRAVEBEX.RENBELIX_InteractiveSDK.Security;
+
+namespace BRAVEBEX.RENBELIX_InteractiveSDK
+{
+	internal partial class NativeLicenseManagerBase : IComponent
+	{
+		#region --- data members ---
+
+		/// <summary>
+		/// Native interface owned here. Every release path, Destroy and both Dispose branches, goes
+		/// through ReleaseInterface.
+		/// </summary>
+		protected unsafe RENBELIX_ILicenseManager* m_ptrInterface;
+
+		#endregion
+
+		#region --- operations ---
+
+#pragma warning disable 1591
+
+		private void Destroy()
+		{
+			ReleaseInterface();
+		}
+
+		/// <summary>
+		/// Releases unmanaged and managed resources.
+		/// </summary>
+		/// <param name="bDisposing">A Boolean value indicating whether the method has been called directly or indirectly.</param>
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool bDisposing)
+		{
+			// Both branches do the same, so Dispose(true) and Dispose(false) free the interface
+			// identically.
+			if ( bDisposing )
+			{
+				ReleaseInterface();
+			}
+			else
+			{
+				ReleaseInterface();
+			}
+		}
+
+		/// <summary>
+		/// Releases managed and unmanaged resources.
+		/// </summary>
+		public void Dispose()
+		{
+			this.Dispose(true);
+
+			// Take this object off the finalization queue and prevent the finalization code for this object from executing.
+			System.GC.SuppressFinalize(this);
+		}
+
+#pragma warning restore 1591
+
+		#endregion
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace SyleLio.APIKeyHelpers;
+
+public struct APIKeyResult
+{
+    public byte[] AccountKey { get; set; }
+
+    public DateTime ValidTo { get; set; }
+
+    public byte[] VerifierContent { get; set; }
+    
+    public string KeyFormatted { get; set; }
+}

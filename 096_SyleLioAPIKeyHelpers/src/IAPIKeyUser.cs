@@ -1,0 +1,13 @@
+using System;
+
+namespace SyleLio.APIKeyHelpers;
+
+public interface IAPIKeyUser
+{
+    int Id { get; }
+
+    byte[] ServiceAccountKey { get; set; }
+    byte[] ServiceAccountVerifier { get; set; }
+    DateTime? ServiceAccountValidTo { get; set; }
+    bool HasServiceAccount {  get; }
+}

@@ -1,0 +1,21 @@
+using Microsoft.Extensions.DependencyInjection;
+using SyleLio.CacheTools;
+
+namespace SyleLio
+{
+    public static class DIExtensions
+    {
+        /// <summary>
+        /// Registers all InMemeory Cache implementations
+        /// </summary>
+        public static IServiceCollection AddInMemoryCacheClient(this IServiceCollection serviceCollection)
+        {
+            // Both are singletons, but TenantCacheClient builds its own InMemoryCacheManager, so
+            // the registered ICacheManager never holds tenant entries.
+            serviceCollection.AddSingleton<ICacheManager, InMemoryCacheManager>();
+            serviceCollection.AddSingleton<ITenantCacheClient, TenantCacheClient>();
+
+            return serviceCollection;
+        }
+    }
+}

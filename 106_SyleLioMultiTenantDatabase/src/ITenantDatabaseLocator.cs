@@ -1,0 +1,14 @@
+using System;
+using System.Threading.Tasks;
+using SyleLio.Db;
+
+namespace SyleLio.MultiTenant.Database;
+
+public interface ITenantDatabaseLocator
+{
+    /// <summary>
+    /// Returns null when no tenant has this identifier.
+    /// </summary>
+    Task<MainDatabaseContext?> LocateDatabase(Guid tenantId);
+    Task<MainDatabaseContext?> LocateDatabase(Guid tenantId, Action<MainDatabaseContext> builder);
+}

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace SyleLio.PELLATIA.Expressions.Operands
+{
+    /// <summary>
+    /// One condition on a single variable that renders itself as a condition string.
+    /// </summary>
+    public interface IExpression
+    {
+        VariableMapping Variable { get; }
+
+        List<string> Values { get; }
+
+        string ToLinqExpression();
+    }
+}
