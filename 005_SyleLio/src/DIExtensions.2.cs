@@ -1,7 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.DateHelpers;
+using ProtectorNet.DateHelpers;
 
-namespace SyleLio
+namespace ProtectorNet
 {
     public static class DIExtensions
     {

@@ -3,9 +3,9 @@
  * singletons, so every consumer shares one instance.
  */
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.DateHelpers;
+using ProtectorNet.DateHelpers;
 
-namespace SyleLio;
+namespace ProtectorNet;
 
 public static class DIExtensions
 {

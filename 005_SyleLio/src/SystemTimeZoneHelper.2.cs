@@ -1,4 +1,4 @@
-namespace SyleLio
+namespace ProtectorNet
 {
     public static class SystemTimeZoneHelper
     {

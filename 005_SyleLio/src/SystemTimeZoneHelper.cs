@@ -9,10 +9,10 @@
  */
 using NodaTime.TimeZones;
 using NodaTime;
-using SyleLio.DateHelpers;
+using ProtectorNet.DateHelpers;
 using TimeZoneConverter;
 
-namespace SyleLio;
+namespace ProtectorNet;
 
 public static class SystemTimeZoneHelper
 {

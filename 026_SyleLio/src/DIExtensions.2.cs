@@ -1,14 +1,14 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Database.SQL;
-using SyleLio.Holidays;
-using SyleLio.CommonActors;
-using SyleLio.MultiTenant.Database;
-using SyleLio.TaskManager;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.Holidays;
+using ProtectorNet.CommonActors;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.TaskManager;
 using System;
 using System.Threading.Tasks;
 
-namespace SyleLio
+namespace ProtectorNet
 {
 	/// <summary>
 	/// Wiring for the in-process task manager: registration, start-up and the built-in upkeep jobs.

@@ -8,14 +8,14 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.Database.SQL;
-using SyleLio.Db;
-using SyleLio.Holidays;
-using SyleLio.MultiTenant.Database;
-using SyleLio.TaskManager;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.Db;
+using ProtectorNet.Holidays;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.TaskManager;
 
-namespace SyleLio
+namespace ProtectorNet
 {
     public static class DIExtensions
     {

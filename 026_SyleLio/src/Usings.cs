@@ -1,1 +1,1 @@
-global using SyleLio.TaskManager;
+global using ProtectorNet.TaskManager;

@@ -3,10 +3,10 @@
  * instance behind the notification sink interface.
  */
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.NCE;
-using SyleLio.Notifications.Sinks.Camera;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications.Sinks.Camera;
 
-namespace SyleLio
+namespace ProtectorNet
 {
     public static class DIExtensions
     {

@@ -7,7 +7,7 @@
  * Several singletons are registered once and then exposed under a second interface or as a hosted
  * service through a factory, so every consumer shares one instance.
  */
-using SyleLio.Health.Abstract;
+using ProtectorNet.Health.Abstract;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
@@ -15,38 +15,38 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using SyleLio.CommonActors;
-using SyleLio.CommonActors.CardFormats;
-using SyleLio.Controllers;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Commands;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.Abstract.Events;
-using SyleLio.Lockset.Abstract.Repositories;
-using SyleLio.Lockset.Abstract.Status;
-using SyleLio.Lockset.Integrations;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex;
-using SyleLio.Lockset.IntegrationEngine.Abstractions.Repositories;
-using SyleLio.Lockset.IntegrationEngine.CoreSync;
-using SyleLio.Lockset.IntegrationEngine.Events;
-using SyleLio.Lockset.IntegrationEngine.Queueing;
-using SyleLio.Lockset.IntegrationEngine.Registry;
-using SyleLio.Lockset.IntegrationEngine.Services;
-using SyleLio.Lockset.IntegrationEngine.Workflow;
-using SyleLio.Lockset.IntegrationEngine.Workflow.Execution;
-using SyleLio.Lockset.IntegrationEngine.Workflow.Persistence;
-using SyleLio.Lockset.IntegrationEngine.Workflow.Recipes;
-using SyleLio.Lockset.IntegrationEngine.Workflow.Steps.CoreSync;
-using SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
-using SyleLio.Lockset.IntegrationWorker.Commands;
-using SyleLio.Lockset.IntegrationWorker.Handlers;
-using SyleLio.Lockset.IntegrationWorker.Hosting;
-using SyleLio.Lockset.IntegrationWorker.Processing;
-using SyleLio.Lockset.IntegrationWorker.Queue;
-using SyleLio.Lockset.IntegrationWorker.Status;
-using SyleLio.Utilities.Queueing;
+using ProtectorNet.CommonActors;
+using ProtectorNet.CommonActors.CardFormats;
+using ProtectorNet.Controllers;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Commands;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.Abstract.Events;
+using ProtectorNet.Lockset.Abstract.Repositories;
+using ProtectorNet.Lockset.Abstract.Status;
+using ProtectorNet.Lockset.Integrations;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Repositories;
+using ProtectorNet.Lockset.IntegrationEngine.CoreSync;
+using ProtectorNet.Lockset.IntegrationEngine.Events;
+using ProtectorNet.Lockset.IntegrationEngine.Queueing;
+using ProtectorNet.Lockset.IntegrationEngine.Registry;
+using ProtectorNet.Lockset.IntegrationEngine.Services;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow.Execution;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow.Recipes;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.CoreSync;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
+using ProtectorNet.Lockset.IntegrationWorker.Commands;
+using ProtectorNet.Lockset.IntegrationWorker.Handlers;
+using ProtectorNet.Lockset.IntegrationWorker.Hosting;
+using ProtectorNet.Lockset.IntegrationWorker.Processing;
+using ProtectorNet.Lockset.IntegrationWorker.Queue;
+using ProtectorNet.Lockset.IntegrationWorker.Status;
+using ProtectorNet.Utilities.Queueing;
 
-namespace SyleLio.Lockset.IntegrationWorker;
+namespace ProtectorNet.Lockset.IntegrationWorker;
 
 public static class LocksetIntegrationStartup
 {

@@ -2,11 +2,11 @@
  * Sends progress or error updates about a lock device to the realtime notification reporter, keyed
  * by tenant, customer, partition and MAC address, and never lets a failure reach the caller.
  */
-using SyleLio.Controllers;
-using SyleLio.Lockset.Abstract;
+using ProtectorNet.Controllers;
+using ProtectorNet.Lockset.Abstract;
 using Microsoft.Extensions.Logging;
 
-namespace SyleLio.Lockset.IntegrationWorker;
+namespace ProtectorNet.Lockset.IntegrationWorker;
 
 public sealed class LocksetJobNotifier : ILocksetJobNotifier
 {

@@ -6,7 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using Microsoft.Extensions.Logging.Abstractions;
 
-namespace SyleLio.UDPServer
+namespace ProtectorNet.UDPServer
 {
     public abstract class AbstractUDPServer : IUDPServer, IDisposable
     {

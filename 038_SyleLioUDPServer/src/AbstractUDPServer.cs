@@ -4,7 +4,7 @@ using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 
-namespace SyleLio.UDPServer;
+namespace ProtectorNet.UDPServer;
 
 public interface IUDPServer
 {

@@ -1,6 +1,6 @@
 using System.Net;
 
-namespace SyleLio.UDPServer
+namespace ProtectorNet.UDPServer
 {
     public interface IUDPServer
     {

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 
-namespace SyleLio.UDPServer;
+namespace ProtectorNet.UDPServer;
 
 public interface IUDPSession
 {

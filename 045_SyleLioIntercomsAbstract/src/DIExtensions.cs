@@ -10,7 +10,7 @@
 using Microsoft.Extensions.DependencyInjection;
 
 
-namespace SyleLio.Intercoms.Abstract;
+namespace ProtectorNet.Intercoms.Abstract;
 
 /// <summary>
 /// None of these methods checks its arguments. A null manager passed to a vendor method fails with

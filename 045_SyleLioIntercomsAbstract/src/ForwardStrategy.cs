@@ -1,7 +1,7 @@
 /*
  * Three named forwarding strategies; Sequential is the default value, 0.
  */
-namespace SyleLio.Intercoms.Abstract;
+namespace ProtectorNet.Intercoms.Abstract;
 
 public enum ForwardStrategy
 {

@@ -2,7 +2,7 @@
  * Describes one intercom model, identified by Model, with an optional ButtonCount that stays null
  * when unset.
  */
-namespace SyleLio.Intercoms.Abstract;
+namespace ProtectorNet.Intercoms.Abstract;
 
 public class IntercomModel
 {

@@ -1,7 +1,7 @@
 /*
  * Keeps models in the order they were registered and returns its live list, not a copy.
  */
-namespace SyleLio.Intercoms.Abstract;
+namespace ProtectorNet.Intercoms.Abstract;
 
 public class IntercomModelManager
 {

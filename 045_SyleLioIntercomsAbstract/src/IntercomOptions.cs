@@ -1,7 +1,7 @@
 /*
  * Holds three intercom flags, all false by default, and Section names the "Intercoms" key.
  */
-namespace SyleLio.Intercoms.Abstract;
+namespace ProtectorNet.Intercoms.Abstract;
 
 public class IntercomOptions
 {

@@ -2,7 +2,7 @@
  * Classifies intercom models by interface layout and by vendor integration; the defaults (value 0)
  * are SingleButton and Generic.
  */
-namespace SyleLio.Intercoms.Abstract;
+namespace ProtectorNet.Intercoms.Abstract;
 
 public enum IntercomInterfaceType
 {

@@ -3,10 +3,10 @@
  * its per-tenant cache lasts as long as the service provider.
  */
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.EmailConfig;
-using SyleLio.EmailConfig.Deployed;
+using ProtectorNet.EmailConfig;
+using ProtectorNet.EmailConfig.Deployed;
 
-namespace SyleLio
+namespace ProtectorNet
 {
     public static class DIExtensions
     {

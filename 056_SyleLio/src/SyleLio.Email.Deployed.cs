@@ -1,8 +1,8 @@
-using SyleLio.EmailConfig;
-using SyleLio.EmailConfig.Deployed;
+using ProtectorNet.EmailConfig;
+using ProtectorNet.EmailConfig.Deployed;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace SyleLio;
+namespace ProtectorNet;
 
 public static class DIExtensions
 {

@@ -9,17 +9,17 @@ using System.Linq.Expressions;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System;
-using SyleLio.Config.Abstract;
-using SyleLio.Db;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Db;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.EntityFrameworkCore;
 using System.Text.RegularExpressions;
 using System.IO;
 using System.Linq;
 using MimeKit;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.Email.Template
+namespace ProtectorNet.Email.Template
 {
     public class EmailTemplateManager : IEmailTemplateManager
     {

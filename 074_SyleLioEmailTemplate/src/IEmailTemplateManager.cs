@@ -6,9 +6,9 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System;
 using MimeKit;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
-namespace SyleLio.Email.Template
+namespace ProtectorNet.Email.Template
 {
     public interface IEmailTemplateManager
     {

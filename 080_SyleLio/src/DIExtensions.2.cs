@@ -1,9 +1,9 @@
-namespace SyleLio;
+namespace ProtectorNet;
 
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Licensing;
-using SyleLio.Licensing.Cloud;
-using SyleLio.Licensing.Cloud.Helpers;
+using ProtectorNet.Licensing;
+using ProtectorNet.Licensing.Cloud;
+using ProtectorNet.Licensing.Cloud.Helpers;
 
 public static class DIExtensions
 {

@@ -4,14 +4,14 @@
  * web address helper are singletons that every consumer shares.
  */
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Licensing;
-using SyleLio.Licensing.Cloud;
-using SyleLio.Licensing.Cloud.BE_Related;
-using SyleLio.Licensing.Cloud.Helpers;
-using SyleLio.MultiTenant.Abstract;
+using ProtectorNet.Licensing;
+using ProtectorNet.Licensing.Cloud;
+using ProtectorNet.Licensing.Cloud.BE_Related;
+using ProtectorNet.Licensing.Cloud.Helpers;
+using ProtectorNet.MultiTenant.Abstract;
 
 
-namespace SyleLio
+namespace ProtectorNet
 {
     public static class DIExtensions
     {

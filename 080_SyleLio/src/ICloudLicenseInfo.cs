@@ -1,4 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Licensing.Cameras;
-using SyleLio.Licensing.Cloud;
-using SyleLio.Licensing.Cloud.BE_Related;
+using ProtectorNet.Licensing.Cameras;
+using ProtectorNet.Licensing.Cloud;
+using ProtectorNet.Licensing.Cloud.BE_Related;

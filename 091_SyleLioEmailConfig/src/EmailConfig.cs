@@ -1,7 +1,7 @@
 using System.Net;
 using System.Net.Mail;
 
-namespace SyleLio.EmailConfig
+namespace ProtectorNet.EmailConfig
 {
     public class EmailConfig
     {

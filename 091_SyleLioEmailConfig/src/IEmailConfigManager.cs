@@ -1,8 +1,8 @@
 using System;
 using System.Threading.Tasks;
-using SyleLio.EmailConfig;
+using ProtectorNet.EmailConfig;
 
-namespace SyleLio.EmailConfig
+namespace ProtectorNet.EmailConfig
 {
     public interface IEmailConfigManager
     {

@@ -1,7 +1,7 @@
-using SyleLio.DateHelpers;
+using ProtectorNet.DateHelpers;
 using System.Text;
 
-namespace SyleLio.APIKeyHelpers;
+namespace ProtectorNet.APIKeyHelpers;
 
 public static class APIKeyGenerator
 {

@@ -1,11 +1,11 @@
-using SyleLio.Security;
+using ProtectorNet.Security;
 using System;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using SyleLio.DateHelpers;
+using ProtectorNet.DateHelpers;
 
-namespace SyleLio.APIKeyHelpers;
+namespace ProtectorNet.APIKeyHelpers;
 
 public struct APIKeys
 {

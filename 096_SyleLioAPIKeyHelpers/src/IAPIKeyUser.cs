@@ -1,6 +1,6 @@
 using System;
 
-namespace SyleLio.APIKeyHelpers;
+namespace ProtectorNet.APIKeyHelpers;
 
 public interface IAPIKeyUser
 {

@@ -1,7 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.CacheTools;
+using ProtectorNet.CacheTools;
 
-namespace SyleLio
+namespace ProtectorNet
 {
     public static class DIExtensions
     {

@@ -3,7 +3,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Globalization;
 using System.Linq;
 using CommonValidators;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 
 namespace CommonValidators
 {

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 
 namespace CommonValidators
 {

@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 
 namespace CommonValidators
 {

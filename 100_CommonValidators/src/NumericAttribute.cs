@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.Text.RegularExpressions;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 
 namespace CommonValidators
 {

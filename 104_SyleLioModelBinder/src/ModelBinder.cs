@@ -3,7 +3,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using Microsoft.EntityFrameworkCore;
 
-namespace SyleLio.ModelBinder;
+namespace ProtectorNet.ModelBinder;
 
 public static class ModelBinder
 {

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 
-namespace SyleLio.ModelBinder;
+namespace ProtectorNet.ModelBinder;
 
 /// <summary>
 /// This pairs one property selector with an async check that can veto a value before it is bound.

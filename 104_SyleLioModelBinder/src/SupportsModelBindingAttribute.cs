@@ -1,4 +1,4 @@
-namespace SyleLio.ModelBinder;
+namespace ProtectorNet.ModelBinder;
 
 /// <summary>
 /// Bind changes only properties carrying this marker, including ones inherited through the

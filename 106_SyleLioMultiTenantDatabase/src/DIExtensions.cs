@@ -1,6 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 
-namespace SyleLio.MultiTenant.Database;
+namespace ProtectorNet.MultiTenant.Database;
 
 public static class DIExtensions
 {

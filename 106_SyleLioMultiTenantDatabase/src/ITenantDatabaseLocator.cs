@@ -1,8 +1,8 @@
 using System;
 using System.Threading.Tasks;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
-namespace SyleLio.MultiTenant.Database;
+namespace ProtectorNet.MultiTenant.Database;
 
 public interface ITenantDatabaseLocator
 {

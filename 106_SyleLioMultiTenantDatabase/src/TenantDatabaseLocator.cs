@@ -2,12 +2,12 @@ using System;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.CommonActors;
-using SyleLio.Config.Abstract;
-using SyleLio.Db;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Db;
 
 
-namespace SyleLio.MultiTenant.Database;
+namespace ProtectorNet.MultiTenant.Database;
 
 public class TenantDatabaseLocator : ITenantDatabaseLocator
 {

@@ -1,8 +1,8 @@
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Native.Abstract;
-using SyleLio.Native.Linux.Services;
+using ProtectorNet.Native.Abstract;
+using ProtectorNet.Native.Linux.Services;
 
-namespace SyleLio.Native.Linux;
+namespace ProtectorNet.Native.Linux;
 
 /// <summary>
 ///     Service extensions for dependency injection

@@ -1,8 +1,8 @@
 using System.Diagnostics;
 using Microsoft.Extensions.Logging;
-using SyleLio.Native.Abstract;
+using ProtectorNet.Native.Abstract;
 
-namespace SyleLio.Native.Linux;
+namespace ProtectorNet.Native.Linux;
 
 /// <summary>
 ///     Linux support for Date and Time Management

@@ -1,10 +1,10 @@
 using System.Diagnostics;
 using Microsoft.Extensions.Logging;
-using SyleLio.Native.Abstract;
+using ProtectorNet.Native.Abstract;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 
-namespace SyleLio.Native.Linux;
+namespace ProtectorNet.Native.Linux;
 
 /// <summary>
 /// Reads the host name and IPv4 settings of wired and wireless adapters, and writes one

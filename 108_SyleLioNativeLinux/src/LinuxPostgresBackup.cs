@@ -1,9 +1,9 @@
 using System.Diagnostics;
 using Npgsql;
-using SyleLio.Native.Abstract;
+using ProtectorNet.Native.Abstract;
 using Microsoft.Extensions.Logging;
 
-namespace SyleLio.Native.Linux;
+namespace ProtectorNet.Native.Linux;
 
 /// <summary>
 /// Dumps and restores tenant databases with pg_dump and pg_restore.

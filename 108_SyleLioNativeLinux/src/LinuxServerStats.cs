@@ -1,7 +1,7 @@
 using System.Diagnostics;
-using SyleLio.Native.Abstract;
+using ProtectorNet.Native.Abstract;
 
-namespace SyleLio.Native.Linux;
+namespace ProtectorNet.Native.Linux;
 
 public class LinuxServerStats : IServerStats
 {

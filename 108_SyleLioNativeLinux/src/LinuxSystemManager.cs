@@ -2,11 +2,11 @@ using System.Diagnostics;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.Extensions.Logging;
 using Npgsql;
-using SyleLio.Native.Abstract;
-using SyleLio.Native.Abstract.Services;
-using SyleLio.SSLHelper;
+using ProtectorNet.Native.Abstract;
+using ProtectorNet.Native.Abstract.Services;
+using ProtectorNet.SSLHelper;
 
-namespace SyleLio.Native.Linux;
+namespace ProtectorNet.Native.Linux;
 
 public class LinuxSystemManager : ISystemManager
 {

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SyleLio.PELLATIA.Expressions.Operands;
+using ProtectorNet.PELLATIA.Expressions.Operands;
 
-namespace SyleLio.PELLATIA.Expressions
+namespace ProtectorNet.PELLATIA.Expressions
 {
     /// <summary>
     /// Turns "Key=v1,v2&amp;Key2=v3" into one condition string: values of a key are OR-ed, keys are

@@ -1,6 +1,6 @@
 using System;
 
-namespace SyleLio.PELLATIA.Expressions
+namespace ProtectorNet.PELLATIA.Expressions
 {
     public class VariableMapping 
     {

@@ -4,7 +4,7 @@ using System.Net;
 using System.Text;
 using static System.String;
 
-namespace SyleLio.NetworkingHeleprs
+namespace ProtectorNet.NetworkingHeleprs
 {
     public static class MacAndIPFormatter
     {

@@ -5,10 +5,10 @@ using System.Management;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.Text;
-using SyleLio.DateHelpers;
-using SyleLio.Security;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Security;
 using DateTime = System.DateTime;
-namespace SyleLio.NetworkingHeleprs
+namespace ProtectorNet.NetworkingHeleprs
 {
     public static class NetworkingHelper
     {

@@ -2,7 +2,7 @@
  * Implements IDateString by mapping six recognised date-order preferences to .NET date patterns
  * and appending a time pattern; unrecognised preferences fall back to month-first order.
  */
-namespace SyleLio.DateHelpers;
+namespace ProtectorNet.DateHelpers;
 
 public class DateFormatString : IDateString
 {

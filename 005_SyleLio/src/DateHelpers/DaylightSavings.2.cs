@@ -1,7 +1,7 @@
 using NodaTime;
 using NodaTime.TimeZones;
 
-namespace SyleLio.DateHelpers
+namespace ProtectorNet.DateHelpers
 {
     public static class DaylightSavings
     {

@@ -6,7 +6,7 @@
 using NodaTime.TimeZones;
 using NodaTime;
 
-namespace SyleLio.DateHelpers;
+namespace ProtectorNet.DateHelpers;
 
 public static class DaylightSavings
 {

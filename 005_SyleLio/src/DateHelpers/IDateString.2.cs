@@ -1,4 +1,4 @@
-namespace SyleLio.DateHelpers
+namespace ProtectorNet.DateHelpers
 {
     /// <summary>
     /// Produces format patterns from a user's date display choice and 24-hour setting.

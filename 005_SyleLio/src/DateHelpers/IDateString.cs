@@ -1,7 +1,7 @@
 /*
  * Turns an admin's date-order and 24-hour preferences into .NET format strings.
  */
-namespace SyleLio.DateHelpers;
+namespace ProtectorNet.DateHelpers;
 
 public interface IDateString
 {

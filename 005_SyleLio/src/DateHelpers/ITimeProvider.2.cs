@@ -1,4 +1,4 @@
-namespace SyleLio.DateHelpers
+namespace ProtectorNet.DateHelpers
 {
     public interface ITimeProvider
     {

@@ -1,4 +1,4 @@
-namespace SyleLio.DateHelpers
+namespace ProtectorNet.DateHelpers
 {
     /// <summary>
     /// Reads the machine clock; injected through ITimeProvider so tests can substitute a fixed

@@ -3,7 +3,7 @@
  */
 using System;
 
-namespace SyleLio.DateHelpers;
+namespace ProtectorNet.DateHelpers;
 
 
 public class LocalTimeProvider : ITimeProvider

@@ -1,6 +1,6 @@
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.DateHelpers
+namespace ProtectorNet.DateHelpers
 {
     public class NextOccurenceCalculator
     {

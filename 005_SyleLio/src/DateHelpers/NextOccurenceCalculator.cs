@@ -4,9 +4,9 @@
  * starting from the injected clock's current time and converts only the chosen wall time to UTC,
  * so the local hour holds across daylight-saving changes.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.DateHelpers;
+namespace ProtectorNet.DateHelpers;
 
 /// <summary>
 /// the intention of this is to have future recurring events and calculate them accurately

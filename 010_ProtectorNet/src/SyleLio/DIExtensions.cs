@@ -1,8 +1,8 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.DbSizeNotifier;
+using ProtectorNet.DbSizeNotifier;
 
-namespace SyleLio
+namespace ProtectorNet
 {
     public static class DIExtensions
     {

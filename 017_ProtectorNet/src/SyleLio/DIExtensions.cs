@@ -6,19 +6,19 @@
  */
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Alarm.Abstract;
-using SyleLio.Alarm.RENBELIX;
-using SyleLio.Alarm.RENBELIX.Services;
-using SyleLio.Alarm.RENBELIX.SignalR;
+using ProtectorNet.Alarm.Abstract;
+using ProtectorNet.Alarm.RENBELIX;
+using ProtectorNet.Alarm.RENBELIX.Services;
+using ProtectorNet.Alarm.RENBELIX.SignalR;
 
-namespace SyleLio
+namespace ProtectorNet
 {
     public static class DIExtensions
     {
         public static IServiceCollection AddRENBELIXIntegration(this IServiceCollection services, IConfiguration config)
         {
             services.AddTransient<RENBELIXSession>();
-            services.AddSingleton<SyleLio.Alarm.Abstract.SignalR.IDSCSessionStore, RENBELIXSessionStore>();
+            services.AddSingleton<ProtectorNet.Alarm.Abstract.SignalR.IDSCSessionStore, RENBELIXSessionStore>();
             services.AddScoped<SignalRDSCConnection>();
             services.AddTransient<IAlarmLinking, AlarmLinkingService>();
             services.AddSingleton<RENBELIXAlarmToWebLink>();

@@ -1,13 +1,13 @@
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.DateHelpers;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DateHelpers;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace SyleLio.TaskManager
+namespace ProtectorNet.TaskManager
 {
 	/// <summary>
 	/// In-process scheduler that keeps handles by id. Every public call except Start is ignored

@@ -7,11 +7,11 @@
  * handle whose id begins with that tenant's Guid.
  */
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.DateHelpers;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DateHelpers;
 using System.Collections.Concurrent;
 
-namespace SyleLio.TaskManager;
+namespace ProtectorNet.TaskManager;
 
 internal class LocalTaskManager : ITaskManager
 {

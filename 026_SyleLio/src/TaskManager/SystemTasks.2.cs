@@ -1,13 +1,13 @@
 using Microsoft.EntityFrameworkCore;
-using SyleLio.CommonActors;
-using SyleLio.Database.SQL;
-using SyleLio.Holidays;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.Holidays;
+using ProtectorNet.MultiTenant.Database;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace SyleLio.TaskManager
+namespace ProtectorNet.TaskManager
 {
 	/// <summary>
 	/// Builds the upkeep actions that are booked at startup.

@@ -6,13 +6,13 @@
  */
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.Database.SQL;
-using SyleLio.Db;
-using SyleLio.Holidays;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.Db;
+using ProtectorNet.Holidays;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.TaskManager
+namespace ProtectorNet.TaskManager
 {
     static class SystemTasks
     {

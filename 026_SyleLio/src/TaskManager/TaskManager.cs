@@ -2,9 +2,9 @@
  * Public contract of the scheduler, plus a read-only view of each scheduled job. Callers get
  * handles back and observe them, while state changes go through the manager.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.TaskManager
+namespace ProtectorNet.TaskManager
 {
     public interface ITaskManager
     {

@@ -1,11 +1,11 @@
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.DateHelpers;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DateHelpers;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace SyleLio.TaskManager
+namespace ProtectorNet.TaskManager
 {
 	/// <summary>
 	/// Cancelled is final: once it is set, SetStatus ignores every other status.

@@ -6,10 +6,10 @@
  * is final and stops the timer, so the manager cancels a job by calling it.
  */
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.DateHelpers;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DateHelpers;
 
-namespace SyleLio.TaskManager;
+namespace ProtectorNet.TaskManager;
 public class TaskManagerHandle : ITaskManagerHandle
 {
     private readonly ILogger<ITaskManager> _log;

@@ -1,8 +1,8 @@
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 using System.Threading.Tasks;
 
-namespace SyleLio.TaskManager
+namespace ProtectorNet.TaskManager
 {
 	/// <summary>
 	/// CancelAll tests these as flags. The values are distinct bits, so they can be combined.

@@ -1,7 +1,7 @@
 /*
  * Job lifecycle states and job kinds; the TaskType values are bit flags.
  */
-namespace SyleLio.TaskManager;
+namespace ProtectorNet.TaskManager;
 public enum ExecutionStatus : byte
 {
     Waiting = 0,

@@ -5,14 +5,14 @@
  * time. After saving, the parent job is closed once no item is pending. Exceptions mark the item
  * Failed and are rethrown.
  */
-using SyleLio.Db;
+using ProtectorNet.Db;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.Abstract.Models;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Lockset.IntegrationEngine.Registry;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.Abstract.Models;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Lockset.IntegrationEngine.Registry;
 
-namespace SyleLio.Lockset.IntegrationWorker.Commands;
+namespace ProtectorNet.Lockset.IntegrationWorker.Commands;
 
 public sealed class ConfigApplyProcessor : IConfigApplyProcessor
 {

@@ -2,9 +2,9 @@
  * Runs a door command by asking the resolver for the port registered under the payload's provider,
  * then handing that port the payload and cancellation token.
  */
-using SyleLio.Lockset.Abstract.Commands;
+using ProtectorNet.Lockset.Abstract.Commands;
 
-namespace SyleLio.Lockset.IntegrationWorker.Commands;
+namespace ProtectorNet.Lockset.IntegrationWorker.Commands;
 
 public sealed class DoorCommandProcessor : IDoorCommandProcessor
 {

@@ -1,9 +1,9 @@
 /*
  * Contract for carrying out one config-apply plan under a cancellation token.
  */
-using SyleLio.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract.Models;
 
-namespace SyleLio.Lockset.IntegrationWorker.Commands;
+namespace ProtectorNet.Lockset.IntegrationWorker.Commands;
 
 public interface IConfigApplyProcessor
 {

@@ -1,7 +1,7 @@
 /*
  * A provider-keyed port that executes one config-apply payload asynchronously.
  */
-namespace SyleLio.Lockset.IntegrationWorker.Commands;
+namespace ProtectorNet.Lockset.IntegrationWorker.Commands;
 
 public interface IIntegrationConfigApplyPort
 {

@@ -1,7 +1,7 @@
 /*
  * Looks up the config-apply port that serves a given provider name.
  */
-namespace SyleLio.Lockset.IntegrationWorker.Commands;
+namespace ProtectorNet.Lockset.IntegrationWorker.Commands;
 
 public interface IIntegrationConfigApplyPortResolver
 {

@@ -1,9 +1,9 @@
 /*
  * Contract for routing one door command payload to its provider's handler.
  */
-using SyleLio.Lockset.Abstract.Commands;
+using ProtectorNet.Lockset.Abstract.Commands;
 
-namespace SyleLio.Lockset.IntegrationWorker.Commands;
+namespace ProtectorNet.Lockset.IntegrationWorker.Commands;
 
 public interface IIntegrationDoorCommandDispatcher
 {

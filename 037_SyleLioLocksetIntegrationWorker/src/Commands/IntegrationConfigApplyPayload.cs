@@ -2,7 +2,7 @@
  * Immutable record naming the tenant, provider, gateway, lock and operation item for one
  * config-apply call.
  */
-namespace SyleLio.Lockset.IntegrationWorker.Commands;
+namespace ProtectorNet.Lockset.IntegrationWorker.Commands;
 
 public sealed record IntegrationConfigApplyPayload(
     Guid TenantId,

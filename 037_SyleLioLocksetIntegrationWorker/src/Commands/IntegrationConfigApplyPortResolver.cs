@@ -2,7 +2,7 @@
  * Indexes the registered config-apply ports by Provider once, at construction. Lookups ignore case
  * and throw when no port matches.
  */
-namespace SyleLio.Lockset.IntegrationWorker.Commands;
+namespace ProtectorNet.Lockset.IntegrationWorker.Commands;
 
 public sealed class IntegrationConfigApplyPortResolver : IIntegrationConfigApplyPortResolver
 {

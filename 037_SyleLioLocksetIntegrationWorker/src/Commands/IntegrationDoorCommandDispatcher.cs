@@ -2,9 +2,9 @@
  * Builds a case-insensitive map from provider name to door command handler once, then forwards
  * each payload to the handler matching its Provider.
  */
-using SyleLio.Lockset.Abstract.Commands;
+using ProtectorNet.Lockset.Abstract.Commands;
 
-namespace SyleLio.Lockset.IntegrationWorker.Commands;
+namespace ProtectorNet.Lockset.IntegrationWorker.Commands;
 
 /// <summary>Förenklad provider-dispatch (utan IKeyedServiceProvider-beroende).</summary>
 public sealed class IntegrationDoorCommandDispatcher : IIntegrationDoorCommandDispatcher

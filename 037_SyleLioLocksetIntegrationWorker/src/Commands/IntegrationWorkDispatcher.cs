@@ -4,9 +4,9 @@
  * config-apply processor. Any other type throws.
  */
 using System.Text.Json;
-using SyleLio.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract.Models;
 
-namespace SyleLio.Lockset.IntegrationWorker.Commands;
+namespace ProtectorNet.Lockset.IntegrationWorker.Commands;
 
 public sealed class IntegrationWorkDispatcher : IIntegrationWorkDispatcher
 {

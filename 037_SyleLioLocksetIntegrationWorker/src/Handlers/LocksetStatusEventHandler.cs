@@ -10,26 +10,26 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.Db;
-using SyleLio.CommonActors;
-using SyleLio.Controllers;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Controllers.Gen1.Status;
-using SyleLio.Controllers.Gen1.Status.Enums;
-using SyleLio.DateHelpers;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.Abstract.Events;
-using SyleLio.Lockset.Abstract.Status;
-using SyleLio.Lockset.Integrations;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex;
-using SyleLio.MultiTenant.Database;
-using SyleLio.NCE;
-using SyleLio.Notifications;
-using SyleLio.Notifications.Helpers;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Controllers.Gen1.Status.Enums;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.Abstract.Events;
+using ProtectorNet.Lockset.Abstract.Status;
+using ProtectorNet.Lockset.Integrations;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications;
+using ProtectorNet.Notifications.Helpers;
+using ProtectorNet.StatusManager.Abstract;
 
-namespace SyleLio.Lockset.IntegrationWorker.Handlers;
+namespace ProtectorNet.Lockset.IntegrationWorker.Handlers;
 
 /// <summary>
 /// Picked by CanHandle for LocksetStatus events only; it keeps no per-event state of its own, so
@@ -54,7 +54,7 @@ public sealed class LocksetStatusEventHandler : ICanonicalEventHandler
     private readonly IServiceScopeFactory _scopeFactory;
     private readonly Microsoft.Extensions.Logging.ILogger<LocksetStatusEventHandler> _logger;
     private readonly LocksetConfigJsonCrypto _crypto;
-    private readonly SyleLio.Lockset.IntegrationWorker.Status.IDoorScheduleResolver _scheduleResolver;
+    private readonly ProtectorNet.Lockset.IntegrationWorker.Status.IDoorScheduleResolver _scheduleResolver;
 
     public LocksetStatusEventHandler(
         LocksetIntegrationStatusStore store,
@@ -66,7 +66,7 @@ public sealed class LocksetStatusEventHandler : ICanonicalEventHandler
         IServiceScopeFactory scopeFactory,
         Microsoft.Extensions.Logging.ILogger<LocksetStatusEventHandler> logger,
         LocksetConfigJsonCrypto crypto,
-        SyleLio.Lockset.IntegrationWorker.Status.IDoorScheduleResolver scheduleResolver)
+        ProtectorNet.Lockset.IntegrationWorker.Status.IDoorScheduleResolver scheduleResolver)
     {
         _store               = store;
         _notificationProcessor = notificationProcessor;

@@ -12,22 +12,22 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.Controllers;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Controllers.Gen1.Status;
-using SyleLio.Controllers.Gen1.Status.Enums;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Events;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Notifications;
-using SyleLio.NCE;
-using SyleLio.StatusManager.Abstract;
-using SyleLio.StatusManager.Abstract.Enums;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Controllers.Gen1.Status.Enums;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Events;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Notifications;
+using ProtectorNet.NCE;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.StatusManager.Abstract.Enums;
 
-namespace SyleLio.Lockset.IntegrationWorker.Handlers;
+namespace ProtectorNet.Lockset.IntegrationWorker.Handlers;
 
 /// <summary>
 /// Keeps the scope factory rather than scoped services, so every event resolves its database,

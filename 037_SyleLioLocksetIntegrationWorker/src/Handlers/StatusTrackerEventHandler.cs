@@ -8,21 +8,21 @@
  */
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.Controllers;
-using SyleLio.Controllers.Gen1.Status;
-using SyleLio.Controllers.Gen1.Status.Enums;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Events;
-using SyleLio.Lockset.Abstract.Status;
-using SyleLio.Lockset.IntegrationWorker.Status;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex;
-using SyleLio.MultiTenant.Database;
-using SyleLio.StatusManager.Abstract;
-using SyleLio.StatusManager.Abstract.Enums;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Controllers.Gen1.Status.Enums;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Events;
+using ProtectorNet.Lockset.Abstract.Status;
+using ProtectorNet.Lockset.IntegrationWorker.Status;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.StatusManager.Abstract.Enums;
 
-namespace SyleLio.Lockset.IntegrationWorker.Handlers;
+namespace ProtectorNet.Lockset.IntegrationWorker.Handlers;
 
 /// <summary>
 /// Only panel poll events get any processing, because CanHandle filters on that type and

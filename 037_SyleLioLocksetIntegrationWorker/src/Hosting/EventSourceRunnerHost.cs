@@ -4,9 +4,9 @@
  */
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
-using SyleLio.Lockset.IntegrationWorker.Jobs;
+using ProtectorNet.Lockset.IntegrationWorker.Jobs;
 
-namespace SyleLio.Lockset.IntegrationWorker.Hosting;
+namespace ProtectorNet.Lockset.IntegrationWorker.Hosting;
 
 public sealed class EventSourceRunnerHost(
     EventSourceRunnerJob job,

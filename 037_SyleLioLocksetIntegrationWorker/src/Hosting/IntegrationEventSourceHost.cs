@@ -8,10 +8,10 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
-using SyleLio.Lockset.Abstract.Events;
-using SyleLio.Lockset.IntegrationWorker.Processing;
+using ProtectorNet.Lockset.Abstract.Events;
+using ProtectorNet.Lockset.IntegrationWorker.Processing;
 
-namespace SyleLio.Lockset.IntegrationWorker.Hosting;
+namespace ProtectorNet.Lockset.IntegrationWorker.Hosting;
 
 public sealed class IntegrationEventSourceHost(
     IEnumerable<IIntegrationEventSource> sources,

@@ -7,11 +7,11 @@
  */
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.CacheTools;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.CacheTools;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.Lockset.IntegrationWorker.Hosting;
+namespace ProtectorNet.Lockset.IntegrationWorker.Hosting;
 
 /// <summary>
 /// TTL=10m cache — warm-up عند أول طلب لكل (tenant, config).

@@ -12,15 +12,15 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.Abstract.Events;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.Abstract.Events;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex;
 using System.Collections.Concurrent;
 
-namespace SyleLio.Lockset.IntegrationWorker.Hosting
+namespace ProtectorNet.Lockset.IntegrationWorker.Hosting
 {
     /// <summary>
     /// Acts as both the hosted worker and the ILocksetSessionManager, so outside callers and the
@@ -161,7 +161,7 @@ namespace SyleLio.Lockset.IntegrationWorker.Hosting
         private async Task BootstrapTenantAsync(Guid tenantId, CancellationToken ct)
         {
             using var scope = _scopeFactory.CreateScope();
-            var dbLocator = scope.ServiceProvider.GetRequiredService<SyleLio.MultiTenant.Database.ITenantDatabaseLocator>();
+            var dbLocator = scope.ServiceProvider.GetRequiredService<ProtectorNet.MultiTenant.Database.ITenantDatabaseLocator>();
             using var db = await dbLocator.LocateDatabase(tenantId);
 
             var configs = await db.LocksetIntegrationConfigs
@@ -206,7 +206,7 @@ namespace SyleLio.Lockset.IntegrationWorker.Hosting
         public async Task StartTenantSessionAsync(Guid tenantId, int configId, string configJson, CancellationToken ct)
         {
             using var scope = _scopeFactory.CreateScope();
-            var dbLocator = scope.ServiceProvider.GetRequiredService<SyleLio.MultiTenant.Database.ITenantDatabaseLocator>();
+            var dbLocator = scope.ServiceProvider.GetRequiredService<ProtectorNet.MultiTenant.Database.ITenantDatabaseLocator>();
             using var db = await dbLocator.LocateDatabase(tenantId);
 
             var config = await db.LocksetIntegrationConfigs
@@ -401,7 +401,7 @@ namespace SyleLio.Lockset.IntegrationWorker.Hosting
             try
             {
                 var requester = _statusRequesters
-                    .FirstOrDefault(r => r.IntegrationKey == SyleLio.Lockset.Abstract.IntegrationKey.From("Dorma"));
+                    .FirstOrDefault(r => r.IntegrationKey == ProtectorNet.Lockset.Abstract.IntegrationKey.From("Dorma"));
                 if (requester is null) return;
 
                 var gatewayIds = await LoadGatewayExternalIdsAsync(tenantId, configId, CancellationToken.None);
@@ -433,7 +433,7 @@ namespace SyleLio.Lockset.IntegrationWorker.Hosting
             // caught inside.
             try
             {
-                var provider = SyleLio.Lockset.Abstract.IntegrationKey.From("Dorma");
+                var provider = ProtectorNet.Lockset.Abstract.IntegrationKey.From("Dorma");
                 var gatewayIds = await LoadGatewayExternalIdsAsync(tenantId, configId, CancellationToken.None);
 
                 var marked = 0;
@@ -473,7 +473,7 @@ namespace SyleLio.Lockset.IntegrationWorker.Hosting
         {
             using var scope = _scopeFactory.CreateScope();
             var dbLocator = scope.ServiceProvider
-                .GetRequiredService<SyleLio.MultiTenant.Database.ITenantDatabaseLocator>();
+                .GetRequiredService<ProtectorNet.MultiTenant.Database.ITenantDatabaseLocator>();
             using var db = await dbLocator.LocateDatabase(tenantId);
 
             var ids = await db.LocksetIntegrationGateways
@@ -564,7 +564,7 @@ namespace SyleLio.Lockset.IntegrationWorker.Hosting
         /// </summary>
         private static async Task<MainDatabaseContext> GetDb(IServiceScope scope, Guid tenantId, CancellationToken ct)
         {
-            var dbLocator = scope.ServiceProvider.GetRequiredService<SyleLio.MultiTenant.Database.ITenantDatabaseLocator>();
+            var dbLocator = scope.ServiceProvider.GetRequiredService<ProtectorNet.MultiTenant.Database.ITenantDatabaseLocator>();
             return await dbLocator.LocateDatabase(tenantId);
         }
     }

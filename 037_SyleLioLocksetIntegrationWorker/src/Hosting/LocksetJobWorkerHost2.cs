@@ -13,21 +13,21 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.Controllers;
-using SyleLio.Db;
-using SyleLio.DateHelpers;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.Abstract.Models;
-using SyleLio.Lockset.Abstract.Status;
-using SyleLio.Lockset.IntegrationEngine.Abstractions.Repositories;
-using SyleLio.Lockset.IntegrationEngine.Services;
-using SyleLio.MultiTenant.Database;
-using SyleLio.PanelChangeTracker;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers;
+using ProtectorNet.Db;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract.Status;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Repositories;
+using ProtectorNet.Lockset.IntegrationEngine.Services;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.PanelChangeTracker;
 using System.Collections.Concurrent;
 
-namespace SyleLio.Lockset.IntegrationWorker.Hosting;
+namespace ProtectorNet.Lockset.IntegrationWorker.Hosting;
 
 
 public sealed class LocksetJobWorkerHost2 : BackgroundService

@@ -7,13 +7,13 @@
  */
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Events;
-using SyleLio.Lockset.IntegrationWorker.Processing;
-using SyleLio.Lockset.IntegrationWorker.Queue;
-using SyleLio.Utilities.Queueing;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Events;
+using ProtectorNet.Lockset.IntegrationWorker.Processing;
+using ProtectorNet.Lockset.IntegrationWorker.Queue;
+using ProtectorNet.Utilities.Queueing;
 
-namespace SyleLio.Lockset.IntegrationWorker.Jobs;
+namespace ProtectorNet.Lockset.IntegrationWorker.Jobs;
 
 public sealed class EventSourceRunnerJob(
     IIntegrationEventSource eventSource,

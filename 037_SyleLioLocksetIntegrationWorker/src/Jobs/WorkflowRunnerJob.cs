@@ -3,9 +3,9 @@
  * one run and are disposed afterwards.
  */
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Lockset.IntegrationEngine.Workflow.Execution;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow.Execution;
 
-namespace SyleLio.Lockset.IntegrationWorker.Jobs;
+namespace ProtectorNet.Lockset.IntegrationWorker.Jobs;
 
 public sealed class WorkflowRunnerJob(IServiceScopeFactory scopeFactory)
 {

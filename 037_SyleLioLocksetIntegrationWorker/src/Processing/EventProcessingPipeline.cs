@@ -4,11 +4,11 @@
  * ProcessAsync.
  */
 using Microsoft.Extensions.Logging;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Events;
-using SyleLio.Lockset.IntegrationEngine.Events;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Events;
+using ProtectorNet.Lockset.IntegrationEngine.Events;
 
-namespace SyleLio.Lockset.IntegrationWorker.Processing;
+namespace ProtectorNet.Lockset.IntegrationWorker.Processing;
 
 /// <summary>
 /// Resolves ILocksetEventNormalizer by IntegrationKey, produces zero-or-more CanonicalEvents

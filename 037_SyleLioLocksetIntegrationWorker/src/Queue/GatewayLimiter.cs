@@ -7,11 +7,11 @@
  */
 using System.Collections.Concurrent;
 using Microsoft.Extensions.Options;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.IntegrationEngine.Registry;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.IntegrationEngine.Registry;
 
-namespace SyleLio.Lockset.IntegrationWorker.Queue;
+namespace ProtectorNet.Lockset.IntegrationWorker.Queue;
 
 /// <summary>
 /// Limiter لـ gateway concurrency.

@@ -2,9 +2,9 @@
  * Builds limiter keys from an integration key plus a gateway or lockset id; the gw and lk segments
  * keep the two kinds apart when the ids match.
  */
-using SyleLio.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract;
 
-namespace SyleLio.Lockset.IntegrationWorker.Queue;
+namespace ProtectorNet.Lockset.IntegrationWorker.Queue;
 
 public static class GatewayScopeKey
 {

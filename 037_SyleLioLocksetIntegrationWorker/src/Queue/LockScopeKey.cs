@@ -1,9 +1,9 @@
 /*
  * Builds the per-lock queue scope key, for example integration X and lock 12 give X:12.
  */
-using SyleLio.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract;
 
-namespace SyleLio.Lockset.IntegrationWorker.Queue;
+namespace ProtectorNet.Lockset.IntegrationWorker.Queue;
 
 public static class LockScopeKey
 {

@@ -3,10 +3,10 @@
  * push-with-heartbeat and fallback polling on second-scale intervals, and every other key falls
  * back to plain polling with ten-minute intervals.
  */
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Status;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Status;
 
-namespace SyleLio.Lockset.IntegrationWorker.Status;
+namespace ProtectorNet.Lockset.IntegrationWorker.Status;
 
 public sealed class DefaultStatusRefreshConfigProvider : IStatusRefreshConfigProvider
 {

@@ -7,11 +7,11 @@
  */
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Db;
-using SyleLio.DateHelpers;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.DateHelpers;
 
-namespace SyleLio.Lockset.IntegrationWorker.Status;
+namespace ProtectorNet.Lockset.IntegrationWorker.Status;
 
 public sealed class DoorScheduleResolver : IDoorScheduleResolver
 {

@@ -1,4 +1,4 @@
-namespace SyleLio.Lockset.IntegrationWorker.Status;
+namespace ProtectorNet.Lockset.IntegrationWorker.Status;
 
 /// <summary>Topology snapshot of a gateway for one integration.</summary>
 public sealed record GatewayTopologySnapshot(

@@ -9,25 +9,25 @@
  * matching ignores case and surrounding whitespace.
  */
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1.Status;
-using SyleLio.Controllers.Gen1.Status.Bindings;
-using SyleLio.Controllers.Gen1.Status.Contributors;
-using SyleLio.Controllers.Gen1.Status.Enums;
-using SyleLio.Controllers.Gen1.Status.Models;
-using SyleLio.Db;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.Abstract.Gateways;
-using SyleLio.Lockset.Abstract.Status;
-using SyleLio.Lockset.IntegrationEngine.Registry;
-using SyleLio.Lockset.IntegrationEngine.Workflow;
-using SyleLio.StatusManager.Abstract;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Controllers.Gen1.Status.Bindings;
+using ProtectorNet.Controllers.Gen1.Status.Contributors;
+using ProtectorNet.Controllers.Gen1.Status.Enums;
+using ProtectorNet.Controllers.Gen1.Status.Models;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.Abstract.Gateways;
+using ProtectorNet.Lockset.Abstract.Status;
+using ProtectorNet.Lockset.IntegrationEngine.Registry;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.MultiTenant.Database;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Utilities;
+using ProtectorNet.Utilities;
 
-namespace SyleLio.Lockset.IntegrationWorker.Status;
+namespace ProtectorNet.Lockset.IntegrationWorker.Status;
 
 /// <summary>
 /// Gateway topology reloads and startup offline marking for <see cref="StatusPollingService"/>.

@@ -12,21 +12,21 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Controllers.Gen1.Status;
-using SyleLio.Controllers.Gen1.Status.Enums;
-using SyleLio.DateHelpers;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.IntegrationEngine.Registry;
-using SyleLio.Lockset.IntegrationEngine.Workflow;
-using SyleLio.MultiTenant.Database;
-using SyleLio.StatusManager.Abstract;
-using SyleLio.Utilities;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Controllers.Gen1.Status.Enums;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.IntegrationEngine.Registry;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.Utilities;
 using System.Collections.Concurrent;
 
-namespace SyleLio.Lockset.IntegrationWorker.Status;
+namespace ProtectorNet.Lockset.IntegrationWorker.Status;
 
 public sealed partial class StatusPollingService : BackgroundService, ILocksetTopologyReloader
 {

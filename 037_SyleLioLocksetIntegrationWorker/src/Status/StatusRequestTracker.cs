@@ -4,7 +4,7 @@
  */
 using System.Collections.Concurrent;
 
-namespace SyleLio.Lockset.IntegrationWorker.Status;
+namespace ProtectorNet.Lockset.IntegrationWorker.Status;
 
 public sealed class StatusRequestTracker
 {

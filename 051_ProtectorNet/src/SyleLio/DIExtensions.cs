@@ -3,10 +3,10 @@
  * concrete helpers, in one extension call on the service collection.
  */
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Licensing;
-using SyleLio.Licensing.Deployed;
+using ProtectorNet.Licensing;
+using ProtectorNet.Licensing.Deployed;
 
-namespace SyleLio;
+namespace ProtectorNet;
 public static class DIExtensions
 {
     public static IServiceCollection AddDeployedLicensing(this IServiceCollection serviceCollection)

@@ -1,13 +1,13 @@
-using SyleLio.Auth;
-using SyleLio.Auth.Abstract;
-using SyleLio.Auth.Abstract.Config;
-using SyleLio.CommonActors;
-using SyleLio.Db;
+using ProtectorNet.Auth;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Auth.Abstract.Config;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Auth.Privileges;
+using ProtectorNet.Auth.Privileges;
 
-namespace SyleLio
+namespace ProtectorNet
 {
     public static class DIExtensions
     {

@@ -1,8 +1,8 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.NCE;
+using ProtectorNet.NCE;
 
-namespace SyleLio;
+namespace ProtectorNet;
 public static class DIExtensions
 {
     /// <summary>

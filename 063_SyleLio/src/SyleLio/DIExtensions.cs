@@ -9,10 +9,10 @@ using System.Net.Http;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.NCE;
-using SyleLio.NCE.Alerts;
+using ProtectorNet.NCE;
+using ProtectorNet.NCE.Alerts;
 
-namespace SyleLio
+namespace ProtectorNet
 {
     public static class DIExtensions
     {

@@ -1,16 +1,16 @@
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.NCE;
-using SyleLio.NCE.Alerts;
-using SyleLio.WebPush;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.NCE;
+using ProtectorNet.NCE.Alerts;
+using ProtectorNet.WebPush;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
 
-namespace SyleLio.Notifications
+namespace ProtectorNet.Notifications
 {
     /// <summary>
     /// Destinations holds administrator ids; an empty array means send to every subscription in the

@@ -7,19 +7,19 @@
  * Shutdown only sets flags, after which Execute drops new input.
  */
 using Microsoft.Extensions.Logging;
-using SyleLio.CacheTools;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.NCE;
-using SyleLio.NCE.Common;
+using ProtectorNet.CacheTools;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.NCE;
+using ProtectorNet.NCE.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
-using SyleLio.WebPush;
+using ProtectorNet.WebPush;
 
-namespace SyleLio.Notifications
+namespace ProtectorNet.Notifications
 {
     public class NCEWebPushSink : INotificationSink
     {

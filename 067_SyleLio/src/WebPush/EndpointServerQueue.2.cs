@@ -6,10 +6,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SyleLio.DateHelpers;
+using ProtectorNet.DateHelpers;
 using WebPush;
 
-namespace SyleLio.WebPush
+namespace ProtectorNet.WebPush
 {
     /// <summary>
     /// One send loop per push server host, fed from a bounded queue so a rate limit on one host

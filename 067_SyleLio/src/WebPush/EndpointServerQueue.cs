@@ -17,11 +17,11 @@ using System.Threading.Channels;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using WebPush;
-using SyleLio.Lang;
-using SyleLio.DateHelpers;
-using SyleLio.Notifications.Sinks.WebPush;
+using ProtectorNet.Lang;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Notifications.Sinks.WebPush;
 
-namespace SyleLio.WebPush
+namespace ProtectorNet.WebPush
 {
     public class EndpointServerQueue : IServerQueue
     {

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
-namespace SyleLio.WebPush {
+namespace ProtectorNet.WebPush {
     /// <summary>
     /// Push subscription lookup and removal for administrators. Every call is scoped by tenant, so
     /// an id is only meaningful within its tenant.

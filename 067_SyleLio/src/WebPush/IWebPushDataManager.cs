@@ -4,11 +4,11 @@
  * subscription id. The sink uses GetWebPushAdministrators as the full recipient list when a
  * "_system" allow rule applies.
  */
-using SyleLio.Db;
+using ProtectorNet.Db;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace SyleLio.WebPush
+namespace ProtectorNet.WebPush
 {
     public interface IWebPushDataManager
     {

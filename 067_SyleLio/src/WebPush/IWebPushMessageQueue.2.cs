@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace SyleLio.WebPush {
+namespace ProtectorNet.WebPush {
     /// <summary>
     /// Queues typed messages for push delivery to a whole partition, one administrator or one
     /// subscription.

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 
 
-namespace SyleLio.WebPush
+namespace ProtectorNet.WebPush
 {
     public interface IWebPushMessageQueue
     {

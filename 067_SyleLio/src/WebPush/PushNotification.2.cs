@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 
-namespace SyleLio.WebPush
+namespace ProtectorNet.WebPush
 {
     class PushNotification
     {

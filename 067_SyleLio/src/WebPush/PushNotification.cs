@@ -2,9 +2,9 @@
  * JSON payload sent to browsers: a product-name title, the message type and data items.
  */
 using System.Collections.Generic;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 
-namespace SyleLio.WebPush
+namespace ProtectorNet.WebPush
 {
     class PushNotification
     {

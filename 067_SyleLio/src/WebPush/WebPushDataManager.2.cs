@@ -1,14 +1,14 @@
 using Microsoft.EntityFrameworkCore;
-using SyleLio.CacheTools;
-using SyleLio.Db;
-using SyleLio.Database.SQL;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.CacheTools;
+using ProtectorNet.Db;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.MultiTenant.Database;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.WebPush
+namespace ProtectorNet.WebPush
 {
     /// <summary>
     /// Per-tenant cached reads of push recipients; every entry expires after ten minutes, and

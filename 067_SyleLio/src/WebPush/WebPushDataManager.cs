@@ -11,12 +11,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Db;
-using SyleLio.Database.SQL;
-using SyleLio.CacheTools;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Db;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.CacheTools;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.WebPush
+namespace ProtectorNet.WebPush
 {
     public class WebPushDataManager : IWebPushDataManager
     {

@@ -1,14 +1,14 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.Db;
-using SyleLio.Database.SQL;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Db;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.MultiTenant.Database;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace SyleLio.WebPush
+namespace ProtectorNet.WebPush
 {
     /// <summary>
     /// Routes each message to an EndpointServerQueue keyed by the host of its subscription

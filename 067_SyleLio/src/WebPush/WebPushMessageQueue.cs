@@ -12,12 +12,12 @@ using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Db;
-using SyleLio.Database.SQL;
-using SyleLio.Notifications.Sinks.WebPush;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Db;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.Notifications.Sinks.WebPush;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.WebPush
+namespace ProtectorNet.WebPush
 {
     public class WebPushMessageQueue : IWebPushMessageQueue
     {

@@ -1,8 +1,8 @@
-using SyleLio.Db;
+using ProtectorNet.Db;
 using System;
 using System.Collections.Generic;
 
-namespace SyleLio.WebPush
+namespace ProtectorNet.WebPush
 {
     /// <summary>
     /// A struct, so each Enqueue copies it; Data and the referenced entities are still shared

@@ -4,9 +4,9 @@
  */
 using System;
 using System.Collections.Generic;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
-namespace SyleLio.WebPush
+namespace ProtectorNet.WebPush
 {
     public struct WebPushMessageWrapper
     {

@@ -1,4 +1,4 @@
-namespace SyleLio.CacheTools
+namespace ProtectorNet.CacheTools
 {
     /// <summary>
     /// Expiry is given as a span from the time of the call, not as a fixed time.

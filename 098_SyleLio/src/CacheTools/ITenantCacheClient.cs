@@ -1,4 +1,4 @@
-namespace SyleLio.CacheTools
+namespace ProtectorNet.CacheTools
 {
     public interface ITenantCacheClient
     {

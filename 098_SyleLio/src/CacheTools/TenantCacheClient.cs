@@ -1,6 +1,6 @@
-using SyleLio.DateHelpers;
+using ProtectorNet.DateHelpers;
 
-namespace SyleLio.CacheTools
+namespace ProtectorNet.CacheTools
 {
     public class TenantCacheClient : ITenantCacheClient
     {

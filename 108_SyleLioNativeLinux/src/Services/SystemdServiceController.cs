@@ -1,8 +1,8 @@
 using Microsoft.Extensions.Logging;
-using SyleLio.Native.Abstract.Services;
+using ProtectorNet.Native.Abstract.Services;
 using System.Diagnostics;
 
-namespace SyleLio.Native.Linux.Services
+namespace ProtectorNet.Native.Linux.Services
 {
     /// <summary>
     /// Wraps one systemd unit, identified by Id, and drives it through the systemctl command line.

@@ -1,9 +1,9 @@
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Lang;
-using SyleLio.Native.Abstract;
-using SyleLio.Native.Abstract.Services;
+using ProtectorNet.Lang;
+using ProtectorNet.Native.Abstract;
+using ProtectorNet.Native.Abstract.Services;
 
-namespace SyleLio.Native.Linux.Services
+namespace ProtectorNet.Native.Linux.Services
 {
     /// <summary>
     /// Keeps a fixed set of known service controllers, built once per manager instance.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace SyleLio.PELLATIA.Expressions.Operands
+namespace ProtectorNet.PELLATIA.Expressions.Operands
 {
     /// <summary>
     /// Shared holder for one key's mapping and its list of values.

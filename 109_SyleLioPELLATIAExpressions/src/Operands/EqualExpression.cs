@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace SyleLio.PELLATIA.Expressions.Operands
+namespace ProtectorNet.PELLATIA.Expressions.Operands
 {
     public class EqualExpression : BaseExpression
     {

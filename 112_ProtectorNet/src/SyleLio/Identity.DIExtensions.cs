@@ -1,7 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Notifications;
+using ProtectorNet.Notifications;
 
-namespace SyleLio
+namespace ProtectorNet
 {
     public static class DIExtensions
     {

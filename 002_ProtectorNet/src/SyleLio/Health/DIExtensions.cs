@@ -1,13 +1,13 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.CommonActors;
-using SyleLio.Health.Abstract;
-using SyleLio.MultiTenant.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.MultiTenant.Abstract;
 using System;
 using System.Linq;
 using System.Reflection;
 
-namespace SyleLio.Health
+namespace ProtectorNet.Health
 {
     public static class DIExtensions
     {

@@ -1,12 +1,12 @@
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Db;
-using SyleLio.Health.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.Health.Abstract;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.Health
+namespace ProtectorNet.Health
 {
     public static class HealthDefaultSettings
     {

@@ -1,16 +1,16 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Db;
-using SyleLio.Health.Abstract;
-using SyleLio.MultiTenant.Abstract;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Db;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.MultiTenant.Abstract;
+using ProtectorNet.MultiTenant.Database;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.Health
+namespace ProtectorNet.Health
 {
     /// <summary>
     /// Caches each tenant's settings in memory under the key "tenant::type" and writes changes

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 
-namespace SyleLio.Health
+namespace ProtectorNet.Health
 {
     public class HealthTracker : Abstract.IHealthTracker, IDisposable
     {

@@ -1,11 +1,11 @@
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Health.Abstract;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.StatusManager.Abstract;
 using System;
 using System.Globalization;
 using System.Threading.Tasks;
 
-namespace SyleLio.Health;
+namespace ProtectorNet.Health;
 /// <summary>
 /// Health issue driven by live status updates for one status id, rather than by polling.
 /// </summary>

@@ -1,10 +1,10 @@
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Health.Abstract;
+using ProtectorNet.Health.Abstract;
 using System;
 using System.Globalization;
 using System.Threading.Tasks;
 
-namespace SyleLio.Health;
+namespace ProtectorNet.Health;
 /// <summary>
 /// Health issue that re-checks on a timer whose interval comes from the tenant's settings.
 /// </summary>

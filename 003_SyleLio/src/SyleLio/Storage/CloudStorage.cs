@@ -7,11 +7,11 @@
  * tenant id on to the Guid overloads.
  */
 using Microsoft.Extensions.Logging;
-using SyleLio.Auth.Abstract;
-using SyleLio.Config.Abstract;
-using SyleLio.Storage.Models;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Storage.Models;
 
-namespace SyleLio.Storage;
+namespace ProtectorNet.Storage;
 
 public class CloudStorage : IFileStorage
 {

@@ -5,11 +5,11 @@
  * folder. Lookups return a /content/Uploads/ style path or a full disk path, depending on the
  * overload. The session overloads forward the session's tenant id.
  */
-using SyleLio.Auth.Abstract;
-using SyleLio.Config.Abstract;
-using SyleLio.Storage.Models;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Storage.Models;
 
-namespace SyleLio.Storage;
+namespace ProtectorNet.Storage;
 
 public class LocalStorage : IFileStorage
 {

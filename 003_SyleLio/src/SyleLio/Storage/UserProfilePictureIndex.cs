@@ -8,9 +8,9 @@
  */
 using System.Collections.Concurrent;
 using Microsoft.Extensions.Logging;
-using SyleLio.DateHelpers;
+using ProtectorNet.DateHelpers;
 
-namespace SyleLio.Storage;
+namespace ProtectorNet.Storage;
 
 public class UserProfilePictureIndex
 {

@@ -1,6 +1,6 @@
 using System.Globalization;
 
-namespace SyleLio.Data.Helpers
+namespace ProtectorNet.Data.Helpers
 {
     public static class DateHelpers
     {

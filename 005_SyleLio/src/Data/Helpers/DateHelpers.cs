@@ -4,11 +4,11 @@
  * values as UTC. FindNextOccurenceOf handles the last-weekday case itself and hands the
  * nth-weekday cases to FindNextOccurenceByInterval.
  */
-using SyleLio.Auth.Abstract;
+using ProtectorNet.Auth.Abstract;
 using System;
 using System.Globalization;
 
-namespace SyleLio.Data.Helpers;
+namespace ProtectorNet.Data.Helpers;
 
 public enum DateInterval
 {

@@ -1,4 +1,4 @@
-namespace SyleLio.Data.Helpers
+namespace ProtectorNet.Data.Helpers
 {
     public enum DateInterval
     {

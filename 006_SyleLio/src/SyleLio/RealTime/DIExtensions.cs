@@ -1,7 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.RealTime.Abstract;
+using ProtectorNet.RealTime.Abstract;
 
-namespace SyleLio.RealTime
+namespace ProtectorNet.RealTime
 {
     public static class DIExtensions
     {

@@ -1,10 +1,10 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.SignalR;
-using SyleLio.Auth.Abstract;
-using SyleLio.RealTime.Abstract;
-using SyleLio.WebServices;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.RealTime.Abstract;
+using ProtectorNet.WebServices;
 
-namespace SyleLio.RealTime
+namespace ProtectorNet.RealTime
 {
     public abstract class HCHubBase : Hub
     {

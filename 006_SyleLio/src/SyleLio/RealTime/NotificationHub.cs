@@ -1,20 +1,20 @@
 using Microsoft.AspNetCore.Http;
-using SyleLio.RealTime.Abstract;
+using ProtectorNet.RealTime.Abstract;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SyleLio.StatusManager.Abstract;
-using SyleLio.Db;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.Db;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Db.Alarm;
-using SyleLio.Alarm.Abstract.Interfaces;
-using SyleLio.Alarm.Abstract.Enums;
-using SyleLio.Alarm.Abstract;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Auth.Abstract;
+using ProtectorNet.Db.Alarm;
+using ProtectorNet.Alarm.Abstract.Interfaces;
+using ProtectorNet.Alarm.Abstract.Enums;
+using ProtectorNet.Alarm.Abstract;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Auth.Abstract;
 
-namespace SyleLio.RealTime
+namespace ProtectorNet.RealTime
 {
     public class NotificationHub : HCHubBase
     {

@@ -1,9 +1,9 @@
 using Microsoft.AspNetCore.SignalR;
-using SyleLio.RealTime.Abstract;
+using ProtectorNet.RealTime.Abstract;
 using System;
 using System.Threading.Tasks;
 
-namespace SyleLio.RealTime
+namespace ProtectorNet.RealTime
 {
     public class RealtimeCommunicator : IRealtimeCommunicator
     {

@@ -1,13 +1,13 @@
-using SyleLio.RealTime.Abstract;
+using ProtectorNet.RealTime.Abstract;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
 using Microsoft.Extensions.Logging;
-using SyleLio.Auth.Abstract;
+using ProtectorNet.Auth.Abstract;
 
-namespace SyleLio.RealTime
+namespace ProtectorNet.RealTime
 {
     /// <summary>
     /// Keeps one session per tenant and user name, keyed "{TenantId}::{UserName}", each holding

@@ -1,13 +1,13 @@
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
-using SyleLio.CommonActors;
-using SyleLio.Health.Abstract;
-using SyleLio.MultiTenant.Database;
-using SyleLio.RealTime.Abstract;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.RealTime.Abstract;
+using ProtectorNet.StatusManager.Abstract;
 
-namespace SyleLio.RealTime;
+namespace ProtectorNet.RealTime;
 
 /// <summary>
 /// Background loop that polls the status tracker about every 100 ms and pushes state and health

@@ -1,18 +1,18 @@
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.Db.Alarm;
-using SyleLio.MultiTenant.Database;
-using SyleLio.RealTime.Abstract;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Db.Alarm;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.RealTime.Abstract;
+using ProtectorNet.StatusManager.Abstract;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.RealTime;
+namespace ProtectorNet.RealTime;
 
 /// <summary>
 /// Maps requested devices to status group names, then joins the connection to those groups so

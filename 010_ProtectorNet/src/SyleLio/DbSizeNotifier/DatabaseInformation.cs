@@ -1,6 +1,6 @@
 using System;
 
-namespace SyleLio.DbSizeNotifier
+namespace ProtectorNet.DbSizeNotifier
 {
     /// <summary>
     /// Snapshot of one tenant's database; QueriedOn drives cache expiry.

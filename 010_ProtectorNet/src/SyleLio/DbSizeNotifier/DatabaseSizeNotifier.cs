@@ -8,15 +8,15 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.Config.Abstract;
-using SyleLio.Database.SQL;
-using SyleLio.Db;
-using SyleLio.DateHelpers;
-using SyleLio.Lang;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.Db;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Lang;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.DbSizeNotifier
+namespace ProtectorNet.DbSizeNotifier
 {
     /// <summary>
     /// Singleton holding a per-tenant cache in a plain Dictionary, so concurrent callers share it

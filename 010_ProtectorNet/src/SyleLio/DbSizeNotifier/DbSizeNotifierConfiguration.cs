@@ -1,4 +1,4 @@
-namespace SyleLio.DbSizeNotifier
+namespace ProtectorNet.DbSizeNotifier
 {
     public class DBSizeNotifierConfiguration
     {

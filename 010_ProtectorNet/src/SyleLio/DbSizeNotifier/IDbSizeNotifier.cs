@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-namespace SyleLio.DbSizeNotifier
+namespace ProtectorNet.DbSizeNotifier
 {
     /// <summary>
     /// Exposes the cached database lookup; force bypasses the cache.

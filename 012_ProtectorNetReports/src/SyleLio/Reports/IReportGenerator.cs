@@ -9,10 +9,10 @@
  */
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SyleLio.Auth.Abstract;
-using SyleLio.Db;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Db;
 
-namespace SyleLio.Reports;
+namespace ProtectorNet.Reports;
 
 /// <summary>
 /// Implementations must supply every member below. Default parameter values written here are the

@@ -6,28 +6,28 @@
  * the query rows.
  */
 using Microsoft.EntityFrameworkCore;
-using SyleLio.AdminActivity;
-using SyleLio.Auth.Abstract;
-using SyleLio.Config.Abstract;
-using SyleLio.Db;
-using SyleLio.Notifications.Abstract;
-using SyleLio.Notifications.MessageGenerator;
+using ProtectorNet.AdminActivity;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.Notifications.Abstract;
+using ProtectorNet.Notifications.MessageGenerator;
 using System.Linq.Expressions;
-using SyleLio.Database.SQL;
+using ProtectorNet.Database.SQL;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.IdentityModel.Tokens;
-using SyleLio.Email;
-using SyleLio.Lang;
-using SyleLio.Email.Abstract;
-using SyleLio.WebAPI.Common;
-using SyleLio.Data.Helpers;
+using ProtectorNet.Email;
+using ProtectorNet.Lang;
+using ProtectorNet.Email.Abstract;
+using ProtectorNet.WebAPI.Common;
+using ProtectorNet.Data.Helpers;
 using MigraDoc.Rendering;
 using MigraDoc.DocumentObjectModel;
 using MigraDoc.DocumentObjectModel.Tables;
 using MigraDoc.DocumentObjectModel.Shapes;
 using System.Net.Mail;
 using PdfSharp.Drawing;
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using LinqKit;
 using PdfSharp.Pdf;
 using Microsoft.VisualStudio.Threading;
@@ -35,7 +35,7 @@ using MailKit.Net.Smtp;
 using MailKit;
 using MimeKit;
 
-namespace SyleLio.Reports
+namespace ProtectorNet.Reports
 {
     public partial class ReportGenerator : IReportGenerator
     {

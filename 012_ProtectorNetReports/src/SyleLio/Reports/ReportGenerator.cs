@@ -11,14 +11,14 @@
 using System.ComponentModel.DataAnnotations;
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Auth.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.Data.Helpers;
-using SyleLio.Database.SQL;
-using SyleLio.Db;
-using SyleLio.Health.Abstract;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Data.Helpers;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.Db;
+using ProtectorNet.Health.Abstract;
 
-namespace SyleLio.Reports
+namespace ProtectorNet.Reports
 {
     public partial class ReportGenerator : IReportGenerator
     {

@@ -8,11 +8,11 @@
  * administrator, projected in memory with the caller's selector, optionally post-processed and
  * wrapped in a ReportResponse.
  */
-using SyleLio.Auth.Abstract;
-using SyleLio.Db;
-using SyleLio.Db.Alarm;
-using SyleLio.NCE;
-using SyleLio.WebAPI.Common;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.Db.Alarm;
+using ProtectorNet.NCE;
+using ProtectorNet.WebAPI.Common;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,7 +21,7 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
-namespace SyleLio.Reports
+namespace ProtectorNet.Reports
 {
     /// <summary>
     /// Stateless helpers; every method takes its database context and options as arguments, so

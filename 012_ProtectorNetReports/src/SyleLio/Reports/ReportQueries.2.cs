@@ -10,20 +10,20 @@
 using System.Linq.Dynamic.Core;
 using System.Transactions;
 using LinqKit;
-using SyleLio.AdminActivity;
-using SyleLio.Auth.Abstract;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Db;
-using SyleLio.Lang;
-using SyleLio.Partition.Abstract;
+using ProtectorNet.AdminActivity;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.Lang;
+using ProtectorNet.Partition.Abstract;
 using Microsoft.EntityFrameworkCore;
 using System.Data;
 using System.Linq.Expressions;
-using SyleLio.DateHelpers;
-using SyleLio.Database.SQL;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Database.SQL;
 using System.Runtime.CompilerServices;
 
-namespace SyleLio.Reports
+namespace ProtectorNet.Reports
 {
     public partial class ReportQueries : IReportQueries
     {

@@ -6,12 +6,12 @@
  */
 using System.Globalization;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Auth.Abstract;
-using SyleLio.Database;
-using SyleLio.Health.Abstract;
-using SyleLio.MultiTenant.Abstract;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Database;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.MultiTenant.Abstract;
 
-namespace SyleLio.Reports;
+namespace ProtectorNet.Reports;
 
 public partial class ReportQueries : IReportQueries
 {

@@ -13,13 +13,13 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
 using CommonValidators;
-using SyleLio.CommonActors;
-using SyleLio.Db.VMS;
-using SyleLio.Lang;
-using SyleLio.ModelBinder;
-using SyleLio.Cameras.Common.Enums;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db.VMS;
+using ProtectorNet.Lang;
+using ProtectorNet.ModelBinder;
+using ProtectorNet.Cameras.Common.Enums;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     [Table("CameraProfile")]
     [DataContract]

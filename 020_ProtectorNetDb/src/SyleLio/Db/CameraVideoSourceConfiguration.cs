@@ -7,15 +7,15 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SyleLio.CommonActors;
-using SyleLio.Db.VMS;
-using SyleLio.ModelBinder;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db.VMS;
+using ProtectorNet.ModelBinder;
 using System.Runtime.Serialization;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Newtonsoft.Json;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     [DataContract]
     public class CameraVideoSourceConfiguration : IActor

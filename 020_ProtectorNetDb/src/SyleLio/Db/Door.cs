@@ -4,13 +4,13 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
-using SyleLio.CommonActors;
-using SyleLio.CommonValidators;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.ModelBinder;
-using SyleLio.Utilities;
+using ProtectorNet.CommonActors;
+using ProtectorNet.CommonValidators;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.ModelBinder;
+using ProtectorNet.Utilities;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     /// <summary>
     ///     Represents an individual door. Each door can have a custom unlock time and any number

@@ -11,11 +11,11 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
-using SyleLio.Db.VMS;
-using SyleLio.Lang;
-using SyleLio.ModelBinder;
+using ProtectorNet.Db.VMS;
+using ProtectorNet.Lang;
+using ProtectorNet.ModelBinder;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     /// <summary>
     /// Reflects a physical (not virtual) camera on a recording server. Some Cameras are dependent on other cameras.

@@ -13,11 +13,11 @@ using Microsoft.AspNetCore.Http.Features;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SyleLio.CommonActors;
-using SyleLio.DateHelpers;
-using SyleLio.Lang;
-using SyleLio.ModelBinder;
-using SyleLio.PanelChangeTracker;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Lang;
+using ProtectorNet.ModelBinder;
+using ProtectorNet.PanelChangeTracker;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -27,7 +27,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     /// <summary>
     /// With DataContract on the class, DataContractSerializer writes only the members marked

@@ -9,11 +9,11 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
 using CommonValidators;
-using SyleLio.CommonActors;
-using SyleLio.Lang;
-using SyleLio.ModelBinder;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Lang;
+using ProtectorNet.ModelBinder;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     [DataContract]
     public class RecordingSchedule : ISoftDeletable, IActor, IBelongToAPartition

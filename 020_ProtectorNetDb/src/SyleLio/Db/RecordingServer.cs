@@ -7,12 +7,12 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using SyleLio.Cameras.Abstract.Enums;
-using SyleLio.Db.Intercoms;
-using SyleLio.Db.VMS;
-using SyleLio.ModelBinder;
+using ProtectorNet.Cameras.Abstract.Enums;
+using ProtectorNet.Db.Intercoms;
+using ProtectorNet.Db.VMS;
+using ProtectorNet.ModelBinder;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     [DataContract]
     public class RecordingServer : CameraIntegrator

@@ -8,10 +8,10 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
-using SyleLio.Cameras.Abstract.Enums;
-using SyleLio.Lang;
+using ProtectorNet.Cameras.Abstract.Enums;
+using ProtectorNet.Lang;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     [DataContract]
     public class RecordingTimeSpan

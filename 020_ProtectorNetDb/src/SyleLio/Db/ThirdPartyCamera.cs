@@ -1,10 +1,10 @@
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
-using SyleLio.Cameras.Abstract;
-using SyleLio.Cameras.Abstract.Enums;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.Cameras.Abstract.Enums;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     /// <summary>
     /// Reflects a proprietory camera interface (act as a source into a recording server and

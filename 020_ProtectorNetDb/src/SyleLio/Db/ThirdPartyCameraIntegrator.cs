@@ -9,11 +9,11 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Runtime.Serialization;
-using SyleLio.Cameras.Abstract;
-using SyleLio.Lang;
-using SyleLio.ModelBinder;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.Lang;
+using ProtectorNet.ModelBinder;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     public class ThirdPartyCameraIntegrator : CameraIntegrator, IThirdPartyCameraIntegrator
     {

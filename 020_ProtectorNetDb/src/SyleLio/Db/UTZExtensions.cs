@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     public static class UTZExtensions
     {

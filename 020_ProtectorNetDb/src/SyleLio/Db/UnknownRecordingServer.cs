@@ -5,7 +5,7 @@
  */
 using System;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     public class UnknownRecordingServer
     {

@@ -3,9 +3,9 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     [DataContract]
     public class UserDescriptionFieldValue

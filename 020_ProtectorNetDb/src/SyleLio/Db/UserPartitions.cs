@@ -1,8 +1,8 @@
-using SyleLio.PanelChangeTracker;
+using ProtectorNet.PanelChangeTracker;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     /// <summary>
     /// This class links a user to a partition. It never triggers panel changes, and AffectsChanges

@@ -1,5 +1,5 @@
-using SyleLio.Controllers.Gen1.Abstract.Readers;
-using SyleLio.PanelChangeTracker;
+using ProtectorNet.Controllers.Gen1.Abstract.Readers;
+using ProtectorNet.PanelChangeTracker;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
@@ -8,7 +8,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     [DataContract]
     public class UserReaderPanelAction:IAffectPanelChanges,IBelongToAPartitionIndirectly

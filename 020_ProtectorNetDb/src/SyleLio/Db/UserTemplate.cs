@@ -4,11 +4,11 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
-using SyleLio.Lang;
-using SyleLio.CommonActors;
+using ProtectorNet.Lang;
+using ProtectorNet.CommonActors;
 using CommonValidators;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     /// <summary>
     /// The template is soft-deletable. Deleted is worked out from DeletedOn and is never stored.

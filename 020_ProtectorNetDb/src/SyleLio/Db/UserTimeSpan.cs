@@ -1,7 +1,7 @@
 using System;
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.PanelChangeTracker;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.PanelChangeTracker;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
@@ -10,9 +10,9 @@ using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     /// <summary>
     /// This is one span of a user time zone on a single weekday. The enums are stored as ints

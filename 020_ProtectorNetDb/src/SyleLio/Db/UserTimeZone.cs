@@ -1,18 +1,18 @@
 using System;
 using System.Collections.Generic;
-using SyleLio.CommonActors;
-using SyleLio.PanelChangeTracker;
+using ProtectorNet.CommonActors;
+using ProtectorNet.PanelChangeTracker;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
 using System.Linq;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 using CommonValidators;
-using SyleLio.ModelBinder;
+using ProtectorNet.ModelBinder;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     /// <summary>
     /// This is a weekly user time zone that owns its spans. Changes to it affect the panel, except

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace SyleLio.Db
+namespace ProtectorNet.Db
 {
     /// <summary>
     /// Links a mobile credential to one reader. EF Core treats ReaderId as the Reader foreign key

@@ -1,7 +1,7 @@
 using Microsoft.FeatureManagement;
-using SyleLio.Cloud.Abstract.ObsidianModels;
+using ProtectorNet.Cloud.Abstract.ObsidianModels;
 
-namespace SyleLio.CommonActors
+namespace ProtectorNet.CommonActors
 {
     public class ActionPlanFeatureAttribute : Attribute
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace SyleLio.WebServices {
+namespace ProtectorNet.WebServices {
     
     /// <summary>
     /// Adds no members of its own, so callers distinguish it by type alone.

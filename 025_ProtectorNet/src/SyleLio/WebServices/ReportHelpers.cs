@@ -1,14 +1,14 @@
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Auth.Abstract;
-using SyleLio.Db;
-using SyleLio.Db.Alarm;
-using SyleLio.NCE;
-using SyleLio.WebAPI.Common;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.Db.Alarm;
+using ProtectorNet.NCE;
+using ProtectorNet.WebAPI.Common;
 using System.Linq.Expressions;
-using static SyleLio.WebServices.ReportsService;
+using static ProtectorNet.WebServices.ReportsService;
 
-namespace SyleLio.WebServices
+namespace ProtectorNet.WebServices
 {
     public static class ReportHelpers
     {

@@ -9,14 +9,14 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.Database.SQL;
-using SyleLio.Db;
-using SyleLio.DateHelpers;
-using SyleLio.MultiTenant.Database;
-using SyleLio.NCE;
-using SyleLio.NCE.Common;
-using SyleLio.Notifications.Helpers;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.Db;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.NCE;
+using ProtectorNet.NCE.Common;
+using ProtectorNet.Notifications.Helpers;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -25,7 +25,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
 
-namespace SyleLio.Notifications
+namespace ProtectorNet.Notifications
 {
 	/// <summary>
 	/// Runs a single consumer, so saves happen one after another in the order they were posted.

@@ -1,9 +1,9 @@
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SyleLio.Config.Abstract;
-using SyleLio.Obsidian.Features.OpenAI;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Obsidian.Features.OpenAI;
 
-namespace SyleLio.Obsidian
+namespace ProtectorNet.Obsidian
 {
     /// <summary>
     /// Provides methods for saving, deleting, querying chat history.

@@ -3,13 +3,13 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
-using SyleLio.Obsidian.Features;
-using SyleLio.Obsidian.Features.OpenAI;
-using SyleLio.Obsidian.Kaba;
-using SyleLio.Utilities.Queueing;
-using SyleLio.WebAPI.Common.Auth.MultiTenant;
+using ProtectorNet.Obsidian.Features;
+using ProtectorNet.Obsidian.Features.OpenAI;
+using ProtectorNet.Obsidian.Kaba;
+using ProtectorNet.Utilities.Queueing;
+using ProtectorNet.WebAPI.Common.Auth.MultiTenant;
 
-namespace SyleLio.Obsidian
+namespace ProtectorNet.Obsidian
 {
     public static class DIExtensions
     {

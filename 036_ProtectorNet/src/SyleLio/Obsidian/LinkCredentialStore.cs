@@ -1,12 +1,12 @@
 using Newtonsoft.Json;
-using SyleLio.Config.Abstract;
-using SyleLio.Security;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Security;
 using System;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Threading.Tasks;
 
-namespace SyleLio.Obsidian
+namespace ProtectorNet.Obsidian
 {
     public class LinkCredentialStore
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace SyleLio.Obsidian
+namespace ProtectorNet.Obsidian
 {
     public class ObsidianConfig
     {

@@ -1,13 +1,13 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.Licensing;
-using SyleLio.Lang;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Obsidian.API.HTTP;
-using SyleLio.Security;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Licensing;
+using ProtectorNet.Lang;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Obsidian.API.HTTP;
+using ProtectorNet.Security;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -20,17 +20,17 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Threading.Tasks;
 
-namespace SyleLio.Obsidian
+namespace ProtectorNet.Obsidian
 {
     public class ObsidianHTTPClient
     {
         private readonly ILogger<ObsidianHTTPClient> _logger;
-        private readonly SyleLio.CommonActors.IVendorFeatures _vendorFeatures;
-        private readonly SyleLio.CommonActors.IMultiTenantConfigurationManager _multiTenantConfigManager;
-        private readonly SyleLio.Licensing.IServerIdentifier _serverIdentifier;
-        private readonly SyleLio.Licensing.ILicenseManager _licenseManager;
-        private readonly SyleLio.Licensing.ILicenseDirector _licenseDirector;
-        private readonly SyleLio.MultiTenant.Database.ITenantDatabaseLocator _dbLocator;
+        private readonly ProtectorNet.CommonActors.IVendorFeatures _vendorFeatures;
+        private readonly ProtectorNet.CommonActors.IMultiTenantConfigurationManager _multiTenantConfigManager;
+        private readonly ProtectorNet.Licensing.IServerIdentifier _serverIdentifier;
+        private readonly ProtectorNet.Licensing.ILicenseManager _licenseManager;
+        private readonly ProtectorNet.Licensing.ILicenseDirector _licenseDirector;
+        private readonly ProtectorNet.MultiTenant.Database.ITenantDatabaseLocator _dbLocator;
         private readonly LinkCredentialStore _linkKeystore;
         private readonly ObsidianConfig _config;
         private readonly HttpClient _httpClient;
@@ -41,10 +41,10 @@ namespace SyleLio.Obsidian
 
         public ObsidianHTTPClient(ILogger<ObsidianHTTPClient> logger,
                                  ObsidianConfig config,
-                                 SyleLio.CommonActors.IVendorFeatures vendorFeatures,
+                                 ProtectorNet.CommonActors.IVendorFeatures vendorFeatures,
                                  IMultiTenantConfigurationManager multiTenantConfigurationManager,
                                  IServerIdentifier serverIdentifier,
-                                 SyleLio.Licensing.ILicenseDirector licenseDirector,
+                                 ProtectorNet.Licensing.ILicenseDirector licenseDirector,
                                  ITenantDatabaseLocator dbLocator,
                                  LinkCredentialStore linkKeystore)
         {

@@ -6,21 +6,21 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Parsec.Libs.Exceptions;
 using Parsec.Panels.Abstract;
-using SyleLio.ACE.DataManager;
-using SyleLio.Common.Abstract.Features.GeneralFeatures;
-using SyleLio.Common.Abstract.SQL;
-using SyleLio.Config.Abstract;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Controllers.Gen1.Gen1.Controllers.ElevatorTables;
-using SyleLio.Db;
-using SyleLio.Lang;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Notifications.Abstract;
-using SyleLio.PanelChangeTracker.Abstract;
-using SyleLio.StatusManager.Abstract;
-using SyleLio.Utilities.TimeHelpers;
+using ProtectorNet.ACE.DataManager;
+using ProtectorNet.Common.Abstract.Features.GeneralFeatures;
+using ProtectorNet.Common.Abstract.SQL;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.Gen1.Gen1.Controllers.ElevatorTables;
+using ProtectorNet.Db;
+using ProtectorNet.Lang;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Notifications.Abstract;
+using ProtectorNet.PanelChangeTracker.Abstract;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.Utilities.TimeHelpers;
 
-namespace SyleLio.ByteTable;
+namespace ProtectorNet.ByteTable;
 
 public partial class ByteTableDirectorDeployed : IByteTableDirector
 {

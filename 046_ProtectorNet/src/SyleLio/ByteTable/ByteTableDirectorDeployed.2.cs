@@ -11,21 +11,21 @@ using Dapper;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.Config;
-using SyleLio.Controllers.Gen1;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Controllers.Gen1.ByteTables;
-using SyleLio.Controllers.Gen1.ByteTables.PRS;
-using SyleLio.Controllers.Gen1.ByteTables.PRSD;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Config;
+using ProtectorNet.Controllers.Gen1;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.Gen1.ByteTables;
+using ProtectorNet.Controllers.Gen1.ByteTables.PRS;
+using ProtectorNet.Controllers.Gen1.ByteTables.PRSD;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static SyleLio.Lang.ByteTables;
+using static ProtectorNet.Lang.ByteTables;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     public partial class ByteTableDirectorDeployed : IByteTableDirector
     {

@@ -11,19 +11,19 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SyleLio.ByteTools;
-using SyleLio.ByteTools.AT;
-using SyleLio.Config;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Lang;
-using SyleLio.MultiTenant.Database;
-using SyleLio.StatusReporters;
-using SyleLio.Utilities;
-using SyleLio.Utilities.Accessors.Cache;
+using ProtectorNet.ByteTools;
+using ProtectorNet.ByteTools.AT;
+using ProtectorNet.Config;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Lang;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.StatusReporters;
+using ProtectorNet.Utilities;
+using ProtectorNet.Utilities.Accessors.Cache;
 
-namespace SyleLio.ByteTable;
+namespace ProtectorNet.ByteTable;
 
 public partial class ByteTableDirectorDeployed : IByteTableDirector
 {
@@ -34,7 +34,7 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
         // as a table error.
         await _realtimeNotificationReporter
             .TableUpdateStatus(tenantId, panel.CustomerId, panel.PartitionId, panel.PanelMacAddress,
-                SyleLio.Lang.ByteTables.TableUpdateProcess_Start);
+                ProtectorNet.Lang.ByteTables.TableUpdateProcess_Start);
         try
         {
             // The scope owns the tenant database context for the whole method; it must outlive the
@@ -44,7 +44,7 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
             var db = await dbContext.LocateDatabase(tenantId);
             await _realtimeNotificationReporter
                 .TableUpdateStatus(tenantId, panel.CustomerId, panel.PartitionId, panel.PanelMacAddress,
-                    SyleLio.Lang.ByteTables.TableUpdateProcess_GatheringDataStarted);
+                    ProtectorNet.Lang.ByteTables.TableUpdateProcess_GatheringDataStarted);
             // Every PRS table for the panel comes from one multi-result query and is read in a
             // single pass; the reader is disposed when the method exits.
             using var queryResult =
@@ -226,7 +226,7 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
                 {
                     await _realtimeNotificationReporter
                         .TableUpdateStatus(tenantId, panel.CustomerId, panel.PartitionId, panel.PanelMacAddress,
-                            string.Format(SyleLio.Lang.ByteTables.TableUpdateProcess_TableValidateFailed, key,
+                            string.Format(ProtectorNet.Lang.ByteTables.TableUpdateProcess_TableValidateFailed, key,
                                 tableInfo.ValidationResults
                                     .Where(a => a != System.ComponentModel.DataAnnotations.ValidationResult.Success)
                                     .First().ErrorMessage), true);

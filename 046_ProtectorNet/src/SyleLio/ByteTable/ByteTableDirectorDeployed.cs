@@ -11,19 +11,19 @@
  */
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using SyleLio.ByteTools;
-using SyleLio.Controllers;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.ACE.DataManager;
-using SyleLio.Lang;
+using ProtectorNet.ByteTools;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.ACE.DataManager;
+using ProtectorNet.Lang;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.ByteTable;
+namespace ProtectorNet.ByteTable;
 
 /// <summary>
 /// Class implementing IByteTableDirector. A director can be thought of as a conductor

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 
-namespace SyleLio.ByteTable;
+namespace ProtectorNet.ByteTable;
 
 /// <summary>
 /// Defines the <see cref="ELE8DeviceOTRTableCollection" />

@@ -2,10 +2,10 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Lang;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Lang;
 
-namespace SyleLio.ByteTable;
+namespace ProtectorNet.ByteTable;
 
 /// <summary>
 /// Defines the <see cref="ELE8DeviceHolidayTimeZoneTable" />

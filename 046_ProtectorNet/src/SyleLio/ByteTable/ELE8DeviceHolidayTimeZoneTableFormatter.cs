@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SyleLio.Controllers;
-using SyleLio.Database.Models;
-using SyleLio.Db;
+using ProtectorNet.Controllers;
+using ProtectorNet.Database.Models;
+using ProtectorNet.Db;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     /// <summary>
     /// Formats holiday time-zone entries into one bank that starts at bank 115.

@@ -1,11 +1,11 @@
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Lang;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Lang;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     /// <summary>
     /// Represents the off time zone for a specific elevator floor.

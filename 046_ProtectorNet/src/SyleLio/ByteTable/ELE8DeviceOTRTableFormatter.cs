@@ -1,10 +1,10 @@
 using System.Collections.Generic;
-using SyleLio.Controllers;
-using SyleLio.Db;
+using ProtectorNet.Controllers;
+using ProtectorNet.Db;
 using System;
 using System.Linq;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     /// <summary>
     /// Formats elevator floor off-time schedules into one bank that starts at bank 120, using 12

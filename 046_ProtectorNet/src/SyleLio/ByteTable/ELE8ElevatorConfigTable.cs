@@ -1,12 +1,12 @@
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Lang;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Lang;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     /// <summary>
     /// Validate adds no results, so the range and required attributes are the only checks here.

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 
-namespace SyleLio.ByteTable;
+namespace ProtectorNet.ByteTable;
 
 /// <summary>
 /// Defines the <see cref="ELE8ElevatorConfigTableCollection" />

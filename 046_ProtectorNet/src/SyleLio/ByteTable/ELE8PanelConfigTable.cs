@@ -1,14 +1,14 @@
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Lang;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Lang;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Net;
 using System.Runtime.Serialization;
-using SyleLio.NetworkingHeleprs;
+using ProtectorNet.NetworkingHeleprs;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     /// <summary>
     /// Only members marked [DataMember] take part in data contract serialization, so AesKey,

@@ -7,17 +7,17 @@
  * passphrase, and records how many sectors hold data. GetTablePackets walks bank and sector pairs
  * from StartBank and wraps each non-empty sector of TableRawByte in a packet.
  */
-using SyleLio.ByteTools;
-using SyleLio.CommonActors;
-using SyleLio.Controllers;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Data.Helpers;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Licensing;
+using ProtectorNet.ByteTools;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Data.Helpers;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Licensing;
 using System.Text.RegularExpressions;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
 	public class ELE8PanelConfigTableFormatter : OneBankTableFormatter<ELE8PanelConfigTable, ELE8PanelConfigTableCollection>
     {

@@ -1,9 +1,9 @@
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     public class ELE8ReaderConfigTableCollection : TableCollection<ELE8ReaderConfigTable>
     {

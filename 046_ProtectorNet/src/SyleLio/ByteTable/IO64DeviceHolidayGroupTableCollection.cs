@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 
-namespace SyleLio.ByteTable;
+namespace ProtectorNet.ByteTable;
 
 public class IO64DeviceHolidayGroupTableCollection : TableCollection<IO64DeviceHolidayGroupTable>
 {

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SyleLio.ACE.Abstract;
-using SyleLio.Controllers;
-using SyleLio.DateHelpers;
-using SyleLio.IO64;
-using SyleLio.MultiTenant.Abstract;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.Controllers;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.IO64;
+using ProtectorNet.MultiTenant.Abstract;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     public class IO64DeviceOTRTableFormatter : OneBankTableFormatter<IO64DeviceOTRTable, IO64DeviceOTRTableCollection>
     {
@@ -23,7 +23,7 @@ namespace SyleLio.ByteTable
             }
         }
 
-        public override void PopulateDataArray(Guid tenantId, SyleLio.Db.Customer customer, TimeZoneInfo siteTimeZone, IO64DeviceOTRTableCollection data)
+        public override void PopulateDataArray(Guid tenantId, ProtectorNet.Db.Customer customer, TimeZoneInfo siteTimeZone, IO64DeviceOTRTableCollection data)
         {
             int i = 0;
             uint tableIndex = 0;

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using SyleLio.Lang;
-using SyleLio.CommonActors;
+using ProtectorNet.Lang;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     public class IO64InputConfigTable : IValidatableObject, ISupportDefaultValues
     {

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using SyleLio.Controllers;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Controllers.TableWriting;
-using SyleLio.ByteTools;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.TableWriting;
+using ProtectorNet.ByteTools;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     /// <summary>
     /// Writes one fixed-size record per door into TableRawByte and splits the result into bank and
@@ -311,11 +311,11 @@ namespace SyleLio.ByteTable
             return (byte)result;
         }
 
-        public override IEnumerable<SyleLio.Controllers.TablePacket> GetTablePackets()
+        public override IEnumerable<ProtectorNet.Controllers.TablePacket> GetTablePackets()
         {
             var bank = (byte)StartBank;
             byte sector = 0;
-            List<SyleLio.Controllers.TablePacket> packets = new List<SyleLio.Controllers.TablePacket>();
+            List<ProtectorNet.Controllers.TablePacket> packets = new List<ProtectorNet.Controllers.TablePacket>();
             Tuple<byte, byte>? lastSector = null;
             uint packetNum = 1;
 
@@ -333,7 +333,7 @@ namespace SyleLio.ByteTable
                 // packet numbers can have gaps.
                 if (NumOfValidWordsInSector[sector] > 0)
                 {
-                    SyleLio.Controllers.TablePacket packet = new SyleLio.Controllers.TablePacket(PanelId, ServerPacketType.ODM_COMMAND, PanelPacketType.ODM_CFG_SEC_ACK, PanelPacketType.ODM_CFG_BANK_ACK, packetNum);
+                    ProtectorNet.Controllers.TablePacket packet = new ProtectorNet.Controllers.TablePacket(PanelId, ServerPacketType.ODM_COMMAND, PanelPacketType.ODM_CFG_SEC_ACK, PanelPacketType.ODM_CFG_BANK_ACK, packetNum);
 
                     // Four-byte header: bank, sector, valid sectors in the bank, and valid words
                     // in this sector.

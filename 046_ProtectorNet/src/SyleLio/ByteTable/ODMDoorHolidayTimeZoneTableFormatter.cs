@@ -1,10 +1,10 @@
-using SyleLio.Controllers;
-using SyleLio.Db;
+using ProtectorNet.Controllers;
+using ProtectorNet.Db;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     /// <summary>
     /// Builds the holiday time-zone table in the single bank StartBank, then splits it into one

@@ -1,10 +1,10 @@
-using SyleLio.Controllers;
-using SyleLio.Db;
+using ProtectorNet.Controllers;
+using ProtectorNet.Db;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     /// <summary>
     /// Builds the one-time unlock table as fixed 12-byte records packed back to back from byte 0,

@@ -1,10 +1,10 @@
-namespace SyleLio.ByteTable;
+namespace ProtectorNet.ByteTable;
 
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 
 /// <summary>
 /// Door time-zone spans for one panel, keyed by schedule index and day of week.

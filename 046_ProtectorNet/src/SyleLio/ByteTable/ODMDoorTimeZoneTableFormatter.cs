@@ -1,10 +1,10 @@
-using SyleLio.Controllers;
-using SyleLio.Db;
+using ProtectorNet.Controllers;
+using ProtectorNet.Db;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     /// <summary>
     /// Builds the weekly time-zone table. Each zone Index gets seven 256-byte day sectors, filled

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SyleLio.ByteTools;
-using SyleLio.Db;
+using ProtectorNet.ByteTools;
+using ProtectorNet.Db;
 
-namespace SyleLio.ByteTable;
+namespace ProtectorNet.ByteTable;
 
 using Controllers;
 

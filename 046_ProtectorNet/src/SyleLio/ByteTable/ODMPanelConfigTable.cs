@@ -12,12 +12,12 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Net;
 using System.Runtime.Serialization;
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Lang;
-using SyleLio.NetworkingHeleprs;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Lang;
+using ProtectorNet.NetworkingHeleprs;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     /// <summary>
     /// The Validator calls IValidatableObject.Validate only after the property attributes have
@@ -136,7 +136,7 @@ namespace SyleLio.ByteTable
         /// </summary>
         [Required(ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = nameof(Validation.AttributeRequired))]
         [DataMember]
-        [Range(0, 9999, ErrorMessageResourceType = typeof(SyleLio.Lang.Validation), ErrorMessageResourceName = nameof(Validation.AttributeRange))]
+        [Range(0, 9999, ErrorMessageResourceType = typeof(ProtectorNet.Lang.Validation), ErrorMessageResourceName = nameof(Validation.AttributeRange))]
         public int PanelPassword { get; set; }
         [Required(ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = nameof(Validation.AttributeRequired))]
         [EnumDataType(typeof(PanelRunMode))]

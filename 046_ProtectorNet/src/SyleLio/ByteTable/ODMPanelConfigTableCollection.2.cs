@@ -1,9 +1,9 @@
 using System.Linq;
 using System.ComponentModel.DataAnnotations;
 using System.Collections.Generic;
-using SyleLio.CommonActors.Gen1.TypeConverters;
+using ProtectorNet.CommonActors.Gen1.TypeConverters;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     public class ODMPanelConfigTableCollection : TableCollection<ODMPanelConfigTable>
     {

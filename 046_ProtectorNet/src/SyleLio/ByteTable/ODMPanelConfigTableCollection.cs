@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     public class ODMPanelConfigTableCollection : TableCollection<ODMPanelConfigTable>
     {

@@ -8,10 +8,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SyleLio.Controllers;
-using SyleLio.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Abstract;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     public partial class ODMReaderConfigTableFormatter : OneBankTableFormatter<ODMReaderConfigTable, ODMReaderConfigTableCollection>
     {
@@ -28,7 +28,7 @@ namespace SyleLio.ByteTable
 
 
 
-        public override void PopulateDataArray(Guid tenantId, SyleLio.Db.Customer customer, TimeZoneInfo siteTimeZone, ODMReaderConfigTableCollection data)
+        public override void PopulateDataArray(Guid tenantId, ProtectorNet.Db.Customer customer, TimeZoneInfo siteTimeZone, ODMReaderConfigTableCollection data)
         {
 
             // Only a collection with exactly one reader gains a record. An empty collection stays

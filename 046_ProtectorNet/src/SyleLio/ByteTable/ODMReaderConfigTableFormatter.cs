@@ -1,9 +1,9 @@
-using SyleLio.Controllers;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Db;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Db;
 using System;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     public partial class ODMReaderConfigTableFormatter : OneBankTableFormatter<ODMReaderConfigTable, ODMReaderConfigTableCollection>
     {

@@ -1,10 +1,10 @@
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     [DataContract]
     public class ODMUserTable : IValidatableObject

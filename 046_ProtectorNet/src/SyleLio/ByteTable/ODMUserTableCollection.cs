@@ -1,12 +1,12 @@
-using SyleLio.Alarm.Abstract;
-using SyleLio.Controllers.Gen1.Abstract;
+using ProtectorNet.Alarm.Abstract;
+using ProtectorNet.Controllers.Gen1.Abstract;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel.DataAnnotations;
 using Newtonsoft.Json;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     public class ODMUserTableCollection : TableCollection<ODMUserTable>
     {
@@ -20,7 +20,7 @@ namespace SyleLio.ByteTable
             results.Add(ValidateColumnShouldbeConsistent(nameof(ODMUserTable.PanelId), a => a.PanelId, Count > 0 ? this[0].PanelId : 0));
             // DuplicateCredentials currently matters only for card cred on the UL system.
             if (this.GroupBy(a => new { a.SiteCode, a.CardNumber }).Where(b => b.Count() > 1).Any())
-                    results.Add(new ValidationResult(SyleLio.Lang.ByteTables.User_DuplicateCredential, new List<string>() { nameof(ODMUserTable.SiteCode), nameof(ODMUserTable.CardNumber) }));
+                    results.Add(new ValidationResult(ProtectorNet.Lang.ByteTables.User_DuplicateCredential, new List<string>() { nameof(ODMUserTable.SiteCode), nameof(ODMUserTable.CardNumber) }));
             else
                     results.Add(ValidationResult.Success);
             results.AddRange(ValidateChildObjects());
@@ -40,7 +40,7 @@ namespace SyleLio.ByteTable
             // site code count toward the limit.
             int Count = this.Select(a => a.SiteCode).Where(a => a.HasValue).Distinct().Count();
             if (Count > MaxSiteCodes)
-                return new ValidationResult(string.Format(SyleLio.Lang.ByteTables.User_MaxSiteCodes, Count, MaxSiteCodes), new List<string>() { nameof(ODMUserTable.SiteCode) });
+                return new ValidationResult(string.Format(ProtectorNet.Lang.ByteTables.User_MaxSiteCodes, Count, MaxSiteCodes), new List<string>() { nameof(ODMUserTable.SiteCode) });
             else
                 return null;
         }

@@ -10,13 +10,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SyleLio.Controllers;
-using SyleLio.IDataTools;
-using SyleLio.Db;
-using SyleLio.DataTypes;
-using SyleLio.DateHelpers;
+using ProtectorNet.Controllers;
+using ProtectorNet.IDataTools;
+using ProtectorNet.Db;
+using ProtectorNet.DataTypes;
+using ProtectorNet.DateHelpers;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     public class ODMUserTableFormatter : MultiBankTableFormatter<ODMUserTable, ODMUserTableCollection>
     {

@@ -1,14 +1,14 @@
-using SyleLio.Lang;
-using SyleLio.Controllers.Gen1.Abstract;
+using ProtectorNet.Lang;
+using ProtectorNet.Controllers.Gen1.Abstract;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     [DataContract]
     public class ODMUserTimeZoneTable : IValidatableObject

@@ -1,11 +1,11 @@
-using SyleLio.ByteTools;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Db;
+using ProtectorNet.ByteTools;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Db;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
     public class ODMUserTimeZoneTableFormatter : MultiBankTableFormatter<ODMUserTimeZoneTable, ODMUserTimeZoneTableCollection>
     {
@@ -55,12 +55,12 @@ namespace SyleLio.ByteTable
             }
         }
 
-        public override IEnumerable<SyleLio.Controllers.TablePacket> GetTablePackets()
+        public override IEnumerable<ProtectorNet.Controllers.TablePacket> GetTablePackets()
         {
             // The walk starts at bank 106 sector 0 whether or not that sector holds data; an empty
             // first sector produces no packet but still uses blockId 1.
             byte bank = START_BANK, sector = 0;
-            List<SyleLio.Controllers.TablePacket> tablePackets = new List<SyleLio.Controllers.TablePacket>();
+            List<ProtectorNet.Controllers.TablePacket> tablePackets = new List<ProtectorNet.Controllers.TablePacket>();
             Tuple<byte, byte> nextSector = null;
             UInt32 blockId = 1;
 
@@ -74,11 +74,11 @@ namespace SyleLio.ByteTable
 
                 if (numOfValidWordsInSector[bank * 128 + sector] > 0)
                 {
-                    var tablePacket = new SyleLio.Controllers.TablePacket(
+                    var tablePacket = new ProtectorNet.Controllers.TablePacket(
                         panelId: PanelId,
-                        controllerPacketType: SyleLio.Controllers.ServerPacketType.UserTimeZoneTable,
-                        panelAckPacketType: SyleLio.Controllers.PanelPacketType.UserTimeZoneTableAck,
-                        panelNackPacketType: SyleLio.Controllers.PanelPacketType.UserTimeZoneTableNack,
+                        controllerPacketType: ProtectorNet.Controllers.ServerPacketType.UserTimeZoneTable,
+                        panelAckPacketType: ProtectorNet.Controllers.PanelPacketType.UserTimeZoneTableAck,
+                        panelNackPacketType: ProtectorNet.Controllers.PanelPacketType.UserTimeZoneTableNack,
                         blockId: blockId
                         );
                     var payloadHeader = new byte[] { bank, sector, numOfValidSectorsInBank[bank], numOfValidWordsInSector[bank * 128 + sector] };

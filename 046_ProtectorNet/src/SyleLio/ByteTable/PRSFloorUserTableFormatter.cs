@@ -8,13 +8,13 @@
  * sector. All of this lives in instance fields, so the order is: construct, call PopulateDataArray
  * once, then call GetTablePackets.
  */
-using SyleLio.Common.CompilationConstants;
-using SyleLio.Controllers;
-using SyleLio.Database;
-using SyleLio.Db;
-using SyleLio.Utils;
+using ProtectorNet.Common.CompilationConstants;
+using ProtectorNet.Controllers;
+using ProtectorNet.Database;
+using ProtectorNet.Db;
+using ProtectorNet.Utils;
 
-namespace SyleLio.ByteTable
+namespace ProtectorNet.ByteTable
 {
 
     /// <summary>

@@ -5,16 +5,16 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
 using System.Runtime.Serialization;
 using Dapper;
-using SyleLio.ACE.DataManager;
-using SyleLio.ByteTable;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.CustomType;
-using SyleLio.Database.SQL.Abstract;
-using SyleLio.Database.Tables.SQL;
-using SyleLio.Lang;
-using SyleLio.Utilities.Linq;
+using ProtectorNet.ACE.DataManager;
+using ProtectorNet.ByteTable;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.CustomType;
+using ProtectorNet.Database.SQL.Abstract;
+using ProtectorNet.Database.Tables.SQL;
+using ProtectorNet.Lang;
+using ProtectorNet.Utilities.Linq;
 
-namespace SyleLio.ByteTable;
+namespace ProtectorNet.ByteTable;
 
 // ODMByteTables
 

@@ -3,20 +3,20 @@ using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.AD;
-using SyleLio.BiDirectionalLink;
-using SyleLio.ByteTable;
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Controllers.LiveFirmwareUpdate;
-using SyleLio.Db;
-using SyleLio.Lang;
-using SyleLio.NCE;
-using SyleLio.Notifications;
-using PanelDisconnectionReason = SyleLio.Controllers.Gen1.Abstract.PanelDisconnectionReason;
+using ProtectorNet.AD;
+using ProtectorNet.BiDirectionalLink;
+using ProtectorNet.ByteTable;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.LiveFirmwareUpdate;
+using ProtectorNet.Db;
+using ProtectorNet.Lang;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications;
+using PanelDisconnectionReason = ProtectorNet.Controllers.Gen1.Abstract.PanelDisconnectionReason;
 using Task = System.Threading.Tasks.Task;
 
-namespace SyleLio.Controllers
+namespace ProtectorNet.Controllers
 {
     /// <summary>
     /// Accepts and manages the TCP connections of the panels and relays commands to them
@@ -564,7 +564,7 @@ namespace SyleLio.Controllers
                     if (panel != null)
                     {
                         var site = await panelDataManager.FindSite(session.TenantId, panel.SiteId, false);
-                        await linkingManager.TriggerPanel(session.TenantId, null, session, site, panel, SyleLio.Linking.Triggers.PanelTriggers.Connected);
+                        await linkingManager.TriggerPanel(session.TenantId, null, session, site, panel, ProtectorNet.Linking.Triggers.PanelTriggers.Connected);
                     }
 
                     await realtimeNotificationReporter.TableUpdateStatus(session.TenantId,

@@ -1,17 +1,17 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.CacheTools;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Licensing;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.CacheTools;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Licensing;
+using ProtectorNet.MultiTenant.Database;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.Controllers;
+namespace ProtectorNet.Controllers;
 
 /// <summary>
 /// Per-tenant lookups for controller communication. Most finders use read-through caching: they
@@ -25,7 +25,7 @@ public class PanelDataManagerV1 : IPanelDataManager {
     /// </summary>
     private readonly TimeSpan EXPIRE_VALUES_IN = new( 0, 10, 0 );
 
-    private readonly SyleLio.Database.SQL.IDatabaseOperations _dbOperations;
+    private readonly ProtectorNet.Database.SQL.IDatabaseOperations _dbOperations;
     private readonly ITenantCacheClient _cacheClient;
     private readonly ILicenseDirector _licenseDirector;
     private readonly IServiceScopeFactory _serviceScopeFactory;
@@ -33,7 +33,7 @@ public class PanelDataManagerV1 : IPanelDataManager {
     private readonly IPanelModelManager _panelModelManager;
 
     public PanelDataManagerV1(
-        SyleLio.Database.SQL.IDatabaseOperations dbOperations,
+        ProtectorNet.Database.SQL.IDatabaseOperations dbOperations,
         ITimeProvider timeProvider,
         ITenantCacheClient cacheClient,
         ILicenseDirector licenseDirector,
@@ -47,7 +47,7 @@ public class PanelDataManagerV1 : IPanelDataManager {
         _panelModelManager = panelModelManager;
     }
 
-    public async Task<SyleLio.Database.SQL.ICameraDeviceReturn> HasCameraForDoor( Guid tenantId, int doorId ) {
+    public async Task<ProtectorNet.Database.SQL.ICameraDeviceReturn> HasCameraForDoor( Guid tenantId, int doorId ) {
         // A new DI scope per call resolves the scoped tenant database locator. The scope, and the
         // context it yields, are disposed when the method returns, so nothing loaded here stays
         // bound to a live context.
@@ -58,7 +58,7 @@ public class PanelDataManagerV1 : IPanelDataManager {
             string uniqueKey = "Comm::CameraIntegration::Door::" + doorId.ToString();
             // The result is stored even when the query returns null. A null read from the cache
             // counts as a miss, so in that case the next call queries again.
-            var cachedResult = _cacheClient.Get<SyleLio.Database.SQL.CameraDeviceReturn>( tenantId, uniqueKey ); if( cachedResult != null ) return cachedResult;
+            var cachedResult = _cacheClient.Get<ProtectorNet.Database.SQL.CameraDeviceReturn>( tenantId, uniqueKey ); if( cachedResult != null ) return cachedResult;
 
             var result = await _dbOperations.QueryCameraForDoor( db.Database.GetDbConnection(), doorId );
             _cacheClient.Set( tenantId, uniqueKey, result, EXPIRE_VALUES_IN );
@@ -66,12 +66,12 @@ public class PanelDataManagerV1 : IPanelDataManager {
         }
     }
 
-    public async Task<SyleLio.Database.SQL.ICameraDeviceReturn> HasCameraForElevator( Guid tenantId, int elevatorId ) {
+    public async Task<ProtectorNet.Database.SQL.ICameraDeviceReturn> HasCameraForElevator( Guid tenantId, int elevatorId ) {
         using( var scope = _serviceScopeFactory.CreateScope() ) {
             var dbLocator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
             var db = await dbLocator.LocateDatabase( tenantId );
             string uniqueKey = "Comm::CameraIntegration::Elevator::" + elevatorId.ToString();
-            var cachedResult = _cacheClient.Get<SyleLio.Database.SQL.CameraDeviceReturn>( tenantId, uniqueKey ); if( cachedResult != null ) return cachedResult;
+            var cachedResult = _cacheClient.Get<ProtectorNet.Database.SQL.CameraDeviceReturn>( tenantId, uniqueKey ); if( cachedResult != null ) return cachedResult;
 
             var result = await _dbOperations.QueryCameraForElevator( db.Database.GetDbConnection(), elevatorId );
             _cacheClient.Set( tenantId, uniqueKey, result, EXPIRE_VALUES_IN );
@@ -79,12 +79,12 @@ public class PanelDataManagerV1 : IPanelDataManager {
         }
     }
 
-    public async Task<SyleLio.Database.SQL.ICameraDeviceReturn> HasCameraForFloor( Guid tenantId, int floorId ) {
+    public async Task<ProtectorNet.Database.SQL.ICameraDeviceReturn> HasCameraForFloor( Guid tenantId, int floorId ) {
         using( var scope = _serviceScopeFactory.CreateScope() ) {
             var dbLocator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
             var db = await dbLocator.LocateDatabase( tenantId );
             string uniqueKey = "Comm::CameraIntegration::Floor::" + floorId.ToString();
-            var cachedResult = _cacheClient.Get<SyleLio.Database.SQL.CameraDeviceReturn>( tenantId, uniqueKey ); if( cachedResult != null ) return cachedResult;
+            var cachedResult = _cacheClient.Get<ProtectorNet.Database.SQL.CameraDeviceReturn>( tenantId, uniqueKey ); if( cachedResult != null ) return cachedResult;
 
             var result = await _dbOperations.QueryCameraForFloor( db.Database.GetDbConnection(), floorId );
             _cacheClient.Set( tenantId, uniqueKey, result, EXPIRE_VALUES_IN );
@@ -92,12 +92,12 @@ public class PanelDataManagerV1 : IPanelDataManager {
         }
     }
 
-    public async Task<SyleLio.Database.SQL.ICameraDeviceReturn> HasCameraForReader( Guid tenantId, int readerId ) {
+    public async Task<ProtectorNet.Database.SQL.ICameraDeviceReturn> HasCameraForReader( Guid tenantId, int readerId ) {
         using( var scope = _serviceScopeFactory.CreateScope() ) {
             var dbLocator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
             var db = await dbLocator.LocateDatabase( tenantId );
             string uniqueKey = "Comm::CameraIntegration::Reader::" + readerId.ToString();
-            var cachedResult = _cacheClient.Get<SyleLio.Database.SQL.CameraDeviceReturn>( tenantId, uniqueKey ); if( cachedResult != null ) return cachedResult;
+            var cachedResult = _cacheClient.Get<ProtectorNet.Database.SQL.CameraDeviceReturn>( tenantId, uniqueKey ); if( cachedResult != null ) return cachedResult;
 
             var result = await _dbOperations.QueryCameraForReader( db.Database.GetDbConnection(), readerId );
             _cacheClient.Set( tenantId, uniqueKey, result, EXPIRE_VALUES_IN );
@@ -533,7 +533,7 @@ public class PanelDataManagerV1 : IPanelDataManager {
         }
     }
 
-    public async Task<IEnumerable<SyleLio.CommonActors.MonitoredDoorWithPanelConfig>> FindMonitoredDoorsForPanel( Guid tenantId, uint panelId ) {
+    public async Task<IEnumerable<ProtectorNet.CommonActors.MonitoredDoorWithPanelConfig>> FindMonitoredDoorsForPanel( Guid tenantId, uint panelId ) {
         using( var scope = _serviceScopeFactory.CreateScope() ) {
             var dbLocator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
             var db = await dbLocator.LocateDatabase( tenantId );

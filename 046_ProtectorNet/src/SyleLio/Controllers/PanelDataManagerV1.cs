@@ -19,22 +19,22 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SyleLio.CacheTools;
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Database.SQL;
-using SyleLio.Licensing;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Schlage.Common;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Notifications.Helpers;
-using SyleLio.Utilities;
-using Site = SyleLio.Db.Site;
+using ProtectorNet.CacheTools;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.Licensing;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Schlage.Common;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Notifications.Helpers;
+using ProtectorNet.Utilities;
+using Site = ProtectorNet.Db.Site;
 
-namespace SyleLio.Controllers
+namespace ProtectorNet.Controllers
 {
     /// <summary>
     /// Holds only readonly dependencies. Each call opens and disposes its own database context, so

@@ -1,10 +1,10 @@
 using System;
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
 
-namespace SyleLio.Notifications
+namespace ProtectorNet.Notifications
 {
     /// <summary>
     /// This class builds elevator and expansion-board notifications. Every notification starts from

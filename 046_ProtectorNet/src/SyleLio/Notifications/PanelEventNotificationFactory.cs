@@ -1,11 +1,11 @@
 using System;
-using SyleLio.ByteTools;
-using SyleLio.Controllers;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
+using ProtectorNet.ByteTools;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
 
-namespace SyleLio.Notifications;
+namespace ProtectorNet.Notifications;
 
 /// <summary>
 /// Builds tenant-scoped notifications from panel events. Each method fixes a category code (such as
@@ -37,7 +37,7 @@ public class PanelEventNotificationFactory : NotificationFactoryBase
 	public CreateNotificationContext CreateFailedEventNotification(IPanelEvent panelEvent, Site site, HardwarePanel panel, Exception ex = null)
 	{
 		var message =
-			string.Format(SyleLio.Lang.Notifications.InvalidNotificationMessage, panel.Id, panelEvent.EventType,
+			string.Format(ProtectorNet.Lang.Notifications.InvalidNotificationMessage, panel.Id, panelEvent.EventType,
 			panelEvent.DeviceType, panelEvent.WParam, panelEvent.DParam);
 		// Always returns null, so a failed event never yields a notification, whatever exception
 		// is passed.

@@ -1,4 +1,4 @@
-namespace SyleLio.CommonActors
+namespace ProtectorNet.CommonActors
 {
     public interface ITrackablePartition
     {

@@ -1,9 +1,9 @@
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.PanelChangeTracker
+namespace ProtectorNet.PanelChangeTracker
 {
     /// <summary>
     /// Flags enum, so values combine bitwise, for example Add | Modify is 5; None is 0 and means no

@@ -1,6 +1,6 @@
 using System;
 
-namespace SyleLio.PanelChangeTracker
+namespace ProtectorNet.PanelChangeTracker
 {
     /// <summary>
     /// Marker attribute with no data; its presence alone marks an item for exclusion from tracking.

@@ -1,19 +1,19 @@
 using System.Collections.Concurrent;
-using SyleLio.Auth.Abstract.Config;
-using SyleLio.Db;
+using ProtectorNet.Auth.Abstract.Config;
+using ProtectorNet.Db;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SyleLio.Lang;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Security;
+using ProtectorNet.Lang;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Security;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.Auth
+namespace ProtectorNet.Auth
 {
     /// <summary>
     /// Keeps each tenant's login settings in memory, keyed by tenant id. They are loaded from and

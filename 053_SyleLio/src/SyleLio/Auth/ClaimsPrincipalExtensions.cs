@@ -1,10 +1,10 @@
 using System.Linq;
-using SyleLio.Auth.Abstract;
+using ProtectorNet.Auth.Abstract;
 using Newtonsoft.Json;
 using System;
 using System.Security.Claims;
 
-namespace SyleLio.Auth
+namespace ProtectorNet.Auth
 {
     /// <summary>
     /// These read the first claim of a given type. A missing or unparsable claim yields a default

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace SyleLio.Auth
+namespace ProtectorNet.Auth
 {
     public static class HTTPRequestHelpers
     {

@@ -1,10 +1,10 @@
 using System.Reflection;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Auth.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.Db;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
 
-namespace SyleLio.Auth
+namespace ProtectorNet.Auth
 {
     /// <summary>
     /// Extension methods that copy an administrator's or security group's blanket allow rights onto

@@ -1,11 +1,11 @@
 using System.Collections.Concurrent;
 using System.Reflection;
 using Microsoft.Extensions.Logging;
-using SyleLio.Auth.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.Db;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
 
-namespace SyleLio.Auth
+namespace ProtectorNet.Auth
 {
     /// <summary>
     /// Builds and holds the catalogue of permissions enabled by the current vendor feature flags,

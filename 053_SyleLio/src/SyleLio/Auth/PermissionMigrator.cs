@@ -1,12 +1,12 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.Auth.Abstract;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.MultiTenant.Database;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
-namespace SyleLio.Auth;
+namespace ProtectorNet.Auth;
 /// <summary>
 /// Converts a tenant's legacy per-partition permission rows into granular Privilege rows, removing
 /// each legacy row it converts.

@@ -1,12 +1,12 @@
 using Fido2NetLib;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Auth.Abstract;
-using SyleLio.Config.Abstract;
-using SyleLio.Lang;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Lang;
+using ProtectorNet.MultiTenant.Database;
 using System.Threading.Tasks;
 
-namespace SyleLio.Auth;
+namespace ProtectorNet.Auth;
 /// <summary>
 /// Builds a Fido2 passkey provider whose origin and relying-party domain come from the customer's
 /// own web address.

@@ -1,13 +1,13 @@
-using SyleLio.Auth;
-using SyleLio.Auth.Abstract;
-using SyleLio.Db;
+using ProtectorNet.Auth;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Db;
 using Microsoft.AspNetCore.Http;
 using System;
 using System.Collections.Generic;
 using System.Security.Claims;
 using System.Threading.Tasks;
 
-namespace SyleLio.WebServices
+namespace ProtectorNet.WebServices
 {
     /// <summary>
     /// Administrator session built from token claims. Partition, privilege and group lookups go to

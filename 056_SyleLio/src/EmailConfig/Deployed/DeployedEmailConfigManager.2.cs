@@ -1,11 +1,11 @@
 using System.Collections.Concurrent;
 using System.Text;
-using SyleLio.DateHelpers;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.MultiTenant.Database;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace SyleLio.EmailConfig.Deployed;
+namespace ProtectorNet.EmailConfig.Deployed;
 
 public class DeployedEmailConfigManager : IEmailConfigManager
 {

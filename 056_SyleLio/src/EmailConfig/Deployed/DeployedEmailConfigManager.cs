@@ -12,12 +12,12 @@ using System.Text;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Config.Abstract;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.EmailConfig.Deployed
+namespace ProtectorNet.EmailConfig.Deployed
 {
     public class DeployedEmailConfigManager : IEmailConfigManager
     {

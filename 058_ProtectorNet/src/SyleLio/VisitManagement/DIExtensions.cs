@@ -8,25 +8,25 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.Email.Abstract;
-using SyleLio.Engine._1._0._0._0.Visitor;
-using SyleLio.Lang;
-using SyleLio.MultiTenant.Database;
-using SyleLio.SyleLio.Default.VisitManagement.Events;
-using SyleLio.SyleLio.Default.VisitManagement.Models;
-using SyleLio.SyleLio.Default.VisitManagement.Services;
-using SyleLio.VisitManagement.Services;
-using SyleLio.VisitManagement.Services.Visit2;
-using SyleLio.VisitManagement.Services.Visit2.Controllers;
-using SyleLio.VisitManagement.Services.Visit2.Controllers.VisitFrom;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Email.Abstract;
+using ProtectorNet.Engine._1._0._0._0.Visitor;
+using ProtectorNet.Lang;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.ProtectorNet.Default.VisitManagement.Events;
+using ProtectorNet.ProtectorNet.Default.VisitManagement.Models;
+using ProtectorNet.ProtectorNet.Default.VisitManagement.Services;
+using ProtectorNet.VisitManagement.Services;
+using ProtectorNet.VisitManagement.Services.Visit2;
+using ProtectorNet.VisitManagement.Services.Visit2.Controllers;
+using ProtectorNet.VisitManagement.Services.Visit2.Controllers.VisitFrom;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.VisitManagement
+namespace ProtectorNet.VisitManagement
 {
     public static class DIExtensions
     {

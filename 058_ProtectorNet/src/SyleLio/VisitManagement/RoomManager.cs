@@ -9,14 +9,14 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Auth.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.Db.Visitor;
-using SyleLio.Lang;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Db.Visitor;
+using ProtectorNet.Lang;
 using System.ComponentModel.DataAnnotations;
 
-namespace SyleLio.VisitManagement;
+namespace ProtectorNet.VisitManagement;
 
 public class RoomManager
 {

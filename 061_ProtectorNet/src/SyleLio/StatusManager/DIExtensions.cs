@@ -1,7 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.StatusManager.Abstract;
 
-namespace SyleLio.StatusManager
+namespace ProtectorNet.StatusManager
 {
     public static class DIExtensions
     {

@@ -1,11 +1,11 @@
 using Microsoft.Extensions.Logging;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.StatusManager.Abstract;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace SyleLio.StatusManager
+namespace ProtectorNet.StatusManager
 {
     /// <summary>
     /// Entities are keyed as "tenant:category:id", or

@@ -2,9 +2,9 @@
  * Signals an attempt to add a rule whose RuleId is already stored for that tenant.
  */
 using System;
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     /// <summary>
     /// Thrown when a rule already exists with a matching id

@@ -7,12 +7,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SyleLio.CommonActors;
-using SyleLio.Db;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
 using System.Linq.Dynamic.Core;
 using System.Linq.Expressions;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public class DynamicLinqNotificationMetadataRule : INotificationMetadataRule
     {

@@ -10,12 +10,12 @@
  */
 using System;
 using System.Collections.Generic;
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System.Linq.Dynamic.Core;
 using System.Linq.Expressions;
 using System.Linq;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public class DynamicLinqNotificationRule : INotificationRule
     {

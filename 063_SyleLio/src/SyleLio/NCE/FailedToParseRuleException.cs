@@ -1,6 +1,6 @@
 using System;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     /// <summary>
     /// Thrown when a rule expression could not be parsed

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 
 using Microsoft.Extensions.Logging;
 
-using SyleLio.CommonActors;
-using SyleLio.NCE.Alerts;
+using ProtectorNet.CommonActors;
+using ProtectorNet.NCE.Alerts;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public interface INotificationMetadataProcessor
     {

@@ -2,11 +2,11 @@
  * Contract for evaluating a tenant's metadata rules against one notification and producing a
  * MetadataRuleProcessorResult.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 using System.Collections.Generic;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public interface INotificationMetadataProcessor
     {

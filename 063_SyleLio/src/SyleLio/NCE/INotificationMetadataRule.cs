@@ -2,11 +2,11 @@
  * Mutable metadata rule that carries the same type, day and time filters as alert rules, plus a
  * metadata string and string options.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 using System.Collections.Generic;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public interface INotificationMetadataRule
     {

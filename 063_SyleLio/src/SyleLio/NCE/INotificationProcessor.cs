@@ -2,12 +2,12 @@
  * Entry point for processing notifications of a tenant, either one at a time or as a batch, both
  * asynchronously.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public interface INotificationProcessor
     {

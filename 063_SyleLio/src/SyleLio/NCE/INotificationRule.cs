@@ -2,11 +2,11 @@
  * Read-only routing rule linking an owner to a destination and sink, with type, day and time
  * filters and two priority values.
  */
-using SyleLio.CommonActors;
-using SyleLio.NCE.Alerts;
+using ProtectorNet.CommonActors;
+using ProtectorNet.NCE.Alerts;
 using System;
 using System.Collections.Generic;
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public interface INotificationRule
     {

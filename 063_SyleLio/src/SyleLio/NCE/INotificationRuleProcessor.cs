@@ -2,11 +2,11 @@
  * Contract for evaluating a tenant's notification rules against one notification and producing a
  * RuleProcessorResult.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 using System.Collections.Generic;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public interface INotificationRuleProcessor
     {

@@ -2,10 +2,10 @@
  * Output target exposing its state, queue depth and priority, with asynchronous initialize,
  * execute and shutdown calls.
  */
-using SyleLio.NCE.Common;
+using ProtectorNet.NCE.Common;
 using System.Threading.Tasks;
 
-namespace SyleLio.NCE;
+namespace ProtectorNet.NCE;
 
 public interface INotificationSink
 {

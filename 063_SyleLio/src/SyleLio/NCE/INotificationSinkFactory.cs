@@ -1,11 +1,11 @@
 /*
  * Supplies a sink instance per tenant, identified by SinkId.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 using System.Threading.Tasks;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public interface INotificationSinkFactory
     {

@@ -5,7 +5,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public interface IProcessableNotificationOld
     {

@@ -2,12 +2,12 @@
  * Per-tenant store of notification rules; removal works by rule id, by owner or for the whole
  * tenant.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public interface IRuleManager
     {

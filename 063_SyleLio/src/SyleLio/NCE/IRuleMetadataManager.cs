@@ -1,12 +1,12 @@
 /*
  * Per-tenant store of metadata rules; removal works by rule id or for the whole tenant.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public interface IRuleMetadataManager
     {

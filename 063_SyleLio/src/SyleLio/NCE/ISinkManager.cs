@@ -2,13 +2,13 @@
  * Registry of sink factories keyed by sink id, with lookup by one id or by a list of ids, and
  * removal.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public interface ISinkManager
     {

@@ -10,10 +10,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.DateHelpers;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DateHelpers;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public class MetadataRuleProcessor : INotificationMetadataProcessor
     {

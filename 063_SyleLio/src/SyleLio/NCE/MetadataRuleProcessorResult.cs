@@ -8,7 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public class MetadataRuleProcessorResult
     {

@@ -1,8 +1,8 @@
-using SyleLio.NCE.Alerts;
+using ProtectorNet.NCE.Alerts;
 
 using Microsoft.Extensions.Logging;
 
-namespace SyleLio.NCE;
+namespace ProtectorNet.NCE;
 
 /// <summary>
 /// Routes one notification through alert rules, routing rules, metadata rules and then every

@@ -12,12 +12,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.NCE.Alerts;
-using SyleLio.NCE.Common;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.NCE.Alerts;
+using ProtectorNet.NCE.Common;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public class NCEProcessor : INotificationProcessor
     {

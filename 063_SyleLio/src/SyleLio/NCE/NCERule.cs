@@ -1,9 +1,9 @@
 using System.Linq.Dynamic.Core;
 
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 
 
-namespace SyleLio.NCE;
+namespace ProtectorNet.NCE;
 
 public class DuplicateRuleException:Exception
 {

@@ -1,6 +1,6 @@
 using System.Collections.Concurrent;
 
-namespace SyleLio.NCE;
+namespace ProtectorNet.NCE;
 
 /// <summary>
 /// Holds routing rules per tenant in memory; nothing is persisted, so all rules are lost on

@@ -8,9 +8,9 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     /// <summary>
     /// Default implmenetation of <see cref="IRuleManager"/>

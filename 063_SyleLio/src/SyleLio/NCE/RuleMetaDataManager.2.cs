@@ -1,10 +1,10 @@
-using SyleLio.NCE;
+using ProtectorNet.NCE;
 
 using Microsoft.Extensions.Logging;
 
-using SyleLio.DateHelpers;
+using ProtectorNet.DateHelpers;
 using System.Collections.Concurrent;
-namespace SyleLio.NCE;
+namespace ProtectorNet.NCE;
 /// <summary>
 /// Holds metadata rules per tenant in memory, keyed by rule id, with the same duplicate and removal
 /// rules as RuleManager.

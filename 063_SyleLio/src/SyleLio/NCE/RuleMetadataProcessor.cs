@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Logging;
-using SyleLio.DateHelpers;
+using ProtectorNet.DateHelpers;
 
-namespace SyleLio.NCE;
+namespace ProtectorNet.NCE;
 
 public class MetadataRuleProcessorResult
 {

@@ -5,10 +5,10 @@ using System.Linq;
 
 using Microsoft.Extensions.Logging;
 
-using SyleLio.CommonActors;
-using SyleLio.DateHelpers;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DateHelpers;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     /// <summary>
     /// Evaluates notification rules per destination sink and context, letting the lowest

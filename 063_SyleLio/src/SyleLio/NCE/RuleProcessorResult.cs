@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     /// <summary>
     /// Results are stored by sink key, then by lowercased owner; owners that are null are stored as

@@ -1,6 +1,6 @@
 using System;
 
-namespace SyleLio.NCE
+namespace ProtectorNet.NCE
 {
     public struct SinkResult
     {

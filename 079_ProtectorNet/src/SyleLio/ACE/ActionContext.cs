@@ -7,12 +7,12 @@ using System.Dynamic;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.VariableCaching;
-using SyleLio.ACE.ContentWrappers;
-using SyleLio.ACE.ActionVariables;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.VariableCaching;
+using ProtectorNet.ACE.ContentWrappers;
+using ProtectorNet.ACE.ActionVariables;
 
-namespace SyleLio.ACE
+namespace ProtectorNet.ACE
 {
 	/// <summary>
 	/// Running state of one workflow execution. Trigger data is fixed at construction, while the
@@ -49,7 +49,7 @@ namespace SyleLio.ACE
 				}
 				else
 				{
-					var trigIDict = SyleLio.Utilities.ObjectToIDictionary.ToIDictionary(triggerInfo);
+					var trigIDict = ProtectorNet.Utilities.ObjectToIDictionary.ToIDictionary(triggerInfo);
 					foreach (var kvp in trigIDict)
 						trigger.Add(kvp.Key, kvp.Value);
 				}
@@ -63,7 +63,7 @@ namespace SyleLio.ACE
 				}
 				else
 				{
-					var varsIDict = SyleLio.Utilities.ObjectToIDictionary.ToIDictionary(initialVariables);
+					var varsIDict = ProtectorNet.Utilities.ObjectToIDictionary.ToIDictionary(initialVariables);
 					foreach (var kvp in varsIDict)
 						SetSessionVariable(kvp.Key, kvp.Value);
 				}

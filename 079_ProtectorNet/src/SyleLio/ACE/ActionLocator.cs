@@ -10,12 +10,12 @@ using System.Linq;
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.Parsers;
-using SyleLio.ACE.Server;
-using SyleLio.CommonActors;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.Parsers;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.ACE;
+namespace ProtectorNet.ACE;
 
 public class StubbedActionResult : IActionResult
 {

@@ -13,12 +13,12 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.ACE.Server;
-using SyleLio.Linking.PanelCommunicator;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.Linking.PanelCommunicator;
 
-namespace SyleLio.ACE;
+namespace ProtectorNet.ACE;
 
 public static class DIExtensions
 {
@@ -37,9 +37,9 @@ public static class DIExtensions
 
         serviceCollection.AddSingleton<ITimerScheduler, TimerScheduler>();
 
-        serviceCollection.AddTransient<ILinkingManager, SyleLio.Linking.Server.LinkingManager>();
+        serviceCollection.AddTransient<ILinkingManager, ProtectorNet.Linking.Server.LinkingManager>();
         serviceCollection.AddSingleton<IGlobalVariableManager, ProtectorLibrary.Common.Linking.GlobalVariableManager>();
-        serviceCollection.AddTransient<IPanelCommunicator, SyleLio.Linking.PanelCommunicator.PanelCommunicator>();
+        serviceCollection.AddTransient<IPanelCommunicator, ProtectorNet.Linking.PanelCommunicator.PanelCommunicator>();
 
         serviceCollection.AddSingleton<IActionScheduler, ActionScheduler>();
 
@@ -47,7 +47,7 @@ public static class DIExtensions
         serviceCollection.AddSingleton<IActionLocator, ActionLocator>();
         serviceCollection.AddTransient<ILinkingDataManager, LinkingDataManager>();
 
-        serviceCollection.AddTransient<ILinkingLoggingManager, SyleLio.ACE.Logging.LinkingLoggingManager>();
+        serviceCollection.AddTransient<ILinkingLoggingManager, ProtectorNet.ACE.Logging.LinkingLoggingManager>();
         serviceCollection.AddSingleton<ISubscribedTriggerManager, SubscribedTriggerManager>();
         serviceCollection.AddSingleton<ILinkingCachedDataManager, LinkingCachedDataManager>();
         serviceCollection.AddTransient<IVariableParser, ActionVariables.DefaultVariableParser>();
@@ -90,7 +90,7 @@ public static class DIExtensions
             // disabled are passed on.
             var timerTriggers =
                 db.ActionPlanTriggers
-                .Where(a => a.TriggerType == SyleLio.CommonActors.TriggerType.Timer && a.Disabled == false)
+                .Where(a => a.TriggerType == ProtectorNet.CommonActors.TriggerType.Timer && a.Disabled == false)
                 .ToList();
 
             foreach (var trigger in timerTriggers)

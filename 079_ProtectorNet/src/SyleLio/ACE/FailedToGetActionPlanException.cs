@@ -3,9 +3,9 @@
  * InnerException.
  */
 using System;
-using SyleLio.ACE.Abstract;
+using ProtectorNet.ACE.Abstract;
 
-namespace SyleLio.ACE;
+namespace ProtectorNet.ACE;
 
 public class FailedToGetActionPlanException : Exception
 {

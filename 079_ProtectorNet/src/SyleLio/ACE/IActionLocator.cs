@@ -4,10 +4,10 @@
  */
 using System;
 using System.Collections.Generic;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.Parsers;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.Parsers;
 
-namespace SyleLio.ACE
+namespace ProtectorNet.ACE
 {
     public interface IActionLocator
     {

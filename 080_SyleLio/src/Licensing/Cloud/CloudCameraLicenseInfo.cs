@@ -6,9 +6,9 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using SyleLio.Licensing.Cameras;
+using ProtectorNet.Licensing.Cameras;
 
-namespace SyleLio.Licensing.Cloud;
+namespace ProtectorNet.Licensing.Cloud;
 
 public class CloudCameraLicenseInfo : ICameraLicenseInfo
 {

@@ -1,12 +1,12 @@
-namespace SyleLio.Licensing.Cloud;
+namespace ProtectorNet.Licensing.Cloud;
 
 using System;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
 
 /// <summary>
 /// Counts and feature checks run against the tenant's own database, located per call by tenant id.

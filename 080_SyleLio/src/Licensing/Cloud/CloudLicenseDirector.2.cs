@@ -1,13 +1,13 @@
-namespace SyleLio.Licensing.Cloud;
+namespace ProtectorNet.Licensing.Cloud;
 
 using System;
 using System.Threading.Tasks;
 using Dapper;
 using Microsoft.Data.SqlClient;
-using SyleLio.CacheTools;
-using SyleLio.Cloud.Abstract.ObsidianModels;
-using SyleLio.Config.Abstract;
-using SyleLio.Db;
+using ProtectorNet.CacheTools;
+using ProtectorNet.Cloud.Abstract.ObsidianModels;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Db;
 
 public class CloudLicenseDirector : ILicenseDirector
 {

@@ -6,18 +6,18 @@
  * Every result is written back to the cache.
  */
 using Dapper;
-using SyleLio.CacheTools;
-using SyleLio.Cloud.Abstract;
-using SyleLio.Cloud.Abstract.ObsidianModels;
-using SyleLio.Config.Abstract;
-using SyleLio.Db;
-using SyleLio.Licensing.Abstract;
-using SyleLio.Licensing.Cameras;
+using ProtectorNet.CacheTools;
+using ProtectorNet.Cloud.Abstract;
+using ProtectorNet.Cloud.Abstract.ObsidianModels;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.Licensing.Abstract;
+using ProtectorNet.Licensing.Cameras;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.Licensing.Cloud
+namespace ProtectorNet.Licensing.Cloud
 {
     public class CloudLicenseDirector : ILicenseDirector
     {

@@ -6,14 +6,14 @@
  * zeroed licence used when no tenant or deployment applies. The constructor is private, so
  * instances come only from these two factories.
  */
-using SyleLio.Cloud.Abstract;
-using SyleLio.Cloud.Abstract.ObsidianModels;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Licensing.Abstract;
+using ProtectorNet.Cloud.Abstract;
+using ProtectorNet.Cloud.Abstract.ObsidianModels;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Licensing.Abstract;
 using System;
 using System.Collections.Generic;
 
-namespace SyleLio.Licensing.Cloud
+namespace ProtectorNet.Licensing.Cloud
 {
     public class CloudLicenseInfo : ILicenseInfo
     {

@@ -4,13 +4,13 @@
  * challenge keys and identifiers. Every update call throws NotImplementedException, and the
  * minimum package is always Obsidian.
  */
-using SyleLio.Licensing.Cameras;
-using SyleLio.Db;
-using SyleLio.Licensing.Abstract;
+using ProtectorNet.Licensing.Cameras;
+using ProtectorNet.Db;
+using ProtectorNet.Licensing.Abstract;
 using System;
 using System.Threading.Tasks;
 
-namespace SyleLio.Licensing.Cloud
+namespace ProtectorNet.Licensing.Cloud
 {
     public class CloudLicenseManager : ILicenseManager
     {

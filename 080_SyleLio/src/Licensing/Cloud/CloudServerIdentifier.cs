@@ -6,11 +6,11 @@
  */
 using System;
 
-namespace SyleLio.Licensing.Cloud
+namespace ProtectorNet.Licensing.Cloud
 {
-    using SyleLio.CommonActors;
-    using SyleLio.NetworkingHeleprs;
-    using SyleLio.Security;
+    using ProtectorNet.CommonActors;
+    using ProtectorNet.NetworkingHeleprs;
+    using ProtectorNet.Security;
     using System.Text;
 
     public class CloudServerIdentifier : IServerIdentifier

@@ -1,9 +1,9 @@
-namespace SyleLio.Licensing.Cloud;
+namespace ProtectorNet.Licensing.Cloud;
 
 using System;
-using SyleLio.CommonActors;
-using SyleLio.Licensing.Abstract;
-using SyleLio.Licensing.Abstract.Keygen;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Licensing.Abstract;
+using ProtectorNet.Licensing.Abstract.Keygen;
 
 public class LicenseAddonKeyParser
 {

@@ -8,11 +8,11 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
-using SyleLio.CommonActors;
-using SyleLio.Licensing.Abstract;
-using SyleLio.Licensing.Abstract.Keygen;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Licensing.Abstract;
+using ProtectorNet.Licensing.Abstract.Keygen;
 
-namespace SyleLio.Licensing.Cloud
+namespace ProtectorNet.Licensing.Cloud
 {
     public class LicenseAddonKeyParser
     {

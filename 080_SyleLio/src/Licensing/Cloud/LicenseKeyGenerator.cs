@@ -6,16 +6,16 @@
  * and KeyParser with the vendor's keygen parameters, or the older set on request. Parsing also
  * splits the decoded package value into single feature flags and the remaining package bits.
  */
-using SyleLio.CommonActors;
-using SyleLio.DateHelpers;
-using SyleLio.Licensing.Abstract;
-using SyleLio.Licensing.Abstract.Keygen;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Licensing.Abstract;
+using ProtectorNet.Licensing.Abstract.Keygen;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-namespace SyleLio.Licensing.Cloud
+namespace ProtectorNet.Licensing.Cloud
 {
     public class LicenseKeyGenerator
     {

@@ -8,15 +8,15 @@
  * tolerantly by IsHolidayAfterToday and strictly by DateFormatter.
  */
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Db;
-using SyleLio.Holidays.DTO;
+using ProtectorNet.Db;
+using ProtectorNet.Holidays.DTO;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.Holidays
+namespace ProtectorNet.Holidays
 {
     /// <summary>
     /// Holds no state beyond the three table objects, so one instance can serve repeated lookups.

@@ -1,8 +1,8 @@
-namespace SyleLio.CameraIntegration
+namespace ProtectorNet.CameraIntegration
 {
     using Microsoft.Extensions.Logging;
-    using SyleLio.Cameras.Abstract;
-    using SyleLio.Utilities;
+    using ProtectorNet.Cameras.Abstract;
+    using ProtectorNet.Utilities;
     public class HikvisionDVRSyncronizer : ICameraSyncronizer
     {
         private readonly MultiTenant.Database.ITenantDatabaseLocator _dbLocator;

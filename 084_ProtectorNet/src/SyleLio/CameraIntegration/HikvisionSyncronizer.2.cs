@@ -8,15 +8,15 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Linq;
 using Microsoft.Extensions.Logging;
-using SyleLio.Cameras.Abstract;
+using ProtectorNet.Cameras.Abstract;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
-using SyleLio.DateHelpers;
-using SyleLio.Utilities;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Utilities;
 
-namespace SyleLio.CameraIntegration
+namespace ProtectorNet.CameraIntegration
 {
     public class HikvisionSyncronizer : ICameraSyncronizer
     {

@@ -6,17 +6,17 @@
  * before the start. All failures are collected into one list rather than stopping at the first.
  */
 using CommonValidators;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reflection;
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 
 
-namespace SyleLio.UserManager
+namespace ProtectorNet.UserManager
 {
     public record AddTempUser
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace SyleLio.ByteTools
+namespace ProtectorNet.ByteTools
 {
     /// <summary>
     /// Splits a packed integer into a high part and a low remainder, converting each to a plain

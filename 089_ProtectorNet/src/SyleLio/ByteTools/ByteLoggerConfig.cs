@@ -1,6 +1,6 @@
 using System.Net.NetworkInformation;
 
-namespace SyleLio.ByteTools
+namespace ProtectorNet.ByteTools
 {
     /// <summary>
     /// Settings handed to ByteWriter when it is built.

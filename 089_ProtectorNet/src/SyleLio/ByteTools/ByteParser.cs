@@ -4,9 +4,9 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Text;
-using SyleLio.NetworkingHeleprs;
+using ProtectorNet.NetworkingHeleprs;
 
-namespace SyleLio.ByteTools
+namespace ProtectorNet.ByteTools
 {
     /// <summary>
     /// Reads little-endian values one after another from a stream; each read moves the position

@@ -3,9 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
-using SyleLio.NetworkingHeleprs;
+using ProtectorNet.NetworkingHeleprs;
 
-namespace SyleLio.ByteTools
+namespace ProtectorNet.ByteTools
 {
     /// <summary>
     /// Writes little-endian values to a stream and passes each byte with its label to a logger.

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Net.NetworkInformation;
 
-namespace SyleLio.ByteTools
+namespace ProtectorNet.ByteTools
 {
     /// <summary>
     /// Keeps a labelled entry for each byte offset and writes them as an HTML table when Finish

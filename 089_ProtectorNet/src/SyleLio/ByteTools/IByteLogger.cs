@@ -1,7 +1,7 @@
 using System;
 using System.Net.NetworkInformation;
 
-namespace SyleLio.ByteTools
+namespace ProtectorNet.ByteTools
 {
     /// <summary>
     /// Start sets the buffer size, LogEntry records bytes by offset, and Finish writes the output.

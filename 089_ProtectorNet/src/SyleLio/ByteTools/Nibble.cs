@@ -1,4 +1,4 @@
-namespace SyleLio.ByteTools
+namespace ProtectorNet.ByteTools
 {
     /// <summary>
     /// Two 4-bit values packed into one byte, with the low one in bits 0–3.

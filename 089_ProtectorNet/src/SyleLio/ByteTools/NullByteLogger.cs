@@ -1,4 +1,4 @@
-namespace SyleLio.ByteTools
+namespace ProtectorNet.ByteTools
 {
     /// <summary>
     /// A logger that does nothing.

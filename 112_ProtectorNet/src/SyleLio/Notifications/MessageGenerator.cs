@@ -1,19 +1,19 @@
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.CacheTools;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Lang;
-using SyleLio.MultiTenant.Database.Db;
-using static SyleLio.Notifications.NotificationTitleMessage.Actor;
-using static SyleLio.Notifications.NotificationTitleMessage.ActorType;
-using static SyleLio.Notifications.NotificationTitleMessage.NotificationTitle;
-using static SyleLio.Notifications.NotificationTitleMessage.PanelEventType;
-using static SyleLio.Notifications.NotificationTitleMessage.Source;
-using static SyleLio.Notifications.NotificationTitleMessage.SourceType;
+using ProtectorNet.CacheTools;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Lang;
+using ProtectorNet.MultiTenant.Database.Db;
+using static ProtectorNet.Notifications.NotificationTitleMessage.Actor;
+using static ProtectorNet.Notifications.NotificationTitleMessage.ActorType;
+using static ProtectorNet.Notifications.NotificationTitleMessage.NotificationTitle;
+using static ProtectorNet.Notifications.NotificationTitleMessage.PanelEventType;
+using static ProtectorNet.Notifications.NotificationTitleMessage.Source;
+using static ProtectorNet.Notifications.NotificationTitleMessage.SourceType;
 
-namespace SyleLio.Notifications;
+namespace ProtectorNet.Notifications;
 
 public partial class MessageGenerator
 {
@@ -90,17 +90,17 @@ public partial class MessageGenerator
     /// </summary>
     internal static string LocalizeProgrammingValue(object val) => val switch
     {
-        "ENDED" => SyleLio.Lang.Enums.ProgrammingState_End,
-        "STARTED" => SyleLio.Lang.Enums.ProgrammingState_Begin,
-        "ACCESSCODE" => SyleLio.Lang.Enums.ProgrammingMode_AccessCodeProgramming,
-        "BYPASS" => SyleLio.Lang.Enums.ProgrammingMode_BypassProgramming,
-        "INSTALLER" => SyleLio.Lang.Enums.ProgrammingMode_InstallerProgramming,
-        "DEVICE_OR_MODULE" => SyleLio.Lang.Enums.ProgrammingMode_Device_Or_ModuleEnrollment,
-        "USERFUNCTION" => SyleLio.Lang.Enums.ProgrammingMode_UserFunctionProgramming,
-        "REMOTE_INTERACTIVE" => SyleLio.Lang.Enums.ProgrammingSource_Remote_Interactive,
-        "REMOTE_DLS" => SyleLio.Lang.Enums.ProgrammingSource_Remote_DLS,
-        "REMOTE_CONNECT24" => SyleLio.Lang.Enums.ProgrammingSource_Remote_Connect24,
-        "LOCAL_SITE" => SyleLio.Lang.Enums.ProgrammingSource_Local_Site,
+        "ENDED" => ProtectorNet.Lang.Enums.ProgrammingState_End,
+        "STARTED" => ProtectorNet.Lang.Enums.ProgrammingState_Begin,
+        "ACCESSCODE" => ProtectorNet.Lang.Enums.ProgrammingMode_AccessCodeProgramming,
+        "BYPASS" => ProtectorNet.Lang.Enums.ProgrammingMode_BypassProgramming,
+        "INSTALLER" => ProtectorNet.Lang.Enums.ProgrammingMode_InstallerProgramming,
+        "DEVICE_OR_MODULE" => ProtectorNet.Lang.Enums.ProgrammingMode_Device_Or_ModuleEnrollment,
+        "USERFUNCTION" => ProtectorNet.Lang.Enums.ProgrammingMode_UserFunctionProgramming,
+        "REMOTE_INTERACTIVE" => ProtectorNet.Lang.Enums.ProgrammingSource_Remote_Interactive,
+        "REMOTE_DLS" => ProtectorNet.Lang.Enums.ProgrammingSource_Remote_DLS,
+        "REMOTE_CONNECT24" => ProtectorNet.Lang.Enums.ProgrammingSource_Remote_Connect24,
+        "LOCAL_SITE" => ProtectorNet.Lang.Enums.ProgrammingSource_Local_Site,
         _ => throw new NotImplementedException($"{val.GetType().Name} {val} is not implemented")
     };
     

@@ -1,6 +1,6 @@
 using System;
 
-namespace SyleLio.ACE.Abstract
+namespace ProtectorNet.ACE.Abstract
 {
     public class InvalidActionPlanDefinitionException : Exception
     {

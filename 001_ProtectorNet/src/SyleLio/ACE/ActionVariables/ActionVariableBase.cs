@@ -1,4 +1,4 @@
-namespace SyleLio.ACE.ActionVariables
+namespace ProtectorNet.ACE.ActionVariables
 {
     /// <summary>
     /// Base class of action variable.

@@ -1,4 +1,4 @@
-namespace SyleLio.ACE.ActionVariables
+namespace ProtectorNet.ACE.ActionVariables
 {
     using System;
     using System.Collections;
@@ -6,16 +6,16 @@ namespace SyleLio.ACE.ActionVariables
     using System.ComponentModel;
     using System.Text.RegularExpressions;
     using System.Threading.Tasks;
-    using SyleLio.ACE.Abstract;
-    using SyleLio.Lang.Collections.Extensions;
+    using ProtectorNet.ACE.Abstract;
+    using ProtectorNet.Lang.Collections.Extensions;
 
     /// <summary>
     /// Collection action variable.
     /// </summary>
     /// <typeparam name="T">Collection type.</typeparam>
-    /// <seealso cref="SyleLio.ACE.ActionVariables.ActionVariableBase" />
+    /// <seealso cref="ProtectorNet.ACE.ActionVariables.ActionVariableBase" />
     /// <seealso cref="System.Collections.IEnumerable" />
-    /// <seealso cref="SyleLio.ACE.ActionVariables.IActionVariable&lt;System.Collections.Generic.IEnumerable&lt;T&gt;, System.Collections.Generic.IEnumerable&lt;T&gt;&gt;" />
+    /// <seealso cref="ProtectorNet.ACE.ActionVariables.IActionVariable&lt;System.Collections.Generic.IEnumerable&lt;T&gt;, System.Collections.Generic.IEnumerable&lt;T&gt;&gt;" />
     public class CollectionActionVariable<T> : ActionVariableBase, IEnumerable, IActionVariable<IEnumerable<T>, IEnumerable<T>>
     {
         private readonly IVariableParser _variableParser;

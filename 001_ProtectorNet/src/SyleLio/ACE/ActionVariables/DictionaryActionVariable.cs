@@ -1,11 +1,11 @@
-namespace SyleLio.ACE.ActionVariables
+namespace ProtectorNet.ACE.ActionVariables
 {
     using System;
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
-    using SyleLio.ACE.Abstract;
+    using ProtectorNet.ACE.Abstract;
 
     /// <summary>
     ///     Dictionary action variable.

@@ -1,17 +1,17 @@
-namespace SyleLio.ACE.ActionVariables
+namespace ProtectorNet.ACE.ActionVariables
 {
     using System;
     using System.IO;
     using System.Text;
     using System.Threading.Tasks;
-    using SyleLio.ACE.Abstract;
-    using SyleLio.ACE.ContentWrappers;
+    using ProtectorNet.ACE.Abstract;
+    using ProtectorNet.ACE.ContentWrappers;
 
     /// <summary>
     /// File attachment action variable.
     /// </summary>
-    /// <seealso cref="SyleLio.ACE.ActionVariables.ActionVariableBase" />
-    /// <seealso cref="SyleLio.ACE.ActionVariables.IActionVariable&lt;System.String, SyleLio.ACE.ContentWrappers.FileContentWrapper&gt;" />
+    /// <seealso cref="ProtectorNet.ACE.ActionVariables.ActionVariableBase" />
+    /// <seealso cref="ProtectorNet.ACE.ActionVariables.IActionVariable&lt;System.String, ProtectorNet.ACE.ContentWrappers.FileContentWrapper&gt;" />
     public class FileAttachmentActionVariable : ActionVariableBase, IActionVariable<string, FileContentWrapper>
     {
         private readonly IVariableParser _variableParser;

@@ -1,16 +1,16 @@
-namespace SyleLio.ACE.ActionVariables
+namespace ProtectorNet.ACE.ActionVariables
 {
     using System;
     using System.Reflection;
     using System.Threading.Tasks;
-    using SyleLio.ACE.Abstract;
+    using ProtectorNet.ACE.Abstract;
 
     /// <summary>
     /// Primitive action var.
     /// </summary>
     /// <typeparam name="T">Primitive type.</typeparam>
-    /// <seealso cref="SyleLio.ACE.ActionVariables.ActionVariableBase" />
-    /// <seealso cref="SyleLio.ACE.ActionVariables.IActionVariable&lt;T, T&gt;" />
+    /// <seealso cref="ProtectorNet.ACE.ActionVariables.ActionVariableBase" />
+    /// <seealso cref="ProtectorNet.ACE.ActionVariables.IActionVariable&lt;T, T&gt;" />
     public class PrimitiveActionVariable<T> : ActionVariableBase, IActionVariable<T, T>
     {
         private T value;

@@ -1,13 +1,13 @@
-namespace SyleLio.ACE.ActionVariables
+namespace ProtectorNet.ACE.ActionVariables
 {
     using System.Threading.Tasks;
-    using SyleLio.ACE.Abstract;
+    using ProtectorNet.ACE.Abstract;
 
     /// <summary>
     /// String action variable.
     /// </summary>
-    /// <seealso cref="SyleLio.ACE.ActionVariables.ActionVariableBase" />
-    /// <seealso cref="SyleLio.ACE.ActionVariables.IActionVariable&lt;System.String, System.String&gt;" />
+    /// <seealso cref="ProtectorNet.ACE.ActionVariables.ActionVariableBase" />
+    /// <seealso cref="ProtectorNet.ACE.ActionVariables.IActionVariable&lt;System.String, System.String&gt;" />
     public class StringActionVariable : ActionVariableBase, IActionVariable<string, string>
     {
         private readonly IVariableParser _variableParser;

@@ -1,10 +1,10 @@
-namespace SyleLio.ACE.ContentWrappers
+namespace ProtectorNet.ACE.ContentWrappers
 {
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Xml.Linq;
-    using SyleLio.ACE.Util;
+    using ProtectorNet.ACE.Util;
 
     /// <summary>
     ///     XML content wrapper.

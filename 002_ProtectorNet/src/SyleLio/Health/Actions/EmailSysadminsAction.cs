@@ -7,16 +7,16 @@
  */
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.Auth.Abstract;
-using SyleLio.EmailConfig;
-using SyleLio.Health.Abstract;
-using SyleLio.Lang;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.EmailConfig;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.Lang;
+using ProtectorNet.MultiTenant.Database;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.Health.Actions
+namespace ProtectorNet.Health.Actions
 {
     public class EmailSysadminsAction : IHealthAction
     {

@@ -1,17 +1,17 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.Db;
-using SyleLio.Health.Abstract;
-using SyleLio.Health.Abstract.Entities;
-using SyleLio.Health.Abstract.Entities.Settings;
-using SyleLio.MultiTenant.Database;
-using SyleLio.WebPush;
+using ProtectorNet.Db;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.Health.Abstract.Entities;
+using ProtectorNet.Health.Abstract.Entities.Settings;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.WebPush;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.Health.Actions;
+namespace ProtectorNet.Health.Actions;
 
 public class WebpushSysadminsAction : IHealthAction
 {

@@ -7,14 +7,14 @@
  */
 using System.Collections.Concurrent;
 using System.Globalization;
-using SyleLio.Auth.Abstract;
-using SyleLio.Controllers;
-using SyleLio.Health.Abstract;
-using SyleLio.MultiTenant.Database;
-using SyleLio.StatusManager.Abstract;
-using SyleLio.Lang;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Controllers;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.Lang;
 
-namespace SyleLio.Health.Issues;
+namespace ProtectorNet.Health.Issues;
 
 public class DeviceBatteryPercent : StatusHealthIssue
 {

@@ -9,17 +9,17 @@
 using System.Collections.Concurrent;
 using System.Globalization;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Auth.Abstract;
-using SyleLio.Controllers.Gen1.Status;
-using SyleLio.Db;
-using SyleLio.Health.Abstract;
-using SyleLio.MultiTenant.Database;
-using SyleLio.StatusManager.Abstract;
-using SyleLio.StatusManager.Abstract.Enums;
-using SyleLio.Lang;
-using SyleLio.Native.Abstract;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Db;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.StatusManager.Abstract.Enums;
+using ProtectorNet.Lang;
+using ProtectorNet.Native.Abstract;
 
-namespace SyleLio.Health.Issues;
+namespace ProtectorNet.Health.Issues;
 
 public class DeviceDisconnected : StatusHealthIssue
 {

@@ -6,18 +6,18 @@
  * the status flips, so a count moving from 5 to 7 updates Value silently.
  */
 using Microsoft.EntityFrameworkCore;
-using SyleLio.AD;
-using SyleLio.AD.Abstract;
-using SyleLio.Auth.Abstract;
-using SyleLio.Db;
-using SyleLio.Health.Abstract;
-using SyleLio.Lang;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.AD;
+using ProtectorNet.AD.Abstract;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.Lang;
+using ProtectorNet.MultiTenant.Database;
 using System;
 using System.Globalization;
 using System.Threading.Tasks;
 
-namespace SyleLio.Health.Issues
+namespace ProtectorNet.Health.Issues
 {
     public class TenantLdapConflict : IHealthIssue
     {

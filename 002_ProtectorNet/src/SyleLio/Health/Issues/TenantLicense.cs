@@ -7,19 +7,19 @@
  * not expired, it uses the cached licence to choose between warning and valid wording.
  */
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Auth.Abstract;
-using SyleLio.Data.Helpers;
-using SyleLio.Db;
-using SyleLio.Health.Abstract;
-using SyleLio.Lang;
-using SyleLio.Licensing;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Data.Helpers;
+using ProtectorNet.Db;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.Lang;
+using ProtectorNet.Licensing;
+using ProtectorNet.MultiTenant.Database;
 using System;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.Health.Issues
+namespace ProtectorNet.Health.Issues
 {
     public class TenantLicense : TimerHealthIssue
     {

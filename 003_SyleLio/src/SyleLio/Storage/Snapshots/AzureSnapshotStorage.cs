@@ -8,9 +8,9 @@ using Azure;
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
 using Microsoft.Extensions.Logging;
-using SyleLio.Config.Abstract;
+using ProtectorNet.Config.Abstract;
 
-namespace SyleLio.Storage.Snapshots;
+namespace ProtectorNet.Storage.Snapshots;
 
 public class AzureSnapshotStorage : ISnapshotStorage
 {

@@ -2,10 +2,10 @@
  * Combines the customer's snapshot space limit with the configured cloud limit, where zero on
  * either side means that side sets no limit.
  */
-using SyleLio.Config.Abstract;
-using SyleLio.Db;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Db;
 
-namespace SyleLio.Storage.Snapshots;
+namespace ProtectorNet.Storage.Snapshots;
 
 public class CloudSnapshotQuota : ISnapshotQuota
 {

@@ -1,9 +1,9 @@
 /*
  * Uses the customer's own snapshot space limit with no further cap.
  */
-using SyleLio.Db;
+using ProtectorNet.Db;
 
-namespace SyleLio.Storage.Snapshots;
+namespace ProtectorNet.Storage.Snapshots;
 
 public class LocalSnapshotQuota : ISnapshotQuota
 {

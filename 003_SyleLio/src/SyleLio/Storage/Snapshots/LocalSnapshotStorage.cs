@@ -3,9 +3,9 @@
  * CameraSnapshotsPath/{tenant} and every other type under SnapshotsPath/{tenant}.
  */
 using System.IO;
-using SyleLio.Config.Abstract;
+using ProtectorNet.Config.Abstract;
 
-namespace SyleLio.Storage.Snapshots;
+namespace ProtectorNet.Storage.Snapshots;
 
 public class LocalSnapshotStorage : ISnapshotStorage
 {

@@ -1,6 +1,6 @@
-using SyleLio.Cameras.Abstract;
+using ProtectorNet.Cameras.Abstract;
 
-namespace SyleLio.CameraIntegration.DWSpectrumV1
+namespace ProtectorNet.CameraIntegration.DWSpectrumV1
 {
     /// <summary>
     /// One camera as read from the server; SiteName holds the camera id and SiteUri is never set

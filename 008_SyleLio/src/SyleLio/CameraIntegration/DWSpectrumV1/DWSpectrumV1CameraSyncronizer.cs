@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SyleLio.ByteTools;
-using SyleLio.Utilities;
+using ProtectorNet.ByteTools;
+using ProtectorNet.Utilities;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SyleLio.Cameras.Abstract;
-using SyleLio.DateHelpers;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.MultiTenant.Database;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using System.Runtime.Serialization;
@@ -17,7 +17,7 @@ using System.IO;
 using System.Net;
 
 
-namespace SyleLio.CameraIntegration.DWSpectrumV1
+namespace ProtectorNet.CameraIntegration.DWSpectrumV1
 {
     /// <summary>
     /// Reads online cameras from a DW Spectrum server and adds or updates the integrator's camera

@@ -1,11 +1,11 @@
-using SyleLio.Cameras.Abstract;
-using SyleLio.Cameras.Common;
-using SyleLio.Utilities;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.Cameras.Common;
+using ProtectorNet.Utilities;
 using Microsoft.Extensions.Logging;
 using SkiaSharp;
 using System;
 
-namespace SyleLio.Cameras.DW
+namespace ProtectorNet.Cameras.DW
 {
     /// <summary>
     /// Declares the DWSpectrumV1 integrator type and adds no actions of its own.

@@ -9,22 +9,22 @@
  */
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SyleLio.Cameras.Abstract;
-using SyleLio.Cameras.Common;
-using SyleLio.Cameras.Common.Enums;
-using SyleLio.Cameras.Common.Recording;
-using SyleLio.Cameras.DW.DTOs;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Utilities;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.Cameras.Common;
+using ProtectorNet.Cameras.Common.Enums;
+using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.Cameras.DW.DTOs;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 
-namespace SyleLio.Cameras.DW
+namespace ProtectorNet.Cameras.DW
 {
     /// <summary>
     /// DW Spectrum VMS integration. Scoped socket (<see cref="ICameraIntegratorActions"/>) +

@@ -1,10 +1,10 @@
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.ACE;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.CameraIntegration.DWSpectrumV1;
-using SyleLio.CommonActors;
-using SyleLio.Lang;
+using ProtectorNet.ACE;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.CameraIntegration.DWSpectrumV1;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Lang;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -14,7 +14,7 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 
-namespace SyleLio.Linking.Actions
+namespace ProtectorNet.Linking.Actions
 {
     /// <summary>
     /// Signs in to a DW video server: reads the server time and realm from /api/gettime, builds a

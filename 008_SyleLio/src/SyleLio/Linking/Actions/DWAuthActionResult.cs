@@ -1,4 +1,4 @@
-namespace SyleLio.Linking.Actions
+namespace ProtectorNet.Linking.Actions
 {
     /// <summary>
     /// Output of DWAuthAction: the generated token and the realm the server reported.

@@ -1,9 +1,9 @@
 using System.Collections.Concurrent;
 using System.Runtime.Serialization;
-using SyleLio.DateHelpers;
-using SyleLio.Health.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Health.Abstract;
 
-namespace SyleLio.StatusManager.Abstract;
+namespace ProtectorNet.StatusManager.Abstract;
 
 /// <summary>
 /// Tracks string-valued states for one entity, rates each one against the metadata thresholds, and

@@ -4,15 +4,15 @@
  */
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.Alarm.Abstract;
-using SyleLio.Alarm.Abstract.Enums;
-using SyleLio.Alarm.Abstract.Interfaces;
-using SyleLio.Alarm.RENBELIX.SignalR;
-using SyleLio.Db.Alarm;
-using SyleLio.MultiTenant.Abstract;
+using ProtectorNet.Alarm.Abstract;
+using ProtectorNet.Alarm.Abstract.Enums;
+using ProtectorNet.Alarm.Abstract.Interfaces;
+using ProtectorNet.Alarm.RENBELIX.SignalR;
+using ProtectorNet.Db.Alarm;
+using ProtectorNet.MultiTenant.Abstract;
 using System.Collections.Concurrent;
 
-namespace SyleLio.Alarm.RENBELIX
+namespace ProtectorNet.Alarm.RENBELIX
 {
     public class AlarmFactory : IAlarmFactory
     {

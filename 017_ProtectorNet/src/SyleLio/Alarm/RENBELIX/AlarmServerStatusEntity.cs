@@ -5,16 +5,16 @@
  * tracker's GetOrAdd, so an entity the tracker already holds is reused and kept in this entity's
  * own child cache as well.
  */
-using SyleLio.Alarm.Abstract.Status;
-using SyleLio.Cameras.Common.Recording;
-using SyleLio.DateHelpers;
-using SyleLio.Health.Abstract;
-using SyleLio.StatusManager.Abstract;
-using SyleLio.StatusManager.Abstract.Production;
+using ProtectorNet.Alarm.Abstract.Status;
+using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.StatusManager.Abstract.Production;
 using System;
 using System.Runtime.Serialization;
 
-namespace SyleLio.Alarm.RENBELIX;
+namespace ProtectorNet.Alarm.RENBELIX;
 
 [DataContract]
 public class AlarmServerStatusEntity : BaseStatusEntity

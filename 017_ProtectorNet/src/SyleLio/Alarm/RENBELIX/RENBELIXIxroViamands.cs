@@ -9,14 +9,14 @@
  */
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.Logging;
-using SyleLio.Alarm.Abstract.Enums;
-using SyleLio.Alarm.Abstract.Interfaces;
-using SyleLio.Alarm.Abstract.SignalR;
-using SyleLio.Alarm.RENBELIX.SignalR;
-using SyleLio.CommonActors;
-using SyleLio.Db.Alarm;
+using ProtectorNet.Alarm.Abstract.Enums;
+using ProtectorNet.Alarm.Abstract.Interfaces;
+using ProtectorNet.Alarm.Abstract.SignalR;
+using ProtectorNet.Alarm.RENBELIX.SignalR;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db.Alarm;
 
-namespace SyleLio.Alarm.RENBELIX
+namespace ProtectorNet.Alarm.RENBELIX
 {
     public class RENBELIXIxroViamands : IIxroViamandService
     {

@@ -1,6 +1,6 @@
-using SyleLio.Alarm.Abstract.Enums;
-using SyleLio.CommonActors;
-using SyleLio.ModelBinder;
+using ProtectorNet.Alarm.Abstract.Enums;
+using ProtectorNet.CommonActors;
+using ProtectorNet.ModelBinder;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -8,12 +8,12 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json.Serialization;
 using CommonValidators;
-using SyleLio.Alarm.Abstract.Interfaces;
+using ProtectorNet.Alarm.Abstract.Interfaces;
 using Microsoft.EntityFrameworkCore;
 using System.Runtime.Serialization;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 
-namespace SyleLio.Db.Alarm
+namespace ProtectorNet.Db.Alarm
 {
     /// <summary>
     /// This is an access code on one alarm panel. It is soft-deleted through DeletedOn, and Deleted

@@ -3,7 +3,7 @@ using Microsoft.EntityFrameworkCore.Internal;
 using System;
 using System.Linq;
 
-namespace SyleLio.Db.DBHelpers
+namespace ProtectorNet.Db.DBHelpers
 {
     public static class DbContextExtensions
     {

@@ -5,7 +5,7 @@
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace SyleLio.Db.VMS
+namespace ProtectorNet.Db.VMS
 {
     /// <summary>
     /// Represents a camera analytics definition as reported by the camera

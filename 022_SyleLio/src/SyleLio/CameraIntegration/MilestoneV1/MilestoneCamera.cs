@@ -1,6 +1,6 @@
-using SyleLio.Cameras.Abstract;
+using ProtectorNet.Cameras.Abstract;
 
-namespace SyleLio.CameraIntegration.MilestoneV1
+namespace ProtectorNet.CameraIntegration.MilestoneV1
 {
     /// <summary>
     /// Camera data from the video management system, exposed through the shared integrator camera

@@ -9,12 +9,12 @@
  * ones were seen; connection id and login flag are per-instance state that each call overwrites.
  */
 using Microsoft.Extensions.Logging;
-using SyleLio.Cameras.Abstract;
-using SyleLio.Cameras.Abstract.Enums;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Utilities;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.Cameras.Abstract.Enums;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -28,7 +28,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 
-namespace SyleLio.CameraIntegration.MilestoneV1
+namespace ProtectorNet.CameraIntegration.MilestoneV1
 {
     /// <summary>
     /// One instance holds one server session at a time, because connectionId and loggedIn live on

@@ -1,10 +1,10 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc.Filters;
-using SyleLio.Auth.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.Licensing;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Licensing;
 
-namespace SyleLio.WebAPI.Attributes
+namespace ProtectorNet.WebAPI.Attributes
 {
     [AttributeUsage(AttributeTargets.Method)]
     public class MapFeatureAttribute : AuthorizeAttribute

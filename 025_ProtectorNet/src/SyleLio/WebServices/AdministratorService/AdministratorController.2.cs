@@ -10,15 +10,15 @@ using LinqKit;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Auth.Abstract.Config;
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Db;
-using SyleLio.HelperTools;
-using SyleLio.Lang;
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.Auth.Abstract.Config;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.HelperTools;
+using ProtectorNet.Lang;
+using ProtectorNet.WebAPI.Common.DTOs;
 
-namespace SyleLio.WebServices.AdministratorService
+namespace ProtectorNet.WebServices.AdministratorService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
     [ServiceDescription("Administrators Service", "Manage administrators and permissions")]

@@ -6,29 +6,29 @@
  */
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using SyleLio.Auth;
-using SyleLio.Config.Abstract;
-using SyleLio.Db;
-using SyleLio.CacheTools;
-using SyleLio.ACE;
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.Auth;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.CacheTools;
+using ProtectorNet.ACE;
+using ProtectorNet.WebAPI.Common.DTOs;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
-using SyleLio.CommonValidators;
+using ProtectorNet.CommonValidators;
 using System.Diagnostics.Contracts;
-using SyleLio.Validators;
-using SyleLio.Notifications.MessageGenerator;
-using SyleLio.AdminActivity;
+using ProtectorNet.Validators;
+using ProtectorNet.Notifications.MessageGenerator;
+using ProtectorNet.AdminActivity;
 using System.Data;
 using Microsoft.FeatureManagement;
-using SyleLio.DateHelpers;
-using SyleLio.Lang;
-using SyleLio.WebAPI.Common;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Lang;
+using ProtectorNet.WebAPI.Common;
 using System.ComponentModel.Design;
 using MigraDoc.DocumentObjectModel.Shapes;
 
-namespace SyleLio.WebServices.AdministratorService
+namespace ProtectorNet.WebServices.AdministratorService
 {
     [Microsoft.AspNetCore.Authorization.Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
     [ServiceDescription("Administrators Service", "Manage administrators and permissions")]

@@ -12,22 +12,22 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.WebAPI.Common.DTOs;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
-using SyleLio.Lang;
-using SyleLio.Db;
-using SyleLio.Cameras.Abstract.Enums;
-using SyleLio.Cameras.Common.Enums;
+using ProtectorNet.Lang;
+using ProtectorNet.Db;
+using ProtectorNet.Cameras.Abstract.Enums;
+using ProtectorNet.Cameras.Common.Enums;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Http;
-using SyleLio.Cameras.Recording.Status;
+using ProtectorNet.Cameras.Recording.Status;
 using System.Net;
 using System.Net.Http;
 using System.Runtime.Serialization;
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.WebServices.CameraIntegrationService
+namespace ProtectorNet.WebServices.CameraIntegrationService
 {
     /// <summary>
     /// Carries only the wanted enabled flag, so the camera it applies to must come from elsewhere
@@ -154,7 +154,7 @@ namespace SyleLio.WebServices.CameraIntegrationService
 		public int PartitionId { get;  set; }
 		public int CameraIntegratorId { get;  set; }
 		public bool SupportPTZ { get;  set; }
-		public List<SyleLio.Db.CameraPreset> PTZPresets { get; set; }
+		public List<ProtectorNet.Db.CameraPreset> PTZPresets { get; set; }
 		/// <summary>
 		/// Primary and Secondary
 		/// </summary>
@@ -295,7 +295,7 @@ namespace SyleLio.WebServices.CameraIntegrationService
     }
 
     public class QueryCamerasByIntegrator
-        : GenericPagedRequest<SyleLio.Db.Camera>
+        : GenericPagedRequest<ProtectorNet.Db.Camera>
     {
 	public QueryCamerasByIntegrator()
 	{
@@ -310,7 +310,7 @@ namespace SyleLio.WebServices.CameraIntegrationService
     //QueryCamerasByIntegrator serialization has matured to the 
     //point that will break backwards compat
     public class QueryAllCamerasByIntegrator
-        : GenericPagedRequest<SyleLio.Db.Camera>
+        : GenericPagedRequest<ProtectorNet.Db.Camera>
     {
 	public QueryAllCamerasByIntegrator()
 	{
@@ -453,7 +453,7 @@ namespace SyleLio.WebServices.CameraIntegrationService
     public class CameraResult
     {
 	//Camera record from the database
-	public SyleLio.Db.Camera Result { get; set; }
+	public ProtectorNet.Db.Camera Result { get; set; }
 	//State collection that includes detailed information
 	//on the camera availability
         public Dictionary<string, string> State { get; set; }

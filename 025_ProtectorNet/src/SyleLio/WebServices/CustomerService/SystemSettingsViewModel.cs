@@ -4,13 +4,13 @@ using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using CommonValidators;
-using SyleLio.CommonActors;
-using SyleLio.Lang;
-using SyleLio.ModelBinder;
-using SyleLio.PanelChangeTracker;
-using SyleLio.Utilities;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Lang;
+using ProtectorNet.ModelBinder;
+using ProtectorNet.PanelChangeTracker;
+using ProtectorNet.Utilities;
 
-namespace SyleLio.WebServices.CustomerService
+namespace ProtectorNet.WebServices.CustomerService
 {
 	/// <summary>
 	/// Site-wide settings form model. Validation messages and labels are resolved by resource name

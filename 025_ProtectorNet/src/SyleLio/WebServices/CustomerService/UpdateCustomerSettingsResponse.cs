@@ -1,6 +1,6 @@
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.WebAPI.Common.DTOs;
 
-namespace SyleLio.WebServices.CustomerService
+namespace ProtectorNet.WebServices.CustomerService
 {
 	/// <summary>
 	/// Adds nothing to GenericUpdateResponse; it exists as a distinct response type.

@@ -1,7 +1,7 @@
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.WebAPI.Common.DTOs;
 using System.ComponentModel;
 
-namespace SyleLio.WebServices.CustomerService
+namespace ProtectorNet.WebServices.CustomerService
 {
 	/// <summary>
 	/// Result of an email settings update.

@@ -10,30 +10,30 @@ using System.Net;
 using System.Net.Mime;
 using System.Security.Claims;
 using System.Threading.Tasks;
-using SyleLio.ACE;
-using SyleLio.ACE.Abstract;
-using SyleLio.Auth;
-using SyleLio.Auth.Abstract;
-using SyleLio.CacheTools;
-using SyleLio.CommonActors;
-using SyleLio.CommonValidators;
-using SyleLio.Controllers.Gen1;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Email;
-using SyleLio.Licensing.Abstract;
-using SyleLio.MultiTenant.Abstract;
-using SyleLio.NCE;
-using SyleLio.Notifications.Abstract;
-using SyleLio.NCE.Expressions;
-using SyleLio.PanelChangeTracker.Abstract;
-using SyleLio.TaskManager;
-using SyleLio.WebAPI;
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.ACE;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.Auth;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CacheTools;
+using ProtectorNet.CommonActors;
+using ProtectorNet.CommonValidators;
+using ProtectorNet.Controllers.Gen1;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Email;
+using ProtectorNet.Licensing.Abstract;
+using ProtectorNet.MultiTenant.Abstract;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications.Abstract;
+using ProtectorNet.NCE.Expressions;
+using ProtectorNet.PanelChangeTracker.Abstract;
+using ProtectorNet.TaskManager;
+using ProtectorNet.WebAPI;
+using ProtectorNet.WebAPI.Common.DTOs;
 using Microsoft.EntityFrameworkCore;
 
-namespace SyleLio.WebServices.DoorsService
+namespace ProtectorNet.WebServices.DoorsService
 {
     public partial class DoorsController : SydeRo
     {
@@ -109,7 +109,7 @@ namespace SyleLio.WebServices.DoorsService
                     Id = door.Id
                 });
             }
-            catch (SyleLio.Db.ValidationErrorException ex)
+            catch (ProtectorNet.Db.ValidationErrorException ex)
             {
                 return await ReturnValidationError(request, ex.ValidationResults);
             }

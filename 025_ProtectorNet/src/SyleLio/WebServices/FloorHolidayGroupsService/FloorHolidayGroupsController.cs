@@ -2,23 +2,23 @@ using LinqKit;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.ModelBinder;
-using SyleLio.ACE.Server;
-using SyleLio.AdminActivity;
-using SyleLio.Auth;
-using SyleLio.Auth.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.CommonValidators;
-using SyleLio.Db;
-using SyleLio.Lang;
-using SyleLio.MultiTenant.Database;
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.ModelBinder;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.AdminActivity;
+using ProtectorNet.Auth;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.CommonValidators;
+using ProtectorNet.Db;
+using ProtectorNet.Lang;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.WebAPI.Common.DTOs;
 using Microsoft.FeatureManagement.Mvc;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reflection;
 
-namespace SyleLio.WebServices.FloorHolidayGroupsService
+namespace ProtectorNet.WebServices.FloorHolidayGroupsService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
     [FeatureGate(VendorFeatureFlags.CommonAreaScheduling)]

@@ -1,9 +1,9 @@
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Lang;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Lang;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace SyleLio.WebServices.InputHolidayTimeZonesService
+namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 {
     public class InputHolidayTimeSpanRequest
     {

@@ -1,30 +1,30 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.ACE.Server;
-using SyleLio.AdminActivity;
-using SyleLio.Auth;
-using SyleLio.Auth.Abstract;
-using SyleLio.CacheTools;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.Expressions;
-using SyleLio.Lang;
-using SyleLio.ModelBinder;
-using SyleLio.MultiTenant.Database;
-using SyleLio.NCE;
-using SyleLio.STID.Server;
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.AdminActivity;
+using ProtectorNet.Auth;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CacheTools;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Expressions;
+using ProtectorNet.Lang;
+using ProtectorNet.ModelBinder;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.NCE;
+using ProtectorNet.STID.Server;
+using ProtectorNet.WebAPI.Common.DTOs;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using SyleLio.Notifications.MessageGenerator;
+using ProtectorNet.Notifications.MessageGenerator;
 using System.Collections.Generic;
 
-namespace SyleLio.WebServices.InputTimeZonesService
+namespace ProtectorNet.WebServices.InputTimeZonesService
 {
     /// <summary>
     /// Both cookie sessions and API keys are accepted.

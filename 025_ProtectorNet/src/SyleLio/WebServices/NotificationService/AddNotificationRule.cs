@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations;
-using SyleLio.Lang;
-using SyleLio.Notifications.MessageGenerator;
+using ProtectorNet.Lang;
+using ProtectorNet.Notifications.MessageGenerator;
 using CommonValidators;
-namespace SyleLio.WebServices.NotificationService;
+namespace ProtectorNet.WebServices.NotificationService;
 
 /// <summary>
 /// Request body for adding one rule. Model validation checks the DataAnnotations attributes before

@@ -1,4 +1,4 @@
-namespace SyleLio.WebServices.NotificationService
+namespace ProtectorNet.WebServices.NotificationService
 {
     /// <summary>
     /// Has no fields, since sending the request alone asks for the list of notification sinks.

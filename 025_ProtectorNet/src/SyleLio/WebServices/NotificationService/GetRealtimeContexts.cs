@@ -1,6 +1,6 @@
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.WebAPI.Common.DTOs;
 
-namespace SyleLio.WebServices.NotificationService
+namespace ProtectorNet.WebServices.NotificationService
 {
     /// <summary>
     /// Request for the realtime event contexts of a partition. PartitionId is nullable, so a

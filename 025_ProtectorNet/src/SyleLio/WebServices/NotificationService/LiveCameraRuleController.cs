@@ -6,22 +6,22 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.ACE.Server;
-using SyleLio.AdminActivity;
-using SyleLio.Auth.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1;
-using SyleLio.Database;
-using SyleLio.Db;
-using SyleLio.Lang;
-using SyleLio.ModelBinder;
-using SyleLio.MultiTenant.Database;
-using SyleLio.NCE;
-using SyleLio.NCE.Expressions;
-using SyleLio.Notifications;
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.AdminActivity;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1;
+using ProtectorNet.Database;
+using ProtectorNet.Db;
+using ProtectorNet.Lang;
+using ProtectorNet.ModelBinder;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.NCE;
+using ProtectorNet.NCE.Expressions;
+using ProtectorNet.Notifications;
+using ProtectorNet.WebAPI.Common.DTOs;
 
-namespace SyleLio.WebServices.NotificationService
+namespace ProtectorNet.WebServices.NotificationService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
     [ServiceDescription("Live Camera Rule Service", "Manage live camera notification metadata rules")]
@@ -145,7 +145,7 @@ namespace SyleLio.WebServices.NotificationService
             var ruleManager = _ruleMetadataManager;
             ruleManager.AddRule(session.TenantId, new PartitionedNotificationMetadataRule(session.TenantId, rule.Id.ToString(), builtExpression, "CAMERA", rule.PartitionId, rule.StartTime, rule.EndTime)
             {
-                DayOfWeek = (SyleLio.CommonActors.DayOfWeekMultiSelection)rule.DayOfWeek,
+                DayOfWeek = (ProtectorNet.CommonActors.DayOfWeekMultiSelection)rule.DayOfWeek,
                 NotificationTypes = new HashSet<string>(rule.NotificationTypes.Select(a => a.ToString()))
             });
 
@@ -180,7 +180,7 @@ namespace SyleLio.WebServices.NotificationService
             var originalPartitionId = rule.PartitionId;
             var originalAdministratorId = rule.AdministratorId;
 
-            await SyleLio.ModelBinder.ModelBinder.Bind<LiveCameraRule, MainDatabaseContext>(rule, request.Properties);
+            await ProtectorNet.ModelBinder.ModelBinder.Bind<LiveCameraRule, MainDatabaseContext>(rule, request.Properties);
 
             // The request body must not move the rule to another customer or change its key.
             if (rule.Id != id || rule.CustomerId != originalCustomerId)
@@ -220,7 +220,7 @@ namespace SyleLio.WebServices.NotificationService
             // with the new rule and the database with the old one.
             metadataRuleManager.AddRule(session.TenantId, new PartitionedNotificationMetadataRule(session.TenantId, rule.Id.ToString(), expressionBuilder.Parse(rule.Expression), "CAMERA", rule.PartitionId, rule.StartTime, rule.EndTime)
             {
-                DayOfWeek = (SyleLio.CommonActors.DayOfWeekMultiSelection)rule.DayOfWeek,
+                DayOfWeek = (ProtectorNet.CommonActors.DayOfWeekMultiSelection)rule.DayOfWeek,
                 NotificationTypes = new HashSet<string>(rule.NotificationTypes.Select(a => a.ToString()))
             });
 

@@ -5,26 +5,26 @@ using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.FeatureManagement;
 using Newtonsoft.Json;
-using SyleLio.ACE.Server;
-using SyleLio.AdminActivity;
-using SyleLio.Auth.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.Lang;
-using SyleLio.MultiTenant.Database;
-using SyleLio.NCE;
-using SyleLio.Notifications;
-using SyleLio.TaskManager;
-using SyleLio.ModelBinder;
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.AdminActivity;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Lang;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications;
+using ProtectorNet.TaskManager;
+using ProtectorNet.ModelBinder;
+using ProtectorNet.WebAPI.Common.DTOs;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Threading.Tasks;
-using static SyleLio.CommonActors.Constants;
+using static ProtectorNet.CommonActors.Constants;
 
-namespace SyleLio.WebServices.NotificationService
+namespace ProtectorNet.WebServices.NotificationService
 {
     /// <summary>
     /// Both cookie and API-key callers are accepted. Each action then narrows access further by

@@ -10,18 +10,18 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
-using SyleLio.Auth.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.Config.Abstract;
-using SyleLio.Controllers;
-using SyleLio.Db;
-using SyleLio.Lang;
-using SyleLio.ModelBinder;
-using SyleLio.NCE;
-using SyleLio.Notifications;
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Controllers;
+using ProtectorNet.Db;
+using ProtectorNet.Lang;
+using ProtectorNet.ModelBinder;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications;
+using ProtectorNet.WebAPI.Common.DTOs;
 
-namespace SyleLio.WebServices.NotificationService
+namespace ProtectorNet.WebServices.NotificationService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
     [ServiceDescription("Notification Styles Service", "Manage notification style rules")]

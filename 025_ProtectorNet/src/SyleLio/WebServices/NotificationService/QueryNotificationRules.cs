@@ -1,7 +1,7 @@
-using SyleLio.WebAPI.Common.DTOs;
-using SyleLio.Db;
+using ProtectorNet.WebAPI.Common.DTOs;
+using ProtectorNet.Db;
 
-namespace SyleLio.WebServices.NotificationService;
+namespace ProtectorNet.WebServices.NotificationService;
 
 /// <summary>
 /// Paged query over NotificationRule rows. The paging fields come from GenericPagedRequest.

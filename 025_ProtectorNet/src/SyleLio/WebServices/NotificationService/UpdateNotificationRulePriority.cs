@@ -1,7 +1,7 @@
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 using System.ComponentModel.DataAnnotations;
 
-namespace SyleLio.WebServices.NotificationService;
+namespace ProtectorNet.WebServices.NotificationService;
 
 /// <summary>
 /// Request body carrying the new priority for a notification rule.

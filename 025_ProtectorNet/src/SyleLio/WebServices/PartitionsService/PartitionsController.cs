@@ -1,22 +1,22 @@
-using SyleLio.Auth;
+using ProtectorNet.Auth;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using SyleLio.WebAPI.Common.DTOs;
-using SyleLio.Db;
+using ProtectorNet.WebAPI.Common.DTOs;
+using ProtectorNet.Db;
 using Microsoft.EntityFrameworkCore;
-using static SyleLio.ServiceExtensionHelpers;
+using static ProtectorNet.ServiceExtensionHelpers;
 using System.Linq.Expressions;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 using LinqKit;
-using SyleLio.Db.Cached;
-using SyleLio.Email;
-using SyleLio.StatusManager;
-using SyleLio.Notifications.MessageGenerator;
-using SyleLio.Controllers.Abstract;
+using ProtectorNet.Db.Cached;
+using ProtectorNet.Email;
+using ProtectorNet.StatusManager;
+using ProtectorNet.Notifications.MessageGenerator;
+using ProtectorNet.Controllers.Abstract;
 using Microsoft.Extensions.Logging;
-using SyleLio.TaskManager;
+using ProtectorNet.TaskManager;
 
-namespace SyleLio.WebServices.PartitionsService
+namespace ProtectorNet.WebServices.PartitionsService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
     [ServiceDescription("Partitions Service", "Manage partitions within your system")]

@@ -1,13 +1,13 @@
-namespace SyleLio.WebServices.ReportsService
+namespace ProtectorNet.WebServices.ReportsService
 {
     using Microsoft.AspNetCore.Authorization;
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.EntityFrameworkCore;
-    using SyleLio.Database.SQL;
-    using SyleLio.DateHelpers;
-    using SyleLio.Db;
-    using SyleLio.Lang;
-    using SyleLio.WebAPI.Common;
+    using ProtectorNet.Database.SQL;
+    using ProtectorNet.DateHelpers;
+    using ProtectorNet.Db;
+    using ProtectorNet.Lang;
+    using ProtectorNet.WebAPI.Common;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel.DataAnnotations;
@@ -15,9 +15,9 @@ namespace SyleLio.WebServices.ReportsService
     using System.Linq;
     using System.Threading.Tasks;
     using System.Transactions;
-    using SyleLio.CommonActors;
+    using ProtectorNet.CommonActors;
     using Microsoft.FeatureManagement.Mvc;
-    using SyleLio.Auth.Abstract;
+    using ProtectorNet.Auth.Abstract;
 
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
     public class ReportsController : SydeRo
@@ -34,14 +34,14 @@ namespace SyleLio.WebServices.ReportsService
             var db = await GetDb();
             var session = await GetAdminSession();
 
-            request.CustomFieldQuery = SyleLio.WebServices.ReportsService.CustomFieldQuery.Parse(request?.CustomField);
+            request.CustomFieldQuery = ProtectorNet.WebServices.ReportsService.CustomFieldQuery.Parse(request?.CustomField);
             
             // Runs before StartDate is dereferenced below, which assumes it has a value
             // afterwards.
             CorrectParamaterDates(request);
 
             // Activity times are stored in UTC and are converted to this zone only for display.
-            var tzInfo = SyleLio.SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone);
+            var tzInfo = ProtectorNet.SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone);
 
             // Scopes the report to sites in the customer's non-deleted partitions where the
             // administrator holds the reporting permissions.

@@ -2,21 +2,21 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.FeatureManagement.Mvc;
-using SyleLio;
-using SyleLio.Auth.Abstract;
-using SyleLio.CommonActors;
+using ProtectorNet;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
 using LinqKit;
-using SyleLio.Db;
-using SyleLio.DateHelpers;
-using SyleLio.Lang;
-using SyleLio.Notifications;
-using SyleLio.Notifications.Abstract;
-using SyleLio.NotificationStates;
-using SyleLio.NCE;
-using SyleLio.NCE.Expressions;
-using SyleLio.WebAPI.CommonModels;
-using SyleLio.WebAPI.Services.Gen2.Abstract;
-using SyleLio.WebAPI.Common.Attributes;
+using ProtectorNet.Db;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Lang;
+using ProtectorNet.Notifications;
+using ProtectorNet.Notifications.Abstract;
+using ProtectorNet.NotificationStates;
+using ProtectorNet.NCE;
+using ProtectorNet.NCE.Expressions;
+using ProtectorNet.WebAPI.CommonModels;
+using ProtectorNet.WebAPI.Services.Gen2.Abstract;
+using ProtectorNet.WebAPI.Common.Attributes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,7 +24,7 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 
-namespace SyleLio.WebServices.ReportsService
+namespace ProtectorNet.WebServices.ReportsService
 {
     /// <summary>
     /// Requests can be authenticated with either a cookie session or an API key.

@@ -1,24 +1,24 @@
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
-using SyleLio.WebAPI.Common;
-using SyleLio.WebAPI.Common.DTOs;
-using SyleLio.Auth;
-using SyleLio.Auth.Abstract;
-using SyleLio.ModelBinder;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.WebAPI.Common;
+using ProtectorNet.WebAPI.Common.DTOs;
+using ProtectorNet.Auth;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.ModelBinder;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.ACE.Server;
+using ProtectorNet.ACE.Server;
 using System.ComponentModel.DataAnnotations;
 
-namespace SyleLio.WebServices.UserHolidayGroupsService;
+namespace ProtectorNet.WebServices.UserHolidayGroupsService;
 
 [ServiceDescription("User Holiday Group Service", "Manage user holiday groups")]
 [Authorize(AuthenticationSchemes = "Cookies,apikey")]
 public class UserHolidayGroupsController : SydeRo
 {
-    public UserHolidayGroupsController(IMultiTenantConfigurationManager multiTenantConfigurationManager, ITenantDatabaseLocator dbLocator, ILinkingManager linkingManager, SyleLio.AdminActivity.IAdminActivityFactory adminActivityFactory, IPrivilegeCache privilegeCache)
+    public UserHolidayGroupsController(IMultiTenantConfigurationManager multiTenantConfigurationManager, ITenantDatabaseLocator dbLocator, ILinkingManager linkingManager, ProtectorNet.AdminActivity.IAdminActivityFactory adminActivityFactory, IPrivilegeCache privilegeCache)
         : base(multiTenantConfigurationManager, dbLocator, linkingManager, adminActivityFactory, privilegeCache)
     {
     }
@@ -108,7 +108,7 @@ public class UserHolidayGroupsController : SydeRo
 
             entries.Add(holidayUserGroup);
 
-            _adminActivityFactory.Create(db, holidayUserGroup, SyleLio.CommonActors.ActivityType.Create);
+            _adminActivityFactory.Create(db, holidayUserGroup, ProtectorNet.CommonActors.ActivityType.Create);
         }
             
         await db.SaveChangesAsync();
@@ -143,7 +143,7 @@ public class UserHolidayGroupsController : SydeRo
         if (!Validate(result))
             return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-        _adminActivityFactory.Create(db, result, SyleLio.CommonActors.ActivityType.Edit);
+        _adminActivityFactory.Create(db, result, ProtectorNet.CommonActors.ActivityType.Edit);
 
         var changeCount = await db.SaveChangesAsync();
 
@@ -174,7 +174,7 @@ public class UserHolidayGroupsController : SydeRo
         // Soft delete puts the row back into the partition's free-slot pool that Add draws from.
         ServiceExtensionHelpers.DoSoftDelete(result);
 
-        _adminActivityFactory.Create(db, result, SyleLio.CommonActors.ActivityType.Delete);
+        _adminActivityFactory.Create(db, result, ProtectorNet.CommonActors.ActivityType.Delete);
 
         await db.SaveChangesAsync();
 

@@ -1,10 +1,10 @@
 using CommonValidators;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Lang;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Lang;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace SyleLio.WebServices.UserHolidayTimeZonesService
+namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
 {
     #region Models used across multiple requests
 

@@ -1,7 +1,7 @@
-using SyleLio.Db;
+using ProtectorNet.Db;
 using System.ComponentModel.DataAnnotations;
 
-namespace SyleLio.WebServices.UsersService
+namespace ProtectorNet.WebServices.UsersService
 {
 	/// <summary>
 	/// Pairs a newly stored user with its validation outcome. Both are fixed at construction.

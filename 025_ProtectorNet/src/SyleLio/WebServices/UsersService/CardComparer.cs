@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace SyleLio.WebServices.UsersService
+namespace ProtectorNet.WebServices.UsersService
 {
 	public class CardComparer : IEqualityComparer<AddCardViewModel>
 	{

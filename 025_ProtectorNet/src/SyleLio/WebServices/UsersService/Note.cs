@@ -1,4 +1,4 @@
-namespace SyleLio.WebServices.UsersService
+namespace ProtectorNet.WebServices.UsersService
 {
 	/// <summary>
 	/// A note shown with a user, holding a text value and a class.

@@ -6,10 +6,10 @@
  */
 using System;
 using System.Collections.Generic;
-using SyleLio.Db;
-using SyleLio.NCE;
+using ProtectorNet.Db;
+using ProtectorNet.NCE;
 
-namespace SyleLio.Notifications.Sinks.Camera
+namespace ProtectorNet.Notifications.Sinks.Camera
 {
     public class CameraMetadataRule : PartitionedNotificationMetadataRule
     {

@@ -11,28 +11,28 @@
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.Db;
-using SyleLio.Db.Intercoms;
-using SyleLio.Db.VMS;
-using SyleLio.Cameras.Abstract.Recording;
-using SyleLio.Cameras.Common;
-using SyleLio.Cameras.Common.Enums;
-using SyleLio.Cameras.Common.Recording;
-using SyleLio.RealTime;
-using SyleLio.NCE;
-using SyleLio.NCE.Common;
-using SyleLio.Storage.Snapshots;
+using ProtectorNet.Db;
+using ProtectorNet.Db.Intercoms;
+using ProtectorNet.Db.VMS;
+using ProtectorNet.Cameras.Abstract.Recording;
+using ProtectorNet.Cameras.Common;
+using ProtectorNet.Cameras.Common.Enums;
+using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.RealTime;
+using ProtectorNet.NCE;
+using ProtectorNet.NCE.Common;
+using ProtectorNet.Storage.Snapshots;
 using System;
 
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Cameras.Analytics;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Cameras.Analytics;
 using System.Globalization;
 
-namespace SyleLio.Notifications.Sinks.Camera
+namespace ProtectorNet.Notifications.Sinks.Camera
 {
     /// <summary>
     /// Sink of type "camera" whose single consumer loop handles queued items in arrival order and

@@ -3,15 +3,15 @@
  * ringing. StartAsync stores the hub client. Until it has run, both push methods return without
  * sending anything. The stop, authorization and disconnection hooks do no work.
  */
-using SyleLio.CommonActors;
-using SyleLio.Cameras.Common.Recording;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Cameras.Common.Recording;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace SyleLio.Obsidian.Features
+namespace ProtectorNet.Obsidian.Features
 {
     public class Calls : IObsidianFeature
     {

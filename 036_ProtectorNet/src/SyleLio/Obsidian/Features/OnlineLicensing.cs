@@ -6,18 +6,18 @@
  * that is already set, so SetAccountNumber must have reached a tenant before any licence can be
  * applied.
  */
-using SyleLio.CommonActors;
-using SyleLio.Licensing;
-using SyleLio.Obsidian.API.SignalR;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Licensing;
+using ProtectorNet.Obsidian.API.SignalR;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using SyleLio.Obsidian.API;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Obsidian.API;
+using ProtectorNet.MultiTenant.Database;
 using Microsoft.Extensions.Logging;
 using Microsoft.EntityFrameworkCore;
 
-namespace SyleLio.Obsidian.Features
+namespace ProtectorNet.Obsidian.Features
 {
     public class OnlineLicensing : IObsidianFeature
     {

@@ -3,16 +3,16 @@
  * client, and SendPushNotification is a silent no-op until it has run; the other lifecycle hooks
  * do nothing.
  */
-using SyleLio.CommonActors;
-using SyleLio.Obsidian;
-using SyleLio.Obsidian.Features;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Obsidian;
+using ProtectorNet.Obsidian.Features;
 using Microsoft.AspNetCore.SignalR.Client;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 
-namespace SyleLio.Obsidian.Features
+namespace ProtectorNet.Obsidian.Features
 {
     public class PushNotifications : IObsidianFeature
     {

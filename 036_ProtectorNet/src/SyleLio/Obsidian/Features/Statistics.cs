@@ -12,13 +12,13 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.Models.Cameras;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Models.Cameras;
+using ProtectorNet.MultiTenant.Database;
 using Newtonsoft.Json;
 
-namespace SyleLio.Obsidian.Features;
+namespace ProtectorNet.Obsidian.Features;
 
 public class Statistics : IObsidianFeature
 {

@@ -16,12 +16,12 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.Extensions.Logging;
-using SyleLio.Controllers;
-using SyleLio.Db;
-using SyleLio.Kaba.DTO.Events;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Controllers;
+using ProtectorNet.Db;
+using ProtectorNet.Kaba.DTO.Events;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.Obsidian.Kaba
+namespace ProtectorNet.Obsidian.Kaba
 {
     /// <summary>
     /// Tracks the acknowledged state of every credential being pushed to an EvoSaffire

@@ -8,25 +8,25 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
-using SyleLio.Auth.Abstract;
-using SyleLio.Config.Abstract.IMultiTenant;
-using SyleLio.Db;
-using SyleLio.Db.Helpers.Devices;
-using SyleLio.Health.Abstract;
-using SyleLio.Issabel.Abstract;
-using SyleLio.Kaba.Contracts;
-using SyleLio.Kaba.DTO.Events;
-using SyleLio.Kaba.ExceptionHandling;
-using SyleLio.Kaba.Helpers;
-using SyleLio.Null;
-using SyleLio.Obsidian.Features;
-using SyleLio.Obsidian.Helpers;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Config.Abstract.IMultiTenant;
+using ProtectorNet.Db;
+using ProtectorNet.Db.Helpers.Devices;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.Issabel.Abstract;
+using ProtectorNet.Kaba.Contracts;
+using ProtectorNet.Kaba.DTO.Events;
+using ProtectorNet.Kaba.ExceptionHandling;
+using ProtectorNet.Kaba.Helpers;
+using ProtectorNet.Null;
+using ProtectorNet.Obsidian.Features;
+using ProtectorNet.Obsidian.Helpers;
+using ProtectorNet.StatusManager.Abstract;
 using System.Collections.Concurrent;
 using System.Diagnostics.Eventing.Reader;
 using System.Runtime.InteropServices;
 
-namespace SyleLio.Obsidian.Kaba;
+namespace ProtectorNet.Obsidian.Kaba;
 
 public partial class KabaEventServer : IKabaEventServer, IObsidianFeature
 {
@@ -39,7 +39,7 @@ public partial class KabaEventServer : IKabaEventServer, IObsidianFeature
         try
         {
             await using var db = await _databaseLocator.LocateDatabase(tenantId);
-            if (db == null) throw new Exception(SyleLio.Lang.Validation.DbNotFound);
+            if (db == null) throw new Exception(ProtectorNet.Lang.Validation.DbNotFound);
 
             IQueryable<DoorBase> query = db.EvoSaffireLocksets
                 .Include(e => e.ParentPanel)

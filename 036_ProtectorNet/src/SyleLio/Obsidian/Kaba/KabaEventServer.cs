@@ -11,22 +11,22 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SyleLio.Controllers;
-using SyleLio.Controllers.Gen1.Status;
-using SyleLio.Db;
-using SyleLio.Database.SQL;
-using SyleLio.Kaba;
-using SyleLio.Kaba.DTO.Events;
-using SyleLio.Lang;
-using SyleLio.NCE;
-using SyleLio.Notifications;
-using SyleLio.Obsidian.Features;
-using SyleLio.Obsidian.MultiTenant;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Db;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.Kaba;
+using ProtectorNet.Kaba.DTO.Events;
+using ProtectorNet.Lang;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications;
+using ProtectorNet.Obsidian.Features;
+using ProtectorNet.Obsidian.MultiTenant;
+using ProtectorNet.StatusManager.Abstract;
 using System;
 using System.Threading.Tasks;
 
-namespace SyleLio.Obsidian.Kaba;
+namespace ProtectorNet.Obsidian.Kaba;
 public partial class KabaEventServer : IKabaEventServer, IObsidianFeature
 {
     private async Task ObsidianUpdateMessage(Guid tenantId, KabaUpdateEvent message)

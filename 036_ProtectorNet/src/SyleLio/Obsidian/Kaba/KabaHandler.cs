@@ -5,14 +5,14 @@
  * work. Every failure comes back as an ErrorMessage with no ResponseObject rather than as an
  * exception, whether it happens while building the payload or is reported by the server.
  */
-using SyleLio.Db;
-using SyleLio.Kaba;
-using SyleLio.CommonActors;
-using SyleLio.Kaba.DTO.Credentials;
+using ProtectorNet.Db;
+using ProtectorNet.Kaba;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Kaba.DTO.Credentials;
 using System;
 using System.Threading.Tasks;
 
-namespace SyleLio.Obsidian.Kaba
+namespace ProtectorNet.Obsidian.Kaba
 {
     public class KabaHandler : IKabaHandler
     {

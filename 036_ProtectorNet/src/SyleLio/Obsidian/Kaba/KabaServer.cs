@@ -9,18 +9,18 @@
  */
 using System.Net.Http;
 using System.Threading.Tasks;
-using SyleLio.Kaba;
-using SyleLio.Kaba.DTO.Credentials;
-using SyleLio.Kaba.DTO.Sites;
-using SyleLio.Kaba.DTO.Permissions;
+using ProtectorNet.Kaba;
+using ProtectorNet.Kaba.DTO.Credentials;
+using ProtectorNet.Kaba.DTO.Sites;
+using ProtectorNet.Kaba.DTO.Permissions;
 using System;
-using SyleLio.Kaba.Enums;
-using SyleLio.Kaba.DTO.Devices;
+using ProtectorNet.Kaba.Enums;
+using ProtectorNet.Kaba.DTO.Devices;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 
-namespace SyleLio.Obsidian.Kaba
+namespace ProtectorNet.Obsidian.Kaba
 {
     public class KabaServer : IKabaServer
     {

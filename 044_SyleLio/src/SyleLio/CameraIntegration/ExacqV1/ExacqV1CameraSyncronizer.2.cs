@@ -1,9 +1,9 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.Cameras.Abstract;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Utilities;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -16,9 +16,9 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
-using SyleLio.DateHelpers;
+using ProtectorNet.DateHelpers;
 
-namespace SyleLio.CameraIntegration.ExacqV1
+namespace ProtectorNet.CameraIntegration.ExacqV1
 {
     public class ExacqV1CameraSyncronizer : ICameraSyncronizer
     {

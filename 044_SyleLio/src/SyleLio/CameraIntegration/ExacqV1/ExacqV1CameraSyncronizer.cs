@@ -1,9 +1,9 @@
-using SyleLio.Cameras.Abstract;
-using SyleLio.Cameras.Abstract.Enums;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Utilities;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.Cameras.Abstract.Enums;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Utilities;
 
 using System;
 using System.Collections.Generic;
@@ -22,7 +22,7 @@ using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 using Microsoft.EntityFrameworkCore;
 
-namespace SyleLio.CameraIntegration.ExacqV1 {
+namespace ProtectorNet.CameraIntegration.ExacqV1 {
     public class ExacqV1CameraSyncronizer : ICameraSyncronizer {
 
         private readonly ITenantDatabaseLocator _dbLocator;

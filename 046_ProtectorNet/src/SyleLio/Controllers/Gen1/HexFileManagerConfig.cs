@@ -1,13 +1,13 @@
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Controllers.Gen1.Status;
-using SyleLio.Controllers.LiveFirmwareUpdate;
-using SyleLio.DateHelpers;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Controllers.LiveFirmwareUpdate;
+using ProtectorNet.DateHelpers;
 using System.Buffers;
 using System.Collections.Generic;
 
-namespace SyleLio.Controllers.Gen1
+namespace ProtectorNet.Controllers.Gen1
 {
     public class HexFileManagerConfig
     {

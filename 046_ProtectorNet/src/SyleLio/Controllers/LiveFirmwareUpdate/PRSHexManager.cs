@@ -1,8 +1,8 @@
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 using System.Collections.Generic;
 
-namespace SyleLio.Controllers.LiveFirmwareUpdate
+namespace ProtectorNet.Controllers.LiveFirmwareUpdate
 {
     /// <summary>
     /// Loads an Intel HEX image into a 1 MB flash buffer, marks which 256-byte sectors hold data,

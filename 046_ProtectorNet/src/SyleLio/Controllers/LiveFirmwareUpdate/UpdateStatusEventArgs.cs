@@ -1,8 +1,8 @@
 using System;
-using SyleLio.Controllers.Gen1.Status;
-using SyleLio.Controllers.Gen1;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Controllers.Gen1;
 
-namespace SyleLio.Controllers.LiveFirmwareUpdate
+namespace ProtectorNet.Controllers.LiveFirmwareUpdate
 {
     /// <summary>
     /// Progress event for a panel's firmware update; Status maps the update step to the reported
@@ -20,18 +20,18 @@ namespace SyleLio.Controllers.LiveFirmwareUpdate
                 switch (Stage)
                 {
                     case HexUpdateStep.Idle:
-                        return SyleLio.Controllers.Gen1.Status.FirmwareUpdateStatus.Inactive;
+                        return ProtectorNet.Controllers.Gen1.Status.FirmwareUpdateStatus.Inactive;
                     case HexUpdateStep.Erase_Flash:
-                        return SyleLio.Controllers.Gen1.Status.FirmwareUpdateStatus.Erasing;
+                        return ProtectorNet.Controllers.Gen1.Status.FirmwareUpdateStatus.Erasing;
                     case HexUpdateStep.Program_Flash:
-                        return SyleLio.Controllers.Gen1.Status.FirmwareUpdateStatus.Uploading;
+                        return ProtectorNet.Controllers.Gen1.Status.FirmwareUpdateStatus.Uploading;
                     case HexUpdateStep.Read_CRC:
-                        return SyleLio.Controllers.Gen1.Status.FirmwareUpdateStatus.CRC;
+                        return ProtectorNet.Controllers.Gen1.Status.FirmwareUpdateStatus.CRC;
                     case HexUpdateStep.Switch_App:
-                        return SyleLio.Controllers.Gen1.Status.FirmwareUpdateStatus.Restart;
+                        return ProtectorNet.Controllers.Gen1.Status.FirmwareUpdateStatus.Restart;
                     // Any step not listed is reported as Inactive.
                     default:
-                        return SyleLio.Controllers.Gen1.Status.FirmwareUpdateStatus.Inactive;
+                        return ProtectorNet.Controllers.Gen1.Status.FirmwareUpdateStatus.Inactive;
                 }
             }
         }

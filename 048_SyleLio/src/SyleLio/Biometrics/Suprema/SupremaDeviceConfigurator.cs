@@ -9,23 +9,23 @@
  */
 using System.Collections.Generic;
 using System.Numerics;
-using SyleLio.Biometrics.Abstract;
-using SyleLio.Biometrics.Abstract.Factories;
-using SyleLio.Biometrics.Abstract.Models;
-using SyleLio.Biometrics.Common;
-using SyleLio.CacheTools;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.DateHelpers;
-using SyleLio.MultiTenant.Database;
-using SyleLio.RealTime;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.Biometrics.Abstract;
+using ProtectorNet.Biometrics.Abstract.Factories;
+using ProtectorNet.Biometrics.Abstract.Models;
+using ProtectorNet.Biometrics.Common;
+using ProtectorNet.CacheTools;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.RealTime;
+using ProtectorNet.StatusManager.Abstract;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.Logging;
 using Microsoft.EntityFrameworkCore;
 using System;
 using pan.Workers;
-using SyleLio.Notifications.Helpers.Models;
+using ProtectorNet.Notifications.Helpers.Models;
 using System.Net.Http.Headers;
 using System.Net.Http;
 using System.Text.Json;
@@ -34,12 +34,12 @@ using Microsoft.Extensions.DependencyInjection;
 using pan.Options;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using static System.Net.WebRequestMethods;
-using BiometricDeviceMapper = SyleLio.Biometrics.Abstract.BiometricDeviceMapper;
-using SyleLio.Biometrics.Suprema.Server.SupremaApiClient;
-using SyleLio.Biometrics.Suprema.Server;
+using BiometricDeviceMapper = ProtectorNet.Biometrics.Abstract.BiometricDeviceMapper;
+using ProtectorNet.Biometrics.Suprema.Server.SupremaApiClient;
+using ProtectorNet.Biometrics.Suprema.Server;
 using SkiaSharp;
 
-namespace SyleLio.Biometrics.Suprema
+namespace ProtectorNet.Biometrics.Suprema
 {
     /// <summary>
     /// Specialises the shared configurator base: the base receives all the services, and this class

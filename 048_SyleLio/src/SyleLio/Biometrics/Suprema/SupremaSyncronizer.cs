@@ -6,27 +6,27 @@
  * describe the device-type response.
  */
 using pan.Constants.Messages;
-using SyleLio.Biometrics.Abstract;
+using ProtectorNet.Biometrics.Abstract;
 
-using SyleLio.Biometrics.Abstract.Factories;
-using SyleLio.Biometrics.Abstract.Interfaces;
-using SyleLio.Biometrics.Abstract.Models;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.DateHelpers;
-using SyleLio.MultiTenant.Database;
-using SyleLio.StatusManager.Abstract;
-using SyleLio.StatusManager.Abstract.Models;
+using ProtectorNet.Biometrics.Abstract.Factories;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
+using ProtectorNet.Biometrics.Abstract.Models;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.StatusManager.Abstract.Models;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Microsoft.VisualBasic;
-using SyleLio.Biometrics.Suprema.Server.SupremaApiClient;
+using ProtectorNet.Biometrics.Suprema.Server.SupremaApiClient;
 using System;
 using System.Net.Http;
 using System.Runtime.Serialization;
 using System.Text.Json.Serialization;
 
-namespace SyleLio.Biometrics.Suprema
+namespace ProtectorNet.Biometrics.Suprema
 {
     public class SupremaSyncronizer : IBiometricSynchronizer
     {

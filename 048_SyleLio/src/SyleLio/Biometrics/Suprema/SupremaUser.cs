@@ -2,9 +2,9 @@
  * Holds one person's record as kept on the biometric server: an identity, a raw image and two
  * templates for each of fingerprint and face, and the time each of the two was last updated.
  */
-using SyleLio.Biometrics.Abstract;
+using ProtectorNet.Biometrics.Abstract;
 
-namespace SyleLio.Biometrics.Suprema
+namespace ProtectorNet.Biometrics.Suprema
 {
     public class SupremaUser : IBiometricUser
     {

@@ -9,25 +9,25 @@
  * clears templates by sending empty arrays, deletes the server user and frees the card. Scans,
  * photo checks and user lookups pass the server's deserialized response straight back.
  */
-using SyleLio.Biometrics.Abstract;
-using SyleLio.Biometrics.Abstract.Factories;
-using SyleLio.Biometrics.Abstract.Interfaces;
-using SyleLio.Biometrics.Common.Services.Interfaces;
-using SyleLio.Biometrics.Suprema.DTOs;
-using SyleLio.CommonActors;
-using SyleLio.CommonActors.CardFormats;
-using SyleLio.CommonActors.Validation;
-using SyleLio.Db;
-using SyleLio.DateHelpers;
-using SyleLio.InstallationOnPremise.Server.Biometrics;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Biometrics.Abstract;
+using ProtectorNet.Biometrics.Abstract.Factories;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
+using ProtectorNet.Biometrics.Common.Services.Interfaces;
+using ProtectorNet.Biometrics.Suprema.DTOs;
+using ProtectorNet.CommonActors;
+using ProtectorNet.CommonActors.CardFormats;
+using ProtectorNet.CommonActors.Validation;
+using ProtectorNet.Db;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.InstallationOnPremise.Server.Biometrics;
+using ProtectorNet.MultiTenant.Database;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
-using static SyleLio.Biometrics.Suprema.Server.SupremaApiClient;
+using static ProtectorNet.Biometrics.Suprema.Server.SupremaApiClient;
 
-namespace SyleLio.Biometrics.Suprema
+namespace ProtectorNet.Biometrics.Suprema
 {
     /// <summary>
     /// Keeps no per-call state besides the injected services, so every method that needs the

@@ -6,9 +6,9 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using SyleLio.Licensing.Cameras;
+using ProtectorNet.Licensing.Cameras;
 
-namespace SyleLio.Licensing.Deployed;
+namespace ProtectorNet.Licensing.Deployed;
 
 public class DeployedCameraLicenseInfo : ICameraLicenseInfo
 {

@@ -11,11 +11,11 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using SyleLio.CommonActors;
-using SyleLio.DateHelpers;
-using SyleLio.Licensing.Abstract.Keygen;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Licensing.Abstract.Keygen;
 
-namespace SyleLio.Licensing.Deployed;
+namespace ProtectorNet.Licensing.Deployed;
 
 public class LicenseKeyGenerator
 {

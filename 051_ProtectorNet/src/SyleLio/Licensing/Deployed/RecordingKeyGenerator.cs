@@ -7,12 +7,12 @@
  */
 using System;
 using System.Globalization;
-using SyleLio.CommonActors;
-using SyleLio.DateHelpers;
-using SyleLio.Licensing.Abstract.Keygen;
-using SyleLio.Licensing.Cameras;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Licensing.Abstract.Keygen;
+using ProtectorNet.Licensing.Cameras;
 
-namespace SyleLio.Licensing.Deployed;
+namespace ProtectorNet.Licensing.Deployed;
 
 public class RecordingKeyGenerator
 {

@@ -1,6 +1,6 @@
 using System.Collections.Concurrent;
 
-namespace SyleLio.DataMigrator.Importer;
+namespace ProtectorNet.DataMigrator.Importer;
 
 /// <summary>
 /// A helper class used to store objects as they are loaded from an import file

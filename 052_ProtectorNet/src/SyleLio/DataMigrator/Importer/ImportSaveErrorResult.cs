@@ -1,6 +1,6 @@
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.DataMigrator.Importer;
+namespace ProtectorNet.DataMigrator.Importer;
 
 /// <summary>
 /// A representation of an error encountered during servicing of an <see cref="IServiceImportRequest"/> 

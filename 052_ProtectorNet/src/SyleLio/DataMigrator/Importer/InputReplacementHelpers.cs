@@ -1,8 +1,8 @@
 using Microsoft.EntityFrameworkCore;
-using SyleLio.CommonActors;
-using SyleLio.Lang;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Lang;
 
-namespace SyleLio.DataMigrator.Importer;
+namespace ProtectorNet.DataMigrator.Importer;
 
 internal static class InputReplacementHelpers
 {

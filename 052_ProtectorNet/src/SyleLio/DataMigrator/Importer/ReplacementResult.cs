@@ -1,6 +1,6 @@
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 
-namespace SyleLio.DataMigrator.Importer;
+namespace ProtectorNet.DataMigrator.Importer;
 
 /// <summary>
 /// Result of looking for an existing record that clashes with an imported one. Only the factory

@@ -1,8 +1,8 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
-namespace SyleLio.DataMigrator.Importer;
+namespace ProtectorNet.DataMigrator.Importer;
 
 /// <summary>
 /// An implementation of the <see cref="IImportContainer"/> that is specifc for the SyleLio application,

@@ -1,15 +1,15 @@
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.DataMigrator.Exporter;
-using SyleLio.DataMigrator.Importer;
-using SyleLio.Lang.Localization;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.DataMigrator.Exporter;
+using ProtectorNet.DataMigrator.Importer;
+using ProtectorNet.Lang.Localization;
 using SharpYaml.Serialization;
 using Microsoft.Extensions.Logging;
 using System;
 using System.ComponentModel;
 using System.Linq;
 
-namespace SyleLio.DataMigrator.ObjectTree
+namespace ProtectorNet.DataMigrator.ObjectTree
 {
     /// <summary>
     /// Anti-passback options shared by doors and sites; only sites also carry the daily reset

@@ -1,15 +1,15 @@
 using System;
 using System.Linq;
-using SyleLio.ACE.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.DataMigrator.Exporter;
-using SyleLio.DataMigrator.Importer;
-using SyleLio.Lang.Localization;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.DataMigrator.Exporter;
+using ProtectorNet.DataMigrator.Importer;
+using ProtectorNet.Lang.Localization;
 using SharpYaml.Serialization;
 using Microsoft.Extensions.Logging;
 
-namespace SyleLio.DataMigrator.ObjectTree;
+namespace ProtectorNet.DataMigrator.ObjectTree;
 
 /// <summary>
 /// Carries one scheduled action-plan trigger between the database and YAML; record ids are written

@@ -1,15 +1,15 @@
-using SyleLio.CommonActors;
-using SyleLio.DataMigrator.Exporter;
-using SyleLio.DataMigrator.Importer;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DataMigrator.Exporter;
+using ProtectorNet.DataMigrator.Importer;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using SharpYaml.Serialization;
-using UserDescriptionField = SyleLio.Db.UserDescriptionField;
+using UserDescriptionField = ProtectorNet.Db.UserDescriptionField;
 
-namespace SyleLio.DataMigrator.ObjectTree
+namespace ProtectorNet.DataMigrator.ObjectTree
 {
     /// <summary>
     /// Represents a <see cref="UserDescriptionField"/> that can be exported

@@ -1,12 +1,12 @@
-using SyleLio.CommonActors;
-using SyleLio.DataMigrator.Exporter;
-using SyleLio.DataMigrator.Importer;
-using SyleLio.Db;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DataMigrator.Exporter;
+using ProtectorNet.DataMigrator.Importer;
+using ProtectorNet.Db;
 using System;
 using System.Linq;
 using SharpYaml.Serialization;
 
-namespace SyleLio.DataMigrator.ObjectTree
+namespace ProtectorNet.DataMigrator.ObjectTree
 {
     /// <summary>
     /// Represents a <see cref="UserDescriptionFieldOption"/> that can be exported

@@ -1,16 +1,16 @@
-using SyleLio.CommonActors;
-using SyleLio.DataMigrator.Exporter;
-using SyleLio.DataMigrator.Importer;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DataMigrator.Exporter;
+using ProtectorNet.DataMigrator.Importer;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
 using Microsoft.Extensions.Logging;
 using System;
 using System.ComponentModel;
 using System.Linq;
 using SharpYaml.Serialization;
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.DataMigrator.ObjectTree
+namespace ProtectorNet.DataMigrator.ObjectTree
 {
     /// <summary>
     /// Represents a <see cref="Customer"/> object that can be exported

@@ -1,17 +1,17 @@
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Db;
-using SyleLio.DataMigrator.CsvAdapters;
-using SyleLio.DataMigrator.Exporter;
-using SyleLio.DataMigrator.Helpers;
-using SyleLio.DataMigrator.Importer;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.DataMigrator.CsvAdapters;
+using ProtectorNet.DataMigrator.Exporter;
+using ProtectorNet.DataMigrator.Helpers;
+using ProtectorNet.DataMigrator.Importer;
 using Microsoft.Extensions.Logging;
 using SharpYaml.Serialization;
 using System;
 using System.ComponentModel;
 using System.Linq;
 
-namespace SyleLio.DataMigrator.ObjectTree
+namespace ProtectorNet.DataMigrator.ObjectTree
 {
     /// <summary>
     /// One-time override that puts a single door into a mode between a fixed start and stop time.

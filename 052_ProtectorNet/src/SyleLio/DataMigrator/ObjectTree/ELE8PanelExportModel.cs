@@ -1,18 +1,18 @@
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.DataMigrator.Exporter;
-using SyleLio.DataMigrator.Helpers;
-using SyleLio.DataMigrator.Importer;
-using SyleLio.Db;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.DataMigrator.Exporter;
+using ProtectorNet.DataMigrator.Helpers;
+using ProtectorNet.DataMigrator.Importer;
+using ProtectorNet.Db;
 using SharpYaml.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Extensions.Logging;
-using SyleLio.DataMigrator.CsvAdapters;
-using SyleLio.Lang;
+using ProtectorNet.DataMigrator.CsvAdapters;
+using ProtectorNet.Lang;
 
-namespace SyleLio.DataMigrator.ObjectTree
+namespace ProtectorNet.DataMigrator.ObjectTree
 {
     /// <summary>
     /// Elevator panel export; it imports as a general HardwarePanel so conflicts are checked

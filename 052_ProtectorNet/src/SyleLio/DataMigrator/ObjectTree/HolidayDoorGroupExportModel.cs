@@ -1,15 +1,15 @@
-using SyleLio.CommonActors;
-using SyleLio.DataMigrator.Exporter;
-using SyleLio.DataMigrator.Importer;
-using SyleLio.Db;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DataMigrator.Exporter;
+using ProtectorNet.DataMigrator.Importer;
+using ProtectorNet.Db;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Linq;
-using SyleLio.CommonActors;
-using SyleLio.Lang;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Lang;
 using SharpYaml.Serialization;
 
-namespace SyleLio.DataMigrator.ObjectTree
+namespace ProtectorNet.DataMigrator.ObjectTree
 {
     /// <summary>
     /// Represents a <see cref="HolidayDoorGroup"/> object that can be exported

@@ -1,10 +1,10 @@
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Db;
-using SyleLio.DataMigrator.CsvAdapters;
-using SyleLio.DataMigrator.Exporter;
-using SyleLio.DataMigrator.Helpers;
-using SyleLio.DataMigrator.Importer;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.DataMigrator.CsvAdapters;
+using ProtectorNet.DataMigrator.Exporter;
+using ProtectorNet.DataMigrator.Helpers;
+using ProtectorNet.DataMigrator.Importer;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using SharpYaml.Serialization;
@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
-namespace SyleLio.DataMigrator.ObjectTree
+namespace ProtectorNet.DataMigrator.ObjectTree
 {
     /// <summary>
     /// Holiday schedule that has no weekday split: one set of time spans keyed by start minute,

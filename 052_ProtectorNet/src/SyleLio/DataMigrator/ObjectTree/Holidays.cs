@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.DataMigrator.Exporter;
-using SyleLio.DataMigrator.Importer;
-using SyleLio.Db;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DataMigrator.Exporter;
+using ProtectorNet.DataMigrator.Importer;
+using ProtectorNet.Db;
 using SharpYaml.Serialization;
 
-namespace SyleLio.DataMigrator.ObjectTree;
+namespace ProtectorNet.DataMigrator.ObjectTree;
 
 /// <summary>
 /// Export/import shape for a holiday. Assignment lists stay null unless the source holiday has at

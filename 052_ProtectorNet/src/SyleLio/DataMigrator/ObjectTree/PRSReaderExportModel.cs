@@ -1,27 +1,27 @@
-using SyleLio.Db;
-using SyleLio.DataMigrator.Exporter;
-using SyleLio.DataMigrator.Importer;
+using ProtectorNet.Db;
+using ProtectorNet.DataMigrator.Exporter;
+using ProtectorNet.DataMigrator.Importer;
 using Microsoft.Extensions.Logging;
 using SharpYaml.Serialization;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Security;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Security;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.ACE.Abstract;
+using ProtectorNet.ACE.Abstract;
 using System.Runtime.Versioning;
 using System.ComponentModel;
-using SyleLio.Licensing.Abstract;
+using ProtectorNet.Licensing.Abstract;
 using System.ComponentModel.DataAnnotations;
 using System.Transactions;
-using SyleLio.Cameras.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.Database;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Database;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
-using SyleLio.DateHelpers;
+using ProtectorNet.DateHelpers;
 
 #nullable enable
 
-namespace SyleLio.DataMigrator.ObjectTree
+namespace ProtectorNet.DataMigrator.ObjectTree
 {
     /// <summary>
     /// Represents a part of a tree that is used to export/import reader models

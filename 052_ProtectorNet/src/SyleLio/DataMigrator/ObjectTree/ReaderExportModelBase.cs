@@ -1,14 +1,14 @@
-using SyleLio.DataMigrator.Exporter;
-using SyleLio.DataMigrator.Importer;
+using ProtectorNet.DataMigrator.Exporter;
+using ProtectorNet.DataMigrator.Importer;
 using SharpYaml.Serialization;
-using SyleLio.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.Gen1.Abstract;
 using System.ComponentModel;
-using SyleLio.Db;
+using ProtectorNet.Db;
 using Microsoft.Extensions.Logging;
 
 #nullable enable
 
-namespace SyleLio.DataMigrator.ObjectTree
+namespace ProtectorNet.DataMigrator.ObjectTree
 {
     /// <summary>
     /// Represents a part of a tree that is used to export/import Reader models

@@ -1,12 +1,12 @@
-using SyleLio.DataMigrator.Exporter;
-using SyleLio.DataMigrator.Importer;
+using ProtectorNet.DataMigrator.Exporter;
+using ProtectorNet.DataMigrator.Importer;
 using Microsoft.Extensions.Logging;
-using SyleLio.Db;
+using ProtectorNet.Db;
 using SharpYaml.Serialization;
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System.ComponentModel;
 
-namespace SyleLio.DataMigrator.ObjectTree
+namespace ProtectorNet.DataMigrator.ObjectTree
 {
     /// <summary>
     /// Represents a part of a tree that is used to export/import site models

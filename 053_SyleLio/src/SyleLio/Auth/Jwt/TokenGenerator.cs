@@ -1,12 +1,12 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.IdentityModel.Tokens;
-using SyleLio.Auth.Abstract;
-using SyleLio.Config.Abstract;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Config.Abstract;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using System.Threading.Tasks;
 
-namespace SyleLio.Auth.Jwt;
+namespace ProtectorNet.Auth.Jwt;
 /// <summary>
 /// Issues HMAC-SHA256 JWTs signed with a key chosen per tenant and customer.
 /// </summary>

@@ -1,7 +1,7 @@
-using SyleLio.Auth.Abstract;
-using SyleLio.Db;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Db;
 
-namespace SyleLio.Auth.Privileges;
+namespace ProtectorNet.Auth.Privileges;
 
 /// <summary>
 /// Holds one administrator's privileges within a tenant and the per-permission details computed

@@ -6,10 +6,10 @@
  * RegisterDTMFCode before the tones arrive. Each tone is appended to DTMFTones, and every
  * registered action whose code ends that running string is raised through OnDTMFAction.
  */
-using SyleLio.Cameras.Common.Recording;
-using SyleLio.Cameras.Recording.Services;
+using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.Cameras.Recording.Services;
 
-namespace SyleLio.Cameras.Recording
+namespace ProtectorNet.Cameras.Recording
 {
     public class CallSession : ICallSession
     {

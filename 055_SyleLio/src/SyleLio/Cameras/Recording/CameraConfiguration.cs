@@ -4,10 +4,10 @@
  * contains no logic. Every list starts empty, so callers can add to it without a null check.
  * LastUpdated is never set automatically and has to be written by whoever fills the object.
  */
-using SyleLio.Db;
-using SyleLio.Db.VMS;
+using ProtectorNet.Db;
+using ProtectorNet.Db.VMS;
 
-namespace SyleLio.Cameras.Recording
+namespace ProtectorNet.Cameras.Recording
 {
     public class CameraConfiguration
     {

@@ -4,12 +4,12 @@
  */
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Cameras.Abstract.Recording;
-using SyleLio.Cameras.Recording.Services;
-using SyleLio.Cameras.Recording.SignalR;
-using SyleLio.Security;
+using ProtectorNet.Cameras.Abstract.Recording;
+using ProtectorNet.Cameras.Recording.Services;
+using ProtectorNet.Cameras.Recording.SignalR;
+using ProtectorNet.Security;
 
-namespace SyleLio.Cameras.Recording
+namespace ProtectorNet.Cameras.Recording
 {
     public static class DIExtensions
     {

@@ -2,9 +2,9 @@
  * Event payload holding a tone code that CallSession compares against the end of its dialled
  * tones, plus optional door and elevator ids and a delay.
  */
-using SyleLio.Cameras.Common.Recording;
+using ProtectorNet.Cameras.Common.Recording;
 
-namespace SyleLio.Cameras.Recording
+namespace ProtectorNet.Cameras.Recording
 {
     public class DTMFAction : EventArgs
     {

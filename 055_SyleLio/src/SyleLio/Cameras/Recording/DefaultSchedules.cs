@@ -5,11 +5,11 @@
  * whole day. Every call returns new, unsaved objects with a fresh creation time, so storing them
  * and making sure a partition does not get a second copy is left to the caller.
  */
-using SyleLio.Cameras.Abstract.Enums;
-using SyleLio.Db;
-using SyleLio.Lang;
+using ProtectorNet.Cameras.Abstract.Enums;
+using ProtectorNet.Db;
+using ProtectorNet.Lang;
 
-namespace SyleLio.Cameras.Recording
+namespace ProtectorNet.Cameras.Recording
 {
     public static class DefaultSchedules
     {

@@ -7,14 +7,14 @@
  * anything that is not Successful into an exception. Snapshot and range replies are returned
  * directly.
  */
-using SyleLio.Cameras.Abstract.Recording;
-using SyleLio.Cameras.Common;
-using SyleLio.Cameras.Common.Enums;
-using SyleLio.Cameras.Common.Recording;
-using SyleLio.CommonActors;
-using SyleLio.Lang;
+using ProtectorNet.Cameras.Abstract.Recording;
+using ProtectorNet.Cameras.Common;
+using ProtectorNet.Cameras.Common.Enums;
+using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Lang;
 
-namespace SyleLio.Cameras.Recording
+namespace ProtectorNet.Cameras.Recording
 {
     public class RecordingActions : ICameraIntegratorActions
     {

@@ -10,27 +10,27 @@
  */
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.ACE.Server;
-using SyleLio.ACE.Triggers;
-using SyleLio.Cameras.Abstract.Recording;
-using SyleLio.Cameras.Common;
-using SyleLio.Cameras.Common.Recording;
-using SyleLio.Cameras.Recording.Services;
-using SyleLio.Cameras.Recording.Status;
-using SyleLio.CommonActors;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Notifications;
-using SyleLio.NCE;
-using SyleLio.Security;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.ACE.Triggers;
+using ProtectorNet.Cameras.Abstract.Recording;
+using ProtectorNet.Cameras.Common;
+using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.Cameras.Recording.Services;
+using ProtectorNet.Cameras.Recording.Status;
+using ProtectorNet.CommonActors;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Notifications;
+using ProtectorNet.NCE;
+using ProtectorNet.Security;
+using ProtectorNet.StatusManager.Abstract;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace SyleLio.Cameras.Recording;
+namespace ProtectorNet.Cameras.Recording;
 
 public class RecordingSession : IRecordingSession
 {
@@ -276,7 +276,7 @@ public class RecordingSession : IRecordingSession
                 relatedCamera = await _linkingDataManager.FindCamera(TenantId, relatedCameraId.Value, true);
                 if (relatedCamera != null)
                 {
-                    TimeZoneInfo tzi = SyleLio.SystemTimeZoneHelper.FindTimeZoneByStandardName(relatedCamera.CameraIntegrator.TimeZone);
+                    TimeZoneInfo tzi = ProtectorNet.SystemTimeZoneHelper.FindTimeZoneByStandardName(relatedCamera.CameraIntegrator.TimeZone);
                     DateTime localTime = TimeZoneInfo.ConvertTime(ctx.UtcTime, TimeZoneInfo.Utc, tzi);
                     ctx.AddCameraForCamera(relatedCamera, localTime.ToString("yyyy-MM-ddTHH:mm:ss.fff"));
                 }

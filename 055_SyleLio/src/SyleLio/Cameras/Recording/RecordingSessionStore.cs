@@ -3,12 +3,12 @@
  * connection id scans all sessions and returns the first match.
  */
 using Microsoft.Extensions.Logging;
-using SyleLio.Cameras.Abstract.Recording;
+using ProtectorNet.Cameras.Abstract.Recording;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
 
-namespace SyleLio.Cameras.Recording;
+namespace ProtectorNet.Cameras.Recording;
 
 public class RecordingSessionStore : IRecordingSessionStore
 {

@@ -1,9 +1,9 @@
 /*
  * Pairs one node id with one field id, on top of what RequestBase carries.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.VisitManagement.Requests;
+namespace ProtectorNet.VisitManagement.Requests;
 
 public record AddToNode : RequestBase
 {

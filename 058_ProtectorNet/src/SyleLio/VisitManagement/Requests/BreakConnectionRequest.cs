@@ -1,7 +1,7 @@
 /*
  * Identifies the link to remove by the node id and its next node id.
  */
-namespace SyleLio.VisitManagement.Requests;
+namespace ProtectorNet.VisitManagement.Requests;
 
 public record BreakConnectionRequest
 {

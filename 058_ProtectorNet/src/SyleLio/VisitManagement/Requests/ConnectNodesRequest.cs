@@ -1,7 +1,7 @@
 /*
  * Names a node and the next node to link it to, with a flags string.
  */
-namespace SyleLio.VisitManagement.Requests;
+namespace ProtectorNet.VisitManagement.Requests;
 
 public record ConnectNodesRequest
 {

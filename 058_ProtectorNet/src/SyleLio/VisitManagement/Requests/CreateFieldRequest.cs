@@ -1,9 +1,9 @@
 /*
  * Carries the title, field type, required flag and options string for one new form field.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.VisitManagement.Requests;
+namespace ProtectorNet.VisitManagement.Requests;
 
 public record CreateFieldRequest
 {

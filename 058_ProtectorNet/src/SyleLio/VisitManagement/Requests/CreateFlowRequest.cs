@@ -1,7 +1,7 @@
 /*
  * Holds a new flow's partition id, its title and a head node id that may be null.
  */
-namespace SyleLio.VisitManagement.Requests;
+namespace ProtectorNet.VisitManagement.Requests;
 
 public record CreateFlowRequest
 {

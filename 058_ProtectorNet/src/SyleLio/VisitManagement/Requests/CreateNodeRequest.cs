@@ -3,9 +3,9 @@
  * unless set.
  */
 using System.Collections.Generic;
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.VisitManagement.Requests;
+namespace ProtectorNet.VisitManagement.Requests;
 
 public record CreateNodeRequest
 {

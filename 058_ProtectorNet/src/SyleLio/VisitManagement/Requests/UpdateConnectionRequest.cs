@@ -1,7 +1,7 @@
 /*
  * Names a node, its current next node, the next node to use instead, and a flags string.
  */
-namespace SyleLio.VisitManagement.Requests;
+namespace ProtectorNet.VisitManagement.Requests;
 
 public record UpdateConnectionRequest
 {

@@ -2,9 +2,9 @@
  * Carries a node id with the title, message, visit type and field ids to set on it.
  */
 using System.Collections.Generic;
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.VisitManagement.Requests;
+namespace ProtectorNet.VisitManagement.Requests;
 
 public record UpdateNodeRequest
 {

@@ -1,9 +1,9 @@
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SyleLio.Cameras.Abstract;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +15,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Serialization;
 
-namespace SyleLio.CameraIntegration.Valerus
+namespace ProtectorNet.CameraIntegration.Valerus
 {
   
     public class ValerusCameraSyncronizer : ICameraSyncronizer

@@ -16,17 +16,17 @@ using System.Linq;
 using System.Net;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using SyleLio.Cameras.Abstract;
-using SyleLio.Cameras.Valerus;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.Cameras.Valerus;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
 using Microsoft.EntityFrameworkCore;
 using System.IO;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SyleLio.DateHelpers;
+using ProtectorNet.DateHelpers;
 
-namespace SyleLio.CameraIntegration.Valerus
+namespace ProtectorNet.CameraIntegration.Valerus
 {
     /// <summary>
     /// Keeps no per-run state in fields: everything for one run travels through method parameters
@@ -462,7 +462,7 @@ namespace SyleLio.CameraIntegration.Valerus
                         LastSynced = _timeProvider.Now(),
                         SyncFailed = false,
                         LastSyncId = syncId,
-                        CameraState = SyleLio.Cameras.Abstract.Enums.CameraStates.NotAssociated,
+                        CameraState = ProtectorNet.Cameras.Abstract.Enums.CameraStates.NotAssociated,
 
                         SourceId = resource.Id,
                         SourceAddr = device.Id,
@@ -470,7 +470,7 @@ namespace SyleLio.CameraIntegration.Valerus
                         Model = device.Model,
                         FirmwareVersion = device.Version,
 
-                        Abilities = resource.HasPTZ ? SyleLio.Cameras.Abstract.Enums.CameraAbilities.PTZ | SyleLio.Cameras.Abstract.Enums.CameraAbilities.Zoom | SyleLio.Cameras.Abstract.Enums.CameraAbilities.Focus : SyleLio.Cameras.Abstract.Enums.CameraAbilities.None,
+                        Abilities = resource.HasPTZ ? ProtectorNet.Cameras.Abstract.Enums.CameraAbilities.PTZ | ProtectorNet.Cameras.Abstract.Enums.CameraAbilities.Zoom | ProtectorNet.Cameras.Abstract.Enums.CameraAbilities.Focus : ProtectorNet.Cameras.Abstract.Enums.CameraAbilities.None,
 
                         PTZPresets = ptzConfig,
                         Data = BuildJsonConfig(resource, nvr, streams, data),
@@ -486,7 +486,7 @@ namespace SyleLio.CameraIntegration.Valerus
                         matchingDbCamera.LastSynced = _timeProvider.Now();
                         matchingDbCamera.SyncFailed = false;
                         matchingDbCamera.LastSyncId = syncId;
-                        matchingDbCamera.CameraState = SyleLio.Cameras.Abstract.Enums.CameraStates.Unassociated;
+                        matchingDbCamera.CameraState = ProtectorNet.Cameras.Abstract.Enums.CameraStates.Unassociated;
 
                         matchingDbCamera.SourceId = resource.Id;
                         matchingDbCamera.SourceAddr = device.Id;
@@ -494,7 +494,7 @@ namespace SyleLio.CameraIntegration.Valerus
                         matchingDbCamera.Model = device.Model;
                         matchingDbCamera.FirmwareVersion = device.Version;
 
-                        matchingDbCamera.Abilities = resource.HasPTZ ? SyleLio.Cameras.Abstract.Enums.CameraAbilities.PTZ | SyleLio.Cameras.Abstract.Enums.CameraAbilities.Zoom | SyleLio.Cameras.Abstract.Enums.CameraAbilities.Focus : SyleLio.Cameras.Abstract.Enums.CameraAbilities.None;
+                        matchingDbCamera.Abilities = resource.HasPTZ ? ProtectorNet.Cameras.Abstract.Enums.CameraAbilities.PTZ | ProtectorNet.Cameras.Abstract.Enums.CameraAbilities.Zoom | ProtectorNet.Cameras.Abstract.Enums.CameraAbilities.Focus : ProtectorNet.Cameras.Abstract.Enums.CameraAbilities.None;
 
                         // Presets are merged before Data is rebuilt. With a null ptzConfig the
                         // stored presets stay untouched.

@@ -5,7 +5,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace SyleLio.Biometrics.Abstract
+namespace ProtectorNet.Biometrics.Abstract
 {
     public class BiometricDeviceConfig
     {

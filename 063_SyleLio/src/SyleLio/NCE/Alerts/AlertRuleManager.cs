@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 using Microsoft.Extensions.Logging;
 
-namespace SyleLio.NCE.Alerts
+namespace ProtectorNet.NCE.Alerts
 {
     public class AlertRuleManager : IAlertRuleManager
     {

@@ -4,9 +4,9 @@ using System.Linq;
 
 using Microsoft.Extensions.Logging;
 
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.NCE.Alerts
+namespace ProtectorNet.NCE.Alerts
 {
     /// <summary>
     /// Returns the single matching alert rule with the lowest Priority value, or null if none

@@ -6,12 +6,12 @@
  * weekday with the rule's day flags and the UTC time of day with the rule's start and end times.
  */
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace SyleLio.NCE.Alerts
+namespace ProtectorNet.NCE.Alerts
 {
     public class AlertRuleProcessor : IAlertRuleProcessor
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace SyleLio.NCE.Alerts
+namespace ProtectorNet.NCE.Alerts
 {
     /// <summary>
     /// Base type for alert rules; subclasses supply the Requirements.
@@ -29,7 +29,7 @@ namespace SyleLio.NCE.Alerts
         /// </summary>
         public DateTime? StartTime { get; set; }
         public DateTime? EndTime { get; set; }
-        public SyleLio.CommonActors.DayOfWeekMultiSelection DayOfWeek { get; set; }
+        public ProtectorNet.CommonActors.DayOfWeekMultiSelection DayOfWeek { get; set; }
         /// <summary>
         /// A lower value wins when alert rules are matched.
         /// </summary>

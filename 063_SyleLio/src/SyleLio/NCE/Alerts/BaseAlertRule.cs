@@ -2,12 +2,12 @@
  * Base alert rule whose settable properties are the fields AlertRuleProcessor checks, with
  * Requirements left to derived classes.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 using System.Collections.Generic;
 using System.Security.Principal;
 
-namespace SyleLio.NCE.Alerts
+namespace ProtectorNet.NCE.Alerts
 {
     public abstract class BaseAlertRule : IAlertRule
     {

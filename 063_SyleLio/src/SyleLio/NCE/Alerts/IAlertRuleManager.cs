@@ -2,13 +2,13 @@
  * Per-tenant store of alert rules, with asynchronous reads and synchronous add and remove calls
  * keyed by rule id.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace SyleLio.NCE.Alerts
+namespace ProtectorNet.NCE.Alerts
 {
     public interface IAlertRuleManager
     {

@@ -2,11 +2,11 @@
  * Read-only contract with the same members as BaseAlertRule: matching lists, day and time window,
  * priorities, message, expiry and requirements.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 using System.Collections.Generic;
 
-namespace SyleLio.NCE.Alerts
+namespace ProtectorNet.NCE.Alerts
 {
     public interface IAlertRuleOld
     {

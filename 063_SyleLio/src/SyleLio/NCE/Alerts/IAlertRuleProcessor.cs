@@ -1,11 +1,11 @@
 /*
  * Contract that AlertRuleProcessor implements, returning the chosen rule or null.
  */
-using SyleLio.CommonActors;
+using ProtectorNet.CommonActors;
 using System;
 using System.Collections.Generic;
 
-namespace SyleLio.NCE.Alerts
+namespace ProtectorNet.NCE.Alerts
 {
     public interface IAlertRuleProcessor
     {

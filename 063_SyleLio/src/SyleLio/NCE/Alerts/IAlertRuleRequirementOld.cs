@@ -2,7 +2,7 @@
  * Read-only requirement record tying an alert rule id to an optional administrator or group, a
  * permission and a priority.
  */
-namespace SyleLio.NCE.Alerts
+namespace ProtectorNet.NCE.Alerts
 {
     public interface IAlertRuleRequirementOld
     {            

@@ -1,8 +1,8 @@
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Notifications;
-using SyleLio.WebPush;
+using ProtectorNet.Notifications;
+using ProtectorNet.WebPush;
 
-namespace SyleLio.Notifications.Sinks.WebPush
+namespace ProtectorNet.Notifications.Sinks.WebPush
 {
     /// <summary>
     /// All three registrations are singletons, so the per-host queues and the sink buffer last for

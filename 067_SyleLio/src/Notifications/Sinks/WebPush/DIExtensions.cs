@@ -4,10 +4,10 @@
  * interface.
  */
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.NCE;
-using SyleLio.WebPush;
+using ProtectorNet.NCE;
+using ProtectorNet.WebPush;
 
-namespace SyleLio.Notifications.Sinks.WebPush
+namespace ProtectorNet.Notifications.Sinks.WebPush
 {
     public static class DIExtensions
     {

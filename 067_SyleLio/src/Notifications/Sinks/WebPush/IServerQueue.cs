@@ -2,9 +2,9 @@
  * Contract for a per-host push relay that is started and stopped, and whose Enqueue reports
  * whether a message was accepted.
  */
-using SyleLio.WebPush;
+using ProtectorNet.WebPush;
 
-namespace SyleLio.Notifications.Sinks.WebPush
+namespace ProtectorNet.Notifications.Sinks.WebPush
 {
     public interface IServerQueue
     {

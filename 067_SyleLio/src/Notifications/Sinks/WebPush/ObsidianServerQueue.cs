@@ -8,16 +8,16 @@
  */
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SyleLio.Obsidian;
-using SyleLio.Obsidian.Features;
-using SyleLio.WebPush;
+using ProtectorNet.Obsidian;
+using ProtectorNet.Obsidian.Features;
+using ProtectorNet.WebPush;
 using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
 
-namespace SyleLio.Notifications.Sinks.WebPush
+namespace ProtectorNet.Notifications.Sinks.WebPush
 {
     public class ObsidianServerQueue : IServerQueue
     {

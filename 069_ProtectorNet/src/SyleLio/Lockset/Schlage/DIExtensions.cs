@@ -7,11 +7,11 @@ using System;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.CommonActors.CardFormats;
-using SyleLio.Lockset.Schlage.Common;
-using SyleLio.Lockset.Schlage.Middleware;
+using ProtectorNet.CommonActors.CardFormats;
+using ProtectorNet.Lockset.Schlage.Common;
+using ProtectorNet.Lockset.Schlage.Middleware;
 
-namespace SyleLio.Lockset.Schlage;
+namespace ProtectorNet.Lockset.Schlage;
 public static class DIExtensions
 {
     /// <summary>

@@ -11,18 +11,18 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.Db;
-using SyleLio.Lockset.Schlage.Common.DTO.CredentialDataStructures;
-using SyleLio.Lockset.Schlage.Common.DTO.Enums;
-using SyleLio.Lockset.Schlage.Common.DTO.GatewayResponses;
-using SyleLio.Lockset.Schlage.Common.DTO.WebSocketStructures;
-using SyleLio.Lockset.Schlage.Middleware;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Schlage.Common.DTO.CredentialDataStructures;
+using ProtectorNet.Lockset.Schlage.Common.DTO.Enums;
+using ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses;
+using ProtectorNet.Lockset.Schlage.Common.DTO.WebSocketStructures;
+using ProtectorNet.Lockset.Schlage.Middleware;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Http.Json;
 using Z.EntityFramework.Plus;
 
-namespace SyleLio.Lockset.Schlage;
+namespace ProtectorNet.Lockset.Schlage;
 
 public class SchlageDatabaseDirector
 {

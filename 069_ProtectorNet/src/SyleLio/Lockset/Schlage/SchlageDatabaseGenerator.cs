@@ -12,16 +12,16 @@ using System.Security.Cryptography;
 using System.Text;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.CommonActors.CardFormats;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Db;
-using SyleLio.Lockset.Schlage.Common;
-using SyleLio.Lockset.Schlage.Common.DTO.CredentialDataStructures;
-using SyleLio.Lockset.Schlage.Middleware;
+using ProtectorNet.CommonActors;
+using ProtectorNet.CommonActors.CardFormats;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Schlage.Common;
+using ProtectorNet.Lockset.Schlage.Common.DTO.CredentialDataStructures;
+using ProtectorNet.Lockset.Schlage.Middleware;
 using Z.EntityFramework.Plus;
 
-namespace SyleLio.Lockset.Schlage
+namespace ProtectorNet.Lockset.Schlage
 {
     public class SchlageDatabaseGenerator
     {
@@ -393,7 +393,7 @@ namespace SyleLio.Lockset.Schlage
         /// digits. Any other type uses the card's stored credential string unchanged. For example,
         /// "101" with a shift of 6 gives 320, which is "140", padded to "00000140".
         /// </summary>
-        private Tuple<string, string> EngageEncryptSiteCodeCardNumber(int siteCode, long cardNumber, string siteKey, SyleLio.CommonActors.CardType cardType, string? credentialString)
+        private Tuple<string, string> EngageEncryptSiteCodeCardNumber(int siteCode, long cardNumber, string siteKey, ProtectorNet.CommonActors.CardType cardType, string? credentialString)
         {
             string cred = "";
 
@@ -406,47 +406,47 @@ namespace SyleLio.Lockset.Schlage
             if (finalForDency == null)
                 return Tuple.Create("", "");
 
-            if (cardType == SyleLio.CommonActors.CardType.HID26)
+            if (cardType == ProtectorNet.CommonActors.CardType.HID26)
             {
                 cred = (Convert.ToInt64(finalForDency, 2) << 6).ToString("X");
                 cred = cred.PadLeft(8, '0');
             }
-            else if (cardType == SyleLio.CommonActors.CardType.HIDCorp1000)
+            else if (cardType == ProtectorNet.CommonActors.CardType.HIDCorp1000)
             {
                 cred = (Convert.ToInt64(finalForDency, 2)).ToString("X");
                 cred = cred.PadLeft(8, '0');
             }
-            else if (cardType == SyleLio.CommonActors.CardType.HIDCorp1000_35Bit)
+            else if (cardType == ProtectorNet.CommonActors.CardType.HIDCorp1000_35Bit)
             {
                 cred = (Convert.ToInt64(finalForDency, 2)).ToString("X");
                 cred = cred.PadLeft(8, '0');
             }
-            else if (cardType == SyleLio.CommonActors.CardType.ProxPro36)
+            else if (cardType == ProtectorNet.CommonActors.CardType.ProxPro36)
             {
                 cred = (Convert.ToInt64(finalForDency, 2) << 4).ToString("X");
                 cred = cred.PadLeft(10, '0');
             }
-            else if (cardType == SyleLio.CommonActors.CardType.Indala37)
+            else if (cardType == ProtectorNet.CommonActors.CardType.Indala37)
             {
                 cred = (Convert.ToInt64(finalForDency, 2) << 6).ToString("X");
                 cred = cred.PadLeft(10, '0');
             }
-            else if (cardType == SyleLio.CommonActors.CardType.Indala66)
+            else if (cardType == ProtectorNet.CommonActors.CardType.Indala66)
             {
                 cred = (Convert.ToInt64(finalForDency, 2) << 6).ToString("X");
                 cred = cred.PadLeft(14, '0');
             }
-            else if (cardType == SyleLio.CommonActors.CardType.HIDFormatC1K48)
+            else if (cardType == ProtectorNet.CommonActors.CardType.HIDFormatC1K48)
             {
                 cred = (Convert.ToInt64(finalForDency, 2)).ToString("X");
                 cred = cred.PadLeft(10, '0');
             }
-            else if (cardType == SyleLio.CommonActors.CardType.HIDFormatC35)
+            else if (cardType == ProtectorNet.CommonActors.CardType.HIDFormatC35)
             {
                 cred = (Convert.ToInt64(finalForDency, 2) << 3).ToString("X");
                 cred = cred.PadLeft(10, '0');
             }
-            else if (cardType == SyleLio.CommonActors.CardType.HIDFormatC37)
+            else if (cardType == ProtectorNet.CommonActors.CardType.HIDFormatC37)
             {
                 cred = (Convert.ToInt64(finalForDency, 2) << 3).ToString("X");
                 cred = cred.PadLeft(10, '0');

@@ -15,24 +15,24 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.Assa.Session.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.Controllers;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Controllers.Gen1.EventLogUtility.Repository;
-using SyleLio.Controllers.Gen1.Status;
-using SyleLio.Database.SQL;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Locksets.AssaAbloy;
-using SyleLio.Locksets.AssaAbloy.Services.DsrAccessControl;
-using SyleLio.Lockset.Schlage.Common;
-using SyleLio.MultiTenant.Database;
-using SyleLio.NCE;
-using SyleLio.Notifications;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.Assa.Session.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.Gen1.EventLogUtility.Repository;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Locksets.AssaAbloy;
+using ProtectorNet.Locksets.AssaAbloy.Services.DsrAccessControl;
+using ProtectorNet.Lockset.Schlage.Common;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications;
+using ProtectorNet.StatusManager.Abstract;
 
-namespace SyleLio.Assa.SessionStore
+namespace ProtectorNet.Assa.SessionStore
 {
 	/// <summary>
 	/// Holds no per-pass state of its own; everything a pass needs comes from the injected services

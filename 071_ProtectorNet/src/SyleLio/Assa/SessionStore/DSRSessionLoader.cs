@@ -10,21 +10,21 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.Assa.Session.Abstract;
-using SyleLio.Config.Abstract;
-using SyleLio.Controllers.Gen1;
-using SyleLio.Controllers.Gen1.Status;
-using SyleLio.Controllers.Gen1.Status.Enums;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.Assa.Session.Abstract;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Controllers.Gen1;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Controllers.Gen1.Status.Enums;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.StatusManager.Abstract;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.Assa.SessionStore
+namespace ProtectorNet.Assa.SessionStore
 {
 	/*---------------------------------------------------------------------------------------------------*/
 	public class DSRSessionLoader

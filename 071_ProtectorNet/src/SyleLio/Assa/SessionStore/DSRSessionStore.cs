@@ -7,16 +7,16 @@
  * leaves the dictionary once its last connection is removed.
  */
 using Microsoft.Extensions.Logging;
-using SyleLio.Assa.Session.Abstract;
-using SyleLio.Auth.Abstract;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Assa.Session.Abstract;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.MultiTenant.Database;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace SyleLio.Assa.SessionStore
+namespace ProtectorNet.Assa.SessionStore
 {
 	/*---------------------------------------------------------------------------------------------------*/
 	public class DSRSessionStore : IDSRSessionStore

@@ -11,19 +11,19 @@
  */
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.Config.Abstract;
-using SyleLio.Assa.Session.Abstract;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Assa.Session.Abstract;
 using System;
-using SyleLio.Db;
+using ProtectorNet.Db;
 using System.Threading.Tasks;
 using System.Linq;
 using System.Collections.Generic;
-using SyleLio.Lockset.Schlage.Common;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Locksets.AssaAbloy.Services.DsrAccessControl;
-using User = SyleLio.Db.User;
+using ProtectorNet.Lockset.Schlage.Common;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Locksets.AssaAbloy.Services.DsrAccessControl;
+using User = ProtectorNet.Db.User;
 
-namespace SyleLio.Assa.SessionStore
+namespace ProtectorNet.Assa.SessionStore
 {
     public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
     {

@@ -16,10 +16,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.CommonActors;
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.CommonActors;
+using ProtectorNet.WebAPI.Common.DTOs;
 
-namespace SyleLio.WebAPI.Common;
+namespace ProtectorNet.WebAPI.Common;
 
 
 public class BaseController

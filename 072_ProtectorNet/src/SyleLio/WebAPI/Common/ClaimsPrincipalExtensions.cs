@@ -8,7 +8,7 @@ using System.Linq;
 using System.Security.Claims;
 using Newtonsoft.Json;
 
-namespace SyleLio.WebAPI.Common;
+namespace ProtectorNet.WebAPI.Common;
 
 
 public static class ClaimsPrincipalExtensions

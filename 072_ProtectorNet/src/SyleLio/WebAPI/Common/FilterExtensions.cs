@@ -16,7 +16,7 @@ using Swashbuckle.AspNetCore.SwaggerGen;
 using System.Web;
 using LinqKit;
 
-namespace SyleLio.WebAPI.Common;
+namespace ProtectorNet.WebAPI.Common;
 
 
 public static class FilterExtensions

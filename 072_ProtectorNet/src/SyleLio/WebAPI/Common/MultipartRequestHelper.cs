@@ -6,7 +6,7 @@
 using System;
 using Microsoft.Net.Http.Headers;
 
-namespace SyleLio.WebAPI.Common;
+namespace ProtectorNet.WebAPI.Common;
 
 
 public static class MultipartRequestHelper

@@ -1,20 +1,20 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
-using SyleLio.STID.Server;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.STID.Server;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Reflection.Metadata.Ecma335;
 using System.Threading.Tasks;
 using System.Timers;
-using SyleLio.CommonActors;
-using SyleLio.Database;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Database;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-namespace SyleLio.STID.Server
+namespace ProtectorNet.STID.Server
 {
     public class StidTimerServer : IStidTimerServer
     {

@@ -2,10 +2,10 @@
  * Implements IActionBinder, keeping the service provider passed to its constructor.
  */
 using System;
-using SyleLio.ByteTools.Conversion;
-using SyleLio.ACE.Abstract;
+using ProtectorNet.ByteTools.Conversion;
+using ProtectorNet.ACE.Abstract;
 
-namespace SyleLio.ACE.ActionVariables
+namespace ProtectorNet.ACE.ActionVariables
 {
     public class ActionBinder : IActionBinder
     {

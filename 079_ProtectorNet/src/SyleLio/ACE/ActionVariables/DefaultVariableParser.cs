@@ -12,10 +12,10 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Jint;
 using Microsoft.Extensions.Logging;
-using SyleLio.ACE.Abstract;
-using SyleLio.Utilities;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.Utilities;
 
-namespace SyleLio.ACE.ActionVariables
+namespace ProtectorNet.ACE.ActionVariables
 {
     public class DefaultVariableParser : IVariableParser
     {
@@ -30,9 +30,9 @@ namespace SyleLio.ACE.ActionVariables
         /// <summary>
         /// Script limits; each one is applied only when its configured value is set.
         /// </summary>
-        private readonly SyleLio.ACE.Server.ACELimitsConfig _aceLimits;
+        private readonly ProtectorNet.ACE.Server.ACELimitsConfig _aceLimits;
 
-        public DefaultVariableParser(ILogger<DefaultVariableParser> log, IGlobalVariableManager globalVariableManager, SyleLio.ACE.Server.ACELimitsConfig aceLimits)
+        public DefaultVariableParser(ILogger<DefaultVariableParser> log, IGlobalVariableManager globalVariableManager, ProtectorNet.ACE.Server.ACELimitsConfig aceLimits)
         {
             _log = log;
             _globalVariableManager = globalVariableManager;

@@ -14,12 +14,12 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.ACE.DocGenerator;
-using SyleLio.ACE.Parsers;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.ACE.DocGenerator;
+using ProtectorNet.ACE.Parsers;
 
-namespace SyleLio.ACE.DocGenerator
+namespace ProtectorNet.ACE.DocGenerator
 {
     #region Action Definition Models
 

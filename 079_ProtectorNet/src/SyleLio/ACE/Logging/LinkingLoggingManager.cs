@@ -1,14 +1,14 @@
-using SyleLio.ACE.Abstract;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Lang;
-using SyleLio.NCE;
-using SyleLio.Notifications;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Lang;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications;
 using System.Threading.Tasks;
 using System;
 using System.Linq;
 
-namespace SyleLio.ACE.Logging
+namespace ProtectorNet.ACE.Logging
 {
     /// <summary>
     /// Turns action-plan lifecycle events and plan log messages into stored notifications for one

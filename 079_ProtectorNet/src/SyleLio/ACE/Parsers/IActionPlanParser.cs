@@ -1,11 +1,11 @@
 /*
  * Turns a stored action plan into an executable action plan.
  */
-using SyleLio.Database.Model.Features.NotificationMessaging;
-using SyleLio.ACE.Abstract;
-using SyleLio.Database.Model;
+using ProtectorNet.Database.Model.Features.NotificationMessaging;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.Database.Model;
 
-namespace SyleLio.ACE.Parsers
+namespace ProtectorNet.ACE.Parsers
 {
     public interface IActionPlanParser
     {

@@ -1,12 +1,12 @@
 using Newtonsoft.Json;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.Parsers;
-using SyleLio.ACE.Server;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.Parsers;
+using ProtectorNet.ACE.Server;
 using System;
 using System.Collections.Generic;
 using System.IO;
 
-namespace SyleLio.ACE.Parsers
+namespace ProtectorNet.ACE.Parsers
 {
     /// <summary>
     /// Builds an executable plan from a plan's JSON contents, linking each action to its Then, Fail

@@ -4,7 +4,7 @@
  * ActionScheduler takes this object and reads MaxActionTimeout, in seconds, to cap each action's
  * own timeout, with 0 meaning no ceiling.
  */
-namespace SyleLio.ACE.Server
+namespace ProtectorNet.ACE.Server
 {
     public class ACELimitsConfig
     {

@@ -9,14 +9,14 @@
  */
 using System.Diagnostics;
 using System.Threading.Channels;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.Util;
-using SyleLio.CommonActors;
-using SyleLio.Db;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.Util;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
 using Microsoft.Extensions.Logging;
-using SyleLio.ACE;
+using ProtectorNet.ACE;
 
-namespace SyleLio.ACE.Server
+namespace ProtectorNet.ACE.Server
 {
     public class ActionScheduler : IActionScheduler
     {

@@ -1,7 +1,7 @@
 /*
  * Holds the scheduler's sizing settings; MaxActionQueueDepth bounds the action channel.
  */
-namespace SyleLio.ACE.Server
+namespace ProtectorNet.ACE.Server
 {
     public class ActionSchedulerConfig
     {

@@ -2,12 +2,12 @@
  * Finds an executable action plan by tenant and id, and clears a cached entry by tenant, customer
  * and id.
  */
-using SyleLio.Database.Model.Features.NotificationMessaging;
-using SyleLio.ACE.Abstract;
+using ProtectorNet.Database.Model.Features.NotificationMessaging;
+using ProtectorNet.ACE.Abstract;
 using System;
 using System.Threading.Tasks;
 
-namespace SyleLio.ACE.Server {
+namespace ProtectorNet.ACE.Server {
     public interface IActionPlanCachedDataManger {
 
         Task<IExecutableActionPlan> FindById(Guid tenantId, int id);

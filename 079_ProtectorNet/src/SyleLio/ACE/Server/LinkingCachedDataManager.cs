@@ -7,34 +7,34 @@
  * trigger kind has a client of its own. Apart from any expiry those clients apply, entries are
  * dropped only by ClearById or the ClearAll methods.
  */
-using SyleLio.Linking;
-using SyleLio.Linking.Triggers;
-using SyleLio.ACE.Abstract;
-using SyleLio.Db;
-using SyleLio.Cameras.Abstract.Args;
-using SyleLio.ACE.Parsers;
-using SyleLio.ACE.Options;
-using SyleLio.Lang;
-using SyleLio.Security;
-using SyleLio.Controllers.Gen1.Abstract;
+using ProtectorNet.Linking;
+using ProtectorNet.Linking.Triggers;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.Cameras.Abstract.Args;
+using ProtectorNet.ACE.Parsers;
+using ProtectorNet.ACE.Options;
+using ProtectorNet.Lang;
+using ProtectorNet.Security;
+using ProtectorNet.Controllers.Gen1.Abstract;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Linq;
-using SyleLio.CacheTools;
+using ProtectorNet.CacheTools;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.DateHelpers;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Auth.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Auth.Abstract;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.ACE.Triggers;
-using SyleLio.Alarm.Abstract.Triggers;
-using SyleLio.Alarm.Abstract;
-using SyleLio.Alarm.Abstract.Args;
-using SyleLio.ACE.Abstract.Args;
-using SyleLio.NCE;
+using ProtectorNet.ACE.Triggers;
+using ProtectorNet.Alarm.Abstract.Triggers;
+using ProtectorNet.Alarm.Abstract;
+using ProtectorNet.Alarm.Abstract.Args;
+using ProtectorNet.ACE.Abstract.Args;
+using ProtectorNet.NCE;
 
-namespace SyleLio.ACE.Server
+namespace ProtectorNet.ACE.Server
 {
     /// <summary>
     /// Holds the two sub-managers built in the constructor and exposes them through properties that

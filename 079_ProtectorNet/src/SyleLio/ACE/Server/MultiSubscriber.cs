@@ -5,11 +5,11 @@
  * an item or the timeout passes. It then removes the subscription from the list, so later
  * publishes skip it.
  */
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Linking.Triggers;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Linking.Triggers;
 using System.Threading.Tasks.Dataflow;
 
-namespace SyleLio.ACE.Server
+namespace ProtectorNet.ACE.Server
 {
     public class MultiSubscriber
     {

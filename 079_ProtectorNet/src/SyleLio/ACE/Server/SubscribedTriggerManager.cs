@@ -5,15 +5,15 @@
  * builds a trigger for one kind of device state and publishes it, with its session and event, to
  * every current listener of that tenant. A trigger sent while nobody listens reaches no one.
  */
-using SyleLio.CacheTools;
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Linking.Triggers;
+using ProtectorNet.CacheTools;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Linking.Triggers;
 using System.Threading.Tasks.Dataflow;
 
-namespace SyleLio.ACE.Server
+namespace ProtectorNet.ACE.Server
 {
     public class SubscribedTriggerManager: ISubscribedTriggerManager
     {

@@ -3,15 +3,15 @@
  * Each job's id joins the tenant id and trigger id with "::". When a job fires, it opens a fresh
  * DI scope and asks the linking manager to trigger the plan as a system event.
  */
-using SyleLio.CacheTools;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.Linking.Triggers;
-using SyleLio.TaskManager;
+using ProtectorNet.CacheTools;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Linking.Triggers;
+using ProtectorNet.TaskManager;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
-namespace SyleLio.ACE.Server
+namespace ProtectorNet.ACE.Server
 {
     public class TimerScheduler: ITimerScheduler
     {

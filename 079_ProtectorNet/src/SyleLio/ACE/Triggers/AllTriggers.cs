@@ -7,14 +7,14 @@
  */
 using System;
 using System.Collections.Generic;
-using SyleLio.ACE.Abstract;
-using SyleLio.Alarm.Abstract.SignalR;
-using SyleLio.Alarm.Abstract.Triggers;
-using SyleLio.Cameras.Abstract.Recording;
-using SyleLio.Cameras.Common.Recording;
-using SyleLio.CommonActors;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.Alarm.Abstract.SignalR;
+using ProtectorNet.Alarm.Abstract.Triggers;
+using ProtectorNet.Cameras.Abstract.Recording;
+using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.CommonActors;
 
-namespace SyleLio.ACE.Triggers
+namespace ProtectorNet.ACE.Triggers
 {
     public class AlarmServerTrigger : IActionResult
     {

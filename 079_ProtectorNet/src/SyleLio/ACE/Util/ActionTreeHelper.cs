@@ -3,11 +3,11 @@
  * earlier result. Each copy is paired with a clone of the original context built around that
  * result.
  */
-using SyleLio.ACE.Abstract;
+using ProtectorNet.ACE.Abstract;
 using System.Collections.Generic;
 
 
-namespace SyleLio.ACE.Util {
+namespace ProtectorNet.ACE.Util {
 
     public static class ActionTreeHelper {
 

@@ -1,9 +1,9 @@
 #region Using
 
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.Lang;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.Lang;
 using System.ComponentModel.DataAnnotations;
 using System.Diagnostics.CodeAnalysis;
 
@@ -11,7 +11,7 @@ using System.Diagnostics.CodeAnalysis;
 
 #pragma warning disable 1591
 
-namespace SyleLio.Linking.Actions
+namespace ProtectorNet.Linking.Actions
 {
     [ActionDescription(nameof(Lang.Linking.Each_Name), nameof(Lang.Linking.Each_Description))]
     [ActionCategory(nameof(Lang.Linking.Category_General))]

@@ -1,18 +1,18 @@
 using Microsoft.Extensions.DependencyInjection;
 using System;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.Lang;
-using SyleLio.Utilities.Extensions;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.Lang;
+using ProtectorNet.Utilities.Extensions;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using SyleLio.Utilities.HTTP.Sender;
+using ProtectorNet.Utilities.HTTP.Sender;
 using System.Net.Http;
-using SyleLio.Utilities.HTTP;
+using ProtectorNet.Utilities.HTTP;
 using System.Net;
-using static SyleLio.Lang.Linking;
+using static ProtectorNet.Lang.Linking;
 
-namespace SyleLio.Linking.Actions
+namespace ProtectorNet.Linking.Actions
 {
     [ActionCategory(nameof(Category_SMS))]
     [ActionWarning(nameof(Twilio_Warning))]

@@ -1,15 +1,15 @@
 using System;
 using System.Threading.Tasks;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.Lang;
-using SyleLio.Utilities.Extensions;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.Lang;
+using ProtectorNet.Utilities.Extensions;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.Extensions.DependencyInjection;
-using static SyleLio.Lang.Linking;
+using static ProtectorNet.Lang.Linking;
 
-namespace SyleLio.Linking.Actions
+namespace ProtectorNet.Linking.Actions
 {
     [ActionCategory(nameof(Category_General))]
     [ActionDescription(nameof(Timer_Name), nameof(Timer_Description))]

@@ -1,17 +1,17 @@
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.ACE.Server;
-using SyleLio.Lang;
-using SyleLio.Utilities.Extensions;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.Lang;
+using ProtectorNet.Utilities.Extensions;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
-using SyleLio.CacheTools.Abstract;
-using static SyleLio.Lang.Linking;
+using ProtectorNet.CacheTools.Abstract;
+using static ProtectorNet.Lang.Linking;
 
-namespace SyleLio.Linking.Actions
+namespace ProtectorNet.Linking.Actions
 {
     [ActionCategory(nameof(Category_User))]
     [ActionDescription(nameof(UserInGroup_Name), nameof(UserInGroup_Description))]

@@ -1,19 +1,19 @@
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Linking.Triggers;
-using SyleLio.Lang;
-using SyleLio.Utilities.Extensions;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Linking.Triggers;
+using ProtectorNet.Lang;
+using ProtectorNet.Utilities.Extensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.ACE.Server;
-using SyleLio.DateHelpers;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.DateHelpers;
 using Microsoft.Extensions.DependencyInjection;
-using static SyleLio.Lang.Linking;
+using static ProtectorNet.Lang.Linking;
 
-namespace SyleLio.Linking.Actions
+namespace ProtectorNet.Linking.Actions
 {
     public abstract class WaitForTriggerActionBase : ActionBase, IAction
     {

@@ -2,15 +2,15 @@
  * Sets the web address of the first customer in a tenant's own database, built from the tenant's
  * first endpoint and the configured hosted domain; it saves only when a customer exists.
  */
-using SyleLio.CommonActors;
-using SyleLio.Config.Abstract;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.MultiTenant.Database;
 using System.Linq;
 using System.Threading.Tasks;
 
 using Microsoft.EntityFrameworkCore;
 
-namespace SyleLio.Licensing.Cloud.Helpers
+namespace ProtectorNet.Licensing.Cloud.Helpers
 {
     public class WebAddressHelper : IWebAddressHelper
     {

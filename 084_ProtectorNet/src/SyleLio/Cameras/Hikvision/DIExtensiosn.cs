@@ -1,6 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 
-namespace SyleLio.Cameras.Hikvision;
+namespace ProtectorNet.Cameras.Hikvision;
 
 public static class DIExtensiosn
 {

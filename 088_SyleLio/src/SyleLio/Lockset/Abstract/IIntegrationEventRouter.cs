@@ -1,9 +1,9 @@
 /*
  * Contract for sending a raw integration event on to the handling for its integration.
  */
-using SyleLio.Lockset.Abstract.Events;
+using ProtectorNet.Lockset.Abstract.Events;
 
-namespace SyleLio.Lockset.Abstract;
+namespace ProtectorNet.Lockset.Abstract;
 
 /// <summary>Bir <see cref="RawIntegrationEvent"/>'ı entegrasyona göre doğru normalizer'a yönlendirir.</summary>
 public interface IIntegrationEventRouter

@@ -2,7 +2,7 @@
  * Contract that asks whether a lockset is online through an integration's live session. It takes
  * the integration key, the config id, its connection JSON and the lockset's external id.
  */
-namespace SyleLio.Lockset.Abstract;
+namespace ProtectorNet.Lockset.Abstract;
 
 /// <summary>
 /// Entegrasyon koordinasyonu için entegrasyon çalışma zamanı (worker) düzeyindeki port.

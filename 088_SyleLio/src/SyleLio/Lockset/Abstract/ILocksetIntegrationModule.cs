@@ -4,7 +4,7 @@
  */
 using Microsoft.Extensions.DependencyInjection;
 
-namespace SyleLio.Lockset.Abstract;
+namespace ProtectorNet.Lockset.Abstract;
 
 public interface ILocksetIntegrationModule
 {

@@ -4,7 +4,7 @@
  */
 using Microsoft.Extensions.DependencyInjection;
 
-namespace SyleLio.Lockset.Abstract;
+namespace ProtectorNet.Lockset.Abstract;
 
 /// <summary>
 /// Bir entegrasyon sağlayıcısının (integration provider) DI ile yapısal olarak kendini bildirmesi (self-describe) için 

@@ -2,9 +2,9 @@
  * One named workflow step. It reports which resource it writes to so the right lock can be taken,
  * then executes against the shared context.
  */
-using SyleLio.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract.Models;
 
-namespace SyleLio.Lockset.Abstract;
+namespace ProtectorNet.Lockset.Abstract;
 
 public interface ILocksetIntegrationStep
 {

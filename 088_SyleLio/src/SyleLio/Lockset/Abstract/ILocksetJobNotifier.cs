@@ -2,9 +2,9 @@
  * Contract for pushing job progress text for one tenant, customer, partition and device to a host.
  * It flags errors and completion, and cancellation defaults to none.
  */
-using SyleLio.Lockset.Abstract.Events;
+using ProtectorNet.Lockset.Abstract.Events;
 
-namespace SyleLio.Lockset.Abstract;
+namespace ProtectorNet.Lockset.Abstract;
 
 /// <summary>
 /// Ticari/SaaS host pipeline / job kuyruğu durumunu SyleLio'e yükseltir (örn. SignalR). OSS implementasyonu yoktur — ticari host inject eder.

@@ -2,7 +2,7 @@
  * Contract to start and stop an integration session per tenant and config, and to ask a running
  * session for a gateway's status.
  */
-namespace SyleLio.Lockset.Abstract;
+namespace ProtectorNet.Lockset.Abstract;
 
 /// <summary>
 /// Entegrasyon için kaynak başlatma/durdurma portu.

@@ -2,7 +2,7 @@
  * Contract, bound to one integration key, for requesting fresh status of a gateway, or of one lock
  * behind a gateway, for a tenant's config.
  */
-namespace SyleLio.Lockset.Abstract;
+namespace ProtectorNet.Lockset.Abstract;
 
 /// <summary>
 /// Bir entegrasyon için gecikmeli bloke durumu/durum isteme (timeout status-request) portu.  

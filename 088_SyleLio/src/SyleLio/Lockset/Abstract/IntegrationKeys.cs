@@ -1,7 +1,7 @@
 /*
  * Holds the provider key constants used as integration names.
  */
-namespace SyleLio.Lockset.Abstract;
+namespace ProtectorNet.Lockset.Abstract;
 
 /// <summary>
 /// Sabit IntegrationKey/provider kimliklerini barındıran yardımcı sabitler (constants).

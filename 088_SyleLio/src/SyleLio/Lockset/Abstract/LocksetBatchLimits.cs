@@ -1,7 +1,7 @@
 /*
  * Fixed maximum number of credentials handled in one batch.
  */
-namespace SyleLio.Lockset.Abstract;
+namespace ProtectorNet.Lockset.Abstract;
 
 public static class LocksetBatchLimits
 {

@@ -1,8 +1,8 @@
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Native.Abstract;
-using SyleLio.Native.Windows.Services;
+using ProtectorNet.Native.Abstract;
+using ProtectorNet.Native.Windows.Services;
 
-namespace SyleLio.Native.Windows
+namespace ProtectorNet.Native.Windows
 {
     public static class DIExtensions
     {

@@ -3,10 +3,10 @@ using Microsoft.Extensions.Logging;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using SyleLio.Native.Abstract;
-using SyleLio.Lang;
+using ProtectorNet.Native.Abstract;
+using ProtectorNet.Lang;
 
-namespace SyleLio.Native.Windows
+namespace ProtectorNet.Native.Windows
 {
     public class WindowsDateTimeConfig : IDateTimeConfig
     {

@@ -4,9 +4,9 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading.Tasks;
-using SyleLio.Native.Abstract;
+using ProtectorNet.Native.Abstract;
 
-namespace SyleLio.Native.Windows
+namespace ProtectorNet.Native.Windows
 {
     public class WindowsNetworkConfig : INetworkConfig
     {

@@ -5,15 +5,15 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Npgsql;
-using SyleLio.Native.Abstract;
+using ProtectorNet.Native.Abstract;
 using System.Diagnostics;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 using System.Runtime.InteropServices;
 using NpgsqlTypes;
 using Microsoft.Win32;
 using System.Data;
 
-namespace SyleLio.Native.Windows
+namespace ProtectorNet.Native.Windows
 {
     /// <summary>
     /// Runs pg_dump and pg_restore from the local PostgreSQL install. Only host, port and database

@@ -3,10 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Management;
 using System.Threading.Tasks;
-using SyleLio.Native.Abstract;
-using SyleLio.Config.Abstract;
+using ProtectorNet.Native.Abstract;
+using ProtectorNet.Config.Abstract;
 
-namespace SyleLio.Native.Windows;
+namespace ProtectorNet.Native.Windows;
 
 public class WindowsServerStats : IServerStats
 {

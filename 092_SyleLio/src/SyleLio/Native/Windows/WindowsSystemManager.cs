@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using SyleLio.Native.Abstract;
-using SyleLio.Lang;
+using ProtectorNet.Native.Abstract;
+using ProtectorNet.Lang;
 using System.Diagnostics;
 
-namespace SyleLio.Native.Windows
+namespace ProtectorNet.Native.Windows
 {
     public class WindowsSystemManager : ISystemManager
     {

@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.APB;
-using SyleLio.CommonActors;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.APB;
+using ProtectorNet.CommonActors;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FeatureManagement.Mvc;
-using Lang = SyleLio.Lang;
+using Lang = ProtectorNet.Lang;
 
-namespace SyleLio.Linking.Actions
+namespace ProtectorNet.Linking.Actions
 {
     [ActionCategory("Category_APB")]
     [ActionDescription("ResetSitesAPB_Name", "ResetSitesAPB_Description")]

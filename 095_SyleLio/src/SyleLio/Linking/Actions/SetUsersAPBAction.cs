@@ -2,17 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.APB;
-using SyleLio.ACE.Server;
-using SyleLio.CommonActors;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.APB;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.CommonActors;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.DateHelpers;
-using Lang = SyleLio.Lang;
+using ProtectorNet.DateHelpers;
+using Lang = ProtectorNet.Lang;
 using Microsoft.FeatureManagement.Mvc;
 
-namespace SyleLio.Linking.Actions
+namespace ProtectorNet.Linking.Actions
 {
     [ActionCategory("Category_APB")]
     [ActionDescription("SetUsersAPB_Name", "SetUsersAPB_Description")]

@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
-using SyleLio.Cameras.Abstract;
+using ProtectorNet.Cameras.Abstract;
 
-namespace SyleLio.CameraIntegration.ValnebexV1
+namespace ProtectorNet.CameraIntegration.ValnebexV1
 {
     [SuppressMessage("ReSharper", "UnusedMember.Global")]
     public class ValnebexCamera : ICameraFromIntegrator

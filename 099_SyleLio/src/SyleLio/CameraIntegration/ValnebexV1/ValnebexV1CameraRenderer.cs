@@ -4,9 +4,9 @@ using System.Linq;
 using System.Security.Authentication.ExtendedProtection;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using SyleLio.Cameras.Abstract;
+using ProtectorNet.Cameras.Abstract;
 
-namespace SyleLio.CameraIntegration.ValnebexV1
+namespace ProtectorNet.CameraIntegration.ValnebexV1
 {
     public class ValnebexV1CameraRenderer : ICameraDisplayRenderer
     {

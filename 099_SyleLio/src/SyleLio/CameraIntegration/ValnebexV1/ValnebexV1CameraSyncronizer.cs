@@ -9,12 +9,12 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Microsoft.Extensions.Logging;
-using SyleLio.Cameras.Abstract;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.CameraIntegration.ValnebexV1
+namespace ProtectorNet.CameraIntegration.ValnebexV1
 {
     public class ValnebexV1CameraSyncronizer : ICameraSyncronizer
     {

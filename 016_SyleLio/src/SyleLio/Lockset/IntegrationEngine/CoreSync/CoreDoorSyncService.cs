@@ -4,13 +4,13 @@
  * It maps the snapshot to a name and online state, then upserts the door with that id, which is
  * null when no link exists. Last, it stores the link.
  */
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Repositories;
-using SyleLio.Lockset.IntegrationEngine.Abstractions.Models.Types;
-using SyleLio.Lockset.IntegrationEngine.Abstractions.Repositories;
-using SyleLio.Lockset.IntegrationEngine.Abstractions.Mapping;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Repositories;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Models.Types;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Repositories;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Mapping;
 
-namespace SyleLio.Lockset.IntegrationEngine.CoreSync;
+namespace ProtectorNet.Lockset.IntegrationEngine.CoreSync;
 
 public sealed class CoreDoorSyncService
 {

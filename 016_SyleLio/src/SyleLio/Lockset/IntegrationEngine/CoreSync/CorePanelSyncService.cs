@@ -4,12 +4,12 @@
  * integration. It maps the snapshot to a name and online state, then upserts the panel with that
  * id, which is null when no link exists. Last, it stores the link.
  */
-using SyleLio.Lockset.Abstract.Repositories;
-using SyleLio.Lockset.IntegrationEngine.Abstractions.Models.Types;
-using SyleLio.Lockset.IntegrationEngine.Abstractions.Repositories;
-using SyleLio.Lockset.IntegrationEngine.Abstractions.Mapping;
+using ProtectorNet.Lockset.Abstract.Repositories;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Models.Types;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Repositories;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Mapping;
 
-namespace SyleLio.Lockset.IntegrationEngine.CoreSync;
+namespace ProtectorNet.Lockset.IntegrationEngine.CoreSync;
 
 public sealed class CorePanelSyncService
 {

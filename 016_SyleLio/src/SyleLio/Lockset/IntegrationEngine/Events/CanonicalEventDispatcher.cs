@@ -4,9 +4,9 @@
  * caller's token stops dispatch.
  */
 using Microsoft.Extensions.Logging;
-using SyleLio.Lockset.Abstract.Events;
+using ProtectorNet.Lockset.Abstract.Events;
 
-namespace SyleLio.Lockset.IntegrationEngine.Events;
+namespace ProtectorNet.Lockset.IntegrationEngine.Events;
 
 public sealed class CanonicalEventDispatcher : ICanonicalEventDispatcher
 {

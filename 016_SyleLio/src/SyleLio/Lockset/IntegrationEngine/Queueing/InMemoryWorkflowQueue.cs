@@ -5,7 +5,7 @@
  */
 using System.Collections.Concurrent;
 
-namespace SyleLio.Lockset.IntegrationEngine.Queueing;
+namespace ProtectorNet.Lockset.IntegrationEngine.Queueing;
 
 public sealed class InMemoryWorkflowQueue : IWorkflowQueue
 {

@@ -2,9 +2,9 @@
  * Builds queue scope keys from an integration key, a segment tag and ids, so that work sharing a
  * key runs one at a time.
  */
-using SyleLio.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract;
 
-namespace SyleLio.Lockset.IntegrationEngine.Queueing;
+namespace ProtectorNet.Lockset.IntegrationEngine.Queueing;
 
 public static class QueueKeys
 {

@@ -2,7 +2,7 @@
  * Wraps a scope string. From rejects null or blank input and trims it, so " a:b " becomes "a:b".
  * The implicit conversion from string also goes through From.
  */
-namespace SyleLio.Lockset.IntegrationEngine.Queueing;
+namespace ProtectorNet.Lockset.IntegrationEngine.Queueing;
 
 public readonly record struct ScopeKey(string Value)
 {

@@ -2,9 +2,9 @@
  * Maps an integration key to its registration, built once from the given registrations and matched
  * without regard to case.
  */
-using SyleLio.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract;
 
-namespace SyleLio.Lockset.IntegrationEngine.Registry;
+namespace ProtectorNet.Lockset.IntegrationEngine.Registry;
 
 public sealed class LocksetIntegrationResolver
 {

@@ -8,19 +8,19 @@
  */
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.Abstract.Models.Enums;
-using SyleLio.Lockset.IntegrationEngine.Abstractions;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.Abstract.Models.Enums;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions;
+using ProtectorNet.MultiTenant.Database;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
-using SyleLio.Lockset.IntegrationEngine.Abstractions.Repositories;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Repositories;
 
-namespace SyleLio.Lockset.IntegrationEngine.Services;
+namespace ProtectorNet.Lockset.IntegrationEngine.Services;
 
 public sealed class LocksetConfigureStarter : ILocksetConfigureStarter
 {

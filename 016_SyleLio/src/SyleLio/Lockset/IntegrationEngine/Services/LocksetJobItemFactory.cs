@@ -9,12 +9,12 @@
  * gives a lowercase SHA-256 hex digest.
  */
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Db;
+using ProtectorNet.Db;
 using System.Security.Cryptography;
 using System.Text;
-using SyleLio.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.Abstract.Configuration;
 
-namespace SyleLio.Lockset.IntegrationEngine.Services
+namespace ProtectorNet.Lockset.IntegrationEngine.Services
 {
     /// <summary>
     /// Stateless: every method works only through the context it is passed, so calls share state

@@ -6,11 +6,11 @@
  * needs.
  */
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.IntegrationEngine.Registry;
-using SyleLio.Lockset.IntegrationEngine.Workflow.Persistence;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.IntegrationEngine.Registry;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow;
 
 public sealed class LocksetIntegrationContextFactory : ILocksetIntegrationContextFactory
 {

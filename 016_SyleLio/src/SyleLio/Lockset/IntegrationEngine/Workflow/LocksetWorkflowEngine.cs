@@ -3,11 +3,11 @@
  * from the step's scope. Steps with the same scope therefore share a queue key. Steps are handed
  * to the queue one at a time, in the order the recipe returned them.
  */
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Recipes;
-using SyleLio.Lockset.IntegrationEngine.Queueing;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Recipes;
+using ProtectorNet.Lockset.IntegrationEngine.Queueing;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow;
 
 public sealed class LocksetWorkflowEngine
 {

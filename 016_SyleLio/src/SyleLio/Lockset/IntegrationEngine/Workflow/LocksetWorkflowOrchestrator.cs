@@ -7,14 +7,14 @@
  * caller as an exception, while failures inside the queued work are stored and never rethrown to
  * the queue.
  */
-namespace SyleLio.Lockset.IntegrationEngine.Workflow
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow
 {
     public sealed class LocksetWorkflowOrchestrator
     {
-        private readonly SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.IWorkflowInstanceRepository _instances;
-        private readonly SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.IStepExecutionRepository _steps;
-        private readonly SyleLio.Lockset.IntegrationEngine.Queueing.IWorkflowQueue _workQueue;
-        private readonly SyleLio.Lockset.IntegrationEngine.Queueing.IQueueKeyStrategy _keyStrategy;
+        private readonly ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.IWorkflowInstanceRepository _instances;
+        private readonly ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.IStepExecutionRepository _steps;
+        private readonly ProtectorNet.Lockset.IntegrationEngine.Queueing.IWorkflowQueue _workQueue;
+        private readonly ProtectorNet.Lockset.IntegrationEngine.Queueing.IQueueKeyStrategy _keyStrategy;
 
         /// <summary>
         /// Holds the completion of each run still in progress, keyed by instance id. StartAsync
@@ -24,10 +24,10 @@ namespace SyleLio.Lockset.IntegrationEngine.Workflow
         private readonly System.Collections.Concurrent.ConcurrentDictionary<System.Guid, System.Threading.Tasks.TaskCompletionSource<string?>> _completions = new();
 
         public LocksetWorkflowOrchestrator(
-            SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.IWorkflowInstanceRepository instances,
-            SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.IStepExecutionRepository steps,
-            SyleLio.Lockset.IntegrationEngine.Queueing.IWorkflowQueue workQueue,
-            SyleLio.Lockset.IntegrationEngine.Queueing.IQueueKeyStrategy keyStrategy)
+            ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.IWorkflowInstanceRepository instances,
+            ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.IStepExecutionRepository steps,
+            ProtectorNet.Lockset.IntegrationEngine.Queueing.IWorkflowQueue workQueue,
+            ProtectorNet.Lockset.IntegrationEngine.Queueing.IQueueKeyStrategy keyStrategy)
         {
             _instances = instances;
             _steps = steps;
@@ -40,7 +40,7 @@ namespace SyleLio.Lockset.IntegrationEngine.Workflow
         /// "E42: timeout". When only one is set, that one is used alone. When both are blank, a
         /// fixed fallback text is used.
         /// </summary>
-        private static string? GetStepError(SyleLio.Lockset.Abstract.Models.StepResult result)
+        private static string? GetStepError(ProtectorNet.Lockset.Abstract.Models.StepResult result)
         {
             if (!string.IsNullOrWhiteSpace(result.Message))
                 return string.IsNullOrWhiteSpace(result.ErrorCode) ? result.Message : $"{result.ErrorCode}: {result.Message}";
@@ -59,14 +59,14 @@ namespace SyleLio.Lockset.IntegrationEngine.Workflow
         /// </summary>
         private async System.Threading.Tasks.Task FailAsync(
             System.Guid instanceId,
-            System.Collections.Generic.List<SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.StepExecution> stepExecs,
+            System.Collections.Generic.List<ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.StepExecution> stepExecs,
             int failedIndex,
             string error,
             System.Threading.CancellationToken ct)
         {
             // Step records are changed by copying them with "with", so the list slot is replaced
             // with the copy once it has been stored.
-            var failedExec = stepExecs[failedIndex] with { Status = SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.StepStatus.Failed };
+            var failedExec = stepExecs[failedIndex] with { Status = ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.StepStatus.Failed };
             await _steps.UpdateAsync(failedExec, ct).ConfigureAwait(false);
             stepExecs[failedIndex] = failedExec;
 
@@ -75,7 +75,7 @@ namespace SyleLio.Lockset.IntegrationEngine.Workflow
             {
                 await _instances.UpdateAsync(current with
                 {
-                    Status = SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.WorkflowStatus.Failed,
+                    Status = ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.WorkflowStatus.Failed,
                     LastError = error
                 }, ct).ConfigureAwait(false);
             }
@@ -87,8 +87,8 @@ namespace SyleLio.Lockset.IntegrationEngine.Workflow
         /// instance id, and when wait is false it returns as soon as the work is queued.
         /// </summary>
         public async System.Threading.Tasks.Task<System.Guid> StartAsync(
-            SyleLio.Lockset.Abstract.Recipes.ILocksetWorkflowRecipe recipe,
-            SyleLio.Lockset.Abstract.LocksetIntegrationContext ctx,
+            ProtectorNet.Lockset.Abstract.Recipes.ILocksetWorkflowRecipe recipe,
+            ProtectorNet.Lockset.Abstract.LocksetIntegrationContext ctx,
             System.Threading.CancellationToken ct,
             bool wait = false)
         {
@@ -103,13 +103,13 @@ namespace SyleLio.Lockset.IntegrationEngine.Workflow
 
             // A new run starts as Pending at step index 0 with attempt 0. Its Id is read only
             // after CreateAsync.
-            var instance = new SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.WorkflowInstance
+            var instance = new ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.WorkflowInstance
             {
                 IntegrationKey = ctx.IntegrationKey,
                 RecipeName = recipe.Name,
                 GatewayExternalId = ctx.GatewayExternalId,
                 LocksetExternalId = ctx.LocksetExternalId,
-                Status = SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.WorkflowStatus.Pending,
+                Status = ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.WorkflowStatus.Pending,
                 CurrentStepIndex = 0,
                 Attempt = 0,
                 NextRunAt = System.DateTimeOffset.UtcNow
@@ -125,7 +125,7 @@ namespace SyleLio.Lockset.IntegrationEngine.Workflow
             _completions[instance.Id] = completion;
 
             // Persist one StepExecution per step (all start as Pending).
-            var stepExecs = new System.Collections.Generic.List<SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.StepExecution>(builtSteps.Count);
+            var stepExecs = new System.Collections.Generic.List<ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.StepExecution>(builtSteps.Count);
             for (int i = 0; i < builtSteps.Count; i++)
             {
                 // A null step stops the start, but the run and the step records created before it
@@ -134,14 +134,14 @@ namespace SyleLio.Lockset.IntegrationEngine.Workflow
                 var scope = step.GetScope(ctx);
                 var key = _keyStrategy.GetKey(scope);
 
-                var exec = new SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.StepExecution
+                var exec = new ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.StepExecution
                 {
                     WorkflowInstanceId = instance.Id,
                     StepName = step.Name,
                     StepIndex = i,
                     ScopeKey = key.Value,
                     IdempotencyKey = $"{instance.Id}:{i}:{step.Name}:{key.Value}",
-                    Status = SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.StepStatus.Pending,
+                    Status = ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.StepStatus.Pending,
                     Attempt = 0
                 };
 
@@ -165,7 +165,7 @@ namespace SyleLio.Lockset.IntegrationEngine.Workflow
                     var current = await _instances.GetAsync(instance.Id, token).ConfigureAwait(false) ?? instance;
                     await _instances.UpdateAsync(current with
                     {
-                        Status = SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.WorkflowStatus.Running,
+                        Status = ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.WorkflowStatus.Running,
                         CurrentStepIndex = 0
                     }, token).ConfigureAwait(false);
 
@@ -180,13 +180,13 @@ namespace SyleLio.Lockset.IntegrationEngine.Workflow
                         // mark step as running
                         var stepExec = stepExecs[i] with
                         {
-                            Status = SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.StepStatus.Running,
+                            Status = ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.StepStatus.Running,
                             Attempt = stepExecs[i].Attempt + 1
                         };
                         await _steps.UpdateAsync(stepExec, token).ConfigureAwait(false);
                         stepExecs[i] = stepExec;
 
-                        SyleLio.Lockset.Abstract.Models.StepResult? result = null;
+                        ProtectorNet.Lockset.Abstract.Models.StepResult? result = null;
                         try
                         {
                             result = await step.ExecuteAsync(ctx, token).ConfigureAwait(false);
@@ -207,7 +207,7 @@ namespace SyleLio.Lockset.IntegrationEngine.Workflow
                         // Success set to false.
                         if (result is not null && result.Success)
                         {
-                            stepExec = stepExec with { Status = SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.StepStatus.Succeeded };
+                            stepExec = stepExec with { Status = ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.StepStatus.Succeeded };
                             await _steps.UpdateAsync(stepExec, token).ConfigureAwait(false);
                             stepExecs[i] = stepExec;
 
@@ -233,7 +233,7 @@ namespace SyleLio.Lockset.IntegrationEngine.Workflow
                     var final = await _instances.GetAsync(instance.Id, token).ConfigureAwait(false) ?? instance;
                     await _instances.UpdateAsync(final with
                     {
-                        Status = SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.WorkflowStatus.Succeeded
+                        Status = ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.WorkflowStatus.Succeeded
                     }, token).ConfigureAwait(false);
 
                     // Completed successfully.
@@ -248,7 +248,7 @@ namespace SyleLio.Lockset.IntegrationEngine.Workflow
                     var current = await _instances.GetAsync(instance.Id, token).ConfigureAwait(false) ?? instance;
                     await _instances.UpdateAsync(current with
                     {
-                        Status = SyleLio.Lockset.IntegrationEngine.Workflow.Persistence.WorkflowStatus.Failed,
+                        Status = ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence.WorkflowStatus.Failed,
                         LastError = ex.ToString()
                     }, token).ConfigureAwait(false);
 
@@ -269,7 +269,7 @@ namespace SyleLio.Lockset.IntegrationEngine.Workflow
             // The key value is wrapped again as a queue ScopeKey, and the local function is passed
             // as the work to run.
             await _workQueue.EnqueueAsync(
-                SyleLio.Lockset.IntegrationEngine.Queueing.ScopeKey.From(scopeKey0.Value),
+                ProtectorNet.Lockset.IntegrationEngine.Queueing.ScopeKey.From(scopeKey0.Value),
                 WorkAsync,
                 ct).ConfigureAwait(false);
 

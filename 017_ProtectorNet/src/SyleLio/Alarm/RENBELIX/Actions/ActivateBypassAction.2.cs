@@ -1,18 +1,18 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.Alarm.Abstract;
-using SyleLio.Alarm.Database;
-using SyleLio.Database;
-using SyleLio.Db;
-using SyleLio.Db.Alarm;
-using SyleLio.MultiTenant.Database;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.Alarm.Abstract;
+using ProtectorNet.Alarm.Database;
+using ProtectorNet.Database;
+using ProtectorNet.Db;
+using ProtectorNet.Db.Alarm;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.StatusManager.Abstract;
 using System.ComponentModel.DataAnnotations;
-using SyleLio.Alarm.Database.Alarms;
+using ProtectorNet.Alarm.Database.Alarms;
 
-namespace SyleLio.Alarm.RENBELIX.Actions
+namespace ProtectorNet.Alarm.RENBELIX.Actions
 {
 
 	/// <summary>

@@ -8,16 +8,16 @@
 using System.ComponentModel.DataAnnotations;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.Alarm.Abstract;
-using SyleLio.Db;
-using SyleLio.ACE;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Db.Alarm;
-using SyleLio.ACE.Abstract.Extensions;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.Alarm.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.ACE;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Db.Alarm;
+using ProtectorNet.ACE.Abstract.Extensions;
 
-namespace SyleLio.Alarm.RENBELIX.Actions;
+namespace ProtectorNet.Alarm.RENBELIX.Actions;
 
 [ActionCategory("Category_RENBELIX")]
 [ActionDescription("ActivateBypass_Name", "ActivateBypass_Description")]
@@ -37,7 +37,7 @@ public class ActivateBypassAction : ZoneActionBase
         ParseParameters(parameters);
     }
 
-    [Required(ErrorMessageResourceName = nameof(SyleLio.Lang.Validation.AttributeRequired), ErrorMessageResourceType = typeof(SyleLio.Lang.Validation))]
+    [Required(ErrorMessageResourceName = nameof(ProtectorNet.Lang.Validation.AttributeRequired), ErrorMessageResourceType = typeof(ProtectorNet.Lang.Validation))]
     [ParameterPriority(1, true)]
     [SupportsBinding]
     [UIHints("any")]

@@ -8,15 +8,15 @@
 using System.ComponentModel.DataAnnotations;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.Alarm.Abstract;
-using SyleLio.Alarm.Abstract.Enums;
-using SyleLio.Db;
-using SyleLio.ACE;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.Alarm.Abstract;
+using ProtectorNet.Alarm.Abstract.Enums;
+using ProtectorNet.Db;
+using ProtectorNet.ACE;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.Alarm.RENBELIX.Actions;
+namespace ProtectorNet.Alarm.RENBELIX.Actions;
 
 [ActionCategory("Category_RENBELIX")]
 [ActionDescription("Arm_Name", "Arm_Description")]
@@ -36,7 +36,7 @@ public class ArmAction : PartitionActionBase
         ParseParameters(parameters);
     }
 
-    [Required(ErrorMessageResourceName = nameof(SyleLio.Lang.Validation.AttributeRequired), ErrorMessageResourceType = typeof(SyleLio.Lang.Validation))]
+    [Required(ErrorMessageResourceName = nameof(ProtectorNet.Lang.Validation.AttributeRequired), ErrorMessageResourceType = typeof(ProtectorNet.Lang.Validation))]
     [ParameterPriority(1, true)]
     [SupportsBinding]
     [UIHints("foreignkey")]

@@ -7,19 +7,19 @@
  */
 using Microsoft.EntityFrameworkCore;
 
-namespace SyleLio.Alarm.RENBELIX.Actions;
+namespace ProtectorNet.Alarm.RENBELIX.Actions;
 
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.Alarm.Abstract;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.Alarm.Abstract;
+using ProtectorNet.MultiTenant.Database;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 
 [ActionCategory("Category_RENBELIX")]
 [ActionDescription("Bypass_Name", "Bypass_Description")]

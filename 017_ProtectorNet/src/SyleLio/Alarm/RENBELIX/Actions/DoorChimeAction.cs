@@ -6,21 +6,21 @@
  */
 using Microsoft.EntityFrameworkCore;
 
-namespace SyleLio.Alarm.RENBELIX.Actions;
+namespace ProtectorNet.Alarm.RENBELIX.Actions;
 
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CommonActors;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.Alarm.Abstract;
-using SyleLio.Alarm.Abstract.Interfaces;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.Alarm.Abstract;
+using ProtectorNet.Alarm.Abstract.Interfaces;
+using ProtectorNet.MultiTenant.Database;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 
 [ActionCategory("Category_RENBELIX")]
 [ActionDescription("DoorChimeAction_Name", "DoorChimeAction_Description")]

@@ -7,20 +7,20 @@
  */
 using Microsoft.EntityFrameworkCore;
 
-namespace SyleLio.Alarm.RENBELIX.Actions;
+namespace ProtectorNet.Alarm.RENBELIX.Actions;
 
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System;
-using SyleLio.ACE.Abstract;
-using SyleLio.Alarm.Abstract;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.Alarm.Abstract;
+using ProtectorNet.MultiTenant.Database;
 
-using SyleLio.Alarm.Abstract.Enums;
-using SyleLio.Alarm.Abstract.Status;
-using SyleLio.Db.Alarm;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.Alarm.Abstract.Enums;
+using ProtectorNet.Alarm.Abstract.Status;
+using ProtectorNet.Db.Alarm;
+using ProtectorNet.StatusManager.Abstract;
 
 [ActionCategory("Category_RENBELIX")]
 [ActionDescription("GetAlarmZoneData_Name", "GetAlarmZoneData_Description")]

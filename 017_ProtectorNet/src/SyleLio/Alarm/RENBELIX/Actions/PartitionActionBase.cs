@@ -4,17 +4,17 @@
  * Subclasses call ParseParameters in their own constructors after this one has run, so
  * AlarmPartitionId already exists when parameters are parsed.
  */
-namespace SyleLio.Alarm.RENBELIX.Actions;
+namespace ProtectorNet.Alarm.RENBELIX.Actions;
 
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.Alarm.Abstract;
-using SyleLio.Lang;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.Alarm.Abstract;
+using ProtectorNet.Lang;
+using ProtectorNet.MultiTenant.Database;
 
 public abstract class PartitionActionBase : ActionBase, IAction
 {

@@ -10,14 +10,14 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Alarm.Abstract;
-using SyleLio.Alarm.Abstract.Enums;
-using SyleLio.Alarm.Abstract.Status;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.Alarm.Abstract;
+using ProtectorNet.Alarm.Abstract.Enums;
+using ProtectorNet.Alarm.Abstract.Status;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.StatusManager.Abstract;
 
-namespace SyleLio.Alarm.RENBELIX.Services
+namespace ProtectorNet.Alarm.RENBELIX.Services
 {
     public class AlarmLinkingService : IAlarmLinking
     {
@@ -35,7 +35,7 @@ namespace SyleLio.Alarm.RENBELIX.Services
             _alarmFactory = alarmFactory;
         }
 
-        public async Task<bool> OnAccessGranted(Guid tenantId, int doorId, SyleLio.Controllers.Gen1.Abstract.IPanelEvent panelEvent)
+        public async Task<bool> OnAccessGranted(Guid tenantId, int doorId, ProtectorNet.Controllers.Gen1.Abstract.IPanelEvent panelEvent)
         {
             // The event time is read as local time and subtracted from now, e.g. an event stamped
             // 12 seconds ago gives 12 and is dropped, while a 3 second old one goes on; an event
@@ -84,7 +84,7 @@ namespace SyleLio.Alarm.RENBELIX.Services
                     return false;
                 }
 
-                if (panelStatus.Connection.Value == SyleLio.StatusManager.Abstract.Enums.ConnectionStatus.Disconnected)
+                if (panelStatus.Connection.Value == ProtectorNet.StatusManager.Abstract.Enums.ConnectionStatus.Disconnected)
                 {
                     return false;
                 }

@@ -9,26 +9,26 @@
  */
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Alarm.Abstract.SignalR;
-using SyleLio.Alarm.Abstract.Triggers;
-using SyleLio.Cameras.Common.Recording;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.Db.Alarm;
-using SyleLio.DateHelpers;
-using SyleLio.Health.Abstract;
-using SyleLio.MultiTenant.Database;
-using SyleLio.NCE;
-using SyleLio.Notifications;
-using SyleLio.Notifications.Helpers;
-using SyleLio.ACE.Server;
-using SyleLio.Security;
-using SyleLio.StatusManager.Abstract;
-using SyleLio.StatusManager.Abstract.Production;
+using ProtectorNet.Alarm.Abstract.SignalR;
+using ProtectorNet.Alarm.Abstract.Triggers;
+using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Db.Alarm;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications;
+using ProtectorNet.Notifications.Helpers;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.Security;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.StatusManager.Abstract.Production;
 using System;
 using System.Threading.Tasks;
 
-namespace SyleLio.Alarm.RENBELIX.SignalR
+namespace ProtectorNet.Alarm.RENBELIX.SignalR
 {
     public class RENBELIXSession : IDSCSession
     {

@@ -3,12 +3,12 @@
  * Lookups by public key, or by tenant and panel, scan every session and return the first match.
  */
 using Microsoft.Extensions.Logging;
-using SyleLio.Alarm.Abstract.SignalR;
+using ProtectorNet.Alarm.Abstract.SignalR;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
 
-namespace SyleLio.Alarm.RENBELIX.SignalR
+namespace ProtectorNet.Alarm.RENBELIX.SignalR
 {
     public class RENBELIXSessionStore : IDSCSessionStore
     {

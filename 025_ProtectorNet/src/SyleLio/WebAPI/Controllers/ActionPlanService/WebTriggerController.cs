@@ -1,19 +1,19 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Primitives;
 using Microsoft.FeatureManagement.Mvc;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ContentWrappers;
-using SyleLio.ACE.Server;
-using SyleLio.ACE.Triggers;
-using SyleLio.AdminActivity;
-using SyleLio.Auth.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
-using SyleLio.WebServices;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ContentWrappers;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.ACE.Triggers;
+using ProtectorNet.AdminActivity;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.WebServices;
 using System.Text;
 
-namespace SyleLio.WebAPI.Controllers.ActionPlanService
+namespace ProtectorNet.WebAPI.Controllers.ActionPlanService
 {
     [FeatureGate(VendorFeatureFlags.Actions)]
     public class WebTriggerController : SydeRo

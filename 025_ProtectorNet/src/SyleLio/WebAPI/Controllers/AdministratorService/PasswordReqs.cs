@@ -1,6 +1,6 @@
-using SyleLio.Auth.Abstract.Config;
+using ProtectorNet.Auth.Abstract.Config;
 
-namespace SyleLio.WebAPI.Controllers.AdministratorService
+namespace ProtectorNet.WebAPI.Controllers.AdministratorService
 {
     public class PasswordReqs
     {

@@ -1,6 +1,6 @@
-using SyleLio.Alarm.Abstract.Enums;
+using ProtectorNet.Alarm.Abstract.Enums;
 
-namespace SyleLio.WebAPI.Controllers.IxroViamandService
+namespace ProtectorNet.WebAPI.Controllers.IxroViamandService
 {
     public record AlarmAccesscodeCommandRequest
     {

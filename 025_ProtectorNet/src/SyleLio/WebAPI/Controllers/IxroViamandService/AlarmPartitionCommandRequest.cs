@@ -1,4 +1,4 @@
-namespace SyleLio.WebAPI.Controllers.IxroViamandService
+namespace ProtectorNet.WebAPI.Controllers.IxroViamandService
 {
     public class AlarmPartitionCommandRequest
     {

@@ -1,26 +1,26 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Config.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.Lockset.Schlage.Common.DTO.EngageCloudDataStructures;
-using SyleLio.MultiTenant.Database;
-using SyleLio.WebAPI.Common;
-using SyleLio.WebAPI.Common.DTOs;
-using SyleLio.WebServices;
-using SyleLio.Locksets.Schlage.Common;
-using SyleLio.ACE.Server;
-using SyleLio.AdminActivity;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Schlage.Common.DTO.EngageCloudDataStructures;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.WebAPI.Common;
+using ProtectorNet.WebAPI.Common.DTOs;
+using ProtectorNet.WebServices;
+using ProtectorNet.Locksets.Schlage.Common;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.AdminActivity;
 using Microsoft.AspNetCore.Authorization;
-using SyleLio.Controllers;
-using SyleLio.NCE;
-using SyleLio.ByteTable;
-using SyleLio.Auth.Abstract;
+using ProtectorNet.Controllers;
+using ProtectorNet.NCE;
+using ProtectorNet.ByteTable;
+using ProtectorNet.Auth.Abstract;
 using System.Collections.Generic;
 using System;
 
-namespace SyleLio.WebAPI.Controllers.SchlageServerService;
+namespace ProtectorNet.WebAPI.Controllers.SchlageServerService;
 
 [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
 public class SchlageServerService : SydeRo
@@ -31,7 +31,7 @@ public class SchlageServerService : SydeRo
     private readonly IEngageLink _engageLink;
     private readonly IByteTableDirector _byteTableDirector;
 
-    public SchlageServerService(IEngageLink engageLink,IMultiTenantConfigurationManager multiTenantConfigurationManager, ITenantDatabaseLocator dbLocator, SyleLio.ACE.Server.ILinkingManager linkingManager,IAdminActivityFactory adminActivityFactory,IPanelDataManager panelDataManager,IPathLocator pathLocator, INotificationProcessor notificationProcessor, IByteTableDirector byteTableDirector, IPrivilegeCache privilegeCache) : base(multiTenantConfigurationManager, dbLocator, linkingManager, adminActivityFactory, privilegeCache)
+    public SchlageServerService(IEngageLink engageLink,IMultiTenantConfigurationManager multiTenantConfigurationManager, ITenantDatabaseLocator dbLocator, ProtectorNet.ACE.Server.ILinkingManager linkingManager,IAdminActivityFactory adminActivityFactory,IPanelDataManager panelDataManager,IPathLocator pathLocator, INotificationProcessor notificationProcessor, IByteTableDirector byteTableDirector, IPrivilegeCache privilegeCache) : base(multiTenantConfigurationManager, dbLocator, linkingManager, adminActivityFactory, privilegeCache)
     {
         _pathLocator = pathLocator;
         _notificationProcessor = notificationProcessor;

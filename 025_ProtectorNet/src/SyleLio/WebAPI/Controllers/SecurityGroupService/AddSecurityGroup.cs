@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using CommonValidators;
-using SyleLio.Lang;
+using ProtectorNet.Lang;
 using System.ComponentModel.DataAnnotations;
 
-namespace SyleLio.WebAPI.Controllers.SecurityGroupService
+namespace ProtectorNet.WebAPI.Controllers.SecurityGroupService
 {
     public class AddSecurityGroup
     {

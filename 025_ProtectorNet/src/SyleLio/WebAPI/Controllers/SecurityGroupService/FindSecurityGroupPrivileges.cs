@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using SyleLio.WebServices.AdministratorService;
+using ProtectorNet.WebServices.AdministratorService;
 
-namespace SyleLio.WebAPI.Controllers.SecurityGroupService
+namespace ProtectorNet.WebAPI.Controllers.SecurityGroupService
 {
     public class FindSecurityGroupPrivileges
     {

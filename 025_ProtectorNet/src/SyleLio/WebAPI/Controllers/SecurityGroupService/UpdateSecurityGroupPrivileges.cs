@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace SyleLio.WebAPI.Controllers.SecurityGroupService
+namespace ProtectorNet.WebAPI.Controllers.SecurityGroupService
 {
     public class UpdateSecurityGroupPrivileges
     {

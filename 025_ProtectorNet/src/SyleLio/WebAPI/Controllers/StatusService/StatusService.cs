@@ -2,15 +2,15 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Db;
-using SyleLio.Api.StatusService;
-using SyleLio.WebAPI;
+using ProtectorNet.Db;
+using ProtectorNet.Api.StatusService;
+using ProtectorNet.WebAPI;
 using Microsoft.AspNetCore.Authorization;
-using SyleLio.Db.Alarm;
-using SyleLio.Lockset.Common.MultiTenant;
-using SyleLio.WebServices;
+using ProtectorNet.Db.Alarm;
+using ProtectorNet.Lockset.Common.MultiTenant;
+using ProtectorNet.WebServices;
 
-namespace SyleLio.WebAPI.Controllers.StatusService
+namespace ProtectorNet.WebAPI.Controllers.StatusService
 {
     public partial class StatusService : SydeRo
     {

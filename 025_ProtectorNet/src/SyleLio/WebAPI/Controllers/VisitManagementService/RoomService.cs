@@ -11,25 +11,25 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.ACE.Server;
-using SyleLio.APGs.Mapper;
-using SyleLio.AdminActivity;
-using SyleLio.Auth.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.Db.Visitor;
-using SyleLio.Lang.Services;
-using SyleLio.ModelBinder;
-using SyleLio.MultiTenant.Database;
-using SyleLio.VisitManagement;
-using SyleLio.VisitManagement.Requests;
-using SyleLio.Visitors.Mapper;
-using SyleLio.Visits.Mapper;
-using SyleLio.WebAPI.Common;
-using SyleLio.WebAPI.Common.DTOs;
-using SyleLio.WebServices;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.APGs.Mapper;
+using ProtectorNet.AdminActivity;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Db.Visitor;
+using ProtectorNet.Lang.Services;
+using ProtectorNet.ModelBinder;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.VisitManagement;
+using ProtectorNet.VisitManagement.Requests;
+using ProtectorNet.Visitors.Mapper;
+using ProtectorNet.Visits.Mapper;
+using ProtectorNet.WebAPI.Common;
+using ProtectorNet.WebAPI.Common.DTOs;
+using ProtectorNet.WebServices;
 
-namespace SyleLio.WebAPI.Controllers.VisitManagementService;
+namespace ProtectorNet.WebAPI.Controllers.VisitManagementService;
 
 /// <summary>
 /// Handles Visitor Room operations.

@@ -5,18 +5,18 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Query;
 
-using SyleLio.ACE.Server;
-using SyleLio.BiDirectionalLink;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.MultiTenant.Database;
-using SyleLio.NCE;
-using SyleLio.Notifications;
-using SyleLio.WebServices;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.BiDirectionalLink;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications;
+using ProtectorNet.WebServices;
 
 using LinqKit;
 
-namespace SyleLio.WebAPI.UserControllers.UserDoorsService
+namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
 {
     /// <summary>
     /// Every action below uses an absolute route starting with "/", so this controller-level route

@@ -4,23 +4,23 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.ACE;
-using SyleLio.AdminActivity;
-using SyleLio.BiDirectionalLink;
-using SyleLio.Controllers.Gen1;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Database.SQL.Abstract;
-using SyleLio.Db;
-using SyleLio.DateHelpers;
-using SyleLio.MultiTenant.Abstract;
-using SyleLio.MultiTenant.Database;
-using SyleLio.NCE;
-using SyleLio.WebServices;
-using SyleLio.Config.Abstract;
-using SyleLio.CommonActors;
-using SyleLio.ACE.Server;
+using ProtectorNet.ACE;
+using ProtectorNet.AdminActivity;
+using ProtectorNet.BiDirectionalLink;
+using ProtectorNet.Controllers.Gen1;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Database.SQL.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.MultiTenant.Abstract;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.NCE;
+using ProtectorNet.WebServices;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.ACE.Server;
 
-namespace SyleLio.WebAPI.UserControllers.VisitorDoorService
+namespace ProtectorNet.WebAPI.UserControllers.VisitorDoorService
 {
     /// <summary>
     /// Visitor pass endpoints keyed by the link's Guid identifier; GET reports validity without

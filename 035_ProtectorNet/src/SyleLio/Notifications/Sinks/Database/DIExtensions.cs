@@ -3,10 +3,10 @@
  * map serve the whole application.
  */
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.NCE;
-using SyleLio.Notifications;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications;
 
-namespace SyleLio.Notifications.Sinks.Database
+namespace ProtectorNet.Notifications.Sinks.Database
 {
 	public static class DIExtensions
 	{

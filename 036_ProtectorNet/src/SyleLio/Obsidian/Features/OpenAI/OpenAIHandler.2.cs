@@ -5,13 +5,13 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR;
 using Newtonsoft.Json;
-using SyleLio.CommonActors;
-using SyleLio.Db;
-using SyleLio.Obsidian.Features.OpenAI.DTO;
-using SyleLio.Reports;
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Obsidian.Features.OpenAI.DTO;
+using ProtectorNet.Reports;
+using ProtectorNet.WebAPI.Common.DTOs;
 
-namespace SyleLio.Obsidian.Features.OpenAI;
+namespace ProtectorNet.Obsidian.Features.OpenAI;
 public partial class OpenAIHandler : IObsidianFeature
 {
     private async Task AddCredentialsToUser(string args, Guid _tenantId, int _administratorId, string authToken, string toolCallId)

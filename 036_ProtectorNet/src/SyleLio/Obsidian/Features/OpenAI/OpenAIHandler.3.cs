@@ -11,17 +11,17 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SyleLio.Db.Models.Notifications;
-using SyleLio.Obsidian.Features.OpenAI.DTO;
-using SyleLio.StatusManager.Abstract.DTOs;
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.Db.Models.Notifications;
+using ProtectorNet.Obsidian.Features.OpenAI.DTO;
+using ProtectorNet.StatusManager.Abstract.DTOs;
+using ProtectorNet.WebAPI.Common.DTOs;
 using System.Data;
 using System.IdentityModel.Tokens.Jwt;
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 
 
-namespace SyleLio.Obsidian.Features.OpenAI
+namespace ProtectorNet.Obsidian.Features.OpenAI
 {
     public partial class OpenAIHandler : IObsidianFeature
     {

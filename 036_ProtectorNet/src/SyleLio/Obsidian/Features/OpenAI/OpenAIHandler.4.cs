@@ -1,13 +1,13 @@
 using Microsoft.AspNetCore.SignalR;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Obsidian.Features.OpenAI.DTO;
-using SyleLio.RealTime;
-using SyleLio.WebAPI.Common.DTOs;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Obsidian.Features.OpenAI.DTO;
+using ProtectorNet.RealTime;
+using ProtectorNet.WebAPI.Common.DTOs;
 using System.Text;
 
-namespace SyleLio.Obsidian.Features.OpenAI
+namespace ProtectorNet.Obsidian.Features.OpenAI
 {
     public partial class OpenAIHandler : IObsidianFeature
     {
@@ -220,7 +220,7 @@ namespace SyleLio.Obsidian.Features.OpenAI
         // List endpoints return either a bare JSON array or a { "Results": [...] } paged envelope; accept both.
         private static JArray ResultsOf(JToken? root) => root is JArray a ? a : (root?["Results"] as JArray) ?? new JArray();
 
-        private static int? ResolvePartitionId(SyleLio.Db.MainDatabaseContext db, string? name)
+        private static int? ResolvePartitionId(ProtectorNet.Db.MainDatabaseContext db, string? name)
         {
             if (string.IsNullOrWhiteSpace(name)) return null;
             return db.Partitions.FilterSoftDeleted()
@@ -228,7 +228,7 @@ namespace SyleLio.Obsidian.Features.OpenAI
                 .FirstOrDefault(e => e.Name.Contains(name, StringComparison.OrdinalIgnoreCase))?.Id;
         }
 
-        private static int? ResolveCameraIdByName(SyleLio.Db.MainDatabaseContext db, string? name)
+        private static int? ResolveCameraIdByName(ProtectorNet.Db.MainDatabaseContext db, string? name)
         {
             if (string.IsNullOrWhiteSpace(name)) return null;
             return db.AllCameras.FilterSoftDeleted()
@@ -236,7 +236,7 @@ namespace SyleLio.Obsidian.Features.OpenAI
                 .FirstOrDefault(e => e.Name.Equals(name, StringComparison.OrdinalIgnoreCase))?.Id;
         }
 
-        private static int? ResolveHolidayIdByName(SyleLio.Db.MainDatabaseContext db, string? name)
+        private static int? ResolveHolidayIdByName(ProtectorNet.Db.MainDatabaseContext db, string? name)
         {
             if (string.IsNullOrWhiteSpace(name)) return null;
             return db.Holidays
@@ -244,7 +244,7 @@ namespace SyleLio.Obsidian.Features.OpenAI
                 .FirstOrDefault(e => e.Name.Equals(name, StringComparison.OrdinalIgnoreCase))?.Id;
         }
 
-        private static int? ResolveDoorIdByName(SyleLio.Db.MainDatabaseContext db, string? name)
+        private static int? ResolveDoorIdByName(ProtectorNet.Db.MainDatabaseContext db, string? name)
         {
             if (string.IsNullOrWhiteSpace(name)) return null;
             return db.Doors.FilterSoftDeleted()
@@ -252,7 +252,7 @@ namespace SyleLio.Obsidian.Features.OpenAI
                 .FirstOrDefault(e => e.Name.Equals(name, StringComparison.OrdinalIgnoreCase))?.Id;
         }
 
-        private static List<int> ResolveDoorIds(SyleLio.Db.MainDatabaseContext db, int[]? ids, string[]? names)
+        private static List<int> ResolveDoorIds(ProtectorNet.Db.MainDatabaseContext db, int[]? ids, string[]? names)
         {
             var result = new List<int>();
             if (ids != null) result.AddRange(ids);
@@ -264,7 +264,7 @@ namespace SyleLio.Obsidian.Features.OpenAI
             return result.Distinct().ToList();
         }
 
-        private static List<int> ResolveFloorIds(SyleLio.Db.MainDatabaseContext db, int[]? ids, string[]? names)
+        private static List<int> ResolveFloorIds(ProtectorNet.Db.MainDatabaseContext db, int[]? ids, string[]? names)
         {
             var result = new List<int>();
             if (ids != null) result.AddRange(ids);
@@ -286,7 +286,7 @@ namespace SyleLio.Obsidian.Features.OpenAI
         }
 
         // Resolves a user by full name "First Last" to their Id.
-        private static int? ResolveUserIdByName(SyleLio.Db.MainDatabaseContext db, string? name)
+        private static int? ResolveUserIdByName(ProtectorNet.Db.MainDatabaseContext db, string? name)
         {
             if (string.IsNullOrWhiteSpace(name)) return null;
             return db.Users.FilterSoftDeleted()
@@ -294,7 +294,7 @@ namespace SyleLio.Obsidian.Features.OpenAI
                 .FirstOrDefault(e => $"{e.FirstName} {e.LastName}".Equals(name, StringComparison.OrdinalIgnoreCase))?.Id;
         }
 
-        private static int? ResolveApgIdByName(SyleLio.Db.MainDatabaseContext db, string? name)
+        private static int? ResolveApgIdByName(ProtectorNet.Db.MainDatabaseContext db, string? name)
         {
             if (string.IsNullOrWhiteSpace(name)) return null;
             return db.AccessPrivilegeGroups.FilterSoftDeleted()

@@ -1,31 +1,31 @@
-using SyleLio.Db;
-using SyleLio.Obsidian.Features.OpenAI.DTO;
-using SyleLio.Obsidian.Util;
-using SyleLio.RealTime;
-using SyleLio.StatusManager.Abstract.Util;
+using ProtectorNet.Db;
+using ProtectorNet.Obsidian.Features.OpenAI.DTO;
+using ProtectorNet.Obsidian.Util;
+using ProtectorNet.RealTime;
+using ProtectorNet.StatusManager.Abstract.Util;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using System.Text.Json.Nodes;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Obsidian.Features.OpenAI.DTO.Accesscontrollers;
-using SyleLio.CommonActors;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Obsidian.Features.OpenAI.DTO.Accesscontrollers;
+using ProtectorNet.CommonActors;
+using ProtectorNet.MultiTenant.Database;
 using System.Reflection.Metadata;
-using SyleLio.Auth.Abstract;
-using SyleLio.NCE;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.NCE;
 using System.Net.Http.Json;
-using SyleLio.DateHelpers;
+using ProtectorNet.DateHelpers;
 using System.Text.Json;
 using System;
-using SyleLio.Utilities.BDC;
-using SyleLio.Config.Abstract;
+using ProtectorNet.Utilities.BDC;
+using ProtectorNet.Config.Abstract;
 using Porter2Stemmer;
-using static SyleLio.Obsidian.Features.OpenAI.DTO.ToolDescription;
-using SyleLio.Obsidian.Dashboard;
+using static ProtectorNet.Obsidian.Features.OpenAI.DTO.ToolDescription;
+using ProtectorNet.Obsidian.Dashboard;
 
-namespace SyleLio.Obsidian.Features.OpenAI
+namespace ProtectorNet.Obsidian.Features.OpenAI
 {
     public partial class OpenAIHandler : IObsidianFeature
     {

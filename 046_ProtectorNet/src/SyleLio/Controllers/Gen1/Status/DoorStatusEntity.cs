@@ -1,14 +1,14 @@
-using SyleLio.CommonActors.Enums;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Controllers.Gen1.Status;
-using SyleLio.Controllers.Gen1.Status.Enums;
-using SyleLio.DateHelpers;
-using SyleLio.StatusManager.Abstract;
-using SyleLio.StatusManager.Abstract.Enums;
+using ProtectorNet.CommonActors.Enums;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Controllers.Gen1.Status.Enums;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.StatusManager.Abstract.Enums;
 using System;
 using System.Runtime.Serialization;
 
-namespace SyleLio.Controllers.Gen1.Status
+namespace ProtectorNet.Controllers.Gen1.Status
 {
     /// <summary>
     /// Live status of a single door under a panel; each property is stored as a string state

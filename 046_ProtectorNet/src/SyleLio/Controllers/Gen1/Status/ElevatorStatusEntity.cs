@@ -1,12 +1,12 @@
-using SyleLio.StatusManager.Abstract;
-using SyleLio.DateHelpers;
-using SyleLio.StatusManager.Abstract.Enums;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.StatusManager.Abstract.Enums;
 using System.Runtime.Serialization;
 using System;
-using SyleLio.CommonActors.Enums;
-using SyleLio.Controllers.Gen1.Status.Enums;
+using ProtectorNet.CommonActors.Enums;
+using ProtectorNet.Controllers.Gen1.Status.Enums;
 
-namespace SyleLio.Controllers.Gen1.Status
+namespace ProtectorNet.Controllers.Gen1.Status
 {
     /// <summary>
     /// Live status of one elevator under a panel; its floors are child entities.

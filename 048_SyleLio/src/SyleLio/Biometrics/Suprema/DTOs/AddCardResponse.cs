@@ -2,11 +2,11 @@
  * Response to adding cards, carrying the created cards under "CardCollection" and the server's
  * status object under "Response". That status object is read into the property named Reponse.
  */
-using SyleLio.Biometrics.Suprema.Server;
+using ProtectorNet.Biometrics.Suprema.Server;
 using System.Runtime.Serialization;
 using System.Security.Principal;
 
-namespace SyleLio.Biometrics.Suprema.DTOs
+namespace ProtectorNet.Biometrics.Suprema.DTOs
 {
     [DataContract]
     public class AddCardResponse

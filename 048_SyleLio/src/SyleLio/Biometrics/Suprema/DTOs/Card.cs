@@ -4,7 +4,7 @@
  */
 using System.Runtime.Serialization;
 
-namespace SyleLio.Biometrics.Suprema.DTOs
+namespace ProtectorNet.Biometrics.Suprema.DTOs
 {
     [DataContract]
     public class Card

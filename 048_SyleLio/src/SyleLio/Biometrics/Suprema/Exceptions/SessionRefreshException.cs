@@ -7,7 +7,7 @@
 using System;
 using System.Net;
 
-namespace SyleLio.Biometrics.Suprema.Exceptions
+namespace ProtectorNet.Biometrics.Suprema.Exceptions
 {
     public class SessionRefreshException : Exception
     {

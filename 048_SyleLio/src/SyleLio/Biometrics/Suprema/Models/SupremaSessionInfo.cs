@@ -2,10 +2,10 @@
  * Describes a device-server session whose expiry is derived from its creation time: one created at
  * 10:00 UTC reports IsExpired from 10:50 UTC onward.
  */
-using SyleLio.Biometrics.Abstract.Models;
+using ProtectorNet.Biometrics.Abstract.Models;
 using System;
 
-namespace SyleLio.Biometrics.Suprema.Models
+namespace ProtectorNet.Biometrics.Suprema.Models
 {
     public class SupremaSessionInfo : SessionInfo
     {

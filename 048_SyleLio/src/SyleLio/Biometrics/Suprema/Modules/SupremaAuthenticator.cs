@@ -6,9 +6,9 @@
  * result, while a null integrator or a password that is not valid Base64 throws to the caller. The
  * nested DataContract types supply the JSON field names.
  */
-using SyleLio.Biometrics.Abstract;
-using SyleLio.Biometrics.Abstract.Interfaces;
-using SyleLio.Biometrics.Abstract.Models;
+using ProtectorNet.Biometrics.Abstract;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
+using ProtectorNet.Biometrics.Abstract.Models;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;
@@ -22,7 +22,7 @@ using System.Security;
 using System.Net.Security;
 using System.Text;
 
-namespace SyleLio.Biometrics.Suprema.Modules
+namespace ProtectorNet.Biometrics.Suprema.Modules
 {
     public class SupremaAuthenticator<TSession> : IAuthenticator<TSession>
         where TSession : SessionInfo

@@ -7,13 +7,13 @@
  */
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Biometrics.Abstract.Interfaces;
-using SyleLio.Biometrics.Suprema.Models;
-using SyleLio.Biometrics.Suprema.Server;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
+using ProtectorNet.Biometrics.Suprema.Models;
+using ProtectorNet.Biometrics.Suprema.Server;
 using System;
 using System.Threading.Tasks;
 
-namespace SyleLio.Biometrics.Suprema.Modules
+namespace ProtectorNet.Biometrics.Suprema.Modules
 {
     public class SupremaIntegrationModule : IIntegrationModule
     {

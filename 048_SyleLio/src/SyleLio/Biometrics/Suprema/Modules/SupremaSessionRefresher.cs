@@ -8,16 +8,16 @@
  */
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SyleLio.Biometrics.Abstract;
-using SyleLio.Biometrics.Abstract.Interfaces;
-using SyleLio.Biometrics.Abstract.Models;
-using SyleLio.Biometrics.Suprema.Server;
-using SyleLio.Database.Tables;
+using ProtectorNet.Biometrics.Abstract;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
+using ProtectorNet.Biometrics.Abstract.Models;
+using ProtectorNet.Biometrics.Suprema.Server;
+using ProtectorNet.Database.Tables;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 
-namespace SyleLio.Biometrics.Suprema.Modules
+namespace ProtectorNet.Biometrics.Suprema.Modules
 {
     public class SupremaSessionRefresher<TSession> : ISessionRefresher<TSession>
     where TSession : SessionInfo

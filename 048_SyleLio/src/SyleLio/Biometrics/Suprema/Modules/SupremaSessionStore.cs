@@ -6,14 +6,14 @@
  * every tenant's sessions.
  */
 using Microsoft.Extensions.Logging;
-using SyleLio.Biometrics.Abstract.Interfaces;
-using SyleLio.Biometrics.Abstract.Models;
-using SyleLio.Biometrics.Suprema.Models;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
+using ProtectorNet.Biometrics.Abstract.Models;
+using ProtectorNet.Biometrics.Suprema.Models;
 using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 
-namespace SyleLio.Biometrics.Suprema.Modules
+namespace ProtectorNet.Biometrics.Suprema.Modules
 {
     public class SupremaSessionStore<TSession> : ISessionStore<TSession>
         where TSession : SessionInfo, new()

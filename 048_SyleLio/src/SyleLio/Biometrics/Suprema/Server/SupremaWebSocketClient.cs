@@ -18,10 +18,10 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using static SyleLio.NCE.NceHelper.ApiResponse;
+using static ProtectorNet.NCE.NceHelper.ApiResponse;
 
 
-namespace SyleLio.Biometrics.Suprema.Server
+namespace ProtectorNet.Biometrics.Suprema.Server
 {
     public class SupremaWebSocketClient
     {

@@ -9,15 +9,15 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.ACE.Server;
-using SyleLio.Db;
-using SyleLio.Lang;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.Db;
+using ProtectorNet.Lang;
+using ProtectorNet.MultiTenant.Database;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace SyleLio.Cameras.Recording.Actions
+namespace ProtectorNet.Cameras.Recording.Actions
 {
     [ActionCategory("Category_Camera")]
     public abstract class CameraActionBase : ActionBase

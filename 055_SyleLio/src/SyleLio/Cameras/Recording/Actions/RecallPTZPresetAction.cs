@@ -8,12 +8,12 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.Cameras.Common;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.Cameras.Common;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace SyleLio.Cameras.Recording.Actions
+namespace ProtectorNet.Cameras.Recording.Actions
 {
     [ActionCategory("Category_Camera")]
     [ActionDescription("RecallPTZPreset_Name", "RecallPTZPreset_Description")]

@@ -8,13 +8,13 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SyleLio.ACE.Abstract;
-using SyleLio.ACE.ActionVariables;
-using SyleLio.Cameras.Common;
-using SyleLio.Db;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.Cameras.Common;
+using ProtectorNet.Db;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace SyleLio.Cameras.Recording.Actions
+namespace ProtectorNet.Cameras.Recording.Actions
 {
     [ActionCategory("Category_Camera")]
     [ActionDescription("TriggerRecording_Name", "TriggerRecording_Description")]

@@ -1,7 +1,7 @@
 /*
  * Outcomes of ringing an intercom call; the default value is Error.
  */
-namespace SyleLio.Cameras.Recording.Services
+namespace ProtectorNet.Cameras.Recording.Services
 {
     public enum CallRingResponse
     {

@@ -14,34 +14,34 @@ using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.ACE.Server;
-using SyleLio.ACE.Triggers;
-using SyleLio.Assa.Session.Abstract;
-using SyleLio.BiDirectionalLink;
-using SyleLio.Cameras.Abstract.Recording;
-using SyleLio.Cameras.Common.Intercoms;
-using SyleLio.Cameras.Common.Recording;
-using SyleLio.Cameras.Recording.Status;
-using SyleLio.CommonActors;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Db;
-using SyleLio.Db.Intercoms;
-using SyleLio.Lockset.Schlage.Common.DTO.GatewayRequests;
-using SyleLio.Locksets.AssaAbloy.Common.DTO;
-using SyleLio.Locksets.Schlage.Common;
-using SyleLio.MultiTenant.Database;
-using SyleLio.MultiTenant.Database.Abstract;
-using SyleLio.Notifications;
-using SyleLio.NCE;
-using SyleLio.Obsidian;
-using SyleLio.Obsidian.Features;
-using SyleLio.RealTime;
-using SyleLio.RealTime.Abstract;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.ACE.Triggers;
+using ProtectorNet.Assa.Session.Abstract;
+using ProtectorNet.BiDirectionalLink;
+using ProtectorNet.Cameras.Abstract.Recording;
+using ProtectorNet.Cameras.Common.Intercoms;
+using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.Cameras.Recording.Status;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.Db.Intercoms;
+using ProtectorNet.Lockset.Schlage.Common.DTO.GatewayRequests;
+using ProtectorNet.Locksets.AssaAbloy.Common.DTO;
+using ProtectorNet.Locksets.Schlage.Common;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.MultiTenant.Database.Abstract;
+using ProtectorNet.Notifications;
+using ProtectorNet.NCE;
+using ProtectorNet.Obsidian;
+using ProtectorNet.Obsidian.Features;
+using ProtectorNet.RealTime;
+using ProtectorNet.RealTime.Abstract;
+using ProtectorNet.StatusManager.Abstract;
 using System.Collections.Concurrent;
 using System.Text.Json;
 
-namespace SyleLio.Cameras.Recording.Services
+namespace ProtectorNet.Cameras.Recording.Services
 {
     /// <summary>
     /// One instance serves a single recording session: every database, status and notification call
@@ -827,7 +827,7 @@ namespace SyleLio.Cameras.Recording.Services
                         // timestamp.
                         if (callSession?.SourceType == CallSourceType.Intercom)
                         {
-                            var timeZoneInfo = SyleLio.SystemTimeZoneHelper.FindTimeZoneByStandardName(door.ParentPanel.Site.TimeZone);
+                            var timeZoneInfo = ProtectorNet.SystemTimeZoneHelper.FindTimeZoneByStandardName(door.ParentPanel.Site.TimeZone);
                             var customerDateTime = TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZoneInfo.Utc, timeZoneInfo);
                             var context = new CreateNotificationContext(_recordingSession.CustomerId, door.ParentPanel.PartitionId, DateTime.UtcNow, customerDateTime)
                                 .WithStateType("INTERCOM_ACCESS_GRANTED")
@@ -891,7 +891,7 @@ namespace SyleLio.Cameras.Recording.Services
                     // elevator and floor instead of a door.
                     if (callSession?.SourceType == CallSourceType.Intercom)
                     {
-                        var timeZoneInfo = SyleLio.SystemTimeZoneHelper.FindTimeZoneByStandardName(elev.ParentPanel.Site.TimeZone);
+                        var timeZoneInfo = ProtectorNet.SystemTimeZoneHelper.FindTimeZoneByStandardName(elev.ParentPanel.Site.TimeZone);
                         var customerDateTime = TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZoneInfo.Utc, timeZoneInfo);
                         var context = new CreateNotificationContext(_recordingSession.CustomerId, elev.ParentPanel.PartitionId, DateTime.UtcNow, customerDateTime)
                             .WithStateType("INTERCOM_ACCESS_GRANTED")

@@ -2,9 +2,9 @@
  * Each class is a data-only body that shares a CallId, which links the separate events of one
  * call; no validation or defaults are applied.
  */
-using SyleLio.Cameras.Common.Recording;
+using ProtectorNet.Cameras.Common.Recording;
 
-namespace SyleLio.Cameras.Recording.Services;
+namespace ProtectorNet.Cameras.Recording.Services;
 public class CallIncomingBody
 {
     public Guid CallId { get; set; }

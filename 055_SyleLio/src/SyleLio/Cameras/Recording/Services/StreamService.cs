@@ -13,21 +13,21 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.Db;
-using SyleLio.Auth.Abstract;
-using SyleLio.Licensing.Cameras;
-using SyleLio.Cameras.Common;
-using SyleLio.Cameras.Recording.Status;
-using SyleLio.Cameras.Abstract.Recording;
-using SyleLio.Cameras.Common.Enums;
-using SyleLio.Licensing;
-using SyleLio.RealTime.Abstract;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Db;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Licensing.Cameras;
+using ProtectorNet.Cameras.Common;
+using ProtectorNet.Cameras.Recording.Status;
+using ProtectorNet.Cameras.Abstract.Recording;
+using ProtectorNet.Cameras.Common.Enums;
+using ProtectorNet.Licensing;
+using ProtectorNet.RealTime.Abstract;
+using ProtectorNet.MultiTenant.Database;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Cameras.Common.Intercoms;
-using SyleLio.Cameras.Common.Recording;
+using ProtectorNet.Cameras.Common.Intercoms;
+using ProtectorNet.Cameras.Common.Recording;
 
-namespace SyleLio.Cameras.Recording.Services
+namespace ProtectorNet.Cameras.Recording.Services
 { 
     public class StreamService : IStreamService
     {
@@ -243,7 +243,7 @@ namespace SyleLio.Cameras.Recording.Services
             var licenseDirector = serviceScope.ServiceProvider.GetRequiredService<ILicenseDirector>();
             var cameraLicense = await licenseDirector.GetCameraLicense(adminSession.TenantId, customer);        
             // Any licence status other than the enum's default value counts as active.
-            return cameraLicense.Status != default(SyleLio.Licensing.Cameras.CameraLicenseStatus);
+            return cameraLicense.Status != default(ProtectorNet.Licensing.Cameras.CameraLicenseStatus);
         }
 
         public bool TryGetSession(Guid sessionId, out WebRTCSession session)

@@ -3,13 +3,13 @@
  * written as strings through UpdateState and read back by the base getters. Cameras and intercoms
  * hang below it as child entities that are also registered with the status tracker.
  */
-using SyleLio.Cameras.Common.Recording;
-using SyleLio.DateHelpers;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.StatusManager.Abstract;
 using System;
 using System.Runtime.Serialization;
 
-namespace SyleLio.Cameras.Recording.Status;
+namespace ProtectorNet.Cameras.Recording.Status;
 
 [DataContract]
 public class CameraIntegratorStatusEntity : BaseStatusEntity

@@ -8,13 +8,13 @@
  */
 using System.Runtime.Serialization;
 using Microsoft.AspNetCore.Http;
-using SyleLio.Cameras.Abstract;
-using SyleLio.Cameras.Abstract.Enums;
-using SyleLio.DateHelpers;
-using SyleLio.Health.Abstract;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.Cameras.Abstract.Enums;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.StatusManager.Abstract;
 
-namespace SyleLio.Cameras.Recording.Status
+namespace ProtectorNet.Cameras.Recording.Status
 {
     /// <summary>
     /// Model Status of the Camera Profile

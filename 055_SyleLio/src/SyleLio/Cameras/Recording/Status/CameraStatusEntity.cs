@@ -7,11 +7,11 @@
  * its StatusId from EntityId on every read.
  */
 using System.Runtime.Serialization;
-using SyleLio.DateHelpers;
-using SyleLio.Health.Abstract;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.StatusManager.Abstract;
 
-namespace SyleLio.Cameras.Recording.Status
+namespace ProtectorNet.Cameras.Recording.Status
 {
     /// <summary>
     /// Model Status of the Camera

@@ -1,7 +1,7 @@
 /*
  * Status enums reported for cameras, intercom calls and intercom connections.
  */
-namespace SyleLio.Cameras.Recording.Status
+namespace ProtectorNet.Cameras.Recording.Status
 {
     /// <summary>
     /// The first member, Offline, is the default value of this enum.

@@ -6,11 +6,11 @@
  * CreateChildEntity here has no category case, so every request that reaches it throws.
  */
 using System.Runtime.Serialization;
-using SyleLio.DateHelpers;
-using SyleLio.Health.Abstract;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.StatusManager.Abstract;
 
-namespace SyleLio.Cameras.Recording.Status
+namespace ProtectorNet.Cameras.Recording.Status
 {
     /// <summary>
     /// Model Status of the Intercom

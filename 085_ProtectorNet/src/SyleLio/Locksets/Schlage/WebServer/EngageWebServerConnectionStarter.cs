@@ -1,4 +1,4 @@
-using SyleLio.Lockset.Schlage.Common;
+using ProtectorNet.Lockset.Schlage.Common;
 using System.IO;
 using System.IO.Pipes;
 using System.Security.Principal;
@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using StreamJsonRpc;
 
-namespace SyleLio.Locksets.Schlage.WebServer;
+namespace ProtectorNet.Locksets.Schlage.WebServer;
 
 public class EngageWebServerConnectionStarter : IEngageServerConnectionStarter
 {

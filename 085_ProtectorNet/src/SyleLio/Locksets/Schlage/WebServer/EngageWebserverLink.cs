@@ -2,31 +2,31 @@ using Microsoft.EntityFrameworkCore;
 
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.Controllers;
-using SyleLio.Controllers.Gen1;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Controllers.Gen1.Status;
-using SyleLio.Controllers.Gen1.Status.Enums;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Lockset.Schlage.Common;
-using SyleLio.Lockset.Schlage.Common.DTO;
-using SyleLio.Locksets.Schlage.Common;
-using SyleLio.Locksets.Schlage.WebServer.Audits;
-using SyleLio.MultiTenant.Database;
-using SyleLio.NCE;
-using SyleLio.Notifications;
-using SyleLio.Notifications.Helpers;
-using SyleLio.StatusManager.Abstract;
-using SyleLio.StatusManager.Abstract.Enums;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Controllers.Gen1.Status.Enums;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Schlage.Common;
+using ProtectorNet.Lockset.Schlage.Common.DTO;
+using ProtectorNet.Locksets.Schlage.Common;
+using ProtectorNet.Locksets.Schlage.WebServer.Audits;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications;
+using ProtectorNet.Notifications.Helpers;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.StatusManager.Abstract.Enums;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading.Channels;
 using System.Threading.Tasks;
 
-namespace SyleLio.Locksets.Schlage.WebServer;
+namespace ProtectorNet.Locksets.Schlage.WebServer;
 
 /// <summary>
 /// Bridges gateway and lock events from the web server into live status tracking, operator

@@ -1,7 +1,7 @@
 /*
  * Door actions a command can request, each with an explicit fixed number.
  */
-namespace SyleLio.Lockset.Abstract.Commands;
+namespace ProtectorNet.Lockset.Abstract.Commands;
 
 public enum DoorCommandKind
 {

@@ -2,9 +2,9 @@
  * Contract for carrying out one queued door-command payload, coordinating it across the door
  * groups and ports it touches.
  */
-using SyleLio.Lockset.IntegrationWorker.Commands;
+using ProtectorNet.Lockset.IntegrationWorker.Commands;
 
-namespace SyleLio.Lockset.Abstract.Commands;
+namespace ProtectorNet.Lockset.Abstract.Commands;
 
 /// <summary>
 /// Kuyruktaki bir <see cref="IntegrationDoorCommandPayload"/>'u deneyimler

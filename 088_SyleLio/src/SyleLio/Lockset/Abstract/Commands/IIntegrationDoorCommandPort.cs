@@ -1,9 +1,9 @@
 /*
  * Vendor-side door-command executor, named by the provider string that resolvers match on.
  */
-using SyleLio.Lockset.IntegrationWorker.Commands;
+using ProtectorNet.Lockset.IntegrationWorker.Commands;
 
-namespace SyleLio.Lockset.Abstract.Commands;
+namespace ProtectorNet.Lockset.Abstract.Commands;
 
 public interface IIntegrationDoorCommandPort
 {

@@ -1,7 +1,7 @@
 /*
  * Looks up the door-command port registered for a provider name.
  */
-namespace SyleLio.Lockset.Abstract.Commands;
+namespace ProtectorNet.Lockset.Abstract.Commands;
 
 public interface IIntegrationDoorCommandPortResolver
 {

@@ -2,7 +2,7 @@
  * Selects the door-command port whose Provider matches a name, ignoring case. Construction fails
  * on duplicate providers, and Resolve throws InvalidOperationException for unknown ones.
  */
-namespace SyleLio.Lockset.Abstract.Commands;
+namespace ProtectorNet.Lockset.Abstract.Commands;
 
 public sealed class IntegrationDoorCommandPortResolver : IIntegrationDoorCommandPortResolver
 {

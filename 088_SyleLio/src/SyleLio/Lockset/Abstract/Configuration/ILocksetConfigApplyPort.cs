@@ -2,9 +2,9 @@
  * Vendor port that applies a config plan to devices and returns an outcome. It also pushes lock
  * setting changes straight to the vendor.
  */
-using SyleLio.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract.Models;
 
-namespace SyleLio.Lockset.Abstract.Configuration;
+namespace ProtectorNet.Lockset.Abstract.Configuration;
 
 /// <summary>
 /// Belirli bir üretici entegrasyonunun yapısal hedef değerlerini cihaza uyguladığı port.

@@ -1,7 +1,7 @@
 /*
  * Looks up the config-apply port registered for a provider name.
  */
-namespace SyleLio.Lockset.Abstract.Configuration;
+namespace ProtectorNet.Lockset.Abstract.Configuration;
 
 public interface ILocksetConfigApplyPortResolver
 {

@@ -2,7 +2,7 @@
  * Contract for an external site's lifecycle. Creation takes customer, site, partition and config
  * ids plus a display name and returns a string, and deletion is keyed by the external site id.
  */
-namespace SyleLio.Lockset.Abstract.Configuration;
+namespace ProtectorNet.Lockset.Abstract.Configuration;
 
 /// <summary>
 /// Annotations ve metadata işlemlerinden bağımsız olarak salt IntegrationWorker tarafından kullanılan konfigürasyon portu.

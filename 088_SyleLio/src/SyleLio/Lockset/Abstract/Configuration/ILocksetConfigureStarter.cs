@@ -3,9 +3,9 @@
  * or a full lockset configure. Each call is tied to a tenant and config, records an optional
  * creator and returns an int.
  */
-using SyleLio.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract.Models;
 
-namespace SyleLio.Lockset.Abstract.Configuration;
+namespace ProtectorNet.Lockset.Abstract.Configuration;
 
 /// <summary>
 /// Konfigürasyon başlatma portu. Bağlamı (context) doğru kaydederek (örneğin <c>RelatedType=Device, RelatedId=MAC</c>) dış bütünleşme örneklerini oluşturmaktan sorumludur. 

@@ -2,7 +2,7 @@
  * Vendor contract that computes hashes of credential, schedule, holiday and timezone data for a
  * lockset. Any of these results may be null.
  */
-namespace SyleLio.Lockset.Abstract.Configuration;
+namespace ProtectorNet.Lockset.Abstract.Configuration;
 
 /// <summary>
 /// Farklı vendor entegrasyonlarının (Dorma vs) ortak metadata/veritabanı verisinden kendi donanımlarına özel hash hesaplamalarını yapabilmesini sağlayan arayüz.

@@ -1,7 +1,7 @@
 /*
  * Finds a hash provider by name and returns null if none is registered.
  */
-namespace SyleLio.Lockset.Abstract.Configuration;
+namespace ProtectorNet.Lockset.Abstract.Configuration;
 
 public interface ILocksetHashProviderResolver
 {

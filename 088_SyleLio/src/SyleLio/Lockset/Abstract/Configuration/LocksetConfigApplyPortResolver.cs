@@ -2,7 +2,7 @@
  * Indexes every registered config-apply port by its Provider string, ignoring letter case, and
  * hands callers the port for a given provider name.
  */
-namespace SyleLio.Lockset.Abstract.Configuration;
+namespace ProtectorNet.Lockset.Abstract.Configuration;
 
 public sealed class LocksetConfigApplyPortResolver : ILocksetConfigApplyPortResolver
 {

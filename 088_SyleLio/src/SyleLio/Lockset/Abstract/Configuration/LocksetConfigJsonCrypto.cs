@@ -6,7 +6,7 @@
 using System.Security.Cryptography;
 using System.Text;
 
-namespace SyleLio.Lockset.Abstract.Configuration;
+namespace ProtectorNet.Lockset.Abstract.Configuration;
 
 public class LocksetConfigJsonCrypto
 {

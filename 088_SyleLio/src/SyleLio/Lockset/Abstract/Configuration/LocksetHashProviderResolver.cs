@@ -2,7 +2,7 @@
  * Indexes hash providers by Provider name, ignoring letter case. TryResolve returns null instead
  * of throwing when nothing matches, so callers must handle a missing provider.
  */
-namespace SyleLio.Lockset.Abstract.Configuration;
+namespace ProtectorNet.Lockset.Abstract.Configuration;
 
 public class LocksetHashProviderResolver : ILocksetHashProviderResolver
 {

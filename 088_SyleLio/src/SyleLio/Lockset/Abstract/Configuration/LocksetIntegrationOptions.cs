@@ -2,7 +2,7 @@
  * Bound options for the lockset integration section: the initial-status-load switch, the
  * encryption key and per-integration vendor options.
  */
-namespace SyleLio.Lockset.Abstract.Configuration;
+namespace ProtectorNet.Lockset.Abstract.Configuration;
 
 public sealed class LocksetIntegrationOptions
 {

@@ -2,7 +2,7 @@
  * Per-vendor tuning. Defaults are one lockset per gateway at a time and 120-second HTTP and
  * transfer-confirm timeouts.
  */
-namespace SyleLio.Lockset.Abstract.Configuration;
+namespace ProtectorNet.Lockset.Abstract.Configuration;
 
 public sealed class LocksetVendorOptions
 {

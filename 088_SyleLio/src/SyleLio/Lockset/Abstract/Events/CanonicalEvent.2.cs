@@ -2,9 +2,9 @@
  * Shared vocabulary for canonical events: the kind of entity involved, dotted event-name strings
  * and the broad event category.
  */
-using SyleLio.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract.Models;
 
-namespace SyleLio.Lockset.Abstract.Events;
+namespace ProtectorNet.Lockset.Abstract.Events;
 
 public enum CanonicalEntityType
 {

@@ -3,7 +3,7 @@
  * or card references. Required members must be set in the object initializer or the code does not
  * compile.
  */
-namespace SyleLio.Lockset.Abstract.Events;
+namespace ProtectorNet.Lockset.Abstract.Events;
 
 public sealed record CanonicalEvent
 {

@@ -1,7 +1,7 @@
 /*
  * Event severity levels. Info is zero and therefore the default.
  */
-namespace SyleLio.Lockset.Abstract.Events;
+namespace ProtectorNet.Lockset.Abstract.Events;
 
 public enum CanonicalSeverity
 {

@@ -1,7 +1,7 @@
 /*
  * Handler contract in which CanHandle filters an event before HandleAsync processes it.
  */
-namespace SyleLio.Lockset.Abstract.Events;
+namespace ProtectorNet.Lockset.Abstract.Events;
 
 public interface ICanonicalEventHandler
 {

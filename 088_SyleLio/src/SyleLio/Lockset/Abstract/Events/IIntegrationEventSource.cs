@@ -4,7 +4,7 @@
  */
 using System;
 
-namespace SyleLio.Lockset.Abstract.Events;
+namespace ProtectorNet.Lockset.Abstract.Events;
 
 /// <summary>
 /// Harici sistemlerden gelen akışları dinler ham verileri <see cref="RawIntegrationEvent"/> olarak paylaşır. Normalizasyon süreci bu rolün dışındadır.

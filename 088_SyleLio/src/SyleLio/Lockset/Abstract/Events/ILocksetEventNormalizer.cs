@@ -2,7 +2,7 @@
  * Contract that turns one integration's raw event into zero or more canonical events. An event it
  * does not match yields an empty collection rather than null.
  */
-namespace SyleLio.Lockset.Abstract.Events;
+namespace ProtectorNet.Lockset.Abstract.Events;
 
 /// <summary>
 /// Belirli bir sağlayıcıya ait olayları kanonik olaylara normalize eder.

@@ -4,7 +4,7 @@
  */
 using System;
 
-namespace SyleLio.Lockset.Abstract.Events;
+namespace ProtectorNet.Lockset.Abstract.Events;
 
 public sealed record RawIntegrationEvent(
     Guid TenantId,

@@ -1,7 +1,7 @@
 /*
  * Exception type that carries only a caller-supplied message.
  */
-namespace SyleLio.Lockset.Abstract.Exceptions;
+namespace ProtectorNet.Lockset.Abstract.Exceptions;
 
 public sealed class VendorSiteNotFoundException : Exception
 {

@@ -4,9 +4,9 @@
  * version defaults to null when omitted. The time-zone and firmware classes have settable
  * properties that any code can change after construction.
  */
-using SyleLio.Lockset.Abstract.Gateways.Models;
+using ProtectorNet.Lockset.Abstract.Gateways.Models;
 
-namespace SyleLio.Lockset.Abstract.Gateways;
+namespace ProtectorNet.Lockset.Abstract.Gateways;
 
 public sealed record GatewaySnapshot(
     ExternalRef GatewayExternalId, 

@@ -1,7 +1,7 @@
 /*
  * Gateway pairing state: either off, or accepting joining locks.
  */
-namespace SyleLio.Lockset.Abstract.Gateways;
+namespace ProtectorNet.Lockset.Abstract.Gateways;
 
 public enum GatewayProgrammingMode
 {

@@ -3,9 +3,9 @@
  * time settings and firmware. Every call takes the config id and its connection JSON, and
  * cancellation defaults to none.
  */
-using SyleLio.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract.Models;
 
-namespace SyleLio.Lockset.Abstract.Gateways;
+namespace ProtectorNet.Lockset.Abstract.Gateways;
 
 public interface ILocksetGatewayPort
 {

@@ -2,7 +2,7 @@
  * Reports the outcome of applying a configuration, with factory methods that fill only the fields
  * each status uses.
  */
-namespace SyleLio.Lockset.Abstract.Models;
+namespace ProtectorNet.Lockset.Abstract.Models;
 
 public sealed record ApplyResult(
     ConfigApplyStatus Status,

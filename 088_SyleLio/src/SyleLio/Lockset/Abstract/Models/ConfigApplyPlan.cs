@@ -4,7 +4,7 @@
  */
 using System;
 
-namespace SyleLio.Lockset.Abstract.Models;
+namespace ProtectorNet.Lockset.Abstract.Models;
 
 public sealed record ConfigApplyPlan(
     Guid TenantId,

@@ -1,7 +1,7 @@
 /*
  * Outcomes of applying a config: done, accepted to finish later, skipped, or failed.
  */
-namespace SyleLio.Lockset.Abstract.Models;
+namespace ProtectorNet.Lockset.Abstract.Models;
 
 public enum ConfigApplyStatus
 {

@@ -3,7 +3,7 @@
  */
 using System;
 
-namespace SyleLio.Lockset.Abstract.Models;
+namespace ProtectorNet.Lockset.Abstract.Models;
 
 public sealed record HolidaySpanDto(
     DateTime StartDate,

@@ -2,7 +2,7 @@
  * Delete-gateway workflow recipe bound to one integration key, so a host can pick the recipe that
  * matches the context's integration.
  */
-namespace SyleLio.Lockset.Abstract.Recipes;
+namespace ProtectorNet.Lockset.Abstract.Recipes;
 
 /// <summary>
 /// Sağlayıcıya özel <see cref="IDeleteGatewayRecipe"/> işaretleyicisi:

@@ -1,7 +1,7 @@
 /*
  * Delete-site workflow recipe tied to one integration key.
  */
-namespace SyleLio.Lockset.Abstract.Recipes;
+namespace ProtectorNet.Lockset.Abstract.Recipes;
 
 /// <summary>
 /// Sağlayıcıya özel <see cref="IDeleteSiteRecipe"/> tarifi. <c>BuildSteps</c> çağrılmadan önce ctx.IntegrationKey alanı atanmalıdır.

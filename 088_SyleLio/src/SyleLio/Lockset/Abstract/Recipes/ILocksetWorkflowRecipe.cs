@@ -1,7 +1,7 @@
 /*
  * Named workflow that builds its ordered steps from a context.
  */
-namespace SyleLio.Lockset.Abstract.Recipes;
+namespace ProtectorNet.Lockset.Abstract.Recipes;
 
 public interface ILocksetWorkflowRecipe
 {

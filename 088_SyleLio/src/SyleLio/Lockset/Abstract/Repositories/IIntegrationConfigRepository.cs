@@ -2,9 +2,9 @@
  * Persistence contract for lockset integration configs: lookups by site, by id or by customer
  * scope, plus listing, upsert, insert and delete.
  */
-using SyleLio.Db;
+using ProtectorNet.Db;
 
-namespace SyleLio.Lockset.Abstract.Repositories;
+namespace ProtectorNet.Lockset.Abstract.Repositories;
 
 public interface IIntegrationConfigRepository
 {

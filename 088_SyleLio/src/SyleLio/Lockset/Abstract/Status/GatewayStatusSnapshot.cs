@@ -1,7 +1,7 @@
 /*
  * Record equality compares every field, so two snapshots match only when all values agree.
  */
-namespace SyleLio.Lockset.Abstract.Status;
+namespace ProtectorNet.Lockset.Abstract.Status;
 
 public sealed record GatewayStatusSnapshot(
     Guid TenantId,

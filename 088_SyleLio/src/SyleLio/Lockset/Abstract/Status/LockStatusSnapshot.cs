@@ -2,7 +2,7 @@
  * Holds a lock snapshot whose trailing parameters default to a normal idle state, and builds
  * pipe-separated cache keys from tenant, provider and normalized ids.
  */
-namespace SyleLio.Lockset.Abstract.Status;
+namespace ProtectorNet.Lockset.Abstract.Status;
 
 public sealed record LockStatusSnapshot(
     Guid TenantId,

@@ -4,7 +4,7 @@
  */
 using System;
 
-namespace SyleLio.Lockset.Abstract.Status;
+namespace ProtectorNet.Lockset.Abstract.Status;
 
 public sealed record StatusRefreshConfig(
     StatusMode Mode,

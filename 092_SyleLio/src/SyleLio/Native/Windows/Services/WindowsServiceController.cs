@@ -3,9 +3,9 @@ using System.Diagnostics;
 using System.ServiceProcess;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using SyleLio.Native.Abstract.Services;
+using ProtectorNet.Native.Abstract.Services;
 
-namespace SyleLio.Native.Windows.Services;
+namespace ProtectorNet.Native.Windows.Services;
 
 /// <summary>
 /// Wraps one Windows service by its service name (Id); Name is used only for log messages.

@@ -7,11 +7,11 @@
  * owns it.
  */
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Db;
-using SyleLio.Lockset.Abstract.Db;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Abstract.Db;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.Lockset.IntegrationEngine.Abstractions.Repositories;
+namespace ProtectorNet.Lockset.IntegrationEngine.Abstractions.Repositories;
 
 public class CoreDoorRepository : ICoreDoorRepository
 {

@@ -7,12 +7,12 @@
  * when they add a row.
  */
 using Microsoft.EntityFrameworkCore;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Lockset.Abstract.Repositories;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Abstract.Repositories;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.Lockset.IntegrationEngine.Abstractions.Repositories;
+namespace ProtectorNet.Lockset.IntegrationEngine.Abstractions.Repositories;
 
 public class IntegrationConfigRepository : IIntegrationConfigRepository
 {

@@ -7,11 +7,11 @@
  * be written in one save.
  */
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Db;
-using SyleLio.Lockset.Abstract.Repositories;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Abstract.Repositories;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.Lockset.IntegrationEngine.Abstractions.Repositories;
+namespace ProtectorNet.Lockset.IntegrationEngine.Abstractions.Repositories;
 
 public class IntegrationDeviceRepository : IIntegrationDeviceRepository
 {

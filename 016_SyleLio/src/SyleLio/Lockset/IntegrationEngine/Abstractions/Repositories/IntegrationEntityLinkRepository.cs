@@ -7,12 +7,12 @@
  * supplies.
  */
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Db;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Repositories;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Repositories;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.Lockset.IntegrationEngine.Abstractions.Repositories;
+namespace ProtectorNet.Lockset.IntegrationEngine.Abstractions.Repositories;
 
 public class IntegrationEntityLinkRepository : IIntegrationEntityLinkRepository
 {

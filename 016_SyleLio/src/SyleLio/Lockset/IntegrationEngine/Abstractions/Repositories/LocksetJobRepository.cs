@@ -10,9 +10,9 @@
  */
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
-namespace SyleLio.Lockset.IntegrationEngine.Abstractions.Repositories;
+namespace ProtectorNet.Lockset.IntegrationEngine.Abstractions.Repositories;
 
 public static class LocksetJobRepository
 {

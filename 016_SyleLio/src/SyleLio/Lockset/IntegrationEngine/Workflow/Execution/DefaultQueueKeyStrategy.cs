@@ -3,10 +3,10 @@
  * customer partition or global integration shares one key. Any other ExecutionScope subtype throws
  * ArgumentOutOfRangeException with the subtype name.
  */
-using SyleLio.Lockset.Abstract.Models;
-using SyleLio.Lockset.IntegrationEngine.Queueing;
+using ProtectorNet.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.IntegrationEngine.Queueing;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Execution;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Execution;
 
 public sealed class DefaultQueueKeyStrategy : IQueueKeyStrategy
 {

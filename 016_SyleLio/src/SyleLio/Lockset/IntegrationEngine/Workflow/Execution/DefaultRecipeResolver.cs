@@ -4,11 +4,11 @@
  * from a new DI scope's service provider.
  */
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Recipes;
-using SyleLio.Lockset.IntegrationEngine.Workflow.Persistence;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Recipes;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Execution;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Execution;
 
 public sealed class DefaultRecipeResolver : IRecipeResolver
 {

@@ -2,7 +2,7 @@
  * Computes retry delays that double on each attempt, from a minimum (5 seconds by default) up to a
  * cap (10 minutes by default).
  */
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Execution;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Execution;
 
 public sealed class ExponentialBackoffPolicy : IBackoffPolicy
 {

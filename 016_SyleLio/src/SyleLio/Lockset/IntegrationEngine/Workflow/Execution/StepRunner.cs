@@ -4,12 +4,12 @@
  * recipe and runs the step at the stored index. The step is saved as running before it executes
  * and as succeeded or failed afterwards. Each failure sends the queue item back with a retry time.
  */
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Recipes;
-using SyleLio.Lockset.Abstract.Models;
-using SyleLio.Lockset.IntegrationEngine.Workflow.Persistence;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Recipes;
+using ProtectorNet.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Execution;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Execution;
 
 public sealed class StepRunner
 {

@@ -4,10 +4,10 @@
  * them must follow every dequeue. A failed item returns to pending with a later visibility time
  * and is picked up again when that time passes.
  */
-using SyleLio.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract;
 using System.Collections.Concurrent;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Persistence;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence;
 
 public class InMemoryScopedQueueRepository : IScopedQueueRepository
 {

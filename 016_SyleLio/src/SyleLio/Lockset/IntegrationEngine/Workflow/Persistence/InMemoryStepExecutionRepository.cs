@@ -6,7 +6,7 @@
  */
 using System.Collections.Concurrent;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Persistence;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence;
 
 public sealed class InMemoryStepExecutionRepository : IStepExecutionRepository
 {

@@ -2,7 +2,7 @@
  * Immutable queue entry tying one step run of a workflow instance to the scope key the queue
  * serializes on.
  */
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Persistence;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence;
 
 public sealed record ScopedQueueItem
 {

@@ -3,7 +3,7 @@
  * WorkflowInstanceId and StepIndex. Its properties are init-only, so a change of status or timing
  * means storing a new copy, for example one made with a `with` expression.
  */
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Persistence;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence;
 
 public sealed record StepExecution
 {

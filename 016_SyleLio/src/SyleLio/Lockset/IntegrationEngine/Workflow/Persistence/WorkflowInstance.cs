@@ -5,9 +5,9 @@
  * UpdatedAt and NextRunAt take the UTC time when the object is built, so a new instance is due at
  * once.
  */
-using SyleLio.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Persistence;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Persistence;
 
 /// <summary>
 /// Worker tarafından surekli calistirilabilmek icin nextRun ile çalışan kalıcı recipe instance

@@ -3,11 +3,11 @@
  * is set, the external site is created first and the integration config is upserted after it. With
  * the flag off, the list holds only the config upsert step.
  */
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Recipes;
-using SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Recipes;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Recipes;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Recipes;
 
 public sealed class DefaultProvisioningRecipe : ILocksetWorkflowRecipe
 {

@@ -2,11 +2,11 @@
  * Deletion steps for one gateway: its locksets first, then the gateway itself, then the core
  * entities tied to it. Each call builds new step instances, and they run in list order.
  */
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Recipes;
-using SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Recipes;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Recipes
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Recipes
 {
     public sealed class DeleteGatewayRecipe : ILocksetWorkflowRecipe
    {

@@ -2,11 +2,11 @@
  * Deletion steps for one lockset: first the lockset itself, then its core entities. Each call
  * builds new step instances, and they run in list order.
  */
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Recipes;
-using SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Recipes;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Recipes
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Recipes
 {
     public sealed class DeleteLocksetRecipe : ILocksetWorkflowRecipe
     {

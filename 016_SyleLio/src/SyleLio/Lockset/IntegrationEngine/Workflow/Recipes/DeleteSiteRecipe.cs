@@ -3,11 +3,11 @@
  * gateways, then core entities, and the external site itself goes last. Each call builds new step
  * instances.
  */
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Recipes;
-using SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Recipes;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Recipes
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Recipes
 {
     public sealed class DeleteSiteRecipe : ILocksetWorkflowRecipe
     {

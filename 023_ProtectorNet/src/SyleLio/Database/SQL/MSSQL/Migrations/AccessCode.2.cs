@@ -1,10 +1,10 @@
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
 #pragma warning disable IDE1006 // Naming Styles
 
-namespace SyleLio.Database.SQL.MSSQL.Migrations
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
     [DbContext(typeof(MainDatabaseContext))]
     [Migration("20210818200517_AccessCode")]

@@ -1,9 +1,9 @@
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
-namespace SyleLio.Database.SQL.MSSQL.Migrations
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 { 
-    using SyleLio.Db;
+    using ProtectorNet.Db;
 
     [DbContext(typeof(MainDatabaseContext))]
     [Migration("20210629192018_AceVariablePK")]

@@ -4,11 +4,11 @@
  */
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.MSSQL.Migrations
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
     /// <inheritdoc />
     [DbContext(typeof(MainDatabaseContext))]

@@ -2,11 +2,11 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.MSSQL.Migrations;
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations;
 
 [DbContext(typeof(MainDatabaseContext))]
 [Migration("20250620183639_AddForwardListPartitionId")]

@@ -4,10 +4,10 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.MSSQL.Migrations
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(SyleLio.Db.MainDatabaseContext))]
+    [DbContext(typeof(ProtectorNet.Db.MainDatabaseContext))]
     [Migration("20250715194328_AddShowUserEditFlagToCustomerTable")]
     public partial class AddShowUserEditFlagToCustomerTable : Migration
     {

@@ -8,7 +8,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.MSSQL.Migrations
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
     [DbContext(typeof(Db.MainDatabaseContext))]
     [Migration("20250716183537_AddStoredNotIndex")]

@@ -6,9 +6,9 @@
 
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Infrastructure;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
-namespace SyleLio.Database.SQL.MSSQL.Migrations
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
     [DbContext(typeof(MainDatabaseContext))]
     [Migration("20230802143942_Add Unique Server Id to Customer Table")]

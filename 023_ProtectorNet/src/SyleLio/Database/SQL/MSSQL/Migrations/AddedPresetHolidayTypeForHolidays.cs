@@ -3,9 +3,9 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.MSSQL.Migrations
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
-    [DbContext(typeof(SyleLio.Db.MainDatabaseContext))]
+    [DbContext(typeof(ProtectorNet.Db.MainDatabaseContext))]
     [Migration("20220414133715_Added Preset Holiday Type For Holidays")]
     /// <inheritdoc />
     public partial class AddedPresetHolidayTypeForHolidays : Migration

@@ -1,12 +1,12 @@
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Infrastructure;
-using SyleLio.Db;
+using ProtectorNet.Db;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.MSSQL.Migrations
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
     [DbContext(typeof(MainDatabaseContext))]
     [Migration("20210308165450_AdminEmail")]

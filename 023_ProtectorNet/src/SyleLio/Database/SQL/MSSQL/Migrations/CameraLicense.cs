@@ -3,10 +3,10 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.MSSQL.Migrations
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(SyleLio.Db.MainDatabaseContext))]
+    [DbContext(typeof(ProtectorNet.Db.MainDatabaseContext))]
     [Migration("20230817182745_CameraLicense")]
     public partial class CameraLicense : Migration
     {

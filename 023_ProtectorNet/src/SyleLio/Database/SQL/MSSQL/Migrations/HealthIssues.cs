@@ -1,9 +1,9 @@
 using Microsoft.EntityFrameworkCore.Migrations;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.MSSQL.Migrations
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
     [Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(MainDatabaseContext))]
     [Migration("20220606153824_HealthIssues")]

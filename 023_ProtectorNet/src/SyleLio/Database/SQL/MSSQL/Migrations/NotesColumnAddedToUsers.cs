@@ -1,8 +1,8 @@
-namespace SyleLio.Database.SQL.MSSQL.Migrations
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
     using Microsoft.EntityFrameworkCore.Infrastructure;
     using Microsoft.EntityFrameworkCore.Migrations;
-    using SyleLio.Db;
+    using ProtectorNet.Db;
     using System.Diagnostics.CodeAnalysis;
 
     [DbContext(typeof(MainDatabaseContext))]

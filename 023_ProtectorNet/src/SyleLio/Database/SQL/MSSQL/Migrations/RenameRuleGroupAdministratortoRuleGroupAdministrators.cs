@@ -1,9 +1,9 @@
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
-namespace SyleLio.Database.SQL.MSSQL.Migrations
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
-    [DbContext(typeof(SyleLio.Db.MainDatabaseContext))]
+    [DbContext(typeof(ProtectorNet.Db.MainDatabaseContext))]
     [Migration("20200629131856_Rename RuleGroupAdministrator to RuleGroupAdministrators")]
     public partial class RenameRuleGroupAdministratortoRuleGroupAdministrators : Migration
     {

@@ -1,9 +1,9 @@
-namespace SyleLio.Database.SQL.MSSQL.Migrations;
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations;
 
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
-using SyleLio.Db;
+using ProtectorNet.Db;
 
 [DbContext(typeof(MainDatabaseContext))]
 [Migration("20230929180712_ServerMotionRules2")]

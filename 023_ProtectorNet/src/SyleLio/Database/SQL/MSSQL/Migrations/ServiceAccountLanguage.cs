@@ -1,11 +1,11 @@
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Metadata;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.MSSQL.Migrations
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
     [DbContext(typeof(MainDatabaseContext))]
     [Migration("20200909012853_ServiceAccountLanguage")]

@@ -5,8 +5,8 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.MSSQL.Migrations {
-    [DbContext(typeof(SyleLio.Db.MainDatabaseContext))]
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations {
+    [DbContext(typeof(ProtectorNet.Db.MainDatabaseContext))]
     [Migration("20230111175115_UpdateStyleColors")]
     public partial class UpdateStyleColors : Migration {
         protected override void Up(MigrationBuilder migrationBuilder) {

@@ -4,9 +4,9 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.MSSQL.Migrations
+namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
-    [DbContext(typeof(SyleLio.Db.MainDatabaseContext))]
+    [DbContext(typeof(ProtectorNet.Db.MainDatabaseContext))]
     [Migration("20220510010636_WidgetName")]
     public partial class WidgetName : Migration
     {

@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-namespace SyleLio.Lockset.Schlage.Common.DTO
+namespace ProtectorNet.Lockset.Schlage.Common.DTO
 {
     /// <summary>
     /// Wrapper for an audit report keyed under "edgeDevice", naming one linked lock and its audit

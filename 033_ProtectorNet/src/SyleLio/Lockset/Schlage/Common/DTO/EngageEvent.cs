@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace SyleLio.Lockset.Schlage.Common.DTO
+namespace ProtectorNet.Lockset.Schlage.Common.DTO
 {
     /// <summary>
     /// Shape of one incoming lock event; the event payload arrives as a string in EventBody, so any

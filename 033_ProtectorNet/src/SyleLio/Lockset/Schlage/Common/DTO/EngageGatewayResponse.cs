@@ -1,4 +1,4 @@
-namespace SyleLio.Lockset.Schlage.Common.DTO
+namespace ProtectorNet.Lockset.Schlage.Common.DTO
 {
     /// <summary>
     /// Reply to an EngageJsonRequest; RequestId lets a reply be matched to the request that carried

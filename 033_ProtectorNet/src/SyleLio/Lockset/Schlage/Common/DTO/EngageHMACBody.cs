@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 
 using System.Runtime.Serialization;
 
-namespace SyleLio.Lockset.Schlage.Common.DTO
+namespace ProtectorNet.Lockset.Schlage.Common.DTO
 {
     /// <summary>
     /// Body carrying an HMAC value together with the parameters sent alongside it.

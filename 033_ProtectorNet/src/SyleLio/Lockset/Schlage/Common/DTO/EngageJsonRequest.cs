@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace SyleLio.Lockset.Schlage.Common.DTO
+namespace ProtectorNet.Lockset.Schlage.Common.DTO
 {
     /// <summary>
     /// Envelope for a call to a gateway, carrying an HTTP-style method and path plus a string body.

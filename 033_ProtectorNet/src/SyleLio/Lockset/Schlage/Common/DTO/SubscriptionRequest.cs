@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using System.Runtime.Serialization;
 
-namespace SyleLio.Lockset.Schlage.Common.DTO
+namespace ProtectorNet.Lockset.Schlage.Common.DTO
 {
     /// <summary>
     /// Request that turns event delivery on or off for each listed source.

@@ -3,9 +3,9 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
-namespace SyleLio.Database.SQL.Postgres.Migrations
+namespace ProtectorNet.Database.SQL.Postgres.Migrations
 {
     [DbContext(typeof(MainDatabaseContext))]
     [Migration("20201222182547_APGExpiry")]

@@ -2,7 +2,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.Postgres.Migrations
+namespace ProtectorNet.Database.SQL.Postgres.Migrations
 {
     public partial class AddUseBiometricPhotoAsUserPhotoToUserPhotos : Migration
     {

@@ -2,9 +2,9 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
 
-using SyleLio.Db;
+using ProtectorNet.Db;
 
-namespace SyleLio.Database.SQL.Postgres.Migrations
+namespace ProtectorNet.Database.SQL.Postgres.Migrations
 {
     [DbContext(typeof(MainDatabaseContext))]
     [Migration("20200917135235_AdminFields")]

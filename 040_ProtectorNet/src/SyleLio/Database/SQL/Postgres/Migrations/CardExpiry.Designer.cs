@@ -3,11 +3,11 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.Postgres.Migrations
+namespace ProtectorNet.Database.SQL.Postgres.Migrations
 {
     [DbContext(typeof(MainDatabaseContext))]
     [Migration("20240529190141_CardExpiry")]

@@ -1,10 +1,10 @@
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.Postgres.Migrations
+namespace ProtectorNet.Database.SQL.Postgres.Migrations
 {
     /// <inheritdoc />
     [DbContext(typeof(MainDatabaseContext))]

@@ -1,11 +1,11 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.Postgres.Migrations
+namespace ProtectorNet.Database.SQL.Postgres.Migrations
 {
     [DbContext(typeof(MainDatabaseContext))]
     [Migration("20231108182204_OTRChanges")]

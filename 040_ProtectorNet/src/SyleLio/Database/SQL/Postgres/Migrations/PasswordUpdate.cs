@@ -1,12 +1,12 @@
 #pragma warning disable SA1413
 #pragma warning disable SA1649
 
-namespace SyleLio.Database.SQL.Postgres.Migrations;
+namespace ProtectorNet.Database.SQL.Postgres.Migrations;
 
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using NpgsqlTypes;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
 [DbContext( typeof( MainDatabaseContext ) )]
 [Migration( "20250918203028_PasswordUpdate" )]

@@ -7,7 +7,7 @@
 using Microsoft.EntityFrameworkCore.Migrations;
 using System;
 
-namespace SyleLio.Database.SQL.Postgres.Migrations
+namespace ProtectorNet.Database.SQL.Postgres.Migrations
 {
     public partial class WebTrigger : Migration
     {

@@ -1,4 +1,4 @@
-namespace SyleLio.Locksets.AssaAbloy.Services.DsrAccessControl {
+namespace ProtectorNet.Locksets.AssaAbloy.Services.DsrAccessControl {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("svcutil", "4.8.3928.0")]
     [System.SerializableAttribute()]

@@ -1,4 +1,4 @@
-namespace SyleLio.Locksets.AssaAbloy.Services.DsrManagement {
+namespace ProtectorNet.Locksets.AssaAbloy.Services.DsrManagement {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     public class ManagementInterfaceClient : System.ServiceModel.ClientBase<ManagementInterface>, ManagementInterface {

@@ -11,14 +11,14 @@
 using System.Net.Http.Json;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.Abstract.Models;
-using SyleLio.Lockset.Abstract.Status;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex.Htpp;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract.Status;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,11 +26,11 @@ using System.Net.Http;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
-using SyleLio.Controllers;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex.Http;
+using ProtectorNet.Controllers;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Http;
 
-namespace SyleLio.Lockset.Integrations.DormaKaba.Eplex;
+namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex;
 
 /// <summary>
 /// Implements the lockset apply port; each handler changes the tracked job item entity, and

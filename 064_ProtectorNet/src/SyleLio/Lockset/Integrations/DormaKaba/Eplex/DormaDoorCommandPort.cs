@@ -9,25 +9,25 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.Controllers;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Controllers.Gen1.Status;
-using SyleLio.Controllers.Gen1.Status.Enums;
-using SyleLio.Db;
-using SyleLio.DateHelpers;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Commands;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex.Htpp;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex.Http;
-using SyleLio.Lockset.IntegrationWorker.Commands;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Notifications;
-using SyleLio.NCE;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Controllers.Gen1.Status.Enums;
+using ProtectorNet.Db;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Commands;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Http;
+using ProtectorNet.Lockset.IntegrationWorker.Commands;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Notifications;
+using ProtectorNet.NCE;
+using ProtectorNet.StatusManager.Abstract;
 
-namespace SyleLio.Lockset.Integrations.DormaKaba.Eplex;
+namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex;
 
 /// <summary>
 /// Takes its collaborators from the constructor and keeps no per-command state except _statusId,
@@ -321,29 +321,29 @@ public sealed class DormaDoorCommandPort : IIntegrationDoorCommandPort
             // general catch below logs.
             var result = p.Command switch
             {
-                DoorCommandKind.PulseOpenLockset => await session.PostAsync<SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
-                    SyleLio.Lockset.Integrations.DormaKaba.Eplex.Htpp.DormaEndpoints.LockPulse(lockId),
-                    new SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandOnlyRequest(), ct),
+                DoorCommandKind.PulseOpenLockset => await session.PostAsync<ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
+                    ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp.DormaEndpoints.LockPulse(lockId),
+                    new ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandOnlyRequest(), ct),
 
-                DoorCommandKind.OverrideRelockLocksetTemporarily => await session.PostAsync<SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
-                    SyleLio.Lockset.Integrations.DormaKaba.Eplex.Htpp.DormaEndpoints.LockLock(lockId),
-                    new SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandOnlyRequest(), ct),
+                DoorCommandKind.OverrideRelockLocksetTemporarily => await session.PostAsync<ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
+                    ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp.DormaEndpoints.LockLock(lockId),
+                    new ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandOnlyRequest(), ct),
 
-                DoorCommandKind.OverrideUnlockLocksetTemporarily => await session.PostAsync<SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
-                    SyleLio.Lockset.Integrations.DormaKaba.Eplex.Htpp.DormaEndpoints.LockUnlock(lockId),
-                    new SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandOnlyRequest(), ct),
+                DoorCommandKind.OverrideUnlockLocksetTemporarily => await session.PostAsync<ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
+                    ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp.DormaEndpoints.LockUnlock(lockId),
+                    new ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandOnlyRequest(), ct),
 
-                DoorCommandKind.OverrideLockLocksetsIndefinitely => await session.PostAsync<SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
-                    SyleLio.Lockset.Integrations.DormaKaba.Eplex.Htpp.DormaEndpoints.LockLockdown(lockId),
-                    new SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandOnlyRequest(), ct),
+                DoorCommandKind.OverrideLockLocksetsIndefinitely => await session.PostAsync<ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
+                    ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp.DormaEndpoints.LockLockdown(lockId),
+                    new ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandOnlyRequest(), ct),
 
                 DoorCommandKind.CancelLocksetLockdown => await TryCancelLockdownAsync(session, lockId, ct),
 
                 DoorCommandKind.CancelLocksetsLockdown => await TryCancelLockdownAsync(session, lockId, ct),
 
-                DoorCommandKind.OverrideUnlockLocksetsIndefinitely => await session.PostAsync<SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
-                    SyleLio.Lockset.Integrations.DormaKaba.Eplex.Htpp.DormaEndpoints.LockEmergencyPassage(lockId),
-                    new SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandOnlyRequest(), ct),
+                DoorCommandKind.OverrideUnlockLocksetsIndefinitely => await session.PostAsync<ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
+                    ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp.DormaEndpoints.LockEmergencyPassage(lockId),
+                    new ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandOnlyRequest(), ct),
 
                 _ => throw new NotSupportedException($"Unsupported command kind: {p.Command}")
             };

@@ -6,12 +6,12 @@
  * DormaCodeMap. Any exception while reading the body is swallowed, and the event is still emitted
  * with whatever fields were set before the failure.
  */
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Events;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Events;
 using System.Text.Json;
 
-namespace SyleLio.Lockset.Integrations.DormaKaba.Eplex
+namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
 {
     /// <summary>
     /// Normalizes Dorma Eplex "legacy" events (Audit/Status/TransferStatus)

@@ -7,14 +7,14 @@
  * removes its routers from two vendor collections. Lock status goes through the status requester,
  * and the nested classes hold the firmware, store-status and router payloads.
  */
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos;
-using SyleLio.Lockset.Abstract.Gateways;
-using SyleLio.Lockset.Abstract.Models;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex.Htpp;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos;
+using ProtectorNet.Lockset.Abstract.Gateways;
+using ProtectorNet.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp;
 using Microsoft.Extensions.Logging;
-using SyleLio.Lockset.Abstract.Exceptions;
+using ProtectorNet.Lockset.Abstract.Exceptions;
 
-namespace SyleLio.Lockset.Integrations.DormaKaba.Eplex;
+namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex;
 
 public sealed class DormaGatewayPort : ILocksetGatewayPort
 {

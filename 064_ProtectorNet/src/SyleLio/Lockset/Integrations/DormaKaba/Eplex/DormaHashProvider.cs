@@ -10,13 +10,13 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.Db;
-using SyleLio.DateHelpers;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Db;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.Lockset.Integrations.DormaKaba.Eplex;
+namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex;
 
 /// <summary>
 /// DormaKaba hash provider. Each hash is the lowercase-hex SHA-256 of the compact JSON basis of

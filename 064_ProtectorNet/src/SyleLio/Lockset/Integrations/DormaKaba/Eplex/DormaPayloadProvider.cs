@@ -17,13 +17,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors.CardFormats;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Db;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.CommonActors.CardFormats;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.Lockset.Integrations.DormaKaba.Eplex
+namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
 {
     /// <summary>
     /// Holds only injected collaborators and no per-build state, so each call works solely from its

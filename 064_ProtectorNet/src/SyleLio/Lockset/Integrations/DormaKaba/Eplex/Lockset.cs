@@ -9,26 +9,26 @@
  */
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.CommonActors.Helpers;
-using SyleLio.Controllers;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Core.Extensions;
-using SyleLio.Core.Models.Enums;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Commands;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.Abstract.Events;
-using SyleLio.Lockset.Abstract.Gateways;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex.Dtos;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex.Events;
-using SyleLio.Lockset.Integrations.DormaKaba.Eplex.Htpp;
-using SyleLio.Notifications.Helpers;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.CommonActors.Helpers;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Core.Extensions;
+using ProtectorNet.Core.Models.Enums;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Commands;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.Abstract.Events;
+using ProtectorNet.Lockset.Abstract.Gateways;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Events;
+using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp;
+using ProtectorNet.Notifications.Helpers;
+using ProtectorNet.StatusManager.Abstract;
 using System.Linq;
 
-namespace SyleLio.Lockset.Integrations.DormaKaba.Eplex
+namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
 {
     public sealed class DormaRegistration : ILocksetIntegrationRegistration
     {

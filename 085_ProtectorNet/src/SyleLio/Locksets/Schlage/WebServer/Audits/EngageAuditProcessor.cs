@@ -5,24 +5,24 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyleLio.CommonActors;
-using SyleLio.Controllers;
-using SyleLio.Controllers.Gen1.Abstract;
-using SyleLio.Controllers.Gen1.Status;
-using SyleLio.Controllers.Gen1.Status.Enums;
-using SyleLio.Database.SQL;
-using SyleLio.DateHelpers;
-using SyleLio.Db;
-using SyleLio.Lockset.Schlage.Common;
-using SyleLio.Lockset.Schlage.Common.DTO.Enums;
-using SyleLio.Locksets.Schlage.Common;
-using SyleLio.MultiTenant.Database;
-using SyleLio.NCE;
-using SyleLio.Notifications;
-using SyleLio.Notifications.Helpers;
-using SyleLio.StatusManager.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Controllers.Gen1.Status.Enums;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Schlage.Common;
+using ProtectorNet.Lockset.Schlage.Common.DTO.Enums;
+using ProtectorNet.Locksets.Schlage.Common;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications;
+using ProtectorNet.Notifications.Helpers;
+using ProtectorNet.StatusManager.Abstract;
 
-namespace SyleLio.Locksets.Schlage.WebServer.Audits
+namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
 {
     /// <summary>
     /// Turns one gateway audit for a lock into cached status updates, live lock-status pushes and

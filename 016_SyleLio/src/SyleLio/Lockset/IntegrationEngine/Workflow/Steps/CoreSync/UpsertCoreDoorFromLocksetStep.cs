@@ -5,12 +5,12 @@
  * the integration key with those two ids, and the returned door id is used only in the success
  * message.
  */
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Models;
-using SyleLio.Lockset.IntegrationEngine.Abstractions.Models.Types;
-using SyleLio.Lockset.IntegrationEngine.CoreSync;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Models.Types;
+using ProtectorNet.Lockset.IntegrationEngine.CoreSync;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Steps.CoreSync;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.CoreSync;
 
 public sealed class UpsertCoreDoorFromLocksetStep : ILocksetIntegrationStep
 {

@@ -4,12 +4,12 @@
  * after RequireGateway has been called. The step then stores the new panel id back in the bag for
  * later steps.
  */
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Models;
-using SyleLio.Lockset.IntegrationEngine.Abstractions.Models.Types;
-using SyleLio.Lockset.IntegrationEngine.CoreSync;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Models.Types;
+using ProtectorNet.Lockset.IntegrationEngine.CoreSync;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Steps.CoreSync;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.CoreSync;
 
 public sealed class UpsertCorePanelFromGatewayStep : ILocksetIntegrationStep
 {

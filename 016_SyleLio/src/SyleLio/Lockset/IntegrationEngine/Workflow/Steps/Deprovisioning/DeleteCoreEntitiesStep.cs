@@ -6,15 +6,15 @@
  * A single SaveChangesAsync commits all of this before the session stop, so a failed stop never
  * undoes the cleanup.
  */
-using SyleLio.Db;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Models;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Models;
+using ProtectorNet.MultiTenant.Database;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
 
 /// <summary>
 /// Soft-deletes the local Devices, Gateways (panels) and Doors of an integration
@@ -79,7 +79,7 @@ public sealed class DeleteCoreEntitiesStep : ILocksetIntegrationStep
             // An existing DeletedOn is kept, so a rerun does not move the original deletion time,
             // but the status is set every time.
             d.DeletedOn = d.DeletedOn.HasValue ? d.DeletedOn : now;
-            d.VendorSyncStatus = SyleLio.Db.LocksetIntegations.VendorSyncStatus.Deprovisioned;
+            d.VendorSyncStatus = ProtectorNet.Db.LocksetIntegations.VendorSyncStatus.Deprovisioned;
         }
 
         // Soft-delete Gateways / Panels (same config)

@@ -2,10 +2,10 @@
  * Gives the gateway-lockset deletion step its workflow name and scopes it to one gateway, keyed by
  * the integration key and that gateway's external id.
  */
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Models;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
 
 /// <summary>
 /// Deletes the lockset devices belonging to the gateway on the vendor.

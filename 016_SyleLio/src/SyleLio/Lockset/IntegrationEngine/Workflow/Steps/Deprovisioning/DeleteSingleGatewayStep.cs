@@ -7,12 +7,12 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.EntityFrameworkCore;
-using SyleLio.MultiTenant.Database;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Models;
-using SyleLio.Db.LocksetIntegations;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Models;
+using ProtectorNet.Db.LocksetIntegations;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
 
 /// <summary>
 /// Deletes the gateway itself on the vendor.

@@ -8,13 +8,13 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.Db;
-using SyleLio.Db.LocksetIntegations;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Models;
-using SyleLio.MultiTenant.Database;
+using ProtectorNet.Db;
+using ProtectorNet.Db.LocksetIntegations;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Models;
+using ProtectorNet.MultiTenant.Database;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
 
 /// <summary>
 /// Step: deprovision.delete-single-lockset

@@ -9,11 +9,11 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Gateways;
-using SyleLio.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Gateways;
+using ProtectorNet.Lockset.Abstract.Models;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
 
 internal static class DeprovisionHelpers
 {
@@ -67,13 +67,13 @@ public sealed class DeleteExternalSiteStep : ILocksetIntegrationStep
         if (configPort is null)
             return StepResult.Ok("No ConfigPort configured — skipping vendor site deletion.");
 
-        var dbLocator = ctx.ServiceProvider.GetRequiredService<SyleLio.MultiTenant.Database.ITenantDatabaseLocator>();
+        var dbLocator = ctx.ServiceProvider.GetRequiredService<ProtectorNet.MultiTenant.Database.ITenantDatabaseLocator>();
         // The tenant database context is disposed when the method returns, after whichever
         // SaveChangesAsync call runs.
         using var db = await dbLocator.LocateDatabase(ctx.TenantId);
 
         // An IntegrationConfigId of 0 skips the lookup and leaves config null.
-        SyleLio.Db.LocksetIntegrationConfig? config = ctx.IntegrationConfigId != 0
+        ProtectorNet.Db.LocksetIntegrationConfig? config = ctx.IntegrationConfigId != 0
             ? await db.LocksetIntegrationConfigs.FirstOrDefaultAsync(c => c.Id == ctx.IntegrationConfigId, ct)
             : null;
 

@@ -4,11 +4,11 @@
  * missing factory, a null port or a blank returned id ends the step as a failure, and the context
  * is left untouched.
  */
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.Abstract.Models;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
 
 public sealed class CreateExternalSiteStep : ILocksetIntegrationStep
 {

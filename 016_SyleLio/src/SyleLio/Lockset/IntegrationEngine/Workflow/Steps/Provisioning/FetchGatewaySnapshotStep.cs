@@ -3,11 +3,11 @@
  * under the bag key "GatewaySnapshot" for later steps. The context must name a gateway, and
  * RequireGateway checks this both when the scope is built and again on execution.
  */
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Gateways;
-using SyleLio.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Gateways;
+using ProtectorNet.Lockset.Abstract.Models;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
 
 public sealed class FetchGatewaySnapshotStep : ILocksetIntegrationStep
 {

@@ -4,11 +4,11 @@
  * must carry both a gateway id and a lockset id, which RequireLockset checks at scope time and
  * again on execution.
  */
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Gateways;
-using SyleLio.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Gateways;
+using ProtectorNet.Lockset.Abstract.Models;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
 
 public sealed class FetchLocksetSnapshotStep : ILocksetIntegrationStep
 {

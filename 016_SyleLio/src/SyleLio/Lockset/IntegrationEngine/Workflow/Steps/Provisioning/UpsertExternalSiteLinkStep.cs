@@ -4,11 +4,11 @@
  * text argument. The call's return value is discarded, success is reported once it returns, and
  * exceptions from the port are not caught here.
  */
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.Abstract.Models;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
 
 public sealed class UpsertExternalSiteLinkStep : ILocksetIntegrationStep
 {

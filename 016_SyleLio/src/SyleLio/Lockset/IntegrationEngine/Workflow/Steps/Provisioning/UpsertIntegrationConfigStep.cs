@@ -5,14 +5,14 @@
  * while building or inserting the row becomes an UPSERT_FAILED result.
  */
 using Microsoft.Extensions.DependencyInjection;
-using SyleLio.DateHelpers;
-using SyleLio.Lockset.Abstract;
-using SyleLio.Lockset.Abstract.Configuration;
-using SyleLio.Lockset.Abstract.Models;
-using SyleLio.Lockset.Abstract.Repositories;
-using SyleLio.Db;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Configuration;
+using ProtectorNet.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract.Repositories;
+using ProtectorNet.Db;
 
-namespace SyleLio.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
+namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
 
 public sealed class UpsertIntegrationConfigStep : ILocksetIntegrationStep
 {

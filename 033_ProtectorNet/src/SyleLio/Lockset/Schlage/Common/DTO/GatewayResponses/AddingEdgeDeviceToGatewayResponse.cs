@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace SyleLio.Lockset.Schlage.Common.DTO.GatewayResponses
+namespace ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses
 {
     /// <summary>
     /// Reply returned after a lock is linked to a gateway, with the new link's details under

@@ -2,7 +2,7 @@ using System;
 
 using System.Runtime.Serialization;
 
-namespace SyleLio.Lockset.Schlage.Common.DTO.GatewayResponses
+namespace ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses
 {
     /// <summary>
     /// Reply holding one linked lock's full configuration under "edgeDevice".

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using System.Runtime.Serialization;
 
-namespace SyleLio.Lockset.Schlage.Common.DTO.GatewayResponses
+namespace ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses
 {
     /// <summary>
     /// Status reply for a single lock.

@@ -5,11 +5,11 @@
  */
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
-using SyleLio.Db;
+using ProtectorNet.Db;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.Postgres.Migrations.Migrations
+namespace ProtectorNet.Database.SQL.Postgres.Migrations.Migrations
 {
     /// <inheritdoc />
     [DbContext(typeof(MainDatabaseContext))]

@@ -1,6 +1,6 @@
 using Microsoft.EntityFrameworkCore.Migrations;
 
-namespace SyleLio.Database.SQL.Postgres.Migrations.Migrations
+namespace ProtectorNet.Database.SQL.Postgres.Migrations.Migrations
 {
     /// <summary>
     /// Migration for adding background BLE setting to users table

@@ -4,9 +4,9 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace SyleLio.Database.SQL.Postgres.Migrations.Migrations;
+namespace ProtectorNet.Database.SQL.Postgres.Migrations.Migrations;
 
-[DbContext(typeof(global::SyleLio.Db.MainDatabaseContext))]
+[DbContext(typeof(global::ProtectorNet.Db.MainDatabaseContext))]
 [Migration("20260525120000_MacAddressUppercase")]
 public partial class MacAddressUppercase : Migration
 {
