@@ -1,0 +1,25 @@
+/*
+ * Entry point of the web server. The host reads appsettings.json from the content root (Kestrel's
+ * endpoints among its keys), logs through NLog and leaves the services and the request pipeline to
+ * Startup.
+ */
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Hosting;
+using NLog.Web;
+using ProtectorNet.App.Deployed;
+
+namespace App.WebServer
+{
+    public class Program
+    {
+        public static void Main(string[] args)
+        {
+            CreateHostBuilder(args).Build().Run();
+        }
+
+        public static IHostBuilder CreateHostBuilder(string[] args) =>
+            Host.CreateDefaultBuilder(args)
+                .ConfigureWebHostDefaults(webBuilder => webBuilder.UseStartup<Startup>())
+                .UseNLog();
+    }
+}
