@@ -5,6 +5,7 @@
  */
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 using NLog.Web;
 using ProtectorNet.App.Deployed;
 
@@ -20,6 +21,7 @@ namespace App.WebServer
         public static IHostBuilder CreateHostBuilder(string[] args) =>
             Host.CreateDefaultBuilder(args)
                 .ConfigureWebHostDefaults(webBuilder => webBuilder.UseStartup<Startup>())
+                .ConfigureLogging(logging => logging.ClearProviders())
                 .UseNLog();
     }
 }
