@@ -66,9 +66,9 @@ public class DatabaseMigrator : IDatabaseMigrator
 
     /// <summary>
     /// Opens its own context and GetDatabaseStatus opens a second one, so the status is read before
-    /// this context does any work.
+    /// this context does any work. Returns the status found before migrating.
     /// </summary>
-    public async Task PerformMigration(Guid tenantId)
+    public async Task<MigrationMode> PerformMigration(Guid tenantId)
     {
         _log.LogInformation($"Performing database migration for tenant {tenantId}");
 
@@ -106,6 +106,6 @@ public class DatabaseMigrator : IDatabaseMigrator
                 break;
         }
 
-
+        return dbStatus;
     }
 }

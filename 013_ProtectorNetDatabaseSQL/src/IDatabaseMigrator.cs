@@ -6,5 +6,5 @@ namespace ProtectorNet.Database.SQL;
 public interface IDatabaseMigrator
 {
     Task<MigrationMode> GetDatabaseStatus(Guid tenantId);
-    Task PerformMigration(Guid tenantId);
+    Task<MigrationMode> PerformMigration(Guid tenantId);
 }

@@ -522,16 +522,4 @@ namespace ProtectorNet.Database.SQL
         #endregion
     }
 
-
-    /// <summary>
-    /// Names the migration states. NoneNeeded is the first member and so has the value 0, which
-    /// means an uninitialised MigrationMode reads as NoneNeeded.
-    /// </summary>
-    public enum MigrationMode
-    {
-        NoneNeeded,
-        FreshStart,
-        UpgradeOld,
-        PendingNewMigrations
-    }
 }

@@ -11,6 +11,12 @@ namespace ProtectorNet.Database.SQL
         /// </summary>
         FreshStart,
         UpgradeOld,
-        PendingNewMigrations
+        PendingNewMigrations,
+        /// <summary>
+        /// Names the callers use for the same states.
+        /// </summary>
+        UpToDate = NoneNeeded,
+        RequiresBaseline = FreshStart,
+        Identities = FreshStart
     }
 }
