@@ -25,7 +25,6 @@ using ProtectorNet.Lang;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.PanelChangeTracker;
-using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.Cameras.Abstract;
 using Microsoft.EntityFrameworkCore;
@@ -544,6 +543,122 @@ namespace ProtectorNet.Db
             _panelChangeTracker.MarkAsChanged(_tenant.Id, Partitions.Where(a => a.Id == partitionId).First());
         }
 
+        #endregion
+
+        #region Model
+        /// <summary>
+        /// Every foreign key is set to DeleteBehavior.Restrict, so deleting a principal that still
+        /// has dependents fails instead of cascading. This runs before the explicit relationships
+        /// below, so keys those add keep the default behaviour unless they set their own.
+        /// </summary>
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            base.OnModelCreating(modelBuilder);
+
+            foreach (var relationship in modelBuilder.Model.GetEntityTypes().SelectMany(e => e.GetForeignKeys()))
+                relationship.DeleteBehavior = DeleteBehavior.Restrict;
+
+            // Mapped to a database view rather than a table. Rows are keyed by the pair Category
+            // and Id, so the same Id may appear under different categories.
+            modelBuilder.Entity<StatusDevice>().ToView("StatusDevices").HasKey(new[] { "Category", "Id" });
+
+            //Allows for index on date time
+            modelBuilder.Entity<StoredNotification>().HasIndex(b => b.UtcDate);
+            modelBuilder.Entity<StoredNotification>().HasIndex(b => b.StateType);
+            
+
+            modelBuilder.Entity<Administrator>().HasOne(e => e.Authenticator).WithOne(e => e.Administrator);
+            
+
+            modelBuilder.Entity<AccessPrivilegeGroupUsers>().HasKey(bc => new { bc.UserId, bc.AccessPrivilegeGroupId });
+            modelBuilder.Entity<AccessPrivilegeGroupUsers>().HasOne(bc => bc.User).WithMany(b => b.AccessPrivillegeGroups).HasForeignKey(bc => bc.UserId);
+            modelBuilder.Entity<AccessPrivilegeGroupUsers>().HasOne(bc => bc.AccessPrivilegeGroup).WithMany(c => c.Users).HasForeignKey(bc => bc.AccessPrivilegeGroupId);
+
+
+           
+            modelBuilder.Entity<AlertAcknowledgement>().HasKey(bc => new { bc.AlertNotificationId, bc.AdministratorId });
+            
+
+            modelBuilder.Entity<AceVariable>().HasKey(e => new { e.Key, e.PartitionId });
+           
+            modelBuilder.Entity<UserPartitions>().HasKey(bc => new { bc.UserId, bc.PartitionId });
+            modelBuilder.Entity<UserPartitions>().HasOne(bc => bc.User).WithMany(b => b.Partitions).HasForeignKey(bc => bc.UserId);
+            modelBuilder.Entity<UserPartitions>().HasOne(bc => bc.Partition).WithMany(c => c.Users).HasForeignKey(bc => bc.PartitionId);
+
+
+            modelBuilder.Entity<RuleGroupAdministrator>().HasKey(bc => new { bc.AdministratorId, bc.RuleGroupId });
+            modelBuilder.Entity<RuleGroupAdministrator>().HasOne(bc => bc.Administrator).WithMany(b => b.RuleGroups).HasForeignKey(bc => bc.AdministratorId);
+            modelBuilder.Entity<RuleGroupAdministrator>().HasOne(bc => bc.RuleGroup).WithMany(c => c.Administrators).HasForeignKey(bc => bc.RuleGroupId);
+
+            modelBuilder.Entity<SecurityGroupAdministrator>().HasKey(bc => new { bc.AdministratorId, bc.SecurityGroupId });
+            modelBuilder.Entity<SecurityGroupAdministrator>().HasOne(bc => bc.Administrator).WithMany(b => b.SecurityGroups).HasForeignKey(bc => bc.AdministratorId);
+            modelBuilder.Entity<SecurityGroupAdministrator>().HasOne(bc => bc.SecurityGroup).WithMany(c => c.Administrators).HasForeignKey(bc => bc.SecurityGroupId);
+
+            modelBuilder.Entity<Alarm.PartitionZone>().HasKey(bc => new { bc.AlarmPartitionId, bc.AlarmZoneId });
+            modelBuilder.Entity<Alarm.PartitionZone>().HasOne(bc => bc.AlarmPartition).WithMany(bc => bc.PartitionZones).HasForeignKey(bc => bc.AlarmPartitionId);
+            modelBuilder.Entity<Alarm.PartitionZone>().HasOne(bc => bc.AlarmZone).WithMany(bc => bc.PartitionZones).HasForeignKey(bc => bc.AlarmZoneId);
+
+            modelBuilder.Entity<Alarm.PartitionAccessCode>().HasKey(bc => new { bc.AlarmPartitionId, bc.AlarmAccessCodeId });
+            modelBuilder.Entity<Alarm.PartitionAccessCode>().HasOne(bc => bc.AlarmPartition).WithMany(bc => bc.PartitionAccessCodes).HasForeignKey(bc => bc.AlarmPartitionId);
+            modelBuilder.Entity<Alarm.PartitionAccessCode>().HasOne(bc => bc.AlarmAccessCode).WithMany(bc => bc.PartitionAccessCodes).HasForeignKey(bc => bc.AlarmAccessCodeId);
+
+            modelBuilder.Entity<APBUserPosition>().HasKey(b => new { b.UserId, b.SiteId });
+            modelBuilder.Entity<APGFloorAssignment>().HasKey(b => new { b.UserTimeZoneId, b.AccessPrivilegeGroupId, b.FloorId });
+            modelBuilder.Entity<APGReaderAssignment>().HasKey(b => new { b.UserTimeZoneId, b.AccessPrivilegeGroupId, b.ReaderId });
+            // Permission is part of the key, so one administrator can hold several permissions on
+            // one partition, but never the same permission twice.
+            modelBuilder.Entity<AdministratorPartitionPrivilege>().HasKey(b => new { b.PartitionId, b.AdministratorId, b.Permission });
+
+
+            modelBuilder.Entity<UserDescriptionFieldValue>().HasKey(b => new { b.DescriptionFieldId, b.UserId });
+
+            // Six self-references on Map. Each gets its own foreign key by convention, so links in
+            // different directions do not share a column.
+            modelBuilder.Entity<Map>().HasOne<Map>(a => a.NorthMap);
+            modelBuilder.Entity<Map>().HasOne<Map>(a => a.SouthMap);
+            modelBuilder.Entity<Map>().HasOne<Map>(a => a.AboveMap);
+            modelBuilder.Entity<Map>().HasOne<Map>(a => a.BelowMap);
+            modelBuilder.Entity<Map>().HasOne<Map>(a => a.EastMap);
+            modelBuilder.Entity<Map>().HasOne<Map>(a => a.WestMap);
+
+            modelBuilder.Entity<User>().HasMany(a => a.AccessPrivillegeGroups);
+
+            modelBuilder.Entity<User>().HasMany(a => a.Partitions);
+           
+            // APBTimeOut is set as optional here regardless of how the property is declared, so
+            // null is stored when no timeout is set.
+            modelBuilder.Entity<Site>().Property("APBTimeOut").IsRequired(false);
+
+            // The strings stored in Discriminator decide which subclass a row loads as. Renaming a
+            // value leaves existing rows unreadable as that type.
+            modelBuilder.Entity<HardwarePanel>()
+                .HasDiscriminator<string>("Discriminator")
+                .HasValue<ElevatorPanel>("ElevatorPanel")
+                .HasValue<DoorPanel>("DoorPanel")
+                .HasValue<IOPanel>("IOPanel");
+
+
+            modelBuilder.Entity<DoorBase>()
+                .HasDiscriminator<string>("Discriminator")
+                .HasValue<Door>("Door")
+                .HasValue<MonitoredDoor>("MonitoredDoor")
+                .HasValue<UnmanagedDoor>("UnmanagedDoor");
+
+
+            // Dashboard
+            modelBuilder.Entity<DashboardAdminAssignment>().HasKey(e => new { e.DashboardId, e.AdministratorId });
+            modelBuilder.Entity<DashboardSecurityGroupAssignment>().HasKey(e => new { e.DashboardId, e.SecurityGroupId });
+
+            // Visitors
+            modelBuilder.Entity<VisitAPG>().HasKey(e => new { e.VisitId, e.AccessPrivilegeGroupId });
+            modelBuilder.Entity<RoomAPG>().HasKey(e => new { e.RoomId, e.AccessPrivilegeId });
+            modelBuilder.Entity<TempAPGUserRecord>().HasKey(e => new { e.APGId, e.UserId, e.VisitId });
+            // The slot mask is stored as its two private 64-bit halves.
+            modelBuilder.Entity<Reservation>().HasKey(e => new { e.RoomId, e.Date });
+            modelBuilder.Entity<Reservation>().Property<ulong>("_upper");
+            modelBuilder.Entity<Reservation>().Property<ulong>("_lower");
+
+        }
         #endregion
 
         #region Change Tracker
