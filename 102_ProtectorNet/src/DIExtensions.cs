@@ -1,4 +1,5 @@
 using ProtectorNet.Database.SQL.Postgres;
+using System;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Database.SQL;
 
@@ -11,6 +12,9 @@ namespace ProtectorNet
 		/// </summary>
 		public static IServiceCollection AddPostgresDatabaseOperations(this IServiceCollection serviceCollection)
 		{
+			// The model writes local DateTimes into "timestamp with time zone" columns, as Npgsql did
+			// before version 6; this must be set before Npgsql is first used.
+			AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
 			serviceCollection.AddTransient<IDatabaseOperations, PostgresDatabaseOperations>();
 			serviceCollection.AddTransient<IDatabaseMigrator, DatabaseMigrator>();
 			serviceCollection.AddTransient<IDatabaseMigratorOperations, PostgresDatabaseMigratorOperations>();

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
@@ -39,7 +40,7 @@ public class TenantDatabaseLocator : ITenantDatabaseLocator
             case DatabaseProviderType.MSSQL:
                 optionsBuilder.UseSqlServer(connString, e =>
                 {
-                    e.MigrationsAssembly("SyleLio.Database.SQL.MSSQL.Migrations");
+                    e.MigrationsAssembly(typeof(MainDatabaseContext).Assembly.GetName().Name);
                     // Commands on SQL Server may run up to 600 seconds; the Postgres branch keeps
                     // the provider default.
                     e.CommandTimeout(600);
@@ -48,10 +49,12 @@ public class TenantDatabaseLocator : ITenantDatabaseLocator
             case DatabaseProviderType.Postgres:
                 optionsBuilder.UseNpgsql(connString, e =>
                 {
-                    e.MigrationsAssembly("SyleLio.Database.SQL.Postgres.Migrations");
+                    e.MigrationsAssembly(typeof(MainDatabaseContext).Assembly.GetName().Name);
                 });
                 break;
         }
+
+        optionsBuilder.ReplaceService<IMigrationsAssembly, ProviderMigrationsAssembly>();
 
         // The options and the tenant are passed in explicitly; the remaining constructor arguments
         // come from the service provider.
