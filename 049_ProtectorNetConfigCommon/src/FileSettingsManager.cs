@@ -211,6 +211,19 @@ namespace ProtectorNet.Config.Common
             return settings;
         }
 
+        public RENBELIXServerOptions LoadRENBELIXServer()
+        {
+            var settings = new RENBELIXServerOptions();
+
+            if (!File.Exists(_pathLocator.RENBELIXServerAppSettingsPath)) return settings;
+
+            // The alarm server's own file holds its options under "ServerOptions", the section
+            // AppConfig maps.
+            string rawJson = File.ReadAllText(_pathLocator.RENBELIXServerAppSettingsPath);
+
+            return JsonConvert.DeserializeObject<AppConfig>(rawJson)?.ServerOptions ?? settings;
+        }
+
         /// <summary>
         /// Saving requires an existing file, because only values inside it are replaced. The
         /// database provider, language and both port keys must already be present or SelectToken

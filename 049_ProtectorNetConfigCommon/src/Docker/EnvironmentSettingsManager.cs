@@ -13,6 +13,11 @@ namespace ProtectorNet.Config.Common.Docker
 	        return new SchlageServerOptions();
         }
 
+        public RENBELIXServerOptions LoadRENBELIXServer()
+        {
+	        return new RENBELIXServerOptions();
+        }
+
         public SystemManagerOptions LoadSystemManager()
         {
 	        // SysManagerPort is declared in DockerEnvironment but not read here, so the system

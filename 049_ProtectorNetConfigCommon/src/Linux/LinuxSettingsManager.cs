@@ -91,6 +91,17 @@ public class LinuxSettingsManager : ISettingsManager
         throw new NotSupportedException();
     }
 
+    public RENBELIXServerOptions LoadRENBELIXServer()
+    {
+        var settings = new RENBELIXServerOptions();
+
+        if (!File.Exists(_pathLocator.RENBELIXServerAppSettingsPath)) return settings;
+
+        var appSettingsText = File.ReadAllText(_pathLocator.RENBELIXServerAppSettingsPath);
+
+        return JsonConvert.DeserializeObject<AppConfig>(appSettingsText)?.ServerOptions ?? settings;
+    }
+
     public Task Save(WebServerOptions settings)
     {
         throw new NotSupportedException();
