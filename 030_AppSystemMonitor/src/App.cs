@@ -42,6 +42,7 @@ namespace AppSystemMonitor
                     services.AddWebServerOptions(settingsManager);
                     services.AddSystemManagerOptions(settingsManager);
                     services.AddSchlageServerOptions(settingsManager);
+                    services.AddRENBELIXServerOptions(settingsManager);
 
                     // MainWindow
                     services.AddTransient(typeof(MainWindow));

@@ -126,6 +126,8 @@ namespace AppSystemMonitor
             ManagerMonitor.StatusChanged += ManagerMonitor_StatusChanged;
             WebMonitor.StatusChanged += WebMonitor_StatusChanged;
             SchlageMonitor.StatusChanged += SchlageServer_StatusChanged;
+            RecordingMonitor.StatusChanged += RecordingMonitor_StatusChanged;
+            RENBELIXMonitor.StatusChanged += RENBELIXMonitor_StatusChanged;
 
             // Each popup row gets its own view model wrapping one monitor, so rows update
             // independently.
@@ -163,14 +165,14 @@ namespace AppSystemMonitor
                     // StatusChanged.
                     Dispatcher.BeginInvoke(() =>
                     {
-                        MainPopup.ShowBalloonTip(string.Format(UIResources.WebServerStoppedTitle, Vendor.ProductName), string.Format(UIResources.WebServerStoppedMessage, Vendor.ProductName), Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Error);
+                        MainPopup.ShowNotification(string.Format(UIResources.WebServerStoppedTitle, Vendor.ProductName), string.Format(UIResources.WebServerStoppedMessage, Vendor.ProductName), H.NotifyIcon.Core.NotificationIcon.Error);
                     });
                 }
                 else if (e.NewStatus == System.ServiceProcess.ServiceControllerStatus.Running)
                 {
                     Dispatcher.BeginInvoke(() =>
                     {
-                        MainPopup.ShowBalloonTip(string.Format(UIResources.WebServerStartedTitle, Vendor.ProductName), UIResources.WebServerStartedMessage, Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Info);
+                        MainPopup.ShowNotification(string.Format(UIResources.WebServerStartedTitle, Vendor.ProductName), UIResources.WebServerStartedMessage, H.NotifyIcon.Core.NotificationIcon.Info);
                     });
                 }
             }
@@ -196,14 +198,14 @@ namespace AppSystemMonitor
                 {
                     Dispatcher.BeginInvoke(() =>
                     {
-                        MainPopup.ShowBalloonTip(string.Format(UIResources.SQLStoppedTitle, Vendor.ProductName), string.Format(UIResources.SQLStoppedMessage, Vendor.ProductName), Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Error);
+                        MainPopup.ShowNotification(string.Format(UIResources.SQLStoppedTitle, Vendor.ProductName), string.Format(UIResources.SQLStoppedMessage, Vendor.ProductName), H.NotifyIcon.Core.NotificationIcon.Error);
                     });
                 }
                 else if (e.NewStatus == System.ServiceProcess.ServiceControllerStatus.Running)
                 {
                     Dispatcher.BeginInvoke(() =>
                     {
-                        MainPopup.ShowBalloonTip(string.Format(UIResources.SQLStartedTitle, Vendor.ProductName), string.Format(UIResources.SQLStartedMessage, Vendor.ProductName), Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Info);
+                        MainPopup.ShowNotification(string.Format(UIResources.SQLStartedTitle, Vendor.ProductName), string.Format(UIResources.SQLStartedMessage, Vendor.ProductName), H.NotifyIcon.Core.NotificationIcon.Info);
                     });
                 }
             }
@@ -227,14 +229,14 @@ namespace AppSystemMonitor
                 {
                     Dispatcher.BeginInvoke(() =>
                     {
-                        MainPopup.ShowBalloonTip(string.Format(UIResources.SysManagerStoppedTitle, Vendor.ProductName), UIResources.SysManagerStoppedMessage, Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Error);
+                        MainPopup.ShowNotification(string.Format(UIResources.SysManagerStoppedTitle, Vendor.ProductName), UIResources.SysManagerStoppedMessage, H.NotifyIcon.Core.NotificationIcon.Error);
                     });
                 }
                 else if (e.NewStatus == System.ServiceProcess.ServiceControllerStatus.Running)
                 {
                     Dispatcher.BeginInvoke(() =>
                     {
-                        MainPopup.ShowBalloonTip(string.Format(UIResources.SysManagerStartedTitle, Vendor.ProductName), string.Format(UIResources.SysManagerStartedMessage, Vendor.ProductName), Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Info);
+                        MainPopup.ShowNotification(string.Format(UIResources.SysManagerStartedTitle, Vendor.ProductName), string.Format(UIResources.SysManagerStartedMessage, Vendor.ProductName), H.NotifyIcon.Core.NotificationIcon.Info);
                     });
                 }
             }
@@ -258,14 +260,14 @@ namespace AppSystemMonitor
                 {
                     Dispatcher.BeginInvoke(() =>
                     {
-                        MainPopup.ShowBalloonTip(string.Format(UIResources.SchlageServerStoppedTitle, Vendor.ProductName), UIResources.SchlageServerStoppedMessage, Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Error);
+                        MainPopup.ShowNotification(string.Format(UIResources.SchlageServerStoppedTitle, Vendor.ProductName), UIResources.SchlageServerStoppedMessage, H.NotifyIcon.Core.NotificationIcon.Error);
                     });
                 }
                 else if (e.NewStatus == System.ServiceProcess.ServiceControllerStatus.Running)
                 {
                     Dispatcher.BeginInvoke(() =>
                     {
-                        MainPopup.ShowBalloonTip(string.Format(UIResources.SchlageServerStartedTitle, Vendor.ProductName), string.Format(UIResources.SchlageServerStartedMessage, Vendor.ProductName), Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Info);
+                        MainPopup.ShowNotification(string.Format(UIResources.SchlageServerStartedTitle, Vendor.ProductName), string.Format(UIResources.SchlageServerStartedMessage, Vendor.ProductName), H.NotifyIcon.Core.NotificationIcon.Info);
                     });
                 }
             }
@@ -286,14 +288,14 @@ namespace AppSystemMonitor
                 {
                     Dispatcher.BeginInvoke(() =>
                     {
-                        MainPopup.ShowBalloonTip(string.Format(UIResources.RecordingServerStoppedTitle, Vendor.ProductName), UIResources.RecordingServerStoppedMessage, Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Error);
+                        MainPopup.ShowNotification(string.Format(UIResources.RecordingServerStoppedTitle, Vendor.ProductName), UIResources.RecordingServerStoppedMessage, H.NotifyIcon.Core.NotificationIcon.Error);
                     });
                 }
                 else if (e.NewStatus == System.ServiceProcess.ServiceControllerStatus.Running)
                 {
                     Dispatcher.BeginInvoke(() =>
                     {
-                        MainPopup.ShowBalloonTip(string.Format(UIResources.RecordingServerStartedTitle, Vendor.ProductName), string.Format(UIResources.RecordingServerStartedMessage, Vendor.ProductName), Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Info);
+                        MainPopup.ShowNotification(string.Format(UIResources.RecordingServerStartedTitle, Vendor.ProductName), string.Format(UIResources.RecordingServerStartedMessage, Vendor.ProductName), H.NotifyIcon.Core.NotificationIcon.Info);
                     });
                 }
             }
@@ -313,14 +315,14 @@ namespace AppSystemMonitor
                 {
                     Dispatcher.BeginInvoke(() =>
                     {
-                        MainPopup.ShowBalloonTip(string.Format(UIResources.RENBELIXServerStoppedTitle, Vendor.ProductName), UIResources.RENBELIXServerStoppedMessage, Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Error);
+                        MainPopup.ShowNotification(string.Format(UIResources.RENBELIXServerStoppedTitle, Vendor.ProductName), UIResources.RENBELIXServerStoppedMessage, H.NotifyIcon.Core.NotificationIcon.Error);
                     });
                 }
                 else if (e.NewStatus == System.ServiceProcess.ServiceControllerStatus.Running)
                 {
                     Dispatcher.BeginInvoke(() =>
                     {
-                        MainPopup.ShowBalloonTip(string.Format(UIResources.RENBELIXServerStartedTitle, Vendor.ProductName), string.Format(UIResources.RENBELIXServerStartedMessage, Vendor.ProductName), Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Info);
+                        MainPopup.ShowNotification(string.Format(UIResources.RENBELIXServerStartedTitle, Vendor.ProductName), string.Format(UIResources.RENBELIXServerStartedMessage, Vendor.ProductName), H.NotifyIcon.Core.NotificationIcon.Info);
                     });
                 }
             }

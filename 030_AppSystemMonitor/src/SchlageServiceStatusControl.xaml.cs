@@ -4,11 +4,11 @@ using System.Windows.Controls;
 namespace AppSystemMonitor
 {
     /// <summary>
-    /// Interaction logic for FenlefenServiceStatusControl.xaml
+    /// Interaction logic for SchlageServiceStatusControl.xaml
     /// </summary>
-    public partial class FenlefenServiceStatusControl : UserControl
+    public partial class SchlageServiceStatusControl : UserControl
     {
-        public FenlefenServiceStatusControl()
+        public SchlageServiceStatusControl()
         {
             // Builds the visual tree from XAML; must run before touching child controls.
             InitializeComponent();

@@ -111,6 +111,24 @@ namespace AppSystemMonitor {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to SP Recording Server.
+        /// </summary>
+        public static string RecordingService {
+            get {
+                return ResourceManager.GetString("RecordingService", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SP RENBELIX Server.
+        /// </summary>
+        public static string RENBELIXServerService {
+            get {
+                return ResourceManager.GetString("RENBELIXServerService", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to f4460a8c-9b32-4a1b-b9b1-f630015e4bdf.
         /// </summary>
         public static string UpgradeGuid {
