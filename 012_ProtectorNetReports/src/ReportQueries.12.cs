@@ -91,7 +91,7 @@ namespace ProtectorNet.Reports
 			if (request.IncludeFlags.IncludeCustomFields)
 			{
 				var customFieldsQuery = db.UserDescriptionFields.FilterSoftDeleted()
-					.FilterCustomFieldsByPartition(session, Permissions.Custom_Field_View, Permissions.User_ListBasic | Permissions.User_ListDetailed);
+					.FilterCustomFieldsByPartition(session, Permissions.View_CustomFields, Permissions.User_ListBasic | Permissions.User_ListDetailed);
 
 				// Global fields, whose PartitionId is null, are kept alongside the requested
 				// partition's fields.

@@ -263,7 +263,7 @@ namespace ProtectorNet.Reports
 		{
 			//Get valid doors
 			var doors = await db.Doors.FilterSoftDeleted()
-				.FilterActorByPermission(session, e => e.ParentPanel!.PartitionId, e => e.Id, Permissions.ViewDoor, Permissions.Control)
+				.FilterActorByPermission(session, e => e.ParentPanel!.PartitionId, e => e.Id, Permissions.View_Doors, Permissions.Control)
 				.Where(a => validPartIds.Contains(a.ParentPanel!.PartitionId))
 				.ToListAsync();
 

@@ -41,7 +41,7 @@ namespace ProtectorNet.BiDirectionalLink
             // never null.
             int[] partitionIds = null;
             if (!session.IsSysAdmin)
-                partitionIds = (await session.GetPartitionsWithPermission(Permissions.PanelView)).ToArray();
+                partitionIds = (await session.GetPartitionsWithPermission(Permissions.View_Panels)).ToArray();
 
             _commServerLink.RaiseConnectedPanelStatus(new TargetCustomerOrPartitionEventArgs(tenantId, session.CustomerId, partitionIds));
         }

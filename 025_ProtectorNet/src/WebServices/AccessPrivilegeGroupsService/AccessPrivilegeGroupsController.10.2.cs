@@ -23,7 +23,7 @@ public partial class AccessPrivilegeGroupsController
                             .FilterSoftDeleted()
                             .FilterActorByPermission(
                                 session,
-                                permission:Permissions.AccessPrivilegeGroupView)
+                                permission:Permissions.View_Access_Privilege_Groups)
                             .FirstOrDefaultAsync(e => e.Id == id, ct);
 
         var engageLockAssignments = await db.APGEngageLockAssignments

@@ -91,7 +91,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             // the admin may not view never appear. Example: if an elevator has floors 1, 2 and 3
             // and the group holds floor 2, only 1 and 3 remain.
             var query = db.Elevators.FilterSoftDeleted().Where(x => x.ParentPanel.PartitionId == accessGroup.PartitionId)
-                .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.ViewElevators, Permissions.None).SelectMany(a=> a.Floors).FilterSoftDeleted()
+                .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators, Permissions.None).SelectMany(a=> a.Floors).FilterSoftDeleted()
                 .OptionalFilter(request.Filter).Where(e => !assigned.Any(a => a.FloorId == e.Id)).Select(r => new FloorAssignmentInfo
                 {
                     Name = r.Name,

@@ -410,7 +410,7 @@ public partial class AdministratorController:SydeRo
         Administrator?              result      = await db.Administrators
             .Include(e=>e.Credentials)
             .BindCustomer(session.CustomerId)
-            .FilterGlobalByPermission(session, Permissions.AdministratorEdit)
+            .FilterGlobalByPermission(session, Permissions.Edit_Administrators)
             .FilterSoftDeleted()
             .FirstOrDefaultAsync(e => e.Id == id);
 

@@ -254,7 +254,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 // The lookup is limited to the session's customer and to administrators the
                 // session may delete under Administrators_Delete, so an id outside those bounds
                 // returns 404 instead of a permission error.
-                var admin = await db.Administrators.FilterSoftDeleted().BindCustomer(session.CustomerId).FilterGlobalByPermission(session, Permissions.Administrators_Delete).Where(a => a.Id == id).FirstOrDefaultAsync();
+                var admin = await db.Administrators.FilterSoftDeleted().BindCustomer(session.CustomerId).FilterGlobalByPermission(session, Permissions.Delete_Administrators).Where(a => a.Id == id).FirstOrDefaultAsync();
 
                 if (admin == null)
                     return new NotFoundObjectResult(id);

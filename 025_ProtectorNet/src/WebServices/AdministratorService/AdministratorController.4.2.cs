@@ -198,7 +198,7 @@ public partial class AdministratorController : SydeRo
             db.Privileges.AddRange(ParsePrivileges(administrator, request.Privileges));
 
         var securityGroups = await db.SecurityGroups.FilterSoftDeleted()
-            .FilterGlobalByPermission(session, Permissions.AddAdministrator)
+            .FilterGlobalByPermission(session, Permissions.Add_Administrators)
             .Where(e => request.SecurityGroups.Contains(e.Id))
             .Select(e => e.Id)
             .ToListAsync();

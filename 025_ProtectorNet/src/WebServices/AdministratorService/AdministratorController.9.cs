@@ -29,7 +29,7 @@ using System.Transactions;
 namespace ProtectorNet.WebServices.AdministratorService {
     public partial class AdministratorController : SydeRo {
 
-        [RequiresAccessToAnyPartition(Permissions.AdministratorView | Permissions.AdministratorAdd | Permissions.AdministratorWrite | Permissions.AdministratorDelete)]
+        [RequiresAccessToAnyPartition(Permissions.View_Administrators | Permissions.Add_Administrators | Permissions.AdministratorWrite | Permissions.Delete_Administrators)]
         [HttpGet("/api/Administrators")]
         public async Task<ActionResult<GenericPagedResponse<Administrator>>> QueryAdministrators([FromQuery] QueryAdministrators request)
         {
@@ -45,7 +45,7 @@ namespace ProtectorNet.WebServices.AdministratorService {
                     .BindCustomer(adminSession.CustomerId)
                     .FilterGlobalByPermission(
                         session: adminSession,
-                        permission: Permissions.AdministratorView | Permissions.AdministratorAdd | Permissions.AdministratorWrite | Permissions.AdministratorDelete
+                        permission: Permissions.View_Administrators | Permissions.Add_Administrators | Permissions.AdministratorWrite | Permissions.Delete_Administrators
                     )
                     .FilterSoftDeleted()
                     .OptionalFilter(request.Filter);

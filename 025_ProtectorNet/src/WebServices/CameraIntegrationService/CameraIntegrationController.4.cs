@@ -54,7 +54,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
             }
 
             var camera = await db.CameraIntegrators
-                .FilterActorByPermission(session, Permissions.Cameras_View, Permissions.Context_Door_Update)
+                .FilterActorByPermission(session, Permissions.View_Cameras, Permissions.Context_Door_Update)
                 .SelectMany(e => e.Cameras)
                 .Include(e => e.CameraIntegrator)
                 .Where(a => a.Id == id)

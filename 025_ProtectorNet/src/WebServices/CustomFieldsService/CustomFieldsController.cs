@@ -38,7 +38,7 @@ public class CustomFieldsController : SydeRo
             var query = db.UserDescriptionFields
                 .Include(e => e.FieldOptions)
                 .Include(cf => cf.Partition)
-                .FilterCustomFieldsByPartition(session, Permissions.ViewCustomField, permission)
+                .FilterCustomFieldsByPartition(session, Permissions.View_CustomFields, permission)
                 .Where(a => a.CustomerId == session.CustomerId)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter)
@@ -86,7 +86,7 @@ public class CustomFieldsController : SydeRo
             }
 
             var query = db.UserDescriptionFields.Include(e => e.FieldOptions).Where(a => a.CustomerId == session.CustomerId).Where(a => a.PartitionId == null || partitionIds.Contains(a.PartitionId.GetValueOrDefault()))
-                .FilterCustomFieldsByPartition(session, Permissions.ViewCustomField, Permissions.View)
+                .FilterCustomFieldsByPartition(session, Permissions.View_CustomFields, Permissions.View)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter)
                 .OrderBy(nameof(UserDescriptionField.SortOrder))
@@ -224,7 +224,7 @@ public class CustomFieldsController : SydeRo
     }
 
     [HttpPost("/api/CustomFields")]
-    [RequiresAccessToAnyPartition(Permissions.AddCustomField)]
+    [RequiresAccessToAnyPartition(Permissions.Add_CustomFields)]
     public async Task<ActionResult<GenericAddResponse>> AddCustomField([FromBody] AddCustomField request)
     {
         ActionResult modelStateValidationResult = null;
@@ -278,7 +278,7 @@ public class CustomFieldsController : SydeRo
             db.UserDescriptionFields.Add(userDescription);
 
             await _adminActivityFactory.SaveLinked(db, userDescription, ActivityType.Create);
-            await InclusivePrivilegesExtension.InclusiveAdd(db, session, _privilegeCache, Permissions.AddCustomField, userDescription);
+            await InclusivePrivilegesExtension.InclusiveAdd(db, session, _privilegeCache, Permissions.Add_CustomFields, userDescription);
             return Ok(new GenericAddResponse()
             {
                 Id = userDescription.Id

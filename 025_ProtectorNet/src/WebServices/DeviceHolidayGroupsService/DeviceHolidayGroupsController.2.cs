@@ -39,7 +39,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
 
             // The optional route permission narrows the listing on top of ViewHoliday. The
             // partition filter is applied after that.
-            IQueryable<HolidayIOGroup> query = db.HolidayDeviceGroups.FilterActorByPermission(session, Permissions.ViewHoliday, permission).FilterSoftDeleted().OptionalFilter(request.Filter);
+            IQueryable<HolidayIOGroup> query = db.HolidayDeviceGroups.FilterActorByPermission(session, Permissions.View_Holidays, permission).FilterSoftDeleted().OptionalFilter(request.Filter);
             if (partitionId.HasValue)
                 query = query.Where(e => e.PartitionId == partitionId.Value);
 
@@ -48,7 +48,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
             return new OkObjectResult(response);
         }
 
-        [RequiresAccessToAnyPartition(Permissions.ViewHoliday)]
+        [RequiresAccessToAnyPartition(Permissions.View_Holidays)]
         [HttpGet("/api/DeviceHolidayGroups/{Id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -59,7 +59,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
             var session = await GetAdminSession();
 
             // A missing, soft-deleted or unpermitted group all produce the same 404.
-            var holidayGroup = await db.HolidayDeviceGroups.FilterActorByPermission(session, Permissions.ViewHoliday).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync(ct);
+            var holidayGroup = await db.HolidayDeviceGroups.FilterActorByPermission(session, Permissions.View_Holidays).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync(ct);
             if (holidayGroup == null)
                 return ReturnNotFoundError("id", id);
 
@@ -67,7 +67,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
             return new OkObjectResult(new GenericFindResponse<HolidayIOGroup>(holidayGroup));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.AddHoliday)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Holidays)]
         [HttpPost("/api/DeviceHolidayGroups")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -87,7 +87,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
                 var arR = await ReturnValidationError(request, new ValidationResult(Validation.PartitionRequired));
                 return arR;
             }
-            var partitionValidResult = await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.AddHoliday);
+            var partitionValidResult = await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Holidays);
             if (!partitionValidResult)
             {
                 // Partitions that fail the permission check come back as 404 rather than a
@@ -139,12 +139,12 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
             // This runs after SaveChangesAsync because the store assigns Ids on save. The Ids are
             // needed both for partition linking and for the response.
             foreach (var e in created)
-                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.ViewHoliday, e.PartitionId, e);
+                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.View_Holidays, e.PartitionId, e);
 
             return new OkObjectResult(new GenericMultiAddResponse { Ids = created.Select(e => e.Id) });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.EditHoliday)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Holidays)]
         [HttpPut("/api/DeviceHolidayGroups/{Id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -156,7 +156,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
         {
             var db = await GetDb();
             var session = await GetAdminSession();
-            var result = await db.HolidayDeviceGroups.FilterActorByPermission(session, Permissions.EditHoliday).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
+            var result = await db.HolidayDeviceGroups.FilterActorByPermission(session, Permissions.Edit_Holidays).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
             if (result == null)
                 return ReturnNotFoundError("id", id);
 
@@ -178,7 +178,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
             return new OkObjectResult(new GenericUpdateResponse { Changes = changeCount, Id = id });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.DeleteHoliday)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Holidays)]
         [HttpDelete("/api/DeviceHolidayGroups/{Id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -187,7 +187,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
         {
             var db = await GetDb();
             var session = await GetAdminSession();
-            var holidayGroup = await db.HolidayDeviceGroups.FilterActorByPermission(session, Permissions.DeleteHoliday).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
+            var holidayGroup = await db.HolidayDeviceGroups.FilterActorByPermission(session, Permissions.Delete_Holidays).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
             if (holidayGroup == null)
                 return ReturnNotFoundError("id", id);
 

@@ -184,7 +184,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
         [HttpGet("/api/DeviceHolidayGroups/{id}/Members")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
-        [RequiresAccessToAnyPartition(Permissions.ViewDeviceHolidayGroups)]
+        [RequiresAccessToAnyPartition(Permissions.View_Device_Holiday_Groups)]
         public async Task<ActionResult<GenericListResponse<DeviceHolidayGroupMember>>> FindDeviceHolidayGroupMembers([FromRoute] int id, CancellationToken ct = default(CancellationToken))
         {
             using (MainDatabaseContext db = await GetDb())
@@ -197,7 +197,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
 
                 // Only inputs on non-deleted panels that the caller can see with these permissions
                 // are listed, so members on hidden panels are left out.
-                List<DeviceHolidayGroupMember> inputs = await db.Panels.FilterActorByPermission(session, Permissions.ViewPanel, Permissions.ViewDeviceHolidayGroups).FilterSoftDeleted()
+                List<DeviceHolidayGroupMember> inputs = await db.Panels.FilterActorByPermission(session, Permissions.View_Panels, Permissions.View_Device_Holiday_Groups).FilterSoftDeleted()
                   .SelectMany(e => e.InputConfigurationItems)
                   .Where(e => e.HolidayGroupId == id)
                   .Select(e => new DeviceHolidayGroupMember { Id = e.Id, Name = e.Name, Type = "Input", Parent = e.ParentPanel.Name, ParentId = e.ParentPanel.Id }).ToListAsync(ct);
@@ -205,7 +205,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
                 // Only relay items of type IORelayConfiguration are listed.
                 // DeviceHolidayGroupMember does not override Equals, so the Union that follows
                 // compares by reference and keeps every input and output row.
-                List<DeviceHolidayGroupMember> outputs = await db.Panels.FilterActorByPermission(session, Permissions.ViewPanel, Permissions.ViewDeviceHolidayGroups).FilterSoftDeleted().SelectMany(e => e.RelayConfigurationItems).OfType<IORelayConfiguration>()
+                List<DeviceHolidayGroupMember> outputs = await db.Panels.FilterActorByPermission(session, Permissions.View_Panels, Permissions.View_Device_Holiday_Groups).FilterSoftDeleted().SelectMany(e => e.RelayConfigurationItems).OfType<IORelayConfiguration>()
                    .Where(e => e.HolidayGroupId == id)
                   .Select(e => new DeviceHolidayGroupMember { Id = e.Id, Name = e.Name, Type = "Output", Parent = e.ParentPanel.Name, ParentId = e.ParentPanel.Id }).ToListAsync(ct);
 

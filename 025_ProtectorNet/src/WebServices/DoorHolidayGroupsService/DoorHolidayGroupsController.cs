@@ -65,7 +65,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
         /// <summary>
         /// Returns the door holiday group with the specified id
         /// </summary>
-        [RequiresAccessToAnyPartition((Permissions.ViewDoorHolidayGroups))]
+        [RequiresAccessToAnyPartition((Permissions.View_Door_Holiday_Groups))]
         [HttpGet("/api/DoorHolidayGroups/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(404, Type = typeof(BaseResponse))]
@@ -77,7 +77,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
             // The permission filter runs before the id match, so a group outside the admin's view
             // permission yields 404 rather than a forbidden response.
             var holidayGroup = await db.HolidayDoorGroups
-               .FilterActorByPermission(session, Permissions.ViewDoorHolidayGroups)
+               .FilterActorByPermission(session, Permissions.View_Door_Holiday_Groups)
                .FilterSoftDeleted()
                .FirstOrDefaultAsync(a => a.Id == id, ct);
             
@@ -92,7 +92,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
         /// <summary>
         /// Returns the doors assigned to the door holiday group with the specified id
         /// </summary>
-        [RequiresAccessToAnyPartition((Permissions.ViewDoorHolidayGroups))]
+        [RequiresAccessToAnyPartition((Permissions.View_Door_Holiday_Groups))]
         [HttpGet("/api/DoorHolidayGroups/{id}/Members")]
         [ProducesResponseType(200)]
         [ProducesResponseType(404, Type = typeof(BaseResponse))]
@@ -104,7 +104,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
             // AnyAsync only checks that the group is visible under view permission without loading
             // it, so a hidden group gives 404 even when doors point at it.
             if(!await db.HolidayDoorGroups
-                 .FilterActorByPermission(session, Permissions.ViewDoorHolidayGroups)
+                 .FilterActorByPermission(session, Permissions.View_Door_Holiday_Groups)
                  .FilterSoftDeleted()
                  .AnyAsync(a => a.Id == id, ct))
                 return ReturnNotFoundError(nameof(id), id);
@@ -114,7 +114,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
             // projection reads only Id and Name, and a group with no visible doors gives an empty
             // list.
             var members = await db.Doors
-               .FilterDevicesByPermission(session, Permissions.ViewDoors, deviceFilterPermission: Permissions.ViewDoorHolidayGroups)
+               .FilterDevicesByPermission(session, Permissions.View_Doors, deviceFilterPermission: Permissions.View_Door_Holiday_Groups)
                .FilterSoftDeleted()
                .Where(a => a.HolidayTimeZoneGroupId == id)
                .Select(e => new GenericActor()
@@ -133,7 +133,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
         /// <summary>
         /// Updates the door holiday group with the specified id
         /// </summary>
-        [RequiresAccessToAnyPartition((Permissions.EditDoorHolidayGroups))]
+        [RequiresAccessToAnyPartition((Permissions.Edit_Door_Holiday_Groups))]
         [ServiceReturnType(typeof(GenericUpdateResponse))]
         [HttpPut("/api/DoorHolidayGroups/{id}")]
         [ProducesResponseType(200)]
@@ -147,7 +147,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
             // Editing needs the group to be visible under EditDoorHolidayGroups, so a group the
             // admin can only view returns 404.
             var result = await db.HolidayDoorGroups
-                   .FilterActorByPermission(session, Permissions.EditDoorHolidayGroups)
+                   .FilterActorByPermission(session, Permissions.Edit_Door_Holiday_Groups)
                    .FilterSoftDeleted()
                    .FirstOrDefaultAsync(e => e.Id == id);
 
@@ -177,7 +177,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
                 // The default group must also be visible and editable under the admin's
                 // permissions, or the request ends with 404 before any door is changed.
                 var defaultGroup = await db.HolidayDoorGroups
-                       .FilterActorByPermission(session, Permissions.EditDoorHolidayGroups)
+                       .FilterActorByPermission(session, Permissions.Edit_Door_Holiday_Groups)
                        .FilterSoftDeleted()
                        .FirstOrDefaultAsync(e => e.Id == request.DefaultGroupId.Value);
                 if (defaultGroup == null)
@@ -187,7 +187,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
                 // loaded. Listed ids that match none of them are ignored without an error.
                 var doors = await db.Doors.FilterSoftDeleted()
                     .Where(e => e.ParentPanel.PartitionId == result.PartitionId)
-                    .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.EditDoors)
+                    .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Edit_Doors)
                     .OfType<Door>()
                     .ToListAsync();
                 // Example: group 5 with members "3,7". Door 3, now in group 2, moves to 5. Door 9,
@@ -237,7 +237,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
         /// <summary>
         /// Adds a door holiday group to each of the specified partitions
         /// </summary>
-        [RequiresAccessToAnyPartition((Permissions.AddDoorHolidayGroups))]
+        [RequiresAccessToAnyPartition((Permissions.Add_Door_Holiday_Groups))]
         [HttpPost("/api/DoorHolidayGroups")]
         [ProducesResponseType(200)]
         [ProducesResponseType(404, Type = typeof(BaseResponse))]
@@ -258,7 +258,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
 
             // Every listed partition must allow AddDoorHolidayGroups; if any fails, the whole
             // request returns not-found naming PartitionIds.
-            if (!await ValidatePartitionSelection(request, session, request.PartitionIds , Permissions.AddDoorHolidayGroups))
+            if (!await ValidatePartitionSelection(request, session, request.PartitionIds , Permissions.Add_Door_Holiday_Groups))
                 return BaseController.ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
 
             var entities = new List<HolidayDoorGroup>();
@@ -287,7 +287,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
             foreach (var entity in entities)
             {
                 // This runs after the save, once each entity carries its generated Id.
-                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.AddDoorHolidayGroups, entity.PartitionId, entity);
+                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Door_Holiday_Groups, entity.PartitionId, entity);
             }
 
             // Ids come back in the same order as PartitionIds in the request.
@@ -299,7 +299,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
         /// <summary>
         /// Deletes the door holiday group with the specified id
         /// </summary>
-        [RequiresAccessToAnyPartition((Permissions.DeleteDoorHolidayGroups))]
+        [RequiresAccessToAnyPartition((Permissions.Delete_Door_Holiday_Groups))]
         [HttpDelete("/api/DoorHolidayGroups/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(404, Type = typeof(BaseResponse))]
@@ -317,7 +317,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
                 // The lookup uses DeleteDoorHolidayGroups, so only groups the admin may delete are
                 // found.
                 holidayGroup = await db.HolidayDoorGroups
-                    .FilterActorByPermission(session, Permissions.DeleteDoorHolidayGroups)
+                    .FilterActorByPermission(session, Permissions.Delete_Door_Holiday_Groups)
                     .FilterSoftDeleted()
                     .FirstOrDefaultAsync(e => e.Id == id);
             }
@@ -402,7 +402,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
             // The optional permission route value is passed to the permission filter along with
             // ViewDoorHolidayGroups. The caller's filter is applied to the same query.
             var result = db.HolidayDoorGroups
-                .FilterActorByPermission(session, Permissions.ViewDoorHolidayGroups, permission)
+                .FilterActorByPermission(session, Permissions.View_Door_Holiday_Groups, permission)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter);
 

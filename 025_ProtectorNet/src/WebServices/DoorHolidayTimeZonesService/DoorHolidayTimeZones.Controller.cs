@@ -57,7 +57,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
             // rows.
             var query = db
                 .HolidayDoorGroupTimeZones
-                .FilterActorByPermission(session, Permissions.ViewDoorHolidayTimeZone, permission)
+                .FilterActorByPermission(session, Permissions.View_Door_Holiday_TimeZones, permission)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter);
 
@@ -75,7 +75,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
             return Ok(response);            
         }
 
-        [RequiresAccessToAnyPartition(Permissions.ViewDoorHolidayTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.View_Door_Holiday_TimeZones)]
         [HttpGet("/api/DoorHolidayTimeZones/{Id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(ProtectorNet.WebAPI.Common.DTOs.BaseResponse), 404)]
@@ -91,7 +91,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
             var doorHolidayTimezone = await db
                 .HolidayDoorGroupTimeZones.Include(e => e.TimeSpans)
                 .Where(a => a.Id == id)
-                .FilterActorByPermission(session, Permissions.ViewDoorHolidayTimeZone)
+                .FilterActorByPermission(session, Permissions.View_Door_Holiday_TimeZones)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(ct);
 
@@ -103,7 +103,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
             return Ok(new GenericFindResponse<HolidayDoorGroupTimeZone>(doorHolidayTimezone));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.AddDoorHolidayTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Door_Holiday_TimeZones)]
         [HttpPost("/api/DoorHolidayTimeZones")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -123,7 +123,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
                 return await ReturnValidationError(request, new[] { new ValidationResult(Validation.PartitionRequired) });
             
             // A partition the administrator may not add to is reported as not found.
-            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.AddDoorHolidayTimeZone))
+            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Door_Holiday_TimeZones))
                 return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
 
             var records = new List<HolidayDoorGroupTimeZone>();
@@ -160,13 +160,13 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
             await db.SaveChangesAsync();
 
             foreach (var record in records)
-                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.AddDoorHolidayTimeZone, record.PartitionId, record);
+                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Door_Holiday_TimeZones, record.PartitionId, record);
             
             var theResult = new GenericMultiAddResponse() { Ids = records.Select(e => e.Id) };
             return Ok(theResult);
         }
 
-        [RequiresAccessToAnyPartition(Permissions.EditDoorHolidayTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Door_Holiday_TimeZones)]
         [HttpPut("/api/DoorHolidayTimeZones/{Id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -180,7 +180,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
             var session=await GetAdminSession();
 
             var result = await db.HolidayDoorGroupTimeZones
-                .FilterActorByPermission(session,Permissions.EditDoorHolidayTimeZone)
+                .FilterActorByPermission(session,Permissions.Edit_Door_Holiday_TimeZones)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();
@@ -207,7 +207,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
             return Ok(new GenericUpdateResponse() { Changes=changeCount, Id=id });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.EditDoorHolidayTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Door_Holiday_TimeZones)]
         [HttpPut("/api/DoorHolidayTimeZones/{Id}/TimeSpans")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -222,7 +222,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
 
             // Spans must be loaded so the existing ones can be found and removed.
             var result = await db.HolidayDoorGroupTimeZones.Include(e => e.TimeSpans)
-                .FilterActorByPermission(session, Permissions.EditDoorHolidayTimeZone)
+                .FilterActorByPermission(session, Permissions.Edit_Door_Holiday_TimeZones)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();
@@ -254,7 +254,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
 
         }
 
-        [RequiresAccessToAnyPartition(Permissions.DeleteDoorHolidayTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Door_Holiday_TimeZones)]
         [HttpDelete("/api/DoorHolidayTimeZones/{Id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -268,7 +268,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
             var session = await GetAdminSession();
 
             var result = await db.HolidayDoorGroupTimeZones
-                .FilterActorByPermission(session, Permissions.DeleteDoorHolidayTimeZone)
+                .FilterActorByPermission(session, Permissions.Delete_Door_Holiday_TimeZones)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();

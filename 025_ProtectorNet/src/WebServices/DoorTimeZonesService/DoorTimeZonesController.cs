@@ -65,7 +65,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             // The query is composed but not run yet, so the optional partition filter below is
             // still translated into the same database query.
             IQueryable<DoorTimeZone> query = db.DoorTimeZones
-                .FilterActorByPermission(session, Permissions.ViewDoorTimeZones, permission)
+                .FilterActorByPermission(session, Permissions.View_Door_TimeZones, permission)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter);
 
@@ -96,7 +96,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             var query = await db.DoorTimeZones
                 .Include(e => e.TimeSpans)
                 .Where(e => e.PartitionId == PartitionId)
-                .FilterActorByPermission(session, Permissions.ViewDoorTimeZones)
+                .FilterActorByPermission(session, Permissions.View_Door_TimeZones)
                 .FilterSoftDeleted()
                 .ToListAsync();
 
@@ -145,7 +145,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             var query = await db.DoorTimeZones
                 .Include(e => e.TimeSpans)
                 .Where(e => e.PartitionId == PartitionId)
-                .FilterActorByPermission(session, Permissions.ViewDoorTimeZones)
+                .FilterActorByPermission(session, Permissions.View_Door_TimeZones)
                 .FilterSoftDeleted()
                 .ToListAsync();
 
@@ -177,7 +177,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             return Ok(result);
         }
 
-        [RequiresAccessToAnyPartition(Permissions.ViewDoorTimeZones)]
+        [RequiresAccessToAnyPartition(Permissions.View_Door_TimeZones)]
         [HttpGet("/api/DoorTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -191,7 +191,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             var timeZone = await db.DoorTimeZones
                 .Include(e => e.TimeSpans)
                 .Where(a => a.Id == id)
-                .FilterActorByPermission(session, Permissions.ViewDoorTimeZones)
+                .FilterActorByPermission(session, Permissions.View_Door_TimeZones)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(ct);
             if (timeZone == null)
@@ -284,7 +284,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             return new OkObjectResult(new GenericUpdateResponse { Changes = changeCount, Id = id });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.AddDoorTimeZones)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Door_TimeZones)]
         [HttpPost("/api/DoorTimeZones")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -305,7 +305,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
 
             // Fails with not found unless the session may add time zones in the selected
             // partitions.
-            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.AddDoorTimeZones))
+            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Door_TimeZones))
                 return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
 
             // One separate zone is created per partition, each with its own copy of the name,
@@ -339,7 +339,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             // passed on.
             foreach (var n in newRecords)
            
-                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.AddDoorTimeZones, n.PartitionId, n);
+                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Door_TimeZones, n.PartitionId, n);
             
             
             // Uses the Ids assigned by the save; the returned Ids list them in request partition
@@ -351,7 +351,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             return new OkObjectResult(new GenericMultiAddResponse { Ids = newRecords.Select(e => e.Id) });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.DeleteDoorTimeZones)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Door_TimeZones)]
         [HttpDelete("/api/DoorTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -362,7 +362,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             var session = await GetAdminSession();
 
             var timezone = await db.DoorTimeZones.Where(a => a.Id == id)
-                .FilterActorByPermission(session, Permissions.DeleteDoorTimeZones)
+                .FilterActorByPermission(session, Permissions.Delete_Door_TimeZones)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync();
             if (timezone == null)

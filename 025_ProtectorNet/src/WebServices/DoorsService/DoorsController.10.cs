@@ -39,7 +39,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 .SelectMany(a => a.Doors)
                 .Where(t => t is Door)
                 .Select(a => (Door)a)
-                .FilterDevicesByPermission(adminSession, Permissions.ViewDoor)
+                .FilterDevicesByPermission(adminSession, Permissions.View_Doors)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(a => a.Id == id, ct);
 

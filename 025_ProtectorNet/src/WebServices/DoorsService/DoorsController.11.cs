@@ -61,7 +61,7 @@ namespace ProtectorNet.WebServices.DoorsService
 				.FilterSoftDeleted()
 				.SelectMany(a => a.Doors)
 				.Select(a => a)
-				.FilterDevicesByPermission<DoorBase, HardwarePanel>(adminSession, Permissions.DoorView, null)
+				.FilterDevicesByPermission<DoorBase, HardwarePanel>(adminSession, Permissions.View_Doors, null)
 				.FilterSoftDeleted()
 				.FirstOrDefaultAsync(a => a.Id == id);
 			// Unknown, deleted and unpermitted doors all get the same error.

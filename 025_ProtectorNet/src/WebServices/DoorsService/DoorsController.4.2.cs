@@ -201,7 +201,7 @@ namespace ProtectorNet.WebServices.DoorsService
             // The holiday group is checked the same way as the schedule, but with the ViewHolidays
             // permission.
             if (!await db.HolidayDoorGroups
-                        .FilterActorByPermission(session, Permissions.ViewHolidays, Permissions.Edit)
+                        .FilterActorByPermission(session, Permissions.View_Holidays, Permissions.Edit)
                         .FilterSoftDeleted()
                         .Where(a => a.Id == newId && a.PartitionId == record.ParentPanel.PartitionId)
                         .AnyAsync())

@@ -170,7 +170,7 @@ namespace ProtectorNet.WebServices.DoorsService
             // soft-deleted, and must belong to the partition of the door's parent panel. A
             // schedule id from another partition fails even if it exists.
             var exists = await db.DoorTimeZones
-                .FilterActorByPermission(session, Permissions.AllowView, Permissions.PartitionsView)
+                .FilterActorByPermission(session, Permissions.AllowView, Permissions.View_Partitions)
                 .FilterSoftDeleted()
                 .AnyAsync(a => a.Id == newId && a.PartitionId == record.ParentPanel.PartitionId);
             if (!exists)
@@ -187,7 +187,7 @@ namespace ProtectorNet.WebServices.DoorsService
             var session = await GetAdminSession();
             var newId = Int32.Parse(value.ToString());
             var exists = await db.HolidayDoorGroups
-                .FilterActorByPermission(session, Permissions.DeviceDatesView, Permissions.PartitionsView)
+                .FilterActorByPermission(session, Permissions.DeviceDatesView, Permissions.View_Partitions)
                 .FilterSoftDeleted()
                 .AnyAsync(a => a.Id == newId && a.PartitionId == record.ParentPanel.PartitionId);
             if (!exists)

@@ -41,7 +41,7 @@ namespace ProtectorNet.WebServices.DoorsService {
 
             // Only an IOPanel the session may add doors to, that belongs to the session's customer
             // and is not soft-deleted, qualifies; Doors is included for the port check below.
-            var parentPanel = await db.Panels.FilterActorByPermission(session, Permissions.AddDoor).Include(a => a.Customer).Include(a => a.Doors).FilterSoftDeleted()
+            var parentPanel = await db.Panels.FilterActorByPermission(session, Permissions.Add_Doors).Include(a => a.Customer).Include(a => a.Doors).FilterSoftDeleted()
                 .BindCustomer(session.CustomerId).Where(a => a.Id == request.ParentPanelId && a is IOPanel).FirstOrDefaultAsync();
             if (parentPanel == null)
                 return await ReturnValidationError(request, new ValidationResult(Validation.PanelNotFound, new[] { nameof(request.ParentPanelId) }));
@@ -67,7 +67,7 @@ namespace ProtectorNet.WebServices.DoorsService {
 
             // The door is saved first so it has an Id before being added to the panel's partition;
             // the add is checked against the AddDoor permission for the session.
-            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.AddDoor, parentPanel.PartitionId, door);
+            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Doors, parentPanel.PartitionId, door);
             // The response returns the Id assigned when the door was saved.
             return new OkObjectResult(new GenericAddResponse() { Id = door.Id });
         }

@@ -46,7 +46,7 @@ namespace ProtectorNet.WebServices.DoorsService
         /// caller needs ViewDoors in at least one partition; access to the specific panel is
         /// checked by the panel query below.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.ViewDoors)]
+        [RequiresAccessToAnyPartition(Permissions.View_Doors)]
         [HttpPost("/api/UnmanagedDoor")]
         [FeatureGate(VendorFeatureFlags.UnmanagedDoors)]
         public async Task<ActionResult<GenericAddResponse>> AddUnmanagedDoor([FromBody]AddUnmanagedDoor request)
@@ -77,7 +77,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 var parentPanel = await db.Panels
                     .Include(a => a.Doors) //so we know what indexes are taken after this point
                     .Include(a => a.Customer) //site id
-                    .FilterActorByPermission(session, Permissions.ViewDoors)
+                    .FilterActorByPermission(session, Permissions.View_Doors)
                     .FilterSoftDeleted()
                     .BindCustomer(session.CustomerId)
                     .Where(a => a.Id == request.ParentPanelId)
@@ -130,7 +130,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 await db.SaveChangesAsync();
 
                 // The new door is placed in the same partition as its parent panel.
-                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.ViewDoors, parentPanel.PartitionId, item);
+                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.View_Doors, parentPanel.PartitionId, item);
                 await _deviceFeatureCache.UpdateDoorFeaturesAsync(session.TenantId, item.Id);
 
                 var statusParent = _statusTracker.Get(session.TenantId, StatusEntityCategory.IOPanel, item.ParentPanelId);

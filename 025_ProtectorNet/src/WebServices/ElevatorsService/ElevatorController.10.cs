@@ -24,7 +24,7 @@ using System.ComponentModel.DataAnnotations;
 namespace ProtectorNet.WebServices.ElevatorsService {
 
     public partial class ElevatorController : SydeRo {
-        [RequiresAccessToAnyPartition(Permissions.PartitionEdit |
+        [RequiresAccessToAnyPartition(Permissions.Edit_Partitions |
                                       Permissions.AdvancedSettings)]
         [HttpPut("/api/Elevators/{elevatorId}/Floors/{id}")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateFloor([FromRoute]int elevatorId, 
@@ -44,7 +44,7 @@ namespace ProtectorNet.WebServices.ElevatorsService {
                               .SelectMany(a => a.Elevators)
                               .FilterSoftDeleted()
                               .FilterDevicesByPermission<Elevator, ElevatorPanel>(session,
-                                                                                  Permissions.PartitionEdit |
+                                                                                  Permissions.Edit_Partitions |
                                                                                   Permissions.AdvancedSettings,
                                                                                   null)
                               .Where(a => a.Id == elevatorId && a.DeletedOn == null)

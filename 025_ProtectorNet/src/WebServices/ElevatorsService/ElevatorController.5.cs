@@ -41,7 +41,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
         ///     Delete floor
         /// </summary>
         ///<response code="400">System.Collections.Generic.I­Dictionary`2[[System.String, System.Private.CoreLib, Version=7.0.0.0, Culture=neutral, PublicKeyToken=7cec85d7bea7798e],[System.String[], System.Private.CoreLib, Version=7.0.0.0, Culture=neutral, PublicKeyToken=7cec85d7bea7798e]]</response>
-        [RequiresAccessToAnyPartition(Permissions.DeleteElevator)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Elevators)]
         [HttpDelete("/api/Elevators/{elevatorId}/Floors/{id}")]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteFloor([FromRoute] int elevatorId, [FromRoute] int id)
         {
@@ -104,7 +104,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
         /// </summary>
         /// <param name="id">Elevator Id</param>
         ///<response code="400">System.Collections.Generic.I­Dictionary`2[[System.String, System.Private.CoreLib, Version=7.0.0.0, Culture=neutral, PublicKeyToken=7cec85d7bea7798e],[System.String[], System.Private.CoreLib, Version=7.0.0.0, Culture=neutral, PublicKeyToken=7cec85d7bea7798e]]</response>
-        [RequiresAccessToAnyPartition(Permissions.DeleteElevator | Permissions.UpdateElevator)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Elevators | Permissions.UpdateElevator)]
         [HttpDelete("/api/Elevators/{id}/Reader")]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteReaderFromElevator([FromRoute] int id)
         {
@@ -116,7 +116,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
             // The session needs Read plus delete or update rights on the elevator. Reader is
             // eagerly loaded so the null check below reflects the stored assignment.
             var elevator = await relevantPanels.SelectMany(a => a.Elevators).FilterSoftDeleted()
-                .FilterDevicesByPermission(adminSession, Permissions.DeleteElevator | Permissions.UpdateElevator
+                .FilterDevicesByPermission(adminSession, Permissions.Delete_Elevators | Permissions.UpdateElevator
                     | Permissions.Read)
                 .Include(a => a.Reader)
                 .FirstOrDefaultAsync(a => a.Id == id);

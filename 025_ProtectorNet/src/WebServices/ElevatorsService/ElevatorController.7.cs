@@ -46,7 +46,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
             var elevatorPanels = dbContext.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted()
                 .Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a).SelectMany(a => a.Elevators)
                 .FilterSoftDeleted()
-                .FilterDevicesByPermission(adminSession, Permissions.ViewPanel, permission);
+                .FilterDevicesByPermission(adminSession, Permissions.View_Panels, permission);
 
             // Partition and panel filters below act on this projected row, so they read
             // PartitionId and ParentPanelId from the flattened fields.
@@ -106,7 +106,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                 .FilterSoftDeleted().Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a)
                 .SelectMany(a => a.Elevators).FilterSoftDeleted()
                 .FilterDevicesByPermission(adminSession,
-                    Permissions.ViewPanel, null);
+                    Permissions.View_Panels, null);
 
             // Include loads the parent elevator, which is needed for its ParentPanelId in the
             // status lookup below.

@@ -57,7 +57,7 @@ public class FloorHolidayTimeZonesController
         HCCustomSession session = await GetAdminSession();
 
         IQueryable<HolidayFloorGroupTimeZone> query = 
-            db.HolidayFloorGroupTimeZones.FilterActorByPermission(session, Permissions.ViewFloorHolidayTimeZones, permission)
+            db.HolidayFloorGroupTimeZones.FilterActorByPermission(session, Permissions.View_Floor_Holiday_TimeZones, permission)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter);
 
@@ -73,7 +73,7 @@ public class FloorHolidayTimeZonesController
         return new OkObjectResult(page);
     }
 
-    [RequiresAccessToAnyPartition(Permissions.ViewFloorHolidayTimeZones)]
+    [RequiresAccessToAnyPartition(Permissions.View_Floor_Holiday_TimeZones)]
     [HttpGet("/api/FloorHolidayTimeZones/{Id}")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -87,7 +87,7 @@ public class FloorHolidayTimeZonesController
         // Time spans are loaded here so the response includes them.
         HolidayFloorGroupTimeZone? timeZone = await db.HolidayFloorGroupTimeZones
             .Include(e => e.TimeSpans)
-            .FilterActorByPermission(session, Permissions.ViewFloorHolidayTimeZones)
+            .FilterActorByPermission(session, Permissions.View_Floor_Holiday_TimeZones)
             .FilterSoftDeleted()
             .FirstOrDefaultAsync((HolidayFloorGroupTimeZone e) => e.Id == id, ct);
 
@@ -97,7 +97,7 @@ public class FloorHolidayTimeZonesController
         return new OkObjectResult(new GenericFindResponse<HolidayFloorGroupTimeZone>(timeZone));
     }
 
-    [RequiresAccessToAnyPartition(Permissions.AddFloorHolidayTimeZones)]
+    [RequiresAccessToAnyPartition(Permissions.Add_Floor_Holiday_TimeZones)]
     [HttpPost("/api/FloorHolidayTimeZones")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -115,7 +115,7 @@ public class FloorHolidayTimeZonesController
             return await ReturnValidationError(request, new ValidationResult(Validation.PartitionRequired));
 
         // A partition the user may not add to is reported as not found, not as a validation error.
-        if (await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.AddFloorHolidayTimeZones) == false)
+        if (await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Floor_Holiday_TimeZones) == false)
         {
             return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
         }
@@ -165,14 +165,14 @@ public class FloorHolidayTimeZonesController
         foreach (var timezone in floorHolidayTimeZones)
         {
             // Runs once per created record, using that record's partition.
-            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.AddFloorHolidayTimeZones, timezone.PartitionId, timezone);
+            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Floor_Holiday_TimeZones, timezone.PartitionId, timezone);
         }
 
         // Returns one Id per requested partition, in the order the partitions were given.
         return new OkObjectResult(new GenericMultiAddResponse { Ids = floorHolidayTimeZones.Select(e => e.Id) });
     }
 
-    [RequiresAccessToAnyPartition(Permissions.EditFloorHolidayTimeZones)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Floor_Holiday_TimeZones)]
     [HttpPut("/api/FloorHolidayTimeZones/{Id}")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -185,7 +185,7 @@ public class FloorHolidayTimeZonesController
         HCCustomSession session = await GetAdminSession();
 
         HolidayFloorGroupTimeZone? result = await db.HolidayFloorGroupTimeZones
-                                                    .FilterActorByPermission(session, Permissions.EditFloorHolidayTimeZones)
+                                                    .FilterActorByPermission(session, Permissions.Edit_Floor_Holiday_TimeZones)
                                                     .FilterSoftDeleted()
                                                     .FirstOrDefaultAsync(e => e.Id == id);
 
@@ -210,7 +210,7 @@ public class FloorHolidayTimeZonesController
         });
     }
 
-    [RequiresAccessToAnyPartition(Permissions.EditFloorHolidayTimeZones)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Floor_Holiday_TimeZones)]
     [HttpPut("/api/FloorHolidayTimeZones/{Id}/TimeSpans")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -224,7 +224,7 @@ public class FloorHolidayTimeZonesController
 
         HolidayFloorGroupTimeZone? result = await db.HolidayFloorGroupTimeZones
                                                     .Include(e => e.TimeSpans)
-                                                    .FilterActorByPermission(session, Permissions.EditFloorHolidayTimeZones)
+                                                    .FilterActorByPermission(session, Permissions.Edit_Floor_Holiday_TimeZones)
                                                     .FilterSoftDeleted()
                                                     .FirstOrDefaultAsync(e => e.Id == id);
 
@@ -257,7 +257,7 @@ public class FloorHolidayTimeZonesController
         });
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DeleteFloorHolidayTimeZones)]
+    [RequiresAccessToAnyPartition(Permissions.Delete_Floor_Holiday_TimeZones)]
     [HttpDelete("/api/FloorHolidayTimeZones/{Id}")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -269,7 +269,7 @@ public class FloorHolidayTimeZonesController
         HCCustomSession session = await GetAdminSession();
 
         HolidayFloorGroupTimeZone? result = await db.HolidayFloorGroupTimeZones
-                                                    .FilterActorByPermission(session, Permissions.DeleteFloorHolidayTimeZones)
+                                                    .FilterActorByPermission(session, Permissions.Delete_Floor_Holiday_TimeZones)
                                                     .FilterSoftDeleted()
                                                     .FirstOrDefaultAsync(e => e.Id == id);
 

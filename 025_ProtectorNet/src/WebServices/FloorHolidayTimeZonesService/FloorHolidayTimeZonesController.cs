@@ -136,7 +136,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
         /// </summary>
         /// <param name="request">Request</param>
         /// <returns>Response containing the ids of the new time zones</returns>
-        [RequiresAccessToAnyPartition(Permissions.FloorHolidayTimeZoneAdd)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Floor_Holiday_TimeZones)]
         [HttpPost("/api/FloorHolidayTimeZones")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -160,7 +160,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
                 );
 
             // Check if partition exists and/or is accessible by the current user
-            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.FloorHolidayTimeZoneAdd))
+            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Floor_Holiday_TimeZones))
                 return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
 
             // Create multiple time zones
@@ -201,7 +201,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
             foreach (var timeZone in timeZones)
             {
                 // Include new partition in user's privilege, if it's not already included by inclusive partition
-                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.FloorHolidayTimeZoneAdd, timeZone.PartitionId, timeZone);
+                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Floor_Holiday_TimeZones, timeZone.PartitionId, timeZone);
             }
 
             // The Ids follow the order of request.PartitionIds.
@@ -219,7 +219,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
         /// <param name="id">Id</param>
         /// <param name="request">Request</param>
         /// <returns>Response</returns>
-        [RequiresAccessToAnyPartition(Permissions.FloorHolidayTimeZoneEdit)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Floor_Holiday_TimeZones)]
         [HttpPut("/api/FloorHolidayTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -233,7 +233,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
 
             // TimeSpans are not loaded, because this action binds only the zone's own properties.
             var result = await db.HolidayFloorGroupTimeZones
-                .FilterActorByPermission(session, Permissions.FloorHolidayTimeZoneEdit, null)
+                .FilterActorByPermission(session, Permissions.Edit_Floor_Holiday_TimeZones, null)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();
@@ -276,7 +276,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
         /// <param name="id">Id</param>
         /// <param name="request">Request</param>
         /// <returns>Response</returns>
-        [RequiresAccessToAnyPartition(Permissions.FloorHolidayTimeZoneEdit)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Floor_Holiday_TimeZones)]
         [HttpPut("/api/FloorHolidayTimeZones/{id}/TimeSpans")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -291,7 +291,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
             // Including TimeSpans is required. Without it, the collection below would not hold the
             // stored spans, and the old rows would not be removed.
             var result = await db.HolidayFloorGroupTimeZones
-                .FilterActorByPermission(session, Permissions.FloorHolidayTimeZoneEdit, null)
+                .FilterActorByPermission(session, Permissions.Edit_Floor_Holiday_TimeZones, null)
                 .FilterSoftDeleted()
                 .Include(e => e.TimeSpans)
                 .Where(e => e.Id == id)
@@ -333,7 +333,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
         /// </summary>
         /// <param name="id">Id</param>
         /// <returns>Response</returns>
-        [RequiresAccessToAnyPartition(Permissions.FloorHolidayTimeZoneDelete)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Floor_Holiday_TimeZones)]
         [HttpDelete("/api/FloorHolidayTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -348,7 +348,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
             // Needs the Delete permission. Zones visible only through read or edit permission
             // return not found.
             var result = await db.HolidayFloorGroupTimeZones
-                .FilterActorByPermission(session, Permissions.FloorHolidayTimeZoneDelete, null)
+                .FilterActorByPermission(session, Permissions.Delete_Floor_Holiday_TimeZones, null)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();

@@ -812,14 +812,14 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// Soft delete: the holiday is found through DeleteHoliday and marked by DoSoftDelete. The
 		/// context's Remove is never called.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.DeleteHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.Delete_Holidays)]
 		[HttpDelete("/api/Holidays/{id}")]
 		public async Task<ActionResult<GenericDeleteResponse>> Delete([FromRoute] int id)
 		{
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var result = await db.Holidays.FilterActorByPermission(session, Permissions.DeleteHoliday)
+			var result = await db.Holidays.FilterActorByPermission(session, Permissions.Delete_Holidays)
 				.Where(a => a.Id == id)
 				.FilterSoftDeleted()
 				.FirstOrDefaultAsync();

@@ -59,7 +59,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 			// The route permission is optional; the list route without it still filters by
 			// ViewInputHolidayTimeZone.
 			var query = db.HolidayInputGroupTimeZones
-				.FilterActorByPermission(session, Permissions.ViewInputHolidayTimeZone, permission)
+				.FilterActorByPermission(session, Permissions.View_Input_Holiday_TimeZones, permission)
 				.FilterSoftDeleted()
 				.OptionalFilter(request.Filter);
 			// Narrows results already limited by permission, so a partitionId the actor cannot see
@@ -72,7 +72,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 			return new OkObjectResult(result);
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.ViewInputHolidayTimeZone)]
+		[RequiresAccessToAnyPartition(Permissions.View_Input_Holiday_TimeZones)]
 		[HttpGet]
 		[Route("/api/InputHolidayTimeZones/{Id}")]
 		[ProducesResponseType(200)]
@@ -86,7 +86,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 			// Only the single-record read loads TimeSpans; the list read does not.
 			var timeZone = await db.HolidayInputGroupTimeZones
 				.Include(e => e.TimeSpans)
-				.FilterActorByPermission(session, Permissions.ViewInputHolidayTimeZone)
+				.FilterActorByPermission(session, Permissions.View_Input_Holiday_TimeZones)
 				.FilterSoftDeleted()
 				.Where(e => e.Id == id)
 				.FirstOrDefaultAsync(ct);
@@ -97,7 +97,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 			return new OkObjectResult(new GenericFindResponse<HolidayInputGroupTimeZone>(timeZone));
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.EditInputHolidayTimeZone)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Input_Holiday_TimeZones)]
 		[HttpPost]
 		[Route("/api/InputHolidayTimeZones")]
 		[ProducesResponseType(200)]
@@ -119,7 +119,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 				return await ReturnValidationError(request, new ValidationResult(Lang.Validation.PartitionRequired));
 
 			// Verify actor can see given partition.
-			if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.EditInputHolidayTimeZone))
+			if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Edit_Input_Holiday_TimeZones))
 				return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
 
 			// Holds the new entities rather than their Ids, because the Ids are read only after
@@ -164,13 +164,13 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 			// Runs per zone only after the save, so each call gets a stored record with its Id in
 			// place.
 			foreach (var zone in inputTimeZoneIds)
-				await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.EditInputHolidayTimeZone, zone.PartitionId, zone);
+				await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Edit_Input_Holiday_TimeZones, zone.PartitionId, zone);
 
 			// Returns one Id per partition in the request, in request order.
 			return new OkObjectResult(new GenericMultiAddResponse() { Ids = inputTimeZoneIds.Select(e => e.Id) });
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.EditInputHolidayTimeZone)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Input_Holiday_TimeZones)]
 		[HttpPut]
 		[Route("/api/InputHolidayTimeZones/{Id}")]
 		[ProducesResponseType(200)]
@@ -184,7 +184,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 			var session = await GetAdminSession();
 
 			var result = await db.HolidayInputGroupTimeZones
-				.FilterActorByPermission(session, Permissions.EditInputHolidayTimeZone)
+				.FilterActorByPermission(session, Permissions.Edit_Input_Holiday_TimeZones)
 				.FilterSoftDeleted()
 				.Where(e => e.Id == id)
 				.FirstOrDefaultAsync();
@@ -217,7 +217,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 			});
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.EditInputHolidayTimeZone)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Input_Holiday_TimeZones)]
 		[HttpPut]
 		[Route("/api/InputHolidayTimeZones/{Id}/TimeSpans")]
 		[ProducesResponseType(200)]
@@ -232,7 +232,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 
 			var result = await db.HolidayInputGroupTimeZones
 				.Include(e => e.TimeSpans)
-				.FilterActorByPermission(session, Permissions.EditInputHolidayTimeZone)
+				.FilterActorByPermission(session, Permissions.Edit_Input_Holiday_TimeZones)
 				.FilterSoftDeleted()
 				.Where(e => e.Id == id)
 				.FirstOrDefaultAsync();
@@ -264,7 +264,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 			});
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.DeleteInputHolidayTimeZone)]
+		[RequiresAccessToAnyPartition(Permissions.Delete_Input_Holiday_TimeZones)]
 		[HttpDelete]
 		[Route("/api/InputHolidayTimeZones/{Id}")]
 		[ProducesResponseType(200)]
@@ -277,7 +277,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 			var session = await GetAdminSession();
 
 			var result = await db.HolidayInputGroupTimeZones
-				.FilterActorByPermission(session, Permissions.DeleteInputHolidayTimeZone)
+				.FilterActorByPermission(session, Permissions.Delete_Input_Holiday_TimeZones)
 				.FilterSoftDeleted()
 				.Where(e => e.Id == id)
 				.FirstOrDefaultAsync();

@@ -70,7 +70,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
             // client's optional filter from the request.
             var query = db.HolidayInputGroupTimeZones.FilterActorByPermission(
                     session,
-                    Permissions.HolidayInputTimeZonesView,
+                    Permissions.View_Input_Holiday_TimeZones,
                     permission)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter);
@@ -92,7 +92,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
         /// <summary>
         /// Single lookup; Include loads TimeSpans so the returned zone carries its spans.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.HolidayInputTimeZonesView)]
+        [RequiresAccessToAnyPartition(Permissions.View_Input_Holiday_TimeZones)]
         [HttpGet("/api/InputHolidayTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -106,7 +106,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 
             var timeZone = await db.HolidayInputGroupTimeZones
                 .Include(e => e.TimeSpans)
-                .FilterActorByPermission(session, Permissions.HolidayInputTimeZonesView)
+                .FilterActorByPermission(session, Permissions.View_Input_Holiday_TimeZones)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync(ct);
@@ -116,7 +116,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
             return new OkObjectResult(new GenericFindResponse<HolidayInputGroupTimeZone>(timeZone));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.HolidayInputTimeZonesAdd)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Input_Holiday_TimeZones)]
         [HttpPost("/api/InputHolidayTimeZones")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -136,7 +136,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                 return await ReturnValidationError(request, new ValidationResult(Validation.PartitionRequired));
             // A partition outside the session's HolidayInputTimeZonesAdd access is answered as not
             // found rather than as a validation error.
-            if(!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.HolidayInputTimeZonesAdd))
+            if(!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Input_Holiday_TimeZones))
                 return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
             List<HolidayInputGroupTimeZone> newTimeZones = new();
             foreach(var partId in request.PartitionIds)
@@ -168,7 +168,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
             await db.SaveChangesAsync();
             // Runs only after the save, once per new zone, using that zone's own PartitionId.
             foreach (var timeZone in newTimeZones)
-                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.HolidayInputTimeZonesAdd, timeZone.PartitionId,
+                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Input_Holiday_TimeZones, timeZone.PartitionId,
                     timeZone);
             // Ids come back in the same order as request.PartitionIds.
             return new OkObjectResult(new GenericMultiAddResponse()
@@ -286,7 +286,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
         /// <summary>
         /// Soft-deletes a zone after confirming that no active holiday depends on it.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.HolidayInputTimeZonesDelete)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Input_Holiday_TimeZones)]
         [HttpDelete("/api/InputHolidayTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -300,7 +300,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 
             // The zone must be visible under HolidayInputTimeZonesDelete and not already
             // soft-deleted.
-            var result = await db.HolidayInputGroupTimeZones.FilterActorByPermission(session,Permissions.HolidayInputTimeZonesDelete)
+            var result = await db.HolidayInputGroupTimeZones.FilterActorByPermission(session,Permissions.Delete_Input_Holiday_TimeZones)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id).FirstOrDefaultAsync();
             

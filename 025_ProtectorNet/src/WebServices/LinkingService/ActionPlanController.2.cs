@@ -169,7 +169,7 @@ namespace ProtectorNet.WebServices.LinkingService
         [HttpGet("/api/Triggers/ByPrivilege/{Permission}")]
         [HttpGet("/api/ActionTriggers")]
         [HttpGet("/api/ActionTriggers/ByPrivilege/{Permission}")]
-        [RequiresAccessToAnyPartition(Permissions.ViewActionTrigger)]
+        [RequiresAccessToAnyPartition(Permissions.View_ActionTriggers)]
         public async Task<ActionResult<GenericPagedResponse<TriggerResult>>> QueryActionTriggers([FromQuery] GenericPagedRequest<TriggerResult> request, [FromRoute] Permissions? permission = null, [FromQuery] int ? partitionId = null, CancellationToken ct = default)
         {
             var db = await GetDb();
@@ -182,7 +182,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     session.CustomerId
                 ),
                 session,
-                permission ?? Permissions.ViewActionTrigger
+                permission ?? Permissions.View_ActionTriggers
             );
             
             // The partition filter is applied only when partitionId is supplied.
@@ -221,7 +221,7 @@ namespace ProtectorNet.WebServices.LinkingService
         }
 
         [HttpGet("/api/Triggers/{Id}")]
-        [RequiresAccessToAnyPartition(Permissions.ViewActionTrigger)]
+        [RequiresAccessToAnyPartition(Permissions.View_ActionTriggers)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<GenericFindResponse<ActionPlanTrigger>>> FindActionTrigger([FromRoute] int id, CancellationToken ct = default)
@@ -231,7 +231,7 @@ namespace ProtectorNet.WebServices.LinkingService
             var query = await PermissionQueryableHelpers.FilterActorByPermission(
                 ServiceExtensionHelpers.BindCustomer(db.ActionPlanTriggers, session.CustomerId),
                 session,
-                Permissions.ViewActionTrigger
+                Permissions.View_ActionTriggers
             )
                 .FirstOrDefaultAsync(e => e.Id == id, ct);
 
@@ -267,7 +267,7 @@ namespace ProtectorNet.WebServices.LinkingService
         }
 
         [HttpPost("/api/ActionPlans")]
-        [RequiresAccessToAnyPartition(Permissions.AddActionPlan)]
+        [RequiresAccessToAnyPartition(Permissions.Add_ActionPlans)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<GenericAddResponse>> AddActionPlan([FromBody] AddActionPlanRequest request)
@@ -280,7 +280,7 @@ namespace ProtectorNet.WebServices.LinkingService
             var partition = await PermissionQueryableHelpers.FilterPartitionByPermission(
                 ServiceExtensionHelpers.FilterSoftDeleted(db.Partitions),
                 session,
-                Permissions.AddActionPlan
+                Permissions.Add_ActionPlans
             )
                 .FirstOrDefaultAsync(e => e.Id == request.PartitionId);
 
@@ -303,7 +303,7 @@ namespace ProtectorNet.WebServices.LinkingService
             await _adminActivityFactory.SaveLinked(db, entity, ActivityType.Add);
             // Partition privileges are granted only after the plan has been saved, so the plan
             // already has its Id.
-            await InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache, Permissions.AddActionPlan, entity.PartitionId, entity);
+            await InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache, Permissions.Add_ActionPlans, entity.PartitionId, entity);
 
             return Ok(new GenericAddResponse
             {
@@ -472,7 +472,7 @@ namespace ProtectorNet.WebServices.LinkingService
         }
 
         [HttpPost("/api/Triggers")]
-        [RequiresAccessToAnyPartition(Permissions.AddActionTrigger)]
+        [RequiresAccessToAnyPartition(Permissions.Add_ActionTriggers)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
         public async Task<ActionResult<GenericAddResponse>> AddActionTrigger([FromBody] AddTriggerRequest request)
@@ -491,7 +491,7 @@ namespace ProtectorNet.WebServices.LinkingService
             var partition = await PermissionQueryableHelpers.FilterPartitionByPermission(
                 ServiceExtensionHelpers.FilterSoftDeleted(db.Partitions),
                 session,
-                Permissions.AddActionTrigger
+                Permissions.Add_ActionTriggers
             )
             .FirstOrDefaultAsync(e => e.Id == request.PartitionId);
 
@@ -500,8 +500,8 @@ namespace ProtectorNet.WebServices.LinkingService
             var actionPlan = await PermissionQueryableHelpers.FilterActorByPermission(
                 ServiceExtensionHelpers.FilterSoftDeleted(db.ActionPlans),
                 session,
-                Permissions.ViewActionPlan,
-                Permissions.AddActionTrigger
+                Permissions.View_ActionPlans,
+                Permissions.Add_ActionTriggers
             )
                 .FirstOrDefaultAsync(e => e.Id == request.ActionPlanId && e.CustomerId == session.CustomerId);
 
@@ -538,7 +538,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // The device is checked before the trigger is added. A trigger that points at a device
             // the caller cannot configure is never stored.
-            var validation = await ValidateDevice(session, db, entity, Permissions.AddActionTrigger);
+            var validation = await ValidateDevice(session, db, entity, Permissions.Add_ActionTriggers);
 
             if (validation != null)
             {
@@ -601,7 +601,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 PermissionQueryableHelpers.FilterActorByPermissionWithFailover(
                     ServiceExtensionHelpers.FilterSoftDeleted(db.ActionPlans),
                     session,
-                    new[] { Permissions.ExecuteActionPlan, Permissions.LinkAddCommand }
+                    new[] { Permissions.Execute_ActionPlans, Permissions.LinkAddCommand }
                 ),
                 session.CustomerId
             )
@@ -622,7 +622,7 @@ namespace ProtectorNet.WebServices.LinkingService
                         PermissionQueryableHelpers.FilterActorByPermission(
                             ServiceExtensionHelpers.FilterSoftDeleted(db.ActionPlans),
                             session,
-                            Permissions.ExecuteActionPlan
+                            Permissions.Execute_ActionPlans
                         ),
                         session.CustomerId
                     )
@@ -647,7 +647,7 @@ namespace ProtectorNet.WebServices.LinkingService
         }
 
         [HttpDelete("/api/ActionPlans/{Id}")]
-        [RequiresAccessToAnyPartition(Permissions.DeleteActionPlan)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_ActionPlans)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -660,7 +660,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     ServiceExtensionHelpers.FilterSoftDeleted(
                         db.ActionPlans),
                     session,
-                    Permissions.DeleteActionPlan
+                    Permissions.Delete_ActionPlans
                 ),
                 session.CustomerId
             )
@@ -691,7 +691,7 @@ namespace ProtectorNet.WebServices.LinkingService
         }
 
         [HttpDelete("/api/Triggers/{Id}")]
-        [RequiresAccessToAnyPartition(Permissions.DeleteActionTrigger)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_ActionTriggers)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteActionTrigger([FromRoute] int id)
@@ -701,7 +701,7 @@ namespace ProtectorNet.WebServices.LinkingService
             var result = await PermissionQueryableHelpers.FilterActorByPermission(
                 ServiceExtensionHelpers.BindCustomer(db.ActionPlanTriggers, session.CustomerId),
                 session,
-                Permissions.DeleteActionTrigger
+                Permissions.Delete_ActionTriggers
             )
                 .FirstOrDefaultAsync(e => e.Id == id);
 

@@ -126,7 +126,7 @@ namespace ProtectorNet.WebServices.LinkingService
         /// </summary>
         [ActionPlanFeature]
         [HttpGet("/api/ActionPlans/ActionDefinitions")]
-        [RequiresAccessToAnyPartition(Permissions.EditActionPlans)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_ActionPlans)]
         public ActionResult<ActionDefinitionResponse> GetActionDefinitions()
         {
             // Generator is given the service provider and the action locator and builds the
@@ -183,7 +183,7 @@ namespace ProtectorNet.WebServices.LinkingService
         /// <param name="partitionId">Partition id of the global variables to retrieve</param>
         [ActionPlanFeature]
         [HttpGet("/api/ActionPlans/GlobalVars/{partitionId}")]
-        [RequiresAccessToAnyPartition(Permissions.EditActionPlans)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_ActionPlans)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<ListGlobalVariablesResponse>> GetGlobalVars([FromRoute] int partitionId, CancellationToken ct = default(CancellationToken))
@@ -196,7 +196,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // Otherwise the method returns 404 before the variables table is queried at all.
             var partition = await db.Partitions
                 .FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.EditActionPlans)
+                .FilterPartitionByPermission(session, Permissions.Edit_ActionPlans)
                 .Where(e => e.Id == partitionId)
                 .FirstOrDefaultAsync(ct);
 
@@ -351,7 +351,7 @@ namespace ProtectorNet.WebServices.LinkingService
         /// <returns>The result of the action</returns>
         [ActionPlanFeature]
         [HttpPut("/api/ActionPlans/{id}")]
-        [RequiresAccessToAnyPartition(Permissions.EditActionPlans)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_ActionPlans)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateActionPlan([FromRoute] int id, [FromBody] GenericUpdateRequest request)
@@ -386,7 +386,7 @@ namespace ProtectorNet.WebServices.LinkingService
             var result = await db.ActionPlans
                 .FilterSoftDeleted()
                 .BindCustomer(session.CustomerId)
-                .FilterActorByPermission(session, Permissions.EditActionPlans)
+                .FilterActorByPermission(session, Permissions.Edit_ActionPlans)
                 .Where(a => a.Id == id)
                 .FirstOrDefaultAsync();
 
@@ -800,7 +800,7 @@ namespace ProtectorNet.WebServices.LinkingService
         /// <returns>The result of the action</returns>
         [ActionPlanFeature]
         [HttpDelete("/api/ActionPlans/{id}")]
-        [RequiresAccessToAnyPartition(Permissions.DeleteActionPlans)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_ActionPlans)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -813,7 +813,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // twice returns 404 the second time.
             var result = await db.ActionPlans
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.DeleteActionPlans)
+                .FilterActorByPermission(session, Permissions.Delete_ActionPlans)
                 .Where(a => a.Id == id)
                 .BindCustomer(session.CustomerId)
                 .FirstOrDefaultAsync();
@@ -964,7 +964,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     // permission rules, with ViewDoors combined with the caller's permission.
                     var door = await db.AllDoors
                         .FilterSoftDeleted()
-                        .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.ViewDoors, permission)
+                        .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors, permission)
                         .Where(e => e.Id == trigger.DeviceId)
                         .AnyAsync();
 
@@ -978,7 +978,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     // filter.
                     var floor = await db.Elevators
                         .FilterSoftDeleted()
-                        .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.ViewElevators, permission)
+                        .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators, permission)
                         .SelectMany(e => e.Floors)
                         .FilterSoftDeleted()
                         .Where(e => e.Id == trigger.DeviceId)
@@ -993,7 +993,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     // and the item id must equal DeviceId.
                     var input = await db.Panels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, Permissions.ViewPanels, permission)
+                        .FilterActorByPermission(session, Permissions.View_Panels, permission)
                         .SelectMany(e => e.InputConfigurationItems)
                         .Where(e => e.Id == trigger.DeviceId)
                         .AnyAsync();
@@ -1007,7 +1007,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     // way as inputs.
                     var output = await db.Panels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, Permissions.ViewPanels, permission)
+                        .FilterActorByPermission(session, Permissions.View_Panels, permission)
                         .SelectMany(e => e.RelayConfigurationItems)
                         .Where(e => e.Id == trigger.DeviceId)
                         .AnyAsync();
@@ -1019,7 +1019,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 case ACETriggerType.Panel:
                     var panel = await db.Panels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, Permissions.ViewPanels, permission)
+                        .FilterActorByPermission(session, Permissions.View_Panels, permission)
                         .Where(e => e.Id == trigger.DeviceId)
                         .AnyAsync();
 
@@ -1046,7 +1046,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     {
                         var elevatorReader = await db.Readers
                             .FilterSoftDeleted()
-                            .FilterElevatorReaderByPermission(session, Permissions.ViewElevators, permission)
+                            .FilterElevatorReaderByPermission(session, Permissions.View_Elevators, permission)
                             .Where(e => e.Id == trigger.DeviceId)
                             .AnyAsync();
 
@@ -1057,7 +1057,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     {
                         var doorReader = await db.Readers
                             .FilterSoftDeleted()
-                            .FilterDoorReaderByPermission(session, Permissions.ViewDoors, permission)
+                            .FilterDoorReaderByPermission(session, Permissions.View_Doors, permission)
                             .Where(e => e.Id == trigger.DeviceId)
                             .AnyAsync();
 
@@ -1072,7 +1072,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     // caller's permission.
                     var alarmPanel = await db.AlarmPanels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.ViewAlarmPanels, permission)
+                        .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_AlarmPanels, permission)
                         .Where(e => e.Id == trigger.DeviceId)
                         .AnyAsync();
 
@@ -1086,7 +1086,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     // scope.
                     var alarmPartition = await db.AlarmPanels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.ViewAlarmPanels, permission)
+                        .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_AlarmPanels, permission)
                         .SelectMany(e => e.AlarmPartitions)
                         .FilterSoftDeleted()
                         .Where(e => e.Id == trigger.DeviceId)
@@ -1099,7 +1099,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 case ACETriggerType.AlarmZone:
                     var alarmZone = await db.AlarmPanels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.ViewAlarmPanels, permission)
+                        .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_AlarmPanels, permission)
                         .SelectMany(e => e.AlarmZones)
                         .FilterSoftDeleted()
                         .Where(e => e.Id == trigger.DeviceId)
@@ -1442,7 +1442,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // 404 for ActionPlanId.
             var actionPlan = await db.ActionPlans
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ViewActionPlans, Permissions.AddTriggers)
+                .FilterActorByPermission(session, Permissions.View_ActionPlans, Permissions.AddTriggers)
                 .Where(a => a.Id == request.ActionPlanId)
                 .BindCustomer(session.CustomerId)
                 .FirstOrDefaultAsync();
@@ -1614,7 +1614,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // ViewActionPlans. Soft-deleted plans are excluded.
             var query = db.ActionPlans
                 .BindCustomer(session.CustomerId)
-                .FilterActorByPermission(session, permission ?? Permissions.ViewActionPlans, Permissions.ViewActionPlans)
+                .FilterActorByPermission(session, permission ?? Permissions.View_ActionPlans, Permissions.View_ActionPlans)
                 .FilterSoftDeleted();
 
             // GenericPagedResponse.Create applies the request's paging parameters to the composed

@@ -58,7 +58,7 @@ namespace ProtectorNet.WebServices.MapsService
             var session = await GetAdminSession();
 
             var query = db.Maps
-                .FilterActorByPermissionWithFailover(session, Permissions.ViewMap, Permissions.ViewMaps)
+                .FilterActorByPermissionWithFailover(session, Permissions.View_Maps, Permissions.View_Maps)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter);
 
@@ -76,14 +76,14 @@ namespace ProtectorNet.WebServices.MapsService
 			var session = await GetAdminSession();
 
             var query = await db.Maps
-                .FilterActorByPermissionWithFailover(session, Permissions.ViewMap, Permissions.ViewMaps)
+                .FilterActorByPermissionWithFailover(session, Permissions.View_Maps, Permissions.View_Maps)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(e => e.Id == id);
 
 			return Ok(new GenericFindResponse<Map>(query));
 		}
 
-        [RequiresAccessToAnyPartition(Permissions.AddMap)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Maps)]
         [HttpPost("/api/Maps")]
         public async Task<ActionResult<GenericAddResponse>> Post([FromBody] AddMap request)
         {
@@ -94,7 +94,7 @@ namespace ProtectorNet.WebServices.MapsService
             var session = await GetAdminSession();
 
             var partition = await db.Partitions
-                .FilterPartitionByPermission(session, Permissions.AddMap)
+                .FilterPartitionByPermission(session, Permissions.Add_Maps)
                 .FilterSoftDeleted()
 				.FirstOrDefaultAsync(e => e.Id == request.PartitionId);
 
@@ -104,7 +104,7 @@ namespace ProtectorNet.WebServices.MapsService
 			if (request.SiteId != null)
 			{
 				var site = await db.Sites
-					.FilterActorByPermission(session, Permissions.ViewSite, Permissions.AddMap)
+					.FilterActorByPermission(session, Permissions.View_Sites, Permissions.Add_Maps)
 					.FilterSoftDeleted()
 				    .FirstOrDefaultAsync(e => e.Id == request.SiteId && e.PartitionId == request.PartitionId);
 
@@ -151,12 +151,12 @@ namespace ProtectorNet.WebServices.MapsService
             UploadHelper.SaveImage(thumb, session.TenantId, _pathLocator, map.Id + "-thumb", UploadType.Map);
             UploadHelper.SaveImage(mapImage, session.TenantId, _pathLocator, map.Id.ToString(), UploadType.Map);
 
-            await InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache, Permissions.AddMap, map.PartitionId, map);
+            await InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache, Permissions.Add_Maps, map.PartitionId, map);
 
             return Ok(new GenericAddResponse { Id = map.Id });
 		}
 
-        [RequiresAccessToAnyPartition(Permissions.EditMap)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Maps)]
          [HttpPut("/api/Maps/{Id}")]
         public async Task<ActionResult<GenericUpdateResponse>> Put([FromRoute] int id, [FromBody] GenericUpdateRequest request)
         {
@@ -166,7 +166,7 @@ namespace ProtectorNet.WebServices.MapsService
             var map = await db.Partitions.FilterSoftDeleted()
 				.SelectMany(e => e.Maps)
 				.FilterSoftDeleted()
-				.FilterActorByPermission(session, Permissions.EditMap)
+				.FilterActorByPermission(session, Permissions.Edit_Maps)
 				.FirstOrDefaultAsync(e => e.Id == id);
 
             if (map == null)
@@ -277,7 +277,7 @@ namespace ProtectorNet.WebServices.MapsService
             return Ok(new GenericUpdateResponse() { Changes = changeCount, Id = map.Id});
 		}
 
-        [RequiresAccessToAnyPartition(Permissions.DeleteMap)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Maps)]
         [HttpDelete("/api/Maps/{Id}")]
         public async Task<ActionResult<GenericAddResponse>> Delete([FromRoute] int id)
         {
@@ -287,7 +287,7 @@ namespace ProtectorNet.WebServices.MapsService
             var result = await db.Partitions.FilterSoftDeleted()
                 .SelectMany(e => e.Maps)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.DeleteMap)
+                .FilterActorByPermission(session, Permissions.Delete_Maps)
 				.FirstOrDefaultAsync(e => e.Id == id);
 
             if (result == null)
@@ -387,27 +387,27 @@ namespace ProtectorNet.WebServices.MapsService
                         case MapObjectType.MonitoredDoor:
                         case MapObjectType.UnmanagedDoor:
                         case MapObjectType.SchlageLockset:
-                            if (!session.HasPermission(o.Map.PartitionId, o.DoorId.Value, Permissions.ViewDoor, Permissions.ViewMap))
+                            if (!session.HasPermission(o.Map.PartitionId, o.DoorId.Value, Permissions.View_Doors, Permissions.View_Maps))
                                 return null;
                             break;
                         case MapObjectType.Floor:
-                            if (!session.HasPermission(o.Map.PartitionId, o.Floor.ParentlId, Permissions.ViewElevator, Permissions.ViewMap))
+                            if (!session.HasPermission(o.Map.PartitionId, o.Floor.ParentlId, Permissions.View_Elevators, Permissions.View_Maps))
                                 return null;
                             break;
                         case MapObjectType.Camera:
-                            if (!session.HasPermission(o.Map.PartitionId, o.CameraId.Value, Permissions.ViewCamera, Permissions.ViewMap))
+                            if (!session.HasPermission(o.Map.PartitionId, o.CameraId.Value, Permissions.View_Cameras, Permissions.View_Maps))
                                 return null;
                             break;
                         case MapObjectType.Input:
-                            if (!session.HasPermission(o.Map.PartitionId, o.Input.ParentPanelId, Permissions.ViewPanel, Permissions.ViewMap))
+                            if (!session.HasPermission(o.Map.PartitionId, o.Input.ParentPanelId, Permissions.View_Panels, Permissions.View_Maps))
                                 return null;
                             break;
                         case MapObjectType.Output:
-                            if (!session.HasPermission(o.Map.PartitionId, o.Output.ParentPanelId, Permissions.ViewPanel, Permissions.ViewMap))
+                            if (!session.HasPermission(o.Map.PartitionId, o.Output.ParentPanelId, Permissions.View_Panels, Permissions.View_Maps))
                                 return null;
                             break;
                         case MapObjectType.Area:
-                            if (!session.HasPermission(o.Map.PartitionId, o.Area.SiteId, Permissions.ViewSite, Permissions.ViewMap))
+                            if (!session.HasPermission(o.Map.PartitionId, o.Area.SiteId, Permissions.View_Sites, Permissions.View_Maps))
                                 return null;
                             break;
                     }
@@ -516,7 +516,7 @@ namespace ProtectorNet.WebServices.MapsService
             var db = await GetDb();
 
             var query = db.Maps
-                .FilterActorByPermissionWithFailover(session, Permissions.ViewMap, Permissions.ViewMaps)
+                .FilterActorByPermissionWithFailover(session, Permissions.View_Maps, Permissions.View_Maps)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == mapId);
 
@@ -531,7 +531,7 @@ namespace ProtectorNet.WebServices.MapsService
             var session = await GetAdminSession();
 
 			var query = db.Maps.AsNoTracking()
-				.FilterActorByPermissionWithFailover(session, Permissions.ViewMap, Permissions.ViewMaps)
+				.FilterActorByPermissionWithFailover(session, Permissions.View_Maps, Permissions.View_Maps)
 				.FilterSoftDeleted()
 				.Where(e => e.Id == mapId);
 
@@ -543,7 +543,7 @@ namespace ProtectorNet.WebServices.MapsService
 		}
         #endregion
 
-        [RequiresAccessToAnyPartition(Permissions.EditMap)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Maps)]
         [HttpPost("/api/Maps/{MapId}/Objects")]
         public async Task<ActionResult<GenericAddResponse>> Post([FromRoute] int mapId, [FromBody] AddMapObject request)
         {
@@ -553,7 +553,7 @@ namespace ProtectorNet.WebServices.MapsService
             // The map lookup here checks partition EditMap but not the map's own soft-delete flag;
             // each object type is checked further below.
             var map = await db.Partitions
-                .FilterPartitionByPermission(session, Permissions.EditMap)
+                .FilterPartitionByPermission(session, Permissions.Edit_Maps)
                 .FilterSoftDeleted()
                 .SelectMany(e => e.Maps)
 				.FirstOrDefaultAsync(e => e.Id == mapId);
@@ -589,7 +589,7 @@ namespace ProtectorNet.WebServices.MapsService
 						.Where(t => t is IOPanel)
 						.FilterSoftDeleted()
 						.SelectMany(e => e.Doors)
-						.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.ViewDoor, Permissions.EditMap)
+						.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors, Permissions.Edit_Maps)
                         .Where(t => t is MonitoredDoor)
 						.FilterSoftDeleted()
 						.FirstOrDefaultAsync(e => e.Id == request.MonitoredDoorId.Value);
@@ -609,7 +609,7 @@ namespace ProtectorNet.WebServices.MapsService
 						.Where(t => t is SchlageGateway)
 						.FilterSoftDeleted()
 						.SelectMany(e => e.Doors)
-						.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.ViewDoor, Permissions.EditMap)
+						.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors, Permissions.Edit_Maps)
                         .Where(t => t is SchlageLock)
 						.FilterSoftDeleted()
 						.FirstOrDefaultAsync(e => e.Id == request.SchlageLocksetId.Value);
@@ -629,7 +629,7 @@ namespace ProtectorNet.WebServices.MapsService
 						.Where(t => t is IOPanel)
 						.FilterSoftDeleted()
 						.SelectMany(e => e.Doors)
-						.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.ViewDoor, Permissions.EditMap)
+						.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors, Permissions.Edit_Maps)
                         .Where(t => t is UnmanagedDoor)
 						.FilterSoftDeleted()
 						.FirstOrDefaultAsync(e => e.Id == request.UnmanagedDoorId.Value);
@@ -649,7 +649,7 @@ namespace ProtectorNet.WebServices.MapsService
 						.Where(t => t is DoorPanel)
 						.FilterSoftDeleted()
 						.SelectMany(e => e.Doors)
-						.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.ViewDoor, Permissions.EditMap)
+						.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors, Permissions.Edit_Maps)
                         .Where(t => t is Door)
 						.FilterSoftDeleted()
 						.FirstOrDefaultAsync(e => e.Id == request.DoorId.Value);
@@ -665,7 +665,7 @@ namespace ProtectorNet.WebServices.MapsService
 
                     var floor = await db.Sites.SelectMany(e => e.Panels).Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a).FilterSoftDeleted()
 						.SelectMany(e => e.Elevators).FilterSoftDeleted()
-						.FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.ViewElevator, Permissions.EditMap)
+						.FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators, Permissions.Edit_Maps)
 						.SelectMany(e => e.Floors).FirstOrDefaultAsync(f => f.Id == request.FloorId);
 
                     if (floor == null)
@@ -679,7 +679,7 @@ namespace ProtectorNet.WebServices.MapsService
 
                     var camera = await db.Partitions
 						.SelectMany(e => e.CameraIntegrators)
-						.FilterActorByPermission(session, Permissions.ViewCameraIntegrator, Permissions.EditMap)
+						.FilterActorByPermission(session, Permissions.ViewCameraIntegrator, Permissions.Edit_Maps)
 						.SelectMany(e => e.Cameras)
 						.FirstOrDefaultAsync(e => e.Id == request.CameraId.Value);
 
@@ -694,7 +694,7 @@ namespace ProtectorNet.WebServices.MapsService
 
                     var input = await db.Sites
                         .SelectMany(e => e.Panels).FilterSoftDeleted()
-						.FilterActorByPermission(session, Permissions.ViewPanel, Permissions.EditMap)
+						.FilterActorByPermission(session, Permissions.View_Panels, Permissions.Edit_Maps)
 						.SelectMany(e => e.InputConfigurationItems)
 						.FirstOrDefaultAsync(e => e.Id == request.InputId.Value);
 
@@ -709,7 +709,7 @@ namespace ProtectorNet.WebServices.MapsService
 
                     var output = await db.Sites
 						.SelectMany(e => e.Panels).FilterSoftDeleted()
-						.FilterActorByPermission(session, Permissions.ViewPanel, Permissions.EditMap)
+						.FilterActorByPermission(session, Permissions.View_Panels, Permissions.Edit_Maps)
 						.SelectMany(e => e.RelayConfigurationItems)
 						.FirstOrDefaultAsync(e => e.Id == request.OutputId.Value);
 
@@ -723,7 +723,7 @@ namespace ProtectorNet.WebServices.MapsService
 						return await ReturnValidationError(request, new ValidationResult(Validation.AreaNotFound, new string[] { "AreaId" }));
 
 					var area = await db.Sites
-						.FilterActorByPermission(session, Permissions.ViewSite, Permissions.EditMap)
+						.FilterActorByPermission(session, Permissions.View_Sites, Permissions.Edit_Maps)
 						.SelectMany(e => e.Areas).FilterSoftDeleted().FirstOrDefaultAsync(f => f.Id == request.AreaId);
 
 					if (area == null)
@@ -750,7 +750,7 @@ namespace ProtectorNet.WebServices.MapsService
 			return Ok(new GenericAddResponse { Id = mapObject.Id });
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.EditMap)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Maps)]
 		[HttpPut("/api/Maps/{MapId}/Objects/{Id}")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateMapObject([FromRoute] int mapId, [FromRoute] int id, [FromBody] GenericUpdateRequest request)
         {
@@ -761,7 +761,7 @@ namespace ProtectorNet.WebServices.MapsService
             // object from another map is reported as not found.
             var map = await db.Partitions.Include(e => e.Maps).ThenInclude(e => e.Objects)
                 .SelectMany(e => e.Maps).FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.EditMap)
+                .FilterActorByPermission(session, Permissions.Edit_Maps)
                 .FirstOrDefaultAsync(e => e.Id == mapId);
 
             if(map == null)
@@ -780,7 +780,7 @@ namespace ProtectorNet.WebServices.MapsService
             return Ok(new GenericUpdateResponse { Id = mapObject.Id, Changes = changeCount });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.EditMap)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Maps)]
         [HttpDelete("/api/Maps/{MapId}/Objects"), HttpDelete("/api/Maps/{MapId}/Objects/{Id}")]
         [ServiceReturnType(typeof(GenericDeleteResponse))]
         public async Task<ActionResult<GenericDeleteResponse>> Delete([FromRoute] int mapId, [FromRoute] int id)
@@ -790,7 +790,7 @@ namespace ProtectorNet.WebServices.MapsService
 
             var map = await db.Partitions.Include(e => e.Maps).ThenInclude(e => e.Objects)
                 .SelectMany(e => e.Maps).FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.EditMap)
+                .FilterActorByPermission(session, Permissions.Edit_Maps)
                 .FirstOrDefaultAsync(e => e.Id == mapId);
 
             if (map == null)

@@ -86,10 +86,10 @@ namespace ProtectorNet.WebServices.MapsService
                         // A floor is checked through its parent's ParentlId, not through the
                         // floor's own id.
                         case MapObjectType.Floor:
-                            if (!session.HasPermission(o.Map.PartitionId, o.Floor.ParentlId, Permissions.ViewElevators, Permissions.SiteWideDoors)) return null;
+                            if (!session.HasPermission(o.Map.PartitionId, o.Floor.ParentlId, Permissions.View_Elevators, Permissions.SiteWideDoors)) return null;
                             break;
                         case MapObjectType.Camera:
-                            if (!session.HasPermission(o.Map.PartitionId, o.CameraId.Value, Permissions.ViewCamera, Permissions.SiteWideDoors)) return null;
+                            if (!session.HasPermission(o.Map.PartitionId, o.CameraId.Value, Permissions.View_Cameras, Permissions.SiteWideDoors)) return null;
                             break;
                         // Inputs and outputs are both checked against their parent panel's id with
                         // ManageInputConfigurations.
@@ -100,10 +100,10 @@ namespace ProtectorNet.WebServices.MapsService
                             if (!session.HasPermission(o.Map.PartitionId, o.Output.ParentPanelId, Permissions.ManageInputConfigurations, Permissions.SiteWideDoors)) return null;
                             break;
                         case MapObjectType.Area:
-                            if (!session.HasPermission(o.Map.PartitionId, o.Area.SiteId, Permissions.ViewSites, Permissions.SiteWideDoors)) return null;
+                            if (!session.HasPermission(o.Map.PartitionId, o.Area.SiteId, Permissions.View_Sites, Permissions.SiteWideDoors)) return null;
                             break;
                         case MapObjectType.Intercom:
-                            if (!session.HasPermission(o.Map.PartitionId, o.IntercomId.Value, Permissions.ViewIntercoms, Permissions.SiteWideDoors)) return null;
+                            if (!session.HasPermission(o.Map.PartitionId, o.IntercomId.Value, Permissions.View_Intercoms, Permissions.SiteWideDoors)) return null;
                             break;
                         // Other types skip the permission check and are always returned, with a
                         // null StatusId, Id and ParentId of 0, and empty text fields.

@@ -406,8 +406,8 @@ namespace ProtectorNet.WebServices.NotificationService
             // ViewAdministrators or ViewSecurityGroups privilege. The privilege can be held
             // directly or through a non-deleted security group, and must be global (null
             // partition) or in one of the selected partitions.
-            IQueryable<Administrator> administrators = db.Administrators.FilterSoftDeleted().Where(e => e.SystemAdmin || e.Permissions.Any(e => e.Allow && (e.PartitionId == null || partitions.Contains(e.PartitionId.Value)) && (e.PermissionId == Permissions.ViewAdministrators.ToString() || e.PermissionId == Permissions.ViewSecurityGroups.ToString())) ||
-            e.SecurityGroups.Any(e => e.SecurityGroup.DeletedOn == null && e.SecurityGroup.Privileges.Any(e => e.Allow && (e.PartitionId == null || partitions.Contains(e.PartitionId.Value)) && (e.PermissionId == Permissions.ViewAdministrators.ToString() || e.PermissionId == Permissions.ViewSecurityGroups.ToString()))));
+            IQueryable<Administrator> administrators = db.Administrators.FilterSoftDeleted().Where(e => e.SystemAdmin || e.Permissions.Any(e => e.Allow && (e.PartitionId == null || partitions.Contains(e.PartitionId.Value)) && (e.PermissionId == Permissions.View_Administrators.ToString() || e.PermissionId == Permissions.View_SecurityGroups.ToString())) ||
+            e.SecurityGroups.Any(e => e.SecurityGroup.DeletedOn == null && e.SecurityGroup.Privileges.Any(e => e.Allow && (e.PartitionId == null || partitions.Contains(e.PartitionId.Value)) && (e.PermissionId == Permissions.View_Administrators.ToString() || e.PermissionId == Permissions.View_SecurityGroups.ToString()))));
 
             // AckAlert is derived from ViewAdministrators and AckSupervisor from
             // ViewSecurityGroups, using the same partition and group rules as the filter above.
@@ -416,10 +416,10 @@ namespace ProtectorNet.WebServices.NotificationService
             {
                 Id = e.Id,
                 Name = e.FirstName + " " + e.LastName,
-                AckAlert = e.SystemAdmin || e.Permissions.Any(e => e.Allow && (e.PartitionId == null || partitions.Contains(e.PartitionId.Value)) && e.PermissionId == Permissions.ViewAdministrators.ToString()) ||
-            e.SecurityGroups.Any(e => e.SecurityGroup.DeletedOn == null && e.SecurityGroup.Privileges.Any(e => e.Allow && (e.PartitionId == null || partitions.Contains(e.PartitionId.Value)) && e.PermissionId == Permissions.ViewAdministrators.ToString())),
-                AckSupervisor = e.SystemAdmin || e.Permissions.Any(e => e.Allow && (e.PartitionId == null || partitions.Contains(e.PartitionId.Value)) && e.PermissionId == Permissions.ViewSecurityGroups.ToString()) ||
-            e.SecurityGroups.Any(e => e.SecurityGroup.DeletedOn == null && e.SecurityGroup.Privileges.Any(e => e.Allow && (e.PartitionId == null || partitions.Contains(e.PartitionId.Value)) && e.PermissionId == Permissions.ViewSecurityGroups.ToString())),
+                AckAlert = e.SystemAdmin || e.Permissions.Any(e => e.Allow && (e.PartitionId == null || partitions.Contains(e.PartitionId.Value)) && e.PermissionId == Permissions.View_Administrators.ToString()) ||
+            e.SecurityGroups.Any(e => e.SecurityGroup.DeletedOn == null && e.SecurityGroup.Privileges.Any(e => e.Allow && (e.PartitionId == null || partitions.Contains(e.PartitionId.Value)) && e.PermissionId == Permissions.View_Administrators.ToString())),
+                AckSupervisor = e.SystemAdmin || e.Permissions.Any(e => e.Allow && (e.PartitionId == null || partitions.Contains(e.PartitionId.Value)) && e.PermissionId == Permissions.View_SecurityGroups.ToString()) ||
+            e.SecurityGroups.Any(e => e.SecurityGroup.DeletedOn == null && e.SecurityGroup.Privileges.Any(e => e.Allow && (e.PartitionId == null || partitions.Contains(e.PartitionId.Value)) && e.PermissionId == Permissions.View_SecurityGroups.ToString())),
             }).OptionalFilter(request.Filter);
 
             // Administrators are sorted by full name descending by default.

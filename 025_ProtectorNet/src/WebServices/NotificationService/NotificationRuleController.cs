@@ -389,7 +389,7 @@ public class NotificationRuleController : SydeRo
         // a personal rule, which needs the personal permission. The chosen permission also limits
         // which partitions can be found.
         var permission = string.IsNullOrEmpty(request.OwnerId) ? 
-            Permissions.ManageNotificationRuleGlobal : 
+            Permissions.Manage_Global_Notification_Rules : 
             Permissions.ManageNotificationRulePersonal;
 
         var partition = await db.Partitions.FilterPartitionByPermission(session, permission)
@@ -404,7 +404,7 @@ public class NotificationRuleController : SydeRo
             return await ReturnValidationError(request, new ValidationResult(Lang.Validation.PartitionNotFound));
             
         //Can't create global sys admin rule if not sys admin
-        if (string.IsNullOrEmpty(request.OwnerId) && !session.HasPermission(partition.Id, Permissions.ManageNotificationRuleGlobal))
+        if (string.IsNullOrEmpty(request.OwnerId) && !session.HasPermission(partition.Id, Permissions.Manage_Global_Notification_Rules))
             return await ReturnValidationError(request, new ValidationResult(Lang.Validation.RuleGlobalNonSysAdmin));
 
         //Can't create sys admin rule.
@@ -740,7 +740,7 @@ public class NotificationRuleController : SydeRo
             return false;
         }
 
-        if (string.IsNullOrEmpty(rule.OwnerId) && !session.HasPermission(rule.PartitionId, Permissions.ManageNotificationRuleGlobal))
+        if (string.IsNullOrEmpty(rule.OwnerId) && !session.HasPermission(rule.PartitionId, Permissions.Manage_Global_Notification_Rules))
         {
             result = ReturnValidationError(request, new ValidationResult(Lang.Validation.RequestDenied));
             return false;

@@ -162,7 +162,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                 .Select(a => (ElevatorPanel)a)
                 .SelectMany(a => a.Elevators)
                 .FilterSoftDeleted()
-                .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.ElevatorsView, Permissions.OTRFloorsCreate)
+                .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators, Permissions.OTRFloorsCreate)
                 .SelectMany(a => a.Floors)
                 .FilterSoftDeleted()
                 .Distinct()
@@ -199,7 +199,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                 .Where(t => t is DoorPanel)
                 .SelectMany(a => a.Doors)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.DoorsView, Permissions.OTRDoorsCreate)
+                .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Doors, Permissions.OTRDoorsCreate)
                 .Distinct()
                 .OrderBy(a => a.Name);
 

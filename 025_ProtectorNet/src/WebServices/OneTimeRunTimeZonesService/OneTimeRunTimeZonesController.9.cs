@@ -32,7 +32,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService;
 public partial class OneTimeRunTimeZonesController : SydeRo
 {
     [HttpPut("/api/OneTimeRunTimeZones/Doors")] 
-    [RequiresAccessToAnyPartition(Permissions.VISUALIZE_SITE | Permissions.EDIT_SITE | Permissions.SITE_MODIFY_PERMISSIONS)]
+    [RequiresAccessToAnyPartition(Permissions.VISUALIZE_SITE | Permissions.Edit_Sites | Permissions.SITE_MODIFY_PERMISSIONS)]
     public async Task<ActionResult<GenericAddResponse>> Put([FromBody] EditDoorOTRTimeZones request)
     {
         // Per-door ceiling on non-deleted entries, counting the dates in this request.
@@ -63,7 +63,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
             var doorInfo = await db.Sites
                 .BindCustomer(session.CustomerId)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.VISUALIZE_SITE | Permissions.EDIT_SITE | Permissions.SITE_MODIFY_PERMISSIONS)
+                .FilterActorByPermission(session, Permissions.VISUALIZE_SITE | Permissions.Edit_Sites | Permissions.SITE_MODIFY_PERMISSIONS)
                 .SelectMany(a => a.Panels)
                 .FilterSoftDeleted()
                 .Where(t => t is DoorPanel)
@@ -187,7 +187,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
         var accessibleDoors = db.Sites
             .BindCustomer(session.CustomerId)
             .FilterSoftDeleted()
-            .FilterActorByPermission(session, Permissions.VISUALIZE_SITE | Permissions.EDIT_SITE | Permissions.SITE_MODIFY_PERMISSIONS)
+            .FilterActorByPermission(session, Permissions.VISUALIZE_SITE | Permissions.Edit_Sites | Permissions.SITE_MODIFY_PERMISSIONS)
             .SelectMany(a => a.Panels)
             .FilterSoftDeleted()
             .Where(t => t is DoorPanel)
@@ -217,7 +217,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
         // Partition access is granted only after saving, and only for newly created entries, using
         // the partition taken from each door's site.
         foreach (var otr in toAdd)
-            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.VISUALIZE_SITE | Permissions.EDIT_SITE | Permissions.SITE_MODIFY_PERMISSIONS, otr.PartitionId, otr);
+            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.VISUALIZE_SITE | Permissions.Edit_Sites | Permissions.SITE_MODIFY_PERMISSIONS, otr.PartitionId, otr);
 
         return new OkObjectResult(new GenericUpdateResponse());
     }

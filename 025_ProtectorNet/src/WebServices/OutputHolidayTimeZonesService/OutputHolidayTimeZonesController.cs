@@ -71,7 +71,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             var session = await GetAdminSession();
 
             var query = db.HolidayOutputGroupTimeZones
-                .FilterActorByPermission(session, Permissions.ViewOutputHolidayTimeZone, permission)
+                .FilterActorByPermission(session, Permissions.View_Output_Holiday_TimeZones, permission)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter);
 
@@ -93,7 +93,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
-        [RequiresAccessToAnyPartition(Permissions.AddOutputHolidayTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Output_Holiday_TimeZones)]
         public async Task<ActionResult<GenericAddResponse>> AddOutputHolidayTimeZone([FromBody] AddOutputHolidayTimeZone request)
         {
             // Model-state errors are returned before any database work starts.
@@ -109,7 +109,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
 
             // Every listed partition is checked before any zone is built; on failure the response
             // is a not-found error naming PartitionIds.
-            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.AddOutputHolidayTimeZone))
+            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Output_Holiday_TimeZones))
                 return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
 
             // Validate unique names before add
@@ -152,7 +152,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             {
                 // This runs after the save, so each zone already carries its database Id and
                 // PartitionId.
-                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.AddOutputHolidayTimeZone, newTimeZone.PartitionId, newTimeZone);
+                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Output_Holiday_TimeZones, newTimeZone.PartitionId, newTimeZone);
             }
 
             // The Ids are in the same order as the zones were built, which follows PartitionIds.
@@ -162,7 +162,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.ViewOutputHolidayTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.View_Output_Holiday_TimeZones)]
         [HttpGet("/api/OutputHolidayTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -178,7 +178,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             var timeZone = await db.HolidayOutputGroupTimeZones
                 .Include(e => e.TimeSpans)
                 .Where(a => a.Id == id)
-                .FilterActorByPermission(session, Permissions.ViewOutputHolidayTimeZone)
+                .FilterActorByPermission(session, Permissions.View_Output_Holiday_TimeZones)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(ct);
 

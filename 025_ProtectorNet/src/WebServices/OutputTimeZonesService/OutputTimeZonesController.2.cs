@@ -31,7 +31,7 @@ public class OutputTimeZonesController : SydeRo
 
         // When a permission is given in the route, it is passed to the permission filter together
         // with OutputTimeZoneView.
-        var query = db.OutputTimeZones.FilterActorByPermission(session, Permissions.OutputTimeZoneView, permission).FilterSoftDeleted().OptionalFilter(request.Filter);
+        var query = db.OutputTimeZones.FilterActorByPermission(session, Permissions.View_Output_TimeZones, permission).FilterSoftDeleted().OptionalFilter(request.Filter);
         // The partition filter is optional. When it is applied, it narrows the permission-filtered
         // set.
         if (partitionId.HasValue) query = query.Where(e => e.PartitionId == partitionId.Value);
@@ -42,7 +42,7 @@ public class OutputTimeZonesController : SydeRo
         return new OkObjectResult(result);
     }
 
-    [RequiresAccessToAnyPartition(Permissions.OutputTimeZoneView)]
+    [RequiresAccessToAnyPartition(Permissions.View_Output_TimeZones)]
     [HttpGet("/api/OutputTimeZones/{Id}")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -51,7 +51,7 @@ public class OutputTimeZonesController : SydeRo
         var db = await GetDb();
         var session = await GetAdminSession();
 
-        var timeZone = await db.OutputTimeZones.FilterActorByPermission(session, Permissions.OutputTimeZoneView).FilterSoftDeleted()
+        var timeZone = await db.OutputTimeZones.FilterActorByPermission(session, Permissions.View_Output_TimeZones).FilterSoftDeleted()
             .Include(e => e.TimeSpans).Where(e => e.Id == id).FirstOrDefaultAsync(ct);
         if (timeZone == null) return ReturnNotFoundError(nameof(id), id);
 
@@ -62,7 +62,7 @@ public class OutputTimeZonesController : SydeRo
 
     #region ADD
 
-    [RequiresAccessToAnyPartition(Permissions.OutputTimeZoneAdd)]
+    [RequiresAccessToAnyPartition(Permissions.Add_Output_TimeZones)]
     [HttpPost("/api/OutputTimeZones")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -76,7 +76,7 @@ public class OutputTimeZonesController : SydeRo
         // partition.
         if (request.PartitionIds == null || request.PartitionIds.Count() == 0) return await ReturnValidationError(request, new ValidationResult(Lang.Validation.PartitionRequired));
         // A partition the session cannot add to is reported as not found.
-        if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.OutputTimeZoneAdd)) return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
+        if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Output_TimeZones)) return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
 
         var addList = new List<OutputTimeZone>();
         foreach (var partId in request.PartitionIds)
@@ -99,7 +99,7 @@ public class OutputTimeZonesController : SydeRo
         // list both depend on it.
         await db.SaveChangesAsync();
         foreach (var a in addList)
-            await ProtectorNet.Auth.InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache, Permissions.OutputTimeZoneAdd, a.PartitionId, a);
+            await ProtectorNet.Auth.InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache, Permissions.Add_Output_TimeZones, a.PartitionId, a);
         // Ids follow the order of request.PartitionIds.
         return new OkObjectResult(new GenericMultiAddResponse() { Ids = addList.Select(e => e.Id) });
     }
@@ -166,7 +166,7 @@ public class OutputTimeZonesController : SydeRo
 
     #region DELETE
 
-    [RequiresAccessToAnyPartition(Permissions.OutputTimeZoneDelete)]
+    [RequiresAccessToAnyPartition(Permissions.Delete_Output_TimeZones)]
     [HttpDelete("/api/OutputTimeZones")]
     [HttpDelete("/api/OutputTimeZones/{Id}")]
     [ProducesResponseType(200)]
@@ -177,7 +177,7 @@ public class OutputTimeZonesController : SydeRo
         var db = await GetDb();
         var session = await GetAdminSession();
 
-        var result = await db.OutputTimeZones.FilterActorByPermission(session, Permissions.OutputTimeZoneDelete).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
+        var result = await db.OutputTimeZones.FilterActorByPermission(session, Permissions.Delete_Output_TimeZones).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
         if (result == null) return ReturnNotFoundError(nameof(id), id);
 
         // A zone cannot be deleted while any relay configuration item for this customer points at

@@ -134,7 +134,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
             var session = await GetAdminSession();
             var query = db.OutputTimeZones
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ViewOutputTimeZone, permission)
+                .FilterActorByPermission(session, Permissions.View_Output_TimeZones, permission)
                 .OptionalFilter(request.Filter);
 
             // The partition filter is applied after the permission filter, so it can only narrow
@@ -151,7 +151,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
             return Ok(response);
         }
 
-        [RequiresAccessToAnyPartition(Permissions.ViewOutputTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.View_Output_TimeZones)]
         [HttpGet("/api/OutputTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -165,7 +165,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
             // TimeSpans is included so that the single-item response carries the zone's schedule.
             var timeZone = await db.OutputTimeZones.Include(e => e.TimeSpans)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ViewOutputTimeZone)
+                .FilterActorByPermission(session, Permissions.View_Output_TimeZones)
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync(ct);
 
@@ -177,7 +177,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
             return Ok(new GenericFindResponse<OutputTimeZone>(timeZone));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.EditOutputTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Output_TimeZones)]
         [HttpPut("/api/OutputTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -191,7 +191,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
 
             var result = await db.OutputTimeZones
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.EditOutputTimeZone)
+                .FilterActorByPermission(session, Permissions.Edit_Output_TimeZones)
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();
 
@@ -222,7 +222,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
         }
 
 
-        [RequiresAccessToAnyPartition(Permissions.EditOutputTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Output_TimeZones)]
         [HttpPut("/api/OutputTimeZones/{id}/TimeSpans")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -238,7 +238,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
             // spans to delete.
             var result = await db.OutputTimeZones.Include(e => e.TimeSpans)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.EditOutputTimeZone)
+                .FilterActorByPermission(session, Permissions.Edit_Output_TimeZones)
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();
 
@@ -273,7 +273,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
             });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.DeleteOutputTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Output_TimeZones)]
         [HttpDelete("/api/OutputTimeZones/{id}")]
         [HttpDelete("/api/OutputTimeZones")]
         [ProducesResponseType(200)]
@@ -288,7 +288,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
                 var session = await GetAdminSession();
                 result = await db.OutputTimeZones
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.DeleteOutputTimeZone)
+                    .FilterActorByPermission(session, Permissions.Delete_Output_TimeZones)
                     .Where(e => e.Id == id)
                     .FirstOrDefaultAsync();
 

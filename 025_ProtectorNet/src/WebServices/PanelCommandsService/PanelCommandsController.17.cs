@@ -110,7 +110,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         /// Byte tables are generated for all matched panels and the Engage locks are always updated
         /// as well, so this one endpoint refreshes both kinds of hardware.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.UpdatePanels)]
+        [RequiresAccessToAnyPartition(Permissions.Update_Panel)]
         [HttpPost("/api/PanelCommands/UpdateAll")]
         [HttpPost("/api/PanelCommands/{SiteId}/UpdateAll")]
         [IgnoreLicenseRequestFilter]
@@ -122,7 +122,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             // Build Query
             var query = db.Panels
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.UpdatePanels)
+                    .FilterActorByPermission(session, Permissions.Update_Panel)
                     .Include(e => e.Site)
                     .Include("Partition");
 
@@ -170,7 +170,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         }
 
 
-        [RequiresAccessToAnyPartition(Permissions.PanelFirmwareUpdate)]
+        [RequiresAccessToAnyPartition(Permissions.Update_Panel_Firmware)]
         [HttpPost("/api/PanelCommands/{MacAddress}/FirmwareUpdate")]
         [IgnoreLicenseRequestFilter]
         public async Task<ActionResult<FirmwareUpdateModeResponse>> UpdateFirmware([FromRoute, MacAddressValidator] string macAddress)
@@ -181,7 +181,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             // Get the record
             var record = await db.Panels
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.PanelFirmwareUpdate)
+                    .FilterActorByPermission(session, Permissions.Update_Panel_Firmware)
                     .Where(a => a.PanelMacAddress.ToLower() == macAddress.ToLower())
                     .FirstOrDefaultAsync();
             // MAC addresses are compared case-insensitively, and the first match wins if more than
@@ -263,7 +263,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         }
 
 
-        [RequiresAccessToAnyPartition(Permissions.UpdatePanels)]
+        [RequiresAccessToAnyPartition(Permissions.Update_Panel)]
         [HttpPost("/api/PanelCommands/{MacAddress}/Update")]
         [IgnoreLicenseRequestFilter]
         public async Task<ActionResult<UpdatePanelsResponse>> UpdatePanel([FromRoute, MacAddressValidator] string macAddress)
@@ -274,7 +274,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             // Get the record
             var record = await db.Panels
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.UpdatePanels)
+                    .FilterActorByPermission(session, Permissions.Update_Panel)
                     .Include(e => e.Site)
                     .Where(a => a.PanelMacAddress.ToLower() == macAddress.ToLower())
                     .FirstOrDefaultAsync();

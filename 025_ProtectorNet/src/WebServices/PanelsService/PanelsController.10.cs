@@ -107,7 +107,7 @@ public partial class PanelsController : SydeRo
 			// The site must exist, not be soft-deleted, and be visible to the session under the
 			// site-view and panel-add permissions. Partition is loaded because every panel type
 			// and the time-zone lookups use site.Partition.
-			Site site = await db.Sites.Include("Partition").FilterActorByPermission(session, Permissions.SiteView, Permissions.AccessPanelAdd).FilterSoftDeleted().Where((Site a) => a.Id == request.SiteId)
+			Site site = await db.Sites.Include("Partition").FilterActorByPermission(session, Permissions.View_Sites, Permissions.AccessPanelAdd).FilterSoftDeleted().Where((Site a) => a.Id == request.SiteId)
 				.FirstOrDefaultAsync();
 			if (site == null)
 			{

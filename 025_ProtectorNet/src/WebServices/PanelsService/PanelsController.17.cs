@@ -49,7 +49,7 @@ public class PanelsController : SydeRo
     ///     Powered By ProtectorNet&#x2122;
     /// </remarks>
     /// <response code="200">Panel updated.</response>
-    [RequiresAccessToAnyPartition(Permissions.PanelUpdate)]
+    [RequiresAccessToAnyPartition(Permissions.Update_Panel)]
     [HttpPut("/api/Panels/{id}")]
     public async Task<ActionResult<GenericUpdateResponse>> UpdatePanel(
         [FromRoute] int id,
@@ -64,7 +64,7 @@ public class PanelsController : SydeRo
         // themselves deleted, can match; a panel outside the caller's permissions is treated the
         // same as a missing one.
         var panel =
-            await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterActorByPermission(session, Permissions.PanelUpdate)
+            await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterActorByPermission(session, Permissions.Update_Panel)
                 .Include(e => e.Readers)
                 .FilterSoftDeleted()
                 .Where(a => a.Id == id).FirstOrDefaultAsync();

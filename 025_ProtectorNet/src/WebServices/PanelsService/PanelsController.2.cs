@@ -37,7 +37,7 @@ public partial class PanelsController
         // Only panels on sites that are not soft-deleted qualify, and the optional route
         // permission is passed alongside ViewPanel to the permission filter.
         var panel = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted()
-            .FilterActorByPermission(session, Permissions.ViewPanel, permission).Where(a => a.Id == id)
+            .FilterActorByPermission(session, Permissions.View_Panels, permission).Where(a => a.Id == id)
             .FirstOrDefaultAsync();
         if (panel is null)
             return await ReturnValidationError(request, new ValidationResult(Lang.Validation.PanelNotFound));
@@ -96,7 +96,7 @@ public partial class PanelsController
     {
         using var db = await GetDb();
         var session = await GetAdminSession();
-        var panel = await db.Panels.FilterSoftDeleted().FilterActorByPermission(session, Permissions.ViewPanel)
+        var panel = await db.Panels.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Panels)
             .FirstOrDefaultAsync(e => e.Id == id, ct);
         if (panel is null) return ReturnNotFoundError(nameof(id), id)!;
 
@@ -115,7 +115,7 @@ public partial class PanelsController
         using var db = await GetDb();
 
         var session = await GetAdminSession();
-        var panel = await db.Panels.FilterSoftDeleted().FilterActorByPermission(session, Permissions.ViewPanel)
+        var panel = await db.Panels.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Panels)
             .FirstOrDefaultAsync(e => e.Id == id, ct);
         if (panel is null) return ReturnNotFoundError(nameof(id), id)!;
 

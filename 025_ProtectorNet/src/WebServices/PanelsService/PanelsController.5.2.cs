@@ -36,7 +36,7 @@ namespace ProtectorNet.WebServices.PanelsService
 {
     public partial class PanelsController : SydeRo
     {
-        [RequiresAccessToAnyPartition(Permissions.PanelEdit)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Panels)]
         [HttpPut("/api/Panels/{PanelId}/IO")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateIO([FromRoute] int panelId, [FromBody] UpdateIO request)
         {
@@ -49,7 +49,7 @@ namespace ProtectorNet.WebServices.PanelsService
             var item = await db.Sites
                 .FilterSoftDeleted()
                 .SelectMany(a => a.Panels)
-                .FilterActorByPermission(session, Permissions.PanelEdit)
+                .FilterActorByPermission(session, Permissions.Edit_Panels)
                 .FilterSoftDeleted()
                 .Include(a => a.InputConfigurationItems)
                 .Include(a => a.RelayConfigurationItems)
@@ -122,7 +122,7 @@ namespace ProtectorNet.WebServices.PanelsService
                                 // Query to ensure that the time zone is in the context's partition, and that the user has access to it.
                                 var inputTz = await db.InputTimeZones
                                     .FilterSoftDeleted()
-                                    .FilterActorByPermission(session, Permissions.InputTimeZoneEdit, Permissions.PanelEdit)
+                                    .FilterActorByPermission(session, Permissions.Edit_Input_TimeZones, Permissions.Edit_Panels)
                                     .Where(a => a.PartitionId == item.PartitionId && a.Id == newInputConfig.TimeZoneId)
                                     .FirstOrDefaultAsync();
 
@@ -154,7 +154,7 @@ namespace ProtectorNet.WebServices.PanelsService
                                 // Query to ensure that the holiday group is in the context's partition, and that the user has access to it.
                                 var holidayGroup = await db.HolidayDeviceGroups
                                     .FilterSoftDeleted()
-                                    .FilterActorByPermission(session, Permissions.InputHolidayGroupEdit, Permissions.PanelEdit)
+                                    .FilterActorByPermission(session, Permissions.InputHolidayGroupEdit, Permissions.Edit_Panels)
                                     .Where(a => a.PartitionId == item.PartitionId && a.Id == newInputConfig.HolidayGroupId)
                                     .FirstOrDefaultAsync();
 
@@ -220,7 +220,7 @@ namespace ProtectorNet.WebServices.PanelsService
                                 // Query to ensure that the time zone is in the context's partition, and that the user has access to it.
                                 var inputTz = await db.OutputTimeZones
                                     .FilterSoftDeleted()
-                                    .FilterActorByPermission(session, Permissions.OutputTimeZoneEdit, Permissions.PanelEdit)
+                                    .FilterActorByPermission(session, Permissions.Edit_Output_TimeZones, Permissions.Edit_Panels)
                                     .Where(a => a.PartitionId == item.PartitionId && a.Id == newRelayConfig.TimeZoneId)
                                     .FirstOrDefaultAsync();
 
@@ -245,7 +245,7 @@ namespace ProtectorNet.WebServices.PanelsService
                                 // Query to ensure that the holiday group is in the context's partition, and that the user has access to it.
                                 var holidayGroup = await db.HolidayDeviceGroups
                                     .FilterSoftDeleted()
-                                    .FilterActorByPermission(session, Permissions.InputHolidayGroupEdit, Permissions.PanelEdit)
+                                    .FilterActorByPermission(session, Permissions.InputHolidayGroupEdit, Permissions.Edit_Panels)
                                     .Where(a => a.PartitionId == item.PartitionId && a.Id == newRelayConfig.HolidayGroupId)
                                     .FirstOrDefaultAsync();
 

@@ -22,7 +22,7 @@ namespace ProtectorNet.WebServices.PanelsService
             var panel = await db.Sites
                                   .FilterSoftDeleted()
                                   .SelectMany(a => a.Panels)
-                                  .FilterActorByPermission(session, Permissions.ViewPanels)
+                                  .FilterActorByPermission(session, Permissions.View_Panels)
                                   .Include(e=>e.Readers)
                                   .FilterSoftDeleted()
                                   .FirstOrDefaultAsync(a => a.Id == id);

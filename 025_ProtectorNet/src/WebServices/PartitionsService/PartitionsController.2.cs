@@ -22,7 +22,7 @@ namespace ProtectorNet.WebServices.PartitionsService
 {
     public partial class PartitionsController : SydeRo
     {
-        [RequiresAccessToAnyPartition(Permissions.EDIT_PARTITION)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Partitions)]
         [HttpDelete("/api/Partitions/{Id}/Users/{UserId}")]
         public async Task<ActionResult<GenericUpdateResponse>> Delete([FromRoute] int id, [FromRoute] int userId)
         {
@@ -38,7 +38,7 @@ namespace ProtectorNet.WebServices.PartitionsService
                                 .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.AccessPrivillegeGroups).ThenInclude(a => a.AccessPrivilegeGroup)
                                 .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Partitions).ThenInclude(e => e.Partition)
                                 .SelectMany(a => a.Users)
-                                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.EDIT_PARTITION)
+                                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit_Partitions)
                                 .Select(a => a.User)
                                 .FilterSoftDeleted()
                                 .Where(a => a.Id == userId)

@@ -325,7 +325,7 @@ namespace ProtectorNet.WebServices.ReportsService
 		private async Task<ReportResponse<AlertHistory>> BuildAlertHistoryQuery(AlertHistoryReportBase request, IAdminSession session, MainDatabaseContext db, int[] partitionIds)
 		{
 			var possibleAdmins = await (db.Administrators.FilterSoftDeleted()
-				.FilterGlobalByPermission(session, Permissions.ViewAdministrators, Permissions.LimitedAlertReporting)
+				.FilterGlobalByPermission(session, Permissions.View_Administrators, Permissions.LimitedAlertReporting)
 				.Select(e => e.Id)).ToListAsync();
 
 			// Only partitions the session holds LimitedAlertReporting on are passed as

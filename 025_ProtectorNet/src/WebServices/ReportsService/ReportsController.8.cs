@@ -35,7 +35,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // action-plan permission.
             var possibleActionPlans = await db.Partitions.SelectMany(a => a.ActionPlans)
                 .FilterSoftDeleted().FilterActorByPermission(session,
-                    Permissions.EditActionPlans, Permissions.View_ActionPlans)
+                    Permissions.Edit_ActionPlans, Permissions.View_ActionPlans)
                 .Select(a => a.Id).ToListAsync();
             
             var possiblePartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.View_ActionPlans)

@@ -11,7 +11,7 @@ namespace ProtectorNet.WebServices.SecurityLevelsService
 {
     public partial class SecurityLevelsController
     {
-        [RequiresAccessToAnyPartition(Permissions.ManageCrisisLevels)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_CrisisLevels)]
         [HttpPut("/api/SecurityLevels/CrisisLevels/{Id}")]
         public async Task<ActionResult<GenericUpdateResponse>> Put([FromRoute]int id, [FromBody]ProtectorNet.WebAPI.Common.DTOs.GenericUpdateRequest request)
         {

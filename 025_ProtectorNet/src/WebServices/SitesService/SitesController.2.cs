@@ -328,7 +328,7 @@ namespace ProtectorNet.WebServices.SitesService
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
-        [RequiresAccessToAnyPartition(Permissions.SitesDelete)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Sites)]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteSite(
             [FromRoute] int id)
         {
@@ -339,7 +339,7 @@ namespace ProtectorNet.WebServices.SitesService
             var site = await db.Sites
                 .Include(e => e.Panels)
                 .Include(e => e.Areas)
-                .FilterActorByPermission(session, Permissions.SitesDelete)
+                .FilterActorByPermission(session, Permissions.Delete_Sites)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();

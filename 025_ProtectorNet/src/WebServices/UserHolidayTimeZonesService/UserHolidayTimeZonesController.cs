@@ -337,7 +337,7 @@ public class UserHolidayTimeZonesController : SydeRo
     /// <summary>Deletes a User Holiday Time Zone given its ID.</summary>
     /// <remarks>Please note: if the time zone id is currently assigned to a <see cref="Holiday"/>, it'll return a message stating it's <see cref="Lang.Validation.HolidayGroupInUse"/>.</remarks>
     /// <param name="id">The ID of the user holiday time zone we want to delete.</param>
-    [RequiresAccessToAnyPartition(Permissions.DeleteUserHolidayTimeZones)]
+    [RequiresAccessToAnyPartition(Permissions.Delete_User_Holiday_TimeZones)]
     [HttpDelete("/api/UserHolidayTimeZones/{id}")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -349,7 +349,7 @@ public class UserHolidayTimeZonesController : SydeRo
 
         // The delete permission is applied by the query itself, so a zone the session cannot
         // delete looks missing.
-        var result = await db.HolidayUserGroupTimeZones.FilterActorByPermission(session, Permissions.DeleteUserHolidayTimeZones)
+        var result = await db.HolidayUserGroupTimeZones.FilterActorByPermission(session, Permissions.Delete_User_Holiday_TimeZones)
             .FilterSoftDeleted()
             .Where(a=>a.Id == id).FirstOrDefaultAsync();
 

@@ -89,7 +89,7 @@ public class UserTimeZonesController : SydeRo
     /// </summary>
     /// <param name="request">New user time zone information.</param>
     /// <returns>Ids of the added user time zones.</returns>
-    [RequiresAccessToAnyPartition(Permissions.AddUserTimeZone)]
+    [RequiresAccessToAnyPartition(Permissions.Add_User_TimeZones)]
     [HttpPost("/api/UserTimeZones")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -108,7 +108,7 @@ public class UserTimeZonesController : SydeRo
             return await ReturnValidationError(request, new ValidationResult(Lang.Validation.PartitionRequired));
 
         // Any partition the session cannot add to fails the whole request as not found.
-        if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.AddUserTimeZone))
+        if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_User_TimeZones))
             return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
 
         var addedZones = new List<UserTimeZone>();
@@ -158,7 +158,7 @@ public class UserTimeZonesController : SydeRo
         // Partition linking runs only after all records are saved. A failure here leaves the time
         // zones saved.
         foreach (var record in addedZones)
-            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.AddUserTimeZone, record.PartitionId, record);
+            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_User_TimeZones, record.PartitionId, record);
 
         // Ids come back in the order the partitions were given in the request.
         return new OkObjectResult(new GenericMultiAddResponse { Ids = addedZones.Select(e => e.Id) });
@@ -277,7 +277,7 @@ public class UserTimeZonesController : SydeRo
     /// </summary>
     /// <param name="id">User time zone id.</param>
     /// <returns>Delete response.</returns>
-    [RequiresAccessToAnyPartition(Permissions.DeleteUserTimeZone)]
+    [RequiresAccessToAnyPartition(Permissions.Delete_User_TimeZones)]
     [HttpDelete("/api/UserTimeZones/{Id}")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -287,7 +287,7 @@ public class UserTimeZonesController : SydeRo
         MainDatabaseContext db     = await GetDb();
         var              session = await GetAdminSession();
 
-        UserTimeZone? result = await db.UserTimeZones.FilterActorByPermission(session, Permissions.DeleteUserTimeZone)
+        UserTimeZone? result = await db.UserTimeZones.FilterActorByPermission(session, Permissions.Delete_User_TimeZones)
                                       .FilterSoftDeleted()
                                       .FirstOrDefaultAsync(e => e.Id == id);
         // Not found covers missing, already deleted and not permitted alike.

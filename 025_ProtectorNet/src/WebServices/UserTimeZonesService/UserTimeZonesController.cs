@@ -227,7 +227,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			return Ok(new GenericFindResponse<UserTimeZone>(timeZone));
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.UserTimeZoneEdit)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_User_TimeZones)]
 		[HttpPut("/api/UserTimeZones/{id}")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 404)]
@@ -237,7 +237,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var result = await db.UserTimeZones.FilterActorByPermission(session, Permissions.UserTimeZoneEdit, null).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
+			var result = await db.UserTimeZones.FilterActorByPermission(session, Permissions.Edit_User_TimeZones, null).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
 			if (result == null)
 				return ReturnNotFoundError(nameof(id), id);
 
@@ -263,7 +263,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			return Ok(new GenericUpdateResponse() { Changes = changeCount, Id = id });
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.UserTimeZoneEdit)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_User_TimeZones)]
 		[HttpPut("/api/UserTimeZones/{id}/TimeSpans")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 400)]
@@ -274,7 +274,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			var session = await GetAdminSession();
 			// Here a missing or invisible time zone yields a validation error, not the not-found
 			// reply used by the other actions.
-			var result = await db.UserTimeZones.Include(e => e.TimeSpans).FilterActorByPermission(session, Permissions.UserTimeZoneEdit, null).FilterSoftDeleted().Where(a => a.Id == id).FirstOrDefaultAsync();
+			var result = await db.UserTimeZones.Include(e => e.TimeSpans).FilterActorByPermission(session, Permissions.Edit_User_TimeZones, null).FilterSoftDeleted().Where(a => a.Id == id).FirstOrDefaultAsync();
 
 			if (result == null)
 				return await ReturnValidationError(request, new ValidationResult(Lang.Validation.UserTimeZoneNotFound, new[] { nameof(BaseResponse.Id) }));
@@ -322,7 +322,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			return Ok(new GenericUpdateResponse() { Changes = changeCount, Id = id });
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.UserTimeZoneDelete)]
+		[RequiresAccessToAnyPartition(Permissions.Delete_User_TimeZones)]
 		[HttpDelete("/api/UserTimeZones/{id}")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 404)]
@@ -331,7 +331,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 		{
 			using var db = await GetDb();
 			var session = await GetAdminSession();
-			var result = await db.UserTimeZones.FilterActorByPermission(session, Permissions.UserTimeZoneDelete, null).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
+			var result = await db.UserTimeZones.FilterActorByPermission(session, Permissions.Delete_User_TimeZones, null).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
 
 			if (result == null)
 				return ReturnNotFoundError(nameof(id), id);
@@ -369,7 +369,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			return Ok(new GenericDeleteResponse(id));
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.UserTimeZoneAdd)]
+		[RequiresAccessToAnyPartition(Permissions.Add_User_TimeZones)]
 		[HttpPost("/api/UserTimeZones")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 404)]
@@ -389,7 +389,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			if (request.PartitionIds == null || request.PartitionIds.Count() == 0)
 				return await ReturnValidationError(request, new ValidationResult(Lang.Validation.PartitionRequired));
 
-			if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.UserTimeZoneAdd))
+			if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_User_TimeZones))
 				return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
 
 			var result = new List<UserTimeZone>();
@@ -441,7 +441,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 
 			// Partition linking runs after the save, using each saved time zone's PartitionId.
 			foreach (var res in result)
-				await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.UserTimeZoneAdd, res.PartitionId, res);
+				await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_User_TimeZones, res.PartitionId, res);
 
 			foreach (var res in result)
 				await _dsrAccessPointLink.AddOrModifyUserTimeZone(session.TenantId, res.Id, res.PartitionId, false);

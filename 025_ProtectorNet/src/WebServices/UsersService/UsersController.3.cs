@@ -45,7 +45,7 @@ namespace ProtectorNet.WebServices.UsersService
             var reqCf = await GetAdminSession();
 
             bool updatingRead = request.Properties.Any(a => a.Name.Equals("CanReadAll", StringComparison.CurrentCultureIgnoreCase));
-            Permissions requiredPermission = updatingRead ? Permissions.EditAllUsers : Permissions.EditUsers;
+            Permissions requiredPermission = updatingRead ? Permissions.EditAllUsers : Permissions.Edit_Users;
 
             var result = await dbContext.Partitions.BindCustomer(reqCf.CustomerId).FilterSoftDeleted().Include(a => a.Users)
                            .ThenInclude(a => a.User).ThenInclude(a => a.Partitions).Include(a => a.Users).ThenInclude(a => a.User)

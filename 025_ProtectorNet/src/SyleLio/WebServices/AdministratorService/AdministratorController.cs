@@ -43,7 +43,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
             var qry = db.Administrators.Include(a => a.Credentials)
                                         .BindCustomer(session.CustomerId)
-                                        .FilterGlobalByPermission(session, Permissions.ADMINISTRATORS_VIEW, permission)
+                                        .FilterGlobalByPermission(session, Permissions.View_Administrators, permission)
                                         .FilterSoftDeleted()
                                         .OptionalFilter(request.Filter);
 

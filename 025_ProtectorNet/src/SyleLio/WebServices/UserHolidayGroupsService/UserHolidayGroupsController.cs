@@ -32,7 +32,7 @@ public class UserHolidayGroupsController : SydeRo
         var session = await GetAdminSession();
         // Soft-deleted rows are free slots rather than groups, so they are hidden. The permission
         // comes only from the ByPrivilege route and is null on the plain one.
-        var query = db.HolidayUserGroups.FilterActorByPermission(session, Permissions.ViewHolidayUserGroup, permission).FilterSoftDeleted().OptionalFilter(request.Filter);
+        var query = db.HolidayUserGroups.FilterActorByPermission(session, Permissions.View_User_Holiday_Groups, permission).FilterSoftDeleted().OptionalFilter(request.Filter);
         if (partitionId.HasValue)
             query = query.Where(e => e.PartitionId == partitionId.Value);
 
@@ -41,7 +41,7 @@ public class UserHolidayGroupsController : SydeRo
         return new OkObjectResult(results);
     }
 
-    [RequiresAccessToAnyPartition(Permissions.ViewHolidayUserGroup)]
+    [RequiresAccessToAnyPartition(Permissions.View_User_Holiday_Groups)]
     [HttpGet("/api/UserHolidayGroups/{Id}")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -51,7 +51,7 @@ public class UserHolidayGroupsController : SydeRo
         var session = await GetAdminSession();
         // This uses the same visibility rules as the list, so an id that is hidden or soft-deleted
         // answers 404.
-        var holidayGroup = await db.HolidayUserGroups.FilterActorByPermission(session, Permissions.ViewHolidayUserGroup).FilterSoftDeleted().Where(a => a.Id == id).FirstOrDefaultAsync(ct);
+        var holidayGroup = await db.HolidayUserGroups.FilterActorByPermission(session, Permissions.View_User_Holiday_Groups).FilterSoftDeleted().Where(a => a.Id == id).FirstOrDefaultAsync(ct);
         if (holidayGroup == null)
             return new NotFoundObjectResult(id);
 
@@ -150,7 +150,7 @@ public class UserHolidayGroupsController : SydeRo
         return new OkObjectResult(new GenericUpdateResponse() { Changes = changeCount, Id = id });
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DeleteHolidayUserGroup)]
+    [RequiresAccessToAnyPartition(Permissions.Delete_User_Holiday_Groups)]
     [HttpDelete("/api/UserHolidayGroups/{Id}")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -160,7 +160,7 @@ public class UserHolidayGroupsController : SydeRo
         var db = await GetDb();
         var session = await GetAdminSession();
 
-        var result = await db.HolidayUserGroups.Where(a => a.Id == id).FilterActorByPermission(session, Permissions.DeleteHolidayUserGroup).FilterSoftDeleted().FirstOrDefaultAsync();
+        var result = await db.HolidayUserGroups.Where(a => a.Id == id).FilterActorByPermission(session, Permissions.Delete_User_Holiday_Groups).FilterSoftDeleted().FirstOrDefaultAsync();
         if (result == null)
             return ReturnNotFoundError(nameof(id), id);
 

@@ -178,7 +178,7 @@ public class AlarmPanelService : SydeRo
     
     [HttpPost("RENBELIX")]
     [ProducesResponseType(200)]
-    [RequiresAccessToAnyPartition(Permissions.Alarm_Panel_Add)]
+    [RequiresAccessToAnyPartition(Permissions.Add_AlarmPanels)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
     public async Task<ActionResult<AddRENBELIXPanelResponse>> AddRENBELIXAlarmPanel([FromBody] AddRENBELIXAlarmPanelRequest request)
     {
@@ -191,7 +191,7 @@ public class AlarmPanelService : SydeRo
 
         // The site must be one the caller may add alarm panels to; a site that exists but is not
         // permitted is reported as not found.
-        Site? site = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Alarm_Panel_Add).FirstOrDefaultAsync(e=>e.Id == request.SiteId);
+        Site? site = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Add_AlarmPanels).FirstOrDefaultAsync(e=>e.Id == request.SiteId);
         if (site == null)
             return ReturnNotFoundError(nameof(request.SiteId), request.SiteId);
 
@@ -224,7 +224,7 @@ public class AlarmPanelService : SydeRo
         await db.SaveChangesAsync();
         // Links the new panel to the site's partition (and, by the name, to partitions the session
         // may add to) so later permission filters on the panel's Id can find it.
-        await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Alarm_Panel_Add, site.PartitionId, entity);
+        await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_AlarmPanels, site.PartitionId, entity);
         var result = new AddRENBELIXPanelResponse()
         {
             Id = entity.Id,
@@ -321,7 +321,7 @@ public class AlarmPanelService : SydeRo
 
         // Only RENBELIX panels can be deleted here; other panel types under this id give 404.
         var record = await db.RENBELIXAlarmPanels
-            .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Alarm_Panel_Delete)
+            .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Delete_AlarmPanels)
             .FilterSoftDeleted()
             .Where(e => e.Id == id)
             .FirstOrDefaultAsync();

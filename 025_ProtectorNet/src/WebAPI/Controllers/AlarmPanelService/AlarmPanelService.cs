@@ -149,7 +149,7 @@ public class AlarmPanelService : SydeRo
         return Ok(status);
     }
 
-    [RequiresAccessToAnyPartition(Permissions.EditSite | Permissions.Write)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Sites | Permissions.Write)]
     [HttpPut("{id}")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
@@ -160,7 +160,7 @@ public class AlarmPanelService : SydeRo
         var session = await GetAdminSession();
 
         // Loading needs both EditSite and Write, matching the attribute on the action.
-        var record = await db.AlarmPanels.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.EditSite | Permissions.Write).Where(e => e.Id == id).FirstOrDefaultAsync();
+        var record = await db.AlarmPanels.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.Edit_Sites | Permissions.Write).Where(e => e.Id == id).FirstOrDefaultAsync();
 
         if (record == null)
             return ReturnNotFoundError(nameof(id), id);
@@ -181,7 +181,7 @@ public class AlarmPanelService : SydeRo
         return Ok(new GenericUpdateResponse(id, changeCount));
     }
 
-    [RequiresAccessToAnyPartition(Permissions.EditSite | Permissions.Write)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Sites | Permissions.Write)]
     [HttpPut("RENBELIX/{id}")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
@@ -191,7 +191,7 @@ public class AlarmPanelService : SydeRo
 
         var session = await GetAdminSession();
 
-        var record = await db.RENBELIXAlarmPanels.Include(e=>e.AlarmServer).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.EditSite | Permissions.Write).Where(e => e.Id == id).FirstOrDefaultAsync();
+        var record = await db.RENBELIXAlarmPanels.Include(e=>e.AlarmServer).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.Edit_Sites | Permissions.Write).Where(e => e.Id == id).FirstOrDefaultAsync();
 
         if (record == null)
             return ReturnNotFoundError(nameof(id), id);

@@ -135,7 +135,7 @@ public class CameraActionsService : SydeRo
 
         var camera =
             await db.AllCameras.FilterSoftDeleted().Include(e => e.PTZPresets)
-                .FilterActorByPermission(session, Permissions.CameraControlPTZ)
+                .FilterActorByPermission(session, Permissions.Control_Camera_PTZ)
                 .FirstOrDefaultAsync(e => e.Id == cameraId);
         if (camera == null)
             return ReturnNotFoundError(nameof(cameraId), cameraId);
@@ -176,7 +176,7 @@ public class CameraActionsService : SydeRo
             return actionResult;
 
         var camera = await db.AllCameras.FilterSoftDeleted().Include(e => e.PTZPresets).Include(e => e.CameraIntegrator)
-            .FilterActorByPermission(session, Permissions.CameraManagePresets)
+            .FilterActorByPermission(session, Permissions.Manage_Camera_Presets)
             .FirstOrDefaultAsync(e => e.Id == cameraId);
 
         if (camera == null)
@@ -322,7 +322,7 @@ public class CameraActionsService : SydeRo
 
         var camera =
             await db.LocalCameras.FilterSoftDeleted().Include(e => e.Profiles)
-                .FilterActorByPermission(session, Permissions.CameraControlPTZ)
+                .FilterActorByPermission(session, Permissions.Control_Camera_PTZ)
                 .FirstOrDefaultAsync(e => e.Id == cameraId);
         if (camera == null)
             return ReturnNotFoundError(nameof(cameraId), cameraId);
@@ -470,7 +470,7 @@ public class CameraActionsService : SydeRo
             return resultAction;
 
         var camera = await db.AllCameras.FilterSoftDeleted().Include(e => e.PTZPresets).Include(e => e.CameraIntegrator)
-            .FilterActorByPermission(session, Permissions.CameraManagePresets)
+            .FilterActorByPermission(session, Permissions.Manage_Camera_Presets)
             .FirstOrDefaultAsync(e => e.Id == cameraId);
         
         if (camera == null)
@@ -521,7 +521,7 @@ public class CameraActionsService : SydeRo
             return actionResult;
 
         var camera = await db.AllCameras.FilterSoftDeleted().Include(e => e.PTZPresets).Include(e => e.CameraIntegrator)
-            .FilterActorByPermission(session, Permissions.CameraManagePresets)
+            .FilterActorByPermission(session, Permissions.Manage_Camera_Presets)
             .FirstOrDefaultAsync(e => e.Id == cameraId);
 
         if (camera == null)

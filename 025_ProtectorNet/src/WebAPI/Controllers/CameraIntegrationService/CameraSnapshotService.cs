@@ -46,7 +46,7 @@ public class CameraSnapshotService : SydeRo
         try
         {
             var session = await GetAdminSession();
-            var camera = await db.AllCameras.Include(e => e.CameraIntegrator).FilterSoftDeleted().FilterActorByPermission(session, Permissions.CamerasView).FirstOrDefaultAsync(e => e.Id == cameraId, ct);
+            var camera = await db.AllCameras.Include(e => e.CameraIntegrator).FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Cameras).FirstOrDefaultAsync(e => e.Id == cameraId, ct);
             if (camera == null) return ReturnNotFoundError(nameof(cameraId), cameraId);
             var bytes = await _snapshotStorage.ReadAsync(session.TenantId, SnapshotKey.ForCameraThumbnail(camera.Id), ct);
             if (bytes == null)
@@ -77,7 +77,7 @@ public class CameraSnapshotService : SydeRo
         try
         {
             var session = await GetAdminSession();
-            var camera = await db.LocalCameras.Include(e => e.CameraIntegrator).FilterSoftDeleted().FilterActorByPermission(session, Permissions.CamerasView).FirstOrDefaultAsync(e => e.Id == cameraId);
+            var camera = await db.LocalCameras.Include(e => e.CameraIntegrator).FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Cameras).FirstOrDefaultAsync(e => e.Id == cameraId);
             if (camera == null) return ReturnNotFoundError(nameof(cameraId), cameraId);
             var actions = _cameraActionFactory.GetActions(camera.CameraIntegrator.IntegratorType);
             var snapshot = await actions.GetSnapshot(session.TenantId, camera.CameraIntegrator.Id, camera.ParentCameraId ?? camera.Id, null, camera.PrimaryProfileId);

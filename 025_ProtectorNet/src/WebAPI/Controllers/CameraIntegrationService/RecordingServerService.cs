@@ -92,7 +92,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // non-deleted partition. The unknown list itself is not narrowed by partition
             // afterwards.
             if (!await db.Partitions.FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.AddCameraSystems).AnyAsync(ct))
+                .FilterPartitionByPermission(session, Permissions.Add_Camera_Systems).AnyAsync(ct))
             {
                 return await ReturnValidationError(null, new ValidationResult("No permission to add camera systems"));
             }
@@ -137,7 +137,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
         /// The attribute demands AddCameraSystems on some partition, and the body check below
         /// narrows that to the chosen PartitionId.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.AddCameraSystems)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Camera_Systems)]
         [HttpPost("/api/RecordingServers")]
         public async Task<ActionResult<GenericAddResponse>> AddRecordingServer([FromBody] AddRecordingServer request)
         {
@@ -149,7 +149,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             if (!ValidateModelState(out var actionResult))
                 return actionResult;
 
-            if (!await ValidatePartitionSelection(request, session, new[] { request.PartitionId }, Permissions.AddCameraSystems)) return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoPermissionsToPartition, Permissions.AddCameraSystems.ToString())));
+            if (!await ValidatePartitionSelection(request, session, new[] { request.PartitionId }, Permissions.Add_Camera_Systems)) return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoPermissionsToPartition, Permissions.Add_Camera_Systems.ToString())));
 
             // Find the recording server in the unknown list
             var u = await db.UnknownRecordingServers.FirstOrDefaultAsync(e => e.Id == request.UnknownServerId);

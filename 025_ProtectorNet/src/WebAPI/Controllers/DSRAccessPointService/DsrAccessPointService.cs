@@ -130,7 +130,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
             var dsrSession = _sessionStore.GetSessionsByTenant(session.TenantId).FirstOrDefault();
             if (dsrSession == null) return ReturnNotFoundError(nameof(dsrSession), dsrSession);
 
-            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.ManageDSR | Permissions.ViewDSR).Where(e => e.Id == dsrId).FirstOrDefault();
+            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.ManageDSR | Permissions.View_DSR).Where(e => e.Id == dsrId).FirstOrDefault();
             if (dsr == null) return ReturnNotFoundError(nameof(dsr), dsr);
             var connection = dsrSession.Connections.Where(e => e.ServerAddress == dsr.DSRAddress).FirstOrDefault();
             if (connection == null) return ReturnNotFoundError(nameof(connection), connection);
@@ -241,7 +241,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
 
             var dsrSession = _sessionStore.GetSessionsByTenant(tenant.Id).FirstOrDefault();
             if (dsrSession == null) return ReturnNotFoundError(nameof(dsrSession), dsrSession); 
-            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.ManageDSR | Permissions.ViewDSR).Where(e => e.Id == accessPoint.DSRId).FirstOrDefault();
+            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.ManageDSR | Permissions.View_DSR).Where(e => e.Id == accessPoint.DSRId).FirstOrDefault();
             if (dsr == null) return ReturnNotFoundError(nameof(dsr), dsr);
             //DUPLICATE CHECKER
             if (db.DSRAccessPoint.FilterSoftDeleted().Where(e => e.SerialNumber == accessPoint.SerialNumber && e.ParentDSRID == dsr.Id).FirstOrDefault() != null) return await ReturnValidationError(accessPoint, new ValidationResult("Access Point is already added to Odyssey"));
@@ -366,7 +366,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
             var dsrSession = _sessionStore.GetSessionsByTenant(tenant.Id).FirstOrDefault();
 
             if (dsrSession == null) return ReturnNotFoundError(nameof(dsrSession), dsrSession);
-            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.ManageDSR | Permissions.ViewDSR).Where(e => e.Id == dsrId).FirstOrDefault();
+            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.ManageDSR | Permissions.View_DSR).Where(e => e.Id == dsrId).FirstOrDefault();
             if (dsr == null) return ReturnNotFoundError(nameof(dsr), dsr);
             IDSRConnection dsrConnection = dsrSession.Connections.Where(e => e.ServerAddress == dsr.DSRAddress).FirstOrDefault();
             if (dsrConnection == null) return ReturnNotFoundError(nameof(dsrConnection), dsrConnection);
@@ -407,7 +407,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
                 return ReturnNotFoundError(nameof(accessPoint), accessPoint);
             }
 
-            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.ManageDSR | Permissions.ViewDSR).Where(e => e.Id == accessPoint.ParentDSRID).FirstOrDefault();
+            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.ManageDSR | Permissions.View_DSR).Where(e => e.Id == accessPoint.ParentDSRID).FirstOrDefault();
             if (dsr == null) return ReturnNotFoundError(nameof(dsr), dsr);
             bool changeInLockset = accessPoint.DoorTimeZoneId != request.DoorTimeZoneId || !(accessPoint.HolidayTimeZoneGroupId == request.DoorHolidayGroupId);
             bool changesInLocksetDTZ = !(accessPoint.DoorTimeZoneId == request.DoorTimeZoneId);
@@ -464,7 +464,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
                 return ReturnNotFoundError(nameof(accessPoint), accessPoint);
             }
 
-            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.ManageDSR | Permissions.ViewDSR).Where(e => e.Id == accessPoint.ParentDSRID).FirstOrDefault();
+            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.ManageDSR | Permissions.View_DSR).Where(e => e.Id == accessPoint.ParentDSRID).FirstOrDefault();
             if (dsr == null) return ReturnNotFoundError(nameof(dsr), dsr);
 
             var dsClientWS = _odysseyDSRLink.GetDSRConnection(session.TenantId, dsr.DSRAddress);

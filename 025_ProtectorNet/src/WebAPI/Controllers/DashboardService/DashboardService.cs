@@ -336,7 +336,7 @@ public class DashboardService : SydeRo
         try
         {
             var isGlobal = await db.DashboardLayouts.FilterSoftDeleted().Where(e => e.Id == id).Select(e => e.IsGlobal).FirstOrDefaultAsync();
-            var perm = isGlobal ? Permissions.DashboardDeleteGlobal : Permissions.DashboardDelete;
+            var perm = isGlobal ? Permissions.Delete_Global_Dashboards : Permissions.DashboardDelete;
 
             var dashboard = await db.DashboardLayouts.Include(e => e.Administrators).FilterGlobalByPermission(session, perm).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id);
             if (dashboard is null) return ReturnNotFoundError(nameof(id), id);

@@ -54,7 +54,7 @@ namespace ProtectorNet.WebAPI.Controllers.DashboardService
 					result = await db.Partitions
 						.FilterSoftDeleted()
 						.SelectMany(e => e.Users)
-						.FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.UserView)
+						.FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users)
 						.Select(e => e.User)
 						.FilterSoftDeleted()
 						.Distinct()
@@ -66,31 +66,31 @@ namespace ProtectorNet.WebAPI.Controllers.DashboardService
 				case StatisticType.PanelCount:
 					result = await db.Panels
 						.FilterSoftDeleted()
-						.FilterActorByPermission(session, Permissions.PanelView)
+						.FilterActorByPermission(session, Permissions.View_Panels)
 						.CountAsync();
 					break;
 				case StatisticType.DoorCount:
 					result = await db.Doors
 						.FilterSoftDeleted()
-						.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.DoorView)
+						.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors)
 						.CountAsync();
 					break;
 				case StatisticType.ElevatorCount:
 					result = await db.Elevators
 						.FilterSoftDeleted()
-						.FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.ElevatorView)
+						.FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators)
 						.CountAsync();
 					break;
 				case StatisticType.ActionPlanCount:
 					result = await db.ActionPlans
 						.FilterSoftDeleted()
-						.FilterActorByPermission(session, Permissions.ActionPlanView)
+						.FilterActorByPermission(session, Permissions.View_ActionPlans)
 						.CountAsync();
 					break;
 				case StatisticType.CameraCount:
 					// Unlike the other counts, cameras are not filtered for soft deletion.
 					result = await db.Cameras
-						.FilterActorByPermission(session, Permissions.CameraView)
+						.FilterActorByPermission(session, Permissions.View_Cameras)
 						.CountAsync();
 					break;
 				case StatisticType.OnlinePanels:

@@ -143,7 +143,7 @@ public class HealthService : SydeRo
             result.AddSummary(device.GetSummary(), floor.Name);
         }
         
-        var alarms = db.AlarmPanels.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id , Permissions.ViewAlarmPanels, Permissions.HealthMonitor).Select(e => new
+        var alarms = db.AlarmPanels.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id , Permissions.View_AlarmPanels, Permissions.HealthMonitor).Select(e => new
         {
             e.Id,
             Type = e.Type,

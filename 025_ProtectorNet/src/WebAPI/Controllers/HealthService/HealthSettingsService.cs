@@ -29,7 +29,7 @@ public class HealthSettingsService : SydeRo
   }
 
   [HttpGet("/api/HealthSettings")]
-  [RequiresAccessToAnyPartition(Permissions.HealthSettingsView)]
+  [RequiresAccessToAnyPartition(Permissions.View_Health_Settings)]
   public async Task<IActionResult> QueryHealthSettings()
   {
     var session = await GetAdminSession();

@@ -84,7 +84,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                     return ReturnNotFoundError(nameof(id), id);
 
                 var elevator = await db.Elevators.FilterSoftDeleted()
-                    .FilterDevicesByPermission(session, Permissions.ElevatorView, Permissions.Edit)
+                    .FilterDevicesByPermission(session, Permissions.View_Elevators, Permissions.Edit)
                     .Where(e => e.Id == elevatorId && e.ParentPanel.DeletedOn == null)
                     .FirstOrDefaultAsync();
 
@@ -173,7 +173,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                     return ReturnNotFoundError(nameof(id), id);
 
                 var elevator = await db.Elevators.FilterSoftDeleted()
-                    .FilterDevicesByPermission(session, Permissions.ElevatorView, Permissions.Edit)
+                    .FilterDevicesByPermission(session, Permissions.View_Elevators, Permissions.Edit)
                     .Where(e => e.Id == elevatorId && e.ParentPanel.DeletedOn == null)
                     .FirstOrDefaultAsync();
                 if (elevator == null)

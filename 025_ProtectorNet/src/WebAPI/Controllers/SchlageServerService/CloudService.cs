@@ -427,7 +427,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 							var site = await db.Sites
 								.Include("Partition")
 								.FilterSoftDeleted()
-								.FilterActorByPermission(session, Permissions.SiteView, Permissions.LockControlEdit)
+								.FilterActorByPermission(session, Permissions.View_Sites, Permissions.LockControlEdit)
 								.Where(a => a.Id == record.SiteId)
 								.FirstOrDefaultAsync();
 
@@ -614,7 +614,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 			} else {
 				var sch = await db.SchlageLocks
 				.FilterSoftDeleted()
-				.FilterDevicesByPermission(session, Permissions.DoorEdit)
+				.FilterDevicesByPermission(session, Permissions.Edit_Doors)
 				.Where(e => e.SerialNumberLong == devRecord.SerialNumberLong)
 				.Select(e => e as SchlageLock)
 				.FirstOrDefaultAsync();

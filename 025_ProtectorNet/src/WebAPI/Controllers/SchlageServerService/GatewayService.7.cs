@@ -57,7 +57,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId);
 
             SchlageLock? SchlageLock =
-                await dbContext.SchlageLocks.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.ViewDoors, null)
+                await dbContext.SchlageLocks.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors, null)
                     .Select(e => e as SchlageLock).FilterSoftDeleted().FirstOrDefaultAsync(e =>
                         e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId);
 

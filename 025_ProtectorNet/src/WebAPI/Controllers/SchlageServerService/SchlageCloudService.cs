@@ -396,7 +396,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                         record.Devices.Add(temp);
                         var customer = await db.Customers.Where(a => a.Id == session.CustomerId).FirstOrDefaultAsync();
                         var partition = await db.Partitions.FilterSoftDeleted().Where(a => a.Id == record.PartitionId).FirstOrDefaultAsync();
-                        var site = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.SiteView, Permissions.SiteEdit).Include("Partition").Where(a => a.Id == record.SiteId).FirstOrDefaultAsync();
+                        var site = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Sites, Permissions.Edit_Sites).Include("Partition").Where(a => a.Id == record.SiteId).FirstOrDefaultAsync();
                         var newGateway = new SchlageGateway()
                         {
                             Name = cloudGateway.FriendlyName,
@@ -665,7 +665,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             {
                 var gateway = await db.SchlageGateways
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.PanelView)
+                    .FilterActorByPermission(session, Permissions.View_Panels)
                     .Where(e => e.SerialNumberLong == devRecord.SerialNumberLong)
                     .FirstOrDefaultAsync();
 
@@ -703,7 +703,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 var door = await db.SchlageLocks
                     .FilterSoftDeleted()
                     .Where(e => e.SerialNumberLong == devRecord.SerialNumberLong)
-                    .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.DoorView)
+                    .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors)
                     .Select(e => e as SchlageLock)
                     .FirstOrDefaultAsync();
 
@@ -800,7 +800,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 // Delete the Gateway
                 var panel = await db.SchlageGateways
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.PanelView)
+                    .FilterActorByPermission(session, Permissions.View_Panels)
                     .Include(e => e.LinkedLocks)
                     .Where(e => e.SerialNumberLong == devRecord.SerialNumberLong)
                     .FirstOrDefaultAsync();

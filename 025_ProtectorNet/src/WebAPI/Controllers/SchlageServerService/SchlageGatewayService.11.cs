@@ -54,7 +54,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             if (save == "update")
             {
                 var locks = await ((IQueryable<DoorBase>)db.SchlageLocks)
-                    .FilterDevicesByPermission<DoorBase, HardwarePanel>(adminSession, Permissions.ViewDoors)
+                    .FilterDevicesByPermission<DoorBase, HardwarePanel>(adminSession, Permissions.View_Doors)
                     .Select(e => e as SchlageLock)
                     .FilterSoftDeleted()
                     .Where(e => e.GatewaySerialNumber == gateway.SerialNumberLong)

@@ -203,7 +203,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var PanelsWithPermission = await db.Panels
                 .FilterSoftDeleted()
                 .Where(e => e.Site.DeletedOn == null)
-                .FilterActorByPermission(session, Permissions.Panel_Delete)
+                .FilterActorByPermission(session, Permissions.Delete_Panels)
                 .ToListAsync();
             var query = db.SchlageDevices
                 .FilterSoftDeleted()
@@ -282,7 +282,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 var Panel = await db.SchlageGateways
                     .FilterSoftDeleted()
                     .Where(e => e.SerialNumberLong == device.SerialNumberLong)
-                    .FilterActorByPermission(session, Permissions.Panel_Delete)
+                    .FilterActorByPermission(session, Permissions.Delete_Panels)
                     .ToListAsync();
                 if (Panel.Count == 0) return ReturnNotFoundError(nameof(serialNumber), serialNumber);
                 device.type = "Gateway";
@@ -379,7 +379,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var record = await db.SchlageGateways
                 .FilterSoftDeleted()
                 .Where(e => e.SerialNumberLong == serialNumber || e.SerialNumberShort== serialNumber)
-                .FilterActorByPermission(session, Permissions.Panel_Delete)
+                .FilterActorByPermission(session, Permissions.Delete_Panels)
                 .FirstOrDefaultAsync();
             if (record == null) return ReturnNotFoundError(nameof(serialNumber), serialNumber);
             
@@ -436,7 +436,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
         {
             var db = await GetDb();
             var session = await GetAdminSession();
-            var schlageGateway = await db.SchlageGateways.FilterSoftDeleted().FilterActorByPermission(session,Permissions.Panel_Delete).Where(e=>e.SerialNumberLong == serialNumber || e.SerialNumberShort== serialNumber).FirstOrDefaultAsync();
+            var schlageGateway = await db.SchlageGateways.FilterSoftDeleted().FilterActorByPermission(session,Permissions.Delete_Panels).Where(e=>e.SerialNumberLong == serialNumber || e.SerialNumberShort== serialNumber).FirstOrDefaultAsync();
             if (schlageGateway == null) return ReturnNotFoundError(nameof(serialNumber), serialNumber);
             var query = db.SchlageLocks.Where(a => a.ParentPanelId == schlageGateway.Id).FilterSoftDeleted();
             var response = await DefaultPagedResponse(query, request, new Common.DTOs.OrderByDefinition(Common.DTOs.OrderByDirection.Asc, "Name"));

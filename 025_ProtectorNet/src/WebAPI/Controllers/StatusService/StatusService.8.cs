@@ -53,10 +53,10 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
             IQueryable<Camera> camerasQuery = db.Partitions
                 .FilterSoftDeleted()
                 .SelectMany(a => a.CameraIntegrators)
-                .FilterActorByPermission(session, Permissions.ViewCameraIntegrators, Permissions.ViewStatus)
+                .FilterActorByPermission(session, Permissions.ViewCameraIntegrators, Permissions.View_Status)
                 .FilterSoftDeleted()
                 .SelectMany(e => e.Cameras)
-                .FilterActorByPermission(session, Permissions.ViewCameras)
+                .FilterActorByPermission(session, Permissions.View_Cameras)
                 .FilterSoftDeleted()
                 .Include(v => v.PTZPresets)
                 .Include(c => c.CameraIntegrator)

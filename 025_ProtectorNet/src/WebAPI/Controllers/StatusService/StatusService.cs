@@ -140,7 +140,7 @@ public partial class StatusService : SydeRo
 			var record = await db.Sites.FilterSoftDeleted()
 								.SelectMany(a => a.Panels)
 								.FilterSoftDeleted()
-								.FilterActorByPermission(session, Permissions.EditSite)
+								.FilterActorByPermission(session, Permissions.Edit_Sites)
 								.Where(a => a.Id == panelId)
 								.FirstOrDefaultAsync();
 

@@ -40,7 +40,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 	public partial class UsersController
 	{
 		[SkipValidation]
-		[RequiresAccessToAnyPartition(Permissions.Users_View | Permissions.Users_Edit)]
+		[RequiresAccessToAnyPartition(Permissions.View_Users | Permissions.Edit_Users)]
 		[HttpPost("/api/Users/$batch")]
 		public async Task<ActionResult<ImportUsersResponse>> ImportUsers([FromBody] ImportUsers request)
 		{
@@ -69,7 +69,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 			// may keep.
 			CardholdersAccessGroups = await db.AccessPrivilegeGroups
 				.AsNoTracking()
-				.FilterActorByPermission(session, exclude: Permissions.None, include: Permissions.Users_View | Permissions.Users_Edit)
+				.FilterActorByPermission(session, exclude: Permissions.None, include: Permissions.View_Users | Permissions.Edit_Users)
 				.FilterSoftDeleted()
 				.Where(a => accessGroupsSelected.Contains(a.Id) && a.GroupSource != AccessPrivilegeGroupSourceEnum.Partition)
 				.ToListAsync();

@@ -48,7 +48,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         /// The attribute only needs EditUsers in some partition; the query below narrows this to
         /// partitions and users this admin may edit.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.EditUsers)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Users)]
         [HttpPut("/api/Users/{userId}/Credentials/{id}")]
         public async Task<ActionResult<AddCredentialResponse>> UpdateUserCredential([FromRoute] int id, [FromRoute] int userId, [FromBody] GenericUpdateRequest request)
         {
@@ -69,7 +69,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 .ThenInclude(a => a.Cards)
                 .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Partitions)
                 .SelectMany(a => a.Users)
-                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.EditUsers)
+                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit_Users)
                 .Select(a => a.User)
                 .FilterSoftDeleted()
                 .Where(a => a.Id == userId).FirstOrDefaultAsync();
@@ -134,7 +134,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // to an actor. Access is denied when EditUsers is not granted globally and either
                 // the user is on the actor deny list or any of the user's partitions is on the
                 // partition deny list.
-                PermissionResult permissionResults = new PermissionResult(session, Permissions.EditUsers);
+                PermissionResult permissionResults = new PermissionResult(session, Permissions.Edit_Users);
                 //Perform the permission on app level becaus we dont have an actor parameter
                 if (permissionResults.GlobalAllow == false
                     && (permissionResults.ActorDeny.Contains(user.Id)

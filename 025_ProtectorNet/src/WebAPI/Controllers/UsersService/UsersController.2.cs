@@ -32,7 +32,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 {
     public partial class UsersController : SydeRo
     {
-        [RequiresAccessToAnyPartition(Permissions.ViewUsers)]
+        [RequiresAccessToAnyPartition(Permissions.View_Users)]
         [HttpGet("/api/Users/{userId}/Credentials")]
         public async Task<ActionResult<GenericFindResponse<CredentialInfo>>> FindUserCredentials(
             [FromRoute] int userId,
@@ -54,7 +54,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Cards)
                     .SelectMany(a => a.Users)
                     .FilterActorByPermission(session, db.Partitions, e => e.PartitionId, e => e.UserId,
-                        Permissions.ViewUsers)
+                        Permissions.View_Users)
                     .Select(a => a.User)
                     .FilterSoftDeleted()
                     .Where(a => a.Id == userId)
@@ -70,7 +70,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // user alike.
                 var viewPINs = await db.Partitions.SelectMany(e => e.Users)
                     .FilterActorByPermission(session, db.Partitions, e => e.PartitionId, e => e.UserId,
-                        Permissions.ViewUsersPINs)
+                        Permissions.View_Users_PINs)
                     .Where(e => e.UserId == userId)
                     .AnyAsync();
 
@@ -157,7 +157,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             }
         }
 
-        [RequiresAccessToAnyPartition(Permissions.ViewUsers)]
+        [RequiresAccessToAnyPartition(Permissions.View_Users)]
         [HttpGet("/api/Users/{userId}/Tags")]
         public async Task<IActionResult> QueryUserTags(
             [FromRoute] int userId,
@@ -177,7 +177,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 var user = db.Users.FilterSoftDeleted().Include(a => a.Tags)
                     .SelectMany(e => e.Partitions)
                     .FilterActorByPermission(session, db.Partitions, e => e.PartitionId, e => e.UserId,
-                        Permissions.ViewUsers)
+                        Permissions.View_Users)
                     .Select(e => e.User)
                     .FilterSoftDeleted()
                     .Where(a => a.Id == userId);
@@ -214,7 +214,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 var user = db.Partitions.FilterSoftDeleted()
                     .SelectMany(e => e.Users)
                     .FilterActorByPermission(session, db.Partitions, e => e.PartitionId, e => e.UserId,
-                        Permissions.ViewUsers)
+                        Permissions.View_Users)
                     .Select(e => e.User)
                     .FilterSoftDeleted()
                     .Include(a => a.Tags)
@@ -255,7 +255,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Cards)
                     .SelectMany(a => a.Users)
                     .FilterActorByPermission(session, db.Partitions, e => e.PartitionId, e => e.UserId,
-                        Permissions.ViewUsers)
+                        Permissions.View_Users)
                     .Select(a => a.User)
                     .FilterSoftDeleted()
                     .Where(a => a.Id == userId)

@@ -40,7 +40,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         /// <response code="400">Invalid request</response>
         /// <response code="404">The user or the credential was not found</response>
         /// <response code="403">Invalid permission to access resource</response>
-        [RequiresAccessToAnyPartition(Permissions.UsersEdit)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Users)]
         [ServiceReturnType(typeof(GenericUpdateResponse))]
         [HttpPost("/api/Users/{userId}/Credentials/{siteCode}/{cardNumber}/Disable")]
         public async Task<ActionResult<GenericUpdateResponse>> DisableUserCredential([FromRoute] int userId,
@@ -61,7 +61,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Cards).
                 Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Partitions).
                 SelectMany(a => a.Users).
-                FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.UsersEdit).
+                FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit_Users).
                 Select(a => a.User).
                 FilterSoftDeleted().
                 Where(a => a.Id == userId).
@@ -81,7 +81,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // Run a permissions result
             if (!session.IsSysAdmin)
             {
-                var permissionResults = new PermissionResult(session, Permissions.UsersEdit);
+                var permissionResults = new PermissionResult(session, Permissions.Edit_Users);
                 // Unless the caller has global allow, the edit is refused when the user is
                 // explicitly denied, or when any one of the user's partitions is missing from the
                 // allow list or present in the deny list. Example: a user in partitions 3 and 5,
@@ -131,7 +131,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         /// <response code="400">Invalid request</response>
         /// <response code="404">The user or the credential was not found</response>
         /// <response code="403">Invalid permission to access resource</response>
-        [RequiresAccessToAnyPartition(Permissions.UsersEdit)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Users)]
         [ServiceReturnType(typeof(GenericUpdateResponse))]
         [HttpPost("/api/Users/{userId}/Credentials/{siteCode}/{cardNumber}/Enable")]
         public async Task<ActionResult<GenericUpdateResponse>> EnableUserCredential([FromRoute] int userId,
@@ -148,7 +148,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Cards).
                 Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Partitions).
                 SelectMany(a => a.Users).
-                FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.UsersEdit).
+                FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit_Users).
                 Select(a => a.User).
                 FilterSoftDeleted().
                 Where(a => a.Id == userId).
@@ -167,7 +167,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             {
                 // Same all-partitions rule as the disable action: one disallowed or denied
                 // partition blocks the change.
-                var permissionResults = new PermissionResult(session, Permissions.UsersEdit);
+                var permissionResults = new PermissionResult(session, Permissions.Edit_Users);
                 if (!permissionResults.GlobalAllow && (permissionResults.ActorDeny.Contains(user.Id) ||
                                                        user.Partitions.Any(e =>
                                                            !permissionResults.PartitionAllow.Contains(e.PartitionId) ||
@@ -206,7 +206,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         /// <response code="200">The invite was successfully sent.</response>
         /// <response code="400">Invalid request</response>
         /// <response code="404">The user or their mobile credentials were not found</response>
-        [RequiresAccessToAnyPartition(Permissions.UsersEdit)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Users)]
         [HttpPost("/api/Users/{userId}/Credentials/{siteCode}/{cardNumber}/SendInvite")]
         public async Task<IActionResult> SendMobileCredentialsInvite([FromRoute] int userId, [FromRoute] int siteCode,
             [FromRoute] int cardNumber)
@@ -217,7 +217,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // loaded by the separate queries below.
             var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
                 .SelectMany(a => a.Users)
-                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.UsersEdit)
+                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit_Users)
                 .Select(a => a.User).FilterSoftDeleted().Where(a => a.Id == userId).FirstOrDefaultAsync();
             if (user == null)
                 return ReturnNotFoundError(nameof(userId), userId);
@@ -290,7 +290,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
                 .SelectMany(a => a.Users)
                 .Include(e => e.User).ThenInclude(e => e.Partitions)
-                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.UsersEdit)
+                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit_Users)
                 .Select(a => a.User)
                 .FilterSoftDeleted()
                 .Where(a => a.Id == userId)

@@ -258,7 +258,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         /// </summary>
         /// <param name="id">Id of the user template.</param>
         [HttpDelete("/api/Users/Templates/{id}")]
-        [RequiresAccessToAnyPartition(Permissions.UsersDelete)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Users)]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteUserTemplate([FromRoute] int id)
         {
             // The context is created before the try so the finally block disposes it on every

@@ -108,7 +108,7 @@ public class RoomService : SydeRo
     /// <param name="ct">Optional cancellation token.</param>
     /// <returns>A room in JSON format.</returns>
     /// <response code="200">OK</response>
-    [RequiresAccessToAnyPartition(Permissions.ViewRooms)]
+    [RequiresAccessToAnyPartition(Permissions.View_Rooms)]
     [HttpGet("/api/rooms/{id}")]
     public async Task<IActionResult> GetRoomAsync([FromRoute] int id, CancellationToken ct = default)
     {
@@ -116,7 +116,7 @@ public class RoomService : SydeRo
 
         // A null result covers both a missing id and a room that this permission does not reach,
         // and both give the same not-found reply.
-        var room = await _roomMgr.GetRoomAsync(db, id, Permissions.ViewRooms);
+        var room = await _roomMgr.GetRoomAsync(db, id, Permissions.View_Rooms);
         if (room == null)
             return ReturnNotFoundError(nameof(id), id);
 
@@ -126,7 +126,7 @@ public class RoomService : SydeRo
     /// <summary>
     /// Creates a new room.
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.ManageRooms)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Rooms)]
     [HttpPost("/api/rooms")]
     public async Task<IActionResult> CreateRoomAsync([FromBody] CreateRoomRequest req)
     {
@@ -148,7 +148,7 @@ public class RoomService : SydeRo
     /// <param name="request">The request.</param>
     /// <returns>An update response</returns>
     /// <response code="200">OK</response>
-    [RequiresAccessToAnyPartition(Permissions.ManageRooms)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Rooms)]
     [HttpPut("/api/rooms/{id}")]
     public async Task<IActionResult> UpdateRoom(int id, [FromBody] GenericUpdateRequest request)
     {
@@ -181,7 +181,7 @@ public class RoomService : SydeRo
     /// <param name="id">The id of the room to delete.</param> 
     /// <returns>A generic delete response.</returns>
     /// <response code="200">OK</response>
-    [RequiresAccessToAnyPartition(Permissions.ManageRooms)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Rooms)]
     [HttpDelete("/api/rooms/{id}")]
     public async Task<IActionResult> DeleteRoom([FromRoute] int id)
     {
@@ -203,7 +203,7 @@ public class RoomService : SydeRo
     /// <param name="APGId">Access Privilege Group Id.</param>
     /// <returns>A response to accessing the API.</returns>
     /// <response code="200">OK</response>
-    [RequiresAccessToAnyPartition(Permissions.ManageRooms)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Rooms)]
     [HttpPut("/api/rooms/{id}/APG/{APGId}")]
     public async Task<IActionResult> AssignAPGAsync([FromRoute] int id, [FromRoute] int APGId)
     {
@@ -225,7 +225,7 @@ public class RoomService : SydeRo
     /// <param name="APGId">Access Privilege Group Id.</param>
     /// <returns>A response to accessing the API.</returns>
     /// <response code="200">OK</response>
-    [RequiresAccessToAnyPartition(Permissions.ManageRooms)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Rooms)]
     [HttpDelete("/api/rooms/{id}/APG/{APGId}")]
     public async Task<IActionResult> UnassignAPGAsync([FromRoute] int id, [FromRoute] int APGId)
     {
@@ -246,7 +246,7 @@ public class RoomService : SydeRo
     /// <param name="ct">Optional cancellation token.</param>
     /// <returns>Assigned Access Privilege Groups.</returns>
     /// <response code="200">OK</response>
-    [RequiresAccessToAnyPartition(Permissions.ViewRooms)]
+    [RequiresAccessToAnyPartition(Permissions.View_Rooms)]
     [HttpGet("/api/rooms/{id}/assignedAPG")]
     public async Task<IActionResult> GetAssignedAPG([FromRoute] int id, [FromQuery] GenericPagedRequest<AccessPrivilegeGroup> request, CancellationToken ct = default)
     {
@@ -255,7 +255,7 @@ public class RoomService : SydeRo
 
         // This check makes a room outside the caller's reach answer not-found before any link rows
         // are queried.
-        var room = await _roomMgr.GetRoomAsync(db, id, Permissions.ViewRooms);
+        var room = await _roomMgr.GetRoomAsync(db, id, Permissions.View_Rooms);
         if (room == null)
             return ReturnNotFoundError(nameof(id), id);
 
@@ -275,14 +275,14 @@ public class RoomService : SydeRo
     /// <param name="ct">Optional cancellation token.</param>
     /// <returns>Unassigned Access Privilege Groups.</returns>
     /// <response code="200">OK</response>
-    [RequiresAccessToAnyPartition(Permissions.ViewRooms)]
+    [RequiresAccessToAnyPartition(Permissions.View_Rooms)]
     [HttpGet("/api/rooms/{id}/unassignedAPG")]
     public async Task<IActionResult> GetUnassignedAPG([FromRoute] int id, [FromQuery] GenericPagedRequest<AccessPrivilegeGroup> request, CancellationToken ct = default)
     {
         var session = await GetAdminSession();
         using var db = await GetDb();
 
-        var room = await _roomMgr.GetRoomAsync(db, id, Permissions.ViewRooms);
+        var room = await _roomMgr.GetRoomAsync(db, id, Permissions.View_Rooms);
         if (room == null)
             return ReturnNotFoundError(nameof(id), id);
 

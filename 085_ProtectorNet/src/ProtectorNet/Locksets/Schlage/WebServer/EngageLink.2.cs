@@ -602,7 +602,7 @@ public class EngageLink : IEngageLink {
             // filter returns no panel, the method throws before anything is saved.
             var panel = await db.SchlageGateways
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.DeletePanel)
+                .FilterActorByPermission(session, Permissions.Delete_Panels)
                 .Include(e => e.LinkedLocks)
                 .Where(e => e.SerialNumberLong == devRecord.SerialNumberLong)
                 .FirstOrDefaultAsync();

@@ -570,7 +570,7 @@ public class EngageLink : IEngageLink
             // Only gateways the session may update are found. A gateway device without a visible
             // panel throws and aborts the loop. Nothing is saved to the database then, because
             // SaveChangesAsync runs only at the end, but cloud deletions already made remain.
-            var panel = await db.SchlageGateways.FilterSoftDeleted().FilterActorByPermission(session, Permissions.PanelUpdate).Include(e => e.LinkedLocks).Where(e => e.SerialNumberLong == devRecord.SerialNumberLong).FirstOrDefaultAsync();
+            var panel = await db.SchlageGateways.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Update_Panel).Include(e => e.LinkedLocks).Where(e => e.SerialNumberLong == devRecord.SerialNumberLong).FirstOrDefaultAsync();
             if (panel == null) throw new ArgumentNullException(nameof(devRecord.SerialNumberLong));
             result = await _engageCloudService.DeleteEngageDevice(auth,
                                                 devRecord.SiteReference,
