@@ -174,7 +174,7 @@ namespace ProtectorNet.StatusManager.Abstract
                     }
                     else
                     {
-                        state.Health = HealthStatus.Ok;
+                        state.Health = HealthStatus.Healthy;
                     }
                     
                     //Range settings
@@ -271,7 +271,7 @@ namespace ProtectorNet.StatusManager.Abstract
         /// </summary>
         public HealthStatus GetHealthSummary(bool checkParent = true)
         {
-            var health = HealthStatus.Ok;
+            var health = HealthStatus.Healthy;
             // Critical if any state whose feature this entity has is Critical, or any child is;
             // Warning needs the same but also that the state's SupportedTypes contains EntityType,
             // so a state with an empty list never raises Warning here; otherwise Ok.
@@ -314,7 +314,7 @@ namespace ProtectorNet.StatusManager.Abstract
             var summary = new EntityHealthSummary(this);
             DateTime? firstReported = null;
 
-            var tmp = States.Values.Where(e => e.Health != HealthStatus.Ok && (!e.Feature.HasValue || HasFeature(e.Feature.Value)));
+            var tmp = States.Values.Where(e => e.Health != HealthStatus.Healthy && (!e.Feature.HasValue || HasFeature(e.Feature.Value)));
             foreach (var state in tmp)
             {
                 if (state.SupportedTypes.Count > 0 && !state.SupportedTypes.Contains(this.EntityType))

@@ -23,7 +23,7 @@ namespace ProtectorNet.StatusManager.Abstract
             this.Category = entity.Category;
             this.EntityId = entity.EntityId;
             this.StatusId = entity.StatusId;
-            this.Health = HealthStatus.Ok;
+            this.Health = HealthStatus.Healthy;
         }
         /// <summary>
         /// Makes sure Issues is never null, so issues can be appended at once.

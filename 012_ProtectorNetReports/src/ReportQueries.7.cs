@@ -354,7 +354,7 @@ namespace ProtectorNet.Reports
                     // BandDetecion is served by the notification source rather than by a type of
                     // its own.
                     return new HealthIssueNotification(translateService, cultureManager);
-                case HealthIssueType.LowBattery:
+                case HealthIssueType.DeviceLowBattery:
                     return new HealthIssueBattery(translateService, cultureManager);
                 case HealthIssueType.CardRuleViolation:
                     return new HealthIssueCardRuleViolation(translateService, cultureManager);

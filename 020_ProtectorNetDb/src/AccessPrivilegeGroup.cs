@@ -39,7 +39,7 @@ namespace ProtectorNet.Db
             Users = new List<AccessPrivilegeGroupUsers>();
             ReadersAssigned = new List<APGReaderAssignment>();
             FloorsAssigned = new List<APGFloorAssignment>();
-            GroupSource = ObjectSource.Native;
+            GroupSource = ObjectSource.Local;
         }
 
         /// <summary>
@@ -52,13 +52,13 @@ namespace ProtectorNet.Db
             Users = new List<AccessPrivilegeGroupUsers>();
             ReadersAssigned = new List<APGReaderAssignment>();
             FloorsAssigned = new List<APGFloorAssignment>();
-            GroupSource = ObjectSource.Native;
+            GroupSource = ObjectSource.Local;
         }
 
         /// <summary>
         /// sourced from
-        /// <br> <see cref="ObjectSource.Native"/> </br>
-        /// <br> <see cref="ObjectSource.ActiveDirectory"/></br>
+        /// <br> <see cref="ObjectSource.Local"/> </br>
+        /// <br> <see cref="ObjectSource.LDAP"/></br>
         /// <br> <see cref="ObjectSource.MSGraph"/></br>
         /// </summary>
         [DataMember]

@@ -25,19 +25,19 @@ namespace ProtectorNet.Db
 
         [Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Validation))]
         [DataMember]
-        [DefaultValue(ProtectorNet.CommonActors.AuthenticationMethod.Native)]
+        [DefaultValue(ProtectorNet.CommonActors.AuthenticationMethod.Local)]
         public ProtectorNet.CommonActors.AuthenticationMethod AuthenticationMethod { get; set; }
 
         [DataMember]
         [StringLength(64, MinimumLength = 2, ErrorMessageResourceName = "AttributeStringLength", ErrorMessageResourceType = typeof(Validation))]
-        [ProtectorNet.CommonValidators.RequiredIf("AuthenticationMethod", ProtectorNet.CommonActors.AuthenticationMethod.Native)]
+        [ProtectorNet.CommonValidators.RequiredIf("AuthenticationMethod", ProtectorNet.CommonActors.AuthenticationMethod.Local)]
         [ProtectorNet.CommonValidators.MayNotContainValidator(new char[] { '?', '#', '$', '%', '^', '&', '*', '(', ')', '@', '!', '<', '>', '+', '=', '\\', '/', ':', ';', '"', '~', ',' })]
         [ProtectorNet.ModelBinder.SupportsModelBinding]
         public string FirstName { get; set; }
 
         [DataMember]
         [StringLength(64, MinimumLength = 2, ErrorMessageResourceName = "AttributeStringLength", ErrorMessageResourceType = typeof(Validation))]
-        [ProtectorNet.CommonValidators.RequiredIf("AuthenticationMethod", ProtectorNet.CommonActors.AuthenticationMethod.Native)]
+        [ProtectorNet.CommonValidators.RequiredIf("AuthenticationMethod", ProtectorNet.CommonActors.AuthenticationMethod.Local)]
         [ProtectorNet.CommonValidators.MayNotContainValidator(new char[] { '?', '#', '$', '%', '^', '&', '*', '(', ')', '@', '!', '<', '>', '+', '=', '\\', '/', ':', ';', '"', '~', ',' })]
         [ProtectorNet.ModelBinder.SupportsModelBinding]
         public string LastName { get; set; }
@@ -191,7 +191,7 @@ namespace ProtectorNet.Db
             this.FirstName = firstName;
             this.LastName = lastName;
             this.SystemAdmin = isSysAdmin;
-            AuthenticationMethod = CommonActors.AuthenticationMethod.Native;
+            AuthenticationMethod = CommonActors.AuthenticationMethod.Local;
             this.PlaySoundOnAlert = true;
             // Empty arrays rather than null keep HasServiceAccount false while leaving the byte
             // columns populated.
@@ -210,7 +210,7 @@ namespace ProtectorNet.Db
             this.FirstName = Generic.NotSet;
             this.LastName = Generic.NotSet;
             this.SystemAdmin = isSysAdmin;
-            AuthenticationMethod = CommonActors.AuthenticationMethod.ActiveDirectory;
+            AuthenticationMethod = CommonActors.AuthenticationMethod.Ldap;
             this.PlaySoundOnAlert = true;
             this.ServiceAccountKey = new byte[0];
             ServiceAccountVerifier = new byte[0];
@@ -253,7 +253,7 @@ namespace ProtectorNet.Db
             // Only Native logins must have a well-formed email, because external and directory
             // accounts may use other identifiers; the error is reported against the Username
             // field.
-            if (AuthenticationMethod == ProtectorNet.CommonActors.AuthenticationMethod.Native)
+            if (AuthenticationMethod == ProtectorNet.CommonActors.AuthenticationMethod.Local)
             {
                 if (!IsValidEmail(EmailAddress))
                     result.Add(new ValidationResult(Validation.UsernameValidEmail, new[] { "Username" }));

@@ -269,7 +269,7 @@ namespace ProtectorNet.Db
             FirstName = Generic.NotSet;
             LastName = Generic.NotSet;
             SystemAdmin = isSysAdmin;
-            AuthenticationMethod = AuthenticationMethod.ActiveDirectory;
+            AuthenticationMethod = AuthenticationMethod.Ldap;
             PlaySoundOnAlert = true;
             ServiceAccountKey = Array.Empty<byte>();
             ServiceAccountVerifier = Array.Empty<byte>();

@@ -268,7 +268,7 @@ namespace ProtectorNet.Db
         [IgnorePanelChange]
         [DataMember]
         [Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Validation))]
-        [DefaultValue(ObjectSource.CreatedLocallyOnThisApp)]
+        [DefaultValue(ObjectSource.Local)]
         public ObjectSource CardSource { get; set; }
 
         #region TorneTra Mobile Credentialing
@@ -468,7 +468,7 @@ namespace ProtectorNet.Db
             // one that sets both PIN-only markers.
             PinOnly = false;
 
-            CardSource = ObjectSource.CreatedLocallyOnThisApp;
+            CardSource = ObjectSource.Local;
             // An explicit type always wins; the site-code rule below applies only when type is
             // null.
             if (type != null)
@@ -507,7 +507,7 @@ namespace ProtectorNet.Db
             // Sets both PIN-only markers together; with an empty Name, DisplayName then returns an
             // empty label through the CredentialType check.
             PinOnly = true;
-            CardSource = ObjectSource.CreatedLocallyOnThisApp;
+            CardSource = ObjectSource.Local;
             CredentialType = CredentialType.PinOnly;
         }
 
@@ -519,7 +519,7 @@ namespace ProtectorNet.Db
             // Only CardSource is set here; CredentialType, CardType, CredentialAction and the
             // numeric fields keep their zero defaults until an initializer, a binder or the
             // database fills them.
-            CardSource = ObjectSource.CreatedLocallyOnThisApp;
+            CardSource = ObjectSource.Local;
         }
     }
 }

@@ -31,7 +31,7 @@ namespace ProtectorNet.Db
 		public User()
 		{
 			// New cardholders count as native unless a sync sets another source.
-			UserSource = ObjectSource.Native;
+			UserSource = ObjectSource.Local;
 			Cards = new List<Card>();
 			AccessPrivillegeGroups = new List<AccessPrivilegeGroupUsers>();
 			Partitions = new List<UserPartitions>();
@@ -43,7 +43,7 @@ namespace ProtectorNet.Db
 		
 		public User(int customerId, string firstName, string lastName)
 		{
-			UserSource = ObjectSource.Native;
+			UserSource = ObjectSource.Local;
 			FirstName = firstName;
 			LastName = lastName;
 			CustomerId = customerId;

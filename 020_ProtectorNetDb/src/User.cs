@@ -611,7 +611,7 @@ namespace ProtectorNet.Db
         /// </summary>
         public User(int customerId, string firstName, string lastName)
         {
-            UserSource = ObjectSource.LocalAce;
+            UserSource = ObjectSource.Local;
             FirstName = firstName;
             LastName = lastName;
             CustomerId = customerId;
@@ -629,7 +629,7 @@ namespace ProtectorNet.Db
         /// </summary>
         public User()
         {
-            UserSource = ObjectSource.LocalAce;
+            UserSource = ObjectSource.Local;
             Cards = new List<Card>();
             AccessPrivillegeGroups = new List<AccessPrivilegeGroupUsers>();
             Partitions = new List<UserPartitions>();

@@ -267,7 +267,7 @@ namespace ProtectorNet.UserManager
 
                 user.Partitions.Add(new UserPartitions() { User = user, PartitionId = record.Id });
 
-                _adminActivityFactory.Create(db, record, ActivityType.Add, user);
+                _adminActivityFactory.Create(db, record, ActivityType.Added, user);
             };
 
             return new AddUserToDBResult(user, ValidationResult.Success);
@@ -296,7 +296,7 @@ namespace ProtectorNet.UserManager
                 if (valResult.ValidationResult != ValidationResult.Success)
                     return new AddUserToDBResult(null, valResult.ValidationResult);
 
-                _adminActivityFactory.Create(db, user, ActivityType.Add, valResult.Card);
+                _adminActivityFactory.Create(db, user, ActivityType.Added, valResult.Card);
             };
 
             return new AddUserToDBResult(user, ValidationResult.Success);
@@ -369,7 +369,7 @@ namespace ProtectorNet.UserManager
                     }
                 }
 
-                _adminActivityFactory.Create(db, record, ActivityType.Add, user);
+                _adminActivityFactory.Create(db, record, ActivityType.Added, user);
 
                 user.AccessPrivillegeGroups.Add(new AccessPrivilegeGroupUsers { User = user, AccessPrivilegeGroupId = record.Id });
             };
@@ -474,7 +474,7 @@ namespace ProtectorNet.UserManager
 
             user.Cards.Add(card);
 
-            _adminActivityFactory.Create(db, user, ActivityType.Add, card);
+            _adminActivityFactory.Create(db, user, ActivityType.Added, card);
 
             await db.SaveChangesAsync();
 

@@ -104,7 +104,7 @@ namespace ProtectorNet.Mobile
             // The card, its mobile credential and the activity record are committed by a single
             // SaveChangesAsync.
             user.Cards.Add(card);
-            _adminActivityFactory.Create(db, user, ActivityType.Create, card);
+            _adminActivityFactory.Create(db, user, ActivityType.Added, card);
             await db.SaveChangesAsync();
 
             if (sendEnrollmentEmail)

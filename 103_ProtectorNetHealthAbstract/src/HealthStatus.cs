@@ -9,5 +9,10 @@ public enum HealthStatus
 
     Warning,
 
-    Critical
+    Critical,
+
+    /// <summary>
+    /// No status known (nothing reported yet); after the others so that their stored values stay.
+    /// </summary>
+    Unknown = 3
 }

@@ -45,7 +45,7 @@ public class TenantDatabaseLocator : ITenantDatabaseLocator
                     e.CommandTimeout(600);
                 });
                 break;
-            case DatabaseProviderType.Postgres:
+            case DatabaseProviderType.Postgre:
                 optionsBuilder.UseNpgsql(connString, e =>
                 {
                     e.MigrationsAssembly("SyleLio.Database.SQL.Postgres.Migrations");

@@ -80,7 +80,7 @@ public class MobileCredentialHelper : IMobileCredentialHelper
 
         user.Cards.Add(card);
 
-        _adminActivityFactory.Create(db, user, ActivityType.Add, card);
+        _adminActivityFactory.Create(db, user, ActivityType.Added, card);
 
         await db.SaveChangesAsync();
 

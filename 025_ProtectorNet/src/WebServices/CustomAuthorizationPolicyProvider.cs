@@ -53,11 +53,11 @@ namespace ProtectorNet.WebServices
             }
             else if (policyName == ACTIONPLAN_POLICY)
             {
-                policyBuilder.AddRequirements(new ActionPlanFeatureRequirement(VendorFeatureFlags.ActionPlan));
+                policyBuilder.AddRequirements(new ActionPlanFeatureRequirement(VendorFeatureFlags.ActionControlEngine));
             }
             else if (policyName == MAP_POLICY)
             {
-                policyBuilder.AddRequirements(new MapFeatureRequirement(VendorFeatureFlags.Map));
+                policyBuilder.AddRequirements(new MapFeatureRequirement(VendorFeatureFlags.Maps));
             }
             else
             {

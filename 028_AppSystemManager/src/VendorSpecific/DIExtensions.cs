@@ -54,7 +54,7 @@ namespace VendorSpecific
             // Elevator models are added in a second call only when the vendor enables
             // ElevatorIntegration; VendorFeatures sets that flag, so under it both elevator models
             // are always registered.
-            if (vendor.FeatureFlags.HasFlag(VendorFeatureFlags.ElevatorIntegration))
+            if (vendor.FeatureFlags.HasFlag(VendorFeatureFlags.Elevators))
             {
                 manager.RegisterModels(new IPanelModel[]
                 {
@@ -79,7 +79,7 @@ namespace VendorSpecific
                                                            VendorFeatureFlags.AlarmPriorityCalls |
                                                            VendorFeatureFlags.AlarmContactExpire |
                                                            VendorFeatureFlags.DownloadDbUpgrade |
-                                                           VendorFeatureFlags.ElevatorIntegration |
+                                                           VendorFeatureFlags.Elevators |
                                                            VendorFeatureFlags.AlarmPriorityESCMode |
                                                            VendorFeatureFlags.ReportServerAPI |
                                                            VendorFeatureFlags.ActivityPlannerAPI | 

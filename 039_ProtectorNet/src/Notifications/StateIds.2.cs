@@ -24,7 +24,7 @@ public static class StateIds
     /// meant to be offered. No state values are declared, so its values are not drawn from a fixed
     /// list here.
     /// </summary>
-    [VendorFeature(VendorFeatureFlags.BASIC_ACE)]
+    [VendorFeature(VendorFeatureFlags.ActionControlEngine)]
     [AvailableActors("PANEL", "AREA", "USER", "CARD")]
     [StateCategory("ACCESS")]
     public const string USER_AREA_CHANGED = nameof(USER_AREA_CHANGED);
@@ -228,7 +228,7 @@ public static class StateIds
     /// <summary>
     /// Requires the elevator feature, like every floor identifier except the bare debug one.
     /// </summary>
-    [VendorFeature(VendorFeatureFlags.USE_ELEVATOR)]
+    [VendorFeature(VendorFeatureFlags.Elevators)]
     [AvailableActors("PANEL", "ELEVATOR", "FLOOR", "USER", "CARD")]
     [AvailableStateValues("NOT_ALLOWED_WITHOUT_CARD", "NOT_ALLOWED_WITH_CARD", "UNLOCKED_WITHOUT_CARD",
         "UNLOCKED_WITH_CARD")]
@@ -236,13 +236,13 @@ public static class StateIds
     [StateCategory("ELEVATOR")]
     public const string FLOOR_LOCK_STATE = nameof(FLOOR_LOCK_STATE);
 
-    [VendorFeature(VendorFeatureFlags.USE_ELEVATOR)]
+    [VendorFeature(VendorFeatureFlags.Elevators)]
     [AvailableActors("PANEL", "ELEVATOR", "FLOOR")]
     [AvailableStateValues("SCHEDULE", "HOLIDAY", "OTR")]
     [StateCategory("ELEVATOR")]
     public const string FLOOR_TZ_STATE = nameof(FLOOR_TZ_STATE);
 
-    [VendorFeature(VendorFeatureFlags.USE_ELEVATOR)]
+    [VendorFeature(VendorFeatureFlags.Elevators)]
     [AvailableActors("PANEL", "ELEVATOR", "FLOOR")]
     [AvailableStateValues("AUTO", "MANUAL", "TIME", "RESUMED")]
     [SupportsLiveCamera]
@@ -251,7 +251,7 @@ public static class StateIds
 
     public const string FLOOR_DEBUG = nameof(FLOOR_DEBUG);
 
-    [VendorFeature(VendorFeatureFlags.USE_ELEVATOR)]
+    [VendorFeature(VendorFeatureFlags.Elevators)]
     [AvailableActors("PANEL", "ELEVATOR", "FLOOR")]
     [AvailableStateValues("ON", "OFF", "NOTCONNECTED", "SHORT")]
     [SupportsLiveCamera]
@@ -332,7 +332,7 @@ public static class StateIds
     [StateCategory("READER")]
     public const string READER_CREDENTIAL_ERROR = nameof(READER_CREDENTIAL_ERROR);
 
-    [VendorFeature(VendorFeatureFlags.BASIC_ACE)]
+    [VendorFeature(VendorFeatureFlags.ActionControlEngine)]
     [AvailableActors("PANEL", "DOOR", "READER", "USER", "CARD")]
     [AvailableStateValues("APB_VIOLATED_ALLOWED", "APB_VIOLATED_NOT_ALLOWED")]
     [SupportsLiveCamera]
@@ -357,13 +357,13 @@ public static class StateIds
     /// Both action plan identifiers need the action plan feature and apply only to action plan
     /// actors, never to a panel.
     /// </summary>
-    [VendorFeature(VendorFeatureFlags.ACTION_PLANS_SUPPORT)]
+    [VendorFeature(VendorFeatureFlags.ActionControlEngine)]
     [AvailableActors("ACTIONPLAN")]
     [AvailableStateValues("STARTED", "FAILED", "FINISHED")]
     [StateCategory("ACE")]
     public const string ACTIONPLAN_STATE = nameof(ACTIONPLAN_STATE);
 
-    [VendorFeature(VendorFeatureFlags.ACTION_PLANS_SUPPORT)]
+    [VendorFeature(VendorFeatureFlags.ActionControlEngine)]
     [AvailableActors("ACTIONPLAN")]
     [AvailableStateValues("INFO", "SUCCESS", "ERROR", "DEBUG")]
     [StateCategory("ACE")]

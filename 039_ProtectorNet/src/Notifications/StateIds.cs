@@ -325,7 +325,7 @@ namespace ProtectorNet.Notifications
         /// adds user and card actors, and its four values combine allowed or unlocked with whether
         /// a card was presented.
         /// </summary>
-        [VendorFeature(VendorFeatureFlags.Elevator)]
+        [VendorFeature(VendorFeatureFlags.Elevators)]
         [AvailableActors(ActorTypes.PANEL, ActorTypes.ELEVATOR, ActorTypes.FLOOR, ActorTypes.USER, ActorTypes.CARD)]
         [AvailableStateValues("NOT_ALLOWED_WITHOUT_CARD", "NOT_ALLOWED_WITH_CARD", "UNLOCKED_WITHOUT_CARD", "UNLOCKED_WITH_CARD")]
         [SupportsLiveCamera]
@@ -335,13 +335,13 @@ namespace ProtectorNet.Notifications
         /// <summary>
         /// Unlike DOOR_TZ_STATE, this carries no SupportsLiveCamera.
         /// </summary>
-        [VendorFeature(VendorFeatureFlags.Elevator)]
+        [VendorFeature(VendorFeatureFlags.Elevators)]
         [AvailableActors(ActorTypes.PANEL, ActorTypes.ELEVATOR, ActorTypes.FLOOR)]
         [AvailableStateValues("SCHEDULE", "HOLIDAY", "OTR")]
         [StateCategory(StateCategories.ELEVATOR)]
         public const string FLOOR_TZ_STATE = nameof(FLOOR_TZ_STATE);
 
-        [VendorFeature(VendorFeatureFlags.Elevator)]
+        [VendorFeature(VendorFeatureFlags.Elevators)]
         [AvailableActors(ActorTypes.PANEL, ActorTypes.ELEVATOR, ActorTypes.FLOOR)]
         [AvailableStateValues("AUTO", "MANUAL", "TIME", "RESUMED")]
         [SupportsLiveCamera]
@@ -353,7 +353,7 @@ namespace ProtectorNet.Notifications
         /// <summary>
         /// Reuses the four-value input set but is categorised ELEVATOR, not IO.
         /// </summary>
-        [VendorFeature(VendorFeatureFlags.Elevator)]
+        [VendorFeature(VendorFeatureFlags.Elevators)]
         [AvailableActors(ActorTypes.PANEL, ActorTypes.ELEVATOR, ActorTypes.FLOOR)]
         [AvailableStateValues("ON", "OFF", "NOTCONNECTED", "SHORT")]
         [SupportsLiveCamera]
@@ -522,7 +522,7 @@ namespace ProtectorNet.Notifications
         /// The actor is the literal "ACTIONPLAN". The blank line before the field does not detach
         /// these attributes, which still apply to ACTIONPLAN_STATE.
         /// </summary>
-        [VendorFeature(VendorFeatureFlags.AceEssential)]
+        [VendorFeature(VendorFeatureFlags.ActionControlEngine)]
         [AvailableActors("ACTIONPLAN")]
         [AvailableStateValues("STARTED", "FAILED", "FINISHED")]
         [StateCategory(StateCategories.ACE)]
@@ -533,7 +533,7 @@ namespace ProtectorNet.Notifications
         /// Same feature, actor and category as ACTIONPLAN_STATE. Its values are four message levels
         /// rather than lifecycle steps.
         /// </summary>
-        [VendorFeature(VendorFeatureFlags.AceEssential)]
+        [VendorFeature(VendorFeatureFlags.ActionControlEngine)]
         [AvailableActors("ACTIONPLAN")]
         [AvailableStateValues("INFO", "SUCCESS", "ERROR","DEBUG")]
         [StateCategory(StateCategories.ACE)]

@@ -28,9 +28,9 @@ namespace ProtectorNet.Backups.Backup.Database
                 // returns null when the service is not registered, so the result can be null.
                 switch (providerType)
                 {
-                    case DatabaseProviderType.ProtectorNet_SQLServer:
+                    case DatabaseProviderType.MSSQL:
                         return scope.ServiceProvider.GetService<SQLScriptBackupHelper>();
-                    case DatabaseProviderType.Odyssey_PostgreSQL:
+                    case DatabaseProviderType.Postgre:
                         return scope.ServiceProvider.GetService<IPostgresBackup>();
                     default:
                         throw new NotImplementedException(nameof(providerType));

@@ -35,9 +35,9 @@ namespace ProtectorNet.Health
                 Id = HealthIssueType.LocalFileWriteAccess,
                 Enabled = true,
                 Interval = TimeSpan.FromSeconds(30),
-                WarningActions = HealthActionFlags.Banner | HealthActionFlags.EmailUsers,
+                WarningActions = HealthActionFlags.Icon | HealthActionFlags.EmailUsers,
                 WarningValue = 70,
-                CriticalActions = HealthActionFlags.Banner | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSystemAdmin,
+                CriticalActions = HealthActionFlags.Icon | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSysAdmins,
                 CriticalValue = 90,
                 CriticalFrequency = 12,
             },
@@ -46,9 +46,9 @@ namespace ProtectorNet.Health
                 Id = HealthIssueType.RemoteFileWriteAccess,
                 Enabled = true,
                 Interval = TimeSpan.FromSeconds(30),
-                WarningActions = HealthActionFlags.Banner | HealthActionFlags.EmailUsers,
+                WarningActions = HealthActionFlags.Icon | HealthActionFlags.EmailUsers,
                 WarningValue = 70,
-                CriticalActions = HealthActionFlags.Banner | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSystemAdmin,
+                CriticalActions = HealthActionFlags.Icon | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSysAdmins,
                 CriticalValue = 90,
                 CriticalFrequency = 12,
             },
@@ -57,29 +57,29 @@ namespace ProtectorNet.Health
                 Id = HealthIssueType.IterationFailedEmailDelivery,
                 Enabled = true,
                 Interval = TimeSpan.FromMinutes(10),
-                WarningActions = HealthActionFlags.Banner,
-                CriticalActions = HealthActionFlags.Banner | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSystemAdmin,
+                WarningActions = HealthActionFlags.Icon,
+                CriticalActions = HealthActionFlags.Icon | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSysAdmins,
                 CriticalFrequency = (int)TimeSpan.FromDays(7).TotalHours
             },
             new HealthSettings()
             {
-                Id = HealthIssueType.LicenseExpiry,
+                Id = HealthIssueType.TenantLicenseExpiry,
                 Enabled = true,
                 Interval = TimeSpan.FromHours(1),
-                WarningActions = HealthActionFlags.Banner | HealthActionFlags.EmailSystemAdmin | HealthActionFlags.EmailDealer,
+                WarningActions = HealthActionFlags.Icon | HealthActionFlags.EmailSysAdmins | HealthActionFlags.EmailDealer,
                 WarningFrequency = (int)TimeSpan.FromDays(7).TotalHours,
-                CriticalActions = HealthActionFlags.Banner | HealthActionFlags.EmailSystemAdmin | HealthActionFlags.EmailUsers | HealthActionFlags.EmailDealer,
+                CriticalActions = HealthActionFlags.Icon | HealthActionFlags.EmailSysAdmins | HealthActionFlags.EmailUsers | HealthActionFlags.EmailDealer,
                 CriticalFrequency = (int)TimeSpan.FromDays(1).TotalHours
             },
             new HealthSettings()
             {
-                Id = HealthIssueType.DatabaseSize,
+                Id = HealthIssueType.TenantDatabaseSize,
                 Enabled = true,
                 Interval = TimeSpan.FromHours(1),
-                WarningActions = HealthActionFlags.Banner | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSystemAdmin,
+                WarningActions = HealthActionFlags.Icon | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSysAdmins,
                 WarningValue = 75,
                 WarningFrequency = (int)TimeSpan.FromDays(7).TotalHours,
-                CriticalActions = HealthActionFlags.Banner | HealthActionFlags.EmailUsers | HealthActionFlags.EmailDealer | HealthActionFlags.EmailSystemAdmin,
+                CriticalActions = HealthActionFlags.Icon | HealthActionFlags.EmailUsers | HealthActionFlags.EmailDealer | HealthActionFlags.EmailSysAdmins,
                 CriticalValue = 90,
                 CriticalFrequency = (int)TimeSpan.FromDays(1).TotalHours
             },
@@ -88,10 +88,10 @@ namespace ProtectorNet.Health
                 Id = HealthIssueType.PendingSoftwareUpdates,
                 Enabled = true,
                 Interval = TimeSpan.FromHours(6),
-                WarningActions = HealthActionFlags.Banner | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSystemAdmin,
+                WarningActions = HealthActionFlags.Icon | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSysAdmins,
                 WarningValue = 75,
                 WarningFrequency = (int)TimeSpan.FromDays(3).TotalHours,
-                CriticalActions = HealthActionFlags.Banner | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSystemAdmin,
+                CriticalActions = HealthActionFlags.Icon | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSysAdmins,
                 CriticalValue = 80,
                 CriticalFrequency = (int)TimeSpan.FromDays(1).TotalHours
             },
@@ -99,42 +99,42 @@ namespace ProtectorNet.Health
             {
                 Id = HealthIssueType.LogHealth,
                 Enabled = true,
-                WarningActions =  HealthActionFlags.Banner | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSystemAdmin,
+                WarningActions =  HealthActionFlags.Icon | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSysAdmins,
                 WarningFrequency = (int)TimeSpan.FromDays(1).TotalHours
             },
             new HealthSettings()
             {
                 Id = HealthIssueType.TemporaryFileHealth,
                 Enabled = true,
-                WarningActions = HealthActionFlags.Banner
+                WarningActions = HealthActionFlags.Icon
             },
             new HealthSettings()
             {
                 Id = HealthIssueType.TemporaryExportHealth,
                 Enabled = true,
-                WarningActions = HealthActionFlags.Banner,
-                CriticalActions = HealthActionFlags.Banner | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSystemAdmin
+                WarningActions = HealthActionFlags.Icon,
+                CriticalActions = HealthActionFlags.Icon | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSysAdmins
             },
             new HealthSettings()
             {
                 Id = HealthIssueType.ObsoleteKeyHealth,
                 Enabled = true,
-                WarningActions = HealthActionFlags.Banner
+                WarningActions = HealthActionFlags.Icon
             },
             new HealthSettings()
             {
                 Id = HealthIssueType.PendingNotificationHealth,
                 Enabled = true,
-                WarningActions = HealthActionFlags.Banner
+                WarningActions = HealthActionFlags.Icon
             },
             new HealthSettings()
             {
                 Id = HealthIssueType.ThumbprintManagerHealth,
                 Enabled = true,
-                WarningActions = HealthActionFlags.Banner | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSystemAdmin,
+                WarningActions = HealthActionFlags.Icon | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSysAdmins,
                 WarningValue = 30,
                 WarningFrequency = (int)TimeSpan.FromDays(3).TotalHours,
-                CriticalActions = HealthActionFlags.Banner | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSystemAdmin,
+                CriticalActions = HealthActionFlags.Icon | HealthActionFlags.EmailUsers | HealthActionFlags.EmailSysAdmins,
                 CriticalValue = 20,
                 CriticalFrequency = (int)TimeSpan.FromDays(1).TotalHours
             }
@@ -152,7 +152,7 @@ namespace ProtectorNet.Health
             var customer = await db.Customers.FirstOrDefaultAsync();
             if (customer == null) return;
 
-            var dbSize = missingSettings.FirstOrDefault(e => e.Id == HealthIssueType.DatabaseSize);
+            var dbSize = missingSettings.FirstOrDefault(e => e.Id == HealthIssueType.TenantDatabaseSize);
             if (dbSize != null)
             {
                 // The check is enabled when any of the three database-size notifications is on.
@@ -167,12 +167,12 @@ namespace ProtectorNet.Health
                 dbSize.WarningActions = HealthActionFlags.None;
                 dbSize.WarningFrequency = customer.DatabaseNotifyFrequency;
 
-                if (customer.ShowDatabaseSizeBanner) dbSize.WarningActions |= HealthActionFlags.Banner;
+                if (customer.ShowDatabaseSizeBanner) dbSize.WarningActions |= HealthActionFlags.Icon;
                 if (customer.NotifyDealerOfDatabaseSize) dbSize.WarningActions |= HealthActionFlags.EmailDealer;
-                if (customer.NotifySystemAdminOfDatabaseSize) dbSize.WarningActions |= HealthActionFlags.EmailSystemAdmin;
+                if (customer.NotifySystemAdminOfDatabaseSize) dbSize.WarningActions |= HealthActionFlags.EmailSysAdmins;
             }
 
-            var licenseExpiry = missingSettings.FirstOrDefault(e => e.Id == HealthIssueType.LicenseExpiry);
+            var licenseExpiry = missingSettings.FirstOrDefault(e => e.Id == HealthIssueType.TenantLicenseExpiry);
             if (licenseExpiry != null)
             {
                 // Only the warning actions change. Enabled stays true and the default's Banner is
@@ -181,7 +181,7 @@ namespace ProtectorNet.Health
                 licenseExpiry.WarningActions = HealthActionFlags.None;
 
                 if (customer.NotifyDealerOfLicenseExpiry) licenseExpiry.WarningActions |= HealthActionFlags.EmailDealer;
-                if (customer.NotifySystemAdminOfLicenseExpiry) licenseExpiry.WarningActions |= HealthActionFlags.EmailSystemAdmin;
+                if (customer.NotifySystemAdminOfLicenseExpiry) licenseExpiry.WarningActions |= HealthActionFlags.EmailSysAdmins;
             }
         }
     }

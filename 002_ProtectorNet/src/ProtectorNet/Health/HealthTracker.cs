@@ -195,13 +195,13 @@ namespace ProtectorNet.Health
             DateTime? lastNotified = null;
             var frequency = 0;
 
-            if (status == HealthStatus.WARNING)
+            if (status == HealthStatus.Warning)
             {
                 healthFlags = settings.WarningActions;
                 lastNotified = settings.LastWarningNotify;
                 frequency = settings.WarningFrequency;
             }
-            else if (status == HealthStatus.CRITICAL)
+            else if (status == HealthStatus.Critical)
             {
                 healthFlags = settings.CriticalActions;
                 lastNotified = settings.LastCritcalNotify;
@@ -238,9 +238,9 @@ namespace ProtectorNet.Health
 
             // The timestamp is written only when at least one notifying action succeeded, so a
             // failed notification is tried again on the next change or hourly tick.
-            if (notified && status == HealthStatus.WARNING)
+            if (notified && status == HealthStatus.Warning)
                 settings.LastWarningNotify = DateTime.UtcNow;
-            else if (notified && status == HealthStatus.CRITICAL)
+            else if (notified && status == HealthStatus.Critical)
                 settings.LastCritcalNotify = DateTime.UtcNow;
             else
                 return;
@@ -266,7 +266,7 @@ namespace ProtectorNet.Health
                 // Re-runs actions for every issue with a known status, so a lasting warning or
                 // critical state is reported again once its throttle window has passed; issues
                 // with no status or UNKNOWN are skipped.
-                foreach (var issue in _items.Values.Where(x => x.Status.HasValue && x.Status != HealthStatus.UNKNOWN))
+                foreach (var issue in _items.Values.Where(x => x.Status.HasValue && x.Status != HealthStatus.Unknown))
                 {
                     if (!_settingsManager.TryGetSettings(issue.TenantId, issue.Type, out var settings))
                     {

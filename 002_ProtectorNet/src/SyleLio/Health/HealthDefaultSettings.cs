@@ -21,7 +21,7 @@ namespace ProtectorNet.Health
             if (customer == null)
                 return;
 
-            var dbSize = missingSettings.FirstOrDefault(e => e.Id == HealthIssueType.DatabaseSize);
+            var dbSize = missingSettings.FirstOrDefault(e => e.Id == HealthIssueType.TenantDatabaseSize);
             if (dbSize != null)
             {
                 // The check is enabled only if at least one customer notification option is set.
@@ -35,14 +35,14 @@ namespace ProtectorNet.Health
                 dbSize.WarningActions = HealthActionFlags.None;
                 dbSize.WarningFrequency = customer.DatabaseNotifyFrequency;
                 if (customer.ShowDatabaseSizeBanner)
-                    dbSize.WarningActions |= HealthActionFlags.Banner;
+                    dbSize.WarningActions |= HealthActionFlags.Icon;
                 if (customer.NotifyDealerOfDatabaseSize)
                     dbSize.WarningActions |= HealthActionFlags.EmailDealer;
                 if (customer.NotifySystemAdminOfDatabaseSize)
-                    dbSize.WarningActions |= HealthActionFlags.NotifySystemAdmin;
+                    dbSize.WarningActions |= HealthActionFlags.WebpushSysAdmins;
             }
 
-            var licenseExpiry = missingSettings.FirstOrDefault(e => e.Id == HealthIssueType.LicenseExpiry);
+            var licenseExpiry = missingSettings.FirstOrDefault(e => e.Id == HealthIssueType.TenantLicenseExpiry);
             if (licenseExpiry != null)
             {
                 // Replaces only the warning actions. Enabled, the frequencies and the critical
@@ -52,7 +52,7 @@ namespace ProtectorNet.Health
                 if (customer.NotifyDealerOfLicenseExpiry)
                     licenseExpiry.WarningActions |= HealthActionFlags.EmailDealer;
                 if (customer.NotifySystemAdminOfLicenseExpiry)
-                    licenseExpiry.WarningActions |= HealthActionFlags.NotifySystemAdmin;
+                    licenseExpiry.WarningActions |= HealthActionFlags.WebpushSysAdmins;
             }
         }
 
@@ -71,9 +71,9 @@ namespace ProtectorNet.Health
                 Id = HealthIssueType.FtpQueueFile,
                 Enabled = true,
                 Interval = TimeSpan.FromSeconds(30),
-                WarningActions = HealthActionFlags.Banner | HealthActionFlags.EmailProductWhenAdminCannotBeReached,
+                WarningActions = HealthActionFlags.Icon | HealthActionFlags.EmailDealer,
                 WarningValue = 70,
-                CriticalActions = HealthActionFlags.Banner | HealthActionFlags.NotifySystemAdmin | HealthActionFlags.EmailProductWhenAdminCannotBeReached,
+                CriticalActions = HealthActionFlags.Icon | HealthActionFlags.WebpushSysAdmins | HealthActionFlags.EmailDealer,
                 CriticalValue = 90,
                 CriticalFrequency = 12
             },
@@ -82,9 +82,9 @@ namespace ProtectorNet.Health
                 Id = HealthIssueType.EmailQueueDepth,
                 Enabled = true,
                 Interval = TimeSpan.FromSeconds(30),
-                WarningActions = HealthActionFlags.Banner | HealthActionFlags.EmailProductWhenAdminCannotBeReached,
+                WarningActions = HealthActionFlags.Icon | HealthActionFlags.EmailDealer,
                 WarningValue = 70,
-                CriticalActions = HealthActionFlags.Banner | HealthActionFlags.NotifySystemAdmin | HealthActionFlags.EmailProductWhenAdminCannotBeReached,
+                CriticalActions = HealthActionFlags.Icon | HealthActionFlags.WebpushSysAdmins | HealthActionFlags.EmailDealer,
                 CriticalValue = 90,
                 CriticalFrequency = 12
             },
@@ -93,29 +93,29 @@ namespace ProtectorNet.Health
                 Id = HealthIssueType.ADConnection,
                 Enabled = true,
                 Interval = TimeSpan.FromMinutes(10),
-                WarningActions = HealthActionFlags.Banner,
-                CriticalActions = HealthActionFlags.Banner | HealthActionFlags.NotifySystemAdmin | HealthActionFlags.EmailProductWhenAdminCannotBeReached,
+                WarningActions = HealthActionFlags.Icon,
+                CriticalActions = HealthActionFlags.Icon | HealthActionFlags.WebpushSysAdmins | HealthActionFlags.EmailDealer,
                 CriticalFrequency = (int)TimeSpan.FromDays(7).TotalHours
             },
             new HealthSettings
             {
-                Id = HealthIssueType.LicenseExpiry,
+                Id = HealthIssueType.TenantLicenseExpiry,
                 Enabled = true,
                 Interval = TimeSpan.FromHours(1),
-                WarningActions = HealthActionFlags.Banner | HealthActionFlags.EmailDealer | HealthActionFlags.NotifySystemAdmin,
+                WarningActions = HealthActionFlags.Icon | HealthActionFlags.EmailDealer | HealthActionFlags.WebpushSysAdmins,
                 WarningFrequency = (int)TimeSpan.FromDays(7).TotalHours,
-                CriticalActions = HealthActionFlags.Banner | HealthActionFlags.EmailDealer | HealthActionFlags.NotifySystemAdmin | HealthActionFlags.EmailProductWhenAdminCannotBeReached,
+                CriticalActions = HealthActionFlags.Icon | HealthActionFlags.EmailDealer | HealthActionFlags.WebpushSysAdmins | HealthActionFlags.EmailDealer,
                 CriticalFrequency = (int)TimeSpan.FromDays(1).TotalHours
             },
             new HealthSettings
             {
-                Id = HealthIssueType.DatabaseSize,
+                Id = HealthIssueType.TenantDatabaseSize,
                 Enabled = true,
                 Interval = TimeSpan.FromHours(1),
-                WarningActions = HealthActionFlags.Banner | HealthActionFlags.EmailProductWhenAdminCannotBeReached | HealthActionFlags.NotifySystemAdmin,
+                WarningActions = HealthActionFlags.Icon | HealthActionFlags.EmailDealer | HealthActionFlags.WebpushSysAdmins,
                 WarningValue = 75,
                 WarningFrequency = (int)TimeSpan.FromDays(7).TotalHours,
-                CriticalActions = HealthActionFlags.Banner | HealthActionFlags.EmailDealer | HealthActionFlags.NotifySystemAdmin | HealthActionFlags.EmailProductWhenAdminCannotBeReached,
+                CriticalActions = HealthActionFlags.Icon | HealthActionFlags.EmailDealer | HealthActionFlags.WebpushSysAdmins | HealthActionFlags.EmailDealer,
                 CriticalValue = 90,
                 CriticalFrequency = (int)TimeSpan.FromDays(1).TotalHours
             },
@@ -124,10 +124,10 @@ namespace ProtectorNet.Health
                 Id = HealthIssueType.Ransomware,
                 Enabled = true,
                 Interval = TimeSpan.FromHours(6),
-                WarningActions = HealthActionFlags.Banner | HealthActionFlags.EmailProductWhenAdminCannotBeReached | HealthActionFlags.NotifySystemAdmin,
+                WarningActions = HealthActionFlags.Icon | HealthActionFlags.EmailDealer | HealthActionFlags.WebpushSysAdmins,
                 WarningValue = 75,
                 WarningFrequency = (int)TimeSpan.FromDays(3).TotalHours,
-                CriticalActions = HealthActionFlags.Banner | HealthActionFlags.EmailProductWhenAdminCannotBeReached | HealthActionFlags.NotifySystemAdmin,
+                CriticalActions = HealthActionFlags.Icon | HealthActionFlags.EmailDealer | HealthActionFlags.WebpushSysAdmins,
                 CriticalValue = 80,
                 CriticalFrequency = (int)TimeSpan.FromDays(1).TotalHours
             },
@@ -135,39 +135,39 @@ namespace ProtectorNet.Health
             {
                 Id = HealthIssueType.WorkerStatus,
                 Enabled = true,
-                WarningActions = HealthActionFlags.Banner | HealthActionFlags.EmailProductWhenAdminCannotBeReached | HealthActionFlags.NotifySystemAdmin,
+                WarningActions = HealthActionFlags.Icon | HealthActionFlags.EmailDealer | HealthActionFlags.WebpushSysAdmins,
                 WarningFrequency = (int)TimeSpan.FromDays(1).TotalHours
             },
             new HealthSettings
             {
                 Id = HealthIssueType.PollerStatus,
                 Enabled = true,
-                WarningActions = HealthActionFlags.Banner
+                WarningActions = HealthActionFlags.Icon
             },
             new HealthSettings
             {
                 Id = HealthIssueType.Replicator,
                 Enabled = true,
-                WarningActions = HealthActionFlags.Banner,
-                CriticalActions = HealthActionFlags.Banner | HealthActionFlags.EmailProductWhenAdminCannotBeReached | HealthActionFlags.NotifySystemAdmin,
+                WarningActions = HealthActionFlags.Icon,
+                CriticalActions = HealthActionFlags.Icon | HealthActionFlags.EmailDealer | HealthActionFlags.WebpushSysAdmins,
             },
             new HealthSettings
             {
                 Id = HealthIssueType.DealerDR,
                 Enabled = true,
-                WarningActions = HealthActionFlags.Banner,
+                WarningActions = HealthActionFlags.Icon,
             },
             new HealthSettings
             {
                 Id = HealthIssueType.IIS,
                 Enabled = true,
-                WarningActions = HealthActionFlags.Banner,
+                WarningActions = HealthActionFlags.Icon,
             },
             new HealthSettings
             {
                 Id = HealthIssueType.BOFirmwareVersion,
                 Enabled = true,
-                WarningActions = HealthActionFlags.Banner,
+                WarningActions = HealthActionFlags.Icon,
             },
         };
 

@@ -216,7 +216,7 @@ namespace ProtectorNet.Health
                 _notifyTimer.Interval = TimeSpan.FromHours(1).TotalMilliseconds;
                 // A null status means the issue has not been evaluated yet. Only known non-OK
                 // issues are re-notified.
-                var tenantIssues = _items.Values.Where(x => x.Status.HasValue && x.Status != Abstract.HealthStatus.OK);
+                var tenantIssues = _items.Values.Where(x => x.Status.HasValue && x.Status != Abstract.HealthStatus.Healthy);
 
                 foreach (var issue in tenantIssues)
                 {

@@ -293,7 +293,7 @@ public class NotificationHub : HCHubBase
     public async Task AddLiveStream(int recordingServerId, Guid sessionId, int cameraId, int profileId, WebRTCProtocol protocol, string offer)
     {
         // With CamerasEnabled off, the call returns without any reply to the caller.
-        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.CamerasEnabled))
+        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Cameras))
         {
             var connection = GetConnection();
             if (connection is null)
@@ -327,7 +327,7 @@ public class NotificationHub : HCHubBase
     /// </summary>
     public async Task AddPlaybackStream(int recordingServerId, Guid sessionId, int cameraId, int profileId, WebRTCProtocol protocol, DateTime dateTime, string offer, string motionRegions = "")
     {
-        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.CamerasEnabled))
+        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Cameras))
         {
             var connection = GetConnection();
             // Unlike AddLiveStream, a missing connection or reservation ends the call here without
@@ -372,7 +372,7 @@ public class NotificationHub : HCHubBase
 
     public async Task ChangePlaybackSpeed(int recordingServerId, Guid sessionId, int cameraId, int speed)
     {
-        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.CamerasEnabled))
+        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Cameras))
         {
             var connection = GetConnection();
             if (connection is null)
@@ -387,7 +387,7 @@ public class NotificationHub : HCHubBase
 
     public async Task ClosePeerConnection(int recordingServerId, Guid sessionId)
     {
-        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.CamerasEnabled))
+        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Cameras))
         {
             var connection = GetConnection();
             if (connection is null)
@@ -503,7 +503,7 @@ public class NotificationHub : HCHubBase
 
     public async Task WebRTCICECandidate(int recordingServerId, Guid sessionId, string candidate)
     {
-        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.CamerasEnabled))
+        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Cameras))
         {
             var connection = GetConnection();
             if (connection is null)
@@ -520,7 +520,7 @@ public class NotificationHub : HCHubBase
 
     public async Task WebRTCOffer(int recordingServerId, Guid sessionId, string offer)
     {
-        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.CamerasEnabled))
+        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Cameras))
         {
             var connection = GetConnection();
             if (connection is null)

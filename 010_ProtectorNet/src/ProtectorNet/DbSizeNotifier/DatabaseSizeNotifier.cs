@@ -92,7 +92,7 @@ namespace ProtectorNet.DbSizeNotifier
 
             switch (_databaseConfiguration.DatabaseProvider)
             {
-                case DatabaseProviderType.MsSql:
+                case DatabaseProviderType.MSSQL:
                 // The first four characters are parsed with en-US rules, so "15.0..." gives 15 and
                 // "10.50..." gives 10.5; a failed parse leaves 0, which takes the 4096 limit and
                 // the empty entry in versionMap. A version string shorter than four characters
@@ -118,7 +118,7 @@ namespace ProtectorNet.DbSizeNotifier
                 };
                 // This snapshot is never cached, so each call queries again; Express false keeps
                 // these tenants out of the warning check.
-                case DatabaseProviderType.PostgreSql:
+                case DatabaseProviderType.Postgre:
                 return new DatabaseInformation()
                 {
                     Product = "Postgres", 

@@ -96,7 +96,7 @@ namespace ProtectorNet.DbSizeNotifier
 
             switch (_databaseConfiguration.DatabaseProvider)
             {
-                case DatabaseProviderType.SqlServer:
+                case DatabaseProviderType.MSSQL:
 
                     // Reads the first four characters of the version string in en-US culture, e.g.
                     // "10.50.1600" gives 10.5; a failed parse leaves version at 0 and the product
@@ -120,7 +120,7 @@ namespace ProtectorNet.DbSizeNotifier
                         Percent = Math.Round(dbSize / limit * 100, 2)
                     };
 
-                case DatabaseProviderType.PostgresSQL:
+                case DatabaseProviderType.Postgre:
                     // Postgres results are never cached and report Percent 0 and Express false, so
                     // they never trigger a warning.
                     return new DatabaseInformation

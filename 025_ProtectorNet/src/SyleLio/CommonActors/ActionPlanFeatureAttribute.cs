@@ -10,14 +10,14 @@ namespace ProtectorNet.CommonActors
         public ActionPlanFeatureAttribute(Tenant tenant, VendorFeatureFlags feature)
         {
             // addition for certain cloud features ONLY
-            if (tenant.ExtraOptions.HasFlag(CloudAdditions.Ignored1) && feature.HasFlag(VendorFeatureFlags.Actions))
+            if (tenant.ExtraOptions.HasFlag(CloudAdditions.Ignored1) && feature.HasFlag(VendorFeatureFlags.ActionControlEngine))
             {
-                Feature = feature | VendorFeatureFlags.Actions;
+                Feature = feature | VendorFeatureFlags.ActionControlEngine;
             }
             // removing for certain bare flags ONLY
-            else if (!tenant.ExtraOptions.HasFlag(CloudAdditions.Ignored1) && feature.HasFlag(VendorFeatureFlags.Actions))
+            else if (!tenant.ExtraOptions.HasFlag(CloudAdditions.Ignored1) && feature.HasFlag(VendorFeatureFlags.ActionControlEngine))
             {
-                Feature = feature & ~VendorFeatureFlags.Actions;
+                Feature = feature & ~VendorFeatureFlags.ActionControlEngine;
             }
             else
             {

@@ -127,7 +127,7 @@ namespace ProtectorNet.WebAPI.Middleware
 
             // Directory-backed admins also need directory sign-in to be enabled and configured,
             // and their account to still be valid, on every request.
-            if (admin.AuthenticationMethod == AuthenticationMethod.Active_Directory)
+            if (admin.AuthenticationMethod == AuthenticationMethod.Ldap)
             {
                 var config = await _adManager.GetConfigurationAsync(tenant.Id);
                 if (config == null || !config.AllowLDAPAuthentication || string.IsNullOrEmpty(config.LDAPFQDN) || !config.IsLDAPAccountValid(Logger, admin.Credentials.Username))

@@ -136,7 +136,7 @@ public class APIKeyAuthenticationHandler : AuthenticationHandler<AuthenticationS
 
         // LDAP administrators also need a directory configuration that allows LDAP, has an FQDN
         // set and still reports their account as valid.
-        if (admin.AuthenticationMethod == AuthenticationMethod.LDAP)
+        if (admin.AuthenticationMethod == AuthenticationMethod.Ldap)
         {
             var config = await _adManager.GetConfigurationAsync(tenant.Id);
             if (config == null || !config.AllowLDAPAuthentication || string.IsNullOrEmpty(config.LDAPFQDN) || !config.IsLDAPAccountValid(Logger, admin.Credentials.Username))

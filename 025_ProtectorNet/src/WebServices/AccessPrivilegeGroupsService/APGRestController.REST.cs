@@ -152,7 +152,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                     db.APGReaderAssignments.Add(newAssignment);
 
                     //add to admin activity
-                    _adminActivityFactory.Create(db, accessGroup, ActivityType.AddItem, reader,
+                    _adminActivityFactory.Create(db, accessGroup, ActivityType.Added, reader,
                         utz.Name);
 
                     //Send Engage Command 
@@ -184,7 +184,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                         UserTimeZone = utz,
                         AccessPrivilegeGroup = accessGroup,
                     });
-                    _adminActivityFactory.Create(db, accessGroup, ActivityType.ModifyItem, oldReader, oldTZName, utz.Name);
+                    _adminActivityFactory.Create(db, accessGroup, ActivityType.Modified, oldReader, oldTZName, utz.Name);
                     
                     // These are the same link calls as the add path, now carrying the new
                     // schedule.

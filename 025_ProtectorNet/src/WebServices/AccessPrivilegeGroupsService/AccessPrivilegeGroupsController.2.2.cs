@@ -207,7 +207,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
                 // The edit activity record is created on the same context before saving, so it is
                 // written in the same SaveChanges call as the edit.
-                _adminActivityFactory.Create<AccessPrivilegeGroup>(db, result, ActivityType.Edit);
+                _adminActivityFactory.Create<AccessPrivilegeGroup>(db, result, ActivityType.Modified);
 
                 int changeCount = await db.SaveChangesAsync();
                 // Changes counts every row written, which includes the activity record.

@@ -60,7 +60,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             }
 
             model.LastEditedOn = DateTime.Now;
-            _adminActivityFactory.Create(db, model, ActivityType.Update, nameof(model.FloorsAssigned));
+            _adminActivityFactory.Create(db, model, ActivityType.Updated, nameof(model.FloorsAssigned));
             int changeCount = await db.SaveChangesAsync();
             return Ok(new GenericUpdateResponse(id, changeCount));
         }
@@ -93,7 +93,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             }
 
             model.LastEditedOn = DateTime.Now;
-            _adminActivityFactory.Create(db, model, ActivityType.Update, nameof(model.ReadersAssigned));
+            _adminActivityFactory.Create(db, model, ActivityType.Updated, nameof(model.ReadersAssigned));
             int changeCount = await db.SaveChangesAsync();
             return Ok(new GenericUpdateResponse(id, changeCount));
         }
@@ -187,7 +187,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             }
 
             record.DoSoftDelete();
-            _adminActivityFactory.Create(db, record, ActivityType.Delete);
+            _adminActivityFactory.Create(db, record, ActivityType.Deleted);
             await db.SaveChangesAsync();
 
             // Delete join data for APG -> users
@@ -223,7 +223,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             }
 
             var retval = model.FloorsAssigned.Remove(model.FloorsAssigned.Where(a => a.FloorId == floorId).FirstOrDefault());
-            _adminActivityFactory.Create(db, model, ActivityType.Update, nameof(model.FloorsAssigned));
+            _adminActivityFactory.Create(db, model, ActivityType.Updated, nameof(model.FloorsAssigned));
             int changeCount = await db.SaveChangesAsync();
             return Ok(new GenericUpdateResponse(id, changeCount));
         }
@@ -248,7 +248,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             }
 
             var retval = model.ReadersAssigned.Remove(model.ReadersAssigned.Where(a => a.ReaderId == readerId).FirstOrDefault());
-            _adminActivityFactory.Create(db, model, ActivityType.Update, nameof(model.ReadersAssigned));
+            _adminActivityFactory.Create(db, model, ActivityType.Updated, nameof(model.ReadersAssigned));
             int changeCount = await db.SaveChangesAsync();
             return Ok(new GenericUpdateResponse(id, changeCount));
         }

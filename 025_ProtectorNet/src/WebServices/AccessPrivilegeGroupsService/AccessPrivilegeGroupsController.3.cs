@@ -129,7 +129,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         // the current name.
         if (request.Properties.Where(a => a.Name == "Name").Any() && result.GroupSource == ObjectSource.LDAP)
             return await ReturnValidationError(request, new ValidationResult(Validation.APGCannotRenameLDAP, new[] { "Name" }));
-        if (request.Properties.Where(a => a.Name == "Name").Any() && result.GroupSource == ObjectSource.EntraID)
+        if (request.Properties.Where(a => a.Name == "Name").Any() && result.GroupSource == ObjectSource.EntraId)
             return await ReturnValidationError(request, new ValidationResult(Validation.APGCannotRenameEntraID, new[] { "Name" }));
         // Applies the request's properties to the loaded entity, with the uniqueness check
         // attached to Name and the selection check attached to HolidayTimeZoneGroupId.

@@ -44,7 +44,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 return ReturnNotFoundError(nameof(id), id);
 
             // LDAP groups cannot be edited or have users added to them
-            if (result.GroupSource == ProtectorNet.CommonActors.ObjectSource.Ldap)
+            if (result.GroupSource == ProtectorNet.CommonActors.ObjectSource.LDAP)
                 return await ReturnValidationError(id, new ValidationResult(Lang.Validation.APGCannotChangeLDAPUsers));
             if (result.GroupSource == ProtectorNet.CommonActors.ObjectSource.EntraId)
                 return await ReturnValidationError(id, new ValidationResult(Lang.Validation.APGCannotChangeEntraIDUsers));
@@ -120,7 +120,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             });
 
 
-            _adminActivityFactory.Create(db, result, ProtectorNet.CommonActors.ActivityType.Update, user);
+            _adminActivityFactory.Create(db, result, ProtectorNet.CommonActors.ActivityType.Updated, user);
 
             var changeCount = await db.SaveChangesAsync();
 
@@ -164,7 +164,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
             result.Tags.Add(tag);
 
-            _adminActivityFactory.Create(db, result, ProtectorNet.CommonActors.ActivityType.Update, tag);
+            _adminActivityFactory.Create(db, result, ProtectorNet.CommonActors.ActivityType.Updated, tag);
 
             var changeCount = await db.SaveChangesAsync();
             return new OkObjectResult(new GenericUpdateResponse(id, changeCount));

@@ -86,7 +86,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             // entry together.
             await db.SaveChangesAsync();
 
-            if (record.GroupSource == ObjectSource.EntraID)
+            if (record.GroupSource == ObjectSource.EntraId)
             {
                 await _entraIDServer.RemoveAccessPrivilegeGroup(session.TenantId, id);
             }
@@ -151,7 +151,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             if (result.GroupSource == ObjectSource.LDAP)
                 return await ReturnValidationError(id, new[] { new ValidationResult(Validation.APGCannotChangeLDAPUsers) });
 
-            if (result.GroupSource == ObjectSource.EntraID)
+            if (result.GroupSource == ObjectSource.EntraId)
                 return await ReturnValidationError(id, new[] { new ValidationResult(Validation.APGCannotChangeEntraIDUsers) });
 
             // First throws if the group's Users collection holds no entry for this user.
@@ -161,7 +161,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
             // The audit entry records the removed user as the related object and is written by the
             // same save.
-            _adminActivityFactory.Create(db, result, ActivityType.Edit, user);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified, user);
 
             // changeCount is the number of rows Entity Framework wrote in this save.
             int changeCount = await db.SaveChangesAsync();
@@ -208,7 +208,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             // still created and the call still returns 200.
             accessGroup.Tags.Remove(tag);
 
-            _adminActivityFactory.Create(db, accessGroup, ActivityType.Edit, tag);
+            _adminActivityFactory.Create(db, accessGroup, ActivityType.Modified, tag);
 
             int changeCount = await db.SaveChangesAsync();
             return new OkObjectResult(new GenericUpdateResponse(id, changeCount));

@@ -56,12 +56,12 @@ public partial class AccessPrivilegeGroupsController : SydeRo
 		Expression<Func<AccessPrivilegeGroup, bool>> sameNameInPartition = (AccessPrivilegeGroup a) => a.PartitionId == request.PartitionId && a.Name.ToLower() == request.Name.ToLower();
 		if (await accessPrivilegeGroups.Where(sameNameInPartition).FilterSoftDeleted().AnyAsync(default(CancellationToken)))
 		{
-			return await ReturnValidationError(request, new ValidationResult(request.GroupType == ObjectSource.Ldap ? Validation.APGNameConflict : Validation.NameInUse, new string[1] { "Name" }));
+			return await ReturnValidationError(request, new ValidationResult(request.GroupType == ObjectSource.LDAP ? Validation.APGNameConflict : Validation.NameInUse, new string[1] { "Name" }));
 		}
 
 		// The name check runs first, so an admin lacking LDAP rights who reuses a name gets the
 		// name error rather than the permission error.
-		if (request.GroupType == ObjectSource.Ldap && !adminSession.HasPermission(Permissions.ManageLdapGroups))
+		if (request.GroupType == ObjectSource.LDAP && !adminSession.HasPermission(Permissions.ManageLdapGroups))
 		{
 			return await ReturnValidationError(request, new ValidationResult(Validation.APGLDAPNoPermission));
 		}
@@ -83,7 +83,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
 		List<int> floorIds = request.Floors.Select((FloorAssignment a) => a.FloorId).Distinct().ToList();
 		// Conflict checks on users, readers and floors apply only to non-LDAP groups, whose
 		// members are set here rather than by the directory.
-		if (request.GroupType != ObjectSource.Ldap)
+		if (request.GroupType != ObjectSource.LDAP)
 		{
 			IEnumerable<APGConflict> conflicts = await WillNewAPGConflict(mainDatabaseContext, userIds, readerIds, floorIds);
 			if (conflicts.Any())
@@ -97,7 +97,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
 			StartedOn = request.StartedOn,
 			ExpiresOn = request.ExpiresOn
 		};
-		if (accessPrivilegeGroup.GroupSource == ObjectSource.Ldap)
+		if (accessPrivilegeGroup.GroupSource == ObjectSource.LDAP)
 		{
 			accessPrivilegeGroup.LDAPId = request.LDAPGroupId;
 			accessPrivilegeGroup.LDAPPath = request.LDAPGroupPath;
@@ -209,7 +209,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
 		// Stamped with server local time, not UTC.
 		accessPrivilegeGroup.LastEditedOn = DateTime.Now;
 		mainDatabaseContext.AccessPrivilegeGroups.Add(accessPrivilegeGroup);
-		await _adminActivityFactory.SaveLinked(mainDatabaseContext, accessPrivilegeGroup, ActivityType.New);
+		await _adminActivityFactory.SaveLinked(mainDatabaseContext, accessPrivilegeGroup, ActivityType.Added);
 		// The group and its assignments must be saved before these calls, because they pass
 		// accessPrivilegeGroup.Id and each reader assignment's Reader, which exist only after the
 		// save.
@@ -227,7 +227,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
 		return Ok(new AddAccessPrivilegeGroupResponse
 		{
 			Id = accessPrivilegeGroup.Id,
-			LDAPRefreshNeeded = (accessPrivilegeGroup.GroupSource == ObjectSource.Ldap && mainDatabaseContext.Customers.Any((Customer a) => a.Id == adminSession.CustomerId && a.LastLDAPSync != null))
+			LDAPRefreshNeeded = (accessPrivilegeGroup.GroupSource == ObjectSource.LDAP && mainDatabaseContext.Customers.Any((Customer a) => a.Id == adminSession.CustomerId && a.LastLDAPSync != null))
 		});
 	}
 }

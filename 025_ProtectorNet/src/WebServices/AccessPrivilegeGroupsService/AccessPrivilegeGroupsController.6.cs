@@ -49,7 +49,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
             return await ReturnValidationError(request,
                 new ValidationResult(Validation.APGLDAPNoPermission));
         }
-        if (request.GroupType == ObjectSource.EntraAD && session.HasPermission(Permissions.ENTRA_GROUPS) == false)
+        if (request.GroupType == ObjectSource.EntraId && session.HasPermission(Permissions.ENTRA_GROUPS) == false)
         {
             return await ReturnValidationError(request,
                 new ValidationResult(Validation.APGEntraNoPermission));
@@ -64,7 +64,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         var userIds = request.Users.ToList();
         var readerIds = request.Readers.Select(a => a.ReaderId).Distinct().ToList();
         var floorIds = request.Floors.Select(a => a.FloorId).Distinct().ToList();
-        if ((request.GroupType != ObjectSource.LDAP) && (request.GroupType != ObjectSource.EntraAD))
+        if ((request.GroupType != ObjectSource.LDAP) && (request.GroupType != ObjectSource.EntraId))
         {
             var conflicts = await WillNewAPGConflict(db, userIds, readerIds, floorIds);
             if (partition.MergeAPGConflicts == false || request.StartedOn != null || request.ExpiresOn != null)
@@ -123,7 +123,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
             if (groupExists != null)
                 return await ReturnValidationError(request, new ValidationResult(Validation.NameInUse));
         }
-        if (grp.GroupSource == ObjectSource.EntraAD)
+        if (grp.GroupSource == ObjectSource.EntraId)
         {
             if (request.EntraGroupId == null)
                 return await ReturnValidationError(request, new ValidationResult(Validation.EntraIDGroupIDRequired));
@@ -255,7 +255,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         {
             Id = grp.Id,
             LDAPRefreshNeeded = grp.GroupSource == ObjectSource.LDAP && db.Customers.Where(a => a.Id == session.CustomerId && a.LastLDAPSync != null).Any(),
-            AddEntraGroupResponse = grp.GroupSource == ObjectSource.EntraAD
+            AddEntraGroupResponse = grp.GroupSource == ObjectSource.EntraId
         });
     }
 }

@@ -129,7 +129,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 db.APGFloorAssignments.Add(existingAssignment);
                 // The activity is created on the same context, so it is saved or lost together
                 // with the assignment.
-                _adminActivityFactory.Create(db,result,ActivityType.Create, floorExists ,
+                _adminActivityFactory.Create(db,result,ActivityType.Added, floorExists ,
                    tmzExists.Name);
 
             }else

@@ -62,7 +62,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
             // The activity is added before SaveChangesAsync so the log entry and the removal are
             // written in one save. An early return above means no change is logged.
-            _adminActivityFactory.Create(dbCtx, apg, ActivityType.UpdateObject, reader);
+            _adminActivityFactory.Create(dbCtx, apg, ActivityType.Updated, reader);
 
             dbCtx.APGReaderAssignments.Remove(readerAssignment);
             var changes = await dbCtx.SaveChangesAsync();
@@ -111,7 +111,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
             // Uses the floor from the Include on the assignment rather than the one found by the
             // query above.
-            _adminActivityFactory.Create(dbCtx, apg, ActivityType.UpdateObject, floorAssignment.Floor);
+            _adminActivityFactory.Create(dbCtx, apg, ActivityType.Updated, floorAssignment.Floor);
 
             dbCtx.APGFloorAssignments.Remove(floorAssignment);
             var changes = await dbCtx.SaveChangesAsync();

@@ -201,7 +201,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             var db = await GetDb();
 
             db.AccessPrivilegeGroups.Add(request);
-            _adminActivityFactory.Create<AccessPrivilegeGroup>(db, request, request.Id, ActivityType.New);
+            _adminActivityFactory.Create<AccessPrivilegeGroup>(db, request, request.Id, ActivityType.Added);
             var results = await db.SaveChangesAsync();
             return Ok(new GenericCreateResponse(results, request.Id));
         }

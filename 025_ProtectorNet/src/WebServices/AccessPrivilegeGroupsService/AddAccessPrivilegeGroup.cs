@@ -77,7 +77,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         {
             var results = new List<ValidationResult>();
 
-            if (GroupType == ObjectSource.Ldap)
+            if (GroupType == ObjectSource.LDAP)
             {
                 if (string.IsNullOrEmpty(LDAPGroupPath))
                     results.Add(new ValidationResult(Validation.APGRequireGroupPath, new[] { "LDAPGroupPath" }));

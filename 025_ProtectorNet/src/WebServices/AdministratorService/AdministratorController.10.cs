@@ -79,7 +79,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             // customer-based active directory
             if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.PanelLDAP)
                 && customer.LDAPEnabled && customer.AllowLDAPAuthentication)
-                response.Methods.Add(AuthenticationMethod.ActiveDirectory);
+                response.Methods.Add(AuthenticationMethod.Ldap);
             if (config.OAuth.Any(e => e.Enabled))
             {
                 response.Methods.Add(AuthenticationMethod.OAuth);

@@ -67,8 +67,8 @@ namespace ProtectorNet.WebServices.AdministratorService
 
             // OAuth logins (OIDC and PKCE) cannot carry a second factor here, so they are refused
             // before any secret is read.
-            if (adminToUpdate.AuthenticationMethod == AuthenticationMethod.OAuthOidc
-                || adminToUpdate.AuthenticationMethod == AuthenticationMethod.OAuthPKCE)
+            if (adminToUpdate.AuthenticationMethod == AuthenticationMethod.OAuth
+                || adminToUpdate.AuthenticationMethod == AuthenticationMethod.OAuth)
             {
                 return await ReturnValidationError(null, new ValidationResult($"Two factor authentication not supported by authentication method {adminToUpdate.AuthenticationMethod.ToString()}"));
             }

@@ -302,7 +302,7 @@ public partial class AdministratorController:SydeRo
             return await ReturnValidationError(request, new ValidationResult(Validation.AdminDuplicate));
         }
         
-        if (authType == AuthenticationMethod.LDAP && session.LdapConfigured == false)
+        if (authType == AuthenticationMethod.Ldap && session.LdapConfigured == false)
         {
             return await ReturnValidationError(request, new ValidationResult(Validation.LdapNotConfigured));
         }
@@ -436,7 +436,7 @@ public partial class AdministratorController:SydeRo
             
         if (request.Properties.Any(e => e.Name == nameof(result.EmailAddress)))
         {
-            if (result.AuthenticationMethod == AuthenticationMethod.LDAP)
+            if (result.AuthenticationMethod == AuthenticationMethod.Ldap)
             {
                 return await ReturnValidationError(request, new ValidationResult(Validation.UserLDAPNameChange));
             }

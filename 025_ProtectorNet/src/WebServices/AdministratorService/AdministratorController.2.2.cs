@@ -306,7 +306,7 @@ public partial class AdministratorController : SydeRo
         {
             var result = await _webAuthService.Commit(response);
 
-            _adminActivityFactory.Create(db, result.Admin, ActivityType.AdminLogin);
+            _adminActivityFactory.Create(db, result.Admin, ActivityType.Login);
             await db.SaveChangesAsync();
 
             Guid? impersonateId = await PopImpersonationProcess(result.Admin);
@@ -379,7 +379,7 @@ public partial class AdministratorController : SydeRo
         // Resetting the attempt counter is what unlocks the account.
         admin.LoginAttempts = 0;
 
-        _adminActivityFactory.Create(db, admin, ActivityType.AdminAccountUnlock);
+        _adminActivityFactory.Create(db, admin, ActivityType.AdminLockoutReset);
 
         // The id is read before saving so the response does not depend on the entity after the
         // save.

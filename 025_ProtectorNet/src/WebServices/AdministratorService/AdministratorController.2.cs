@@ -114,7 +114,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 {
                     // LDAP administrators are refused any email change before the uniqueness check
                     // runs.
-                    if (result.AuthenticationMethod == AuthenticationMethod.LDAP)
+                    if (result.AuthenticationMethod == AuthenticationMethod.Ldap)
                     {
                         return await ReturnValidationError(request, new ValidationResult(Validation.UserLDAPNameChange));
                     }

@@ -284,7 +284,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 // SaveChangesAsync.
                 admin.DoSoftDelete();
 
-                _adminActivityFactory.Create(db, admin, CommonActors.ActivityType.Delete);
+                _adminActivityFactory.Create(db, admin, CommonActors.ActivityType.Deleted);
 
 
                 await db.SaveChangesAsync();
@@ -323,7 +323,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 admin.ServiceAccountValidTo = null;
                 admin.ServiceAccountVerifier = new byte[0];
 
-                _adminActivityFactory.Create(db, admin, CommonActors.ActivityType.Edit, "ServiceAccount");
+                _adminActivityFactory.Create(db, admin, CommonActors.ActivityType.Modified, "ServiceAccount");
                 await db.SaveChangesAsync();
             }
 

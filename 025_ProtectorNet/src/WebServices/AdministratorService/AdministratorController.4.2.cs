@@ -86,7 +86,7 @@ public partial class AdministratorController : SydeRo
 
         // LDAP accounts are not checked for email clashes; every other method requires an unused
         // address within the customer.
-        if (request.AuthenticationMethod != AuthenticationMethod.LDAP && await db.Administrators.BindCustomer(session.CustomerId).FilterSoftDeleted().Where(e => e.EmailAddress.ToLower() == request.EmailAddress.ToLower()).AnyAsync())
+        if (request.AuthenticationMethod != AuthenticationMethod.Ldap && await db.Administrators.BindCustomer(session.CustomerId).FilterSoftDeleted().Where(e => e.EmailAddress.ToLower() == request.EmailAddress.ToLower()).AnyAsync())
             return await ReturnValidationError(request, new ValidationResult(Validation.AdminEmailInUse, new[] { nameof(request.EmailAddress) }));
 
         // With no language given, the server's current culture name is used, and it must still be
@@ -132,7 +132,7 @@ public partial class AdministratorController : SydeRo
                 }
                 break;
             }
-            case AuthenticationMethod.LDAP:
+            case AuthenticationMethod.Ldap:
             {
                 if (!customer.LDAPEnabled)
                     return await ReturnValidationError(request, new ValidationResult(Validation.LDAPNotConfigured, new[] { nameof(request.AuthenticationMethod) }));

@@ -63,7 +63,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             
             // Directory-backed accounts keep their password outside this database, so only
             // Database-method accounts can be changed here.
-            if(administrator.AuthenticationMethod != AuthenticationMethod.Database)
+            if(administrator.AuthenticationMethod != AuthenticationMethod.Local)
             {
                 return ReturnValidationError(request, new ValidationResult(Validation.AdminLDAPPasswordReset));
             }
@@ -107,7 +107,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 
             // The audit entry is added to the same context, so it is saved with the password
             // change in a single SaveChangesAsync.
-            _adminActivityFactory.Create(db, administrator, ActivityType.Edit);
+            _adminActivityFactory.Create(db, administrator, ActivityType.Modified);
             await db.SaveChangesAsync();
             
             return Ok(new ChangePasswordResponse { Expiry = administrator.Credentials.ExpiresOn });
@@ -151,7 +151,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             if (!string.IsNullOrEmpty(administrator.Credentials.TOTPHash))
                 TFA = TFAMethod.Email;
             else if (administrator.AuthenticatorId.HasValue)
-                TFA = TFAMethod.Fido2;
+                TFA = TFAMethod.FIDO;
             
             return Ok(new FindAdministratorResponse(administrator) { Lockout = lockout, TFA = TFA, PasswordReqs = new PasswordReqs { MinPasswordLength = authConfig.Local.MinPasswordLength, MaxPasswordLength = authConfig.Local.MaxPasswordLength, PasswordRequirements = authConfig.Local.PasswordRequirements} });
         }

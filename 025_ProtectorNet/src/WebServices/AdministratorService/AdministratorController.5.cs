@@ -70,7 +70,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             if (await context.Administrators.AnyAsync(a => a.CustomerId == session.CustomerId && a.Credentials.Username.ToLower() == request.Username.ToLower() && a.DeletedOn == null))
                 return await ReturnValidationError(request, new ValidationResult(Validation.UsernameInUse, new[] { nameof(request.Username) }));
             
-            if (request.AuthenticationMethod != AuthenticationMethod.LDAP)
+            if (request.AuthenticationMethod != AuthenticationMethod.Ldap)
             {
                 if (await context.Administrators.BindCustomer(session.CustomerId).FilterSoftDeleted().Where(e => e.EmailAddress.ToLower() == request.EmailAddress.ToLower()).AnyAsync())
                     return await ReturnValidationError(request,
@@ -113,7 +113,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                     }
 
                     break;
-                case AuthenticationMethod.LDAP:
+                case AuthenticationMethod.Ldap:
 
                     // check configured for ldap
                     if (!customer.LDAPEnabled)

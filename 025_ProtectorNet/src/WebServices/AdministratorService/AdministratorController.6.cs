@@ -53,7 +53,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
             // Created with the same context before the one SaveChangesAsync, so the credential
             // edits reach the database only at that save.
-            _adminActivityFactory.Create(db, admin, ProtectorNet.CommonActors.ActivityType.Update);
+            _adminActivityFactory.Create(db, admin, ProtectorNet.CommonActors.ActivityType.Updated);
             await db.SaveChangesAsync();
             // Expiry is null when passwords do not expire.
             return new Microsoft.AspNetCore.Mvc.OkObjectResult(new ChangePasswordResponse { Expiry = admin.Credentials.ExpiresOn });

@@ -70,7 +70,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             if (dbResult.Credentials != null && !string.IsNullOrEmpty(dbResult.Credentials.TOTPHash))
                 tfaMethod = TFAMethod.TOTP;
             else if (dbResult.AuthenticatorId != null)
-                tfaMethod = TFAMethod.Authenticator;
+                tfaMethod = TFAMethod.TOTP;
 
             return new OkObjectResult(new FindAdministratorResponse(dbResult)
             {

@@ -136,7 +136,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
             // LDAP is listed only when the vendor flag and both tenant switches are all set.
             if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.LDAP) && tenant.LDAPEnabled && tenant.AllowLDAPAuthentication)
-                response.Methods.Add(AuthenticationMethod.LDAP);
+                response.Methods.Add(AuthenticationMethod.Ldap);
 
             // OAuth appears once, however many providers are enabled.
             if (config.OAuth.Any(e => e.Enabled))

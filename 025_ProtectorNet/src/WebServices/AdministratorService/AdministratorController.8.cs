@@ -98,7 +98,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
             // LDAP-based logins are rejected before the enrollment check, so they always get this
             // message.
-            if (administrator.AuthenticationMethod == AuthenticationMethod.LDAP ||
+            if (administrator.AuthenticationMethod == AuthenticationMethod.Ldap ||
                 administrator.AuthenticationMethod == AuthenticationMethod.LDAPAndIDP)
             {
                 return await BaseController.ReturnValidationError(null, [new ValidationResult(

@@ -54,7 +54,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 admin.Credentials.TOTPHash = RijndaelEncrypter.Encrypt(totpSecret);
             // The activity is added to the same context, so it is written by the same
             // SaveChangesAsync as the new secret.
-            _adminActivityFactory.Create(db, admin, ActivityType.AdministratorTOTPCreated);
+            _adminActivityFactory.Create(db, admin, ActivityType.TFATOTPAdded);
             var id = admin.Id;
             // The id is read before saving and returned with the number of rows written.
             var changes = await db.SaveChangesAsync();

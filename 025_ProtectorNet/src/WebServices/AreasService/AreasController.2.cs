@@ -374,7 +374,7 @@ namespace ProtectorNet.WebServices.AreasService
             db.Areas.Add(newArea);
             // SaveLinked persists the new area together with its activity entry. newArea.Id is
             // read afterwards, once the database has assigned it.
-            await _adminActivityFactory.SaveLinked(db, newArea, ActivityType.ObjectCreated);
+            await _adminActivityFactory.SaveLinked(db, newArea, ActivityType.Added);
             return new OkObjectResult(new GenericAddResponse() { Id = newArea.Id });
         }
 
@@ -420,7 +420,7 @@ namespace ProtectorNet.WebServices.AreasService
 
             // The activity record is added before validation. If validation fails, the method
             // returns without calling SaveChangesAsync, so nothing is persisted.
-            _adminActivityFactory.Create(db, result, ActivityType.ObjectModified);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
             if (!base.Validate(result))
             {
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
@@ -486,7 +486,7 @@ namespace ProtectorNet.WebServices.AreasService
             // This call goes through IDatabaseOperations on the raw connection, so it runs outside
             // EF change tracking.
             await this._databaseOperations.DeleteMapObjectsByArea(db.Database.GetDbConnection(), area.Id);
-            _adminActivityFactory.Create(db, area, ActivityType.ObjectDeleted);
+            _adminActivityFactory.Create(db, area, ActivityType.Deleted);
             await db.SaveChangesAsync();
             return new OkObjectResult(new GenericDeleteResponse(area.Id));
         }

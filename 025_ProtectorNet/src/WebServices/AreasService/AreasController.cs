@@ -231,7 +231,7 @@ namespace ProtectorNet.WebServices.AreasService
             // Bind writes request.Properties onto the tracked area, and the custom check runs
             // ValidateUniqueName when Name is among the bound properties.
             await result.Bind(request.Properties, db, ModelBinder.ModelBinderCustomCheck<Area, MainDatabaseContext>.Create(a => a.Name, ValidateUniqueName));
-            _adminActivityFactory.Create(db, result, ActivityType.ModifyEntity);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
             // A failed validation returns before SaveChangesAsync, so none of the bound values are
             // persisted.
             if (!Validate(result))
@@ -596,7 +596,7 @@ namespace ProtectorNet.WebServices.AreasService
 			db.Areas.Add(area);
             // area.Id is read after SaveLinked, so the response depends on that save assigning the
             // new id.
-            await _adminActivityFactory.SaveLinked(db, area, ActivityType.Create);
+            await _adminActivityFactory.SaveLinked(db, area, ActivityType.Added);
 			return new OkObjectResult(new GenericAddResponse {Id = area.Id});
 		}
 
@@ -666,7 +666,7 @@ namespace ProtectorNet.WebServices.AreasService
 			// The key joins site and area parts directly; for example, site 3 with area number 5
 			// gives "Comm::Site::3Area::5".
 			_cacheClient.Remove(session.TenantId, "Comm::Site::" + area.SiteId.ToString() + "Area::" + area.AreaNumber.ToString());
-			_adminActivityFactory.Create(db, area, ActivityType.Delete);
+			_adminActivityFactory.Create(db, area, ActivityType.Deleted);
 			await db.SaveChangesAsync();
 			return new OkObjectResult(new GenericDeleteResponse(area.Id));
 		}

@@ -345,7 +345,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 passwordValid = admin.Credentials.Password == CyvonixSecurityProvider.Encrypt(request.Password, admin.Credentials.Salt.Value);
                 passwordExpired = (passwordValid && !admin.PasswordNeverExpires && admin.Credentials.ExpiresOn != null && admin.Credentials.ExpiresOn <= _timeProvider.UtcNow());
             }
-            else if (admin.AuthenticationMethod == AuthenticationMethod.LDAP)
+            else if (admin.AuthenticationMethod == AuthenticationMethod.Ldap)
             {
                 _log.LogDebug("Attempting to authorize admin {0} using ldap authentication", request.UserName);
                 var ad = await _adManager.GetConfigurationAsync(tenant.Id);
@@ -396,7 +396,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 if (passwordValid && admin.Credentials.TOTPLastTimestep != null)
                     passwordValid = admin.Credentials.TOTPLastTimestep != timeMatched;
                 admin.Credentials.TOTPLastTimestep = timeMatched;
-                activityType = ActivityType.AdministratorUsedTFA;
+                activityType = ActivityType.LoginWithTFA;
             }
             else if (passwordValid && config.TFA.EnableWebAuthn && admin.Authenticator != null)
             {
@@ -410,7 +410,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                         existingCredentials, UserVerificationRequirement.Discouraged, null);
 
                     HttpContext.Session.Set("fido2.assertionOptions", options);
-                    return new UnauthorizedObjectResult(new LoginFailedResponse(TFAMethod.FIDO2)
+                    return new UnauthorizedObjectResult(new LoginFailedResponse(TFAMethod.FIDO)
                     {
                         AssertionOptions = JsonSerializer.Serialize(options)
                     });
@@ -438,7 +438,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                     }
                     
                     admin.Authenticator.SignatureCounter = res.Counter;
-                    activityType = ActivityType.AdministratorUsedTFA;
+                    activityType = ActivityType.LoginWithTFA;
                 }
                 catch (Exception ex)
                 {
@@ -519,7 +519,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 return await ReturnValidationError(request, new ValidationResult(Validation.AdminNotFound, new string[] { nameof(request.Username) }));
             }
 
-            if (admin.AuthenticationMethod == AuthenticationMethod.LDAP)
+            if (admin.AuthenticationMethod == AuthenticationMethod.Ldap)
             {
                 return await ReturnValidationError(request, new ValidationResult(Validation.AdminCannotResetPassword, new string[] { nameof(request.Username) }));
             }
@@ -629,7 +629,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
             int salt = CyvonixSecurityProvider.GetSalt();
             admin.Credentials.SetPassword(CyvonixSecurityProvider.Encrypt(request.Password, salt));
             admin.Credentials.Salt = salt;
-            _adminActivityFactory.Create(db, admin, ActivityType.AdministratorPasswordChanged);
+            _adminActivityFactory.Create(db, admin, ActivityType.ChangedPassword);
             await db.SaveChangesAsync();
 
             return new OkObjectResult(new GenericAddResponse());

@@ -237,7 +237,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
             if (admin == null)
 				return await ReturnValidationError(request, new ValidationResult(Validation.AdminNotFound, new string[] { "Username" }));            
 
-			if (admin.AuthenticationMethod == AuthenticationMethod.LDAP)
+			if (admin.AuthenticationMethod == AuthenticationMethod.Ldap)
 				return await ReturnValidationError(request, new ValidationResult(Validation.AdminCannotResetPassword, new string[] { "Username" }));
 
 			string webAddress = await db.Customers.Where(e => e.Id == admin.CustomerId).Select(e => e.WebAddress).FirstAsync();
@@ -566,7 +566,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
             
             var passwordValid = false;
             var passwordExpired = false;
-            var adminActivity = ActivityType.UserLoginSuccessful;
+            var adminActivity = ActivityType.Login;
             var sessionDetails = await _licenseDirector.GetLicense(tenant.Id, admin.Customer);
 
             if (admin.AuthenticationMethod == AuthenticationMethod.Local && authconfig.Local.Enabled && admin.Credentials.Salt != null)
@@ -587,7 +587,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 }
                 passwordExpired = passwordValid && !admin.PasswordNeverExpires && admin.Credentials.ExpiresOn != null && admin.Credentials.ExpiresOn.Value <= _timeProvider.UtcNow();
             }
-            else if (admin.AuthenticationMethod == AuthenticationMethod.LDAP)
+            else if (admin.AuthenticationMethod == AuthenticationMethod.Ldap)
             {
                 _log.LogDebug("Attempting to authorize admin {0} using ldap authentication", request.UserName);
                 var adconfig = await _adManager.GetConfigurationAsync(tenant.Id);
@@ -640,7 +640,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 if (passwordValid && admin.Credentials.TOTPLastTimestep == timeStepMatched)
                     passwordValid = false;
                 admin.Credentials.TOTPLastTimestep = timeStepMatched;
-                adminActivity = ActivityType.UserLoginSuccessfulTFA;
+                adminActivity = ActivityType.LoginWithTFA;
             }
             else if(passwordValid && authconfig.TFA.EnableWebAuthn && admin.Authenticator != null)
             {
@@ -657,7 +657,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                     var fidoPublicKeyCredentialDescriptor = new List<PublicKeyCredentialDescriptor> { new PublicKeyCredentialDescriptor(admin.Authenticator.AuthenticatorId) };
                     var assertionOptions = fido.GetAssertionOptions(fidoPublicKeyCredentialDescriptor, UserVerificationRequirement.Discouraged);
                     HttpContext.Session.Set("fido2.assertionOptions", assertionOptions);
-                    return new UnauthorizedObjectResult(new LoginFailedResponse(TFAMethod.FIDO2)
+                    return new UnauthorizedObjectResult(new LoginFailedResponse(TFAMethod.FIDO)
                     {
                         AssertionOptions = JsonSerializer.Serialize(assertionOptions)
                     });
@@ -678,7 +678,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                         }
 
                         admin.Authenticator.SignatureCounter = res.Counter;
-                        adminActivity = ActivityType.UserLoginSuccessfulTFA;
+                        adminActivity = ActivityType.LoginWithTFA;
                     }
                     catch(Exception)
                     {
@@ -707,7 +707,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 admin.Credentials.Salt = salt;
                 admin.Credentials.LastUpdated = _timeProvider.UtcNow();
                 admin.Credentials.ExpiresOn = authconfig.Local.PasswordExpiry > 0 ? (DateTime?)_timeProvider.UtcNow().AddDays(authconfig.Local.PasswordExpiry) : null;
-                _adminActivityFactory.Create(db, admin, ActivityType.AdministratorChangePassword);
+                _adminActivityFactory.Create(db, admin, ActivityType.ChangedPassword);
             }
 
             admin.LastLoginAttempt = null;

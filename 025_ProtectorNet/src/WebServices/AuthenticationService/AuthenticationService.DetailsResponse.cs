@@ -80,7 +80,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
 			}
 			else if (admin.AuthenticatorId.HasValue)
 			{
-				Administrator.TFA = TFAMethod.WebAuthn;
+				Administrator.TFA = TFAMethod.FIDO;
 			}
 
 			Installation = new InstallationDetails
@@ -110,37 +110,37 @@ namespace ProtectorNet.WebServices.AuthenticationService
 				// cleared.
 				if (hasActionPlan && cloud.ACECardPaid && cloud.Status == LicenseStatus.Active)
 				{
-					features |= VendorFeatureFlags.ActionPlan;
+					features |= VendorFeatureFlags.ActionControlEngine;
 					Features = (int)features;
 				}
 				else if (hasActionPlan && !cloud.ACECardPaid && cloud.Status == LicenseStatus.Grace)
 				{
-					features |= VendorFeatureFlags.ActionPlan;
+					features |= VendorFeatureFlags.ActionControlEngine;
 					Features = (int)features;
 				}
 				else if (hasActionPlan && !cloud.ACECardPaid && cloud.Status == LicenseStatus.Trial)
 				{
-					features |= VendorFeatureFlags.ActionPlan;
+					features |= VendorFeatureFlags.ActionControlEngine;
 					Features = (int)features;
 				}
 				else if (hasActionPlan && cloud.ACECardPaid && cloud.Status == LicenseStatus.Trial)
 				{
-					features &= ~VendorFeatureFlags.ActionPlan;
+					features &= ~VendorFeatureFlags.ActionControlEngine;
 					Features = (int)features;
 				}
 				else if (hasActionPlan && cloud.ACECardPaid && cloud.Status == LicenseStatus.Grace)
 				{
-					features &= ~VendorFeatureFlags.ActionPlan;
+					features &= ~VendorFeatureFlags.ActionControlEngine;
 					Features = (int)features;
 				}
 				else if (hasActionPlan && !cloud.ACECardPaid && cloud.Status == LicenseStatus.Active)
 				{
-					features &= ~VendorFeatureFlags.ActionPlan;
+					features &= ~VendorFeatureFlags.ActionControlEngine;
 					Features = (int)features;
 				}
 				else
 				{
-					features &= ~VendorFeatureFlags.ActionPlan;
+					features &= ~VendorFeatureFlags.ActionControlEngine;
 					Features = (int)features;
 				}
 

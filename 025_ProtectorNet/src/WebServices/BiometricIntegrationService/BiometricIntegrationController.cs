@@ -581,7 +581,7 @@ public class BiometricIntegrationController : SydeRo
             }
                 
             db.BiometricIntegrators.Add(result);
-            await _adminActivityFactory.SaveLinked(db, result, ActivityType.Created);
+            await _adminActivityFactory.SaveLinked(db, result, ActivityType.Added);
             await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.ManageCreate, request.PartitionId, result);
             return new OkObjectResult(new GenericAddResponse() { Id = result.Id });
         }

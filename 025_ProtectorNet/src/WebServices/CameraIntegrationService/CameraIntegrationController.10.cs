@@ -31,7 +31,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
     [ServiceDescription("Camera Integration Service", "Manage third party camera integration with Protector.Net")]
-    [FeatureGate(VendorFeatureFlags.CameraIntegration)]
+    [FeatureGate(VendorFeatureFlags.Cameras)]
     public partial class CameraIntegrationController : SydeRo
     {
         #region private variables

@@ -156,7 +156,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
             // The new state, the removed links and the activity record are all written in the
             // single SaveChangesAsync below.
             result.Enable = request.Enabled;
-            _adminActivityFactory.Create(db, result, ActivityType.Edit);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             await db.SaveChangesAsync();
             return new OkObjectResult(new SetCameraStateResponse());
@@ -201,7 +201,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
             await ModelBinder.ModelBinder.Bind(result, request.Properties.Where(a => !string.Equals(a.Name, "Password", StringComparison.CurrentCultureIgnoreCase)).ToArray(), db);
 
 
-            _adminActivityFactory.Create(db, result, ActivityType.Edit);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
             // When validation fails, nothing is saved. That includes the password change and the
             // activity record created above.
             if (Validate(result))
@@ -249,7 +249,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                 await _databaseOperations.DeleteMapObjectsByCamera(db.Database.GetDbConnection(), cam.Id);
             }
 
-            _adminActivityFactory.Create(db, cameraIntegrator, ActivityType.Edit);
+            _adminActivityFactory.Create(db, cameraIntegrator, ActivityType.Modified);
             await db.SaveChangesAsync();
 
             // The ids are read from the list held in memory, so they are still available after the

@@ -23,7 +23,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
     [ServiceDescription("Camera Integration Service", "Manage third party camera integration with Protector.Net")]
-    [FeatureGate(VendorFeatureFlags.CameraIntegration)]
+    [FeatureGate(VendorFeatureFlags.Cameras)]
     public class CameraIntegrationController : SydeRo
     {
 

@@ -20,7 +20,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
     [ServiceDescription("Camera Integration Service", "Manage third party camera integration with Protector.Net")]
-    [FeatureGate(VendorFeatureFlags.ThirdPartyCameraIntegration)]
+    [FeatureGate(VendorFeatureFlags.Cameras)]
     public class CameraIntegrationController : SydeRo
     {
         /// <summary>

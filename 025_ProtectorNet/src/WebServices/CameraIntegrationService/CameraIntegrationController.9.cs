@@ -20,7 +20,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
     [ProtectorNet.ServiceDescription("Camera Integration Service", "Manage third party camera integration with Protector.Net")]
-    [Microsoft.FeatureManagement.Mvc.FeatureGate(VendorFeatureFlags.CameraIntegration)]
+    [Microsoft.FeatureManagement.Mvc.FeatureGate(VendorFeatureFlags.Cameras)]
     public partial class CameraIntegrationController : SydeRo
     {
         /// <summary>

@@ -51,7 +51,7 @@ using Microsoft.FeatureManagement.Mvc;
 namespace ProtectorNet.WebServices.CameraIntegrationService
 {
 	[Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-	[FeatureGate(VendorFeatureFlags.CameraIntegration)]
+	[FeatureGate(VendorFeatureFlags.Cameras)]
 	public class CameraIntegrationController : SydeRo
 	{
 		private readonly IDatabaseOperations _databaseOperations;

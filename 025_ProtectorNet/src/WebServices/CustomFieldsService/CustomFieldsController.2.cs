@@ -176,7 +176,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
             db.UserDescriptionFields.Add(customField);
 
             // The returned Id is read after SaveLinked and InclusiveAdd have run.
-            await _adminActivityFactory.SaveLinked(db,customField, ActivityType.Create);
+            await _adminActivityFactory.SaveLinked(db,customField, ActivityType.Added);
             await Auth.InclusivePrivilegesExtension.InclusiveAdd(db, session, _privilegeCache, Permissions.UserCustomFieldAdd, customField);
             return Ok(new GenericAddResponse()
             {
@@ -217,7 +217,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
             // The new option is added directly to the option set. The parent field's list of
             // options is not reloaded here.
             db.UserDescriptionFieldOptions.Add(option);
-            await _adminActivityFactory.SaveLinked(db,option, ActivityType.Create);
+            await _adminActivityFactory.SaveLinked(db,option, ActivityType.Added);
 
             return Ok(new GenericAddResponse()
             {
@@ -311,7 +311,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
             // is only called when validation passes, and a failure returns the validation results
             // instead.
             await ModelBinder.Bind(result, request.Properties);
-            _adminActivityFactory.Create(db, result, ActivityType.Update);	
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);	
             
             if (Validate(result))
             {
@@ -345,7 +345,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
             // through FilterSoftDeleted.
             result.DoSoftDelete();
 
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);	
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);	
             await db.SaveChangesAsync();
 
             return Ok(new GenericDeleteResponse(id));
@@ -376,7 +376,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
             // Options are removed outright, unlike fields, which are soft-deleted.
             db.Entry(fieldOption).State = EntityState.Deleted;
 
-            _adminActivityFactory.Create(db, fieldOption, ActivityType.Delete);	
+            _adminActivityFactory.Create(db, fieldOption, ActivityType.Deleted);	
             await db.SaveChangesAsync();
 
             return Ok(new GenericDeleteResponse()

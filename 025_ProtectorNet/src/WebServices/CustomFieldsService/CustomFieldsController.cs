@@ -108,7 +108,7 @@ public class CustomFieldsController : SydeRo
             if (fields.Count > 0 && userId != null)
             {
                 var userSource = await db.Users.Where(a => a.Id == userId).Select(a => a.UserSource).FirstOrDefaultAsync();
-                if (userSource == ObjectSource.Entra)
+                if (userSource == ObjectSource.EntraId)
                 {
                     var entraConfig = await db.EntraIDConfigs.FirstOrDefaultAsync();
                     var entraMappings = entraConfig != null && entraConfig.UserMapping != null && entraConfig.UserMapping != "" ? JsonConvert.DeserializeObject<List<EntraMapping>>(entraConfig.UserMapping) ?? new List<EntraMapping>() : new List<EntraMapping>();
@@ -160,7 +160,7 @@ public class CustomFieldsController : SydeRo
             };
             
             db.UserDescriptionFieldOptions.Add(option);
-            await _adminActivityFactory.SaveLinked(db, option, ActivityType.Create);
+            await _adminActivityFactory.SaveLinked(db, option, ActivityType.Added);
             
             return Ok(new GenericAddResponse()
             {
@@ -277,7 +277,7 @@ public class CustomFieldsController : SydeRo
             
             db.UserDescriptionFields.Add(userDescription);
 
-            await _adminActivityFactory.SaveLinked(db, userDescription, ActivityType.Create);
+            await _adminActivityFactory.SaveLinked(db, userDescription, ActivityType.Added);
             await InclusivePrivilegesExtension.InclusiveAdd(db, session, _privilegeCache, Permissions.Add_CustomFields, userDescription);
             return Ok(new GenericAddResponse()
             {
@@ -307,7 +307,7 @@ public class CustomFieldsController : SydeRo
 
             await ModelBinder.ModelBinder.Bind<UserDescriptionField, MainDatabaseContext>(result, request.Properties, null);
 
-            _adminActivityFactory.Create(db, result, ActivityType.Edit);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             if (Validate(result))
             {
@@ -339,7 +339,7 @@ public class CustomFieldsController : SydeRo
 
             result.DoSoftDelete();
 
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
             await db.SaveChangesAsync();
 
@@ -374,7 +374,7 @@ public class CustomFieldsController : SydeRo
 
             db.Entry(fieldOption).State = EntityState.Deleted;
 
-            _adminActivityFactory.Create(db, fieldOption, ActivityType.Delete);
+            _adminActivityFactory.Create(db, fieldOption, ActivityType.Deleted);
 
             await db.SaveChangesAsync();
             return Ok(new GenericDeleteResponse()

@@ -487,7 +487,7 @@ namespace ProtectorNet.WebServices.CustomerService
                 }
 
                 //Log the activity
-                _adminActivityFactory.Create(db, result, ActivityType.Edit);
+                _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
                 //Ensure our model is valid
                 if (Validate(result))

@@ -143,7 +143,7 @@ namespace ProtectorNet.WebServices.DBConfigurationService
 
             // Recorded after the purge, so this activity entry is not removed by it; the count
             // below reflects the remaining notifications.
-            _adminActivityFactory.Create(db, customer, ActivityType.ADMIN_NOTIFICATIONS_PURGE, request.AgeInDays.ToString());
+            _adminActivityFactory.Create(db, customer, ActivityType.PurgedNotifications, request.AgeInDays.ToString());
 
             PurgeNotificationsResponse result = new PurgeNotificationsResponse();
             result.Records = await this._dbOperations.QueryNotificationCount(db.Database.GetDbConnection());
@@ -171,7 +171,7 @@ namespace ProtectorNet.WebServices.DBConfigurationService
 
             var customer = await db.Customers.Where(a => a.Id == session.CustomerId).FirstAsync();
 
-            _adminActivityFactory.Create(db, customer, ActivityType.ADMIN_ADMIN_LOG_PURGE, request.AgeInDays.ToString());
+            _adminActivityFactory.Create(db, customer, ActivityType.PurgedAdminActivity, request.AgeInDays.ToString());
 
             // Saves the purge activity entry; the count below is read after this, so it includes
             // that new entry.

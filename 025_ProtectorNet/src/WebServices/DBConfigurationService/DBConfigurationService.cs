@@ -185,7 +185,7 @@ namespace ProtectorNet.WebServices.DBConfigurationService
                 cutoffDate = cutoffDate.AddDays(request.AgeInDays * -1);
             // The purge comes first, so if it throws, no activity entry is added or saved.
             await _notificationPurger.PerformDatePurge(session.TenantId, cutoffDate);
-            _adminActivityFactory.Create(db, customer, ActivityType.DBNotificationPurge, request.AgeInDays.ToString());
+            _adminActivityFactory.Create(db, customer, ActivityType.PurgedNotifications, request.AgeInDays.ToString());
             await db.SaveChangesAsync();
             PurgeNotificationsResponse response = new PurgeNotificationsResponse();
             // Counted after the save, so Records reflects the purge.
@@ -215,7 +215,7 @@ namespace ProtectorNet.WebServices.DBConfigurationService
             // entry that records it.
             await _dbOperations.PurgeAdminActivityByAge(db.Database.GetDbConnection(), cutoffDate);
             var customer = await db.Customers.Where(a => a.Id == session.CustomerId).FirstAsync();
-            _adminActivityFactory.Create(db, customer, ActivityType.DBAdminPurge, request.AgeInDays.ToString());
+            _adminActivityFactory.Create(db, customer, ActivityType.PurgedAdminActivity, request.AgeInDays.ToString());
             await db.SaveChangesAsync();
             PurgeAdministrativeLogResponse response = new PurgeAdministrativeLogResponse();
             response.Records = await _dbOperations.QueryAdminLogCount(db.Database.GetDbConnection());

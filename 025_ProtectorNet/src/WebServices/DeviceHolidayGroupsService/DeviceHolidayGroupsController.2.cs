@@ -129,7 +129,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
                 db.HolidayDeviceGroups.Add(toAdd);
                 // The audit entry is staged on the same context, so it is written by the same
                 // SaveChangesAsync as the group.
-                _adminActivityFactory.Create(db, toAdd, ActivityType.Add);
+                _adminActivityFactory.Create(db, toAdd, ActivityType.Added);
             }            
 
             // Every validation failure returns before this point, so a rejected request saves none
@@ -171,7 +171,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
             }
 
             // The audit is staged before saving, so changeCount includes the audit row.
-            _adminActivityFactory.Create(db, result, ActivityType.Edit);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             var changeCount = await db.SaveChangesAsync();
 
@@ -206,7 +206,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
             // The row is marked deleted rather than removed, so it drops out of every
             // FilterSoftDeleted query.
             holidayGroup.DoSoftDelete();
-            _adminActivityFactory.Create(db, holidayGroup, ActivityType.Delete);
+            _adminActivityFactory.Create(db, holidayGroup, ActivityType.Deleted);
             await db.SaveChangesAsync();
 
             return new OkObjectResult(new GenericDeleteResponse(id));

@@ -96,7 +96,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
                 HolidayIOGroup group = new HolidayIOGroup(request.Name, request.Description) { PartitionId = partId };
                 outputList.Add(group);
                 db.HolidayDeviceGroups.Add(group);
-                _adminActivityFactory.Create(db, group, CommonActors.ActivityType.Created);
+                _adminActivityFactory.Create(db, group, CommonActors.ActivityType.Added);
             }
             // Saving before the loop below means each group already has its database Id when
             // InclusivePartitionAdd runs and when the response reads the ids.

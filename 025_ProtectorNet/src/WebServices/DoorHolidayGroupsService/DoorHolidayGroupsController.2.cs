@@ -138,7 +138,7 @@ public class DoorHolidayGroupsController : SydeRo
             db.HolidayDoorGroups.Add(newGroup);
             // The activity entry joins the same unit of work, so it is stored only if the groups
             // are.
-            _adminActivityFactory.Create(db, newGroup, ActivityType.Created);
+            _adminActivityFactory.Create(db, newGroup, ActivityType.Added);
         }
 
 

@@ -199,12 +199,12 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
                     {
                         
                         door.HolidayTimeZoneGroupId = result.Id;
-                        _adminActivityFactory.Create(db, door, ActivityType.Edit);
+                        _adminActivityFactory.Create(db, door, ActivityType.Modified);
                     }
                     else if (!memberIds.Contains(door.Id)&&door.HolidayTimeZoneGroupId==result.Id)
                     {
                         door.HolidayTimeZoneGroupId=defaultGroup.Id;
-                        _adminActivityFactory.Create(db, door, ActivityType.Edit);
+                        _adminActivityFactory.Create(db, door, ActivityType.Modified);
                     }
                        
 
@@ -225,7 +225,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
 
             // The group's edit is logged even if only door memberships changed. The count returned
             // covers every row the save writes, door updates included.
-            _adminActivityFactory.Create(db, result, ActivityType.Edit);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
             
             var changeCount = await db.SaveChangesAsync();
 
@@ -277,7 +277,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
                 entities.Add(entry);
                 // The new group is only tracked here, and its Id stays unset until the save below.
                 db.HolidayDoorGroups.Add(entry);
-                _adminActivityFactory.Create(db, entry, ActivityType.Add);
+                _adminActivityFactory.Create(db, entry, ActivityType.Added);
             }
 
             // One save writes all the groups and their activity entries, so they succeed or fail
@@ -338,7 +338,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
             // The row stays in the database and is only marked deleted, which is why other queries
             // need FilterSoftDeleted.
             holidayGroup.DoSoftDelete();           
-            _adminActivityFactory.Create(db, holidayGroup, ActivityType.Delete);
+            _adminActivityFactory.Create(db, holidayGroup, ActivityType.Deleted);
 
             await db.SaveChangesAsync();
 

@@ -152,7 +152,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
                     newGroupTimeZone
                 );
                 records.Add(newGroupTimeZone);
-                _adminActivityFactory.Create<HolidayDoorGroupTimeZone>(db, newGroupTimeZone, ActivityType.Add);
+                _adminActivityFactory.Create<HolidayDoorGroupTimeZone>(db, newGroupTimeZone, ActivityType.Added);
             }
 
             // Ids are assigned only by this save, so the partition calls below and the response
@@ -201,7 +201,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
             if (!Validate(result))
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-            _adminActivityFactory.Create<HolidayDoorGroupTimeZone>(db, result, ActivityType.Update);
+            _adminActivityFactory.Create<HolidayDoorGroupTimeZone>(db, result, ActivityType.Updated);
             var changeCount = await db.SaveChangesAsync();
 
             return Ok(new GenericUpdateResponse() { Changes=changeCount, Id=id });
@@ -247,7 +247,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
             if (!Validate(result))
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-            _adminActivityFactory.Create<HolidayDoorGroupTimeZone>(db, result, ActivityType.Update);
+            _adminActivityFactory.Create<HolidayDoorGroupTimeZone>(db, result, ActivityType.Updated);
             var changeCount = await db.SaveChangesAsync();
 
             return Ok(new GenericUpdateResponse() { Changes = changeCount, Id = id });
@@ -295,7 +295,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
             // the name checks ignore it, so the name can be reused.
             result.DoSoftDelete();
             
-            _adminActivityFactory.Create<HolidayDoorGroupTimeZone>(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create<HolidayDoorGroupTimeZone>(db, result, ActivityType.Deleted);
             await db.SaveChangesAsync();
             return Ok(new GenericDeleteResponse(id));
         }

@@ -192,7 +192,7 @@ public class DoorHolidayTimeZonesController : SydeRo
         if (!Validate(result))
             return await BaseController.ReturnValidationError(request, LastValidationResults.ToArray());
 
-        _adminActivityFactory.Create(db, result, CommonActors.ActivityType.UPDATE);
+        _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Updated);
 
         // The response reports how many rows SaveChangesAsync wrote, including the activity record
         // if it is on this context.
@@ -244,7 +244,7 @@ public class DoorHolidayTimeZonesController : SydeRo
         if (!Validate(result))
             return await BaseController.ReturnValidationError(request, LastValidationResults.ToArray());
 
-        _adminActivityFactory.Create(db, result, CommonActors.ActivityType.UPDATE);
+        _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Updated);
 
         int changeCount = await db.SaveChangesAsync();
 
@@ -292,7 +292,7 @@ public class DoorHolidayTimeZonesController : SydeRo
         // The row is kept and marked through DoSoftDelete, so FindDoorHolidayTimeZone and this
         // action's own lookup stop returning it.
         result.DoSoftDelete();
-        _adminActivityFactory.Create(db, result, CommonActors.ActivityType.DELETE);
+        _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Deleted);
 
         await db.SaveChangesAsync();
 

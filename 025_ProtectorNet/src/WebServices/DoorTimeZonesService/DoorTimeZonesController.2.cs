@@ -113,7 +113,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                 
                 db.DoorTimeZones.Add(timeZone);
                 addedTimeZones.Add(timeZone);
-                _adminActivityFactory.Create(db, timeZone, ActivityType.Create);
+                _adminActivityFactory.Create(db, timeZone, ActivityType.Added);
             }
 
             // All zones are saved in one call after the loop, so a name clash in any partition
@@ -156,7 +156,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             if (!Validate(result))
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
 
             //Update database
             var changeCount = await db.SaveChangesAsync();
@@ -207,7 +207,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
 
             // The activity is created before the save so it is written in the same
             // SaveChangesAsync call as the change.
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
 
             //Update database
             var changeCount = await db.SaveChangesAsync();
@@ -241,7 +241,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             // exclude it from later reads and name checks.
             result.DoSoftDelete();
 
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
             //Update database
             await db.SaveChangesAsync();

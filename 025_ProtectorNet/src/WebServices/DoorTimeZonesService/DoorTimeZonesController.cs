@@ -329,7 +329,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                 db.DoorTimeZones.Add(result);
                 newRecords.Add(result);
 
-                _adminActivityFactory.Create(db, result, ActivityType.Created);
+                _adminActivityFactory.Create(db, result, ActivityType.Added);
             }
 
             // All new zones and their activity records are written in a single save.

@@ -1018,7 +1018,7 @@ namespace ProtectorNet.WebServices.DoorsService
 					}
 
 					reader.DigitalInputOptions = DigitalIOMonitoringOption.NotUsedAndDisabled;
-					_adminActivityFactory.Create(db, reader, ActivityType.UpdateRecord);
+					_adminActivityFactory.Create(db, reader, ActivityType.Updated);
 					await db.SaveChangesAsync();
 				}
 				else
@@ -1057,7 +1057,7 @@ namespace ProtectorNet.WebServices.DoorsService
 					}
 
 					reader.DigitalInputOptions = DigitalIOMonitoringOption.NotUsedAndDisabled;
-					_adminActivityFactory.Create(db, reader, ActivityType.UpdateRecord);
+					_adminActivityFactory.Create(db, reader, ActivityType.Updated);
 					await db.SaveChangesAsync();
 				}
 

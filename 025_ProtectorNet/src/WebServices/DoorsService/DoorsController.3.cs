@@ -136,7 +136,7 @@ namespace ProtectorNet.WebServices.DoorsService
 
                 // The activity entry is created on the same context, so it is saved together with
                 // the delete.
-                _adminActivityFactory.Create(db, result, ActivityType.Delete);
+                _adminActivityFactory.Create(db, result, ActivityType.Deleted);
                 // Cache keys are cleared both by panel position and by id. For example, panel 3,
                 // index 2 clears "Comm::Door::3::2".
                 _cacheClient.Remove(session.TenantId, $"Comm::Door::{result.ParentPanelId}::{result.IndexOnPanel}");

@@ -77,7 +77,7 @@ namespace ProtectorNet.WebServices.DoorsService
                     return await ReturnValidationError(id, new ValidationResult(Validation.ReaderNotFound));
 
                 // The activity entry is created before the soft delete.
-                _adminActivityFactory.Create(db, reader, ProtectorNet.CommonActors.ActivityType.Delete);
+                _adminActivityFactory.Create(db, reader, ProtectorNet.CommonActors.ActivityType.Deleted);
                 reader.DoSoftDelete();
 
                 // Copied to a list first so removing assignments does not alter the collection

@@ -112,8 +112,8 @@ namespace ProtectorNet.WebServices.DoorsService
 
             // The edit activity is only recorded for Door and MonitoredDoor. It is added to the
             // same context so it saves with the changes.
-            if (door is Door) _adminActivityFactory.Create(db, door as Door, ActivityType.Edit);
-            else if (door is MonitoredDoor) _adminActivityFactory.Create(db, door as MonitoredDoor, ActivityType.Edit);
+            if (door is Door) _adminActivityFactory.Create(db, door as Door, ActivityType.Modified);
+            else if (door is MonitoredDoor) _adminActivityFactory.Create(db, door as MonitoredDoor, ActivityType.Modified);
 
             // Whole-entity validation runs after binding and before any write. If it fails,
             // nothing is saved, including the association removals.

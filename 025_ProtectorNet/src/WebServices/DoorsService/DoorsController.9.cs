@@ -68,7 +68,7 @@ namespace ProtectorNet.WebServices.DoorsService
 
             // The activity is created before the soft delete and is saved by the same
             // SaveChangesAsync as the rest.
-            _adminActivityFactory.Create(_dbContext, reader, CommonActors.ActivityType.Delete);
+            _adminActivityFactory.Create(_dbContext, reader, CommonActors.ActivityType.Deleted);
             reader.DoSoftDelete();
             // The list is copied so the loop goes through a fixed list while the assignments are
             // removed.

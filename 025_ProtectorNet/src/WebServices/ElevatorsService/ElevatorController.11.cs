@@ -37,7 +37,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
     [ServiceDescription("Elevators Service", "Manage elevators")]
-    [FeatureGate(VendorFeatureFlags.Elevator)]
+    [FeatureGate(VendorFeatureFlags.Elevators)]
     public partial class ElevatorController(IDateTimeGetter dateTimeGetter, IDbContextFactory<MainDatabaseContext> mainDatabaseContextFactory, IHubContext<ElevatorHub, IElevatorHub> hubContext, MultiTenant.Abstract.IRelayStatusManager relayStatusManager, IPanelChangeTracker panelChangeTracker, StatusManager.Abstract.IStatusNotificationActionExecutor statusNotificationActionExecutor, IEventController eventController) : SydeRo
     {
         /// <summary>

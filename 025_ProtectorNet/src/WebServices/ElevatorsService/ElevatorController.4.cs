@@ -101,7 +101,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 
 			entity.DoSoftDelete();
 
-			_adminActivityFactory.Create(db, entity, ActivityType.Delete);
+			_adminActivityFactory.Create(db, entity, ActivityType.Deleted);
 
 			// For elevator 7 on panel 3 with reader 12, the keys cleared are Elevator::7,
 			// Reader::12 and ElevatorForReader::3::12.

@@ -79,7 +79,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
             await _databaseOperations.DeleteMapObjectsByFloor(db.Database.GetDbConnection(), floor.Id);
 
             floor.DoSoftDelete();
-            _adminActivityFactory.Create(db, floor, ActivityType.Delete);
+            _adminActivityFactory.Create(db, floor, ActivityType.Deleted);
 
             // Cache keys are scoped by tenant. The prefix removal clears every floor entry of the
             // parent panel, not just this floor's: with ParentPanelId 12, all keys starting
@@ -130,7 +130,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                 return await ReturnValidationError(id, new ValidationResult(Validation.ReaderNotFound));
 
             // The activity is recorded against the elevator, not against the reader being removed.
-            _adminActivityFactory.Create(db, elevator, ActivityType.Delete);
+            _adminActivityFactory.Create(db, elevator, ActivityType.Deleted);
 
             reader.DoSoftDelete();
             // The assignments are listed before removal so that deleting each group assignment row

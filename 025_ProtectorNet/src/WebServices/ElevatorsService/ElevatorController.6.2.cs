@@ -31,7 +31,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 {
     [ServiceDescription("Elevators Service", "Manage elevators")]
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-    [FeatureGate(VendorFeatureFlags.EnableElevator)]
+    [FeatureGate(VendorFeatureFlags.Elevators)]
     public partial class ElevatorController : SydeRo
     {
         [Route(CloudURIs.Elevator_URIs.Update)]

@@ -23,7 +23,7 @@ using Microsoft.FeatureManagement.Mvc;
 namespace ProtectorNet.WebServices.ElevatorsService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    [FeatureGate(VendorFeatureFlags.ElevatorSupport)]
+    [FeatureGate(VendorFeatureFlags.Elevators)]
     public partial class ElevatorController : SydeRo
     {
         [HttpGet("/api/Floors")]

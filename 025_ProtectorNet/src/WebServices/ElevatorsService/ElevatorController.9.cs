@@ -131,7 +131,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                 {
                     result.Reader = new Reader() { CustomerId = result.CustomerId, ParentPanelId = result.ParentPanelId };
                     context.Readers.Add(result.Reader);
-                    _adminActivityFactory.Create(context, result.Reader, ActivityType.Create);
+                    _adminActivityFactory.Create(context, result.Reader, ActivityType.Added);
                 }
                 else
                 {
@@ -162,7 +162,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 
                     // Only a reader that already has a database Id gets an Update entry, which
                     // includes a restored soft-deleted reader.
-                    if (result.Reader.Id != 0) _adminActivityFactory.Create(context, result.Reader, ActivityType.Update);
+                    if (result.Reader.Id != 0) _adminActivityFactory.Create(context, result.Reader, ActivityType.Updated);
                 }
                 catch (InvalidPropertyValidationException ex)
                 {

@@ -70,7 +70,7 @@ using StackExchange.Redis;
 namespace ProtectorNet.WebServices.ElevatorsService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    [FeatureGate(VendorFeatureFlags.Elevator)]
+    [FeatureGate(VendorFeatureFlags.Elevators)]
     public partial class ElevatorController : SydeRo
     {
         private readonly IDatabaseOperations _databaseOperations;

@@ -156,7 +156,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
                 db.HolidayFloorGroups.Add(floor);
                 // The activity entry is created in the same context, so the group and its log
                 // entry are written by the one SaveChangesAsync below.
-                _adminActivityFactory.Create(db, floor, ActivityType.Add);
+                _adminActivityFactory.Create(db, floor, ActivityType.Added);
 
             }
 
@@ -241,7 +241,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
                         if (floor.HolidayTimeZoneGroupId != result.Id)
                         {
                             floor.HolidayTimeZoneGroupId = result.Id;
-                            _adminActivityFactory.Create(db, floor, ActivityType.Edit);
+                            _adminActivityFactory.Create(db, floor, ActivityType.Modified);
                         }
                     }
                     else
@@ -249,7 +249,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
                         if (floor.HolidayTimeZoneGroupId == result.Id)
                         {
                             floor.HolidayTimeZoneGroupId = defaultGroup.Id;
-                            _adminActivityFactory.Create(db, floor, ActivityType.Edit);
+                            _adminActivityFactory.Create(db, floor, ActivityType.Modified);
                         }
                     }
                 }
@@ -263,7 +263,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
             // discarded along with the context.
             if (!Validate(result)) return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-            _adminActivityFactory.Create(db, result, ActivityType.Edit);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             // The count covers every row this save writes, including floor reassignments.
             var changeCount = await db.SaveChangesAsync();
@@ -305,7 +305,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
             // The group is soft-deleted, not removed. The name checks here skip rows whose
             // DeletedOn is set, so its name can be used again.
             result.DoSoftDelete();
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
             await db.SaveChangesAsync();
 

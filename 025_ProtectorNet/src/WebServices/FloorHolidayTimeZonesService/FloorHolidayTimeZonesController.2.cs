@@ -154,7 +154,7 @@ public class FloorHolidayTimeZonesController
 
             floorHolidayTimeZones.Add(tz);
 
-            _adminActivityFactory.Create(db, tz, ActivityType.Add);
+            _adminActivityFactory.Create(db, tz, ActivityType.Added);
         }
 
 
@@ -199,7 +199,7 @@ public class FloorHolidayTimeZonesController
         if (!Validate(result))
             return await ReturnValidationError(request, LastValidationResults!.ToArray());
 
-        _adminActivityFactory.Create(db, result, ActivityType.Edit);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
         int changeCount = await db.SaveChangesAsync();
 
@@ -246,7 +246,7 @@ public class FloorHolidayTimeZonesController
         if (!Validate(result))
             return await ReturnValidationError(request, LastValidationResults!.ToArray());
 
-        _adminActivityFactory.Create(db, result, ActivityType.Edit);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
         int changeCount = await db.SaveChangesAsync();
 
@@ -292,7 +292,7 @@ public class FloorHolidayTimeZonesController
         // so the record no longer appears in them.
         result.DoSoftDelete();
 
-        _adminActivityFactory.Create(db, result, ActivityType.Delete);
+        _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
         await db.SaveChangesAsync();
 

@@ -191,7 +191,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
 
                 // Logged once per zone while staged, so a request for three partitions creates
                 // three Add entries.
-                _adminActivityFactory.Create(db, timeZone, ActivityType.Add);
+                _adminActivityFactory.Create(db, timeZone, ActivityType.Added);
             }
 
             // A single save commits all zones together. The Ids returned below are read after this
@@ -255,7 +255,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
 
             // Register logs and prepare admin event
-            _adminActivityFactory.Create(db, result, ActivityType.Edit);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             // The returned count is the number of state entries that SaveChangesAsync reports as
             // written.
@@ -315,7 +315,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
 
             // Register logs and prepare admin event
-            _adminActivityFactory.Create(db, result, ActivityType.Edit);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             var changeCount = await db.SaveChangesAsync();
 
@@ -371,7 +371,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
             result.DoSoftDelete();
 
             // Register logs and prepare admin event
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
             await db.SaveChangesAsync();
 

@@ -114,7 +114,7 @@ public class FloorTimeZonesController : SydeRo
 				record.TimeSpans.Add(new FloorTimeSpan(ts.DayOfWeek, ts.StartTime, ts.StopTime, ts.Mode));
 			db.FloorTimeZones.Add(record);
 			createdRecords.Add(record);
-			_adminActivityFactory.Create(db, record, ActivityType.Created);
+			_adminActivityFactory.Create(db, record, ActivityType.Added);
 		}
 		// Database-generated Ids are only filled in after this save, and the response below
 		// returns them.

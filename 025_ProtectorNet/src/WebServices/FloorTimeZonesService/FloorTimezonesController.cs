@@ -151,7 +151,7 @@ public class FloorTimeZonesController : SydeRo
 			newTimeZones.Add(timeZone);
 			// The activity entry is staged in the same context, so it is saved together with the
 			// new record.
-			_adminActivityFactory.Create(db, timeZone, ActivityType.Add);
+			_adminActivityFactory.Create(db, timeZone, ActivityType.Added);
 
 		}
 		
@@ -200,7 +200,7 @@ public class FloorTimeZonesController : SydeRo
 			return r10;
 		}
 
-		_adminActivityFactory.Create(db,result,ActivityType.Edit);
+		_adminActivityFactory.Create(db,result,ActivityType.Modified);
 
 		var changeCount = await db.SaveChangesAsync();
 
@@ -251,7 +251,7 @@ public class FloorTimeZonesController : SydeRo
 			return r11;
 		}
 
-		_adminActivityFactory.Create(db, result, ActivityType.Edit);
+		_adminActivityFactory.Create(db, result, ActivityType.Modified);
 
 		var changeCount = await db.SaveChangesAsync();
 
@@ -297,7 +297,7 @@ public class FloorTimeZonesController : SydeRo
 		// The row is soft-deleted rather than removed, so list, find and uniqueness queries
 		// exclude it from then on.
 		result.DoSoftDelete();
-		_adminActivityFactory.Create(db, result, ActivityType.Delete);
+		_adminActivityFactory.Create(db, result, ActivityType.Deleted);
 		await db.SaveChangesAsync();
 
 		return Ok(new GenericDeleteResponse(id));

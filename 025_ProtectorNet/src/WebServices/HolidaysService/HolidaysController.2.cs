@@ -368,7 +368,7 @@ namespace ProtectorNet.WebServices.HolidaysService
                 db.Holidays.Add(holiday);
                 // The activity record is created against the same context, so it is saved in the
                 // same SaveChangesAsync call as the holiday.
-                _adminActivityFactory.Create(db, holiday, ProtectorNet.CommonActors.ActivityType.Create);
+                _adminActivityFactory.Create(db, holiday, ProtectorNet.CommonActors.ActivityType.Added);
 
             }
 
@@ -516,7 +516,7 @@ namespace ProtectorNet.WebServices.HolidaysService
             if (existingAssignment != null)
             {
                 db.HolidayIOGroupAssignments.Remove(existingAssignment);
-                _adminActivityFactory.Create(db, holiday, ActivityType.Delete, group);
+                _adminActivityFactory.Create(db, holiday, ActivityType.Deleted, group);
             }
 
             var changeCount = await db.SaveChangesAsync();
@@ -584,7 +584,7 @@ namespace ProtectorNet.WebServices.HolidaysService
             if (existingAssignment != null)
             {
                 db.HolidayFloorGroupAssignments.Remove(existingAssignment);
-                _adminActivityFactory.Create(db, holiday, ActivityType.Delete, group);
+                _adminActivityFactory.Create(db, holiday, ActivityType.Deleted, group);
             }
 
             var changeCount = await db.SaveChangesAsync();
@@ -611,7 +611,7 @@ namespace ProtectorNet.WebServices.HolidaysService
             if (existingAssignment != null)
             {
                 db.HolidayDoorGroupAssignments.Remove(existingAssignment);
-                _adminActivityFactory.Create(db, holiday, ActivityType.Delete, group);
+                _adminActivityFactory.Create(db, holiday, ActivityType.Deleted, group);
             }
 
             var changeCount = await db.SaveChangesAsync();
@@ -679,7 +679,7 @@ namespace ProtectorNet.WebServices.HolidaysService
             if (existingAssignment != null)
             {
                 db.HolidayUserGroupAssignments.Remove(existingAssignment);
-                _adminActivityFactory.Create(db, holiday, ActivityType.Delete, group);
+                _adminActivityFactory.Create(db, holiday, ActivityType.Deleted, group);
             }
 
             var changeCount = await db.SaveChangesAsync();
@@ -721,7 +721,7 @@ namespace ProtectorNet.WebServices.HolidaysService
             // equal to the current ones produces no Modify activity.
             var changes = FindChanges<Holiday, int>(db, result.Id, a => a.Entity.Id);
             if ((changes.CurrentValues?.Properties?.Count ?? 0) > 0)
-                _adminActivityFactory.Create(db, result, ActivityType.Modify);
+                _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             // Validation runs after binding. On failure the method returns without saving, which
             // drops both the bound changes and the activity record.
@@ -751,7 +751,7 @@ namespace ProtectorNet.WebServices.HolidaysService
             // set.
             result.DoSoftDelete();
             // The activity type logged for this soft delete is HardDelete.
-            _adminActivityFactory.Create(db, result, ActivityType.HardDelete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
             await db.SaveChangesAsync();
 

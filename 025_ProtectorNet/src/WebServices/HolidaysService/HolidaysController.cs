@@ -793,7 +793,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			// property for this holiday.
 			var changes = this.FindChanges(db, result.Id, c => c.Entity.Id);
 			if (changes.CurrentValues.Properties.Count > 0)
-				_adminActivityFactory.Create(db, result, ActivityType.Modify);
+				_adminActivityFactory.Create(db, result, ActivityType.Modified);
 			// Validate checks the bound entity. On failure the LastValidationResults it left are
 			// returned, and the pending activity is dropped with the context.
 			if (Validate(result))
@@ -1054,7 +1054,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 						holiday.PresetHolidayType = request.PresetHolidayType;
 
 					db.Holidays.Add(holiday);
-					_adminActivityFactory.Create(db, holiday, ActivityType.Add);
+					_adminActivityFactory.Create(db, holiday, ActivityType.Added);
 				}
 			}
 

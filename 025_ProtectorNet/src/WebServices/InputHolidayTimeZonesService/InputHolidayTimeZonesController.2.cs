@@ -155,7 +155,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 				db.HolidayInputGroupTimeZones.Add(newInputHolidayGroup);
 				inputTimeZoneIds.Add(newInputHolidayGroup);
 
-				_adminActivityFactory.Create(db, newInputHolidayGroup, ActivityType.Create);
+				_adminActivityFactory.Create(db, newInputHolidayGroup, ActivityType.Added);
 			}
 
 			// Save all records
@@ -204,7 +204,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 				return await ReturnValidationError(request, LastValidationResults.ToArray());
 
 			// Write activity log
-			_adminActivityFactory.Create(db, result, ActivityType.Update);
+			_adminActivityFactory.Create(db, result, ActivityType.Updated);
 
 			// Save changes.
 			var changeCount = await db.SaveChangesAsync();
@@ -253,7 +253,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 				return await ReturnValidationError(request, LastValidationResults.ToArray());
 
 			// Write activity log
-			_adminActivityFactory.Create(db, result, ActivityType.Update);
+			_adminActivityFactory.Create(db, result, ActivityType.Updated);
 
 			// Save changes.
 			var changeCount = await db.SaveChangesAsync();
@@ -299,7 +299,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 			result.DoSoftDelete();
 
 			// Write activity log
-			_adminActivityFactory.Create(db, result, ActivityType.Delete);
+			_adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
 			// Save changes.
 			await db.SaveChangesAsync();

@@ -113,7 +113,7 @@ public class InputTimeZonesController : SydeRo
 
         // The log entry is created before the save so that it is written by the same
         // SaveChangesAsync as the change.
-        _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Update);
+        _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Updated);
         int changeCount = await db.SaveChangesAsync();
         return new OkObjectResult(new GenericUpdateResponse() { Changes = changeCount, Id = id });
     }
@@ -155,7 +155,7 @@ public class InputTimeZonesController : SydeRo
             return r; // invalid model
         }
 
-        _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Update);
+        _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Updated);
         int changeCount = await db.SaveChangesAsync();
         return new OkObjectResult(new GenericUpdateResponse() { Changes = changeCount, Id = id });
     }
@@ -195,7 +195,7 @@ public class InputTimeZonesController : SydeRo
                 timeZone.TimeSpans.Add(new Db.InputTimeSpan(ts.DayOfWeek, ts.StartTime, ts.StopTime, ts.Mode));
             db.InputTimeZones.Add(timeZone);
             timeZones.Add(timeZone);
-            _adminActivityFactory.Create(db, timeZone, CommonActors.ActivityType.Create);
+            _adminActivityFactory.Create(db, timeZone, CommonActors.ActivityType.Added);
         }
         // A single save inserts all the zones, their spans and their log entries, and EF then
         // fills in the generated Ids.
@@ -245,7 +245,7 @@ public class InputTimeZonesController : SydeRo
         // stays in the table.
         result.DoSoftDelete();
 
-        _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Delete);
+        _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Deleted);
         await db.SaveChangesAsync();
         return new OkObjectResult(new GenericDeleteResponse(id));
     }

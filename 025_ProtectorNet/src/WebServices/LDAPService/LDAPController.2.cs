@@ -24,7 +24,7 @@ using ProtectorNet.Auth.Abstract;
 
 namespace ProtectorNet.WebServices.LDAPService {
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-    [FeatureGate(VendorFeatureFlags.ActiveDirectory)]
+    [FeatureGate(VendorFeatureFlags.LDAP)]
     public class LDAPController : SydeRo {
         private readonly IADManager _adManager;
         private readonly ITimeProvider _timeProvider;

@@ -38,7 +38,7 @@ using Microsoft.FeatureManagement.Mvc;
 /// Service used for managing the LDAP / Active Directory integration
 /// </summary>
 [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-[FeatureGate(VendorFeatureFlags.AD)]
+[FeatureGate(VendorFeatureFlags.LDAP)]
 public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigurationManager, ITenantDatabaseLocator dbLocator, ACE.Server.ILinkingManager linkingManager, AD.IADManager adManager, ITimeProvider timeProvider, AdminActivity.IAdminActivityFactory adminActivityFactory, Auth.Abstract.IPrivilegeCache privilegeCache) : SydeRo(multiTenantConfigurationManager, dbLocator, linkingManager, adminActivityFactory, privilegeCache)
     {
     /// <summary>

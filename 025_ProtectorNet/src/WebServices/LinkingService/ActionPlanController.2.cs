@@ -34,7 +34,7 @@ using ProtectorNet.Config.Abstract;
 namespace ProtectorNet.WebServices.LinkingService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-    [FeatureGate(VendorFeatureFlags.Event_Action_Plans)]
+    [FeatureGate(VendorFeatureFlags.ActionControlEngine)]
     public class ActionPlanController : SydeRo
     {
         private readonly ILinkingCachedDataManager _linkingCacheClient;
@@ -80,7 +80,7 @@ namespace ProtectorNet.WebServices.LinkingService
             IEnumerable<ActionDefinition> defs = null;
             // Without the RENBELIX_Alarm vendor feature, action definitions in the "RENBELIX Alarm" category
             // are hidden.
-            if (!_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.RENBELIX_Alarm))
+            if (!_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.RENBELIX))
             {
                 defs = gen.Generate().Where(e => e.Category != "RENBELIX Alarm").ToList();
             }
@@ -300,7 +300,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 Salt = CyvonixSecurityProvider.GetSalt()
             };
             db.ActionPlans.Add(entity);
-            await _adminActivityFactory.SaveLinked(db, entity, ActivityType.Add);
+            await _adminActivityFactory.SaveLinked(db, entity, ActivityType.Added);
             // Partition privileges are granted only after the plan has been saved, so the plan
             // already has its Id.
             await InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache, Permissions.Add_ActionPlans, entity.PartitionId, entity);
@@ -375,7 +375,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 );
             }
 
-            _adminActivityFactory.Create(db, result, ActivityType.Modify);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
             var changes = await db.SaveChangesAsync();
             // Both the plan cache and the message cache entry "ActionPlan::<id>" are cleared after
             // saving, so the next run loads the new contents.
@@ -421,7 +421,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 return deviceValidation;
             }
 
-            _adminActivityFactory.Create(db, result, ActivityType.Modify);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
             await db.SaveChangesAsync();
             // We can only clear the device cache, which means if new, clear the current, but if old, clear both
             // Unfortunately we can't just clear the specific trigger, so we're loading it all per type still
@@ -546,7 +546,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 return deviceValidation;
             }
             db.ActionPlanTriggers.Add(entity);
-            await _adminActivityFactory.SaveLinked(db, entity, ActivityType.Add);
+            await _adminActivityFactory.SaveLinked(db, entity, ActivityType.Added);
 
             switch (entity.TriggerType)
             {
@@ -639,7 +639,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 // Session variables from the body are passed through unchanged.
                 await _linkingManager.TriggerSystem(session.TenantId, session, actionPlan.CustomerId, actionPlan.PartitionId, actionPlan.Id, logLevel ?? ACELogLevel.Informational, SystemTriggers.ActionPlanExecute, request.SessionVars);
 
-                _adminActivityFactory.Create(db, actionPlan, ActivityType.Execute);
+                _adminActivityFactory.Create(db, actionPlan, ActivityType.ExecutedTarget);
                 await db.SaveChangesAsync();
 
             }
@@ -682,7 +682,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // Plans are soft-deleted by stamping DeletedOn, so FilterSoftDeleted hides them from
             // every other endpoint.
             result.DeletedOn = _timeProvider.UtcNow();
-            _adminActivityFactory.Create(db, result, ActivityType.SoftDelete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             await db.SaveChangesAsync();
             // The plan cache is cleared only after the save succeeds, so a failed save leaves the
             // cache unchanged.
@@ -711,7 +711,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // The trigger row itself is removed, unlike plans, which are only stamped.
             db.Entry(result).State = EntityState.Deleted;
 
-            _adminActivityFactory.Create(db, result, ActivityType.SoftDelete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             await db.SaveChangesAsync();
 
             switch (result.TriggerType)

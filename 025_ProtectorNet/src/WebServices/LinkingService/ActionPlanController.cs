@@ -54,7 +54,7 @@ namespace ProtectorNet.WebServices.LinkingService
     /// partition permission attribute on top of that.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    [FeatureGate(VendorFeatureFlags.ActionPlans)]
+    [FeatureGate(VendorFeatureFlags.ActionControlEngine)]
     public class ActionPlanController : SydeRo
     {
         /// <summary>
@@ -135,7 +135,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // When the vendor flags lack the RENBELIXAlarm bit, every definition whose Category is
             // exactly "RENBELIX Alarm" is dropped. HasFlag tests only that bit, so any other flags
             // present make no difference. With the bit set, the full list is returned unfiltered.
-            var definitions = _vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.RENBELIXAlarm) ? generator.Generate().ToList() : generator.Generate().Where(e => e.Category != "RENBELIX Alarm").ToList();
+            var definitions = _vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.RENBELIX) ? generator.Generate().ToList() : generator.Generate().Where(e => e.Category != "RENBELIX Alarm").ToList();
             return new OkObjectResult(new ActionDefinitionResponse(definitions));
         }
 
@@ -298,7 +298,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // The Execute activity is recorded only after the trigger call returns. The save that
             // follows persists that activity record, the only change tracked in this context.
-            _adminActivityFactory.Create(db, actionPlan, ActivityType.Execute);
+            _adminActivityFactory.Create(db, actionPlan, ActivityType.ExecutedTarget);
             await db.SaveChangesAsync();
 
             return new OkObjectResult(new BaseResponse());
@@ -442,7 +442,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // The Update activity is added before the save so that it commits in the same
             // SaveChangesAsync as the plan changes.
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
 
             // SaveChangesAsync returns the number of state entries written, including the activity
             // record, and this is sent back to the caller as Changes.
@@ -707,7 +707,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // The activity and the trigger changes commit together in one save. Caches and timer
             // tasks are touched only once that save has succeeded.
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
             await db.SaveChangesAsync();
 
             // The new type's cache is always cleared, and the old type's as well when the type
@@ -833,7 +833,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // controller afterwards.
             result.DeletedOn = _timeProvider.UtcNow();
 
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             await db.SaveChangesAsync();
 
             // The cached plan is cleared after the save, keyed by the plan's own CustomerId and
@@ -877,7 +877,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // The Delete activity is created from the loaded trigger before the save, so it
             // commits together with the row removal.
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             await db.SaveChangesAsync();
 
             // TriggerType is read from the in-memory entity after the save. The entity still holds
@@ -1239,7 +1239,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // SaveLinked is awaited with the new plan and a Create activity. entity.Id is read
             // only after this call and the partition privilege step.
-            await _adminActivityFactory.SaveLinked(db, entity, ActivityType.Create);
+            await _adminActivityFactory.SaveLinked(db, entity, ActivityType.Added);
 
             // Hands the new plan, its partition, the CreateActionPlans permission and the
             // privilege cache to InclusivePartitionAdd, after the plan has been passed to
@@ -1524,7 +1524,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // SaveLinked is awaited with the trigger and its Create activity, and cache clears
             // follow it.
-            await _adminActivityFactory.SaveLinked(db, trigger, ActivityType.Create);
+            await _adminActivityFactory.SaveLinked(db, trigger, ActivityType.Added);
 
             // Only the new trigger's type is cleared, since a newly created trigger has no earlier
             // type.

@@ -156,7 +156,7 @@ namespace ProtectorNet.WebServices.MapsService
       // Copies the requested property values onto the tracked entity.
       await ModelBinder.ModelBinder.Bind<MapObject, MainDatabaseContext>(mapObject, request.Properties);
 
-      _adminActivityFactory.Create(db, mapObject, CommonActors.ActivityType.Update);
+      _adminActivityFactory.Create(db, mapObject, CommonActors.ActivityType.Updated);
 
       var changeCount = await db.SaveChangesAsync();
       // Changes is the count returned by SaveChangesAsync.
@@ -182,7 +182,7 @@ namespace ProtectorNet.WebServices.MapsService
 
       // The activity entry is created while the object is still intact, before it is marked
       // deleted.
-      _adminActivityFactory.Create(db, mapObject, ActivityType.Delete);
+      _adminActivityFactory.Create(db, mapObject, ActivityType.Deleted);
 
       // Setting the state to Deleted removes the map-object row on save; this is not a soft
       // delete.

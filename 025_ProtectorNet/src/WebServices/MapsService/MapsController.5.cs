@@ -137,7 +137,7 @@ namespace ProtectorNet.WebServices.MapsService
             db.Maps.Add(map);
             // SaveLinked runs before the files are written because map.Id is only assigned once
             // the row is saved, and both file names are built from that id.
-            await _adminActivityFactory.SaveLinked(db, map, ActivityType.Created);
+            await _adminActivityFactory.SaveLinked(db, map, ActivityType.Added);
 
             // The thumbnail is always 400 pixels wide and keeps the aspect ratio with integer
             // division: a 1600x900 image gives 900*400/1600 = 225. The zero-size check above keeps
@@ -745,7 +745,7 @@ namespace ProtectorNet.WebServices.MapsService
             }
 
             map.Objects.Add(mapObject);
-			await _adminActivityFactory.SaveLinked(db, mapObject, ActivityType.Created);
+			await _adminActivityFactory.SaveLinked(db, mapObject, ActivityType.Added);
 
 			return Ok(new GenericAddResponse { Id = mapObject.Id });
 		}

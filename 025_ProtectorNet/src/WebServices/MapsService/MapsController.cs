@@ -296,7 +296,7 @@ public partial class MapsController : SydeRo
                 westMap.EastMapId = map.Id;
             }
             // The update is recorded against this context before it is saved.
-            _adminActivityFactory.Create(db, map, ActivityType.Update);
+            _adminActivityFactory.Create(db, map, ActivityType.Updated);
             // The count is the number of entity rows written, which includes any neighbours whose
             // reverse links changed.
             int changeCount = await db.SaveChangesAsync();
@@ -391,7 +391,7 @@ public partial class MapsController : SydeRo
 
         // The deletion is recorded, and the single save then persists the soft delete and every
         // cleared link together.
-        _adminActivityFactory.Create(db, result, ActivityType.Delete);
+        _adminActivityFactory.Create(db, result, ActivityType.Deleted);
         await db.SaveChangesAsync();
 
         return Ok(new GenericAddResponse { Id = result.Id });

@@ -262,7 +262,7 @@ namespace ProtectorNet.WebServices.NotificationService
 
             // The activity record is added to the same context, so it is saved together with the
             // acknowledgement.
-            _adminActivityFactory.Create(db, admin, ActivityType.AlertAcknowledge, notificationId.ToString(), request.Message);
+            _adminActivityFactory.Create(db, admin, ActivityType.AcknowledgedAlert, notificationId.ToString(), request.Message);
 
             // Persists the acknowledgement and activity entry in one save; notifications go out
             // only after it succeeds.

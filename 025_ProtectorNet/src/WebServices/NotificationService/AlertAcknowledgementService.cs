@@ -174,7 +174,7 @@ namespace ProtectorNet.WebServices.NotificationService
 			var admin = await db.Administrators.Where(e => e.Id == session.AdministratorId).FirstOrDefaultAsync();
 			// The activity record stores the route value exactly as given, GUID or number, plus
 			// the message.
-			_adminActivityFactory.Create(db, admin, ActivityType.AdminAlertAcknowledgement,
+			_adminActivityFactory.Create(db, admin, ActivityType.AcknowledgedAlert,
 				new[] { notificationId.ToString(), request.Message });
 
 			await db.SaveChangesAsync();

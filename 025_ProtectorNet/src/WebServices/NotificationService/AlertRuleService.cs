@@ -262,7 +262,7 @@ namespace ProtectorNet.WebServices.NotificationService {
             // completes.
             db.AlertRules.Add(row);
 
-            await _adminActivityFactory.SaveLinked(db, row, ActivityType.Create);
+            await _adminActivityFactory.SaveLinked(db, row, ActivityType.Added);
 
             _alertRuleManager.AddRule(session.TenantId, new PartitionedAlertRule(row));
 
@@ -372,7 +372,7 @@ namespace ProtectorNet.WebServices.NotificationService {
             _alertRuleManager.RemoveRule(session.TenantId, rule.Id.ToString());
             _alertRuleManager.AddRule(session.TenantId, new PartitionedAlertRule(rule));
 
-            _adminActivityFactory.Create(db, rule, ActivityType.Update);
+            _adminActivityFactory.Create(db, rule, ActivityType.Updated);
 
             return new GenericUpdateResponse {
                 Changes = await db.SaveChangesAsync(),
@@ -468,7 +468,7 @@ namespace ProtectorNet.WebServices.NotificationService {
 
             rule.DoSoftDelete();
 
-            _adminActivityFactory.Create(db, rule, ActivityType.Delete);
+            _adminActivityFactory.Create(db, rule, ActivityType.Deleted);
 
             await db.SaveChangesAsync();
 

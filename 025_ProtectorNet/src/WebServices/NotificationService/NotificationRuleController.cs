@@ -90,7 +90,7 @@ public class NotificationRuleController : SydeRo
         if (!adminSession.HasPermission(Permissions.AccessRuleDatabaseSink))
             sinks.Remove("database");
 
-        if (!await _featureManager.IsEnabledAsync(VendorFeatureFlags.Email.ToString()))
+        if (!await _featureManager.IsEnabledAsync(VendorFeatureFlags.EmailNotifications.ToString()))
             sinks.Remove("email");
 
         if (!await _featureManager.IsEnabledAsync(VendorFeatureFlags.WebPush.ToString()))

@@ -87,7 +87,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             // The activity is created on the same context before validation runs, so it exists
             // whether or not Validate passes; on failure the method returns below without calling
             // SaveChangesAsync.
-            _adminActivityFactory.Create(DB, entry, ActivityType.Update);
+            _adminActivityFactory.Create(DB, entry, ActivityType.Updated);
 
             // Validate checks the entity after binding, so it sees the merged state of stored and
             // new values; failures are kept in LastValidationResults.

@@ -59,7 +59,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             // The row is kept and stamped with the current UTC time. The activity record is
             // created before the save, so both are written in one commit.
             result.DeletedOn = _timeProvider.UtcNow();
-            _adminActivityFactory.Create(db, result, ActivityType.DELETE);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             await db.SaveChangesAsync();
             return new OkObjectResult(new GenericDeleteResponse());
         }
@@ -86,7 +86,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                 // UtcNow is read once per row, so rows in the same group can carry slightly
                 // different timestamps.
                 otr.DeletedOn = _timeProvider.UtcNow();
-                _adminActivityFactory.Create(db, otr, ActivityType.DELETE);
+                _adminActivityFactory.Create(db, otr, ActivityType.Deleted);
             }
 
             await db.SaveChangesAsync();
@@ -114,7 +114,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                 return new NotFoundObjectResult(id);
 
             result.DeletedOn = _timeProvider.UtcNow();
-            _adminActivityFactory.Create(db, result, ActivityType.DELETE);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             await db.SaveChangesAsync();
             return new OkObjectResult(new GenericDeleteResponse());
         }
@@ -136,7 +136,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             foreach (var otr in result)
             {
                 otr.DeletedOn = _timeProvider.UtcNow();
-                _adminActivityFactory.Create(db, otr, ActivityType.DELETE);
+                _adminActivityFactory.Create(db, otr, ActivityType.Deleted);
             }
 
             await db.SaveChangesAsync();

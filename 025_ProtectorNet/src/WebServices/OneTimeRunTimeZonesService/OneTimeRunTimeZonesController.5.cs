@@ -136,7 +136,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
 
                     // The activity record is created with the same context, so it is saved
                     // together with the entries.
-                    _adminActivityFactory.Create(db, newOTRTE, ActivityType.Create);
+                    _adminActivityFactory.Create(db, newOTRTE, ActivityType.Added);
                 }
             }
 

@@ -99,7 +99,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
                 context.FloorOneTimeRunTimeZones.Add(timeZone);
                 // The activity record is added to the same context, so it is saved together with
                 // the schedule.
-                _adminActivityFactory.Create(context, timeZone, ActivityType.Create);
+                _adminActivityFactory.Create(context, timeZone, ActivityType.Added);
             }
         }
 

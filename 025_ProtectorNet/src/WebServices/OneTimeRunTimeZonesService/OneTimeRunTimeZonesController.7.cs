@@ -39,7 +39,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
             ModelBinderCustomCheck<FloorOneTimeRunTimeZone, MainDatabaseContext>.Create( a => a.Name, ValidateUniqueName ) );
         // The activity is created on the same context before validation, so if validation fails,
         // SaveChangesAsync is never called on it.
-        _adminActivityFactory.Create( dbContext, floorOneTimeRunTimeZone, ActivityType.Update );
+        _adminActivityFactory.Create( dbContext, floorOneTimeRunTimeZone, ActivityType.Updated );
         if( Validate( floorOneTimeRunTimeZone ) )
         {
             // changes counts every state entry EF Core writes for this context, not only the

@@ -170,7 +170,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                                 newOtrTimeZones.Add(newEntity);
                                 db.FloorOneTimeRunTimeZones.Add(newEntity);
                                 // Admin activity is recorded here only for inserts.
-                                _adminActivityFactory.Create(db, newEntity, ActivityType.Insert);
+                                _adminActivityFactory.Create(db, newEntity, ActivityType.Added);
                             }
                         }
                     }

@@ -175,7 +175,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
                             toAdd.Add(otrToAdd);
                             db.DoorOneTimeRunTimeZones.Add(otrToAdd);
                             // Records admin activity for each new entry before the entry is saved.
-                            _adminActivityFactory.Create(db, otrToAdd, ActivityType.AddPermission);
+                            _adminActivityFactory.Create(db, otrToAdd, ActivityType.AddedPermToTarget);
                         }
                     }
                 }

@@ -129,7 +129,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
 
                 // The log entry is added before the save, so it is written in the same save as the
                 // zone it records.
-                _adminActivityFactory.Create(db, tempTimeZone, ActivityType.Create);
+                _adminActivityFactory.Create(db, tempTimeZone, ActivityType.Added);
             }
 
             // Store-generated Ids only exist after this save, so the partition step below and the
@@ -176,7 +176,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             }
 
             // The log entry and the rename are saved together.
-            _adminActivityFactory.Create(db, result, ActivityType.Modify);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
             int changeCount = await db.SaveChangesAsync();
 
             return new OkObjectResult(new GenericUpdateResponse() { Changes = changeCount, Id = id });
@@ -223,7 +223,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             }
 
             // The log entry and the new spans are saved together.
-            _adminActivityFactory.Create(db, result, ActivityType.Modify);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
             int changeCount = await db.SaveChangesAsync();
 
             return new OkObjectResult(new GenericUpdateResponse() { Changes = changeCount, Id = id });
@@ -264,7 +264,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             result.DoSoftDelete();
 
             // The log entry and the soft delete are saved together.
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             await db.SaveChangesAsync();
 
             return new OkObjectResult(new GenericDeleteResponse(id));

@@ -141,7 +141,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                 results.Add(timeZone);
                 // The activity entry is created before the save so it is written in the same
                 // SaveChangesAsync as the zone.
-                _adminActivityFactory.Create(db, timeZone, ActivityType.Add);
+                _adminActivityFactory.Create(db, timeZone, ActivityType.Added);
             }
 
             // Save the changes
@@ -232,7 +232,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             // checks elsewhere in this controller exclude it from then on.
             result.DoSoftDelete();
 
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
             await db.SaveChangesAsync();
 
@@ -276,7 +276,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                 LastValidationResults.ToArray());
             }
 
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
             // Changes reports the count returned by SaveChangesAsync for this context.
             var changeCount = await db.SaveChangesAsync();
 
@@ -334,7 +334,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                 LastValidationResults.ToArray());
             }
 
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
             var changeCount = await db.SaveChangesAsync();
 
             return new OkObjectResult(new GenericUpdateResponse()

@@ -92,7 +92,7 @@ public class OutputTimeZonesController : SydeRo
             db.OutputTimeZones.Add(ot);
             addList.Add(ot);
 
-            _adminActivityFactory.Create(db, ot, ActivityType.Create);
+            _adminActivityFactory.Create(db, ot, ActivityType.Added);
         }
 
         // Saving first gives each zone its database Id. InclusivePartitionAdd and the returned Ids
@@ -127,7 +127,7 @@ public class OutputTimeZonesController : SydeRo
             ModelBinderCustomCheck<OutputTimeZone, MainDatabaseContext>.Create(a => a.Name, ValidateUniqueName));
         if (!Validate(result)) return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-        _adminActivityFactory.Create(db, result, ActivityType.Edit);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
         var changeCount = await db.SaveChangesAsync();
         return new OkObjectResult(new GenericUpdateResponse() { Changes = changeCount, Id = id });
@@ -156,7 +156,7 @@ public class OutputTimeZonesController : SydeRo
         // calling SaveChangesAsync.
         if (!Validate(result)) return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-        _adminActivityFactory.Create(db, result, ActivityType.Edit);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
         var changeCount = await db.SaveChangesAsync();
         return new OkObjectResult(new GenericUpdateResponse() { Changes = changeCount, Id = id });
@@ -188,7 +188,7 @@ public class OutputTimeZonesController : SydeRo
         // or DeletedOn == null.
         result.DoSoftDelete();
 
-        _adminActivityFactory.Create(db, result, ActivityType.Delete);
+        _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
         await db.SaveChangesAsync();
         return new OkObjectResult(new GenericDeleteResponse(id));

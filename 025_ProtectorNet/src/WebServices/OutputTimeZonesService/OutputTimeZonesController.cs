@@ -96,7 +96,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
 
                 // The activity is recorded once per created zone on the same context, so it is
                 // saved together with the zones.
-                _adminActivityFactory.Create(db, addedTimeZone, ActivityType.Create);
+                _adminActivityFactory.Create(db, addedTimeZone, ActivityType.Added);
             }
 
             // One save commits every partition's zone together. Generated Ids exist only after
@@ -209,7 +209,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
             if (!Validate(result))
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-            _adminActivityFactory.Create(db, result, ActivityType.Edit);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             // The count returned by SaveChangesAsync is passed back to the caller as Changes.
             var changeCount = await db.SaveChangesAsync();
@@ -262,7 +262,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
             if (!Validate(result))
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-            _adminActivityFactory.Create(db, result, ActivityType.Edit);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             var changeCount = await db.SaveChangesAsync();
 
@@ -305,7 +305,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
                 // here filter it out through FilterSoftDeleted.
                 result.DoSoftDelete();
 
-                _adminActivityFactory.Create(db, result, ActivityType.Delete);
+                _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
                 await db.SaveChangesAsync();
             }

@@ -104,9 +104,9 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     // Level 0 is logged as clearing crisis mode; any other level is logged as
                     // setting it, with the level attached.
                     if (crisisLevel.Level == 0)
-                        _adminActivityFactory.Create<Door>(db, door, ActivityType.UnsetDoorCrisisMode);
+                        _adminActivityFactory.Create<Door>(db, door, ActivityType.ResumeCrisisLevel);
                     else
-                        _adminActivityFactory.Create(db, door, ActivityType.SetDoorCrisisMode, crisisLevel);
+                        _adminActivityFactory.Create(db, door, ActivityType.SetCrisisLevel, crisisLevel);
                 }
 
             await db.SaveChangesAsync();

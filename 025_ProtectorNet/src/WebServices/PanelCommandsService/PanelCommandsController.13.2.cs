@@ -106,7 +106,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             _webLink.ResumeOverriddenDoors(session.TenantId, session, dict.ToDictionary(a => a.Key, a => a.Value.Where(e => e.IndexOnPanel.HasValue).Select(b => b.IndexOnPanel.Value).ToList()));
             foreach (var item in dict)
                 foreach (var activity in item.Value)
-                    _adminActivityFactory.Create(ket, activity, ActivityType.ResumeDoor);
+                    _adminActivityFactory.Create(ket, activity, ActivityType.OverrideDoorResume);
 
             foreach (var item in schlageLocks)
                 if (_engageLink.Gateway != null)

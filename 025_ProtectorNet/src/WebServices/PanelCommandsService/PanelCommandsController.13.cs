@@ -281,7 +281,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 
             // Saves one summary activity linked to the chosen actor, after the per-panel
             // activities.
-            await _adminActivityFactory.SaveLinked(db, actorForActivity, ActivityType.HardwarePanelsUpdateAll);
+            await _adminActivityFactory.SaveLinked(db, actorForActivity, ActivityType.UpdatedAll);
 
             // Runs on every successful request, even when no panels were selected, and is not
             // awaited.

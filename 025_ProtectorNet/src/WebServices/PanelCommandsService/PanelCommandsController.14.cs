@@ -115,7 +115,7 @@ public partial class PanelCommandsController : SydeRo
         // been issued.
         foreach(var floorWithMacAddress in floorData)
         foreach (var floor in floorWithMacAddress.Value)
-            _adminActivityFactory.Create(db, floor, ActivityType.ResumedFloor);
+            _adminActivityFactory.Create(db, floor, ActivityType.OverrideFloorResume);
         // This single save writes all activity entries created in the loop above.
         await db.SaveChangesAsync();
 
@@ -203,7 +203,7 @@ public partial class PanelCommandsController : SydeRo
         // One activity entry is recorded per door once the command has been issued.
         foreach(var floorWithMacAddress in doorData)
         foreach (var floor in floorWithMacAddress.Value)
-            _adminActivityFactory.Create(db, floor, ActivityType.ResumedDoor);
+            _adminActivityFactory.Create(db, floor, ActivityType.OverrideDoorResume);
         await db.SaveChangesAsync();
         
         // The returned indexes are built the same way as the command payload, so the two stay in

@@ -117,9 +117,9 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     // Level 0 is logged as leaving crisis mode and carries no level; any other
                     // level is logged as entering crisis mode and records the level.
                     if(crisisLevel.Level == 0)
-                        _adminActivityFactory.Create(db,p2,ActivityType.DoorCommandExitCrisisMode);
+                        _adminActivityFactory.Create(db,p2,ActivityType.ResumeCrisisLevel);
                     else
-                        _adminActivityFactory.Create(db, p2, ActivityType.DoorCommandEnterCrisisMode,crisisLevel);
+                        _adminActivityFactory.Create(db, p2, ActivityType.SetCrisisLevel,crisisLevel);
                 }
             }
             // All activity records are saved in one call, after the command has been sent to the

@@ -93,11 +93,11 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 else _webLink.DisconnectPanel(session.TenantId, session, record.PanelMacAddress);
 
                 // Activity Log
-                _adminActivityFactory.Create(db, record, ActivityType.PanelDisconnected);
+                _adminActivityFactory.Create(db, record, ActivityType.Disconnected);
             }
 
             // Save Activity
-            await _adminActivityFactory.SaveLinked(db, records.First().Site, ActivityType.DisconnectAllPanels);
+            await _adminActivityFactory.SaveLinked(db, records.First().Site, ActivityType.DisconnectedAll);
 
             // Only the MAC address of the first matching panel is returned, even though every
             // panel in the list was disconnected.
@@ -196,7 +196,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 _panelTypeTracker.StorePanelInfo(panelModel.FirmwareDeviceType, record.LastKnownIPAddress.Split('/').Last().Trim(), (uint)record.Id);
 
             // Place the panel into Firmware Update mode
-            _adminActivityFactory.Create(db, record, ActivityType.PanelPlacedIntoFirmwareMode);
+            _adminActivityFactory.Create(db, record, ActivityType.FirmwareUpdateMode);
             // The activity entry is committed before the panel is switched into firmware mode, so
             // the log records the request even if the switch itself then fails.
             await db.SaveChangesAsync();
@@ -226,7 +226,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             else _webLink.DisconnectPanel(session.TenantId, session, record.PanelMacAddress);
 
             // Activity Log
-            _adminActivityFactory.Create(db, record, ActivityType.PanelDisconnected);
+            _adminActivityFactory.Create(db, record, ActivityType.Disconnected);
             await db.SaveChangesAsync();
 
             return Ok(new DisconnectPanelResponse(record.PanelMacAddress));

@@ -104,7 +104,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                             _adminActivityFactory.Create(db, relay, ActivityType.FutureOveride);
                             break;
                         case RelayOverrideType.Pulse:
-                            _adminActivityFactory.Create(db, relay, ActivityType.PulseOverride);
+                            _adminActivityFactory.Create(db, relay, ActivityType.PulseDoor);
                             break;
                         case RelayOverrideType.Normal:
                             _adminActivityFactory.Create(db, relay, ActivityType.OverRideRelayCleared);
@@ -182,7 +182,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 floor.AllInputsOverridden = false;
                 if (anyOverrides)
                 {
-                    _adminActivityFactory.Create(db, floor, ActivityType.FloorResumed);
+                    _adminActivityFactory.Create(db, floor, ActivityType.OverrideFloorResume);
                 }
             }
 

@@ -205,11 +205,11 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 // Each panel gets its own Disconnect activity in the context. They are built after
                 // that panel's command has been issued, so a throwing command ends the loop before
                 // its activity exists.
-                _adminActivityFactory.Create(db, record, ActivityType.Disconnect);
+                _adminActivityFactory.Create(db, record, ActivityType.Disconnected);
             }
             // The summary activity is linked to the first record's site. When siteId is null and
             // the panels span several sites, only that one site is used.
-            await _adminActivityFactory.SaveLinked(db, records.First().Site, ActivityType.DisconnectAll);
+            await _adminActivityFactory.SaveLinked(db, records.First().Site, ActivityType.DisconnectedAll);
 
             // Only the first panel's MAC address is returned, though every panel in the list was
             // sent a disconnect.
@@ -285,7 +285,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 
             // Here the activity is created and saved only after the disconnect call returns, so
             // the log entry follows a command that did not throw.
-            _adminActivityFactory.Create(db, record, ActivityType.Disconnect);
+            _adminActivityFactory.Create(db, record, ActivityType.Disconnected);
             await db.SaveChangesAsync();
             return Ok(new DisconnectPanelResponse(record.PanelMacAddress));
         }
@@ -313,7 +313,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             // The alarm release always goes through the web link by MAC. There is no gateway
             // branch here, so gateway rows get the same call as any other panel.
             _webLink.DisengageEmergencyAlarm(session.TenantId, record.PanelMacAddress);
-            _adminActivityFactory.Create(db, record, ActivityType.DisengageEmergency);
+            _adminActivityFactory.Create(db, record, ActivityType.DisengageEmergencyAlarm);
             // Saving after the command means the activity is stored only once the release call has
             // returned without throwing.
             await db.SaveChangesAsync();

@@ -93,7 +93,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             foreach (var panelDoors in doorsByPanel)
             {
                 foreach (var door in panelDoors.Value)
-                    _adminActivityFactory.Create(db, door, ActivityType.DoorPulse);
+                    _adminActivityFactory.Create(db, door, ActivityType.PulseDoor);
             }
 
             // Activity records are saved only after the pulse call, so a failure while saving

@@ -421,7 +421,7 @@ public partial class PanelsController : SydeRo
 							InsideReaderDescription = DefaultNames.Reader_Description
 						});
 						// Each created door is logged as an Add activity tied to the panel.
-						_adminActivityFactory.Create(db, panel, ActivityType.Add, door, Array.Empty<string>());
+						_adminActivityFactory.Create(db, panel, ActivityType.Added, door, Array.Empty<string>());
 					}
 				}
 				catch (ValidationErrorException ex)
@@ -433,7 +433,7 @@ public partial class PanelsController : SydeRo
 			}
 			// Records the panel's Create activity. The id-based cache steps below come after this
 			// step.
-			await _adminActivityFactory.SaveLinked(db, panel, ActivityType.Create, Array.Empty<string>());
+			await _adminActivityFactory.SaveLinked(db, panel, ActivityType.Added, Array.Empty<string>());
 			// Clears any stored byte tables held under the new panel id for this tenant.
 			await byteTableDirector.ClearStoredTables(session.TenantId, new uint[1] { (uint)panel.Id });
 			// The panel is no longer unknown, so its uppercased MAC leaves the tracker, and the

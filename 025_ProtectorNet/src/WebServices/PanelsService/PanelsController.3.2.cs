@@ -249,7 +249,7 @@ namespace ProtectorNet.WebServices.PanelsService;
                         var changes = FindChanges<PanelInputConfiguration, int>(db, existingInput.Id, a => a.Entity.Id);
 
                         if (changes.State != EntityState.Unchanged)
-                            _adminActivityFactory.Create(db, existingInput, ActivityType.Modify);
+                            _adminActivityFactory.Create(db, existingInput, ActivityType.Modified);
                     }
                 }
 
@@ -321,7 +321,7 @@ namespace ProtectorNet.WebServices.PanelsService;
                         var changes = FindChanges<PanelRelayConfiguration, int>(db, existingRelay.Id, a => a.Entity.Id);
 
                         if (changes.State != EntityState.Unchanged)
-                            _adminActivityFactory.Create(db, existingRelay, ActivityType.Modify);
+                            _adminActivityFactory.Create(db, existingRelay, ActivityType.Modified);
                     }
                 }
             }

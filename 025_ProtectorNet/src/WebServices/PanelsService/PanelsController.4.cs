@@ -257,7 +257,7 @@ namespace ProtectorNet.WebServices.PanelsService
                             // is in the Added state.
                             var changes = FindChanges<PanelInputConfiguration, int>(db, existingInput.Id, a => a.Entity.Id);
                             if (changes.State != EntityState.Added)
-                                _adminActivityFactory.Create(db, existingInput, ActivityType.Update);
+                                _adminActivityFactory.Create(db, existingInput, ActivityType.Updated);
                         } // if (newInputConfig != null)
                     } // foreach (PanelInputConfiguration existingInput in inputs)
 
@@ -323,7 +323,7 @@ namespace ProtectorNet.WebServices.PanelsService
                             // is in the Added state.
                             var changes = FindChanges<PanelRelayConfiguration, int>(db, existingRelay.Id, a => a.Entity.Id);
                             if (changes.State != EntityState.Added)
-                                _adminActivityFactory.Create(db, existingRelay, ActivityType.Update);
+                                _adminActivityFactory.Create(db, existingRelay, ActivityType.Updated);
                         }
                     }
                 }
@@ -342,7 +342,7 @@ namespace ProtectorNet.WebServices.PanelsService
                 {
                     // SaveLinked performs the first save and gives the change count in the
                     // response; after it, newly added actions have their Ids.
-                    int changeCount = await _adminActivityFactory.SaveLinked(db, result, ActivityType.UpdateIO);
+                    int changeCount = await _adminActivityFactory.SaveLinked(db, result, ActivityType.UpdatedIO);
                     // The cache entry key is built from the panel Id, so panel 42 clears
                     // "Panel::42", and the panel's features are refreshed after that.
                     _messageGenerator.ClearCacheEntry(session.TenantId, "Panel::" + result.Id);

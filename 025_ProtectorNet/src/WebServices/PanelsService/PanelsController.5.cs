@@ -184,7 +184,7 @@ namespace ProtectorNet.WebServices.PanelsService
                         var changes = FindChanges<PanelInputConfiguration, int>(db, existingInput.Id, a => a.Entity.Id);
                         if (changes.State != EntityState.Unchanged)
                         {
-                            _adminActivityFactory.Create(db, existingInput, ActivityType.Modify);
+                            _adminActivityFactory.Create(db, existingInput, ActivityType.Modified);
                             // The cached message for this input is cleared so it is rebuilt from
                             // the new settings.
                             _messageGenerator.ClearCacheEntry(session.TenantId, "Input::" + existingInput.Id);
@@ -268,7 +268,7 @@ namespace ProtectorNet.WebServices.PanelsService
                         var changes = FindChanges<PanelRelayConfiguration, int>(db, existingRelay.Id, a => a.Entity.Id);
                         if (changes.State != EntityState.Unchanged)
                         {
-                            _adminActivityFactory.Create(db, existingRelay, ActivityType.Modify);
+                            _adminActivityFactory.Create(db, existingRelay, ActivityType.Modified);
                             _messageGenerator.ClearCacheEntry(session.TenantId, "Relay::" + existingRelay.Id);
                         }
                     }
@@ -287,7 +287,7 @@ namespace ProtectorNet.WebServices.PanelsService
             {
                 // The save includes the linked activity records, and the returned change count
                 // goes into the response.
-                var changeCount = await _adminActivityFactory.SaveLinked(db, panel, ActivityType.ModifyIO);
+                var changeCount = await _adminActivityFactory.SaveLinked(db, panel, ActivityType.UpdatedIO);
                 // The panel's cached message is cleared only after a successful save.
                 _messageGenerator.ClearCacheEntry(session.TenantId, "Panel::" + panel.Id);
 

@@ -137,7 +137,7 @@ namespace ProtectorNet.WebServices.PanelsService
             // all the soft deletes together with the activity record.
             item.DoSoftDelete();
 
-            _adminActivityFactory.Create(db, item, ActivityType.Delete);
+            _adminActivityFactory.Create(db, item, ActivityType.Deleted);
             await db.SaveChangesAsync();
 
             // Everything after the save is best-effort cleanup. Failures are swallowed so that a

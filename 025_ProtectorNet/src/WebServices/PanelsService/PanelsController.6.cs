@@ -121,7 +121,7 @@ namespace ProtectorNet.WebServices.PanelsService
             // The activity record is created on the same context, so it is saved in the same call
             // as the deletion.
             result.DoSoftDelete();
-            _adminActivityFactory.Create(db, result, ActivityType.Deletion);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
             // Mark every active device link that points at this gateway as
             // unlinked, so the gateway no longer counts as linked.

@@ -389,7 +389,7 @@ namespace ProtectorNet.WebServices.PanelsService
             }
             // The activity record is saved together with the panel. This assigns panel.Id, which
             // the following steps use.
-            await _adminActivityFactory.SaveLinked(db, panel, ActivityType.Addition);
+            await _adminActivityFactory.SaveLinked(db, panel, ActivityType.Added);
 
             // Stored tables for this panel Id are cleared so that no earlier tables stay attached
             // to the new panel.

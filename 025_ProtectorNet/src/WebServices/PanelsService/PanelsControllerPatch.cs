@@ -99,7 +99,7 @@ namespace ProtectorNet.WebServices.PanelsService
                                                     ModelBinderCustomCheck<DoorPanel, MainDatabaseContext>.Create(a => a.SiteId, ValidateSiteId),
                                                     ModelBinderCustomCheck<DoorPanel, MainDatabaseContext>.Create(a => a.IntegratedMotionEnabled, ValidateMotion)
                                                     );
-                    _adminActivityFactory.Create(db, doorPanel, ProtectorNet.CommonActors.ActivityType.Update);
+                    _adminActivityFactory.Create(db, doorPanel, ProtectorNet.CommonActors.ActivityType.Updated);
                 }
                 else if (panel is SchlageGateway schlageGateway)
                 {
@@ -108,7 +108,7 @@ namespace ProtectorNet.WebServices.PanelsService
                                                     ModelBinderCustomCheck<SchlageGateway, MainDatabaseContext>.Create(a => a.Name, ValidateUniqueName),
                                                     ModelBinderCustomCheck<SchlageGateway, MainDatabaseContext>.Create(a => a.SiteId, ValidateSiteId)
                                                     );
-                    _adminActivityFactory.Create(db, schlageGateway, ProtectorNet.CommonActors.ActivityType.Update);
+                    _adminActivityFactory.Create(db, schlageGateway, ProtectorNet.CommonActors.ActivityType.Updated);
                 }
                 else if(panel is ElevatorPanel elevatorPanel)
                 {
@@ -117,7 +117,7 @@ namespace ProtectorNet.WebServices.PanelsService
                                                     ModelBinderCustomCheck<ElevatorPanel, MainDatabaseContext>.Create(a => a.Name, ValidateUniqueName),
                                                     ModelBinderCustomCheck<ElevatorPanel, MainDatabaseContext>.Create(a => a.SiteId, ValidateSiteId)
                                                     );
-                    _adminActivityFactory.Create(db, elevatorPanel, ProtectorNet.CommonActors.ActivityType.Update);
+                    _adminActivityFactory.Create(db, elevatorPanel, ProtectorNet.CommonActors.ActivityType.Updated);
                 }
                 else if(panel is IOPanel ioPanel)
                 {
@@ -126,7 +126,7 @@ namespace ProtectorNet.WebServices.PanelsService
                                                     ModelBinderCustomCheck<IOPanel, MainDatabaseContext>.Create(a => a.Name, ValidateUniqueName),
                                                     ModelBinderCustomCheck<IOPanel, MainDatabaseContext>.Create(a => a.SiteId, ValidateSiteId)
                                                     );
-                    _adminActivityFactory.Create(db, ioPanel, ProtectorNet.CommonActors.ActivityType.Update);
+                    _adminActivityFactory.Create(db, ioPanel, ProtectorNet.CommonActors.ActivityType.Updated);
                 }
             }
             catch (InvalidPropertyValidationException e)

@@ -64,10 +64,10 @@ namespace ProtectorNet.WebServices.PartitionsService
                 if (apg.AccessPrivilegeGroup.PartitionId == removalUP.PartitionId)
                 {
                     user.AccessPrivillegeGroups.Remove(apg);
-                    _adminActivityFactory.Create(db, apg.AccessPrivilegeGroup, ActivityType.UPDATE, user);
+                    _adminActivityFactory.Create(db, apg.AccessPrivilegeGroup, ActivityType.Updated, user);
                 }
             
-            _adminActivityFactory.Create(db, removalUP.Partition, ActivityType.UPDATE, user);
+            _adminActivityFactory.Create(db, removalUP.Partition, ActivityType.Updated, user);
 
             // Commits the partition link removal, the dropped access groups and all activity
             // entries in one save; the returned count covers every changed row.

@@ -442,7 +442,7 @@ namespace ProtectorNet.WebServices.PartitionsService
 
             // The activity record is added to the same context so that it is saved in the same
             // commit as the deletion.
-            _adminActivityFactory.Create<Partition>(db, dbPartition, ActivityType.Delete);
+            _adminActivityFactory.Create<Partition>(db, dbPartition, ActivityType.Deleted);
             await db.SaveChangesAsync();
 
             db.Database.CommitTransaction();

@@ -86,7 +86,7 @@ namespace ProtectorNet.WebServices.PartitionsService
             // execute db context operation
             db.Partitions.Add(record);
             // send message to logs
-            await _adminActivityFactory.SaveLinked(db, record, ActivityType.NEW);
+            await _adminActivityFactory.SaveLinked(db, record, ActivityType.Added);
             // Runs after SaveLinked so record.Id is expected to hold the stored partition's id for
             // rules and styles.
             await _ruleLoader.LoadRules(session.TenantId, _ruleManager, record.Id);

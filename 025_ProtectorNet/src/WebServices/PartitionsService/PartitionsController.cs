@@ -249,7 +249,7 @@ namespace ProtectorNet.WebServices.PartitionsService
             // calling FilterSoftDeleted to hide it.
             Partition.Deleted = true;
 
-            _adminActivityFactory.Create(db, Partition, ActivityType.Delete);
+            _adminActivityFactory.Create(db, Partition, ActivityType.Deleted);
 
             if (Validate(Partition))
             {
@@ -354,7 +354,7 @@ namespace ProtectorNet.WebServices.PartitionsService
 
             // The activity record joins the same context, so it is saved only if validation passes
             // and SaveChangesAsync runs.
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
 
             if (Validate(result))
             {
@@ -428,7 +428,7 @@ namespace ProtectorNet.WebServices.PartitionsService
                 return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult[] { new System.ComponentModel.DataAnnotations.ValidationResult(Validation.UserNotFound, new string[] { "TenantId" }) });
 
             
-            _adminActivityFactory.Create(db, newPartition, ActivityType.Create, user);
+            _adminActivityFactory.Create(db, newPartition, ActivityType.Added, user);
 
             // The creator is made a member of the new partition at once. Without this, a scoped
             // creator could not see the partition they just created.

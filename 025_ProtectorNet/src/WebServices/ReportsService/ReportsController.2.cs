@@ -260,7 +260,7 @@ public partial class ReportsController : SydeRo
 	[RequiresAccessToAnyPartition(Permissions.ViewData | Permissions.ViewDeviceConfigurationAPI | Permissions.Report)]
 	[HttpGet("/api/Reports/DeviceConfiguration/Elevators")]
 	[LiceningBlockedGetRequestFilter]
-	[FeatureGate(VendorFeatureFlags.ELEVATOR_PANELS)]
+	[FeatureGate(VendorFeatureFlags.Elevators)]
 	public async Task<ActionResult<ElevatorConfigurationResponse>> ElevatorConfig([FromQuery] ElevatorConfigurationReport request, [FromQuery] int[] partitionIds)
 	{
 		MainDatabaseContext db = await GetDb();

@@ -203,7 +203,7 @@ public partial class ReportsController : SydeRo
     [RequiresAccessToAnyPartition(Permissions.ReadAccessEvents)]
     [HttpGet("/api/Reports/ActionPlanActivity")]
     [LiceningBlockedGetRequestFilter]
-    [FeatureGate(VendorFeatureFlags.ACE)]
+    [FeatureGate(VendorFeatureFlags.ActionControlEngine)]
 
     public async Task<ActionResult<ActionPlanActivityReportResponse>> ActionPlanActivity([FromQuery] ActionPlanActivityReport request,
                                                                             [FromQuery] List<int> selectedActionPlans,
@@ -236,7 +236,7 @@ public partial class ReportsController : SydeRo
     [RequiresAccessToAnyPartition(Permissions.ReadAccessEvents)]
     [HttpGet("/api/Reports/ActionPlanActivity/CSV")]
     [LiceningBlockedGetRequestFilter]
-    [FeatureGate(VendorFeatureFlags.ACE)]
+    [FeatureGate(VendorFeatureFlags.ActionControlEngine)]
     public async Task<IActionResult> ActionPlanActivityCSV([FromQuery] ActionPlanActivityReportCSV request,
                                                             [FromQuery] List<int> selectedActionPlans,
                                                             [FromQuery] List<string> notificationTypes,
@@ -281,7 +281,7 @@ public partial class ReportsController : SydeRo
     [RequiresAccessToAnyPartition(Permissions.ReadAccessEvents)]
     [HttpGet("/api/Reports/ActionPlanActivity/HTML")]
     [LiceningBlockedGetRequestFilter]
-    [FeatureGate(VendorFeatureFlags.ACE)]
+    [FeatureGate(VendorFeatureFlags.ActionControlEngine)]
     public async Task<IActionResult> ActionPlanActivityHTML([FromQuery] ActionPlanActivityReportHTML request,
                                                             [FromQuery] List<int> selectedActionPlans,
                                                             [FromQuery] List<string> notificationTypes,

@@ -82,7 +82,7 @@ namespace ProtectorNet.WebServices.SecurityLevelsService
                 return await ReturnValidationError(request, new[] { new ValidationResult(Validation.CrisisLevelNotFound) });
 
             await ProtectorNet.ModelBinder.ModelBinder.Bind<SecurityLevel, MainDatabaseContext>(result, request.Properties, null);
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
 
             // Validation runs after binding, so it checks the merged entity; on failure
             // SaveChangesAsync is skipped and none of the bound changes are written.

@@ -29,7 +29,7 @@ namespace ProtectorNet.WebServices.SecurityLevelsService
                 request.Properties
             );
 
-            _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Modify);
+            _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Modified);
 
             // Validation runs after binding and logging but before SaveChangesAsync. On failure it
             // returns early, so nothing tracked on db is saved.

@@ -252,7 +252,7 @@ namespace ProtectorNet.WebServices.SitesService
 
             // The Id returned below is produced by the store, so the site has to be persisted
             // before the response is built.
-            await _adminActivityFactory.SaveLinked(db, site, ActivityType.Add);
+            await _adminActivityFactory.SaveLinked(db, site, ActivityType.Added);
 
             // Assign privileges for this new element.
             await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.SitesCreate, site.PartitionId, site);
@@ -300,7 +300,7 @@ namespace ProtectorNet.WebServices.SitesService
 
             // When validation fails, nothing is saved, so the activity entry and the bound changes
             // never reach the store from this request.
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
 
             if (!Validate(result))
             {
@@ -363,7 +363,7 @@ namespace ProtectorNet.WebServices.SitesService
                 area.DoSoftDelete();
             }
             site.DoSoftDelete();
-            _adminActivityFactory.Create(db, site, ActivityType.Delete);
+            _adminActivityFactory.Create(db, site, ActivityType.Deleted);
 
             // One save writes the area and site soft-deletes together with the activity entry.
             await db.SaveChangesAsync();

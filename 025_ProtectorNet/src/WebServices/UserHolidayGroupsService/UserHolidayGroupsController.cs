@@ -241,10 +241,10 @@ public class UserHolidayGroupsController : SydeRo {
 			foreach(var apg in apgs) {
 				if(memberIds.Contains(apg.Id) && apg.HolidayTimeZoneGroupId != result.Id) {
 					apg.HolidayTimeZoneGroupId = result.Id;
-					_adminActivityFactory.Create(db, apg, ActivityType.Edit);
+					_adminActivityFactory.Create(db, apg, ActivityType.Modified);
 				} else if(!memberIds.Contains(apg.Id) && apg.HolidayTimeZoneGroupId == result.Id) {
 					apg.HolidayTimeZoneGroupId = defaultGroup.Id;
-					_adminActivityFactory.Create(db, apg, ActivityType.Edit);
+					_adminActivityFactory.Create(db, apg, ActivityType.Modified);
 				}
 			}
 		}
@@ -260,7 +260,7 @@ public class UserHolidayGroupsController : SydeRo {
 		// comes later.
 		if (!Validate(result)) return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-		_adminActivityFactory.Create(db, result, ActivityType.Edit);
+		_adminActivityFactory.Create(db, result, ActivityType.Modified);
 		// One save stores the membership moves, the bound properties and the activity entries, and
 		// its count is returned.
 		int changeCount = await db.SaveChangesAsync();
@@ -292,7 +292,7 @@ public class UserHolidayGroupsController : SydeRo {
 
 		// Soft deletion returns the row to the pool that the add action revives.
 		result.DoSoftDelete();
-		_adminActivityFactory.Create(db, result, ActivityType.Delete);
+		_adminActivityFactory.Create(db, result, ActivityType.Deleted);
 		// The link is called before the save, with the tenant, partition and group id.
 		_dsrAccessPointLink.DeleteHolidayGroup(session.TenantId, result.PartitionId, result.Id, DSRSourceType.HolidayGroup);
 		await db.SaveChangesAsync();

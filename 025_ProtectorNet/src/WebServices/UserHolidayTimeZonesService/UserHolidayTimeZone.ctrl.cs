@@ -163,7 +163,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
 
                 results.Add(originalTimeZone);
 
-                _adminActivityFactory.Create(db, originalTimeZone, ActivityType.Create);
+                _adminActivityFactory.Create(db, originalTimeZone, ActivityType.Added);
             }
 
             // All partitions are saved together. Partition linking then runs for each revived row,
@@ -210,7 +210,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
             if (!Validate(result))
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
 
             // The change count covers the time zone and the activity record written above.
             var changeCount = await db.SaveChangesAsync();
@@ -255,7 +255,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
             if (!Validate(result))
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
 
             var changeCount = await db.SaveChangesAsync();
 
@@ -296,7 +296,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
             // partition can revive it.
             result.DoSoftDelete();
 
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
             await db.SaveChangesAsync();
 

@@ -250,7 +250,7 @@ public class UserHolidayTimeZonesController : SydeRo
         if (!Validate(result))
             return await ReturnValidationError(request, LastValidationResults.ToArray());
         
-        _adminActivityFactory.Create(db, result, ActivityType.Modify);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
         // The count of affected rows, activity entries included, is returned as Changes.
         var changeCount = await db.SaveChangesAsync();
         
@@ -295,7 +295,7 @@ public class UserHolidayTimeZonesController : SydeRo
         if (!Validate(result))
             return await ReturnValidationError(request, LastValidationResults.ToArray());
         
-        _adminActivityFactory.Create(db, result, ActivityType.Modify);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
         var changeCount = await db.SaveChangesAsync();
         
         return new OkObjectResult(new GenericUpdateResponse
@@ -372,7 +372,7 @@ public class UserHolidayTimeZonesController : SydeRo
         
         // The delete activity is recorded in the same save as the soft delete, so the row stays in
         // place and can later be reused by creation.
-        _adminActivityFactory.Create(db, result, ActivityType.Delete);
+        _adminActivityFactory.Create(db, result, ActivityType.Deleted);
         await db.SaveChangesAsync();
         
         // Echoes the requested ID back to the caller.

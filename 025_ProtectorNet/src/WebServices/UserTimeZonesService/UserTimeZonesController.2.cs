@@ -150,7 +150,7 @@ public class UserTimeZonesController : SydeRo
             record.Description = request.Description;
 
             addedZones.Add(record);
-            _adminActivityFactory.Create(db, record, ActivityType.Add);
+            _adminActivityFactory.Create(db, record, ActivityType.Added);
         }
 
         await db.SaveChangesAsync();
@@ -207,7 +207,7 @@ public class UserTimeZonesController : SydeRo
         if (!Validate(result))
             return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-        _adminActivityFactory.Create(db, result, ActivityType.Edited);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
         int changeCount = await db.SaveChangesAsync();
         return new OkObjectResult(new GenericUpdateResponse { Changes = changeCount, Id = id });
@@ -266,7 +266,7 @@ public class UserTimeZonesController : SydeRo
         if (!Validate(result))
             return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-        _adminActivityFactory.Create(db, result, ActivityType.Edited);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
         int changeCount = await db.SaveChangesAsync();
         return new OkObjectResult(new GenericUpdateResponse { Changes = changeCount, Id = id });
@@ -333,7 +333,7 @@ public class UserTimeZonesController : SydeRo
         // Deletion is soft, so the row stays and can later be revived by Post.
         result.DoSoftDelete();
 
-        _adminActivityFactory.Create(db, result, ActivityType.Delete);
+        _adminActivityFactory.Create(db, result, ActivityType.Deleted);
         await db.SaveChangesAsync();
 
         return new OkObjectResult(new GenericDeleteResponse(id));

@@ -256,7 +256,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			if (Validate(result) == false)
 				return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-			_adminActivityFactory.Create(db, result, ActivityType.Edit);
+			_adminActivityFactory.Create(db, result, ActivityType.Modified);
 
 			var changeCount = await db.SaveChangesAsync();
 
@@ -311,7 +311,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			// LastUpdated is set only after every check has passed, just before the save.
 			result.LastUpdated = DateTime.UtcNow;
 
-			_adminActivityFactory.Create(db, result, ActivityType.Edit);
+			_adminActivityFactory.Create(db, result, ActivityType.Modified);
 
 			var changeCount = await db.SaveChangesAsync();
 
@@ -358,7 +358,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			// partition to create new time zones.
 			result.DoSoftDelete();
 
-			_adminActivityFactory.Create(db, result, ActivityType.Delete);
+			_adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
 			await db.SaveChangesAsync();
 
@@ -433,7 +433,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 				evoTimeZoneExist.LastUpdated = DateTime.UtcNow;
 				result.Add(evoTimeZoneExist);
 
-				_adminActivityFactory.Create(db, evoTimeZoneExist, ActivityType.Add);
+				_adminActivityFactory.Create(db, evoTimeZoneExist, ActivityType.Added);
 			}
 			// One save stores every revived time zone at once, after all partitions have passed
 			// the name and availability checks.

@@ -288,7 +288,7 @@ namespace ProtectorNet.WebServices.UsersService
                 }
             }
             var adminActivityBuilder = _adminActivityFactory.Create(dbContext,
-                    result, ActivityType.Edit, (i) => i.AddRange(cfOverides));
+                    result, ActivityType.Modified, (i) => i.AddRange(cfOverides));
 
             //prepare the response
             var umapResult = new GenericUpdateResponse();

@@ -538,7 +538,7 @@ public class VisitManager : IVisitManager
         
         if (apg.GroupSource == ObjectSource.LDAP)
             throw new InvalidOperationException(ProtectorNet.Lang.Validation.APGCannotChangeLDAPUsers);
-        if (apg.GroupSource == ObjectSource.EntraID)
+        if (apg.GroupSource == ObjectSource.EntraId)
             throw new InvalidOperationException(ProtectorNet.Lang.Validation.APGCannotChangeEntraIDUsers);
 
         var user = await db.Users.AsNoTracking()
@@ -606,7 +606,7 @@ public class VisitManager : IVisitManager
 
         if (apg.GroupSource == ObjectSource.LDAP)
             throw new InvalidOperationException(ProtectorNet.Lang.Validation.APGCannotChangeLDAPUsers);
-        if (apg.GroupSource == ObjectSource.EntraID)
+        if (apg.GroupSource == ObjectSource.EntraId)
             throw new InvalidOperationException(ProtectorNet.Lang.Validation.APGCannotChangeEntraIDUsers);
 
         var user = await db.Users.Include(e => e.AccessPrivillegeGroups).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == userId);
@@ -697,7 +697,7 @@ public class VisitManager : IVisitManager
 
         if (apg.GroupSource == ObjectSource.LDAP)
             throw new ValidationErrorException(new ValidationResult(ProtectorNet.Lang.Validation.APGCannotChangeLDAPUsers));
-        if (apg.GroupSource == ObjectSource.EntraID)
+        if (apg.GroupSource == ObjectSource.EntraId)
             throw new ValidationErrorException(new ValidationResult(ProtectorNet.Lang.Validation.APGCannotChangeEntraIDUsers));
 
         apg.Users.Remove(apg.Users.Where(a => a.UserId == user.Id).First());

@@ -24,8 +24,8 @@ namespace ProtectorNet.Health.Issues
     {
         private readonly ITenantDatabaseLocator _tenantDatabaseLocator;
 
-        public override HealthIssueType Type => HealthIssueType.DeviceDisconnect;
-        public override HealthIssueSource Source => HealthIssueSource.ProtectorNet;
+        public override HealthIssueType Type => HealthIssueType.DeviceDisconnected;
+        public override HealthIssueSource Source => HealthIssueSource.Partition;
 
         private readonly ConcurrentDictionary<string, DeviceConnectionInfo> _devices = new();
 
@@ -120,7 +120,7 @@ namespace ProtectorNet.Health.Issues
             if (offline > 0)
                 UpdateStatus(HealthStatus.Warning, offline.ToString());
             else
-                UpdateStatus(HealthStatus.Good, offline.ToString());
+                UpdateStatus(HealthStatus.Healthy, offline.ToString());
         }
     }
 

@@ -102,7 +102,7 @@ namespace ProtectorNet.Health.Issues
             else if ((settings.WarningValue != 0 && settings.WarningValue <= percent) || (settings.WarningValue == 0 && tampered > 0))
                 UpdateStatus(HealthStatus.Warning, tampered.ToString());
             else
-                UpdateStatus(HealthStatus.Ok, tampered.ToString());
+                UpdateStatus(HealthStatus.Healthy, tampered.ToString());
         }
 
         public override async Task RefreshAsync()

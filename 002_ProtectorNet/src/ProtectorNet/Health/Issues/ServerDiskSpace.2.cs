@@ -18,8 +18,8 @@ namespace ProtectorNet.Health.Issues
     {
         private readonly IServerStats _serverStats;
 
-        public override HealthIssueSource Source => HealthIssueSource.Machine;
-        public override HealthIssueType Type => HealthIssueType.Disk;
+        public override HealthIssueSource Source => HealthIssueSource.Server;
+        public override HealthIssueType Type => HealthIssueType.ServerLowDiskSpace;
 
         private decimal usage = 0;
 
@@ -50,7 +50,7 @@ namespace ProtectorNet.Health.Issues
             else if (usage >= settings.WarningValue)
                 UpdateStatus(HealthStatus.Warning, usage.ToString());
             else
-                UpdateStatus(HealthStatus.Good, usage.ToString());
+                UpdateStatus(HealthStatus.Healthy, usage.ToString());
         }
     }
 }

@@ -30,7 +30,7 @@ namespace ProtectorNet.Health.Issues
         }
 
         public override HealthIssueSource Source => HealthIssueSource.Server;
-        public override HealthIssueType Type => HealthIssueType.ServerDiskSpace;
+        public override HealthIssueType Type => HealthIssueType.ServerLowDiskSpace;
 
 
 
@@ -59,7 +59,7 @@ namespace ProtectorNet.Health.Issues
             else if (usage >= settings.WarningValue)
                 UpdateStatus(HealthStatus.Warning, usage.ToString());
             else
-                UpdateStatus(HealthStatus.Ok, usage.ToString());
+                UpdateStatus(HealthStatus.Healthy, usage.ToString());
         }
 
 

@@ -17,8 +17,8 @@ namespace ProtectorNet.Health.Issues
     {
         private readonly IServerStats _serverStats;
 
-        public override HealthIssueSource Source => HealthIssueSource.Machine;
-        public override HealthIssueType Type => HealthIssueType.Memory;
+        public override HealthIssueSource Source => HealthIssueSource.Server;
+        public override HealthIssueType Type => HealthIssueType.ServerLowMemory;
 
         private MemoryInfo? _memoryInfo;
 
@@ -61,7 +61,7 @@ namespace ProtectorNet.Health.Issues
             else if (usage >= settings.WarningValue)
                 UpdateStatus(HealthStatus.Warning, usage.ToString());
             else
-                UpdateStatus(HealthStatus.Good, usage.ToString());
+                UpdateStatus(HealthStatus.Healthy, usage.ToString());
         }
     }
 }

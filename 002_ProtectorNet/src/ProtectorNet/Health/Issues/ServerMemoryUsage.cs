@@ -29,7 +29,7 @@ namespace ProtectorNet.Health.Issues
         }
 
         public override HealthIssueSource Source => HealthIssueSource.Server;
-        public override HealthIssueType Type => HealthIssueType.ServerMemoryUsage;
+        public override HealthIssueType Type => HealthIssueType.ServerLowMemory;
 
         /// <summary>
         /// Null until a refresh gets a reading; a later missing reading keeps the previous one.
@@ -71,7 +71,7 @@ namespace ProtectorNet.Health.Issues
             else if (usage >= settings.WarningValue)
                 UpdateStatus(HealthStatus.Warning, usage.ToString());
             else
-                UpdateStatus(HealthStatus.Ok, usage.ToString());
+                UpdateStatus(HealthStatus.Healthy, usage.ToString());
         }
 
 

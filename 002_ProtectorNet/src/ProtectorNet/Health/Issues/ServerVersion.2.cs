@@ -20,8 +20,8 @@ namespace ProtectorNet.Health.Issues
     public class ServerVersion : TimerHealthIssue
     {
         private static string _versionURL = "http://updates.example/content/softwareVersions.json";
-        public override HealthIssueSource Source => HealthIssueSource.Machine;
-        public override HealthIssueType Type => HealthIssueType.Version;
+        public override HealthIssueSource Source => HealthIssueSource.Server;
+        public override HealthIssueType Type => HealthIssueType.ServerNewVersion;
 
         private Version _latestRelease;
         
@@ -42,7 +42,7 @@ namespace ProtectorNet.Health.Issues
             if (_latestRelease == null)
                 UpdateStatus(HealthStatus.Warning, string.Empty);
             else
-                UpdateStatus(currVersion < _latestRelease ? HealthStatus.Warning : HealthStatus.Good, _latestRelease.ToString());
+                UpdateStatus(currVersion < _latestRelease ? HealthStatus.Warning : HealthStatus.Healthy, _latestRelease.ToString());
         }
 
         public override string GetLocalizedMessage(CultureInfo culture = null)

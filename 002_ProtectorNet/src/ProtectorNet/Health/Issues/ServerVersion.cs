@@ -25,7 +25,7 @@ namespace ProtectorNet.Health.Issues
         private Version _latestVersion;
 
         public override HealthIssueSource Source => HealthIssueSource.Server;
-        public override HealthIssueType Type => HealthIssueType.ServerVersion;
+        public override HealthIssueType Type => HealthIssueType.ServerNewVersion;
 
         public ServerVersion(IServiceProvider serviceProvider, Guid tenantId, SoftwareVersionTracker softwareVersionTracker) : base(serviceProvider, tenantId)
         {
@@ -47,7 +47,7 @@ namespace ProtectorNet.Health.Issues
                     if (details?.Critical ?? false)
                         UpdateStatus(HealthStatus.Critical, data.LatestVersion);
                     else if (_softwareVersionTracker.UpToDate.Value)
-                        UpdateStatus(HealthStatus.Ok, data.LatestVersion);
+                        UpdateStatus(HealthStatus.Healthy, data.LatestVersion);
                     else
                         UpdateStatus(HealthStatus.Warning, data.LatestVersion);
                 }

@@ -19,7 +19,7 @@ namespace ProtectorNet.Health.Issues
         private readonly ITenantDatabaseLocator _tenantDatabaseLocator;
         private readonly IDatabaseOperations _databaseOperations;
 
-        public override HealthIssueSource Source => HealthIssueSource.Database;
+        public override HealthIssueSource Source => HealthIssueSource.Tenant;
         public override HealthIssueType Type => HealthIssueType.TenantDatabaseBackup;
 
         private DateTime? _lastBackup = null;
@@ -51,7 +51,7 @@ namespace ProtectorNet.Health.Issues
             else if ((DateTime.UtcNow - _lastBackup.Value).TotalDays >= settings.WarningValue)
                 UpdateStatus(HealthStatus.Warning, _lastBackup.Value.ToString());
             else
-                UpdateStatus(HealthStatus.Good, _lastBackup.Value.ToString());
+                UpdateStatus(HealthStatus.Healthy, _lastBackup.Value.ToString());
         }
 
         public override string GetLocalizedMessage(CultureInfo culture = null) => GetLocalizedMessage(_lastBackup.ToString(), culture);

@@ -28,8 +28,8 @@ namespace ProtectorNet.Health.Issues
         private readonly ITenantDatabaseLocator _tenantDatabaseLocator;
         private readonly IDatabaseOperations _databaseOperations;
 
-        public override HealthIssueSource Source => HealthIssueSource.Database;
-        public override HealthIssueType Type => HealthIssueType.DatabaseFileBackup;
+        public override HealthIssueSource Source => HealthIssueSource.Tenant;
+        public override HealthIssueType Type => HealthIssueType.TenantDatabaseBackup;
 
         private DateTime? _lastBackup = null;
 
@@ -76,7 +76,7 @@ namespace ProtectorNet.Health.Issues
                     return;
                 }
 
-                UpdateStatus(HealthStatus.Ok, _lastBackup.Value.ToString());
+                UpdateStatus(HealthStatus.Healthy, _lastBackup.Value.ToString());
             }
         }
 

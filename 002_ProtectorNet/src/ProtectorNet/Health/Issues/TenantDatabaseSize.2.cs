@@ -25,7 +25,7 @@ namespace ProtectorNet.Health.Issues
         private readonly IServerStats _serverStats;
         private readonly DatabaseOptions _databaseConfiguration;
 
-        public override HealthIssueSource Source => HealthIssueSource.Database;
+        public override HealthIssueSource Source => HealthIssueSource.Tenant;
         public override HealthIssueType Type => HealthIssueType.TenantDatabaseSize;
 
         private DateTime? _lastBackup = null;
@@ -56,7 +56,7 @@ namespace ProtectorNet.Health.Issues
             // reported.
             switch (_databaseConfiguration.DatabaseProvider)
             {
-                case DatabaseProviderType.SqlServer:
+                case DatabaseProviderType.MSSQL:
                     {
                         // Express editions have a fixed size cap, so usage is measured against
                         // that cap instead of the disk.
@@ -80,7 +80,7 @@ namespace ProtectorNet.Health.Issues
                 case DatabaseProviderType.MySql:
                     _percent = await _serverStats.GetDiskUsage();
                     break;
-                case DatabaseProviderType.Npgsql:
+                case DatabaseProviderType.Postgre:
                     break;
             }
 
@@ -90,7 +90,7 @@ namespace ProtectorNet.Health.Issues
             else if (_percent >= settings.WarningValue)
                 UpdateStatus(HealthStatus.Warning, _percent.ToString());
             else
-                UpdateStatus(HealthStatus.Good, _percent.ToString());
+                UpdateStatus(HealthStatus.Healthy, _percent.ToString());
         }
 
         public override string GetLocalizedMessage(CultureInfo culture = null) => GetLocalizedMessage(_percent.ToString(), culture);

@@ -31,8 +31,8 @@ namespace ProtectorNet.Health.Issues
         private readonly IServerStats _serverStats;
         private readonly DatabaseOptions _databaseConfiguration;
 
-        public override HealthIssueSource Source => HealthIssueSource.Database;
-        public override HealthIssueType Type => HealthIssueType.DatabaseSpace;
+        public override HealthIssueSource Source => HealthIssueSource.Tenant;
+        public override HealthIssueType Type => HealthIssueType.TenantDatabaseSize;
 
         /// <summary>
         /// Last computed percentage, kept between refreshes and 0 before the first one.
@@ -72,7 +72,7 @@ namespace ProtectorNet.Health.Issues
                 // the thresholds are checked against it.
                 switch (_databaseConfiguration.DatabaseProvider)
                 {
-                    case DatabaseProviderType.SqlServer:
+                    case DatabaseProviderType.MSSQL:
                         //https://learn.microsoft.com/en-us/sql/sql-server/editions-and-components-of-sql-server-2008-r2?view=sql-server-2008-r2
 
                         //https://learn.microsoft.com/en-us/sql/sql-server/editions-and-components-of-sql-server-2016?view=sql-server-ver16#sql-server-express-editions
@@ -115,7 +115,7 @@ namespace ProtectorNet.Health.Issues
                     return;
                 }
 
-                UpdateStatus(HealthStatus.Ok, _percent.ToString());
+                UpdateStatus(HealthStatus.Healthy, _percent.ToString());
             }
         }
 

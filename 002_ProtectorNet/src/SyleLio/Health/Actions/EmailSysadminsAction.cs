@@ -27,7 +27,7 @@ namespace ProtectorNet.Health.Actions
         /// <summary>
         /// Flag value identifying this action.
         /// </summary>
-        public HealthActionFlags Type => HealthActionFlags.EmailSystemAdministrators;
+        public HealthActionFlags Type => HealthActionFlags.EmailSysAdmins;
 
         public bool Notify => true;
 

@@ -19,7 +19,7 @@ public class WebpushSysadminsAction : IHealthAction
     private readonly ITenantDatabaseLocator _databaseLocator;
     private readonly IWebPushMessageQueue _webPushMessageQueue;
 
-    public HealthActionFlags Type => HealthActionFlags.HealthStatusNotification;
+    public HealthActionFlags Type => HealthActionFlags.WebpushSysAdmins;
     /// <summary>
     /// If true, the action doesn't need to be set and the health service will notify the sysadmin about an issue that was found
     /// </summary>

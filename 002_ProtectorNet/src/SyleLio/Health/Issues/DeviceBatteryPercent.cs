@@ -18,9 +18,9 @@ namespace ProtectorNet.Health.Issues;
 
 public class DeviceBatteryPercent : StatusHealthIssue
 {
-    public override HealthIssueType Type => HealthIssueType.HardwareDeviceBatteryPercent;
+    public override HealthIssueType Type => HealthIssueType.DeviceLowBattery;
 
-    public override HealthIssueSource Source => HealthIssueSource.Physical;
+    public override HealthIssueSource Source => HealthIssueSource.Partition;
 
     /// <summary>
     /// Keyed by `StatusId`. Entries are only added, never removed here, so a device stays counted
@@ -137,15 +137,15 @@ public class DeviceBatteryPercent : StatusHealthIssue
                 settings.CriticalValue != 0 && (bp <= settings.CriticalValue)
                     ? HealthStatus.Critical
                     : settings.WarningValue != 0 && (bp <= settings.WarningValue)
-                        ? HealthStatus.Warned
-                        : HealthStatus.Normal
+                        ? HealthStatus.Warning
+                        : HealthStatus.Healthy
             )
             : device.Battery switch
             {
                 BatteryStatus.Unavailable or BatteryStatus.Unknown
                     => HealthStatus.Critical,
-                BatteryStatus.Low => HealthStatus.Warned,
-                _ => HealthStatus.Normal,
+                BatteryStatus.Low => HealthStatus.Warning,
+                _ => HealthStatus.Healthy,
             };
 
     /// <summary>
@@ -164,7 +164,7 @@ public class DeviceBatteryPercent : StatusHealthIssue
                 case HealthStatus.Critical:
                     criticalCount++;
                     break;
-                case HealthStatus.Warned:
+                case HealthStatus.Warning:
                     warningCount++;
                     break;
             }
@@ -173,9 +173,9 @@ public class DeviceBatteryPercent : StatusHealthIssue
         if (criticalCount > 0)
             return (HealthStatus.Critical, criticalCount);
         else if (warningCount > 0)
-            return (HealthStatus.Warned, warningCount);
+            return (HealthStatus.Warning, warningCount);
 
-        return (HealthStatus.Normal, 0);
+        return (HealthStatus.Healthy, 0);
     }
 
     private void CheckLowBatteryStatus()

@@ -23,9 +23,9 @@ namespace ProtectorNet.Health.Issues;
 
 public class DeviceDisconnected : StatusHealthIssue
 {
-    public override HealthIssueType Type => HealthIssueType.DeviceOnline;
+    public override HealthIssueType Type => HealthIssueType.DeviceDisconnected;
 
-    public override HealthIssueSource Source => HealthIssueSource.Physical;
+    public override HealthIssueSource Source => HealthIssueSource.Partition;
 
     /// <summary>
     /// Keyed by panel MAC address and replaced on every refresh.
@@ -117,9 +117,9 @@ public class DeviceDisconnected : StatusHealthIssue
             (settings.WarningValue != 0 && percent >= settings.WarningValue)
             || (settings.WarningValue == 0 && count > 0)
         )
-            UpdateStatus(HealthStatus.Warned, count.ToString());
+            UpdateStatus(HealthStatus.Warning, count.ToString());
         else
-            UpdateStatus(HealthStatus.Normal, count.ToString());
+            UpdateStatus(HealthStatus.Healthy, count.ToString());
     }
 
     public override async Task RefreshAsync()
@@ -128,7 +128,7 @@ public class DeviceDisconnected : StatusHealthIssue
         if (
             !_settingsManager.TryGetSettings(
                 TenantId,
-                HealthIssueType.DeviceOnline,
+                HealthIssueType.DeviceDisconnected,
                 out var settings
             )
         )

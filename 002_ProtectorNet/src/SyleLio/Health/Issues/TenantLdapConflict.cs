@@ -25,7 +25,7 @@ namespace ProtectorNet.Health.Issues
         private readonly ITenantDatabaseLocator _tenantDatabaseLocator;
 
         public Guid TenantId { get; protected set; }
-        public HealthIssueType Type => HealthIssueType.LDAPConflict;
+        public HealthIssueType Type => HealthIssueType.TenantLdapConflict;
         public HealthIssueSource Source => HealthIssueSource.Tenant;
         public DateTime? LastChange { get; protected set; }
         public HealthStatus? Status { get; protected set; }
@@ -97,7 +97,7 @@ namespace ProtectorNet.Health.Issues
             // Example: a count of 3 gives Critical, and a later count of 0 gives Ok and raises
             // Changed. LastCheck and Value are refreshed on every call whether or not the status
             // moves.
-            Status = count > 0 ? HealthStatus.Critical : HealthStatus.Ok;
+            Status = count > 0 ? HealthStatus.Critical : HealthStatus.Healthy;
 
             if (oldStatus != Status)
             {

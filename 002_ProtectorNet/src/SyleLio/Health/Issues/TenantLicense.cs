@@ -43,7 +43,7 @@ namespace ProtectorNet.Health.Issues
 
         public override HealthIssueSource Source => HealthIssueSource.Tenant;
 
-        public override HealthIssueType Type => HealthIssueType.License;
+        public override HealthIssueType Type => HealthIssueType.TenantLicenseExpiry;
 
         public override async Task RefreshAsync()
         {
@@ -53,7 +53,7 @@ namespace ProtectorNet.Health.Issues
             var customer = db.Customers.SingleOrDefault();
             if (customer == null)
             {
-                UpdateStatus(HealthStatus.Ok, string.Empty);
+                UpdateStatus(HealthStatus.Healthy, string.Empty);
                 return;
             }
 
@@ -73,7 +73,7 @@ namespace ProtectorNet.Health.Issues
             }
             else
             {
-                UpdateStatus(HealthStatus.Ok, _license.Status.ToString() + "|" + _license.ExpiryDate.ToString());
+                UpdateStatus(HealthStatus.Healthy, _license.Status.ToString() + "|" + _license.ExpiryDate.ToString());
             }
         }
 

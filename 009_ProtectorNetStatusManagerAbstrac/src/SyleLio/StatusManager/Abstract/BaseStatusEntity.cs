@@ -103,11 +103,11 @@ public abstract class BaseStatusEntity : IStatusEntity
                 // rates Unhealthy.
                 if (metadata.Criticals.Contains(state.Value))
                 {
-                    state.Health = HealthStatus.Unhealthy;
+                    state.Health = HealthStatus.Critical;
                 }
                 else if (metadata.Warning.Contains(state.Value))
                 {
-                    state.Health = HealthStatus.Degraded;
+                    state.Health = HealthStatus.Warning;
                 }
                 else
                 {
@@ -167,15 +167,15 @@ public abstract class BaseStatusEntity : IStatusEntity
         var health = HealthStatus.Healthy;
 
         // Unhealthy outranks Degraded. With no states and no children the result is Healthy.
-        if (States.Values.Any(e => e.Health == HealthStatus.Unhealthy) ||
-            Children.Any(e => e.Health == HealthStatus.Unhealthy))
+        if (States.Values.Any(e => e.Health == HealthStatus.Critical) ||
+            Children.Any(e => e.Health == HealthStatus.Critical))
         {
-            health = HealthStatus.Unhealthy;
+            health = HealthStatus.Critical;
         }
-        else if (States.Values.Any(e => e.Health == HealthStatus.Degraded) ||
-                 Children.Any(e => e.Health == HealthStatus.Degraded))
+        else if (States.Values.Any(e => e.Health == HealthStatus.Warning) ||
+                 Children.Any(e => e.Health == HealthStatus.Warning))
         {
-            health = HealthStatus.Degraded;
+            health = HealthStatus.Warning;
         }
 
         // Recursion stops at the first level whose health is unchanged. Pass checkParent false to

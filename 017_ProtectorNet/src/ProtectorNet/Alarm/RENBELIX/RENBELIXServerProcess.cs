@@ -29,7 +29,7 @@ public class RENBELIXServerProcess : ChildProcessManager<IWebToAlarmLink, IAlarm
     /// Without the Alarm vendor feature flag, the child process is never launched and Start returns
     /// false.
     /// </summary>
-    public override bool Start() => _vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Alarm) ? base.Start() : false;
+    public override bool Start() => _vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.RENBELIX) ? base.Start() : false;
 
     public override string GetExecutablePath() => _pathLocator.RENBELIXServicePath;
 }

@@ -96,7 +96,7 @@ namespace ProtectorNet.WebServices.DoorsService
 
                 // The activity is recorded after the door is created, because the log entry links
                 // to the saved door.
-                await _adminActivityFactory.SaveLinked<Door>(db, door, ActivityType.Create);
+                await _adminActivityFactory.SaveLinked<Door>(db, door, ActivityType.Added);
 
                 // The new door gets the panel's partition with the same three permissions. Without
                 // this step, administrators scoped to that partition would not see or manage the

@@ -138,7 +138,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
                 createdGroups.Add(grp);
 
                 db.HolidayFloorGroups.Add(grp);
-                _adminActivityFactory.Create(db, grp, ActivityType.Add);
+                _adminActivityFactory.Create(db, grp, ActivityType.Added);
             }
 
             // Saving here, before the inclusive-partition step and the response, means the Ids
@@ -182,7 +182,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
             }
 
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
 
             var changeCount = await db.SaveChangesAsync();
             return new OkObjectResult(new GenericUpdateResponse()
@@ -226,7 +226,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
             // The row is marked deleted rather than removed, so the Id given in the response stays
             // valid for activity records.
             result.DoSoftDelete();
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
             await db.SaveChangesAsync();
             return new OkObjectResult(new GenericDeleteResponse(id));

@@ -165,7 +165,7 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
 
                 newInputTZ.Add(NewTZ);
                 // Create Audit
-                _adminActivityFactory.Create(db, NewTZ, ActivityType.Create);
+                _adminActivityFactory.Create(db, NewTZ, ActivityType.Added);
             }
             // Save Changes
             await db.SaveChangesAsync();
@@ -212,7 +212,7 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
             }
 
             // Create Audit
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
 
             // Save Changes ----
             int changeCount = await db.SaveChangesAsync();
@@ -276,7 +276,7 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
             }
 
             // Create Audit
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
 
             // Save Changes ----
             int changeCount = await db.SaveChangesAsync();
@@ -325,7 +325,7 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
             // null, so the name becomes free for reuse in that partition.
             result.DoSoftDelete();
 
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
             // Save Changes ----
             await db.SaveChangesAsync();

@@ -227,7 +227,7 @@ namespace ProtectorNet.WebServices.NotificationService
             }
 
             // The email and web-push sinks are hidden unless their feature flags are on.
-            if (!await _featureManager.IsEnabledAsync(VendorFeatureFlags.Email.ToString()))
+            if (!await _featureManager.IsEnabledAsync(VendorFeatureFlags.EmailNotifications.ToString()))
             {
                 sinks.Remove("email");
             }

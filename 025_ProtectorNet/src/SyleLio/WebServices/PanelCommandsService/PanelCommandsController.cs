@@ -263,7 +263,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                         commandSentCount++;
                         // The activity is only tracked by the context here and is persisted by the
                         // SaveChangesAsync that follows all dispatching.
-                        _adminActivityFactory.Create(db, door, ActivityType.DoorResumed);
+                        _adminActivityFactory.Create(db, door, ActivityType.OverrideDoorResume);
                     }
                 }
 

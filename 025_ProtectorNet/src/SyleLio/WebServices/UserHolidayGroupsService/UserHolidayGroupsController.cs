@@ -108,7 +108,7 @@ public class UserHolidayGroupsController : SydeRo
 
             entries.Add(holidayUserGroup);
 
-            _adminActivityFactory.Create(db, holidayUserGroup, ProtectorNet.CommonActors.ActivityType.Create);
+            _adminActivityFactory.Create(db, holidayUserGroup, ProtectorNet.CommonActors.ActivityType.Added);
         }
             
         await db.SaveChangesAsync();
@@ -143,7 +143,7 @@ public class UserHolidayGroupsController : SydeRo
         if (!Validate(result))
             return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-        _adminActivityFactory.Create(db, result, ProtectorNet.CommonActors.ActivityType.Edit);
+        _adminActivityFactory.Create(db, result, ProtectorNet.CommonActors.ActivityType.Modified);
 
         var changeCount = await db.SaveChangesAsync();
 
@@ -174,7 +174,7 @@ public class UserHolidayGroupsController : SydeRo
         // Soft delete puts the row back into the partition's free-slot pool that Add draws from.
         ServiceExtensionHelpers.DoSoftDelete(result);
 
-        _adminActivityFactory.Create(db, result, ProtectorNet.CommonActors.ActivityType.Delete);
+        _adminActivityFactory.Create(db, result, ProtectorNet.CommonActors.ActivityType.Deleted);
 
         await db.SaveChangesAsync();
 

@@ -27,7 +27,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService;
 
 [Route("api/AlarmPanels")]
 [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-[FeatureGate(VendorFeatureFlags.AlarmPanel)]
+[FeatureGate(VendorFeatureFlags.RENBELIX)]
 public class AlarmPanelService : SydeRo
 {
     readonly IStatusTracker _statusTracker;
@@ -218,7 +218,7 @@ public class AlarmPanelService : SydeRo
         
         db.RENBELIXAlarmPanels.Add(entity);
         // Record activity
-        _adminActivityFactory.Create(db, entity, ActivityType.EntityCreated);
+        _adminActivityFactory.Create(db, entity, ActivityType.Added);
         // The entity must be saved first so it has a generated Id before it is linked to the
         // site's partition; the partition link is written after this save, not within it.
         await db.SaveChangesAsync();
@@ -262,7 +262,7 @@ public class AlarmPanelService : SydeRo
         if (Validate(record) == false)
             return await ReturnValidationError(request, LastValidationResults.ToArray());
         // Record activity
-        _adminActivityFactory.Create(db, record, ActivityType.EntityUpdated);
+        _adminActivityFactory.Create(db, record, ActivityType.Updated);
 
         // changeCount is the number of rows written and may be zero when the bound values equal
         // the stored ones.
@@ -295,7 +295,7 @@ public class AlarmPanelService : SydeRo
             return await ReturnValidationError(request, LastValidationResults.ToArray());
         
         // Record activity
-        _adminActivityFactory.Create(db, record, ActivityType.EntityUpdated);
+        _adminActivityFactory.Create(db, record, ActivityType.Updated);
         // A master code change is pushed to the physical panel only when the request named
         // MasterCode; other property edits stay in the database alone. It runs before
         // SaveChangesAsync, so the panel is updated even if the save later fails.
@@ -347,7 +347,7 @@ public class AlarmPanelService : SydeRo
         record.DoSoftDelete();
 
         // Record activity
-        _adminActivityFactory.Create(db, record, ActivityType.EntityDeleted);
+        _adminActivityFactory.Create(db, record, ActivityType.Deleted);
 
         // Panel, partitions, zones and the activity record are committed together.
         await db.SaveChangesAsync();

@@ -172,7 +172,7 @@ public class AlarmPanelService : SydeRo
         if (!Validate(record))
             return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-        _adminActivityFactory.Create(db, record, ActivityType.Modification);
+        _adminActivityFactory.Create(db, record, ActivityType.Modified);
 
 
         // changeCount is the number of rows SaveChangesAsync wrote, including the activity record
@@ -204,7 +204,7 @@ public class AlarmPanelService : SydeRo
         if (!Validate(record))
             return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-        _adminActivityFactory.Create(db, record, ActivityType.Modification);
+        _adminActivityFactory.Create(db, record, ActivityType.Modified);
 
         // The device command runs only when the request named MasterCode; a non-string value
         // arrives as null through the as cast.
@@ -265,7 +265,7 @@ public class AlarmPanelService : SydeRo
             };
 
             db.RENBELIXAlarmPanels.Add(record);
-            _adminActivityFactory.Create(db, record, ActivityType.Addition);
+            _adminActivityFactory.Create(db, record, ActivityType.Added);
 
             //no devices attached. Save before creating the Inclusive Partition privilege
             await db.SaveChangesAsync();
@@ -324,7 +324,7 @@ public class AlarmPanelService : SydeRo
         
         ServiceExtensionHelpers.DoSoftDelete(record);
         
-        _adminActivityFactory.Create(db, record, ActivityType.Delete);
+        _adminActivityFactory.Create(db, record, ActivityType.Deleted);
 
         // The status entry is removed before the save; the status endpoint will not recreate it,
         // because its lookup filters out soft-deleted panels.

@@ -34,7 +34,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService;
 
 [Route("api/AlarmPartitions")]
 [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-[FeatureGate(VendorFeatureFlags.AlarmPanel)]
+[FeatureGate(VendorFeatureFlags.RENBELIX)]
 public class AlarmPartitionService : SydeRo
 {
     private readonly INotificationProcessor    _notificationProcessor;

@@ -21,7 +21,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService
 {
     [Route("api/AlarmZones")]
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-    [FeatureGate(VendorFeatureFlags.AlarmSystems)]
+    [FeatureGate(VendorFeatureFlags.RENBELIX)]
     public class AlarmZoneService : SydeRo
     {
         

@@ -32,7 +32,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService;
 
 [Route("api/AlarmZones")]
 [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-[FeatureGate(VendorFeatureFlags.CONFIG_ALARM)]
+[FeatureGate(VendorFeatureFlags.RENBELIX)]
 public class AlarmZoneService : SydeRo
 {
     private readonly INotificationProcessor _notificationProcessor;

@@ -74,7 +74,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
     /// switched off when the AlarmPanels vendor feature flag is disabled.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    [FeatureGate(VendorFeatureFlags.AlarmPanels)]
+    [FeatureGate(VendorFeatureFlags.RENBELIX)]
     public class AlarmServerService : SydeRo
     {
         /// <summary>
@@ -414,7 +414,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
 
             // The edit activity is added before validation. It is persisted only if validation
             // passes, because the only save is inside the branch.
-            _adminActivityFactory.Create(db, result, ActivityType.Edit);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             // When Validate fails, its results are kept in LastValidationResults and returned
             // below. On success the response body is a RENBELIXAlarmServer that carries only the Id.

@@ -157,7 +157,7 @@ namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService
 
                         
                         db.Panels.Add(hardwarePanel);
-                        await _adminActivityFactory.SaveLinked<HardwarePanel>(db, hardwarePanel, CommonActors.ActivityType.Create);
+                        await _adminActivityFactory.SaveLinked<HardwarePanel>(db, hardwarePanel, CommonActors.ActivityType.Added);
 
                         
                         // Saving must come first because the database assigns hardwarePanel.Id
@@ -529,7 +529,7 @@ namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService
                             apgsAssigned.ForEach(e => e.DoSoftDelete());
                         }
                         dsrRecord.DoSoftDelete();
-                        _adminActivityFactory.Create(db, dsrRecord, CommonActors.ActivityType.Delete);
+                        _adminActivityFactory.Create(db, dsrRecord, CommonActors.ActivityType.Deleted);
                         // Database changes are saved before the server is contacted. A channel in
                         // the Faulted state or a throwing clearAll therefore leaves the record
                         // deleted here while the server keeps its data.

@@ -92,7 +92,7 @@ namespace ProtectorNet.WebAPI.Controllers.AuthenticationService
             .Include(e => e.Customer)
             .Include(e => e.Credentials)
             .FilterSoftDeleted()
-            .Where(e => e.AuthenticationMethod == (int)AuthenticationMethod.OAUTH && e.Credentials != null && e.Credentials.Username == sub && e.Credentials.OAuthProvider == config.Id).FirstOrDefaultAsync();
+            .Where(e => e.AuthenticationMethod == (int)AuthenticationMethod.OAuth && e.Credentials != null && e.Credentials.Username == sub && e.Credentials.OAuthProvider == config.Id).FirstOrDefaultAsync();
 
             // This fallback links by email only for OAuth administrators that have no credentials
             // yet. Once linked, later logins match through the subject and provider query above,
@@ -101,7 +101,7 @@ namespace ProtectorNet.WebAPI.Controllers.AuthenticationService
             .Include(e => e.Customer)
             .Include(e => e.Credentials)
             .FilterSoftDeleted()
-            .Where(e => e.AuthenticationMethod == (int)AuthenticationMethod.OAUTH && e.EmailAddress == email && e.Credentials == null).FirstOrDefaultAsync();
+            .Where(e => e.AuthenticationMethod == (int)AuthenticationMethod.OAuth && e.EmailAddress == email && e.Credentials == null).FirstOrDefaultAsync();
 
             if(administrator != null)
             {
@@ -132,7 +132,7 @@ namespace ProtectorNet.WebAPI.Controllers.AuthenticationService
             // Building the session and recording the activity come before SaveChangesAsync, so the
             // credential link, the counter reset and the activity entry are written in one save.
             await HttpContext.BuildAdminSession(dbContext, _privilegeCache, tenant.Id, administrator);
-            _adminActivityFactory.Create(dbContext, administrator, ActivityType.LOGGED_IN, new string[] { config.Name });
+            _adminActivityFactory.Create(dbContext, administrator, ActivityType.Login, new string[] { config.Name });
             await dbContext.SaveChangesAsync();
 
             var postLoginRedirect = new Uri(config.RedirectURI);

@@ -213,7 +213,7 @@ namespace ProtectorNet.WebAPI.Controllers.AuthenticationService
 
                     await HttpContext.BuildAdminSession(db, _privilegeCache, tenant.Id, administrator);
 
-                    _adminActivityFactory.Create(db, administrator, ActivityType.LoginOAuth, config.Name);
+                    _adminActivityFactory.Create(db, administrator, ActivityType.LoginWithOAuth, config.Name);
 
                     await db.SaveChangesAsync();
 

@@ -134,7 +134,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             db.LocalCameras.Add(camera);
             // The activity entry is added before the save so the camera and its log row commit
             // together.
-            _adminActivityFactory.Create(db, camera, ActivityType.Created);
+            _adminActivityFactory.Create(db, camera, ActivityType.Added);
             
             // Saving first lets the database assign `camera.Id`, which the session config and the
             // response both need.

@@ -277,7 +277,7 @@ public class CameraSnapshotService : SydeRo
 
             var removed = await db.CameraSnapshots.Where(e => ids.Contains(e.Id)).ExecuteDeleteAsync();
             var customer = await db.Customers.FirstAsync(e => e.Id == session.CustomerId);
-            _adminActivityFactory.Create(db, customer, ActivityType.PurgeSnapshots, removed.ToString());
+            _adminActivityFactory.Create(db, customer, ActivityType.PurgedSnapshots, removed.ToString());
             await db.SaveChangesAsync();
             return Ok(new GenericUpdateResponse {Id = 0, Changes = removed});
         }

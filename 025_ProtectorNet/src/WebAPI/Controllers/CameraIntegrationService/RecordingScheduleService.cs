@@ -128,7 +128,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
 
             // The activity entry joins the same context, so it is saved in the same
             // SaveChangesAsync as the update.
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
             int changes = await db.SaveChangesAsync();
             return Ok(new GenericUpdateResponse(id, changes));
         }
@@ -169,7 +169,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             if (!Validate(result))
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
             // The new spans are saved before any live session is updated.
             int changes = await db.SaveChangesAsync();
 
@@ -223,7 +223,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // The row is kept but flagged as deleted, so the FilterSoftDeleted queries elsewhere
             // stop returning it.
             result.DoSoftDelete();
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             await db.SaveChangesAsync();
             return Ok(new GenericDeleteResponse(id));
         }
@@ -277,7 +277,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                 };
                 db.RecordingSchedules.Add(record);
                 list.Add(record);
-                _adminActivityFactory.Create(db, record, ActivityType.Create);
+                _adminActivityFactory.Create(db, record, ActivityType.Added);
             }
             // All new schedules, their spans and activity entries are written in a single save.
             await db.SaveChangesAsync();

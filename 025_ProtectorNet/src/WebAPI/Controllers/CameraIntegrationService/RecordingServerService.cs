@@ -43,7 +43,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
     /// permissions itself.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    [FeatureGate(VendorFeatureFlags.CameraSystems)]
+    [FeatureGate(VendorFeatureFlags.Cameras)]
     public class RecordingServerService : SydeRo
     {
         /// <summary>

@@ -285,7 +285,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             db.RecordingStorage.Add(newStorage);
             // The activity record is created on the same context, so it is written by the same
             // SaveChangesAsync as the new row.
-            _adminActivityFactory.Create(db, newStorage, ActivityType.Created);
+            _adminActivityFactory.Create(db, newStorage, ActivityType.Added);
             
             // Saving before the push gives newStorage its database Id, which the config and the
             // response both carry.

@@ -289,7 +289,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
             newDoor.DoorTimeZoneId = 3;
             newDoor.HolidayTimeZoneGroupId = 2;
 
-            _adminActivityFactory.Create(db, dsr, ActivityType.UPDATE);
+            _adminActivityFactory.Create(db, dsr, ActivityType.Updated);
             if (!Validate(newDoor)) return await ReturnValidationError(newDoor.SerialNumber, LastValidationResults.ToArray());
             try
             {
@@ -309,7 +309,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
             };
 
             db.Readers.Add(reader);
-            _adminActivityFactory.Create(db, reader, ActivityType.ADD);
+            _adminActivityFactory.Create(db, reader, ActivityType.Added);
 
             newDoor.InsideReader = reader;
 

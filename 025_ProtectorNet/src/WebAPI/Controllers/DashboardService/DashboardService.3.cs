@@ -139,7 +139,7 @@ namespace ProtectorNet.WebAPI.Controllers.DashboardService
             }
 
             db.DashboardLayouts.Add(dashboard);
-            await _adminActivityFactory.SaveLinked(db, dashboard, ActivityType.Create);
+            await _adminActivityFactory.SaveLinked(db, dashboard, ActivityType.Added);
             await db.InclusiveAdd(session, _privilegeCache, Permissions.CreateDashboard, dashboard);
             // Id is read only after the add calls, since it is generated when the row is stored.
             return new OkObjectResult(new GenericAddResponse() { Id = dashboard.Id });
@@ -209,7 +209,7 @@ namespace ProtectorNet.WebAPI.Controllers.DashboardService
 
             // Soft delete keeps the row; the read queries hide it through FilterSoftDeleted.
             dashboard.DoSoftDelete();
-            _adminActivityFactory.Create(db, dashboard, ActivityType.Create);
+            _adminActivityFactory.Create(db, dashboard, ActivityType.Added);
             await db.SaveChangesAsync();
             return new GenericDeleteResponse(id);
         }

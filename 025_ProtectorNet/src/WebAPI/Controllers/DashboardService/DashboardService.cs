@@ -225,7 +225,7 @@ public class DashboardService : SydeRo
             }
 
             db.DashboardLayouts.Add(dashboard);
-            await _adminActivityFactory.SaveLinked(db, dashboard, ActivityType.Created);
+            await _adminActivityFactory.SaveLinked(db, dashboard, ActivityType.Added);
             await db.InclusiveAdd(session, _privilegeCache, Permissions.DashboardCreateGlobal, dashboard);
 
             return new OkObjectResult(new GenericAddResponse
@@ -356,7 +356,7 @@ public class DashboardService : SydeRo
             }
 
             dashboard.DoSoftDelete();
-            _adminActivityFactory.Create(db, dashboard, ActivityType.Created);
+            _adminActivityFactory.Create(db, dashboard, ActivityType.Added);
             await db.SaveChangesAsync();
             return new GenericDeleteResponse(id);
         }

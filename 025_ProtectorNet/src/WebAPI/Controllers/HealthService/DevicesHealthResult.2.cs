@@ -19,7 +19,7 @@ namespace ProtectorNet.WebAPI.Controllers.HealthService
             summary.Name = name;
             switch (summary.Health)
             {
-                case HealthStatus.Default:
+                case HealthStatus.Unknown:
                     Healthy++;
                     break;
                 case HealthStatus.Warning:

@@ -188,7 +188,7 @@ public class HealthService : SydeRo
 
             // Actions remain null for any status other than Warn or Critical.
             HealthActionFlags? actions = null;
-            if (issue.Status == HealthStatus.Warn)
+            if (issue.Status == HealthStatus.Warning)
                 actions = settings.WarningActions;
             else if (issue.Status == HealthStatus.Critical)
                 actions = settings.CriticalActions;

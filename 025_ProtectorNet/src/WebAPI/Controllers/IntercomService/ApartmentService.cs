@@ -36,7 +36,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
     /// Every action is reachable only while the intercom vendor feature flag is enabled and the
     /// caller authenticates through one of the three listed schemes.
     /// </summary>
-    [FeatureGate(VendorFeatureFlags.Intercoms)]
+    [FeatureGate(VendorFeatureFlags.Intercom)]
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
     public class ApartmentService : SydeRo
     {
@@ -248,7 +248,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
                 // The activity entry is added to the same context, so it is saved in the same
                 // SaveChangesAsync call as the apartment.
-                _adminActivityFactory.Create(db, apartment, ActivityType.Created);
+                _adminActivityFactory.Create(db, apartment, ActivityType.Added);
 
                 // Saving first means apartment.Id holds the generated key when it is pushed and
                 // returned, and nothing is pushed if the save throws.

@@ -198,7 +198,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
             // It is given db before the save, so anything it adds to the context is written by the
             // same SaveChangesAsync call.
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
 
             var changeCount = await db.SaveChangesAsync();
             Guid? configId = default;

@@ -35,7 +35,7 @@ using System.Security.Principal;
 namespace ProtectorNet.WebAPI.Controllers.IntercomService;
 
 [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-[FeatureGate(VendorFeatureFlags.Intercoms)]
+[FeatureGate(VendorFeatureFlags.Intercom)]
 public partial class IntercomService : SydeRo
 {
 	[HttpGet("/api/Intercoms/{id}/Call/{callId}")]

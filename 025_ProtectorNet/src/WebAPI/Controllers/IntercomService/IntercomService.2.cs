@@ -31,7 +31,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
     /// Every action in the class is gated by the IntercomManagement feature flag and accepts any of
     /// three authentication schemes: cookies, an API key or the odyssey key.
     /// </summary>
-    [FeatureGate(VendorFeatureFlags.IntercomManagement)]
+    [FeatureGate(VendorFeatureFlags.Intercom)]
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
     public class IntercomService : SydeRo
     {

@@ -48,7 +48,7 @@ using ProtectorNet.CommonValidators;
 namespace ProtectorNet.WebAPI.Controllers.IntercomService;
 
 [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-[FeatureGate(VendorFeatureFlags.UnifiedIntercoms)]
+[FeatureGate(VendorFeatureFlags.Intercom)]
 public partial class IntercomService : SydeRo
 {
     [HttpDelete("/api/Intercoms/{id}")]
@@ -83,7 +83,7 @@ public partial class IntercomService : SydeRo
         // Remove from mediaserver config
         recordingSession?.Config.Delete(configTransactionId, intercom);
 
-        _adminActivityFactory.Create(db, intercom, ActivityType.ObjectDeleted);
+        _adminActivityFactory.Create(db, intercom, ActivityType.Deleted);
 
         // This save must come before the count, because the count queries the database and would
         // otherwise still include this intercom: with two intercoms on an integration, deleting

@@ -148,7 +148,7 @@ public partial class IntercomService
         // context unchanged.
         db.IntercomIntegrations.Add(integration);
         db.Intercoms.Add(intercom);
-        await _adminActivityFactory.SaveLinked(db, intercom, ActivityType.Add);
+        await _adminActivityFactory.SaveLinked(db, intercom, ActivityType.Added);
 
         Guid? configToken = null;
         // Queueing happens only when a session exists and is the concrete RecordingSession.

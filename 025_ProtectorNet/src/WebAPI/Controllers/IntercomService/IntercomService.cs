@@ -39,7 +39,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
     /// Every endpoint here is reachable only while the HasIntercoms feature is enabled, and the
     /// caller may authenticate with any of the three listed schemes.
     /// </summary>
-    [FeatureGate(VendorFeatureFlags.HasIntercoms)]
+    [FeatureGate(VendorFeatureFlags.Intercom)]
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
     public class IntercomService: SydeRo
     {

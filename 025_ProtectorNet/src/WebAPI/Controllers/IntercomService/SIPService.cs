@@ -36,7 +36,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService;
 /// Actions are reachable only while the AllowIntercoms feature flag is on, and callers may
 /// authenticate with any of the three listed schemes.
 /// </summary>
-[FeatureGate(VendorFeatureFlags.AllowIntercoms)]
+[FeatureGate(VendorFeatureFlags.Intercom)]
 [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
 public class SIPService : SydeRo
 {

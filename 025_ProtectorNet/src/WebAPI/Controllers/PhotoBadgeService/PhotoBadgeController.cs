@@ -799,7 +799,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             record.Texts.Clear();
 
             record.DoSoftDelete();
-            _adminActivityFactory.Create(db, record, ActivityType.Delete);
+            _adminActivityFactory.Create(db, record, ActivityType.Deleted);
             await db.SaveChangesAsync().ConfigureAwait(false);
             return Ok(new GenericDeleteResponse(id));
         }
@@ -839,7 +839,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             record.DoSoftDelete();
             _pbImageHelper.DeleteImage(id, session.TenantId,
                 _pathLocator.GetUploadPath(session.TenantId, ProtectorNet.Config.Abstract.UploadType.Image));
-            _adminActivityFactory.Create(db, record, ActivityType.Delete);
+            _adminActivityFactory.Create(db, record, ActivityType.Deleted);
             await db.SaveChangesAsync().ConfigureAwait(false);
             return Ok(new GenericDeleteResponse(id));
         }
@@ -968,7 +968,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             }).ToList();
             if (!Validate(record)) return await ReturnValidationError(request,
                                 LastValidationResults.ToArray()).ConfigureAwait(false);
-            _adminActivityFactory.Create(db, record, ActivityType.Update);
+            _adminActivityFactory.Create(db, record, ActivityType.Updated);
             var changeCount = await db.SaveChangesAsync().ConfigureAwait(false);
             return Ok(new GenericUpdateResponse(id, changeCount));
         }
@@ -1018,7 +1018,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
 
             if (!Validate(record)) return await ReturnValidationError(request,
                                 LastValidationResults.ToArray()).ConfigureAwait(false);
-            _adminActivityFactory.Create(db, record, ActivityType.Update);
+            _adminActivityFactory.Create(db, record, ActivityType.Updated);
             var changeCount = await db.SaveChangesAsync().ConfigureAwait(false);
             return Ok(new GenericUpdateResponse(id, changeCount));
         }

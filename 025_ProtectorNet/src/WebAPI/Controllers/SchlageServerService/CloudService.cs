@@ -245,7 +245,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 
 			db.SchlageEngageSites.Add(newEngageSite);
 
-			_adminActivityFactory.Create(db, newEngageSite, ActivityType.Created);
+			_adminActivityFactory.Create(db, newEngageSite, ActivityType.Added);
 			await db.SaveChangesAsync();
 
 			return Ok(new ResponseStatus() {
@@ -448,7 +448,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 							};
 
 							db.Panels.Add(newGateway);
-							await _adminActivityFactory.SaveLinked<HardwarePanel>(db, newGateway, ActivityType.Created);
+							await _adminActivityFactory.SaveLinked<HardwarePanel>(db, newGateway, ActivityType.Added);
 							await _byteTableDirector.ClearStoredTables(session.TenantId, new[] { (uint)newGateway.Id });
 							//Remove From unknown panel tracker
 							var unknownPanel = _unknownPanelTracker.GetPanels(session.TenantId).Where(e => e.MacAddress == newGateway.SerialNumberShort.ToUpper()).FirstOrDefault();

@@ -106,7 +106,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
             gateway.LinkedLocks.Add(newLock);
             door.UnlockTime = gateway.RelockDelay * 1000;
 
-            _adminActivityFactory.Create(db, gateway, ActivityType.Edit);
+            _adminActivityFactory.Create(db, gateway, ActivityType.Modified);
 
 
             if (!Validate(edgeDevice))
@@ -121,7 +121,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
                 Name = door.Name,
 
             };
-            db.Readers.Add(reader); _adminActivityFactory.Create(db, reader, ActivityType.Add);
+            db.Readers.Add(reader); _adminActivityFactory.Create(db, reader, ActivityType.Added);
             door.InsideReader = reader;
             changeCount = await db.SaveChangesAsync();
 
@@ -243,7 +243,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
                 db.ChangeTracker.DetectChanges();
             }
 
-            _adminActivityFactory.Create(db, gateway, ActivityType.Edit);
+            _adminActivityFactory.Create(db, gateway, ActivityType.Modified);
 
             if (!Validate(gateway))
                 return await ReturnValidationError(gatewayRef, LastValidationResults.ToArray());

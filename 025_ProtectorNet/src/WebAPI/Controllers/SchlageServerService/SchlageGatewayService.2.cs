@@ -211,7 +211,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 // currentGateway may be null here, and the activity record then falls back to the
                 // target gateway.
                 await SchlageLocksetCleanup.RemoveLocksetRecordsAsync(Db, _engageLink, session.TenantId, currentGateway, normalizedDeviceId, oldLock);
-                _adminActivityFactory.Create(Db, currentGateway ?? gateway, ActivityType.Edit);
+                _adminActivityFactory.Create(Db, currentGateway ?? gateway, ActivityType.Modified);
             }
             // The device's time zone and holiday group are reset only when old door records were
             // removed, and the new door loads both by these ids further down. If no live holiday
@@ -287,7 +287,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 gateway.LinkedLocks.Add(newLock);
                 // RelockDelay is multiplied by 1000, so 5 becomes 5000.
                 door.UnlockTime = gateway.RelockDelay * 1000;
-                _adminActivityFactory.Create(Db, gateway, ActivityType.Edit);
+                _adminActivityFactory.Create(Db, gateway, ActivityType.Modified);
                 // Validation runs on the edge device after the new lock is tracked but before any
                 // save. On failure the unsaved changes are discarded with the context.
                 if (!Validate(edgeDevice))
@@ -303,7 +303,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                     Name = door.Name,
                 };
                 Db.Readers.Add(insideReader);
-                _adminActivityFactory.Create(Db, insideReader, ActivityType.Create);
+                _adminActivityFactory.Create(Db, insideReader, ActivityType.Added);
                 door.InsideReader = insideReader;
                 // This second save gives the reader its generated Id, which each reader assignment
                 // below needs.

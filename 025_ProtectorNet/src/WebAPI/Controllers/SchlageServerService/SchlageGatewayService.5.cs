@@ -129,7 +129,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             _adminActivityFactory.Create(
                 db,
                 schlageLock as Door,
-                ProtectorNet.CommonActors.ActivityType.Edited
+                ProtectorNet.CommonActors.ActivityType.Modified
             );
 
             await db.SaveChangesAsync();

@@ -60,7 +60,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             // door; otherwise this request writes nothing.
             if (removedFromEngage.Count > 0)
             {
-                _adminActivityFactory.Create(db,gateway, ActivityType.Edit);
+                _adminActivityFactory.Create(db,gateway, ActivityType.Modified);
                 await db.SaveChangesAsync();
             }
 

@@ -175,7 +175,7 @@ public class SecurityGroupService : SydeRo
 
         // The activity is recorded before saving, so it is written by the same SaveChanges call as
         // the group.
-        _adminActivityFactory.Create(db, result, ActivityType.Create);
+        _adminActivityFactory.Create(db, result, ActivityType.Added);
 
         await db.SaveChangesAsync();
 
@@ -204,7 +204,7 @@ public class SecurityGroupService : SydeRo
 
         await securityGroup.Bind(request.Properties, db);
 
-        _adminActivityFactory.Create(db, securityGroup, ActivityType.Update);
+        _adminActivityFactory.Create(db, securityGroup, ActivityType.Updated);
 
         // The count covers every row written by this save.
         var changes = await db.SaveChangesAsync();
@@ -325,7 +325,7 @@ public class SecurityGroupService : SydeRo
         // Soft delete: FilterSoftDeleted hides the group from every endpoint here afterwards. Its
         // memberships and privilege rows are not touched.
         securityGroup.DeletedOn = DateTime.UtcNow;
-        _adminActivityFactory.Create(db, securityGroup, ActivityType.Delete);
+        _adminActivityFactory.Create(db, securityGroup, ActivityType.Deleted);
         await db.SaveChangesAsync();
         return Ok(new GenericDeleteResponse(id));
     }

@@ -153,7 +153,7 @@ public class SecurityGroupService : SydeRo
         // the entity itself and the group is built first.
         securityGroup.Privileges = ParsePrivileges(securityGroup, request.Privileges);
         db.SecurityGroups.Add(securityGroup);
-        _adminActivityFactory.Create(db, securityGroup, ActivityType.Add);
+        _adminActivityFactory.Create(db, securityGroup, ActivityType.Added);
         await db.SaveChangesAsync();
         // Id is read after the save, once the database has assigned it.
         return new OkObjectResult(new GenericAddResponse
@@ -175,7 +175,7 @@ public class SecurityGroupService : SydeRo
         // Bind applies request.Properties to the tracked group; SaveChangesAsync then writes
         // whatever it changed, and the count it returns is reported back.
         await ModelBinder.ModelBinder.Bind(securityGroup, request.Properties, db);
-        _adminActivityFactory.Create(db, securityGroup, ActivityType.Modify);
+        _adminActivityFactory.Create(db, securityGroup, ActivityType.Modified);
         var changeCount = await db.SaveChangesAsync();
         return new GenericUpdateResponse(id, changeCount);
     }
@@ -249,7 +249,7 @@ public class SecurityGroupService : SydeRo
         // Deletion is a soft delete: the row, its members and its grants stay, and later lookups
         // through FilterSoftDeleted return 404 for this id.
         securityGroup.DeletedOn = DateTime.UtcNow;
-        _adminActivityFactory.Create(db, securityGroup, ActivityType.Delete);
+        _adminActivityFactory.Create(db, securityGroup, ActivityType.Deleted);
         await db.SaveChangesAsync();
         return Ok(new GenericDeleteResponse(id));
     }

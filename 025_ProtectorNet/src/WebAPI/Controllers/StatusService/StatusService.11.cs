@@ -149,7 +149,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
 
             // When the vendor lacks the alarm panel feature, alarm rows are hidden even if
             // permission and every other filter allow them.
-            if (!_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.AlarmPanel))
+            if (!_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.RENBELIX))
                 query = query.Where(e => e.Category != StatusEntityCategory.Alarm);
 
             if (!string.IsNullOrEmpty(request.Type))

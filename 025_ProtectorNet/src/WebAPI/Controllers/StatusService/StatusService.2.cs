@@ -104,7 +104,7 @@ public partial class StatusService: SydeRo
             Category = e.Category,
             Type = type,
             StatusId = e.Identifier,
-            Health = statusEntity?.GetHealthSummary(includeChilds: true) ?? HealthStatus.NoStatus,
+            Health = statusEntity?.GetHealthSummary(includeChilds: true) ?? HealthStatus.Unknown,
             Online = online,
             State = statusEntity?.States.Where(e => e.Value.Feature == null || statusEntity.HasFeature(e.Value.Feature.Value)).ToDictionary(e => e.Key, e => e.Value.Value),
 
@@ -207,7 +207,7 @@ public partial class StatusService: SydeRo
                 IndexOnPanel = e.IndexOnPanel,
                 PanelMacAddress = e.Identifier,
                 State = statusEntity?.States.Where(e => e.Value.Feature == null || statusEntity.HasFeature(e.Value.Feature.Value)).ToDictionary(e => e.Key, e => e.Value.Value),
-                Health = statusEntity?.GetHealthSummary(true) ?? (e.Type == "LocksetIntegration" ? HealthStatus.Healthy : HealthStatus.NoStatus),
+                Health = statusEntity?.GetHealthSummary(true) ?? (e.Type == "LocksetIntegration" ? HealthStatus.Healthy : HealthStatus.Unknown),
                 PartitionId = e.PartitionId,
                 Cameras = e.Cameras,
             };

@@ -103,7 +103,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                     Cameras = e.Cameras,
                     Online = await _panelStateManager.IsLoggedIn(e.Identifier),
                     State = status?.States.Where(e => !e.Value.Feature.HasValue || status.HasFeature((long)e.Value.Feature.Value)).ToDictionary(e => e.Key, e => e.Value.Value),
-                    Health = status?.GetHealthSummary() ?? HealthStatus.Unhealthy,
+                    Health = status?.GetHealthSummary() ?? HealthStatus.Critical,
                     StatusId = $"{e.Identifier}::Elevator::{e.Id}",
                     Floors = new List<FloorStatusRecord>(),
                     PartitionId = e.PartitionId
@@ -142,7 +142,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                         PanelMacAddress = e.Identifier,
                         Online = elevatorRecord.Online,
                         State = subObject?.States.Where(e => !e.Value.Feature.HasValue || subObject.HasFeature((long)e.Value.Feature.Value)).ToDictionary(e => e.Key, e => e.Value.Value),
-                        Health = subObject?.GetHealthSummary() ?? HealthStatus.Unhealthy,
+                        Health = subObject?.GetHealthSummary() ?? HealthStatus.Critical,
                         StatusId = $"{e.Identifier}::Floor::{expanderId}",
                         PartitionId = e.PartitionId
                     });
@@ -181,13 +181,13 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                         },
                         Degraded = new ElevatorHealthDetail
                         {
-                            Count = elevatorHealth.Count(x => x == (int)HealthStatus.Degraded),
-                            Percentage = (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Degraded) * 100) / elevatorHealth.Count()
+                            Count = elevatorHealth.Count(x => x == (int)HealthStatus.Warning),
+                            Percentage = (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Warning) * 100) / elevatorHealth.Count()
                         },
                         Unhealthy = new ElevatorHealthDetail
                         {
-                            Count = elevatorHealth.Count(x => x == (int)HealthStatus.Unhealthy),
-                            Percentage = (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Unhealthy) * 100) / elevatorHealth.Count()
+                            Count = elevatorHealth.Count(x => x == (int)HealthStatus.Critical),
+                            Percentage = (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Critical) * 100) / elevatorHealth.Count()
                         }
                     },
                     Online_Health = new ElevatorOnlineHealthSummary
@@ -200,13 +200,13 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                         },
                         Online_Degraded = new ElevatorHealthDetail
                         {
-                            Count = elevators.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)) && elevatorHealth.Any(e => e == (int)HealthStatus.Degraded)),
-                            Percentage = (elevators.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)))) ? (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Degraded) * 100) / elevatorHealth.Count() : 0.0
+                            Count = elevators.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)) && elevatorHealth.Any(e => e == (int)HealthStatus.Warning)),
+                            Percentage = (elevators.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)))) ? (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Warning) * 100) / elevatorHealth.Count() : 0.0
                         },
                         Online_Unhealthy = new ElevatorHealthDetail
                         {
-                            Count = elevators.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)) && elevatorHealth.Any(e => e == (int)HealthStatus.Unhealthy)),
-                            Percentage = (elevators.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)))) ? (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Unhealthy) * 100) / elevatorHealth.Count() : 0.0
+                            Count = elevators.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)) && elevatorHealth.Any(e => e == (int)HealthStatus.Critical)),
+                            Percentage = (elevators.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)))) ? (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Critical) * 100) / elevatorHealth.Count() : 0.0
                         }
                     },
                     Offline_Health = new ElevatorOfflineHealthSummary
@@ -218,13 +218,13 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                         },
                         Offline_Degraded = new ElevatorHealthDetail
                         {
-                            Count = elevators.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)) && elevatorHealth.Any(e => e == (int)HealthStatus.Degraded)),
-                            Percentage = (elevators.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)))) ? (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Degraded) * 100) / elevatorHealth.Count() : 0.0
+                            Count = elevators.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)) && elevatorHealth.Any(e => e == (int)HealthStatus.Warning)),
+                            Percentage = (elevators.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)))) ? (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Warning) * 100) / elevatorHealth.Count() : 0.0
                         },
                         Offline_Unhealthy = new ElevatorHealthDetail
                         {
-                            Count = elevators.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)) && elevatorHealth.Any(e => e == (int)HealthStatus.Unhealthy)),
-                            Percentage = (elevators.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)))) ? (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Unhealthy) * 100) / elevatorHealth.Count() : 0.0
+                            Count = elevators.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)) && elevatorHealth.Any(e => e == (int)HealthStatus.Critical)),
+                            Percentage = (elevators.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)))) ? (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Critical) * 100) / elevatorHealth.Count() : 0.0
                         }
                     }
                 }
@@ -299,7 +299,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                     Category = row.Category,
                     Type = PanelStatusEntity.MapPanelModel(row.Type).ToString(),
                     Online = await _panelStateManager.IsLoggedIn(row.Identifier),
-                    Health = statusEntity?.GetHealthSummary() ?? HealthStatus.Unhealthy,
+                    Health = statusEntity?.GetHealthSummary() ?? HealthStatus.Critical,
                     State = statusEntity?.States.Where(e => !e.Value.Feature.HasValue || statusEntity.HasFeature((long)e.Value.Feature.Value)).ToDictionary(e => e.Key, e => e.Value.Value),
                     StatusId = $"{row.Identifier}::Input::{index}",
                     DoorIndex = row.DoorIndex,
@@ -346,13 +346,13 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                         },
                         Degraded = new IOHealthDetail
                         {
-                            Count = inputHealth.Count(x => x == HealthStatus.Degraded.ToString()),
-                            Percentage = (double)(inputHealth.Count(x => x == HealthStatus.Degraded.ToString()) * 100) / inputHealth.Count()
+                            Count = inputHealth.Count(x => x == HealthStatus.Warning.ToString()),
+                            Percentage = (double)(inputHealth.Count(x => x == HealthStatus.Warning.ToString()) * 100) / inputHealth.Count()
                         },
                         Unhealthy = new IOHealthDetail
                         {
-                            Count = inputHealth.Count(x => x == HealthStatus.Unhealthy.ToString()),
-                            Percentage = (double)(inputHealth.Count(x => x == HealthStatus.Unhealthy.ToString()) * 100) / inputHealth.Count()
+                            Count = inputHealth.Count(x => x == HealthStatus.Critical.ToString()),
+                            Percentage = (double)(inputHealth.Count(x => x == HealthStatus.Critical.ToString()) * 100) / inputHealth.Count()
                         }
                     },
                     Online_Health = new IOOnlineHealthSummary
@@ -364,13 +364,13 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                         },
                         Online_Degraded = new IOHealthDetail
                         {
-                            Count = inputDevices.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)) && inputHealth.Any(e => e == HealthStatus.Degraded.ToString())),
-                            Percentage = (inputDevices.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(inputHealth.Count(x => x == HealthStatus.Degraded.ToString()) * 100) / inputHealth.Count() : 0.0
+                            Count = inputDevices.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)) && inputHealth.Any(e => e == HealthStatus.Warning.ToString())),
+                            Percentage = (inputDevices.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(inputHealth.Count(x => x == HealthStatus.Warning.ToString()) * 100) / inputHealth.Count() : 0.0
                         },
                         Online_Unhealthy = new IOHealthDetail
                         {
-                            Count = inputDevices.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)) && inputHealth.Any(e => e == HealthStatus.Unhealthy.ToString())),
-                            Percentage = (inputDevices.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(inputHealth.Count(x => x == HealthStatus.Unhealthy.ToString()) * 100) / inputHealth.Count() : 0.0
+                            Count = inputDevices.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)) && inputHealth.Any(e => e == HealthStatus.Critical.ToString())),
+                            Percentage = (inputDevices.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(inputHealth.Count(x => x == HealthStatus.Critical.ToString()) * 100) / inputHealth.Count() : 0.0
                         }
                     },
                     Offline_Health = new IOOfflineHealthSummary
@@ -382,13 +382,13 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                         },
                         Offline_Degraded = new IOHealthDetail
                         {
-                            Count = inputDevices.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)) && inputHealth.Any(e => e == HealthStatus.Degraded.ToString())),
-                            Percentage = (inputDevices.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(inputHealth.Count(x => x == HealthStatus.Degraded.ToString()) * 100) / inputHealth.Count() : 0.0
+                            Count = inputDevices.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)) && inputHealth.Any(e => e == HealthStatus.Warning.ToString())),
+                            Percentage = (inputDevices.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(inputHealth.Count(x => x == HealthStatus.Warning.ToString()) * 100) / inputHealth.Count() : 0.0
                         },
                         Offline_Unhealthy = new IOHealthDetail
                         {
-                            Count = inputDevices.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)) && inputHealth.Any(e => e == HealthStatus.Unhealthy.ToString())),
-                            Percentage = (inputDevices.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(inputHealth.Count(x => x == HealthStatus.Unhealthy.ToString()) * 100) / inputHealth.Count() : 0.0
+                            Count = inputDevices.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)) && inputHealth.Any(e => e == HealthStatus.Critical.ToString())),
+                            Percentage = (inputDevices.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(inputHealth.Count(x => x == HealthStatus.Critical.ToString()) * 100) / inputHealth.Count() : 0.0
                         }
                     }
                 }
@@ -449,7 +449,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                     Category = row.Category,
                     Type = PanelStatusEntity.MapPanelModel(row.Type).ToString(),
                     Online = await _panelStateManager.IsLoggedIn(row.Identifier),
-                    Health = statusEntity?.GetHealthSummary() ?? HealthStatus.Unhealthy,
+                    Health = statusEntity?.GetHealthSummary() ?? HealthStatus.Critical,
                     State = statusEntity?.States.Where(e => !e.Value.Feature.HasValue || statusEntity.HasFeature((long)e.Value.Feature.Value)).ToDictionary(e => e.Key, e => e.Value.Value),
                     StatusId = $"{row.Identifier}::Output::{row.IndexOnPanel + (PRS_DOOR_TYPES.Contains(row.Type) ? 64 : 0)}",
                     DoorIndex = row.DoorIndex,
@@ -491,13 +491,13 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                         },
                         Degraded = new IOHealthDetail
                         {
-                            Count = outputHealth.Count(x => x == HealthStatus.Degraded.ToString()),
-                            Percentage = (double)(outputHealth.Count(x => x == HealthStatus.Degraded.ToString()) * 100) / outputHealth.Count()
+                            Count = outputHealth.Count(x => x == HealthStatus.Warning.ToString()),
+                            Percentage = (double)(outputHealth.Count(x => x == HealthStatus.Warning.ToString()) * 100) / outputHealth.Count()
                         },
                         Unhealthy = new IOHealthDetail
                         {
-                            Count = outputHealth.Count(x => x == HealthStatus.Unhealthy.ToString()),
-                            Percentage = (double)(outputHealth.Count(x => x == HealthStatus.Unhealthy.ToString()) * 100) / outputHealth.Count()
+                            Count = outputHealth.Count(x => x == HealthStatus.Critical.ToString()),
+                            Percentage = (double)(outputHealth.Count(x => x == HealthStatus.Critical.ToString()) * 100) / outputHealth.Count()
                         }
                     },
                     Online_Health = new IOOnlineHealthSummary
@@ -509,14 +509,14 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                         },
                         Online_Degraded = new IOHealthDetail
                         {
-                            Count = outputDevices.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)) && outputHealth.Any(e => e == HealthStatus.Degraded.ToString())),
-                            Percentage = (outputDevices.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(outputHealth.Count(x => x == HealthStatus.Degraded.ToString()) * 100) / outputHealth.Count() : 0.0
+                            Count = outputDevices.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)) && outputHealth.Any(e => e == HealthStatus.Warning.ToString())),
+                            Percentage = (outputDevices.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(outputHealth.Count(x => x == HealthStatus.Warning.ToString()) * 100) / outputHealth.Count() : 0.0
 
                         },
                         Online_Unhealthy = new IOHealthDetail
                         {
-                            Count = outputDevices.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)) && outputHealth.Any(e => e == HealthStatus.Unhealthy.ToString())),
-                            Percentage = (outputDevices.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(outputHealth.Count(x => x == HealthStatus.Unhealthy.ToString()) * 100) / outputHealth.Count() : 0.0
+                            Count = outputDevices.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)) && outputHealth.Any(e => e == HealthStatus.Critical.ToString())),
+                            Percentage = (outputDevices.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(outputHealth.Count(x => x == HealthStatus.Critical.ToString()) * 100) / outputHealth.Count() : 0.0
                         }
                     },
                     Offline_Health = new IOOfflineHealthSummary
@@ -528,13 +528,13 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                         },
                         Offline_Degraded = new IOHealthDetail
                         {
-                            Count = outputDevices.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)) && outputHealth.Any(e => e == HealthStatus.Degraded.ToString())),
-                            Percentage = (outputDevices.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(outputHealth.Count(x => x == HealthStatus.Degraded.ToString()) * 100) / outputHealth.Count() : 0.0
+                            Count = outputDevices.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)) && outputHealth.Any(e => e == HealthStatus.Warning.ToString())),
+                            Percentage = (outputDevices.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(outputHealth.Count(x => x == HealthStatus.Warning.ToString()) * 100) / outputHealth.Count() : 0.0
                         },
                         Offline_Unhealthy = new IOHealthDetail
                         {
-                            Count = outputDevices.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)) && outputHealth.Any(e => e == HealthStatus.Unhealthy.ToString())),
-                            Percentage = (outputDevices.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(outputHealth.Count(x => x == HealthStatus.Unhealthy.ToString()) * 100) / outputHealth.Count() : 0.0
+                            Count = outputDevices.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)) && outputHealth.Any(e => e == HealthStatus.Critical.ToString())),
+                            Percentage = (outputDevices.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(outputHealth.Count(x => x == HealthStatus.Critical.ToString()) * 100) / outputHealth.Count() : 0.0
                         }
                     }
                 }

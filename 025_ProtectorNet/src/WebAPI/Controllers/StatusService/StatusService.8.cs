@@ -88,7 +88,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                 IEnumerable<int> healthyEntities = GetEntitiesByHealth(session.TenantId, StatusEntityCategory.Camera, request.Health).Select(e => e.EntityId);
                 // With Good, only cameras whose Id is in the returned set are kept. With any other
                 // value, cameras whose Id is in that value's set are removed.
-                if (request.Health == HealthStatus.Good)
+                if (request.Health == HealthStatus.Healthy)
                     camerasQuery = camerasQuery.Where(e => healthyEntities.Contains(e.Id));
                 else
                     camerasQuery = camerasQuery.Where(e => !healthyEntities.Contains(e.Id));

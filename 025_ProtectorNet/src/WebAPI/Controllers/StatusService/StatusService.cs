@@ -182,9 +182,9 @@ public partial class StatusService : SydeRo
 
 		return status switch
 		{
-			HealthStatus.Normal => entities.Where(e => e.GetHealthSummary(true) == HealthStatus.Normal),
-			HealthStatus.Warning => entities.Where(e => e.GetHealthSummary(true) == HealthStatus.Normal || e.GetHealthSummary(true) == HealthStatus.Critical),
-			HealthStatus.Critical => entities.Where(e => e.GetHealthSummary(true) == HealthStatus.Normal || e.GetHealthSummary(true) == HealthStatus.Warning),
+			HealthStatus.Healthy => entities.Where(e => e.GetHealthSummary(true) == HealthStatus.Healthy),
+			HealthStatus.Warning => entities.Where(e => e.GetHealthSummary(true) == HealthStatus.Healthy || e.GetHealthSummary(true) == HealthStatus.Critical),
+			HealthStatus.Critical => entities.Where(e => e.GetHealthSummary(true) == HealthStatus.Healthy || e.GetHealthSummary(true) == HealthStatus.Warning),
 			_ => new List<IStatusEntity>()
 		};
 	}

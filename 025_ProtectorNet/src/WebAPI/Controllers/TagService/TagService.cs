@@ -149,7 +149,7 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
             db.Tags.Add(tag);
             // No SaveChangesAsync call appears here, so persisting the new tag rests on
             // SaveLinked.
-            await _adminActivityFactory.SaveLinked(db, tag, ActivityType.Add);
+            await _adminActivityFactory.SaveLinked(db, tag, ActivityType.Added);
 
             return new OkObjectResult(tag);
         }
@@ -187,7 +187,7 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
             if (!session.HasPermission(perm))
                 return Unauthorized();
 
-            _adminActivityFactory.Create(db, result, ActivityType.Edit);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             // When Validate fails it fills LastValidationResults, and those results become the
             // error response.
@@ -218,7 +218,7 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
             // that follows; the response carries just the id.
             db.Tags.Remove(result);
             var changeCount = await db.SaveChangesAsync();
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             return new OkObjectResult(new GenericDeleteResponse() { Id = id });
         }
     }

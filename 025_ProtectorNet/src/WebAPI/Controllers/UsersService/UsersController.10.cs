@@ -214,7 +214,7 @@ public partial class UsersController : SydeRo
                     CredentialAction = credentialAction
                 };
                 db.Cards.Add(card);
-                _adminActivityFactory.Create(db, user, ActivityType.Add, card);
+                _adminActivityFactory.Create(db, user, ActivityType.Added, card);
                 return new AddCardForUserResult(DataAnnotations.ValidationResult.Success, card);
             }
             if (card.User != null)
@@ -241,7 +241,7 @@ public partial class UsersController : SydeRo
                     Name = name
                 };
                 db.Cards.Add(card);
-                _adminActivityFactory.Create(db, user, ActivityType.Add, card);
+                _adminActivityFactory.Create(db, user, ActivityType.Added, card);
                 return new AddCardForUserResult(DataAnnotations.ValidationResult.Success, card);
             } else {
                 // The card exists but has no user, so the existing record is reassigned in place.
@@ -264,7 +264,7 @@ public partial class UsersController : SydeRo
             MobileCredential = isMobileCred ? new MobileCredential() : null
         };
         db.Cards.Add(card);
-        _adminActivityFactory.Create(db, user, ActivityType.Add, card);
+        _adminActivityFactory.Create(db, user, ActivityType.Added, card);
 
         return new AddCardForUserResult(DataAnnotations.ValidationResult.Success, card);
     }

@@ -93,7 +93,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             // Users sourced from Active Directory keep their directory name and username; sending
             // either property rejects the whole request.
-            if (result.UserSource == CommonActors.ObjectSource.ActiveDirectory
+            if (result.UserSource == CommonActors.ObjectSource.LDAP
                     && (request.Properties.Where(a => a.Name.ToLower() == "fullname").Any()
                     || request.Properties.Where(a => a.Name.ToLower() == "username").Any()))
             {
@@ -101,7 +101,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     new ValidationResult(Validation.UserLDAPNameChange));
             }
 
-            if (result.UserSource == CommonActors.ObjectSource.Entra
+            if (result.UserSource == CommonActors.ObjectSource.EntraId
                  && (request.Properties.Where(a => a.Name.ToLower() == "fullname").Any()
                  || request.Properties.Where(a => a.Name.ToLower() == "username").Any()))
             {
@@ -129,7 +129,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // A change into or out of ActiveDirectory is refused, for example ActiveDirectory to
             // Entra. A change between two other sources is allowed.
             if (oldUserSource != newUserSource
-                    && (oldUserSource == CommonActors.ObjectSource.ActiveDirectory || newUserSource == CommonActors.ObjectSource.ActiveDirectory))
+                    && (oldUserSource == CommonActors.ObjectSource.LDAP || newUserSource == CommonActors.ObjectSource.LDAP))
             {
                 return await ReturnValidationError(request,
                     new ValidationResult(Validation.UserSourceChange, new[] { nameof(User.UserSource) }));
@@ -459,12 +459,12 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 // Directory-fed fields are skipped without an error, so the rest of the request
                 // still saves.
-                if (result.UserSource == CommonActors.ObjectSource.ActiveDirectory && !String.IsNullOrEmpty(cfRecord.MappedToLDAPField))
+                if (result.UserSource == CommonActors.ObjectSource.LDAP && !String.IsNullOrEmpty(cfRecord.MappedToLDAPField))
                 {
                     //Operation not permitted
                     continue;
                 }
-                else if (result.UserSource == CommonActors.ObjectSource.Entra && entraMapping.Any(a => a.MapFrom == modName))
+                else if (result.UserSource == CommonActors.ObjectSource.EntraId && entraMapping.Any(a => a.MapFrom == modName))
                 {
                     //Operation not permitted
                     continue;
@@ -545,7 +545,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             // Created before saving, so it can capture the pending edit together with the custom
             // field changes collected above.
-            var adminActivity = _adminActivityFactory.Create<User>(db, result, ActivityType.Edit, a => a.AddRange(cfOverides));
+            var adminActivity = _adminActivityFactory.Create<User>(db, result, ActivityType.Modified, a => a.AddRange(cfOverides));
             //Very likely result has changed!
             if (Validate(result))
             {

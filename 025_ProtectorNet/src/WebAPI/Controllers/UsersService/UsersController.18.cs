@@ -92,8 +92,8 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             // Credentials whose source is EntraID cannot be edited here and are refused before any
             // value is read from the request.
-            if (credential.CardSource == ObjectSource.EntraID
-                || credential.CardSource == ObjectSource.EntraID)
+            if (credential.CardSource == ObjectSource.EntraId
+                || credential.CardSource == ObjectSource.EntraId)
             {
                 return await ReturnValidationError(request,
                     new System.ComponentModel.DataAnnotations.ValidationResult(Validation.APGCannotChangeEntraIDUsers)

@@ -369,7 +369,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // writes every pending change in one call.
             if (doSave)
             {
-                await _adminActivityFactory.SaveLinked(db, record, ActivityType.Created);
+                await _adminActivityFactory.SaveLinked(db, record, ActivityType.Added);
                 await db.SaveChangesAsync();
             }
 

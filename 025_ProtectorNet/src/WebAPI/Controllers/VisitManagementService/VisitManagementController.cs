@@ -1347,7 +1347,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                 Partitions = new List<int> { request.PartitionId }
             });
 
-            await _adminActivityFactory.SaveLinked(db, result.User, ActivityType.Add);
+            await _adminActivityFactory.SaveLinked(db, result.User, ActivityType.Added);
             await db.SaveChangesAsync();
 
             if (result.ValidationResult == ValidationResult.Success)

@@ -260,7 +260,7 @@ namespace ProtectorNet.DataMigrator.Importer
 
             // Floor one-time runs are imported only when the vendor supports elevators, since
             // floors exist only then.
-            if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.IngressElevators))
+            if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Elevators))
                 success = await DoImportWithReferences<FloorOTRExportModel, FloorOneTimeRunTimeZone>(importContainer, customer, importPart.FloorOTRS, importContainer.Db.FloorOneTimeRunTimeZones,
                     iModel =>
                         new FloorOneTimeRunTimeZone
@@ -457,7 +457,7 @@ namespace ProtectorNet.DataMigrator.Importer
                 }, iModel => iModel.Id, false);
             // Elevator panels are imported only when the vendor supports elevators. Without the
             // flag their readers, elevators and floors are skipped in the loop below.
-            if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.IngressElevators))
+            if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Elevators))
             {
                 success = await DoImportWithReferences(importContainer, customer, importPart.Panels.OfType<ELE8PanelExportModel>(),
                     importContainer.Db.Panels,
@@ -485,7 +485,7 @@ namespace ProtectorNet.DataMigrator.Importer
 
                     return result;
                 }, iModel => iModel.Id, false);
-            if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.IngressElevators))
+            if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Elevators))
             {
                 success = await DoImportWithReferences(importContainer, customer,
                     importPart.Panels.OfType<PRSElevPanelExportModel>(), importContainer.Db.Panels,
@@ -543,7 +543,7 @@ namespace ProtectorNet.DataMigrator.Importer
                         }, iModel => iModel.Id, false);
                     // Camera associations need both the video feature and the Cameras option,
                     // because the cameras they point to are imported only under that option.
-                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.VideoIntegration) &&
+                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Cameras) &&
                         (importContainer.ToImport == DataMigratorOptions.None ||
                          importContainer.ToImport.HasFlag(DataMigratorOptions.Cameras)))
                     {
@@ -595,7 +595,7 @@ namespace ProtectorNet.DataMigrator.Importer
                                     iModel.Description,
                                     iModel.IndexOnPanel.Value);
                             }, iModel => iModel.Id, false);
-                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.VideoIntegration) &&
+                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Cameras) &&
                         (importContainer.ToImport == DataMigratorOptions.None ||
                          importContainer.ToImport.HasFlag(DataMigratorOptions.Cameras)))
                     {
@@ -613,7 +613,7 @@ namespace ProtectorNet.DataMigrator.Importer
                     }
                     // A monitored door is tied to an input, so the inputs must be imported above
                     // before the doors.
-                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.ManagedMonitoredDoors))
+                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.MonitoredDoors))
                         success = await DoImportWithReferences(importContainer, customer, panel.Doors.OfType<MonitoredDoorExportModel>(), importContainer.Db.AllDoors,
                         iModel => new MonitoredDoor(
                             customer,
@@ -622,7 +622,7 @@ namespace ProtectorNet.DataMigrator.Importer
                             iModel.Name,
                             iModel.Description
                             ), iModel => iModel.Id, false);
-                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.VideoIntegration) &&
+                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Cameras) &&
                         (importContainer.ToImport == DataMigratorOptions.None ||
                          importContainer.ToImport.HasFlag(DataMigratorOptions.Cameras)))
                     {
@@ -640,7 +640,7 @@ namespace ProtectorNet.DataMigrator.Importer
                         }
                     }
                 }
-                else if (panel is ELE8PanelExportModel && _vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.IngressElevators))
+                else if (panel is ELE8PanelExportModel && _vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Elevators))
                 {
                     success = await DoImportWithReferences(importContainer, customer,
                         ((ELE8PanelExportModel)panel).Readers.OfType<ODMReaderExportModel>(),
@@ -722,7 +722,7 @@ namespace ProtectorNet.DataMigrator.Importer
                             return new Door(customer, panelInStore as DoorPanel, iModel.Name, iModel.Description,
                                 iModel.IndexOnPanel.Value);
                         }, iModel => iModel.Id, false);
-                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.VideoIntegration) &&
+                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Cameras) &&
                         (importContainer.ToImport == DataMigratorOptions.None ||
                          importContainer.ToImport.HasFlag(DataMigratorOptions.Cameras)))
                     {
@@ -760,7 +760,7 @@ namespace ProtectorNet.DataMigrator.Importer
                                     iModel.Description,
                                     iModel.IndexOnPanel.Value);
                             }, iModel => iModel.Id, false);
-                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.ManagedMonitoredDoors))
+                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.MonitoredDoors))
                         success = await DoImportWithReferences(importContainer, customer,
                             panel.Doors.OfType<MonitoredDoorExportModel>(), importContainer.Db.AllDoors,
                             iModel =>
@@ -778,7 +778,7 @@ namespace ProtectorNet.DataMigrator.Importer
                                         .FindReferenceByOriginalId<PRSInputConfiguration>(iModel.Input.Id)?.Id
                                 };
                             }, iModel => iModel.Id, false);
-                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.VideoIntegration) &&
+                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Cameras) &&
                         (importContainer.ToImport == DataMigratorOptions.None ||
                          importContainer.ToImport.HasFlag(DataMigratorOptions.Cameras)))
                     {
@@ -798,7 +798,7 @@ namespace ProtectorNet.DataMigrator.Importer
                         }
                     }
                 }
-                else if (panel is PRSElevPanelExportModel && _vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.IngressElevators))
+                else if (panel is PRSElevPanelExportModel && _vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Elevators))
                 {
                     success = await DoMergeImportWithReferences(importContainer, customer,
                         ((PRSElevPanelExportModel)panel).Inputs,
@@ -843,7 +843,7 @@ namespace ProtectorNet.DataMigrator.Importer
                                     RelayIndex = iModel.RelayIndex
                                 };
                             }, iModel => iModel.Id, false);
-                        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.VideoIntegration) &&
+                        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Cameras) &&
                             (importContainer.ToImport == DataMigratorOptions.None ||
                              importContainer.ToImport.HasFlag(DataMigratorOptions.Cameras)))
                             success = await DoImportWithReferences<CameraAssociationExportModel, CameraAssociation>(
@@ -1181,7 +1181,7 @@ namespace ProtectorNet.DataMigrator.Importer
         {
             // Without the elevator feature no floor time zones or groups are imported. Floors
             // would then fail to resolve them, but floors are not imported in that case either.
-            if (!_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.IngressElevators))
+            if (!_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Elevators))
                 return;
             var success = await DoImportWithReferences<FloorTimeZoneExportModel, FloorTimeZone>(importContainer, customer, importPart.FloorTimeZones, importContainer.Db.FloorTimeZones,
                 iModel =>

@@ -41,7 +41,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         [YamlMember("$i")] public int Id { get; set; }
         [YamlMember("nm")] public string Name { get; set; }
         [YamlMember("desc"), DefaultValue(null)] public string? Description { get; set; }
-        [YamlMember("src"), DefaultValue(ObjectSource.TALSATECLocal)] public ObjectSource GroupSource { get; set; }
+        [YamlMember("src"), DefaultValue(ObjectSource.Local)] public ObjectSource GroupSource { get; set; }
         [YamlMember("ldapId"), DefaultValue(null)] public Guid? LDAPId { get; set; }
         [YamlMember("ldapPath"), DefaultValue(null)] public string? LDAPPath { get; set; }
         [YamlMember("strtOn")] public DateTime? StartedOn { get; set; }

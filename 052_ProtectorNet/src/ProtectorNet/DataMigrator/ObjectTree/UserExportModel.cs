@@ -46,7 +46,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         [DefaultValue(null)]
         public string PermissionString { get; set; }
         [YamlMember("src")]
-        [DefaultValue(ObjectSource.Ui)]
+        [DefaultValue(ObjectSource.Local)]
         public ObjectSource Source { get; set; }
         [YamlMember("creds")]
         [DefaultValue(null)]

@@ -62,7 +62,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         [YamlMember("type")]
         public CredenialType CredentialType { get; set; }
 
-        [DefaultValue(ObjectSource.Manual)]
+        [DefaultValue(ObjectSource.Local)]
         [YamlMember("src")]
         public ObjectSource Source { get; set; }
 

@@ -106,7 +106,7 @@ namespace ProtectorNet.Assa.SessionStore
                                 {
                                     var oldTimezoneId = assign.UserTimeZoneId;
                                     assign.UserTimeZoneId = timeZoneId;
-                                    _adminActivityFactory.Create(db, dsr, ActivityType.ModifiedEntity, accessPoint);
+                                    _adminActivityFactory.Create(db, dsr, ActivityType.Modified, accessPoint);
                                     // Saving comes before the DSR push, so if the push throws, the
                                     // new zone stays stored and the exception is only logged.
                                     await db.SaveChangesAsync();
@@ -119,7 +119,7 @@ namespace ProtectorNet.Assa.SessionStore
                                 // without the old-zone argument.
                                 APGDSRLockAssignment assignment = new APGDSRLockAssignment() { AccessPrivilegeGroupId = apgId, UserTimeZoneId = timeZoneId, DSRAccessPointSerialNumber = accessPoint.SerialNumber };
                                 db.APGDSRLockAssignments.Add(assignment);
-                                _adminActivityFactory.Create(db, dsr, ActivityType.ModifiedEntity, accessPoint);
+                                _adminActivityFactory.Create(db, dsr, ActivityType.Modified, accessPoint);
                                 await db.SaveChangesAsync();
                                 bool response = await _odysseyDSRLink.AddDoorToDSRAuthorization(TenantId, apgId, dsr.Id, timeZoneId, reader.Id);
                             }
@@ -155,7 +155,7 @@ namespace ProtectorNet.Assa.SessionStore
                         var assignment = await db.APGDSRLockAssignments.FilterSoftDeleted().Where(e => e.AccessPrivilegeGroupId == apgId && e.DSRAccessPointSerialNumber == accessPoint.SerialNumber).FirstOrDefaultAsync();
                         db.APGDSRLockAssignments.Remove(assignment);
                         var apg = await db.AccessPrivilegeGroups.FilterSoftDeleted().Include(e => e.Users).Where(e => e.Id == apgId).FirstOrDefaultAsync();
-                        _adminActivityFactory.Create(db, dsr, ActivityType.ModifiedEntity, accessPoint);
+                        _adminActivityFactory.Create(db, dsr, ActivityType.Modified, accessPoint);
                         // The row is removed in the database before the DSR call, so it is already
                         // gone if that call fails.
                         await db.SaveChangesAsync();

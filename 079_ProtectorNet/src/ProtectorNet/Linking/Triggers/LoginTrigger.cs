@@ -33,7 +33,7 @@ namespace ProtectorNet.Linking.Triggers
 			Username = admin.Credentials?.Username ?? string.Empty;
 			// Local server time, unlike SystemTrigger, which uses UTC.
 			StartedOn = DateTime.Now;
-			LDAPLogin = admin.AuthenticationMethod == AuthenticationMethod.LDAP;
+			LDAPLogin = admin.AuthenticationMethod == AuthenticationMethod.Ldap;
 		}
 
 		public LoginTriggers TriggerType { get; set; }

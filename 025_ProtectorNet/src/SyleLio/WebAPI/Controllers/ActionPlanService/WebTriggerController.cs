@@ -15,7 +15,7 @@ using System.Text;
 
 namespace ProtectorNet.WebAPI.Controllers.ActionPlanService
 {
-    [FeatureGate(VendorFeatureFlags.Actions)]
+    [FeatureGate(VendorFeatureFlags.ActionControlEngine)]
     public class WebTriggerController : SydeRo
     {
         private readonly ILinkingCachedDataManager _linkingCacheClient;

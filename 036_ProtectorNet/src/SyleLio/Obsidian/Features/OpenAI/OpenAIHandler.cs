@@ -29,7 +29,7 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
 {
     public partial class OpenAIHandler : IObsidianFeature
     {
-        public VendorFeatureFlags? FeatureFlag => VendorFeatureFlags.VendorOpenAI;
+        public VendorFeatureFlags? FeatureFlag => VendorFeatureFlags.OpenAI;
         private ObsidianSignalRClientV2 _signalRClient; 
 
         protected readonly IHubContext<NotificationHub> _rtCommunicator;

@@ -115,7 +115,7 @@ using ProtectorNet.MultiTenant.Abstract;
                     return service;
                 }
                 
-                case DatabaseProviderType.Postgres:
+                case DatabaseProviderType.Postgre:
                 {
                     NpgsqlConnectionStringBuilder connectionString = new NpgsqlConnectionStringBuilder(connString);
                     // A local service is listed only when the host is "localhost" or this

@@ -136,7 +136,7 @@ namespace ProtectorNet.Native.Windows.Services
 
         private IServiceController? GetDatabaseService(DatabaseProviderType providerType, string connString)
         {
-            if (providerType == DatabaseProviderType.MSSql)
+            if (providerType == DatabaseProviderType.MSSQL)
             {
                 var connectionStringBuilder = new SqlConnectionStringBuilder(connString);
 
@@ -151,7 +151,7 @@ namespace ProtectorNet.Native.Windows.Services
                 return CreateController(ServiceCategory.SqlService, $"MSSQL${instance}", string.Format(SystemWide.MSSQLService, instance));
             }
 
-            if (providerType == DatabaseProviderType.PostgreSql)
+            if (providerType == DatabaseProviderType.Postgre)
             {
                 var connectionStringBuilder = new NpgsqlConnectionStringBuilder(connString);
 
