@@ -235,9 +235,9 @@ namespace App.SystemManager
             }
         }
 
-        private string GetProfilePicturePath(Guid? tenantId) => _pathLocator.GetUploadPath(tenantId, UploadType.ProfilePicture);
+        private string GetProfilePicturePath(Guid? tenantId) => _pathLocator.GetUploadPath(tenantId, UploadType.UserProfilePicture);
 
-        private string GetMapPicturePath(Guid? tenantId) => _pathLocator.GetUploadPath(tenantId, UploadType.MapPicture);
+        private string GetMapPicturePath(Guid? tenantId) => _pathLocator.GetUploadPath(tenantId, UploadType.Map);
 
         private async Task<string> GetConnectionString(Guid? tenantId)
         {

@@ -314,10 +314,10 @@ public class TenantService : SystemManagerBaseController
 
         // Uploads for the single site live under the Guid.Empty paths. Each folder's matching
         // files are moved into a subfolder named after the new tenant id.
-        var profilePicturePath = _pathLocator.GetUploadPath(Guid.Empty, UploadType.ProfilePicture);
+        var profilePicturePath = _pathLocator.GetUploadPath(Guid.Empty, UploadType.UserProfilePicture);
         var mapPicturePath = _pathLocator.GetUploadPath(Guid.Empty, UploadType.Map);
-        var notificationImagesPath = _pathLocator.GetUploadPath(Guid.Empty, UploadType.NotificationImages);
-        var notificationSoundsPath = _pathLocator.GetUploadPath(Guid.Empty, UploadType.NotificationSounds);
+        var notificationImagesPath = _pathLocator.GetUploadPath(Guid.Empty, UploadType.NotificationImage);
+        var notificationSoundsPath = _pathLocator.GetUploadPath(Guid.Empty, UploadType.NotificationSound);
 
 
         MigrateFolder(profilePicturePath, tenant.Id.ToString());

@@ -343,10 +343,10 @@ namespace App.SystemManager
 
             // Upload folders of the Guid.Empty placeholder are resolved here, and their files are
             // moved into a subfolder named after the new tenant id.
-            string profilePicturePath = _pathLocator.GetUploadPath(Guid.Empty, UploadType.ProfilePicture);
-            string mapPicturePath = _pathLocator.GetUploadPath(Guid.Empty, UploadType.MapPicture);
-            string notificationImagesPath = _pathLocator.GetUploadPath(Guid.Empty, UploadType.NotificationsImage);
-            string notificationSoundsPath = _pathLocator.GetUploadPath(Guid.Empty, UploadType.NotificationsSound);
+            string profilePicturePath = _pathLocator.GetUploadPath(Guid.Empty, UploadType.UserProfilePicture);
+            string mapPicturePath = _pathLocator.GetUploadPath(Guid.Empty, UploadType.Map);
+            string notificationImagesPath = _pathLocator.GetUploadPath(Guid.Empty, UploadType.NotificationImage);
+            string notificationSoundsPath = _pathLocator.GetUploadPath(Guid.Empty, UploadType.NotificationSound);
 
             MigrateFolder(profilePicturePath, tenant.Id.ToString());
             MigrateFolder(mapPicturePath, tenant.Id.ToString());

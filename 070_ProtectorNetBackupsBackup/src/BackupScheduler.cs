@@ -340,8 +340,8 @@ namespace ProtectorNet.Backups.Backup
 
 
         
-        private string GetProfilePicturePath(Guid? tenantId) => _pathLocator.GetUploadPath(tenantId, UploadType.ProfilePicture);
-        private string GetMapPicturePath(Guid? tenantId) => _pathLocator.GetUploadPath(tenantId, UploadType.MapPictures);
+        private string GetProfilePicturePath(Guid? tenantId) => _pathLocator.GetUploadPath(tenantId, UploadType.UserProfilePicture);
+        private string GetMapPicturePath(Guid? tenantId) => _pathLocator.GetUploadPath(tenantId, UploadType.Map);
         /// <summary>
         /// A null tenant uses the server's own connection string; otherwise the tenant record is
         /// looked up and its connection string is used.

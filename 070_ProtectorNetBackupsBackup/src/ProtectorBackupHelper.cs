@@ -120,9 +120,9 @@ namespace ProtectorNet.Backups.Backup
                 #region Backup User Profile Pictures
                 // Each upload category is added only when its flag is set and the tenant's folder
                 // exists; a missing folder is logged as skipped, not raised as an error.
-                if (backupSettings.BackupUserProfilePictures && Directory.Exists(_pathLocator.GetUploadPath(tenantId, UploadType.AccountProfilePicture)))
+                if (backupSettings.BackupUserProfilePictures && Directory.Exists(_pathLocator.GetUploadPath(tenantId, UploadType.UserProfilePicture)))
                 {
-                    var fileSection = FileBackupSection.CreateNew(backupDocument, BackupContentType.ProfileImages, BackupSectionOptions.None, _pathLocator.GetUploadPath(tenantId, UploadType.AccountProfilePicture));
+                    var fileSection = FileBackupSection.CreateNew(backupDocument, BackupContentType.ProfileImages, BackupSectionOptions.None, _pathLocator.GetUploadPath(tenantId, UploadType.UserProfilePicture));
                     backupDocument.AddSection(fileSection);
 
                     _log.LogInformation("Successfully backed up profile picture(s).");
@@ -156,9 +156,9 @@ namespace ProtectorNet.Backups.Backup
                 #endregion
 
                 #region notification sounds
-                if (backupSettings.BackupNotificationSounds && Directory.Exists(_pathLocator.GetUploadPath(tenantId, UploadType.NotificationTone)))
+                if (backupSettings.BackupNotificationSounds && Directory.Exists(_pathLocator.GetUploadPath(tenantId, UploadType.NotificationSound)))
                 {
-                    var fileSection = FileBackupSection.CreateNew(backupDocument, BackupContentType.NotificationSounds, BackupSectionOptions.None, _pathLocator.GetUploadPath(tenantId, UploadType.NotificationTone));
+                    var fileSection = FileBackupSection.CreateNew(backupDocument, BackupContentType.NotificationSounds, BackupSectionOptions.None, _pathLocator.GetUploadPath(tenantId, UploadType.NotificationSound));
                     backupDocument.AddSection(fileSection);
 
                     _log.LogInformation("Successfully backed up notification sound(s).");
@@ -169,9 +169,9 @@ namespace ProtectorNet.Backups.Backup
                 #endregion
 
                 #region card images
-                if (backupSettings.BackupCardImages && Directory.Exists(_pathLocator.GetUploadPath(tenantId, UploadType.CardImage)))
+                if (backupSettings.BackupCardImages && Directory.Exists(_pathLocator.GetUploadPath(tenantId, UploadType.CardTemplate)))
                 {
-                    var fileSection = FileBackupSection.CreateNew(backupDocument, BackupContentType.CardImages, BackupSectionOptions.None, _pathLocator.GetUploadPath(tenantId, UploadType.CardImage));
+                    var fileSection = FileBackupSection.CreateNew(backupDocument, BackupContentType.CardImages, BackupSectionOptions.None, _pathLocator.GetUploadPath(tenantId, UploadType.CardTemplate));
                     backupDocument.AddSection(fileSection);
 
                     _log.LogInformation("Successfully backed up card template image(s).");

@@ -308,10 +308,10 @@ namespace App.SystemManager.Controllers
                     }
                     else throw e;
                 }
-                RestoreFolder(doc, tenantId, UploadType.ProfilePictures, BackupContentType.ProfileImages);
-                RestoreFolder(doc, tenantId, UploadType.MapPictures, BackupContentType.MapImages);
-                RestoreFolder(doc, tenantId, UploadType.NotificationPictures, BackupContentType.NotificationPictures);
-                RestoreFolder(doc, tenantId, UploadType.NotificationSounds, BackupContentType.NotificationSounds);
+                RestoreFolder(doc, tenantId, UploadType.UserProfilePicture, BackupContentType.ProfileImages);
+                RestoreFolder(doc, tenantId, UploadType.Map, BackupContentType.MapImages);
+                RestoreFolder(doc, tenantId, UploadType.NotificationImage, BackupContentType.NotificationPictures);
+                RestoreFolder(doc, tenantId, UploadType.NotificationSound, BackupContentType.NotificationSounds);
                 if (shouldStop) await webService.Start();
             }
         }

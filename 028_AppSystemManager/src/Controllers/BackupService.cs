@@ -451,13 +451,13 @@ namespace App.SystemManager.Controllers
                 //ContentImages
                 RestoreFolder(doc, tenantId, UploadType.ContentImages, BackupContentType.ContentImages);
                 //MapImages
-                RestoreFolder(doc, tenantId, UploadType.MapImages, BackupContentType.MapImages);
+                RestoreFolder(doc, tenantId, UploadType.Map, BackupContentType.MapImages);
                 //Notifications Pictures
                 RestoreFolder(doc, tenantId, UploadType.Notifications, BackupContentType.NotificationsPicture);
                 //Notification Audio
-                RestoreFolder(doc, tenantId, UploadType.NotificationAudio, BackupContentType.NotificationSounds);
+                RestoreFolder(doc, tenantId, UploadType.NotificationSound, BackupContentType.NotificationSounds);
                 //Cards Images
-                RestoreFolder(doc, tenantId, UploadType.CardImages, BackupContentType.CardImages);
+                RestoreFolder(doc, tenantId, UploadType.CardTemplate, BackupContentType.CardImages);
 
                 //recording config files
                 RestoreFolder(doc, tenantId, _pathLocator.RecordingServerPath, BackupContentType.RecordingConfigFiles);

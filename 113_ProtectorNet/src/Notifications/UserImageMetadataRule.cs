@@ -32,7 +32,7 @@ namespace ProtectorNet.Notifications
             if (storedNotification?.UserNotification == null)
                 return false;
             // Expected file is "<UserId>.png" in the tenant's profile-picture upload folder.
-            string filePath = Path.Combine(_pathLocator.GetUploadPath(TenantId, UploadType.ProfilePicture), storedNotification.UserNotification.UserId.ToString() + ".png");
+            string filePath = Path.Combine(_pathLocator.GetUploadPath(TenantId, UploadType.UserProfilePicture), storedNotification.UserNotification.UserId.ToString() + ".png");
             // When the file is missing, the rule does not match and MetaData keeps its previous
             // value.
             if (File.Exists(filePath) == false)

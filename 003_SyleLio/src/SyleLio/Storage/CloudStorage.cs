@@ -45,7 +45,7 @@ public class CloudStorage : IFileStorage
     {
         await _cloudStorageService.DeletePhotoAsync(filePath);
 
-        if (uploadType == UploadType.ProfilePicture)
+        if (uploadType == UploadType.UserProfilePicture)
             _profilePictureIndex.RemovePictures(tenantId, filePath);
     }
 
@@ -79,7 +79,7 @@ public class CloudStorage : IFileStorage
     {
         var relativePath = "/content/cloud/";
         var cloudPath = "";
-        if (uploadType == UploadType.ProfilePicture)
+        if (uploadType == UploadType.UserProfilePicture)
         {
             cloudPath = UserProfilePictureIndex.GetBlobName(session.TenantId, id, filePath);
 
@@ -93,7 +93,7 @@ public class CloudStorage : IFileStorage
             return relativePath + cloudPath;
         }
 
-        if (UploadType.Maps == uploadType) cloudPath = $"Uploads/Maps/{session.TenantId}/{filePath}";
+        if (UploadType.Map == uploadType) cloudPath = $"Uploads/Maps/{session.TenantId}/{filePath}";
 
         var cloudFilePath = await _cloudStorageService.CheckFileExistAsync(cloudPath);
         if (cloudFilePath != null)
@@ -113,7 +113,7 @@ public class CloudStorage : IFileStorage
     {
         var relativePath = "/content/cloud/";
         var cloudPath = "";
-        if (uploadType == UploadType.ProfilePicture)
+        if (uploadType == UploadType.UserProfilePicture)
         {
             cloudPath = UserProfilePictureIndex.GetBlobName(tenantId, id, filePath);
 
@@ -125,7 +125,7 @@ public class CloudStorage : IFileStorage
             return cloudPath;
         }
 
-        if (UploadType.Maps == uploadType) cloudPath = $"Uploads/Maps/{tenantId}/{filePath}";
+        if (UploadType.Map == uploadType) cloudPath = $"Uploads/Maps/{tenantId}/{filePath}";
 
         var cloudFilePath = await _cloudStorageService.CheckFileExistAsync(cloudPath);
         if (cloudFilePath != null)
@@ -164,7 +164,7 @@ public class CloudStorage : IFileStorage
             }
         }
 
-        if (UploadType.Maps == uploadType)
+        if (UploadType.Map == uploadType)
         {
             using (var memoryStream = new MemoryStream(imageBytes))
             {
@@ -176,7 +176,7 @@ public class CloudStorage : IFileStorage
             }
         }
 
-        if (uploadType == UploadType.ProfilePicture)
+        if (uploadType == UploadType.UserProfilePicture)
         {
             using (var memoryStream = new MemoryStream(imageBytes))
             {
@@ -205,7 +205,7 @@ public class CloudStorage : IFileStorage
     {
         switch (uploadType)
         {
-            case UploadType.NotificationVoice:
+            case UploadType.NotificationSound:
                 using (var memoryStream = new MemoryStream(file))
                 {
                     var filePath =

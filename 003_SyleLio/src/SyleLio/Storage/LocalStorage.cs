@@ -81,7 +81,7 @@ public class LocalStorage : IFileStorage
     /// </summary>
     public Task<long?> GetProfilePictureTicksAsync(Guid tenantId, string userId, string fileName)
     {
-        var path = GetPathInside(_pathLocator.GetUploadPath(tenantId, UploadType.ProfilePicture), fileName);
+        var path = GetPathInside(_pathLocator.GetUploadPath(tenantId, UploadType.UserProfilePicture), fileName);
 
         return Task.FromResult<long?>(path is null || !File.Exists(path) ? null : File.GetLastWriteTimeUtc(path).Ticks);
     }
@@ -95,15 +95,15 @@ public class LocalStorage : IFileStorage
         string filePath)
     {
         var returnPath = relativePath;
-        if (uploadType == UploadType.ProfilePicture)
+        if (uploadType == UploadType.UserProfilePicture)
         {
             returnPath = returnPath + "UserProfilePictures/";
         }
-        else if (uploadType == UploadType.Maps)
+        else if (uploadType == UploadType.Map)
         {
             returnPath = returnPath + "Maps/";
         }
-        else if (uploadType == UploadType.NotificationVoice)
+        else if (uploadType == UploadType.NotificationSound)
         {
             returnPath = returnPath + "NotificationSounds/";
         }
@@ -134,15 +134,15 @@ public class LocalStorage : IFileStorage
         string filePath)
     {
         var returnPath = relativePath;
-        if (uploadType == UploadType.ProfilePicture)
+        if (uploadType == UploadType.UserProfilePicture)
         {
             returnPath = returnPath + "UserProfilePictures/";
         }
-        else if (uploadType == UploadType.Maps)
+        else if (uploadType == UploadType.Map)
         {
             returnPath = returnPath + "Maps/";
         }
-        else if (uploadType == UploadType.NotificationVoice)
+        else if (uploadType == UploadType.NotificationSound)
         {
             returnPath = returnPath + "NotificationSounds/";
             
@@ -181,11 +181,11 @@ public class LocalStorage : IFileStorage
         UploadType uploadType, string filePath)
     {
         var returnPath = "";
-        if (uploadType == UploadType.ProfilePicture)
+        if (uploadType == UploadType.UserProfilePicture)
         {
             returnPath = relativePath + "/UserProfilePictures/";
         }
-        else if (UploadType.Maps == uploadType)
+        else if (UploadType.Map == uploadType)
         {
             returnPath = relativePath + "/Maps/";
         }
@@ -202,7 +202,7 @@ public class LocalStorage : IFileStorage
 
         if (Directory.Exists(outputDir) == false) Directory.CreateDirectory(outputDir);
 
-        if (uploadType == UploadType.ProfilePicture)
+        if (uploadType == UploadType.UserProfilePicture)
         {
             var outputPath = GetPathInside(outputDir, filePath) ??
                              throw new ArgumentException("The file name must stay inside the upload folder.", nameof(filePath));
@@ -210,7 +210,7 @@ public class LocalStorage : IFileStorage
             return returnPath + filePath;
         }
 
-        if (UploadType.Maps == uploadType)
+        if (UploadType.Map == uploadType)
         {
             var outputPath = GetPathInside(outputDir, filePath) ??
                              throw new ArgumentException("The file name must stay inside the upload folder.", nameof(filePath));
@@ -237,14 +237,14 @@ public class LocalStorage : IFileStorage
     /// </summary>
     public async Task<string> SaveFileAsync(byte[] file, IAdminSession session, string id, UploadType uploadType)
     {
-        if (UploadType.NotificationVoice == uploadType) 
+        if (UploadType.NotificationSound == uploadType) 
         {
             var tenantPath = "";
             if (session.TenantId != Guid.Empty)
                 tenantPath = session.TenantId.ToString();
         
             var outputDir =
-                _pathLocator.GetUploadPath(session.TenantId, UploadType.NotificationVoice);
+                _pathLocator.GetUploadPath(session.TenantId, UploadType.NotificationSound);
 
             if (Directory.Exists(outputDir) == false) Directory.CreateDirectory(outputDir);
 

@@ -138,10 +138,10 @@ namespace ProtectorNet.WebServices.MapsService
                 {
                     //upload thumbnail version of image first
                     await _fileStorage.SaveFileAsync(UploadHelper.EncodePng(thumb), session, entity.Id.ToString(),
-                        UploadType.MapImages, entity.Id + "-thumb.png");
+                        UploadType.Map, entity.Id + "-thumb.png");
                     //upload regular version of image
                     await _fileStorage.SaveFileAsync(UploadHelper.EncodePng(source), session, entity.Id.ToString(),
-                        UploadType.MapImages, entity.Id + ".png");
+                        UploadType.Map, entity.Id + ".png");
                     // Both PNG encodings are finished by this point, so the source bitmap is no
                     // longer needed.
                     source.Dispose();

@@ -105,7 +105,7 @@ public partial class MapsController : SydeRo
 
         // Files are keyed by the map id as the folder, with "{id}-thumb.png" and "{id}.png" as
         // names; for id 42 these are "42-thumb.png" and "42.png".
-        var thumbPath = await _fileStorage.GetFilePathAsync(session, id.ToString(), UploadType.Maps, (id.ToString() + "-thumb.png"));
+        var thumbPath = await _fileStorage.GetFilePathAsync(session, id.ToString(), UploadType.Map, (id.ToString() + "-thumb.png"));
 
         // A null or empty path leaves PhotoThumb unset, so a map with no uploaded image still
         // returns OK.
@@ -114,7 +114,7 @@ public partial class MapsController : SydeRo
             result.PhotoThumb = thumbPath;
         }
 
-        var photoPath = await _fileStorage.GetFilePathAsync(session, id.ToString(), UploadType.Maps, (id.ToString() + ".png"));
+        var photoPath = await _fileStorage.GetFilePathAsync(session, id.ToString(), UploadType.Map, (id.ToString() + ".png"));
 
         if (!string.IsNullOrEmpty(photoPath))
         {
@@ -189,8 +189,8 @@ public partial class MapsController : SydeRo
                 using  SKBitmap thumb = UploadHelper.ResizeImage(mapImage, 400, height);
                 // Both files use the names GetMapImage looks up, so changing them here means
                 // changing them there and in Delete.
-                await _fileStorage.SaveFileAsync(UploadHelper.EncodePng(thumb), session, map.Id.ToString(), UploadType.Maps, map.Id.ToString() + "-thumb.png");
-                await _fileStorage.SaveFileAsync(UploadHelper.EncodePng(mapImage), session, map.Id.ToString(), UploadType.Maps, map.Id.ToString() + ".png");
+                await _fileStorage.SaveFileAsync(UploadHelper.EncodePng(thumb), session, map.Id.ToString(), UploadType.Map, map.Id.ToString() + "-thumb.png");
+                await _fileStorage.SaveFileAsync(UploadHelper.EncodePng(mapImage), session, map.Id.ToString(), UploadType.Map, map.Id.ToString() + ".png");
                 // Width and Height store the full image size, not the thumbnail size.
                 map.Width = mapImage.Width;
                 map.Height = mapImage.Height;
@@ -325,8 +325,8 @@ public partial class MapsController : SydeRo
         result.DoSoftDelete();
 
         // Both the thumbnail and the full image are removed, using the same file names Put writes.
-        await _fileStorage.DeleteFileAsync($"Uploads/Maps/{session.TenantId}/{result.Id}" + "-thumb.png", session, UploadType.Maps, (result.Id.ToString() + "-thumb.png"));
-        await _fileStorage.DeleteFileAsync($"Uploads/Maps/{session.TenantId}/{result.Id}" + ".png", session, UploadType.Maps, (result.Id.ToString() + ".png"));
+        await _fileStorage.DeleteFileAsync($"Uploads/Maps/{session.TenantId}/{result.Id}" + "-thumb.png", session, UploadType.Map, (result.Id.ToString() + "-thumb.png"));
+        await _fileStorage.DeleteFileAsync($"Uploads/Maps/{session.TenantId}/{result.Id}" + ".png", session, UploadType.Map, (result.Id.ToString() + ".png"));
 
         //a map has a has a relationship with multiple maps so we have to validate them.
         if (result.AboveMapId != null)

@@ -258,10 +258,10 @@ namespace ProtectorNet.WebServices.PartitionsService
             {
                 map.DoSoftDelete();
                 UploadHelper.DeleteUpload(
-                    session.TenantId, _pathLocator, String.Format("{0}.png", map.Id), UploadType.Maps);
+                    session.TenantId, _pathLocator, String.Format("{0}.png", map.Id), UploadType.Map);
 
                 UploadHelper.DeleteUpload(
-                    session.TenantId, _pathLocator, String.Format("{0}{1}.png", map.Id, "-thumb"), UploadType.Maps);
+                    session.TenantId, _pathLocator, String.Format("{0}{1}.png", map.Id, "-thumb"), UploadType.Map);
             }
 
             List<PhotoBadgeTemplate> PhotoBadgeTemplates = await db.PhotoBadgeTemplates.Where(e => e.PartitionId == id).ToListAsync();

@@ -234,7 +234,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                         // The profile photo is located by the user id, with the file name
                         // `{id}.png` under the profile photo upload type. A missing path or empty
                         // content rejects the request.
-                        var fileName = await _fileStorage.GetFilePathAsync(session.TenantId, addUserToDBResult.User.Id.ToString(), UploadType.UserProfilePhoto, $"{addUserToDBResult.User.Id}.png");
+                        var fileName = await _fileStorage.GetFilePathAsync(session.TenantId, addUserToDBResult.User.Id.ToString(), UploadType.UserProfilePicture, $"{addUserToDBResult.User.Id}.png");
 
                         if (string.IsNullOrEmpty(fileName))
                             return await BaseController.ReturnValidationError(request, new ValidationResult(Validation.ImageRequired));
