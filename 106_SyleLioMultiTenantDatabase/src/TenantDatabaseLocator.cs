@@ -46,7 +46,7 @@ public class TenantDatabaseLocator : ITenantDatabaseLocator
                     e.CommandTimeout(600);
                 });
                 break;
-            case DatabaseProviderType.Postgres:
+            case DatabaseProviderType.Postgre:
                 optionsBuilder.UseNpgsql(connString, e =>
                 {
                     e.MigrationsAssembly(typeof(MainDatabaseContext).Assembly.GetName().Name);

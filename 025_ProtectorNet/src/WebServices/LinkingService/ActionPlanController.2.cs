@@ -34,7 +34,7 @@ using ProtectorNet.Config.Abstract;
 namespace ProtectorNet.WebServices.LinkingService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-    [FeatureGate(VendorFeatureFlags.Event_Action_Plans)]
+    [FeatureGate(VendorFeatureFlags.ActionControlEngine)]
     public class ActionPlanController : SydeRo
     {
         private readonly ILinkingCachedDataManager _linkingCacheClient;
@@ -80,7 +80,7 @@ namespace ProtectorNet.WebServices.LinkingService
             IEnumerable<ActionDefinition> defs = null;
             // Without the RENBELIX_Alarm vendor feature, action definitions in the "RENBELIX Alarm" category
             // are hidden.
-            if (!_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.RENBELIX_Alarm))
+            if (!_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.RENBELIX))
             {
                 defs = gen.Generate().Where(e => e.Category != "RENBELIX Alarm").ToList();
             }
@@ -169,7 +169,7 @@ namespace ProtectorNet.WebServices.LinkingService
         [HttpGet("/api/Triggers/ByPrivilege/{Permission}")]
         [HttpGet("/api/ActionTriggers")]
         [HttpGet("/api/ActionTriggers/ByPrivilege/{Permission}")]
-        [RequiresAccessToAnyPartition(Permissions.ViewActionTrigger)]
+        [RequiresAccessToAnyPartition(Permissions.View_ActionTriggers)]
         public async Task<ActionResult<GenericPagedResponse<TriggerResult>>> QueryActionTriggers([FromQuery] GenericPagedRequest<TriggerResult> request, [FromRoute] Permissions? permission = null, [FromQuery] int ? partitionId = null, CancellationToken ct = default)
         {
             var db = await GetDb();
@@ -182,7 +182,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     session.CustomerId
                 ),
                 session,
-                permission ?? Permissions.ViewActionTrigger
+                permission ?? Permissions.View_ActionTriggers
             );
             
             // The partition filter is applied only when partitionId is supplied.
@@ -221,7 +221,7 @@ namespace ProtectorNet.WebServices.LinkingService
         }
 
         [HttpGet("/api/Triggers/{Id}")]
-        [RequiresAccessToAnyPartition(Permissions.ViewActionTrigger)]
+        [RequiresAccessToAnyPartition(Permissions.View_ActionTriggers)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<GenericFindResponse<ActionPlanTrigger>>> FindActionTrigger([FromRoute] int id, CancellationToken ct = default)
@@ -231,7 +231,7 @@ namespace ProtectorNet.WebServices.LinkingService
             var query = await PermissionQueryableHelpers.FilterActorByPermission(
                 ServiceExtensionHelpers.BindCustomer(db.ActionPlanTriggers, session.CustomerId),
                 session,
-                Permissions.ViewActionTrigger
+                Permissions.View_ActionTriggers
             )
                 .FirstOrDefaultAsync(e => e.Id == id, ct);
 
@@ -267,7 +267,7 @@ namespace ProtectorNet.WebServices.LinkingService
         }
 
         [HttpPost("/api/ActionPlans")]
-        [RequiresAccessToAnyPartition(Permissions.AddActionPlan)]
+        [RequiresAccessToAnyPartition(Permissions.Add_ActionPlans)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<GenericAddResponse>> AddActionPlan([FromBody] AddActionPlanRequest request)
@@ -280,7 +280,7 @@ namespace ProtectorNet.WebServices.LinkingService
             var partition = await PermissionQueryableHelpers.FilterPartitionByPermission(
                 ServiceExtensionHelpers.FilterSoftDeleted(db.Partitions),
                 session,
-                Permissions.AddActionPlan
+                Permissions.Add_ActionPlans
             )
                 .FirstOrDefaultAsync(e => e.Id == request.PartitionId);
 
@@ -300,10 +300,10 @@ namespace ProtectorNet.WebServices.LinkingService
                 Salt = CyvonixSecurityProvider.GetSalt()
             };
             db.ActionPlans.Add(entity);
-            await _adminActivityFactory.SaveLinked(db, entity, ActivityType.Add);
+            await _adminActivityFactory.SaveLinked(db, entity, ActivityType.Added);
             // Partition privileges are granted only after the plan has been saved, so the plan
             // already has its Id.
-            await InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache, Permissions.AddActionPlan, entity.PartitionId, entity);
+            await InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache, Permissions.Add_ActionPlans, entity.PartitionId, entity);
 
             return Ok(new GenericAddResponse
             {
@@ -375,7 +375,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 );
             }
 
-            _adminActivityFactory.Create(db, result, ActivityType.Modify);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
             var changes = await db.SaveChangesAsync();
             // Both the plan cache and the message cache entry "ActionPlan::<id>" are cleared after
             // saving, so the next run loads the new contents.
@@ -421,7 +421,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 return deviceValidation;
             }
 
-            _adminActivityFactory.Create(db, result, ActivityType.Modify);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
             await db.SaveChangesAsync();
             // We can only clear the device cache, which means if new, clear the current, but if old, clear both
             // Unfortunately we can't just clear the specific trigger, so we're loading it all per type still
@@ -472,7 +472,7 @@ namespace ProtectorNet.WebServices.LinkingService
         }
 
         [HttpPost("/api/Triggers")]
-        [RequiresAccessToAnyPartition(Permissions.AddActionTrigger)]
+        [RequiresAccessToAnyPartition(Permissions.Add_ActionTriggers)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
         public async Task<ActionResult<GenericAddResponse>> AddActionTrigger([FromBody] AddTriggerRequest request)
@@ -491,7 +491,7 @@ namespace ProtectorNet.WebServices.LinkingService
             var partition = await PermissionQueryableHelpers.FilterPartitionByPermission(
                 ServiceExtensionHelpers.FilterSoftDeleted(db.Partitions),
                 session,
-                Permissions.AddActionTrigger
+                Permissions.Add_ActionTriggers
             )
             .FirstOrDefaultAsync(e => e.Id == request.PartitionId);
 
@@ -500,8 +500,8 @@ namespace ProtectorNet.WebServices.LinkingService
             var actionPlan = await PermissionQueryableHelpers.FilterActorByPermission(
                 ServiceExtensionHelpers.FilterSoftDeleted(db.ActionPlans),
                 session,
-                Permissions.ViewActionPlan,
-                Permissions.AddActionTrigger
+                Permissions.View_ActionPlans,
+                Permissions.Add_ActionTriggers
             )
                 .FirstOrDefaultAsync(e => e.Id == request.ActionPlanId && e.CustomerId == session.CustomerId);
 
@@ -538,7 +538,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // The device is checked before the trigger is added. A trigger that points at a device
             // the caller cannot configure is never stored.
-            var validation = await ValidateDevice(session, db, entity, Permissions.AddActionTrigger);
+            var validation = await ValidateDevice(session, db, entity, Permissions.Add_ActionTriggers);
 
             if (validation != null)
             {
@@ -546,7 +546,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 return deviceValidation;
             }
             db.ActionPlanTriggers.Add(entity);
-            await _adminActivityFactory.SaveLinked(db, entity, ActivityType.Add);
+            await _adminActivityFactory.SaveLinked(db, entity, ActivityType.Added);
 
             switch (entity.TriggerType)
             {
@@ -601,7 +601,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 PermissionQueryableHelpers.FilterActorByPermissionWithFailover(
                     ServiceExtensionHelpers.FilterSoftDeleted(db.ActionPlans),
                     session,
-                    new[] { Permissions.ExecuteActionPlan, Permissions.LinkAddCommand }
+                    new[] { Permissions.Execute_ActionPlans, Permissions.LinkAddCommand }
                 ),
                 session.CustomerId
             )
@@ -622,7 +622,7 @@ namespace ProtectorNet.WebServices.LinkingService
                         PermissionQueryableHelpers.FilterActorByPermission(
                             ServiceExtensionHelpers.FilterSoftDeleted(db.ActionPlans),
                             session,
-                            Permissions.ExecuteActionPlan
+                            Permissions.Execute_ActionPlans
                         ),
                         session.CustomerId
                     )
@@ -639,7 +639,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 // Session variables from the body are passed through unchanged.
                 await _linkingManager.TriggerSystem(session.TenantId, session, actionPlan.CustomerId, actionPlan.PartitionId, actionPlan.Id, logLevel ?? ACELogLevel.Informational, SystemTriggers.ActionPlanExecute, request.SessionVars);
 
-                _adminActivityFactory.Create(db, actionPlan, ActivityType.Execute);
+                _adminActivityFactory.Create(db, actionPlan, ActivityType.ExecutedTarget);
                 await db.SaveChangesAsync();
 
             }
@@ -647,7 +647,7 @@ namespace ProtectorNet.WebServices.LinkingService
         }
 
         [HttpDelete("/api/ActionPlans/{Id}")]
-        [RequiresAccessToAnyPartition(Permissions.DeleteActionPlan)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_ActionPlans)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -660,7 +660,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     ServiceExtensionHelpers.FilterSoftDeleted(
                         db.ActionPlans),
                     session,
-                    Permissions.DeleteActionPlan
+                    Permissions.Delete_ActionPlans
                 ),
                 session.CustomerId
             )
@@ -682,7 +682,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // Plans are soft-deleted by stamping DeletedOn, so FilterSoftDeleted hides them from
             // every other endpoint.
             result.DeletedOn = _timeProvider.UtcNow();
-            _adminActivityFactory.Create(db, result, ActivityType.SoftDelete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             await db.SaveChangesAsync();
             // The plan cache is cleared only after the save succeeds, so a failed save leaves the
             // cache unchanged.
@@ -691,7 +691,7 @@ namespace ProtectorNet.WebServices.LinkingService
         }
 
         [HttpDelete("/api/Triggers/{Id}")]
-        [RequiresAccessToAnyPartition(Permissions.DeleteActionTrigger)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_ActionTriggers)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteActionTrigger([FromRoute] int id)
@@ -701,7 +701,7 @@ namespace ProtectorNet.WebServices.LinkingService
             var result = await PermissionQueryableHelpers.FilterActorByPermission(
                 ServiceExtensionHelpers.BindCustomer(db.ActionPlanTriggers, session.CustomerId),
                 session,
-                Permissions.DeleteActionTrigger
+                Permissions.Delete_ActionTriggers
             )
                 .FirstOrDefaultAsync(e => e.Id == id);
 
@@ -711,7 +711,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // The trigger row itself is removed, unlike plans, which are only stamped.
             db.Entry(result).State = EntityState.Deleted;
 
-            _adminActivityFactory.Create(db, result, ActivityType.SoftDelete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             await db.SaveChangesAsync();
 
             switch (result.TriggerType)

@@ -258,10 +258,10 @@ namespace ProtectorNet.WebServices.PartitionsService
             {
                 map.DoSoftDelete();
                 UploadHelper.DeleteUpload(
-                    session.TenantId, _pathLocator, String.Format("{0}.png", map.Id), UploadType.Maps);
+                    session.TenantId, _pathLocator, String.Format("{0}.png", map.Id), UploadType.Map);
 
                 UploadHelper.DeleteUpload(
-                    session.TenantId, _pathLocator, String.Format("{0}{1}.png", map.Id, "-thumb"), UploadType.Maps);
+                    session.TenantId, _pathLocator, String.Format("{0}{1}.png", map.Id, "-thumb"), UploadType.Map);
             }
 
             List<PhotoBadgeTemplate> PhotoBadgeTemplates = await db.PhotoBadgeTemplates.Where(e => e.PartitionId == id).ToListAsync();
@@ -442,7 +442,7 @@ namespace ProtectorNet.WebServices.PartitionsService
 
             // The activity record is added to the same context so that it is saved in the same
             // commit as the deletion.
-            _adminActivityFactory.Create<Partition>(db, dbPartition, ActivityType.Delete);
+            _adminActivityFactory.Create<Partition>(db, dbPartition, ActivityType.Deleted);
             await db.SaveChangesAsync();
 
             db.Database.CommitTransaction();

@@ -11,7 +11,7 @@ namespace ProtectorNet.WebServices.SecurityLevelsService
 {
     public partial class SecurityLevelsController
     {
-        [RequiresAccessToAnyPartition(Permissions.ManageCrisisLevels)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_CrisisLevels)]
         [HttpPut("/api/SecurityLevels/CrisisLevels/{Id}")]
         public async Task<ActionResult<GenericUpdateResponse>> Put([FromRoute]int id, [FromBody]ProtectorNet.WebAPI.Common.DTOs.GenericUpdateRequest request)
         {
@@ -29,7 +29,7 @@ namespace ProtectorNet.WebServices.SecurityLevelsService
                 request.Properties
             );
 
-            _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Modify);
+            _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Modified);
 
             // Validation runs after binding and logging but before SaveChangesAsync. On failure it
             // returns early, so nothing tracked on db is saved.

@@ -45,7 +45,7 @@ namespace ProtectorNet.WebServices.UsersService
             var reqCf = await GetAdminSession();
 
             bool updatingRead = request.Properties.Any(a => a.Name.Equals("CanReadAll", StringComparison.CurrentCultureIgnoreCase));
-            Permissions requiredPermission = updatingRead ? Permissions.EditAllUsers : Permissions.EditUsers;
+            Permissions requiredPermission = updatingRead ? Permissions.EditAllUsers : Permissions.Edit_Users;
 
             var result = await dbContext.Partitions.BindCustomer(reqCf.CustomerId).FilterSoftDeleted().Include(a => a.Users)
                            .ThenInclude(a => a.User).ThenInclude(a => a.Partitions).Include(a => a.Users).ThenInclude(a => a.User)
@@ -288,7 +288,7 @@ namespace ProtectorNet.WebServices.UsersService
                 }
             }
             var adminActivityBuilder = _adminActivityFactory.Create(dbContext,
-                    result, ActivityType.Edit, (i) => i.AddRange(cfOverides));
+                    result, ActivityType.Modified, (i) => i.AddRange(cfOverides));
 
             //prepare the response
             var umapResult = new GenericUpdateResponse();

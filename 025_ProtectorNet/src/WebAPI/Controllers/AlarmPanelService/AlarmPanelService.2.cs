@@ -27,7 +27,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService;
 
 [Route("api/AlarmPanels")]
 [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-[FeatureGate(VendorFeatureFlags.AlarmPanel)]
+[FeatureGate(VendorFeatureFlags.RENBELIX)]
 public class AlarmPanelService : SydeRo
 {
     readonly IStatusTracker _statusTracker;
@@ -178,7 +178,7 @@ public class AlarmPanelService : SydeRo
     
     [HttpPost("RENBELIX")]
     [ProducesResponseType(200)]
-    [RequiresAccessToAnyPartition(Permissions.Alarm_Panel_Add)]
+    [RequiresAccessToAnyPartition(Permissions.Add_AlarmPanels)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
     public async Task<ActionResult<AddRENBELIXPanelResponse>> AddRENBELIXAlarmPanel([FromBody] AddRENBELIXAlarmPanelRequest request)
     {
@@ -191,7 +191,7 @@ public class AlarmPanelService : SydeRo
 
         // The site must be one the caller may add alarm panels to; a site that exists but is not
         // permitted is reported as not found.
-        Site? site = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Alarm_Panel_Add).FirstOrDefaultAsync(e=>e.Id == request.SiteId);
+        Site? site = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Add_AlarmPanels).FirstOrDefaultAsync(e=>e.Id == request.SiteId);
         if (site == null)
             return ReturnNotFoundError(nameof(request.SiteId), request.SiteId);
 
@@ -218,13 +218,13 @@ public class AlarmPanelService : SydeRo
         
         db.RENBELIXAlarmPanels.Add(entity);
         // Record activity
-        _adminActivityFactory.Create(db, entity, ActivityType.EntityCreated);
+        _adminActivityFactory.Create(db, entity, ActivityType.Added);
         // The entity must be saved first so it has a generated Id before it is linked to the
         // site's partition; the partition link is written after this save, not within it.
         await db.SaveChangesAsync();
         // Links the new panel to the site's partition (and, by the name, to partitions the session
         // may add to) so later permission filters on the panel's Id can find it.
-        await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Alarm_Panel_Add, site.PartitionId, entity);
+        await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_AlarmPanels, site.PartitionId, entity);
         var result = new AddRENBELIXPanelResponse()
         {
             Id = entity.Id,
@@ -262,7 +262,7 @@ public class AlarmPanelService : SydeRo
         if (Validate(record) == false)
             return await ReturnValidationError(request, LastValidationResults.ToArray());
         // Record activity
-        _adminActivityFactory.Create(db, record, ActivityType.EntityUpdated);
+        _adminActivityFactory.Create(db, record, ActivityType.Updated);
 
         // changeCount is the number of rows written and may be zero when the bound values equal
         // the stored ones.
@@ -295,7 +295,7 @@ public class AlarmPanelService : SydeRo
             return await ReturnValidationError(request, LastValidationResults.ToArray());
         
         // Record activity
-        _adminActivityFactory.Create(db, record, ActivityType.EntityUpdated);
+        _adminActivityFactory.Create(db, record, ActivityType.Updated);
         // A master code change is pushed to the physical panel only when the request named
         // MasterCode; other property edits stay in the database alone. It runs before
         // SaveChangesAsync, so the panel is updated even if the save later fails.
@@ -321,7 +321,7 @@ public class AlarmPanelService : SydeRo
 
         // Only RENBELIX panels can be deleted here; other panel types under this id give 404.
         var record = await db.RENBELIXAlarmPanels
-            .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Alarm_Panel_Delete)
+            .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Delete_AlarmPanels)
             .FilterSoftDeleted()
             .Where(e => e.Id == id)
             .FirstOrDefaultAsync();
@@ -347,7 +347,7 @@ public class AlarmPanelService : SydeRo
         record.DoSoftDelete();
 
         // Record activity
-        _adminActivityFactory.Create(db, record, ActivityType.EntityDeleted);
+        _adminActivityFactory.Create(db, record, ActivityType.Deleted);
 
         // Panel, partitions, zones and the activity record are committed together.
         await db.SaveChangesAsync();

@@ -52,8 +52,8 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
             // rather than yield a default permission.
             var perm = type switch
             {
-                TagCategory.Doors => Permissions.Door_View | Permissions.Command_DownloadDevice,
-                TagCategory.Users => Permissions.User_View | Permissions.Command_DownloadDevice,
+                TagCategory.Doors => Permissions.View_Doors | Permissions.Command_DownloadDevice,
+                TagCategory.Users => Permissions.View_Users | Permissions.Command_DownloadDevice,
                 TagCategory.APG => Permissions.Apg_View
             };
             if (!session.HasPermission(perm))
@@ -86,8 +86,8 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
 
             var perm = tag.Category switch
             {
-                TagCategory.Doors => Permissions.Door_View | Permissions.Command_DownloadDevice,
-                TagCategory.Users => Permissions.User_View | Permissions.Command_DownloadDevice,
+                TagCategory.Doors => Permissions.View_Doors | Permissions.Command_DownloadDevice,
+                TagCategory.Users => Permissions.View_Users | Permissions.Command_DownloadDevice,
                 TagCategory.APG => Permissions.Apg_View
             };
             if (!session.HasPermission(perm))
@@ -101,13 +101,13 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
                     case TagCategory.Doors:
                         // Explicit collection loading runs the filtered query and attaches the
                         // matching doors to tag.Doors.
-                        await db.Entry(tag).Collection(t => t.Doors).Query().FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.Door_View | Permissions.Command_DownloadDevice).LoadAsync();
+                        await db.Entry(tag).Collection(t => t.Doors).Query().FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.View_Doors | Permissions.Command_DownloadDevice).LoadAsync();
                         break;
                     case TagCategory.Users:
                         // Users are reached through the customer's partitions, so a user visible
                         // in several partitions appears once after Distinct; the list keeps only
                         // users holding this tag and replaces tag.Users directly.
-                        tag.Users = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.User_View | Permissions.Command_DownloadDevice).Select(a => a.User).FilterSoftDeleted().Distinct().Where(u => u.Tags.Any(t => t.Id == tag.Id)).ToListAsync();
+                        tag.Users = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users | Permissions.Command_DownloadDevice).Select(a => a.User).FilterSoftDeleted().Distinct().Where(u => u.Tags.Any(t => t.Id == tag.Id)).ToListAsync();
                         break;
                     case TagCategory.APG:
                         // APGs are filtered by partition permission and attached to tag.Apgs the
@@ -132,8 +132,8 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
 
             var perm = request.Type switch
             {
-                TagCategory.Doors => Permissions.Door_View | Permissions.Command_DownloadDevice,
-                TagCategory.Users => Permissions.User_View | Permissions.Command_DownloadDevice,
+                TagCategory.Doors => Permissions.View_Doors | Permissions.Command_DownloadDevice,
+                TagCategory.Users => Permissions.View_Users | Permissions.Command_DownloadDevice,
                 TagCategory.APG => Permissions.Apg_View
             };
             if (!session.HasPermission(perm))
@@ -149,7 +149,7 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
             db.Tags.Add(tag);
             // No SaveChangesAsync call appears here, so persisting the new tag rests on
             // SaveLinked.
-            await _adminActivityFactory.SaveLinked(db, tag, ActivityType.Add);
+            await _adminActivityFactory.SaveLinked(db, tag, ActivityType.Added);
 
             return new OkObjectResult(tag);
         }
@@ -162,7 +162,7 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
             var session = await GetAdminSession();
             // A tag that FilterGlobalByPermission hides from this session yields null and is
             // reported as not found, just like a missing id.
-            var result = await db.Tags.Where(a => a.Id == id).FilterGlobalByPermission(session, Permissions.User_View_Reports | Permissions.User_Edit | Permissions.Door_Edit).FirstOrDefaultAsync();
+            var result = await db.Tags.Where(a => a.Id == id).FilterGlobalByPermission(session, Permissions.User_View_Reports | Permissions.Edit_Users | Permissions.Edit_Doors).FirstOrDefaultAsync();
             if (result == null)
                 return await ReturnValidationError(request, new ValidationResult(Lang.Validation.NotFound));
 
@@ -180,14 +180,14 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
 
             var perm = result.Category switch
             {
-                TagCategory.Doors => Permissions.Door_View | Permissions.Command_DownloadDevice,
-                TagCategory.Users => Permissions.User_View | Permissions.Command_DownloadDevice,
+                TagCategory.Doors => Permissions.View_Doors | Permissions.Command_DownloadDevice,
+                TagCategory.Users => Permissions.View_Users | Permissions.Command_DownloadDevice,
                 TagCategory.APG => Permissions.Apg_View
             };
             if (!session.HasPermission(perm))
                 return Unauthorized();
 
-            _adminActivityFactory.Create(db, result, ActivityType.Edit);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             // When Validate fails it fills LastValidationResults, and those results become the
             // error response.
@@ -210,7 +210,7 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
             var session = await GetAdminSession();
             // The same permission-narrowed lookup as EditTag decides whether the tag counts as
             // found.
-            var result = await db.Tags.Where(a => a.Id == id).FilterGlobalByPermission(session, Permissions.User_View_Reports | Permissions.User_Edit | Permissions.Door_Edit).FirstOrDefaultAsync();
+            var result = await db.Tags.Where(a => a.Id == id).FilterGlobalByPermission(session, Permissions.User_View_Reports | Permissions.Edit_Users | Permissions.Edit_Doors).FirstOrDefaultAsync();
             if (result == null)
                 return await ReturnValidationError(null, new ValidationResult(Lang.Validation.NotFound));
 
@@ -218,7 +218,7 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
             // that follows; the response carries just the id.
             db.Tags.Remove(result);
             var changeCount = await db.SaveChangesAsync();
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             return new OkObjectResult(new GenericDeleteResponse() { Id = id });
         }
     }

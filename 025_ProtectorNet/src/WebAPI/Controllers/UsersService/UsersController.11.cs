@@ -77,7 +77,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         /// - Add Users</remarks>
         /// <returns>Status 200 - Returns AddUserWithImageResponse</returns>
         /// <response code="200">Returns AddUserWithImageResponse</response>
-        [RequiresAccessToAnyPartition(Permissions.AddUsers)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Users)]
         [ServiceReturnType(typeof(GenericAddResponse))]
         [HttpPost("/api/Users")]
         public async Task<ActionResult<GenericAddResponse>> AddUser([FromBody] AddUser request)
@@ -214,7 +214,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 // Permissions are applied using only the first partition. `First()` requires the
                 // saved user to have at least one partition.
-                await _db.InclusivePartitionAdd(session, _privilegeCache, Permissions.AddUsers, addUserToDBResult.User.Partitions.First().PartitionId, addUserToDBResult.User);
+                await _db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Users, addUserToDBResult.User.Partitions.First().PartitionId, addUserToDBResult.User);
 
                 var isDSRUploaded = await _odysseyDSRLink.AddUserToDSR(session.TenantId, addUserToDBResult.User);
 
@@ -234,7 +234,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                         // The profile photo is located by the user id, with the file name
                         // `{id}.png` under the profile photo upload type. A missing path or empty
                         // content rejects the request.
-                        var fileName = await _fileStorage.GetFilePathAsync(session.TenantId, addUserToDBResult.User.Id.ToString(), UploadType.UserProfilePhoto, $"{addUserToDBResult.User.Id}.png");
+                        var fileName = await _fileStorage.GetFilePathAsync(session.TenantId, addUserToDBResult.User.Id.ToString(), UploadType.UserProfilePicture, $"{addUserToDBResult.User.Id}.png");
 
                         if (string.IsNullOrEmpty(fileName))
                             return await BaseController.ReturnValidationError(request, new ValidationResult(Validation.ImageRequired));
