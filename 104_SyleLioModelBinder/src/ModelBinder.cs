@@ -7,6 +7,12 @@ namespace ProtectorNet.ModelBinder;
 
 public static class ModelBinder
 {
+    /// <summary>
+    /// Binds without a database context, for models whose changes need no checks against it.
+    /// </summary>
+    public static Task Bind<T>(T model, IEnumerable<PatchPropertyUpdate> changes) =>
+        Bind<T, DbContext>(model, changes);
+
     public static async Task Bind<T, CT>(
         T model,
         IEnumerable<PatchPropertyUpdate> changes,

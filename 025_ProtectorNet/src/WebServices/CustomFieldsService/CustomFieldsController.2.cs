@@ -310,7 +310,7 @@ namespace ProtectorNet.WebServices.CustomFieldsService
             // Properties are bound onto the tracked entity first, then validated. SaveChangesAsync
             // is only called when validation passes, and a failure returns the validation results
             // instead.
-            await ModelBinder.Bind(result, request.Properties);
+            await ModelBinder.ModelBinder.Bind(result, request.Properties);
             _adminActivityFactory.Create(db, result, ActivityType.Update);	
             
             if (Validate(result))

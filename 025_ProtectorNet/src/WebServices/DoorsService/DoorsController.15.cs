@@ -91,12 +91,12 @@ namespace ProtectorNet.WebServices.DoorsService
                 }
 
                 else if (result is MonitoredDoor)
-                    await ModelBinder.Bind<MonitoredDoor, MainDatabaseContext>(result as MonitoredDoor, request.Properties, siteContext,
+                    await ModelBinder.ModelBinder.Bind<MonitoredDoor, MainDatabaseContext>(result as MonitoredDoor, request.Properties, siteContext,
                         ModelBinderCustomCheck<MonitoredDoor, MainDatabaseContext>.Create(a => a.Name, ValidateUniqueDoorName),
                         ModelBinderCustomCheck<MonitoredDoor, MainDatabaseContext>.Create(a => a.CameraIntegratorId, ValidateCameraIntegrator),
                         ModelBinderCustomCheck<MonitoredDoor, MainDatabaseContext>.Create(a => a.InputId, ValidateSelectedMonitoredDoorInput));
                 else if (result is UnmanagedDoor)
-                    await ModelBinder.Bind<UnmanagedDoor, MainDatabaseContext>(result as UnmanagedDoor, request.Properties, siteContext,
+                    await ModelBinder.ModelBinder.Bind<UnmanagedDoor, MainDatabaseContext>(result as UnmanagedDoor, request.Properties, siteContext,
                        ModelBinderCustomCheck<UnmanagedDoor, MainDatabaseContext>.Create(a => a.Name, ValidateUniqueDoorName),
                        ModelBinderCustomCheck<UnmanagedDoor, MainDatabaseContext>.Create(a => a.CameraIntegratorId, ValidateCameraIntegrator));
             }

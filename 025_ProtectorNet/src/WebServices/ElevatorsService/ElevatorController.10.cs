@@ -66,7 +66,7 @@ namespace ProtectorNet.WebServices.ElevatorsService {
                 // The request properties are written onto the tracked floor. The time zone,
                 // holiday group, floor number and name each get an extra check through the
                 // context.
-                await ModelBinder.Bind(floor,
+                await ModelBinder.ModelBinder.Bind(floor,
                                        request.Properties,
                                        context,
                                        ModelBinderCustomCheck<Floor, MainDatabaseContext>

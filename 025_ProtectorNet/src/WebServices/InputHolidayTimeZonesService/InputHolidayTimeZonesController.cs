@@ -202,7 +202,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 
             // The binder applies the requested properties to the tracked entity; a change to Name
             // is first checked by ValidateUniqueName.
-            await ModelBinder.Bind(result, request.Properties, db,
+            await ModelBinder.ModelBinder.Bind(result, request.Properties, db,
                 ModelBinderCustomCheck<HolidayInputGroupTimeZone, MainDatabaseContext>.Create(
                     a => a.Name,
                     ValidateUniqueName

@@ -167,7 +167,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
 
             // Binds only the supplied properties. A Name change goes through ValidateUniqueName
             // before it is applied.
-            await ModelBinder.Bind(result, request.Properties, db, ModelBinderCustomCheck<HolidayOutputGroupTimeZone, MainDatabaseContext>.Create(a => a.Name!, ValidateUniqueName));
+            await ModelBinder.ModelBinder.Bind(result, request.Properties, db, ModelBinderCustomCheck<HolidayOutputGroupTimeZone, MainDatabaseContext>.Create(a => a.Name!, ValidateUniqueName));
 
             if (!Validate(result))
             {

@@ -164,7 +164,7 @@ public class PanelsController : SydeRo
 
                 // Binds the request properties onto the panel, running the custom checks for MAC,
                 // name, site and motion; a failing check surfaces as the exception caught below.
-                await ModelBinder.Bind(doorPanel, request.Properties, db,
+                await ModelBinder.ModelBinder.Bind(doorPanel, request.Properties, db,
                     // mac address
                     ModelBinderCustomCheck<DoorPanel, MainDatabaseContext>.Create(a => a.PanelMacAddress, ValidateMacAddress),
                     // name
@@ -180,7 +180,7 @@ public class PanelsController : SydeRo
             }
             else if (panel is SchlageGateway schlageGateway)
             {
-                await ModelBinder.Bind(schlageGateway, request.Properties, db,
+                await ModelBinder.ModelBinder.Bind(schlageGateway, request.Properties, db,
                     // mac address
                     ModelBinderCustomCheck<SchlageGateway, MainDatabaseContext>.Create(a => a.PanelMacAddress, ValidateMacAddress),
                     // name
@@ -192,7 +192,7 @@ public class PanelsController : SydeRo
             }
             else if (panel is LocksetIntegrationGateway integrationGateway)
             {
-                await ModelBinder.Bind(integrationGateway, request.Properties, db,
+                await ModelBinder.ModelBinder.Bind(integrationGateway, request.Properties, db,
                     // mac address
                     ModelBinderCustomCheck<LocksetIntegrationGateway, MainDatabaseContext>.Create(a => a.PanelMacAddress, ValidateMacAddress),
                     // name
@@ -204,7 +204,7 @@ public class PanelsController : SydeRo
             }
             else if (panel is ElevatorPanel elevatorPanel)
             {
-                await ModelBinder.Bind(elevatorPanel, request.Properties, db,
+                await ModelBinder.ModelBinder.Bind(elevatorPanel, request.Properties, db,
                     // mac address
                     ModelBinderCustomCheck<ElevatorPanel, MainDatabaseContext>.Create(a => a.PanelMacAddress, ValidateMacAddress),
                     // name
@@ -216,7 +216,7 @@ public class PanelsController : SydeRo
             }
             else if (panel is IOPanel ioPanel)
             {
-                await ModelBinder.Bind(ioPanel, request.Properties, db,
+                await ModelBinder.ModelBinder.Bind(ioPanel, request.Properties, db,
                     // mac address
                     ModelBinderCustomCheck<IOPanel, MainDatabaseContext>.Create(a => a.PanelMacAddress, ValidateMacAddress),
                     // name

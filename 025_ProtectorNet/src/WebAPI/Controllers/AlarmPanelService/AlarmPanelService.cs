@@ -167,7 +167,7 @@ public class AlarmPanelService : SydeRo
 
         // Bind writes the request properties onto the tracked entity; if validation then fails the
         // method returns before saving, so the changes are dropped with the context.
-        await ModelBinder.Bind(record, request.Properties, db);
+        await ModelBinder.ModelBinder.Bind(record, request.Properties, db);
 
         if (!Validate(record))
             return await ReturnValidationError(request, LastValidationResults.ToArray());
@@ -199,7 +199,7 @@ public class AlarmPanelService : SydeRo
         var oldMasterCode = record.MasterCode;
         
         
-        await ModelBinder.Bind(record, request.Properties, db);
+        await ModelBinder.ModelBinder.Bind(record, request.Properties, db);
 
         if (!Validate(record))
             return await ReturnValidationError(request, LastValidationResults.ToArray());
