@@ -15,7 +15,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
 using ProtectorNet.Biometrics.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Lang;
 using ProtectorNet.ModelBinder;
 

@@ -18,7 +18,7 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using ProtectorNet.Biometrics.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Lang;
 using ProtectorNet.ModelBinder;
 

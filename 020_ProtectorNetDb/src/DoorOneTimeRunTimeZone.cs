@@ -5,7 +5,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
 using ProtectorNet.CommonActors;
 using System.ComponentModel.DataAnnotations;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.ModelBinder;
 using Lang = ProtectorNet.Lang;
 using Newtonsoft.Json;

@@ -12,7 +12,7 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
 using Microsoft.EntityFrameworkCore;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Lang;
 using ProtectorNet.PanelChangeTracker;
 using FieldDescriptionAttribute = ProtectorNet.CommonActors.FieldDescriptionAttribute;

@@ -7,7 +7,7 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using ProtectorNet.CommonActors;
 
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Lang;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.PanelChangeTracker;

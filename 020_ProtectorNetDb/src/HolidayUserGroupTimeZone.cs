@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Lang;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.PanelChangeTracker;

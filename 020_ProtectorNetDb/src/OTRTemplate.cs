@@ -5,7 +5,7 @@
  */
 using Newtonsoft.Json;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using System;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;

@@ -12,7 +12,6 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.AspNetCore.Http;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 

@@ -12,7 +12,7 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.AspNetCore.Http;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.APIKeyHelpers;
 using ProtectorNet.ModelBinder;
 using Microsoft.EntityFrameworkCore;

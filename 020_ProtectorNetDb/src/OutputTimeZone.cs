@@ -7,7 +7,7 @@
  */
 using Newtonsoft.Json;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Lang;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.PanelChangeTracker;

@@ -12,7 +12,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.Lang;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using Newtonsoft.Json;
 
 namespace ProtectorNet.Db

@@ -4,7 +4,7 @@
  * the list of devices it reports. Soft deletion goes through DeletedOn.
  */
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.ModelBinder;
 using System;
 using System.Collections.Generic;

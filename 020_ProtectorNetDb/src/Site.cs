@@ -13,7 +13,7 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Newtonsoft.Json;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Alarm;
 using ProtectorNet.Lang;

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Controllers;
 using ProtectorNet.Database;

@@ -19,7 +19,6 @@ using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.ACE.Server;

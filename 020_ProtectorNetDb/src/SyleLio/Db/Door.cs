@@ -5,7 +5,7 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.Utilities;

@@ -16,7 +16,6 @@ using ProtectorNet.ACE.Responses;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;

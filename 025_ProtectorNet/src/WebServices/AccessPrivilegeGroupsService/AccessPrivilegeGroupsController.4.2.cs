@@ -3,7 +3,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.ACE;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Lang;

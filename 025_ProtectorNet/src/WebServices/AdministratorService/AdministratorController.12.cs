@@ -18,7 +18,6 @@ using static ProtectorNet.ACE.Core;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Email;
 using ProtectorNet.EmailConfig;

@@ -4,7 +4,6 @@ using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.EmailConfig;
 using ProtectorNet.Lang;

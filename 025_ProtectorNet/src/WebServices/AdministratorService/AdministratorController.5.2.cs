@@ -11,7 +11,6 @@ using ProtectorNet.Auth.Abstract.Config;
 using ProtectorNet.Auth.CommonHelpers;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Controllers;
 using ProtectorNet.Database;
 using ProtectorNet.DateHelpers;

@@ -18,7 +18,6 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Config;
 using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Email;
 using ProtectorNet.Lang;

@@ -13,7 +13,6 @@ using ProtectorNet.Lang;
 using Microsoft.AspNetCore.SignalR;
 using ProtectorNet.RealTime;
 using ProtectorNet.RealTime.Abstract;
-using ProtectorNet.CommonValidators;
 using System.Collections.Generic;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.Auth;

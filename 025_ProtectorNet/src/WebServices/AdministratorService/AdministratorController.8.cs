@@ -16,7 +16,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Auth.Abstract.Config;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Abstract.Services;
 using ProtectorNet.NCE.Abstract.Middlewares;

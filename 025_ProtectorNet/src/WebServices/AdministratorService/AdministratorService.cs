@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using System.Collections.Generic;
 using CommonValidators = ProtectorNet.CommonValidators.CommonValidators;
 using ProtectorNet.Lang;

@@ -6,7 +6,7 @@ using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Modification;
 using ProtectorNet.Controllers.Gen1.Expressions;
 using ProtectorNet.Controllers.Gen1.Retrieval;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.Db.SQL;

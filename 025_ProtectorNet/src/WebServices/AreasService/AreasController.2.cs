@@ -5,7 +5,6 @@ using ProtectorNet.ACE.Server;
 using ProtectorNet.APB;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Database.SQL;
 using ProtectorNet.Db;
 using ProtectorNet.Email;

@@ -27,7 +27,6 @@ using ProtectorNet.APB;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Database.SQL;
 using ProtectorNet.Db;
 using ProtectorNet.DateHelpers;

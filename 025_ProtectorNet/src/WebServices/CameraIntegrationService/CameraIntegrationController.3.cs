@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.Mvc;
 using ProtectorNet.Auth.Mvc;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Controllers;
 using ProtectorNet.Database;

@@ -17,7 +17,6 @@ using ProtectorNet.Lang;
 using ProtectorNet.Db;
 using ProtectorNet.Auth;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 
 namespace ProtectorNet.WebServices.CameraIntegrationService
 {

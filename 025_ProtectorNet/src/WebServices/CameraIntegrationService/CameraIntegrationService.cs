@@ -9,7 +9,7 @@ using ProtectorNet.ACE.Abstract;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Database;
 using ProtectorNet.Db;

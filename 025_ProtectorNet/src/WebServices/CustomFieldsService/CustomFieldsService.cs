@@ -9,7 +9,7 @@
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.WebAPI.Common.DTOs;

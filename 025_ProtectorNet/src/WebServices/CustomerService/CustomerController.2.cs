@@ -27,7 +27,6 @@ using ProtectorNet.Config.Abstract;
 using System.Data;
 using Microsoft.FeatureManagement;
 using ProtectorNet.Db;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.Controllers.Gen1.Status;
 using ProtectorNet.DateHelpers;

@@ -15,7 +15,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.ByteTable;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Config.Abstract;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;

@@ -7,7 +7,6 @@ using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Database.SQL;
 using System;
 using System.ComponentModel;

@@ -9,7 +9,6 @@
  * ValidateUniqueName.
  */
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.WebAPI.Common;

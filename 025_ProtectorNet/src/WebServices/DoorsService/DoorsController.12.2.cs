@@ -5,7 +5,6 @@ using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.TaskManager;
 using ProtectorNet.WebAPI.Common.LongQuery;

@@ -20,7 +20,6 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.DateHelpers;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.WebAPI.Common;

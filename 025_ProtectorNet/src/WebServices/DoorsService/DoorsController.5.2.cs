@@ -11,7 +11,6 @@ using Microsoft.FeatureManagement.Mvc;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Config.Abstract.Panel;
 using ProtectorNet.Config.Abstract.Video;
 using ProtectorNet.Controllers.Gen1;

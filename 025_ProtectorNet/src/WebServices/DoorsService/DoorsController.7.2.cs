@@ -6,7 +6,6 @@ using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.AutomatedTask;
 using ProtectorNet.CbAutomation;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Controllers;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;

@@ -13,7 +13,6 @@ using Microsoft.FeatureManagement.Mvc;
 using Newtonsoft.Json;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CacheTools;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.WebAPI.Common;

@@ -26,7 +26,6 @@ using ProtectorNet.STID.Server;
 using ProtectorNet.Lang;
 using ProtectorNet.Lockset.Schlage.ManagementDatagrams;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.WebAPI.Common.DTOs.Devices.SoftwareUserDTOs;
 using ProtectorNet.ControllerHelper;

@@ -1,7 +1,6 @@
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.ACE;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;

@@ -26,7 +26,6 @@ using ProtectorNet.NCE.Expressions;
 using ProtectorNet.Obsidian;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.Auth;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.TaskManager;

@@ -1,5 +1,5 @@
 using System.ComponentModel.DataAnnotations;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Lang;
 
 namespace ProtectorNet.WebServices.FloorHolidayGroupsService

@@ -8,7 +8,6 @@ using ProtectorNet.Auth;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.ModelBinder;

@@ -19,7 +19,6 @@ using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Database;
 using ProtectorNet.MultiTenant.Abstract;

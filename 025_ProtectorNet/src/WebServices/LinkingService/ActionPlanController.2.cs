@@ -8,7 +8,6 @@ using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;

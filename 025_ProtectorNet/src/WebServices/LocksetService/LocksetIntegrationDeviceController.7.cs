@@ -24,7 +24,6 @@ using LocksetStatus = ProtectorNet.Lockset.Abstract.Status;
 using ProtectorNet.RuleManagement.Abstract;
 using Microsoft.AspNetCore.Routing;
 using ProtectorNet.Hardware.Abstract.Actions;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.RealTime.Obsidian;
 

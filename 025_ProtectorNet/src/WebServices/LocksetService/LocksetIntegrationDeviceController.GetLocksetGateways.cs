@@ -23,7 +23,6 @@ using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.Db.LocksetIntegations;
 using ProtectorNet.DocumentationAttributes;

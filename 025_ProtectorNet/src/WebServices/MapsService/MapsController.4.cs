@@ -45,7 +45,6 @@ using ProtectorNet.RealTime;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.WebAPI.Documentation;
 using ProtectorNet.WebAPI.Documentation.Abstract;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.PanelChangeTracker.Abstract;

@@ -22,7 +22,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using ProtectorNet.STID.Server;
 using ProtectorNet.NCE;
-using ProtectorNet.CommonValidators;
 using Microsoft.FeatureManagement.Mvc;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.StatusManager.Abstract;

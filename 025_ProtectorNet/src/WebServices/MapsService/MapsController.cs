@@ -19,7 +19,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Whisperer;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.ModelBinder;

@@ -23,7 +23,6 @@ using Microsoft.Extensions.Logging;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Database.SQL;
 using ProtectorNet.Db;
 using ProtectorNet.DateHelpers;

@@ -19,7 +19,6 @@ using Microsoft.FeatureManagement;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.ModelBinder;

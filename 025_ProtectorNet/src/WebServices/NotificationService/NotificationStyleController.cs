@@ -21,7 +21,6 @@ using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Lang;
 using ProtectorNet.Config.Abstract;

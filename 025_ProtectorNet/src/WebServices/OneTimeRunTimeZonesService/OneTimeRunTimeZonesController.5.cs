@@ -9,7 +9,6 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Controllers.Gen1;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;

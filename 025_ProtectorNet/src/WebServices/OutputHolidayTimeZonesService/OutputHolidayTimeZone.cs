@@ -1,5 +1,5 @@
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Lang;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -13,7 +13,6 @@ using Microsoft.AspNetCore.Mvc;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.CommonActors.WebServices;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.CommonValidators.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract.ModelBinder;

@@ -12,7 +12,7 @@ using ProtectorNet.ByteTable;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.Locksets.Schlage.Common;

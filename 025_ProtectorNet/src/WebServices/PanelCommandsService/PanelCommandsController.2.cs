@@ -11,7 +11,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.ByteTable;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.Lockset.Abstract.Configuration;
 using ProtectorNet.Lang;

@@ -2,7 +2,7 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Auth.Abstract.Attributes;
 using ProtectorNet.BiDirectionalLink;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Health.Abstract;

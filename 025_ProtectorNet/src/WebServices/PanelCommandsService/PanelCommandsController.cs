@@ -23,7 +23,7 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.BiDirectionalLink;
 using ProtectorNet.ByteTable;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;

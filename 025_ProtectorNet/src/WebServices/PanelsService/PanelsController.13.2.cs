@@ -7,7 +7,7 @@ using System.Net;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.CoreAPI.Common;
 using ProtectorNet.Db;

@@ -19,7 +19,6 @@ using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Db;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Lang;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.ModelBinder;

@@ -26,7 +26,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
-using ProtectorNet.CommonValidators;
 using static ProtectorNet.WebAPI.Common.BaseController;
 using ProtectorNet.Obsidian;
 using ProtectorNet.TaskManager;

@@ -28,7 +28,6 @@ using ProtectorNet.Site;
 using ProtectorNet.NCE.Abstract;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Database.SQL.Abstract;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.Notifications.Abstract;

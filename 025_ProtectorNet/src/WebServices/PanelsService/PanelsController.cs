@@ -22,7 +22,6 @@ using ProtectorNet.BiDirectionalLink;
 using ProtectorNet.ByteTable;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Abstract;

@@ -8,7 +8,6 @@ using Microsoft.EntityFrameworkCore;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Alarm;

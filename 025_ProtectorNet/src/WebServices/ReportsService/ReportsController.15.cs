@@ -8,7 +8,6 @@ using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Controllers.Gen1.Abstract.ReportService;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;

@@ -9,7 +9,6 @@ using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using Microsoft.EntityFrameworkCore;

@@ -22,7 +22,6 @@ using ProtectorNet.WebAPI.Common;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.Obsidian.Kaba;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
 

@@ -10,7 +10,7 @@ using System.Runtime.Serialization;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using CC = ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 
 namespace ProtectorNet.WebServices.UsersService
 {

@@ -15,7 +15,6 @@ using ProtectorNet.WebAPI.Common.DTOs;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
-using ProtectorNet.CommonValidators;
 using System.Diagnostics.Contracts;
 using ProtectorNet.Validators;
 using ProtectorNet.Notifications.MessageGenerator;

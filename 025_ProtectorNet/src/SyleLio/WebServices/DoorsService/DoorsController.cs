@@ -16,7 +16,6 @@ using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.DateHelpers;

@@ -3,7 +3,7 @@
  * and records any failures in the model state.
  */
 using System.ComponentModel.DataAnnotations;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Lang;
 
 namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService;

@@ -15,7 +15,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using ProtectorNet.ACE.Abstract;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Controllers;
 using ProtectorNet.Db;
 using ProtectorNet.Db.VMS;

@@ -20,7 +20,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.Cameras.Common;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.Db.VMS;
 using ProtectorNet.DateHelpers;

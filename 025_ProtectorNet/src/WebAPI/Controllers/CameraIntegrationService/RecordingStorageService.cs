@@ -16,7 +16,6 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.Cameras.Common.Recording;
 using ProtectorNet.Cameras.Recording;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Database;
 using ProtectorNet.DateHelpers;

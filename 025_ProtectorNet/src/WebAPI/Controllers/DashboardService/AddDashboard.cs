@@ -3,7 +3,7 @@
  * fixed set of special characters in the name and description.
  */
 using System.ComponentModel.DataAnnotations;
-using ProtectorNet.CommonValidators;
+using CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 

@@ -16,7 +16,6 @@ using ProtectorNet.CameraIntegration.Common;
 using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.Cameras.Recording;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Intercoms;
 using ProtectorNet.Intercoms.Abstract;

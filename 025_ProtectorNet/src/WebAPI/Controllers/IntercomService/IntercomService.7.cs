@@ -43,7 +43,6 @@ using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Database.Helpers;
 using ProtectorNet.WebAPI.Exceptions;
 using ProtectorNet.WebServices.Realtime;
-using ProtectorNet.CommonValidators;
 
 namespace ProtectorNet.WebAPI.Controllers.IntercomService;
 

@@ -19,7 +19,6 @@ using ProtectorNet.Db;
 using ProtectorNet.NCE;
 using ProtectorNet.Config.Abstract.FeatureFlag;
 using ProtectorNet.CacheTools;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.NCE.Common;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.MultiTenant.Database;

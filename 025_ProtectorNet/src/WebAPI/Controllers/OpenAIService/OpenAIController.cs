@@ -28,7 +28,6 @@ using ProtectorNet.Auth;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Config.Abstract.FeatureFlag;
 using ProtectorNet.CacheTools;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.DateHelpers;

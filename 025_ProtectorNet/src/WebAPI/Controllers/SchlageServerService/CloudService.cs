@@ -11,7 +11,6 @@ using ProtectorNet.Controllers;
 using ProtectorNet.Db;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Common.Filters;

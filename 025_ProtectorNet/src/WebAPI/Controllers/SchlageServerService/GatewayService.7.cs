@@ -3,7 +3,6 @@ using ProtectorNet.AdminActivity.Utilities;
 using ProtectorNet.Auth;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Database.SQL.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.NCE;

@@ -16,7 +16,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.ByteTable;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Controllers.API;
 using ProtectorNet.Controllers.API.DTO;
 using ProtectorNet.DateHelpers;

@@ -11,7 +11,6 @@ using Microsoft.AspNetCore.Http.HttpResults;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Controllers.SchlageWeb;

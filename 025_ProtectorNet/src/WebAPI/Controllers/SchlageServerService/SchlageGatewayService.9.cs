@@ -38,7 +38,6 @@ using Microsoft.AspNetCore.Http;
 
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.NCE.Expressions;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Lockset.Schlage.Common.Objects;
 using ProtectorNet.Lockset.Schlage.Common.Enums;

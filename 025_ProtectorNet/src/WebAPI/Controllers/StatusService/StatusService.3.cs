@@ -11,7 +11,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging.Abstractions;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Controllers.Gen1.Status;

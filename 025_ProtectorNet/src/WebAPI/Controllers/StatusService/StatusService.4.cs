@@ -19,7 +19,6 @@ using ProtectorNet.Db;
 using ProtectorNet.WebServices.Entities;
 using ProtectorNet.ACE;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Controllers.Controls;
 using ProtectorNet.Controllers.DeviceSignalR;
 using ProtectorNet.Controllers.Gen1;

@@ -23,7 +23,6 @@ using ProtectorNet.Biometrics.DTOs.Users;
 using ProtectorNet.Biometrics.Suprema.Server;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.DateHelpers;

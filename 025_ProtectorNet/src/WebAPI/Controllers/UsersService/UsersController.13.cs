@@ -15,7 +15,6 @@ using ProtectorNet.WebServices;
 using ProtectorNet.Email;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.Lang;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.CacheTools;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Cameras.Abstract;

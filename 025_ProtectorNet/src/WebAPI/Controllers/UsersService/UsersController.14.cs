@@ -12,7 +12,6 @@ using ProtectorNet.ACE;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Config;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;

@@ -16,7 +16,6 @@ using Newtonsoft.Json;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Database.SQL.Abstract;
 using ProtectorNet.Db;

@@ -13,7 +13,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.CommonActors.CardFormats;
 using ProtectorNet.CommonActors.PlanningActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Shared;
 using ProtectorNet.EmailConfig;

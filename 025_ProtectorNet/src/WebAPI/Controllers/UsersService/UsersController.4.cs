@@ -13,7 +13,6 @@ using ProtectorNet.ACE;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CacheTools;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.Email;

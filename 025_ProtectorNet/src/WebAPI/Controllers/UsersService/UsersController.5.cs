@@ -19,7 +19,6 @@ using ProtectorNet.Biometrics.Abstract.Factories;
 using ProtectorNet.Biometrics.Abstract.Interfaces;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Database;
 using ProtectorNet.Database.MultiTenant;

@@ -52,7 +52,6 @@ using ProtectorNet.MessageGenerator;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.MessageGenerator.Model;
 using ProtectorNet.Extensions.Helpers;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Config.Abstract;
