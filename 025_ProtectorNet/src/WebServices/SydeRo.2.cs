@@ -28,7 +28,6 @@ using ProtectorNet.RealTime;
 using ProtectorNet.Transactions;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.WebServices;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.Documentation.Abstract.Models;
 using ProtectorNet.WebServices.ReportsService;
 using System;

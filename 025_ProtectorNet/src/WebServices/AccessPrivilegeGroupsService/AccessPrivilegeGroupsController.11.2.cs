@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.Db;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;

@@ -27,7 +27,6 @@ using ProtectorNet.WebAPI.Common;
 using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.WebAPI.Common.Attributes;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using Microsoft.AspNetCore.Authorization;
 
 namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService

@@ -10,7 +10,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Common.DTOs.Models;
 using ProtectorNet.Linking.Triggers;

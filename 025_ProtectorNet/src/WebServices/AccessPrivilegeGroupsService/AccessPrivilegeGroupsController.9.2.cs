@@ -9,7 +9,6 @@ using ProtectorNet.Lang;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -24,7 +24,6 @@ using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Common.Exceptions;
 using ProtectorNet.WebAPI.Common.SensitiveData;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.Documentation.Abstract.Attributes;
 using System;
 using System.Collections.Generic;

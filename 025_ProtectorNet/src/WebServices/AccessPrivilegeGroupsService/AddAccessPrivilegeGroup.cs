@@ -3,7 +3,6 @@ using ProtectorNet.Lang;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Common.Exceptions;
 using ProtectorNet.WebAPI.Documentation.Abstract.Attributes;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

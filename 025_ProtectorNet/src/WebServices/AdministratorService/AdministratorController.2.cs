@@ -41,7 +41,6 @@ using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.TaskManager;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.Tokens;
 using ProtectorNet.WebAPI.Utilities;
 using ProtectorNet.WebServices.UsersService;

@@ -45,7 +45,6 @@ using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.WebAPI.Common.Mvc;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 namespace ProtectorNet.WebServices.AdministratorService
 {

@@ -20,7 +20,6 @@ using ProtectorNet.Auth.Abstract.Config;
 using Microsoft.AspNetCore.Authorization;
 using System.ComponentModel.DataAnnotations;
 using ProtectorNet.DateHelpers;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.CommonActors;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.AspNetCore.WebUtilities;

@@ -34,7 +34,6 @@ using ProtectorNet.Database.SQL;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using static ProtectorNet.CommonValidators.CommonConstants;
 using System;
 using System.ComponentModel.DataAnnotations;

@@ -21,7 +21,6 @@ using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.TaskManager;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -56,7 +56,6 @@ using ProtectorNet.Email.Generate;
 using ProtectorNet.STID.Server;
 using Microsoft.FeatureManagement.Mvc;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebServices;
 using ProtectorNet.WebServices.AuthService;
 

@@ -13,7 +13,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.WebAPI.Handlers.Documentation.CommandDocumentation;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.EntityFrameworkCore;

@@ -10,7 +10,6 @@ using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Controllers.Gen1.Status;
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using System.ComponentModel.DataAnnotations;
 using System.Security.Claims;
 

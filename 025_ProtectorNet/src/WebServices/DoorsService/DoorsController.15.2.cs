@@ -14,7 +14,6 @@ using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using System.Runtime.Serialization;
 using System.ComponentModel.DataAnnotations;
 using ProtectorNet.Controllers.Gen1;

@@ -11,7 +11,6 @@ using ProtectorNet.Db;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -30,7 +30,6 @@ using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 namespace ProtectorNet.WebServices.DoorsService
 {

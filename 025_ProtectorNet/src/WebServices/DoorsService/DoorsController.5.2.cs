@@ -28,7 +28,6 @@ using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.STID.Server;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.RealTime;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.AdminActivity;

@@ -17,7 +17,6 @@ using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.STID.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.Modules.Alarm;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;

@@ -32,7 +32,6 @@ using ProtectorNet.ACE.CommandClasses;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.Notifications.MessageGenerator;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 namespace ProtectorNet.WebServices.DoorsService
 {

@@ -11,7 +11,6 @@ using ProtectorNet.Notifications;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Common.Validators;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -18,7 +18,6 @@ using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.WebAPI.Common.DTOs;
 using STID.SDK_ASP_NET_WebAPI.Tools;
 using ProtectorNet.WebAPI.Common.CommonParents;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.Reflecting.Abstractions;
 using ProtectorNet.WebAPI.Reflecting;
 using ProtectorNet.NCE;

@@ -10,7 +10,6 @@ using ProtectorNet.NCE.Expressions;
 using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.TaskManager;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.Licensing.Abstract;

@@ -31,7 +31,6 @@ using ProtectorNet.ModelBinder;
 using ProtectorNet.TaskManager;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.Lang;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Licensing.Abstract;

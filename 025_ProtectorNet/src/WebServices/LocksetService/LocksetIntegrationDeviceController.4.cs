@@ -25,7 +25,6 @@ using ProtectorNet.Lockset.IntegrationEngine.Workflow;
 using ProtectorNet.Lockset.IntegrationEngine.Workflow.Recipes;
 using ProtectorNet.Lockset.IntegrationWorker.Hosting;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using System;
 using System.Collections.Generic;
 using System.IO;

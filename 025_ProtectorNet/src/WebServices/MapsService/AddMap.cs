@@ -10,7 +10,6 @@ using ProtectorNet.NCE;
 using ProtectorNet.Lang;
 using ProtectorNet.CommonActors;
 using ProtectorNet.WebAPI.Documentation;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 namespace ProtectorNet.WebServices.MapsService
 {

@@ -18,7 +18,6 @@ using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.CommonActors;
 using Microsoft.Net.Http.Headers;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using Microsoft.AspNetCore.Http.Features;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.AdminActivity;

@@ -44,7 +44,6 @@ using ProtectorNet.Lang;
 using ProtectorNet.RealTime;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.WebAPI.Documentation;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.PanelChangeTracker.Abstract;

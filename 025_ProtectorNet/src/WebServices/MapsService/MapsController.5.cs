@@ -13,7 +13,6 @@ using ProtectorNet.ACE.Server;
 using ProtectorNet.Lang;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using static ProtectorNet.Controllers.Gen1.Abstract.PanelModelHelpers;
 using System;
 using System.ComponentModel.DataAnnotations;

@@ -21,7 +21,6 @@ using ProtectorNet.ModelBinder;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using System.ComponentModel.DataAnnotations;
 using System.Linq.Expressions;
 using System.Reflection;

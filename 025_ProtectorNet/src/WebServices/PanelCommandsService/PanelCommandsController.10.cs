@@ -90,7 +90,6 @@ using Microsoft.FeatureManagement;
 using ProtectorNet.FM.Abstract;
 using ProtectorNet.Obsidian;
 using ProtectorNet.PanelMonitor.Abstract;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.Documentation.Middleware;
 using ProtectorNet.WebValidators.Implementations;
 using Microsoft.Extensions.Logging;

@@ -18,7 +18,6 @@ using ProtectorNet.Lang;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Reports;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebServices.AuthenticationService;
 using System.ComponentModel.DataAnnotations;
 

@@ -19,7 +19,6 @@ using ProtectorNet.NCE.Helpers;
 using ProtectorNet.NCE.Schlage;
 using ProtectorNet.WebAPI.Common.Abstract;
 using ProtectorNet.WebAPI.Common.Models;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 namespace ProtectorNet.WebServices.PanelCommandsService
 {

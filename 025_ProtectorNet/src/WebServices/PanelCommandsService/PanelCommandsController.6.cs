@@ -13,7 +13,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Documentation.Extensions;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.Db.Abstract.Response;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using Microsoft.AspNetCore.Authorization;

@@ -14,7 +14,6 @@ using ProtectorNet.Db.SQL.Abstract;
 using ProtectorNet.Engage.Abstract;
 using ProtectorNet.Lang;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 namespace ProtectorNet.WebServices.PanelCommandsService;
 

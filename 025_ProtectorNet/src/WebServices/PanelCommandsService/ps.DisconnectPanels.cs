@@ -8,7 +8,6 @@ using ProtectorNet.WebAPI.Common.Requests;
 using ProtectorNet.WebAPI.Common.Requests.Descriptors;
 using ProtectorNet.WebAPI.Common.Response;
 using ProtectorNet.WebAPI.Common.Validation;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 namespace ProtectorNet.WebServices.PanelCommandsService
 {

@@ -2,7 +2,6 @@ using System.ComponentModel.DataAnnotations;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.WebAPI.Common.Attributes;
 using ProtectorNet.WebAPI.Common.Requests.Descriptors;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 namespace ProtectorNet.WebServices.PanelCommandsService
 {

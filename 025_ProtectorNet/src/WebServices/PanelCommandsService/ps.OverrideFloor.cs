@@ -6,7 +6,6 @@ using ProtectorNet.Lang;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.WebAPI.Common.Attributes;
 using ProtectorNet.WebAPI.Common.Requests.Descriptors;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 namespace ProtectorNet.WebServices.PanelCommandsService {
     /// <summary>

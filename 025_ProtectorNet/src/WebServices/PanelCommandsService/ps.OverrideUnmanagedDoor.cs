@@ -3,7 +3,6 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Lang;
 using ProtectorNet.WebAPI.Common.Attributes;
 using ProtectorNet.WebAPI.Common.Requests.Descriptors;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 namespace ProtectorNet.WebServices.PanelCommandsService
 {

@@ -3,7 +3,6 @@ using ProtectorNet.NCE.Expressions;
 using ProtectorNet.WebAPI.Common.Attributes;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Common.Requests.Descriptors;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 namespace ProtectorNet.WebServices.PanelCommandsService {
     /// <summary>

@@ -15,7 +15,6 @@ using ProtectorNet.WebAPI.Common.Requests.Descriptors;
 using ProtectorNet.WebAPI.Common.Response;
 using ProtectorNet.WebAPI.Common.ServiceInterface;
 using ProtectorNet.WebAPI.Common.Validation;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 namespace ProtectorNet.WebServices.PanelCommandsService
 {

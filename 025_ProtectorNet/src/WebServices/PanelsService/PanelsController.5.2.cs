@@ -18,7 +18,6 @@ using ProtectorNet.STID.Server.Models.Responses;
 using ProtectorNet.TaskManager;
 using ProtectorNet.ValidationExtensions;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.Documentation.Helpers;
 using ProtectorNet.WebAPI.Models.Panels;
 using ProtectorNet.WebAPI.Models.Panels.Assemblers;

@@ -22,7 +22,6 @@ using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.Services.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebServices.PanelMonitoringService.AlertProperties;
 using ProtectorNet.Site;
 using ProtectorNet.NCE.Abstract;

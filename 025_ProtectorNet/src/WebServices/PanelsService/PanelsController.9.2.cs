@@ -38,7 +38,6 @@ using ProtectorNet.Controllers.Gen1.Abstract.Panels;
 using ProtectorNet.Controllers.Gen1.Panels;
 using ProtectorNet.Password;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using System.ComponentModel.DataAnnotations;
 
 namespace ProtectorNet.WebServices.PanelsService

@@ -1,4 +1,3 @@
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 namespace ProtectorNet.WebServices.ReportsService;
 

@@ -24,7 +24,6 @@ using ProtectorNet.Notifications.MessageGenerator;
 using ProtectorNet.Notifications.Model;
 using ProtectorNet.STID.Server;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -19,7 +19,6 @@ using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.Notifications.MessageGenerator;
 using ProtectorNet.WebAPI.Common.Results;
 using ProtectorNet.WebAPI.Common.Results.Specialized;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 #nullable enable
 

@@ -1,6 +1,5 @@
 using ProtectorNet.Lang;
 using System.ComponentModel.DataAnnotations;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.Database;
 
 namespace ProtectorNet.WebServices.UserHolidayGroupsService {

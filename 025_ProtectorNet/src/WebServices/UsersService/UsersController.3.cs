@@ -18,7 +18,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.ModelBinder;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.Linking;
 using Newtonsoft.Json;
 using ProtectorNet.Linking.Triggers;

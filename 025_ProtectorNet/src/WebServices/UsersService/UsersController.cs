@@ -31,7 +31,6 @@ using ProtectorNet.Notifications.MessageGenerator;
 using ProtectorNet.Db.SQL.Abstract;
 using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using System.Security.Claims;
 using LinqKit;
 using System.Net.Mail;

@@ -59,7 +59,6 @@ using ProtectorNet.License.Extensions;
 using Microsoft.AspNetCore.Mvc.Abstractions;
 using Microsoft.AspNetCore.Http.Features;
 using System.Net.Mime;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.Lockset.IntegrationWorker.Services.Abstract;
 using ProtectorNet.Lockset.IntegrationWorker.Commands;
 using ProtectorNet.Lockset.Abstract.Commands;

@@ -25,7 +25,6 @@ using ProtectorNet.TaskManager;
 using ProtectorNet.Database;
 using ProtectorNet.Database.SQL.Abstract;
 using ProtectorNet.WebAPI.Common.EndpintsNCE;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.Lang;
 using Microsoft.AspNetCore.Authorization;

@@ -23,7 +23,6 @@ using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.Common;
 using ProtectorNet.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.Events.Abstract;
 using ProtectorNet.Common.Extensions;
 using ProtectorNet.CommonActors;

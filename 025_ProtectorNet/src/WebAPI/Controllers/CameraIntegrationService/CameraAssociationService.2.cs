@@ -32,7 +32,6 @@ using ProtectorNet.TaskManager;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.ApiModels;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.Documentation.Abstract.Attributes;
 using ProtectorNet.Database;
 using ProtectorNet.WebAPI.Controllers.Gen1.Credential;

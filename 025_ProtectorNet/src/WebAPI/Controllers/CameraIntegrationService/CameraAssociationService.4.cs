@@ -32,7 +32,6 @@ using ProtectorNet.WebServices;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 using ProtectorNet.CommonActors;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.Licensing.Abstract;
 
 namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService

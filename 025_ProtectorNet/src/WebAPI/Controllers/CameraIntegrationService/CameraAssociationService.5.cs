@@ -18,7 +18,6 @@ using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebServices;
 using ProtectorNet.WebServices.CameraIntegrationService;
 using ProtectorNet.Cameras.Abstract;

@@ -14,7 +14,6 @@ using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebServices;
 
 namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService;

@@ -20,7 +20,6 @@ using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Controllers.IntercomService.Helpers;
 using ProtectorNet.WebAPI.Controllers.IntercomService.Serializers;
 using ProtectorNet.WebAPI.Controllers.IntercomService.Validators;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.VideoDistribution;
 using ProtectorNet.WebAPIPermissions;
 using ProtectorNet.WebServices;

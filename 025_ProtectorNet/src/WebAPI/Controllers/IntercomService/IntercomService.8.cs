@@ -24,7 +24,6 @@ using ProtectorNet.Notifications.MessageGenerator;
 using ProtectorNet.Reports;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.Filters;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.Models;
 using ProtectorNet.WebAPI.Models.Documentation;
 using ProtectorNet.WebServices;

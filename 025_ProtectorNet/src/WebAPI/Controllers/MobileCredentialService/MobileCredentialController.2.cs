@@ -6,7 +6,6 @@ using ProtectorNet.Db;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebServices;
 using ProtectorNet.WebServices.MobileCredential;
 using System;

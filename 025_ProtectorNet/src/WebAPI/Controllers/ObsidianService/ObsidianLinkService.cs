@@ -28,7 +28,6 @@ using ProtectorNet.Licensing.Abstract;
 using ProtectorNet.Obsidian;
 using ProtectorNet.Obsidian.Features.OpenAI;
 using ProtectorNet.PanelChangeTracker.Abstract;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.WebAPI.Common;

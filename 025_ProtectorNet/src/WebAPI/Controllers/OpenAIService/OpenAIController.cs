@@ -18,7 +18,6 @@ using ProtectorNet.Obsidian.Features.OpenAI.OpenAIServer;
 using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.WebAPI.Common.DTO;
 using ProtectorNet.WebAPI.Controllers.Gen1.Abstract;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebServices;
 using System.Net;
 using System.Threading.Tasks;

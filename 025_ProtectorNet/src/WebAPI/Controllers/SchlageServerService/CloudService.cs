@@ -38,7 +38,6 @@ using ProtectorNet.Lockset.Schlage.Common.DTO.EngageCloudDataStructures;
 using System.Text;
 using System.IO;
 using Microsoft.FeatureManagement;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.Lockset.Schlage.Common.DTO;
 using ProtectorNet.Licensing.Abstract;
 using System.Text.Json.Nodes;

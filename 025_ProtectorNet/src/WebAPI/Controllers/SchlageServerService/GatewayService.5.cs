@@ -14,7 +14,6 @@ using ProtectorNet.Lockset.Schlage.Server;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Controllers.Devices;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebServices;
 using static ProtectorNet.Lockset.Schlage.Common.Responses.SetHiLoStateResponse;
 using static System.Net.Mime.MediaTypeNames;

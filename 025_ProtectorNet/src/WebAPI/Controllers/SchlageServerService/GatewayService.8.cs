@@ -9,7 +9,6 @@ using ProtectorNet.Lockset.Schlage.Common.DTO.Enums;
 using ProtectorNet.STID.Server.Schlage;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Common.Validators;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.Documentation.Abstract.Swagger;
 using ProtectorNet.WebAPI.Helpers;
 using ProtectorNet.WebAPI.Sessions;

@@ -20,7 +20,6 @@ using ProtectorNet.Lockset.Schlage.Common.Requests;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Common.Query;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebServices;
 
 namespace ProtectorNet.WebAPI.Controllers.SchlageServerService;

@@ -6,7 +6,6 @@ using ProtectorNet.HC.CommonValidators;
 using ProtectorNet.HC.Lang;
 using ProtectorNet.MT.Abstract;
 using ProtectorNet.NCE.Expressions;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebServices;
 using ProtectorNet.WebServices.Extenstions;
 using System;

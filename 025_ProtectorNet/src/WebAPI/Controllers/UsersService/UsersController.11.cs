@@ -52,7 +52,6 @@ using ProtectorNet.Storage;
 using ProtectorNet.TaskManager;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.Requests.UsersService;
 using ProtectorNet.WebServices;
 using System.ComponentModel.DataAnnotations;

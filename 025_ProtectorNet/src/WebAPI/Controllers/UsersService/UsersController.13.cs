@@ -32,7 +32,6 @@ using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.RealTime;
 using ProtectorNet.StatusManager;
 using ProtectorNet.StatusManager.Abstract;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.ServiceHelpers;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.Auth;

@@ -28,7 +28,6 @@ using ProtectorNet.NotificationsMessageGenerator;
 using ProtectorNet.Obsidian;
 using ProtectorNet.ODSRLink.Abstract;
 using ProtectorNet.UserModels;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.Models.PingService;
 using ProtectorNet.WebAPI.Validators;
 using ProtectorNet.WebServices;

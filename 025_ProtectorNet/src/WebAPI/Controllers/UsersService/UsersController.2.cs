@@ -21,7 +21,6 @@ using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Controllers.TimeListService;
 using ProtectorNet.WebAPI.Controllers.UsersService.DTO;
 using ProtectorNet.WebAPI.Controllers.UsersService.DTO.Queries;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebServices;
 using ProtectorNet.WebServices.API;
 using ProtectorNet.WebServices.API.DTO;

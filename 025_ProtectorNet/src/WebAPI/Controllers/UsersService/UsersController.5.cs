@@ -42,7 +42,6 @@ using ProtectorNet.STID.Server.DTO;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Controllers.Gen1;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebServices;
 using System;
 using System.Collections.Generic;

@@ -12,7 +12,6 @@ using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.WebAPI.Common.Filters;
 using ProtectorNet.WebAPI.Common.Models;
 using ProtectorNet.WebAPI.Documentation;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebServices;
 using System;
 using System.Linq;

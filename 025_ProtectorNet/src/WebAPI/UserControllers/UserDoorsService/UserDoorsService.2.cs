@@ -20,7 +20,6 @@ using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using System.Linq.Expressions;
 
 namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService

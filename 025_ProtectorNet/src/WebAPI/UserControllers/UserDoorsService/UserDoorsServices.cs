@@ -23,7 +23,6 @@ using ProtectorNet.Reports.Custom;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Controllers;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.UserControllers.UserDoorsService.Dto;
 using ProtectorNet.WebServices;
 using System;
