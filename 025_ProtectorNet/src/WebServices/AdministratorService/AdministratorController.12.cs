@@ -301,7 +301,7 @@ public partial class AdministratorController:SydeRo
             return await ReturnValidationError(request, new ValidationResult(Validation.AdminDuplicate));
         }
         
-        if (authType == AuthenticationMethod.LDAP && session.LdapConfigured == false)
+        if (authType == AuthenticationMethod.Ldap && session.LdapConfigured == false)
         {
             return await ReturnValidationError(request, new ValidationResult(Validation.LdapNotConfigured));
         }
@@ -409,7 +409,7 @@ public partial class AdministratorController:SydeRo
         Administrator?              result      = await db.Administrators
             .Include(e=>e.Credentials)
             .BindCustomer(session.CustomerId)
-            .FilterGlobalByPermission(session, Permissions.AdministratorEdit)
+            .FilterGlobalByPermission(session, Permissions.Edit_Administrators)
             .FilterSoftDeleted()
             .FirstOrDefaultAsync(e => e.Id == id);
 
@@ -435,7 +435,7 @@ public partial class AdministratorController:SydeRo
             
         if (request.Properties.Any(e => e.Name == nameof(result.EmailAddress)))
         {
-            if (result.AuthenticationMethod == AuthenticationMethod.LDAP)
+            if (result.AuthenticationMethod == AuthenticationMethod.Ldap)
             {
                 return await ReturnValidationError(request, new ValidationResult(Validation.UserLDAPNameChange));
             }

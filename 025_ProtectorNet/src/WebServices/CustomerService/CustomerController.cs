@@ -485,7 +485,7 @@ namespace ProtectorNet.WebServices.CustomerService
                 }
 
                 //Log the activity
-                _adminActivityFactory.Create(db, result, ActivityType.Edit);
+                _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
                 //Ensure our model is valid
                 if (Validate(result))

@@ -1017,7 +1017,7 @@ namespace ProtectorNet.WebServices.DoorsService
 					}
 
 					reader.DigitalInputOptions = DigitalIOMonitoringOption.NotUsedAndDisabled;
-					_adminActivityFactory.Create(db, reader, ActivityType.UpdateRecord);
+					_adminActivityFactory.Create(db, reader, ActivityType.Updated);
 					await db.SaveChangesAsync();
 				}
 				else
@@ -1056,7 +1056,7 @@ namespace ProtectorNet.WebServices.DoorsService
 					}
 
 					reader.DigitalInputOptions = DigitalIOMonitoringOption.NotUsedAndDisabled;
-					_adminActivityFactory.Create(db, reader, ActivityType.UpdateRecord);
+					_adminActivityFactory.Create(db, reader, ActivityType.Updated);
 					await db.SaveChangesAsync();
 				}
 

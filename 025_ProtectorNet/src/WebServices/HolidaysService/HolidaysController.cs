@@ -793,7 +793,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			// property for this holiday.
 			var changes = this.FindChanges(db, result.Id, c => c.Entity.Id);
 			if (changes.CurrentValues.Properties.Count > 0)
-				_adminActivityFactory.Create(db, result, ActivityType.Modify);
+				_adminActivityFactory.Create(db, result, ActivityType.Modified);
 			// Validate checks the bound entity. On failure the LastValidationResults it left are
 			// returned, and the pending activity is dropped with the context.
 			if (Validate(result))
@@ -812,14 +812,14 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// Soft delete: the holiday is found through DeleteHoliday and marked by DoSoftDelete. The
 		/// context's Remove is never called.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.DeleteHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.Delete_Holidays)]
 		[HttpDelete("/api/Holidays/{id}")]
 		public async Task<ActionResult<GenericDeleteResponse>> Delete([FromRoute] int id)
 		{
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var result = await db.Holidays.FilterActorByPermission(session, Permissions.DeleteHoliday)
+			var result = await db.Holidays.FilterActorByPermission(session, Permissions.Delete_Holidays)
 				.Where(a => a.Id == id)
 				.FilterSoftDeleted()
 				.FirstOrDefaultAsync();
@@ -1054,7 +1054,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 						holiday.PresetHolidayType = request.PresetHolidayType;
 
 					db.Holidays.Add(holiday);
-					_adminActivityFactory.Create(db, holiday, ActivityType.Add);
+					_adminActivityFactory.Create(db, holiday, ActivityType.Added);
 				}
 			}
 

@@ -54,7 +54,7 @@ namespace ProtectorNet.WebServices.LinkingService
     /// partition permission attribute on top of that.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    [FeatureGate(VendorFeatureFlags.ActionPlans)]
+    [FeatureGate(VendorFeatureFlags.ActionControlEngine)]
     public class ActionPlanController : SydeRo
     {
         /// <summary>
@@ -126,7 +126,7 @@ namespace ProtectorNet.WebServices.LinkingService
         /// </summary>
         [ActionPlanFeature]
         [HttpGet("/api/ActionPlans/ActionDefinitions")]
-        [RequiresAccessToAnyPartition(Permissions.EditActionPlans)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_ActionPlans)]
         public ActionResult<ActionDefinitionResponse> GetActionDefinitions()
         {
             // Generator is given the service provider and the action locator and builds the
@@ -135,7 +135,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // When the vendor flags lack the RENBELIXAlarm bit, every definition whose Category is
             // exactly "RENBELIX Alarm" is dropped. HasFlag tests only that bit, so any other flags
             // present make no difference. With the bit set, the full list is returned unfiltered.
-            var definitions = _vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.RENBELIXAlarm) ? generator.Generate().ToList() : generator.Generate().Where(e => e.Category != "RENBELIX Alarm").ToList();
+            var definitions = _vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.RENBELIX) ? generator.Generate().ToList() : generator.Generate().Where(e => e.Category != "RENBELIX Alarm").ToList();
             return new OkObjectResult(new ActionDefinitionResponse(definitions));
         }
 
@@ -183,7 +183,7 @@ namespace ProtectorNet.WebServices.LinkingService
         /// <param name="partitionId">Partition id of the global variables to retrieve</param>
         [ActionPlanFeature]
         [HttpGet("/api/ActionPlans/GlobalVars/{partitionId}")]
-        [RequiresAccessToAnyPartition(Permissions.EditActionPlans)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_ActionPlans)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<ListGlobalVariablesResponse>> GetGlobalVars([FromRoute] int partitionId, CancellationToken ct = default(CancellationToken))
@@ -196,7 +196,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // Otherwise the method returns 404 before the variables table is queried at all.
             var partition = await db.Partitions
                 .FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.EditActionPlans)
+                .FilterPartitionByPermission(session, Permissions.Edit_ActionPlans)
                 .Where(e => e.Id == partitionId)
                 .FirstOrDefaultAsync(ct);
 
@@ -298,7 +298,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // The Execute activity is recorded only after the trigger call returns. The save that
             // follows persists that activity record, the only change tracked in this context.
-            _adminActivityFactory.Create(db, actionPlan, ActivityType.Execute);
+            _adminActivityFactory.Create(db, actionPlan, ActivityType.ExecutedTarget);
             await db.SaveChangesAsync();
 
             return new OkObjectResult(new BaseResponse());
@@ -351,7 +351,7 @@ namespace ProtectorNet.WebServices.LinkingService
         /// <returns>The result of the action</returns>
         [ActionPlanFeature]
         [HttpPut("/api/ActionPlans/{id}")]
-        [RequiresAccessToAnyPartition(Permissions.EditActionPlans)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_ActionPlans)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateActionPlan([FromRoute] int id, [FromBody] GenericUpdateRequest request)
@@ -386,7 +386,7 @@ namespace ProtectorNet.WebServices.LinkingService
             var result = await db.ActionPlans
                 .FilterSoftDeleted()
                 .BindCustomer(session.CustomerId)
-                .FilterActorByPermission(session, Permissions.EditActionPlans)
+                .FilterActorByPermission(session, Permissions.Edit_ActionPlans)
                 .Where(a => a.Id == id)
                 .FirstOrDefaultAsync();
 
@@ -442,7 +442,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // The Update activity is added before the save so that it commits in the same
             // SaveChangesAsync as the plan changes.
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
 
             // SaveChangesAsync returns the number of state entries written, including the activity
             // record, and this is sent back to the caller as Changes.
@@ -707,7 +707,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // The activity and the trigger changes commit together in one save. Caches and timer
             // tasks are touched only once that save has succeeded.
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
             await db.SaveChangesAsync();
 
             // The new type's cache is always cleared, and the old type's as well when the type
@@ -800,7 +800,7 @@ namespace ProtectorNet.WebServices.LinkingService
         /// <returns>The result of the action</returns>
         [ActionPlanFeature]
         [HttpDelete("/api/ActionPlans/{id}")]
-        [RequiresAccessToAnyPartition(Permissions.DeleteActionPlans)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_ActionPlans)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -813,7 +813,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // twice returns 404 the second time.
             var result = await db.ActionPlans
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.DeleteActionPlans)
+                .FilterActorByPermission(session, Permissions.Delete_ActionPlans)
                 .Where(a => a.Id == id)
                 .BindCustomer(session.CustomerId)
                 .FirstOrDefaultAsync();
@@ -833,7 +833,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // controller afterwards.
             result.DeletedOn = _timeProvider.UtcNow();
 
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             await db.SaveChangesAsync();
 
             // The cached plan is cleared after the save, keyed by the plan's own CustomerId and
@@ -877,7 +877,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // The Delete activity is created from the loaded trigger before the save, so it
             // commits together with the row removal.
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             await db.SaveChangesAsync();
 
             // TriggerType is read from the in-memory entity after the save. The entity still holds
@@ -964,7 +964,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     // permission rules, with ViewDoors combined with the caller's permission.
                     var door = await db.AllDoors
                         .FilterSoftDeleted()
-                        .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.ViewDoors, permission)
+                        .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors, permission)
                         .Where(e => e.Id == trigger.DeviceId)
                         .AnyAsync();
 
@@ -978,7 +978,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     // filter.
                     var floor = await db.Elevators
                         .FilterSoftDeleted()
-                        .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.ViewElevators, permission)
+                        .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators, permission)
                         .SelectMany(e => e.Floors)
                         .FilterSoftDeleted()
                         .Where(e => e.Id == trigger.DeviceId)
@@ -993,7 +993,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     // and the item id must equal DeviceId.
                     var input = await db.Panels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, Permissions.ViewPanels, permission)
+                        .FilterActorByPermission(session, Permissions.View_Panels, permission)
                         .SelectMany(e => e.InputConfigurationItems)
                         .Where(e => e.Id == trigger.DeviceId)
                         .AnyAsync();
@@ -1007,7 +1007,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     // way as inputs.
                     var output = await db.Panels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, Permissions.ViewPanels, permission)
+                        .FilterActorByPermission(session, Permissions.View_Panels, permission)
                         .SelectMany(e => e.RelayConfigurationItems)
                         .Where(e => e.Id == trigger.DeviceId)
                         .AnyAsync();
@@ -1019,7 +1019,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 case ACETriggerType.Panel:
                     var panel = await db.Panels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, Permissions.ViewPanels, permission)
+                        .FilterActorByPermission(session, Permissions.View_Panels, permission)
                         .Where(e => e.Id == trigger.DeviceId)
                         .AnyAsync();
 
@@ -1046,7 +1046,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     {
                         var elevatorReader = await db.Readers
                             .FilterSoftDeleted()
-                            .FilterElevatorReaderByPermission(session, Permissions.ViewElevators, permission)
+                            .FilterElevatorReaderByPermission(session, Permissions.View_Elevators, permission)
                             .Where(e => e.Id == trigger.DeviceId)
                             .AnyAsync();
 
@@ -1057,7 +1057,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     {
                         var doorReader = await db.Readers
                             .FilterSoftDeleted()
-                            .FilterDoorReaderByPermission(session, Permissions.ViewDoors, permission)
+                            .FilterDoorReaderByPermission(session, Permissions.View_Doors, permission)
                             .Where(e => e.Id == trigger.DeviceId)
                             .AnyAsync();
 
@@ -1072,7 +1072,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     // caller's permission.
                     var alarmPanel = await db.AlarmPanels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.ViewAlarmPanels, permission)
+                        .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_AlarmPanels, permission)
                         .Where(e => e.Id == trigger.DeviceId)
                         .AnyAsync();
 
@@ -1086,7 +1086,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     // scope.
                     var alarmPartition = await db.AlarmPanels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.ViewAlarmPanels, permission)
+                        .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_AlarmPanels, permission)
                         .SelectMany(e => e.AlarmPartitions)
                         .FilterSoftDeleted()
                         .Where(e => e.Id == trigger.DeviceId)
@@ -1099,7 +1099,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 case ACETriggerType.AlarmZone:
                     var alarmZone = await db.AlarmPanels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.ViewAlarmPanels, permission)
+                        .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_AlarmPanels, permission)
                         .SelectMany(e => e.AlarmZones)
                         .FilterSoftDeleted()
                         .Where(e => e.Id == trigger.DeviceId)
@@ -1239,7 +1239,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // SaveLinked is awaited with the new plan and a Create activity. entity.Id is read
             // only after this call and the partition privilege step.
-            await _adminActivityFactory.SaveLinked(db, entity, ActivityType.Create);
+            await _adminActivityFactory.SaveLinked(db, entity, ActivityType.Added);
 
             // Hands the new plan, its partition, the CreateActionPlans permission and the
             // privilege cache to InclusivePartitionAdd, after the plan has been passed to
@@ -1442,7 +1442,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // 404 for ActionPlanId.
             var actionPlan = await db.ActionPlans
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ViewActionPlans, Permissions.AddTriggers)
+                .FilterActorByPermission(session, Permissions.View_ActionPlans, Permissions.AddTriggers)
                 .Where(a => a.Id == request.ActionPlanId)
                 .BindCustomer(session.CustomerId)
                 .FirstOrDefaultAsync();
@@ -1524,7 +1524,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // SaveLinked is awaited with the trigger and its Create activity, and cache clears
             // follow it.
-            await _adminActivityFactory.SaveLinked(db, trigger, ActivityType.Create);
+            await _adminActivityFactory.SaveLinked(db, trigger, ActivityType.Added);
 
             // Only the new trigger's type is cleared, since a newly created trigger has no earlier
             // type.
@@ -1614,7 +1614,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // ViewActionPlans. Soft-deleted plans are excluded.
             var query = db.ActionPlans
                 .BindCustomer(session.CustomerId)
-                .FilterActorByPermission(session, permission ?? Permissions.ViewActionPlans, Permissions.ViewActionPlans)
+                .FilterActorByPermission(session, permission ?? Permissions.View_ActionPlans, Permissions.View_ActionPlans)
                 .FilterSoftDeleted();
 
             // GenericPagedResponse.Create applies the request's paging parameters to the composed

@@ -70,7 +70,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             var session = await GetAdminSession();
 
             var query = db.HolidayOutputGroupTimeZones
-                .FilterActorByPermission(session, Permissions.ViewOutputHolidayTimeZone, permission)
+                .FilterActorByPermission(session, Permissions.View_Output_Holiday_TimeZones, permission)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter);
 
@@ -92,7 +92,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
-        [RequiresAccessToAnyPartition(Permissions.AddOutputHolidayTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Output_Holiday_TimeZones)]
         public async Task<ActionResult<GenericAddResponse>> AddOutputHolidayTimeZone([FromBody] AddOutputHolidayTimeZone request)
         {
             // Model-state errors are returned before any database work starts.
@@ -108,7 +108,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
 
             // Every listed partition is checked before any zone is built; on failure the response
             // is a not-found error naming PartitionIds.
-            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.AddOutputHolidayTimeZone))
+            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Output_Holiday_TimeZones))
                 return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
 
             // Validate unique names before add
@@ -140,7 +140,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                 results.Add(timeZone);
                 // The activity entry is created before the save so it is written in the same
                 // SaveChangesAsync as the zone.
-                _adminActivityFactory.Create(db, timeZone, ActivityType.Add);
+                _adminActivityFactory.Create(db, timeZone, ActivityType.Added);
             }
 
             // Save the changes
@@ -151,7 +151,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             {
                 // This runs after the save, so each zone already carries its database Id and
                 // PartitionId.
-                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.AddOutputHolidayTimeZone, newTimeZone.PartitionId, newTimeZone);
+                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Output_Holiday_TimeZones, newTimeZone.PartitionId, newTimeZone);
             }
 
             // The Ids are in the same order as the zones were built, which follows PartitionIds.
@@ -161,7 +161,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.ViewOutputHolidayTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.View_Output_Holiday_TimeZones)]
         [HttpGet("/api/OutputHolidayTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -177,7 +177,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             var timeZone = await db.HolidayOutputGroupTimeZones
                 .Include(e => e.TimeSpans)
                 .Where(a => a.Id == id)
-                .FilterActorByPermission(session, Permissions.ViewOutputHolidayTimeZone)
+                .FilterActorByPermission(session, Permissions.View_Output_Holiday_TimeZones)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(ct);
 
@@ -231,7 +231,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             // checks elsewhere in this controller exclude it from then on.
             result.DoSoftDelete();
 
-            _adminActivityFactory.Create(db, result, ActivityType.Delete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
             await db.SaveChangesAsync();
 
@@ -275,7 +275,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                 LastValidationResults.ToArray());
             }
 
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
             // Changes reports the count returned by SaveChangesAsync for this context.
             var changeCount = await db.SaveChangesAsync();
 
@@ -333,7 +333,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                 LastValidationResults.ToArray());
             }
 
-            _adminActivityFactory.Create(db, result, ActivityType.Update);
+            _adminActivityFactory.Create(db, result, ActivityType.Updated);
             var changeCount = await db.SaveChangesAsync();
 
             return new OkObjectResult(new GenericUpdateResponse()

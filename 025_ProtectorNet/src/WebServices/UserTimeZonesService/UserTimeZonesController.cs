@@ -226,7 +226,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			return Ok(new GenericFindResponse<UserTimeZone>(timeZone));
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.UserTimeZoneEdit)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_User_TimeZones)]
 		[HttpPut("/api/UserTimeZones/{id}")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 404)]
@@ -236,7 +236,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var result = await db.UserTimeZones.FilterActorByPermission(session, Permissions.UserTimeZoneEdit, null).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
+			var result = await db.UserTimeZones.FilterActorByPermission(session, Permissions.Edit_User_TimeZones, null).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
 			if (result == null)
 				return ReturnNotFoundError(nameof(id), id);
 
@@ -255,14 +255,14 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			if (Validate(result) == false)
 				return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-			_adminActivityFactory.Create(db, result, ActivityType.Edit);
+			_adminActivityFactory.Create(db, result, ActivityType.Modified);
 
 			var changeCount = await db.SaveChangesAsync();
 
 			return Ok(new GenericUpdateResponse() { Changes = changeCount, Id = id });
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.UserTimeZoneEdit)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_User_TimeZones)]
 		[HttpPut("/api/UserTimeZones/{id}/TimeSpans")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 400)]
@@ -273,7 +273,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			var session = await GetAdminSession();
 			// Here a missing or invisible time zone yields a validation error, not the not-found
 			// reply used by the other actions.
-			var result = await db.UserTimeZones.Include(e => e.TimeSpans).FilterActorByPermission(session, Permissions.UserTimeZoneEdit, null).FilterSoftDeleted().Where(a => a.Id == id).FirstOrDefaultAsync();
+			var result = await db.UserTimeZones.Include(e => e.TimeSpans).FilterActorByPermission(session, Permissions.Edit_User_TimeZones, null).FilterSoftDeleted().Where(a => a.Id == id).FirstOrDefaultAsync();
 
 			if (result == null)
 				return await ReturnValidationError(request, new ValidationResult(Lang.Validation.UserTimeZoneNotFound, new[] { nameof(BaseResponse.Id) }));
@@ -310,7 +310,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			// LastUpdated is set only after every check has passed, just before the save.
 			result.LastUpdated = DateTime.UtcNow;
 
-			_adminActivityFactory.Create(db, result, ActivityType.Edit);
+			_adminActivityFactory.Create(db, result, ActivityType.Modified);
 
 			var changeCount = await db.SaveChangesAsync();
 
@@ -321,7 +321,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			return Ok(new GenericUpdateResponse() { Changes = changeCount, Id = id });
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.UserTimeZoneDelete)]
+		[RequiresAccessToAnyPartition(Permissions.Delete_User_TimeZones)]
 		[HttpDelete("/api/UserTimeZones/{id}")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 404)]
@@ -330,7 +330,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 		{
 			using var db = await GetDb();
 			var session = await GetAdminSession();
-			var result = await db.UserTimeZones.FilterActorByPermission(session, Permissions.UserTimeZoneDelete, null).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
+			var result = await db.UserTimeZones.FilterActorByPermission(session, Permissions.Delete_User_TimeZones, null).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
 
 			if (result == null)
 				return ReturnNotFoundError(nameof(id), id);
@@ -357,7 +357,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			// partition to create new time zones.
 			result.DoSoftDelete();
 
-			_adminActivityFactory.Create(db, result, ActivityType.Delete);
+			_adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
 			await db.SaveChangesAsync();
 
@@ -368,7 +368,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			return Ok(new GenericDeleteResponse(id));
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.UserTimeZoneAdd)]
+		[RequiresAccessToAnyPartition(Permissions.Add_User_TimeZones)]
 		[HttpPost("/api/UserTimeZones")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 404)]
@@ -388,7 +388,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			if (request.PartitionIds == null || request.PartitionIds.Count() == 0)
 				return await ReturnValidationError(request, new ValidationResult(Lang.Validation.PartitionRequired));
 
-			if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.UserTimeZoneAdd))
+			if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_User_TimeZones))
 				return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
 
 			var result = new List<UserTimeZone>();
@@ -432,7 +432,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 				evoTimeZoneExist.LastUpdated = DateTime.UtcNow;
 				result.Add(evoTimeZoneExist);
 
-				_adminActivityFactory.Create(db, evoTimeZoneExist, ActivityType.Add);
+				_adminActivityFactory.Create(db, evoTimeZoneExist, ActivityType.Added);
 			}
 			// One save stores every revived time zone at once, after all partitions have passed
 			// the name and availability checks.
@@ -440,7 +440,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 
 			// Partition linking runs after the save, using each saved time zone's PartitionId.
 			foreach (var res in result)
-				await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.UserTimeZoneAdd, res.PartitionId, res);
+				await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_User_TimeZones, res.PartitionId, res);
 
 			foreach (var res in result)
 				await _dsrAccessPointLink.AddOrModifyUserTimeZone(session.TenantId, res.Id, res.PartitionId, false);

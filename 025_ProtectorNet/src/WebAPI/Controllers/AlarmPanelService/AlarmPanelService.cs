@@ -149,7 +149,7 @@ public class AlarmPanelService : SydeRo
         return Ok(status);
     }
 
-    [RequiresAccessToAnyPartition(Permissions.EditSite | Permissions.Write)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Sites | Permissions.Write)]
     [HttpPut("{id}")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
@@ -160,7 +160,7 @@ public class AlarmPanelService : SydeRo
         var session = await GetAdminSession();
 
         // Loading needs both EditSite and Write, matching the attribute on the action.
-        var record = await db.AlarmPanels.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.EditSite | Permissions.Write).Where(e => e.Id == id).FirstOrDefaultAsync();
+        var record = await db.AlarmPanels.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.Edit_Sites | Permissions.Write).Where(e => e.Id == id).FirstOrDefaultAsync();
 
         if (record == null)
             return ReturnNotFoundError(nameof(id), id);
@@ -172,7 +172,7 @@ public class AlarmPanelService : SydeRo
         if (!Validate(record))
             return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-        _adminActivityFactory.Create(db, record, ActivityType.Modification);
+        _adminActivityFactory.Create(db, record, ActivityType.Modified);
 
 
         // changeCount is the number of rows SaveChangesAsync wrote, including the activity record
@@ -181,7 +181,7 @@ public class AlarmPanelService : SydeRo
         return Ok(new GenericUpdateResponse(id, changeCount));
     }
 
-    [RequiresAccessToAnyPartition(Permissions.EditSite | Permissions.Write)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Sites | Permissions.Write)]
     [HttpPut("RENBELIX/{id}")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
@@ -191,7 +191,7 @@ public class AlarmPanelService : SydeRo
 
         var session = await GetAdminSession();
 
-        var record = await db.RENBELIXAlarmPanels.Include(e=>e.AlarmServer).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.EditSite | Permissions.Write).Where(e => e.Id == id).FirstOrDefaultAsync();
+        var record = await db.RENBELIXAlarmPanels.Include(e=>e.AlarmServer).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.Edit_Sites | Permissions.Write).Where(e => e.Id == id).FirstOrDefaultAsync();
 
         if (record == null)
             return ReturnNotFoundError(nameof(id), id);
@@ -204,7 +204,7 @@ public class AlarmPanelService : SydeRo
         if (!Validate(record))
             return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-        _adminActivityFactory.Create(db, record, ActivityType.Modification);
+        _adminActivityFactory.Create(db, record, ActivityType.Modified);
 
         // The device command runs only when the request named MasterCode; a non-string value
         // arrives as null through the as cast.
@@ -265,7 +265,7 @@ public class AlarmPanelService : SydeRo
             };
 
             db.RENBELIXAlarmPanels.Add(record);
-            _adminActivityFactory.Create(db, record, ActivityType.Addition);
+            _adminActivityFactory.Create(db, record, ActivityType.Added);
 
             //no devices attached. Save before creating the Inclusive Partition privilege
             await db.SaveChangesAsync();
@@ -324,7 +324,7 @@ public class AlarmPanelService : SydeRo
         
         ServiceExtensionHelpers.DoSoftDelete(record);
         
-        _adminActivityFactory.Create(db, record, ActivityType.Delete);
+        _adminActivityFactory.Create(db, record, ActivityType.Deleted);
 
         // The status entry is removed before the save; the status endpoint will not recreate it,
         // because its lookup filters out soft-deleted panels.

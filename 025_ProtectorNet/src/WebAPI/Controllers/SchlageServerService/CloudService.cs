@@ -243,7 +243,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 
 			db.SchlageEngageSites.Add(newEngageSite);
 
-			_adminActivityFactory.Create(db, newEngageSite, ActivityType.Created);
+			_adminActivityFactory.Create(db, newEngageSite, ActivityType.Added);
 			await db.SaveChangesAsync();
 
 			return Ok(new ResponseStatus() {
@@ -425,7 +425,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 							var site = await db.Sites
 								.Include("Partition")
 								.FilterSoftDeleted()
-								.FilterActorByPermission(session, Permissions.SiteView, Permissions.LockControlEdit)
+								.FilterActorByPermission(session, Permissions.View_Sites, Permissions.LockControlEdit)
 								.Where(a => a.Id == record.SiteId)
 								.FirstOrDefaultAsync();
 
@@ -446,7 +446,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 							};
 
 							db.Panels.Add(newGateway);
-							await _adminActivityFactory.SaveLinked<HardwarePanel>(db, newGateway, ActivityType.Created);
+							await _adminActivityFactory.SaveLinked<HardwarePanel>(db, newGateway, ActivityType.Added);
 							await _byteTableDirector.ClearStoredTables(session.TenantId, new[] { (uint)newGateway.Id });
 							//Remove From unknown panel tracker
 							var unknownPanel = _unknownPanelTracker.GetPanels(session.TenantId).Where(e => e.MacAddress == newGateway.SerialNumberShort.ToUpper()).FirstOrDefault();
@@ -612,7 +612,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 			} else {
 				var sch = await db.SchlageLocks
 				.FilterSoftDeleted()
-				.FilterDevicesByPermission(session, Permissions.DoorEdit)
+				.FilterDevicesByPermission(session, Permissions.Edit_Doors)
 				.Where(e => e.SerialNumberLong == devRecord.SerialNumberLong)
 				.Select(e => e as SchlageLock)
 				.FirstOrDefaultAsync();
