@@ -3,7 +3,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.ACE;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Lang;
@@ -28,7 +27,6 @@ using ProtectorNet.WebAPI.Common;
 using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.WebAPI.Common.Attributes;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using Microsoft.AspNetCore.Authorization;
 
 namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService

@@ -15,7 +15,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.ByteTable;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Config.Abstract;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
@@ -57,7 +56,6 @@ using ProtectorNet.Email.Generate;
 using ProtectorNet.STID.Server;
 using Microsoft.FeatureManagement.Mvc;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebServices;
 using ProtectorNet.WebServices.AuthService;
 

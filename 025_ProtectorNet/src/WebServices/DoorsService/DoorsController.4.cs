@@ -23,7 +23,6 @@ using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.Lang;
@@ -31,7 +30,6 @@ using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 namespace ProtectorNet.WebServices.DoorsService
 {

@@ -15,7 +15,6 @@ using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Abstract.ViewTypes;
 using ProtectorNet.Db.ViewTypes;
@@ -33,7 +32,6 @@ using ProtectorNet.ACE.CommandClasses;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.Notifications.MessageGenerator;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 
 namespace ProtectorNet.WebServices.DoorsService
 {

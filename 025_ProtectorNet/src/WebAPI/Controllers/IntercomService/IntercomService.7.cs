@@ -20,7 +20,6 @@ using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Controllers.IntercomService.Helpers;
 using ProtectorNet.WebAPI.Controllers.IntercomService.Serializers;
 using ProtectorNet.WebAPI.Controllers.IntercomService.Validators;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.VideoDistribution;
 using ProtectorNet.WebAPIPermissions;
 using ProtectorNet.WebServices;
@@ -43,7 +42,6 @@ using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Database.Helpers;
 using ProtectorNet.WebAPI.Exceptions;
 using ProtectorNet.WebServices.Realtime;
-using ProtectorNet.CommonValidators;
 
 namespace ProtectorNet.WebAPI.Controllers.IntercomService;
 
