@@ -4198,5 +4198,275 @@ namespace ProtectorNet.Lang {
                 return ResourceManager.GetString("UserDisabled", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Alarm partition ready no trouble.
+        /// </summary>
+        public static string AlarmPartitionReadyNoTrouble {
+            get {
+                return ResourceManager.GetString("AlarmPartitionReadyNoTrouble", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Alarm partition ready with trouble.
+        /// </summary>
+        public static string AlarmPartitionReadyWithTrouble {
+            get {
+                return ResourceManager.GetString("AlarmPartitionReadyWithTrouble", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Alarm zone bypass: {0}, {1}.
+        /// </summary>
+        public static string AlarmZoneBypass {
+            get {
+                return ResourceManager.GetString("AlarmZoneBypass", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Alarm zone open closed: {0}, {1}.
+        /// </summary>
+        public static string AlarmZoneOpenClosed {
+            get {
+                return ResourceManager.GetString("AlarmZoneOpenClosed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Door tz mode override enabled: {0}, {1}, {2}, {3}.
+        /// </summary>
+        public static string DoorTzModeOverrideEnabled {
+            get {
+                return ResourceManager.GetString("DoorTzModeOverrideEnabled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Input changed notification.
+        /// </summary>
+        public static string InputChangedNotification {
+            get {
+                return ResourceManager.GetString("InputChangedNotification", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Input off state.
+        /// </summary>
+        public static string InputOffState {
+            get {
+                return ResourceManager.GetString("InputOffState", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Input on state.
+        /// </summary>
+        public static string InputOnState {
+            get {
+                return ResourceManager.GetString("InputOnState", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Input override off to create context.
+        /// </summary>
+        public static string InputOverrideOffToCreateContext {
+            get {
+                return ResourceManager.GetString("InputOverrideOffToCreateContext", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Input override off to ignore context.
+        /// </summary>
+        public static string InputOverrideOffToIgnoreContext {
+            get {
+                return ResourceManager.GetString("InputOverrideOffToIgnoreContext", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Input override on to create context.
+        /// </summary>
+        public static string InputOverrideOnToCreateContext {
+            get {
+                return ResourceManager.GetString("InputOverrideOnToCreateContext", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Input override on to ignore context.
+        /// </summary>
+        public static string InputOverrideOnToIgnoreContext {
+            get {
+                return ResourceManager.GetString("InputOverrideOnToIgnoreContext", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Input retrigger context.
+        /// </summary>
+        public static string InputRetriggerContext {
+            get {
+                return ResourceManager.GetString("InputRetriggerContext", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Input retrigger start message: {0}, {1}, {2}.
+        /// </summary>
+        public static string InputRetriggerStartMessage {
+            get {
+                return ResourceManager.GetString("InputRetriggerStartMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Output auto relock credential context: {0}.
+        /// </summary>
+        public static string OutputAutoRelockCredentialContext {
+            get {
+                return ResourceManager.GetString("OutputAutoRelockCredentialContext", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Output auto relock notification.
+        /// </summary>
+        public static string OutputAutoRelockNotification {
+            get {
+                return ResourceManager.GetString("OutputAutoRelockNotification", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Output changed notification.
+        /// </summary>
+        public static string OutputChangedNotification {
+            get {
+                return ResourceManager.GetString("OutputChangedNotification", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Output lock context.
+        /// </summary>
+        public static string OutputLockContext {
+            get {
+                return ResourceManager.GetString("OutputLockContext", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Output lock to create context.
+        /// </summary>
+        public static string OutputLockToCreateContext {
+            get {
+                return ResourceManager.GetString("OutputLockToCreateContext", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Output lock to ignore context.
+        /// </summary>
+        public static string OutputLockToIgnoreContext {
+            get {
+                return ResourceManager.GetString("OutputLockToIgnoreContext", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Output locked state.
+        /// </summary>
+        public static string OutputLockedState {
+            get {
+                return ResourceManager.GetString("OutputLockedState", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Output restored context: {0}, {1}, {2}, {3}, {4}, {5}.
+        /// </summary>
+        public static string OutputRestoredContext {
+            get {
+                return ResourceManager.GetString("OutputRestoredContext", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Output unlock context.
+        /// </summary>
+        public static string OutputUnlockContext {
+            get {
+                return ResourceManager.GetString("OutputUnlockContext", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Output unlock to create context.
+        /// </summary>
+        public static string OutputUnlockToCreateContext {
+            get {
+                return ResourceManager.GetString("OutputUnlockToCreateContext", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Output unlock to ignore context.
+        /// </summary>
+        public static string OutputUnlockToIgnoreContext {
+            get {
+                return ResourceManager.GetString("OutputUnlockToIgnoreContext", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Output unlocked state.
+        /// </summary>
+        public static string OutputUnlockedState {
+            get {
+                return ResourceManager.GetString("OutputUnlockedState", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Panel debug user holiday tz mode: {0}, {1}.
+        /// </summary>
+        public static string PanelDebugUserHolidayTzMode {
+            get {
+                return ResourceManager.GetString("PanelDebugUserHolidayTzMode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Panel debug user tz mode: {0}, {1}.
+        /// </summary>
+        public static string PanelDebugUserTzMode {
+            get {
+                return ResourceManager.GetString("PanelDebugUserTzMode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ..
+        /// </summary>
+        public static string Period {
+            get {
+                return ResourceManager.GetString("Period", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to State changed by user notification.
+        /// </summary>
+        public static string StateChangedByUserNotification {
+            get {
+                return ResourceManager.GetString("StateChangedByUserNotification", resourceCulture);
+            }
+        }
     }
 }

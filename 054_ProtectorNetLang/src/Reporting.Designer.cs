@@ -753,5 +753,149 @@ namespace ProtectorNet.Lang {
                 return ResourceManager.GetString("Title_UserTimeTracking", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Account disabled.
+        /// </summary>
+        public static string Column_AccountDisabled {
+            get {
+                return ResourceManager.GetString("Column_AccountDisabled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Account expires at.
+        /// </summary>
+        public static string Column_AccountExpiresAt {
+            get {
+                return ResourceManager.GetString("Column_AccountExpiresAt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Account type.
+        /// </summary>
+        public static string Column_AccountType {
+            get {
+                return ResourceManager.GetString("Column_AccountType", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Company.
+        /// </summary>
+        public static string Column_Company {
+            get {
+                return ResourceManager.GetString("Column_Company", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Device.
+        /// </summary>
+        public static string Column_Device {
+            get {
+                return ResourceManager.GetString("Column_Device", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Email.
+        /// </summary>
+        public static string Column_Email {
+            get {
+                return ResourceManager.GetString("Column_Email", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Locked.
+        /// </summary>
+        public static string Column_Locked {
+            get {
+                return ResourceManager.GetString("Column_Locked", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Locked until.
+        /// </summary>
+        public static string Column_LockedUntil {
+            get {
+                return ResourceManager.GetString("Column_LockedUntil", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Name.
+        /// </summary>
+        public static string Column_Name {
+            get {
+                return ResourceManager.GetString("Column_Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Surname.
+        /// </summary>
+        public static string Column_Surname {
+            get {
+                return ResourceManager.GetString("Column_Surname", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Title.
+        /// </summary>
+        public static string Column_Title {
+            get {
+                return ResourceManager.GetString("Column_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Two factor status.
+        /// </summary>
+        public static string Column_TwoFactorStatus {
+            get {
+                return ResourceManager.GetString("Column_TwoFactorStatus", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Username.
+        /// </summary>
+        public static string Column_Username {
+            get {
+                return ResourceManager.GetString("Column_Username", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Users.
+        /// </summary>
+        public static string File_Users {
+            get {
+                return ResourceManager.GetString("File_Users", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Camera activity.
+        /// </summary>
+        public static string Title_CameraActivity {
+            get {
+                return ResourceManager.GetString("Title_CameraActivity", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to RENBELIX alarm activity.
+        /// </summary>
+        public static string Title_RENBELIXAlarmActivity {
+            get {
+                return ResourceManager.GetString("Title_RENBELIXAlarmActivity", resourceCulture);
+            }
+        }
     }
 }

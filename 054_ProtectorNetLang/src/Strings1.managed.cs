@@ -273,5 +273,95 @@ namespace ProtectorNet.Lang {
                 return ResourceManager.GetString("User_MaxSiteCodes", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Table append door number.
+        /// </summary>
+        public static string TableAppendDoorNumber {
+            get {
+                return ResourceManager.GetString("TableAppendDoorNumber", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Table append elevator floor number.
+        /// </summary>
+        public static string TableAppendElevatorFloorNumber {
+            get {
+                return ResourceManager.GetString("TableAppendElevatorFloorNumber", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Table append IO number.
+        /// </summary>
+        public static string TableAppendIONumber {
+            get {
+                return ResourceManager.GetString("TableAppendIONumber", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Table update process gateway updated locks pending.
+        /// </summary>
+        public static string TableUpdateProcess_GatewayUpdatedLocksPending {
+            get {
+                return ResourceManager.GetString("TableUpdateProcess_GatewayUpdatedLocksPending", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Table update process panel already updated.
+        /// </summary>
+        public static string TableUpdateProcess_PanelAlreadyUpdated {
+            get {
+                return ResourceManager.GetString("TableUpdateProcess_PanelAlreadyUpdated", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Update process credentials: {0}, {1}.
+        /// </summary>
+        public static string UpdateProcess_Credentials {
+            get {
+                return ResourceManager.GetString("UpdateProcess_Credentials", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Update process delete assignments: {0}, {1}, {2}.
+        /// </summary>
+        public static string UpdateProcess_DeleteAssignments {
+            get {
+                return ResourceManager.GetString("UpdateProcess_DeleteAssignments", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Update process error with description: {0}, {1}, {2}, {3}.
+        /// </summary>
+        public static string UpdateProcess_ErrorWithDescription {
+            get {
+                return ResourceManager.GetString("UpdateProcess_ErrorWithDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Update process update assignments: {0}, {1}.
+        /// </summary>
+        public static string UpdateProcess_UpdateAssignments {
+            get {
+                return ResourceManager.GetString("UpdateProcess_UpdateAssignments", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to User max timezones: {0}, {1}.
+        /// </summary>
+        public static string User_MaxTimezones {
+            get {
+                return ResourceManager.GetString("User_MaxTimezones", resourceCulture);
+            }
+        }
     }
 }

@@ -417,6 +417,42 @@ namespace ProtectorNet.Lang {
                 return ResourceManager.GetString("WebServer", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Doors.
+        /// </summary>
+        public static string Doors {
+            get {
+                return ResourceManager.GetString("Doors", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Elevators.
+        /// </summary>
+        public static string Elevators {
+            get {
+                return ResourceManager.GetString("Elevators", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to IO expanders.
+        /// </summary>
+        public static string IOExpanders {
+            get {
+                return ResourceManager.GetString("IOExpanders", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Recording server service.
+        /// </summary>
+        public static string RecordingServerService {
+            get {
+                return ResourceManager.GetString("RecordingServerService", resourceCulture);
+            }
+        }
     }
 }
 

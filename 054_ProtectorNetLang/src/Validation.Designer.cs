@@ -2367,5 +2367,158 @@ namespace ProtectorNet.Lang {
                 return ResourceManager.GetString("WifiSSIDRequired", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Admin duplicate.
+        /// </summary>
+        public static string AdminDuplicate {
+            get {
+                return ResourceManager.GetString("AdminDuplicate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid door index.
+        /// </summary>
+        public static string InvalidDoorIndex {
+            get {
+                return ResourceManager.GetString("InvalidDoorIndex", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ldap not configured.
+        /// </summary>
+        public static string LdapNotConfigured {
+            get {
+                return ResourceManager.GetString("LdapNotConfigured", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Need sys admin to create sys admin.
+        /// </summary>
+        public static string NeedSysAdminToCreateSysAdmin {
+            get {
+                return ResourceManager.GetString("NeedSysAdminToCreateSysAdmin", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No site information in panel status check.
+        /// </summary>
+        public static string NoSiteInformationInPanelStatusCheck {
+            get {
+                return ResourceManager.GetString("NoSiteInformationInPanelStatusCheck", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Panel was not online.
+        /// </summary>
+        public static string PanelWasNotOnline {
+            get {
+                return ResourceManager.GetString("PanelWasNotOnline", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Preset can not be empty.
+        /// </summary>
+        public static string PresetCanNotBeEmpty {
+            get {
+                return ResourceManager.GetString("PresetCanNotBeEmpty", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Site or partition required.
+        /// </summary>
+        public static string SiteOrPartitionRequired {
+            get {
+                return ResourceManager.GetString("SiteOrPartitionRequired", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Site or unmanaged door required.
+        /// </summary>
+        public static string SiteOrUnmanagedDoorRequired {
+            get {
+                return ResourceManager.GetString("SiteOrUnmanagedDoorRequired", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to TOTP invalid code.
+        /// </summary>
+        public static string TOTPInvalidCode {
+            get {
+                return ResourceManager.GetString("TOTPInvalidCode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Task not implemented.
+        /// </summary>
+        public static string TaskNotImplemented {
+            get {
+                return ResourceManager.GetString("TaskNotImplemented", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Uniqueness error.
+        /// </summary>
+        public static string UniquenessError {
+            get {
+                return ResourceManager.GetString("UniquenessError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unmanaged door lockdown request.
+        /// </summary>
+        public static string UnmanagedDoorLockdownRequest {
+            get {
+                return ResourceManager.GetString("UnmanagedDoorLockdownRequest", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unmanaged door normal request.
+        /// </summary>
+        public static string UnmanagedDoorNormalRequest {
+            get {
+                return ResourceManager.GetString("UnmanagedDoorNormalRequest", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unmanaged door off request.
+        /// </summary>
+        public static string UnmanagedDoorOffRequest {
+            get {
+                return ResourceManager.GetString("UnmanagedDoorOffRequest", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unmanaged door required.
+        /// </summary>
+        public static string UnmanagedDoorRequired {
+            get {
+                return ResourceManager.GetString("UnmanagedDoorRequired", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unmanaged doors in panel required.
+        /// </summary>
+        public static string UnmanagedDoorsInPanelRequired {
+            get {
+                return ResourceManager.GetString("UnmanagedDoorsInPanelRequired", resourceCulture);
+            }
+        }
     }
 }
