@@ -2,15 +2,10 @@ using App.WebServer;
 using Fido2NetLib;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
-using ProtectorNet.Access.Gateway;
 using ProtectorNet.ACE;
-using ProtectorNet.ACE.Firmware;
-using ProtectorNet.Alerts.Service;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Abstract;
-using ProtectorNet.Cameras.Firmware;
-using ProtectorNet.Common.Consts;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Controllers.Gen1;
@@ -18,14 +13,8 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Controllers.Gen1.Firmware;
 using ProtectorNet.Database;
 using ProtectorNet.Database.SQL;
-using ProtectorNet.Database.SQL.Abstract;
-using ProtectorNet.Database.SQL.Postgre;
-using ProtectorNet.Database.SQL.SqlServer;
-using ProtectorNet.DTO;
 using ProtectorNet.Email;
 using ProtectorNet.Licensing.Abstract;
-using ProtectorNet.Licensing.Postgre;
-using ProtectorNet.Logging;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
@@ -33,36 +22,11 @@ using ProtectorNet.NCE.Alerts;
 using ProtectorNet.Notifications;
 using ProtectorNet.RealTime;
 using ProtectorNet.WebAPI;
-using ProtectorNet.WebAPI.Documentation.Abstract;
 using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices.AdministratorService;
-using ProtectorNet.WebServices.AlarmInstructionService;
-using ProtectorNet.WebServices.AlarmLogService;
-using ProtectorNet.WebServices.AlertsService;
-using ProtectorNet.WebServices.ArchivingService;
-using ProtectorNet.WebServices.AutomaticPairingService;
-using ProtectorNet.WebServices.BannerMessageFormatService;
-using ProtectorNet.WebServices.BannerMessageService;
 using ProtectorNet.WebServices.Calendar2;
 using ProtectorNet.WebServices.Calendar2Type;
-using ProtectorNet.WebServices.CameraService;
 using ProtectorNet.WebServices.CustomerService;
-using ProtectorNet.WebServices.DashboardService;
-using ProtectorNet.WebServices.DisplayFormat;
-using ProtectorNet.WebServices.EmailTemplateService;
-using ProtectorNet.WebServices.LoginPromptService;
-using ProtectorNet.WebServices.MACService;
-using ProtectorNet.WebServices.MapService;
-using ProtectorNet.WebServices.MapTypeService;
-using ProtectorNet.WebServices.MonitoringGroupService;
-using ProtectorNet.WebServices.Notification;
-using ProtectorNet.WebServices.PasswordPolicyService;
-using ProtectorNet.WebServices.PhysicalSensorService;
-using ProtectorNet.WebServices.PlaybackService;
-using ProtectorNet.WebServices.ShareLinkService;
-using ProtectorNet.WebServices.SiteService;
-using ProtectorNet.WebServices.StrobeGroupService;
-using ProtectorNet.WebServices.StrobeService;
 
 namespace ProtectorNet.App.Deployed
 {
@@ -70,42 +34,8 @@ namespace ProtectorNet.App.Deployed
     /// Startup for the web server. It keeps the configuration and the startup tasks that prepare
     /// each tenant's database and in-memory rules.
     /// </summary>
-    public class Startup
+    public partial class Startup
     {
-        private readonly IConfiguration _config;
-        private IPathLocator _pathLocator;
-        private AuthOptions authConfig;
-        public Startup(IConfiguration config)
-        {
-            _config = config;
-        }
-
-        /// <summary>
-        /// Runs pending migrations for each enabled tenant, one at a time. Disabled tenants are
-        /// skipped. An exception from one tenant's migration ends the loop, so the tenants after it
-        /// stay unmigrated.
-        /// </summary>
-        private static async Task UpdateDatabase(IApplicationBuilder app)
-        {
-            // The services below are resolved from the application's root provider, not from this
-            // scope.
-            using (var serviceScope = app.ApplicationServices.GetRequiredService<IServiceScopeFactory>().CreateScope())
-            {
-                // Migrate every enabled tenant
-                var mtm = app.ApplicationServices.GetRequiredService<IMultiTenantConfigurationManager>();
-                var tenants = mtm.GetEnabledTenants();
-
-                var dbLocator = app.ApplicationServices.GetRequiredService<ITenantDatabaseLocator>();
-                var migrator = app.ApplicationServices.GetRequiredService<IDatabaseMigrator>();
-
-                // With no enabled tenants nothing is migrated.
-                foreach (var tenant in tenants)
-                {
-                    await migrator.PerformMigration(tenant.Id);
-                }
-            }
-        }
-
         /// <summary>
         /// Fills the shared rule managers for each tenant, migrates permissions and ensures a
         /// default dashboard. Single-tenant mode uses Guid.Empty as the tenant id. Multi-tenant

@@ -1,9 +1,9 @@
 /*
  * Runs the web server's per-tenant startup work. It migrates each enabled tenant's database in
  * turn and logs progress. It gives customers that have no e-mail templates a default set. It loads
- * door-controller session connections with their callback registrations, and it generates and
- * loads alert rules. Every helper takes the built IApplicationBuilder and gets its services from
- * app.ApplicationServices. In single-tenant mode, connections and rules are loaded under
+ * door-controller session connections with their callback registrations. Every helper takes
+ * the built IApplicationBuilder and gets its services from app.ApplicationServices. In
+ * single-tenant mode, connections are loaded under
  * Guid.Empty as the tenant id. A Json.NET contract resolver that honours IgnoreDataMemberAttribute
  * is also defined here.
  */
@@ -16,8 +16,8 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using ProtectorNet.Renvetec.Session.Abstract;
-using ProtectorNet.Renvetec.SessionStore;
+using ProtectorNet.Assa.Session.Abstract;
+using ProtectorNet.Assa.SessionStore;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
@@ -33,21 +33,14 @@ using ProtectorNet.Storage;
 namespace ProtectorNet.App.Deployed
 {
     /// <summary>
-    /// Keeps the host configuration passed to its constructor. The static helpers below share no
-    /// state and depend only on the application's service provider.
+    /// The static helpers below share no state and depend only on the application's service
+    /// provider.
     /// </summary>
-    public class Startup
+    public partial class Startup
     {
-        private readonly IConfiguration _config;
-
         private IPathLocator _pathLocator;
         private VendorBase _vendorSpecific;
         private AuthOptions authConfig;
-
-        public Startup(IConfiguration config)
-        {
-            _config = config;
-        }
 
         // Update database on a tenant basis
         private static async Task UpdateDatabase(IApplicationBuilder app)
@@ -216,41 +209,6 @@ namespace ProtectorNet.App.Deployed
                 {
                     await dsrSessionLoader.AddDSRConnections(tenant.Id, dsrSession);
                     await dsrSessionLoader.RegisterDSRForCallback(tenant.Id, dsrSession);
-                }
-            }
-        }
-
-        /// <summary>
-        /// For each tenant, generates the hard-coded alert rules, then initialises the rule loader
-        /// with that tenant's id. LoadRecipes, which takes no tenant id, is then called right after
-        /// that tenant's Init. Each tenant finishes all three steps before the next tenant starts.
-        /// </summary>
-        private static async Task LoadRules(IApplicationBuilder app)
-        {
-            var multiTenantConfigurationManager = app.ApplicationServices.GetRequiredService<IMultiTenantConfigurationManager>();
-            var ruleLoader = app.ApplicationServices.GetRequiredService<RuleLoader>();
-            var ruleManager = app.ApplicationServices.GetRequiredService<IRuleManager>();
-            var ruleMetadataManager = app.ApplicationServices.GetRequiredService<IRuleMetadataManager>();
-            var alertRuleManager = app.ApplicationServices.GetRequiredService<IAlertRuleManager>();
-            var pathLocator = app.ApplicationServices.GetRequiredService<IPathLocator>();
-            var permissionMigrator = app.ApplicationServices.GetRequiredService<IPermissionMigrator>();
-            var deviceFeatureCache = app.ApplicationServices.GetRequiredService<IDeviceFeatureCache>();
-            var imagesDir = pathLocator.ImageRootDir;
-
-            var fileStorage = app.ApplicationServices.GetRequiredService<IFileStorage>();
-
-            if (!multiTenantConfigurationManager.MultiTenantMode)
-            {
-                await alertRuleManager.GenerateHardCodedRules(Guid.Empty);
-                await ruleLoader.Init(Guid.Empty); await ruleLoader.LoadRecipes();
-            }
-            else
-            {
-                var tenants = multiTenantConfigurationManager.GetEnabledTenants();
-                foreach (var tenant in tenants)
-                {
-                    await alertRuleManager.GenerateHardCodedRules(tenant.Id);
-                    await ruleLoader.Init(tenant.Id); await ruleLoader.LoadRecipes();
                 }
             }
         }
