@@ -1,19 +1,30 @@
 /*
  * The web server's services and request pipeline: MVC with the controllers of the library and of
- * this program, and the parts that register themselves through their AddX extensions.
+ * this program, the option sections of appsettings.json, the sign-in schemes the controllers name,
+ * and the parts that register themselves through their AddX extensions.
  */
+using System.Collections.Generic;
+using System.ComponentModel;
+using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Hikvision;
 using ProtectorNet.Cameras.Valerus;
+using ProtectorNet.Config.Abstract;
 using ProtectorNet.Intercoms.Abstract;
+using ProtectorNet.WebAPI;
+using ProtectorNet.WebAPI.Middleware;
+using ProtectorNet.WebServices.ReportsService;
 
 namespace ProtectorNet.App.Deployed
 {
     public partial class Startup
     {
         private readonly IConfiguration _config;
+        private AuthOptions authConfig;
 
         public Startup(IConfiguration config)
         {
@@ -22,9 +33,66 @@ namespace ProtectorNet.App.Deployed
 
         public void ConfigureServices(IServiceCollection services)
         {
-            services.AddControllers()
+            authConfig = new AuthOptions();
+            _config.Bind("Auth", authConfig);
+            services.AddSingleton(authConfig);
+
+            var databaseOptions = new DatabaseOptions();
+            _config.Bind("Database", databaseOptions);
+            services.AddSingleton(databaseOptions);
+
+            var localizationOptions = new LocalizationOptions();
+            _config.Bind("Localization", localizationOptions);
+            services.AddSingleton(localizationOptions);
+
+            var uiOptions = new UIOptions();
+            _config.Bind("UI", uiOptions);
+            services.AddSingleton(uiOptions);
+
+            var cloudOptions = new CloudOptions();
+            _config.Bind("Cloud", cloudOptions);
+            services.AddSingleton(cloudOptions);
+
+            var emailOptions = new EmailOptions();
+            _config.Bind("Email", emailOptions);
+            services.AddSingleton(emailOptions);
+
+            // Query values such as ids=[1,2,3] bind to these parameter types through the
+            // converters of WebAPI.
+            TypeDescriptor.AddAttributes(typeof(int[]), new TypeConverterAttribute(typeof(Int32ArrayTypeConverter)));
+            TypeDescriptor.AddAttributes(typeof(List<int>), new TypeConverterAttribute(typeof(Int32ListTypeConverter)));
+            TypeDescriptor.AddAttributes(typeof(List<string>), new TypeConverterAttribute(typeof(StringListTypeConverter)));
+            TypeDescriptor.AddAttributes(typeof(Dictionary<string, string>), new TypeConverterAttribute(typeof(StringDictionaryTypeConverter)));
+            TypeDescriptor.AddAttributes(typeof(Dictionary<int, string>), new TypeConverterAttribute(typeof(StringIntDictionaryTypeConverter)));
+            TypeDescriptor.AddAttributes(typeof(List<OrderBy>), new TypeConverterAttribute(typeof(OrderByListTypeConverter)));
+
+            services.AddControllers(options => options.Filters.Add<IgnoreRouteActionFilter>())
                 .AddApplicationPart(typeof(IntercomModelManager).Assembly)
                 .AddNewtonsoftJson();
+            services.AddSignalR();
+
+            // "Cookies" carries the administrator's session made at sign-in; an API caller
+            // without it gets 401 rather than a redirect to a login page.
+            services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationScheme)
+                .AddCookie(CookieAuthenticationDefaults.AuthenticationScheme, options =>
+                {
+                    options.ExpireTimeSpan = System.TimeSpan.FromMinutes(authConfig.SlidingSessionExpiryInMinutes);
+                    options.SlidingExpiration = true;
+                    if (System.Enum.TryParse<SameSiteMode>(authConfig.CookieSameSitePolicy, true, out var sameSite))
+                        options.Cookie.SameSite = sameSite;
+                    options.Events.OnRedirectToLogin = context =>
+                    {
+                        context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+                        return System.Threading.Tasks.Task.CompletedTask;
+                    };
+                    options.Events.OnRedirectToAccessDenied = context =>
+                    {
+                        context.Response.StatusCode = StatusCodes.Status403Forbidden;
+                        return System.Threading.Tasks.Task.CompletedTask;
+                    };
+                });
+            services.AddAuthorization();
+            services.AddSingleton<IOpenAISignInKeyStore, OpenAISignInKeyStore>();
 
             services.Configure<IntercomOptions>(_config.GetSection(IntercomOptions.Section));
             var intercomModels = services.AddIntercomIntegration();
@@ -38,6 +106,8 @@ namespace ProtectorNet.App.Deployed
         public void Configure(IApplicationBuilder app)
         {
             app.UseRouting();
+            app.UseAuthentication();
+            app.UseAuthorization();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
         }
     }

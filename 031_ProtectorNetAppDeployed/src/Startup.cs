@@ -40,7 +40,6 @@ namespace ProtectorNet.App.Deployed
     {
         private IPathLocator _pathLocator;
         private VendorBase _vendorSpecific;
-        private AuthOptions authConfig;
 
         // Update database on a tenant basis
         private static async Task UpdateDatabase(IApplicationBuilder app)
