@@ -162,7 +162,7 @@ namespace ProtectorNet {
 			// The job body is built now by calling DisableInactiveCredential with the captured
 			// dependencies, and it is scheduled daily on all seven weekdays in the server's local
 			// time zone.
-			taskManager.Schedule("***System Auto Purge Card***", TimeZoneInfo.Local, everyday, 0, 0, TimeSpan.FromHours(1), TaskType.Daily,
+			taskManager.Schedule("***System Auto Purge Card***", TimeZoneInfo.Local, everyday, 0, 0, TimeSpan.FromHours(1), TaskType.System,
 										DisableInactiveCards.DisableInactiveCredential(
 											multiTenantConfigurationManager,
 											tenantDatabaseLocator,

@@ -6,7 +6,8 @@ namespace ProtectorNet.Config.Abstract
     public enum DatabaseProviderType
     {
         MSSQL,
-        Postgre
+        Postgre,
+        MySql
     }
 
     public class DatabaseOptions

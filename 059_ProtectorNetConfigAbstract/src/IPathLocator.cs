@@ -16,7 +16,13 @@ namespace ProtectorNet.Config.Abstract
         NotificationSound,
         NotificationImage,
         Snapshot,
-        CardTemplate
+        CardTemplate,
+        HcKeys,
+        ReferenceHcKeys,
+        Hardware,
+        Schlage,
+        Import,
+        ContentImages
     }
 
     public interface IPathLocator

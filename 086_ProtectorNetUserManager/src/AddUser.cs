@@ -61,7 +61,7 @@ namespace ProtectorNet.UserManager
         /// </summary>
         public int SecurityLevelId { get; set; } = 1;
 
-        public ObjectSource UserSource { get; set; } = ObjectSource.SoftwareHouse;
+        public ObjectSource UserSource { get; set; } = ObjectSource.Local;
 
         public string CardHolderImage { get; set; }
 

@@ -15,5 +15,6 @@ public enum HealthActionFlags
     EmailSysAdmins = 1 << 2,
     EmailDealer = 1 << 3,
     WebpushSysAdmins = 1 << 4,
-    Obsidian = 1 << 5
+    Obsidian = 1 << 5,
+    EmailUsers = 1 << 6
 }

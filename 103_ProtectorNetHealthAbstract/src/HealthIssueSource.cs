@@ -10,4 +10,6 @@ public enum HealthIssueSource
     Tenant,
 
     Partition,
+
+    Security,
 }

@@ -59,5 +59,31 @@ public enum HealthIssueType
     /// <summary>
     /// Appended at the end so the earlier members keep their numeric values if stored as integers.
     /// </summary>
-    ServerNetworkConnectivity
+    ServerNetworkConnectivity,
+
+    //
+    // Server files, mail, updates and housekeeping
+    //
+
+    LocalFileWriteAccess,
+
+    RemoteFileWriteAccess,
+
+    IterationFailedEmailDelivery,
+
+    PendingSoftwareUpdates,
+
+    LogHealth,
+
+    TemporaryFileHealth,
+
+    TemporaryExportHealth,
+
+    ObsoleteKeyHealth,
+
+    PendingNotificationHealth,
+
+    ThumbprintManagerHealth,
+
+    RemoteLocksetBatteryStatus
 }

@@ -79,7 +79,7 @@ public class NotificationPurger
                     customer.PurgeTime.Value.Hour, 
                     customer.PurgeTime.Value.Minute,
                     TimeSpan.FromDays(1),
-                    TaskType.Recurring,
+                    TaskType.System,
                     PerformRetentionPurge);
                 
                 _logger.LogInformation("Scheduling auto purge for tenant {0} at {1}", tenant.Id, schedule.WillExecuteOn);
@@ -190,7 +190,7 @@ public class NotificationPurger
             startTime.Hour,
             startTime.Minute,
             TimeSpan.FromDays(1),
-            TaskType.Recurring,
+            TaskType.System,
             PerformRetentionPurge);
     }
     

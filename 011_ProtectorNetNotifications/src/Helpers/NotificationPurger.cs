@@ -99,7 +99,7 @@ public class NotificationPurger
 							customer.PurgeDay!.Value, customer.PurgeTime.Value.Hour,
 							customer.PurgeTime.Value.Minute,
 							TimeSpan.FromDays(1),
-							TaskType.DayOfWeek, PerformRetentionPurge);
+							TaskType.System, PerformRetentionPurge);
 						_logger.LogInformation("Scheduling auto purge for tenant {0} at {1}", tenant.Id, handle.WillExecuteOn);
 					}
 
@@ -230,7 +230,7 @@ public class NotificationPurger
 			days, startTime.Hour,
 			startTime.Minute,
 			TimeSpan.FromDays(1),
-			TaskType.DayOfWeek, PerformRetentionPurge);
+			TaskType.System, PerformRetentionPurge);
 	}
 
 	public void CancelTenantSchedule(Guid tenantId)

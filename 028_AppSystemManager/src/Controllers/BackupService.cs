@@ -453,7 +453,7 @@ namespace App.SystemManager.Controllers
                 //MapImages
                 RestoreFolder(doc, tenantId, UploadType.Map, BackupContentType.MapImages);
                 //Notifications Pictures
-                RestoreFolder(doc, tenantId, UploadType.Notifications, BackupContentType.NotificationsPicture);
+                RestoreFolder(doc, tenantId, UploadType.NotificationImage, BackupContentType.NotificationsPicture);
                 //Notification Audio
                 RestoreFolder(doc, tenantId, UploadType.NotificationSound, BackupContentType.NotificationSounds);
                 //Cards Images

@@ -102,6 +102,12 @@ public enum AuthenticationMethod
     Ldap,
     ServiceAccount,
     OAuth,
+    QRPin,
+    ProtectorApp = Local,
+    Email = Local,
+    ApiKey = ServiceAccount,
+    AzureActiveDirectory = OAuth,
+    External = OAuth,
 }
 
 /// <summary>

@@ -141,7 +141,7 @@ namespace ProtectorNet.VisitManagement
                 CommonActors.DayOfWeekMultiSelection.None,
                 checkinTime,
                 TimeSpan.Zero,
-                TaskType.Once,
+                TaskType.System,
                 HandleCheckIn()
             );
             _logger.LogDebug($"Schedule check-in visit {visit.Name} check-in time: {checkinTime}");
@@ -153,7 +153,7 @@ namespace ProtectorNet.VisitManagement
                 CommonActors.DayOfWeekMultiSelection.None,
                 visit.LocalAutoCheckOutTime,
                 TimeSpan.Zero,
-                TaskType.Once,
+                TaskType.System,
                 this.HandleCheckOut()
             );
             _logger.LogDebug($"Schedule check-out visit {visit.Name} check-out time: {visit.LocalAutoCheckOutTime}");
@@ -178,7 +178,7 @@ namespace ProtectorNet.VisitManagement
                 CommonActors.DayOfWeekMultiSelection.None,
                 visit.LocalAutoCheckOutTime,
                 TimeSpan.Zero,
-                TaskType.Once,
+                TaskType.System,
                 HandleCheckOut()
             );
             _logger.LogDebug($"Schedule check-out visit {visit.Name} check-out time: {visit.LocalAutoCheckOutTime}");
@@ -450,7 +450,7 @@ namespace ProtectorNet.VisitManagement
                                     CommonActors.DayOfWeekMultiSelection.None,
                                     checkinTime,
                                     TimeSpan.Zero,
-                                    TaskType.Once,
+                                    TaskType.System,
                                     HandleCheckIn()
                                 );
                                 // The clone's checkout runs at its own auto check-out time, in its
@@ -461,7 +461,7 @@ namespace ProtectorNet.VisitManagement
                                     CommonActors.DayOfWeekMultiSelection.None,
                                     cloned.LocalAutoCheckOutTime,
                                     TimeSpan.Zero,
-                                    TaskType.Once,
+                                    TaskType.System,
                                     HandleCheckOut()
                                 );
                                 // 10- Delete previous visit

@@ -126,7 +126,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     return await ReturnValidationError(request, new ValidationResult(Validation.CredentialNotFound));
                 }
 
-                if (cardToRemove.CardSource == ObjectSource.EntraIdAurora || cardToRemove.CardSource == ObjectSource.EntraIdAurora)
+                if (cardToRemove.CardSource == ObjectSource.EntraId || cardToRemove.CardSource == ObjectSource.EntraId)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.APGCannotChangeEntraIDUsers)); //user not allow to edit or delete entra id managed users
                 }

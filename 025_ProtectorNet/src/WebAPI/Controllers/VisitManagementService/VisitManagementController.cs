@@ -198,7 +198,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                     DayOfWeekMultiSelection.Empty,
                     checkinTime,
                     TimeSpan.Zero,
-                    TaskType.OneTime,
+                    TaskType.System,
                     _preProcess.HandleCheckIn());
 
                 _taskManager.Schedule(
@@ -207,7 +207,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                     DayOfWeekMultiSelection.Empty,
                     visit.LocalAutoCheckOutTime,
                     TimeSpan.Zero,
-                    TaskType.OneTime,
+                    TaskType.System,
                     _preProcess.HandleCheckOut());
             }
 
@@ -337,7 +337,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                     DayOfWeekMultiSelection.Empty,
                     checkinTime,
                     TimeSpan.Zero,
-                    TaskType.OneTime,
+                    TaskType.System,
                     _preProcess.HandleCheckIn());
 
                 _taskManager.Schedule(
@@ -346,7 +346,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                     DayOfWeekMultiSelection.Empty,
                     visit.LocalAutoCheckOutTime,
                     TimeSpan.Zero,
-                    TaskType.OneTime,
+                    TaskType.System,
                     _preProcess.HandleCheckOut());
 
                 foreach (var attendee in visit.Attendees)
@@ -487,7 +487,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                     DayOfWeekMultiSelection.Empty,
                     checkinTime,
                     TimeSpan.Zero,
-                    TaskType.OneTime,
+                    TaskType.System,
                     _preProcess.HandleCheckIn());
 
                     _taskManager.Schedule(
@@ -496,7 +496,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                     DayOfWeekMultiSelection.Empty,
                     visit.LocalAutoCheckOutTime,
                     TimeSpan.Zero,
-                    TaskType.OneTime,
+                    TaskType.System,
                     _preProcess.HandleCheckOut());
 
 

@@ -20,13 +20,13 @@ namespace ProtectorNet.Licensing.Deployed
             // exception is thrown.
             string identifier = NetworkingHelper.GetCPUId();
             if (!string.IsNullOrEmpty(identifier))
-                return new ServerIdentity() { Type = ServerIdentityType.CPUId, Identifier = identifier };
+                return new ServerIdentity() { Type = ServerIdentityType.CPU, Identifier = identifier };
             identifier = NetworkingHelper.GetHDId();
             if (!string.IsNullOrEmpty(identifier))
-                return new ServerIdentity() { Type = ServerIdentityType.HDId, Identifier = identifier };
+                return new ServerIdentity() { Type = ServerIdentityType.HD, Identifier = identifier };
             identifier = NetworkingHelper.GetMac();
             if (!string.IsNullOrEmpty(identifier))
-                return new ServerIdentity() { Type = ServerIdentityType.Mac, Identifier = identifier };
+                return new ServerIdentity() { Type = ServerIdentityType.MAC, Identifier = identifier };
 
             throw new NotImplementedException("Unable to identify server");
         }

@@ -58,7 +58,7 @@ namespace ProtectorNet.Assa.SessionStore
                 // UpdateHolidaysToDSR is invoked while scheduling, and its return value is what
                 // Schedule receives. The task recurs every day on every weekday.
                 taskManager.Schedule("***DSR Holiday Schedule Task***", TimeZoneInfo.Local, allDow, 0, 0,
-                    TimeSpan.FromDays(1), TaskType.Recurring, odysseyDsrLinkMethod.UpdateHolidaysToDSR
+                    TimeSpan.FromDays(1), TaskType.System, odysseyDsrLinkMethod.UpdateHolidaysToDSR
                     (Guid.Empty));
 #pragma warning restore CS8604 // Possible null reference argument.
             }
@@ -71,7 +71,7 @@ namespace ProtectorNet.Assa.SessionStore
                 {
 #pragma warning disable CS8604 // Possible null reference argument.
                     taskManager.Schedule("***DSR Holiday Schedule Task***",
-                        TimeZoneInfo.Local, allDow, 0, 0, TimeSpan.FromDays(1), TaskType.Recurring, odysseyDsrLinkMethod.UpdateHolidaysToDSR
+                        TimeZoneInfo.Local, allDow, 0, 0, TimeSpan.FromDays(1), TaskType.System, odysseyDsrLinkMethod.UpdateHolidaysToDSR
                         (tenant.Id));
 #pragma warning restore CS8604 // Possible null reference argument.
                 }

@@ -702,7 +702,7 @@ namespace ProtectorNet.ACE.Server
                             // non-positive Interval becomes TimeSpan.Zero; otherwise it is in
                             // minutes, so 15 gives a 15-minute interval.
                             if (trigger.TriggerType == ACETriggerType.Scheduled && !trigger.Disabled && trigger.StartHour != null && trigger.StartMinute != null)
-                                _taskManager.Schedule($"{tenantId}::{trigger.Id}", SystemTimeZoneHelper.FindTimeZoneByStandardName(trigger.TimeZone), trigger.Days, trigger.StartHour.Value, trigger.StartMinute.Value, trigger.Interval == null || trigger.Interval <= 0 ? TimeSpan.Zero : TimeSpan.FromMinutes(trigger.Interval.Value), TaskType.Scheduled, async handle =>
+                                _taskManager.Schedule($"{tenantId}::{trigger.Id}", SystemTimeZoneHelper.FindTimeZoneByStandardName(trigger.TimeZone), trigger.Days, trigger.StartHour.Value, trigger.StartMinute.Value, trigger.Interval == null || trigger.Interval <= 0 ? TimeSpan.Zero : TimeSpan.FromMinutes(trigger.Interval.Value), TaskType.Linking, async handle =>
                                 {
                                     // The task runs after this method's scope has been disposed,
                                     // so each run creates its own scope to resolve
@@ -774,7 +774,7 @@ namespace ProtectorNet.ACE.Server
                         case ACETriggerType.Scheduled:
                             _taskManager.Cancel($"{tenantId}::{trigger.Id}");
                             if (trigger.TriggerType == ACETriggerType.Scheduled && !trigger.Disabled && trigger.StartHour != null && trigger.StartMinute != null)
-                                _taskManager.Schedule($"{tenantId}::{trigger.Id}", SystemTimeZoneHelper.FindTimeZoneByStandardName(trigger.TimeZone), trigger.Days, trigger.StartHour.Value, trigger.StartMinute.Value, trigger.Interval == null || trigger.Interval <= 0 ? TimeSpan.Zero : TimeSpan.FromMinutes(trigger.Interval.Value), TaskType.Scheduled, async handle =>
+                                _taskManager.Schedule($"{tenantId}::{trigger.Id}", SystemTimeZoneHelper.FindTimeZoneByStandardName(trigger.TimeZone), trigger.Days, trigger.StartHour.Value, trigger.StartMinute.Value, trigger.Interval == null || trigger.Interval <= 0 ? TimeSpan.Zero : TimeSpan.FromMinutes(trigger.Interval.Value), TaskType.Linking, async handle =>
                                 {
                                     using (var scope = _serviceScopeFactory.CreateScope())
                                     {

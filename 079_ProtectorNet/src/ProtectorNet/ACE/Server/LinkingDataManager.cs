@@ -992,7 +992,7 @@ namespace ProtectorNet.ACE.Server
                                     trigger.StartHour is not null && trigger.StartMinute is not null)
                                 {
                                     _taskManager.Schedule($"{tenantId.ToString()}::{trigger.Id.ToString()}", ProtectorNet.SystemTimeZoneHelper.FindTimeZoneByStandardName(trigger.TimeZone), trigger.Days,
-                                        trigger.StartHour.Value, trigger.StartMinute.Value, trigger.Interval is null or <= 0 ? TimeSpan.Zero : TimeSpan.FromMinutes(trigger.Interval.Value), ProtectorNet.TaskManager.TaskType.Trigger, (ProtectorNet.TaskManager.ITaskManagerHandle handle) =>
+                                        trigger.StartHour.Value, trigger.StartMinute.Value, trigger.Interval is null or <= 0 ? TimeSpan.Zero : TimeSpan.FromMinutes(trigger.Interval.Value), ProtectorNet.TaskManager.TaskType.Linking, (ProtectorNet.TaskManager.ITaskManagerHandle handle) =>
                                         {
                                             using (var tmScope = _serviceScopeFactory.CreateScope())
                                             {
@@ -1076,7 +1076,7 @@ namespace ProtectorNet.ACE.Server
                                     // passed through. An Interval of 15 gives a 15-minute repeat,
                                     // while null, 0 or a negative value gives TimeSpan.Zero.
                                     _taskManager.Schedule($"{tenantId.ToString()}::{trigger.Id.ToString()}", ProtectorNet.SystemTimeZoneHelper.FindTimeZoneByStandardName(trigger.TimeZone), trigger.Days,
-                                    trigger.StartHour.Value, trigger.StartMinute.Value, trigger.Interval is null or <= 0 ? TimeSpan.Zero : TimeSpan.FromMinutes(trigger.Interval.Value), ProtectorNet.TaskManager.TaskType.Trigger, async (ProtectorNet.TaskManager.ITaskManagerHandle handle) =>
+                                    trigger.StartHour.Value, trigger.StartMinute.Value, trigger.Interval is null or <= 0 ? TimeSpan.Zero : TimeSpan.FromMinutes(trigger.Interval.Value), ProtectorNet.TaskManager.TaskType.Linking, async (ProtectorNet.TaskManager.ITaskManagerHandle handle) =>
                                         {
                                             // The callback runs later, after this method's scope
                                             // and database are disposed, so each run creates its

@@ -34,7 +34,7 @@ namespace ProtectorNet.ACE.Server
                 // throws; that error is caught and only logged.
                 _taskManager.Schedule($"{tenantId.ToString()}::{trigger.Id}",
                     SystemTimeZoneHelper.FindTimeZoneByStandardName(trigger.TimeZone), trigger.Days, trigger.StartHour.Value, trigger.StartMinute.Value,
-                    trigger.Interval == null || trigger.Interval <= 0 ? TimeSpan.Zero : TimeSpan.FromMinutes((double)trigger.Interval), TaskType.Repeat,
+                    trigger.Interval == null || trigger.Interval <= 0 ? TimeSpan.Zero : TimeSpan.FromMinutes((double)trigger.Interval), TaskType.Linking,
                     new Action<ITaskManagerHandle>(async (handle) =>
                     {
                         using var scope = _serviceScopeFactory.CreateScope();

@@ -42,7 +42,7 @@ namespace ProtectorNet.ACE.Server
                 // StartHour and StartMinute must have values, because .Value throws otherwise and
                 // the catch below turns that into a logged error. A null or zero Interval is not
                 // greater than 0, so it gives TimeSpan.Zero.
-                _taskManager.Schedule($"{tenantId.ToString()}::{trigger.Id.ToString()}", SystemTimeZoneHelper.FindTimeZoneByStandardName(trigger.TimeZone), trigger.Days, trigger.StartHour.Value, trigger.StartMinute.Value, trigger.Interval > 0 ? TimeSpan.FromMinutes(trigger.Interval.Value) : TimeSpan.Zero, TaskType.Periodic, async (ITaskManagerHandle handle) =>
+                _taskManager.Schedule($"{tenantId.ToString()}::{trigger.Id.ToString()}", SystemTimeZoneHelper.FindTimeZoneByStandardName(trigger.TimeZone), trigger.Days, trigger.StartHour.Value, trigger.StartMinute.Value, trigger.Interval > 0 ? TimeSpan.FromMinutes(trigger.Interval.Value) : TimeSpan.Zero, TaskType.Linking, async (ITaskManagerHandle handle) =>
                 {
                     // A new scope per firing gives each run its own scoped services, which are
                     // disposed when the run ends.

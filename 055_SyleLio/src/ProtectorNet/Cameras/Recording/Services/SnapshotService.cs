@@ -59,7 +59,7 @@ namespace ProtectorNet.Cameras.Recording.Services
             {
                 // Purges every tenant every five minutes, starting now, whatever the refresh
                 // settings are.
-                _taskManager.Schedule("CameraSnapshot::Purge", TimeZoneInfo.Local, 0, DateTime.Now, TimeSpan.FromMinutes(5), TaskType.Repeat, PurgeSnapshotsTask);
+                _taskManager.Schedule("CameraSnapshot::Purge", TimeZoneInfo.Local, 0, DateTime.Now, TimeSpan.FromMinutes(5), TaskType.System, PurgeSnapshotsTask);
 
                 var tenants = _mtfConfig.GetEnabledTenants();
                 foreach (var tenant in tenants)
@@ -97,7 +97,7 @@ namespace ProtectorNet.Cameras.Recording.Services
                             0,
                             startTime,
                             TimeSpan.FromMinutes(integrator.SnapshotRefreshInterval),
-                            TaskType.Repeat,
+                            TaskType.System,
                             UpdateSnapshotsTask);
                     }
                 }
@@ -125,7 +125,7 @@ namespace ProtectorNet.Cameras.Recording.Services
                 _logger.LogDebug("Scheduling camera snapshot refresh for tenant {0} camera integrator {1} with interval {2}",
                     tenantId, integrator.Id, TimeSpan.FromMinutes(integrator.SnapshotRefreshInterval));
 
-                _taskManager.Schedule($"{tenantId}::CameraSnapshot::{integrator.Id}", TimeZoneInfo.Local, 0, startTime, TimeSpan.FromMinutes(integrator.SnapshotRefreshInterval), TaskType.Repeat, UpdateSnapshotsTask);
+                _taskManager.Schedule($"{tenantId}::CameraSnapshot::{integrator.Id}", TimeZoneInfo.Local, 0, startTime, TimeSpan.FromMinutes(integrator.SnapshotRefreshInterval), TaskType.System, UpdateSnapshotsTask);
             }
         }
 

@@ -91,7 +91,7 @@ public class EngageLink : IEngageLink {
         // Runs each day at 00:00 local time with a one-day interval. The delegate is built once
         // here and reused for every run.
         _taskManager.Schedule("***SchlageLock Database Update***", TimeZoneInfo.Local, allDow, 0, 0, TimeSpan.FromDays(1),
-            TaskType.AsyncAction,
+            TaskType.System,
             CompleteSchlageLockDBUpdate());
 
         _logger.LogInformation("Engage RPC Connected ");

@@ -12,14 +12,14 @@ namespace ProtectorNet.Obsidian.Features.OpenAI.DTO;
    {
       /// <summary>
       /// Property initialisers run before this body, so CustomFields ends as an empty list despite
-      /// its default!, AccessGroups is empty, UserSource is None, and Partitions, which the body
+      /// its default!, AccessGroups is empty, UserSource is Local, and Partitions, which the body
       /// skips, stays null.
       /// </summary>
       public OpenAIAddUser()
       {
          AccessGroups = new List<int>();
          CustomFields = new List<UserCustomFieldValue>();
-         UserSource = ObjectSource.None;
+         UserSource = ObjectSource.Local;
       }
       public string FirstName { get; set; } = default!;
       public string? LastName { get; set; }
