@@ -38,7 +38,7 @@ namespace ProtectorNet.Reports
                 .BindCustomer(session.CustomerId)
                 .FilterSoftDeleted()
                 .SelectMany(a => a.Sites)
-                .FilterActorByPermission(session, Permissions.View, Permissions.MusterPdfReport);
+                .FilterActorByPermission(session, Permissions.View_Sites, Permissions.Reporting_UserList);
             
             // Without a site id, every permitted site in the customer's partitions stays in scope.
             if (request.SiteId != null)
@@ -85,7 +85,7 @@ namespace ProtectorNet.Reports
             {
                 var custFieldQuery = db.UserDescriptionFields
                     .FilterSoftDeleted()
-                    .FilterCustomFieldsByPartition(session, Permissions.Edit, Permissions.UserDescriptionFields);
+                    .FilterCustomFieldsByPartition(session, Permissions.View_CustomFields, Permissions.View_Users);
 
                 // Fields with no partition are kept for every site, while partitioned fields are
                 // kept only when their partition contains the chosen site.

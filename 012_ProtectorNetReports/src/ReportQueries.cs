@@ -91,7 +91,7 @@ namespace ProtectorNet.Reports
 		{
 			//Get all the partitions the session user is allowed to view
 			var possiblePartitions = await db.Partitions.FilterSoftDeleted()
-				.FilterPartitionByPermission(session, Permissions.View)
+				.FilterPartitionByPermission(session, Permissions.Reporting_Notifications)
 				.Where(e => partitionIds.Count() == 0 || partitionIds.Contains(e.Id))
 				.Select(e => e.Id)
 				.ToListAsync();
@@ -263,20 +263,20 @@ namespace ProtectorNet.Reports
 		{
 			//Get valid doors
 			var doors = await db.Doors.FilterSoftDeleted()
-				.FilterActorByPermission(session, e => e.ParentPanel!.PartitionId, e => e.Id, Permissions.View_Doors, Permissions.Control)
+				.FilterActorByPermission(session, e => e.ParentPanel!.PartitionId, e => e.Id, Permissions.View_Doors, Permissions.Reporting_Configuration)
 				.Where(a => validPartIds.Contains(a.ParentPanel!.PartitionId))
 				.ToListAsync();
 
 			// Only undeleted access groups that pass FilterActorByPermission for this session are
 			// kept. Their ids restrict AccessGroups in the projection below.
 			var validAPGs = await db.AccessPrivilegeGroups.FilterSoftDeleted()
-				.FilterActorByPermission(session, Permissions.None, Permissions.Control)
+				.FilterActorByPermission(session, Permissions.None, Permissions.Reporting_Configuration)
 				.Select(e => e.Id)
 				.ToListAsync();
 
 			//Get valid elevators
 			var validElevators = await db.Elevators.FilterSoftDeleted()
-				.FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.ViewFloorList, Permissions.Control)
+				.FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Elevators, Permissions.Reporting_Configuration)
 				.Select(e => e.Id)
 				.ToListAsync();
 

@@ -166,7 +166,7 @@ namespace ProtectorNet.UserManager
                 .SelectMany(a => a.Users)
                 .Include(a => a.User)
                     .ThenInclude(a => a.Partitions)
-                .FilterActorByPermission(_session, e => e.PartitionId, e => e.UserId, Permissions.ViewUserCredentials)
+                .FilterActorByPermission(_session, e => e.PartitionId, e => e.UserId, Permissions.View_Users)
                 .Select(a => a.User)
                 .FilterSoftDeleted()
                 .Where(a => a.Id == userId)
@@ -253,7 +253,7 @@ namespace ProtectorNet.UserManager
             // Add partitions that need to get found in database
             var partitionsSelected = await db.Partitions
                 .AsNoTracking()
-                .FilterPartitionByPermission(_session, Permissions.Edit)
+                .FilterPartitionByPermission(_session, Permissions.Manage_Users_Credentials)
                 .FilterSoftDeleted()    // Cannot add a new user to a deleted partition (Soft deleted)
                 .Where(a => userInfo.Partitions.Contains(a.Id))
                 .ToListAsync();
@@ -305,7 +305,7 @@ namespace ProtectorNet.UserManager
         {
             var partitionsSelected = await db.Partitions
                 .AsNoTracking()
-                .FilterPartitionByPermission(_session, Permissions.Edit)
+                .FilterPartitionByPermission(_session, Permissions.Manage_Users_Credentials)
                 .FilterSoftDeleted()    // Cannot add a new APG to a deleted partition (Soft deleted)
                 .Where(a => partitions.Contains(a.Id))
                 .ToListAsync();
@@ -317,7 +317,7 @@ namespace ProtectorNet.UserManager
                     .ThenInclude(e => e.Reader)
                 .Include(a => a.FloorsAssigned)
                     .ThenInclude(e => e.Floor)
-                .FilterActorByPermission(_session, e => e.PartitionId, Permissions.None, Permissions.Edit)
+                .FilterActorByPermission(_session, e => e.PartitionId, Permissions.None, Permissions.Manage_Users_Credentials)
                 .FilterSoftDeleted()    // Cannot add an APG that is deleted
                 .Where(a => accessGroups.Contains(a.Id) && partitions.Contains(a.PartitionId))
                 .ToListAsync();
@@ -781,7 +781,7 @@ namespace ProtectorNet.UserManager
                 {
                     if (card.User != null)
                     {
-                        var userPartitions = card.User.Partitions.AsQueryable().FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.AssignUserCredentials);
+                        var userPartitions = card.User.Partitions.AsQueryable().FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Manage_Users_Credentials);
                         if (userPartitions.Count() == 0 && !card.User.DeletedOn.HasValue)
                         {
                             return new AddCardForUserResult(

@@ -259,7 +259,7 @@ namespace ProtectorNet.App.Deployed.Controllers
         /// </summary>
         /// <param name="request">The client request for putting the email configuration.</param>
         /// <returns>An empty task.</returns>
-        [RequiresAccessToAnyPartition(Permissions.AdvancedRolesModify)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Email_Settings)]
         [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
         [HttpPut("/api/Customer/Email")]
         [IgnoreLicenseRequestFilter]        

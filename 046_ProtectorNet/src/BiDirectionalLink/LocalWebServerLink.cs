@@ -46,7 +46,7 @@ public class LocalWebServerLink : IWebServerLink
         // gives an empty array.
         int[] partitionIds = null;
         if (!session.IsSysAdmin)
-            partitionIds = (await session.GetPartitionsWithPermission(Permissions.CONTROL_PANELS)).ToArray();
+            partitionIds = (await session.GetPartitionsWithPermission(Permissions.Perform_Panel_Commands)).ToArray();
 
         this._commServerLink.RaiseConnectedPanelStatus(new TargetCustomerOrPartitionEventArgs(tenantId, partitionIds));
     }

@@ -223,7 +223,7 @@ public class NotificationHub : HCHubBase
         if (session == null || session.IsSysAdmin == false)
             return VirtualKeypadStatus.ServerError.ToString();
         
-        if (!session.HasPermission(Permissions.FullControlAlarmPanel))
+        if (!session.HasPermission(Permissions.Perform_VirtualKeypad_Action))
             return VirtualKeypadStatus.ServerError.ToString();
         
         using var db = await _dbLocator.LocateDatabase(session.TenantId);
@@ -233,7 +233,7 @@ public class NotificationHub : HCHubBase
         var panel = await db.AlarmPanels
             .FilterSoftDeleted()
             .Include(e => e.AlarmServer)
-            .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.FullControlAlarmPanel)
+            .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Perform_VirtualKeypad_Action)
             .Where(e => e.Id == alarmPanelId)
             .FirstOrDefaultAsync();
 
@@ -267,14 +267,14 @@ public class NotificationHub : HCHubBase
         if (session is null || session.IsSysAdmin == false)
             return VirtualKeypadStatus.ServerError.ToString();
         
-        if (!session.HasPermission(Permissions.FullControlAlarmPanel))
+        if (!session.HasPermission(Permissions.Perform_VirtualKeypad_Action))
             return VirtualKeypadStatus.ServerError.ToString();
         
         using var db = await _dbLocator.LocateDatabase(session.TenantId);
         var panel = await db.AlarmPanels
             .FilterSoftDeleted()
             .Include(e => e.AlarmServer)
-            .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.FullControlAlarmPanel)
+            .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Perform_VirtualKeypad_Action)
             .Where(e => e.Id == alarmPanelId)
             .FirstOrDefaultAsync();
 
@@ -469,9 +469,9 @@ public class NotificationHub : HCHubBase
         // holds ViewDoorPanel. The other covers elevator readers whose caller holds
         // ViewElevatorPanel. In both, the parent panel must be of the matching type and its
         // DeletedOn must still equal default.
-        var reader = await db.Readers.FilterSoftDeleted().FilterDoorReaderByPermission(session, Permissions.ViewDoorPanel)
+        var reader = await db.Readers.FilterSoftDeleted().FilterDoorReaderByPermission(session, Permissions.View_Doors)
             .Where(e => e.ParentPanel is DoorPanel && e.ParentPanel.DeletedOn == default && e.Id == readerId)
-            .Union(db.Readers.FilterSoftDeleted().FilterElevatorReaderByPermission(session, Permissions.ViewElevatorPanel)
+            .Union(db.Readers.FilterSoftDeleted().FilterElevatorReaderByPermission(session, Permissions.View_Elevators)
                 .Where(e => e.ParentPanel is ElevatorPanel && e.ParentPanel.DeletedOn == default && e.Id == readerId))
             .FirstOrDefaultAsync();
 

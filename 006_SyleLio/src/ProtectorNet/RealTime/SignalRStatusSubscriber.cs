@@ -70,7 +70,7 @@ namespace ProtectorNet.RealTime
                     // Panel keys are the bare MAC address, with no category prefix.
                     groups.AddRange(await ctx.Panels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(connection.Session.AdminSession, Permissions.canViewHardwarePanel, Permissions.canWatchOverAll)
+                        .FilterActorByPermission(connection.Session.AdminSession, Permissions.View_Panels, Permissions.View_Status)
                         .Where(e => ids.Contains(e.Id))
                         .Select(e => e.PanelMacAddress)
                         .ToListAsync());
@@ -84,7 +84,7 @@ namespace ProtectorNet.RealTime
                     // both paths must be changed together.
                     groups.AddRange((await ctx.AllDoors
                         .FilterSoftDeleted()
-                        .FilterDevicesByPermission<DoorBase, HardwarePanel>(connection.Session.AdminSession, Permissions.canViewDoor, Permissions.canWatchOverAll)
+                        .FilterDevicesByPermission<DoorBase, HardwarePanel>(connection.Session.AdminSession, Permissions.View_Doors, Permissions.View_Status)
                         .Where(e => ids.Contains(e.Id))
                         .Select(e => new { e.Id, MacAddress = e.ParentPanel.PanelMacAddress, Type = e.DoorType, Index = e.IndexOnPanel })
                         .ToListAsync()).Select(e => e.Type switch
@@ -107,7 +107,7 @@ namespace ProtectorNet.RealTime
                     // check is on the owning panel, not the input.
                     groups.AddRange((await ctx.Panels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(connection.Session.AdminSession, Permissions.canViewHardwarePanel, Permissions.canWatchOverAll)
+                        .FilterActorByPermission(connection.Session.AdminSession, Permissions.View_Panels, Permissions.View_Status)
                         .SelectMany(e => e.InputConfigurationItems)
                         .Where(e => ids.Contains(e.Id))
                         .Select(e => new { MacAddress = e.ParentPanel.PanelMacAddress, e.ParentPanel.PanelModel, Index = e.ParentPanel.PanelModel == "PRS-Door-Master" || e.ParentPanel.PanelModel == "PRS-Door-Master-OSDP" ? e.IndexOnPanel + 64 : (e.ParentPanel.PanelModel == "PRS-IO-Master" || e.ParentPanel.PanelModel == "POE-IO-64" ? e.IndexOnPanel : e.IndexOnPanel - 1) })
@@ -119,7 +119,7 @@ namespace ProtectorNet.RealTime
                     // model keeps IndexOnPanel as is.
                     groups.AddRange((await ctx.Panels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(connection.Session.AdminSession, Permissions.canViewHardwarePanel, Permissions.canWatchOverAll)
+                        .FilterActorByPermission(connection.Session.AdminSession, Permissions.View_Panels, Permissions.View_Status)
                         .SelectMany(e => e.RelayConfigurationItems)
                         .Where(e => ids.Contains(e.Id))
                         .Select(e => new { MacAddress = e.ParentPanel.PanelMacAddress, Index = e.ParentPanel.PanelModel == "PRS-Door-Master" || e.ParentPanel.PanelModel == "PRS-Door-Master-OSDP" ? e.IndexOnPanel + 64 : e.IndexOnPanel })
@@ -137,7 +137,7 @@ namespace ProtectorNet.RealTime
                         .OfType<ElevatorPanel>()
                         .SelectMany(e => e.Elevators)
                         .FilterSoftDeleted()
-                        .FilterDevicesByPermission<Elevator, ElevatorPanel>(connection.Session.AdminSession, Permissions.canViewElevator, Permissions.canWatchOverAll)
+                        .FilterDevicesByPermission<Elevator, ElevatorPanel>(connection.Session.AdminSession, Permissions.View_Elevators, Permissions.View_Status)
                         .SelectMany(e => e.Floors)
                         .FilterSoftDeleted()
                         .Where(e => ids.Contains(e.ParentlId))
@@ -150,7 +150,7 @@ namespace ProtectorNet.RealTime
                     // through the panel's site partition.
                     groups.AddRange(await ctx.RENBELIXAlarmPanels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(connection.Session.AdminSession, e => e.Site.PartitionId, e => e.Id, Permissions.canViewAlarm, Permissions.canWatchOverAll)
+                        .FilterActorByPermission(connection.Session.AdminSession, e => e.Site.PartitionId, e => e.Id, Permissions.View_AlarmPartitions, Permissions.View_Status)
                         .Where(e => ids.Contains(e.Id))
                         .Select(e => e.IntegrationId)
                         .ToListAsync());
@@ -160,7 +160,7 @@ namespace ProtectorNet.RealTime
                     // IntegrationId, followed by the partition's SystemIndex.
                     groups.AddRange((await ctx.RENBELIXAlarmPanels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(connection.Session.AdminSession, e => e.Site.PartitionId, e => e.Id, Permissions.canViewAlarm, Permissions.canWatchOverAll)
+                        .FilterActorByPermission(connection.Session.AdminSession, e => e.Site.PartitionId, e => e.Id, Permissions.View_AlarmPartitions, Permissions.View_Status)
                         .SelectMany(e => e.AlarmPartitions)
                         .Where(e => ids.Contains(e.Id))
                         .Select(e => new { Id = e.AlarmPanel.Id, Index = e.SystemIndex })
@@ -171,7 +171,7 @@ namespace ProtectorNet.RealTime
                     // zone's SystemIndex.
                     groups.AddRange((await ctx.RENBELIXAlarmPanels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(connection.Session.AdminSession, e => e.Site.PartitionId, e => e.Id, Permissions.canViewAlarm, Permissions.canWatchOverAll)
+                        .FilterActorByPermission(connection.Session.AdminSession, e => e.Site.PartitionId, e => e.Id, Permissions.View_AlarmPartitions, Permissions.View_Status)
                         .SelectMany(e => e.AlarmZones)
                         .Where(e => ids.Contains(e.Id))
                         .Select(e => new { Id = e.AlarmPanel.Id, Index = e.SystemIndex })
@@ -182,7 +182,7 @@ namespace ProtectorNet.RealTime
                     // considers cameras that passed the permission check.
                     var cameras = await ctx.LocalCameras
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(connection.Session.AdminSession, e => e.PartitionId, e => e.Id, Permissions.canViewCamera, Permissions.canWatchOverAll)
+                        .FilterActorByPermission(connection.Session.AdminSession, e => e.PartitionId, e => e.Id, Permissions.View_Cameras, Permissions.View_Status)
                         .Where(e => ids.Contains(e.Id))
                         .Select(e => e.Id)
                         .ToListAsync();
@@ -200,7 +200,7 @@ namespace ProtectorNet.RealTime
                 case StatusEntityCategory.CameraIntegrator:
                     groups.AddRange((await ctx.CameraIntegrators
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(connection.Session.AdminSession, e => e.PartitionId, e => e.Id, Permissions.canViewCamera, Permissions.canWatchOverAll)
+                        .FilterActorByPermission(connection.Session.AdminSession, e => e.PartitionId, e => e.Id, Permissions.View_Cameras, Permissions.View_Status)
                         .Where(e => ids.Contains(e.Id))
                         .Select(e => e.Id)
                         .ToListAsync()).Select(e => "CameraIntegrator::" + e));
@@ -209,7 +209,7 @@ namespace ProtectorNet.RealTime
                     // Biometric integrator keys are just the id as text, with no prefix.
                     groups.AddRange(await ctx.BiometricIntegrators
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(connection.Session.AdminSession, Permissions.canGetBiometricIntegratorAccess, Permissions.canWatchOverAll)
+                        .FilterActorByPermission(connection.Session.AdminSession, Permissions.View_Biometric_Integration, Permissions.View_Status)
                         .Where(e => ids.Contains(e.Id))
                         .Select(e => $"{e.Id}")
                         .ToListAsync());
@@ -220,7 +220,7 @@ namespace ProtectorNet.RealTime
                     // integrator id with the device's DeviceId.
                     groups.AddRange((await ctx.BiometricIntegrators
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(connection.Session.AdminSession, Permissions.canGetBiometricIntegratorAccess, Permissions.canWatchOverAll)
+                        .FilterActorByPermission(connection.Session.AdminSession, Permissions.View_Biometric_Integration, Permissions.View_Status)
                         .SelectMany(e => e.Devices)
                         .Where(e => ids.Contains(e.BiometricIntegratorId))
                         .Select(e => new { Id = e.DeviceId, integratorId = e.BiometricIntegratorId })
@@ -231,7 +231,7 @@ namespace ProtectorNet.RealTime
                     // Intercom permission is resolved through the integration's recording server
                     // partition.
                     groups.AddRange((await ctx.Intercoms.FilterSoftDeleted()
-                        .FilterActorByPermission(connection.Session.AdminSession, e=>e.Integration.RecordingServer.PartitionId, e=>e.Id, Permissions.canViewIntercom, Permissions.canWatchOverAll)
+                        .FilterActorByPermission(connection.Session.AdminSession, e=>e.Integration.RecordingServer.PartitionId, e=>e.Id, Permissions.View_Intercoms, Permissions.View_Status)
                         .Where(e => ids.Contains(e.Id))
                         .Select(e => e.Id)
                         .ToListAsync()).Select(e => "Intercom::" + e));
@@ -243,7 +243,7 @@ namespace ProtectorNet.RealTime
                     // appears once per link, and Distinct collapses these to one key.
                     groups.AddRange((await ctx.Partitions.BindCustomer(connection.Session.AdminSession.CustomerId).FilterSoftDeleted()
                         .SelectMany(e => e.Users)
-                        .FilterActorByPermission(connection.Session.AdminSession, e => e.PartitionId, e => e.UserId, Permissions.canViewUser)
+                        .FilterActorByPermission(connection.Session.AdminSession, e => e.PartitionId, e => e.UserId, Permissions.View_Users)
                         .Select(e => e.User)
                         .FilterSoftDeleted()
                         .Where(e => ids.Contains(e.Id))
@@ -280,7 +280,7 @@ namespace ProtectorNet.RealTime
             // are needed below.
             var panels = await ctx.Panels
                 .FilterSoftDeleted()
-                .FilterActorByPermission(connection.Session.AdminSession, Permissions.canViewHardwarePanel, Permissions.canWatchOverAll)
+                .FilterActorByPermission(connection.Session.AdminSession, Permissions.View_Panels, Permissions.View_Status)
                 .Where(e => macAddresses.Contains(e.PanelMacAddress))
                 .ToListAsync();
             groups.AddRange(panels.Select(e => e.PanelMacAddress).ToList());
@@ -290,7 +290,7 @@ namespace ProtectorNet.RealTime
 
             var doors = await ctx.AllDoors
                 .FilterSoftDeleted()
-                .FilterDevicesByPermission<DoorBase, HardwarePanel>(connection.Session.AdminSession, Permissions.canViewDoor, Permissions.canWatchOverAll)
+                .FilterDevicesByPermission<DoorBase, HardwarePanel>(connection.Session.AdminSession, Permissions.View_Doors, Permissions.View_Status)
                 .Where(e => panelIds.Contains(e.ParentPanelId))
                 .ToListAsync();
             groups.AddRange(doors.Select(e =>
@@ -316,7 +316,7 @@ namespace ProtectorNet.RealTime
             // their keys use the same index formula as the Floor case.
             groups.AddRange((await ctx.Elevators
                 .FilterSoftDeleted()
-                .FilterActorByPermission(connection.Session.AdminSession, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.canViewElevator, Permissions.canWatchOverAll)
+                .FilterActorByPermission(connection.Session.AdminSession, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Elevators, Permissions.View_Status)
                 .SelectMany(e => e.Floors)
                 .FilterSoftDeleted()
                 .Where(e => panelIds.Contains(e.Parent.ParentPanelId))
@@ -327,7 +327,7 @@ namespace ProtectorNet.RealTime
             // of the selected panels.
             groups.AddRange((await ctx.Panels
                 .FilterSoftDeleted()
-                .FilterActorByPermission(connection.Session.AdminSession, Permissions.canViewHardwarePanel, Permissions.canWatchOverAll)
+                .FilterActorByPermission(connection.Session.AdminSession, Permissions.View_Panels, Permissions.View_Status)
                 .SelectMany(e => e.InputConfigurationItems)
                 .Where(e => panelIds.Contains(e.ParentPanelId))
                 .Select(e => new { MacAddress = e.ParentPanel.PanelMacAddress, e.ParentPanel.PanelModel, Index = e.ParentPanel.PanelModel == "PRS-Door-Master" || e.ParentPanel.PanelModel == "PRS-Door-Master-OSDP" ? e.IndexOnPanel + 64 : (e.ParentPanel.PanelModel == "PRS-IO-Master" || e.ParentPanel.PanelModel=="POE-IO-64"? e.IndexOnPanel : e.IndexOnPanel - 1) })
@@ -338,7 +338,7 @@ namespace ProtectorNet.RealTime
             // panels.
             groups.AddRange((await ctx.Panels
                 .FilterSoftDeleted()
-                .FilterActorByPermission(connection.Session.AdminSession, Permissions.canViewHardwarePanel, Permissions.canWatchOverAll)
+                .FilterActorByPermission(connection.Session.AdminSession, Permissions.View_Panels, Permissions.View_Status)
                 .SelectMany(e => e.RelayConfigurationItems)
                 .Where(e => panelIds.Contains(e.ParentPanelId))
                 .Select(e => new { MacAddress = e.ParentPanel.PanelMacAddress, Index = e.ParentPanel.PanelModel == "PRS-Door-Master" || e.ParentPanel.PanelModel == "PRS-Door-Master-OSDP" ? e.IndexOnPanel + 64 : e.IndexOnPanel })

@@ -407,7 +407,7 @@ namespace ProtectorNet.Reports
 
             // Selects readers on panels the session may view, skipping soft-deleted ones and
             // keeping only the requested ids.
-            var inReaders = await db.Panels.FilterActorByPermission(session, Permissions.Panels, Permissions.View)
+            var inReaders = await db.Panels.FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_UserTimeTracking)
                                                          .SelectMany(a => a.Readers)
                                                          .FilterSoftDeleted()
                                                          .Where(a => inReaderIds.Contains(a.Id))
@@ -420,7 +420,7 @@ namespace ProtectorNet.Reports
                 return null;
 
             // Repeats the same permission and soft-delete lookup for the exit readers.
-            var outReaders = await db.Panels.FilterActorByPermission(session, Permissions.Panels, Permissions.View)
+            var outReaders = await db.Panels.FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_UserTimeTracking)
                                                           .SelectMany(a => a.Readers)
                                                           .FilterSoftDeleted()
                                                           .Where(a => outReaderIds.Contains(a.Id))
@@ -436,7 +436,7 @@ namespace ProtectorNet.Reports
             // would otherwise be listed once per partition.
             var users = await db.Partitions.SelectMany(e => e.Users)
                                         .Where(e => e.User.DeletedOn == null && e.Partition.DeletedOn == null && e.User.CustomerId == session.CustomerId)
-                                        .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Users, Permissions.View)
+                                        .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users, Permissions.Reporting_UserTimeTracking)
                                         .Select(e => e.User)
                                         .Distinct()
                                         .Select(e => e.Id)

@@ -90,7 +90,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         // into memory for tag filtering. The permission check always requires View, plus the
         // optional permission from the ByPrivilege routes.
         var query = db.AccessPrivilegeGroups.Include(a => a.Tags)
-        .FilterActorByPermission(session!, Permissions.View, permission: permission)
+        .FilterActorByPermission(session!, Permissions.View_Access_Privilege_Groups, permission: permission)
         .FilterSoftDeleted()
         .OptionalFilter(request.Filter);
 
@@ -195,7 +195,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         // ElevatorsView and View. The elevators are then flattened into their floors, deleted
         // floors are dropped, and each floor is projected to a FloorInfo that carries its
         // elevator's name and ids.
-        var query = db.Elevators.FilterSoftDeleted().Where(e => e.ParentPanel.DeletedOn == null && e.ParentPanel.PartitionId == partitionId).FilterActorByPermission(session!, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Elevators, Permissions.View).SelectMany(a => a.Floors).FilterSoftDeleted().OptionalFilter(request.Filter).Select(r => new FloorInfo { Name = r.Name, Id = r.Id, ParentPanelId = r.Parent.ParentPanelId, ParentName = r.Parent.Name, FloorNumber = r.FloorNumber, ElevatorId = r.Parent.Id });
+        var query = db.Elevators.FilterSoftDeleted().Where(e => e.ParentPanel.DeletedOn == null && e.ParentPanel.PartitionId == partitionId).FilterActorByPermission(session!, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Elevators, Permissions.View_Access_Privilege_Groups).SelectMany(a => a.Floors).FilterSoftDeleted().OptionalFilter(request.Filter).Select(r => new FloorInfo { Name = r.Name, Id = r.Id, ParentPanelId = r.Parent.ParentPanelId, ParentName = r.Parent.Name, FloorNumber = r.FloorNumber, ElevatorId = r.Parent.Id });
 
         // Sorting is by elevator name and then by floor number. For example, elevator A floors 1
         // and 2 come before elevator B floor 1.
@@ -221,7 +221,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         // and id of the floor's elevator. It then drops deleted floors and projects the rows.
         // Distinct merges only identical rows, so the same floor assigned with two different time
         // zones still appears twice.
-        var query = db.AccessPrivilegeGroups.FilterSoftDeleted().Where(a => a.Id == id).SelectMany(a => a.FloorsAssigned).FilterActorByPermission(session!, e => e.Floor.Parent.ParentPanel.PartitionId, e => e.Floor.Parent.Id, Permissions.View_Elevators, Permissions.View).Where(e => e.Floor.DeletedOn == null).Select(a => new FloorAssignmentInfo { Id = a.FloorId, Name = a.Floor.Name, TimeZoneId = a.UserTimeZoneId, ParentName = a.Floor.Parent.Name, ParentPanelId = a.Floor.Parent.ParentPanelId, ElevatorId = a.Floor.Parent.Id }).Distinct();
+        var query = db.AccessPrivilegeGroups.FilterSoftDeleted().Where(a => a.Id == id).SelectMany(a => a.FloorsAssigned).FilterActorByPermission(session!, e => e.Floor.Parent.ParentPanel.PartitionId, e => e.Floor.Parent.Id, Permissions.View_Elevators, Permissions.View_Access_Privilege_Groups).Where(e => e.Floor.DeletedOn == null).Select(a => new FloorAssignmentInfo { Id = a.FloorId, Name = a.Floor.Name, TimeZoneId = a.UserTimeZoneId, ParentName = a.Floor.Parent.Name, ParentPanelId = a.Floor.Parent.ParentPanelId, ElevatorId = a.Floor.Parent.Id }).Distinct();
 
         // Rows are ordered by elevator name, then by floor name.
         var response = await DefaultPagedResponse(query, request, ct, new(OrderByDirection.ASC, nameof(FloorAssignmentInfo.ParentName)), new(OrderByDirection.ASC, nameof(FloorAssignmentInfo.Name)));
@@ -251,7 +251,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
             .FilterSoftDeleted()
             .Where(a => a.Id == id)
             .SelectMany(a => a.Users)
-            .FilterActorByPermission(session!, e => e.AccessPrivilegeGroup.PartitionId, e => e.UserId, Permissions.Edit, Permissions.View_Users)
+            .FilterActorByPermission(session!, e => e.AccessPrivilegeGroup.PartitionId, e => e.UserId, Permissions.Manage_Access_Privilege_Group_Membership, Permissions.View_Users)
             .Select(a => a.User)
             .FilterSoftDeleted()
             .OptionalFilter(request.Filter)

@@ -253,7 +253,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             // partitions, limited to those where the session holds CanGetBasicAlarmInfo.
             return new OkObjectResult(new AvailablePartitionsResponse(await db.Partitions
                 .BindCustomer(session.CustomerId)
-                .FilterPartitionByPermission(session, Permissions.CanGetBasicAlarmInfo)
+                .FilterPartitionByPermission(session, Permissions.View_AlarmPartitions)
                 .FilterSoftDeleted()
                 .ToDictionaryAsync(a => a.Id, a => a.Name)));
         }
@@ -290,7 +290,7 @@ namespace ProtectorNet.WebServices.AdministratorService
         /// </summary>
         /// <param name="request">Query administrator approval request</param>
         /// <returns>Administrators that can approve a visit</returns>
-        [RequiresAccessToAnyPartition(Permissions.CanAddVisit)]
+        [RequiresAccessToAnyPartition(Permissions.Request_Visits)]
         [Microsoft.AspNetCore.Mvc.HttpGet("/api/Administrators/Approve")]
         public async Task<ActionResult<GenericPagedResponse<Administrator>>> QueryVisitApprovableAdministrators([Microsoft.AspNetCore.Mvc.FromQuery] QueryAdministrators request, int partitionId /* for access attribute */)
         {
@@ -301,7 +301,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             // permission filter applied against the session.
             var admins = db.Administrators
                 .FilterSoftDeleted()
-                .FilterAdministratorsByPermission(session, Permissions.CanApproveVisit);
+                .FilterAdministratorsByPermission(session, Permissions.Approve_Visits);
 
             // With no ordering supplied, or an empty list, results are sorted by FirstName and
             // then LastName, both ascending. Otherwise the caller's ordering is used as given.

@@ -68,7 +68,7 @@ public class BiometricIntegrationController : SydeRo
         var query = db.BiometricIntegrators
             .FilterSoftDeleted()
             .FilterActorByPermissionWithFailover(session,
-                Permissions.IntegratorRead)
+                Permissions.View_Biometric_Integration)
             .OptionalFilter(request.Filter);
 
         if (partitionId.HasValue)
@@ -93,7 +93,7 @@ public class BiometricIntegrationController : SydeRo
         var biometricIntegrator = await db.BiometricIntegrators
             .FilterSoftDeleted()
             .Where(a => a.Id == id)
-            .FilterActorByPermission(session, Permissions.IntegratorRead)
+            .FilterActorByPermission(session, Permissions.View_Biometric_Integration)
             .FirstOrDefaultAsync();
 
         if (biometricIntegrator == null)
@@ -104,7 +104,7 @@ public class BiometricIntegrationController : SydeRo
         return new OkObjectResult(new GenericFindResponse<BiometricIntegrator>(biometricIntegrator));
     }
 
-    [RequiresAccessToAnyPartition(Permissions.IntegratorUpdate)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Biometric_Integration)]
     [HttpPost("/api/BiometricIntegrators/{Id}/Sync")]
     public async Task<ActionResult<SyncronizeDeviceResponse>> SyncronizeDevices(
         [FromRoute]
@@ -116,7 +116,7 @@ public class BiometricIntegrationController : SydeRo
             .FilterSoftDeleted()
             .Where(a => a.Id == id)
             .Include(e => e.Devices)
-            .FilterActorByPermission(session, Permissions.IntegratorUpdate)
+            .FilterActorByPermission(session, Permissions.Edit_Biometric_Integration)
             .FirstOrDefaultAsync();
 
         if (biometricIntegrator == null)
@@ -173,7 +173,7 @@ public class BiometricIntegrationController : SydeRo
                 .ToList()));
     }
 
-    [RequiresAccessToAnyPartition(Permissions.IntegratorUpdate)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Biometric_Integration)]
     [HttpDelete("/api/BiometricIntegrators/{Id}/Purge")]
     public async Task<ActionResult<PurgedevicesResponse>> PurgeDevices(
         [FromRoute]
@@ -185,7 +185,7 @@ public class BiometricIntegrationController : SydeRo
             .FilterSoftDeleted()
             .Where(a => a.Id == id)
             .Include(e => e.Devices)
-            .FilterActorByPermission(session, Permissions.IntegratorUpdate)
+            .FilterActorByPermission(session, Permissions.Edit_Biometric_Integration)
             .FirstOrDefaultAsync();
 
         if (biometricIntegrator == null)
@@ -213,7 +213,7 @@ public class BiometricIntegrationController : SydeRo
         using var db = await GetDb();
         var session = await GetAdminSession();
         var result = await db.BiometricIntegrators.FilterSoftDeleted().Where(a => a.Id == id)
-            .FilterActorByPermission(session, Permissions.IntegratorUpdate)
+            .FilterActorByPermission(session, Permissions.Edit_Biometric_Integration)
             .FirstOrDefaultAsync();
 
         if (result == null)
@@ -255,7 +255,7 @@ public class BiometricIntegrationController : SydeRo
 
         var integrator = await db.BiometricIntegrators
             .FilterSoftDeleted()
-            .FilterActorByPermission(session, Permissions.IntegratorRead)
+            .FilterActorByPermission(session, Permissions.View_Biometric_Integration)
             .Where(a => a.Id == id)
             .FirstOrDefaultAsync();
 
@@ -293,7 +293,7 @@ public class BiometricIntegrationController : SydeRo
                 session,
                 e => e.PartitionId,
                 e => e.BiometricIntegratorId,
-                Permissions.IntegratorRead)
+                Permissions.View_Biometric_Integration)
             .FirstOrDefaultAsync();
 
         if (device == null)
@@ -359,7 +359,7 @@ public class BiometricIntegrationController : SydeRo
                 session,
                 e => e.PartitionId,
                 e => e.BiometricIntegratorId,
-                Permissions.IntegratorRead)
+                Permissions.View_Biometric_Integration)
             .FirstOrDefaultAsync();
 
         if (device == null)
@@ -429,7 +429,7 @@ public class BiometricIntegrationController : SydeRo
             parts = user.Partitions.Select(e => e.PartitionId).ToList();
         }
         else
-            parts = await session.GetPartitionsWithPermission(Permissions.UserRead);
+            parts = await session.GetPartitionsWithPermission(Permissions.View_Users);
 
         var id = await _dbOperations.QueryUnusedCard(db.Database.GetDbConnection(), parts.ToList(), (int)CardType.CardNumber);
         return Ok(id);
@@ -478,7 +478,7 @@ public class BiometricIntegrationController : SydeRo
             .Where(b => b.Id == id)
             .FilterActorByPermission(
                 session,
-                Permissions.IntegratorDelete)
+                Permissions.Delete_Biometric_Integration)
             .FirstOrDefaultAsync();//retrieves integrators from user's customer
 
         if (biometricIntegrator == null)
@@ -550,7 +550,7 @@ public class BiometricIntegrationController : SydeRo
         return new OkObjectResult(new GenericDeleteResponse());
     }
 
-    [RequiresAccessToAnyPartition(Permissions.IntegratorCreate)]
+    [RequiresAccessToAnyPartition(Permissions.Add_Biometric_Integration)]
     [HttpPost("/api/BiometricIntegrators")]
     public async Task<ActionResult<GenericAddResponse>> AddBiometricIntegrator([FromBody] AddBiometricIntegrator request)
     {
@@ -560,7 +560,7 @@ public class BiometricIntegrationController : SydeRo
         using var db = await GetDb();
         var session = await GetAdminSession();
 
-        if (await ValidatePartitionSelection(request, session, new int[] { request.PartitionId }, Permissions.IntegratorCreate))
+        if (await ValidatePartitionSelection(request, session, new int[] { request.PartitionId }, Permissions.Add_Biometric_Integration))
         {
             var result = new BiometricIntegrator()
             {
@@ -582,13 +582,13 @@ public class BiometricIntegrationController : SydeRo
                 
             db.BiometricIntegrators.Add(result);
             await _adminActivityFactory.SaveLinked(db, result, ActivityType.Added);
-            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.ManageCreate, request.PartitionId, result);
+            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Biometric_Integration, request.PartitionId, result);
             return new OkObjectResult(new GenericAddResponse() { Id = result.Id });
         }
         else
         {
             return await ReturnValidationError(request, new ValidationResult(
-                string.Format(ProtectorNet.Lang.Validation.NoPermissionsToPartition, Permissions.IntegratorCreate)));
+                string.Format(ProtectorNet.Lang.Validation.NoPermissionsToPartition, Permissions.Add_Biometric_Integration)));
         }
     }
 
@@ -613,7 +613,7 @@ public class BiometricIntegrationController : SydeRo
             session,
             e => e.PartitionId,
             e => e.BiometricIntegratorId,
-            Permissions.IntegratorRead);
+            Permissions.View_Biometric_Integration);
 
         if (deviceType.HasValue)
         {
@@ -640,7 +640,7 @@ public class BiometricIntegrationController : SydeRo
         var session = await GetAdminSession();
 
         var query = from d in db.BiometricDevices.FilterSoftDeleted().OptionalFilter(request.Filter)
-                    join bi in db.BiometricIntegrators.FilterSoftDeleted().FilterActorByPermission(session, Permissions.IntegratorRead)
+                    join bi in db.BiometricIntegrators.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Biometric_Integration)
                         on d.BiometricIntegratorId equals bi.Id
                     where d.BiometricIntegratorId == id
                     select d;

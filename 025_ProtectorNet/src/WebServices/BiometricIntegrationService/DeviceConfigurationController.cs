@@ -146,7 +146,7 @@ public partial class DeviceConfigurationController : SydeRo
         using var db = await GetDb();
         var session = await GetAdminSession();
 
-        // Permissions.Edit is required, so an admin who can view the device but not edit it gets
+        // Permissions.Edit_Biometric_Integration is required, so an admin who can view the device but not edit it gets
         // the not-found error.
         var device = await db.BiometricDevices
                 .Where(b => b.Id == id)
@@ -154,7 +154,7 @@ public partial class DeviceConfigurationController : SydeRo
                 .FilterSoftDeleted()
                 .FilterActorByPermission(session, e => e.PartitionId,
                     e => e.BiometricIntegratorId,
-                    Permissions.Edit)
+                    Permissions.Edit_Biometric_Integration)
                 .FirstOrDefaultAsync();
 
         if (device is null)
@@ -186,7 +186,7 @@ public partial class DeviceConfigurationController : SydeRo
         using var db = await GetDb();
         var session = await GetAdminSession();
 
-        // Reconnecting uses the filter's default permission level, not Permissions.Edit.
+        // Reconnecting uses the filter's default permission level, not Permissions.Edit_Biometric_Integration.
         var device = await db.BiometricDevices
                 .Where(b => b.Id == id)
                 .Include(e => e.BiometricIntegrator)
@@ -232,7 +232,7 @@ public partial class DeviceConfigurationController : SydeRo
                 .FilterSoftDeleted()
                 .FilterActorByPermission(session, e => e.PartitionId,
                     e => e.BiometricIntegratorId,
-                    Permissions.Edit)
+                    Permissions.Edit_Biometric_Integration)
                 .FirstOrDefaultAsync();
 
         if (device is null)
@@ -279,7 +279,7 @@ public partial class DeviceConfigurationController : SydeRo
                 .FilterSoftDeleted()
                 .FilterActorByPermission(session, e => e.PartitionId,
                     e => e.BiometricIntegratorId,
-                    Permissions.Edit)
+                    Permissions.Edit_Biometric_Integration)
                 .FirstOrDefaultAsync();
 
         if (device is null)
@@ -333,7 +333,7 @@ public partial class DeviceConfigurationController : SydeRo
             .Where(b => b.Id == integrationId)
             .Include(b=>b.Devices.Where(d=>d.DeletedOn == null))
             .FilterActorByPermission(session,
-                Permissions.Edit)
+                Permissions.Edit_Biometric_Integration)
             .FirstOrDefaultAsync();
 
         if (integration is null)

@@ -58,7 +58,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
             // reported exactly like one that does not exist.
             var elevator = await db.Panels.OfType<ElevatorPanel>().FilterSoftDeleted()
                 .SelectMany(a => a.Elevators).FilterSoftDeleted()
-                .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.Cameraintegration)
+                .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.Manage_Elevator_Cameras)
                 .Where(a => a.Id == elevatorId)
                 .Include("Associations").FirstOrDefaultAsync();
             // A missing or inaccessible elevator yields 404 with the elevator id, while a missing

@@ -30,7 +30,7 @@ public class CustomFieldsController : SydeRo
 
     [HttpGet("/api/CustomFields")]
     [HttpGet("/api/CustomFields/ByPrivilege/{permission}")]
-    public async Task<ActionResult<IPagedResultSet<UserDescriptionField>>> QueryCustomFields([FromQuery] GenericPagedRequest<UserDescriptionField> request, Permissions? permission = Permissions.View, [FromQuery] int? PartitionId = null)
+    public async Task<ActionResult<IPagedResultSet<UserDescriptionField>>> QueryCustomFields([FromQuery] GenericPagedRequest<UserDescriptionField> request, Permissions? permission = Permissions.View_CustomFields, [FromQuery] int? PartitionId = null)
     {
         await using (var db = await GetDb())
         {
@@ -64,7 +64,7 @@ public class CustomFieldsController : SydeRo
         }
     }
 
-    [RequiresAccessToAnyPartition(Permissions.View)]
+    [RequiresAccessToAnyPartition(Permissions.View_CustomFields)]
     [HttpGet("/api/Users/{userId}/CustomFields")]
     [HttpGet("/api/Users/CustomFields")]
     public async Task<ActionResult<QueryCustomFieldsForUserResponse>> QueryCustomFieldsForUser([FromRoute] int? userId, [FromQuery] QueryCustomFieldsForUser request)
@@ -86,7 +86,7 @@ public class CustomFieldsController : SydeRo
             }
 
             var query = db.UserDescriptionFields.Include(e => e.FieldOptions).Where(a => a.CustomerId == session.CustomerId).Where(a => a.PartitionId == null || partitionIds.Contains(a.PartitionId.GetValueOrDefault()))
-                .FilterCustomFieldsByPartition(session, Permissions.View_CustomFields, Permissions.View)
+                .FilterCustomFieldsByPartition(session, Permissions.View_CustomFields, Permissions.View_CustomFields)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter)
                 .OrderBy(nameof(UserDescriptionField.SortOrder))
@@ -129,7 +129,7 @@ public class CustomFieldsController : SydeRo
     }
 
     [HttpPost("/api/CustomFields/{id}/Option")]
-    [RequiresAccessToAnyPartition(Permissions.UpdateCustomField)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_CustomFields)]
     public async Task<ActionResult<GenericAddResponse>> AddCustomFieldOption([FromRoute] int id, [FromBody] AddCustomFieldOption request)
     {
         await using (var db = await GetDb())
@@ -141,13 +141,13 @@ public class CustomFieldsController : SydeRo
                 .Where(e => e.Id == id)
                 .Where(e => e.CustomerId == adminSession.CustomerId)
                 .FilterSoftDeleted()
-                .FilterCustomFieldsByPartition(adminSession, Permissions.UpdateCustomField)
+                .FilterCustomFieldsByPartition(adminSession, Permissions.Edit_CustomFields)
                 .AnyAsync();
             if (!fieldExists)
                 return NotFound(id);
 
             var existingWithSameName = await db.UserDescriptionFieldOptions.Where(e => e.DescriptionFieldId == id)
-                .Where(e => e.Name.ToLower() == request.Name).FilterGlobalByPermission(adminSession, Permissions.UpdateCustomField).FirstOrDefaultAsync();
+                .Where(e => e.Name.ToLower() == request.Name).FilterGlobalByPermission(adminSession, Permissions.Edit_CustomFields).FirstOrDefaultAsync();
             if (existingWithSameName != null)
             {
                 return await ReturnValidationError(request, new ValidationResult(Lang.Validation.NameInUse, new string[] { nameof(request.Name) }));
@@ -170,7 +170,7 @@ public class CustomFieldsController : SydeRo
     }
 
     [HttpPost("/api/CustomFields/Sort")]
-    [RequiresAccessToAnyPartition(Permissions.UpdateCustomField)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_CustomFields)]
     public async Task<ActionResult<GenericUpdateResponse>> SortCustomField([FromBody] SortCustomField request)
     {
         await using (var db = await GetDb())
@@ -179,7 +179,7 @@ public class CustomFieldsController : SydeRo
             var specifiedField = await db.UserDescriptionFields
                 .BindCustomer(adminSession.CustomerId)
                 .FilterSoftDeleted()
-                .FilterCustomFieldsByPartition(adminSession, Permissions.UpdateCustomField)
+                .FilterCustomFieldsByPartition(adminSession, Permissions.Edit_CustomFields)
                     .Where(e => e.Id == request.Id)
                     .FirstOrDefaultAsync();
 
@@ -237,7 +237,7 @@ public class CustomFieldsController : SydeRo
             var session = (await GetAdminSession());
             var existingWithSameName = await db.UserDescriptionFields
                 .Where(a => a.CustomerId == session.CustomerId)
-                .Where(a => a.Name.ToLower() == request.Name.ToLower()).FilterSoftDeleted().FilterCustomFieldsByPartition(session, Permissions.View).FirstOrDefaultAsync();
+                .Where(a => a.Name.ToLower() == request.Name.ToLower()).FilterSoftDeleted().FilterCustomFieldsByPartition(session, Permissions.View_CustomFields).FirstOrDefaultAsync();
             if (existingWithSameName != null)
             {
                 return await ReturnValidationError(request, new ValidationResult(Lang.Validation.NameInUse, new string[] { nameof(request.Name) }));
@@ -287,7 +287,7 @@ public class CustomFieldsController : SydeRo
     }
 
     [HttpPut("/api/CustomFields/{id}")]
-    [RequiresAccessToAnyPartition(Permissions.UpdateCustomField)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_CustomFields)]
     public async Task<ActionResult<GenericUpdateResponse>> UpdateCustomField([FromRoute] int id, [FromBody] GenericUpdateRequest request)
     {
         await using (var db = await GetDb())
@@ -297,7 +297,7 @@ public class CustomFieldsController : SydeRo
                 .Where(a => a.Id == id)
                 .Where(a => a.CustomerId == session.CustomerId)
                 .FilterSoftDeleted()
-                .FilterCustomFieldsByPartition(session, Permissions.UpdateCustomField).FirstOrDefaultAsync();
+                .FilterCustomFieldsByPartition(session, Permissions.Edit_CustomFields).FirstOrDefaultAsync();
 
 
             if (result == null)
@@ -323,7 +323,7 @@ public class CustomFieldsController : SydeRo
         }
     }
 
-    [RequiresAccessToAnyPartition(Permissions.Delete)]
+    [RequiresAccessToAnyPartition(Permissions.Delete_CustomFields)]
     [HttpDelete("/api/CustomFields/{id}")]
     public async Task<ActionResult<GenericDeleteResponse>> Delete([FromRoute] int id)
     {
@@ -333,7 +333,7 @@ public class CustomFieldsController : SydeRo
             var result = await db.UserDescriptionFields
                 .Where(a => a.Id == id && a.CustomerId == session.CustomerId)
                 .FilterSoftDeleted()
-                .FilterCustomFieldsByPartition(session, Permissions.Delete).FirstOrDefaultAsync();
+                .FilterCustomFieldsByPartition(session, Permissions.Delete_CustomFields).FirstOrDefaultAsync();
             if (result == null)
                 return ReturnNotFoundError(nameof(id), id);
 
@@ -347,7 +347,7 @@ public class CustomFieldsController : SydeRo
         }
     }
 
-    [RequiresAccessToAnyPartition(Permissions.UpdateCustomField)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_CustomFields)]
     [HttpDelete("/api/CustomFields/{id}/Option")]
     public async Task<ActionResult<GenericDeleteResponse>> DeleteCustomFieldOption([FromRoute] int id, [FromBody] DeleteCustomFieldOption request)
     {
@@ -358,7 +358,7 @@ public class CustomFieldsController : SydeRo
                 .Where(e => e.Id == id)
                 .Where(e => e.CustomerId == adminSession.CustomerId)
                 .FilterSoftDeleted()
-                .FilterCustomFieldsByPartition(adminSession, Permissions.UpdateCustomField)
+                .FilterCustomFieldsByPartition(adminSession, Permissions.Edit_CustomFields)
                 .AnyAsync();
             if (!fieldExists)
                 return NotFound(id);
@@ -366,7 +366,7 @@ public class CustomFieldsController : SydeRo
             var fieldOption = await db.UserDescriptionFieldOptions
                 .Where(e => e.DescriptionFieldId == id)
                 .Where(e => e.Id == request.Id)
-                .FilterGlobalByPermission(adminSession, Permissions.UpdateCustomField)
+                .FilterGlobalByPermission(adminSession, Permissions.Edit_CustomFields)
                 .FirstOrDefaultAsync();
 
             if (fieldOption == null)

@@ -140,7 +140,7 @@ namespace ProtectorNet.WebServices.CustomerService
         /// </summary>
         /// <response code="200">Returns the current settings for the Customer.</response>
         /// <response code="500">Internal Server Error.</response>
-        [RequiresAccessToAnyPartition(Permissions.EditCustomerSettings)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Customer)]
         [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
         [HttpGet("/api/Customer")]
         public async Task<ActionResult<GetConfigurationResponse>> GetConfiguration()
@@ -249,7 +249,7 @@ namespace ProtectorNet.WebServices.CustomerService
         /// that one partition; with no id, every partition the session may clear is cleared.
         /// </summary>
         [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-        [RequiresAccessToAnyPartition(Permissions.ClearPanelChanges)]
+        [RequiresAccessToAnyPartition(Permissions.Update_Panel)]
         [HttpPost("/api/ChangeTracker/Clear")]
         [HttpPost("/api/ChangeTracker/Clear/{partitionId}")]
         public async Task<IActionResult> Post([FromRoute] int? partitionId)
@@ -273,7 +273,7 @@ namespace ProtectorNet.WebServices.CustomerService
                 // is cleared and the call still returns 200.
                 var partitions = await db.Partitions
                     .FilterSoftDeleted()
-                    .FilterPartitionByPermission(session, Permissions.ClearPanelChanges)
+                    .FilterPartitionByPermission(session, Permissions.Update_Panel)
                     .ToListAsync();
                 
                 // Partitions are cleared one after another, each await finishing before the next
@@ -292,7 +292,7 @@ namespace ProtectorNet.WebServices.CustomerService
         /// become the save, and the Id returned in GenericAddResponse comes from the save the
         /// manager hands back.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.ManageEmailTemplates)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Email_Settings)]
         [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
         [HttpPost("/api/Customer/Email/Templates/{id}")]
         public async Task<ActionResult> AddSave([FromRoute] int id, [FromBody] SaveInfo request)
@@ -327,7 +327,7 @@ namespace ProtectorNet.WebServices.CustomerService
         /// <response code="200">Returns the number of changes to the Customer that were made.</response>
         /// <response code="400">Validation of input failed.</response>
         /// <response code="500">Internal Server Error.</response>
-        [RequiresAccessToAnyPartition(Permissions.EditCustomerSettings)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Customer)]
         [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
         [ServiceReturnType(typeof(UpdateCustomerSettingsResponse))]
         [HttpPut("/api/Customer/{id}")]
@@ -507,7 +507,7 @@ namespace ProtectorNet.WebServices.CustomerService
         /// The route id names the template and the body's Id names the save to overwrite. The
         /// response echoes the template id, not the save id.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.ManageEmailTemplates)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Email_Settings)]
         [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
         [HttpPut("/api/Customer/Email/Templates/{id}")]
         public async Task<ActionResult> UpdateTemplate([FromRoute] int id, [FromBody] UpdateEmailTemplateRequest request)
@@ -538,7 +538,7 @@ namespace ProtectorNet.WebServices.CustomerService
         /// manager is not called.
         /// </summary>
         [HttpDelete("/api/Customer/Email/Templates/{id}/save/{saveId}")]
-        [RequiresAccessToAnyPartition(Permissions.ManageEmailTemplates)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Email_Settings)]
         [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
         public async Task<ActionResult> DeleteSave([FromRoute] int id, [FromRoute] int saveId)
         {
@@ -598,7 +598,7 @@ namespace ProtectorNet.WebServices.CustomerService
                 // Each row is checked again per panel, requiring ListPanels and ViewSystemStatus
                 // on the row's partition and panel. So a visible site can still end up showing
                 // only some of its panels, or none.
-                if (!session.HasPermission(sNode.PartitionId, sNode.PanelId, Permissions.ListPanels, Permissions.ViewSystemStatus))
+                if (!session.HasPermission(sNode.PartitionId, sNode.PanelId, Permissions.View_Panels, Permissions.View_Status))
                     continue;
 
                 //Get or create the Site node
@@ -662,7 +662,7 @@ namespace ProtectorNet.WebServices.CustomerService
             {
                 // Outputs are gated per panel with the same ListPanels and ViewSystemStatus check
                 // as inputs, not per output.
-                if (!session.HasPermission(sNode.PartitionId, sNode.PanelId, Permissions.ListPanels, Permissions.ViewSystemStatus))
+                if (!session.HasPermission(sNode.PartitionId, sNode.PanelId, Permissions.View_Panels, Permissions.View_Status))
                     continue;
 
                 //Get or create the Site node
@@ -722,7 +722,7 @@ namespace ProtectorNet.WebServices.CustomerService
             foreach (var item in queryResults)
             {
                 //Verify user has privilege
-                if (!session.HasPermission(item.PartitionId, item.ElevatorId, Permissions.ListElevators, Permissions.ViewSystemStatus))
+                if (!session.HasPermission(item.PartitionId, item.ElevatorId, Permissions.View_Elevators, Permissions.View_Status))
                     continue;
 
                 //Load or create SiteStatusNode
@@ -809,7 +809,7 @@ namespace ProtectorNet.WebServices.CustomerService
                 // Get or create the ALARM PARTITION status node
                 var alarmPartitions = db.AlarmPartitions.FilterSoftDeleted()
                     .FilterActorByPermission(session, e => e.AlarmPanel.Site.PartitionId,
-                        e => e.Id, Permissions.AddAlarm, Permissions.RemoveAlarm)
+                        e => e.Id, Permissions.View_AlarmPartitions, Permissions.Edit_AlarmPartitions)
                     .Include(e => e.PartitionZones)
                     .Where(p => alarmPanel.Id == p.AlarmPanelId && p.Enable);
                 foreach (var alarmPartition in alarmPartitions)
@@ -827,7 +827,7 @@ namespace ProtectorNet.WebServices.CustomerService
                 // Get the ALARM ZONE stuff for the status tree
                 var alarmZones = db.AlarmPartitions.FilterSoftDeleted()
                     .FilterActorByPermission(session, e => e.AlarmPanel.Site.PartitionId,
-                        e => e.Id, Permissions.AddAlarm, Permissions.RemoveAlarm)
+                        e => e.Id, Permissions.View_AlarmPartitions, Permissions.Edit_AlarmPartitions)
                     .SelectMany(e => e.PartitionZones).Select(e => e.AlarmZone).Distinct().Where(p => alarmPanel.Id == p.AlarmPanelId);
                 foreach (var alarmZone in alarmZones)
                 {
@@ -894,7 +894,7 @@ namespace ProtectorNet.WebServices.CustomerService
                     continue;
                 
                 //Verify user has privilege
-                if (!session.HasPermission(item.PartitionId, item.DoorId, Permissions.ManageAccessShort, Permissions.ViewSystemStatus))
+                if (!session.HasPermission(item.PartitionId, item.DoorId, Permissions.View_Doors, Permissions.View_Status))
                     continue;
 
                 if (item.DoorType == nameof(UnmanagedDoor) && onlyUnmanagedWithStrikes)
@@ -967,7 +967,7 @@ namespace ProtectorNet.WebServices.CustomerService
             foreach (var item in results)
             {
                 //Verify user has privilege
-                if (!session.HasPermission(item.PartitionId, item.DoorId, Permissions.ManageAccessShort, Permissions.ViewSystemStatus))
+                if (!session.HasPermission(item.PartitionId, item.DoorId, Permissions.View_Doors, Permissions.View_Status))
                     continue;
 
                 //Load or create SiteStatusNode
@@ -1015,7 +1015,7 @@ namespace ProtectorNet.WebServices.CustomerService
             foreach (var item in fresults)
             {
                 //Verify user has privilege
-                if (!session.HasPermission(item.PartitionId, item.ElevatorId, Permissions.ListElevators, Permissions.ViewSystemStatus))
+                if (!session.HasPermission(item.PartitionId, item.ElevatorId, Permissions.View_Elevators, Permissions.View_Status))
                     continue;
 
                 //Load or create SiteStatusNode
@@ -1068,7 +1068,7 @@ namespace ProtectorNet.WebServices.CustomerService
             foreach (var panel in remainingPanels)
             {
                 //Verify user has privilege
-                if (!session.HasPermission(panel.PartitionId, panel.Id, Permissions.ListPanels, Permissions.ViewSystemStatus))
+                if (!session.HasPermission(panel.PartitionId, panel.Id, Permissions.View_Panels, Permissions.View_Status))
                     continue;
 
                 //Load or create SiteStatusNode
@@ -1151,7 +1151,7 @@ namespace ProtectorNet.WebServices.CustomerService
             foreach (var sNode in panels)
             {
                 //Keep only the panels the user has privilege to view
-                var visiblePanels = sNode.Nodes.Where(e => session.HasPermission(sNode.PartitionId, e.Id, Permissions.ListPanels, Permissions.ViewSystemStatus));
+                var visiblePanels = sNode.Nodes.Where(e => session.HasPermission(sNode.PartitionId, e.Id, Permissions.View_Panels, Permissions.View_Status));
                 // Sites where no panel passes the ListPanels and ViewSystemStatus check are left
                 // out entirely. The query groups panels per site, so each remaining site is
                 // created exactly once without a lookup.
@@ -1246,7 +1246,7 @@ namespace ProtectorNet.WebServices.CustomerService
                 // With no permission in the route, ViewSystemStatus is used to filter sites. A
                 // missing request.DoorType then defaults to Door when OnlyManaged is set and to
                 // All otherwise.
-                Permissions requiredPermission = permission ?? Permissions.ViewSystemStatus;
+                Permissions requiredPermission = permission ?? Permissions.View_Status;
 
                 //Continue assigning defaults
                 if (request.DoorType == null)

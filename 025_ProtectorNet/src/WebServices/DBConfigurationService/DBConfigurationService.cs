@@ -95,7 +95,7 @@ namespace ProtectorNet.WebServices.DBConfigurationService
         /// Gets the administrative log count for an instance
         /// </summary>
         [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-        [RequiresAccessToAnyPartition(Permissions.ViewSystemHealthAnalytics)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Database)]
         [HttpGet("/api/Database/AdminLog")]
         public async Task<ActionResult<AdministrativeLogInfoResponse>> GetDatabaseAdminLogCount()
         {
@@ -112,7 +112,7 @@ namespace ProtectorNet.WebServices.DBConfigurationService
         /// Gets the notification count for an instance
         /// </summary>
         [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-        [RequiresAccessToAnyPartition(Permissions.ViewSystemHealthAnalytics)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Database)]
         [HttpGet("/api/Database/Notifications")]
         public async Task<ActionResult<NotificationInfoResponse>> GetDatabaseNotificationCount()
         {
@@ -127,7 +127,7 @@ namespace ProtectorNet.WebServices.DBConfigurationService
         /// Gets the database Notification Info
         /// </summary>
         [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-        [RequiresAccessToAnyPartition(Permissions.ViewSystemHealthAnalytics)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Database)]
         [HttpGet("/api/Database/Notify")]
         public async Task<ActionResult<GetDBNotifySettingsResponse>> Get([FromQuery] GetDBNotifySettings request)
         {
@@ -169,7 +169,7 @@ namespace ProtectorNet.WebServices.DBConfigurationService
         /// </summary>
         [ServiceReturnType(typeof(PurgeNotificationsResponse))]
         [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-        [RequiresAccessToAnyPartition(Permissions.ViewSystemHealthAnalytics)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Database)]
         [HttpDelete("/api/Database/Notifications")]
         public async Task<ActionResult<PurgeNotificationsResponse>> Delete([FromBody] PurgeNotifications request)
         {
@@ -197,7 +197,7 @@ namespace ProtectorNet.WebServices.DBConfigurationService
         /// Deletes administrative log in a DB based on age
         /// </summary>
         [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-        [RequiresAccessToAnyPartition(Permissions.ViewSystemHealthAnalytics)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Database)]
         [HttpDelete("/api/Database/AdminLog")]
         public async Task<ActionResult<PurgeAdministrativeLogResponse>> Delete([FromBody] PurgeAdministrativeLog request)
         {

@@ -59,7 +59,7 @@ public class DoorHolidayTimeZonesController : SydeRo
         // Time spans are not included here, so listed items carry no span data, unlike
         // FindDoorHolidayTimeZone.
         IQueryable<HolidayDoorGroupTimeZone> query = db.HolidayDoorGroupTimeZones
-            .FilterActorByPermission(session, Permissions.View_Time_Zones, permission)
+            .FilterActorByPermission(session, Permissions.View_Door_Holiday_TimeZones, permission)
             .FilterSoftDeleted()
             .OptionalFilter(request.Filter);
 
@@ -75,7 +75,7 @@ public class DoorHolidayTimeZonesController : SydeRo
         return new OkObjectResult(response);
     }
 
-    [RequiresAccessToAnyPartition(Permissions.View_Time_Zones)]
+    [RequiresAccessToAnyPartition(Permissions.View_Door_Holiday_TimeZones)]
     [HttpGet("/api/DoorHolidayTimeZones/{id}")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
@@ -88,7 +88,7 @@ public class DoorHolidayTimeZonesController : SydeRo
         // view, or a deleted one, yields the same 404 as a missing id.
         HolidayDoorGroupTimeZone? doorHolidayTimezone = await db.HolidayDoorGroupTimeZones.Include(e => e.TimeSpans)
             .Where(a => a.Id == id)
-            .FilterActorByPermission(session, Permissions.View_Time_Zones)
+            .FilterActorByPermission(session, Permissions.View_Door_Holiday_TimeZones)
             .FilterSoftDeleted()
             .FirstOrDefaultAsync(ct);
 
@@ -98,7 +98,7 @@ public class DoorHolidayTimeZonesController : SydeRo
         return new OkObjectResult(new GenericFindResponse<HolidayDoorGroupTimeZone>(doorHolidayTimezone));
     }
 
-    [RequiresAccessToAnyPartition(Permissions.Add_Time_Zones)]
+    [RequiresAccessToAnyPartition(Permissions.Add_Door_Holiday_TimeZones)]
     [HttpPost("/api/DoorHolidayTimeZones")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
@@ -120,7 +120,7 @@ public class DoorHolidayTimeZonesController : SydeRo
 
         // If any chosen partition fails the Add_Time_Zones check, the whole request ends as not
         // found for PartitionIds.
-        if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Time_Zones))
+        if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Door_Holiday_TimeZones))
             return ReturnNotFoundError("PartitionIds", request.PartitionIds);
 
         List<HolidayDoorGroupTimeZone> doorHolidayTimezones = new List<HolidayDoorGroupTimeZone>();
@@ -151,7 +151,7 @@ public class DoorHolidayTimeZonesController : SydeRo
         // Partition linking runs after the save, once per created zone, using each zone's own
         // PartitionId.
         foreach (HolidayDoorGroupTimeZone tz in doorHolidayTimezones)
-            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Time_Zones, tz.PartitionId, tz);
+            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Door_Holiday_TimeZones, tz.PartitionId, tz);
 
         return new OkObjectResult(new GenericMultiAddResponse
         {
@@ -159,7 +159,7 @@ public class DoorHolidayTimeZonesController : SydeRo
         });
     }
 
-    [RequiresAccessToAnyPartition(Permissions.Manage_Time_Zones)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Door_Holiday_TimeZones)]
     [HttpPut("/api/DoorHolidayTimeZones/{id}")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status400BadRequest)]
@@ -169,7 +169,7 @@ public class DoorHolidayTimeZonesController : SydeRo
         using MainDatabaseContext db = await GetDb();
 
         HCCustomSession session = await GetAdminSession();
-        HolidayDoorGroupTimeZone? result = await db.HolidayDoorGroupTimeZones.FilterActorByPermission(session, Permissions.Manage_Time_Zones)
+        HolidayDoorGroupTimeZone? result = await db.HolidayDoorGroupTimeZones.FilterActorByPermission(session, Permissions.Edit_Door_Holiday_TimeZones)
                .FilterSoftDeleted()
                .Where(e => e.Id == id)
                .FirstOrDefaultAsync();
@@ -207,7 +207,7 @@ public class DoorHolidayTimeZonesController : SydeRo
     /// Replaces every time span of a zone with the list in the request; the spans are loaded with
     /// the zone so the old ones can be removed.
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.Manage_Time_Zones)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Door_Holiday_TimeZones)]
     [HttpPut("/api/DoorHolidayTimeZones/{id}/TimeSpans")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status400BadRequest)]
@@ -218,7 +218,7 @@ public class DoorHolidayTimeZonesController : SydeRo
 
         HCCustomSession session = await GetAdminSession();
         HolidayDoorGroupTimeZone? result = await db.HolidayDoorGroupTimeZones.Include(e => e.TimeSpans)
-                .FilterActorByPermission(session, Permissions.Manage_Time_Zones)
+                .FilterActorByPermission(session, Permissions.Edit_Door_Holiday_TimeZones)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();
@@ -254,7 +254,7 @@ public class DoorHolidayTimeZonesController : SydeRo
         });
     }
 
-    [RequiresAccessToAnyPartition(Permissions.Delete_Time_Zones)]
+    [RequiresAccessToAnyPartition(Permissions.Delete_Door_Holiday_TimeZones)]
     [HttpDelete("/api/DoorHolidayTimeZones/{id}")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
@@ -264,7 +264,7 @@ public class DoorHolidayTimeZonesController : SydeRo
         using MainDatabaseContext db = await GetDb();
 
         HCCustomSession session = await GetAdminSession();
-        HolidayDoorGroupTimeZone? result = await db.HolidayDoorGroupTimeZones.FilterActorByPermission(session, Permissions.Delete_Time_Zones)
+        HolidayDoorGroupTimeZone? result = await db.HolidayDoorGroupTimeZones.FilterActorByPermission(session, Permissions.Delete_Door_Holiday_TimeZones)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();

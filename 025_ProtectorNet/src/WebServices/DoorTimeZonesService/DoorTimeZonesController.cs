@@ -200,7 +200,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             return new OkObjectResult(new GenericFindResponse<DoorTimeZone>(timeZone));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.AddEditDoorTimeZones)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Door_TimeZones)]
         [HttpPut("/api/DoorTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -213,7 +213,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             // The zone is loaded without its spans, because this endpoint only binds the zone's
             // own properties.
             var result = await db.DoorTimeZones.Where(a => a.Id == id)
-                .FilterActorByPermission(session, Permissions.AddEditDoorTimeZones)
+                .FilterActorByPermission(session, Permissions.Edit_Door_TimeZones)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync();
             if (result == null)
@@ -240,7 +240,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             return new OkObjectResult(new GenericUpdateResponse { Changes = changeCount, Id = id });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.AddEditDoorTimeZones)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Door_TimeZones)]
         [HttpPut("/api/DoorTimeZones/{id}/TimeSpans")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -253,7 +253,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             // Existing spans are loaded so they can be deleted; without the Include the old rows
             // would not be tracked and would stay in the database.
             var result = await db.DoorTimeZones.Include(e => e.TimeSpans).Where(a => a.Id == id)
-                .FilterActorByPermission(session, Permissions.AddEditDoorTimeZones)
+                .FilterActorByPermission(session, Permissions.Edit_Door_TimeZones)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync();
             if (result == null)

@@ -128,7 +128,7 @@ namespace ProtectorNet.WebServices.DoorsService
 						.SelectMany(a => a.Panels)
 						.FilterSoftDeleted()
 						.SelectMany(a => a.Doors)
-						.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.viewBuilding)
+						.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors)
 						.FilterSoftDeleted()
 						.Where(a => a.Id == id)
 						.FirstOrDefaultAsync();

@@ -47,7 +47,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
         {
         }
 
-        [RequiresAccessToAnyPartition(Permissions.VIEW)]
+        [RequiresAccessToAnyPartition(Permissions.View_Floor_Holiday_Groups)]
         [HttpGet("/api/FloorHolidayGroups/{id}")]
         public async Task<ActionResult<GenericFindResponse<HolidayFloorGroup>>> FindFloorHolidayGroup([FromRoute] int id, System.Threading.CancellationToken ct = default(System.Threading.CancellationToken))
         {
@@ -60,7 +60,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
             // yields the same 404 as an unknown id.
             var holidayGroup = await
                 db.HolidayFloorGroups
-                .FilterActorByPermission(session, Permissions.VIEW)
+                .FilterActorByPermission(session, Permissions.View_Floor_Holiday_Groups)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync(ct);
@@ -69,7 +69,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
             return new OkObjectResult(new GenericFindResponse<HolidayFloorGroup>(holidayGroup));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.VIEW)]
+        [RequiresAccessToAnyPartition(Permissions.View_Floor_Holiday_Groups)]
         [HttpGet("/api/FloorHolidayGroups/{id}/Members")]
         [ProducesResponseType(200)]
         [ProducesResponseType(404, Type = typeof(BaseResponse))]
@@ -82,7 +82,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
             // separate query.
             var access = await
                 db.HolidayFloorGroups
-                .FilterActorByPermission(session, Permissions.VIEW)
+                .FilterActorByPermission(session, Permissions.View_Floor_Holiday_Groups)
                 .FilterSoftDeleted()
                 .Where(a => a.Id == id)
                 .AnyAsync(ct);
@@ -93,7 +93,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
             // the group on other elevators are left out of the list.
             var members = await
                 db.Elevators
-                .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.FLOOR, Permissions.VIEW)
+                .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators, Permissions.View_Floor_Holiday_Groups)
                 .FilterSoftDeleted()
                 .SelectMany(e => e.Floors)
                 .Where(a => a.HolidayTimeZoneGroupId == id)
@@ -111,7 +111,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
         [ProducesResponseType(200)]
         [ProducesResponseType(404, Type = typeof(BaseResponse))]
         [ProducesResponseType(400, Type = typeof(BaseResponse))]
-        [RequiresAccessToAnyPartition(Permissions.CREATE)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Floor_Holiday_Groups)]
         [HttpPost("/api/FloorHolidayGroups")]
         public async Task<ActionResult<GenericAddResponse>> AddFloorHolidayGroup([FromBody] AddFloorHolidayGroup request)
         {
@@ -127,7 +127,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
 
             // Every chosen partition must allow CREATE for this session; otherwise the whole
             // request fails with a not-found on PartitionIds.
-            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.CREATE)) return ReturnNotFoundError("PartitionIds", request.PartitionIds);
+            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Floor_Holiday_Groups)) return ReturnNotFoundError("PartitionIds", request.PartitionIds);
 
             List<HolidayFloorGroup> groups = new List<HolidayFloorGroup>();
             // Any failed check inside this loop returns before SaveChangesAsync, so no partition
@@ -165,12 +165,12 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
             await db.SaveChangesAsync();
 
             foreach (var e in groups)
-                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.CREATE, e.PartitionId, e);
+                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Floor_Holiday_Groups, e.PartitionId, e);
 
             return new OkObjectResult(new GenericMultiAddResponse { Ids = groups.Select(e => e.Id) });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.EDIT)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Floor_Holiday_Groups)]
         [HttpPut("/api/FloorHolidayGroups/{id}")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateFloorHolidayGroup([FromRoute] int id, [FromBody] UpdateFloorHolidayGroup request)
         {
@@ -180,7 +180,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
             // Same lookup as the read action, but it requires EDIT.
             var result = await
                 db.HolidayFloorGroups
-                .FilterActorByPermission(session, Permissions.EDIT)
+                .FilterActorByPermission(session, Permissions.Edit_Floor_Holiday_Groups)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();
@@ -212,7 +212,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
                 // The default group must also be visible to the caller with EDIT, or the request
                 // fails with a not-found on DefaultGroupId.
                 var defaultGroup = await db.HolidayFloorGroups
-                    .FilterActorByPermission(session, Permissions.EDIT)
+                    .FilterActorByPermission(session, Permissions.Edit_Floor_Holiday_Groups)
                     .FilterSoftDeleted()
                     .Where(e => e.Id == request.DefaultGroupId.Value)
                     .FirstOrDefaultAsync();
@@ -225,7 +225,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
                 var floors = await db.Elevators
                     .Where(e => e.ParentPanel.PartitionId == result.PartitionId)
                     .FilterSoftDeleted()
-                    .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.FLOOR_EDIT)
+                    .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.Edit_Elevators)
                     .SelectMany(e => e.Floors)
                     .FilterSoftDeleted()
                     .ToListAsync();
@@ -272,7 +272,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
         }
 
 
-        [RequiresAccessToAnyPartition(Permissions.DELETE)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Floor_Holiday_Groups)]
         [ProducesResponseType(200)]
         [ProducesResponseType(404, Type = typeof(BaseResponse))]
         [ProducesResponseType(400, Type = typeof(BaseResponse))]
@@ -283,7 +283,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
             var session = await GetAdminSession();
             var result = await
                 db.HolidayFloorGroups
-                .FilterActorByPermission(session, Permissions.DELETE)
+                .FilterActorByPermission(session, Permissions.Delete_Floor_Holiday_Groups)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();
@@ -338,7 +338,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
             using var db = await GetDb();
             var session = await GetAdminSession();
             var query = db.HolidayFloorGroups
-                .FilterActorByPermission(session, Permissions.VIEW, permission)
+                .FilterActorByPermission(session, Permissions.View_Floor_Holiday_Groups, permission)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter);
 

@@ -79,7 +79,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
             // beside it; on the plain route, permission is null. The client filter is applied only
             // after the permission and soft-delete filters.
             var query = db.HolidayFloorGroupTimeZones
-                .FilterActorByPermission(session, Permissions.FloorHolidayTimeZoneRead, permission)
+                .FilterActorByPermission(session, Permissions.View_Floor_Holiday_TimeZones, permission)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter);
 
@@ -102,7 +102,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
         /// <param name="id">Id</param>
         /// <param name="ct">Cancellation Token</param>
         /// <returns>Response containing matching time zone</returns>
-        [RequiresAccessToAnyPartition(Permissions.FloorHolidayTimeZoneRead)]
+        [RequiresAccessToAnyPartition(Permissions.View_Floor_Holiday_TimeZones)]
         [HttpGet("/api/FloorHolidayTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -116,7 +116,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
             // Unlike the paged query, this one includes TimeSpans, so the returned zone carries
             // its spans.
             var timeZone = await db.HolidayFloorGroupTimeZones
-                .FilterActorByPermission(session, Permissions.FloorHolidayTimeZoneRead, null)
+                .FilterActorByPermission(session, Permissions.View_Floor_Holiday_TimeZones, null)
                 .FilterSoftDeleted()
                 .Include(e => e.TimeSpans)
                 .Where(e => e.Id == id)

@@ -57,7 +57,7 @@ public class FloorTimeZonesController : SydeRo
 		var session = await GetAdminSession();
 
 		var query = db.FloorTimeZones
-				.FilterActorByPermission(session, Permissions.View, permission)
+				.FilterActorByPermission(session, Permissions.View_Floor_TimeZones, permission)
 				.FilterSoftDeleted()
 				.OptionalFilter(request.Filter);
 
@@ -71,7 +71,7 @@ public class FloorTimeZonesController : SydeRo
 		return Ok(response);
 	}
 
-	[RequiresAccessToAnyPartition(Permissions.View)]
+	[RequiresAccessToAnyPartition(Permissions.View_Floor_TimeZones)]
 	[HttpGet("/api/FloorTimeZones/" + "{id}")]
 	[ProducesResponseType(200)]
 	[ProducesResponseType(typeof(BaseResponse), 404)]
@@ -87,7 +87,7 @@ public class FloorTimeZonesController : SydeRo
 		// which the list query does not load.
 		var timeZone = await db.FloorTimeZones
 				.Include(e => e.TimeSpans)
-				.FilterActorByPermission(session, Permissions.View)
+				.FilterActorByPermission(session, Permissions.View_Floor_TimeZones)
 				.FilterSoftDeleted()
 				.Where(e => e.Id == id)
 				.FirstOrDefaultAsync(ct);
@@ -100,7 +100,7 @@ public class FloorTimeZonesController : SydeRo
 		return Ok(new GenericFindResponse<FloorTimeZone>(timeZone));
 	}
 
-	[RequiresAccessToAnyPartition(Permissions.Add)]
+	[RequiresAccessToAnyPartition(Permissions.Add_Floor_TimeZones)]
 	[ServiceReturnType(typeof(GenericAddResponse))]
 	[HttpPost("/api/FloorTimeZones")]
 	[ProducesResponseType(200)]
@@ -122,7 +122,7 @@ public class FloorTimeZonesController : SydeRo
 			return r8;
 		}
 
-		if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add))
+		if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Floor_TimeZones))
 			return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
 
 		var newTimeZones = new List<FloorTimeZone>();
@@ -159,14 +159,14 @@ public class FloorTimeZonesController : SydeRo
 		// InclusivePartitionAdd then runs once per saved record.
 		await db.SaveChangesAsync();
 		foreach(var added in newTimeZones)
-			await db.InclusivePartitionAdd((IAdminSession)session, _privilegeCache, Permissions.Add, added.PartitionId, added);
+			await db.InclusivePartitionAdd((IAdminSession)session, _privilegeCache, Permissions.Add_Floor_TimeZones, added.PartitionId, added);
 
 
 		return Ok(new GenericMultiAddResponse { Ids = newTimeZones.Select(e => e.Id) });
 	}
 
 
-	[RequiresAccessToAnyPartition(Permissions.Edit)]
+	[RequiresAccessToAnyPartition(Permissions.Edit_Floor_TimeZones)]
 	[HttpPut("/api/FloorTimeZones/" + "{id}")]
 	[ProducesResponseType(200)]
 	[ProducesResponseType(typeof(BaseResponse), 400)]
@@ -179,7 +179,7 @@ public class FloorTimeZonesController : SydeRo
 
 		var session = await GetAdminSession();
 		var result = await db.FloorTimeZones
-				.FilterActorByPermission(session, Permissions.Edit)
+				.FilterActorByPermission(session, Permissions.Edit_Floor_TimeZones)
 				.FilterSoftDeleted()
 				.Where(e => e.Id == id)
 				.FirstOrDefaultAsync();
@@ -211,7 +211,7 @@ public class FloorTimeZonesController : SydeRo
 		});
 	}
 
-	[RequiresAccessToAnyPartition(Permissions.Edit)]
+	[RequiresAccessToAnyPartition(Permissions.Edit_Floor_TimeZones)]
 	[HttpPut("/api/FloorTimeZones/" + "{id}/TimeSpans")]
 	[ProducesResponseType(200)]
 	[ProducesResponseType(typeof(BaseResponse), 400)]
@@ -225,7 +225,7 @@ public class FloorTimeZonesController : SydeRo
 		var session = await GetAdminSession();
 		var result = await db.FloorTimeZones
 				.Include(e => e.TimeSpans)
-				.FilterActorByPermission(session, Permissions.Edit)
+				.FilterActorByPermission(session, Permissions.Edit_Floor_TimeZones)
 				.FilterSoftDeleted()
 				.Where(e => e.Id == id)
 				.FirstOrDefaultAsync();
@@ -262,7 +262,7 @@ public class FloorTimeZonesController : SydeRo
 		});
 	}
 
-	[RequiresAccessToAnyPartition(Permissions.Remove)]
+	[RequiresAccessToAnyPartition(Permissions.Delete_Floor_TimeZones)]
 	[HttpDelete("/api/FloorTimeZones/" + "{id}")]
 	[ProducesResponseType(200)]
 	[ProducesResponseType(typeof(BaseResponse), 404)]
@@ -273,7 +273,7 @@ public class FloorTimeZonesController : SydeRo
 
 		var session = await GetAdminSession();
 		var result = await db.FloorTimeZones
-				.FilterActorByPermission(session, Permissions.Remove)
+				.FilterActorByPermission(session, Permissions.Delete_Floor_TimeZones)
 				.FilterSoftDeleted()
 				.Where(e => e.Id == id)
 				.FirstOrDefaultAsync();

@@ -88,7 +88,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// ByPrivilege route binds it from the path and passes it to FilterActorByPermission
 		/// together with QueryHoliday.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.QueryHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.View_Holidays)]
 		[HttpGet("/api/Holidays")]
 		[HttpGet("/api/Holidays/ByPrivilege/{permission}")]
 		public async Task<ActionResult<GenericPagedResponse<Holiday>>> QueryHolidays([FromRoute]Permissions? permission, [FromQuery] GenericPagedPartitionRequest<Holiday> request, CancellationToken ct = default)
@@ -97,7 +97,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			var session = await GetAdminSession();
 			// Nothing runs yet: the permission, soft-delete and optional request filters are
 			// composed so that the partition filter and paging below join the same database query.
-			var query = db.Holidays.FilterActorByPermission(session, Permissions.QueryHoliday, permission)
+			var query = db.Holidays.FilterActorByPermission(session, Permissions.View_Holidays, permission)
 				.FilterSoftDeleted()
 				.OptionalFilter(request.Filter);
 				
@@ -112,7 +112,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			return new OkObjectResult(response);
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.QueryHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.View_Holidays)]
 		[HttpGet("/api/Holidays/{id}")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 404)]
@@ -125,7 +125,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			// exist.
 			var record = await db.Holidays
 				.Where(a => a.Id == id)
-				.FilterActorByPermission(session, Permissions.QueryHoliday)
+				.FilterActorByPermission(session, Permissions.View_Holidays)
 				.FilterSoftDeleted()
 				.FirstOrDefaultAsync(ct);
 				
@@ -142,7 +142,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// Lists every floor group in the holiday's partition and marks the ones linked to this
 		/// holiday. The route is only served when the EliteAccess feature flag is enabled.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.QueryHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.View_Holidays)]
 		[HttpGet("/api/Holidays/{holidayId}/AvailableFloorHolidayGroups")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 404)]
@@ -154,7 +154,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 
 			// The holiday is loaded first because its PartitionId limits the group list and its Id
 			// drives the time zone subquery below.
-			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.QueryHoliday)
+			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.View_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == holidayId)
 				.OrderBy(a => a.Name)
@@ -169,7 +169,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			// one list. Example: groups A and B in partition 2, with only A linked under time zone
 			// 5, return A with 5 and B with the default.
 			var floorGroups = await db.HolidayFloorGroups
-				.FilterActorByPermission(session, Permissions.QueryHolidayFloorGroup, Permissions.QueryHoliday)
+				.FilterActorByPermission(session, Permissions.View_Floor_Holiday_Groups, Permissions.View_Holidays)
 				.FilterSoftDeleted()
 				.Distinct()
 				.Where(a => a.PartitionId == holiday.PartitionId)
@@ -191,7 +191,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// plus the assignment's own Id. Each of these comes from its own subquery over the same
 		/// holiday and group match. This route has no feature gate.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.QueryHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.View_Holidays)]
 		[HttpGet("/api/Holidays/{holidayId}/AvailableIOHolidayGroups")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 404)]
@@ -200,7 +200,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.QueryHoliday)
+			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.View_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == holidayId)
 				.OrderBy(a => a.Name)
@@ -213,7 +213,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			// linked group that has only an output time zone therefore returns a default input id
 			// beside a real AssignmentId.
 			var deviceGroups = await db.HolidayDeviceGroups
-				.FilterActorByPermission(session, Permissions.QueryHolidayIOGroup, Permissions.QueryHoliday)
+				.FilterActorByPermission(session, Permissions.View_Device_Holiday_Groups, Permissions.View_Holidays)
 				.FilterSoftDeleted()
 				.Distinct()
 				.Where(a => a.PartitionId == holiday.PartitionId)
@@ -235,7 +235,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// <summary>
 		/// Mirrors the floor listing for door groups and has no feature gate.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.QueryHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.View_Holidays)]
 		[HttpGet("/api/Holidays/{holidayId}/AvailableDoorHolidayGroups")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 404)]
@@ -244,7 +244,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.QueryHoliday)
+			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.View_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == holidayId)
 				.OrderBy(a => a.Name)
@@ -254,7 +254,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				return ReturnNotFoundError("holidayId", holidayId);
 
 			var doorGroups = await db.HolidayDoorGroups
-				.FilterActorByPermission(session, Permissions.QueryHolidayDoorGroup, Permissions.QueryHoliday)
+				.FilterActorByPermission(session, Permissions.View_Door_Holiday_Groups, Permissions.View_Holidays)
 				.FilterSoftDeleted()
 				.Distinct()
 				.Where(a => a.PartitionId == holiday.PartitionId)
@@ -274,7 +274,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// <summary>
 		/// Same listing for user groups, whose assignments are reached through HolidayAssignments.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.QueryHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.View_Holidays)]
 		[HttpGet("/api/Holidays/{holidayId}/AvailableUserHolidayGroups")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 404)]
@@ -283,7 +283,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.QueryHoliday)
+			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.View_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == holidayId)
 				.OrderBy(a => a.Name)
@@ -293,7 +293,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				return ReturnNotFoundError("holidayId", holidayId);
 
 			var userGroups = await db.HolidayUserGroups
-				.FilterActorByPermission(session, Permissions.QueryHolidayUserGroup, Permissions.QueryHoliday)
+				.FilterActorByPermission(session, Permissions.View_User_Holiday_Groups, Permissions.View_Holidays)
 				.FilterSoftDeleted()
 				.Distinct()
 				.Where(a => a.PartitionId == holiday.PartitionId)
@@ -316,7 +316,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// together with ModifyHoliday. Unlike the door and user variants, nothing is sent to the
 		/// locks afterwards.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.ModifyHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Holidays)]
 		[HttpPut("/api/Holidays/{holidayId}/UpdateFloorAssignment/{groupId}/{timeZoneId}")]
 		[FeatureGate(VendorFeatureFlags.EliteAccess)]
 		public async Task<ActionResult<GenericUpdateResponse>> UpdateFloorAssignment(
@@ -325,7 +325,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.ModifyHoliday)
+			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == holidayId)
 				.FirstOrDefaultAsync();
@@ -333,7 +333,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				return new NotFoundObjectResult(holidayId);
 
 			var group = await db.HolidayFloorGroups
-				.FilterActorByPermission(session, Permissions.QueryHolidayFloorGroup, Permissions.ModifyHoliday)
+				.FilterActorByPermission(session, Permissions.View_Floor_Holiday_Groups, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == groupId)
 				.FirstOrDefaultAsync();
@@ -341,7 +341,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				return new NotFoundObjectResult(groupId);
 
 			var tz = await db.HolidayFloorGroupTimeZones
-				.FilterActorByPermission(session, Permissions.QueryHolidayFloorGroupTimeZone, Permissions.ModifyHoliday)
+				.FilterActorByPermission(session, Permissions.View_Floor_Holiday_TimeZones, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == timeZoneId)
 				.FirstOrDefaultAsync();
@@ -381,7 +381,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// .../UpdateIOAssignment/3/5/0/9 links group 5 to holiday 3 with no input time zone and
 		/// output time zone 9.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.ModifyHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Holidays)]
 		[HttpPut("/api/Holidays/{holidayId}/UpdateIOAssignment/{groupId}/{inputTimeZoneId}/{outputTimeZoneId}")]
 		public async Task<ActionResult<GenericUpdateResponse>> UpdateIOAssignment(
 			[FromRoute] int holidayId, [FromRoute] int groupId, [FromRoute] int inputTimeZoneId,
@@ -390,7 +390,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.ModifyHoliday)
+			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == holidayId)
 				.FirstOrDefaultAsync();
@@ -398,7 +398,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				return new NotFoundObjectResult(holidayId);
 
 			var group = await db.HolidayDeviceGroups
-				.FilterActorByPermission(session, Permissions.QueryHolidayIOGroup, Permissions.ModifyHoliday)
+				.FilterActorByPermission(session, Permissions.View_Device_Holiday_Groups, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == groupId)
 				.FirstOrDefaultAsync();
@@ -411,7 +411,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			if (inputTimeZoneId > 0)
 			{
 				itz = await db.HolidayInputGroupTimeZones
-					.FilterActorByPermission(session, Permissions.QueryHolidayInputGroupTimeZone, Permissions.ModifyHoliday)
+					.FilterActorByPermission(session, Permissions.View_Input_Holiday_TimeZones, Permissions.Edit_Holidays)
 					.FilterSoftDeleted()
 					.Where(a => a.Id == inputTimeZoneId)
 					.FirstOrDefaultAsync();
@@ -423,7 +423,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			if (outputTimeZoneId > 0)
 			{
 				otz = await db.HolidayOutputGroupTimeZones
-					.FilterActorByPermission(session, Permissions.QueryHolidayOutputGroupTimeZone, Permissions.ModifyHoliday)
+					.FilterActorByPermission(session, Permissions.View_Output_Holiday_TimeZones, Permissions.Edit_Holidays)
 					.FilterSoftDeleted()
 					.Where(a => a.Id == outputTimeZoneId)
 					.FirstOrDefaultAsync();
@@ -469,7 +469,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// Removes the I/O link. When none exists nothing is removed or logged, SaveChangesAsync
 		/// reports zero changes, and the response is still 200.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.ModifyHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Holidays)]
 		[HttpPut("/api/Holidays/{holidayId}/RemoveIOAssignment/{groupId}")]
 		public async Task<ActionResult<GenericUpdateResponse>> Put(
 			[FromRoute] int holidayId, [FromRoute] int groupId)
@@ -477,7 +477,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.ModifyHoliday)
+			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == holidayId)
 				.FirstOrDefaultAsync();
@@ -485,7 +485,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				return new NotFoundObjectResult(holidayId);
 
 			var group = await db.HolidayDeviceGroups
-				.FilterActorByPermission(session, Permissions.QueryHolidayIOGroup, Permissions.ModifyHoliday)
+				.FilterActorByPermission(session, Permissions.View_Device_Holiday_Groups, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where( a => a.Id == groupId)
 				.FirstOrDefaultAsync();
@@ -509,7 +509,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// <summary>
 		/// Same flow as the floor update, but for door groups, with a lock sync after the save.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.ModifyHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Holidays)]
 		[HttpPut("/api/Holidays/{holidayId}/UpdateDoorAssignment/{groupId}/{timeZoneId}")]
 		public async Task<ActionResult<GenericUpdateResponse>> UpdateDoorHolidayAssignment(
 			[FromRoute] int holidayId, [FromRoute] int groupId, [FromRoute] int timeZoneId)
@@ -517,7 +517,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.ModifyHoliday)
+			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == holidayId)
 				.FirstOrDefaultAsync();
@@ -525,7 +525,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				return new NotFoundObjectResult(holidayId);
 
 			var group = await db.HolidayDoorGroups
-				.FilterActorByPermission(session, Permissions.QueryHolidayDoorGroup, Permissions.ModifyHoliday)
+				.FilterActorByPermission(session, Permissions.View_Door_Holiday_Groups, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == groupId)
 				.FirstOrDefaultAsync();
@@ -533,7 +533,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				return new NotFoundObjectResult(groupId);
 
 			var tz = await db.HolidayDoorGroupTimeZones
-				.FilterActorByPermission(session, Permissions.QueryHolidayDoorGroupTimeZone, Permissions.ModifyHoliday)
+				.FilterActorByPermission(session, Permissions.View_Door_Holiday_TimeZones, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == timeZoneId)
 				.FirstOrDefaultAsync();
@@ -566,7 +566,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// Removes the floor link; an absent link gives a 200 response with zero changes. No lock
 		/// sync follows.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.ModifyHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Holidays)]
 		[HttpPut("/api/Holidays/{holidayId}/RemoveFloorAssignment/{groupId}")]
 		[FeatureGate(VendorFeatureFlags.EliteAccess)]
 		public async Task<ActionResult<GenericUpdateResponse>> RemoveFloorAssignment(
@@ -575,7 +575,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.ModifyHoliday)
+			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == holidayId)
 				.FirstOrDefaultAsync();
@@ -583,7 +583,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				return new NotFoundObjectResult(holidayId);
 
 			var group = await db.HolidayFloorGroups
-				.FilterActorByPermission(session, Permissions.QueryHolidayFloorGroup, Permissions.ModifyHoliday)
+				.FilterActorByPermission(session, Permissions.View_Floor_Holiday_Groups, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where( a => a.Id == groupId)
 				.FirstOrDefaultAsync();
@@ -608,7 +608,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// Removes the door link. The lock link is called even when no assignment existed and
 		/// nothing was removed.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.ModifyHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Holidays)]
 		[HttpPut("/api/Holidays/{holidayId}/RemoveDoorAssignment/{groupId}")]
 		public async Task<ActionResult<GenericUpdateResponse>> RemoveDoorAssignment(
 			[FromRoute] int holidayId, [FromRoute] int groupId)
@@ -616,7 +616,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.ModifyHoliday)
+			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == holidayId)
 				.FirstOrDefaultAsync();
@@ -624,7 +624,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				return new NotFoundObjectResult(holidayId);
 
 			var group = await db.HolidayDoorGroups
-				.FilterActorByPermission(session, Permissions.QueryHolidayDoorGroup, Permissions.ModifyHoliday)
+				.FilterActorByPermission(session, Permissions.View_Door_Holiday_Groups, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where( a => a.Id == groupId)
 				.FirstOrDefaultAsync();
@@ -649,7 +649,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// <summary>
 		/// Same flow as the door update, but for user groups and their own time zone set.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.ModifyHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Holidays)]
 		[HttpPut("/api/Holidays/{holidayId}/UpdateUserAssignment/{groupId}/{timeZoneId}")]
 		public async Task<ActionResult<GenericUpdateResponse>> UpdateUserAssignment(
 			[FromRoute] int holidayId, [FromRoute] int groupId, [FromRoute] int timeZoneId)
@@ -657,7 +657,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.ModifyHoliday)
+			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == holidayId)
 				.FirstOrDefaultAsync();
@@ -665,7 +665,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				return new NotFoundObjectResult(holidayId);
 
 			var group = await db.HolidayUserGroups
-				.FilterActorByPermission(session, Permissions.QueryHolidayUserGroup, Permissions.ModifyHoliday)
+				.FilterActorByPermission(session, Permissions.View_User_Holiday_Groups, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == groupId)
 				.FirstOrDefaultAsync();
@@ -673,7 +673,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				return new NotFoundObjectResult(groupId);
 
 			var tz = await db.HolidayUserGroupTimeZones
-				.FilterActorByPermission(session, Permissions.QueryHolidayUserGroupTimeZone, Permissions.ModifyHoliday)
+				.FilterActorByPermission(session, Permissions.View_User_Holiday_TimeZones, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == timeZoneId)
 				.FirstOrDefaultAsync();
@@ -705,7 +705,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// Removes the user link. As with doors, the lock link is called whether or not anything
 		/// was removed.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.ModifyHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Holidays)]
 		[HttpPut("/api/Holidays/{holidayId}/RemoveUserAssignment/{groupId}")]
 		public async Task<ActionResult<GenericUpdateResponse>> RemoveUserAssignment(
 			[FromRoute] int holidayId, [FromRoute] int groupId)
@@ -713,7 +713,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.ModifyHoliday)
+			var holiday = await db.Holidays.FilterActorByPermission(session, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == holidayId)
 				.FirstOrDefaultAsync();
@@ -721,7 +721,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				return new NotFoundObjectResult(holidayId);
 
 			var group = await db.HolidayUserGroups
-				.FilterActorByPermission(session, Permissions.QueryHolidayUserGroup, Permissions.ModifyHoliday)
+				.FilterActorByPermission(session, Permissions.View_User_Holiday_Groups, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where( a => a.Id == groupId)
 				.FirstOrDefaultAsync();
@@ -746,14 +746,14 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// <summary>
 		/// Edits a holiday from a list of named property values.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.ModifyHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Holidays)]
 		[HttpPut("/api/Holidays/{id}")]
 		public async Task<ActionResult<GenericUpdateResponse>> Put([FromRoute] int id, [FromBody] GenericUpdateRequest request)
 		{
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var result = await db.Holidays.FilterActorByPermission(session, Permissions.ModifyHoliday)
+			var result = await db.Holidays.FilterActorByPermission(session, Permissions.Edit_Holidays)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == id)
 				.FirstOrDefaultAsync();
@@ -838,7 +838,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// Creates one holiday for each partition that contains a requested group, with that
 		/// partition's assignments attached.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.CreateHoliday)]
+		[RequiresAccessToAnyPartition(Permissions.Add_Holidays)]
 		[HttpPost("/api/Holidays")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 400)]
@@ -863,7 +863,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			// a positive id that is not found rejects the request.
 			foreach (var iohgIInfo in request.IOGroups)
 			{
-				var hig = await db.HolidayDeviceGroups.FilterActorByPermission(session, Permissions.QueryHolidayIOGroup, Permissions.CreateHoliday)
+				var hig = await db.HolidayDeviceGroups.FilterActorByPermission(session, Permissions.View_Device_Holiday_Groups, Permissions.Add_Holidays)
 					.FilterSoftDeleted()
 					.Where(a => a.Id == iohgIInfo.Id)
 					.FirstOrDefaultAsync();
@@ -880,7 +880,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				if (iohgIInfo.InputTimeZoneId > 0)
 				{
 					itz = await db.HolidayInputGroupTimeZones
-						.FilterActorByPermission(session, Permissions.QueryHolidayInputGroupTimeZone, Permissions.CreateHoliday)
+						.FilterActorByPermission(session, Permissions.View_Input_Holiday_TimeZones, Permissions.Add_Holidays)
 						.FilterSoftDeleted()
 						.Where(a => a.Id == iohgIInfo.InputTimeZoneId)
 						.FirstOrDefaultAsync();
@@ -896,7 +896,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				if (iohgIInfo.OutputTimeZoneId > 0)
 				{
 					otz = await db.HolidayOutputGroupTimeZones
-						.FilterActorByPermission(session, Permissions.QueryHolidayOutputGroupTimeZone, Permissions.CreateHoliday)
+						.FilterActorByPermission(session, Permissions.View_Output_Holiday_TimeZones, Permissions.Add_Holidays)
 						.FilterSoftDeleted()
 						.Where(a => a.Id == iohgIInfo.OutputTimeZoneId)
 						.FirstOrDefaultAsync();
@@ -918,7 +918,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			// floor and user groups.
 			foreach (var dhgInfo in request.DoorGroups)
 			{
-				var hdg = await db.HolidayDoorGroups.FilterActorByPermission(session, Permissions.QueryHolidayDoorGroup, Permissions.CreateHoliday)
+				var hdg = await db.HolidayDoorGroups.FilterActorByPermission(session, Permissions.View_Door_Holiday_Groups, Permissions.Add_Holidays)
 					.FilterSoftDeleted()
 					.Where(a => a.Id == dhgInfo.Id)
 					.FirstOrDefaultAsync();
@@ -930,7 +930,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				}
 
 				var tz = await db.HolidayDoorGroupTimeZones
-					.FilterActorByPermission(session, Permissions.QueryHolidayDoorGroupTimeZone, Permissions.CreateHoliday)
+					.FilterActorByPermission(session, Permissions.View_Door_Holiday_TimeZones, Permissions.Add_Holidays)
 					.FilterSoftDeleted()
 					.Where(a => a.Id == dhgInfo.TimeZoneId)
 					.FirstOrDefaultAsync();
@@ -951,7 +951,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			// floor assignment routes.
 			foreach (var fhgInfo in request.FloorGroups)
 			{
-				var hdg = await db.HolidayFloorGroups.FilterActorByPermission(session, Permissions.QueryHolidayFloorGroup, Permissions.CreateHoliday)
+				var hdg = await db.HolidayFloorGroups.FilterActorByPermission(session, Permissions.View_Floor_Holiday_Groups, Permissions.Add_Holidays)
 					.FilterSoftDeleted()
 					.Where(a => a.Id == fhgInfo.Id)
 					.FirstOrDefaultAsync();
@@ -963,7 +963,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				}
 
 				var tz = await db.HolidayFloorGroupTimeZones
-					.FilterActorByPermission(session, Permissions.QueryHolidayFloorGroupTimeZone, Permissions.CreateHoliday)
+					.FilterActorByPermission(session, Permissions.View_Floor_Holiday_TimeZones, Permissions.Add_Holidays)
 					.FilterSoftDeleted()
 					.Where(a => a.Id == fhgInfo.TimeZoneId)
 					.FirstOrDefaultAsync();
@@ -982,7 +982,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			
 			foreach (var uhgInfo in request.UserGroups)
 			{
-				var hug = await db.HolidayUserGroups.FilterActorByPermission(session, Permissions.QueryHolidayUserGroup, Permissions.CreateHoliday)
+				var hug = await db.HolidayUserGroups.FilterActorByPermission(session, Permissions.View_User_Holiday_Groups, Permissions.Add_Holidays)
 					.FilterSoftDeleted()
 					.Where(a => a.Id == uhgInfo.Id)
 					.FirstOrDefaultAsync();
@@ -994,7 +994,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				}
 
 				var tz = await db.HolidayUserGroupTimeZones
-					.FilterActorByPermission(session, Permissions.QueryHolidayUserGroupTimeZone, Permissions.CreateHoliday)
+					.FilterActorByPermission(session, Permissions.View_User_Holiday_TimeZones, Permissions.Add_Holidays)
 					.FilterSoftDeleted()
 					.Where(a => a.Id == uhgInfo.TimeZoneId)
 					.FirstOrDefaultAsync();
@@ -1025,7 +1025,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			// added to the context, because nothing is saved until after this loop.
 			foreach (var holiday in holidayDictionary.Values)
 			{
-				var partition = await db.Partitions.FilterPartitionByPermission(session, Permissions.CreateHoliday)
+				var partition = await db.Partitions.FilterPartitionByPermission(session, Permissions.Add_Holidays)
 					.FilterSoftDeleted()
 					.Where(e => e.Id == holiday.PartitionId)
 					.FirstOrDefaultAsync();
@@ -1065,7 +1065,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			{
 				// Runs after the save, so each holiday passed to InclusivePartitionAdd is already
 				// stored. The call also receives the privilege cache and CreateHoliday.
-				await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.CreateHoliday, holiday.PartitionId, holiday);
+				await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Holidays, holiday.PartitionId, holiday);
 			}
 
 			foreach (var holiday in holidayDictionary.Values)

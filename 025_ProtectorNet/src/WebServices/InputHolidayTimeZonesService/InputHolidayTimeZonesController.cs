@@ -181,7 +181,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
         /// Updates scalar properties named in request.Properties; time spans are replaced by the
         /// separate TimeSpans endpoint.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.HolidayInputTimeZonesModify)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Input_Holiday_TimeZones)]
         [HttpPut("/api/InputHolidayTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -193,7 +193,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
             using MainDatabaseContext db = await GetDb();
             HCCustomSession session = await GetAdminSession();
 
-            var result = await db.HolidayInputGroupTimeZones.FilterActorByPermission(session,Permissions.HolidayInputTimeZonesModify)
+            var result = await db.HolidayInputGroupTimeZones.FilterActorByPermission(session,Permissions.Edit_Input_Holiday_TimeZones)
                                                             .FilterSoftDeleted()
                                                             .Where(e => e.Id == id)
                                                             .FirstOrDefaultAsync();
@@ -227,7 +227,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
             });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.HolidayInputTimeZonesModify)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Input_Holiday_TimeZones)]
         [HttpPut("/api/InputHolidayTimeZones/{id}/TimeSpans")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -243,7 +243,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
             // below.
             var result = await db.HolidayInputGroupTimeZones
                 .Include(e => e.TimeSpans)
-                .FilterActorByPermission(session, Permissions.HolidayInputTimeZonesModify)
+                .FilterActorByPermission(session, Permissions.Edit_Input_Holiday_TimeZones)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();

@@ -41,7 +41,7 @@ public class InputTimeZonesController : SydeRo
         using var db = await GetDb();
         var session = await GetAdminSession();
         var query = db.InputTimeZones
-               .FilterActorByPermission(session, Permissions.Read, permission)
+               .FilterActorByPermission(session, Permissions.View_Input_TimeZones, permission)
                .FilterSoftDeleted()
                .OptionalFilter(request.Filter);
 
@@ -60,7 +60,7 @@ public class InputTimeZonesController : SydeRo
     [HttpGet("/api/InputTimeZones/{id}")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
-    [RequiresAccessToAnyPartition(Permissions.Read)]
+    [RequiresAccessToAnyPartition(Permissions.View_Input_TimeZones)]
     public async Task<ActionResult<GenericFindResponse<InputTimeZone>>> FindInputTimeZone([FromRoute] int id, CancellationToken ct = default)
     {
         using var db = await GetDb();
@@ -69,7 +69,7 @@ public class InputTimeZonesController : SydeRo
         // is deleted, or that the permission filter hides, gives the same 404 as an unknown id.
         var timeZone = await db.InputTimeZones
             .Include(e => e.TimeSpans)
-            .FilterActorByPermission(session, Permissions.Read)
+            .FilterActorByPermission(session, Permissions.View_Input_TimeZones)
             .FilterSoftDeleted()
             .Where(a => a.Id == id)
             .FirstOrDefaultAsync(ct);
@@ -84,13 +84,13 @@ public class InputTimeZonesController : SydeRo
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 400)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
-    [RequiresAccessToAnyPartition(Permissions.Update)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Input_TimeZones)]
     public async Task<ActionResult<GenericUpdateResponse>> Put([FromRoute] int id, [FromBody] GenericUpdateRequest request)
     {
         using var db = await GetDb();
         var session = await GetAdminSession();
         var result = await db.InputTimeZones
-            .FilterActorByPermission(session, Permissions.Update)
+            .FilterActorByPermission(session, Permissions.Edit_Input_TimeZones)
             .FilterSoftDeleted()
             .FirstOrDefaultAsync(e => e.Id == id);
 
@@ -122,7 +122,7 @@ public class InputTimeZonesController : SydeRo
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 400)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
-    [RequiresAccessToAnyPartition(Permissions.Update)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Input_TimeZones)]
     public async Task<ActionResult<GenericUpdateResponse>> UpdateInputTimeSpans([FromRoute] int id, [FromBody] UpdateInputTimeSpans request)
     {
         using var db = await GetDb();
@@ -130,7 +130,7 @@ public class InputTimeZonesController : SydeRo
         // Include loads the current spans so the loop below can remove them.
         var result = await db.InputTimeZones
             .Include(e => e.TimeSpans)
-            .FilterActorByPermission(session, Permissions.Update)
+            .FilterActorByPermission(session, Permissions.Edit_Input_TimeZones)
             .FilterSoftDeleted()
             .FirstOrDefaultAsync(e => e.Id == id);
 
@@ -164,7 +164,7 @@ public class InputTimeZonesController : SydeRo
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
     [ProducesResponseType(typeof(BaseResponse), 400)]
-    [RequiresAccessToAnyPartition(Permissions.Create)]
+    [RequiresAccessToAnyPartition(Permissions.Add_Input_TimeZones)]
     public async Task<ActionResult<GenericAddResponse>> AddInputTimeZone([FromBody] AddInputTimeZone request)
     {
         // Model-state errors are returned before any database work is done.
@@ -178,7 +178,7 @@ public class InputTimeZonesController : SydeRo
         if ((request.PartitionIds == null) || (request.PartitionIds.Count() == 0)) return await ReturnValidationError(request, new ValidationResult(Lang.Validation.PartitionRequired));
         // A partition the session cannot create in is reported as not found rather than as a
         // validation error.
-        if (await ValidatePartitionSelection(request, session, request.PartitionIds!, Permissions.Create) == false) return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
+        if (await ValidatePartitionSelection(request, session, request.PartitionIds!, Permissions.Add_Input_TimeZones) == false) return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
 
 
         var timeZones = new List<Db.InputTimeZone>();
@@ -203,7 +203,7 @@ public class InputTimeZonesController : SydeRo
 
         // This runs after the save, so each zone passed in already has its database Id.
         foreach (var e in timeZones)
-            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Create, e.PartitionId, e);
+            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Input_TimeZones, e.PartitionId, e);
 
         // The Ids come back in the same order as request.PartitionIds.
         return new OkObjectResult(new GenericMultiAddResponse() { Ids = timeZones.Select(e => e.Id) });
@@ -214,13 +214,13 @@ public class InputTimeZonesController : SydeRo
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 400)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
-    [RequiresAccessToAnyPartition(Permissions.Delete)]
+    [RequiresAccessToAnyPartition(Permissions.Delete_Input_TimeZones)]
     public async Task<ActionResult<GenericDeleteResponse>> DeleteInputTimeZone([FromRoute] int id)
     {
         using var db = await GetDb();
         var session = await GetAdminSession();
         var result = await db.InputTimeZones
-            .FilterActorByPermission(session, Permissions.Delete)
+            .FilterActorByPermission(session, Permissions.Delete_Input_TimeZones)
             .FilterSoftDeleted()
             .FirstOrDefaultAsync(e => e.Id == id);
 

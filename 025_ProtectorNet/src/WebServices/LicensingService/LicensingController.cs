@@ -100,7 +100,7 @@ public class LicensingController : SydeRo
     }
 
     [HttpGet("/api/licensing/details")]
-    [RequiresAccessToAnyPartition(Permissions.SuperUser)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Licensing)]
     public async Task<ActionResult<GetLicenseDetailsResponse>> GetLicensingDetails()
     {
         using var db = await GetDb();
@@ -156,7 +156,7 @@ public class LicensingController : SydeRo
 
     [HttpPut("/api/Licensing")]
     [IgnoreLicenseRequestFilter]
-    [RequiresAccessToAnyPartition(Permissions.SuperUser)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Licensing)]
     [SwaggerNotDocumented]
     public async Task<IActionResult> Put([FromBody] UpdateLicense request)
     {
@@ -234,7 +234,7 @@ public class LicensingController : SydeRo
 
     [HttpPut("/api/Licensing/Cameras")]
     [IgnoreLicenseRequestFilter]
-    [RequiresAccessToAnyPartition(Permissions.SuperUser)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Licensing)]
     public async Task<IActionResult> UpdateCameraLicense([FromBody] UpdateLicense request)
     {
         using var db = await GetDb();
@@ -267,7 +267,7 @@ public class LicensingController : SydeRo
 
     [HttpPut("/api/Licensing/Addon")]
     [IgnoreLicenseRequestFilter]
-    [RequiresAccessToAnyPartition(Permissions.SuperUser)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Licensing)]
     [SwaggerNotDocumented]
     public async Task<IActionResult> UploadLicenseAddon([FromBody] UploadLicenseAddon request)
     {
@@ -297,7 +297,7 @@ public class LicensingController : SydeRo
         }
     }
 
-    [RequiresAccessToAnyPartition(Permissions.SuperUser)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Licensing)]
     [IgnoreLicenseRequestFilter]
     [HttpPost("/api/Licensing/GenerateKey")]
     public async Task<ActionResult<GenerateLicenseKeyResponse>> Post([FromBody] GenerateLicenseKey request)
@@ -346,7 +346,7 @@ public class LicensingController : SydeRo
         return new OkObjectResult(new GenerateLicenseKeyResponse() { Key = result });
     }
 
-    [RequiresAccessToAnyPartition(Permissions.SuperUser)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Licensing)]
     [IgnoreLicenseRequestFilter]
     [HttpPost("/api/Licensing/GenerateKey/Cameras")]
     public async Task<ActionResult<GenerateLicenseKeyResponse>> GenerateCameraRequestKey([FromBody] GenerateLicenseKey request)

@@ -148,7 +148,7 @@ namespace ProtectorNet.WebServices.LinkingService
         /// <param name="id">Action Trigger's id to retrieve</param>
         [ActionPlanFeature]
         [HttpGet("/api/Triggers/{id}")]
-        [RequiresAccessToAnyPartition(Permissions.ViewTriggers)]
+        [RequiresAccessToAnyPartition(Permissions.View_ActionTriggers)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<GenericFindResponse<ActionPlanTrigger>>> FindActionTrigger([FromRoute] int id, CancellationToken ct = default(CancellationToken))
@@ -164,7 +164,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // the same 404 as an id that does not exist.
             var query = await db.ActionPlanTriggers
                 .BindCustomer(session.CustomerId)
-                .FilterActorByPermission(session, Permissions.ViewTriggers)
+                .FilterActorByPermission(session, Permissions.View_ActionTriggers)
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync(ct);
 
@@ -268,7 +268,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // second permission. Only ACE plans of the session's customer that are not
             // soft-deleted can match the id.
             var actionPlan = await db.ActionPlans.FilterSoftDeleted()
-                .FilterActorByPermissionWithFailover(session, Permissions.TriggerHighSecurityActionPlans, Permissions.TriggerActionPlans)
+                .FilterActorByPermissionWithFailover(session, Permissions.Execute_High_Security_ActionPlans, Permissions.Execute_ActionPlans)
                 .BindCustomer(session.CustomerId)
                 .Where(a => (a.Id == id) && (a.PlanType == ActionClassType.ACE)).FirstOrDefaultAsync();
 
@@ -283,7 +283,7 @@ namespace ProtectorNet.WebServices.LinkingService
             if (actionPlan.HighSecurity && !session.IsSysAdmin)
             {
                 actionPlan = await db.ActionPlans.FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.TriggerHighSecurityActionPlans)
+                    .FilterActorByPermission(session, Permissions.Execute_High_Security_ActionPlans)
                     .BindCustomer(session.CustomerId)
                     .Where(a => (a.Id == id) && (a.PlanType == ActionClassType.ACE)).FirstOrDefaultAsync();
 
@@ -608,7 +608,7 @@ namespace ProtectorNet.WebServices.LinkingService
         /// <returns>The result of the action</returns>
         [ActionPlanFeature]
         [HttpPut("/api/Triggers/{id}")]
-        [RequiresAccessToAnyPartition(Permissions.EditTriggers)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_ActionTriggers)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateActionTrigger([FromRoute] int id, [FromBody] GenericUpdateRequest request)
@@ -641,7 +641,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // customer and pass EditTriggers, or the method returns 404.
             var result = await db.ActionPlanTriggers
                 .BindCustomer(session.CustomerId)
-                .FilterActorByPermission(session, Permissions.EditTriggers)
+                .FilterActorByPermission(session, Permissions.Edit_ActionTriggers)
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();
 
@@ -701,7 +701,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // Checks the bound device against EditTriggers together with the device type's view
             // permission. A trigger with a null DeviceId passes without any query.
-            var validation = await ValidateDevice(session, db, result, Permissions.EditTriggers);
+            var validation = await ValidateDevice(session, db, result, Permissions.Edit_ActionTriggers);
             if (validation != null)
                 return await ReturnValidationError(request, validation);
 
@@ -852,7 +852,7 @@ namespace ProtectorNet.WebServices.LinkingService
         /// <returns>The result of the action</returns>
         [ActionPlanFeature]
         [HttpDelete("/api/Triggers/{id}")]
-        [RequiresAccessToAnyPartition(Permissions.DeleteTriggers)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_ActionTriggers)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteActionTrigger([FromRoute] int id)
@@ -864,7 +864,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // method returns 404.
             var result = await db.ActionPlanTriggers
                 .BindCustomer(session.CustomerId)
-                .FilterActorByPermission(session, Permissions.DeleteTriggers)
+                .FilterActorByPermission(session, Permissions.Delete_ActionTriggers)
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();
 
@@ -1114,7 +1114,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     // soft-deleted.
                     var cameraIntegrator = await db.CameraIntegrators
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, Permissions.ViewCameraIntegrators)
+                        .FilterActorByPermission(session, Permissions.View_Camera_Systems)
                         .Where(e => e.Id == trigger.DeviceId)
                         .AnyAsync();
 
@@ -1127,7 +1127,7 @@ namespace ProtectorNet.WebServices.LinkingService
                     // camera must not be soft-deleted.
                     var camera = await db.CameraIntegrators
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, Permissions.ViewCameraIntegrators)
+                        .FilterActorByPermission(session, Permissions.View_Camera_Systems)
                         .SelectMany(e => e.Cameras)
                         .FilterSoftDeleted()
                         .Where(e => e.Id == trigger.DeviceId)
@@ -1176,7 +1176,7 @@ namespace ProtectorNet.WebServices.LinkingService
         /// <returns>The result of the action</returns>
         [ActionPlanFeature]
         [HttpPost("/api/ActionPlans")]
-        [RequiresAccessToAnyPartition(Permissions.CreateActionPlans)]
+        [RequiresAccessToAnyPartition(Permissions.Add_ActionPlans)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<GenericAddResponse>> AddActionPlan([FromBody] AddActionPlanRequest request)
@@ -1193,7 +1193,7 @@ namespace ProtectorNet.WebServices.LinkingService
             var partition = await db.Partitions
                 .FilterSoftDeleted()
                 .Include(e => e.Customer)
-                .FilterPartitionByPermission(session, Permissions.CreateActionPlans)
+                .FilterPartitionByPermission(session, Permissions.Add_ActionPlans)
                 .FirstOrDefaultAsync(e => e.Id == request.PartitionId);
 
             if (partition == null)
@@ -1244,7 +1244,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // Hands the new plan, its partition, the CreateActionPlans permission and the
             // privilege cache to InclusivePartitionAdd, after the plan has been passed to
             // SaveLinked.
-            await InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache, Permissions.CreateActionPlans, entity.PartitionId, entity);
+            await InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache, Permissions.Add_ActionPlans, entity.PartitionId, entity);
 
             return new OkObjectResult(new GenericAddResponse() { Id = entity.Id });
         }
@@ -1390,7 +1390,7 @@ namespace ProtectorNet.WebServices.LinkingService
         /// <returns>The result of the action</returns>
         [ActionPlanFeature]
         [HttpPost("/api/Triggers")]
-        [RequiresAccessToAnyPartition(Permissions.AddTriggers)]
+        [RequiresAccessToAnyPartition(Permissions.Add_ActionTriggers)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
         public async Task<ActionResult<GenericAddResponse>> AddActionTrigger([FromBody] AddTriggerRequest request)
@@ -1431,7 +1431,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // returns 404 for PartitionId.
             var partition = await db.Partitions
                 .FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.AddTriggers)
+                .FilterPartitionByPermission(session, Permissions.Add_ActionTriggers)
                 .FirstOrDefaultAsync(e => e.Id == request.PartitionId);
 
             if (partition == null)
@@ -1442,7 +1442,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // 404 for ActionPlanId.
             var actionPlan = await db.ActionPlans
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.View_ActionPlans, Permissions.AddTriggers)
+                .FilterActorByPermission(session, Permissions.View_ActionPlans, Permissions.Add_ActionTriggers)
                 .Where(a => a.Id == request.ActionPlanId)
                 .BindCustomer(session.CustomerId)
                 .FirstOrDefaultAsync();
@@ -1516,7 +1516,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // Device checks run before the trigger is added to the context, so a rejected trigger
             // is never tracked or saved.
-            var validation = await ValidateDevice(session, db, trigger, Permissions.AddTriggers);
+            var validation = await ValidateDevice(session, db, trigger, Permissions.Add_ActionTriggers);
             if (validation != null)
                 return await ReturnValidationError(request, validation);
 
@@ -1637,7 +1637,7 @@ namespace ProtectorNet.WebServices.LinkingService
         [HttpGet("/api/Triggers/ByPrivilege/{permission}")]
         [HttpGet("/api/ActionTriggers")]
         [HttpGet("/api/ActionTriggers/ByPrivilege/{permission}")]
-        [RequiresAccessToAnyPartition(Permissions.ViewTriggers)]
+        [RequiresAccessToAnyPartition(Permissions.View_ActionTriggers)]
         public async Task<ActionResult<GenericPagedResponse<TriggerResult>>> QueryActionTriggers([FromQuery] GenericPagedRequest<TriggerResult> request, [FromRoute] Permissions? permission = null, [FromQuery] int? partitionId = null, CancellationToken ct = default(CancellationToken))
         {
             using var db = await GetDb();
@@ -1647,7 +1647,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // query is bound to the session's customer.
             var permQuery = db.ActionPlanTriggers
                   .BindCustomer(session.CustomerId)
-                .FilterActorByPermission(session, permission ?? Permissions.ViewTriggers);
+                .FilterActorByPermission(session, permission ?? Permissions.View_ActionTriggers);
 
             // Each trigger is projected into a TriggerResult inside the query, so the partition
             // filter and the paging below work on the projected shape.

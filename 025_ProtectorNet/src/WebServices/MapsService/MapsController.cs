@@ -77,7 +77,7 @@ public partial class MapsController : SydeRo
 
         // The list is filtered by the session's permissions using CanViewMaps and CanMonitorMaps,
         // soft-deleted maps are dropped, and then the request's optional filter is applied.
-        var query = db.Maps.FilterActorByPermissionWithFailover(session, Permissions.CanViewMaps, (Permissions.CanMonitorMaps)).FilterSoftDeleted().OptionalFilter(request.Filter);
+        var query = db.Maps.FilterActorByPermissionWithFailover(session, Permissions.View_Maps, (Permissions.View_Map_Viewer)).FilterSoftDeleted().OptionalFilter(request.Filter);
 
         // PartitionId is optional; when it is null, maps from every partition the session may see
         // are returned.
@@ -135,13 +135,13 @@ public partial class MapsController : SydeRo
 
         // A missing, deleted or unpermitted map gives a null result wrapped in an OK response
         // rather than a 404.
-        var query = await db.Maps.FilterActorByPermissionWithFailover(session, Permissions.CanViewMaps, (Permissions.CanMonitorMaps)).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id);
+        var query = await db.Maps.FilterActorByPermissionWithFailover(session, Permissions.View_Maps, (Permissions.View_Map_Viewer)).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id);
 
         return Ok(new GenericFindResponse<Map>(query));
     }
 
 
-    [RequiresAccessToAnyPartition(Permissions.CanEditMaps)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Maps)]
     [HttpPut("/api/Maps/{id}")]
     public async Task<ActionResult<GenericUpdateResponse>> Put([FromRoute]int id, [FromBody] GenericUpdateRequest request)
     {
@@ -153,7 +153,7 @@ public partial class MapsController : SydeRo
 
             // The map is reached through non-deleted partitions, so a map inside a soft-deleted
             // partition counts as not found, as does one the session cannot edit.
-            var tmap = await db.Partitions.FilterSoftDeleted().SelectMany(e => e.Maps).FilterSoftDeleted().FilterActorByPermission(session, Permissions.CanEditMaps).FirstOrDefaultAsync(e => e.Id == id);
+            var tmap = await db.Partitions.FilterSoftDeleted().SelectMany(e => e.Maps).FilterSoftDeleted().FilterActorByPermission(session, Permissions.Edit_Maps).FirstOrDefaultAsync(e => e.Id == id);
             if (tmap == null)
             {
                 var result = await ReturnValidationError(request, new ValidationResult(Validation.MapNotFound, new string[] { "Id" }));
@@ -304,7 +304,7 @@ public partial class MapsController : SydeRo
         }
     }
 
-    [RequiresAccessToAnyPartition(Permissions.CanDeleteMaps)]
+    [RequiresAccessToAnyPartition(Permissions.Delete_Maps)]
     [HttpDelete("/api/Maps/{id}")]
     public async Task<ActionResult<GenericAddResponse>> Delete([FromRoute] int id)
     {
@@ -315,7 +315,7 @@ public partial class MapsController : SydeRo
 
         // The same partition-and-permission lookup as Put is used, but with CanDeleteMaps, so a
         // map that is already deleted or out of scope returns 404.
-        var result = await db.Partitions.FilterSoftDeleted().SelectMany(e => e.Maps).FilterActorByPermission(session, Permissions.CanDeleteMaps).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id);
+        var result = await db.Partitions.FilterSoftDeleted().SelectMany(e => e.Maps).FilterActorByPermission(session, Permissions.Delete_Maps).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id);
 
         if (result == null) return NotFound(id);
 

@@ -81,29 +81,29 @@ namespace ProtectorNet.WebServices.MapsService
                         case MapObjectType.LocksetIntegration:
                         case MapObjectType.MonitoredDoor:
                         case MapObjectType.UnmanagedDoor:
-                            if (!session.HasPermission(o.Map.PartitionId, o.DoorId.Value, Permissions.ViewDoorStatus, Permissions.SiteWideDoors)) return null;
+                            if (!session.HasPermission(o.Map.PartitionId, o.DoorId.Value, Permissions.View_Doors, Permissions.View_Map_Viewer)) return null;
                             break;
                         // A floor is checked through its parent's ParentlId, not through the
                         // floor's own id.
                         case MapObjectType.Floor:
-                            if (!session.HasPermission(o.Map.PartitionId, o.Floor.ParentlId, Permissions.View_Elevators, Permissions.SiteWideDoors)) return null;
+                            if (!session.HasPermission(o.Map.PartitionId, o.Floor.ParentlId, Permissions.View_Elevators, Permissions.View_Map_Viewer)) return null;
                             break;
                         case MapObjectType.Camera:
-                            if (!session.HasPermission(o.Map.PartitionId, o.CameraId.Value, Permissions.View_Cameras, Permissions.SiteWideDoors)) return null;
+                            if (!session.HasPermission(o.Map.PartitionId, o.CameraId.Value, Permissions.View_Cameras, Permissions.View_Map_Viewer)) return null;
                             break;
                         // Inputs and outputs are both checked against their parent panel's id with
                         // ManageInputConfigurations.
                         case MapObjectType.Input:
-                            if (!session.HasPermission(o.Map.PartitionId, o.Input.ParentPanelId, Permissions.ManageInputConfigurations, Permissions.SiteWideDoors)) return null;
+                            if (!session.HasPermission(o.Map.PartitionId, o.Input.ParentPanelId, Permissions.Manage_Panel_IO, Permissions.View_Map_Viewer)) return null;
                             break;
                         case MapObjectType.Output:
-                            if (!session.HasPermission(o.Map.PartitionId, o.Output.ParentPanelId, Permissions.ManageInputConfigurations, Permissions.SiteWideDoors)) return null;
+                            if (!session.HasPermission(o.Map.PartitionId, o.Output.ParentPanelId, Permissions.Manage_Panel_IO, Permissions.View_Map_Viewer)) return null;
                             break;
                         case MapObjectType.Area:
-                            if (!session.HasPermission(o.Map.PartitionId, o.Area.SiteId, Permissions.View_Sites, Permissions.SiteWideDoors)) return null;
+                            if (!session.HasPermission(o.Map.PartitionId, o.Area.SiteId, Permissions.View_Sites, Permissions.View_Map_Viewer)) return null;
                             break;
                         case MapObjectType.Intercom:
-                            if (!session.HasPermission(o.Map.PartitionId, o.IntercomId.Value, Permissions.View_Intercoms, Permissions.SiteWideDoors)) return null;
+                            if (!session.HasPermission(o.Map.PartitionId, o.IntercomId.Value, Permissions.View_Intercoms, Permissions.View_Map_Viewer)) return null;
                             break;
                         // Other types skip the permission check and are always returned, with a
                         // null StatusId, Id and ParentId of 0, and empty text fields.

@@ -42,7 +42,7 @@ namespace ProtectorNet.WebServices.NotificationService {
         /// Pages through non-deleted rules with their requirements loaded, passing Priority
         /// ascending to the paging helper as the default order, so lower values are listed first.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.Admins_Alerts_ViewAlerts)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Alert_Rules)]
         [HttpGet("/api/AlertRules")]
         [HttpGet("/api/Partitions/{partitionId}/AlertRules")]
         public async Task<ActionResult<GenericPagedResponse<AlertRule>>> QueryAlertRules([FromRoute] int? partitionId, [FromQuery] QueryAlertRules request) {
@@ -58,7 +58,7 @@ namespace ProtectorNet.WebServices.NotificationService {
             if (partitionId != null) {
                 var partition = await db.Partitions
                         .FilterSoftDeleted()
-                        .FilterPartitionByPermission(session, Permissions.Admins_Alerts_ViewAlerts)
+                        .FilterPartitionByPermission(session, Permissions.Manage_Alert_Rules)
                         .FirstOrDefaultAsync(e => e.Id == partitionId.Value);
 
                 if (partition == null) {
@@ -72,7 +72,7 @@ namespace ProtectorNet.WebServices.NotificationService {
                 // out.
                 var partitions = db.Partitions
                         .FilterSoftDeleted()
-                        .FilterPartitionByPermission(session, Permissions.Admins_Alerts_ViewAlerts)
+                        .FilterPartitionByPermission(session, Permissions.Manage_Alert_Rules)
                         .Select(e => e.Id)
                         .ToList();
 
@@ -98,12 +98,12 @@ namespace ProtectorNet.WebServices.NotificationService {
             // A missing or unknown Permission value falls back to ConfigureAlerts instead of
             // failing; an explicit value is kept only if it passes the check below.
             if (!Enum.TryParse(request.Permission, out Permissions givenPrivilege)) {
-                givenPrivilege = Permissions.Admins_Alerts_ConfigureAlerts;
+                givenPrivilege = Permissions.Manage_Alert_Rules;
             }
 
             // Only ConfigureAlerts and ConfigureActionPlans may decide which partitions count; any
             // other parsed permission is rejected as InvalidPermissionSpecified.
-            if (givenPrivilege != Permissions.Admins_Alerts_ConfigureAlerts && givenPrivilege != Permissions.Admins_ActionPlans_ConfigureActionPlans) {
+            if (givenPrivilege != Permissions.Manage_Alert_Rules && givenPrivilege != Permissions.Edit_ActionPlans) {
                 return await ReturnValidationError(request, new ValidationResult(Validation.InvalidPermissionSpecified));
             }
 
@@ -139,14 +139,14 @@ namespace ProtectorNet.WebServices.NotificationService {
                         e.SystemAdmin == true ||
                         e.Permissions.Any(e => e.Allow &&
                             (e.PartitionId == null || partitionIds.Contains(e.PartitionId.Value)) &&
-                            (e.PermissionId == Permissions.Admins_Alerts_AcknowledgeAlerts.ToString() ||
-                             e.PermissionId == Permissions.Admins_Supervisor_AcknowledgeAlerts.ToString() ||
-                             e.PermissionId == Permissions.Admins_Supervisor_AcknowledgeAlertsWithoutLocation.ToString())) ||
+                            (e.PermissionId == Permissions.Acknowledge_Alert.ToString() ||
+                             e.PermissionId == Permissions.Acknowledge_Supervisor_Alert.ToString() ||
+                             e.PermissionId == Permissions.Mass_Acknowledge_Alerts.ToString())) ||
                         e.SecurityGroups.Any(e => e.SecurityGroup.DeletedOn == null && e.SecurityGroup.Privileges.Any(e => e.Allow &&
                             (e.PartitionId == null || partitionIds.Contains(e.PartitionId.Value)) &&
-                            (e.PermissionId == Permissions.Admins_Alerts_AcknowledgeAlerts.ToString() ||
-                             e.PermissionId == Permissions.Admins_Supervisor_AcknowledgeAlerts.ToString() ||
-                             e.PermissionId == Permissions.Admins_Supervisor_AcknowledgeAlertsWithoutLocation.ToString()))))
+                            (e.PermissionId == Permissions.Acknowledge_Alert.ToString() ||
+                             e.PermissionId == Permissions.Acknowledge_Supervisor_Alert.ToString() ||
+                             e.PermissionId == Permissions.Mass_Acknowledge_Alerts.ToString()))))
                     .Select(e =>
                         new AlertAdmin {
                             Id = e.Id,
@@ -154,17 +154,17 @@ namespace ProtectorNet.WebServices.NotificationService {
                             AckAlert = e.SystemAdmin == true ||
                                        e.Permissions.Any(e => (e.Allow &&
                                                 (e.PartitionId == null || partitionIds.Contains(e.PartitionId.Value)) &&
-                                                e.PermissionId == Permissions.Admins_Alerts_AcknowledgeAlerts.ToString())) ||
+                                                e.PermissionId == Permissions.Acknowledge_Alert.ToString())) ||
                                        e.SecurityGroups.Any(e => e.SecurityGroup.DeletedOn == null && e.SecurityGroup.Privileges.Any(e => e.Allow &&
                                                 (e.PartitionId == null || partitionIds.Contains(e.PartitionId.Value)) &&
-                                                e.PermissionId == Permissions.Admins_Alerts_AcknowledgeAlerts.ToString())),
+                                                e.PermissionId == Permissions.Acknowledge_Alert.ToString())),
                             AckSupervisor = e.SystemAdmin == true ||
                                        e.Permissions.Any(e => (e.Allow &&
                                                 (e.PartitionId == null || partitionIds.Contains(e.PartitionId.Value)) &&
-                                                e.PermissionId == Permissions.Admins_Supervisor_AcknowledgeAlertsWithoutLocation.ToString())) ||
+                                                e.PermissionId == Permissions.Mass_Acknowledge_Alerts.ToString())) ||
                                        e.SecurityGroups.Any(e => e.SecurityGroup.DeletedOn == null && e.SecurityGroup.Privileges.Any(e => e.Allow &&
                                                 (e.PartitionId == null || partitionIds.Contains(e.PartitionId.Value)) &&
-                                                e.PermissionId == Permissions.Admins_Supervisor_AcknowledgeAlertsWithoutLocation.ToString()))
+                                                e.PermissionId == Permissions.Mass_Acknowledge_Alerts.ToString()))
                         })
                     .OptionalFilter(request.Filter);
 
@@ -177,7 +177,7 @@ namespace ProtectorNet.WebServices.NotificationService {
         /// Creates a rule in a partition the caller may configure, validates it, records the
         /// activity and registers it with the in-memory rule set, returning the new Id.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.Admins_Alerts_ConfigureAlerts)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Alert_Rules)]
         [HttpPost("/api/AlertRules")]
         public async Task<ActionResult<GenericAddResponse>> AddRule([FromBody] AddAlertRule request) {
             using var db = await GetDb();
@@ -185,7 +185,7 @@ namespace ProtectorNet.WebServices.NotificationService {
 
             var partition = await db.Partitions
                 .FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.Admins_Alerts_ConfigureAlerts)
+                .FilterPartitionByPermission(session, Permissions.Manage_Alert_Rules)
                 .FirstOrDefaultAsync(e => e.Id == request.PartitionId);
 
             if (partition == null) {
@@ -269,7 +269,7 @@ namespace ProtectorNet.WebServices.NotificationService {
             return new GenericAddResponse { Id = row.Id };
         }
 
-        [RequiresAccessToAnyPartition(Permissions.Admins_Alerts_ViewAlerts)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Alert_Rules)]
         [HttpGet("/api/AlertRules/{id}")]
         public async Task<ActionResult<GenericFindResponse<AlertRule>>> FindAlertRule([FromRoute] int id) {
             using var db = await GetDb();
@@ -280,7 +280,7 @@ namespace ProtectorNet.WebServices.NotificationService {
             var rule = await
                 db.Partitions
                     .FilterSoftDeleted()
-                    .FilterPartitionByPermission(session, Permissions.Admins_Alerts_ViewAlerts)
+                    .FilterPartitionByPermission(session, Permissions.Manage_Alert_Rules)
                     .SelectMany(e => e.AlertRules)
                     .Include("Requirements")
                     .FilterSoftDeleted()
@@ -297,7 +297,7 @@ namespace ProtectorNet.WebServices.NotificationService {
         /// Applies a partial property update and a requirement merge to a rule in a configurable
         /// partition, validates the result, refreshes the in-memory copy and saves.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.Admins_Alerts_ConfigureAlerts)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Alert_Rules)]
         [HttpPut("/api/AlertRules/{id}")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateRule([FromRoute] int id, [FromBody] UpdateAlertRule request) {
             using var db = await GetDb();
@@ -306,7 +306,7 @@ namespace ProtectorNet.WebServices.NotificationService {
             var rule = await
                 db.Partitions
                     .FilterSoftDeleted()
-                    .FilterPartitionByPermission(session, Permissions.Admins_Alerts_ConfigureAlerts)
+                    .FilterPartitionByPermission(session, Permissions.Manage_Alert_Rules)
                     .SelectMany(e => e.AlertRules)
                     .Include(e => e.Requirements)
                     .FilterSoftDeleted()
@@ -384,7 +384,7 @@ namespace ProtectorNet.WebServices.NotificationService {
         /// Moves one rule to a new Priority within its partition and shifts the rules between the
         /// old and new positions by one, both in the database and in the in-memory rule set.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.Admins_Alerts_ConfigureAlerts)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Alert_Rules)]
         [HttpPut("/api/AlertRules/{id}/Priority")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdatePriority([FromRoute] int id, [FromBody] UpdateAlertRulePriority request) {
             using var db = await GetDb();
@@ -392,7 +392,7 @@ namespace ProtectorNet.WebServices.NotificationService {
 
             var reorderedRule = await db.Partitions
                     .FilterSoftDeleted()
-                    .FilterPartitionByPermission(session, Permissions.Admins_Alerts_ConfigureAlerts)
+                    .FilterPartitionByPermission(session, Permissions.Manage_Alert_Rules)
                     .SelectMany(e => e.AlertRules)
                     .FirstOrDefaultAsync(e => e.Id == id);
 
@@ -448,7 +448,7 @@ namespace ProtectorNet.WebServices.NotificationService {
         /// Soft-deletes a rule in a configurable partition, records the activity and saves before
         /// dropping it from the in-memory rule set.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.Admins_Alerts_ConfigureAlerts)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Alert_Rules)]
         [HttpDelete("/api/AlertRules/{id}")]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteRule([FromRoute] int id) {
             using var db = await GetDb();
@@ -457,7 +457,7 @@ namespace ProtectorNet.WebServices.NotificationService {
             var rule = await
                 db.Partitions
                     .FilterSoftDeleted()
-                    .FilterPartitionByPermission(session, Permissions.Admins_Alerts_ConfigureAlerts)
+                    .FilterPartitionByPermission(session, Permissions.Manage_Alert_Rules)
                     .SelectMany(e => e.AlertRules)
                     .FilterSoftDeleted()
                     .FirstOrDefaultAsync(e => e.Id == id);

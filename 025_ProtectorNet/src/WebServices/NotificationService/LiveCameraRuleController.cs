@@ -63,7 +63,7 @@ namespace ProtectorNet.WebServices.NotificationService
 
             var session = await GetAdminSession();
 
-            var rule = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.LiveCameraRule_View).SelectMany(e => e.LiveCameraRules)
+            var rule = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.View_Notification_Settings).SelectMany(e => e.LiveCameraRules)
                 .FirstOrDefaultAsync(e => e.Id == id);
 
             if (rule == null) return new NotFoundObjectResult(id);
@@ -117,7 +117,7 @@ namespace ProtectorNet.WebServices.NotificationService
 
             HCCustomSession session = await GetAdminSession();
 
-            Permissions queryPermission = request.AdministratorId != null ? Permissions.UserCameraRule_Edit : Permissions.LiveCameraRule_Add;
+            Permissions queryPermission = request.AdministratorId != null ? Permissions.Manage_Admin_Live_Camera_Rules : Permissions.Manage_Global_Live_Camera_Rules;
             var partition = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, queryPermission)
                                 .FirstOrDefaultAsync(e => e.Id == request.PartitionId);
 
@@ -238,7 +238,7 @@ namespace ProtectorNet.WebServices.NotificationService
 
             var session = await GetAdminSession();
 
-            var rule = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.LiveCameraRule_View).SelectMany(e => e.LiveCameraRules)
+            var rule = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.View_Notification_Settings).SelectMany(e => e.LiveCameraRules)
                 .FirstOrDefaultAsync(e => e.Id == id);
 
             if (rule == null) return new NotFoundObjectResult(id);
@@ -248,12 +248,12 @@ namespace ProtectorNet.WebServices.NotificationService
                 return await ReturnValidationError(request, new ValidationResult(Validation.RequestDenied));
             }
 
-            if (rule.AdministratorId != null && !session.HasPermission(rule.PartitionId, Permissions.UserCameraRule_Edit))
+            if (rule.AdministratorId != null && !session.HasPermission(rule.PartitionId, Permissions.Manage_Admin_Live_Camera_Rules))
             {
                 return await ReturnValidationError(request, new ValidationResult(Validation.RequestDenied));
             }
 
-            if (!session.HasPermission(rule.PartitionId, Permissions.LiveCameraRule_Edit))
+            if (!session.HasPermission(rule.PartitionId, Permissions.Manage_Global_Live_Camera_Rules))
             {
                 return await ReturnValidationError(request, new ValidationResult(Validation.RequestDenied));
             }
@@ -336,7 +336,7 @@ namespace ProtectorNet.WebServices.NotificationService
 
             var session = await GetAdminSession();
 
-            var rule = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.LiveCameraRule_View).SelectMany(e => e.LiveCameraRules)
+            var rule = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.View_Notification_Settings).SelectMany(e => e.LiveCameraRules)
                 .FirstOrDefaultAsync(e => e.Id == id);
 
             if (rule == null)
@@ -349,12 +349,12 @@ namespace ProtectorNet.WebServices.NotificationService
                 return await ReturnValidationError(id, new ValidationResult(Validation.RequestDenied));
             }
 
-            if (rule.AdministratorId != null && !session.HasPermission(rule.PartitionId, Permissions.UserCameraRule_Edit))
+            if (rule.AdministratorId != null && !session.HasPermission(rule.PartitionId, Permissions.Manage_Admin_Live_Camera_Rules))
             {
                 return await ReturnValidationError(id, new ValidationResult(Validation.RequestDenied));
             }
 
-            if (!session.HasPermission(rule.PartitionId, Permissions.LiveCameraRule_Edit))
+            if (!session.HasPermission(rule.PartitionId, Permissions.Manage_Global_Live_Camera_Rules))
             {
                 return await ReturnValidationError(id, new ValidationResult(Validation.RequestDenied));
             }
@@ -394,7 +394,7 @@ namespace ProtectorNet.WebServices.NotificationService
 
             if (partitionId != null)
             {
-                var partition = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.LiveCameraRule_View)
+                var partition = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.View_Notification_Settings)
                                .FirstOrDefaultAsync(e => e.Id == partitionId.Value);
 
                 if (partition == null)
@@ -406,7 +406,7 @@ namespace ProtectorNet.WebServices.NotificationService
             }
             else
             {
-                var partitions = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.LiveCameraRule_View).Select(e => e.Id).ToListAsync();
+                var partitions = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.View_Notification_Settings).Select(e => e.Id).ToListAsync();
                 query = query.Where(e => partitions.Contains(e.PartitionId));
             }
 

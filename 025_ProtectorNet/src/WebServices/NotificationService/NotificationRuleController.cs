@@ -86,7 +86,7 @@ public class NotificationRuleController : SydeRo
         // whatever casing the factories were registered with.
         var sinks = _sinkManager.SinkFactories.Keys.ToList().Select(e => e.ToLower()).ToList();
 
-        if (!adminSession.HasPermission(Permissions.AccessRuleDatabaseSink))
+        if (!adminSession.HasPermission(Permissions.Manage_Database_Notification_Rules))
             sinks.Remove("database");
 
         if (!await _featureManager.IsEnabledAsync(VendorFeatureFlags.EmailNotifications.ToString()))
@@ -158,7 +158,7 @@ public class NotificationRuleController : SydeRo
 
         var rules = db.Partitions
             .FilterSoftDeleted()
-            .FilterPartitionByPermission(session, Permissions.ViewNotificationRule)
+            .FilterPartitionByPermission(session, Permissions.View_Notification_Settings)
             .SelectMany(e => e.NotificationRules)
             .OptionalFilter(request.Filter);
 
@@ -204,7 +204,7 @@ public class NotificationRuleController : SydeRo
         using var db = await GetDb();
 
         var session = await GetAdminSession();
-        var partitions = db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.ViewNotificationRule);
+        var partitions = db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.View_Notification_Settings);
 
         switch (type.ToLower())
         {
@@ -389,7 +389,7 @@ public class NotificationRuleController : SydeRo
         // which partitions can be found.
         var permission = string.IsNullOrEmpty(request.OwnerId) ? 
             Permissions.Manage_Global_Notification_Rules : 
-            Permissions.ManageNotificationRulePersonal;
+            Permissions.Manage_Admin_Notification_Rules;
 
         var partition = await db.Partitions.FilterPartitionByPermission(session, permission)
             .FirstOrDefaultAsync(e => e.Id == request.PartitionId);
@@ -416,7 +416,7 @@ public class NotificationRuleController : SydeRo
 
         //Can't create database sink rule if not permitted.
         if (!_sinkManager.SinkFactories.Keys.Contains(request.DestinationSinkId) || 
-            request.DestinationSinkId.ToLower() == "database" && !session.HasPermission(partition.Id, Permissions.AccessRuleDatabaseSink))
+            request.DestinationSinkId.ToLower() == "database" && !session.HasPermission(partition.Id, Permissions.Manage_Database_Notification_Rules))
             return await ReturnValidationError(request, new ValidationResult(Lang.Validation.RuleRecipientDatabaseSink));
 
         // Finds the smallest Priority among rules of the same sink, destination, partition, owner
@@ -510,7 +510,7 @@ public class NotificationRuleController : SydeRo
         using var db = await GetDb();
         var session = await GetAdminSession();
 
-        var rule = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.ViewNotificationRule)
+        var rule = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.View_Notification_Settings)
             .SelectMany(e => e.NotificationRules).FirstOrDefaultAsync(e => e.Id == id);
 
         if (!ValidateAdminPermission(session, id, rule, out var error))
@@ -530,7 +530,7 @@ public class NotificationRuleController : SydeRo
         using var db = await GetDb();
         var session = await GetAdminSession();
 
-        var rule = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.ViewNotificationRule)
+        var rule = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.View_Notification_Settings)
             .SelectMany(e => e.NotificationRules).FirstOrDefaultAsync(e => e.Id == id);
 
         // This first check runs on the stored values, so an admin can't edit a rule they could not
@@ -555,7 +555,7 @@ public class NotificationRuleController : SydeRo
         // PartitionId may have been bound to a new value, so the target partition must also be
         // visible to the session and not soft-deleted.
         var targetPartitionExists = await db.Partitions.FilterSoftDeleted()
-            .FilterPartitionByPermission(session, Permissions.ViewNotificationRule)
+            .FilterPartitionByPermission(session, Permissions.View_Notification_Settings)
             .AnyAsync(e => e.Id == rule!.PartitionId);
 
         if (!targetPartitionExists)
@@ -567,7 +567,7 @@ public class NotificationRuleController : SydeRo
         if (string.IsNullOrEmpty(rule!.DestinationSinkId) ||
             !_sinkManager.SinkFactories.Keys.Contains(rule.DestinationSinkId) ||
             rule.DestinationSinkId.ToLower() == "database" &&
-            (!string.IsNullOrEmpty(rule.OwnerId) || !session.HasPermission(rule.PartitionId, Permissions.AccessRuleDatabaseSink)))
+            (!string.IsNullOrEmpty(rule.OwnerId) || !session.HasPermission(rule.PartitionId, Permissions.Manage_Database_Notification_Rules)))
             return await ReturnValidationError(request, new ValidationResult(Lang.Validation.RuleRecipientDatabaseSink));
 
         // The parser is built after binding, so changed notification types affect how the bound
@@ -626,7 +626,7 @@ public class NotificationRuleController : SydeRo
         using var db = await GetDb();
         var session = await GetAdminSession();
 
-        var rule = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.ViewNotificationRule)
+        var rule = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.View_Notification_Settings)
             .SelectMany(e => e.NotificationRules).FirstOrDefaultAsync(e => e.Id == id);
 
         if (!ValidateAdminPermission(session, id, rule, out var error))
@@ -655,7 +655,7 @@ public class NotificationRuleController : SydeRo
         using var db = await GetDb();
         var session = await GetAdminSession();
 
-        var reorderedRule = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.ViewNotificationRule)
+        var reorderedRule = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Permissions.View_Notification_Settings)
             .SelectMany(e => e.NotificationRules).FirstOrDefaultAsync(e => e.Id == id);
 
         if (!ValidateAdminPermission(session, request, reorderedRule, out var error))
@@ -746,7 +746,7 @@ public class NotificationRuleController : SydeRo
         }
 
         if (!string.IsNullOrEmpty(rule.OwnerId) &&
-            !session.HasPermission(rule.PartitionId, Permissions.ManageNotificationRulePersonal))
+            !session.HasPermission(rule.PartitionId, Permissions.Manage_Admin_Notification_Rules))
         {
             result = ReturnValidationError(request, new ValidationResult(Lang.Validation.RequestDenied));
             return false;

@@ -195,7 +195,7 @@ namespace ProtectorNet.WebServices.NotificationService
             // through its partition, so styles of soft-deleted partitions are not found.
             var style = await db.Partitions
                 .FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.PartitionRead)
+                .FilterPartitionByPermission(session, Permissions.View_Notification_Settings)
                 .SelectMany(e => e.NotificationStyles)
                 .FirstOrDefaultAsync(e => e.Id == id);
 
@@ -212,8 +212,8 @@ namespace ProtectorNet.WebServices.NotificationService
             // An administrator-scoped style needs the admin rule permission on the partition, and
             // a global style needs the global rule permission.
             var permission = request.AdministratorId.HasValue
-                ? Permissions.PartitionAdminRuleUpdate
-                : Permissions.PartitionGlobalRuleUpdate;
+                ? Permissions.Manage_Admin_Notification_Styles
+                : Permissions.Manage_Global_Notification_Styles;
             var partition = await db.Partitions
                 .FilterSoftDeleted()
                 .FilterPartitionByPermission(session, permission)
@@ -311,7 +311,7 @@ namespace ProtectorNet.WebServices.NotificationService
             // can be passed to the reporter together with its owner at the end of the update.
             var style = await db.Partitions
                 .FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.PartitionRead)
+                .FilterPartitionByPermission(session, Permissions.View_Notification_Settings)
                 .SelectMany(e => e.NotificationStyles)
                 .Include(e => e.Administrator)
                     .ThenInclude(e => e.Credentials)
@@ -324,9 +324,9 @@ namespace ProtectorNet.WebServices.NotificationService
             // partition.
             if (style.AdministratorId != null && style.AdministratorId != session.AdministratorId && !session.IsSysAdmin)
                 return await ReturnValidationError(request, new[] { new ValidationResult(Validation.RequestDenied) });
-            if (style.AdministratorId != null && !session.HasPermission(style.PartitionId, Permissions.PartitionAdminRuleUpdate))
+            if (style.AdministratorId != null && !session.HasPermission(style.PartitionId, Permissions.Manage_Admin_Notification_Styles))
                 return await ReturnValidationError(request, new[] { new ValidationResult(Validation.RequestDenied) });
-            if (!session.HasPermission(style.PartitionId, Permissions.PartitionGlobalRuleUpdate))
+            if (!session.HasPermission(style.PartitionId, Permissions.Manage_Global_Notification_Styles))
                 return await ReturnValidationError(request, new[] { new ValidationResult(Validation.RequestDenied) });
 
             // ImageData and SoundData are not entity fields and are handled below; identity and
@@ -439,7 +439,7 @@ namespace ProtectorNet.WebServices.NotificationService
 
             var style = await db.Partitions
                 .FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.PartitionRead)
+                .FilterPartitionByPermission(session, Permissions.View_Notification_Settings)
                 .SelectMany(e => e.NotificationStyles)
                 .FirstOrDefaultAsync(e => e.Id == id && (e.AdministratorId == null && session.IsSysAdmin || e.AdministratorId != null && e.AdministratorId.Value == session.AdministratorId));
 
@@ -448,9 +448,9 @@ namespace ProtectorNet.WebServices.NotificationService
             // the last check, PartitionGlobalRuleUpdate, can still refuse the request.
             if (style.AdministratorId != null && style.AdministratorId != session.AdministratorId && !session.IsSysAdmin)
                 return await ReturnValidationError(id, new[] { new ValidationResult(Validation.RequestDenied) });
-            if (style.AdministratorId != null && !session.HasPermission(style.PartitionId, Permissions.PartitionAdminRuleUpdate))
+            if (style.AdministratorId != null && !session.HasPermission(style.PartitionId, Permissions.Manage_Admin_Notification_Styles))
                 return await ReturnValidationError(id, new[] { new ValidationResult(Validation.RequestDenied) });
-            if (!session.HasPermission(style.PartitionId, Permissions.PartitionGlobalRuleUpdate))
+            if (!session.HasPermission(style.PartitionId, Permissions.Manage_Global_Notification_Styles))
                 return await ReturnValidationError(id, new[] { new ValidationResult(Validation.RequestDenied) });
 
             // The row is deleted before the live rule is removed, using the same

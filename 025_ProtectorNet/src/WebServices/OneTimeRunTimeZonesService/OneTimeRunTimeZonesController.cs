@@ -54,7 +54,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             _timeProvider = timeProvider;
         }
 
-        [RequiresAccessToAnyPartition(Permissions.RunDoorsWhenCloseToTimeZones)]
+        [RequiresAccessToAnyPartition(Permissions.View_Door_OneTimeRuns)]
         [HttpGet("/api/OneTimeRunTimeZones/Doors")]
         [HttpGet("/api/OneTimeRunTimeZones/Doors/ByPrivilege/{permission}")]
         [HttpGet("/api/DoorOneTimeRuns")]
@@ -70,7 +70,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             // permission is passed along beside the fixed one.
             IQueryable<DoorOneTimeRunViewModel> query = db.DoorOneTimeRunTimeZones.FilterSoftDeleted()
 
-                .FilterActorByPermission(session, Permissions.RunDoorsWhenCloseToTimeZones, permission)
+                .FilterActorByPermission(session, Permissions.View_Door_OneTimeRuns, permission)
                 .OptionalFilter(request.Filter)
 
                 .Select(a => new DoorOneTimeRunViewModel
@@ -103,7 +103,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             return Ok(resp);
         }
 
-        [RequiresAccessToAnyPartition(Permissions.RunFloorsWhenCloseToTimeZones)]
+        [RequiresAccessToAnyPartition(Permissions.View_Floor_OneTimeRuns)]
         [HttpGet("/api/OneTimeRunTimeZones/Floors")]
         [HttpGet("/api/OneTimeRunTimeZones/Floors/ByPrivilege/{permission}")]
         [HttpGet("/api/FloorOneTimeRuns")]
@@ -116,7 +116,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             // doors, and ParentName is also taken from that parent.
             IQueryable<FloorOneTimeRunViewModel> query = db.FloorOneTimeRunTimeZones.FilterSoftDeleted()
 
-                .FilterActorByPermission(session, Permissions.RunFloorsWhenCloseToTimeZones, permission)
+                .FilterActorByPermission(session, Permissions.View_Floor_OneTimeRuns, permission)
                 .OptionalFilter(request.Filter)
 
                 .Select(a => new FloorOneTimeRunViewModel
@@ -147,7 +147,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             return Ok(resp);
         }
 
-        [RequiresAccessToAnyPartition(Permissions.RunDoorsWhenCloseToTimeZones)]
+        [RequiresAccessToAnyPartition(Permissions.View_Door_OneTimeRuns)]
         [HttpGet("/api/OneTimeRunTimeZones/Doors/{id}")]
         public async Task<ActionResult<GenericFindResponse<DoorOneTimeRunTimeZone>>> Get([FromRoute] int id)
         {
@@ -159,7 +159,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             DoorOneTimeRunTimeZone otr = await db.DoorOneTimeRunTimeZones.Include(e => e.Door)
                     .FilterSoftDeleted()
                     .Where(a => a.Id == id)
-                    .FilterActorByPermission(session, Permissions.RunDoorsWhenCloseToTimeZones)
+                    .FilterActorByPermission(session, Permissions.View_Door_OneTimeRuns)
                     .FirstOrDefaultAsync();
 
             // A row that exists but is soft-deleted or outside the caller's permissions also
@@ -170,7 +170,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             return Ok(new GenericFindResponse<DoorOneTimeRunTimeZone>(otr));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.RunFloorsWhenCloseToTimeZones)]
+        [RequiresAccessToAnyPartition(Permissions.View_Floor_OneTimeRuns)]
         [HttpGet("/api/OneTimeRunTimeZones/Doors/group/{id}")]
         public async Task<ActionResult<GenericFindResponse<DoorOneTimeRunTimeZoneGroup>>> GetGroup([FromRoute] Guid id)
         {
@@ -182,7 +182,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             List<DoorOneTimeRunTimeZone> otr = await db.DoorOneTimeRunTimeZones.Include(e => e.Door)
                     .FilterSoftDeleted()
                     .Where(a => a.GroupId == id)
-                    .FilterActorByPermission(session, Permissions.RunFloorsWhenCloseToTimeZones)
+                    .FilterActorByPermission(session, Permissions.View_Floor_OneTimeRuns)
                     .ToListAsync();
 
             // ToListAsync gives an empty list when nothing matches, and that empty list is the
@@ -222,7 +222,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             return Ok(new GenericFindResponse<DoorOneTimeRunTimeZoneGroup>(test));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.RunFloorsWhenCloseToTimeZones)]
+        [RequiresAccessToAnyPartition(Permissions.View_Floor_OneTimeRuns)]
         [HttpGet("/api/OneTimeRunTimeZones/Floors/{id}")]
         public async Task<ActionResult<GenericFindResponse<FloorOneTimeRunTimeZone>>> GetOTR([FromRoute] int id)
         {
@@ -234,7 +234,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             FloorOneTimeRunTimeZone otr = await db.FloorOneTimeRunTimeZones.Include(e=>e.Floor)
                     .FilterSoftDeleted()
                     .Where(a => a.Id == id)
-                    .FilterActorByPermission(session, Permissions.RunFloorsWhenCloseToTimeZones)
+                    .FilterActorByPermission(session, Permissions.View_Floor_OneTimeRuns)
                     .FirstOrDefaultAsync();
 
             if (otr == null)
@@ -243,7 +243,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             return Ok(new GenericFindResponse<FloorOneTimeRunTimeZone>(otr));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.RunFloorsWhenCloseToTimeZones)]
+        [RequiresAccessToAnyPartition(Permissions.View_Floor_OneTimeRuns)]
         [HttpGet("/api/OneTimeRunTimeZones/Floors/group/{id}")]
         public async Task<ActionResult<GenericFindResponse<FloorOneTimeRunTimeZoneGroup>>> GetOTRGroup([FromRoute] Guid id)
         {
@@ -255,7 +255,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             List<FloorOneTimeRunTimeZone> otr = await db.FloorOneTimeRunTimeZones.Include(e=>e.Floor)
                     .FilterSoftDeleted()
                     .Where(a => a.GroupId == id)
-                    .FilterActorByPermission(session, Permissions.RunFloorsWhenCloseToTimeZones)
+                    .FilterActorByPermission(session, Permissions.View_Floor_OneTimeRuns)
                     .ToListAsync();
 
             if (otr == null || otr.Count == 0)
@@ -288,7 +288,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             return Ok(new GenericFindResponse<FloorOneTimeRunTimeZoneGroup>(test));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.CreateOneTimeRunTimeZoneTemplate)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Door_OneTimeRuns)]
         [HttpGet("/api/OneTimeRunTimeZones/Templates")]
         public async Task<ActionResult<GenericPagedResponse<OTRTemplate>>> QueryOTRTemplates([FromQuery] QueryOTRTemplates request)
         {

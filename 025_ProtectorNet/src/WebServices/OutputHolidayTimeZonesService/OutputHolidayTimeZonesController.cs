@@ -187,7 +187,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             return new OkObjectResult(new GenericFindResponse<HolidayOutputGroupTimeZone>(timeZone));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.RemoveOutputHolidayTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Output_Holiday_TimeZones)]
         [HttpDelete("/api/OutputHolidayTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -201,7 +201,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             // Ensure they have access to this record. If so, return it to us for work
             var result = await db.HolidayOutputGroupTimeZones
                 .Where(e => e.Id == id)
-                .FilterActorByPermission(session, Permissions.RemoveOutputHolidayTimeZone)
+                .FilterActorByPermission(session, Permissions.Delete_Output_Holiday_TimeZones)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync();
 
@@ -238,7 +238,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             return new OkObjectResult(new GenericDeleteResponse(id));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.UpdateOutputHolidayTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Output_Holiday_TimeZones)]
         [HttpPut("/api/OutputHolidayTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -252,7 +252,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
 
             // Ensure they have access to this record. If so, return it to us for work
             var result = await db.HolidayOutputGroupTimeZones
-                .FilterActorByPermission(session, Permissions.UpdateOutputHolidayTimeZone)
+                .FilterActorByPermission(session, Permissions.Edit_Output_Holiday_TimeZones)
                 .Where(e => e.Id == id)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync();
@@ -286,7 +286,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.UpdateOutputHolidayTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Output_Holiday_TimeZones)]
         [ServiceReturnType(typeof(GenericUpdateResponse))]
         [HttpPut("/api/OutputHolidayTimeZones/{id}/TimeSpans")]
         [ProducesResponseType(200)]
@@ -302,7 +302,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             // Ensure they have access to this record. If so, return it to us for work
             var result = await db.HolidayOutputGroupTimeZones
                 .Include(e => e.TimeSpans)
-                .FilterActorByPermission(session, Permissions.UpdateOutputHolidayTimeZone)
+                .FilterActorByPermission(session, Permissions.Edit_Output_Holiday_TimeZones)
                 .Where(e => e.Id == id)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync();

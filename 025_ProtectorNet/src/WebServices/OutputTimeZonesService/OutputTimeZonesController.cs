@@ -46,7 +46,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
             IPrivilegeCache privilegeCache)
             : base(multiTenantConfigurationManager, dbLocator, linkingManager, adminActivityFactory, privilegeCache) { }
 
-        [RequiresAccessToAnyPartition(Permissions.CreateOutputTimeZone)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Output_TimeZones)]
         [HttpPost("/api/OutputTimeZones")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -68,7 +68,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
 
             // Every requested partition must pass the CreateOutputTimeZone check. A single failure
             // reports the whole PartitionIds list as not found.
-            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.CreateOutputTimeZone))
+            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Output_TimeZones))
             {
                 return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
             }
@@ -107,7 +107,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
             //Make sure current user has access to the added timezone
             foreach (var addedTZ in addedTZs)
             {
-                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.CreateOutputTimeZone, addedTZ.PartitionId, addedTZ);
+                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Output_TimeZones, addedTZ.PartitionId, addedTZ);
             }
 
             // Ids follow the order of request.PartitionIds. The body is a GenericMultiAddResponse

@@ -138,7 +138,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             var session = await GetAdminSession();
             // A panel that exists but is outside the caller's permission or soft-deleted yields
             // null here, so it gets the same validation error as an unknown id.
-            var panel = await db.Panels.FilterActorByPermission(session, Permissions.ViewPanels_ManagePanels).FilterSoftDeleted()
+            var panel = await db.Panels.FilterActorByPermission(session, Permissions.View_Panels).FilterSoftDeleted()
                                   .Include(a => a.Site)
                                   .Where(e => e.Id == panelId).FirstOrDefaultAsync();
 
@@ -170,7 +170,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         /// <response code="403">Forbidden</response>
         /// <response code="422">Unprocessable Entity</response>
         /// <response code="500">Internal Server Error</response>
-        [RequiresAccessToAnyPartition(Permissions.ViewPanels_ManagePanels)]
+        [RequiresAccessToAnyPartition(Permissions.View_Panels)]
         [HttpPost("/api/PanelCommands/DisconnectAll")]
         [HttpPost("/api/PanelCommands/{siteId}/DisconnectAll")]
         [IgnoreLicenseRequestFilter]
@@ -180,7 +180,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             var session = await GetAdminSession();
             // A null siteId matches every site, so the first route disconnects every visible panel
             // in the tenant. The second route limits it to one site.
-            var records = await db.Panels.FilterActorByPermission(session, Permissions.ViewPanels_ManagePanels).FilterSoftDeleted()
+            var records = await db.Panels.FilterActorByPermission(session, Permissions.View_Panels).FilterSoftDeleted()
                                   .Include(a => a.Site)
                                   .Where(a => siteId == null || a.SiteId == siteId).ToListAsync();
 
@@ -223,7 +223,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         /// <response code="404">Not Found</response>
         /// <response code="422">Unprocessable Entity</response>
         /// <response code="500">Internal Server Error</response>
-        [RequiresAccessToAnyPartition(Permissions.SendCardholders_ManagePanels_ManagePanelsFirmwareAndBootloader)]
+        [RequiresAccessToAnyPartition(Permissions.Update_Panel_Firmware)]
         [HttpPost("/api/PanelCommands/{MacAddress}/FirmwareUpdate")]
         [IgnoreLicenseRequestFilter]
         public async Task<ActionResult<FirmwareUpdateModeResponse>> UpdateFirmware([FromRoute] [MacAddressValidator] string macAddress)
@@ -232,7 +232,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             var session = await GetAdminSession();
             // The MAC address is matched case-insensitively by lowering both sides, so a
             // differently cased route value still finds the row.
-            var record = await db.Panels.FilterActorByPermission(session, Permissions.SendCardholders_ManagePanels_ManagePanelsFirmwareAndBootloader).FilterSoftDeleted().Where(a => a.PanelMacAddress.ToLower() == macAddress.ToLower()).FirstOrDefaultAsync();
+            var record = await db.Panels.FilterActorByPermission(session, Permissions.Update_Panel_Firmware).FilterSoftDeleted().Where(a => a.PanelMacAddress.ToLower() == macAddress.ToLower()).FirstOrDefaultAsync();
 
             // The 404 body is the MAC address exactly as the caller sent it.
             if (record == null)
@@ -262,7 +262,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         /// <response code="404">Not Found</response>
         /// <response code="422">Unprocessable Entity</response>
         /// <response code="500">Internal Server Error</response>
-        [RequiresAccessToAnyPartition(Permissions.ViewPanels_ManagePanels)]
+        [RequiresAccessToAnyPartition(Permissions.View_Panels)]
         [HttpPost("/api/PanelCommands/{macAddress}/Disconnect")]
         [IgnoreLicenseRequestFilter]
         public async Task<ActionResult<DisconnectPanelResponse>> DisconnectPanel([FromRoute] [MacAddressValidator] string macAddress)
@@ -271,7 +271,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             var session = await GetAdminSession();
             // The same case-insensitive lookup as the firmware endpoint, gated on the
             // view-and-manage permission instead of the firmware permission.
-            var record = await db.Panels.FilterActorByPermission(session, Permissions.ViewPanels_ManagePanels).FilterSoftDeleted().Where(a => a.PanelMacAddress.ToLower() == macAddress.ToLower()).FirstOrDefaultAsync();
+            var record = await db.Panels.FilterActorByPermission(session, Permissions.View_Panels).FilterSoftDeleted().Where(a => a.PanelMacAddress.ToLower() == macAddress.ToLower()).FirstOrDefaultAsync();
 
             if (record == null)
                 return NotFound(macAddress);
@@ -297,7 +297,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         /// <response code="404">Not Found</response>
         /// <response code="422">Unprocessable Entity</response>
         /// <response code="500">Internal Server Error</response>
-        [RequiresAccessToAnyPartition(Permissions.ViewPanels_ManagePanels)]
+        [RequiresAccessToAnyPartition(Permissions.View_Panels)]
         [HttpPost("/api/PanelCommands/{macAddress}/DisengageEmergencyAlarm")]
         [IgnoreLicenseRequestFilter]
         public async Task<ActionResult<DisengageEmergencyAlarmResponse>> DisengageEmergencyAlarm([FromRoute] [MacAddressValidator] string macAddress)
@@ -305,7 +305,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             using var db = await GetDb();
             var session = await GetAdminSession();
             // A missing, soft-deleted or forbidden panel yields null here and ends in a 404.
-            var record = await db.Panels.FilterActorByPermission(session, Permissions.ViewPanels_ManagePanels).FilterSoftDeleted().Where(a => a.PanelMacAddress.ToLower() == macAddress.ToLower()).FirstOrDefaultAsync();
+            var record = await db.Panels.FilterActorByPermission(session, Permissions.View_Panels).FilterSoftDeleted().Where(a => a.PanelMacAddress.ToLower() == macAddress.ToLower()).FirstOrDefaultAsync();
 
             if (record == null)
                 return NotFound(macAddress);

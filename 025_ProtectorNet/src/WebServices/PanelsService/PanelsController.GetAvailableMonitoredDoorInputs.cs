@@ -44,7 +44,7 @@ partial class PanelsController
         // timeout alerts and ends OnDevice configurations after 20 minutes.
         HCCustomSession adminSession = await GetAdminSession();
 
-        var q = ctx.Sites.FilterSoftDeleted().SelectMany(a => a.Panels!.FilterActorByPermission(adminSession, Permissions.View));
+        var q = ctx.Sites.FilterSoftDeleted().SelectMany(a => a.Panels!.FilterActorByPermission(adminSession, Permissions.View_Panels));
         var panel = await q.FirstOrDefaultAsync(a => a.Id == panelId);
 
         if (panel == null)

@@ -41,7 +41,7 @@ partial class PanelsController
         HCCustomSession adminSession = await GetAdminSession();
 
         var query = ctx.Sites.FilterSoftDeleted()
-            .SelectMany(a => a.Panels!.FilterActorByPermission(adminSession, Permissions.View))
+            .SelectMany(a => a.Panels!.FilterActorByPermission(adminSession, Permissions.View_Panels))
             .Where(t => t is IntegrationDevice).Select(a => (IntegrationDevice)a);
 
         // Unlike the elevator endpoint, panels are not filtered for soft deletion here, only
@@ -76,7 +76,7 @@ partial class PanelsController
             using var ctx2 = await GetDb();
             var queryByIpAdress =
                 from s in ctx2.Sites
-                from p in s.Panels!.FilterActorByPermission(adminSession, Permissions.View)
+                from p in s.Panels!.FilterActorByPermission(adminSession, Permissions.View_Panels)
                 where p.IPAddress == panel.IPAddress
                 select p;
             var otherpanel = await queryByIpAdress.FirstOrDefaultAsync();

@@ -97,7 +97,7 @@ namespace ProtectorNet.WebServices.PartitionsService
 
             // FilterGlobalByPermission runs after the customer and soft-delete filters, so
             // partitions of other customers never reach the permission check.
-            query = query.FilterGlobalByPermission(session, Permissions.View);
+            query = query.FilterGlobalByPermission(session, Permissions.View_Partitions);
 
 
             // An empty PartitionScope means the session is not restricted to particular
@@ -137,7 +137,7 @@ namespace ProtectorNet.WebServices.PartitionsService
                                 .BindCustomer(session.CustomerId)
                                 .FilterSoftDeleted()
                                 .OptionalFilter(request.Filter)
-                                            .FilterGlobalByPermission(session, Permissions.View, permission);
+                                            .FilterGlobalByPermission(session, Permissions.View_Partitions, permission);
 
             if (session.PartitionScope.Count() > 0)
             {
@@ -168,7 +168,7 @@ namespace ProtectorNet.WebServices.PartitionsService
             var query = db.Partitions
                 .BindCustomer(session.CustomerId)
                 .FilterSoftDeleted()
-                .FilterGlobalByPermission(session, Permissions.View);
+                .FilterGlobalByPermission(session, Permissions.View_Partitions);
 
             if (session.PartitionScope.Count() > 0)
             {
@@ -223,7 +223,7 @@ namespace ProtectorNet.WebServices.PartitionsService
         #endregion
         #region Put
 
-        [RequiresAccessToAnyPartition(Permissions.Delete)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Partitions)]
         [HttpDelete("/api/Partitions/{Id}")]
         [IgnoreLicenseRequestFilter]
         public async Task<ActionResult<GenericDeleteResponse>> Delete([FromRoute] int id)
@@ -265,7 +265,7 @@ namespace ProtectorNet.WebServices.PartitionsService
             return await ReturnValidationError(new { id }, LastValidationResults.ToArray());
         }
 
-        [RequiresAccessToAnyPartition(Permissions.Manage)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Partitions)]
         [HttpPut("/api/Partitions/{Id}/Users/{UserId}")]
         public async Task<ActionResult<GenericUpdateResponse>> Put([FromRoute] int id, [FromRoute] int userId)
         {
@@ -276,7 +276,7 @@ namespace ProtectorNet.WebServices.PartitionsService
             //This grabs both partitions, but admins dont really secure partition checks. Permissions do. So if they want to assign a partition, it would have been checked by the abstract already.            
             var firstCheckQ = db.Partitions.FilterSoftDeleted();
 
-            firstCheckQ = firstCheckQ.FilterPartitionByPermission(session, Permissions.View, Permissions.Manage);
+            firstCheckQ = firstCheckQ.FilterPartitionByPermission(session, Permissions.View_Partitions, Permissions.Edit_Partitions);
 
             // The target partition is not bound to the session's customer here; visibility rests
             // only on FilterPartitionByPermission with View and Manage.
@@ -306,7 +306,7 @@ namespace ProtectorNet.WebServices.PartitionsService
                 .Include(a => a.Users).ThenInclude(a => a.Partition)
                 .FilterSoftDeleted()
                 .SelectMany(a => a.Users)
-                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Manage)
+                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit_Partitions)
                 .Select(a => a.User)
                 .FilterSoftDeleted()
                 .Where(a => a.Id == userId)
@@ -331,7 +331,7 @@ namespace ProtectorNet.WebServices.PartitionsService
 
         #endregion
         #region Put
-        [RequiresAccessToAnyPartition(Permissions.Update)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Partitions)]
         [HttpPut("/api/Partitions/{Id}")]
         [ServiceReturnType(typeof(GenericUpdateResponse))]
         public async Task<ActionResult<GenericUpdateResponse>> Put([FromRoute] int id, [FromBody] GenericUpdateRequest request)
@@ -342,7 +342,7 @@ namespace ProtectorNet.WebServices.PartitionsService
 
             var result = await db.Partitions.BindCustomer(session.CustomerId)
                                     .FilterSoftDeleted()
-                                    .FilterPartitionByPermission(session, Permissions.Update)
+                                    .FilterPartitionByPermission(session, Permissions.Edit_Partitions)
                                     .Where(a => a.Id == id).FirstOrDefaultAsync();
 
             if (result is null)
@@ -370,7 +370,7 @@ namespace ProtectorNet.WebServices.PartitionsService
         #region Post
 
 
-        [RequiresAccessToAnyPartition(Permissions.Add)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Partitions)]
         [HttpPost("/api/Partitions")]
         [ServiceReturnType(typeof(GenericAddResponse))]
         public async Task<ActionResult<GenericAddResponse>> Post([FromBody] AddPartition request)
@@ -469,7 +469,7 @@ namespace ProtectorNet.WebServices.PartitionsService
                 .BindCustomer(session.CustomerId)
                 .FilterSoftDeleted()
                 .SelectMany(a => a.Users)
-                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Relationships)
+                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users)
                 .Select(a => a.User)
                 .FilterSoftDeleted()
                 .Where(a => a.Id == userId)
@@ -482,7 +482,7 @@ namespace ProtectorNet.WebServices.PartitionsService
             // partitions that user belongs to.
             var query = db.Partitions
                                 .FilterSoftDeleted()
-                                .FilterPartitionByPermission(session, Permissions.View, Permissions.Relationships)
+                                .FilterPartitionByPermission(session, Permissions.View_Partitions, Permissions.View_Users)
                                          .Where(a => a.Users.Any(b => b.UserId == user.Id))
                                          .OptionalFilter(request.Filter)
                                          .Distinct();

@@ -36,13 +36,13 @@ namespace ProtectorNet.WebServices.ReportsService
         [HttpGet("/api/Reports/DeviceConfiguration/Elevators/CSV")]
         [LiceningBlockedGetRequestFilter]
         [FeatureGate(VendorFeatureFlags.ElevatorConfigurationReport)]
-        [RequiresAccessToAnyPartition(Permissions.VIEW_CONFIGURATION)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_Configuration)]
         public async Task<IActionResult> ElevatorConfigCSV( [FromQuery]ElevatorConfigurationReportCSV request, [FromQuery]int[] partitionIds) {
             MainDatabaseContext db = await GetDb();
             var session = await GetAdminSession();
             // Intersects the requested ids with the partitions the session may view, so ids the
             // administrator cannot see are silently ignored rather than rejected.
-            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.VIEW_CONFIGURATION).Where(a=>partitionIds.Contains(a.Id)).ToListAsync();
+            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.Reporting_Configuration).Where(a=>partitionIds.Contains(a.Id)).ToListAsync();
             // An empty or null partitionIds array, or one holding only ids the session cannot
             // view, ends here with a validation error instead of an empty report.
             if(validPartitions == null || validPartitions.Count == 0) return await ReturnValidationError(request, new ValidationResult(ProtectorNet.Lang.Validation.PartitionRequired));            
@@ -50,7 +50,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // Partition access alone is not enough: only elevators that are not soft-deleted and
             // that pass the access-group permission check for their parent panel's partition
             // survive this list, and rows for any other elevator are dropped below.
-            var validElevators = await db.Elevators.FilterSoftDeleted().FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.PARTITION_ACCESS_GROUPS, Permissions.VIEW_CONFIGURATION).Select(e=>e.Id).ToListAsync();
+            var validElevators = await db.Elevators.FilterSoftDeleted().FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Elevators, Permissions.Reporting_Configuration).Select(e=>e.Id).ToListAsync();
             // Sorted by site, then elevator, then floor number, so rows for one cab stay together
             // in floor order.
             var resultsOrdered = results.Where(e=>validElevators.Contains(e.ElevatorId)).OrderBy(a => a.SiteName).ThenBy(a => a.ElevatorName).ThenBy(a => a.FloorNumber).ToArray();
@@ -84,12 +84,12 @@ namespace ProtectorNet.WebServices.ReportsService
         [HttpGet("/api/Reports/DeviceConfiguration/Elevators/HTML")]
         [LiceningBlockedGetRequestFilter]
         [FeatureGate(VendorFeatureFlags.ElevatorConfigurationReport)]
-        [RequiresAccessToAnyPartition(Permissions.VIEW_CONFIGURATION)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_Configuration)]
         public async Task<IActionResult> ElevatorConfigHTML([FromQuery]ElevatorConfigurationReportHtml request, [FromQuery]int[] partitionIds)
         {
             MainDatabaseContext db = await GetDb();
             var session = await GetAdminSession();
-            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.VIEW_CONFIGURATION).Where(a=>partitionIds.Contains(a.Id)).ToListAsync();
+            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.Reporting_Configuration).Where(a=>partitionIds.Contains(a.Id)).ToListAsync();
             // No viewable partition among the requested ids returns a validation error rather than
             // an empty document.
             if(validPartitions == null || validPartitions.Count == 0) return await ReturnValidationError(request, new ValidationResult(ProtectorNet.Lang.Validation.PartitionRequired)); 
@@ -97,7 +97,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // Partition access alone is not enough: only elevators that are not soft-deleted and
             // that pass the access-group permission check for their parent panel's partition are
             // kept.
-            var validElevators = await db.Elevators.FilterSoftDeleted().FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.PARTITION_ACCESS_GROUPS, Permissions.VIEW_CONFIGURATION).Select(e => e.Id).ToListAsync();
+            var validElevators = await db.Elevators.FilterSoftDeleted().FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Elevators, Permissions.Reporting_Configuration).Select(e => e.Id).ToListAsync();
             // The HTML builder groups rows by watching for site and elevator changes, so this sort
             // order is what keeps each group together.
             var resultsOrdered = results.Where(e => validElevators.Contains(e.ElevatorId)).OrderBy(a => a.SiteName).ThenBy(a => a.ElevatorName).ThenBy(a => a.FloorNumber).ToArray();            
@@ -182,12 +182,12 @@ namespace ProtectorNet.WebServices.ReportsService
 
         [HttpGet("/api/Reports/DeviceConfiguration/APGDevice/HTML")]
         [LiceningBlockedGetRequestFilter]
-        [RequiresAccessToAnyPartition(Permissions.VIEW_CONFIGURATION)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_Configuration)]
         public async Task<IActionResult> APGDeviceReportHTML([FromQuery]APGDeviceConfigurationReportHtml request, [FromQuery(Name = "partitionIds")]int[] partitionIds)
         {
             MainDatabaseContext db = await GetDb();
             var session = await GetAdminSession();
-            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.VIEW_CONFIGURATION).Where(a=>partitionIds.Contains(a.Id)).ToListAsync();
+            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.Reporting_Configuration).Where(a=>partitionIds.Contains(a.Id)).ToListAsync();
             // No viewable partition among the requested ids returns a validation error rather than
             // an empty document.
             if(validPartitions == null || validPartitions.Count == 0) return await ReturnValidationError(request, new ValidationResult(ProtectorNet.Lang.Validation.PartitionRequired));
@@ -213,12 +213,12 @@ namespace ProtectorNet.WebServices.ReportsService
 
         [HttpGet("/api/Reports/DeviceConfiguration/APGDevice")]
         [LiceningBlockedGetRequestFilter]
-        [RequiresAccessToAnyPartition(Permissions.VIEW_CONFIGURATION)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_Configuration)]
         public async Task<ActionResult<APGDeviceConfigurationReportResponse>> APGDeviceReport([FromQuery] APGDeviceConfigurationReport request, [FromQuery(Name = "partitionIds")]int[] partitionIds)
         {
             MainDatabaseContext db = await GetDb();
             var session = await GetAdminSession();
-            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.VIEW_CONFIGURATION).Where(a=>partitionIds.Contains(a.Id)).ToListAsync();
+            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.Reporting_Configuration).Where(a=>partitionIds.Contains(a.Id)).ToListAsync();
             // This JSON endpoint reports PartitionNotFound where the file endpoints report
             // PartitionRequired for the same condition.
             if(validPartitions == null || validPartitions.Count == 0) return await ReturnValidationError(request, new ValidationResult(ProtectorNet.Lang.Validation.PartitionNotFound));
@@ -231,13 +231,13 @@ namespace ProtectorNet.WebServices.ReportsService
 
         [HttpGet("/api/Reports/DeviceConfiguration/APGDevice/CSV")]
         [LiceningBlockedGetRequestFilter]
-        [RequiresAccessToAnyPartition(Permissions.VIEW_CONFIGURATION)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_Configuration)]
         [Produces("application/csv", "application/json")]
         public async Task<IActionResult> APGDeviceReportCSV([FromQuery]APGDeviceConfigurationReportCSV request, [FromQuery(Name = "partitionIds")]int[] partitionIds)
         {
             MainDatabaseContext db = await GetDb();
             var session = await GetAdminSession();
-            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.VIEW_CONFIGURATION).Where(a=>partitionIds.Contains(a.Id)).ToListAsync();            
+            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.Reporting_Configuration).Where(a=>partitionIds.Contains(a.Id)).ToListAsync();            
             if(validPartitions == null || validPartitions.Count == 0) return await ReturnValidationError(request, new ValidationResult(ProtectorNet.Lang.Validation.PartitionRequired));
 
             // Distinct keeps each partition id once when handed to the query.

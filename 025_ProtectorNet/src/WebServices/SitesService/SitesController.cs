@@ -69,7 +69,7 @@ public class SitesController : SydeRo
     /// </summary>
     /// <param name="partitionId">Optional, filter by partition</param>
     /// <param name="request">Parameters for filtering, pagination and sorting</param>
-    [RequiresAccessToAnyPartition(Permissions.View)]
+    [RequiresAccessToAnyPartition(Permissions.View_Sites)]
     [HttpGet("/api/Sites")]
     [HttpGet("/api/Partitions/{partitionId}/Sites")]
     public async Task<ActionResult<GenericPagedResponse<Site>>> QuerySites(
@@ -82,7 +82,7 @@ public class SitesController : SydeRo
         // Permission and soft-delete filters come first, so the optional client filter and the
         // partition narrowing can only shrink the set the administrator may view.
         var query = db.Sites
-            .FilterActorByPermission(session, Permissions.View)
+            .FilterActorByPermission(session, Permissions.View_Sites)
             .FilterSoftDeleted()
             .OptionalFilter(request.Filter);
 
@@ -105,7 +105,7 @@ public class SitesController : SydeRo
     /// </summary>
     /// <remarks>
     ///     Unlike <see cref="QuerySites" />, this requires a single permission which is used to decide which dependent
-    ///     entities are filtered, while filtering by <see cref="Permissions.View" />.
+    ///     entities are filtered, while filtering by <see cref="Permissions.View_Sites" />.
     /// </remarks>
     /// <param name="partitionId">Optional, filter by partition</param>
     /// <param name="permission">Optional, permission to use</param>
@@ -125,13 +125,13 @@ public class SitesController : SydeRo
         PermissionResult? perm = null;
         try
         {
-            perm = new PermissionResult(session, Permissions.Viewable, permission);
+            perm = new PermissionResult(session, Permissions.View_Sites, permission);
         }
         catch (InvalidOperationException) { }
 
         // Sites are filtered by View with the requested permission passed along, then projected to
         // SiteDefinition, so only Id, Name, Description, PartitionId and panel IDs are returned.
-        var query = (from a in db.Sites.FilterActorByPermission(session, Permissions.View, permission).FilterSoftDeleted()
+        var query = (from a in db.Sites.FilterActorByPermission(session, Permissions.View_Sites, permission).FilterSoftDeleted()
             select new SiteDefinition
             {
                 Id = a.Id,
@@ -165,7 +165,7 @@ public class SitesController : SydeRo
     [HttpGet("/api/Sites/{id}")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
-    [RequiresAccessToAnyPartition(Permissions.View)]
+    [RequiresAccessToAnyPartition(Permissions.View_Sites)]
     public async Task<ActionResult<GenericFindResponse<Site>>> FindSite(
         [FromRoute] int id, CancellationToken ct = default)
     {
@@ -174,7 +174,7 @@ public class SitesController : SydeRo
         var result = await db.Sites
             .Include(e => e.CardMapping)
             .Include(e => e.CustomCardFormat)
-            .FilterActorByPermission(session, Permissions.View)
+            .FilterActorByPermission(session, Permissions.View_Sites)
             .FilterSoftDeleted()
             .Where(e => e.Id == id)
             .FirstOrDefaultAsync(ct);
@@ -205,7 +205,7 @@ public class SitesController : SydeRo
         // Edit permission on the site is required. CustomCardFormat is included so an existing
         // format is found and updated in place rather than a second one being added.
         var result = await db.Sites
-            .FilterActorByPermission(session, Permissions.Edit)
+            .FilterActorByPermission(session, Permissions.Edit_Sites)
             .FilterSoftDeleted()
             .Include(e => e.CustomCardFormat)
             .Where(e => e.Id == id)
@@ -269,7 +269,7 @@ public class SitesController : SydeRo
         // The site is checked first, so an unknown or non-editable site answers 404 before the
         // request body is validated.
         var result = await db.Sites
-            .FilterActorByPermission(session, Permissions.Edit)
+            .FilterActorByPermission(session, Permissions.Edit_Sites)
             .FilterSoftDeleted()
             .Where(e => e.Id == id)
             .FirstOrDefaultAsync();
@@ -335,7 +335,7 @@ public class SitesController : SydeRo
         // The mapping must belong to the given site and the site must be editable; a mapping ID
         // from another site answers 404.
         var result = await db.Sites
-            .FilterActorByPermission(session, Permissions.Edit)
+            .FilterActorByPermission(session, Permissions.Edit_Sites)
             .FilterSoftDeleted()
             .Where(e => e.Id == siteId)
             .SelectMany(e => e.CardMapping)
@@ -411,7 +411,7 @@ public class SitesController : SydeRo
     /// </summary>
     /// <param name="id">Identifier of <see cref="Site" /></param>
     /// <param name="request">Properties to update</param>
-    [RequiresAccessToAnyPartition(Permissions.Edit)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Sites)]
     [HttpPut("/api/Sites/{id}")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -421,7 +421,7 @@ public class SitesController : SydeRo
     {
         using var db = await GetDb();
         var session = await GetAdminSession();
-        var result = await db.Sites.FilterActorByPermission(session, Permissions.Edit).FilterSoftDeleted()
+        var result = await db.Sites.FilterActorByPermission(session, Permissions.Edit_Sites).FilterSoftDeleted()
             .Where(e => e.Id == id).FirstOrDefaultAsync();
 
         if (result == null)
@@ -470,7 +470,7 @@ public class SitesController : SydeRo
         using var db = await GetDb();
         var session = await GetAdminSession();
         var result = await db.Sites
-            .FilterActorByPermission(session, Permissions.Edit)
+            .FilterActorByPermission(session, Permissions.Edit_Sites)
             .FilterSoftDeleted()
             .Where(e => e.Id == siteId)
             .SelectMany(e => e.CardMapping)
@@ -535,7 +535,7 @@ public class SitesController : SydeRo
         return ValidationResult.Success;
     }
 
-    [RequiresAccessToAnyPartition(Permissions.Create)]
+    [RequiresAccessToAnyPartition(Permissions.Add_Sites)]
     [HttpPost("/api/Sites")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -577,7 +577,7 @@ public class SitesController : SydeRo
         var partition = await db.Partitions
             .BindCustomer(session.CustomerId)
             .FilterSoftDeleted()
-            .FilterPartitionByPermission(session, Permissions.Create)
+            .FilterPartitionByPermission(session, Permissions.Add_Sites)
             .Where(e => e.Id == request.PartitionId).FirstOrDefaultAsync();
 
         if (partition == null)
@@ -604,7 +604,7 @@ public class SitesController : SydeRo
 
         await _adminActivityFactory.SaveLinked(db, result, ActivityType.Added);
 
-        await InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache, Permissions.Create, result.PartitionId, result);
+        await InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache, Permissions.Add_Sites, result.PartitionId, result);
 
         return Ok(new GenericAddResponse
         {
@@ -619,7 +619,7 @@ public class SitesController : SydeRo
     ///     Operation will fail if a <see cref="Panel" /> exists for the <see cref="Site" />
     /// </remarks>
     /// <param name="id">Identifier of <see cref="Site" />. Used when validating error.</param>
-    [RequiresAccessToAnyPartition(Permissions.Delete)]
+    [RequiresAccessToAnyPartition(Permissions.Delete_Sites)]
     [HttpDelete("/api/Sites/{id}")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -632,7 +632,7 @@ public class SitesController : SydeRo
         var site = await db.Sites
             .Include(e => e.Panels)
             .Include(e => e.Areas)
-            .FilterActorByPermission(session, Permissions.Delete)
+            .FilterActorByPermission(session, Permissions.Delete_Sites)
             .FilterSoftDeleted()
             .Where(e => e.Id == id)
             .FirstOrDefaultAsync();
@@ -681,7 +681,7 @@ public class SitesController : SydeRo
         var session = await GetAdminSession();
 
         var cardMapping = await db.Sites
-            .FilterActorByPermission(session, Permissions.Edit)
+            .FilterActorByPermission(session, Permissions.Edit_Sites)
             .FilterSoftDeleted()
             .Where(e => e.Id == siteId)
             .SelectMany(e => e.CardMapping)

@@ -58,7 +58,7 @@ public class UserHolidayGroupsController : SydeRo {
 		// passed to the filter as well. The request's own filter is applied to the already
 		// restricted rows.
 		IQueryable<HolidayUserGroup> query	= db.HolidayUserGroups
-												.FilterActorByPermission(session, Permissions.HolidayGroup_Query, permission)
+												.FilterActorByPermission(session, Permissions.View_User_Holiday_Groups, permission)
 												.FilterSoftDeleted()
 												.OptionalFilter(request.Filter);
 		if (partitionId.HasValue) query = query.Where(e => e.PartitionId == partitionId.Value);
@@ -79,7 +79,7 @@ public class UserHolidayGroupsController : SydeRo {
 	#endregion
 
 	#region Find
-	[RequiresAccessToAnyPartitionAttribute(Permissions.HolidayGroup_Query)]
+	[RequiresAccessToAnyPartitionAttribute(Permissions.View_User_Holiday_Groups)]
 	[HttpGet("/api/UserHolidayGroups/{id}")]
 	[ProducesResponseType((int)HttpStatusCode.OK)]
 	[ProducesResponseType(typeof(BaseResponse), (int)HttpStatusCode.NotFound)]
@@ -88,7 +88,7 @@ public class UserHolidayGroupsController : SydeRo {
 		HCCustomSession session = await GetAdminSession();
 
 		HolidayUserGroup? holidayGroup = await db.HolidayUserGroups
-												.FilterActorByPermission(session, Permissions.HolidayGroup_Query)
+												.FilterActorByPermission(session, Permissions.View_User_Holiday_Groups)
 												.FilterSoftDeleted()
 												.Where(a => a.Id == id)
 												.FirstOrDefaultAsync(ct);
@@ -101,7 +101,7 @@ public class UserHolidayGroupsController : SydeRo {
 	#endregion
 
 	#region Find Users
-	[RequiresAccessToAnyPartitionAttribute(Permissions.HolidayGroup_Query)]
+	[RequiresAccessToAnyPartitionAttribute(Permissions.View_User_Holiday_Groups)]
 	[HttpGet("/api/UserHolidayGroups/{id}/Members")]
 	[ProducesResponseType((int)HttpStatusCode.OK)]
 	[ProducesResponseType(typeof(BaseResponse), (int)HttpStatusCode.NotFound)]
@@ -111,7 +111,7 @@ public class UserHolidayGroupsController : SydeRo {
 		// Existence is checked under the same filters as the find action, so a hidden group
 		// returns not-found rather than an empty list.
 		if (!await db.HolidayUserGroups
-					.FilterActorByPermission(session, Permissions.HolidayGroup_Query)
+					.FilterActorByPermission(session, Permissions.View_User_Holiday_Groups)
 					.FilterSoftDeleted()
 					.Where(a => a.Id == id).AnyAsync(ct)
 		) return ReturnNotFoundError(nameof(id), id);
@@ -120,7 +120,7 @@ public class UserHolidayGroupsController : SydeRo {
 		// Members are the live privilege groups whose HolidayTimeZoneGroupId points at this group,
 		// filtered with both the privilege group and holiday group query permissions.
 		List<GenericActor> members = await db.AccessPrivilegeGroups
-												.FilterActorByPermission(session, Permissions.PrivilegeGroup_Query, Permissions.HolidayGroup_Query)
+												.FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups, Permissions.View_User_Holiday_Groups)
 												.FilterSoftDeleted()
 												.Where(a => a.HolidayTimeZoneGroupId == id)
 												.Select(e => new GenericActor() { Id = e.Id, Name = e.Name})
@@ -132,7 +132,7 @@ public class UserHolidayGroupsController : SydeRo {
 	#endregion
 
 	#region Add
-	[RequiresAccessToAnyPartition(Permissions.HolidayGroup_Add)]
+	[RequiresAccessToAnyPartition(Permissions.Add_User_Holiday_Groups)]
 	[HttpPost("/api/UserHolidayGroups")]
 	[ProducesResponseType((int)HttpStatusCode.OK)]
 	[ProducesResponseType(typeof(BaseResponse), (int)HttpStatusCode.NotFound)]
@@ -151,7 +151,7 @@ public class UserHolidayGroupsController : SydeRo {
 
 		// Every requested partition must pass the Add permission check; a failure is reported as
 		// not-found with the ids.
-		if(!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.HolidayGroup_Add))
+		if(!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_User_Holiday_Groups))
 			return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
 
 		List<HolidayUserGroup> addedHolidayGroups = new();
@@ -184,13 +184,13 @@ public class UserHolidayGroupsController : SydeRo {
 		await db.SaveChangesAsync();
 		// Partition linking runs only after the save, once for each revived group with that
 		// group's own partition.
-		foreach(var group in addedHolidayGroups) await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.HolidayGroup_Add, group.PartitionId, group);
+		foreach(var group in addedHolidayGroups) await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_User_Holiday_Groups, group.PartitionId, group);
 		return new OkObjectResult(new GenericMultiAddResponse() { Ids = addedHolidayGroups.Select(e => e.Id) });
 	}
 	#endregion
 
 	#region Edit
-	[RequiresAccessToAnyPartition(Permissions.HolidayGroup_Edit)]
+	[RequiresAccessToAnyPartition(Permissions.Edit_User_Holiday_Groups)]
 	[HttpPut("/api/UserHolidayGroups/{id}")]
 	[ProducesResponseType((int)HttpStatusCode.OK)]
 	[ProducesResponseType(typeof(BaseResponse), (int)HttpStatusCode.NotFound)]
@@ -202,7 +202,7 @@ public class UserHolidayGroupsController : SydeRo {
 		// Only a live group the admin may edit can be updated.
 		HolidayUserGroup? result = await db.HolidayUserGroups
 											.Where(a => a.Id == id)
-											.FilterActorByPermission(session, Permissions.HolidayGroup_Edit)
+											.FilterActorByPermission(session, Permissions.Edit_User_Holiday_Groups)
 											.FilterSoftDeleted()
 											.FirstOrDefaultAsync();
 		if (result == null) return ReturnNotFoundError(nameof(id), id);
@@ -223,7 +223,7 @@ public class UserHolidayGroupsController : SydeRo {
 
 			// The default group must also be live and editable, because it receives the privilege
 			// groups taken out of this one.
-			HolidayUserGroup? defaultGroup = await db.HolidayUserGroups.FilterActorByPermission(session, Permissions.HolidayGroup_Edit)
+			HolidayUserGroup? defaultGroup = await db.HolidayUserGroups.FilterActorByPermission(session, Permissions.Edit_User_Holiday_Groups)
 																		.FilterSoftDeleted()
 																		.Where(e => e.Id == request.DefaultGroupId!.Value)
 																		.FirstOrDefaultAsync();
@@ -270,7 +270,7 @@ public class UserHolidayGroupsController : SydeRo {
 	#endregion
 
 	#region Delete
-	[RequiresAccessToAnyPartition(Permissions.HolidayGroup_Delete)]
+	[RequiresAccessToAnyPartition(Permissions.Delete_User_Holiday_Groups)]
 	[HttpDelete("/api/UserHolidayGroups/{id}")]
 	[ProducesResponseType((int)HttpStatusCode.OK)]
 	[ProducesResponseType(typeof(BaseResponse), (int)HttpStatusCode.NotFound)]
@@ -281,7 +281,7 @@ public class UserHolidayGroupsController : SydeRo {
 
 		HolidayUserGroup? result = await db.HolidayUserGroups
 											.Where(a => a.Id == id)
-											.FilterActorByPermission(session, Permissions.HolidayGroup_Delete)
+											.FilterActorByPermission(session, Permissions.Delete_User_Holiday_Groups)
 											.FilterSoftDeleted()
 											.FirstOrDefaultAsync();
 		if (result == null) return ReturnNotFoundError(nameof(id), id);

@@ -53,7 +53,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
 
             // The list is limited to time zones the session may see, and soft-deleted rows are
             // always excluded.
-            var query = db.HolidayUserGroupTimeZones.FilterActorByPermission(session, Permissions.AccessControlView, permission)
+            var query = db.HolidayUserGroupTimeZones.FilterActorByPermission(session, Permissions.View_User_Holiday_TimeZones, permission)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter);
 
@@ -74,7 +74,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
         /// <param name="id"></param>
         /// <param name="ct"></param>
         [HttpGet("/api/UserHolidayTimeZones/{Id}")]
-        [RequiresAccessToAnyPartition(Permissions.AccessControlView)]
+        [RequiresAccessToAnyPartition(Permissions.View_User_Holiday_TimeZones)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<GenericFindResponse<HolidayUserGroupTimeZone>>> FindUserHolidayTimeZone([FromRoute] int id, CancellationToken ct = default)
@@ -84,7 +84,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
 
             // Spans are loaded eagerly so the response includes them. A deleted or unpermitted id
             // gives 404, the same as a missing one.
-            var timeZone = await db.HolidayUserGroupTimeZones.Include(e => e.TimeSpans).FilterActorByPermission(session, Permissions.AccessControlView)
+            var timeZone = await db.HolidayUserGroupTimeZones.Include(e => e.TimeSpans).FilterActorByPermission(session, Permissions.View_User_Holiday_TimeZones)
                 .FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync(ct);
 
             if (timeZone == null)
@@ -98,7 +98,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
         /// Create a new timezone resource
         /// </summary>
         /// <param name="request"></param>
-        [RequiresAccessToAnyPartition(Permissions.AccessControlManage)]
+        [RequiresAccessToAnyPartition(Permissions.Add_User_Holiday_TimeZones)]
         [HttpPost("/api/UserHolidayTimeZones")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -121,7 +121,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
 
             // Every requested partition must allow AccessControlManage. If any fails, the request
             // is answered as not found rather than as a validation error.
-            var partitionValidation = await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.AccessControlManage);
+            var partitionValidation = await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_User_Holiday_TimeZones);
 
             if (!partitionValidation)
                 return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
@@ -170,7 +170,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
             await db.SaveChangesAsync();
 
             foreach (var newObject in results)
-                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.AccessControlManage, newObject.PartitionId, (IActor)newObject);
+                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_User_Holiday_TimeZones, newObject.PartitionId, (IActor)newObject);
 
             // One id is returned per requested partition, in request order.
             return Ok(new GenericMultiAddResponse() { Ids = results.Select(e => e.Id) });
@@ -182,7 +182,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
         /// </summary>
         /// <param name="id"></param>
         /// <param name="request"></param>
-        [RequiresAccessToAnyPartition(Permissions.AccessControlEdit)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_User_Holiday_TimeZones)]
         [HttpPut("/api/UserHolidayTimeZones/{Id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -193,7 +193,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
             var session = await GetAdminSession();
 
 
-            var result = await db.HolidayUserGroupTimeZones.FilterActorByPermission(session, Permissions.AccessControlEdit)
+            var result = await db.HolidayUserGroupTimeZones.FilterActorByPermission(session, Permissions.Edit_User_Holiday_TimeZones)
                 .FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
 
             if (result == null)
@@ -222,7 +222,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
         /// </summary>
         /// <param name="id"></param>
         /// <param name="request"></param>
-        [RequiresAccessToAnyPartition(Permissions.AccessControlEdit)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_User_Holiday_TimeZones)]
         [HttpPut("/api/UserHolidayTimeZones/{Id}/TimeSpans")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -233,7 +233,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
             var session = await GetAdminSession();
 
 
-            var result = await db.HolidayUserGroupTimeZones.Include(e => e.TimeSpans).FilterActorByPermission(session, Permissions.AccessControlEdit)
+            var result = await db.HolidayUserGroupTimeZones.Include(e => e.TimeSpans).FilterActorByPermission(session, Permissions.Edit_User_Holiday_TimeZones)
                 .FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
 
             if (result == null)
@@ -267,7 +267,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
         /// Delete the specified timezone resource
         /// </summary>
         /// <param name="id"></param>
-        [RequiresAccessToAnyPartition(Permissions.AccessControlDelete)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_User_Holiday_TimeZones)]
         [HttpDelete("/api/UserHolidayTimeZones/{Id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -278,7 +278,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
 
             var session = await GetAdminSession();
 
-            var result = await db.HolidayUserGroupTimeZones.FilterActorByPermission(session, Permissions.AccessControlDelete)
+            var result = await db.HolidayUserGroupTimeZones.FilterActorByPermission(session, Permissions.Delete_User_Holiday_TimeZones)
                 .FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
 
             if (result == null)

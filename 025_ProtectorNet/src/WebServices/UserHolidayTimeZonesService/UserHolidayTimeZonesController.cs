@@ -80,7 +80,7 @@ public class UserHolidayTimeZonesController : SydeRo
         // caller's filter is applied, so a filter can never bring back hidden rows.
         var query = db.HolidayUserGroupTimeZones.FilterActorByPermission(
                 session,
-                Permissions.QueryUserHolidayTimeZones, permission)
+                Permissions.View_User_Holiday_TimeZones, permission)
             .FilterSoftDeleted()
             .OptionalFilter(request.Filter);
 
@@ -97,7 +97,7 @@ public class UserHolidayTimeZonesController : SydeRo
 
     /// <summary>Returns the user holiday time zone with the given ID.</summary>
     /// <param name="id">The ID of the user holiday time zone we want to retrieve.</param>
-    [RequiresAccessToAnyPartition(Permissions.QueryUserHolidayTimeZones)]
+    [RequiresAccessToAnyPartition(Permissions.View_User_Holiday_TimeZones)]
     [HttpGet("/api/UserHolidayTimeZones/{id}")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -108,7 +108,7 @@ public class UserHolidayTimeZonesController : SydeRo
 
         // TimeSpans are loaded here because the response returns the zone together with its spans.
         var timeZone = await db.HolidayUserGroupTimeZones.Include(e => e.TimeSpans)
-            .FilterActorByPermission(session, Permissions.QueryUserHolidayTimeZones)
+            .FilterActorByPermission(session, Permissions.View_User_Holiday_TimeZones)
             .FilterSoftDeleted()
             .Where(e => e.Id == id)
             .FirstOrDefaultAsync(ct);
@@ -140,7 +140,7 @@ public class UserHolidayTimeZonesController : SydeRo
     ///     }
     /// </remarks>
     /// <response code="200">The IDs of the newly created user holiday time zones are returned.</response>
-    [RequiresAccessToAnyPartition(Permissions.CreateUserHolidayTimeZones)]
+    [RequiresAccessToAnyPartition(Permissions.Add_User_Holiday_TimeZones)]
     [HttpPost("/api/UserHolidayTimeZones")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -158,7 +158,7 @@ public class UserHolidayTimeZonesController : SydeRo
             return await ReturnValidationError(request, new ValidationResult(Validation.PartitionRequired));
         
         // A partition outside the session's permission is reported as not found.
-        if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.CreateUserHolidayTimeZones)) return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
+        if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_User_Holiday_TimeZones)) return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
         
 
         var inserted = new List<HolidayUserGroupTimeZone>();
@@ -208,7 +208,7 @@ public class UserHolidayTimeZonesController : SydeRo
         await db.SaveChangesAsync();
         
         // Runs for each revived zone only after the save, using that zone's own partition.
-        foreach (var insertedRecord in inserted) await InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache, Permissions.CreateUserHolidayTimeZones, insertedRecord.PartitionId, insertedRecord);
+        foreach (var insertedRecord in inserted) await InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache, Permissions.Add_User_Holiday_TimeZones, insertedRecord.PartitionId, insertedRecord);
         
         // The Ids follow the order of PartitionIds in the request.
         return new OkObjectResult(new GenericMultiAddResponse
@@ -222,7 +222,7 @@ public class UserHolidayTimeZonesController : SydeRo
 
     /// <summary>Updates an user holiday time zone.</summary>
     /// <response code="200">A successful message is returned.</response>
-    [RequiresAccessToAnyPartition(Permissions.ModifyUserHolidayTimeZones)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_User_Holiday_TimeZones)]
     [HttpPut("/api/UserHolidayTimeZones/{id}")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -234,7 +234,7 @@ public class UserHolidayTimeZonesController : SydeRo
 
         // TimeSpans are not loaded because only scalar properties are bound here; spans have their
         // own endpoint.
-        var result = await db.HolidayUserGroupTimeZones.FilterActorByPermission(session, Permissions.ModifyUserHolidayTimeZones)
+        var result = await db.HolidayUserGroupTimeZones.FilterActorByPermission(session, Permissions.Edit_User_Holiday_TimeZones)
             .FilterSoftDeleted()
             .Where(e => e.Id == id).FirstOrDefaultAsync();
         
@@ -263,7 +263,7 @@ public class UserHolidayTimeZonesController : SydeRo
 
     /// <summary>Updates the TimeSpans of a user holiday time zone.</summary>
     /// <response code="200">A successful message is returned.</response>
-    [RequiresAccessToAnyPartition(Permissions.ModifyUserHolidayTimeZones)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_User_Holiday_TimeZones)]
     [HttpPut("/api/UserHolidayTimeZones/{id}/TimeSpans")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -274,7 +274,7 @@ public class UserHolidayTimeZonesController : SydeRo
         var session = await GetAdminSession();
 
         // The spans must be loaded so the existing ones can be removed before being replaced.
-        var result = await db.HolidayUserGroupTimeZones.Include(e => e.TimeSpans).FilterActorByPermission(session, Permissions.ModifyUserHolidayTimeZones)
+        var result = await db.HolidayUserGroupTimeZones.Include(e => e.TimeSpans).FilterActorByPermission(session, Permissions.Edit_User_Holiday_TimeZones)
             .FilterSoftDeleted()
             .Where(e => e.Id == id).FirstOrDefaultAsync();
 

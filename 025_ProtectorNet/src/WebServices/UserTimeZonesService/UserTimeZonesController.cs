@@ -84,7 +84,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			var session = await GetAdminSession();
 
 			var query = db.UserTimeZones
-			.FilterActorByPermission(session, Permissions.UserTimeZonePrivileged, permission)
+			.FilterActorByPermission(session, Permissions.View_User_TimeZones, permission)
 			.FilterSoftDeleted()
 			.OptionalFilter(request.Filter);
 
@@ -99,7 +99,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			return Ok(results);
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.UserTimeZonePrivileged)]
+		[RequiresAccessToAnyPartition(Permissions.View_User_TimeZones)]
 		[HttpGet("api/UserTimeZone/AllReaderAssignments/{id}")]
 		public async Task<ActionResult<GenericPagedResponse<APGReaderAssignment>>> GetAllReaderAssignments([FromRoute] int id, [FromQuery] GenericPagedRequest<APGReaderAssignment> request
 			, CancellationToken ct = default)
@@ -110,7 +110,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			// The time zone must be visible to the caller; an id outside the caller's permissions
 			// gets the same not-found reply as an id that does not exist.
 			var timeZone = await db.UserTimeZones
-			.FilterActorByPermission(session, Permissions.UserTimeZonePrivileged, null)
+			.FilterActorByPermission(session, Permissions.View_User_TimeZones, null)
 			.FilterSoftDeleted()
 			.Where(a => a.Id == id).FirstOrDefaultAsync(ct);
 
@@ -128,7 +128,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			// Only doors on panels that are not deleted and that have an inside reader count,
 			// because the assignment query matches on reader id.
 			var readerQuery = await db.AllDoors.AsNoTracking()
-			.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.DeviceManage, null)
+			.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors, null)
 			.Where(a => a.ParentPanel.DeletedOn == null && a.InsideReaderId != null)
 			.FilterSoftDeleted()
 			.ToListAsync();
@@ -160,14 +160,14 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			return Ok(results);
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.UserTimeZonePrivileged)]
+		[RequiresAccessToAnyPartition(Permissions.View_User_TimeZones)]
 		[HttpGet("api/UserTimeZone/AllFloorAssignments/{id}")]
 		public async Task<ActionResult<GenericPagedResponse<APGFloorAssignment>>> GetAllFloorAssignments([FromRoute] int id, [FromQuery] GenericPagedRequest<APGFloorAssignment> request, CancellationToken ct = default)
 		{
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 			var timeZone = await db.UserTimeZones
-			.FilterActorByPermission(session, Permissions.UserTimeZonePrivileged, null)
+			.FilterActorByPermission(session, Permissions.View_User_TimeZones, null)
 			.FilterSoftDeleted()
 			.Where(a => a.Id == id).FirstOrDefaultAsync(ct);
 
@@ -185,7 +185,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			// soft-deleted themselves are dropped as well.
 			var floorQuery = await db.Elevators
 				.FilterSoftDeleted()
-				.FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.DeviceElevatorViewPrivileged, null)
+				.FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators, null)
 				.SelectMany(a => a.Floors)
 				.FilterSoftDeleted()
 				.Select(e => e.Id)
@@ -204,7 +204,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			return Ok(results);
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.UserTimeZonePrivileged)]
+		[RequiresAccessToAnyPartition(Permissions.View_User_TimeZones)]
 		[HttpGet("/api/UserTimeZones/{id}")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 404)]
@@ -216,7 +216,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			// TimeSpans is loaded eagerly so that the returned time zone carries its full weekly
 			// schedule.
 			var timeZone = await db.UserTimeZones.Include(e => e.TimeSpans)
-				.FilterActorByPermission(session, Permissions.UserTimeZonePrivileged, null)
+				.FilterActorByPermission(session, Permissions.View_User_TimeZones, null)
 				.FilterSoftDeleted()
 				.Where(a => a.Id == id)
 				.FirstOrDefaultAsync(ct);

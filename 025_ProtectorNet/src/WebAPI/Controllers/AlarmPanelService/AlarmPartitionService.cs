@@ -70,7 +70,7 @@ public class AlarmPartitionService : SydeRo
         // the session's permissions.
         AlarmPartition? record = 
             await db.AlarmPartitions
-                .FilterActorByPermission(session, i => i.AlarmPanel.Site.PartitionId, i => i.Id, Permissions.List_AlarmPanel_Partition, Permissions.View_AlarmPanel_Partition)
+                .FilterActorByPermission(session, i => i.AlarmPanel.Site.PartitionId, i => i.Id, Permissions.View_AlarmPartitions, Permissions.View_AlarmPartitions)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .SingleOrDefaultAsync(ct);
@@ -90,7 +90,7 @@ public class AlarmPartitionService : SydeRo
         // The route id is compared with the site's PartitionId, not the alarm partition's Id. The
         // result is every visible alarm partition on panels whose site belongs to that partition.
         IQueryable<AlarmPartition> query = db.AlarmPartitions
-            .FilterActorByPermission(session, i => i.AlarmPanel.Site.PartitionId, i => i.Id, Permissions.List_AlarmPanel_Partition, Permissions.View_AlarmPanel_Partition)
+            .FilterActorByPermission(session, i => i.AlarmPanel.Site.PartitionId, i => i.Id, Permissions.View_AlarmPartitions, Permissions.View_AlarmPartitions)
             .FilterSoftDeleted()
             .Where(e => e.AlarmPanel.Site.PartitionId == id);
 
@@ -107,7 +107,7 @@ public class AlarmPartitionService : SydeRo
         HCCustomSession session = await GetAdminSession();
 
         AlarmPartition? record = await db.AlarmPartitions
-            .FilterActorByPermission(session, i => i.AlarmPanel.Site.PartitionId, i => i.Id, Permissions.List_AlarmPanel_Partition, Permissions.View_AlarmPanel_Partition)
+            .FilterActorByPermission(session, i => i.AlarmPanel.Site.PartitionId, i => i.Id, Permissions.View_AlarmPartitions, Permissions.View_AlarmPartitions)
             .FilterSoftDeleted()
             .FirstOrDefaultAsync(e => e.Id == id, ct);
         if (record == null) return ReturnNotFoundError("id", id);
@@ -131,7 +131,7 @@ public class AlarmPartitionService : SydeRo
         // token.
         AlarmPartition? record =
             await db.AlarmPartitions
-                .FilterActorByPermission(session, i => i.AlarmPanel.Site.PartitionId, i => i.Id, Permissions.List_AlarmPanel_Partition, Permissions.Update_AlarmPanel_Partition)
+                .FilterActorByPermission(session, i => i.AlarmPanel.Site.PartitionId, i => i.Id, Permissions.View_AlarmPartitions, Permissions.Edit_AlarmPartitions)
                 .FilterSoftDeleted()
                 .Where(p => p.Id == id)
                 .SingleOrDefaultAsync();
@@ -158,7 +158,7 @@ public class AlarmPartitionService : SydeRo
         // matched by SystemIndex against the query's partition index. Including the panel and its
         // AlarmServer loads what the command service receives.
         AlarmPartition? partition = await
-            db.RENBELIXAlarmPanels.FilterActorByPermission(session,i => i.Site.PartitionId,  i => i.Id, Permissions.List_AlarmPanel, Permissions.Update_AlarmPanel_Partition)
+            db.RENBELIXAlarmPanels.FilterActorByPermission(session,i => i.Site.PartitionId,  i => i.Id, Permissions.View_AlarmPanels, Permissions.Edit_AlarmPartitions)
                 .FilterSoftDeleted()
             .Where(e => e.Id == param.PanelId)
             .SelectMany(e => e.AlarmPartitions)
@@ -193,7 +193,7 @@ public class AlarmPartitionService : SydeRo
         HCCustomSession session = await GetAdminSession();
 
         IQueryable<AlarmPartition> query = db.AlarmPartitions
-                .FilterActorByPermission(session, i => i.AlarmPanel.Site.PartitionId, i => i.Id, Permissions.List_AlarmPanel_Partition, Permissions.View_AlarmPanel_Partition)
+                .FilterActorByPermission(session, i => i.AlarmPanel.Site.PartitionId, i => i.Id, Permissions.View_AlarmPartitions, Permissions.View_AlarmPartitions)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter);
 

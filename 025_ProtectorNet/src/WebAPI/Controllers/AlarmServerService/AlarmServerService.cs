@@ -113,7 +113,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        [RequiresAccessToAnyPartition(Permissions.AddAlarmIntegrationPanels)]
+        [RequiresAccessToAnyPartition(Permissions.Add_AlarmServers)]
         [RequiresSysAdmin]
         [HttpPost("/api/AlarmServers")]
         public async Task<ActionResult<GenericAddResponse>> AddAlarmServer([FromBody] AddAlarmServerRequest request)
@@ -187,7 +187,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
         /// <response code="404">Response: <see cref="GenericNotFoundResponse"/></response>
         /// <returns></returns>
         [HttpDelete("/api/alarmServers/{Id}")]
-        [RequiresAccessToAnyPartition(Permissions.ManageAlarmIntegrationPanels)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_AlarmServers)]
         [ServiceReturnType(typeof(GenericDeleteResponse))]
         [RequiresSysAdmin]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteAlarmServer([FromRoute] int id)
@@ -200,7 +200,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
             var server = await db.AlarmServers
                 .Where(a => a.Id == id).FilterSoftDeleted()
                 .Include(a => a.AlarmPanels)
-                .FilterGlobalByPermission(session, Permissions.ManageAlarmIntegrationPanels)
+                .FilterGlobalByPermission(session, Permissions.Delete_AlarmServers)
                 .FirstOrDefaultAsync();
 
             if (server == null) return NotFound(id);
@@ -292,8 +292,8 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
             // empty page, not a 404.
             var query = db.AlarmServers.FilterSoftDeleted()
                 .Where(a => a.Id == id)
-                .FilterGlobalByPermission(session, Permissions.ViewAlarm,
-                    Permissions.EditAlarmView)
+                .FilterGlobalByPermission(session, Permissions.View_AlarmServers,
+                    Permissions.Edit_AlarmServers)
                 .OptionalFilter(request.Filter)
                 .SelectMany(a => a.AlarmPanels).FilterSoftDeleted();
 
@@ -328,8 +328,8 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
             // Panels are included so the response can carry them alongside the server.
             var alarmServer = await db.AlarmServers.Where(a => a.Id == id)
                 .FilterSoftDeleted()
-                .FilterGlobalByPermission(session, Permissions.ViewAlarm,
-                    Permissions.EditAlarmView)
+                .FilterGlobalByPermission(session, Permissions.View_AlarmServers,
+                    Permissions.Edit_AlarmServers)
                 .Include(e => e.AlarmPanels).FirstOrDefaultAsync();
             if (alarmServer == null) return NotFound(id);
 
@@ -358,8 +358,8 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
             // Id, AlarmType and Name. Keys, secrets and panels are not returned.
             var query = ((IQueryable<AlarmServer>)db.AlarmServers
                 .Include(e => e.AlarmPanels).FilterSoftDeleted()
-                .FilterGlobalByPermission(session, Permissions.ViewAlarm,
-                    Permissions.EditAlarmView)
+                .FilterGlobalByPermission(session, Permissions.View_AlarmServers,
+                    Permissions.Edit_AlarmServers)
                 .OptionalFilter(request.Filter))
                 .Select(e=> new RENBELIXAlarmServer()
                 {
@@ -384,7 +384,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
         /// <response code="404">Response: <see cref="GenericNotFoundResponse"/></response>
         /// <returns></returns>
         [HttpPut("/api/alarmServers/{Id}")]
-        [RequiresAccessToAnyPartition(Permissions.EditAlarmIntegrationPanels)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_AlarmServers)]
         [RequiresSysAdmin]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateAlarmServer([FromRoute] int id,
             [FromBody] GenericUpdateRequest request)
@@ -395,7 +395,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
             // Only servers the caller may edit with EditAlarmIntegrationPanels are found.
             var result = await db.AlarmServers.Where(a => a.Id == id)
                 .FilterSoftDeleted()
-                .FilterGlobalByPermission(session, Permissions.EditAlarmIntegrationPanels)
+                .FilterGlobalByPermission(session, Permissions.Edit_AlarmServers)
                 .FirstOrDefaultAsync();
             if (result == null)
             {
@@ -442,7 +442,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
             // There is no attribute here. Access comes only from filtering by
             // EditAlarmIntegrationPanels, and an inaccessible server returns not-found.
             var server = await db.RENBELIXAlarmServers.FilterSoftDeleted()
-                .FilterGlobalByPermission(session, Permissions.EditAlarmIntegrationPanels)
+                .FilterGlobalByPermission(session, Permissions.Edit_AlarmServers)
                 .FirstOrDefaultAsync(e=> e.Id == id);
 
             if (server == null)
@@ -498,7 +498,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
 
             // Access is limited by filtering on HardwareManageOBV3AlarmPanel.
             var server = await db.RENBELIXAlarmServers.FilterSoftDeleted()
-                .FilterGlobalByPermission(session, Permissions.HardwareManageOBV3AlarmPanel)
+                .FilterGlobalByPermission(session, Permissions.Edit_AlarmServers)
                 .FirstOrDefaultAsync(e => e.Id == id);
 
             if (server == null)
@@ -569,7 +569,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
             // The caller must hold AddAlarmIntegrationPanels on at least one partition that is not
             // deleted. Otherwise a validation error is returned instead of the queue.
             var anyPartition = await db.Partitions.FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.AddAlarmIntegrationPanels).AnyAsync(ct);
+                .FilterPartitionByPermission(session, Permissions.Add_AlarmServers).AnyAsync(ct);
 
 
             if (!anyPartition)

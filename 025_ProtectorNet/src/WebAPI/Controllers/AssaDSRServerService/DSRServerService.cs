@@ -123,7 +123,7 @@ namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService
                     // hidden by permission all yield the same not-found error.
                     Partition? partition = await db.Partitions.FilterSoftDeleted()
                                .BindCustomer(session.CustomerId)
-                               .FilterPartitionByPermission(session, Permissions.DSRAccessControl_ReadSettings)
+                               .FilterPartitionByPermission(session, Permissions.View_DSR)
                                .FirstOrDefaultAsync(e => e.Id == request.PartitionId, ct);
                     if (partition is null)
                         return ReturnNotFoundError(nameof(request.PartitionId), request.PartitionId);
@@ -206,7 +206,7 @@ namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService
                     var session = await GetAdminSession();
                     string result = "";
                     var dsr = db.AssaDSR.FilterSoftDeleted()
-                        .FilterActorByPermission(session, Permissions.DSRAccessControl_WriteSettings)
+                        .FilterActorByPermission(session, Permissions.Edit_DSR)
                         .Where(e => e.Id == dsrId).FirstOrDefault();
                     if (dsr is null)
                     {
@@ -249,7 +249,7 @@ namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService
                 var query = db.AssaDSR.FilterSoftDeleted()
                                         .Include(e => e.Partition)
                                         .Include(e=>e.Site)
-                                         .FilterActorByPermission(session, Permissions.DSRAccessControl_ReadSettings)
+                                         .FilterActorByPermission(session, Permissions.View_DSR)
                                          .OptionalFilter(request.Filter)
                                      .Select(x => new DSRListResponse
                                      {
@@ -296,7 +296,7 @@ namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService
                 var query = await db.AssaDSR.FilterSoftDeleted()
                      .Include(e => e.Partition)
                      .Include(e => e.Site)
-                      .FilterActorByPermission(session, Permissions.DSRAccessControl_ReadSettings)
+                      .FilterActorByPermission(session, Permissions.View_DSR)
                       .Where(e => e.Id == id)
                   .Select(x => new DSRListResponse
                   {
@@ -363,7 +363,7 @@ namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService
         {
             using MainDatabaseContext db = await GetDb();
             var session = await GetAdminSession();
-            var dsrAccessPoint= await db.DSRAccessPoint.FilterSoftDeleted().Where(e => e.Id == id).FilterDevicesByPermission(session, Permissions.DSRAccessControl_Assign).FirstOrDefaultAsync();
+            var dsrAccessPoint= await db.DSRAccessPoint.FilterSoftDeleted().Where(e => e.Id == id).FilterDevicesByPermission(session, Permissions.View_AccessPoints).FirstOrDefaultAsync();
             if (dsrAccessPoint is null)
                 return ReturnNotFoundError(nameof(id), id);
             var dsrLock=dsrAccessPoint as DSRAccessPoint;
@@ -376,7 +376,7 @@ namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService
             // below, rather than joined in the database.
             List<AccessPrivilegeGroup> apgs = await db.AccessPrivilegeGroups
                   .FilterSoftDeleted()
-                  .FilterActorByPermission(session, Permissions.DSRAccessControl_ViewProperty)
+                  .FilterActorByPermission(session, Permissions.View_DSR)
                   .ToListAsync();
             List<APGAssigment> result = new List<APGAssigment>();
             foreach (var assignment in assignments)
@@ -412,7 +412,7 @@ namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService
                 var customer = db.Customers.FirstOrDefault();
                 var session = await GetAdminSession();
                 var result = await db.AssaDSR.FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.DSRAccessControl_WriteSettings)
+                    .FilterActorByPermission(session, Permissions.Edit_DSR)
                     .Where(e => e.Id == id)
                     .FirstOrDefaultAsync();
                 if (result is null)
@@ -484,7 +484,7 @@ namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService
                 using (MainDatabaseContext db = await GetDb())
                 {
                     var session = await GetAdminSession();
-                    var dsrRecord = await db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, Permissions.DSRAccessControl_DeleteSettings)
+                    var dsrRecord = await db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Delete_DSR)
                         .Where(e => e.Id == id)
                                             .FirstOrDefaultAsync(ct);
 

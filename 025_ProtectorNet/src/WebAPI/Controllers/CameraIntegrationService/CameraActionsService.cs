@@ -81,7 +81,7 @@ public class CameraActionsService : SydeRo
         // the default snapshot time.
         var camera =
             await db.AllCameras.FilterSoftDeleted().Include(e => e.CameraIntegrator)
-                .FilterActorByPermission(session, Permissions.CameraViewData)
+                .FilterActorByPermission(session, Permissions.View_Cameras)
                 .FirstOrDefaultAsync(e => e.Id == cameraId);
         if (camera == null)
             return ReturnNotFoundError(nameof(cameraId), cameraId);
@@ -244,7 +244,7 @@ public class CameraActionsService : SydeRo
         // Only LocalCameras are queried, so other camera kinds return not-found here. The later
         // casts to Camera reach Id and CameraIntegratorId through the base type.
         var camera = await db.LocalCameras.FilterSoftDeleted().Include(e => e.Profiles).Include(e => e.CameraIntegrator)
-            .FilterActorByPermission(session, Permissions.CameraViewData)
+            .FilterActorByPermission(session, Permissions.View_Cameras)
             .FirstOrDefaultAsync(e => e.Id == cameraId);
 
         if (camera == null)
@@ -370,7 +370,7 @@ public class CameraActionsService : SydeRo
         // The permission here is CameraIntegratorManagement, applied to the recording server
         // itself rather than to a camera.
         var server = await db.RecordingServers.FilterSoftDeleted().Include(e => e.DiscoveryCredentials)
-            .FilterActorByPermission(session, Permissions.CameraIntegratorManagement).FirstOrDefaultAsync(e => e.Id == id);
+            .FilterActorByPermission(session, Permissions.Edit_Camera_Systems).FirstOrDefaultAsync(e => e.Id == id);
 
         if (server == null)
             return ReturnNotFoundError(nameof(id), id);
@@ -394,7 +394,7 @@ public class CameraActionsService : SydeRo
         var session = await GetAdminSession();
         // Resync, reboot and factory reset all require CameraIntegratorManagement on the camera
         // rather than a camera-control permission.
-        var camera = await db.AllCameras.FilterSoftDeleted().FilterActorByPermission(session, Permissions.CameraIntegratorManagement).FirstOrDefaultAsync(e => e.Id == cameraId);
+        var camera = await db.AllCameras.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Edit_Camera_Systems).FirstOrDefaultAsync(e => e.Id == cameraId);
         
         if (camera == null)
             return ReturnNotFoundError(nameof(cameraId), cameraId);
@@ -417,7 +417,7 @@ public class CameraActionsService : SydeRo
     {
         await using var db = await GetDb();
         var session = await GetAdminSession();
-        var camera = await db.AllCameras.FilterSoftDeleted().FilterActorByPermission(session, Permissions.CameraIntegratorManagement).FirstOrDefaultAsync(e => e.Id == cameraId);
+        var camera = await db.AllCameras.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Edit_Camera_Systems).FirstOrDefaultAsync(e => e.Id == cameraId);
         
         if (camera == null)
             return ReturnNotFoundError(nameof(cameraId), cameraId);
@@ -442,7 +442,7 @@ public class CameraActionsService : SydeRo
         var session = await GetAdminSession();
         // Same lookup and id resolution as resync and reboot. Only the command and the hardReset
         // flag differ.
-        var camera = await db.AllCameras.FilterSoftDeleted().FilterActorByPermission(session, Permissions.CameraIntegratorManagement).FirstOrDefaultAsync(e => e.Id == cameraId);
+        var camera = await db.AllCameras.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Edit_Camera_Systems).FirstOrDefaultAsync(e => e.Id == cameraId);
         if (camera == null)
             return ReturnNotFoundError(nameof(cameraId), cameraId);
 

@@ -102,7 +102,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             var server = await db
                 .RecordingServers
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.CameraIntegratorModify)
+                .FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
                 .FirstOrDefaultAsync(e => e.Id == request.RecordingServerId);
             if (server == null)
                 return ReturnNotFoundError(nameof(request.RecordingServerId), request.RecordingServerId);
@@ -174,7 +174,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // its analytics loaded.
             var profiles = await db.RecordingServers
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.CameraIntegratorModify)
+                .FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
                 .SelectMany(e => e.Cameras)
                 .Where(e => e.Id == cameraId)
                 .FilterSoftDeleted()
@@ -205,7 +205,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                 .SelectMany(e => e.Cameras)
                 .Include(e => e.CameraIntegrator)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.CameraIntegratorModify)
+                .FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
                 .Where(e => e.Id == cameraId).FirstOrDefaultAsync();
             if (camera == null)
                 return ReturnNotFoundError(nameof(cameraId), cameraId);
@@ -244,7 +244,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                 .RecordingServers
                 .AsSplitQuery()
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.CameraIntegratorModify)
+                .FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
                 .SelectMany(e => e.Cameras)
                 .Where(e => e.Id == cameraId)
                 .OfType<LocalCamera>()
@@ -287,7 +287,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // below edit entities the final `SaveChangesAsync` will persist.
             var camera = await db.RecordingServers
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.CameraIntegratorModify)
+                .FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
                 .SelectMany(e => e.Cameras)
                 .OfType<LocalCamera>()
                 .Include(e => e.VideoSources)

@@ -195,7 +195,7 @@ public class CameraSnapshotService : SydeRo
         var db = await GetDb();
         try
         {
-            var server = await db.RecordingServers.FilterSoftDeleted().FilterActorByPermission(session, Permissions.RecordingServersView).FirstOrDefaultAsync(e => e.Id == recordingServerId);
+            var server = await db.RecordingServers.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Camera_Systems).FirstOrDefaultAsync(e => e.Id == recordingServerId);
             if (server == null) return ReturnNotFoundError(nameof(recordingServerId), recordingServerId);
 
             var stats = await db.CameraSnapshots.Where(e => e.Camera.DeletedOn == null && e.Camera.CameraIntegratorId == server.Id && e.CameraId != null)
@@ -218,7 +218,7 @@ public class CameraSnapshotService : SydeRo
     /// </summary>
     /// <returns>Usage and limit in bytes.</returns>
     [HttpGet("/api/Snapshots/Usage")]
-    [RequiresAccessToAnyPartition(Permissions.CustomerView)]
+    [RequiresAccessToAnyPartition(Permissions.View_Camera_Systems)]
     [ProducesResponseType(200)]
     [ProducesResponseType(404)]
     public async Task<ActionResult<SnapshotUsageResponse>> GetSnapshotUsage(CancellationToken cancellationToken)
@@ -247,7 +247,7 @@ public class CameraSnapshotService : SydeRo
     /// </summary>
     /// <returns>The number of snapshot rows removed.</returns>
     [HttpDelete("/api/Snapshots")]
-    [RequiresAccessToAnyPartition(Permissions.CustomerView)]
+    [RequiresAccessToAnyPartition(Permissions.View_Camera_Systems)]
     [ProducesResponseType(200)]
     public async Task<ActionResult<GenericUpdateResponse>> PurgeSnapshots([FromQuery] int? cameraId, [FromQuery] int? intercomId,
         [FromQuery] DateTime? olderThan)

@@ -67,14 +67,14 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             var session = await GetAdminSession();
             // FilterActorByPermission always requires View and also applies the optional route
             // permission; OptionalFilter then narrows by the request's filter, if any.
-            var query = db.RecordingSchedules.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View, permission).OptionalFilter(request.Filter);
+            var query = db.RecordingSchedules.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Recording_Schedules, permission).OptionalFilter(request.Filter);
             // Name ascending is passed as the default ordering; time spans are not loaded for list
             // results.
             var result = await DefaultPagedResponse(query, request, ct, new OrderByDefinition(OrderByDirection.Asc, nameof(RecordingSchedule.Name)));
             return new OkObjectResult(result);
         }
 
-        [RequiresAccessToAnyPartition(Permissions.View)]
+        [RequiresAccessToAnyPartition(Permissions.View_Recording_Schedules)]
         [HttpGet("/api/RecordingSchedules/{Id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -88,14 +88,14 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                 .Include(e => e.TimeSpans)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
-                .FilterActorByPermission(session, Permissions.View)
+                .FilterActorByPermission(session, Permissions.View_Recording_Schedules)
                 .FirstOrDefaultAsync(ct);
             // A record hidden by permissions gets the same 404 as one that does not exist.
             if (query == null) return ReturnNotFoundError(nameof(id), id);
             return new OkObjectResult(new GenericFindResponse<RecordingSchedule>(query));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.Update)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Recording_Schedules)]
         [HttpPut("/api/RecordingSchedules/{Id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -106,7 +106,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             var session = await GetAdminSession();
             var result = await db.RecordingSchedules
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.Update)
+                .FilterActorByPermission(session, Permissions.Edit_Recording_Schedules)
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();
             if (result == null) return ReturnNotFoundError(nameof(id), id);
@@ -133,7 +133,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             return Ok(new GenericUpdateResponse(id, changes));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.Update)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Recording_Schedules)]
         [HttpPut("/api/RecordingSchedules/{Id}/TimeSpans")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -145,7 +145,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             var result = await db.RecordingSchedules
                 .Include(e => e.TimeSpans)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.Update)
+                .FilterActorByPermission(session, Permissions.Edit_Recording_Schedules)
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();
             if (result == null) return ReturnNotFoundError(nameof(id), id);
@@ -194,7 +194,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             return Ok(new GenericUpdateResponse(id, changes));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.Delete)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Recording_Schedules)]
         [HttpDelete("/api/RecordingSchedules/{Id}")]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteRecordingSchedule([FromRoute] int id)
         {
@@ -202,7 +202,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             var session = await GetAdminSession();
             var result = await db.RecordingSchedules
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.Delete)
+                .FilterActorByPermission(session, Permissions.Delete_Recording_Schedules)
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();
             if (result == null) return ReturnNotFoundError(nameof(id), id);
@@ -228,7 +228,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             return Ok(new GenericDeleteResponse(id));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.Create)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Recording_Schedules)]
         [HttpPost("/api/RecordingSchedules")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -246,7 +246,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                 return result;
             // Every partition listed must pass the Create-permission partition check before any
             // record is built.
-            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Create))
+            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Recording_Schedules))
                 return await ReturnValidationError(request, new ValidationResult(Lang.Validation.PartitionRequired));
 
             var list = new List<RecordingSchedule>();

@@ -117,7 +117,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // A server that exists but is outside the caller's ReadCameraSystems rights gives the
             // same not-found result as a missing id.
             var server = await db.RecordingServers.Include(e => e.DiscoveryCredentials).FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ReadCameraSystems).FirstOrDefaultAsync(e => e.Id == id);
+                .FilterActorByPermission(session, Permissions.View_Camera_Systems).FirstOrDefaultAsync(e => e.Id == id);
 
             if (server == null)
                 return ReturnNotFoundError(nameof(id), id);
@@ -241,7 +241,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             using var db = await GetDb();
 
             var server = await db.RecordingServers.Include(e => e.DiscoveryCredentials).Include(e => e.Partition).FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ModifyCameraSystems).FirstOrDefaultAsync(e => e.Id == id);
+                .FilterActorByPermission(session, Permissions.Edit_Camera_Systems).FirstOrDefaultAsync(e => e.Id == id);
 
             if (server == null)
                 return ReturnNotFoundError(nameof(id), id);
@@ -291,7 +291,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             using var db = await GetDb();
 
             var server = await db.RecordingServers.Include(e => e.DiscoveryCredentials).Include(e => e.Partition).FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ModifyCameraSystems).FirstOrDefaultAsync(e => e.Id == id);
+                .FilterActorByPermission(session, Permissions.Edit_Camera_Systems).FirstOrDefaultAsync(e => e.Id == id);
 
             // Check we have control of the existing recording server
             if (server == null)
@@ -353,7 +353,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                 return validationResult;
 
             var server = await db.RecordingServers.Include(e => e.DiscoveryCredentials).Include(e => e.Partition).FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.ModifyCameraSystems).FirstOrDefaultAsync(e => e.Id == id);
+                    .FilterActorByPermission(session, Permissions.Edit_Camera_Systems).FirstOrDefaultAsync(e => e.Id == id);
 
             // Check valid server id
             if (server == null)

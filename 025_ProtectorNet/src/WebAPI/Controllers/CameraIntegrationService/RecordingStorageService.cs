@@ -98,7 +98,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // filtered out after the flattening.
             var query = await db.RecordingServers
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, Permissions.ManageVMS)
+                        .FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
                         .Where(e => e.Id == recordingServerId)
                         .SelectMany(e => e.Storage)
                         .FilterSoftDeleted()
@@ -117,7 +117,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // the disk list itself comes from the live session.
             var server = await db.RecordingServers
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ManageVMS)
+                .FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
                 .Where(e => e.Id == recordingServerId)
                 .FirstOrDefaultAsync();
 
@@ -147,7 +147,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             var server = await db.RecordingServers
                 .FilterSoftDeleted()
                 .Include(e => e.Cameras)
-                .FilterActorByPermission(session, Permissions.ManageVMS)
+                .FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
                 .Where(e => e.Id == recordingServerId)
                 .FirstOrDefaultAsync();
 
@@ -197,7 +197,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // still returns Ok and wraps whatever FirstOrDefaultAsync returned.
             var query = await db.RecordingServers
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ManageVMS)
+                .FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
                 .SelectMany(e => e.Storage)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(e => e.Id == id);
@@ -216,7 +216,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
 
             var server = await db.RecordingServers
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ManageVMS)
+                .FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
                 .Where(e => e.Id == recordingServerId)
                 .FirstOrDefaultAsync();
 
@@ -314,7 +314,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // returns not found.
             var storage = await db.RecordingServers
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ManageVMS)
+                .FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
                 .SelectMany(e => e.Storage)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(e => e.Id == id);
@@ -377,7 +377,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
 
             var storage = await db.RecordingServers
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ManageVMS)
+                .FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
                 .SelectMany(e => e.Storage)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(e => e.Id == id);
@@ -466,7 +466,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // resync is sent.
             var storage = await db.RecordingServers
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ManageVMS)
+                .FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
                 .SelectMany(e => e.Storage)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(e => e.Id == storageId);

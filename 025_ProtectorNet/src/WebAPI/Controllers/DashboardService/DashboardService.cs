@@ -40,7 +40,7 @@ public class DashboardService : SydeRo
         try
         {
             var session = await GetAdminSession();
-            var query = db.DashboardLayouts.Include(e => e.Administrators).FilterGlobalByPermission(session, Permissions.DashboardList).FilterSoftDeleted();
+            var query = db.DashboardLayouts.Include(e => e.Administrators).FilterGlobalByPermission(session, Permissions.View_Dashboards).FilterSoftDeleted();
             query = isGlobal ? query.Where(e => e.IsGlobal) : query.Where(e => e.IsGlobal || e.Administrators.Any(f=>f.AdministratorId == session.AdministratorId));
             query = query.OptionalFilter(request.Filter);
 
@@ -64,7 +64,7 @@ public class DashboardService : SydeRo
             var session = await GetAdminSession();
 
             var result = await db.DashboardLayouts.Include(e => e.Administrators).Include(e=>e.Widgets)
-                .FilterGlobalByPermission(session, Permissions.DashboardList)
+                .FilterGlobalByPermission(session, Permissions.View_Dashboards)
                 .Where(e => e.IsGlobal || e.Administrators.Any(f => f.AdministratorId == session.AdministratorId))
                 .FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync(ct);
 
@@ -123,7 +123,7 @@ public class DashboardService : SydeRo
             int? dashboardId = admin.DefaultDashboardId;
             if (dashboardId is null || dashboardId == 0) dashboardId = await db.Customers.Where(e => e.Id == session.CustomerId).Select(e => e.DefaultDashboardId).FirstOrDefaultAsync(ct);
 
-            var result = await db.DashboardLayouts.Include(e=>e.Widgets).FilterGlobalByPermission(session, Permissions.DashboardList)
+            var result = await db.DashboardLayouts.Include(e=>e.Widgets).FilterGlobalByPermission(session, Permissions.View_Dashboards)
                                                .FilterSoftDeleted().Where(e => e.Id == dashboardId).FirstOrDefaultAsync(ct);
 
             // Check if this customer has no dashboards, in which case we'll just go ahead and create one.
@@ -168,7 +168,7 @@ public class DashboardService : SydeRo
         try
         {
             var session = await GetAdminSession();
-            var perm = request.IsGlobal ? Permissions.DashboardCreateGlobal : Permissions.DashboardCreate;
+            var perm = request.IsGlobal ? Permissions.Add_Global_Dashboards : Permissions.Add_Admin_Dashboards;
             if (!session.HasPermission(perm))
             {
                 return await ReturnValidationError(request, new ValidationResult($"{Validation.PermissionNotAssigned}"));
@@ -225,7 +225,7 @@ public class DashboardService : SydeRo
 
             db.DashboardLayouts.Add(dashboard);
             await _adminActivityFactory.SaveLinked(db, dashboard, ActivityType.Added);
-            await db.InclusiveAdd(session, _privilegeCache, Permissions.DashboardCreateGlobal, dashboard);
+            await db.InclusiveAdd(session, _privilegeCache, Permissions.Add_Global_Dashboards, dashboard);
 
             return new OkObjectResult(new GenericAddResponse
             {
@@ -248,14 +248,14 @@ public class DashboardService : SydeRo
         try
         {
             var isGlobal = await db.DashboardLayouts.FilterSoftDeleted().Where(e => e.Id == id).Select(e => e.IsGlobal).FirstOrDefaultAsync();
-            var perm = isGlobal ? Permissions.DashboardUpdateGlobal : Permissions.DashboardUpdate;
+            var perm = isGlobal ? Permissions.Edit_Global_Dashboards : Permissions.Edit_Admin_Dashboards;
 
             var dashboard = await db.DashboardLayouts.Include(e=>e.Widgets).Include(e => e.Administrators).FilterGlobalByPermission(session, perm).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id);
             if (dashboard is null) return ReturnNotFoundError(nameof(id), id);
 
             if (!dashboard.IsGlobal && !dashboard.Administrators.Any(e=>e.AdministratorId == session.AdministratorId)) return ReturnNotFoundError(nameof(id), id);
 
-            if (request.IsGlobal && !dashboard.IsGlobal && !session.HasPermission(Permissions.DashboardUpdateGlobal))
+            if (request.IsGlobal && !dashboard.IsGlobal && !session.HasPermission(Permissions.Edit_Global_Dashboards))
             {
                 return await ReturnValidationError(request, new ValidationResult($"{Validation.PermissionNotAssigned}"));
             }
@@ -308,7 +308,7 @@ public class DashboardService : SydeRo
         try
         {
             var isGlobal = await db.DashboardLayouts.FilterSoftDeleted().Where(e => e.Id == id).Select(e => e.IsGlobal).FirstOrDefaultAsync();
-            var perm = isGlobal ? Permissions.DashboardUpdateGlobal : Permissions.DashboardUpdate;
+            var perm = isGlobal ? Permissions.Edit_Global_Dashboards : Permissions.Edit_Admin_Dashboards;
 
             var dashboard = await db.DashboardLayouts.Include(e => e.Administrators).FilterGlobalByPermission(session, perm).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id);
             if (dashboard is null) return ReturnNotFoundError(nameof(id), id);
@@ -335,7 +335,7 @@ public class DashboardService : SydeRo
         try
         {
             var isGlobal = await db.DashboardLayouts.FilterSoftDeleted().Where(e => e.Id == id).Select(e => e.IsGlobal).FirstOrDefaultAsync();
-            var perm = isGlobal ? Permissions.Delete_Global_Dashboards : Permissions.DashboardDelete;
+            var perm = isGlobal ? Permissions.Delete_Global_Dashboards : Permissions.Delete_Admin_Dashboards;
 
             var dashboard = await db.DashboardLayouts.Include(e => e.Administrators).FilterGlobalByPermission(session, perm).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id);
             if (dashboard is null) return ReturnNotFoundError(nameof(id), id);

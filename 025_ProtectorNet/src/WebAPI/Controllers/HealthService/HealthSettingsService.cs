@@ -40,7 +40,7 @@ public class HealthSettingsService : SydeRo
   }
 
   [HttpPut("/api/HealthSettings/{type}")]
-  [RequiresAccessToAnyPartition(Permissions.HealthSettingsManage)]
+  [RequiresAccessToAnyPartition(Permissions.Edit_Health_Settings)]
   public async Task<IActionResult> UpdateHealthSetting([FromRoute] HealthIssueType type, [FromBody] HealthSettings healthIssue)
   {
     var session = await GetAdminSession();

@@ -36,7 +36,7 @@ public class HolidayTemplateService : SydeRo
     {
     }
 
-    [RequiresAccessToAnyPartition(Permissions.CreateEditHolidayTemplate)]
+    [RequiresAccessToAnyPartition(Permissions.Add_Holidays)]
     [HttpGet("/api/Holidays/Templates")]
     public async Task<ActionResult<GenericPagedResponse<HolidayTemplate>>> QueryHolidayTemplates([FromQuery] GenericPagedRequest<HolidayTemplate> request)
     {
@@ -54,7 +54,7 @@ public class HolidayTemplateService : SydeRo
         return new OkObjectResult(response);
     }
 
-    [RequiresAccessToAnyPartition(Permissions.CreateEditHolidayTemplate)]
+    [RequiresAccessToAnyPartition(Permissions.Add_Holidays)]
     [HttpPost("/api/Holidays/Templates")]
     public async Task<ActionResult<GenericAddResponse>> AddHolidayTemplate([FromBody] AddHolidayTemplate request)
     {
@@ -73,7 +73,7 @@ public class HolidayTemplateService : SydeRo
         // Loads only the requested partitions that pass the permission filter; any id missing from
         // this list fails the loop below.
         var partitionsSelected = await db.Partitions
-            .FilterPartitionByPermission(session, Permissions.CreateEditHolidayTemplate)
+            .FilterPartitionByPermission(session, Permissions.Add_Holidays)
             .FilterSoftDeleted()
             .Where(a => partitions.Contains(a.Id))
             .ToListAsync();
@@ -114,7 +114,7 @@ public class HolidayTemplateService : SydeRo
         });
     }
 
-    [RequiresAccessToAnyPartition(Permissions.CreateEditHolidayTemplate)]
+    [RequiresAccessToAnyPartition(Permissions.Add_Holidays)]
     [HttpPut("/api/Holidays/Templates/{id}")]
     public async Task<ActionResult<GenericUpdateResponse>> UpdateHolidayTemplate([FromRoute] int id, [FromBody] AddHolidayTemplate request)
     {
@@ -144,7 +144,7 @@ public class HolidayTemplateService : SydeRo
         });
     }
 
-    [RequiresAccessToAnyPartition(Permissions.CreateEditHolidayTemplate)]
+    [RequiresAccessToAnyPartition(Permissions.Add_Holidays)]
     [HttpDelete("/api/Holidays/Templates/{id}")]
     public async Task<ActionResult<GenericDeleteResponse>> DeleteHolidayTemplate([FromRoute] int id)
     {

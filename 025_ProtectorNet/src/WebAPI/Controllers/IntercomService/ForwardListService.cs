@@ -79,7 +79,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                     session, 
                     e => e.PartitionId, // the first paramemter is the property to filter tenants by (normal scope)
                     e => e.Id,          // the second paramemter is the property to filter global privileges by
-                    Permissions.ManageSecurityEvents, // this specifies which privilege to use to check if session is authorized to access ALL entities in staff context
+                    Permissions.View_Forward_Lists, // this specifies which privilege to use to check if session is authorized to access ALL entities in staff context
                     permission)                  // this specifies which privilege to use as override for normal context (only applies if not null)
                 .OptionalFilter(request.Filter);
 
@@ -105,7 +105,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                     session,
                     e => e.PartitionId, // the first paramemter is the property to filter tenants by (normal scope)
                     e => e.Id,          // the second paramemter is the property to filter global privileges by
-                    Permissions.ManageSecurityEvents, // this specifies which privilege to use to check if session is authorized to access ALL entities in staff context
+                    Permissions.View_Forward_Lists, // this specifies which privilege to use to check if session is authorized to access ALL entities in staff context
                     null)
                 .FirstOrDefaultAsync(e => e.Id == id, ct);
             // A null result covers a missing id, a soft-deleted list and a list the session may
@@ -137,7 +137,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                     session,
                     e => e.PartitionId, // the first paramemter is the property to filter tenants by (normal scope)
                     e => e.Id,          // the second paramemter is the property to filter global privileges by
-                    Permissions.ManageForwardLists, // this specifies which privilege to use to check if session is authorized to access ALL entities in staff context
+                    Permissions.Edit_Forward_Lists, // this specifies which privilege to use to check if session is authorized to access ALL entities in staff context
                     null)
                 .FirstOrDefaultAsync(e => e.Id == id);
             if (result == null)
@@ -276,7 +276,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                     // AdministratorId.
                     var admin = await db.Administrators
                         .FilterSoftDeleted()
-                        .FilterGlobalByPermission(session, Permissions.ManageAdmins)
+                        .FilterGlobalByPermission(session, Permissions.View_Administrators)
                         .FirstOrDefaultAsync(e => e.Id == number.AdministratorId.Value);
                     if (admin == null)
                         return BaseController.ReturnNotFoundError(nameof(number.AdministratorId), number.AdministratorId.Value);
@@ -307,7 +307,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                             session,
                             e => e.PartitionId,
                             e => e.UserId,
-                            Permissions.ManageUsers,
+                            Permissions.View_Users,
                             null)
                         .Select(a => a.User)
                         .FilterSoftDeleted()
@@ -333,7 +333,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                     // ManageSecurityGroups privilege.
                     var securityGroup = await db.SecurityGroups
                         .FilterSoftDeleted()
-                        .FilterGlobalByPermission(session, Permissions.ManageSecurityGroups)
+                        .FilterGlobalByPermission(session, Permissions.View_SecurityGroups)
                         .FirstOrDefaultAsync(e => e.Id == number.SecurityGroupId.Value);
                     if (securityGroup == null)
                         return BaseController.ReturnNotFoundError(nameof(number.SecurityGroupId), number.SecurityGroupId.Value);

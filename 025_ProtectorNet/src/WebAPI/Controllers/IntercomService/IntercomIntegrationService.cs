@@ -57,7 +57,7 @@ public class IntercomIntegrationService : SydeRo
     /// Models are listed for any admin with IntercomsManage in at least one partition; no database
     /// access is involved.
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.IntercomsManage)]
+    [RequiresAccessToAnyPartition(Permissions.View_Intercoms)]
     [HttpGet("/api/IntercomIntegrations/Models")]
     public ActionResult<GenericListResponse<IntercomModel>> QueryIntercomModels([FromServices] IntercomModelManager modelManager)
     {
@@ -109,7 +109,7 @@ public class IntercomIntegrationService : SydeRo
         HCCustomSession session = await GetAdminSession();
         // Unlike the read endpoints, this lookup also requires IntercomsManage for the intercom's
         // partition before the integration can be edited.
-        IntercomIntegration? result = await db.Intercoms.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.IntercomsManage).Select(e => e.Integration).Where(e => e.Id == id).FirstOrDefaultAsync();
+        IntercomIntegration? result = await db.Intercoms.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms).Select(e => e.Integration).Where(e => e.Id == id).FirstOrDefaultAsync();
         if (result == null) return ReturnNotFoundError(nameof(id), id);
             
         // Binding must come before Validate so the new values are the ones checked; a failed
@@ -204,7 +204,7 @@ public class IntercomIntegrationService : SydeRo
             
         // The server must be non-deleted and visible under RSView; otherwise the id is reported as
         // not found.
-        RecordingServer? plainRS = await db.RecordingServers.FilterSoftDeleted().FilterActorByPermission(session, Permissions.RSView).Where(e => e.Id == request.RecordingServerId).FirstOrDefaultAsync();
+        RecordingServer? plainRS = await db.RecordingServers.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Camera_Systems).Where(e => e.Id == request.RecordingServerId).FirstOrDefaultAsync();
         if (plainRS == null) return ReturnNotFoundError(nameof(request.RecordingServerId), request.RecordingServerId);
         if (_recordingSessionStore.TryGetSession(session.TenantId, plainRS.Id, out var iSession) &&
             iSession is RecordingSession recordingSession)

@@ -45,14 +45,14 @@ public partial class IntercomService
             return NotFound();
         }
 
-        Site? site = await db.Sites.FilterSoftDeleted().FilterActorByPermission(mySession, Permissions.ReadSiteTree)
+        Site? site = await db.Sites.FilterSoftDeleted().FilterActorByPermission(mySession, Permissions.View_Sites)
          .FirstOrDefaultAsync(e => e.Id == request.SiteId);
         if (site == null)
         {
             return await ReturnValidationError(request, new(Validation.SiteNotFound));
         }
 
-        RecordingServer? recordingServer = await db.RecordingServers.FilterSoftDeleted().FilterActorByPermission(mySession, Permissions.ReadAndCameraControl)
+        RecordingServer? recordingServer = await db.RecordingServers.FilterSoftDeleted().FilterActorByPermission(mySession, Permissions.View_Camera_Systems)
             .FirstOrDefaultAsync(e => e.Id == request.RecordingServerId);
         if (recordingServer == null)
         {
@@ -121,7 +121,7 @@ public partial class IntercomService
             // recording server's partition. The first failing door ends the request before
             // anything is added to the context. Repeated door ids are not rejected, and each one
             // adds its own association.
-            if (!(await db.Doors.FilterSoftDeleted().FilterDevicesByPermission<DoorBase, HardwarePanel>(mySession, Permissions.ReadAndControl, Permissions.ReadSiteTree)
+            if (!(await db.Doors.FilterSoftDeleted().FilterDevicesByPermission<DoorBase, HardwarePanel>(mySession, Permissions.View_Doors, Permissions.View_Sites)
                 .AnyAsync(e => e.ParentPanel.PartitionId == recordingServer.PartitionId && e.Id == door.Id)))
             {
                 return await ReturnValidationError($"Door {door.Id} does not exist");
@@ -135,7 +135,7 @@ public partial class IntercomService
         {
             // These elevator checks follow the same rules as the door checks, but use the
             // elevator-control permission.
-            if (!(await db.Elevators.FilterSoftDeleted().FilterDevicesByPermission<Elevator, ElevatorPanel>(mySession, Permissions.ReadAndElevatorControl, Permissions.ReadSiteTree)
+            if (!(await db.Elevators.FilterSoftDeleted().FilterDevicesByPermission<Elevator, ElevatorPanel>(mySession, Permissions.View_Elevators, Permissions.View_Sites)
                 .AnyAsync(e => e.ParentPanel.PartitionId == recordingServer.PartitionId && e.Id == elevator.Id)))
             {
                 return await ReturnValidationError($"Elevator {elevator.Id} does not exist");

@@ -99,7 +99,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             var query = db.Intercoms
                 .Include(e => e.Site)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Modify_System, permission);
+                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms, permission);
 
             // Filters through the integration navigation, so only intercoms whose integration
             // points at this recording server remain.
@@ -156,7 +156,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             // cannot tell a hidden intercom from one that does not exist.
             var intercom = await db.Intercoms
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Modify_System)
+                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms)
                 .FirstOrDefaultAsync(x => x.Id == id, ct);
 
             if (intercom == null)
@@ -176,7 +176,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             var intercom = await db.Intercoms
                 .Include(e=>e.Integration)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Modify_System)
+                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms)
                 .FirstOrDefaultAsync(x => x.Id == id, ct);
 
             if (intercom == null)
@@ -204,7 +204,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             // site's partition.
             var intercom = await db.Intercoms
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, e => e.Integration.RecordingServer.PartitionId, e => e.Id, Permissions.Operate_View_Cameras)
+                .FilterActorByPermission(session, e => e.Integration.RecordingServer.PartitionId, e => e.Id, Permissions.View_Intercom_CallLog)
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync(ct);
 
@@ -290,7 +290,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             var intercom = await db.Intercoms
                 .Include(e => e.Doors)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Modify_System)
+                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms)
                 .FirstOrDefaultAsync(x => x.Id == id, ct);
 
             if (intercom == null)
@@ -312,7 +312,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             var intercom = await db.Intercoms
                 .Include(e => e.Elevators)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, e=>e.Site.PartitionId, e => e.Id, Permissions.Modify_System)
+                .FilterActorByPermission(session, e=>e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms)
                 .FirstOrDefaultAsync(x => x.Id == id, ct);
 
             if (intercom == null)

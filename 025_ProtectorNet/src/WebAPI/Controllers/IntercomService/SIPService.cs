@@ -67,7 +67,7 @@ public class SIPService : SydeRo
         RecordingServer? recordingServer = await db.RecordingServers
             .Include(e => e.SIPService)
             .ThenInclude(e => e.Hosts)
-            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.RecordingServerIntercom, permission)
+            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_SIP_Config, permission)
             .Where(e => e.Id == recordingServerId).FirstOrDefaultAsync(ct);
         if (recordingServer == null) return ReturnNotFoundError(nameof(recordingServerId), recordingServerId);
 
@@ -133,7 +133,7 @@ public class SIPService : SydeRo
         RecordingServer? recordingServer = await db.RecordingServers
             .Include(e => e.SIPService)
             .ThenInclude(e => e.Hosts)
-            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.RecordingServerIntercom, permission)
+            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_SIP_Config, permission)
             .Where(e => e.Id == recordingServerId).FirstOrDefaultAsync(ct);
         if (recordingServer == null) return ReturnNotFoundError(nameof(recordingServerId), recordingServerId);
 
@@ -158,7 +158,7 @@ public class SIPService : SydeRo
         //SIP accepts privileged permission
         RecordingServer? result = await db.RecordingServers
             .Include(e => e.SIPService).ThenInclude(e => e.Hosts)
-            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.RecordingServerIntercom)
+            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_SIP_Config)
             .Where(e => e.Id == recordingServerId)
             .FirstOrDefaultAsync();
         if (result == null) return ReturnNotFoundError(nameof(recordingServerId), recordingServerId);
@@ -226,7 +226,7 @@ public class SIPService : SydeRo
         //SIP accepts privileged permission
         RecordingServer? result = await db.RecordingServers
             .Include(e => e.SIPService).ThenInclude(e => e.Hosts)
-            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.RecordingServerIntercom)
+            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_SIP_Config)
             .Where(e => e.Id == recordingServerId)
             .FirstOrDefaultAsync();
         if (result == null) return ReturnNotFoundError(nameof(recordingServerId), recordingServerId);
@@ -278,7 +278,7 @@ public class SIPService : SydeRo
         //SIP accepts privileged permission
         RecordingServer? result = await db.RecordingServers
             .Include(e => e.SIPService).ThenInclude(e => e.Hosts)
-            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.RecordingServerIntercom)
+            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_SIP_Config)
             .Where(e => e.Id == recordingServerId)
             .FirstOrDefaultAsync();
         if (result == null) return ReturnNotFoundError(nameof(recordingServerId), recordingServerId);
@@ -334,7 +334,7 @@ public class SIPService : SydeRo
         //SIP accepts privileged permission
         RecordingServer? result = await db.RecordingServers
             .Include(e => e.SIPService).ThenInclude(e => e.Hosts)
-            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.RecordingServerIntercom)
+            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_SIP_Config)
             .Where(e => e.Id == recordingServerId)
             .FirstOrDefaultAsync();
         if (result == null) return ReturnNotFoundError(nameof(recordingServerId), recordingServerId);

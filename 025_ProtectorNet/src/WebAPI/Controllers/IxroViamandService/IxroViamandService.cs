@@ -69,7 +69,7 @@ public class IxroViamandService : SydeRo
     public async Task<IActionResult> ArmPartitionAsync([FromBody] ArmPartitionRequest request)
     {
         return await PartitionCommandAsync(request,
-            Permissions.ArmDisarmAlarmingGroup,
+            Permissions.Arm_Disarm_Partition,
             (ixroViamand, partition) =>
                 ixroViamand.ArmPartitionAsync(partition.AlarmPanel, partition, request.State));
     }
@@ -78,7 +78,7 @@ public class IxroViamandService : SydeRo
     public async Task<IActionResult> DisarmPartitionAsync([FromBody] AlarmPartitionCommandRequest request)
     {
         return await PartitionCommandAsync(request,
-            Permissions.ArmDisarmAlarmingGroup,
+            Permissions.Arm_Disarm_Partition,
             (ixroViamand, partition) =>
                 ixroViamand.DisarmPartitionAsync(partition.AlarmPanel, partition));
     }
@@ -90,7 +90,7 @@ public class IxroViamandService : SydeRo
     public async Task<IActionResult> ActivateCommandOutputAsync([FromBody] ActivateAlarmOutputRequest request)
     {
         return await PartitionCommandAsync(request,
-            Permissions.AccessAlarmingGroup,
+            Permissions.Perform_AlarmPartition_Actions,
             (ixroViamand, partition) =>
                 ixroViamand.ActivateCommandOutputAsync(partition.AlarmPanel, partition, request.OutputIndex,
                     request.State));
@@ -100,7 +100,7 @@ public class IxroViamandService : SydeRo
     public async Task<IActionResult> ActivateAlarmAsync([FromBody] ActivateAlarmRequest request)
     {
         return await PartitionCommandAsync(request,
-            Permissions.AccessAlarmingGroup,
+            Permissions.Perform_AlarmPartition_Actions,
             (ixroViamand, partition) =>
                 ixroViamand.ActivateAlarmAsync(partition.AlarmPanel, partition, request.Type));
     }
@@ -109,7 +109,7 @@ public class IxroViamandService : SydeRo
     public async Task<IActionResult> SilenceAlarmAsync([FromBody] AlarmPartitionCommandRequest request)
     {
         return await PartitionCommandAsync(request,
-            Permissions.AccessAlarmingGroup,
+            Permissions.Perform_AlarmPartition_Actions,
             (ixroViamand, partition) =>
                 ixroViamand.SilenceAlarmAsync(partition.AlarmPanel, partition)
         );
@@ -119,7 +119,7 @@ public class IxroViamandService : SydeRo
     public async Task<IActionResult> SetDoorChimeStateAsync([FromBody] AlarmPartitionCommandRequest request)
     {
         return await PartitionCommandAsync(request,
-            Permissions.AccessAlarmingGroup,
+            Permissions.Perform_AlarmPartition_Actions,
             (ixroViamand, partition) =>
                 ixroViamand.SilenceAlarmAsync(partition.AlarmPanel, partition)
         );
@@ -132,7 +132,7 @@ public class IxroViamandService : SydeRo
     public async Task<IActionResult> KeyPressed([FromBody] KeyPressedRequest request)
     {
         return await PartitionCommandAsync(request,
-            Permissions.AccessAlarmingGroup,
+            Permissions.Perform_AlarmPartition_Actions,
             (ixroViamand, partition) =>
                 ixroViamand.KeyPressed(partition.AlarmPanel, partition, request.Key)
         );
@@ -146,7 +146,7 @@ public class IxroViamandService : SydeRo
     public async Task<IActionResult> BypassZoneAsync([FromBody] BypassZoneRequest request)
     {
         return await ZoneCommandAsync(request,
-            Permissions.ManageAlarmingGroup,
+            Permissions.Bypass_Zone,
             (ixroViamand, partition, zone) =>
                 ixroViamand.BypassZoneAsync(partition.AlarmPanel, partition, zone, request.Bypass)
         );
@@ -156,7 +156,7 @@ public class IxroViamandService : SydeRo
     public async Task<IActionResult> SetZoneBypassEnableAsync([FromBody] SetZoneBypassEnableRequest request)
     {
         return await ZoneCommandAsync(request,
-            Permissions.AccessAlarmingGroup,
+            Permissions.Perform_AlarmPartition_Actions,
             (ixroViamand, partition, zone) =>
                 ixroViamand.SetZoneBypassEnableAsync(partition.AlarmPanel, partition, zone, request.Enable)
         );
@@ -166,7 +166,7 @@ public class IxroViamandService : SydeRo
     public async Task<IActionResult> SetChimeFunctionEnableAsync([FromBody] SetZoneChimeFunctionEnableRequest request)
     {
         return await ZoneCommandAsync(request,
-            Permissions.AccessAlarmingGroup,
+            Permissions.Perform_AlarmPartition_Actions,
             (ixroViamand, partition, zone) =>
                 ixroViamand.SetZoneChimeFunctionEnableAsync(partition.AlarmPanel, partition, zone, request.Enable)
         );
@@ -186,7 +186,7 @@ public class IxroViamandService : SydeRo
             .Include(e => e.AlarmPanel)
             .ThenInclude(e => e.AlarmServer)
             .FilterActorByPermission(session, e => e.AlarmPanel.Site.PartitionId, e => e.Id,
-                Permissions.AccessAlarmingGroup)
+                Permissions.Perform_AlarmPartition_Actions)
             .FilterSoftDeleted()
             .Where(e => request.PartitionIds.Contains(e.Id))
             .ToListAsync();
@@ -244,7 +244,7 @@ public class IxroViamandService : SydeRo
     public async Task<IActionResult> RefreshAlarmPartition([FromBody] AlarmPartitionCommandRequest request)
     {
         return await PartitionCommandAsync(request,
-            Permissions.AccessAlarmingGroup,
+            Permissions.Perform_AlarmPartition_Actions,
             (ixroViamand, partition) =>
                 ixroViamand.RefreshAlarmPartition(partition.AlarmPanel, partition));
     }
@@ -257,7 +257,7 @@ public class IxroViamandService : SydeRo
     public async Task<IActionResult> RefreshAlarmPartition([FromBody] AlarmZoneCommandRequest request)
     {
         return await ZoneCommandAsync(request,
-            Permissions.AccessAlarmingGroup,
+            Permissions.Perform_AlarmPartition_Actions,
             (ixroViamand, partition, zone) =>
                 ixroViamand.RefreshAlarmZone(partition.AlarmPanel, partition, zone));
     }

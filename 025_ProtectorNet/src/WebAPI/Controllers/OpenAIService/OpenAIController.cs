@@ -67,7 +67,7 @@ public class OpenAIController : SydeRo
         _chatHistoryStore = chatHistoryStore;
     }
 
-    [RequiresAccessToAnyPartition(Permissions.VIEWING_PRIVILEGE)]
+    [RequiresAccessToAnyPartition(Permissions.Allow_AIAssistant)]
     [HttpGet("/api/openai/AIUsageInfo")]
     public async Task<IActionResult> GetAIUsageInfo()
     {
@@ -78,7 +78,7 @@ public class OpenAIController : SydeRo
         return Ok(response);
     }
 
-    [RequiresAccessToAnyPartition(Permissions.VIEWING_PRIVILEGE)]
+    [RequiresAccessToAnyPartition(Permissions.Allow_AIAssistant)]
     [HttpGet("/api/openai/responses/history")]
     public async Task<IActionResult> QueryChatHistoryByAdmin()
     {
@@ -88,7 +88,7 @@ public class OpenAIController : SydeRo
         return BadRequest(response);
     }
 
-    [RequiresAccessToAnyPartition(Permissions.VIEWING_PRIVILEGE)]
+    [RequiresAccessToAnyPartition(Permissions.Allow_AIAssistant)]
     [HttpPost("/api/openai/responses/message")]
     public async Task<IActionResult> SetupAIResponses([FromBody]ThreadMessageRequest threadMessageRequest)
     {
@@ -103,7 +103,7 @@ public class OpenAIController : SydeRo
         return Ok(response);
     }
 
-    [RequiresAccessToAnyPartition(Permissions.VIEWING_PRIVILEGE)]
+    [RequiresAccessToAnyPartition(Permissions.Allow_AIAssistant)]
     [HttpPost("/api/openai/responses/report")]
     public async Task<IActionResult> PostReportToOpenAI([FromBody] ReportRequest request)
     {
@@ -122,7 +122,7 @@ public class OpenAIController : SydeRo
         return Ok(sendReportResponse);
     }
 
-    [RequiresAccessToAnyPartition(Permissions.VIEWING_PRIVILEGE)]
+    [RequiresAccessToAnyPartition(Permissions.Allow_AIAssistant)]
     [HttpPost("/api/openai/responses/save")]
     public async Task<IActionResult> SaveChatHistory([FromBody] SaveChatRequest request)
     {
@@ -140,7 +140,7 @@ public class OpenAIController : SydeRo
         return BadRequest(response);
     }
 
-    [RequiresAccessToAnyPartition(Permissions.VIEWING_PRIVILEGE)]
+    [RequiresAccessToAnyPartition(Permissions.Allow_AIAssistant)]
     [HttpPut("/api/openai/responses/update")]
     public async Task<IActionResult> UpdateChatHistory([FromBody] UpdateChatRequest request)
     {

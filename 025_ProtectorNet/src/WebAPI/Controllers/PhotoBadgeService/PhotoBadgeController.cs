@@ -62,7 +62,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                 .AsSplitQuery()
                 .Include(e => e.Images)
                 .Include(e => e.Texts)
-                .FilterActorByPermission(session, Permissions.ViewPBTemplate)
+                .FilterActorByPermission(session, Permissions.View_CardTemplates)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter);
 
@@ -96,26 +96,26 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                     {
                         if (type == "Portrait")
                             query = db.PhotoBadgeTemplates.AsQueryable()
-                            .FilterActorByPermission(session, Permissions.ViewPBTemplate)
+                            .FilterActorByPermission(session, Permissions.View_CardTemplates)
                             .FilterSoftDeleted()
                             .Where(e => e.FrontOrBack == position && e.Portrait == true)
                             .OptionalFilter(request.Filter);
                         else if (type == "Landscape")
                             query = db.PhotoBadgeTemplates.AsQueryable()
-                            .FilterActorByPermission(session, Permissions.ViewPBTemplate)
+                            .FilterActorByPermission(session, Permissions.View_CardTemplates)
                             .FilterSoftDeleted()
                             .Where(e => e.FrontOrBack == position && e.Portrait == false)
                             .OptionalFilter(request.Filter);
                         else
                             query = db.PhotoBadgeTemplates.AsQueryable()
-                            .FilterActorByPermission(session, Permissions.ViewPBTemplate)
+                            .FilterActorByPermission(session, Permissions.View_CardTemplates)
                             .FilterSoftDeleted()
                             .Where(e => e.FrontOrBack == position)
                             .OptionalFilter(request.Filter);
                     }
                     else
                         query = db.PhotoBadgeTemplates.AsQueryable()
-                       .FilterActorByPermission(session, Permissions.ViewPBTemplate)
+                       .FilterActorByPermission(session, Permissions.View_CardTemplates)
                        .FilterSoftDeleted()
                        .Where(e => e.FrontOrBack == position)
                        .OptionalFilter(request.Filter);
@@ -126,26 +126,26 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                     {
                         if (type == "Portrait")
                             query = db.PhotoBadgeTemplates.AsQueryable()
-                            .FilterActorByPermission(session, Permissions.ViewPBTemplate)
+                            .FilterActorByPermission(session, Permissions.View_CardTemplates)
                             .FilterSoftDeleted()
                             .Where(e => e.FrontOrBack == position & e.PartitionId == int.Parse(partition) && e.Portrait == true)
                             .OptionalFilter(request.Filter);
                         else if (type == "Landscape")
                             query = db.PhotoBadgeTemplates.AsQueryable()
-                            .FilterActorByPermission(session, Permissions.ViewPBTemplate)
+                            .FilterActorByPermission(session, Permissions.View_CardTemplates)
                             .FilterSoftDeleted()
                             .Where(e => e.FrontOrBack == position & e.PartitionId == int.Parse(partition) && e.Portrait == false)
                             .OptionalFilter(request.Filter);
                         else
                             query = db.PhotoBadgeTemplates.AsQueryable()
-                            .FilterActorByPermission(session, Permissions.ViewPBTemplate)
+                            .FilterActorByPermission(session, Permissions.View_CardTemplates)
                             .FilterSoftDeleted()
                             .Where(e => e.FrontOrBack == position & e.PartitionId == int.Parse(partition))
                             .OptionalFilter(request.Filter);
                     }
                     else
                         query = db.PhotoBadgeTemplates.AsQueryable()
-                        .FilterActorByPermission(session, Permissions.ViewPBTemplate)
+                        .FilterActorByPermission(session, Permissions.View_CardTemplates)
                         .FilterSoftDeleted()
                         .Where(e => e.FrontOrBack == position && e.PartitionId == int.Parse(partition))
                         .OptionalFilter(request.Filter);
@@ -155,7 +155,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             else
             {
                 query = db.PhotoBadgeTemplates.AsQueryable()
-                    .FilterActorByPermission(session, Permissions.ViewPBTemplate)
+                    .FilterActorByPermission(session, Permissions.View_CardTemplates)
                     .FilterSoftDeleted()
                     .OptionalFilter(request.Filter);
             }
@@ -177,7 +177,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             var session = await GetAdminSession().ConfigureAwait(false);
 
             List<Partition> partitions = await db.Partitions
-                .FilterPartitionByPermission(session, Permissions.ViewPBImage)
+                .FilterPartitionByPermission(session, Permissions.View_TemplateImages)
                 .FilterSoftDeleted().ToListAsync();
 
             if (partitions == null)
@@ -212,7 +212,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             var record = await db.PhotoBadgeTemplates
                 .AsSplitQuery()
                 .Include(e => e.Texts)
-                .FilterActorByPermission(session, Permissions.ViewPBTemplate)
+                .FilterActorByPermission(session, Permissions.View_CardTemplates)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync(ct)
@@ -244,7 +244,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                 .SelectMany(a => a.Users)
                 .FilterActorByPermission(session, 
                 e => e.PartitionId, 
-                e => e.UserId, Permissions.ViewInitialCard).Select(e => e.UserId).ToListAsync();
+                e => e.UserId, Permissions.View_Users).Select(e => e.UserId).ToListAsync();
 
             IQueryable<Card> query = db.Cards
                 .Where(e => e.UserId !=null && users.Contains((int)e.UserId))
@@ -289,7 +289,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                 .SelectMany(a => a.Users)
                 .FilterActorByPermission(session,
                 e => e.PartitionId,
-                e => e.UserId, Permissions.ViewInitialCard)
+                e => e.UserId, Permissions.View_Users)
                 .Select(a => a.User)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(a => a.Id == record.UserId)
@@ -312,7 +312,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             var record = await db.PhotoBadgeTemplates
                 .Include(e => e.Texts)
                 .Include(e => e.Images)
-                .FilterActorByPermission(session, Permissions.ViewPBTemplate)
+                .FilterActorByPermission(session, Permissions.View_CardTemplates)
                 .FilterSoftDeleted()
                 .Where(e => e.Hash == Hash && e.Id != id)
                 .FirstOrDefaultAsync(ct)
@@ -340,7 +340,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                   .SelectMany(a => a.Users)
                   .FilterActorByPermission(session,
                   e => e.PartitionId,
-                  e => e.UserId, Permissions.ViewInitialCard)
+                  e => e.UserId, Permissions.View_Users)
                   .Select(a => a.User)
                   .FilterSoftDeleted()
                   .FirstOrDefaultAsync(a => a.Id == id);
@@ -351,7 +351,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
 
             else
             {
-                if (!(session.HasPermission(Permissions.ViewPBTemplate)))
+                if (!(session.HasPermission(Permissions.View_CardTemplates)))
                     return new OkObjectResult(new QueryCustomFieldsForUserResponseAll() { Results = new List<UserCustomFieldAll>() });
             }
 
@@ -398,7 +398,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             IQueryable<User> query = userPartitions
                 .FilterActorByPermission(session,
                 e => e.PartitionId,
-                e => e.UserId, Permissions.ViewInitialCard)
+                e => e.UserId, Permissions.View_Users)
                 .Select(e => e.User)
                 .Take(10)
                 .Distinct();
@@ -412,7 +412,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                         query = userPartitions
                             .FilterActorByPermission(session,
                             e => e.PartitionId,
-                            e => e.UserId, Permissions.ViewInitialCard)
+                            e => e.UserId, Permissions.View_Users)
                             .Select(e => e.User)
                             .FilterSoftDeleted()
                             .Where(e => e.FirstName.StartsWith(subs[0]) && e.LastName.StartsWith(subs[1])
@@ -422,7 +422,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                         query = userPartitions
                             .FilterActorByPermission(session,
                             e => e.PartitionId,
-                            e => e.UserId, Permissions.ViewInitialCard)
+                            e => e.UserId, Permissions.View_Users)
                             .Select(e => e.User)
                             .FilterSoftDeleted()
                             .Where(e => e.FirstName.Contains(filter) || e.LastName.Contains(filter))
@@ -440,7 +440,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                     query = userPartitions
                         .FilterActorByPermission(session,
                         e => e.PartitionId,
-                        e => e.UserId, Permissions.ViewInitialCard)
+                        e => e.UserId, Permissions.View_Users)
                         .Select(e => e.User)
                         .FilterSoftDeleted()
                         .Where(t => idList.Contains(t.Id))
@@ -498,7 +498,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             var permittedPartitions = db.Partitions
                 .BindCustomer(session.CustomerId)
                 .FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.ViewPBImage);
+                .FilterPartitionByPermission(session, Permissions.View_TemplateImages);
             var image = await db.PhotoBadgeImages.FilterSoftDeleted()
                 .Where(e => permittedPartitions.Any(p => p.Id == e.PartitionId))
                 .Where(e => e.Id == id)
@@ -550,7 +550,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             var partition = await db.Partitions
                 .BindCustomer(session.CustomerId)
                 .FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.AddPBTemplate)
+                .FilterPartitionByPermission(session, Permissions.Add_CardTemplates)
                 .Where(e => e.Id == request.PartitionId)
                 .FirstOrDefaultAsync();
             if (partition == null) return ReturnNotFoundError(nameof(request.PartitionId), request.PartitionId);
@@ -706,7 +706,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                 var partition = await db.Partitions
                     .BindCustomer(session.CustomerId)
                     .FilterSoftDeleted()
-                    .FilterPartitionByPermission(session, Permissions.ViewPBImage)
+                    .FilterPartitionByPermission(session, Permissions.View_TemplateImages)
                     .Where(e => e.Id == request.PartitionId)
                     .FirstOrDefaultAsync();
                 if (partition == null) return ReturnNotFoundError(nameof(request.PartitionId), request.PartitionId);
@@ -773,7 +773,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             var record = await db.PhotoBadgeTemplates
                 .Include(e => e.Images)
                 .Include(e => e.Texts)
-                .FilterActorByPermission(session, Permissions.DeletePBTemplate)
+                .FilterActorByPermission(session, Permissions.Delete_CardTemplates)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync()
@@ -831,7 +831,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             var partition = await db.Partitions
                 .BindCustomer(session.CustomerId)
                 .FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.DeletePBImage)
+                .FilterPartitionByPermission(session, Permissions.Delete_TemplateImages)
                 .Where(e => e.Id == record.PartitionId)
                 .FirstOrDefaultAsync();
             if (partition == null) return ReturnNotFoundError(nameof(record.PartitionId), record.PartitionId);
@@ -854,7 +854,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             var session = await GetAdminSession().ConfigureAwait(false);
 
             var record = await db.PhotoBadgeTemplates
-                .FilterActorByPermission(session, Permissions.EditPBTemplate)
+                .FilterActorByPermission(session, Permissions.Edit_CardTemplates)
                 .FilterSoftDeleted()
                 .Include(e => e.Images)
                 .Include(e => e.Texts)
@@ -981,7 +981,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             var session = await GetAdminSession().ConfigureAwait(false);
 
             var record = await db.PhotoBadgeTemplates
-                .FilterActorByPermission(session, Permissions.EditPBTemplate)
+                .FilterActorByPermission(session, Permissions.Edit_CardTemplates)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync()
@@ -1007,7 +1007,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             var record = await db.PhotoBadgeTemplates
                 .Include(e => e.Images)
                 .Include(e => e.Texts)
-                .FilterActorByPermission(session, Permissions.EditPBTemplate)
+                .FilterActorByPermission(session, Permissions.Edit_CardTemplates)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync()

@@ -95,7 +95,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 			var siteReference = devRecord.SiteReference;
 
 			var siteRecord = await db.SchlageEngageSites
-				.FilterActorByPermission(session, Permissions.View)
+				.FilterActorByPermission(session, Permissions.View_EngageSites)
 				.FilterSoftDeleted()
 				.Where(e => e.SerialNumber == siteReference)
 				.FirstOrDefaultAsync();
@@ -133,7 +133,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 			var session = await GetAdminSession();
 
 			var record = await db.SchlageEngageSites
-				.FilterActorByPermission(session, Permissions.View)
+				.FilterActorByPermission(session, Permissions.View_EngageSites)
 				.Include(e => e.Devices)
 				.FilterSoftDeleted()
 				.Where(e => e.SerialNumber == siteReference)
@@ -207,7 +207,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 			var partition = await db.Partitions
 				.BindCustomer(session.CustomerId)
 				.FilterSoftDeleted()
-				.FilterPartitionByPermission(session, Permissions.Add)
+				.FilterPartitionByPermission(session, Permissions.Add_EngageSites)
 				.Where(e => e.Id == request.PartitionId)
 				.FirstOrDefaultAsync();
 
@@ -273,7 +273,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 			string result = "";
 
 			var record = await db.SchlageEngageSites
-				.FilterActorByPermission(session, Permissions.Edit)
+				.FilterActorByPermission(session, Permissions.Edit_EngageSites)
 				.FilterSoftDeleted()
 				.Where(e => e.SerialNumber == request.SiteReference)
 				.FirstOrDefaultAsync();
@@ -311,7 +311,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 			var db = await GetDb();
 			var session = await GetAdminSession();
 			var record = await db.SchlageEngageSites
-				.FilterActorByPermission(session, Permissions.Edit)
+				.FilterActorByPermission(session, Permissions.Edit_EngageSites)
 				.FilterSoftDeleted()
 				.Where(e => e.SerialNumber == request.SiteReference)
 				.FirstOrDefaultAsync();
@@ -357,14 +357,14 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 
 			//Check if we are Syncing a specific site or all sites.
 			var records = await db.SchlageEngageSites
-				.FilterActorByPermission(session, Permissions.Edit)
+				.FilterActorByPermission(session, Permissions.Edit_EngageSites)
 				.Include(e => e.Devices)
 				.FilterSoftDeleted()
 				.ToListAsync();
 
 			if (siteReference != "all")
 				records = await db.SchlageEngageSites
-					.FilterActorByPermission(session, Permissions.Edit)
+					.FilterActorByPermission(session, Permissions.Edit_EngageSites)
 					.Include(e => e.Devices)
 					.FilterSoftDeleted()
 					.Where(e => e.SerialNumber == siteReference)
@@ -425,7 +425,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 							var site = await db.Sites
 								.Include("Partition")
 								.FilterSoftDeleted()
-								.FilterActorByPermission(session, Permissions.View_Sites, Permissions.LockControlEdit)
+								.FilterActorByPermission(session, Permissions.View_Sites, Permissions.Edit_EngageSites)
 								.Where(a => a.Id == record.SiteId)
 								.FirstOrDefaultAsync();
 
@@ -506,7 +506,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 			var session = await GetAdminSession();
 
 			var record = await db.SchlageEngageSites
-				.FilterActorByPermission(session, Permissions.Edit)
+				.FilterActorByPermission(session, Permissions.Edit_EngageSites)
 				.FilterSoftDeleted()
 				.Where(e => e.SerialNumber == request.SiteReference)
 				.FirstOrDefaultAsync();
@@ -559,7 +559,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 			var session = await GetAdminSession();
 
 			var siteRecord = await db.SchlageEngageSites
-				.FilterActorByPermission(session, Permissions.Edit)
+				.FilterActorByPermission(session, Permissions.Edit_EngageSites)
 				.FilterSoftDeleted()
 				.Where(e => e.SerialNumber == request.SiteReference)
 				.FirstOrDefaultAsync();
@@ -586,7 +586,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 
 			if (devRecord.DeviceType == "gwe") {
 				var gateway = await db.SchlageGateways
-				.FilterActorByPermission(session, Permissions.LockControlView)
+				.FilterActorByPermission(session, Permissions.View_EngageSites)
 				.FilterSoftDeleted()
 				.Where(e => e.SerialNumberLong == devRecord.SerialNumberLong)
 				.FirstOrDefaultAsync();
@@ -653,7 +653,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 			var session = await GetAdminSession();
 			//Get Credentials and SerialNumberString
 			var siteRecord = await db.SchlageEngageSites
-				.FilterActorByPermission(session, Permissions.Delete)
+				.FilterActorByPermission(session, Permissions.Delete_EngageSites)
 				.Include(e => e.Devices)
 				.FilterSoftDeleted()
 				.Where(e => e.SerialNumber == siteReference)
@@ -715,7 +715,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 
 
 			var siteRecord = await db.SchlageEngageSites
-				.FilterActorByPermission(session, Permissions.Edit)
+				.FilterActorByPermission(session, Permissions.Edit_EngageSites)
 				.Include(e => e.Devices)
 				.FilterSoftDeleted()
 				.Where(e => e.SerialNumber == devRecord.SiteReference)
@@ -731,7 +731,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 			string result = "";
 			if (devRecord.DeviceType == "gwe") {
 				var panel = await db.SchlageGateways
-				.FilterActorByPermission(session, Permissions.LockControlView)
+				.FilterActorByPermission(session, Permissions.View_EngageSites)
 				.Include(e => e.LinkedLocks)
 				.FilterSoftDeleted()
 				.Where(e => e.SerialNumberLong == devRecord.SerialNumberLong)

@@ -98,7 +98,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             // also loads the linked locks, which this method never reads afterward.
             var gateway = await db.SchlageGateways
                .FilterSoftDeleted()
-               .FilterActorByPermission(session, Permissions.ReadPrivilege)
+               .FilterActorByPermission(session, Permissions.View_EngageSites)
                .Include(e => e.LinkedLocks)
                .Where(e => e.SerialNumberLong == gatewayRef || e.SerialNumberShort == gatewayRef)
                .FirstOrDefaultAsync();
@@ -135,7 +135,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             // in the route returns not-found.
             var gateway = await db.SchlageGateways
                .FilterSoftDeleted()
-               .FilterActorByPermission(session, Permissions.ReadPrivilege)
+               .FilterActorByPermission(session, Permissions.View_EngageSites)
                .Where(e => e.SerialNumberLong == gatewayRef)
                .FirstOrDefaultAsync();
 
@@ -161,7 +161,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 
             var gateway = await db.SchlageGateways
                .FilterSoftDeleted()
-               .FilterActorByPermission(session, Permissions.ReadPrivilege)
+               .FilterActorByPermission(session, Permissions.View_EngageSites)
                .Where(e => e.SerialNumberLong == gatewayRef)
                .FirstOrDefaultAsync();
             if (gateway == null)
@@ -203,7 +203,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             // The order of the soft-delete and permission filters differs between endpoints. Both
             // filters restrict the same query, so the order has no effect on the result.
             var gateway = await db.SchlageGateways
-               .FilterActorByPermission(session, Permissions.ReadPrivilege)
+               .FilterActorByPermission(session, Permissions.View_EngageSites)
                .FilterSoftDeleted()
                .Where(e => e.SerialNumberLong == gatewayRef)
                .FirstOrDefaultAsync();
@@ -232,7 +232,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var session = await GetAdminSession();
 
             var gateway = await db.SchlageGateways
-               .FilterActorByPermission(session, Permissions.ReadPrivilege)
+               .FilterActorByPermission(session, Permissions.View_EngageSites)
                .FilterSoftDeleted()
                .Where(e => e.SerialNumberLong == gatewayRef)
                .FirstOrDefaultAsync();
@@ -258,7 +258,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 
             var gateway = await db.SchlageGateways
                .FilterSoftDeleted()
-               .FilterActorByPermission(session, Permissions.ReadPrivilege)
+               .FilterActorByPermission(session, Permissions.View_EngageSites)
                .Where(e => e.SerialNumberLong == gatewayRef)
                .FirstOrDefaultAsync();
             if (gateway == null)
@@ -286,7 +286,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 
             var gateway = await db.SchlageGateways
                .FilterSoftDeleted()
-               .FilterActorByPermission(session, Permissions.ReadPrivilege)
+               .FilterActorByPermission(session, Permissions.View_EngageSites)
                .Where(e => e.SerialNumberLong == gatewayRef)
                .FirstOrDefaultAsync();
             if (gateway == null)

@@ -117,7 +117,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             siteReference = devRecord.SiteReference;
             var siteRecord = await db.SchlageEngageSites
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.Edit)
+                .FilterActorByPermission(session, Permissions.Edit_EngageSites)
                 .Where(e => e.SerialNumber == siteReference)
                 .FirstOrDefaultAsync();
 
@@ -144,7 +144,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var session = await GetAdminSession();
             var record = await db.SchlageEngageSites
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.Edit)
+                .FilterActorByPermission(session, Permissions.Edit_EngageSites)
                 .Include(e => e.Devices)
                 .Where(e => e.SerialNumber == siteReference)
                 .FirstOrDefaultAsync();
@@ -195,7 +195,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var partition = await db.Partitions
                 .BindCustomer(session.CustomerId)
                 .FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.Add)
+                .FilterPartitionByPermission(session, Permissions.Add_EngageSites)
                 .Where(e => e.Id == request.PartitionId)
                 .FirstOrDefaultAsync();
 
@@ -255,7 +255,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 
             var record = await db.SchlageEngageSites
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.View)
+                .FilterActorByPermission(session, Permissions.View_EngageSites)
                 .Where(e => e.SerialNumber == request.SiteReference)
                 .FirstOrDefaultAsync();
 
@@ -283,7 +283,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 
             var record = await db.SchlageEngageSites
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.Edit)
+                .FilterActorByPermission(session, Permissions.Edit_EngageSites)
                 .Where(e => e.SerialNumber == request.SiteReference)
                 .FirstOrDefaultAsync();
 
@@ -317,7 +317,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var byteTableDirector = _byteTableDirector;
             var records = await db.SchlageEngageSites
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.View)
+                .FilterActorByPermission(session, Permissions.View_EngageSites)
                 .Include(e => e.Devices.Where(d => d.DeletedOn == null))
                 .ToListAsync();
 
@@ -325,7 +325,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             if (siteReference != "all") {
                 records = await db.SchlageEngageSites
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.View)
+                    .FilterActorByPermission(session, Permissions.View_EngageSites)
                     .Include(e => e.Devices.Where(d => d.DeletedOn == null))
                     .Where(e=>e.SerialNumber == siteReference)
                     .ToListAsync();
@@ -600,7 +600,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var session = await GetAdminSession();
             var record = await db.SchlageEngageSites
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.Edit)
+                .FilterActorByPermission(session, Permissions.Edit_EngageSites)
                 .Where(e => e.SerialNumber == request.SiteReference)
                 .FirstOrDefaultAsync();
 
@@ -641,7 +641,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 
             var record = await db.SchlageEngageSites
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.Edit)
+                .FilterActorByPermission(session, Permissions.Edit_EngageSites)
                 .Where(e => e.SerialNumber == request.SiteReference)
                 .FirstOrDefaultAsync();
 
@@ -731,7 +731,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 
             var siteRecord = await db.SchlageEngageSites
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.Delete)
+                .FilterActorByPermission(session, Permissions.Delete_EngageSites)
                 .Include(e=>e.Devices)
                 .Where(e => e.SerialNumber == siteReference)
                 .FirstOrDefaultAsync();
@@ -778,7 +778,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 
             var siteRecord = await db.SchlageEngageSites
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.Edit)
+                .FilterActorByPermission(session, Permissions.Edit_EngageSites)
                 .Include(e => e.Devices)
                 .Where(e => e.SerialNumber == devRecord.SiteReference)
                 .FirstOrDefaultAsync();

@@ -65,7 +65,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 
             var siterecord = await db.SchlageEngageSites
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ViewDetails)
+                .FilterActorByPermission(session, Permissions.View_EngageSites)
                 .Where(e => e.SerialNumber == record.SiteReference)
                 .FirstOrDefaultAsync();
             if (siterecord != null) return siterecord.SiteKey;
@@ -81,7 +81,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var session = await GetAdminSession();
             var query = await db.SchlageEngageSites
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ViewDetails)
+                .FilterActorByPermission(session, Permissions.View_EngageSites)
                 .OptionalFilter(request.Filter)
                 .ToListAsync();
             var sites = await db.Sites.FilterSoftDeleted().ToListAsync();
@@ -109,7 +109,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var session = await GetAdminSession();
             var site = await db.SchlageEngageSites
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ViewDetails)
+                .FilterActorByPermission(session, Permissions.View_EngageSites)
                 .Where(e => e.SerialNumber == siteReference)
                 .FirstOrDefaultAsync();
             var temp = new SitesResponse()
@@ -136,13 +136,13 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var record = await db.SchlageEngageSites
                 .FilterSoftDeleted()
                 .Include(e => e.Devices)
-                .FilterActorByPermission(session, Permissions.ViewDetails)
+                .FilterActorByPermission(session, Permissions.View_EngageSites)
                 .Where(e => e.SerialNumber == reqSN)
                 .FirstOrDefaultAsync();
             if (record == null) return ReturnNotFoundError(nameof(reqSN), reqSN);
             var doorsWithPermission = await db.SchlageLocks
                 .FilterSoftDeleted()
-                .FilterDevicesByPermission(session, Permissions.Panel_PairLocks)
+                .FilterDevicesByPermission(session, Permissions.Edit_Doors)
                 .Where(a => a.ParentPanel.DeletedOn == null)
                 .ToListAsync();
             var query = db.SchlageDevices
@@ -195,7 +195,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var reqSN = siteReference;
             var record = await db.SchlageEngageSites
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.ViewDetails)
+                .FilterActorByPermission(session, Permissions.View_EngageSites)
                 .Include(e => e.Devices)
                 .Where(e => e.SerialNumber == reqSN)
                 .FirstOrDefaultAsync();
@@ -295,7 +295,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 var Lock = await db.SchlageLocks
                     .FilterSoftDeleted()
                     .Where(e => e.SerialNumberLong == device.SerialNumberLong)
-                    .FilterDevicesByPermission(session, Permissions.Panel_PairLocks)
+                    .FilterDevicesByPermission(session, Permissions.Edit_Doors)
                     .ToListAsync();
                 if (Lock.Count == 0)return ReturnNotFoundError(nameof(serialNumber), serialNumber);
                 device.type = "Lock";
@@ -316,7 +316,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var record = await db.SchlageLocks
                 .FilterSoftDeleted()
                 .Where(e => e.SerialNumberLong == serialNumber || e.SerialNumberShort== serialNumber)
-                .FilterDevicesByPermission(session, Permissions.Panel_PairLocks)
+                .FilterDevicesByPermission(session, Permissions.Edit_Doors)
                 .FirstOrDefaultAsync();
             var edgeDevice = await db.SchlageDevices
                 .FilterSoftDeleted()
@@ -335,7 +335,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var edgeDevice = await db.SchlageLocks
                 .FilterSoftDeleted()
                 .Where(e => e.SerialNumberLong == serialNumber || e.SerialNumberShort == serialNumber)
-                .FilterDevicesByPermission(session, Permissions.Panel_PairLocks)
+                .FilterDevicesByPermission(session, Permissions.Edit_Doors)
                 .FirstOrDefaultAsync();
             if (edgeDevice == null) return ReturnNotFoundError(nameof(serialNumber), serialNumber);
 
@@ -345,7 +345,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 .ToListAsync();
 
             var apgs = await db.AccessPrivilegeGroups
-                .FilterActorByPermission(session, Permissions.View)
+                .FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups)
                 .ToListAsync();
 
             var result = new List<APGAssigment>();
@@ -399,7 +399,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                     e.Partition.DeletedOn == null &&
                     e.User.CustomerId == session.CustomerId);
             var sites = query
-                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.User_ViewDetails)
+                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users)
                 .Select(e => e.User)
                 .Distinct()
                 .Take(10);
@@ -409,7 +409,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 if (subs.Length == 2)
                 {
                     var ids = query
-                        .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.User_ViewDetails)
+                        .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users)
                         .Select(e => e.User)
                         .FilterSoftDeleted()
                         .Where(e => e.FirstName.StartsWith(subs[0]) && e.LastName.StartsWith(subs[1]) ||
@@ -419,7 +419,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 else
                 {
                     var ids = query
-                        .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.User_ViewDetails)
+                        .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users)
                         .Select(e => e.User)
                         .FilterSoftDeleted()
                         .Where(e => e.FirstName.Contains(filter) || e.LastName.Contains(filter)).Take(10);

@@ -56,12 +56,12 @@ public class SecurityGroupService : SydeRo
         var session = await GetAdminSession();
         // The query is only composed here; it is executed by DefaultPagedResponse, which applies
         // paging from request.
-        var query = db.SecurityGroups.FilterSoftDeleted().FilterGlobalByPermission(session, Permissions.ViewSecurityGroupSettings, permission).OptionalFilter(request.Filter);
+        var query = db.SecurityGroups.FilterSoftDeleted().FilterGlobalByPermission(session, Permissions.View_SecurityGroups, permission).OptionalFilter(request.Filter);
         // Name ascending is handed over as the default ordering for the paged result.
         return new OkObjectResult(await DefaultPagedResponse(query, request, ct, new OrderByDefinition(OrderByDirection.Asc, nameof(SecurityGroup.Name))));
     }
 
-    [RequiresAccessToAnyPartition(Permissions.ViewSecurityGroupSettings)]
+    [RequiresAccessToAnyPartition(Permissions.View_SecurityGroups)]
     [HttpGet("/api/SecurityGroups/{id}")]
     [HttpGet("/api/SecurityGroups/{id}/ByPrivilege/{permission}")]
     [ProducesResponseType(200)]
@@ -72,13 +72,13 @@ public class SecurityGroupService : SydeRo
         var session = await GetAdminSession();
         // Members are included so the returned group carries its administrator links; a group that
         // is unknown, soft-deleted or filtered out by permission all end as null and a 404.
-        var securityGroup = await db.SecurityGroups.Include(e => e.Administrators).FilterSoftDeleted().FilterGlobalByPermission(session, Permissions.ViewSecurityGroupSettings, permission).Where(e => e.Id == id).FirstOrDefaultAsync(ct);
+        var securityGroup = await db.SecurityGroups.Include(e => e.Administrators).FilterSoftDeleted().FilterGlobalByPermission(session, Permissions.View_SecurityGroups, permission).Where(e => e.Id == id).FirstOrDefaultAsync(ct);
         if (securityGroup == null)
             return ReturnNotFoundError(nameof(id), id);
         return new OkObjectResult(new GenericFindResponse<SecurityGroup>(securityGroup));
     }
 
-    [RequiresAccessToAnyPartition(Permissions.ViewSecurityGroupSettings)]
+    [RequiresAccessToAnyPartition(Permissions.View_SecurityGroups)]
     [HttpGet("/api/SecurityGroups/{id}/Privileges")]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -132,7 +132,7 @@ public class SecurityGroupService : SydeRo
         // Only requested ids that exist, are not soft-deleted and are visible to the session under
         // ViewAdministratorsSettings survive. Duplicates collapse: Members [3, 3] yields
         // administrators [3] and a single membership row.
-        var administrators = await db.Administrators.FilterSoftDeleted().FilterGlobalByPermission(session, Permissions.ViewAdministratorsSettings).Where(e => request.Members.Contains(e.Id)).Select(e => e.Id).ToListAsync();
+        var administrators = await db.Administrators.FilterSoftDeleted().FilterGlobalByPermission(session, Permissions.View_Administrators).Where(e => request.Members.Contains(e.Id)).Select(e => e.Id).ToListAsync();
         // Any requested id missing from the visible set rejects the whole request. Example:
         // Members [3, 7] with 7 soft-deleted gives administrators [3], so 7 fails this check and
         // nothing is saved.
@@ -189,7 +189,7 @@ public class SecurityGroupService : SydeRo
         var securityGroup = await db.SecurityGroups.Include(e => e.Administrators).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
         if (securityGroup == null)
             return ReturnNotFoundError(nameof(id), id);
-        var administrator = await db.Administrators.FilterSoftDeleted().FilterGlobalByPermission(session, Permissions.ViewAdministratorsSettings).Where(e => e.Id == administratorId).FirstOrDefaultAsync();
+        var administrator = await db.Administrators.FilterSoftDeleted().FilterGlobalByPermission(session, Permissions.View_Administrators).Where(e => e.Id == administratorId).FirstOrDefaultAsync();
         if (administrator == null)
             return ReturnNotFoundError(nameof(administratorId), administratorId);
         // Adding an existing member is a no-op: zero changes are reported and no activity entry is
@@ -263,7 +263,7 @@ public class SecurityGroupService : SydeRo
         var securityGroup = await db.SecurityGroups.Include(e => e.Administrators).FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
         if (securityGroup == null)
             return ReturnNotFoundError(nameof(id), id);
-        var administrator = await db.Administrators.FilterSoftDeleted().FilterGlobalByPermission(session, Permissions.ViewAdministratorsSettings).Where(e => e.Id == administratorId).FirstOrDefaultAsync();
+        var administrator = await db.Administrators.FilterSoftDeleted().FilterGlobalByPermission(session, Permissions.View_Administrators).Where(e => e.Id == administratorId).FirstOrDefaultAsync();
         if (administrator == null)
             return ReturnNotFoundError(nameof(administratorId), administratorId);
         // An administrator who is not a member results in zero changes, and nothing is logged.

@@ -71,7 +71,7 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
         }
 
         [HttpGet("/api/stid/sites")]
-        [RequiresAccessToAnyPartition(Permissions.ViewCredentials)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_STidCredentials)]
         public async Task<ActionResult<GenericListResponse<STIDSiteResponse>>> GetStidSites( [FromQuery] bool forceRefresh = false)
         {
             var session = await GetAdminSession();
@@ -83,7 +83,7 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
         }
 
         [HttpGet("api/stid/getRandomCardNumber/{userId}")]
-        [RequiresAccessToAnyPartition(Permissions.ViewCredentials)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_STidCredentials)]
         public async Task<IActionResult> GetRandomCardNumber([FromRoute] int? userId)
         {
             // The context is disposed when the method returns, after the raw connection taken from
@@ -102,7 +102,7 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
                 var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
                     .SelectMany(a => a.Users).Include(a => a.User)
                     .ThenInclude(a => a.Partitions).FilterActorByPermission(session, e => e.PartitionId,
-                        e => e.UserId, Permissions.SecurityAdmin)
+                        e => e.UserId, Permissions.View_Users)
                     .Select(a => a.User).FilterSoftDeleted().Where(a => a.Id == userId).FirstOrDefaultAsync();
                 // A user who is missing, soft-deleted or not reachable through a permitted
                 // partition all give the same UserNotFound error on the UserId field.
@@ -112,7 +112,7 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
                 parts = user.Partitions.Select(e => e.PartitionId).ToList();
             }
             else
-                parts = await session.GetPartitionsWithPermission(Permissions.ViewCredentials);
+                parts = await session.GetPartitionsWithPermission(Permissions.Manage_STidCredentials);
             // Runs on the same database connection as the EF context; the numeric arguments are
             // passed exactly as written.
             var num = await _dbOperations.QueryUnusedCard(db.Database.GetDbConnection(),
@@ -121,7 +121,7 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
         }
 
         [HttpGet("/api/stid/readerConfigs/{siteId}")]
-        [RequiresAccessToAnyPartition(Permissions.ViewCredentials)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_STidCredentials)]
         public async Task<ActionResult<GenericListResponse<ReaderConfigurationResponse>>> GetReaderConfigs([FromRoute] long siteId,
             [FromQuery] bool forceRefresh = false)
         {
@@ -133,7 +133,7 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
         }
 
         [HttpGet("/api/stid/availableCredits")]
-        [RequiresAccessToAnyPartition(Permissions.ViewCredentials)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_STidCredentials)]
         public async Task<ActionResult<GenericFindResponse<StidCreditsResponse>>> GetAvailableStidCredits( [FromQuery] bool forceRefresh = false)
         {
             var session = await GetAdminSession();
@@ -146,7 +146,7 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
         }
 
         [HttpPost("/api/stid/addCard/{userId}")]
-        [RequiresAccessToAnyPartition(Permissions.ViewCredentials)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_STidCredentials)]
         public async Task<ActionResult<STIDResponseMessage>> AddStidVirtualCredential( [FromRoute] int userId,
             [FromBody] AddStidCredentialRequest request)
         {
@@ -161,7 +161,7 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
                 var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
                     .SelectMany(a => a.Users).Include(a => a.User)
                     .ThenInclude(a => a.Partitions).FilterActorByPermission(session, e => e.PartitionId,
-                        e => e.UserId, Permissions.SecurityAdmin)
+                        e => e.UserId, Permissions.View_Users)
                     .Select(a => a.User).FilterSoftDeleted().Where(a => a.Id == userId).FirstOrDefaultAsync();
                 if (user == null)
                     return await ReturnValidationError(request, new ValidationResult(Validation.UserNotFound, new [] { "UserId" })); 

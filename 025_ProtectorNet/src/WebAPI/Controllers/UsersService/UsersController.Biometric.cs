@@ -42,7 +42,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     .FilterSoftDeleted()
                     .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Cards).ThenInclude(c => c.SupremaCredentials)
                     .SelectMany(a => a.Users)
-                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.CanView)
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users)
                     .Select(a => a.User)
                     .FilterSoftDeleted()
                     .FirstOrDefaultAsync(a => a.Id == userId);

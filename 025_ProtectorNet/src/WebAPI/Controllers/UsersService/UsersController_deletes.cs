@@ -75,7 +75,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         [HttpDelete("/api/Users/{userId}/Credentials")]
         [HttpDelete("/api/Users/{userId}/Credentials/{siteCode}/{cardNumber}/Delete")]
         [HttpDelete("/api/Users/{userId}/Credentials/{credentialId}/Delete")]
-        [RequiresAccessToAnyPartition(Permissions.UsersChangeState)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Users_Credentials)]
         [IgnoreLicenseRequestFilter]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteUserCredential([FromRoute] int userId, [FromRoute] int siteCode, [FromRoute] int cardNumber, [FromRoute] int credentialId, [FromBody] RemoveCredentialRequest request)
         {
@@ -93,7 +93,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // soft-deleted partitions and users and applying the UsersChangeState filter;
                 // Partitions is included because the permission check, triggers and cache keys all
                 // iterate it.
-                var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().SelectMany(a => a.Users).Include(a => a.User).ThenInclude(a => a.Partitions).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.UsersChangeState).Select(a => a.User).FilterSoftDeleted().Where(a => a.Id == userId).FirstOrDefaultAsync();
+                var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().SelectMany(a => a.Users).Include(a => a.User).ThenInclude(a => a.Partitions).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Manage_Users_Credentials).Select(a => a.User).FilterSoftDeleted().Where(a => a.Id == userId).FirstOrDefaultAsync();
                 // The customer is kept for the STID access token check after this context is
                 // disposed.
                 customer = await db.Customers.Where(a => a.Id == session.CustomerId).FirstOrDefaultAsync();
@@ -134,7 +134,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 //if not sys admin, check permissions
                 if (!session.IsSysAdmin)
                 {
-                    var permissionResults = new PermissionResult(session, Permissions.UsersChangeState);
+                    var permissionResults = new PermissionResult(session, Permissions.Manage_Users_Credentials);
                     // A user is denied unless the permission is global, the user is not in
                     // ActorDeny, and every partition the user belongs to is in PartitionAllow and
                     // not in PartitionDeny. For example, a user in partitions 3 and 5 with only 3
@@ -164,7 +164,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // been deleted.
             if (cardToRemove.CredentialType == CredentialType.VirtualCard && cardToRemove.StidSiteId != null && customer.StidAccessToken != null)
             {
-                if (!session.HasPermission(Permissions.StidDevicesSendServicesVCardData))
+                if (!session.HasPermission(Permissions.Manage_STidCredentials))
                 {
                     return await ReturnValidationError(userId, new ValidationResult(Validation.CredentialDeleteDenied));
                 }
@@ -206,7 +206,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 {
                     // The user is reloaded so that the audit fields set below are tracked and
                     // saved by this context.
-                    var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().SelectMany(a => a.Users).Include(a => a.User).ThenInclude(a => a.Partitions).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.UsersChangeState).Select(a => a.User).FilterSoftDeleted().Where(a => a.Id == userId).FirstOrDefaultAsync();
+                    var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().SelectMany(a => a.Users).Include(a => a.User).ThenInclude(a => a.Partitions).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Manage_Users_Credentials).Select(a => a.User).FilterSoftDeleted().Where(a => a.Id == userId).FirstOrDefaultAsync();
 
                     cardToRemove = await db.Cards.Where(c => c.Id == cardToRemove.Id).FirstOrDefaultAsync(); //reload card; changes were lost because of db instance replacement
 
@@ -297,7 +297,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 var session = await GetAdminSession();
                 // Unlike credential deletion, this filter uses UsersUpdate; Tags is included so
                 // the collection is loaded and the removal below can be tracked.
-                var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Tags).SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.UsersUpdate).Select(a => a.User).FilterSoftDeleted().Where(a => a.Id == userId).FirstOrDefaultAsync();
+                var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Tags).SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit_Users).Select(a => a.User).FilterSoftDeleted().Where(a => a.Id == userId).FirstOrDefaultAsync();
 
                 if (user == null)
                     return await ReturnValidationError(userId, new ValidationResult(Validation.UserNotFound, new string[] { "Id" }));

@@ -126,7 +126,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
         {
             var session = await GetAdminSession();
             using var db = await GetDb();
-            var visit = await _visitMgr.GetVisitAsync(db, visitId, Permissions.Manage_visit_View_visit_details, false);
+            var visit = await _visitMgr.GetVisitAsync(db, visitId, Permissions.View_Visits, false);
 
             if (visit is null) return ReturnNotFoundError(nameof(visitId), visitId);
 
@@ -134,11 +134,11 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
         }
 
         [HttpPut("/api/Visits/update/{id}")]
-        [RequiresAccessToAnyPartition(Permissions.Manage_visit_Manage_Visit_details)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Visits)]
         public async Task<IActionResult> UpdateVisit(int id, [FromBody] VisitUpdateRequest rqst)
         {
             var session = await GetAdminSession();
-            if (!session.HasPermission(rqst.PartitionId, Permissions.Manage_visit_Manage_Visit_details))
+            if (!session.HasPermission(rqst.PartitionId, Permissions.Edit_Visits))
             {
                 return Forbid();
             }
@@ -252,12 +252,12 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
             var session = await GetAdminSession();
             Visit? visit = null;
 
-            if (!session.HasPermission(rqst.PartitionId, Permissions.Manage_visit_Add_visits))
+            if (!session.HasPermission(rqst.PartitionId, Permissions.Request_Visits))
             {
                 return Forbid();
             }
 
-            if (!session.HasPermission(rqst.PartitionId, Permissions.Manage_visit_Manage_visit_Approvel)
+            if (!session.HasPermission(rqst.PartitionId, Permissions.Approve_Visits)
                 && string.IsNullOrEmpty(rqst.AdminEmail))
             {
                 return await ReturnValidationError(VisitManagement.AdminApprovedIsRequired);
@@ -317,7 +317,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                 scope.Complete();
             }
 
-            if (session.HasPermission(rqst.PartitionId, Permissions.Manage_visit_Manage_visit_Approvel))
+            if (session.HasPermission(rqst.PartitionId, Permissions.Approve_Visits))
             {
                 await _visitMgr.ApproveVisitAsync(db, visit.Id);
                 await db.SaveChangesAsync();
@@ -377,7 +377,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
         public async Task<IActionResult> RemoveVisit([FromRoute] int id)
         {
             var session = await GetAdminSession();
-            if (!session.HasPermission(Permissions.Manage_visit_Remove_visits))
+            if (!session.HasPermission(Permissions.Remove_Visits))
             {
                 return Forbid();
             }
@@ -424,7 +424,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
         public async Task<Results<Ok<IEnumerable<VisitDTO>>, ForbidHttpResult>> GetPendingVisits([FromQuery] int pageNumber = 1, [FromQuery] int perPage = 10)
         {
             var session = await GetAdminSession();
-            if (!session.HasPermission(Permissions.Manage_visit_View_visit_details))
+            if (!session.HasPermission(Permissions.View_Visits))
             {
                 return TypedResults.Forbid();
             }
@@ -451,13 +451,13 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                 if (await ValidatePartitionSelection(null,
                     session,
                     new[] { req.PartitionId },
-                    Permissions.Manage_visit_Manage_visit_Approvel))
+                    Permissions.Approve_Visits))
                 {
 
                     await _visitMgr.ApproveVisitAsync(db, req.VisitId);
                     await db.SaveChangesAsync();
 
-                    var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Manage_visit_Manage_visit_Approvel, false);
+                    var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Approve_Visits, false);
 
                     var roomName = "";
 
@@ -534,7 +534,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
             if (await ValidatePartitionSelection(null,
                     session,
                     new[] { req.PartitionId },
-                    Permissions.Manage_visit_Manage_visit_Approvel))
+                    Permissions.Approve_Visits))
             {
                 using var db = await GetDb();
 
@@ -542,7 +542,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
 
                 await db.SaveChangesAsync();
 
-                var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Manage_visit_Manage_visit_Approvel, false);
+                var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Approve_Visits, false);
 
                 await _emailMgr.VisitStatusChangedNotification(session.TenantId, visit.Creator.EmailAddress, visit.Name, VisitStatus.Rejected.ToString());
                 return Ok(visit.ToDTO(true));
@@ -560,8 +560,8 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                             CancellationToken ct = default)
         {
             var session = await GetAdminSession();
-            if (!session.HasPermission(Permissions.Manage_visit_View_visit_details,
-                                        Permissions.Manage_visit_Manage_Visit_details))
+            if (!session.HasPermission(Permissions.View_Visits,
+                                        Permissions.Edit_Visits))
             {
                 return Forbid();
             }
@@ -584,8 +584,8 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                                                            CancellationToken ct = default)
         {
             var session = await GetAdminSession();
-            if (!session.HasPermission(Permissions.Manage_visit_View_visit_details,
-                                        Permissions.Manage_visit_Manage_Visit_details))
+            if (!session.HasPermission(Permissions.View_Visits,
+                                        Permissions.Edit_Visits))
             {
                 return Forbid();
             }
@@ -609,8 +609,8 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                                                     CancellationToken ct = default)
         {
             var session = await GetAdminSession();
-            if (!session.HasPermission(Permissions.Manage_visit_View_visit_details,
-                                        Permissions.Manage_visit_Manage_Visit_details))
+            if (!session.HasPermission(Permissions.View_Visits,
+                                        Permissions.Edit_Visits))
             {
                 return Forbid();
             }
@@ -639,8 +639,8 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
 
             var session = await GetAdminSession();
 
-            if (!session.HasPermission(Permissions.Manage_visit_View_visit_details,
-                Permissions.Manage_visit_Manage_Visit_details))
+            if (!session.HasPermission(Permissions.View_Visits,
+                Permissions.Edit_Visits))
             {
                 return Forbid();
             }
@@ -664,8 +664,8 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                                                         CancellationToken ct = default)
         {
             var session = await GetAdminSession();
-            if (!session.HasPermission(Permissions.Manage_visit_View_visit_details,
-                                       Permissions.Manage_visit_Manage_Visit_details))
+            if (!session.HasPermission(Permissions.View_Visits,
+                                       Permissions.Edit_Visits))
             {
                 return Forbid();
             }
@@ -690,8 +690,8 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                                                          CancellationToken ct = default)
         {
             var session = await GetAdminSession();
-            if (!session.HasPermission(Permissions.Manage_visit_View_visit_details,
-                                        Permissions.Manage_visit_Manage_Visit_details))
+            if (!session.HasPermission(Permissions.View_Visits,
+                                        Permissions.Edit_Visits))
             {
                 return Forbid();
             }
@@ -720,8 +720,8 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
 
             var session = await GetAdminSession();
 
-            if (!session.HasPermission(Permissions.Manage_visit_View_visit_details,
-                Permissions.Manage_visit_Manage_Visit_details))
+            if (!session.HasPermission(Permissions.View_Visits,
+                Permissions.Edit_Visits))
             {
                 return Forbid();
             }
@@ -751,15 +751,15 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                 CancellationToken ct = default)
         {
             var session = await GetAdminSession();
-            if (!session.HasPermission(Permissions.Manage_visit_View_visit_details,
-                                       Permissions.Manage_visit_Manage_Visit_details))
+            if (!session.HasPermission(Permissions.View_Visits,
+                                       Permissions.Edit_Visits))
             {
                 return Forbid();
             }
 
             using var db = await GetDb();
 
-            var visit = await _visitMgr.GetVisitAsync(db, visitId, Permissions.Manage_visit_View_visit_details);
+            var visit = await _visitMgr.GetVisitAsync(db, visitId, Permissions.View_Visits);
             var selected = visit.APGs.Select(a => a.AccessPrivilegeGroup);
 
             var unselected = db.AccessPrivilegeGroups
@@ -785,7 +785,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
             var session = await GetAdminSession();
             using var db = await GetDb();
 
-            var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Manage_visit_Manage_Visit_details, true);
+            var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Edit_Visits, true);
 
             if (visit is null) return ReturnNotFoundError(nameof(RemoveAttendeeRequest.VisitId), req.VisitId);
 
@@ -807,7 +807,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
             if (await ValidatePartitionSelection(null,
                                             session,
                                             new[] { req.PartitionId },
-                                            Permissions.Manage_visit_Manage_Visit_details))
+                                            Permissions.Edit_Visits))
             {
 
                 var attendee = visit.GetAttendee(req.UserId);
@@ -829,12 +829,12 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
             var session = await GetAdminSession();
             using var db = await GetDb();
 
-            if (!session.HasPermission(Permissions.Manage_visit_Manage_Visit_details))
+            if (!session.HasPermission(Permissions.Edit_Visits))
             {
                 return Forbid();
             }
 
-            var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Manage_visit_Manage_Visit_details, true);
+            var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Edit_Visits, true);
 
             if (visit is null) return ReturnNotFoundError(nameof(AddAttendeeRequest.VisitId), req.VisitId);
 
@@ -876,7 +876,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
             var session = await GetAdminSession();
             using var db = await GetDb();
 
-            var visit = await _visitMgr.GetVisitAsync(db, rqst.VisitId, Permissions.Manage_visit_View_visit_details);
+            var visit = await _visitMgr.GetVisitAsync(db, rqst.VisitId, Permissions.View_Visits);
 
             if (visit is null) return ReturnNotFoundError(nameof(ResendInvitation.VisitId), rqst.VisitId);
 
@@ -916,7 +916,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
             var session = await GetAdminSession();
             using var db = await GetDb();
 
-            var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Manage_visit_Manage_Visit_details, true);
+            var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Edit_Visits, true);
             if (visit is null) return ReturnNotFoundError(nameof(RemoveAttendeeRequest.VisitId), req.VisitId);
 
             if (visit.UtcEndTime <= DateTime.UtcNow)
@@ -934,7 +934,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                 return await ReturnValidationError(VisitManagement.NotApprovedVisit);
             }
 
-            if (await ValidatePartitionSelection(null, session, new[] { req.PartitionId }, Permissions.Manage_visit_Manage_Visit_details))
+            if (await ValidatePartitionSelection(null, session, new[] { req.PartitionId }, Permissions.Edit_Visits))
             {
                 var host = visit.GetHost(req.UserId);
                 await _emailMgr.SendVisitCancellationEmailToHost(session.TenantId, host.User.Email, visit);
@@ -952,7 +952,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
             using var db = await GetDb();
             var session = await GetAdminSession();
 
-            var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Manage_visit_Manage_Visit_details, true);
+            var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Edit_Visits, true);
             if (visit is null) return ReturnNotFoundError(nameof(RemoveAttendeeRequest.VisitId), req.VisitId);
 
             if (visit.UtcStartTime <= DateTime.UtcNow || visit.UtcEndTime <= DateTime.UtcNow)
@@ -972,7 +972,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                 return await ReturnValidationError(VisitManagement.TempUserCannotBeHost);
             }
 
-            if (await ValidatePartitionSelection(null, session, new[] { req.PartitionId }, Permissions.Manage_visit_Manage_Visit_details))
+            if (await ValidatePartitionSelection(null, session, new[] { req.PartitionId }, Permissions.Edit_Visits))
             {
 
                 await _visitMgr.AddUserToVisitAsync(db, session.TenantId, visit, new[] { req.UserId }, isHost: true);
@@ -1000,7 +1000,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
             var session = await GetAdminSession();
             using var db = await GetDb();
 
-            var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Manage_visit_Manage_Visit_details, true);
+            var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Edit_Visits, true);
 
             if (visit is null) return ReturnNotFoundError(nameof(RemoveAPGRequest.VisitId), req.VisitId);
 
@@ -1014,7 +1014,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                 return await ReturnValidationError(VisitManagement.APGIsRequired);
             }
 
-            if (await ValidatePartitionSelection(null, session, new[] { req.PartitionId }, Permissions.Manage_visit_Manage_Visit_details))
+            if (await ValidatePartitionSelection(null, session, new[] { req.PartitionId }, Permissions.Edit_Visits))
             {
 
                 visit.RemoveAPG(req.APGId);
@@ -1031,7 +1031,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
             var session = await GetAdminSession();
             using var db = await GetDb();
 
-            var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Manage_visit_Manage_Visit_details, true);
+            var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Edit_Visits, true);
 
             if (visit is null) return ReturnNotFoundError(nameof(RemoveAPGRequest.VisitId), req.VisitId);
 
@@ -1041,7 +1041,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
             }
 
 
-            if (await ValidatePartitionSelection(null, session, new[] { req.PartitionId }, Permissions.Manage_visit_Manage_Visit_details))
+            if (await ValidatePartitionSelection(null, session, new[] { req.PartitionId }, Permissions.Edit_Visits))
             {
                 visit.AddAPG(req.APGId);
                 await db.SaveChangesAsync();
@@ -1094,7 +1094,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
         public async Task<IActionResult> Cancel([FromRoute] int visitId)
         {
             var session = await GetAdminSession();
-            if (!session.HasPermission(Permissions.Manage_visit_Remove_visits))
+            if (!session.HasPermission(Permissions.Remove_Visits))
             {
                 return Forbid();
             }
@@ -1237,7 +1237,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
         public async Task<IActionResult> ForceCheckOut(ForceCheckOout rqst)
         {
             var session = await GetAdminSession();
-            if (!session.HasPermission(Permissions.Manage_visit_Manage_Visit_details))
+            if (!session.HasPermission(Permissions.Edit_Visits))
             {
                 return Forbid();
             }
@@ -1273,7 +1273,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
         public async Task<IActionResult> ForceAllCheckOut([FromRoute] int visitId)
         {
             var session = await GetAdminSession();
-            if (!session.HasPermission(Permissions.Manage_visit_Manage_Visit_details))
+            if (!session.HasPermission(Permissions.Edit_Visits))
             {
                 return Forbid();
             }
@@ -1367,7 +1367,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
 
                 await db.InclusivePartitionAdd(session,
                                                _privilegeCache,
-                                               Permissions.Manage_users_Add_users,
+                                               Permissions.Add_Users,
                                                result.User.Partitions.First().PartitionId,
                                                result.User);
 

@@ -308,14 +308,14 @@ public class RoomService : SydeRo
     /// <param name="visitId">The visit Id.</param>
     /// <returns>Returns a list of available schedules</returns>
     /// <response code="200">OK</response>
-    [RequiresAccessToAnyPartition(Permissions.VisitSchedule)]
+    [RequiresAccessToAnyPartition(Permissions.View_Rooms)]
     [HttpGet("/api/rooms/" + "{roomId}" + "/schedule")]
     public async Task<IActionResult> GetSchedule([FromRoute] int roomId, [FromQuery] DateTime startDateTime, [FromQuery] int duration, [FromQuery] int clientTimeZone, [FromQuery] string timeZone, 
                                                 [FromQuery] Recurrence recurring, [FromQuery] int visitId)
     {
         var session = await GetAdminSession();
         using var db = await GetDb();
-        var room = await this._roomMgr.GetRoomAsync(db, roomId, Permissions.VisitSchedule);
+        var room = await this._roomMgr.GetRoomAsync(db, roomId, Permissions.View_Rooms);
         if (room == null)
             return ReturnNotFoundError(nameof(roomId), roomId);
            
@@ -369,7 +369,7 @@ public class RoomService : SydeRo
         // used when edit visit
         if (visitId > 0)
         {
-            Visit? visit = await this._visitMgr.GetVisitAsync(db, visitId, Permissions.VisitSchedule, false);
+            Visit? visit = await this._visitMgr.GetVisitAsync(db, visitId, Permissions.View_Rooms, false);
             if (visit == null)
                 return ReturnNotFoundError(nameof(visitId), visitId);
 
