@@ -31,7 +31,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         /// and otherwise 200 with the group id and the SaveChangesAsync count.
         /// </summary>
         [HttpPut("/api/AccessPrivilegeGroups/{id}/Readers/{readerId}/{timeZoneId}")]
-        [RequiresAccessToAnyPartition(Permissions.EditFields)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Access_Privilege_Groups)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -46,7 +46,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 var accessGroup = await ProtectorNet.Db.PermissionQueryableHelpers.FilterActorByPermission(db.AccessPrivilegeGroups
                     .Include(e => e.ReadersAssigned).ThenInclude(e => e.UserTimeZone)
                     .Include(e => e.ReadersAssigned).ThenInclude(e => e.Reader)
-                    .Include(e => e.Partition), adminSession, Permissions.EditFields).FilterSoftDeleted().FirstOrDefaultAsync(a => a.Id == id);
+                    .Include(e => e.Partition), adminSession, Permissions.Edit_Access_Privilege_Groups).FilterSoftDeleted().FirstOrDefaultAsync(a => a.Id == id);
                 if (accessGroup == null)
                     return ReturnNotFoundError("id", id);
                 // A schedule from another partition also gives not found, even when its id is
@@ -54,7 +54,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 var utz = await ProtectorNet.Db.PermissionQueryableHelpers.FilterActorByPermission(from a in db.UserTimeZones.Include(e => e.TimeSpans)
                         where a.Id == timeZoneId && a.PartitionId == accessGroup.PartitionId
                                                                    select a,
-                    adminSession, Permissions.Control, Permissions.EditFields).FilterSoftDeleted().FirstOrDefaultAsync();
+                    adminSession, Permissions.View_User_TimeZones, Permissions.Edit_Access_Privilege_Groups).FilterSoftDeleted().FirstOrDefaultAsync();
 
                 if (utz == null)
                     return ReturnNotFoundError("timeZoneId", timeZoneId);
@@ -75,7 +75,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                         .FilterSoftDeleted()
                         .SelectMany(a => a.Readers)
                         .FilterSoftDeleted(), adminSession,
-                    Permissions.ApplyAccessPrivilege|Permissions.Control, Permissions.EditFields)
+                    Permissions.View_Doors, Permissions.Edit_Access_Privilege_Groups)
                     .Include(e => e.ParentPanel)
                     .Where(a => a.Id == readerId && a.ParentPanel.PartitionId == accessGroup.PartitionId)
                     .FirstOrDefaultAsync();

@@ -41,7 +41,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             var accessGroup = await db.AccessPrivilegeGroups
                 .Include(a => a.ReadersAssigned).ThenInclude(e => e.UserTimeZone)
                 .Include(a => a.ReadersAssigned).ThenInclude(e => e.Reader)
-                .FilterActorByPermission(session, Permissions.Update, Permissions.View)
+                .FilterActorByPermission(session, Permissions.Edit_Access_Privilege_Groups, Permissions.View_Access_Privilege_Groups)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(a => a.Id == id);
 
@@ -54,7 +54,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             // partition is reported as not found rather than as forbidden.
             var timeZone = await db.UserTimeZones
                 .Where(a => a.Id == timeZoneId && a.PartitionId == accessGroup.PartitionId)
-                .FilterActorByPermission(session, Permissions.Update | Permissions.Use, Permissions.View)
+                .FilterActorByPermission(session, Permissions.Edit_Access_Privilege_Groups, Permissions.View_Access_Privilege_Groups)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync();
 
@@ -77,7 +77,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 .FilterSoftDeleted()
                 .SelectMany(a => a.Readers)
                 .FilterSoftDeleted()
-                .FilterDoorReaderByPermission(session, Permissions.Create | Permissions.Update | Permissions.Delete, Permissions.View)
+                .FilterDoorReaderByPermission(session, Permissions.Edit_Access_Privilege_Groups, Permissions.View_Access_Privilege_Groups)
                 .Where(a => a.Id == readerId && a.ParentPanel.PartitionId == accessGroup.PartitionId)
                 .FirstOrDefaultAsync();
 
@@ -155,7 +155,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             var session = await GetAdminSession();
 
             var existingAccessPrivilegeGroup = await db.AccessPrivilegeGroups
-                .FilterActorByPermission(session, Permissions.Update, Permissions.View).FirstOrDefaultAsync(a => a.Id == id);
+                .FilterActorByPermission(session, Permissions.Edit_Access_Privilege_Groups, Permissions.View_Access_Privilege_Groups).FirstOrDefaultAsync(a => a.Id == id);
 
             if (existingAccessPrivilegeGroup == null)
             {
@@ -165,7 +165,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             // The floor must share the group's partition; a floor from another partition is
             // reported as not found.
             var existingFloor = await db.Floors
-                .FilterActorByPermission(session, Permissions.View | Permissions.View)
+                .FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups)
                 .FirstOrDefaultAsync(a => a.Id == floorId && a.PartitionId == existingAccessPrivilegeGroup.PartitionId);
 
             if (existingFloor == null)

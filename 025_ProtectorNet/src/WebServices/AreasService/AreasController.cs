@@ -105,7 +105,7 @@ namespace ProtectorNet.WebServices.AreasService
                 // Areas are reached through their sites, so an area is listed only when its site
                 // is not soft-deleted and the session has View on that site; the areas are then
                 // filtered for soft deletion as well.
-                IQueryable<Area> query = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View)
+                IQueryable<Area> query = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Sites)
                     .SelectMany(e => e.Areas).FilterSoftDeleted();
 
                 if (siteId.HasValue)
@@ -151,7 +151,7 @@ namespace ProtectorNet.WebServices.AreasService
         /// The caller must hold at least one of View, ConfigurePartition or ModifyAPB in some
         /// partition to reach this action.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.View | Permissions.ConfigurePartition | Permissions.ModifyAPB)]
+        [RequiresAccessToAnyPartition(Permissions.View_Sites)]
         [HttpGet("/api/Areas/Overview")]
         public async Task<ActionResult<GetAreaOverviewResponse>> QueryAreasOverview(
             CancellationToken ct = default)
@@ -162,7 +162,7 @@ namespace ProtectorNet.WebServices.AreasService
             // areas, which are removed in memory below.
             var siteQuery = await db.Sites.Include(e => e.Partition)
                 .Include(e => e.Areas)
-                .FilterActorByPermission(session, Permissions.View, Permissions.View | Permissions.ConfigurePartition | Permissions.ModifyAPB)
+                .FilterActorByPermission(session, Permissions.View_Sites, Permissions.View_Sites)
                 .FilterSoftDeleted()
                 .BindCustomer(session.CustomerId)    // Ensure customer customers will never query sites, even shared ones, for other customers.
                 .ToListAsync(ct);
@@ -207,7 +207,7 @@ namespace ProtectorNet.WebServices.AreasService
         /// <param name="siteId">The id of the site for the area to be updated</param>
         /// <param name="request">The request containing the property to be updated.</param>
         /// <returns></returns>
-        [RequiresAccessToAnyPartition(Permissions.Change)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Site_AntiPassback)]
         [HttpPut("/api/Sites/{siteId}/Areas/{id}")]
         [ProducesResponseType(statusCode: 200)]
         [ProducesResponseType(statusCode: 400, type: typeof(BaseResponse))]
@@ -220,7 +220,7 @@ namespace ProtectorNet.WebServices.AreasService
             // The area is found through sites the session may Change and must match both id and
             // siteId, so an existing area id paired with the wrong site returns 404.
             var result =
-                await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Change).SelectMany(e => e.Areas).FilterSoftDeleted()
+                await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_Site_AntiPassback).SelectMany(e => e.Areas).FilterSoftDeleted()
                     .Where(a => a.Id == id && a.SiteId == siteId).FirstOrDefaultAsync();
             if (result == null)
             {
@@ -272,7 +272,7 @@ namespace ProtectorNet.WebServices.AreasService
         /// <param name="id">The area to be finded.</param>
         /// <param name="siteId">The id of the site for the area to be found</param>
         /// <returns></returns>
-        [RequiresAccessToAnyPartition(Permissions.View)]
+        [RequiresAccessToAnyPartition(Permissions.View_Sites)]
         [HttpGet("/api/Sites/{siteId}/Areas/{id}")]
         [ProducesResponseType(statusCode: 200)]
         [ProducesResponseType(statusCode: 404, type: typeof(BaseResponse))]
@@ -282,7 +282,7 @@ namespace ProtectorNet.WebServices.AreasService
 	        var session = await GetAdminSession();
             // This is the same site-scoped lookup as UpdateArea, but it needs View instead of
             // Change and returns the whole Area entity.
-            Area area = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View).SelectMany(e => e.Areas).FilterSoftDeleted()
+            Area area = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Sites).SelectMany(e => e.Areas).FilterSoftDeleted()
                 .Where(a => a.Id == id && a.SiteId == siteId).FirstOrDefaultAsync();
             if (area == null)
             {
@@ -302,7 +302,7 @@ namespace ProtectorNet.WebServices.AreasService
             // The user must belong to a non-deleted partition in which the session holds ModifyAPB
             // or the listed view permissions; otherwise the action returns 404 before any
             // positions are read.
-            var user = await db.Partitions.FilterSoftDeleted().SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.ModifyAPB, Permissions.View | Permissions.ConfigurePartition | Permissions.ModifyAPB).Where(e => e.UserId == userId).Select(e => e.User).FirstOrDefaultAsync(ct);
+            var user = await db.Partitions.FilterSoftDeleted().SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Manage_Users_AntiPassback, Permissions.View_Sites).Where(e => e.UserId == userId).Select(e => e.User).FirstOrDefaultAsync(ct);
 	        if (user == null)
 			{
 				return ReturnNotFoundError(nameof(userId), userId);
@@ -310,7 +310,7 @@ namespace ProtectorNet.WebServices.AreasService
 
 			// Positions come from the customer's sites that the session can view. No expiry filter
 			// is applied here, so expired positions are listed alongside current ones.
-			var baseQuery = db.Sites.BindCustomer(session.CustomerId).FilterActorByPermission(session, Permissions.View, Permissions.View | Permissions.ConfigurePartition | Permissions.ModifyAPB).SelectMany(a => a.APBUserPositions).Where(a => a.UserId == userId);
+			var baseQuery = db.Sites.BindCustomer(session.CustomerId).FilterActorByPermission(session, Permissions.View_Sites, Permissions.View_Sites).SelectMany(a => a.APBUserPositions).Where(a => a.UserId == userId);
 			IQueryable<APBUserPositionViewModel> query = baseQuery
 		        .Select(a => new APBUserPositionViewModel
 			        {
@@ -352,7 +352,7 @@ namespace ProtectorNet.WebServices.AreasService
 
 			// Permission is checked for each position, using the partition of the position's area
 			// and the position's user id.
-			var baseQuery = db.Sites.BindCustomer(session.CustomerId).SelectMany(a => a.APBUserPositions).FilterActorByPermission(session, e => e.Area.PartitionId, e => e.UserId, Permissions.ModifyAPB, Permissions.View | Permissions.ConfigurePartition | Permissions.ModifyAPB);
+			var baseQuery = db.Sites.BindCustomer(session.CustomerId).SelectMany(a => a.APBUserPositions).FilterActorByPermission(session, e => e.Area.PartitionId, e => e.UserId, Permissions.Manage_Users_AntiPassback, Permissions.View_Sites);
 	        // A null or empty areaIds list skips the area filter, so all positions the session may
 	        // see are returned.
 	        if (areaIds?.Count > 0)
@@ -413,7 +413,7 @@ namespace ProtectorNet.WebServices.AreasService
             var session = await GetAdminSession();
             // The permission from the route is passed with View into the site filter. Only Id,
             // Name and SiteId are projected from the areas found.
-            IQueryable<Area> query = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View, permission).SelectMany(e => e.Areas).FilterSoftDeleted();
+            IQueryable<Area> query = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Sites, permission).SelectMany(e => e.Areas).FilterSoftDeleted();
             if (siteId.HasValue)
             {
                 query = query.Where(e => e.SiteId == siteId.Value);
@@ -443,7 +443,7 @@ namespace ProtectorNet.WebServices.AreasService
         /// </summary>
         /// <param name="userId">The user id of the user in the area</param>
         /// <param name="areaId">The id of the area</param>
-        [RequiresAccessToAnyPartition(Permissions.ModifyAPB)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Users_AntiPassback)]
         [HttpPost("/api/Users/{userId:int}/SetUserAPB/{areaId:int}")]
         [ProducesResponseType(statusCode: 200)]
         [ProducesResponseType(statusCode: 404, type: typeof(BaseResponse))]
@@ -455,7 +455,7 @@ namespace ProtectorNet.WebServices.AreasService
 				var session = await GetAdminSession();
 				// The user must be in a partition of the session's customer where the session
 				// holds ModifyAPB, and neither that partition nor the user may be soft-deleted.
-				var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.ModifyAPB).Select(e => e.User).Where(a => a.Id == userId).FilterSoftDeleted()
+				var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Manage_Users_AntiPassback).Select(e => e.User).Where(a => a.Id == userId).FilterSoftDeleted()
                     .FirstOrDefaultAsync();
                 if (user == null)
                 {
@@ -464,7 +464,7 @@ namespace ProtectorNet.WebServices.AreasService
 
                 // The area needs only View on its site. Site is included because UserIn receives
                 // area.Site along with the area.
-                var area = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View).SelectMany(e => e.Areas).FilterSoftDeleted().Where(a => a.Id == areaId).Include(e => e.Site).FirstOrDefaultAsync();
+                var area = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Sites).SelectMany(e => e.Areas).FilterSoftDeleted().Where(a => a.Id == areaId).Include(e => e.Site).FirstOrDefaultAsync();
                 if (area == null)
                 {
                     return ReturnNotFoundError(nameof(areaId), areaId);
@@ -491,7 +491,7 @@ namespace ProtectorNet.WebServices.AreasService
 		/// <param name="userId">The user to clear</param>
 		/// <param name="siteId">The site to clear</param>
 		/// <returns></returns>
-		[RequiresAccessToAnyPartition(Permissions.ModifyAPB)]
+		[RequiresAccessToAnyPartition(Permissions.Manage_Users_AntiPassback)]
         [HttpPost("/api/Users/{userId}/ResetAPB")]
 		[HttpPost("/api/Users/{userId}/ResetAPB/{siteId}")]
 		[ProducesResponseType(statusCode: 200)]
@@ -503,7 +503,7 @@ namespace ProtectorNet.WebServices.AreasService
 
             // This is the same user lookup as UpdateUserAPBPosition: the user must be in the
             // customer's partitions, visible under ModifyAPB, and not soft-deleted.
-            var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.ModifyAPB).Select(e => e.User).Where(a => a.Id == userId).FilterSoftDeleted().FirstOrDefaultAsync();
+            var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Manage_Users_AntiPassback).Select(e => e.User).Where(a => a.Id == userId).FilterSoftDeleted().FirstOrDefaultAsync();
 			if (user == null)
 			{
 				return ReturnNotFoundError(nameof(userId), userId);
@@ -521,7 +521,7 @@ namespace ProtectorNet.WebServices.AreasService
 		/// </summary>
 		/// <param name="siteId">The site to clear</param>
 		/// <returns></returns>
-		[RequiresAccessToAnyPartition(Permissions.Run)]
+		[RequiresAccessToAnyPartition(Permissions.Manage_Site_AntiPassback)]
         [HttpPost("/api/Sites/{siteId}/ResetAPB")]
 		[ProducesResponseType(statusCode: 200)]
 		[ProducesResponseType(statusCode: 404, type: typeof(BaseResponse))]
@@ -532,7 +532,7 @@ namespace ProtectorNet.WebServices.AreasService
 
 			// Requires Run permission on a non-deleted site of the session's customer, unlike the
 			// per-user reset, which requires ModifyAPB.
-			var site = await db.Sites.BindCustomer(session.CustomerId).FilterSoftDeleted().FilterActorByPermission(session, Permissions.Run).FilterSoftDeleted().Where(a => a.Id == siteId).FirstOrDefaultAsync();
+			var site = await db.Sites.BindCustomer(session.CustomerId).FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_Site_AntiPassback).FilterSoftDeleted().Where(a => a.Id == siteId).FirstOrDefaultAsync();
 			if (site == null)
 			{
 				return ReturnNotFoundError(nameof(siteId), siteId);
@@ -549,7 +549,7 @@ namespace ProtectorNet.WebServices.AreasService
 		/// <param name="siteId">The site to add to.</param>
 		/// <param name="request">The request</param>
 		/// <returns></returns>
-		[RequiresAccessToAnyPartition(Permissions.Change)]
+		[RequiresAccessToAnyPartition(Permissions.Manage_Site_AntiPassback)]
 		[HttpPost("/api/Sites/{siteId}/Areas")]
 		[ProducesResponseType(statusCode: 200)]
 		[ProducesResponseType(statusCode: 400, type: typeof(BaseResponse))]
@@ -575,7 +575,7 @@ namespace ProtectorNet.WebServices.AreasService
 
 			// The site must allow Change and must not be soft-deleted; otherwise the action
 			// returns 404 and adds nothing.
-			Site site = await db.Sites.FilterActorByPermission(session, Permissions.Change).FilterSoftDeleted().FirstOrDefaultAsync(p => p.Id == siteId);
+			Site site = await db.Sites.FilterActorByPermission(session, Permissions.Manage_Site_AntiPassback).FilterSoftDeleted().FirstOrDefaultAsync(p => p.Id == siteId);
 			if (site == null)
 			{
 				return ReturnNotFoundError(nameof(siteId), siteId);
@@ -626,7 +626,7 @@ namespace ProtectorNet.WebServices.AreasService
 		/// <param name="siteId">The site to remove from.</param>
 		/// <param name="id">The area to remove.</param>
 		/// <returns></returns>
-		[RequiresAccessToAnyPartition(Permissions.Change)]
+		[RequiresAccessToAnyPartition(Permissions.Manage_Site_AntiPassback)]
 		[HttpDelete("/api/Sites/{siteId}/Areas/{id}")]
 		public async Task<ActionResult<GenericDeleteResponse>> DeleteArea([FromRoute] int siteId, [FromRoute] int id)
 		{
@@ -634,7 +634,7 @@ namespace ProtectorNet.WebServices.AreasService
 			var session = await GetAdminSession();
 			// This is the same site-scoped lookup as UpdateArea and also needs Change permission
 			// on the site.
-			var area = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Change).SelectMany(e => e.Areas).FilterSoftDeleted().Where(a => a.Id == id && a.SiteId == siteId).FirstOrDefaultAsync();
+			var area = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_Site_AntiPassback).SelectMany(e => e.Areas).FilterSoftDeleted().Where(a => a.Id == id && a.SiteId == siteId).FirstOrDefaultAsync();
 			if (area == null)
 			{
 				// Returns a plain NotFound carrying the id, not the ReturnNotFoundError helper

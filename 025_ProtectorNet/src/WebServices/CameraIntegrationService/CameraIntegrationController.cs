@@ -121,7 +121,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
 	        var integrator = await db.ThirdPartyCameraIntegrators
 		        .FilterSoftDeleted()
-		        .FilterActorByPermission(session, Permissions.CameraIntegration_View)
+		        .FilterActorByPermission(session, Permissions.View_Camera_Systems)
 		        .FirstOrDefaultAsync(a => a.Id == id);
 	        if (integrator == null) {
 		        return await ReturnValidationError(request, new ValidationResult(Validation.CameraIntegratorNotFound, new[] {"Id" }));
@@ -254,7 +254,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
         }
 
 		[HttpGet("/api/CameraIntegrators/{Id}/StreamCredential")]
-		[RequiresAccessToAnyPartition(Permissions.CameraIntegration_View)]
+		[RequiresAccessToAnyPartition(Permissions.View_Camera_Systems)]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(400)]
 		public async Task<ActionResult<StreamCredential>> GetStreamCredential([FromRoute] int id, CancellationToken cancellationToken) {
@@ -263,7 +263,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 			var integrator = await db.ThirdPartyCameraIntegrators
 				.FilterSoftDeleted()
 				.Where(a => a.Id == id)
-				.FilterActorByPermission(session, Permissions.CameraIntegration_View)
+				.FilterActorByPermission(session, Permissions.View_Camera_Systems)
 				.FirstOrDefaultAsync(cancellationToken);
 
 			if (integrator == null) {
@@ -280,7 +280,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 			return Ok(credential);
 		}
 
-        [RequiresAccessToAnyPartition(Permissions.CameraIntegration_View)]
+        [RequiresAccessToAnyPartition(Permissions.View_Camera_Systems)]
         [HttpGet("/api/Cameras/Templates")]
         public async Task<ActionResult<GenericPagedResponse<CameraMatrixTemplate>>> QueryCameraMatrixTemplates([FromQuery] QueryCameraMatrixTemplates request) {
 	        using var db = await GetDb();
@@ -294,7 +294,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 	        return Ok(response);
         }
 
-        [RequiresAccessToAnyPartition(Permissions.CameraIntegration_View)]
+        [RequiresAccessToAnyPartition(Permissions.View_Camera_Systems)]
         [HttpPost("/api/Cameras/Templates")]
         public async Task<ActionResult<GenericAddResponse>> AddCameraMatrixTemplate([FromBody] AddCameraMatrixTemplate request) {
 	        using var db = await GetDb();
@@ -303,7 +303,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 	        var camerasSelected = await db.CameraIntegrators
 		        .Include(i => i.Cameras)
 		        .SelectMany(e => e.Cameras)
-		        .FilterActorByPermission(session, Permissions.CameraIntegration_View)
+		        .FilterActorByPermission(session, Permissions.View_Camera_Systems)
 		        .FilterSoftDeleted()
 		        .Where(a => request.Template.Streams.Select(s => s.CameraId).Contains(a.Id))
 		        .ToListAsync();
@@ -332,7 +332,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 	        });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.CameraIntegration_View)]
+        [RequiresAccessToAnyPartition(Permissions.View_Camera_Systems)]
         [HttpPut("/api/Cameras/Templates/{id}")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateCameraMatrixTemplate([FromRoute] int id, [FromBody] UpdateCameaMarixTemplate request) {
 	        using var db = await GetDb();
@@ -357,7 +357,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 	        });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.CameraIntegration_View)]
+        [RequiresAccessToAnyPartition(Permissions.View_Camera_Systems)]
         [HttpDelete("/api/Cameras/Templates/{id}")]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteCameraMatrixTemplate([FromRoute] int id) {
 	        using var db = await GetDb();
@@ -388,7 +388,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
             var query = db.CameraIntegrators
 	               .FilterSoftDeleted()
-	               .FilterActorByPermission(session, Permissions.CameraIntegration_Access, Permissions.CameraIntegration_View)
+	               .FilterActorByPermission(session, Permissions.View_Cameras, Permissions.View_Camera_Systems)
 	               .Where(a => a.Id == id)
 	               .SelectMany(a => a.Cameras)
 	               .OfType<ThirdPartyCamera>()
@@ -413,11 +413,11 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var perm = permission ?? Permissions.CameraIntegration_View;
+			var perm = permission ?? Permissions.View_Camera_Systems;
 
 			var query = db.CameraIntegrators
 				.FilterSoftDeleted()
-				.FilterActorByPermission(session, Permissions.CameraIntegration_Access, perm)
+				.FilterActorByPermission(session, Permissions.View_Cameras, perm)
 				.SelectMany(a => a.Cameras)
 				.FilterSoftDeleted()
 				.OptionalFilter(request.Filter)
@@ -441,11 +441,11 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
-			var perm = permission ?? Permissions.CameraIntegration_View;
+			var perm = permission ?? Permissions.View_Camera_Systems;
 
 			var query = db.CameraIntegrators
 				.FilterSoftDeleted()
-				.FilterActorByPermission(session, Permissions.CameraIntegration_Access, perm)
+				.FilterActorByPermission(session, Permissions.View_Cameras, perm)
 				.SelectMany(a => a.Cameras)
 				.FilterSoftDeleted()
 				.OptionalFilter(request.Filter)
@@ -471,7 +471,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 			var camera = await db.AllCameras
 			  .FilterSoftDeleted()
 			  .Include(e => e.PTZPresets)
-			  .FilterActorByPermission(session, e => e.PartitionId, e => e.Id, Permissions.CameraIntegration_View)
+			  .FilterActorByPermission(session, e => e.PartitionId, e => e.Id, Permissions.View_Camera_Systems)
 			  .Where(a => a.Id == id)
 			  .FirstOrDefaultAsync();
 			if (camera == null) {
@@ -542,7 +542,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
 			var query = db.CameraIntegrators
 					.FilterSoftDeleted()
-					.FilterActorByPermission(session, Permissions.CameraIntegration_Access, permission ?? Permissions.CameraIntegration_View)
+					.FilterActorByPermission(session, Permissions.View_Cameras, permission ?? Permissions.View_Camera_Systems)
 					.Where(a => (int)a.IntegratorType == (int)integratorType)
 					.OptionalFilter(request.Filter);
 
@@ -566,7 +566,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
             var cameraIntegrator = await db.CameraIntegrators
                 .FilterSoftDeleted()
                 .Where(a => a.Id == id)
-                .FilterActorByPermission(session, Permissions.CameraIntegration_Access, Permissions.CameraIntegration_View)
+                .FilterActorByPermission(session, Permissions.View_Cameras, Permissions.View_Camera_Systems)
                 .Include(a => a.Cameras)
                 .FirstOrDefaultAsync();
             if (cameraIntegrator == null) {
@@ -595,7 +595,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 			var cameraIntegrator = await db.CameraIntegrators
 				.FilterSoftDeleted()
 				.Where(a => a.Id == id)
-				.FilterActorByPermissionWithFailover(session, Permissions.CameraIntegration_Access, Permissions.CameraIntegration_View)
+				.FilterActorByPermissionWithFailover(session, Permissions.View_Cameras, Permissions.View_Camera_Systems)
 				.Include("Cameras")
 				.Include("SIPService")
 				.Include("SIPService.Hosts")
@@ -616,7 +616,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 	        });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.CameraIntegration_Add)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Camera_Systems)]
         [HttpPost("/api/CameraIntegrators")]
         public async Task<ActionResult<GenericAddResponse>> AddCameraIntegrator([FromBody]AddCameraIntegrator request)
         {
@@ -626,7 +626,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
             using var db = await GetDb();
             var session = await GetAdminSession();
-            if (await ValidatePartitionSelection(request, session, new[] { request.PartitionId }, Permissions.CameraIntegration_Add)) {
+            if (await ValidatePartitionSelection(request, session, new[] { request.PartitionId }, Permissions.Add_Camera_Systems)) {
 				var cameraIntegrator = new ThirdPartyCameraIntegrator {
 					Name = request.Name,
 					Address = request.Address,
@@ -661,19 +661,17 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 		        await _adminActivityFactory.SaveLinked(db, cameraIntegrator, ActivityType.Added);
 
 				await InclusivePrivilegesExtension.InclusivePartitionAdd(db, session, _privilegeCache,
-			        Permissions.CameraIntegration_Add |
-			        Permissions.CameraIntegration_Edit |
-			        Permissions.CameraIntegration_Delete, request.PartitionId, cameraIntegrator);
+			        Permissions.Edit_Camera_Systems, request.PartitionId, cameraIntegrator);
 
 				return Ok(new GenericAddResponse {
 					Id = cameraIntegrator.Id
 				});
 			} else {
-				return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoPermissionsToPartition, Permissions.CameraIntegration_Add.ToString())));
+				return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoPermissionsToPartition, Permissions.Add_Camera_Systems.ToString())));
 			}
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.CameraIntegration_Edit)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Camera_Systems)]
 		[HttpPut("/api/CameraIntegrators/{Id}")]
 		public async Task<ActionResult<GenericUpdateResponse>> UpdateCameraIntegrator([FromRoute]int id, [FromBody]GenericUpdateRequest request) {
 			using var db = await GetDb();
@@ -684,7 +682,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 				.Include(e => (e as RecordingServer).DiscoveryCredentials)
 				.Include(e => e.Partition)
 				.Where(a => a.Id == id)
-				.FilterActorByPermission(session, Permissions.CameraIntegration_Edit)
+				.FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
 				.FirstOrDefaultAsync();
 
 			if (cameraIntegrator == null) {
@@ -806,7 +804,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                         .Include(e => e.PTZPresets)
                         .OfType<LocalCamera>()
                         .Include(e => e.Profiles)
-                        .FilterActorByPermission(session, e => e.PartitionId, e => e.Id, Permissions.CameraIntegration_View)
+                        .FilterActorByPermission(session, e => e.PartitionId, e => e.Id, Permissions.View_Camera_Systems)
                         .Where(a => a.Enable == true);
 
 			var response = await DefaultPagedResponse(query, request, new OrderByDefinition(OrderByDirection.Ascending, "Name"));
@@ -814,7 +812,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
             return Ok(response);
         }
 
-		[RequiresAccessToAnyPartition(Permissions.CameraIntegration_Edit)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Camera_Systems)]
 		[ServiceReturnType(typeof(GenericDeleteResponse))]
 		[HttpDelete("/api/CameraIntegrators/{IntegratorId}/Cameras/{Id}")]
 		public async Task<ActionResult<GenericDeleteResponse>> DeleteCamera([FromRoute] int integratorId, [FromRoute]int id, [FromQuery]bool softDelete = false)
@@ -824,7 +822,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
 			var cameras = await db.CameraIntegrators
 				.FilterSoftDeleted()
-				.FilterActorByPermission(session, Permissions.CameraIntegration_Edit)
+				.FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
 				.Where(a => a.Id == integratorId)
 				.SelectMany(a => a.Cameras)
 				.FilterSoftDeleted()
@@ -875,7 +873,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 			return Ok(new GenericDeleteResponse());
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.CameraIntegration_Delete)]
+		[RequiresAccessToAnyPartition(Permissions.Delete_Camera_Systems)]
 		[ServiceReturnType(typeof(GenericDeleteResponse))]
 		[HttpDelete("/api/CameraIntegrators/{Id}")]
 		public async Task<ActionResult<GenericDeleteResponse>> DeleteCameraIntegrator([FromRoute]int id)
@@ -888,7 +886,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 				.Include(a => a.Cameras)
 				.Include(a => a.Doors)
 				.Include(a => a.Elevators)
-				.FilterActorByPermission(session, Permissions.CameraIntegration_Delete)
+				.FilterActorByPermission(session, Permissions.Delete_Camera_Systems)
 				.Where(a => a.Id == id)
 				.FirstOrDefaultAsync();
 
@@ -939,7 +937,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 			return Ok(new GenericDeleteResponse());
     }
 
-		[RequiresAccessToAnyPartition(Permissions.CameraIntegration_Edit)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Camera_Systems)]
 		[HttpPost("/api/Cameras/{Id}")]
 		public async Task<ActionResult<SetCameraStateResponse>> SetCameraState([FromRoute]int id, [FromBody]SetCameraState request)
 		{
@@ -948,7 +946,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
 			var result = await db.CameraIntegrators
 				.FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.CameraIntegration_Edit)
+                .FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
 				.SelectMany(a => a.Cameras)
 				.Include(a => a.Associations)
 				.Include(a => a.CameraIntegrator)
@@ -989,7 +987,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 			return Ok(new SetCameraStateResponse());
 		}
 
-        [RequiresAccessToAnyPartition(Permissions.CameraIntegration_Edit)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Camera_Systems)]
 		[HttpDelete("/api/CameraIntegrators/{Id}/Purge")]
 		public async Task<ActionResult<PurgeCamerasResponse>> PurgeCameras([FromRoute]int id, [FromQuery]PurgeCameras request)
 		{
@@ -1000,7 +998,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 				.FilterSoftDeleted()
 				.Include(a => a.Cameras)
 				.Where(a => a.Id == id)
-				.FilterActorByPermission(session, Permissions.CameraIntegration_Edit)
+				.FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
 				.FirstOrDefaultAsync();
 
 			if (cameraIntegrator == null) {
@@ -1023,7 +1021,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 			return Ok(new PurgeCamerasResponse(toDelete.Select(a => a.Id).ToList()));
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.CameraIntegration_Edit)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Camera_Systems)]
 		[HttpGet("/api/CameraIntegrators/{Id}/Groups")]
 		[LiceningBlockedGetRequestFilter]
 		public async Task<ActionResult<GetGroupsResponse>> GetCameraIntegratorGroups([FromRoute]int id) {
@@ -1033,7 +1031,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 			var cameraIntegrator = await db.ThirdPartyCameraIntegrators
 				.FilterSoftDeleted()
 				.Where(a => a.Id == id)
-				.FilterActorByPermission(session, Permissions.CameraIntegration_Edit)
+				.FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
 				.FirstOrDefaultAsync();
 
 			if (cameraIntegrator == null) {
@@ -1050,7 +1048,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 			return Ok(new GetGroupsResponse(groupResult, true));
 		}
 
-		[RequiresAccessToAnyPartition(Permissions.CameraIntegration_Edit)]
+		[RequiresAccessToAnyPartition(Permissions.Edit_Camera_Systems)]
 		[HttpPost("/api/CameraIntegrators/{Id}/Sync")]
         public async Task<ActionResult<SyncronizeCamerasResponse>> SyncronizeCameras([FromRoute]int id, [FromBody]SyncronizeCameras request)
 		{
@@ -1062,7 +1060,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 				.Where(a => a.Id == id)
 				.Include(e => e.Cameras)
 					.ThenInclude(e => e.PTZPresets)
-				.FilterActorByPermission(session, Permissions.CameraIntegration_Edit)
+				.FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
 				.FirstOrDefaultAsync();
 			if (cameraIntegrator == null) {
                 return await ReturnValidationError(request, new ValidationResult(Validation.CameraIntegratorNotFound, new[] { "Id" }));

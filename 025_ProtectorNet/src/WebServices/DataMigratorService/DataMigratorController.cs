@@ -79,7 +79,7 @@ namespace ProtectorNet.WebServices.DataMigratorService
         }
 
         [HttpPost("/api/DataMigrator/Import")]
-        [RequiresAccessToAnyPartition(Permissions.Manage_DataMigrator | Permissions.DataMigratorUse)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_DataMigrator)]
         public async Task<ActionResult<ImportDataResponse>> ImportData([FromForm]ImportData request, [FromForm] Dictionary<int, string> partitionMapping, [FromForm] Dictionary<string, string> settings)
         {
             HCCustomSession session = await GetAdminSession();
@@ -123,7 +123,7 @@ namespace ProtectorNet.WebServices.DataMigratorService
         }
 
         [HttpPost("/api/DataMigrator/Summarize")]
-        [RequiresAccessToAnyPartition(Permissions.Manage_DataMigrator | Permissions.DataMigratorUse)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_DataMigrator)]
         public async Task<ActionResult<SummarizeImportDataResponse>> SummarizeImportData([FromForm]SummarizeImportData request)
         {
             if (request.File == null)

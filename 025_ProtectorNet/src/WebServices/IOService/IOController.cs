@@ -87,7 +87,7 @@ namespace ProtectorNet.WebServices.IOService
                     .Include(a => a.Panels).ThenInclude(a => a.InputConfigurationItems).ThenInclude(a => a.OffAction)
                     .SelectMany(a => a.Panels)
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.AccessCredential|Permissions.Site, permission)
+                    .FilterActorByPermission(session, Permissions.Manage_Panel_IO, permission)
                     .SelectMany(a => a.InputConfigurationItems)
                     .OptionalFilter(request.Filter)
                     ;
@@ -168,7 +168,7 @@ namespace ProtectorNet.WebServices.IOService
                     .FilterSoftDeleted()
                     .SelectMany(a => a.Panels)
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.AccessCredential | Permissions.Site, null)
+                    .FilterActorByPermission(session, Permissions.View_Status, null)
                     .SelectMany(a => a.InputConfigurationItems)
                     .FirstOrDefaultAsync(e => e.Id == id, ct);
 
@@ -210,7 +210,7 @@ namespace ProtectorNet.WebServices.IOService
                     .FilterSoftDeleted()
                     .SelectMany(a => a.Panels)
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.AccessCredential | Permissions.Site, null)
+                    .FilterActorByPermission(session, Permissions.View_Status, null)
                     .SelectMany(a => a.RelayConfigurationItems)
                     .FirstOrDefaultAsync(e => e.Id == id, ct);
 
@@ -267,7 +267,7 @@ namespace ProtectorNet.WebServices.IOService
                     .FilterSoftDeleted()
                     .SelectMany(a => a.Panels)
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.AccessCredential | Permissions.Site, permission)
+                    .FilterActorByPermission(session, Permissions.View_Status, permission)
                     .SelectMany(a => a.RelayConfigurationItems)
                     .Where(e => e.RelayUsageVal == (int)SoftwareRelayUsages.Normal)
                     .OptionalFilter(request.Filter)

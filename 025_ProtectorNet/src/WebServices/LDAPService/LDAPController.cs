@@ -64,7 +64,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
     /// <summary>
     /// Returns all possible attributes that can be sync'd from AD
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.CanViewAccessPrivilegeGroup | Permissions.CanAddAccessPrivilegeGroup | Permissions.CanRenameAccessPrivilegeGroup | Permissions.CanViewUsers | Permissions.CanAddUsers | Permissions.CanMoveUserFloors)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_LDAP)]
     [HttpGet("/api/LDAP/Attributes")]
     public async Task<ActionResult<LDAPAttributeResponse>> QueryLDAPAttributes()
         {
@@ -92,7 +92,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
     /// Returns the list of groups that match the given filter
     /// </summary>
     /// <response code="200">Returns the list of groups with the given filter in the AD/LDAP server</response>
-    [RequiresAccessToAnyPartition(Permissions.CanViewAccessPrivilegeGroup | Permissions.CanAddAccessPrivilegeGroup | Permissions.CanRenameAccessPrivilegeGroup | Permissions.CanViewUsers | Permissions.CanAddUsers | Permissions.CanMoveUserFloors)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_LDAP)]
     [HttpGet("/api/LDAP/Groups")]
     public async Task<ActionResult<LDAPGroupsResponse>> QueryLDAPGroups([FromQuery] LDAPGroupsRequest request)
         {
@@ -108,7 +108,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
     /// Forces a LDAP synchnronization
     /// </summary>
     /// <response code="200">When the synchronization request succeeded</response>
-    [RequiresAccessToAnyPartition(Permissions.CanViewAccessPrivilegeGroup | Permissions.CanAddAccessPrivilegeGroup | Permissions.CanRenameAccessPrivilegeGroup | Permissions.CanViewUsers | Permissions.CanAddUsers | Permissions.CanMoveUserFloors)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_LDAP)]
     [HttpPost("/api/LDAP/ForceSync")]
     public async Task<ActionResult<LDAPForceRefreshResponse>> ForceLDAPSync()
         {
@@ -128,7 +128,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
     /// Forces a LDAP configuration refresh
     /// </summary>
     /// <response code="200">When the refresh request succeeded</response>
-    [RequiresAccessToAnyPartition(Permissions.CanViewAccessPrivilegeGroup | Permissions.CanAddAccessPrivilegeGroup | Permissions.CanRenameAccessPrivilegeGroup | Permissions.CanViewUsers | Permissions.CanAddUsers | Permissions.CanMoveUserFloors)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_LDAP)]
     [HttpPost("/api/LDAP/ForceRefresh")]
     public async Task<ActionResult<LDAPForceRefreshResponse>> ForceLDAPRefresh()
         {
@@ -163,7 +163,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
     /// <summary>
     /// Returns the conflicts in the AD configuration, grouped by user
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.CanViewAccessPrivilegeGroup | Permissions.CanAddAccessPrivilegeGroup | Permissions.CanRenameAccessPrivilegeGroup | Permissions.CanViewUsers | Permissions.CanAddUsers | Permissions.CanMoveUserFloors)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_LDAP)]
     [HttpGet("/api/LDAP/Conflicts")]
     public async Task<ActionResult<LDAPUserConflictsResponse>> GetLDAPConflicts()
         {
@@ -208,7 +208,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
     /// </summary>
     /// <param name="request">LDAP Card Field Add Request</param>
     /// <response code="200">With the ID of the added record</response>
-    [RequiresAccessToAnyPartition(Permissions.CanViewAccessPrivilegeGroup | Permissions.CanAddAccessPrivilegeGroup | Permissions.CanRenameAccessPrivilegeGroup | Permissions.CanViewUsers | Permissions.CanAddUsers | Permissions.CanMoveUserFloors)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_LDAP)]
     [HttpPost("/api/LDAP/Cards")]
     public async Task<ActionResult<WebAPI.Common.DTOs.GenericAddResponse>> Post([FromBody] AddLDAPCardFieldRequest request)
         {
@@ -246,7 +246,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
     /// </summary>
     /// <param name="id">ID of the item to be deleted</param>
     /// <response code="200">With the ID of the LDAP Credential Configuration Item deleted that was associated with the ID parameter in the request passed in as part of the URI</response>
-    [RequiresAccessToAnyPartition(Permissions.CanViewAccessPrivilegeGroup | Permissions.CanAddAccessPrivilegeGroup | Permissions.CanRenameAccessPrivilegeGroup | Permissions.CanViewUsers | Permissions.CanAddUsers | Permissions.CanMoveUserFloors)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_LDAP)]
     [HttpDelete("/api/LDAP/Cards/{id}")]
     public async Task<ActionResult<WebAPI.Common.DTOs.GenericDeleteResponse>> Delete([FromRoute] int id)
         {
@@ -290,7 +290,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
     /// </summary>
     /// <param name="request">Contains the updates to the LDAP settings</param>
     /// <response code="200">With the result of the update attempt</response>
-    [RequiresAccessToAnyPartition(Permissions.CanViewAccessPrivilegeGroup | Permissions.CanAddAccessPrivilegeGroup | Permissions.CanRenameAccessPrivilegeGroup | Permissions.CanViewUsers | Permissions.CanAddUsers | Permissions.CanMoveUserFloors)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_LDAP)]
     [IgnoreLicenseRequestFilter]
     [HttpPut("/api/LDAP")]
     public async Task<ActionResult<WebAPI.Common.DTOs.GenericUpdateResponse>> Put([FromBody] UpdateLDAPSettingsRequest request)
@@ -339,7 +339,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
     /// <summary>
     /// Returns all LDAP domains configured for the current customer
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.CanViewAccessPrivilegeGroup | Permissions.CanAddAccessPrivilegeGroup | Permissions.CanRenameAccessPrivilegeGroup | Permissions.CanViewUsers | Permissions.CanAddUsers | Permissions.CanMoveUserFloors)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_LDAP)]
     [HttpGet("/api/LDAP/Domains")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     public async Task<ActionResult<LDAPDomainsResponse>> GetDomains(CancellationToken cancellationToken)
@@ -380,7 +380,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
     /// Lists the available AD domains, each flagged with whether the customer
     /// already has it configured.
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.CanViewAccessPrivilegeGroup | Permissions.CanAddAccessPrivilegeGroup | Permissions.CanRenameAccessPrivilegeGroup | Permissions.CanViewUsers | Permissions.CanAddUsers | Permissions.CanMoveUserFloors)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_LDAP)]
     [HttpGet("/api/LDAP/AvailableDomains")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     public async Task<ActionResult<LDAPAvailableDomainsResponse>> GetAvailableDomains(CancellationToken cancellationToken)
@@ -413,7 +413,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
     /// <summary>
     /// Adds a new LDAP domain configuration for the current customer
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.CanViewAccessPrivilegeGroup | Permissions.CanAddAccessPrivilegeGroup | Permissions.CanRenameAccessPrivilegeGroup | Permissions.CanViewUsers | Permissions.CanAddUsers | Permissions.CanMoveUserFloors)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_LDAP)]
     [HttpPost("/api/LDAP/Domains")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -461,7 +461,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
     /// <summary>
     /// Updates an LDAP domain configuration
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.CanViewAccessPrivilegeGroup | Permissions.CanAddAccessPrivilegeGroup | Permissions.CanRenameAccessPrivilegeGroup | Permissions.CanViewUsers | Permissions.CanAddUsers | Permissions.CanMoveUserFloors)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_LDAP)]
     [HttpPut("/api/LDAP/Domains/{id}")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -511,7 +511,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
     /// <summary>
     /// Promotes an LDAP domain configuration to primary
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.CanViewAccessPrivilegeGroup | Permissions.CanAddAccessPrivilegeGroup | Permissions.CanRenameAccessPrivilegeGroup | Permissions.CanViewUsers | Permissions.CanAddUsers | Permissions.CanMoveUserFloors)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_LDAP)]
     [HttpPost("/api/LDAP/Domains/{id}/SetPrimary")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -558,7 +558,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
     /// <summary>
     /// Deletes an LDAP domain configuration. The primary domain cannot be deleted.
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.CanViewAccessPrivilegeGroup | Permissions.CanAddAccessPrivilegeGroup | Permissions.CanRenameAccessPrivilegeGroup | Permissions.CanViewUsers | Permissions.CanAddUsers | Permissions.CanMoveUserFloors)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_LDAP)]
     [HttpDelete("/api/LDAP/Domains/{id}")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -597,7 +597,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
     /// <summary>
     /// Tests connectivity to an LDAP domain configuration
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.CanViewAccessPrivilegeGroup | Permissions.CanAddAccessPrivilegeGroup | Permissions.CanRenameAccessPrivilegeGroup | Permissions.CanViewUsers | Permissions.CanAddUsers | Permissions.CanMoveUserFloors)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_LDAP)]
     [HttpPost("/api/LDAP/Domains/Test")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     public async Task<ActionResult<LDAPDomainTestResponse>> TestDomainConnection([FromBody] LDAPDomainTestRequest request)

@@ -82,7 +82,7 @@ namespace ProtectorNet.WebServices.LocksetService
             var hcPanels = await db.Panels
                 .FilterSoftDeleted()
                 .Where(p => p.SiteId == config.SiteId && p.Site.DeletedOn == null)
-                .FilterActorByPermission(session, Permissions.View | Permissions.Edit)
+                .FilterActorByPermission(session, Permissions.View_Panels)
                 .ToListAsync(ct);
 
             var hcPanelById = hcPanels.ToDictionary(p => p.Id, p => p);

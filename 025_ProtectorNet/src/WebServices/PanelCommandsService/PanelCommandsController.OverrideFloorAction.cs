@@ -25,13 +25,10 @@ namespace ProtectorNet.WebServices.PanelCommandsService
     public partial class PanelCommandsController : SydeRo
     {
         /// <summary>
-        /// The same four permission flags are passed to FilterFloorByPermission below, so a change
-        /// here should be mirrored in both queries.
+        /// The same permission is passed to FilterFloorByPermission below, so a change here should
+        /// be mirrored in both queries.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.DOOR_LockUnlockDoor
-           | Permissions.ELEVATOR_SaveFloorAccessLevels
-           | Permissions.ELEVATOR_LockUnlockFloor
-           | Permissions.ELEVATOR_LockUnlockFloorTheBank)]
+        [RequiresAccessToAnyPartition(Permissions.Override_Floor)]
         [HttpPost("/api/PanelCommands/OverrideFloor")]
         [HttpPost("/api/PanelCommands/{siteId}/OverrideFloor")]
         [IgnoreLicenseRequestFilter]
@@ -67,10 +64,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                                             .SelectMany(a => a.Floors)
                                             .Include(a => a.Parent)
                                                 .ThenInclude(a => a.ParentPanel)
-                                            .FilterFloorByPermission(session, Permissions.DOOR_LockUnlockDoor
-                                                                        | Permissions.ELEVATOR_SaveFloorAccessLevels
-                                                                        | Permissions.ELEVATOR_LockUnlockFloor
-                                                                        | Permissions.ELEVATOR_LockUnlockFloorTheBank)
+                                            .FilterFloorByPermission(session, Permissions.Override_Floor)
                                             .FilterSoftDeleted()
                                             .ToListAsync();
 
@@ -90,10 +84,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                                                 .FilterSoftDeleted()
                                                 .Include(a => a.Parent)
                                                     .ThenInclude(a => a.ParentPanel)
-                                                .FilterFloorByPermission(session, Permissions.DOOR_LockUnlockDoor
-                                                                            | Permissions.ELEVATOR_SaveFloorAccessLevels
-                                                                            | Permissions.ELEVATOR_LockUnlockFloor
-                                                                            | Permissions.ELEVATOR_LockUnlockFloorTheBank)
+                                                .FilterFloorByPermission(session, Permissions.Override_Floor)
                                                 .Where(a => floorsIds.Contains(a.Id))
                                                 .FilterSoftDeleted()
                                                 .ToListAsync();

@@ -87,7 +87,7 @@ namespace ProtectorNet.WebServices.PanelsService
             var session = await GetAdminSession();
 
             // Get panel
-            var result = await db.Panels.FilterActorByPermission(session, Permissions.View | Permissions.Edit).FilterSoftDeleted()
+            var result = await db.Panels.FilterActorByPermission(session, Permissions.Edit_Panels).FilterSoftDeleted()
                 .Include(e => e.CardMapping)
                 .Where(e => e.Id == panelId)
                 .FirstOrDefaultAsync();
@@ -152,7 +152,7 @@ namespace ProtectorNet.WebServices.PanelsService
             var session = await GetAdminSession();
 
             // Retrieve card map with associated panel object to update
-            var result = await db.Panels.FilterActorByPermission(session, Permissions.View | Permissions.Edit).FilterSoftDeleted().Where(e => e.Id == panelId).Include(e => e.CardMapping)
+            var result = await db.Panels.FilterActorByPermission(session, Permissions.Edit_Panels).FilterSoftDeleted().Where(e => e.Id == panelId).Include(e => e.CardMapping)
                                         .SelectMany(e => e.CardMapping).Where(e => e.Id == request.Id).FirstOrDefaultAsync();
 
             // Exit early if there isn't a result, so the bulk of the function doesn't need nesting.
@@ -234,7 +234,7 @@ namespace ProtectorNet.WebServices.PanelsService
             var session = await GetAdminSession();
 
             // Retrieve card map with associated panel object to update
-            var result = await db.Panels.FilterActorByPermission(session, Permissions.View | Permissions.Edit).FilterSoftDeleted().Where(e => e.Id == panelId).Include(e => e.CardMapping)
+            var result = await db.Panels.FilterActorByPermission(session, Permissions.Edit_Panels).FilterSoftDeleted().Where(e => e.Id == panelId).Include(e => e.CardMapping)
                                         .SelectMany(e => e.CardMapping)
                                         .Where(e => e.Id == id)
                                         .FirstOrDefaultAsync();
@@ -292,7 +292,7 @@ namespace ProtectorNet.WebServices.PanelsService
             
             var session = await GetAdminSession();
 
-            var cardMapping = await db.Panels.FilterActorByPermission(session, Permissions.View | Permissions.Edit).FilterSoftDeleted().Where(e => e.Id == panelId).Include(e => e.CardMapping)
+            var cardMapping = await db.Panels.FilterActorByPermission(session, Permissions.Edit_Panels).FilterSoftDeleted().Where(e => e.Id == panelId).Include(e => e.CardMapping)
                                       .SelectMany(e => e.CardMapping)
                                       .Where(e => e.Id == id) 
                                       .FirstOrDefaultAsync();

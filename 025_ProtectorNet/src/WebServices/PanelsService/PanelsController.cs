@@ -142,7 +142,7 @@ namespace ProtectorNet.WebServices.PanelsService
                 HCCustomSession session = await GetAdminSession();
                 // Soft-deleted sites are filtered before their panels are flattened, so a live
                 // panel under a deleted site is also not found.
-                var record = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted().FilterActorByPermission(session, Permissions.Configure | Permissions.Read, permission).FirstOrDefaultAsync(a => a.Id == id);
+                var record = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Panels, permission).FirstOrDefaultAsync(a => a.Id == id);
                 if (record == null)
                     return NotFound(id);
                 if (permission != null)
@@ -187,7 +187,7 @@ namespace ProtectorNet.WebServices.PanelsService
             using (MainDatabaseContext db = await GetDb())
             {
                 HCCustomSession session = await GetAdminSession();
-                HardwarePanel? panel = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterActorByPermission(session, Permissions.Configure | Permissions.Read, permission).FilterSoftDeleted().FirstOrDefaultAsync(a => a.Id == id);
+                HardwarePanel? panel = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterActorByPermission(session, Permissions.View_Panels, permission).FilterSoftDeleted().FirstOrDefaultAsync(a => a.Id == id);
                 if (panel == null)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Lang.Validation.PanelNotFound));

@@ -57,7 +57,7 @@ public class RuleGroupsService : SydeRo
         var query = db.Partitions
             .BindCustomer(session.CustomerId)
             .FilterSoftDeleted()
-            .FilterPartitionByPermission(session, Permissions.READ)
+            .FilterPartitionByPermission(session, Permissions.Manage_Rule_Groups)
             .SelectMany(e => e.RuleGroups)
             .FilterSoftDeleted()
             .OptionalFilter(request.Filter);
@@ -95,7 +95,7 @@ public class RuleGroupsService : SydeRo
         var ruleGroup = await db.Partitions
             .BindCustomer(session.CustomerId)
             .FilterSoftDeleted()
-            .FilterPartitionByPermission(session, Permissions.READ)
+            .FilterPartitionByPermission(session, Permissions.Manage_Rule_Groups)
             .SelectMany(e => e.RuleGroups)
             .FilterSoftDeleted()
             .Include(nameof(RuleGroup.Administrators))
@@ -124,7 +124,7 @@ public class RuleGroupsService : SydeRo
         // READ; otherwise PartitionNotFound is returned and nothing is written.
         var partition = await db.Partitions.BindCustomer(session.CustomerId)
             .FilterSoftDeleted()
-            .FilterPartitionByPermission(session, Permissions.WRITE | Permissions.CREATE | Permissions.READ)
+            .FilterPartitionByPermission(session, Permissions.Manage_Rule_Groups)
             .FirstOrDefaultAsync(e => e.Id == request.PartitionId);
         if (partition == null)
             return await ReturnValidationError(request, new ValidationResult(Validation.PartitionNotFound));
@@ -172,7 +172,7 @@ public class RuleGroupsService : SydeRo
         var adminGroup = await db.Partitions
             .BindCustomer(session.CustomerId)
             .FilterSoftDeleted()
-            .FilterPartitionByPermission(session, Permissions.WRITE | Permissions.CREATE | Permissions.READ)
+            .FilterPartitionByPermission(session, Permissions.Manage_Rule_Groups)
             .SelectMany(e => e.RuleGroups)
             .FilterSoftDeleted()
             .Include(nameof(RuleGroup.Administrators))
@@ -237,7 +237,7 @@ public class RuleGroupsService : SydeRo
         var adminGroup = await db.Partitions
             .BindCustomer(session.CustomerId)
             .FilterSoftDeleted()
-            .FilterPartitionByPermission(session, Permissions.WRITE | Permissions.CREATE | Permissions.READ)
+            .FilterPartitionByPermission(session, Permissions.Manage_Rule_Groups)
             .SelectMany(e => e.RuleGroups)
             .FilterSoftDeleted()
             .FirstOrDefaultAsync(e => e.Id == id);
@@ -266,7 +266,7 @@ public class RuleGroupsService : SydeRo
         var adminGroup = await db.Partitions
             .BindCustomer(session.CustomerId)
             .FilterSoftDeleted()
-            .FilterPartitionByPermission(session, Permissions.WRITE | Permissions.CREATE | Permissions.READ)
+            .FilterPartitionByPermission(session, Permissions.Manage_Rule_Groups)
             .SelectMany(e => e.RuleGroups)
             .FilterSoftDeleted()
             .Include(nameof(RuleGroup.Administrators))
@@ -305,7 +305,7 @@ public class RuleGroupsService : SydeRo
         var adminGroup = await db.Partitions
             .BindCustomer(session.CustomerId)
             .FilterSoftDeleted()
-            .FilterPartitionByPermission(session, Permissions.WRITE | Permissions.CREATE | Permissions.READ)
+            .FilterPartitionByPermission(session, Permissions.Manage_Rule_Groups)
             .SelectMany(e => e.RuleGroups)
             .FilterSoftDeleted()
             .Include(nameof(RuleGroup.Administrators))

@@ -66,7 +66,7 @@ namespace ProtectorNet.WebServices.SecurityLevelsService
         }
 
 
-        [RequiresAccessToAnyPartitionAttribute(Permissions.CanEditConfigOfAnyPartition | Permissions.AllowSpecifyOnDayProgressReport | Permissions.AllowDivisionLevelReportByFloor)]
+        [RequiresAccessToAnyPartitionAttribute(Permissions.Manage_CrisisLevels)]
         [HttpPut("/api/SecurityLevels/CrisisLevels/{id}")]
         public async Task<ActionResult<GenericUpdateResponse>> Put([FromRoute] int id, [FromBody] GenericUpdateRequest request)
         {

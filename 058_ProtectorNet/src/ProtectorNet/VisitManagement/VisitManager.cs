@@ -266,7 +266,7 @@ public class VisitManager : IVisitManager
     {
         var query = db.Visits
                       .AsNoTracking()
-                      .FilterActorByPermission(_session, Permissions.View, permission)
+                      .FilterActorByPermission(_session, Permissions.View_Visits, permission)
                       .FilterSoftDeleted();
 
         if (!string.IsNullOrEmpty(filter)) query = query.Where(v => v.Name.Contains(filter));
@@ -470,7 +470,7 @@ public class VisitManager : IVisitManager
     /// </summary>
     public async Task<Visit> UpdateVisitAsync(MainDatabaseContext db, int roomId, int visitId, string name, string description, DateOnly date, TimeOnly startTime, int duration, int duration2,string timeZone)
     {
-        var visit = await GetVisitAsync(db, visitId,Permissions.View|Permissions.Edit);
+        var visit = await GetVisitAsync(db, visitId,Permissions.Edit_Visits);
         
         if (visit is null)
             throw new KeyNotFoundException(nameof(visitId));
@@ -530,7 +530,7 @@ public class VisitManager : IVisitManager
         // existing.
         var apg = await db.AccessPrivilegeGroups.AsNoTracking()
                                         .Include(e=>e.Partition)
-                                        .FilterActorByPermission(_session, Permissions.Edit)
+                                        .FilterActorByPermission(_session, Permissions.Edit_Visits)
                                         .FilterSoftDeleted()
                                         .FirstOrDefaultAsync(a => a.Id == APGId);
         if (apg is null)
@@ -559,7 +559,7 @@ public class VisitManager : IVisitManager
                                   .ThenInclude(e => e.Partitions)
                                   .SelectMany(a => a.Users)
                                   .Include(e => e.User)
-                                  .FilterActorByPermission(_session, p => p.PartitionId, e => e.UserId, Permissions.Edit)
+                                  .FilterActorByPermission(_session, p => p.PartitionId, e => e.UserId, Permissions.Edit_Visits)
                                   .Select(a => a.User)
                                   .FilterSoftDeleted()
                                   .Where(a => a.Id == userId && a.Partitions.SelectMany(b => b.Partition.AccessGroups).Where(b => b.Id == APGId).Any())
@@ -730,7 +730,7 @@ public class VisitManager : IVisitManager
     public async Task ApproveVisitAsync(MainDatabaseContext db, int visitId)
     {
         var visit = await db.Visits
-                                  .FilterActorByPermission(_session, Permissions.View | Permissions.ApproveOrReject)
+                                  .FilterActorByPermission(_session, Permissions.Approve_Visits)
                                   .SingleOrDefaultAsync(v => v.Id == visitId);
         if (visit is null) throw new KeyNotFoundException();
         if (visit.UtcStartTime < DateTime.UtcNow)
@@ -744,7 +744,7 @@ public class VisitManager : IVisitManager
     /// </summary>
     public async Task<Visit> RejectVisitAsync(MainDatabaseContext db, int visitId)
     {
-        var visit = await db.Visits.FilterActorByPermission(_session, Permissions.View | Permissions.ApproveOrReject)
+        var visit = await db.Visits.FilterActorByPermission(_session, Permissions.Approve_Visits)
                                         .Where(v => v.Id == visitId)
                                         .SingleOrDefaultAsync();
         if (visit is null)

@@ -49,7 +49,7 @@ public class RoomManager
             .AsQueryable();
         if (partitionId.HasValue && partitionId.Value > 0)
             query = query.Where(r => r.PartitionId == partitionId.Value);
-        return PermissionQueryableHelpers.FilterActorByPermission(query, _session, Permissions.AccessVisits | Permissions.AccessRooms,
+        return PermissionQueryableHelpers.FilterActorByPermission(query, _session, Permissions.View_Rooms,
                     substitutePermission)
             .Include(r => r.Partition)
             .OptionalFilter(filter);
@@ -80,13 +80,13 @@ public class RoomManager
         // Errors are collected so that every problem is reported in one ValidationErrorException.
         List<ValidationResult> validationErrors = [];
         var partition = await db.Partitions.FilterSoftDeleted()
-            .FilterPartitionByPermission(_session, Permissions.EditRooms)
+            .FilterPartitionByPermission(_session, Permissions.Manage_Rooms)
             .FirstOrDefaultAsync(e => e.Id == partitionId);
         // Groups the session may not edit are left out of apgs, so the loop below reports their
         // ids as invalid.
         var apgs = await db.AccessPrivilegeGroups.Where(a => APGIds.Contains(a.Id))
             .FilterSoftDeleted()
-            .FilterActorByPermission(_session, Permissions.EditRooms)
+            .FilterActorByPermission(_session, Permissions.Manage_Rooms)
             .ToListAsync();
 
         if (partition is null)
@@ -137,7 +137,7 @@ public class RoomManager
     {
         List<ValidationResult> validationErrors = [];
         var room = await db.Rooms.FilterSoftDeleted()
-            .FilterActorByPermission(_session, Permissions.EditRooms)
+            .FilterActorByPermission(_session, Permissions.Manage_Rooms)
             .Where(r => r.Id == roomId)
             .Include(r => r.Partition)
             .SingleOrDefaultAsync();
@@ -145,7 +145,7 @@ public class RoomManager
             validationErrors.Add(new ValidationResult($"Room Id {roomId} is not a valid Id"));
 
         var apg = await db.AccessPrivilegeGroups.FilterSoftDeleted()
-            .FilterActorByPermission(_session, Permissions.EditRooms)
+            .FilterActorByPermission(_session, Permissions.Manage_Rooms)
             .FirstOrDefaultAsync(e => e.Id == APGId);
         if (apg is null)
             validationErrors.Add(new ValidationResult($"APG Id {APGId} is not a valid Id"));
@@ -169,7 +169,7 @@ public class RoomManager
     {
         List<ValidationResult> validationErrors = [];
         var room = await db.Rooms.FilterSoftDeleted()
-            .FilterActorByPermission(_session, Permissions.EditRooms)
+            .FilterActorByPermission(_session, Permissions.Manage_Rooms)
             .Where(r => r.Id == roomId)
             .Include(r => r.Partition)
             .SingleOrDefaultAsync();
@@ -177,7 +177,7 @@ public class RoomManager
             validationErrors.Add(new ValidationResult($"Room Id {roomId} is not a valid Id"));
 
         var apg = await db.AccessPrivilegeGroups.FilterSoftDeleted()
-            .FilterActorByPermission(_session, Permissions.EditRooms)
+            .FilterActorByPermission(_session, Permissions.Manage_Rooms)
             .FirstOrDefaultAsync(e => e.Id == APGId);
         if (apg is null)
             validationErrors.Add(new ValidationResult($"APG Id {APGId} is not a valid Id"));
@@ -196,7 +196,7 @@ public class RoomManager
         // Reservations and their visits are loaded here so the checks below run in memory.
         var room = await db.Rooms
             .FilterSoftDeleted()
-            .FilterActorByPermission(_session, Permissions.EditRooms)
+            .FilterActorByPermission(_session, Permissions.Manage_Rooms)
             .Where(r => r.Id == id)
             .Include(r => r.APGs)
             .Include(r => r.Reservations)

@@ -76,7 +76,7 @@ public class AlarmPanelService : SydeRo
 
         // Include loads each panel's AlarmServer with it; the request filter is applied after the
         // soft-delete and permission filters, so it can only narrow the permitted set.
-        var query = db.AlarmPanels.Include(e => e.AlarmServer).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.Read).OptionalFilter(request.Filter);
+        var query = db.AlarmPanels.Include(e => e.AlarmServer).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.View_AlarmPanels).OptionalFilter(request.Filter);
 
         // Name ascending is passed as the default ordering for the page.
         var result = await DefaultPagedResponse(query, request, ct, new OrderByDefinition(OrderByDirection.Ascending, nameof(AlarmPanel.Name)));
@@ -94,7 +94,7 @@ public class AlarmPanelService : SydeRo
 
         // The permission filter runs before the id match, so an existing panel the admin may not
         // read yields 404 rather than a forbidden reply.
-        var record = await db.RENBELIXAlarmPanels.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.Read).Where(e => e.Id == id).FirstOrDefaultAsync(ct);
+        var record = await db.RENBELIXAlarmPanels.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.View_AlarmPanels).Where(e => e.Id == id).FirstOrDefaultAsync(ct);
 
         if (record == null)
             return ReturnNotFoundError(nameof(id), id);
@@ -136,7 +136,7 @@ public class AlarmPanelService : SydeRo
         var session = await GetAdminSession();
 
         // Site is included because the status entity built below needs Site.PartitionId.
-        var alarmPanel = await db.AlarmPanels.Include(x => x.Site).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.Read).Where(e => e.Id == id).FirstOrDefaultAsync(ct);
+        var alarmPanel = await db.AlarmPanels.Include(x => x.Site).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.View_AlarmPanels).Where(e => e.Id == id).FirstOrDefaultAsync(ct);
 
         if (alarmPanel == null)
             return ReturnNotFoundError(nameof(id), id);
@@ -149,7 +149,7 @@ public class AlarmPanelService : SydeRo
         return Ok(status);
     }
 
-    [RequiresAccessToAnyPartition(Permissions.Edit_Sites | Permissions.Write)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_AlarmPanels)]
     [HttpPut("{id}")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
@@ -160,7 +160,7 @@ public class AlarmPanelService : SydeRo
         var session = await GetAdminSession();
 
         // Loading needs both EditSite and Write, matching the attribute on the action.
-        var record = await db.AlarmPanels.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.Edit_Sites | Permissions.Write).Where(e => e.Id == id).FirstOrDefaultAsync();
+        var record = await db.AlarmPanels.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.Edit_AlarmPanels).Where(e => e.Id == id).FirstOrDefaultAsync();
 
         if (record == null)
             return ReturnNotFoundError(nameof(id), id);
@@ -181,7 +181,7 @@ public class AlarmPanelService : SydeRo
         return Ok(new GenericUpdateResponse(id, changeCount));
     }
 
-    [RequiresAccessToAnyPartition(Permissions.Edit_Sites | Permissions.Write)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_AlarmPanels)]
     [HttpPut("RENBELIX/{id}")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
@@ -191,7 +191,7 @@ public class AlarmPanelService : SydeRo
 
         var session = await GetAdminSession();
 
-        var record = await db.RENBELIXAlarmPanels.Include(e=>e.AlarmServer).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.Edit_Sites | Permissions.Write).Where(e => e.Id == id).FirstOrDefaultAsync();
+        var record = await db.RENBELIXAlarmPanels.Include(e=>e.AlarmServer).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.Edit_AlarmPanels).Where(e => e.Id == id).FirstOrDefaultAsync();
 
         if (record == null)
             return ReturnNotFoundError(nameof(id), id);
@@ -226,7 +226,7 @@ public class AlarmPanelService : SydeRo
     }
     
 
-    [RequiresAccessToAnyPartition(Permissions.Add)]
+    [RequiresAccessToAnyPartition(Permissions.Add_AlarmPanels)]
     [HttpPost("RENBELIX")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
@@ -242,7 +242,7 @@ public class AlarmPanelService : SydeRo
             
             //get the site to check if the partition Id is valid.
 
-            var alarmServer = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Add).Where(e => e.Id == request.SiteId).FirstOrDefaultAsync();
+            var alarmServer = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Add_AlarmPanels).Where(e => e.Id == request.SiteId).FirstOrDefaultAsync();
             
             if (alarmServer == null)
                 return ReturnNotFoundError(nameof(request.SiteId), request.SiteId);
@@ -271,7 +271,7 @@ public class AlarmPanelService : SydeRo
             await db.SaveChangesAsync();
             // The first save gives record its generated Id and also stores the Addition activity;
             // InclusivePartitionAdd then ties that Id to the site's partition.
-            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add, alarmServer.PartitionId, record);
+            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_AlarmPanels, alarmServer.PartitionId, record);
 
             // Every value is echoed back from the saved record, including the three codes.
             return Ok(new AddRENBELIXPanelResponse
@@ -298,7 +298,7 @@ public class AlarmPanelService : SydeRo
         
         // Only RENBELIX panels can be deleted here, and the admin needs Delete permission on the
         // panel's partition.
-        var record = await db.RENBELIXAlarmPanels.Include(e => e.AlarmServer).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.Delete).Where(e => e.Id == id).FirstOrDefaultAsync();
+        var record = await db.RENBELIXAlarmPanels.Include(e => e.AlarmServer).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.Delete_AlarmPanels).Where(e => e.Id == id).FirstOrDefaultAsync();
 
         if (record == null)
             return ReturnNotFoundError(nameof(id), id);
@@ -345,14 +345,14 @@ public class AlarmPanelService : SydeRo
         
         // The panel is checked first so an unknown or unreadable id returns 404 instead of an
         // empty table.
-        var dbRecord = await db.RENBELIXAlarmPanels.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.Read).Where(e => e.Id == id).FirstOrDefaultAsync(ct);
+        var dbRecord = await db.RENBELIXAlarmPanels.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site!.PartitionId, e => e.Id, Permissions.View_AlarmPanels).Where(e => e.Id == id).FirstOrDefaultAsync(ct);
     
         if (dbRecord == null)
             return ReturnNotFoundError(nameof(id), id);
     
         // Only enabled, non-deleted partitions the admin may read are used; each join row becomes
         // a pair of system indexes, so partition 1 linked to zones 3 and 4 gives {1,3} and {1,4}.
-        var result = await db.AlarmPartitions.FilterSoftDeleted().FilterActorByPermission(session, e => e.AlarmPanel.Site.PartitionId, e => e.Id, Permissions.Read).Where(e=>e.AlarmPanelId == id && e.Enable).SelectMany(e => e.PartitionZones).Select(e=> new{PartitionIndex = e.AlarmPartition.SystemIndex, ZoneIndex = e.AlarmZone.SystemIndex}).ToListAsync();
+        var result = await db.AlarmPartitions.FilterSoftDeleted().FilterActorByPermission(session, e => e.AlarmPanel.Site.PartitionId, e => e.Id, Permissions.View_AlarmPanels).Where(e=>e.AlarmPanelId == id && e.Enable).SelectMany(e => e.PartitionZones).Select(e=> new{PartitionIndex = e.AlarmPartition.SystemIndex, ZoneIndex = e.AlarmZone.SystemIndex}).ToListAsync();
 
         // The list is wrapped in an anonymous object under a Result property.
         return Ok(new{Result=result});

@@ -72,9 +72,9 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
 
             // Associations are included twice so that both Door and Elevator are loaded through
             // ThenInclude. The camera must pass FilterSoftDeleted and FilterActorByPermission with
-            // Permissions.All before the id match, so a camera the session may not see gives the
+            // Permissions.View_Cameras before the id match, so a camera the session may not see gives the
             // same not-found result as a missing id.
-            var camera = await db.AllCameras.Include(e => e.Associations).ThenInclude(e => e.Door).Include(e => e.Associations).ThenInclude(e => e.Elevator).FilterSoftDeleted().FilterActorByPermission(session, Permissions.All).Where(e => e.Id == id).FirstOrDefaultAsync();
+            var camera = await db.AllCameras.Include(e => e.Associations).ThenInclude(e => e.Door).Include(e => e.Associations).ThenInclude(e => e.Elevator).FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Cameras).Where(e => e.Id == id).FirstOrDefaultAsync();
 
             if (camera == null)
                 return ReturnNotFoundError(nameof(id), id);
@@ -128,7 +128,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // so both the panel and the door must be undeleted. The permission filter asks for
             // Read or Write together with Security or All. ParentPanel is included because its
             // PartitionId selects the candidate cameras below.
-            var door = await db.Panels.FilterSoftDeleted().SelectMany(a => a.Doors).FilterDevicesByPermission(session, Permissions.Read | Permissions.Write, Permissions.Security | Permissions.All).FilterSoftDeleted().Include(a=> a.ParentPanel).Where(a => a.Id == id).FirstOrDefaultAsync();
+            var door = await db.Panels.FilterSoftDeleted().SelectMany(a => a.Doors).FilterDevicesByPermission(session, Permissions.Manage_Door_Cameras, Permissions.View_Cameras).FilterSoftDeleted().Include(a=> a.ParentPanel).Where(a => a.Id == id).FirstOrDefaultAsync();
             if (door == null)
             {
                 // An unknown or hidden door is reported as a validation error on the Id field, not
@@ -177,7 +177,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // The door lookup has the same shape as in QueryCamerasForDoor but uses the
             // FilterActorByPermission overload. That overload checks the permission against the
             // parent panel's partition and the door id.
-            var door = await db.Panels.FilterSoftDeleted().SelectMany(a => a.Doors).FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.Read | Permissions.Write, Permissions.Security | Permissions.All).FilterSoftDeleted().Include(a => a.ParentPanel).Where(a => a.Id == doorId).FirstOrDefaultAsync();
+            var door = await db.Panels.FilterSoftDeleted().SelectMany(a => a.Doors).FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.Manage_Door_Cameras, Permissions.View_Cameras).FilterSoftDeleted().Include(a => a.ParentPanel).Where(a => a.Id == doorId).FirstOrDefaultAsync();
 
             // Here a missing or hidden door gives a 404 whose body is the requested door id.
             if (door == null)

@@ -95,7 +95,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
                 var DSRClient = item.ClientWS;
                 ManagementInterfaceClient managementClient = DSRClient.CreateConfiguredManagementInterfaceClient();
                 var dsr = db.AssaDSR.FilterSoftDeleted().Where(e => e.DSRAddress == item.ServerAddress).FirstOrDefault();
-                var doors = db.DSRAccessPoint.FilterSoftDeleted().Include(e => e.ParentDSR).FilterDevicesByPermission(session, Permissions.View).Where(e => e.ParentDSRID == dsr.Id).ToList();
+                var doors = db.DSRAccessPoint.FilterSoftDeleted().Include(e => e.ParentDSR).FilterDevicesByPermission(session, Permissions.View_AccessPoints).Where(e => e.ParentDSRID == dsr.Id).ToList();
                 accessPoints
                 .AddRange(managementClient.listAllAccessPoints()
                 .ToList()
@@ -130,7 +130,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
             var dsrSession = _sessionStore.GetSessionsByTenant(session.TenantId).FirstOrDefault();
             if (dsrSession == null) return ReturnNotFoundError(nameof(dsrSession), dsrSession);
 
-            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.ManageDSR | Permissions.View_DSR).Where(e => e.Id == dsrId).FirstOrDefault();
+            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.View_DSR).Where(e => e.Id == dsrId).FirstOrDefault();
             if (dsr == null) return ReturnNotFoundError(nameof(dsr), dsr);
             var connection = dsrSession.Connections.Where(e => e.ServerAddress == dsr.DSRAddress).FirstOrDefault();
             if (connection == null) return ReturnNotFoundError(nameof(connection), connection);
@@ -142,7 +142,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
             {
                 ManagementInterfaceClient managementClient = DSRClient.CreateConfiguredManagementInterfaceClient();
                 if (managementClient == null || managementClient.ChannelFactory.State == System.ServiceModel.CommunicationState.Faulted) return ReturnNotFoundError("DSR Connection Error", "Faulty Channel");
-                var doors = db.DSRAccessPoint.FilterSoftDeleted().Where(e => e.ParentDSRID == dsrId).FilterDevicesByPermission(session, Permissions.View).ToList();
+                var doors = db.DSRAccessPoint.FilterSoftDeleted().Where(e => e.ParentDSRID == dsrId).FilterDevicesByPermission(session, Permissions.View_AccessPoints).ToList();
                 listAllAccessPointsResponse dsrAccessPoints = await managementClient.listAllAccessPointsAsync();
 
                 if (dsrAccessPoints != null && dsrAccessPoints.accessPoints.Length != 0)
@@ -191,7 +191,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
             var session = await GetAdminSession();
             var accessPoint = db.DSRAccessPoint
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, HardwarePanel => HardwarePanel.ParentPanel.PartitionId, HardwarePanel => HardwarePanel.Id, Permissions.View)
+                .FilterActorByPermission(session, HardwarePanel => HardwarePanel.ParentPanel.PartitionId, HardwarePanel => HardwarePanel.Id, Permissions.View_AccessPoints)
                 .Include(e => e.ParentDSR)
                 .Include(e => e.InsideReader)
                 .Where(e => e.Id == id)
@@ -229,7 +229,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
         }
 
         [HttpPost("/api/dsr/addDoor")]
-        [RequiresAccessToAnyPartition(Permissions.CreateDevices)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_DSR)]
         [ProducesResponseType(200)]
         [ProducesResponseType(404, Type = typeof(BaseResponse))]
         [ProducesResponseType(400, Type = typeof(BaseResponse))]
@@ -241,7 +241,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
 
             var dsrSession = _sessionStore.GetSessionsByTenant(tenant.Id).FirstOrDefault();
             if (dsrSession == null) return ReturnNotFoundError(nameof(dsrSession), dsrSession); 
-            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.ManageDSR | Permissions.View_DSR).Where(e => e.Id == accessPoint.DSRId).FirstOrDefault();
+            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.View_DSR).Where(e => e.Id == accessPoint.DSRId).FirstOrDefault();
             if (dsr == null) return ReturnNotFoundError(nameof(dsr), dsr);
             //DUPLICATE CHECKER
             if (db.DSRAccessPoint.FilterSoftDeleted().Where(e => e.SerialNumber == accessPoint.SerialNumber && e.ParentDSRID == dsr.Id).FirstOrDefault() != null) return await ReturnValidationError(accessPoint, new ValidationResult("Access Point is already added to Odyssey"));
@@ -352,7 +352,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
 
 
         [HttpPut("/api/dsr/{dsrId}/confirmAccessPoint/{accessPointId}/{name}")]
-        [RequiresAccessToAnyPartition(Permissions.ModifyDevices)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_DSR)]
         [ProducesResponseType(200)]
         [ProducesResponseType(404, Type = typeof(BaseResponse))]
         [ProducesResponseType(400, Type = typeof(BaseResponse))]
@@ -366,7 +366,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
             var dsrSession = _sessionStore.GetSessionsByTenant(tenant.Id).FirstOrDefault();
 
             if (dsrSession == null) return ReturnNotFoundError(nameof(dsrSession), dsrSession);
-            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.ManageDSR | Permissions.View_DSR).Where(e => e.Id == dsrId).FirstOrDefault();
+            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.View_DSR).Where(e => e.Id == dsrId).FirstOrDefault();
             if (dsr == null) return ReturnNotFoundError(nameof(dsr), dsr);
             IDSRConnection dsrConnection = dsrSession.Connections.Where(e => e.ServerAddress == dsr.DSRAddress).FirstOrDefault();
             if (dsrConnection == null) return ReturnNotFoundError(nameof(dsrConnection), dsrConnection);
@@ -398,7 +398,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
             using var db = await GetDb();
             var session = await GetAdminSession();
 
-            var accessPoint = db.DSRAccessPoint.FilterSoftDeleted().Include(e => e.ParentPanel).ThenInclude((x) => x.Readers).FilterActorByPermission(session, HardwarePanel => HardwarePanel.ParentPanel.PartitionId, HardwarePanel => HardwarePanel.Id, Permissions.ManageLocksets)
+            var accessPoint = db.DSRAccessPoint.FilterSoftDeleted().Include(e => e.ParentPanel).ThenInclude((x) => x.Readers).FilterActorByPermission(session, HardwarePanel => HardwarePanel.ParentPanel.PartitionId, HardwarePanel => HardwarePanel.Id, Permissions.Edit_DSR)
             .Where(e => e.SerialNumber == serialNumber && e.ParentDSRID == dsrId)
             .FirstOrDefault();
 
@@ -407,7 +407,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
                 return ReturnNotFoundError(nameof(accessPoint), accessPoint);
             }
 
-            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.ManageDSR | Permissions.View_DSR).Where(e => e.Id == accessPoint.ParentDSRID).FirstOrDefault();
+            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.View_DSR).Where(e => e.Id == accessPoint.ParentDSRID).FirstOrDefault();
             if (dsr == null) return ReturnNotFoundError(nameof(dsr), dsr);
             bool changeInLockset = accessPoint.DoorTimeZoneId != request.DoorTimeZoneId || !(accessPoint.HolidayTimeZoneGroupId == request.DoorHolidayGroupId);
             bool changesInLocksetDTZ = !(accessPoint.DoorTimeZoneId == request.DoorTimeZoneId);
@@ -455,7 +455,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
             using var db = await GetDb();
             var session = await GetAdminSession();
 
-            var accessPoint = db.DSRAccessPoint.FilterSoftDeleted().Include(e => e.ParentPanel).FilterActorByPermission(session, HardwarePanel => HardwarePanel.ParentPanel.PartitionId, HardwarePanel => HardwarePanel.Id, Permissions.ManageLocksets)
+            var accessPoint = db.DSRAccessPoint.FilterSoftDeleted().Include(e => e.ParentPanel).FilterActorByPermission(session, HardwarePanel => HardwarePanel.ParentPanel.PartitionId, HardwarePanel => HardwarePanel.Id, Permissions.Edit_DSR)
             .Where(e => e.SerialNumber == serialNumber && e.ParentDSRID == dsrId)
             .FirstOrDefault();
 
@@ -464,7 +464,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
                 return ReturnNotFoundError(nameof(accessPoint), accessPoint);
             }
 
-            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.ManageDSR | Permissions.View_DSR).Where(e => e.Id == accessPoint.ParentDSRID).FirstOrDefault();
+            var dsr = db.AssaDSR.FilterSoftDeleted().FilterActorByPermission(session, (e) => e.PartitionId, (e) => e.Id, Permissions.View_DSR).Where(e => e.Id == accessPoint.ParentDSRID).FirstOrDefault();
             if (dsr == null) return ReturnNotFoundError(nameof(dsr), dsr);
 
             var dsClientWS = _odysseyDSRLink.GetDSRConnection(session.TenantId, dsr.DSRAddress);
@@ -500,7 +500,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
 
             var session = await GetAdminSession();
 
-            var accessPoint = db.DSRAccessPoint.FilterSoftDeleted().FilterActorByPermission(session, HardwarePanel => HardwarePanel.ParentPanel.PartitionId, HardwarePanel => HardwarePanel.Id, Permissions.View)
+            var accessPoint = db.DSRAccessPoint.FilterSoftDeleted().FilterActorByPermission(session, HardwarePanel => HardwarePanel.ParentPanel.PartitionId, HardwarePanel => HardwarePanel.Id, Permissions.View_AccessPoints)
            .Where(e => e.Id == id)
            .FirstOrDefault();
 
@@ -521,7 +521,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
             using var db = await GetDb();
 
             var session = await GetAdminSession();
-            var accessPoint = db.DSRAccessPoint.FilterSoftDeleted().FilterActorByPermission(session, HardwarePanel => HardwarePanel.ParentPanel.PartitionId, HardwarePanel => HardwarePanel.Id, Permissions.View)
+            var accessPoint = db.DSRAccessPoint.FilterSoftDeleted().FilterActorByPermission(session, HardwarePanel => HardwarePanel.ParentPanel.PartitionId, HardwarePanel => HardwarePanel.Id, Permissions.View_AccessPoints)
             .Where(e => e.SerialNumber == serialNumber && e.ParentDSRID == dsrId)
             .FirstOrDefault();
 
@@ -549,7 +549,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
 
             var session = await GetAdminSession();
 
-            var accessPoint = db.DSRAccessPoint.FilterSoftDeleted().FilterActorByPermission(session, HardwarePanel => HardwarePanel.ParentPanel.PartitionId, HardwarePanel => HardwarePanel.Id, Permissions.ManageLocksets)
+            var accessPoint = db.DSRAccessPoint.FilterSoftDeleted().FilterActorByPermission(session, HardwarePanel => HardwarePanel.ParentPanel.PartitionId, HardwarePanel => HardwarePanel.Id, Permissions.Edit_DSR)
             .Where(e => e.Id == id)
             .FirstOrDefault();
 
@@ -576,7 +576,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
 
             var session = await GetAdminSession();
 
-            var accessPoint = db.DSRAccessPoint.FilterSoftDeleted().FilterActorByPermission(session, HardwarePanel => HardwarePanel.ParentPanel.PartitionId, HardwarePanel => HardwarePanel.Id, Permissions.ManageLocksets)
+            var accessPoint = db.DSRAccessPoint.FilterSoftDeleted().FilterActorByPermission(session, HardwarePanel => HardwarePanel.ParentPanel.PartitionId, HardwarePanel => HardwarePanel.Id, Permissions.Edit_DSR)
                .Where(e => e.SerialNumber == serialNumber)
                .FirstOrDefault();
 

@@ -60,7 +60,7 @@ public class DashboardWidgetService : SydeRo
                     value =  await db.Partitions
                         .FilterSoftDeleted()
                         .SelectMany(e => e.Users)
-                        .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Read | Permissions.Manage)
+                        .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Dashboards)
                         .Select(e => e.User)
                         .FilterSoftDeleted()
                         .Distinct()
@@ -73,8 +73,7 @@ public class DashboardWidgetService : SydeRo
                 case StatisticType.PanelCount:
                     value = await db.Panels
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, Permissions.Read | Permissions.Manage |
-                                                          Permissions.ReadPersonalData)
+                        .FilterActorByPermission(session, Permissions.View_Dashboards)
                         .CountAsync();
                     break;
 
@@ -83,7 +82,7 @@ public class DashboardWidgetService : SydeRo
                     // type, not the actor-level filter used for panels, action plans and cameras.
                     value = await db.Doors
                         .FilterSoftDeleted()
-                        .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Read | Permissions.ReadAccessForm)
+                        .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Dashboards)
                         .CountAsync();
                     break;
 
@@ -91,21 +90,21 @@ public class DashboardWidgetService : SydeRo
                     value = await db.Elevators
                         .FilterSoftDeleted()
                         .FilterDevicesByPermission<Elevator, ElevatorPanel>(session,
-                            Permissions.Read | Permissions.ReadAccessForm | Permissions.ManageHardware)
+                            Permissions.View_Dashboards)
                         .CountAsync();
                     break;
 
                 case StatisticType.ActionPlanCount:
                     value = await db.ActionPlans
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, Permissions.Read | Permissions.RemoteExecute | Permissions.Manage)
+                        .FilterActorByPermission(session, Permissions.View_Dashboards)
                         .CountAsync();
                     break;
 
                 case StatisticType.CameraCount:
                     value = await db.AllCameras
                         .FilterSoftDeleted()
-                        .FilterActorByPermission(session, Permissions.Read | Permissions.Preview | Permissions.Manage)
+                        .FilterActorByPermission(session, Permissions.View_Dashboards)
                         .CountAsync();
                     break;
 
@@ -153,7 +152,7 @@ public class DashboardWidgetService : SydeRo
             // Core translates into an IN list.
             var possiblePartitions = await db.Partitions
                 .FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.Read | Permissions.ReadAccessForm | Permissions.Manage)
+                .FilterPartitionByPermission(session, Permissions.View_Dashboards)
                 .Select(e => e.Id)
                 .ToListAsync();
             

@@ -35,7 +35,7 @@ public class EntraIDService : SydeRo
         _credentialConverter = credentialConverter;
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpGet("api/EntraId")]
     public async Task<IActionResult> GetEntraId()
     {
@@ -81,7 +81,7 @@ public class EntraIDService : SydeRo
         return Ok(new EntraConfigResult { Config = entraConfig, Mappings = mappings, CredentialConfigurations = credentialConfigurations, ConflictCount = entraConflicts.Count, EntraConflicts = entraConflicts});
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpGet("/api/EntraId/GetUsersForGroup/{groupId}")]
     public async Task<IActionResult> GetUsersForGroup([FromRoute] string groupId)
     {
@@ -103,7 +103,7 @@ public class EntraIDService : SydeRo
         }
     }
     
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpGet("/api/EntraID/GetGroups")]
     [HttpGet("/api/EntraID/GetGroups/{filter}")] 
     public async Task<IActionResult> GetGroups([FromRoute] string? filter)
@@ -128,7 +128,7 @@ public class EntraIDService : SydeRo
         }
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpGet("/api/EntraID/GetUserAttributes")]
     public async Task<IActionResult> GetUserAttributes()
     {
@@ -146,7 +146,7 @@ public class EntraIDService : SydeRo
         }
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpPost("/api/EntraID/AddGroup/{apgId}")]
     public async Task<IActionResult> AddGroup([FromRoute] int apgId)
     {
@@ -171,7 +171,7 @@ public class EntraIDService : SydeRo
         }
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpPost("api/EntraId/AddCredentials")]
     public async Task<IActionResult> AddEntraIdCredentials([FromBody] EntraIDConfigRequest request)
     {
@@ -209,7 +209,7 @@ public class EntraIDService : SydeRo
         }
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpPut("/api/EntraId/UpdateClientSecret")]
     public async Task<IActionResult> UpdateClientSecret([FromBody] EntraClientSeceret request)
     {
@@ -239,7 +239,7 @@ public class EntraIDService : SydeRo
         }
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpPost("/api/EntraID/CredentialField")]
     public async Task<ActionResult<GenericAddResponse>> AddCredentialFields([FromBody] AddEntraCardFieldRequest request)
     {
@@ -271,7 +271,7 @@ public class EntraIDService : SydeRo
 
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpPut("api/EntraId/updateMapping")]
     public async Task<IActionResult> UpdateMapping([FromBody] EntraMappingRequest request)
     {
@@ -293,7 +293,7 @@ public class EntraIDService : SydeRo
 
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpPut("api/EntraId/ForceSync")]
     public async Task<IActionResult> ForceSync()
     {
@@ -312,7 +312,7 @@ public class EntraIDService : SydeRo
         return Ok("Success");
     }
     
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpPut("api/EntraId/ForceRefresh")]
     public async Task<IActionResult> ForceRefresh()
     {
@@ -331,7 +331,7 @@ public class EntraIDService : SydeRo
         return Ok("Success");
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpPut("api/EntraID/ValidateCredentials")]
     public async Task<IActionResult> ValidateCredentials([FromBody] EntraIdCredentials request)
     {
@@ -349,7 +349,7 @@ public class EntraIDService : SydeRo
         }
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpPut("/api/EntraId/DeltaUsers")]
     public async Task<IActionResult> DeltaUsers()
     {
@@ -372,7 +372,7 @@ public class EntraIDService : SydeRo
     }
 
     [HttpPut("/api/EntraId/DeltaGroup/{groupId}")]
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     public async Task<IActionResult> DeltaGroup([FromRoute] string groupId)
     {
         HCCustomSession session = await GetAdminSession();
@@ -393,7 +393,7 @@ public class EntraIDService : SydeRo
         }
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpPut("/api/EntraId/UpdatePollingTime/{pollingTime}")]
     public async Task<IActionResult> UpdatePollingTime([FromRoute] int pollingTime) {
         using var db = await GetDb();
@@ -416,7 +416,7 @@ public class EntraIDService : SydeRo
         
     }
     
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpPut("/api/EntraId/ImportProfilePictures/{enabled}")]
     public async Task<IActionResult> UpdateImportProfilePictures([FromRoute] bool enabled) {
         using var db = await GetDb();
@@ -436,7 +436,7 @@ public class EntraIDService : SydeRo
         
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpDelete("/api/EntraID/CredentialField/{id}")]
     public async Task<ActionResult<GenericDeleteResponse>> DeleteCredentialConfig([FromRoute] int id)
     {
@@ -463,7 +463,7 @@ public class EntraIDService : SydeRo
         return new OkObjectResult(new GenericDeleteResponse { Id = id });
     }
 
-    [RequiresAccessToAnyPartition(Permissions.DivisionConfigEdit | Permissions.DivisionConfigsView | Permissions.ContactsView)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_EntraID)]
     [HttpDelete("/api/EntraID")]
     public async Task<ActionResult<GenericDeleteResponse>> DeleteEntraConfig([FromRoute] int id)
     {

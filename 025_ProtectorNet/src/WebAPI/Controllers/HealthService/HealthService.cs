@@ -33,7 +33,7 @@ public class HealthService : SydeRo
     }
 
     [HttpGet("/api/Health/Devices")]
-    [RequiresAccessToAnyPartition(Permissions.HealthMonitor)]
+    [RequiresAccessToAnyPartition(Permissions.View_Health_Status)]
     public async Task<IActionResult> QueryDeviceHealth([FromQuery] GenericPagedRequest<EntityHealthSummary> request)
     {
         var session = await GetAdminSession();
@@ -43,7 +43,7 @@ public class HealthService : SydeRo
         
         // The query is only started here and awaited by the loop below before the next query
         // begins, so only one query runs on the context at a time.
-        var panels = db.Panels.FilterSoftDeleted().FilterActorByPermission(session, Permissions.ViewGeneralInfo | Permissions.ViewAdvancedInfo, Permissions.HealthMonitor).Where(e => e.Installed).Select(e => new
+        var panels = db.Panels.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Panels, Permissions.View_Health_Status).Where(e => e.Installed).Select(e => new
         {
            e.Id,
            e.PanelMacAddress,
@@ -61,7 +61,7 @@ public class HealthService : SydeRo
                 result.AddSummary(key.GetSummary(), panel.Name);
         }
         
-        var doors = db.AllDoors.FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.ViewAdvancedInfo | Permissions.ViewPanelAndSensorInfo, Permissions.HealthMonitor).Where(a=>a.ParentPanel.DeletedOn == null && a.ParentPanel.Installed && a.ParentPanel.Site.DeletedOn == null && a.ParentPanel.Site.Partition.DeletedOn == null).Select(e => new
+        var doors = db.AllDoors.FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.View_Doors, Permissions.View_Health_Status).Where(a=>a.ParentPanel.DeletedOn == null && a.ParentPanel.Installed && a.ParentPanel.Site.DeletedOn == null && a.ParentPanel.Site.Partition.DeletedOn == null).Select(e => new
         {
             e.Id,
             e.IndexOnPanel,
@@ -109,7 +109,7 @@ public class HealthService : SydeRo
                 result.AddSummary(key.GetSummary(), door.Name);
         }
         
-        var floors = db.Elevators.FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.ViewAdvancedInfo | Permissions.ElevatorOutputs, Permissions.HealthMonitor).Where(a=>a.ParentPanel.DeletedOn == null && a.ParentPanel.Installed && a.ParentPanel.Site.DeletedOn == null && a.ParentPanel.Site.Partition.DeletedOn == null).SelectMany(e => e.Floors).Select(e => new
+        var floors = db.Elevators.FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.View_Elevators, Permissions.View_Health_Status).Where(a=>a.ParentPanel.DeletedOn == null && a.ParentPanel.Installed && a.ParentPanel.Site.DeletedOn == null && a.ParentPanel.Site.Partition.DeletedOn == null).SelectMany(e => e.Floors).Select(e => new
         {
             e.Id,
             e.ParentlId,
@@ -143,7 +143,7 @@ public class HealthService : SydeRo
             result.AddSummary(device.GetSummary(), floor.Name);
         }
         
-        var alarms = db.AlarmPanels.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id , Permissions.View_AlarmPanels, Permissions.HealthMonitor).Select(e => new
+        var alarms = db.AlarmPanels.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id , Permissions.View_AlarmPanels, Permissions.View_Health_Status).Select(e => new
         {
             e.Id,
             Type = e.Type,
@@ -171,7 +171,7 @@ public class HealthService : SydeRo
     }
 
     [HttpGet("/api/Health/Server")]
-    [RequiresAccessToAnyPartition(Permissions.HealthMonitor)]
+    [RequiresAccessToAnyPartition(Permissions.View_Health_Status)]
     public async Task<IActionResult> QuerySystemHealth()
     {
         var session = await GetAdminSession();

@@ -86,7 +86,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 // narrowed by the route permission), and applies the request's filter.
                 var list = db.Apartments
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View | Permissions.Update | Permissions.Delete, permission).OptionalFilter(request.Filter);
+                    .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Apartments, permission).OptionalFilter(request.Filter);
 
                 // The route filters below only add Where clauses to the same query, so nothing
                 // runs against the database until the paged response is built.
@@ -134,14 +134,14 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
                 // The site must exist, not be soft-deleted, and allow the admin to Assign;
                 // otherwise the request fails as not found on SiteId.
-                var site = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Assign).FirstOrDefaultAsync(e => e.Id == request.SiteId);
+                var site = await db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_User_Apartments).FirstOrDefaultAsync(e => e.Id == request.SiteId);
                 if (site == null)
                     return ReturnNotFoundError(nameof(AddApartmentRequest.SiteId), request.SiteId);
 
                 // Loads the requested intercoms with their integrations, limited to ones the admin
                 // may Update or Delete. The integration is loaded because its type and recording
                 // server id are used later.
-                var intercoms = await db.Intercoms.Include(e => e.Integration).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Update | Permissions.Delete).Where(e => request.Intercoms.Contains(e.Id)).ToListAsync();
+                var intercoms = await db.Intercoms.Include(e => e.Integration).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Edit_Apartments).Where(e => request.Intercoms.Contains(e.Id)).ToListAsync();
                 // A count mismatch means a requested id was missing, deleted or not permitted.
                 // Duplicate ids also fail here: a request of [4, 4] returns one row, and 1 is not
                 // 2.
@@ -190,7 +190,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                     ThenInclude(e => e.Partitions).
                     SelectMany(e => e.Users).Include(e => e.User).
                     ThenInclude(e => e.Cards).
-                    FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Assign | Permissions.View).Select(e => e.User).FilterSoftDeleted().Where(e => request.Users.Contains(e.Id)).ToListAsync();
+                    FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Manage_User_Apartments).Select(e => e.User).FilterSoftDeleted().Where(e => request.Users.Contains(e.Id)).ToListAsync();
                 // Every requested user must come back, so one missing, deleted or unpermitted id
                 // fails the whole request.
                 if (users.Count != request.Users.Count)
@@ -302,7 +302,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             {
                 // Loads the apartment with its intercom assignments, user links and site, and only
                 // if the admin holds View, Update or Delete on its partition.
-                var result = await db.Apartments.Include(e => e.Intercoms).Include(e => e.Users).Include(e => e.Site).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View | Permissions.Update | Permissions.Delete).FirstOrDefaultAsync(e => e.Id == id, ct);
+                var result = await db.Apartments.Include(e => e.Intercoms).Include(e => e.Users).Include(e => e.Site).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Apartments).FirstOrDefaultAsync(e => e.Id == id, ct);
 
                 if (result == null)
                     return ReturnNotFoundError(nameof(id), id);
@@ -328,7 +328,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 // Limits partitions to the session's customer, then finds the user through a
                 // partition link the admin may Update, Delete or Assign. Apartment links are
                 // loaded with their apartments.
-                var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().SelectMany(e => e.Users).Include(e => e.User).ThenInclude(e => e.Apartments).ThenInclude(e => e.Apartment).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Update | Permissions.Delete | Permissions.Assign).Select(e => e.User).FilterSoftDeleted().Where(e => e.Id == userId).FirstOrDefaultAsync();
+                var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().SelectMany(e => e.Users).Include(e => e.User).ThenInclude(e => e.Apartments).ThenInclude(e => e.Apartment).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Manage_User_Apartments).Select(e => e.User).FilterSoftDeleted().Where(e => e.Id == userId).FirstOrDefaultAsync();
                 
                 if (user == null)
                     return ReturnNotFoundError(nameof(userId), userId);
@@ -359,7 +359,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
                 // Loads intercoms down to their integration because the recording server ids are
                 // needed for the push after saving.
-                var apartment = await db.Apartments.Include(e => e.Intercoms).ThenInclude(e => e.Intercom).ThenInclude(e => e.Integration).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Update | Permissions.View).FirstOrDefaultAsync(e => e.Id == id);
+                var apartment = await db.Apartments.Include(e => e.Intercoms).ThenInclude(e => e.Intercom).ThenInclude(e => e.Integration).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Edit_Apartments).FirstOrDefaultAsync(e => e.Id == id);
                 if (apartment == null)
                     return ReturnNotFoundError(nameof(id), id);
 
@@ -461,7 +461,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             {
                 // Loads each assignment's intercom integration and forward list, because both are
                 // needed after saving to route and push the deletions.
-                var result = await db.Apartments.Include(e => e.Intercoms).ThenInclude(e => e.Intercom).ThenInclude(e => e.Integration).Include(e => e.Intercoms).ThenInclude(e => e.ForwardList).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Delete | Permissions.View).FirstOrDefaultAsync(e => e.Id == id);
+                var result = await db.Apartments.Include(e => e.Intercoms).ThenInclude(e => e.Intercom).ThenInclude(e => e.Integration).Include(e => e.Intercoms).ThenInclude(e => e.ForwardList).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Delete_Apartments).FirstOrDefaultAsync(e => e.Id == id);
 
                 if (result == null)
                     return ReturnNotFoundError(nameof(id), id);
@@ -524,13 +524,13 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
                 // Includes the site for its partition. Intercoms are not included, so the
                 // collection may be null and is created below.
-                var apartment = await db.Apartments.Include(e => e.Site).Include(e => e.Users).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Update | Permissions.View).FirstOrDefaultAsync(e => e.Id == id);
+                var apartment = await db.Apartments.Include(e => e.Site).Include(e => e.Users).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Edit_Apartments).FirstOrDefaultAsync(e => e.Id == id);
                 if (apartment == null)
                     return ReturnNotFoundError(nameof(id), id);
 
                 // View permission on the intercom is enough to link it; Update is checked on the
                 // apartment instead.
-                var intercom = await db.Intercoms.Include(e => e.Integration).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View).FirstOrDefaultAsync(e => e.Id == intercomId);
+                var intercom = await db.Intercoms.Include(e => e.Integration).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Apartments).FirstOrDefaultAsync(e => e.Id == intercomId);
                 if (intercom == null)
                     return ReturnNotFoundError(nameof(intercomId), intercomId);
 
@@ -593,13 +593,13 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                     Include(e => e.Site).
                     Include(e => e.Users).
                     FilterSoftDeleted().
-                    FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View | Permissions.Update | Permissions.Delete).FirstOrDefaultAsync(e => e.Id == id);
+                    FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Apartments).FirstOrDefaultAsync(e => e.Id == id);
                 if (apartment == null)
                     return ReturnNotFoundError(nameof(id), id);
 
                 // Finds the user through a partition link the admin may Assign or View, and loads
                 // the user's partitions for the membership check.
-                var user = await db.Partitions.FilterSoftDeleted().Include(e => e.Users).ThenInclude(e => e.User).ThenInclude(e => e.Partitions).SelectMany(e => e.Users).Include(e => e.User).ThenInclude(e => e.Cards).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Assign | Permissions.View).Select(e => e.User).FilterSoftDeleted().Where(e => e.Id == userId).FirstOrDefaultAsync();
+                var user = await db.Partitions.FilterSoftDeleted().Include(e => e.Users).ThenInclude(e => e.User).ThenInclude(e => e.Partitions).SelectMany(e => e.Users).Include(e => e.User).ThenInclude(e => e.Cards).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Manage_User_Apartments).Select(e => e.User).FilterSoftDeleted().Where(e => e.Id == userId).FirstOrDefaultAsync();
                 if (user == null)
                     return ReturnNotFoundError(nameof(userId), userId);
 
@@ -648,13 +648,13 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             try
             {
                 // Loads the intercom assignments so the link to remove can be found in memory.
-                var apartment = await db.Apartments.Include(e => e.Intercoms).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Update | Permissions.View).FirstOrDefaultAsync(e => e.Id == apartmentId);
+                var apartment = await db.Apartments.Include(e => e.Intercoms).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Edit_Apartments).FirstOrDefaultAsync(e => e.Id == apartmentId);
                 if (apartment == null)
                     return ReturnNotFoundError(nameof(apartmentId), apartmentId);
 
                 // The intercom is loaded with its integration so its recording server can be
                 // notified after saving.
-                var intercom = await db.Intercoms.Include(e => e.Integration).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View).FirstOrDefaultAsync(e => e.Id == intercomId);
+                var intercom = await db.Intercoms.Include(e => e.Integration).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Apartments).FirstOrDefaultAsync(e => e.Id == intercomId);
                 if (intercom == null)
                     return ReturnNotFoundError(nameof(intercomId), intercomId);
 
@@ -715,12 +715,12 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 var apartment = await db.Apartments.Include(e => e.Site).
                     Include(e => e.Users).
                     FilterSoftDeleted().
-                    FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View | Permissions.Update | Permissions.Delete).FirstOrDefaultAsync(e => e.Id == id);
+                    FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Apartments).FirstOrDefaultAsync(e => e.Id == id);
                 if (apartment == null)
                     return ReturnNotFoundError(nameof(id), id);
 
                 // Uses the same user lookup and permission scope as adding a user.
-                var user = await db.Partitions.FilterSoftDeleted().Include(e => e.Users).ThenInclude(e => e.User).ThenInclude(e => e.Partitions).SelectMany(e => e.Users).Include(e => e.User).ThenInclude(e => e.Cards).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Assign | Permissions.View).Select(e => e.User).FilterSoftDeleted().Where(e => e.Id == userId).FirstOrDefaultAsync();
+                var user = await db.Partitions.FilterSoftDeleted().Include(e => e.Users).ThenInclude(e => e.User).ThenInclude(e => e.Partitions).SelectMany(e => e.Users).Include(e => e.User).ThenInclude(e => e.Cards).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Manage_User_Apartments).Select(e => e.User).FilterSoftDeleted().Where(e => e.Id == userId).FirstOrDefaultAsync();
                 if (user == null)
                     return ReturnNotFoundError(nameof(userId), userId);
 

@@ -89,7 +89,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
         [HttpGet("/api/Intercoms/{id}/ConnectionTest")]
         [ProducesResponseType(200)]
         [ProducesResponseType(404)]
-        [RequiresAccessToAnyPartition(Permissions.View_Intercoms | Permissions.WebAccessIntercoms)]
+        [RequiresAccessToAnyPartition(Permissions.View_Intercoms)]
         public async Task<ActionResult<IntercomConnectionTestPlan>> GetConnectionTest([FromRoute] int id, CancellationToken ct = default)
         {
             var session = await GetAdminSession();
@@ -142,7 +142,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
         [HttpPost("/api/Intercoms/{id}/ConnectionTest/{step}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(404)]
-        [RequiresAccessToAnyPartition(Permissions.View_Intercoms | Permissions.WebAccessIntercoms)]
+        [RequiresAccessToAnyPartition(Permissions.View_Intercoms)]
         public async Task<ActionResult<IntercomCheckResult>> RunConnectionTestStep([FromRoute] int id, [FromRoute] string step)
         {
             var session = await GetAdminSession();
@@ -185,7 +185,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
         [HttpPost("/api/Intercoms/{id}/ConnectionTest/BrowserWebRTC/Offer")]
         [ProducesResponseType(200)]
         [ProducesResponseType(404)]
-        [RequiresAccessToAnyPartition(Permissions.View_Intercoms | Permissions.WebAccessIntercoms)]
+        [RequiresAccessToAnyPartition(Permissions.View_Intercoms)]
         public async Task<ActionResult<TestPeerConnectionAnswer>> StartBrowserWebRtcTest([FromRoute] int id, [FromBody] TestPeerConnectionRequest request)
         {
             var session = await GetAdminSession();
@@ -298,7 +298,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 .Include(e => e.Integration).ThenInclude(e => e.RecordingServer).ThenInclude(e => e.SIPService)
                 .Include(e => e.ForwardLists)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms | Permissions.WebAccessIntercoms)
+                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms)
                 .FirstOrDefaultAsync(x => x.Id == id, ct);
         }
 

@@ -98,7 +98,7 @@ public class KabaService : SydeRo
         var session = await GetAdminSession();
         using var db = await GetDb();
         var query = ServiceExtensionHelpers.OptionalFilter(db.AllDoors.AsNoTracking().FilterSoftDeleted()
-                    .FilterDevicesByPermission(session, Permissions.Read), request.Filter)
+                    .FilterDevicesByPermission(session, Permissions.View_Doors), request.Filter)
             .Where(t => t is Door).Select(a => (EvoSaffireLockset)a)
             .Where(g => g.KabaEvoDeviceId != null);
         var pagedResult = await DefaultPagedResponse<Door>(query, request, ct,
@@ -114,7 +114,7 @@ public class KabaService : SydeRo
         var session = await GetAdminSession();
         using var db = await GetDb();
         var result = await db.EvoSaffireLocksets.Include(e => e.ParentPanel).ThenInclude(e => e.Site)
-            .FilterDevicesByPermission(session, Permissions.Read)
+            .FilterDevicesByPermission(session, Permissions.View_Doors)
             .FilterSoftDeleted()
             .Where(e => e.Id == id && e is EvoSaffireLockset)
             .Select(e => e as EvoSaffireLockset)
@@ -147,7 +147,7 @@ public class KabaService : SydeRo
         var session = await GetAdminSession();
         using var db = await GetDb();
         var door = await db.EvoSaffireLocksets.Include(e => e.ParentPanel).ThenInclude(e => e.Site)
-            .FilterDevicesByPermission(session, Permissions.Read)
+            .FilterDevicesByPermission(session, Permissions.View_Doors)
             .FilterSoftDeleted()
             .Where(e => e.Id == id && e is EvoSaffireLockset)
             .Select(a => a as EvoSaffireLockset).FirstOrDefaultAsync();
@@ -211,7 +211,7 @@ public class KabaService : SydeRo
         var session = await GetAdminSession();
         using var db = await GetDb();
         var door = await db.EvoSaffireLocksets.Include(e => e.ParentPanel).ThenInclude(e => e.Site)
-            .FilterDevicesByPermission(session, Permissions.Read)
+            .FilterDevicesByPermission(session, Permissions.View_Doors)
             .FilterSoftDeleted()
             .Where(e => e.Id == id && e is EvoSaffireLockset)
             .Select(a => a as EvoSaffireLockset).FirstOrDefaultAsync();
@@ -329,7 +329,7 @@ public class KabaService : SydeRo
 
 
     [HttpGet("/api/Kaba/Evo/Users/{userId}/CredentialStatus")]
-    [RequiresAccessToAnyPartition(Permissions.ManageCardholders | Permissions.CardholderMaster)]
+    [RequiresAccessToAnyPartition(Permissions.View_Users)]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<ActionResult<List<EvoSaffireCredentialStatus>>> GetEvoCredentialStatus(
@@ -342,7 +342,7 @@ public class KabaService : SydeRo
             .BindCustomer(session.CustomerId)
             .FilterSoftDeleted()
             .SelectMany(p => p.Users)
-            .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.ManageCardholders | Permissions.CardholderMaster)
+            .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users)
             .Select(e => e.User)
             .FilterSoftDeleted()
             .AnyAsync(u => u.Id == userId, cancellationToken);
@@ -359,7 +359,7 @@ public class KabaService : SydeRo
             .ToListAsync(cancellationToken);
 
         var visibleLocksets = db.EvoSaffireLocksets
-            .FilterDevicesByPermission(session, Permissions.Read)
+            .FilterDevicesByPermission(session, Permissions.View_Doors)
             .OfType<EvoSaffireLockset>();
 
         var statuses = await _permissionTracker.GetCredentialStatusesAsync(
@@ -369,7 +369,7 @@ public class KabaService : SydeRo
     }
 
     [HttpGet("/api/Kaba/Evo/CredentialStatus")]
-    [RequiresAccessToAnyPartition(Permissions.ManageCardholders | Permissions.CardholderMaster)]
+    [RequiresAccessToAnyPartition(Permissions.View_Users)]
     [ProducesResponseType(StatusCodes.Status200OK)]
     public async Task<ActionResult<GenericPagedResponse<EvoSaffireCredentialStatus>>> QueryEvoCredentialStatus(
         [FromQuery] GenericPagedRequest<EvoSaffireCredentialStatus> request, CancellationToken cancellationToken)
@@ -381,13 +381,13 @@ public class KabaService : SydeRo
             .BindCustomer(session.CustomerId)
             .FilterSoftDeleted()
             .SelectMany(p => p.Users)
-            .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.ManageCardholders | Permissions.CardholderMaster)
+            .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users)
             .Select(e => e.User)
             .FilterSoftDeleted()
             .Select(e => e.Id);
 
         var visibleLocksets = db.EvoSaffireLocksets
-            .FilterDevicesByPermission(session, Permissions.Read)
+            .FilterDevicesByPermission(session, Permissions.View_Doors)
             .OfType<EvoSaffireLockset>();
 
         var query = _permissionTracker.QueryCredentialStatuses(db, visibleLocksets, visibleUserIds)

@@ -100,7 +100,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var session = await GetAdminSession();
             // Matches either the long or the short serial number, so both forms of gatewayRef are
             // accepted; the log itself is always requested by the long serial.
-            SchlageGateway? gateway = await db.SchlageGateways.FilterSoftDeleted().FilterActorByPermission(session!, Permissions.List | Permissions.Get | Permissions.ListLog)
+            SchlageGateway? gateway = await db.SchlageGateways.FilterSoftDeleted().FilterActorByPermission(session!, Permissions.View_EngageSites)
                       .Include(e => e.LinkedLocks)
                       .Where(e => e.SerialNumberLong == gatewayRef || e.SerialNumberShort == gatewayRef)
                       .FirstOrDefaultAsync();
@@ -124,7 +124,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var session = await GetAdminSession();
             // Unlike the log lookup, only the long serial matches here, so a short serial in the
             // route yields not found.
-            SchlageGateway? gateway = await db.SchlageGateways.FilterSoftDeleted().FilterActorByPermission(session!, Permissions.List | Permissions.Get | Permissions.ListLog)
+            SchlageGateway? gateway = await db.SchlageGateways.FilterSoftDeleted().FilterActorByPermission(session!, Permissions.View_EngageSites)
                        .Where(e => e.SerialNumberLong == gatewayRef)
                        .FirstOrDefaultAsync();
             if (gateway == null)
@@ -144,7 +144,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var session = await GetAdminSession();
             // Long serial only, as in IsGatewayConnected; the record check runs before the link
             // check, so an unknown gateway gives not found even when the link is down.
-            SchlageGateway? gateway = await db.SchlageGateways.FilterActorByPermission(session!, Permissions.List | Permissions.Get | Permissions.ListLog).FilterSoftDeleted()
+            SchlageGateway? gateway = await db.SchlageGateways.FilterActorByPermission(session!, Permissions.View_EngageSites).FilterSoftDeleted()
                        .Where(e => e.SerialNumberLong == gatewayRef)
                        .FirstOrDefaultAsync();
             if (gateway == null)
@@ -186,7 +186,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             using var db = await GetDb();
             var session = await GetAdminSession();
             SchlageGateway? gateway = await db.SchlageGateways
-                            .FilterActorByPermission(session!, Permissions.List | Permissions.Get)
+                            .FilterActorByPermission(session!, Permissions.View_EngageSites)
                             .FilterSoftDeleted()
                             .Include(e => e.LinkedLocks)
                             .Where(e => e.SerialNumberLong == gatewayRef || e.SerialNumberShort == gatewayRef)
@@ -217,7 +217,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var session = await GetAdminSession();
             // Configuration asks for the Update permission rather than the read flags used by the
             // query endpoints.
-            SchlageGateway? gateway = await db.SchlageGateways.FilterActorByPermission(session!, Permissions.Update).FilterSoftDeleted()
+            SchlageGateway? gateway = await db.SchlageGateways.FilterActorByPermission(session!, Permissions.Edit_EngageSites).FilterSoftDeleted()
                        .Include(e => e.LinkedLocks)
                        .Where(e => e.SerialNumberLong == gatewayRef || e.SerialNumberShort == gatewayRef)
                        .FirstOrDefaultAsync();
@@ -265,7 +265,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var tenant = await GetTenant();
             using var db = await GetDb();
             var session = await GetAdminSession();
-            SchlageGateway? gateway = await db.SchlageGateways.FilterActorByPermission(session!, Permissions.Update).FilterSoftDeleted()
+            SchlageGateway? gateway = await db.SchlageGateways.FilterActorByPermission(session!, Permissions.Edit_EngageSites).FilterSoftDeleted()
                        .Include(e => e.LinkedLocks)
                        .Where(e => e.SerialNumberLong == gatewayRef || e.SerialNumberShort == gatewayRef)
                        .FirstOrDefaultAsync();
@@ -308,7 +308,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             using var db = await GetDb();
             var session = await GetAdminSession();
             // This lookup uses the numeric gateway id rather than a serial number.
-            SchlageGateway? gateway = await db.SchlageGateways.FilterActorByPermission(session!, Permissions.List | Permissions.Get | Permissions.ListLog).FilterSoftDeleted()
+            SchlageGateway? gateway = await db.SchlageGateways.FilterActorByPermission(session!, Permissions.View_EngageSites).FilterSoftDeleted()
                        .Include(e => e.LinkedLocks)
                        .Where(e => e.Id == id)
                        .FirstOrDefaultAsync();
@@ -336,7 +336,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             // Permission is checked through the lock's parent panel: the selectors supply the
             // partition id and panel id, and the Update, Get and Database flags are passed
             // together.
-            SchlageLock? lockset = await db.SchlageLocks.Include(e => e.ParentPanel).FilterActorByPermission(session!, e => e.ParentPanel.PartitionId, e => e.ParentPanelId, Permissions.Update | Permissions.Get | Permissions.Database).FilterSoftDeleted()
+            SchlageLock? lockset = await db.SchlageLocks.Include(e => e.ParentPanel).FilterActorByPermission(session!, e => e.ParentPanel.PartitionId, e => e.ParentPanelId, Permissions.Edit_EngageSites).FilterSoftDeleted()
                        .Where(e => e.Id == locksetId)
                        .FirstOrDefaultAsync();
             if (lockset == null)

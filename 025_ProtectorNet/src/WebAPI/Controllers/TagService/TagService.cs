@@ -52,9 +52,9 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
             // rather than yield a default permission.
             var perm = type switch
             {
-                TagCategory.Doors => Permissions.View_Doors | Permissions.Command_DownloadDevice,
-                TagCategory.Users => Permissions.View_Users | Permissions.Command_DownloadDevice,
-                TagCategory.APG => Permissions.Apg_View
+                TagCategory.Doors => Permissions.View_Doors,
+                TagCategory.Users => Permissions.View_Users,
+                TagCategory.APG => Permissions.View_Access_Privilege_Groups
             };
             if (!session.HasPermission(perm))
                 return Unauthorized();
@@ -86,9 +86,9 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
 
             var perm = tag.Category switch
             {
-                TagCategory.Doors => Permissions.View_Doors | Permissions.Command_DownloadDevice,
-                TagCategory.Users => Permissions.View_Users | Permissions.Command_DownloadDevice,
-                TagCategory.APG => Permissions.Apg_View
+                TagCategory.Doors => Permissions.View_Doors,
+                TagCategory.Users => Permissions.View_Users,
+                TagCategory.APG => Permissions.View_Access_Privilege_Groups
             };
             if (!session.HasPermission(perm))
                 return Unauthorized();
@@ -101,18 +101,18 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
                     case TagCategory.Doors:
                         // Explicit collection loading runs the filtered query and attaches the
                         // matching doors to tag.Doors.
-                        await db.Entry(tag).Collection(t => t.Doors).Query().FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.View_Doors | Permissions.Command_DownloadDevice).LoadAsync();
+                        await db.Entry(tag).Collection(t => t.Doors).Query().FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.View_Doors).LoadAsync();
                         break;
                     case TagCategory.Users:
                         // Users are reached through the customer's partitions, so a user visible
                         // in several partitions appears once after Distinct; the list keeps only
                         // users holding this tag and replaces tag.Users directly.
-                        tag.Users = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users | Permissions.Command_DownloadDevice).Select(a => a.User).FilterSoftDeleted().Distinct().Where(u => u.Tags.Any(t => t.Id == tag.Id)).ToListAsync();
+                        tag.Users = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users).Select(a => a.User).FilterSoftDeleted().Distinct().Where(u => u.Tags.Any(t => t.Id == tag.Id)).ToListAsync();
                         break;
                     case TagCategory.APG:
                         // APGs are filtered by partition permission and attached to tag.Apgs the
                         // same way doors are.
-                        await db.Entry(tag).Collection(t => t.Apgs).Query().FilterSoftDeleted().FilterActorByPermission(session, e => e.PartitionId, e => e.Id, Permissions.Apg_View).LoadAsync();
+                        await db.Entry(tag).Collection(t => t.Apgs).Query().FilterSoftDeleted().FilterActorByPermission(session, e => e.PartitionId, e => e.Id, Permissions.View_Access_Privilege_Groups).LoadAsync();
                         break;
                 }
 
@@ -132,9 +132,9 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
 
             var perm = request.Type switch
             {
-                TagCategory.Doors => Permissions.View_Doors | Permissions.Command_DownloadDevice,
-                TagCategory.Users => Permissions.View_Users | Permissions.Command_DownloadDevice,
-                TagCategory.APG => Permissions.Apg_View
+                TagCategory.Doors => Permissions.View_Doors,
+                TagCategory.Users => Permissions.View_Users,
+                TagCategory.APG => Permissions.View_Access_Privilege_Groups
             };
             if (!session.HasPermission(perm))
                 return Unauthorized();
@@ -162,7 +162,7 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
             var session = await GetAdminSession();
             // A tag that FilterGlobalByPermission hides from this session yields null and is
             // reported as not found, just like a missing id.
-            var result = await db.Tags.Where(a => a.Id == id).FilterGlobalByPermission(session, Permissions.User_View_Reports | Permissions.Edit_Users | Permissions.Edit_Doors).FirstOrDefaultAsync();
+            var result = await db.Tags.Where(a => a.Id == id).FilterGlobalByPermission(session, Permissions.Edit_Users).FirstOrDefaultAsync();
             if (result == null)
                 return await ReturnValidationError(request, new ValidationResult(Lang.Validation.NotFound));
 
@@ -180,9 +180,9 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
 
             var perm = result.Category switch
             {
-                TagCategory.Doors => Permissions.View_Doors | Permissions.Command_DownloadDevice,
-                TagCategory.Users => Permissions.View_Users | Permissions.Command_DownloadDevice,
-                TagCategory.APG => Permissions.Apg_View
+                TagCategory.Doors => Permissions.View_Doors,
+                TagCategory.Users => Permissions.View_Users,
+                TagCategory.APG => Permissions.View_Access_Privilege_Groups
             };
             if (!session.HasPermission(perm))
                 return Unauthorized();
@@ -210,7 +210,7 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
             var session = await GetAdminSession();
             // The same permission-narrowed lookup as EditTag decides whether the tag counts as
             // found.
-            var result = await db.Tags.Where(a => a.Id == id).FilterGlobalByPermission(session, Permissions.User_View_Reports | Permissions.Edit_Users | Permissions.Edit_Doors).FirstOrDefaultAsync();
+            var result = await db.Tags.Where(a => a.Id == id).FilterGlobalByPermission(session, Permissions.Edit_Users).FirstOrDefaultAsync();
             if (result == null)
                 return await ReturnValidationError(null, new ValidationResult(Lang.Validation.NotFound));
 

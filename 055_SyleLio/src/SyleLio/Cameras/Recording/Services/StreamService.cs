@@ -102,7 +102,7 @@ namespace ProtectorNet.Cameras.Recording.Services
             // may view or play back, and that belong to this recording server, so any other camera
             // reports CameraNotFound.
             var camera = await db.LocalCameras.FilterSoftDeleted()
-                                     .FilterActorByPermission(adminSession, Permissions.View | Permissions.Playback)
+                                     .FilterActorByPermission(adminSession, Permissions.View_Cameras)
                                      .FirstOrDefaultAsync(e => e.Id == cameraId && e.CameraIntegratorId == Server.Id);
 
             if (camera == null)
@@ -146,7 +146,7 @@ namespace ProtectorNet.Cameras.Recording.Services
             using var db = await GetDbAsync();
 
             var camera = await db.LocalCameras.FilterSoftDeleted()
-                                     .FilterActorByPermission(adminSession, Permissions.View | Permissions.Playback)
+                                     .FilterActorByPermission(adminSession, Permissions.View_Cameras)
                                      .FirstOrDefaultAsync(e => e.Id == cameraId && e.CameraIntegratorId == Server.Id);
 
             if (camera == null)
