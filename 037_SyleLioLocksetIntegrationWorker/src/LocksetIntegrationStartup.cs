@@ -57,7 +57,7 @@ public static class LocksetIntegrationStartup
     {
         // HasFlag is true only when every bit of LockManagerAccessControl is set in FeatureFlags;
         // the result decides only whether the background hosts are added.
-        var isLockSetFeatureEnabled = vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.LockManagerAccessControl);
+        var isLockSetFeatureEnabled = vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.EPlex);
 
         // Binding is deferred: the section is read when IOptions<LocksetIntegrationOptions> is
         // first resolved, so a missing section yields default option values rather than an error

@@ -352,7 +352,7 @@ public class NotificationHub : HCHubBase
     /// </summary>
     public async Task<string> AnswerCall(int recordingServerId, Guid callId, string offer)
     {
-        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.CallStation))
+        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Intercom))
         {
             var connection = GetConnection();
             if (connection is null)
@@ -434,7 +434,7 @@ public class NotificationHub : HCHubBase
 
     public async Task<string> PreviewCall(int recordingServerId, Guid callId, string offer)
     {
-        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.CallStation))
+        if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Intercom))
         {
             var connection = GetConnection();
             if (connection is null)

@@ -185,7 +185,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
     /// <param name="ct">CancellationToken</param>
     /// <returns>Queried Floors</returns>
     [HttpGet("/api/AccessPrivilegeGroups/AvailableFloors/{partitionId}")]
-    [FeatureGate(VendorFeatureFlags.VOds)]
+    [FeatureGate(VendorFeatureFlags.Elevators)]
     public async Task<ActionResult<GenericPagedResponse<FloorInfo>>> QueryFloorsByPartition([FromRoute] int partitionId, [FromQuery] GenericPagedRequest<FloorInfo> request, CancellationToken ct = default)
     {
         using var db = await GetDb();

@@ -44,7 +44,7 @@ namespace ProtectorNet.WebServices.AreasService
     /// action unavailable while the vendor flag is off.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    [FeatureGate(VendorFeatureFlags.Evriren)]
+    [FeatureGate(VendorFeatureFlags.AntiPassback)]
     public class AreasController : SydeRo
     {
         /// <summary>

@@ -33,7 +33,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
     /// unavailable unless the DynamicRestrictions feature flag is on.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    [FeatureGate(VendorFeatureFlags.DynamicRestrictions)]
+    [FeatureGate(VendorFeatureFlags.Elevators)]
 
     public class FloorHolidayGroupsController : SydeRo
 

@@ -36,7 +36,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
     /// Every action needs the HolidaySchedules feature flag and a caller authenticated under one of
     /// the three listed schemes.
     /// </summary>
-    [FeatureGate(VendorFeatureFlags.HolidaySchedules)]
+    [FeatureGate(VendorFeatureFlags.Elevators)]
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
     public class FloorHolidayTimeZonesController : SydeRo
     {

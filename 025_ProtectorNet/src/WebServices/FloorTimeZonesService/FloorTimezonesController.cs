@@ -27,7 +27,7 @@ using Validation = ProtectorNet.Lang.Validation;
 namespace ProtectorNet.WebServices.FloorTimeZonesService;
 
 [Microsoft.AspNetCore.Authorization.Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-[FeatureGate(VendorFeatureFlags.Generic_EditSchedules)]
+[FeatureGate(VendorFeatureFlags.Elevators)]
 public class FloorTimeZonesController : SydeRo
 {
 	public FloorTimeZonesController(

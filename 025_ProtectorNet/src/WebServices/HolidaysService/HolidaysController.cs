@@ -146,7 +146,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		[HttpGet("/api/Holidays/{holidayId}/AvailableFloorHolidayGroups")]
 		[ProducesResponseType(200)]
 		[ProducesResponseType(typeof(BaseResponse), 404)]
-		[FeatureGate(VendorFeatureFlags.EliteAccess)]
+		[FeatureGate(VendorFeatureFlags.Elevators)]
 		public async Task<ActionResult<GetAvailableResponse>> QueryAvailableFloorHolidayGroups([FromRoute] int holidayId, CancellationToken ct = default)
 		{
 			using var db = await GetDb();
@@ -318,7 +318,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// </summary>
 		[RequiresAccessToAnyPartition(Permissions.Edit_Holidays)]
 		[HttpPut("/api/Holidays/{holidayId}/UpdateFloorAssignment/{groupId}/{timeZoneId}")]
-		[FeatureGate(VendorFeatureFlags.EliteAccess)]
+		[FeatureGate(VendorFeatureFlags.Elevators)]
 		public async Task<ActionResult<GenericUpdateResponse>> UpdateFloorAssignment(
 			[FromRoute] int holidayId, [FromRoute] int groupId, [FromRoute] int timeZoneId)
 		{
@@ -568,7 +568,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 		/// </summary>
 		[RequiresAccessToAnyPartition(Permissions.Edit_Holidays)]
 		[HttpPut("/api/Holidays/{holidayId}/RemoveFloorAssignment/{groupId}")]
-		[FeatureGate(VendorFeatureFlags.EliteAccess)]
+		[FeatureGate(VendorFeatureFlags.Elevators)]
 		public async Task<ActionResult<GenericUpdateResponse>> RemoveFloorAssignment(
 			[FromRoute] int holidayId, [FromRoute] int groupId)
 		{

@@ -26,7 +26,7 @@ using ProtectorNet.WebAPI.Common.DTOs;
 namespace ProtectorNet.WebServices.LocksetService;
 
 [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-[FeatureGate(VendorFeatureFlags.LocksetDummyIntegration)]
+[FeatureGate(VendorFeatureFlags.EPlex)]
 public class LocksetIntegrationConfigsController : SydeRo
 {
     private readonly LocksetIntegrationResolver _resolver;

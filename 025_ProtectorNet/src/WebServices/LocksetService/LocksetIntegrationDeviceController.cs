@@ -43,7 +43,7 @@ using ProtectorNet.WebAPI.Common.DTOs;
 namespace ProtectorNet.WebServices.LocksetService;
 
 [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-[FeatureGate(VendorFeatureFlags.LocksetIntegration)]
+[FeatureGate(VendorFeatureFlags.EPlex)]
 public partial class LocksetIntegrationDeviceController : SydeRo
 {
     /// <summary>

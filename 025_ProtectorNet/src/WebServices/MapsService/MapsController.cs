@@ -41,7 +41,7 @@ using ProtectorNet.DateHelpers;
 namespace ProtectorNet.WebServices.MapsService;
 
 [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-[FeatureGate(VendorFeatureFlags.FloorPlanIntegration)]
+[FeatureGate(VendorFeatureFlags.Maps)]
 public partial class MapsController : SydeRo
 {
     /// <summary>

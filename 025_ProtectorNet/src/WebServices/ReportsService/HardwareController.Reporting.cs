@@ -35,7 +35,7 @@ namespace ProtectorNet.WebServices.ReportsService
         // Generate a CSV document representing the Elevator Configuration for the provided partition and floors
         [HttpGet("/api/Reports/DeviceConfiguration/Elevators/CSV")]
         [LiceningBlockedGetRequestFilter]
-        [FeatureGate(VendorFeatureFlags.ElevatorConfigurationReport)]
+        [FeatureGate(VendorFeatureFlags.Elevators)]
         [RequiresAccessToAnyPartition(Permissions.Reporting_Configuration)]
         public async Task<IActionResult> ElevatorConfigCSV( [FromQuery]ElevatorConfigurationReportCSV request, [FromQuery]int[] partitionIds) {
             MainDatabaseContext db = await GetDb();
@@ -83,7 +83,7 @@ namespace ProtectorNet.WebServices.ReportsService
         // Generate a HTML document representing the Elevator Configuration for the provided partition and floors
         [HttpGet("/api/Reports/DeviceConfiguration/Elevators/HTML")]
         [LiceningBlockedGetRequestFilter]
-        [FeatureGate(VendorFeatureFlags.ElevatorConfigurationReport)]
+        [FeatureGate(VendorFeatureFlags.Elevators)]
         [RequiresAccessToAnyPartition(Permissions.Reporting_Configuration)]
         public async Task<IActionResult> ElevatorConfigHTML([FromQuery]ElevatorConfigurationReportHtml request, [FromQuery]int[] partitionIds)
         {

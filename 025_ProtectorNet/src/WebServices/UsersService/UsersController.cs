@@ -154,9 +154,9 @@ namespace ProtectorNet.WebServices.UsersService
             System.Drawing.Image AccessoryImage1 = null;
             System.Drawing.Image AccessoryImage2 = null;
 
-            // Images are parsed only when the FACIALIMAGE feature flag is on. When it is off, any
+            // Images are parsed only when the ProfilePictures feature flag is on. When it is off, any
             // image data in the request is ignored and the three images stay null.
-            if (await _featureManager.IsEnabledAsync(VendorFeatureFlags.FACIALIMAGE.ToString()) == true)
+            if (await _featureManager.IsEnabledAsync(VendorFeatureFlags.ProfilePictures.ToString()) == true)
             {
                 // Business Rule: CardHolderImage as well as accessory images should be validated for image format and errors should be shown
                 if (!string.IsNullOrEmpty(request.CardHolderImage))
@@ -206,7 +206,7 @@ namespace ProtectorNet.WebServices.UsersService
             if (result.ValidationResult == ValidationResult.Success)
             {
                 // Facial recognition
-                if (await _featureManager.IsEnabledAsync(VendorFeatureFlags.FACIALIMAGE.ToString()) == true)
+                if (await _featureManager.IsEnabledAsync(VendorFeatureFlags.ProfilePictures.ToString()) == true)
                     HandleImages(session.TenantId, result.User.Id, CardHolderImage, AccessoryImage1, AccessoryImage2);
                 
                 // One UserCreated trigger is fired per partition the user was stored in. A user in

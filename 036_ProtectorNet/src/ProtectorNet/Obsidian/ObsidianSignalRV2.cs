@@ -64,10 +64,10 @@ namespace ProtectorNet.Obsidian
         }
         public async Task StartAsync(LinkCredentials credentials, CancellationToken cancellationToken)
         {
-            // Returns without doing anything unless the vendor has the Obsidian flag. A second
+            // Returns without doing anything unless the vendor has the Online flag. A second
             // call while Connection exists is also ignored. If login fails, Connection stays set,
             // so only StopAsync lets a later call start over.
-            if (!_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Obsidian))
+            if (!_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Online))
                 return;
 
             if (Connection != null)

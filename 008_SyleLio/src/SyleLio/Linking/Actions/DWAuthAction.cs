@@ -21,7 +21,7 @@ namespace ProtectorNet.Linking.Actions
     /// token from the configured credentials and returns it with the realm.
     /// </summary>
     [ActionCategory("Category_Camera"), ActionDescription("DWAuth_Name", "DWAuth_Description")]
-    [Microsoft.FeatureManagement.Mvc.FeatureGate(VendorFeatureFlags.Hikvision_VisitorRegister)]
+    [Microsoft.FeatureManagement.Mvc.FeatureGate(VendorFeatureFlags.Cameras)]
     public class DWAuthAction : ActionBase
     {
         private readonly IHTTPSenderFactory senderFactory;

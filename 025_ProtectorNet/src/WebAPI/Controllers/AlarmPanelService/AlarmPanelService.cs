@@ -37,11 +37,11 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService;
 
 /// <summary>
 /// The route, the three accepted authentication schemes and the feature gate apply to every action,
-/// so the whole controller is unavailable while the Obsidian flag is off.
+/// so the whole controller is unavailable while the RENBELIX flag is off.
 /// </summary>
 [Route("api/AlarmPanels")]
 [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-[FeatureGate(VendorFeatureFlags.Obsidian)]
+[FeatureGate(VendorFeatureFlags.RENBELIX)]
 public class AlarmPanelService : SydeRo
 {
     /// <summary>

@@ -45,7 +45,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
     /// unreachable unless the ONVIF support feature flag is on.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    [FeatureGate(VendorFeatureFlags.OnvifSupport)]
+    [FeatureGate(VendorFeatureFlags.Cameras)]
     public class CameraConfigurationService : SydeRo
     {
         /// <summary>

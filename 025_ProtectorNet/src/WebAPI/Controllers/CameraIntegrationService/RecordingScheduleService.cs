@@ -34,7 +34,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
     /// the communication-engine feature flag is on.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    [FeatureGate(VendorFeatureFlags.UseCommunicationEngine)]
+    [FeatureGate(VendorFeatureFlags.RecordingServer)]
     public class RecordingScheduleService : SydeRo
     {
         /// <summary>

@@ -65,7 +65,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
     /// controller when the ManageVMS vendor flag is off.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    [FeatureGate(VendorFeatureFlags.ManageVMS)]
+    [FeatureGate(VendorFeatureFlags.RecordingServer)]
     public class RecordingStorageService : SydeRo
     {
         /// <summary>

@@ -126,7 +126,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             // The Obsidian and mobile-app steps are appended after the four base steps, so the
             // plan's order stays fixed. AppWebRTC depends only on the RecordingServer step, not on
             // Obsidian.
-            if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.ObsidianWebPanel))
+            if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Online))
             {
                 plan.Steps.Add(new(ObsidianStep, "WebServer", ObsidianStep, "SignalR", obsidianUri?.Port.ToString()));
                 plan.Steps.Add(new(AppPushStep, ObsidianStep, "MobileApp", "Push", null, new[] { ObsidianStep }));

@@ -32,7 +32,7 @@ using ProtectorNet.WebServices;
 
 namespace ProtectorNet.WebAPI.Controllers.IntercomService;
 
-[FeatureGate(VendorFeatureFlags.SIP)]
+[FeatureGate(VendorFeatureFlags.Intercom)]
 [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
 public class IntercomIntegrationService : SydeRo
 {

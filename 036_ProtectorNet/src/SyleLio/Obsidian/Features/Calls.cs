@@ -19,7 +19,7 @@ namespace ProtectorNet.Obsidian.Features
         /// <summary>
         /// Ties this feature to the Calling vendor flag.
         /// </summary>
-        public VendorFeatureFlags? FeatureFlag => VendorFeatureFlags.Calling;
+        public VendorFeatureFlags? FeatureFlag => VendorFeatureFlags.Intercom;
 
         public string Name => "Calls";
 

@@ -586,7 +586,7 @@ namespace ProtectorNet.DataMigrator.Importer
                                 IndexOnPanel = iModel.IndexOnPanel
                             };
                         }, iModel => iModel.Id, false);
-                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.IntegratedDoors))
+                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.UnmanagedDoors))
                         success = await DoImportWithReferences(importContainer, customer,
                             panel.Doors.OfType<UnmanagedDoorExportModel>(), importContainer.Db.AllDoors,
                             iModel =>
@@ -751,7 +751,7 @@ namespace ProtectorNet.DataMigrator.Importer
                         importContainer.References.FindReferenceByOriginalId<HardwarePanel>(panel.Id)
                             .RelayConfigurationItems, iModel => iModel.IndexOnPanel,
                         model => model.IndexOnPanel, iModel => iModel.Id, false);
-                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.IntegratedDoors))
+                    if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.UnmanagedDoors))
                         success = await DoImportWithReferences(importContainer, customer,
                             panel.Doors.OfType<UnmanagedDoorExportModel>(), importContainer.Db.AllDoors,
                             iModel =>

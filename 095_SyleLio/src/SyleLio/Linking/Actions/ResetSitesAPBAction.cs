@@ -14,7 +14,7 @@ namespace ProtectorNet.Linking.Actions
 {
     [ActionCategory("Category_APB")]
     [ActionDescription("ResetSitesAPB_Name", "ResetSitesAPB_Description")]
-    [FeatureGate(VendorFeatureFlags.ReliableHttpRestApi)]
+    [FeatureGate(VendorFeatureFlags.AntiPassback)]
     public class ResetSitesAPBAction : ActionBase, IAction
     {
         private readonly IAPBManager _apbManager;

@@ -14,7 +14,7 @@ namespace ProtectorNet.Linking.Actions
 {
     [ActionCategory("Category_APB")]
     [ActionDescription("ResetUsersAPB_Name", "ResetUsersAPB_Description")]
-    [FeatureGate(VendorFeatureFlags.ReliableHttpRestApi)]
+    [FeatureGate(VendorFeatureFlags.AntiPassback)]
     public class ResetUsersAPBAction : ActionBase, IAction
     {
         private readonly IAPBManager _apbManager;

@@ -16,7 +16,7 @@ namespace ProtectorNet.Linking.Actions
 {
     [ActionCategory("Category_APB")]
     [ActionDescription("SetUsersAPB_Name", "SetUsersAPB_Description")]
-    [FeatureGate(VendorFeatureFlags.ReliableHttpRestApi)]
+    [FeatureGate(VendorFeatureFlags.AntiPassback)]
     public class SetUsersAPBAction : ActionBase, IAction
     {
         private readonly IAPBManager _apbManager;
