@@ -138,7 +138,7 @@ public class AdminActivityFactory: IAdminActivityFactory
             return null;
 
         // These activity types never carry field changes.
-        List<AdminActivityChange> changes = type is ActivityType.LoginAt or ActivityType.ExternalDataRequest
+        List<AdminActivityChange> changes = type is ActivityType.Login or ActivityType.ExternalDataRequest
                 or ActivityType.WifiDevicesDiscovered
             ? new List<AdminActivityChange>()
             : GenerateChanges(db, target);

@@ -112,7 +112,7 @@ namespace ProtectorNet.WebAPI
          var customer = await db.Customers.Where(e => e.Id == session.CustomerId).FirstAsync();
 
          user.Cards.Add(card);
-         _adminActivityFactory.Create(db, user, ActivityType.CardCreated, card);
+         _adminActivityFactory.Create(db, user, ActivityType.AddedChildToTarget, card);
          await db.SaveChangesAsync();
 
 

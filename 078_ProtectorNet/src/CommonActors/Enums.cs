@@ -87,7 +87,9 @@ public enum ActivityType
     ModifiedChild = 60,
     SoftwareInputOn,
     SoftwareInputOff,
-    PurgedSnapshots
+    PurgedSnapshots,
+    ExternalDataRequest,
+    WifiDevicesDiscovered
 }
 
 public enum AdminLogSourceType

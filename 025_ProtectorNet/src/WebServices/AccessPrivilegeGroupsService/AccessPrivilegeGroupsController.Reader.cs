@@ -108,7 +108,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                     AccessPrivilegeGroup = accessGroup
                 };
                 db.APGReaderAssignments.Add(existingAssignment);
-                _adminActivityFactory.Create<AccessPrivilegeGroup, Reader>(db, accessGroup, ActivityType.Assignment, reader, new string[] { timeZone.Name });
+                _adminActivityFactory.Create<AccessPrivilegeGroup, Reader>(db, accessGroup, ActivityType.AddedChildToTarget, reader, new string[] { timeZone.Name });
 
                 // The gateway push happens before SaveChangesAsync, so if the save fails the lock
                 // gateway may already hold an assignment the database does not.
@@ -132,7 +132,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
                 // The activity records both the old and the new time zone names, in that order, so
                 // the log shows what the schedule changed from.
-                _adminActivityFactory.Create<AccessPrivilegeGroup, Reader>(db, accessGroup, ActivityType.UpdateAssignment, oldReader, new string[] { oldTimeZoneName, timeZone.Name });
+                _adminActivityFactory.Create<AccessPrivilegeGroup, Reader>(db, accessGroup, ActivityType.ModifiedChild, oldReader, new string[] { oldTimeZoneName, timeZone.Name });
 
                 await _engageLink.AddEngageLockAPG(session.TenantId, id, timeZoneId, reader);
                 var result = await db.SaveChangesAsync();
@@ -183,7 +183,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             };
 
             db.APGFloorAssignments.Add(newAssignment);
-            _adminActivityFactory.Create<AccessPrivilegeGroup, Floor>(db, existingAccessPrivilegeGroup, ActivityType.Assignment, existingFloor);
+            _adminActivityFactory.Create<AccessPrivilegeGroup, Floor>(db, existingAccessPrivilegeGroup, ActivityType.AddedChildToTarget, existingFloor);
 
             // Unlike reader assignment, no gateway push happens for floors; only the database and
             // the activity log change.

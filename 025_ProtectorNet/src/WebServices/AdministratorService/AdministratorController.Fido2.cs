@@ -91,7 +91,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
                 // The activity is added to the same context before saving, so the key and its log
                 // entry are committed together.
-                _adminActivityFactory.Create(db, authenticatedAdmin, ActivityType.AdministratorUpdated);
+                _adminActivityFactory.Create(db, authenticatedAdmin, ActivityType.Modified);
 
                 int administratorId = authenticatedAdmin.Id;
                 // The count of rows written is returned alongside the administrator id.

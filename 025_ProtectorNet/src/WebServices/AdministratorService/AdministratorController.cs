@@ -340,7 +340,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
             // The activity is added to the same context, so the single SaveChanges below persists
             // it together with any changes key generation made to the administrator.
-            _adminActivityFactory.Create(db, admin, ActivityType.TERMINAL_SERVICE_ACCOUNT_CREATED, "ServiceAccount");
+            _adminActivityFactory.Create(db, admin, ActivityType.Added, "ServiceAccount");
 
             await db.SaveChangesAsync();
             // The reported expiry is read from the administrator's ServiceAccountValidTo after key

@@ -341,7 +341,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
             admin.Credentials.Salt = salt;
             admin.Credentials.LastUpdated = _timeProvider.UtcNow();
 
-            _adminActivityFactory.Create(db, admin, ActivityType.AdministratorInvitationAccepted);
+            _adminActivityFactory.Create(db, admin, ActivityType.AdminEnrollment);
             await db.SaveChangesAsync();
             return Ok(new GenericAddResponse { Id = admin.Id });
         }
@@ -390,7 +390,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
 
             using var db = await GetDb();
             var customer = await db.Customers.Where(e => e.Id == session.CustomerId).FirstOrDefaultAsync();
-            _adminActivityFactory.Create(db, customer, ActivityType.ModifyAuthenticationMethodSettings, e => e.AddRange(custom));
+            _adminActivityFactory.Create(db, customer, ActivityType.AuthConfigUpdated, e => e.AddRange(custom));
             await db.SaveChangesAsync();
             return Ok(new GenericUpdateResponse(0,1));
         }
@@ -517,7 +517,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
 			admin.Credentials.SetPasswordV2(CyvonixSecurityProvider.EncryptUpdate(request.Password, salt));
 			admin.Credentials.Salt = salt;
 
-			_adminActivityFactory.Create(db, admin, ActivityType.AdministratorResetPasswordConfirmed);
+			_adminActivityFactory.Create(db, admin, ActivityType.ResetPassword);
 			await db.SaveChangesAsync();
 
 			return Ok(new GenericAddResponse());
@@ -547,7 +547,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
 
             if (admin?.Credentials == null)
             {
-                _adminActivityFactory.Create(db, admin, ActivityType.AccountNotFound);
+                _adminActivityFactory.Create(db, admin, ActivityType.LoginFailed);
                 await db.SaveChangesAsync();
                 return new UnauthorizedObjectResult(new LoginFailedResponse());
             }
@@ -695,7 +695,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
 
                 // trigger a login failure notification if enabled
                 await _linkingManager.TriggerLogin(tenant.Id, admin, LoginTriggers.LoginFailure);
-                _adminActivityFactory.Create(db, admin, ActivityType.AccountNotFound);
+                _adminActivityFactory.Create(db, admin, ActivityType.LoginFailed);
                 await db.SaveChangesAsync();
                 return new UnauthorizedObjectResult(new LoginFailedResponse()); // do not advertise if username or password is wrong
             }

@@ -369,7 +369,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				db.HolidayFloorGroupAssignments.Add(new HolidayFloorGroupAssignment(holiday, tz, group));
 
 			// Logged on every call, even when the same time zone is assigned again.
-			_adminActivityFactory.Create(db, holiday, ActivityType.ModifyHolidayAssignment, group, oldTZ, tz.Name);
+			_adminActivityFactory.Create(db, holiday, ActivityType.ModifiedChildWithTZ, group, oldTZ, tz.Name);
 			// The count of written rows is returned as Changes.
 			var changeCount = await db.SaveChangesAsync();
 			return new OkObjectResult(new GenericUpdateResponse { Changes = changeCount, Id = holidayId });
@@ -457,8 +457,8 @@ namespace ProtectorNet.WebServices.HolidaysService
 
 			// Two activities are written on every call, one for the input side and one for the
 			// output side, even if only one of them changed.
-			_adminActivityFactory.Create(db, holiday, ActivityType.ModifyHolidayAssignment, group, oldITZ, itz?.Name);
-			_adminActivityFactory.Create(db, holiday, ActivityType.ModifyHolidayAssignment, group, oldOTZ, otz?.Name);
+			_adminActivityFactory.Create(db, holiday, ActivityType.ModifiedChildWithTZ, group, oldITZ, itz?.Name);
+			_adminActivityFactory.Create(db, holiday, ActivityType.ModifiedChildWithTZ, group, oldOTZ, otz?.Name);
 			
 			// No lock sync follows for I/O assignments.
 			var changeCount = await db.SaveChangesAsync();
@@ -499,7 +499,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			if (existingAssignment != null)
 			{
 				db.HolidayIOGroupAssignments.Remove(existingAssignment);
-				_adminActivityFactory.Create(db, holiday, ActivityType.RemoveHolidayAssignment, group);
+				_adminActivityFactory.Create(db, holiday, ActivityType.RemovedChildFromTarget, group);
 			}
 			
 			var changeCount = await db.SaveChangesAsync();
@@ -554,7 +554,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			else
 				db.HolidayDoorGroupAssignments.Add(new HolidayDoorGroupAssignment(holiday, tz, group));
 
-			_adminActivityFactory.Create(db, holiday, ActivityType.ModifyHolidayAssignment, group, oldTZ, tz.Name);
+			_adminActivityFactory.Create(db, holiday, ActivityType.ModifiedChildWithTZ, group, oldTZ, tz.Name);
 			var changeCount = await db.SaveChangesAsync();
 			// The last argument is false after every assignment update and true after every
 			// removal in this class.
@@ -597,7 +597,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			if (existingAssignment != null)
 			{
 				db.HolidayFloorGroupAssignments.Remove(existingAssignment);
-				_adminActivityFactory.Create(db, holiday, ActivityType.RemoveHolidayAssignment, group);
+				_adminActivityFactory.Create(db, holiday, ActivityType.RemovedChildFromTarget, group);
 			}
 				
 			var changeCount = await db.SaveChangesAsync();
@@ -638,7 +638,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			if (existingAssignment != null)
 			{
 				db.HolidayDoorGroupAssignments.Remove(existingAssignment);
-				_adminActivityFactory.Create(db, holiday, ActivityType.RemoveHolidayAssignment, group);
+				_adminActivityFactory.Create(db, holiday, ActivityType.RemovedChildFromTarget, group);
 			}
 				
 			var changeCount = await db.SaveChangesAsync();
@@ -695,7 +695,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			else
 				db.HolidayUserGroupAssignments.Add(new HolidayUserGroupAssignment(holiday, tz, group));
 
-			_adminActivityFactory.Create(db, holiday, ActivityType.ModifyHolidayAssignment, group, oldTZ, tz.Name);
+			_adminActivityFactory.Create(db, holiday, ActivityType.ModifiedChildWithTZ, group, oldTZ, tz.Name);
 			var changeCount = await db.SaveChangesAsync();
 			await _dsrAccessPointLink.AddOrModifyHoliday(session.TenantId, holiday, false);
 			return new OkObjectResult(new GenericUpdateResponse { Changes = changeCount, Id = holidayId });
@@ -735,7 +735,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			if (existingAssignment != null)
 			{
 				db.HolidayUserGroupAssignments.Remove(existingAssignment);
-				_adminActivityFactory.Create(db, holiday, ActivityType.RemoveHolidayAssignment, group);
+				_adminActivityFactory.Create(db, holiday, ActivityType.RemovedChildFromTarget, group);
 			}
 				
 			var changeCount = await db.SaveChangesAsync();
@@ -827,7 +827,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				return new NotFoundObjectResult(id);
 
 			result.DoSoftDelete();
-			_adminActivityFactory.Create(db, result, ActivityType.Remove);
+			_adminActivityFactory.Create(db, result, ActivityType.Deleted);
 			await db.SaveChangesAsync();
 			// The lock link receives the tenant, partition and holiday id rather than the entity.
 			await _dsrAccessPointLink.DeleteHoliday(session.TenantId, result.PartitionId, result.Id);

@@ -160,7 +160,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                 newTimeZones.Add(timeZone);
                 // The activity record is staged on the same context, so it is written in the same
                 // SaveChangesAsync as the zone.
-                _adminActivityFactory.Create(db, timeZone, ActivityType.HolidayTimeZoneAdd);
+                _adminActivityFactory.Create(db, timeZone, ActivityType.Added);
 
             }
             // One save writes every zone and assigns their Ids, which InclusivePartitionAdd and
@@ -213,7 +213,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
             if (!Validate(result))
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-            _adminActivityFactory.Create(db, result, ActivityType.HolidayTimeZoneModify);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             // changeCount is the number of rows SaveChangesAsync wrote, which includes the
             // activity record.
@@ -271,7 +271,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
 
             // Logged as a modify activity, the same type the property update uses.
-            _adminActivityFactory.Create(db, result, ActivityType.HolidayTimeZoneModify);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             // The count covers deleted spans, inserted spans and the activity record together.
             var changeCount = await db.SaveChangesAsync();
@@ -324,7 +324,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 
             // The activity is staged before the save so that the delete and its record are
             // committed together.
-            _adminActivityFactory.Create(db, result, ActivityType.HolidayTimeZoneDelete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
             await db.SaveChangesAsync();
 

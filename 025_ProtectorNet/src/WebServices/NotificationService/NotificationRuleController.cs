@@ -473,7 +473,7 @@ public class NotificationRuleController : SydeRo
 
         var expression = parser.Parse(request.Expression);
 
-        _adminActivityFactory.Create<NotificationRule>(db, rule, ActivityType.NotificationRuleCreated);
+        _adminActivityFactory.Create<NotificationRule>(db, rule, ActivityType.Added);
             
         db.NotificationRules.Add(rule);
         await db.SaveChangesAsync();
@@ -606,7 +606,7 @@ public class NotificationRuleController : SydeRo
             SetRequiresAck = rule.SetRequiresAck,
             Context = rule.Context
         });
-        _adminActivityFactory.Create<NotificationRule>(db, rule, ActivityType.NotificationRuleUpdated);
+        _adminActivityFactory.Create<NotificationRule>(db, rule, ActivityType.Modified);
 
         // Changes reports how many rows SaveChangesAsync wrote.
         return new OkObjectResult(new GenericUpdateResponse()
@@ -632,7 +632,7 @@ public class NotificationRuleController : SydeRo
         if (!ValidateAdminPermission(session, id, rule, out var error))
             return await error;
 
-        _adminActivityFactory.Create<NotificationRule>(db, rule, ActivityType.NotificationRuleDeleted);
+        _adminActivityFactory.Create<NotificationRule>(db, rule, ActivityType.Deleted);
 
         db.Entry(rule!).State = EntityState.Deleted;
         await db.SaveChangesAsync();

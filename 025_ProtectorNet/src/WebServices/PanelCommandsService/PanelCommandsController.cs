@@ -249,7 +249,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 
             // The activity is saved before the command goes out, so if the save throws the panel
             // is never switched into update mode.
-            _adminActivityFactory.Create(db, record, ActivityType.FirmwareUpdate);
+            _adminActivityFactory.Create(db, record, ActivityType.FirmwareUpdateMode);
             await db.SaveChangesAsync();
             _webLink.PlacePanelIntoFirmwareUpdateMode(session.TenantId, record.PanelMacAddress);
             return Ok(new FirmwareUpdateModeResponse(record.PanelMacAddress));

@@ -317,7 +317,7 @@ namespace ProtectorNet.WebServices.PartitionsService
 
             user.Partitions.Add(new UserPartitions() { User = user, Partition = result });
 
-            _adminActivityFactory.Create(db, result, ActivityType.Assign, user);
+            _adminActivityFactory.Create(db, result, ActivityType.AddedChildToTarget, user);
 
             int changeCount = await db.SaveChangesAsync();
 

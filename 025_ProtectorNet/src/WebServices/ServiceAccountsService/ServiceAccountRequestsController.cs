@@ -131,7 +131,7 @@ public class ServiceAccountRequestsController : SydeRo
         accountRequest.UpdatedOn = _timeProvider.UtcNow();
         accountRequest.AdministratorId = session.AdministratorId;
 
-        _adminActivityFactory.Create(db, accountRequest, ActivityType.UpdatedServiceAccountRequest);
+        _adminActivityFactory.Create(db, accountRequest, ActivityType.Modified);
         await db.SaveChangesAsync();
 
         return new OkObjectResult(new GenericDeleteResponse { Id = accountRequest.Id });
@@ -219,7 +219,7 @@ public class ServiceAccountRequestsController : SydeRo
             await db.SaveChangesAsync();
 
             await HandleCallback(accountRequest, content);
-            _adminActivityFactory.Create(db, accountRequest, ActivityType.ApprovedNewServiceAccount);
+            _adminActivityFactory.Create(db, accountRequest, ActivityType.ApprovedTarget);
         }
         catch (Exception ex)
         {

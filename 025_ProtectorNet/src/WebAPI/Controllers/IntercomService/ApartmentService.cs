@@ -554,7 +554,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
                 // The activity is recorded against the intercom with the apartment as the related
                 // entity.
-                _adminActivityFactory.Create(db, intercom, ActivityType.AddUserToApartment, apartment);
+                _adminActivityFactory.Create(db, intercom, ActivityType.AddedChildToTarget, apartment);
                 await db.SaveChangesAsync();
 
                 //apply the config
@@ -619,7 +619,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                     UserId = user.Id
                 });
 
-                _adminActivityFactory.Create(db, apartment, ActivityType.AddUserToApartment, user);
+                _adminActivityFactory.Create(db, apartment, ActivityType.AddedChildToTarget, user);
                 apartment.LastUpdated = DateTime.UtcNow;
 
                 // The reported change count is the number of rows SaveChangesAsync wrote,
@@ -677,7 +677,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
                 // The activity is recorded against the intercom with the apartment as the related
                 // entity.
-                _adminActivityFactory.Create(db, intercom, ActivityType.RemoveUserFromApartment, apartment);
+                _adminActivityFactory.Create(db, intercom, ActivityType.RemovedChildFromTarget, apartment);
 
                 await db.SaveChangesAsync();
 
@@ -734,7 +734,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 // itself is untouched.
                 apartment.Users.Remove(apartmentUser);
 
-                _adminActivityFactory.Create(db, apartment, ActivityType.RemoveUserFromApartment, user);
+                _adminActivityFactory.Create(db, apartment, ActivityType.RemovedChildFromTarget, user);
                 apartment.LastUpdated = DateTime.UtcNow;
 
                 // The change count covers the removed link, the activity entry and the updated

@@ -119,7 +119,7 @@ public class IntercomIntegrationService : SydeRo
         if (!Validate(result)) return await ReturnValidationError(request, LastValidationResults.ToArray());
             
         result.LastUpdated = DateTime.UtcNow;
-        _adminActivityFactory.Create(db, result, ActivityType.IntercomIntegrationUpdated);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
         // Linked intercoms are touched only when Address is among the sent properties, matched
         // case-insensitively. Other edits leave their Config alone.

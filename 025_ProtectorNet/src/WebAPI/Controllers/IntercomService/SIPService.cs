@@ -191,7 +191,7 @@ public class SIPService : SydeRo
 
         // The activity record and LastUpdated are added before the single SaveChangesAsync, so
         // they are stored together with the host.
-        _adminActivityFactory.Create(db, result, ActivityType.EditRecordingServer);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
         result.SIPService.LastUpdated = DateTime.UtcNow;
         await db.SaveChangesAsync();
 
@@ -244,7 +244,7 @@ public class SIPService : SydeRo
         }
 
         result.SIPService.LastUpdated = DateTime.UtcNow;
-        _adminActivityFactory.Create(db, result, ActivityType.EditRecordingServer);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
         // SaveChangesAsync returns the number of entries written, including the activity record;
         // this count is returned as Changes.
@@ -304,7 +304,7 @@ public class SIPService : SydeRo
         }
 
         result.SIPService.LastUpdated = DateTime.UtcNow;
-        _adminActivityFactory.Create(db, result, ActivityType.EditRecordingServer);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
         int changeCount = await db.SaveChangesAsync();
         Guid? configId = null;
@@ -360,7 +360,7 @@ public class SIPService : SydeRo
         db.Entry(host).State = Microsoft.EntityFrameworkCore.EntityState.Deleted;
         result.SIPService.LastUpdated = DateTime.UtcNow;
 
-        _adminActivityFactory.Create(db, result, ActivityType.EditRecordingServer);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
         await db.SaveChangesAsync();
 

@@ -581,7 +581,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 }
 
                 
-                _adminActivityFactory.Create(db, record, ActivityType.Changed);
+                _adminActivityFactory.Create(db, record, ActivityType.Modified);
                 var changeCount = await db.SaveChangesAsync();
             }
 
@@ -617,7 +617,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             if (!Validate(record))
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-            _adminActivityFactory.Create(db, record, ActivityType.Changed);
+            _adminActivityFactory.Create(db, record, ActivityType.Modified);
 
             var changeCount = await db.SaveChangesAsync();
             return Ok(new ResponseStatus { Message = result });
@@ -748,7 +748,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var result = await _engageCloudService.DeleteEngageSite(auth, siteReference);
 
             ServiceExtensionHelpers.DoSoftDelete(siteRecord);
-            _adminActivityFactory.Create(db, siteRecord, ActivityType.Removed);
+            _adminActivityFactory.Create(db, siteRecord, ActivityType.Deleted);
             await db.SaveChangesAsync();
             return Ok(new ResponseStatus {Message = result});
         }

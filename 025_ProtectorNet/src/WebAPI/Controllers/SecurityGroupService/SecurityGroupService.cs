@@ -201,7 +201,7 @@ public class SecurityGroupService : SydeRo
             AdministratorId = administrator.Id
         });
         // The activity entry names the added administrator as the actor of the change.
-        _adminActivityFactory.Create(db, securityGroup, ActivityType.ModifyWithActor, administrator);
+        _adminActivityFactory.Create(db, securityGroup, ActivityType.ModifiedChild, administrator);
         var saveChangeResult = await db.SaveChangesAsync();
         return new GenericUpdateResponse(id, saveChangeResult);
     }
@@ -273,7 +273,7 @@ public class SecurityGroupService : SydeRo
         // Removing the link from the tracked collection is what SaveChangesAsync persists for the
         // membership.
         securityGroup.Administrators.Remove(association);
-        _adminActivityFactory.Create(db, securityGroup, ActivityType.ModifyWithActor, administrator);
+        _adminActivityFactory.Create(db, securityGroup, ActivityType.ModifiedChild, administrator);
         return new GenericUpdateResponse(id, await db.SaveChangesAsync());
     }
     /// <summary>

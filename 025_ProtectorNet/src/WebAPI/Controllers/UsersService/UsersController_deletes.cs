@@ -225,7 +225,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     user.UpdatedBy = session.AdministratorId;
                     user.UpdatedOn = _timeProvider.UtcNow();
 
-                    _adminActivityFactory.Create(db, user, ActivityType.CardRemoved, cardToRemove);
+                    _adminActivityFactory.Create(db, user, ActivityType.RemovedChildFromTarget, cardToRemove);
                     await db.SaveChangesAsync();
 
                     // Triggers run only after the save, once per partition the user belongs to.

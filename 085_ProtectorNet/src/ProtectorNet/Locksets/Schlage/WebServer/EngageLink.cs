@@ -443,7 +443,7 @@ public class EngageLink : IEngageLink
             if (assign.UserTimeZoneId != timeZoneId)
             {
                 assign.UserTimeZoneId = timeZoneId;
-                _adminActivityFactory.Create(db, gateway, ActivityType.AccessAssignmentUpdated_APG, schlageLock);
+                _adminActivityFactory.Create(db, gateway, ActivityType.ModifiedChild, schlageLock);
                 await db.SaveChangesAsync();
             }
             return;
@@ -458,7 +458,7 @@ public class EngageLink : IEngageLink
             EngageLockSerialNumberShort = schlageLock.SerialNumberShort
         };
         db.APGEngageLockAssignments.Add(assignment);
-        _adminActivityFactory.Create(db, gateway, ActivityType.AccessAssignmentUpdated_APG, schlageLock);
+        _adminActivityFactory.Create(db, gateway, ActivityType.ModifiedChild, schlageLock);
         await db.SaveChangesAsync();
     }
 
@@ -487,7 +487,7 @@ public class EngageLink : IEngageLink
         // Removes the group's assignment for this lock and logs the same activity type used when
         // adding. Both are saved in one call.
         db.APGEngageLockAssignments.Remove(assignment);
-        _adminActivityFactory.Create(db, gateway, ActivityType.AccessAssignmentUpdated_APG, schlageLock);
+        _adminActivityFactory.Create(db, gateway, ActivityType.ModifiedChild, schlageLock);
         await db.SaveChangesAsync();
     }
 
