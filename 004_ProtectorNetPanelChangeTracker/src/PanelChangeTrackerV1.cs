@@ -225,7 +225,7 @@ public class PanelChangeTrackerV1 : IPanelChangeTracker
         await _hubContext.Clients.Groups(
             tenantPrefix + "customer::" + customerId.ToString(),
             tenantPrefix + "partition::" + partitionId.ToString(),
-            tenantPrefix + "partition::" + partitionId.ToString() + "::" + Db.Permissions.ViewPartition.ToString()
+            tenantPrefix + "partition::" + partitionId.ToString() + "::" + Db.Permissions.View_Partitions.ToString()
             ).SendAsync("changesPending", partitionId, partitionName, changesPending, timetoUpdate);
     }
 

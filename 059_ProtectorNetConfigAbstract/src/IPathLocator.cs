@@ -21,7 +21,6 @@ namespace ProtectorNet.Config.Abstract
         ReferenceHcKeys,
         Hardware,
         Schlage,
-        Import,
         ContentImages
     }
 

@@ -71,7 +71,7 @@ namespace ProtectorNet.WebServices.DBConfigurationService
             return new OkObjectResult(new ExistsResponse(hasCustomers, ExistsResponse.DeploymentType.Deployed));
         }
         [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-        [RequiresAccessToAnyPartition(Db.Permissions.SystemAdmin | Db.Permissions.Dealer | Db.Permissions.PartitionAdmin | Db.Permissions.Reports)]
+        [RequiresAccessToAnyPartition(Db.Permissions.Manage_Database)]
         [HttpGet("/api/Database/AdminLog")]
         public async Task<ActionResult<AdministrativeLogInfoResponse>> GetDatabaseAdminLogCount()
         {
@@ -84,7 +84,7 @@ namespace ProtectorNet.WebServices.DBConfigurationService
         }
 
         [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-        [RequiresAccessToAnyPartition(Db.Permissions.SystemAdmin | Db.Permissions.Dealer | Db.Permissions.PartitionAdmin | Db.Permissions.Reports)]
+        [RequiresAccessToAnyPartition(Db.Permissions.Manage_Database)]
         [HttpGet("/api/Database/Notifications")]
         public async Task<ActionResult<NotificationInfoResponse>> GetDatabaseNotificationCount()
         {
@@ -96,7 +96,7 @@ namespace ProtectorNet.WebServices.DBConfigurationService
             return new OkObjectResult(result);
         }
         [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-        [RequiresAccessToAnyPartition(Db.Permissions.SystemAdmin | Db.Permissions.Dealer | Db.Permissions.PartitionAdmin | Db.Permissions.Reports)]
+        [RequiresAccessToAnyPartition(Db.Permissions.Manage_Database)]
         [HttpGet("/api/Database/Notify")]
         public async Task<ActionResult<GetDBNotifySettingsResponse>> Get([FromQuery] GetDBNotifySettings request)
         {
@@ -119,7 +119,7 @@ namespace ProtectorNet.WebServices.DBConfigurationService
 
         [ServiceReturnType(typeof(PurgeNotificationsResponse))]
         [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-        [RequiresAccessToAnyPartition(Db.Permissions.SystemAdmin | Db.Permissions.Dealer | Db.Permissions.PartitionAdmin | Db.Permissions.Reports)]
+        [RequiresAccessToAnyPartition(Db.Permissions.Manage_Database)]
         [HttpDelete("/api/Database/Notifications")]
         public async Task<ActionResult<PurgeNotificationsResponse>> Delete([FromBody] PurgeNotifications request)
         {
@@ -151,7 +151,7 @@ namespace ProtectorNet.WebServices.DBConfigurationService
         }
 
         [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-        [RequiresAccessToAnyPartition(Db.Permissions.SystemAdmin | Db.Permissions.Dealer | Db.Permissions.PartitionAdmin | Db.Permissions.Reports)]
+        [RequiresAccessToAnyPartition(Db.Permissions.Manage_Database)]
         [HttpDelete("/api/Database/AdminLog")]
         public async Task<ActionResult<PurgeAdministrativeLogResponse>> Delete([FromBody] PurgeAdministrativeLog request)
         {

@@ -49,7 +49,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
 
 
         [HttpPost("/api/DeviceHolidayGroups")]
-        [RequiresAccessToAnyPartition(Db.Permissions.AddDeviceHolidayGroups)]
+        [RequiresAccessToAnyPartition(Db.Permissions.Add_Device_Holiday_Groups)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -68,7 +68,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
             }
             // Every requested partition must pass ValidatePartitionSelection with the add
             // permission, or the request fails as not found and no partition gets a group.
-            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Db.Permissions.AddDeviceHolidayGroups))return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
+            if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Db.Permissions.Add_Device_Holiday_Groups))return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
             List<HolidayIOGroup> outputList = new List<HolidayIOGroup>();
             // One group is built per partition, all with the same name and description. Returning
             // early inside this loop skips SaveChangesAsync, so no group from this request is
@@ -103,7 +103,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
             await db.SaveChangesAsync();
             foreach (var group in outputList)
             {
-                await db.InclusivePartitionAdd(session,_privilegeCache, Db.Permissions.AddDeviceHolidayGroups, group.PartitionId, group);
+                await db.InclusivePartitionAdd(session,_privilegeCache, Db.Permissions.Add_Device_Holiday_Groups, group.PartitionId, group);
 
             }
             // The response lists one Id per requested partition, in the order PartitionIds gave
@@ -129,7 +129,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
             // The chain applies the permission filter, using the optional route permission, then
             // hides soft-deleted groups and applies any filter from the request.
             var query = ServiceExtensionHelpers.OptionalFilter(
-                    ServiceExtensionHelpers.FilterSoftDeleted(db.HolidayDeviceGroups.FilterActorByPermission(session, Db.Permissions.ViewDeviceHolidayGroups, permission))
+                    ServiceExtensionHelpers.FilterSoftDeleted(db.HolidayDeviceGroups.FilterActorByPermission(session, Db.Permissions.View_Device_Holiday_Groups, permission))
                         .Include(e => e.Inputs)
                         .Include(e => e.Relays),
                     request.Filter
@@ -163,7 +163,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
         [HttpGet("/api/DeviceHolidayGroups/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
-        [RequiresAccessToAnyPartition(Db.Permissions.ViewDeviceHolidayGroups)]
+        [RequiresAccessToAnyPartition(Db.Permissions.View_Device_Holiday_Groups)]
         public async Task<ActionResult<GenericFindResponse<Db.HolidayIOGroup>>> FindDeviceHolidayGroup([FromRoute] int id, CancellationToken ct = default(CancellationToken))
         {
             using (MainDatabaseContext db = await GetDb())
@@ -172,7 +172,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
 
                 // A group that is soft-deleted, or hidden from this caller by permission, gives
                 // the same not-found reply as a missing id.
-                HolidayIOGroup? holidayGroup = await db.HolidayDeviceGroups.FilterActorByPermission(session, Db.Permissions.ViewDeviceHolidayGroups).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id, ct);
+                HolidayIOGroup? holidayGroup = await db.HolidayDeviceGroups.FilterActorByPermission(session, Db.Permissions.View_Device_Holiday_Groups).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id, ct);
 
                 if (holidayGroup == null) return ReturnNotFoundError(nameof(id), id);
 
@@ -192,7 +192,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
                 HCCustomSession session = await GetAdminSession();
                 // Only existence is checked here; the members are read from panels in the two
                 // queries below.
-                if (!await db.HolidayDeviceGroups.FilterActorByPermission(session, Db.Permissions.ViewDeviceHolidayGroups).FilterSoftDeleted().AnyAsync(a => a.Id == id, ct)) return ReturnNotFoundError(nameof(id), id);
+                if (!await db.HolidayDeviceGroups.FilterActorByPermission(session, Db.Permissions.View_Device_Holiday_Groups).FilterSoftDeleted().AnyAsync(a => a.Id == id, ct)) return ReturnNotFoundError(nameof(id), id);
 
 
                 // Only inputs on non-deleted panels that the caller can see with these permissions
@@ -221,7 +221,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
 
 
         [HttpPut("/api/DeviceHolidayGroups/{id}")]
-        [RequiresAccessToAnyPartition(Db.Permissions.UpdateDeviceHolidayGroups)]
+        [RequiresAccessToAnyPartition(Db.Permissions.Edit_Device_Holiday_Groups)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -232,7 +232,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
                 HCCustomSession session = await GetAdminSession();
                 // The group must be visible to the caller with the update permission and not
                 // soft-deleted.
-                HolidayIOGroup? result = await db.HolidayDeviceGroups.FilterActorByPermission(session, Db.Permissions.UpdateDeviceHolidayGroups).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id);
+                HolidayIOGroup? result = await db.HolidayDeviceGroups.FilterActorByPermission(session, Db.Permissions.Edit_Device_Holiday_Groups).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id);
                 if (result == null) return ReturnNotFoundError(nameof(id), id);
 
                 HolidayUserGroup? defaultGroup = null;
@@ -241,7 +241,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
                 // HolidayGroupId.
                 if (request.DefaultGroupId != null)
                 {
-                    defaultGroup = await db.HolidayUserGroups.FilterActorByPermission(session, Db.Permissions.UpdateDeviceHolidayGroups).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == request.DefaultGroupId.Value);
+                    defaultGroup = await db.HolidayUserGroups.FilterActorByPermission(session, Db.Permissions.Edit_Device_Holiday_Groups).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == request.DefaultGroupId.Value);
                     if (defaultGroup == null) return ReturnNotFoundError(nameof(request.DefaultGroupId), request.DefaultGroupId.Value);
                 }
 
@@ -268,7 +268,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
                     // Only inputs on non-deleted panels in the group's own partition, visible with
                     // the panel update permission, are considered. Listed ids outside that set are
                     // ignored.
-                    List<PanelInputConfiguration> inputs = await db.Panels.FilterActorByPermission(session, Db.Permissions.UpdatePanel).FilterSoftDeleted().Where(e => e.PartitionId == result.PartitionId)
+                    List<PanelInputConfiguration> inputs = await db.Panels.FilterActorByPermission(session, Db.Permissions.Manage_Panel_IO).FilterSoftDeleted().Where(e => e.PartitionId == result.PartitionId)
                         .SelectMany(e => e.InputConfigurationItems).ToListAsync();
 
                     foreach (var input in inputs)
@@ -310,7 +310,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
                     }
                     // As with inputs, only relays of type IORelayConfiguration on updatable,
                     // non-deleted panels in the group's partition can be added or removed.
-                    List<IORelayConfiguration> outputs = await db.Panels.FilterActorByPermission(session, Db.Permissions.UpdatePanel).FilterSoftDeleted().Where(e => e.PartitionId == result.PartitionId)
+                    List<IORelayConfiguration> outputs = await db.Panels.FilterActorByPermission(session, Db.Permissions.Manage_Panel_IO).FilterSoftDeleted().Where(e => e.PartitionId == result.PartitionId)
                         .SelectMany(e => e.RelayConfigurationItems).OfType<IORelayConfiguration>().ToListAsync();
 
                     foreach (var output in outputs)
@@ -360,7 +360,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
         }
 
         [HttpDelete("/api/DeviceHolidayGroups/{id}")]
-        [RequiresAccessToAnyPartition(Db.Permissions.DeleteDeviceHolidayGroups)]
+        [RequiresAccessToAnyPartition(Db.Permissions.Delete_Device_Holiday_Groups)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -369,7 +369,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
             using (MainDatabaseContext db = await GetDb())
             {
                 HCCustomSession session = await GetAdminSession();
-                HolidayIOGroup? holidayGroup = await db.HolidayDeviceGroups.FilterActorByPermission(session, Db.Permissions.DeleteDeviceHolidayGroups).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id);
+                HolidayIOGroup? holidayGroup = await db.HolidayDeviceGroups.FilterActorByPermission(session, Db.Permissions.Delete_Device_Holiday_Groups).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id);
 
                 if (holidayGroup == null) return ReturnNotFoundError(nameof(id), id);
 

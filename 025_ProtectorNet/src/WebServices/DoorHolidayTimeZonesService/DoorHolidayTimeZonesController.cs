@@ -141,7 +141,7 @@ public class DoorHolidayTimeZonesController : SydeRo
 
             db.HolidayDoorGroupTimeZones.Add(result);
             doorHolidayTimezones.Add(result);
-            _adminActivityFactory.Create(db, result, CommonActors.ActivityType.CREATE);
+            _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Added);
         }
 
         // The new records are saved in one call here, after every partition has passed its name

@@ -119,7 +119,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
             // Example: an integrator with Id 7 in partition 2 fails for an elevator whose panel is
             // in partition 3, just as a deleted or unpermitted Id 7 would, and reports
             // CameraIntegratorNotFound.
-            if (!await db.CameraIntegrators.FilterSoftDeleted().FilterActorByPermission(session,Db.Permissions.CameraIntegrators).Where(a => a.Id == newId && a.PartitionId == record.ParentPanel.PartitionId).AnyAsync()) return new ValidationResult(Validation.CameraIntegratorNotFound, new[] { "CameraIntegratorId" });
+            if (!await db.CameraIntegrators.FilterSoftDeleted().FilterActorByPermission(session,Db.Permissions.View_Camera_Systems).Where(a => a.Id == newId && a.PartitionId == record.ParentPanel.PartitionId).AnyAsync()) return new ValidationResult(Validation.CameraIntegratorNotFound, new[] { "CameraIntegratorId" });
 
             return ValidationResult.Success;
         }
@@ -212,7 +212,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
             HCCustomSession session = await GetAdminSession();
 
             int newId = int.Parse(value.ToString());
-            if (!await db.FloorTimeZones.FilterActorByPermission(session,Db.Permissions.Access,Db.Permissions.Use).FilterSoftDeleted().Where(a => a.Id == newId && a.PartitionId == record.Parent.ParentPanel.PartitionId).AnyAsync()) return new ValidationResult(Validation.ScheduleNotFound, new[] { "FloorTimeZoneId" });
+            if (!await db.FloorTimeZones.FilterActorByPermission(session,Db.Permissions.View_Floor_TimeZones,Db.Permissions.Edit_Elevators).FilterSoftDeleted().Where(a => a.Id == newId && a.PartitionId == record.Parent.ParentPanel.PartitionId).AnyAsync()) return new ValidationResult(Validation.ScheduleNotFound, new[] { "FloorTimeZoneId" });
 
             return ValidationResult.Success;
         }
@@ -225,7 +225,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
             HCCustomSession session = await GetAdminSession();
 
             int newId = int.Parse(value.ToString());
-            if (!await db.HolidayFloorGroups.FilterActorByPermission(session,Db.Permissions.Manage,Db.Permissions.Use).FilterSoftDeleted().Where(a => a.Id == newId && a.PartitionId == record.Parent.ParentPanel.PartitionId).AnyAsync()) return new ValidationResult(Validation.HolidayGroupNotFound, new[] { "HolidayTimeZoneGroupId" });
+            if (!await db.HolidayFloorGroups.FilterActorByPermission(session,Db.Permissions.View_Floor_Holiday_Groups,Db.Permissions.Edit_Elevators).FilterSoftDeleted().Where(a => a.Id == newId && a.PartitionId == record.Parent.ParentPanel.PartitionId).AnyAsync()) return new ValidationResult(Validation.HolidayGroupNotFound, new[] { "HolidayTimeZoneGroupId" });
 
             return ValidationResult.Success;
         }

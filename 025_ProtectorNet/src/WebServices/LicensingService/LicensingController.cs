@@ -216,7 +216,7 @@ public class LicensingController : SydeRo
 
             // Refresh the expired license health issue immediately
             var healthIssue = _healthTracker.GetIssues(session.TenantId)
-                .FirstOrDefault(e => e.Type == Health.Abstract.HealthIssueType.LicenseExpired);
+                .FirstOrDefault(e => e.Type == Health.Abstract.HealthIssueType.TenantLicenseExpiry);
             // Only the first license-expired issue is refreshed; if the tenant has none, nothing
             // happens.
             if (healthIssue != null)

@@ -115,15 +115,15 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     switch (request.OverrideType)
                     {
                         case OverrideTypes.Lock:
-                            _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.FloorLocked, floor, request.TimeZoneMode.ToString());
+                            _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.OverrideFloorAuto, floor, request.TimeZoneMode.ToString());
                             break;
                         case OverrideTypes.Unlock:
-                            _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.FloorUnlocked, floor, request.TimeZoneMode.ToString());
+                            _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.OverrideFloorAuto, floor, request.TimeZoneMode.ToString());
                             break;
                         case OverrideTypes.TimedUnlock:
                             // Only the timed unlock records the Minutes value alongside the
                             // time-zone mode.
-                            _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.FloorTimeUnlocked, floor, request.TimeZoneMode.ToString(), request.Minutes.ToString());
+                            _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.OverrideFloorTimed, floor, request.TimeZoneMode.ToString(), request.Minutes.ToString());
                             break;
                     }
                 }

@@ -68,7 +68,7 @@ namespace ProtectorNet.WebServices.ReportsService
             _healthTracker = healthTracker;
         }
 
-        [RequiresAccessToAnyPartition(Db.Permissions.InformationEventsActivity)]
+        [RequiresAccessToAnyPartition(Db.Permissions.Reporting_Notifications)]
         [HttpGet("/api/Reports/Notifications")]
         [LiceningBlockedGetRequestFilter]
         public async Task<ActionResult<NotificationReportResponse>> NotificationReport([FromQuery] NotificationReport request,[FromQuery] int[] partitions = null,
@@ -83,7 +83,7 @@ namespace ProtectorNet.WebServices.ReportsService
             return Ok(response);
         }
 
-        [RequiresAccessToAnyPartition(Db.Permissions.InformationEventsActivity)]
+        [RequiresAccessToAnyPartition(Db.Permissions.Reporting_Notifications)]
         [HttpGet("/api/Reports/Notifications/CSV")]
         [LiceningBlockedGetRequestFilter]
         [Produces("application/csv", "application/json")]
@@ -120,7 +120,7 @@ namespace ProtectorNet.WebServices.ReportsService
             };
         }
 
-        [RequiresAccessToAnyPartition(Db.Permissions.InformationEventsActivity)]
+        [RequiresAccessToAnyPartition(Db.Permissions.Reporting_Notifications)]
         [HttpGet("/api/Reports/Notifications/HTML")]
         [Produces("application/html", "application/json")]
         [LiceningBlockedGetRequestFilter]
@@ -171,7 +171,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // Only partitions that are not soft-deleted and that the session holds
             // InformationEventsActivity on are candidates. An empty partitionIds array means every
             // such partition, and requested IDs outside that set are dropped silently.
-            var possiblePartitions = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Db.Permissions.InformationEventsActivity).Where(e => partitionIds.Count() == 0 || partitionIds.Contains(e.Id)).Select(e => e.Id).ToListAsync();
+            var possiblePartitions = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, Db.Permissions.Reporting_Notifications).Where(e => partitionIds.Count() == 0 || partitionIds.Contains(e.Id)).Select(e => e.Id).ToListAsync();
 
             // StartDate and StopDate are dereferenced with .Value, so CorrectParameterDates must
             // have filled them before this call. Otherwise reading them throws.
@@ -200,7 +200,7 @@ namespace ProtectorNet.WebServices.ReportsService
             });
         }
 
-        [RequiresAccessToAnyPartition(Db.Permissions.AdministrativeActivity)]
+        [RequiresAccessToAnyPartition(Db.Permissions.Reporting_AdministrativeLog)]
         [HttpGet("/api/Reports/AdministrativeLog")]
         [LiceningBlockedGetRequestFilter]
         public async Task<ActionResult<AdministrativeReportResponse>> AdministrativeReport([FromQuery] AdministrativeReport request, [FromQuery] List<int> selectedAdministrators, [FromQuery] List<int> partitionIds, [FromQuery] List<OrderBy> orderBy)
@@ -246,7 +246,7 @@ namespace ProtectorNet.WebServices.ReportsService
             return Ok(new AdministrativeReportResponse(totalPages, request.CurrentPage, request.PageSize, result.ToList()));
         }
 
-        [RequiresAccessToAnyPartition(Db.Permissions.AdministrativeActivity)]
+        [RequiresAccessToAnyPartition(Db.Permissions.Reporting_AdministrativeLog)]
         [HttpGet("/api/Reports/AdministrativeLog/CSV")]
         [LiceningBlockedGetRequestFilter]
         public async Task<IActionResult> AdministrativeReportCSV([FromQuery] AdministrativeReportCSV request, [FromQuery] List<int> selectedAdministrators, [FromQuery] List<int> partitionIds, [FromQuery] List<OrderBy> orderBy)
@@ -279,7 +279,7 @@ namespace ProtectorNet.WebServices.ReportsService
             };
         }
 
-        [RequiresAccessToAnyPartition(Db.Permissions.AdministrativeActivity)]
+        [RequiresAccessToAnyPartition(Db.Permissions.Reporting_AdministrativeLog)]
         [HttpGet("/api/Reports/AdministrativeLog/HTML")]
         [LiceningBlockedGetRequestFilter]
         public async Task<IActionResult> AdministrativeReportHTML([FromQuery] AdministrativeReportHTML request, [FromQuery] List<int> selectedAdministrators, [FromQuery] List<int> partitionIds, [FromQuery] List<OrderBy> orderBy)
@@ -325,11 +325,11 @@ namespace ProtectorNet.WebServices.ReportsService
             // Both date bounds are inclusive, and Administrator is eagerly loaded because every
             // caller reads Administrator.Name.
             var baseQuery = db.AdministrativeActivity.Include(e => e.Administrator).Where(a => a.ChangedOn >= request.StartDate && a.ChangedOn <= request.StopDate);
-            var possibleAdmins = db.Administrators.FilterSoftDeleted().FilterGlobalByPermission(session, Db.Permissions.ModifyAdminAccount, Db.Permissions.AdministrativeActivity).Where(e => selectedAdministrators.Count == 0 || selectedAdministrators.Contains(e.Id)).Select(e => e.Id).ToList();
+            var possibleAdmins = db.Administrators.FilterSoftDeleted().FilterGlobalByPermission(session, Db.Permissions.View_Administrators, Db.Permissions.Reporting_AdministrativeLog).Where(e => selectedAdministrators.Count == 0 || selectedAdministrators.Contains(e.Id)).Select(e => e.Id).ToList();
 
             baseQuery = baseQuery.Where(a => possibleAdmins.Contains(a.AdministratorId));
 
-            var possiblePartitions = await db.Partitions.FilterPartitionByPermission(session, Db.Permissions.AdministrativeActivity).Select(a => a.Id).ToListAsync();
+            var possiblePartitions = await db.Partitions.FilterPartitionByPermission(session, Db.Permissions.Reporting_AdministrativeLog).Select(a => a.Id).ToListAsync();
 
             // Entries with no partition are global changes and always pass this filter.
             // Partitioned entries must be in a partition the session has AdministrativeActivity

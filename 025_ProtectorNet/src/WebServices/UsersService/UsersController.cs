@@ -217,8 +217,7 @@ namespace ProtectorNet.WebServices.UsersService
                 // Runs only after the user is stored, because it needs the new user's Id. It takes
                 // the first partition, which relies on the stored user having at least one
                 // partition; with none, First() throws after the user already exists.
-                await db.InclusivePartitionAdd(session, _privilegeCache, ProtectorNet.Db.Permissions.AddUser | ProtectorNet.Db.Permissions.DeleteUser
-                          | ProtectorNet.Db.Permissions.UpdateUser, result.User.Partitions.First().PartitionId, result.User);
+                await db.InclusivePartitionAdd(session, _privilegeCache, ProtectorNet.Db.Permissions.Add_Users, result.User.Partitions.First().PartitionId, result.User);
                 return Ok(new GenericAddResponse() { Id = result.User.Id });
             }
             else

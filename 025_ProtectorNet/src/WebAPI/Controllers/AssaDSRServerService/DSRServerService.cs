@@ -444,7 +444,7 @@ namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService
                         if (isCreated)
                         {
                             int changes = await db.SaveChangesAsync();
-                            _adminActivityFactory.Create(db, result, CommonActors.ActivityType.UpdateSettings);
+                            _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Modified);
                             return new OkObjectResult(new GenericUpdateResponse
                             {
                                 Changes = changes,
@@ -457,7 +457,7 @@ namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService
                 // Reached when neither address nor port was sent, or when removing or reopening
                 // the connection failed. The bound changes are saved either way.
                 int changeCount = await db.SaveChangesAsync();
-                _adminActivityFactory.Create(db, result, CommonActors.ActivityType.UpdateSettings);
+                _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Modified);
                 return new OkObjectResult(new GenericUpdateResponse
                 {
                     Changes = changeCount,

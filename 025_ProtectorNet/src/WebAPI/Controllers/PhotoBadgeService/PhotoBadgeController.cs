@@ -455,7 +455,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             foreach (var user in query)
             {
                 var imagePath = await _fileStorage.GetFilePathAsync(session, user.Id.ToString(),
-                    ProtectorNet.Config.Abstract.UploadType.Cardholder, user.Id.ToString() + ".png").ConfigureAwait(false);
+                    ProtectorNet.Config.Abstract.UploadType.UserProfilePicture, user.Id.ToString() + ".png").ConfigureAwait(false);
                 if (!string.IsNullOrEmpty(imagePath)) user.CardHolderImage = imagePath;
             }
 
@@ -480,7 +480,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                 .Where(e => e.Src.Contains(hash)).FirstOrDefaultAsync();
             if (image == null)  return Ok(null);
             int id = image.Id;
-            var tenantFolderPath = _pathLocator.GetUploadPath(session.TenantId, ProtectorNet.Config.Abstract.UploadType.Image);
+            var tenantFolderPath = _pathLocator.GetUploadPath(session.TenantId, ProtectorNet.Config.Abstract.UploadType.CardTemplate);
             if (!Directory.Exists(tenantFolderPath)) return BadRequest("Image Not Found");
             var snapshotPath = tenantFolderPath + "/" + id.ToString() + ".png";
             if (!System.IO.File.Exists(snapshotPath)) return BadRequest("Image Not Found");
@@ -504,7 +504,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();
             if (image == null) return Ok(null);
-            var tenantFolderPath = _pathLocator.GetUploadPath(session.TenantId, ProtectorNet.Config.Abstract.UploadType.Image);
+            var tenantFolderPath = _pathLocator.GetUploadPath(session.TenantId, ProtectorNet.Config.Abstract.UploadType.CardTemplate);
             if (!Directory.Exists(tenantFolderPath)) return BadRequest("Image Not Found");
             var outputPath = tenantFolderPath + "/" + id.ToString() + ".png";
             if (!System.IO.File.Exists(outputPath)) return BadRequest("Image Not Found");
@@ -587,7 +587,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                             {
                                 await db.SaveChangesAsync().ConfigureAwait(false);
                                 string newSource = _pbImageHelper.StoreImage(bytes, session.TenantId, existingImage.Id, hash, 
-                                    _pathLocator.GetUploadPath(session.TenantId, ProtectorNet.Config.Abstract.UploadType.Image));
+                                    _pathLocator.GetUploadPath(session.TenantId, ProtectorNet.Config.Abstract.UploadType.CardTemplate));
                                 existingImage.Src = newSource;
                             }
                             catch (Exception ex)
@@ -744,7 +744,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                 {
                     await db.SaveChangesAsync().ConfigureAwait(false);
                     string newSource = _pbImageHelper.StoreImage(bytes, session.TenantId, pbImage.Id, hash,
-                                    _pathLocator.GetUploadPath(session.TenantId, ProtectorNet.Config.Abstract.UploadType.Image));
+                                    _pathLocator.GetUploadPath(session.TenantId, ProtectorNet.Config.Abstract.UploadType.CardTemplate));
 
                     pbImage.Src = newSource;
                     await db.SaveChangesAsync().ConfigureAwait(false);
@@ -838,7 +838,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
 
             record.DoSoftDelete();
             _pbImageHelper.DeleteImage(id, session.TenantId,
-                _pathLocator.GetUploadPath(session.TenantId, ProtectorNet.Config.Abstract.UploadType.Image));
+                _pathLocator.GetUploadPath(session.TenantId, ProtectorNet.Config.Abstract.UploadType.CardTemplate));
             _adminActivityFactory.Create(db, record, ActivityType.Deleted);
             await db.SaveChangesAsync().ConfigureAwait(false);
             return Ok(new GenericDeleteResponse(id));
@@ -904,7 +904,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                             {
                                 await db.SaveChangesAsync().ConfigureAwait(false);
                                 string newSource = _pbImageHelper.StoreImage(bytes, session.TenantId, existingImage.Id, hash,
-                                    _pathLocator.GetUploadPath(session.TenantId, ProtectorNet.Config.Abstract.UploadType.Image));
+                                    _pathLocator.GetUploadPath(session.TenantId, ProtectorNet.Config.Abstract.UploadType.CardTemplate));
                                 existingImage.Src = newSource;
                             }
                             catch (Exception ex)

@@ -341,20 +341,20 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     return new NotFoundObjectResult(id);
                 }
                
-                // Each image is looked up in file storage under the Import upload type, keyed by
+                // Each image is looked up in file storage under the UserProfilePicture upload type, keyed by
                 // the user id string. User 42, for example, is checked for 42.png, 42-1.png and
                 // 42-2.png.
-                var cardHolderImagePath = await _fileStorage.GetFilePathAsync(session, user.Id.ToString(), UploadType.Import, user.Id + ".png");
+                var cardHolderImagePath = await _fileStorage.GetFilePathAsync(session, user.Id.ToString(), UploadType.UserProfilePicture, user.Id + ".png");
                 // An empty or null path leaves the existing property value unchanged, so a missing
                 // file does not blank a value already on the user.
                 if (!string.IsNullOrEmpty(cardHolderImagePath))
                     user.CardHolderImage = cardHolderImagePath;
 
-                var accessoryImage1Path = await _fileStorage.GetFilePathAsync(session, user.Id.ToString(), UploadType.Import, user.Id + "-1.png");
+                var accessoryImage1Path = await _fileStorage.GetFilePathAsync(session, user.Id.ToString(), UploadType.UserProfilePicture, user.Id + "-1.png");
                 if (!string.IsNullOrEmpty(accessoryImage1Path))
                     user.AccessoryImage1 = accessoryImage1Path;
 
-                var accessoryImage2Path = await _fileStorage.GetFilePathAsync(session, user.Id.ToString(), UploadType.Import, user.Id + "-2.png");
+                var accessoryImage2Path = await _fileStorage.GetFilePathAsync(session, user.Id.ToString(), UploadType.UserProfilePicture, user.Id + "-2.png");
                 if (!string.IsNullOrEmpty(accessoryImage2Path))
                     user.AccessoryImage2 = accessoryImage2Path;
 
