@@ -16,7 +16,9 @@ namespace ProtectorNet.Config.Abstract
         NotificationSound,
         NotificationImage,
         Snapshot,
-        CardTemplate
+        CardTemplate,
+        HcKeys,
+        ReferenceHcKeys
     }
 
     public interface IPathLocator
