@@ -19,8 +19,6 @@ namespace ProtectorNet.Config.Abstract
         CardTemplate,
         HcKeys,
         ReferenceHcKeys,
-        Hardware,
-        Schlage,
         ContentImages
     }
 
