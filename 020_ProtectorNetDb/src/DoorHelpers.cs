@@ -79,14 +79,14 @@ namespace ProtectorNet.Db
             }
             // The schedule must be visible to the session under one of the listed permissions, not
             // soft-deleted, and in the panel's partition. Otherwise it is reported as not found.
-            var dtz = await db.DoorTimeZones.FilterActorByPermission(session, Permissions.View_Door_TimeZones, Permissions.Edit_Doors).FilterSoftDeleted().Where(a => a.Id == request.DoorTimeZoneId && a.PartitionId == parentPanel.PartitionId).FirstOrDefaultAsync();
+            var dtz = await db.DoorTimeZones.FilterActorByPermission(session, Permissions.SiteDoorCreate, Permissions.SiteDoorUpdate).FilterSoftDeleted().Where(a => a.Id == request.DoorTimeZoneId && a.PartitionId == parentPanel.PartitionId).FirstOrDefaultAsync();
 
             if (dtz == null)
             {
                 throw new ValidationErrorException(new ValidationResult(Validation.DoorTimeZoneNotFound, new[] { nameof(IAddDoor.DoorTimeZoneId) }));
             }
 
-            var hdg = await db.HolidayDoorGroups.FilterActorByPermission(session, Permissions.View_Door_Holiday_Groups, Permissions.Edit_Doors).FilterSoftDeleted().Where(a => a.Id == request.HolidayTimeZoneGroupId && a.PartitionId == parentPanel.PartitionId).FirstOrDefaultAsync();
+            var hdg = await db.HolidayDoorGroups.FilterActorByPermission(session, Permissions.SiteHolidayDoorGroupCreate, Permissions.SiteDoorUpdate).FilterSoftDeleted().Where(a => a.Id == request.HolidayTimeZoneGroupId && a.PartitionId == parentPanel.PartitionId).FirstOrDefaultAsync();
 
             if (hdg == null)
             {

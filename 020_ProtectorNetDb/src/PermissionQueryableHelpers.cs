@@ -393,11 +393,11 @@ namespace ProtectorNet.Db
         public static IQueryable<StatusDevice> FilterStatusDevicesByPermission(this IQueryable<StatusDevice> query,
             IAdminSession session, Permissions? substitutePermission = null)
         {
-            // Each status category is checked against its own permission, and the
+            // Each status category is checked against its own combined permission flags, and the
             // clauses built per category are ORed. The same substitutePermission is paired with
             // both categories.
             var scopes = new Dictionary<StatusEntityCategory, Permissions>
-                { { StatusEntityCategory.Cameras, Permissions.View_Cameras } , { StatusEntityCategory.Devices, Permissions.View_Status }};
+                { { StatusEntityCategory.Cameras, Permissions.View_Cameras | Permissions.ViewCameraDevice } , { StatusEntityCategory.Devices, Permissions.ViewDeviceInformation | Permissions.ViewDeviceGenericModeStatus }};
             
             
             // Starts as false so that each Or can only add rows; if no category adds a clause, the

@@ -105,11 +105,6 @@ public enum AuthenticationMethod
     ServiceAccount,
     OAuth,
     QRPin,
-    ProtectorApp = Local,
-    Email = Local,
-    ApiKey = ServiceAccount,
-    AzureActiveDirectory = OAuth,
-    External = OAuth,
 }
 
 /// <summary>

@@ -19,12 +19,12 @@ namespace ProtectorNet.WebServices.AdministratorService
     {
         /// <summary>
         /// Both name fields have StringLength without Required, so null passes the length check.
-        /// RequiredIf ties them to AuthenticationMethod being Email. A present value must be 2 to
+        /// RequiredIf ties them to AuthenticationMethod being Local. A present value must be 2 to
         /// 64 characters.
         /// </summary>
         [DataMember]
         [StringLength(64, MinimumLength = 2, ErrorMessageResourceName = "AttributeStringLength", ErrorMessageResourceType = typeof(Validation))]
-        [RequiredIf(nameof(AuthenticationMethod), AuthenticationMethod.Email)]
+        [RequiredIf(nameof(AuthenticationMethod), AuthenticationMethod.Local)]
         [MayNotContainValidator(new char[] { '?', '#', '$', '%', '^', '&', '*', '(', ')', '@', '!', '<', '>', '+', '=', '\\', '/', ':', ';', '"', '~', ',' })]
         [Display(Name = nameof(InputInfo.Administrator_FirstName_Label), ResourceType = typeof(InputInfo))]
         [FieldDescription(typeof(InputInfo), nameof(InputInfo.Administrator_FirstName_Description))]
@@ -33,7 +33,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
         [DataMember]
         [StringLength(64, MinimumLength = 2, ErrorMessageResourceName = "AttributeStringLength", ErrorMessageResourceType = typeof(Validation))]
-        [RequiredIf(nameof(AuthenticationMethod), AuthenticationMethod.Email)]
+        [RequiredIf(nameof(AuthenticationMethod), AuthenticationMethod.Local)]
         [MayNotContainValidator(new char[] { '?', '#', '$', '%', '^', '&', '*', '(', ')', '@', '!', '<', '>', '+', '=', '\\', '/', ':', ';', '"', '~', ',' })]
         [Display(Name = nameof(InputInfo.Administrator_LastName_Label), ResourceType = typeof(InputInfo))]
         [FieldDescription(typeof(InputInfo), nameof(InputInfo.Administrator_LastName_Description))]
@@ -60,9 +60,9 @@ namespace ProtectorNet.WebServices.AdministratorService
 
         /// <summary>
         /// The EmailAddress check lets null through, so presence is enforced only by RequiredIf
-        /// when AuthenticationMethod is Email.
+        /// when AuthenticationMethod is Local.
         /// </summary>
-        [RequiredIf(nameof(AuthenticationMethod), AuthenticationMethod.Email)]
+        [RequiredIf(nameof(AuthenticationMethod), AuthenticationMethod.Local)]
         [DataMember]
         [System.ComponentModel.DataAnnotations.EmailAddress]
         public string EmailAddress { get; set; }
@@ -111,12 +111,12 @@ namespace ProtectorNet.WebServices.AdministratorService
 
 
         /// <summary>
-        /// DefaultValue only documents Email and does not assign it. An unset enum property holds
-        /// its zero value.
+        /// DefaultValue only documents Local and does not assign it; Local is also the zero value an
+        /// unset enum property holds.
         /// </summary>
         [Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Validation))]
         [DataMember]
-        [DefaultValue(AuthenticationMethod.Email)]
+        [DefaultValue(AuthenticationMethod.Local)]
         public AuthenticationMethod AuthenticationMethod { get; set; }
 
         /// <summary>

@@ -172,7 +172,7 @@ public class ServiceAccountRequestsController : SydeRo
 
         var administrator = new Administrator(request.EmailAddress, request.EmailAddress, request.SystemAdmin)
         {
-            AuthenticationMethod = AuthenticationMethod.ApiKey,
+            AuthenticationMethod = AuthenticationMethod.ServiceAccount,
             Language = accountRequest.Language,
             CustomerId = session.CustomerId,
             Timezone = TimeZoneInfo.Local.StandardName
