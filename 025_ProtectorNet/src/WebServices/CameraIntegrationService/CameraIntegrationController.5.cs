@@ -19,8 +19,7 @@ public partial class CameraIntegrationController : SydeRo
     /// Any one of these permissions on any partition is enough to reach the endpoint; access to
     /// this particular integrator is checked again in the query below.
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.ModifyCameraIntegratorOrAssociatedCameras | Permissions.View |
-                                  Permissions.SyncronizeCameraIntegrator)]
+    [RequiresAccessToAnyPartition(Permissions.View_Camera_Systems)]
     [HttpGet("/api/CameraIntegrators/{Id}/Groups")]
     [LiceningBlockedGetRequestFilter]
     public async Task<ActionResult<GetGroupsResponse>> GetCameraIntegratorGroups([FromRoute] int id)
@@ -31,8 +30,7 @@ public partial class CameraIntegrationController : SydeRo
         // Permission filtering is applied in the query, so an integrator the admin may not see
         // looks the same as one that does not exist.
         var cameraIntegrator = await db.CameraIntegrators.Where(a => a.Id == id).FilterActorByPermission(session,
-            Permissions.ModifyCameraIntegratorOrAssociatedCameras | Permissions.View |
-            Permissions.SyncronizeCameraIntegrator).FirstOrDefaultAsync();
+            Permissions.View_Camera_Systems).FirstOrDefaultAsync();
 
         if (cameraIntegrator == null)
             return new NotFoundObjectResult(id);
@@ -74,7 +72,7 @@ public partial class CameraIntegrationController : SydeRo
         return new OkObjectResult(new GetGroupsResponse(groupResult, true));
     }
 
-    [RequiresAccessToAnyPartition(Permissions.ModifyCameraIntegratorOrAssociatedCameras | Permissions.View | Permissions.SyncronizeCameraIntegrator)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Camera_Systems)]
     [HttpPost("/api/CameraIntegrators/{Id}/Sync")]
     public async Task<ActionResult<SyncronizeCamerasResponse>> SyncronizeCameras([FromRoute] int id, [FromBody] SyncronizeCameras request)
     {
@@ -84,7 +82,7 @@ public partial class CameraIntegrationController : SydeRo
         // Cameras are loaded with the integrator so the synchronizer can match results against
         // existing rows, letting the change tracker tell new cameras from updated ones below.
         var cameraIntegrator = await db.CameraIntegrators.Include(a => a.Cameras).Where(a => a.Id == id)
-            .FilterActorByPermission(session, Permissions.ModifyCameraIntegratorOrAssociatedCameras | Permissions.View | Permissions.SyncronizeCameraIntegrator)
+            .FilterActorByPermission(session, Permissions.Edit_Camera_Systems)
             .FirstOrDefaultAsync();
 
         if (cameraIntegrator == null)

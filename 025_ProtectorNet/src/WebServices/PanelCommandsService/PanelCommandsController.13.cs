@@ -30,7 +30,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         /// siteId is absent on the first route. forceSend is passed to table generation as its
         /// force flag.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.SetHardwarePanels)]
+        [RequiresAccessToAnyPartition(Permissions.Update_Panel)]
         [HttpPost("/api/PanelCommands/UpdateAll")]
         [HttpPost("/api/PanelCommands/{siteId}/UpdateAll")]
         [IgnoreLicenseRequestFilter]
@@ -45,7 +45,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             // Partition are included because the summary activity reads them from the first
             // selected panel.
             var panelsQuery = db.Panels
-                .FilterActorByPermission(session, Permissions.SetHardwarePanels)
+                .FilterActorByPermission(session, Permissions.Update_Panel)
                 .FilterSoftDeleted()
                 .Include(e => e.Site)
                 .Include("Partition");

@@ -25,7 +25,7 @@ namespace ProtectorNet.Linking.Actions
     /// </summary>
     [ActionCategory("Category_Floor", false)]
     [ActionDescription("ChangeFloorTimeZone_Name", "ChangeFloorTimeZone_Description", false)]
-    [FeatureGate(VendorFeatureFlags.HOSPITAL)]
+    [FeatureGate(VendorFeatureFlags.Elevators)]
     public class ChangeFloorTimeZoneAction : ActionBase, IAction
     {
         #region Fields

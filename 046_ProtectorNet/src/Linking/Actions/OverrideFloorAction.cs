@@ -22,7 +22,7 @@ namespace ProtectorNet.Linking.Actions
 {
     [ActionDescription(LangKeys.Linking.OverrideFloor_Name, LangKeys.Linking.OverrideFloor_Description)]
     [ActionCategory("Category_Floor")]
-    [FeatureGate(VendorFeatureFlags.Era)]
+    [FeatureGate(VendorFeatureFlags.Elevators)]
     public class OverrideFloorAction : FloorActionBase
     {
         private readonly IPanelCommunicator _panelCommunicator;

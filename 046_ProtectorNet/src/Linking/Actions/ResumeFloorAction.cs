@@ -17,7 +17,7 @@ namespace ProtectorNet.Linking.Actions
     /// </summary>
     [ActionDescription("ResumeFloor_Name", "ResumeFloor_Description", false)]
     [ActionCategory("Category_Floor", false)]
-    [FeatureGate(VendorFeatureFlags.ODMActionsEnabled)]
+    [FeatureGate(VendorFeatureFlags.Elevators)]
     public class ResumeFloorAction : FloorActionBase
     {
         private readonly IPanelCommunicator _panelCommunicator;

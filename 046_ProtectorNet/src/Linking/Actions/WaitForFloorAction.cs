@@ -19,7 +19,7 @@ namespace ProtectorNet.Linking.Actions
     /// </summary>
     [ActionCategory(nameof(Validation.Category_Triggers))]
     [ActionDescription(nameof(Validation.WaitForFloor_Name), nameof(Validation.WaitForFloor_Description))]
-    [FeatureGate(VendorFeatureFlags.gen1panel)]
+    [FeatureGate(VendorFeatureFlags.Elevators)]
     public class WaitForFloorAction : WaitForTriggerActionBase, IAction
     {
         /// <summary>
