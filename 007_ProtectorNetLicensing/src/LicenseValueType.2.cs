@@ -11,5 +11,6 @@ public enum LicenseValueType
     Outputs,
     Maps,
     Users,
-    Locksets
+    Locksets,
+    MonitoredDoorsWithDSR
 }

@@ -111,14 +111,14 @@ public class LicensingController : SydeRo
         var customer = await db.Customers.SingleOrDefaultAsync(e => e.Id == session.CustomerId);
         var license = await _licenseDirector.GetLicense(session.TenantId, customer, false);
 
-        var doorCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Door);
-        var cameraCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Camera);
+        var doorCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Doors);
+        var cameraCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Cameras);
         var elevators = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Elevators);
-        var partitionCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Partition);
-        var locksetCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Lockset);
+        var partitionCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Partitions);
+        var locksetCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Locksets);
         var io = await _licenseCalculator.CheckLicenseFeature(session.TenantId, LicenseFeatureType.IO);
         var ldap = await _licenseCalculator.CheckLicenseFeature(session.TenantId, LicenseFeatureType.LDAP);
-        var monitored = await _licenseCalculator.CheckLicenseFeature(session.TenantId, LicenseFeatureType.Monitored);
+        var monitored = await _licenseCalculator.CheckLicenseFeature(session.TenantId, LicenseFeatureType.MonitoredDoors);
         // The package limits are read from the enum member's attribute, not from the applied
         // license, so the Max values describe the smallest package that fits current usage.
         var minPackage = await _licenseCalculator.GetMinimumPackage(session.TenantId);
@@ -181,7 +181,7 @@ public class LicensingController : SydeRo
                 // own message.
                 return await ReturnValidationError(request, new ValidationResult(Validation.InvalidResponseKey));
             }
-            var doorCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Door);
+            var doorCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Doors);
             // Example: with 12 doors in use and a license for 10, the message is formatted with 10
             // and 12 and the key is rejected.
             if (doorCount > licStatus.NumberOfDoorsSupported)
@@ -201,11 +201,11 @@ public class LicensingController : SydeRo
             if (!licStatus.SupportsIO & ioInUse)
                 throw new InvalidOperationException(Validation.LicenseIOInUse);
 
-            var monitoredInUse = await _licenseCalculator.CheckLicenseFeature(session.TenantId, LicenseFeatureType.Monitored);
+            var monitoredInUse = await _licenseCalculator.CheckLicenseFeature(session.TenantId, LicenseFeatureType.MonitoredDoors);
             if (!licStatus.SupportsMonitoredDoors & monitoredInUse)
                 throw new InvalidOperationException(Validation.LicenseMonitoredDoors);
 
-            var partCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Partition);
+            var partCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Partitions);
             if (partCount > licStatus.NumberOfPartitions)
                 throw new InvalidOperationException(string.Format(Validation.LicensePartitionCount,
                     licStatus.NumberOfPartitions, partCount));

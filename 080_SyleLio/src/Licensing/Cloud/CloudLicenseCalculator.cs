@@ -25,7 +25,7 @@ public class CloudLicenseCalculator : ILicenseCalculator
         var db = await _databaseLocator.LocateDatabase(tenantId);
         switch (feature)
         {
-            case LicenseFeatureType.MonitoredPoints:
+            case LicenseFeatureType.MonitoredDoors:
                 // Monitored points count if any live door on a live panel is either monitored or
                 // unmanaged; the second query runs only when the first finds none.
                 var monitored = await db.MonitoredDoors.FilterSoftDeleted().AnyAsync(e => e.ParentPanel.DeletedOn == null);
@@ -39,7 +39,7 @@ public class CloudLicenseCalculator : ILicenseCalculator
                 // Assumes exactly one customer row; a second row makes SingleOrDefaultAsync throw.
                 var customer = await db.Customers.SingleOrDefaultAsync();
                 return !string.IsNullOrEmpty(customer.LDAPFQDN);
-            case LicenseFeatureType.IO8:
+            case LicenseFeatureType.IO:
                 var usesIo8 = await db.Panels.FilterSoftDeleted().OfType<IOPanel>().AnyAsync();
                 return usesIo8;
             default:
@@ -71,16 +71,16 @@ public class CloudLicenseCalculator : ILicenseCalculator
             case LicenseValueType.Elevators:
                 return await db.Elevators.FilterSoftDeleted().Where(e => e.ParentPanel.DeletedOn == null).CountAsync();
 
-            case LicenseValueType.UsedInputs:
+            case LicenseValueType.Inputs:
                 // Inputs whose usage value is 0x0f, 0xfe or 0xff are left out of the used count.
                 return await db.InputConfigurationItems.Where(e => e.ParentPanel.DeletedOn == null && e.InputUsageVal != 0x0f && e.InputUsageVal != 0xfe && e.InputUsageVal != 0xff).CountAsync();
-            case LicenseValueType.UsedRelays:
+            case LicenseValueType.Outputs:
                 return await db.RelayConfigurationItems.Where(e => e.ParentPanel.DeletedOn == null && e.RelayUsageVal != 0x0f && e.RelayUsageVal != 0xfe && e.RelayUsageVal != 0xff).CountAsync();
             case LicenseValueType.Maps:
                 return await db.Maps.FilterSoftDeleted().CountAsync();
             case LicenseValueType.Users:
                 return await db.Users.FilterSoftDeleted().CountAsync();
-            case LicenseValueType.SchlageLocks:
+            case LicenseValueType.Locksets:
 
                 // Schlage locks are counted from the shared door set, so they also appear in the
                 // Doors total.
@@ -101,7 +101,7 @@ public class CloudLicenseCalculator : ILicenseCalculator
         var elevators = await GetLicenseValue(tenantId, LicenseValueType.Elevators);
         var partitionCount = await GetLicenseValue(tenantId, LicenseValueType.Partitions);
         var ldap = await CheckLicenseFeature(tenantId, LicenseFeatureType.LDAP);
-        var monitored = await CheckLicenseFeature(tenantId, LicenseFeatureType.MonitoredPoints);
+        var monitored = await CheckLicenseFeature(tenantId, LicenseFeatureType.MonitoredDoors);
 
         var dict = new System.Collections.Generic.Dictionary<FeatureSelection, PackageOptionsAttribute>();
 

@@ -39,16 +39,16 @@ public class DeployedLicenseCalculator : ILicenseCalculator
     public async Task<bool> CheckLicenseFeature(Guid tenantId, LicenseFeatureType feature)
     {
         using MainDatabaseContext db = await _databaseLocator.LocateDatabase(tenantId);
-        // Monitor is true when any non-deleted monitored door or unmanaged door sits on a
+        // MonitoredDoors is true when any non-deleted monitored door or unmanaged door sits on a
         // non-deleted parent panel, and the unmanaged query runs only when the monitored query
         // finds nothing. LDAP reads the first Customers row and is true when its LDAPFQDN is
-        // non-empty. Intrusion is true when any non-deleted panel is an IOPanel. Any other feature
+        // non-empty. IO is true when any non-deleted panel is an IOPanel. Any other feature
         // throws NotImplementedException.
         return feature switch
         {
             LicenseFeatureType.LDAP => !string.IsNullOrEmpty((await db.Customers.FirstOrDefaultAsync()).LDAPFQDN),
-            LicenseFeatureType.Monitor => (await db.MonitoredDoors.FilterSoftDeleted().AnyAsync(e => e.ParentPanel.DeletedOn == null)) || (await db.UnmanagedDoors.FilterSoftDeleted().AnyAsync(e => e.ParentPanel.DeletedOn == null)),
-            LicenseFeatureType.Intrusion => await db.Panels.FilterSoftDeleted().OfType<IOPanel>().AnyAsync(),
+            LicenseFeatureType.MonitoredDoors => (await db.MonitoredDoors.FilterSoftDeleted().AnyAsync(e => e.ParentPanel.DeletedOn == null)) || (await db.UnmanagedDoors.FilterSoftDeleted().AnyAsync(e => e.ParentPanel.DeletedOn == null)),
+            LicenseFeatureType.IO => await db.Panels.FilterSoftDeleted().OfType<IOPanel>().AnyAsync(),
             _ => throw new NotImplementedException($"LicenseFeatureType {feature} is not implemented in DeployedLicenseCalculator.CheckLicenseFeature"),
         };
     }
@@ -61,12 +61,12 @@ public class DeployedLicenseCalculator : ILicenseCalculator
     {
         // Each of these six awaits runs in turn, and each opens a separate database context
         // through the locator.
-        int doorCount = await GetLicenseValue(tenantId, LicenseValueType.DoorCount);
-        int cameraCount = await GetLicenseValue(tenantId, LicenseValueType.CameraCount);
-        int elevators = await GetLicenseValue(tenantId, LicenseValueType.ElevatorCount);
-        int partitionCount = await GetLicenseValue(tenantId, LicenseValueType.PartitionCount);
+        int doorCount = await GetLicenseValue(tenantId, LicenseValueType.Panels);
+        int cameraCount = await GetLicenseValue(tenantId, LicenseValueType.Cameras);
+        int elevators = await GetLicenseValue(tenantId, LicenseValueType.Elevators);
+        int partitionCount = await GetLicenseValue(tenantId, LicenseValueType.Partitions);
         bool ldap = await CheckLicenseFeature(tenantId, LicenseFeatureType.LDAP);
-        bool monitored = await CheckLicenseFeature(tenantId, LicenseFeatureType.Monitor);
+        bool monitored = await CheckLicenseFeature(tenantId, LicenseFeatureType.MonitoredDoors);
 
         // Create a dictionary mapping the packages to their package options
         Dictionary<FeatureSelection, PackageOptionsAttribute> dict = new Dictionary<FeatureSelection, PackageOptionsAttribute>();
@@ -122,44 +122,44 @@ public class DeployedLicenseCalculator : ILicenseCalculator
         using MainDatabaseContext db = await _databaseLocator.LocateDatabase(tenantId);
         // Every count skips soft-deleted rows. Most also skip items whose parent panel has
         // DeletedOn set. Inputs and relays are not soft-delete filtered themselves and rely only
-        // on the parent-panel check. Door count adds panels with zero IO8 expanders to panels with
-        // more than zero. MonitoredDoors leaves out EvoSaffireLockset doors.
-        // MonitoredDoorsIncludingLockset counts only the four listed door types.
+        // on the parent-panel check. Panels adds panels with zero IO8 expanders to panels with
+        // more than zero. Doors leaves out EvoSaffireLockset doors.
+        // Locksets counts only the four listed door types.
         // MonitoredDoorsWithDSR counts every door on a live panel. Any type not listed throws
         // NotImplementedException.
         return type switch
         {
-            LicenseValueType.DoorCount =>
+            LicenseValueType.Panels =>
                            // Count the number of FPI8-2s in the database
                            await db.Panels.FilterSoftDeleted().Where(e => e.NumberOfIO8Expanders == 0).CountAsync() +
                            // Count the number of FPI8-3s in the database
                            await db.Panels.FilterSoftDeleted().Where(e => e.NumberOfIO8Expanders > 0).CountAsync(),
-            LicenseValueType.CameraCount =>
+            LicenseValueType.Cameras =>
                            // Count the number of cameras in the database
                            await db.AllCameras.FilterSoftDeleted().Where(e => e.Enable).CountAsync(),
-            LicenseValueType.MonitoredDoors =>
+            LicenseValueType.Doors =>
                            // Count the number of doors in the database.
                            await db.AllDoors.FilterSoftDeleted().Where(e => !(e is EvoSaffireLockset) && e.ParentPanel.DeletedOn == null).CountAsync(),
-            LicenseValueType.MonitoredDoorsIncludingLockset =>
+            LicenseValueType.Locksets =>
                            // Count the number of monitored entities in the database.
                            await db.AllDoors.FilterSoftDeleted().Where(e => (e is SchlageLock || e is DSRAccessPoint || e is LocksetIntegrationDoor || e is EvoSaffireLockset)
                                && e.ParentPanel.DeletedOn == null).CountAsync(),
-            LicenseValueType.PartitionCount =>
+            LicenseValueType.Partitions =>
                            // Count the number of partitions supported by the system in the database
                            await db.Partitions.FilterSoftDeleted().CountAsync(),
-            LicenseValueType.ElevatorCount =>
+            LicenseValueType.Elevators =>
                            // Count the number of elevator cabs in the database
                            await db.Elevators.FilterSoftDeleted().Where(e => e.ParentPanel.DeletedOn == null).CountAsync(),
             LicenseValueType.Inputs =>
                            // Count the number of inputs in the database.
                            await db.InputConfigurationItems.Where(e => e.ParentPanel.DeletedOn == null && e.InputUsageVal != 254 && e.InputUsageVal != 255).CountAsync(),
-            LicenseValueType.Relays =>
+            LicenseValueType.Outputs =>
                            // Count the number of relays in the database.
                            await db.RelayConfigurationItems.Where(e => e.ParentPanel.DeletedOn == null && e.RelayUsageVal != 254 && e.RelayUsageVal != 255).CountAsync(),
-            LicenseValueType.MapCount =>
+            LicenseValueType.Maps =>
                            // Count the number of maps in the database.
                            await db.Maps.FilterSoftDeleted().CountAsync(),
-            LicenseValueType.UserCount =>
+            LicenseValueType.Users =>
                            // Count the number of users in the datbase
                            await db.Users.FilterSoftDeleted().CountAsync(),
             LicenseValueType.MonitoredDoorsWithDSR =>

@@ -111,27 +111,27 @@ namespace ProtectorNet.Licensing.Deployed
             {
                 switch (_addon.Type)
                 {
-                    case LicenseValueType.Panel:
+                    case LicenseValueType.Panels:
                         if (info.NumberOfPanelsSupported < int.MaxValue)
                             info.NumberOfPanelsSupported += _addon.Value;
                         break;
-                    case LicenseValueType.Camera:
+                    case LicenseValueType.Cameras:
                         if (info.NumberOfCamerasSupported < int.MaxValue)
                             info.NumberOfCamerasSupported += _addon.Value;
                         break;
-                    case LicenseValueType.Door:
+                    case LicenseValueType.Doors:
                         if (info.NumberOfDoorsSupported < int.MaxValue)
                             info.NumberOfDoorsSupported += _addon.Value;
                         break;
-                    case LicenseValueType.Elevator:
+                    case LicenseValueType.Elevators:
                         if (info.NumberOfElevators < int.MaxValue)
                             info.NumberOfElevators += _addon.Value;
                         break;
-                    case LicenseValueType.Partition:
+                    case LicenseValueType.Partitions:
                         if (info.NumberOfPartitions < int.MaxValue)
                             info.NumberOfPartitions += _addon.Value;
                         break;
-                    case LicenseValueType.Lockset:
+                    case LicenseValueType.Locksets:
                         info.NumberOfLocksets += _addon.Value;
                         break;
                 }
