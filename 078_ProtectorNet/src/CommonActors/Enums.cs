@@ -104,7 +104,10 @@ public enum AuthenticationMethod
     Ldap,
     ServiceAccount,
     OAuth,
-    QRPin,
+    Network,
+    SAttendanceCode,
+    Token,
+    LDAPAndIDP,
 }
 
 /// <summary>

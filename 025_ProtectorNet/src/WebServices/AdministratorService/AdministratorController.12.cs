@@ -329,7 +329,7 @@ public partial class AdministratorController:SydeRo
         await db.Administrators.AddAsync(admin);
         _adminActivityFactory.Create(db, admin, ActivityType.AdministratorCreated);
         
-        if (authType == AuthenticationMethod.HCUP || authType == 0)
+        if (authType == AuthenticationMethod.Local || authType == 0)
         {
             login logged = await db.logins.Where(e => e.UserName == request.EmailAddress && e.TenantId == session.TenantId).FirstOrDefaultAsync();
             if(request.Password == null)

@@ -151,9 +151,9 @@ namespace ProtectorNet.WebServices.AdministratorService
                 var authMethodProp = bindableProperties?.FirstOrDefault(p => p.Name == nameof(Administrator.AuthenticationMethod));
 
             // The provider is stored only when this same request sends AuthenticationMethod and
-            // the bound result is Authentik. A request carrying only the provider, for an
-            // administrator already on Authentik, leaves the provider unchanged.
-            if (authMethodProp != null && result.AuthenticationMethod == AuthenticationMethod.Authentik)
+            // the bound result is OAuth. A request carrying only the provider, for an
+            // administrator already on OAuth, leaves the provider unchanged.
+            if (authMethodProp != null && result.AuthenticationMethod == AuthenticationMethod.OAuth)
             {
                 if (oauthProviderProp != null)
                 {

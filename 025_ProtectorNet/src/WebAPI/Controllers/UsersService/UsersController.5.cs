@@ -143,14 +143,14 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 {
                     return new NotFoundObjectResult(id);
                 }
-                // Users from ODBC or SIE sources are rejected with the same validation message,
+                // Users from LDAP or Entra ID sources are rejected with the same validation message,
                 // and nothing is changed.
-                if (result.UserSource == ObjectSource.ODBC)
+                if (result.UserSource == ObjectSource.LDAP)
                 {
                     return await ReturnValidationError(id, new ValidationResult(Validation.UserCannotDeleteLDAP));
                 }
 
-                if (result.UserSource == ObjectSource.SIE)
+                if (result.UserSource == ObjectSource.EntraId)
                 {
                     return await ReturnValidationError(id, new ValidationResult(Validation.UserCannotDeleteLDAP));
                 }
