@@ -191,7 +191,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
             // Uses local time.
             result.LastEditedOn = DateTime.Now;
             // Created against the same context just before the save.
-            _adminActivityFactory.Create(db, result, ProtectorNet.CommonActors.ActivityType.Modfiy); //Log the action
+            _adminActivityFactory.Create(db, result, ProtectorNet.CommonActors.ActivityType.Modified); //Log the action
 
             // The number SaveChangesAsync reports is returned to the caller together with the
             // group id.

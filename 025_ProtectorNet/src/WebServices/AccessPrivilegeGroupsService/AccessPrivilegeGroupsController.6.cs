@@ -169,7 +169,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
                 UserTimeZoneId = utzId
             };
             db.APGReaderAssignments.Add(assigned);
-            _adminActivityFactory.Create(db, grp, ActivityType.AssignedTimeZone,
+            _adminActivityFactory.Create(db, grp, ActivityType.AddedChildToTargetWithTZ,
                 actualDevices.FirstOrDefault(e => e.Id == rId), utz.FirstOrDefault(e => e.Id == utzId)!.Name);
 
             grp.ReadersAssigned.Add(assigned);
@@ -194,7 +194,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
                 UserTimeZoneId = allUTZ
             };
             db.APGFloorAssignments.Add(assigned);
-            _adminActivityFactory.Create(db, grp, ActivityType.AssignedTimeZone,
+            _adminActivityFactory.Create(db, grp, ActivityType.AddedChildToTargetWithTZ,
                 actualFloors.FirstOrDefault(a => a.Id == fId), utz.FirstOrDefault(a => a.Id == allUTZ)!.Name);
 
             grp.FloorsAssigned.Add(assigned);
@@ -219,7 +219,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
                 User = allUsers.First(e => e.Id == user)
             });
 
-            _adminActivityFactory.Create(db, grp, ActivityType.Assigned, allUsers.FirstOrDefault(a => a.Id == user));
+            _adminActivityFactory.Create(db, grp, ActivityType.AddedChildToTarget, allUsers.FirstOrDefault(a => a.Id == user));
 
         }
 

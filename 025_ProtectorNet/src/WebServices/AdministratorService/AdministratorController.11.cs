@@ -97,7 +97,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             adminToUpdate.Credentials.TOTPHash = RijndaelEncrypter.Encrypt(secret);
             // The factory gets the same context, so anything it adds is saved by the
             // `SaveChangesAsync` below, together with the hash, in one call.
-            _adminActivityFactory.Create(db, adminToUpdate, ActivityType.TFAEnrolled);
+            _adminActivityFactory.Create(db, adminToUpdate, ActivityType.TFATOTPAdded);
 
             var id = adminToUpdate.Id;
             // `changes` is the number of entity state entries EF Core wrote. It goes back to the

@@ -327,7 +327,7 @@ public partial class AdministratorController:SydeRo
         Administrator? admin = BuildAdministratorObject(request);
 
         await db.Administrators.AddAsync(admin);
-        _adminActivityFactory.Create(db, admin, ActivityType.AdministratorCreated);
+        _adminActivityFactory.Create(db, admin, ActivityType.Added);
         
         if (authType == AuthenticationMethod.Local || authType == 0)
         {
@@ -388,7 +388,7 @@ public partial class AdministratorController:SydeRo
 
         string result = APIKeyGenerator.GenerateAPIKey(admin, _timeProvider, 12);
 
-        _adminActivityFactory.Create(db, admin, ActivityType.AdministratorServiceAccount, new[] { "ServiceAccount" });
+        _adminActivityFactory.Create(db, admin, ActivityType.Added, new[] { "ServiceAccount" });
         await db.SaveChangesAsync();
 
         return (ActionResult<ServiceAccountResponse>)new OkObjectResult(
@@ -454,7 +454,7 @@ public partial class AdministratorController:SydeRo
 
         _linkingCachedDataManager.Triggers.ClearAllLogin(session.TenantId);
         result.LastUpdated = _timeProvider.UtcNow();
-        _adminActivityFactory.Create(db, result, ActivityType.AdministratorModified);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
         if (Validate(result))
         {
             int changeCount = await db.SaveChangesAsync();

@@ -305,7 +305,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 // have that value after key generation.
                 var result = APIKeyGenerator.GenerateAPIKey(admin, _timeProvider, request?.Expiry ?? 12);
 
-                _adminActivityFactory.Create(db, admin, ActivityType.ServiceAccountKeyReset, "ServiceAccountKey");
+                _adminActivityFactory.Create(db, admin, ActivityType.RegeneratedParamForTarget, "ServiceAccountKey");
 
                 // This single save persists the key change and the ServiceAccountKeyReset
                 // activity.

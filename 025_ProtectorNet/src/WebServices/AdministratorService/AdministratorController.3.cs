@@ -199,7 +199,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
             // The activity is created on the same context before saving, so it commits in the same
             // SaveChangesAsync as the counter change.
-            _adminActivityFactory.Create(db, admin, CommonActors.ActivityType.ResetLockout);
+            _adminActivityFactory.Create(db, admin, CommonActors.ActivityType.AdminLockoutReset);
 
             // The id is returned together with the row count that SaveChangesAsync reports.
             var id1 = admin.Id;
@@ -387,7 +387,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
             // The ResetTFA activity is logged even when neither an authenticator nor a TOTP hash
             // was present.
-            _adminActivityFactory.Create(db, admin, CommonActors.ActivityType.ResetTFA);
+            _adminActivityFactory.Create(db, admin, CommonActors.ActivityType.TFARemoved);
 
             var adminId = admin.Id;
 

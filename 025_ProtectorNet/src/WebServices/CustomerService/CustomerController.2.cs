@@ -438,7 +438,7 @@ namespace ProtectorNet.WebServices.CustomerService
 			_adminActivityFactory.Create(
 				db,
 				result,
-				ProtectorNet.CommonActors.ActivityType.ModifiedRecord
+				ProtectorNet.CommonActors.ActivityType.Modified
 			);
 
 			if (Validate(result))

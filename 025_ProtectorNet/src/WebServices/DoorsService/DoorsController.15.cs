@@ -144,8 +144,8 @@ namespace ProtectorNet.WebServices.DoorsService
             }
             // Only Door and MonitoredDoor record an EditDevice activity. An UnmanagedDoor update
             // records none.
-            if (result is Door) _adminActivityFactory.Create(siteContext, result as Door, ActivityType.EditDevice);
-            else if (result is MonitoredDoor) _adminActivityFactory.Create(siteContext, result as MonitoredDoor, ActivityType.EditDevice);
+            if (result is Door) _adminActivityFactory.Create(siteContext, result as Door, ActivityType.Modified);
+            else if (result is MonitoredDoor) _adminActivityFactory.Create(siteContext, result as MonitoredDoor, ActivityType.Modified);
 
             // Validate checks the whole entity after binding. If it fails, LastValidationResults
             // is returned and none of the pending changes, including the activity, are saved.

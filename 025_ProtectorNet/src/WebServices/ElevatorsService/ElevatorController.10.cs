@@ -88,7 +88,7 @@ namespace ProtectorNet.WebServices.ElevatorsService {
             // call. If validation fails it is dropped with the context.
             _adminActivityFactory.Create(context,
                                          floor,
-                                         ActivityType.WebUIUpdate);
+                                         ActivityType.Modified);
 
             // Whole-entity validation runs after binding, so it sees the combined new values. If
             // it fails, LastValidationResults is returned.

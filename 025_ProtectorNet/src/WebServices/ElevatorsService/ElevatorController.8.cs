@@ -103,7 +103,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                 }
             }
 
-            _adminActivityFactory.Create(ctx, model, ActivityType.ModifyPanel);
+            _adminActivityFactory.Create(ctx, model, ActivityType.Modified);
 
             // If validation fails, nothing is saved and LastValidationResults are returned.
             if (Validate(model))

@@ -126,7 +126,7 @@ namespace ProtectorNet.WebServices.MapsService
                 };
                 db.Maps.Add(entity);
 
-                await _adminActivityFactory.SaveLinked(db, entity, ActivityType.AddMap);
+                await _adminActivityFactory.SaveLinked(db, entity, ActivityType.Added);
                 // Keeps the aspect ratio at a fixed 400-pixel width using integer division. For
                 // example, a 1600x1200 image gives (1200*400)/1600 = 300, and a 1000x333 image
                 // gives 133 after truncation.

@@ -237,7 +237,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
 
             // The audit entry is staged on the same context so it commits in the same save as the
             // delete stamp.
-            _adminActivityFactory.Create(db, result, ActivityType.DeviceDelete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             await db.SaveChangesAsync();
 
             return new OkObjectResult(new GenericDeleteResponse());
@@ -261,7 +261,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             // set.
             result.DeletedOn = _timeProvider.UtcNow();
 
-            _adminActivityFactory.Create(db, result, ActivityType.DeviceDelete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
             await db.SaveChangesAsync();
 
             return new OkObjectResult(new GenericDeleteResponse());
@@ -284,7 +284,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             
             // The audit entry is staged before validation. It is saved only if validation passes,
             // because nothing is saved on the error path.
-            _adminActivityFactory.Create(db, row, ActivityType.DeviceUpdate);
+            _adminActivityFactory.Create(db, row, ActivityType.Modified);
 
             // Changes are committed only when the bound row validates. Otherwise the validation
             // results are returned and nothing is saved.
@@ -313,7 +313,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             
             await ProtectorNet.ModelBinder.ModelBinder.Bind(row, request.Properties, db, ModelBinderCustomCheck<DoorOneTimeRunTimeZone, MainDatabaseContext>.Create(a => a.Name, ValidateUniqueName));
             
-            _adminActivityFactory.Create(db, row, ActivityType.DeviceUpdate);
+            _adminActivityFactory.Create(db, row, ActivityType.Modified);
             
             if (Validate(row))
             {
@@ -436,7 +436,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                 };
                 addedOTR.Add(otr);
                 db.DoorOneTimeRunTimeZones.Add(otr);
-                _adminActivityFactory.Create(db, otr, ActivityType.DeviceNew);
+                _adminActivityFactory.Create(db, otr, ActivityType.Added);
             }
             // A single save commits every staged override and its audit entry together. Ids are
             // assigned here, which is why partition linking waits until after it.
@@ -519,7 +519,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                 
                 addedOTR.Add(otr);
                 db.FloorOneTimeRunTimeZones.Add(otr);
-                _adminActivityFactory.Create(db, otr, ActivityType.DeviceNew);
+                _adminActivityFactory.Create(db, otr, ActivityType.Added);
             }
             // A single save commits all staged floor overrides and their audit entries at once.
             await db.SaveChangesAsync();

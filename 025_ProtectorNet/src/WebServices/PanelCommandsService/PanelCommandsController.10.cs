@@ -200,7 +200,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 {
                     // Each activity is only added to `db` here. All of them are persisted together
                     // by the single save below.
-                    _adminActivityFactory.Create(db, floor, ActivityType.CallFloorResumedByAdmin);
+                    _adminActivityFactory.Create(db, floor, ActivityType.OverrideFloorResume);
                 }
             }
             await db.SaveChangesAsync();

@@ -118,7 +118,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 
                     foreach (var door in item.Value) {
                         i++;
-                        _adminActivityFactory.Create(db, door, ActivityType.UnmanagedDoorResumed);
+                        _adminActivityFactory.Create(db, door, ActivityType.OverrideUnmanagedDoorResume);
                     }
                 }
 

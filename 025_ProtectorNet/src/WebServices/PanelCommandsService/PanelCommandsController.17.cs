@@ -149,7 +149,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 // activity entries are added, so every panel in the list shares one generation
                 // pass.
                 await _byteTableDirector.GenerateTablesForPanel(session.TenantId, true, records.ToArray());
-                foreach (var record in records) _adminActivityFactory.Create(db, record, ActivityType.PanelUpdated);
+                foreach (var record in records) _adminActivityFactory.Create(db, record, ActivityType.Updated);
             }
 
 
@@ -163,7 +163,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             else if (partitionIds != null && partitionIds.Count == 1 && records.Count > 0) target = records.First().Partition;
             // The summary entry is saved and Engage locks are updated even when no panel matched,
             // so this call never returns an error for an empty result.
-            await _adminActivityFactory.SaveLinked(db, target, ActivityType.UpdateablePanelsUpdated);
+            await _adminActivityFactory.SaveLinked(db, target, ActivityType.UpdatedAll);
             await _engageLink.UpdateEngageLocks(session.TenantId);
 
             return Ok(response);
@@ -290,7 +290,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 await _byteTableDirector.GenerateTablesForPanel(session.TenantId, true, record);
 
             // Activity Log
-            _adminActivityFactory.Create(db, record, ActivityType.PanelUpdated);
+            _adminActivityFactory.Create(db, record, ActivityType.Updated);
             await db.SaveChangesAsync();
 
             return Ok(new UpdatePanelResponse(record.PanelMacAddress));

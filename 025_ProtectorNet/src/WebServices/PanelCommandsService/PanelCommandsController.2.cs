@@ -155,7 +155,7 @@ public partial class PanelCommandsController : SydeRo
 
         // Every path that reaches here logs PanelUpdated. A failure thrown by an earlier push
         // skips this entry and the save.
-        _adminActivityFactory.Create(db, record, ActivityType.PanelUpdated);
+        _adminActivityFactory.Create(db, record, ActivityType.Updated);
 
         // One save commits the activity entries along with any changes the Engage cleanup made
         // through this context.

@@ -209,14 +209,14 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 switch (request.OverrideType)
                 {
                     case OverrideTypes.Permanent:
-                        _adminActivityFactory.Create(db, door, ActivityType.DoorOverridePermanent, request.TimeZoneMode.ToString());
+                        _adminActivityFactory.Create(db, door, ActivityType.OverrideDoorAuto, request.TimeZoneMode.ToString());
                         break;
                     case OverrideTypes.Temporary:
-                        _adminActivityFactory.Create(db, door, ActivityType.DoorOverrideTemporary, request.TimeZoneMode.ToString());
+                        _adminActivityFactory.Create(db, door, ActivityType.OverrideDoorTimed, request.TimeZoneMode.ToString());
                         break;
                     case OverrideTypes.ClearAllOverride:
                         // Only clear-all records the Minutes value as an extra activity detail.
-                        _adminActivityFactory.Create(db, door, ActivityType.DoorOverrideCleared, request.TimeZoneMode.ToString(), request.Minutes.ToString());
+                        _adminActivityFactory.Create(db, door, ActivityType.OverrideDoorResume, request.TimeZoneMode.ToString(), request.Minutes.ToString());
                         break;
                 }
             }

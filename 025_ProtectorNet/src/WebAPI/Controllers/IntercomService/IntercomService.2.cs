@@ -223,7 +223,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
             // Called with the same context before SaveChangesAsync, so its work is part of the
             // same save.
-            _adminActivityFactory.Create(db, intercom, ActivityType.DeviceUpdate);
+            _adminActivityFactory.Create(db, intercom, ActivityType.Modified);
 
             // changeCount counts the rows written in this save and is returned to the caller as
             // Changes.

@@ -240,7 +240,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
                 // The device is saved with a Post activity type. Its Id is read only after this
                 // step.
-                await _adminActivityFactory.SaveLinked(dbContext, device, CommonActors.ActivityType.Post);
+                await _adminActivityFactory.SaveLinked(dbContext, device, CommonActors.ActivityType.Added);
 
                  // configId stays null when no live session exists, so the response then carries
                  // no ConfigId.

@@ -97,7 +97,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 edgeDevice.Name = response.FriendlyName;
                 lockDevice.Name = response.FriendlyName;
             }
-            _adminActivityFactory.Create(Db, (Door)lockDevice, ActivityType.Door_Edited);
+            _adminActivityFactory.Create(Db, (Door)lockDevice, ActivityType.Modified);
             await Db.SaveChangesAsync();
             return Ok(new GenericFindResponse<string>("Successfully Updated Lock"));
         }

@@ -119,7 +119,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 
             gateway.LinkedLocks.Remove(schlageLock);
             schlageLock.DoSoftDelete();
-            _adminActivityFactory.Create(db, gateway, ActivityType.LockUnlinked);
+            _adminActivityFactory.Create(db, gateway, ActivityType.RemovedChildFromTarget);
 
             // A validation failure returns before the final save, so nothing from the unlink step
             // onward is persisted.

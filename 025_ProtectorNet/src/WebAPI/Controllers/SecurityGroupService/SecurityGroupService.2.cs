@@ -251,7 +251,7 @@ public class SecurityGroupService : SydeRo
             AdministratorId = administrator.Id
         });
 
-        _adminActivityFactory.Create(db, securityGroup, ActivityType.Associate, administrator);
+        _adminActivityFactory.Create(db, securityGroup, ActivityType.AddedChildToTarget, administrator);
 
         var response = new GenericUpdateResponse(id, await db.SaveChangesAsync());
         return response;
@@ -363,7 +363,7 @@ public class SecurityGroupService : SydeRo
             return new GenericUpdateResponse(id, 0);
         }
 
-        securityGroup.Administrators.Remove(association);_adminActivityFactory.Create(db, securityGroup, ActivityType.Associate, administrator);
+        securityGroup.Administrators.Remove(association);_adminActivityFactory.Create(db, securityGroup, ActivityType.AddedChildToTarget, administrator);
         return new GenericUpdateResponse(id, await db.SaveChangesAsync());
     }
 

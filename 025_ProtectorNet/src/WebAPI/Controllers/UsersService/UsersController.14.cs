@@ -91,7 +91,7 @@ public partial class UsersController : SydeRo
                     return await ReturnValidationError(request, result.ValidationResult);
                 }
 
-                _adminActivityFactory.Create(db, user, ActivityType.CardHasBeenChanged, result.Card);
+                _adminActivityFactory.Create(db, user, ActivityType.ModifiedChild, result.Card);
                 
                 // Changes are saved before the triggers run, and each trigger receives
                 // result.Card.Id.

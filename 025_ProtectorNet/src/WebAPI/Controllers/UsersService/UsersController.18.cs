@@ -311,7 +311,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // even if logging fails.
                 await _db.SaveChangesAsync();
 
-                _adminActivityFactory.Create<User>(_db, user, ActivityType.ModifyCredential, changes => changes.AddRange(cfOverides));
+                _adminActivityFactory.Create<User>(_db, user, ActivityType.ModifiedChild, changes => changes.AddRange(cfOverides));
             }
             //if the properties count is greater than 0
             else if (request.Properties.Count() > 0)
@@ -465,7 +465,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     var credentialActionChanged = credential.CredentialAction != credentialAction;
 
                     // The removal of the old credential is logged as a DeleteCredential activity.
-                    _adminActivityFactory.Create(_db, user, ActivityType.DeleteCredential, credential);
+                    _adminActivityFactory.Create(_db, user, ActivityType.RemovedChildFromTarget, credential);
 
                     cfOverides.Add(new AdminActivityChange
                     {

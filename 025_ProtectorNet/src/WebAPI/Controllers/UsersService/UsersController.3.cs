@@ -103,7 +103,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             user.UpdatedOn = _timeProvider.UtcNow();
             // The activity record is added to this context before saving, so it is persisted in
             // the same save and counted in changeCount.
-            _adminActivityFactory.Create(db, user, CommonActors.ActivityType.CredentialDisable, "Card", credential.FullDisplay);
+            _adminActivityFactory.Create(db, user, CommonActors.ActivityType.DisabledParamForTarget, "Card", credential.FullDisplay);
             // changeCount is the number of rows written, returned to the client as Changes.
             var changeCount = await db.SaveChangesAsync();
 
@@ -182,7 +182,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             credential.Disabled = false;
             user.UpdatedBy = session.AdministratorId;
             user.UpdatedOn = _timeProvider.UtcNow();
-            _adminActivityFactory.Create(db, user, CommonActors.ActivityType.CredentialEnable, "Card", credential.FullDisplay);
+            _adminActivityFactory.Create(db, user, CommonActors.ActivityType.EnabledParamForTarget, "Card", credential.FullDisplay);
             var changeCount = await db.SaveChangesAsync();
 
             // The lock service receives the card after the save, now with Disabled false.

@@ -127,13 +127,13 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         private async void DeleteUserProfileImages(Guid tenantId, IAdminSession session, int userId)
         {
             await _fileStorage.DeleteFileAsync($"Uploads/UserProfilePictures/{tenantId}/{userId}/{userId.ToString()}" + ".png",
-                session, UploadType.General, userId + ".png");
+                session, UploadType.UserProfilePicture, userId + ".png");
 
             await _fileStorage.DeleteFileAsync($"Uploads/UserProfilePictures/{tenantId}/{userId}/{userId.ToString()}" + "-1.png",
-                session, UploadType.General, userId + "-1.png");
+                session, UploadType.UserProfilePicture, userId + "-1.png");
 
             await _fileStorage.DeleteFileAsync($"Uploads/UserProfilePictures/{tenantId}/{userId}/{userId.ToString()}" + "-2.png",
-                session, UploadType.General, userId + "-2.png");
+                session, UploadType.UserProfilePicture, userId + "-2.png");
 
         }
 
@@ -171,20 +171,20 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             if (cardHolderImage != null)
             {
                 filePath = await _fileStorage.SaveFileAsync(cardHolderImage, session, userid.ToString(),
-                    UploadType.General, userid.ToString() + ".png");
+                    UploadType.UserProfilePicture, userid.ToString() + ".png");
             }
 
 
             if (accessoryImage != null)
             {
                 filePath = await _fileStorage.SaveFileAsync(accessoryImage, session, userid.ToString(),
-                    UploadType.General, userid.ToString() + "-1.png");
+                    UploadType.UserProfilePicture, userid.ToString() + "-1.png");
             }
 
             if (accessory2Image != null)
             {
                 filePath = await _fileStorage.SaveFileAsync(accessory2Image, session, userid.ToString(),
-                    UploadType.General, userid.ToString() + "-2.png");
+                    UploadType.UserProfilePicture, userid.ToString() + "-2.png");
             }
 
             return filePath;
