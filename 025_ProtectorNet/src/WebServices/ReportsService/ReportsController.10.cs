@@ -45,16 +45,16 @@ namespace ProtectorNet.WebServices.ReportsService
             var notTypes = notificationTypes?.Count > 0 ? notificationTypes : StateEnumerator.GetNotificationTypes().Where(e => e.Actors.Contains("USER")).Select(e => e.Id).ToList();
 
             // Only users reachable through non-deleted partitions of this customer, where the
-            // session holds both READ_USERS and REPORTS, are candidates; a user in several
+            // session holds both View_Users and Reporting_Notifications, are candidates; a user in several
             // partitions can appear more than once here.
             var possibleUsers = await db.Partitions.FilterSoftDeleted().BindCustomer(session.CustomerId)
-                .SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.READ_USERS, Permissions.REPORTS)
+                .SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users, Permissions.Reporting_Notifications)
                 .Select(a => a.UserId).ToListAsync();
 
             // The partitions that hold at least one permitted user; these replace any partition
             // scoping in the options so the report stays inside what the session may read.
             var possiblePartitions = await db.Partitions.FilterSoftDeleted().BindCustomer(session.CustomerId)
-                .SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.READ_USERS, Permissions.REPORTS)
+                .SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users, Permissions.Reporting_Notifications)
                 .Select(a => a.PartitionId).Distinct().ToListAsync();
 
 
@@ -154,7 +154,7 @@ namespace ProtectorNet.WebServices.ReportsService
         }
 
 
-        [RequiresAccessToAnyPartition(Permissions.REPORTS)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_RENBELIXAlarmActivity)]
         [HttpGet("/api/Reports/RENBELIXAlarmActivity")]
         [LiceningBlockedGetRequestFilter]
         public async Task<ActionResult<UserActivityReportResponse>> RENBELIXAlarmActivity([FromQuery] RENBELIXAlarmActivityReport request,
@@ -190,7 +190,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // Alarm partitions are permitted through the partition of the site their panel belongs
             // to, requiring READ_ALARM_PARTITIONS and REPORTS_DSCALARM_ACTIVITY.
             var possiblePartitions = await db.AlarmPartitions.FilterSoftDeleted().FilterActorByPermission(session,
-                e => e.AlarmPanel.Site.PartitionId, e => e.Id, Permissions.READ_ALARM_PARTITIONS, Permissions.REPORTS_DSCALARM_ACTIVITY).Select(a => a.Id).ToListAsync();
+                e => e.AlarmPanel.Site.PartitionId, e => e.Id, Permissions.View_AlarmPartitions, Permissions.Reporting_RENBELIXAlarmActivity).Select(a => a.Id).ToListAsync();
 
             // Unlike the user report, the selection is always intersected: an empty
             // selectedAlarmPartitions list yields no alarm partitions.
@@ -288,7 +288,7 @@ namespace ProtectorNet.WebServices.ReportsService
                });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.REPORTS_MUSTER)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_UserList)]
         [HttpGet("/api/Reports/Muster")]
         [LiceningBlockedGetRequestFilter]
         [FeatureGate(VendorFeatureFlags.DataExchangeOverHostedLoopTiled)]
@@ -305,7 +305,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // Must run before BuildMusterQuery, which reads the corrected request.
             CorrectParamaterDates(request);
             var query = db.Partitions.FilterSoftDeleted().BindCustomer(session.CustomerId)
-                .SelectMany(a => a.Sites).FilterActorByPermission(session, Permissions.READ, Permissions.REPORTS_MUSTER);
+                .SelectMany(a => a.Sites).FilterActorByPermission(session, Permissions.View_Sites, Permissions.Reporting_UserList);
 
             // Site filter is applied to the permitted sites only, so a site id outside the
             // session's reach leads to the empty-area validation error below.
@@ -359,7 +359,7 @@ namespace ProtectorNet.WebServices.ReportsService
         }
 
         [ProtectorNet.ServiceReturnType(typeof(OkObjectResult))]
-        [RequiresAccessToAnyPartition(Permissions.REPORTS_MUSTER)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_UserList)]
         [HttpGet("/api/Reports/Muster/CSV")]
         [LiceningBlockedGetRequestFilter]
         [FeatureGate(VendorFeatureFlags.DataExchangeOverHostedLoopTiled)]
@@ -375,7 +375,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // Resolved once up front and reused for every row of the file.
             var tzInfo = SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone);
             var query = db.Partitions.FilterSoftDeleted().BindCustomer(session.CustomerId)
-                .SelectMany(a => a.Sites).FilterActorByPermission(session, Permissions.READ, Permissions.REPORTS_MUSTER);
+                .SelectMany(a => a.Sites).FilterActorByPermission(session, Permissions.View_Sites, Permissions.Reporting_UserList);
 
             if (request.SiteId.HasValue)
                 query = query.Where(e => e.Id == request.SiteId.Value);

@@ -32,7 +32,7 @@ namespace ProtectorNet.WebServices.ReportsService
 	public partial class ReportsController : SydeRo
 	{
 		[HttpGet("/api/Reports/UserTimeTracking")]
-		[RequiresAccessToAnyPartition(Permissions.LimitedReporting)]
+		[RequiresAccessToAnyPartition(Permissions.Reporting_UserTimeTracking)]
 		[LiceningBlockedGetRequestFilter]
 		public async Task<ActionResult<UserTimeTrackingReportResponse>> UserTimeTracking([FromQuery] UserTimeTrackingReport request, [FromQuery] List<int> inReaderIds, [FromQuery] List<int> outReaderIds)
 		{
@@ -49,8 +49,8 @@ namespace ProtectorNet.WebServices.ReportsService
 
 			CorrectParameterDates(request);
 
-			var inReaders = await (db.Panels.FilterActorByPermission(session, Permissions.View, Permissions.LimitedReporting).SelectMany(a => a.Readers).FilterSoftDeleted().Where(a => inReaderIds.Contains(a.Id))).ToListAsync();
-			var outReaders = await (db.Panels.FilterActorByPermission(session, Permissions.View, Permissions.LimitedReporting).SelectMany(a => a.Readers).FilterSoftDeleted().Where(a => outReaderIds.Contains(a.Id))).ToListAsync();
+			var inReaders = await (db.Panels.FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_UserTimeTracking).SelectMany(a => a.Readers).FilterSoftDeleted().Where(a => inReaderIds.Contains(a.Id))).ToListAsync();
+			var outReaders = await (db.Panels.FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_UserTimeTracking).SelectMany(a => a.Readers).FilterSoftDeleted().Where(a => outReaderIds.Contains(a.Id))).ToListAsync();
 
 			var sqlResults = await BuildUserTrackingQuery(db, request, inReaderIds, outReaderIds);
 
@@ -216,7 +216,7 @@ namespace ProtectorNet.WebServices.ReportsService
 		}
 
 		[HttpGet("/api/Reports/AlertHistory")]
-		[RequiresAccessToAnyPartition(Permissions.LimitedAlertReporting)]
+		[RequiresAccessToAnyPartition(Permissions.Reporting_AlertHistory)]
 		[LiceningBlockedGetRequestFilter]
 		public async Task<ActionResult<ReportResponse<AlertHistory>>> AlertHistory([FromQuery] AlertHistoryReport request, int[] partitionIds)
 		{
@@ -231,7 +231,7 @@ namespace ProtectorNet.WebServices.ReportsService
 		}
 
 		[HttpGet("/api/Reports/AlertHistory/CSV")]
-		[RequiresAccessToAnyPartition(Permissions.LimitedAlertReporting)]
+		[RequiresAccessToAnyPartition(Permissions.Reporting_AlertHistory)]
 		[LiceningBlockedGetRequestFilter]
 		public async Task<IActionResult> AlertHistoryCSV([FromQuery] AlertHistoryReportCSV request, int[] partitionIds)
 		{
@@ -286,7 +286,7 @@ namespace ProtectorNet.WebServices.ReportsService
 		}
 
 		[HttpGet("/api/Reports/AlertHistory/HTML")]
-		[RequiresAccessToAnyPartition(Permissions.LimitedAlertReporting)]
+		[RequiresAccessToAnyPartition(Permissions.Reporting_AlertHistory)]
 		[LiceningBlockedGetRequestFilter]
 		public async Task<IActionResult> AlertHistoryHTML([FromQuery] AlertHistoryReportHTML request, int[] partitionIds)
 		{
@@ -325,12 +325,12 @@ namespace ProtectorNet.WebServices.ReportsService
 		private async Task<ReportResponse<AlertHistory>> BuildAlertHistoryQuery(AlertHistoryReportBase request, IAdminSession session, MainDatabaseContext db, int[] partitionIds)
 		{
 			var possibleAdmins = await (db.Administrators.FilterSoftDeleted()
-				.FilterGlobalByPermission(session, Permissions.View_Administrators, Permissions.LimitedAlertReporting)
+				.FilterGlobalByPermission(session, Permissions.View_Administrators, Permissions.Reporting_AlertHistory)
 				.Select(e => e.Id)).ToListAsync();
 
 			// Only partitions the session holds LimitedAlertReporting on are passed as
 			// PartitionIds. The caller's partitionIds are handed to BuildQuery separately.
-			var possiblePartitions = await (db.Partitions.FilterPartitionByPermission(session, Permissions.LimitedAlertReporting).Select(a => a.Id)).ToListAsync();
+			var possiblePartitions = await (db.Partitions.FilterPartitionByPermission(session, Permissions.Reporting_AlertHistory).Select(a => a.Id)).ToListAsync();
 
 			// Requested administrators are intersected with those this session may view. Ids
 			// outside that set are dropped without an error.

@@ -33,7 +33,7 @@ namespace ProtectorNet.WebServices.ReportsService
     {
         #region HealthHistory
 
-        [RequiresAccessToAnyPartition(Permissions.AdminReportManage)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_Health_Issues)]
         [HttpGet("/api/Reports/HealthHistory")]
         [LiceningBlockedGetRequestFilter]
         public async Task<ActionResult<ReportResponse<HealthHistory>>> HealthHistory([FromQuery] HealthHistoryReport request, [FromQuery] List<string> types = null, [FromQuery] List<OrderBy> orderBy = null)
@@ -53,7 +53,7 @@ namespace ProtectorNet.WebServices.ReportsService
             return results;
         }
 
-        [RequiresAccessToAnyPartition(Permissions.AdminReportManage)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_Health_Issues)]
         [HttpGet("/api/Reports/HealthHistory/CSV")]
         [LiceningBlockedGetRequestFilter]
         public async Task<IActionResult> HealthHistoryCSV([FromQuery] HealthHistoryReportCSV request, [FromQuery] List<string> types = null, [FromQuery] List<OrderBy> orderBy = null)
@@ -101,7 +101,7 @@ namespace ProtectorNet.WebServices.ReportsService
             return new FileContentResult(output, "application/csv") { FileDownloadName = await GenerateFileName(Reporting.File_HealthHistory, "csv", (DateRangeReport)request) };
         }
 
-        [RequiresAccessToAnyPartition(Permissions.AdminReportManage)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_Health_Issues)]
         [HttpGet("/api/Reports/HealthHistory/HTML")]
         [LiceningBlockedGetRequestFilter]
         public async Task<IActionResult> HealthHistoryHTML([FromQuery] HealthHistoryReportHTML request, [FromQuery] List<string> types = null, [FromQuery] List<OrderBy> orderBy = null)

@@ -11,7 +11,7 @@ namespace ProtectorNet.WebServices.ReportsService;
 
 public partial class ReportsController : SydeRo
 {
-	[RequiresAccessToAnyPartition(Permissions.ViewData | Permissions.ViewUsersAPI | Permissions.Report)]
+	[RequiresAccessToAnyPartition(Permissions.Reporting_UserList)]
 	[HttpGet("/api/Reports/UserList")]
 	[LiceningBlockedGetRequestFilter]
 	public async Task<ActionResult<UserListReportResponse>> UserListReport([FromQuery] UserListReport request, [FromQuery] List<OrderBy>? orderBy = null)
@@ -54,7 +54,7 @@ public partial class ReportsController : SydeRo
 			results = await query.ToListAsync(); // Execute the query asynchronously
 
 		// Handle PIN permissions
-		var pinPermission = new PermissionResult(session, Permissions.ModifyUsersAPI, null);
+		var pinPermission = new PermissionResult(session, Permissions.View_Users_PINs, null);
 
 		// A deny on any of the user's partitions, or on the user, wins over every allow; without a
 		// deny, the PIN stays only if there is a global allow, a partition allow or a user allow.
@@ -101,7 +101,7 @@ public partial class ReportsController : SydeRo
 		var userQuery = partQuery
 			.SelectMany(a => a.Users)
 			.FilterActorByPermission(session, e => e.PartitionId, e => e.UserId,
-				Permissions.ViewData | Permissions.ViewUsersAPI, Permissions.ViewData | Permissions.ViewUsersAPI | Permissions.Report) // Access groups should not allow you to escalate your privileges
+				Permissions.View_Users, Permissions.Reporting_UserList) // Access groups should not allow you to escalate your privileges
 			.Select(a => a.User).FilterSoftDeleted();
 
 		// Filter user source
@@ -119,7 +119,7 @@ public partial class ReportsController : SydeRo
 			// request is refused rather than filtering by a group the admin cannot see.
 			var accessPrivilegeGroup = await db.AccessPrivilegeGroups.FilterSoftDeleted()
 				.FilterActorByPermission(session,
-					default(Permissions), Permissions.ViewData | Permissions.ViewUsersAPI | Permissions.Report) // Access groups should not allow you to escalate your privileges
+					default(Permissions), Permissions.Reporting_UserList) // Access groups should not allow you to escalate your privileges
 				.Where(e => e.Id == request.AccessGroupId).FirstOrDefaultAsync();
 
 			if (accessPrivilegeGroup == null)
@@ -151,7 +151,7 @@ public partial class ReportsController : SydeRo
 			// exclude hidden groups.
 			accessGroupIds = await db.AccessPrivilegeGroups.FilterSoftDeleted()
 				.FilterActorByPermission(session,
-					default(Permissions), Permissions.ViewData | Permissions.ViewUsersAPI | Permissions.Report) // Access groups should not allow you to escalate your privileges
+					default(Permissions), Permissions.Reporting_UserList) // Access groups should not allow you to escalate your privileges
 				.Select(e => e.Id).ToListAsync();
 		}
 
@@ -163,7 +163,7 @@ public partial class ReportsController : SydeRo
 			// The custom field values shown in each row are limited to these field ids.
 			customFieldIds = await db.UserDescriptionFields.FilterSoftDeleted()
 				.FilterGlobalByPermission(session,
-					Permissions.ViewData | Permissions.GeneralSettingsAPI | Permissions.ViewUsersAPI, Permissions.ViewData | Permissions.ViewUsersAPI | Permissions.Report)
+					Permissions.View_CustomFields, Permissions.Reporting_UserList)
 				.Select(e => e.Id).ToListAsync();
 		}
 
@@ -257,7 +257,7 @@ public partial class ReportsController : SydeRo
 	}
 
 
-	[RequiresAccessToAnyPartition(Permissions.ViewData | Permissions.ViewDeviceConfigurationAPI | Permissions.Report)]
+	[RequiresAccessToAnyPartition(Permissions.Reporting_Configuration)]
 	[HttpGet("/api/Reports/DeviceConfiguration/Elevators")]
 	[LiceningBlockedGetRequestFilter]
 	[FeatureGate(VendorFeatureFlags.Elevators)]
@@ -268,7 +268,7 @@ public partial class ReportsController : SydeRo
 
 		// Get the list of valid partitions
 		var validPartitions = await db.Partitions.FilterPartitionByPermission(session,
-					Permissions.ViewData | Permissions.ViewDeviceConfigurationAPI | Permissions.Report, null)
+					Permissions.Reporting_Configuration, null)
 				.Where(a => partitionIds.Contains(a.Id)).ToListAsync();
 
 		// If none of the requested partitions is visible to the session, a validation error is
@@ -284,7 +284,7 @@ public partial class ReportsController : SydeRo
 		// search for elevators which are accessible to this actor
 		var validElevators = await db.Elevators.FilterSoftDeleted()
 			.FilterActorByPermission(session,
-				e => e.ParentPanel.PartitionId, e => e.Id, Permissions.ViewData | Permissions.ViewDeviceConfigurationAPI, Permissions.ViewData | Permissions.ViewDeviceConfigurationAPI | Permissions.Report)
+				e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Elevators, Permissions.Reporting_Configuration)
 			.Select(e => e.Id).ToListAsync();
 
 		// Rows are sorted by site, then elevator, then floor number.

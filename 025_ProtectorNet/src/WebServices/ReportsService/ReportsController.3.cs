@@ -35,19 +35,19 @@ public partial class ReportsController // Time Zone
         // per reader.
         var doors = await db.Doors
             .FilterSoftDeleted()
-            .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.VIEW | Permissions.EXPORT, Permissions.READER_CONFIGURE)
+            .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Doors, Permissions.Reporting_Configuration)
             .Where(a => validPartIds.Contains(a.ParentPanel.PartitionId))
             .ToListAsync();
         // Permission checks run as separate queries first; their id lists are then used inside the
         // projection below, which is translated to SQL.
         var validAPGs = await db.AccessPrivilegeGroups
             .FilterSoftDeleted()
-            .FilterActorByPermission(session, e => e.Id, Permissions.VIEW, Permissions.READER_CONFIGURE)
+            .FilterActorByPermission(session, e => e.Id, Permissions.View_Access_Privilege_Groups, Permissions.Reporting_Configuration)
             .Select(e => e.Id)
             .ToListAsync();
         var validElevators = await db.Elevators
             .FilterSoftDeleted()
-            .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.VIEW | Permissions.LOCK_FLOORS, Permissions.READER_CONFIGURE)
+            .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Elevators, Permissions.Reporting_Configuration)
             .Select(e => e.Id)
             .ToListAsync();
 
@@ -168,7 +168,7 @@ public partial class ReportsController // Time Zone
         return html.Replace("[[[CONTENT]]]", rows.ToString(), StringComparison.CurrentCultureIgnoreCase);
     }
 
-    [RequiresAccessToAnyPartition(Permissions.READER_CONFIGURE)]
+    [RequiresAccessToAnyPartition(Permissions.Reporting_Configuration)]
     [HttpGet("/api/Reports/DeviceConfiguration/TimeZone/{TimeZoneType}")]
     [LiceningBlockedGetRequestFilter]
     public async Task<ActionResult<TimeZoneConfigurationReportResponse>> TimeZoneReport([FromRoute] TimeZoneType timeZoneType, [FromQuery] TimeZoneConfigurationReport request, [FromQuery] int[] partitionIds)
@@ -177,7 +177,7 @@ public partial class ReportsController // Time Zone
         var session = await GetAdminSession();
         // Requested ids are intersected with partitions the session may configure readers in; ids
         // the caller cannot see are dropped without error.
-        var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.READER_CONFIGURE).Where(a => partitionIds.Contains(a.Id)).ToListAsync();
+        var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.Reporting_Configuration).Where(a => partitionIds.Contains(a.Id)).ToListAsync();
         // An empty or unknown partition list returns a validation error, never an empty report.
         if (validPartitions is null || validPartitions.Count == 0)
             return await ReturnValidationError(request, new ValidationResult(Validation.PartitionRequired));
@@ -196,7 +196,7 @@ public partial class ReportsController // Time Zone
     /// output format.
     /// </summary>
     [ServiceReturnType(typeof(OkObjectResult))]
-    [RequiresAccessToAnyPartition(Permissions.READER_CONFIGURE)]
+    [RequiresAccessToAnyPartition(Permissions.Reporting_Configuration)]
     [HttpGet("/api/Reports/DeviceConfiguration/TimeZone/{TimeZoneType}/CSV")]
     [LiceningBlockedGetRequestFilter()]
     public async Task<IActionResult> TimeZoneReportCSV([FromRoute] TimeZoneType timeZoneType, [FromQuery] TimeZoneConfigurationReportCSV request, [FromQuery] int[] partitionIds)
@@ -205,7 +205,7 @@ public partial class ReportsController // Time Zone
         var db = await GetDb();
         var session = await GetAdminSession();
 
-        var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.READER_CONFIGURE).Where(a=> partitionIds.Contains(a.Id)).ToListAsync();
+        var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.Reporting_Configuration).Where(a=> partitionIds.Contains(a.Id)).ToListAsync();
         if (validPartitions is null || validPartitions.Count == 0)
             return await ReturnValidationError(request, new ValidationResult(Validation.PartitionRequired));
 
@@ -260,7 +260,7 @@ public partial class ReportsController // Time Zone
         };
     }
 
-    [RequiresAccessToAnyPartition(Permissions.READER_CONFIGURE)]
+    [RequiresAccessToAnyPartition(Permissions.Reporting_Configuration)]
     [HttpGet("/api/Reports/DeviceConfiguration/TimeZone/{TimeZoneType}/HTML")]
     [LiceningBlockedGetRequestFilter]
     public async Task<IActionResult> TimeZoneReportHTML([FromRoute] TimeZoneType timeZoneType, [FromQuery] TimeZoneConfigurationReportHTML request, [FromQuery] int[] partitionIds)
@@ -268,7 +268,7 @@ public partial class ReportsController // Time Zone
         var db = await GetDb();
         var session = await GetAdminSession();
 
-        var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.READER_CONFIGURE).Where(a => partitionIds.Contains(a.Id)).ToListAsync();
+        var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.Reporting_Configuration).Where(a => partitionIds.Contains(a.Id)).ToListAsync();
         if (validPartitions is null || validPartitions.Count == 0)
             return await ReturnValidationError(request, new ValidationResult(Validation.PartitionRequired));
 

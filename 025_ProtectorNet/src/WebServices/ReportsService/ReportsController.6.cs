@@ -37,7 +37,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // filter the raw query rows.
             var validPanels = await db.Panels
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.UITabReporting, Permissions.ReporingEdit)
+                .FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_Configuration)
                 .Select(e => e.Id)
                 .ToListAsync();
 
@@ -99,7 +99,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // substituted into it.
             return result.Replace("[[[CONTENT]]]", inner.ToString(), StringComparison.CurrentCultureIgnoreCase);
         }
-        [RequiresAccessToAnyPartition(ProtectorNet.Db.Permissions.ReporingEdit)]
+        [RequiresAccessToAnyPartition(ProtectorNet.Db.Permissions.Reporting_Configuration)]
         [HttpGet("/api/Reports/DeviceConfiguration/Inputs")]
         [LiceningBlockedGetRequestFilter]
         public async Task<ActionResult<InputConfigurationResponse>> InputConfig([FromQuery] InputConfigurationReport request, [FromQuery] int[] partitionIds)
@@ -110,7 +110,7 @@ namespace ProtectorNet.WebServices.ReportsService
             int[] partIds = partitionIds;
             // Only partitions that are both requested and allowed for this user's reporting
             // permission are kept, so ids the user cannot see are ignored rather than rejected.
-            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Db.Permissions.ReporingEdit)
+            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Db.Permissions.Reporting_Configuration)
                 .Where(a => partIds.Contains(a.Id)).ToListAsync();
 
             // An empty result covers both a missing partitionIds query and ids that are all
@@ -127,7 +127,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 Results = results.OrderBy(a => a.SiteName).ThenBy(a => a.PanelName).ThenBy(a => a.InputIndex).ToList()
             });
         }
-        [RequiresAccessToAnyPartition(ProtectorNet.Db.Permissions.ReporingEdit)]
+        [RequiresAccessToAnyPartition(ProtectorNet.Db.Permissions.Reporting_Configuration)]
         [HttpGet("/api/Reports/DeviceConfiguration/Inputs/CSV")]
         [LiceningBlockedGetRequestFilter]
         public async Task<IActionResult> InputConfigCSV([FromQuery] InputConfigurationReportCSV request, [FromQuery] int[] partitionIds)
@@ -136,7 +136,7 @@ namespace ProtectorNet.WebServices.ReportsService
             HCCustomSession session = await this.GetAdminSession();
 
             int[] partIds = partitionIds;
-            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Db.Permissions.ReporingEdit)
+            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Db.Permissions.Reporting_Configuration)
                 .Where(a => partIds.Contains(a.Id)).ToListAsync();
 
             if (validPartitions == null || validPartitions.Count == 0)
@@ -174,7 +174,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 }
             }            
         }
-        [RequiresAccessToAnyPartition(ProtectorNet.Db.Permissions.ReporingEdit)]
+        [RequiresAccessToAnyPartition(ProtectorNet.Db.Permissions.Reporting_Configuration)]
         [HttpGet("/api/Reports/DeviceConfiguration/Inputs/HTML")]
         [LiceningBlockedGetRequestFilter]
         public async Task<IActionResult> InputConfigHTML([FromQuery] InputConfigurationReportHtml request, [FromQuery] int[] partitionIds)
@@ -183,7 +183,7 @@ namespace ProtectorNet.WebServices.ReportsService
             HCCustomSession session = await this.GetAdminSession();
 
             int[] partIds = partitionIds;
-            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Db.Permissions.ReporingEdit)
+            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Db.Permissions.Reporting_Configuration)
                 .Where(a => partIds.Contains(a.Id)).ToListAsync();
 
             if (validPartitions == null || validPartitions.Count == 0)
@@ -227,7 +227,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
             var validPanels = await db.Panels
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.UITabReporting, Permissions.ReporingEdit)
+                .FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_Configuration)
                 .Select(e => e.Id)
                 .ToListAsync();
 

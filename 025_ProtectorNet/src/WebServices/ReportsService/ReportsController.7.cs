@@ -19,7 +19,7 @@ namespace ProtectorNet.WebServices.ReportsService;
 
 public partial class ReportsController : SydeRo
 {
-    [RequiresAccessToAnyPartition(Permissions.ViewConfiguration)]
+    [RequiresAccessToAnyPartition(Permissions.Reporting_Configuration)]
     [HttpGet("/api/Reports/DeviceConfiguration/Doors")]
     [LiceningBlockedGetRequestFilter]
     public async Task<ActionResult<DoorConfigurationResponse>> DoorConfig([FromQuery]DoorConfigurationReport request, [FromQuery]int[] partitionIds)
@@ -28,7 +28,7 @@ public partial class ReportsController : SydeRo
         var session = await GetAdminSession();
         // Only partitions the session may view and the caller requested are kept. Unknown or
         // forbidden ids are dropped silently, and the request fails only when none remain.
-        var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.ViewConfiguration)
+        var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.Reporting_Configuration)
             .Where(a => partitionIds.Contains(a.Id)).ToListAsync();
 
         // An empty or missing partitionIds list, or a list holding only forbidden ids, ends here
@@ -44,7 +44,7 @@ public partial class ReportsController : SydeRo
         // list. A door in an allowed partition still drops out if the session lacks door-level
         // rights to it, and soft-deleted doors are removed as well.
         var validDoors = await db.Doors.FilterSoftDeleted()
-                        .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.ReadDoors, Permissions.ViewConfiguration)
+                        .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Doors, Permissions.Reporting_Configuration)
                         .Select(e => e.Id).ToListAsync();
 
         return new OkObjectResult(new DoorConfigurationResponse
@@ -56,7 +56,7 @@ public partial class ReportsController : SydeRo
     }
 
     [ServiceReturnType(typeof(OkObjectResult))]
-    [RequiresAccessToAnyPartition(Permissions.ViewConfiguration)]
+    [RequiresAccessToAnyPartition(Permissions.Reporting_Configuration)]
     [HttpGet("/api/Reports/DeviceConfiguration/Doors/HTML")]
     [LiceningBlockedGetRequestFilter]
     public async Task<IActionResult> DoorConfigHTML([FromQuery] DoorConfigurationReportHtml request, [FromQuery] int[] partitionIds)
@@ -64,7 +64,7 @@ public partial class ReportsController : SydeRo
         var db = await GetDb();
         var session = await GetAdminSession();
 
-        var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.ViewConfiguration)
+        var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.Reporting_Configuration)
             .Where(a => partitionIds.Contains(a.Id)).ToListAsync();
 
         if (validPartitions == null || validPartitions.Count == 0)
@@ -73,7 +73,7 @@ public partial class ReportsController : SydeRo
         var results = await _databaseOperations.QueryDoorConfiguration(db.Database.GetDbConnection(), validPartitions.Select(a => a.Id).ToArray());
 
         var validDoors = await db.Doors.FilterSoftDeleted()
-                        .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.ReadDoors, Permissions.ViewConfiguration)
+                        .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Doors, Permissions.Reporting_Configuration)
                         .Select(e => e.Id).ToListAsync();
 
         var resultsOrdered = results.Where(e => validDoors.Contains(e.DoorId))
@@ -107,14 +107,14 @@ public partial class ReportsController : SydeRo
         }
     }
 
-    [RequiresAccessToAnyPartition(Permissions.ViewConfiguration)]
+    [RequiresAccessToAnyPartition(Permissions.Reporting_Configuration)]
     [HttpGet("/api/Reports/DeviceConfiguration/Doors/CSV")]
     [LiceningBlockedGetRequestFilter]
     public async Task<IActionResult> DoorConfigCSV([FromQuery] DoorConfigurationReportCSV request, [FromQuery] int[] partitionIds)
     {
         var db = await GetDb();
         var session = await GetAdminSession();
-        var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.ViewConfiguration)
+        var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.Reporting_Configuration)
             .Where(a => partitionIds.Contains(a.Id)).ToListAsync();
 
         if (validPartitions == null || validPartitions.Count == 0)
@@ -125,7 +125,7 @@ public partial class ReportsController : SydeRo
         var results = await _databaseOperations.QueryDoorConfiguration(db.Database.GetDbConnection(), validPartitions.Select(a => a.Id).ToArray());
 
         var validDoors = await db.Doors.FilterSoftDeleted()
-                        .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.ReadDoors, Permissions.ViewConfiguration)
+                        .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Doors, Permissions.Reporting_Configuration)
                         .Select(e => e.Id).ToListAsync();
 
         var resultsOrdered = results.Where(e => validDoors.Contains(e.DoorId))
@@ -200,7 +200,7 @@ public partial class ReportsController : SydeRo
         return htmlContent;
     }
 
-    [RequiresAccessToAnyPartition(Permissions.ReadAccessEvents)]
+    [RequiresAccessToAnyPartition(Permissions.Reporting_ActionPlans)]
     [HttpGet("/api/Reports/ActionPlanActivity")]
     [LiceningBlockedGetRequestFilter]
     [FeatureGate(VendorFeatureFlags.ActionControlEngine)]
@@ -233,7 +233,7 @@ public partial class ReportsController : SydeRo
     }
 
     [ServiceReturnType(typeof(OkObjectResult))]
-    [RequiresAccessToAnyPartition(Permissions.ReadAccessEvents)]
+    [RequiresAccessToAnyPartition(Permissions.Reporting_ActionPlans)]
     [HttpGet("/api/Reports/ActionPlanActivity/CSV")]
     [LiceningBlockedGetRequestFilter]
     [FeatureGate(VendorFeatureFlags.ActionControlEngine)]
@@ -278,7 +278,7 @@ public partial class ReportsController : SydeRo
     }
 
     [ServiceReturnType(typeof(OkObjectResult))]
-    [RequiresAccessToAnyPartition(Permissions.ReadAccessEvents)]
+    [RequiresAccessToAnyPartition(Permissions.Reporting_ActionPlans)]
     [HttpGet("/api/Reports/ActionPlanActivity/HTML")]
     [LiceningBlockedGetRequestFilter]
     [FeatureGate(VendorFeatureFlags.ActionControlEngine)]

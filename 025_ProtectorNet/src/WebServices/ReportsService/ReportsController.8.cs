@@ -85,7 +85,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
         
         // Gets a output report
-        [RequiresAccessToAnyPartition(Permissions.View_Activity)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_IO)]
         [HttpGet("/api/Reports/OutputActivity")]
         [LiceningBlockedGetRequestFilter]
         public async Task<ActionResult<OutputActivityReportResponse>> OutputActivity(
@@ -119,7 +119,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
         // Gets an output report as a CSV download
         [ServiceReturnType(typeof(OkObjectResult))]
-        [RequiresAccessToAnyPartition(Permissions.View_Activity)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_IO)]
         [HttpGet("/api/Reports/OutputActivity/CSV")]
         [LiceningBlockedGetRequestFilter]
         public async Task<IActionResult> OutputActivityCSV(
@@ -163,7 +163,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
         // Gets an output report as an HTML download
         [ServiceReturnType(typeof(OkObjectResult))]
-        [RequiresAccessToAnyPartition(Permissions.View_Activity)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_IO)]
         [HttpGet("/api/Reports/OutputActivity/HTML")]
         [LiceningBlockedGetRequestFilter]
         public async Task<IActionResult> OutputActivityHTML(
@@ -233,7 +233,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // Soft-deleted sites and panels are excluded before their relay items are collected,
             // so outputs under them are never offered.
             var possibleOutputs = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels)
-                .FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Panels, Permissions.View_Activity)
+                .FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_IO)
                 .SelectMany(p => p.RelayConfigurationItems).Select(a => a.Id).ToListAsync();
 
             // This yields one partition id per relay item the session may view, so the same
@@ -241,7 +241,7 @@ namespace ProtectorNet.WebServices.ReportsService
             var possiblePartitions = await db.Panels.FilterSoftDeleted()
                 .SelectMany(e => e.RelayConfigurationItems)
                 .FilterActorByPermission(session, a => a.ParentPanel.PartitionId,
-                    a => a.Id, Permissions.View_Panels, Permissions.View_Activity).Select(a => a.ParentPanel.PartitionId).ToListAsync();
+                    a => a.Id, Permissions.View_Panels, Permissions.Reporting_IO).Select(a => a.ParentPanel.PartitionId).ToListAsync();
 
             var query = await ReportHelpers.BuildQuery<AccessHistory>(session, _notificationMetadataProcessor, _ruleMetadataManager,
                 partitionIds, db, new ReportOptions(possibleOutputs.Where(a => selectedOutputs.Contains(a)).ToList(),
@@ -310,7 +310,7 @@ namespace ProtectorNet.WebServices.ReportsService
         }
 
         // Gets a input report
-        [RequiresAccessToAnyPartition(Permissions.View_Activity)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_IO)]
         [HttpGet("/api/Reports/InputActivity")]
         [LiceningBlockedGetRequestFilter]
         public async Task<ActionResult<InputActivityReportResponse>> InputActivity(
@@ -343,7 +343,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
         // Gets a input report as a CSV download
         [ServiceReturnType(typeof(OkObjectResult))]
-        [RequiresAccessToAnyPartition(Permissions.View_Activity)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_IO)]
         [HttpGet("/api/Reports/InputActivity/CSV")]
         [LiceningBlockedGetRequestFilter]
         public async Task<IActionResult> InputActivityCSV(
@@ -381,7 +381,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
         // Gets a input report as an HTML download
         [ServiceReturnType(typeof(OkObjectResult))]
-        [RequiresAccessToAnyPartition(Permissions.View_Activity)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_IO)]
         [HttpGet("/api/Reports/InputActivity/HTML")]
         [LiceningBlockedGetRequestFilter]
         public async Task<IActionResult> InputActivityHTML(
