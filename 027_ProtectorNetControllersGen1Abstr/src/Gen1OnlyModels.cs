@@ -8,7 +8,6 @@
  * explicitly, several with Description, LabeledOnPanelAs or MappedToColor attributes for display.
  */
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonActors.CommunicationTypes.Requests;
 using System.ComponentModel;
 using System.Net.Sockets;
 

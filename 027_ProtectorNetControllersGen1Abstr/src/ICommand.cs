@@ -1,4 +1,3 @@
-using ProtectorNet.CommonActors.Devices.Panels.Commands;
 
 namespace ProtectorNet.Controllers.Gen1.Abstract;
 

@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using ProtectorNet.CommonActors.Devices.Panels.Commands;
 
 namespace ProtectorNet.Controllers.Gen1.Abstract;
 

@@ -1,7 +1,4 @@
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonActors.Agents;
-using ProtectorNet.CommonActors.Devices.Panels.Interfaces;
-using ProtectorNet.CommonActors.MessageHelpers;
 
 namespace ProtectorNet.Controllers.Gen1.Abstract;
 

@@ -1,4 +1,3 @@
-using ProtectorNet.CommonActors.Partition;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -13,18 +13,14 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.BiDirectionalLink;
-using ProtectorNet.ByteTable.Backup;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.ASHandler;
-using ProtectorNet.Controllers.Gen1.Async.DataModel;
 using ProtectorNet.Controllers.Gen1.ByteTables;
 using ProtectorNet.Controllers.Gen1.CommServer;
 using ProtectorNet.Controllers.Gen1.Firmware;
-using ProtectorNet.Data.Access.DataModel;
 using ProtectorNet.Database.SQL;
 using ProtectorNet.Holidays;
 using ProtectorNet.Locksets.Schlage.Common;
@@ -42,7 +38,7 @@ using ProtectorNet.UDPFirmwareUpdater.Hex;
 using ProtectorNet.UDPFirmwareUpdater.Server;
 
 namespace ProtectorNet {
-	public static class DIExtensions {
+	public static partial class DIExtensions {
 		public static IServiceCollection AddGen1CommServer(this IServiceCollection serviceCollection, IConfiguration config) {
 			var tcpServerConfig = new TCPServerConfiguration();
 			// Bind copies the values under this section onto the object once, at registration, so

@@ -10,7 +10,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.Utilities.Extensions;
 
 namespace ProtectorNet.BiDirectionalLink;
 

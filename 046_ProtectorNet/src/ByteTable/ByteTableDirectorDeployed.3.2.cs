@@ -1,16 +1,12 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.FeatureManagement.AspNetCore;
-using ProtectorNet.ACE.Abstract.Interfaces;
-using ProtectorNet.APB.Abstract;
 using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.Lockset.Schlage.Common;
-using ProtectorNet.MultiTenant.Abstract.Interfaces;
 using ProtectorNet.StatusManager.Abstract;
-using ProtectorNet.UpdateContext.Abstract;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;

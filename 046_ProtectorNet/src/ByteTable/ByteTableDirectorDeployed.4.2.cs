@@ -14,8 +14,7 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.NCE.ACE;
-using ProtectorNet.PanelChangeTracker.Abstract;
+using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.StatusManager.Abstract;
 using String = System.String;
 

@@ -9,28 +9,20 @@ using System.Threading.Tasks;
 using System.Linq;
 using ProtectorNet.Lang;
 using System.Text.Json;
-using ProtectorNet.Alarm.Enums;
 using ProtectorNet.Controllers;
 using ProtectorNet.Auth;
 using ProtectorNet.Controllers.Gen1.Abstract;
 
 using Microsoft.Extensions.Logging;
 using ProtectorNet.Config;
-using ProtectorNet.RFID.Enum;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.CacheTools;
-using ProtectorNet.CacheTools.Enum;
-using ProtectorNet.Controllers.Server;
 using Microsoft.Extensions.DependencyInjection;
-using ProtectorNet.Database.Accelerators;
-using ProtectorNet.NCE.Abstract;
 using ProtectorNet.MultiTenant;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.Db;
 
-using ProtectorNet.Common;
 using ProtectorNet.CommonActors;
-using ProtectorNet.Client;
 
 // supress the warning about async methods lacking await calls.
 #pragma warning disable CS1998

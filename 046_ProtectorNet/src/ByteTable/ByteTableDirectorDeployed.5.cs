@@ -12,7 +12,7 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.NetworkingHelpers;
+using ProtectorNet.NetworkingHeleprs;
 using ProtectorNet.Notifications.Helpers;
 
 namespace ProtectorNet.ByteTable

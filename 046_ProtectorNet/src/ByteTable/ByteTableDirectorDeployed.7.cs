@@ -3,16 +3,13 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.Db;
-using ProtectorNet.Customers.Gen1;
 using ProtectorNet.Lang;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Panels.Gen1;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Threading.Tasks;
-using ProtectorNet.Realtime.Abstract;
 using ProtectorNet.Controllers.Gen1;
 
 namespace ProtectorNet.ByteTable

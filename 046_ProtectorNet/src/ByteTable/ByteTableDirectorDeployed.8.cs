@@ -13,14 +13,13 @@ using ProtectorNet.Db;
 using ProtectorNet.Notifications;
 using PanelModelHelpers = ProtectorNet.Controllers.Gen1.Abstract.PanelModelHelpers;
 using ProtectorNet.PanelChangeTracker;
-using ProtectorNet.PanelChangeTracker.Abstract;
+using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.Utilities;
 using System.Security.Cryptography;
 using ProtectorNet.Licensing.Abstract;
 using Microsoft.Extensions.DependencyInjection;
-using ProtectorNet.CommonActors.Extensions;
 using ProtectorNet.Controllers.Gen1;
-using ProtectorNet.NetworkingHelpers;
+using ProtectorNet.NetworkingHeleprs;
 
 
 namespace ProtectorNet.ByteTable;

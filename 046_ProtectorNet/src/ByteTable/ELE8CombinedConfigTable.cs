@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel.DataAnnotations;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Helpers;
 using ProtectorNet.CommonActors;
 using ProtectorNet.ByteTools;
 using ProtectorNet.Db;

@@ -1,5 +1,5 @@
 using ProtectorNet.Lang;
-using ProtectorNet.NetworkingHelpers;
+using ProtectorNet.NetworkingHeleprs;
 using System.ComponentModel.DataAnnotations;
 namespace ProtectorNet.ByteTable
 {

@@ -7,7 +7,6 @@
  * GroupIndex. The resulting object is what the device config formatter reads to fill its bank.
  */
 using ProtectorNet.Db;
-using ProtectorNet.Extensions;
 using System.ComponentModel.DataAnnotations;
 
 namespace ProtectorNet.ByteTable

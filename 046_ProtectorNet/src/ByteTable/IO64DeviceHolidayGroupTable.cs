@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using System;
 using ProtectorNet.ByteTools;
 using ProtectorNet.Cameras.Abstract;
-using ProtectorNet.Cameras.Abstract.PanelConfigurationTables;
 using ProtectorNet.Controllers;
-using ProtectorNet.Controllers.Gen1.Lockset.Schlage;
-using ProtectorNet.CustomAttributes;
 using ModelValidator = ProtectorNet.CustomAttributes.ModelValidator;
 using ProtectorNet.Db;
 using System.ComponentModel.DataAnnotations;
@@ -15,7 +12,6 @@ using Newtonsoft.Json;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using validation = ProtectorNet.Lang.Validation;
 using ProtectorNet.Lockset.Schlage.Common;
-using ProtectorNet.Lockset.Schlage.Common.Packets;
 
 namespace ProtectorNet.ByteTable
 {

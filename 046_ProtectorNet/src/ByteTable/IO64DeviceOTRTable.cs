@@ -4,10 +4,7 @@ using System.Data;
 using System;
 using ProtectorNet.ByteTools;
 using ProtectorNet.Cameras.Abstract;
-using ProtectorNet.Cameras.Abstract.PanelConfigurationTables;
 using ProtectorNet.Controllers;
-using ProtectorNet.Controllers.Gen1.Lockset.Schlage;
-using ProtectorNet.CustomAttributes;
 using ModelValidator = ProtectorNet.CustomAttributes.ModelValidator;
 using ProtectorNet.Db;
 using System.ComponentModel.DataAnnotations;
@@ -19,7 +16,6 @@ using RelayOutputOptions = ProtectorNet.Controllers.Gen1.Abstract.RelayOutputOpt
 using RelayOutputOptionsConfigHelper = ProtectorNet.Lockset.Schlage.Common.RelayOutputOptionsConfigHelper;
 using validation = ProtectorNet.Lang.Validation;
 using ProtectorNet.Lockset.Schlage.Common;
-using ProtectorNet.Lockset.Schlage.Common.Packets;
 
 namespace ProtectorNet.ByteTable
 {

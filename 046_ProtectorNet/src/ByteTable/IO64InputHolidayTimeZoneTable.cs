@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using ProtectorNet.ByteTools;
 using ProtectorNet.Controllers;
-using ProtectorNet.CustomAttributes;
 using ModelValidator = ProtectorNet.CustomAttributes.ModelValidator;
 using ProtectorNet.Db;
 using System.ComponentModel.DataAnnotations;
@@ -14,7 +13,6 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 using validation = ProtectorNet.Lang.Validation;
 using InputTimeZoneConfigHelper = ProtectorNet.Lockset.Schlage.Common.InputTimeZoneConfigHelper;
 using ProtectorNet.Lockset.Schlage.Common;
-using ProtectorNet.Lockset.Schlage.Common.Packets;
 
 namespace ProtectorNet.ByteTable
 {

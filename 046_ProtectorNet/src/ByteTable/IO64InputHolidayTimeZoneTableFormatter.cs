@@ -5,9 +5,6 @@ using ProtectorNet.ByteTools;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Cameras.Abstract;
-using ProtectorNet.Cameras.Abstract.PanelConfigurationTables;
-using ProtectorNet.Controllers.Gen1.Lockset.Schlage;
-using ProtectorNet.CustomAttributes;
 using ProtectorNet.Db;
 using ProtectorNet.Utilities;
 

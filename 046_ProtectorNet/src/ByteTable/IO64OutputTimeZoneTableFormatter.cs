@@ -1,8 +1,6 @@
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Abstract.Tables;
 using ProtectorNet.Db;
-using ProtectorNet.Sys;
 using ProtectorNet.DateHelpers;
 using System;
 using System.Collections.Generic;

@@ -10,8 +10,6 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using ProtectorNet.CommonActors;
-using ProtectorNet.ByteTable.TableFormatter;
-using ProtectorNet.Network;
 using ProtectorNet.Db;
 using ProtectorNet.Utilities;
 using ProtectorNet.Licensing;

@@ -7,9 +7,6 @@
  */
 using Microsoft.Extensions.Logging;
 using ProtectorNet.ByteTable;
-using ProtectorNet.Controllers.ByteTables;
-using ProtectorNet.Controllers.Extensions;
-using ProtectorNet.Controllers.Gen1.ByteTables.Panels;
 using System.ComponentModel.DataAnnotations;
 
 namespace ProtectorNet.ByteTable

@@ -4,7 +4,6 @@
  * plain ints, bools and one byte, and the formatter turns them into relay and input bytes.
  * Validation of a single row rests on the attributes alone, since Validate adds no rules.
  */
-using ProtectorNet.Controllers.ByteTables;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Lang;
 using System.ComponentModel.DataAnnotations;

@@ -3,7 +3,6 @@
  * Validate allows at most 16 rows, requires unique Index values and a single PanelId, and then
  * checks each row. AsOrdered sorts rows by Index, so they reach the byte layout in slot order.
  */
-using ProtectorNet.Controllers.ByteTables;
 using System.ComponentModel.DataAnnotations;
 
 namespace ProtectorNet.ByteTable

@@ -6,8 +6,6 @@
  * walking sectors from bank 115 and turning every sector with valid words into a numbered packet.
  */
 using ProtectorNet.Controllers;
-using ProtectorNet.Controllers.Base;
-using ProtectorNet.Controllers.ByteTables;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using System.Diagnostics;

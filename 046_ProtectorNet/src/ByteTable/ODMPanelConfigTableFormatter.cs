@@ -16,7 +16,6 @@ using System.Threading.Tasks;
 using ProtectorNet.ByteTools;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers;
-using ProtectorNet.Controllers.Gen1.ByteTable;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Data.Helpers;
 using ProtectorNet.Db;

@@ -4,7 +4,6 @@ using System.Linq;
 using ProtectorNet.Lang;
 using ProtectorNet.ByteTools;
 using ProtectorNet.DateHelpers;
-using ProtectorNet.Security;
 
 namespace ProtectorNet.ByteTable
 {

@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using ProtectorNet.ByteTools;
 using ProtectorNet.Db;
-using ProtectorNet.Db.ACE;
 using Microsoft.Extensions.Logging;
 using Microsoft.AspNetCore.Http;
 

@@ -11,7 +11,6 @@ using ProtectorNet.Controllers;
 using ProtectorNet.Database;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Abstract;
-using ProtectorNet.MultiTenant.ByteTable;
 using ProtectorNet.Utilities;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.Db.ACE;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Utilities;
 using Microsoft.EntityFrameworkCore.Metadata;

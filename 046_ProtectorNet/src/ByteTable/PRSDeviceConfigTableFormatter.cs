@@ -9,7 +9,6 @@
  */
 using ProtectorNet.ByteTools;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Abstract.C4000.PickAndChoose;
 using ProtectorNet.Controllers;
 using ProtectorNet.Db;
 using System;

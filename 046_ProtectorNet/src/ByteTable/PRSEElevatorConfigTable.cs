@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Abstract.UIModels;
 using ProtectorNet.Lang;
 using ProtectorNet.Utilities;
 

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ProtectorNet.Alarm.Abstract;
-using ProtectorNet.ByteTable.BankSectorWord;
-using ProtectorNet.Common.Entities;
 using ProtectorNet.Controllers;
 using ProtectorNet.Db;
-using ProtectorNet.Lock.Db.Entity;
 
 namespace ProtectorNet.ByteTable
 {

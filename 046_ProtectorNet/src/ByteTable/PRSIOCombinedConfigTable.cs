@@ -14,16 +14,10 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Linq.Expressions;
 using ProtectorNet.ByteTools;
-using ProtectorNet.Common;
-using ProtectorNet.Common.Actors;
-using ProtectorNet.Common.Helpers;
-using ProtectorNet.Common.Panel;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
-using ProtectorNet.Model.Panel;
-using ProtectorNet.Model.Panel.Commands;
 using IPanelModel = ProtectorNet.Controllers.Gen1.Abstract.IPanelModel;
 
 namespace ProtectorNet.ByteTable

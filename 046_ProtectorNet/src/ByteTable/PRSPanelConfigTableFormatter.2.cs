@@ -5,7 +5,6 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Data.Helpers;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Network;
 using ProtectorNet.Licensing;
 using DaylightSavings = ProtectorNet.DateHelpers.DaylightSavings;
 

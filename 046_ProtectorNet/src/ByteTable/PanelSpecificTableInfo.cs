@@ -2,8 +2,6 @@
  * Holds one panel table's path, version and validation results, and reports the table as valid
  * when every result is ValidationResult.Success.
  */
-using ProtectorNet.Controllers.Controllers.Gen1.PanelHealthChecker;
-using ProtectorNet.Controllers.Controllers.Gen1.UserChecker;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;

@@ -2,7 +2,7 @@ using Microsoft.Extensions.Logging;
 using ProtectorNet.Alarm.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.DateHelpers;
-using ProtectorNet.PanelChangeTracker.Abstract;
+using ProtectorNet.PanelChangeTracker;
 using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;

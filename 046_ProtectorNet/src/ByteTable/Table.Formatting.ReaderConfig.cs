@@ -1,4 +1,3 @@
-using ProtectorNet.SCP;
 using ProtectorNet.ByteTools;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -3,7 +3,6 @@ using ProtectorNet.Lang;
 using System.Linq;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
-using ProtectorNet.Model;
 using System;
 using ProtectorNet.Controllers.Gen1.Abstract;
 

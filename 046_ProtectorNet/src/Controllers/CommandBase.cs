@@ -8,7 +8,6 @@
  * order, and a length-prefixed codec turns such values into one byte blob and back.
  */
 using ProtectorNet.ByteTools;
-using ProtectorNet.Common.Panels;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
@@ -29,9 +28,9 @@ namespace ProtectorNet.Controllers
         public abstract uint PanelId { get; set; }
         public abstract bool IsAcknowledgement { get; }
         public abstract bool RequiresReponse { get; }
-        public abstract Gen1.Shared.PanelPacketType? SuccessResponse { get; }
-        public abstract Gen1.Shared.PanelPacketType? FailedResponse { get; }
-        public abstract Gen1.Constants.ServerPacketType PacketType { get; }
+        public abstract PanelPacketType? SuccessResponse { get; }
+        public abstract PanelPacketType? FailedResponse { get; }
+        public abstract ServerPacketType PacketType { get; }
         public abstract bool HasIDByte { get; }
 
         /// <summary>

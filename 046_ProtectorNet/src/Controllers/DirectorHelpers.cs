@@ -3,15 +3,9 @@
  * characters always yields n bytes.
  */
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonActors.Generic.v1;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Commands;
 using ProtectorNet.Controllers.LiveFirmwareUpdate;
 using ProtectorNet.Database;
-using ProtectorNet.Database.Gen1;
-using ProtectorNet.Hardware.Panels;
-using ProtectorNet.Network.TCP.TCPGeneric;
-using static ProtectorNet.CommonActors.ATFActors;
 using ProtectorNet.Controllers.Gen1.Status;
 
 namespace ProtectorNet.Controllers

@@ -31,11 +31,11 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => false;
 
-        public override Gen1.Shared.PanelPacketType? SuccessResponse => null;
+        public override PanelPacketType? SuccessResponse => null;
 
-        public override Gen1.Shared.PanelPacketType? FailedResponse => null;
+        public override PanelPacketType? FailedResponse => null;
 
-        public override Gen1.Constants.ServerPacketType PacketType => Gen1.Constants.ServerPacketType.Error_Ack;
+        public override ServerPacketType PacketType => ServerPacketType.Error_Ack;
 
         public override uint PanelId { get => panelId; set => panelId = value; }
     }

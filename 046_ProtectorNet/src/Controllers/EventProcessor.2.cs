@@ -11,19 +11,16 @@ using System;
 using System.Linq;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.Notifications.Helpers;
-using ProtectorNet.Controllers.Gen1.Notifications;
 using ProtectorNet.Notifications;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Alarm.Abstract;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.ACE;
-using ProtectorNet.APB.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.TaskManager;
 using ProtectorNet.MultiTenant.Abstract;
-using ProtectorNet.Db.Enums;
 using ProtectorNet.Licensing.Abstract;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.ACE.Server;
@@ -35,7 +32,6 @@ using ProtectorNet.Controllers.Gen1.Status.Enums;
 using ProtectorNet.Controllers.Gen1.Status;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Linking.Triggers;
-using ProtectorNet.Controllers.Gen1.Cctv.Milestone.Triggers;
 using ByteTools;
 
 namespace ProtectorNet.Controllers

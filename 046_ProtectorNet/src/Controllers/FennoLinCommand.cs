@@ -44,7 +44,7 @@ namespace ProtectorNet.Controllers
             set => panelId = value;
         }
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.DoorOpenereds;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.FennoLin_Ack;
 
         public override PanelPacketType? FailedResponse => null;
 

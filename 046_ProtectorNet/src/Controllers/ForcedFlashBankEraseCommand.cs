@@ -28,11 +28,11 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override Gen1.Shared.PanelPacketType? SuccessResponse => Gen1.Shared.PanelPacketType.Forced_Flash_Bank_Erase_Response;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.ForcedFlashBankErase_Ack;
 
-        public override Gen1.Shared.PanelPacketType? FailedResponse => null;
+        public override PanelPacketType? FailedResponse => null;
 
-        public override Gen1.Constants.ServerPacketType PacketType => Gen1.Constants.ServerPacketType.ForcedFlashBankErase;
+        public override ServerPacketType PacketType => ServerPacketType.ForcedFlashBankErase;
 
         public override uint PanelId { get => panelId; set => panelId = value; }
     }

@@ -28,11 +28,11 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override Gen1.Shared.PanelPacketType? SuccessResponse => Gen1.Shared.PanelPacketType.Forced_Flash_Chip_Erase_Response;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.ForcedFlashChipErase_Ack;
 
-        public override Gen1.Shared.PanelPacketType? FailedResponse => null;
+        public override PanelPacketType? FailedResponse => null;
 
-        public override Gen1.Constants.ServerPacketType PacketType => Gen1.Constants.ServerPacketType.ForcedFlashChipErase;
+        public override ServerPacketType PacketType => ServerPacketType.ForcedFlashChipErase;
 
         public override uint PanelId { get => panelId; set => panelId = value; }
     }

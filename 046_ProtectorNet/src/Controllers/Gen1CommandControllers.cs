@@ -1,5 +1,4 @@
 using ProtectorNet.ByteTools;
-using ProtectorNet.Common.Validation.Attributes;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using System;
 using System.Collections.Generic;
@@ -22,9 +21,9 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.USER_CONTROL_SUCCESS;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.UserControlCommand_Ack;
 
-        public override PanelPacketType? FailedResponse => PanelPacketType.USER_CONTROL_FAILED;
+        public override PanelPacketType? FailedResponse => PanelPacketType.UserControlCommand_Nack;
 
         public override ServerPacketType PacketType => ServerPacketType.UserControlCommand;
 
@@ -84,7 +83,7 @@ namespace ProtectorNet.Controllers
         /// <summary>
         /// This command has no failure reply. Only PANEL_DATE_TIME completes it.
         /// </summary>
-        public override PanelPacketType? SuccessResponse => PanelPacketType.PANEL_DATE_TIME;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.WhatsYourTime_Ack;
 
         public override PanelPacketType? FailedResponse => null;
         public override ServerPacketType PacketType => ServerPacketType.WhatsYourTime;
@@ -117,7 +116,7 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.PANEL_ID_RESPONSE;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.WhatsYourID_Ack;
 
         public override PanelPacketType? FailedResponse => null;
 
@@ -146,7 +145,7 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.TBL_VERSION_NUMBER_LIST;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.WhatsYourTableVersions_Ack;
 
         public override PanelPacketType? FailedResponse => null;
 
@@ -196,7 +195,7 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.CHIPCFG_DATA_PACKET;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.WhatsYourDoorSecurityLevels_Ack;
 
         public override PanelPacketType? FailedResponse => null;
 

@@ -38,11 +38,11 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override Gen1.Shared.PanelPacketType? SuccessResponse => Gen1.Shared.PanelPacketType.Heres_Your_New_Door_Security_Levels_Response;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.HeresYourNewDoorSecurityLevels_Ack;
 
-        public override Gen1.Shared.PanelPacketType? FailedResponse => null;
+        public override PanelPacketType? FailedResponse => null;
 
-        public override Gen1.Constants.ServerPacketType PacketType => Gen1.Constants.ServerPacketType.HeresYourNewDoorSecurityLevels;
+        public override ServerPacketType PacketType => ServerPacketType.HeresYourNewDoorSecurityLevels;
 
         public override uint PanelId { get => panelId; set => panelId = value; }
 

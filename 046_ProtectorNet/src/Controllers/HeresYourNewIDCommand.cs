@@ -37,11 +37,11 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override Gen1.Shared.PanelPacketType? SuccessResponse => Gen1.Shared.PanelPacketType.Heres_Your_New_ID_Response;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.HeresYourNewID_Ack;
 
-        public override Gen1.Shared.PanelPacketType? FailedResponse => null;
+        public override PanelPacketType? FailedResponse => null;
 
-        public override Gen1.Constants.ServerPacketType PacketType => Gen1.Constants.ServerPacketType.HeresYourNewID;
+        public override ServerPacketType PacketType => ServerPacketType.HeresYourNewID;
 
         public override uint PanelId { get => panelId; set => panelId = value; }
 

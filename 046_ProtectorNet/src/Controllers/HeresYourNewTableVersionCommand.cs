@@ -19,11 +19,11 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override Gen1.Shared.PanelPacketType? SuccessResponse => Gen1.Shared.PanelPacketType.Heres_Your_New_Table_Version_Response;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.HeresYourNewTableVersions_Ack;
 
-        public override Gen1.Shared.PanelPacketType? FailedResponse => null;
+        public override PanelPacketType? FailedResponse => null;
 
-        public override Gen1.Constants.ServerPacketType PacketType => Gen1.Constants.ServerPacketType.HeresYourNewTableVersions;
+        public override ServerPacketType PacketType => ServerPacketType.HeresYourNewTableVersions;
 
         public override uint PanelId { get; set; }
 

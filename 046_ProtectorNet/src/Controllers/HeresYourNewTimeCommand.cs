@@ -93,11 +93,11 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override Gen1.Shared.PanelPacketType? SuccessResponse => Gen1.Shared.PanelPacketType.Heres_Your_New_Time_Response;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.HeresYourNewTime_Ack;
 
-        public override Gen1.Shared.PanelPacketType? FailedResponse => null;
+        public override PanelPacketType? FailedResponse => null;
 
-        public override Gen1.Constants.ServerPacketType PacketType => Gen1.Constants.ServerPacketType.HeresYourNewTime;
+        public override ServerPacketType PacketType => ServerPacketType.HeresYourNewTime;
 
         public override uint PanelId { get => panelId; set => panelId = value; }
 

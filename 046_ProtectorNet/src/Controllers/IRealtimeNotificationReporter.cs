@@ -4,7 +4,6 @@
  * update progress, lock and credential status, and raw card reads. Every member returns a Task
  * except HasConnections, which answers synchronously for one tenant.
  */
-using ProtectorNet.Db.Enums;
 using System.Collections.Generic;
 
 namespace ProtectorNet.Controllers;

@@ -7,14 +7,9 @@
 using Microsoft.Extensions.Logging;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Commands;
-using ProtectorNet.Controllers.Gen1.Commands.Access;
-using ProtectorNet.Controllers.Gen1.Commands.System;
 using ProtectorNet.Controllers.Gen1.Status;
-using ProtectorNet.Network.TCP.TCPGeneric;
 using System.Collections.Concurrent;
 
-using static ProtectorNet.CommonActors.ATFActors;
 
 namespace ProtectorNet.Controllers
 {

@@ -49,9 +49,9 @@ namespace ProtectorNet.Controllers
 
 		public override bool RequiresReponse => true;
 
-		public override PanelPacketType? SuccessResponse => PanelPacketType.LiveFirmwareUpdateOkay;
+		public override PanelPacketType? SuccessResponse => PanelPacketType.LiveUpdateCommand_Ack;
 
-		public override PanelPacketType? FailedResponse => PanelPacketType.LiveFirmwareUpdateFail;
+		public override PanelPacketType? FailedResponse => PanelPacketType.LiveUpdateCommand_Nack;
 
 
 		public override ServerPacketType PacketType { get => ServerPacketType.LiveUpdateCommand; }

@@ -1,5 +1,4 @@
 using ProtectorNet.ByteTools;
-using ProtectorNet.ByteTools.Helpers;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using System;
 using System.Collections.Generic;

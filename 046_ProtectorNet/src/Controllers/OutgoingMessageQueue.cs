@@ -13,7 +13,6 @@ namespace ProtectorNet.Controllers
 
     using ProtectorNet.CommonActors;
     using ProtectorNet.DateHelpers;
-    using ProtectorNet.NetworkingHelpers;
     using ProtectorNet.Utilities;
     using System;
     using System.Collections.Concurrent;

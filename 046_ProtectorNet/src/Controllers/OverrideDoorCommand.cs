@@ -356,7 +356,7 @@ namespace ProtectorNet.Controllers
         {
             get
             {
-                return PanelPacketType.OverrideDoorTzSuccess2;
+                return PanelPacketType.OverrideDoorTzMode2_Ack;
             }
         }
         public override PanelPacketType? FailedResponse
@@ -459,14 +459,14 @@ namespace ProtectorNet.Controllers
         {
             get
             {
-                return PanelPacketType.OverrideDoorTzSuccess;
+                return PanelPacketType.OverrideDoorTzMode_Ack;
             }
         }
         public override PanelPacketType? FailedResponse
         {
             get
             {
-                return PanelPacketType.OverrideDoorTzFailed;
+                return PanelPacketType.OverrideDoorTzMode_Nack;
             }
         }
         public override Byte CommandIdentifier

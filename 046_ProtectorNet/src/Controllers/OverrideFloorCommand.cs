@@ -79,7 +79,7 @@ namespace ProtectorNet.Controllers
         {
             get
             {
-                return PanelPacketType.OverrideFloorTzSuccess;
+                return PanelPacketType.OverrideFloorTzMode_Ack;
             }
         }
         public override PanelPacketType? FailedResponse

@@ -45,7 +45,7 @@ namespace ProtectorNet.Controllers
 		{
 			get
 			{
-				return PanelPacketType.OverrideInput2Success;
+				return PanelPacketType.OverrideInputTzMode2_Ack;
 			}
 		}
 		public override PanelPacketType? FailedResponse

@@ -58,7 +58,7 @@ namespace ProtectorNet.Controllers
 		{
 			get
 			{
-				return PanelPacketType.OverrideRelay2Success;
+				return PanelPacketType.OverrideRelay2_Ack;
 			}
 		}
 		public override PanelPacketType? FailedResponse

@@ -77,7 +77,7 @@ namespace ProtectorNet.Controllers
 		{
 			get
 			{
-				return PanelPacketType.OverrideDoorTzSuccess;
+				return PanelPacketType.OverrideOneDoorTzMode_Ack;
 			}
 		}
 		public override PanelPacketType? FailedResponse

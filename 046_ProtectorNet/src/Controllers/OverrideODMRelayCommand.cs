@@ -59,7 +59,7 @@ namespace ProtectorNet.Controllers
 		{
 			get
 			{
-				return PanelPacketType.OverrideRelaySuccess;
+				return PanelPacketType.OverrideOneRelay_Ack;
 			}
 		}
 		public override PanelPacketType? FailedResponse

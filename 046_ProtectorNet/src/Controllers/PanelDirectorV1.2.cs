@@ -17,13 +17,11 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Notifications;
 using ProtectorNet.NCE;
-using ProtectorNet.APB.Abstract;
 using ProtectorNet.Controllers.LiveFirmwareUpdate;
 using ProtectorNet.Database;
-using ProtectorNet.Db.Enums;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.StatusManager.Abstract.Enums;
-using ProtectorNet.NetworkingHelpers;
+using ProtectorNet.NetworkingHeleprs;
 using ProtectorNet.Linking.Triggers;
 
 namespace ProtectorNet.Controllers

@@ -9,17 +9,11 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonActors.Detail;
-using ProtectorNet.CommonActors.Generic.v1;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Commands;
 using ProtectorNet.Controllers.Gen1.Status;
 using ProtectorNet.Controllers.LiveFirmwareUpdate;
 using ProtectorNet.Database;
-using ProtectorNet.Hardware.Panels;
-using ProtectorNet.Network.TCP.TCPGeneric;
 using System.Net.Sockets;
-using static ProtectorNet.CommonActors.ATFActors;
 
 namespace ProtectorNet.Controllers
 {

@@ -4,9 +4,7 @@
  * The timer stops itself once the session is inactive or a send throws. ForceRefresh sends the
  * same request at once without changing the schedule.
  */
-using ProtectorNet.CommonActors.Generic.v1;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Commands;
 
 namespace ProtectorNet.Controllers
 {

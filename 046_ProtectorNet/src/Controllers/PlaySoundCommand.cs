@@ -55,7 +55,7 @@ namespace ProtectorNet.Controllers
         {
             get
             {
-                return PanelPacketType.GeneralCommandSuccess;
+                return PanelPacketType.GeneralCommand_Ack;
             }
         }
         public override PanelPacketType? FailedResponse

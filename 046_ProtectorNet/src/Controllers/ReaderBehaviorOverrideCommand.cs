@@ -102,7 +102,7 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.Access_Grant;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.GeneralCommand_Ack;
 
         public override PanelPacketType? FailedResponse => null;
 

@@ -76,7 +76,7 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.Open_Relay_Ack;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.RelayCommand_Ack;
 
         public override PanelPacketType? FailedResponse => null;
 

@@ -54,7 +54,7 @@ namespace ProtectorNet.Controllers
         public override ServerPacketType PacketType => ServerPacketType.OverrideFloorTzMode;
 
         public override uint PanelId { get => panelId; set => panelId = value; }
-        public override PanelPacketType? SuccessResponse => PanelPacketType.OverrideFloorTZModeAck;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.OverrideFloorTzMode_Ack;
         public override PanelPacketType? FailedResponse => null;
 
         public override byte CommandIdentifier => (byte)PacketType;

@@ -40,7 +40,7 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.OverrideRelay2Ack;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.OverrideRelay2_Ack;
 
         public override PanelPacketType? FailedResponse => null;
 

@@ -24,9 +24,9 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.USER_FLOOR_DATABASE_SAVED;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashUserFloorTable_Ack;
 
-        public override PanelPacketType? FailedResponse => PanelPacketType.USER_FLOOR_DATABASE_SAVE_FAILED;
+        public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashUserFloorTable_Nack;
 
         public override ServerPacketType PacketType => ServerPacketType.UpdateFlashUserFloorTable;
 
@@ -55,9 +55,9 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.USER_HG_DATABASE_SAVED;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashUserHgTable_Ack;
 
-        public override PanelPacketType? FailedResponse => PanelPacketType.USER_HG_DATABASE_SAVE_FAILED;
+        public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashUserHgTable_Nack;
 
         /// <summary>
         /// The packet type decides both the wire identifier and, through CommandIdentifier, the
@@ -90,9 +90,9 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.USER_HTZ_DATABASE_SAVED;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashUserHtzTable_Ack;
 
-        public override PanelPacketType? FailedResponse => PanelPacketType.USER_HTZ_DATABASE_SAVE_FAILED;
+        public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashUserHtzTable_Nack;
 
         public override ServerPacketType PacketType => ServerPacketType.UpdateFlashUserHtzTable;
 
@@ -120,9 +120,9 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.USER_TZ_DATABASE_SAVED;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashUserTzTable_Ack;
 
-        public override PanelPacketType? FailedResponse => PanelPacketType.USER_TZ_DATABASE_SAVE_FAILED;
+        public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashUserTzTable_Nack;
 
         public override ServerPacketType PacketType => ServerPacketType.UpdateFlashUserTzTable;
 
@@ -157,9 +157,9 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.IO_OUTPUT_SAVED;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashOutputTzTable_Ack;
 
-        public override PanelPacketType? FailedResponse => PanelPacketType.IO_OUTPUT_SAVED_FAILED;
+        public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashOutputTzTable_Nack;
 
         public override ServerPacketType PacketType => ServerPacketType.UpdateFlashOutputTzTable;
 
@@ -186,9 +186,9 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.READER_CFG_SAVED;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashReaderCfgTable_Ack;
 
-        public override PanelPacketType? FailedResponse => PanelPacketType.READER_CFG_SAVED_FAIL;
+        public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashReaderCfgTable_Nack;
 
         public override ServerPacketType PacketType => ServerPacketType.UpdateFlashReaderCfgTable;
 
@@ -215,9 +215,9 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.PANEL_CONFIG_SAVED; // Successfully updated the table
+        public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashPanelCfgTable_Ack; // Successfully updated the table
 
-        public override PanelPacketType? FailedResponse => PanelPacketType.PANEL_CONFIG_SAVED_FAIL; //Failed to update the table
+        public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashPanelCfgTable_Nack; //Failed to update the table
 
         public override ServerPacketType PacketType => ServerPacketType.UpdateFlashPanelCfgTable;
 
@@ -244,9 +244,9 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.ACTION_CFG_BUNDLE_SAVED;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashActionCfgBundleTable_Ack;
 
-        public override PanelPacketType? FailedResponse => PanelPacketType.ACTION_CFG_BUNDLE_SAVE_FAILED;
+        public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashActionCfgBundleTable_Nack;
 
         public override ServerPacketType PacketType => ServerPacketType.UpdateFlashActionCfgBundleTable;
 

@@ -1,5 +1,4 @@
 using ProtectorNet.Config;
-using ProtectorNet.CustomerContextModel.Queries;
 using ProtectorNet.Database.SQL;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant;

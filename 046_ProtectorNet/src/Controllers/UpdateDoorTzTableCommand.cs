@@ -23,7 +23,7 @@ namespace ProtectorNet.Controllers
 		public override bool IsAcknowledgement => false;
 		public override bool RequiresReponse => true;
 		public override PanelPacketType? SuccessResponse => PanelPacketType.DoorTZDataSuccess; 
-		public override PanelPacketType? FailedResponse => PanelPacketType.DoorTZDataFail; 
+		public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashDoorTzTable_Nack; 
 		public override ServerPacketType PacketType => ServerPacketType.UpdateFlashDoorTzTable;
 
 		public override uint PanelId

@@ -21,8 +21,8 @@ namespace ProtectorNet.Controllers
 		public override byte CommandIdentifier => (byte)PacketType;
 		public override bool IsAcknowledgement => false;
 		public override bool RequiresReponse => true;
-		public override PanelPacketType? SuccessResponse => PanelPacketType.Elevator_DeviceHGTableSuccess; // (110)
-		public override PanelPacketType? FailedResponse => PanelPacketType.Elevator_DeviceHGTableFailed; // (111)
+		public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashDeviceHgTable_Ack; // (110)
+		public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashDeviceHgTable_Nack; // (111)
 		public override ServerPacketType PacketType => ServerPacketType.UpdateFlashDeviceHgTable;
 		public override uint PanelId
 		{

@@ -22,8 +22,8 @@ namespace ProtectorNet.Controllers
 		public override byte CommandIdentifier => (byte)PacketType;
 		public override bool IsAcknowledgement => false;
 		public override bool RequiresReponse => true;
-		public override PanelPacketType? SuccessResponse => PanelPacketType.Elevator_HtzDataSuccess; // 112
-		public override PanelPacketType? FailedResponse => PanelPacketType.Elevator_HtzDataFailed; // 113
+		public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashFloorHtzTable_Ack; // 112
+		public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashFloorHtzTable_Nack; // 113
 		public override ServerPacketType PacketType => ServerPacketType.UpdateFlashFloorHtzTable;
 		public override uint PanelId
 		{

@@ -23,8 +23,8 @@ namespace ProtectorNet.Controllers
 		public override byte CommandIdentifier => (byte)PacketType;
 		public override bool IsAcknowledgement => false;
 		public override bool RequiresReponse => true;
-		public override PanelPacketType? SuccessResponse => PanelPacketType.Elevator_TzDataSuccess; // (108)
-		public override PanelPacketType? FailedResponse => PanelPacketType.DoorTZDataFail; // (93)
+		public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashFloorTzTable_Ack; // (108)
+		public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashDoorTzTable_Nack; // (93)
 		public override ServerPacketType PacketType => ServerPacketType.UpdateFlashDoorTzTable;
 		public override uint PanelId
 		{

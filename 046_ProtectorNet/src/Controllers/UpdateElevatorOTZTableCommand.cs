@@ -22,8 +22,8 @@ namespace ProtectorNet.Controllers
 		public override byte CommandIdentifier => (byte)PacketType;
 		public override bool IsAcknowledgement => false;
 		public override bool RequiresReponse => true;
-		public override PanelPacketType? SuccessResponse => PanelPacketType.Elevator_OtzDataSuccess; // (114)
-		public override PanelPacketType? FailedResponse => PanelPacketType.Elevator_OtzDataFailed; // (115)
+		public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashElevatorOtzTable_Ack; // (114)
+		public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashElevatorOtzTable_Nack; // (115)
 		public override ServerPacketType PacketType => ServerPacketType.UpdateFlashElevatorOtzTable;
 		public override uint PanelId
 		{

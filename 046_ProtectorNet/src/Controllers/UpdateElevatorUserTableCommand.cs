@@ -22,8 +22,8 @@ namespace ProtectorNet.Controllers
 		public override byte CommandIdentifier => (byte)PacketType;
 		public override bool IsAcknowledgement => false;
 		public override bool RequiresReponse => true;
-		public override PanelPacketType? SuccessResponse => PanelPacketType.DoorUserTableSuccess;
-		public override PanelPacketType? FailedResponse => PanelPacketType.DoorUserTableFailed;
+		public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashUserTable_Ack;
+		public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashUserTable_Nack;
 		public override ServerPacketType PacketType => ServerPacketType.UpdateFlashUserTable;
 		public override uint PanelId
 		{

@@ -18,7 +18,7 @@ namespace ProtectorNet.Controllers
 		 
 		public override bool RequiresReponse => true;
 
-		public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFirmwareReady;
+		public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFirmware_Ack;
 
 		public override PanelPacketType? FailedResponse => null;
 		public override ServerPacketType PacketType => ServerPacketType.UpdateFirmware;

@@ -23,8 +23,8 @@ namespace ProtectorNet.Controllers
 		public override byte CommandIdentifier => (byte)PacketType;
 		public override bool IsAcknowledgement => false;
 		public override bool RequiresReponse => true;
-		public override PanelPacketType? SuccessResponse => PanelPacketType.IOHwConfigTableSuccess; //102
-		public override PanelPacketType? FailedResponse => PanelPacketType.IOHwConfigTableFailed; // 103
+		public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashIOCfgTable_Ack; //102
+		public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashIOCfgTable_Nack; // 103
 		public override ServerPacketType PacketType => ServerPacketType.UpdateFlashIOCfgTable;
 		public override uint PanelId
 		{

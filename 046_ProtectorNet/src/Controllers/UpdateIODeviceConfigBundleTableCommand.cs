@@ -22,8 +22,8 @@ namespace ProtectorNet.Controllers
 		public override byte CommandIdentifier => (byte)PacketType;		
 		public override bool IsAcknowledgement => false;
 		public override bool RequiresReponse => true;		
-		public override PanelPacketType? SuccessResponse => PanelPacketType.Elevator_DeviceCfgBundleTableSuccess; // (106) 
-		public override PanelPacketType? FailedResponse => PanelPacketType.Elevator_DeviceCfgBundleTableFailed; // (107)
+		public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashDeviceCfgBundleTable_Ack; // (106) 
+		public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashDeviceCfgBundleTable_Nack; // (107)
 		public override ServerPacketType PacketType => ServerPacketType.UpdateFlashDeviceCfgBundleTable;
 		public override uint PanelId
 		{

@@ -22,8 +22,8 @@ namespace ProtectorNet.Controllers
 		public override byte CommandIdentifier => (byte)PacketType;
 		public override bool IsAcknowledgement => false;
 		public override bool RequiresReponse => true;
-		public override PanelPacketType? SuccessResponse => PanelPacketType.IOInputHTzDataSuccess; // (118)
-		public override PanelPacketType? FailedResponse => PanelPacketType.IOInputHTzDataFail; // (119)
+		public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashInputHtzTable_Ack; // (118)
+		public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashInputHtzTable_Nack; // (119)
 		public override ServerPacketType PacketType => ServerPacketType.UpdateFlashInputHtzTable;
 		public override uint PanelId
 		{

@@ -21,8 +21,8 @@ namespace ProtectorNet.Controllers
 		public override byte CommandIdentifier => (byte)PacketType;
 		public override bool IsAcknowledgement => false;
 		public override bool RequiresReponse => true;
-		public override PanelPacketType? SuccessResponse => PanelPacketType.IOInputTZDataSuccess; // 116
-		public override PanelPacketType? FailedResponse => PanelPacketType.IOInputTZDataFail; // 117
+		public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashInputTzTable_Ack; // 116
+		public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashInputTzTable_Nack; // 117
 		public override ServerPacketType PacketType => ServerPacketType.UpdateFlashInputTzTable;
 		public override uint PanelId
 		{

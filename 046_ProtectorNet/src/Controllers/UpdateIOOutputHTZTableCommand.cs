@@ -22,8 +22,8 @@ namespace ProtectorNet.Controllers
 		public override byte CommandIdentifier => (byte)PacketType;
 		public override bool IsAcknowledgement => false;
 		public override bool RequiresReponse => true;
-		public override PanelPacketType? SuccessResponse => PanelPacketType.IOOutputHTzDataSuccess; // 122
-		public override PanelPacketType? FailedResponse => PanelPacketType.IOOutputHTzDataFail; // 123
+		public override PanelPacketType? SuccessResponse => PanelPacketType.UpdateFlashOutputHtzTable_Ack; // 122
+		public override PanelPacketType? FailedResponse => PanelPacketType.UpdateFlashOutputHtzTable_Nack; // 123
 		public override ServerPacketType PacketType => ServerPacketType.UpdateFlashOutputHtzTable;
 		public override uint PanelId
 		{

@@ -25,7 +25,7 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.PanelTellsBootloaderVersion;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.WhatsYourBootloaderVersion_Ack;
 
         public override PanelPacketType? FailedResponse => null;
 

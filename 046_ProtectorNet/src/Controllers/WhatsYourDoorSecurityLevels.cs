@@ -20,7 +20,7 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.PanelTellsDoorSecurityLevels;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.WhatsYourDoorSecurityLevels_Ack;
 
         /// <summary>
         /// A null failure response means that only the success packet type is tied to this request.

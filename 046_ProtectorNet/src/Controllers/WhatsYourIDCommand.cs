@@ -24,7 +24,7 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.PanelTellsID;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.WhatsYourID_Ack;
 
         public override PanelPacketType? FailedResponse => null;
 

@@ -41,7 +41,7 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.PanelTellsTableVersions;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.WhatsYourTableVersions_Ack;
 
         public override PanelPacketType? FailedResponse => null;
 

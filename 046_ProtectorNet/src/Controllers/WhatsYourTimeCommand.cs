@@ -17,7 +17,7 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.PanelTellsTime;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.WhatsYourTime_Ack;
 
         public override PanelPacketType? FailedResponse => null;
 

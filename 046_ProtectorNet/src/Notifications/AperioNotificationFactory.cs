@@ -1,4 +1,3 @@
-using ProtectorNet.CommonActors.Notifications;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.DateHelpers;

@@ -11,16 +11,13 @@ using Microsoft.Extensions.Logging;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Controllers.Gen1.Firmware;
 using ProtectorNet.Db;
-using ProtectorNet.Helpers;
 using ProtectorNet.Notifications;
 using System;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonFirmware;
 using ProtectorNet.ByteTools;
-using ProtectorNet.Controllers.Taskers;
 
 namespace ProtectorNet.Controllers.LiveFirmwareUpdate
 {

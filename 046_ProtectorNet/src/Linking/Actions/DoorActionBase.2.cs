@@ -1,7 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.ACE.ActionVariables;
-using ProtectorNet.ACE.Optional.Abstract;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.Lang;
 using System;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.ACE.ActionVariables;
-using ProtectorNet.ACE.Resolvers;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Controllers.Gen1.Status;
 using ProtectorNet.Db;

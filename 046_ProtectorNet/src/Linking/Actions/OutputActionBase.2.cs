@@ -4,8 +4,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.ACE.Abstract;
-using ProtectorNet.ACE.Exception;
-using ProtectorNet.ACE.Resolvers.LabelResolvers;
 using ProtectorNet.Db;
 using ProtectorNet.Controllers;
 using ProtectorNet.ACE.ActionVariables;

@@ -16,7 +16,6 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.Linking.PanelCommunicator;
-using ProtectorNet.Locksets.SolriRex.Common.DTO;
 using ProtectorNet.Locksets.Schlage.Common;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Controllers;
-using ProtectorNet.Linking.Triggers.DTOs;
 using System;
 
 namespace ProtectorNet.Linking.Actions

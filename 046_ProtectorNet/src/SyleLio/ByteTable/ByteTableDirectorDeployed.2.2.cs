@@ -7,18 +7,14 @@ using Microsoft.Extensions.Logging;
 using Parsec.Libs.Exceptions;
 using Parsec.Panels.Abstract;
 using ProtectorNet.ACE.DataManager;
-using ProtectorNet.Common.Abstract.Features.GeneralFeatures;
-using ProtectorNet.Common.Abstract.SQL;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Gen1.Controllers.ElevatorTables;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.PanelChangeTracker.Abstract;
+using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.StatusManager.Abstract;
-using ProtectorNet.Utilities.TimeHelpers;
 
 namespace ProtectorNet.ByteTable;
 

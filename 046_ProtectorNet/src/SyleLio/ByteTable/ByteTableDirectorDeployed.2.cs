@@ -16,7 +16,6 @@ using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Controllers.Gen1.ByteTables;
 using ProtectorNet.Controllers.Gen1.ByteTables.PRS;
-using ProtectorNet.Controllers.Gen1.ByteTables.PRSD;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using System;

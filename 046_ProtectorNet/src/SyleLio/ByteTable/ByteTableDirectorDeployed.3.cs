@@ -12,16 +12,13 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using ProtectorNet.ByteTools;
-using ProtectorNet.ByteTools.AT;
 using ProtectorNet.Config;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.StatusReporters;
 using ProtectorNet.Utilities;
-using ProtectorNet.Utilities.Accessors.Cache;
 
 namespace ProtectorNet.ByteTable;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ProtectorNet.Controllers;
-using ProtectorNet.Database.Models;
 using ProtectorNet.Db;
 
 namespace ProtectorNet.ByteTable

@@ -4,7 +4,6 @@ using System.Linq;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.Controllers;
 using ProtectorNet.DateHelpers;
-using ProtectorNet.IO64;
 using ProtectorNet.MultiTenant.Abstract;
 
 namespace ProtectorNet.ByteTable

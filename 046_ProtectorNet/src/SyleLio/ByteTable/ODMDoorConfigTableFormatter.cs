@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.TableWriting;
 using ProtectorNet.ByteTools;
 
 namespace ProtectorNet.ByteTable

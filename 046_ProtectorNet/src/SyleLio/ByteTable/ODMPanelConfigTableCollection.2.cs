@@ -1,7 +1,6 @@
 using System.Linq;
 using System.ComponentModel.DataAnnotations;
 using System.Collections.Generic;
-using ProtectorNet.CommonActors.Gen1.TypeConverters;
 
 namespace ProtectorNet.ByteTable
 {

@@ -11,9 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ProtectorNet.Controllers;
-using ProtectorNet.IDataTools;
 using ProtectorNet.Db;
-using ProtectorNet.DataTypes;
 using ProtectorNet.DateHelpers;
 
 namespace ProtectorNet.ByteTable

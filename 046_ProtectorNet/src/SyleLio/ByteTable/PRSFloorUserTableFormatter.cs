@@ -8,11 +8,9 @@
  * sector. All of this lives in instance fields, so the order is: construct, call PopulateDataArray
  * once, then call GetTablePackets.
  */
-using ProtectorNet.Common.CompilationConstants;
 using ProtectorNet.Controllers;
 using ProtectorNet.Database;
 using ProtectorNet.Db;
-using ProtectorNet.Utils;
 
 namespace ProtectorNet.ByteTable
 {

@@ -8,11 +8,7 @@ using Dapper;
 using ProtectorNet.ACE.DataManager;
 using ProtectorNet.ByteTable;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.CustomType;
-using ProtectorNet.Database.SQL.Abstract;
-using ProtectorNet.Database.Tables.SQL;
 using ProtectorNet.Lang;
-using ProtectorNet.Utilities.Linq;
 
 namespace ProtectorNet.ByteTable;
 

@@ -1,10 +1,8 @@
 using Microsoft.Extensions.Logging;
-using ProtectorNet.ACE.DataManager.Helpers;
 using ProtectorNet.ByteTools;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Controllers.Gen1;
-using ProtectorNet.Utilities.OperationResults;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.ACE.ActionVariables;
-using ProtectorNet.LoggingHelpers;
 using ProtectorNet.Linking.PanelCommunicator;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Lang;

@@ -15,8 +15,6 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Controllers.Gen1.CommServer.Commands;
 using ProtectorNet.Database.SQL;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Helpers;
-using ProtectorNet.Db.Security;
 using ProtectorNet.MultiTenant.Database;
 using System.Collections.Concurrent;
 

@@ -2,7 +2,6 @@
  * Converts a time span's hour and minute fields into a count of minutes since midnight.
  */
 using ProtectorNet.ByteTable;
-using ProtectorNet.ByteTable.Interfaces;
 using ProtectorNet.ByteTools;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;

@@ -9,7 +9,6 @@ using System.Linq;
 using ProtectorNet.ByteTable;
 using ProtectorNet.Db;
 using ProtectorNet.Licensing.Abstract;
-using ProtectorNet.Licensing.TierInfo;
 
 namespace ProtectorNet.Controllers.Gen1.ByteTables.ODM
 {

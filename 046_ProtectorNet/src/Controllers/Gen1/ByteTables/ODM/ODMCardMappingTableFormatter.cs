@@ -10,11 +10,8 @@ using System.Linq;
 using System.IO;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using ProtectorNet.Base;
 using ProtectorNet.ByteTools;
 using ProtectorNet.ByteTable;
-using ProtectorNet.ByteTable.Interfaces;
-using ProtectorNet.Db.Enums;
 using Enums = ProtectorNet.Db;
 using ProtectorNet.Db;
 

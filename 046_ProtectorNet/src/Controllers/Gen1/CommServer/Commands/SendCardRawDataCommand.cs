@@ -3,7 +3,6 @@
  * reply types expected for success and for failure.
  */
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.CommServer.Commands.Base;
 using System.Collections.Generic;
 
 namespace ProtectorNet.Controllers.Gen1.CommServer.Commands
@@ -17,8 +16,8 @@ namespace ProtectorNet.Controllers.Gen1.CommServer.Commands
         public override byte CommandIdentifier => (byte)PacketType;
         public override bool IsAcknowledgement => false;
         public override bool RequiresReponse => true;
-        public override PanelPacketType? SuccessResponse => PanelPacketType.ReplyMessage;
-        public override PanelPacketType? FailedResponse => PanelPacketType.UnKnown;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.GeneralCommand_Ack;
+        public override PanelPacketType? FailedResponse => PanelPacketType.GeneralCommand_Nack;
         public override ServerPacketType PacketType => ServerPacketType.GeneralCommand;
 
         public override uint PanelId { get; set; }

@@ -46,8 +46,8 @@ namespace ProtectorNet.Controllers.Gen1.CommServer.Commands
         /// The success and failure response types are passed into the TablePacket built in
         /// GetPayloadData, together with the payload.
         /// </summary>
-        public override PanelPacketType? SuccessResponse => PanelPacketType.UserControlSuccess;
-        public override PanelPacketType? FailedResponse => PanelPacketType.UserControlFailed;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.UserControlCommand_Ack;
+        public override PanelPacketType? FailedResponse => PanelPacketType.UserControlCommand_Nack;
         public override ServerPacketType PacketType => ServerPacketType.UserControlCommand;
         public override uint PanelId { get => panelId; set => panelId = value; }
 

@@ -20,9 +20,9 @@ namespace ProtectorNet.Controllers.Gen1.CommServer.Commands
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.UserControlCommandSuccess;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.UserControlCommand_Ack;
 
-        public override PanelPacketType? FailedResponse => PanelPacketType.UserControlCommandFail;
+        public override PanelPacketType? FailedResponse => PanelPacketType.UserControlCommand_Nack;
 
         public override ServerPacketType PacketType => ServerPacketType.UserControlCommand;
 

@@ -1,4 +1,3 @@
-using ProtectorNet.CommonActors.Enums;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Controllers.Gen1.Status;
 using ProtectorNet.Controllers.Gen1.Status.Enums;

@@ -3,7 +3,6 @@ using ProtectorNet.DateHelpers;
 using ProtectorNet.StatusManager.Abstract.Enums;
 using System.Runtime.Serialization;
 using System;
-using ProtectorNet.CommonActors.Enums;
 using ProtectorNet.Controllers.Gen1.Status.Enums;
 
 namespace ProtectorNet.Controllers.Gen1.Status
