@@ -3,7 +3,7 @@ using ProtectorNet.DateHelpers;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         /// <summary>
         /// Registers the clock, calculator and format strings as singletons; none of them holds

@@ -7,7 +7,7 @@ using ProtectorNet.DateHelpers;
 
 namespace ProtectorNet;
 
-public static class DIExtensions
+public static partial class DIExtensions
 {
     public static IServiceCollection AddLocalTimeProvider(this IServiceCollection services)
     {

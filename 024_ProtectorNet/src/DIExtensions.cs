@@ -13,7 +13,7 @@ using ProtectorNet.Cameras.Analytics;
 
 namespace ProtectorNet;
 
-public static class DIExtensions
+public static partial class DIExtensions
 {
     public static IServiceCollection AddCameraAnalytics(this IServiceCollection services)
     {

@@ -13,7 +13,7 @@ namespace ProtectorNet
 	/// <summary>
 	/// Wiring for the in-process task manager: registration, start-up and the built-in upkeep jobs.
 	/// </summary>
-	public static class DIExtensions
+	public static partial class DIExtensions
 	{
 		/// <summary>
 		/// Registers a single LocalTaskManager for the whole process, so every caller shares the

@@ -17,7 +17,7 @@ using ProtectorNet.TaskManager;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         public static IServiceCollection AddLocalTaskManager(this IServiceCollection services)
         {

@@ -57,6 +57,9 @@ namespace ProtectorNet.App.Deployed
             _config.Bind("Email", emailOptions);
             services.AddSingleton(emailOptions);
 
+            services.AddInMemoryCacheClient();
+            services.AddAnnouncer(_config);
+
             // Query values such as ids=[1,2,3] bind to these parameter types through the
             // converters of WebAPI.
             TypeDescriptor.AddAttributes(typeof(int[]), new TypeConverterAttribute(typeof(Int32ArrayTypeConverter)));
@@ -109,6 +112,8 @@ namespace ProtectorNet.App.Deployed
             app.UseAuthentication();
             app.UseAuthorization();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
+
+            app.UseAnnouncer();
         }
     }
 }

@@ -8,7 +8,7 @@ using ProtectorNet.Notifications.Sinks.Camera;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         public static IServiceCollection AddCameraSink(this IServiceCollection services)
         {

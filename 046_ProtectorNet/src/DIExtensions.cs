@@ -42,7 +42,7 @@ using ProtectorNet.UDPFirmwareUpdater.Hex;
 using ProtectorNet.UDPFirmwareUpdater.Server;
 
 namespace ProtectorNet {
-	public static class DIExtensions {
+	public static partial class DIExtensions {
 		public static IServiceCollection AddGen1CommServer(this IServiceCollection serviceCollection, IConfiguration config) {
 			var tcpServerConfig = new TCPServerConfiguration();
 			// Bind copies the values under this section onto the object once, at registration, so

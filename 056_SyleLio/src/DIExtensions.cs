@@ -8,7 +8,7 @@ using ProtectorNet.EmailConfig.Deployed;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         public static IServiceCollection AddDeployedEmail(
             this IServiceCollection serviceCollection)

@@ -6,7 +6,7 @@ using ProtectorNet.Notifications.Helpers;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         public static IServiceCollection AddRealtimeNotifications(this IServiceCollection serviceCollection)
         {

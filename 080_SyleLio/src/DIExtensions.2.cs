@@ -5,7 +5,7 @@ using ProtectorNet.Licensing;
 using ProtectorNet.Licensing.Cloud;
 using ProtectorNet.Licensing.Cloud.Helpers;
 
-public static class DIExtensions
+public static partial class DIExtensions
 {
     /// <summary>
     /// Licensing services are transient so each resolve gets fresh state; only the server

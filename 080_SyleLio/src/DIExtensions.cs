@@ -13,7 +13,7 @@ using ProtectorNet.MultiTenant.Abstract;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         public static IServiceCollection AddCloudLicensing(this IServiceCollection serviceCollection)
         {

@@ -3,7 +3,7 @@ using ProtectorNet.CacheTools;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         /// <summary>
         /// Registers all InMemeory Cache implementations

@@ -4,7 +4,7 @@ using ProtectorNet.Database.SQL.MSSQL;
 
 namespace ProtectorNet
 {
-	public static class DIExtensions
+	public static partial class DIExtensions
 	{
         /// <summary>
         /// Registers the SQL Server implementations as transient, so every resolution gets a new

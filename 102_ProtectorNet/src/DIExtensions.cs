@@ -5,7 +5,7 @@ using ProtectorNet.Database.SQL;
 
 namespace ProtectorNet
 {
-	public static class DIExtensions
+	public static partial class DIExtensions
 	{
 		/// <summary>
 		/// Registers migration services as transient, so each resolve gets new instances.

@@ -3,7 +3,7 @@ using ProtectorNet.NCE;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         /// <summary>
         /// Both processors are registered as transient, so every resolve builds a new instance. A

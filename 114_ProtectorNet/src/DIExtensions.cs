@@ -9,7 +9,7 @@ namespace ProtectorNet
     /// <summary>
     /// DI Extensions to allow server dependency injection calls.
     /// </summary>
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         /// <summary>
         /// Add an <see cref="Announcer"/> to the service collection

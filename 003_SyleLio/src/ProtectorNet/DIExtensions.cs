@@ -11,7 +11,7 @@ using ProtectorNet.Storage;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         /// <summary>
         /// Adds cloud storage services to DI container.

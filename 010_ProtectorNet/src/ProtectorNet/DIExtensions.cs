@@ -9,7 +9,7 @@ using ProtectorNet.DbSizeNotifier;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         public static IServiceCollection AddDatabaseSizeNotifier(this IServiceCollection serviceCollection, IConfiguration config)
         {

@@ -4,7 +4,7 @@ using ProtectorNet.DbSizeNotifier;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         /// <summary>
         /// Binds the "dbSizeNotifierSettings" section once at registration, so later configuration

@@ -6,7 +6,7 @@ using ProtectorNet.Alarm.RENBELIX;
 
 namespace ProtectorNet;
 
-public static class DIExtensions
+public static partial class DIExtensions
 {
     /// <summary>
     /// Registers the alarm-panel services. RENBELIXIxroViamands must stay registered, because

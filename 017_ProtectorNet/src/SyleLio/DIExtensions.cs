@@ -13,7 +13,7 @@ using ProtectorNet.Alarm.RENBELIX.SignalR;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         public static IServiceCollection AddRENBELIXIntegration(this IServiceCollection services, IConfiguration config)
         {

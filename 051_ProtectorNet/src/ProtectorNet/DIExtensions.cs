@@ -4,7 +4,7 @@ using ProtectorNet.Licensing.Deployed;
 
 namespace ProtectorNet;
 
-public static class DIExtensions
+public static partial class DIExtensions
 {
     /// <summary>
     /// Registers the deployed licensing services; call once at startup.

@@ -7,7 +7,7 @@ using ProtectorNet.Licensing;
 using ProtectorNet.Licensing.Deployed;
 
 namespace ProtectorNet;
-public static class DIExtensions
+public static partial class DIExtensions
 {
     public static IServiceCollection AddDeployedLicensing(this IServiceCollection serviceCollection)
     {

@@ -9,7 +9,7 @@ namespace ProtectorNet
     /// Registers the export and import utilities with the container; config is accepted but not
     /// read here.
     /// </summary>
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         public static IServiceCollection AddDataMigrator(this IServiceCollection serviceCollection, IConfiguration config)
         {

@@ -9,7 +9,7 @@ using ProtectorNet.Auth.Privileges;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         public static IServiceCollection AddHCAuth(this IServiceCollection serviceCollection)
         {

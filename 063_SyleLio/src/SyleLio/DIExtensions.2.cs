@@ -3,7 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.NCE;
 
 namespace ProtectorNet;
-public static class DIExtensions
+public static partial class DIExtensions
 {
     /// <summary>
     /// Registers the notification processing services; the processor is transient while the rule,

@@ -14,7 +14,7 @@ using ProtectorNet.NCE.Alerts;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         public static IServiceCollection AddNotificationProcessor(this IServiceCollection serviceCollection)
         {

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         public static IServiceCollection AddAntiPassback(this IServiceCollection serviceCollection)
         {

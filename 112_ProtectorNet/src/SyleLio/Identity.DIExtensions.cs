@@ -3,7 +3,7 @@ using ProtectorNet.Notifications;
 
 namespace ProtectorNet
 {
-    public static class DIExtensions
+    public static partial class DIExtensions
     {
         public static IServiceCollection AddMessageGenerator(this IServiceCollection serviceCollection)
         {
