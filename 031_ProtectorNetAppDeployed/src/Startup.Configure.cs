@@ -6,10 +6,14 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FeatureManagement;
+using Microsoft.IdentityModel.Tokens;
+using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Hikvision;
 using ProtectorNet.Cameras.Valerus;
@@ -57,7 +61,6 @@ namespace ProtectorNet.App.Deployed
             _config.Bind("Email", emailOptions);
             services.AddSingleton(emailOptions);
 
-            services.AddInMemoryCacheClient();
             services.AddAnnouncer(_config);
 
             // Query values such as ids=[1,2,3] bind to these parameter types through the
@@ -93,8 +96,15 @@ namespace ProtectorNet.App.Deployed
                         context.Response.StatusCode = StatusCodes.Status403Forbidden;
                         return System.Threading.Tasks.Task.CompletedTask;
                     };
-                });
+                })
+                // The phone API's bearer tokens as TokenGenerator issues them: from Auth:Issuer, the
+                // access token for audience "user-access", the refresh token for "refresh".
+                .AddJwtBearer(UserAuthenticationSchemes.AccessScheme, options => options.TokenValidationParameters = UserTokenParameters("user-access"))
+                .AddJwtBearer(UserAuthenticationSchemes.RefreshScheme, options => options.TokenValidationParameters = UserTokenParameters("refresh"));
             services.AddAuthorization();
+            // [FeatureGate(VendorFeatureFlags.X)] reads the FeatureManagement section, where the
+            // vendor build writes its flags (VendorBase.GenerateFeatureConfig).
+            services.AddFeatureManagement();
             services.AddSingleton<IOpenAISignInKeyStore, OpenAISignInKeyStore>();
 
             services.Configure<IntercomOptions>(_config.GetSection(IntercomOptions.Section));
@@ -105,6 +115,12 @@ namespace ProtectorNet.App.Deployed
             services.AddValerusIntegration()
                 .AddHikvisionIntegration();
         }
+
+        private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
+        {
+            ValidIssuer = authConfig.Issuer,
+            ValidAudience = audience,
+        };
 
         public void Configure(IApplicationBuilder app)
         {
