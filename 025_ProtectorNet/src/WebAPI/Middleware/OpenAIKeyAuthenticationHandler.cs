@@ -25,7 +25,6 @@ using ProtectorNet.Db;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.WebAPI.Common.Extensions;
 
 namespace ProtectorNet.WebAPI.Middleware
 {
