@@ -1489,9 +1489,9 @@ public enum Permissions
     [VendorFeature(VendorFeatureFlags.Intercom)]
     Edit_Forward_Lists,
     /// <summary>
-    /// Value 275. Manage_SIP_Config below is the last member, at 276, and has no trailing comma. A
-    /// new member goes after it, with a comma added, and takes 277; placing it anywhere earlier
-    /// would shift the stored value of every member after it.
+    /// Value 275. Manage_SIP_Config below is at 276 and None after it at 277. A new member goes
+    /// at the end; placing it anywhere earlier would shift the stored value of every member after
+    /// it.
     /// </summary>
     [Permission(PermissionScope.Actor, PermissionCategory.Devices, PermissionActor.ForwardList, "trash")]
     [VendorFeature(VendorFeatureFlags.Intercom)]
@@ -1501,5 +1501,11 @@ public enum Permissions
     [Permission(PermissionScope.Actor, PermissionCategory.Devices, PermissionActor.CameraIntegrator, "phone")]
     [PermissionSubstitutes(Permissions.Add_Intercoms, Permissions.View_Intercoms)]
     [VendorFeature(VendorFeatureFlags.Intercom)]
-    Manage_SIP_Config
+    Manage_SIP_Config,
+
+    /// <summary>
+    /// No permission: what a policy name that does not parse reads as. It has no Permission
+    /// attribute, so the permission metadata leaves it out.
+    /// </summary>
+    None
 }
