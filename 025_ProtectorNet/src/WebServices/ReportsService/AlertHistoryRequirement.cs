@@ -1,3 +1,4 @@
+using System.ComponentModel;
 namespace ProtectorNet.WebServices.ReportsService;
 
 /// <summary>

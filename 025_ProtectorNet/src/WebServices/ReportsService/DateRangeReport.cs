@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
 using ProtectorNet.Lang;
 
 namespace ProtectorNet.WebServices.ReportsService;

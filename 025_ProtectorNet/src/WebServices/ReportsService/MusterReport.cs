@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
 using ProtectorNet.Database.SQL;
 using ProtectorNet.Lang;
 

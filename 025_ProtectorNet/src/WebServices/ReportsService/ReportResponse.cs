@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using ProtectorNet.WebAPI.Common.DTOs;
 
 namespace ProtectorNet.WebServices.ReportsService;
