@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 
 namespace ProtectorNet.CommonActors
@@ -39,15 +40,16 @@ namespace ProtectorNet.CommonActors
         public static bool GetIsSelectableForEnum<T>(Enum value) => GetField(value)?.GetCustomAttribute<IsSelectableAttribute>()?.Selectable ?? true;
 
         /// <summary>
-        /// The member's field, or null for a value that names no member.
+        /// The first declared member with this value (an alias declared after it carries no
+        /// attributes), or null for a value that names no member.
         /// </summary>
         private static FieldInfo GetField(object value)
         {
             if (value is not Enum)
                 return null;
 
-            var name = Enum.GetName(value.GetType(), value);
-            return name == null ? null : value.GetType().GetField(name);
+            return value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static)
+                .FirstOrDefault(f => f.GetValue(null).Equals(value));
         }
     }
 }
