@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-namespace ProtectorNet.Lockset.Fenlefen.Common.DTO.CredentialDataStructures
+namespace ProtectorNet.Lockset.Schlage.Common.DTO.CredentialDataStructures
 {
     [DataContract]
     public class AutoUnlockBlock

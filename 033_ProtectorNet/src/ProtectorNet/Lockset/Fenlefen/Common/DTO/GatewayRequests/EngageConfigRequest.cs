@@ -6,7 +6,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace ProtectorNet.Lockset.Fenlefen.Common.DTO.GatewayRequests
+namespace ProtectorNet.Lockset.Schlage.Common.DTO.GatewayRequests
 {
     [DataContract]
     public class EngageConfigRequest

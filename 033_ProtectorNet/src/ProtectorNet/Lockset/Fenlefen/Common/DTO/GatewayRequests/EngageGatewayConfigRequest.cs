@@ -7,7 +7,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-namespace ProtectorNet.Lockset.Fenlefen.Common.DTO.GatewayRequests
+namespace ProtectorNet.Lockset.Schlage.Common.DTO.GatewayRequests
 {
     [DataContract]
     public class EngageGatewayConfigRequest

@@ -7,7 +7,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-namespace ProtectorNet.Lockset.Fenlefen.Common.DTO.GatewayResponses
+namespace ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses
 {
     [DataContract]
     public class EdgeDeviceFirmwareUpdateStatusBody

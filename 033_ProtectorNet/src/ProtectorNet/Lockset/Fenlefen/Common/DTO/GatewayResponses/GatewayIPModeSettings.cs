@@ -4,7 +4,7 @@
  */
 using System.Runtime.Serialization;
 
-namespace ProtectorNet.Lockset.Fenlefen.Common.DTO.GatewayResponses
+namespace ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses
 {
     [DataContract]
     public class GatewayIPModeSettings

@@ -7,7 +7,7 @@ namespace ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses
     /// "linkInfo".
     /// </summary>
     [DataContract]
-    public class AddingEdgeDeviceToGatewayRespose
+    public class AddingEdgeDeviceToGatewayResponse
     {
         [DataMember(Name = "linkInfo")]
         public AddingEdgeDeviceToGatewayResposeBody LinkInfo { get; set; }
