@@ -183,10 +183,9 @@ namespace ProtectorNet.Config.Common
 
             }
 
-            // Existence is checked on SchlageServerPath, and that same value is what gets read.
-            if (!File.Exists(_pathLocator.SchlageServerPath)) return settings;
+            if (!File.Exists(_pathLocator.SchlageServerAppSettingsPath)) return settings;
 
-            string rawJson = File.ReadAllText(_pathLocator.SchlageServerPath);
+            string rawJson = File.ReadAllText(_pathLocator.SchlageServerAppSettingsPath);
             JObject json = JsonConvert.DeserializeObject(rawJson) as JObject;
 
             string kestrelUrl = string.Empty;

@@ -30,6 +30,7 @@ namespace ProtectorNet.Config.Abstract
         string WWWRootPath { get; }
         string SystemManagerPath { get; }
         string SchlageServerPath { get; }
+        string SchlageServerAppSettingsPath { get; }
         string SystemManagerAppSettingsPath { get; }
         string ConfigPath { get; }
         string SysManagerConfigPath { get; }
