@@ -15,12 +15,10 @@ using ProtectorNet.Db;
 using ProtectorNet.Lockset.Schlage.Common.DTO.CredentialDataStructures;
 using ProtectorNet.Lockset.Schlage.Common.DTO.Enums;
 using ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses;
-using ProtectorNet.Lockset.Schlage.Common.DTO.WebSocketStructures;
 using ProtectorNet.Lockset.Schlage.Middleware;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Http.Json;
-using Z.EntityFramework.Plus;
 
 namespace ProtectorNet.Lockset.Schlage;
 
@@ -235,14 +233,14 @@ public class SchlageDatabaseDirector
                     catch (Exception) { }
                 }
 
-                // Entity Framework Plus bulk deletes run straight in the database without loading
+                // Bulk deletes run straight in the database without loading
                 // rows or calling SaveChanges.
                 await db.SchlageLockDbUpdates.Where(e => e.LockId == lockset.Id)
-                    .DeleteAsync();
+                    .ExecuteDeleteAsync();
 
                 await db.SchlageLockCredentials.
                     Where(e => e.LockSerialNumber == lockset.SerialNumberShort)
-                    .DeleteAsync();
+                    .ExecuteDeleteAsync();
 
                 // Rebuilds the queue without this lock's rows, keeping the other rows in their
                 // order.

@@ -19,7 +19,6 @@ using ProtectorNet.Db;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Lockset.Schlage.Common.DTO.CredentialDataStructures;
 using ProtectorNet.Lockset.Schlage.Middleware;
-using Z.EntityFramework.Plus;
 
 namespace ProtectorNet.Lockset.Schlage
 {
@@ -114,7 +113,7 @@ namespace ProtectorNet.Lockset.Schlage
             if (totalUpdates >= 500)
             {
                 lastUpdate = null;
-                await db.SchlageLockDbUpdates.Where(e => e.LockId == lockset.Id).DeleteAsync();
+                await db.SchlageLockDbUpdates.Where(e => e.LockId == lockset.Id).ExecuteDeleteAsync();
             }
 
             // Collects this lock's assignments from access privilege groups that are enabled and

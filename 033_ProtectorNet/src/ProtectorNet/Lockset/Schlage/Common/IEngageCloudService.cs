@@ -3,7 +3,7 @@
  * deleting sites, managing their devices and operators, and reading firmware information. Every
  * call takes an auth token, and site-scoped calls also need a site reference.
  */
-using ProtectorNet.Lockset.Schlage.Common.DTO.EngageCloudDataStructures;
+using static ProtectorNet.Lockset.Schlage.Common.DTO.EngageCloudDataStructures;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

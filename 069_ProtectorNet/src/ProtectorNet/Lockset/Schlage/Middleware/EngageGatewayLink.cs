@@ -26,6 +26,7 @@ using System.Threading.Tasks;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.MultiTenant.Database;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Newtonsoft.Json;
 
 namespace ProtectorNet.Lockset.Schlage.Middleware

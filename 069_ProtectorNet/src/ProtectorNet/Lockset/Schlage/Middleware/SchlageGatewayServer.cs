@@ -37,14 +37,21 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
         public async Task Start()
         {
             int clientId = 0;
-            var Idf = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
-            PipeSecurity ps = new PipeSecurity();
-            PipeAccessRule par = new PipeAccessRule(Idf, PipeAccessRights.ReadData | PipeAccessRights.WriteData | PipeAccessRights.CreateNewInstance | PipeAccessRights.ReadExtendedAttributes | PipeAccessRights.WriteExtendedAttributes | PipeAccessRights.ReadAttributes | PipeAccessRights.WriteAttributes | PipeAccessRights.ReadPermissions, AccessControlType.Allow);
-            ps.AddAccessRule(par);
+            // Pipe ACLs exist on Windows only; elsewhere the pipe is a local socket without them.
+            PipeSecurity ps = null;
+            if (OperatingSystem.IsWindows())
+            {
+                var Idf = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
+                ps = new PipeSecurity();
+                PipeAccessRule par = new PipeAccessRule(Idf, PipeAccessRights.ReadData | PipeAccessRights.WriteData | PipeAccessRights.CreateNewInstance | PipeAccessRights.ReadExtendedAttributes | PipeAccessRights.WriteExtendedAttributes | PipeAccessRights.ReadAttributes | PipeAccessRights.WriteAttributes | PipeAccessRights.ReadPermissions, AccessControlType.Allow);
+                ps.AddAccessRule(par);
+            }
             while (true)
             {
                 _logger.LogInformation("Trying To Connect to Schlage RPC");
-                var serverStream = NamedPipeServerStreamAcl.Create("GatewayServer", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 0, ps);
+                var serverStream = OperatingSystem.IsWindows()
+                    ? NamedPipeServerStreamAcl.Create("GatewayServer", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 0, ps)
+                    : new NamedPipeServerStream("GatewayServer", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                 var clientStream = new NamedPipeClientStream(".", "EngageWebServer", PipeDirection.InOut, PipeOptions.Asynchronous);
                 await serverStream.WaitForConnectionAsync();
                 await clientStream.ConnectAsync();

@@ -1,0 +1,27 @@
+/*
+ * Entry point of the Schlage Server. The host reads appsettings.json from the content root
+ * (Kestrel's endpoints among its keys: the gateways' HTTPS port with its certificate file, and
+ * plain HTTP on loopback), logs through NLog and leaves the services and the request pipeline to
+ * Startup.
+ */
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+using NLog.Web;
+
+namespace App.SchlageServer
+{
+    public class Program
+    {
+        public static void Main(string[] args)
+        {
+            CreateHostBuilder(args).Build().Run();
+        }
+
+        public static IHostBuilder CreateHostBuilder(string[] args) =>
+            Host.CreateDefaultBuilder(args)
+                .ConfigureWebHostDefaults(webBuilder => webBuilder.UseStartup<Startup>())
+                .ConfigureLogging(logging => logging.ClearProviders())
+                .UseNLog();
+    }
+}
