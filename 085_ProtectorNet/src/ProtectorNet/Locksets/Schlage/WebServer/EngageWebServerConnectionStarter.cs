@@ -18,23 +18,34 @@ namespace ProtectorNet.Locksets.Schlage.WebServer
 
         public async Task StartWebSever()
         {
-            var everyone = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
-            PipeSecurity pipeSecurity = new PipeSecurity();
-            using (var serviceIdentity = WindowsIdentity.GetCurrent())
+            // Pipe ACLs exist on Windows only; elsewhere the pipe is a local socket without them.
+            PipeSecurity pipeSecurity = null;
+            if (System.OperatingSystem.IsWindows())
             {
-                pipeSecurity.AddAccessRule(new PipeAccessRule(serviceIdentity.User, PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+                var everyone = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
+                pipeSecurity = new PipeSecurity();
+                using (var serviceIdentity = WindowsIdentity.GetCurrent())
+                {
+                    pipeSecurity.AddAccessRule(new PipeAccessRule(serviceIdentity.User, PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+                }
+                pipeSecurity.AddAccessRule(new PipeAccessRule(everyone, PipeAccessRights.ReadWrite, System.Security.AccessControl.AccessControlType.Allow));
             }
-            pipeSecurity.AddAccessRule(new PipeAccessRule(everyone, PipeAccessRights.ReadWrite, System.Security.AccessControl.AccessControlType.Allow));
 
             while (true)
             {
                 _logger.LogInformation("Trying to connect to Schlage WebSever RPC");
-                var pipeServer = NamedPipeServerStreamAcl.Create("EngageWebServer",
-                    PipeDirection.InOut,
-                    NamedPipeServerStream.MaxAllowedServerInstances,
-                    PipeTransmissionMode.Byte,
-                    PipeOptions.Asynchronous,
-                    0, 0, pipeSecurity);
+                var pipeServer = System.OperatingSystem.IsWindows()
+                    ? NamedPipeServerStreamAcl.Create("EngageWebServer",
+                        PipeDirection.InOut,
+                        NamedPipeServerStream.MaxAllowedServerInstances,
+                        PipeTransmissionMode.Byte,
+                        PipeOptions.Asynchronous,
+                        0, 0, pipeSecurity)
+                    : new NamedPipeServerStream("EngageWebServer",
+                        PipeDirection.InOut,
+                        NamedPipeServerStream.MaxAllowedServerInstances,
+                        PipeTransmissionMode.Byte,
+                        PipeOptions.Asynchronous);
 
                 await pipeServer.WaitForConnectionAsync();
                 var jsonRpc = StreamJsonRpc.JsonRpc.Attach(pipeServer, _webserver);
