@@ -9,6 +9,12 @@ namespace ProtectorNet.Db
         InProgress,
         Complete,
         Suspended,
-        CompleteUnconfirmed
+        CompleteUnconfirmed,
+
+        // The names the lock database director uses: queued rows wait to be sent, and a row whose
+        // download finished without the lock's confirming audit is skipped.
+        Queued = Pending,
+        Completed = Complete,
+        Skipped = CompleteUnconfirmed
     }
 }

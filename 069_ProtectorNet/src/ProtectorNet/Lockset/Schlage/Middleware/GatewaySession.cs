@@ -595,7 +595,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
             {
                 if (!timerToken.IsCancellationRequested)
                     _logger.LogWarning("Waiter for {route} expired after {timeout}ms", route, timeout);
-                _waiters.TryRemove(request.RequestId, out _);
+                _waiters.TryRemove(request.RequestId, out var _);
                 timerToken.Dispose();
                 return default(T);
             });

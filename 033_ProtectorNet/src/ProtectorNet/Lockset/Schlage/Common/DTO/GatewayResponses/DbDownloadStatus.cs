@@ -20,6 +20,15 @@ namespace ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses
         [EnumMember(Value = "completed")]
         Completed,
         [EnumMember(Value = "canceled")]
-        Canceled
+        Canceled,
+        /// <summary>
+        /// No download known for the lock; never sent by the gateway.
+        /// </summary>
+        none,
+
+        // The names the lock database director uses for the same states.
+        Empty = Pending,
+        Complete = Completed,
+        Cancelled = Canceled
     }
 }
