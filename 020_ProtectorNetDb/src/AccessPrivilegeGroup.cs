@@ -13,7 +13,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using CommonValidators;
 using Newtonsoft.Json;
 using ProtectorNet.CommonActors;
-using Attribute = ProtectorNet.CommonActors.Attribute;
 using ProtectorNet.Utilities;
 using ProtectorNet.PanelChangeTracker;
 using System.Runtime.Serialization;

@@ -6,6 +6,7 @@
  * CustomerId.
  */
 using System;
+using ProtectorNet.CommonActors;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using Newtonsoft.Json;

@@ -56,7 +56,7 @@ namespace ProtectorNet.Db
         /// and the property stays nullable.
         /// </summary>
         [DataMember]
-        [DefaultValue(AdminLogSourceType.UIAdministrator)]
+        [DefaultValue(AdminLogSourceType.Administrator)]
         public AdminLogSourceType? Source { get; set; }
 
         [DataMember]

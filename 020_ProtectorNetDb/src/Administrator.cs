@@ -39,20 +39,20 @@ namespace ProtectorNet.Db
 
         [Required(ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeRequired")]
         [DataMember]
-        [DefaultValue(AuthenticationMethod.ProtectorApp)]
+        [DefaultValue(AuthenticationMethod.Local)]
         [SupportsModelBinding]
         public AuthenticationMethod AuthenticationMethod { get; set; }
 
         [DataMember]
         [StringLength(64, ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeStringLength", MinimumLength = 2)]
-        [RequiredIf("AuthenticationMethod", AuthenticationMethod.ProtectorApp)] // Required for ProtectorApp auth
+        [RequiredIf("AuthenticationMethod", AuthenticationMethod.Local)] // Required for ProtectorApp auth
         [MayNotContainValidator('?', '#', '$', '%', '^', '&', '*', '(', ')', '@', '!', '<', '>', '+', '=', '\\', '/', ':', ';', '"', '~', ',')]
         [SupportsModelBinding]
         public string FirstName { get; set; }
 
         [DataMember]
         [StringLength(64, ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeStringLength", MinimumLength = 2)]
-        [RequiredIf("AuthenticationMethod", AuthenticationMethod.ProtectorApp)] // Required for ProtectorApp auth
+        [RequiredIf("AuthenticationMethod", AuthenticationMethod.Local)] // Required for ProtectorApp auth
         [MayNotContainValidator('?', '#', '$', '%', '^', '&', '*', '(', ')', '@', '!', '<', '>', '+', '=', '\\', '/', ':', ';', '"', '~', ',')]
         [SupportsModelBinding]
         public string LastName { get; set; }
@@ -165,7 +165,7 @@ namespace ProtectorNet.Db
                 // Azure AD accounts are shown by their email address; every other method joins the
                 // two names, so "Ann" and "Lee" give "Ann Lee", and a null first name gives "
                 // Lee".
-                if (AuthenticationMethod == AuthenticationMethod.AzureActiveDirectory)
+                if (AuthenticationMethod == AuthenticationMethod.OAuth)
                     return EmailAddress;
                 return FirstName + " " + LastName;
             }
@@ -252,7 +252,7 @@ namespace ProtectorNet.Db
             FirstName = firstName;
             LastName = lastName;
             SystemAdmin = isSysAdmin;
-            AuthenticationMethod = AuthenticationMethod.ProtectorApp;
+            AuthenticationMethod = AuthenticationMethod.Local;
             PlaySoundOnAlert = true;
             ServiceAccountKey = Array.Empty<byte>();
             ServiceAccountVerifier = Array.Empty<byte>();
@@ -290,7 +290,7 @@ namespace ProtectorNet.Db
             var results = new List<ValidationResult>();
             // Only ProtectorApp accounts are checked, and the error is reported against the member
             // name "Username" even though the tested value is EmailAddress.
-            if (AuthenticationMethod == AuthenticationMethod.ProtectorApp)
+            if (AuthenticationMethod == AuthenticationMethod.Local)
                 if (!IsValidEmail(EmailAddress))
                     results.Add(new ValidationResult(Validation.UsernameValidEmail, new[] { "Username" }));
             return results;

@@ -30,7 +30,7 @@ namespace ProtectorNet.Db
         public bool Disabled { get; set; }
         [DataMember]
         [StringLength(100, MinimumLength = 2, ErrorMessageResourceName = "AttributeStringLength", ErrorMessageResourceType = typeof(Validation))]
-        [ProtectorNet.CommonValidators.MayNotContainValidator(new char[] { '?', '#', '$', '%', '^', '&', '*', '(', ')', '@', '!', '<', '>', '+', '=', '\\', '/', ':', ';', '"', '~', ',' })]
+        [CommonValidators.MayNotContainValidator(new char[] { '?', '#', '$', '%', '^', '&', '*', '(', ')', '@', '!', '<', '>', '+', '=', '\\', '/', ':', ';', '"', '~', ',' })]
         [ProtectorNet.ModelBinder.SupportsModelBinding]
         public string Device { get; set; }
         [DataMember]

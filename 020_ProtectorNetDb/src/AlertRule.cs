@@ -229,7 +229,7 @@ public class AlertRule : ISoftDeletable, IActor
 /// permission.
 /// </summary>
 [DataContract]
-public class AlertRuleRequirement : IAlertRuleRequirement
+public class AlertRuleRequirement : NCE.Alerts.IAlertRuleRequirement
 {
     [DataMember]
     [Key]
@@ -269,9 +269,9 @@ public class AlertRuleRequirement : IAlertRuleRequirement
         {
             if (AdministratorId.HasValue)
                 return 1;
-            else if (RuleGroupId.HasValue && Permission == Permissions.AssignRuleGroup.ToString())
+            else if (RuleGroupId.HasValue && Permission == Permissions.Manage_Rule_Groups.ToString())
                 return 2;
-            else if (Permission == Permissions.AssignDirectPermissions.ToString())
+            else if (Permission == Permissions.Manage_Alert_Rules.ToString())
                 return 3;
             else if (RuleGroupId.HasValue)
                 return 4;

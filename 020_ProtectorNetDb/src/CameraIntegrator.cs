@@ -18,6 +18,7 @@ using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.Lang;
+using CameraIntegratorType = ProtectorNet.Cameras.Abstract.CameraIntegratorType;
 
 namespace ProtectorNet.Db
 {

@@ -128,7 +128,7 @@ namespace ProtectorNet.Db
                 {
                     // Only the Both type shows the site code: Name "Lobby", SiteCode 5 and card
                     // number 1001 give "Lobby 5-1001".
-                    case CredentialType.Both:
+                    case CredentialType.CardAndPin:
                         return $"{nameString}{SiteCode}-{UnsignedCardNumber}";
                     // Every other type, including PinOnly and MobilePhone, shows only the unsigned
                     // card number, for example "Lobby 1001", or "1001" with no name.
@@ -288,7 +288,7 @@ namespace ProtectorNet.Db
         /// Credential type passed to BrataNo - Employee, Visitor, etc
         /// </summary>
         [DataMember]
-        [DefaultValue(CardType.Employee)]
+        [DefaultValue(CardType.HIDStandard)]
         public CardType CardType { get; set; }
 
         /// <summary>
@@ -317,7 +317,7 @@ namespace ProtectorNet.Db
         /// </summary>
         [DataMember]
         [IgnorePanelChange]
-        [DefaultValue(CredentialAction.None)]
+        [DefaultValue(CredentialAction.NONE)]
         public CredentialAction CredentialAction { get; set; }
 
         /// <summary>
@@ -480,10 +480,10 @@ namespace ProtectorNet.Db
                 switch (siteCode)
                 {
                     case 60000:
-                        CredentialType = CredentialType.MobilePhone;
+                        CredentialType = CredentialType.MobileCredential;
                         break;
                     default:
-                        CredentialType = CredentialType.Both;
+                        CredentialType = CredentialType.CardAndPin;
                         break;
                 }
             }

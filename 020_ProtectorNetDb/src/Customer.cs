@@ -285,8 +285,24 @@ namespace ProtectorNet.Db
 
         [DataMember]
         [ModelBinder.SupportsModelBinding]
-        [DefaultValue(CardType.Default)]
+        [DefaultValue(CardType.HIDStandard)]
         public CardType DefaultCardFormat { get; set; }
+
+        [DataMember]
+        [ModelBinder.SupportsModelBinding]
+        public int? DefaultQRSiteCode { get; set; }
+
+        [DataMember]
+        [ModelBinder.SupportsModelBinding]
+        public int? QRCardNumberMin { get; set; }
+
+        [DataMember]
+        [ModelBinder.SupportsModelBinding]
+        public int? QRCardNumberMax { get; set; }
+
+        [DataMember]
+        [ModelBinder.SupportsModelBinding]
+        public QREncoder QREncoder { get; set; }
         #endregion
 
         #region LDAP settings

@@ -150,21 +150,21 @@ namespace ProtectorNet.Db
             get
             {
                 if (this is MonitoredDoor)
-                    return DoorType.MonitoredDoor;
+                    return DoorType.Monitored;
                 if (this is SchlageLock)
                     return DoorType.SchlageLock;
                 if (this is DSRAccessPoint)
-                    return DoorType.DSRAccessPoint;
+                    return DoorType.AssaLock;
                 if (this is EvoSaffireLockset)
-                    return DoorType.EvoSaffireLock;
+                    return DoorType.EvoSaffire;
                 if (this is TornetraLockset)
-                    return DoorType.TornetraLock;
+                    return DoorType.TorneTra;
                 if (this is LocksetIntegrationDoor)
                     return DoorType.LocksetIntegration;
                 if (this is Door)
-                    return DoorType.MagLock;
+                    return DoorType.Managed;
                 if (this is UnmanagedDoor)
-                    return DoorType.UnmanagedDoor;
+                    return DoorType.Unmanaged;
                 return DoorType.Unknown;
             }
         }

@@ -29,12 +29,12 @@ namespace ProtectorNet.Db
                 DoorFeatures flags = 0x0;
                 if (DoorContactIndex!=null)  flags |= DoorFeatures.DoorContact;
                 if (AutoOpenerIndex != null) flags |= DoorFeatures.AutoOpener;
-                if (RexIndex != null) flags |= DoorFeatures.Rex;
-                if (MotionIndex != null) flags |= DoorFeatures.PIR;
+                if (RexIndex != null) flags |= DoorFeatures.REX;
+                if (MotionIndex != null) flags |= DoorFeatures.Motion;
                 if (OpenerREXIndex != null) flags |= DoorFeatures.OpenerREX;
                 if (OpenerRTEIndex != null) flags |= DoorFeatures.OpenerRTE;
                 if (MantrapIndex != null) flags |= DoorFeatures.Mantrap;
-                if (ExternalAlarmIndex!=null) flags |= DoorFeatures.ExternalAlarm;
+                if (ExternalAlarmIndex!=null) flags |= DoorFeatures.AlarmControl;
                 return flags;
             }
         }

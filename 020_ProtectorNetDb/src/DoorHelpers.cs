@@ -4,7 +4,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Lang;
-using ProtectorNet.ServiceExtensionHelpers;
 
 using System.ComponentModel.DataAnnotations;
 
@@ -79,14 +78,14 @@ namespace ProtectorNet.Db
             }
             // The schedule must be visible to the session under one of the listed permissions, not
             // soft-deleted, and in the panel's partition. Otherwise it is reported as not found.
-            var dtz = await db.DoorTimeZones.FilterActorByPermission(session, Permissions.SiteDoorCreate, Permissions.SiteDoorUpdate).FilterSoftDeleted().Where(a => a.Id == request.DoorTimeZoneId && a.PartitionId == parentPanel.PartitionId).FirstOrDefaultAsync();
+            var dtz = await db.DoorTimeZones.FilterActorByPermission(session, Permissions.Add_Doors, Permissions.Edit_Doors).FilterSoftDeleted().Where(a => a.Id == request.DoorTimeZoneId && a.PartitionId == parentPanel.PartitionId).FirstOrDefaultAsync();
 
             if (dtz == null)
             {
                 throw new ValidationErrorException(new ValidationResult(Validation.DoorTimeZoneNotFound, new[] { nameof(IAddDoor.DoorTimeZoneId) }));
             }
 
-            var hdg = await db.HolidayDoorGroups.FilterActorByPermission(session, Permissions.SiteHolidayDoorGroupCreate, Permissions.SiteDoorUpdate).FilterSoftDeleted().Where(a => a.Id == request.HolidayTimeZoneGroupId && a.PartitionId == parentPanel.PartitionId).FirstOrDefaultAsync();
+            var hdg = await db.HolidayDoorGroups.FilterActorByPermission(session, Permissions.Add_Door_Holiday_Groups, Permissions.Edit_Doors).FilterSoftDeleted().Where(a => a.Id == request.HolidayTimeZoneGroupId && a.PartitionId == parentPanel.PartitionId).FirstOrDefaultAsync();
 
             if (hdg == null)
             {
@@ -156,7 +155,7 @@ namespace ProtectorNet.Db
                 {
                     throw new ValidationErrorException(new ValidationResult(Validation.ReaderExceedMaximumPort, new[] { nameof(IAddDoor.OutsideReaderIndexOnPanel) }));
                 }
-                else if (panelModel.FirmwareDeviceType == FirmwareDeviceType.Aperio_4D || panelModel.FirmwareDeviceType == FirmwareDeviceType.Aperio_8D || panelModel.FirmwareDeviceType == FirmwareDeviceType.Aperio_2D)
+                else if (panelModel.FirmwareDeviceType == FirmwareDeviceType.APERIO4 || panelModel.FirmwareDeviceType == FirmwareDeviceType.APERIO8 || panelModel.FirmwareDeviceType == FirmwareDeviceType.APERIO2)
                 {
                     throw new ValidationErrorException(new ValidationResult(Validation.AperioSingleReaderOnly, new[] { nameof(IAddDoor.OutsideReaderEnabled) }));
                 }

@@ -298,7 +298,7 @@ namespace ProtectorNet.Db
             // are no virtual slots. Any other type gets one door with every slot on door 0, relay
             // 1 as backlight, and virtual slots laid out as for POE. In all three branches, relay
             // 2 is the only relay that reports events.
-            if (panelModel.FirmwareDeviceType == FirmwareDeviceType.TRDv1_POE)
+            if (panelModel.FirmwareDeviceType == FirmwareDeviceType.TDM)
             {
                 //Input 0 (none, offset 0 bit, first door)
                 panel.InputConfigurationItems.Add(new ODMInputConfiguration
@@ -762,9 +762,9 @@ namespace ProtectorNet.Db
                     Name = Lang.SystemWide.Output + " 16",
                 });
             }
-            else if (panelModel.FirmwareDeviceType == FirmwareDeviceType.TRDv1_SPEED ||
-                     panelModel.FirmwareDeviceType == FirmwareDeviceType.TRDv1_WiFi ||
-                panelModel.FirmwareDeviceType == FirmwareDeviceType.TRDv1_Zero)
+            else if (panelModel.FirmwareDeviceType == FirmwareDeviceType.ODM ||
+                     panelModel.FirmwareDeviceType == FirmwareDeviceType.ODM_WIFI ||
+                panelModel.FirmwareDeviceType == FirmwareDeviceType.ODM)
             {
                 //Input 0 (none, offset 0 bit, first door)
                 panel.InputConfigurationItems.Add(new ODMInputConfiguration
@@ -1922,6 +1922,15 @@ namespace ProtectorNet.Db
             // Never null; the list holds zero or more results.
             return result;
         }
+
+        /// <summary>
+        /// The input and relay checks: each configured input and relay validates itself.
+        /// </summary>
+        private IEnumerable<ValidationResult> ValidateInputs(ValidationContext validationContext)
+            => (InputConfigurationItems ?? new List<PanelInputConfiguration>()).SelectMany(a => a.Validate(new ValidationContext(a)));
+
+        private IEnumerable<ValidationResult> ValidateRelays(ValidationContext validationContext)
+            => (RelayConfigurationItems ?? new List<PanelRelayConfiguration>()).SelectMany(a => a.Validate(new ValidationContext(a)));
 
         /// <summary>
         /// Enforces the ordering MotionOffDetections &lt; MotionOnDetections &lt;=

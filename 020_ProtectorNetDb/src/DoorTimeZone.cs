@@ -46,7 +46,7 @@ namespace ProtectorNet.Db
         [DataMember]
         [Required(ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeRequired")]
         [StringLength(60, ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeStringLength", MinimumLength = 2)]
-        [MayNotContainValidator(notValid: new char[]{'?','#','$','%','^','&','*','@','!','<','>','+','=','\\','/',';','"','~', ','})]
+        [MayNotContainValidator(new char[]{'?','#','$','%','^','&','*','@','!','<','>','+','=','\\','/',';','"','~', ','})]
         [ProtectorNet.CommonActors.FieldDescription(typeof(ProtectorNet.Lang.InputInfo), nameof(ProtectorNet.Lang.InputInfo.DoorTimeZone_Name_Description))]
         [ProtectorNet.CommonActors.PlaceHolder(typeof(ProtectorNet.Lang.InputInfo), nameof(ProtectorNet.Lang.InputInfo.DoorTimeZone_Name_PlaceHolder))]
         [Display(Name = nameof(ProtectorNet.Lang.InputInfo.DoorTimeZone_Name_Label), ResourceType = typeof(ProtectorNet.Lang.InputInfo))]
@@ -56,7 +56,7 @@ namespace ProtectorNet.Db
 
         [DataMember]
         [StringLength(255, ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeStringLength")]
-        [MayNotContainValidator(notValid: new char[] { '?', '#', '$', '%', '^', '&', '*', '@', '!', '<', '>', '+', '=', '\\', '/', ';', '"', '~' })]
+        [MayNotContainValidator(new char[] { '?', '#', '$', '%', '^', '&', '*', '@', '!', '<', '>', '+', '=', '\\', '/', ';', '"', '~' })]
         [ProtectorNet.CommonActors.FieldDescription(typeof(ProtectorNet.Lang.InputInfo), nameof(ProtectorNet.Lang.InputInfo.DoorTimeZone_Description_Description))]
         [ProtectorNet.CommonActors.PlaceHolder(typeof(ProtectorNet.Lang.InputInfo), nameof(ProtectorNet.Lang.InputInfo.DoorTimeZone_Description_PlaceHolder))]
         [Display(Name = nameof(ProtectorNet.Lang.InputInfo.DoorTimeZone_Description_Label), ResourceType = typeof(ProtectorNet.Lang.InputInfo))]

@@ -161,7 +161,7 @@ namespace ProtectorNet.Db
         [NotMapped]
         [IgnoreDataMember]
         [JsonIgnore]
-        [DefaultValue(LcdBackLightMode.None)]
+        [DefaultValue(LcdBackLightMode.Automatic)]
         [FieldDescription(typeof(Lang.InputInfo), nameof(Lang.InputInfo.DoorPanel_LcdBackLightMode_Description))]
         [PlaceHolder(typeof(Lang.InputInfo), nameof(Lang.InputInfo.DoorPanel_LcdBackLightMode_PlaceHolder))]
         [Display(Name = nameof(Lang.InputInfo.DoorPanel_LcdBackLightMode_Label), ResourceType = typeof(Lang.InputInfo))]
@@ -185,7 +185,7 @@ namespace ProtectorNet.Db
         [NotMapped]
         [IgnoreDataMember]
         [JsonIgnore]
-        [DefaultValue(TCPConnectionMode.Client)]
+        [DefaultValue(TCPConnectionMode.DHCP)]
         [FieldDescription(typeof(Lang.InputInfo), nameof(Lang.InputInfo.DoorPanel_ConnectionMode_Description))]
         [PlaceHolder(typeof(Lang.InputInfo), nameof(Lang.InputInfo.DoorPanel_ConnectionMode_PlaceHolder))]
         [Display(Name = nameof(Lang.InputInfo.DoorPanel_ConnectionMode_Label), ResourceType = typeof(Lang.InputInfo))]
@@ -217,7 +217,7 @@ namespace ProtectorNet.Db
         [IgnoreDataMember]
         [JsonIgnore]
         [Required(ErrorMessageResourceName = nameof(Lang.Validation.AttributeRequired), ErrorMessageResourceType = typeof(Lang.Validation))]
-        [DefaultValue(HTTPServerRunMode.Protector)]
+        [DefaultValue(HTTPServerRunMode.Disabled)]
         [FieldDescription(typeof(Lang.InputInfo), nameof(Lang.InputInfo.DoorPanel_HTTPServerMode_Description))]
         [PlaceHolder(typeof(Lang.InputInfo), nameof(Lang.InputInfo.DoorPanel_HTTPServerMode_PlaceHolder))]
         [Display(Name = nameof(Lang.InputInfo.DoorPanel_HTTPServerMode_Label), ResourceType = typeof(Lang.InputInfo))]
@@ -240,7 +240,7 @@ namespace ProtectorNet.Db
         [IgnoreDataMember]
         [JsonIgnore]
         [Required(ErrorMessageResourceName = nameof(Lang.Validation.AttributeRequired), ErrorMessageResourceType = typeof(Lang.Validation))]
-        [DefaultValue(PanelRunMode.Normal)]
+        [DefaultValue(PanelRunMode.Regular)]
         [FieldDescription(typeof(Lang.InputInfo), nameof(Lang.InputInfo.DoorPanel_RunningMode_Description))]
         [PlaceHolder(typeof(Lang.InputInfo), nameof(Lang.InputInfo.DoorPanel_RunningMode_PlaceHolder))]
         [Display(Name = nameof(Lang.InputInfo.DoorPanel_RunningMode_Label), ResourceType = typeof(Lang.InputInfo))]
@@ -329,7 +329,7 @@ namespace ProtectorNet.Db
         [NotMapped]
         [DataMember]
         [Bindable(false)]
-        [DefaultValue(AESMode.None)]
+        [DefaultValue(AESMode.Disabled)]
         [FieldDescription(typeof(Lang.InputInfo), nameof(Lang.InputInfo.DoorPanel_AesFlag_Description))]
         [PlaceHolder(typeof(Lang.InputInfo), nameof(Lang.InputInfo.DoorPanel_AesFlag_PlaceHolder))]
         [Display(Name = nameof(Lang.InputInfo.DoorPanel_AesFlag_Label), ResourceType = typeof(Lang.InputInfo))]
@@ -435,7 +435,7 @@ namespace ProtectorNet.Db
         [NotMapped]
         [IgnoreDataMember]
         [JsonIgnore]
-        [DefaultValue(WifiNetworkType.BssInfrastructure)]
+        [DefaultValue(WifiNetworkType.Infrastructure)]
         [FieldDescription(typeof(Lang.InputInfo), nameof(Lang.InputInfo.DoorPanel_WifiNetworkType_Description))]
         [PlaceHolder(typeof(Lang.InputInfo), nameof(Lang.InputInfo.DoorPanel_WifiNetworkType_PlaceHolder))]
         [Display(Name = nameof(Lang.InputInfo.DoorPanel_WifiNetworkType_Label), ResourceType = typeof(Lang.InputInfo))]
@@ -455,7 +455,7 @@ namespace ProtectorNet.Db
         [NotMapped]
         [IgnoreDataMember]
         [JsonIgnore]
-        [DefaultValue(WifiSecurityType.WPA2_PERSONAL)]
+        [DefaultValue(WifiSecurityType.WPA2Personal)]
         [FieldDescription(typeof(Lang.InputInfo), nameof(Lang.InputInfo.DoorPanel_WifiSecurityType_Description))]
         [PlaceHolder(typeof(Lang.InputInfo), nameof(Lang.InputInfo.DoorPanel_WifiSecurityType_PlaceHolder))]
         [Display(Name = nameof(Lang.InputInfo.DoorPanel_WifiSecurityType_Label), ResourceType = typeof(Lang.InputInfo))]
@@ -489,47 +489,47 @@ namespace ProtectorNet.Db
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat26Bit.F_2M)]
+        [DefaultValue(CardFormat26Bit.HIDStandard)]
         public CardFormat26Bit CardFormat26Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat32Bit.F_9R)]
+        [DefaultValue(CardFormat32Bit.Kantech)]
         public CardFormat32Bit CardFormat32Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat33Bit.F_10M)]
+        [DefaultValue(CardFormat33Bit.DSX)]
         public CardFormat33Bit CardFormat33Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat34Bit.F_11R)]
+        [DefaultValue(CardFormat34Bit.HID)]
         public CardFormat34Bit CardFormat34Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat35Bit.F_12R)]
+        [DefaultValue(CardFormat35Bit.XceedID)]
         public CardFormat35Bit CardFormat35Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat36Bit.W_1M)]
+        [DefaultValue(CardFormat36Bit.KeyscanIndala)]
         public CardFormat36Bit CardFormat36Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat37Bit.F_14R)]
+        [DefaultValue(CardFormat37Bit.XceedID)]
         public CardFormat37Bit CardFormat37Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat39Bit.F_18R)]
+        [DefaultValue(CardFormat39Bit.KantechXSF)]
         public CardFormat39Bit CardFormat39Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat75Bit.F_21R)]
+        [DefaultValue(CardFormat75Bit.CAC)]
         public CardFormat75Bit CardFormat75Bit { get; set; }
 
         [DataMember]
@@ -796,7 +796,7 @@ namespace ProtectorNet.Db
 
             // Only server mode needs a fixed panel address and subnet mask. In any other mode both
             // may be left empty.
-            if(ConnectionMode == TCPConnectionMode.Server)
+            if(ConnectionMode == TCPConnectionMode.Static)
             {
                 if (string.IsNullOrEmpty(PanelIPAddress))
                     results.Add(new ValidationResult(String.Format(Lang.Validation.PanelIPRequired)));

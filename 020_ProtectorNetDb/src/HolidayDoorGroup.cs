@@ -18,7 +18,7 @@ namespace ProtectorNet.Db
     /// ImmediateAccessPoint. The type has no SetDefaults hook.
     /// </summary>
     [DataContract]
-    public class HolidayDoorGroup : IAmVersioned, ISoftDeletable, IBelongToAPartition, IAffectPanelChanges
+    public class HolidayDoorGroup : IAmVersioned, ISoftDeletable, IActor, IBelongToAPartition, IAffectPanelChanges
     {
         [IgnoreDataMember]
         [JsonIgnore]

@@ -4,6 +4,7 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Lang;
 using ProtectorNet.PanelChangeTracker;
 using System;
+using ProtectorNet.CommonActors;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

@@ -1006,16 +1006,16 @@ namespace ProtectorNet.Db
             // AffectsAdd | AffectsDelete flags its partition when created or removed, but its
             // edits fail the AffectsUpdate test below and change nothing.
             if ((change.State == EntityState.Added && 
-                (((partEntity as IAffectPanelChanges).AffectsChanges & ChangeScope.AffectsAdd) == ChangeScope.AffectsAdd)) ||
+                (((partEntity as IAffectPanelChanges).AffectsChanges & PanelChangeAffectsMethod.Add) == PanelChangeAffectsMethod.Add)) ||
                 (change.State == EntityState.Deleted && 
-                (((partEntity as IAffectPanelChanges).AffectsChanges & ChangeScope.AffectsDelete) == ChangeScope.AffectsDelete)))
+                (((partEntity as IAffectPanelChanges).AffectsChanges & PanelChangeAffectsMethod.Delete) == PanelChangeAffectsMethod.Delete)))
             {
                 _log.LogDebug("Setting changed value to true for customer {0} and partition {1} due to object type {2} being added or deleted",
                     customer, partitionId, partEntity.GetType());
                 panelChanges[customer][partitionId] = true;
             }
             else if(change.State == EntityState.Modified &&
-                (((partEntity as IAffectPanelChanges).AffectsChanges & ChangeScope.AffectsUpdate) == ChangeScope.AffectsUpdate))
+                (((partEntity as IAffectPanelChanges).AffectsChanges & PanelChangeAffectsMethod.Modify) == PanelChangeAffectsMethod.Modify))
             {
                 // Walks the entity's mapped property names in order and stops at the first one
                 // that counts as changed, since the flag is then already set.

@@ -24,7 +24,7 @@ public class ODMInputConfiguration : PanelInputConfiguration,
 	[NotMapped]
 	[DataMember]
 	[Bindable(false)]
-	[DefaultValue(IOInputUsage.Deactivated)]
+	[DefaultValue(IOInputUsage.Disable)]
 	[FieldDescription(typeof(InputInfo), nameof(InputInfo.PanelInputConfiguration_DefaultInputUsage_Description))]
 	[PlaceHolder(typeof(InputInfo), nameof(InputInfo.PanelInputConfiguration_DefaultInputUsage_PlaceHolder))]
 	[Display(Name = nameof(InputInfo.PanelInputConfiguration_DefaultInputUsage_Label), ResourceType = typeof(InputInfo))]
@@ -94,7 +94,7 @@ public class ODMInputConfiguration : PanelInputConfiguration,
     [NotMapped]
     [DataMember]
     [Bindable(false)]
-    [DefaultValue(IOInputUsage.Deactivated)]
+    [DefaultValue(IOInputUsage.Disable)]
     [FieldDescription(typeof(InputInfo), nameof(InputInfo.PanelInputConfiguration_InputUsage_Description))]
     [PlaceHolder(typeof(InputInfo), nameof(InputInfo.PanelInputConfiguration_InputUsage_PlaceHolder))]
     [Display(Name = nameof(InputInfo.PanelInputConfiguration_InputUsage_Label), ResourceType = typeof(InputInfo))]
@@ -109,7 +109,7 @@ public class ODMInputConfiguration : PanelInputConfiguration,
     [NotMapped]
     [DataMember]
     [Bindable(false)]
-    [DefaultValue(InputActionCodeOld.None)]
+    [DefaultValue(InputActionCodeOld.Do_nothing)]
     [FieldDescription(typeof(InputInfo), nameof(InputInfo.PanelInputConfiguration_InputActionCode_Description))]
     [PlaceHolder(typeof(InputInfo), nameof(InputInfo.PanelInputConfiguration_InputActionCode_PlaceHolder))]
     [Display(Name = nameof(InputInfo.PanelInputConfiguration_InputActionCode_Label), ResourceType = typeof(InputInfo))]
@@ -129,9 +129,9 @@ public class ODMInputConfiguration : PanelInputConfiguration,
     /// <summary>
     /// Starts at None, so both views of the second action code have a value on a new instance.
     /// </summary>
-    private int? inputAction2Code = (int)InputActionCodeOld.None;
+    private int? inputAction2Code = (int)InputActionCodeOld.Do_nothing;
     [DataMember]
-    [DefaultValue(InputActionCodeOld.None)]
+    [DefaultValue(InputActionCodeOld.Do_nothing)]
     public InputActionCodeOld? InputAction2Code
     {
         get => (InputActionCodeOld?)(byte)inputAction2Code.Value;

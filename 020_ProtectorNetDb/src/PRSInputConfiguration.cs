@@ -8,7 +8,6 @@ using ProtectorNet.Lang;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.PanelChangeTracker;
-using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.Utilities;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;

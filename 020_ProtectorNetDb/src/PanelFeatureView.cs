@@ -27,7 +27,7 @@ namespace ProtectorNet.Db
                 PanelFeatures ret = PanelFeatures.None;
                 if (TamperSensorEnabled)
                 {
-                    ret |= PanelFeatures.TapmerSesnor;
+                    ret |= PanelFeatures.TamperSensor;
                 }
 
                 if (EmergencyAlarmIndex != null)
@@ -37,7 +37,7 @@ namespace ProtectorNet.Db
 
                 if (GlobalBuzzerIndex != null)
                 {
-                    ret |= PanelFeatures.Buzzer;
+                    ret |= PanelFeatures.GlobalBuzzer;
                 }
 
                 if (ExternalAlarmIndex != null)

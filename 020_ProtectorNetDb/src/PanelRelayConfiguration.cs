@@ -22,7 +22,7 @@ namespace ProtectorNet.Db
     [Serializable]
     [DataContract]
     [Table("PanelRelayConfigurations")]
-    public class PanelRelayConfiguration : IActor, IValidatableObject, IBelongToACustomer, IAffectPanelChanges, IBelongToAPartitionIndirectly, IBelongToPanel<HardwarePanel>
+    public partial class PanelRelayConfiguration : IActor, IValidatableObject, IBelongToACustomer, IAffectPanelChanges, IBelongToAPartitionIndirectly, IBelongToPanel<HardwarePanel>
     {
         /// <summary>
         /// The backing fields for RelayUsageVal and DefaultRelayUsageVal, which map to the

@@ -289,7 +289,7 @@ namespace ProtectorNet.Db {
 			List<NotificationRule> notificationRules = new List<NotificationRule>();
 
 			// Create a FieldInfo for each public field in the enum
-			FieldInfo[] allKeys = typeof(Notifications.StateIds).GetFields();
+			FieldInfo[] allKeys = typeof(ProtectorNet.Notifications.StateIds).GetFields();
 
 			foreach (var field in allKeys) {
 				// Get all custom attributes of the field        
@@ -439,7 +439,7 @@ namespace ProtectorNet.Db {
 		/// <summary>
 		/// enables an external authentication update to occur for a tenant user based on this timer
 		/// </summary>
-		[Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Lang.Validation)), DataMember, SupportsModelBinding,DefaultValue(15), Range(5,1440, ErrorMessageResourceName = "AttributeRange", ErrorMessageResourceType = typeof(Lang.Validation)), UnitType(Utilities.UnitTypes.MINUTES)]
+		[Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Lang.Validation)), DataMember, SupportsModelBinding,DefaultValue(15), Range(5,1440, ErrorMessageResourceName = "AttributeRange", ErrorMessageResourceType = typeof(Lang.Validation)), Utilities.UnitType(Utilities.UnitTypes.MINUTES)]
 		public int AutoUpdateTimer { get; set; }
 		private ICollection<AdministratorPartitionPrivilege> AdministratorPrivileges { get; set; }
 		[IgnoreDataMember, JsonIgnore]

@@ -397,7 +397,7 @@ namespace ProtectorNet.Db
             // clauses built per category are ORed. The same substitutePermission is paired with
             // both categories.
             var scopes = new Dictionary<StatusEntityCategory, Permissions>
-                { { StatusEntityCategory.Cameras, Permissions.View_Cameras | Permissions.ViewCameraDevice } , { StatusEntityCategory.Devices, Permissions.ViewDeviceInformation | Permissions.ViewDeviceGenericModeStatus }};
+                { { StatusEntityCategory.Camera, Permissions.View_Cameras | Permissions.View_Cameras } , { StatusEntityCategory.Panel, Permissions.View_Status }};
             
             
             // Starts as false so that each Or can only add rows; if no category adds a clause, the

@@ -1,7 +1,6 @@
 /*
  * Pairs an actor query with a permission result in two independently settable properties.
  */
-using ProtectorNet.Abstract.Auth;
 using ProtectorNet.CommonActors;
 using System.Linq;
 

@@ -405,7 +405,7 @@ namespace ProtectorNet.Db
         [SupportsModelBinding]
         public bool OSDPEncryptedDataOnly { get; set; }
 
-        [DefaultValue(ReaderSamplingMode.Passive)]
+        [DefaultValue(ReaderSamplingMode.Default)]
         [DataMember]
         [SupportsModelBinding]
         public ReaderSamplingMode SamplingMode { get; set; }

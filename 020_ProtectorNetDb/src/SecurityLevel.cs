@@ -7,7 +7,6 @@ using ProtectorNet.Lang;
 using System.Runtime.Serialization;
 using System.ComponentModel;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Models;
 using CommonValidators;
 
 /* THIS ENTITY IS SYNCHRONIZED FROM THE INP

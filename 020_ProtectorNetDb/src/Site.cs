@@ -338,52 +338,52 @@ namespace ProtectorNet.Db
         /// </summary>
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat26Bit.HID1)]
+        [DefaultValue(CardFormat26Bit.HIDStandard)]
         public CardFormat26Bit CardFormat26Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat32Bit.Integer32)]
+        [DefaultValue(CardFormat32Bit.Kantech)]
         public CardFormat32Bit CardFormat32Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat33Bit.Integer32Parity)]
+        [DefaultValue(CardFormat33Bit.DSX)]
         public CardFormat33Bit CardFormat33Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat34Bit.HID10038)]
+        [DefaultValue(CardFormat34Bit.HID)]
         public CardFormat34Bit CardFormat34Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat35Bit.Cardax35)]
+        [DefaultValue(CardFormat35Bit.XceedID)]
         public CardFormat35Bit CardFormat35Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat36Bit.Wiegand36)]
+        [DefaultValue(CardFormat36Bit.KeyscanIndala)]
         public CardFormat36Bit CardFormat36Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat37Bit.HID1)]
+        [DefaultValue(CardFormat37Bit.XceedID)]
         public CardFormat37Bit CardFormat37Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat39Bit.I3)]
+        [DefaultValue(CardFormat39Bit.KantechXSF)]
         public CardFormat39Bit CardFormat39Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat56Bit.FacilityId32Card24)]
+        [DefaultValue(CardFormat56Bit.HID)]
         public CardFormat56Bit CardFormat56Bit { get; set; }
 
         [DataMember]
         [SupportsModelBinding]
-        [DefaultValue(CardFormat75Bit.DiscoveryLRC)]
+        [DefaultValue(CardFormat75Bit.CAC)]
         public CardFormat75Bit CardFormat75Bit { get; set; }
 
         /// <summary>

@@ -134,6 +134,10 @@ namespace ProtectorNet.Db
         [JsonIgnore]
         public virtual Customer Customer { get; set; }
 
+        [DataMember]
+        [SupportsModelBinding]
+        public int? PartitionId { get; set; }
+
         /// <summary>
         /// Values are not serialised with the field, but options are, so clients get the choices
         /// alongside the definition.

@@ -39,4 +39,6 @@ public enum DoorTimeZoneMode {
   [IsSelectable(false)]
   Unknown = 8,
 
+  LOCKED = Lockdown, CARD = Card, CARD_PIN = CardOrPin, UNLOCKED = Unlock,
+
 }

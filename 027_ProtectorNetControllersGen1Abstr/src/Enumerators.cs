@@ -84,6 +84,8 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         [MappedToColor("#0e7b00", "#1AC800", "#FFF")]
         [Description("Allowed")]
         Allowed = 1,
+
+        ALLOW_ACCESS = Allowed, DENY_ACCESS = NotAllowed,
     }
 
     /// <summary>

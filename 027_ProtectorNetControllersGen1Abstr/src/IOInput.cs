@@ -55,7 +55,11 @@ public enum IOInputUsage
     Not_defined = 0xFE,
 
     [Description("Does Not Exist")]
-    Not_exist = 0xFF
+    Not_exist = 0xFF,
+
+    // The names the third-generation panels use.
+    None = Disable, NotApplicable = Not_exist, DoorSensor = Door_Contact, ExitButton = Door_Request_to_Exit,
+    Locker = 0x100, Button = 0x101, Any = 0x102
 }
 
 /// <summary>

@@ -59,7 +59,11 @@ public enum IORelayUsage
     Not_defined = 0xFE,
 
     [Description("Does Not Exist")]
-    Not_exist = 0xFF
+    Not_exist = 0xFF,
+
+    // The names the third-generation panels use.
+    None = Disable, Unused = Disable, NotApplicable = Not_exist, Door = Door_Strike,
+    BackLight = 0x100, OpenByReader = 0x101, Custom = 0x102
 }
 
 /// <summary>

@@ -14,7 +14,12 @@ namespace ProtectorNet.Utilities
     Hours = 13,
     Days = 20,
     Months = 21,
-    Years = 22
+    Years = 22,
+    SecondScale1By100 = 14,
+    PIRSampling = 30,
+    None = Generic,
+    Milliseconds = MilliSeconds, ms = MilliSeconds, Time_Ms = MilliSeconds, Millisecond1By1 = MilliSeconds, Time = MilliSeconds,
+    MINUTES = Minutes
   }
 
   public class UnitTypeAttribute : Attribute {

@@ -17,6 +17,8 @@ namespace ProtectorNet.Auth.Abstract
     string FirstName { get; set; }
     string UserName { get; set; }
     string Language { get; set; }
+    string DateFormat { get; set; }
+    bool MilitaryTime { get; set; }
     /// <summary>
     /// Partition ids that bound this session, kept apart from the async GetPartitions lookup.
     /// </summary>

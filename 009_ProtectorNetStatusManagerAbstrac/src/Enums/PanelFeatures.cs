@@ -8,6 +8,7 @@ namespace ProtectorNet.StatusManager.Abstract.Enums;
 [Flags]
 public enum PanelFeatures
 {
+    None = 0,
     TamperSensor = 1,
     EmergencyAlarm = 2,
     GlobalBuzzer = 4,

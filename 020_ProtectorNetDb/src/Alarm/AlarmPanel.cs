@@ -40,7 +40,7 @@ namespace ProtectorNet.Db.Alarm
 		/// it is set.
 		/// </summary>
 		[DataMember]
-        [DefaultValue(AlarmPanelType.Undefined)]
+        [DefaultValue(AlarmPanelType.RENBELIX)]
 		public AlarmPanelType Type { get; set; }
 
 		[DataMember]

@@ -27,7 +27,6 @@ using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.Cameras.Common.Intercoms;
 using ProtectorNet.Cameras.Abstract.Enums;
 using ProtectorNet.Cameras.Common.Recording;
-using ProtectorNet.Cameras.Abstract.Recording.Entities;
 using ProtectorNet.Cameras.Abstract.Recording;
 using Microsoft.EntityFrameworkCore.Metadata.Conventions;
 

@@ -34,7 +34,7 @@ namespace ProtectorNet.Db.Intercoms
         /// </summary>
         [NotMapped]
         [IgnoreDataMember]
-        public ConfigType ConfigType { get => ConfigType.IntercomIntegration; } //for websocket
+        public ConfigType ConfigType { get => ConfigType.Integration; } //for websocket
         [DataMember]
         public int Id { get; set; }
 

@@ -65,7 +65,7 @@ public class Visit : ISoftDeletable, IActor, IBelongToAPartition
     /// Starts as Pending. SetStatus refuses to go back to Pending once the status has changed, but
     /// UpdateStatus sets any value.
     /// </summary>
-    public ProtectorNet.CommonActors.VisitStatus Status { get; private set; } = CommonActors.VisitStatus.Pending;
+    public ProtectorNet.CommonActors.VisitStatus Status { get; private set; } = CommonActors.VisitStatus.Requested;
     public Recurrence Recurring { get; private set; }
     public CredentialType CredentialType { get; private set; }
 
@@ -404,9 +404,9 @@ public class Visit : ISoftDeletable, IActor, IBelongToAPartition
     }
     public void SetStatus(VisitStatus status)
     {
-        if (Status != VisitStatus.Pending)
+        if (Status != VisitStatus.Requested)
         {
-            if (status == VisitStatus.Pending) throw new InvalidOperationException("Cannot revert status");
+            if (status == VisitStatus.Requested) throw new InvalidOperationException("Cannot revert status");
         }
         Status = status;
     }
@@ -538,7 +538,7 @@ public class VisitAttendee
             if(_checkInTime != null)  throw new InvalidOperationException(Lang.VisitManagement.AlreadyCheckedIn);
             if(_checkOutTime != null)  throw new InvalidOperationException(Lang.VisitManagement.AlreadyCheckedOut);
             _checkInTime = value;
-            CheckInStatus = CommonActors.CheckInStatus.checkedIn;
+            CheckInStatus = CommonActors.CheckInStatus.CheckIn;
         } 
     }
     private DateTime? _checkOutTime = null;
@@ -550,7 +550,7 @@ public class VisitAttendee
             if(_checkInTime == null) return;
             if(_checkOutTime != null) return;
             _checkOutTime = value;
-            CheckInStatus = ProtectorNet.CommonActors.CheckInStatus.checkedOut;
+            CheckInStatus = ProtectorNet.CommonActors.CheckInStatus.CheckOut;
         } 
     }
     public Visit Visit { get; set; }
@@ -568,7 +568,7 @@ public class VisitAttendee
         UserId = userId;
         Visit = visit;
         CheckInKey = checkInKey;
-        CheckInStatus = ProtectorNet.CommonActors.CheckInStatus.pending; // Make it pending
+        CheckInStatus = ProtectorNet.CommonActors.CheckInStatus.NotYet; // Make it pending
     }
     public VisitAttendee(int visitid, int userId, string checkInKey)
     {
@@ -578,7 +578,7 @@ public class VisitAttendee
         if (visitid <= 0 || visitid > int.MaxValue) throw new ArgumentOutOfRangeException(nameof(visitid));
         VisitId = visitid;
         CheckInKey = checkInKey;
-        CheckInStatus = CommonActors.CheckInStatus.pending; // Make it pending
+        CheckInStatus = CommonActors.CheckInStatus.NotYet; // Make it pending
     }
 
     public void UpdateCheckInKey(string checkInKey)
@@ -622,7 +622,7 @@ public class VisitAttendee
     {
         CheckOutTime = DateTime.UtcNow;
 
-        if (User.IsTemporary && recurring == Recurrence.no)
+        if (User.IsTemporary && recurring == Recurrence.None)
         {
             User.Disabled = true;
             foreach (var card in User.Cards.Where(c => !c.DeletedOn.HasValue))

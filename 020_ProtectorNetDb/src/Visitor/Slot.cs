@@ -7,10 +7,10 @@ namespace ProtectorNet.Db.Visitor
 
     public class Slot
     {
-        public Slot(int number, bool isOccupied)
+        public Slot(int number, bool occupied)
         {
             Number = number;
-            IsOccupied = isOccupied;
+            IsOccupied = occupied;
         }
 
         public int Number { get; private set; }

@@ -2,7 +2,6 @@
  * An access code actor that adds SystemIndex, the integer index of the code on its panel.
  */
 using ProtectorNet.CommonActors;
-using ProtectorNet.Controllers.Gen1.Abstract.Enums;
 
 namespace ProtectorNet.Alarm.Abstract.Interfaces
 {

@@ -4,7 +4,6 @@
  */
 using ProtectorNet.Alarm.Abstract.Enums;
 using ProtectorNet.CommonActors;
-using ProtectorNet.Controllers.Gen1.Abstract.Enums;
 using System;
 
 namespace ProtectorNet.Alarm.Abstract.Interfaces

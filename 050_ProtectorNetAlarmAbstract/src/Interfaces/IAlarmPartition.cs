@@ -3,7 +3,6 @@
  * partitionIndex.
  */
 using ProtectorNet.CommonActors;
-using ProtectorNet.Controllers.Gen1.Abstract.Enums;
 
 namespace ProtectorNet.Alarm.Abstract.Interfaces
 {

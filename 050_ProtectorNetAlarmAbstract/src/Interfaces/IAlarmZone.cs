@@ -2,7 +2,6 @@
  * A zone actor that adds SystemIndex, the integer that connection commands take as zoneIndex.
  */
 using ProtectorNet.CommonActors;
-using ProtectorNet.Controllers.Gen1.Abstract.Enums;
 
 namespace ProtectorNet.Alarm.Abstract.Interfaces
 {

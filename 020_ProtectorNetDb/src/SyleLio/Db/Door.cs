@@ -444,7 +444,7 @@ namespace ProtectorNet.Db
         /// <summary>
         /// Buzzer prewarning time for HeldOpen in Secs.
         /// </summary>
-        [DefaultValue(HeldOpenDuration.Seconds_60)]
+        [DefaultValue(HeldOpenDuration.OneMinute)]
         [DataMember]
         [SupportsModelBinding]
         public HeldOpenDuration HeldOpenBuzzerTime
@@ -455,7 +455,7 @@ namespace ProtectorNet.Db
         /// <summary>
         /// Buzzer prewarning time for HeldOpen in Secs (in public mode).
         /// </summary>
-        [DefaultValue(HeldOpenDuration.Seconds_60)]
+        [DefaultValue(HeldOpenDuration.OneMinute)]
         [DataMember]
         [SupportsModelBinding]
         public HeldOpenDuration HeldOpenPublicBuzzerTime

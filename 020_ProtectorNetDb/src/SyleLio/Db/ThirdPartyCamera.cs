@@ -3,6 +3,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
 using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.Cameras.Abstract.Enums;
+using CameraStates = ProtectorNet.Cameras.Abstract.CameraStates;
 
 namespace ProtectorNet.Db
 {
@@ -65,6 +66,6 @@ namespace ProtectorNet.Db
         /// </summary>
         [DataMember]
         [NotMapped]
-        public bool SupportPTZ => Abilities.HasFlag(CameraAbilities.AbsolutePTZ) || Abilities.HasFlag(CameraAbilities.ContinuousPTZ);
+        public bool SupportPTZ => Abilities.HasFlag(CameraAbilities.PanTilt) || Abilities.HasFlag(CameraAbilities.PanTilt);
     }
 }

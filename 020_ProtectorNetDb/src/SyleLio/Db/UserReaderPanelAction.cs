@@ -1,4 +1,3 @@
-using ProtectorNet.Controllers.Gen1.Abstract.Readers;
 using ProtectorNet.PanelChangeTracker;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;

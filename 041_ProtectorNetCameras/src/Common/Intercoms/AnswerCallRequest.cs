@@ -3,6 +3,7 @@
  * string.
  */
 using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.Db.Intercoms;
 
 namespace ProtectorNet.Cameras.Common.Intercoms
 {

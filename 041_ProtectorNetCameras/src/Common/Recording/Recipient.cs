@@ -1,6 +1,8 @@
 /*
  * Call target: a destination type, a number, recipient IDs and a Parallel flag.
  */
+using ProtectorNet.Db.Intercoms;
+
 namespace ProtectorNet.Cameras.Common.Recording
 {
     public class Recipient

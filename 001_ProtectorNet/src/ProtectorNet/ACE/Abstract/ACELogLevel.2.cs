@@ -8,6 +8,7 @@ namespace ProtectorNet.ACE.Abstract {
         Success,
         Info,
         Error,
-        Debug
+        Debug,
+        NotifyMain
     }
 }

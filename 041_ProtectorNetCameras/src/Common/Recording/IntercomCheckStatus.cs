@@ -1,0 +1,11 @@
+/*
+ * Outcome of one connection check of an intercom.
+ */
+namespace ProtectorNet.Cameras.Common.Recording
+{
+    public enum IntercomCheckStatus
+    {
+        Warning,
+        Failed
+    }
+}

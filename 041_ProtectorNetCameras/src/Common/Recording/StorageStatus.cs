@@ -1,0 +1,9 @@
+/*
+ * State of one recording storage as the recording server reports it.
+ */
+namespace ProtectorNet.Cameras.Common.Recording
+{
+    public enum StorageStatus
+    {
+    }
+}

@@ -1,0 +1,9 @@
+/*
+ * One biometric reader served by a biometric integrator.
+ */
+namespace ProtectorNet.Biometrics.Abstract
+{
+    public interface IBiometricDevice
+    {
+    }
+}
