@@ -1,13 +1,11 @@
 /*
- * Outcome of a command sent to a recording server, as carried by RecordingServerResult,
- * SnapshotResponse and TestPeerConnectionResponse. Callers test for success under both names.
+ * Outcome of a command sent to a recording server; Successful is the same value as Success.
  */
 namespace ProtectorNet.Cameras.Common.Recording
 {
     public enum CommandResult
     {
         Success,
-        Successful = Success,
-        Failed
+        Successful = Success
     }
 }

@@ -17,9 +17,7 @@ using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Lockset.Schlage.Common.DTO;
 using ProtectorNet.Lockset.Schlage.Common.DTO.Enums;
 using ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses;
-using ProtectorNet.Lockset.Schlage.Common.DTO.Progress;
 using ProtectorNet.MultiTenant.Database;
-using Z.EntityFramework.Plus;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -597,7 +595,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
             {
                 if (!timerToken.IsCancellationRequested)
                     _logger.LogWarning("Waiter for {route} expired after {timeout}ms", route, timeout);
-                _waiters.TryRemove(request.RequestId, out _);
+                _waiters.TryRemove(request.RequestId, out var _);
                 timerToken.Dispose();
                 return default(T);
             });
