@@ -152,11 +152,11 @@ namespace ProtectorNet.Db {
 			DoorHolidayGroups.Add(new HolidayDoorGroup(Lang.DefaultNames.HolidayGroup_StandardHolidays, Lang.DefaultNames.HolidayGroup_StandardHolidays_Description) { Partition = this });
 			var cardDuringHoliday = new HolidayDoorGroupTimeZone(Lang.DefaultNames.Door_HolidayDoorGroupTimeZone_CardDuringHoliday, Lang.DefaultNames.Door_HolidayDoorGroupTimeZone_CardDuringHoliday_Description) { Partition = this };
 			cardDuringHoliday.TimeSpans.AddRange(new HolidayDoorGroupTimeSpan[] {
-				new HolidayDoorGroupTimeSpan(new DateTime(2011, 1, 1, 0, 0, 0), new DateTime(2011, 1, 1, 23, 59, 0), DoorTimeZoneMode.CARD)
+				new HolidayDoorGroupTimeSpan(new DateTime(2011, 1, 1, 0, 0, 0), new DateTime(2011, 1, 1, 23, 59, 0), DoorTimeZoneMode.Card)
 			});
 			var closedInHoliday = new HolidayDoorGroupTimeZone(Lang.DefaultNames.Door_HolidayDoorGroupTimeZone_ClosedDuringHoliday, Lang.DefaultNames.Door_HolidayDoorGroupTimeZone_ClosedDuringHoliday_Description) { Partition = this };
 			closedInHoliday.TimeSpans.AddRange(new HolidayDoorGroupTimeSpan[] {
-				new HolidayDoorGroupTimeSpan(new DateTime(2011, 1, 1, 0, 0, 0), new DateTime(2011, 1, 1, 23, 59, 59), DoorTimeZoneMode.LOCKED)
+				new HolidayDoorGroupTimeSpan(new DateTime(2011, 1, 1, 0, 0, 0), new DateTime(2011, 1, 1, 23, 59, 59), DoorTimeZoneMode.Lockdown)
 			});
 			HolidayDoorGroupTimeZones.Add(closedInHoliday);
 			// DoorHolidayGroups.Last() is the "standard holidays" door group, so both default
@@ -169,69 +169,69 @@ namespace ProtectorNet.Db {
 			var lockedDown = new DoorTimeZone(Lang.DefaultNames.Door_TimeZone_LockedDown, Lang.DefaultNames.Door_TimeZone_LockedDown_Description) { Partition = this };
 			DoorTimeZones.Add(lockedDown);
 			lockedDown.TimeSpans.AddRange(new DoorTimeSpan[] {
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Sunday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Monday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Tuesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Wednesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Thursday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Friday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Saturday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED }
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Sunday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Monday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Tuesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Wednesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Thursday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Friday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Saturday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown }
 			});
 			var alwaysUnlocked = new DoorTimeZone(Lang.DefaultNames.Door_TimeZone_AlwaysUnlocked, Lang.DefaultNames.Door_TimeZone_AlwaysUnlocked_Description) { Partition = this };
 			DoorTimeZones.Add(alwaysUnlocked);
 			alwaysUnlocked.TimeSpans.AddRange(new DoorTimeSpan[] {
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Sunday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.UNLOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Monday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.UNLOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Tuesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.UNLOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Wednesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.UNLOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Thursday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.UNLOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Friday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.UNLOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Saturday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.UNLOCKED }
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Sunday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Unlock },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Monday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Unlock },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Tuesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Unlock },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Wednesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Unlock },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Thursday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Unlock },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Friday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Unlock },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Saturday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Unlock }
 			});
-			// Sunday uses CARD while Monday to Saturday use CARD_PIN.
+			// Sunday uses Card while Monday to Saturday use CardOrPin.
 			var alwaysCard = new DoorTimeZone(Lang.DefaultNames.Door_TimeZone_AlwaysCard, Lang.DefaultNames.Door_TimeZone_AlwaysCard_Description) { Partition = this };
 			DoorTimeZones.Add(alwaysCard);
 			alwaysCard.TimeSpans.AddRange(new DoorTimeSpan[] {
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Sunday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.CARD },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Monday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.CARD_PIN},
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Tuesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.CARD_PIN },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Wednesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.CARD_PIN },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Thursday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.CARD_PIN },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Friday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.CARD_PIN },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Saturday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.CARD_PIN }
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Sunday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Card },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Monday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.CardOrPin},
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Tuesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.CardOrPin },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Wednesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.CardOrPin },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Thursday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.CardOrPin },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Friday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.CardOrPin },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Saturday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.CardOrPin }
 			});
 			// The 9-to-5 door zone follows the same boundaries as the user 9-to-5 zone: locked
 			// until 08:59, card 09:00-16:59, locked from 17:00.
 			var n95Card = new DoorTimeZone(Lang.DefaultNames.Door_TimeZone_Card9to5, Lang.DefaultNames.Door_TimeZone_Card9to5_Description) { Partition = this };
 			DoorTimeZones.Add(n95Card);
 			n95Card.TimeSpans.AddRange(new DoorTimeSpan[] {
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Sunday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 8, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Sunday, StartTime = new DateTime(2012, 1, 1, 9, 0, 0), StopTime = new DateTime(2012, 1, 1, 16, 59, 0), TimeSpanState = DoorTimeZoneMode.CARD },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Sunday, StartTime = new DateTime(2012, 1, 1, 17, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Sunday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 8, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Sunday, StartTime = new DateTime(2012, 1, 1, 9, 0, 0), StopTime = new DateTime(2012, 1, 1, 16, 59, 0), TimeSpanState = DoorTimeZoneMode.Card },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Sunday, StartTime = new DateTime(2012, 1, 1, 17, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
 
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Monday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 8, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Monday, StartTime = new DateTime(2012, 1, 1, 9, 0, 0), StopTime = new DateTime(2012, 1, 1, 16, 59, 0), TimeSpanState = DoorTimeZoneMode.CARD },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Monday, StartTime = new DateTime(2012, 1, 1, 17, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Monday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 8, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Monday, StartTime = new DateTime(2012, 1, 1, 9, 0, 0), StopTime = new DateTime(2012, 1, 1, 16, 59, 0), TimeSpanState = DoorTimeZoneMode.Card },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Monday, StartTime = new DateTime(2012, 1, 1, 17, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
 
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Tuesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 8, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Tuesday, StartTime = new DateTime(2012, 1, 1, 9, 0, 0), StopTime = new DateTime(2012, 1, 1, 16, 59, 0), TimeSpanState = DoorTimeZoneMode.CARD },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Tuesday, StartTime = new DateTime(2012, 1, 1, 17, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Tuesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 8, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Tuesday, StartTime = new DateTime(2012, 1, 1, 9, 0, 0), StopTime = new DateTime(2012, 1, 1, 16, 59, 0), TimeSpanState = DoorTimeZoneMode.Card },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Tuesday, StartTime = new DateTime(2012, 1, 1, 17, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
 
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Wednesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 8, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Wednesday, StartTime = new DateTime(2012, 1, 1, 9, 0, 0), StopTime = new DateTime(2012, 1, 1, 16, 59, 0), TimeSpanState = DoorTimeZoneMode.CARD },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Wednesday, StartTime = new DateTime(2012, 1, 1, 17, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Wednesday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 8, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Wednesday, StartTime = new DateTime(2012, 1, 1, 9, 0, 0), StopTime = new DateTime(2012, 1, 1, 16, 59, 0), TimeSpanState = DoorTimeZoneMode.Card },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Wednesday, StartTime = new DateTime(2012, 1, 1, 17, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
 
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Thursday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 8, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Thursday, StartTime = new DateTime(2012, 1, 1, 9, 0, 0), StopTime = new DateTime(2012, 1, 1, 16, 59, 0), TimeSpanState = DoorTimeZoneMode.CARD },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Thursday, StartTime = new DateTime(2012, 1, 1, 17, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Thursday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 8, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Thursday, StartTime = new DateTime(2012, 1, 1, 9, 0, 0), StopTime = new DateTime(2012, 1, 1, 16, 59, 0), TimeSpanState = DoorTimeZoneMode.Card },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Thursday, StartTime = new DateTime(2012, 1, 1, 17, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
 
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Friday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 8, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Friday, StartTime = new DateTime(2012, 1, 1, 9, 0, 0), StopTime = new DateTime(2012, 1, 1, 16, 59, 0), TimeSpanState = DoorTimeZoneMode.CARD },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Friday, StartTime = new DateTime(2012, 1, 1, 17, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Friday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 8, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Friday, StartTime = new DateTime(2012, 1, 1, 9, 0, 0), StopTime = new DateTime(2012, 1, 1, 16, 59, 0), TimeSpanState = DoorTimeZoneMode.Card },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Friday, StartTime = new DateTime(2012, 1, 1, 17, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
 
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Saturday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 8, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Saturday, StartTime = new DateTime(2012, 1, 1, 9, 0, 0), StopTime = new DateTime(2012, 1, 1, 16, 59, 0), TimeSpanState = DoorTimeZoneMode.CARD },
-				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Saturday, StartTime = new DateTime(2012, 1, 1, 17, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.LOCKED }
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Saturday, StartTime = new DateTime(2012, 1, 1, 0, 0, 0), StopTime = new DateTime(2012, 1, 1, 8, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Saturday, StartTime = new DateTime(2012, 1, 1, 9, 0, 0), StopTime = new DateTime(2012, 1, 1, 16, 59, 0), TimeSpanState = DoorTimeZoneMode.Card },
+				new DoorTimeSpan() { DayOfWeek = DayOfWeek.Saturday, StartTime = new DateTime(2012, 1, 1, 17, 0, 0), StopTime = new DateTime(2012, 1, 1, 23, 59, 0), TimeSpanState = DoorTimeZoneMode.Lockdown }
 			});
 
 			// These are the baseline routing rules. The Database sink accepts every type ("*") at

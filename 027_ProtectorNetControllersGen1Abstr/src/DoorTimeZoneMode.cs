@@ -39,6 +39,4 @@ public enum DoorTimeZoneMode {
   [IsSelectable(false)]
   Unknown = 8,
 
-  LOCKED = Lockdown, CARD = Card, CARD_PIN = CardOrPin, UNLOCKED = Unlock,
-
 }
