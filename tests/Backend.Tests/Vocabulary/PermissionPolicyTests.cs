@@ -8,8 +8,9 @@ using ProtectorNet.WebServices;
 namespace Backend.Tests.Vocabulary
 {
     /// <summary>
-    /// The partition permission requirement is checked by its handler against the privilege cache,
-    /// through the real authorization service.
+    /// [RequiresAccessToAnyPartition(X)] names the policy "PermissionX"; the policy provider turns it
+    /// into a requirement that the handler checks against the privilege cache, through the real
+    /// authorization service.
     /// </summary>
     public class PermissionPolicyTests
     {
@@ -35,6 +36,7 @@ namespace Backend.Tests.Vocabulary
             var services = new ServiceCollection();
             services.AddLogging();
             services.AddAuthorization();
+            services.AddSingleton<IAuthorizationPolicyProvider, CustomAuthorizationPolicyProvider>();
             services.AddSingleton<IAuthorizationHandler, RequiresAccessToAnyPartitionHandler>();
             services.AddSingleton<IAuthorizationHandler, RequiresSysAdminHandler>();
             services.AddSingleton<IPrivilegeCache, Privileges>();
@@ -49,28 +51,28 @@ namespace Backend.Tests.Vocabulary
             return new ClaimsPrincipal(new ClaimsIdentity(claims, "Cookies"));
         }
 
-        private static IAuthorizationRequirement[] Needs(Permissions permission) => [new RequiresAccessToAnyPartitionRequirement(permission)];
-
         [Fact]
-        public async Task PermissionNeedsThePrivilegeInSomePartition()
+        public async Task PermissionPolicyNeedsThePrivilegeInSomePartition()
         {
+            var policy = new RequiresAccessToAnyPartitionAttribute(Permissions.View_Sites).Policy;
             var authorization = Authorization();
 
-            Assert.True((await authorization.AuthorizeAsync(Admin(5), null, Needs(Permissions.View_Sites))).Succeeded);
-            Assert.False((await authorization.AuthorizeAsync(Admin(6), null, Needs(Permissions.View_Sites))).Succeeded);
-            Assert.False((await authorization.AuthorizeAsync(Admin(5), null, Needs(Permissions.Add_Sites))).Succeeded);
-            Assert.False((await authorization.AuthorizeAsync(Admin(null), null, Needs(Permissions.View_Sites))).Succeeded);
-            Assert.True((await authorization.AuthorizeAsync(Admin(6, "sysadmin"), null, Needs(Permissions.Add_Sites))).Succeeded);
+            Assert.True((await authorization.AuthorizeAsync(Admin(5), policy)).Succeeded);
+            Assert.False((await authorization.AuthorizeAsync(Admin(6), policy)).Succeeded);
+            Assert.False((await authorization.AuthorizeAsync(Admin(5), "PermissionAdd_Sites")).Succeeded);
+            Assert.False((await authorization.AuthorizeAsync(Admin(null), policy)).Succeeded);
+            Assert.True((await authorization.AuthorizeAsync(Admin(6, "sysadmin"), "PermissionAdd_Sites")).Succeeded);
+            // A name that names no permission goes to the default provider, which knows no such policy.
+            await Assert.ThrowsAsync<InvalidOperationException>(() => authorization.AuthorizeAsync(Admin(5), "PermissionNo_Such"));
         }
 
         [Fact]
-        public async Task SysAdminRequirementRefusesOtherAdministrators()
+        public async Task SysAdminPolicyRefusesOtherAdministrators()
         {
             var authorization = Authorization();
-            IAuthorizationRequirement[] sysAdmin = [new RequiresSysAdminRequirement()];
 
-            Assert.True((await authorization.AuthorizeAsync(Admin(6, "sysadmin"), null, sysAdmin)).Succeeded);
-            Assert.False((await authorization.AuthorizeAsync(Admin(5), null, sysAdmin)).Succeeded);
+            Assert.True((await authorization.AuthorizeAsync(Admin(6, "sysadmin"), "RequiresSysAdmin")).Succeeded);
+            Assert.False((await authorization.AuthorizeAsync(Admin(5), "RequiresSysAdmin")).Succeeded);
         }
     }
 }
