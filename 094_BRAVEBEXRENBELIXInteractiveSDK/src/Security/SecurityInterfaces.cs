@@ -3,6 +3,7 @@
 // Notes: This is the master .NET 2.0+ unaware interface that describes the ITv2 support.
 //
 using System;
+using System.ComponentModel;
 
 namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 {
@@ -421,21 +422,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Character_Matrix_16x2					=			1,
 	}
 
-	public enum VirtualZoneStatusOpenState
-	{
-		Not_Available							=			-1,
-		Unknown									=			0x00,
-		No_Open_Trouble							=			1,
-		Open_Trouble							=			2,
-	}
 	
-	public enum VirtualZoneStatusTamperState
-	{
-		Not_Available							=			-1,
-		Unknown									=			0x00,
-		No_Tamper_Trouble						=			1,
-		Tamper_Trouble							=			2,
-	}
 	
 	public enum VirtualZoneStatusFaultState
 	{
@@ -443,13 +430,6 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Unknown									=			0x00,
 		No_Fault								=			1,
 		Fault									=			2,
-	}
-	public enum VirtualZoneStatusLowBatteryState
-	{
-		Not_Available							=			-1,
-		Unknown									=			0x00,
-		No_LowBattery_Trouble					=			1,
-		LowBattery_Trouble						=			2,
 	}
 	public enum VirtualZoneStatusACTroubleState
 	{
@@ -459,21 +439,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		AC_Trouble								=			2,
 	}
 
-	public enum ZoneAttributesChimeFunctionState
-	{
-		Not_Available							=			-1,
-		Unknown									=			0x00,
-		No_ChimeFunction						=			1,
-		ChimeFunction_Exists					=			2,
-	}
 
-	public enum ZoneAttributesBypassEnableState
-	{
-		Not_Available							=			-1,
-		Unknown									=			0x00,
-		No_Bypass_Enabled						=			1,
-		Zone_Bypass_Enabled						=			2,
-	}
 
 	public enum ProgrammingMode
 	{
