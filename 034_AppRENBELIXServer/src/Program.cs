@@ -24,7 +24,6 @@ using NLog.Extensions.Logging;
 using App.RENBELIXServer.SDK;
 using App.RENBELIXServer.EventBuffer;
 using App.RENBELIXServer.SignalR;
-using App.RENBELIXServer.SignalR.Implementation;
 using App.RENBELIXServer.Security;
 using App.RENBELIXServer.RENBELIXToWebSignalR;
 using Microsoft.Extensions.Options;

@@ -4,8 +4,6 @@
 //
 // Notes: This is the wrapper interface for protocol data classes.
 //
-using System.ComponentModel;
-
 namespace BRAVEBEX.RENBELIX_InteractiveSDK
 {
 	//

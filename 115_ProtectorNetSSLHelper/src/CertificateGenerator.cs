@@ -39,7 +39,7 @@ namespace ProtectorNet.SSLHelper
             _certificateStore = certificateStore;
         }
 
-        readonly SecureRandom random = new SecureRandom(new Security.CryptoApiRandomGenerator());
+        readonly SecureRandom random = new SecureRandom(new CryptoApiRandomGenerator());
 
         /// <summary>
         /// The default here is 2048, while the interface declares 4096; a call through

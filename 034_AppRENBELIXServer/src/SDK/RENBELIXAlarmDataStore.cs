@@ -140,6 +140,10 @@ namespace App.RENBELIXServer.SDK
             return 0;
         }
 
+        public System.ComponentModel.ISite Site { get; set; }
+
+        public event EventHandler Disposed;
+
         public void Dispose()
         {
         }

@@ -16,14 +16,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.Alarm.Abstract.Triggers;
-using ProtectorNet.CommonActors.Lib;
 using BRAVEBEX.RENBELIX_InteractiveSDK;
 using BRAVEBEX.RENBELIX_InteractiveSDK.Security;
 using ProtectorNet.Alarm.Abstract.Enums;
 using App.RENBELIXServer.SDK;
 using System;
 using System.Threading.Tasks;
-using BRAVEBEX.RENBELIX_InteractiveSDK.Events;
 
 namespace App.RENBELIXServer.Server
 {

@@ -11,7 +11,6 @@ using System.Net.Http;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.AspNetCore.Http.Connections.Client;
 using Microsoft.Extensions.Logging;
-using App.RENBELIXServer.Managers.Interface;
 using Microsoft.Extensions.DependencyInjection;
 using App.RENBELIXServer.WebToRENBELIX;
 using static System.Net.Mime.MediaTypeNames;

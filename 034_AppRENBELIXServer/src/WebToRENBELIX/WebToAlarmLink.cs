@@ -20,7 +20,6 @@ using ProtectorNet.Lang;
 using System.Data;
 using System.Runtime.InteropServices;
 using BRAVEBEX.RENBELIX_InteractiveSDK;
-using BRAVEBEX.RENBELIX_InteractiveSDK.Networking;
 using BRAVEBEX.RENBELIX_InteractiveSDK.Security;
 
 namespace App.RENBELIXServer.WebToRENBELIX

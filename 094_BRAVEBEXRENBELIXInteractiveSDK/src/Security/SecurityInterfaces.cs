@@ -3,7 +3,6 @@
 // Notes: This is the master .NET 2.0+ unaware interface that describes the ITv2 support.
 //
 using System;
-using System.ComponentModel;
 
 namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 {
