@@ -31,5 +31,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK
         /// Channel has been closed
         /// </summary>
         Channel_Is_Closing = unchecked ( (int)( 0x80000000 ) ),
+        // Names of the newer SDK surface that the bridge calls.
+        Authenticated = Session_Handshake_Exchanged,
     }
 }

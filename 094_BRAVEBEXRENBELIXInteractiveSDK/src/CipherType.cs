@@ -15,5 +15,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK
         /// 128-bit AES cipher
         /// </summary>
         ITV2_AES128	= 1,
+        // Names of the newer SDK surface that the bridge calls.
+        InnerActiveStandardsCipher = ITV2_AES128,
     };
 }

@@ -55,7 +55,9 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK
         /// <summary>
         /// Represents a system manager object
         /// </summary>
-        SystemManager
+        SystemManager,
+        // Names of the newer SDK surface that the bridge calls.
+        None = Unknown,
     }
     // This component enables provisioning for containers that
     // bear specific data of the product.

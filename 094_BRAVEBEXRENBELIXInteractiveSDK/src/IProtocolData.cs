@@ -13,6 +13,8 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK
 	{
 		Unknown					=	0,
 		ITV2					=	1,
+        // Names of the newer SDK surface that the bridge calls.
+        ITv2 = ITV2,
 	}
 
 	/// <summary>

@@ -114,7 +114,12 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK
         /// <summary>
         /// protocol data state updated
         /// </summary>
-        DataStateUpdated		= 28674
+        DataStateUpdated		= 28674,
+        // Names of the newer SDK surface that the bridge calls.
+        Identified = PeerIdentified,
+        Closed = ChannelClosing,
+        Disconnected = ChannelDeleted,
+        IsHalfOpen = ChannelRxIdle,
     }
     /// <summary>
     /// Provides delegate type for handling protocol state events

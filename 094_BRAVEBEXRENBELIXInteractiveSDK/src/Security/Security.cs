@@ -66,7 +66,9 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
         Not_Available = -1,
         Unknown = 0,
         Not_InAlarm = 1,
-        InAlarm = 2
+        InAlarm = 2,
+        // Names of the newer SDK surface that the bridge calls.
+        NoAlarm = Not_InAlarm,
     }
     /// <summary>
     /// Enumeration for Zone Attributes Bypass Enable state.
@@ -80,7 +82,11 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
         /// one.
         /// </summary>
         BypassEnable_Enabled = 1,
-        BypassEnable_Disabled = 2
+        BypassEnable_Disabled = 2,
+        // Names of the newer SDK surface that the bridge calls.
+        On = BypassEnable_Enabled,
+        Off = BypassEnable_Disabled,
+        Bypassable = BypassEnable_Enabled,
     }
     /// <summary>
     /// Enumeration for Zone Attributes Chime Function state.
@@ -94,7 +100,10 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
         /// condition.
         /// </summary>
         ChimeFunction_Enabled = 1,
-        ChimeFunction_Disabled = 2
+        ChimeFunction_Disabled = 2,
+        // Names of the newer SDK surface that the bridge calls.
+        On = ChimeFunction_Enabled,
+        Off = ChimeFunction_Disabled,
     }
     /// <summary>
     /// Enumeration for Zone Bypass state.
@@ -104,7 +113,9 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
         Not_Available = -1,
         Unknown = 0,
         Not_Bypassed = 1,
-        Bypassed = 2
+        Bypassed = 2,
+        // Names of the newer SDK surface that the bridge calls.
+        NotBypassed = Not_Bypassed,
     }
     /// <summary>
     /// Enumeration for Zone Delinquency state.
@@ -128,7 +139,9 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
         /// A cast from an int outside -1 to 2 still succeeds and gives an unnamed value, so such
         /// values need a range check.
         /// </summary>
-        Fault = 2
+        Fault = 2,
+        // Names of the newer SDK surface that the bridge calls.
+        NoFault = No_Fault,
     }
     /// <summary>
     /// Enumeration for Zone Low Battery state.
@@ -138,7 +151,9 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
         Not_Available = -1,
         Unknown = 0,
         No_LowBattery = 1,
-        LowBattery = 2
+        LowBattery = 2,
+        // Names of the newer SDK surface that the bridge calls.
+        NormalBattery = No_LowBattery,
     }
     /// <summary>
     /// Enumeration for Zone Low Sensitivity state.
@@ -158,7 +173,10 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
         Not_Available = -1,
         Unknown = 0,
         ZoneClosed = 1,
-        ZoneOpen = 2
+        ZoneOpen = 2,
+        // Names of the newer SDK surface that the bridge calls.
+        Close = ZoneClosed,
+        Open = ZoneOpen,
     }
     /// <summary>
     /// Enumeration for Zone Tamper state.
@@ -168,7 +186,10 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
         Not_Available = -1,
         Unknown = 0,
         No_TamperPresent = 1,
-        TamperPresent = 2
+        TamperPresent = 2,
+        // Names of the newer SDK surface that the bridge calls.
+        NoTamper = No_TamperPresent,
+        Tamper = TamperPresent,
     }
 
     #endregion Enumerations

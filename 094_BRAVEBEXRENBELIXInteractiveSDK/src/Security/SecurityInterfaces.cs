@@ -63,6 +63,37 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		ZoneNumber								= 0x12D,
 		VirtualZoneStatus						= 0x12E,
 		AlarmTypes								= 0x12F,
+		// Names of the newer SDK surface that the bridge calls.
+		StateDataAlarm = Alarm,
+		StateDataAlarmMemory = AlarmInMemory,
+		StateDataBypass = Bypass,
+		StateDataTrouble = Trouble,
+		StateDataArmed = PartitionArmingLevelStatus,
+		StateDataAudibleBell = PartitionAudibleBellStatus,
+		StateDataReady = PartitionReadyStatus,
+		StateDataQuickExit = PartitionQuickExitStatus,
+		StateDataExitDelay = PartitionExitDelayStatus,
+		StateDataEntryDelay = PartitionEntryDelayStatus,
+		StateDataBusy = PartitionBusyStatus,
+		StateDataBlank = PartitionBlankStatus,
+		DoorChimeEnabled = PartitionDoorChimeStatus,
+		StateDataOpenClose = OpenClose,
+		StateDataDelinquency = Delinquency,
+		StateDataLowBattery = LowBattery,
+		StateDataFault = Fault,
+		StateDataTamper = Tamper,
+		StateDataLowSensitivity = LowSensitivity,
+		StateDataMasked = Masked,
+		StateDataAudibleBellType = 0x130,
+		ZoneType = 0x131,
+		BellSquawk = 0x132,
+		CanBypassZone = 0x133,
+		DuressCode = 0x134,
+		OneTimeUse = 0x135,
+		RemoteAccessEnabled = 0x136,
+		Supervisor = 0x137,
+		ChimeFunction = 0x138,
+		BypassEnable = 0x139,
 	}
 
 	public enum SecurityEventCategory
@@ -71,6 +102,12 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Programming								=			1,
 		SystemState								=			2,
 		VirtualKeypad							=			3,
+		// Names of the newer SDK surface that the bridge calls.
+		Information = SystemState,
+		InformationLED = VirtualKeypad,
+		Troubles = 4,
+		EventBuffer = 5,
+		EventNotification = 6,
 	}
 
 	public enum SecurityEventType
@@ -92,6 +129,11 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		LCDUpdate								=			2001,
 		LCDCursor								=			2002,
 		LEDStatus								=			2003,
+		// Names of the newer SDK surface that the bridge calls.
+		Assignment = AccessCodePartitionAssignments,
+		Buzzer = BuzzerType,
+		TimeDateUpdate = TimeDate,
+		Troubles = 1005,
 	}
 
 	public enum TextAttribute
@@ -196,6 +238,10 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		/// </summary>
 		CanBypassZone_Enabled					=			1,
 		CanBypassZone_Disabled					=			2,
+		// Names of the newer SDK surface that the bridge calls.
+		Enabled = CanBypassZone_Enabled,
+		Disabled = CanBypassZone_Disabled,
+		AttributeAllowed = CanBypassZone_Enabled,
 	}
 	public enum AccessCodeAttributesRemoteAccessState
 	{
@@ -203,6 +249,10 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Unknown									=			0,
 		RemoteAccess_Enabled					=			1,
 		RemoteAccess_Disabled					=			2,
+		// Names of the newer SDK surface that the bridge calls.
+		Enabled = RemoteAccess_Enabled,
+		Disabled = RemoteAccess_Disabled,
+		AttributeAllowed = RemoteAccess_Enabled,
 	}
 	public enum AccessCodeAttributesOneTimeUseState
 	{
@@ -210,6 +260,10 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Unknown									=			0,
 		OneTimeUse_Enabled						=			1,
 		OneTimeUse_Disabled						=			2,
+		// Names of the newer SDK surface that the bridge calls.
+		Enabled = OneTimeUse_Enabled,
+		Disabled = OneTimeUse_Disabled,
+		AttributeAllowed = OneTimeUse_Enabled,
 	}
 	public enum AccessCodeAttributesBellSquawkState
 	{
@@ -217,6 +271,10 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Unknown									=			0,
 		BellSquawk_Enabled						=			1,
 		BellSquawk_Disabled						=			2,
+		// Names of the newer SDK surface that the bridge calls.
+		Enabled = BellSquawk_Enabled,
+		Disabled = BellSquawk_Disabled,
+		AttributeAllowed = BellSquawk_Enabled,
 	}
 	 
 	public enum AccessCodeAttributesSupervisorState
@@ -225,6 +283,10 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Unknown									=			0,
 		Supervisor_Enabled						=			1,
 		Supervisor_Disabled						=			2,
+		// Names of the newer SDK surface that the bridge calls.
+		Enabled = Supervisor_Enabled,
+		Disabled = Supervisor_Disabled,
+		AttributeAllowed = Supervisor_Enabled,
 	}
 
 	public enum AccessCodeAttributesDuressCodeState
@@ -233,6 +295,10 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Unknown									=			0,
 		DuressCode_Enabled						=			1,
 		DuressCode_Disabled						=			2,
+		// Names of the newer SDK surface that the bridge calls.
+		Enabled = DuressCode_Enabled,
+		Disabled = DuressCode_Disabled,
+		AttributeAllowed = DuressCode_Enabled,
 	}
 
 	public enum AccessCredentialsType
@@ -240,6 +306,8 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Not_Available							=			-1,
 		Unknown									=			0x00,
 		Numeric									=			1,
+		// Names of the newer SDK surface that the bridge calls.
+		PlainText = Numeric,
 	}
 
 	public enum PartitionArmedState
@@ -254,7 +322,18 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		AwayArmed								=			3, 
 		StayArmedWithNoEntryDelay				=			4, 
 		AwayArmedWithNoEntryDelay				=			5, 
-		NightModeArmed							=			6, 
+		NightModeArmed							=			6,
+		// Names of the newer SDK surface that the bridge calls.
+		ArmedAway = AwayArmed,
+		ArmedAwayInstant = AwayArmedWithNoEntryDelay,
+		ArmedStay = StayArmed,
+		ArmedStayDelayed = StayArmed,
+		ArmedStayInstant = StayArmedWithNoEntryDelay,
+		ArmedStayImmediate = StayArmedWithNoEntryDelay,
+		ArmedStayNight = NightModeArmed,
+		ArmedStayNightInstant = 7,
+		ArmedAwayBypass = 8,
+		ArmedAwayBypassInstant = 9,
 	}
 
 	public enum PartitionAlarmMemoryState
@@ -271,6 +350,9 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Unknown									=			0x00,
 		In_Alarm								=			1,
 		No_Alarm								=			2,
+		// Names of the newer SDK surface that the bridge calls.
+		InAlarm = In_Alarm,
+		NoAlarm = No_Alarm,
 	}
 
 	public enum PartitionAudibleBellState
@@ -279,6 +361,8 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Unknown									=			0x00,
 		Stopped									=			1,
 		Start_Or_In_Progress					=			2,
+		// Names of the newer SDK surface that the bridge calls.
+		Sounding = Start_Or_In_Progress,
 	}
 
 	public enum PartitionAudibleBellType
@@ -308,6 +392,8 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Unknown									=			0x00,
 		Partition_Is_Busy						=			1,
 		Partition_Is_Not_Busy					=			2,
+		// Names of the newer SDK surface that the bridge calls.
+		Busy = Partition_Is_Busy,
 	}
 
 	public enum PartitionBypassState
@@ -316,6 +402,8 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Unknown									=			0x00,
 		ZonesAreBypassed						=			1,
 		No_ZonesBypassed						=			2,
+		// Names of the newer SDK surface that the bridge calls.
+		Bypassed = ZonesAreBypassed,
 	}
 
 	public enum PartitionEntryDelayState
@@ -342,6 +430,8 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Silent_Exit_Delay_Restarted				=			8,
 		Silent_Exit_Delay_With_Urgency_Restarted	=		9,
 		No_Exit_Delay_Is_Active					=			10,
+		// Names of the newer SDK surface that the bridge calls.
+		NotInDelay = No_Exit_Delay_Is_Active,
 	}
 
 	public enum PartitionQuickExitState
@@ -358,6 +448,8 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Unknown									=			0x00,
 		Ready									=			1,
 		Not_Ready								=			2,
+		// Names of the newer SDK surface that the bridge calls.
+		NotReady = Not_Ready,
 	}
 
 	public enum PartitionTroubleState
@@ -366,6 +458,9 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Unknown									=			0x00,
 		TroublesPresent							=			1,
 		No_TroublesPresent						=			2,
+		// Names of the newer SDK surface that the bridge calls.
+		TroublePresent = TroublesPresent,
+		NoTroublePresent = No_TroublesPresent,
 	}
 
 	public enum FAPType
@@ -375,6 +470,9 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Fire									=			1,
 		Aux										=			2,
 		Panic									=			3,
+		// Names of the newer SDK surface that the bridge calls.
+		FiretType = Fire,
+		Medical = Aux,
 	}
 
 	public enum DoorChimeEnabledState
@@ -388,6 +486,10 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Chime_Disabled							=			1,
 		Chime_Enabled							=			2,
 		Chime_Toggle							=			3,
+		// Names of the newer SDK surface that the bridge calls.
+		On = Chime_Enabled,
+		Off = Chime_Disabled,
+		Pulsed = Chime_Toggle,
 	}
 
 	public enum CommandOutputState
@@ -400,6 +502,13 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Output_Deactivate						=			1,
 		Output_Activate							=			2,
 		Output_Toggle							=			3,
+		// Names of the newer SDK surface that the bridge calls.
+		Enabled = Output_Activate,
+		Disabled = Output_Deactivate,
+		Activate = Output_Activate,
+		Deactivate = Output_Deactivate,
+		PulseOutput = 4,
+		Pulse = PulseOutput,
 	}
 
 	public enum VirtualKeypadMode
@@ -409,6 +518,11 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Disabled								=			1,
 		Monitor									=			2,
 		Emulator								=			3,
+		// Names of the newer SDK surface that the bridge calls.
+		Standard = Emulator,
+		PreferVFY = Emulator,
+		FULL_KEYPAD_SIMULATION_WITH_KEY_PRESS_EVENT_QUEUING = Emulator,
+		SuppressMessages = Monitor,
 	}
 
 	public enum VirtualKeypadType
@@ -419,6 +533,11 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		/// The size is carried in the name; the keypad also reports Width and Height.
 		/// </summary>
 		Character_Matrix_16x2					=			1,
+		// Names of the newer SDK surface that the bridge calls.
+		LocalTouchpad = Character_Matrix_16x2,
+		LCD_AddressableKeypad = Character_Matrix_16x2,
+		COM_BUS_LRR_HARDWIRED = Character_Matrix_16x2,
+		IP100 = Character_Matrix_16x2,
 	}
 
 	
@@ -450,6 +569,12 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		BypassProgramming						=			4,
 		Device_Or_ModuleEnrollment				=			5,
 		Zone_Enrollment							=			6,
+		// Names of the newer SDK surface that the bridge calls.
+		AccessCode = AccessCodeProgramming,
+		Bypass = BypassProgramming,
+		DeviceOrModule = Device_Or_ModuleEnrollment,
+		Installer = InstallerProgramming,
+		UserFunction = UserFunctionProgramming,
 	}
 
 	public enum ProgrammingState
@@ -458,6 +583,9 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Unknown									=			0,
 		Begin									=			1,
 		End										=			2,
+		// Names of the newer SDK surface that the bridge calls.
+		Started = Begin,
+		Ended = End,
 	}
 
 	public enum ProgrammingSource
@@ -468,6 +596,11 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		Remote_DLS								=			2,
 		Remote_Connect24						=			3,
 		Remote_Interactive						=			4,
+		// Names of the newer SDK surface that the bridge calls.
+		KeypadDevice = Local_Site,
+		RemoteConnect = Remote_Connect24,
+		RemoteDLS = Remote_DLS,
+		RemoteInteractive = Remote_Interactive,
 	}
 
 	public enum PartitionBuzzerState
@@ -632,6 +765,10 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		VirtualKeypad_InvalidKeypadMode								= 0x2c02,
 		VirtualKeypad_AlreadyActiveOnAnotherSession					= 0x2c03,
 		VirtualKeypad_MaximumSupportedKeypadsActive					= 0x2c04,
+		// Names of the newer SDK surface that the bridge calls.
+		Ok = Common_Success,
+		Request_Ok = Common_Success,
+		ResultCode_Success = Common_Success,
 	}
 
 	/// <summary>
