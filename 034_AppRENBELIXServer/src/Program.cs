@@ -57,7 +57,7 @@ namespace App.RENBELIXServer
                 host.Services.GetRequiredService<WebServerSignalRClient>();
             // Not awaited, so the connection attempt runs alongside host startup and any exception
             // from it is not observed here.
-            webServerSignalRClient.StartAsync();
+            webServerSignalRClient.StartAsync(host.Services.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping);
 
             try
             {

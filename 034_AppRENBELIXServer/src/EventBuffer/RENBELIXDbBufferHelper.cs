@@ -342,23 +342,23 @@ public class RENBELIXDbBufferHelper
                     var payload = response.Message;
                     var jsonSerialize = new object();
                     // The stored MessageType decides the payload type. For example, a row whose
-                    // type equals PartitionOn or PartitionOff becomes a PartitionState. Any type
+                    // type is UpdatePartitionStatus or UpdateZoneStatus becomes a PartitionState. Any type
                     // not listed falls through to untyped deserialization, which gives Newtonsoft
                     // JSON tokens.
-                    if (response.MessageType == (int)BufferEventType.SendZoneMessage)
+                    if (response.MessageType == (int)BufferEventType.UpdatePanelStatus)
                         jsonSerialize = JsonConvert.DeserializeObject<Dictionary<string, string>>(payload);
-                    else if (response.MessageType == (int)BufferEventType.PartitionOn ||
-                             response.MessageType == (int)BufferEventType.PartitionOff)
+                    else if (response.MessageType == (int)BufferEventType.UpdatePartitionStatus ||
+                             response.MessageType == (int)BufferEventType.UpdateZoneStatus)
                         jsonSerialize = JsonConvert.DeserializeObject<PartitionState>(payload);
-                    else if (response.MessageType == (int)BufferEventType.SyncPanelStatus)
+                    else if (response.MessageType == (int)BufferEventType.SyncPanel)
                         jsonSerialize = JsonConvert.DeserializeObject<SyncPanelDB>(payload);
-                    else if (response.MessageType == (int)BufferEventType.ZoneTrigger)
+                    else if (response.MessageType == (int)BufferEventType.TriggerAlarmZone)
                         jsonSerialize = JsonConvert.DeserializeObject<APZoneTrigger>(payload);
-                    else if (response.MessageType == (int)BufferEventType.PartitionTrigger)
+                    else if (response.MessageType == (int)BufferEventType.TriggerAlarmPartition)
                         jsonSerialize = JsonConvert.DeserializeObject<APPartitionTrigger>(payload);
-                    else if (response.MessageType == (int)BufferEventType.AlarmPanelTrigger)
+                    else if (response.MessageType == (int)BufferEventType.TriggerAlarmPanel)
                         jsonSerialize = JsonConvert.DeserializeObject<AlarmPanelTriggers>(payload);
-                    else if (response.MessageType == (int)BufferEventType.AlarmEvent)
+                    else if (response.MessageType == (int)BufferEventType.ProcessEvent)
                         jsonSerialize = JsonConvert.DeserializeObject<ProtectorNet.Alarm.Abstract.AlarmEvent>(payload);
                     else
                         jsonSerialize = JsonConvert.DeserializeObject(payload);

@@ -52,15 +52,15 @@ namespace App.RENBELIXServer.Keypad
                 // The keys are command, command, shift, six, then the login code's keys, then
                 // index − 1 right arrows to reach the chosen slot. For example, index 3 gives two
                 // arrow presses.
-                var keys = new List<AlarmKeypad>() { AlarmKeypad.KEY_COMMAND,AlarmKeypad.KEY_COMMAND, AlarmKeypad.KEY_SHIFT, AlarmKeypad.KEY_SIX };
+                var keys = new List<AlarmKeypad>() { AlarmKeypad.KeyStar,AlarmKeypad.KeyStar, AlarmKeypad.KeyPound, AlarmKeypad.Key6 };
                 keys.AddRange(_code.FromString());
-                keys.AddRange(Enumerable.Repeat(AlarmKeypad.KEY_ARROW_RIGHT,index - 1));
+                keys.AddRange(Enumerable.Repeat(AlarmKeypad.KeyArrowR,index - 1));
                 _keypad.PressKey(keys.ToArray());
                 // Two shifts, the value's keys and a closing command enter the new value in the
                 // slot reached above.
-                var keys2 = new List<AlarmKeypad>() { AlarmKeypad.KEY_SHIFT, AlarmKeypad.KEY_SHIFT };
+                var keys2 = new List<AlarmKeypad>() { AlarmKeypad.KeyPound, AlarmKeypad.KeyPound };
                 keys2.AddRange(_value.FromString());
-                keys2.Add(AlarmKeypad.KEY_COMMAND);
+                keys2.Add(AlarmKeypad.KeyStar);
                 _keypad.PressKey(keys2.ToArray());
                 IAccessCredentials cred = _session.CreateAccessCredential(_code);
                 // Each ExecuteRequest call issues its SDK request before returning, and the
@@ -71,7 +71,7 @@ namespace App.RENBELIXServer.Keypad
 
                 ExecuteRequest(() => _session.SecurityBase.PartitionManager.Partitions[0].AccessCodeManager.AccessCodes[index-1].Refresh(cred));
                 ExecuteRequest(() => _session.SecurityBase.PartitionManager.Partitions[0].AccessCodeManager.AccessCodes[index - 1].WriteAccessCodeLabel(cred, _label));
-                _keypad.PressKey(AlarmKeypad.KEY_COMMAND);
+                _keypad.PressKey(AlarmKeypad.KeyStar);
                 return Task.CompletedTask;
             }
             catch (Exception)

@@ -24,13 +24,13 @@ namespace App.RENBELIXServer.Keypad
         public override Task ExecuteAsync()
         {
             _session.SetEvent += this.SetEvent;
-            var keys = new List<AlarmKeypad>() { AlarmKeypad.KEY_COMMAND, AlarmKeypad.KEY_COMMAND, AlarmKeypad.KEY_SHIFT, AlarmKeypad.KEY_SIX };
+            var keys = new List<AlarmKeypad>() { AlarmKeypad.KeyStar, AlarmKeypad.KeyStar, AlarmKeypad.KeyPound, AlarmKeypad.Key6 };
             keys.AddRange(_code.FromString());
-            keys.AddRange(Enumerable.Repeat(AlarmKeypad.KEY_ARROW_RIGHT, _systemIndex - 1));
-            keys.AddRange(new[] { AlarmKeypad.KEY_SHIFT, AlarmKeypad.KEY_SHIFT, AlarmKeypad.KEY_SHIFT });
-            keys.Add(AlarmKeypad.KEY_COMMAND);
+            keys.AddRange(Enumerable.Repeat(AlarmKeypad.KeyArrowR, _systemIndex - 1));
+            keys.AddRange(new[] { AlarmKeypad.KeyPound, AlarmKeypad.KeyPound, AlarmKeypad.KeyPound });
+            keys.Add(AlarmKeypad.KeyStar);
             _keypad.PressKey(keys.ToArray());
-            _keypad.PressKey(AlarmKeypad.KEY_COMMAND);
+            _keypad.PressKey(AlarmKeypad.KeyStar);
             return Task.CompletedTask;
         }
     }

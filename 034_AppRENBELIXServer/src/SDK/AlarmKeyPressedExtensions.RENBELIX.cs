@@ -202,7 +202,7 @@ public static class AlarmKeyPressedExtensions
 	{
 		// Start from None so that each attribute is added independently by OR; the checks can run
 		// in any order without changing the outcome.
-		AccessCodeAttributes result = AccessCodeAttributes.None;
+		AccessCodeAttributes result = (AccessCodeAttributes)0;
 
 		// A flag is set only when its state is exactly AttributeAllowed; every other state of the
 		// six is treated as absent, so the result can be None.

@@ -17,25 +17,26 @@ public static class AlarmSourceExtensions
     {
         return alarm switch
         {
-            AlarmSource.ZoneAlarm => (AlarmType)0x100,
-            AlarmSource.ZoneTamper => AlarmType.ZoneTamper,
-            AlarmSource.ZoneFault => AlarmType.ZoneFault,
-            AlarmSource.ZoneBypass => AlarmType.ZoneTamper | AlarmType.ZoneFault,
-            AlarmSource.SirenTamper => AlarmType.SirenTamper,
-            AlarmSource.SystemTamper => AlarmType.SystemTamper,
-            AlarmSource.SystemFault => AlarmType.SystemFault,
-            AlarmSource.SystemBypass => AlarmType.SystemTamper | AlarmType.SystemFault,
-            AlarmSource.Fire => AlarmType.Fire,
-            AlarmSource.Carbon => AlarmType.Carbon,
-            AlarmSource.Panic => AlarmType.Panic,
-            AlarmSource.GuardPanic => AlarmType.Duress,
-            AlarmSource.GuardFire => AlarmType.GuardFire,
-            AlarmSource.GuardTimeOut => AlarmType.GuardTimeout,
-            AlarmSource.Emergency => AlarmType.Emergency,
-            AlarmSource.Medical => AlarmType.Medical,
-            AlarmSource.Intermission => AlarmType.Intermission,
-            AlarmSource.Pending => AlarmType.Pending,
-            AlarmSource.Auxiliary => AlarmType.Auxiliary,
+            AlarmSource.General => AlarmType.General_Alarm,
+            AlarmSource.Burglary => AlarmType.Burglary_Alarm,
+            AlarmSource.Fire => AlarmType.Fire_Alarm,
+            AlarmSource.CarbonMonoxide => AlarmType.CO_Alarm,
+            AlarmSource.Gas => AlarmType.Gas_Alarm,
+            AlarmSource.HighTemp => AlarmType.High_Temperature_Alarm,
+            AlarmSource.LowTemp => AlarmType.Low_Temperature_Alarm,
+            AlarmSource.Medical => AlarmType.Medical_Alarm,
+            AlarmSource.Panic => AlarmType.Panic_Alarm,
+            AlarmSource.Waterflow => AlarmType.Waterflow_Alarm,
+            AlarmSource.WaterLeakage => AlarmType.Water_Leakage_Alarm,
+            AlarmSource.Pendant => AlarmType.Pendant_Alarm,
+            AlarmSource.Tamper => AlarmType.Tamper_Alarm,
+            AlarmSource.RFJam => AlarmType.RF_Jam_Alarm,
+            AlarmSource.HardwareFault => AlarmType.Hardware_Fault_Alarm,
+            AlarmSource.Duress => AlarmType.Duress_Alarm,
+            AlarmSource.PersonalEmergency => AlarmType.Personal_Emergency_Alarm,
+            AlarmSource.Holdup => AlarmType.Holdup_Alarm,
+            AlarmSource.Sprinkler => AlarmType.Sprinkler_Alarm,
+            AlarmSource.QuickBypass => AlarmType.Quick_Bypass_Alarm,
             _ => throw new NotImplementedException($"Not implemented AlarmSource {alarm}")
         };
     }
@@ -48,26 +49,26 @@ public static class AlarmSourceExtensions
     {
         return alarm switch
         {
-            (AlarmType)0x100 => AlarmSource.ZoneAlarm,
-            AlarmType.ZoneTamper => AlarmSource.ZoneTamper,
-            AlarmType.ZoneFault => AlarmSource.ZoneFault,
-            AlarmType.ZoneTamper | AlarmType.ZoneFault => AlarmSource.ZoneBypass,
-            AlarmType.SirenTamper => AlarmSource.SirenTamper,
-            AlarmType.SystemTamper => AlarmSource.SystemTamper,
-            AlarmType.PanelTamper => AlarmSource.SystemTamper,
-            AlarmType.SystemFault => AlarmSource.SystemFault,
-            AlarmType.SystemTamper | AlarmType.SystemFault => AlarmSource.SystemBypass,
-            AlarmType.Fire => AlarmSource.Fire,
-            AlarmType.Carbon => AlarmSource.Carbon,
-            AlarmType.Panic => AlarmSource.Panic,
-            AlarmType.Duress => AlarmSource.GuardPanic,
-            AlarmType.GuardFire => AlarmSource.GuardFire,
-            AlarmType.GuardTimeout => AlarmSource.GuardTimeOut,
-            AlarmType.Emergency => AlarmSource.Emergency,
-            AlarmType.Medical => AlarmSource.Medical,
-            AlarmType.Intermission => AlarmSource.Intermission,
-            AlarmType.Pending => AlarmSource.Pending,
-            AlarmType.Auxiliary => AlarmSource.Auxiliary,
+            AlarmType.General_Alarm or AlarmType.General_Alarm_Restore => AlarmSource.General,
+            AlarmType.Burglary_Alarm or AlarmType.Burglary_Alarm_Restore => AlarmSource.Burglary,
+            AlarmType.Fire_Alarm or AlarmType.Fire_Alarm_Restore => AlarmSource.Fire,
+            AlarmType.CO_Alarm or AlarmType.CO_Alarm_Restore => AlarmSource.CarbonMonoxide,
+            AlarmType.Gas_Alarm or AlarmType.Gas_Alarm_Restore => AlarmSource.Gas,
+            AlarmType.High_Temperature_Alarm or AlarmType.High_Temperature_Alarm_Restore => AlarmSource.HighTemp,
+            AlarmType.Low_Temperature_Alarm or AlarmType.Low_Temperature_Alarm_Restore => AlarmSource.LowTemp,
+            AlarmType.Medical_Alarm or AlarmType.Medical_Alarm_Restore => AlarmSource.Medical,
+            AlarmType.Panic_Alarm or AlarmType.Panic_Alarm_Restore => AlarmSource.Panic,
+            AlarmType.Waterflow_Alarm or AlarmType.Waterflow_Alarm_Restore => AlarmSource.Waterflow,
+            AlarmType.Water_Leakage_Alarm or AlarmType.Water_Leakage_Alarm_Restore => AlarmSource.WaterLeakage,
+            AlarmType.Pendant_Alarm or AlarmType.Pendant_Alarm_Restore => AlarmSource.Pendant,
+            AlarmType.Tamper_Alarm or AlarmType.Tamper_Alarm_Restore => AlarmSource.Tamper,
+            AlarmType.RF_Jam_Alarm or AlarmType.RF_Jam_Alarm_Restore => AlarmSource.RFJam,
+            AlarmType.Hardware_Fault_Alarm or AlarmType.Hardware_Fault_Alarm_Restore => AlarmSource.HardwareFault,
+            AlarmType.Duress_Alarm or AlarmType.Duress_Alarm_Restore => AlarmSource.Duress,
+            AlarmType.Personal_Emergency_Alarm or AlarmType.Personal_Emergency_Alarm_Restore => AlarmSource.PersonalEmergency,
+            AlarmType.Holdup_Alarm or AlarmType.Holdup_Alarm_Restore => AlarmSource.Holdup,
+            AlarmType.Sprinkler_Alarm or AlarmType.Sprinkler_Alarm_Restore => AlarmSource.Sprinkler,
+            AlarmType.Quick_Bypass_Alarm or AlarmType.Quick_Bypass_Alarm_Restore => AlarmSource.QuickBypass,
             _ => null
         };
     }
@@ -85,7 +86,7 @@ public static class AlarmArmStateExtensions
             ArmedAlarmState.Away => PartitionArmedState.ArmedAway,
             ArmedAlarmState.Stay => PartitionArmedState.ArmedStayInstant,
             ArmedAlarmState.Night => PartitionArmedState.ArmedStayNight,
-            ArmedAlarmState.Disarm => PartitionArmedState.Disarmed,
+            ArmedAlarmState.Disarmed => PartitionArmedState.Disarmed,
             _ => throw new NotImplementedException($"Not implemented AlarmArmState {state}")
         };
     }
@@ -103,7 +104,7 @@ public static class AlarmArmStateExtensions
             PartitionArmedState.ArmedStayDelayed => ArmedAlarmState.Stay,
             PartitionArmedState.ArmedStayNight => ArmedAlarmState.Night,
             PartitionArmedState.ArmedStayNightInstant => ArmedAlarmState.Night,
-            PartitionArmedState.Disarmed => ArmedAlarmState.Disarm,
+            PartitionArmedState.Disarmed => ArmedAlarmState.Disarmed,
             _ => null
         };
     }

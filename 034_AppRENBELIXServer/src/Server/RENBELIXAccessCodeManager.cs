@@ -98,12 +98,12 @@ namespace App.RENBELIXServer.Server
                 if (code == null)
                     continue;
 
-                code.Attributes.BellSquawk = attributes.HasFlag(AccessCodeAttributes.DisableAlarmSounds) ? AccessCodeAttributesBellSquawkState.Enabled : AccessCodeAttributesBellSquawkState.Disabled;
-                code.Attributes.DuressCode = attributes.HasFlag(AccessCodeAttributes.Distress) ? AccessCodeAttributesDuressCodeState.Enabled : AccessCodeAttributesDuressCodeState.Disabled;
+                code.Attributes.BellSquawk = attributes.HasFlag(AccessCodeAttributes.BellSquawk) ? AccessCodeAttributesBellSquawkState.Enabled : AccessCodeAttributesBellSquawkState.Disabled;
+                code.Attributes.DuressCode = attributes.HasFlag(AccessCodeAttributes.DuressCode) ? AccessCodeAttributesDuressCodeState.Enabled : AccessCodeAttributesDuressCodeState.Disabled;
                 code.Attributes.OneTimeUse = attributes.HasFlag(AccessCodeAttributes.OneTimeUse) ? AccessCodeAttributesOneTimeUseState.Enabled : AccessCodeAttributesOneTimeUseState.Disabled;
-                code.Attributes.Supervisor = attributes.HasFlag(AccessCodeAttributes.Supervisory) ? AccessCodeAttributesSupervisorState.Enabled : AccessCodeAttributesSupervisorState.Disabled;
-                code.Attributes.RemoteAccessEnabled = attributes.HasFlag(AccessCodeAttributes.RemoteAccess) ? AccessCodeAttributesRemoteAccessState.Enabled : AccessCodeAttributesRemoteAccessState.Disabled;
-                code.Attributes.CanBypassZone = attributes.HasFlag(AccessCodeAttributes.AllowToBypassZone) ? AccessCodeAttributesCanBypassZoneState.Enabled : AccessCodeAttributesCanBypassZoneState.Disabled;
+                code.Attributes.Supervisor = attributes.HasFlag(AccessCodeAttributes.Supervisor) ? AccessCodeAttributesSupervisorState.Enabled : AccessCodeAttributesSupervisorState.Disabled;
+                code.Attributes.RemoteAccessEnabled = attributes.HasFlag(AccessCodeAttributes.RemoteAccessEnabled) ? AccessCodeAttributesRemoteAccessState.Enabled : AccessCodeAttributesRemoteAccessState.Disabled;
+                code.Attributes.CanBypassZone = attributes.HasFlag(AccessCodeAttributes.CanBypassZone) ? AccessCodeAttributesCanBypassZoneState.Enabled : AccessCodeAttributesCanBypassZoneState.Disabled;
                 // The six properties are set locally first and sent to the panel in one write.
                 ExecuteRequest(() => code.Attributes.WriteAccessCodeAttributes(credential));
                 break;

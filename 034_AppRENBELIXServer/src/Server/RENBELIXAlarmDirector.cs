@@ -375,6 +375,37 @@ namespace App.RENBELIXServer.Server
             }
         }
         /// <summary>
+        /// Like RefreshZone: walks the partition list as left by RefreshPartition and refreshes each
+        /// partition's access codes and their attributes; SDK failures are logged per item.
+        /// </summary>
+        public async Task RefreshAccessCode()
+        {
+            foreach (IPartition partitionObject in _session.SecurityBase.PartitionManager.Partitions)
+            {
+                try
+                {
+                    partitionObject.AccessCodeManager.Refresh(_session.SecurityBase.InstallerCredentials);
+                    foreach (IAccessCode accessCode in partitionObject.AccessCodeManager.AccessCodes)
+                    {
+                        try
+                        {
+                            accessCode.Attributes.Refresh(_session.SecurityBase.InstallerCredentials);
+                            IRequestResult result = accessCode.Refresh(_session.SecurityBase.InstallerCredentials);
+                            _logger.LogDebug("Partition {0} access code {1} is refreshed: {2}", partitionObject.SystemIndex, accessCode.SystemIndex, result.ResultDescription);
+                        }
+                        catch (InteractiveSdkException ex)
+                        {
+                            _logger.LogError("{0} : Partition {1}, Access code {2} ", ex.SdkRequestResult.ResultDescription, partitionObject.SystemIndex, accessCode.SystemIndex);
+                        }
+                    }
+                }
+                catch (InteractiveSdkException ex)
+                {
+                    _logger.LogError("{0} : Partition {1}", ex.SdkRequestResult.ResultDescription, partitionObject.SystemIndex);
+                }
+            }
+        }
+        /// <summary>
         /// Sets only AlarmZoneId, not the partition, so the zone index alone identifies the zone in
         /// the event.
         /// </summary>
@@ -469,7 +500,7 @@ namespace App.RENBELIXServer.Server
                 keypadManager.NumberOfSupportedVirtualKeypads(VirtualKeypadType.COM_BUS_LRR_HARDWIRED, out var maxVirtualKeypadCount);
                 keypadManager.CreateVirtualKeypad(VirtualKeypadType.COM_BUS_LRR_HARDWIRED, out var virtualKeypad);
                 // Keypad address 1 in full simulation mode, with key-press events queued.
-                virtualKeypad.Configure(keypadAddress: 1, configurationMode: VirtualKeypadMode.FULL_KEYPAD_SIMULATION_WITH_KEY_PRESS_EVENT_QUEUING);
+                virtualKeypad.Configure(1, VirtualKeypadMode.FULL_KEYPAD_SIMULATION_WITH_KEY_PRESS_EVENT_QUEUING);
                 // Reached only if every keypad step succeeded, so the session never holds a
                 // manager whose keypad failed to configure.
                 _session.VirtualKeypadManager = keypadManager;

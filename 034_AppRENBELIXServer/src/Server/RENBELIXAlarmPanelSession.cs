@@ -408,7 +408,7 @@ public class RENBELIXAlarmPanelSession : IUDPSession ,IDisposable
                     await _director.OnAuthorized();
                     IsConnected = true;
                     await _director.PanelNotification("ALARM_PANEL_STATUS", "ONLINE");
-                    await _director.TriggerAlarmPanel(AlarmPanel.Id, AlarmPanelTriggers.AlarmPanelOnline);
+                    await _director.TriggerAlarmPanel(AlarmPanel.Id, AlarmPanelTriggers.Online);
 
                 }
                 catch (Exception ise)
@@ -419,7 +419,7 @@ public class RENBELIXAlarmPanelSession : IUDPSession ,IDisposable
                     {
                         _director.OnDisconnected(strText);
                         await _director.PanelNotification("ALARM_PANEL_STATUS", "OFFLINE");
-                        await _director.TriggerAlarmPanel(AlarmPanel.Id, AlarmPanelTriggers.AlarmPanelOffline);
+                        await _director.TriggerAlarmPanel(AlarmPanel.Id, AlarmPanelTriggers.Offline);
 
                     }
                     catch (Exception e)
@@ -487,7 +487,7 @@ public class RENBELIXAlarmPanelSession : IUDPSession ,IDisposable
                             // AlarmPanel is null on a first identification, so the offline trigger
                             // fires only when an earlier identification on this session succeeded.
                             if (AlarmPanel is not null)
-                                await _director.TriggerAlarmPanel(AlarmPanel.Id, AlarmPanelTriggers.AlarmPanelOffline);
+                                await _director.TriggerAlarmPanel(AlarmPanel.Id, AlarmPanelTriggers.Offline);
                             Dispose();
                             return;
                         }
@@ -539,7 +539,7 @@ public class RENBELIXAlarmPanelSession : IUDPSession ,IDisposable
                             Console.WriteLine(strText, ptrSender, flgNotification);
                             _director.OnDisconnected(strText);
                             await _director.PanelNotification("ALARM_PANEL_STATUS", "OFFLINE");
-                            await _director.TriggerAlarmPanel(AlarmPanel.Id, AlarmPanelTriggers.AlarmPanelOffline);
+                            await _director.TriggerAlarmPanel(AlarmPanel.Id, AlarmPanelTriggers.Offline);
                         }
                         catch (Exception ex)
                         {

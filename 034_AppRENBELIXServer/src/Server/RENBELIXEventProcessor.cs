@@ -347,7 +347,7 @@ namespace App.RENBELIXServer.Server
                                         await _director.PartitionNotification(partition.SystemIndex, "ALARM_PARTITION_ALARM_STATE", stateVals.ToArray());
                                         await _director.TriggerAlarmPartition(
                                             (int)partition.SystemIndex,
-                                            AlarmPartitionTriggers.AlarmInAlarm,
+                                            AlarmPartitionTriggers.Alarm,
                                             results.NewAlarms.ToArray(),
                                             null);
                                     }
@@ -365,7 +365,7 @@ namespace App.RENBELIXServer.Server
 
                                         await _director.TriggerAlarmPartition(
                                             (int)partition.SystemIndex,
-                                            AlarmPartitionTriggers.AlarmNotInAlarm,
+                                            AlarmPartitionTriggers.NoAlarm,
                                             results.RestoredAlarms.ToArray(),
                                             null);
                                     }
@@ -562,7 +562,7 @@ namespace App.RENBELIXServer.Server
                                         await _director.ZoneNotification(zone.SystemIndex, "ALARM_ZONE_ALARM_STATE", stateVals.ToArray());
                                         await _director.TriggerAlarmZone(
                                             (int)zone.SystemIndex,
-                                            AlarmZoneTriggers.Alarm,
+                                            AlarmZoneTriggers.InAlarm,
                                             results.NewAlarms.ToArray());
                                     }
 
@@ -573,7 +573,7 @@ namespace App.RENBELIXServer.Server
                                         await _director.ZoneNotification(zone.SystemIndex, "ALARM_ZONE_ALARM_STATE", restoredVals.ToArray());
                                         await _director.TriggerAlarmZone(
                                             (int)zone.SystemIndex,
-                                            AlarmZoneTriggers.AlarmReset,
+                                            AlarmZoneTriggers.NotInAlarm,
                                             results.RestoredAlarms.ToArray());
                                     }
                                     break;
@@ -725,9 +725,9 @@ namespace App.RENBELIXServer.Server
                     // A restore acts only when the source is currently stored. A restore for a
                     // source that was never raised changes nothing.
                     results.CurrentAlarms &= ~cvAlarm.Value;
-                    // Fire, Medical and Police are cleared from the stored flags but left out of
+                    // Fire, Medical and Panic are cleared from the stored flags but left out of
                     // RestoredAlarms, so no restore notification or trigger goes out for them.
-                    if (cvAlarm == AlarmSource.Fire || cvAlarm == AlarmSource.Medical || cvAlarm == AlarmSource.Police) continue;
+                    if (cvAlarm == AlarmSource.Fire || cvAlarm == AlarmSource.Medical || cvAlarm == AlarmSource.Panic) continue;
                     results.RestoredAlarms.Add(cvAlarm.Value);
                 }
             }
@@ -1015,14 +1015,14 @@ namespace App.RENBELIXServer.Server
         {
             return state switch
             {
-                PartitionArmedState.Disarmed => AlarmPartitionTriggers.AlarmDisarm,
-                PartitionArmedState.ArmedAway => AlarmPartitionTriggers.AlarmArmAway,
-                PartitionArmedState.ArmedAwayInstant => AlarmPartitionTriggers.AlarmArmAway,
-                PartitionArmedState.ArmedStay => AlarmPartitionTriggers.AlarmArmStay,
-                PartitionArmedState.ArmedStayInstant => AlarmPartitionTriggers.AlarmArmStay,
-                PartitionArmedState.ArmedStayNight => AlarmPartitionTriggers.AlarmArmStay,
-                PartitionArmedState.ArmedAwayBypassInstant => AlarmPartitionTriggers.AlarmArmAway,
-                PartitionArmedState.ArmedAwayBypass => AlarmPartitionTriggers.AlarmArmAway,
+                PartitionArmedState.Disarmed => AlarmPartitionTriggers.Disarm,
+                PartitionArmedState.ArmedAway => AlarmPartitionTriggers.AwayArm,
+                PartitionArmedState.ArmedAwayInstant => AlarmPartitionTriggers.AwayArm,
+                PartitionArmedState.ArmedStay => AlarmPartitionTriggers.StayArm,
+                PartitionArmedState.ArmedStayInstant => AlarmPartitionTriggers.StayArm,
+                PartitionArmedState.ArmedStayNight => AlarmPartitionTriggers.StayArm,
+                PartitionArmedState.ArmedAwayBypassInstant => AlarmPartitionTriggers.AwayArm,
+                PartitionArmedState.ArmedAwayBypass => AlarmPartitionTriggers.AwayArm,
                 _ => throw new NotImplementedException($"PartitionArmedState {state} is not implemented"),
             };
         }
@@ -1035,8 +1035,8 @@ namespace App.RENBELIXServer.Server
         {
             return state switch
             {
-                PartitionTroubleState.TroublePresent => AlarmPartitionTriggers.AlarmTroublePresent,
-                PartitionTroubleState.NoTroublePresent => AlarmPartitionTriggers.AlarmTroubleNotPresent,
+                PartitionTroubleState.TroublePresent => AlarmPartitionTriggers.Trouble,
+                PartitionTroubleState.NoTroublePresent => AlarmPartitionTriggers.NoTrouble,
                 _ => throw new NotImplementedException($"PartitionTroubleState {state} is not implemented"),
             };
         }
@@ -1049,8 +1049,8 @@ namespace App.RENBELIXServer.Server
         {
             return state switch
             {
-                PartitionAlarmState.InAlarm => AlarmPartitionTriggers.AlarmInAlarm,
-                PartitionAlarmState.NoAlarm => AlarmPartitionTriggers.AlarmNotInAlarm,
+                PartitionAlarmState.InAlarm => AlarmPartitionTriggers.Alarm,
+                PartitionAlarmState.NoAlarm => AlarmPartitionTriggers.NoAlarm,
                 _ => throw new NotImplementedException($"PartitionAlarmState {state} is not implemented"),
             };
         }
@@ -1062,8 +1062,8 @@ namespace App.RENBELIXServer.Server
         {
             return state switch
             {
-                PartitionReadyState.Ready => AlarmPartitionTriggers.AlarmReady,
-                PartitionReadyState.NotReady => AlarmPartitionTriggers.AlarmNotReady,
+                PartitionReadyState.Ready => AlarmPartitionTriggers.Ready,
+                PartitionReadyState.NotReady => AlarmPartitionTriggers.NotReady,
                 _ => throw new NotImplementedException($"PartitionReadyState {state} is not implemented"),
             };
         }
@@ -1098,7 +1098,7 @@ namespace App.RENBELIXServer.Server
             return (state) switch
             {
                 ZoneOpenCloseState.Open => AlarmZoneTriggers.Open,
-                ZoneOpenCloseState.Close => AlarmZoneTriggers.Close,
+                ZoneOpenCloseState.Close => AlarmZoneTriggers.Closed,
                 _ => throw new NotImplementedException($"ZoneOpenCloseState {state} is not implemented"),
             };
         }
@@ -1110,8 +1110,8 @@ namespace App.RENBELIXServer.Server
         {
             return (state) switch
             {
-                ZoneBypassState.Bypassed => AlarmZoneTriggers.Bypass,
-                ZoneBypassState.NotBypassed => AlarmZoneTriggers.NotBypass,
+                ZoneBypassState.Bypassed => AlarmZoneTriggers.Bypassed,
+                ZoneBypassState.NotBypassed => AlarmZoneTriggers.NotBypassed,
                 _ => throw new NotImplementedException($"ZoneBypassState {state} is not implemented"),
             };
         }
@@ -1124,7 +1124,7 @@ namespace App.RENBELIXServer.Server
             return (state) switch
             {
                 ZoneLowBatteryState.LowBattery => AlarmZoneTriggers.LowBattery,
-                ZoneLowBatteryState.NormalBattery => AlarmZoneTriggers.NormalBattery,
+                ZoneLowBatteryState.NormalBattery => AlarmZoneTriggers.EnoughBattery,
                 _ => throw new NotImplementedException($"ZoneBypassState {state} is not implemented"),
             };
         }
@@ -1137,8 +1137,8 @@ namespace App.RENBELIXServer.Server
         {
             return (state) switch
             {
-                ZoneAlarmState.InAlarm => AlarmZoneTriggers.Alarm,
-                ZoneAlarmState.NoAlarm => AlarmZoneTriggers.AlarmReset,
+                ZoneAlarmState.InAlarm => AlarmZoneTriggers.InAlarm,
+                ZoneAlarmState.NoAlarm => AlarmZoneTriggers.NotInAlarm,
                 _ => throw new NotImplementedException($"ZoneBypassState {state} is not implemented"),
             };
         }

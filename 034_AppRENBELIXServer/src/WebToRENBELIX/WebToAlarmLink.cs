@@ -120,13 +120,13 @@ namespace App.RENBELIXServer.WebToRENBELIX
 
             switch (state)
             {
-                case AlarmArmState.ArmAway:
+                case AlarmArmState.Away:
                     renbelixState = PartitionArmedState.ArmedAway;
                     break;
-                case AlarmArmState.ArmHome:
+                case AlarmArmState.Stay:
                     renbelixState = PartitionArmedState.ArmedStay;
                     break;
-                case AlarmArmState.ArmHomeSilent:
+                case AlarmArmState.Night:
                     renbelixState = PartitionArmedState.ArmedStayImmediate;
                     break;
                 default:
@@ -161,7 +161,7 @@ namespace App.RENBELIXServer.WebToRENBELIX
                 case ActivateAlarmType.Fire:
                     fapType = FAPType.FiretType;
                     break;
-                case ActivateAlarmType.Medical:
+                case ActivateAlarmType.Aux:
                     fapType = FAPType.Medical;
                     break;
                 case ActivateAlarmType.Panic:
@@ -195,10 +195,10 @@ namespace App.RENBELIXServer.WebToRENBELIX
             CommandOutputState commandState;
             switch (state)
             {
-                case ToggleState.Enable:
+                case ToggleState.Activate:
                     commandState = CommandOutputState.Enabled;
                     break;
-                case ToggleState.Disable:
+                case ToggleState.Deactivate:
                     commandState = CommandOutputState.Disabled;
                     break;
                 case ToggleState.Toggle:
@@ -223,10 +223,10 @@ namespace App.RENBELIXServer.WebToRENBELIX
             DoorChimeEnabledState renbelixState;
             switch (state)
             {
-                case ToggleState.Enable:
+                case ToggleState.Activate:
                     renbelixState = DoorChimeEnabledState.On;
                     break;
-                case ToggleState.Disable:
+                case ToggleState.Deactivate:
                     renbelixState = DoorChimeEnabledState.Off;
                     break;
                 case ToggleState.Toggle:

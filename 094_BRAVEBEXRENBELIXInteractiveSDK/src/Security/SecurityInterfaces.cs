@@ -781,6 +781,11 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 	/// were updated.
 	/// </summary>
 	public delegate void		SecurityDataUpdateNotificationEventHandler	( ISecurityBase ptrSender, IDataContainer clsDataContainer, SecurityDataSelector[] tblDataSelectors );
+	/// <summary>
+	/// The newer surface's data update: clsAuxDataContainer carries what goes with the change, such as the
+	/// ITextString naming the user who armed a partition.
+	/// </summary>
+	public delegate void		SecurityDataUpdateNotificationExtEventHandler	( ISecurityBase ptrSender, IDataContainer clsDataContainer, SecurityDataSelector[] tblDataSelectors, IDataContainer clsAuxDataContainer );
 
 	public enum AlarmType
 	{
@@ -903,6 +908,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 
 	public interface IAccessCodeAttributes : IComponent
 	{
+		uint																	SystemIndex							{ get; }
 		IRequestResult															Refresh								( IAccessCredentials clsCredentials );
 		/// <summary>
 		/// The setters only stage values; they are sent to the panel together by this call.
@@ -992,6 +998,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 
     public interface IPartitionStateData : IComponent
     {
+		IRequestResult															Refresh								( IAccessCredentials clsCredentials );
         PartitionBuzzerState                  PartitionBuzzer						{ get; }
 		PartitionQuickExitState               PartitionQuickExit					{ get; }
         PartitionReadyState                   PartitionReady						{ get; }
@@ -1030,6 +1037,8 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
         ZoneLowBatteryState                                                     LowBatteryState						{ get; }
         ZoneFaultState                                                          FaultState							{ get; }
         IZoneAttributes                                                         Attributes							{ get; }
+        bool                                                                    MaskedState							{ get; }
+        uint                                                                    Type								{ get; }
 
 		IRequestResult 															WriteZoneLabel						( string strZoneLabel );
 		/// <summary>
@@ -1041,6 +1050,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 
 	public interface IZoneAttributes : IComponent
 	{
+		uint																	SystemIndex							{ get; }
 		IRequestResult															Refresh								( IAccessCredentials clsCredentials );
 		/// <summary>
 		/// Attribute setters are staged and sent together by this call.
@@ -1109,6 +1119,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
     {
        event					SecurityGeneralNotificationEventHandler			GeneralNotificationEvent;
        event					SecurityDataUpdateNotificationEventHandler	DataUpdateNotificationEvent;
+       event					SecurityDataUpdateNotificationExtEventHandler	DataUpdateNotificationExtEvent;
 
         ProtocolType															Protocol							{ get; }
         IPartitionManager														PartitionManager					{ get; }
@@ -1176,5 +1187,66 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.Security
 		VirtualZoneStatusFaultState												Fault			{ get; set; }
 		VirtualZoneStatusLowBatteryState										LowBattery		{ get; set; }
 		VirtualZoneStatusACTroubleState											ACTrouble		{ get; set; }
+	}
+
+	// Containers of the newer surface that general notifications carry.
+	public enum AssignmentType
+	{
+		Unknown									=			0,
+		Partition								=			1,
+		Zone									=			2,
+		VirtualZone								=			3,
+	}
+
+	public enum AssignmentState
+	{
+		Not_Available							=			-1,
+		Unknown									=			0,
+		Assigned								=			1,
+		Unassigned								=			2,
+	}
+
+	public interface ITextString : IDataContainer
+	{
+		string																	Text								{ get; }
+	}
+
+	public interface IAssignment
+	{
+		AssignmentType															Type								{ get; }
+		AssignmentState															State								{ get; }
+		uint																	PartitionNumber						{ get; }
+		uint																	ZoneNumber							{ get; }
+		uint																	VirtualZoneNumber					{ get; }
+	}
+
+	public interface IAssignmentList : IDataContainer
+	{
+		IAssignment[]															Assignments							{ get; }
+	}
+
+	public interface ITrouble
+	{
+		uint																	DeviceModuleType					{ get; }
+		uint																	TroubleType							{ get; }
+		uint																	DeviceModuleNumber					{ get; }
+		uint																	TroubleStatus						{ get; }
+	}
+
+	public interface ITroubleList : IDataContainer
+	{
+		ITrouble[]																Troubles							{ get; }
+	}
+
+	public interface IEventBufferEntryDataContainer : IDataContainer
+	{
+		uint																	Partition							{ get; }
+		uint																	EventType							{ get; }
+		uint																	EventCode							{ get; }
+	}
+
+	public interface IDataBuffer : IDataContainer
+	{
+		byte[]																	Data								{ get; }
 	}
 }
