@@ -88,6 +88,7 @@ namespace App.RENBELIXServer
 
 
                 services.AddOptions();
+                services.Configure<RENBELIXServerSettings>(hostContext.Configuration.GetSection("RENBELIXServerSettings"));
 
                 services.AddLogging((loggingBuilder) =>
                 {

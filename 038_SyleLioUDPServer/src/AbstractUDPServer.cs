@@ -44,7 +44,8 @@ public abstract class AbstractUDPServer : IUDPServer, IDisposable
         try
         {
             listener = new UdpClient();
-            listener.AllowNatTraversal(true);
+            if (OperatingSystem.IsWindows())
+                listener.AllowNatTraversal(true);
             listener.ExclusiveAddressUse = false;
             listener.Client.Bind(new IPEndPoint(address, port));
             _logger.LogInformation("RENBELIX UDP Server Started");   

@@ -160,10 +160,8 @@ namespace ProtectorNet.SSLHelper
             }
             else
             {
-                var rsaKeyInfo = DotNetUtilities.ToRSA(keyPair.Private as RsaPrivateCrtKeyParameters);
-
                 var rsa = System.Security.Cryptography.RSA.Create();
-                rsa.ImportParameters(rsaKeyInfo.ExportParameters(true));
+                rsa.ImportParameters(DotNetUtilities.ToRSAParameters(keyPair.Private as RsaPrivateCrtKeyParameters));
 
                 // This branch returns straight away, so on other platforms no FriendlyName is set
                 // and the certificate does not match the generated tag.

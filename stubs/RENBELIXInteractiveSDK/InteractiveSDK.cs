@@ -1,5 +1,5 @@
 // Stands in for the native half of the vendor's Interactive SDK (094 InteractiveSDK.cs holds the managed half):
-// the SDK entry point that hands out channels, ciphers, security bases and credentials.
+// the SDK entry point that hands out the stand-in's channels, ciphers, security bases and credentials (StandIn/).
 using System.ComponentModel;
 using BRAVEBEX.RENBELIX_InteractiveSDK.Security;
 
@@ -23,10 +23,10 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK
 		public ISite Site { get; set; }
 		public event EventHandler Disposed;
 
-		public IBlockCipher CreateBlockCipher(CipherType flgCipher) => throw new NotSupportedException();
-		public IChannel CreateChannel(ProtocolType flgProtocol) => throw new NotSupportedException();
-		public ISecurityBase CreateSecurityBase(ProtocolType flgProtocol) => throw new NotSupportedException();
-		public IAccessCredentials CreateAccessCredentials(AccessCredentialsType flgCredentials) => throw new NotSupportedException();
+		public IBlockCipher CreateBlockCipher(CipherType flgCipher) => new StandIn.BlockCipher();
+		public IChannel CreateChannel(ProtocolType flgProtocol) => new StandIn.Channel(flgProtocol);
+		public ISecurityBase CreateSecurityBase(ProtocolType flgProtocol) => new StandIn.SecurityBase(flgProtocol);
+		public IAccessCredentials CreateAccessCredentials(AccessCredentialsType flgCredentials) => new StandIn.AccessCredentials(flgCredentials);
 
 		private unsafe void ReleaseInterface()
 		{

@@ -77,9 +77,9 @@ public class RENBELIXDbBufferHelper
         _logger = logger;
         _pathLocator = pathLocator;
         var rootPath = _pathLocator.RENBELIXServicePath;
-        // The file sits directly under the service path, joined with a backslash: a root of R
-        // gives "Data Source=R\renbelix.db; Cache=Shared;".
-        var path = rootPath + "\\renbelix.db";
+        // The file sits directly under the service path: a root of R gives
+        // "Data Source=R/renbelix.db; Cache=Shared;".
+        var path = Path.Combine(rootPath, "renbelix.db");
         _connectionString = "Data Source=" + path + "; Cache=Shared;";
         InitDatabase();
         PerformMigrations();

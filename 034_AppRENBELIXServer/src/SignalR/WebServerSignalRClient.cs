@@ -103,7 +103,7 @@ namespace App.RENBELIXServer.SignalR
                 }
             });
 
-            Connection.On<string>("RemoveWebServerLink", async (id) =>
+            Connection.On<int>("RemoveWebServerLink", async (id) =>
             {
                 try
                 {
