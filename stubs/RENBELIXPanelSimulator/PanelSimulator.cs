@@ -34,6 +34,7 @@ namespace RENBELIXPanelSimulator
 		private readonly string m_strUserCode;
 		private readonly CancellationTokenSource m_clsStop = new();
 		private byte[] m_bufKey;
+		private byte[] m_bufPendingKey;
 
 		public PanelSimulator(IPEndPoint clsBridge, string strIntegrationId, string strAccessCode, string strUserCode)
 		{
@@ -78,7 +79,7 @@ namespace RENBELIXPanelSimulator
 				try { clsResult = await m_clsClient.ReceiveAsync(m_clsStop.Token); }
 				catch (OperationCanceledException) { return; }
 				catch (SocketException) { continue; }
-				string strText = PanelWire.Decode(clsResult.Buffer, m_bufKey);
+				string strText = PanelWire.Decode(clsResult.Buffer, m_bufKey ?? m_bufPendingKey);
 				if (strText == null)
 					continue;
 				lock (this)
@@ -91,14 +92,15 @@ namespace RENBELIXPanelSimulator
 			switch (tblFields[0])
 			{
 				case "CHALLENGE":
+					m_bufPendingKey = PanelWire.SessionKey(m_strAccessCode, tblFields[1]);
 					SendPlain("PROOF", PanelWire.Proof(m_strAccessCode, tblFields[1]));
-					m_bufKey = PanelWire.SessionKey(m_strAccessCode, tblFields[1]);
 					break;
 				case "DENY":
 					Log?.Invoke("refused by the bridge");
 					m_bufKey = null;
 					break;
 				case "WELCOME":
+					m_bufKey = m_bufPendingKey;
 					Log?.Invoke("connected");
 					foreach (uint p in Partitions.Keys) SendPartition(p);
 					foreach (uint z in Zones.Keys) SendZone(z);

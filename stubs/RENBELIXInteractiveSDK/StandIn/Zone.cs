@@ -30,7 +30,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 		public IRequestResult Refresh(IAccessCredentials clsCredentials) => new RequestResult(RequestResultCode.Common_Success);
 	}
 
-	internal class Zone : ComponentBase, IZone, IZoneAttributes
+	internal class Zone : ComponentBase, IZone
 	{
 		private readonly Channel m_clsChannel;
 		private readonly uint m_numPartition;
@@ -40,6 +40,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 			m_clsChannel = clsChannel;
 			m_numPartition = numPartition;
 			SystemIndex = numSystemIndex;
+			Attributes = new ZoneAttributes(clsChannel, numPartition, numSystemIndex);
 		}
 
 		public DataContainer ContainerType => DataContainer.Zone;
@@ -56,10 +57,8 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 		public ZoneFaultState FaultState => ZoneFaultState.No_Fault;
 		public bool MaskedState => false;
 		public uint Type => 0;
-		public IZoneAttributes Attributes => this;
+		public IZoneAttributes Attributes { get; }
 		public AlarmType[] AlarmTypes { get; set; } = Array.Empty<AlarmType>();
-		public ZoneAttributesChimeFunctionState ChimeFunction { get; set; } = ZoneAttributesChimeFunctionState.ChimeFunction_Disabled;
-		public ZoneAttributesBypassEnableState BypassEnable { get; set; } = ZoneAttributesBypassEnableState.BypassEnable_Enabled;
 
 		/// <summary>Returns the selectors whose value changed; a new zone reports them all.</summary>
 		public SecurityDataSelector[] Update(string strLabel, bool bOpen, bool bBypassed, bool bAlarm, bool bNew)
@@ -79,6 +78,25 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 		public IRequestResult Refresh(IAccessCredentials clsCredentials) => new RequestResult(RequestResultCode.Common_Success);
 		public IRequestResult WriteZoneLabel(string strZoneLabel) => m_clsChannel.Request("LABEL", m_numPartition, SystemIndex, strZoneLabel);
 		public IRequestResult WriteZoneBypass(IAccessCredentials clsCredentials, bool flgBypass) => m_clsChannel.Request("BYPASS", m_numPartition, SystemIndex, flgBypass ? 1 : 0, clsCredentials?.CredentialsString);
+	}
+
+	internal class ZoneAttributes : ComponentBase, IZoneAttributes
+	{
+		private readonly Channel m_clsChannel;
+		private readonly uint m_numPartition;
+
+		public ZoneAttributes(Channel clsChannel, uint numPartition, uint numSystemIndex)
+		{
+			m_clsChannel = clsChannel;
+			m_numPartition = numPartition;
+			SystemIndex = numSystemIndex;
+		}
+
+		public uint SystemIndex { get; }
+		public ZoneAttributesChimeFunctionState ChimeFunction { get; set; } = ZoneAttributesChimeFunctionState.ChimeFunction_Disabled;
+		public ZoneAttributesBypassEnableState BypassEnable { get; set; } = ZoneAttributesBypassEnableState.BypassEnable_Enabled;
+
+		public IRequestResult Refresh(IAccessCredentials clsCredentials) => new RequestResult(RequestResultCode.Common_Success);
 		public IRequestResult WriteZoneAttributes(IAccessCredentials clsCredentials) => m_clsChannel.Request("ZATTR", m_numPartition, SystemIndex, (int)ChimeFunction, (int)BypassEnable, clsCredentials?.CredentialsString);
 	}
 }

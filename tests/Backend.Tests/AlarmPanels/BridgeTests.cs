@@ -1,0 +1,115 @@
+using System.Net;
+using System.Net.Sockets;
+using App.RENBELIXServer.SignalR;
+using App.RENBELIXServer.WebToRENBELIX;
+using BRAVEBEX.RENBELIX_InteractiveSDK.Security;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using ProtectorNet.Alarm.Abstract.Enums;
+using ProtectorNet.Config.Common;
+using RENBELIXPanelSimulator;
+
+namespace Backend.Tests.AlarmPanels
+{
+    /// <summary>The bridge as its Program builds it, between a hub double on loopback and two panel simulators.</summary>
+    public class BridgeFixture : IAsyncLifetime
+    {
+        public WebApplication Hub;
+        public IHost Bridge;
+        public PanelSimulator Panel;
+        public PanelSimulator PanelWithOtherCode;
+
+        public async Task InitializeAsync()
+        {
+            var hubBuilder = WebApplication.CreateBuilder();
+            hubBuilder.WebHost.UseUrls("http://127.0.0.1:0");
+            hubBuilder.Services.AddSignalR();
+            Hub = hubBuilder.Build();
+            Hub.MapHub<AlarmHubDouble>("/rt/alarmHub");
+            await Hub.StartAsync();
+            string hubAddress = Hub.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
+
+            foreach (string id in new[] { "100000000001", "100000000002" })
+                AlarmHubDouble.Panels[id] = new { Id = 7, IntegrationId = id, Name = "Panel " + id, PartitionId = 1, CustomerId = 1, TimeZone = "UTC", IntegrationAccessCode = "12345678", InstallerCode = "5555", MasterCode = "1234" };
+
+            string servicePath = new DeployedPathLocator().RENBELIXServicePath;
+            Directory.CreateDirectory(servicePath);
+            File.Delete(Path.Combine(servicePath, "renbelix.db"));
+            int udpPort = FreeUdpPort();
+            Bridge = App.RENBELIXServer.Program.CreateHostBuilder(new[] { "--ServerOptions:ServerAddress=" + hubAddress, "--RENBELIXServerSettings:Port=" + udpPort, "--urls=http://127.0.0.1:0" }).Build();
+            await Bridge.StartAsync();
+            await Bridge.Services.GetRequiredService<WebServerSignalRClient>().StartAsync(CancellationToken.None);
+
+            var bridgeEndpoint = new IPEndPoint(IPAddress.Loopback, udpPort);
+            Panel = new PanelSimulator(bridgeEndpoint, "100000000001", "12345678", "1234");
+            PanelWithOtherCode = new PanelSimulator(bridgeEndpoint, "100000000002", "12345678", "9999");
+            Panel.Start();
+            PanelWithOtherCode.Start();
+            await Until(() => Received("PanelConnected").Count() == 2);
+        }
+
+        public static IEnumerable<string> Received(string method) => AlarmHubDouble.Received.Where(e => e.Method == method).Select(e => e.Json);
+
+        public static async Task Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && !condition(); i++)
+                await Task.Delay(100);
+            Assert.True(condition());
+        }
+
+        private static int FreeUdpPort()
+        {
+            using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+        }
+
+        public async Task DisposeAsync()
+        {
+            Panel.Dispose();
+            PanelWithOtherCode.Dispose();
+            await Bridge.StopAsync();
+            await Hub.StopAsync();
+        }
+    }
+
+    public class BridgeTests : IClassFixture<BridgeFixture>
+    {
+        private readonly BridgeFixture _fixture;
+
+        public BridgeTests(BridgeFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        [Fact]
+        public async Task ArmFromTheWebReachesThePanelAndItsAlarmReachesTheWebInOrder()
+        {
+            var link = _fixture.Bridge.Services.GetRequiredService<IWebToAlarmLink>();
+
+            await link.ArmPartitionAsync("100000000001", 1, AlarmArmState.Away);
+            Assert.Equal(PartitionArmedState.AwayArmed, _fixture.Panel.Partitions[1].Armed);
+
+            int before = AlarmHubDouble.Received.Count;
+            _fixture.Panel.SetZone(1, true);
+            await BridgeFixture.Until(() => AlarmHubDouble.Received.Skip(before).Any(e => e.Method == "ProcessEvent" && e.Json.Contains("Burglary")));
+            var sent = AlarmHubDouble.Received.Skip(before).Select(e => e.Method).ToList();
+            Assert.True(sent.IndexOf("UpdateZoneStatus") < sent.IndexOf("TriggerAlarmZone"));
+        }
+
+        [Fact]
+        public async Task ArmWithACodeThePanelDoesNotKnowIsRefused()
+        {
+            var link = _fixture.Bridge.Services.GetRequiredService<IWebToAlarmLink>();
+
+
+            var refused = await Assert.ThrowsAsync<Exception>(() => link.ArmPartitionAsync("100000000002", 1, AlarmArmState.Away));
+
+            Assert.Contains("InvalidUserCredentials", refused.Message);
+            Assert.Equal(PartitionArmedState.Disarmed, _fixture.PanelWithOtherCode.Partitions[1].Armed);
+        }
+    }
+}
