@@ -24,7 +24,7 @@ using NLog.Extensions.Logging;
 using App.RENBELIXServer.SDK;
 using App.RENBELIXServer.EventBuffer;
 using App.RENBELIXServer.SignalR;
-using App.RENBELIXServer.Security;
+using ProtectorNet.Security;
 using App.RENBELIXServer.RENBELIXToWebSignalR;
 using Microsoft.Extensions.Options;
 using App.RENBELIXServer.WebToRENBELIX;

@@ -19,7 +19,7 @@ using System;
 using Org.BouncyCastle.Asn1.Cms;
 
 
-namespace App.RENBELIXServer.Security
+namespace ProtectorNet.Security
 {
     public class PKICrypto
     {

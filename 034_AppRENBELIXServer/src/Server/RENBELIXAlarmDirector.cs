@@ -84,7 +84,7 @@ namespace App.RENBELIXServer.Server
         }
         /// <summary>
         /// Returns null when the SignalR client is missing, unconnected or unauthorised, when the
-        /// reply is empty, or when the JSON is the literal null. Malformed JSON throws
+        /// reply is empty or "Login Failed", or when the JSON is the literal null. Malformed JSON throws
         /// JsonException to the caller. The buffered event takes its panel, customer, partition and
         /// integration IDs from the reply, but its tenant from _session.
         /// </summary>
@@ -93,7 +93,7 @@ namespace App.RENBELIXServer.Server
             if (_webServerSignalRClient != null && _webServerSignalRClient.Connection != null && _webServerSignalRClient.Authorized)
             {
                 var responseStr = await _webServerSignalRClient.Connection.InvokeAsync<string>("GetAlarmPanel", integrationId);
-                if (string.IsNullOrEmpty(responseStr))
+                if (string.IsNullOrEmpty(responseStr) || responseStr == "Login Failed")
                     return null;
                 var response = JsonSerializer.Deserialize<DSCAPPanel>(responseStr);
                 if (response != null)
@@ -473,7 +473,7 @@ namespace App.RENBELIXServer.Server
 
         /// <summary>
         /// Reads the panel again from the web server to get its master code, then sets up one
-        /// virtual keypad. An empty reply returns before any keypad work. Any exception during
+        /// virtual keypad. An empty or "Login Failed" reply returns before any keypad work. Any exception during
         /// keypad setup is swallowed, and the session keeps its previous VirtualKeypadManager.
         /// </summary>
         public async Task RefreshVirtualKeypadAsync()
@@ -484,7 +484,7 @@ namespace App.RENBELIXServer.Server
             if (_webServerSignalRClient != null && _webServerSignalRClient.Connection != null && _webServerSignalRClient.Authorized)
             {
                 var responseStr = await _webServerSignalRClient.Connection.InvokeAsync<string>("GetAlarmPanel", _session.IntegrationId);
-                if (string.IsNullOrEmpty(responseStr))
+                if (string.IsNullOrEmpty(responseStr) || responseStr == "Login Failed")
                     return;
                 var panel = JsonSerializer.Deserialize<DSCAPPanel>(responseStr);
                 if (panel != null)

@@ -15,7 +15,7 @@ using Microsoft.Extensions.DependencyInjection;
 using App.RENBELIXServer.WebToRENBELIX;
 using static System.Net.Mime.MediaTypeNames;
 using ProtectorNet.Config.Abstract;
-using App.RENBELIXServer.Security;
+using ProtectorNet.Security;
 using App.RENBELIXServer.EventBuffer;
 using ProtectorNet.Alarm.Abstract.Triggers;
 

@@ -47,6 +47,6 @@ namespace App.RENBELIXServer.WebToRENBELIX
         /// </summary>
         Task<bool> CanUseKeypad(string integrationId );
         Task KeyPressed(string integrationId, int partitionIndex, AlarmKeypad key);
-        Task Message(string integrationId, string message);
+        Task SendMessage(string message);
     }
 }

@@ -498,9 +498,9 @@ namespace App.RENBELIXServer.WebToRENBELIX
         }
 
         /// <summary>
-        /// Only writes the message to the console; integrationId is not used.
+        /// Only writes the message to the console.
         /// </summary>
-        public async Task Message(string integrationId, string message)
+        public async Task SendMessage(string message)
         {
             Console.WriteLine(message);
         }

@@ -1,6 +1,6 @@
 using System.Collections.Concurrent;
 using System.Text.Json;
-using App.RENBELIXServer.Security;
+using ProtectorNet.Security;
 using Microsoft.AspNetCore.SignalR;
 
 namespace Backend.Tests.AlarmPanels

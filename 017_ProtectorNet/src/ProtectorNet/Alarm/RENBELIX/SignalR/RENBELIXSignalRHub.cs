@@ -209,7 +209,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             if (ipAddress == "0.0.0.1")
                 ipAddress = "127.0.0.1";
             var result = await session.Login(id, hash, ipAddress);
-            if (result != RENBELIXLoginResult.Authorized)
+            if (result != RENBELIXLoginResult.Success)
             {
                 _logger.LogWarning("RENBELIX Server failed to login with Id {0} from IP {1} result {2}", id, ipAddress, result);
                 return false;
@@ -266,6 +266,8 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
         // Call SendACK when done
         public async Task PanelConnected(Guid eventId, Guid tenantId, int alarmPanelId, int partitionId, int customerId, string integrationId)
         {
+            // The tenant is the one this bridge connected under, not the one it sends.
+            tenantId = GetTenantId();
             try
             {
                 var tenantPrefix = $"tenant::{tenantId}::";
@@ -282,6 +284,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
         //Call SendACK when done
         public async Task PanelDisconnected(Guid eventId, Guid tenantId, int alarmPanelId, int partitionId, int customerId, string integrationId)
         {
+            tenantId = GetTenantId();
             var tenantPrefix = $"tenant::{tenantId}::";
             var clientProxy = _notificationHub.Clients.Groups(new List<string> { $"{tenantPrefix}partition::{partitionId}", $"{tenantPrefix}customer::{customerId}" });
             await clientProxy.SendAsync("alarm-disconnected", integrationId, alarmPanelId);
@@ -290,6 +293,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
 
         public async Task UpdateKeypadText(Guid tenantId, int alarmPanelId, string keypadText)
         {
+            tenantId = GetTenantId();
             var tenantPrefix = $"tenant::{tenantId}::";
             var clientProxy = _notificationHub.Clients.Groups(new List<string> { $"{tenantPrefix}virtualKeypad::{alarmPanelId}" });
             await clientProxy.SendAsync("keypad-displaying", keypadText, alarmPanelId);
@@ -299,6 +303,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
         //Call SendACK when done
         public async Task TriggerAlarmPanel(Guid eventId, Guid tenantId, int alarmPanelId, string integrationId, AlarmPanelTriggers message)
         {
+            tenantId = GetTenantId();
             try
             {
                 using var db = await GetDb();
@@ -325,6 +330,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
         //Call SendACK when done
         public async Task TriggerAlarmPartition(Guid eventId, Guid tenantId, int alarmPanelId, string integrationId, PartitionTrigger partitionTrigger)
         {
+            tenantId = GetTenantId();
             try
             {
                 if(partitionTrigger == null)
@@ -385,6 +391,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
         //Call SendACK when done
         public async Task TriggerAlarmZone(Guid eventId, Guid tenantId, int alarmPanelId, string integrationId, TriggerZone message)
         {
+            tenantId = GetTenantId();
             try
             {
                 if (message == null)
@@ -414,6 +421,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
 
         public async Task UpdatePanelStatus(Guid eventId, Guid tenantId, int alarmPanelId, int partitionId, string integrationId, Dictionary<string, string> message)
         {
+            tenantId = GetTenantId();
             try
             {
                 if (message == null || message.Count == 0)
@@ -436,6 +444,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
 
         public async Task<bool> UpdatePartitionStatus(Guid eventId, Guid tenantId, int alarmPanelId, int partitionId, string integrationId, PartitionState message)
         {
+            tenantId = GetTenantId();
             try
             {
                 if (message == null)
@@ -462,6 +471,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
         //Call SendACK when done
         public async Task UpdateZoneStatus(Guid eventId, Guid tenantId, int alarmPanelId, int partitionId, string integrationId, PartitionState message)
         {
+            tenantId = GetTenantId();
             try
             {
                 if (message == null)
@@ -507,6 +517,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
         //Call SendACK when done
         public async Task ProcessEvent(Guid eventId, Guid tenantId, int hcPartitionId, int customerId, string integrationId, AlarmEvent message)
         {
+            tenantId = GetTenantId();
             try
             {
                 if (message == null)
