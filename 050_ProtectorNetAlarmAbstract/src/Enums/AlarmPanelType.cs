@@ -6,4 +6,5 @@ namespace ProtectorNet.Alarm.Abstract.Enums;
 public enum AlarmPanelType
 {
     RENBELIX,
+    RenbelixWithIt100 = RENBELIX,
 }

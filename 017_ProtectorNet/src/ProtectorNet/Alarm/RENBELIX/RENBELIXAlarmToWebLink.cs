@@ -10,14 +10,11 @@
  */
 using ProtectorNet.Alarm.Abstract.RENBELIXInterfaces;
 using ProtectorNet.Alarm.Abstract.Enums;
-using ProtectorNet.Alarm.Abstract.Tables;
 using ProtectorNet.Alarm.Abstract.Triggers;
-using ProtectorNet.Alarm.Abstract.Zones;
 using ProtectorNet.Alarm.RENBELIX;
 using ProtectorNet.Alarm.RENBELIX.SignalR;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Abstract.Handlers.Models;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Alarm;

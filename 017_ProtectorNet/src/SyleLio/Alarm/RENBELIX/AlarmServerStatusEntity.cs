@@ -10,7 +10,6 @@ using ProtectorNet.Cameras.Common.Recording;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.StatusManager.Abstract;
-using ProtectorNet.StatusManager.Abstract.Production;
 using System;
 using System.Runtime.Serialization;
 

@@ -6,16 +6,8 @@
  * unknown ids yield null rather than throwing, so callers must check the result.
  */
 using ProtectorNet.Alarm.Abstract.Enums;
-using ProtectorNet.Alarm.Abstract.Manager.Config;
-using ProtectorNet.Alarm.Abstract.Manager.Config.DTO;
-using ProtectorNet.Common.Auth.Abstract.DTO;
-using ProtectorNet.Common.Authorization.Attributes;
 using ProtectorNet.Db.Alarm;
-using ProtectorNet.Db.MultiTenant.Extensions;
-using ProtectorNet.Health.Abstract.Enums;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.Exceptions;
-using ProtectorNet.WebAPI.Common.Validation;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -24,7 +24,6 @@ using ProtectorNet.WebServices;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Alarm.Abstract.Status;
-using ProtectorNet.WebAPI.Common.Interfaces;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;

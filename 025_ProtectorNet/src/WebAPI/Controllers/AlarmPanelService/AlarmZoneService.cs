@@ -9,8 +9,6 @@
  */
 using ProtectorNet.Db.Alarm;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonActors.Interface.Components.Session;
-using ProtectorNet.WebAPI.Controllers.PanelService.Properties;
 using ProtectorNet.WebAPI.Common.DTOs;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -25,7 +23,6 @@ using ProtectorNet.NCE;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Notifications;
 using Microsoft.FeatureManagement.Mvc;
 
 namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService;

@@ -2,15 +2,10 @@ using Microsoft.AspNetCore.Mvc;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.Alarm.Abstract.Enums;
-using ProtectorNet.Alarm.Abstract.Models;
 using ProtectorNet.CacheTools;
-using ProtectorNet.Controllers.ControllerHelpers;
-using ProtectorNet.Controllers.ControllerHelpers.Common;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Helpers;
 using ProtectorNet.Lang;
-using ProtectorNet.WebServices.Common;
 
 namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService
 {

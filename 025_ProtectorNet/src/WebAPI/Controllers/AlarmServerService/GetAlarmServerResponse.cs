@@ -4,7 +4,6 @@
  */
 using ProtectorNet.Alarm.RENBELIX;
 using ProtectorNet.Db.Alarm;
-using ProtectorNet.Obsidian.Extensions;
 using ProtectorNet.StatusManager.Abstract.Enums;
 using ProtectorNet.WebAPI.Common.DTOs;
 using System.Collections.Generic;

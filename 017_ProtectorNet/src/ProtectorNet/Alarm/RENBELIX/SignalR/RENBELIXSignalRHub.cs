@@ -16,31 +16,21 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Controllers.Gen1.CommServer.Commands;
-using ProtectorNet.Cryptography;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Alarm;
-using ProtectorNet.Db.StatusLogs;
 using ProtectorNet.Licensing;
-using ProtectorNet.Lists;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Notifications;
 using ProtectorNet.Notifications.Helpers;
 using ProtectorNet.RealTime;
 using ProtectorNet.Security;
 using ProtectorNet.StatusManager.Abstract;
-using PlcFacilityLib.DataHelpers;
 using System.Text.Json;
 using ProtectorNet.Alarm.Abstract.RENBELIXToWebDTOs;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.NCE;
 using ProtectorNet.Health.Abstract;
-using ProtectorNet.Health.Abstract.HealthObjects;
-using ProtectorNet.Health.Abstract.Interfaces;
-using ProtectorNet.StatusManager.Abstract.Interfaces;
-using ProtectorNet.Lists.Extensions;
 using ProtectorNet.DateHelpers;
-using ProtectorNet.Alarm.Abstract.StatusTracker;
-using ProtectorNet.CommonActors.Notifications;
 
 namespace ProtectorNet.Alarm.RENBELIX.SignalR
 {

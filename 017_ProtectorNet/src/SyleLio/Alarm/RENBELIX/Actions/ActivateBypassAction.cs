@@ -15,7 +15,6 @@ using ProtectorNet.Db;
 using ProtectorNet.ACE;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Db.Alarm;
-using ProtectorNet.ACE.Abstract.Extensions;
 
 namespace ProtectorNet.Alarm.RENBELIX.Actions;
 

@@ -24,7 +24,6 @@ using ProtectorNet.Notifications.Helpers;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.Security;
 using ProtectorNet.StatusManager.Abstract;
-using ProtectorNet.StatusManager.Abstract.Production;
 using System;
 using System.Threading.Tasks;
 
