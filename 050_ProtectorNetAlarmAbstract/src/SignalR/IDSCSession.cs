@@ -41,5 +41,11 @@ public enum RENBELIXLoginResult
     AlreadyAuthorized,
     InvalidPublicKey,
     InvalidSecret,
-    Error
+    Error,
+    Ok = Success,
+    RENBELIXServerNotFound = InvalidServer,
+    AlreadyLoggedIn = AlreadyAuthorized,
+    InvalidAuthenticationKey = InvalidPublicKey,
+    InvalidPassword = InvalidSecret,
+    CriticalError = Error
 }
