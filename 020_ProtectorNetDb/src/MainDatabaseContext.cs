@@ -562,6 +562,15 @@ namespace ProtectorNet.Db
             // and Id, so the same Id may appear under different categories.
             modelBuilder.Entity<StatusDevice>().ToView("StatusDevices").HasKey(new[] { "Category", "Id" });
 
+            // The detector's grid geometry is stored in the detector's own row.
+            modelBuilder.Entity<CameraCellMotionDetector>().OwnsOne(e => e.Info);
+            modelBuilder.Entity<CameraVideoSource>().OwnsOne(e => e.Exposure);
+            modelBuilder.Entity<CameraVideoSource>().OwnsOne(e => e.Focus);
+
+            // A local camera points at two of its own profiles besides the list of all of them.
+            modelBuilder.Entity<LocalCamera>().HasOne(a => a.PrimaryProfile).WithMany().HasForeignKey(a => a.PrimaryProfileId);
+            modelBuilder.Entity<LocalCamera>().HasOne(a => a.SecondaryProfile).WithMany().HasForeignKey(a => a.SecondaryProfileId);
+
             //Allows for index on date time
             modelBuilder.Entity<StoredNotification>().HasIndex(b => b.UtcDate);
             modelBuilder.Entity<StoredNotification>().HasIndex(b => b.StateType);
@@ -651,12 +660,35 @@ namespace ProtectorNet.Db
 
             // Visitors
             modelBuilder.Entity<VisitAPG>().HasKey(e => new { e.VisitId, e.AccessPrivilegeGroupId });
+            modelBuilder.Entity<VisitAttendee>().HasKey(e => new { e.VisitId, e.UserId });
+            // A branch leads from its node, which lists it, to the next node.
+            modelBuilder.Entity<VisitEnrollmentFlowBranch>().HasKey(e => new { e.NodeId, e.NextNodeId });
+            modelBuilder.Entity<VisitEnrollmentFlowBranch>().HasOne(e => e.Node).WithMany(e => e.Branches).HasForeignKey(e => e.NodeId);
+            modelBuilder.Entity<VisitEnrollmentFlowBranch>().HasOne(e => e.NextNode).WithMany().HasForeignKey(e => e.NextNodeId);
             modelBuilder.Entity<RoomAPG>().HasKey(e => new { e.RoomId, e.AccessPrivilegeId });
             modelBuilder.Entity<TempAPGUserRecord>().HasKey(e => new { e.APGId, e.UserId, e.VisitId });
             // The slot mask is stored as its two private 64-bit halves.
             modelBuilder.Entity<Reservation>().HasKey(e => new { e.RoomId, e.Date });
             modelBuilder.Entity<Reservation>().Property<ulong>("_upper");
             modelBuilder.Entity<Reservation>().Property<ulong>("_lower");
+            modelBuilder.Entity<VisitReservation>().HasKey(e => new { e.VisitId, e.Date });
+            modelBuilder.Entity<VisitReservation>().Property<ulong>("_upper");
+            modelBuilder.Entity<VisitReservation>().Property<ulong>("_lower");
+
+            // Join rows keyed by the pair they join; the notification links by their notification.
+            modelBuilder.Entity<ApartmentAssignment>().HasKey(e => new { e.ApartmentId, e.IntercomId });
+            modelBuilder.Entity<ApartmentUser>().HasKey(e => new { e.ApartmentId, e.UserId });
+            modelBuilder.Entity<IntercomDoorAssociation>().HasKey(e => new { e.IntercomId, e.DoorId });
+            modelBuilder.Entity<IntercomElevatorAssociation>().HasKey(e => new { e.IntercomId, e.ElevatorId });
+            modelBuilder.Entity<Db.Alarm.PartitionAccessCode>().HasKey(e => new { e.AlarmPartitionId, e.AlarmAccessCodeId });
+            modelBuilder.Entity<Db.Alarm.PartitionZone>().HasKey(e => new { e.AlarmPartitionId, e.AlarmZoneId });
+            modelBuilder.Entity<DoorDSRAccessPoints>().HasKey(e => new { e.DSRId, e.AccessPointId });
+            modelBuilder.Entity<AdministratorNotification>().HasKey(e => e.NotificationId);
+            modelBuilder.Entity<ApartmentNotification>().HasKey(e => e.NotificationId);
+            modelBuilder.Entity<IntercomNotification>().HasKey(e => e.NotificationId);
+            // A recording server's SIP service takes its key from the server.
+            modelBuilder.Entity<SIPService>().HasKey(e => e.RecordingServerId);
+            modelBuilder.Entity<SIPService>().HasOne(e => e.RecordingServer).WithOne(e => e.SIPService).HasForeignKey<SIPService>(e => e.RecordingServerId);
 
         }
         #endregion

@@ -152,6 +152,7 @@ namespace ProtectorNet.Db
         public int CameraId { get; set; }
 
         [IgnoreDataMember]
+        [InverseProperty(nameof(LocalCamera.Profiles))]
         public virtual LocalCamera Camera { get; set; }
 
         [DataMember]
