@@ -37,5 +37,6 @@ namespace ProtectorNet.CommonActors
         IEnumerable<TenantConfig> GetEnabledTenants();
         IEnumerable<TenantConfig> GetAllTenants();
         Task Save();
+        event EventHandler<Guid> OnTenantRemove;
     }
 }

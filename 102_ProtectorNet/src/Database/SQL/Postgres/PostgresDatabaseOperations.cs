@@ -423,94 +423,94 @@ namespace ProtectorNet.Database.SQL.Postgres
 			return await connection.QueryMultipleAsync(sql, new { panelId = panelId, type = 1 }, null, 0);
 		}
 
-		public async Task<int> InsertStoredNotification(IDbConnection connection, DateTime utcTime, DateTime localTime, DateTime? expiresOn, DateTime storedOn, string stateType, string stateVal, int partitionId, int customerId, bool requiresAck)
+		public async Task<long> InsertStoredNotification(IDbConnection connection, DateTime utcTime, DateTime localTime, DateTime? expiresOn, DateTime storedOn, string stateType, string stateVal, int partitionId, int customerId, bool requiresAck, Guid uniqueId)
 		{
 			var sql = SQL.insertstorednotification;
 			// reportingday is the UTC calendar date of the event, not the local one. For example,
 			// 23:30 local time at UTC-5 is 04:30 UTC, so the event is filed under the following
 			// day.
-			return await connection.QueryFirstOrDefaultAsync<int>(sql, new { utctime = utcTime, localtime = localTime, expireson = expiresOn, storedon = storedOn, reportingday = utcTime.Date, statetype = stateType, stateval = stateVal, partitionid = partitionId, customerid = customerId, requiresack = requiresAck }, null, 0);
+			return await connection.QueryFirstOrDefaultAsync<long>(sql, new { utctime = utcTime, localtime = localTime, expireson = expiresOn, storedon = storedOn, reportingday = utcTime.Date, statetype = stateType, stateval = stateVal, partitionid = partitionId, customerid = customerId, requiresack = requiresAck, uniqueid = uniqueId }, null, 0);
 		}
 
-		public async Task InsertCameraNotification(IDbConnection connection, int notificationId, string cameraDevice, string cameraTime)
+		public async Task InsertCameraNotification(IDbConnection connection, long notificationId, string cameraDevice, string cameraTime, bool hasSnapshot)
 		{
 			var sql = SQL.insertcameranotification;
-			await connection.ExecuteAsync(sql, new { id = notificationId, cameradevice = cameraDevice, cameratime = cameraTime }, null, 0);
+			await connection.ExecuteAsync(sql, new { id = notificationId, cameradevice = cameraDevice, cameratime = cameraTime, hassnapshot = hasSnapshot }, null, 0);
 		}
 
-		public async Task InsertDoorNotification(IDbConnection connection, int notificationId, int actorId)
+		public async Task InsertDoorNotification(IDbConnection connection, long notificationId, int actorId)
 		{
 			var sql = SQL.insertdoornotification;
 			await connection.ExecuteAsync(sql, new { id = notificationId, actorid = actorId }, null, 0);
 		}
 
-		public async Task InsertPanelNotification(IDbConnection connection, int notificationId, int actorId)
+		public async Task InsertPanelNotification(IDbConnection connection, long notificationId, int actorId)
 		{
 			var sql = SQL.insertpanelnotification;
 			await connection.ExecuteAsync(sql, new { id = notificationId, actorid = actorId }, null, 0);
 		}
 
-		public async Task InsertFloorNotification(IDbConnection connection, int notificationId, int actorId)
+		public async Task InsertFloorNotification(IDbConnection connection, long notificationId, int actorId)
 		{
 			var sql = SQL.insertfloornotification;
 			await connection.ExecuteAsync(sql, new { id = notificationId, actorid = actorId }, null, 0);
 		}
 
-		public async Task InsertElevatorNotification(IDbConnection connection, int notificationId, int actorId)
+		public async Task InsertElevatorNotification(IDbConnection connection, long notificationId, int actorId)
 		{
 			var sql = SQL.insertelevatornotification;
 			await connection.ExecuteAsync(sql, new { id = notificationId, actorid = actorId }, null, 0);
 		}
 
-		public async Task InsertInputNotification(IDbConnection connection, int notificationId, int actorId)
+		public async Task InsertInputNotification(IDbConnection connection, long notificationId, int actorId)
 		{
 			var sql = SQL.insertinputnotification;
 			await connection.ExecuteAsync(sql, new { id = notificationId, actorid = actorId }, null, 0);
 		}
 
-		public async Task InsertOutputNotification(IDbConnection connection, int notificationId, int actorId)
+		public async Task InsertOutputNotification(IDbConnection connection, long notificationId, int actorId)
 		{
 			var sql = SQL.insertoutputnotification;
 			await connection.ExecuteAsync(sql, new { id = notificationId, actorid = actorId }, null, 0);
 		}
 
-		public async Task InsertActionPlanNotification(IDbConnection connection, int notificationId, int actorId)
+		public async Task InsertActionPlanNotification(IDbConnection connection, long notificationId, int actorId)
 		{
 			var sql = SQL.insertactionplannotification;
 			await connection.ExecuteAsync(sql, new { id = notificationId, actorid = actorId }, null, 0);
 		}
 
-		public async Task InsertCardNotification(IDbConnection connection, int notificationId, int actorId)
+		public async Task InsertCardNotification(IDbConnection connection, long notificationId, int actorId)
 		{
 			var sql = SQL.insertcardnotification;
 			await connection.ExecuteAsync(sql, new { id = notificationId, actorid = actorId }, null, 0);
 		}
 
-		public async Task InsertReaderNotification(IDbConnection connection, int notificationId, int actorId)
+		public async Task InsertReaderNotification(IDbConnection connection, long notificationId, int actorId)
 		{
 			var sql = SQL.insertreadernotification;
 			await connection.ExecuteAsync(sql, new { id = notificationId, actorid = actorId }, null, 0);
 		}
 
-		public async Task InsertUserNotification(IDbConnection connection, int notificationId, int actorId)
+		public async Task InsertUserNotification(IDbConnection connection, long notificationId, int actorId)
 		{
 			var sql = SQL.insertusernotification;
 			await connection.ExecuteAsync(sql, new { id = notificationId, actorid = actorId }, null, 0);
 		}
 
-		public async Task InsertAreaNotification(IDbConnection connection, int notificationId, int actorId)
+		public async Task InsertAreaNotification(IDbConnection connection, long notificationId, int actorId)
 		{
 			var sql = SQL.insertareanotification;
 			await connection.ExecuteAsync(sql, new { id = notificationId, actorid = actorId }, null, 0);
 		}
 
-		public async Task InsertMessageNotification(IDbConnection connection, int notificationId, string message)
+		public async Task InsertMessageNotification(IDbConnection connection, long notificationId, string message)
 		{
 			var sql = SQL.insertmessagenotification;
 			await connection.ExecuteAsync(sql, new { id = notificationId, message = message }, null, 0);
 		}
 
-		public async Task InsertAlertNotification(IDbConnection connection, int notificationId, IAlertRule alertRule, DateTime? expiresOn)
+		public async Task InsertAlertNotification(IDbConnection connection, long notificationId, CommonActors.IAlertRule alertRule, DateTime? expiresOn)
 		{
 			var sql = SQL.insertalertnotification;
 			// RuleId must hold a decimal integer string, because int.Parse throws a
@@ -527,13 +527,13 @@ namespace ProtectorNet.Database.SQL.Postgres
 			}
 		}
 
-		public async Task InsertAlarmPartitionNotification(IDbConnection connection, int notificationId, int actorId)
+		public async Task InsertAlarmPartitionNotification(IDbConnection connection, long notificationId, int actorId)
 		{
 			var sql = SQL.insertalarmpartitionnotification;
 			await connection.ExecuteAsync(sql, new { id = notificationId, actorid = actorId }, null, 0);
 		}
 
-		public async Task InsertAlarmZoneNotification(IDbConnection connection, int notificationId, int actorId)
+		public async Task InsertAlarmZoneNotification(IDbConnection connection, long notificationId, int actorId)
 		{
 			var sql = SQL.insertalarmzonenotification;
 			await connection.ExecuteAsync(sql, new { id = notificationId, actorid = actorId }, null, 0);
@@ -895,7 +895,7 @@ namespace ProtectorNet.Database.SQL.Postgres
 			if (partitionIds == null || partitionIds.Count == 0)
 				partitionIds = new List<int> { 0 };
 
-			var result = await connection.QueryAsync<ActionPlanTrigger>(sql, new { datatype = (int)ACEPredeterminedTriggers.LoginByIDSequence, sysAdmin = sysAdmin ? 1 : 0, partitions = partitionIds });
+			var result = await connection.QueryAsync<ActionPlanTrigger>(sql, new { datatype = (int)ACETriggerType.Login, sysAdmin = sysAdmin ? 1 : 0, partitions = partitionIds });
 			return result;
 		}
 
@@ -1094,5 +1094,117 @@ namespace ProtectorNet.Database.SQL.Postgres
 			var sql = SQL.purgeadminactivity;
 			await connection.ExecuteAsync(sql, new { date = cutoffDate });
 		}
-	}
+	
+		/// <summary>
+		/// Links a stored notification to the actor of one kind: one row keyed by the notification
+		/// id in the table of that kind, the actor in the named column.
+		/// </summary>
+		private static Task InsertActorNotification<T>(IDbConnection connection, string table, string actorColumn, long notificationId, T actorId)
+			=> connection.ExecuteAsync($"INSERT INTO \"{table}\" (\"NotificationId\", \"{actorColumn}\") VALUES (@id, @actorid)", new { id = notificationId, actorid = actorId }, null, 0);
+
+		public Task InsertAdministratorNotification(IDbConnection connection, long notificationId, int actorId) => InsertActorNotification(connection, "AdministratorNotification", "AdministratorId", notificationId, actorId);
+		public Task InsertAlarmPanelNotification(IDbConnection connection, long notificationId, int actorId) => InsertActorNotification(connection, "AlarmPanelNotification", "AlarmPanelId", notificationId, actorId);
+		public Task InsertAlarmServerNotification(IDbConnection connection, long notificationId, int actorId) => InsertActorNotification(connection, "AlarmServerNotification", "AlarmServerId", notificationId, actorId);
+		public Task InsertApartmentNotification(IDbConnection connection, long notificationId, int actorId) => InsertActorNotification(connection, "ApartmentNotification", "ApartmentId", notificationId, actorId);
+		public Task InsertCameraIntegratorNotification(IDbConnection connection, long notificationId, int actorId) => InsertActorNotification(connection, "CameraIntegratorNotification", "CameraIntegratorId", notificationId, actorId);
+		public Task InsertCameraProfileNotification(IDbConnection connection, long notificationId, int actorId) => InsertActorNotification(connection, "CameraProfileNotification", "CameraProfileId", notificationId, actorId);
+		public Task InsertIntercomNotification(IDbConnection connection, long notificationId, int actorId) => InsertActorNotification(connection, "IntercomNotification", "IntercomId", notificationId, actorId);
+		public Task InsertRecordingStorageNotification(IDbConnection connection, long notificationId, int actorId) => InsertActorNotification(connection, "RecordingStorageNotification", "RecordingStorageId", notificationId, actorId);
+		public Task InsertCallNotification(IDbConnection connection, long notificationId, Guid actorId) => InsertActorNotification(connection, "CallNotification", "CallId", notificationId, actorId);
+
+		public Task InsertCameraNotification(IDbConnection connection, long notificationId, int actorId, bool hasSnapshot)
+			=> connection.ExecuteAsync("INSERT INTO \"CameraNotification\" (\"NotificationId\", \"CameraId\", \"HasSnapshot\") VALUES (@id, @actorid, @hassnapshot)", new { id = notificationId, actorid = actorId, hassnapshot = hasSnapshot }, null, 0);
+
+		/// <summary>
+		/// The motion regions are 18 rows of a cell grid, comma-separated, each a 64-bit mask of the
+		/// cells with motion; they are stored in Y0 to Y17, a missing row as 0.
+		/// </summary>
+		private static object MotionRow(long notificationId, int ruleId, string regions)
+		{
+			var rows = (regions ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(long.Parse).ToArray();
+			var p = new DynamicParameters(new { id = notificationId, ruleid = ruleId });
+			for (var y = 0; y < 18; y++)
+				p.Add("y" + y, y < rows.Length ? rows[y] : 0L);
+			return p;
+		}
+
+		private const string MotionColumns = "\"Y0\", \"Y1\", \"Y2\", \"Y3\", \"Y4\", \"Y5\", \"Y6\", \"Y7\", \"Y8\", \"Y9\", \"Y10\", \"Y11\", \"Y12\", \"Y13\", \"Y14\", \"Y15\", \"Y16\", \"Y17\"";
+		private const string MotionValues = "@y0, @y1, @y2, @y3, @y4, @y5, @y6, @y7, @y8, @y9, @y10, @y11, @y12, @y13, @y14, @y15, @y16, @y17";
+
+		public Task InsertCameraMotionNotification(IDbConnection connection, long notificationId, int ruleId, string motionRegions)
+			=> connection.ExecuteAsync($"INSERT INTO \"CameraMotionNotification\" (\"NotificationId\", \"RuleId\", {MotionColumns}) VALUES (@id, @ruleid, {MotionValues})", MotionRow(notificationId, ruleId, motionRegions), null, 0);
+
+		public Task UpdateCameraMotionNotification(IDbConnection connection, long notificationId, int ruleId, string regions)
+			=> connection.ExecuteAsync($"UPDATE \"CameraMotionNotification\" SET \"RuleId\" = @ruleid, ({MotionColumns}) = ({MotionValues}) WHERE \"NotificationId\" = @id", MotionRow(notificationId, ruleId, regions), null, 0);
+
+		public async Task<IEnumerable<UserTimeTrackingSqlEntry>> UserTimeTracking(IDbConnection connection, DateTime startTime, DateTime endTime, IEnumerable<int> inReaderIds, IEnumerable<int> outReaderIds, IEnumerable<int> userIds, bool allowOvernight)
+		{
+			var rows = await UserTimeTracking(connection, startTime, endTime, inReaderIds, outReaderIds, allowOvernight);
+			return userIds == null || !userIds.Any() ? rows : rows.Where(a => userIds.Contains(a.UserId));
+		}
+
+		public Task<IEnumerable<ActionPlanTrigger>> ACE_QueryTriggers(IDbConnection connection, ACETriggerType deviceType)
+			=> connection.QueryAsync<ActionPlanTrigger>("SELECT * FROM \"ActionPlanTriggers\" WHERE \"TriggerType\" = @datatype", new { datatype = (int)deviceType });
+
+		public Task<T> ACE_GetGlobalVariableKey<T>(IDbConnection connection, int partitionId, string key)
+			=> connection.QueryFirstOrDefaultAsync<T>("SELECT \"Key\" FROM \"AceVariables\" WHERE \"PartitionId\" = @partitionid AND \"Key\" = @keyname", new { partitionid = partitionId, keyname = key });
+
+		/// <summary>
+		/// A card is inactive when it has not been swiped since the date (or never was).
+		/// </summary>
+		private const string InactiveCards = "\"DeletedOn\" IS NULL AND (\"LastCardSwiped\" IS NULL OR \"LastCardSwiped\" < @date)";
+
+		public Task<IEnumerable<Card>> QueryInactiveCards(IDbConnection connection, DateTime date)
+			=> connection.QueryAsync<Card>($"SELECT * FROM \"Cards\" WHERE {InactiveCards}", new { date });
+
+		public Task PurgeInactiveCards(IDbConnection connection, DateTime date)
+			=> connection.ExecuteAsync($"UPDATE \"Cards\" SET \"DeletedOn\" = @now WHERE {InactiveCards}", new { date, now = DateTime.UtcNow });
+
+		public Task<IEnumerable<Guid>> QueryExpiredSnapshots(IDbConnection connection)
+			=> connection.QueryAsync<Guid>("SELECT \"NotificationId\" FROM \"CameraSnapshots\" WHERE \"ExpiresOn\" < @now", new { now = DateTime.UtcNow });
+
+		public Task UpdateLastAccessGranted(IDbConnection connection, int id, DateTime timeOfScan)
+			=> connection.ExecuteAsync("UPDATE \"Cards\" SET \"LastAccessGranted\" = @time WHERE \"Id\" = @id", new { id, time = timeOfScan });
+
+		public Task UpdateLastCardSwiped(IDbConnection connection, int id, DateTime timeOfScan)
+			=> connection.ExecuteAsync("UPDATE \"Cards\" SET \"LastCardSwiped\" = @time WHERE \"Id\" = @id", new { id, time = timeOfScan });
+
+		public Task<string?> QueryPushTokenForAdmin(IDbConnection connection, int adminId)
+			=> connection.QueryFirstOrDefaultAsync<string?>("SELECT \"PushToken\" FROM \"Administrators\" WHERE \"Id\" = @id AND \"DeletedOn\" IS NULL", new { id = adminId });
+
+		public Task<IEnumerable<string?>> QueryPushTokensForAllAdmins(IDbConnection connection, int partitionId)
+			=> connection.QueryAsync<string?>("SELECT a.\"PushToken\" FROM \"Administrators\" a JOIN \"Partitions\" p ON p.\"CustomerId\" = a.\"CustomerId\" WHERE p.\"Id\" = @partitionid AND a.\"DeletedOn\" IS NULL AND a.\"PushToken\" IS NOT NULL", new { partitionid = partitionId });
+
+		/// <summary>
+		/// Groups that share a reader with another group: for one group, the others on any of its
+		/// readers; for a partition, every group of it that shares a reader with another of it.
+		/// </summary>
+		public Task<IEnumerable<APGConflict>> QueryUpdateAPGConflictCheck(IDbConnection connection, int apgId)
+			=> connection.QueryAsync<APGConflict>("SELECT DISTINCT g.\"Id\", g.\"Name\" FROM \"APGReaderAssignments\" a JOIN \"APGReaderAssignments\" b ON b.\"ReaderId\" = a.\"ReaderId\" AND b.\"AccessPrivilegeGroupId\" <> a.\"AccessPrivilegeGroupId\" JOIN \"AccessPrivilegeGroups\" g ON g.\"Id\" = b.\"AccessPrivilegeGroupId\" WHERE a.\"AccessPrivilegeGroupId\" = @apgid AND g.\"DeletedOn\" IS NULL", new { apgid = apgId });
+
+		public Task<IEnumerable<APGConflict>> QueryPartitionAPGConflicts(IDbConnection connection, int partitionId)
+			=> connection.QueryAsync<APGConflict>("SELECT DISTINCT g.\"Id\", g.\"Name\" FROM \"AccessPrivilegeGroups\" g JOIN \"APGReaderAssignments\" a ON a.\"AccessPrivilegeGroupId\" = g.\"Id\" JOIN \"APGReaderAssignments\" b ON b.\"ReaderId\" = a.\"ReaderId\" AND b.\"AccessPrivilegeGroupId\" <> g.\"Id\" JOIN \"AccessPrivilegeGroups\" o ON o.\"Id\" = b.\"AccessPrivilegeGroupId\" AND o.\"PartitionId\" = g.\"PartitionId\" AND o.\"DeletedOn\" IS NULL WHERE g.\"PartitionId\" = @partitionid AND g.\"DeletedOn\" IS NULL", new { partitionid = partitionId });
+
+		/// <summary>
+		/// Like the site-code form, with the card number checked against the cards of users in the
+		/// given partitions only.
+		/// </summary>
+		public async Task<uint> QueryUnusedCard(IDbConnection connection, List<int> partitionIds, int siteCode, int minVal, int maxVal)
+		{
+			for (var num = 0; num < 1000; num++)
+			{
+				var cardNum = minVal < maxVal ? RandomNumberGenerator.GetInt32(minVal, maxVal) : minVal;
+				var inUse = await connection.QueryFirstOrDefaultAsync<int>("SELECT count(*) FROM \"Cards\" c JOIN \"UserPartitions\" up ON up.\"User_Id\" = c.\"UserId\" WHERE c.\"DeletedOn\" IS NULL AND c.\"SiteCode\" = @sitecode AND c.\"CardNumber\" = @cardnumber AND up.\"Partition_Id\" = ANY(@partitionids)", new { sitecode = siteCode, cardnumber = cardNum, partitionids = partitionIds.ToArray() });
+				if (inUse == 0)
+					return (uint)cardNum;
+			}
+			return 0;
+		}
+
+		public Task<IEnumerable<TempUserEntry>> QueryTempUser(IDbConnection connection, int userId, DateTime? startTime = null, DateTime? endTime = null)
+			=> connection.QueryAsync<TempUserEntry>(SQL.dtgetuserconfig, new { userid = userId, starttime = startTime, endtime = endTime });
+
+		public Task<IEnumerable<TempUserEntry>> QueryDuplicatePINUsers(IDbConnection connection, int panelId)
+			=> connection.QueryAsync<TempUserEntry>(SQL.dtgetuserconfig, new { panelid = panelId, duplicatepins = true });
+}
 }
