@@ -49,7 +49,7 @@ namespace Backend.Tests.Database
             return services.BuildServiceProvider();
         }
 
-        private static async Task WithDatabase(Func<string, Task> test)
+        private static async Task WithDatabaseAsync(Func<string, Task> test)
         {
             var name = "backend_test_" + Guid.NewGuid().ToString("N")[..12];
             try { await test(name); }
@@ -64,7 +64,7 @@ namespace Backend.Tests.Database
         }
 
         [Fact]
-        public Task AFreshTenantDatabaseIsCreatedAndMigrated() => WithDatabase(async name =>
+        public Task AFreshTenantDatabaseIsCreatedAndMigrated() => WithDatabaseAsync(async name =>
         {
             using var sp = Start(name);
 
@@ -76,7 +76,7 @@ namespace Backend.Tests.Database
         });
 
         [Fact]
-        public Task TheNextStartFindsItUpToDate() => WithDatabase(async name =>
+        public Task TheNextStartFindsItUpToDate() => WithDatabaseAsync(async name =>
         {
             using (var first = Start(name))
                 await first.GetRequiredService<IDatabaseMigrator>().PerformMigration(Guid.Empty);
@@ -86,7 +86,7 @@ namespace Backend.Tests.Database
         });
 
         [Fact]
-        public Task AnOperationsQueryReturnsRowsWrittenThroughTheContext() => WithDatabase(async name =>
+        public Task AnOperationsQueryReturnsRowsWrittenThroughTheContext() => WithDatabaseAsync(async name =>
         {
             using var sp = Start(name);
             await sp.GetRequiredService<IDatabaseMigrator>().PerformMigration(Guid.Empty);
