@@ -73,6 +73,7 @@ namespace Backend.Tests.Database
             using var db = await sp.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
             Assert.Empty(await db!.Database.GetPendingMigrationsAsync());
             Assert.Equal(0, await db.Customers.CountAsync());
+            Assert.Equal(0, await db.StatusDevices.CountAsync());
         });
 
         [Fact]
