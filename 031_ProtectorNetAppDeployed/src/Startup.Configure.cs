@@ -61,6 +61,8 @@ namespace ProtectorNet.App.Deployed
             _config.Bind("Email", emailOptions);
             services.AddSingleton(emailOptions);
 
+            services.AddLocalTimeProvider();
+            services.AddInMemoryCacheClient();
             services.AddAnnouncer(_config);
 
             // Query values such as ids=[1,2,3] bind to these parameter types through the

@@ -121,8 +121,8 @@ public class NextOccurenceCalculator
     {
         List<DayOfWeek> dows = new List<DayOfWeek>();
 
-        // None is treated as every day of the week.
-        if (dowm == DayOfWeekMultiSelection.None) dows.AddRange(new DayOfWeek[] {
+        // All (no day bit set) is treated as every day of the week.
+        if (dowm == DayOfWeekMultiSelection.All) dows.AddRange(new DayOfWeek[] {
             DayOfWeek.Sunday,
             DayOfWeek.Monday,
             DayOfWeek.Tuesday,
