@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
@@ -18,9 +19,11 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Hikvision;
 using ProtectorNet.Cameras.Valerus;
 using ProtectorNet.Config.Abstract;
+using ProtectorNet.Config.Common;
 using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Middleware;
+using ProtectorNet.WebServices;
 using ProtectorNet.WebServices.ReportsService;
 
 namespace ProtectorNet.App.Deployed
@@ -60,6 +63,14 @@ namespace ProtectorNet.App.Deployed
             var emailOptions = new EmailOptions();
             _config.Bind("Email", emailOptions);
             services.AddSingleton(emailOptions);
+
+            // The installed layout (WebServer/, SystemManager/, SchlageServer/ under one root) and
+            // the settings the other programs' files hold.
+            var pathLocator = services.AddPathLocator();
+            var settingsManager = services.AddSettingsManager(pathLocator);
+            services.AddWebServerOptions(settingsManager);
+            services.AddSystemManagerOptions(settingsManager);
+            services.AddSchlageServerOptions(settingsManager);
 
             services.AddLocalTimeProvider();
             services.AddInMemoryCacheClient();
@@ -104,6 +115,10 @@ namespace ProtectorNet.App.Deployed
                 .AddJwtBearer(UserAuthenticationSchemes.AccessScheme, options => options.TokenValidationParameters = UserTokenParameters("user-access"))
                 .AddJwtBearer(UserAuthenticationSchemes.RefreshScheme, options => options.TokenValidationParameters = UserTokenParameters("refresh"));
             services.AddAuthorization();
+            // The policy names of the attributes (RequiresSysAdmin, Permission<name>, the action-plan
+            // and map features) become policies here; each requirement has its handler.
+            services.AddSingleton<IAuthorizationPolicyProvider, CustomAuthorizationPolicyProvider>();
+            services.AddSingleton<IAuthorizationHandler, RequiresSysAdminHandler>();
             // [FeatureGate(VendorFeatureFlags.X)] reads the FeatureManagement section, where the
             // vendor build writes its flags (VendorBase.GenerateFeatureConfig).
             services.AddFeatureManagement();
