@@ -1,5 +1,9 @@
 using System.Net;
+using System.Security.Claims;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.WebServices;
 
 namespace Backend.Tests.WebServer
 {
@@ -18,6 +22,22 @@ namespace Backend.Tests.WebServer
             var response = await client.GetAsync("/no-such-route");
 
             Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+        }
+
+        /// <summary>
+        /// [RequiresSysAdmin] names a policy that only the web server's policy provider knows; its
+        /// handler lets the sysadmin role through and no one else.
+        /// </summary>
+        [Fact]
+        public async Task SysAdminPolicyAdmitsOnlyTheSysAdmin()
+        {
+            using var factory = new WebApplicationFactory<App.WebServer.Program>();
+            var authorization = factory.Services.GetRequiredService<IAuthorizationService>();
+            var policy = new RequiresSysAdminAttribute().Policy;
+            ClaimsPrincipal Admin(string role) => new(new ClaimsIdentity([new Claim(ClaimTypes.Role, role)], "Cookies"));
+
+            Assert.True((await authorization.AuthorizeAsync(Admin("sysadmin"), policy)).Succeeded);
+            Assert.False((await authorization.AuthorizeAsync(Admin("admin"), policy)).Succeeded);
         }
     }
 }
