@@ -4,7 +4,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace ProtectorNet;
 
-public static class DIExtensions
+public static partial class DIExtensions
 {
     public static IServiceCollection AddDeployedEmail(this IServiceCollection serviceCollection)
     {
