@@ -18,9 +18,12 @@ using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Hikvision;
 using ProtectorNet.Cameras.Valerus;
+using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Config.Common;
 using ProtectorNet.Intercoms.Abstract;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.MultiTenant.Deployed;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices;
@@ -71,6 +74,14 @@ namespace ProtectorNet.App.Deployed
             services.AddWebServerOptions(settingsManager);
             services.AddSystemManagerOptions(settingsManager);
             services.AddSchlageServerOptions(settingsManager);
+
+            // The tenants (one, on ConnectionStrings:MainDatabaseContext, unless MultiTenantMode),
+            // the locator that opens a tenant's MainDatabaseContext, and the database operations and
+            // migrator of the provider; the SQL Server operations (101) join once they build.
+            services.Configure<SSPMultiTenantSettings>(_config);
+            services.AddSingleton<IMultiTenantConfigurationManager, MultiTenantConfigurationManager>();
+            services.AddMultiTenantDatabase();
+            services.AddPostgresDatabaseOperations();
 
             services.AddLocalTimeProvider();
             services.AddInMemoryCacheClient();
@@ -142,6 +153,7 @@ namespace ProtectorNet.App.Deployed
         public void Configure(IApplicationBuilder app)
         {
             app.UseRouting();
+            app.UseMiddleware<MultiTenantRequestHandler>();
             app.UseAuthentication();
             app.UseAuthorization();
             app.UseEndpoints(endpoints => endpoints.MapControllers());

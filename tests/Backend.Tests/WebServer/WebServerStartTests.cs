@@ -22,6 +22,8 @@ namespace Backend.Tests.WebServer
             var response = await client.GetAsync("/no-such-route");
 
             Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+            // The tenant middleware ran: it marks every answer no-cache.
+            Assert.True(response.Headers.CacheControl?.NoCache);
         }
 
         /// <summary>
