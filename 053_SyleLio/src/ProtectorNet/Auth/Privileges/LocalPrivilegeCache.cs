@@ -106,7 +106,7 @@ public class LocalPrivilegeCache : IPrivilegeCache
             e.PermissionId == Permissions.View_Administrators.ToString() ||
             e.PermissionId == Permissions.Add_Administrators.ToString() ||
             e.PermissionId == Permissions.Delete_Administrators.ToString()
-        ).Where(e => e.ActorType == PermissionActor.Admin && e.PartitionId == null).ToList();
+        ).Where(e => e.ActorType == PermissionActor.Administrator && e.PartitionId == null).ToList();
 
         if (existing.Any()) return true;
 
