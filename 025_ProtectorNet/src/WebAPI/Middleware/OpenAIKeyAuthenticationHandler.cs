@@ -61,7 +61,7 @@ namespace ProtectorNet.WebAPI.Middleware
                     openAiSignInKey =Context.Request.Headers["OpenAI-SignInKey"];
                 // A missing or empty header yields NoResult rather than Fail, so requests that do
                 // not use this key are left to other handlers.
-                if (openAiSignInKey.IsNullOrEmpty())
+                if (string.IsNullOrEmpty(openAiSignInKey))
                     return AuthenticateResult.NoResult();
                
                 TenantConfig tenant;
@@ -88,7 +88,7 @@ namespace ProtectorNet.WebAPI.Middleware
                 var keyParts = openAiSignInKey.Split("--");
                 var adminId = keyParts.Length > 1 ? keyParts[1] : null;
 
-                if (adminId.IsNullOrEmpty())
+                if (string.IsNullOrEmpty(adminId))
                     return AuthenticateResult.Fail("No Administrator associated with the given signinkey ");
 
                 
@@ -96,7 +96,7 @@ namespace ProtectorNet.WebAPI.Middleware
                 // The store is queried by tenant id and administrator id, so a key with no stored
                 // counterpart fails before any database is opened.
                 var cachedKey = _openAISignInKeyStore.GetOpenAISigningKey(tenant.Id,short.Parse(adminId));
-                if (cachedKey.IsNullOrEmpty())
+                if (string.IsNullOrEmpty(cachedKey))
                     return AuthenticateResult.Fail("Key not found for Administrator");
                 
 
