@@ -1,7 +1,7 @@
 /*
  * Numbers every action a panel can be told to perform as a short, with its label and the kind of
  * object it acts on. PanelActionTargetType names that kind as a string ("Output", "Input",
- * "Reader", "Door", "UnmanagedDoor", "Floor") or null when no target is needed. isMulti: true
+ * "Reader", "Door", "UnmanagedDoor", "Floor") or null when no target is needed. allowMultiple: true
  * marks actions that take several targets at once. Values are explicit and leave gaps between
  * groups, so a new member can take a free number without renumbering. Within the door and floor
  * groups the modes keep a fixed order, so a group's start plus the mode's offset gives the code.
@@ -58,23 +58,23 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         /// Pulse Opposite has no multi version.
         /// </summary>
         [Description("Output - Activate Multiple")]
-        [PanelActionTargetType("Output", isMulti: true)]
+        [PanelActionTargetType("Output", allowMultiple: true)]
         Relay_Turn_On_Multi = 7,
 
         [Description("Output - Deactivate Multiple")]
-        [PanelActionTargetType("Output", isMulti: true)]
+        [PanelActionTargetType("Output", allowMultiple: true)]
         Relay_Turn_Off_Multi = 8,
 
         [Description("Output - Toggle Multiple")]
-        [PanelActionTargetType("Output", isMulti: true)]
+        [PanelActionTargetType("Output", allowMultiple: true)]
         Relay_Toggle_Multi = 9,
 
         [Description("Output - Pulse High Multiple")]
-        [PanelActionTargetType("Output", isMulti: true)]
+        [PanelActionTargetType("Output", allowMultiple: true)]
         Relay_Pulse_High_Multi = 14,
 
         [Description("Output - Pulse Low Multiple")]
-        [PanelActionTargetType("Output", isMulti: true)]
+        [PanelActionTargetType("Output", allowMultiple: true)]
         Relay_Pulse_Low_Multi = 15,
         #endregion Relays And Outputs
 
@@ -117,39 +117,39 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         /// 50 with auto-resume and 35 + 47 = 82 as a toggle.
         /// </summary>
         [Description("Door - Resume Override")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_Cancel = 32,
 
         [Description("Door - Override Lockdown")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_Lockdown = 33,
 
         [Description("Door - Override Card")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_Card = 34,
 
         [Description("Door - Override Pin")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_Pin = 35,
 
         [Description("Door - Override Card or Pin")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_CardOrPin = 36,
 
         [Description("Door - Override Card and Pin")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_CardAndPin = 37,
 
         [Description("Door - Override Unlock")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_Unlock = 38,
 
         [Description("Door - Override First Credential In")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_UnlockWithFirstCardIn = 39,
 
         [Description("Door - Override Dual Credential")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_DualCard = 40,
 
         #endregion Door Overrides - Physical Door
@@ -180,35 +180,35 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         /// Each code here is the matching plain override plus 15; this group has no cancel code.
         /// </summary>
         [Description("Door - Override Lockdown with Auto Resume")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_AutoResume_Lockdown = 48,
 
         [Description("Door - Override Card with Auto Resume")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_AutoResume_Card = 49,
 
         [Description("Door - Override Pin with Auto Resume")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_AutoResume_Pin = 50,
 
         [Description("Door - Override Card Or Pin with Auto Resume")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_AutoResume_CardOrPin = 51,
 
         [Description("Door - Override Card And Pin with Auto Resume")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_AutoResume_CardAndPin = 52,
 
         [Description("Door - Override Unlock with Auto Resume")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_AutoResume_Unlock = 53,
 
         [Description("Door - Override First Credential In with Auto Resume")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_AutoResume_UnlockWithFirstCardIn = 54,
 
         [Description("Door - Override Dual Credential with Auto Resume")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_AutoResume_DualCard = 55,
 
         #endregion Door Overrides - Physical Door With Auto Resume
@@ -235,11 +235,11 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         /// 64 sets the level on the chosen doors and 65 reverts it.
         /// </summary>
         [Description("Door - Set Crisis Level")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Security_Level_Change = 64,
 
         [Description("Door - Reset Crisis Level")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Security_Level_Revert = 65,
 
         #endregion Security Level Changes
@@ -250,7 +250,7 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         /// 70 is the only alarm action and it can act on several doors.
         /// </summary>
         [Description("Door - Disable Held Open Buzer")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Disable_Held_Open_Buzzer = 70,
 
         #endregion Alarms
@@ -261,35 +261,35 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         /// Toggles keep the mode order of 33–40 but start at 80, and no toggle cancel code exists.
         /// </summary>
         [Description("Door - Override Toggle Lockdown")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_Toggle_Lockdown = 80,
 
         [Description("Door - Override Toggle Card")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_Toggle_Card = 81,
 
         [Description("Door - Override Toggle PIN")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_Toggle_Pin = 82,
 
         [Description("Door - Override Toggle Card or PIN")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_Toggle_CardOrPin = 83,
 
         [Description("Door - Override Toggle Card and PIN")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_Toggle_CardAndPin = 84,
 
         [Description("Door - Override Toggle Unlock")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_Toggle_Unlock = 85,
 
         [Description("Door - Override Toggle First Credential In")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_Toggle_UnlockWithFirstCardIn = 86,
 
         [Description("Door - Override Toggle Dual Credential")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Door_Override_Toggle_DualCard = 87,
 
         #endregion Door Overrides - Toggles
@@ -379,23 +379,23 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         /// 200–204, and each can act on several doors.
         /// </summary>
         [Description("Emergency Alarm - Disengage")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Emergency_Alarm_Disengage = 176,
 
         [Description("Emergency Alarm (Silent) - Unlock Doors")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Emergency_Alarm_Silent_Unlock_All_Doors = 177,
 
         [Description("Emergency Alarm (Silent) - Unlock Unprotected Doors")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Emergency_Alarm_Silent_Unlock_Unprotected_Doors = 178,
 
         [Description("Emergency Alarm - Unlock Doors")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Emergency_Alarm_Sound_Unlock_All_Doors = 179,
 
         [Description("Emergency Alarm - Unlock Unprotected Doors")]
-        [PanelActionTargetType("Door", isMulti: true)]
+        [PanelActionTargetType("Door", allowMultiple: true)]
         Emergency_Alarm_Sound_Unlock_Unprotected_Doors = 180,
 
         #endregion Emergency Alarms

@@ -1,7 +1,7 @@
 namespace ProtectorNet.Controllers.Gen1.Abstract
 {
     /// <summary>
-    /// Reason codes for a panel connection ending. The values run 0 to 14 in declaration order,
+    /// Reason codes for a panel connection ending. The values run 0 to 16 in declaration order,
     /// matching the hex numbers in each summary, so inserting or reordering members shifts every
     /// later code.
     /// </summary>
@@ -67,5 +67,7 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         ///     <para lang="en">0x0E Decryption Error</para>
         /// </summary>
         DecryptionError,
+        NewConnectionOpenedFromPanel,
+        ServiceRequested,
     }
 }

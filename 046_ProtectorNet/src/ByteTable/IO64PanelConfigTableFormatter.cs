@@ -184,7 +184,7 @@ public class IO64PanelConfigTableFormatter : OneBankTableFormatter<IO64PanelConf
                 // mode with no key gets a random GUID, which is 32 hex digits with "N" formatting
                 // and so fills the space exactly. A stored key is written without a length, and
                 // MoveToPos(96) then puts the area name at its fixed place.
-                if (panelConfig.AesFlag == AESMode.AES_MODE_DISABLE)
+                if (panelConfig.AesFlag == AESMode.Disabled)
                 {
                     writer.WriteString(string.Empty,32,0xff);
                 }

@@ -239,7 +239,7 @@ namespace ProtectorNet.ByteTable
                     // Outside AES mode the 32-byte key field is filled with 0xFF. In AES mode with
                     // no stored key, a GUID in "N" format supplies exactly 32 hex characters; a
                     // new one is made on each call while AesKey stays empty.
-                    if (panelConfig.AesFlag != AESMode.AES)
+                    if (panelConfig.AesFlag != AESMode.Enabled256Bit)
                     {
                         writer.WriteString("", 32, 0xFF, "aesKey");
                     }

@@ -253,7 +253,7 @@ namespace ProtectorNet.ByteTable
                     // is written. That key is not saved to panelConfig, so each call produces a
                     // different one. A stored key is written with the WriteString overload that
                     // takes no length.
-                    if (panelConfig.AesFlag == AESMode.Off)
+                    if (panelConfig.AesFlag == AESMode.Disabled)
                     {
                         writer.WriteString(string.Empty, 32, 0xff);
                     }

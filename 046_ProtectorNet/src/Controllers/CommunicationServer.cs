@@ -167,7 +167,7 @@ namespace ProtectorNet.Controllers
 
         /// <summary>
         /// Reverses Start: removes the user-disabled subscription and closes the listener. It then
-        /// closes every connected panel with reason ServerShutdown, using the same path as any
+        /// closes every connected panel with reason ServerShuttingDown, using the same path as any
         /// other disconnect.
         /// </summary>
         public async Task Stop()
@@ -196,7 +196,7 @@ namespace ProtectorNet.Controllers
             var toKick = await _panelStateManager.AllConnected();
             foreach (var client in toKick)
             {
-                await CloseClientSocket(client.ReceiveArgs, __Interfaces__.PanelDisconnectionReason.ServerShutdown);
+                await CloseClientSocket(client.ReceiveArgs, __Interfaces__.PanelDisconnectionReason.ServerShuttingDown);
             }
         }
 
@@ -278,7 +278,7 @@ namespace ProtectorNet.Controllers
 
         /// <summary>
         /// Handles tenant removal. It flushes the tenant cache and removes rules and rule metadata
-        /// for the tenant, then closes every live panel of that tenant with reason ServerShutdown.
+        /// for the tenant, then closes every live panel of that tenant with reason ServerShuttingDown.
         /// Any exception is logged by message only, so one failure ends the rest of the loop.
         /// </summary>
         private async void DisconnectPanelsOnTenantRemove(object sender, Guid tenantId)
@@ -295,7 +295,7 @@ namespace ProtectorNet.Controllers
                 var panels = await _panelStateManager.FindAllPanelsByTenant(tenantId);
                 foreach (var panel in panels)
                 {
-                    await _panelStateManager.RemoveConnection(panel, PanelDisconnectionReason.ServerShutdown);
+                    await _panelStateManager.RemoveConnection(panel, PanelDisconnectionReason.ServerShuttingDown);
                     // Unlike CloseClientSocket, these socket calls are not wrapped one by one, so
                     // a throw here goes to the outer catch and the remaining panels are not
                     // processed.
@@ -448,10 +448,10 @@ namespace ProtectorNet.Controllers
             catch (Exception e)
             {
                 // Any failure while posting the read, such as a socket disposed underneath it,
-                // closes the panel with ServerError instead of leaving the session with no read
+                // closes the panel with SocketErrorOnReceive instead of leaving the session with no read
                 // pending.
                 _log.LogError(e, "Panel " + session.GlobalIdentifier + " Error Starting Receive");
-                await CloseClientSocket(receiveSendEventArgs, __Interfaces__.PanelDisconnectionReason.ServerError);
+                await CloseClientSocket(receiveSendEventArgs, __Interfaces__.PanelDisconnectionReason.SocketErrorOnReceive);
             }
         }
 
@@ -487,7 +487,7 @@ namespace ProtectorNet.Controllers
                 {
                     _log.LogWarning("Panel {0} failed to receive due to {1}", panel.GlobalIdentifier,
                         receiveEventArgs.SocketError);
-                    await CloseClientSocket(receiveEventArgs, __Interfaces__.PanelDisconnectionReason.ServerError);
+                    await CloseClientSocket(receiveEventArgs, __Interfaces__.PanelDisconnectionReason.SocketErrorOnReceive);
                     return;
                 }
 
@@ -498,10 +498,10 @@ namespace ProtectorNet.Controllers
                 int bytesProcessed = 0;
                 int offset = receiveEventArgs.Offset;
                 // A successful read of zero bytes means the panel closed its side of the
-                // connection, so the session is closed with reason Disconnected.
+                // connection, so the session is closed with reason PanelClosedConnection.
                 if (bytesRemaining == 0)
                 {
-                    await CloseClientSocket(receiveEventArgs, __Interfaces__.PanelDisconnectionReason.Disconnected);
+                    await CloseClientSocket(receiveEventArgs, __Interfaces__.PanelDisconnectionReason.PanelClosedConnection);
                     return;
                 }
 
@@ -544,12 +544,12 @@ namespace ProtectorNet.Controllers
                         {
                             _log.LogError(e, "Error Decrypting packet from panel " + panel.MacAddress);
                             await CloseClientSocket(panel.ReceiveArgs,
-                                __Interfaces__.PanelDisconnectionReason.PacketDecryptionFailure);
+                                __Interfaces__.PanelDisconnectionReason.DecryptionError);
                             break;
                         }
 
                         // Any other error is rethrown to the outer catch, which closes the panel
-                        // with ServerError and skips the next receive.
+                        // with UnknownError and skips the next receive.
                         throw;
                     }
                 } while (moreData && bytesRemaining > 0);
@@ -563,7 +563,7 @@ namespace ProtectorNet.Controllers
                 // Covers errors from the session lookup, the logging scope, parsing and the
                 // director; each ends the connection rather than leaving a read unposted.
                 _log.LogError(ex, "Error Parsing Header");
-                await CloseClientSocket(receiveEventArgs, __Interfaces__.PanelDisconnectionReason.ServerError);
+                await CloseClientSocket(receiveEventArgs, __Interfaces__.PanelDisconnectionReason.UnknownError);
             }
         }
 
@@ -643,7 +643,7 @@ namespace ProtectorNet.Controllers
         /// <summary>
         /// Completes a send. The send lock is released before anything else, so the next queued
         /// send can go ahead even when this one failed. A socket error then closes the panel with
-        /// BrokenConnection.
+        /// SocketErrorOnSend.
         /// </summary>
         private async Task ProcessSend(SocketAsyncEventArgs e, bool @async)
         {
@@ -665,7 +665,7 @@ namespace ProtectorNet.Controllers
             if (e.SocketError != SocketError.Success)
             {
                 _log.LogWarning("Panel {0} failed to send due to {1}", panel.GlobalIdentifier, e.SocketError);
-                await CloseClientSocket(e, __Interfaces__.PanelDisconnectionReason.BrokenConnection);
+                await CloseClientSocket(e, __Interfaces__.PanelDisconnectionReason.SocketErrorOnSend);
             }
         }
 

@@ -963,7 +963,7 @@ namespace ProtectorNet.Controllers
 
                 session.IsNewFormat = command.NewFormat;
 
-                session.IsEncypted = command.AesMode != AESMode.Unencrypted;
+                session.IsEncypted = command.AesMode != AESMode.Disabled;
 
                 session.MRamInstalled = command.BitField.HasFlag(LoginBitField.MRamExists);
 
@@ -974,7 +974,7 @@ namespace ProtectorNet.Controllers
                 {
                     // An encrypted login from a panel with no stored AES key throws
                     // DecryptionFailedException out of HandleCommand instead of logging in.
-                    if (command.AesMode != AESMode.Unencrypted && String.IsNullOrEmpty(panel.AesKey)) throw new DecryptionFailedException();
+                    if (command.AesMode != AESMode.Disabled && String.IsNullOrEmpty(panel.AesKey)) throw new DecryptionFailedException();
                     var site = await _dataManager.FindSite(session.TenantId, panel.SiteId);
                     // The session keeps the site's time zone; HandleUpdateFlashPanelCfgTable_Ack
                     // later compares the site against it.

@@ -72,8 +72,8 @@ namespace ProtectorNet.Controllers
                         obj.OEMPartner = oemPartner;
 
                     // The separate Valnebex flag is consulted only when the bit field decoded as
-                    // None.
-                    if (obj.OEMPartner == OEMPartner.None && prelaodInfo.HasFlag(PreLoginInfoFlags.Valnebex))
+                    // 0 (CyvonixControls).
+                    if (obj.OEMPartner == OEMPartner.CyvonixControls && prelaodInfo.HasFlag(PreLoginInfoFlags.Valnebex))
                         obj.OEMPartner = OEMPartner.Valnebex;
 
                     obj.Gateway = context.MoveTo(GATEWAY_POS).ReadIPAddress();
@@ -85,8 +85,8 @@ namespace ProtectorNet.Controllers
 
                     obj.MacAddress = context.MoveTo(MAC_START_POS).ReadMacAddress();
                     obj.PanelName = context.MoveTo(NAME_START_POS).ReadString(OLD_NAME_LEN);
-                    // The old layout has no OEM byte, so it reports Unknown rather than None.
-                    obj.OEMPartner = OEMPartner.Unknown;
+                    // The old layout has no OEM byte, so it reports Unspecified rather than CyvonixControls (0).
+                    obj.OEMPartner = OEMPartner.Unspecified;
                 }
             });
         }

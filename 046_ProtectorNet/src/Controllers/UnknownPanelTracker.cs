@@ -136,7 +136,7 @@ namespace ProtectorNet.Controllers
                     Model = model,
                     Tenant = tenant?.Id ?? Guid.Empty,
                     OEM = preLogin.OEMPartner,
-                    Valid = preLogin.OEMPartner == OEMPartner.Unset || preLogin.OEMPartner == this._vendorFeatures.OEMPartner
+                    Valid = preLogin.OEMPartner == OEMPartner.Unspecified || preLogin.OEMPartner == this._vendorFeatures.OEMPartner
                 };
                 if (preLogin.IsNewFormat)
                 {

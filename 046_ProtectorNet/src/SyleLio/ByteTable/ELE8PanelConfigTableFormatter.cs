@@ -155,7 +155,7 @@ namespace ProtectorNet.ByteTable
 
 					// The key field is 32 bytes at offset 64. With no encryption, it is filled
 					// with 0xFF.
-					if (panelConfig.AesFlag == AESMode.None)
+					if (panelConfig.AesFlag == AESMode.Disabled)
 						writer.WriteString("", 32, 0xFF);
 					else if (string.IsNullOrEmpty(panelConfig.AesKey)) // Generate Key.
 					    writer.WriteString(Guid.NewGuid().ToString("N"), 32, 0);
