@@ -29,14 +29,14 @@ namespace ProtectorNet {
 			FirmwareDate = default(DateTime);
 			TypeOfDevice = (BootLoaderType)0;
 			MajorVersion = 0u;
-			Mode = FirmwareVersion.FirmwareMode.Deployed;
+			Mode = FirmwareVersion.FirmwareMode.Release;
 		}
 
 		public BootLoaderVersion(string val) {
 			FirmwareDate = default(DateTime);
 			TypeOfDevice = (BootLoaderType)0;
 			MajorVersion = 0u;
-			Mode = FirmwareVersion.FirmwareMode.Deployed;
+			Mode = FirmwareVersion.FirmwareMode.Release;
 			SetValue(val);
 		}
 
@@ -62,7 +62,7 @@ namespace ProtectorNet {
 			return new FirmwareVersion() {
 				FirmwareDate = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc),
 				MajorVersion = 0,
-				Mode = FirmwareVersion.FirmwareMode.Deployed,
+				Mode = FirmwareVersion.FirmwareMode.Release,
 				TypeOfDevice = type
 			};
 		}
@@ -71,7 +71,7 @@ namespace ProtectorNet {
 			return new FirmwareVersion() {
 				FirmwareDate = new DateTime(2099, 1, 1, 0, 0, 0, DateTimeKind.Utc),
 				MajorVersion = 0,
-				Mode = FirmwareVersion.FirmwareMode.Deployed,
+				Mode = FirmwareVersion.FirmwareMode.Release,
 				TypeOfDevice = type
 			};
 		}

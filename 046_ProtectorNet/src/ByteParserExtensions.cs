@@ -57,7 +57,7 @@ namespace ProtectorNet {
             // to FindNextOccurenceOf starting from the first of the month. Any other low nibble
             // makes the whole byte the day of month, e.g. 0x1F gives day 31.
             if(Enum.IsDefined(typeof(DayOfWeek), dow))
-                return DateHelpers.FindNextOccurenceOf(new DateTime(year, month, 1, hour, 0, 0), (DayOfWeek) dow, (DateInterval) interval);
+                return ProtectorNet.Data.Helpers.DateHelpers.FindNextOccurenceOf(new DateTime(year, month, 1, hour, 0, 0), (DayOfWeek) dow, (DateInterval) interval);
             
             var dom = data;
 

@@ -27,14 +27,4 @@ namespace ProtectorNet.Notifications
         public AperioNotificationFactory AperioNotifications { get; }
         public ElevatorNotifications ElevatorNotifications { get; }
     }
-
-    /// <summary>
-    /// Has no members and only an empty constructor.
-    /// </summary>
-    public class NotificationFactoryBase
-    {
-        public NotificationFactoryBase()
-        {
-        }
-    }
 }

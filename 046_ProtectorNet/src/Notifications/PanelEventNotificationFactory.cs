@@ -701,7 +701,7 @@ namespace ProtectorNet.Notifications
             ReaderTamper tamperStatus = (ReaderTamper)(panelEvent.WParam >> 8);
 
             return NotificationHelpers.CreateNotification(CustomerId, panelPartitionId, eventUTCDate, eventLocalDate, notificationType)
-                .WithStateVal(tamperStatus == ReaderTamper.NotTampered ? "TAMPER_NORMAL" : "TAMPER_TAMPERED")
+                .WithStateVal(tamperStatus == ReaderTamper.Normal ? "TAMPER_NORMAL" : "TAMPER_TAMPERED")
                 .AddPanel(panel)
                 .AddReader(reader);
         }
@@ -734,16 +734,16 @@ namespace ProtectorNet.Notifications
             // state value, and it is returned with only the panel and reader attached.
             switch (connectionStatus)
             {
-                case ReaderConnection.Offline:
+                case ReaderConnection.NoConnection:
                     re.WithStateVal("OFFLINE");
                     break;
-                case ReaderConnection.Online:
+                case ReaderConnection.NormalMode:
                     re.WithStateVal("ONLINE");
                     break;
-                case ReaderConnection.Secure:
+                case ReaderConnection.SecureMode:
                     re.WithStateVal("SECURE");
                     break;
-                case ReaderConnection.SecureFail:
+                case ReaderConnection.SecureLoginFail:
                     re.WithStateVal("SECURE_FAIL");
                     break;
                 case ReaderConnection.NormalExpectedButSecure:
@@ -783,10 +783,10 @@ namespace ProtectorNet.Notifications
             // the two listed returns the builder with panel and reader but no label.
             switch (dataStatus)
             {
-                case ReaderData.NotEncypted:
+                case ReaderData.NotEncrypted:
                     re.WithStateVal("NOT_ENCRYPTED");
                     break;
-                case ReaderData.NotEncyptedKeypad:
+                case ReaderData.NotEncryptedKeypad:
                     re.WithStateVal("NOT_ENCRYPTED_KEYPAD");
                     break;
             }

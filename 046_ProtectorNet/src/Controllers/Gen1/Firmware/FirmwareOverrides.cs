@@ -43,10 +43,10 @@ public class FirmwareOverrides
     /// </summary>
     public static FirmwareFamily GetFamily(FirmwareDeviceType type) => type switch
     {
-        FirmwareDeviceType.PRB1 or FirmwareDeviceType.PRB3 or FirmwareDeviceType.PRE2 or
-        FirmwareDeviceType.PRB5 or FirmwareDeviceType.PRB6 or FirmwareDeviceType.PRB7 or
-        FirmwareDeviceType.PRB8 or FirmwareDeviceType.ZM645 => FirmwareFamily.ODM,
-        FirmwareDeviceType.MIS2 or FirmwareDeviceType.PRE3 => FirmwareFamily.PRS,
+        FirmwareDeviceType.ODM or FirmwareDeviceType.ODM_WIFI or FirmwareDeviceType.TDM or
+        FirmwareDeviceType.APERIO2 or FirmwareDeviceType.APERIO4 or FirmwareDeviceType.APERIO8 or
+        FirmwareDeviceType.ELEVATOR64 or FirmwareDeviceType.IO64 => FirmwareFamily.ODM,
+        FirmwareDeviceType.PRSMaster or FirmwareDeviceType.PRSMasterOSDP => FirmwareFamily.PRS,
         _ => FirmwareFamily.None,
     };
 
