@@ -2,7 +2,7 @@
  * Keeps the live status of one door on a panel. The door is built with its parent panel and
  * tenant, and its StatusId joins the panel's MAC address, a category label and the entity ID.
  * Every reading is a nullable property: the setter passes the value as text to UpdateState under
- * that reading's own EntityMessageType, and the getter reads it back through a typed base helper
+ * that reading's own property name, and the getter reads it back through a typed base helper
  * (GetEnum, GetUint, GetBool or GetInt). Attributes on each reading list the door kinds it is
  * tracked for and the values or bounds that count as warning or critical. TryGetFeatures asks the
  * shared feature cache for this door's DoorFeatures.
@@ -53,7 +53,7 @@ namespace ProtectorNet.Controllers.Gen1.Status
             // with the same entity ID on one panel get the same StatusId. Each other known kind
             // has its own label; for example Monitored door 3 on a panel with MAC M becomes
             // "M::MonitoredDoor::3", since an enum value prints as its name.
-            switch (entityType)
+            switch (Enum.TryParse<DoorEntityType>(entityType, out var kind) ? kind : (DoorEntityType?)null)
             {
                 case DoorEntityType.Managed:
                     StatusId = $"{parent.MacAddress}::{StatusEntityCategory.Door}::{entityId}";
@@ -62,22 +62,22 @@ namespace ProtectorNet.Controllers.Gen1.Status
                     StatusId = $"{parent.MacAddress}::{StatusEntityCategory.Door}::{entityId}";
                     break;
                 case DoorEntityType.Unmanaged:
-                    StatusId = $"{parent.MacAddress}::{StatusEntityCategory.UnmanagedDoor}::{entityId}";
+                    StatusId = $"{parent.MacAddress}::UnmanagedDoor::{entityId}";
                     break;
                 case DoorEntityType.Monitored:
-                    StatusId = $"{parent.MacAddress}::{StatusEntityCategory.MonitoredDoor}::{entityId}";
+                    StatusId = $"{parent.MacAddress}::MonitoredDoor::{entityId}";
                     break;
                 case DoorEntityType.EngageLockset:
-                    StatusId = $"{parent.MacAddress}::{StatusEntityCategory.SchlageLockset}::{entityId}";
+                    StatusId = $"{parent.MacAddress}::SchlageLockset::{entityId}";
                     break;
                 case DoorEntityType.AssaLockset:
-                    StatusId = $"{parent.MacAddress}::{StatusEntityCategory.AssaLockset}::{entityId}";
+                    StatusId = $"{parent.MacAddress}::AssaLockset::{entityId}";
                     break;
                 case DoorEntityType.EvoSaffire:
-                    StatusId = $"{parent.MacAddress}::{StatusEntityCategory.EvoSaffire}::{entityId}";
+                    StatusId = $"{parent.MacAddress}::EvoSaffire::{entityId}";
                     break;
                 case DoorEntityType.TorneTra:
-                    StatusId = $"{parent.MacAddress}::{StatusEntityCategory.TorneTra}::{entityId}";
+                    StatusId = $"{parent.MacAddress}::TorneTra::{entityId}";
                     break;
                 // Any kind not matched above, LocksetIntegration included, uses the raw entityType
                 // string as the middle part of the ID.
@@ -87,6 +87,14 @@ namespace ProtectorNet.Controllers.Gen1.Status
             }
 
             #endregion
+        }
+
+        /// <summary>
+        /// A door has no children.
+        /// </summary>
+        public override IStatusEntity GetOrAddChild(IStatusTracker statusTracker, StatusEntityCategory entityCategory, int entityId, string entityType = null)
+        {
+            throw new NotImplementedException();
         }
 
         /// <summary>
@@ -102,11 +110,11 @@ namespace ProtectorNet.Controllers.Gen1.Status
 
         /// <summary>
         /// Position is the only reading tied to a DoorFeatures value as well as to door kinds, and
-        /// the only one listing Monitored doors; Forced counts as a warning, while Left, Propped
-        /// and Ajar count as critical.
+        /// the only one listing Monitored doors; Forced_Open counts as a warning, while Held_Open,
+        /// Short and NotConnected count as critical.
         /// </summary>
         [Status(false,
-            DoorFeatures.Contact,
+            DoorFeatures.DoorContact,
             DoorEntityType.Managed,
             DoorEntityType.Aperio,
             DoorEntityType.Unmanaged,
@@ -115,16 +123,16 @@ namespace ProtectorNet.Controllers.Gen1.Status
             DoorEntityType.AssaLockset,
             DoorEntityType.LocksetIntegration
             )]
-        [StatusWarning(DoorStatus.Forced)]
-        [StatusCritical(DoorStatus.Left, DoorStatus.Propped, DoorStatus.Ajar)]
+        [StatusWarning(DoorStatus.Forced_Open)]
+        [StatusCritical(DoorStatus.Held_Open, DoorStatus.Short, DoorStatus.NotConnected)]
         [DataMember]
         public DoorStatus? Position
         {
             // The same pattern holds for every reading below: the setter sends value.ToString()
             // under a message type specific to this property, and the getter returns the stored
             // state as the property's type.
-            get => GetEnum<DoorStatus>();
-            set => UpdateState(EntityMessageType.DoorPosition, value.ToString());
+            get => GetEnum<DoorStatus>(nameof(Position));
+            set => UpdateState(nameof(Position), value.ToString());
         }
 
         /// <summary>
@@ -143,8 +151,8 @@ namespace ProtectorNet.Controllers.Gen1.Status
         [DataMember]
         public DoorLockState? Lock
         {
-            get => GetEnum<DoorLockState>();
-            set => UpdateState(EntityMessageType.DoorLock, value.ToString());
+            get => GetEnum<DoorLockState>(nameof(Lock));
+            set => UpdateState(nameof(Lock), value.ToString());
         }
 
         /// <summary>
@@ -161,13 +169,12 @@ namespace ProtectorNet.Controllers.Gen1.Status
         [DataMember]
         public DoorTimeZoneMode? TimeZone
         {
-            get => GetEnum<DoorTimeZoneMode>();
-            set => UpdateState(EntityMessageType.DoorTZ, value.ToString());
+            get => GetEnum<DoorTimeZoneMode>(nameof(TimeZone));
+            set => UpdateState(nameof(TimeZone), value.ToString());
         }
 
         /// <summary>
-        /// Override has no critical values; NormalUnlocked and FirstPersonPin are the only
-        /// overrides marked as warnings.
+        /// Override has no critical or warning values.
         /// </summary>
         [Status(false,
             DoorEntityType.Managed,
@@ -176,12 +183,11 @@ namespace ProtectorNet.Controllers.Gen1.Status
             DoorEntityType.EngageLockset,
             DoorEntityType.LocksetIntegration
             )]
-        [StatusWarning(OverrideType.NormalUnlocked, OverrideType.FirstPersonPin)]
         [DataMember]
         public OverrideType? Override
         {
-            get => GetEnum<OverrideType>();
-            set => UpdateState(EntityMessageType.DoorOverride, value.ToString());
+            get => GetEnum<OverrideType>(nameof(Override));
+            set => UpdateState(nameof(Override), value.ToString());
         }
 
         /// <summary>
@@ -193,12 +199,12 @@ namespace ProtectorNet.Controllers.Gen1.Status
         [DataMember]
         public OutputStatus? AutoOpener
         {
-            get => GetEnum<OutputStatus>();
-            set => UpdateState(EntityMessageType.DoorAutoOpener, value.ToString());
+            get => GetEnum<OutputStatus>(nameof(AutoOpener));
+            set => UpdateState(nameof(AutoOpener), value.ToString());
         }
 
         /// <summary>
-        /// Both Shorted and Open are critical, so a fault on the REX input in either direction is
+        /// Both Short and NotConnected are critical, so a fault on the REX input in either direction is
         /// flagged.
         /// </summary>
         [Status(false,
@@ -208,29 +214,29 @@ namespace ProtectorNet.Controllers.Gen1.Status
             DoorEntityType.EngageLockset,
             DoorEntityType.AssaLockset
             )]
-        [StatusCritical(InputStatus.Shorted, InputStatus.Open)]
+        [StatusCritical(InputStatus.Short, InputStatus.NotConnected)]
         [DataMember]
         public InputStatus? REX
         {
-            get => GetEnum<InputStatus>();
-            set => UpdateState(EntityMessageType.DoorREX, value.ToString());
+            get => GetEnum<InputStatus>(nameof(REX));
+            set => UpdateState(nameof(REX), value.ToString());
         }
 
 
         /// <summary>
-        /// Motion is listed only for Managed and Unmanaged doors and uses the same Shorted/Open
+        /// Motion is listed only for Managed and Unmanaged doors and uses the same Short/NotConnected
         /// critical pair as the other inputs.
         /// </summary>
         [Status(false,
             DoorEntityType.Managed,
             DoorEntityType.Unmanaged
             )]
-        [StatusCritical(InputStatus.Shorted, InputStatus.Open)]
+        [StatusCritical(InputStatus.Short, InputStatus.NotConnected)]
         [DataMember]
         public InputStatus? Motion
         {
-            get => GetEnum<InputStatus>();
-            set => UpdateState(EntityMessageType.DoorMotion, value.ToString());
+            get => GetEnum<InputStatus>(nameof(Motion));
+            set => UpdateState(nameof(Motion), value.ToString());
         }
 
         /// <summary>
@@ -240,24 +246,24 @@ namespace ProtectorNet.Controllers.Gen1.Status
            DoorEntityType.Managed
 
            )]
-        [StatusCritical(InputStatus.Shorted, InputStatus.Open)]
+        [StatusCritical(InputStatus.Short, InputStatus.NotConnected)]
         [DataMember]
         public InputStatus? OpenerREX
         {
-            get => GetEnum<InputStatus>();
-            set => UpdateState(EntityMessageType.DoorOpenerREX, value.ToString());
+            get => GetEnum<InputStatus>(nameof(OpenerREX));
+            set => UpdateState(nameof(OpenerREX), value.ToString());
         }
 
         [Status(false,
          DoorEntityType.Managed
 
          )]
-        [StatusCritical(InputStatus.Shorted, InputStatus.Open)]
+        [StatusCritical(InputStatus.Short, InputStatus.NotConnected)]
         [DataMember]
         public InputStatus? OpenerRTE
         {
-            get => GetEnum<InputStatus>();
-            set => UpdateState(EntityMessageType.DoorRTE, value.ToString());
+            get => GetEnum<InputStatus>(nameof(OpenerRTE));
+            set => UpdateState(nameof(OpenerRTE), value.ToString());
         }
         /// <summary>
         /// Read back as an unsigned number; it is the only reading with a numeric warning bound,
@@ -271,21 +277,21 @@ namespace ProtectorNet.Controllers.Gen1.Status
         [StatusWarningMax(0)]
         public uint? CrisisLevel
         {
-            get => GetUint();
-            set => UpdateState(EntityMessageType.DoorCrisisLevel, value.ToString());
+            get => GetUint(nameof(CrisisLevel));
+            set => UpdateState(nameof(CrisisLevel), value.ToString());
         }
         /// <summary>
-        /// Mantrap is tracked for Managed doors only and uses the same Shorted/Open critical pair
+        /// Mantrap is tracked for Managed doors only and uses the same Short/NotConnected critical pair
         /// as the other inputs.
         /// </summary>
         [Status(true,
             DoorEntityType.Managed)]
-        [StatusCritical(InputStatus.Shorted, InputStatus.Open)]
+        [StatusCritical(InputStatus.Short, InputStatus.NotConnected)]
         [DataMember]
         public InputStatus? Mantrap
         {
-            get => GetEnum<InputStatus>();
-            set => UpdateState(EntityMessageType.DoorMantrap, value.ToString());
+            get => GetEnum<InputStatus>(nameof(Mantrap));
+            set => UpdateState(nameof(Mantrap), value.ToString());
         }
 
         /// <summary>
@@ -298,8 +304,8 @@ namespace ProtectorNet.Controllers.Gen1.Status
         [DataMember]
         public bool? Armed
         {
-            get => GetBool();
-            set => UpdateState(EntityMessageType.DoorArmed, value.ToString());
+            get => GetBool(nameof(Armed));
+            set => UpdateState(nameof(Armed), value.ToString());
         }
 
         /// <summary>
@@ -317,8 +323,8 @@ namespace ProtectorNet.Controllers.Gen1.Status
         [DataMember]
         public ConnectionStatus? Connection
         {
-            get => GetEnum<ConnectionStatus>();
-            set => UpdateState(EntityMessageType.DoorConnection, value.ToString());
+            get => GetEnum<ConnectionStatus>(nameof(Connection));
+            set => UpdateState(nameof(Connection), value.ToString());
         }
 
         [Status(true,
@@ -329,8 +335,8 @@ namespace ProtectorNet.Controllers.Gen1.Status
         [DataMember]
         public TamperStatus? Tamper
         {
-            get => GetEnum<TamperStatus>();
-            set => UpdateState(EntityMessageType.DoorTamper, value.ToString());
+            get => GetEnum<TamperStatus>(nameof(Tamper));
+            set => UpdateState(nameof(Tamper), value.ToString());
         }
 
         /// <summary>
@@ -347,8 +353,8 @@ namespace ProtectorNet.Controllers.Gen1.Status
         [DataMember]
         public BatteryStatus? Battery
         {
-            get => GetEnum<BatteryStatus>();
-            set => UpdateState(EntityMessageType.DoorBattery, value.ToString());
+            get => GetEnum<BatteryStatus>(nameof(Battery));
+            set => UpdateState(nameof(Battery), value.ToString());
         }
 
         /// <summary>
@@ -363,8 +369,8 @@ namespace ProtectorNet.Controllers.Gen1.Status
         [DataMember]
         public SignalStrength? Signal
         {
-            get => GetEnum<SignalStrength>();
-            set => UpdateState(EntityMessageType.DoorSignal, value.ToString());
+            get => GetEnum<SignalStrength>(nameof(Signal));
+            set => UpdateState(nameof(Signal), value.ToString());
         }
 
         /// <summary>
@@ -374,12 +380,12 @@ namespace ProtectorNet.Controllers.Gen1.Status
         /// </summary>
         [Status(true,
             DoorEntityType.EvoSaffire)]
-        [StatusSetting(HealthIssueType.RemoteLocksetBatteryStatus)]
+        [StatusSetting(HealthIssueType.DeviceLowBattery)]
         [DataMember]
         public int? BatteryPercent
         {
-            get => GetInt();
-            set => UpdateState(EntityMessageType.DoorBatteryPercentage, value.ToString());
+            get => GetInt(nameof(BatteryPercent));
+            set => UpdateState(nameof(BatteryPercent), value.ToString());
         }
 
         /// <summary>
@@ -392,8 +398,8 @@ namespace ProtectorNet.Controllers.Gen1.Status
         [DataMember]
         public int? WifiLevel
         {
-            get => GetInt();
-            set => UpdateState(EntityMessageType.DoorWiFiLevel, value.ToString());
+            get => GetInt(nameof(WifiLevel));
+            set => UpdateState(nameof(WifiLevel), value.ToString());
         }
         #endregion
     }

@@ -1,0 +1,158 @@
+/*
+ * Keeps the live status of one panel and is the root of its door, elevator, input and output
+ * records. Its ID is the panel's MAC address. Each reading is stored as text in the base class's
+ * state map under the property's own name; the getter reads it back through a typed base helper.
+ * GetOrAddChild builds a child on first request, subscribes it to the status tracker, and the
+ * child takes the panel's tenant and partition. MapPanelModel turns a panel model identifier into
+ * the PanelEntityType that the panel's record carries.
+ */
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Controllers.Gen1.Status.Enums;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.StatusManager.Abstract.Enums;
+using System.Runtime.Serialization;
+
+namespace ProtectorNet.Controllers.Gen1.Status
+{
+    [DataContract]
+    public class PanelStatusEntity : BaseStatusEntity
+    {
+        [DataMember]
+        public override StatusEntityCategory Category => StatusEntityCategory.Panel;
+
+        [DataMember]
+        public override string StatusId { get; }
+
+        [DataMember]
+        public string MacAddress { get; }
+
+        [DataMember]
+        public int SiteId { get; }
+
+        public PanelStatusEntity(Guid tenantId, uint panelId, string macAddress, PanelEntityType entityType, int partitionId, int siteId,
+                                 ITimeProvider timeProvider, IDeviceFeatureCache featureCache, IHealthSettingsManager healthSettingsManager = null)
+                                    : base(timeProvider, featureCache, healthSettingsManager)
+        {
+            TenantId = tenantId;
+            PartitionId = partitionId;
+            SiteId = siteId;
+
+            EntityId = (int)panelId;
+            EntityType = entityType.ToString();
+            MacAddress = macAddress;
+            StatusId = macAddress;
+        }
+
+        /// <summary>
+        /// The comm server knows a panel by its registered model; the model's identifier gives the
+        /// entity type.
+        /// </summary>
+        public PanelStatusEntity(Guid tenantId, uint panelId, string macAddress, IPanelModel model, int partitionId, int siteId,
+                                 ITimeProvider timeProvider, IDeviceFeatureCache featureCache)
+            : this(tenantId, panelId, macAddress, MapPanelModel(model?.Identifier), partitionId, siteId, timeProvider, featureCache)
+        {
+        }
+
+        /// <summary>
+        /// A model identifier (PanelModelNames) or a PanelEntityType name gives its PanelEntityType;
+        /// anything else gives the default, ODM.
+        /// </summary>
+        public static PanelEntityType MapPanelModel(string panelModel) => panelModel switch
+        {
+            PanelModelNames.ODMBase or PanelModelNames.ODMMotion or PanelModelNames.ODMWireless or PanelModelNames.ODMWirelessMotion => PanelEntityType.ODM,
+            PanelModelNames.TDMBase => PanelEntityType.TDM,
+            PanelModelNames.MDM2Door or PanelModelNames.MDM4Door or PanelModelNames.MDM8Door => PanelEntityType.Aperio,
+            PanelModelNames.Elevator64 => PanelEntityType.ELEV64,
+            PanelModelNames.IO64 => PanelEntityType.IO64,
+            PanelModelNames.PRSMasterDoor => PanelEntityType.PRSDoor,
+            PanelModelNames.PRSMasterIO => PanelEntityType.PRSIO,
+            PanelModelNames.PRSMasterElevator => PanelEntityType.PRSElev,
+            PanelModelNames.PRSMasterDoorOSDP => PanelEntityType.PRSDoorOSDP,
+            PanelModelNames.SchlageEngageGateway => PanelEntityType.EngageGateway,
+            _ => Enum.TryParse<PanelEntityType>(panelModel, out var type) ? type : default,
+        };
+
+        public bool TryGetFeatures(ref PanelFeatures features)
+        {
+            return _featureCache.TryGetFeatures<PanelFeatures>(this, out features);
+        }
+
+        public override IStatusEntity GetOrAddChild(IStatusTracker statusTracker, StatusEntityCategory entityCategory, int entityId, string entityType = null)
+        {
+            return _children.GetOrAdd(GetChildKey(entityCategory, entityId), (id) =>
+                statusTracker.GetOrAdd(GetChildKey(entityCategory, entityId), (e) =>
+                {
+                    IStatusEntity newChild = CreateChildEntity(entityCategory, entityId, entityType);
+                    statusTracker.Subscribe(newChild);
+                    return newChild;
+                }));
+        }
+
+        private IStatusEntity CreateChildEntity(StatusEntityCategory category, int entityId, string entityType)
+        {
+            return category switch
+            {
+                StatusEntityCategory.Door => new DoorStatusEntity(TenantId, entityId, entityType, this, _timeProvider, _featureCache, _healthSettingsManager),
+                StatusEntityCategory.Elevator => new ElevatorStatusEntity(TenantId, entityId, entityType, this, _timeProvider, _featureCache),
+                StatusEntityCategory.Input => new InputStatusEntity(TenantId, entityId, entityType, this, _timeProvider, _featureCache),
+                StatusEntityCategory.Output => new OutputStatusEntity(TenantId, entityId, entityType, this, _timeProvider, _featureCache),
+                _ => throw new NotImplementedException($"{category} is not supported"),
+            };
+        }
+
+        #region Properties
+
+        [Status(false)]
+        [StatusCritical(ConnectionStatus.Offline)]
+        [DataMember]
+        public ConnectionStatus? Connection
+        {
+            get => GetEnum<ConnectionStatus>(nameof(Connection));
+            set => UpdateState(nameof(Connection), value.ToString());
+        }
+
+        [Status(false)]
+        [DataMember]
+        public DateTime? ConnectionTime
+        {
+            get => GetDate(nameof(ConnectionTime));
+            set => UpdateState(nameof(ConnectionTime), value.ToString());
+        }
+
+        [Status(false)]
+        [DataMember]
+        public FirmwareVersionStatus? FirmwareVersion
+        {
+            get => GetEnum<FirmwareVersionStatus>(nameof(FirmwareVersion));
+            set => UpdateState(nameof(FirmwareVersion), value.ToString());
+        }
+
+        [Status(false)]
+        [DataMember]
+        public FirmwareUpdateStatus? FirmwareUpdate
+        {
+            get => GetEnum<FirmwareUpdateStatus>(nameof(FirmwareUpdate));
+            set => UpdateState(nameof(FirmwareUpdate), value.ToString());
+        }
+
+        [Status(false)]
+        [DataMember]
+        public double? FirmwareUpdatePercent
+        {
+            get => GetDouble(nameof(FirmwareUpdatePercent));
+            set => UpdateState(nameof(FirmwareUpdatePercent), value.ToString());
+        }
+
+        [Status(false)]
+        [DataMember]
+        public TableUpdateStatus? TableUpdate
+        {
+            get => GetEnum<TableUpdateStatus>(nameof(TableUpdate));
+            set => UpdateState(nameof(TableUpdate), value.ToString());
+        }
+
+        #endregion
+    }
+}
