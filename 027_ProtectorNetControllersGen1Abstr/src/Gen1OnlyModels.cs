@@ -152,6 +152,192 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
     }
 
     /// <summary>
+    /// Byte codes with gaps: 0 to 14, actions 20 to 24, 60 and 61, Unknown at 65, and reports at
+    /// 150 and 151; 60 and 61 are the same numbers as EventDoor's ExitButton and DoorContact.
+    /// </summary>
+    public enum EventPanel : byte
+    {
+        EventPanelStart,
+
+        EventPanelSystemPowerStatus,
+
+        EventPanelBatteryStatus,
+
+        EventPanelFirmwareUpdateMode,
+
+        EventPanelCover,
+
+        EventPanelEmergencyAlarmInputChanged,
+
+        EventPanelAuxInputChanged,
+
+        EventPanelEmergencyAlarmStatusChanged,
+
+        EventPanelExternalAlarmStatusInputChanged,
+
+        EventPanelRelayStatusChanged,
+
+        EventPanelSlaveDeviceOnlineStatusChanged,
+
+        EventPanelSlaveDeviceCover,
+
+        EventPanelSlaveDevicePacketError,
+
+        EventPanelDatabaseVersionMismatch,
+
+        EventPanelReboot,
+
+        EventPanelActionStarted = 20,
+
+        EventPanelActionFinished,
+
+        EventPanelOnceADayAction,
+
+        EventPanelCoverOpenAction,
+
+        EventPanelCoverClosedAction,
+
+        EventPanelDoorExitButton = 60,
+
+        EventPanelDoorDoorContact,
+
+        EventPanelUnknown = 65,
+
+        EventPanelReport = 150,
+
+        EventPanelUserDefinedReportAction
+    }
+
+    /// <summary>
+    /// Blocks start at 0, 20, 60, 71, 80 and 90, and implicit members count on from each start, so
+    /// EventDoorMotion is 63, EventDoorTzModeOverrideEnabled2 is 68 and EventDoorModeSourceChanged
+    /// is 94.
+    /// </summary>
+    public enum EventDoor : byte
+    {
+        EventDoorOpen,
+
+        EventDoorForcedOpen,
+
+        EventDoorHeldOpen,
+
+        EventDoorClosed,
+
+        EventDoorForcedOpenEnded,
+
+        EventDoorLocked = 20,
+
+        EventDoorUnlocked,
+
+        EventDoorHandicapOpenRelayOn,
+
+        EventDoorHandicapOpenRelayOff,
+
+        EventDoorUnlockedOrOpenRelayChanged,
+
+        EventDoorExitButton = 60,
+
+        EventDoorDoorContact,
+
+        EventDoorAutoDoorOpenToExitButton,
+
+        EventDoorMotion,
+
+        EventDoorAutoDoorOpenToEnterButton,
+
+        EventDoorTzModeOverrideEnabled,
+
+        EventDoorTzModeOverrideDisabled,
+
+        EventDoorTzModeOverrideEnabledWithAutoResume,
+
+        EventDoorTzModeOverrideEnabled2,
+
+        EventDoorForbidToUnlockInput = 71,
+
+        EventDoorSecurityLevelChanged = 80,
+
+        EventDoorSecurityLevelMultiChanged,
+
+        EventDoorSecurityLevelReverted,
+
+        EventDoorSecurityLevelMultiReverted,
+
+        EventDoorTZStarted = 90,
+
+        EventDoorTZModeChanged,
+
+        EventDoorHTZModeChanged,
+
+        EventDoorOTZModeChanged,
+
+        EventDoorModeSourceChanged
+    }
+
+    /// <summary>
+    /// The implicit run ends with EventReaderTempUser at 24; 25 to 28 have no name, ExtraInfo is
+    /// 29, and UnknownCardFormat follows LockedCardFormat as 31.
+    /// </summary>
+    public enum EventReader : byte
+    {
+        EventReaderCardInvalid,
+
+        EventReaderCardValid,
+
+        EventReaderWrongTimeZone,
+
+        EventReaderNoPrivilege,
+
+        EventReaderPinIncorrect,
+
+        EventReaderKeypadBlockedTemporally,
+
+        EventReaderCardStartWorkingDateInvalid,
+
+        EventReaderCardLastWorkingDateInvalid,
+
+        EventReaderCardMaster,
+
+        EventReaderCardExpectPin,
+
+        EventReaderCardPinValid,
+
+        EventReaderCardFirstFirstCardInPrivilege,
+
+        EventReaderCardTripleSwipe,
+
+        EventReaderTripleSwipeAction,
+
+        EventReaderCardWrongSecurityLevel,
+
+        EventReaderUserActionTriggered,
+
+        EventReaderUserActionInfo,
+
+        EventReaderUserActionDenied,
+
+        EventReaderApbViolatedNotAllowed,
+
+        EventReaderApbViolatedButAllowed,
+
+        EventReaderDoorBannedFromUnlocking,
+
+        EventReaderCardMasterFirstFirstCardInPrivilege,
+
+        EventReaderReaderActionInfo,
+
+        EventReaderStatusReport,
+
+        EventReaderTempUser,
+
+        EventReaderExtraInfo = 29,
+
+        EventReaderLockedCardFormat = 30,
+
+        EventReaderUnknownCardFormat
+    }
+
+    /// <summary>
     /// Int-backed, with values 0 to 5; its name matches the EventReader member whose value is 2.
     /// </summary>
     public enum EventReaderWrongTimeZone : int
@@ -192,6 +378,94 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         TripleSwipeUnavailable,
 
         ReaderDisabled
+    }
+
+    public enum EventInput : byte
+    {
+        EventInputChanged
+    }
+
+    /// <summary>
+    /// Floor button and unlock events take 0 to 5, overrides 20 to 22, the security level 60, and
+    /// elevator floor time zone events 80 to 83.
+    /// </summary>
+    public enum EventFloor : byte
+    {
+        EventFloorFloorButton,
+
+        EventFloorFloorUnlockedWithoutCard,
+
+        EventFloorFloorNotAllowedWithoutCard,
+
+        EventFloorFloorUnlockedWithCard,
+
+        EventFloorFloorNotAllowedWithCard,
+
+        EventFloorFloorsUnlockedWithCard,
+
+        EventFloorTzModeOverrideEnabled = 20,
+
+        EventFloorTzModeOverrideDisabled,
+
+        EventFloorTzModeOverrideEnabledWithAutoResume,
+
+        EventFloorElevatorSecurityLevelChanged = 60,
+
+        EventElevatorFloorTZStart = 80,
+
+        EventElevatorFloorTZModeChanged,
+
+        EventElevatorFloorHTZModeChanged,
+
+        EventElevatorFloorOTZModeChanged
+    }
+
+    public enum EventInternalCounter : byte
+    {
+        EventInternalCounterValueSet,
+
+        EventInternalCounterIncreased,
+
+        EventInternalCounterDecreased,
+
+        EventInternalCounterActionTriggered
+    }
+
+    /// <summary>
+    /// Values 0 to 14 match the first fifteen EventReader members, so a byte in that range casts
+    /// between the two enums unchanged; codes from 15 up exist only in EventReader.
+    /// </summary>
+    public enum EventReaderOld : byte
+    {
+        EventReaderCardInvalid,
+
+        EventReaderCardValid,
+
+        EventReaderWrongTimeZone,
+
+        EventReaderNoPrivilege,
+
+        EventReaderPinIncorrect,
+
+        EventReaderKeypadBlockedTemperately,
+
+        EventReaderCardStartWorkingDateInvalid,
+
+        EventReaderCardLastWorkingDateInvalid,
+
+        EventReaderCardMaster,
+
+        EventReaderCardExpectPin,
+
+        EventReaderCardPinValid,
+
+        EventReaderCardFirstFirstCardInPrivilege,
+
+        EventReaderCardTripleSwipe,
+
+        EventReaderTripleSwipeAction,
+
+        EventReaderCardWrongSecurityLevel
     }
 
     /// <summary>

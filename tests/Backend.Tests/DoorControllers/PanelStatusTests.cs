@@ -19,7 +19,6 @@ public class PanelStatusTests
     [Fact]
     public void Panel_readings_are_kept_and_a_faulty_door_input_makes_the_door_critical()
     {
-        StatusMetadataCache.Load();
         var tracker = new LocalStatusTracker(NullLogger<LocalStatusTracker>.Instance);
         var tenant = Guid.NewGuid();
         var panel = (PanelStatusEntity)tracker.GetOrAdd(tenant, StatusEntityCategory.Panel, 7,
