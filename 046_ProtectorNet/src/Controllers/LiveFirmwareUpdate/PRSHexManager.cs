@@ -11,23 +11,6 @@ using System;
 
 namespace ProtectorNet.Controllers.LiveFirmwareUpdate
 {
-    // Firmware update enumeration definition
-    enum HexErrorCode
-    {
-        /// <summary>
-        /// Stored in HexLastErrorCode; Initialize and GetNextSector both set NO_ERROR when they
-        /// start, so the value reflects only the most recent of those calls.
-        /// </summary>
-        NO_ERROR = 0,
-        LOAD_DATA_SIZE_OUT_OF_RANGE,
-        HEX_FILE_FORMAT_ERROR,
-        HEX_FILE_DECODE_ERROR,
-        HEX_DATA_IMAGE_ALL_BLANK,
-        UPDATE_SECTOR_DATA_START_SECTOR_OUT_OF_RANGE,
-        UPDATE_SECTOR_DATA_LAST_SECTOR_OUT_OF_RANGE
-
-    };
-
     /// <summary>
     /// Every buffer lives across calls: the image, the record rows and the sector flags are
     /// allocated on the first Initialize and reused by each later one, so an instance holds one
