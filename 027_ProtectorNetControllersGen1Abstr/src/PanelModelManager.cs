@@ -27,11 +27,11 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         public Task<IPanelModel> FindPanelModel(FirmwareDeviceType firmwareDeviceType)
         {
             var r = _panelModels.Values.Where(a => a.FirmwareDeviceType == firmwareDeviceType);
-            // When several models share a device type, only one whose PanelType is Default is
-            // returned. If none is Default, the result is null. With zero or one match, the first
+            // When several models share a device type, only one whose PanelType is Door (the default, 0) is
+            // returned. If none is Door, the result is null. With zero or one match, the first
             // match or null is returned.
             if (r.Count() > 1)
-                return Task.FromResult(r.FirstOrDefault(e =>e.PanelType == PanelClassification.Default));
+                return Task.FromResult(r.FirstOrDefault(e =>e.PanelType == PanelClassification.Door));
 
             return Task.FromResult(r.FirstOrDefault());
         }

@@ -129,34 +129,34 @@ namespace ProtectorNet.Controllers
 
         /// <summary>
         /// Parses packets back to back from buffer[startIndex] up to startIndex + dataLength. It
-        /// stops and returns what it has parsed so far, with invalidReason set to BufferTooBig,
+        /// stops and returns what it has parsed so far, with invalidReason set to PacketTooBig_Error,
         /// when fewer than 8 bytes remain, when the marker is not 0xA5, or when the payload is
-        /// shorter than its length field. Otherwise invalidReason ends as Success. Keys are new
-        /// instances compared by reference, so entries never collide, and each value is the Success
+        /// shorter than its length field. Otherwise invalidReason ends as Null_Error. Keys are new
+        /// instances compared by reference, so entries never collide, and each value is the Null_Error
         /// code current when it was added.
         /// </summary>
         public static Dictionary<IncomingPacket, PacketErrorCode> FromBytes(byte[] buffer, int startIndex, int dataLength, out PacketErrorCode invalidReason)
         {
             var packets = new Dictionary<IncomingPacket, PacketErrorCode>();
             bool foundAllocations = false;
-            invalidReason = PacketErrorCode.Success;
+            invalidReason = PacketErrorCode.Null_Error;
             var count = startIndex;
             while (!foundAllocations && count < (startIndex + dataLength))
             {
                 var remains = (startIndex + dataLength) - count;
                 if (remains < 8)
                 {
-                    invalidReason = PacketErrorCode.BufferTooBig;
+                    invalidReason = PacketErrorCode.PacketTooBig_Error;
                     return packets;
                 }
 
-                invalidReason = PacketErrorCode.Success;
+                invalidReason = PacketErrorCode.Null_Error;
                 var header = buffer.Skip(count).Take(8).ToArray();
                 var h = header[0];
                 if (h != 0xA5)
                 {
-                    invalidReason = PacketErrorCode.BufferTooBig;
-                    invalidReason = PacketErrorCode.BufferTooBig;
+                    invalidReason = PacketErrorCode.PacketTooBig_Error;
+                    invalidReason = PacketErrorCode.PacketTooBig_Error;
                     return packets;
                 }
 
@@ -177,7 +177,7 @@ namespace ProtectorNet.Controllers
 
                 if (data.Length != payloadSize)
                 {
-                    invalidReason = PacketErrorCode.BufferTooBig;
+                    invalidReason = PacketErrorCode.PacketTooBig_Error;
                     return packets;
                 }
 

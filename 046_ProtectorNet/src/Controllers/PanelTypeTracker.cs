@@ -16,6 +16,10 @@ public class PanelTypeTracker : IPanelTypeTracker
 	/// Example: panel 7 at endpoint A has the key "7.A".
 	/// </summary>
 	private readonly ConcurrentDictionary<string, FirmwareDeviceType> storage = new();
+	/// <summary>
+	/// The MAC address stored with each panel, under the same key.
+	/// </summary>
+	private readonly ConcurrentDictionary<string, string> macAddresses = new();
 
 	#endregion
 
@@ -26,6 +30,7 @@ public class PanelTypeTracker : IPanelTypeTracker
 		var uid = GetUniqueId(endpoint, panelId);
 		// Removing an absent key does nothing.
 		storage.TryRemove(uid, out _);
+		macAddresses.TryRemove(uid, out _);
 	}
 
 	/// <summary>
@@ -45,11 +50,20 @@ public class PanelTypeTracker : IPanelTypeTracker
 	/// Stores the specified panel value
 	/// </summary>
 	/// <param name="firmwareType">Panel Type</param>
-	public void StorePanelInfo(FirmwareDeviceType firmwareType, string endpoint, uint panelId)
+	public void StorePanelInfo(FirmwareDeviceType firmwareType, string endpoint, uint panelId, string macAddress)
 	{
 		var uId = GetUniqueId(endpoint, panelId);
 		// Replaces any type already stored for the same endpoint and panel id.
 		storage.AddOrUpdate(uId, firmwareType, (uId, fdt) => { return firmwareType; });
+		macAddresses[uId] = macAddress;
+	}
+
+	/// <summary>
+	/// Returns the MAC address stored for the endpoint and panel id, or null.
+	/// </summary>
+	public string GetPanelMacAddress(string endpoint, uint panelId)
+	{
+		return macAddresses.TryGetValue(GetUniqueId(endpoint, panelId), out var macAddress) ? macAddress : null;
 	}
 
 	private string GetUniqueId(string endpoint, uint panelId) { return $"{panelId}.{endpoint}"; }

@@ -132,7 +132,7 @@ namespace ProtectorNet.Controllers
                     MacAddress = preLogin.MacAddress,
                     FirstConnection = this._timeProvider.Now(),
                     LastConnection = this._timeProvider.Now(),
-                    ConnectionMode = TCPConnectionMode.Dynamic,
+                    ConnectionMode = TCPConnectionMode.DHCP,
                     Model = model,
                     Tenant = tenant?.Id ?? Guid.Empty,
                     OEM = preLogin.OEMPartner,
@@ -170,11 +170,11 @@ namespace ProtectorNet.Controllers
                 panel.MacAddress = serialNumber.TrimStart('0').ToUpper();
                 panel.FirstConnection = this._timeProvider.Now();
                 panel.LastConnection = this._timeProvider.Now();
-                panel.ConnectionMode = TCPConnectionMode.Dynamic;
+                panel.ConnectionMode = TCPConnectionMode.DHCP;
                 panel.Model = "Engage-Gateway";
                 panel.Tenant = tenantId;
                 panel.IPAddress = iPAddress;
-                panel.Firmware = new FirmwareVersion { TypeOfDevice = FirmwareDeviceType.EngageGW };
+                panel.Firmware = new FirmwareVersion { TypeOfDevice = FirmwareDeviceType.EngageGateway };
                 panel.Valid = true;
                 this.unknownGatewayCount++;
                 this.Config.Panels.Add(panel);
@@ -342,8 +342,8 @@ namespace ProtectorNet.Controllers
         {
             get
             {
-                // No firmware, or the DoNotUse device type, gives an empty string.
-                if (!this.Firmware.HasValue || this.Firmware.Value.TypeOfDevice == FirmwareDeviceType.DoNotUse) return String.Empty;
+                // No firmware, or the Unknown device type, gives an empty string.
+                if (!this.Firmware.HasValue || this.Firmware.Value.TypeOfDevice == FirmwareDeviceType.Unknown) return String.Empty;
                 return this.Firmware.Value.TypeOfDevice.ToString();
             }
         }
