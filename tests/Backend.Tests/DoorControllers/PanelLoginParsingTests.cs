@@ -1,0 +1,61 @@
+using System;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using Xunit;
+
+namespace Backend.Tests.DoorControllers;
+
+// A panel opens its session with Prelogin (MAC, name, firmware, addresses, OEM byte) and Login
+// (counts, firmware, clock, AES mode); the comm server reads both with these parsers.
+public class PanelLoginParsingTests
+{
+    private static readonly byte[] Mac = { 0x00, 0x11, 0x22, 0x33, 0x44, 0xAA };
+
+    [Fact]
+    public void New_format_prelogin_gives_mac_firmware_and_oem_partner()
+    {
+        var body = new byte[50];
+        Mac.CopyTo(body, 0);
+        BitConverter.GetBytes(0x25123102u).CopyTo(body, 22);   // firmware 2025-12-31, type 0, major 2
+        body[39] = 0x10;                                        // OEM partner 1 in bits 4..6
+
+        var prelogin = PreLoginPanelCommand.PopulateFieldsFromData(body);
+
+        Assert.True(prelogin.IsNewFormat);
+        Assert.Equal("0011223344AA", prelogin.MacAddress.Replace(":", "").Replace("-", "").ToUpperInvariant());
+        Assert.Equal(new DateTime(2025, 12, 31), prelogin.FirmwareVersion.FirmwareDate.Date);
+        Assert.Equal(FirmwareDeviceType.ODM, prelogin.FirmwareVersion.TypeOfDevice);
+        Assert.Equal(OEMPartner.Valnebex, prelogin.OEMPartner);
+    }
+
+    [Fact]
+    public void Old_format_prelogin_has_no_oem_partner()
+    {
+        var body = new byte[38];
+        Mac.CopyTo(body, 0);
+
+        var prelogin = PreLoginPanelCommand.PopulateFieldsFromData(body);
+
+        Assert.False(prelogin.IsNewFormat);
+        Assert.Equal(OEMPartner.Unspecified, prelogin.OEMPartner);
+    }
+
+    [Fact]
+    public void Login_gives_the_panel_counts_and_its_aes_mode()
+    {
+        var body = new byte[98];
+        Mac.CopyTo(body, 0);
+        body[70] = 2; body[71] = 2; body[72] = 2; body[73] = 4;
+        BitConverter.GetBytes(0x25123102u).CopyTo(body, 76);
+        var now = DateTime.UtcNow;
+        new[] { (byte)(now.Year - 2000), (byte)now.Month, (byte)now.Day, (byte)now.Hour, (byte)now.Minute, (byte)now.Second }.CopyTo(body, 84);
+        body[92] = 2;
+
+        var login = LoginPanelCommand.PopulateFieldsFromData(body, true);
+
+        Assert.Equal(2u, login.NumberOfDoors);
+        Assert.Equal(4u, login.NumberOfInputs);
+        Assert.Equal(AESMode.Enabled256Bit, login.AesMode);
+    }
+}
