@@ -358,6 +358,8 @@ public enum CardType
     Dormakaba,
     [Description("Tyco")]
     Tyco,
+    [Description("Valnebex 42 Bit")]
+    Valnebex,
 }
 
 public enum CredentialType

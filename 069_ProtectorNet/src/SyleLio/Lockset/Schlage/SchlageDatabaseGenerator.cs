@@ -187,9 +187,9 @@ namespace ProtectorNet.Lockset.Schlage
                 // reached only through the partition.
                 var assignment = user.AccessPrivillegeGroups.Where(e => apgIds.Contains(e.AccessPrivilegeGroupId)).FirstOrDefault();
                 var userTZ = assignment == null ? 0 : apgAssignments.Where(e => e.AccessPrivilegeGroupId == assignment.AccessPrivilegeGroupId).Select(e => e.UserTimeZoneId).FirstOrDefault();
-                // Only cards that are not deleted, not disabled and of type Access become
+                // Only cards that are not deleted, not disabled and of type CardAndPin become
                 // credentials.
-                foreach (var card in user.Cards.Where(e => e.DeletedOn == null && !e.Disabled && e.CredentialType == CredentialType.Access))
+                foreach (var card in user.Cards.Where(e => e.DeletedOn == null && !e.Disabled && e.CredentialType == CredentialType.CardAndPin))
                 {
                     var credential = ConvertCard(user, card, userTZ);
                     // A null result means a non-master user without schedule slots. A stored row
@@ -276,7 +276,7 @@ namespace ProtectorNet.Lockset.Schlage
         /// <summary>
         /// Groups door schedule spans that share a start time and an action into one block that
         /// lists several days, and only each span's start time is read. For example, Monday and
-        /// Tuesday spans that both start as Unsecure at 08:00 become one block with Days [Mo, Tu]
+        /// Tuesday spans that both start as Unlock at 08:00 become one block with Days [Mo, Tu]
         /// and Action "pass".
         /// </summary>
         private async Task<List<AutoUnlockBlock>> ConvertDoorSchedule(int doorTimeZoneId)
@@ -289,8 +289,8 @@ namespace ProtectorNet.Lockset.Schlage
                 // The day code is the first two letters of the DayOfWeek name, so Monday becomes
                 // "Mo".
                 var day = span.DayOfWeek.ToString().Substring(0, 2);
-                // Every mode other than Unsecure maps to "sec".
-                var action = span.TimeSpanState == DoorTimeZoneMode.Unsecure ? "pass" : "sec";
+                // Every mode other than Unlock maps to "sec".
+                var action = span.TimeSpanState == DoorTimeZoneMode.Unlock ? "pass" : "sec";
                 var existing = result.Where(e => e.StartHour == span.StartTime.Hour && e.StartMin == span.StartTime.Minute && e.Action == action).FirstOrDefault();
                 if (existing != null)
                 {
@@ -320,7 +320,7 @@ namespace ProtectorNet.Lockset.Schlage
             using var db = await _session.GetDb();
             var userTimeZone = await db.UserTimeZones.Include(e => e.TimeSpans).FilterSoftDeleted().Where(e => e.Id == userTimeZoneId).FirstOrDefaultAsync() ?? throw new ArgumentOutOfRangeException(nameof(userTimeZoneId), "User Schedule not found");
             var credBlocks = new List<CredentialScheduleBlock>();
-            foreach (var span in userTimeZone.TimeSpans.Where(e => e.TimeSpanState == UserTimeZoneMode.Access))
+            foreach (var span in userTimeZone.TimeSpans.Where(e => e.TimeSpanState == UserTimeZoneMode.Allowed))
             {
                 var day = span.DayOfWeek.ToString().Substring(0, 2);
                 // The length is in minutes, so a span from 09:00 to 17:00 gives 480.
@@ -405,47 +405,47 @@ namespace ProtectorNet.Lockset.Schlage
             if (finalForDency == null)
                 return Tuple.Create("", "");
 
-            if (cardType == ProtectorNet.CommonActors.CardType.HID26)
+            if (cardType == ProtectorNet.CommonActors.CardType.HIDStandard)
             {
                 cred = (Convert.ToInt64(finalForDency, 2) << 6).ToString("X");
                 cred = cred.PadLeft(8, '0');
             }
-            else if (cardType == ProtectorNet.CommonActors.CardType.HIDCorp1000)
+            else if (cardType == ProtectorNet.CommonActors.CardType.CSN)
             {
                 cred = (Convert.ToInt64(finalForDency, 2)).ToString("X");
                 cred = cred.PadLeft(8, '0');
             }
-            else if (cardType == ProtectorNet.CommonActors.CardType.HIDCorp1000_35Bit)
+            else if (cardType == ProtectorNet.CommonActors.CardType.CSNType2)
             {
                 cred = (Convert.ToInt64(finalForDency, 2)).ToString("X");
                 cred = cred.PadLeft(8, '0');
             }
-            else if (cardType == ProtectorNet.CommonActors.CardType.ProxPro36)
+            else if (cardType == ProtectorNet.CommonActors.CardType.Continental)
             {
                 cred = (Convert.ToInt64(finalForDency, 2) << 4).ToString("X");
                 cred = cred.PadLeft(10, '0');
             }
-            else if (cardType == ProtectorNet.CommonActors.CardType.Indala37)
+            else if (cardType == ProtectorNet.CommonActors.CardType.HIDC10001)
             {
                 cred = (Convert.ToInt64(finalForDency, 2) << 6).ToString("X");
                 cred = cred.PadLeft(10, '0');
             }
-            else if (cardType == ProtectorNet.CommonActors.CardType.Indala66)
+            else if (cardType == ProtectorNet.CommonActors.CardType.NORLETO)
             {
                 cred = (Convert.ToInt64(finalForDency, 2) << 6).ToString("X");
                 cred = cred.PadLeft(14, '0');
             }
-            else if (cardType == ProtectorNet.CommonActors.CardType.HIDFormatC1K48)
+            else if (cardType == ProtectorNet.CommonActors.CardType.Valnebex)
             {
                 cred = (Convert.ToInt64(finalForDency, 2)).ToString("X");
                 cred = cred.PadLeft(10, '0');
             }
-            else if (cardType == ProtectorNet.CommonActors.CardType.HIDFormatC35)
+            else if (cardType == ProtectorNet.CommonActors.CardType.Interlogix)
             {
                 cred = (Convert.ToInt64(finalForDency, 2) << 3).ToString("X");
                 cred = cred.PadLeft(10, '0');
             }
-            else if (cardType == ProtectorNet.CommonActors.CardType.HIDFormatC37)
+            else if (cardType == ProtectorNet.CommonActors.CardType.XceedID37)
             {
                 cred = (Convert.ToInt64(finalForDency, 2) << 3).ToString("X");
                 cred = cred.PadLeft(10, '0');
@@ -585,7 +585,7 @@ namespace ProtectorNet.Lockset.Schlage
                     var action = span.TimeSpanState switch
                     {
                         DoorTimeZoneMode.Lockdown => "rstrctSec",
-                        DoorTimeZoneMode.Unsecure => "pass",
+                        DoorTimeZoneMode.Unlock => "pass",
                         _ => "sec",
                     };
                     // Identical blocks coming from different holidays are sent only once.

@@ -148,21 +148,21 @@ namespace ProtectorNet.Lockset.Schlage.Common
 
         public string EncryptCredential(int SiteCode, long CardNumber, CardType cardType)
         {
-            if (cardType == CardType.Kantech26bit)
+            if (cardType == CardType.HIDStandard)
                 return Encrypt26(SiteCode, CardNumber);
             else if (cardType == CardType.CSN)
                 return Encrypt32BitCSN(SiteCode, CardNumber);
-            else if (cardType == CardType.CSN32HID)
+            else if (cardType == CardType.CSNType2)
                 return Encrypt32BitsCSNType2(SiteCode, CardNumber);
             else if (cardType == CardType.Continental)
                 return Encrypt36BitContinental(SiteCode, CardNumber);
-            else if (cardType == CardType.HID37Bit)
+            else if (cardType == CardType.HIDC10001)
                 return Encrypt34Bit34HIDC10001(SiteCode, CardNumber);
-            else if (cardType == CardType.NORLETO50bit)
+            else if (cardType == CardType.NORLETO)
                 return Encrypt50NORLETO(SiteCode, CardNumber);
-            else if (cardType == CardType.Interlogix37Bit)
+            else if (cardType == CardType.Interlogix)
                 return Encrypt37BitInterlogix(SiteCode, CardNumber);
-            else if (cardType == CardType.XceedID)
+            else if (cardType == CardType.XceedID37)
                 return Encrypt37BitXceedID(SiteCode, CardNumber);
             else if (cardType == CardType.Valnebex)
             {
@@ -399,33 +399,33 @@ namespace ProtectorNet.Lockset.Schlage.Common
         /// </summary>
         public Tuple<uint, int> ConvertCredentialString(string bitString, CardType cardType)
         {
-            if (cardType == CardType.Kantech26bit)
+            if (cardType == CardType.HIDStandard)
                 return Convert26(bitString);
-            else if (cardType == CardType.CSN32HID)
+            else if (cardType == CardType.CSNType2)
                 return Convert32BitCSNType2(bitString);
-            else if (cardType == CardType.KawildKobre32bit)
+            else if (cardType == CardType.Kantech)
                 return Conver32BitKantech(bitString);
             else if (cardType == CardType.CSN)
                 return Convert32BitCSN(bitString);
-            else if (cardType == CardType.HID37Bit)
+            else if (cardType == CardType.HIDC10001)
                 return Convert34HIDC10001(bitString);
-            else if (cardType == CardType.Hid34Bit)
+            else if (cardType == CardType.HID)
                 return Convert34HIDStandard(bitString);
-            else if (cardType == CardType.XceedId35bit)
+            else if (cardType == CardType.XceedID35)
                 return Convert35XceedId(bitString);
             else if (cardType == CardType.Continental)
                 return Convert36Continental(bitString);
             else if (cardType == CardType.KeyscanIndala)
                 return Convert36KeyscanIndala(bitString);
-            else if (cardType == CardType.XceedID)
+            else if (cardType == CardType.XceedID37)
                 return Convert37bitXceed(bitString);
-            else if (cardType == CardType.Interlogix37Bit)
+            else if (cardType == CardType.Interlogix)
                 return Conver37bitInterlogix(bitString);
-            else if (cardType == CardType.Honeywell37Bit)
+            else if (cardType == CardType.Honeywell)
                 return Convert37BitHoneywell(bitString);
             else if (cardType == CardType.Valnebex)
                 return Convert42BitValnebexStandard(bitString);
-            else if (cardType == CardType.NORLETO50bit)
+            else if (cardType == CardType.NORLETO)
                 return Convert50BitNORLETO(bitString);
             else
                 return new Tuple<uint, int>(0, -1);

@@ -545,7 +545,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
 
         /// <summary>
         /// Each dictionary key's text before its first ':' is the gateway reference, and the value
-        /// is the link id. Mode Normal sends frozenPassage, NA sends frozenSecure, and every other
+        /// is the link id. Mode Unlock sends frozenPassage, Lockdown sends frozenSecure, and every other
         /// mode sends secure, all marked as overrides. The calls are started without being awaited,
         /// so this method returns before the gateways reply and their exceptions do not reach it.
         /// </summary>
@@ -554,11 +554,11 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
 
             foreach (var item in schlageOverrideDoors)
             {
-                if (mode == DoorTimeZoneMode.Normal)
+                if (mode == DoorTimeZoneMode.Unlock)
                 {
                     EdgeDeviceLockPulseControl(tenantId, item.Key.Split(":")[0], item.Value, new EngageLockState { NextLockState = "frozenPassage" }, true);
                 }
-                else if (mode == DoorTimeZoneMode.NA)
+                else if (mode == DoorTimeZoneMode.Lockdown)
                 {
                     EdgeDeviceLockPulseControl(tenantId, item.Key.Split(":")[0], item.Value, new EngageLockState { NextLockState = "frozenSecure" }, true);
                 }

@@ -846,36 +846,36 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
                                 var currentOverrideStatus = GetLockOverrideStatus(item.LinkId);
 
                                 // Each lock state code maps to a status label, a locked flag and a
-                                // time zone mode. sec gives Secure, locked, Standard. pass,
-                                // momUnlck and frznPass give unlocked with Emergency. frznSec
-                                // gives locked with None. An unlisted code sends no status update,
+                                // time zone mode. sec gives Secure, locked, Card. pass,
+                                // momUnlck and frznPass give unlocked with Unlock. frznSec
+                                // gives locked with Unknown. An unlisted code sends no status update,
                                 // but the tamper update below still goes out.
                                 switch (item.LockStatus.CurrentLockState)
                                 {
                                     case "sec":
                                         UpdateEdgeDeviceStatus(schlageLock.SerialNumberShort, "Secure");
                                         if (_schlageGatewayServer.WebServer != null)
-                                            await _schlageGatewayServer.WebServer.LockStatusUpdate(this._tenantId, gatewayRecord, schlageLock, true, currentOverrideStatus ? OverrideType.Standard : OverrideType.None, DoorTimeZoneMode.Standard, item.SensorStatus.DoorOpen == "T");
+                                            await _schlageGatewayServer.WebServer.LockStatusUpdate(this._tenantId, gatewayRecord, schlageLock, true, currentOverrideStatus ? OverrideType.OverriddenUntilResume : OverrideType.NoOverride, DoorTimeZoneMode.Card, item.SensorStatus.DoorOpen == "T");
                                         break;
                                     case "pass":
                                         UpdateEdgeDeviceStatus(schlageLock.SerialNumberShort, "Passage");
                                         if (_schlageGatewayServer.WebServer != null)
-                                            await _schlageGatewayServer.WebServer.LockStatusUpdate(this._tenantId, gatewayRecord, schlageLock, false, currentOverrideStatus ? OverrideType.Standard : OverrideType.None, DoorTimeZoneMode.Emergency, item.SensorStatus.DoorOpen == "T");
+                                            await _schlageGatewayServer.WebServer.LockStatusUpdate(this._tenantId, gatewayRecord, schlageLock, false, currentOverrideStatus ? OverrideType.OverriddenUntilResume : OverrideType.NoOverride, DoorTimeZoneMode.Unlock, item.SensorStatus.DoorOpen == "T");
                                         break;
                                     case "momUnlck":
                                         UpdateEdgeDeviceStatus(schlageLock.SerialNumberShort, "Momentary Unlock");
                                         if (_schlageGatewayServer.WebServer != null)
-                                            await _schlageGatewayServer.WebServer.LockStatusUpdate(this._tenantId, gatewayRecord, schlageLock, false, currentOverrideStatus ? OverrideType.Standard : OverrideType.None, DoorTimeZoneMode.Emergency, item.SensorStatus.DoorOpen == "T");
+                                            await _schlageGatewayServer.WebServer.LockStatusUpdate(this._tenantId, gatewayRecord, schlageLock, false, currentOverrideStatus ? OverrideType.OverriddenUntilResume : OverrideType.NoOverride, DoorTimeZoneMode.Unlock, item.SensorStatus.DoorOpen == "T");
                                         break;
                                     case "frznSec":
                                         UpdateEdgeDeviceStatus(schlageLock.SerialNumberShort, "Frozen Secure");
                                         if (_schlageGatewayServer.WebServer != null)
-                                            await _schlageGatewayServer.WebServer.LockStatusUpdate(this._tenantId, gatewayRecord, schlageLock, true, currentOverrideStatus ? OverrideType.Standard : OverrideType.None, DoorTimeZoneMode.None, item.SensorStatus.DoorOpen == "T");
+                                            await _schlageGatewayServer.WebServer.LockStatusUpdate(this._tenantId, gatewayRecord, schlageLock, true, currentOverrideStatus ? OverrideType.OverriddenUntilResume : OverrideType.NoOverride, DoorTimeZoneMode.Unknown, item.SensorStatus.DoorOpen == "T");
                                         break;
                                     case "frznPass":
                                         UpdateEdgeDeviceStatus(schlageLock.SerialNumberShort, "Frozen Passage");
                                         if (_schlageGatewayServer.WebServer != null)
-                                            await _schlageGatewayServer.WebServer.LockStatusUpdate(this._tenantId, gatewayRecord, schlageLock, false, currentOverrideStatus ? OverrideType.Standard : OverrideType.None, DoorTimeZoneMode.Emergency, item.SensorStatus.DoorOpen == "T");
+                                            await _schlageGatewayServer.WebServer.LockStatusUpdate(this._tenantId, gatewayRecord, schlageLock, false, currentOverrideStatus ? OverrideType.OverriddenUntilResume : OverrideType.NoOverride, DoorTimeZoneMode.Unlock, item.SensorStatus.DoorOpen == "T");
                                         break;
                                 }
                                 // Tamper state is sent for every matched lock on each tick,
@@ -923,7 +923,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
                     await _schlageGatewayServer.WebServer.EngageGatewayDisconnectedNotification(
                     this._tenantId,
                     SerialNumber,
-                    PanelDisconnectionReason.LocalDisconnect);
+                    PanelDisconnectionReason.AdminRequestedDisconnection);
             }
         }
 
@@ -947,7 +947,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
                     await _schlageGatewayServer.WebServer.EngageGatewayDisconnectedNotification(
                     this._tenantId,
                     SerialNumber,
-                    PanelDisconnectionReason.LocalDisconnect);
+                    PanelDisconnectionReason.AdminRequestedDisconnection);
             }
         }
 
@@ -1231,49 +1231,49 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
             // Lengths with no matching branch, and 35-bit cards whose format is not the one
             // checked, leave CredentialType unchanged.
             if (auditWrapper.CardLength == 26)
-                auditWrapper.CredentialType = CardType.Wiegand26;
+                auditWrapper.CredentialType = CardType.HIDStandard;
             else if (auditWrapper.CardLength == 32)
             {
-                if (_32bit == CardFormat32Bit.Wiegand32)
-                    auditWrapper.CredentialType = CardType.PIV;
-                else if (_32bit == CardFormat32Bit.Wiegand32H10301)
-                    auditWrapper.CredentialType = CardType.H10301;
-                else auditWrapper.CredentialType = CardType.HID32;
+                if (_32bit == CardFormat32Bit.Kantech)
+                    auditWrapper.CredentialType = CardType.Kantech;
+                else if (_32bit == CardFormat32Bit.CSN)
+                    auditWrapper.CredentialType = CardType.CSN;
+                else auditWrapper.CredentialType = CardType.CSNType2;
             }
             else if (auditWrapper.CardLength == 34)
             {
-                if (_34bit == CardFormat34Bit.Wiegand34XTech)
-                    auditWrapper.CredentialType = CardType.XTECH;
-                else auditWrapper.CredentialType = CardType.HID34;
+                if (_34bit == CardFormat34Bit.HIDC10001)
+                    auditWrapper.CredentialType = CardType.HIDC10001;
+                else auditWrapper.CredentialType = CardType.HID;
             }
             else if (auditWrapper.CardLength == 35)
             {
-                if (_35bit == CardFormat35Bit.Wiegand35CorporateIII)
-                    auditWrapper.CredentialType = CardType.Corporate35;
+                if (_35bit == CardFormat35Bit.XceedID)
+                    auditWrapper.CredentialType = CardType.XceedID35;
             }
             else if (auditWrapper.CardLength == 36)
             {
-                if (_36bit == CardFormat36Bit.Wiegand36MStak)
-                    auditWrapper.CredentialType = CardType.Mstak;
-                else auditWrapper.CredentialType = CardType.Casi;
+                if (_36bit == CardFormat36Bit.Continental)
+                    auditWrapper.CredentialType = CardType.Continental;
+                else auditWrapper.CredentialType = CardType.KeyscanIndala;
             }
             else if (auditWrapper.CardLength == 37)
             {
-                if (_37bit == CardFormat37Bit.Wiegand37H10302)
-                    auditWrapper.CredentialType = CardType.Wiegand37;
-                else auditWrapper.CredentialType = CardType.Sieoen;
+                if (_37bit == CardFormat37Bit.Interlogix)
+                    auditWrapper.CredentialType = CardType.Interlogix;
+                else auditWrapper.CredentialType = CardType.XceedID37;
             }
             else if (auditWrapper.CardLength == 40)
             {
-                // A 40-bit card is typed HID40 only when the 37-bit setting is Wiegand37H10302HID
+                // A 40-bit card is typed Standard only when the 37-bit setting is H10302_FS001
                 // and the second data byte is 0xFF.
-                if (_37bit == CardFormat37Bit.Wiegand37H10302HID && auditWrapper.CardData[1] == 0xFF)
-                    auditWrapper.CredentialType = CardType.HID40;
-                else auditWrapper.CredentialType = CardType.Wiegand40unknown;
+                if (_37bit == CardFormat37Bit.H10302_FS001 && auditWrapper.CardData[1] == 0xFF)
+                    auditWrapper.CredentialType = CardType.Standard;
+                else auditWrapper.CredentialType = CardType.Valnebex;
             } else if (auditWrapper.CardLength == 42)
-                auditWrapper.CredentialType = CardType.Wiegand40unknown;
+                auditWrapper.CredentialType = CardType.Valnebex;
             else if (auditWrapper.CardLength == 50)
-                auditWrapper.CredentialType = CardType.SiEmens50;
+                auditWrapper.CredentialType = CardType.NORLETO;
 
             // For example, the bytes 01 23 45 C0 of a 26-bit card give the raw text 012345C0,
             // which shifted right by 6 becomes 48D17 in uppercase hex.
@@ -1390,7 +1390,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
                                 await _schlageGatewayServer.WebServer.EngageGatewayDisconnectedNotification(
                                 this._tenantId,
                                 SerialNumber,
-                                PanelDisconnectionReason.RemoteServerInitiated);
+                                PanelDisconnectionReason.PanelClosedConnection);
                                                         
                         }
                         else _webSocket.Dispose();
@@ -1424,7 +1424,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
                             await _schlageGatewayServer.WebServer.EngageGatewayDisconnectedNotification(
                             this._tenantId,
                             SerialNumber,
-                            PanelDisconnectionReason.Timeout);
+                            PanelDisconnectionReason.TimedOut);
                     }
                     catch (Exception)
                     {
@@ -1434,7 +1434,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
                             await _schlageGatewayServer.WebServer.EngageGatewayDisconnectedNotification(
                             this._tenantId,
                             SerialNumber,
-                            PanelDisconnectionReason.RemoteServerInitiated);
+                            PanelDisconnectionReason.PanelClosedConnection);
                     }
                     break;
                 }

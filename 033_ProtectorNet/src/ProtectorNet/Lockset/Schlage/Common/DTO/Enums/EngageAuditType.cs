@@ -58,8 +58,20 @@ namespace ProtectorNet.Lockset.Schlage.Common.DTO.Enums
         FreezeDogOnNextExit = 0x51A,
         DoubleTapPassage = 0x51B,
         DoubleTapSecured = 0x51C,
+        CardGrantedGoSignal = 0x51D,
+        CardGrantedGoSignalOutsideSchedule = 0x51E,
+        ReadMechanicalKey = 0x51F,
+        ReadMechanicalKeyOverride = 0x520,
+        UnfreezeUnlock = 0x521,
+        UnfreezeLock = 0x522,
+        EnableThumbturnEvaluate = 0x523,
+        DisableThumbturnEvaluate = 0x524,
+        EnableMasterOverride = 0x525,
+        DisableMasterOverride = 0x526,
+        LowBatteryScheduleOverride = 0x527,
+        LowBatteryScheduleResume = 0x528,
         /// <summary>
-        /// Access denial codes start at 0x540, which leaves 0x51D to 0x53F without names.
+        /// Access denial codes start at 0x540, which leaves 0x529 to 0x53F without names.
         /// </summary>
         AccessDenied = 0x540,
         AccessBlocked = 0x541,
