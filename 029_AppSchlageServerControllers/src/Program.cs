@@ -1,8 +1,8 @@
 /*
  * Entry point of the Schlage Server. The host reads appsettings.json from the content root
- * (Kestrel's endpoints among its keys: the gateways' HTTPS port with its certificate file, and
- * plain HTTP on loopback), logs through NLog and leaves the services and the request pipeline to
- * Startup.
+ * (Kestrel's endpoints among its keys: plain HTTP on loopback, and the gateways' HTTPS port once a
+ * certificate file is named), logs through NLog and leaves the services and the request pipeline
+ * to Startup.
  */
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Hosting;

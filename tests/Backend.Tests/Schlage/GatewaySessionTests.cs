@@ -1,0 +1,118 @@
+using System.Net.WebSockets;
+using System.Reflection;
+using System.Text;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Lockset.Schlage;
+using ProtectorNet.Lockset.Schlage.Common;
+using ProtectorNet.Lockset.Schlage.Common.DTO;
+using ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses;
+using ProtectorNet.Lockset.Schlage.Middleware;
+
+namespace Backend.Tests.Schlage
+{
+    /// <summary>
+    /// The Schlage Server with a gateway session as engage/newCredentials leaves it (its serial and
+    /// password in the websocket manager); the test is the gateway on /engage_wss, answering the
+    /// server through the server's own request and response shapes.
+    /// </summary>
+    public class GatewaySessionTests : IDisposable
+    {
+        private const string Serial = "000000001234";
+        private const string Password = "cGFzc3dvcmQ=";
+
+        private readonly WebApplicationFactory<App.SchlageServer.Program> _factory;
+        private readonly Guid _tenantId = Guid.NewGuid();
+
+        public GatewaySessionTests()
+        {
+            // The tenant list belongs to the web server's configuration; this session never needs one.
+            // Production, as the program runs: the lock database director and generator are
+            // registered but made per session with it, so they can't be resolved on their own.
+            _factory = new WebApplicationFactory<App.SchlageServer.Program>().WithWebHostBuilder(builder => builder
+                .UseEnvironment("Production")
+                .ConfigureTestServices(services =>
+                    services.AddSingleton(DispatchProxy.Create<IMultiTenantConfigurationManager, NoTenants>())));
+
+            var services = _factory.Services;
+            var session = new GatewaySession(_tenantId, services.GetRequiredService<ICredentialConverter>(),
+                services.GetRequiredService<IEngageGatewayLink>(), services.GetRequiredService<IServiceScopeFactory>(),
+                services.GetRequiredService<ILogger<GatewaySession>>(), services.GetRequiredService<IWebsocketManager>(),
+                services.GetRequiredService<ISchlageGatewayServer>(), Serial, Password, new SchlageGateway());
+            services.GetRequiredService<IWebsocketManager>().AddSocket(session, Serial);
+        }
+
+        public void Dispose() => _factory.Dispose();
+
+        private Task<WebSocket> ConnectAsGateway(string password)
+        {
+            var client = _factory.Server.CreateWebSocketClient();
+            client.SubProtocols.Add("engage");
+            client.ConfigureRequest = request => request.Headers["Authorization"] =
+                "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes($"{Serial}:{password}"));
+            return client.ConnectAsync(new Uri("wss://localhost/engage_wss"), CancellationToken.None);
+        }
+
+        [Fact]
+        public async Task TheSessionListsTheGatewaysTwoLocks()
+        {
+            using var socket = await ConnectAsGateway(Password);
+            var gateway = AnswerAsGateway(socket);
+
+            var links = await _factory.Services.GetRequiredService<IEngageGatewayLink>().LinkList(_tenantId, Serial);
+
+            Assert.Equal(new[] { "1", "2" }, links.LinkList.Select(e => e.LinkId));
+            Assert.True(await _factory.Services.GetRequiredService<IEngageGatewayLink>().IsGatewayConnectionOpen(_tenantId, Serial));
+            socket.Abort();
+            await Task.WhenAny(gateway, Task.Delay(1000));
+        }
+
+        [Fact]
+        public async Task AGatewayWithTheWrongPasswordIsRefused()
+        {
+            await Assert.ThrowsAsync<InvalidOperationException>(() => ConnectAsGateway("wrong"));
+        }
+
+        /// <summary>
+        /// Two locks on the link list; anything else the server asks is not found.
+        /// </summary>
+        private static async Task AnswerAsGateway(WebSocket socket)
+        {
+            var buffer = new byte[1 << 16];
+            while (socket.State == WebSocketState.Open)
+            {
+                var received = await socket.ReceiveAsync(buffer, CancellationToken.None);
+                var text = Encoding.UTF8.GetString(buffer, 0, received.Count);
+                if (!text.Contains("\"requestId\""))
+                    continue; // the subscription
+                var request = JsonConvert.DeserializeObject<EngageJsonRequest>(text);
+                var linkList = new GatewayLinkListResponse
+                {
+                    LinkList = new List<GatewayLinkListResponseBody>
+                    {
+                        new() { LinkId = "1", DeviceId = "A1B2C3D4E5F60001", LinkCommStatus = "connected" },
+                        new() { LinkId = "2", DeviceId = "A1B2C3D4E5F60002", LinkCommStatus = "connected" },
+                    }
+                };
+                var response = request.Request.Path == "/edgeDevices/linkList"
+                    ? new { requestId = request.RequestId, response = new { status = "200", messageBody = JsonConvert.SerializeObject(linkList) } }
+                    : new { requestId = request.RequestId, response = new { status = "404", messageBody = "{}" } };
+                await socket.SendAsync(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(response)), WebSocketMessageType.Text, true, CancellationToken.None);
+            }
+        }
+
+        public class NoTenants : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.ReturnType.IsGenericType && targetMethod.ReturnType.GetGenericTypeDefinition() == typeof(Task<>)
+                    ? typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(targetMethod.ReturnType.GetGenericArguments()[0]).Invoke(null, new object[] { null })
+                    : targetMethod.ReturnType == typeof(Task) ? Task.CompletedTask : null;
+        }
+    }
+}
