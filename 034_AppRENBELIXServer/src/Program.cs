@@ -24,8 +24,7 @@ using NLog.Extensions.Logging;
 using App.RENBELIXServer.SDK;
 using App.RENBELIXServer.EventBuffer;
 using App.RENBELIXServer.SignalR;
-using App.RENBELIXServer.SignalR.Implementation;
-using App.RENBELIXServer.Security;
+using ProtectorNet.Security;
 using App.RENBELIXServer.RENBELIXToWebSignalR;
 using Microsoft.Extensions.Options;
 using App.RENBELIXServer.WebToRENBELIX;
@@ -58,7 +57,7 @@ namespace App.RENBELIXServer
                 host.Services.GetRequiredService<WebServerSignalRClient>();
             // Not awaited, so the connection attempt runs alongside host startup and any exception
             // from it is not observed here.
-            webServerSignalRClient.StartAsync();
+            webServerSignalRClient.StartAsync(host.Services.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping);
 
             try
             {
@@ -89,6 +88,7 @@ namespace App.RENBELIXServer
 
 
                 services.AddOptions();
+                services.Configure<RENBELIXServerSettings>(hostContext.Configuration.GetSection("RENBELIXServerSettings"));
 
                 services.AddLogging((loggingBuilder) =>
                 {

@@ -18,7 +18,8 @@ namespace ProtectorNet.Config.Abstract
         Snapshot,
         CardTemplate,
         HcKeys,
-        ReferenceHcKeys
+        ReferenceHcKeys,
+        ContentImages
     }
 
     public interface IPathLocator

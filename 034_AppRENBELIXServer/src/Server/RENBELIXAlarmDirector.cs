@@ -84,7 +84,7 @@ namespace App.RENBELIXServer.Server
         }
         /// <summary>
         /// Returns null when the SignalR client is missing, unconnected or unauthorised, when the
-        /// reply is empty, or when the JSON is the literal null. Malformed JSON throws
+        /// reply is empty or "Login Failed", or when the JSON is the literal null. Malformed JSON throws
         /// JsonException to the caller. The buffered event takes its panel, customer, partition and
         /// integration IDs from the reply, but its tenant from _session.
         /// </summary>
@@ -93,7 +93,7 @@ namespace App.RENBELIXServer.Server
             if (_webServerSignalRClient != null && _webServerSignalRClient.Connection != null && _webServerSignalRClient.Authorized)
             {
                 var responseStr = await _webServerSignalRClient.Connection.InvokeAsync<string>("GetAlarmPanel", integrationId);
-                if (string.IsNullOrEmpty(responseStr))
+                if (string.IsNullOrEmpty(responseStr) || responseStr == "Login Failed")
                     return null;
                 var response = JsonSerializer.Deserialize<DSCAPPanel>(responseStr);
                 if (response != null)
@@ -375,6 +375,37 @@ namespace App.RENBELIXServer.Server
             }
         }
         /// <summary>
+        /// Like RefreshZone: walks the partition list as left by RefreshPartition and refreshes each
+        /// partition's access codes and their attributes; SDK failures are logged per item.
+        /// </summary>
+        public async Task RefreshAccessCode()
+        {
+            foreach (IPartition partitionObject in _session.SecurityBase.PartitionManager.Partitions)
+            {
+                try
+                {
+                    partitionObject.AccessCodeManager.Refresh(_session.SecurityBase.InstallerCredentials);
+                    foreach (IAccessCode accessCode in partitionObject.AccessCodeManager.AccessCodes)
+                    {
+                        try
+                        {
+                            accessCode.Attributes.Refresh(_session.SecurityBase.InstallerCredentials);
+                            IRequestResult result = accessCode.Refresh(_session.SecurityBase.InstallerCredentials);
+                            _logger.LogDebug("Partition {0} access code {1} is refreshed: {2}", partitionObject.SystemIndex, accessCode.SystemIndex, result.ResultDescription);
+                        }
+                        catch (InteractiveSdkException ex)
+                        {
+                            _logger.LogError("{0} : Partition {1}, Access code {2} ", ex.SdkRequestResult.ResultDescription, partitionObject.SystemIndex, accessCode.SystemIndex);
+                        }
+                    }
+                }
+                catch (InteractiveSdkException ex)
+                {
+                    _logger.LogError("{0} : Partition {1}", ex.SdkRequestResult.ResultDescription, partitionObject.SystemIndex);
+                }
+            }
+        }
+        /// <summary>
         /// Sets only AlarmZoneId, not the partition, so the zone index alone identifies the zone in
         /// the event.
         /// </summary>
@@ -442,7 +473,7 @@ namespace App.RENBELIXServer.Server
 
         /// <summary>
         /// Reads the panel again from the web server to get its master code, then sets up one
-        /// virtual keypad. An empty reply returns before any keypad work. Any exception during
+        /// virtual keypad. An empty or "Login Failed" reply returns before any keypad work. Any exception during
         /// keypad setup is swallowed, and the session keeps its previous VirtualKeypadManager.
         /// </summary>
         public async Task RefreshVirtualKeypadAsync()
@@ -453,7 +484,7 @@ namespace App.RENBELIXServer.Server
             if (_webServerSignalRClient != null && _webServerSignalRClient.Connection != null && _webServerSignalRClient.Authorized)
             {
                 var responseStr = await _webServerSignalRClient.Connection.InvokeAsync<string>("GetAlarmPanel", _session.IntegrationId);
-                if (string.IsNullOrEmpty(responseStr))
+                if (string.IsNullOrEmpty(responseStr) || responseStr == "Login Failed")
                     return;
                 var panel = JsonSerializer.Deserialize<DSCAPPanel>(responseStr);
                 if (panel != null)
@@ -469,7 +500,7 @@ namespace App.RENBELIXServer.Server
                 keypadManager.NumberOfSupportedVirtualKeypads(VirtualKeypadType.COM_BUS_LRR_HARDWIRED, out var maxVirtualKeypadCount);
                 keypadManager.CreateVirtualKeypad(VirtualKeypadType.COM_BUS_LRR_HARDWIRED, out var virtualKeypad);
                 // Keypad address 1 in full simulation mode, with key-press events queued.
-                virtualKeypad.Configure(keypadAddress: 1, configurationMode: VirtualKeypadMode.FULL_KEYPAD_SIMULATION_WITH_KEY_PRESS_EVENT_QUEUING);
+                virtualKeypad.Configure(1, VirtualKeypadMode.FULL_KEYPAD_SIMULATION_WITH_KEY_PRESS_EVENT_QUEUING);
                 // Reached only if every keypad step succeeded, so the session never holds a
                 // manager whose keypad failed to configure.
                 _session.VirtualKeypadManager = keypadManager;

@@ -11,12 +11,11 @@ using System.Net.Http;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.AspNetCore.Http.Connections.Client;
 using Microsoft.Extensions.Logging;
-using App.RENBELIXServer.Managers.Interface;
 using Microsoft.Extensions.DependencyInjection;
 using App.RENBELIXServer.WebToRENBELIX;
 using static System.Net.Mime.MediaTypeNames;
 using ProtectorNet.Config.Abstract;
-using App.RENBELIXServer.Security;
+using ProtectorNet.Security;
 using App.RENBELIXServer.EventBuffer;
 using ProtectorNet.Alarm.Abstract.Triggers;
 
@@ -104,7 +103,7 @@ namespace App.RENBELIXServer.SignalR
                 }
             });
 
-            Connection.On<string>("RemoveWebServerLink", async (id) =>
+            Connection.On<int>("RemoveWebServerLink", async (id) =>
             {
                 try
                 {

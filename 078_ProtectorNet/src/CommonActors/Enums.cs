@@ -87,7 +87,9 @@ public enum ActivityType
     ModifiedChild = 60,
     SoftwareInputOn,
     SoftwareInputOff,
-    PurgedSnapshots
+    PurgedSnapshots,
+    ExternalDataRequest,
+    WifiDevicesDiscovered
 }
 
 public enum AdminLogSourceType
@@ -102,6 +104,10 @@ public enum AuthenticationMethod
     Ldap,
     ServiceAccount,
     OAuth,
+    Network,
+    SAttendanceCode,
+    Token,
+    LDAPAndIDP,
 }
 
 /// <summary>

@@ -41,7 +41,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             var accessGroup = await db.AccessPrivilegeGroups
                 .Include(a => a.ReadersAssigned).ThenInclude(e => e.UserTimeZone)
                 .Include(a => a.ReadersAssigned).ThenInclude(e => e.Reader)
-                .FilterActorByPermission(session, Permissions.Update, Permissions.View)
+                .FilterActorByPermission(session, Permissions.Edit_Access_Privilege_Groups, Permissions.View_Access_Privilege_Groups)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(a => a.Id == id);
 
@@ -54,7 +54,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             // partition is reported as not found rather than as forbidden.
             var timeZone = await db.UserTimeZones
                 .Where(a => a.Id == timeZoneId && a.PartitionId == accessGroup.PartitionId)
-                .FilterActorByPermission(session, Permissions.Update | Permissions.Use, Permissions.View)
+                .FilterActorByPermission(session, Permissions.Edit_Access_Privilege_Groups, Permissions.View_Access_Privilege_Groups)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync();
 
@@ -77,7 +77,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 .FilterSoftDeleted()
                 .SelectMany(a => a.Readers)
                 .FilterSoftDeleted()
-                .FilterDoorReaderByPermission(session, Permissions.Create | Permissions.Update | Permissions.Delete, Permissions.View)
+                .FilterDoorReaderByPermission(session, Permissions.Edit_Access_Privilege_Groups, Permissions.View_Access_Privilege_Groups)
                 .Where(a => a.Id == readerId && a.ParentPanel.PartitionId == accessGroup.PartitionId)
                 .FirstOrDefaultAsync();
 
@@ -108,7 +108,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                     AccessPrivilegeGroup = accessGroup
                 };
                 db.APGReaderAssignments.Add(existingAssignment);
-                _adminActivityFactory.Create<AccessPrivilegeGroup, Reader>(db, accessGroup, ActivityType.Assignment, reader, new string[] { timeZone.Name });
+                _adminActivityFactory.Create<AccessPrivilegeGroup, Reader>(db, accessGroup, ActivityType.AddedChildToTarget, reader, new string[] { timeZone.Name });
 
                 // The gateway push happens before SaveChangesAsync, so if the save fails the lock
                 // gateway may already hold an assignment the database does not.
@@ -132,7 +132,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
                 // The activity records both the old and the new time zone names, in that order, so
                 // the log shows what the schedule changed from.
-                _adminActivityFactory.Create<AccessPrivilegeGroup, Reader>(db, accessGroup, ActivityType.UpdateAssignment, oldReader, new string[] { oldTimeZoneName, timeZone.Name });
+                _adminActivityFactory.Create<AccessPrivilegeGroup, Reader>(db, accessGroup, ActivityType.ModifiedChild, oldReader, new string[] { oldTimeZoneName, timeZone.Name });
 
                 await _engageLink.AddEngageLockAPG(session.TenantId, id, timeZoneId, reader);
                 var result = await db.SaveChangesAsync();
@@ -155,7 +155,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             var session = await GetAdminSession();
 
             var existingAccessPrivilegeGroup = await db.AccessPrivilegeGroups
-                .FilterActorByPermission(session, Permissions.Update, Permissions.View).FirstOrDefaultAsync(a => a.Id == id);
+                .FilterActorByPermission(session, Permissions.Edit_Access_Privilege_Groups, Permissions.View_Access_Privilege_Groups).FirstOrDefaultAsync(a => a.Id == id);
 
             if (existingAccessPrivilegeGroup == null)
             {
@@ -165,7 +165,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             // The floor must share the group's partition; a floor from another partition is
             // reported as not found.
             var existingFloor = await db.Floors
-                .FilterActorByPermission(session, Permissions.View | Permissions.View)
+                .FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups)
                 .FirstOrDefaultAsync(a => a.Id == floorId && a.PartitionId == existingAccessPrivilegeGroup.PartitionId);
 
             if (existingFloor == null)
@@ -183,7 +183,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             };
 
             db.APGFloorAssignments.Add(newAssignment);
-            _adminActivityFactory.Create<AccessPrivilegeGroup, Floor>(db, existingAccessPrivilegeGroup, ActivityType.Assignment, existingFloor);
+            _adminActivityFactory.Create<AccessPrivilegeGroup, Floor>(db, existingAccessPrivilegeGroup, ActivityType.AddedChildToTarget, existingFloor);
 
             // Unlike reader assignment, no gateway push happens for floors; only the database and
             // the activity log change.

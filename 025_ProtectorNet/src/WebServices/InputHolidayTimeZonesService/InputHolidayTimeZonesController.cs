@@ -160,7 +160,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                 newTimeZones.Add(timeZone);
                 // The activity record is staged on the same context, so it is written in the same
                 // SaveChangesAsync as the zone.
-                _adminActivityFactory.Create(db, timeZone, ActivityType.HolidayTimeZoneAdd);
+                _adminActivityFactory.Create(db, timeZone, ActivityType.Added);
 
             }
             // One save writes every zone and assigns their Ids, which InclusivePartitionAdd and
@@ -181,7 +181,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
         /// Updates scalar properties named in request.Properties; time spans are replaced by the
         /// separate TimeSpans endpoint.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.HolidayInputTimeZonesModify)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Input_Holiday_TimeZones)]
         [HttpPut("/api/InputHolidayTimeZones/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -193,7 +193,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
             using MainDatabaseContext db = await GetDb();
             HCCustomSession session = await GetAdminSession();
 
-            var result = await db.HolidayInputGroupTimeZones.FilterActorByPermission(session,Permissions.HolidayInputTimeZonesModify)
+            var result = await db.HolidayInputGroupTimeZones.FilterActorByPermission(session,Permissions.Edit_Input_Holiday_TimeZones)
                                                             .FilterSoftDeleted()
                                                             .Where(e => e.Id == id)
                                                             .FirstOrDefaultAsync();
@@ -213,7 +213,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
             if (!Validate(result))
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
 
-            _adminActivityFactory.Create(db, result, ActivityType.HolidayTimeZoneModify);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             // changeCount is the number of rows SaveChangesAsync wrote, which includes the
             // activity record.
@@ -227,7 +227,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
             });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.HolidayInputTimeZonesModify)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Input_Holiday_TimeZones)]
         [HttpPut("/api/InputHolidayTimeZones/{id}/TimeSpans")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -243,7 +243,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
             // below.
             var result = await db.HolidayInputGroupTimeZones
                 .Include(e => e.TimeSpans)
-                .FilterActorByPermission(session, Permissions.HolidayInputTimeZonesModify)
+                .FilterActorByPermission(session, Permissions.Edit_Input_Holiday_TimeZones)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync();
@@ -271,7 +271,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
 
             // Logged as a modify activity, the same type the property update uses.
-            _adminActivityFactory.Create(db, result, ActivityType.HolidayTimeZoneModify);
+            _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
             // The count covers deleted spans, inserted spans and the activity record together.
             var changeCount = await db.SaveChangesAsync();
@@ -324,7 +324,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 
             // The activity is staged before the save so that the delete and its record are
             // committed together.
-            _adminActivityFactory.Create(db, result, ActivityType.HolidayTimeZoneDelete);
+            _adminActivityFactory.Create(db, result, ActivityType.Deleted);
 
             await db.SaveChangesAsync();
 

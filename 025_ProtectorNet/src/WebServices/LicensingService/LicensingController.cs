@@ -100,7 +100,7 @@ public class LicensingController : SydeRo
     }
 
     [HttpGet("/api/licensing/details")]
-    [RequiresAccessToAnyPartition(Permissions.SuperUser)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Licensing)]
     public async Task<ActionResult<GetLicenseDetailsResponse>> GetLicensingDetails()
     {
         using var db = await GetDb();
@@ -111,14 +111,14 @@ public class LicensingController : SydeRo
         var customer = await db.Customers.SingleOrDefaultAsync(e => e.Id == session.CustomerId);
         var license = await _licenseDirector.GetLicense(session.TenantId, customer, false);
 
-        var doorCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Door);
-        var cameraCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Camera);
+        var doorCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Doors);
+        var cameraCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Cameras);
         var elevators = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Elevators);
-        var partitionCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Partition);
-        var locksetCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Lockset);
+        var partitionCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Partitions);
+        var locksetCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Locksets);
         var io = await _licenseCalculator.CheckLicenseFeature(session.TenantId, LicenseFeatureType.IO);
         var ldap = await _licenseCalculator.CheckLicenseFeature(session.TenantId, LicenseFeatureType.LDAP);
-        var monitored = await _licenseCalculator.CheckLicenseFeature(session.TenantId, LicenseFeatureType.Monitored);
+        var monitored = await _licenseCalculator.CheckLicenseFeature(session.TenantId, LicenseFeatureType.MonitoredDoors);
         // The package limits are read from the enum member's attribute, not from the applied
         // license, so the Max values describe the smallest package that fits current usage.
         var minPackage = await _licenseCalculator.GetMinimumPackage(session.TenantId);
@@ -156,7 +156,7 @@ public class LicensingController : SydeRo
 
     [HttpPut("/api/Licensing")]
     [IgnoreLicenseRequestFilter]
-    [RequiresAccessToAnyPartition(Permissions.SuperUser)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Licensing)]
     [SwaggerNotDocumented]
     public async Task<IActionResult> Put([FromBody] UpdateLicense request)
     {
@@ -181,7 +181,7 @@ public class LicensingController : SydeRo
                 // own message.
                 return await ReturnValidationError(request, new ValidationResult(Validation.InvalidResponseKey));
             }
-            var doorCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Door);
+            var doorCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Doors);
             // Example: with 12 doors in use and a license for 10, the message is formatted with 10
             // and 12 and the key is rejected.
             if (doorCount > licStatus.NumberOfDoorsSupported)
@@ -201,11 +201,11 @@ public class LicensingController : SydeRo
             if (!licStatus.SupportsIO & ioInUse)
                 throw new InvalidOperationException(Validation.LicenseIOInUse);
 
-            var monitoredInUse = await _licenseCalculator.CheckLicenseFeature(session.TenantId, LicenseFeatureType.Monitored);
+            var monitoredInUse = await _licenseCalculator.CheckLicenseFeature(session.TenantId, LicenseFeatureType.MonitoredDoors);
             if (!licStatus.SupportsMonitoredDoors & monitoredInUse)
                 throw new InvalidOperationException(Validation.LicenseMonitoredDoors);
 
-            var partCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Partition);
+            var partCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Partitions);
             if (partCount > licStatus.NumberOfPartitions)
                 throw new InvalidOperationException(string.Format(Validation.LicensePartitionCount,
                     licStatus.NumberOfPartitions, partCount));
@@ -216,7 +216,7 @@ public class LicensingController : SydeRo
 
             // Refresh the expired license health issue immediately
             var healthIssue = _healthTracker.GetIssues(session.TenantId)
-                .FirstOrDefault(e => e.Type == Health.Abstract.HealthIssueType.LicenseExpired);
+                .FirstOrDefault(e => e.Type == Health.Abstract.HealthIssueType.TenantLicenseExpiry);
             // Only the first license-expired issue is refreshed; if the tenant has none, nothing
             // happens.
             if (healthIssue != null)
@@ -234,7 +234,7 @@ public class LicensingController : SydeRo
 
     [HttpPut("/api/Licensing/Cameras")]
     [IgnoreLicenseRequestFilter]
-    [RequiresAccessToAnyPartition(Permissions.SuperUser)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Licensing)]
     public async Task<IActionResult> UpdateCameraLicense([FromBody] UpdateLicense request)
     {
         using var db = await GetDb();
@@ -267,7 +267,7 @@ public class LicensingController : SydeRo
 
     [HttpPut("/api/Licensing/Addon")]
     [IgnoreLicenseRequestFilter]
-    [RequiresAccessToAnyPartition(Permissions.SuperUser)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Licensing)]
     [SwaggerNotDocumented]
     public async Task<IActionResult> UploadLicenseAddon([FromBody] UploadLicenseAddon request)
     {
@@ -297,7 +297,7 @@ public class LicensingController : SydeRo
         }
     }
 
-    [RequiresAccessToAnyPartition(Permissions.SuperUser)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Licensing)]
     [IgnoreLicenseRequestFilter]
     [HttpPost("/api/Licensing/GenerateKey")]
     public async Task<ActionResult<GenerateLicenseKeyResponse>> Post([FromBody] GenerateLicenseKey request)
@@ -346,7 +346,7 @@ public class LicensingController : SydeRo
         return new OkObjectResult(new GenerateLicenseKeyResponse() { Key = result });
     }
 
-    [RequiresAccessToAnyPartition(Permissions.SuperUser)]
+    [RequiresAccessToAnyPartition(Permissions.Manage_Licensing)]
     [IgnoreLicenseRequestFilter]
     [HttpPost("/api/Licensing/GenerateKey/Cameras")]
     public async Task<ActionResult<GenerateLicenseKeyResponse>> GenerateCameraRequestKey([FromBody] GenerateLicenseKey request)

@@ -25,13 +25,10 @@ namespace ProtectorNet.WebServices.PanelCommandsService
     public partial class PanelCommandsController : SydeRo
     {
         /// <summary>
-        /// The same four permission flags are passed to FilterFloorByPermission below, so a change
-        /// here should be mirrored in both queries.
+        /// The same permission is passed to FilterFloorByPermission below, so a change here should
+        /// be mirrored in both queries.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.DOOR_LockUnlockDoor
-           | Permissions.ELEVATOR_SaveFloorAccessLevels
-           | Permissions.ELEVATOR_LockUnlockFloor
-           | Permissions.ELEVATOR_LockUnlockFloorTheBank)]
+        [RequiresAccessToAnyPartition(Permissions.Override_Floor)]
         [HttpPost("/api/PanelCommands/OverrideFloor")]
         [HttpPost("/api/PanelCommands/{siteId}/OverrideFloor")]
         [IgnoreLicenseRequestFilter]
@@ -67,10 +64,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                                             .SelectMany(a => a.Floors)
                                             .Include(a => a.Parent)
                                                 .ThenInclude(a => a.ParentPanel)
-                                            .FilterFloorByPermission(session, Permissions.DOOR_LockUnlockDoor
-                                                                        | Permissions.ELEVATOR_SaveFloorAccessLevels
-                                                                        | Permissions.ELEVATOR_LockUnlockFloor
-                                                                        | Permissions.ELEVATOR_LockUnlockFloorTheBank)
+                                            .FilterFloorByPermission(session, Permissions.Override_Floor)
                                             .FilterSoftDeleted()
                                             .ToListAsync();
 
@@ -90,10 +84,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                                                 .FilterSoftDeleted()
                                                 .Include(a => a.Parent)
                                                     .ThenInclude(a => a.ParentPanel)
-                                                .FilterFloorByPermission(session, Permissions.DOOR_LockUnlockDoor
-                                                                            | Permissions.ELEVATOR_SaveFloorAccessLevels
-                                                                            | Permissions.ELEVATOR_LockUnlockFloor
-                                                                            | Permissions.ELEVATOR_LockUnlockFloorTheBank)
+                                                .FilterFloorByPermission(session, Permissions.Override_Floor)
                                                 .Where(a => floorsIds.Contains(a.Id))
                                                 .FilterSoftDeleted()
                                                 .ToListAsync();
@@ -124,15 +115,15 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     switch (request.OverrideType)
                     {
                         case OverrideTypes.Lock:
-                            _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.FloorLocked, floor, request.TimeZoneMode.ToString());
+                            _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.OverrideFloorAuto, floor, request.TimeZoneMode.ToString());
                             break;
                         case OverrideTypes.Unlock:
-                            _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.FloorUnlocked, floor, request.TimeZoneMode.ToString());
+                            _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.OverrideFloorAuto, floor, request.TimeZoneMode.ToString());
                             break;
                         case OverrideTypes.TimedUnlock:
                             // Only the timed unlock records the Minutes value alongside the
                             // time-zone mode.
-                            _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.FloorTimeUnlocked, floor, request.TimeZoneMode.ToString(), request.Minutes.ToString());
+                            _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.OverrideFloorTimed, floor, request.TimeZoneMode.ToString(), request.Minutes.ToString());
                             break;
                     }
                 }

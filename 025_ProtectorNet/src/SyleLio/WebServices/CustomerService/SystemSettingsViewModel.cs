@@ -258,7 +258,7 @@ namespace ProtectorNet.WebServices.CustomerService
 		[Description("Polling Time")]
 		[DefaultValue(600)]
 		[Range(1, 9999, ErrorMessageResourceName = "AttributeRange", ErrorMessageResourceType = typeof(Validation))]
-		[UnitTypeAttribute(UnitTypes.Second)]
+		[UnitTypeAttribute(UnitTypes.Seconds)]
 		public int LDAPPollingTime { get; set; }
 
 		/// <summary>

@@ -13,32 +13,20 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Alarm.Abstract;
-using ProtectorNet.Alarm.Abstract.Events;
 using ProtectorNet.Alarm.Abstract.Interfaces;
 using ProtectorNet.Alarm.Abstract.SignalR;
-using ProtectorNet.Alarm.Dahua;
-using ProtectorNet.Alarm.Intelbras;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.Common;
-using ProtectorNet.Common.DTOs;
-using ProtectorNet.WebAPI.Events.Abstract;
-using ProtectorNet.Common.Extensions;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonActors.Abstract;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Alarm;
-using ProtectorNet.Db.Camera;
 using ProtectorNet.Email;
 using ProtectorNet.Lang;
-using ProtectorNet.Licensing.Abstract.Enforcement;
-using ProtectorNet.Obsidian.Abstract;
 using ProtectorNet.Security;
 using ProtectorNet.StatusManager.Abstract;
-using ProtectorNet.WebAPI.Abstract.Custom;
 using ProtectorNet.WebServices;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.ACE.Server;
@@ -52,19 +40,10 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 
-using ProtectorNet.CommonActors.Extensions;
-using ProtectorNet.Lockset.Common.Exceptions;
 using ProtectorNet.RealTime.Abstract;
-using ProtectorNet.WebAPI.Services.AlarmServerService;
-using ProtectorNet.Alarm.Abstract.Alarms;
 using ProtectorNet.Alarm.Abstract.Enums;
 using ProtectorNet.Alarm.RENBELIX;
-using ProtectorNet.Alarm.Honeywell;
 using Microsoft.FeatureManagement.Mvc;
-using ProtectorNet.WebAPI.Common.Hints;
-using ProtectorNet.WebAPI.Common.Responses;
-using ProtectorNet.FeatureManagement.Abstract;
-using ProtectorNet.WebAPI.FeatureManagement;
 
 namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
 {
@@ -113,7 +92,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        [RequiresAccessToAnyPartition(Permissions.AddAlarmIntegrationPanels)]
+        [RequiresAccessToAnyPartition(Permissions.Add_AlarmServers)]
         [RequiresSysAdmin]
         [HttpPost("/api/AlarmServers")]
         public async Task<ActionResult<GenericAddResponse>> AddAlarmServer([FromBody] AddAlarmServerRequest request)
@@ -187,7 +166,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
         /// <response code="404">Response: <see cref="GenericNotFoundResponse"/></response>
         /// <returns></returns>
         [HttpDelete("/api/alarmServers/{Id}")]
-        [RequiresAccessToAnyPartition(Permissions.ManageAlarmIntegrationPanels)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_AlarmServers)]
         [ServiceReturnType(typeof(GenericDeleteResponse))]
         [RequiresSysAdmin]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteAlarmServer([FromRoute] int id)
@@ -200,7 +179,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
             var server = await db.AlarmServers
                 .Where(a => a.Id == id).FilterSoftDeleted()
                 .Include(a => a.AlarmPanels)
-                .FilterGlobalByPermission(session, Permissions.ManageAlarmIntegrationPanels)
+                .FilterGlobalByPermission(session, Permissions.Delete_AlarmServers)
                 .FirstOrDefaultAsync();
 
             if (server == null) return NotFound(id);
@@ -292,8 +271,8 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
             // empty page, not a 404.
             var query = db.AlarmServers.FilterSoftDeleted()
                 .Where(a => a.Id == id)
-                .FilterGlobalByPermission(session, Permissions.ViewAlarm,
-                    Permissions.EditAlarmView)
+                .FilterGlobalByPermission(session, Permissions.View_AlarmServers,
+                    Permissions.Edit_AlarmServers)
                 .OptionalFilter(request.Filter)
                 .SelectMany(a => a.AlarmPanels).FilterSoftDeleted();
 
@@ -328,8 +307,8 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
             // Panels are included so the response can carry them alongside the server.
             var alarmServer = await db.AlarmServers.Where(a => a.Id == id)
                 .FilterSoftDeleted()
-                .FilterGlobalByPermission(session, Permissions.ViewAlarm,
-                    Permissions.EditAlarmView)
+                .FilterGlobalByPermission(session, Permissions.View_AlarmServers,
+                    Permissions.Edit_AlarmServers)
                 .Include(e => e.AlarmPanels).FirstOrDefaultAsync();
             if (alarmServer == null) return NotFound(id);
 
@@ -358,8 +337,8 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
             // Id, AlarmType and Name. Keys, secrets and panels are not returned.
             var query = ((IQueryable<AlarmServer>)db.AlarmServers
                 .Include(e => e.AlarmPanels).FilterSoftDeleted()
-                .FilterGlobalByPermission(session, Permissions.ViewAlarm,
-                    Permissions.EditAlarmView)
+                .FilterGlobalByPermission(session, Permissions.View_AlarmServers,
+                    Permissions.Edit_AlarmServers)
                 .OptionalFilter(request.Filter))
                 .Select(e=> new RENBELIXAlarmServer()
                 {
@@ -384,7 +363,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
         /// <response code="404">Response: <see cref="GenericNotFoundResponse"/></response>
         /// <returns></returns>
         [HttpPut("/api/alarmServers/{Id}")]
-        [RequiresAccessToAnyPartition(Permissions.EditAlarmIntegrationPanels)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_AlarmServers)]
         [RequiresSysAdmin]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateAlarmServer([FromRoute] int id,
             [FromBody] GenericUpdateRequest request)
@@ -395,7 +374,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
             // Only servers the caller may edit with EditAlarmIntegrationPanels are found.
             var result = await db.AlarmServers.Where(a => a.Id == id)
                 .FilterSoftDeleted()
-                .FilterGlobalByPermission(session, Permissions.EditAlarmIntegrationPanels)
+                .FilterGlobalByPermission(session, Permissions.Edit_AlarmServers)
                 .FirstOrDefaultAsync();
             if (result == null)
             {
@@ -442,7 +421,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
             // There is no attribute here. Access comes only from filtering by
             // EditAlarmIntegrationPanels, and an inaccessible server returns not-found.
             var server = await db.RENBELIXAlarmServers.FilterSoftDeleted()
-                .FilterGlobalByPermission(session, Permissions.EditAlarmIntegrationPanels)
+                .FilterGlobalByPermission(session, Permissions.Edit_AlarmServers)
                 .FirstOrDefaultAsync(e=> e.Id == id);
 
             if (server == null)
@@ -498,7 +477,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
 
             // Access is limited by filtering on HardwareManageOBV3AlarmPanel.
             var server = await db.RENBELIXAlarmServers.FilterSoftDeleted()
-                .FilterGlobalByPermission(session, Permissions.HardwareManageOBV3AlarmPanel)
+                .FilterGlobalByPermission(session, Permissions.Edit_AlarmServers)
                 .FirstOrDefaultAsync(e => e.Id == id);
 
             if (server == null)
@@ -569,7 +548,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
             // The caller must hold AddAlarmIntegrationPanels on at least one partition that is not
             // deleted. Otherwise a validation error is returned instead of the queue.
             var anyPartition = await db.Partitions.FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.AddAlarmIntegrationPanels).AnyAsync(ct);
+                .FilterPartitionByPermission(session, Permissions.Add_AlarmServers).AnyAsync(ct);
 
 
             if (!anyPartition)

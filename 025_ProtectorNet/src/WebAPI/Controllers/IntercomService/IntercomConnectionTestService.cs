@@ -89,7 +89,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
         [HttpGet("/api/Intercoms/{id}/ConnectionTest")]
         [ProducesResponseType(200)]
         [ProducesResponseType(404)]
-        [RequiresAccessToAnyPartition(Permissions.View_Intercoms | Permissions.WebAccessIntercoms)]
+        [RequiresAccessToAnyPartition(Permissions.View_Intercoms)]
         public async Task<ActionResult<IntercomConnectionTestPlan>> GetConnectionTest([FromRoute] int id, CancellationToken ct = default)
         {
             var session = await GetAdminSession();
@@ -126,7 +126,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             // The Obsidian and mobile-app steps are appended after the four base steps, so the
             // plan's order stays fixed. AppWebRTC depends only on the RecordingServer step, not on
             // Obsidian.
-            if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.ObsidianWebPanel))
+            if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.Online))
             {
                 plan.Steps.Add(new(ObsidianStep, "WebServer", ObsidianStep, "SignalR", obsidianUri?.Port.ToString()));
                 plan.Steps.Add(new(AppPushStep, ObsidianStep, "MobileApp", "Push", null, new[] { ObsidianStep }));
@@ -142,7 +142,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
         [HttpPost("/api/Intercoms/{id}/ConnectionTest/{step}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(404)]
-        [RequiresAccessToAnyPartition(Permissions.View_Intercoms | Permissions.WebAccessIntercoms)]
+        [RequiresAccessToAnyPartition(Permissions.View_Intercoms)]
         public async Task<ActionResult<IntercomCheckResult>> RunConnectionTestStep([FromRoute] int id, [FromRoute] string step)
         {
             var session = await GetAdminSession();
@@ -185,7 +185,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
         [HttpPost("/api/Intercoms/{id}/ConnectionTest/BrowserWebRTC/Offer")]
         [ProducesResponseType(200)]
         [ProducesResponseType(404)]
-        [RequiresAccessToAnyPartition(Permissions.View_Intercoms | Permissions.WebAccessIntercoms)]
+        [RequiresAccessToAnyPartition(Permissions.View_Intercoms)]
         public async Task<ActionResult<TestPeerConnectionAnswer>> StartBrowserWebRtcTest([FromRoute] int id, [FromBody] TestPeerConnectionRequest request)
         {
             var session = await GetAdminSession();
@@ -298,7 +298,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 .Include(e => e.Integration).ThenInclude(e => e.RecordingServer).ThenInclude(e => e.SIPService)
                 .Include(e => e.ForwardLists)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms | Permissions.WebAccessIntercoms)
+                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms)
                 .FirstOrDefaultAsync(x => x.Id == id, ct);
         }
 

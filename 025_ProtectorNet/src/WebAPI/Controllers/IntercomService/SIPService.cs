@@ -67,7 +67,7 @@ public class SIPService : SydeRo
         RecordingServer? recordingServer = await db.RecordingServers
             .Include(e => e.SIPService)
             .ThenInclude(e => e.Hosts)
-            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.RecordingServerIntercom, permission)
+            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_SIP_Config, permission)
             .Where(e => e.Id == recordingServerId).FirstOrDefaultAsync(ct);
         if (recordingServer == null) return ReturnNotFoundError(nameof(recordingServerId), recordingServerId);
 
@@ -133,7 +133,7 @@ public class SIPService : SydeRo
         RecordingServer? recordingServer = await db.RecordingServers
             .Include(e => e.SIPService)
             .ThenInclude(e => e.Hosts)
-            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.RecordingServerIntercom, permission)
+            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_SIP_Config, permission)
             .Where(e => e.Id == recordingServerId).FirstOrDefaultAsync(ct);
         if (recordingServer == null) return ReturnNotFoundError(nameof(recordingServerId), recordingServerId);
 
@@ -158,7 +158,7 @@ public class SIPService : SydeRo
         //SIP accepts privileged permission
         RecordingServer? result = await db.RecordingServers
             .Include(e => e.SIPService).ThenInclude(e => e.Hosts)
-            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.RecordingServerIntercom)
+            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_SIP_Config)
             .Where(e => e.Id == recordingServerId)
             .FirstOrDefaultAsync();
         if (result == null) return ReturnNotFoundError(nameof(recordingServerId), recordingServerId);
@@ -191,7 +191,7 @@ public class SIPService : SydeRo
 
         // The activity record and LastUpdated are added before the single SaveChangesAsync, so
         // they are stored together with the host.
-        _adminActivityFactory.Create(db, result, ActivityType.EditRecordingServer);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
         result.SIPService.LastUpdated = DateTime.UtcNow;
         await db.SaveChangesAsync();
 
@@ -226,7 +226,7 @@ public class SIPService : SydeRo
         //SIP accepts privileged permission
         RecordingServer? result = await db.RecordingServers
             .Include(e => e.SIPService).ThenInclude(e => e.Hosts)
-            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.RecordingServerIntercom)
+            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_SIP_Config)
             .Where(e => e.Id == recordingServerId)
             .FirstOrDefaultAsync();
         if (result == null) return ReturnNotFoundError(nameof(recordingServerId), recordingServerId);
@@ -244,7 +244,7 @@ public class SIPService : SydeRo
         }
 
         result.SIPService.LastUpdated = DateTime.UtcNow;
-        _adminActivityFactory.Create(db, result, ActivityType.EditRecordingServer);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
         // SaveChangesAsync returns the number of entries written, including the activity record;
         // this count is returned as Changes.
@@ -278,7 +278,7 @@ public class SIPService : SydeRo
         //SIP accepts privileged permission
         RecordingServer? result = await db.RecordingServers
             .Include(e => e.SIPService).ThenInclude(e => e.Hosts)
-            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.RecordingServerIntercom)
+            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_SIP_Config)
             .Where(e => e.Id == recordingServerId)
             .FirstOrDefaultAsync();
         if (result == null) return ReturnNotFoundError(nameof(recordingServerId), recordingServerId);
@@ -304,7 +304,7 @@ public class SIPService : SydeRo
         }
 
         result.SIPService.LastUpdated = DateTime.UtcNow;
-        _adminActivityFactory.Create(db, result, ActivityType.EditRecordingServer);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
         int changeCount = await db.SaveChangesAsync();
         Guid? configId = null;
@@ -334,7 +334,7 @@ public class SIPService : SydeRo
         //SIP accepts privileged permission
         RecordingServer? result = await db.RecordingServers
             .Include(e => e.SIPService).ThenInclude(e => e.Hosts)
-            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.RecordingServerIntercom)
+            .FilterSoftDeleted().FilterActorByPermission(session, Permissions.Manage_SIP_Config)
             .Where(e => e.Id == recordingServerId)
             .FirstOrDefaultAsync();
         if (result == null) return ReturnNotFoundError(nameof(recordingServerId), recordingServerId);
@@ -360,7 +360,7 @@ public class SIPService : SydeRo
         db.Entry(host).State = Microsoft.EntityFrameworkCore.EntityState.Deleted;
         result.SIPService.LastUpdated = DateTime.UtcNow;
 
-        _adminActivityFactory.Create(db, result, ActivityType.EditRecordingServer);
+        _adminActivityFactory.Create(db, result, ActivityType.Modified);
 
         await db.SaveChangesAsync();
 
