@@ -7,10 +7,12 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc.ApplicationParts;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Common;
 using ProtectorNet.Lockset.Schlage;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.MultiTenant.Deployed;
 
 namespace App.SchlageServer
 {
@@ -30,6 +32,8 @@ namespace App.SchlageServer
             services.AddSchlageServerOptions(settingsManager);
             // The tenant databases are the web server's: its settings name their provider.
             services.AddWebServerOptions(settingsManager);
+            services.Configure<SSPMultiTenantSettings>(_config);
+            services.AddSingleton<IMultiTenantConfigurationManager, MultiTenantConfigurationManager>();
             services.AddMultiTenantDatabase();
 
             services.AddSingleton<ICredentialConverter, EngageStringConverter>();

@@ -1,13 +1,10 @@
 using System.Net.WebSockets;
-using System.Reflection;
 using System.Text;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
-using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.Lockset.Schlage;
 using ProtectorNet.Lockset.Schlage.Common;
@@ -28,17 +25,15 @@ namespace Backend.Tests.Schlage
         private const string Password = "cGFzc3dvcmQ=";
 
         private readonly WebApplicationFactory<App.SchlageServer.Program> _factory;
-        private readonly Guid _tenantId = Guid.NewGuid();
+        // The single tenant of a server that is not multi-tenant.
+        private readonly Guid _tenantId = Guid.Empty;
 
         public GatewaySessionTests()
         {
-            // The tenant list belongs to the web server's configuration; this session never needs one.
             // Production, as the program runs: the lock database director and generator are
             // registered but made per session with it, so they can't be resolved on their own.
             _factory = new WebApplicationFactory<App.SchlageServer.Program>().WithWebHostBuilder(builder => builder
-                .UseEnvironment("Production")
-                .ConfigureTestServices(services =>
-                    services.AddSingleton(DispatchProxy.Create<IMultiTenantConfigurationManager, NoTenants>())));
+                .UseEnvironment("Production"));
 
             var services = _factory.Services;
             var session = new GatewaySession(_tenantId, services.GetRequiredService<ICredentialConverter>(),
@@ -105,14 +100,6 @@ namespace Backend.Tests.Schlage
                     : new { requestId = request.RequestId, response = new { status = "404", messageBody = "{}" } };
                 await socket.SendAsync(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(response)), WebSocketMessageType.Text, true, CancellationToken.None);
             }
-        }
-
-        public class NoTenants : DispatchProxy
-        {
-            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
-                targetMethod.ReturnType.IsGenericType && targetMethod.ReturnType.GetGenericTypeDefinition() == typeof(Task<>)
-                    ? typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(targetMethod.ReturnType.GetGenericArguments()[0]).Invoke(null, new object[] { null })
-                    : targetMethod.ReturnType == typeof(Task) ? Task.CompletedTask : null;
         }
     }
 }
