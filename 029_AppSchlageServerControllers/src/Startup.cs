@@ -13,6 +13,7 @@ using ProtectorNet.Lockset.Schlage;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
+using ProtectorNet.PanelChangeTracker;
 
 namespace App.SchlageServer
 {
@@ -34,6 +35,7 @@ namespace App.SchlageServer
             services.AddWebServerOptions(settingsManager);
             services.Configure<SSPMultiTenantSettings>(_config);
             services.AddSingleton<IMultiTenantConfigurationManager, MultiTenantConfigurationManager>();
+            services.AddSingleton<IPanelChangeTracker, App.RENBELIXServer.StubbedPanelChangeTracker>();
             services.AddMultiTenantDatabase();
 
             services.AddSingleton<ICredentialConverter, EngageStringConverter>();

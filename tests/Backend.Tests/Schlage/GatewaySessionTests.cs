@@ -58,6 +58,9 @@ namespace Backend.Tests.Schlage
         public async Task TheSessionListsTheGatewaysTwoLocks()
         {
             using var socket = await ConnectAsGateway(Password);
+            // The session's first message, its event subscription, comes once it holds the socket.
+            var subscription = await socket.ReceiveAsync(new byte[1 << 16], CancellationToken.None);
+            Assert.Equal(WebSocketMessageType.Text, subscription.MessageType);
             var gateway = AnswerAsGateway(socket);
 
             var links = await _factory.Services.GetRequiredService<IEngageGatewayLink>().LinkList(_tenantId, Serial);
@@ -84,8 +87,6 @@ namespace Backend.Tests.Schlage
             {
                 var received = await socket.ReceiveAsync(buffer, CancellationToken.None);
                 var text = Encoding.UTF8.GetString(buffer, 0, received.Count);
-                if (!text.Contains("\"requestId\""))
-                    continue; // the subscription
                 var request = JsonConvert.DeserializeObject<EngageJsonRequest>(text);
                 var linkList = new GatewayLinkListResponse
                 {
