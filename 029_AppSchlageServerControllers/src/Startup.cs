@@ -7,10 +7,13 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc.ApplicationParts;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Common;
 using ProtectorNet.Lockset.Schlage;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.MultiTenant.Deployed;
+using ProtectorNet.PanelChangeTracker;
 
 namespace App.SchlageServer
 {
@@ -30,6 +33,9 @@ namespace App.SchlageServer
             services.AddSchlageServerOptions(settingsManager);
             // The tenant databases are the web server's: its settings name their provider.
             services.AddWebServerOptions(settingsManager);
+            services.Configure<SSPMultiTenantSettings>(_config);
+            services.AddSingleton<IMultiTenantConfigurationManager, MultiTenantConfigurationManager>();
+            services.AddSingleton<IPanelChangeTracker, App.RENBELIXServer.StubbedPanelChangeTracker>();
             services.AddMultiTenantDatabase();
 
             services.AddSingleton<ICredentialConverter, EngageStringConverter>();

@@ -364,6 +364,8 @@ public enum CardType
     Dormakaba,
     [Description("Tyco")]
     Tyco,
+    [Description("Valnebex 42 Bit")]
+    Valnebex,
 }
 
 public enum CredentialType
