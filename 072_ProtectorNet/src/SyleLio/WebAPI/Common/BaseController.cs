@@ -17,6 +17,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Common.DTOs;
 
 namespace ProtectorNet.WebAPI.Common;
