@@ -34,7 +34,6 @@ using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebServices;
 using Convert = System.Convert;
 using DbCustomer = ProtectorNet.Db.Customer;
-using ProtectorNet.WebAPI.Documentation.Attributes;
 
 namespace ProtectorNet.App.Deployed.Controllers
 {
@@ -89,7 +88,8 @@ namespace ProtectorNet.App.Deployed.Controllers
             ISettingsManager settingsManager,
             LocalizationOptions localizationOptions,
             ObsidianHTTPClient httpService,
-            IFileStorage fileStorage) : base(multiTenantConfigurationManager, dbLocator, linkingManager, adminActivityFactory, privilegeCache)
+            IFileStorage fileStorage,
+            SoftwareVersionTracker softwareVersionTracker) : base(multiTenantConfigurationManager, dbLocator, linkingManager, adminActivityFactory, privilegeCache)
         {
             _licenseManager = licenseManager;
             _ruleManager = ruleManager;
@@ -110,6 +110,7 @@ namespace ProtectorNet.App.Deployed.Controllers
             _localizationOptions = localizationOptions;
             _httpService = httpService;
             _fileStorage = fileStorage;
+            _softwareVersionTracker = softwareVersionTracker;
         }
 
         #region Gets
@@ -603,7 +604,7 @@ namespace ProtectorNet.App.Deployed.Controllers
                 var aces = await _ruleMetadataManager.GetRules(tenant.Id);
                 if (!aces.Any())
                 {
-                    _ruleMetadataManager.AddRule(tenant.Id, new UserImageMetadataRule(_fileStorage, tenant.Id, "-1"));
+                    _ruleMetadataManager.AddRule(tenant.Id, new UserImageMetadataRule(_pathLocator, tenant.Id, "-1"));
                     _ruleMetadataManager.AddRule(tenant.Id, new AcknowledgeMetadataRule(tenant.Id, "-2"));
                 }
                 await _ruleLoader.LoadRules(tenant.Id, _ruleManager);

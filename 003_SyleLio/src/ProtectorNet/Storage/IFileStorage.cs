@@ -1,0 +1,23 @@
+/*
+ * Where uploaded files (profile pictures, maps) are kept: on the local disk or in cloud storage,
+ * one folder per tenant and upload type. The session overloads take the tenant from the session.
+ */
+using System;
+using System.Threading.Tasks;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Config.Abstract;
+
+namespace ProtectorNet.Storage
+{
+    public interface IFileStorage
+    {
+        Task DeleteFileAsync(string filePath, IAdminSession session, UploadType uploadType, string id);
+        Task DeleteFileAsync(string filePath, Guid tenantId, UploadType uploadType, string id);
+        Task<string?> GetFilePathAsync(IAdminSession session, string id, UploadType uploadType, string filePath);
+        Task<string?> GetFilePathAsync(Guid tenantId, string id, UploadType uploadType, string filePath);
+        Task<string?> SaveFileAsync(byte[] imageBytes, IAdminSession session, string id, UploadType uploadType, string filePath);
+        Task<string?> SaveFileAsync(byte[] imageBytes, Guid tenantId, string id, UploadType uploadType, string filePath);
+        Task<string?> SaveFileAsync(byte[] file, IAdminSession session, string id, UploadType uploadType);
+        Task<long?> GetProfilePictureTicksAsync(Guid tenantId, string userId, string fileName);
+    }
+}
