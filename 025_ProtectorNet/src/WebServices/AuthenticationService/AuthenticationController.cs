@@ -27,7 +27,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Auth.Abstract.Config;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
-using ProtectorNet.ConnectionManager.Background;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Database;
 using ProtectorNet.Database.SQL;
@@ -36,15 +35,12 @@ using ProtectorNet.Db;
 using ProtectorNet.DbSizeNotifier;
 using ProtectorNet.EmailConfig;
 using ProtectorNet.EntraID;
-using ProtectorNet.HardwareConfigurationManager;
 using ProtectorNet.Lang;
 using ProtectorNet.Licensing;
 using ProtectorNet.Licensing.Cameras;
-using ProtectorNet.Linking.Core;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.Locksets;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.NCE.Expressions;
 using ProtectorNet.Obsidian;
 using ProtectorNet.Security;
 using ProtectorNet.Utilities;
@@ -52,7 +48,6 @@ using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Controllers.AdministratorService;
-using ProtectorNet.WebServices.Controllers.HardwareConfigurationService;
 
 namespace ProtectorNet.WebServices.AuthenticationService
 {
