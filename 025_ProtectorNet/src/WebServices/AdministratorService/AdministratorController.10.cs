@@ -12,34 +12,23 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.FeatureManagement;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using ProtectorNet.Attributes;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Auth.Abstract.Config;
-using ProtectorNet.Auth.WebApi;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.EmailConfig;
 using ProtectorNet.Email;
-using ProtectorNet.Email.Exceptions;
 using ProtectorNet.Lang;
 using ProtectorNet.RealTime;
 using ProtectorNet.NCE;
-using ProtectorNet.NCE.Exceptions;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebServices.Controllers;
-using ProtectorNet.Z;
 using Microsoft.AspNetCore.Http.Extensions;
 using ProtectorNet.Lockset.Schlage.Common;
-using ProtectorNet.Lockset.Common;
-using ProtectorNet.Lockset.Common.Exceptions;
 using ProtectorNet.Auth;
-using ProtectorNet.Cameras.Abstract.PTZ;
 using ProtectorNet.Licensing.Abstract;
-using ProtectorNet.WebServices.Models.Responses;
-using ProtectorNet.Database.SQL.Abstract;
 
 namespace ProtectorNet.WebServices.AdministratorService
 {

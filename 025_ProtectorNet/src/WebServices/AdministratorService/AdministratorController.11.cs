@@ -33,7 +33,7 @@ namespace ProtectorNet.WebServices.AdministratorService
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
     [ServiceDescription("Administrators Service", "Manage administrators and permissions")]
-    public class AdministratorController : SydeRo
+    public partial class AdministratorController : SydeRo
     {
         [HttpPut("/api/Administrators/TOTP")]
         public async Task<IActionResult> SetupTOTPTFA([FromBody] EnrollTOTPRequest request)

@@ -22,27 +22,20 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using ProtectorNet.ACE.Server;
-using ProtectorNet.Admin.Validation;
 using ProtectorNet.APIKeyHelpers;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
-using ProtectorNet.CustomAttributes.CommonValidators;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Mobile;
-using ProtectorNet.Mobile.API;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.NCE;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.Notifications.MessageGenerator;
-using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.TaskManager;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Tokens;
-using ProtectorNet.WebAPI.Utilities;
 using ProtectorNet.WebServices.UsersService;
 using ProtectorNet.ACE;
 using ProtectorNet.DateHelpers;
@@ -84,7 +77,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                     result = await db.Administrators
                         .Include(e => e.Credentials)
                         .BindCustomer(session.CustomerId)
-                        .FilterGlobalByPermission(session, Permissions.Administrators)
+                        .FilterGlobalByPermission(session, Permissions.Edit_Administrators)
                         .FilterSoftDeleted()
                         .FirstOrDefaultAsync(e => e.Id == id);
                 }

@@ -15,29 +15,21 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using MigraDoc.DocumentObjectModel;
 using Newtonsoft.Json;
-using ProtectorNet.ACE.Abstract;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
-using ProtectorNet.Auth.Exceptions;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
-using ProtectorNet.Email.Templates.AdministratorCreation;
-using ProtectorNet.FeatureManager;
 using ProtectorNet.Lang;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.Obsidian;
-using ProtectorNet.Obsidian.Actions;
 using ProtectorNet.Security;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.DTOs.Filters;
 using ProtectorNet.WebAPI.UserControllers.UserPushService;
-using ProtectorNet.WebAPI.UserControllers.UserPushService.Actions;
-using ProtectorNet.WebAPI.UserControllers.UserService.Actions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -46,7 +38,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using CommonActors = ProtectorNet.CommonActors;
-using PanelTypes = ProtectorNet.StatusManager.PanelTypes;
 
 namespace ProtectorNet.WebServices.AdministratorService
 {

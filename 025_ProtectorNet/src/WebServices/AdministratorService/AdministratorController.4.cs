@@ -30,21 +30,14 @@ using Fido2NetLib;
 using Fido2NetLib.Objects;
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.SignalR;
-using ProtectorNet.AdminActivity.Abstract;
 using ProtectorNet.Auth.Abstract.Config;
-using ProtectorNet.Auth.Abstract.Requests;
-using ProtectorNet.Auth.Abstract.Response;
-using ProtectorNet.Authenticator.Abstract;
 using ProtectorNet.Database;
 using ProtectorNet.EmailConfig;
 using ProtectorNet.Health.Abstract;
-using ProtectorNet.Health.Abstract.RemoteWrappers;
 using ProtectorNet.Licensing.Abstract;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.RealTime.Abstract;
-using ProtectorNet.WebAPI.Common.Mvc;
 
 namespace ProtectorNet.WebServices.AdministratorService
 {

@@ -18,10 +18,8 @@ using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.NCE;
-using ProtectorNet.NCE.Expressions;
 using ProtectorNet.Security;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Documentation.Abstract.Attributes;
 using ProtectorNet.Utilities;
 
 namespace ProtectorNet.WebServices.AdministratorService
@@ -197,7 +195,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             }
 
             await _adminActivityFactory.SaveLinked(context, administrator, ActivityType.Added, Array.Empty<string>());
-            await context.InclusiveAdd(session, _privilegeCache, Permissions.ManageAdministrators, administrator);
+            await context.InclusiveAdd(session, _privilegeCache, Permissions.Add_Administrators, administrator);
 
             return new OkObjectResult(new AddAdministratorResponse
             {

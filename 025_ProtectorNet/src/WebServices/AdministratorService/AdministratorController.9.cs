@@ -5,18 +5,13 @@
  * request's partition scope, the query keeps only admins with a grant relevant to those
  * partitions. The query and the chosen ordering then go to DefaultPagedResponse.
  */
-using Common.Constants.LangEntries;
-using LinqKit.Extensions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using ProtectorNet.AdminActivity.Common;
 using ProtectorNet.Auth;
 using ProtectorNet.Db;
 using ProtectorNet.Email;
-using ProtectorNet.Notifications.MessageGenerator.Common.MessageSessionObjects;
 using ProtectorNet.RealTime;
-using ProtectorNet.RealTime.Common.UniversalObjects;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebServices.AdministratorService;
 using System;
@@ -29,7 +24,7 @@ using System.Transactions;
 namespace ProtectorNet.WebServices.AdministratorService {
     public partial class AdministratorController : SydeRo {
 
-        [RequiresAccessToAnyPartition(Permissions.View_Administrators | Permissions.Add_Administrators | Permissions.AdministratorWrite | Permissions.Delete_Administrators)]
+        [RequiresAccessToAnyPartition(Permissions.View_Administrators | Permissions.Add_Administrators | Permissions.Edit_Administrators | Permissions.Delete_Administrators)]
         [HttpGet("/api/Administrators")]
         public async Task<ActionResult<GenericPagedResponse<Administrator>>> QueryAdministrators([FromQuery] QueryAdministrators request)
         {
@@ -45,7 +40,7 @@ namespace ProtectorNet.WebServices.AdministratorService {
                     .BindCustomer(adminSession.CustomerId)
                     .FilterGlobalByPermission(
                         session: adminSession,
-                        permission: Permissions.View_Administrators | Permissions.Add_Administrators | Permissions.AdministratorWrite | Permissions.Delete_Administrators
+                        permission: Permissions.View_Administrators | Permissions.Add_Administrators | Permissions.Edit_Administrators | Permissions.Delete_Administrators
                     )
                     .FilterSoftDeleted()
                     .OptionalFilter(request.Filter);

@@ -15,13 +15,11 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using ProtectorNet.Db;
-using static ProtectorNet.WebAPI.Controllers.Helper;
 using System;
 using ProtectorNet.CommonActors;
 using Microsoft.AspNetCore.SignalR;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Handlers;
 
 namespace ProtectorNet.WebServices.AdministratorService
 {

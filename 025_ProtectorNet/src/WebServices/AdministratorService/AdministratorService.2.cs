@@ -2,12 +2,9 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Auth.Abstract.Config;
 using ProtectorNet.CacheTools;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Cryptography;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Abstract.DTOs;
 using ProtectorNet.Lang;
 using ProtectorNet.Notifications;
-using ProtectorNet.Notifications.Messages;
 using ProtectorNet.WebServices;
 using System.ComponentModel.DataAnnotations;
 

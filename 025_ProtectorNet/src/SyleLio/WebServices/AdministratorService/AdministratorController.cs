@@ -31,7 +31,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 {
     [Microsoft.AspNetCore.Authorization.Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
     [ServiceDescription("Administrators Service", "Manage administrators and permissions")]
-    public class AdministratorController : SydeRo
+    public partial class AdministratorController : SydeRo
     {
         [HttpGet("/api/Administrators/ByPrivilege/{permission}")]
         [HttpGet("/api/Administrators/ByPrivilege/{permission}/{excludeSelf}")]
