@@ -554,7 +554,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 if (expiry > DateTime.UtcNow)
                 {
                     // trigger account locked if the user tried to login
-                    await _linkingManager.TriggerLogin(tenant.Id, admin, LoginTriggers.AccountLocked);
+                    await _linkingManager.TriggerLogin(tenant.Id, admin, LoginTriggers.Lockout);
                     throw new InvalidOperationException($"Account locked for {Math.Ceiling((expiry - DateTime.UtcNow).TotalMinutes)} minutes due to too many failed password attempts");
                 }   
             }
@@ -689,7 +689,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 admin.LastLoginAttempt = DateTime.UtcNow;
 
                 // trigger a login failure notification if enabled
-                await _linkingManager.TriggerLogin(tenant.Id, admin, LoginTriggers.LoginFailure);
+                await _linkingManager.TriggerLogin(tenant.Id, admin, LoginTriggers.Failure);
                 _adminActivityFactory.Create(db, admin, ActivityType.LoginFailed);
                 await db.SaveChangesAsync();
                 return new UnauthorizedObjectResult(new LoginFailedResponse()); // do not advertise if username or password is wrong
@@ -726,7 +726,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 }
             }
 
-            await _linkingManager.TriggerLogin(tenant.Id, admin, LoginTriggers.LoginSuccess);
+            await _linkingManager.TriggerLogin(tenant.Id, admin, LoginTriggers.Success);
             await db.SaveChangesAsync();
             return new OkObjectResult(new LoginSuccessResponse(admin.EmailAddress));
         }
