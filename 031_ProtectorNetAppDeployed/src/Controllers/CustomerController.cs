@@ -368,7 +368,7 @@ namespace ProtectorNet.App.Deployed.Controllers
                 TenantConfig tenant = await GetTenant();
 
                 ActionResult validationResult = null;
-                if (!ValidateModelState(ref validationResult))
+                if (!ValidateModelState(out validationResult))
                     return validationResult;
 
                 MigrationMode status = await _databaseMigrator.GetDatabaseStatus(tenant.Id);
