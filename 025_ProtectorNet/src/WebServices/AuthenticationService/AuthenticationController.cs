@@ -27,7 +27,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Auth.Abstract.Config;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
-using ProtectorNet.ConnectionManager.Background;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Database;
 using ProtectorNet.Database.SQL;
@@ -36,15 +35,12 @@ using ProtectorNet.Db;
 using ProtectorNet.DbSizeNotifier;
 using ProtectorNet.EmailConfig;
 using ProtectorNet.EntraID;
-using ProtectorNet.HardwareConfigurationManager;
 using ProtectorNet.Lang;
 using ProtectorNet.Licensing;
 using ProtectorNet.Licensing.Cameras;
-using ProtectorNet.Linking.Core;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.Locksets;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.NCE.Expressions;
 using ProtectorNet.Obsidian;
 using ProtectorNet.Security;
 using ProtectorNet.Utilities;
@@ -52,7 +48,6 @@ using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Controllers.AdministratorService;
-using ProtectorNet.WebServices.Controllers.HardwareConfigurationService;
 
 namespace ProtectorNet.WebServices.AuthenticationService
 {
@@ -559,7 +554,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 if (expiry > DateTime.UtcNow)
                 {
                     // trigger account locked if the user tried to login
-                    await _linkingManager.TriggerLogin(tenant.Id, admin, LoginTriggers.AccountLocked);
+                    await _linkingManager.TriggerLogin(tenant.Id, admin, LoginTriggers.Lockout);
                     throw new InvalidOperationException($"Account locked for {Math.Ceiling((expiry - DateTime.UtcNow).TotalMinutes)} minutes due to too many failed password attempts");
                 }   
             }
@@ -694,7 +689,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 admin.LastLoginAttempt = DateTime.UtcNow;
 
                 // trigger a login failure notification if enabled
-                await _linkingManager.TriggerLogin(tenant.Id, admin, LoginTriggers.LoginFailure);
+                await _linkingManager.TriggerLogin(tenant.Id, admin, LoginTriggers.Failure);
                 _adminActivityFactory.Create(db, admin, ActivityType.LoginFailed);
                 await db.SaveChangesAsync();
                 return new UnauthorizedObjectResult(new LoginFailedResponse()); // do not advertise if username or password is wrong
@@ -731,7 +726,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 }
             }
 
-            await _linkingManager.TriggerLogin(tenant.Id, admin, LoginTriggers.LoginSuccess);
+            await _linkingManager.TriggerLogin(tenant.Id, admin, LoginTriggers.Success);
             await db.SaveChangesAsync();
             return new OkObjectResult(new LoginSuccessResponse(admin.EmailAddress));
         }
