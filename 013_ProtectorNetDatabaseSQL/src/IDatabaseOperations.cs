@@ -107,11 +107,12 @@ namespace ProtectorNet.Database.SQL
         /// </summary>
         Task<DateTime?> QueryLastDatabaseBackup(IDbConnection connection, string dbName);
         /// <summary>
-        /// This overload takes separate in and out reader sets. The overload below takes one
-        /// combined reader set. Both take allowOvernight and return the same entry type.
+        /// This overload takes separate in and out reader sets and keeps the rows of the given
+        /// users. The overload below takes the in and out reader sets alone, as the time tracking
+        /// report calls it. Both take allowOvernight and return the same entry type.
         /// </summary>
         Task<IEnumerable<UserTimeTrackingSqlEntry>> UserTimeTracking(IDbConnection connection, DateTime startTime, DateTime endTime, IEnumerable<int> inReaderIds, IEnumerable<int> outReaderIds, IEnumerable<int> userIds, bool allowOvernight );
-        Task<IEnumerable<UserTimeTrackingSqlEntry>> UserTimeTracking(IDbConnection connection, DateTime startTime, DateTime endTime, IEnumerable<int> readerIds, IEnumerable<int> userIds, bool allowOvernight );
+        Task<IEnumerable<UserTimeTrackingSqlEntry>> UserTimeTracking(IDbConnection connection, DateTime startTime, DateTime endTime, IEnumerable<int> inReaderIds, IEnumerable<int> outReaderIds, bool allowOvernight );
         Task<int> QueryNotificationCount(IDbConnection connection);
         Task<int> QueryAdminLogCount(IDbConnection connection);
 

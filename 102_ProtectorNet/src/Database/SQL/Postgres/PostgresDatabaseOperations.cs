@@ -77,12 +77,11 @@ namespace ProtectorNet.Database.SQL.Postgres
 		{
 			var deleteUsersSQL = SQL.deleteusersbyldapid;
 			// Users are deleted first, then their cards, using the same date and the same quoted
-			// id list. string.Format renders deleteDate with the current culture's default date
-			// format.
-			await connection.ExecuteAsync(string.Format(deleteUsersSQL, deleteDate, string.Join(",", ldapIds.Select(a => "'" + a.ToString() + "'"))));
+			// id list.
+			await connection.ExecuteAsync(string.Format(deleteUsersSQL, deleteDate, string.Join(",", ldapIds.Select(a => "'" + a.ToString() + "'"))), new { deletedate = deleteDate });
 
 			var deleteCardsSQL = SQL.deletecardsbyldapid;
-			await connection.ExecuteAsync(string.Format(deleteCardsSQL, deleteDate, string.Join(",", ldapIds.Select(a => "'" + a.ToString() + "'"))));
+			await connection.ExecuteAsync(string.Format(deleteCardsSQL, deleteDate, string.Join(",", ldapIds.Select(a => "'" + a.ToString() + "'"))), new { deletedate = deleteDate });
 		}
 
 		public async Task DeleteUserFromPartition(IDbConnection connection, int userId, int partitionId)
@@ -138,7 +137,7 @@ namespace ProtectorNet.Database.SQL.Postgres
 				// RandomNumberGenerator.GetInt32 excludes its upper bound, so maxVal itself is
 				// never returned. When minVal is not below maxVal, every attempt tries minVal.
 				var pin = minVal < maxVal ? RandomNumberGenerator.GetInt32(minVal, maxVal) : minVal;
-				var inUse = await connection.QueryFirstOrDefaultAsync<int>(SQL.qfindunusedpin + pin.ToString());
+				var inUse = await connection.QueryFirstOrDefaultAsync<int>(SQL.qfindunusedpin, new { pin });
 				if (inUse == 0)
 					return pin;
 			}
@@ -222,15 +221,13 @@ namespace ProtectorNet.Database.SQL.Postgres
 
 		public async Task<IEnumerable<AdministratorPushSubscription>> QueryPushSubscriptionsByAdministrator(IDbConnection connection, int partitionId, int adminId)
 		{
-			var sql = SQL.querypushsubscriptions;
+			var sql = SQL.querypushsubscriptionsbyadministrator;
 			return await connection.QueryAsync<AdministratorPushSubscription>(sql, new { adminid = adminId, partitionid = partitionId });
 		}
 
 		public async Task<IEnumerable<AdministratorPushSubscription>> QueryPushSubscriptions(IDbConnection connection, int partitionId)
 		{
 			var sql = SQL.querypushsubscriptions;
-			// Uses the same statement as QueryPushSubscriptionsByAdministrator but supplies no
-			// adminid value.
 			return await connection.QueryAsync<AdministratorPushSubscription>(sql, new { partitionid = partitionId });
 		}
 
@@ -1085,8 +1082,8 @@ namespace ProtectorNet.Database.SQL.Postgres
 
 		public async Task<IEnumerable<long>> QueryNotificationsByCutoff(IDbConnection connection, long count)
 		{
-			var sql = SQL.querynotificationsbyexpireson;
-			return await connection.QueryAsync<long>(string.Format(sql, count));
+			var sql = SQL.querynotificationbatchbyage;
+			return await connection.QueryAsync<long>(sql, new { count });
 		}
 
 		public async Task PurgeAdminActivityByAge(IDbConnection connection, DateTime cutoffDate)
