@@ -100,5 +100,38 @@ namespace Backend.Tests.Database
 
             Assert.Equal("Northwind", found.Name);
         });
+
+        [Fact]
+        public Task GivingAGroupAReaderOfAnotherGroupOfItsUsersIsAConflict() => WithDatabaseAsync(async name =>
+        {
+            using var sp = Start(name);
+            await sp.GetRequiredService<IDatabaseMigrator>().PerformMigration(Guid.Empty);
+            using var db = await sp.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
+            var customer = new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" };
+            var partition = new Partition { Name = "Main", Customer = customer };
+            var site = new Site("HQ", "", "UTC") { Customer = customer, Partition = partition };
+            var panel = new DoorPanel { Name = "Lobby", PanelMacAddress = "001122334455", PanelModel = "PRS-Door-Master", Customer = customer, Partition = partition, Site = site };
+            var reader = new Reader { Name = "Front", IndexOnPanel = 0, ParentPanel = panel, Customer = customer };
+            var hours = new UserTimeZone("Office hours") { Partition = partition };
+            var holidays = new HolidayUserGroup(0, "Holidays") { Partition = partition };
+            var level = new SecurityLevel { Name = "Normal", Customer = customer };
+            db!.AddRange(customer, partition, site, panel, reader, hours, holidays, level);
+            await db.SaveChangesAsync();
+            var user = new User { FirstName = "Ann", LastName = "Lee", Customer = customer, SecurityLevel = level };
+            var staff = new AccessPrivilegeGroup { Name = "Staff", Partition = partition, HolidayTimeZoneGroupId = holidays.Id };
+            var visitors = new AccessPrivilegeGroup { Name = "Visitors", Partition = partition, HolidayTimeZoneGroupId = holidays.Id };
+            db.AddRange(user, staff, visitors);
+            await db.SaveChangesAsync();
+            db.Add(new APGReaderAssignment { AccessPrivilegeGroup = staff, Reader = reader, UserTimeZone = hours });
+            db.Add(new AccessPrivilegeGroupUsers { AccessPrivilegeGroup = staff, User = user });
+            db.Add(new AccessPrivilegeGroupUsers { AccessPrivilegeGroup = visitors, User = user });
+            await db.SaveChangesAsync();
+            var operations = sp.GetRequiredService<IDatabaseOperations>();
+
+            var conflicts = await operations.QueryReaderToAPGValidityCheck(db.Database.GetDbConnection(), reader.Id, visitors.Id);
+
+            Assert.Equal("Staff", Assert.Single(conflicts).Name);
+            Assert.Empty(await operations.QueryReaderToAPGValidityCheck(db.Database.GetDbConnection(), reader.Id, staff.Id));
+        });
     }
 }

@@ -1198,10 +1198,38 @@ namespace ProtectorNet.Database.SQL.Postgres
 			return 0;
 		}
 
-		public Task<IEnumerable<TempUserEntry>> QueryTempUser(IDbConnection connection, int userId, DateTime? startTime = null, DateTime? endTime = null)
-			=> connection.QueryAsync<TempUserEntry>(SQL.dtgetuserconfig, new { userid = userId, starttime = startTime, endtime = endTime });
+		/// <summary>
+		/// One row per card and panel: the user's record as the panel's user table holds it, with
+		/// the time zone and holiday group indexes (numbered within the partition, as the byte
+		/// tables number them) of each reader slot 1-8 and floor slot 1-64 the card's groups reach.
+		/// </summary>
+		private static string TempUserSql(string filter)
+		{
+			const string numbered = "(SELECT t.\"Id\", row_number() OVER (PARTITION BY t.\"PartitionId\" ORDER BY t.\"Id\")::int AS idx FROM \"{0}\" t WHERE t.\"DeletedOn\" IS NULL)";
+			var slots = new List<string>();
+			for (var n = 1; n <= 8; n++)
+				slots.Add($"min(tz.idx) FILTER (WHERE x.kind = 0 AND x.slot = {n - 1}) AS \"TimeZoneReader{n}\", min(hg.idx) FILTER (WHERE x.kind = 0 AND x.slot = {n - 1}) AS \"UserHolidayGroupReader{n}\", min(g.\"StartedOn\") FILTER (WHERE x.kind = 0 AND x.slot = {n - 1}) AS \"Reader{n}StartedOn\", max(g.\"ExpiresOn\") FILTER (WHERE x.kind = 0 AND x.slot = {n - 1}) AS \"Reader{n}ExpiresOn\"");
+			for (var n = 1; n <= 64; n++)
+				slots.Add($"min(tz.idx) FILTER (WHERE x.kind = 1 AND x.slot = {n}) AS \"TimeZoneFloor{n}\", min(hg.idx) FILTER (WHERE x.kind = 1 AND x.slot = {n}) AS \"UserHolidayGroupFloor{n}\"");
+			return "SELECT p.\"Id\" AS \"PanelId\", p.\"PanelModel\", s.\"TimeZone\" AS \"SiteTimeZone\", (c.\"CardNumber\"::bigint & 4294967295) AS \"UnsignedCardNumber\", c.\"SiteCode\", c.\"PinNumber\" AS \"UserPinNumber\", coalesce(sl.\"Level\", 0) AS \"SecurityLevel\", u.\"IsMaster\", u.\"IsSupervisor\", u.\"IsSecurity\", u.\"FirstCardInEnabled\", u.\"HandicapOpener\", u.\"CanTripleSwipe\", u.\"CanDisengageEmergencyAlarm\", coalesce(@starttime, u.\"StartedOn\") AS \"StartedOn\", coalesce(@endtime, u.\"ExpiresOn\") AS \"ExpiresOn\", "
+				+ string.Join(", ", slots)
+				+ " FROM (SELECT 0 AS kind, r.\"ParentPanelId\" AS panel, r.\"IndexOnPanel\" AS slot, a.\"AccessPrivilegeGroupId\" AS apg, a.\"UserTimeZoneId\" AS tzid FROM \"APGReaderAssignments\" a JOIN \"Readers\" r ON r.\"Id\" = a.\"ReaderId\" AND r.\"DeletedOn\" IS NULL"
+				+ " UNION ALL SELECT 1, e.\"ParentPanelId\", (f.\"ExpanderIndex\" - 1) * 8 + f.\"RelayIndex\", a.\"AccessPrivilegeGroupId\", a.\"UserTimeZoneId\" FROM \"APGFloorAssignments\" a JOIN \"Floors\" f ON f.\"Id\" = a.\"FloorId\" AND f.\"DeletedOn\" IS NULL JOIN \"Elevators\" e ON e.\"Id\" = f.\"ParentlId\" AND e.\"DeletedOn\" IS NULL) x"
+				+ " JOIN \"HardwarePanels\" p ON p.\"Id\" = x.panel AND p.\"DeletedOn\" IS NULL JOIN \"Sites\" s ON s.\"Id\" = p.\"SiteId\""
+				+ " JOIN \"AccessPrivilegeGroups\" g ON g.\"Id\" = x.apg AND g.\"DeletedOn\" IS NULL AND NOT g.\"Disabled\" JOIN \"AccessPrivilegeGroupUsers\" gu ON gu.\"AccessPrivilegeGroup_Id\" = g.\"Id\""
+				+ " JOIN \"Users\" u ON u.\"Id\" = gu.\"User_Id\" AND u.\"DeletedOn\" IS NULL AND NOT u.\"Disabled\" JOIN \"Cards\" c ON c.\"UserId\" = u.\"Id\" AND c.\"DeletedOn\" IS NULL AND NOT c.\"Disabled\""
+				+ " LEFT JOIN " + string.Format(numbered, "UserTimeZones") + " tz ON tz.\"Id\" = x.tzid LEFT JOIN " + string.Format(numbered, "HolidayUserGroups") + " hg ON hg.\"Id\" = g.\"HolidayTimeZoneGroupId\" LEFT JOIN \"SecurityLevels\" sl ON sl.\"Id\" = u.\"SecurityLevelId\""
+				+ " WHERE " + filter
+				+ " GROUP BY p.\"Id\", p.\"PanelModel\", s.\"TimeZone\", u.\"Id\", c.\"Id\", c.\"CardNumber\", c.\"SiteCode\", c.\"PinNumber\", sl.\"Level\" ORDER BY p.\"Id\", c.\"SiteCode\", c.\"CardNumber\"";
+		}
 
+		public Task<IEnumerable<TempUserEntry>> QueryTempUser(IDbConnection connection, int userId, DateTime? startTime = null, DateTime? endTime = null)
+			=> connection.QueryAsync<TempUserEntry>(TempUserSql("u.\"Id\" = @userid"), new { userid = userId, starttime = startTime, endtime = endTime });
+
+		/// <summary>
+		/// The cards of the panel whose PIN another card of the same customer also holds.
+		/// </summary>
 		public Task<IEnumerable<TempUserEntry>> QueryDuplicatePINUsers(IDbConnection connection, int panelId)
-			=> connection.QueryAsync<TempUserEntry>(SQL.dtgetuserconfig, new { panelid = panelId, duplicatepins = true });
+			=> connection.QueryAsync<TempUserEntry>(TempUserSql("p.\"Id\" = @panelid AND EXISTS (SELECT 1 FROM \"Cards\" o WHERE o.\"Id\" <> c.\"Id\" AND o.\"DeletedOn\" IS NULL AND o.\"CustomerId\" = c.\"CustomerId\" AND o.\"PinNumber\" = c.\"PinNumber\")"), new { panelid = panelId, starttime = (DateTime?)null, endtime = (DateTime?)null });
 }
 }
