@@ -555,6 +555,16 @@ namespace ProtectorNet.Db
         {
             base.OnModelCreating(modelBuilder);
 
+            // SQL Server has no hstore: there the intercom and apartment settings are stored as JSON text.
+            if (!Database.IsNpgsql())
+            {
+                var config = new Microsoft.EntityFrameworkCore.Storage.ValueConversion.ValueConverter<Dictionary<string, string>, string>(
+                    v => System.Text.Json.JsonSerializer.Serialize(v, (System.Text.Json.JsonSerializerOptions)null),
+                    v => System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(v, (System.Text.Json.JsonSerializerOptions)null));
+                modelBuilder.Entity<Intercoms.Intercom>().Property(e => e.Config).HasConversion(config);
+                modelBuilder.Entity<Intercoms.Apartment>().Property(e => e.Config).HasConversion(config);
+            }
+
             foreach (var relationship in modelBuilder.Model.GetEntityTypes().SelectMany(e => e.GetForeignKeys()))
                 relationship.DeleteBehavior = DeleteBehavior.Restrict;
 

@@ -8,7 +8,6 @@ using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.Extensions;
 using System;
 using System.Data;
 using System.Threading.Tasks;
