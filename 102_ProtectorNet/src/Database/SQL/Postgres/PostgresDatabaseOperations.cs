@@ -77,12 +77,11 @@ namespace ProtectorNet.Database.SQL.Postgres
 		{
 			var deleteUsersSQL = SQL.deleteusersbyldapid;
 			// Users are deleted first, then their cards, using the same date and the same quoted
-			// id list. string.Format renders deleteDate with the current culture's default date
-			// format.
-			await connection.ExecuteAsync(string.Format(deleteUsersSQL, deleteDate, string.Join(",", ldapIds.Select(a => "'" + a.ToString() + "'"))));
+			// id list.
+			await connection.ExecuteAsync(string.Format(deleteUsersSQL, deleteDate, string.Join(",", ldapIds.Select(a => "'" + a.ToString() + "'"))), new { deletedate = deleteDate });
 
 			var deleteCardsSQL = SQL.deletecardsbyldapid;
-			await connection.ExecuteAsync(string.Format(deleteCardsSQL, deleteDate, string.Join(",", ldapIds.Select(a => "'" + a.ToString() + "'"))));
+			await connection.ExecuteAsync(string.Format(deleteCardsSQL, deleteDate, string.Join(",", ldapIds.Select(a => "'" + a.ToString() + "'"))), new { deletedate = deleteDate });
 		}
 
 		public async Task DeleteUserFromPartition(IDbConnection connection, int userId, int partitionId)
@@ -138,7 +137,7 @@ namespace ProtectorNet.Database.SQL.Postgres
 				// RandomNumberGenerator.GetInt32 excludes its upper bound, so maxVal itself is
 				// never returned. When minVal is not below maxVal, every attempt tries minVal.
 				var pin = minVal < maxVal ? RandomNumberGenerator.GetInt32(minVal, maxVal) : minVal;
-				var inUse = await connection.QueryFirstOrDefaultAsync<int>(SQL.qfindunusedpin + pin.ToString());
+				var inUse = await connection.QueryFirstOrDefaultAsync<int>(SQL.qfindunusedpin, new { pin });
 				if (inUse == 0)
 					return pin;
 			}
@@ -222,15 +221,13 @@ namespace ProtectorNet.Database.SQL.Postgres
 
 		public async Task<IEnumerable<AdministratorPushSubscription>> QueryPushSubscriptionsByAdministrator(IDbConnection connection, int partitionId, int adminId)
 		{
-			var sql = SQL.querypushsubscriptions;
+			var sql = SQL.querypushsubscriptionsbyadministrator;
 			return await connection.QueryAsync<AdministratorPushSubscription>(sql, new { adminid = adminId, partitionid = partitionId });
 		}
 
 		public async Task<IEnumerable<AdministratorPushSubscription>> QueryPushSubscriptions(IDbConnection connection, int partitionId)
 		{
 			var sql = SQL.querypushsubscriptions;
-			// Uses the same statement as QueryPushSubscriptionsByAdministrator but supplies no
-			// adminid value.
 			return await connection.QueryAsync<AdministratorPushSubscription>(sql, new { partitionid = partitionId });
 		}
 
@@ -1085,8 +1082,8 @@ namespace ProtectorNet.Database.SQL.Postgres
 
 		public async Task<IEnumerable<long>> QueryNotificationsByCutoff(IDbConnection connection, long count)
 		{
-			var sql = SQL.querynotificationsbyexpireson;
-			return await connection.QueryAsync<long>(string.Format(sql, count));
+			var sql = SQL.querynotificationbatchbyage;
+			return await connection.QueryAsync<long>(sql, new { count });
 		}
 
 		public async Task PurgeAdminActivityByAge(IDbConnection connection, DateTime cutoffDate)
@@ -1201,10 +1198,38 @@ namespace ProtectorNet.Database.SQL.Postgres
 			return 0;
 		}
 
-		public Task<IEnumerable<TempUserEntry>> QueryTempUser(IDbConnection connection, int userId, DateTime? startTime = null, DateTime? endTime = null)
-			=> connection.QueryAsync<TempUserEntry>(SQL.dtgetuserconfig, new { userid = userId, starttime = startTime, endtime = endTime });
+		/// <summary>
+		/// One row per card and panel: the user's record as the panel's user table holds it, with
+		/// the time zone and holiday group indexes (numbered within the partition, as the byte
+		/// tables number them) of each reader slot 1-8 and floor slot 1-64 the card's groups reach.
+		/// </summary>
+		private static string TempUserSql(string filter)
+		{
+			const string numbered = "(SELECT t.\"Id\", row_number() OVER (PARTITION BY t.\"PartitionId\" ORDER BY t.\"Id\")::int AS idx FROM \"{0}\" t WHERE t.\"DeletedOn\" IS NULL)";
+			var slots = new List<string>();
+			for (var n = 1; n <= 8; n++)
+				slots.Add($"min(tz.idx) FILTER (WHERE x.kind = 0 AND x.slot = {n - 1}) AS \"TimeZoneReader{n}\", min(hg.idx) FILTER (WHERE x.kind = 0 AND x.slot = {n - 1}) AS \"UserHolidayGroupReader{n}\", min(g.\"StartedOn\") FILTER (WHERE x.kind = 0 AND x.slot = {n - 1}) AS \"Reader{n}StartedOn\", max(g.\"ExpiresOn\") FILTER (WHERE x.kind = 0 AND x.slot = {n - 1}) AS \"Reader{n}ExpiresOn\"");
+			for (var n = 1; n <= 64; n++)
+				slots.Add($"min(tz.idx) FILTER (WHERE x.kind = 1 AND x.slot = {n}) AS \"TimeZoneFloor{n}\", min(hg.idx) FILTER (WHERE x.kind = 1 AND x.slot = {n}) AS \"UserHolidayGroupFloor{n}\"");
+			return "SELECT p.\"Id\" AS \"PanelId\", p.\"PanelModel\", s.\"TimeZone\" AS \"SiteTimeZone\", (c.\"CardNumber\"::bigint & 4294967295) AS \"UnsignedCardNumber\", c.\"SiteCode\", c.\"PinNumber\" AS \"UserPinNumber\", coalesce(sl.\"Level\", 0) AS \"SecurityLevel\", u.\"IsMaster\", u.\"IsSupervisor\", u.\"IsSecurity\", u.\"FirstCardInEnabled\", u.\"HandicapOpener\", u.\"CanTripleSwipe\", u.\"CanDisengageEmergencyAlarm\", coalesce(@starttime, u.\"StartedOn\") AS \"StartedOn\", coalesce(@endtime, u.\"ExpiresOn\") AS \"ExpiresOn\", "
+				+ string.Join(", ", slots)
+				+ " FROM (SELECT 0 AS kind, r.\"ParentPanelId\" AS panel, r.\"IndexOnPanel\" AS slot, a.\"AccessPrivilegeGroupId\" AS apg, a.\"UserTimeZoneId\" AS tzid FROM \"APGReaderAssignments\" a JOIN \"Readers\" r ON r.\"Id\" = a.\"ReaderId\" AND r.\"DeletedOn\" IS NULL"
+				+ " UNION ALL SELECT 1, e.\"ParentPanelId\", (f.\"ExpanderIndex\" - 1) * 8 + f.\"RelayIndex\", a.\"AccessPrivilegeGroupId\", a.\"UserTimeZoneId\" FROM \"APGFloorAssignments\" a JOIN \"Floors\" f ON f.\"Id\" = a.\"FloorId\" AND f.\"DeletedOn\" IS NULL JOIN \"Elevators\" e ON e.\"Id\" = f.\"ParentlId\" AND e.\"DeletedOn\" IS NULL) x"
+				+ " JOIN \"HardwarePanels\" p ON p.\"Id\" = x.panel AND p.\"DeletedOn\" IS NULL JOIN \"Sites\" s ON s.\"Id\" = p.\"SiteId\""
+				+ " JOIN \"AccessPrivilegeGroups\" g ON g.\"Id\" = x.apg AND g.\"DeletedOn\" IS NULL AND NOT g.\"Disabled\" JOIN \"AccessPrivilegeGroupUsers\" gu ON gu.\"AccessPrivilegeGroup_Id\" = g.\"Id\""
+				+ " JOIN \"Users\" u ON u.\"Id\" = gu.\"User_Id\" AND u.\"DeletedOn\" IS NULL AND NOT u.\"Disabled\" JOIN \"Cards\" c ON c.\"UserId\" = u.\"Id\" AND c.\"DeletedOn\" IS NULL AND NOT c.\"Disabled\""
+				+ " LEFT JOIN " + string.Format(numbered, "UserTimeZones") + " tz ON tz.\"Id\" = x.tzid LEFT JOIN " + string.Format(numbered, "HolidayUserGroups") + " hg ON hg.\"Id\" = g.\"HolidayTimeZoneGroupId\" LEFT JOIN \"SecurityLevels\" sl ON sl.\"Id\" = u.\"SecurityLevelId\""
+				+ " WHERE " + filter
+				+ " GROUP BY p.\"Id\", p.\"PanelModel\", s.\"TimeZone\", u.\"Id\", c.\"Id\", c.\"CardNumber\", c.\"SiteCode\", c.\"PinNumber\", sl.\"Level\" ORDER BY p.\"Id\", c.\"SiteCode\", c.\"CardNumber\"";
+		}
 
+		public Task<IEnumerable<TempUserEntry>> QueryTempUser(IDbConnection connection, int userId, DateTime? startTime = null, DateTime? endTime = null)
+			=> connection.QueryAsync<TempUserEntry>(TempUserSql("u.\"Id\" = @userid"), new { userid = userId, starttime = startTime, endtime = endTime });
+
+		/// <summary>
+		/// The cards of the panel whose PIN another card of the same customer also holds.
+		/// </summary>
 		public Task<IEnumerable<TempUserEntry>> QueryDuplicatePINUsers(IDbConnection connection, int panelId)
-			=> connection.QueryAsync<TempUserEntry>(SQL.dtgetuserconfig, new { panelid = panelId, duplicatepins = true });
+			=> connection.QueryAsync<TempUserEntry>(TempUserSql("p.\"Id\" = @panelid AND EXISTS (SELECT 1 FROM \"Cards\" o WHERE o.\"Id\" <> c.\"Id\" AND o.\"DeletedOn\" IS NULL AND o.\"CustomerId\" = c.\"CustomerId\" AND o.\"PinNumber\" = c.\"PinNumber\")"), new { panelid = panelId, starttime = (DateTime?)null, endtime = (DateTime?)null });
 }
 }
