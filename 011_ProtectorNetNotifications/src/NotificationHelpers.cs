@@ -13,7 +13,6 @@ using ProtectorNet.Db.Intercoms;
 using ProtectorNet.Db.VMS;
 using System;
 using System.Collections.Generic;
-using Z.EntityFramework.Plus;
 using CameraProfile = ProtectorNet.Db.CameraProfile;
 
 namespace ProtectorNet.Notifications

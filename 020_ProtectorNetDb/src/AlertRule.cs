@@ -229,7 +229,7 @@ public class AlertRule : ISoftDeletable, IActor
 /// permission.
 /// </summary>
 [DataContract]
-public class AlertRuleRequirement : NCE.Alerts.IAlertRuleRequirement
+public class AlertRuleRequirement : CommonActors.IAlertRuleRequirement
 {
     [DataMember]
     [Key]

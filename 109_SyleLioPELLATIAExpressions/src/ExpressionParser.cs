@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ProtectorNet.PELLATIA.Expressions.Operands;
+using ProtectorNet.NCE.Expressions.Operands;
 
-namespace ProtectorNet.PELLATIA.Expressions
+namespace ProtectorNet.NCE.Expressions
 {
     /// <summary>
     /// Turns "Key=v1,v2&amp;Key2=v3" into one condition string: values of a key are OR-ed, keys are

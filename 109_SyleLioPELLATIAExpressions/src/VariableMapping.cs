@@ -1,6 +1,6 @@
 using System;
 
-namespace ProtectorNet.PELLATIA.Expressions
+namespace ProtectorNet.NCE.Expressions
 {
     public class VariableMapping 
     {

@@ -16,7 +16,6 @@ namespace ProtectorNet.Notifications.Alerts
         public static IServiceCollection AddAlertProcessor(this IServiceCollection serviceCollection)
         {
             serviceCollection.AddSingleton<IAlertRuleProcessor, PartitionedAlertRuleProcessor>();
-            serviceCollection.AddSingleton<IPostProcessor, AlertPostProcessor>();
             return serviceCollection;
         }
     }

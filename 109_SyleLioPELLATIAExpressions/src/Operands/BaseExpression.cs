@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace ProtectorNet.PELLATIA.Expressions.Operands
+namespace ProtectorNet.NCE.Expressions.Operands
 {
     /// <summary>
     /// Shared holder for one key's mapping and its list of values.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace ProtectorNet.PELLATIA.Expressions.Operands
+namespace ProtectorNet.NCE.Expressions.Operands
 {
     /// <summary>
     /// One condition on a single variable that renders itself as a condition string.

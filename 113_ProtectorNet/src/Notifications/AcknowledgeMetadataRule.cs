@@ -83,5 +83,11 @@ namespace ProtectorNet.Notifications
 			get;
 			set;
 		}
+
+		public Dictionary<string, string> Options
+		{
+			get;
+			set;
+		}
     }
 }

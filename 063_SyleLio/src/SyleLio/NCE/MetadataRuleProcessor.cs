@@ -122,7 +122,7 @@ namespace ProtectorNet.NCE
         private bool DoDayOfWeekCheck(INotificationMetadataRule rule, IProcessableNotification notification)
         {
             // None means no weekday restriction.
-            if (rule.DayOfWeek == DayOfWeekMultiSelection.None)
+            if (rule.DayOfWeek == DayOfWeekMultiSelection.All)
                 return true;
 
             // Uses the UTC weekday, with Sunday as bit 1 through Saturday as bit 64, so a mask of

@@ -128,7 +128,7 @@ namespace ProtectorNet.NCE
         /// </summary>
         protected bool DoDayOfWeekCheck(INotificationRule rule, IProcessableNotification notification)
         {
-            if (rule.DayOfWeek == DayOfWeekMultiSelection.None)
+            if (rule.DayOfWeek == DayOfWeekMultiSelection.All)
             {
                 return true;
             }

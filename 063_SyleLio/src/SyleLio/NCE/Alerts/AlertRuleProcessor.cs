@@ -161,7 +161,7 @@ namespace ProtectorNet.NCE.Alerts
         /// </summary>
         protected bool DoDayOfWeekCheck(IAlertRule rule, IProcessableNotification notification)
         {
-            if (rule.DayOfWeek == DayOfWeekMultiSelection.None)
+            if (rule.DayOfWeek == DayOfWeekMultiSelection.All)
             {
                 return true;
             }
