@@ -21,7 +21,6 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using Z.EntityFramework.Plus;
 using System.IO;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Notifications.MessageGenerator;
@@ -387,29 +386,29 @@ public class NotificationPurger
 					// without loading entities. Child tables come before StoredNotifications, and
 					// acknowledgements and requirements come before AlertNotifications, so that
 					// references to a row are removed before the row itself.
-					await db.ActionPlanNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.AlertAcknowledgements.Where(e => deleteIds.Contains(e.AlertNotificationId)).DeleteAsync();
-					await db.AlertRequirements.Where(e => deleteIds.Contains(e.AlertNotificationId)).DeleteAsync();
-					await db.AlertNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.AreaNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.CameraNotificationAssociations.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.CardNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.DoorNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.ElevatorNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.FloorNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.InputNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.MessageNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.OutputNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.PanelNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.ReaderNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.UserNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.AlarmPartitionNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.AlarmZoneNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.AlarmPanelNotifications.Where(e => deleteIds.Contains(e.NotificationId)).DeleteAsync();
+					await db.ActionPlanNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.AlertAcknowledgements.Where(e => deleteIds.Contains(e.AlertNotificationId)).ExecuteDeleteAsync();
+					await db.AlertRequirements.Where(e => deleteIds.Contains(e.AlertNotificationId)).ExecuteDeleteAsync();
+					await db.AlertNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.AreaNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.CameraNotificationAssociations.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.CardNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.DoorNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.ElevatorNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.FloorNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.InputNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.MessageNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.OutputNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.PanelNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.ReaderNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.UserNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.AlarmPartitionNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.AlarmZoneNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.AlarmPanelNotifications.Where(e => deleteIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
 					// Snapshot metadata is deleted before the snapshots it belongs to.
-					await db.CameraSnapshotMetadata.Where(e => snapshotIds.Contains(e.Snapshot.NotificationId)).DeleteAsync();
-					await db.CameraSnapshots.Where(e => snapshotIds.Contains(e.NotificationId)).DeleteAsync();
-					await db.StoredNotifications.Where(e => deleteIds.Contains(e.Id)).DeleteAsync();
+					await db.CameraSnapshotMetadata.Where(e => snapshotIds.Contains(e.Snapshot.NotificationId)).ExecuteDeleteAsync();
+					await db.CameraSnapshots.Where(e => snapshotIds.Contains(e.NotificationId)).ExecuteDeleteAsync();
+					await db.StoredNotifications.Where(e => deleteIds.Contains(e.Id)).ExecuteDeleteAsync();
 					await transaction.CommitAsync();
 					// Storage files are removed only after the commit, so a batch that is rolled
 					// back keeps its snapshot files.
@@ -450,8 +449,8 @@ public class NotificationPurger
 
 		var snapshotKeys = await QuerySnapshotKeys(db, notificationIds);
 
-		await db.CameraSnapshotMetadata.Where(e => e.Snapshot.NotificationId != null && notificationIds.Contains(e.Snapshot.NotificationId.Value)).DeleteAsync();
-		await db.CameraSnapshots.Where(e => e.NotificationId != null && notificationIds.Contains(e.NotificationId.Value)).DeleteAsync();
+		await db.CameraSnapshotMetadata.Where(e => e.Snapshot.NotificationId != null && notificationIds.Contains(e.Snapshot.NotificationId.Value)).ExecuteDeleteAsync();
+		await db.CameraSnapshots.Where(e => e.NotificationId != null && notificationIds.Contains(e.NotificationId.Value)).ExecuteDeleteAsync();
 
 		await DeleteSnapshots(tenantId, snapshotKeys);
 	}

@@ -17,7 +17,7 @@ namespace ProtectorNet.Notifications
         /// </summary>
         public int PartitionId { get; set; }
         public PartitionedNotificationRule(Guid tenantId, string ruleId, string expression, string destination, IEnumerable<string> notificationTypes, int partitionId, DateTime? startTime = null, DateTime? endTime = null, int? retentionPeriod = null)
-            :base(tenantId, ruleId, expression, destination, startTime, endTime, retentionPeriod)
+            :base(tenantId, ruleId, expression, destination, notificationTypes, startTime, endTime, retentionPeriod)
         {
             PartitionId = partitionId;
         }

@@ -1,0 +1,48 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging.Abstractions;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications;
+
+namespace Backend.Tests.Notifications;
+
+// A routing rule made as the rule controllers make it (082 expression parser, 113 partitioned rule)
+// picks the sink for a door-forced notification built by 011's CreateNotificationContext.
+public class RoutingRuleTests
+{
+    static readonly Guid Tenant = Guid.NewGuid();
+
+    static ProtectorNet.NCE.Expressions.ExpressionParser Parser()
+    {
+        // Only STATE is used below, so the context is never queried.
+        var db = new MainDatabaseContext(new DbContextOptionsBuilder<MainDatabaseContext>().UseNpgsql("Host=127.0.0.1").Options);
+        return ExpressionHelper.GetParser(db, new List<string> { StateIds.DOOR_CONTACT_STATE });
+    }
+
+    static ProtectorNet.CommonActors.IProcessableNotification Door(string value) =>
+        new CreateNotificationContext(1, 7, DateTime.UtcNow, DateTime.Now, StateIds.DOOR_CONTACT_STATE)
+            .WithStateVal(value).AddDoor(new Door { Id = 3 }).Finalize();
+
+    [Fact]
+    public void Door_forced_is_routed_to_the_database_sink_and_closed_is_not()
+    {
+        var rule = new PartitionedNotificationRule(Tenant, "1", Parser().Parse("STATE=FORCED_OPEN"), "Database",
+            new[] { StateIds.DOOR_CONTACT_STATE }, 7);
+        var processor = new PartitionedRuleProcessor(new LocalTimeProvider(), NullLogger<RuleProcessor>.Instance);
+
+        var forced = processor.Process(Tenant, new INotificationRule[] { rule }, Door("forced_open"));
+        var closed = processor.Process(Tenant, new INotificationRule[] { rule }, Door("closed"));
+
+        Assert.False(forced.Results["database"]["_system"].IsDenyRule);
+        Assert.Empty(closed.Results);
+    }
+
+    [Fact]
+    public void A_malformed_rule_expression_is_refused_with_its_message()
+    {
+        var parser = Parser();
+        Assert.Equal("Expecting STATE to contain 2 values, recieved 1", Assert.Throws<ArgumentException>(() => parser.Parse("STATE")).Message);
+        Assert.Contains("Invalid value given for variable STATE", Assert.Throws<ArgumentOutOfRangeException>(() => parser.Parse("STATE=MELTED")).Message);
+    }
+}
