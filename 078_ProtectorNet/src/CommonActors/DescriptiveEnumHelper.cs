@@ -15,7 +15,7 @@ namespace ProtectorNet.CommonActors
     {
         public static string GetDescriptionForEnum<T>(object value, CultureInfo culture = null) => GetDescriptionForEnum(value, culture);
 
-        public static string GetDescriptionForEnum(object value, CultureInfo culture = null)
+        public static string GetDescriptionForEnum(this object value, CultureInfo culture = null)
         {
             var field = GetField(value);
             if (field == null)

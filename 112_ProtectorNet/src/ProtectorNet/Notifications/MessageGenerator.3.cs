@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Database;
 using ProtectorNet.Db;
-using ProtectorNet.Utils.Database;
 using ProtectorNet.Lang;
 using ProtectorNet.Notifications;
 using ProtectorNet.CommonActors;

@@ -5,13 +5,13 @@ using System;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Utilities;
 using ProtectorNet.CacheTools;
 using System.Linq.Expressions;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.CommonActors.Queries;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.Database.Database;
 using Microsoft.Extensions.Logging;
 
 namespace ProtectorNet.Notifications
@@ -24,7 +24,7 @@ namespace ProtectorNet.Notifications
         /// times and applies the source. The same tenantId is passed to every name lookup, so names
         /// always come from the tenant the event belongs to.
         /// </summary>
-        public async Task<INotification> ConvertToOld(Guid tenantId, INotification notification)
+        public async Task<INotification> ConvertToOld(Guid tenantId, StoredNotification notification, string language)
         {
             if (notification is null)
             {
@@ -32,6 +32,11 @@ namespace ProtectorNet.Notifications
                 // check the result before use.
                 return null;
             }
+
+            // The message is written in the reader's language; a null or unknown one keeps the
+            // current culture. The change stays inside this call.
+            if (LanguageHelper.IsValidLanguage(language))
+                LanguageHelper.SetThreadLanguage(language);
 
             // Stays null when StateType matches no case below; the notification is still built and
             // returned, just with a null Message.

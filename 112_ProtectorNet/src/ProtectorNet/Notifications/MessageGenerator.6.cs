@@ -4,10 +4,7 @@ using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Repos.SettingsRepository;
-using ProtectorNet.Db.Repos.TenantRepository;
 using ProtectorNet.Lang;
-using ProtectorNet.MultiTenant.Database.Repos.TenantRepository;
 using System;
 using System.Threading.Tasks;
 

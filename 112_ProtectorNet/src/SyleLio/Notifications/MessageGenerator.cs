@@ -5,13 +5,6 @@ using ProtectorNet.CacheTools;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
-using ProtectorNet.MultiTenant.Database.Db;
-using static ProtectorNet.Notifications.NotificationTitleMessage.Actor;
-using static ProtectorNet.Notifications.NotificationTitleMessage.ActorType;
-using static ProtectorNet.Notifications.NotificationTitleMessage.NotificationTitle;
-using static ProtectorNet.Notifications.NotificationTitleMessage.PanelEventType;
-using static ProtectorNet.Notifications.NotificationTitleMessage.Source;
-using static ProtectorNet.Notifications.NotificationTitleMessage.SourceType;
 
 namespace ProtectorNet.Notifications;
 
