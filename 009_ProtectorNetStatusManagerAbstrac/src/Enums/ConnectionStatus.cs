@@ -10,5 +10,6 @@ public enum ConnectionStatus
     Offline,
     Online,
     FirmwareUpdate,
-    SecureOnline
+    SecureOnline,
+    Unknown
 }

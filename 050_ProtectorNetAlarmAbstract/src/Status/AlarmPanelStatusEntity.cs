@@ -92,8 +92,8 @@ namespace ProtectorNet.Alarm.Abstract.Status
         {
             return category switch
             {
-                StatusEntityCategory.AlarmPanelPartition => new AlarmPartitionStatusEntity(TenantId, entityId, entityType, this, _timeProvider, _featureCache),
-                StatusEntityCategory.AlarmPanelZone => new AlarmZoneStatusEntity(TenantId, entityId, entityType, this, _timeProvider, _featureCache),
+                StatusEntityCategory.AlarmPartition => new AlarmPartitionStatusEntity(TenantId, entityId, entityType, this, _timeProvider, _featureCache),
+                StatusEntityCategory.AlarmZone => new AlarmZoneStatusEntity(TenantId, entityId, entityType, this, _timeProvider, _featureCache),
                 _ => throw new NotImplementedException($"{category} is not supported"),
             };
         }

@@ -20,7 +20,7 @@ namespace ProtectorNet.Alarm.Abstract.Status
         #region Properties
         #region Device type
         [DataMember()]
-        public override StatusEntityCategory Category => StatusEntityCategory.AlarmPanelPartition;
+        public override StatusEntityCategory Category => StatusEntityCategory.AlarmPartition;
 
         [DataMember()]
         public override string StatusId { get; }

@@ -21,7 +21,7 @@ namespace ProtectorNet.Alarm.Abstract.Status
         #region Properties
         #region Device type
         [DataMember()]
-        public override StatusEntityCategory Category => StatusEntityCategory.AlarmPanelZone;
+        public override StatusEntityCategory Category => StatusEntityCategory.AlarmZone;
         [DataMember()]
         public override string StatusId { get; }
 
