@@ -66,7 +66,7 @@ namespace ProtectorNet.RealTime
 
             switch (category)
             {
-                case StatusEntityCategory.HardwarePanel:
+                case StatusEntityCategory.Panel:
                     // Panel keys are the bare MAC address, with no category prefix.
                     groups.AddRange(await ctx.Panels
                         .FilterSoftDeleted()
@@ -145,7 +145,7 @@ namespace ProtectorNet.RealTime
                         .ToListAsync())
                         .Select(e => $"{e.MacAddress}::Floor::{(e.ExpanderIndex-1)*8 + (e.RelayIndex-1)}"));
                     break;
-                case StatusEntityCategory.Alarm:
+                case StatusEntityCategory.AlarmPanel:
                     // Alarm panel keys are the IntegrationId value itself. Permission is checked
                     // through the panel's site partition.
                     groups.AddRange(await ctx.RENBELIXAlarmPanels
@@ -155,7 +155,7 @@ namespace ProtectorNet.RealTime
                         .Select(e => e.IntegrationId)
                         .ToListAsync());
                     break;
-                case StatusEntityCategory.AlarmPart:
+                case StatusEntityCategory.AlarmPartition:
                     // Partition keys start with the alarm panel's database Id rather than its
                     // IntegrationId, followed by the partition's SystemIndex.
                     groups.AddRange((await ctx.RENBELIXAlarmPanels
@@ -205,7 +205,7 @@ namespace ProtectorNet.RealTime
                         .Select(e => e.Id)
                         .ToListAsync()).Select(e => "CameraIntegrator::" + e));
                     break;
-                case StatusEntityCategory.BiometricReader:
+                case StatusEntityCategory.BiometricIntegrator:
                     // Biometric integrator keys are just the id as text, with no prefix.
                     groups.AddRange(await ctx.BiometricIntegrators
                         .FilterSoftDeleted()
@@ -214,7 +214,7 @@ namespace ProtectorNet.RealTime
                         .Select(e => $"{e.Id}")
                         .ToListAsync());
                     break;
-                case StatusEntityCategory.BiometricDevice:
+                case StatusEntityCategory.BiometricReader:
                     // The ids are compared with each device's BiometricIntegratorId, so a
                     // requested integrator id subscribes to all of its devices. Each key pairs the
                     // integrator id with the device's DeviceId.
@@ -227,7 +227,7 @@ namespace ProtectorNet.RealTime
                         .ToListAsync())
                        .Select(e => $"{e.integratorId}::BioReader::{e.Id}"));
                     break;
-                case StatusEntityCategory.MIRSiPIntegratorDevice:
+                case StatusEntityCategory.Intercom:
                     // Intercom permission is resolved through the integration's recording server
                     // partition.
                     groups.AddRange((await ctx.Intercoms.FilterSoftDeleted()
@@ -350,6 +350,42 @@ namespace ProtectorNet.RealTime
             foreach (var group in subscription.GroupIds)
                 await _hubContext.Groups.AddToGroupAsync(connection.ConnectionId, $"tenant::{connection.Session.TenantId}::status::{group}");
             return subscription.Id;
+        }
+
+        /// <summary>
+        /// The status ids are the group keys themselves, as the emitter sends them.
+        /// </summary>
+        public async Task<Guid> SubscribeToStatusIdsAsync(IRealtimeConnection connection, IEnumerable<string> statusIds)
+        {
+            var subscription = new SignalRStatusSubscription(statusIds.ToList());
+            connection.TryAddSubscription(subscription);
+            foreach (var group in subscription.GroupIds)
+                await _hubContext.Groups.AddToGroupAsync(connection.ConnectionId, $"tenant::{connection.Session.TenantId}::status::{group}");
+            return subscription.Id;
+        }
+
+        /// <summary>
+        /// Subscribes to the panels, doors, inputs or outputs whose panel lies in one of the partitions;
+        /// other categories give an empty subscription.
+        /// </summary>
+        public async Task<Guid> SubscribeToPartitionsAsync(IRealtimeConnection connection, StatusEntityCategory category, IEnumerable<int> partitionIds)
+        {
+            using var scope = _serviceScopeFactory.CreateScope();
+            var locator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
+            List<int> ids;
+            using (var ctx = await locator.LocateDatabase(connection.Session.TenantId))
+            {
+                var panels = ctx.Panels.FilterSoftDeleted().Where(e => partitionIds.Contains(e.PartitionId));
+                ids = category switch
+                {
+                    StatusEntityCategory.Panel => await panels.Select(e => e.Id).ToListAsync(),
+                    StatusEntityCategory.Door => await ctx.AllDoors.FilterSoftDeleted().Where(e => partitionIds.Contains(e.ParentPanel.PartitionId)).Select(e => e.Id).ToListAsync(),
+                    StatusEntityCategory.Input => await panels.SelectMany(e => e.InputConfigurationItems).Select(e => e.Id).ToListAsync(),
+                    StatusEntityCategory.Output => await panels.SelectMany(e => e.RelayConfigurationItems).Select(e => e.Id).ToListAsync(),
+                    _ => new List<int>()
+                };
+            }
+            return await SubscribeToDevicesAsync(connection, category, ids);
         }
 
         /// <summary>
