@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Threading.Tasks;
+using ProtectorNet.Auth.Abstract;
 
 namespace ProtectorNet.Health.Abstract;
 
@@ -54,12 +55,12 @@ public interface IHealthIssue
     /// <summary>
     /// Get the localized message for the currently known value. 
     /// </summary>
-    string GetLocalizedMessage(CultureInfo cultureInfo = null);
+    string GetLocalizedMessage(CultureInfo cultureInfo = null, IAdminSession session = null);
 
     /// <summary>
     /// Gets the localized message for a given value.
     /// </summary>
-    string GetLocalizedMessage(string value, CultureInfo cultureInfo = null);
+    string GetLocalizedMessage(string value, CultureInfo cultureInfo = null, IAdminSession session = null);
 
     /// <summary>
     /// Event notification when the health condition changes.

@@ -57,7 +57,7 @@ namespace ProtectorNet.Health.Issues
                 // passed, so the message shows the never-backed-up text.
                 if (!_lastBackup.HasValue)
                 {
-                    UpdateStatus(HealthStatus.Critical);
+                    UpdateStatus(HealthStatus.Critical, null);
                     return;
                 }
 

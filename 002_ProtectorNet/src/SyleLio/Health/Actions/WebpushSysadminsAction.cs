@@ -2,8 +2,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.Db;
 using ProtectorNet.Health.Abstract;
-using ProtectorNet.Health.Abstract.Entities;
-using ProtectorNet.Health.Abstract.Entities.Settings;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.WebPush;
 using System;

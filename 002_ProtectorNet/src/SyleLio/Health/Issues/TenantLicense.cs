@@ -99,7 +99,7 @@ namespace ProtectorNet.Health.Issues
 
             // Admin sessions get their own date format; otherwise the short date pattern of the
             // current thread culture is used.
-            var dateString = session != null ? DateHelpers.ToAdminDateOnlyFormat(expiryDate, session) : expiryDate.ToShortDateString();
+            var dateString = session != null ? expiryDate.ToAdminDateOnlyFormat(session) : expiryDate.ToShortDateString();
 
             switch (licenseStatus)
             {
