@@ -1,0 +1,94 @@
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Npgsql;
+using ProtectorNet;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.Health;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.Health.Issues;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.MultiTenant.Deployed;
+using ProtectorNet.Native.Abstract;
+using ProtectorNet.PanelChangeTracker;
+
+namespace Backend.Tests.Status
+{
+    /// <summary>
+    /// The server disk-space issue against its threshold setting, stored in a tenant database on the
+    /// PostgreSQL server .ci/run starts (BACKEND_TEST_DB), as the health settings page stores it.
+    /// </summary>
+    public class HealthIssueTests
+    {
+        private static readonly string Server = Environment.GetEnvironmentVariable("BACKEND_TEST_DB")
+            ?? "Host=127.0.0.1;Port=5432;Username=postgres;Password=postgres";
+
+        private sealed class NoPanelChanges : IPanelChangeTracker
+        {
+            public Task MarkAsChanged(Guid tenantId, ITrackablePartition partition) => Task.CompletedTask;
+            public Task<bool> ChangesPending(Guid tenantId, int partitionId) => Task.FromResult(false);
+            public Task ClearChanges(Guid tenantId, int customerId, int partitionId) => Task.CompletedTask;
+        }
+
+        /// <summary>The machine's disk, at the usage the test sets.</summary>
+        private sealed class DiskAt : IServerStats
+        {
+            public decimal Percent;
+            public Task<decimal> GetDiskUsage() => Task.FromResult(Percent);
+            public Task<MemoryInfo?> GetMemoryUsage() => Task.FromResult<MemoryInfo?>(null);
+        }
+
+        [Fact]
+        public async Task DiskSpaceIssueIsRaisedOverItsThresholdAndClearedUnderIt()
+        {
+            var name = "backend_test_" + Guid.NewGuid().ToString("N")[..12];
+            var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+            {
+                ["ConnectionStrings:MainDatabaseContext"] = new NpgsqlConnectionStringBuilder(Server) { Database = name }.ToString()
+            }).Build();
+            try
+            {
+                using var sp = new ServiceCollection()
+                    .AddLogging()
+                    .AddSingleton<IConfiguration>(config)
+                    .AddSingleton(new WebServerOptions { DatabaseProvider = DatabaseProviderType.Postgre })
+                    .AddSingleton(new SystemManagerOptions())
+                    .AddSingleton<IPanelChangeTracker, NoPanelChanges>()
+                    .AddSingleton<IMultiTenantConfigurationManager, MultiTenantConfigurationManager>()
+                    .Configure<SSPMultiTenantSettings>(config)
+                    .AddMultiTenantDatabase()
+                    .AddPostgresDatabaseOperations()
+                    .AddSingleton<IHealthSettingsManager, HealthSettingsManager>()
+                    .BuildServiceProvider();
+                await sp.GetRequiredService<IDatabaseMigrator>().PerformMigration(Guid.Empty);
+                var settings = sp.GetRequiredService<IHealthSettingsManager>();
+                await settings.LoadTenant(Guid.Empty);
+                await settings.UpdateSettings(Guid.Empty, new ProtectorNet.Db.HealthSettings { Id = HealthIssueType.ServerLowDiskSpace, Enabled = true, WarningValue = 1, CriticalValue = 95 });
+                await settings.LoadTenant(Guid.Empty);
+
+                var disk = new DiskAt { Percent = 40 };
+                var issue = new ServerDiskSpace(sp, disk, Guid.Empty);
+                var changes = new List<HealthIssueChangedEventArgs>();
+                issue.Changed += (_, e) => changes.Add(e);
+
+                await issue.RefreshAsync();
+                Assert.Equal(HealthStatus.Warning, issue.Status);
+                disk.Percent = 0;
+                await issue.RefreshAsync();
+
+                Assert.Equal(HealthStatus.Healthy, issue.Status);
+                Assert.Equal(new HealthStatus?[] { null, HealthStatus.Warning }, changes.Select(e => e.OldStatus));
+                Assert.Equal("40", changes[0].Value);
+            }
+            finally
+            {
+                NpgsqlConnection.ClearAllPools();
+                await using var conn = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(Server) { Database = "postgres" }.ToString());
+                await conn.OpenAsync();
+                await using var drop = new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{name}\" WITH (FORCE)", conn);
+                await drop.ExecuteNonQueryAsync();
+            }
+        }
+    }
+}
