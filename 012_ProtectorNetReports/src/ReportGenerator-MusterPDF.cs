@@ -15,7 +15,6 @@ using ProtectorNet.Lang;
 using System.Linq.Expressions;
 using ProtectorNet.Data.Helpers;
 using ProtectorNet.Database.SQL;
-using ProtectorNet.Mapping.Data.DataMapperTypes;
 using System.Data;
 using System.Text.Encodings.Web;
 

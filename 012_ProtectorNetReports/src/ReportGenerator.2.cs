@@ -104,7 +104,7 @@ namespace ProtectorNet.Reports
 
                 // Only CSV and PDF are tested explicitly; any other attachment value falls through
                 // to the HTML branch.
-                if (attachmentType == ReportAttachementType.CSV)
+                if (attachmentType == ReportAttachementType.Csv)
                 {
                     // The export is built from the copied reportBase, while the file name below is
                     // built from the original request.
@@ -120,7 +120,7 @@ namespace ProtectorNet.Reports
                     // with ccAdmins as extra recipients; a null ccAdmins is passed on as is.
                     await SendEmailCSV(session.TenantId, session.Email, csv, fileName, reportName, ccAdmins);
                 }
-                else if (attachmentType == ReportAttachementType.PDF)
+                else if (attachmentType == ReportAttachementType.Pdf)
                 {
                     var csv = await NotificationReportPDF(reportBase, session, db, partitionIds,
                         notificationTypes, orderBy, includeDeleted);
@@ -346,7 +346,7 @@ namespace ProtectorNet.Reports
 
                 // Only CSV and PDF are matched explicitly; every other value produces an HTML
                 // body.
-                if (attachmentType == ReportAttachementType.CSV)
+                if (attachmentType == ReportAttachementType.Csv)
                 {
                     var csv = await AdministrativeReportCSV(db, adminReportBase, session, selectedAdministrators, selectedUsers, partitionIds, filter, orderBy);
 
@@ -356,7 +356,7 @@ namespace ProtectorNet.Reports
 
                     await SendEmailCSV(session.TenantId, session.Email, csv, fileName, reportName, ccAdmins);
                 }
-                else if (attachmentType == ReportAttachementType.PDF)
+                else if (attachmentType == ReportAttachementType.Pdf)
                 {
                     var pdf = await AdministrativeReportPDF(db, adminReportBase, session, selectedAdministrators, selectedUsers, partitionIds, filter, orderBy);
 
@@ -533,7 +533,7 @@ namespace ProtectorNet.Reports
         /// </summary>
         public async Task<bool> SendActionPlanActivityEmail(DateRangeReport request, IAdminSession session, MainDatabaseContext db,
             List<int> selectedActionPlans, int[] partitionIds, List<OrderBy> orderBy, string reportName,
-            List<string> notificationTypes = null, bool includeDeleted = false, ReportAttachementType attachmentType = ReportAttachementType.CSV,
+            List<string> notificationTypes = null, bool includeDeleted = false, ReportAttachementType attachmentType = ReportAttachementType.Csv,
             List<string> ccAdmins = null)
         {
             try
@@ -549,7 +549,7 @@ namespace ProtectorNet.Reports
 
 
                 // CSV and PDF are tested explicitly, and every other value takes the HTML branch.
-                if (attachmentType == ReportAttachementType.CSV)
+                if (attachmentType == ReportAttachementType.Csv)
                 {
                     var csv = await ActionPlanActivityCSV(reportBase, session, db, selectedActionPlans, partitionIds, orderBy, notificationTypes, includeDeleted);
 
@@ -557,7 +557,7 @@ namespace ProtectorNet.Reports
 
                     await SendEmailCSV(session.TenantId, session.Email, csv, fileName, reportName, ccAdmins);
                 }
-                else if (attachmentType == ReportAttachementType.PDF)
+                else if (attachmentType == ReportAttachementType.Pdf)
                 {
                     var csv = await ActionPlanActivityCSV(reportBase, session, db, selectedActionPlans, partitionIds, orderBy, notificationTypes, includeDeleted);
 

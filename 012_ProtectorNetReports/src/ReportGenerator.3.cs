@@ -98,7 +98,7 @@ public partial class ReportGenerator : IReportGenerator
     /// when the copied request is null or any step throws.
     /// </summary>
     public async Task<bool> SendOutputActivityEmail(DateRangeReport request, IAdminSession session, MainDatabaseContext db,
-        int[] partitionIds, List<int> selectedOutputs, List<OrderBy> orderBy, string reportName,  List<string> notificationTypes = null, bool includeDeleted = false,  ReportAttachementType attachmentType = ReportAttachementType.CSV, List<string> ccAdmins = null)
+        int[] partitionIds, List<int> selectedOutputs, List<OrderBy> orderBy, string reportName,  List<string> notificationTypes = null, bool includeDeleted = false,  ReportAttachementType attachmentType = ReportAttachementType.Csv, List<string> ccAdmins = null)
     {
         try
         {
@@ -111,14 +111,14 @@ public partial class ReportGenerator : IReportGenerator
             if (reportBase == null)  return false;
             // CSV and PDF are matched explicitly, and every other attachment type falls through to
             // HTML.
-            if(attachmentType == ReportAttachementType.CSV)
+            if(attachmentType == ReportAttachementType.Csv)
             {
                 var csv = await OutputActivityCSV(reportBase, session, db, partitionIds, selectedOutputs, orderBy, notificationTypes, includeDeleted);
                 // The file name is built from the original request and the session's date format
                 // and 24-hour setting, not from the copied reportBase.
                 var fileName = await _reportQueries.GenerateFileName(Lang.Reporting.File_OutputActivity, "csv", request, session.DateFormat, session.MilitaryTime);
                 await SendEmailCSV(session.TenantId, session.Email, csv, fileName, reportName, ccAdmins);
-            } else if(attachmentType == ReportAttachementType.PDF)
+            } else if(attachmentType == ReportAttachementType.Pdf)
             {
                 var pdf = await OutputActivityPDF(reportBase, session, db, partitionIds, selectedOutputs, orderBy, notificationTypes, includeDeleted);
                 var fileName = await _reportQueries.GenerateFileName(Lang.Reporting.File_OutputActivity, "pdf", request, session.DateFormat, session.MilitaryTime);
@@ -253,7 +253,7 @@ public partial class ReportGenerator : IReportGenerator
     /// naming and failure handling: false on a null copy or on any exception.
     /// </summary>
     public async Task<bool> SendInputActivityEmail(DateRangeReport request, IAdminSession session, MainDatabaseContext db,
-        int[] partitionIds, List<int> selectedInputs, List<OrderBy> orderBy, string reportName, List<string> notificationTypes = null, bool includeDeleted = false, ReportAttachementType attachmentType = ReportAttachementType.CSV, List<string> ccAdmins = null)
+        int[] partitionIds, List<int> selectedInputs, List<OrderBy> orderBy, string reportName, List<string> notificationTypes = null, bool includeDeleted = false, ReportAttachementType attachmentType = ReportAttachementType.Csv, List<string> ccAdmins = null)
     {
         try
         {
@@ -261,12 +261,12 @@ public partial class ReportGenerator : IReportGenerator
             // properties with matching names carry over.
             var reportBase = JsonConvert.DeserializeObject<InputActivityReportBase>(JsonConvert.SerializeObject(request));
             if (reportBase == null)  return false;
-            if (attachmentType == ReportAttachementType.CSV)
+            if (attachmentType == ReportAttachementType.Csv)
             {
                 var csv = await InputActivityCSV(reportBase, session, db, partitionIds, selectedInputs, orderBy, notificationTypes, includeDeleted);
                 var fileName = await _reportQueries.GenerateFileName(Lang.Reporting.File_InputActivity, "csv", request, session.DateFormat, session.MilitaryTime);
                 await SendEmailCSV(session.TenantId, session.Email, csv, fileName, reportName, ccAdmins);
-            } else if (attachmentType == ReportAttachementType.PDF)
+            } else if (attachmentType == ReportAttachementType.Pdf)
             {
                 var pdf = await InputActivityPDF(reportBase, session, db, partitionIds, selectedInputs, orderBy, notificationTypes, includeDeleted);
                 var fileName = await _reportQueries.GenerateFileName(Lang.Reporting.File_InputActivity, "pdf", request, session.DateFormat, session.MilitaryTime);
@@ -396,7 +396,7 @@ public partial class ReportGenerator : IReportGenerator
     /// chosen format, mails it, and returns false if anything throws.
     /// </summary>
     public async Task<bool> SendFloorActivityEmail(DateRangeReport request, IAdminSession session, MainDatabaseContext db,
-        int[] partitionIds, List<int> selectedFloors, List<OrderBy> orderBy, string reportName, List<string> notificationTypes = null, bool includeDeleted = false, ReportAttachementType attachmentType = ReportAttachementType.CSV, List<string> ccAdmins = null)
+        int[] partitionIds, List<int> selectedFloors, List<OrderBy> orderBy, string reportName, List<string> notificationTypes = null, bool includeDeleted = false, ReportAttachementType attachmentType = ReportAttachementType.Csv, List<string> ccAdmins = null)
     {
         try
         {
@@ -404,12 +404,12 @@ public partial class ReportGenerator : IReportGenerator
             // When the copied request is null, this method returns true without building or
             // sending anything.
             if (reportBase == null) return true;
-            if (attachmentType == ReportAttachementType.CSV)
+            if (attachmentType == ReportAttachementType.Csv)
             {
                 var csv = await FloorActivityCSV(reportBase, session, db, partitionIds, selectedFloors, orderBy,notificationTypes, includeDeleted);
                 var fileName = await _reportQueries.GenerateFileName(Lang.Reporting.File_FloorActivity, "csv", request, session.DateFormat, session.MilitaryTime);
                 await SendEmailCSV(session.TenantId, session.Email, csv, fileName, reportName, ccAdmins);
-            } else if (attachmentType == ReportAttachementType.PDF)
+            } else if (attachmentType == ReportAttachementType.Pdf)
             {
                 var pdf = await FloorActivityPDF(reportBase, session, db, partitionIds, selectedFloors, orderBy, notificationTypes, includeDeleted);
                 var fileName = await _reportQueries.GenerateFileName(Lang.Reporting.File_FloorActivity, "pdf", request, session.DateFormat, session.MilitaryTime);

@@ -11,12 +11,10 @@
  */
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
-using ProtectorNet.CommonActorsHelpers;
 using ProtectorNet.Data.Helpers;
 using ProtectorNet.Database.SQL;
 using ProtectorNet.Db;
 using ProtectorNet.Email;
-using ProtectorNet.Filters;
 using ProtectorNet.Lang;
 using System.Data;
 using System.Linq.Expressions;
@@ -29,8 +27,6 @@ using MailKit;
 using MimeKit;
 using ProtectorNet.Auth.Abstract;
 using LinqKit;
-using static ProtectorNet.Notifications.MessageGenerator.Abstract;
-using ProtectorNet.Notifications.MessageGenerator;
 using String = System.String;
 using ProtectorNet.NCE;
 using ProtectorNet.Config.Abstract;
@@ -107,7 +103,7 @@ namespace ProtectorNet.Reports
         /// <summary>
         /// Generate, save, and email generated user activity report.
         /// </summary>
-        public async Task<bool> SendUserActivityEmail(DateRangeReport request, IAdminSession session, MainDatabaseContext db, int[] partitionIds, List<int> selectedUsers, List<OrderBy> orderBy, string reportName, List<string> notificationTypes, bool includeDeleted = false, ReportAttachementType attachmentType = ReportAttachementType.CSVFile, List<string> ccAdmins = null)
+        public async Task<bool> SendUserActivityEmail(DateRangeReport request, IAdminSession session, MainDatabaseContext db, int[] partitionIds, List<int> selectedUsers, List<OrderBy> orderBy, string reportName, List<string> notificationTypes, bool includeDeleted = false, ReportAttachementType attachmentType = ReportAttachementType.Csv, List<string> ccAdmins = null)
         {
             // Every failure, including a failure to send the email, is written to the console and
             // reported only as false, so callers never see the exception.
@@ -121,7 +117,7 @@ namespace ProtectorNet.Reports
                 if (reportBase == null) return false;
                 // Only CSVFile and PDFFile are checked, so every other attachment type produces
                 // HTML.
-                if (attachmentType == ReportAttachementType.CSVFile)
+                if (attachmentType == ReportAttachementType.Csv)
                 {
                     // The export works on the copy in reportBase, so its date and paging changes
                     // do not reach request. The file name below is therefore built from the
@@ -132,7 +128,7 @@ namespace ProtectorNet.Reports
                     // unchanged, even when it is null.
                     await SendEmailCSV(session.TenantId, session.Email, csv, fileName, reportName, ccAdmins);
                 }
-                else if (attachmentType == ReportAttachementType.PDFFile)
+                else if (attachmentType == ReportAttachementType.Pdf)
                 {
                     byte[] pdf = await UserActivityPDF(reportBase, session, db, partitionIds, selectedUsers, orderBy, notificationTypes, includeDeleted);
                     var fileName = await _reportQueries.GenerateFileName(Reporting.File_UserActivity, "pdf", request, session.DateFormat, session.MilitaryTime);
@@ -508,14 +504,14 @@ namespace ProtectorNet.Reports
             bool includeDeleted,
             string motionRegion,
             string reportName,
-            ReportAttachementType attachmentType = ReportAttachementType.CSVFile,
+            ReportAttachementType attachmentType = ReportAttachementType.Csv,
             List<string> ccAdmins = null)
         {
             // This method has no labels or confidence parameters, so every branch passes null
             // labels and a confidence of 0.5.
             try
             {
-                if (attachmentType == ReportAttachementType.CSVFile)
+                if (attachmentType == ReportAttachementType.Csv)
                 {
                     // The request is passed straight through, not copied, so the export's date and
                     // paging changes are already applied when GenerateFileName reads the request
@@ -526,7 +522,7 @@ namespace ProtectorNet.Reports
                     var fileName = await _reportQueries.GenerateFileName("Camera Activity", "csv", request, session.DateFormat, session.MilitaryTime);
                     await SendEmailCSV(session.TenantId, session.Email, csv, fileName, reportName, ccAdmins);
                 }
-                else if (attachmentType == ReportAttachementType.PDFFile)
+                else if (attachmentType == ReportAttachementType.Pdf)
                 {
                     var pdf = await CameraActivityPDF(request, session, db, partitionIds, selectedCameras, orderBy, notificationTypes, includeDeleted, motionRegion, null, .5f);
                     var fileName = await _reportQueries.GenerateFileName("Camera Activity", "pdf", request, session.DateFormat, session.MilitaryTime);
@@ -616,12 +612,12 @@ namespace ProtectorNet.Reports
         /// <summary>
         /// Generate, save, and email generated muster report.
         /// </summary>
-        public async Task<bool> SendMusterEmail(MainDatabaseContext db, MusterReportBase request, List<int> areaIds, IAdminSession session, string reportName, ReportAttachementType attachmentType = ReportAttachementType.CSVFile, List<string> ccAdmins = null)
+        public async Task<bool> SendMusterEmail(MainDatabaseContext db, MusterReportBase request, List<int> areaIds, IAdminSession session, string reportName, ReportAttachementType attachmentType = ReportAttachementType.Csv, List<string> ccAdmins = null)
         {
             // Only CSV is checked, so PDFFile and every other type are sent as HTML.
             try
             {
-                if (attachmentType == ReportAttachementType.CSVFile)
+                if (attachmentType == ReportAttachementType.Csv)
                 {
                     var csv = await MusterCSV(db, request, areaIds, session);
                     // A null export sends no email and returns false.

@@ -36,12 +36,12 @@ namespace ProtectorNet.Reports
         /// true once a send helper returns, which also happens when no mail configuration exists or
         /// the send failed, because the helpers handle those cases without signalling.
         /// </summary>
-        public async Task<bool> SendUserTimeTrackingEmail(MainDatabaseContext db, IAdminSession session, UserTimeTrackingReportBase request, List<int> inReaderIds, List<int> outReaderIds, string reportName, ReportAttachementType attachmentType = ReportAttachementType.CSV, List<string> ccAdmins = null)
+        public async Task<bool> SendUserTimeTrackingEmail(MainDatabaseContext db, IAdminSession session, UserTimeTrackingReportBase request, List<int> inReaderIds, List<int> outReaderIds, string reportName, ReportAttachementType attachmentType = ReportAttachementType.Csv, List<string> ccAdmins = null)
         {
             try
             {
                 // Any value other than CSV or PDF falls through to the HTML branch.
-                if (attachmentType == ReportAttachementType.CSV)
+                if (attachmentType == ReportAttachementType.Csv)
                 {
                     var csv = await UserTimeTrackingCSV(db, session, request, inReaderIds, outReaderIds);
                     // Null from the builder means there is nothing to send, so the method stops
@@ -51,7 +51,7 @@ namespace ProtectorNet.Reports
                     var fileName = await _reportQueries.GenerateFileName(ProtectorNet.Lang.Reporting.File_TimeTracking, "csv", request, session.DateFormat, session.MilitaryTime);
                     await SendEmailCSV(session.TenantId, session.Email, csv, fileName, reportName, ccAdmins);
                 }
-                else if (attachmentType == ReportAttachementType.PDF)
+                else if (attachmentType == ReportAttachementType.Pdf)
                 {
                     var pdf = await UserTimeTrackingPDF(db, session, request, inReaderIds, outReaderIds);
                     if (pdf == null) return false;

@@ -11,7 +11,6 @@ using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Database.SQL;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
-using static ProtectorNet.Lang.Import;
 
 namespace ProtectorNet.Reports
 {

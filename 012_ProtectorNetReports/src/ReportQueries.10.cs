@@ -15,14 +15,11 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Database.SQL;
 using ProtectorNet.Db;
-using ProtectorNet.Db.MultiTenancy;
 using ProtectorNet.Health;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.Lang;
 using ProtectorNet.Notifications;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.WebAPI.Common.Utilities;
-using ServiceExtensions;
 using System.Data;
 
 namespace ProtectorNet.Reports

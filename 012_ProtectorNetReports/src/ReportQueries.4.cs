@@ -18,7 +18,6 @@ using ProtectorNet.Db;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Lang;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.Notifications.MessageGenerator;
 using ProtectorNet.NCE;
 using ProtectorNet.Utilities;
 using System;

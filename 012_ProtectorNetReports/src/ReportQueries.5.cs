@@ -11,11 +11,8 @@
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Lang;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonActors.Global.Admin.Logs;
-using ProtectorNet.Core.Data.Implementation;
 using ProtectorNet.Db;
 using ProtectorNet.Notifications;
-using ProtectorNet.Report;
 using ProtectorNet.Reports;
 using ProtectorNet.WebAPI.Common;
 using System.ComponentModel.DataAnnotations;
@@ -37,7 +34,6 @@ using ProtectorNet.MultiTenant;
 using ProtectorNet.MultiTenant.Abstract;
 using IAdminSession = ProtectorNet.Auth.Abstract.IAdminSession;
 using ProtectorNet.Health.Abstract;
-using ProtectorNet.AdminActivity.Int;
 
 namespace ProtectorNet.Reports {
     public partial class ReportQueries : IReportQueries
@@ -184,7 +180,7 @@ namespace ProtectorNet.Reports {
                             cf => new CustomFieldView()
                             {
                                 Name = cf.DescriptionField.Name,
-                                Value = cf.DescriptionField.Type == UserDescriptionType.MultipleOption
+                                Value = cf.DescriptionField.Type == UserDescriptionType.Dropdown
                                     ? cf.DescriptionField.FieldOptions.Where(o => o.Id.ToString() == cf.Value)
                                         .FirstOrDefault().Name
                                     : cf.Value

@@ -5,16 +5,13 @@
  * tests pass a comparison on Value, typed as DateTime?, to FilterExtensions.DynamicExpression. The
  * query is only composed here, never run, and only the Equals case reads the database.
  */
-using AdminActivity.Db;
 using ProtectorNet.NCE;
 using Microsoft.EntityFrameworkCore;
 using LinqKit;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.Sql;
 using ProtectorNet.Auth;
-using Reports.Queries;
 using System;
 using System.Data;
 using System.Linq;

@@ -9,7 +9,6 @@
  * through HtmlText for encoding.
  */
 using Microsoft.EntityFrameworkCore;
-using ProtectorNet.Argus.Db;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Health.Abstract;
@@ -21,31 +20,18 @@ using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using ProtectorNet.Config.Abstract;
-using ProtectorNet.Cryptography;
 using ProtectorNet.DateHelpers;
-using ProtectorNet.Db.Users;
-using ProtectorNet.Defaults.Database;
-using ProtectorNet.Elevators;
-using ProtectorNet.Panel.Database;
-using ProtectorNet.Elevators.Database;
-using ProtectorNet.Doors.Database;
-using ProtectorNet.Access.Database;
 using ProtectorNet.Lang;
 using ProtectorNet.Notifications;
 using Microsoft.Extensions.Logging;
 using System.Text.Json;
 using System.Data;
-using ProtectorNet.Notifications.RuleMetaDataAttributes;
 using LinqKit;
-using ProtectorNet.WebAPI.Common.Attributes;
 using System.Data.Common;
-using ProtectorNet.Secrets;
-using ProtectorNet.Argus.Api;
 using ProtectorNet.AdminActivity;
 using Newtonsoft.Json;
-using ProtectorNet.Reports.Models;
 using ProtectorNet.Auth;
-using ProtectorNet.Notifications.Database;
+using ProtectorNet.Database.SQL;
 
 namespace ProtectorNet.Reports
 {

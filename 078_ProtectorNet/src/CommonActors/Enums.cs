@@ -381,6 +381,7 @@ public enum CredentialType
     KabaMobileCredential,
     BiometricCredential,
     WLMobileCredential,
+    Csn,
 }
 
 public enum CheckInStatus

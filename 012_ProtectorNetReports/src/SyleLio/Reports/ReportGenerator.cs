@@ -162,7 +162,7 @@ namespace ProtectorNet.Reports
         /// address, copying ccAdmins. It returns true on success and false if generating or sending
         /// threw.
         /// </summary>
-        public async Task<bool> SendAlertHistoryEmail(AlertHistoryReportBase request, IAdminSession session, MainDatabaseContext db, int[] partitionIds, string reportName, ReportAttachementType attachmentType = ReportAttachementType.CSV, List<string> ccAdmins = null)
+        public async Task<bool> SendAlertHistoryEmail(AlertHistoryReportBase request, IAdminSession session, MainDatabaseContext db, int[] partitionIds, string reportName, ReportAttachementType attachmentType = ReportAttachementType.Csv, List<string> ccAdmins = null)
         {
             try
             {
@@ -170,7 +170,7 @@ namespace ProtectorNet.Reports
                 // through to the HTML branch.
                 switch (attachmentType)
                 {
-                    case ReportAttachementType.CSV:
+                    case ReportAttachementType.Csv:
                         {
                             byte[] csv = await AlertHistoryCSV(request, session, db, partitionIds);
                             // The file name is built after the export has run, so it is based on
@@ -180,7 +180,7 @@ namespace ProtectorNet.Reports
                             await SendEmailCSV(session.TenantId, session.Email, csv, fileName, reportName, ccAdmins);
                             break;
                         }
-                    case ReportAttachementType.PDF:
+                    case ReportAttachementType.Pdf:
                         {
                             byte[] pdf = await AlertHistoryPDF(request, session, db, partitionIds);
                             string fileName = await this._reportQueries.GenerateFileName(Lang.Reporting.File_AlertActivity, "pdf", request, session.DateFormat, session.MilitaryTime);
@@ -345,14 +345,14 @@ namespace ProtectorNet.Reports
         /// Mirrors SendAlertHistoryEmail for health history. The types and orderBy lists are
         /// forwarded unchanged to the chosen export method.
         /// </summary>
-        public async Task<bool> SendHealthHistoryEmail(HealthHistoryReportBase request, IAdminSession session, MainDatabaseContext db, List<string> types, List<OrderBy> orderBy, string reportName, ReportAttachementType attachmentType = ReportAttachementType.CSV, List<string> ccAdmins = null)
+        public async Task<bool> SendHealthHistoryEmail(HealthHistoryReportBase request, IAdminSession session, MainDatabaseContext db, List<string> types, List<OrderBy> orderBy, string reportName, ReportAttachementType attachmentType = ReportAttachementType.Csv, List<string> ccAdmins = null)
         {
             try
             {
                 // Any attachment type other than CSV or PDF is sent as HTML.
                 switch (attachmentType)
                 {
-                    case ReportAttachementType.CSV:
+                    case ReportAttachementType.Csv:
                         {
                             byte[] csv = await HealthHistoryCSV(request, session, db, types, orderBy);
                             // The file name is built after the export has run, so it uses the
@@ -362,7 +362,7 @@ namespace ProtectorNet.Reports
                             await SendEmailCSV(session.TenantId, session.Email, csv, fileName, reportName, ccAdmins);
                             break;
                         }
-                    case ReportAttachementType.PDF:
+                    case ReportAttachementType.Pdf:
                         {
                             byte[] pdf = await HealthHistoryPDF(request, session, db, types, orderBy);
                             string fileName = await this._reportQueries.GenerateFileName(Lang.Reporting.File_HealthHistory, "pdf", request, session.DateFormat, session.MilitaryTime);

@@ -15,7 +15,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
-using ProtectorNet.Partition.Abstract;
 using Microsoft.EntityFrameworkCore;
 using System.Data;
 using System.Linq.Expressions;
