@@ -75,7 +75,7 @@ namespace ProtectorNet.Reports
                 a => a.FirstName,
                 a => a.LastName,
                 a => a.ReaderName,
-                a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.LastActivity, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+                a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.LastActivity, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
             };
             
             var musterQuery = await this._reportQueries.BuildMusterQuery(request, session, db, areaIds);

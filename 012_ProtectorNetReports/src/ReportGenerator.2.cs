@@ -71,7 +71,7 @@ namespace ProtectorNet.Reports
                 Reporting.Column_Message
             }, new Expression<Func<NotificationHistory, string>>[]
             {
-                a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+                a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
                 a => Enums.ResourceManager.GetString("StateId_" + a.NotificiationIdentifier),
                 a => a.Message
             });
@@ -243,7 +243,7 @@ namespace ProtectorNet.Reports
                 Reporting.Column_Message
             }, new Expression<Func<AdministrativeActivity, string>>[]
             {
-                a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.ChangedOn, DateTimeKind.Utc), TimeZoneInfo.Utc, timeZone), session),
+                a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.ChangedOn, DateTimeKind.Utc), TimeZoneInfo.Utc, timeZone), session),
                 a => a.Administrator.Name,
                 a => _adminActivityMessageGenerator.Generate(a, request.TimeZone, true, true)
             });
@@ -275,7 +275,7 @@ namespace ProtectorNet.Reports
                 Reporting.Column_Message
             }, new Expression<Func<AdministrativeActivity, string>>[]
             {
-                a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.ChangedOn, DateTimeKind.Utc), TimeZoneInfo.Utc, timeZone), session),
+                a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.ChangedOn, DateTimeKind.Utc), TimeZoneInfo.Utc, timeZone), session),
                 a => a.Administrator.Name,
                 a => _adminActivityMessageGenerator.Generate(a, request.TimeZone, true, true)
             });
@@ -308,7 +308,7 @@ namespace ProtectorNet.Reports
                 },
                 new Expression<Func<AdministrativeActivity, string>>[]
                 {
-                    a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.ChangedOn, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+                    a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.ChangedOn, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
                     a => a.Administrator.Name,
                     a => _adminActivityMessageGenerator.Generate(a, request.TimeZone, true, true)
                 }
@@ -440,7 +440,7 @@ namespace ProtectorNet.Reports
                 Reporting.Column_Message
             }, new Expression<Func<AccessHistory, string>>[]
             {
-                a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+                a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
                 a => a.ActionPlanName,
                 a => a.Message
             });
@@ -480,7 +480,7 @@ namespace ProtectorNet.Reports
                 },
                 new Expression<Func<AccessHistory, string>>[]
                 {
-                    a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+                    a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
                     a => a.ActionPlanName,
                     a => a.Message
                 }
@@ -519,7 +519,7 @@ namespace ProtectorNet.Reports
                 },
                 new Expression<Func<AccessHistory, string>>[]
                 {
-                    a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+                    a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
                     a => a.ActionPlanName,
                     a => a.Message
                 }
@@ -641,7 +641,7 @@ namespace ProtectorNet.Reports
                 Reporting.Column_Message
             }, new Expression<Func<AccessHistory, string>>[]
             {
-                a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+                a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
                 a => a.PanelName,
                 a => a.OutputName,
                 a => a.Message

@@ -54,7 +54,7 @@ public partial class ReportGenerator : IReportGenerator
             }, 
             new Expression<Func<AccessHistory, string>>[]
             {
-                a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+                a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
                 a => a.PanelName,
                 a => a.OutputName,
                 a => a.Message
@@ -84,7 +84,7 @@ public partial class ReportGenerator : IReportGenerator
             new[] { Lang.Reporting.Column_Time, Lang.Reporting.Column_Panel, Lang.Reporting.Column_Output, Lang.Reporting.Column_Message },
             new Expression<Func<AccessHistory, string>>[]
             {
-                a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+                a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
                 a => a.PanelName,
                 a => a.OutputName,
                 a => a.Message
@@ -183,7 +183,7 @@ public partial class ReportGenerator : IReportGenerator
             Lang.Reporting.Column_Time, Lang.Reporting.Column_Panel, Lang.Reporting.Column_Input, Lang.Reporting.Column_Message
         }, new Expression<Func<AccessHistory, string>>[]
         {
-            a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+            a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
             a => a.PanelName,
             a => a.InputName,
             a => a.Message
@@ -210,7 +210,7 @@ public partial class ReportGenerator : IReportGenerator
             new[] { Lang.Reporting.Column_Time, Lang.Reporting.Column_Panel, Lang.Reporting.Column_Input, Lang.Reporting.Column_Message },
             new Expression<Func<AccessHistory, string>>[]
             {
-                a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+                a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
                 a => a.PanelName,
                 a => a.InputName,
                 a => a.Message
@@ -240,7 +240,7 @@ public partial class ReportGenerator : IReportGenerator
                 Lang.Reporting.Column_Message
             }, new Expression<Func<AccessHistory, string>>[]
             {
-                a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+                a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
                 a => a.PanelName,
                 a => a.InputName,
                 a => a.Message
@@ -325,7 +325,7 @@ public partial class ReportGenerator : IReportGenerator
             Lang.Reporting.Column_User, Lang.Reporting.Column_CardNumber, Lang.Reporting.Column_Message
         }, new Expression<Func<AccessHistory, string>>[]
         {
-            a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+            a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
             a => a.SiteName, a => a.Elevatorname, a => a.Floorname, a => a.UserName, a => a.CardNumber != null ? $"{a.SiteCode}-{a.CardNumber}" : null, 
             a => a.Message
         });
@@ -353,7 +353,7 @@ public partial class ReportGenerator : IReportGenerator
                 Lang.Reporting.Column_User, Lang.Reporting.Column_CardNumber, Lang.Reporting.Column_Message
             }, new Expression<Func<AccessHistory, string>>[]
             {
-                a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+                a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
                     a => a.SiteName, a => a.Elevatorname, a => a.Floorname, a => a.UserName, a => a.CardNumber != null ? $"{a.SiteCode}-{a.CardNumber}" : null, 
                     a => a.Message
             });
@@ -383,7 +383,7 @@ public partial class ReportGenerator : IReportGenerator
             new[] { Lang.Reporting.Column_Time, Lang.Reporting.Column_Site, Lang.Reporting.Column_Elevator, Lang.Reporting.Column_User, Lang.Reporting.Column_Message },
             new Expression<Func<AccessHistory, string>>[]
             {
-                a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+                a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
                 a => a.SiteName, a => $"{a.Elevatorname}::{a.Floorname}", 
                 a => $"{a.UserName}::{(a.CardNumber != null ? $"{a.SiteCode}-{a.CardNumber}" : null)}",
                 a => a.Message

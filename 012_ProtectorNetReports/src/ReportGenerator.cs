@@ -219,7 +219,7 @@ public partial class ReportGenerator : IReportGenerator
 
                 break;
 
-            case ReportLength.LastDayOfWeek:
+            case ReportLength.LastWeek:
 
                 var dayTimesW1 = config.DayTimes ?? new List<DayTime>();
 
@@ -229,7 +229,7 @@ public partial class ReportGenerator : IReportGenerator
                 Times.AddRange(timesW1);
                 break;
 
-            case ReportLength.LastDayOfLast2Weeks:
+            case ReportLength.LastTwoWeeks:
 
                 var dayTimesW2 = config.DayTimes ?? new List<DayTime>();
 
@@ -238,7 +238,7 @@ public partial class ReportGenerator : IReportGenerator
                 Times.AddRange(timesW2);
                 break;
 
-            case ReportLength.LastDayOfLast4Weeks:
+            case ReportLength.LastMonth:
                 var dayTimesW4 = config.DayTimes ?? new List<DayTime>();
 
                 var timesW4 = GetDaysOfWeekTimes(dayTimesW4, settings.InclusiveCustomDates ?? true, 4, endTime);
@@ -370,7 +370,7 @@ public partial class ReportGenerator : IReportGenerator
                             settings.IncludeDeleted, settings.AttachementType, ccAdmins);
                         break;
 
-                    case ReportType.Administrative:
+                    case ReportType.AdminLog:
                         result = await SendAdministrativeReportEmail(db,request, session,
                             configItems.AdminIds ?? new List<int>(),
                             configItems.PartitionIds ?? new List<int>(), orderByList, settings.Name, settings.AttachementType, ccAdmins);
@@ -407,7 +407,7 @@ public partial class ReportGenerator : IReportGenerator
                             settings.IncludeDeleted, settings.AttachementType, ccAdmins);
                         break;
 
-                    case ReportType.InputActivity:
+                    case ReportType.InputsActivity:
                         result = await SendInputActivityEmail(request, session, db, 
                             configItems.PartitionIds is null ? new int[0] : configItems.PartitionIds.ToArray(),
                             configItems.DeviceIds ?? new List<int>(), orderByList, settings.Name,
@@ -415,7 +415,7 @@ public partial class ReportGenerator : IReportGenerator
                         break;
 
 
-                    case ReportType.OutputActivity:
+                    case ReportType.OutputsActivity:
                         result = await SendOutputActivityEmail(request, session, db, 
                             configItems.PartitionIds is null ? new int[0] : configItems.PartitionIds.ToArray(),
                             configItems.DeviceIds ?? new List<int>(), orderByList, settings.Name,
@@ -424,7 +424,7 @@ public partial class ReportGenerator : IReportGenerator
                         break;
 
 
-                    case ReportType.ActionPlanActivity:
+                    case ReportType.ActionPlansActivity:
                         result = await SendActionPlanActivityEmail(request, session, db, 
                             configItems.DeviceIds ?? new List<int>(),
                             configItems.PartitionIds is null ? new int[0] : configItems.PartitionIds.ToArray(),
@@ -497,7 +497,7 @@ public partial class ReportGenerator : IReportGenerator
                             orderByList, settings.Name, settings.AttachementType, ccAdmins);
                         break;
 
-                    case ReportType.TimeTracking:
+                    case ReportType.UserTimeTracking:
                         // Overnight time tracking counts as allowed when the config leaves
                         // AllowOvernight null.
                         var reportBase = new UserTimeTrackingReportBase() { CurrentPage = 1, 
@@ -582,7 +582,7 @@ public partial class ReportGenerator : IReportGenerator
                     }
                     break;
 
-                case ReportEmailFrequency.Biweekly:
+                case ReportEmailFrequency.BiWeekly:
                     if (listItems.DailyDays is null)
                         result = today.AddDays(14);
                     else
