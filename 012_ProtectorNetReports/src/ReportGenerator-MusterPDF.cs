@@ -15,7 +15,6 @@ using ProtectorNet.Lang;
 using System.Linq.Expressions;
 using ProtectorNet.Data.Helpers;
 using ProtectorNet.Database.SQL;
-using ProtectorNet.Mapping.Data.DataMapperTypes;
 using System.Data;
 using System.Text.Encodings.Web;
 
@@ -76,7 +75,7 @@ namespace ProtectorNet.Reports
                 a => a.FirstName,
                 a => a.LastName,
                 a => a.ReaderName,
-                a => DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.LastActivity, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
+                a => Data.Helpers.DateHelpers.ToAdminDateTimeFormat(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.LastActivity, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo), session),
             };
             
             var musterQuery = await this._reportQueries.BuildMusterQuery(request, session, db, areaIds);
