@@ -32,6 +32,8 @@ namespace ProtectorNet.Cameras.Abstract
         Hikvision = 5,
         [Description("Hikvision DVR (Experimental)")]
         [CameraIntegratorConfiguration()]
-        HikvisionDVR = 6
+        HikvisionDVR = 6,
+        THIRD_PARTY_ONVIF_PROFILE_T = 7,
+        OEM_ONVIF_PROFILE_T = 8
     }
 }

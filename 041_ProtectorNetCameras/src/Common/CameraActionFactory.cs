@@ -3,7 +3,7 @@
  * It creates each one through dependency injection and indexes it by its own Type, so GetActions
  * later returns the handler for an integrator type, or null.
  */
-using ProtectorNet.CommonActors;
+using CameraIntegratorType = ProtectorNet.Cameras.Abstract.CameraIntegratorType;
 using Microsoft.Extensions.DependencyInjection;
 using System.Reflection;
 

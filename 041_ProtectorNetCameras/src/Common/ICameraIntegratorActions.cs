@@ -4,7 +4,7 @@
  * implementation per Type. The proxy and stream-credential members have default bodies, so an
  * implementation needing neither overrides nothing.
  */
-using ProtectorNet.CommonActors;
+using CameraIntegratorType = ProtectorNet.Cameras.Abstract.CameraIntegratorType;
 using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.Cameras.Common.Recording;
 using System.Net.Http;
