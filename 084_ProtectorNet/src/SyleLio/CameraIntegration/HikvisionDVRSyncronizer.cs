@@ -19,6 +19,11 @@ namespace ProtectorNet.CameraIntegration
 
         public bool SupportsGroups => false;
 
+        public async Task<List<KeyValuePair<string, string>>> GetGroups(Guid tenantId, IThirdPartyCameraIntegrator integrator, int maxAttemptsOnFalied = 3, int delayBetweenFailed = 1000)
+        {
+            throw new NotSupportedException();
+        }
+
         // Cameras
         public async Task<SyncronizerResult> SyncronizeCameras(Guid tenantId, IThirdPartyCameraIntegrator integrator, int maxAttemptsOnFalied = 3, int delayBetweenFailed = 1000, List<string>? groups = null)
         {

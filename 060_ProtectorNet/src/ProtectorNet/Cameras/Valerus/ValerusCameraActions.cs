@@ -14,6 +14,7 @@ using ProtectorNet.Cameras.Common.Enums;
 using ProtectorNet.Cameras.Common.Recording;
 using ProtectorNet.Cameras.Valerus.DTOs;
 using ProtectorNet.CommonActors;
+using CameraIntegratorType = ProtectorNet.Cameras.Abstract.CameraIntegratorType;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using System;
@@ -164,6 +165,11 @@ namespace ProtectorNet.Cameras.Valerus
                 Body = response,
                 ContentType = "image/jpeg"
             };
+        }
+
+        public async Task TriggerRecording(Guid tenantId, int cameraIntegratorId, int cameraId, int preBuffer, int postBuffer, int? profileId)
+        {
+            throw new NotSupportedException();
         }
 
         public async Task MoveToPreset(Guid tenantId, int cameraIntegratorId, int cameraId,

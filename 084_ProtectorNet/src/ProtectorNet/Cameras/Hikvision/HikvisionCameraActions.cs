@@ -5,6 +5,7 @@ using ProtectorNet.Cameras.Common.Enums;
 using ProtectorNet.Cameras.Common.Recording;
 using ProtectorNet.Cameras.Hikvision.DTOs;
 using ProtectorNet.CommonActors;
+using CameraIntegratorType = ProtectorNet.Cameras.Abstract.CameraIntegratorType;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Utilities;
