@@ -14,6 +14,8 @@ namespace Backend.Tests.DoorControllers;
 
 // A connected panel's status is a tree in the status tracker: the panel keyed by its MAC address,
 // its doors, inputs and outputs below it. A reading is rated by the status attributes on its property.
+// The status metadata cache loads once per process; trackers made in parallel would load it twice.
+[Collection("Status metadata")]
 public class PanelStatusTests
 {
     [Fact]

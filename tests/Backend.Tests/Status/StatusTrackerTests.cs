@@ -8,6 +8,8 @@ using ProtectorNet.StatusManager.Abstract.Enums;
 
 namespace Backend.Tests.Status
 {
+    // The status metadata cache loads once per process; trackers made in parallel would load it twice.
+    [Collection("Status metadata")]
     public class StatusTrackerTests
     {
         [Fact]
