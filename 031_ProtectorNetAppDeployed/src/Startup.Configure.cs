@@ -24,6 +24,7 @@ using ProtectorNet.Config.Common;
 using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
+using ProtectorNet.StatusManager;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices;
@@ -85,6 +86,12 @@ namespace ProtectorNet.App.Deployed
 
             services.AddLocalTimeProvider();
             services.AddInMemoryCacheClient();
+            services.AddStatusTracker();
+            services.AddDatabaseSizeNotifier(_config);
+            services.AddNotificationProcessor();
+            services.AddNotificationRuleProcessor();
+            ProtectorNet.Notifications.Alerts.DIExtensions.AddAlertProcessor(services);
+            services.AddDeployedEmail();
             services.AddAnnouncer(_config);
 
             // Query values such as ids=[1,2,3] bind to these parameter types through the
