@@ -1,5 +1,6 @@
 /*
- * The state of a virtual keypad: online, offline, or in use elsewhere.
+ * The state of a virtual keypad: online, offline, or in use elsewhere; and the outcome of a
+ * browser's request to join or leave a panel's keypad.
  */
 namespace ProtectorNet.Alarm.Abstract.Enums;
 
@@ -7,5 +8,8 @@ public enum VirtualKeypadStatus
 {
     Online,
     Offline,
-    Occupied
+    Occupied,
+    Success,
+    NotSupported,
+    ServerError
 }

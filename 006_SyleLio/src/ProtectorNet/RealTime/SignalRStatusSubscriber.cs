@@ -77,8 +77,8 @@ namespace ProtectorNet.RealTime
                     break;
                 case StatusEntityCategory.Door:
                     // The switch runs in memory after ToListAsync, because a C# switch expression
-                    // cannot appear inside an expression tree. Lockset and Unmanaged keys use
-                    // IndexOnPanel, MonitoredReedSwitch uses Id + 64 (Id 5 gives
+                    // cannot appear inside an expression tree. Managed and Unmanaged keys use
+                    // IndexOnPanel, Monitored uses Id + 64 (Id 5 gives
                     // "MonitoredDoor::69"), and the other named types use Id. Any other type uses
                     // its enum name and index. SubscribeToPanelsAsync builds the same keys, so
                     // both paths must be changed together.
@@ -89,14 +89,14 @@ namespace ProtectorNet.RealTime
                         .Select(e => new { e.Id, MacAddress = e.ParentPanel.PanelMacAddress, Type = e.DoorType, Index = e.IndexOnPanel })
                         .ToListAsync()).Select(e => e.Type switch
                         {
-                            DoorType.Lockset => $"{e.MacAddress}::Door::{e.Index}",
+                            DoorType.Managed => $"{e.MacAddress}::Door::{e.Index}",
                             DoorType.Unmanaged => $"{e.MacAddress}::UnmanagedDoor::{e.Index}",
-                            DoorType.MonitoredReedSwitch => $"{e.MacAddress}::MonitoredDoor::{e.Id + 64}",
-                            DoorType.SchlageLockset => $"{e.MacAddress}::SchlageLockset::{e.Id}",
-                            DoorType.AssaLockset => $"{e.MacAddress}::AssaLockset::{e.Id}",
+                            DoorType.Monitored => $"{e.MacAddress}::MonitoredDoor::{e.Id + 64}",
+                            DoorType.SchlageLock => $"{e.MacAddress}::SchlageLockset::{e.Id}",
+                            DoorType.AssaLock => $"{e.MacAddress}::AssaLockset::{e.Id}",
                             DoorType.EvoSaffire => $"{e.MacAddress}::EvoSaffire::{e.Id}",
                             DoorType.TorneTra => $"{e.MacAddress}::TorneTra::{e.Id}",
-                            DoorType.Integration => $"{e.MacAddress}::LocksetIntegration::{e.Id}",
+                            DoorType.LocksetIntegration => $"{e.MacAddress}::LocksetIntegration::{e.Id}",
                             _ => $"{e.MacAddress}::{e.Type}::{e.Index}"
                         }));
                     break;
@@ -300,14 +300,14 @@ namespace ProtectorNet.RealTime
                 var macAddress = panels.First(f => f.Id == e.ParentPanelId).PanelMacAddress;
                 return e.DoorType switch
                 {
-                    DoorType.Lockset => $"{macAddress}::Door::{e.IndexOnPanel}",
+                    DoorType.Managed => $"{macAddress}::Door::{e.IndexOnPanel}",
                     DoorType.Unmanaged => $"{macAddress}::UnmanagedDoor::{e.IndexOnPanel}",
-                    DoorType.MonitoredReedSwitch => $"{macAddress}::MonitoredDoor::{e.Id + 64}",
-                    DoorType.SchlageLockset => $"{macAddress}::SchlageLockset::{e.Id}",
-                    DoorType.AssaLockset => $"{macAddress}::AssaLockset::{e.Id}",
+                    DoorType.Monitored => $"{macAddress}::MonitoredDoor::{e.Id + 64}",
+                    DoorType.SchlageLock => $"{macAddress}::SchlageLockset::{e.Id}",
+                    DoorType.AssaLock => $"{macAddress}::AssaLockset::{e.Id}",
                     DoorType.EvoSaffire => $"{macAddress}::EvoSaffire::{e.Id}",
                     DoorType.TorneTra => $"{macAddress}::TorneTra::{e.Id}",
-                    DoorType.Integration => $"{macAddress}::LocksetIntegration::{e.Id}",
+                    DoorType.LocksetIntegration => $"{macAddress}::LocksetIntegration::{e.Id}",
                     _ => $"{macAddress}::{e.DoorType}::{e.IndexOnPanel}",
                 };
             }));
