@@ -24,6 +24,7 @@ using ProtectorNet.Config.Common;
 using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
+using ProtectorNet.RealTime;
 using ProtectorNet.StatusManager;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Middleware;
@@ -149,6 +150,10 @@ namespace ProtectorNet.App.Deployed
 
             services.AddValerusIntegration()
                 .AddHikvisionIntegration();
+
+            // The realtime hub: its sessions, status subscriptions and the emitter of status changes.
+            services.AddHttpContextAccessor();
+            services.AddSignalRSession();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -166,6 +171,9 @@ namespace ProtectorNet.App.Deployed
             app.UseEndpoints(endpoints => endpoints.MapControllers());
 
             app.UseAnnouncer();
+
+            // Browsers join the realtime hub here.
+            app.UseEndpoints(endpoints => endpoints.MapHub<NotificationHub>("/rt/notificationHub"));
         }
     }
 }

@@ -1,0 +1,16 @@
+using System.Reflection;
+
+namespace Backend.Tests.Status
+{
+    /// <summary>
+    /// Stands for a service the hub takes that the web server does not register yet (alarm panels,
+    /// recordings, raw card reads, licences, vendor features, privileges): each call does nothing.
+    /// </summary>
+    public class Unjoined<T> : DispatchProxy where T : class
+    {
+        public static T Create() => DispatchProxy.Create<T, Unjoined<T>>();
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args) =>
+            method!.ReturnType == typeof(Task) ? Task.CompletedTask : null;
+    }
+}
