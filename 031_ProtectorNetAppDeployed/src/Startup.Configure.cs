@@ -21,6 +21,7 @@ using ProtectorNet.Cameras.Valerus;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Config.Common;
+using ProtectorNet.Health;
 using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
@@ -154,6 +155,8 @@ namespace ProtectorNet.App.Deployed
             // The realtime hub: its sessions, status subscriptions and the emitter of status changes.
             services.AddHttpContextAccessor();
             services.AddSignalRSession();
+            // The health tracker, its settings and the software version tracker, for /api/Health and /api/HealthSettings.
+            services.AddHealthTracker();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

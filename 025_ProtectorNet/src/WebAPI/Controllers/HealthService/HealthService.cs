@@ -6,9 +6,19 @@
  * per-tenant health settings and attaches the configured actions.
  */
 using System.Globalization;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.AdminActivity;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.Health.Abstract;
+using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
+using ProtectorNet.WebServices;
 
 namespace ProtectorNet.WebAPI.Controllers.HealthService;
 
@@ -61,7 +71,7 @@ public class HealthService : SydeRo
                 result.AddSummary(key.GetSummary(), panel.Name);
         }
         
-        var doors = db.AllDoors.FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.View_Doors, Permissions.View_Health_Status).Where(a=>a.ParentPanel.DeletedOn == null && a.ParentPanel.Installed && a.ParentPanel.Site.DeletedOn == null && a.ParentPanel.Site.Partition.DeletedOn == null).Select(e => new
+        var doors = db.AllDoors.FilterSoftDeleted().FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors, Permissions.View_Health_Status).Where(a=>a.ParentPanel.DeletedOn == null && a.ParentPanel.Installed && a.ParentPanel.Site.DeletedOn == null && a.ParentPanel.Site.Partition.DeletedOn == null).Select(e => new
         {
             e.Id,
             e.IndexOnPanel,
@@ -73,14 +83,14 @@ public class HealthService : SydeRo
 
         foreach (var door in await doors)
         {
-            // The status id is the panel-relative index unless the door has no index or is a DPS
-            // door. With no index, a HID door gets Id + 64 and any other door keeps its Id. For
-            // example, a non-DPS door with index 5 uses 5, and an unindexed HID door with Id 3
-            // uses 67.
+            // The status id is the panel-relative index unless the door has no index or is a
+            // monitored door. A monitored door gets Id + 64 and any other door without an index
+            // keeps its Id. For example, a managed door with index 5 uses 5, and a monitored door
+            // with Id 3 uses 67.
             var id = door.Id;
-            if (door.IndexOnPanel.HasValue && door.DoorType != DoorType.DPS)
+            if (door.IndexOnPanel.HasValue && door.DoorType != DoorType.Monitored)
                 id = door.IndexOnPanel.Value;
-            else if (door.DoorType == DoorType.HID)
+            else if (door.DoorType == DoorType.Monitored)
                 id = door.Id + 64;
             // Doors are tracked as children of their parent panel's status entry, not as top-level
             // entries.
@@ -109,7 +119,7 @@ public class HealthService : SydeRo
                 result.AddSummary(key.GetSummary(), door.Name);
         }
         
-        var floors = db.Elevators.FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.View_Elevators, Permissions.View_Health_Status).Where(a=>a.ParentPanel.DeletedOn == null && a.ParentPanel.Installed && a.ParentPanel.Site.DeletedOn == null && a.ParentPanel.Site.Partition.DeletedOn == null).SelectMany(e => e.Floors).Select(e => new
+        var floors = db.Elevators.FilterSoftDeleted().FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators, Permissions.View_Health_Status).Where(a=>a.ParentPanel.DeletedOn == null && a.ParentPanel.Installed && a.ParentPanel.Site.DeletedOn == null && a.ParentPanel.Site.Partition.DeletedOn == null).SelectMany(e => e.Floors).Select(e => new
         {
             e.Id,
             e.ParentlId,
@@ -133,13 +143,13 @@ public class HealthService : SydeRo
 
             if (key == null)
             {
-                result.AddOffline(StatusEntityCategory.TBHWell, relayAddr, $"{floor.PanelMacAddress}::Floor::{relayAddr}", floor.Name);
+                result.AddOffline(StatusEntityCategory.Floor, relayAddr, $"{floor.PanelMacAddress}::Floor::{relayAddr}", floor.Name);
                 continue;
             }
 
             // The floor's status entry is obtained under the elevator's entry by relay address and
             // panel model, so a floor is listed with a summary whenever its elevator is tracked.
-            var device = key.GetOrAddChild(_statusTracker, StatusEntityCategory.TBHWell, relayAddr, floor.PanelModel);
+            var device = key.GetOrAddChild(_statusTracker, StatusEntityCategory.Floor, relayAddr, floor.PanelModel);
             result.AddSummary(device.GetSummary(), floor.Name);
         }
         
@@ -163,9 +173,9 @@ public class HealthService : SydeRo
         // The total is counted before paging so that it reflects all matching devices. The page is
         // then sorted by Health, highest first, with ties going to the earliest FirstReported.
         result.TotalRecords = result.Results.Count();
-        result.Results = result.Results.AsQueryable().HandlePagination(request.PageNumber, request.PerPage,
+        result.Results = result.Results.AsQueryable().HandlePagination(request.PageNumber, request.PerPage, new[] {
             new OrderByDefinition(OrderByDirection.Descending, "Health"),
-            new OrderByDefinition(OrderByDirection.Ascending, "FirstReported")).ToList();
+            new OrderByDefinition(OrderByDirection.Ascending, "FirstReported") }).ToList();
 
         return Ok(result);
     }

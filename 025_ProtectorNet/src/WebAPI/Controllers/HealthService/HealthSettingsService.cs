@@ -47,7 +47,7 @@ public class HealthSettingsService : SydeRo
     await _settingsManager.UpdateSettings(session.TenantId, healthIssue);
 
     // The response carries the Id from the request body, cast to int.
-    return Ok(new GenericUpdateResponse((int)healthIssue.Id));
+    return Ok(new GenericUpdateResponse { Id = (int)healthIssue.Id });
   }
 
 }
