@@ -35,7 +35,7 @@ public class CameraIntegratorStatusEntity : BaseStatusEntity
     [StatusWarning(ServerConnectionStatus.Offline)]
     public ServerConnectionStatus? Connection
     {
-        get => GetEnum<ServerConnectionStatus>();
+        get => GetEnum<ServerConnectionStatus>(nameof(Connection));
         // The enum name is stored, so Online is kept as "Online" and parsed back by GetEnum.
         set => UpdateState(nameof(Connection), value.ToString());
     }
@@ -44,7 +44,7 @@ public class CameraIntegratorStatusEntity : BaseStatusEntity
     [DataMember]
     public DateTime? StartTime
     {
-        get => GetDate();
+        get => GetDate(nameof(StartTime));
         set => UpdateState(nameof(StartTime), value.ToString());
     }
 
@@ -52,7 +52,7 @@ public class CameraIntegratorStatusEntity : BaseStatusEntity
     [DataMember]
     public DateTime? ConnectionTime
     {
-        get => GetDate();
+        get => GetDate(nameof(ConnectionTime));
         set => UpdateState(nameof(ConnectionTime), value.ToString());
     }
 
@@ -71,11 +71,11 @@ public class CameraIntegratorStatusEntity : BaseStatusEntity
 
     private IStatusEntity CreateChildEntity(StatusEntityCategory entityCategory, int entityId, string entityType)
     {
-        // Children receive this entity as their parent. Categories other than CameraLive and
+        // Children receive this entity as their parent. Categories other than Camera and
         // Intercom throw NotImplementedException.
         return entityCategory switch
         {
-            StatusEntityCategory.CameraLive => new CameraStatusEntity(TenantId,entityId, entityType,this, _timeProvider, _featureCache),
+            StatusEntityCategory.Camera => new CameraStatusEntity(TenantId,entityId, entityType,this, _timeProvider, _featureCache),
             StatusEntityCategory.Intercom => new IntercomStatusEntity(TenantId,entityId, entityType, this, _timeProvider, _featureCache),
             _ => throw new NotImplementedException($"Category {entityCategory} not implemented by RecordingServerStatus")
         };
