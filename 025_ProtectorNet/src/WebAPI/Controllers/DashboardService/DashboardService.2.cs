@@ -1,10 +1,8 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Helpers;
 using ProtectorNet.Lang;
 using ProtectorNet.WebServices;
-using ProtectorNet.WebServices.Common;
 using System.ComponentModel.DataAnnotations;
 
 namespace ProtectorNet.WebAPI.Controllers.DashboardService
