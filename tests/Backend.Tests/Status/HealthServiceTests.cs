@@ -1,10 +1,12 @@
 using System.Net;
+using System.Text;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.Alarm.Abstract.Enums;
 using ProtectorNet.Alarm.Abstract.Status;
 using ProtectorNet.Database.SQL;
 using ProtectorNet.DateHelpers;
+using ProtectorNet.Health.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Alarm;
 using ProtectorNet.MultiTenant.Database;
@@ -14,11 +16,11 @@ using ProtectorNet.StatusManager.Abstract.Enums;
 namespace Backend.Tests.Status
 {
     /// <summary>
-    /// /api/Health/Devices counts a device whose live status is online as healthy and lists one the
-    /// status tracker does not hold as offline, a warning.
+    /// The web server's health pages: the devices' health from their live status, and the
+    /// tenant's health settings.
     /// </summary>
     [Collection("Status metadata")]
-    public class HealthDevicesTests
+    public class HealthServiceTests
     {
         [Fact]
         public async Task OnlineAlarmPanelIsHealthyAndOneWithoutStatusIsListedOffline()
@@ -53,6 +55,30 @@ namespace Backend.Tests.Status
             var listed = Assert.Single((JArray)result["results"]!);
             Assert.Equal(offline, (int)listed["entityId"]!);
             Assert.Equal("Offline", (string)listed["issues"]![0]!["value"]!);
+        }
+
+        /// <summary>
+        /// A threshold saved through PUT /api/HealthSettings/{type} over the tenant's default is what
+        /// GET /api/HealthSettings reads back.
+        /// </summary>
+        [Fact]
+        public async Task SavedDatabaseSizeThresholdIsReadBack()
+        {
+            await using var web = new SignedInWebServer();
+            var services = web.Factory.Services;
+            await services.GetRequiredService<IDatabaseMigrator>().PerformMigration(Guid.Empty);
+            await services.GetRequiredService<IHealthSettingsManager>().LoadTenant(Guid.Empty);
+            using var client = web.Factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+
+            var put = await client.PutAsync("/api/HealthSettings/TenantDatabaseSize", new StringContent(
+                "{\"Id\":\"TenantDatabaseSize\",\"Enabled\":true,\"WarningValue\":1,\"CriticalValue\":95}", Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.OK, put.StatusCode);
+
+            var settings = JObject.Parse(await client.GetStringAsync("/api/HealthSettings"));
+            var size = Assert.Single((JArray)settings["results"]!, e => (int)e["id"]! == (int)HealthIssueType.TenantDatabaseSize);
+            Assert.Equal(1, (int)size["warningValue"]!);
+            Assert.Equal(95, (int)size["criticalValue"]!);
         }
     }
 }
