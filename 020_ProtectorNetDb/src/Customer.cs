@@ -473,6 +473,11 @@ namespace ProtectorNet.Db
         [JsonIgnore]
         [IgnorePanelChange]
         public ICollection<LDAPCredentialConfigurationItem> LDAPCredentialConfigurationItems { get; set; }
+
+        [IgnoreDataMember]
+        [JsonIgnore]
+        [IgnorePanelChange]
+        public ICollection<EmailTemplate> EmailTemplates { get; set; }
         #endregion
 
         /// <summary>

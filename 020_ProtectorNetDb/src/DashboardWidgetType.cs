@@ -1,6 +1,6 @@
 /*
- * Widget kinds numbered from NavGroup at 1 up to Visit at 15, so the default value 0 names no
- * widget.
+ * Widget kinds numbered from NavGroup at 1 up to UserActivity at 19, so the default value 0 names
+ * no widget; the last four are the widgets of the default dashboard.
  */
 namespace ProtectorNet.Db
 {
@@ -20,6 +20,10 @@ namespace ProtectorNet.Db
         WebPage,
         LocalDashboard,
         Categories,
-        Visit
+        Visit,
+        ConfigurationCard,
+        AccessHistory,
+        LineChart,
+        UserActivity
     }
 }

@@ -1,10 +1,12 @@
 /*
- * Template kinds, with Visit (0) as the only member.
+ * Template kinds: Visit (0), the visit e-mails; Default names the same kind for the defaults
+ * a customer is given.
  */
 namespace ProtectorNet.Db
 {
     public enum TemplateType
     {
-        Visit
+        Visit,
+        Default = Visit
     }
 }

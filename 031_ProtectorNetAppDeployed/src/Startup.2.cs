@@ -24,8 +24,6 @@ using ProtectorNet.RealTime;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices.AdministratorService;
-using ProtectorNet.WebServices.Calendar2;
-using ProtectorNet.WebServices.Calendar2Type;
 using ProtectorNet.WebServices.CustomerService;
 
 namespace ProtectorNet.App.Deployed

@@ -24,6 +24,7 @@ using ProtectorNet.Config.Common;
 using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
+using ProtectorNet.Notifications;
 using ProtectorNet.StatusManager;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Middleware;
@@ -149,6 +150,9 @@ namespace ProtectorNet.App.Deployed
 
             services.AddValerusIntegration()
                 .AddHikvisionIntegration();
+
+            // The rule loader of Startup's LoadRules (its rule managers come with AddNotificationProcessor).
+            services.AddSingleton<RuleLoader>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -159,6 +163,12 @@ namespace ProtectorNet.App.Deployed
 
         public void Configure(IApplicationBuilder app)
         {
+            // Each enabled tenant's database is created or brought up to date and seeded before
+            // anything below reads it. LoadDSRConnections (src/Startup.DSRConnections.cs) follows
+            // once 071 builds, then LoadRules once the permission migrator (AddHCAuth) is registered.
+            UpdateDatabase(app).Wait();
+            Seed(app).Wait();
+
             app.UseRouting();
             app.UseMiddleware<MultiTenantRequestHandler>();
             app.UseAuthentication();

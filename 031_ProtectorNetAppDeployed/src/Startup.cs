@@ -1,11 +1,8 @@
 /*
  * Runs the web server's per-tenant startup work. It migrates each enabled tenant's database in
- * turn and logs progress. It gives customers that have no e-mail templates a default set. It loads
- * door-controller session connections with their callback registrations. Every helper takes
- * the built IApplicationBuilder and gets its services from app.ApplicationServices. In
- * single-tenant mode, connections are loaded under
- * Guid.Empty as the tenant id. A Json.NET contract resolver that honours IgnoreDataMemberAttribute
- * is also defined here.
+ * turn and logs progress. It gives customers that have no e-mail templates a default set. Every
+ * helper takes the built IApplicationBuilder and gets its services from app.ApplicationServices.
+ * A Json.NET contract resolver that honours IgnoreDataMemberAttribute is also defined here.
  */
 using System;
 using System.Collections.Generic;
@@ -16,8 +13,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using ProtectorNet.Assa.Session.Abstract;
-using ProtectorNet.Assa.SessionStore;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
@@ -184,32 +179,6 @@ namespace ProtectorNet.App.Deployed
                     await db.SaveChangesAsync();
             }
                 
-        }
-        /// <summary>
-        /// For each tenant, adds its session connections to the shared session store and then
-        /// registers that tenant for callbacks. This runs once under Guid.Empty in single-tenant
-        /// mode, or once for each enabled tenant otherwise.
-        /// </summary>
-        private static async Task LoadDSRConnections(IApplicationBuilder app)
-        {
-            var multiTenantConfigurationManager = app.ApplicationServices.GetRequiredService<IMultiTenantConfigurationManager>();
-            var dsrSessionLoader = app.ApplicationServices.GetRequiredService<DSRSessionLoader>();
-            var dsrSession = app.ApplicationServices.GetRequiredService<IDSRSessionStore>();
-
-            if (!multiTenantConfigurationManager.MultiTenantMode)
-            {
-                await dsrSessionLoader.AddDSRConnections(Guid.Empty, dsrSession);
-                await dsrSessionLoader.RegisterDSRForCallback(Guid.Empty, dsrSession);
-            }
-            else
-            {
-                var tenants = multiTenantConfigurationManager.GetEnabledTenants();
-                foreach (var tenant in tenants)
-                {
-                    await dsrSessionLoader.AddDSRConnections(tenant.Id, dsrSession);
-                    await dsrSessionLoader.RegisterDSRForCallback(tenant.Id, dsrSession);
-                }
-            }
         }
     }
 

@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 

@@ -1,62 +1,46 @@
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Mvc.Testing;
-using Microsoft.AspNetCore.TestHost;
-using Microsoft.Extensions.Configuration;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using Npgsql;
-using ProtectorNet.CommonActors;
-using ProtectorNet.Config.Abstract;
 using ProtectorNet.Database.SQL;
-using ProtectorNet.PanelChangeTracker;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
 
 namespace Backend.Tests.WebServer
 {
     /// <summary>
-    /// The web server's own services (its tenants, tenant database locator and PostgreSQL
-    /// migrator, as Startup registers them) bring a fresh database of its connection string up to
-    /// date. The test works on its own database and drops it.
+    /// The web server's start creates and migrates its tenant's database (Startup's UpdateDatabase)
+    /// and gives a customer there with no e-mail templates the default set (Seed).
     /// </summary>
     public class WebServerDatabaseTests
     {
-        private static readonly string Server = Environment.GetEnvironmentVariable("BACKEND_TEST_DB")
-            ?? "Host=127.0.0.1;Port=5432;Username=postgres;Password=postgres";
-
-        private sealed class NoPanelChanges : IPanelChangeTracker
+        [Fact]
+        public async Task ItsStartCreatesAndMigratesTheTenantDatabase()
         {
-            public Task MarkAsChanged(Guid tenantId, ITrackablePartition partition) => Task.CompletedTask;
-            public Task<bool> ChangesPending(Guid tenantId, int partitionId) => Task.FromResult(false);
-            public Task ClearChanges(Guid tenantId, int customerId, int partitionId) => Task.CompletedTask;
+            using var server = new TestWebServer();
+
+            // The server has started: the migrator finds its new database up to date.
+            var migrator = server.Services.GetRequiredService<IDatabaseMigrator>();
+            Assert.Equal(MigrationMode.UpToDate, await migrator.PerformMigration(Guid.Empty));
         }
 
         [Fact]
-        public async Task ItsTenantDatabaseIsCreatedAndMigrated()
+        public async Task TheNextStartGivesACustomerWithoutTemplatesTheDefaults()
         {
-            var name = "backend_web_" + Guid.NewGuid().ToString("N")[..12];
-            try
+            using var first = new TestWebServer();
+            int customerId;
+            using (var db = await first.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
             {
-                // The path locator finds no installed settings file under the test host, so the
-                // provider the file would give is set here, as is the test's database.
-                using var factory = new WebApplicationFactory<App.WebServer.Program>().WithWebHostBuilder(web => web
-                    .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string?>
-                    {
-                        ["ConnectionStrings:MainDatabaseContext"] = new NpgsqlConnectionStringBuilder(Server) { Database = name }.ToString()
-                    }))
-                    .ConfigureTestServices(services => services
-                        .AddSingleton(new WebServerOptions { DatabaseProvider = DatabaseProviderType.Postgre })
-                        .AddSingleton<IPanelChangeTracker, NoPanelChanges>()));
-                var migrator = factory.Services.GetRequiredService<IDatabaseMigrator>();
+                var customer = new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" };
+                db!.Customers.Add(customer);
+                await db.SaveChangesAsync();
+                customerId = customer.Id;
+            }
 
-                Assert.Equal(MigrationMode.FreshStart, await migrator.PerformMigration(Guid.Empty));
-                Assert.Equal(MigrationMode.UpToDate, await migrator.PerformMigration(Guid.Empty));
-            }
-            finally
-            {
-                NpgsqlConnection.ClearAllPools();
-                await using var conn = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(Server) { Database = "postgres" }.ToString());
-                await conn.OpenAsync();
-                await using var drop = new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{name}\" WITH (FORCE)", conn);
-                await drop.ExecuteNonQueryAsync();
-            }
+            using var next = new TestWebServer(first.Database);
+            using var after = await next.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
+            var templates = await after!.EmailTemplates.Where(t => t.CustomerId == customerId).ToListAsync();
+
+            Assert.Equal(9, templates.Count);
+            Assert.Contains(templates, t => t.Name == "Invitation-attendee" && t.FileName == "Invitation-attendee.html");
         }
     }
 }

@@ -1,7 +1,6 @@
 using System.Net;
 using System.Security.Claims;
 using Microsoft.AspNetCore.Authorization;
-using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.WebServices;
 
@@ -16,7 +15,7 @@ namespace Backend.Tests.WebServer
         [Fact]
         public async Task StartsAndAnswersARequest()
         {
-            using var factory = new WebApplicationFactory<App.WebServer.Program>();
+            using var factory = new TestWebServer();
             using var client = factory.CreateClient();
 
             var response = await client.GetAsync("/no-such-route");
@@ -33,7 +32,7 @@ namespace Backend.Tests.WebServer
         [Fact]
         public async Task SysAdminPolicyAdmitsOnlyTheSysAdmin()
         {
-            using var factory = new WebApplicationFactory<App.WebServer.Program>();
+            using var factory = new TestWebServer();
             var authorization = factory.Services.GetRequiredService<IAuthorizationService>();
             var policy = new RequiresSysAdminAttribute().Policy;
             ClaimsPrincipal Admin(string role) => new(new ClaimsIdentity([new Claim(ClaimTypes.Role, role)], "Cookies"));
