@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System;
 using ProtectorNet.ACE.Abstract;
-using ProtectorNet.ACE.VariableCaching;
 using ProtectorNet.ACE.ContentWrappers;
 using ProtectorNet.ACE.ActionVariables;
 

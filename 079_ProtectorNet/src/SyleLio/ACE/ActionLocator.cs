@@ -1,5 +1,5 @@
 /*
- * Finds every concrete IAction type in loaded SyleLio assemblies once, at construction. It keeps
+ * Finds every concrete IAction type in loaded ProtectorNet assemblies once, at construction. It keeps
  * those that pass the vendor feature and disabled-action filters under a short name, then builds
  * plan actions from that fixed map with the tenant, partition, parameters and timeout.
  */
@@ -39,7 +39,7 @@ public class ActionLocator : IActionLocator
 
         var typesImpImIAction = AppDomain.CurrentDomain
             .GetAssemblies()
-            .Where(e => e.FullName.StartsWith("SyleLio"))
+            .Where(e => e.FullName.StartsWith("ProtectorNet"))
             .SelectMany(x => x.GetTypes())
             .Where(x => typeof(IAction).IsAssignableFrom(x) && !x.IsInterface && !x.IsAbstract)
             .Distinct();

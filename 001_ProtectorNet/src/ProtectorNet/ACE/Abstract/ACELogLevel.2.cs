@@ -9,6 +9,7 @@ namespace ProtectorNet.ACE.Abstract {
         Info,
         Error,
         Debug,
-        NotifyMain
+        NotifyMain,
+        INFO = Info
     }
 }

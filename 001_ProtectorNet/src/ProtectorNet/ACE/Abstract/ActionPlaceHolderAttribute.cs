@@ -1,4 +1,4 @@
-using ProtectorNet.Lang.Linking;
+using static ProtectorNet.Lang.Linking;
 using System;
 using System.Text;
 

@@ -10,6 +10,7 @@ namespace ProtectorNet.ACE.Abstract
         Ascii,
         UTF7,
         UTF8,
-        UTF32
+        UTF32,
+        Unicode = UTF32
     }
 }

@@ -9,7 +9,14 @@ namespace ProtectorNet.ACE.Abstract
         PUT,
         POST,
         OPTIONS,
-        DELETE
+        DELETE,
+
+        // The names the web trigger controller uses.
+        Get = GET,
+        Put = PUT,
+        Post = POST,
+        Options = OPTIONS,
+        Delete = DELETE
     }
 
 

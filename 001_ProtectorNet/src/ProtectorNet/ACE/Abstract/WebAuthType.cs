@@ -15,7 +15,11 @@ namespace ProtectorNet.ACE.Abstract
 
         HeaderAPIKey,
 
-        Admin
+        Admin,
+
+        // The names the web trigger controller uses.
+        QueryAPIKey = QueryParamAPIKey,
+        Session = Admin
     }
 
     }

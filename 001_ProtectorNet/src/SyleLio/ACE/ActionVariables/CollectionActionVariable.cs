@@ -7,7 +7,6 @@ namespace ProtectorNet.ACE.ActionVariables
     using System.Text.RegularExpressions;
     using System.Threading.Tasks;
     using ProtectorNet.ACE.Abstract;
-    using ProtectorNet.Lang.Collections.Extensions;
 
     /// <summary>
     /// Collection action variable.

@@ -16,8 +16,8 @@ using System.Threading.Tasks;
 
 namespace ProtectorNet.Linking.Actions;
 
-[ActionCategory(nameof(Validation.Category_General))]
-[ActionDescription(nameof(Validation.If_Name), nameof(Validation.If_Description))]
+[ActionCategory(nameof(Lang.Linking.Category_General))]
+[ActionDescription(nameof(Lang.Linking.If_Name), nameof(Lang.Linking.If_Description))]
 public class IfAction : ActionBase, IAction
 {
     public IfAction(IServiceProvider serviceProvider, int customerId, int partitionId, Dictionary<string, object> parameters)
@@ -59,7 +59,7 @@ public class IfAction : ActionBase, IAction
 
     [Required(ErrorMessageResourceName = nameof(Validation.AttributeRequired), ErrorMessageResourceType = typeof(Validation))]
     [SupportsBinding]
-    [ActionDescription(nameof(Validation.If_Expression_Name), nameof(Validation.If_Expression_Description))]
+    [ActionDescription(nameof(Lang.Linking.If_Expression_Name), nameof(Lang.Linking.If_Expression_Description))]
     [ParameterPriority(1)]
     public PrimitiveActionVariable<bool> Expression { get; set; }
 }

@@ -4,15 +4,6 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 
 namespace ProtectorNet.Linking.Triggers
 {
-	/// <summary>
-	/// Values are implicit from zero; OutputOn is 0 and OutputOff is 1.
-	/// </summary>
-	public enum OutputTriggers : byte
-	{
-		OutputOn,
-		OutputOff
-	}
-
 	public class OutputTrigger : DeviceTriggerBase
 	{
 		public OutputTrigger(IPanelSession panelSession, int deviceId, int deviceIndex, string deviceName, OutputTriggers triggerType, DateTime occuredOn) : base(panelSession, deviceId, deviceIndex, deviceName, occuredOn)

@@ -5,47 +5,6 @@ using ProtectorNet.Db;
 
 namespace ProtectorNet.Linking.Triggers
 {
-    /// <summary>
-    /// Starts at PanelTriggers.ReaderOff and counts up implicitly, so Off and On match the panel
-    /// values. Later members are independent and do not match PanelTriggers by name.
-    /// </summary>
-    public enum ReaderTriggers : byte
-    {
-        Off = (byte) PanelTriggers.ReaderOff,
-        On,
-        AccessGranted,
-        Feedback,
-        Exiting,
-        RequestToExit,
-        LockSecured,
-        Access,
-        Denied,
-        RequestValidPIN,
-        RequestInvalidPIN,
-        WaitingForPIN,
-        InvalidPIN,
-        InvalidAccess,
-        InvalidityNoisyInput,
-        DaySetup,
-        TimeZoneInvalid,
-        NotInTimeZone,
-        TimeZoneCheckNoEntry,
-        Request_to_exit_valid_in_area_not_accessible,
-        Access_valid_in_area_not_accessible,
-        Denied_by_anti_passback_rule,
-        Request_to_exit_valid_in_lockout_area,
-        Access_valid_in_lockout_area,
-        Denied_by_use_limit,
-        Denied_by_lockout_mode,
-        Access_valid_in_area_without_a_positive_entry,
-        Denied_by_expiration_date,
-        Denied_by_disable_date,
-        Denied_by_lack_of_activation,
-        Door_forced_open,
-        Door_held_open,
-        Denied_by_access_information_disabled,
-    }
-
     public class ReaderTrigger : DeviceTriggerBase
     {
         /// <summary>

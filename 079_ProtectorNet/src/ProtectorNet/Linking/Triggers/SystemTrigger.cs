@@ -7,31 +7,6 @@ using ProtectorNet.Auth.Abstract;
 
 namespace ProtectorNet.Linking.Triggers
 {
-	/// <summary>
-	/// Values are implicit from zero up to EventLogsImportFinished. The started events restart at a
-	/// fixed value, so new members go at the end of a run.
-	/// </summary>
-	public enum SystemTriggers : byte
-	{
-		AutodiscoveryFoundNewPanel,
-		AutodiscoveryFoundNewElevator,
-		AutodiscoveryFoundNewModule,
-		PanelLoadStart,
-		PanelLoadComplete,
-		PanelWeithrawnFromSystem,
-		ReportOperationFinished,
-		FirmwareUpdateFinished,
-		UserImportFinished,
-		EventLogsImportFinished,
-
-		ReportOperationStarted = 0xD2,
-		FirmwareUpdateStarted,
-		UserImportStarted,
-		EventLogsImportStarted,
-		UserSynchronizationStarted,
-		AutodiscoveryStart
-	}
-
 	public class SystemTrigger
 	{
 		/// <summary>

@@ -218,7 +218,7 @@ namespace ProtectorNet.ACE.ActionVariables
                 else if (variableName.StartsWith("Trigger.", StringComparison.OrdinalIgnoreCase))
                 {
                     variableName = variableName.Substring("Trigger.".Length);
-                    var val = await context.GetTriggerVariable(variableName);
+                    var val = context.GetTriggerVariable(variableName);
                     if (val is string && wrapStringInQuotes && !looksLikeANumberRegex.Match(val as string).Success) val = "\'" + EscapeQuotedString(val as string) + "\'";
                     result = result.ReplaceFirst(match.Value, val == null ? string.Empty : val.ToString());
                 }

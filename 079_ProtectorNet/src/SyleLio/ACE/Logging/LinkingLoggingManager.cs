@@ -4,6 +4,7 @@ using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.NCE;
 using ProtectorNet.Notifications;
+using ProtectorNet.CommonActors;
 using System.Threading.Tasks;
 using System;
 using System.Linq;
@@ -38,7 +39,7 @@ namespace ProtectorNet.ACE.Logging
             if (msg.Length > 512) msg = msg.Substring(0, 512);
 
             // Construct notification
-            StoredNotification notification = NotificationHelpers.CreateNotification(customerId, partitionId, _timeProvider.UtcNow(), _timeProvider.Now(), "ACTIONPLAN_STATE")
+            IProcessableNotification notification = NotificationHelpers.CreateNotification(customerId, partitionId, _timeProvider.UtcNow(), _timeProvider.Now(), "ACTIONPLAN_STATE")
                 .WithStateVal("FAILED")
                 .AddActionPlan(invalidPlan)
                 .AddMessage(msg)
@@ -58,7 +59,7 @@ namespace ProtectorNet.ACE.Logging
                 if (msg.Length > 512) msg = msg.Substring(0, 512);
 
                 // Construct notification
-                StoredNotification notification = NotificationHelpers.CreateNotification(customerId, partitionId, _timeProvider.UtcNow(), _timeProvider.Now(), "ACTIONPLAN_MESSAGE")
+                IProcessableNotification notification = NotificationHelpers.CreateNotification(customerId, partitionId, _timeProvider.UtcNow(), _timeProvider.Now(), "ACTIONPLAN_MESSAGE")
                     .WithStateVal("DEBUG")
                     .AddMessage(msg)
                     .AddActionPlan(context.Plan.Id, context.Plan.Name)
@@ -79,7 +80,7 @@ namespace ProtectorNet.ACE.Logging
                 if (msg.Length > 512) msg = msg.Substring(0, 512);
 
                 // Construct notification
-                StoredNotification notification = NotificationHelpers.CreateNotification(customerId, partitionId, _timeProvider.UtcNow(), _timeProvider.Now(), "ACTIONPLAN_MESSAGE")
+                IProcessableNotification notification = NotificationHelpers.CreateNotification(customerId, partitionId, _timeProvider.UtcNow(), _timeProvider.Now(), "ACTIONPLAN_MESSAGE")
                     .WithStateVal("INFO")
                     .AddMessage(msg)
                     .AddActionPlan(context.Plan.Id, context.Plan.Name)
@@ -99,7 +100,7 @@ namespace ProtectorNet.ACE.Logging
                 if (msg.Length > 512) msg = msg.Substring(0, 512);
 
                 // Construct notification
-                StoredNotification notification = NotificationHelpers.CreateNotification(customerId, partitionId, _timeProvider.UtcNow(), _timeProvider.Now(), "ACTIONPLAN_MESSAGE")
+                IProcessableNotification notification = NotificationHelpers.CreateNotification(customerId, partitionId, _timeProvider.UtcNow(), _timeProvider.Now(), "ACTIONPLAN_MESSAGE")
                     .WithStateVal("SUCCESS")
                     .AddMessage(msg)
                     .AddActionPlan(context.Plan.Id, context.Plan.Name)
@@ -119,7 +120,7 @@ namespace ProtectorNet.ACE.Logging
             if (msg.Length > 512) msg = msg.Substring(0, 512);
 
             // Construct notification
-            StoredNotification notification = NotificationHelpers.CreateNotification(customerId, partitionId, _timeProvider.UtcNow(), _timeProvider.Now(), "ACTIONPLAN_MESSAGE")
+            IProcessableNotification notification = NotificationHelpers.CreateNotification(customerId, partitionId, _timeProvider.UtcNow(), _timeProvider.Now(), "ACTIONPLAN_MESSAGE")
                 .WithStateVal("ERROR")
                 .AddMessage(msg)
                 .AddActionPlan(context.Plan.Id, context.Plan.Name)
@@ -139,7 +140,7 @@ namespace ProtectorNet.ACE.Logging
                 if (msg.Length > 512) msg = msg.Substring(0, 512);
 
                 // Construct notification
-                StoredNotification notification = NotificationHelpers.CreateNotification(customerId, partitionId, _timeProvider.UtcNow(), _timeProvider.Now(), "ACTIONPLAN_STATE")
+                IProcessableNotification notification = NotificationHelpers.CreateNotification(customerId, partitionId, _timeProvider.UtcNow(), _timeProvider.Now(), "ACTIONPLAN_STATE")
                     .WithStateVal("STARTED")
                     .AddActionPlan(context.Plan.Id, context.Plan.Name)
                     .AddMessage(msg)
@@ -158,7 +159,7 @@ namespace ProtectorNet.ACE.Logging
                 if (msg.Length > 512) msg = msg.Substring(0, 512);
 
                 // Construct notification
-                StoredNotification notification = NotificationHelpers.CreateNotification(customerId, partitionId, _timeProvider.UtcNow(), _timeProvider.Now(), "ACTIONPLAN_STATE")
+                IProcessableNotification notification = NotificationHelpers.CreateNotification(customerId, partitionId, _timeProvider.UtcNow(), _timeProvider.Now(), "ACTIONPLAN_STATE")
                     .WithStateVal("FINISHED")
                     .AddActionPlan(context.Plan.Id, context.Plan.Name)
                     .AddMessage(msg)

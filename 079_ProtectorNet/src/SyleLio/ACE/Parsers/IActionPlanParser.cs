@@ -1,9 +1,7 @@
 /*
  * Turns a stored action plan into an executable action plan.
  */
-using ProtectorNet.Database.Model.Features.NotificationMessaging;
 using ProtectorNet.ACE.Abstract;
-using ProtectorNet.Database.Model;
 
 namespace ProtectorNet.ACE.Parsers
 {

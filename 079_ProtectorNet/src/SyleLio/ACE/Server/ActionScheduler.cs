@@ -15,6 +15,7 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.ACE;
+using ProtectorNET.ACE;
 
 namespace ProtectorNet.ACE.Server
 {

@@ -2,7 +2,6 @@
  * Finds an executable action plan by tenant and id, and clears a cached entry by tenant, customer
  * and id.
  */
-using ProtectorNet.Database.Model.Features.NotificationMessaging;
 using ProtectorNet.ACE.Abstract;
 using System;
 using System.Threading.Tasks;

@@ -11,9 +11,7 @@ using ProtectorNet.Linking;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.Cameras.Abstract.Args;
 using ProtectorNet.ACE.Parsers;
-using ProtectorNet.ACE.Options;
 using ProtectorNet.Lang;
 using ProtectorNet.Security;
 using ProtectorNet.Controllers.Gen1.Abstract;
@@ -30,8 +28,6 @@ using Microsoft.EntityFrameworkCore;
 using ProtectorNet.ACE.Triggers;
 using ProtectorNet.Alarm.Abstract.Triggers;
 using ProtectorNet.Alarm.Abstract;
-using ProtectorNet.Alarm.Abstract.Args;
-using ProtectorNet.ACE.Abstract.Args;
 using ProtectorNet.NCE;
 
 namespace ProtectorNet.ACE.Server
@@ -433,7 +429,7 @@ namespace ProtectorNet.ACE.Server
                     {
                         // Disabled triggers are filtered out before caching. Enabling one later
                         // has no effect until the web cache is flushed.
-                        triggers = await db.ActionPlanTriggers.Where(e => !e.Disabled && e.TriggerType == AceTriggerType.LC_Web).ToListAsync();
+                        triggers = await db.ActionPlanTriggers.Where(e => !e.Disabled && e.TriggerType == ACETriggerType.Web).ToListAsync();
                         webCacheManager.Set(tenantId, cacheId, triggers);
                     }
                 }

@@ -3,12 +3,9 @@ using System;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.ACE.ActionVariables;
 using ProtectorNet.Lang;
-using ProtectorNet.Utilities.Extensions;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using ProtectorNet.Utilities.HTTP.Sender;
 using System.Net.Http;
-using ProtectorNet.Utilities.HTTP;
 using System.Net;
 using static ProtectorNet.Lang.Linking;
 
@@ -27,7 +24,7 @@ namespace ProtectorNet.Linking.Actions
         [ActionDescription(nameof(SMSTwilio_Message_Name), nameof(SMSTwilio_Message_Description))]
         [UIHints("textarea")]
         [SupportsBinding]
-        [ParameterPriority(prio: 5, required: true)]
+        [ParameterPriority(5, true)]
         public StringActionVariable Message { get; set; }
 
         [UIHints("phone")]
@@ -35,7 +32,7 @@ namespace ProtectorNet.Linking.Actions
         [ActionPlaceHolder(nameof(SMSTwilio_To_PlaceHolder))]
         [ActionDescription(nameof(SMSTwilio_To_Name), nameof(SMSTwilio_To_Description))]
         [SupportsBinding]
-        [ParameterPriority(3, required: true)]
+        [ParameterPriority(3, true)]
         public StringActionVariable To { get; set; }
 
         [UIHints("phone")]
@@ -47,7 +44,7 @@ namespace ProtectorNet.Linking.Actions
         public StringActionVariable From { get; set; }
         
         [Required(ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = nameof(Validation.AttributeRequired))]
-        [ActionDescription(nameof(SMSTwilio_AccountSid_Name), nameof(SMSTwilio_AccountSid_Description))]
+        [ActionDescription(nameof(SMSTwilio_AccountSid_Name), nameof(SMSTwilio_AccountSid_Desciption))]
         [SupportsBinding]
         [ParameterPriority(1)]
         public StringActionVariable AccountSid { get; set; }

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.ACE.ActionVariables;
 using ProtectorNet.Lang;
-using ProtectorNet.Utilities.Extensions;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.Extensions.DependencyInjection;
@@ -22,7 +21,7 @@ namespace ProtectorNet.Linking.Actions
         [ActionDescription(nameof(Timer_Delay_Name), nameof(Timer_Delay_Description))]
         [UIHints("mseconds")]
         [SupportsBinding]
-        [ParameterPriority(prio: 1, required: true)]
+        [ParameterPriority(1, true)]
         public PrimitiveActionVariable<int> Delay { get; set; }
 
         public TimerAction(IServiceProvider serviceProvider, int customerId, int partitionId, Dictionary<string, object> parameters, IDelayHelperFactory delayHelperFactory = null)

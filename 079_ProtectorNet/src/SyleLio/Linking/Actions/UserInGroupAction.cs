@@ -2,13 +2,11 @@ using ProtectorNet.ACE.Abstract;
 using ProtectorNet.ACE.ActionVariables;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.Lang;
-using ProtectorNet.Utilities.Extensions;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
-using ProtectorNet.CacheTools.Abstract;
 using static ProtectorNet.Lang.Linking;
 
 namespace ProtectorNet.Linking.Actions
@@ -23,14 +21,14 @@ namespace ProtectorNet.Linking.Actions
         [ActionDescription(nameof(UserInGroup_UserId_Name), nameof(UserInGroup_UserId_Description))]
         [UIHints("foreignkey")]
         [SupportsBinding]
-        [ParameterPriority(prio: 1, required: true)]
+        [ParameterPriority(1, true)]
         public PrimitiveActionVariable<int> UserId { get; set; }
 
         [Required(ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = nameof(Validation.AttributeRequired))]
         [ActionDescription(nameof(UserInGroup_AccessPrivilegeGroupId_Name), nameof(UserInGroup_AccessPrivilegeGroupId_Description))]
         [UIHints("foreignkey")]
         [SupportsBinding]
-        [ParameterPriority(prio: 2, required: true)]
+        [ParameterPriority(2, true)]
         public PrimitiveActionVariable<int> AccessPrivilegeGroupId { get; set; }
 
         public UserInGroupAction(IServiceProvider serviceProvider, int customerId, int partitionId, Dictionary<string, object> parameters)

@@ -1,7 +1,6 @@
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.Lang;
-using ProtectorNet.Utilities.Extensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -27,7 +26,7 @@ namespace ProtectorNet.Linking.Actions
 
         [UIHints("foreignkey", "any")]
         [SupportsBinding]
-        [ParameterPriority(prio: 2)]
+        [ParameterPriority(2)]
         [ActionDescription(nameof(WaitForTrigger_SiteId_Name), nameof(WaitForTrigger_SiteId_Description))]
         public PrimitiveActionVariable<int> SiteId { get; set; }
 
@@ -35,7 +34,7 @@ namespace ProtectorNet.Linking.Actions
         [SupportsBinding]
         [UIHints("mseconds")]
         [System.ComponentModel.DefaultValue(Allowed_Drift_Default_Value)]
-        [ParameterPriority(prio: 99)]
+        [ParameterPriority(99)]
         [ActionDescription(nameof(WaitForTrigger_AllowedDrift_Name), nameof(WaitForTrigger_AllowedDrift_Description))]
         public PrimitiveActionVariable<int> AllowedDrift { get; set; }
 
@@ -44,7 +43,7 @@ namespace ProtectorNet.Linking.Actions
         [Range(1, Int32.MaxValue)]
         [UIHints("mseconds")]
         [System.ComponentModel.DefaultValue(Wait_For_Default_Value)]
-        [ParameterPriority(prio: 98)]
+        [ParameterPriority(98)]
         [ActionDescription(nameof(WaitForTrigger_WaitFor_Name), nameof(WaitForTrigger_WaitFor_Description))]
         public PrimitiveActionVariable<int> WaitFor { get; set; }
 
