@@ -27,7 +27,7 @@ namespace ProtectorNet.TaskManager
 
                 var toProcess = mtm.MultiTenantMode
                     ? mtm.GetEnabledTenants().ToList()
-                    : new List<TenantConfig>() { mtm.GetDefaulTenant() };
+                    : new List<TenantConfig>() { mtm.GetDefaulTenant(null) };
 
                 foreach (var item in toProcess)
                 {
@@ -60,7 +60,7 @@ namespace ProtectorNet.TaskManager
 
                 var toProcess = mtm.MultiTenantMode
                     ? mtm.GetEnabledTenants().ToList()
-                    : new List<TenantConfig>() { mtm.GetDefaulTenant() };
+                    : new List<TenantConfig>() { mtm.GetDefaulTenant(null) };
                 foreach (var item in toProcess)
                 {
                     try

@@ -78,7 +78,7 @@ public static class DIExtensions
         var linkingMgr = appBuilder.ApplicationServices.GetRequiredService<ACE.Server.ILinkingManager>();
         var timerscheduler = appBuilder.ApplicationServices.GetRequiredService<ITimerScheduler>();
 
-        var customers = mtcfgmgr.MultiTenantMode ? mtcfgmgr.GetEnabledTenants().ToList() : new List<CommonActors.TenantConfig>(new[] { mtcfgmgr.GetDefaulTenant() });
+        var customers = mtcfgmgr.MultiTenantMode ? mtcfgmgr.GetEnabledTenants().ToList() : new List<CommonActors.TenantConfig>(new[] { mtcfgmgr.GetDefaulTenant(null) });
 
         foreach (var customer in customers)
         {
@@ -90,7 +90,7 @@ public static class DIExtensions
             // disabled are passed on.
             var timerTriggers =
                 db.ActionPlanTriggers
-                .Where(a => a.TriggerType == ProtectorNet.CommonActors.TriggerType.Timer && a.Disabled == false)
+                .Where(a => a.TriggerType == ACETriggerType.Timer && a.Disabled == false)
                 .ToList();
 
             foreach (var trigger in timerTriggers)

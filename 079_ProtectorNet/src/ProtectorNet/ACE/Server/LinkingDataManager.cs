@@ -366,7 +366,7 @@ namespace ProtectorNet.ACE.Server
                 {
                     // Delegates to the partition-wide FindTriggers overload, which opens its own
                     // scope and database for the query.
-                    return await FindTriggers(tenantId, partitionId, ACETriggerType.UserDatabase);
+                    return await FindTriggers(tenantId, partitionId, ACETriggerType.UserDb);
                 }
             }
         }
@@ -451,7 +451,7 @@ namespace ProtectorNet.ACE.Server
         {
             // Camera-integration triggers are matched per partition only, with no site or device
             // narrowing.
-            return await FindTriggers(tenantId, partitionId, ACETriggerType.CameraIntegration);
+            return await FindTriggers(tenantId, partitionId, ACETriggerType.CameraIntegrator);
         }
 
         public async Task<IEnumerable<ActionPlanTrigger>> FindCameraTriggers(Guid tenantId, int partitionId)
@@ -463,7 +463,7 @@ namespace ProtectorNet.ACE.Server
         public async Task<IEnumerable<ActionPlanTrigger>> FindAlertTriggers(Guid tenantId, int partitionId)
         {
             // Alert, position and dwell triggers are matched per partition only.
-            return await FindTriggers(tenantId, partitionId, ACETriggerType.AlertsPositionsDwell);
+            return await FindTriggers(tenantId, partitionId, ACETriggerType.Alert);
         }
 
 
@@ -784,7 +784,7 @@ namespace ProtectorNet.ACE.Server
                     // The stored value arrives as raw text. For Option fields this is the chosen
                     // option's id.
                     var val = await _dbOperations.ACE_GetCustomField(db.Database.GetDbConnection(), userId, customFieldId);
-                    if (cf.Type == ProtectorNet.CommonActors.UserDescriptionType.Option)
+                    if (cf.Type == ProtectorNet.CommonActors.UserDescriptionType.Dropdown)
                     {
                         // Option ids are compared as strings. For example, a stored "12" returns
                         // the Name of the option whose Id is 12. If no option matches, execution
@@ -794,7 +794,7 @@ namespace ProtectorNet.ACE.Server
                     }
                     // Boolean values are normalized: "TRUE" or "true" gives "true", while any
                     // other text, including null, gives "false".
-                    if (cf.Type == ProtectorNet.CommonActors.UserDescriptionType.Boolean)
+                    if (cf.Type == ProtectorNet.CommonActors.UserDescriptionType.Checkbox)
                         return string.Equals(val, "true", StringComparison.OrdinalIgnoreCase) ? "true" : "false";
 
                     // Text and other field types, and Option values with no matching option, are
@@ -979,16 +979,16 @@ namespace ProtectorNet.ACE.Server
                             case ACETriggerType.Reader:
                                 linkingCacheClient.Triggers.ClearAllReader(tenantId);
                                 break;
-                            case ACETriggerType.UserDatabase:
+                            case ACETriggerType.UserDb:
                                 linkingCacheClient.Triggers.ClearAllUserDb(tenantId);
                                 break;
-                            case ACETriggerType.Schedule:
+                            case ACETriggerType.Timer:
                                 // Removes any task registered under this trigger's tenant and id
                                 // key, so a disabled schedule trigger stops firing.
                                 _taskManager.Cancel($"{tenantId.ToString()}::{trigger.Id.ToString()}");
                                 // Disabled was set to true above, so this condition is false here
                                 // and a schedule trigger is only cancelled.
-                                if (trigger.TriggerType == ACETriggerType.Schedule && !trigger.Disabled &&
+                                if (trigger.TriggerType == ACETriggerType.Timer && !trigger.Disabled &&
                                     trigger.StartHour is not null && trigger.StartMinute is not null)
                                 {
                                     _taskManager.Schedule($"{tenantId.ToString()}::{trigger.Id.ToString()}", ProtectorNet.SystemTimeZoneHelper.FindTimeZoneByStandardName(trigger.TimeZone), trigger.Days,
@@ -1059,16 +1059,16 @@ namespace ProtectorNet.ACE.Server
                             case ACETriggerType.Reader:
                                 linkingCacheClient.Triggers.ClearAllReader(tenantId);
                                 break;
-                            case ACETriggerType.UserDatabase:
+                            case ACETriggerType.UserDb:
                                 linkingCacheClient.Triggers.ClearAllUserDb(tenantId);
                                 break;
-                            case ACETriggerType.Schedule:
+                            case ACETriggerType.Timer:
                                 // The existing task is cancelled first, so the Schedule call below
                                 // replaces it instead of adding a second task under the same key.
                                 _taskManager.Cancel($"{tenantId.ToString()}::{trigger.Id.ToString()}");
                                 // A schedule trigger with no start hour or minute is left
                                 // unscheduled after the cancel, even though it is now enabled.
-                                if (trigger.TriggerType == ACETriggerType.Schedule && !trigger.Disabled &&
+                                if (trigger.TriggerType == ACETriggerType.Timer && !trigger.Disabled &&
                                     trigger.StartHour is not null && trigger.StartMinute is not null)
                                 {
                                     // The time zone is resolved from the trigger's stored standard
@@ -1410,13 +1410,13 @@ namespace ProtectorNet.ACE.Server
                     // Each DoorType value maps to a type test on the stored door, so only doors of
                     // that concrete class are returned. For example, SchlageLock keeps only
                     // Db.SchlageLock rows.
-                    if (doorType == DoorType.Door)
+                    if (doorType == DoorType.Managed)
                         return await query.Where(t => t is Db.Door).ToListAsync();
                     if (doorType == DoorType.SchlageLock)
                         return await query.Where(t => t is Db.SchlageLock).ToListAsync();
-                    if (doorType == DoorType.MonitoredDoor)
+                    if (doorType == DoorType.Monitored)
                         return await query.Where(t => t is Db.MonitoredDoor).ToListAsync();
-                    if (doorType == DoorType.UnmanagedDoor)
+                    if (doorType == DoorType.Unmanaged)
                         return await query.Where(t => t is Db.UnmanagedDoor).ToListAsync();
 
                     // Any DoorType with no branch above returns every matching door regardless of
