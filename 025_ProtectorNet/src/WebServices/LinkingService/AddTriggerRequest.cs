@@ -123,7 +123,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // A time trigger has no schedule without a start, so StartTime is needed only for this
             // type; EndTime stays optional.
-            if (TriggerType == ACETriggerType.Time)
+            if (TriggerType == ACETriggerType.Timer)
             {
                 // Only a null StartTime is caught here; an empty or unparsable string passes this
                 // check.

@@ -71,16 +71,16 @@ namespace ProtectorNet.Linking.Server
         {
             await _subscribedTriggerManager.Send(tenantId, panelEvent, session, site, panel, device, status);
             var triggers = await _cachedDataManager.Triggers.DoorAction(tenantId, session.PartitionId, site.Id, panel.Id, device.Id, status);
-            // The door's details as DoorTrigger carries them (DoorTrigger itself waits for the panel
-            // event names it reads).
-            await RunTriggers(tenantId, triggers, (int)status, () => new { DeviceType = ACETriggerType.Door, TriggerType = status, DoorId = device.Id, DoorName = device.Name, PanelId = panel.Id, PanelName = panel.Name, OccurredOn = OccurredOn(panelEvent) });
+            await RunTriggers(tenantId, triggers, (int)status, () => panelEvent != null
+                ? new DoorTrigger(session, device.Id, device.Id, device.Name, status, panelEvent)
+                : new DoorTrigger(session, device.Id, device.Id, device.Name, status, DateTime.Now));
         }
 
         public async Task TriggerFloor(Guid tenantId, IPanelEvent panelEvent, IPanelSession session, Site site, HardwarePanel panel, IActor device, FloorTriggers status)
         {
             await _subscribedTriggerManager.Send(tenantId, panelEvent, session, site, panel, device, status);
             var triggers = await _cachedDataManager.Triggers.FloorAction(tenantId, session.PartitionId, site.Id, panel.Id, device.Id, status);
-            await RunTriggers(tenantId, triggers, (int)status, () => new { DeviceType = ACETriggerType.Floor, TriggerType = status, FloorId = device.Id, FloorName = device.Name, PanelId = panel.Id, PanelName = panel.Name, OccurredOn = OccurredOn(panelEvent) });
+            await RunTriggers(tenantId, triggers, (int)status, () => new FloorTrigger(session, device.Id, device.Id, device.Name, status, OccurredOn(panelEvent)));
         }
 
         public async Task TriggerReader(Guid tenantId, IPanelEvent panelEvent, IPanelSession session, Site site, HardwarePanel panel, DoorBase door, IActor device, ReaderTriggers status, User? user = null, Card? card = null)

@@ -9,39 +9,6 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 
 namespace ProtectorNet.Linking.Triggers
 {
-	/// <summary>
-	/// The explicit byte values are part of the trigger contract, so changing one changes what
-	/// existing automations match.
-	/// </summary>
-	public enum DoorTriggers : byte
-	{
-		DoorOpen = 0x00,
-		DoorClose = 0x01,
-		InvalidPin = 0x02,
-		InvalidAccess = 0x03,
-		DaySetup = 0x04,
-		ScheduleRead = 0x05,
-		ScheduleChanged = 0x06,
-		DoorForceOpened = 0x07,
-		DoorHeldOpen = 0x08,
-		DoorControltostandardmodeattempt = 0x09,
-		ValidAccess = 0x0A,
-		OTRTimedOut = 0x0B,
-		DoorLockSecureReset = 0x0C,
-		ForcedOpenReset = 0x0D,
-		HeldOpenReset = 0x0E,
-		DailyScheduleEventStarted = 0x0F,
-		DailyScheduleEventEnded = 0x10,
-		PositiveCamera5TimeReached = 0x11,
-		PositiveCamera10TimeReached = 0x12,
-		PositiveCameraAlarmReset = 0x13,
-		NegativeCamera5TimeReached = 0x14,
-		NegativeCamera10TimeReached = 0x15,
-		NegativeCameraAlarmReset = 0x16,
-		DailyScheduleReaderEventStarted = 0x17,
-		DailyScheduleReaderEventEnded = 0x18
-	}
-
 	public class DoorTrigger : DeviceTriggerBase
 	{
 		public DoorTrigger(IPanelSession panelSession, int deviceId, int deviceIndex, string deviceName,
@@ -71,40 +38,39 @@ namespace ProtectorNet.Linking.Triggers
 
 			switch ((EventDoor) panelEvent.EventType)
 			{
-				case EventDoor.scheduleUnlockMode:
+				case EventDoor.EventDoorTZModeChanged:
 					TimeZoneMode = (DoorTimeZoneMode) panelEvent.DParam;
 					TimeZoneType = Triggers.TimeZoneType.Schedule;
 					break;
-				case EventDoor.scheduleHolidayMode:
+				case EventDoor.EventDoorHTZModeChanged:
 					TimeZoneMode = (DoorTimeZoneMode) panelEvent.DParam;
 					TimeZoneType = Triggers.TimeZoneType.Holiday;
 					break;
-				case EventDoor.scheduleOTRMode:
+				case EventDoor.EventDoorOTZModeChanged:
 					TimeZoneMode = (DoorTimeZoneMode) panelEvent.DParam;
 					TimeZoneType = Triggers.TimeZoneType.OTR;
 					break;
-				case EventDoor.doorOverridejustnow:
+				case EventDoor.EventDoorTzModeOverrideEnabled:
 					OverrideMode = (DoorTimeZoneMode) panelEvent.DParam;
-					OverrideType = Controllers.Gen1.Abstract.OverrideTypes.JustNow;
+					OverrideType = Controllers.Gen1.Abstract.OverrideTypes.Resume;
 					break;
-				case EventDoor.doorOverridenowuntilnext:
+				case EventDoor.EventDoorTzModeOverrideEnabledWithAutoResume:
 					OverrideMode = (DoorTimeZoneMode) panelEvent.DParam;
-					OverrideType = Controllers.Gen1.Abstract.OverrideTypes.Untill;
+					OverrideType = Controllers.Gen1.Abstract.OverrideTypes.Schedule;
 					break;
-				case EventDoor.doorOverrideforXseconds:
-					OverrideType = Controllers.Gen1.Abstract.OverrideTypes.Seconds;
+				case EventDoor.EventDoorTzModeOverrideEnabled2:
+					OverrideType = Controllers.Gen1.Abstract.OverrideTypes.Time;
 					// For a timed override, DParam carries the mode together with the duration.
 					// The duration is extracted with a 16-bit shift and the mode comes back
 					// through the out parameter.
-					OverrideTime = panelEvent.DParam.ExtractShiftedValues(16, out DoorTimeZoneMode mode);
+					OverrideTime = ByteHelpers.ExtractShiftedValues<int, DoorTimeZoneMode>(panelEvent.DParam, 16, out DoorTimeZoneMode mode);
 					OverrideMode = mode;
 					break;
-				case EventDoor.userAccessUsingSecurityLevel:
+				case EventDoor.EventDoorSecurityLevelChanged:
 					// Only the low nibble of the DParam byte is used as the security level.
 					var secLevel = new Nibble {values = (byte) panelEvent.DParam};
 					SecurityLevel = secLevel.GetLowValue();
 					break;
-				case EventDoor.userAccessUsingCode: break;
 			}
 		}
 

@@ -4,21 +4,6 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 
 namespace ProtectorNet.Linking.Triggers
 {
-	/// <summary>
-	/// Values are implicit from zero, so inserting a member renumbers every member after it.
-	/// </summary>
-	public enum FloorTriggers : byte
-	{
-		Elevator,
-
-		Select,
-		Out_of_range,
-		Reset,
-		ScheduleScheduleUnlockMode,
-		ScheduleScheduleHolidayMode,
-		ScheduleScheduleOTRMode
-	}
-
 	public class FloorTrigger : DeviceTriggerBase
 	{
 		public FloorTrigger(IPanelSession panelSession, int deviceId, int deviceIndex, string deviceName, FloorTriggers triggerType, DateTime occuredOn) : base(panelSession, deviceId, deviceIndex, deviceName, occuredOn)
@@ -38,16 +23,16 @@ namespace ProtectorNet.Linking.Triggers
 
 			switch ((EventFloor)panelEvent.EventType)
 			{
-				case EventFloor.scheduleScheduleUnlockMode:
+				case EventFloor.EventElevatorFloorTZModeChanged:
 					// The whole DParam is cast to the floor mode, with no range check.
 					TimeZoneMode = (FloorTimeZoneMode)panelEvent.DParam;
 					TimeZoneType = Triggers.TimeZoneType.Schedule;
 					break;
-				case EventFloor.scheduleScheduleHolidayMode:
+				case EventFloor.EventElevatorFloorHTZModeChanged:
 					TimeZoneMode = (FloorTimeZoneMode)panelEvent.DParam;
 					TimeZoneType = Triggers.TimeZoneType.Holiday;
 					break;
-				case EventFloor.scheduleScheduleOTRMode:
+				case EventFloor.EventElevatorFloorOTZModeChanged:
 					TimeZoneMode = (FloorTimeZoneMode)panelEvent.DParam;
 					TimeZoneType = Triggers.TimeZoneType.OTR;
 					break;

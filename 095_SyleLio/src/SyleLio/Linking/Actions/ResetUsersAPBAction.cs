@@ -36,7 +36,7 @@ namespace ProtectorNet.Linking.Actions
                 await ValidateParameters(context, true);
                 // Clears every presence state recorded for this person in the context tenant,
                 // across all sites; nothing is checked about the person existing first.
-                await _apbManager.ClearUserStatesByUser(context.TenantId, await UserId.GetValue(context));
+                await _apbManager.ClearUserStatesByUser(context.TenantId, await UserId.GetValue(context), null);
                 return ActionResult.Success();
             };
         }

@@ -12,6 +12,7 @@ using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.WebServices;
 using System.Text;
+using IActionResult = Microsoft.AspNetCore.Mvc.IActionResult;
 
 namespace ProtectorNet.WebAPI.Controllers.ActionPlanService
 {
