@@ -111,6 +111,18 @@ namespace ProtectorNet.WebServices.LinkingService
         #endregion Database Query Helpers
 
         /// <summary>
+        /// Web trigger: the route it answers (below the site root), the HTTP method (any when
+        /// unset), the caller addresses it admits (comma separated, "*" ending a prefix) and how
+        /// the caller authenticates (a key and a value where the type needs them)
+        /// </summary>
+        public string? WebRoute { get; set; }
+        public HttpRequestType? WebMethod { get; set; }
+        public string? WebAllowList { get; set; }
+        public WebAuthType? WebAuthType { get; set; }
+        public string? WebAuthKey { get; set; }
+        public string? WebAuthValue { get; set; }
+
+        /// <summary>
         /// Method implementation for validating property bag
         /// </summary>
         /// <param name="validationContext"></param>
