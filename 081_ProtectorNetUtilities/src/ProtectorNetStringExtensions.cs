@@ -35,6 +35,17 @@ namespace ProtectorNet.Utilities
       return text.Substring(0, pos) + replace + text.Substring(pos + search.Length);
     }
 
+    /// <summary>
+    /// Upper-cases the first character and leaves the rest as it is ("open" gives "Open").
+    /// </summary>
+    public static string Capitalize(this string val) {
+
+      if (string.IsNullOrEmpty(val))
+        return val;
+
+      return char.ToUpper(val[0], System.Globalization.CultureInfo.InvariantCulture) + val.Substring(1);
+    }
+
     public static string Sanitize( this string val, char[] disallowed ) {
 
       if (val == null)

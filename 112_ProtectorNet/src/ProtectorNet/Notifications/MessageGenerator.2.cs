@@ -294,6 +294,74 @@ public partial class MessageGenerator
         return null;
     }
 
+    /// <summary>
+    /// StateVal is "RESUMED", or "AUTO|MANUAL|TIME:&lt;DoorTimeZoneMode&gt;[:minutes]". A value
+    /// with fewer than two parts gives an empty text; an unknown kind or mode throws.
+    /// </summary>
+    private async Task<string> HandleDoorOverrideState(Guid tenantId, StoredNotification notification)
+    {
+        if (notification.StateVal == "RESUMED")
+        {
+            return string.Format(Notifications.DoorNotificationTZModeOverrideDisabled,
+                await WithDoorName(tenantId, notification.DoorNotification?.DoorId));
+        }
+
+        var parts = notification.StateVal.Split(':');
+        if (parts.Length < 2)
+        {
+            return string.Empty;
+        }
+
+        var mode = Enum.Parse<DoorTimeZoneMode>(parts[1], true).GetDescriptionForEnum();
+        var minutes = 0;
+        if (parts.Length > 2)
+        {
+            int.TryParse(parts[2], out minutes);
+        }
+
+        string format = parts[0] switch
+        {
+            "AUTO" => Notifications.DoorNotificationTZModeOverrideAutoResumeEnabled,
+            "MANUAL" => Notifications.DoorNotificationTZModeOverrideEnabled,
+            "TIME" => Notifications.DoorNotificationTitleTZOverrideWithTimer,
+            _ => throw new NotImplementedException(parts[0])
+        };
+
+        var doorName = await WithDoorName(tenantId, notification.DoorNotification?.DoorId);
+        // The MANUAL template takes no minutes.
+        return parts[0] == "MANUAL"
+            ? string.Format(format, doorName, mode)
+            : string.Format(format, doorName, mode, minutes);
+    }
+
+    /// <summary>
+    /// StateVal is "SCHEDULE|HOLIDAY|OTR:&lt;mode&gt;:&lt;timeout&gt;". The SCHEDULE mode may be
+    /// an UnmanagedDoorTimeZoneMode name or a number, so a mode that is no DoorTimeZoneMode
+    /// name is shown as sent.
+    /// </summary>
+    private async Task<string> HandleDoorTZState(Guid tenantId, StoredNotification notification)
+    {
+        var parts = notification.StateVal.Split(':');
+        if (parts.Length < 2)
+        {
+            return string.Empty;
+        }
+
+        var mode = Enum.TryParse<DoorTimeZoneMode>(parts[1], true, out var doorMode) && Enum.IsDefined(doorMode)
+            ? doorMode.GetDescriptionForEnum()
+            : parts[1];
+
+        string format = parts[0] switch
+        {
+            "SCHEDULE" => Notifications.DoorDebugNotificationStandardTZChanged,
+            "HOLIDAY" => Notifications.DoorDebugNotificationHTZChanged,
+            "OTR" => Notifications.DoorDebugNotificationOTRChanged,
+            _ => throw new NotImplementedException(parts[0])
+        };
+
+        return string.Format(format, await WithDoorName(tenantId, notification.DoorNotification?.DoorId), mode);
+    }
+
     private async Task<string> HandleDoorExitButtonInputState(Guid tenantId, StoredNotification notification)
     {
         // An unmatched state uses DoorNotificationTitleExitButtonOn. The "ON" case uses

@@ -204,6 +204,17 @@ namespace ProtectorNet.Notifications
             return string.Format(Notifications.PanelSlaveCoverOpenNotificationClosed, split[0], split[1]);
         }
         
+        /// <summary>
+        /// The localized name of a programming source sent by a panel ("REMOTE_DLS", "LOCAL_SITE", ...).
+        /// </summary>
+        private Task<string> WithProgrammingSource(string source) => Task.FromResult(LocalizeProgrammingValue(source));
+
+        /// <summary>
+        /// Keypads are kept by the alarm bridge only, not in the tenant database, so the keypad is
+        /// named by the label the panel sent.
+        /// </summary>
+        private Task<string> WithAlarmKeypadNameAsync(Guid tenantId, string keypad) => Task.FromResult(keypad);
+
         private async Task<string> HandleFloorTzState(Guid tenantId, StoredNotification notification) {
             // The first field is the programming source and the third is the state. Only an exact
             // "ENABLED" counts as on, and every other value reports the time zone as off.
@@ -355,23 +366,23 @@ namespace ProtectorNet.Notifications
         private async Task<string> HandleZoneFault(Guid tenantId, StoredNotification notification) {
             // AlarmZoneNotification is read directly, not through ?. as the door and panel lookups
             // are.
-            return string.Format(Notifications.AlarmZoneFault, await WithAlarmZoneNameAsync(tenantId, notification.AlarmZoneNotification.AlarmZone));
+            return string.Format(Notifications.AlarmZoneFault, await WithAlarmZoneName(tenantId, notification.AlarmZoneNotification.AlarmZoneId));
         }
 
         private async Task<string> HandleZoneTamper(Guid tenantId, StoredNotification notification) {
-            return string.Format(Notifications.AlarmZoneTamper, await WithAlarmZoneNameAsync(tenantId, notification.AlarmZoneNotification.AlarmZone));
+            return string.Format(Notifications.AlarmZoneTamper, await WithAlarmZoneName(tenantId, notification.AlarmZoneNotification.AlarmZoneId));
         }
 
         private async Task<string> HandleZoneOpenClosed(Guid tenantId, StoredNotification notification) {
             // The zone state is the third colon-separated field, capitalized to match the
             // ZoneState_ resource keys. Unlike the other zone lookups, AlarmZoneNotification is
             // dereferenced without a null check here.
-            return string.Format(Notifications.AlarmZoneOpenClosed, await WithAlarmZoneNameAsync(tenantId, notification.AlarmZoneNotification.AlarmZone),
+            return string.Format(Notifications.AlarmZoneOpenClosed, await WithAlarmZoneName(tenantId, notification.AlarmZoneNotification.AlarmZoneId),
                 Enums.ResourceManager.GetString($"ZoneState_{notification.StateVal.Split(':')[2].Capitalize()}"));
         }
 
         private async Task<string> HandleZoneBypass(Guid tenantId, StoredNotification notification) {
-            return string.Format(Notifications.AlarmZoneBypass, await WithAlarmZoneNameAsync(tenantId, notification.AlarmZoneNotification.AlarmZone),
+            return string.Format(Notifications.AlarmZoneBypass, await WithAlarmZoneName(tenantId, notification.AlarmZoneNotification.AlarmZoneId),
                 Enums.ResourceManager.GetString($"ZoneState_{notification.StateVal.Split(':')[2].Capitalize()}"));
         }
     }

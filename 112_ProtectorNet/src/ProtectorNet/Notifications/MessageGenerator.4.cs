@@ -302,11 +302,11 @@ namespace ProtectorNet.Notifications
                     break;
 
                 case "OUTPUT_TZ_STATE":
-                    _message = await HandleOutputTimeZoneState(tenantId, notification);
+                    _message = await GetHTzModeNotification(tenantId, notification);
                     break;
 
                 case "INPUT_TZ_STATE":
-                    _message = await HandleInputTimeZoneState(tenantId, notification);
+                    _message = await GetTzModeNotification(tenantId, notification);
                     break;
 
                 case "PANEL_BATTERY_STATE":
@@ -389,7 +389,7 @@ namespace ProtectorNet.Notifications
                     break;
 
                 case "ALARM_ZONE_ALARM_STATE":
-                    _message = await HandleZoneAlarm(tenantId, notification);
+                    _message = await GetAlarmZoneInAlarmStateString(tenantId, notification);
                     break;
             }
           

@@ -40,65 +40,11 @@ namespace ProtectorNet.Notifications
         /// ConvertToOld surfaces as an AggregateException from Wait. Returns null when no message
         /// could be built.
         /// </summary>
-        public string ConvertToOldMessageSync(Guid tenantId, StoredNotification notification)
+        public string ConvertToOldMessageSync(Guid tenantId, StoredNotification notification, string language = null)
         {
-            var task = ConvertToOld(tenantId, notification);
+            var task = ConvertToOld(tenantId, notification, language);
             task.Wait();
             return task.Result != null ? task.Result.Message : null;
-        }
-
-        /// <summary>
-        /// Generates an user friendly text string based on notification type i.e. reader, door, etc.
-        /// </summary>
-        public async Task<INotification> ConvertToOld(Guid tenantId, StoredNotification notification)
-        {
-            string text;
-            if (notification.EventNotification != null)
-            {
-                text = await HandleEventState(tenantId, notification);
-            }
-            else if (notification.StateChanged != null)
-            {
-                text = await HandleState(tenantId, notification);
-            }
-            else if (notification.AttemptNotification != null)
-            {
-                text = await HandleAccessState(tenantId, notification);
-            }
-            else if (notification.ActionPlanNotification != null)
-            {
-                text = await HandleActionPlanState(tenantId, notification);
-            }
-            else if (notification.MessageNotification != null)
-            {
-                text = await HandleActionPlanMessage(tenantId, notification);
-            }
-            else if (notification.OutputTimeZoneNotification != null)
-            {
-                text = await HandleOutputTimeZoneState(tenantId, notification);
-            }
-            else if (notification.InputTimeZoneNotification != null)
-            {
-                text = await HandleInputTimeZoneState(tenantId, notification);
-            }
-            else
-            {
-                // No recognised notification part means no message, and the source lookup is
-                // skipped.
-                return null;
-            }
-            
-            var result = new OldNotification(notification)
-            {
-                Message = text
-            };
-            // The source is resolved independently of the branch that produced the text, so a door
-            // event still gets its door as the source.
-            await ApplySource(tenantId, notification, result);
-
-            // A blank or whitespace message discards the whole result, including the source that
-            // was just resolved.
-            return !string.IsNullOrWhiteSpace(text) ? result : null;
         }
 
         private async Task<string> HandleActionPlanState(Guid tenantId, StoredNotification notification)
@@ -568,7 +514,7 @@ namespace ProtectorNet.Notifications
 
                 string cardValue = result.DisplayName;
 
-                if (result.CredentialType == CredentialType.TapToAccess) cardValue = DefaultNames.STID_Green_Name;
+                if (result.CredentialType == CredentialType.STIDGreen) cardValue = DefaultNames.STID_Green_Name;
                 _cacheManager.Set(tenantId, cacheKey, cardValue, TimeSpan.FromMinutes(CACHE_IN_MINUTES));
                 return cardValue;
             }
@@ -673,169 +619,6 @@ namespace ProtectorNet.Notifications
                     return result;
                 }
             }
-        }
-
-        /// <summary>
-        /// This notification is reused for both Output::AutoRelock
-        /// and Output::ScheduledLockUnlock.
-        /// </summary>
-        private async Task<string> HandleOutputTimeZoneState(Guid tenantId, StoredNotification notification)
-        {
-            // IsNormalOpenOrClose selects the wording. True means a scheduled lock, false means a
-            // scheduled unlock, and null means a full lock or unlock decided by DefaultState
-            // alone. In the scheduled cases DefaultState picks between the create and ignore
-            // context texts.
-            var timeZone = notification.OutputTimeZoneNotification;
-
-            // Auto-generated template
-            var message = Lang.Notifications.OutputChangedNotification;
-
-            // Auto-generated parameter mapping
-            string arg0 = await WithOutputName(tenantId, timeZone.OutputId);
-            string arg1 = timeZone.TimeZoneName;
-            string arg2 = notification.DateTimeOffsetUtc.ToSiteTime(TimeFormatProvider.TimeFormats.LocalizedDateTimeOffset);
-            
-            string argState;
-            string contextMessage;
-
-            if (timeZone.IsNormalOpenOrClose.HasValue && timeZone.IsNormalOpenOrClose.Value)
-            {
-                // Lock scheduled (forced)
-                // We don't use a parameter, we use a literal d/c translations already provide it.
-                argState = Lang.Notifications.OutputLockedState;
-                contextMessage = timeZone.DefaultState ? Lang.Notifications.OutputLockToCreateContext : Lang.Notifications.OutputLockToIgnoreContext;
-            }
-            else if (timeZone.IsNormalOpenOrClose.HasValue)
-            {
-                // Unlock scheduled (forced)
-                argState = Lang.Notifications.OutputUnlockedState;
-                contextMessage = timeZone.DefaultState ? Lang.Notifications.OutputUnlockToCreateContext : Lang.Notifications.OutputUnlockToIgnoreContext;
-            }
-            else if (timeZone.DefaultState)
-            {
-                // Full lock.
-                argState = Lang.Notifications.OutputLockedState;
-                contextMessage = Lang.Notifications.OutputLockContext;
-            }
-            else
-            {
-                // Full unlock
-                argState = Lang.Notifications.OutputUnlockedState;
-                contextMessage = Lang.Notifications.OutputUnlockContext;
-            }
-
-            string ending = Lang.Notifications.Period;
-            // The array position is the placeholder number in OutputChangedNotification: {0}
-            // output, {1} time zone, {2} site time, {3} state, {4} context, {5} period. Reordering
-            // it changes the sentence.
-            var parameters = new object[] { arg0, arg1, arg2, argState, contextMessage, ending };
-            // The auto-relock path builds its own sentence and never uses the parameters array
-            // above.
-            if (timeZone.IsAutoRelock.HasValue && timeZone.IsAutoRelock.Value)
-            {
-                message = Lang.Notifications.OutputAutoRelockNotification + " ";
-                string arg3 = await WithUserName(tenantId, notification.UserIdRequestor.TryParseAs<int>());
-                // The arguments fill OutputRestoredContext as {0} output, {1} requesting user, {2}
-                // site time, {3} time zone. Indexes 4 and 5 repeat the time so the template may
-                // reference it more than once.
-                message += string.Format(Lang.Notifications.OutputRestoredContext, arg0, arg3, arg2, arg1, arg2, arg2);
-                // A missing badge counts as 0, and 0 skips the credential sentence entirely.
-                uint badgeId = timeZone.BadgeId != null ? timeZone.BadgeId.BadgeId : 0;
-                if (badgeId > 0)
-                {
-                    // The badge number is first mapped to a card primary key, which is cached for
-                    // the same period, and then passed to WithCardNumber to get the display text.
-                    // A badge with no matching card gives a null argument in the credential
-                    // context.
-                    string arg4 = await WithCardNumber(tenantId, await _cacheManager.GetOrFetch(tenantId, $"Card::{badgeId}", async () =>
-                    {
-                        using (IServiceScope scope = _serviceFactory.CreateScope())
-                        {
-                            ITenantDatabaseLocator locator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
-                            MainDatabaseContext db = await locator.LocateDatabase(tenantId);
-                            // The cast to int? keeps the fetch delegate's result type nullable to
-                            // match the WithCardNumber parameter. FirstOrDefaultAsync still yields
-                            // 0 rather than null when no card matches.
-                            return (int?) await db.Cards.Where(a => a.Credential == badgeId.ToOldCredentialString()).Select(a => a.Id).FirstOrDefaultAsync();
-                        }
-                    }, TimeSpan.FromMinutes(CACHE_IN_MINUTES)));
-                    message += " " + string.Format(Lang.Notifications.OutputAutoRelockCredentialContext, arg4);
-                }
-                // The period is appended here because the auto-relock templates do not end the
-                // sentence themselves.
-                message += Lang.Notifications.Period;
-            }
-            else
-            {
-                string arg3 = await WithUserName(tenantId, notification.UserIdRequestor.TryParseAs<int>());
-                message = String.Format(message, parameters);
-                // Adds who changed the state and when, as {0} user and {1} site time.
-                message += String.Format($" " + Lang.Notifications.StateChangedByUserNotification, arg3, arg2);
-            }
-
-
-            return message;
-        }
-
-        /// <summary>
-        /// This notification is reused for both Input::AutoRetrigger
-        /// and Input::ScheduledOverride.
-        /// </summary>
-        private async Task<string> HandleInputTimeZoneState(Guid tenantId, StoredNotification notification)
-        {
-            // As with outputs, IsNormalOpenOrClose true or false means a scheduled override on or
-            // off, and null means an auto-retrigger. DefaultState chooses both the on or off state
-            // word and, in the override cases, the create or ignore context.
-            var message = Lang.Notifications.InputChangedNotification;
-            var timeZone = notification.InputTimeZoneNotification;
-
-            // Auto-generated parameter mapping
-            string arg0 = await WithInputName(tenantId, timeZone.InputId);
-            string argState = timeZone.DefaultState
-                ? Lang.Notifications.InputOnState
-                : Lang.Notifications.InputOffState;
-            string arg1 = timeZone.TimeZoneName;
-            string arg2 = notification.DateTimeOffsetUtc.ToSiteTime(TimeFormatProvider.TimeFormats.LocalizedDateTimeOffset);
-            string contextMessage;
-
-            if (timeZone.IsNormalOpenOrClose.HasValue && timeZone.IsNormalOpenOrClose.Value)
-            {
-                contextMessage = timeZone.DefaultState ? Lang.Notifications.InputOverrideOnToCreateContext : Lang.Notifications.InputOverrideOnToIgnoreContext;
-            }
-            else if (timeZone.IsNormalOpenOrClose.HasValue)
-            {
-                contextMessage = timeZone.DefaultState ? Lang.Notifications.InputOverrideOffToCreateContext : Lang.Notifications.InputOverrideOffToIgnoreContext;
-            }
-            else
-            {
-                contextMessage = Lang.Notifications.InputRetriggerContext;
-            }
-
-            string ending = Lang.Notifications.Period;
-            // Placeholder order for InputChangedNotification: {0} input, {1} state, {2} time zone,
-            // {3} site time, {4} context, {5} period. Note that state comes before time zone here,
-            // unlike the output template.
-            var parameters = new object[] { arg0, argState, arg1, arg2, contextMessage, ending };
-
-            if (timeZone.IsAutoReset.HasValue && timeZone.IsAutoReset.Value)
-            {
-                // A missing badge becomes 0, which is not null, so WithCardNumber still queries
-                // for card id 0.
-                int id = timeZone.BadgeId != null ? timeZone.BadgeId.BadgeId.TryParseAs<int>() : 0;
-                string arg3 = await WithCardNumber(tenantId, id);
-                message = string.Format(Lang.Notifications.InputRetriggerStartMessage, arg0, arg3, parameters);
-            }
-            else
-            {
-                // The manual path names the requesting user, parsed from UserIdRequestor. An
-                // unparsable or missing id falls back to the unknown-user text.
-                string arg3 = await WithUserName(tenantId, notification.UserIdRequestor.TryParseAs<int>());
-                message = String.Format(message, parameters);
-                message += String.Format($" " + Lang.Notifications.StateChangedByUserNotification, arg3, arg2);
-            }
-
-
-            return message;
         }
 
         private async Task<string> HandleManTrapInputstate(Guid tenantId, StoredNotification notification)

@@ -10,25 +10,6 @@ namespace ProtectorNet.Notifications;
 
 public partial class MessageGenerator
 {
-    private async Task<string> HandleZoneAlarm(Guid tenantId, StoredNotification notification)
-    {
-        // A missing property list or "Zone" key leaves zone empty, so the cache key ends in "_"
-        // and the label ends in "-".
-        var zone = (notification.StoredNotificationProperties?.FirstOrDefault(x => x.Key == "Zone")?.Value is { } zoneValue) ? zoneValue : string.Empty;
-        // On a cache miss the area part interpolates as empty, so zone "12" gives "-12" instead
-        // of, say, "3-12".
-        var panelCode = $"{await _cacheManager.Get<string>(tenantId, $"AREA_ZONE_{notification.SiteId}_{zone}")}-{zone}";
-    
-        // Device information is read as comma-separated "name:value" pairs, and the text after the
-        // last colon of the first "Zone-Type" entry is used. If the cache has no entry or there is
-        // no such pair, the text falls back to "Zone".
-        var zoneType = await _cacheManager.Get<string?>(tenantId, $"Device:{notification.DeviceId}-DeviceInformation") is { } deviceInformation ? deviceInformation.Split(',').FirstOrDefault(x => x.StartsWith("Zone-Type"))?.Split(':').Last() ?? "Zone" : "Zone";
-    
-        // For example, "3-12 Zone" is lowered to "3-12 zone", title-cased and stripped of spaces,
-        // giving "3-12Zone".
-        return ToCompactTitleCaseKey($"{panelCode} {zoneType}");
-    }
-
     /// <summary>
     /// For example, a type Site with id 5 gives "Site:5". A nested type name keeps its "+" form,
     /// because only dots are split.
