@@ -25,6 +25,7 @@ using ProtectorNet.Health;
 using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
+using ProtectorNet.Notifications;
 using ProtectorNet.RealTime;
 using ProtectorNet.StatusManager;
 using ProtectorNet.WebAPI;
@@ -152,6 +153,9 @@ namespace ProtectorNet.App.Deployed
             services.AddValerusIntegration()
                 .AddHikvisionIntegration();
 
+            // The rule loader of Startup's LoadRules (its rule managers come with AddNotificationProcessor).
+            services.AddSingleton<RuleLoader>();
+
             // The realtime hub: its sessions, status subscriptions and the emitter of status changes.
             services.AddHttpContextAccessor();
             services.AddSignalRSession();
@@ -167,6 +171,12 @@ namespace ProtectorNet.App.Deployed
 
         public void Configure(IApplicationBuilder app)
         {
+            // Each enabled tenant's database is created or brought up to date and seeded before
+            // anything below reads it. LoadDSRConnections (src/Startup.DSRConnections.cs) follows
+            // once 071 builds, then LoadRules once the permission migrator (AddHCAuth) is registered.
+            UpdateDatabase(app).Wait();
+            Seed(app).Wait();
+
             app.UseRouting();
             app.UseMiddleware<MultiTenantRequestHandler>();
             app.UseAuthentication();
