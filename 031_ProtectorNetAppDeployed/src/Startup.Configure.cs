@@ -187,6 +187,8 @@ namespace ProtectorNet.App.Deployed
 
             // Browsers join the realtime hub here.
             app.UseEndpoints(endpoints => endpoints.MapHub<NotificationHub>("/rt/notificationHub"));
+            // Each tenant's health settings are loaded and the health issues start.
+            app.UseHealthTracker();
         }
     }
 }

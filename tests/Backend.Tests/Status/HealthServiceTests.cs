@@ -4,7 +4,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.Alarm.Abstract.Enums;
 using ProtectorNet.Alarm.Abstract.Status;
-using ProtectorNet.Database.SQL;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.Db;
@@ -27,7 +26,6 @@ namespace Backend.Tests.Status
         {
             await using var web = new SignedInWebServer();
             var services = web.Factory.Services;
-            await services.GetRequiredService<IDatabaseMigrator>().PerformMigration(Guid.Empty);
             int online, offline;
             using (var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
             {
@@ -66,7 +64,6 @@ namespace Backend.Tests.Status
         {
             await using var web = new SignedInWebServer();
             var services = web.Factory.Services;
-            await services.GetRequiredService<IDatabaseMigrator>().PerformMigration(Guid.Empty);
             await services.GetRequiredService<IHealthSettingsManager>().LoadTenant(Guid.Empty);
             using var client = web.Factory.CreateClient();
             client.DefaultRequestHeaders.Add("Cookie", web.Cookie);

@@ -4,50 +4,38 @@ using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Options;
-using Npgsql;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Alarm.Abstract;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.CommonActors;
-using ProtectorNet.Config.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Licensing;
-using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.WebServices;
+using Backend.Tests.WebServer;
 
 namespace Backend.Tests.Status
 {
     /// <summary>
-    /// The web server through its own Startup on a database of its own name (dropped at the end),
-    /// with the services its other parts will register filled by <see cref="Unjoined{T}"/>, and the
-    /// sign-in cookie of a system administrator of the single tenant.
+    /// The web server of <see cref="TestWebServer"/> (its own database, dropped at the end), with the
+    /// services its other parts will register filled by <see cref="Unjoined{T}"/>, and the sign-in
+    /// cookie of a system administrator of the single tenant.
     /// </summary>
     public sealed class SignedInWebServer : IAsyncDisposable
     {
-        private static readonly string Server = Environment.GetEnvironmentVariable("BACKEND_TEST_DB")
-            ?? "Host=127.0.0.1;Port=5432;Username=postgres;Password=postgres";
-
-        private readonly string _name = "backend_hub_" + Guid.NewGuid().ToString("N")[..12];
+        private readonly TestWebServer _server = new();
         public WebApplicationFactory<App.WebServer.Program> Factory { get; }
         public string Cookie { get; }
 
         public SignedInWebServer()
         {
-            Factory = new WebApplicationFactory<App.WebServer.Program>().WithWebHostBuilder(web => web
-                .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string?>
-                {
-                    ["ConnectionStrings:MainDatabaseContext"] = new NpgsqlConnectionStringBuilder(Server) { Database = _name }.ToString()
-                }))
+            Factory = _server.WithWebHostBuilder(web => web
                 .ConfigureTestServices(services =>
                 {
-                    services.AddSingleton(new WebServerOptions { DatabaseProvider = DatabaseProviderType.Postgre });
-                    services.TryAddSingleton(Unjoined<IPanelChangeTracker>.Create());
                     services.TryAddSingleton(Unjoined<IAlarmFactory>.Create());
                     services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
                     services.TryAddSingleton(Unjoined<IVendorFeatures>.Create());
@@ -74,11 +62,7 @@ namespace Backend.Tests.Status
         public async ValueTask DisposeAsync()
         {
             await Factory.DisposeAsync();
-            NpgsqlConnection.ClearAllPools();
-            await using var conn = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(Server) { Database = "postgres" }.ToString());
-            await conn.OpenAsync();
-            await using var drop = new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{_name}\" WITH (FORCE)", conn);
-            await drop.ExecuteNonQueryAsync();
+            _server.Dispose();
         }
     }
 }

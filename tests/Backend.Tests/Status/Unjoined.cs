@@ -5,7 +5,7 @@ namespace Backend.Tests.Status
     /// <summary>
     /// Stands for a service the hub and the controllers take that the web server does not register
     /// yet (alarm panels, recordings, raw card reads, licences, vendor features, privileges, the
-    /// linking engine, the panel change tracker): each call does nothing.
+    /// linking engine): each call does nothing.
     /// </summary>
     public class Unjoined<T> : DispatchProxy where T : class
     {

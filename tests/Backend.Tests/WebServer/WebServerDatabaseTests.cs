@@ -10,6 +10,8 @@ namespace Backend.Tests.WebServer
     /// The web server's start creates and migrates its tenant's database (Startup's UpdateDatabase)
     /// and gives a customer there with no e-mail templates the default set (Seed).
     /// </summary>
+    // The web server makes the status tracker, whose metadata cache loads once per process.
+    [Collection("Status metadata")]
     public class WebServerDatabaseTests
     {
         [Fact]

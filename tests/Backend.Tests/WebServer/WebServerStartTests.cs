@@ -10,6 +10,8 @@ namespace Backend.Tests.WebServer
     /// The web server starts through its Program and Startup (services, option sections, sign-in
     /// schemes, pipeline) and answers a request.
     /// </summary>
+    // The web server makes the status tracker, whose metadata cache loads once per process.
+    [Collection("Status metadata")]
     public class WebServerStartTests
     {
         [Fact]
