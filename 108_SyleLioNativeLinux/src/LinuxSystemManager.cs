@@ -50,7 +50,7 @@ public class LinuxSystemManager : ISystemManager
         {
             // Stop Web Server
             _logger.LogInformation("Stopping Web Server service");
-            var preWeb = _serviceManager.GetService(ServiceCategory.WebApplication);
+            var preWeb = _serviceManager.GetService(ServiceCategory.WebServer);
             // The web service is stopped first, so it drops its connections to SyleLio; DROP
             // DATABASE fails while sessions are open.
             await preWeb.Stop();
@@ -94,9 +94,9 @@ public class LinuxSystemManager : ISystemManager
             // Regenerate Certificate
             _logger.LogInformation("Regenerating certificate");
             X509Certificate2 rootCertificate = null;
-            // A new root certificate is returned through the ref argument and passed on with the
+            // A new root certificate is returned through the out argument and passed on with the
             // leaf certificate. The new certificate is valid for 365 days.
-            var newCert = _certificateGenerator.GenerateCertificate(Environment.MachineName, TimeSpan.FromDays(365), false, ref rootCertificate);
+            var newCert = _certificateGenerator.GenerateCertificate(Environment.MachineName, TimeSpan.FromDays(365), false, out rootCertificate);
             await _certificateManager.UpdateCertificate(newCert, false, rootCertificate);
             _logger.LogInformation("Restarting system");
             // Reboot Server

@@ -47,9 +47,9 @@ namespace ProtectorNet.Native.Linux.Services
                 // reported as Offline.
                 return output switch
                 {
-                    "active" => Task.FromResult(ServiceStatus.Online),
-                    "failed" => Task.FromResult(ServiceStatus.Failure),
-                    _ => Task.FromResult(ServiceStatus.Offline)
+                    "active" => Task.FromResult(ServiceStatus.Running),
+                    "failed" => Task.FromResult(ServiceStatus.Failed),
+                    _ => Task.FromResult(ServiceStatus.Stopped)
                 };
             } catch (Exception ex)
             {

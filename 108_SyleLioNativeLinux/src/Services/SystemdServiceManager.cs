@@ -20,7 +20,7 @@ namespace ProtectorNet.Native.Linux.Services
             _serviceCache = new List<IServiceController>
             {
                 CreateController(ServiceCategory.WebServer, "webserver", SystemWide.WebServer),
-                CreateController(ServiceCategory.ProtectorService, "sysmanager", SystemWide.SysManagerService),
+                CreateController(ServiceCategory.SystemManager, "sysmanager", SystemWide.SysManagerService),
                 CreateController(ServiceCategory.Database, "postgresql", SystemWide.PostgresService)
             };
         }
@@ -29,7 +29,7 @@ namespace ProtectorNet.Native.Linux.Services
             => _serviceCache;
 
         /// <summary>
-        /// Returns null for categories outside the cached set, including OSService.
+        /// Returns null for categories outside the cached set, including OS.
         /// </summary>
         public IServiceController? GetService(ServiceCategory category)
             => _serviceCache.FirstOrDefault(e => e.Category == category);
@@ -38,7 +38,7 @@ namespace ProtectorNet.Native.Linux.Services
         /// Builds a new uncached controller on each call; the id doubles as the display name.
         /// </summary>
         public IServiceController GetOSService(string id)
-            => CreateController(ServiceCategory.OSService, id, id);
+            => CreateController(ServiceCategory.OS, id, id);
 
         /// <summary>
         /// The category, id and name arguments fill the constructor parameters that DI cannot
