@@ -10,7 +10,6 @@ namespace App.SystemManager.Controllers
   using Microsoft.Extensions.Options;
   using ProtectorNet.Utilities;
   using ProtectorNet.Config.Abstract;
-  using App.SystemManager.Attributes;
   using App.SystemManager.Helpers;
   using System.Runtime.Serialization;
   using Microsoft.AspNetCore.Authorization;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using App.SystemManager.Authorization;
 using App.SystemManager.Lang;
-using App.SystemManager.WebTokens;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;

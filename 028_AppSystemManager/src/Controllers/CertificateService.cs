@@ -3,7 +3,6 @@ namespace App.SystemManager.Controllers
   using System;
   using System.Collections.Generic;
   using System.Threading.Tasks;
-  using App.SystemManager.Attributes;
   using App.SystemManager.Helpers;
   using Microsoft.AspNetCore.Authorization;
   using Microsoft.AspNetCore.Mvc;

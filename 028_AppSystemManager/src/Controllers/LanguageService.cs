@@ -5,7 +5,6 @@ namespace App.SystemManager.Controllers
   using System.Linq;
   using System.Text;
   using System.Threading.Tasks;
-  using App.SystemManager.Attributes;
   using ProtectorNet.Config.Abstract;
   using Microsoft.AspNetCore.Mvc;
   using ProtectorNet.Utilities;

@@ -1,7 +1,6 @@
 namespace App.SystemManager.Controllers
 {
   using System.Threading.Tasks;
-  using App.SystemManager.Attributes;
   using App.SystemManager.LogViewer;
   using Microsoft.AspNetCore.Authorization;
   using Microsoft.AspNetCore.Mvc;

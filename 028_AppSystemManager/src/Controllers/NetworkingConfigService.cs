@@ -4,7 +4,6 @@ namespace App.SystemManager.Controllers
   using System.Collections.Generic;
   using System.Net;
   using System.Threading.Tasks;
-  using App.SystemManager.Attributes;
   using App.SystemManager.Helpers;
   using FluentValidation;
   using Microsoft.AspNetCore.Authorization;

@@ -1,0 +1,10 @@
+namespace App.SystemManager.LogViewer
+{
+    /// <summary>
+    /// A log file of the web server, read as {LogType}.log in its log folder.
+    /// </summary>
+    public enum LogType
+    {
+        WebServer
+    }
+}

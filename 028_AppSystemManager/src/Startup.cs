@@ -1,0 +1,95 @@
+/*
+ * The System Manager's services and request pipeline: its settings and the web server's, the
+ * tenants, its own administrators signed in with the "Cookies" scheme, the appliance's Linux
+ * services (systemd units, time, network, reboot, pg_dump), certificates, the log viewer, the
+ * update manager with its hub, and this program's controllers.
+ */
+using App.SystemManager.Authorization;
+using App.SystemManager.Hubs;
+using App.SystemManager.LogViewer;
+using App.SystemManager.UpdateManager;
+using FluentValidation;
+using FluentValidation.AspNetCore;
+using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc.ApplicationParts;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Config.Common;
+using ProtectorNet.MultiTenant.Deployed;
+using ProtectorNet.Native.Linux;
+using ProtectorNet.SSLHelper;
+
+namespace App.SystemManager
+{
+    public class Startup
+    {
+        private readonly IConfiguration _config;
+
+        public Startup(IConfiguration config)
+        {
+            _config = config;
+        }
+
+        public void ConfigureServices(IServiceCollection services)
+        {
+            var pathLocator = services.AddPathLocator();
+            var settingsManager = services.AddSettingsManager(pathLocator);
+            services.AddSystemManagerOptions(settingsManager);
+            // The web server's settings: its database, default language and port.
+            services.AddWebServerOptions(settingsManager);
+            services.Configure<SSPMultiTenantSettings>(_config);
+            services.AddSingleton<IMultiTenantConfigurationManager, MultiTenantConfigurationManager>();
+
+            services.AddSingleton<IAuth, FileAuth>();
+            services.AddLinuxSettings();
+            services.AddCertHelpers();
+            services.AddSingleton<ILogViewerHelper, LogViewerHelper>();
+            services.AddSingleton<IUpdateManager, RAUCUpdateManager>();
+
+            // Only this program's controllers: the library's web API belongs to the web server.
+            services.AddControllers()
+                .ConfigureApplicationPartManager(manager =>
+                {
+                    manager.ApplicationParts.Clear();
+                    manager.ApplicationParts.Add(new AssemblyPart(typeof(Startup).Assembly));
+                })
+                .AddNewtonsoftJson();
+            services.AddFluentValidationAutoValidation();
+            services.AddValidatorsFromAssemblyContaining<Startup>();
+            services.AddSignalR();
+
+            // An API caller without the administrator's cookie gets 401 (403 without the role)
+            // rather than a redirect to a login page.
+            services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationScheme)
+                .AddCookie(CookieAuthenticationDefaults.AuthenticationScheme, options =>
+                {
+                    options.Events.OnRedirectToLogin = context =>
+                    {
+                        context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+                        return System.Threading.Tasks.Task.CompletedTask;
+                    };
+                    options.Events.OnRedirectToAccessDenied = context =>
+                    {
+                        context.Response.StatusCode = StatusCodes.Status403Forbidden;
+                        return System.Threading.Tasks.Task.CompletedTask;
+                    };
+                });
+            services.AddAuthorization();
+        }
+
+        public void Configure(IApplicationBuilder app)
+        {
+            app.UseRouting();
+            app.UseAuthentication();
+            app.UseAuthorization();
+            app.UseEndpoints(endpoints =>
+            {
+                endpoints.MapControllers();
+                endpoints.MapHub<UpdateHub>("/rt/updateHub");
+            });
+        }
+    }
+}
