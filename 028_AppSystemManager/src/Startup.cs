@@ -21,6 +21,7 @@ using ProtectorNet.Config.Common;
 using ProtectorNet.MultiTenant.Deployed;
 using ProtectorNet.Native.Linux;
 using ProtectorNet.SSLHelper;
+using ProtectorNet.WebAPI.Common.Middleware;
 
 namespace App.SystemManager
 {
@@ -82,6 +83,8 @@ namespace App.SystemManager
 
         public void Configure(IApplicationBuilder app)
         {
+            // A refused request (an exception of a controller) answers 400 with its message.
+            app.UseMiddleware<ExceptionMiddleware>();
             app.UseRouting();
             app.UseAuthentication();
             app.UseAuthorization();

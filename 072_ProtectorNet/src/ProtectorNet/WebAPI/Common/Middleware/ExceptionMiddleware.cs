@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,0 +1,68 @@
+using System.Net.Http.Json;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.CommonActors;
+
+namespace Backend.Tests.SystemManager
+{
+    /// <summary>
+    /// The System Manager started through its Program and Startup, with its administrators in a file
+    /// of its own (first one "admin" / "changeme"), the stand-ins of stubs/SystemTools first on PATH
+    /// recording into a folder of its own, and a vendor feature set of the test's (the product's own
+    /// stays out of the build: licence-key code).
+    /// </summary>
+    public sealed class SystemManagerHost : WebApplicationFactory<App.SystemManager.Program>
+    {
+        /// <summary>
+        /// One folder for the whole test run: the stand-ins read it from this process's environment.
+        /// </summary>
+        public static string ToolsDir { get; } = Directory.CreateTempSubdirectory("sysman-tools").FullName;
+        private readonly string _adminsFile = Path.Combine(Directory.CreateTempSubdirectory("sysman-admins").FullName, "Administrators.json");
+
+        private class TestVendor : VendorBase
+        {
+            public override string VersionType => "test";
+            public override VendorFeatureFlags FeatureFlags => VendorFeatureFlags.Elevators;
+            public override OEMPartner OEMPartner => default;
+            public override CardType DefaultCardType => default;
+            public override int LicenseGracePeriod => 0;
+            public override int TrialPeriod => 0;
+            public override IEnumerable<CameraIntegratorType> CameraIntegrators => [];
+            public override IKeygenParameters KeygenParameters => null;
+            public override IKeygenParameters OldParameters => null;
+        }
+
+        static SystemManagerHost()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "stubs", "SystemTools")))
+                dir = dir.Parent;
+            var tools = Path.Combine(dir.FullName, "stubs", "SystemTools");
+            var path = Environment.GetEnvironmentVariable("PATH");
+            if (!path.StartsWith(tools))
+                Environment.SetEnvironmentVariable("PATH", tools + Path.PathSeparator + path);
+            Environment.SetEnvironmentVariable("SYSTEM_TOOLS_DIR", ToolsDir);
+        }
+
+        protected override void ConfigureWebHost(IWebHostBuilder builder)
+        {
+            builder.UseSetting("Administrators:File", _adminsFile);
+            builder.UseSetting("Administrators:InitialUsername", "admin");
+            builder.UseSetting("Administrators:InitialPassword", "changeme");
+            builder.ConfigureTestServices(services => services.AddSingleton<IVendorFeatures>(new TestVendor()));
+        }
+
+        public async Task<HttpClient> SignedIn(string username = "admin", string password = "changeme")
+        {
+            var client = CreateClient();
+            var response = await client.PostAsJsonAsync("/auth", new { UserName = username, Password = password });
+            response.EnsureSuccessStatusCode();
+            return client;
+        }
+
+        public string[] ToolCalls() =>
+            File.Exists(Path.Combine(ToolsDir, "calls.log")) ? File.ReadAllLines(Path.Combine(ToolsDir, "calls.log")) : [];
+    }
+}
