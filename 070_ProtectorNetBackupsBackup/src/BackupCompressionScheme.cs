@@ -6,6 +6,7 @@ namespace ProtectorNet.Backups.Backup
     public enum BackupCompressionScheme : byte
     {
         NoCompression = 0x00,
+        None = NoCompression,
 
         StandardCompression = 0x01
     }

@@ -12,12 +12,18 @@ namespace ProtectorNet.Backups.Backup
         ProfileImages = 0x04,
         SystemManagerDatabase = 0x8,
         SQLBack = 22,
+        SQLDatabase = SQLBack,
         MapImages = 50,
         NotificationPictures = 51,
+        NotificationsPicture = NotificationPictures,
         NotificationSounds = 52,
         CardImages = 53,
         RecordingConfig = 54,
+        RecordingConfigFiles = RecordingConfig,
         RecordingDatabase = 55,
-        RecordingKey = 56
+        RecordingKey = 56,
+        RecordingCertificateFiles = RecordingKey,
+        ContentImages = 57,
+        RecordingPresetFiles = 58
     }
 }

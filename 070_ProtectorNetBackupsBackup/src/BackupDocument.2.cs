@@ -1,6 +1,3 @@
-using ProtectorNet.Backups.Components;
-using ProtectorNet.Base.Extensions;
-using ProtectorNet.Client.Model.Enums;
 using Ionic.Zip;
 using Ionic.Zlib;
 using Ionic.Crc;

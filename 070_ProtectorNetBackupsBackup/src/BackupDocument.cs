@@ -7,9 +7,6 @@
  * section types; each type's section header is deserialized and BackupSection.ReadSection builds
  * the section, which keeps using the ZipFile held in readStream until Dispose.
  */
-using ProtectorNet.Backups.Components;
-using ProtectorNet.Base.Extensions;
-using ProtectorNet.Client.Model.Enums;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -4,7 +4,6 @@
  * a [DataContract] type, only its [DataMember] properties are serialized, so HeaderLength, IsValid
  * and ValidationMessage are never saved and come back at their defaults.
  */
-using ProtectorNet.Client.Model.Enums;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;

@@ -6,6 +6,7 @@ namespace ProtectorNet.Backups.Backup
     public enum BackupEncryptionScheme : byte
     {
         NoEncryption = 0x00,
+        None = NoEncryption,
 
         StandardEncyption = 0x01
     }

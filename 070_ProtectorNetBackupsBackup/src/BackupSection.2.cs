@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using ProtectorNet.Client.Model.Enums;
 
 using ProtectorNet.Backups.Backup;
 using Ionic.Zip;

@@ -5,9 +5,6 @@
  * content type. The class also writes and reads a compact two-byte header entry
  * "{ContentType}/.sh", separate from the JSON ".sectionHeader" entry that BackupDocument handles.
  */
-using ProtectorNet.Backups.Components;
-using ProtectorNet.Base.Extensions;
-using ProtectorNet.Client.Model.Enums;
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,3 @@
-using ProtectorNet.Client.Model.Enums;
 
 namespace ProtectorNet.Backups.Backup
 {

@@ -3,8 +3,6 @@
  * into "{ContentType}/.sectionHeader" and reads it back on open. As a [DataContract] type, only
  * ContentType and Options go into the JSON; ContentLength and the validity fields are not stored.
  */
-using ProtectorNet.Base.Extensions;
-using ProtectorNet.Client.Model.Enums;
 using System.Runtime.Serialization;
 using ProtectorNet.Lang;
 

@@ -4,8 +4,6 @@
  * document disposes those streams after the zip is saved. On restore, RestoreFiles extracts every
  * entry under the content type's folder from the archive the document was opened from.
  */
-using ProtectorNet.Backups.Components;
-using ProtectorNet.Client.Model.Enums;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -4,8 +4,6 @@
  * DBDifferential, the two types BackupSection.ReadSection reopens as text. CreateBackupEntry then
  * runs the function and stores the returned string as "{ContentType}/.content".
  */
-using ProtectorNet.Base.Extensions;
-using ProtectorNet.Client.Model.Enums;
 using System;
 using System.IO;
 using System.Text;

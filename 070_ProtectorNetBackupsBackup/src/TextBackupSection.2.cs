@@ -15,19 +15,13 @@ namespace ProtectorNet.Backups.Backup
     /// <summary>
     /// Represents a Backup Section that encapsulates raw Text values
     /// </summary>
-    public class TextBackupSection : BackupSection
+    public partial class TextBackupSection : BackupSection
     {
         /// <summary>
         /// Entry name inside the type folder; for SQLRaw the full entry name is SQLRaw/.content.
         /// </summary>
         protected const string sectionContentFileName = ".content";
 
-        internal TextBackupSection(BackupDocument document) : base(document)
-        {
-
-        }
-        
-        
         internal static BackupSection ReadFromFile(BackupDocument document, IBackupSectionHeader header, ZipFile file)
         {
             // First throws when no entry matches, so a header without its content entry fails
@@ -39,38 +33,6 @@ namespace ProtectorNet.Backups.Backup
         }
 
        
-
-        public override void CreateBackupEntry(ZipFile file)
-        {
-            ValidateBackup();
-
-            // The stream is handed to the document for cleanup rather than disposed here, because
-            // DotNetZip reads an entry's source stream only when the archive is saved.
-            var backupStream = new MemoryStream();
-            Document.RegisterReadStreamForCleanup(backupStream);
-            backupStream.Write(Data, 0, Data.Length);
-            // Writing left the position at the end; without rewinding, the entry would be saved
-            // empty.
-            backupStream.Position = 0;
-            var entry = file.AddEntry($"{Header.ContentType}/{sectionContentFileName}", backupStream);
-            // A password is set only when encryption is on and a passphrase exists, so an
-            // encryption scheme with an empty passphrase leaves the entry unprotected.
-            if (Document.Header.EncryptionScheme != BackupEncryptionScheme.NoEncryption && !string.IsNullOrEmpty(Document.EncryptionParaphrase))
-            {
-                entry.Password = Document.EncryptionParaphrase;
-            }
-
-            // Compressed documents use Level5; otherwise BestSpeed, the fastest deflate level, is
-            // used rather than storing the bytes as they are.
-            if(Document.Header.CompressionScheme != BackupCompressionScheme.NoCompression)
-            {
-                entry.CompressionLevel = CompressionLevel.Level5;
-            }
-            else
-            {
-                entry.CompressionLevel = CompressionLevel.BestSpeed;
-            }
-        }
 
         public string RestoreContent()
         {
@@ -105,19 +67,6 @@ namespace ProtectorNet.Backups.Backup
 
             return text;
         }
-
-        /// <summary>
-        /// Validates this section entry
-        /// </summary>
-        /// <returns></returns>
-        public override void Validate()
-        {
-            // Text sections have no checks of their own and always report valid.
-            ValidationMessage = null;
-
-            IsValid = true;
-        }
-
 
         /// <summary>
         /// Creates a new backup section

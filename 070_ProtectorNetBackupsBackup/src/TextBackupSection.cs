@@ -6,7 +6,6 @@
 using System;
 using System.Text;
 using System.IO;
-using ProtectorNet.Client.Model.Enums;
 using System.Data;
 using System.Data.SqlTypes;
 using System.Data.SqlClient;
