@@ -2,7 +2,7 @@
  * The System Manager's services and request pipeline: its settings and the web server's, the
  * tenants, its own administrators signed in with the "Cookies" scheme, the appliance's Linux
  * services (systemd units, time, network, reboot, pg_dump), certificates, the log viewer, the
- * update manager with its hub, and this program's controllers.
+ * update manager with its hub, the tenants' backups and this program's controllers.
  */
 using App.SystemManager.Authorization;
 using App.SystemManager.Hubs;
@@ -16,8 +16,10 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.ApplicationParts;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.Backups.Backup;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Common;
+using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
 using ProtectorNet.Native.Linux;
 using ProtectorNet.SSLHelper;
@@ -43,10 +45,14 @@ namespace App.SystemManager
             services.AddWebServerOptions(settingsManager);
             services.Configure<SSPMultiTenantSettings>(_config);
             services.AddSingleton<IMultiTenantConfigurationManager, MultiTenantConfigurationManager>();
+            services.AddMultiTenantDatabase();
 
             services.AddSingleton<IAuth, FileAuth>();
             services.AddLinuxSettings();
             services.AddCertHelpers();
+            // Backups of the tenants (070): the dump through the platform's pg_dump (108), the
+            // settings files in the config folder, and the scheduler of the automatic ones.
+            services.AddBackups();
             services.AddSingleton<ILogViewerHelper, LogViewerHelper>();
             services.AddSingleton<IUpdateManager, RAUCUpdateManager>();
 
@@ -93,6 +99,8 @@ namespace App.SystemManager
                 endpoints.MapControllers();
                 endpoints.MapHub<UpdateHub>("/rt/updateHub");
             });
+
+            app.ApplicationServices.GetRequiredService<BackupScheduler>().Initialize();
         }
     }
 }

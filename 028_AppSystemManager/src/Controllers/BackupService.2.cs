@@ -3,13 +3,13 @@ namespace App.SystemManager.Controllers
   using System;
   using System.Collections.Generic;
   using System.Linq;
-  using App.SystemManager.Backup;
   using FluentValidation;
   using Microsoft.AspNetCore.Mvc;
   using Microsoft.Extensions.Logging;
   using Microsoft.Extensions.Options;
   using ProtectorNet.Utilities;
   using ProtectorNet.Config.Abstract;
+  using ProtectorNet.Backups.Backup;
   using App.SystemManager.Helpers;
   using System.Runtime.Serialization;
   using Microsoft.AspNetCore.Authorization;

@@ -390,7 +390,7 @@ namespace App.SystemManager.Controllers
             using (var doc = BackupDocument.OpenFile(pathToFile))
             {
                 //decrypt if needed
-                if (doc.Header.EncryptionScheme != EncryptionScheme.None)
+                if (doc.Header.EncryptionScheme != BackupEncryptionScheme.None)
                 {
                     doc.EncryptionParaphrase = password;
                 }

@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.CommonActors;
+using ProtectorNet.Config.Common;
 
 namespace Backend.Tests.SystemManager
 {
@@ -44,14 +45,25 @@ namespace Backend.Tests.SystemManager
             if (!path.StartsWith(tools))
                 Environment.SetEnvironmentVariable("PATH", tools + Path.PathSeparator + path);
             Environment.SetEnvironmentVariable("SYSTEM_TOOLS_DIR", ToolsDir);
+            // The installed layout has the System Manager's own folder, where its settings files go.
+            Directory.CreateDirectory(new DeployedPathLocator().SysManagerConfigPath);
         }
+
+        /// <summary>
+        /// Services of the test's replacing those of the program (the web server's settings).
+        /// </summary>
+        public Action<IServiceCollection> Services { get; init; } = _ => { };
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
             builder.UseSetting("Administrators:File", _adminsFile);
             builder.UseSetting("Administrators:InitialUsername", "admin");
             builder.UseSetting("Administrators:InitialPassword", "changeme");
-            builder.ConfigureTestServices(services => services.AddSingleton<IVendorFeatures>(new TestVendor()));
+            builder.ConfigureTestServices(services =>
+            {
+                services.AddSingleton<IVendorFeatures>(new TestVendor());
+                Services(services);
+            });
         }
 
         public async Task<HttpClient> SignedIn(string username = "admin", string password = "changeme")

@@ -1,0 +1,75 @@
+using System.Net;
+using System.Net.Http.Json;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using Npgsql;
+using ProtectorNet.Config.Abstract;
+
+namespace Backend.Tests.SystemManager
+{
+    /// <summary>
+    /// A backup of the tenant's database through 070 and the real pg_dump, and its restore through
+    /// pg_restore, on the PostgreSQL server .ci/run starts (BACKEND_TEST_DB) in a database of its own.
+    /// </summary>
+    public class SystemManagerBackupTests
+    {
+        private static readonly string Server = Environment.GetEnvironmentVariable("BACKEND_TEST_DB")
+            ?? "Host=127.0.0.1;Port=5432;Username=postgres;Password=postgres";
+
+        private static async Task Sql(string database, string sql)
+        {
+            await using var connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(Server) { Database = database }.ToString());
+            await connection.OpenAsync();
+            await new NpgsqlCommand(sql, connection).ExecuteNonQueryAsync();
+        }
+
+        [Fact]
+        public async Task BacksUpTheDatabaseAndRestoresIt()
+        {
+            const string database = "sysman_backup_test";
+            await Sql("postgres", $"DROP DATABASE IF EXISTS {database} WITH (FORCE)");
+            await Sql("postgres", $"CREATE DATABASE {database}");
+            await Sql(database, "CREATE TABLE doors (name text); INSERT INTO doors VALUES ('front')");
+
+            // pg_dump and pg_restore take the server and the user from their environment, as the
+            // appliance's service gives them.
+            var server = new NpgsqlConnectionStringBuilder(Server);
+            Environment.SetEnvironmentVariable("PGHOST", server.Host);
+            Environment.SetEnvironmentVariable("PGPORT", server.Port.ToString());
+            Environment.SetEnvironmentVariable("PGUSER", server.Username);
+            Environment.SetEnvironmentVariable("PGPASSWORD", server.Password);
+
+            var options = new WebServerOptions
+            {
+                DatabaseProvider = DatabaseProviderType.Postgre,
+                ConnectionString = new NpgsqlConnectionStringBuilder(Server) { Database = database }.ToString()
+            };
+            using var host = new SystemManagerHost { Services = services => services.AddSingleton(options) };
+            using var client = await host.SignedIn();
+            var output = Directory.CreateTempSubdirectory("sysman-backups").FullName;
+
+            var settings = await client.PostAsync("/api/BackupSettings", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["OutputFolder"] = output,
+                ["BackupInterval"] = "Disabled",
+                ["BackupDatabase"] = "true",
+                ["CompressBackup"] = "true",
+            }));
+            Assert.Equal(HttpStatusCode.OK, settings.StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/BackupSettings/DoBackup", null)).StatusCode);
+
+            var files = JObject.Parse(await client.GetStringAsync("/api/AvailableBackupFiles"));
+            var file = (string)Assert.Single(files["files"])["name"];
+
+            await Sql(database, "DELETE FROM doors");
+            var restore = await client.PostAsJsonAsync("/api/RestoreDBFromLocalFile", new { FileName = file });
+            Assert.Equal(HttpStatusCode.OK, restore.StatusCode);
+
+            await using var connection = new NpgsqlConnection(options.ConnectionString);
+            await connection.OpenAsync();
+            Assert.Equal("front", await new NpgsqlCommand("SELECT name FROM doors", connection).ExecuteScalarAsync());
+            // The web server is stopped for the restore and started again.
+            Assert.Contains("systemctl stop webserver", host.ToolCalls());
+        }
+    }
+}
