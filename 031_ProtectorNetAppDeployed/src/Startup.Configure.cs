@@ -149,6 +149,9 @@ namespace ProtectorNet.App.Deployed
 
             services.AddValerusIntegration()
                 .AddHikvisionIntegration();
+
+            // Automation: the task manager that runs timer triggers (026); AddAce joins once LinkingDataManager builds.
+            services.AddLocalTaskManager();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -166,6 +169,9 @@ namespace ProtectorNet.App.Deployed
             app.UseEndpoints(endpoints => endpoints.MapControllers());
 
             app.UseAnnouncer();
+
+            // Automation: the task manager starts.
+            app.UseLocalTaskManager();
         }
     }
 }
