@@ -134,7 +134,7 @@ public class WebTriggerPlanTests
         var (linking, _) = Engine($$"""
             { "Action": { "_Type": "HttpRequest", "Parameters": {
                 "Address": "http://127.0.0.1:{{port}}/door", "Method": "POST", "ContentType": "String",
-                "Body": "name=@{Trigger.Body}" } } }
+                "Body": "name=@{Trigger.Body}", "Headers": { "X-Door": "1" } } } }
             """);
         await linking.TriggerWeb(Guid.Empty, "hooks/open", HttpRequestType.POST, Call("Alice"));
 
@@ -143,6 +143,7 @@ public class WebTriggerPlanTests
         using var reader = new StreamReader(request.InputStream);
         Assert.Equal("POST", request.HttpMethod);
         Assert.Equal("/door", request.Url!.AbsolutePath);
+        Assert.Equal("1", request.Headers["X-Door"]);
         Assert.Equal("name=Alice", await reader.ReadToEndAsync());
         (await received).Response.Close();
     }

@@ -32,25 +32,34 @@ namespace ProtectorNet.ACE.ActionVariables
                 if (prop == null) continue;
 
                 var current = prop.GetValue(model);
-                if (current is IDictionary<string, object> dictionary && change.Value != null)
+                // A plan's JSON gives nested values as JSON tokens; variables take them as plain values.
+                var value = change.Value is JToken token ? Plain(token) : change.Value;
+                if (current is IDictionary<string, object> dictionary && value != null)
                 {
                     // A dictionary variable (headers, say) takes each entry of the given object.
-                    foreach (var entry in JObject.FromObject(change.Value))
-                        dictionary[entry.Key] = entry.Value is JValue value ? value.Value : entry.Value?.ToString();
+                    foreach (var entry in JObject.FromObject(value))
+                        dictionary[entry.Key] = entry.Value is JValue leaf ? leaf.Value : entry.Value?.ToString();
                 }
                 else if (current is ActionVariableBase)
                 {
                     var setters = current.GetType().GetMethods().Where(m => m.Name == "SetValue" && m.GetParameters().Length == 1).ToList();
-                    var setter = setters.FirstOrDefault(m => change.Value != null && change.Value is not string && m.GetParameters()[0].ParameterType.IsInstanceOfType(change.Value))
+                    var setter = setters.FirstOrDefault(m => value != null && value is not string && m.GetParameters()[0].ParameterType.IsInstanceOfType(value))
                         ?? setters.First(m => m.GetParameters()[0].ParameterType == typeof(string));
-                    var arg = setter.GetParameters()[0].ParameterType == typeof(string) ? change.Value?.ToString() : change.Value;
+                    var arg = setter.GetParameters()[0].ParameterType == typeof(string) ? value?.ToString() : value;
                     setter.Invoke(current, new[] { arg });
                 }
                 else if (prop.CanWrite)
                 {
-                    prop.SetValue(model, change.Value == null ? null : JToken.FromObject(change.Value).ToObject(prop.PropertyType));
+                    prop.SetValue(model, value == null ? null : JToken.FromObject(value).ToObject(prop.PropertyType));
                 }
             }
+        }
+
+        private static object Plain(JToken token)
+        {
+            if (token is JValue value) return value.Value;
+            if (token is JArray array) return array.Select(Plain).ToList();
+            return token.ToObject<Dictionary<string, object>>();
         }
     }
 }
