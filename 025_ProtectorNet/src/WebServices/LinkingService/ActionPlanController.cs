@@ -265,12 +265,12 @@ namespace ProtectorNet.WebServices.LinkingService
             }
 
             // The filter is given TriggerHighSecurityActionPlans with TriggerActionPlans as its
-            // second permission. Only ACE plans of the session's customer that are not
-            // soft-deleted can match the id.
+            // second permission. Only System plans (the plans a run can start) of the session's
+            // customer that are not soft-deleted can match the id.
             var actionPlan = await db.ActionPlans.FilterSoftDeleted()
                 .FilterActorByPermissionWithFailover(session, Permissions.Execute_High_Security_ActionPlans, Permissions.Execute_ActionPlans)
                 .BindCustomer(session.CustomerId)
-                .Where(a => (a.Id == id) && (a.PlanType == ActionClassType.ACE)).FirstOrDefaultAsync();
+                .Where(a => (a.Id == id) && (a.PlanType == ActionPlanType.System)).FirstOrDefaultAsync();
 
             // An unknown id and a plan the admin cannot trigger both return ActionPlanNoAccess
             // tied to the Id field, so the response does not reveal which case occurred.
@@ -285,16 +285,16 @@ namespace ProtectorNet.WebServices.LinkingService
                 actionPlan = await db.ActionPlans.FilterSoftDeleted()
                     .FilterActorByPermission(session, Permissions.Execute_High_Security_ActionPlans)
                     .BindCustomer(session.CustomerId)
-                    .Where(a => (a.Id == id) && (a.PlanType == ActionClassType.ACE)).FirstOrDefaultAsync();
+                    .Where(a => (a.Id == id) && (a.PlanType == ActionPlanType.System)).FirstOrDefaultAsync();
 
                 if (actionPlan == null)
                     return await ReturnValidationError(request, new ValidationResult(Validation.ActionPlanNoAccess, new string[] { "Id" }));
             }
 
-            // Runs the plan through the linking manager as a Normal system trigger, passing the
+            // Runs the plan through the linking manager as a Manual system trigger, passing the
             // plan's own customer and partition and the request's session variables. A log level
-            // from the second route is used when given; otherwise Medium is used.
-            await _linkingManager.TriggerSystem(session.TenantId, session, actionPlan.CustomerId, actionPlan.PartitionId, actionPlan.Id, logLevel ?? ACELogLevel.Medium, SystemTriggers.Normal, request.SessionVars);
+            // from the second route is used when given; otherwise Info is used.
+            await _linkingManager.TriggerSystem(session.TenantId, session, actionPlan.CustomerId, actionPlan.PartitionId, actionPlan.Id, logLevel ?? ACELogLevel.Info, SystemTriggers.Manual, request.SessionVars);
 
             // The Execute activity is recorded only after the trigger call returns. The save that
             // follows persists that activity record, the only change tracked in this context.
@@ -673,10 +673,10 @@ namespace ProtectorNet.WebServices.LinkingService
                 if (routeValidation != null)
                     return await ReturnValidationError(request, routeValidation);
 
-                // Every auth type other than None and HeaderAsValue needs both a key and a value.
-                // A null auth type on a Web trigger equals neither of those two, so it also needs
-                // both.
-                if (result.WebAuthType != WebAuthType.None && result.WebAuthType != WebAuthType.HeaderAsValue)
+                // Every auth type other than None and Session (the signed-in administrator) needs
+                // both a key and a value. A null auth type on a Web trigger equals neither of those
+                // two, so it also needs both.
+                if (result.WebAuthType != WebAuthType.None && result.WebAuthType != WebAuthType.Session)
                 {
                     if (String.IsNullOrEmpty(result.WebAuthKey))
                         return await ReturnValidationError(request, new ValidationResult(Validation.RequiredField, new string[] { "WebAuthKey" }));
@@ -1466,7 +1466,7 @@ namespace ProtectorNet.WebServices.LinkingService
                 if (routeValidation != null)
                     return await ReturnValidationError(request, routeValidation);
 
-                if (request.WebAuthType != WebAuthType.None && request.WebAuthType != WebAuthType.HeaderAsValue)
+                if (request.WebAuthType != WebAuthType.None && request.WebAuthType != WebAuthType.Session)
                 {
                     if (String.IsNullOrEmpty(request.WebAuthKey))
                         return await ReturnValidationError(request, new ValidationResult(Validation.RequiredField, new string[] { "WebAuthKey" }));

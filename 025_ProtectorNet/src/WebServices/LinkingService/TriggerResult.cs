@@ -1,5 +1,6 @@
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
 
 
 namespace ProtectorNet.WebServices.LinkingService
@@ -10,6 +11,37 @@ namespace ProtectorNet.WebServices.LinkingService
     /// </summary>
     public class TriggerResult
     {
+        public TriggerResult()
+        {
+        }
+
+        /// <summary>
+        /// The stored trigger as the trigger list shows it, with the names of its partition, plan,
+        /// site and user where those are loaded.
+        /// </summary>
+        public TriggerResult(ActionPlanTrigger trigger)
+        {
+            Name = trigger.Name;
+            Disabled = trigger.Disabled;
+            Id = trigger.Id;
+            TriggerType = trigger.TriggerType;
+            PartitionId = trigger.PartitionId;
+            PartitionName = trigger.Partition?.Name;
+            ActionPlanId = trigger.ActionPlanId;
+            ActionPlanName = trigger.ActionPlan?.Name;
+            SiteId = trigger.SiteId ?? 0;
+            SiteName = trigger.Site?.Name;
+            DeviceId = trigger.DeviceId ?? 0;
+            UserId = trigger.UserId ?? 0;
+            UserName = trigger.User == null ? null : $"{trigger.User.FirstName} {trigger.User.LastName}";
+            StateId = trigger.State;
+            StartTime = trigger.StartTime;
+            EndTime = trigger.EndTime;
+            AllowedDrift = trigger.AllowedDrift;
+            Logging = trigger.Logging;
+            Days = trigger.Days;
+        }
+
         /// <summary>
         /// Name of the plan
         /// </summary>
