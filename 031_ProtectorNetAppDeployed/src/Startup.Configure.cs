@@ -153,6 +153,9 @@ namespace ProtectorNet.App.Deployed
 
             // The rule loader of Startup's LoadRules (its rule managers come with AddNotificationProcessor).
             services.AddSingleton<RuleLoader>();
+
+            // Automation: the task manager that runs timer triggers (026); AddAce joins once LinkingDataManager builds.
+            services.AddLocalTaskManager();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -176,6 +179,9 @@ namespace ProtectorNet.App.Deployed
             app.UseEndpoints(endpoints => endpoints.MapControllers());
 
             app.UseAnnouncer();
+
+            // Automation: the task manager starts.
+            app.UseLocalTaskManager();
         }
     }
 }
