@@ -156,6 +156,9 @@ namespace ProtectorNet.App.Deployed
             // The rule loader of Startup's LoadRules (its rule managers come with AddNotificationProcessor).
             services.AddSingleton<RuleLoader>();
 
+            // Automation: the task manager that runs timer triggers (026); AddAce joins once LinkingDataManager builds.
+            services.AddLocalTaskManager();
+
             // The realtime hub: its sessions, status subscriptions and the emitter of status changes.
             services.AddHttpContextAccessor();
             services.AddSignalRSession();
@@ -184,6 +187,9 @@ namespace ProtectorNet.App.Deployed
             app.UseEndpoints(endpoints => endpoints.MapControllers());
 
             app.UseAnnouncer();
+
+            // Automation: the task manager starts.
+            app.UseLocalTaskManager();
 
             // Browsers join the realtime hub here.
             app.UseEndpoints(endpoints => endpoints.MapHub<NotificationHub>("/rt/notificationHub"));

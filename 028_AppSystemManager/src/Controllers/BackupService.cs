@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using App.SystemManager.Authorization;
 using App.SystemManager.Lang;
-using App.SystemManager.WebTokens;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
@@ -391,7 +390,7 @@ namespace App.SystemManager.Controllers
             using (var doc = BackupDocument.OpenFile(pathToFile))
             {
                 //decrypt if needed
-                if (doc.Header.EncryptionScheme != EncryptionScheme.None)
+                if (doc.Header.EncryptionScheme != BackupEncryptionScheme.None)
                 {
                     doc.EncryptionParaphrase = password;
                 }
