@@ -66,7 +66,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             if (config.Local.Enabled)
                 response.Methods.Add(AuthenticationMethod.Local);
             // customer-based active directory
-            if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.PanelLDAP)
+            if (_vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.LDAP)
                 && customer.LDAPEnabled && customer.AllowLDAPAuthentication)
                 response.Methods.Add(AuthenticationMethod.Ldap);
             if (config.OAuth.Any(e => e.Enabled))
@@ -109,7 +109,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 .Include(a => a.Credentials)
                 .Include(e => e.SecurityGroups)
                 .ThenInclude(e => e.SecurityGroup)
-                .FilterGlobalByPermission(session)
+                .FilterGlobalByPermission(session, Permissions.Edit_Administrators)
                 .BindCustomer(session.CustomerId);
             var admin = await dsr
                 .Where(a => a.Id == id)

@@ -40,7 +40,7 @@ namespace ProtectorNet.WebServices.AdministratorService {
                     .BindCustomer(adminSession.CustomerId)
                     .FilterGlobalByPermission(
                         session: adminSession,
-                        permission: Permissions.View_Administrators | Permissions.Add_Administrators | Permissions.Edit_Administrators | Permissions.Delete_Administrators
+                        primaryPermission: Permissions.View_Administrators | Permissions.Add_Administrators | Permissions.Edit_Administrators | Permissions.Delete_Administrators
                     )
                     .FilterSoftDeleted()
                     .OptionalFilter(request.Filter);

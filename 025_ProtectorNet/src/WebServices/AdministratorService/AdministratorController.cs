@@ -154,7 +154,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
                 //filter out irrelevant permissions
                 //filters out sys scope and system category permissions if attempting to add a privilege template to a specified scope (not sys)
-                if ((scopeId != 0 && (scope == PermissionScope.Sys || category == PermissionCategory.System)))
+                if ((scopeId != 0 && (scope == PermissionScope.Global || category == PermissionCategory.System)))
                     continue;
 
                 // Entries are grouped per permission, and a repeated id appends a further

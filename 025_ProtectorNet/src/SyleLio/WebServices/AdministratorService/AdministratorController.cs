@@ -16,8 +16,6 @@ using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.Diagnostics.Contracts;
-using ProtectorNet.Validators;
-using ProtectorNet.Notifications.MessageGenerator;
 using ProtectorNet.AdminActivity;
 using System.Data;
 using Microsoft.FeatureManagement;
