@@ -112,8 +112,8 @@ public class PermissionMigrator : IPermissionMigrator
     /// <summary>
     /// Maps a combined permission id to its parts by exact, case-sensitive string match; any other
     /// value returns null, which Migrate treats as nothing to split. Here "Override_Door" yields
-    /// eleven override actions, without View_Door_Override and Manage_Door_Override_Restore, which
-    /// MapOldPermission adds for the legacy name.
+    /// the override modes, without Override_Door_Resume and Pulse_Door, which MapOldPermission
+    /// adds for the legacy name.
     /// </summary>
     public List<Permissions>? SplitNewPermissions(string permission)
     {
@@ -121,33 +121,34 @@ public class PermissionMigrator : IPermissionMigrator
         {
             "Edit_Dashboards" => new List<Permissions>()
             {
-                Permissions.Edit_MapDashboardWidget,
-                Permissions.Edit_StatisticsDashboardWidget
+                Permissions.Edit_Global_Dashboards,
+                Permissions.Edit_Admin_Dashboards
             },
             "Add_Dashboards" => new List<Permissions>()
             {
-                Permissions.Add_MapDashboardWidget,
-                Permissions.Add_StatisticsDashboardWidget
+                Permissions.Add_Global_Dashboards,
+                Permissions.Add_Admin_Dashboards
 
             },
             "Delete_Dashboards" => new List<Permissions>()
             {
-                Permissions.Delete_MapDashboardWidget,
-                Permissions.Delete_StatisticsDashboardWidget,
+                Permissions.Delete_Global_Dashboards,
+                Permissions.Delete_Admin_Dashboards,
             },
             "Override_Door" => new List<Permissions>()
             {
-                Permissions.Manage_Door_Override_Lock,
-                Permissions.Manage_Door_Override_Unlock,
-                Permissions.Manage_Door_Override_Normal,
-                Permissions.Manage_Door_Override_TempSchedule,
-                Permissions.Manage_Door_Override_Pulse_Open,
-                Permissions.Manage_Door_Override_Pulse_Close,
-                Permissions.Manage_Door_Override_ARM,
-                Permissions.Manage_Door_Override_DISARM,
-                Permissions.Manage_Door_Override_Activate,
-                Permissions.Manage_Door_Override_Deactivate,
-                Permissions.Manage_Door_Override_APB
+                Permissions.Override_Door_Lockdown,
+                Permissions.Override_Door_Unlock,
+                Permissions.Override_Door_Card,
+                Permissions.Override_Door_Pin,
+                Permissions.Override_Door_CardOrPin,
+                Permissions.Override_Door_CardAndPin,
+                Permissions.Override_Door_FirstCredentialIn,
+                Permissions.Override_Door_DualCredential,
+                Permissions.Override_Door_UntilResumed,
+                Permissions.Override_Door_NextSchedule,
+                Permissions.Override_Door_TimedOverride,
+                Permissions.Override_Door_CrisisLevel
             },
             _ => null
         };
@@ -165,11 +166,11 @@ public class PermissionMigrator : IPermissionMigrator
         return oldPermission switch
         {
             "Manage_Access_Privilege_Groups" => new List<Permissions>() { Permissions.View_Access_Privilege_Groups, Permissions.Edit_Access_Privilege_Groups, Permissions.Add_Access_Privilege_Groups, Permissions.Delete_Access_Privilege_Groups  },
-            "Manage_Sites" => new List<Permissions>() { Permissions.View_Sites, Permissions.Edit_Sites, Permissions.Add_Sites, Permissions.Delete_Sites, Permissions.Manage_Sites }, 
-            "Manage_Users" => new List<Permissions>() { Permissions.View_Users, Permissions.Edit_Users, Permissions.Add_Users, Permissions.Delete_Users, Permissions.Delete_Users, Permissions.Edit_User_Biometrics, Permissions.View_User_Biometrics, Permissions.Edit_User_ACM_Config, Permissions.Generate_PIN, Permissions.Unlock_User_PIN, Permissions.View_User_AccessLogs, Permissions.Delete_User_Room_Occupancy },
-            "Manage_Doors" => new List<Permissions>() { Permissions.View_Doors, Permissions.Edit_Doors, Permissions.Add_Doors, Permissions.Delete_Doors, Permissions.View_Door_Mode_Status, Permissions.Edit_Door_Mode_Status, Permissions.View_Door_Progressive_Muster },
-            "Manage_Elevators" => new List<Permissions>() { Permissions.View_Elevators, Permissions.Edit_Elevators, Permissions.Add_Elevators, Permissions.Delete_Elevators, Permissions.View_Floor_Mode_Status, Permissions.Edit_Floor_Mode_Status, Permissions.View_Floor_Progressive_Muster },
-            "Manage_Panels" => new List<Permissions>() { Permissions.View_Panels, Permissions.Edit_Panels, Permissions.Add_Panels, Permissions.Delete_Panels, Permissions.View_Relays, Permissions.Manage_Relay, Permissions.View_Inputs, Permissions.View_Outputs },
+            "Manage_Sites" => new List<Permissions>() { Permissions.View_Sites, Permissions.Edit_Sites, Permissions.Add_Sites, Permissions.Delete_Sites, Permissions.Manage_Site_AntiPassback }, 
+            "Manage_Users" => new List<Permissions>() { Permissions.View_Users, Permissions.Edit_Users, Permissions.Add_Users, Permissions.Delete_Users, Permissions.Delete_Users, Permissions.Manage_Users_Custom_Fields, Permissions.Manage_Users_Images, Permissions.Manage_Users_Credentials, Permissions.Manage_Users_Actions, Permissions.View_Users_PINs, Permissions.Manage_Users_AntiPassback },
+            "Manage_Doors" => new List<Permissions>() { Permissions.View_Doors, Permissions.Edit_Doors, Permissions.Add_Doors, Permissions.Delete_Doors, Permissions.Manage_Door_Readers, Permissions.Manage_Door_AntiPassback, Permissions.Manage_Door_Cameras },
+            "Manage_Elevators" => new List<Permissions>() { Permissions.View_Elevators, Permissions.Edit_Elevators, Permissions.Add_Elevators, Permissions.Delete_Elevators, Permissions.Manage_Elevator_Floors, Permissions.Manage_Elevator_Reader, Permissions.Manage_Elevator_Cameras },
+            "Manage_Panels" => new List<Permissions>() { Permissions.View_Panels, Permissions.Edit_Panels, Permissions.Add_Panels, Permissions.Delete_Panels, Permissions.Manage_Panel_IO },
             "Manage_Holidays" => new List<Permissions>() { Permissions.View_Holidays, Permissions.Edit_Holidays, Permissions.Add_Holidays, Permissions.Delete_Holidays },
             "Manage_Door_TimeZones" => new List<Permissions>() { Permissions.View_Door_TimeZones, Permissions.Edit_Door_TimeZones, Permissions.Add_Door_TimeZones, Permissions.Delete_Door_TimeZones },
             "Manage_Floor_TimeZones" => new List<Permissions>() { Permissions.View_Floor_TimeZones, Permissions.Edit_Floor_TimeZones, Permissions.Add_Floor_TimeZones, Permissions.Delete_Floor_TimeZones },
@@ -181,15 +182,15 @@ public class PermissionMigrator : IPermissionMigrator
             "Manage_User_Holiday_Groups" => new List<Permissions>() { Permissions.View_User_Holiday_Groups, Permissions.Edit_User_Holiday_Groups, Permissions.Add_User_Holiday_Groups, Permissions.Delete_User_Holiday_Groups },
             "Manage_User_Holiday_TimeZones" => new List<Permissions>() { Permissions.View_User_Holiday_TimeZones, Permissions.Edit_User_Holiday_TimeZones, Permissions.Add_User_Holiday_TimeZones, Permissions.Delete_User_Holiday_TimeZones },
             "Manage_User_TimeZones" => new List<Permissions>() { Permissions.View_User_TimeZones, Permissions.Edit_User_TimeZones, Permissions.Add_User_TimeZones, Permissions.Delete_User_TimeZones },
-            "Override_Door" => new List<Permissions>() { Permissions.Manage_Door_Override_Lock, Permissions.Manage_Door_Override_Unlock, Permissions.Manage_Door_Override_Normal, Permissions.Manage_Door_Override_TempSchedule, Permissions.Manage_Door_Override_Pulse_Open, Permissions.Manage_Door_Override_Pulse_Close, Permissions.Manage_Door_Override_ARM, Permissions.Manage_Door_Override_DISARM, Permissions.Manage_Door_Override_Activate, Permissions.Manage_Door_Override_Deactivate, Permissions.Manage_Door_Override_APB, Permissions.View_Door_Override, Permissions.Manage_Door_Override_Restore},
+            "Override_Door" => new List<Permissions>() { Permissions.Override_Door_Lockdown, Permissions.Override_Door_Unlock, Permissions.Override_Door_Card, Permissions.Override_Door_Pin, Permissions.Override_Door_CardOrPin, Permissions.Override_Door_CardAndPin, Permissions.Override_Door_FirstCredentialIn, Permissions.Override_Door_DualCredential, Permissions.Override_Door_UntilResumed, Permissions.Override_Door_NextSchedule, Permissions.Override_Door_TimedOverride, Permissions.Override_Door_CrisisLevel, Permissions.Override_Door_Resume, Permissions.Pulse_Door},
             "Manage_Cameras_And_Integration" => new List<Permissions>() { Permissions.View_Camera_Systems, Permissions.Edit_Camera_Systems, Permissions.Add_Camera_Systems, Permissions.Delete_Camera_Systems },
             "Manage_Input_TimeZones" => new List<Permissions>() { Permissions.View_Input_TimeZones, Permissions.Edit_Input_TimeZones, Permissions.Add_Input_TimeZones, Permissions.Delete_Input_TimeZones },
             "Manage_Output_TimeZones" => new List<Permissions>() { Permissions.View_Output_TimeZones, Permissions.Edit_Output_TimeZones, Permissions.Add_Output_TimeZones, Permissions.Delete_Output_TimeZones },
             "Manage_Device_Holiday_Groups" => new List<Permissions>() { Permissions.View_Device_Holiday_Groups, Permissions.Edit_Device_Holiday_Groups, Permissions.Add_Device_Holiday_Groups, Permissions.Delete_Device_Holiday_Groups },
             "Manage_Input_Holiday_TimeZones" => new List<Permissions>() { Permissions.View_Input_Holiday_TimeZones, Permissions.Edit_Input_Holiday_TimeZones, Permissions.Add_Input_Holiday_TimeZones, Permissions.Delete_Input_Holiday_TimeZones },
             "Manage_Output_Holiday_TimeZones" => new List<Permissions>() { Permissions.View_Output_Holiday_TimeZones, Permissions.Edit_Output_Holiday_TimeZones, Permissions.Add_Output_Holiday_TimeZones, Permissions.Delete_Output_Holiday_TimeZones },
-            "Manage_APB" => new List<Permissions>() { Permissions.Delete_User_Room_Occupancy },
-            "Manage_Notification_Rules" => new List<Permissions>() { Permissions.Add_NotificationRules, Permissions.View_NotificationRules, Permissions.Edit_NotificationRules },
+            "Manage_APB" => new List<Permissions>() { Permissions.Manage_Users_AntiPassback },
+            "Manage_Notification_Rules" => new List<Permissions>() { Permissions.Manage_Admin_Notification_Rules, Permissions.View_Notification_Settings, Permissions.Manage_Global_Notification_Rules },
             "Execute_Normal_Security_ActionPlans" => new List<Permissions>() { Permissions.View_ActionPlans },
             "Manage_Maps" => new List<Permissions>() { Permissions.View_Maps, Permissions.Edit_Maps, Permissions.Add_Maps, Permissions.Delete_Maps  },
             _ => Enum.TryParse<Permissions>(oldPermission, out var perm) ? new List<Permissions> { perm } : log()

@@ -34,6 +34,12 @@ namespace ProtectorNet.Security
             return Convert.ToBase64String(Create(key, iv).EncryptCbc(data, iv));
         }
 
+        public static string Decrypt(string cipherText, string password, string salt)
+        {
+            var (key, iv) = Derive(password, salt);
+            return Encoding.UTF8.GetString(Create(key, iv).DecryptCbc(Convert.FromBase64String(cipherText), iv));
+        }
+
         private static (byte[] Key, byte[] IV) Derive(string password, string salt)
         {
             var bytes = Rfc2898DeriveBytes.Pbkdf2(password, Encoding.UTF8.GetBytes(salt), 10000, HashAlgorithmName.SHA256, 48);
