@@ -82,7 +82,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             }
             // The secret is expected to be in the session under this key before this request. The
             // client only sends a code made from it, never the secret itself.
-            var secret = HttpContext.Session.Get<byte[]>("tfa:totpSecret");
+            HttpContext.Session.TryGetValue("tfa:totpSecret", out var secret);
             var totp = new Totp(secret);
             // `VerifyTotp` checks the code against the current UTC time.
             // `RfcSpecifiedNetworkDelay` also accepts one time step before and one after. With the

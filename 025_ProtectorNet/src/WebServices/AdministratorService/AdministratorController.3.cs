@@ -65,7 +65,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             // A body that deserializes to null, such as the JSON literal null, gets a validation
             // error instead of going further.
             if (newTimeplateItem == null)
-                return await ReturnValidationError(validationErrors: new ValidationResult("Invalid File"));
+                return await ReturnValidationError(null, new ValidationResult("Invalid File"));
 
             // Allow entries are added before deny entries and duplicates are kept, so Allow
             // ["A","B"] with Deny ["B"] yields A/true, B/true, B/false in that order.
@@ -110,10 +110,10 @@ namespace ProtectorNet.WebServices.AdministratorService
                 var permissionCategory = permissionAttribute.Category;
                 var permissionScope = permissionAttribute.Scope;
 
-                // For a non-zero scopeId, permissions with Global scope or in the Customer
+                // For a non-zero scopeId, permissions with Global scope or in the System
                 // category are dropped, while scopeId 0 keeps every parsed permission; importing
                 // into partition 5 drops a Global permission but keeps a partition-scoped one.
-                if (scopeId != 0 && (permissionScope == CommonActors.PermissionScope.Global || permissionCategory == CommonActors.PermissionCategory.Customer))
+                if (scopeId != 0 && (permissionScope == CommonActors.PermissionScope.Global || permissionCategory == CommonActors.PermissionCategory.System))
                     continue;
 
                 // Entries are grouped by permission, so a permission listed once allowed and once
@@ -157,7 +157,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             var privilegeTemplate = await db.PrivilegeTemplates.FilterSoftDeleted().Where(e => e.Id == id).FirstOrDefaultAsync();
 
             if (privilegeTemplate == null)
-                return await ReturnValidationError(validationErrors: new ValidationResult("Existing template not found"));
+                return await ReturnValidationError(null, new ValidationResult("Existing template not found"));
 
             // The template is marked with DoSoftDelete instead of being removed from the DbSet,
             // and a successful save always answers true.
@@ -349,9 +349,9 @@ namespace ProtectorNet.WebServices.AdministratorService
             // The administrator must also belong to the session's customer; Credentials and
             // Authenticator are loaded for the password check and the clearing below.
             var admin = await db.Administrators.Include(e => e.Credentials).Include(e => e.Authenticator).FilterSoftDeleted().Where(e => e.Id == id.Value && e.CustomerId == session.CustomerId).FirstOrDefaultAsync();
-            // SAML-authenticated administrators and those without a PasswordV2 are answered with
+            // Identity-provider (OAuth) administrators and those without a PasswordV2 are answered with
             // 404, so TFA removal only applies to password-based accounts.
-            if (admin == null || admin.AuthenticationMethod == CommonActors.AuthenticationMethod.ExternalSAML || string.IsNullOrEmpty(admin.Credentials.PasswordV2)) return NotFound();
+            if (admin == null || admin.AuthenticationMethod == CommonActors.AuthenticationMethod.OAuth || string.IsNullOrEmpty(admin.Credentials.PasswordV2)) return NotFound();
 
             //administrators removing their own authenticator must confirm their password
             if (id == session.AdministratorId && CyvonixSecurityProvider.EncryptUpdate(request.Password, admin.Credentials.Salt.Value) != admin.Credentials.PasswordV2)
@@ -441,17 +441,17 @@ namespace ProtectorNet.WebServices.AdministratorService
                                 // An Include or Exclude rule with an empty Actors list adds no
                                 // rows for that permission.
                                 foreach (var actor in partitionRule.Value.Actors)
-                                    res.Add(Privilege.ActorAllow(permission.Key, admin, actorId: actor));
+                                    res.Add(Privilege.ActorAllow(permission.Key, admin, null, actor));
                                 break;
                             case PrivilegeMode.Exclude:
                                 foreach (var actor in partitionRule.Value.Actors)
-                                    res.Add(Privilege.ActorDeny(permission.Key, admin, actorId: actor));
+                                    res.Add(Privilege.ActorDeny(permission.Key, admin, null, actor));
                                 break;
                             case PrivilegeMode.Except:
                             {
-                                res.Add(Privilege.PartitionAllow(permission.Key, admin));
+                                res.Add(Privilege.PartitionAllow(permission.Key, admin, null));
                                 foreach (var actor in partitionRule.Value.Actors)
-                                    res.Add(Privilege.ActorDeny(permission.Key, admin, actorId: actor));
+                                    res.Add(Privilege.ActorDeny(permission.Key, admin, null, actor));
                             }
                                 break;
                         }

@@ -164,7 +164,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
             var securityGroups = await context.SecurityGroups
                 .FilterSoftDeleted()
-                .FilterGlobalByPermission(session, Permissions.ReadOrWrite)
+                .FilterGlobalByPermission(session, Permissions.View_SecurityGroups)
                 .Where(e => request.SecurityGroups.Contains(e.Id))
                 .Select(e => e.Id)
                 .ToListAsync();

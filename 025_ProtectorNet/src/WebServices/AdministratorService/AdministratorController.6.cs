@@ -29,7 +29,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             if (!_authConfigManager.TryGetConfig(session.TenantId, out var authConfig)) return NotFound();
             var admin = await db.Administrators.Include(e => e.Credentials).Cast<ProtectorNet.Db.Administrator>().Where(a => a.Id == id).BindCustomer(session.CustomerId).FilterSoftDeleted().FirstOrDefaultAsync();
             if (admin == null) return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(ProtectorNet.Lang.Validation.AdminNotFound, new string[] { "Id" }));
-            if (admin.AuthenticationMethod != ProtectorNet.Db.AuthenticationType.Local) return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(ProtectorNet.Lang.Validation.AdminLDAPPasswordReset));
+            if (admin.AuthenticationMethod != ProtectorNet.CommonActors.AuthenticationMethod.Local) return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(ProtectorNet.Lang.Validation.AdminLDAPPasswordReset));
             // Non-sys-admins may change only their own password.
             if (admin.Id != session.AdministratorId && !session.IsSysAdmin) return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(ProtectorNet.Lang.Validation.AdminNotSysAdmin));
             // The current-password check is skipped only for a sys admin sending an empty

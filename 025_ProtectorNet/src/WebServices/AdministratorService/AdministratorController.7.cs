@@ -43,7 +43,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 .Include(e => e.SecurityGroups)
                 .ThenInclude(e => e.SecurityGroup);
 
-            var administrators = administrationEntities.FilterGlobalByPermission(session, Permissions.FindActor);
+            var administrators = administrationEntities.FilterGlobalByPermission(session, Permissions.View_Administrators);
 
             // The id is matched only after the permission, customer and soft-delete filters, so an
             // administrator outside the caller's scope looks the same as one that does not exist.
@@ -103,9 +103,9 @@ namespace ProtectorNet.WebServices.AdministratorService
                 .Include(e => e.SecurityGroups)
                 .ThenInclude(e => e.SecurityGroup);
 
-            // The requested permission goes to the same filter alongside FindActor, so an
+            // The requested permission goes to the same filter alongside View_Administrators, so an
             // administrator it excludes yields the same 404 as an unknown id.
-            var administrators = administrationEntities.FilterGlobalByPermission(session, Permissions.FindActor, permission);
+            var administrators = administrationEntities.FilterGlobalByPermission(session, Permissions.View_Administrators, permission);
 
             var dbResult = await administrators.BindCustomer(session.CustomerId).FilterSoftDeleted()
                 .FirstOrDefaultAsync(a => a.Id == id);

@@ -18,6 +18,7 @@ using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Common;
+using ProtectorNet.WebAPI.Common.DTOs;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
@@ -67,7 +68,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             var fidoProvider = await _fidoProvider.GetFidoProvider(session.TenantId, session.CustomerId);
             // The exclude list is empty, so no existing credential is excluded, and no attestation
             // is requested.
-            var optionsRequiestFIDO = fidoProvider.RequestNewCredential(user, new System.Collections.Generic.List<PublicKeyCredentialDescriptor>(), authenticatorSelection, AttestationConveyancePreference.None, clientInputs);
+            var optionsRequiestFIDO = fidoProvider.RequestNewCredential(new RequestNewCredentialParams { User = user, ExcludeCredentials = new System.Collections.Generic.List<PublicKeyCredentialDescriptor>(), AuthenticatorSelection = authenticatorSelection, AttestationPreference = AttestationConveyancePreference.None, Extensions = clientInputs });
             HttpContext.Session.Set("fido2.attestationOptions", optionsRequiestFIDO.ToJson());
             return Ok(optionsRequiestFIDO.ToJson());
         }

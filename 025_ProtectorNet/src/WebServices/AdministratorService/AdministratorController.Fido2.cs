@@ -59,7 +59,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                     return NotFound();
 
                 // 2. Verify and make the credentials
-                IsCredentialIdUniqueToUserAsyncDelegate callback = async (IsCredentialIdUniqueToUserParams argsX) =>
+                IsCredentialIdUniqueToUserAsyncDelegate callback = async (IsCredentialIdUniqueToUserParams argsX, System.Threading.CancellationToken cancellationToken) =>
                 {
                     return true;
                 };
@@ -70,20 +70,20 @@ namespace ProtectorNet.WebServices.AdministratorService
                 // The first four bytes of the verified user handle are read as an Int32 in machine
                 // byte order. For example, bytes 2A 00 00 00 give 42 on a little-endian host, and
                 // that value must equal the session's administrator id or the request gets 400.
-                var success = await fido.MakeNewCredentialAsync(response, options, callback);
+                var success = await fido.MakeNewCredentialAsync(new MakeNewCredentialParams { AttestationResponse = response, OriginalOptions = options, IsCredentialIdUniqueToUserCallback = callback });
 
                 //VALIDATE that the created credential is equal to the administrator Id, if not return a bad request
-                if (BitConverter.ToInt32(success.Result.User.Id) != session.AdministratorId)
+                if (BitConverter.ToInt32(success.User.Id) != session.AdministratorId)
                     return BadRequest();
 
                 authenticatedAdmin.Authenticator = new AdministratorAuthenticator
                 {
-                    AuthenticatorId = success.Result.CredentialId,
-                    PublicKey = success.Result.PublicKey,
-                    SignatureCounter = success.Result.Counter,
-                    CredType = success.Result.CredType,
+                    AuthenticatorId = success.Id,
+                    PublicKey = success.PublicKey,
+                    SignatureCounter = success.SignCount,
+                    CredType = success.Type.ToString(),
                     RegistrationDate = DateTime.UtcNow,
-                    Aaguid = success.Result.Aaguid,
+                    Aaguid = success.AaGuid,
                     AdministratorId = session.AdministratorId,
                 };
 

@@ -134,6 +134,9 @@ namespace ProtectorNet.WebServices.AdministratorService
         /// </summary>
         [DataMember]
         public AdminCredentialMethod CreationMethod { get; set; }
+
+        [DataMember]
+        public int? DefaultDashboardId { get; set; }
     }
 
     /// <summary>

@@ -10,6 +10,7 @@ using ProtectorNet.AdminActivity;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.WebAPI.Common.DTOs;
 
 namespace ProtectorNet.WebAPI.UserControllers.UserPushService;
 
@@ -43,7 +44,7 @@ public class UserPushService : UserServiceBase
     card.MobileCredential.VoipToken = request.VoipToken;
     await db.SaveChangesAsync();
 
-    return Ok(new dz<bool>(true));
+    return Ok(new ValueResponse<bool>(true));
   }
   
   [HttpDelete($"/api/Mobile/Push")]
@@ -57,7 +58,7 @@ public class UserPushService : UserServiceBase
     card.MobileCredential.PushToken = null;
     await db.SaveChangesAsync();
 
-    return Ok(new dz<bool>(true));
+    return Ok(new ValueResponse<bool>(true));
   }
 }
 
