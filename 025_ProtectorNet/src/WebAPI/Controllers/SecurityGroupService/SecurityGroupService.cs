@@ -123,9 +123,9 @@ public class SecurityGroupService : SydeRo
     public async Task<ActionResult<GenericAddResponse>> AddSecurityGroup([FromBody] AddSecurityGroup request)
     {
         ActionResult modelStateActionResult = null;
-        // ValidateModelState fills modelStateActionResult through the ref argument and returns
+        // ValidateModelState fills modelStateActionResult through the out argument and returns
         // false when the body is invalid, so that result is returned as is.
-        if (!ValidateModelState(ref modelStateActionResult))
+        if (!ValidateModelState(out modelStateActionResult))
             return modelStateActionResult;
         using var db = await GetDb();
         var session = await GetAdminSession();
@@ -223,7 +223,7 @@ public class SecurityGroupService : SydeRo
         // therefore removes all grants. Because both steps run inside the transaction, a failure
         // before CommitAsync leaves the old rows in place when the transaction is disposed without
         // commit.
-        await db.Privileges.Where(e => e.SecurityGroupId == id).DeleteFromQueryAsync();
+        await db.Privileges.Where(e => e.SecurityGroupId == id).ExecuteDeleteAsync();
         db.Privileges.AddRange(ParsePrivileges(securityGroup, request.Privileges));
         await db.SaveChangesAsync();
 
@@ -233,7 +233,7 @@ public class SecurityGroupService : SydeRo
         foreach (var admin in securityGroup.Administrators)
             await _privilegeCache.UpdateAdmin(session.TenantId, admin.AdministratorId);
 
-        return Ok(new EntityResponse<SecurityGroup>(securityGroup));
+        return Ok(new GenericFindResponse<SecurityGroup>(securityGroup));
     }
 
     [RequiresSysAdmin]
