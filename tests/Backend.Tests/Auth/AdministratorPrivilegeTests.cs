@@ -7,6 +7,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
 using ProtectorNet;
+using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
@@ -122,6 +123,43 @@ namespace Backend.Tests.Auth
             Assert.True(viewAdmins);
             Assert.False(addAdmins);
             Assert.False(viewInOtherGroup);
+        }
+
+        /// <summary>
+        /// An administrator who may add sites to a partition but holds their other site rights only
+        /// site by site is given those rights on the site they add.
+        /// </summary>
+        [Fact]
+        public async Task NewSiteGetsTheCreatorsSiteBySiteRights()
+        {
+            var rights = await OnOwnDatabase(async (sp, db) =>
+            {
+                var customer = new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" };
+                var partition = new Partition("Main") { Customer = customer };
+                var ann = NewAdministrator(customer, "ann");
+                ann.InclusivePermissionAdd = true;
+                var hall = new Site("Hall", null, "UTC") { Customer = customer, Partition = partition };
+                db.AddRange(customer, partition, ann, hall);
+                await db.SaveChangesAsync();
+                db.AddRange(Privilege.PartitionAllow(Permissions.Add_Sites, ann, partition.Id),
+                    Privilege.ActorAllow(Permissions.View_Sites, ann, partition.Id, hall.Id));
+                var annex = new Site("Annex", null, "UTC") { Customer = customer, Partition = partition };
+                db.Add(annex);
+                await db.SaveChangesAsync();
+
+                using var scope = sp.CreateScope();
+                var privilegeCache = scope.ServiceProvider.GetRequiredService<IPrivilegeCache>();
+                var context = new DefaultHttpContext { RequestServices = scope.ServiceProvider };
+                var identity = await context.BuildAdminSession(db, privilegeCache, Guid.Empty, ann);
+                var session = HCCustomSession.FromClaims(new ClaimsPrincipal(identity), context.Request, privilegeCache);
+
+                await db.InclusivePartitionAdd(session, privilegeCache, Permissions.Add_Sites, partition.Id, annex);
+
+                return await db.Privileges.AsNoTracking().Where(e => e.AdministratorId == ann.Id && e.ActorId == annex.Id)
+                    .Select(e => e.PermissionId).ToListAsync();
+            });
+
+            Assert.Equal([nameof(Permissions.View_Sites)], rights);
         }
 
         [Fact]
