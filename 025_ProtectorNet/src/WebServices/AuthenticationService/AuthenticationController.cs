@@ -204,7 +204,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
         public async Task<ActionResult> GetComputedPermissions()
         {
             var session = await GetAdminSession();
-            return Ok(new ar<IReadOnlyDictionary<Permissions, PermissionDetails>>( _privilegeCache.GetComputedPrivileges(session.TenantId, session.AdministratorId)));
+            return Ok(new ValueResponse<IReadOnlyDictionary<Permissions, PermissionDetails>>( _privilegeCache.GetComputedPrivileges(session.TenantId, session.AdministratorId)));
         }
         
 
@@ -214,7 +214,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
         public async Task<IActionResult> Logout()
         {
             await HttpContext.SignOutAsync(CookieAuthenticationDefaults.AuthenticationScheme);
-            return Ok(new at<bool>(false));
+            return Ok(new ValueResponse<bool>(false));
         }
 
         
@@ -650,7 +650,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 if(string.IsNullOrEmpty(request.Token))
                 {
                     var fidoPublicKeyCredentialDescriptor = new List<PublicKeyCredentialDescriptor> { new PublicKeyCredentialDescriptor(admin.Authenticator.AuthenticatorId) };
-                    var assertionOptions = fido.GetAssertionOptions(fidoPublicKeyCredentialDescriptor, UserVerificationRequirement.Discouraged);
+                    var assertionOptions = fido.GetAssertionOptions(new GetAssertionOptionsParams { AllowedCredentials = fidoPublicKeyCredentialDescriptor, UserVerification = UserVerificationRequirement.Discouraged });
                     HttpContext.Session.Set("fido2.assertionOptions", assertionOptions);
                     return new UnauthorizedObjectResult(new LoginFailedResponse(TFAMethod.FIDO)
                     {
@@ -665,14 +665,14 @@ namespace ProtectorNet.WebServices.AuthenticationService
 
                     try
                     {
-                        var res = await fido.MakeAssertionAsync(fidoauthRsp, options, admin.Authenticator.PublicKey, admin.Authenticator.SignatureCounter, callback);
-                        if (res.Counter < admin.Authenticator.SignatureCounter)
+                        var res = await fido.MakeAssertionAsync(new MakeAssertionParams { AssertionResponse = fidoauthRsp, OriginalOptions = options, StoredPublicKey = admin.Authenticator.PublicKey, StoredSignatureCounter = admin.Authenticator.SignatureCounter, IsUserHandleOwnerOfCredentialIdCallback = callback });
+                        if (res.SignCount < admin.Authenticator.SignatureCounter)
                         {
                             _log.LogWarning("Attempt to use cloned authenticator detected for {0} from IP {1}", admin.EmailAddress, ipaddress);
                             return new UnauthorizedObjectResult(new LoginFailedResponse());
                         }
 
-                        admin.Authenticator.SignatureCounter = res.Counter;
+                        admin.Authenticator.SignatureCounter = res.SignCount;
                         adminActivity = ActivityType.LoginWithTFA;
                     }
                     catch(Exception)
