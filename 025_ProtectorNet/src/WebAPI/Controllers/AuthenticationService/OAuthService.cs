@@ -143,7 +143,7 @@ namespace ProtectorNet.WebAPI.Controllers.AuthenticationService
                         .Include(e => e.Credentials)
                         .FilterSoftDeleted()
                         .Where(e =>
-                            e.AuthenticationMethod == 3 &&
+                            e.AuthenticationMethod == AuthenticationMethod.OAuth &&
                             e.Credentials != null &&
                             (
                                 (e.Credentials.Username.ToLower() == sub.ToLower()) &&
@@ -159,7 +159,7 @@ namespace ProtectorNet.WebAPI.Controllers.AuthenticationService
                             .Include(e => e.Credentials)
                             .FilterSoftDeleted()
                             .Where(e =>
-                                e.AuthenticationMethod == 3 &&
+                                e.AuthenticationMethod == AuthenticationMethod.OAuth &&
                                 (e.EmailAddress.ToLower() == email.ToLower()) &&
                                 (e.Credentials == null)
                             )
