@@ -14,7 +14,6 @@ using Microsoft.Extensions.Logging;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth;
-using ProtectorNet.CommonActors.Abstract;
 using ProtectorNet.Db.EntraID;
 using ProtectorNet.StatusManager.Abstract;
 using Newtonsoft.Json;
@@ -37,7 +36,6 @@ public class CustomFieldsController : SydeRo
             var session = (await GetAdminSession());
             var query = db.UserDescriptionFields
                 .Include(e => e.FieldOptions)
-                .Include(cf => cf.Partition)
                 .FilterCustomFieldsByPartition(session, Permissions.View_CustomFields, permission)
                 .Where(a => a.CustomerId == session.CustomerId)
                 .FilterSoftDeleted()
@@ -46,7 +44,7 @@ public class CustomFieldsController : SydeRo
             
             if (PartitionId.HasValue)
                 query = query.Where(e => e.PartitionId == null || e.PartitionId == PartitionId);
-            var result = await DefaultPagedResponse(query, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(UserDescriptionField.SortOrder)));
+            var result = await DefaultPagedResponse<UserDescriptionField>(query, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(UserDescriptionField.SortOrder)));
             return Ok(result);
         }
     }
@@ -228,7 +226,7 @@ public class CustomFieldsController : SydeRo
     public async Task<ActionResult<GenericAddResponse>> AddCustomField([FromBody] AddCustomField request)
     {
         ActionResult modelStateValidationResult = null;
-        if (!ValidateModelState(ref modelStateValidationResult))
+        if (!ValidateModelState(out modelStateValidationResult))
             return modelStateValidationResult;
 
         await using (var db = await GetDb())
@@ -256,7 +254,7 @@ public class CustomFieldsController : SydeRo
             userDescription.AppearsInUsersPage = request.AppearsInUsersPage;
             userDescription.PartitionId = request.PartitionId;
 
-            if (userDescription.Type == UserDescriptionType.SelectFromOptions)
+            if (userDescription.Type == UserDescriptionType.Dropdown)
             {
                 // Empty?
                 if (request.Options.Count == 0)

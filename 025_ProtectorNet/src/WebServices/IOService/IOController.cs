@@ -24,6 +24,7 @@ using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.CommonActors;
@@ -31,7 +32,6 @@ using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.Notifications.MessageGenerator;
 using ProtectorNet.StatusManager.Abstract;
 
 namespace ProtectorNet.WebServices.IOService
@@ -97,7 +97,7 @@ namespace ProtectorNet.WebServices.IOService
                 if (request.OnlySoftwareInputs.HasValue)
                     query = query.Where(e => e.SoftwareInput == true);
                 else
-                    query = query.Where(e => e.InputUsageVal == (int)InputUsages.Normal);
+                    query = query.Where(e => e.InputUsageVal == (int)IOInputUsage.Aux_In);
 
                 // Partition and site filters combine with AND; a null value means no filter on
                 // that field.
@@ -140,7 +140,7 @@ namespace ProtectorNet.WebServices.IOService
 
                 // Paging comes from the request; the two ascending orderings, panel name then
                 // input name, are handed over as the default sort.
-                var response = await DefaultPagedResponse(result, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryInputResult.ParentName)), new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryInputResult.Name)));
+                var response = await DefaultPagedResponse<QueryInputResult>(result, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryInputResult.ParentName)), new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryInputResult.Name)));
                 return new OkObjectResult(response);
             }
             finally
@@ -269,7 +269,7 @@ namespace ProtectorNet.WebServices.IOService
                     .FilterSoftDeleted()
                     .FilterActorByPermission(session, Permissions.View_Status, permission)
                     .SelectMany(a => a.RelayConfigurationItems)
-                    .Where(e => e.RelayUsageVal == (int)SoftwareRelayUsages.Normal)
+                    .Where(e => e.RelayUsageVal == (int)IORelayUsage.Aux_Out)
                     .OptionalFilter(request.Filter)
                     ;
 
@@ -302,12 +302,11 @@ namespace ProtectorNet.WebServices.IOService
                     ParentName = e.ParentPanel.Name,
                     ParentPanelMac = e.ParentPanel.PanelMacAddress,
                     TimeZoneId = e is IORelayConfiguration ? ((IORelayConfiguration)e).TimeZoneId : null,
-                    HolidayGroupId = e is IORelayConfiguration ? ((IORelayConfiguration)e).HolidayGroupId : null,
                 });
 
                 // Same default sort as the inputs list: panel name, then relay name, both
                 // ascending.
-                var response = await DefaultPagedResponse(result, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryOutputResult.ParentName)), new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryOutputResult.Name)));
+                var response = await DefaultPagedResponse<QueryOutputResult>(result, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryOutputResult.ParentName)), new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryOutputResult.Name)));
                 return new OkObjectResult(response);
             }
             finally

@@ -19,7 +19,6 @@ using ProtectorNet.ModelBinder;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebServices.RenraRensBase;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Linq.Expressions;
@@ -57,7 +56,7 @@ namespace ProtectorNet.WebServices.SecurityLevelsService
             var query = db.SecurityLevels
             .BindCustomer(session.CustomerId)
             .OptionalFilter(request.Filter);
-            var response = await DefaultPagedResponse(
+            var response = await DefaultPagedResponse<SecurityLevel>(
                 query,
                 request,
                 new OrderByDefinition(OrderByDirection.asc, nameof(SecurityLevel.Level)) //Default Order By

@@ -10,7 +10,9 @@ namespace ProtectorNet.WebAPI.Common.DTOs
     public enum OrderByDirection
     {
         Asc,
-        Desc
+        Desc,
+        Ascending = Asc, ASC = Asc, asc = Asc, ASCENDING = Asc, ascending = Asc,
+        Descending = Desc, DESC = Desc
     }
 
     public interface IPagedRequest<T>
