@@ -9,6 +9,8 @@ namespace ProtectorNet.Db
         MapSiteCode         = 0x01,
         MapAllSiteCodesExcept = 0x02,
         MapAllSiteCodes     = 0x04,
-        RawInput            = 0x08
+        RawInput            = 0x08,
+        // The names the site card-mapping request and the panel tables use for the same modes.
+        None = MapCard, PassAll = MapSiteCode, RestrictSC = MapAllSiteCodesExcept, PassCC = MapAllSiteCodes
     }
 }

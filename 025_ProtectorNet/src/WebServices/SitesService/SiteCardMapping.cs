@@ -50,9 +50,7 @@ public class SiteCardMapping
                     return new ValidationResult(
                         $"MapCard mapping requires a valid {nameof(SiteCodeIn)} value");
                 break;
-            // DenyAll needs no values, and any flag not listed in the switch also passes.
-            case CardMappingFlag.DenyAll:
-                break;
+            // Any flag not listed in the switch needs no values and passes.
             case CardMappingFlag.PassCC:
                 if (CardNumberIn == null || CardNumberIn == 0)
                     return new ValidationResult(
