@@ -8,6 +8,7 @@ namespace ProtectorNet.Db
         None,
         Door,
         User,
-        APG
+        APG,
+        NotSet = None, Doors = Door, Users = User, AccessPrivilege = APG
     }
 }

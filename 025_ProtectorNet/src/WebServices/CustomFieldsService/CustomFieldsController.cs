@@ -44,7 +44,7 @@ public class CustomFieldsController : SydeRo
             
             if (PartitionId.HasValue)
                 query = query.Where(e => e.PartitionId == null || e.PartitionId == PartitionId);
-            var result = await DefaultPagedResponse<UserDescriptionField>(query, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(UserDescriptionField.SortOrder)));
+            var result = await DefaultPagedResponse(query, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(UserDescriptionField.SortOrder)));
             return Ok(result);
         }
     }

@@ -140,7 +140,7 @@ namespace ProtectorNet.WebServices.IOService
 
                 // Paging comes from the request; the two ascending orderings, panel name then
                 // input name, are handed over as the default sort.
-                var response = await DefaultPagedResponse<QueryInputResult>(result, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryInputResult.ParentName)), new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryInputResult.Name)));
+                var response = await DefaultPagedResponse(result, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryInputResult.ParentName)), new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryInputResult.Name)));
                 return new OkObjectResult(response);
             }
             finally
@@ -306,7 +306,7 @@ namespace ProtectorNet.WebServices.IOService
 
                 // Same default sort as the inputs list: panel name, then relay name, both
                 // ascending.
-                var response = await DefaultPagedResponse<QueryOutputResult>(result, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryOutputResult.ParentName)), new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryOutputResult.Name)));
+                var response = await DefaultPagedResponse(result, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryOutputResult.ParentName)), new OrderByDefinition(OrderByDirection.Ascending, nameof(QueryOutputResult.Name)));
                 return new OkObjectResult(response);
             }
             finally

@@ -56,7 +56,7 @@ namespace ProtectorNet.WebServices.SecurityLevelsService
             var query = db.SecurityLevels
             .BindCustomer(session.CustomerId)
             .OptionalFilter(request.Filter);
-            var response = await DefaultPagedResponse<SecurityLevel>(
+            var response = await DefaultPagedResponse(
                 query,
                 request,
                 new OrderByDefinition(OrderByDirection.asc, nameof(SecurityLevel.Level)) //Default Order By

@@ -95,7 +95,7 @@ public class SitesController : SydeRo
             query = query.Where(a => a.PartitionId == partitionId.Value);
         }
 
-        var response = await DefaultPagedResponse<Site>(query, request, ct,
+        var response = await DefaultPagedResponse(query, request, ct,
             new OrderByDefinition(OrderByDirection.Ascending, nameof(Site.Name)));
         return Ok(response);
     }
@@ -153,7 +153,7 @@ public class SitesController : SydeRo
             query = query.Where(a => a.PartitionId == partitionId.Value);
         }
 
-        var response = await DefaultPagedResponse<SiteDefinition>(query, request, ct,
+        var response = await DefaultPagedResponse(query, request, ct,
             new OrderByDefinition(OrderByDirection.Ascending, nameof(Site.Name)));
         return Ok(response);
     }

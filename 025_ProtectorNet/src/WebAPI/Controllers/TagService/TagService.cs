@@ -101,7 +101,7 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
                     case TagCategory.Doors:
                         // Explicit collection loading runs the filtered query and attaches the
                         // matching doors to tag.Doors.
-                        await db.Entry(tag).Collection(t => t.Doors).Query().FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.View_Doors).LoadAsync();
+                        await db.Entry(tag).Collection(t => t.Doors).Query().FilterSoftDeleted().FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors).LoadAsync();
                         break;
                     case TagCategory.Users:
                         // Users are reached through the customer's partitions, so a user visible

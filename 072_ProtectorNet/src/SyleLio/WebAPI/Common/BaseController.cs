@@ -60,6 +60,7 @@ ControllerBase
     /// unless it is null or empty, in which case defaultOrderBy applies. Example: PageNumber 0,
     /// PerPage 0 and no ordering give page 1 holding every row in the default order.
     /// </summary>
+    [System.Runtime.CompilerServices.OverloadResolutionPriority(1)]
     protected async Task<GenericPagedResponse<T>> DefaultPagedResponse<T> (IQueryable<T> query, IPagedRequest<T> request, CancellationToken ct, params OrderByDefinition[] defaultOrderBy)
     {
         return new GenericPagedResponse<T>(
@@ -76,6 +77,7 @@ ControllerBase
     /// Same normalization as the overload above, but passes a default cancellation token to the
     /// page fetch.
     /// </summary>
+    [System.Runtime.CompilerServices.OverloadResolutionPriority(1)]
     protected async Task<GenericPagedResponse<T>> DefaultPagedResponse<T> (IQueryable<T> query, IPagedRequest<T> request, params OrderByDefinition[] defaultOrderBy)
     {
         return new GenericPagedResponse<T>(
