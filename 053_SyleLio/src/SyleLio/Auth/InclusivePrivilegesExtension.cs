@@ -46,9 +46,8 @@ namespace ProtectorNet.Auth
                 var permField = typeof(Permissions).GetField(permission.ToString());
                 var permAttrCompare = permField.GetCustomAttribute<PermissionAttribute>();
 
-                // Throws if any enum member lacks a PermissionAttribute, so every Permissions
-                // value must carry one.
-                if (permAttrCompare.ActorType == permAttr.ActorType)
+                // Members without a PermissionAttribute (None) are no privilege of any actor.
+                if (permAttrCompare != null && permAttrCompare.ActorType == permAttr.ActorType)
                 {
                     actorPermissions.Add(permission);
                 }
@@ -180,7 +179,7 @@ namespace ProtectorNet.Auth
                 var permField = typeof(Permissions).GetField(permission.ToString());
                 var permAttrCompare = permField.GetCustomAttribute<PermissionAttribute>();
 
-                if (permAttrCompare.ActorType == permAttr.ActorType)
+                if (permAttrCompare != null && permAttrCompare.ActorType == permAttr.ActorType)
                 {
                     actorPermissions.Add(permission);
                 }
