@@ -13,7 +13,6 @@ using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.FeatureManagement.Mvc;
-using ProtectorNet.Auth.Native;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.ModelBinder;
@@ -24,8 +23,7 @@ using System.ComponentModel.DataAnnotations;
 namespace ProtectorNet.WebServices.ElevatorsService {
 
     public partial class ElevatorController : SydeRo {
-        [RequiresAccessToAnyPartition(Permissions.Edit_Partitions |
-                                      Permissions.AdvancedSettings)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Elevator_Floors)]
         [HttpPut("/api/Elevators/{elevatorId}/Floors/{id}")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateFloor([FromRoute]int elevatorId, 
                                                                            [FromRoute]int id, 
@@ -44,8 +42,7 @@ namespace ProtectorNet.WebServices.ElevatorsService {
                               .SelectMany(a => a.Elevators)
                               .FilterSoftDeleted()
                               .FilterDevicesByPermission<Elevator, ElevatorPanel>(session,
-                                                                                  Permissions.Edit_Partitions |
-                                                                                  Permissions.AdvancedSettings,
+                                                                                  Permissions.Manage_Elevator_Floors,
                                                                                   null)
                               .Where(a => a.Id == elevatorId && a.DeletedOn == null)
                               .SelectMany(a => a.Floors)

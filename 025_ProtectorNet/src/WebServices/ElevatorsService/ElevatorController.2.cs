@@ -19,7 +19,6 @@ using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.Db.DTOs;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Cameras.Abstract;
 using Microsoft.AspNetCore.Authorization;
@@ -29,7 +28,6 @@ using Microsoft.AspNetCore.Http.Features;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Licensing.Abstract;
 using System.Net.Http;
-using ProtectorNet.Notifications.MessageGenerator;
 using Microsoft.Extensions.Logging;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.Extensions.Options;
@@ -49,7 +47,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
         /// lookup below filters with the same flags, so holding them elsewhere still leads to
         /// PanelNotFound for this panel.
         /// </summary>
-        [RequiresAccessToAnyPartitionAttribute(Permissions.Administer | Permissions.Enter | Permissions.Create | Permissions.Update | Permissions.Delete)]
+        [RequiresAccessToAnyPartitionAttribute(Permissions.Add_Elevators)]
         [HttpPost("/api/Elevators")]
         public async Task<ActionResult<GenericAddResponse>> AddElevator([FromBody]AddElevator request)
         {
@@ -91,7 +89,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                         .Include("Customer")
                         .Include("Elevators")
                         .Include("Elevators.Floors")
-                        .FilterActorByPermission(session, Permissions.Administer | Permissions.Enter | Permissions.Create | Permissions.Update | Permissions.Delete)
+                        .FilterActorByPermission(session, Permissions.Add_Elevators)
                         .Where(x => x is ElevatorPanel)
                         .Select(x => (ElevatorPanel)x)
                         .FilterSoftDeleted()
@@ -375,7 +373,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 
                     // Grants the session access to the new elevator through the panel's partition,
                     // using the same permission flags as the endpoint attribute.
-                    await db.InclusivePartitionAdd(session, this._privilegeCache, Permissions.Administer | Permissions.Enter | Permissions.Create | Permissions.Update | Permissions.Delete, parentPanel.PartitionId, eo);
+                    await db.InclusivePartitionAdd(session, this._privilegeCache, Permissions.Add_Elevators, parentPanel.PartitionId, eo);
 
                     // The returned Id is read from eo only after SaveLinked and
                     // InclusivePartitionAdd have both run on this context.

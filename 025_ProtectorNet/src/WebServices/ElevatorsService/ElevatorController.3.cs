@@ -31,7 +31,7 @@ public partial class ElevatorController : SydeRo {
     /// permission filter applied to the elevator query below.
     /// </summary>
     [RequiresAccessToAnyPartition(
-        Permissions.EditHardware | Permissions.GrantAccessRules)]
+        Permissions.Manage_Elevator_Floors)]
     [HttpPost("/api/Elevators/{elevatorId}/Floors")]
     public async Task<ActionResult<GenericAddResponse>> AddFloor(
         [FromRoute] int elevatorId,
@@ -55,7 +55,7 @@ public partial class ElevatorController : SydeRo {
                 .FilterSoftDeleted()
                 .SelectMany(a=>a.Panels).FilterSoftDeleted().Where(t=>t is ElevatorPanel).Select(a=>(ElevatorPanel)a).SelectMany(a=>a.Elevators)
                 .FilterSoftDeleted()
-                .FilterDevicesByPermission(session, Permissions.EditHardware | Permissions.GrantAccessRules)
+                .FilterDevicesByPermission(session, Permissions.Manage_Elevator_Floors)
             where a.Id == elevatorId
             select a).FirstOrDefaultAsync();
 

@@ -18,13 +18,7 @@ using ProtectorNet.Auth;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.MultiTenant.DB;
-using ProtectorNet.NCE.Commands.Elevators;
-using ProtectorNet.NCE.Queries.Elevators;
-using ProtectorNet.CameraIntegration.Abstract.CCTV;
-using ProtectorNet.Obsidian.Enums;
 using System.ComponentModel.DataAnnotations;
-using ProtectorNet.X2.DTO;
 using ProtectorNet.WebAPI.Common.DTOs;
 
 namespace ProtectorNet.WebServices.ElevatorsService
@@ -38,7 +32,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 		/// The caller needs Create, Read or Edit rights in at least one partition to reach this
 		/// method.
 		/// </summary>
-		[RequiresAccessToAnyPartition(Permissions.Create | Permissions.Read | Permissions.Edit)]
+		[RequiresAccessToAnyPartition(Permissions.Delete_Elevators)]
 		[HttpDelete(@"/api/Elevators/{id}")]
 		public async Task<ActionResult<GenericDeleteResponse>> DeleteElevator([FromRoute] int id)
 		{
@@ -62,7 +56,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 			var elevatorQuery = hwPanelsQuery.Where(t => t is ElevatorPanel)
 				.Select(a => (ElevatorPanel)a)
 				.SelectMany(a => a.Elevators)
-				.FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.Create | Permissions.Read | Permissions.Edit);
+				.FilterSoftDeleted().FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.Delete_Elevators);
 
 			var entity = await elevatorQuery.Where(a => a.Id == id).FirstOrDefaultAsync();
 			if (entity == null)

@@ -26,7 +26,6 @@ using ProtectorNet.Lang;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.Obsidian;
-using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
@@ -104,7 +103,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
         /// </summary>
         /// <param name="id">Elevator Id</param>
         ///<response code="400">System.Collections.Generic.I­Dictionary`2[[System.String, System.Private.CoreLib, Version=7.0.0.0, Culture=neutral, PublicKeyToken=7cec85d7bea7798e],[System.String[], System.Private.CoreLib, Version=7.0.0.0, Culture=neutral, PublicKeyToken=7cec85d7bea7798e]]</response>
-        [RequiresAccessToAnyPartition(Permissions.Delete_Elevators | Permissions.UpdateElevator)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Elevator_Reader)]
         [HttpDelete("/api/Elevators/{id}/Reader")]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteReaderFromElevator([FromRoute] int id)
         {
@@ -116,7 +115,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
             // The session needs Read plus delete or update rights on the elevator. Reader is
             // eagerly loaded so the null check below reflects the stored assignment.
             var elevator = await relevantPanels.SelectMany(a => a.Elevators).FilterSoftDeleted()
-                .FilterDevicesByPermission(adminSession, Permissions.Delete_Elevators | Permissions.UpdateElevator
+                .FilterDevicesByPermission(adminSession, Permissions.Manage_Elevator_Reader
                     | Permissions.Read)
                 .Include(a => a.Reader)
                 .FirstOrDefaultAsync(a => a.Id == id);

@@ -29,7 +29,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
         /// <response code="400">The respective parameter is out of scope if in Query or the request body is malformed</response>
         /// <response code="401">Session has expired or is not valid</response>
         /// <response code="403">The Session Credentials is not authorized or required API has been removed</response>
-        [RequiresAccessToAnyPartition(Permissions.Update | Permissions.ACEDevices)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Elevators)]
         [HttpPut("/api/Elevators/{id}")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateElevator([FromRoute]int id, [FromBody] GenericUpdateRequest request)
         {
@@ -41,7 +41,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
             // update; an elevator outside these filters yields null below, so the caller gets a
             // not-found error rather than a permission error.
             var elevators = panels.Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a).SelectMany(a => a.Elevators).FilterSoftDeleted()
-                .FilterDevicesByPermission<Elevator, ElevatorPanel>(adminSession, Permissions.Update | Permissions.ACEDevices);
+                .FilterDevicesByPermission<Elevator, ElevatorPanel>(adminSession, Permissions.Edit_Elevators);
             // Floors and Associations are loaded because the camera branch below reads both.
             var model = await elevators
                 .Where(a => a.Id == id)
@@ -60,7 +60,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                 // keeps the old link instead of failing the request.
                 if (request.Properties.Any(a => a.Name == nameof(Elevator.CameraIntegratorId)))
                 {
-                    var ids = ctx.Elevators.FilterDevicesByPermission<Elevator, ElevatorPanel>(adminSession, Permissions.Update | Permissions.ACEDevices | Permissions.Cameras);
+                    var ids = ctx.Elevators.FilterDevicesByPermission<Elevator, ElevatorPanel>(adminSession, Permissions.Edit_Elevators | Permissions.Cameras);
                     if (!await ids.AnyAsync(e => e.Id == id))
                         request.Properties.First(a => a.Name == nameof(Elevator.CameraIntegratorId)).Value = model.CameraIntegratorId; // revert changes in case of no access to the device
                 }

@@ -57,14 +57,14 @@ namespace ProtectorNet.WebServices.ElevatorsService
     /// Callers must authenticate with one of the three listed schemes, and the whole controller is
     /// gated behind the hardware service feature flag.
     /// </summary>
-    [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey"), FeatureGate(VendorFeatureFlags.HardwareService)]
-    public class ElevatorController : SydeRo
+    [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey"), FeatureGate(VendorFeatureFlags.Elevators)]
+    public partial class ElevatorController : SydeRo
     {
         /// <summary>
         /// Needs Configure permission on at least one partition; per-elevator permission is
         /// enforced again inside the query.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.Configure), Microsoft.AspNetCore.Mvc.HttpPut("/api/Elevators/{id}/Reader")]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Elevator_Reader), Microsoft.AspNetCore.Mvc.HttpPut("/api/Elevators/{id}/Reader")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateElevatorReader([FromRoute] int id, [FromBody] GenericUpdateRequest request)
         {
             // Every add, update and remove below is tracked on this one context and written only

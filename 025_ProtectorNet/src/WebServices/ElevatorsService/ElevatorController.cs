@@ -9,9 +9,7 @@
  */
 using System.ComponentModel.DataAnnotations;
 using System.Linq.Expressions;
-using Dahomey.Json;
 using LinqKit;
-using Dahomey.Json.Serialization.Conventions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.Logging;
@@ -38,20 +36,13 @@ using ProtectorNet.Database.SQL;
 using Microsoft.FeatureManagement.Mvc;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.StatusManager.Abstract;
-using ProtectorNet.WebServices.ElevatorsService.Helper;
-using ProtectorNet.WebServices.ElevatorsService.Request;
-using ProtectorNet.WebServices.ElevatorsService.Response;
-using ProtectorNet.WebServices.RenraRens;
 using HICMPropertyUpdate = Microsoft.AspNetCore.JsonPatch.Operations.Operation<ProtectorNet.Db.Elevator>;
 using HICMPropertyUpdateReader = Microsoft.AspNetCore.JsonPatch.Operations.Operation<ProtectorNet.Db.Reader>;
 using HICMPropertyUpdateFloor = Microsoft.AspNetCore.JsonPatch.Operations.Operation<ProtectorNet.Db.Floor>;
 using System.Text.Json;
 using ProtectorNet.Health.Abstract;
-using AutoMapper.Internal;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.WebApi.Common;
-using NCE_Location = ProtectorNet.Db.NCE.NCE_Location;
 using System.Collections.Concurrent;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.CacheTools;
@@ -64,8 +55,6 @@ using ProtectorNet.Licensing;
 using ProtectorNet.Notifications;
 using ProtectorNet.TaskManager;
 using ProtectorNet.Assa.Session.Abstract;
-using ProtectorNet.PanelChangeTracker.Abstract;
-using StackExchange.Redis;
 
 namespace ProtectorNet.WebServices.ElevatorsService
 {
