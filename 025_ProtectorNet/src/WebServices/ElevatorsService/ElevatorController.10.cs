@@ -93,7 +93,7 @@ namespace ProtectorNet.WebServices.ElevatorsService {
                 var changes = await context.SaveChangesAsync();
                 // The cache entry is cleared only after a successful save. Its key is scoped by
                 // tenant and built as "Floor::" plus the floor id.
-                _messageGenerator.ClearCacheEntry(session.TenantId,
+                _panelDataManager.ClearCacheEntry(session.TenantId,
                                                   $"Floor::{floor.Id}");
 
                 return new OkObjectResult(new GenericUpdateResponse { 

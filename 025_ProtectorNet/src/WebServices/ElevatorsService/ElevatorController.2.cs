@@ -160,43 +160,43 @@ namespace ProtectorNet.WebServices.ElevatorsService
                                 DayOfWeek = DayOfWeek.Sunday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.CardOpen
+                                TimeSpanState = FloorTimeZoneMode.Card
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Monday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.CardOpen
+                                TimeSpanState = FloorTimeZoneMode.Card
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Tuesday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.CardOpen
+                                TimeSpanState = FloorTimeZoneMode.Card
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Wednesday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.CardOpen
+                                TimeSpanState = FloorTimeZoneMode.Card
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Thursday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.CardOpen
+                                TimeSpanState = FloorTimeZoneMode.Card
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Friday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.CardOpen
+                                TimeSpanState = FloorTimeZoneMode.Card
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Saturday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.CardOpen
+                                TimeSpanState = FloorTimeZoneMode.Card
                             }
                         });
                         // Same seven daily spans as the card-open zone, but in the Closed state,
@@ -208,43 +208,43 @@ namespace ProtectorNet.WebServices.ElevatorsService
                                 DayOfWeek = DayOfWeek.Sunday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.Closed
+                                TimeSpanState = FloorTimeZoneMode.Lockdown
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Monday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.Closed
+                                TimeSpanState = FloorTimeZoneMode.Lockdown
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Tuesday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.Closed
+                                TimeSpanState = FloorTimeZoneMode.Lockdown
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Wednesday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.Closed
+                                TimeSpanState = FloorTimeZoneMode.Lockdown
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Thursday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.Closed
+                                TimeSpanState = FloorTimeZoneMode.Lockdown
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Friday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.Closed
+                                TimeSpanState = FloorTimeZoneMode.Lockdown
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Saturday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.Closed
+                                TimeSpanState = FloorTimeZoneMode.Lockdown
                             }
                         });
                         // Same seven daily spans again, in the Open state, giving an
@@ -256,43 +256,43 @@ namespace ProtectorNet.WebServices.ElevatorsService
                                 DayOfWeek = DayOfWeek.Sunday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.Open
+                                TimeSpanState = FloorTimeZoneMode.Unlock
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Monday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.Open
+                                TimeSpanState = FloorTimeZoneMode.Unlock
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Tuesday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.Open
+                                TimeSpanState = FloorTimeZoneMode.Unlock
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Wednesday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.Open
+                                TimeSpanState = FloorTimeZoneMode.Unlock
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Thursday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.Open
+                                TimeSpanState = FloorTimeZoneMode.Unlock
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Friday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.Open
+                                TimeSpanState = FloorTimeZoneMode.Unlock
                             },
                             new FloorTimeSpan {
                                 DayOfWeek = DayOfWeek.Saturday,
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.Open
+                                TimeSpanState = FloorTimeZoneMode.Unlock
                             }
                         });
                     }
@@ -308,7 +308,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                             new HolidayFloorGroupTimeSpan {
                                 StartTime = new DateTime(2012, 1, 1),
                                 StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-                                TimeSpanState = FloorTimeZoneMode.Closed
+                                TimeSpanState = FloorTimeZoneMode.Lockdown
                             }
                         });
                     }
@@ -369,7 +369,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 
                     // SaveLinked runs on this same context with the new elevator, recording the
                     // change before partition access is granted.
-                    await this._adminActivityFactory.SaveLinked(db, eo);
+                    await this._adminActivityFactory.SaveLinked(db, eo, CommonActors.ActivityType.Added);
 
                     // Grants the session access to the new elevator through the panel's partition,
                     // using the same permission flags as the endpoint attribute.

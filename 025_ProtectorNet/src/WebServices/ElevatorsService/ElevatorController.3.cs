@@ -55,7 +55,7 @@ public partial class ElevatorController : SydeRo {
                 .FilterSoftDeleted()
                 .SelectMany(a=>a.Panels).FilterSoftDeleted().Where(t=>t is ElevatorPanel).Select(a=>(ElevatorPanel)a).SelectMany(a=>a.Elevators)
                 .FilterSoftDeleted()
-                .FilterDevicesByPermission(session, Permissions.Manage_Elevator_Floors)
+                .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.Manage_Elevator_Floors)
             where a.Id == elevatorId
             select a).FirstOrDefaultAsync();
 
@@ -119,7 +119,7 @@ public partial class ElevatorController : SydeRo {
         }
 
         // Every failure path returns before this call, and the floor's id is read only after it.
-        await _adminActivityFactory.SaveLinked(db, newRecord);
+        await _adminActivityFactory.SaveLinked(db, newRecord, CommonActors.ActivityType.Added);
 
         return new OkObjectResult(new GenericAddResponse { Id = newRecord.Id });
     }

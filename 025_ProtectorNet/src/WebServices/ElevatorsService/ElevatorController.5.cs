@@ -55,7 +55,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 
             var accessibleElevators = relevantPanels
                 .SelectMany(a => a.Elevators).FilterSoftDeleted()
-                .FilterDevicesByPermission(adminSession, Permissions.Read | Permissions.DeleteFloor);
+                .FilterDevicesByPermission<Elevator, ElevatorPanel>(adminSession, Permissions.Manage_Elevator_Floors);
 
             // The elevator id filter runs before the floor lookup, so a floor id that belongs to
             // another elevator, or to one the session lacks Read and DeleteFloor rights for, gives
@@ -115,8 +115,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
             // The session needs Read plus delete or update rights on the elevator. Reader is
             // eagerly loaded so the null check below reflects the stored assignment.
             var elevator = await relevantPanels.SelectMany(a => a.Elevators).FilterSoftDeleted()
-                .FilterDevicesByPermission(adminSession, Permissions.Manage_Elevator_Reader
-                    | Permissions.Read)
+                .FilterDevicesByPermission<Elevator, ElevatorPanel>(adminSession, Permissions.Manage_Elevator_Reader)
                 .Include(a => a.Reader)
                 .FirstOrDefaultAsync(a => a.Id == id);
             if (elevator == null)

@@ -50,7 +50,7 @@ public partial class ElevatorController: SydeRo
             .Include(e => e.Reader).ThenInclude(x => x!.ReaderTSAction4)
             .FilterSoftDeleted();
 
-        var filtered = FilterDevicesByPermission<Elevator, ElevatorPanel>(panels, session);
+        var filtered = panels.FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators);
 
         // The id is matched only after permission filtering, so an elevator the admin may not see
         // returns 404 exactly like one that does not exist.
@@ -93,7 +93,7 @@ public partial class ElevatorController: SydeRo
 
         // The permission is null on the plain route and taken from the URL on the ByPrivilege
         // route.
-        var query = FilterDevicesByPermission<Elevator, ElevatorPanel>(panels.FilterSoftDeleted(), session, permission: permission).OptionalFilter(request.Filter);
+        var query = panels.FilterSoftDeleted().FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators, permission).OptionalFilter(request.Filter);
 
         if (request.PartitionId.HasValue)
         {

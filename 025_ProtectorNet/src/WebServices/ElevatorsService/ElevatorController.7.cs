@@ -46,7 +46,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
             var elevatorPanels = dbContext.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted()
                 .Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a).SelectMany(a => a.Elevators)
                 .FilterSoftDeleted()
-                .FilterDevicesByPermission(adminSession, Permissions.View_Panels, permission);
+                .FilterDevicesByPermission<Elevator, ElevatorPanel>(adminSession, Permissions.View_Panels, permission);
 
             // Partition and panel filters below act on this projected row, so they read
             // PartitionId and ParentPanelId from the flattened fields.
@@ -105,7 +105,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
             var elevatorPanels = dbContext.Sites.FilterSoftDeleted().SelectMany(a => a.Panels)
                 .FilterSoftDeleted().Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a)
                 .SelectMany(a => a.Elevators).FilterSoftDeleted()
-                .FilterDevicesByPermission(adminSession,
+                .FilterDevicesByPermission<Elevator, ElevatorPanel>(adminSession,
                     Permissions.View_Panels, null);
 
             // Include loads the parent elevator, which is needed for its ParentPanelId in the
@@ -124,7 +124,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
             var elevatorEntity = _statusTracker.GetChild(adminSession.TenantId,
                 StatusEntityCategory.Panel,
                 floor.Parent.ParentPanelId,
-                StatusEntityCategory.Elevators,
+                StatusEntityCategory.Elevator,
                 floor.ParentlId);
 
             if (elevatorEntity is null)
@@ -139,7 +139,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
             // a FloorStatusEntity, the `as` cast yields null and the request is answered as not
             // found.
             var floorStatus = elevatorEntity?.GetOrAddChild(_statusTracker,
-                StatusEntityCategory.Floors, childIndex,
+                StatusEntityCategory.Floor, childIndex,
                 ((HardwarePanel)floor.Parent.ParentPanel)!.PanelModel) as
                 FloorStatusEntity;
 

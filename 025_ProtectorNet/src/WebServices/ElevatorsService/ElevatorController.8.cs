@@ -60,7 +60,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                 // keeps the old link instead of failing the request.
                 if (request.Properties.Any(a => a.Name == nameof(Elevator.CameraIntegratorId)))
                 {
-                    var ids = ctx.Elevators.FilterDevicesByPermission<Elevator, ElevatorPanel>(adminSession, Permissions.Edit_Elevators | Permissions.Cameras);
+                    var ids = ctx.Elevators.FilterDevicesByPermission<Elevator, ElevatorPanel>(adminSession, Permissions.Manage_Elevator_Cameras);
                     if (!await ids.AnyAsync(e => e.Id == id))
                         request.Properties.First(a => a.Name == nameof(Elevator.CameraIntegratorId)).Value = model.CameraIntegratorId; // revert changes in case of no access to the device
                 }
@@ -112,7 +112,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                 // activity entry, not only the elevator row.
                 int changes1 = await ctx.SaveChangesAsync();
 
-                _messageGenerator.ClearCacheEntry(adminSession.TenantId, $"Elevator::{model.Id}");
+                _panelDataManager.ClearCacheEntry(adminSession.TenantId, $"Elevator::{model.Id}");
 
                 return new OkObjectResult(new GenericUpdateResponse { Changes = changes1, Id = id });
             }

@@ -95,7 +95,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                 .Select(a => (ElevatorPanel)a)
                 .SelectMany(a => a.Elevators)
                 .FilterSoftDeleted()
-                .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.Configure)
+                .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.Manage_Elevator_Reader)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(a => a.Id == id);
 
@@ -153,7 +153,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                     // Action-slot properties are excluded because they hold JSON chains handled
                     // below; the custom checks reject an index or name already used by another
                     // reader.
-                    await result.Reader.Bind(request.Properties.Where(a => !a.Name.StartsWith("ReaderTSAction", StringComparison.CurrentCultureIgnoreCase) && a.Name != "ReaderAction").ToArray(),
+                    await ModelBinder.ModelBinder.Bind(result.Reader, request.Properties.Where(a => !a.Name.StartsWith("ReaderTSAction", StringComparison.CurrentCultureIgnoreCase) && a.Name != "ReaderAction").ToArray(),
                         context,
                         ModelBinderCustomCheck<Reader, MainDatabaseContext>.Create(a => a.IndexOnPanel, ValidateUniqueReaderIndex),
                         ModelBinderCustomCheck<Reader, MainDatabaseContext>.Create(a => a.Name, ValidateUniqueReaderName));
@@ -184,7 +184,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                 // LinkedActionIndex without a query per step.
                 var connectedActions = await context.PanelActions.Where(a => a.ParentPanelId == result.ParentPanelId).ToListAsync();
 
-                if (result.ParentPanel.Is<ElevatorPanel>())
+                if (result.ParentPanel is ElevatorPanel)
                 {
                     // Each matching property holds an ordered JSON array of actions that becomes
                     // the new chain for that slot.
@@ -380,7 +380,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                     }
 
                     // Cleared after saving so a newly created reader's key uses its real Id.
-                    _messageGenerator.ClearCacheEntry(session.TenantId, $"Reader::{result.Reader.Id}");
+                    _panelDataManager.ClearCacheEntry(session.TenantId, $"Reader::{result.Reader.Id}");
 
                     // The returned Id is the elevator's route id, not the reader's.
                     return new OkObjectResult(new GenericUpdateResponse { Id = id, Changes = changes });
