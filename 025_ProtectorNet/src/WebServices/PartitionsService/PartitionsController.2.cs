@@ -10,13 +10,9 @@ using ProtectorNet.AdminActivity;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.DbhControllerAttributes;
-using ProtectorNet.DtoUpdaters;
 using ProtectorNet.Lang;
 using ProtectorNet.TaskManager;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.Linking.Abstract.Triggers;
-using ProtectorNet.Linking.Short;
 
 namespace ProtectorNet.WebServices.PartitionsService
 {
