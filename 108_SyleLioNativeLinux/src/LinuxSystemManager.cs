@@ -143,8 +143,7 @@ public class LinuxSystemManager : ISystemManager
             hasError = true;
             output.Add(args.Data);
         };
-        // Exited can fire before the async readers flush, so the last lines may be missing from
-        // output.
+        // Exited can fire before the async readers flush, so the wait below lets them finish.
         proc.Exited += (sender, args) => taskSource.SetResult(hasError);
 
         proc.Start();
@@ -152,6 +151,7 @@ public class LinuxSystemManager : ISystemManager
         proc.BeginErrorReadLine();
 
         await taskSource.Task;
+        proc.WaitForExit();
 
         if (hasError)
             throw new Exception($"Failed to execute {file}: {string.Join("\n", output)}");
