@@ -28,4 +28,9 @@ public interface IPanelStateManager
     /// Looks up by mac address only, without a tenant.
     /// </summary>
     Task<bool> IsLoggedIn(string macAddress);
+
+    /// <summary>
+    /// Returns a concrete List, whereas the Connected overloads return IEnumerable.
+    /// </summary>
+    Task<List<IPanelSession>> FindAllPanelsByTenant(Guid tenantId);
 }

@@ -3,7 +3,7 @@ using NodaTime.TimeZones;
 
 namespace ProtectorNet.DateHelpers
 {
-    public static class DaylightSavings
+    public static partial class DaylightSavings
     {
         /// <summary>
         /// Calculate whether this upcoming year (whether in localtime) has a daylight savings transition.

@@ -8,7 +8,7 @@ using NodaTime;
 
 namespace ProtectorNet.DateHelpers;
 
-public static class DaylightSavings
+public static partial class DaylightSavings
 {
     public static PanelTimeSettings GetPanelTimeSettings(TimeZoneInfo timeZone, DateTime utcNow)
     {

@@ -18,17 +18,17 @@ namespace ProtectorNet.Controllers
 
             foreach (int floor in outputIndexs)
             {
-                if (overrideType != RelayOverrideType.Reset)
+                if (overrideType != RelayOverrideType.ResumeLastSchedule)
                 {
                     // IO64, ELEV64 and new-format panels get IO relay commands. All other panels
                     // get ODM relay commands addressed by panel id.
                     if (session.Is().IO64() || session.Is().ELEV64() || session.IsNewFormat)
                     {
-                        if (overrideType == RelayOverrideType.Resume)
+                        if (overrideType == RelayOverrideType.ResumeLastState)
                         {
                             cmds.Add(new ResumeIORelayCommand(panelSession, (byte)(floor), session.Is().Door()));
                         }
-                        else if (overrideType == RelayOverrideType.ManualToggle)
+                        else if (overrideType == RelayOverrideType.Toggle)
                         {
                             cmds.Add(new OverrideIORelayCommand(panelSession,
                                                                 NewRelayOverrideModes.Toggle,
@@ -40,7 +40,7 @@ namespace ProtectorNet.Controllers
                             // Any remaining override type maps to Open when it is Unlock and to
                             // Lock otherwise.
                             cmds.Add(new OverrideIORelayCommand(panelSession,
-                                                                overrideType == RelayOverrideType.Unlock ? NewRelayOverrideModes.Open : NewRelayOverrideModes.Lock,
+                                                                overrideType == RelayOverrideType.Activate ? NewRelayOverrideModes.On : NewRelayOverrideModes.Off,
                                                                 (byte)(floor),
                                                                 session.Is().Door()));
                         }
@@ -58,7 +58,7 @@ namespace ProtectorNet.Controllers
                     // Resume.
                     if (session.Is().IO64() || session.Is().ELEV64())
                     {
-                        if (overrideType == RelayOverrideType.Reset)
+                        if (overrideType == RelayOverrideType.ResumeLastSchedule)
                         {
                             cmds.Add(new ResetIORelayCommand(panelSession, session.Is().Door(), (byte)(floor)));
                         }
@@ -69,7 +69,7 @@ namespace ProtectorNet.Controllers
                     }
                     else
                     {
-                        cmds.Add(new OverrideODMRelayCommand(session.PanelId, RelayOverrideType.Resume, (byte)(floor)));
+                        cmds.Add(new OverrideODMRelayCommand(session.PanelId, RelayOverrideType.ResumeLastState, (byte)(floor)));
                     }
                 }
             }

@@ -31,6 +31,7 @@ using ProtectorNet.ByteTable;
 using ProtectorNet.CacheTools;
 using ProtectorNet.Lang;
 using ProtectorNet.NCE;
+using ProtectorNet.StatusManager.Abstract.Enums;
 
 namespace ProtectorNet.Controllers
 {
@@ -273,6 +274,46 @@ namespace ProtectorNet.Controllers
             catch
             {
 
+            }
+        }
+
+        /// <summary>
+        /// Handles a session leaving the state manager (the sender is a copy of it): marks its
+        /// status offline, tells the web clients, fires the panel's Disconnected triggers and sends
+        /// the "OFFLINE" notification with the reason. Errors are logged only.
+        /// </summary>
+        private async void PanelStateManager_Disconnected(object sender, PanelDisconnectedEventArgs e)
+        {
+            try
+            {
+                var session = sender as IGen1PanelSession;
+                if (session == null)
+                    return;
+
+                using var scope = _serviceScopeFactory.CreateScope();
+                var panelDataManager = scope.ServiceProvider.GetRequiredService<IPanelDataManager>();
+                var realtimeNotificationReporter = scope.ServiceProvider.GetRequiredService<IRealtimeNotificationReporter>();
+
+                if (session.Status != null)
+                    session.Status.Connection = ConnectionStatus.Offline;
+                await realtimeNotificationReporter.PanelDisconnected(session);
+
+                var panel = await panelDataManager.FindPanel(session.TenantId, (int)session.PanelId);
+                if (panel == null)
+                    return;
+                var site = await panelDataManager.FindSite(session.TenantId, panel.SiteId);
+
+                var linkingManager = scope.ServiceProvider.GetRequiredService<ILinkingManager>();
+                await linkingManager.TriggerPanel(session.TenantId, null, session, site, panel, Linking.Triggers.PanelTriggers.Disconnected);
+
+                var notificationFactory = scope.ServiceProvider.GetRequiredService<NotificationFactory>();
+                var notificationManager = scope.ServiceProvider.GetRequiredService<INotificationManager>();
+                var notification = notificationFactory.CommServerNotifications.CreatePanelDisconnectedNotification(site, panel, e.DisconnectionReason).Finalize();
+                await notificationManager.SendNotifications(session, panel, notification);
+            }
+            catch (Exception ex)
+            {
+                _log.LogError(ex, "Panel disconnected handler exception: {0}", ex.Message);
             }
         }
 
@@ -800,7 +841,7 @@ namespace ProtectorNet.Controllers
                     {
                         var site = await panelDataManager.FindSite(session.TenantId, panel.SiteId);
                         await linkingManager.TriggerPanel(session.TenantId, null, session, site, panel,
-                            Linking.Triggers.PanelTriggers.PanelTableDetails);
+                            Linking.Triggers.PanelTriggers.Updated);
                     }
 
                     // The realtime table-update status is reported as complete whether or not the
@@ -810,9 +851,9 @@ namespace ProtectorNet.Controllers
                         e.Panel.CustomerId,
                         e.Panel.PartitionId,
                         e.Panel.MacAddress.ToUpper(),
-                        crisisNotification: false,
-                        tableUpdateProcess: ByteTables.TableUpdateProcess_Comm_UpdateComplete,
-                        state: true);
+                        isError: false,
+                        message: ByteTables.TableUpdateProcess_Comm_UpdateComplete,
+                        isComplete: true);
 
                     break;
             }
@@ -1233,11 +1274,11 @@ namespace ProtectorNet.Controllers
                                 // flag is true only for the AutoReset override type.
                                 OverrideFloorCommand command = new OverrideFloorCommand(panel.PanelId,
                                     currentCommandFloors.Min(), currentCommandFloors.Count, e.TimeZoneMode,
-                                    e.OverrideType == OverrideTypes.AutoReset, e.Minutes ?? 0);
+                                    e.OverrideType == OverrideTypes.Schedule, e.Minutes ?? 0);
                                 _log.LogDebug(
                                     "Sending Override Floor Command to panel {4}, Floor Start Index of {0}, Floor Count of {1}, Time Zone Mode {2} and Override Type {3}",
                                     currentCommandFloors.Min(), currentCommandFloors.Count, e.TimeZoneMode,
-                                    e.OverrideType == OverrideTypes.AutoReset, panel.MacAddress);
+                                    e.OverrideType == OverrideTypes.Schedule, panel.MacAddress);
                                 await panel.Send(command, true);
                                 currentCommandFloors = new List<int>();
                             }
@@ -1250,11 +1291,11 @@ namespace ProtectorNet.Controllers
                         {
                             OverrideFloorCommand command = new OverrideFloorCommand(panel.PanelId,
                                 currentCommandFloors.Min(), currentCommandFloors.Count, e.TimeZoneMode,
-                                e.OverrideType == OverrideTypes.AutoReset, e.Minutes ?? 0);
+                                e.OverrideType == OverrideTypes.Schedule, e.Minutes ?? 0);
                             _log.LogDebug(
                                 "Sending Override Floor Command to panel {4}, Floor Start Index of {0}, Floor Count of {1}, Time Zone Mode {2} and Override Type {3}",
                                 currentCommandFloors.Min(), currentCommandFloors.Count, e.TimeZoneMode,
-                                e.OverrideType == OverrideTypes.AutoReset, panel.MacAddress);
+                                e.OverrideType == OverrideTypes.Schedule, panel.MacAddress);
                             await panel.Send(command, true);
                         }
                     }
@@ -1284,17 +1325,17 @@ namespace ProtectorNet.Controllers
                         if (panel.IsNewFormat)
                             switch (e.OverrideType)
                             {
-                                case OverrideTypes.Endless:
+                                case OverrideTypes.Resume:
                                     await panel.Send(
                                         OverrideDoorCommand.CreateEndlessOverrideCommand(panel, e.TimeZoneMode,
                                             panelMac.Value.ToArray()), true);
                                     break;
-                                case OverrideTypes.AutoReset:
+                                case OverrideTypes.Schedule:
                                     await panel.Send(
                                         OverrideDoorCommand.CreateAutoResumeOverrideCommand(panel, e.TimeZoneMode,
                                             panelMac.Value.ToArray()), true);
                                     break;
-                                case OverrideTypes.Timed:
+                                case OverrideTypes.Time:
                                     if (!e.Minutes.HasValue)
                                         return;
                                     await panel.Send(
@@ -1309,7 +1350,7 @@ namespace ProtectorNet.Controllers
                             foreach (int doorIndex in panelMac.Value)
                             {
                                 OverrideODMDoorCommand command = new OverrideODMDoorCommand(panel.PanelId,
-                                    doorIndex, e.TimeZoneMode, e.OverrideType == OverrideTypes.Endless ? false : true);
+                                    doorIndex, e.TimeZoneMode, e.OverrideType == OverrideTypes.Resume ? false : true);
                                 await panel.Send(command, true);
                             }
                         }
@@ -1340,17 +1381,17 @@ namespace ProtectorNet.Controllers
                         // switch and nothing is sent.
                         switch (e.OverrideType)
                         {
-                            case OverrideTypes.Endless:
+                            case OverrideTypes.Resume:
                                 await panel.Send(
                                     OverrideDoorCommand.CreateEndlessOverrideCommand(panel, e.TimeZoneMode,
                                         panelMac.Value.ToArray()), true);
                                 break;
-                            case OverrideTypes.AutoReset:
+                            case OverrideTypes.Schedule:
                                 await panel.Send(
                                     OverrideDoorCommand.CreateAutoResumeOverrideCommand(panel, e.TimeZoneMode,
                                         panelMac.Value.ToArray()), true);
                                 break;
-                            case OverrideTypes.Timed:
+                            case OverrideTypes.Time:
                                 if (!e.Minutes.HasValue)
                                     return;
                                 await panel.Send(
@@ -1566,7 +1607,7 @@ namespace ProtectorNet.Controllers
 
                         // Any status other than Success is reported as a failure notification, but
                         // only when the panel's database record can be found.
-                        if (fwStatus != LiveFirmwareUpdate.FirmwareUpdateStatusCode.Success)
+                        if (fwStatus != LiveFirmwareUpdate.FirmwareUpdateStatusCode.Started)
                         {
                             var hwPanel = await panelDataManager.FindPanel(panel.TenantId,
                                 (int)panel.PanelId);

@@ -50,7 +50,7 @@ namespace ProtectorNet.Controllers
 
             using (var stream = new MemoryStream())
             {
-                var buffer = ByteWriter.WriteTo(stream, false, writer =>
+                ByteWriter.WriteTo(stream, false, writer =>
                 {
                     // The old format casts the mask to short, which keeps only its low 16 bits.
                     if (session.IsNewFormat)

@@ -123,7 +123,7 @@ namespace ProtectorNet.Controllers
             this.panelId = panelId;
         }
 
-        public HeresYourNewTimeCommand(uint panelId, DateTime newTime, TimeZoneInfo tzInfo, double? manualTimeOffset) : base(panelId)
+        public HeresYourNewTimeCommand(uint panelId, DateTime newTime, TimeZoneInfo tzInfo, double? manualTimeOffset = null) : base(panelId)
         {
             NewTime = newTime;
             TimeZone = tzInfo;

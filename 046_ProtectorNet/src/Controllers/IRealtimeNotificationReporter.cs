@@ -5,6 +5,8 @@
  * except HasConnections, which answers synchronously for one tenant.
  */
 using System.Collections.Generic;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Db;
 
 namespace ProtectorNet.Controllers;
 

@@ -14,7 +14,7 @@ namespace ProtectorNet.Controllers
 	public class LoginAcknowledgeWithNewTimeCommand : CommandBase
 	{
 		private uint panelId;
-		public LoginAcknowledgeWithNewTimeCommand(uint panelId, DateTime newTime, TimeZoneInfo tzInfo, double? manualTimeOffset)
+		public LoginAcknowledgeWithNewTimeCommand(uint panelId, DateTime newTime, TimeZoneInfo tzInfo, double? manualTimeOffset = null)
 			: base(panelId)
 		{
 			this.NewTime = newTime;

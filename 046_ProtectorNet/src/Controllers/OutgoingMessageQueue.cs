@@ -145,7 +145,7 @@ namespace ProtectorNet.Controllers
             return CommandDeniedReason.Success;
         }
 
-        private async Task<Controllers.CommandDeniedReason> QueCommandLocked(TablePacket outgoingPacket, bool isPriority = false)
+        private async Task<CommandDeniedReason> QueCommandLocked(TablePacket outgoingPacket, bool isPriority = false)
         {
             try
             {

@@ -23,6 +23,7 @@ using ProtectorNet.Controllers.Gen1.Status.Enums;
 using ProtectorNet.Controllers.LiveFirmwareUpdate;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
+using ProtectorNet.Database.SQL;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Notifications;
@@ -643,7 +644,7 @@ namespace ProtectorNet.Controllers
                 // forced logout; both carry failure reason 1. The same pair of replies is used for
                 // the later refusals except the uninstalled one.
                 if (session.IsNewFormat)
-                    await session.Send(new PreLoginNotAcknowledgedCommand(header.PanelId, FailedConnectionReason: 1));
+                    await session.Send(new PreLoginNotAcknowledgedCommand(header.PanelId, timeToReconnect: 1));
                 else
                     await session.Send(new ForcedLogoutCommand(header.PanelId, 1));
 
@@ -680,7 +681,7 @@ namespace ProtectorNet.Controllers
                 }
 
                 if (session.IsNewFormat)
-                    await session.Send(new PreLoginNotAcknowledgedCommand(header.PanelId, FailedConnectionReason: 1));
+                    await session.Send(new PreLoginNotAcknowledgedCommand(header.PanelId, timeToReconnect: 1));
                 else
                     await session.Send(new ForcedLogoutCommand(header.PanelId, 1));
 
@@ -697,7 +698,7 @@ namespace ProtectorNet.Controllers
                 _unknownPanelTracker.Track(preLoginCommand, panelModel);
 
                 if (session.IsNewFormat)
-                    await session.Send(new PreLoginNotAcknowledgedCommand(header.PanelId, FailedConnectionReason: 1));
+                    await session.Send(new PreLoginNotAcknowledgedCommand(header.PanelId, timeToReconnect: 1));
                 else
                     await session.Send(new ForcedLogoutCommand(header.PanelId, 1));
 
@@ -712,7 +713,7 @@ namespace ProtectorNet.Controllers
                 _log.LogWarning("Panel {0} failed Prelogin. Panel is not registered", preLoginCommand.MacAddress);
 
                 if (session.IsNewFormat)
-                    await session.Send(new PreLoginNotAcknowledgedCommand(header.PanelId, FailedConnectionReason: 1));
+                    await session.Send(new PreLoginNotAcknowledgedCommand(header.PanelId, timeToReconnect: 1));
                 else
                     await session.Send(new ForcedLogoutCommand(header.PanelId, 1));
 
@@ -749,7 +750,7 @@ namespace ProtectorNet.Controllers
                         panelFromDb.Id);
                 }
 
-                await session.Send(new PreLoginNotAcknowledgedCommand(session.PanelId, FailedConnectionReason: 0x1e));
+                await session.Send(new PreLoginNotAcknowledgedCommand(session.PanelId, timeToReconnect: 0x1e));
 
                 return;
             }
@@ -760,7 +761,7 @@ namespace ProtectorNet.Controllers
             if (header.PanelId != panelFromDb.Id)
             {
                 _log.LogInformation("Panel {0} Prelogin failed due to invalid panel id, fixing now.", preLoginCommand.MacAddress);
-                await session.Send(new PreLoginNotAcknowledgedCommand(session.PanelId, correctPanelId: panelFromDb.Id));
+                await session.Send(new PreLoginNotAcknowledgedCommand(session.PanelId, newId: panelFromDb.Id));
                 return;
             }
 
@@ -877,7 +878,7 @@ namespace ProtectorNet.Controllers
         {
             var packet = UserControlCommandAck.PopulateFieldsFromData(header.Content);
 
-            if (packet.CommandType == UserControlCommandType.ReadNumberOfUsers)
+            if (packet.CommandType == UserControlCommandType.SendTempUserInfo)
                 _tempUserManager.UpdateTempUserInfo(session, (int)packet.NumOfUsers, (int)packet.NumOfEmptyUserSpace);
 
             await Task.FromResult(false);
@@ -1031,7 +1032,7 @@ namespace ProtectorNet.Controllers
 
                     // Fires the linking triggers configured for a panel login, with no user
                     // involved.
-                    await _linkingManager.TriggerPanel(session.TenantId, null, session, site, panel, PanelTriggers.Login);
+                    await _linkingManager.TriggerPanel(session.TenantId, null, session, site, panel, PanelTriggers.Connected);
 
                     // The logged-in notification is built from the site and panel records and
                     // finalized before it is sent.
@@ -1083,7 +1084,7 @@ namespace ProtectorNet.Controllers
                         // id and hangs it on the session. Every status handler in this class adds
                         // children to session.Status, so they rely on this step having run.
                         session.Status = _statusTracker.GetOrAdd(session.TenantId, StatusEntityCategory.Panel, (int)session.PanelId, (id) => new PanelStatusEntity(session.TenantId, session.PanelId, session.MacAddress, model, session.PartitionId, session.SiteId, _timeProvider, _featureCache)) as PanelStatusEntity;
-                        session.Status.Connection = ConnectionStatus.Connected;
+                        session.Status.Connection = ConnectionStatus.Online;
                         session.Status.ConnectionTime = DateTime.UtcNow;
                         session.Status.FirmwareVersion = session.FirmwareCurrent ? FirmwareVersionStatus.Latest : FirmwareVersionStatus.Outdated;
                         session.Status.FirmwareUpdate = FirmwareUpdateStatus.Inactive;
@@ -1571,7 +1572,7 @@ namespace ProtectorNet.Controllers
             {
                 var door = session.Status.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, (int)relayState.DoorIndex, session.Is().PRSIO() ? DoorEntityType.Unmanaged.ToString() : DoorEntityType.Managed.ToString()) as DoorStatusEntity;
                 door.Lock = relayState.Strike ? DoorLockState.Unlocked : DoorLockState.Locked;
-                door.AutoOpener = relayState.Opener ? OutputStatus.On : OutputStatus.Off;
+                door.AutoOpener = relayState.Opener ? OutputStatus.Active : OutputStatus.Inactive;
             }
             // The debug line lists every door's strike and opener flags in a single entry.
             _log.LogDebug("Door Relay Status changed: {0}", String.Join(", ", doorRelayCommand.RelayStates.Select(e => $"Door {e.DoorIndex} Strike: {e.Strike} Opener: {e.Opener}")));
@@ -1601,11 +1602,11 @@ namespace ProtectorNet.Controllers
                     // positions; any other status becomes DoorClosedAndLocked.
                     var position = status switch
                     {
-                        InputStatus.Active => DoorStatus.DoorOpen,
-                        InputStatus.Normal => DoorStatus.DoorClosed,
-                        InputStatus.Cut => DoorStatus.DoorCut,
-                        InputStatus.Shorted => DoorStatus.DoorShorted,
-                        _ => DoorStatus.DoorClosedAndLocked
+                        InputStatus.On => DoorStatus.Open,
+                        InputStatus.Off => DoorStatus.Closed,
+                        InputStatus.NotConnected => DoorStatus.NotConnected,
+                        InputStatus.Short => DoorStatus.Short,
+                        _ => DoorStatus.Unknown
                     };
                     // Monitored doors are keyed by their own id plus 64, not by input index. For
                     // example, monitored door id 5 becomes door entity 69.
@@ -1654,7 +1655,7 @@ namespace ProtectorNet.Controllers
             for (int i = startIndex; i < numOfEntries; i++)
             {
                 var input = session.Status.GetOrAddChild(_statusTracker, StatusEntityCategory.Input, i, session.PanelModel) as InputStatusEntity;
-                input.TimeZone = inputEnableBits[i] ? InputTimeZoneMode.Enabled : InputTimeZoneMode.Disabled;
+                input.TimeZone = inputEnableBits[i] ? InputTimeZoneMode.Allowed : InputTimeZoneMode.NotAllowed;
             }
         }
 
@@ -2344,17 +2345,17 @@ namespace ProtectorNet.Controllers
             {
                 var data = header.Content[offset + x];
 
-                var overrideType = OverrideType.None;
+                var overrideType = OverrideType.NoOverride;
                 if (stateBits.Get((int)x) && !overrideBits.Get((int)x))
-                    overrideType = OverrideType.Maintain;
+                    overrideType = OverrideType.OverriddenUntilResume;
                 else if (stateBits.Get((int)x) && overrideBits.Get((int)x))
-                    overrideType = OverrideType.Resume;
+                    overrideType = OverrideType.TimedOverride;
 
                 var door = session.Status.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, (int)x, DoorEntityType.Managed.ToString()) as DoorStatusEntity;
                 door.Override = overrideType;
                 // The timezone mode is stored only when an override applies; a door with no
                 // override keeps its previous mode.
-                if (overrideType != OverrideType.None)
+                if (overrideType != OverrideType.NoOverride)
                     door.TimeZone = (DoorTimeZoneMode)data;
             }
         }
@@ -2371,7 +2372,7 @@ namespace ProtectorNet.Controllers
             {
                 var position = (DoorStatus)header.Content[(int)x];
                 var mode = (DoorTimeZoneMode)header.Content[(int)x + 8];
-                if (position != DoorStatus.DoorClosedAndLocked)
+                if (position != DoorStatus.Unknown)
                 {
                     var door = session.Status.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, (int)x, DoorEntityType.Managed.ToString()) as DoorStatusEntity;
                     door.Position = position;
@@ -2460,7 +2461,7 @@ namespace ProtectorNet.Controllers
                         for (uint x = 0; x < byteIndex; x++)
                         {
                             var position = (DoorStatus)doorStatusBytes[x];
-                            if (position != DoorStatus.DoorClosedAndLocked)
+                            if (position != DoorStatus.Unknown)
                             {
                                 var door = session.Status.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, (int)x, DoorEntityType.Managed.ToString()) as DoorStatusEntity;
                                 door.Position = position;
@@ -2491,25 +2492,25 @@ namespace ProtectorNet.Controllers
                             if ((doorStatus1 & 0x30) == 0x30)
                             {
                                 var mode = (DoorTimeZoneMode)(doorStatus1 - 0x30);
-                                door.Override = OverrideType.Resume;
+                                door.Override = OverrideType.TimedOverride;
                                 door.TimeZone = mode;
                             }
                             else if ((doorStatus1 & 0x20) == 0x20)
                             {
                                 var mode = (DoorTimeZoneMode)(doorStatus1 - 0x20);
-                                door.Override = OverrideType.Maintain;
+                                door.Override = OverrideType.OverriddenUntilResume;
                                 door.TimeZone = mode;
                             }
                             else if ((doorStatus1 & 0x10) == 0x10)
                             {
                                 var mode = (DoorTimeZoneMode)(doorStatus1 - 0x10);
-                                door.Override = OverrideType.PostponeUntilNormal;
+                                door.Override = OverrideType.OverriddenUntilNextSchedule;
                                 door.TimeZone = mode;
                             }
                             else
                             {
                                 var mode = (DoorTimeZoneMode)(doorStatus1);
-                                door.Override = OverrideType.None;
+                                door.Override = OverrideType.NoOverride;
                                 door.TimeZone = mode;
                             }
                         }
@@ -2523,7 +2524,7 @@ namespace ProtectorNet.Controllers
                             // Unmanaged doors reporting DoorClosedAndLocked are skipped, as with
                             // managed doors, and the others take the reported position.
                             var position = (DoorStatus)doorStatusBytes3[x];
-                            if (position != DoorStatus.DoorClosedAndLocked)
+                            if (position != DoorStatus.Unknown)
                             {
                                 var door = session.Status.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, x, DoorEntityType.Unmanaged.ToString()) as DoorStatusEntity;
                                 door.Position = position;
@@ -2548,30 +2549,30 @@ namespace ProtectorNet.Controllers
                             if ((doorStatus1 & 0x30) == 0x30)
                             {
                                 var mode = (UnmanagedDoorTimeZoneMode)(doorStatus1 - 0x30);
-                                door.Override = OverrideType.Resume;
+                                door.Override = OverrideType.TimedOverride;
                                 if ((doorStatus1 - 0x30) < 2)
-                                    door.TimeZone = mode == UnmanagedDoorTimeZoneMode.Unlocked ? DoorTimeZoneMode.Unlocked : DoorTimeZoneMode.DefaultTimeZone;
+                                    door.TimeZone = mode == UnmanagedDoorTimeZoneMode.Unlocked ? DoorTimeZoneMode.Unlock : DoorTimeZoneMode.Lockdown;
                             }
                             else if ((doorStatus1 & 0x20) == 0x20)
                             {
                                 var mode = (UnmanagedDoorTimeZoneMode)(doorStatus1 - 0x20);
-                                door.Override = OverrideType.Maintain;
+                                door.Override = OverrideType.OverriddenUntilResume;
                                 if ((doorStatus1 - 0x20) < 2)
-                                    door.TimeZone = mode == UnmanagedDoorTimeZoneMode.Unlocked ? DoorTimeZoneMode.Unlocked : DoorTimeZoneMode.DefaultTimeZone;
+                                    door.TimeZone = mode == UnmanagedDoorTimeZoneMode.Unlocked ? DoorTimeZoneMode.Unlock : DoorTimeZoneMode.Lockdown;
                             }
                             else if ((doorStatus1 & 0x10) == 0x10)
                             {
                                 var mode = (UnmanagedDoorTimeZoneMode)(doorStatus1 - 0x10);
-                                door.Override = OverrideType.PostponeUntilNormal;
+                                door.Override = OverrideType.OverriddenUntilNextSchedule;
                                 if ((doorStatus1 - 0x10) < 2)
-                                    door.TimeZone = mode == UnmanagedDoorTimeZoneMode.Unlocked ? DoorTimeZoneMode.Unlocked : DoorTimeZoneMode.DefaultTimeZone;
+                                    door.TimeZone = mode == UnmanagedDoorTimeZoneMode.Unlocked ? DoorTimeZoneMode.Unlock : DoorTimeZoneMode.Lockdown;
                             }
                             else
                             {
                                 var mode = (UnmanagedDoorTimeZoneMode)(doorStatus1);
-                                door.Override = OverrideType.None;
+                                door.Override = OverrideType.NoOverride;
                                 if (doorStatus1 < 2)
-                                    door.TimeZone = mode == UnmanagedDoorTimeZoneMode.Unlocked ? DoorTimeZoneMode.Unlocked : DoorTimeZoneMode.DefaultTimeZone;
+                                    door.TimeZone = mode == UnmanagedDoorTimeZoneMode.Unlocked ? DoorTimeZoneMode.Unlock : DoorTimeZoneMode.Lockdown;
                             }
                         }
                         break;

@@ -59,7 +59,7 @@ namespace ProtectorNet.Controllers
 
             using (var ms = new MemoryStream())
             {
-                ByteWriter.WriteTo(ms, bw =>
+                ByteWriter.WriteTo(ms, false, bw =>
                 {
                     // The payload is 0x0A, then the input index as given with no 1-based shift,
                     // then 1 for on or 0 for off.

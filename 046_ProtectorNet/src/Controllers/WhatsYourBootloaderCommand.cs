@@ -39,7 +39,7 @@ namespace ProtectorNet.Controllers
             this.panelId = panelId;
         }
 
-        public WhatsYourBootloaderCommand() : base()
+        public WhatsYourBootloaderCommand() : base(0)
         {
 
         }

@@ -2,6 +2,8 @@
  * One span entry of a time zone table, given by Index and a start time. It can be checked by
  * DataAnnotations validation through IValidatableObject.
  */
+using System.ComponentModel.DataAnnotations;
+
 namespace ProtectorNet.Controllers.Gen1.ByteTables;
 
 /// <summary> Time span structure in a time zone table definition. </summary>

@@ -15,6 +15,7 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Controllers.Gen1.CommServer.Commands;
 using ProtectorNet.DateHelpers;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace ProtectorNet.Controllers.Gen1.CommServer;
 

@@ -46,7 +46,7 @@ namespace ProtectorNet.Controllers.Gen1.CommServer.Commands
             var command = new TablePacket(PanelId, PacketType, SuccessResponse, FailedResponse);
 
             using var memoryStream = new MemoryStream();
-            ByteWriter.WriteTo(memoryStream, writer => {
+            ByteWriter.WriteTo(memoryStream, false, writer => {
                 writer.WriteByte(6);
             }); ;
 

@@ -51,7 +51,7 @@ namespace ProtectorNet.Controllers.Gen1.CommServer.Commands
             var command = new TablePacket(PanelId, PacketType, SuccessResponse, FailedResponse);
 
             using var memoryStream = new MemoryStream();
-            ByteWriter.WriteTo(memoryStream, writer => {
+            ByteWriter.WriteTo(memoryStream, false, writer => {
                 // The layout is the selector byte, then the site code written through WriteShort
                 // (cast to int for that call), then the card number as a uint.
                 writer.WriteByte(5)

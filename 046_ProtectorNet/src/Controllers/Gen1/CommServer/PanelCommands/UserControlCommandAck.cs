@@ -22,7 +22,7 @@ public class UserControlCommandAck
 
         // The counts are read only when exactly three bytes arrive; any other length leaves them
         // at 0.
-        if (result.CommandType == UserControlCommandType.ReadUsers && data.Length == 3)
+        if (result.CommandType == UserControlCommandType.SendTempUserInfo && data.Length == 3)
         {
             result.NumOfUsers = data[1];
             result.NumOfEmptyUserSpace = data[2];

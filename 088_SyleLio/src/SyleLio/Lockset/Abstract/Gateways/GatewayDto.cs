@@ -4,7 +4,6 @@
  * version defaults to null when omitted. The time-zone and firmware classes have settable
  * properties that any code can change after construction.
  */
-using ProtectorNet.Lockset.Abstract.Gateways.Models;
 
 namespace ProtectorNet.Lockset.Abstract.Gateways;
 
