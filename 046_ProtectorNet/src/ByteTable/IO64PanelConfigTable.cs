@@ -3,6 +3,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
 using ProtectorNet.Lang;
 using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.CommonActors;
 using System.ComponentModel;
 
 namespace ProtectorNet.ByteTable

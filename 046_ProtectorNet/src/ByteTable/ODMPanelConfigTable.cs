@@ -1,4 +1,5 @@
 using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.CommonActors;
 using ProtectorNet.NetworkingHeleprs;
 using System.Collections.Generic;
 using System.ComponentModel;

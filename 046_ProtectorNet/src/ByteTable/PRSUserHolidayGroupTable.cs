@@ -1,9 +1,6 @@
 using DataContract = System.Runtime.Serialization.DataContractAttribute;
 using DataMember = System.Runtime.Serialization.DataMemberAttribute;
-using Key = System.ComponentModel.DataAnnotations.KeyAttribute;
 using Column = System.ComponentModel.DataAnnotations.Schema.ColumnAttribute;
-using Range = System.ComponentModel.DataAnnotations.RangeAttribute;
-using Required = System.ComponentModel.DataAnnotations.RequiredAttribute;
 using System.ComponentModel.DataAnnotations;
 using System;
 using ProtectorNet.Controllers;
