@@ -152,7 +152,7 @@ namespace ProtectorNet.Controllers {
 			client.PartitionId = panel.PartitionId;
 			client.MacAddress = panel.MacAddress;
 
-			client.Status = _statusTracker.GetOrAdd(panel.TenantId, StatusEntityCategory.Hardware, (int)panel.PanelId, e => new PanelStatusEntity(panel.TenantId, panel.PanelId, panel.MacAddress, panel.PanelModel, panel.PartitionId, panel.SiteId, _timeProvider)) as PanelStatusEntity;
+			client.Status = _statusTracker.GetOrAdd(panel.TenantId, StatusEntityCategory.Panel, (int)panel.PanelId, e => new PanelStatusEntity(panel.TenantId, panel.PanelId, panel.MacAddress, panel.PanelModel, panel.PartitionId, panel.SiteId, _timeProvider)) as PanelStatusEntity;
 
 			client.Reset ();
 		}
@@ -167,7 +167,7 @@ namespace ProtectorNet.Controllers {
 			client.PartitionId = session.PartitionId;
 			client.MacAddress = session.MacAddress;
 
-			client.Status = _statusTracker.GetOrAdd(session.TenantId, StatusEntityCategory.Hardware, (int)session.PanelId, e => new PanelStatusEntity(session.TenantId, session.PanelId, session.MacAddress, session.PanelModel, session.PartitionId, session.SiteId, _timeProvider)) as PanelStatusEntity;
+			client.Status = _statusTracker.GetOrAdd(session.TenantId, StatusEntityCategory.Panel, (int)session.PanelId, e => new PanelStatusEntity(session.TenantId, session.PanelId, session.MacAddress, session.PanelModel, session.PartitionId, session.SiteId, _timeProvider)) as PanelStatusEntity;
 		}
 
 		private async void UpdateServer_ClientLoggedIn (object sender, ClientLoggedInEventArgs e)
@@ -178,7 +178,7 @@ namespace ProtectorNet.Controllers {
 				return;
 
 			client.CurrentFile = e.FirmwareFile;
-			client.Status.Connection = ConnectionStatus.OK;
+			client.Status.Connection = ConnectionStatus.FirmwareUpdate;
 		}
 
 		private void UpdateServer_ClientDisconnected (object sender, ClientDisconnectedEventArgs e)
@@ -285,7 +285,7 @@ namespace ProtectorNet.Controllers {
 			client.CustomerId = panel.CustomerId;
 			client.PartitionId = panel.PartitionId;
 			client.SessionId = sessionId;
-			client.Status = _statusTracker.GetOrAdd(tenant.Id, StatusEntityCategory.Hardware, panel.Id, e => new PanelStatusEntity(tenant.Id, (uint)panel.Id, panel.PanelMacAddress, panel.PanelModel, panel.PartitionId, panel.SiteId, _timeProvider)) as PanelStatusEntity;
+			client.Status = _statusTracker.GetOrAdd(tenant.Id, StatusEntityCategory.Panel, panel.Id, e => new PanelStatusEntity(tenant.Id, (uint)panel.Id, panel.PanelMacAddress, panel.PanelModel, panel.PartitionId, panel.SiteId, _timeProvider)) as PanelStatusEntity;
 
 			return client;
 		}
@@ -332,7 +332,7 @@ namespace ProtectorNet.Controllers {
 			client.CustomerId = panel.CustomerId;
 			client.PartitionId = panel.PartitionId;
 			client.SessionId = sessionId;
-			client.Status = _statusTracker.GetOrAdd(tenant.Id, StatusEntityCategory.Hardware, panel.Id, e => new PanelStatusEntity(tenant.Id, (uint)panel.Id, panel.PanelMacAddress, panel.PanelModel, panel.PartitionId, panel.SiteId, _timeProvider)) as PanelStatusEntity;
+			client.Status = _statusTracker.GetOrAdd(tenant.Id, StatusEntityCategory.Panel, panel.Id, e => new PanelStatusEntity(tenant.Id, (uint)panel.Id, panel.PanelMacAddress, panel.PanelModel, panel.PartitionId, panel.SiteId, _timeProvider)) as PanelStatusEntity;
 
 			_log.LogDebug ("Found via Id {0}", sessionId);
 

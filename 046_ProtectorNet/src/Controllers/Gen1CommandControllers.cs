@@ -139,6 +139,8 @@ namespace ProtectorNet.Controllers
 
         public uint VersionNumber { get; set; }
 
+        public Dictionary<int, uint> TableVersions { get; } = new Dictionary<int, uint>();
+
         public override byte CommandIdentifier => (byte)PacketType;
 
         public override bool IsAcknowledgement => false;
@@ -177,6 +179,11 @@ namespace ProtectorNet.Controllers
             {
                 VersionNumber = session.IsNewFormat ? BitConverter.ToUInt32(data, 1) : BitConverter.ToUInt32(data, 0)
             };
+            // New-format panels follow it with one 4-byte version per table, keyed by the table's
+            // flag value (1 << position), as HeresYourNewTableVersions sends them.
+            if (session.IsNewFormat)
+                for (int i = 0; 5 + 4 * (i + 1) <= data.Length && i < 31; i++)
+                    temp.TableVersions[1 << i] = BitConverter.ToUInt32(data, 5 + 4 * i);
             return temp;
         }
     }

@@ -2293,7 +2293,7 @@ namespace ProtectorNet.Controllers
                     var errorCode = (HexErrorCode)header.Content[3];
                     // Any error code other than None fails the sector with that code; None accepts
                     // the sector, which the update manager then handles.
-                    if (errorCode != HexErrorCode.None)
+                    if (errorCode != HexErrorCode.NO_ERROR)
                         await session.FirmwareUpdateManager.FailSectorResult(sectorNum, errorCode);
                     else
                         await session.FirmwareUpdateManager.AcceptSectorResult(sectorNum);
@@ -2392,7 +2392,7 @@ namespace ProtectorNet.Controllers
         private async Task HandleChangedDoorStatus2(IGen1PanelSession session, IPanelHeader header)
         {
             using (var parseMemStream = new MemoryStream(header.Content))
-            using (var parser = new ByteTools.ByteParser(parseMemStream, leftToRigth: true))
+            using (var parser = new ByteTools.ByteParser(parseMemStream))
             {
                 var command = parser.ReadByte();
                 var byteCount = 0;

@@ -30,7 +30,7 @@ namespace ProtectorNet.Controllers {
 
 		public void Reset () {
 			SessionId = null;
-			CurrentFile = FirmwareDeviceType.None;
+			CurrentFile = FirmwareDeviceType.Unknown;
 			Percent = 0;
 			LastPercentSent = -1;
 			Stage = UpdateStage.Unknown;

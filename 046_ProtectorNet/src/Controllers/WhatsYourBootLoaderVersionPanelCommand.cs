@@ -1,7 +1,9 @@
+using ProtectorNet.ByteTools;
+
 namespace ProtectorNet.Controllers
 {
     /// <summary>
-    /// Carries no fields; it acknowledges a boot loader version reply.
+    /// Carries the bootloader version date of a boot loader version reply.
     /// </summary>
     public class WhatsYourBootLoaderVersionPanelCommand
     {
@@ -17,8 +19,17 @@ namespace ProtectorNet.Controllers
         /// <returns>A new instance of the class populated with the contents of the given byte array</returns>
         public static WhatsYourBootLoaderVersionPanelCommand PopulateFieldsFromData(byte[] data)
         {
-            // The payload is ignored.
-            return new WhatsYourBootLoaderVersionPanelCommand();
+            // The version is the last four bytes (after the packet id in the new format), read as
+            // a bootloader version; its date is kept.
+            var result = new WhatsYourBootLoaderVersionPanelCommand();
+            if (data != null && data.Length >= 4)
+            {
+                using var parser = new ByteParser(data[^4..]);
+                result.BootloaderVersion = parser.ReadBootLoaderVersion().FirmwareDate;
+            }
+            return result;
         }
+
+        public DateTime BootloaderVersion { get; private set; }
     }
 }

@@ -445,8 +445,8 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
                     _log.LogWarning("Refusing live firmware update for panel {MacAddress} (tenant {TenantId}): its firmware override '{Override}' cannot be used ({OverrideError}) for panel model {PanelModel}",
                         this.Session.MacAddress, this.Session.TenantId, target.Override, target.Error, this.Session.PanelModel);
                     return target.Error == FirmwareOverrideError.OtherFamily
-                        ? FirmwareUpdateStatusCode.OverrideOtherFamily
-                        : FirmwareUpdateStatusCode.FirmwareOverrideInvalid;
+                        ? FirmwareUpdateStatusCode.FirmwareTypeMismatch
+                        : FirmwareUpdateStatusCode.InvalidFirmwareFile;
                 }
 
                 FirmwareDeviceType targetType = target.Type;

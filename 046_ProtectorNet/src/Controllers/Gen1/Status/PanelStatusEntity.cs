@@ -56,6 +56,16 @@ namespace ProtectorNet.Controllers.Gen1.Status
         }
 
         /// <summary>
+        /// The firmware updater knows a panel in its bootloader by the model name alone, without
+        /// the feature cache.
+        /// </summary>
+        public PanelStatusEntity(Guid tenantId, uint panelId, string macAddress, string panelModel, int partitionId, int siteId,
+                                 ITimeProvider timeProvider)
+            : this(tenantId, panelId, macAddress, MapPanelModel(panelModel), partitionId, siteId, timeProvider, null)
+        {
+        }
+
+        /// <summary>
         /// A model identifier (PanelModelNames) or a PanelEntityType name gives its PanelEntityType;
         /// anything else gives the default, ODM.
         /// </summary>
