@@ -16,6 +16,7 @@ namespace ProtectorNet.Auth.Abstract
     string LastName { get; set; }
     string FirstName { get; set; }
     string UserName { get; set; }
+    string Email { get; set; }
     string Language { get; set; }
     string DateFormat { get; set; }
     bool MilitaryTime { get; set; }

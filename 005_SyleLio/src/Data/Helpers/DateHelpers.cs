@@ -142,4 +142,9 @@ public static class DateHelpers
     /// A null input compares equal to default and stays null.
     /// </summary>
     public static DateTime? AsUtc(this DateTime? time) => time == default ? default : time.Value.AsUtc();
+
+    public static DateTime SpecifyKind(this DateTime time, DateTimeKind kind) => DateTime.SpecifyKind(time, kind);
+
+    public static DateTime ConvertTime(this DateTime time, TimeZoneInfo source, TimeZoneInfo destination) =>
+        TimeZoneInfo.ConvertTime(time, source, destination);
 }
