@@ -571,7 +571,7 @@ namespace ProtectorNet.Reports
                 .BindCustomer(session.CustomerId)
                 .FilterSoftDeleted()
                 .SelectMany(a => a.Sites)
-                .FilterActorByPermission(session, Permissions.r, Permissions.ar);
+                .FilterActorByPermission(session, Permissions.View_Sites, Permissions.Reporting_UserList);
             // A SiteId narrows the permitted sites to that single site. If the user may not read
             // that site, nothing is left.
             if (request.SiteId.HasValue)

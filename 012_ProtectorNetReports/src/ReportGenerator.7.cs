@@ -36,7 +36,7 @@ namespace ProtectorNet.Reports
             var groupsQuery = db.Partitions
                 .BindCustomer(session.CustomerId)
                 .FilterSoftDeleted()
-                .SelectMany(a => a.Sites).FilterActorByPermission(session, Permissions.View | Permissions.Management, Permissions.View | Permissions.Management | Permissions.Reader);
+                .SelectMany(a => a.Sites).FilterActorByPermission(session, Permissions.View_Sites, Permissions.Reporting_UserList);
             if (request.SiteId != null)
                 groupsQuery = groupsQuery.Where(e => e.Id == request.SiteId.Value);
             var regionsQuery = groupsQuery.SelectMany(a => a.Areas);
@@ -65,7 +65,7 @@ namespace ProtectorNet.Reports
             {
                 var cusFQueryBase = db.UserDescriptionFields
                 .FilterSoftDeleted()
-                .FilterCustomFieldsByPartition(session, Permissions.View | Permissions.Management, Permissions.View | Permissions.Reader);
+                .FilterCustomFieldsByPartition(session, Permissions.View_CustomFields, Permissions.View_Users);
 
                 if (request.SiteId != null)
                     cusFQueryBase = cusFQueryBase.Include(a => a.Partition).ThenInclude(a => a.Sites).Where(a => a.PartitionId == null || a.Partition.Sites.Any(x => x.Id == request.SiteId));

@@ -448,7 +448,7 @@ namespace ProtectorNet.Reports
         /// _timeProvider. Its table body is the literal marker [[[CONTENT]]], which
         /// GenerateHtmlContent replaces.
         /// </summary>
-        private string GetHTMLWrapper(string reportName, DateTime? startDate, DateTime? stopDate, TimeZoneInfo timeZone)
+        private string GetHTMLWrapper(string reportName, DateTime? startDate = null, DateTime? stopDate = null, TimeZoneInfo timeZone = null)
         {
             // The report name is encoded before it is put into both the title and the heading. The
             // product name and the run-on label are inserted as they are.

@@ -100,7 +100,7 @@ namespace ProtectorNet.Reports
                             // back into text in the current culture's format. The value handed to
                             // Equals is therefore the start of that day, not the time the caller
                             // typed.
-                            var expressionPredicate = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.Equals, typeof(DateTime?), date.Date.ToString());
+                            var expressionPredicate = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.EQ, typeof(DateTime?), date.Date.ToString());
                             // AsQueryable makes Any bind to the Queryable overload, which accepts
                             // the expression tree from DynamicExpression, so the test stays part
                             // of the query. The inner Where first limits the rows to this field.
@@ -113,7 +113,7 @@ namespace ProtectorNet.Reports
                             // The time variants pass the caller's original text, so any time of
                             // day in it is kept, unlike the date variants, which truncate to
                             // midnight.
-                            var expressionPredicate = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.Equals, typeof(DateTime?), customField.FieldValue);
+                            var expressionPredicate = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.EQ, typeof(DateTime?), customField.FieldValue);
                             query = query.Where(e => e.CustomFieldValues.AsQueryable().Where(u => u.DescriptionFieldId == fieldId).Any(expressionPredicate));
                         }
                         break;
@@ -130,14 +130,14 @@ namespace ProtectorNet.Reports
                         // value leaves the query unchanged.
                         if (!string.IsNullOrEmpty(customField.FieldValue) && DateTime.TryParse(customField.FieldValue, out var startDate))
                         {
-                            var expressionPredicate = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.GreaterThanOrEqual, typeof(DateTime?), startDate.Date.ToString());
+                            var expressionPredicate = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.GTE, typeof(DateTime?), startDate.Date.ToString());
                             query = query.Where(e => e.CustomFieldValues.AsQueryable().Where(u => u.DescriptionFieldId == fieldId).Any(expressionPredicate));
                         }
                             break;
                     case CustomFieldOperator.StartsOnTime:
                         if (!string.IsNullOrEmpty(customField.FieldValue) && DateTime.TryParse(customField.FieldValue, out var startTime))
                         {
-                            var expressionPredicate = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.GreaterThanOrEqual, typeof(DateTime?), customField.FieldValue);
+                            var expressionPredicate = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.GTE, typeof(DateTime?), customField.FieldValue);
                             query = query.Where(e => e.CustomFieldValues.AsQueryable().Where(u => u.DescriptionFieldId == fieldId).Any(expressionPredicate));
                         }
                             break;
@@ -146,14 +146,14 @@ namespace ProtectorNet.Reports
                         {
                             // The limit is midnight at the start of the parsed day, the same
                             // truncation StartsOn uses.
-                            var expressionPredicate = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.LessThanOrEqual, typeof(DateTime?), endDate.Date.ToString());
+                            var expressionPredicate = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.LTE, typeof(DateTime?), endDate.Date.ToString());
                             query = query.Where(e => e.CustomFieldValues.AsQueryable().Where(u => u.DescriptionFieldId == fieldId).Any(expressionPredicate));
                         }
                             break;
                     case CustomFieldOperator.EndsOnTime:
                         if (!string.IsNullOrEmpty(customField.FieldValue) && DateTime.TryParse(customField.FieldValue, out var endTime))
                         {
-                            var expressionPredicate = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.LessThanOrEqual, typeof(DateTime?), customField.FieldValue);
+                            var expressionPredicate = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.LTE, typeof(DateTime?), customField.FieldValue);
                             query = query.Where(e => e.CustomFieldValues.AsQueryable().Where(u => u.DescriptionFieldId == fieldId).Any(expressionPredicate));
                         }
                             break;
@@ -162,8 +162,8 @@ namespace ProtectorNet.Reports
                         // fails, the query is returned unchanged.
                         if (!string.IsNullOrEmpty(customField.FieldValue) && DateTime.TryParse(customField.FieldValue, out var startDateBetween) && DateTime.TryParse(customField.FieldValue2, out var endDateBetween))
                         {
-                            var expressionPredicateGreater = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.GreaterThanOrEqual, typeof(DateTime?), startDateBetween.Date.ToString());
-                            var expressionPredicateLess = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.LessThanOrEqual, typeof(DateTime?), endDateBetween.Date.ToString());
+                            var expressionPredicateGreater = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.GTE, typeof(DateTime?), startDateBetween.Date.ToString());
+                            var expressionPredicateLess = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.LTE, typeof(DateTime?), endDateBetween.Date.ToString());
                             // The lower and upper limits are each tested with their own Any over
                             // this field's rows, and a user is kept only when both hold.
                             query = query.Where(e => e.CustomFieldValues.AsQueryable().Where(u => u.DescriptionFieldId == fieldId).Any(expressionPredicateGreater)
@@ -173,10 +173,10 @@ namespace ProtectorNet.Reports
                     case CustomFieldOperator.BetweenTime:
                         if (!string.IsNullOrEmpty(customField.FieldValue) && DateTime.TryParse(customField.FieldValue, out var startTimeBetween) && DateTime.TryParse(customField.FieldValue2, out var endTimeBetween))
                         {
-                            var expressionPredicateGreater = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.GreaterThanOrEqual, typeof(DateTime?), customField.FieldValue);
+                            var expressionPredicateGreater = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.GTE, typeof(DateTime?), customField.FieldValue);
                             // Both limits are passed as the caller's text, so their times of day
                             // are kept.
-                            var expressionPredicateLess = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.LessThanOrEqual, typeof(DateTime?), customField.FieldValue2);
+                            var expressionPredicateLess = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", FilterOperator.LTE, typeof(DateTime?), customField.FieldValue2);
                             query = query.Where(e => e.CustomFieldValues.AsQueryable().Where(u => u.DescriptionFieldId == fieldId).Any(expressionPredicateGreater)
                                                     && e.CustomFieldValues.AsQueryable().Where(u => u.DescriptionFieldId == fieldId).Any(expressionPredicateLess));
                         }

@@ -49,7 +49,7 @@ namespace ProtectorNet.Reports
 
             // Sites come from the customer's partitions that are not soft-deleted, then are
             // filtered by the session's View permission for muster reporting or user tracking.
-            var sites = PermissionQueryableHelpers.FilterActorByPermission(db.Partitions.FilterSoftDeleted().BindCustomer(session.CustomerId).SelectMany(a => a.Sites), session, Permissions.View, Permissions.MusterReport | Permissions.UserTracking);
+            var sites = PermissionQueryableHelpers.FilterActorByPermission(db.Partitions.FilterSoftDeleted().BindCustomer(session.CustomerId).SelectMany(a => a.Sites), session, Permissions.View_Sites, Permissions.Reporting_UserList);
 
             if (request.SiteId != null)
                 sites = sites.Where(e => e.Id == request.SiteId.Value);
@@ -87,7 +87,7 @@ namespace ProtectorNet.Reports
             {
                 var query = db.UserDescriptionFields.FilterSoftDeleted();
 
-                query = PermissionQueryableHelpers.FilterCustomFieldsByPartition(query, session, Permissions.View | Permissions.Edit, Permissions.SitesConfiguration | Permissions.CustomFields);
+                query = PermissionQueryableHelpers.FilterCustomFieldsByPartition(query, session, Permissions.View_CustomFields, Permissions.View_Users);
 
                 // With a site chosen, this keeps fields with no partition plus fields whose
                 // partition contains that site.

@@ -152,7 +152,7 @@ namespace ProtectorNet.Reports
             ReportResponse<AlertHistory> query = await _reportQueries.BuildAlertHistoryQuery(request, session, db, partitionIds);
 
             // ToArray materialises the results so the HTML generator receives a fixed array.
-            string htmlContent = await this._reportQueries.GenerateAlertHistoryHtmlContent(Lang.Reporting.Title_AlertHistory, tzInfo, session.DateFormat, session.MilitaryTime, query.Results.ToArray());
+            string htmlContent = await this._reportQueries.GenerateAlertHistoryHtmlContent<AlertHistory>(Lang.Reporting.Title_AlertHistory, tzInfo, session.DateFormat, session.MilitaryTime, query.Results.ToArray());
 
             return htmlContent;
         }
@@ -336,7 +336,7 @@ namespace ProtectorNet.Reports
 
             ReportResponse<HealthHistory> query = await _reportQueries.BuildHealthHistoryQuery(request, session, db, healthTypes, orderBy);
 
-            string htmlContent = await this._reportQueries.GenerateHealthHistoryHtmlContent(Lang.Reporting.Title_HealthHistory, tzInfo, session.DateFormat, session.MilitaryTime, query.Results.ToArray());
+            string htmlContent = await this._reportQueries.GenerateHealthHistoryHtmlContent<HealthHistory>(Lang.Reporting.Title_HealthHistory, tzInfo, session.DateFormat, session.MilitaryTime, query.Results.ToArray());
 
             return htmlContent;
         }

@@ -518,13 +518,13 @@ namespace ProtectorNet.Reports
             {
                 var door = row.PanelNotification?.Panel;
                 if (door != null && doorSites.TryGetValue(row.PanelNotification!.PanelId, out var ds) && ds != null)
-                    door.Site = new Site(ds);
+                    door.Site = new Site(ds, null, null);
 
                 // Alarm panels follow the same rule, using the separate alarm-panel lookup keyed
                 // by AlarmPanelId.
                 var alarm = row.AlarmPanelNotification?.Panel;
                 if (alarm != null && alarmSites.TryGetValue(row.AlarmPanelNotification!.AlarmPanelId, out var asite) && asite != null)
-                    alarm.Site = new Site(asite);
+                    alarm.Site = new Site(asite, null, null);
             }
         }
     }
