@@ -36,7 +36,7 @@ namespace ProtectorNet.Reports
             var validPartIds = validPartitions.Select(a => a.Id).ToList();
             // Panel ids the session can see under either permission, excluding soft-deleted
             // panels; rows on any other panel are dropped.
-            var validPanels = await db.Panels.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Reports_Administration, Permissions.Data_Assignment_Access)
+            var validPanels = await db.Panels.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_Configuration)
                 .Select(e => e.Id)
 
                 .ToListAsync();

@@ -45,7 +45,7 @@ public partial class ReportQueries : IReportQueries
                 var dtz = await db.DoorTimeZones
                     .Include(i => i.TimeSpans)
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session)
+                    .FilterActorByPermission(session, Permissions.View_Door_TimeZones, Permissions.Reporting_Configuration)
                     .Where(a => validPartIds.Contains(a.PartitionId))
                     .OrderBy(a => a.Partition.Name).ThenBy(a => a.Name)
                     .Select(b => new TimeZoneConfigurationItem
@@ -85,7 +85,7 @@ public partial class ReportQueries : IReportQueries
                 var dhtz = await db.HolidayDoorGroupTimeZones
                     .Include(i => i.TimeSpans)
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, permission: Permissions.DoorHolidayTimeZone)
+                    .FilterActorByPermission(session, Permissions.View_Door_Holiday_TimeZones, Permissions.Reporting_Configuration)
                     .Where(a => validPartIds.Contains(a.PartitionId))
                     .OrderBy(a => a.Partition.Name).ThenBy(a => a.Name)
                     .Select(b => new TimeZoneConfigurationItem
@@ -117,7 +117,7 @@ public partial class ReportQueries : IReportQueries
                 var ftz = await db.FloorTimeZones
                     .Include(i => i.TimeSpans)
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, permission: Permissions.FloorTimeZone)
+                    .FilterActorByPermission(session, Permissions.View_Floor_TimeZones, Permissions.Reporting_Configuration)
                     .Where(a => validPartIds.Contains(a.PartitionId))
                     .OrderBy(a => a.Partition.Name).ThenBy(a => a.Name)
                     .Select(b => new TimeZoneConfigurationItem
@@ -151,7 +151,7 @@ public partial class ReportQueries : IReportQueries
                 var fhtz = await db.HolidayFloorGroupTimeZones
                     .Include(i => i.TimeSpans)
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, permission: Permissions.FloorHolidayTimeZone)
+                    .FilterActorByPermission(session, Permissions.View_Floor_Holiday_TimeZones, Permissions.Reporting_Configuration)
                     .Where(a => validPartIds.Contains(a.PartitionId))
                     .OrderBy(a => a.Partition.Name).ThenBy(a => a.Name)
                     .Select(b => new TimeZoneConfigurationItem
@@ -180,7 +180,7 @@ public partial class ReportQueries : IReportQueries
                 var utz = await db.UserTimeZones
                     .Include(i => i.TimeSpans)
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, permission: Permissions.UserTimeZone)
+                    .FilterActorByPermission(session, Permissions.View_User_TimeZones, Permissions.Reporting_Configuration)
                     .Where(a => validPartIds.Contains(a.PartitionId))
                     .OrderBy(a => a.Partition.Name).ThenBy(a => a.Name)
                     .Select(b => new TimeZoneConfigurationItem
@@ -212,7 +212,7 @@ public partial class ReportQueries : IReportQueries
                 var uhtz = await db.HolidayUserGroupTimeZones
                     .Include(i => i.TimeSpans)
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, permission: Permissions.UserHolidayTimeZone)
+                    .FilterActorByPermission(session, Permissions.View_User_Holiday_TimeZones, Permissions.Reporting_Configuration)
                     .Where(a => validPartIds.Contains(a.PartitionId))
                     .OrderBy(a => a.Partition.Name).ThenBy(a => a.Name)
                     .Select(b => new TimeZoneConfigurationItem

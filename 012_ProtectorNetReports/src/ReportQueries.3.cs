@@ -113,7 +113,7 @@ namespace ProtectorNet.Reports
 
             // Permitted panel ids are materialized in memory so the filter below can run over the
             // already loaded rows.
-            var validPanels = await db.Panels.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View, Permissions.PanelSupports_OutputConfiguration).Select(e => e.Id).ToListAsync();
+            var validPanels = await db.Panels.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_Configuration).Select(e => e.Id).ToListAsync();
 
             // Every row is converted, including rows the permission filter later drops; the stored
             // numeric value is cast to IORelayUsage and replaced by that enum's description text.
@@ -281,13 +281,13 @@ namespace ProtectorNet.Reports
             // see; the caller's selection is intersected with this list below.
             var possibleActionPlans =
                 await db.Partitions.SelectMany(a => a.ActionPlans)
-                .FilterSoftDeleted().FilterActorByPermission(session, Permissions.PartitionSupports_ActionPlanActivity)
+                .FilterSoftDeleted().FilterActorByPermission(session, Permissions.Edit_ActionPlans, Permissions.View_ActionPlans)
                 .Select(a => a.Id).ToListAsync();
 
             // Partitions the session may report on; passed as PartitionIds next to the caller's
             // partitionIds argument.
             var possiblePartitions =
-                await db.Partitions.FilterPartitionByPermission(session, Permissions.PartitionSupports_ActionPlanActivity)
+                await db.Partitions.FilterPartitionByPermission(session, Permissions.View_ActionPlans)
                 .Select(a => a.Id).ToListAsync();
             
             // A null or empty selectedActionPlans means every permitted plan; otherwise the
@@ -354,14 +354,14 @@ namespace ProtectorNet.Reports
             // Relay configuration item ids reachable through non-deleted sites and non-deleted
             // panels that pass the permission filter.
             var possibleOutputs = await db.Sites.FilterSoftDeleted().SelectMany(p => p.Panels).FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.View, Permissions.PanelSupports_OutputHistory)
+                .FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_IO)
                 .SelectMany(p => p.RelayConfigurationItems)
                 .Select(e => e.Id).ToListAsync();
 
             // One partition id is taken per permitted output through its parent panel, so the list
             // holds repeats when a partition has several outputs.
             var possiblePartitions = await db.Panels.FilterSoftDeleted().SelectMany(p => p.RelayConfigurationItems)
-               .FilterActorByPermission(session, p => p.ParentPanel.PartitionId, e => e.Id, Permissions.View, Permissions.PanelSupports_OutputHistory)
+               .FilterActorByPermission(session, p => p.ParentPanel.PartitionId, e => e.Id, Permissions.View_Panels, Permissions.Reporting_IO)
                .Select(a => a.ParentPanel.PartitionId).ToListAsync();
 
             // Unlike the action-plan method, an empty selectedOutputs produces an empty id list

@@ -13,7 +13,7 @@ namespace ProtectorNet.CommonActors
     /// </summary>
     public static class DescriptiveEnumHelper
     {
-        public static string GetDescriptionForEnum<T>(object value, CultureInfo culture = null) => GetDescriptionForEnum(value, culture);
+        public static string GetDescriptionForEnum<T>(this object value, CultureInfo culture = null) => GetDescriptionForEnum(value, culture);
 
         public static string GetDescriptionForEnum(this object value, CultureInfo culture = null)
         {
