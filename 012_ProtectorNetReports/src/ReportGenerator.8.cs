@@ -53,9 +53,8 @@ namespace ProtectorNet.Reports
             var inReaders = await db.Panels.FilterActorByPermission
                     (
                         session,
-                        RequiredPermissions.ListOptions
-                        | RequiredPermissions.ReadDetail
-                        | Permissions.ExtendedReaderConfiguration
+                        Permissions.View_Panels,
+                        Permissions.Reporting_UserTimeTracking
                     )
                 .SelectMany(a => a.Readers)
                 .FilterSoftDeleted()
@@ -72,9 +71,8 @@ namespace ProtectorNet.Reports
             var outReaders = await db.Panels.FilterActorByPermission
                     (
                         session,
-                        RequiredPermissions.ListOptions
-                        | RequiredPermissions.ReadDetail
-                        | Permissions.ExtendedReaderConfiguration
+                        Permissions.View_Panels,
+                        Permissions.Reporting_UserTimeTracking
                     )
                 .SelectMany(a => a.Readers)
                 .FilterSoftDeleted()
@@ -94,9 +92,8 @@ namespace ProtectorNet.Reports
                 session,
                 e => e.PartitionId,
                 e => e.UserId,
-                RequiredPermissions.ReadDetail
-                    | RequiredPermissions.List,
-                RequiredPermissions.Fields_All
+                Permissions.View_Users,
+                Permissions.Reporting_UserTimeTracking
                 ).Select(e => e.User).Distinct().Select(e => e.Id).ToListAsync();//auth users in authorised partition
 
             var entries = await _reportQueries.BuildUserTrackingQuery(session, db, request, inReaderIds, outReaderIds, authorisedPartitionUsers);

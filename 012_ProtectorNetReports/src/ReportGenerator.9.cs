@@ -24,7 +24,7 @@ namespace ProtectorNet.Reports
             if (validationResult != null) return null;
             
             // Also ensure admin has permissions to the requested columns
-            var inReaders = await db.Panels.FilterActorByPermission(session, Permissions.ReportModule, Permissions.EditTimeTrackingReport)
+            var inReaders = await db.Panels.FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_UserTimeTracking)
                                      .SelectMany(a => a.Readers)
                                      .FilterSoftDeleted()
                                      .Where(a => inReaderIds.Contains(a.Id))
@@ -35,7 +35,7 @@ namespace ProtectorNet.Reports
 
             // Exit readers go through the same permission and soft-delete filter as entry readers,
             // so a reader the admin may not access fails either list.
-            var outReaders = await db.Panels.FilterActorByPermission(session, Permissions.ReportModule, Permissions.EditTimeTrackingReport)
+            var outReaders = await db.Panels.FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_UserTimeTracking)
                                      .SelectMany(a => a.Readers)
                                      .FilterSoftDeleted()
                                      .Where(a => outReaderIds.Contains(a.Id))
@@ -48,7 +48,7 @@ namespace ProtectorNet.Reports
             var users = await db.Partitions
                 .SelectMany(e => e.Users)
                 .Where(e => e.User.DeletedOn == null && e.Partition.DeletedOn == null && e.User.CustomerId == session.CustomerId)
-                .FilterActorByPermission(session, a => a.PartitionId, a => a.UserId, Permissions.ActorModule, Permissions.EditTimeTrackingReport)
+                .FilterActorByPermission(session, a => a.PartitionId, a => a.UserId, Permissions.View_Users, Permissions.Reporting_UserTimeTracking)
                 .Select(e => e.User)
                 .Distinct()
                 .Select(e => e.Id)

@@ -39,7 +39,7 @@ namespace ProtectorNet.Reports
             // users are made distinct before their cards are taken.
             var users = partitions
                 .SelectMany(a => a.Users)
-                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View).Select(a => a.User).FilterSoftDeleted();
+                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users, Permissions.Reporting_UserList).Select(a => a.User).FilterSoftDeleted();
 
             if (request.UserSource.HasValue)
             {
@@ -62,7 +62,7 @@ namespace ProtectorNet.Reports
             {
                 // Throws if the group does not exist, is soft-deleted or is not visible to the
                 // session, so an unseen group cannot be used to list its members.
-                var signedInUserAccessGroup = await db.AccessPrivilegeGroups.FilterSoftDeleted().FilterActorByPermission(session, Permissions.None, Permissions.View)
+                var signedInUserAccessGroup = await db.AccessPrivilegeGroups.FilterSoftDeleted().FilterActorByPermission(session, Permissions.None, Permissions.Reporting_UserList)
                                                 .Where(e => e.Id == request.AccessGroupId).FirstOrDefaultAsync();
 
                 if (signedInUserAccessGroup is null)
@@ -95,12 +95,12 @@ namespace ProtectorNet.Reports
             // Stays empty when groups are not requested, so the projection then yields empty
             // AccessGroups lists.
             if (request.IncludeFlags.IncludeAccessGroups)
-                accessGroupIds = await db.AccessPrivilegeGroups.FilterSoftDeleted().FilterActorByPermission(session, Permissions.None, Permissions.View).Select(e => e.Id).ToListAsync();
+                accessGroupIds = await db.AccessPrivilegeGroups.FilterSoftDeleted().FilterActorByPermission(session, Permissions.None, Permissions.Reporting_UserList).Select(e => e.Id).ToListAsync();
 
             var customFieldIds = new List<int>();
             if (request.IncludeFlags.IncludeCustomFields)
             {
-                var customFieldsQuery = db.UserDescriptionFields.FilterSoftDeleted().FilterCustomFieldsByPartition(session, Permissions.Add, Permissions.View);
+                var customFieldsQuery = db.UserDescriptionFields.FilterSoftDeleted().FilterCustomFieldsByPartition(session, Permissions.View_CustomFields, Permissions.Reporting_UserList);
 
                 // Fields with a null PartitionId are global and stay in the list alongside the
                 // requested partition's own fields.

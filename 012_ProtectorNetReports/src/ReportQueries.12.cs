@@ -33,7 +33,7 @@ namespace ProtectorNet.Reports
 			// Users are reached through their partitions, so a user in two partitions appears
 			// twice here; the Distinct below removes these repeats.
 			var userBaseQuery = partitionBaseQuery.SelectMany(a => a.Users)
-				.FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.User_ListDetailed | Permissions.User_ListBasic)
+				.FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users, Permissions.Reporting_UserList)
 				.Select(a => a.User).FilterSoftDeleted();
 
 			if (request.UserSource != null)
@@ -50,7 +50,7 @@ namespace ProtectorNet.Reports
 				// empty report.
 				var accessGroup = await db.AccessPrivilegeGroups
 					.FilterSoftDeleted()
-					.FilterActorByPermission(session, default(Permissions), Permissions.User_ListBasic | Permissions.User_ListDetailed)
+					.FilterActorByPermission(session, default(Permissions), Permissions.Reporting_UserList)
 					.FirstOrDefaultAsync(e => e.Id == request.AccessGroupId);
 
 				if (accessGroup == null)
@@ -91,7 +91,7 @@ namespace ProtectorNet.Reports
 			if (request.IncludeFlags.IncludeCustomFields)
 			{
 				var customFieldsQuery = db.UserDescriptionFields.FilterSoftDeleted()
-					.FilterCustomFieldsByPartition(session, Permissions.View_CustomFields, Permissions.User_ListBasic | Permissions.User_ListDetailed);
+					.FilterCustomFieldsByPartition(session, Permissions.View_CustomFields, Permissions.Reporting_UserList);
 
 				// Global fields, whose PartitionId is null, are kept alongside the requested
 				// partition's fields.

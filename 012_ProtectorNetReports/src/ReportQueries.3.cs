@@ -315,7 +315,7 @@ namespace ProtectorNet.Reports
                     StartAndEndDates = request.StartAndEndDates,
                     SkipCount = request.SkipCount
                 },
-                selectExpression: (a) => new AccessHistory()
+                selector: (a) => new AccessHistory()
                 {
                     EventDescription = Enums.ResourceManager.GetString("StateId_" + a.StateType),
                     CustomerId = session.CustomerId,
@@ -386,7 +386,7 @@ namespace ProtectorNet.Reports
                     StartAndEndDates = request.StartAndEndDates,
                     SkipCount = request.SkipCount
                 },
-                selectExpression: (a) => new AccessHistory()
+                selector: (a) => new AccessHistory()
                 {
                     EventDescription = Enums.ResourceManager.GetString("StateId_" + a.StateType),
                     CustomerId = session.CustomerId,

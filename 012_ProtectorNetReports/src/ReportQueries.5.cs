@@ -99,7 +99,7 @@ namespace ProtectorNet.Reports {
                 // Takes every reader on a panel the session can read, skipping soft-deleted
                 // readers, so an empty selection never reaches hardware the session cannot see.
                 var allReaders = await db.Panels.FilterActorByPermission(session,
-                        Db.Permissions.HardwareAccessLevel, Db.Permissions.Read
+                        Db.Permissions.View_Panels, Db.Permissions.Reporting_UserTimeTracking
                     ).SelectMany(a => a.Readers).FilterSoftDeleted().Select(e => e.Id)
                     .ToListAsync();
                 
@@ -122,7 +122,7 @@ namespace ProtectorNet.Reports {
             if (request.IncludeCustomFields)
             {
                 var tempCustomFieldIds = await db.UserDescriptionFields.FilterSoftDeleted().FilterGlobalByPermission(session,
-                        Db.Permissions.UserAccessLevel, Db.Permissions.Read
+                        Db.Permissions.View_CustomFields, Db.Permissions.Reporting_UserTimeTracking
                     ).Select(e => e.Id)
                     .ToListAsync();
                 
@@ -268,11 +268,11 @@ namespace ProtectorNet.Reports {
             IAdminSession session, MainDatabaseContext db, int[] partitionIds)
         {
             var possibleAdmins =
-                await db.Administrators.FilterSoftDeleted().FilterGlobalByPermission(session, Db.Permissions.EventsAccessLevel,
-                    null).Select(e=>e.Id).ToListAsync();
+                await db.Administrators.FilterSoftDeleted().FilterGlobalByPermission(session, Db.Permissions.View_Administrators,
+                    Db.Permissions.Reporting_AlertHistory).Select(e=>e.Id).ToListAsync();
 
             var possiblePartitions = await db.Partitions.FilterPartitionByPermission(session,
-                Db.Permissions.EventsAccessLevel, null).Select(a=>a.Id).ToListAsync();
+                Db.Permissions.Reporting_AlertHistory, null).Select(a=>a.Id).ToListAsync();
 
             
             // Selected administrators that the session may not see for events are dropped without

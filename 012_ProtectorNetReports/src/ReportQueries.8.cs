@@ -48,11 +48,11 @@ namespace ProtectorNet.Reports
 
             // An empty selection keeps every permitted administrator. If no administrator is
             // permitted, the list is empty and the query returns no rows.
-            var possibleAdmins = db.Administrators.FilterSoftDeleted().FilterGlobalByPermission(session, Permissions.AdministrationManage, Permissions.ConfigurationView).Where(e => selectedAdministrators.Count == 0 || selectedAdministrators.Contains(e.Id)).Select(e => e.Id).ToList();
+            var possibleAdmins = db.Administrators.FilterSoftDeleted().FilterGlobalByPermission(session, Permissions.View_Administrators, Permissions.Reporting_AdministrativeLog).Where(e => selectedAdministrators.Count == 0 || selectedAdministrators.Contains(e.Id)).Select(e => e.Id).ToList();
 
             query = query.Where( a => possibleAdmins.Contains(a.AdministratorId));
                
-            var possiblePartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.ConfigurationView).Select(a => a.Id).ToListAsync(); ;
+            var possiblePartitions = await db.Partitions.FilterPartitionByPermission(session, Permissions.Reporting_AdministrativeLog).Select(a => a.Id).ToListAsync(); ;
 
             // Entries with no partition always pass this check and the later one on the chosen
             // partitions.

@@ -170,7 +170,7 @@ namespace ProtectorNet.Reports
                     // Definitions are limited to ones not soft-deleted and filtered for the
                     // session with the CreateCF and ViewCF permissions. Only their ids are passed
                     // on, to restrict which values are attached.
-                    var customFieldQuery = db.UserDescriptionFields.FilterSoftDeleted().FilterCustomFieldsByPartition(session, Permissions.CreateCF, Permissions.ViewCF);
+                    var customFieldQuery = db.UserDescriptionFields.FilterSoftDeleted().FilterCustomFieldsByPartition(session, Permissions.View_CustomFields, Permissions.View_Users);
                     // With a site chosen, fields without a partition are kept, along with fields
                     // whose partition contains that site.
                     if (request.SiteId != null)
