@@ -103,7 +103,7 @@ namespace ProtectorNet.Reports
             // Column names and selectors pair up by position, so both arrays must change together.
             // A null site code or card number becomes an empty cell.
             return _reportQueries.GenerateCSVContent(entries,
-                columnNames: new string[]
+                columns: new string[]
                 {
                     Reporting.Column_SiteCode,
                     Reporting.Column_CardNumber,
@@ -113,7 +113,7 @@ namespace ProtectorNet.Reports
                     Reporting.Column_ExitTime,
                     Reporting.Column_Total
                 },
-                selectors: new System.Linq.Expressions.Expression<Func<UserTimeTrackingSqlEntry, string>>[]
+                rowData: new System.Linq.Expressions.Expression<Func<UserTimeTrackingSqlEntry, string>>[]
                 {
                     a => a.SiteCode == null? "" : a.SiteCode.ToString(),
                     a => a.CardNumber == null? "" : a.CardNumber.ToString(),

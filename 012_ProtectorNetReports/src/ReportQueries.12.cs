@@ -84,7 +84,7 @@ namespace ProtectorNet.Reports
 			if (request.IncludeFlags.IncludeAccessGroups)
 				accessGroupIds = await db.AccessPrivilegeGroups
 					.FilterSoftDeleted()
-					.FilterActorByPermission(session, default(Permissions), Permissions.User_ListBasic | Permissions.User_ListDetailed)
+					.FilterActorByPermission(session, default(Permissions), Permissions.Reporting_UserList)
 					.Select(e => e.Id).ToListAsync();
 
 			var customFieldIds = new List<int>();

@@ -393,8 +393,8 @@ namespace ProtectorNet.Reports
                     CameraAssociationDevice = a.CameraNotificationAssociation != null ? a.CameraNotificationAssociation.CameraAssociationDevice : null,
                     CameraAssociationTime = a.CameraNotificationAssociation != null ? a.CameraNotificationAssociation.CameraAssociationTime : null,
                     HasSnapshot = (a.CameraNotificationAssociation != null && a.CameraNotificationAssociation.HasSnapshot) ? true : (a.CameraNotification != null && a.CameraNotification.HasSnapshot),
-                    CardNumber = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.iCLASSSEOS ?
-                        (a.CardNotification.Card.CredentialType != CredentialType.WiegandMobileID ? a.CardNotification.Card.CardNumber.ToString() : a.CardNotification.Card.CardNumber.ToString("X")) : null,
+                    CardNumber = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PinOnly ?
+                        (a.CardNotification.Card.CredentialType != CredentialType.Csn ? a.CardNotification.Card.CardNumber.ToString() : a.CardNotification.Card.CardNumber.ToString("X")) : null,
                     OutputId = a.OutputNotification != null ? a.OutputNotification.OutputId : 0,
                     OutputName = (a.OutputNotification != null && a.OutputNotification.Output != null) ? a.OutputNotification.Output.Name : null,
                     Id = a.Id,
@@ -407,7 +407,7 @@ namespace ProtectorNet.Reports
                     ReaderId = a.ReaderNotification != null ? a.ReaderNotification.ReaderId : 0,
                     ReaderName = (a.ReaderNotification != null && a.ReaderNotification.Reader != null) ? a.ReaderNotification.Reader.Name : null,
                     SiteName = (a.PanelNotification != null && a.PanelNotification.Panel != null && a.PanelNotification.Panel.Site != null) ? a.PanelNotification.Panel.Site.Name : null,
-                    SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.iCLASSSEOS ? a.CardNotification.Card.SiteCode.ToString(): null,
+                    SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PinOnly ? a.CardNotification.Card.SiteCode.ToString(): null,
                     Title = null,
                     UserId = a.UserNotification != null ? a.UserNotification.UserId : 0,
                     UserName = (a.UserNotification != null && a.UserNotification.User != null) ? a.UserNotification.User.Name : null,

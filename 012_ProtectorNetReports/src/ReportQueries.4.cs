@@ -14,6 +14,7 @@ using ProtectorNet.Auth.Abstract;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
+using ProtectorNet.CommonActors;
 
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Lang;
@@ -100,7 +101,7 @@ public partial class ReportQueries : IReportQueries
                 HasSnapshot = a.CameraNotificationAssociation != null && a.CameraNotificationAssociation.HasSnapshot ?
                     true : (a.CameraNotification != null && a.CameraNotification.HasSnapshot),
                 CardNumber = a.CardNotification != null && a.CardNotification.Card != null &&
-                             a.CardNotification.Card.CredentialType != CredentialTypes.Pin ? (a.CardNotification.Card.CredentialType != CredentialTypes.FourByteWiegand ? a.CardNotification.Card.CardNumber.ToString() : a.CardNotification.Card.CardNumber.ToString("X")) : null,
+                             a.CardNotification.Card.CredentialType != CredentialType.PinOnly ? (a.CardNotification.Card.CredentialType != CredentialType.Csn ? a.CardNotification.Card.CardNumber.ToString() : a.CardNotification.Card.CardNumber.ToString("X")) : null,
                 InputId = a.InputNotification != null ? a.InputNotification.InputId : 0,
                 InputName = a.InputNotification != null && a.InputNotification.Input != null ? a.InputNotification.Input.Name : null,
                 Id = a.Id,
@@ -115,7 +116,7 @@ public partial class ReportQueries : IReportQueries
                 SiteName = a.PanelNotification != null && a.PanelNotification.Panel != null && a.PanelNotification.Panel.Site != null
                     ? a.PanelNotification.Panel.Site.Name
                     : null,
-                SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialTypes.Pin
+                SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PinOnly
                     ? a.CardNotification.Card.SiteCode.ToString()
                     : null, Title = null,
                 UserId = a.UserNotification != null ? a.UserNotification.UserId : 0,
@@ -174,7 +175,7 @@ public partial class ReportQueries : IReportQueries
                 HasSnapshot = a.CameraNotificationAssociation != null && a.CameraNotificationAssociation.HasSnapshot ?
                     true : (a.CameraNotification != null && a.CameraNotification.HasSnapshot),
                 CardNumber = a.CardNotification != null && a.CardNotification.Card != null &&
-                             a.CardNotification.Card.CredentialType != CredentialTypes.Pin ? (a.CardNotification.Card.CredentialType != CredentialTypes.FourByteWiegand ? a.CardNotification.Card.CardNumber.ToString() : a.CardNotification.Card.CardNumber.ToString("X")) : null,
+                             a.CardNotification.Card.CredentialType != CredentialType.PinOnly ? (a.CardNotification.Card.CredentialType != CredentialType.Csn ? a.CardNotification.Card.CardNumber.ToString() : a.CardNotification.Card.CardNumber.ToString("X")) : null,
                 DoorId = a.DoorNotification != null ? a.DoorNotification.DoorId : 0,
                 Doorname = a.DoorNotification != null && a.DoorNotification.Door != null ? a.DoorNotification.Door.Name : null,
                 Id = a.Id,
@@ -189,7 +190,7 @@ public partial class ReportQueries : IReportQueries
                 SiteName = a.PanelNotification != null && a.PanelNotification.Panel != null && a.PanelNotification.Panel.Site != null
                     ? a.PanelNotification.Panel.Site.Name
                     : null,
-                SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialTypes.Pin
+                SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PinOnly
                     ? a.CardNotification.Card.SiteCode.ToString()
                     : null, Title = null,
                 UserId = a.UserNotification != null ? a.UserNotification.UserId : 0,
@@ -381,7 +382,7 @@ public partial class ReportQueries : IReportQueries
                 HasSnapshot = a.CameraNotificationAssociation != null && a.CameraNotificationAssociation.HasSnapshot ?
                     true : (a.CameraNotification != null && a.CameraNotification.HasSnapshot),
                 CardNumber = a.CardNotification != null && a.CardNotification.Card != null &&
-                             a.CardNotification.Card.CredentialType != CredentialTypes.Pin ? (a.CardNotification.Card.CredentialType != CredentialTypes.FourByteWiegand ? a.CardNotification.Card.CardNumber.ToString() : a.CardNotification.Card.CardNumber.ToString("X")) : null,
+                             a.CardNotification.Card.CredentialType != CredentialType.PinOnly ? (a.CardNotification.Card.CredentialType != CredentialType.Csn ? a.CardNotification.Card.CardNumber.ToString() : a.CardNotification.Card.CardNumber.ToString("X")) : null,
                 DoorId = a.DoorNotification != null ? a.DoorNotification.DoorId : 0,
                 Doorname = a.DoorNotification != null && a.DoorNotification.Door != null ? a.DoorNotification.Door.Name : null,
                 Id = a.Id,
@@ -396,7 +397,7 @@ public partial class ReportQueries : IReportQueries
                 SiteName = a.PanelNotification != null && a.PanelNotification.Panel != null && a.PanelNotification.Panel.Site != null
                     ? a.PanelNotification.Panel.Site.Name
                     : null,
-                SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialTypes.Pin
+                SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PinOnly
                     ? a.CardNotification.Card.SiteCode.ToString()
                     : null, Title = null,
                 UserId = a.UserNotification != null ? a.UserNotification.UserId : 0,
