@@ -16,4 +16,5 @@ public class MusterReportEntry
     public string? ReaderName { get; set; }
     public int UserId { get; set; }
     public string? CustomFieldValue { get; set; }
+    public IEnumerable<CustomFieldView> CustomFields { get; set; }
 }

@@ -16,4 +16,5 @@ public class UserTimeTrackingSqlEntry
     public bool IsMaster { get; set; }
     public bool IsSupervisor { get; set; }
     public bool IsSecurity { get; set; }
+    public IEnumerable<CustomFieldView> CustomFields { get; set; }
 }
