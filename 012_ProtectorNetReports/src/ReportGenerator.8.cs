@@ -53,9 +53,8 @@ namespace ProtectorNet.Reports
             var inReaders = await db.Panels.FilterActorByPermission
                     (
                         session,
-                        RequiredPermissions.ListOptions
-                        | RequiredPermissions.ReadDetail
-                        | Permissions.ExtendedReaderConfiguration
+                        Permissions.View_Panels,
+                        Permissions.Reporting_UserTimeTracking
                     )
                 .SelectMany(a => a.Readers)
                 .FilterSoftDeleted()
@@ -72,9 +71,8 @@ namespace ProtectorNet.Reports
             var outReaders = await db.Panels.FilterActorByPermission
                     (
                         session,
-                        RequiredPermissions.ListOptions
-                        | RequiredPermissions.ReadDetail
-                        | Permissions.ExtendedReaderConfiguration
+                        Permissions.View_Panels,
+                        Permissions.Reporting_UserTimeTracking
                     )
                 .SelectMany(a => a.Readers)
                 .FilterSoftDeleted()
@@ -94,9 +92,8 @@ namespace ProtectorNet.Reports
                 session,
                 e => e.PartitionId,
                 e => e.UserId,
-                RequiredPermissions.ReadDetail
-                    | RequiredPermissions.List,
-                RequiredPermissions.Fields_All
+                Permissions.View_Users,
+                Permissions.Reporting_UserTimeTracking
                 ).Select(e => e.User).Distinct().Select(e => e.Id).ToListAsync();//auth users in authorised partition
 
             var entries = await _reportQueries.BuildUserTrackingQuery(session, db, request, inReaderIds, outReaderIds, authorisedPartitionUsers);
@@ -106,7 +103,7 @@ namespace ProtectorNet.Reports
             // Column names and selectors pair up by position, so both arrays must change together.
             // A null site code or card number becomes an empty cell.
             return _reportQueries.GenerateCSVContent(entries,
-                columnNames: new string[]
+                columns: new string[]
                 {
                     Reporting.Column_SiteCode,
                     Reporting.Column_CardNumber,
@@ -116,7 +113,7 @@ namespace ProtectorNet.Reports
                     Reporting.Column_ExitTime,
                     Reporting.Column_Total
                 },
-                selectors: new System.Linq.Expressions.Expression<Func<UserTimeTrackingSqlEntry, string>>[]
+                rowData: new System.Linq.Expressions.Expression<Func<UserTimeTrackingSqlEntry, string>>[]
                 {
                     a => a.SiteCode == null? "" : a.SiteCode.ToString(),
                     a => a.CardNumber == null? "" : a.CardNumber.ToString(),
