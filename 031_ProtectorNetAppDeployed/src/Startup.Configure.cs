@@ -5,6 +5,7 @@
  */
 using System.Collections.Generic;
 using System.ComponentModel;
+using Fido2NetLib;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Authorization;
@@ -164,6 +165,12 @@ namespace ProtectorNet.App.Deployed
             services.AddSignalRSession();
             // The health tracker, its settings and the software version tracker, for /api/Health and /api/HealthSettings.
             services.AddHealthTracker();
+            // Sign-in: security keys (Fido2, with no metadata service to ask) and the session. AddHCAuth,
+            // the partition requirement's handler and AddAdminLogFactories join with the vendor's
+            // feature set (IVendorFeatures, which the permission manager takes).
+            services.AddSingleton<IMetadataService, NoMetadataService>();
+            services.AddDistributedMemoryCache();
+            services.AddSession();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -182,6 +189,7 @@ namespace ProtectorNet.App.Deployed
 
             app.UseRouting();
             app.UseMiddleware<MultiTenantRequestHandler>();
+            app.UseSession();
             app.UseAuthentication();
             app.UseAuthorization();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
