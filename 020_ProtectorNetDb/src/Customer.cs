@@ -274,6 +274,14 @@ namespace ProtectorNet.Db
         public bool StorePurgedNotifications { get; set; }
 
         /// <summary>
+        /// The bytes the stored notification snapshots may take; 0 sets no limit.
+        /// </summary>
+        [DataMember]
+        [ModelBinder.SupportsModelBinding]
+        [IgnorePanelChange]
+        public long SnapshotSpaceLimit { get; set; }
+
+        /// <summary>
         /// Nullable, so an unset value skips the range check; a set value must lie between 1 and
         /// 65535.
         /// </summary>

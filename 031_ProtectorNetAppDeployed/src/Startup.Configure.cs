@@ -153,6 +153,13 @@ namespace ProtectorNet.App.Deployed
 
             // The rule loader of Startup's LoadRules (its rule managers come with AddNotificationProcessor).
             services.AddSingleton<RuleLoader>();
+
+            // Uploaded files and snapshots: in the Azure Blob container when Cloud:AzureStorageConnectionString
+            // is set, else on the local disk under the path locator's upload and snapshot folders.
+            if (string.IsNullOrEmpty(cloudOptions.AzureStorageConnectionString))
+                services.AddLocalStorage().AddLocalSnapshotStorage();
+            else
+                services.AddCloudStorage().AddCloudSnapshotStorage();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

@@ -6,6 +6,7 @@ using System;
 using System.Threading.Tasks;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Config.Abstract;
+using ProtectorNet.Storage.Models;
 
 namespace ProtectorNet.Storage
 {
@@ -18,6 +19,10 @@ namespace ProtectorNet.Storage
         Task<string?> SaveFileAsync(byte[] imageBytes, IAdminSession session, string id, UploadType uploadType, string filePath);
         Task<string?> SaveFileAsync(byte[] imageBytes, Guid tenantId, string id, UploadType uploadType, string filePath);
         Task<string?> SaveFileAsync(byte[] file, IAdminSession session, string id, UploadType uploadType);
+        /// <summary>
+        /// The stored file at a path that GetFilePathAsync(Guid, ...) gave, or null when there is none.
+        /// </summary>
+        Task<BlobDto?> GetFileAsync(string filePath);
         Task<long?> GetProfilePictureTicksAsync(Guid tenantId, string userId, string fileName);
     }
 }

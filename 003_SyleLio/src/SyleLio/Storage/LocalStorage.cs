@@ -54,13 +54,15 @@ public class LocalStorage : IFileStorage
     }
 
     /// <summary>
-    /// Takes a full disk path, such as one returned by the Guid GetFilePathAsync overload. It reads
-    /// the whole file into memory and stamps it with its last write time in UTC ticks, or returns
-    /// null when the file is missing.
+    /// Takes a full disk path, such as one returned by the Guid GetFilePathAsync overload, or a path
+    /// relative to the upload folder, such as the one /content/cloud/ is asked for. It reads the
+    /// whole file into memory and stamps it with its last write time in UTC ticks, or returns null
+    /// when the file is missing or lies outside the upload folder.
     /// </summary>
     public async Task<BlobDto?> GetFileAsync(string filePath)
     {
-        if (File.Exists(filePath) == false) return null;
+        filePath = GetPathInside(_pathLocator.UploadPath, filePath);
+        if (filePath is null || File.Exists(filePath) == false) return null;
 
         var bytes = await File.ReadAllBytesAsync(filePath);
         var memoryStream = new MemoryStream(bytes);

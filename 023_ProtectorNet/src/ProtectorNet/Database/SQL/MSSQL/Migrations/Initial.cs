@@ -154,6 +154,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     NotificationLimit = table.Column<long>(type: "bigint", nullable: false),
                     NotificationPurgeBatch = table.Column<long>(type: "bigint", nullable: false),
                     StorePurgedNotifications = table.Column<bool>(type: "bit", nullable: false),
+                    SnapshotSpaceLimit = table.Column<long>(type: "bigint", nullable: false),
                     DefaultSiteCode = table.Column<int>(type: "int", nullable: true),
                     DefaultCardFormat = table.Column<int>(type: "int", nullable: false),
                     DefaultQRSiteCode = table.Column<int>(type: "int", nullable: true),

@@ -2553,6 +2553,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<bool>("ShowDatabaseSizeBanner")
                         .HasColumnType("bit");
 
+                    b.Property<long>("SnapshotSpaceLimit")
+                        .HasColumnType("bigint");
+
                     b.Property<string>("StidAccessToken")
                         .HasColumnType("nvarchar(max)");
 

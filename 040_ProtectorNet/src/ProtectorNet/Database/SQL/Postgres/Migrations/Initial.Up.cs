@@ -152,6 +152,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     NotificationLimit = table.Column<long>(type: "bigint", nullable: false),
                     NotificationPurgeBatch = table.Column<long>(type: "bigint", nullable: false),
                     StorePurgedNotifications = table.Column<bool>(type: "boolean", nullable: false),
+                    SnapshotSpaceLimit = table.Column<long>(type: "bigint", nullable: false),
                     DefaultSiteCode = table.Column<int>(type: "integer", nullable: true),
                     DefaultCardFormat = table.Column<int>(type: "integer", nullable: false),
                     DefaultQRSiteCode = table.Column<int>(type: "integer", nullable: true),

@@ -2553,6 +2553,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Property<bool>("ShowDatabaseSizeBanner")
                         .HasColumnType("boolean");
 
+                    b.Property<long>("SnapshotSpaceLimit")
+                        .HasColumnType("bigint");
+
                     b.Property<string>("StidAccessToken")
                         .HasColumnType("text");
 

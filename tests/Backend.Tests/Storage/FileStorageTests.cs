@@ -1,0 +1,81 @@
+using System.Net;
+using System.Reflection;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.AdminActivity;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Storage;
+using Backend.Tests.WebServer;
+
+namespace Backend.Tests.Storage
+{
+    /// <summary>
+    /// The file storage as the web server registers it (the local disk, with no cloud connection
+    /// string set) keeps an upload where the path locator says, /content/cloud serves it, and a
+    /// delete removes it.
+    /// </summary>
+    public class FileStorageTests
+    {
+        /// <summary>
+        /// Answers every call with a completed task (or the default), for the services that every
+        /// service controller takes and that the web server does not register yet.
+        /// </summary>
+        public class Nothing : DispatchProxy
+        {
+            public static T Of<T>() where T : class => Create<T, Nothing>();
+
+            protected override object? Invoke(MethodInfo? method, object?[]? args) =>
+                method!.ReturnType == typeof(Task) ? Task.CompletedTask
+                : method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null;
+        }
+
+        [Fact]
+        public async Task AnUploadIsServedThroughContentCloudUntilItIsDeleted()
+        {
+            using var started = new TestWebServer();
+            using var server = started.WithWebHostBuilder(builder => builder.ConfigureTestServices(services =>
+            {
+                services.TryAddSingleton(Nothing.Of<ILinkingManager>());
+                services.TryAddSingleton(Nothing.Of<IAdminActivityFactory>());
+                services.TryAddSingleton(Nothing.Of<IPrivilegeCache>());
+            }));
+            using var client = server.CreateClient();
+            var storage = server.Services.GetRequiredService<IFileStorage>();
+            var pathLocator = server.Services.GetRequiredService<IPathLocator>();
+            var name = Guid.NewGuid().ToString("N") + ".png";
+            var image = new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
+
+            await storage.SaveFileAsync(image, Guid.Empty, "1", UploadType.Map, name);
+            var onDisk = Path.Combine(pathLocator.GetUploadPath(Guid.Empty, UploadType.Map), name);
+            Assert.Equal(image, await File.ReadAllBytesAsync(onDisk));
+
+            var response = await client.GetAsync("/content/cloud/Maps/" + name);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal("image/png", response.Content.Headers.ContentType?.MediaType);
+            Assert.Equal(image, await response.Content.ReadAsByteArrayAsync());
+
+            await storage.DeleteFileAsync(name, Guid.Empty, UploadType.Map, name);
+            Assert.False(File.Exists(onDisk));
+            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/content/cloud/Maps/" + name)).StatusCode);
+        }
+
+        [Fact]
+        public async Task NoFileOutsideTheUploadFolderIsHandedOut()
+        {
+            using var server = new TestWebServer();
+            var storage = server.Services.GetRequiredService<IFileStorage>();
+            var outside = Path.GetTempFileName();
+            try
+            {
+                Assert.Null(await storage.GetFileAsync(outside));
+            }
+            finally
+            {
+                File.Delete(outside);
+            }
+        }
+    }
+}
