@@ -4,12 +4,9 @@
  */
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using ProtectorNet.WebAPI.Common.Validation;
-using ProtectorNet.Controllers.Properties.Gen1.Resources;
 using ProtectorNet.NCE;
 using ProtectorNet.Lang;
 using ProtectorNet.CommonActors;
-using ProtectorNet.WebAPI.Documentation;
 
 namespace ProtectorNet.WebServices.MapsService
 {

@@ -134,7 +134,7 @@ namespace ProtectorNet.WebServices.MapsService
       return new OkObjectResult(new GenericFindResponse<ObjectResult>(query.FirstOrDefault()));
     }
 
-    [RequiresAccessToAnyPartition(Permissions.Map_Write)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Maps)]
     [HttpPut("/api/Maps/{mapId}/Objects/{id}")]
     public async Task<ActionResult<GenericUpdateResponse>> UpdateMapObject([FromRoute] int mapId, [FromRoute] int id, [FromBody] GenericUpdateRequest request)
     {
@@ -143,7 +143,7 @@ namespace ProtectorNet.WebServices.MapsService
       // The Include chain loads map.Objects, so the object below is found in memory and is
       // tracked. That tracking lets the binder's edits reach SaveChangesAsync.
       var map = await db.Partitions.Include(e => e.Maps).ThenInclude(e => e.Objects).SelectMany(e => e.Maps).FilterSoftDeleted()
-        .FilterActorByPermission(session, Permissions.Map_Write)
+        .FilterActorByPermission(session, Permissions.Edit_Maps)
         .FirstOrDefaultAsync(e => e.Id == mapId);
 
       // The body of the NotFound result is the id that did not match.
@@ -162,7 +162,7 @@ namespace ProtectorNet.WebServices.MapsService
       return new OkObjectResult(new GenericUpdateResponse { Id = mapObject.Id, Changes = changeCount });
     }
 
-    [RequiresAccessToAnyPartition(Permissions.Map_Write)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Maps)]
     [ServiceReturnTypeAttribute(typeof(GenericDeleteResponse))]
     [HttpDelete("/api/Maps/{mapId}/Objects")]
     [HttpDelete("/api/Maps/{mapId}/Objects/{id}")]
@@ -171,7 +171,7 @@ namespace ProtectorNet.WebServices.MapsService
       using var db = await GetDb();
       var session = await GetAdminSession();
       var map = await db.Partitions.Include(e => e.Maps).ThenInclude(e => e.Objects).SelectMany(e => e.Maps).FilterSoftDeleted()
-        .FilterActorByPermission(session, Permissions.Map_Write)
+        .FilterActorByPermission(session, Permissions.Edit_Maps)
         .FirstOrDefaultAsync(e => e.Id == mapId);
 
       if (map == null) return new NotFoundObjectResult(mapId);

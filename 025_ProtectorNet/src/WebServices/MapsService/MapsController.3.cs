@@ -10,11 +10,8 @@ using System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
-using ProtectorNet.AdminActivity.Abstract;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.Controllers.Gen1.Abstract.AbstractRequest;
-using ProtectorNet.Controllers.Gen1.Abstract.AbstractResponse;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Intercoms;
 using ProtectorNet.Lang;
@@ -32,7 +29,7 @@ namespace ProtectorNet.WebServices.MapsService
 		/// lookup below narrows further by partition.
 		/// </summary>
 		[HttpPost("/api/Maps/{mapId}/Objects")]
-		[RequiresAccessToAnyPartition(Db.Permissions.Maps)]
+		[RequiresAccessToAnyPartition(Db.Permissions.Edit_Maps)]
 		public async Task<ActionResult<GenericAddResponse>> Post([FromRoute] int mapId, [FromBody] AddMapObject request)
 		{
 			// The context is disposed when the method returns, so every query and the save must
@@ -44,7 +41,7 @@ namespace ProtectorNet.WebServices.MapsService
 			// FilterSoftDeleted, so a map the admin cannot see gives the same MapNotFound as an Id
 			// that does not exist.
 			var map = await db.Partitions
-				.FilterPartitionByPermission(adminSession, Db.Permissions.Maps)
+				.FilterPartitionByPermission(adminSession, Db.Permissions.Edit_Maps)
 				.FilterSoftDeleted()
 				.SelectMany(e => e.Maps)
 				.FirstOrDefaultAsync(e => e.Id == mapId);
@@ -80,7 +77,7 @@ namespace ProtectorNet.WebServices.MapsService
 					// Special case for Monitored Doors
 					if ((md = await db.Sites.FilterSoftDeleted()
 						.SelectMany(e => e.Panels).Where(t => t is IOPanel).FilterSoftDeleted() // IO Panel
-						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Maps)
+						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Edit_Maps)
 						.Where(t => t is MonitoredDoor).FilterSoftDeleted()
 							.FirstOrDefaultAsync(e => e.Id == request.MonitoredDoorId.Value)!) == null) return await ReturnValidationError(request,
 								new ValidationResult(Validation.DoorNotFound, new[] { nameof(request.DoorId) }));
@@ -99,7 +96,7 @@ namespace ProtectorNet.WebServices.MapsService
 					DoorBase sl;
 					if ((sl = await db.Sites.FilterSoftDeleted()
 						.SelectMany(e => e.Panels).Where(t => t is SchlageGateway).FilterSoftDeleted() // Schlage Gateway
-						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Maps)
+						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Edit_Maps)
 						.Where(t => t is SchlageLock).FilterSoftDeleted()
 							.FirstOrDefaultAsync(e => e.Id == request.SchlageLocksetId.Value)!) == null) return await ReturnValidationError(request,
 								new ValidationResult(Validation.DoorNotFound, new[] { nameof(request.DoorId) }));
@@ -117,7 +114,7 @@ namespace ProtectorNet.WebServices.MapsService
 					// Special case for EvoSaffireLockset
 					if ((esl = await db.Sites.FilterSoftDeleted()
 						.SelectMany(e => e.Panels).FilterSoftDeleted()
-						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Maps)
+						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Edit_Maps)
 						.Where(t => t is EvoSaffireLockset).FilterSoftDeleted()
 							.FirstOrDefaultAsync(e => e.Id == request.EvoSaffireLocksetId.Value)!) == null) return await ReturnValidationError(request,
 								new ValidationResult(Validation.DoorNotFound, new[] { nameof(request.DoorId) }));
@@ -134,7 +131,7 @@ namespace ProtectorNet.WebServices.MapsService
 					DoorBase li;
 					if ((li = await db.Sites.FilterSoftDeleted()
 						.SelectMany(e => e.Panels).FilterSoftDeleted()
-						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Maps)
+						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Edit_Maps)
 						.Where(t => t is LocksetIntegrationDoor).FilterSoftDeleted()
 							.FirstOrDefaultAsync(e => e.Id == request.LocksetIntegrationDoorId.Value)!) == null) return await ReturnValidationError(request,
 								new ValidationResult(Validation.DoorNotFound, new[] { nameof(request.DoorId) }));
@@ -153,7 +150,7 @@ namespace ProtectorNet.WebServices.MapsService
 					// Special case for UnmanagedDoor
 					if ((ud = await db.Sites.FilterSoftDeleted()
 						.SelectMany(e => e.Panels).Where(t => t is IOPanel).FilterSoftDeleted() // IO Panel
-						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Maps)
+						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Edit_Maps)
 						.Where(t => t is UnmanagedDoor).FilterSoftDeleted()
 							.FirstOrDefaultAsync(e => e.Id == request.UnmanagedDoorId.Value)!) == null) return await ReturnValidationError(request,
 								new ValidationResult(Validation.DoorNotFound, new[] { nameof(request.DoorId) }));
@@ -170,7 +167,7 @@ namespace ProtectorNet.WebServices.MapsService
 					DoorBase d;
 					if ((d = await db.Sites.FilterSoftDeleted()
 						.SelectMany(e => e.Panels).Where(t => t is DoorPanel).FilterSoftDeleted() // Door Panel
-						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Maps)
+						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Edit_Maps)
 						.Where(t => t is Door).FilterSoftDeleted()
 							.FirstOrDefaultAsync(e => e.Id == request.DoorId.Value)!) == null) return await ReturnValidationError(request,
 								new ValidationResult(Validation.DoorNotFound, new[] { nameof(request.DoorId) }));
@@ -190,7 +187,7 @@ namespace ProtectorNet.WebServices.MapsService
 					if ((f = await db.Sites
 						.SelectMany(e => e.Panels).Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a).FilterSoftDeleted()
 						.SelectMany(e => e.Elevators).FilterSoftDeleted()
-						.FilterDevicesByPermission(adminSession, Db.Permissions.Elevators, permissions: Db.Permissions.Maps)
+						.FilterDevicesByPermission(adminSession, Db.Permissions.Elevators, permissions: Db.Permissions.Edit_Maps)
 						.SelectMany(e => e.Floors).FirstOrDefaultAsync(f => f.Id == request.FloorId)!) == null) return await ReturnValidationError(request,
 							new ValidationResult(Validation.ElevatorNotFound, new[] { nameof(request.ElevatorId) }));
 					obj.FloorId = f.Id;
@@ -205,7 +202,7 @@ namespace ProtectorNet.WebServices.MapsService
 					// Cameras are found through the camera integrators of each partition, and the
 					// permission check is VideoConfiguration on the integrator, not on the camera
 					// itself.
-					if ((c = await db.Partitions.SelectMany(e => e.CameraIntegrators).FilterActorByPermission(adminSession, Db.Permissions.VideoConfiguration, permissions: Db.Permissions.Maps)
+					if ((c = await db.Partitions.SelectMany(e => e.CameraIntegrators).FilterActorByPermission(adminSession, Db.Permissions.VideoConfiguration, permissions: Db.Permissions.Edit_Maps)
 						.SelectMany(e => e.Cameras)
 							.FirstOrDefaultAsync(e => e.Id == request.CameraId.Value)!) == null) return await ReturnValidationError(request,
 								new ValidationResult(Validation.CameraNotFound, new[] { nameof(request.CameraId) }));
@@ -223,7 +220,7 @@ namespace ProtectorNet.WebServices.MapsService
 
 					// Special case for InputConfiguration
 					if ((pi = await db.Sites.SelectMany(e => e.Panels).FilterSoftDeleted()
-							.FilterActorByPermission(adminSession, Db.Permissions.Panels, permissions: Db.Permissions.Maps)
+							.FilterActorByPermission(adminSession, Db.Permissions.Panels, permissions: Db.Permissions.Edit_Maps)
 							.SelectMany(e => e.InputConfigurationItems)
 							.FirstOrDefaultAsync(e => e.Id == request.InputId.Value)!) == null) return await ReturnValidationError(request,
 							new ValidationResult(Validation.InputNotFound, new[] { nameof(request.InputId) }));
@@ -241,7 +238,7 @@ namespace ProtectorNet.WebServices.MapsService
 					// Special case for RelayConfiguration
 
 					if ((prc = await db.Sites.SelectMany(e => e.Panels).FilterSoftDeleted()
-							.FilterActorByPermission(adminSession, Db.Permissions.Panels, permissions: Db.Permissions.Maps)
+							.FilterActorByPermission(adminSession, Db.Permissions.Panels, permissions: Db.Permissions.Edit_Maps)
 							.SelectMany(e => e.RelayConfigurationItems)
 							.FirstOrDefaultAsync(e => e.Id == request.OutputId.Value)!) == null) return await ReturnValidationError(request,
 							new ValidationResult(Validation.OutputNotFound, new[] { nameof(request.OutputId) }));
@@ -256,7 +253,7 @@ namespace ProtectorNet.WebServices.MapsService
 					// The Access permission is checked on the site, and the area must belong to
 					// one of the sites that pass.
 					Area? a = await db.Sites.FilterActorByPermission(adminSession,
-							Db.Permissions.Access, permissions: Db.Permissions.Maps)
+							Db.Permissions.Access, permissions: Db.Permissions.Edit_Maps)
 						.SelectMany(site => site.Areas).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == request.AreaId.Value);
 					if (a == null) return await ReturnValidationError(request,
 						new ValidationResult(Validation.AreaNotFound, new[] { nameof(request.AreaId) }));
@@ -287,7 +284,7 @@ namespace ProtectorNet.WebServices.MapsService
 						.Intercoms
 						.Include(e => e.Site)
 						.FilterSoftDeleted()
-						.FilterActorByPermission(adminSession, e => e.Site.PartitionId, e => e.Id, Db.Permissions.Intercoms, Db.Permissions.Maps)
+						.FilterActorByPermission(adminSession, e => e.Site.PartitionId, e => e.Id, Db.Permissions.Intercoms, Db.Permissions.Edit_Maps)
 						.FirstOrDefaultAsync(e => e.Id == request.IntercomId.Value);
 					if (intercom == null) return await ReturnValidationError(request,
 						new ValidationResult(Validation.NotFound, new[] { nameof(request.IntercomId) }));

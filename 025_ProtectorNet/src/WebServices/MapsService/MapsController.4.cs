@@ -29,8 +29,6 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.Db.SQL.Abstract;
-using ProtectorNet.Db.SQL.Abstract.Messages;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
@@ -39,14 +37,11 @@ using Microsoft.Extensions.Options;
 using SkiaSharp;
 using ProtectorNet.Storage;
 using ProtectorNet.ModelBinder;
-using ProtectorNet.Controllers.Properties.Gen1.Resources;
 using ProtectorNet.Lang;
 using ProtectorNet.RealTime;
 using ProtectorNet.RealTime.Abstract;
-using ProtectorNet.WebAPI.Documentation;
 using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
-using ProtectorNet.PanelChangeTracker.Abstract;
 using Newtonsoft.Json;
 
 namespace ProtectorNet.WebServices.MapsService
@@ -63,7 +58,7 @@ namespace ProtectorNet.WebServices.MapsService
         /// <response code="400">invalid query parameter</response>
         /// <response code="401">request unauthorized</response>
         /// <response code="403">user doesn't have permission</response>
-        [RequiresAccessToAnyPartition(Permissions.Admin | Permissions.Write | Permissions.Read | Permissions.SystemSetup)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Maps)]
         [HttpPost("/api/Maps")]
         public async Task<ActionResult<GenericAddResponse>> Post([FromBody] AddMap request)
         {

@@ -10,7 +10,6 @@ using ProtectorNet.ModelBinder;
 using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
 using System.Linq.Expressions;
-using ProtectorNet.WebAPI.Documentation;
 
 namespace ProtectorNet.WebServices.MapsService
 {
