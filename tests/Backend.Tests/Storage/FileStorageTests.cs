@@ -1,11 +1,5 @@
 using System.Net;
-using System.Reflection;
-using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
-using ProtectorNet.ACE.Server;
-using ProtectorNet.AdminActivity;
-using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Storage;
 using Backend.Tests.WebServer;
@@ -19,29 +13,11 @@ namespace Backend.Tests.Storage
     /// </summary>
     public class FileStorageTests
     {
-        /// <summary>
-        /// Answers every call with a completed task (or the default), for the services that every
-        /// service controller takes and that the web server does not register yet.
-        /// </summary>
-        public class Nothing : DispatchProxy
-        {
-            public static T Of<T>() where T : class => Create<T, Nothing>();
-
-            protected override object? Invoke(MethodInfo? method, object?[]? args) =>
-                method!.ReturnType == typeof(Task) ? Task.CompletedTask
-                : method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null;
-        }
-
         [Fact]
         public async Task AnUploadIsServedThroughContentCloudUntilItIsDeleted()
         {
             using var started = new TestWebServer();
-            using var server = started.WithWebHostBuilder(builder => builder.ConfigureTestServices(services =>
-            {
-                services.TryAddSingleton(Nothing.Of<ILinkingManager>());
-                services.TryAddSingleton(Nothing.Of<IAdminActivityFactory>());
-                services.TryAddSingleton(Nothing.Of<IPrivilegeCache>());
-            }));
+            using var server = started.WithControllerServices();
             using var client = server.CreateClient();
             var storage = server.Services.GetRequiredService<IFileStorage>();
             var pathLocator = server.Services.GetRequiredService<IPathLocator>();

@@ -1,0 +1,32 @@
+using System.Net;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using ProtectorNet.Lang;
+using Backend.Tests.WebServer;
+
+namespace Backend.Tests.Lang
+{
+    /// <summary>
+    /// The web server's language endpoints: the language list with the active one (the configured
+    /// default for a caller without a session) and a translation file of a language.
+    /// </summary>
+    public class LanguageControllerTests
+    {
+        [Fact]
+        public async Task TheListFlagsTheDefaultLanguageAndAFileComesAsItsResource()
+        {
+            using var started = new TestWebServer();
+            using var server = started.WithControllerServices();
+            using var client = server.CreateClient();
+
+            var languages = JArray.Parse(await client.GetStringAsync("/api/Languages"));
+            Assert.Equal("en-US", Assert.Single(languages, e => (bool)e["active"]!)["id"]!.ToString());
+            Assert.Equal("en-US", JObject.Parse(await client.GetStringAsync("/api/Language"))["language"]!.ToString());
+
+            var file = await client.GetAsync("/api/Language/admin/en-US");
+            Assert.Equal(HttpStatusCode.OK, file.StatusCode);
+            Assert.Equal("application/json", file.Content.Headers.ContentType?.MediaType);
+            Assert.Equal(Encoding.UTF8.GetString(Locales.admin_en_US), await file.Content.ReadAsStringAsync());
+        }
+    }
+}
