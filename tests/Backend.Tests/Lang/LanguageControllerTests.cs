@@ -23,10 +23,10 @@ namespace Backend.Tests.Lang
             Assert.Equal("en-US", Assert.Single(languages, e => (bool)e["active"]!)["id"]!.ToString());
             Assert.Equal("en-US", JObject.Parse(await client.GetStringAsync("/api/Language"))["language"]!.ToString());
 
-            var file = await client.GetAsync("/api/Language/admin/en-US");
+            var file = await client.GetAsync("/api/Language/enums/en-US");
             Assert.Equal(HttpStatusCode.OK, file.StatusCode);
             Assert.Equal("application/json", file.Content.Headers.ContentType?.MediaType);
-            Assert.Equal(Encoding.UTF8.GetString(Locales.admin_en_US), await file.Content.ReadAsStringAsync());
+            Assert.Equal(Encoding.UTF8.GetString(Locales.enums_en_US), await file.Content.ReadAsStringAsync());
         }
     }
 }
