@@ -21,10 +21,12 @@ using ProtectorNet.Cameras.Valerus;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Config.Common;
+using ProtectorNet.Health;
 using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
 using ProtectorNet.Notifications;
+using ProtectorNet.RealTime;
 using ProtectorNet.StatusManager;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Middleware;
@@ -154,6 +156,15 @@ namespace ProtectorNet.App.Deployed
             // The rule loader of Startup's LoadRules (its rule managers come with AddNotificationProcessor).
             services.AddSingleton<RuleLoader>();
 
+            // Automation: the task manager that runs timer triggers (026); AddAce joins once LinkingDataManager builds.
+            services.AddLocalTaskManager();
+
+            // The realtime hub: its sessions, status subscriptions and the emitter of status changes.
+            services.AddHttpContextAccessor();
+            services.AddSignalRSession();
+            // The health tracker, its settings and the software version tracker, for /api/Health and /api/HealthSettings.
+            services.AddHealthTracker();
+
             // Uploaded files and snapshots: in the Azure Blob container when Cloud:AzureStorageConnectionString
             // is set, else on the local disk under the path locator's upload and snapshot folders.
             if (string.IsNullOrEmpty(cloudOptions.AzureStorageConnectionString))
@@ -183,6 +194,14 @@ namespace ProtectorNet.App.Deployed
             app.UseEndpoints(endpoints => endpoints.MapControllers());
 
             app.UseAnnouncer();
+
+            // Automation: the task manager starts.
+            app.UseLocalTaskManager();
+
+            // Browsers join the realtime hub here.
+            app.UseEndpoints(endpoints => endpoints.MapHub<NotificationHub>("/rt/notificationHub"));
+            // Each tenant's health settings are loaded and the health issues start.
+            app.UseHealthTracker();
         }
     }
 }

@@ -19,7 +19,6 @@ using ProtectorNet.ModelBinder;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebServices.RenraRensBase;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Linq.Expressions;

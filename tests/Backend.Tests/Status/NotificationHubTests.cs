@@ -1,0 +1,49 @@
+using Microsoft.AspNetCore.Http.Connections;
+using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.Alarm.Abstract.Status;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.StatusManager.Abstract.Enums;
+
+namespace Backend.Tests.Status
+{
+    /// <summary>
+    /// A browser joins the web server's realtime hub with its sign-in cookie, subscribes to a
+    /// status id and is sent the change the status tracker records.
+    /// </summary>
+    [Collection("Status metadata")]
+    public class NotificationHubTests
+    {
+        [Fact]
+        public async Task SubscribedBrowserGetsAStatusChange()
+        {
+            await using var web = new SignedInWebServer();
+            var factory = web.Factory;
+            var tracker = factory.Services.GetRequiredService<IStatusTracker>();
+            var features = factory.Services.GetRequiredService<IDeviceFeatureCache>();
+            var panel = (AlarmPanelStatusEntity)tracker.GetOrAdd(Guid.Empty, StatusEntityCategory.AlarmPanel, 5,
+                _ => new AlarmPanelStatusEntity(Guid.Empty, 5, 1, "alarm-5", "RENBELIX", new LocalTimeProvider(), features));
+
+            await using var hub = new HubConnectionBuilder()
+                .WithUrl(new Uri(factory.Server.BaseAddress, "rt/notificationHub"), options =>
+                {
+                    options.Transports = HttpTransportType.LongPolling;
+                    options.HttpMessageHandlerFactory = _ => factory.Server.CreateHandler();
+                    options.Headers["Cookie"] = web.Cookie;
+                })
+                .Build();
+            var received = new TaskCompletionSource<Dictionary<string, string>>(TaskCreationOptions.RunContinuationsAsynchronously);
+            hub.On<Dictionary<string, string>>("status", message => received.TrySetResult(message));
+            await hub.StartAsync();
+
+            var subscription = await hub.InvokeAsync<Guid>("SubscribeToStatusIds", new List<string> { panel.StatusId });
+            Assert.NotEqual(Guid.Empty, subscription);
+            panel.Connection = ConnectionStatus.Online;
+
+            var message = await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal(panel.StatusId, message["statusId"]);
+            Assert.Equal("Online", message["Connection"]);
+        }
+    }
+}
