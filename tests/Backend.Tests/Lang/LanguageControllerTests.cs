@@ -10,6 +10,8 @@ namespace Backend.Tests.Lang
     /// The web server's language endpoints: the language list with the active one (the configured
     /// default for a caller without a session) and a translation file of a language.
     /// </summary>
+    // The web server's start loads the status metadata cache, which loads once per process.
+    [Collection("Status metadata")]
     public class LanguageControllerTests
     {
         [Fact]

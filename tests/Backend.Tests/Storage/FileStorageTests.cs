@@ -11,6 +11,8 @@ namespace Backend.Tests.Storage
     /// string set) keeps an upload where the path locator says, /content/cloud serves it, and a
     /// delete removes it.
     /// </summary>
+    // The web server's start loads the status metadata cache, which loads once per process.
+    [Collection("Status metadata")]
     public class FileStorageTests
     {
         [Fact]

@@ -12,6 +12,8 @@ namespace Backend.Tests.Storage
     /// The snapshot space manager of the web server keeps the notification snapshots within the
     /// customer's snapshot space limit by purging the oldest, rows and files.
     /// </summary>
+    // The web server's start loads the status metadata cache, which loads once per process.
+    [Collection("Status metadata")]
     public class SnapshotQuotaTests
     {
         [Fact]
