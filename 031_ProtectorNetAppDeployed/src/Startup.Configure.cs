@@ -171,6 +171,13 @@ namespace ProtectorNet.App.Deployed
             services.AddSingleton<IMetadataService, NoMetadataService>();
             services.AddDistributedMemoryCache();
             services.AddSession();
+
+            // Uploaded files and snapshots: in the Azure Blob container when Cloud:AzureStorageConnectionString
+            // is set, else on the local disk under the path locator's upload and snapshot folders.
+            if (string.IsNullOrEmpty(cloudOptions.AzureStorageConnectionString))
+                services.AddLocalStorage().AddLocalSnapshotStorage();
+            else
+                services.AddCloudStorage().AddCloudSnapshotStorage();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
