@@ -153,6 +153,10 @@ namespace ProtectorNet.App.Deployed
 
             // The rule loader of Startup's LoadRules (its rule managers come with AddNotificationProcessor).
             services.AddSingleton<RuleLoader>();
+
+            // Notifications: the message text and the e-mail sink (started by UseNotificationSinks).
+            services.AddMessageGenerator();
+            ProtectorNet.Notifications.Sinks.Email.DIExtensions.AddEmailSink(services);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -176,6 +180,9 @@ namespace ProtectorNet.App.Deployed
             app.UseEndpoints(endpoints => endpoints.MapControllers());
 
             app.UseAnnouncer();
+
+            // Notifications: every registered sink starts and joins the sink manager.
+            app.UseNotificationSinks();
         }
     }
 }
