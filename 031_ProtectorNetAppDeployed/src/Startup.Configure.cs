@@ -178,6 +178,9 @@ namespace ProtectorNet.App.Deployed
                 services.AddLocalStorage().AddLocalSnapshotStorage();
             else
                 services.AddCloudStorage().AddCloudSnapshotStorage();
+            // Notifications: the message text and the e-mail sink (started by UseNotificationSinks).
+            services.AddMessageGenerator();
+            ProtectorNet.Notifications.Sinks.Email.DIExtensions.AddEmailSink(services);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -210,6 +213,8 @@ namespace ProtectorNet.App.Deployed
             app.UseEndpoints(endpoints => endpoints.MapHub<NotificationHub>("/rt/notificationHub"));
             // Each tenant's health settings are loaded and the health issues start.
             app.UseHealthTracker();
+            // Notifications: every registered sink starts and joins the sink manager.
+            app.UseNotificationSinks();
         }
     }
 }
