@@ -67,20 +67,20 @@ namespace ProtectorNet.Controllers
             // The first matching model check wins, so the order of the branches decides the modes
             // for a session that matches more than one.
             if (_session.Is().Aperio())
-                modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Door_Access_Online | SendMeAllChangesCommand.RealtimeChangeModes.Door_Status | SendMeAllChangesCommand.RealtimeChangeModes.Door_Status_TP;
+                modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Door_Mode;
             else if (_session.Is().ODM() || _session.Is().TDM())
-                modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Door_Access_Online | SendMeAllChangesCommand.RealtimeChangeModes.Door_Status | SendMeAllChangesCommand.RealtimeChangeModes.Door_Status_TP | SendMeAllChangesCommand.RealtimeChangeModes.Thunderbolt;
+                modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Door_Mode;
             //Handle Additional 64 Panel Variants
             else if (_session.Is().ELEV64())
                 modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Floor_Mode;
             else if (_session.Is().IO64())
-                modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Door_Access_Online | SendMeAllChangesCommand.RealtimeChangeModes.Output_Status_TP | SendMeAllChangesCommand.RealtimeChangeModes.Door_Status_TP;
+                modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Relay_All;
             else if (_session.Is().PRSDoor())
-                modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Door_Access_Online | SendMeAllChangesCommand.RealtimeChangeModes.Door_Status_TP | SendMeAllChangesCommand.RealtimeChangeModes.Output_Status_TP | SendMeAllChangesCommand.RealtimeChangeModes.Fire_Mode;
+                modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Relay_All;
             else if (_session.Is().PRSIO())
-                modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Door_Access_Online | SendMeAllChangesCommand.RealtimeChangeModes.Door_Status_TP | SendMeAllChangesCommand.RealtimeChangeModes.Output_Status_TP | SendMeAllChangesCommand.RealtimeChangeModes.Fire_Mode;
+                modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Relay_All;
             else if (_session.Is().PRS() && _session.Is().Elevator())
-                modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Door_Access_Online | SendMeAllChangesCommand.RealtimeChangeModes.Output_Status_TP | SendMeAllChangesCommand.RealtimeChangeModes.Fire_Mode | SendMeAllChangesCommand.RealtimeChangeModes.Floor_Mode;
+                modesToSend = SendMeAllChangesCommand.RealtimeChangeModes.Relay_All | SendMeAllChangesCommand.RealtimeChangeModes.Floor_Mode;
 
             // Sent with isPriority false, through the session's outgoing queue.
             await _session.Send(new SendMeAllChangesCommand(_session.PanelId, modesToSend, 255), isPriority: false);
