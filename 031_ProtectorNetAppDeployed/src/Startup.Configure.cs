@@ -26,6 +26,7 @@ using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
 using ProtectorNet.Notifications;
+using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.RealTime;
 using ProtectorNet.StatusManager;
 using ProtectorNet.WebAPI;
@@ -164,6 +165,8 @@ namespace ProtectorNet.App.Deployed
             services.AddSignalRSession();
             // The health tracker, its settings and the software version tracker, for /api/Health and /api/HealthSettings.
             services.AddHealthTracker();
+            // The panel change tracker that the tenant database reports configuration changes to (004).
+            services.AddSingleton<IPanelChangeTracker, PanelChangeTrackerV1>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

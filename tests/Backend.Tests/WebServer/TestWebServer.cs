@@ -3,11 +3,8 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
 using Npgsql;
-using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
-using ProtectorNet.PanelChangeTracker;
 
 namespace Backend.Tests.WebServer
 {
@@ -15,8 +12,7 @@ namespace Backend.Tests.WebServer
     /// The web server as its Program starts it, on a PostgreSQL database of its own on the server of
     /// BACKEND_TEST_DB (default the local server .ci/run starts). Its start creates and migrates that
     /// database; the server that made up the name drops it when disposed. The path locator finds no
-    /// installed settings file under the test host, so the provider the file would give is set here;
-    /// a panel change tracker that records nothing stands in while the web server registers none.
+    /// installed settings file under the test host, so the provider the file would give is set here.
     /// </summary>
     public sealed class TestWebServer : WebApplicationFactory<App.WebServer.Program>
     {
@@ -40,13 +36,6 @@ namespace Backend.Tests.WebServer
             Database = database;
         }
 
-        private sealed class NoPanelChanges : IPanelChangeTracker
-        {
-            public Task MarkAsChanged(Guid tenantId, ITrackablePartition partition) => Task.CompletedTask;
-            public Task<bool> ChangesPending(Guid tenantId, int partitionId) => Task.FromResult(false);
-            public Task ClearChanges(Guid tenantId, int customerId, int partitionId) => Task.CompletedTask;
-        }
-
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
             builder
@@ -57,7 +46,6 @@ namespace Backend.Tests.WebServer
                 .ConfigureTestServices(services =>
                 {
                     services.AddSingleton(new WebServerOptions { DatabaseProvider = DatabaseProviderType.Postgre });
-                    services.TryAddSingleton<IPanelChangeTracker, NoPanelChanges>();
                 });
         }
 
