@@ -27,6 +27,7 @@ using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
 using ProtectorNet.Notifications;
+using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.RealTime;
 using ProtectorNet.StatusManager;
 using ProtectorNet.WebAPI;
@@ -181,6 +182,8 @@ namespace ProtectorNet.App.Deployed
             // Notifications: the message text and the e-mail sink (started by UseNotificationSinks).
             services.AddMessageGenerator();
             ProtectorNet.Notifications.Sinks.Email.DIExtensions.AddEmailSink(services);
+            // The panel change tracker that the tenant database reports configuration changes to (004).
+            services.AddSingleton<IPanelChangeTracker, PanelChangeTrackerV1>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
