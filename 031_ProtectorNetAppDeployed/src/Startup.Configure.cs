@@ -182,6 +182,8 @@ namespace ProtectorNet.App.Deployed
             // Notifications: the message text and the e-mail sink (started by UseNotificationSinks).
             services.AddMessageGenerator();
             ProtectorNet.Notifications.Sinks.Email.DIExtensions.AddEmailSink(services);
+            // ... and the browsers signed in to the notification's partition, through the realtime hub.
+            ProtectorNet.Notifications.Sinks.SignalR.DIExtensions.AddSignalRSink(services);
             // The panel change tracker that the tenant database reports configuration changes to (004).
             services.AddSingleton<IPanelChangeTracker, PanelChangeTrackerV1>();
         }
