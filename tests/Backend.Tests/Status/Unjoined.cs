@@ -5,13 +5,14 @@ namespace Backend.Tests.Status
     /// <summary>
     /// Stands for a service the hub and the controllers take that the web server does not register
     /// yet (alarm panels, recordings, raw card reads, licences, vendor features, privileges, the
-    /// linking engine): each call does nothing.
+    /// linking engine): each call does nothing and answers a completed task or the default.
     /// </summary>
     public class Unjoined<T> : DispatchProxy where T : class
     {
         public static T Create() => DispatchProxy.Create<T, Unjoined<T>>();
 
         protected override object? Invoke(MethodInfo? method, object?[]? args) =>
-            method!.ReturnType == typeof(Task) ? Task.CompletedTask : null;
+            method!.ReturnType == typeof(Task) ? Task.CompletedTask
+            : method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null;
     }
 }

@@ -1,4 +1,3 @@
-using System.Reflection;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
@@ -6,6 +5,7 @@ using Microsoft.Extensions.DependencyInjection.Extensions;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth.Abstract;
+using Backend.Tests.Status;
 
 namespace Backend.Tests.WebServer
 {
@@ -16,21 +16,12 @@ namespace Backend.Tests.WebServer
     /// </summary>
     public static class ControllerServices
     {
-        public class Nothing : DispatchProxy
-        {
-            public static T Of<T>() where T : class => Create<T, Nothing>();
-
-            protected override object? Invoke(MethodInfo? method, object?[]? args) =>
-                method!.ReturnType == typeof(Task) ? Task.CompletedTask
-                : method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null;
-        }
-
         public static WebApplicationFactory<App.WebServer.Program> WithControllerServices(this TestWebServer server) =>
             server.WithWebHostBuilder(builder => builder.ConfigureTestServices(services =>
             {
-                services.TryAddSingleton(Nothing.Of<ILinkingManager>());
-                services.TryAddSingleton(Nothing.Of<IAdminActivityFactory>());
-                services.TryAddSingleton(Nothing.Of<IPrivilegeCache>());
+                services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
+                services.TryAddSingleton(Unjoined<IAdminActivityFactory>.Create());
+                services.TryAddSingleton(Unjoined<IPrivilegeCache>.Create());
             }));
     }
 }
