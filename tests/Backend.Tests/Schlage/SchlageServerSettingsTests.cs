@@ -4,7 +4,10 @@ namespace Backend.Tests.Schlage
 {
     /// <summary>
     /// The Schlage Server's options come from its own appsettings.json through the settings manager.
+    /// It changes the process's working directory, which the web test hosts read (their
+    /// MvcTestingAppManifest.json), so it runs alone.
     /// </summary>
+    [Collection("Working directory")]
     public class SchlageServerSettingsTests
     {
         [Fact]
@@ -28,4 +31,7 @@ namespace Backend.Tests.Schlage
             Assert.Equal("schlage.pfx", options.CertPath);
         }
     }
+
+    [CollectionDefinition("Working directory", DisableParallelization = true)]
+    public class WorkingDirectoryCollection { }
 }
