@@ -34,7 +34,12 @@ namespace Backend.Tests.Status
                 })
                 .Build();
             var received = new TaskCompletionSource<Dictionary<string, string>>(TaskCreationOptions.RunContinuationsAsynchronously);
-            hub.On<Dictionary<string, string>>("status", message => received.TrySetResult(message));
+            // The subscription may first be sent the entity's current state; the test waits for the change.
+            hub.On<Dictionary<string, string>>("status", message =>
+            {
+                if (message.GetValueOrDefault("Connection") != "Unknown")
+                    received.TrySetResult(message);
+            });
             await hub.StartAsync();
 
             var subscription = await hub.InvokeAsync<Guid>("SubscribeToStatusIds", new List<string> { panel.StatusId });
