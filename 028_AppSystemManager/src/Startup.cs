@@ -24,6 +24,7 @@ using ProtectorNet.MultiTenant.Deployed;
 using ProtectorNet.Native.Linux;
 using ProtectorNet.SSLHelper;
 using ProtectorNet.WebAPI.Common.Middleware;
+using VendorSpecific;
 
 namespace App.SystemManager
 {
@@ -48,6 +49,8 @@ namespace App.SystemManager
             services.AddMultiTenantDatabase();
 
             services.AddSingleton<IAuth, FileAuth>();
+            // The vendor build's feature set (its version type for sign-in and updates).
+            services.AddVendorSpecific();
             services.AddLinuxSettings();
             services.AddCertHelpers();
             // Backups of the tenants (070): the dump through the platform's pg_dump (108), the

@@ -15,6 +15,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FeatureManagement;
 using Microsoft.IdentityModel.Tokens;
+using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Hikvision;
@@ -34,6 +35,7 @@ using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices;
 using ProtectorNet.WebServices.ReportsService;
+using VendorSpecific;
 
 namespace ProtectorNet.App.Deployed
 {
@@ -142,9 +144,13 @@ namespace ProtectorNet.App.Deployed
             // and map features) become policies here; each requirement has its handler.
             services.AddSingleton<IAuthorizationPolicyProvider, CustomAuthorizationPolicyProvider>();
             services.AddSingleton<IAuthorizationHandler, RequiresSysAdminHandler>();
-            // [FeatureGate(VendorFeatureFlags.X)] reads the FeatureManagement section, where the
-            // vendor build writes its flags (VendorBase.GenerateFeatureConfig).
-            services.AddFeatureManagement();
+            // The vendor build's feature set (IVendorFeatures). [FeatureGate(VendorFeatureFlags.X)]
+            // reads the FeatureManagement section, where the vendor build writes its flags
+            // (VendorBase.GenerateFeatureConfig).
+            _vendorSpecific = services.AddVendorSpecific();
+            var vendorFeatureConfig = new ConfigurationBuilder();
+            _vendorSpecific.GenerateFeatureConfig(vendorFeatureConfig);
+            services.AddFeatureManagement(vendorFeatureConfig.Build());
             services.AddSingleton<IOpenAISignInKeyStore, OpenAISignInKeyStore>();
 
             services.Configure<IntercomOptions>(_config.GetSection(IntercomOptions.Section));
@@ -166,10 +172,13 @@ namespace ProtectorNet.App.Deployed
             services.AddSignalRSession();
             // The health tracker, its settings and the software version tracker, for /api/Health and /api/HealthSettings.
             services.AddHealthTracker();
-            // Sign-in: security keys (Fido2, with no metadata service to ask) and the session. AddHCAuth,
-            // the partition requirement's handler and AddAdminLogFactories join with the vendor's
-            // feature set (IVendorFeatures, which the permission manager takes).
+            // Sign-in: permissions, privileges, tenant auth settings and security keys (Fido2, with no
+            // metadata service to ask), the partition requirement's handler, the administrator activity
+            // log and the session.
             services.AddSingleton<IMetadataService, NoMetadataService>();
+            services.AddHCAuth();
+            services.AddSingleton<IAuthorizationHandler, RequiresAccessToAnyPartitionHandler>();
+            services.AddAdminLogFactories();
             services.AddDistributedMemoryCache();
             services.AddSession();
 
@@ -198,9 +207,11 @@ namespace ProtectorNet.App.Deployed
         {
             // Each enabled tenant's database is created or brought up to date and seeded before
             // anything below reads it. LoadDSRConnections (src/Startup.DSRConnections.cs) follows
-            // once 071 builds, then LoadRules once the permission migrator (AddHCAuth) is registered.
+            // once 071 builds. Then permissions and each tenant's auth settings are loaded, and the rules.
             UpdateDatabase(app).Wait();
             Seed(app).Wait();
+            app.UseHCAuth();
+            LoadRules(app).Wait();
 
             app.UseRouting();
             app.UseMiddleware<MultiTenantRequestHandler>();

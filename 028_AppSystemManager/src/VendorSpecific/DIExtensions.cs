@@ -38,18 +38,18 @@ namespace VendorSpecific
             IPanelModelManager manager = appBuilder.ApplicationServices.GetRequiredService<IPanelModelManager>();
             manager.RegisterModels(new IPanelModel[] {
                 // POE Panels
-                new PanelModel("POE-ODM-X", "VAX-1D", "Over The Door Module with POE Power", PanelClassification.Door, FirmwareDeviceType.ODMPanel, false, false, 1, 2, 4, 3, 0, 0),
-                new PanelModel("POE-ODM-M", "VAX-1D-REX", "Over The Door Module with POE Power and Integrated Motion", PanelClassification.Door, FirmwareDeviceType.ODMPanel, true, false, 1, 2, 4, 3, 0, 0),
-                new PanelModel("POE-TDM", "VAX-2D", "Two Door Module with POE Power", PanelClassification.Door, FirmwareDeviceType.TDMPanel, false, false, 2, 2, 4, 3, 0, 0),
-                new PanelModel("POE-Aperio-2D", "VAX-APERIO-2", "Aperio 2 Door Module", PanelClassification.Door, FirmwareDeviceType.AperioTDM, false, false, 2, 2, 4, 3, 0, 0),
-                new PanelModel("POE-Aperio-4D", "VAX-APERIO-4", "Aperio 4 Door Module", PanelClassification.Door, FirmwareDeviceType.AperioQDM, false, false, 4, 4, 4, 3, 0, 0),
-                new PanelModel("POE-Aperio-8D", "VAX-APERIO-8", "Aperio 8 Door Module", PanelClassification.Door, FirmwareDeviceType.AperioODM, false, false, 8, 8, 4, 3, 0, 0),
-                new PanelModel("POE-IO-64", "VAX-IO-STR", "I/O Panel", PanelClassification.AlarmInput, FirmwareDeviceType.IOPanel, false, false, 0, 2, 8, 8, 8, 0),
-                new PanelModel("PRS-Door-Master", "VAX-MDK-Master", "MDK Door Panel", PanelClassification.Door, FirmwareDeviceType.MDKPanel, false, false, 8, 16, 0, 0, 8, 0),
-                new PanelModel("PRS-IO-Master", "VAX-IO-STR-2", "MDK I/O Panel", PanelClassification.AlarmInput, FirmwareDeviceType.MDKPanel, false, false, 0, 0, 8, 8, 8, 0),
-                new PanelModel("PRS-Door-Master-OSDP", "VAX-MDK-Master-OSDP", "MDK OSDP Door Panel", PanelClassification.Door, FirmwareDeviceType.MDKOSDPPanel, false, false, 8, 16, 0, 0, 8, 0),
+                new PanelModel("POE-ODM-X", "VAX-1D", "Over The Door Module with POE Power", PanelClassification.Door, FirmwareDeviceType.ODM, false, false, 1, 2, 4, 3, 0, 0),
+                new PanelModel("POE-ODM-M", "VAX-1D-REX", "Over The Door Module with POE Power and Integrated Motion", PanelClassification.Door, FirmwareDeviceType.ODM, true, false, 1, 2, 4, 3, 0, 0),
+                new PanelModel("POE-TDM", "VAX-2D", "Two Door Module with POE Power", PanelClassification.Door, FirmwareDeviceType.TDM, false, false, 2, 2, 4, 3, 0, 0),
+                new PanelModel("POE-Aperio-2D", "VAX-APERIO-2", "Aperio 2 Door Module", PanelClassification.Door, FirmwareDeviceType.APERIO2, false, false, 2, 2, 4, 3, 0, 0),
+                new PanelModel("POE-Aperio-4D", "VAX-APERIO-4", "Aperio 4 Door Module", PanelClassification.Door, FirmwareDeviceType.APERIO4, false, false, 4, 4, 4, 3, 0, 0),
+                new PanelModel("POE-Aperio-8D", "VAX-APERIO-8", "Aperio 8 Door Module", PanelClassification.Door, FirmwareDeviceType.APERIO8, false, false, 8, 8, 4, 3, 0, 0),
+                new PanelModel("POE-IO-64", "VAX-IO-STR", "I/O Panel", PanelClassification.InputOutput, FirmwareDeviceType.IO64, false, false, 0, 2, 8, 8, 8, 0),
+                new PanelModel("PRS-Door-Master", "VAX-MDK-Master", "MDK Door Panel", PanelClassification.Door, FirmwareDeviceType.PRSMaster, false, false, 8, 16, 0, 0, 8, 0),
+                new PanelModel("PRS-IO-Master", "VAX-IO-STR-2", "MDK I/O Panel", PanelClassification.InputOutput, FirmwareDeviceType.PRSMaster, false, false, 0, 0, 8, 8, 8, 0),
+                new PanelModel("PRS-Door-Master-OSDP", "VAX-MDK-Master-OSDP", "MDK OSDP Door Panel", PanelClassification.Door, FirmwareDeviceType.PRSMasterOSDP, false, false, 8, 16, 0, 0, 8, 0),
 
-                new PanelModel("Engage-Gateway", "Engage-Gateway", "Schlage Engage Gateway", PanelClassification.Gateway, FirmwareDeviceType.EngageGateway, false, false, 10, 0, 0, 0, 0, 0)
+                new PanelModel("Engage-Gateway", "Engage-Gateway", "Schlage Engage Gateway", PanelClassification.EngageGateway, FirmwareDeviceType.EngageGateway, false, false, 10, 0, 0, 0, 0, 0)
             });
             // Elevator models are added in a second call only when the vendor enables
             // ElevatorIntegration; VendorFeatures sets that flag, so under it both elevator models
@@ -58,8 +58,8 @@ namespace VendorSpecific
             {
                 manager.RegisterModels(new IPanelModel[]
                 {
-                    new PanelModel("POE-Elevator-64", "VAX-ELV-STR", "Elevator", PanelClassification.Elevator, FirmwareDeviceType.ControlPanel, false, false, 0, 2, 8, 8, 8, 4),
-                    new PanelModel("PRS-Elevator-Master", "VAX-ELV-STR-2", "MDK Elevator Panel", PanelClassification.Elevator, FirmwareDeviceType.MDKPanel, false, false, 0, 4, 64, 64, 8, 2)
+                    new PanelModel("POE-Elevator-64", "VAX-ELV-STR", "Elevator", PanelClassification.Elevator, FirmwareDeviceType.ELEVATOR64, false, false, 0, 2, 8, 8, 8, 4),
+                    new PanelModel("PRS-Elevator-Master", "VAX-ELV-STR-2", "MDK Elevator Panel", PanelClassification.Elevator, FirmwareDeviceType.PRSMaster, false, false, 0, 4, 64, 64, 8, 2)
                 });
             }
         }
@@ -86,7 +86,7 @@ namespace VendorSpecific
                                                            VendorFeatureFlags.GeneralSecurity |
                                                            VendorFeatureFlags.UnifySASSSync2024;
         public override OEMPartner OEMPartner => OEMPartner.VPI;
-        public override CardType DefaultCardType => CardType.Prox;
+        public override CardType DefaultCardType => CardType.HIDStandard;
         /// <summary>
         /// Trial and grace periods are counted in days by whoever reads them; this build gets 30
         /// trial days against 15 for the embedded build.
@@ -180,7 +180,7 @@ namespace VendorSpecific
         public override string VersionType => "valnebexAC";
         public override VendorFeatureFlags FeatureFlags => (VendorFeatureFlags)5239;
         public override OEMPartner OEMPartner => OEMPartner.VPI;
-        public override CardType DefaultCardType => CardType.Prox;
+        public override CardType DefaultCardType => CardType.HIDStandard;
         public override int TrialPeriod => 15;
         public override int LicenseGracePeriod => 15;
         public override IKeygenParameters KeygenParameters => new VAXKeygenParameters();

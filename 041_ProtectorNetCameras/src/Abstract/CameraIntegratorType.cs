@@ -34,6 +34,25 @@ namespace ProtectorNet.Cameras.Abstract
         [CameraIntegratorConfiguration()]
         HikvisionDVR = 6,
         THIRD_PARTY_ONVIF_PROFILE_T = 7,
-        OEM_ONVIF_PROFILE_T = 8
+        OEM_ONVIF_PROFILE_T = 8,
+        // The integrators the vendor builds offer (VendorSpecific.VendorFeatures.CameraIntegrators).
+        [Description("ValnebexAC")]
+        [CameraIntegratorConfiguration()]
+        ValnebexAC = 9,
+        [Description("Falcon Streamer")]
+        [CameraIntegratorConfiguration()]
+        FalconStreamer = 10,
+        [Description("Pilot Standard")]
+        [CameraIntegratorConfiguration()]
+        PilotStandard = 11,
+        [Description("Axis")]
+        [CameraIntegratorConfiguration()]
+        Axis = 12,
+        [Description("Dahua")]
+        [CameraIntegratorConfiguration()]
+        Dahua = 13,
+        [Description("LiveView")]
+        [CameraIntegratorConfiguration()]
+        LiveView = 14
     }
 }

@@ -36,7 +36,7 @@ namespace ProtectorNet.CommonActors
         int TrialPeriod { get; }
 
         /// <summary>What kind of camera's we have enabled.</summary>
-        IEnumerable<CameraIntegratorType> CameraIntegrators { get; }
+        IEnumerable<ProtectorNet.Cameras.Abstract.CameraIntegratorType> CameraIntegrators { get; }
 
         /// <summary>What kind of intercoms we have enabled</summary>
         IEnumerable<IntercomIntegrationType> IntercomIntegrators { get; }

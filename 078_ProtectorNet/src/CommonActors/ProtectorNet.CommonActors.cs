@@ -49,6 +49,7 @@ public enum OEMPartner : byte
     CyvonixControls = 0,
     Valnebex = 1,
     Valbeto = 2,
+    VPI = 3,
     Unspecified = byte.MaxValue,
 }
 
@@ -239,7 +240,10 @@ public enum ServerIdentityType
 {
     CPU = 0,
     HD = 1,
-    MAC = 2
+    MAC = 2,
+    Elite = 3,
+    Premier = 4,
+    Core = 5
 }
 
 /// <summary>
@@ -283,7 +287,7 @@ public enum UserDescriptionType
 /// features holds an unnamed value.
 /// </summary>
 [Flags]
-public enum VendorFeatureFlags
+public enum VendorFeatureFlags : long
 {
     ActionControlEngine = 1,
     Cameras = 2,
@@ -306,6 +310,18 @@ public enum VendorFeatureFlags
     OpenAI = 262144,
     Intercom = 524288,
     EPlex = 1048576,
+    AreaAccounting = 2097152,
+    DSMIntegration = 4194304,
+    PurposeAccounting = 8388608,
+    WaCashlessVend = 16777216,
+    AlarmPriorityCalls = 33554432,
+    AlarmContactExpire = 67108864,
+    DownloadDbUpgrade = 134217728,
+    AlarmPriorityESCMode = 268435456,
+    ReportServerAPI = 536870912,
+    ActivityPlannerAPI = 1073741824,
+    GeneralSecurity = 2147483648,
+    UnifySASSSync2024 = 4294967296,
 }
 
 public enum VisitEnrollmentFlowFieldType

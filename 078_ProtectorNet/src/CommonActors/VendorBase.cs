@@ -17,7 +17,7 @@ namespace ProtectorNet.CommonActors
         public abstract CardType DefaultCardType { get; }
         public abstract int LicenseGracePeriod { get; }
         public abstract int TrialPeriod { get; }
-        public abstract IEnumerable<CameraIntegratorType> CameraIntegrators { get; }
+        public abstract IEnumerable<ProtectorNet.Cameras.Abstract.CameraIntegratorType> CameraIntegrators { get; }
         public virtual IEnumerable<IntercomIntegrationType> IntercomIntegrators => new List<IntercomIntegrationType>();
         public virtual string ObsidianAuthServer => null;
         public virtual string ObsidianPortalServer => null;

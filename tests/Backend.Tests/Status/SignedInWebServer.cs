@@ -38,13 +38,9 @@ namespace Backend.Tests.Status
                 {
                     services.TryAddSingleton(Unjoined<IAlarmFactory>.Create());
                     services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
-                    services.TryAddSingleton(Unjoined<IVendorFeatures>.Create());
                     services.TryAddSingleton(Unjoined<ILicenseDirector>.Create());
                     services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
-                    services.TryAddSingleton(Unjoined<IPrivilegeCache>.Create());
                     services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
-                    services.TryAddSingleton(Unjoined<IAdminActivityFactory>.Create());
-                    services.TryAddEnumerable(ServiceDescriptor.Singleton<IAuthorizationHandler, RequiresAccessToAnyPartitionHandler>());
                 }));
 
             // The cookie the sign-in would set, made by the web server's own cookie scheme.

@@ -22,19 +22,6 @@ namespace Backend.Tests.SystemManager
         public static string ToolsDir { get; } = Directory.CreateTempSubdirectory("sysman-tools").FullName;
         private readonly string _adminsFile = Path.Combine(Directory.CreateTempSubdirectory("sysman-admins").FullName, "Administrators.json");
 
-        private class TestVendor : VendorBase
-        {
-            public override string VersionType => "test";
-            public override VendorFeatureFlags FeatureFlags => VendorFeatureFlags.Elevators;
-            public override OEMPartner OEMPartner => default;
-            public override CardType DefaultCardType => default;
-            public override int LicenseGracePeriod => 0;
-            public override int TrialPeriod => 0;
-            public override IEnumerable<CameraIntegratorType> CameraIntegrators => [];
-            public override IKeygenParameters KeygenParameters => null;
-            public override IKeygenParameters OldParameters => null;
-        }
-
         static SystemManagerHost()
         {
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
@@ -61,7 +48,6 @@ namespace Backend.Tests.SystemManager
             builder.UseSetting("Administrators:InitialPassword", "changeme");
             builder.ConfigureTestServices(services =>
             {
-                services.AddSingleton<IVendorFeatures>(new TestVendor());
                 Services(services);
             });
         }

@@ -19,7 +19,7 @@ namespace Backend.Tests.Vocabulary
             public CardType DefaultCardType => default;
             public int LicenseGracePeriod => 0;
             public int TrialPeriod => 0;
-            public IEnumerable<CameraIntegratorType> CameraIntegrators => [];
+            public IEnumerable<ProtectorNet.Cameras.Abstract.CameraIntegratorType> CameraIntegrators => [];
             public IEnumerable<ProtectorNet.Intercoms.Abstract.IntercomIntegrationType> IntercomIntegrators => [];
             public string ObsidianAuthServer => null;
             public string ObsidianPortalServer => null;

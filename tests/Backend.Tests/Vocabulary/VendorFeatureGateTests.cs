@@ -19,7 +19,7 @@ namespace Backend.Tests.Vocabulary
             public override CardType DefaultCardType => default;
             public override int LicenseGracePeriod => 15;
             public override int TrialPeriod => 30;
-            public override IEnumerable<CameraIntegratorType> CameraIntegrators => [];
+            public override IEnumerable<ProtectorNet.Cameras.Abstract.CameraIntegratorType> CameraIntegrators => [];
             public override IKeygenParameters KeygenParameters => null;
             public override IKeygenParameters OldParameters => null;
         }
