@@ -19,6 +19,7 @@ using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Backups.Backup;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Common;
+using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
 using ProtectorNet.Native.Linux;
@@ -51,6 +52,8 @@ namespace App.SystemManager
             services.AddSingleton<IAuth, FileAuth>();
             // The vendor build's feature set (its version type for sign-in and updates).
             services.AddVendorSpecific();
+            // The door-controller models, which ConfigurePanelModels adds at the start.
+            services.AddSingleton<IPanelModelManager, PanelModelManager>();
             services.AddLinuxSettings();
             services.AddCertHelpers();
             // Backups of the tenants (070): the dump through the platform's pg_dump (108), the
@@ -104,6 +107,7 @@ namespace App.SystemManager
             });
 
             app.ApplicationServices.GetRequiredService<BackupScheduler>().Initialize();
+            VendorSpecific.DIExtensions.ConfigurePanelModels(app);
         }
     }
 }
