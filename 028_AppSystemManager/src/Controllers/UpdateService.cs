@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using App.SystemManager.Lang;
 using App.SystemManager.UpdateManager;
+using Microsoft.Extensions.Configuration;
 
 namespace App.SystemManager.Controllers {
     
@@ -17,10 +18,14 @@ namespace App.SystemManager.Controllers {
 
         private readonly IVendorFeatures _vendorFeatures;
         private readonly IUpdateManager _updateManager;
+        // The update site, Update:Server in the settings (scheme and host, e.g. http://127.0.0.1:11009);
+        // without it the site of the code.
+        private readonly string _updateServer;
 
-        public UpdateService(IVendorFeatures vendorFeatures, IUpdateManager updateManager) {
+        public UpdateService(IVendorFeatures vendorFeatures, IUpdateManager updateManager, IConfiguration configuration) {
             _vendorFeatures = vendorFeatures;
             _updateManager = updateManager;
+            _updateServer = configuration["Update:Server"];
         }
 
         [HttpGet("/api/Update")]
@@ -42,7 +47,7 @@ namespace App.SystemManager.Controllers {
             webClient.Headers.Add("User-Agent", "Nobody");
             // The release segment keeps the caller's casing, so "Release" passes the check but
             // builds a file name with a capital R.
-            string response = await webClient.DownloadStringTaskAsync($"https://www.updates.example/content/changelogs/{_vendorFeatures.VersionType}-{release}.md");
+            string response = await webClient.DownloadStringTaskAsync($"{_updateServer ?? "https://www.updates.example"}/content/changelogs/{_vendorFeatures.VersionType}-{release}.md");
             
             return new OkObjectResult(response);
         }
@@ -80,7 +85,7 @@ namespace App.SystemManager.Controllers {
                 webClient.Headers.Add("User-Agent", "Nobody");
                 string response =
                     await webClient.DownloadStringTaskAsync(
-                        "http://www.updates.example/content/softwareVersions.json");
+                        $"{_updateServer ?? "http://www.updates.example"}/content/softwareVersions.json");
                 JObject jObject = JsonConvert.DeserializeObject(response) as JObject;
                 // SelectToken treats VersionType as a JSON path, so a top-level property with that
                 // name selects the entry.

@@ -2,8 +2,8 @@ using System.Net.Http.Json;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Common;
 
 namespace Backend.Tests.SystemManager
@@ -11,8 +11,7 @@ namespace Backend.Tests.SystemManager
     /// <summary>
     /// The System Manager started through its Program and Startup, with its administrators in a file
     /// of its own (first one "admin" / "changeme"), the stand-ins of stubs/SystemTools first on PATH
-    /// recording into a folder of its own, and a vendor feature set of the test's (the product's own
-    /// stays out of the build: licence-key code).
+    /// recording into a folder of its own.
     /// </summary>
     public sealed class SystemManagerHost : WebApplicationFactory<App.SystemManager.Program>
     {
@@ -20,6 +19,10 @@ namespace Backend.Tests.SystemManager
         /// One folder for the whole test run: the stand-ins read it from this process's environment.
         /// </summary>
         public static string ToolsDir { get; } = Directory.CreateTempSubdirectory("sysman-tools").FullName;
+        /// <summary>
+        /// The stand-ins' folder, stubs/ of the repository.
+        /// </summary>
+        public static string StubsDir { get; }
         private readonly string _adminsFile = Path.Combine(Directory.CreateTempSubdirectory("sysman-admins").FullName, "Administrators.json");
 
         static SystemManagerHost()
@@ -27,7 +30,8 @@ namespace Backend.Tests.SystemManager
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
             while (!Directory.Exists(Path.Combine(dir.FullName, "stubs", "SystemTools")))
                 dir = dir.Parent;
-            var tools = Path.Combine(dir.FullName, "stubs", "SystemTools");
+            StubsDir = Path.Combine(dir.FullName, "stubs");
+            var tools = Path.Combine(StubsDir, "SystemTools");
             var path = Environment.GetEnvironmentVariable("PATH");
             if (!path.StartsWith(tools))
                 Environment.SetEnvironmentVariable("PATH", tools + Path.PathSeparator + path);
@@ -41,8 +45,14 @@ namespace Backend.Tests.SystemManager
         /// </summary>
         public Action<IServiceCollection> Services { get; init; } = _ => { };
 
+        /// <summary>
+        /// Settings of the test's over those of the program's settings file.
+        /// </summary>
+        public Dictionary<string, string> Settings { get; init; } = new();
+
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
+            builder.ConfigureAppConfiguration(config => config.AddInMemoryCollection(Settings));
             builder.UseSetting("Administrators:File", _adminsFile);
             builder.UseSetting("Administrators:InitialUsername", "admin");
             builder.UseSetting("Administrators:InitialPassword", "changeme");
