@@ -1,18 +1,29 @@
 using Newtonsoft.Json.Linq;
+using NLog;
 using ProtectorNet.Config.Common;
 
 namespace Backend.Tests.SystemManager
 {
     /// <summary>
-    /// The log viewer reads the last lines of the web server's log in its installed folder.
+    /// The log viewer reads the last lines of the web server's log, written through the web server's
+    /// nlog.config into its installed folder.
     /// </summary>
     public class SystemManagerLogTests
     {
         [Fact]
         public async Task ReadsTheLastLinesOfTheWebServerLog()
         {
-            var logs = Directory.CreateDirectory(new DeployedPathLocator().WebServerLogPath).FullName;
-            await File.WriteAllLinesAsync(Path.Combine(logs, "WebServer.log"), Enumerable.Range(1, 30).Select(i => $"line {i}"));
+            var webServer = new DeployedPathLocator().WebServerPath;
+            File.Delete(Path.Combine(webServer, "Logs", "WebServer.log"));
+            // The web server's nlog.config, ${basedir} being the web server's folder of the installed layout.
+            var config = File.ReadAllText(Path.Combine(SystemManagerHost.StubsDir, "..", "031_ProtectorNetAppDeployed", "nlog.config"));
+            using (var logs = new LogFactory())
+            {
+                logs.Setup().LoadConfigurationFromXml(config.Replace("${basedir}", webServer));
+                var log = logs.GetLogger("WebServer");
+                for (var i = 1; i <= 30; i++)
+                    log.Info($"line {i}");
+            }
             using var host = new SystemManagerHost();
             using var client = await host.SignedIn();
 
@@ -20,8 +31,8 @@ namespace Backend.Tests.SystemManager
 
             var lines = ((string)response["logFile"]).Split("\r\n");
             Assert.Equal(20, lines.Length);
-            Assert.Equal("line 30", lines[0]);
-            Assert.Equal("line 11", lines[^1]);
+            Assert.EndsWith("|WebServer|line 30", lines[0].TrimEnd());
+            Assert.EndsWith("|WebServer|line 11", lines[^1].TrimEnd());
             Assert.Equal(30, (long)response["lineCount"]);
         }
     }
