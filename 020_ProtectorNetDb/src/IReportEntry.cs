@@ -3,7 +3,8 @@
  * id, the customer and partition it falls under, and a set of optional related actors. Each actor
  * is stored as a nullable id beside its name fields, so an entry can name any subset of actors.
  * Eighteen optional motion values, MotionY0 to MotionY17, sit at the end as separate properties
- * rather than an array.
+ * rather than an array. Last come the DeletedOn times of the partition and of each actor, null while
+ * it is not deleted.
  */
 using ProtectorNet.CommonActors;
 using System;
@@ -140,5 +141,21 @@ namespace ProtectorNet.Db
         long? MotionY15 { get; set; }
         long? MotionY16 { get; set; }
         long? MotionY17 { get; set; }
+
+        DateTime? PartitionDeletedOn { get; set; }
+        DateTime? ActionPlanDeletedOn { get; set; }
+        DateTime? AdministratorDeletedOn { get; set; }
+        DateTime? AlarmPartitionDeletedOn { get; set; }
+        DateTime? AlarmZoneDeletedOn { get; set; }
+        DateTime? ApartmentDeletedOn { get; set; }
+        DateTime? AreaDeletedOn { get; set; }
+        DateTime? CardDeletedOn { get; set; }
+        DateTime? DoorDeletedOn { get; set; }
+        DateTime? ElevatorDeletedOn { get; set; }
+        DateTime? FloorDeletedOn { get; set; }
+        DateTime? IntercomDeletedOn { get; set; }
+        DateTime? PanelDeletedOn { get; set; }
+        DateTime? ReaderDeletedOn { get; set; }
+        DateTime? UserDeletedOn { get; set; }
     }
 }

@@ -119,5 +119,24 @@ namespace ProtectorNet.Db
     public long? MotionY16 { get; set; }
     public long? MotionY17 { get; set; }
 
+    /// <summary>
+    /// When the partition and each actor were deleted; null while not deleted.
+    /// </summary>
+    public DateTime? PartitionDeletedOn { get; set; }
+    public DateTime? ActionPlanDeletedOn { get; set; }
+    public DateTime? AdministratorDeletedOn { get; set; }
+    public DateTime? AlarmPartitionDeletedOn { get; set; }
+    public DateTime? AlarmZoneDeletedOn { get; set; }
+    public DateTime? ApartmentDeletedOn { get; set; }
+    public DateTime? AreaDeletedOn { get; set; }
+    public DateTime? CardDeletedOn { get; set; }
+    public DateTime? DoorDeletedOn { get; set; }
+    public DateTime? ElevatorDeletedOn { get; set; }
+    public DateTime? FloorDeletedOn { get; set; }
+    public DateTime? IntercomDeletedOn { get; set; }
+    public DateTime? PanelDeletedOn { get; set; }
+    public DateTime? ReaderDeletedOn { get; set; }
+    public DateTime? UserDeletedOn { get; set; }
+
   }
 }

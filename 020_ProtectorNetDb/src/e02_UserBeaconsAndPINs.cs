@@ -138,6 +138,10 @@ namespace ProtectorNet.Db
         [SupportsModelBinding]
         public int? PartitionId { get; set; }
 
+        [IgnoreDataMember]
+        [JsonIgnore]
+        public virtual Partition Partition { get; set; }
+
         /// <summary>
         /// Values are not serialised with the field, but options are, so clients get the choices
         /// alongside the definition.

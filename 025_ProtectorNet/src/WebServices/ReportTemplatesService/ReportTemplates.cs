@@ -22,7 +22,6 @@ using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebServices.RenraRensBase;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -533,7 +533,22 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     MotionY14 = table.Column<long>(type: "bigint", nullable: true),
                     MotionY15 = table.Column<long>(type: "bigint", nullable: true),
                     MotionY16 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY17 = table.Column<long>(type: "bigint", nullable: true)
+                    MotionY17 = table.Column<long>(type: "bigint", nullable: true),
+                    PartitionDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    ActionPlanDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    AdministratorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    AlarmPartitionDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    AlarmZoneDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    ApartmentDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    AreaDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    CardDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    DoorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    ElevatorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    FloorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    IntercomDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    PanelDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    ReaderDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    UserDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -624,7 +639,22 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     MotionY14 = table.Column<long>(type: "bigint", nullable: true),
                     MotionY15 = table.Column<long>(type: "bigint", nullable: true),
                     MotionY16 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY17 = table.Column<long>(type: "bigint", nullable: true)
+                    MotionY17 = table.Column<long>(type: "bigint", nullable: true),
+                    PartitionDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    ActionPlanDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    AdministratorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    AlarmPartitionDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    AlarmZoneDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    ApartmentDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    AreaDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    CardDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    DoorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    ElevatorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    FloorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    IntercomDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    PanelDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    ReaderDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
+                    UserDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -946,6 +976,12 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                         name: "FK_UserDescriptionFields_Customers_CustomerId",
                         column: x => x.CustomerId,
                         principalTable: "Customers",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Restrict);
+                    table.ForeignKey(
+                        name: "FK_UserDescriptionFields_Partitions_PartitionId",
+                        column: x => x.PartitionId,
+                        principalTable: "Partitions",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Restrict);
                 });
@@ -8700,6 +8736,11 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                 name: "IX_UserDescriptionFields_CustomerId",
                 table: "UserDescriptionFields",
                 column: "CustomerId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_UserDescriptionFields_PartitionId",
+                table: "UserDescriptionFields",
+                column: "PartitionId");
 
             migrationBuilder.CreateIndex(
                 name: "IX_UserDescriptionFieldValues_UserId",

@@ -7178,6 +7178,51 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<long?>("MotionY17")
                         .HasColumnType("bigint");
 
+                    b.Property<DateTime?>("PartitionDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("ActionPlanDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("AdministratorDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("AlarmPartitionDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("AlarmZoneDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("ApartmentDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("AreaDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("CardDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("DoorDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("ElevatorDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("FloorDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("IntercomDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("PanelDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("ReaderDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("UserDeletedOn")
+                        .HasColumnType("datetime2");
+
                     b.Property<long?>("MotionY2")
                         .HasColumnType("bigint");
 
@@ -7427,6 +7472,51 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 
                     b.Property<long?>("MotionY17")
                         .HasColumnType("bigint");
+
+                    b.Property<DateTime?>("PartitionDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("ActionPlanDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("AdministratorDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("AlarmPartitionDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("AlarmZoneDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("ApartmentDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("AreaDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("CardDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("DoorDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("ElevatorDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("FloorDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("IntercomDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("PanelDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("ReaderDeletedOn")
+                        .HasColumnType("datetime2");
+
+                    b.Property<DateTime?>("UserDeletedOn")
+                        .HasColumnType("datetime2");
 
                     b.Property<long?>("MotionY2")
                         .HasColumnType("bigint");
@@ -8536,6 +8626,8 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.HasKey("Id");
 
                     b.HasIndex("CustomerId");
+
+                    b.HasIndex("PartitionId");
 
                     b.ToTable("UserDescriptionFields");
                 });
@@ -13457,7 +13549,14 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                         .OnDelete(DeleteBehavior.Restrict)
                         .IsRequired();
 
+                    b.HasOne("ProtectorNet.Db.Partition", "Partition")
+                        .WithMany()
+                        .HasForeignKey("PartitionId")
+                        .OnDelete(DeleteBehavior.Restrict);
+
                     b.Navigation("Customer");
+
+                    b.Navigation("Partition");
                 });
 
             modelBuilder.Entity("ProtectorNet.Db.UserDescriptionFieldOption", b =>

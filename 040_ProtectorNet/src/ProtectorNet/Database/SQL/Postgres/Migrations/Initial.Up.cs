@@ -531,7 +531,22 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     MotionY14 = table.Column<long>(type: "bigint", nullable: true),
                     MotionY15 = table.Column<long>(type: "bigint", nullable: true),
                     MotionY16 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY17 = table.Column<long>(type: "bigint", nullable: true)
+                    MotionY17 = table.Column<long>(type: "bigint", nullable: true),
+                    PartitionDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    ActionPlanDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    AdministratorDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    AlarmPartitionDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    AlarmZoneDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    ApartmentDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    AreaDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    CardDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    DoorDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    ElevatorDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    FloorDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IntercomDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    PanelDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    ReaderDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    UserDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -622,7 +637,22 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     MotionY14 = table.Column<long>(type: "bigint", nullable: true),
                     MotionY15 = table.Column<long>(type: "bigint", nullable: true),
                     MotionY16 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY17 = table.Column<long>(type: "bigint", nullable: true)
+                    MotionY17 = table.Column<long>(type: "bigint", nullable: true),
+                    PartitionDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    ActionPlanDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    AdministratorDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    AlarmPartitionDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    AlarmZoneDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    ApartmentDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    AreaDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    CardDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    DoorDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    ElevatorDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    FloorDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IntercomDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    PanelDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    ReaderDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    UserDeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -944,6 +974,12 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                         name: "FK_UserDescriptionFields_Customers_CustomerId",
                         column: x => x.CustomerId,
                         principalTable: "Customers",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Restrict);
+                    table.ForeignKey(
+                        name: "FK_UserDescriptionFields_Partitions_PartitionId",
+                        column: x => x.PartitionId,
+                        principalTable: "Partitions",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Restrict);
                 });
@@ -8693,6 +8729,11 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                 name: "IX_UserDescriptionFields_CustomerId",
                 table: "UserDescriptionFields",
                 column: "CustomerId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_UserDescriptionFields_PartitionId",
+                table: "UserDescriptionFields",
+                column: "PartitionId");
 
             migrationBuilder.CreateIndex(
                 name: "IX_UserDescriptionFieldValues_UserId",

@@ -7175,6 +7175,51 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Property<long?>("MotionY17")
                         .HasColumnType("bigint");
 
+                    b.Property<DateTime?>("PartitionDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("ActionPlanDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("AdministratorDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("AlarmPartitionDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("AlarmZoneDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("ApartmentDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("AreaDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("CardDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("DoorDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("ElevatorDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("FloorDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("IntercomDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("PanelDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("ReaderDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("UserDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
                     b.Property<long?>("MotionY2")
                         .HasColumnType("bigint");
 
@@ -7424,6 +7469,51 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
 
                     b.Property<long?>("MotionY17")
                         .HasColumnType("bigint");
+
+                    b.Property<DateTime?>("PartitionDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("ActionPlanDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("AdministratorDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("AlarmPartitionDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("AlarmZoneDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("ApartmentDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("AreaDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("CardDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("DoorDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("ElevatorDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("FloorDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("IntercomDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("PanelDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("ReaderDeletedOn")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("UserDeletedOn")
+                        .HasColumnType("timestamp without time zone");
 
                     b.Property<long?>("MotionY2")
                         .HasColumnType("bigint");
@@ -8533,6 +8623,8 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.HasKey("Id");
 
                     b.HasIndex("CustomerId");
+
+                    b.HasIndex("PartitionId");
 
                     b.ToTable("UserDescriptionFields");
                 });
@@ -13454,7 +13546,14 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                         .OnDelete(DeleteBehavior.Restrict)
                         .IsRequired();
 
+                    b.HasOne("ProtectorNet.Db.Partition", "Partition")
+                        .WithMany()
+                        .HasForeignKey("PartitionId")
+                        .OnDelete(DeleteBehavior.Restrict);
+
                     b.Navigation("Customer");
+
+                    b.Navigation("Partition");
                 });
 
             modelBuilder.Entity("ProtectorNet.Db.UserDescriptionFieldOption", b =>

@@ -1,0 +1,50 @@
+using System.Net;
+using System.Text;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using Backend.Tests.Status;
+
+namespace Backend.Tests.Reports
+{
+    /// <summary>
+    /// Saved report settings (/api/ReportsSettingsTemplates) of the signed-in administrator.
+    /// </summary>
+    public class ReportTemplatesTests
+    {
+        [Fact]
+        public async Task SavedTemplateIsListedForItsReportAndItsNameIsNotTakenTwice()
+        {
+            await using var web = new SignedInWebServer();
+            using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var customer = new Customer("Customer", "", new byte[16], new byte[16], new byte[16]) { ServerAddress = "127.0.0.1", ServerPort = 11000 };
+                db!.Customers.Add(customer);
+                await db.SaveChangesAsync();
+                db.Administrators.Add(new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { CustomerId = customer.Id });
+                await db.SaveChangesAsync();
+            }
+            // The API-key schemes the controller also names come with sign-in, which is not joined yet:
+            // cookie schemes stand in for them here (they find no ticket of their own).
+            using var client = web.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(services =>
+                services.AddAuthentication().AddCookie("apikey").AddCookie("odysseykey"))).CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+            StringContent Template(string name) => new("{\"Name\":\"" + name + "\",\"ReportName\":\"DoorActivity\",\"Settings\":{\"selectedDoors\":[3]}}",
+                Encoding.UTF8, "application/json");
+
+            var added = await client.PostAsync("/api/ReportsSettingsTemplates", Template("Mornings"));
+            Assert.Equal(HttpStatusCode.OK, added.StatusCode);
+
+            var listed = Assert.Single((JArray)JObject.Parse(await client.GetStringAsync("/api/ReportsSettingsTemplates/DoorActivity"))["results"]!);
+            Assert.Equal("Mornings", (string)listed["name"]!);
+            Assert.Equal(3, (int)JObject.Parse((string)listed["settings"]!)["selectedDoors"]![0]!);
+            Assert.Empty((JArray)JObject.Parse(await client.GetStringAsync("/api/ReportsSettingsTemplates/UserActivity"))["results"]!);
+
+            var again = await client.PostAsync("/api/ReportsSettingsTemplates", Template("mornings"));
+            Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
+            Assert.Contains(ProtectorNet.Lang.Validation.NameInUse, await again.Content.ReadAsStringAsync());
+        }
+    }
+}
