@@ -9,6 +9,7 @@
 using ProtectorNet.Database.SQL;
 using ProtectorNet.Lang;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 
@@ -55,6 +56,11 @@ namespace ProtectorNet.Reports
         /// code reading the filter must check the member it relies on.
         /// </summary>
         public CustomFieldQuery CustomFieldQuery { get; set; }
+
+        /// <summary>
+        /// The areas the report covers, as the generator narrowed them to the session's sites.
+        /// </summary>
+        public List<int> AreaIds { get; set; }
 
     }
     /// <summary>

@@ -35,6 +35,7 @@ public class InputConfigurationEntry
     /// Targets is the raw text; TargetNames is filled separately and never null after construction.
     /// </summary>
     public string? Targets { get; set; }
+    public string? RelaySites { get; set; }
     public List<string> TargetNames { get; set; }
 
 

@@ -1,3 +1,5 @@
+using ProtectorNet.Db;
+
 namespace ProtectorNet.Database.SQL;
 
 /// <summary>
@@ -17,4 +19,15 @@ public class MusterReportEntry
     public int UserId { get; set; }
     public string? CustomFieldValue { get; set; }
     public IEnumerable<CustomFieldView> CustomFields { get; set; }
+
+    /// <summary>
+    /// Gives the row this user's values of the listed custom fields; a user with none gets an
+    /// empty list.
+    /// </summary>
+    public void AddCustomFieldValues(IDictionary<int, ICollection<UserDescriptionFieldValue>> values, ICollection<int> customFieldIds)
+    {
+        CustomFields = values.TryGetValue(UserId, out var userValues)
+            ? userValues.Where(a => customFieldIds.Contains(a.DescriptionFieldId)).Select(CustomFieldView.Convert)
+            : Enumerable.Empty<CustomFieldView>();
+    }
 }

@@ -220,6 +220,8 @@ namespace ProtectorNet.App.Deployed
             app.UseHealthTracker();
             // Notifications: every registered sink starts and joins the sink manager.
             app.UseNotificationSinks();
+            // Reports: PDFs take their fonts from the web fonts under wwwroot (012 PDFs/FontResolver).
+            PdfSharp.Fonts.GlobalFontSettings.FontResolver ??= new ProtectorNet.Reports.PDFs.FontResolver(app.ApplicationServices.GetRequiredService<IPathLocator>());
         }
     }
 }

@@ -9,17 +9,19 @@ namespace ProtectorNet {
 	public static class PRSActionHelper {
 		public static List<int> ParseOutputIndex(PanelActionCode actionCode, int target, int param1, int param2) {
 			switch (actionCode) {
-				case PanelActionCode.Lock:
-				case PanelActionCode.Unlock:
-				case PanelActionCode.FirstUserUnlock:
-				case PanelActionCode.LockUntil:
-				case PanelActionCode.Always:
-				case PanelActionCode.Toggle:
+				case PanelActionCode.Relay_Turn_On:
+				case PanelActionCode.Relay_Turn_Off:
+				case PanelActionCode.Relay_Toggle:
+				case PanelActionCode.Relay_Pulse_High:
+				case PanelActionCode.Relay_Pulse_Low:
+				case PanelActionCode.Relay_Pulse_Opposite:
 					return new List<int>() { target > 64 ? target - 64 : target };
-				case PanelActionCode.Lock2:
-				case PanelActionCode.Unlock2:
-				case PanelActionCode.AlwaysR2:
-					// The two-relay codes pack extra targets into the high and low bytes of param1
+				case PanelActionCode.Relay_Turn_On_Multi:
+				case PanelActionCode.Relay_Turn_Off_Multi:
+				case PanelActionCode.Relay_Toggle_Multi:
+				case PanelActionCode.Relay_Pulse_High_Multi:
+				case PanelActionCode.Relay_Pulse_Low_Multi:
+					// The multi-relay codes pack extra targets into the high and low bytes of param1
 					// and param2, and zero bytes are skipped. Example: target 3 with param1 0x4205
 					// and param2 0 gives [3, 5, 2], low byte before high.
 					int param1Target1 = param1 >> 8;

@@ -51,23 +51,23 @@ namespace ProtectorNet.Reports
                         // row.
                         case CustomFieldOperator.Contains:
                             if(!string.IsNullOrEmpty(value))
-                                allData = allData.Where(a => a.Data.Any(x => x.ToLower().Contains(value)));
+                                allData = allData.Where(a => CustomFieldData(a).Any(x => x.ToLower().Contains(value)));
                             break;
                         case CustomFieldOperator.StartsWith:
                             if (!string.IsNullOrEmpty(value))
-                                allData = allData.Where(a => a.Data.Any(x => x.ToLower().StartsWith(value)));
+                                allData = allData.Where(a => CustomFieldData(a).Any(x => x.ToLower().StartsWith(value)));
                             break;
 
                         case CustomFieldOperator.EndsWith:
                             if (!string.IsNullOrEmpty(value))
-                                allData = allData.Where(a => a.Data.Any(x => x.ToLower().EndsWith(value)));
+                                allData = allData.Where(a => CustomFieldData(a).Any(x => x.ToLower().EndsWith(value)));
                             break;
 
                         // Equals joins all data strings with single spaces and compares the whole
                         // text. For example, Data of Blue and Team becomes blue team and matches
                         // only the value blue team.
                         case CustomFieldOperator.Equals:
-                            allData = allData.Where(a => string.Join(' ', a.Data).ToLower() == value);
+                            allData = allData.Where(a => string.Join(' ', CustomFieldData(a)).ToLower() == value);
                             break;
                         // The parse only decides whether the filter runs, and an unparsable value
                         // keeps every row. Rows are then compared as text, exactly as in Equals.
@@ -75,14 +75,14 @@ namespace ProtectorNet.Reports
                             {
                                 DateTime startDate;
                                 if (DateTime.TryParse(value, out startDate))
-                                    allData = allData.Where(a => string.Join(' ', a.Data).ToLower() == value);
+                                    allData = allData.Where(a => string.Join(' ', CustomFieldData(a)).ToLower() == value);
                             }
                             break;
                         case CustomFieldOperator.EqualsTime:
                             {
                                 DateTime startDate;
                                 if (DateTime.TryParse(value, out startDate))
-                                    allData = allData.Where(a => string.Join(' ', a.Data).ToLower() == value);
+                                    allData = allData.Where(a => string.Join(' ', CustomFieldData(a)).ToLower() == value);
                             }
 
                             break;
@@ -94,7 +94,7 @@ namespace ProtectorNet.Reports
                             {
                                 DateTime startDate;
                                 if(!string.IsNullOrEmpty(value) && DateTime.TryParse(value, out startDate))
-                                    allData = allData.Where(a => DateTime.Parse(string.Join(' ', a.Data)) >= startDate);
+                                    allData = allData.Where(a => DateTime.Parse(string.Join(' ', CustomFieldData(a))) >= startDate);
                             }
                             break;
 
@@ -102,7 +102,7 @@ namespace ProtectorNet.Reports
                             {
                                 DateTime startDate;
                                 if(!string.IsNullOrEmpty(value) && DateTime.TryParse(value, out startDate))
-                                    allData = allData.Where(a => DateTime.Parse(string.Join(' ', a.Data)) >= startDate);
+                                    allData = allData.Where(a => DateTime.Parse(string.Join(' ', CustomFieldData(a))) >= startDate);
                             }
 
                             break;
@@ -111,7 +111,7 @@ namespace ProtectorNet.Reports
                             {
                                 DateTime endDate;
                                 if(!string.IsNullOrEmpty(value) && DateTime.TryParse(value, out endDate))
-                                    allData = allData.Where(a => DateTime.Parse(string.Join(' ', a.Data)) <= endDate);
+                                    allData = allData.Where(a => DateTime.Parse(string.Join(' ', CustomFieldData(a))) <= endDate);
                             }
                             break;
 
@@ -119,7 +119,7 @@ namespace ProtectorNet.Reports
                             {
                                 DateTime endDate;
                                 if(!string.IsNullOrEmpty(value) && DateTime.TryParse(value, out endDate))
-                                    allData = allData.Where(a => DateTime.Parse(string.Join(' ', a.Data)) <= endDate);
+                                    allData = allData.Where(a => DateTime.Parse(string.Join(' ', CustomFieldData(a))) <= endDate);
                             }
                             break;
 
@@ -131,18 +131,18 @@ namespace ProtectorNet.Reports
                                 DateTime startDate;
                                 DateTime endDate;
                                 if (!string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(request.CustomFieldQuery.FieldValue2) && DateTime.TryParse(value, out startDate) && DateTime.TryParse(request.CustomFieldQuery.FieldValue2, out endDate))
-                                    allData = allData.Where(a => DateTime.Parse(string.Join(' ', a.Data)) >= startDate && DateTime.Parse(string.Join(' ', a.Data)) <= endDate);
+                                    allData = allData.Where(a => DateTime.Parse(string.Join(' ', CustomFieldData(a))) >= startDate && DateTime.Parse(string.Join(' ', CustomFieldData(a))) <= endDate);
                             }
                             break;
 
-                        // Unlike Between, both bounds are passed through ToUtc with the request's
-                        // TimeZoneOffset before comparing.
+                        // Unlike Between, both bounds are taken as times of the request's time zone
+                        // and turned to UTC before comparing.
                         case CustomFieldOperator.BetweenTime:
                             {
                                 DateTime startDate;
                                 DateTime endDate;
                                 if (!string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(request.CustomFieldQuery.FieldValue2) && DateTime.TryParse(value, out startDate) && DateTime.TryParse(request.CustomFieldQuery.FieldValue2, out endDate))
-                                    allData = allData.Where(a => DateTime.Parse(string.Join(' ', a.Data)) >= startDate.ToUtc(request.TimeZoneOffset) && DateTime.Parse(string.Join(' ', a.Data).Replace('+', ':')) <= endDate.ToUtc(request.TimeZoneOffset));
+                                    allData = allData.Where(a => DateTime.Parse(string.Join(' ', CustomFieldData(a))) >= TimeZoneInfo.ConvertTimeToUtc(startDate, SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone)) && DateTime.Parse(string.Join(' ', CustomFieldData(a)).Replace('+', ':')) <= TimeZoneInfo.ConvertTimeToUtc(endDate, SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone)));
                             }
                             break;
 
@@ -199,6 +199,12 @@ namespace ProtectorNet.Reports
             }
 
         }
+
+        /// <summary>
+        /// The custom-field text a muster row is tested on: the value of the one field QueryMuster
+        /// was given (empty when the user has none).
+        /// </summary>
+        private static string[] CustomFieldData(MusterReportEntry entry) => new[] { entry.CustomFieldValue ?? string.Empty };
 
     }
 }

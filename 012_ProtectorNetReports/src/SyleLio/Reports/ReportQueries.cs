@@ -53,16 +53,16 @@ public partial class ReportQueries : IReportQueries
         foreach (var item in result)
         {
             //if the issue type is not tracked, continue
-            if (!this._healthTracker.TryGetIssue(session.TenantId, item.Type, out IHealthQueueIssue issueMain))
+            if (!this._healthTracker.TryGetIssue(session.TenantId, item.Type, out IHealthIssue issueMain))
                 continue;
             
-            // A null Format falls back to {0}, printing FormatValue in the session culture.
+            // Each record keeps the value stored with it.
             item.Records = recordss
                 .Where(e => e.IssueId == item.IssueId).OrderBy(e=>e.OccurredOn).Select(e => new HealthRecord
                 {
-                    Date = e.OccurredOn,
+                    OccurredOn = e.OccurredOn,
                     Status = e.Status,
-                    Value = string.Format(culture, issueMain.Format ?? "{0}", e.FormatValue),
+                    Value = e.Value,
                 }).ToList();
         }
 

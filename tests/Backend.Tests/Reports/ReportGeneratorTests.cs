@@ -1,0 +1,125 @@
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using PdfSharp.Pdf.IO;
+using ProtectorNet.AdminActivity;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Reports;
+using Backend.Tests.Status;
+
+namespace Backend.Tests.Reports
+{
+    /// <summary>
+    /// The reports of 012 as the web server's services make them, on a tenant with one door: its
+    /// activity as rows and as a PDF, and the user list.
+    /// </summary>
+    public class ReportGeneratorTests
+    {
+        /// <summary>
+        /// The web server with the report server of 012 (AddReportServer), which the program registers
+        /// once the administrative-log message generator it takes is joined; the web fonts the PDFs
+        /// read are the web server's own (wwwroot beside it, as installed).
+        /// </summary>
+        private static WebApplicationFactory<App.WebServer.Program> WithReports(SignedInWebServer web)
+        {
+            var factory = web.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(services =>
+            {
+                services.TryAddSingleton(Unjoined<IAdminActivityMessageGenerator>.Create());
+                ProtectorNet.Reports.DIExtensions.AddReportServer(services);
+            }));
+            var fonts = Path.Combine(factory.Services.GetRequiredService<IPathLocator>().WWWRootPath, "content", "webfonts");
+            Directory.CreateDirectory(fonts);
+            foreach (var font in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..",
+                "031_ProtectorNetAppDeployed", "bin", "WebServer", "wwwroot", "content", "webfonts")))
+                File.Copy(font, Path.Combine(fonts, Path.GetFileName(font)), true);
+            return factory;
+        }
+
+        private static async Task<(MainDatabaseContext, IAdminSession, Partition, Door)> Seed(IServiceProvider services)
+        {
+            var db = (await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))!;
+            var customer = new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" };
+            var partition = new Partition { Name = "Main", Customer = customer };
+            var site = new Site("HQ", "", "UTC") { Customer = customer, Partition = partition };
+            var panel = new DoorPanel { Name = "Lobby", PanelMacAddress = "001122334455", PanelModel = "PRS-Door-Master", Customer = customer, Partition = partition, Site = site };
+            var level = new SecurityLevel { Name = "Normal", Customer = customer };
+            var door = new Door
+            {
+                Name = "Front door", ParentPanel = panel, Customer = customer, SecurityLevel = level,
+                DoorTimeZone = new DoorTimeZone("Always") { Partition = partition }, HolidayTimeZoneGroup = new HolidayDoorGroup("Holidays") { Partition = partition },
+                InsideArea = new Area("Inside", 1) { Site = site, Partition = partition }, OutsideArea = new Area("Outside", 2) { Site = site, Partition = partition }
+            };
+            db.AddRange(customer, partition, site, panel, door, level);
+            await db.SaveChangesAsync();
+            var user = new User { FirstName = "Ann", LastName = "Lee", Customer = customer, SecurityLevel = level };
+            db.Add(new UserPartitions { User = user, Partition = partition });
+            await db.SaveChangesAsync();
+            db.Add(new Card(customer.Id, 12, 3456, 0) { User = user });
+            await db.SaveChangesAsync();
+            var session = new ReportAdminSession(services.GetRequiredService<IPrivilegeCache>(), 1, Guid.Empty, true, customer.Id, "Admin", "Ada",
+                "en-US", "admin@example.com", "MM/dd/yyyy", true);
+            return (db, session, partition, door);
+        }
+
+        private static ReportEntry Event(Partition partition, Door door, DateTime utc, DateTime? doorDeletedOn = null) => new()
+        {
+            UtcTime = utc, LocalTime = utc, StoredOn = utc, StateType = "DOOR_FORCED", StateVal = "", CustomerId = partition.CustomerId,
+            PartitionId = partition.Id, DoorId = door.Id, DoorName = door.Name, DoorDeletedOn = doorDeletedOn
+        };
+
+        private static DoorActivityReport Yesterday() => new()
+        {
+            StartDate = DateTime.UtcNow.AddDays(-1), StopDate = DateTime.UtcNow, TimeZone = "UTC", CurrentPage = 1, PageSize = 50
+        };
+
+        [Fact]
+        public async Task DoorActivityListsTheDoorsEventsOfTheRangeAndPrintsThemOnAPdfPage()
+        {
+            await using var web = new SignedInWebServer();
+            var services = WithReports(web).Services;
+            var (db, session, partition, door) = await Seed(services);
+            using (db)
+            {
+                db.Report.AddRange(Event(partition, door, DateTime.UtcNow.AddHours(-2)),
+                    Event(partition, door, DateTime.UtcNow.AddDays(-3)),
+                    Event(partition, door, DateTime.UtcNow.AddHours(-1), doorDeletedOn: DateTime.UtcNow));
+                await db.SaveChangesAsync();
+                var reports = services.GetRequiredService<IReportGenerator>();
+
+                var rows = await reports.DoorActivity(Yesterday(), session, db, [], [door.Id], [], []);
+
+                var row = Assert.Single(rows.Results);
+                Assert.Equal("Front door", row.Doorname);
+                Assert.Equal("DOOR_FORCED", row.NotificiationIdentifier);
+
+                var pdf = await reports.DoorActivityPDF(Yesterday(), session, db, [], [door.Id], [], []);
+
+                Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
+                using var document = PdfReader.Open(new MemoryStream(pdf), PdfDocumentOpenMode.Import);
+                Assert.True(document.PageCount >= 1);
+            }
+        }
+
+        [Fact]
+        public async Task UserListHoldsTheTenantsUsersWithTheirCards()
+        {
+            await using var web = new SignedInWebServer();
+            var services = WithReports(web).Services;
+            var (db, session, _, _) = await Seed(services);
+            using (db)
+            {
+                var users = await services.GetRequiredService<IReportQueries>().BuildUserListQuery(db, new UserListReport { CurrentPage = 1, PageSize = 50 }, session,
+                    [new OrderBy { Column = "LastName" }]);
+
+                var user = Assert.Single(await users.ToListAsync());
+                Assert.Equal("Lee", user.LastName);
+                Assert.Equal("3456", user.CardNumber);
+            }
+        }
+    }
+}
