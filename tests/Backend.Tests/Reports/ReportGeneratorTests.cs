@@ -6,6 +6,7 @@ using Microsoft.Extensions.DependencyInjection.Extensions;
 using PdfSharp.Pdf.IO;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
@@ -40,10 +41,14 @@ namespace Backend.Tests.Reports
             return factory;
         }
 
-        private static async Task<(MainDatabaseContext, IAdminSession, Partition, Door)> Seed(IServiceProvider services)
+        private static async Task<(MainDatabaseContext, IAdminSession, Partition, Door)> Seed(IServiceProvider services, int smtpPort = 25)
         {
             var db = (await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))!;
-            var customer = new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" };
+            var customer = new Customer
+            {
+                Name = "Northwind", ServerAddress = "127.0.0.1",
+                EmailConfiguration = new EmailConfiguration { Name = "Mail", HostAddress = "127.0.0.1", HostPort = smtpPort, ReplyAddress = "reports@example.com" }
+            };
             var partition = new Partition { Name = "Main", Customer = customer };
             var site = new Site("HQ", "", "UTC") { Customer = customer, Partition = partition };
             var panel = new DoorPanel { Name = "Lobby", PanelMacAddress = "001122334455", PanelModel = "PRS-Door-Master", Customer = customer, Partition = partition, Site = site };
@@ -54,15 +59,16 @@ namespace Backend.Tests.Reports
                 DoorTimeZone = new DoorTimeZone("Always") { Partition = partition }, HolidayTimeZoneGroup = new HolidayDoorGroup("Holidays") { Partition = partition },
                 InsideArea = new Area("Inside", 1) { Site = site, Partition = partition }, OutsideArea = new Area("Outside", 2) { Site = site, Partition = partition }
             };
-            db.AddRange(customer, partition, site, panel, door, level);
+            var admin = new Administrator("Ada", "Admin", "ada", "ada@example.com", true) { Customer = customer, Language = "en-US" };
+            db.AddRange(customer, partition, site, panel, door, level, admin);
             await db.SaveChangesAsync();
             var user = new User { FirstName = "Ann", LastName = "Lee", Customer = customer, SecurityLevel = level };
             db.Add(new UserPartitions { User = user, Partition = partition });
             await db.SaveChangesAsync();
             db.Add(new Card(customer.Id, 12, 3456, 0) { User = user });
             await db.SaveChangesAsync();
-            var session = new ReportAdminSession(services.GetRequiredService<IPrivilegeCache>(), 1, Guid.Empty, true, customer.Id, "Admin", "Ada",
-                "en-US", "admin@example.com", "MM/dd/yyyy", true);
+            var session = new ReportAdminSession(services.GetRequiredService<IPrivilegeCache>(), admin.Id, Guid.Empty, true, customer.Id, "Admin", "Ada",
+                "en-US", "ada@example.com", "MM/dd/yyyy", true);
             return (db, session, partition, door);
         }
 
@@ -102,6 +108,39 @@ namespace Backend.Tests.Reports
                 Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
                 using var document = PdfReader.Open(new MemoryStream(pdf), PdfDocumentOpenMode.Import);
                 Assert.True(document.PageCount >= 1);
+            }
+        }
+
+        /// <summary>
+        /// A daily e-mail of yesterday's door activity as PDF, run as its timer runs it, reaches its
+        /// owner through the customer's mail server.
+        /// </summary>
+        [Fact]
+        public async Task ScheduledDoorActivityIsMailedToItsOwnerAsPdf()
+        {
+            using var smtp = new Backend.Tests.Notifications.SmtpCatcher();
+            await using var web = new SignedInWebServer();
+            var services = WithReports(web).Services;
+            var (db, session, _, door) = await Seed(services, smtp.Port);
+            using (db)
+            {
+                var setting = new ReportEmailSetting
+                {
+                    Name = "Doors yesterday", TenantId = Guid.Empty, AdministratorId = session.AdministratorId, Type = ReportType.DoorActivity,
+                    Frequency = ReportEmailFrequency.Daily, ReportLength = ReportLength.Yesterday, AttachementType = ReportAttachementType.Pdf,
+                    Config = "{\"DeviceIds\":[" + door.Id + "]}", Timezone = "UTC", NextDate = DateTime.UtcNow.Date, ReportTime = 360, OrderBy = "Time (Descending)"
+                };
+                db.ReportEmailSettings.Add(setting);
+                await db.SaveChangesAsync();
+
+                Assert.True(await services.GetRequiredService<IReportGenerator>().EmailHelper(setting));
+
+                var (recipients, data) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(20));
+                Assert.Equal(["ada@example.com"], recipients);
+                var mail = MimeKit.MimeMessage.Load(new MemoryStream(System.Text.Encoding.ASCII.GetBytes(data)));
+                Assert.Equal("Doors yesterday", mail.Subject);
+                var attachment = Assert.IsType<MimeKit.MimePart>(Assert.Single(mail.Attachments));
+                Assert.EndsWith(".pdf", attachment.FileName);
             }
         }
 
