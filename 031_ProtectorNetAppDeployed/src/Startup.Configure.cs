@@ -17,6 +17,7 @@ using Microsoft.FeatureManagement;
 using Microsoft.IdentityModel.Tokens;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth;
+using ProtectorNet.Reports;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Hikvision;
 using ProtectorNet.Cameras.Valerus;
@@ -195,6 +196,8 @@ namespace ProtectorNet.App.Deployed
             ProtectorNet.Notifications.Sinks.SignalR.DIExtensions.AddSignalRSink(services);
             // The panel change tracker that the tenant database reports configuration changes to (004).
             services.AddSingleton<IPanelChangeTracker, PanelChangeTrackerV1>();
+            // Reports: their queries, the generator and the timer of the scheduled e-mail reports (012).
+            services.AddReportServer();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -231,6 +234,10 @@ namespace ProtectorNet.App.Deployed
             app.UseHealthTracker();
             // Notifications: every registered sink starts and joins the sink manager.
             app.UseNotificationSinks();
+            // Reports: PDFs take their fonts from the web fonts under wwwroot (012 PDFs/FontResolver).
+            PdfSharp.Fonts.GlobalFontSettings.FontResolver ??= new ProtectorNet.Reports.PDFs.FontResolver(app.ApplicationServices.GetRequiredService<IPathLocator>());
+            // Reports: the scheduled e-mail reports start.
+            app.UseReportServer();
         }
     }
 }
