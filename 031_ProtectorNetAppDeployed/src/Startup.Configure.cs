@@ -17,7 +17,6 @@ using Microsoft.FeatureManagement;
 using Microsoft.IdentityModel.Tokens;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth;
-using ProtectorNet.Reports;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Hikvision;
 using ProtectorNet.Cameras.Valerus;
@@ -197,7 +196,7 @@ namespace ProtectorNet.App.Deployed
             // The panel change tracker that the tenant database reports configuration changes to (004).
             services.AddSingleton<IPanelChangeTracker, PanelChangeTrackerV1>();
             // Reports: their queries, the generator and the timer of the scheduled e-mail reports (012).
-            services.AddReportServer();
+            ProtectorNet.Reports.DIExtensions.AddReportServer(services);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -237,7 +236,7 @@ namespace ProtectorNet.App.Deployed
             // Reports: PDFs take their fonts from the web fonts under wwwroot (012 PDFs/FontResolver).
             PdfSharp.Fonts.GlobalFontSettings.FontResolver ??= new ProtectorNet.Reports.PDFs.FontResolver(app.ApplicationServices.GetRequiredService<IPathLocator>());
             // Reports: the scheduled e-mail reports start.
-            app.UseReportServer();
+            ProtectorNet.Reports.DIExtensions.UseReportServer(app);
         }
     }
 }
