@@ -186,6 +186,8 @@ namespace ProtectorNet.App.Deployed
             ProtectorNet.Notifications.Sinks.SignalR.DIExtensions.AddSignalRSink(services);
             // The panel change tracker that the tenant database reports configuration changes to (004).
             services.AddSingleton<IPanelChangeTracker, PanelChangeTrackerV1>();
+            // Notifications: the realtime reporter and the notification purger (066; UseRealtimeNotifications starts the purger).
+            services.AddRealtimeNotifications();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -220,6 +222,8 @@ namespace ProtectorNet.App.Deployed
             app.UseHealthTracker();
             // Notifications: every registered sink starts and joins the sink manager.
             app.UseNotificationSinks();
+            // Notifications: the purger schedules each tenant's retention purge.
+            app.UseRealtimeNotifications();
         }
     }
 }

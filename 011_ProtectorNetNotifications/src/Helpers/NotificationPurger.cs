@@ -23,7 +23,6 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using System.IO;
 using ProtectorNet.Config.Abstract;
-using ProtectorNet.Notifications.MessageGenerator;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.Storage.Snapshots;
 
@@ -36,7 +35,7 @@ public class NotificationPurger
 	private readonly IDatabaseOperations _databaseOperations;
 	private readonly ITaskManager _taskManager;
 	private readonly ITenantCacheClient _tenantCacheClient;
-	private readonly MessageGenerator.MessageGenerator _messageGenerator;
+	private readonly MessageGenerator _messageGenerator;
 	private readonly ILogger<NotificationPurger> _logger;
 	private readonly WebServerOptions _webServerOptions;
 	private readonly IPathLocator _pathLocator;
@@ -58,7 +57,7 @@ public class NotificationPurger
 	/// </summary>
 	private readonly ConcurrentDictionary<Guid, long> _notificationCount = new();
 
-	public NotificationPurger(IMultiTenantConfigurationManager mtfConfig, ITenantDatabaseLocator tenantDatabaseLocator, ITaskManager taskManager, IDatabaseOperations databaseOperations, ITenantCacheClient tenantCacheClient, ILogger<NotificationPurger> logger, MessageGenerator.MessageGenerator messageGenerator, IPathLocator pathLocator, ISnapshotStorage snapshotStorage, WebServerOptions webServerOptions)
+	public NotificationPurger(IMultiTenantConfigurationManager mtfConfig, ITenantDatabaseLocator tenantDatabaseLocator, ITaskManager taskManager, IDatabaseOperations databaseOperations, ITenantCacheClient tenantCacheClient, ILogger<NotificationPurger> logger, MessageGenerator messageGenerator, IPathLocator pathLocator, ISnapshotStorage snapshotStorage, WebServerOptions webServerOptions)
 	{
 		_mtfConfig = mtfConfig;
 		_tenantDatabaseLocator = tenantDatabaseLocator;
@@ -382,7 +381,7 @@ public class NotificationPurger
 					var by = await db.CameraNotificationAssociations.Where(e => deleteIds.Contains(e.NotificationId) && e.HasSnapshot).Select(e => e.Notification.UniqueId).ToListAsync();
 					var snapshotIds = by;
 					var snapshotKeys = await QuerySnapshotKeys(db, snapshotIds);
-					// These are Entity Framework Plus batch deletes, which run in the database
+					// These are EF Core batch deletes (ExecuteDeleteAsync), which run in the database
 					// without loading entities. Child tables come before StoredNotifications, and
 					// acknowledgements and requirements come before AlertNotifications, so that
 					// references to a row are removed before the row itself.

@@ -348,8 +348,8 @@ namespace ProtectorNet.Controllers
             statusInfo.statusType = "SchlageLock";
             statusInfo.opener = opener;
             statusInfo.strike = strike;
-            // The boolean is mapped to OverrideType.Override or OverrideType.Normal.
-            statusInfo.overridden = isOverride ? OverrideType.Override : OverrideType.Normal;
+            // The boolean is mapped to OverrideType.OverriddenUntilResume or OverrideType.NoOverride, as the Schlage gateway session maps it.
+            statusInfo.overridden = isOverride ? OverrideType.OverriddenUntilResume : OverrideType.NoOverride;
             // Each optional member is added only when its value is present; the enum values are
             // stored as ints.
             if (engageStatus != null)
