@@ -188,6 +188,8 @@ namespace ProtectorNet.App.Deployed
             services.AddSingleton<IPanelChangeTracker, PanelChangeTrackerV1>();
             // Notifications: the realtime reporter and the notification purger (066; UseRealtimeNotifications starts the purger).
             services.AddRealtimeNotifications();
+            // ... and the database sink, which stores each notification in the tenant's database (035).
+            ProtectorNet.Notifications.Sinks.Database.DIExtensions.AddDatabaseSink(services);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
