@@ -113,6 +113,10 @@ public class AlertRule : ISoftDeletable, IActor
     [SupportsModelBinding]
     public int AlertPriority { get; set; }
 
+    [DataMember]
+    [SupportsModelBinding]
+    public bool RequiresMessage { get; set; }
+
     public DateTime? DeletedOn { get; set; }
 
     /// <summary>

@@ -27,7 +27,6 @@ using ProtectorNet.Database.SQL;
 using ProtectorNet.Db;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Lang;
-using ProtectorNet.ModelBinder.Attributes;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
 using ProtectorNet.RealTime;
@@ -214,7 +213,7 @@ namespace ProtectorNet.WebServices.NotificationService
 			var msg = await _messageGenerator.ConvertToOld(session.TenantId, notification, session.Language);
 			// The trigger uses the notification's partition and the message generated in the
 			// caller's language.
-			await _linkingManager.TriggerAlert(session.TenantId, notification.PartitionId, ProtectorNet.ACE.Triggers.AlertTriggers.ALERT_TRIGGER_ALERT_ACK,
+			await _linkingManager.TriggerAlert(session.TenantId, notification.PartitionId, ProtectorNet.ACE.Triggers.AlertTriggers.Acknowledged,
 				request.Message, session, notification, msg.Message);
 			// The returned Id is the alert notification id; Changes is always 1 on success.
 			return new GenericLongUpdateResponse { Id = alertNotification.NotificationId, Changes = 1 };

@@ -78,6 +78,9 @@ public class AddAlertRule
     [Description("Optional filter by Action Plan")]
     public int? ActionPlanId { get; set; }
 
+    [Description("Administrators must give a message when acknowledging")]
+    public bool RequiresMessage { get; set; }
+
     /// <summary>
     /// Required only rejects a null list; an empty list still passes validation.
     /// </summary>

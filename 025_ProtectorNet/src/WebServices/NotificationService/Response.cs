@@ -1,6 +1,5 @@
 using ProtectorNet.Lang;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract.Models.Attributes;
 using System.ComponentModel.DataAnnotations;
 
 namespace ProtectorNet.WebServices.NotificationService;

@@ -6103,6 +6103,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     EmailRecipients = table.Column<bool>(type: "bit", nullable: false),
                     NotificationValues = table.Column<string>(type: "nvarchar(max)", nullable: true),
                     AlertPriority = table.Column<int>(type: "int", nullable: false),
+                    RequiresMessage = table.Column<bool>(type: "bit", nullable: false),
                     DeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
                     CustomerId = table.Column<int>(type: "int", nullable: false),
                     PartitionId = table.Column<int>(type: "int", nullable: false),

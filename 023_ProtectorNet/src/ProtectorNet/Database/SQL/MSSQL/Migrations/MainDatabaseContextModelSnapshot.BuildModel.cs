@@ -1302,6 +1302,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<int?>("ReaderId")
                         .HasColumnType("int");
 
+                    b.Property<bool>("RequiresMessage")
+                        .HasColumnType("bit");
+
                     b.Property<DateTime?>("StartTime")
                         .HasColumnType("datetime2");
 

@@ -6101,6 +6101,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     EmailRecipients = table.Column<bool>(type: "boolean", nullable: false),
                     NotificationValues = table.Column<string>(type: "text", nullable: true),
                     AlertPriority = table.Column<int>(type: "integer", nullable: false),
+                    RequiresMessage = table.Column<bool>(type: "boolean", nullable: false),
                     DeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     CustomerId = table.Column<int>(type: "integer", nullable: false),
                     PartitionId = table.Column<int>(type: "integer", nullable: false),

@@ -1303,6 +1303,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Property<int?>("ReaderId")
                         .HasColumnType("integer");
 
+                    b.Property<bool>("RequiresMessage")
+                        .HasColumnType("boolean");
+
                     b.Property<DateTime?>("StartTime")
                         .HasColumnType("timestamp without time zone");
 
