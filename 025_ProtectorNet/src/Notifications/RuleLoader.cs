@@ -194,7 +194,7 @@ public class RuleLoader
                 {
                     if (rule.Type.HasFlag(attr))
                     {
-                        if (attr == CameraRuleFlag.Custom)
+                        if (attr == CameraRuleFlag.ShowOnTimeline)
                             tags.Add(ProtectorNet.CommonActors.AttributeHelper.GetAttribute<CameraNotificationAttribute>(attr).Metadata + rule.Id.ToString("N"));
                         else
                             tags.Add(ProtectorNet.CommonActors.AttributeHelper.GetAttribute<CameraNotificationAttribute>(attr).Metadata);
