@@ -66,15 +66,15 @@ namespace ProtectorNet.Notifications
                     break;
 
                 case "FLOOR_LOCK_STATE":
-                    _message = await HandleFloorLockState(tenantId, notification);
+                    _message = await MessageForElevatorDebugFloor(tenantId, notification);
                     break;
 
                 case "FLOOR_OVERRIDE_STATE":
-                    _message = await HandleFloorOverrideState(tenantId, notification);
+                    _message = await MessageForElevatorDebugNormalState(tenantId, notification);
                     break;
 
                 case "FLOOR_TZ_STATE":
-                    _message = await HandleFloorTzState(tenantId, notification);
+                    _message = await MessageForElevatorDebugFloorModeChanged(tenantId, notification);
                     break;
 
                 case "EXPANDER_STATUS":
@@ -353,39 +353,39 @@ namespace ProtectorNet.Notifications
                     break;
 
                 case "ALARM_PARTITION_ARM_STATE":
-                    _message = await HandlePartitionArm(tenantId, notification);
+                    _message = await GetAlarmPartitionArmedNotification(tenantId, notification);
                     break;
 
                 case "ALARM_PARTITION_ALARM_STATE":
-                    _message = await HandlePartitionAlarm(tenantId, notification);
+                    _message = await GetAlarmPartitionNotification(tenantId, notification);
                     break;
 
                 case "ALARM_PARTITION_READY_STATE":
-                    _message = await HandlePartitionReady(tenantId, notification);
+                    _message = await GetAlarmPartitionReadynessNotification(tenantId, notification);
                     break;
 
                 case "ALARM_PARTITION_TROUBLE_STATE":
-                    _message = await HandlePartitionTrouble(tenantId, notification);
+                    _message = await GetAlarmPartitionStateString(tenantId, notification);
                     break;
 
                 case "ALARM_ZONE_BYPASS_STATE":
-                    _message = await HandleZoneBypass(tenantId, notification);
+                    _message = await GetAlarmZoneStateBypassedString(tenantId, notification);
                     break;
 
                 case "ALARM_ZONE_OPEN_CLOSED_STATE":
-                    _message = await HandleZoneOpenClosed(tenantId, notification);
+                    _message = await GetAlarmZoneStateString(tenantId, notification);
                     break;
 
                 case "ALARM_ZONE_BATTERY_STATE":
-                    _message = await HandleZoneLowBattery(tenantId, notification);
+                    _message = await GetAlarmZoneLowBatteryString(tenantId, notification);
                     break;
 
                 case "ALARM_ZONE_FAULT_STATE":
-                    _message = await HandleZoneFault(tenantId, notification);
+                    _message = await GetAlarmZoneFaultString(tenantId, notification);
                     break;
 
                 case "ALARM_ZONE_TAMPER_STATE":
-                    _message = await HandleZoneTamper(tenantId, notification);
+                    _message = await GetAlarmZoneTamperString(tenantId, notification);
                     break;
 
                 case "ALARM_ZONE_ALARM_STATE":

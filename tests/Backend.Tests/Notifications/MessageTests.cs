@@ -1,0 +1,34 @@
+using Backend.Tests.WebServer;
+using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.CacheTools;
+using ProtectorNet.Db;
+using ProtectorNet.Db.Alarm;
+using ProtectorNet.Notifications;
+
+namespace Backend.Tests.Notifications;
+
+// The message text of floor and alarm-partition notifications in the state values their producers
+// send (046 ElevatorNotifications, the alarm bridge): MessageGenerator's dispatcher picks the
+// handler that reads that form.
+public class MessageTests
+{
+    [Fact]
+    public async Task Floor_and_alarm_partition_notifications_read_the_values_their_producers_send()
+    {
+        using var server = new TestWebServer();
+        var services = server.Services;
+        var cache = services.GetRequiredService<ITenantCacheClient>();
+        cache.Set(Guid.Empty, "Elevator::7", "Lift A", TimeSpan.FromMinutes(5));
+        cache.Set(Guid.Empty, "Floor::3", "Lobby", TimeSpan.FromMinutes(5));
+        var generator = services.GetRequiredService<MessageGenerator>();
+
+        async Task<string> Message(string type, string value, Func<CreateNotificationContext, CreateNotificationContext> add) =>
+            (await generator.ConvertToOld(Guid.Empty, (StoredNotification)add(new CreateNotificationContext(1, 1, DateTime.UtcNow, DateTime.Now, type)
+                .WithStateVal(value)).Finalize(), "en-US")).Message;
+        var floor = (CreateNotificationContext c) => c.AddFloor(new Elevator { Id = 7 }, new Floor { Id = 3 });
+
+        Assert.Equal("Lift A Lobby TimeZone mode changed to Override disabled.", await Message(StateIds.FLOOR_OVERRIDE_STATE, "RESUMED", floor));
+        Assert.Equal("Lift A floor permitted without card", await Message(StateIds.FLOOR_LOCK_STATE, "UNLOCKED_WITHOUT_CARD", floor));
+        Assert.Equal("Partition not ready", await Message(StateIds.ALARM_PARTITION_READY_STATE, "NOT_READY", c => c.AddAlarmPartition(new AlarmPartition { Id = 2 })));
+    }
+}
