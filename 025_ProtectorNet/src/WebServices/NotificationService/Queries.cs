@@ -19,12 +19,4 @@ namespace ProtectorNet.WebServices.NotificationService
         /// </summary>
         public bool? StyleOnly { get; set; }
     }
-    public class ScopedNotificationStyle
-    {
-        public Guid Id { get; set; }
-        public string Color { get; set; }
-        public string Image { get; set; }
-        public string Sound { get; set; }
-
-    }
 }

@@ -329,11 +329,3 @@ public class RuleGroupsService : SydeRo
     }
 }
 
-/// <summary>
-/// Query-string request for the listing that adds an optional partition filter to the shared paging
-/// and filter fields.
-/// </summary>
-public class QueryRuleGroups : GenericPagedRequest<RuleGroupQueryRecord>
-{
-    public int? PartitionId { get; set; }
-}

@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using ProtectorNet.Lang;
-using ProtectorNet.Notifications.MessageGenerator;
 using CommonValidators;
 namespace ProtectorNet.WebServices.NotificationService;
 
