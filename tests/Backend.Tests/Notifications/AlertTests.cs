@@ -10,9 +10,9 @@ using ProtectorNet.Notifications;
 
 namespace Backend.Tests.Notifications;
 
-// A door-forced notification through the web server's processor: a rule routes it to the database
-// sink (035), an alert rule makes the signed-in administrator acknowledge it, /api/Alerts lists it
-// until he does.
+// A door-forced notification through the web server's processor: a rule added at /api/NotificationRules
+// routes it to the database sink (035), an alert rule makes the signed-in administrator acknowledge
+// it, /api/Alerts lists it until he does.
 public class AlertTests
 {
     [Fact]
@@ -30,11 +30,6 @@ public class AlertTests
             await db.SaveChangesAsync();
             Assert.Equal(1, admin.Id); // the administrator of the sign-in cookie
             partitionId = partition.Id;
-            db.Add(new NotificationRule
-            {
-                CustomerId = customer.Id, PartitionId = partition.Id, DestinationSinkId = "Database", Accept = true,
-                Expression = "STATE=FORCED_OPEN", NotificationTypesCSV = StateIds.DOOR_CONTACT_STATE
-            });
             db.Add(new AlertRule
             {
                 CustomerId = customer.Id, PartitionId = partition.Id, NotificationTypesCSV = StateIds.DOOR_CONTACT_STATE,
@@ -43,16 +38,18 @@ public class AlertTests
             });
             await db.SaveChangesAsync();
         }
-        var loader = services.GetRequiredService<RuleLoader>();
-        await loader.LoadRules(Guid.Empty, services.GetRequiredService<IRuleManager>());
-        await loader.LoadAlertRules(Guid.Empty, services.GetRequiredService<ProtectorNet.NCE.Alerts.IAlertRuleManager>());
+        await services.GetRequiredService<RuleLoader>().LoadAlertRules(Guid.Empty, services.GetRequiredService<ProtectorNet.NCE.Alerts.IAlertRuleManager>());
+        using var client = web.Factory.CreateClient();
+        client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+        Task<HttpResponseMessage> AddRule(string expression) => client.PostAsync("/api/NotificationRules", new StringContent(
+            $"{{\"PartitionId\":{partitionId},\"DestinationSinkId\":\"database\",\"Accept\":true,\"Expression\":\"{expression}\",\"NotificationTypesCSV\":\"{StateIds.DOOR_CONTACT_STATE}\"}}",
+            Encoding.UTF8, "application/json"));
+        Assert.Equal(HttpStatusCode.OK, (await AddRule("STATE=FORCED_OPEN")).StatusCode);
 
         var notification = (StoredNotification)new CreateNotificationContext(1, partitionId, DateTime.UtcNow, DateTime.Now, StateIds.DOOR_CONTACT_STATE)
             .WithStateVal("forced_open").Finalize();
         await services.GetRequiredService<INotificationProcessor>().Process(Guid.Empty, notification);
 
-        using var client = web.Factory.CreateClient();
-        client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
         JToken alert = null!;
         for (var i = 0; i < 100 && alert == null; i++, await Task.Delay(200))
             alert = ((JArray)JObject.Parse(await client.GetStringAsync("/api/Alerts/Active"))["results"]!).FirstOrDefault()!;
