@@ -197,6 +197,10 @@ namespace ProtectorNet.App.Deployed
             services.AddSingleton<IPanelChangeTracker, PanelChangeTrackerV1>();
             // Reports: their queries, the generator and the timer of the scheduled e-mail reports (012).
             ProtectorNet.Reports.DIExtensions.AddReportServer(services);
+            // Notifications: the realtime reporter and the notification purger (066; UseRealtimeNotifications starts the purger).
+            services.AddRealtimeNotifications();
+            // ... and the database sink, which stores each notification in the tenant's database (035).
+            ProtectorNet.Notifications.Sinks.Database.DIExtensions.AddDatabaseSink(services);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -237,6 +241,8 @@ namespace ProtectorNet.App.Deployed
             PdfSharp.Fonts.GlobalFontSettings.FontResolver ??= new ProtectorNet.Reports.PDFs.FontResolver(app.ApplicationServices.GetRequiredService<IPathLocator>());
             // Reports: the scheduled e-mail reports start.
             ProtectorNet.Reports.DIExtensions.UseReportServer(app);
+            // Notifications: the purger schedules each tenant's retention purge.
+            app.UseRealtimeNotifications();
         }
     }
 }
