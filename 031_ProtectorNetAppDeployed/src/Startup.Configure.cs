@@ -219,6 +219,8 @@ namespace ProtectorNet.App.Deployed
             app.UseHCAuth();
             LoadRules(app).Wait();
 
+            // A request that throws answers 400 with the exception's message, or the validation messages.
+            app.UseMiddleware<ProtectorNet.WebAPI.Common.Middleware.ExceptionMiddleware>();
             app.UseRouting();
             app.UseMiddleware<MultiTenantRequestHandler>();
             app.UseSession();

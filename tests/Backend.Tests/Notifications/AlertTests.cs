@@ -10,7 +10,7 @@ using ProtectorNet.Notifications;
 
 namespace Backend.Tests.Notifications;
 
-// A door-forced notification through the web server's processor: a rule added at /api/NotificationRules
+// A door-forced notification through the web server's processor: a rule added at /api/NotificationRules (a malformed one is refused with the parser's message)
 // routes it to the database sink (035), an alert rule makes the signed-in administrator acknowledge
 // it, /api/Alerts lists it until he does.
 public class AlertTests
@@ -44,6 +44,9 @@ public class AlertTests
         Task<HttpResponseMessage> AddRule(string expression) => client.PostAsync("/api/NotificationRules", new StringContent(
             $"{{\"PartitionId\":{partitionId},\"DestinationSinkId\":\"database\",\"Accept\":true,\"Expression\":\"{expression}\",\"NotificationTypesCSV\":\"{StateIds.DOOR_CONTACT_STATE}\"}}",
             Encoding.UTF8, "application/json"));
+        var malformed = await AddRule("STATE");
+        Assert.Equal(HttpStatusCode.BadRequest, malformed.StatusCode);
+        Assert.Contains("Expecting STATE to contain 2 values", await malformed.Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.OK, (await AddRule("STATE=FORCED_OPEN")).StatusCode);
 
         var notification = (StoredNotification)new CreateNotificationContext(1, partitionId, DateTime.UtcNow, DateTime.Now, StateIds.DOOR_CONTACT_STATE)
