@@ -26,49 +26,35 @@ public static class SystemLimitations {
   public static class FirmwareLimitations {
 
     /// <summary>
-    /// Item1 is the minimum and Item2 the maximum, as the lookups below read them. Aperio_HubV1,
-    /// Aperio_HubV2, ODM_V1 and PRSDoor_V1 build their versions with FirmwareDeviceType.AllPanels
-    /// rather than their own key, while the other five pass their own type. Nothing writes to this
-    /// dictionary after the static initializer.
+    /// Item1 is the minimum and Item2 the maximum, as the lookups below read them. Nothing writes
+    /// to this dictionary after the static initializer.
     /// </summary>
     private static readonly Dictionary<FirmwareDeviceType, Tuple<FirmwareVersion, FirmwareVersion>> firmwareVersion = new()
       {
-        {FirmwareDeviceType.Aperio_HubV1,
+        {FirmwareDeviceType.APERIO2,
           new Tuple<FirmwareVersion, FirmwareVersion>(
-           FirmwareVersion.GetVersion(new DateTime(2014, 5, 22), 3, FirmwareDeviceType.AllPanels, FirmwareVersion.FirmwareMode.Release),
-           FirmwareVersion.GetAsMaxVersion(7, FirmwareDeviceType.AllPanels, FirmwareVersion.FirmwareMode.Release)) },
-        {FirmwareDeviceType.Aperio_HubV2,
+           FirmwareVersion.GetVersion(new DateTime(2014, 5, 22), 3, FirmwareDeviceType.APERIO2, FirmwareVersion.FirmwareMode.Release),
+           FirmwareVersion.GetAsMaxVersion(7, FirmwareDeviceType.APERIO2, FirmwareVersion.FirmwareMode.Release)) },
+        {FirmwareDeviceType.APERIO4,
           new Tuple<FirmwareVersion, FirmwareVersion>(
-           FirmwareVersion.GetVersion(new DateTime(2014, 5, 22), 3, FirmwareDeviceType.AllPanels, FirmwareVersion.FirmwareMode.Release),
-           FirmwareVersion.GetAsMaxVersion(7,  FirmwareDeviceType.AllPanels, FirmwareVersion.FirmwareMode.Release)) },
-        {FirmwareDeviceType.ODM_V1,
+           FirmwareVersion.GetVersion(new DateTime(2014, 5, 22), 3, FirmwareDeviceType.APERIO4, FirmwareVersion.FirmwareMode.Release),
+           FirmwareVersion.GetAsMaxVersion(7,  FirmwareDeviceType.APERIO4, FirmwareVersion.FirmwareMode.Release)) },
+        {FirmwareDeviceType.ODM,
           new Tuple<FirmwareVersion, FirmwareVersion>(
-           FirmwareVersion.GetVersion(new DateTime(2014, 5, 22), 3, FirmwareDeviceType.AllPanels, FirmwareVersion.FirmwareMode.Release),
-           FirmwareVersion.GetAsMaxVersion(7, FirmwareDeviceType.AllPanels, FirmwareVersion.FirmwareMode.Release)) },
-        {FirmwareDeviceType.Ele_V1,
+           FirmwareVersion.GetVersion(new DateTime(2014, 5, 22), 3, FirmwareDeviceType.ODM, FirmwareVersion.FirmwareMode.Release),
+           FirmwareVersion.GetAsMaxVersion(7, FirmwareDeviceType.ODM, FirmwareVersion.FirmwareMode.Release)) },
+        {FirmwareDeviceType.ELEVATOR64,
           new Tuple<FirmwareVersion, FirmwareVersion>(
-           FirmwareVersion.GetVersion(new DateTime(2021, 07, 15), 0, FirmwareDeviceType.Ele_V1, FirmwareVersion.FirmwareMode.Release),
-           FirmwareVersion.GetAsMaxVersion(0, FirmwareDeviceType.Ele_V1, FirmwareVersion.FirmwareMode.Release)) },
-        {FirmwareDeviceType.PRSDoor_V1,
+           FirmwareVersion.GetVersion(new DateTime(2021, 07, 15), 0, FirmwareDeviceType.ELEVATOR64, FirmwareVersion.FirmwareMode.Release),
+           FirmwareVersion.GetAsMaxVersion(0, FirmwareDeviceType.ELEVATOR64, FirmwareVersion.FirmwareMode.Release)) },
+        {FirmwareDeviceType.PRSMaster,
           new Tuple<FirmwareVersion, FirmwareVersion>(
-           FirmwareVersion.GetVersion(new DateTime(2025, 07, 07), 5, FirmwareDeviceType.AllPanels, FirmwareVersion.FirmwareMode.Release),
-           FirmwareVersion.GetAsMaxVersion(7, FirmwareDeviceType.AllPanels, FirmwareVersion.FirmwareMode.Release)) },
-        {FirmwareDeviceType.PRSElev_V1,
+           FirmwareVersion.GetVersion(new DateTime(2025, 07, 07), 5, FirmwareDeviceType.PRSMaster, FirmwareVersion.FirmwareMode.Release),
+           FirmwareVersion.GetAsMaxVersion(7, FirmwareDeviceType.PRSMaster, FirmwareVersion.FirmwareMode.Release)) },
+        {FirmwareDeviceType.IO64,
           new Tuple<FirmwareVersion, FirmwareVersion>(
-           FirmwareVersion.GetVersion(new DateTime(2025, 07, 07), 5, FirmwareDeviceType.PRSElev_V1, FirmwareVersion.FirmwareMode.Release),
-           FirmwareVersion.GetAsMaxVersion(7, FirmwareDeviceType.PRSElev_V1, FirmwareVersion.FirmwareMode.Release)) },
-        {FirmwareDeviceType.AperioReader_V1,
-          new Tuple<FirmwareVersion, FirmwareVersion>(
-           FirmwareVersion.GetVersion(new DateTime(2019, 07, 15), 0, FirmwareDeviceType.AperioReader_V1, FirmwareVersion.FirmwareMode.Release),
-           FirmwareVersion.GetAsMaxVersion(0, FirmwareDeviceType.AperioReader_V1, FirmwareVersion.FirmwareMode.Release)) },
-        {FirmwareDeviceType.Rule1081IO5_V1,
-          new Tuple<FirmwareVersion, FirmwareVersion>(
-           FirmwareVersion.GetVersion(new DateTime(2025, 06, 18), 0, FirmwareDeviceType.Rule1081IO5_V1, FirmwareVersion.FirmwareMode.Release),
-           FirmwareVersion.GetAsMaxVersion(0, FirmwareDeviceType.Rule1081IO5_V1, FirmwareVersion.FirmwareMode.Release)) },
-        {FirmwareDeviceType.IO1_V1,
-          new Tuple<FirmwareVersion, FirmwareVersion>(
-           FirmwareVersion.GetVersion(new DateTime(2025, 06, 18), 0, FirmwareDeviceType.IO1_V1, FirmwareVersion.FirmwareMode.Release),
-           FirmwareVersion.GetAsMaxVersion(0, FirmwareDeviceType.IO1_V1, FirmwareVersion.FirmwareMode.Release)) },
+           FirmwareVersion.GetVersion(new DateTime(2025, 06, 18), 0, FirmwareDeviceType.IO64, FirmwareVersion.FirmwareMode.Release),
+           FirmwareVersion.GetAsMaxVersion(0, FirmwareDeviceType.IO64, FirmwareVersion.FirmwareMode.Release)) },
       };
 
     /// <summary>
