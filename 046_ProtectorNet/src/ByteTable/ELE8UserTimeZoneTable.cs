@@ -5,6 +5,8 @@ using System.Runtime.Serialization;
 using ProtectorNet.Lang;
 using ProtectorNet.Controllers.Gen1.Abstract;
 
+using ProtectorNet.Controllers.Gen1.ByteTables;
+
 namespace ProtectorNet.ByteTable
 {
     /// <summary>
@@ -12,7 +14,7 @@ namespace ProtectorNet.ByteTable
     /// customer cannot hold two rows with the same Index.
     /// </summary>
     [DataContract]
-    public class ELE8UserTimeZoneTable : IValidatableObject
+    public class ELE8UserTimeZoneTable : ITimezoneSpan
     {
         /// <summary>
         /// Returns no results of its own, so the attribute rules below alone decide validity.

@@ -18,6 +18,8 @@ namespace ProtectorNet.ByteTable
 
         public T this[int index] => Data[index];
 
+        public void Add(T item) => Data.Add(item);
+
         protected TableCollection()
         {
         }

@@ -10,7 +10,6 @@
 using System;
 using System.Linq;
 using Microsoft.Extensions.Logging;
-using ProtectorNet.Notifications.Helpers;
 using ProtectorNet.Notifications;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
@@ -32,7 +31,7 @@ using ProtectorNet.Controllers.Gen1.Status.Enums;
 using ProtectorNet.Controllers.Gen1.Status;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Linking.Triggers;
-using ByteTools;
+using ProtectorNet.ByteTools;
 
 namespace ProtectorNet.Controllers
 {

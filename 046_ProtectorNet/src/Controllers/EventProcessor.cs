@@ -11,7 +11,6 @@ using Dapper;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.ACE;
 using ProtectorNet.ACE.Abstract;
-using ProtectorNet.ACE.DataManager;
 using ProtectorNet.AD.Abstract;
 using ProtectorNet.ByteTools;
 using ProtectorNet.CommonActors;

@@ -8,10 +8,12 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using ProtectorNet.Db;
 
+using ProtectorNet.Controllers.Gen1.ByteTables;
+
 namespace ProtectorNet.ByteTable
 {
     [DataContract]
-    public class ODMUserTimeZoneTable : IValidatableObject
+    public class ODMUserTimeZoneTable : ITimezoneSpan
     {
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {

@@ -30,7 +30,6 @@ using ProtectorNet.Licensing;
 using ProtectorNet.Lockset.Abstract;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.Notifications.Helpers;
 using ProtectorNet.Utilities;
 using Site = ProtectorNet.Db.Site;
 
