@@ -1097,11 +1097,8 @@ namespace ProtectorNet.Controllers
                         // HandleWhatsYourBootloaderVersion_Ack.
                         await session.Send(new WhatsYourBootloaderCommand(session.PanelId));
 
-                        // Temporary-user information is requested only from current firmware, and
-                        // never from the ACU6500, ACU6500_P or ACU6000 device types.
-                        if (session.FirmwareCurrent && session.FirmwareDeviceType != FirmwareDeviceType.ACU6500
-                            && session.FirmwareDeviceType != FirmwareDeviceType.ACU6500_P
-                            && session.FirmwareDeviceType != FirmwareDeviceType.ACU6000)
+                        // Temporary-user information is requested only from current firmware.
+                        if (session.FirmwareCurrent)
                         {
                             await _tempUserManager.RequestTempUserInfo(session);
                         }
