@@ -147,7 +147,7 @@ namespace ProtectorNet.Controllers
                     var user = card?.User != null ? card.User.FirstName + " " + card.User.LastName : Lang.Generic.UnknownUser;
                     // The Access trigger fires before the credential check below, so linked
                     // actions run even when the card then turns out not to be found.
-                    await _linkingManager.TriggerReader(session.TenantId, panelEvent, session, site, panel, door, reader, ReaderTriggers.Access, card?.User, card);
+                    await _linkingManager.TriggerReader(session.TenantId, panelEvent, session, site, panel, door, reader, ReaderTriggers.AccessGranted, card?.User, card);
                     // Alarm integration and access timestamps need a door, so a granted swipe on a
                     // reader with no door only fires the link trigger.
                     if (door != null)
@@ -230,7 +230,7 @@ namespace ProtectorNet.Controllers
                     var user = card?.User != null ? card.User.FirstName + " " + card.User.LastName : Lang.Generic.UnknownUser;
                     // A master card is linked as a normal Access trigger, not a separate trigger
                     // type.
-                    await _linkingManager.TriggerReader(session.TenantId, panelEvent, session, site, panel, door, reader, ReaderTriggers.Access, card?.User, card);
+                    await _linkingManager.TriggerReader(session.TenantId, panelEvent, session, site, panel, door, reader, ReaderTriggers.AccessGranted, card?.User, card);
 
                     // The card is known to be non-null by this point, so only the door decides
                     // whether the alarm hook and timestamps run.
@@ -256,7 +256,7 @@ namespace ProtectorNet.Controllers
                     var user = card != null && card.User != null ? card.User.FirstName + " " + card.User.LastName : Lang.Generic.UnknownUser;
                     // As with a valid card, the Access trigger fires before the credential is
                     // checked.
-                    await _linkingManager.TriggerReader(session.TenantId, panelEvent, session, site, panel, door, reader, ReaderTriggers.Access, card?.User, card);
+                    await _linkingManager.TriggerReader(session.TenantId, panelEvent, session, site, panel, door, reader, ReaderTriggers.AccessGranted, card?.User, card);
 
                     // Both door and card are required here, so the alarm hook is also skipped for
                     // an unknown credential, unlike the card valid case.
@@ -277,7 +277,7 @@ namespace ProtectorNet.Controllers
                     var user = card?.User != null ? card.User.FirstName + " " + card.User.LastName : Lang.Generic.UnknownUser;
                     // Uses the PrivilegedFirst trigger, so links configured for the first
                     // privileged card are kept apart from ordinary access links.
-                    await _linkingManager.TriggerReader(session.TenantId, panelEvent, session, site, panel, door, reader, ReaderTriggers.PrivilegedFirst, card?.User, card);
+                    await _linkingManager.TriggerReader(session.TenantId, panelEvent, session, site, panel, door, reader, ReaderTriggers.FirstCardIn, card?.User, card);
 
                     // The access timestamps are written only when the reader has a door, and they
                     // come after the alarm hook.
@@ -378,7 +378,7 @@ namespace ProtectorNet.Controllers
                     await _panelDataManager.LastCardSwiped(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
                     // This case uses a door trigger rather than a reader trigger, so it is keyed
                     // by the door and carries no user or card.
-                    await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, door, DoorTriggers.DoorBannedFromUnlocking);
+                    await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, door, DoorTriggers.DoorPreventUnlocking);
                     return _notificationFactory.PanelEventNotifications.CreateReaderDoorBannedFromUnlockingNotification(panelEvent, site, panel, card?.User, card, reader, door, readerName, user, (int)panelEvent.WParam, (int)panelEvent.DParam);
                 }
                 case 19: // apb violated but allowed
@@ -387,7 +387,7 @@ namespace ProtectorNet.Controllers
                     var user = card?.User != null ? card.User.FirstName + " " + card.User.LastName : Lang.Generic.UnknownUser;
                     // Passback is violated here but access is still allowed, and only the passback
                     // trigger runs. No access timestamp or alarm hook is called.
-                    await _linkingManager.TriggerReader(session.TenantId, panelEvent, session, site, panel, door, reader, ReaderTriggers.PassbackViolationButAccessAllowed, card?.User, card);
+                    await _linkingManager.TriggerReader(session.TenantId, panelEvent, session, site, panel, door, reader, ReaderTriggers.APBSoftViolation, card?.User, card);
                     return _notificationFactory.PanelEventNotifications.CreateReaderApbViolatedButAllowedNotification(panelEvent, site, panel, card?.User, card, reader, door, readerName, user, (int)panelEvent.WParam, (int)panelEvent.DParam);
                 }
                 case 18: // apb violated but not allowed
@@ -396,7 +396,7 @@ namespace ProtectorNet.Controllers
                     var user = card?.User != null ? card.User.FirstName + " " + card.User.LastName : Lang.Generic.UnknownUser;
                     // The denied passback variant has the same shape as the allowed one, with its
                     // own trigger and notification.
-                    await _linkingManager.TriggerReader(session.TenantId, panelEvent, session, site, panel, door, reader, ReaderTriggers.PassbackViolationAccessDenied, card?.User, card);
+                    await _linkingManager.TriggerReader(session.TenantId, panelEvent, session, site, panel, door, reader, ReaderTriggers.APBHardViolation, card?.User, card);
                     return _notificationFactory.PanelEventNotifications.CreateReaderApbViolatedNotAllowedNotification(panelEvent, site, panel, card?.User, card, reader, door, readerName, user, (int)panelEvent.WParam, (int)panelEvent.DParam);
                 }
                 case 30: // locked card format
@@ -499,37 +499,37 @@ namespace ProtectorNet.Controllers
                     var extraInfo = "";
                     switch (originalEvent)
                     {
-                        case EventReader.WrongTimeZone:
+                        case EventReader.EventReaderWrongTimeZone:
                             var wrongTimeZone = (EventReaderWrongTimeZone)(panelEvent.WParam & 255);
                             // Each known detail code maps to its own enum member name as plain
                             // text. Any other code throws NotImplementedException, which leaves
                             // this method and reaches the caller.
                             extraInfo = wrongTimeZone switch
                             {
-                                EventReaderWrongTimeZone.DOOR_CHANGED_FROM_CARDANDPIN => "DOOR_CHANGED_FROM_CARDANDPIN",
-                                EventReaderWrongTimeZone.USER_TZ_NOT_ALLOWED => "USER_TZ_NOT_ALLOWED",
-                                EventReaderWrongTimeZone.DOOR_IS_IN_PIN_MODE => "DOOR_IS_IN_PIN_MODE",
-                                EventReaderWrongTimeZone.DOOR_IS_IN_CARD_MODE => "DOOR_IS_IN_CARD_MODE",
-                                EventReaderWrongTimeZone.DOOR_IS_IN_DUAL_CARD_MODE => "DOOR_IS_IN_DUAL_CARD_MODE",
-                                EventReaderWrongTimeZone.DOOR_IS_IN_CARDANDPIN_MODE => "DOOR_IS_IN_CARDANDPIN_MODE",
+                                EventReaderWrongTimeZone.DoorChangedFromCardAndPIN => "DOOR_CHANGED_FROM_CARDANDPIN",
+                                EventReaderWrongTimeZone.UserTZNotAllowed => "USER_TZ_NOT_ALLOWED",
+                                EventReaderWrongTimeZone.DoorIsInPINMode => "DOOR_IS_IN_PIN_MODE",
+                                EventReaderWrongTimeZone.DoorIsInCardMode => "DOOR_IS_IN_CARD_MODE",
+                                EventReaderWrongTimeZone.DoorIsInDualCardMode => "DOOR_IS_IN_DUAL_CARD_MODE",
+                                EventReaderWrongTimeZone.DoorIsInCardAndPinMode => "DOOR_IS_IN_CARDANDPIN_MODE",
                                 _ => throw new NotImplementedException($"EventReaderExtraInfo does not have a mapping for EventReaderWrongTimeZone {wrongTimeZone}")
                             };
                             break;
-                        case EventReader.NoPrivilege:
+                        case EventReader.EventReaderNoPrivilege:
                             // Uses the same low-byte detail layout as the wrong time zone branch,
                             // with its own set of reasons.
                             var noPrivilege = (EventReaderNoPrivilege)(panelEvent.WParam & 255);
                             extraInfo = noPrivilege switch
                             {
-                                EventReaderNoPrivilege.READER_IS_KEYPAD_ONLY => "READER_IS_KEYPAD_ONLY",
-                                EventReaderNoPrivilege.USER_DOOR_FLAG_DISABLED => "USER_DOOR_FLAG_DISABLED",
-                                EventReaderNoPrivilege.USER_ELEVATOR_FLAG_DISABLED => "USER_ELEVATOR_FLAG_DISABLED",
-                                EventReaderNoPrivilege.DOOR_IS_IN_EXTERNAL_ALARM => "DOOR_IS_IN_EXTERNAL_ALARM",
-                                EventReaderNoPrivilege.DOOR_IS_IN_LOCKDOWN_MODE => "DOOR_IS_IN_LOCKDOWN_MODE",
-                                EventReaderNoPrivilege.DOOR_IS_IN_DUALCARD_NOT_SUPERVISOR => "DOOR_IS_IN_DUALCARD_NOT_SUPERVISOR",
-                                EventReaderNoPrivilege.DUAL_CARD_DUPLICATE => "DUAL_CARD_DUPLICATE",
-                                EventReaderNoPrivilege.TRIPLE_SWIPE_UNAVAILABLE => "TRIPLE_SWIPE_UNAVAILABLE",
-                                EventReaderNoPrivilege.READER_DISABLED => "READER_DISABLED",
+                                EventReaderNoPrivilege.ReaderIsKeypadOnly => "READER_IS_KEYPAD_ONLY",
+                                EventReaderNoPrivilege.UserDoorFlagDisabled => "USER_DOOR_FLAG_DISABLED",
+                                EventReaderNoPrivilege.UserElevatorFlagDisabled => "USER_ELEVATOR_FLAG_DISABLED",
+                                EventReaderNoPrivilege.DoorIsInExternalAlarm => "DOOR_IS_IN_EXTERNAL_ALARM",
+                                EventReaderNoPrivilege.DoorIsInLockdownMode => "DOOR_IS_IN_LOCKDOWN_MODE",
+                                EventReaderNoPrivilege.DoorIsInDualCardNotSupervisor => "DOOR_IS_IN_DUALCARD_NOT_SUPERVISOR",
+                                EventReaderNoPrivilege.DualCardDuplicate => "DUAL_CARD_DUPLICATE",
+                                EventReaderNoPrivilege.TripleSwipeUnavailable => "TRIPLE_SWIPE_UNAVAILABLE",
+                                EventReaderNoPrivilege.ReaderDisabled => "READER_DISABLED",
                                 _ => throw new NotImplementedException($"EventReaderExtraInfo does not have a mapping for EventReaderNoPrivilege {noPrivilege}")
                             };
                             break;

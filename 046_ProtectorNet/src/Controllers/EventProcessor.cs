@@ -44,7 +44,7 @@ namespace ProtectorNet.Controllers
                 // value is cast to byte before the EventPanel cast.
                 switch ((EventPanel)(byte)panelEvent.EventType)
                 {
-                    case EventPanel.AuxInputStatus:
+                    case EventPanel.EventPanelEmergencyAlarmInputChanged:
                         {
                             // ExtractShiftedValues splits DParam using a shift of 8, returning one
                             // part and writing the InputStatus part to eventValue. This branch
@@ -54,7 +54,7 @@ namespace ProtectorNet.Controllers
 
                             return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventFireAlarmInputChanged(panelEvent, site, panel, panelName, eventValue) };
                         }
-                    case EventPanel.FireAlarm:
+                    case EventPanel.EventPanelExternalAlarmStatusInputChanged:
                         {
                             var input = ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out var eventValue);
 
@@ -67,12 +67,12 @@ namespace ProtectorNet.Controllers
                             // Shorted or Disconnected, maps to FireAlarmRestore.
                             if (input == 0)
                             {
-                                await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, eventValue == InputStatus.Alarmed ? PanelTriggers.FireAlarm : (PanelTriggers.FireAlarmRestore));
+                                await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, eventValue == InputStatus.On ? PanelTriggers.ExternalAlarmOn : (PanelTriggers.ExternalAlarmOff));
                             }
 
                             return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventPanelExternalAlarmStatusInputChanged(panelEvent, site, panel, panelName, eventValue)};
                         }
-                    case EventPanel.PanicAlarm:
+                    case EventPanel.EventPanelEmergencyAlarmStatusChanged:
                         {
                             var input = ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out var eventValue);
 
@@ -83,12 +83,12 @@ namespace ProtectorNet.Controllers
 
                             if (input == 0)
                             {
-                                await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, eventValue == InputStatus.Alarmed ? PanelTriggers.Panic : (PanelTriggers.PanicRestore));
+                                await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, eventValue == InputStatus.On ? PanelTriggers.EmergencyAlarmOn : (PanelTriggers.EmergencyAlarmOff));
                             }
 
                             return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventFireAlarmStatusChanged(panelEvent, site, panel, panelName, eventValue)};
                         }
-                    case EventPanel.MonitoredDoorStatus:
+                    case EventPanel.EventPanelAuxInputChanged:
                         {
                             // Door models report global input indexes, so an offset is removed: 64
                             // when the model is also PRS, otherwise 63. Other models use WParam
@@ -123,13 +123,13 @@ namespace ProtectorNet.Controllers
                                 {
                                     switch (eventValue)
                                     {
-                                        case InputStatus.Alarmed:
-                                            await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, monitorizedDoor, DoorTriggers.Opened);
+                                        case InputStatus.On:
+                                            await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, monitorizedDoor, DoorTriggers.Open);
                                             return new List<CreateNotificationContext>()
                                             {
                                                 _notificationFactory.PanelEventNotifications.CreateDoorEventDoorOpenNotification(panelEvent, site, panel, monitorizedDoor, monitorizedDoor.Name, true)
                                             };
-                                        case InputStatus.Normal:
+                                        case InputStatus.Off:
                                             await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, monitorizedDoor, DoorTriggers.Closed);
                                             return new List<CreateNotificationContext>()
                                             {
@@ -149,17 +149,17 @@ namespace ProtectorNet.Controllers
                             {
                                 switch (eventValue)
                                 {
-                                    case InputStatus.Disconnected:
+                                    case InputStatus.NotConnected:
                                         await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.Disconnected);
                                         break;
-                                    case InputStatus.Normal:
-                                        await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.NormalRestore);
+                                    case InputStatus.Off:
+                                        await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.Deactivated);
                                         break;
-                                    case InputStatus.Shorted:
+                                    case InputStatus.Short:
                                         await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.Shorted);
                                         break;
-                                    case InputStatus.Alarmed:
-                                        await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.Alarmed);
+                                    case InputStatus.On:
+                                        await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.Activated);
                                         break;
                                 }
                             }
@@ -169,7 +169,7 @@ namespace ProtectorNet.Controllers
                                 _notificationFactory.PanelEventNotifications.CreatePanelEventAuxInputChanged(panelEvent, site, panel, panelName, doorEntity, doorEntity != null ? doorEntity.Name : unknownDoor, eventValue)
                             };
                         }
-                    case EventPanel.SystemRelayStatus:
+                    case EventPanel.EventPanelRelayStatusChanged:
                         {
                             // Panels using global door indexes number relays from 64. For example,
                             // WParam 66 becomes relay 2; without global indexes it stays 66.
@@ -197,11 +197,11 @@ namespace ProtectorNet.Controllers
 
                                 if (eventValue == 0)
                                 {
-                                    await _linkingManager.TriggerOutput(session.TenantId, panelEvent, session, site, panel, relayEntity, OutputTriggers.Deactivated);
+                                    await _linkingManager.TriggerOutput(session.TenantId, panelEvent, session, site, panel, relayEntity, OutputTriggers.Off);
                                 }
                                 else
                                 {
-                                    await _linkingManager.TriggerOutput(session.TenantId, panelEvent, session, site, panel, relayEntity, OutputTriggers.Activated);
+                                    await _linkingManager.TriggerOutput(session.TenantId, panelEvent, session, site, panel, relayEntity, OutputTriggers.On);
                                 }
                             }
 
@@ -213,7 +213,7 @@ namespace ProtectorNet.Controllers
                     // Clock adjustments are ignored and produce no notification.
                     case EventPanel.ClockAdjusted:
                         return null;
-                    case EventPanel.BatteryStatusChange:
+                    case EventPanel.EventPanelBatteryStatus:
                         {
                             // The low byte of WParam is the battery status, the low byte of DParam
                             // is the level, and bits 16–23 of DParam are the charge mode. For
@@ -228,14 +228,14 @@ namespace ProtectorNet.Controllers
                             session.Status.UpdateState("Battery", status, panelEvent.EventDate.UtcDateTime);
                             session.Status.UpdateState("BatteryCharge", change, panelEvent.EventDate.UtcDateTime);
 
-                            if (session.RunningMode != PanelRunMode.Live)
+                            if (session.RunningMode != PanelRunMode.Regular)
                             {
                                 return null;
                             }
 
                             return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventPanelBatteryStatus(panelEvent, site, panel, panelName, status, level, change) };
                         }
-                    case EventPanel.PowerStatusChange:
+                    case EventPanel.EventPanelSystemPowerStatus:
                         {
                             // The whole DParam is passed on as the level. Unlike the battery
                             // branch, no state is recorded.
@@ -243,7 +243,7 @@ namespace ProtectorNet.Controllers
                             var level = panelEvent.DParam;
 
                             // Notifications are raised only while the session runs in Live mode.
-                            if (session.RunningMode != PanelRunMode.Live)
+                            if (session.RunningMode != PanelRunMode.Regular)
                             {
                                 return  null;
                             }
@@ -261,21 +261,21 @@ namespace ProtectorNet.Controllers
 
                             return new List<CreateNotificationContext>() { _notificationFactory.ElevatorNotifications.CreatePanelSlaveDeviceConvertNotification(panelEvent, site, panel, panelName, deviceType, deviceIndex, isTransparent) };
                         }
-                    case EventPanel.FirmwareUpdateModeEntered:
+                    case EventPanel.EventPanelFirmwareUpdateMode:
                         return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelFirmwareUpdateModeNotification(panelEvent, site, panel, panelName) };
-                    case EventPanel.Start:
+                    case EventPanel.EventPanelStart:
                         // The start time is written both to the StartTime property and as a named
                         // state entry, each using the event's UTC time.
                         session.Status.StartTime = panelEvent.EventDate.UtcDateTime;
                         session.Status.UpdateState("StartTime", panelEvent.EventDate.UtcDateTime, panelEvent.EventDate.UtcDateTime);
                         return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelStartNotification(panelEvent, site, panel, panelName) };
-                    case EventPanel.ExpanderDeviceStatus:
+                    case EventPanel.EventPanelSlaveDeviceOnlineStatusChanged:
                         // Expander online changes go through the session's debouncer, and its
                         // result is returned as is.
                         return session.ExpanderDebouncer.ProcessOnlineStatusChange(panelEvent, site, panel);
-                    case EventPanel.Reboot:
+                    case EventPanel.EventPanelReboot:
                         return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventReboot(panelEvent, site, panel) };
-                    case EventPanel.SoftwareVersionMismatch:
+                    case EventPanel.EventPanelDatabaseVersionMismatch:
                         // A zero WParam is treated as no mismatch, so no notification is raised.
                         if (panelEvent.WParam == 0)
                         {
@@ -283,12 +283,12 @@ namespace ProtectorNet.Controllers
                         }
 
                         return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelDatabaseMismatchNotification(panelEvent, site, panel, panelName) };
-                    case EventPanel.Tprs:
+                    case EventPanel.EventPanelCover:
                         {
                             // WParam zero records the tamper as Open and any other value as
                             // Closed. The Cover trigger and its notification fire in both cases.
-                            session.Status.UpdateState("Tamper", panelEvent.WParam == 0 ? TamperStatus.Open : TamperStatus.Closed, panelEvent.EventDate.UtcDateTime);
-                            await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, PanelTriggers.Cover);
+                            session.Status.UpdateState("Tamper", panelEvent.WParam == 0 ? TamperStatus.Tamper : TamperStatus.Normal, panelEvent.EventDate.UtcDateTime);
+                            await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, PanelTriggers.TamperSensor);
                             return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventCoverEventNotification(panelEvent, site, panel, panelName) };
                         }
                     // Working-time counters and heartbeats need no handling here and produce no

@@ -133,6 +133,14 @@ namespace ProtectorNet.Controllers.Gen1.Status
 
         [Status(false)]
         [DataMember]
+        public DateTime? StartTime
+        {
+            get => GetDate(nameof(StartTime));
+            set => UpdateState(nameof(StartTime), value.ToString());
+        }
+
+        [Status(false)]
+        [DataMember]
         public FirmwareVersionStatus? FirmwareVersion
         {
             get => GetEnum<FirmwareVersionStatus>(nameof(FirmwareVersion));
