@@ -67,6 +67,13 @@ namespace ProtectorNet.Db
         [IgnorePanelChange]
         public byte[] SKey { get; set; }
 
+        /// <summary>
+        /// The camera (recording) licence's response key, as SKey is the access-control one.
+        /// </summary>
+        [DataMember]
+        [IgnorePanelChange]
+        public byte[] RKey { get; set; }
+
         [DataMember]
         [IgnorePanelChange]
         public string ADKey { get; set; }

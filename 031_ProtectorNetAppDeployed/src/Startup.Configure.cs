@@ -195,6 +195,8 @@ namespace ProtectorNet.App.Deployed
             ProtectorNet.Notifications.Sinks.SignalR.DIExtensions.AddSignalRSink(services);
             // The panel change tracker that the tenant database reports configuration changes to (004).
             services.AddSingleton<IPanelChangeTracker, PanelChangeTrackerV1>();
+            // The on-premises licence (051): the director, its key manager, the usage calculator and the server identity.
+            services.AddDeployedLicensing();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

@@ -186,7 +186,8 @@ namespace ProtectorNet.NetworkingHeleprs
 
             var macAndDate = dateInt + mac;
 
-            return CyvonixSecurityProvider.Encrypt(Encoding.ASCII.GetBytes(macAndDate), out salt);
+            salt = CyvonixSecurityProvider.GetSalt();
+            return CyvonixSecurityProvider.Encrypt(macAndDate, salt);
         }
 
         private static long DateToInt(DateTime date)

@@ -38,7 +38,6 @@ namespace Backend.Tests.Status
                 {
                     services.TryAddSingleton(Unjoined<IAlarmFactory>.Create());
                     services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
-                    services.TryAddSingleton(Unjoined<ILicenseDirector>.Create());
                     services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
                     services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
                 }));

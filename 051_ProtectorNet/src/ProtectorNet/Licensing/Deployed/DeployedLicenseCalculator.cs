@@ -109,7 +109,7 @@ public class DeployedLicenseCalculator : ILicenseCalculator
 
         // In theory there will always be at least one option that works
         // Fail safe is to return the lowest package option
-        return FeatureSelection.Standard;
+        return FeatureSelection.NoFeatures;
     }
 
     /// <summary>

@@ -8,7 +8,6 @@
  * RefreshCustomer is the only step here that writes to the database.
  */
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Configuration;
 using ProtectorNet.Db;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Licensing.Abstract;
@@ -70,10 +69,10 @@ namespace ProtectorNet.Licensing.Deployed
             // Starts at now, so a failure before any date is worked out reports the licence as
             // expired as of now.
             DateTime expiry = _timeProvider.UtcNow();
-            FeatureSelection package = FeatureSelection.Undefined;
-            // SuperComms is the default feature, so trial and expired results still carry it;
+            FeatureSelection package = FeatureSelection.NoFeatures;
+            // MultiCardFormat is the default feature, so trial and expired results still carry it;
             // CardFormatsSupported depends on it.
-            List<FeatureSelection> features = new() { FeatureSelection.SuperComms };
+            List<FeatureSelection> features = new() { FeatureSelection.MultiCardFormat };
             List<AddonLicenseKey> addons = new();
             try
             {
@@ -134,7 +133,7 @@ namespace ProtectorNet.Licensing.Deployed
                         // always carry an empty addon list.
                         addons = GetAddons(customer, accountNumber.Value);
                         if (expiry > _timeProvider.UtcNow().Date)
-                            return DeployedLicenseInfo.Create(accountNumber, LicenseStatus.Full, package, features, addons, expiry);
+                            return DeployedLicenseInfo.Create(accountNumber, LicenseStatus.Licensed, package, features, addons, expiry);
                     }
                 }
                 // Reached when a trial or key has ended, when the key parsed to null, or when the
@@ -146,7 +145,7 @@ namespace ProtectorNet.Licensing.Deployed
                 // reported as the expiry.
                 DateTime graceValidity = customer.LUL.Value.AddDays(_vendorFeatures.LicenseGracePeriod);
                 if (graceValidity > _timeProvider.UtcNow().Date)
-                    return DeployedLicenseInfo.Create(accountNumber, LicenseStatus.GracePeriod, package, features, addons, graceValidity);
+                    return DeployedLicenseInfo.Create(accountNumber, LicenseStatus.ExpiredGracePeriod, package, features, addons, graceValidity);
             }
             catch (Exception)
             {
@@ -219,7 +218,7 @@ namespace ProtectorNet.Licensing.Deployed
                 accountNumber = _account;
 
             DateTime expiry = _timeProvider.UtcNow();
-            CameraPackage package = CameraPackage.None;
+            CameraPackage package = CameraPackage.NoFeatures;
             CameraFeature features = CameraFeature.None;
             try
             {
@@ -247,7 +246,7 @@ namespace ProtectorNet.Licensing.Deployed
                         package = license.Package;
                         features = license.Features;
                         if (expiry > _timeProvider.UtcNow().Date)
-                            return DeployedCameraLicenseInfo.Create(accountNumber, LicenseStatus.Full, package, features, expiry);
+                            return DeployedCameraLicenseInfo.Create(accountNumber, LicenseStatus.Licensed, package, features, expiry);
                     }
                 }
                 // Same grace rule as GetLicense, also setting LUL on the in-memory instance only.
@@ -255,7 +254,7 @@ namespace ProtectorNet.Licensing.Deployed
                     customer.LUL = _timeProvider.UtcNow();
                 DateTime graceValidity = customer.LUL.Value.AddDays(_vendorFeatures.LicenseGracePeriod);
                 if (graceValidity > _timeProvider.UtcNow().Date)
-                    return DeployedCameraLicenseInfo.Create(accountNumber, LicenseStatus.GracePeriod, package, features, graceValidity);
+                    return DeployedCameraLicenseInfo.Create(accountNumber, LicenseStatus.ExpiredGracePeriod, package, features, graceValidity);
             }
             catch (Exception)
             {

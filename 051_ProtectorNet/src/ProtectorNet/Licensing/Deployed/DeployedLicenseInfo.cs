@@ -41,9 +41,9 @@ namespace ProtectorNet.Licensing.Deployed
             get
             {
                 // Features must be non-null here; both factory methods set it from their callers.
-                if (Status == LicenseStatus.Trial || Features.Contains(FeatureSelection.SuperComms))
-                    return PanelAllowedCardFormats.Fsk;
-                return PanelAllowedCardFormats.No;
+                if (Status == LicenseStatus.Trial || Features.Contains(FeatureSelection.MultiCardFormat))
+                    return PanelAllowedCardFormats.AllFormats;
+                return PanelAllowedCardFormats.CyvonixOnly;
             }
         }
 
@@ -140,35 +140,35 @@ namespace ProtectorNet.Licensing.Deployed
         }
 
         /// <summary>
-        /// An Undefined product gets unlimited partitions. Otherwise each partition feature present
-        /// adds to the package base: a base of 4 with AdditionalPartitions5 and
-        /// AdditionalPartitions20 gives 29. A base of int.MaxValue stays unlimited.
+        /// A NoFeatures product (the trial's) gets unlimited partitions. Otherwise each partition feature present
+        /// adds to the package base: a base of 4 with Additional5Partitions and
+        /// Additional20Partitions gives 29. A base of int.MaxValue stays unlimited.
         /// </summary>
         private static int CalculatePartitionCount(FeatureSelection product, PackageOptionsAttribute package, IEnumerable<FeatureSelection> features)
         {
-            if (product == FeatureSelection.Undefined)
+            if (product == FeatureSelection.NoFeatures)
                 return int.MaxValue;
 
             int count = package.NumberOfPartitions;
-            if (count < int.MaxValue && count + 5 < int.MaxValue && features.Contains(FeatureSelection.AdditionalPartitions5))
+            if (count < int.MaxValue && count + 5 < int.MaxValue && features.Contains(FeatureSelection.Additional5Partitions))
                 count += 5;
-            if (count < int.MaxValue && count + 10 < int.MaxValue && features.Contains(FeatureSelection.AdditionalPartitions10))
+            if (count < int.MaxValue && count + 10 < int.MaxValue && features.Contains(FeatureSelection.Additional10Partitions))
                 count += 10;
-            if (count < int.MaxValue && count + 20 < int.MaxValue && features.Contains(FeatureSelection.AdditionalPartitions20))
+            if (count < int.MaxValue && count + 20 < int.MaxValue && features.Contains(FeatureSelection.Additional20Partitions))
                 count += 20;
 
             return count;
         }
         public static DeployedLicenseInfo Expired(List<FeatureSelection> features, long? accountNumber, DateTime? expiresOn = null)
         {
-            // The expiry defaults to now. Product is None, and every count and support flag keeps
+            // The expiry defaults to now. Product is NoFeatures, and every count and support flag keeps
             // its default.
             return new DeployedLicenseInfo()
             {
                 AccountNumber = accountNumber,
                 ExpiryDate = expiresOn ?? DateTime.UtcNow,
                 Features = features,
-                Product = FeatureSelection.None,
+                Product = FeatureSelection.NoFeatures,
                 Status = LicenseStatus.Expired,
             };
         }

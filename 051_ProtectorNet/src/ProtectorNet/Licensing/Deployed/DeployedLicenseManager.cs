@@ -4,7 +4,6 @@
  * asks the licence director to work out the new state. GenerateIdentifiers supplies the date
  * hashes that the director later checks as DKey and FKey.
  */
-using ProtectorNet.Controllers.Gen1.Configuration;
 using ProtectorNet.Db;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Licensing.Abstract;

@@ -127,6 +127,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     LKey = table.Column<byte[]>(type: "varbinary(max)", nullable: true),
                     DKey = table.Column<byte[]>(type: "varbinary(max)", nullable: true),
                     SKey = table.Column<byte[]>(type: "varbinary(max)", nullable: true),
+                    RKey = table.Column<byte[]>(type: "varbinary(max)", nullable: true),
                     ADKey = table.Column<string>(type: "nvarchar(max)", nullable: true),
                     OriginalLicenseStartDate = table.Column<DateTime>(type: "datetime2", nullable: false),
                     Name = table.Column<string>(type: "nvarchar(max)", nullable: false),

@@ -2536,6 +2536,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<int>("QREncoder")
                         .HasColumnType("int");
 
+                    b.Property<byte[]>("RKey")
+                        .HasColumnType("varbinary(max)");
+
                     b.Property<byte[]>("SKey")
                         .HasColumnType("varbinary(max)");
 

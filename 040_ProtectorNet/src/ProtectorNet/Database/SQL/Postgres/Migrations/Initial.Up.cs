@@ -125,6 +125,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     LKey = table.Column<byte[]>(type: "bytea", nullable: true),
                     DKey = table.Column<byte[]>(type: "bytea", nullable: true),
                     SKey = table.Column<byte[]>(type: "bytea", nullable: true),
+                    RKey = table.Column<byte[]>(type: "bytea", nullable: true),
                     ADKey = table.Column<string>(type: "text", nullable: true),
                     OriginalLicenseStartDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     Name = table.Column<string>(type: "text", nullable: false),

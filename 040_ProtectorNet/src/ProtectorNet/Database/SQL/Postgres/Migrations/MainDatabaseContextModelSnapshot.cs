@@ -2536,6 +2536,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Property<int>("QREncoder")
                         .HasColumnType("integer");
 
+                    b.Property<byte[]>("RKey")
+                        .HasColumnType("bytea");
+
                     b.Property<byte[]>("SKey")
                         .HasColumnType("bytea");
 

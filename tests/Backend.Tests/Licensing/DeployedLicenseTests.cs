@@ -1,0 +1,73 @@
+using System.Text;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.Db;
+using ProtectorNet.Licensing;
+using ProtectorNet.MultiTenant.Database;
+using Backend.Tests.Status;
+
+namespace Backend.Tests.Licensing
+{
+    /// <summary>
+    /// The on-premises licence as the web server registers it, on a fresh install: the trial that the
+    /// install's identifiers start, response keys refused, and the licence expired past trial and grace.
+    /// </summary>
+    [Collection("Status metadata")]
+    public class DeployedLicenseTests
+    {
+        /// <summary>A customer as the first-run setup makes it: its DKey and FKey from GenerateIdentifiers.</summary>
+        private static async Task<Customer> AddCustomer(SignedInWebServer web, Action<Customer>? change = null)
+        {
+            var ids = await web.Factory.Services.GetRequiredService<ILicenseManager>().GenerateIdentifiers();
+            using var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
+            var customer = new Customer("Customer", "", ids.FKey, ids.DKey, ids.MKey) { ServerAddress = "127.0.0.1", ServerPort = 11000 };
+            change?.Invoke(customer);
+            db.Customers.Add(customer);
+            await db.SaveChangesAsync();
+            return await db.Customers.AsNoTracking().SingleAsync();
+        }
+
+        [Fact]
+        public async Task AFreshInstallRunsTheTrialAndRefusesResponseKeys()
+        {
+            await using var web = new SignedInWebServer();
+            var customer = await AddCustomer(web);
+            var services = web.Factory.Services;
+
+            var license = await services.GetRequiredService<ILicenseDirector>().GetLicense(Guid.Empty, customer);
+            Assert.Equal(LicenseStatus.Trial, license.Status);
+            Assert.Equal(DateTime.UtcNow.Date.AddDays(30), license.ExpiryDate!.Value.Date);
+            Assert.Equal(40, license.NumberOfDoorsSupported);
+
+            var manager = services.GetRequiredService<ILicenseManager>();
+            foreach (var key in new[] { "ABC-123", "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY" })
+            {
+                var refused = await Assert.ThrowsAsync<InvalidOperationException>(() => manager.UpdateLicense(Guid.Empty, customer, key));
+                Assert.Equal("Invalid Response Key Specified", refused.Message);
+            }
+            Assert.Null(customer.SKey);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => manager.GenerateChallengeKey(Guid.Empty, customer));
+        }
+
+        [Fact]
+        public async Task PastTrialAndGraceTheLicenceIsExpired()
+        {
+            await using var web = new SignedInWebServer();
+            // The install date moved back 60 days (30 of trial, 15 of grace), with the identifiers of that
+            // date, and the grace counted from the sign-in that found the trial over.
+            var installed = DateTime.UtcNow.AddDays(-60);
+            using var sha1 = System.Security.Cryptography.SHA1.Create();
+            var customer = await AddCustomer(web, c =>
+            {
+                c.OriginalLicenseStartDate = installed;
+                c.DKey = sha1.ComputeHash(Encoding.ASCII.GetBytes(installed.ToString("yyMMdd")));
+                c.FKey = sha1.ComputeHash(Encoding.ASCII.GetBytes(installed.AddYears(1).ToString("yyMMdd")));
+                c.LUL = DateTime.UtcNow.AddDays(-20);
+            });
+
+            var license = await web.Factory.Services.GetRequiredService<ILicenseDirector>().GetLicense(Guid.Empty, customer);
+            Assert.Equal(LicenseStatus.Expired, license.Status);
+            Assert.Equal(0, license.NumberOfDoorsSupported);
+        }
+    }
+}
