@@ -201,6 +201,8 @@ namespace ProtectorNet.App.Deployed
             services.AddRealtimeNotifications();
             // ... and the database sink, which stores each notification in the tenant's database (035).
             ProtectorNet.Notifications.Sinks.Database.DIExtensions.AddDatabaseSink(services);
+            // The on-premises licence (051): the director, its key manager, the usage calculator and the server identity.
+            services.AddDeployedLicensing();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
