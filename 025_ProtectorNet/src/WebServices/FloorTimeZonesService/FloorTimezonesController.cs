@@ -189,7 +189,7 @@ public class FloorTimeZonesController : SydeRo
 
 		// Bind copies only the properties listed in the request. The custom check makes any Name
 		// change go through ValidateUniqueName.
-		await result.Bind(request.Properties, db, 
+		await ModelBinder.ModelBinder.Bind(result, request.Properties, db,
 			ModelBinderCustomCheck<FloorTimeZone,MainDatabaseContext>.Create(a => a.Name,ValidateUniqueName));
 
 		// On failure the method returns without saving, so the bound changes are lost when the

@@ -26,7 +26,6 @@ using ProtectorNet.AdminActivity;
 using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Statics;
 using ProtectorNet.Holidays;
 using ProtectorNet.Holidays.DTO;
 using ProtectorNet.Lang;

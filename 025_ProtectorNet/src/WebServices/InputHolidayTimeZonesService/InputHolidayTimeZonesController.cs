@@ -320,7 +320,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 
             // The row stays in the table; FilterSoftDeleted hides it from every action in this
             // controller from now on.
-            DoSoftDelete(result);
+            result.DoSoftDelete();
 
             // The activity is staged before the save so that the delete and its record are
             // committed together.

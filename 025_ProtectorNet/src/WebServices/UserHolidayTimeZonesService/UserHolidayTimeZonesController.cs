@@ -14,16 +14,13 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Auth;
-using ProtectorNet.Common.Utility.ServiceReturnType;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.DTOs.ACE.UserDelegation;
 using ProtectorNet.AdminActivity;
-using ProtectorNet.WebAPI.Documentation.Attributes;
 
 namespace ProtectorNet.WebServices.UserHolidayTimeZonesService;
 
@@ -90,7 +87,7 @@ public class UserHolidayTimeZonesController : SydeRo
             query = query.Where(e => e.PartitionId == partitionId);
 
         // Name is passed as the default ordering for requests that give no OrderBy.
-        var result = await this.DefaultPagedResponse(query, request, ct, new OrderByDefinition{OrderByColumn = nameof(HolidayUserGroupTimeZone.Name)});
+        var result = await this.DefaultPagedResponse(query, request, ct, new OrderByDefinition{PropertyName = nameof(HolidayUserGroupTimeZone.Name)});
 
         return new OkObjectResult(result);
     }
@@ -201,7 +198,7 @@ public class UserHolidayTimeZonesController : SydeRo
             
             // One activity entry is recorded per revived zone, inside the same context, so it is
             // saved along with the zone.
-            _adminActivityFactory.Create(db, deletedRecord);
+            _adminActivityFactory.Create(db, deletedRecord, ActivityType.Added);
         }
 
         // A single save commits every partition's changes together.

@@ -11,7 +11,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq.Expressions;
 using System.Reflection;
 
-using ProtectorNet.WebServices.Common;
 using ProtectorNet.Database;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
