@@ -45,6 +45,12 @@ namespace Backend.Tests.Status
                     services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
                     services.TryAddSingleton(Unjoined<IAdminActivityFactory>.Create());
                     services.TryAddEnumerable(ServiceDescriptor.Singleton<IAuthorizationHandler, RequiresAccessToAnyPartitionHandler>());
+                    services.Configure<AuthenticationOptions>(options =>
+                    {
+                        foreach (var scheme in new[] { "apikey", "odysseykey" })
+                            if (!options.SchemeMap.ContainsKey(scheme))
+                                options.AddScheme<NoSignIn>(scheme, null);
+                    });
                 }));
 
             // The cookie the sign-in would set, made by the web server's own cookie scheme.
