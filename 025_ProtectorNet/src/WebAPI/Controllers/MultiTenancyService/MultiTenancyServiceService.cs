@@ -7,16 +7,10 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CacheTools;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Helpers;
-using ProtectorNet.HCExtenstions;
 using ProtectorNet.Lang;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.MultiTenant.Database.Models;
 using ProtectorNet.NCE;
-using ProtectorNet.WebAPI.Authorization;
 using ProtectorNet.WebServices.AdministratorService;
-using ProtectorNet.WebServices.Common;
-using ProtectorNet.WebServices.MultiTenancyService;
 using Microsoft.EntityFrameworkCore;
 
 namespace ProtectorNet.WebAPI.Controllers.MultiTenancyService
