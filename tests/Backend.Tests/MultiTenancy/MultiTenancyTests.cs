@@ -1,0 +1,70 @@
+using System.Net;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+
+namespace Backend.Tests.MultiTenancy
+{
+    /// <summary>
+    /// The web server in multi-tenant mode: the tenant middleware routes a request by the first
+    /// label of its host, and each tenant reads its own database; a removed tenant is no longer served.
+    /// </summary>
+    // The web server makes the status tracker, whose metadata cache loads once per process.
+    [Collection("Status metadata")]
+    public class MultiTenancyTests
+    {
+        private static async Task AddCustomField(MultiTenantWebServer web, string tenant, string name)
+        {
+            using var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(web.Tenants[tenant]);
+            var customer = new Customer { Name = tenant, ServerAddress = "127.0.0.1" };
+            db!.Customers.Add(customer);
+            await db.SaveChangesAsync();
+            db.UserDescriptionFields.Add(new UserDescriptionField(customer.Id, name) { Type = UserDescriptionType.String });
+            await db.SaveChangesAsync();
+        }
+
+        private static async Task<string[]> CustomFields(HttpResponseMessage response)
+        {
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            var result = JObject.Parse(await response.Content.ReadAsStringAsync());
+            return ((JArray)result["results"]!).Select(a => (string)a["name"]!).ToArray();
+        }
+
+        [Fact]
+        public async Task EachTenantsHostSeesOnlyItsOwnData()
+        {
+            await using var web = new MultiTenantWebServer("a", "b");
+            await AddCustomField(web, "a", "Department");
+            await AddCustomField(web, "b", "Badge colour");
+
+            Assert.Equal(new[] { "Department" }, await CustomFields(await web.Client("a.localhost").GetAsync("/api/CustomFields")));
+            Assert.Equal(new[] { "Badge colour" }, await CustomFields(await web.Client("b.localhost").GetAsync("/api/CustomFields")));
+
+            // A host with no first label names no tenant.
+            var bare = await web.Client("localhost").GetAsync("/api/CustomFields");
+            Assert.Equal(HttpStatusCode.BadRequest, bare.StatusCode);
+            Assert.Contains("Multi tenant mode enabled, you must provide subdomain.", await bare.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task ARemovedTenantsRequestsAreRefused()
+        {
+            await using var web = new MultiTenantWebServer("a", "b");
+            await AddCustomField(web, "a", "Department");
+            var tenants = web.Factory.Services.GetRequiredService<IMultiTenantConfigurationManager>();
+            var removed = Guid.Empty;
+            tenants.OnTenantRemove += (_, id) => removed = id;
+
+            await tenants.RemoveTenant(web.Tenants["b"]);
+
+            // Its subscribers (panels, gateways, health issues, tasks, backups) hear of it.
+            Assert.Equal(web.Tenants["b"], removed);
+            var refused = await web.Client("b.localhost").GetAsync("/api/CustomFields");
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            Assert.Contains("Subdomain provided is not associated to a tenant.", await refused.Content.ReadAsStringAsync());
+            Assert.Equal(new[] { "Department" }, await CustomFields(await web.Client("a.localhost").GetAsync("/api/CustomFields")));
+        }
+    }
+}
