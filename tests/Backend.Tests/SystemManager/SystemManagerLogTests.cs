@@ -14,6 +14,8 @@ namespace Backend.Tests.SystemManager
         public async Task ReadsTheLastLinesOfTheWebServerLog()
         {
             var webServer = new DeployedPathLocator().WebServerPath;
+            // On a fresh checkout nothing has made the folder yet.
+            Directory.CreateDirectory(Path.Combine(webServer, "Logs"));
             File.Delete(Path.Combine(webServer, "Logs", "WebServer.log"));
             // The web server's nlog.config, ${basedir} being the web server's folder of the installed layout.
             var config = File.ReadAllText(Path.Combine(SystemManagerHost.StubsDir, "..", "031_ProtectorNetAppDeployed", "nlog.config"));
