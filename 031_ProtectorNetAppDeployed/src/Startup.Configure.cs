@@ -245,6 +245,8 @@ namespace ProtectorNet.App.Deployed
             ProtectorNet.Reports.DIExtensions.UseReportServer(app);
             // Notifications: the purger schedules each tenant's retention purge.
             app.UseRealtimeNotifications();
+            // Multi-tenancy: the tenants file is read again when the System Manager changes it.
+            app.ApplicationServices.GetRequiredService<IMultiTenantConfigurationManager>().StartMonitor();
         }
     }
 }

@@ -48,18 +48,25 @@ namespace Backend.Tests.MultiTenancy
             Assert.Contains("Multi tenant mode enabled, you must provide subdomain.", await bare.Content.ReadAsStringAsync());
         }
 
+        /// <summary>
+        /// The System Manager removes a tenant from the tenants file; the running server reads the
+        /// file again, tells the removal's subscribers (panels, gateways, health issues, tasks) and
+        /// refuses the tenant's requests.
+        /// </summary>
         [Fact]
         public async Task ARemovedTenantsRequestsAreRefused()
         {
             await using var web = new MultiTenantWebServer("a", "b");
             await AddCustomField(web, "a", "Department");
-            var tenants = web.Factory.Services.GetRequiredService<IMultiTenantConfigurationManager>();
             var removed = Guid.Empty;
-            tenants.OnTenantRemove += (_, id) => removed = id;
+            web.Factory.Services.GetRequiredService<IMultiTenantConfigurationManager>().OnTenantRemove += (_, id) => removed = id;
 
-            await tenants.RemoveTenant(web.Tenants["b"]);
+            var remaining = JArray.Parse(File.ReadAllText(web.TenantsFile));
+            remaining.Where(a => (string)a["Name"]! == "b").ToList().ForEach(a => a.Remove());
+            File.WriteAllText(web.TenantsFile, remaining.ToString());
+            for (var i = 0; i < 50 && removed == Guid.Empty; i++)
+                await Task.Delay(100);
 
-            // Its subscribers (panels, gateways, health issues, tasks, backups) hear of it.
             Assert.Equal(web.Tenants["b"], removed);
             var refused = await web.Client("b.localhost").GetAsync("/api/CustomFields");
             Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);

@@ -30,6 +30,7 @@ namespace Backend.Tests.MultiTenancy
     public sealed class MultiTenantWebServer : IAsyncDisposable
     {
         private readonly string _tenantsFile = Path.Combine(Path.GetTempPath(), "backend_tenants_" + Guid.NewGuid().ToString("N")[..12] + ".json");
+        public string TenantsFile => _tenantsFile;
         private readonly TestWebServer _server;
         public WebApplicationFactory<App.WebServer.Program> Factory { get; }
         public Dictionary<string, Guid> Tenants { get; } = new();

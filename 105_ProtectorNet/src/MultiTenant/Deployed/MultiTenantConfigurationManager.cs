@@ -17,7 +17,8 @@ namespace ProtectorNet.MultiTenant.Deployed
     /// with id Guid.Empty on the program's MainDatabaseContext connection string, which every
     /// lookup finds. In multi-tenant mode the tenants live in the settings' JSON file: lookups by
     /// id, endpoint, panel MAC or alarm integration id search the enabled ones, and changes are
-    /// written back to the file, which StartMonitor reloads when it changes.
+    /// written back to the file, which StartMonitor reloads when it changes (raising OnTenantRemove
+    /// for each tenant no longer in it).
     /// </summary>
     public class MultiTenantConfigurationManager : IMultiTenantConfigurationManager
     {
@@ -157,8 +158,16 @@ namespace ProtectorNet.MultiTenant.Deployed
                 if (!File.Exists(_settings.TenantsFile))
                     return;
                 var records = JsonSerializer.Deserialize<List<TenantRecord>>(File.ReadAllText(_settings.TenantsFile)) ?? new();
+                var loaded = records.Select(a => a.ToConfig()).ToList();
+                List<TenantConfig> removed;
                 lock (_lock)
-                    _tenants = records.Select(a => a.ToConfig()).ToList();
+                {
+                    removed = _tenants.Where(a => loaded.All(b => b.Id != a.Id)).ToList();
+                    _tenants = loaded;
+                }
+                // A tenant gone from the file (removed by another program) is removed here too.
+                foreach (var tenant in removed)
+                    OnTenantRemove?.Invoke(this, tenant.Id);
             }
             catch (Exception ex) when (ex is IOException or JsonException)
             {
