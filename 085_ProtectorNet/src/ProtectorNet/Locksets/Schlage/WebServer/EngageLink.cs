@@ -26,13 +26,11 @@ using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Notifications;
 using Newtonsoft.Json;
 using ProtectorNet.StatusManager.Abstract;
-using ProtectorNet.Lockset.Schlage.WebServer.Helpers;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.WebServices;
 using System.Text;
-using ProtectorNet.CloudInterface;
 using ProtectorNet.Health.Abstract;
 
 namespace ProtectorNet.Locksets.Schlage.WebServer;
@@ -44,7 +42,10 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Linq;
-using Gen1.Status;
+using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Controllers.Gen1.Status.Enums;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Locksets.Schlage.Common;
 
 /// <summary>
 /// Holds a single pipe proxy shared by all tenants; tenant separation comes from the tenant id
@@ -350,31 +351,31 @@ public class EngageLink : IEngageLink
                 switch (currentLockState)
                 {
                     case "Secure":
-                        await LockStatusUpdate(tenantId, schlageDoor.ParentPanel! as SchlageGateway, schlageDoor, true, OverrideType.None, DoorTimeZoneMode.TimeZone);
-                        await _localNotificationHelper.SchlageLockStatus(tenantId, statusId, partitionId, CustomerId, false, false, false, "Secure", DoorTimeZoneMode.TimeZone, DoorStatus.Closed);
+                        await LockStatusUpdate(tenantId, schlageDoor.ParentPanel! as SchlageGateway, schlageDoor, true, OverrideType.NoOverride, DoorTimeZoneMode.Card);
+                        await _localNotificationHelper.SchlageLockStatus(tenantId, statusId, partitionId, CustomerId, false, false, false, "Secure", DoorTimeZoneMode.Card, DoorStatus.Closed);
                         break;
                     case "Passage":
-                        await LockStatusUpdate(tenantId, schlageDoor.ParentPanel! as SchlageGateway, schlageDoor, false, OverrideType.None, DoorTimeZoneMode.TimeZone);
-                        await _localNotificationHelper.SchlageLockStatus(tenantId, statusId, partitionId, CustomerId, false, true, false, "Passage", DoorTimeZoneMode.Unlocked, DoorStatus.Open);
+                        await LockStatusUpdate(tenantId, schlageDoor.ParentPanel! as SchlageGateway, schlageDoor, false, OverrideType.NoOverride, DoorTimeZoneMode.Card);
+                        await _localNotificationHelper.SchlageLockStatus(tenantId, statusId, partitionId, CustomerId, false, true, false, "Passage", DoorTimeZoneMode.Unlock, DoorStatus.Open);
                         break;
                     case "Momentary Unlock":
-                        await LockStatusUpdate(tenantId, schlageDoor.ParentPanel! as SchlageGateway, schlageDoor, false, OverrideType.None, DoorTimeZoneMode.Unlocked);
-                        await _localNotificationHelper.SchlageLockStatus(tenantId, statusId, partitionId, CustomerId, false, true, true, "Momentary Unlock", DoorTimeZoneMode.Unlocked, DoorStatus.Open);
+                        await LockStatusUpdate(tenantId, schlageDoor.ParentPanel! as SchlageGateway, schlageDoor, false, OverrideType.NoOverride, DoorTimeZoneMode.Unlock);
+                        await _localNotificationHelper.SchlageLockStatus(tenantId, statusId, partitionId, CustomerId, false, true, true, "Momentary Unlock", DoorTimeZoneMode.Unlock, DoorStatus.Open);
                         break;
                     case "Frozen Secure":
-                        await LockStatusUpdate(tenantId, schlageDoor.ParentPanel! as SchlageGateway, schlageDoor, true, OverrideType.FrozenLocked, DoorTimeZoneMode.Locked);
-                        await _localNotificationHelper.SchlageLockStatus(tenantId, statusId, partitionId, CustomerId, false, false, true, "Frozen Secure", DoorTimeZoneMode.Locked, DoorStatus.Closed);
+                        await LockStatusUpdate(tenantId, schlageDoor.ParentPanel! as SchlageGateway, schlageDoor, true, OverrideType.OverriddenUntilResume, DoorTimeZoneMode.Lockdown);
+                        await _localNotificationHelper.SchlageLockStatus(tenantId, statusId, partitionId, CustomerId, false, false, true, "Frozen Secure", DoorTimeZoneMode.Lockdown, DoorStatus.Closed);
                         break;
                     case "Frozen Passage":
-                        await LockStatusUpdate(tenantId, schlageDoor.ParentPanel! as SchlageGateway, schlageDoor, false, OverrideType.FrozenLocked, DoorTimeZoneMode.Unlocked);
-                        await _localNotificationHelper.SchlageLockStatus(tenantId, statusId, partitionId, CustomerId, false, true, true, "Frozen Passage", DoorTimeZoneMode.Unlocked, DoorStatus.Open);
+                        await LockStatusUpdate(tenantId, schlageDoor.ParentPanel! as SchlageGateway, schlageDoor, false, OverrideType.OverriddenUntilResume, DoorTimeZoneMode.Unlock);
+                        await _localNotificationHelper.SchlageLockStatus(tenantId, statusId, partitionId, CustomerId, false, true, true, "Frozen Passage", DoorTimeZoneMode.Unlock, DoorStatus.Open);
                         break;
                     // A propped door records only unlocked and position open in the tracker.
                     // Passing null for override and time zone leaves their tracked values
                     // unchanged, and clients are told the door is forced.
                     case "Propped Door":
                         await LockStatusUpdate(tenantId, schlageDoor.ParentPanel! as SchlageGateway, schlageDoor, false, null, null, true);
-                        await _localNotificationHelper.SchlageLockStatus(tenantId, statusId, partitionId, CustomerId, false, true, false, null, null, DoorStatus.Forced);
+                        await _localNotificationHelper.SchlageLockStatus(tenantId, statusId, partitionId, CustomerId, false, true, false, null, null, DoorStatus.Forced_Open);
                         break;    
                 }
             }
@@ -391,11 +392,11 @@ public class EngageLink : IEngageLink
         // The factory runs only when the tracker has no panel entity for this gateway id yet.
         // Later calls reuse the stored entity.
         var gatewayStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, gateway.Id,
-            e => new PanelStatusEntity(tenantId, (uint)gateway.Id, gateway.PanelMacAddress, Gen1.Status.Enums.PanelEntityType.Gateway, gateway.PartitionId, gateway.SiteId, _timeProvider, _featureCache));
+            e => new PanelStatusEntity(tenantId, (uint)gateway.Id, gateway.PanelMacAddress, PanelEntityType.EngageGateway, gateway.PartitionId, gateway.SiteId, _timeProvider, _featureCache));
 
         // The child is keyed by the door id under the Door category, so repeated status reports
         // for one lock update the same entity.
-        var locksetStatus = gatewayStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, door.Id, Gen1.Status.Enums.DoorEntityType.Lockset.ToString())
+        var locksetStatus = gatewayStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, door.Id, DoorEntityType.EngageLockset.ToString())
             as DoorStatusEntity;
 
         if (locked) locksetStatus.UpdateState("Lock", DoorLockState.Locked);
@@ -686,7 +687,7 @@ public class EngageLink : IEngageLink
         // this tenant.
         var notification = NotificationHelpers.CreateNotification(
         gateway.CustomerId, gateway.PartitionId,
-        DateTime.UtcNow, DateTime.Now, NotificationCatalog.SchlageLockState)
+        DateTime.UtcNow, DateTime.Now, "SCHLAGE_LOCK_STATE")
         .WithStateVal("SCHLAGE_LOCK_LINKED")
         .AddDoor(door)
         .AddPanel(gateway);
@@ -700,7 +701,7 @@ public class EngageLink : IEngageLink
         // Same shape as LockLinkedNotification, with the unlinked state value.
         var notification = NotificationHelpers.CreateNotification(
         gateway.CustomerId, gateway.PartitionId,
-        DateTime.UtcNow, DateTime.Now, NotificationCatalog.SchlageLockState)
+        DateTime.UtcNow, DateTime.Now, "SCHLAGE_LOCK_STATE")
         .WithStateVal("SCHLAGE_LOCK_UNLINKED")
         .AddDoor(door)
         .AddPanel(gateway);
@@ -1044,13 +1045,13 @@ public class EngageLink : IEngageLink
         var utcDate = DateTime.UtcNow;
         Holiday holiday = null;
 
-        // Maps a span's mode to a lock command. Unlocked becomes frozen passage, locked becomes
+        // Maps a span's mode to a lock command. Unlock becomes frozen passage, lockdown becomes
         // frozen secure, and any other mode becomes secure.
         string NextLockStateFor(DoorTimeZoneMode mode)
         {
-            if (mode == DoorTimeZoneMode.Unlocked)
+            if (mode == DoorTimeZoneMode.Unlock)
                 return "frozenPassage";
-            if (mode == DoorTimeZoneMode.Locked)
+            if (mode == DoorTimeZoneMode.Lockdown)
                 return "frozenSecure";
             return "secure";
         }

@@ -16,6 +16,7 @@ using ProtectorNet.DateHelpers;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Lockset.Schlage.Common.DTO;
+using ProtectorNet.Locksets.Schlage.Common;
 using ProtectorNet.Locksets.Schlage.WebServer.Audits;
 using ProtectorNet.NCE;
 using ProtectorNet.CommonActors;
@@ -27,6 +28,7 @@ using ProtectorNet.StatusManager.Abstract.Enums;
 using static ProtectorNet.Controllers.Gen1.Status.DoorStatusEntity;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1.Status;
+using ProtectorNet.Controllers.Gen1.Status.Enums;
 namespace ProtectorNet.Locksets.Schlage.WebServer
 {
     /// <summary>
@@ -87,7 +89,7 @@ namespace ProtectorNet.Locksets.Schlage.WebServer
 
             // Multi-tenant mode walks every enabled tenant; otherwise the list holds just the
             // default tenant.
-            List<TenantConfig> toProcess = _multiTenantConfigurationManager.MultiTenantMode ? _multiTenantConfigurationManager.GetEnabledTenants().ToList() : new List<TenantConfig>() { _multiTenantConfigurationManager.GetDefaulTenant() };
+            List<TenantConfig> toProcess = _multiTenantConfigurationManager.MultiTenantMode ? _multiTenantConfigurationManager.GetEnabledTenants().ToList() : new List<TenantConfig>() { _multiTenantConfigurationManager.GetDefaulTenant(null) };
 
             foreach (var tenant in toProcess)
             {
@@ -100,7 +102,7 @@ namespace ProtectorNet.Locksets.Schlage.WebServer
 
                     foreach (var serialNumber in gatewaySerialNumbers)
                     {
-                        await EngageGatewayDisconnectedNotification(tenant.Id, serialNumber, PanelDisconnectionReason.ManualOffline);
+                        await EngageGatewayDisconnectedNotification(tenant.Id, serialNumber, PanelDisconnectionReason.ServerShuttingDown);
                     }
                 }
 
@@ -161,10 +163,10 @@ namespace ProtectorNet.Locksets.Schlage.WebServer
         {
             // The factory runs only when the tracker has no panel entry for this gateway id; the
             // int id is cast to uint for the entity.
-            IStatusEntity gatewayStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, gateway.Id, (e) => new PanelStatusEntity(tenantId, (uint)gateway.Id, gateway.PanelMacAddress, PanelEntityType.VIRTUAL, gateway.PartitionId, gateway.SiteId, _timeProvider, _featureCache));
+            IStatusEntity gatewayStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, gateway.Id, (e) => new PanelStatusEntity(tenantId, (uint)gateway.Id, gateway.PanelMacAddress, PanelEntityType.EngageGateway, gateway.PartitionId, gateway.SiteId, _timeProvider, _featureCache));
             // The door child is keyed by the lock's id beneath the gateway's panel entity and is
             // typed as an EngageLock door.
-            DoorStatusEntity locksetStatus = gatewayStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, door.Id, DoorEntityType.EngageLock.ToString()) as DoorStatusEntity;
+            DoorStatusEntity locksetStatus = gatewayStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, door.Id, DoorEntityType.EngageLockset.ToString()) as DoorStatusEntity;
 
             if(locked)
                 locksetStatus.UpdateState("Lock", DoorLockState.Locked);
@@ -174,9 +176,9 @@ namespace ProtectorNet.Locksets.Schlage.WebServer
             // DoorOpen is three-valued: true gives open, false gives closed, and null leaves
             // position unchanged.
             if (DoorOpen == true)
-                locksetStatus.UpdateState("Position", DoorStatus.OpenPosition);
+                locksetStatus.UpdateState("Position", DoorStatus.Open);
             else if (DoorOpen == false)
-                locksetStatus.UpdateState("Position", DoorStatus.ClosedPosition);
+                locksetStatus.UpdateState("Position", DoorStatus.Closed);
 
             // The nullable value is passed to UpdateState as it is, after the HasValue check.
             if (overrideType.HasValue) 
@@ -202,7 +204,7 @@ namespace ProtectorNet.Locksets.Schlage.WebServer
         /// </summary>
         public async Task EngageGatewayConnectedNotification(Guid tenantId, string serialNumber, int partitionId, int customerId, bool Connected, SchlageGateway Gateway)
         {
-            IStatusEntity gatewayStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, Gateway.Id, (e) => new PanelStatusEntity(tenantId, (uint)Gateway.Id, Gateway.PanelMacAddress , PanelEntityType.VIRTUAL, Gateway.PartitionId, Gateway.SiteId, _timeProvider, _featureCache));
+            IStatusEntity gatewayStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, Gateway.Id, (e) => new PanelStatusEntity(tenantId, (uint)Gateway.Id, Gateway.PanelMacAddress , PanelEntityType.EngageGateway, Gateway.PartitionId, Gateway.SiteId, _timeProvider, _featureCache));
             gatewayStatus.UpdateState("Connection", ConnectionStatus.Online);
             // Both a UTC timestamp and a local timestamp are given to the notification.
             var notification = NotificationHelpers.CreateNotification(customerId, partitionId, DateTime.UtcNow, DateTime.Now, "PANEL_STATUS")
@@ -231,10 +233,10 @@ namespace ProtectorNet.Locksets.Schlage.WebServer
 
                     // The entity is created if it is absent, so a gateway the tracker has never
                     // seen is still recorded as offline.
-                    IStatusEntity gatewayStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, Gateway.Id, (e) => new PanelStatusEntity(tenantId, (uint)Gateway.Id, Gateway.PanelMacAddress, PanelEntityType.VIRTUAL, Gateway.PartitionId, Gateway.SiteId, _timeProvider, _featureCache));
+                    IStatusEntity gatewayStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, Gateway.Id, (e) => new PanelStatusEntity(tenantId, (uint)Gateway.Id, Gateway.PanelMacAddress, PanelEntityType.EngageGateway, Gateway.PartitionId, Gateway.SiteId, _timeProvider, _featureCache));
                     gatewayStatus.UpdateState("Connection", ConnectionStatus.Offline);
                     await _notificationProcessor.Process(tenantId, notification.Finalize());
-                    await _realtimeReporter.EngageGatewayDisonnected(tenantId, Gateway.PartitionId, Gateway.PanelMacAddress, Gateway.CustomerId);
+                    await _realtimeReporter.EngageGatewayDisonnected(tenantId, Gateway.PartitionId, Gateway.PanelMacAddress, Gateway.CustomerId, false);
                 }
             }
 
@@ -285,9 +287,9 @@ namespace ProtectorNet.Locksets.Schlage.WebServer
 
                 // The panel entity comes from the lock's ParentPanel. The notification uses the
                 // gateway row found by serial.
-                IStatusEntity gatewayStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, aLock.ParentPanel.Id, (e) => new PanelStatusEntity(tenantId, (uint)aLock.ParentPanel.Id, aLock.ParentPanel.PanelMacAddress, PanelEntityType.VIRTUAL, aLock.ParentPanel.PartitionId, aLock.ParentPanel.SiteId, _timeProvider, _featureCache));
-                DoorStatusEntity locksetStatus = gatewayStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, aLock.Id, DoorEntityType.EngageLock.ToString()) as DoorStatusEntity;
-                locksetStatus.UpdateState("Connection", DoorEntityState.Online);
+                IStatusEntity gatewayStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, aLock.ParentPanel.Id, (e) => new PanelStatusEntity(tenantId, (uint)aLock.ParentPanel.Id, aLock.ParentPanel.PanelMacAddress, PanelEntityType.EngageGateway, aLock.ParentPanel.PartitionId, aLock.ParentPanel.SiteId, _timeProvider, _featureCache));
+                DoorStatusEntity locksetStatus = gatewayStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, aLock.Id, DoorEntityType.EngageLockset.ToString()) as DoorStatusEntity;
+                locksetStatus.UpdateState("Connection", ConnectionStatus.Online);
                 await _notificationProcessor.Process(tenantId, notification.Finalize());
                 _logger.LogDebug($"EngageLockCommisision UpdateLocks Time {gateway.PanelMacAddress}");
                 // Time sync is skipped when the link has no gateway. The status update and
@@ -338,9 +340,9 @@ namespace ProtectorNet.Locksets.Schlage.WebServer
                     .AddPanel(gateway)
                     .AddDoor(aLock);
 
-                IStatusEntity gatewayStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, aLock.ParentPanel.Id, (e) => new PanelStatusEntity(tenantId, (uint)aLock.ParentPanel.Id, aLock.ParentPanel.PanelMacAddress, PanelEntityType.VIRTUAL, aLock.ParentPanel.PartitionId, aLock.ParentPanel.SiteId, _timeProvider, _featureCache));
-                DoorStatusEntity locksetStatus = gatewayStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, aLock.Id, DoorEntityType.EngageLock.ToString()) as DoorStatusEntity;
-                locksetStatus.UpdateState("Connection", DoorEntityState.Offline);
+                IStatusEntity gatewayStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, aLock.ParentPanel.Id, (e) => new PanelStatusEntity(tenantId, (uint)aLock.ParentPanel.Id, aLock.ParentPanel.PanelMacAddress, PanelEntityType.EngageGateway, aLock.ParentPanel.PartitionId, aLock.ParentPanel.SiteId, _timeProvider, _featureCache));
+                DoorStatusEntity locksetStatus = gatewayStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, aLock.Id, DoorEntityType.EngageLockset.ToString()) as DoorStatusEntity;
+                locksetStatus.UpdateState("Connection", ConnectionStatus.Offline);
                 await _notificationProcessor.Process(tenantId, notification.Finalize());
             }
         }
@@ -368,13 +370,13 @@ namespace ProtectorNet.Locksets.Schlage.WebServer
 
                 if (aLock != null && gateway != null)
                 {
-                    IStatusEntity gatewayStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, aLock.ParentPanel.Id, (e) => new PanelStatusEntity(tenantId, (uint)aLock.ParentPanel.Id, aLock.ParentPanel.PanelMacAddress,PanelEntityType.VIRTUAL ,aLock.ParentPanel.PartitionId, aLock.ParentPanel.SiteId, _timeProvider, _featureCache));
-                    DoorStatusEntity locksetStatus = gatewayStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, aLock.Id, DoorEntityType.EngageLock.ToString()) as DoorStatusEntity;
+                    IStatusEntity gatewayStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, aLock.ParentPanel.Id, (e) => new PanelStatusEntity(tenantId, (uint)aLock.ParentPanel.Id, aLock.ParentPanel.PanelMacAddress,PanelEntityType.EngageGateway ,aLock.ParentPanel.PartitionId, aLock.ParentPanel.SiteId, _timeProvider, _featureCache));
+                    DoorStatusEntity locksetStatus = gatewayStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, aLock.Id, DoorEntityType.EngageLockset.ToString()) as DoorStatusEntity;
                     // A repeated false report finds the entity already normal and sends nothing
                     // more, and a true report makes no change here. For example, false after
                     // Tampered gives Normal plus one notification, and a second false does
                     // nothing.
-                    if (tampered == false && locksetStatus.Tamper == Controllers.Gen1.Status.TamperStatus.Tampered)
+                    if (tampered == false && locksetStatus.Tamper == Controllers.Gen1.Status.TamperStatus.Tamper)
                     {
                         locksetStatus.UpdateState("Tamper", TamperStatus.Normal);
                         var notification = NotificationHelpers.CreateNotification(gateway.CustomerId, gateway.PartitionId, DateTime.UtcNow, DateTime.Now, "READER_STATUS")

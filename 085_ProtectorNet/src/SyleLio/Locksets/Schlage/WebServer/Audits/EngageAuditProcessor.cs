@@ -19,7 +19,6 @@ using ProtectorNet.Locksets.Schlage.Common;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
 using ProtectorNet.Notifications;
-using ProtectorNet.Notifications.Helpers;
 using ProtectorNet.StatusManager.Abstract;
 
 namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
@@ -98,11 +97,11 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
             this._statusId = door.ParentPanel.PanelMacAddress + "::SchlageLockset::" + door.Id.ToString();
 
             //lookup cached tracker state for door
-            var doorState = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, door.ParentPanel.Id, panelStatus => new PanelStatusEntity(tenantId, (uint)door.ParentPanel.Id, door.ParentPanel.PanelMacAddress, PanelEntityType.SchlageLockset, door.ParentPanel.PartitionId, door.ParentPanel.SiteId, this._timeProvider) );
+            var doorState = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, door.ParentPanel.Id, panelStatus => new PanelStatusEntity(tenantId, (uint)door.ParentPanel.Id, door.ParentPanel.PanelMacAddress, PanelEntityType.EngageGateway, door.ParentPanel.PartitionId, door.ParentPanel.SiteId, this._timeProvider) );
             // The lock's state is a child of the panel entry, keyed by door id. The panel entry is
             // created on first sight with the panel's ids and the time provider, so later
             // UpdateState calls change cached state shared across audits.
-            var locksetState = doorState.GetOrAddChild(_statusTracker, StatusEntityCategory.DoorMainState, door.Id, DoorEntityType.Lockset.ToString()) as DoorStatusEntity;
+            var locksetState = doorState.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, door.Id, DoorEntityType.EngageLockset.ToString()) as DoorStatusEntity;
             
             //CreateNotificationContext function
             Func<CreateNotificationContext> notificationCreator = () => NotificationHelpers
@@ -212,14 +211,14 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
 
                 case (EngageAuditType)EngageAuditType.CRITPOWERWARNING:
                     this._logger.LogWarning ("Batteries are critical. Voltage: {Data}mv.", engageEvent.Data);
-                    locksetStatus.UpdateState ("Battery", BatteryStatus.Critical);
+                    locksetStatus.UpdateState ("Battery", BatteryStatus.VeryLow);
                     return notificationCreator ()
                         .WithStateType ("SCHLAGE_LOCK_BATTERY_STATUS")
                         .WithStateVal ("SCHLAGE_LOCK_CRIT_BATTERY");
 
                 case (EngageAuditType)EngageAuditType.BATTERYVOLTAGE:
                     this._logger.LogDebug ("Batteries voltage is {Data}mv.", engageEvent.Data);
-                    locksetStatus.UpdateState ("Battery", BatteryStatus.Good);
+                    locksetStatus.UpdateState ("Battery", BatteryStatus.Normal);
                     break;
 
                 case (EngageAuditType)EngageAuditType.POWERSOURCE:
@@ -365,9 +364,9 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
                         // The live status push goes out before the cached state changes and before
                         // the notification is queued. The push is awaited, so a failure there
                         // stops the rest of this audit.
-                        await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, false, false, "Secure", DoorTimeZoneMode.Normal, DoorStatus.Closed);
+                        await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, false, false, "Secure", DoorTimeZoneMode.Card, DoorStatus.Closed);
                         locksetStatus.UpdateState("Lock", DoorLockState.Locked);
-                        locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Normal);
+                        locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Card);
                         notifications.Add(notificationCreator()
                             .WithStateType("DOOR_LOCK_STATE")
                             .WithStateVal("LOCKED"));
@@ -376,8 +375,8 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
 
                 case (EngageAuditType)EngageAuditType.Unlocked_by_Ext_PB:
                 case (EngageAuditType)EngageAuditType.Unlocked_by_Ext_PB_TZ:
-                        await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, true, false, "Passage", DoorTimeZoneMode.Passage, DoorStatus.Opened);
-                        locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Passage);
+                        await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, true, false, "Passage", DoorTimeZoneMode.Unlock, DoorStatus.Open);
+                        locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Unlock);
                         locksetStatus.UpdateState("Lock", DoorLockState.Unlocked);
                         // When the secondary type is an auto-unlock from either a lockset or an
                         // exit device, the unlock was not caused by a credential. It gets a
@@ -586,12 +585,12 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
                     // Frozen passage differs from plain passage only in the label pushed live.
                     // Both mark the override Manual and put the door in passage mode.
                     if ( engageEvent.AuditType == (EngageAuditType)EngageAuditType.Override_DoorPassage)
-                        await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, true, false, "Passage", DoorTimeZoneMode.Passage, DoorStatus.Opened);
+                        await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, true, false, "Passage", DoorTimeZoneMode.Unlock, DoorStatus.Open);
                     else if( engageEvent.AuditType == (EngageAuditType)EngageAuditType.Override_DoorFrozenPassage )
-                        await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, true, false, "Frozen Passage", DoorTimeZoneMode.Passage, DoorStatus.Opened);
+                        await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, true, false, "Frozen Passage", DoorTimeZoneMode.Unlock, DoorStatus.Open);
 
-                    locksetStatus.UpdateState("Override", OverrideType.Manual);
-                    locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Passage);
+                    locksetStatus.UpdateState("Override", OverrideType.OverriddenUntilResume);
+                    locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Unlock);
                     locksetStatus.UpdateState("Lock", DoorLockState.Unlocked);
 
                     notifications.Add(notificationCreator()
@@ -599,14 +598,14 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
                         .WithStateVal("UNLOCKED"));
                     notifications.Add(notificationCreator()
                         .WithStateType("DOOR_OVERRIDE_STATE")
-                        .WithStateVal("MANUAL", DoorTimeZoneMode.Passage));
+                        .WithStateVal("MANUAL", DoorTimeZoneMode.Unlock));
 
                     this._logger.LogInformation ("Door {0}-{1} Override Passage", door.Name, door.SerialNumberShort);
                     break;
 
                 case (EngageAuditType)EngageAuditType.Override_Unlocked:
-                    await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, true, false, "Momentary Unlock", DoorTimeZoneMode.Passage, DoorStatus.Opened);
-                    locksetStatus.UpdateState("Override", OverrideType.None);
+                    await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, true, false, "Momentary Unlock", DoorTimeZoneMode.Unlock, DoorStatus.Open);
+                    locksetStatus.UpdateState("Override", OverrideType.NoOverride);
                     locksetStatus.UpdateState("Lock", DoorLockState.Unlocked);
 
                     notifications.Add(notificationCreator()
@@ -617,10 +616,10 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
                     break;
 
                 case (EngageAuditType)EngageAuditType.Override_Undefined:
-                    await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, true, false, "Passage", DoorTimeZoneMode.Passage, DoorStatus.Opened);
-                    locksetStatus.UpdateState("Override", OverrideType.None);
+                    await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, true, false, "Passage", DoorTimeZoneMode.Unlock, DoorStatus.Open);
+                    locksetStatus.UpdateState("Override", OverrideType.NoOverride);
                     locksetStatus.UpdateState("Lock", DoorLockState.Unlocked);
-                    locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Passage);
+                    locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Unlock);
 
                     notifications.Add(notificationCreator()
                         .WithStateType("DOOR_LOCK_STATE")
@@ -638,11 +637,11 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
                         notifications.Add(notificationCreator()
                             .WithStateType("DOOR_OVERRIDE_STATE")
                             .WithStateVal("RESUMED"));
-                        locksetStatus.UpdateState("Override", OverrideType.None);
+                        locksetStatus.UpdateState("Override", OverrideType.NoOverride);
                     }
-                    await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, true, false, "Secure", DoorTimeZoneMode.Normal, DoorStatus.Closed);
+                    await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, true, false, "Secure", DoorTimeZoneMode.Card, DoorStatus.Closed);
                     locksetStatus.UpdateState("Lock", DoorLockState.Locked);
-                    locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Normal);
+                    locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Card);
 
                     notifications.Add(notificationCreator()
                         .WithStateType("DOOR_LOCK_STATE")
@@ -654,17 +653,17 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
                     // Frozen locked disables the time-zone schedule rather than returning to
                     // Normal, so the cached state shows a manual lock that schedules will not
                     // release.
-                    await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, true, false, "Frozen Secure", DoorTimeZoneMode.Disabled, DoorStatus.Closed);
-                    locksetStatus.UpdateState("Override", OverrideType.Manual);
+                    await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, true, false, "Frozen Secure", DoorTimeZoneMode.Lockdown, DoorStatus.Closed);
+                    locksetStatus.UpdateState("Override", OverrideType.OverriddenUntilResume);
                     locksetStatus.UpdateState("Lock", DoorLockState.Locked);
-                    locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Disabled);
+                    locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Lockdown);
 
                     notifications.Add(notificationCreator()
                         .WithStateType("DOOR_LOCK_STATE")
                         .WithStateVal("LOCKED"));
                     notifications.Add(notificationCreator()
                         .WithStateType("DOOR_OVERRIDE_STATE")
-                        .WithStateVal("MANUAL", DoorTimeZoneMode.Disabled));
+                        .WithStateVal("MANUAL", DoorTimeZoneMode.Lockdown));
 
                     this._logger.LogInformation ("Door {0}-{1} Door Override Locked", door.Name, door.SerialNumberShort);
                     break;
@@ -698,7 +697,7 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
                     // still logged.
                     if (!door.DisableHeldOpen.Value)
                     {
-                        locksetStatus.UpdateState("Position", DoorStatus.HeldOpen);
+                        locksetStatus.UpdateState("Position", DoorStatus.Held_Open);
                         notifications.Add (notificationCreator()
                             .WithStateType("DOOR_CONTACT_STATE")
                             .WithStateVal("HELD_OPEN"));
@@ -711,7 +710,7 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
                     // setting suppresses only the state change and the notification.
                     if (!door.DisableForcedOpen.Value)
                     {
-                        locksetStatus.UpdateState("Position", DoorStatus.ForcedOpen);
+                        locksetStatus.UpdateState("Position", DoorStatus.Forced_Open);
                         notifications.Add(notificationCreator()
                             .WithStateType("DOOR_CONTACT_STATE")
                             .WithStateVal("FORCED_OPEN"));
@@ -736,7 +735,7 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
                     break;
 
                 case (EngageAuditType)EngageAuditType.Door_RequestToExit:
-                    locksetStatus.UpdateState("Position", DoorStatus.Opened);
+                    locksetStatus.UpdateState("Position", DoorStatus.Open);
                     notifications.Add(notificationCreator()
                         .WithStateType("DOOR_CONTACT_STATE")
                         .WithStateVal("UNLOCKED_BY_REX"));
@@ -745,7 +744,7 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
                     break;
 
                 case (EngageAuditType)EngageAuditType.ExitDev_Tamper:
-                    locksetStatus.UpdateState("Tamper", TamperStatus.Tampered);
+                    locksetStatus.UpdateState("Tamper", TamperStatus.Tamper);
                     notifications.Add(notificationCreator()
                         .WithStateType("READER_STATUS")
                         .WithStateVal("TAMPER_TAMPERED")
@@ -755,7 +754,7 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
                     break;
 
                 case (EngageAuditType)EngageAuditType.Lock_TamperMagnetic:
-                    locksetStatus.UpdateState("Tamper", TamperStatus.Tampered);
+                    locksetStatus.UpdateState("Tamper", TamperStatus.Tamper);
                     notifications.Add(notificationCreator()
                         .WithStateType("SCHLAGE_LOCK_STATE")
                         .WithStateVal("SCHLAGE_LOCK_MAGNETIC_TAMPER"));
@@ -764,7 +763,7 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
                     break;
 
                 case (EngageAuditType)EngageAuditType.Contact_Opened:
-                    locksetStatus.UpdateState("Position", DoorStatus.Opened);
+                    locksetStatus.UpdateState("Position", DoorStatus.Open);
                     notifications.Add(notificationCreator()
                         .WithStateType("DOOR_CONTACT_STATE")
                         .WithStateVal("OPEN"));
@@ -866,12 +865,12 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
 
                 case (EngageAuditType)EngageAuditType.Db_PartialNotice_Num:
                     this._logger.LogInformation ("Door {0}-{1} Partial Download: Number Of Updates {2} ", door.Name, door.SerialNumberShort, engageEvent.Data);
-                    // At exactly 500 partial updates, a credential repost to this door is started
+                    // At exactly 500 partial updates, a database update of this door is queued
                     // in the background without being awaited. It is skipped when the link has no
                     // gateway.
                     if (engageEvent.Data == 500)
                         if (this._engageLink.Gateway != null)
-                            _ = Task.Run( async () => { await this._engageLink.Gateway.PostCredentials( door, 1, false ); });
+                            _ = Task.Run( async () => { await this._engageLink.Gateway.QueueDatabaseUpdate( door ); });
                     break;
 
                 case (EngageAuditType)EngageAuditType.Db_PartialUpdateCause:
