@@ -3,9 +3,8 @@
  * triggers and the notifications to raise, chosen by the event type code. Each branch decodes its
  * own packing of WParam and DParam. Some branches write named entries into session.Status, some
  * fire triggers through _linkingManager for the panel, a door, an input or an output, and some
- * look up stored inputs and relays through _panelDataManager. Buffer-cleared events may re-enable
- * anti-passback position sending and push positions through _apbManager. A null result means
- * nothing is to be raised; otherwise the list usually holds a single notification context.
+ * look up stored inputs and relays through _panelDataManager. A null result means nothing is to
+ * be raised; otherwise the list usually holds a single notification context.
  */
 using Dapper;
 using Microsoft.Extensions.Logging;
@@ -210,9 +209,6 @@ namespace ProtectorNet.Controllers
                                 _notificationFactory.PanelEventNotifications.CreatePanelEventRelayChanged(panelEvent, site, panel, panelName, relayEntity, relayName)
                             };
                         }
-                    // Clock adjustments are ignored and produce no notification.
-                    case EventPanel.ClockAdjusted:
-                        return null;
                     case EventPanel.EventPanelBatteryStatus:
                         {
                             // The low byte of WParam is the battery status, the low byte of DParam
@@ -250,17 +246,6 @@ namespace ProtectorNet.Controllers
 
                             return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventPanelSystemPowerStatus(panelEvent, site, panel, panelName, status, level) };
                         }
-                    case EventPanel.SlaveDeviceConvert:
-                        {
-                            // The high byte of WParam is the device type and the low byte is a
-                            // zero-based index shown one-based. For example, WParam 0x0302 gives
-                            // type 3 and index 3. A zero DParam marks the device as transparent.
-                            var deviceType = (DeviceType)(panelEvent.WParam >> 8);
-                            var deviceIndex = (panelEvent.WParam & 0xFF) + 1;
-                            var isTransparent = panelEvent.DParam == 0;
-
-                            return new List<CreateNotificationContext>() { _notificationFactory.ElevatorNotifications.CreatePanelSlaveDeviceConvertNotification(panelEvent, site, panel, panelName, deviceType, deviceIndex, isTransparent) };
-                        }
                     case EventPanel.EventPanelFirmwareUpdateMode:
                         return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelFirmwareUpdateModeNotification(panelEvent, site, panel, panelName) };
                     case EventPanel.EventPanelStart:
@@ -291,81 +276,6 @@ namespace ProtectorNet.Controllers
                             await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, PanelTriggers.TamperSensor);
                             return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventCoverEventNotification(panelEvent, site, panel, panelName) };
                         }
-                    // Working-time counters and heartbeats need no handling here and produce no
-                    // notification.
-                    case EventPanel.WorkingTimeSincePowerOn:
-                    case EventPanel.TotalWorkingDays:
-                    case EventPanel.TotalWorkingDaysforExpander:
-                    case EventPanel.ExpanderWorkingTime:
-                    case EventPanel.ExpanderTotalWorkingDays:
-                    case EventPanel.Heartbeat:
-                        return null;
-                    case EventPanel.EventBufferRecordsCleared:
-                        {
-                            // WParam carries a sub-code. Codes 0 and 1 re-enable anti-passback
-                            // sending; the other codes only log maintenance data. This case breaks
-                            // out to the final return, so it never yields notifications.
-                            switch (panelEvent.WParam)
-                            {
-                                case 0:
-                                    _log.LogDebug("Panel {0} Reports Event Buffer Cleared. Allowing APB positions", session.MacAddress);
-                                    // The flag is set before sending the positions, so the sending
-                                    // step sees that positions are allowed again.
-                                    session.CanSendAPBPositions = true;
-                                    await _apbManager.SendPositionsToPanel(session);
-                                    break;
-                                case 1:
-                                    _log.LogDebug("Panel {0} Reports APB Memory Cleared. Allowing APB positions", session.MacAddress);
-                                    session.CanSendAPBPositions = true;
-                                    await _apbManager.SendPositionsToPanel(session);
-                                    break;
-                                case 2:
-                                    {
-                                        // The low byte of DParam is read as minutes, bits 8–15 as
-                                        // hours, and bits 16–31 as days. For example, DParam
-                                        // 0x0002051E gives 2 days, 5 hours and 30 minutes.
-                                        var seconds = TimeSpan.FromMinutes((panelEvent.DParam) & 0xFF);
-                                        var hours = TimeSpan.FromHours((panelEvent.DParam >> 8) & 0xFF);
-                                        var days = TimeSpan.FromDays((panelEvent.DParam >> 16) & 0xFFFF);
-
-                                        var workingTime = days + hours + seconds;
-
-                                        _log.LogDebug("Panel {0} Reports Working Time Since Power On {1}", session.MacAddress, workingTime);
-                                        break;
-                                    }
-                                case 3:
-                                    {
-                                        // The raw DParam is logged as the total day count.
-                                        _log.LogDebug("Panel {0} Reports Total Working Days {1}", session.MacAddress, panelEvent.DParam);
-                                        break;
-                                    }
-                                case 4:
-                                    {
-                                        // The low 16 bits are days, bits 16–23 the expander type,
-                                        // and bits 24–31 the expander index.
-                                        var totalDays = TimeSpan.FromDays((panelEvent.DParam) & 0xFFFF);
-                                        var expanderType = (DeviceType)(int)((panelEvent.DParam >> 16) & 0xFF);
-                                        var expanderIndex = ((panelEvent.DParam >> 24) & 0xFF);
-
-                                        _log.LogDebug("Panel {0} reports expander {1} {2} Total Working Days {3}", session.MacAddress, expanderType, expanderIndex, totalDays);
-                                        break;
-                                    }
-                                default:
-                                    {
-                                        // Sub-codes 10 to 26 map to expander indexes 0 to 16; for
-                                        // example, 13 gives expander 3. Other unknown sub-codes
-                                        // are silently ignored.
-                                        if (panelEvent.WParam >= 10 && panelEvent.WParam <= 26)
-                                        {
-                                            var expanderIndex = panelEvent.WParam - 10;
-
-                                            _log.LogDebug("Panel {0} reports expander {1} device id {2}", session.MacAddress, expanderIndex, panelEvent.DParam);
-                                        }
-                                        break;
-                                    }
-                            }
-                            break;
-                        }
                     default:
                         // Unlisted event types are delegated to HandleUnknownEvent, and its single
                         // context is wrapped in a list.
@@ -373,8 +283,7 @@ namespace ProtectorNet.Controllers
                 }
             }
 
-            // Reached when the panel is null or after the buffer-cleared case breaks out of the
-            // switch.
+            // Reached when the panel is null.
             return null;
         }
     }
