@@ -10,6 +10,7 @@ namespace ProtectorNet.Database.SQL;
 public class TempUserEntry
 {
     public int PanelId { get; set; }
+    public int UserId { get; set; }
     public string PanelModel { get; set; }
     public string SiteTimeZone { get; set; }
     public uint? UnsignedCardNumber { get; set; }

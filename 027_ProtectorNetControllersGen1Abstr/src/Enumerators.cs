@@ -558,6 +558,9 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         TempTableFull = 1,
         PanelOffline = 2,
         PanelUnsupported = 3,
+        UnregisteredPanel = PanelOffline,
+        UnsupportedModel = PanelUnsupported,
+        InsufficientSpace = TempTableFull,
     }
 
     #endregion User Control

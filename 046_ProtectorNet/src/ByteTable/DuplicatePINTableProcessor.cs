@@ -89,7 +89,7 @@ namespace ProtectorNet.ByteTable
                     (int)session.PanelId);
 
             List<TempUserEntry> tempUsers = data
-            .GroupBy(c => new { c.CardNumber, c.UserPinNumber })
+            .GroupBy(c => new { c.UnsignedCardNumber, c.UserPinNumber })
             .SelectMany(g => {
                 
                 // Sorting ascending and then reversing puts the highest count first and ties in

@@ -20,6 +20,8 @@ namespace ProtectorNet.ByteTable
 
         public void Add(T item) => Data.Add(item);
 
+        public bool Remove(T item) => Data.Remove(item);
+
         protected TableCollection()
         {
         }

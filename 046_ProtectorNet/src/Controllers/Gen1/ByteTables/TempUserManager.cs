@@ -34,11 +34,7 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
         /// credentials. All other panels get UnsupportedModel.
         /// </summary>
         private static List<FirmwareDeviceType>? _supportedModels = new List<FirmwareDeviceType>
-        { 
-            FirmwareDeviceType.A1000,
-            FirmwareDeviceType.C610, 
-            FirmwareDeviceType.DLSnapP10_P30_P50, 
-            FirmwareDeviceType.DLSnapP20
+        {
         };
 
         /// <summary>
@@ -72,7 +68,6 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
             await session.Send(cmd);
         }
 
-
         /// <summary>
         /// Creates the panel's entry on its first report, or overwrites the existing one. The
         /// empty-space figure becomes Capacity, and the session's firmware type is stored so the
@@ -92,13 +87,6 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
 
         public async Task ClearTemporaryUsers(IPanelSession session)
         {
-            // Panels of these three firmware types never receive the clear command, and their
-            // cache entry is left untouched.
-            if (session.FirmwareDeviceType == FirmwareDeviceType.Snap_B50 ||
-                session.FirmwareDeviceType == FirmwareDeviceType.Snap_CX ||
-                session.FirmwareDeviceType == FirmwareDeviceType.Snap_C1)
-                return;
-
             var cmd = new UserControlClearTempTableCommand(session.PanelId);
             await session.Send(cmd);
 
@@ -194,13 +182,6 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
                     continue;
                 }
 
-                // Panels of these types are skipped without adding any result, so callers will
-                // find no key for them.
-                if (panel.FirmwareDeviceType == FirmwareDeviceType.Snap_B50 ||
-                  panel.FirmwareDeviceType == FirmwareDeviceType.Snap_CX ||
-                  panel.FirmwareDeviceType == FirmwareDeviceType.Snap_C1)
-                    continue;
-
                 foreach (var cred in group)
                 {
                     var command = new UserControlAddTempCommand(cred);
@@ -263,11 +244,6 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
                     continue;
                 }
 
-                if (panel.FirmwareDeviceType == FirmwareDeviceType.Snap_B50 ||
-                  panel.FirmwareDeviceType == FirmwareDeviceType.Snap_CX ||
-                  panel.FirmwareDeviceType == FirmwareDeviceType.Snap_C1)
-                    continue;
-
                 var command = new UserControlAddTempCommand(cred);
                 await panel.Send(command);
 
@@ -312,23 +288,18 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
                     continue;
                 }
 
-                if (panel.FirmwareDeviceType == FirmwareDeviceType.Snap_B50 ||
-                  panel.FirmwareDeviceType == FirmwareDeviceType.Snap_CX ||
-                  panel.FirmwareDeviceType == FirmwareDeviceType.Snap_C1)
-                    continue;
-
                 foreach (var cred in group)
                 {
                     // SiteCode and CardNumber are read with .Value, so a row missing either one
                     // throws InvalidOperationException.
-                    var delCommand = new UserControlRemoveTempCommand((uint)group.Key, (ushort)cred.SiteCode.Value, (uint)cred.CardNumber.Value);
+                    var delCommand = new UserControlRemoveTempCommand((uint)group.Key, (ushort)cred.SiteCode.Value, (uint)cred.UnsignedCardNumber.Value);
                     await panel.Send(delCommand);
 
                     // Credentials not tied to an existing user are also disabled on the panel
                     // after their temporary entry is removed. Existing users get only the remove
                     // command.
                     if (cred.IsExistingUser == false)
-                        await panel.Send(new UserDisableCommand(panel.PanelId, (ushort)cred.SiteCode.Value, (uint)cred.CardNumber.Value));
+                        await panel.Send(new UserDisableCommand(panel.PanelId, (ushort)cred.SiteCode.Value, (uint)cred.UnsignedCardNumber.Value));
 
                     info.TempUserCount--;
                 }
