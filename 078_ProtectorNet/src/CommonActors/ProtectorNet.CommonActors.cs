@@ -322,6 +322,9 @@ public enum VendorFeatureFlags : long
     ActivityPlannerAPI = 1073741824,
     GeneralSecurity = 2147483648,
     UnifySASSSync2024 = 4294967296,
+    UnlimitedInputReports = 8589934592,
+    MusterReport = 17179869184,
+    DataExchangeOverHostedLoopTiled = 34359738368,
 }
 
 public enum VisitEnrollmentFlowFieldType

@@ -1,6 +1,5 @@
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.LocationsService;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Linq;
@@ -16,12 +15,9 @@ using Microsoft.Extensions.Options;
 using ProtectorNet.Licensing.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Email;
-using ProtectorNet.Shared.DateHelpers;
 using ProtectorNet.Lang;
 using Microsoft.EntityFrameworkCore;
-using ProtectorNet.WebServices.EventsService;
 using ProtectorNet.Database;
-using ProtectorNet.PanelChangeTracker.Abstract;
 using Microsoft.Extensions.Logging;
 using Microsoft.FeatureManagement.Mvc;
 

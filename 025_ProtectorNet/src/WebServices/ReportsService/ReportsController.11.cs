@@ -6,8 +6,6 @@ using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
-using ProtectorNet.Db.HC;
-using ProtectorNet.Db.Helpers;
 using ProtectorNet.Lang;
 using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;

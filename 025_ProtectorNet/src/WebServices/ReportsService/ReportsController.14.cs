@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Authorization;
-using ProtectorNet.WebAPI.Common.Controllers;
 
 namespace ProtectorNet.WebServices.ReportsService
 {

@@ -6,6 +6,9 @@ using static ProtectorNet.Db.Card;
 using Microsoft.FeatureManagement.Mvc;
 using ProtectorNet.CommonActors;
 using Microsoft.EntityFrameworkCore.Query;
+using Microsoft.AspNetCore.Mvc;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Db;
 
 namespace ProtectorNet.WebServices.ReportsService;
 

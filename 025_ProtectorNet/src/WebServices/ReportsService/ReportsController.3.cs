@@ -5,15 +5,10 @@ using System.Text;
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Mvc;
 using ProtectorNet.Auth.Abstract;
-using ProtectorNet.Config.Abstract.Database;
-using ProtectorNet.CustomAttributes;
 using ProtectorNet.Database;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Lang;
 using ProtectorNet.Lockset.Schlage.Common;
-using ProtectorNet.STID.Common.APIAccess;
-using ProtectorNet.STID.Common.Reports;
-using ProtectorNet.WebAPI.Common.Exceptions;
 using ProtectorNet.Db;
 using Microsoft.EntityFrameworkCore;
 

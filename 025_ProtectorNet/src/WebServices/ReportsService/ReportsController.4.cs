@@ -2,46 +2,32 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using MvReports.WebServices.Areas.RenraRen.Controllers;
-using MvReports.WebServices.Areas.RenraRen.Controllers.Reports.Models;
 using ProtectorNet.ACE;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonActors.Advanced;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Abstract.Databases;
 using ProtectorNet.Database;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
-using ProtectorNet.ModelBinder.Attributes;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
-using ProtectorNet.Notifications.TimeService;
-using ProtectorNet.Panel.Gen2;
-using ProtectorNet.Panel.Gen3;
-using ProtectorNet.Panel.Lockset;
-using ProtectorNet.Panel.Routing;
-using ProtectorNet.Panel.Routing.Models;
 using ProtectorNet.RealTime;
 using ProtectorNet.STID.Server;
 using System.Text;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.FeatureManagement;
 using ProtectorNet.Email;
-using ProtectorNet.Panel.Gen1;
-using ProtectorNet.Panel.Abstract;
 using System.IO.Compression;
-using ProtectorNet.DateHelpers.Abstract;
 
 namespace ProtectorNet.WebServices.ReportsService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-    public class ReportsController : SydeRo
+    public partial class ReportsController : SydeRo
     {
         /// <summary>
         /// Loads every schedule of the given kind that the session may see, sorted by partition

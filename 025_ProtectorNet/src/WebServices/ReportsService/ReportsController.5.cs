@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using LinqKit;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using ProtectorNet.ACE.Abstract;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Config.Abstract;
@@ -29,7 +28,7 @@ namespace ProtectorNet.WebServices.ReportsService
         /// The attribute admits callers with access to at least one partition. The per-partition
         /// check happens in the filter inside the method.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permission.ReportViewer | Permission.ReportViewerDeviceConfiguration)]
+        [RequiresAccessToAnyPartition(Permission.Reporting_Configuration)]
         [HttpGet("/api/Reports/DeviceConfiguration/Panels")]
         [LiceningBlockedGetRequestFilterAttribute]
         public async Task<ActionResult<PanelNetworkConfigurationReportResponse>> PanelNetworkConfig([FromQuery] PanelNetworkConfigurationReport request, [FromQuery] int[] partitionIds)
@@ -41,7 +40,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // requested IDs outside that set are dropped without notice. If none survive,
             // including when no IDs are sent, the request gets a validation error rather than an
             // empty report.
-            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permission.ReportViewer | Permission.ReportViewerDeviceConfiguration)
+            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permission.Reporting_Configuration)
                 .Where(a => partitionIds.Contains(a.Id)).ToListAsync();
             if (validPartitions == null || validPartitions.Count == 0)
                 return await ReturnValidationError(request, new[] { new ValidationResult(Validation.PartitionRequired) });
@@ -55,7 +54,7 @@ namespace ProtectorNet.WebServices.ReportsService
             });
         }
 
-        [RequiresAccessToAnyPartition(Permission.ReportViewer | Permission.ReportViewerDeviceConfiguration)]
+        [RequiresAccessToAnyPartition(Permission.Reporting_Configuration)]
         [HttpGet("/api/Reports/DeviceConfiguration/Panels/CSV")]
         [LiceningBlockedGetRequestFilterAttribute]
         public async Task<IActionResult> PanelNetworkConfigCSV([FromQuery] PanelNetworkConfigurationReportCSV request, [FromQuery] int[] partitionIds)
@@ -63,7 +62,7 @@ namespace ProtectorNet.WebServices.ReportsService
             var db = await GetDb();
             var session = await GetAdminSession();
             
-            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permission.ReportViewer | Permission.ReportViewerDeviceConfiguration)
+            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permission.Reporting_Configuration)
                 .Where(a => partitionIds.Contains(a.Id)).ToListAsync();
             if (validPartitions == null || validPartitions.Count == 0)
                 return await ReturnValidationError(request, new[] { new ValidationResult(Validation.PartitionRequired) });
@@ -82,7 +81,7 @@ namespace ProtectorNet.WebServices.ReportsService
             };
         }
         
-        [RequiresAccessToAnyPartition(Permission.ReportViewer | Permission.ReportViewerDeviceConfiguration)]
+        [RequiresAccessToAnyPartition(Permission.Reporting_Configuration)]
         [HttpGet("/api/Reports/DeviceConfiguration/Panels/HTML")]
         [LiceningBlockedGetRequestFilterAttribute]
         public async Task<IActionResult> PanelNetworkConfigHTML([FromQuery] PanelNetworkConfigurationReportHTML request, [FromQuery] int[] partitionIds)
@@ -90,7 +89,7 @@ namespace ProtectorNet.WebServices.ReportsService
             var db = await GetDb();
             var session = await GetAdminSession();
             
-            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permission.ReportViewer | Permission.ReportViewerDeviceConfiguration)
+            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permission.Reporting_Configuration)
                 .Where(a => partitionIds.Contains(a.Id)).ToListAsync();
             if (validPartitions == null || validPartitions.Count == 0)
                 return await ReturnValidationError(request, new[] { new ValidationResult(Validation.PartitionRequired) });
@@ -213,7 +212,7 @@ namespace ProtectorNet.WebServices.ReportsService
             return finalContent;
         }
 
-        [RequiresAccessToAnyPartition(Permission.ReportViewer | Permission.ReportViewerDeviceConfiguration)]
+        [RequiresAccessToAnyPartition(Permission.Reporting_Configuration)]
         [HttpGet("/api/Reports/DeviceConfiguration/Outputs")]
         [LiceningBlockedGetRequestFilterAttribute]
         public async Task<ActionResult<OutputConfigurationResponse>> OutputConfig([FromQuery] OutputConfigurationReport request, [FromQuery] int[] partitionIds)
@@ -221,7 +220,7 @@ namespace ProtectorNet.WebServices.ReportsService
             var db = await GetDb();
             var session = await GetAdminSession();
 
-            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permission.ReportViewer | Permission.ReportViewerDeviceConfiguration)
+            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permission.Reporting_Configuration)
                 .Where(a => partitionIds.Contains(a.Id)).ToListAsync();
 
             if (validPartitions == null || validPartitions.Count == 0)
@@ -239,7 +238,7 @@ namespace ProtectorNet.WebServices.ReportsService
         }
 
         [ServiceReturnType(typeof(OkObjectResult))]
-        [RequiresAccessToAnyPartition(Permission.ReportViewer | Permission.ReportViewerDeviceConfiguration)]
+        [RequiresAccessToAnyPartition(Permission.Reporting_Configuration)]
         [HttpGet("/api/Reports/DeviceConfiguration/Outputs/CSV")]
         [LiceningBlockedGetRequestFilterAttribute]
         public async Task<IActionResult> OutputConfigCSV([FromQuery] OutputConfigurationReportCSV request, [FromQuery] int[] partitionIds)
@@ -247,7 +246,7 @@ namespace ProtectorNet.WebServices.ReportsService
             var db = await GetDb();
             var session = await GetAdminSession();
 
-            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permission.ReportViewer | Permission.ReportViewerDeviceConfiguration)
+            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permission.Reporting_Configuration)
                 .Where(a => partitionIds.Contains(a.Id)).ToListAsync();
             if (validPartitions == null || validPartitions.Count == 0)
                 return await ReturnValidationError(request, new[] { new ValidationResult(Validation.PartitionRequired) });
@@ -274,7 +273,7 @@ namespace ProtectorNet.WebServices.ReportsService
             };
         }
 
-        [RequiresAccessToAnyPartition(Permission.ReportViewer | Permission.ReportViewerDeviceConfiguration)]
+        [RequiresAccessToAnyPartition(Permission.Reporting_Configuration)]
         [HttpGet("/api/Reports/DeviceConfiguration/Outputs/HTML")]
         [LiceningBlockedGetRequestFilterAttribute]
         public async Task<IActionResult> OutputConfigHTML([FromQuery] OutputConfigurationReportHtml request, [FromQuery] int[] partitionIds)
@@ -282,7 +281,7 @@ namespace ProtectorNet.WebServices.ReportsService
             var db = await GetDb();
             var session = await GetAdminSession();
 
-            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permission.ReportViewer | Permission.ReportViewerDeviceConfiguration)
+            var validPartitions = await db.Partitions.FilterPartitionByPermission(session, Permission.Reporting_Configuration)
                 .Where(a => partitionIds.Contains(a.Id)).ToListAsync();
             if (validPartitions == null || validPartitions.Count == 0)
                 return await ReturnValidationError(request, new[] { new ValidationResult(Validation.PartitionRequired) });

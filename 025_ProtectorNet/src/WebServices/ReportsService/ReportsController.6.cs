@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using ProtectorNet.CommonActors;
 using System.Linq;
-using ProtectorNet.Db.Extensions;
 using System.Threading.Tasks;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Lang;

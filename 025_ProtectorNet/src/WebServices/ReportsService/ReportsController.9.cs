@@ -21,19 +21,14 @@ namespace ProtectorNet.WebServices.ReportsService
 	/// access to at least one partition for the relevant permission set.
 	/// </summary>
 	[Authorize(AuthenticationSchemes = "Cookies,apikey")]
-	public class ReportsController : SydeRo
+	public partial class ReportsController : SydeRo
 	{
-		private readonly MessageGenerator _messageGenerator;
-		private readonly INotificationMetadataProcessor _notificationMetadataProcessor;
-		private readonly IRuleMetadataManager _ruleMetadataManager;
-		private readonly IDateString _dateFormat;
-
 
 		/// <summary>
 		/// This returns one page of door activity. TotalPages, CurrentPage and PageSize come from
 		/// the query result.
 		/// </summary>
-		[RequiresAccessToAnyPartition(DoorAccessPermissions)]
+		[RequiresAccessToAnyPartition(Permissions.Reporting_DoorActivity)]
 		[HttpGet("/api/Reports/DoorActivity")]
 		[LiceningBlockedGetRequestFilter]
 		public async Task<ActionResult<DoorActivityReportResponse>> DoorActivity([FromQuery] DoorActivityReport request,
@@ -59,7 +54,7 @@ namespace ProtectorNet.WebServices.ReportsService
 				});
 		}
 
-		[RequiresAccessToAnyPartition(DoorAccessPermissions)]
+		[RequiresAccessToAnyPartition(Permissions.Reporting_DoorActivity)]
 		[HttpGet("/api/Reports/DoorActivity/CSV")]
 		[LiceningBlockedGetRequestFilter]
 		public async Task<IActionResult> DoorActivityCSV([FromQuery] DoorActivityReportCSV request,
@@ -101,7 +96,7 @@ namespace ProtectorNet.WebServices.ReportsService
 		[ServiceReturnType(typeof(OkObjectResult))]
 		[HttpGet("/api/Reports/DoorActivity/HTML")]
 		[LiceningBlockedGetRequestFilter]
-		[RequiresAccessToAnyPartition(DoorAccessPermissions)]
+		[RequiresAccessToAnyPartition(Permissions.Reporting_DoorActivity)]
 		public async Task<IActionResult> DoorActivityHTML([FromQuery] DoorActivityReportHTML request,
 			[FromQuery] List<int> selectedDoors, [FromQuery] List<string> notificationTypes, [FromQuery] List<OrderBy> orderBy, [FromQuery] int[] partitionIds, [FromQuery] bool includeDeleted = false)
 		{
@@ -151,7 +146,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
 		/// <summary>
 		/// Builds the door activity page that all three door endpoints share. Only doors and
-		/// partitions the admin may view with DoorAccessPermissions at AccessLevel.View reach the
+		/// partitions the admin may view with Reporting_DoorActivity at AccessLevel.View reach the
 		/// query, so a requested door outside that set is dropped rather than rejected.
 		/// </summary>
 		private async Task<ReportResponse<AccessHistory>> BuildDoorActivityQuery(DoorActivityReportBase request, IAdminSession session, MainDatabaseContext db,
@@ -164,7 +159,7 @@ namespace ProtectorNet.WebServices.ReportsService
 					.SelectMany(a => a.Panels)
 					.FilterSoftDeleted()
 					.SelectMany(a => a.Doors)
-					.FilterActorByPermission(session, a => a.ParentPanel.PartitionId, a => a.Id, (Permissions)((int)AccessLevel.View), DoorAccessPermissions)
+					.FilterActorByPermission(session, a => a.ParentPanel.PartitionId, a => a.Id, (Permissions)((int)AccessLevel.View), Permissions.Reporting_DoorActivity)
 					.FilterSoftDeleted()
 					.Select(a => a.Id)
 					.ToListAsync();
@@ -173,7 +168,7 @@ namespace ProtectorNet.WebServices.ReportsService
 			// once for each door it holds. This set replaces the caller's partitionIds as the
 			// PartitionIds option.
 			var possiblePartitions = await db.AllDoors.FilterSoftDeleted()
-				.FilterActorByPermission(session, a => a.ParentPanel.PartitionId, a => a.Id, (Permissions)((int)AccessLevel.View), DoorAccessPermissions)
+				.FilterActorByPermission(session, a => a.ParentPanel.PartitionId, a => a.Id, (Permissions)((int)AccessLevel.View), Permissions.Reporting_DoorActivity)
 				.Select(a => a.ParentPanel.PartitionId)
 				.ToListAsync();
 
@@ -221,7 +216,7 @@ namespace ProtectorNet.WebServices.ReportsService
 			return results;
 		}
 
-		[RequiresAccessToAnyPartition(UserAccessPermissions)]
+		[RequiresAccessToAnyPartition(Permissions.Reporting_UserActivity)]
 		[HttpGet("/api/Reports/UserActivity")]
 		[LiceningBlockedGetRequestFilter]
 		public async Task<ActionResult<UserActivityReportResponse>> UserActivity([FromQuery] UserActivityReport request,
@@ -246,7 +241,7 @@ namespace ProtectorNet.WebServices.ReportsService
 				});
 		}
 
-		[RequiresAccessToAnyPartition(UserAccessPermissions)]
+		[RequiresAccessToAnyPartition(Permissions.Reporting_UserActivity)]
 		[HttpGet("/api/Reports/UserActivity/CSV")]
 		[LiceningBlockedGetRequestFilter]
 		public async Task<IActionResult> UserActivityCSV([FromQuery] UserActivityReportCSV request,
@@ -281,7 +276,7 @@ namespace ProtectorNet.WebServices.ReportsService
 			};
 		}
 
-		[RequiresAccessToAnyPartition(UserAccessPermissions)]
+		[RequiresAccessToAnyPartition(Permissions.Reporting_UserActivity)]
 		[HttpGet("/api/Reports/UserActivity/HTML")]
 		[LiceningBlockedGetRequestFilter]
 		public async Task<IActionResult> UserActivityHTML([FromQuery] UserActivityReportHTML request,

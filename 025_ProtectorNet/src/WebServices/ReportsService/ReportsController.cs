@@ -16,10 +16,7 @@ using ProtectorNet.Notifications;
 using ProtectorNet.NCE;
 using ProtectorNet.AdminActivity;
 using System.Text;
-using ProtectorNet.SystemCore.Models.Responses.Administration;
 using ProtectorNet.Auth.Abstract;
-using ProtectorNet.SystemCore.Models.Responses;
-using ProtectorNet.WebAPI.Validation.HttpContext;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using ProtectorNet.Controllers;
 using ProtectorNet.NCE.Expressions;
@@ -28,7 +25,6 @@ using ProtectorNet.Config.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.Health.Abstract;
 using Microsoft.AspNetCore.Authorization;
-using ProtectorNet.NCE.Expressions.Filters;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Auth;
 using ProtectorNet.ACE;
@@ -42,7 +38,7 @@ namespace ProtectorNet.WebServices.ReportsService
     /// named permission on at least one partition.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-    public class ReportsController : SydeRo
+    public partial class ReportsController : SydeRo
     {
         private readonly IDatabaseOperations _databaseOperations;
         private readonly MessageGenerator _messageGenerator;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ProtectorNet.Licensing.Abstract.ValueObjects;
 using ProtectorNet.ModelBinder;
 
 namespace ProtectorNet.WebServices.ReportsService

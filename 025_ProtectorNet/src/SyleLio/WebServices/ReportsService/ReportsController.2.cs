@@ -20,14 +20,11 @@ namespace ProtectorNet.WebServices.ReportsService
     using ProtectorNet.Auth.Abstract;
 
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-    public class ReportsController : SydeRo
+    public partial class ReportsController : SydeRo
     {
-        private readonly IDatabaseOperations _databaseOperations;
-        private readonly IDateString _dateFormat;
-
         [HttpGet("/api/Reports/Muster/HTML")]
         [LiceningBlockedGetRequestFilter]
-        [RequiresAccessToAnyPartition(Permissions.BasicAccess | Permissions.RunReports)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_UserList)]
         [FeatureGate(VendorFeatureFlags.MusterReport)]
         public async Task<IActionResult> MusterHTML([FromQuery] MusterReportHTML request, [FromQuery] List<int> areaIds)
         {
@@ -49,7 +46,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 .BindCustomer(session.CustomerId)
                 .FilterSoftDeleted()
                 .SelectMany(a => a.Sites)
-                .FilterActorByPermission(session, Permissions.BasicAccess | Permissions.ViewSharedPartition, Permissions.RunReports);
+                .FilterActorByPermission(session, Permissions.View_Sites, Permissions.Reporting_UserList);
 
             // An optional site id narrows the report to that one site, within the permitted set.
             if (request.SiteId.HasValue)
@@ -203,7 +200,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
         [HttpGet("/api/Reports/UserTimeTracking/HTML")]
         [LiceningBlockedGetRequestFilter]
-        [RequiresAccessToAnyPartition(Permissions.BasicAccess | Permissions.RunReports)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_UserTimeTracking)]
         
         public async Task<IActionResult> UserTimeTrackingHTML([FromQuery] UserTimeTrackingReportHTML request, [FromQuery] List<int> inReaderIds, [FromQuery] List<int> outReaderIds)
         {
@@ -218,7 +215,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
             //validate readers
             var inReaders = await db.Panels
-                .FilterActorByPermission(session, Permissions.BasicAccess | Permissions.EditEmergencyInfo | Permissions.ViewSharedPartition, Permissions.RunReports)
+                .FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_UserTimeTracking)
                 .SelectMany(a => a.Readers)
                 .FilterSoftDeleted()
                 .Where(a => inReaderIds.Contains(a.Id))
@@ -234,7 +231,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.ReaderNotFoundId, failedIn), new[] { "InReaderIds" }));
 
             var outReaders = await db.Panels
-                .FilterActorByPermission(session, Permissions.BasicAccess | Permissions.EditEmergencyInfo | Permissions.ViewSharedPartition, Permissions.RunReports)
+                .FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_UserTimeTracking)
                 .SelectMany(a => a.Readers)
                 .FilterSoftDeleted()
                 .Where(a => outReaderIds.Contains(a.Id))

@@ -11,12 +11,8 @@ using ProtectorNet.DateHelpers;
 using ProtectorNet.Lang;
 using ProtectorNet.Notifications;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.NotificationStates;
 using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
-using ProtectorNet.WebAPI.CommonModels;
-using ProtectorNet.WebAPI.Services.Gen2.Abstract;
-using ProtectorNet.WebAPI.Common.Attributes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,14 +26,8 @@ namespace ProtectorNet.WebServices.ReportsService
     /// Requests can be authenticated with either a cookie session or an API key.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-    public class ReportsController : SydeRo
+    public partial class ReportsController : SydeRo
     {
-        private readonly MessageGenerator _messageGenerator;
-        private readonly INotificationMetadataProcessor _notificationMetadataProcessor;
-        private readonly IRuleMetadataManager _ruleMetadataManager;
-
-        private readonly IDateString _dateFormat;
-
         /// <summary>
         /// This builds the paged input history for the current administrator. The results are
         /// limited to inputs and partitions that the administrator's permissions allow.
@@ -50,22 +40,22 @@ namespace ProtectorNet.WebServices.ReportsService
 
             // These are the input IDs the administrator may report on: inputs on sites and panels
             // that are not soft-deleted, where the panel passes the permission filter for
-            // Edit|ViewLogs or Config|ViewLogs.
+            // View_Panels or Reporting_IO.
             var possibleInputs = await db.Sites.FilterSoftDeleted()
                                .SelectMany(a => a.Panels)
                                .FilterSoftDeleted()
-                               .FilterActorByPermission(session, Permissions.Edit | Permissions.ViewLogs, Permissions.Config | Permissions.ViewLogs)
+                               .FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_IO)
                                .SelectMany(a => a.InputConfigurationItems)
                                .Select(a => a.Id)
                                .ToListAsync();
 
             // These are the partition IDs of panels that own at least one input the administrator
-            // can see with Config|ViewLogs. There is one entry per input, so a partition can
+            // can see with Reporting_IO. There is one entry per input, so a partition can
             // appear more than once.
             var possiblePartitions = await db.Panels
                                    .FilterSoftDeleted()
                                    .SelectMany(e => e.InputConfigurationItems)
-                                   .FilterActorByPermission(session, a => a.ParentPanel.PartitionId, a => a.Id, Permissions.Config | Permissions.ViewLogs)
+                                   .FilterActorByPermission(session, a => a.ParentPanel.PartitionId, a => a.Id, Permissions.Reporting_IO)
                                    .Select(a => a.ParentPanel.PartitionId)
                                    .ToListAsync();
 
@@ -115,7 +105,7 @@ namespace ProtectorNet.WebServices.ReportsService
             });
         }
 
-        [RequiresAccessToAnyPartition(Permissions.ViewLogs)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_FloorActivity)]
         [HttpGet("/api/Reports/FloorActivity")]
         [LiceningBlockedGetRequestFilter]
         [FeatureGate(VendorFeatureFlags.UnlimitedInputReports)]
@@ -142,7 +132,7 @@ namespace ProtectorNet.WebServices.ReportsService
         }
 
         [ServiceReturnType(typeof(OkObjectResult))]
-        [RequiresAccessToAnyPartition(Permissions.ViewLogs)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_FloorActivity)]
         [HttpGet("/api/Reports/FloorActivity/CSV")]
         [LiceningBlockedGetRequestFilter]
         [FeatureGate(VendorFeatureFlags.UnlimitedInputReports)]
@@ -196,7 +186,7 @@ namespace ProtectorNet.WebServices.ReportsService
         }
 
         [ServiceReturnType(typeof(OkObjectResult))]
-        [RequiresAccessToAnyPartition(Permissions.ViewLogs)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_FloorActivity)]
         [HttpGet("/api/Reports/FloorActivity/HTML")]
         [LiceningBlockedGetRequestFilter]
         [FeatureGate(VendorFeatureFlags.UnlimitedInputReports)]
@@ -268,16 +258,16 @@ namespace ProtectorNet.WebServices.ReportsService
             var notTypes = notificationTypes?.Count > 0 ? notificationTypes : StateEnumerator.GetNotificationTypes().Where(e => e.Actors.Intersect(new[] { "PANEL", "INPUT", "OUTPUT", "READER", "REQUESTTOEXITDEVICE", "READEROUTPUT", "READERINPUT" }).Any()).Select(e => e.Id).ToList();
 
             // These are the floor configuration IDs the administrator may report on, under the
-            // same Edit|ViewLogs or Config|ViewLogs pair used for inputs.
+            // View_Elevators or Reporting_FloorActivity.
             var possibleFloors = await db.SiteFloorConfigurations.FilterSoftDeleted()
-                               .FilterActorByPermission(session, Permissions.Edit | Permissions.ViewLogs, Permissions.Config | Permissions.ViewLogs)
+                               .FilterActorByPermission(session, Permissions.View_Elevators, Permissions.Reporting_FloorActivity)
                                .Select(a => a.Id)
                                .ToListAsync();
 
             // For floors and elevators, the site ID of each permitted elevator configuration is
             // used as its partition ID.
             var possiblePartitions = await db.ElevatorConfigurations.FilterSoftDeleted()
-                                   .FilterActorByPermission(session, a => a.SiteId, a => a.Id, Permissions.ViewLogs, Permissions.Edit)
+                                   .FilterActorByPermission(session, a => a.SiteId, a => a.Id, Permissions.View_Elevators, Permissions.Reporting_FloorActivity)
                                    .Select(a => a.SiteId)
                                    .ToListAsync();
 
@@ -321,7 +311,7 @@ namespace ProtectorNet.WebServices.ReportsService
         }
 
         [ServiceReturnType(typeof(FloorActivityReportResponse))]
-        [RequiresAccessToAnyPartition(Permissions.ViewLogs | Permissions.Config | Permissions.Edit)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_ElevatorActivity)]
         [HttpGet("/api/Reports/ElevatorActivity")]
         [LiceningBlockedGetRequestFilter]
         [FeatureGate(VendorFeatureFlags.UnlimitedInputReports)]
@@ -346,7 +336,7 @@ namespace ProtectorNet.WebServices.ReportsService
         }
 
         [ServiceReturnType(typeof(OkObjectResult))]
-        [RequiresAccessToAnyPartition(Permissions.ViewLogs | Permissions.Config | Permissions.Edit)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_ElevatorActivity)]
         [HttpGet("/api/Reports/ElevatorActivity/CSV")]
         [LiceningBlockedGetRequestFilter]
         [FeatureGate(VendorFeatureFlags.UnlimitedInputReports)]
@@ -393,7 +383,7 @@ namespace ProtectorNet.WebServices.ReportsService
         }
 
         [ServiceReturnType(typeof(OkObjectResult))]
-        [RequiresAccessToAnyPartition(Permissions.ViewLogs | Permissions.Config | Permissions.Edit)]
+        [RequiresAccessToAnyPartition(Permissions.Reporting_ElevatorActivity)]
         [HttpGet("/api/Reports/ElevatorActivity/HTML")]
         [LiceningBlockedGetRequestFilter]
         [FeatureGate(VendorFeatureFlags.UnlimitedInputReports)]
@@ -462,14 +452,14 @@ namespace ProtectorNet.WebServices.ReportsService
             // Despite the variable name, these are elevator IDs: elevators that are not
             // soft-deleted and pass the permission filter.
             var possibleFloors = await db.Elevators.FilterSoftDeleted()
-                               .FilterActorByPermission(session, Permissions.Edit | Permissions.ViewLogs, Permissions.Config | Permissions.ViewLogs)
+                               .FilterActorByPermission(session, Permissions.View_Elevators, Permissions.Reporting_ElevatorActivity)
                                .Select(a => a.Id)
                                .ToListAsync();
 
             // Each permitted elevator contributes its site ID as a partition. The list can repeat
             // a site once for each elevator.
             var possiblePartitions = await db.Elevators.FilterSoftDeleted()
-                                   .FilterActorByPermission(session, a => a.SiteId, a => a.Id, Permissions.ViewLogs, Permissions.Edit)
+                                   .FilterActorByPermission(session, a => a.SiteId, a => a.Id, Permissions.View_Elevators, Permissions.Reporting_ElevatorActivity)
                                    .Select(a => a.SiteId)
                                    .ToListAsync();
 
