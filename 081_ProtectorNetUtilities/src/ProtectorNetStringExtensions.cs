@@ -46,7 +46,7 @@ namespace ProtectorNet.Utilities
       return char.ToUpper(val[0], System.Globalization.CultureInfo.InvariantCulture) + val.Substring(1);
     }
 
-    public static string Sanitize( this string val, char[] disallowed ) {
+    public static string Sanitize( this string val, params char[] disallowed ) {
 
       if (val == null)
         return null;

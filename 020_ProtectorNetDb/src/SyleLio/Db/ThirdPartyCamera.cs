@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
 using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.Cameras.Abstract.Enums;
-using CameraStates = ProtectorNet.Cameras.Abstract.CameraStates;
 
 namespace ProtectorNet.Db
 {

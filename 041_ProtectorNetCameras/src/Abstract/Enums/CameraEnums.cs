@@ -10,6 +10,20 @@ namespace ProtectorNet.Cameras.Abstract.Enums
         New,
         Updated,
         NotFound,
+        Online,
+        Offline,
+        /// <summary>DW Spectrum: a camera added by a sync, then Inactive once a later sync updates it.</summary>
+        Paused,
+        Inactive,
+        /// <summary>Valerus: a camera seen by a sync but not associated yet.</summary>
+        NotAssociated,
+        Unassociated = NotAssociated,
+        /// <summary>Hikvision: a channel added by a sync, then AUTHED once a later sync updates it.</summary>
+        UNAUTHED,
+        AUTHED,
+        /// <summary>ValnebexNet: a camera added by a sync, then Connected once a later sync updates it.</summary>
+        Disabled,
+        Connected = Online,
     }
 
     /// <summary>
@@ -23,5 +37,16 @@ namespace ProtectorNet.Cameras.Abstract.Enums
         Zoom = 2,   
         Presets = 4,
         PresetTours = 8,
+        Focus = 16,
+        PTZAbsolute = 32,
+        PTZRelative = 64,
+        PTZContinuous = 128,
+        NONE = None,
+        PTZ = PanTilt | Zoom,
+        PTZ_PAN = PanTilt,
+        PTZ_TILT = PanTilt,
+        PTZ_ZOOM = Zoom,
+        PTZ_PRESET = Presets,
+        PTZPreset = Presets,
     }
 }

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using ProtectorNet.Cameras.Abstract;
+using ProtectorNet.Cameras.Abstract.Enums;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
@@ -347,7 +348,7 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
         /// <param name="delayBetweenFailed"></param>
         /// <returns></returns>
         /// <exception cref="SyncronizeFailedException"></exception>
-        public async Task<List<KeyValuePair<string, string>>> GetGroups(Guid tenantId, ICameraIntegrator integrator, int maxAttemptsOnFalied = 3, int delayBetweenFailed = 1000)
+        public async Task<List<KeyValuePair<string, string>>> GetGroups(Guid tenantId, IThirdPartyCameraIntegrator integrator, int maxAttemptsOnFalied = 3, int delayBetweenFailed = 1000)
         {
             // Start a new session so cookies from an earlier run are not reused.
             cookieContainer = new CookieContainer();
@@ -407,7 +408,7 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
         /// <param name="delayBetweenFailed"></param>
         /// <param name="groups"></param>
         /// <returns></returns>
-        public async Task<SyncronizerResult> SyncronizeCameras(Guid tenantId, ICameraIntegrator integrator, int maxAttemptsOnFalied = 3, int delayBetweenFailed = 1000, List<string> groups = null)
+        public async Task<SyncronizerResult> SyncronizeCameras(Guid tenantId, IThirdPartyCameraIntegrator integrator, int maxAttemptsOnFalied = 3, int delayBetweenFailed = 1000, List<string> groups = null)
         {
             // Each sync gets a fresh cookie session and a new syncId. Every camera touched in this
             // run is stamped with the syncId, and that stamp drives the failed-flag pass at the
@@ -467,7 +468,7 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
         /// Per-group errors are logged and skipped, so one group that fails to load does not stop
         /// the rest.
         /// </summary>
-        private async Task DoRequestByGroups(MainDatabaseContext db, ICameraIntegrator integrator, int maxAttemptsOnFalied, int delayBetweenFailed, string syncId, List<string> groupIds)
+        private async Task DoRequestByGroups(MainDatabaseContext db, IThirdPartyCameraIntegrator integrator, int maxAttemptsOnFalied, int delayBetweenFailed, string syncId, List<string> groupIds)
         {
             foreach (var grpId in groupIds)
             {
@@ -495,7 +496,7 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
         /// Failing to load the site list aborts the sync. A single site failing only logs a warning
         /// and moves on.
         /// </summary>
-        private async Task DoRequestBySite(MainDatabaseContext db, ICameraIntegrator integrator, int maxAttemptsOnFalied, int delayBetweenFailed, string syncId)
+        private async Task DoRequestBySite(MainDatabaseContext db, IThirdPartyCameraIntegrator integrator, int maxAttemptsOnFalied, int delayBetweenFailed, string syncId)
         {
             //Get the list of all observed sites
             ValnebexXmlResponse<ValnebexSiteDataCollection> sitesData = await GetSites(integrator, maxAttemptsOnFalied, delayBetweenFailed);
@@ -531,38 +532,37 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
         }
 
         /// <summary>
-        /// Matches on CameraAddress1, which holds the device Uri. A Uri that is new to this
+        /// Matches on SourceId, which holds the device Uri. A Uri that is new to this
         /// integrator adds a disabled camera; a known one is updated and set to Connected. Saving
         /// is left to the caller.
         /// </summary>
-        private void ProcessDeviceResults(MainDatabaseContext db, ICameraIntegrator integrator, string syncId, IEnumerable<ICameraFromIntegrator> deviceResults)
+        private void ProcessDeviceResults(MainDatabaseContext db, IThirdPartyCameraIntegrator integrator, string syncId, IEnumerable<ICameraFromIntegrator> deviceResults)
         {
             foreach (var result in deviceResults)
             {
                 // Only the first match is used, so duplicate addresses leave the other copies
                 // unstamped, and the final pass flags them as failed.
                 var existingCam = integrator.AssociatedCameras.Where(a =>
-                        a.CameraAddress1 == result.UniqueId
+                        a.SourceId == result.UniqueId
                 ).FirstOrDefault();
 
                 if (null == existingCam)
                 {
                     // Add
-                    db.Cameras.Add(new Db.Camera()
+                    db.ThirdPartyCameras.Add(new ThirdPartyCamera()
                     {
                         Name = result.DisplayName.Sanitize('<', '>'),
-                        CameraInfo1 = result.CameraType,
-                        CameraType = result.CameraType,
-                        CameraInfo2 = result.ConnectionState,
+                        Model = result.CameraType,
+                        Data = result.ConnectionState,
                         CameraIntegrator = integrator as Db.CameraIntegrator,
                         PartitionId = integrator.PartitionId,
 
                         LastSynced = _timeProvider.Now(),
                         SyncFailed = false,
                         LastSyncId = syncId,
-                        CameraAddress1 = result.UniqueId,
-                        CameraAddress2 = result.SiteName,
-                        CameraAddress3 = result.SiteUri,
+                        SourceId = result.UniqueId,
+                        ServerName = result.SiteName,
+                        SourceAddr = result.SiteUri,
 
                         CameraState = CameraStates.Disabled
                     });
@@ -571,18 +571,18 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
                 {
                     // Update
                     existingCam.Name = result.DisplayName.Sanitize('<', '>');
-                    existingCam.CameraInfo1 = result.CameraType;
-                    existingCam.CameraInfo2 = result.ConnectionState;
-                    existingCam.CameraType = result.CameraType;
+                    existingCam.Model = result.CameraType;
+                    if (existingCam is ThirdPartyCamera thirdPartyCamera)
+                        thirdPartyCamera.Data = result.ConnectionState;
 
                     existingCam.LastSynced = _timeProvider.Now();
                     existingCam.SyncFailed = false;
                     existingCam.LastSyncId = syncId;
-                    existingCam.CameraAddress2 = result.SiteName;
-                    existingCam.CameraAddress3 = result.SiteUri;
+                    existingCam.ServerName = result.SiteName;
+                    existingCam.SourceAddr = result.SiteUri;
 
                     // Updated cameras are set to Connected whatever ConnectionState the server
-                    // reports. That value is kept only in CameraInfo2.
+                    // reports. That value is kept only in Data.
                     existingCam.CameraState = CameraStates.Connected;
                 }
             }
@@ -616,7 +616,7 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
         /// spent waiting before the last response is returned as is. A transport exception is not
         /// retried and goes straight up.
         /// </summary>
-        private async Task<ValnebexXmlResponse<LoginResponse>> DoLogin(ICameraIntegrator integrator, int maxAttemptsOnFalied, int delayBetweenFailed)
+        private async Task<ValnebexXmlResponse<LoginResponse>> DoLogin(IThirdPartyCameraIntegrator integrator, int maxAttemptsOnFalied, int delayBetweenFailed)
         {
             for (int i = 1; i <= maxAttemptsOnFalied; i++)
             {
@@ -640,7 +640,7 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
             return null;
         }
 
-        private async Task<GroupsListResponse> GetRemoteGroups(ICameraIntegrator integrator, int maxAttemptsOnFalied, int delayBetweenFailed)
+        private async Task<GroupsListResponse> GetRemoteGroups(IThirdPartyCameraIntegrator integrator, int maxAttemptsOnFalied, int delayBetweenFailed)
         {
             for (int i = 1; i <= maxAttemptsOnFalied; i++)
             {
@@ -662,7 +662,7 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
             return null;
         }
 
-        private async Task<ValnebexXmlResponse<ValnebexSiteDataCollection>> GetSites(ICameraIntegrator integrator, int maxAttemptsOnFalied, int delayBetweenFailed)
+        private async Task<ValnebexXmlResponse<ValnebexSiteDataCollection>> GetSites(IThirdPartyCameraIntegrator integrator, int maxAttemptsOnFalied, int delayBetweenFailed)
         {
             for (int i = 1; i <= maxAttemptsOnFalied; i++)
             {
@@ -683,7 +683,7 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
             return null;
         }
 
-        private async Task<ValnebexXmlResponse<ValnebexDeviceDataCollection>> GetDevicesByGroup(ICameraIntegrator integrator, string grpId, int maxAttemptsOnFalied, int delayBetweenFailed)
+        private async Task<ValnebexXmlResponse<ValnebexDeviceDataCollection>> GetDevicesByGroup(IThirdPartyCameraIntegrator integrator, string grpId, int maxAttemptsOnFalied, int delayBetweenFailed)
         {
             for (int i = 1; i <= maxAttemptsOnFalied; i++)
             {
@@ -704,7 +704,7 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
             return null;
         }
 
-        private async Task<ValnebexXmlResponse<ValnebexDeviceDataCollection>> GetDevices(ICameraIntegrator integrator, string siteUri, int maxAttemptsOnFalied, int delayBetweenFailed)
+        private async Task<ValnebexXmlResponse<ValnebexDeviceDataCollection>> GetDevices(IThirdPartyCameraIntegrator integrator, string siteUri, int maxAttemptsOnFalied, int delayBetweenFailed)
         {
             for (int i = 1; i <= maxAttemptsOnFalied; i++)
             {
@@ -728,34 +728,34 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
 
         #region private routines
 
-        private string GetRoolURI(ICameraIntegrator integrator)
+        private string GetRoolURI(IThirdPartyCameraIntegrator integrator)
         {
             return (null != integrator.Address && !integrator.Address.StartsWith("https://", StringComparison.CurrentCultureIgnoreCase) && !integrator.Address.StartsWith("http://", StringComparison.CurrentCultureIgnoreCase) ? "http://" : "") +
                                     integrator.Address;
         }
 
-        private string GetLoginURI(ICameraIntegrator integrator)
+        private string GetLoginURI(IThirdPartyCameraIntegrator integrator)
         {
             return GetRoolURI(integrator) + "/session?type=mobile";
         }
 
-        private string GetGroupURI(ICameraIntegrator integrator)
+        private string GetGroupURI(IThirdPartyCameraIntegrator integrator)
         {
             return GetRoolURI(integrator) + "/groups";
         }
 
-        private string GetGroupDeviceURI(ICameraIntegrator integrator, string grpId)
+        private string GetGroupDeviceURI(IThirdPartyCameraIntegrator integrator, string grpId)
         {
             // The group id is appended to the path without escaping.
             return GetRoolURI(integrator) + "/groups/" + grpId + "/devices";
         }
 
-        private string GetSiteURI(ICameraIntegrator integrator)
+        private string GetSiteURI(IThirdPartyCameraIntegrator integrator)
         {
             return GetRoolURI(integrator) + "/sites";
         }
 
-        private string GetCameraURI(ICameraIntegrator integrator, string siteUri)
+        private string GetCameraURI(IThirdPartyCameraIntegrator integrator, string siteUri)
         {
             return GetRoolURI(integrator) + "/sites/" + siteUri + "/devices";
         }

@@ -9,6 +9,9 @@ namespace ProtectorNet.Cameras.Hikvision.DTOs
         [XmlElement("statusCode")]
         public int StatusCode { get; set; }
 
+        [XmlElement("statusCodeEnum")]
+        public string? StatusCodeEnum { get; set; }
+
         [XmlElement("statusString")]
         public string? StatusString { get; set; }
 
