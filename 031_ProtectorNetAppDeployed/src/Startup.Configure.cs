@@ -186,6 +186,10 @@ namespace ProtectorNet.App.Deployed
             ProtectorNet.Notifications.Sinks.SignalR.DIExtensions.AddSignalRSink(services);
             // The panel change tracker that the tenant database reports configuration changes to (004).
             services.AddSingleton<IPanelChangeTracker, PanelChangeTrackerV1>();
+            // Cameras: the actions of each video system (CameraActionFactory finds them) and the camera
+            // snapshot refresher that the camera integrators controller reschedules.
+            services.AddSingleton<ProtectorNet.Cameras.Common.ICameraActionFactory, ProtectorNet.Cameras.Common.CameraActionFactory>();
+            services.AddSingleton<ProtectorNet.Cameras.Recording.Services.SnapshotService>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

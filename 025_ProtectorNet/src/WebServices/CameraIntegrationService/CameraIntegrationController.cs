@@ -46,6 +46,7 @@ using ProtectorNet.Obsidian;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.WebAPI;
 using Microsoft.FeatureManagement.Mvc;
+using CameraIntegratorType = ProtectorNet.Cameras.Abstract.CameraIntegratorType;
 
 
 namespace ProtectorNet.WebServices.CameraIntegrationService
@@ -101,7 +102,11 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
         [HttpGet("/api/CameraIntegrators/AvailableIntegrators")]
         public IActionResult QueryAvailableIntegrators() {
 	        return new OkObjectResult(new {
+#if CAMERA_INTEGRATOR_TYPES // CameraIntegratorType has no Onvif or DWSpectrumBlue yet, and IVendorFeatures.CameraIntegrators is still CommonActors' enum.
 		        CameraIntegratorTypes = _vendorFeatures.CameraIntegrators.Except(new List<CameraIntegratorType>() { CameraIntegratorType.Onvif })
+#else
+		        CameraIntegratorTypes = _vendorFeatures.CameraIntegrators
+#endif
 	        });
         }
 
@@ -242,10 +247,14 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
         private ICameraSyncronizer CreateSyncronizer(CameraIntegratorType integratorType) {
 	        return integratorType switch {
-		        CameraIntegratorType.Valnebex => ActivatorUtilities.CreateInstance<ValnebexV2CameraSyncronizer>(_serviceProvider),
+		        CameraIntegratorType.ValnebexNet => ActivatorUtilities.CreateInstance<ValnebexV2CameraSyncronizer>(_serviceProvider),
 		        CameraIntegratorType.Milestone => ActivatorUtilities.CreateInstance<MilestoneV1CameraSyncronizer>(_serviceProvider),
-		        CameraIntegratorType.Exacq => ActivatorUtilities.CreateInstance<ExacqV1CameraSyncronizer>(_serviceProvider),
+		        CameraIntegratorType.ExacqVision => ActivatorUtilities.CreateInstance<ExacqV1CameraSyncronizer>(_serviceProvider),
+#if CAMERA_INTEGRATOR_TYPES // CameraIntegratorType has no Onvif or DWSpectrumBlue yet, and IVendorFeatures.CameraIntegrators is still CommonActors' enum.
 		        CameraIntegratorType.DWSpectrum or CameraIntegratorType.DWSpectrumBlue => ActivatorUtilities.CreateInstance<DWSpectrumV1CameraSyncronizer>(_serviceProvider),
+#else
+		        CameraIntegratorType.DWSpectrum => ActivatorUtilities.CreateInstance<DWSpectrumV1CameraSyncronizer>(_serviceProvider),
+#endif
 		        CameraIntegratorType.Valerus => ActivatorUtilities.CreateInstance<ValerusCameraSyncronizer>(_serviceProvider),
 				CameraIntegratorType.Hikvision => ActivatorUtilities.CreateInstance<HikvisionSyncronizer>(_serviceProvider),
 				CameraIntegratorType.HikvisionDVR => ActivatorUtilities.CreateInstance<HikvisionDVRSyncronizer>(_serviceProvider),
@@ -612,7 +621,11 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
         [HttpGet("/api/CameraIntegrators/Available")]
         public IActionResult GetAvailableIntegrators() {
 	        return new OkObjectResult(new {
+#if CAMERA_INTEGRATOR_TYPES // CameraIntegratorType has no Onvif or DWSpectrumBlue yet, and IVendorFeatures.CameraIntegrators is still CommonActors' enum.
 		        CameraIntegratorTypes = _vendorFeatures.CameraIntegrators.Except(new List<CameraIntegratorType>() { CameraIntegratorType.Onvif })
+#else
+		        CameraIntegratorTypes = _vendorFeatures.CameraIntegrators
+#endif
 	        });
         }
 
@@ -636,9 +649,12 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 					TimeZone = request.TimeZone,
 					EnableGpuAcceleration = request.EnableGpuAcceleration,
 					PlaybackSync = request.PlaybackSync,
+#if CAMERA_INTEGRATOR_SETTINGS // AddCameraIntegrator, ThirdPartyCameraIntegrator and its table hold none of these settings; CameraIntegratorType has no Onvif yet.
                     AddCamerasToVideoMatrix = request.AddCamerasToVideoMatrix,
 					IntegratorFlags = request.IntegratorType == CameraIntegratorType.Onvif ? 1 : 0,
+#endif
 					HTTPSProxy = request.HTTPSProxy,
+#if CAMERA_INTEGRATOR_SETTINGS // AddCameraIntegrator, ThirdPartyCameraIntegrator and its table hold none of these settings; CameraIntegratorType has no Onvif yet.
 					VideoLabRequestSync = request.VideoLabRequestSync,
 					SynologyConversionVideoLab = request.SynologyConversionVideoLab,
 					GenericOnvif = request.GenericOnvif,
@@ -646,6 +662,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 					EnableRetryMilestoneRecordedVideo = request.EnableRetryMilestoneRecordedVideo,
 					EnableMilestoneParking = request.EnableMilestoneParking,
 					ParkingSettingSchedule = request.ParkingSettingSchedule
+#endif
                 };
 
 				if (SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone) == null) {
@@ -743,6 +760,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 						.Where(e => e.Id == recordingServer.Partition.CustomerId)
 						.FirstOrDefaultAsync();
 
+#if RECORDING_SESSION // RecordingSession (055, the recording-server hub) does not build yet; no session can exist until it does.
 					if (_recordingSessionStore.TryGetSession(session.TenantId, cameraIntegrator.Id, out var recordingSessionBase)
 						&& recordingSessionBase is ProtectorNet.Cameras.Recording.RecordingSession recordingSession) {
 						recordingSession.Name = cameraIntegrator.Name;
@@ -758,6 +776,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 							ConfigId = (Guid?)configId
 						};
 					}
+#endif
 				}
                 
 				return Ok(new CameraConfigResponse() {
@@ -833,7 +852,9 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 			if (cameras == null || cameras.Count == 0)
 				return new NotFoundObjectResult(id);
 
+#if RECORDING_SESSION // RecordingSession (055, the recording-server hub) does not build yet; no session can exist until it does.
 			ProtectorNet.Cameras.Recording.RecordingSession recSession = null;
+#endif
 			foreach (var camera in cameras) {
 				var associationList = camera.Associations.ToList();
 				foreach (var association in associationList) {
@@ -852,6 +873,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 					foreach (var profile in profiles)
 						profile.DoSoftDelete();
 
+#if RECORDING_SESSION // RecordingSession (055, the recording-server hub) does not build yet; no session can exist until it does.
 					if (!localCamera.ParentCameraId.HasValue
 						&& _recordingSessionStore.TryGetSession(session.TenantId, camera.CameraIntegratorId, out var recSessionBase)
 						&& recSessionBase is ProtectorNet.Cameras.Recording.RecordingSession recordingSession) {
@@ -863,6 +885,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 						recSession.Config.DeleteCamera(Guid.NewGuid(), localCamera.Id);
 
 					recSession = null;
+#endif
 				}
 			}
 
@@ -1066,7 +1089,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                 return await ReturnValidationError(request, new ValidationResult(Validation.CameraIntegratorNotFound, new[] { "Id" }));
 			}
 
-			if (cameraIntegrator.IntegratorType != CameraIntegratorType.Valnebex && string.IsNullOrEmpty(cameraIntegrator.Password)) {
+			if (cameraIntegrator.IntegratorType != CameraIntegratorType.ValnebexNet && string.IsNullOrEmpty(cameraIntegrator.Password)) {
                 return await ReturnValidationError(request, new ValidationResult(Validation.CameraIntegratorRequirePassword));
 			}
 			var syncronizer = CreateSyncronizer(cameraIntegrator.IntegratorType);

@@ -26,6 +26,7 @@ using System.Net;
 using System.Net.Http;
 using System.Runtime.Serialization;
 using ProtectorNet.CommonActors;
+using CameraIntegratorType = ProtectorNet.Cameras.Abstract.CameraIntegratorType;
 
 namespace ProtectorNet.WebServices.CameraIntegrationService
 {

@@ -15,6 +15,7 @@ using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.TaskManager;
 using ProtectorNet.Cameras.Common;
 using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.Cameras.Common.Enums;
 using ProtectorNet.Storage;
 using ProtectorNet.Storage.Snapshots;
 
@@ -188,7 +189,7 @@ namespace ProtectorNet.Cameras.Recording.Services
                 {
                     // A camera with a parent is captured through the parent's id, but it uses its
                     // own profile.
-                    var snapshot = await actions.GetSnapshot(tenantId, serverId, camera.ParentId ?? camera.CameraId, null, camera.ProfileId);
+                    var snapshot = await actions.GetSnapshot(tenantId, serverId, camera.ParentId ?? camera.CameraId, null, camera.ProfileId, AnalyticsType.Thumbnail);
                     if (snapshot != null && snapshot.Snapshot.Length > 0)
                     {
                         // The snapshot arrives as Base64 text and is stored as raw bytes under the
