@@ -152,6 +152,7 @@ public class CameraActionsService : SydeRo
 
         // Only a concrete RecordingSession is used here. Any other session type falls through to
         // the offline error.
+#if RECORDING_SESSION // RecordingSession (055, the recording-server hub) does not build yet; no session can exist until it does.
         if (_recordingSessionStore.TryGetSession(session.TenantId, camera.CameraIntegratorId, out var iSession)
             && iSession is RecordingSession recordingSession)
         {
@@ -159,6 +160,7 @@ public class CameraActionsService : SydeRo
             // The query profileId is not checked against the camera.
             return AsActionResult(await recordingSession.Connection.GotoPreset(camId, profileId ?? (preset.CameraProfileId ?? 0), preset.SourceId));
         }
+#endif
         return await ReturnValidationError(Validation.RecordingServerOffline);
     }
     
@@ -172,7 +174,7 @@ public class CameraActionsService : SydeRo
 
         // Invalid request bodies return the error built by ValidateModelState before any database
         // lookup.
-        if(!ValidateModelState(ref actionResult))
+        if(!ValidateModelState(out actionResult))
             return actionResult;
 
         var camera = await db.AllCameras.FilterSoftDeleted().Include(e => e.PTZPresets).Include(e => e.CameraIntegrator)
@@ -265,6 +267,7 @@ public class CameraActionsService : SydeRo
             && local.ParentCameraId is not null)
             camId = local.ParentCameraId.Value;
         
+#if RECORDING_SESSION // RecordingSession (055, the recording-server hub) does not build yet; no session can exist until it does.
         if (_recordingSessionStore.TryGetSession(session.TenantId, ((Camera)camera).CameraIntegratorId, out var iSession)
             && iSession is RecordingSession recordingSession)
         {
@@ -310,6 +313,7 @@ public class CameraActionsService : SydeRo
                 await stream.CopyToAsync(outputStream);
             }){FileDownloadName = "export.mp4"};
         }
+#endif
         return await ReturnValidationError(Validation.RecordingServerOffline);;
     }
 
@@ -347,6 +351,7 @@ public class CameraActionsService : SydeRo
             && local.ParentCameraId is not null)
             camId = local.ParentCameraId.Value;
         
+#if RECORDING_SESSION // RecordingSession (055, the recording-server hub) does not build yet; no session can exist until it does.
         if (_recordingSessionStore.TryGetSession(session.TenantId, ((Camera)camera).CameraIntegratorId, out var iSession)
             && iSession is RecordingSession recordingSession)
         {
@@ -358,6 +363,7 @@ public class CameraActionsService : SydeRo
             
             return AsActionResult(await recordingSession.Connection.ContinuousMove(camId, profileId.Value, x, y, z));
         }
+#endif
         return await ReturnValidationError(Validation.RecordingServerOffline);;
     }
     
@@ -466,7 +472,7 @@ public class CameraActionsService : SydeRo
 
         ActionResult resultAction = null;
 
-        if (!ValidateModelState(ref resultAction))
+        if (!ValidateModelState(out resultAction))
             return resultAction;
 
         var camera = await db.AllCameras.FilterSoftDeleted().Include(e => e.PTZPresets).Include(e => e.CameraIntegrator)
@@ -517,7 +523,7 @@ public class CameraActionsService : SydeRo
 
         ActionResult actionResult = null;
 
-        if(!ValidateModelState(ref actionResult))
+        if(!ValidateModelState(out actionResult))
             return actionResult;
 
         var camera = await db.AllCameras.FilterSoftDeleted().Include(e => e.PTZPresets).Include(e => e.CameraIntegrator)

@@ -32,9 +32,9 @@ namespace ProtectorNet.Cameras.Hikvision
 
         public async Task<List<RecordingRange>> GetRecordingRange(Guid tenantId, int cameraIntegratorId, int cameraId, int profileId, string? motionRegions = null)
         {
-            var db = await _databaseLocator.GetTenantDatabase(tenantId);
+            using var db = await _databaseLocator.LocateDatabase(tenantId);
 
-            var camera = await db.ThirdpartyCamera.Where(x => x.Id == cameraId).FirstOrDefaultAsync();
+            var camera = await db.ThirdPartyCameras.Include(x => x.CameraIntegrator).Where(x => x.Id == cameraId).FirstOrDefaultAsync();
 
 
 
@@ -42,8 +42,8 @@ namespace ProtectorNet.Cameras.Hikvision
             {
                 throw new Exception($"Tenant Id: {tenantId} Camera Id: {cameraId} was not found!");
             }
-            HikvisionISAPI sapi = new HikvisionISAPI((IThirdPartyCameraIntegrator)camera.Integrator);
-            var res = await sapi.GetRecordingRanges(camera.UUID!.Split(":")[1]);
+            HikvisionISAPI sapi = new HikvisionISAPI((IThirdPartyCameraIntegrator)camera.CameraIntegrator);
+            var res = await sapi.GetRecordingRanges(camera.SourceId);
 
 
 
@@ -56,33 +56,31 @@ namespace ProtectorNet.Cameras.Hikvision
 
         public async Task<SnapshotResponse> GetSnapshot(Guid tenantId, int cameraIntegratorId, int cameraId, DateTime? snapshotTime, int? profileId, AnalyticsType type)
         {
-            var db = await _databaseLocator.GetTenantDatabase(tenantId);
+            using var db = await _databaseLocator.LocateDatabase(tenantId);
 
-            var camera = await db.ThirdpartyCamera.Where(x => x.Id == cameraId).FirstOrDefaultAsync();
+            var camera = await db.ThirdPartyCameras.Include(x => x.CameraIntegrator).Where(x => x.Id == cameraId).FirstOrDefaultAsync();
 
             if (camera == null)
             {
                 throw new Exception($"Tenant Id: {tenantId} Camera Id: {cameraId} was not found!");
             }
 
-            HikvisionISAPI sapi = new HikvisionISAPI((IThirdPartyCameraIntegrator)camera.Integrator);
+            HikvisionISAPI sapi = new HikvisionISAPI((IThirdPartyCameraIntegrator)camera.CameraIntegrator);
 
-            SnapshotResponse resp = new SnapshotResponse() { CameraConfigurationId = cameraId };
+            SnapshotResponse resp = new SnapshotResponse() { Result = CommandResult.Success };
 
-            resp.Address = $"https://cameras.example/Camera/GetSnapshot?tenantId={tenantId}&cameraIntegratorId={cameraIntegratorId}&cameraId={cameraId}&type={type}{(profileId == null ? "" : "&profileId=" + profileId)}{(snapshotTime == null ? "" : "&snapshotTime=" + snapshotTime.Value.ToString("yyyy-MM-dd HH:mm:ss.fff"))}";
-
-
-            var res = await sapi.RetrieveSnapshot(camera.UUID!.Split(":")[1], DateTime.UtcNow);
-            resp.Snapshot = res;
+            // The picture comes as bytes; SnapshotResponse carries it as Base64 text.
+            var res = await sapi.RetrieveSnapshot(camera.SourceId, DateTime.UtcNow);
+            resp.Snapshot = Convert.ToBase64String(res);
 
             return resp;
         }
 
         public async Task MoveToPreset(Guid tenantId, int cameraIntegratorId, int cameraId, string presetToken, int? profileId)
         {
-            var db = await _databaseLocator.GetTenantDatabase(tenantId);
+            using var db = await _databaseLocator.LocateDatabase(tenantId);
 
-            var camera = await db.ThirdpartyCamera.Where(x => x.Id == cameraId).FirstOrDefaultAsync();
+            var camera = await db.ThirdPartyCameras.Include(x => x.CameraIntegrator).Where(x => x.Id == cameraId).FirstOrDefaultAsync();
 
 
 
@@ -91,8 +89,8 @@ namespace ProtectorNet.Cameras.Hikvision
                 throw new Exception($"Tenant Id: {tenantId} Camera Id: {cameraId} was not found!");
             }
 
-            HikvisionISAPI sapi = new HikvisionISAPI((IThirdPartyCameraIntegrator)camera.Integrator);
-            await sapi.GoToPreset(camera.UUID!.Split(":")[1], presetToken);
+            HikvisionISAPI sapi = new HikvisionISAPI((IThirdPartyCameraIntegrator)camera.CameraIntegrator);
+            await sapi.GoToPreset(camera.SourceId, presetToken);
         }
 
         public Task<string> AddPreset(Guid tenantId, int cameraIntegratorId, int cameraId, string presetName, int? profileId)
@@ -113,9 +111,9 @@ namespace ProtectorNet.Cameras.Hikvision
 
         public async Task UpdatePreset(Guid tenantId, int cameraIntegratorId, int cameraId, string presetToken, string presetName, int? profileId)
         {
-            var db = await _databaseLocator.GetTenantDatabase(tenantId);
+            using var db = await _databaseLocator.LocateDatabase(tenantId);
 
-            var camera = await db.ThirdpartyCamera.Where(x => x.Id == cameraId).FirstOrDefaultAsync();
+            var camera = await db.ThirdPartyCameras.Include(x => x.CameraIntegrator).Where(x => x.Id == cameraId).FirstOrDefaultAsync();
 
 
 
@@ -124,8 +122,8 @@ namespace ProtectorNet.Cameras.Hikvision
                 throw new Exception($"Tenant Id: {tenantId} Camera Id: {cameraId} was not found!");
             }
 
-            HikvisionISAPI sapi = new HikvisionISAPI((IThirdPartyCameraIntegrator)camera.Integrator);
-            await sapi.SetPreset(camera.UUID!.Split(":")[1], presetToken, presetName);
+            HikvisionISAPI sapi = new HikvisionISAPI((IThirdPartyCameraIntegrator)camera.CameraIntegrator);
+            await sapi.SetPreset(camera.SourceId, presetToken, presetName);
         }
     }
 }
