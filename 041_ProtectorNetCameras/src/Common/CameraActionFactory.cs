@@ -28,7 +28,7 @@ namespace ProtectorNet.Cameras.Common
             // Only assemblies already loaded into the AppDomain are scanned, so handler types in
             // assemblies loaded later are never registered.
             var types = AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(x => x.GetTypes())
+                .SelectMany(x => { try { return x.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
                 .Where(x => !x.IsInterface && !x.IsAbstract && typeof(ICameraIntegratorActions).IsAssignableFrom(x))
                 .Distinct();
 
