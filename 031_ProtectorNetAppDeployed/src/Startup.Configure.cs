@@ -203,6 +203,10 @@ namespace ProtectorNet.App.Deployed
             ProtectorNet.Notifications.Sinks.Database.DIExtensions.AddDatabaseSink(services);
             // The on-premises licence (051): the director, its key manager, the usage calculator and the server identity.
             services.AddDeployedLicensing();
+            // Cameras: the actions of each video system (CameraActionFactory finds them) and the camera
+            // snapshot refresher that the camera integrators controller reschedules.
+            services.AddSingleton<ProtectorNet.Cameras.Common.ICameraActionFactory, ProtectorNet.Cameras.Common.CameraActionFactory>();
+            services.AddSingleton<ProtectorNet.Cameras.Recording.Services.SnapshotService>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
