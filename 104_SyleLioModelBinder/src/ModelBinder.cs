@@ -14,7 +14,7 @@ public static class ModelBinder
         Bind<T, DbContext>(model, changes);
 
     public static async Task Bind<T, CT>(
-        T model,
+        this T model,
         IEnumerable<PatchPropertyUpdate> changes,
         CT? context = default,
         params ModelBinderCustomCheck<T, CT>[] customChecks)

@@ -233,7 +233,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 try
                 {
                     await db.Privileges.Where(e => e.AdministratorId == id)
-                        .DeleteFromQueryAsync();
+                        .ExecuteDeleteAsync();
                     
                     // ParsePrivileges builds the new privilege entities for this administrator
                     // from the request.
