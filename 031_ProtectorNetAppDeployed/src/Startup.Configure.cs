@@ -6,6 +6,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using Fido2NetLib;
+using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Authorization;
@@ -195,6 +196,11 @@ namespace ProtectorNet.App.Deployed
             ProtectorNet.Notifications.Sinks.SignalR.DIExtensions.AddSignalRSink(services);
             // The panel change tracker that the tenant database reports configuration changes to (004).
             services.AddSingleton<IPanelChangeTracker, PanelChangeTrackerV1>();
+            // Sign-in: an administrator's API key (header or query value named by Vendor.APITokenName)
+            // and the OpenAI sign-in key (header OpenAI-SignInKey), the schemes the controllers name beside "Cookies".
+            services.AddAuthentication()
+                .AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null)
+                .AddScheme<AuthenticationSchemeOptions, OpenAIKeyAuthenticationHandler>(OpenAIKeyAuthenticationHandler.AuthenticationScheme, null);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

@@ -8,6 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Options;
 using ProtectorNet.ACE.Server;
+using ProtectorNet.AD;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Alarm.Abstract;
 using ProtectorNet.Auth.Abstract;
@@ -41,19 +42,25 @@ namespace Backend.Tests.Status
                     services.TryAddSingleton(Unjoined<ILicenseDirector>.Create());
                     services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
                     services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
+                    services.TryAddSingleton(Unjoined<IADManager>.Create());
+                    services.TryAddSingleton(Unjoined<ILinkingCachedDataManager>.Create());
                 }));
 
-            // The cookie the sign-in would set, made by the web server's own cookie scheme.
-            Cookie = CookieAuthenticationDefaults.CookiePrefix + CookieAuthenticationDefaults.AuthenticationScheme + "=" +
-                Factory.Services.GetRequiredService<IOptionsMonitor<CookieAuthenticationOptions>>()
-                .Get(CookieAuthenticationDefaults.AuthenticationScheme).TicketDataFormat.Protect(new AuthenticationTicket(
-                    new ClaimsPrincipal(new ClaimsIdentity(
-                    [
-                        new Claim(ClaimTypes.Name, "admin"), new Claim(ClaimTypes.Role, "sysadmin"), new Claim("TenantId", Guid.Empty.ToString()),
-                        new Claim("AdministratorId", "1"), new Claim("CustomerId", "1"), new Claim("Language", "en-US"),
-                    ], CookieAuthenticationDefaults.AuthenticationScheme)),
-                    CookieAuthenticationDefaults.AuthenticationScheme));
+            Cookie = CookieOf(new ClaimsIdentity(
+            [
+                new Claim(ClaimTypes.Name, "admin"), new Claim(ClaimTypes.Role, "sysadmin"), new Claim("TenantId", Guid.Empty.ToString()),
+                new Claim("AdministratorId", "1"), new Claim("CustomerId", "1"), new Claim("Language", "en-US"),
+            ], CookieAuthenticationDefaults.AuthenticationScheme));
         }
+
+        /// <summary>
+        /// The cookie the sign-in would set for this session, made by the web server's own cookie scheme.
+        /// </summary>
+        public string CookieOf(ClaimsIdentity identity) =>
+            CookieAuthenticationDefaults.CookiePrefix + CookieAuthenticationDefaults.AuthenticationScheme + "=" +
+            Factory.Services.GetRequiredService<IOptionsMonitor<CookieAuthenticationOptions>>()
+                .Get(CookieAuthenticationDefaults.AuthenticationScheme).TicketDataFormat.Protect(
+                    new AuthenticationTicket(new ClaimsPrincipal(identity), CookieAuthenticationDefaults.AuthenticationScheme));
 
         public async ValueTask DisposeAsync()
         {
