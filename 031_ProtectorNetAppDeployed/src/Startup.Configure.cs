@@ -196,10 +196,9 @@ namespace ProtectorNet.App.Deployed
             ProtectorNet.Notifications.Sinks.SignalR.DIExtensions.AddSignalRSink(services);
             // The panel change tracker that the tenant database reports configuration changes to (004).
             services.AddSingleton<IPanelChangeTracker, PanelChangeTrackerV1>();
-            // Sign-in: an administrator's API key (header or query value named by Vendor.APITokenName)
-            // and the OpenAI sign-in key (header OpenAI-SignInKey), the schemes the controllers name beside "Cookies".
+            // Sign-in: the OpenAI sign-in key (header OpenAI-SignInKey), a scheme the controllers name beside "Cookies";
+            // "apikey" (APIKeyAuthenticationHandler) joins once its IADManager (065 ADManager) is registered.
             services.AddAuthentication()
-                .AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null)
                 .AddScheme<AuthenticationSchemeOptions, OpenAIKeyAuthenticationHandler>(OpenAIKeyAuthenticationHandler.AuthenticationScheme, null);
         }
 

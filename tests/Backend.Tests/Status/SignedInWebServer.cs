@@ -16,6 +16,7 @@ using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Licensing;
+using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices;
 using Backend.Tests.WebServer;
 
@@ -44,6 +45,8 @@ namespace Backend.Tests.Status
                     services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
                     services.TryAddSingleton(Unjoined<IADManager>.Create());
                     services.TryAddSingleton(Unjoined<ILinkingCachedDataManager>.Create());
+                    // The "apikey" scheme, which the web server registers once its IADManager builds.
+                    services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
                 }));
 
             Cookie = CookieOf(new ClaimsIdentity(
