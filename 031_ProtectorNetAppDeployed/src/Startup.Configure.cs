@@ -6,6 +6,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using Fido2NetLib;
+using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Authorization;
@@ -207,6 +208,10 @@ namespace ProtectorNet.App.Deployed
             // snapshot refresher that the camera integrators controller reschedules.
             services.AddSingleton<ProtectorNet.Cameras.Common.ICameraActionFactory, ProtectorNet.Cameras.Common.CameraActionFactory>();
             services.AddSingleton<ProtectorNet.Cameras.Recording.Services.SnapshotService>();
+            // Sign-in: the OpenAI sign-in key (header OpenAI-SignInKey), a scheme the controllers name beside "Cookies";
+            // "apikey" (APIKeyAuthenticationHandler) joins once its IADManager (065 ADManager) is registered.
+            services.AddAuthentication()
+                .AddScheme<AuthenticationSchemeOptions, OpenAIKeyAuthenticationHandler>(OpenAIKeyAuthenticationHandler.AuthenticationScheme, null);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

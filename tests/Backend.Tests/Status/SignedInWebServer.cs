@@ -8,6 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Options;
 using ProtectorNet.ACE.Server;
+using ProtectorNet.AD;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Alarm.Abstract;
 using ProtectorNet.Auth.Abstract;
@@ -15,6 +16,7 @@ using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Licensing;
+using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices;
 using Backend.Tests.WebServer;
 
@@ -40,25 +42,27 @@ namespace Backend.Tests.Status
                     services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
                     services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
                     services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
-                    services.PostConfigure<AuthenticationOptions>(options =>
-                    {
-                        foreach (var scheme in new[] { "apikey", "odysseykey" })
-                            if (!options.SchemeMap.ContainsKey(scheme))
-                                options.AddScheme(scheme, builder => builder.HandlerType = typeof(UnjoinedScheme));
-                    });
+                    services.TryAddSingleton(Unjoined<IADManager>.Create());
+                    services.TryAddSingleton(Unjoined<ILinkingCachedDataManager>.Create());
+                    // The "apikey" scheme, which the web server registers once its IADManager builds.
+                    services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
                 }));
 
-            // The cookie the sign-in would set, made by the web server's own cookie scheme.
-            Cookie = CookieAuthenticationDefaults.CookiePrefix + CookieAuthenticationDefaults.AuthenticationScheme + "=" +
-                Factory.Services.GetRequiredService<IOptionsMonitor<CookieAuthenticationOptions>>()
-                .Get(CookieAuthenticationDefaults.AuthenticationScheme).TicketDataFormat.Protect(new AuthenticationTicket(
-                    new ClaimsPrincipal(new ClaimsIdentity(
-                    [
-                        new Claim(ClaimTypes.Name, "admin"), new Claim(ClaimTypes.Role, "sysadmin"), new Claim("TenantId", Guid.Empty.ToString()),
-                        new Claim("AdministratorId", "1"), new Claim("CustomerId", "1"), new Claim("Language", "en-US"),
-                    ], CookieAuthenticationDefaults.AuthenticationScheme)),
-                    CookieAuthenticationDefaults.AuthenticationScheme));
+            Cookie = CookieOf(new ClaimsIdentity(
+            [
+                new Claim(ClaimTypes.Name, "admin"), new Claim(ClaimTypes.Role, "sysadmin"), new Claim("TenantId", Guid.Empty.ToString()),
+                new Claim("AdministratorId", "1"), new Claim("CustomerId", "1"), new Claim("Language", "en-US"),
+            ], CookieAuthenticationDefaults.AuthenticationScheme));
         }
+
+        /// <summary>
+        /// The cookie the sign-in would set for this session, made by the web server's own cookie scheme.
+        /// </summary>
+        public string CookieOf(ClaimsIdentity identity) =>
+            CookieAuthenticationDefaults.CookiePrefix + CookieAuthenticationDefaults.AuthenticationScheme + "=" +
+            Factory.Services.GetRequiredService<IOptionsMonitor<CookieAuthenticationOptions>>()
+                .Get(CookieAuthenticationDefaults.AuthenticationScheme).TicketDataFormat.Protect(
+                    new AuthenticationTicket(new ClaimsPrincipal(identity), CookieAuthenticationDefaults.AuthenticationScheme));
 
         public async ValueTask DisposeAsync()
         {
