@@ -26,10 +26,7 @@ namespace Backend.Tests.Reports
                 db.Administrators.Add(new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { CustomerId = customer.Id });
                 await db.SaveChangesAsync();
             }
-            // The API-key schemes the controller also names come with sign-in, which is not joined yet:
-            // cookie schemes stand in for them here (they find no ticket of their own).
-            using var client = web.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(services =>
-                services.AddAuthentication().AddCookie("apikey").AddCookie("odysseykey"))).CreateClient();
+            using var client = web.Factory.CreateClient();
             client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
             StringContent Template(string name) => new("{\"Name\":\"" + name + "\",\"ReportName\":\"DoorActivity\",\"Settings\":{\"selectedDoors\":[3]}}",
                 Encoding.UTF8, "application/json");

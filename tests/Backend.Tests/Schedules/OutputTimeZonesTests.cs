@@ -22,6 +22,8 @@ namespace Backend.Tests.Schedules
             var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
             var partition = new Partition("Partition") { Customer = customer };
             db.Partitions.Add(partition);
+            // The signed-in administrator (id 1), whom the change's activity log names.
+            db.Administrators.Add(new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer });
             await db.SaveChangesAsync();
             return partition.Id;
         }
@@ -45,7 +47,7 @@ namespace Backend.Tests.Schedules
 
             var added = await client.PostAsync("/api/OutputTimeZones", Body(partitionId, "Office hours", spans));
 
-            Assert.Equal(HttpStatusCode.OK, added.StatusCode);
+            Assert.True(added.StatusCode == HttpStatusCode.OK, await added.Content.ReadAsStringAsync());
             var id = (int)JObject.Parse(await added.Content.ReadAsStringAsync())["ids"]![0]!;
             using var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
             var zone = await db.OutputTimeZones.Include(a => a.TimeSpans).SingleAsync(a => a.Id == id);
