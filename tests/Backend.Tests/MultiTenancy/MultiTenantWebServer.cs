@@ -1,20 +1,10 @@
-using System.Security.Claims;
 using System.Text.Json;
-using Microsoft.AspNetCore.Authentication;
-using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
-using Microsoft.Extensions.Options;
 using Npgsql;
-using ProtectorNet.ACE.Server;
-using ProtectorNet.Alarm.Abstract;
-using ProtectorNet.Cameras.Abstract.Recording;
-using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Licensing;
 using Backend.Tests.Status;
 using Backend.Tests.WebServer;
 
@@ -54,30 +44,9 @@ namespace Backend.Tests.MultiTenancy
                     ["MultiTenantMode"] = "true",
                     ["TenantsFile"] = _tenantsFile
                 }))
-                .ConfigureTestServices(services =>
-                {
-                    services.TryAddSingleton(Unjoined<IAlarmFactory>.Create());
-                    services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
-                    services.TryAddSingleton(Unjoined<ILicenseDirector>.Create());
-                    services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
-                    services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
-                    services.PostConfigure<AuthenticationOptions>(options =>
-                    {
-                        foreach (var scheme in new[] { "apikey", "odysseykey" })
-                            if (!options.SchemeMap.ContainsKey(scheme))
-                                options.AddScheme(scheme, builder => builder.HandlerType = typeof(UnjoinedScheme));
-                    });
-                }));
+                .ConfigureTestServices(SignedInWebServer.FillUnjoined));
 
-            Cookie = CookieAuthenticationDefaults.CookiePrefix + CookieAuthenticationDefaults.AuthenticationScheme + "=" +
-                Factory.Services.GetRequiredService<IOptionsMonitor<CookieAuthenticationOptions>>()
-                .Get(CookieAuthenticationDefaults.AuthenticationScheme).TicketDataFormat.Protect(new AuthenticationTicket(
-                    new ClaimsPrincipal(new ClaimsIdentity(
-                    [
-                        new Claim(ClaimTypes.Name, "admin"), new Claim(ClaimTypes.Role, "sysadmin"), new Claim("TenantId", Guid.Empty.ToString()),
-                        new Claim("AdministratorId", "1"), new Claim("CustomerId", "1"), new Claim("Language", "en-US"),
-                    ], CookieAuthenticationDefaults.AuthenticationScheme)),
-                    CookieAuthenticationDefaults.AuthenticationScheme));
+            Cookie = SignedInWebServer.CookieOf(Factory, SignedInWebServer.SysAdmin());
         }
 
         private string Database(string tenant) => Path.GetFileNameWithoutExtension(_tenantsFile) + "_" + tenant;

@@ -35,32 +35,42 @@ namespace Backend.Tests.Status
 
         public SignedInWebServer()
         {
-            Factory = _server.WithWebHostBuilder(web => web
-                .ConfigureTestServices(services =>
-                {
-                    services.TryAddSingleton(Unjoined<IAlarmFactory>.Create());
-                    services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
-                    services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
-                    services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
-                    services.TryAddSingleton(Unjoined<IADManager>.Create());
-                    services.TryAddSingleton(Unjoined<ILinkingCachedDataManager>.Create());
-                    // The "apikey" scheme, which the web server registers once its IADManager builds.
-                    services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
-                }));
-
-            Cookie = CookieOf(new ClaimsIdentity(
-            [
-                new Claim(ClaimTypes.Name, "admin"), new Claim(ClaimTypes.Role, "sysadmin"), new Claim("TenantId", Guid.Empty.ToString()),
-                new Claim("AdministratorId", "1"), new Claim("CustomerId", "1"), new Claim("Language", "en-US"),
-            ], CookieAuthenticationDefaults.AuthenticationScheme));
+            Factory = _server.WithWebHostBuilder(web => web.ConfigureTestServices(FillUnjoined));
+            Cookie = CookieOf(SysAdmin());
         }
+
+        /// <summary>
+        /// The services the web server's other parts will register, and its "apikey" scheme.
+        /// </summary>
+        public static void FillUnjoined(IServiceCollection services)
+        {
+            services.TryAddSingleton(Unjoined<IAlarmFactory>.Create());
+            services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
+            services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
+            services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
+            services.TryAddSingleton(Unjoined<IADManager>.Create());
+            services.TryAddSingleton(Unjoined<ILinkingCachedDataManager>.Create());
+            // The "apikey" scheme, which the web server registers once its IADManager builds.
+            services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
+        }
+
+        /// <summary>
+        /// A system administrator of the single tenant.
+        /// </summary>
+        public static ClaimsIdentity SysAdmin() => new(
+        [
+            new Claim(ClaimTypes.Name, "admin"), new Claim(ClaimTypes.Role, "sysadmin"), new Claim("TenantId", Guid.Empty.ToString()),
+            new Claim("AdministratorId", "1"), new Claim("CustomerId", "1"), new Claim("Language", "en-US"),
+        ], CookieAuthenticationDefaults.AuthenticationScheme);
 
         /// <summary>
         /// The cookie the sign-in would set for this session, made by the web server's own cookie scheme.
         /// </summary>
-        public string CookieOf(ClaimsIdentity identity) =>
+        public string CookieOf(ClaimsIdentity identity) => CookieOf(Factory, identity);
+
+        public static string CookieOf(WebApplicationFactory<App.WebServer.Program> factory, ClaimsIdentity identity) =>
             CookieAuthenticationDefaults.CookiePrefix + CookieAuthenticationDefaults.AuthenticationScheme + "=" +
-            Factory.Services.GetRequiredService<IOptionsMonitor<CookieAuthenticationOptions>>()
+            factory.Services.GetRequiredService<IOptionsMonitor<CookieAuthenticationOptions>>()
                 .Get(CookieAuthenticationDefaults.AuthenticationScheme).TicketDataFormat.Protect(
                     new AuthenticationTicket(new ClaimsPrincipal(identity), CookieAuthenticationDefaults.AuthenticationScheme));
 
