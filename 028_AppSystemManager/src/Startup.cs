@@ -1,8 +1,9 @@
 /*
  * The System Manager's services and request pipeline: its settings and the web server's, the
- * tenants, its own administrators signed in with the "Cookies" scheme, the appliance's Linux
- * services (systemd units, time, network, reboot, pg_dump), certificates, the log viewer, the
- * update manager with its hub, the tenants' backups and this program's controllers.
+ * tenants (their licences, unknown panels and cloud link), its own administrators signed in with
+ * the "Cookies" scheme, the appliance's Linux services (systemd units, time, network, reboot,
+ * pg_dump), certificates, the log viewer, the update manager with its hub, the tenants' backups and
+ * this program's controllers.
  */
 using App.SystemManager.Authorization;
 using App.SystemManager.Hubs;
@@ -19,10 +20,14 @@ using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Backups.Backup;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Common;
+using ProtectorNet;
+using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
 using ProtectorNet.Native.Linux;
+using ProtectorNet.Obsidian;
 using ProtectorNet.SSLHelper;
 using ProtectorNet.WebAPI.Common.Middleware;
 using VendorSpecific;
@@ -61,6 +66,17 @@ namespace App.SystemManager
             services.AddBackups();
             services.AddSingleton<ILogViewerHelper, LogViewerHelper>();
             services.AddSingleton<IUpdateManager, RAUCUpdateManager>();
+            // The tenants (TenantService): their licences (051), the panels no tenant claims
+            // (046), the Engage sites' passwords (033) and the cloud link (036).
+            services.AddLocalTimeProvider();
+            services.AddDeployedLicensing();
+            services.AddTransient<IUnknownPanelTracker, UnknownPanelTracker>();
+            services.AddSingleton<ICredentialConverter, EngageStringConverter>();
+            var obsidianConfig = new ObsidianConfig();
+            _config.Bind("Obsidian", obsidianConfig);
+            services.AddSingleton(obsidianConfig);
+            services.AddSingleton<LinkCredentialStore>();
+            services.AddSingleton<ObsidianHTTPClient>();
 
             // Only this program's controllers: the library's web API belongs to the web server.
             services.AddControllers()

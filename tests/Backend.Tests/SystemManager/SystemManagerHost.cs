@@ -4,7 +4,10 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using Backend.Tests.Status;
 using ProtectorNet.Config.Common;
+using ProtectorNet.Lockset.Schlage.Common;
 
 namespace Backend.Tests.SystemManager
 {
@@ -58,6 +61,9 @@ namespace Backend.Tests.SystemManager
             builder.UseSetting("Administrators:InitialPassword", "changeme");
             builder.ConfigureTestServices(services =>
             {
+                // The Engage cloud (085's EngageCloudService), which the tenant service takes for
+                // its device sync and which the program registers once it builds.
+                services.TryAddSingleton(Unjoined<IEngageCloudService>.Create());
                 Services(services);
             });
         }

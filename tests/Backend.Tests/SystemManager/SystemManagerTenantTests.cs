@@ -1,0 +1,53 @@
+using System.Net;
+using System.Net.Http.Json;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
+using Newtonsoft.Json.Linq;
+using ProtectorNet.Config.Common;
+using ProtectorNet.MultiTenant.Deployed;
+
+namespace Backend.Tests.SystemManager
+{
+    /// <summary>
+    /// The tenants of a multi-tenant server through the tenant service: kept in the tenants file that
+    /// the web server's configuration manager reads, a removed tenant's backup settings going with it.
+    /// </summary>
+    public class SystemManagerTenantTests
+    {
+        private static MultiTenantConfigurationManager WebServersTenants(string file) => new(new ConfigurationBuilder().Build(),
+            Options.Create(new SSPMultiTenantSettings { MultiTenantMode = true, TenantsFile = file }), NullLogger<MultiTenantConfigurationManager>.Instance);
+
+        [Fact]
+        public async Task AddsListsAndRemovesATenant()
+        {
+            var file = Path.Combine(Directory.CreateTempSubdirectory("sysman-tenants").FullName, "tenants.json");
+            using var host = new SystemManagerHost { Settings = { ["MultiTenantMode"] = "true", ["TenantsFile"] = file } };
+            using var client = await host.SignedIn();
+
+            var added = await client.PostAsJsonAsync("/api/tenant", new
+            {
+                Name = "North Site", ConnectionString = "Host=127.0.0.1;Database=north",
+                EndPoints = new[] { "North Site-1" }, PanelMACs = Array.Empty<string>(), RENBELIXIntgIds = Array.Empty<string>()
+            });
+            Assert.Equal(HttpStatusCode.OK, added.StatusCode);
+            var id = await added.Content.ReadFromJsonAsync<Guid>();
+            var tenant = Assert.Single(JArray.Parse(await client.GetStringAsync("/api/tenant")));
+            Assert.Equal(new[] { "northsite1" }, tenant["endPoints"].Select(a => (string)a));
+            Assert.Equal("North Site", (await WebServersTenants(file).FindTenant(id)).Name);
+
+            var settings = await client.PostAsync($"/api/BackupSettings/{id}", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["OutputFolder"] = Directory.CreateTempSubdirectory("sysman-backups").FullName,
+                ["BackupInterval"] = "Disabled",
+            }));
+            Assert.Equal(HttpStatusCode.OK, settings.StatusCode);
+
+            Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"/api/tenant/{id}")).StatusCode);
+            Assert.Empty(JArray.Parse(await client.GetStringAsync("/api/tenant")));
+            Assert.Null(await WebServersTenants(file).FindTenant(id));
+            // The backup scheduler drops the removed tenant's settings.
+            Assert.False(File.Exists(Path.Combine(new DeployedPathLocator().SysManagerConfigPath, $"{id}.settings")));
+        }
+    }
+}
