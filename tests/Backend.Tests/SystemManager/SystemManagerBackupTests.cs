@@ -23,10 +23,11 @@ namespace Backend.Tests.SystemManager
             await new NpgsqlCommand(sql, connection).ExecuteNonQueryAsync();
         }
 
-        [Fact]
-        public async Task BacksUpTheDatabaseAndRestoresIt()
+        /// <summary>
+        /// A database with one door, as the web server's settings name it.
+        /// </summary>
+        private static async Task<WebServerOptions> Database(string database)
         {
-            const string database = "sysman_backup_test";
             await Sql("postgres", $"DROP DATABASE IF EXISTS {database} WITH (FORCE)");
             await Sql("postgres", $"CREATE DATABASE {database}");
             await Sql(database, "CREATE TABLE doors (name text); INSERT INTO doors VALUES ('front')");
@@ -39,23 +40,33 @@ namespace Backend.Tests.SystemManager
             Environment.SetEnvironmentVariable("PGUSER", server.Username);
             Environment.SetEnvironmentVariable("PGPASSWORD", server.Password);
 
-            var options = new WebServerOptions
+            return new WebServerOptions
             {
                 DatabaseProvider = DatabaseProviderType.Postgre,
                 ConnectionString = new NpgsqlConnectionStringBuilder(Server) { Database = database }.ToString()
             };
+        }
+
+        private static Task<HttpResponseMessage> SaveSettings(HttpClient client, string output, string interval, DateTime? time = null) =>
+            client.PostAsync("/api/BackupSettings", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["OutputFolder"] = output,
+                ["BackupInterval"] = interval,
+                ["SelectedTime"] = time?.ToString("s") ?? "",
+                ["BackupDatabase"] = "true",
+                ["CompressBackup"] = "true",
+            }));
+
+        [Fact]
+        public async Task BacksUpTheDatabaseAndRestoresIt()
+        {
+            const string database = "sysman_backup_test";
+            var options = await Database(database);
             using var host = new SystemManagerHost { Services = services => services.AddSingleton(options) };
             using var client = await host.SignedIn();
             var output = Directory.CreateTempSubdirectory("sysman-backups").FullName;
 
-            var settings = await client.PostAsync("/api/BackupSettings", new FormUrlEncodedContent(new Dictionary<string, string>
-            {
-                ["OutputFolder"] = output,
-                ["BackupInterval"] = "Disabled",
-                ["BackupDatabase"] = "true",
-                ["CompressBackup"] = "true",
-            }));
-            Assert.Equal(HttpStatusCode.OK, settings.StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await SaveSettings(client, output, "Disabled")).StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/BackupSettings/DoBackup", null)).StatusCode);
 
             var files = JObject.Parse(await client.GetStringAsync("/api/AvailableBackupFiles"));
@@ -70,6 +81,22 @@ namespace Backend.Tests.SystemManager
             Assert.Equal("front", await new NpgsqlCommand("SELECT name FROM doors", connection).ExecuteScalarAsync());
             // The web server is stopped for the restore and started again.
             Assert.Contains("systemctl stop webserver", host.ToolCalls());
+        }
+
+        [Fact]
+        public async Task RunsTheDailyBackupAtItsTime()
+        {
+            var options = await Database("sysman_schedule_test");
+            using var host = new SystemManagerHost { Services = services => services.AddSingleton(options) };
+            using var client = await host.SignedIn();
+            var output = Directory.CreateTempSubdirectory("sysman-backups").FullName;
+
+            Assert.Equal(HttpStatusCode.OK, (await SaveSettings(client, output, "Daily", DateTime.Now.AddSeconds(3))).StatusCode);
+            for (var i = 0; i < 300 && Directory.GetFiles(output, "*.prbak").Length == 0; i++)
+                await Task.Delay(100);
+            Assert.Single(JObject.Parse(await client.GetStringAsync("/api/AvailableBackupFiles"))["files"]);
+            // No schedule again for the hosts started after this one, which read these settings at their start.
+            await SaveSettings(client, output, "Disabled");
         }
     }
 }
