@@ -67,7 +67,8 @@ namespace App.SystemManager
             services.AddSingleton<ILogViewerHelper, LogViewerHelper>();
             services.AddSingleton<IUpdateManager, RAUCUpdateManager>();
             // The tenants (TenantService): their licences (051), the panels no tenant claims
-            // (046), the Engage sites' passwords (033) and the cloud link (036).
+            // (046), the Engage sites' passwords (033) and the cloud link's client, as 036's
+            // AddObsidianClientManager registers it (its DIExtensions does not build yet).
             services.AddLocalTimeProvider();
             services.AddDeployedLicensing();
             services.AddTransient<IUnknownPanelTracker, UnknownPanelTracker>();
