@@ -7,7 +7,7 @@ namespace ProtectorNet
         /// </summary>
         /// <exception cref="TimeZoneNotFoundException">The system does not have any Timezones.</exception>
         /// <exception cref="ArgumentNullException">Name is null/empty.</exception>
-        public static TimeZoneInfo FindTimeZoneByStandardName(string name)
+        public static TimeZoneInfo FindTimeZoneByStandardName(this string name)
         {
             if (string.IsNullOrEmpty(name)) throw new ArgumentNullException(nameof(name));
 

@@ -190,7 +190,7 @@ public static class SystemTimeZoneHelper
     /// <returns>the best matching .net timezoneinfo</returns>
     /// <exception cref="ArgumentNullException"></exception>
     /// <exception cref="TimeZoneNotFoundException"></exception>
-    public static TimeZoneInfo FindTimeZoneByStandardName(string name)
+    public static TimeZoneInfo FindTimeZoneByStandardName(this string name)
     {
         // Null and empty input are both rejected before any scanning starts.
         if (string.IsNullOrEmpty(name))

@@ -108,11 +108,12 @@ namespace ProtectorNet.Database.SQL
         Task<DateTime?> QueryLastDatabaseBackup(IDbConnection connection, string dbName);
         /// <summary>
         /// This overload takes separate in and out reader sets and keeps the rows of the given
-        /// users. The overload below takes the in and out reader sets alone, as the time tracking
-        /// report calls it. Both take allowOvernight and return the same entry type.
+        /// users. The overloads below take the in and out reader sets alone, or no readers at all, as
+        /// the time tracking report calls them. All take allowOvernight and return the same entry type.
         /// </summary>
         Task<IEnumerable<UserTimeTrackingSqlEntry>> UserTimeTracking(IDbConnection connection, DateTime startTime, DateTime endTime, IEnumerable<int> inReaderIds, IEnumerable<int> outReaderIds, IEnumerable<int> userIds, bool allowOvernight );
         Task<IEnumerable<UserTimeTrackingSqlEntry>> UserTimeTracking(IDbConnection connection, DateTime startTime, DateTime endTime, IEnumerable<int> inReaderIds, IEnumerable<int> outReaderIds, bool allowOvernight );
+        Task<IEnumerable<UserTimeTrackingSqlEntry>> UserTimeTracking(IDbConnection connection, DateTime startTime, DateTime endTime, bool allowOvernight);
         Task<int> QueryNotificationCount(IDbConnection connection);
         Task<int> QueryAdminLogCount(IDbConnection connection);
 

@@ -35,7 +35,7 @@ using ProtectorNet.StatusManager;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices;
-using ProtectorNet.WebServices.ReportsService;
+using ProtectorNet.Reports;
 using VendorSpecific;
 
 namespace ProtectorNet.App.Deployed

@@ -35,40 +35,10 @@ namespace ProtectorNet.WebServices.UsersService {
         AccessoryImage2
     }
 }
-namespace ProtectorNet.WebServices.ReportsService {
-    public enum AlertStatus
-    {
-        [Description("All notifications that matched a Alert Rule")]
-        All = 0x0,	
-        [Description("Alerts that require acknowledgement and haven't expired")]
-        Active = 0x1,
-        [Description("Alerts that have expired without being fully acknowledged")]
-        Expired = 0x2,	
-        [Description("Alerts that have been fully acknowledged")]
-        Complete = 0x3, 
-    }
-}
 namespace ProtectorNet.WebServices.PanelsService {
     public enum PanelClass {
         All,
         ODM,
         PRS
-    }
-}
-namespace ProtectorNet.WebServices.ReportsService {
-    public enum CustomFieldOperator
-    {
-        StartsWith,
-        EndsWith,
-        Contains,
-        Equals,
-        EqualsDate,
-        EqualsTime,
-        StartsOn,
-        StartsOnTime,
-        EndsOn,
-        EndsOnTime,
-        Between,
-        BetweenTime
     }
 }

@@ -1,3 +1,4 @@
+using ProtectorNet.Reports;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Db;
 using Microsoft.AspNetCore.Mvc;

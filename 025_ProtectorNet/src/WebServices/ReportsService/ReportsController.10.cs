@@ -28,6 +28,7 @@ using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
+using ProtectorNet.Reports;
 
 namespace ProtectorNet.WebServices.ReportsService
 {
@@ -91,7 +92,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
 
                 CardNumber = a.CardNotification != null && a.CardNotification.Card != null &&
-                             a.CardNotification.Card.CredentialType != CredentialType.ThirdParty
+                             a.CardNotification.Card.CredentialType != CredentialType.PinOnly
                                  ? a.CardNotification.Card.CardNumber.ToString()
                                  : null,
                 ElevatorId = a.ElevatorNotification != null
@@ -134,7 +135,7 @@ namespace ProtectorNet.WebServices.ReportsService
                                  ? a.PanelNotification.Panel.Site.Name
                                  : null,
                 SiteCode = a.CardNotification != null && a.CardNotification.Card != null &&
-                                           a.CardNotification.Card.CredentialType != CredentialType.ThirdParty
+                                           a.CardNotification.Card.CredentialType != CredentialType.PinOnly
                                  ? a.CardNotification.Card.SiteCode.ToString()
                                  : null,
                 Title = null,
@@ -221,7 +222,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
 
                    CardNumber = a.CardNotification != null && a.CardNotification.Card != null &&
-                                a.CardNotification.Card.CredentialType != CredentialType.ThirdParty
+                                a.CardNotification.Card.CredentialType != CredentialType.PinOnly
                                     ? a.CardNotification.Card.CardNumber.ToString()
                                     : null,
                    ElevatorId = a.ElevatorNotification != null
@@ -264,7 +265,7 @@ namespace ProtectorNet.WebServices.ReportsService
                                    ? a.PanelNotification.Panel.Site.Name
                                    : null,
                    SiteCode = a.CardNotification != null && a.CardNotification.Card != null &&
-                                              a.CardNotification.Card.CredentialType != CredentialType.ThirdParty
+                                              a.CardNotification.Card.CredentialType != CredentialType.PinOnly
                                    ? a.CardNotification.Card.SiteCode.ToString()
                                    : null,
                    Title = null,

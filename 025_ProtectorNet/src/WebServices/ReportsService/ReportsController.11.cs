@@ -20,6 +20,7 @@ using System.Linq.Expressions;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
+using ProtectorNet.Reports;
 
 namespace ProtectorNet.WebServices.ReportsService
 {
@@ -334,7 +335,7 @@ namespace ProtectorNet.WebServices.ReportsService
 			// outside that set are dropped without an error.
 			var selectedAdmins = request.SelectedAdministrators.Where(e => possibleAdmins.Contains(e));
 
-			return await ReportHelpers.BuildQuery<AlertHistory>(session, _notificationMetadataProcessor, _ruleMetadataManager, partitionIds, db, new ReportOptions(selectedAdmins, request.NotificationTypes, request.OrderBy)
+			return await ReportHelpers.BuildRawQuery<AlertHistory>(session, _notificationMetadataProcessor, _ruleMetadataManager, partitionIds, db, new OldReportOptions(selectedAdmins, request.NotificationTypes, request.OrderBy)
 			{
 				PartitionIds = possiblePartitions,
 				StartDate = request.StartDate.Value,

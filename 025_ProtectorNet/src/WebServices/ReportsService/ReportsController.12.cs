@@ -26,6 +26,7 @@ using Newtonsoft.Json;
 using Microsoft.FeatureManagement;
 using System.Net.Mail;
 using ProtectorNet.Lang;
+using ProtectorNet.Reports;
 
 namespace ProtectorNet.WebServices.ReportsService
 {
@@ -48,7 +49,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // then runs only on names that TryParse accepted.
             var healthTypes = types.Where(e => Enum.TryParse(e, out HealthIssueType type)).Select(e => Enum.Parse<HealthIssueType>(e)).ToList();
 
-            var results = await BuildHealthHistoryQuery(request, session, db, healthTypes, orderBy);
+            var results = await _reportQueries.BuildHealthHistoryQuery(request, session, db, healthTypes, orderBy);
 
             return results;
         }
@@ -64,7 +65,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
             CorrectParameterDates(request);
             var tzInfo = SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone);
-            var query = await BuildHealthHistoryQuery(request, session, db, healthTypes, orderBy);
+            var query = await _reportQueries.BuildHealthHistoryQuery(request, session, db, healthTypes, orderBy);
             var results = new List<HealthHistoryCSV>();
             // Flattens issues into one CSV row per record, carrying along the issue's type.
             foreach (var issue in query.Results)
@@ -113,7 +114,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
             CorrectParameterDates(request);
             var tzInfo = SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone);
-            var query = await BuildHealthHistoryQuery(request, session, db, healthTypes, orderBy);
+            var query = await _reportQueries.BuildHealthHistoryQuery(request, session, db, healthTypes, orderBy);
             var htmlContent = await GenerateHtmlContent<HealthHistory>(Reporting.Title_HealthHistory, tzInfo, query.Results.ToArray());
 
 

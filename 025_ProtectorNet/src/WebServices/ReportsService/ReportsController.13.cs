@@ -32,7 +32,7 @@ namespace ProtectorNet.WebServices.ReportsService
         /// page holds the literal marker [[[CONTENT]]], which the caller must replace with the
         /// rows' HTML.
         /// </summary>
-        private string GetHTMLWrapper(string reportName, DateTime? startDate, DateTime? stopDate, TimeZoneInfo timeZone)
+        private string GetHTMLWrapper(string reportName, DateTime? startDate = null, DateTime? stopDate = null, TimeZoneInfo timeZone = null)
         {
             // In this interpolated verbatim string, every literal CSS brace is doubled ({{ }}) so
             // it isn't read as an interpolation hole. Any rule added to the style block must

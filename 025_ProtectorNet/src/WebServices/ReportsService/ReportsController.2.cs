@@ -9,6 +9,7 @@ using Microsoft.EntityFrameworkCore.Query;
 using Microsoft.AspNetCore.Mvc;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Db;
+using ProtectorNet.Reports;
 
 namespace ProtectorNet.WebServices.ReportsService;
 
@@ -216,7 +217,7 @@ public partial class ReportsController : SydeRo
 					.Select(a => a.Name)
 					.OrderBy(a => a).ToList(),
 				CustomFields = card.User.CustomFieldValues.Where(a => customFieldIds.Contains(a.DescriptionFieldId))
-					.Select(cf => new UserListView.CustomFieldView
+					.Select(cf => new UserListView.CustomFieldData
 					{
 						Name = cf.DescriptionField.Name,
 						Value = cf.Value

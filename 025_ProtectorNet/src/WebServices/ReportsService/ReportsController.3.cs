@@ -1,3 +1,4 @@
+using ProtectorNet.Reports;
 using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.IO;
@@ -37,7 +38,7 @@ public partial class ReportsController // Time Zone
         // projection below, which is translated to SQL.
         var validAPGs = await db.AccessPrivilegeGroups
             .FilterSoftDeleted()
-            .FilterActorByPermission(session, e => e.Id, Permissions.View_Access_Privilege_Groups, Permissions.Reporting_Configuration)
+            .FilterActorByPermission(session, e => e.PartitionId, e => e.Id, Permissions.View_Access_Privilege_Groups, Permissions.Reporting_Configuration)
             .Select(e => e.Id)
             .ToListAsync();
         var validElevators = await db.Elevators
@@ -232,9 +233,8 @@ public partial class ReportsController // Time Zone
                 // holiday schedules and show a fixed holiday label in place of a day.
                 if (timeZoneType == TimeZoneType.User || timeZoneType == TimeZoneType.Floor || timeZoneType == TimeZoneType.Door)
                 {
-                    // Day value is read without a null check, so these schedule types need every
-                    // span to have a weekday.
-                    string[] rowData = new string[] { row.PartitionName, row.Name, ts.DayOfWeek.Value.ToString(), ts.StartTime.ToString("HH:mm"), ts.Mode };
+                    // These schedule types carry the weekday of every span.
+                    string[] rowData = new string[] { row.PartitionName, row.Name, ts.DayOfWeek.ToString(), ts.StartTime.ToString("HH:mm"), ts.Mode };
                     // Fields are joined with bare commas and not quoted, so a name holding a comma
                     // shifts that row's columns.
                     writer.WriteLine(string.Join(",", rowData));
@@ -270,7 +270,7 @@ public partial class ReportsController // Time Zone
         var validPartIds = validPartitions.Select(a => a.Id).Distinct().ToList();
 
         var results = await BuildTimeZoneConfigurationQuery(db, timeZoneType, session, validPartIds);
-        var htmlContent = GenerateHtmlContent<TimeZoneConfigurationItem>(Reporting.Title_TimeZoneConfiguration, timeZoneType == TimeZoneType.Normal || timeZoneType == TimeZoneType.Floor || timeZoneType == TimeZoneType.User, results.ToArray());
+        var htmlContent = GenerateHtmlContent<TimeZoneConfigurationItem>(Reporting.Title_TimeZoneConfiguration, timeZoneType == TimeZoneType.Door || timeZoneType == TimeZoneType.Floor || timeZoneType == TimeZoneType.User, results.ToArray());
 
         using (MemoryStream ms = new MemoryStream())
         using (StreamWriter writer = new StreamWriter(ms))

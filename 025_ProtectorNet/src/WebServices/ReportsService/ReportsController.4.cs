@@ -1,3 +1,4 @@
+using ProtectorNet.Reports;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
@@ -42,7 +43,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 // Weekly spans are sorted by weekday and then by start time. The HTML builder
                 // opens a new day cell whenever the weekday changes, so this order keeps each
                 // day's spans together in one cell.
-                case TimeZoneType.Door: var dtz = await db.DoorTimeZones.Include(a => a.TimeSpans).FilterSoftDeleted().FilterActorByPermission(session, Permissions.DoorTimeZone, Permissions.view | Permissions.add | Permissions.delete).Where(a => validPartIds.Contains(a.PartitionId)).OrderBy(a => a.Partition.Name).ThenBy(a => a.Name).Select(b => new TimeZoneConfigurationItem
+                case TimeZoneType.Door: var dtz = await db.DoorTimeZones.Include(a => a.TimeSpans).FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Door_TimeZones, Permissions.Reporting_Configuration).Where(a => validPartIds.Contains(a.PartitionId)).OrderBy(a => a.Partition.Name).ThenBy(a => a.Name).Select(b => new TimeZoneConfigurationItem
                 {
                     PartitionName = b.Partition.Name,
                     PartitionId = b.PartitionId,
@@ -72,7 +73,7 @@ namespace ProtectorNet.WebServices.ReportsService
                         return dtz;
                 // Holiday schedules have no weekday, so spans are sorted only by start time and
                 // DayOfWeek keeps its default value.
-                case TimeZoneType.DoorHoliday: var dhtz = await db.HolidayDoorGroupTimeZones.Include(a => a.TimeSpans).FilterSoftDeleted().FilterActorByPermission(session, Permissions.HolidayDoorTimeZone, Permissions.view | Permissions.add | Permissions.delete).Where(a => validPartIds.Contains(a.PartitionId)).OrderBy(a => a.Partition.Name).ThenBy(a => a.Name).Select(b => new TimeZoneConfigurationItem
+                case TimeZoneType.DoorHoliday: var dhtz = await db.HolidayDoorGroupTimeZones.Include(a => a.TimeSpans).FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Door_Holiday_TimeZones, Permissions.Reporting_Configuration).Where(a => validPartIds.Contains(a.PartitionId)).OrderBy(a => a.Partition.Name).ThenBy(a => a.Name).Select(b => new TimeZoneConfigurationItem
                 {
                     PartitionName = b.Partition.Name,
                     PartitionId = b.PartitionId,
@@ -94,7 +95,7 @@ namespace ProtectorNet.WebServices.ReportsService
                     }
                         return dhtz;
                 //floor time zones
-                case TimeZoneType.Floor: var ftz = await db.FloorTimeZones.Include(a => a.TimeSpans).FilterSoftDeleted().FilterActorByPermission(session, Permissions.FloorTimeZone, Permissions.view | Permissions.add | Permissions.delete).Where(a => validPartIds.Contains(a.PartitionId)).OrderBy(a => a.Partition.Name).ThenBy(a => a.Name).Select(b => new TimeZoneConfigurationItem
+                case TimeZoneType.Floor: var ftz = await db.FloorTimeZones.Include(a => a.TimeSpans).FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Floor_TimeZones, Permissions.Reporting_Configuration).Where(a => validPartIds.Contains(a.PartitionId)).OrderBy(a => a.Partition.Name).ThenBy(a => a.Name).Select(b => new TimeZoneConfigurationItem
                 {
                     PartitionName = b.Partition.Name,
                     PartitionId = b.PartitionId,
@@ -118,7 +119,7 @@ namespace ProtectorNet.WebServices.ReportsService
                         }
                     }
                         return ftz;
-                case TimeZoneType.FloorHoliday: var fhtz = await db.HolidayFloorGroupTimeZones.Include(a => a.TimeSpans).FilterSoftDeleted().FilterActorByPermission(session, Permissions.HolidayFloorTimeZone, Permissions.view | Permissions.add | Permissions.delete).Where(a => validPartIds.Contains(a.PartitionId)).OrderBy(a => a.Partition.Name).ThenBy(a => a.Name).Select(b => new TimeZoneConfigurationItem
+                case TimeZoneType.FloorHoliday: var fhtz = await db.HolidayFloorGroupTimeZones.Include(a => a.TimeSpans).FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Floor_Holiday_TimeZones, Permissions.Reporting_Configuration).Where(a => validPartIds.Contains(a.PartitionId)).OrderBy(a => a.Partition.Name).ThenBy(a => a.Name).Select(b => new TimeZoneConfigurationItem
                 {
                     PartitionName = b.Partition.Name,
                     PartitionId = b.PartitionId,
@@ -138,7 +139,7 @@ namespace ProtectorNet.WebServices.ReportsService
                     }
                         return fhtz;
                 //User time zones
-                case TimeZoneType.User: var utz = await db.UserTimeZones.Include(a => a.TimeSpans).FilterSoftDeleted().FilterActorByPermission(session, Permissions.UserTimeZone, Permissions.view | Permissions.add | Permissions.delete).Where(a => validPartIds.Contains(a.PartitionId)).OrderBy(a => a.Partition.Name).ThenBy(a => a.Name).Select(b => new TimeZoneConfigurationItem
+                case TimeZoneType.User: var utz = await db.UserTimeZones.Include(a => a.TimeSpans).FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_User_TimeZones, Permissions.Reporting_Configuration).Where(a => validPartIds.Contains(a.PartitionId)).OrderBy(a => a.Partition.Name).ThenBy(a => a.Name).Select(b => new TimeZoneConfigurationItem
                 {
                     PartitionName = b.Partition.Name,
                     PartitionId = b.PartitionId,
@@ -163,7 +164,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
                         }
                             return utz;
-                case TimeZoneType.UserHoliday: var uhtz = await db.HolidayUserGroupTimeZones.Include(a => a.TimeSpans).FilterSoftDeleted().FilterActorByPermission(session, Permissions.HolidayUserTimeZone, Permissions.view | Permissions.add | Permissions.delete).Where(a => validPartIds.Contains(a.PartitionId)).OrderBy(a => a.Partition.Name).ThenBy(a => a.Name).Select(b => new TimeZoneConfigurationItem
+                case TimeZoneType.UserHoliday: var uhtz = await db.HolidayUserGroupTimeZones.Include(a => a.TimeSpans).FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_User_Holiday_TimeZones, Permissions.Reporting_Configuration).Where(a => validPartIds.Contains(a.PartitionId)).OrderBy(a => a.Partition.Name).ThenBy(a => a.Name).Select(b => new TimeZoneConfigurationItem
                 {
                     PartitionName = b.Partition.Name,
                     PartitionId = b.PartitionId,

@@ -1,3 +1,4 @@
+using ProtectorNet.Reports;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.IO;
@@ -74,8 +75,8 @@ namespace ProtectorNet.WebServices.ReportsService
                 results,
                 new[] {Reporting.Column_Partition, Reporting.Column_Site, Reporting.Column_Panel, Reporting.Column_PanelModel, Reporting.Column_ConnectionMode, Reporting.Column_IPAddress, Reporting.Column_Subnet, Reporting.Column_Gateway, Reporting.Column_DNS},
                 a => a.PartitionName, a => a.SiteName, a => a.PanelName, a => a.PanelModel, 
-                a => a.ConnectionMode.ToString(), a => a.ConnectionMode == TCPConnectionMode.Auto ? Generic.Auto : a.IPAddress, a => a.ConnectionMode == TCPConnectionMode.Auto ? Generic.Auto : a.SubnetMask, 
-                a => a.ConnectionMode == TCPConnectionMode.Auto ? Generic.Auto : a.Gateway, a => a.ConnectionMode == TCPConnectionMode.Auto ? Generic.Auto : a.DNSServer);
+                a => a.ConnectionMode.ToString(), a => a.ConnectionMode == TCPConnectionMode.DHCP ? Generic.Auto : a.IPAddress, a => a.ConnectionMode == TCPConnectionMode.DHCP ? Generic.Auto : a.SubnetMask, 
+                a => a.ConnectionMode == TCPConnectionMode.DHCP ? Generic.Auto : a.Gateway, a => a.ConnectionMode == TCPConnectionMode.DHCP ? Generic.Auto : a.DNSServer);
             return new FileContentResult(output, "application/csv") {
                 FileDownloadName = await GenerateFileName(Reporting.File_PanelNetworkConfig, "csv")
             };
@@ -119,43 +120,9 @@ namespace ProtectorNet.WebServices.ReportsService
 
         private async Task<IOrderedQueryable<PanelNetworkConfigurationItem>> BuildPanelNetworkConfigurationQuery(IAdminSession session, MainDatabaseContext db, List<int> validPartIds)
         {
-            // Relay configurations and fire alarm gateways are combined into one result. PanelType
-            // records which source a row came from. Union drops rows that are identical in every
-            // projected field.
-            var theQuery = db.IORelayConfigurations
-                .Where(a => validPartIds.Contains(a.Partition.Id))
-                .Select(a => new PanelNetworkConfigurationItem
-                {
-                    PanelType = "IORelayConfiguration",
-                    ConnectionMode = a.ConnectionMode,
-                    PartitionName = a.Partition.Name,
-                    SiteName = a.Site.Name,
-                    IPAddress = a.IPAddress,
-                    SubnetMask = a.SubnetMask,
-                    PanelModel = a.IoRelayType.ToString(),
-                    PanelName = a.Name,
-                    Gateway = a.DefaultGateway,
-                    DNSServer = a.DNSServer
-                })
-                .Union(db.FireAlarmGateways
-                    .Where(a => validPartIds.Contains(a.Partition.Id))
-                    .Select(a=>new PanelNetworkConfigurationItem
-                {
-                    PanelType = "FA_Gateway",
-                    ConnectionMode = a.ConnectionMode,
-                    PartitionName = a.Partition.Name,
-                    SiteName = a.Site.Name,
-                    IPAddress = a.IPAddress,
-                    SubnetMask = a.SubnetMask,
-                    PanelModel = a.Type.ToString(),
-                    PanelName = a.Name,
-                    Gateway = a.DefaultGateway,
-                    DNSServer = a.DNSServer
-                }));
-
-            // Rows are sorted by site only, so the order within a site is not fixed. The HTML
-            // grouping depends on all rows of one site being next to each other.
-            return theQuery.OrderBy(a => a.SiteName);
+            // The door controllers of these partitions, sorted by site: the report queries' copy of
+            // this query, over the panels of this data model.
+            return await _reportQueries.BuildPanelNetworkConfigurationQuery(session, db, validPartIds);
         }
 
         private string GenerateHtmlContent<T>(string reportName, params PanelNetworkConfigurationItem[] configItems)
@@ -197,12 +164,12 @@ namespace ProtectorNet.WebServices.ReportsService
                 resultantRows.Append("<td>" + WebUtility.HtmlEncode(panel.PanelName) + "</td>");
                 resultantRows.Append("<td>" + WebUtility.HtmlEncode(panel.PanelModel) + "</td>");
                 resultantRows.Append("<td>" + WebUtility.HtmlEncode(panel.ConnectionMode.ToString()) + "</td>");
-                // In the HTML, address columns show stored values only for Manual mode. Every
+                // In the HTML, address columns show stored values only for Static mode. Every
                 // other mode shows the Auto label.
-                resultantRows.Append("<td>" + WebUtility.HtmlEncode(panel.ConnectionMode == TCPConnectionMode.Manual ? panel.IPAddress : Generic.Auto) + "</td>");
-                resultantRows.Append("<td>" + WebUtility.HtmlEncode(panel.ConnectionMode == TCPConnectionMode.Manual ? panel.SubnetMask : Generic.Auto) + "</td>");
-                resultantRows.Append("<td>" + WebUtility.HtmlEncode(panel.ConnectionMode == TCPConnectionMode.Manual ? panel.Gateway : Generic.Auto) + "</td>");
-                resultantRows.Append("<td>" + WebUtility.HtmlEncode(panel.ConnectionMode == TCPConnectionMode.Manual ? panel.DNSServer : Generic.Auto) + "</td>");
+                resultantRows.Append("<td>" + WebUtility.HtmlEncode(panel.ConnectionMode == TCPConnectionMode.Static ? panel.IPAddress : Generic.Auto) + "</td>");
+                resultantRows.Append("<td>" + WebUtility.HtmlEncode(panel.ConnectionMode == TCPConnectionMode.Static ? panel.SubnetMask : Generic.Auto) + "</td>");
+                resultantRows.Append("<td>" + WebUtility.HtmlEncode(panel.ConnectionMode == TCPConnectionMode.Static ? panel.Gateway : Generic.Auto) + "</td>");
+                resultantRows.Append("<td>" + WebUtility.HtmlEncode(panel.ConnectionMode == TCPConnectionMode.Static ? panel.DNSServer : Generic.Auto) + "</td>");
                 resultantRows.Append("</tr>");
             }
 

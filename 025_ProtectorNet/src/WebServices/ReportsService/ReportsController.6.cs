@@ -1,3 +1,4 @@
+using ProtectorNet.Reports;
 using ProtectorNet.Db;
 using ProtectorNet.NCE;
 using ProtectorNet.WebAPI.Attributes;

@@ -14,6 +14,7 @@ using ProtectorNet.Lang;
 using System.ComponentModel.DataAnnotations;
 using System.Net;
 using System.Text;
+using ProtectorNet.Reports;
 
 namespace ProtectorNet.WebServices.ReportsService;
 

@@ -14,6 +14,8 @@ using ProtectorNet.Lang;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.WebAPI.Common;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Reports;
 
 namespace ProtectorNet.WebServices.ReportsService
 {
@@ -268,7 +270,7 @@ namespace ProtectorNet.WebServices.ReportsService
                         ? a.CameraNotificationAssociation.CameraAssociationTime
                         : null,
                     CardNumber = (a.CardNotification != null && a.CardNotification.Card != null
-                                                             && a.CardNotification.Card.CredentialType != Schlage.CredentialType.OSDP
+                                                             && a.CardNotification.Card.CredentialType != CredentialType.PinOnly
                         ? a.CardNotification.Card.CardNumber.ToString()
                         : null),
                     OutputId = a.OutputNotification != null ? a.OutputNotification.OutputId : 0,
@@ -294,7 +296,7 @@ namespace ProtectorNet.WebServices.ReportsService
                         ? a.PanelNotification.Panel.Site.Name
                         : null,
                     SiteCode = (a.CardNotification != null && a.CardNotification.Card != null
-                                                           && a.CardNotification.Card.CredentialType != Schlage.CredentialType.OSDP
+                                                           && a.CardNotification.Card.CredentialType != CredentialType.PinOnly
                         ? a.CardNotification.Card.SiteCode.ToString()
                         : null),
                     Title = null,

@@ -13,6 +13,8 @@ using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.NCE;
 using ProtectorNet.Notifications;
+using ProtectorNet.Reports;
+using ProtectorNet.CommonActors;
 
 namespace ProtectorNet.WebServices.ReportsService
 {
@@ -159,7 +161,7 @@ namespace ProtectorNet.WebServices.ReportsService
 					.SelectMany(a => a.Panels)
 					.FilterSoftDeleted()
 					.SelectMany(a => a.Doors)
-					.FilterActorByPermission(session, a => a.ParentPanel.PartitionId, a => a.Id, (Permissions)((int)AccessLevel.View), Permissions.Reporting_DoorActivity)
+					.FilterActorByPermission(session, a => a.ParentPanel.PartitionId, a => a.Id, Permissions.View_Doors, Permissions.Reporting_DoorActivity)
 					.FilterSoftDeleted()
 					.Select(a => a.Id)
 					.ToListAsync();
@@ -168,7 +170,7 @@ namespace ProtectorNet.WebServices.ReportsService
 			// once for each door it holds. This set replaces the caller's partitionIds as the
 			// PartitionIds option.
 			var possiblePartitions = await db.AllDoors.FilterSoftDeleted()
-				.FilterActorByPermission(session, a => a.ParentPanel.PartitionId, a => a.Id, (Permissions)((int)AccessLevel.View), Permissions.Reporting_DoorActivity)
+				.FilterActorByPermission(session, a => a.ParentPanel.PartitionId, a => a.Id, Permissions.View_Doors, Permissions.Reporting_DoorActivity)
 				.Select(a => a.ParentPanel.PartitionId)
 				.ToListAsync();
 
@@ -190,8 +192,8 @@ namespace ProtectorNet.WebServices.ReportsService
 					EventDescription = Enums.ResourceManager.GetString("StateId_" + a.StateType),
 					CustomerId = session.CustomerId,
 					CameraAssociationDevice = a.CameraNotificationAssociation != null ? a.CameraNotificationAssociation.CameraAssociationDevice : (string)null,
-					CameraAssociationTime = a.CameraNotificationAssociation != null ? a.CameraNotificationAssociation.CameraAssociationTime : (DateTime?)null,
-					CardNumber = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.NFC ? a.CardNotification.Card.CardNumber.ToString() : (string)null,
+					CameraAssociationTime = a.CameraNotificationAssociation != null ? a.CameraNotificationAssociation.CameraAssociationTime : (string)null,
+					CardNumber = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PinOnly ? a.CardNotification.Card.CardNumber.ToString() : (string)null,
 					DoorId = a.DoorNotification != null ? a.DoorNotification.DoorId : 0,
 					Doorname = a.DoorNotification != null && a.DoorNotification.Door != null ? a.DoorNotification.Door.Name : (string)null,
 					Id = a.Id,
@@ -204,7 +206,7 @@ namespace ProtectorNet.WebServices.ReportsService
 					ReaderId = a.ReaderNotification != null ? a.ReaderNotification.ReaderId : 0,
 					ReaderName = a.ReaderNotification != null && a.ReaderNotification.Reader != null ? a.ReaderNotification.Reader.Name : (string)null,
 					SiteName = a.PanelNotification != null && a.PanelNotification.Panel != null && a.PanelNotification.Panel.Site != null ? a.PanelNotification.Panel.Site.Name : (string)null,
-					SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.NFC ? a.CardNotification.Card.SiteCode.ToString() : (string)null,
+					SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PinOnly ? a.CardNotification.Card.SiteCode.ToString() : (string)null,
 					Title = null,
 					UserId = a.UserNotification != null ? a.UserNotification.UserId : 0,
 					UserName = a.UserNotification != null && a.UserNotification.User != null ? a.UserNotification.User.Name : (string)null,

@@ -30,6 +30,7 @@ using ProtectorNet.Auth;
 using ProtectorNet.ACE;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Reports;
 
 namespace ProtectorNet.WebServices.ReportsService
 {
@@ -48,11 +49,12 @@ namespace ProtectorNet.WebServices.ReportsService
         private readonly IAdminActivityMessageGenerator _adminActivityMessageGenerator;
         private readonly IDateString _dateFormat;
         private readonly IHealthTracker _healthTracker;
+        private readonly IReportQueries _reportQueries;
 
         public ReportsController(IMultiTenantConfigurationManager multiTenantConfigurationManager, ITenantDatabaseLocator dbLocator,
             ACE.Server.ILinkingManager linkingManager, MessageGenerator messageGenerator, IDatabaseOperations databaseOperations, INotificationMetadataProcessor notificationMetadataProcessor,
             IRuleMetadataManager ruleMetadataManager,ITimeProvider timeProvider, IAdminActivityMessageGenerator adminActivityMessageGenerator,
-             IAdminActivityFactory adminActivityFactory, IPrivilegeCache privilegeCache, IDateString dateFormat, IHealthTracker healthTracker) : base(multiTenantConfigurationManager, dbLocator, linkingManager, adminActivityFactory, privilegeCache)
+             IAdminActivityFactory adminActivityFactory, IPrivilegeCache privilegeCache, IDateString dateFormat, IHealthTracker healthTracker, IReportQueries reportQueries) : base(multiTenantConfigurationManager, dbLocator, linkingManager, adminActivityFactory, privilegeCache)
         {
             _timeProvider = timeProvider;
             _messageGenerator = messageGenerator;
@@ -62,6 +64,7 @@ namespace ProtectorNet.WebServices.ReportsService
             _adminActivityMessageGenerator = adminActivityMessageGenerator;
             _dateFormat = dateFormat;
             _healthTracker = healthTracker;
+            _reportQueries = reportQueries;
         }
 
         [RequiresAccessToAnyPartition(Db.Permissions.Reporting_Notifications)]

@@ -1,6 +1,7 @@
 namespace ProtectorNet.WebServices.ReportsService
 {
     using Microsoft.AspNetCore.Authorization;
+    using ProtectorNet.Reports;
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.EntityFrameworkCore;
     using ProtectorNet.Database.SQL;
@@ -31,7 +32,7 @@ namespace ProtectorNet.WebServices.ReportsService
             var db = await GetDb();
             var session = await GetAdminSession();
 
-            request.CustomFieldQuery = ProtectorNet.WebServices.ReportsService.CustomFieldQuery.Parse(request?.CustomField);
+            request.CustomFieldQuery = CustomFieldQuery.Parse(request?.CustomField);
             
             // Runs before StartDate is dereferenced below, which assumes it has a value
             // afterwards.
@@ -197,6 +198,12 @@ namespace ProtectorNet.WebServices.ReportsService
 
             return query.AsQueryable();
         }
+
+        // The day of a custom field date, for the muster date filters.
+        private static DateTime ConvertToDateOnly(DateTime value) => value.Date;
+
+        // The time of a custom field time on today's date, as DateTime.TryParse reads a time alone.
+        private static DateTime ConvertToTimeOnly(DateTime value) => DateTime.Today + value.TimeOfDay;
 
         [HttpGet("/api/Reports/UserTimeTracking/HTML")]
         [LiceningBlockedGetRequestFilter]

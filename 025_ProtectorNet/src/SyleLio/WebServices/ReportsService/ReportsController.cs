@@ -19,6 +19,7 @@ using System.Linq;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
+using ProtectorNet.Reports;
 
 namespace ProtectorNet.WebServices.ReportsService
 {
@@ -82,7 +83,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 CustomerId = session.CustomerId,
                 CameraAssociationDevice = a.CameraNotificationAssociation != null ? a.CameraNotificationAssociation.CameraAssociationDevice : null,
                 CameraAssociationTime = a.CameraNotificationAssociation != null ? a.CameraNotificationAssociation.CameraAssociationTime : null,
-                CardNumber = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PIN ? a.CardNotification.Card.CardNumber.ToString() : null,
+                CardNumber = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PinOnly ? a.CardNotification.Card.CardNumber.ToString() : null,
                 InputId = a.InputNotification != null ? a.InputNotification.InputId : 0,
                 InputName = a.InputNotification != null && a.InputNotification.Input != null ? a.InputNotification.Input.Name : null,
                 Id = a.Id,
@@ -95,7 +96,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 ReaderId = a.ReaderNotification != null ? a.ReaderNotification.ReaderId : 0,
                 ReaderName = a.ReaderNotification != null && a.ReaderNotification.Reader != null ? a.ReaderNotification.Reader.Name : null,
                 SiteName = a.PanelNotification != null && a.PanelNotification.Panel != null && a.PanelNotification.Panel.Site != null ? a.PanelNotification.Panel.Site.Name : null,
-                SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PIN ? a.CardNotification.Card.SiteCode.ToString() : null,
+                SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PinOnly ? a.CardNotification.Card.SiteCode.ToString() : null,
                 Title = null,
                 UserId = a.UserNotification != null ? a.UserNotification.UserId : 0,
                 UserName = a.UserNotification != null && a.UserNotification.User != null ? a.UserNotification.User.Name : null,
@@ -248,7 +249,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
         /// <summary>
         /// This builds the paged floor activity. Its permission rules match the elevator report,
-        /// where partitions come from the site IDs of the elevator configurations.
+        /// where partitions come from the panels of the permitted elevators.
         /// </summary>
         async Task<ReportResponse<AccessHistory>> BuildFloorActivityQuery(FloorActivityReportBase request, IAdminSession session, MainDatabaseContext db, int[] partitionIds, List<int> selectedFloors, List<OrderBy> orderBy, List<string> notificationTypes = null, bool includeDeleted = false)
         {
@@ -257,18 +258,18 @@ namespace ProtectorNet.WebServices.ReportsService
             // activity. A type only needs to share one actor with this list.
             var notTypes = notificationTypes?.Count > 0 ? notificationTypes : StateEnumerator.GetNotificationTypes().Where(e => e.Actors.Intersect(new[] { "PANEL", "INPUT", "OUTPUT", "READER", "REQUESTTOEXITDEVICE", "READEROUTPUT", "READERINPUT" }).Any()).Select(e => e.Id).ToList();
 
-            // These are the floor configuration IDs the administrator may report on, under the
+            // These are the floors of the elevators the administrator may report on, under the
             // View_Elevators or Reporting_FloorActivity.
-            var possibleFloors = await db.SiteFloorConfigurations.FilterSoftDeleted()
-                               .FilterActorByPermission(session, Permissions.View_Elevators, Permissions.Reporting_FloorActivity)
-                               .Select(a => a.Id)
+            var possibleFloors = await db.Elevators.FilterSoftDeleted()
+                               .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Elevators, Permissions.Reporting_FloorActivity)
+                               .SelectMany(e => e.Floors).FilterSoftDeleted().Select(a => a.Id)
                                .ToListAsync();
 
-            // For floors and elevators, the site ID of each permitted elevator configuration is
+            // For floors and elevators, the partition of each permitted elevator's panel is
             // used as its partition ID.
-            var possiblePartitions = await db.ElevatorConfigurations.FilterSoftDeleted()
-                                   .FilterActorByPermission(session, a => a.SiteId, a => a.Id, Permissions.View_Elevators, Permissions.Reporting_FloorActivity)
-                                   .Select(a => a.SiteId)
+            var possiblePartitions = await db.Elevators.FilterSoftDeleted()
+                                   .FilterActorByPermission(session, a => a.ParentPanel.PartitionId, a => a.Id, Permissions.View_Elevators, Permissions.Reporting_FloorActivity)
+                                   .Select(a => a.ParentPanel.PartitionId)
                                    .ToListAsync();
 
             // Only selected floors that also appear in the permitted floor set are reported, so
@@ -289,7 +290,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 CustomerId = session.CustomerId,
                 CameraAssociationDevice = a.CameraNotificationAssociation != null ? a.CameraNotificationAssociation.CameraAssociationDevice : null,
                 CameraAssociationTime = a.CameraNotificationAssociation != null ? a.CameraNotificationAssociation.CameraAssociationTime : null,
-                CardNumber = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PIN ? a.CardNotification.Card.CardNumber.ToString() : null,
+                CardNumber = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PinOnly ? a.CardNotification.Card.CardNumber.ToString() : null,
                 InputId = a.InputNotification != null ? a.InputNotification.InputId : 0,
                 InputName = a.InputNotification != null && a.InputNotification.Input != null ? a.InputNotification.Input.Name : null,
                 Id = a.Id,
@@ -300,13 +301,13 @@ namespace ProtectorNet.WebServices.ReportsService
                 ReaderId = a.ReaderNotification != null ? a.ReaderNotification.ReaderId : 0,
                 ReaderName = a.ReaderNotification != null && a.ReaderNotification.Reader != null ? a.ReaderNotification.Reader.Name : null,
                 SiteName = a.PanelNotification != null && a.PanelNotification.Panel != null && a.PanelNotification.Panel.Site != null ? a.PanelNotification.Panel.Site.Name : null,
-                SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PIN ? a.CardNotification.Card.SiteCode.ToString() : null,
+                SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PinOnly ? a.CardNotification.Card.SiteCode.ToString() : null,
                 Title = null,
                 UserId = a.UserNotification != null ? a.UserNotification.UserId : 0,
                 UserName = a.UserNotification != null && a.UserNotification.User != null ? a.UserNotification.User.Name : null,
                 UtcTime = a.UtcTime,
-                Floorname = a.Exchange.Floor != null ? a.Exchange.Floor.Name : null,
-                Elevatorname = a.Exchange.Elevator != null ? a.Exchange.Elevator.Name : null,
+                Floorname = a.FloorNotification != null && a.FloorNotification.Floor != null ? a.FloorNotification.Floor.Name : null,
+                Elevatorname = a.ElevatorNotification != null && a.ElevatorNotification.Elevator != null ? a.ElevatorNotification.Elevator.Name : null,
             });
         }
 
@@ -452,15 +453,15 @@ namespace ProtectorNet.WebServices.ReportsService
             // Despite the variable name, these are elevator IDs: elevators that are not
             // soft-deleted and pass the permission filter.
             var possibleFloors = await db.Elevators.FilterSoftDeleted()
-                               .FilterActorByPermission(session, Permissions.View_Elevators, Permissions.Reporting_ElevatorActivity)
+                               .FilterActorByPermission(session, a => a.ParentPanel.PartitionId, a => a.Id, Permissions.View_Elevators, Permissions.Reporting_ElevatorActivity)
                                .Select(a => a.Id)
                                .ToListAsync();
 
-            // Each permitted elevator contributes its site ID as a partition. The list can repeat
-            // a site once for each elevator.
+            // Each permitted elevator contributes its panel's partition. The list can repeat
+            // a partition once for each elevator.
             var possiblePartitions = await db.Elevators.FilterSoftDeleted()
-                                   .FilterActorByPermission(session, a => a.SiteId, a => a.Id, Permissions.View_Elevators, Permissions.Reporting_ElevatorActivity)
-                                   .Select(a => a.SiteId)
+                                   .FilterActorByPermission(session, a => a.ParentPanel.PartitionId, a => a.Id, Permissions.View_Elevators, Permissions.Reporting_ElevatorActivity)
+                                   .Select(a => a.ParentPanel.PartitionId)
                                    .ToListAsync();
 
             // Only selected elevators that also appear in the permitted elevator set reach the
@@ -468,7 +469,7 @@ namespace ProtectorNet.WebServices.ReportsService
             return await ReportHelpers.BuildQuery<AccessHistory>(session, _notificationMetadataProcessor, _ruleMetadataManager, partitions, db, new ReportOptions(possibleFloors.Where(a => selectedElevators.Contains(a)).ToList(), notificationTypes, orderBy)
             {
                 PartitionIds = possiblePartitions,
-                DeviceType = ReportDeviceType.Elevator,
+                DeviceType = ReportDeviceType.Elevators,
                 StartDate = request.StartDate.Value,
                 EndDate = request.StopDate,
                 TimeZone = request.TimeZone,
@@ -481,7 +482,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 CustomerId = session.CustomerId,
                 CameraAssociationDevice = a.CameraNotificationAssociation != null ? a.CameraNotificationAssociation.CameraAssociationDevice : null,
                 CameraAssociationTime = a.CameraNotificationAssociation != null ? a.CameraNotificationAssociation.CameraAssociationTime : null,
-                CardNumber = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PIN ? a.CardNotification.Card.CardNumber.ToString() : null,
+                CardNumber = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PinOnly ? a.CardNotification.Card.CardNumber.ToString() : null,
                 InputId = a.InputNotification != null ? a.InputNotification.InputId : 0,
                 InputName = a.InputNotification != null && a.InputNotification.Input != null ? a.InputNotification.Input.Name : null,
                 Id = a.Id,
@@ -492,13 +493,13 @@ namespace ProtectorNet.WebServices.ReportsService
                 ReaderId = a.ReaderNotification != null ? a.ReaderNotification.ReaderId : 0,
                 ReaderName = a.ReaderNotification != null && a.ReaderNotification.Reader != null ? a.ReaderNotification.Reader.Name : null,
                 SiteName = a.PanelNotification != null && a.PanelNotification.Panel != null && a.PanelNotification.Panel.Site != null ? a.PanelNotification.Panel.Site.Name : null,
-                SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PIN ? a.CardNotification.Card.SiteCode.ToString() : null,
+                SiteCode = a.CardNotification != null && a.CardNotification.Card != null && a.CardNotification.Card.CredentialType != CredentialType.PinOnly ? a.CardNotification.Card.SiteCode.ToString() : null,
                 Title = null,
                 UserId = a.UserNotification != null ? a.UserNotification.UserId : 0,
                 UserName = a.UserNotification != null && a.UserNotification.User != null ? a.UserNotification.User.Name : null,
                 UtcTime = a.UtcTime,
-                Floorname = a.Exchange.Floor != null ? a.Exchange.Floor.Name : null,
-                Elevatorname = a.Exchange.Elevator != null ? a.Exchange.Elevator.Name : null,
+                Floorname = a.FloorNotification != null && a.FloorNotification.Floor != null ? a.FloorNotification.Floor.Name : null,
+                Elevatorname = a.ElevatorNotification != null && a.ElevatorNotification.Elevator != null ? a.ElevatorNotification.Elevator.Name : null,
             });
         }
     }
