@@ -36,7 +36,7 @@ namespace Backend.Tests.Reports
             return factory;
         }
 
-        private static async Task<(MainDatabaseContext, IAdminSession, Partition, Door)> Seed(IServiceProvider services, int smtpPort = 25)
+        internal static async Task<(MainDatabaseContext, IAdminSession, Partition, Door)> Seed(IServiceProvider services, int smtpPort = 25)
         {
             var db = (await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))!;
             var customer = new Customer
@@ -67,7 +67,7 @@ namespace Backend.Tests.Reports
             return (db, session, partition, door);
         }
 
-        private static ReportEntry Event(Partition partition, Door door, DateTime utc, DateTime? doorDeletedOn = null) => new()
+        internal static ReportEntry Event(Partition partition, Door door, DateTime utc, DateTime? doorDeletedOn = null) => new()
         {
             UtcTime = utc, LocalTime = utc, StoredOn = utc, StateType = "DOOR_FORCED", StateVal = "", CustomerId = partition.CustomerId,
             PartitionId = partition.Id, DoorId = door.Id, DoorName = door.Name, DoorDeletedOn = doorDeletedOn

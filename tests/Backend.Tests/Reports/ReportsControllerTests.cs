@@ -1,0 +1,61 @@
+using System.Net;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using Backend.Tests.Status;
+
+namespace Backend.Tests.Reports
+{
+    /// <summary>
+    /// The reports of /api/Reports as the signed-in system administrator gets them, on the tenant of
+    /// <see cref="ReportGeneratorTests"/> (one door, one user with a card).
+    /// </summary>
+    public class ReportsControllerTests
+    {
+        private static string Range(DateTime start, DateTime stop) =>
+            $"StartDate={start:yyyy-MM-ddTHH:mm:ss}&StopDate={stop:yyyy-MM-ddTHH:mm:ss}&TimeZone=UTC&CurrentPage=1&PageSize=50";
+
+        [Fact]
+        public async Task DoorActivityOfTheRangeComesAsRowsCsvAndHtml()
+        {
+            await using var web = new SignedInWebServer();
+            var (db, _, partition, door) = await ReportGeneratorTests.Seed(web.Factory.Services);
+            using (db)
+            {
+                db.Report.AddRange(ReportGeneratorTests.Event(partition, door, DateTime.UtcNow.AddHours(-2)),
+                    ReportGeneratorTests.Event(partition, door, DateTime.UtcNow.AddDays(-3)));
+                await db.SaveChangesAsync();
+            }
+            using var client = web.Factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+            var query = Range(DateTime.UtcNow.AddDays(-1), DateTime.UtcNow) + "&selectedDoors=" + door.Id;
+
+            var rows = JObject.Parse(await client.GetStringAsync("/api/Reports/DoorActivity?" + query));
+            var row = Assert.Single((JArray)rows["results"]!);
+            Assert.Equal("Front door", (string)row["doorname"]!);
+            Assert.Equal("DOOR_FORCED", (string)row["notificiationIdentifier"]!);
+
+            var csv = await client.GetAsync("/api/Reports/DoorActivity/CSV?" + query);
+            Assert.Equal("application/csv", csv.Content.Headers.ContentType!.MediaType);
+            Assert.Equal(2, (await csv.Content.ReadAsStringAsync()).Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);
+
+            var html = await client.GetStringAsync("/api/Reports/DoorActivity/HTML?" + query);
+            Assert.Contains("Front door", html);
+            Assert.DoesNotContain("[[[CONTENT]]]", html);
+        }
+
+        [Fact]
+        public async Task UserListHoldsTheTenantsUsersWithTheirCards()
+        {
+            await using var web = new SignedInWebServer();
+            (await ReportGeneratorTests.Seed(web.Factory.Services)).Item1.Dispose();
+            using var client = web.Factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+
+            var list = JObject.Parse(await client.GetStringAsync("/api/Reports/UserList?CurrentPage=1&PageSize=50&orderBy=[LastName]"));
+
+            var user = Assert.Single((JArray)list["results"]!);
+            Assert.Equal("Lee", (string)user["lastName"]!);
+            Assert.Equal("3456", (string)user["cardNumber"]!);
+        }
+    }
+}
