@@ -57,5 +57,19 @@ namespace Backend.Tests.Reports
             Assert.Equal("Lee", (string)user["lastName"]!);
             Assert.Equal("3456", (string)user["cardNumber"]!);
         }
+
+        [Fact]
+        public async Task AReportWithoutItsStartDateIsRefusedWithTheRequiredMessage()
+        {
+            await using var web = new SignedInWebServer();
+            using var client = web.Factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+
+            var refused = await client.GetAsync("/api/Reports/DoorActivity?StopDate=2026-01-01&TimeZone=UTC&CurrentPage=1&PageSize=50");
+
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            var errors = JObject.Parse(await refused.Content.ReadAsStringAsync())["errors"]!;
+            Assert.Equal(ProtectorNet.Lang.Validation.AttributeRequired, (string)errors["StartDate"]![0]!);
+        }
     }
 }
