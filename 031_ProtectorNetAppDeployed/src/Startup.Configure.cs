@@ -16,6 +16,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FeatureManagement;
 using Microsoft.IdentityModel.Tokens;
 using ProtectorNet.AdminActivity;
+using ProtectorNet.ACE;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Hikvision;
@@ -164,8 +165,9 @@ namespace ProtectorNet.App.Deployed
             // The rule loader of Startup's LoadRules (its rule managers come with AddNotificationProcessor).
             services.AddSingleton<RuleLoader>();
 
-            // Automation: the task manager that runs timer triggers (026); AddAce joins once LinkingDataManager builds.
+            // Automation: the task manager that runs timer triggers (026) and the linking engine (079).
             services.AddLocalTaskManager();
+            services.AddAce(_config);
 
             // The realtime hub: its sessions, status subscriptions and the emitter of status changes.
             services.AddHttpContextAccessor();
@@ -224,8 +226,10 @@ namespace ProtectorNet.App.Deployed
 
             app.UseAnnouncer();
 
-            // Automation: the task manager starts.
+            // Automation: the task manager starts, then the action scheduler and each tenant's timer triggers.
             app.UseLocalTaskManager();
+            app.UseACE();
+            app.ScheduleTimerTriggers();
 
             // Browsers join the realtime hub here.
             app.UseEndpoints(endpoints => endpoints.MapHub<NotificationHub>("/rt/notificationHub"));

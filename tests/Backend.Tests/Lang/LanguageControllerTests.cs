@@ -17,8 +17,7 @@ namespace Backend.Tests.Lang
         [Fact]
         public async Task TheListFlagsTheDefaultLanguageAndAFileComesAsItsResource()
         {
-            using var started = new TestWebServer();
-            using var server = started.WithControllerServices();
+            using var server = new TestWebServer();
             using var client = server.CreateClient();
 
             var languages = JArray.Parse(await client.GetStringAsync("/api/Languages"));

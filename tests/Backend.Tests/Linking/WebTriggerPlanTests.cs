@@ -93,17 +93,7 @@ public class WebTriggerPlanTests
         services.AddSingleton<INotificationProcessor>(notifications);
         services.AddSingleton(Vendor.Create());
 
-        // As AddAce registers them.
-        services.AddSingleton(new ActionSchedulerConfig());
-        services.AddSingleton(new ACELimitsConfig());
-        services.AddTransient<ILinkingManager, ProtectorNet.Linking.Server.LinkingManager>();
-        services.AddSingleton<IGlobalVariableManager, ProtectorLibrary.Common.Linking.GlobalVariableManager>();
-        services.AddSingleton<IActionScheduler, ActionScheduler>();
-        services.AddSingleton<IActionLocator, ActionLocator>();
-        services.AddTransient<ILinkingLoggingManager, LinkingLoggingManager>();
-        services.AddSingleton<ISubscribedTriggerManager, SubscribedTriggerManager>();
-        services.AddTransient<IVariableParser, DefaultVariableParser>();
-        services.AddTransient<IActionBinder, ActionBinder>();
+        services.AddAce(config);
 
         var plan = new ActionPlan { Id = PlanId, Name = "Open", Contents = contents, CustomerId = CustomerId, PartitionId = PartitionId };
         var trigger = new ActionPlanTrigger

@@ -40,7 +40,6 @@ namespace Backend.Tests.Status
                     services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
                     services.TryAddSingleton(Unjoined<ILicenseDirector>.Create());
                     services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
-                    services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
                 }));
 
             // The cookie the sign-in would set, made by the web server's own cookie scheme.

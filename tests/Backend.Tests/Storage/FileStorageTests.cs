@@ -18,8 +18,7 @@ namespace Backend.Tests.Storage
         [Fact]
         public async Task AnUploadIsServedThroughContentCloudUntilItIsDeleted()
         {
-            using var started = new TestWebServer();
-            using var server = started.WithControllerServices();
+            using var server = new TestWebServer();
             using var client = server.CreateClient();
             var storage = server.Services.GetRequiredService<IFileStorage>();
             var pathLocator = server.Services.GetRequiredService<IPathLocator>();
