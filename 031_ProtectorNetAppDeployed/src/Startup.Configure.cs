@@ -6,6 +6,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using Fido2NetLib;
+using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Authorization;
@@ -197,8 +198,22 @@ namespace ProtectorNet.App.Deployed
             ProtectorNet.Notifications.Sinks.SignalR.DIExtensions.AddSignalRSink(services);
             // The panel change tracker that the tenant database reports configuration changes to (004).
             services.AddSingleton<IPanelChangeTracker, PanelChangeTrackerV1>();
+            // Reports: their queries, the generator and the timer of the scheduled e-mail reports (012).
+            ProtectorNet.Reports.DIExtensions.AddReportServer(services);
             // Notifications: the realtime reporter and the notification purger (066; UseRealtimeNotifications starts the purger).
             services.AddRealtimeNotifications();
+            // ... and the database sink, which stores each notification in the tenant's database (035).
+            ProtectorNet.Notifications.Sinks.Database.DIExtensions.AddDatabaseSink(services);
+            // The on-premises licence (051): the director, its key manager, the usage calculator and the server identity.
+            services.AddDeployedLicensing();
+            // Cameras: the actions of each video system (CameraActionFactory finds them) and the camera
+            // snapshot refresher that the camera integrators controller reschedules.
+            services.AddSingleton<ProtectorNet.Cameras.Common.ICameraActionFactory, ProtectorNet.Cameras.Common.CameraActionFactory>();
+            services.AddSingleton<ProtectorNet.Cameras.Recording.Services.SnapshotService>();
+            // Sign-in: the OpenAI sign-in key (header OpenAI-SignInKey), a scheme the controllers name beside "Cookies";
+            // "apikey" (APIKeyAuthenticationHandler) joins once its IADManager (065 ADManager) is registered.
+            services.AddAuthentication()
+                .AddScheme<AuthenticationSchemeOptions, OpenAIKeyAuthenticationHandler>(OpenAIKeyAuthenticationHandler.AuthenticationScheme, null);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -217,6 +232,8 @@ namespace ProtectorNet.App.Deployed
             app.UseHCAuth();
             LoadRules(app).Wait();
 
+            // A request that throws answers 400 with the exception's message, or the validation messages.
+            app.UseMiddleware<ProtectorNet.WebAPI.Common.Middleware.ExceptionMiddleware>();
             app.UseRouting();
             app.UseMiddleware<MultiTenantRequestHandler>();
             app.UseSession();
@@ -237,8 +254,14 @@ namespace ProtectorNet.App.Deployed
             app.UseHealthTracker();
             // Notifications: every registered sink starts and joins the sink manager.
             app.UseNotificationSinks();
+            // Reports: PDFs take their fonts from the web fonts under wwwroot (012 PDFs/FontResolver).
+            PdfSharp.Fonts.GlobalFontSettings.FontResolver ??= new ProtectorNet.Reports.PDFs.FontResolver(app.ApplicationServices.GetRequiredService<IPathLocator>());
+            // Reports: the scheduled e-mail reports start.
+            ProtectorNet.Reports.DIExtensions.UseReportServer(app);
             // Notifications: the purger schedules each tenant's retention purge.
             app.UseRealtimeNotifications();
+            // Multi-tenancy: the tenants file is read again when the System Manager changes it.
+            app.ApplicationServices.GetRequiredService<IMultiTenantConfigurationManager>().StartMonitor();
         }
     }
 }

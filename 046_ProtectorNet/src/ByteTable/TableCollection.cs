@@ -18,6 +18,10 @@ namespace ProtectorNet.ByteTable
 
         public T this[int index] => Data[index];
 
+        public void Add(T item) => Data.Add(item);
+
+        public bool Remove(T item) => Data.Remove(item);
+
         protected TableCollection()
         {
         }

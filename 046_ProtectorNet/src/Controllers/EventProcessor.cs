@@ -3,15 +3,13 @@
  * triggers and the notifications to raise, chosen by the event type code. Each branch decodes its
  * own packing of WParam and DParam. Some branches write named entries into session.Status, some
  * fire triggers through _linkingManager for the panel, a door, an input or an output, and some
- * look up stored inputs and relays through _panelDataManager. Buffer-cleared events may re-enable
- * anti-passback position sending and push positions through _apbManager. A null result means
- * nothing is to be raised; otherwise the list usually holds a single notification context.
+ * look up stored inputs and relays through _panelDataManager. A null result means nothing is to
+ * be raised; otherwise the list usually holds a single notification context.
  */
 using Dapper;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.ACE;
 using ProtectorNet.ACE.Abstract;
-using ProtectorNet.ACE.DataManager;
 using ProtectorNet.AD.Abstract;
 using ProtectorNet.ByteTools;
 using ProtectorNet.CommonActors;
@@ -45,7 +43,7 @@ namespace ProtectorNet.Controllers
                 // value is cast to byte before the EventPanel cast.
                 switch ((EventPanel)(byte)panelEvent.EventType)
                 {
-                    case EventPanel.AuxInputStatus:
+                    case EventPanel.EventPanelEmergencyAlarmInputChanged:
                         {
                             // ExtractShiftedValues splits DParam using a shift of 8, returning one
                             // part and writing the InputStatus part to eventValue. This branch
@@ -55,7 +53,7 @@ namespace ProtectorNet.Controllers
 
                             return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventFireAlarmInputChanged(panelEvent, site, panel, panelName, eventValue) };
                         }
-                    case EventPanel.FireAlarm:
+                    case EventPanel.EventPanelExternalAlarmStatusInputChanged:
                         {
                             var input = ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out var eventValue);
 
@@ -68,12 +66,12 @@ namespace ProtectorNet.Controllers
                             // Shorted or Disconnected, maps to FireAlarmRestore.
                             if (input == 0)
                             {
-                                await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, eventValue == InputStatus.Alarmed ? PanelTriggers.FireAlarm : (PanelTriggers.FireAlarmRestore));
+                                await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, eventValue == InputStatus.On ? PanelTriggers.ExternalAlarmOn : (PanelTriggers.ExternalAlarmOff));
                             }
 
                             return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventPanelExternalAlarmStatusInputChanged(panelEvent, site, panel, panelName, eventValue)};
                         }
-                    case EventPanel.PanicAlarm:
+                    case EventPanel.EventPanelEmergencyAlarmStatusChanged:
                         {
                             var input = ByteHelpers.ExtractShiftedValues<int, InputStatus>(panelEvent.DParam, 8, out var eventValue);
 
@@ -84,12 +82,12 @@ namespace ProtectorNet.Controllers
 
                             if (input == 0)
                             {
-                                await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, eventValue == InputStatus.Alarmed ? PanelTriggers.Panic : (PanelTriggers.PanicRestore));
+                                await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, eventValue == InputStatus.On ? PanelTriggers.EmergencyAlarmOn : (PanelTriggers.EmergencyAlarmOff));
                             }
 
                             return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventFireAlarmStatusChanged(panelEvent, site, panel, panelName, eventValue)};
                         }
-                    case EventPanel.MonitoredDoorStatus:
+                    case EventPanel.EventPanelAuxInputChanged:
                         {
                             // Door models report global input indexes, so an offset is removed: 64
                             // when the model is also PRS, otherwise 63. Other models use WParam
@@ -124,13 +122,13 @@ namespace ProtectorNet.Controllers
                                 {
                                     switch (eventValue)
                                     {
-                                        case InputStatus.Alarmed:
-                                            await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, monitorizedDoor, DoorTriggers.Opened);
+                                        case InputStatus.On:
+                                            await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, monitorizedDoor, DoorTriggers.Open);
                                             return new List<CreateNotificationContext>()
                                             {
                                                 _notificationFactory.PanelEventNotifications.CreateDoorEventDoorOpenNotification(panelEvent, site, panel, monitorizedDoor, monitorizedDoor.Name, true)
                                             };
-                                        case InputStatus.Normal:
+                                        case InputStatus.Off:
                                             await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, monitorizedDoor, DoorTriggers.Closed);
                                             return new List<CreateNotificationContext>()
                                             {
@@ -150,17 +148,17 @@ namespace ProtectorNet.Controllers
                             {
                                 switch (eventValue)
                                 {
-                                    case InputStatus.Disconnected:
+                                    case InputStatus.NotConnected:
                                         await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.Disconnected);
                                         break;
-                                    case InputStatus.Normal:
-                                        await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.NormalRestore);
+                                    case InputStatus.Off:
+                                        await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.Deactivated);
                                         break;
-                                    case InputStatus.Shorted:
+                                    case InputStatus.Short:
                                         await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.Shorted);
                                         break;
-                                    case InputStatus.Alarmed:
-                                        await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.Alarmed);
+                                    case InputStatus.On:
+                                        await _linkingManager.TriggerInput(session.TenantId, panelEvent, session, site, panel, doorEntity, InputTriggers.Activated);
                                         break;
                                 }
                             }
@@ -170,7 +168,7 @@ namespace ProtectorNet.Controllers
                                 _notificationFactory.PanelEventNotifications.CreatePanelEventAuxInputChanged(panelEvent, site, panel, panelName, doorEntity, doorEntity != null ? doorEntity.Name : unknownDoor, eventValue)
                             };
                         }
-                    case EventPanel.SystemRelayStatus:
+                    case EventPanel.EventPanelRelayStatusChanged:
                         {
                             // Panels using global door indexes number relays from 64. For example,
                             // WParam 66 becomes relay 2; without global indexes it stays 66.
@@ -198,11 +196,11 @@ namespace ProtectorNet.Controllers
 
                                 if (eventValue == 0)
                                 {
-                                    await _linkingManager.TriggerOutput(session.TenantId, panelEvent, session, site, panel, relayEntity, OutputTriggers.Deactivated);
+                                    await _linkingManager.TriggerOutput(session.TenantId, panelEvent, session, site, panel, relayEntity, OutputTriggers.Off);
                                 }
                                 else
                                 {
-                                    await _linkingManager.TriggerOutput(session.TenantId, panelEvent, session, site, panel, relayEntity, OutputTriggers.Activated);
+                                    await _linkingManager.TriggerOutput(session.TenantId, panelEvent, session, site, panel, relayEntity, OutputTriggers.On);
                                 }
                             }
 
@@ -211,10 +209,7 @@ namespace ProtectorNet.Controllers
                                 _notificationFactory.PanelEventNotifications.CreatePanelEventRelayChanged(panelEvent, site, panel, panelName, relayEntity, relayName)
                             };
                         }
-                    // Clock adjustments are ignored and produce no notification.
-                    case EventPanel.ClockAdjusted:
-                        return null;
-                    case EventPanel.BatteryStatusChange:
+                    case EventPanel.EventPanelBatteryStatus:
                         {
                             // The low byte of WParam is the battery status, the low byte of DParam
                             // is the level, and bits 16–23 of DParam are the charge mode. For
@@ -229,14 +224,14 @@ namespace ProtectorNet.Controllers
                             session.Status.UpdateState("Battery", status, panelEvent.EventDate.UtcDateTime);
                             session.Status.UpdateState("BatteryCharge", change, panelEvent.EventDate.UtcDateTime);
 
-                            if (session.RunningMode != PanelRunMode.Live)
+                            if (session.RunningMode != PanelRunMode.Regular)
                             {
                                 return null;
                             }
 
                             return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventPanelBatteryStatus(panelEvent, site, panel, panelName, status, level, change) };
                         }
-                    case EventPanel.PowerStatusChange:
+                    case EventPanel.EventPanelSystemPowerStatus:
                         {
                             // The whole DParam is passed on as the level. Unlike the battery
                             // branch, no state is recorded.
@@ -244,39 +239,28 @@ namespace ProtectorNet.Controllers
                             var level = panelEvent.DParam;
 
                             // Notifications are raised only while the session runs in Live mode.
-                            if (session.RunningMode != PanelRunMode.Live)
+                            if (session.RunningMode != PanelRunMode.Regular)
                             {
                                 return  null;
                             }
 
                             return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventPanelSystemPowerStatus(panelEvent, site, panel, panelName, status, level) };
                         }
-                    case EventPanel.SlaveDeviceConvert:
-                        {
-                            // The high byte of WParam is the device type and the low byte is a
-                            // zero-based index shown one-based. For example, WParam 0x0302 gives
-                            // type 3 and index 3. A zero DParam marks the device as transparent.
-                            var deviceType = (DeviceType)(panelEvent.WParam >> 8);
-                            var deviceIndex = (panelEvent.WParam & 0xFF) + 1;
-                            var isTransparent = panelEvent.DParam == 0;
-
-                            return new List<CreateNotificationContext>() { _notificationFactory.ElevatorNotifications.CreatePanelSlaveDeviceConvertNotification(panelEvent, site, panel, panelName, deviceType, deviceIndex, isTransparent) };
-                        }
-                    case EventPanel.FirmwareUpdateModeEntered:
+                    case EventPanel.EventPanelFirmwareUpdateMode:
                         return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelFirmwareUpdateModeNotification(panelEvent, site, panel, panelName) };
-                    case EventPanel.Start:
+                    case EventPanel.EventPanelStart:
                         // The start time is written both to the StartTime property and as a named
                         // state entry, each using the event's UTC time.
                         session.Status.StartTime = panelEvent.EventDate.UtcDateTime;
                         session.Status.UpdateState("StartTime", panelEvent.EventDate.UtcDateTime, panelEvent.EventDate.UtcDateTime);
                         return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelStartNotification(panelEvent, site, panel, panelName) };
-                    case EventPanel.ExpanderDeviceStatus:
+                    case EventPanel.EventPanelSlaveDeviceOnlineStatusChanged:
                         // Expander online changes go through the session's debouncer, and its
                         // result is returned as is.
                         return session.ExpanderDebouncer.ProcessOnlineStatusChange(panelEvent, site, panel);
-                    case EventPanel.Reboot:
+                    case EventPanel.EventPanelReboot:
                         return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventReboot(panelEvent, site, panel) };
-                    case EventPanel.SoftwareVersionMismatch:
+                    case EventPanel.EventPanelDatabaseVersionMismatch:
                         // A zero WParam is treated as no mismatch, so no notification is raised.
                         if (panelEvent.WParam == 0)
                         {
@@ -284,88 +268,13 @@ namespace ProtectorNet.Controllers
                         }
 
                         return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelDatabaseMismatchNotification(panelEvent, site, panel, panelName) };
-                    case EventPanel.Tprs:
+                    case EventPanel.EventPanelCover:
                         {
                             // WParam zero records the tamper as Open and any other value as
                             // Closed. The Cover trigger and its notification fire in both cases.
-                            session.Status.UpdateState("Tamper", panelEvent.WParam == 0 ? TamperStatus.Open : TamperStatus.Closed, panelEvent.EventDate.UtcDateTime);
-                            await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, PanelTriggers.Cover);
+                            session.Status.UpdateState("Tamper", panelEvent.WParam == 0 ? TamperStatus.Tamper : TamperStatus.Normal, panelEvent.EventDate.UtcDateTime);
+                            await _linkingManager.TriggerPanel(session.TenantId, panelEvent, session, site, panel, PanelTriggers.TamperSensor);
                             return new List<CreateNotificationContext>() { _notificationFactory.PanelEventNotifications.CreatePanelEventCoverEventNotification(panelEvent, site, panel, panelName) };
-                        }
-                    // Working-time counters and heartbeats need no handling here and produce no
-                    // notification.
-                    case EventPanel.WorkingTimeSincePowerOn:
-                    case EventPanel.TotalWorkingDays:
-                    case EventPanel.TotalWorkingDaysforExpander:
-                    case EventPanel.ExpanderWorkingTime:
-                    case EventPanel.ExpanderTotalWorkingDays:
-                    case EventPanel.Heartbeat:
-                        return null;
-                    case EventPanel.EventBufferRecordsCleared:
-                        {
-                            // WParam carries a sub-code. Codes 0 and 1 re-enable anti-passback
-                            // sending; the other codes only log maintenance data. This case breaks
-                            // out to the final return, so it never yields notifications.
-                            switch (panelEvent.WParam)
-                            {
-                                case 0:
-                                    _log.LogDebug("Panel {0} Reports Event Buffer Cleared. Allowing APB positions", session.MacAddress);
-                                    // The flag is set before sending the positions, so the sending
-                                    // step sees that positions are allowed again.
-                                    session.CanSendAPBPositions = true;
-                                    await _apbManager.SendPositionsToPanel(session);
-                                    break;
-                                case 1:
-                                    _log.LogDebug("Panel {0} Reports APB Memory Cleared. Allowing APB positions", session.MacAddress);
-                                    session.CanSendAPBPositions = true;
-                                    await _apbManager.SendPositionsToPanel(session);
-                                    break;
-                                case 2:
-                                    {
-                                        // The low byte of DParam is read as minutes, bits 8–15 as
-                                        // hours, and bits 16–31 as days. For example, DParam
-                                        // 0x0002051E gives 2 days, 5 hours and 30 minutes.
-                                        var seconds = TimeSpan.FromMinutes((panelEvent.DParam) & 0xFF);
-                                        var hours = TimeSpan.FromHours((panelEvent.DParam >> 8) & 0xFF);
-                                        var days = TimeSpan.FromDays((panelEvent.DParam >> 16) & 0xFFFF);
-
-                                        var workingTime = days + hours + seconds;
-
-                                        _log.LogDebug("Panel {0} Reports Working Time Since Power On {1}", session.MacAddress, workingTime);
-                                        break;
-                                    }
-                                case 3:
-                                    {
-                                        // The raw DParam is logged as the total day count.
-                                        _log.LogDebug("Panel {0} Reports Total Working Days {1}", session.MacAddress, panelEvent.DParam);
-                                        break;
-                                    }
-                                case 4:
-                                    {
-                                        // The low 16 bits are days, bits 16–23 the expander type,
-                                        // and bits 24–31 the expander index.
-                                        var totalDays = TimeSpan.FromDays((panelEvent.DParam) & 0xFFFF);
-                                        var expanderType = (DeviceType)(int)((panelEvent.DParam >> 16) & 0xFF);
-                                        var expanderIndex = ((panelEvent.DParam >> 24) & 0xFF);
-
-                                        _log.LogDebug("Panel {0} reports expander {1} {2} Total Working Days {3}", session.MacAddress, expanderType, expanderIndex, totalDays);
-                                        break;
-                                    }
-                                default:
-                                    {
-                                        // Sub-codes 10 to 26 map to expander indexes 0 to 16; for
-                                        // example, 13 gives expander 3. Other unknown sub-codes
-                                        // are silently ignored.
-                                        if (panelEvent.WParam >= 10 && panelEvent.WParam <= 26)
-                                        {
-                                            var expanderIndex = panelEvent.WParam - 10;
-
-                                            _log.LogDebug("Panel {0} reports expander {1} device id {2}", session.MacAddress, expanderIndex, panelEvent.DParam);
-                                        }
-                                        break;
-                                    }
-                            }
-                            break;
                         }
                     default:
                         // Unlisted event types are delegated to HandleUnknownEvent, and its single
@@ -374,8 +283,7 @@ namespace ProtectorNet.Controllers
                 }
             }
 
-            // Reached when the panel is null or after the buffer-cleared case breaks out of the
-            // switch.
+            // Reached when the panel is null.
             return null;
         }
     }
