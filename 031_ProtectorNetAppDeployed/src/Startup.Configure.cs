@@ -14,6 +14,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.FeatureManagement;
 using Microsoft.IdentityModel.Tokens;
 using ProtectorNet.AdminActivity;
@@ -25,6 +26,8 @@ using ProtectorNet.Cameras.Valerus;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Config.Common;
+using ProtectorNet.Controllers;
+using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Health;
 using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.MultiTenant.Database;
@@ -214,6 +217,20 @@ namespace ProtectorNet.App.Deployed
             // "apikey" (APIKeyAuthenticationHandler) joins once its IADManager (065 ADManager) is registered.
             services.AddAuthentication()
                 .AddScheme<AuthenticationSchemeOptions, OpenAIKeyAuthenticationHandler>(OpenAIKeyAuthenticationHandler.AuthenticationScheme, null);
+            // Automation: the lock link the linking data manager takes (085), with the vendor cloud at Engage:CloudAddress,
+            // and its credential converter as the Schlage Server registers it.
+            ProtectorNet.Locksets.Schlage.WebServer.DIExtensions.AddSchlageServerLink(services);
+            services.AddSingleton<ProtectorNet.Lockset.Schlage.Common.ICredentialConverter, ProtectorNet.Lockset.Schlage.Common.EngageStringConverter>();
+            // ... and, as AddGen1CommServer (046, not yet building) registers them, the connected panels'
+            // sessions the panel communicator of the actions looks up, and the panel data and unknown-panel
+            // tracker the lock link reads; that call replaces these lines.
+            var stateManagerConfig = new StateManagerConfig();
+            _config.Bind("Gen1Controllers:StateManager", stateManagerConfig);
+            services.TryAddSingleton(stateManagerConfig);
+            services.TryAddSingleton<IPanelStateManager, InMemoryPanelStateManager>();
+            services.TryAddTransient<IPanelDataManager, PanelDataManagerV1>();
+            services.TryAddSingleton<IPanelModelManager, PanelModelManager>();
+            services.TryAddTransient<IUnknownPanelTracker, UnknownPanelTracker>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

@@ -366,6 +366,11 @@ public enum CardType
     Tyco,
     [Description("Valnebex 42 Bit")]
     Valnebex,
+    XceedID,
+    GenericBit37,
+    GenericBit35,
+    BQBit34,
+    Wiegand75,
 }
 
 public enum CredentialType

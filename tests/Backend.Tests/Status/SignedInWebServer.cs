@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Options;
-using ProtectorNet.ACE.Server;
 using ProtectorNet.AD;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Alarm.Abstract;
@@ -47,9 +46,7 @@ namespace Backend.Tests.Status
             services.TryAddSingleton(Unjoined<IAlarmFactory>.Create());
             services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
             services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
-            services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
             services.TryAddSingleton(Unjoined<IADManager>.Create());
-            services.TryAddSingleton(Unjoined<ILinkingCachedDataManager>.Create());
             // The "apikey" scheme, which the web server registers once its IADManager builds.
             services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
         }

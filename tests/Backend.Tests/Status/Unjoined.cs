@@ -4,8 +4,8 @@ namespace Backend.Tests.Status
 {
     /// <summary>
     /// Stands for a service the hub and the controllers take that the web server does not register
-    /// yet (alarm panels, recordings, raw card reads, licences, vendor features, privileges, the
-    /// linking engine): each call does nothing and answers a completed task or the default.
+    /// yet (alarm panels, recordings, raw card reads, licences, vendor features, privileges):
+    /// each call does nothing and answers a completed task or the default.
     /// </summary>
     public class Unjoined<T> : DispatchProxy where T : class
     {

@@ -97,7 +97,7 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
             this._statusId = door.ParentPanel.PanelMacAddress + "::SchlageLockset::" + door.Id.ToString();
 
             //lookup cached tracker state for door
-            var doorState = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, door.ParentPanel.Id, panelStatus => new PanelStatusEntity(tenantId, (uint)door.ParentPanel.Id, door.ParentPanel.PanelMacAddress, PanelEntityType.EngageGateway, door.ParentPanel.PartitionId, door.ParentPanel.SiteId, this._timeProvider) );
+            var doorState = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, door.ParentPanel.Id, panelStatus => new PanelStatusEntity(tenantId, (uint)door.ParentPanel.Id, door.ParentPanel.PanelMacAddress, PanelEntityType.EngageGateway, door.ParentPanel.PartitionId, door.ParentPanel.SiteId, this._timeProvider, null) );
             // The lock's state is a child of the panel entry, keyed by door id. The panel entry is
             // created on first sight with the panel's ids and the time provider, so later
             // UpdateState calls change cached state shared across audits.
@@ -355,12 +355,12 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
         {
             List<CreateNotificationContext> notifications = new List<CreateNotificationContext>();
             var db   = await _databaseLocator.LocateDatabase(tenantId);
-            // The card is loaded once, before the switch, even for Locked and KeyReceived events,
+            // The card is loaded once, before the switch, even for Secured and AccessDenied events,
             // which never use it.
             var Card = await db.Cards.FilterSoftDeleted().Include(e => e.User).Where(e => e.Id == engageEvent.CardId).FirstOrDefaultAsync();
             switch (engageEvent.AuditType)
             {
-                case (EngageAuditType)EngageAuditType.Locked:
+                case (EngageAuditType)EngageAuditType.Secured:
                         // The live status push goes out before the cached state changes and before
                         // the notification is queued. The push is awaited, so a failure there
                         // stops the rest of this audit.
@@ -373,20 +373,20 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
                         this._logger.LogInformation ("Door {0}-{1} Locked at {2}", door.Name, door.SerialNumberShort, _localTime);
                     break;
 
-                case (EngageAuditType)EngageAuditType.Unlocked_by_Ext_PB:
-                case (EngageAuditType)EngageAuditType.Unlocked_by_Ext_PB_TZ:
+                case (EngageAuditType)EngageAuditType.PassThrough:
+                case (EngageAuditType)EngageAuditType.Passage:
                         await _localNotificationHelper.SchlageLockStatus(tenantId, _statusId, door.ParentPanel.PartitionId, door.ParentPanel.CustomerId, false, true, false, "Passage", DoorTimeZoneMode.Unlock, DoorStatus.Open);
                         locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Unlock);
                         locksetStatus.UpdateState("Lock", DoorLockState.Unlocked);
                         // When the secondary type is an auto-unlock from either a lockset or an
                         // exit device, the unlock was not caused by a credential. It gets a
                         // lock-state notification only, with no user attached.
-                        if (engageEvent.SecondaryAuditType == (EngageAuditType)ExitDeviceEvents.AutoUnlock ||
-                            engageEvent.SecondaryAuditType == (EngageAuditType)LockSetEvents.AutoUnlock)
+                        if (engageEvent.SecondaryAuditType == EngageAuditType.IPB ||
+                            engageEvent.SecondaryAuditType == EngageAuditType.AutoUnlockEvent)
                         {
-                            string source = engageEvent.SecondaryAuditType == (EngageAuditType)LockSetEvents.AutoUnlock ? "Auto Unlock" : "Interior Push Button";
+                            string source = engageEvent.SecondaryAuditType == EngageAuditType.AutoUnlockEvent ? "Auto Unlock" : "Interior Push Button";
 
-                            if (engageEvent.SecondaryAuditType == (EngageAuditType)LockSetEvents.AutoUnlock )
+                            if (engageEvent.SecondaryAuditType == EngageAuditType.AutoUnlockEvent )
                                 notifications.Add(notificationCreator()
                                     .WithStateType("DOOR_LOCK_STATE")
                                     .WithStateVal("UNLOCKED"));
@@ -399,13 +399,13 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
                         }
                         else
                         {
-                            if( engageEvent.AuditType == (EngageAuditType)EngageAuditType.Unlocked_by_Ext_PB )
+                            if( engageEvent.AuditType == (EngageAuditType)EngageAuditType.PassThrough )
                                 notifications.Add( notificationCreator()
                                     .WithStateType( "READER_ACCESS_GRANTED" )
                                     .WithStateVal( "ACCESS_GRANTED" )
                                     .AddUser (Card.User, Card)
                                     .AddReader( door.InsideReader ) );
-                            else if( engageEvent.AuditType == (EngageAuditType)EngageAuditType.Unlocked_by_Master_Credential )
+                            else if( engageEvent.AuditType == (EngageAuditType)EngageAuditType.EnableMasterOverride )
                                 notifications.Add(notificationCreator()
                                     .WithStateType("READER_ACCESS_GRANTED")
                                     .WithStateVal("MASTER")
@@ -459,7 +459,7 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
                     this._logger.LogInformation("Door {0}-{1} Access Denied due to Door Lockout at {2}", door.Name, door.SerialNumberShort, _localTime);
                     break;
 
-                case (EngageAuditType)EngageAuditType.KeyReceived:
+                case (EngageAuditType)EngageAuditType.AccessDenied:
                     // Item2 is the site code and Item1 the card number, as ProcessInvalidCard
                     // reads them. A site code of -1 marks a credential that could not be
                     // converted, and it is denied outright.
