@@ -1,115 +1,70 @@
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using ProtectorNet;
-using ProtectorNet.ACE;
+using Microsoft.FeatureManagement;
 using ProtectorNet.ACE.Abstract;
-using ProtectorNet.ACE.ActionVariables;
-using ProtectorNet.ACE.ContentWrappers;
-using ProtectorNet.ACE.Logging;
-using ProtectorNet.ACE.Parsers;
-using ProtectorNet.ACE.Server;
-using ProtectorNet.ACE.Triggers;
 using ProtectorNet.CommonActors;
-using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.MultiTenant.Deployed;
 using ProtectorNet.NCE;
+using ProtectorNet.Notifications;
+using ProtectorNet.TaskManager;
+using Backend.Tests.Status;
+using Backend.Tests.WebServer;
 
 namespace Backend.Tests.Linking;
 
-// A web trigger runs its action plan through LinkingManager: the plan is parsed (JsonActionPlanParser,
-// ActionLocator finding the action in the library), scheduled (ActionScheduler), bound (ActionBinder)
-// and run with the trigger's details as variables (ActionContext, DefaultVariableParser), and its log
-// goes out as notifications (LinkingLoggingManager). The engine's services are registered as AddAce
-// registers them. Until LinkingDataManager builds (it needs 011's NotificationPurger), the stored plan
-// and trigger come from the small cache below, and the notification processor only records.
-public class WebTriggerPlanTests
+/// <summary>
+/// Action plans as the running web server runs them: a plan and its trigger stored in the tenant's
+/// database, started by a call to the web trigger's route (WebTriggerController, LinkingManager,
+/// the action scheduler and the HTTP request action) or scheduled by the start's
+/// ScheduleTimerTriggers. The server runs the embedded vendor build, whose features include the
+/// action engine (the main build's do not).
+/// </summary>
+[Collection("Status metadata")]
+public sealed class WebTriggerPlanTests : IDisposable
 {
-    const int CustomerId = 1, PartitionId = 2, PlanId = 5;
+    private readonly TestWebServer _server = new();
+    private WebApplicationFactory<App.WebServer.Program> _factory;
 
-    sealed class Notifications : INotificationProcessor
+    private static void WithActionEngine(IServiceCollection services)
     {
-        public readonly List<StoredNotification> Sent = new();
-        public Task Process<T>(Guid tenantId, T notification) where T : class, IProcessableNotification => Process(tenantId, new[] { notification });
-        public Task Process<T>(Guid tenantId, IEnumerable<T> notifications) where T : class, IProcessableNotification
-        {
-            lock (Sent) Sent.AddRange(notifications.OfType<StoredNotification>());
-            return Task.CompletedTask;
-        }
+        SignedInWebServer.FillUnjoined(services);
+        var vendor = new VendorSpecific.EmbeddedVendorFeatures();
+        var features = new ConfigurationBuilder();
+        vendor.GenerateFeatureConfig(features);
+        services.AddSingleton<IVendorFeatures>(vendor);
+        services.AddSingleton<IFeatureDefinitionProvider>(new ConfigurationFeatureDefinitionProvider(features.Build()));
     }
 
-    // The vendor's features: the action engine (the locator reads FeatureFlags alone).
-    public class Vendor : DispatchProxy
+    private WebApplicationFactory<App.WebServer.Program> Start(TestWebServer server) =>
+        server.WithWebHostBuilder(web => web.ConfigureTestServices(WithActionEngine));
+
+    /// <summary>
+    /// The plan and its trigger in the single tenant's database, in a partition of their own.
+    /// </summary>
+    private async Task<ActionPlanTrigger> Store(string contents, ActionPlanTrigger trigger)
     {
-        public static IVendorFeatures Create() => Create<IVendorFeatures, Vendor>();
-        protected override object Invoke(MethodInfo method, object[] args) =>
-            method.Name == "get_" + nameof(IVendorFeatures.FeatureFlags) ? VendorFeatureFlags.ActionControlEngine : null;
+        _factory ??= Start(_server);
+        using var db = await _factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
+        var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+        var partition = new Partition("Partition") { Customer = customer };
+        var plan = new ActionPlan { Name = "Open", Contents = contents, Customer = customer, Partition = partition };
+        db.ActionPlans.Add(plan);
+        await db.SaveChangesAsync();
+        trigger.Name = "Open"; trigger.ActionPlanId = plan.Id; trigger.CustomerId = customer.Id; trigger.PartitionId = partition.Id;
+        trigger.Logging = ACELogLevel.Info;
+        db.ActionPlanTriggers.Add(trigger);
+        await db.SaveChangesAsync();
+        return trigger;
     }
 
-    // The stored plan and its web trigger, as LinkingCachedDataManager hands them on: the plan parsed.
-    sealed class StoredPlan(IServiceProvider services, ActionPlan plan, ActionPlanTrigger trigger) : ILinkingCachedDataManager, IActionPlanCachedDataManger
-    {
-        public IActionPlanCachedDataManger ActionPlans => this;
-        public IActionTriggerCachedDataManager Triggers { get; } = WebTriggers.Create(trigger);
-        public Task<IExecutableActionPlan> FindById(Guid tenantId, int id) =>
-            Task.FromResult(ActivatorUtilities.CreateInstance<JsonActionPlanParser>(services).Parse(plan));
-        public void ClearById(Guid tenantId, int customerId, int id) { }
-    }
-
-    public class WebTriggers : DispatchProxy
-    {
-        ActionPlanTrigger trigger;
-        public static IActionTriggerCachedDataManager Create(ActionPlanTrigger trigger)
-        {
-            var proxy = Create<IActionTriggerCachedDataManager, WebTriggers>();
-            ((WebTriggers)(object)proxy).trigger = trigger;
-            return proxy;
-        }
-        protected override object Invoke(MethodInfo method, object[] args) =>
-            method.Name == nameof(IActionTriggerCachedDataManager.WebAction) && (string)args[1] == trigger.WebRoute
-                ? Task.FromResult(trigger) : Task.FromResult<ActionPlanTrigger>(null);
-    }
-
-    static (ILinkingManager, Notifications) Engine(string contents)
-    {
-        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-        {
-            ["ConnectionStrings:MainDatabaseContext"] = "Host=127.0.0.1;Database=backend_linking_unused"
-        }).Build();
-        var notifications = new Notifications();
-        var services = new ServiceCollection().AddLogging();
-        services.AddSingleton<IConfiguration>(config);
-        services.Configure<SSPMultiTenantSettings>(config);
-        services.AddSingleton<IMultiTenantConfigurationManager, MultiTenantConfigurationManager>();
-        services.AddSingleton(new WebServerOptions { DatabaseProvider = DatabaseProviderType.Postgre });
-        services.AddMultiTenantDatabase();
-        services.AddPostgresDatabaseOperations();
-        services.AddLocalTimeProvider();
-        services.AddInMemoryCacheClient();
-        services.AddSingleton<INotificationProcessor>(notifications);
-        services.AddSingleton(Vendor.Create());
-
-        services.AddAce(config);
-
-        var plan = new ActionPlan { Id = PlanId, Name = "Open", Contents = contents, CustomerId = CustomerId, PartitionId = PartitionId };
-        var trigger = new ActionPlanTrigger
-        {
-            TriggerType = ACETriggerType.Web, WebRoute = "hooks/open", WebMethod = HttpRequestType.POST,
-            ActionPlanId = PlanId, CustomerId = CustomerId, PartitionId = PartitionId, Logging = ACELogLevel.Info
-        };
-        services.AddSingleton<ILinkingCachedDataManager>(sp => new StoredPlan(sp, plan, trigger));
-
-        var provider = services.BuildServiceProvider();
-        provider.GetRequiredService<IActionScheduler>().Start();
-        return (provider.GetRequiredService<ILinkingManager>(), notifications);
-    }
-
-    static WebTrigger Call(string body) =>
-        new(PartitionId, "hooks/open", HttpRequestType.POST) { Body = new StringContentWrapper(body) };
+    private static ActionPlanTrigger WebRoute() =>
+        new() { TriggerType = ACETriggerType.Web, WebRoute = "hooks/open", WebMethod = HttpRequestType.POST, WebAuthType = WebAuthType.None };
 
     [Fact]
     public async Task A_web_trigger_runs_its_plan_and_the_HTTP_POST_arrives_with_the_callers_value()
@@ -121,13 +76,14 @@ public class WebTriggerPlanTests
         endpoint.Start();
         var received = endpoint.GetContextAsync();
 
-        var (linking, _) = Engine($$"""
+        await Store($$"""
             { "Action": { "_Type": "HttpRequest", "Parameters": {
                 "Address": "http://127.0.0.1:{{port}}/door", "Method": "POST", "ContentType": "String",
                 "Body": "name=@{Trigger.Body}", "Headers": { "X-Door": "1" } } } }
-            """);
-        await linking.TriggerWeb(Guid.Empty, "hooks/open", HttpRequestType.POST, Call("Alice"));
+            """, WebRoute());
+        var call = await _factory.CreateClient().PostAsync("/hooks/open", new StringContent("Alice"));
 
+        Assert.Equal(HttpStatusCode.OK, call.StatusCode);
         Assert.Same(received, await Task.WhenAny(received, Task.Delay(TimeSpan.FromSeconds(20))));
         var request = (await received).Request;
         using var reader = new StreamReader(request.InputStream);
@@ -141,18 +97,56 @@ public class WebTriggerPlanTests
     [Fact]
     public async Task A_plan_missing_a_required_parameter_is_refused_with_its_validation_message()
     {
-        var (linking, notifications) = Engine("""
+        var trigger = await Store("""
             { "Action": { "_Type": "HttpRequest", "Parameters": { "Method": "POST", "Body": "x" } } }
-            """);
-        await linking.TriggerWeb(Guid.Empty, "hooks/open", HttpRequestType.POST, Call("Alice"));
+            """, WebRoute());
+        // The plan's failures are kept in the database by a rule of its partition.
+        using (var db = await _factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+        {
+            db.Add(new NotificationRule
+            {
+                CustomerId = trigger.CustomerId, PartitionId = trigger.PartitionId, DestinationSinkId = "Database", Accept = true,
+                RetentionPeriod = 2, Expression = "STATE=ERROR", NotificationTypesCSV = "ACTIONPLAN_MESSAGE"
+            });
+            await db.SaveChangesAsync();
+        }
+        await _factory.Services.GetRequiredService<RuleLoader>().LoadRules(Guid.Empty, _factory.Services.GetRequiredService<IRuleManager>());
+        await _factory.CreateClient().PostAsync("/hooks/open", new StringContent("Alice"));
 
         StoredNotification failed = null;
         for (var i = 0; i < 200 && failed == null; i++)
         {
             await Task.Delay(100);
-            lock (notifications.Sent) failed = notifications.Sent.FirstOrDefault(n => n.StateVal == "ERROR");
+            using var db = await _factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
+            failed = await db.StoredNotifications.Include(n => n.MessageNotification).FirstOrDefaultAsync(n => n.StateVal == "ERROR");
         }
         Assert.NotNull(failed);
         Assert.Contains(ProtectorNet.Lang.Validation.AttributeRequired, failed.MessageNotification.Message);
+    }
+
+    [Fact]
+    public async Task A_timer_trigger_is_scheduled_at_the_start_for_the_minute_it_names()
+    {
+        var at = DateTime.UtcNow.AddMinutes(3);
+        var trigger = await Store("""{ "Action": { "_Type": "Log", "Parameters": { "Message": "tick" } } }""", new ActionPlanTrigger
+        {
+            TriggerType = ACETriggerType.Timer, StartTime = at.ToString("HH:mm"), TimeZone = "UTC",
+            Days = DayOfWeekMultiSelection.Monday | DayOfWeekMultiSelection.Tuesday | DayOfWeekMultiSelection.Wednesday |
+                DayOfWeekMultiSelection.Thursday | DayOfWeekMultiSelection.Friday | DayOfWeekMultiSelection.Saturday | DayOfWeekMultiSelection.Sunday,
+        });
+
+        using var restarted = new TestWebServer(_server.Database);
+        using var factory = Start(restarted);
+        var taskManager = factory.Services.GetRequiredService<ITaskManager>();
+
+        var job = Assert.Single(taskManager.GetTasks($"{Guid.Empty}::{trigger.Id}")).Value;
+        Assert.Equal(TaskType.Linking, job.TaskType);
+        Assert.Equal(new DateTime(at.Year, at.Month, at.Day, at.Hour, at.Minute, 0), job.WillExecuteOn, TimeSpan.FromSeconds(2));
+    }
+
+    public void Dispose()
+    {
+        _factory?.Dispose();
+        _server.Dispose();
     }
 }
