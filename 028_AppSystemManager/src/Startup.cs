@@ -24,6 +24,7 @@ using ProtectorNet;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Lockset.Schlage.Common;
+using ProtectorNet.Locksets.Schlage.WebServer;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
 using ProtectorNet.Native.Linux;
@@ -67,12 +68,13 @@ namespace App.SystemManager
             services.AddSingleton<ILogViewerHelper, LogViewerHelper>();
             services.AddSingleton<IUpdateManager, RAUCUpdateManager>();
             // The tenants (TenantService): their licences (051), the panels no tenant claims
-            // (046), the Engage sites' passwords (033) and the cloud link's client, as 036's
-            // AddObsidianClientManager registers it (its DIExtensions does not build yet).
+            // (046), the Engage sites' passwords (033) and cloud (085), and the cloud link's client, as
+            // 036's AddObsidianClientManager registers it (its DIExtensions does not build yet).
             services.AddLocalTimeProvider();
             services.AddDeployedLicensing();
             services.AddTransient<IUnknownPanelTracker, UnknownPanelTracker>();
             services.AddSingleton<ICredentialConverter, EngageStringConverter>();
+            services.AddSingleton<IEngageCloudService, EngageCloudService>();
             var obsidianConfig = new ObsidianConfig();
             _config.Bind("Obsidian", obsidianConfig);
             services.AddSingleton(obsidianConfig);

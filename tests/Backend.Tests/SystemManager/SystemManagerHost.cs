@@ -63,7 +63,6 @@ namespace Backend.Tests.SystemManager
             {
                 // The Engage cloud (085's EngageCloudService), which the tenant service takes for
                 // its device sync and which the program registers once it builds.
-                services.TryAddSingleton(Unjoined<IEngageCloudService>.Create());
                 Services(services);
             });
         }
