@@ -142,6 +142,8 @@ public sealed class WebTriggerPlanTests : IDisposable
         var job = Assert.Single(taskManager.GetTasks($"{Guid.Empty}::{trigger.Id}")).Value;
         Assert.Equal(TaskType.Linking, job.TaskType);
         Assert.Equal(new DateTime(at.Year, at.Month, at.Day, at.Hour, at.Minute, 0), job.WillExecuteOn, TimeSpan.FromSeconds(2));
+        // The task manager's timer outlives the disposed server: firing there would crash the test host.
+        taskManager.Cancel($"{Guid.Empty}::{trigger.Id}");
     }
 
     public void Dispose()
