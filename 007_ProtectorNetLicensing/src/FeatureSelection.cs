@@ -73,6 +73,11 @@ namespace ProtectorNet.Licensing
                     numberOfPartitions: 40,
                     supportsLDAP: true,
                     supportsMonitoredDoors: true)]
-        Large = 0x100
+        Large = 0x100,
+
+        /// <summary>
+        /// The hosted (cloud) product, which no key sells.
+        /// </summary>
+        Obsidian = 0x200
     }
 }

@@ -8,5 +8,9 @@ public enum LicenseStatus
     Expired,
     Trial,
     Licensed,
-    ExpiredGracePeriod
+    ExpiredGracePeriod,
+    /// <summary>
+    /// The licence could not be read or checked.
+    /// </summary>
+    Error
 }

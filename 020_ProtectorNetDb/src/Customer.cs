@@ -413,6 +413,28 @@ namespace ProtectorNet.Db
         [IgnorePanelChange]
         public string StidAccessToken { get; set; }
 
+        /// <summary>
+        /// The server's own id, made once at the first-run setup.
+        /// </summary>
+        [DataMember]
+        [IgnorePanelChange]
+        public string UniqueServerId { get; set; }
+
+        [DataMember]
+        [ModelBinder.SupportsModelBinding]
+        [IgnorePanelChange]
+        public bool AllowKabaEvo { get; set; }
+
+        [DataMember]
+        [ModelBinder.SupportsModelBinding]
+        [IgnorePanelChange]
+        public bool CredentialNameRequired { get; set; }
+
+        [DataMember]
+        [ModelBinder.SupportsModelBinding]
+        [IgnorePanelChange]
+        public bool ShowUserAudit { get; set; }
+
         [DataMember]
         [ModelBinder.SupportsModelBinding]
         public int DefaultDashboardId { get; set; }

@@ -212,6 +212,15 @@ namespace ProtectorNet.App.Deployed
             // "apikey" (APIKeyAuthenticationHandler) joins once its IADManager (065 ADManager) is registered.
             services.AddAuthentication()
                 .AddScheme<AuthenticationSchemeOptions, OpenAIKeyAuthenticationHandler>(OpenAIKeyAuthenticationHandler.AuthenticationScheme, null);
+            // The cloud link's client that the sign-in details and the first-run setup ask (linked, connected), as
+            // AddObsidianClient (036) registers it, with no features; unlinked until a link key is stored, and not
+            // started, so it asks no portal (Obsidian:OverridePortalAddress points it at this machine).
+            var obsidianConfig = new ProtectorNet.Obsidian.ObsidianConfig();
+            _config.Bind("Obsidian", obsidianConfig);
+            services.AddSingleton(obsidianConfig);
+            services.AddSingleton<ProtectorNet.Obsidian.ObsidianHTTPClient>();
+            services.AddSingleton<ProtectorNet.Obsidian.ObsidianSignalRClientV2>();
+            services.AddSingleton<ProtectorNet.Obsidian.LinkCredentialStore>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

@@ -35,6 +35,7 @@ namespace ProtectorNet.Cloud.Abstract
         Active = 1,
         PastDue = 2,
         Disabled = 3,
-        Incomplete = 4
+        Incomplete = 4,
+        Trial = 5
     }
 }

@@ -713,7 +713,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
             _log.LogDebug("Admin {0} authorized successfully", request.UserName);
             admin.LastLoginTime = DateTime.UtcNow;
             // RAID-8174 - if the license was previously valid and is currently in grace, remove the LUL flag.
-            if (sessionDetails.Status == LicenseStatus.InGrace || sessionDetails.Status == LicenseStatus.Ok)
+            if (sessionDetails.Status == LicenseStatus.ExpiredGracePeriod || sessionDetails.Status == LicenseStatus.Licensed)
             {
                 admin.Customer.LUL = null;
             }

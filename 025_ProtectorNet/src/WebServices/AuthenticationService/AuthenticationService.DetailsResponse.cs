@@ -108,12 +108,12 @@ namespace ProtectorNet.WebServices.AuthenticationService
 				// ACECardPaid false and Status Trial, the bit is set, while the same licence with
 				// ACECardPaid true has it cleared. Without SupportsActionPlans the bit is always
 				// cleared.
-				if (hasActionPlan && cloud.ACECardPaid && cloud.Status == LicenseStatus.Active)
+				if (hasActionPlan && cloud.ACECardPaid && cloud.Status == LicenseStatus.Licensed)
 				{
 					features |= VendorFeatureFlags.ActionControlEngine;
 					Features = (int)features;
 				}
-				else if (hasActionPlan && !cloud.ACECardPaid && cloud.Status == LicenseStatus.Grace)
+				else if (hasActionPlan && !cloud.ACECardPaid && cloud.Status == LicenseStatus.ExpiredGracePeriod)
 				{
 					features |= VendorFeatureFlags.ActionControlEngine;
 					Features = (int)features;
@@ -128,12 +128,12 @@ namespace ProtectorNet.WebServices.AuthenticationService
 					features &= ~VendorFeatureFlags.ActionControlEngine;
 					Features = (int)features;
 				}
-				else if (hasActionPlan && cloud.ACECardPaid && cloud.Status == LicenseStatus.Grace)
+				else if (hasActionPlan && cloud.ACECardPaid && cloud.Status == LicenseStatus.ExpiredGracePeriod)
 				{
 					features &= ~VendorFeatureFlags.ActionControlEngine;
 					Features = (int)features;
 				}
-				else if (hasActionPlan && !cloud.ACECardPaid && cloud.Status == LicenseStatus.Active)
+				else if (hasActionPlan && !cloud.ACECardPaid && cloud.Status == LicenseStatus.Licensed)
 				{
 					features &= ~VendorFeatureFlags.ActionControlEngine;
 					Features = (int)features;
@@ -197,7 +197,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
 			MaxUserProfileSizeInMb = uiOptions.MaxUserProfileSizeInMB;
 			VKey = customer.VKey;
 			WebAddress = customer.WebAddress;
-			SoftwareType = SoftwareType.AccessControl;
+			SoftwareType = SoftwareType.TALSATEC;
 			// Only whether a non-empty token exists is exposed; the property is a bool, so the
 			// token text never appears here.
 			StidAccessToken = customer.StidAccessToken != null && customer.StidAccessToken != "";

@@ -78,19 +78,19 @@ namespace ProtectorNet.Licensing.Cloud
             LicenseStatus status = dbModel.Status switch
             {
                 HostedDeploymentStatus.Trial => LicenseStatus.Trial,
-                HostedDeploymentStatus.Paying => LicenseStatus.Full,
-                _ => LicenseStatus.NotExisting
+                HostedDeploymentStatus.Active => LicenseStatus.Licensed,
+                _ => LicenseStatus.Expired
             };
 
-            // A payment date in the past turns even a Paying deployment into NotExisting, while
+            // A payment date in the past turns even an Active deployment into Expired, while
             // the limits below are still filled in.
             if (dbModel.NextPayment < DateTime.UtcNow)
-                status = LicenseStatus.NotExisting;
+                status = LicenseStatus.Expired;
 
             List<FeatureSelection> features = new();
 
             if (dbModel.Multicard)
-                features.Add(FeatureSelection.CasinoMulticard);
+                features.Add(FeatureSelection.MultiCardFormat);
             // Each limit starts unbounded and is replaced only when a matching device row exists;
             // with several rows for the same device, the last one wins.
             int elevatorCount = int.MaxValue;
@@ -99,14 +99,14 @@ namespace ProtectorNet.Licensing.Cloud
             if (dbModel.HostedDevices != null)
             foreach (var hostedDevice in dbModel.HostedDevices)
             {
-                // The UseMonitoredDoors amount becomes the IO expander count: an amount of 0 gives
+                // The IO8Expanders amount becomes the IO expander count: an amount of 0 gives
                 // NumberOfIOExpanders 0 and SupportsMonitoredDoors false, and no such row leaves
                 // them at int.MaxValue and true.
-                if (hostedDevice.Device == Device.LSA)
+                if (hostedDevice.Device == Device.Doors)
                     doorCount = hostedDevice.Amount;
                 else if (hostedDevice.Device == Device.Elevators)
                     elevatorCount = hostedDevice.Amount;
-                else if (hostedDevice.Device == Device.UseMonitoredDoors)
+                else if (hostedDevice.Device == Device.IO8Expanders)
                     ioExpanderCount = hostedDevice.Amount;
             }
 
@@ -119,7 +119,7 @@ namespace ProtectorNet.Licensing.Cloud
                 NumberOfPanelsSupported = dbModel.NumOfPanels,
                 NumberOfDoorsSupported = doorCount,
                 NumberOfCamerasSupported = int.MaxValue,
-                CardFormatsSupported = dbModel.Multicard ? (PanelAllowedCardFormats.PROP | PanelAllowedCardFormats.HID) : PanelAllowedCardFormats.None,
+                CardFormatsSupported = dbModel.Multicard ? PanelAllowedCardFormats.AllFormats : PanelAllowedCardFormats.CyvonixOnly,
                 NumberOfElevators = elevatorCount,
                 NumberOfInputs = int.MaxValue,
                 NumberOfOutputs = int.MaxValue,
@@ -154,7 +154,7 @@ namespace ProtectorNet.Licensing.Cloud
                 Status = status,
                 NumberOfDoorsSupported = 0,
                 NumberOfCamerasSupported = 0,
-                CardFormatsSupported = PanelAllowedCardFormats.None,
+                CardFormatsSupported = PanelAllowedCardFormats.CyvonixOnly,
                 NumberOfElevators = 0,
                 NumberOfInputs = 0,
                 NumberOfOutputs = 0,

@@ -2411,6 +2411,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                         .HasMaxLength(30)
                         .HasColumnType("nvarchar(30)");
 
+                    b.Property<bool>("AllowKabaEvo")
+                        .HasColumnType("bit");
+
                     b.Property<bool>("AllowLDAPAuthentication")
                         .HasColumnType("bit");
 
@@ -2418,6 +2421,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                         .HasColumnType("bit");
 
                     b.Property<bool>("AllowLDAPGroupSync")
+                        .HasColumnType("bit");
+
+                    b.Property<bool>("CredentialNameRequired")
                         .HasColumnType("bit");
 
                     b.Property<byte[]>("DKey")
@@ -2559,6 +2565,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<bool>("ShowDatabaseSizeBanner")
                         .HasColumnType("bit");
 
+                    b.Property<bool>("ShowUserAudit")
+                        .HasColumnType("bit");
+
                     b.Property<long>("SnapshotSpaceLimit")
                         .HasColumnType("bigint");
 
@@ -2572,6 +2581,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                         .IsConcurrencyToken()
                         .ValueGeneratedOnAddOrUpdate()
                         .HasColumnType("rowversion");
+
+                    b.Property<string>("UniqueServerId")
+                        .HasColumnType("nvarchar(max)");
 
                     b.Property<string>("VKey")
                         .HasColumnType("nvarchar(max)");

@@ -2411,6 +2411,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                         .HasMaxLength(30)
                         .HasColumnType("character varying(30)");
 
+                    b.Property<bool>("AllowKabaEvo")
+                        .HasColumnType("boolean");
+
                     b.Property<bool>("AllowLDAPAuthentication")
                         .HasColumnType("boolean");
 
@@ -2418,6 +2421,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                         .HasColumnType("boolean");
 
                     b.Property<bool>("AllowLDAPGroupSync")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("CredentialNameRequired")
                         .HasColumnType("boolean");
 
                     b.Property<byte[]>("DKey")
@@ -2559,6 +2565,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Property<bool>("ShowDatabaseSizeBanner")
                         .HasColumnType("boolean");
 
+                    b.Property<bool>("ShowUserAudit")
+                        .HasColumnType("boolean");
+
                     b.Property<long>("SnapshotSpaceLimit")
                         .HasColumnType("bigint");
 
@@ -2572,6 +2581,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                         .IsConcurrencyToken()
                         .ValueGeneratedOnAddOrUpdate()
                         .HasColumnType("bytea");
+
+                    b.Property<string>("UniqueServerId")
+                        .HasColumnType("text");
 
                     b.Property<string>("VKey")
                         .HasColumnType("text");
