@@ -221,6 +221,11 @@ namespace ProtectorNet.App.Deployed
             services.AddSingleton<ProtectorNet.Obsidian.ObsidianHTTPClient>();
             services.AddSingleton<ProtectorNet.Obsidian.ObsidianSignalRClientV2>();
             services.AddSingleton<ProtectorNet.Obsidian.LinkCredentialStore>();
+            // The comm server's settings, whose listen port the first-run setup gives the customer, bound as
+            // AddGen1CommServer (046, out of the build yet) binds them; that call takes this place once it builds.
+            var tcpServerConfig = new ProtectorNet.Controllers.TCPServerConfiguration();
+            _config.Bind("Gen1Controllers:Communication:TCP", tcpServerConfig);
+            services.AddSingleton(tcpServerConfig);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

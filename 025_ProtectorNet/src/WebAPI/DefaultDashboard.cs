@@ -117,6 +117,16 @@ public static class DefaultDashboard
         return dashboard;
     }
 
+    /// <summary>
+    /// The standard dashboard: the default's widgets under the standard dashboard's name in the given language.
+    /// </summary>
+    public static DashboardLayout GetStandardDashboard(string language)
+    {
+        var dashboard = GetDefault();
+        dashboard.Name = ProtectorNet.Lang.DefaultNames.ResourceManager.GetString("Dashboard_Name", new System.Globalization.CultureInfo(language));
+        return dashboard;
+    }
+
     public static async Task RecreateIfNeededAsync(MainDatabaseContext db)
     {
         if (await db.DashboardLayouts.AnyAsync())

@@ -555,36 +555,36 @@ namespace ProtectorNet.App.Deployed.Controllers
 
                 db.Administrators.Add(newAdmin);
                                 
-                db.SecurityLevels.Add(new SecurityLevel(0, DefaultNames.SecurityLevel_0, null, DoorTimeZoneMode.UnlockSchedule, false) { Customer = newCustomer });
-                db.SecurityLevels.Add(new SecurityLevel(1, DefaultNames.SecurityLevel_1, null, DoorTimeZoneMode.UnlockSchedule, false) { Customer = newCustomer });
-                db.SecurityLevels.Add(new SecurityLevel(2, DefaultNames.SecurityLevel_2, null, DoorTimeZoneMode.UnlockSchedule, true) { Customer = newCustomer });
-                db.SecurityLevels.Add(new SecurityLevel(3, DefaultNames.SecurityLevel_3, null, DoorTimeZoneMode.UnlockSchedule, true) { Customer = newCustomer });
-                db.SecurityLevels.Add(new SecurityLevel(4, DefaultNames.SecurityLevel_4, null, DoorTimeZoneMode.UnlockSchedule, true) { Customer = newCustomer });
-                db.SecurityLevels.Add(new SecurityLevel(5, DefaultNames.SecurityLevel_5, null, DoorTimeZoneMode.UnlockSchedule, true) { Customer = newCustomer });
-                db.SecurityLevels.Add(new SecurityLevel(6, DefaultNames.SecurityLevel_6, null, DoorTimeZoneMode.UnlockSchedule, true) { Customer = newCustomer });
-                db.SecurityLevels.Add(new SecurityLevel(7, DefaultNames.SecurityLevel_7, null, DoorTimeZoneMode.UnlockSchedule, false) { Customer = newCustomer });
-                db.SecurityLevels.Add(new SecurityLevel(8, DefaultNames.SecurityLevel_8, null, DoorTimeZoneMode.UnlockSchedule, true) { Customer = newCustomer });
-                db.SecurityLevels.Add(new SecurityLevel(9, DefaultNames.SecurityLevel_9, null, DoorTimeZoneMode.UnlockSchedule, true) { Customer = newCustomer });
-                db.SecurityLevels.Add(new SecurityLevel(10,DefaultNames.SecurityLevel_10, null, DoorTimeZoneMode.UnlockSchedule, true) { Customer = newCustomer });
-                db.SecurityLevels.Add(new SecurityLevel(11,DefaultNames.SecurityLevel_11, null, DoorTimeZoneMode.UnlockSchedule, true) { Customer = newCustomer });
-                db.SecurityLevels.Add(new SecurityLevel(12,DefaultNames.SecurityLevel_12, null, DoorTimeZoneMode.UnlockSchedule, true) { Customer = newCustomer });
-                db.SecurityLevels.Add(new SecurityLevel(13,DefaultNames.SecurityLevel_13, null, DoorTimeZoneMode.UnlockSchedule, true) { Customer = newCustomer });
-                db.SecurityLevels.Add(new SecurityLevel(14,DefaultNames.SecurityLevel_14, null, DoorTimeZoneMode.UnlockSchedule, true) { Customer = newCustomer });
-                db.SecurityLevels.Add(new SecurityLevel(15,DefaultNames.SecurityLevel_15, null, DoorTimeZoneMode.UnlockSchedule, false) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(0, DefaultNames.SecurityLevel_0, null, DoorTimeZoneMode.Unlock, false) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(1, DefaultNames.SecurityLevel_1, null, DoorTimeZoneMode.Unlock, false) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(2, DefaultNames.SecurityLevel_2, null, DoorTimeZoneMode.Unlock, true) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(3, DefaultNames.SecurityLevel_3, null, DoorTimeZoneMode.Unlock, true) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(4, DefaultNames.SecurityLevel_4, null, DoorTimeZoneMode.Unlock, true) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(5, DefaultNames.SecurityLevel_5, null, DoorTimeZoneMode.Unlock, true) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(6, DefaultNames.SecurityLevel_6, null, DoorTimeZoneMode.Unlock, true) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(7, DefaultNames.SecurityLevel_7, null, DoorTimeZoneMode.Unlock, false) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(8, DefaultNames.SecurityLevel_8, null, DoorTimeZoneMode.Unlock, true) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(9, DefaultNames.SecurityLevel_9, null, DoorTimeZoneMode.Unlock, true) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(10,DefaultNames.SecurityLevel_10, null, DoorTimeZoneMode.Unlock, true) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(11,DefaultNames.SecurityLevel_11, null, DoorTimeZoneMode.Unlock, true) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(12,DefaultNames.SecurityLevel_12, null, DoorTimeZoneMode.Unlock, true) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(13,DefaultNames.SecurityLevel_13, null, DoorTimeZoneMode.Unlock, true) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(14,DefaultNames.SecurityLevel_14, null, DoorTimeZoneMode.Unlock, true) { Customer = newCustomer });
+                db.SecurityLevels.Add(new SecurityLevel(15,DefaultNames.SecurityLevel_15, null, DoorTimeZoneMode.Unlock, false) { Customer = newCustomer });
 
 
 
                 newCustomer.EmailTemplates = new List<EmailTemplate>
                 {
-                    new EmailTemplate{ Type = TemplateType.InvitationScheduled, Name = "Invitation-attendee", FileName = "Invitation-attendee.html" },
-                    new EmailTemplate{ Type = TemplateType.InvitationScheduled, Name = "Invitation-host", FileName = "Invitation-host.html" },
-                    new EmailTemplate{ Type = TemplateType.InvitationScheduled, Name = "CancelNotification-attendee", FileName = "CancelNotification-attendee.html" },
-                    new EmailTemplate{ Type = TemplateType.InvitationScheduled, Name = "CancelNotification-host", FileName = "CancelNotification-host.html" },
-                    new EmailTemplate{ Type = TemplateType.InvitationScheduled, Name = "MobileCredentialEnrollment", FileName = "MobileCredentialEnrollment.html" },
-                    new EmailTemplate{ Type = TemplateType.InvitationScheduled, Name = "CheckinSuccess-attendee", FileName = "CheckinSuccess-attendee.html" },
-                    new EmailTemplate{ Type = TemplateType.InvitationScheduled, Name = "CheckinSuccess-host", FileName = "CheckinSuccess-host.html" },
-                    new EmailTemplate{ Type = TemplateType.InvitationScheduled, Name = "ApproveRequest", FileName = "ApproveRequest.html" },
-                    new EmailTemplate{ Type = TemplateType.InvitationScheduled, Name = "VisitStatus", FileName = "VisitStatus.html" },
+                    new EmailTemplate{ Type = TemplateType.Visit, Name = "Invitation-attendee", FileName = "Invitation-attendee.html" },
+                    new EmailTemplate{ Type = TemplateType.Visit, Name = "Invitation-host", FileName = "Invitation-host.html" },
+                    new EmailTemplate{ Type = TemplateType.Visit, Name = "CancelNotification-attendee", FileName = "CancelNotification-attendee.html" },
+                    new EmailTemplate{ Type = TemplateType.Visit, Name = "CancelNotification-host", FileName = "CancelNotification-host.html" },
+                    new EmailTemplate{ Type = TemplateType.Visit, Name = "MobileCredentialEnrollment", FileName = "MobileCredentialEnrollment.html" },
+                    new EmailTemplate{ Type = TemplateType.Visit, Name = "CheckinSuccess-attendee", FileName = "CheckinSuccess-attendee.html" },
+                    new EmailTemplate{ Type = TemplateType.Visit, Name = "CheckinSuccess-host", FileName = "CheckinSuccess-host.html" },
+                    new EmailTemplate{ Type = TemplateType.Visit, Name = "ApproveRequest", FileName = "ApproveRequest.html" },
+                    new EmailTemplate{ Type = TemplateType.Visit, Name = "VisitStatus", FileName = "VisitStatus.html" },
                 };                   
                 db.EmailTemplates.AddRange(newCustomer.EmailTemplates);
                                         

@@ -15,6 +15,7 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.EntraID;
 using ProtectorNet.Licensing;
 using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices;
@@ -50,6 +51,7 @@ namespace Backend.Tests.Status
             services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
             services.TryAddSingleton(Unjoined<IADManager>.Create());
             services.TryAddSingleton(Unjoined<ILinkingCachedDataManager>.Create());
+            services.TryAddSingleton(Unjoined<IEntraID>.Create());
             // The "apikey" scheme, which the web server registers once its IADManager builds.
             services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
         }

@@ -16,6 +16,8 @@ namespace ProtectorNet.WebServices.CustomerService
 		public Version CurrentVersion { get; set; }
 		[Description("Available Software Version")]
 		public Version AvailableVersion { get; set; }
+		public string Message { get; set; }
+		public bool Critical { get; set; }
 		public ResponseStatus ResponseStatus { get; set; }
     }
 }
