@@ -43,6 +43,8 @@ namespace Backend.Tests.Auth
             await FirstRun(client);
 
             Assert.Equal(HttpStatusCode.OK, (await SignIn(client, "annlee", "Secret#2024")).StatusCode);
+            var details = await client.GetAsync("/api/AuthDetails");
+            Assert.True(details.IsSuccessStatusCode, await details.Content.ReadAsStringAsync());
             var list = await client.GetAsync("/api/Administrators");
             Assert.Equal(HttpStatusCode.OK, list.StatusCode);
             Assert.Contains("ann@example.com", await list.Content.ReadAsStringAsync());
