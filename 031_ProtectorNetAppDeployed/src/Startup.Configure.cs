@@ -231,6 +231,20 @@ namespace ProtectorNet.App.Deployed
             services.TryAddTransient<IPanelDataManager, PanelDataManagerV1>();
             services.TryAddSingleton<IPanelModelManager, PanelModelManager>();
             services.TryAddTransient<IUnknownPanelTracker, UnknownPanelTracker>();
+            // The cloud link's client that the sign-in details and the first-run setup ask (linked, connected), as
+            // AddObsidianClient (036) registers it, with no features; unlinked until a link key is stored, and not
+            // started, so it asks no portal (Obsidian:OverridePortalAddress points it at this machine).
+            var obsidianConfig = new ProtectorNet.Obsidian.ObsidianConfig();
+            _config.Bind("Obsidian", obsidianConfig);
+            services.AddSingleton(obsidianConfig);
+            services.AddSingleton<ProtectorNet.Obsidian.ObsidianHTTPClient>();
+            services.AddSingleton<ProtectorNet.Obsidian.ObsidianSignalRClientV2>();
+            services.AddSingleton<ProtectorNet.Obsidian.LinkCredentialStore>();
+            // The comm server's settings, whose listen port the first-run setup gives the customer, bound as
+            // AddGen1CommServer (046, out of the build yet) binds them; that call takes this place once it builds.
+            var tcpServerConfig = new ProtectorNet.Controllers.TCPServerConfiguration();
+            _config.Bind("Gen1Controllers:Communication:TCP", tcpServerConfig);
+            services.AddSingleton(tcpServerConfig);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

@@ -14,6 +14,7 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.EntraID;
 using ProtectorNet.Licensing;
 using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices;
@@ -47,6 +48,7 @@ namespace Backend.Tests.Status
             services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
             services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
             services.TryAddSingleton(Unjoined<IADManager>.Create());
+            services.TryAddSingleton(Unjoined<IEntraID>.Create());
             // The "apikey" scheme, which the web server registers once its IADManager builds.
             services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
         }
