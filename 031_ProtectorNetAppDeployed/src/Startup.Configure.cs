@@ -212,6 +212,9 @@ namespace ProtectorNet.App.Deployed
             // "apikey" (APIKeyAuthenticationHandler) joins once its IADManager (065 ADManager) is registered.
             services.AddAuthentication()
                 .AddScheme<AuthenticationSchemeOptions, OpenAIKeyAuthenticationHandler>(OpenAIKeyAuthenticationHandler.AuthenticationScheme, null);
+
+            // Hardware configuration: the door-controller model registry (027), which ConfigurePanelModels fills at the start.
+            services.AddSingleton<ProtectorNet.Controllers.Gen1.Abstract.IPanelModelManager, ProtectorNet.Controllers.Gen1.Abstract.PanelModelManager>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -258,6 +261,8 @@ namespace ProtectorNet.App.Deployed
             app.UseRealtimeNotifications();
             // Multi-tenancy: the tenants file is read again when the System Manager changes it.
             app.ApplicationServices.GetRequiredService<IMultiTenantConfigurationManager>().StartMonitor();
+            // Hardware configuration: the vendor's panel models join the registry.
+            VendorSpecific.DIExtensions.ConfigurePanelModels(app);
         }
     }
 }

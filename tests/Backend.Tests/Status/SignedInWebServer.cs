@@ -50,6 +50,7 @@ namespace Backend.Tests.Status
             services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
             services.TryAddSingleton(Unjoined<IADManager>.Create());
             services.TryAddSingleton(Unjoined<ILinkingCachedDataManager>.Create());
+            services.TryAddSingleton(Unjoined<ProtectorNet.Controllers.IPanelDataManager>.Create());
             // The "apikey" scheme, which the web server registers once its IADManager builds.
             services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
         }

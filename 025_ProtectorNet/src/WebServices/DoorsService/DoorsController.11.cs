@@ -12,7 +12,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Threading.Tasks;
 using ProtectorNet.Config.Abstract;
-using ProtectorNet.WebAPI.Handlers.Documentation.CommandDocumentation;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.EntityFrameworkCore;
@@ -20,9 +19,7 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Models.Hardware.Doors;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Models;
 using Microsoft.AspNetCore.Authorization;
 using ProtectorNet.Notifications.Abstract;
 
@@ -32,7 +29,7 @@ namespace ProtectorNet.WebServices.DoorsService
 	/// Callers authenticated by any one of the three listed schemes are accepted.
 	/// </summary>
 	[Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-	public class DoorsController : SydeRo
+	public partial class DoorsController : SydeRo
 	{
 		/// <summary>
 		/// The route id is the door id. Start and end times are the local date's midnight plus the

@@ -7,26 +7,20 @@
  * helper with a default ascending sort by name, so it only runs against the database there.
  */
 using Microsoft.AspNetCore.Authorization;
-using Microsoft.AspNetCore.Mvc;using Microsoft.Extensions.FeatureManagement.Mvc;using Microsoft.Extensions.Options;using Newtonsoft.Json;using Newtonsoft.Json.Converters;using Newtonsoft.Json.Serialization;using ProtectorNet.Auth;using ProtectorNet.Auth.Abstract;using ProtectorNet.Auth.WebAPI;using ProtectorNet.CacheTools;using ProtectorNet.CommonActors;using ProtectorNet.Config.Abstract;using ProtectorNet.Database.SQL.Abstract;using ProtectorNet.Db;using ProtectorNet.Email;using ProtectorNet.Licensing.Abstract;using ProtectorNet.Lockset.Common.BusinessLogic;using ProtectorNet.ModelBinder;using ProtectorNet.MultiTenant.Database;using ProtectorNet.Notifications.Abstract;using ProtectorNet.ProtocolTranslation;using ProtectorNet.RealTime.Abstract;using ProtectorNet.RealTime.Types;using ProtectorNet.Reports;using ProtectorNet.StatusManager.Abstract;using ProtectorNet.WebAPI.Common;using ProtectorNet.WebAPI.Common.DTOs;using ProtectorNet.WebAPI.Common.Enums;using ProtectorNet.WebAPI.Common.Extensions;using ProtectorNet.WebAPI.Documentation.Abstract;using ProtectorNet.Database.Generated;using ProtectorNet.AdminActivity.Types;using ProtectorNet.AdminActivity;using ProtectorNet.Controllers.Gen1;using static ProtectorNet.Controllers.Gen1.ClusterController;using static ProtectorNet.Controllers.Gen1.ElevatorFloorsController;using static ProtectorNet.Controllers.Gen1.PartitionsController;using static ProtectorNet.Controllers.Gen1.SitesController;using static ProtectorNet.Controllers.Gen1.ReadersController;using System;
+using Microsoft.AspNetCore.Mvc;using Microsoft.Extensions.Options;using Newtonsoft.Json;using Newtonsoft.Json.Converters;using Newtonsoft.Json.Serialization;using ProtectorNet.Auth;using ProtectorNet.Auth.Abstract;using ProtectorNet.CacheTools;using ProtectorNet.CommonActors;using ProtectorNet.Config.Abstract;using ProtectorNet.Db;using ProtectorNet.Email;using ProtectorNet.Licensing.Abstract;using ProtectorNet.ModelBinder;using ProtectorNet.MultiTenant.Database;using ProtectorNet.Notifications.Abstract;using ProtectorNet.RealTime.Abstract;using ProtectorNet.Reports;using ProtectorNet.StatusManager.Abstract;using ProtectorNet.WebAPI.Common;using ProtectorNet.WebAPI.Common.DTOs;using ProtectorNet.AdminActivity;using ProtectorNet.Controllers.Gen1;using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using ProtectorNet.PartitionMembership.Abstract.Database;
 using ProtectorNet.Health.Abstract;
-using ProtectorNet.Health.Abstract.Types;
-using static ProtectorNet.Controllers.Gen1.FobsController;
+
 using ProtectorNet.NCE;
 using ProtectorNet.Assa.Session.Abstract;
-using static ProtectorNet.Controllers.Gen1.AlarmAckController;
-using ProtectorNet.Database.SQL.SelvaRaP4;
+
 using MigraDoc.DocumentObjectModel;
 using Microsoft.AspNetCore.Http;
-using static ProtectorNet.Controllers.Gen1.DoorsController;
-using static ProtectorNet.Controllers.Gen1.LockdownController;
-using Azure.Messaging.EventHubs;
-using Azure.Messaging.EventHubs.Consumer;
+
+
 using System.Data;
-using ProtectorNet.WebAPI.Common.DTOs.DocumentationTypes;
 using Microsoft.AspNetCore.Authentication.Cookies;
 
 namespace ProtectorNet.WebServices.DoorsService

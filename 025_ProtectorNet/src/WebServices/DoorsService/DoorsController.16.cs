@@ -24,7 +24,6 @@ using ProtectorNet.ModelBinder;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract.Attributes;
 using ProtectorNet.Lang;
 using ValidationResources = ProtectorNet.Lang.Validation;
 using System.ComponentModel.DataAnnotations;
@@ -39,13 +38,13 @@ namespace ProtectorNet.WebServices.DoorsService
 	/// permission check on the action is applied separately.
 	/// </summary>
 	[Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    public class DoorsController : SydeRo
+    public partial class DoorsController : SydeRo
     {
         /// <summary>
         /// Both routes bind to this one action, and the path suffix picks which reader of the door
         /// is edited.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.DeviceRead | Permissions.DeviceWrite)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Door_Readers)]
         [HttpPut("/api/Doors/{id}/InsideReader")]
         [HttpPut("/api/Doors/{id}/OutsideReader")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateDoorsReader([FromRoute] int id, [FromBody] GenericUpdateRequest request)
@@ -118,7 +117,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 .Select(a => (DoorPanel)a)
                 .SelectMany(a => a.Doors)
                 .Where(t => t is Door)
-                .Select(a => (Door)a), session, Permissions.DeviceRead | Permissions.DeviceWrite)
+                .Select(a => (Door)a), session, Permissions.Manage_Door_Readers)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(a => a.Id == id);
             // A door that is missing, soft-deleted, outside a DoorPanel or outside the caller's

@@ -16,7 +16,6 @@ using ProtectorNet.Lang;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebServices.UsersService.Models;
 
 namespace ProtectorNet.WebServices.DoorsService;
 

@@ -22,7 +22,6 @@ using ProtectorNet.Lang;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.Obsidian.Kaba;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Database.SQL.Abstract;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Controllers.Gen1;
@@ -47,7 +46,7 @@ namespace ProtectorNet.WebServices.DoorsService
         /// Deletes a door of any kind and everything hanging off it, returning its id, or 404 when
         /// the caller can't see it.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.EditPartition_ManageDoors)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Doors)]
         [HttpDelete("/api/Doors/{id}")]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteDoor([FromRoute]int id)
         {
@@ -60,7 +59,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 // missing. Associations are loaded so the camera links can be removed below.
                 var result = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted().SelectMany(a => a.Doors)
                     .FilterSoftDeleted()
-                    .FilterDevicesByPermission(session, Permissions.EditPartition_ManageDoors)
+                    .FilterDevicesByPermission(session, Permissions.Delete_Doors)
                     .Where(a => a.Id == id).Include("Associations").FirstOrDefaultAsync();
                 if (result == null)
                     return new NotFoundObjectResult(id);
@@ -289,7 +288,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 return ValidationResult.Success;
             // int.Parse throws on a non-numeric value rather than returning a validation error.
             int newId = int.Parse(value.ToString());
-            if (!await db.CameraIntegrators.FilterActorByPermission(session, Permissions.SystemSettings_ManageIntegrationServices, Permissions.EditPartition_ManageDoors).Where(a => a.Id == newId && a.PartitionId == record.ParentPanel.PartitionId).AnyAsync())
+            if (!await db.CameraIntegrators.FilterActorByPermission(session, Permissions.SystemSettings_ManageIntegrationServices, Permissions.Delete_Doors).Where(a => a.Id == newId && a.PartitionId == record.ParentPanel.PartitionId).AnyAsync())
                 return new ValidationResult(Validation.CameraIntegratorNotFound, new[] { "CameraIntegratorId" });
             return ValidationResult.Success;
         }

@@ -26,9 +26,6 @@ using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Controllers;
-using ProtectorNet.WebAPI.WebServices.DataMapping;
-using ProtectorNet.WebAPI.WebServices.PanelDeviceService;
-using Action = ProtectorNet.Db.Action;
 
 namespace ProtectorNet.WebServices.DoorsService
 {

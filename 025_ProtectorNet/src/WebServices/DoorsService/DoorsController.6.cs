@@ -13,13 +13,11 @@ using ProtectorNet.Auth;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.DeviceFeatures;
 using ProtectorNet.Lang;
 using ProtectorNet.Licensing;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.ExtensionAttributes;
 
 namespace ProtectorNet.WebServices.DoorsService;
 
@@ -29,7 +27,7 @@ public partial class DoorsController : SydeRo
 
 
     [HttpPost("/api/Doors")]
-    [RequiresAccessToAnyPartition(Permissions.DeleteManagedDoor)]
+    [RequiresAccessToAnyPartition(Permissions.Add_Doors)]
     public async Task<ActionResult<GenericAddResponse>> AddManagedDoor([FromBody] AddDoor request)
     {
         // Invalid bodies return early, before a database context is opened.

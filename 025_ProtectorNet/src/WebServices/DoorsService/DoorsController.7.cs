@@ -30,9 +30,9 @@ namespace ProtectorNet.WebServices.DoorsService
 {
     public partial class DoorsController : SydeRo
     {
-        [RequiresAccessToAnyPartition(Permissions.Edit | Permissions.Add)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Doors)]
         [HttpPost("/api/MonitoredDoor")]
-        [FeatureGate(CDS.VendorFeatureFlags.Doors)]
+        [FeatureGate(CDS.VendorFeatureFlags.MonitoredDoors)]
         public async Task<ActionResult<GenericAddResponse>> AddMonitoredDoor([FromBody] AddMonitoredDoor request)
         {
             // The context is disposed when the method returns, including on every early validation
@@ -85,7 +85,7 @@ namespace ProtectorNet.WebServices.DoorsService
 
             // The panel must be an IOPanel the session may edit or add to, and it must be the
             // input's parent, so missing permission also reports PanelNotFound.
-            var panel = await db.Panels.Where(t => t is IOPanel).Select(a => (IOPanel)a).FilterActorByPermission(session, Permissions.Edit | Permissions.Add)
+            var panel = await db.Panels.Where(t => t is IOPanel).Select(a => (IOPanel)a).FilterActorByPermission(session, Permissions.Add_Doors)
                 .Where(a => a.Id == input.ParentPanelId)
                 .FirstOrDefaultAsync();
 

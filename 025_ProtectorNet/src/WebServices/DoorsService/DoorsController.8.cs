@@ -16,8 +16,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Abstract.ViewTypes;
-using ProtectorNet.Db.ViewTypes;
 using ProtectorNet.Lang;
 using ProtectorNet.Licensing.Abstract;
 using ProtectorNet.ModelBinder;
@@ -28,10 +26,8 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Threading.Tasks;
 using ProtectorNet.ACE;
-using ProtectorNet.ACE.CommandClasses;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.Notifications.MessageGenerator;
 
 namespace ProtectorNet.WebServices.DoorsService
 {

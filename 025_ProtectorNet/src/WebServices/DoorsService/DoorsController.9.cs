@@ -35,7 +35,7 @@ namespace ProtectorNet.WebServices.DoorsService
         /// <response code="404"> The door Id could not found</response>
         [HttpDelete("/api/Doors/{id}/InsideReader")]
         [HttpDelete("/api/Doors/{id}/OutsideReader")]
-        [RequiresAccessToAnyPartition(Permissions.Edit)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Door_Readers)]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteReaderFromDoor([FromRoute] int id)
         {
             using MainDatabaseContext _dbContext = await GetDb();

@@ -30,10 +30,7 @@ using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.WebHelpers;
 
-using ReportGeneration;
-using ReportGeneration.HardwarePanelOfflineReport;
 
 using System;
 using System.ComponentModel.DataAnnotations;

@@ -31,7 +31,7 @@ public partial class PanelsController : SydeRo
 	/// Callers need the panel-add permission in at least one partition; the site lookup below
 	/// narrows this to the chosen site.
 	/// </summary>
-	[RequiresAccessToAnyPartition(Permissions.AccessPanelAdd)]
+	[RequiresAccessToAnyPartition(Permissions.Add_Panels)]
 	[HttpPost("/api/Panels")]
 	[SwaggerNotDocumented]
 	public async Task<ActionResult<GenericAddResponse>> AddPanel([FromBody] AddPanel request)
@@ -107,7 +107,7 @@ public partial class PanelsController : SydeRo
 			// The site must exist, not be soft-deleted, and be visible to the session under the
 			// site-view and panel-add permissions. Partition is loaded because every panel type
 			// and the time-zone lookups use site.Partition.
-			Site site = await db.Sites.Include("Partition").FilterActorByPermission(session, Permissions.View_Sites, Permissions.AccessPanelAdd).FilterSoftDeleted().Where((Site a) => a.Id == request.SiteId)
+			Site site = await db.Sites.Include("Partition").FilterActorByPermission(session, Permissions.View_Sites, Permissions.Add_Panels).FilterSoftDeleted().Where((Site a) => a.Id == request.SiteId)
 				.FirstOrDefaultAsync();
 			if (site == null)
 			{
@@ -443,7 +443,7 @@ public partial class PanelsController : SydeRo
 			await _realtimeNotificationReporter.UnknownPanelConnected(session.TenantId, remainingUnknownPanels);
 			// Applies the partition privilege update for the new panel under the panel-add
 			// permission, then refreshes the panel's cached features.
-			await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.AccessPanelAdd, panel.PartitionId, panel);
+			await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Panels, panel.PartitionId, panel);
 			await _featureCache.UpdatePanelFeaturesAsync(session.TenantId, panel.Id);
 			// When the license capped the auto-added doors, the response still succeeds but
 			// carries a message with the licensed total and the number actually added.

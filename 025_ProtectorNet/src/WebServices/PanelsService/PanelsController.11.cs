@@ -11,7 +11,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.ErrorResults;
 
 namespace ProtectorNet.WebServices.PanelsService
 {
@@ -19,7 +18,7 @@ namespace ProtectorNet.WebServices.PanelsService
     /// Callers may authenticate with any of the three listed schemes.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    public class PanelsController : SydeRo
+    public partial class PanelsController : SydeRo
     {
         /// <summary>
         /// Elevator Floor Map -- Returns the elevator relay panel map for a panel.

@@ -12,19 +12,11 @@ using Microsoft.EntityFrameworkCore;
 
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Abstract.CommandDispatching;
-using ProtectorNet.CoreExtensions;
-using ProtectorNet.CoreExtensions.DependencyInjection;
-using ProtectorNet.CoreExtensions.Properties;
-using ProtectorNet.CoreExtensions.Utility;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Pocos;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.NCE;
 using ProtectorNet.Obsidian;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Common.Dtos;
-using ProtectorNet.WebAPI.GenerationDocs;
 
 namespace ProtectorNet.WebServices.PanelsService;
 

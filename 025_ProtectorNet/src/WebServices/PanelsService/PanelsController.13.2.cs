@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using ProtectorNet.CommonActors;
 using CommonValidators;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.CoreAPI.Common;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.WebAPI.Common.DTOs;
@@ -274,7 +273,7 @@ namespace ProtectorNet.WebServices.PanelsService
         [PlaceHolder(typeof(InputInfo), "DoorPanel_WifiSecurityType_PlaceHolder")]
         [IgnoreDataMember]
         [JsonIgnore]
-        [DefaultValue(WifiSecurityType.WPA_WPA2_Personal_Mixed)]
+        [DefaultValue(WifiSecurityType.WPAAuto)]
         public WifiSecurityType WifiSecurityType { get => (WifiSecurityType)this.wifiSecurityType; set => this.wifiSecurityType = (byte)value; }
 
         /// <summary>

@@ -14,14 +14,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI;
-using ProtectorNet.WebAPI.Common.Configuration;
-using ProtectorNet.WebAPI.Common.Helpers;
-using ProtectorNet.WebAPI.Common.Services;
-using ProtectorNet.WebAPI.Common.Utils;
-using ProtectorNet.WebAPI.Common.Validators;
-using ProtectorNet.WebAPI.ModelBinder;
-using ProtectorNet.WebConfiguration;
-using ProtectorNet.WebState;
 
 namespace ProtectorNet.WebServices.PanelsService
 {

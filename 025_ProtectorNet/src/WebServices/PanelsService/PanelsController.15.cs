@@ -13,9 +13,7 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.ServiceExtensions;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.Documentation;
 using ProtectorNet.WebAPI.Common;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.Extensions.Logging;
@@ -26,7 +24,7 @@ using Microsoft.AspNetCore.Http;
 namespace ProtectorNet.WebServices.PanelsService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    public class PanelsController : SydeRo
+    public partial class PanelsController : SydeRo
     {
         #region Query Panel(s)
         /// <summary>

@@ -1,18 +1,10 @@
-using ProtectorNet.BusinessObjects.Converters;
 using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CustomValidators;
 using ProtectorNet.Database;
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.BusinessObjects.Models;
-using ProtectorNet.BusinessObjects.Models.DbModels;
-using ProtectorNet.Obsidian.Policies;
-using ProtectorNet.Timer;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebDocumentation.Documentation.Attributes;
-using FirmwareManager;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using System;
 using System.IO;
@@ -20,7 +12,6 @@ using System.Linq;
 using ProtectorNet.Database;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using ProtectorNet.Timer;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -29,12 +20,8 @@ using Microsoft.Extensions.Primitives;
 using ProtectorNet.Cameras.Abstract;
 using LinqKit;
 using ProtectorNet.Health.Abstract;
-using NetTopologySuite.Operation.Buffer.Validate;
 using ProtectorNet.Lockset.Schlage.Common;
-using ProtectorNet.WebAPI.Common.UrlQueryModels;
 
-using HelpersModel = ProtectorNet.Db.Misc.Model;
-using ProtectorNet.Db.Reporting;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using Microsoft.AspNetCore.Authorization;
@@ -44,7 +31,6 @@ using Microsoft.AspNetCore.Mvc.ModelBinding;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Lang;
 using System.Threading.Tasks;
-using ProtectorNet.EFCoreExt;
 
 namespace ProtectorNet.WebServices.PanelsService;
 
@@ -56,7 +42,7 @@ public partial class PanelsController : SydeRo
     /// <summary>
     /// Update POE settings
     /// </summary>
-    [RequiresAccessToAnyPartition(Db.Permissions.ViewVideoSources | Db.Permissions.ModifyVideoSources | Db.Permissions.Export)]
+    [RequiresAccessToAnyPartition(Db.Permissions.Manage_Panel_IO)]
     [HttpPut("/api/Panels/{panelId}/ODMIO")]
     public async Task<ActionResult<GenericUpdateResponse>> UpdateODMIO([FromRoute] int panelId, [FromBody] UpdateDoorIO request)
     {
@@ -67,7 +53,7 @@ public partial class PanelsController : SydeRo
                 .Sites
                 .FilterSoftDeleted()
                 .SelectMany(a => a.Panels)
-                .FilterActorByPermission(adminSession, Db.Permissions.ViewVideoSources | Db.Permissions.ModifyVideoSources | Db.Permissions.Export)
+                .FilterActorByPermission(adminSession, Db.Permissions.Manage_Panel_IO)
                 .Where(t => t is DoorPanel)
                 .Include(t => t.InputConfigurationItems)
                 .Include(t => t.RelayConfigurationItems)

@@ -15,7 +15,6 @@ using Controllers.Gen1.Abstract;
 using Controllers.Gen1.Status;
 using Db;
 using ModelBinder;
-using Notifications.MessageGenerator;
 using ProtectorNet.Lang;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
@@ -38,7 +37,7 @@ using ProtectorNet.WebAPI.Common.DTOs;
 /// <response code="403">You are authenticated but don't have sufficient rights to access the requested</response>
 /// <response code="500">Internal server error. We don't know what happened so we don't send back any response. Please contact support.</response>
 [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-public class PanelsController : SydeRo
+public partial class PanelsController : SydeRo
 {
     /// <summary>
     /// Update the Panel

@@ -28,7 +28,7 @@ namespace ProtectorNet.WebServices.PanelsService
         /// error when the panel, a schedule or a holiday group can't be found, a door still uses an
         /// input, or validation fails.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.Access | Permissions.Read | Permissions.Create)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Panel_IO)]
         [HttpPut("/api/Panels/{panelId}/PRSIO")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdatePRSIO([FromRoute] int panelId, [FromBody] UpdatePRSIO request)
         {
@@ -43,7 +43,7 @@ namespace ProtectorNet.WebServices.PanelsService
                 // Panels are reached only through sites that aren't soft-deleted, and filtered by
                 // the caller's permissions, so a panel the caller can't see gives the same
                 // PanelNotFound error as a missing one.
-                HardwarePanel result = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterActorByPermission(session, Permissions.Access | Permissions.Read | Permissions.Create).FilterSoftDeleted().Where(a => a.Id == panelId).FirstOrDefaultAsync();
+                HardwarePanel result = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterActorByPermission(session, Permissions.Manage_Panel_IO).FilterSoftDeleted().Where(a => a.Id == panelId).FirstOrDefaultAsync();
                 if (result == null)
                     return await ReturnValidationError(request, new ValidationResult(Validation.PanelNotFound));
                 IPanelModel panelModel = await _panelModelManager.FindPanelModel(result.PanelModel);

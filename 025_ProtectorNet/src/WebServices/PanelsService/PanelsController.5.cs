@@ -39,23 +39,14 @@ namespace ProtectorNet.WebServices.PanelsService
     /// Cookie, API key and odyssey key authentication are all accepted for this controller.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    public class PanelsController : SydeRo
+    public partial class PanelsController : SydeRo
     {
-        /// <summary>
-        /// Clears cached messages per tenant with keys of the form "Input::", "Relay::" or
-        /// "Panel::" followed by the entity Id.
-        /// </summary>
-        private readonly MessageGenerator _messageGenerator;
-        /// <summary>
-        /// Refreshed only after the panel save has succeeded.
-        /// </summary>
-        private readonly IDeviceFeatureCache _featureCache;
 
         /// <summary>
         /// The caller needs panel edit rights in at least one partition, and the query below
         /// narrows this to the one panel.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.Partition_Panel_Edit)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Panel_IO)]
         [HttpPut("/api/Panels/{panelId}/IO")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateIO([FromRoute] int panelId, [FromBody] UpdateIO request)
         {
@@ -67,7 +58,7 @@ namespace ProtectorNet.WebServices.PanelsService
             // The query walks non-deleted sites to their panels and keeps the panels this session
             // may edit. It eagerly loads both config lists because the loops below read them. A
             // panel the caller cannot edit gets the same not-found error as a missing one.
-            var panel = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterActorByPermission(session, Permissions.Partition_Panel_Edit).
+            var panel = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterActorByPermission(session, Permissions.Manage_Panel_IO).
                 FilterSoftDeleted().Include(a => a.InputConfigurationItems).
                 Include(a => a.RelayConfigurationItems).
                 FirstOrDefaultAsync(a => a.Id == panelId);
@@ -132,7 +123,7 @@ namespace ProtectorNet.WebServices.PanelsService
                             {
                                 //get timezone
                                 var inputTz = await db.InputTimeZones.FilterActorByPermission(session,
-                                    Permissions.Partition_PanelInputTimeZone_Edit, Permissions.Partition_Panel_Edit).FilterSoftDeleted()
+                                    Permissions.Partition_PanelInputTimeZone_Edit, Permissions.Manage_Panel_IO).FilterSoftDeleted()
                                     .Where(a => a.PartitionId == panel.PartitionId && a.Id == newInputConfig.TimeZoneId).FirstOrDefaultAsync();
 
                                 // The time zone must be non-deleted, in the panel's partition and
@@ -161,7 +152,7 @@ namespace ProtectorNet.WebServices.PanelsService
                             if (newInputConfig.HolidayGroupId != existingInput.HolidayGroupId)
                             {
                                 var holidayGroup = await db.HolidayDeviceGroups.FilterActorByPermission(session,
-                                    Permissions.Partition_HolidayIO_Edit, Permissions.Partition_Panel_Edit).FilterSoftDeleted()
+                                    Permissions.Partition_HolidayIO_Edit, Permissions.Manage_Panel_IO).FilterSoftDeleted()
                                     .Where(a => a.PartitionId == panel.PartitionId && a.Id == newInputConfig.HolidayGroupId).FirstOrDefaultAsync();
 
                                 if (holidayGroup is null)
@@ -219,7 +210,7 @@ namespace ProtectorNet.WebServices.PanelsService
                             {
                                 //get timezone
                                 var inputTz = await db.OutputTimeZones.FilterActorByPermission(session,
-                                    Permissions.Partition_PanelOutputTimeZone_Edit, Permissions.Partition_Panel_Edit).FilterSoftDeleted()
+                                    Permissions.Partition_PanelOutputTimeZone_Edit, Permissions.Manage_Panel_IO).FilterSoftDeleted()
                                     .Where(a => a.PartitionId == panel.PartitionId && a.Id == newRelayConfig.TimeZoneId).FirstOrDefaultAsync();
 
                                 // The output time zone must be non-deleted, in the panel's
@@ -245,7 +236,7 @@ namespace ProtectorNet.WebServices.PanelsService
                             if (newRelayConfig.HolidayGroupId != existingRelay.HolidayGroupId)
                             {
                                 var holidayGroup = await db.HolidayDeviceGroups.FilterActorByPermission(session,
-                                    Permissions.Partition_HolidayIO_Edit, Permissions.Partition_Panel_Edit).FilterSoftDeleted()
+                                    Permissions.Partition_HolidayIO_Edit, Permissions.Manage_Panel_IO).FilterSoftDeleted()
                                     .Where(a => a.PartitionId == panel.PartitionId && a.Id == newRelayConfig.HolidayGroupId).FirstOrDefaultAsync();
 
                                 if (holidayGroup is null)

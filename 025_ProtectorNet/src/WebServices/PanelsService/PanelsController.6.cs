@@ -17,11 +17,8 @@ using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Controllers.Gen1.CommServer;
-using ProtectorNet.CustomAttributes;
 using ProtectorNet.Database.SQL;
 using ProtectorNet.Lang;
-using ProtectorNet.PanelChangeTracker.Abstract;
-using ProtectorNet.Service.Definition;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Common;
@@ -30,7 +27,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using ProtectorNet.Common;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -41,7 +37,7 @@ namespace ProtectorNet.WebServices.PanelsService
 {
     public partial class PanelsController : SydeRo
     {
-        [RequiresAccessToAnyPartition(Permissions.ReadWriteAll)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Panels)]
         [HttpDelete("/api/Panels/{id}")]
         public async Task<ActionResult<GenericDeleteResponse>> DeletePanel([FromRoute] int id)
         {
@@ -217,7 +213,7 @@ namespace ProtectorNet.WebServices.PanelsService
             return Ok(definition);
         }
 
-        [RequiresAccessToAnyPartition(Permissions.ReadAll)]
+        [RequiresAccessToAnyPartition(Permissions.View_Panels)]
         [HttpGet("/api/Panels/UnknownPanels")]
         public async Task<ActionResult<IPagedResultSet<UnknownPanel>>> Get([FromQuery] QueryUnknownPanels request)
         {
@@ -241,7 +237,7 @@ namespace ProtectorNet.WebServices.PanelsService
             return Ok(definition);
         }
 
-        [RequiresAccessToAnyPartition(Permissions.ReadWriteAll)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Panels)]
         [HttpDelete("/api/Panels/UnknownPanels/{MacAddress}")]
         public async Task<ActionResult<GenericDeleteResponse>> Delete([FromRoute] DeleteUnknownPanel request)
         {

@@ -27,9 +27,7 @@ using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Controllers.Gen1.CommServer;
 using ProtectorNet.Database.SQL;
-using ProtectorNet.Dashboard.Helpers;
 using ProtectorNet.Db;
-using ProtectorNet.HealthCheck;
 using ProtectorNet.Licensing;
 using ProtectorNet.Licensing.Abstract;
 using ProtectorNet.MultiTenant.Database;
@@ -39,8 +37,6 @@ using ProtectorNet.StatusManager;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.DTOs.Paginated;
-using ProtectorNet.WebServices.PanelsService.DTOs;
 using static ProtectorNet.Controllers.Gen1.Abstract.PanelModelHelpers;
 
 #nullable enable
