@@ -63,11 +63,11 @@ public partial class PanelsController : SydeRo
 			ILicenseInfo licenseInfo = await _licenseDirector.GetLicense(session.TenantId, customer, false);
 			// Elevator firmware needs at least one licensed elevator, and the 64-point IO firmware
 			// needs IO support in the license.
-			if (panelModel.FirmwareDeviceType == FirmwareDeviceType.Access_Elevator_32 && licenseInfo.NumberOfElevators == 0)
+			if (panelModel.FirmwareDeviceType == FirmwareDeviceType.ELEVATOR64 && licenseInfo.NumberOfElevators == 0)
 			{
 				return (ActionResult<GenericAddResponse>)(await BaseController.ReturnValidationError(request, new ValidationResult(string.Format(Validation.LicenseNoElevators))));
 			}
-			if (panelModel.FirmwareDeviceType == FirmwareDeviceType.Access_8PointIOPanelInterface_64 && !licenseInfo.SupportsIO)
+			if (panelModel.FirmwareDeviceType == FirmwareDeviceType.IO64 && !licenseInfo.SupportsIO)
 			{
 				return (ActionResult<GenericAddResponse>)(await BaseController.ReturnValidationError(request, new ValidationResult(string.Format(Validation.LicenseNoIO))));
 			}
@@ -78,7 +78,7 @@ public partial class PanelsController : SydeRo
 			// Total expanders already used by panels whose model string is one of the two IO
 			// masters, skipping soft-deleted ones and panels with no expanders.
 			int numberOfIO = await db.Panels.FilterSoftDeleted().Where((HardwarePanel e) => (e.PanelModel == "POE-IO-64" || e.PanelModel == "PRS-IO-Master") && e.NumberOfIO8Expanders > 0).SumAsync((HardwarePanel a) => a.NumberOfIO8Expanders);
-			bool useIO8Expanders = panelModel.FirmwareDeviceType == FirmwareDeviceType.Access_8PointIOPanelInterface_64 || (panelModel.FirmwareDeviceType == FirmwareDeviceType.Access_PanelRelayStation_20 && panelModel.PanelType == PanelClassification.IO);
+			bool useIO8Expanders = panelModel.FirmwareDeviceType == FirmwareDeviceType.IO64 || (panelModel.FirmwareDeviceType == FirmwareDeviceType.PRSMaster && panelModel.PanelType == PanelClassification.InputOutput);
 			// For IO-type models the new expanders must fit the license: with 5 in use, 3
 			// requested and 6 licensed, 5 + 3 = 8 > 6 and the request fails. A model that supports
 			// no expanders counts as 1. If the count is null the nullable sum is null, the
@@ -95,12 +95,12 @@ public partial class PanelsController : SydeRo
 			}
 			// For IO, elevator and IO or elevator relay-station models, a given expander count
 			// must be 1 to 8; a null count skips this check.
-			if (request.NumberOfIO8Expanders.HasValue && (request.NumberOfIO8Expanders == 0 || request.NumberOfIO8Expanders > 8) && (panelModel.FirmwareDeviceType == FirmwareDeviceType.Access_8PointIOPanelInterface_64 || panelModel.FirmwareDeviceType == FirmwareDeviceType.Access_Elevator_32 || (panelModel.FirmwareDeviceType == FirmwareDeviceType.Access_PanelRelayStation_20 && (panelModel.PanelType == PanelClassification.IO || panelModel.PanelType == PanelClassification.Elevator))))
+			if (request.NumberOfIO8Expanders.HasValue && (request.NumberOfIO8Expanders == 0 || request.NumberOfIO8Expanders > 8) && (panelModel.FirmwareDeviceType == FirmwareDeviceType.IO64 || panelModel.FirmwareDeviceType == FirmwareDeviceType.ELEVATOR64 || (panelModel.FirmwareDeviceType == FirmwareDeviceType.PRSMaster && (panelModel.PanelType == PanelClassification.InputOutput || panelModel.PanelType == PanelClassification.Elevator))))
 			{
 				return (ActionResult<GenericAddResponse>)(await BaseController.ReturnValidationError(request, new ValidationResult(string.Format(Validation.ExpanderLimit8), new string[1] { "NumberOfIO8Expanders" })));
 			}
 			// Door-type relay-station and portal-controller models allow 1 to 4 expanders.
-			if (request.NumberOfIO8Expanders.HasValue && (request.NumberOfIO8Expanders == 0 || request.NumberOfIO8Expanders > 4) && (panelModel.FirmwareDeviceType == FirmwareDeviceType.Access_PanelRelayStation_20 || panelModel.FirmwareDeviceType == FirmwareDeviceType.Access_PortalController_16) && panelModel.PanelType == PanelClassification.Door)
+			if (request.NumberOfIO8Expanders.HasValue && (request.NumberOfIO8Expanders == 0 || request.NumberOfIO8Expanders > 4) && (panelModel.FirmwareDeviceType == FirmwareDeviceType.PRSMaster || panelModel.FirmwareDeviceType == FirmwareDeviceType.PRSMasterOSDP) && panelModel.PanelType == PanelClassification.Door)
 			{
 				return (ActionResult<GenericAddResponse>)(await BaseController.ReturnValidationError(request, new ValidationResult(string.Format(Validation.ExpanderLimit4), new string[1] { "NumberOfIO8Expanders" })));
 			}
@@ -165,7 +165,7 @@ public partial class PanelsController : SydeRo
 				}
 				panel = elevatorPanel;
 			}
-			else if (panelModel.PanelType == PanelClassification.IO)
+			else if (panelModel.PanelType == PanelClassification.InputOutput)
 			{
 				// IO panels also default to one expander and always get default relays and inputs.
 				IOPanel ioPanel = new IOPanel(customer, site.Partition, panelModel, site.Id, request.Name, request.Description, request.PanelMacAddress, request.PanelPassword, (request.NumberOfIO8Expanders ?? 1));
@@ -191,49 +191,49 @@ public partial class PanelsController : SydeRo
 							DayOfWeek = DayOfWeek.Sunday,
 							StartTime = new DateTime(2012, 1, 1, 0, 0, 0),
 							StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-							TimeSpanState = InputTimeZoneMode.Monitored
+							TimeSpanState = InputTimeZoneMode.Allowed
 						},
 						new InputTimeSpan
 						{
 							DayOfWeek = DayOfWeek.Monday,
 							StartTime = new DateTime(2012, 1, 1, 0, 0, 0),
 							StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-							TimeSpanState = InputTimeZoneMode.Monitored
+							TimeSpanState = InputTimeZoneMode.Allowed
 						},
 						new InputTimeSpan
 						{
 							DayOfWeek = DayOfWeek.Tuesday,
 							StartTime = new DateTime(2012, 1, 1, 0, 0, 0),
 							StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-							TimeSpanState = InputTimeZoneMode.Monitored
+							TimeSpanState = InputTimeZoneMode.Allowed
 						},
 						new InputTimeSpan
 						{
 							DayOfWeek = DayOfWeek.Wednesday,
 							StartTime = new DateTime(2012, 1, 1, 0, 0, 0),
 							StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-							TimeSpanState = InputTimeZoneMode.Monitored
+							TimeSpanState = InputTimeZoneMode.Allowed
 						},
 						new InputTimeSpan
 						{
 							DayOfWeek = DayOfWeek.Thursday,
 							StartTime = new DateTime(2012, 1, 1, 0, 0, 0),
 							StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-							TimeSpanState = InputTimeZoneMode.Monitored
+							TimeSpanState = InputTimeZoneMode.Allowed
 						},
 						new InputTimeSpan
 						{
 							DayOfWeek = DayOfWeek.Friday,
 							StartTime = new DateTime(2012, 1, 1, 0, 0, 0),
 							StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-							TimeSpanState = InputTimeZoneMode.Monitored
+							TimeSpanState = InputTimeZoneMode.Allowed
 						},
 						new InputTimeSpan
 						{
 							DayOfWeek = DayOfWeek.Saturday,
 							StartTime = new DateTime(2012, 1, 1, 0, 0, 0),
 							StopTime = new DateTime(2012, 1, 1, 23, 59, 0),
-							TimeSpanState = InputTimeZoneMode.Monitored
+							TimeSpanState = InputTimeZoneMode.Allowed
 						}
 					});
 				}
@@ -340,7 +340,7 @@ public partial class PanelsController : SydeRo
 			// for.
 			if (_byteTableOptions.ForcePanelEncryption)
 			{
-				panel.AesFlag = AESMode.Encrypted;
+				panel.AesFlag = AESMode.Enabled256Bit;
 			}
 			// The MAC is stored in upper case, matching the case-insensitive uniqueness check and
 			// the tracker removal below.

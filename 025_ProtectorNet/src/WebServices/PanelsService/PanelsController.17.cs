@@ -107,7 +107,7 @@ public partial class PanelsController : SydeRo
             // against the licence; other panel models skip the licence check.
             var isInstalledPanel = panelModel.FirmwareDeviceType == FirmwareDeviceType.IOPanelOnboardPSU ||
                                    (panelModel.FirmwareDeviceType == FirmwareDeviceType.IOPanelGateway &&
-                                    panelModel.PanelType == PanelClassification.IO);
+                                    panelModel.PanelType == PanelClassification.InputOutput);
             if (isInstalledPanel)
             {
                 // Sums expanders over all non-deleted panels of the two listed models, without a
