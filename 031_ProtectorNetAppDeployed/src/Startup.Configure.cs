@@ -293,6 +293,8 @@ namespace ProtectorNet.App.Deployed
             app.UseRealtimeNotifications();
             // Multi-tenancy: the tenants file is read again when the System Manager changes it.
             app.ApplicationServices.GetRequiredService<IMultiTenantConfigurationManager>().StartMonitor();
+            // Hardware configuration: the vendor's panel models join the registry.
+            VendorSpecific.DIExtensions.ConfigurePanelModels(app);
         }
     }
 }
