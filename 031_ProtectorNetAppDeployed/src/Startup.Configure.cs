@@ -212,6 +212,8 @@ namespace ProtectorNet.App.Deployed
             // "apikey" (APIKeyAuthenticationHandler) joins once its IADManager (065 ADManager) is registered.
             services.AddAuthentication()
                 .AddScheme<AuthenticationSchemeOptions, OpenAIKeyAuthenticationHandler>(OpenAIKeyAuthenticationHandler.AuthenticationScheme, null);
+            // Anti-passback: the manager of the users' area positions (015 APBManager), for /api/Areas and the door controllers.
+            services.AddAntiPassback();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -258,6 +260,8 @@ namespace ProtectorNet.App.Deployed
             app.UseRealtimeNotifications();
             // Multi-tenancy: the tenants file is read again when the System Manager changes it.
             app.ApplicationServices.GetRequiredService<IMultiTenantConfigurationManager>().StartMonitor();
+            // Anti-passback: the manager starts writing the positions it is given.
+            app.UseAntiPassback();
         }
     }
 }

@@ -1,33 +1,22 @@
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
-using ProtectorNet.Auth.Definition;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1;
-using ProtectorNet.Controllers.Gen1.Modification;
-using ProtectorNet.Controllers.Gen1.Expressions;
-using ProtectorNet.Controllers.Gen1.Retrieval;
 using CommonValidators;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
-using ProtectorNet.Db.SQL;
 using ProtectorNet.Lang;
 using ProtectorNet.MultiTenant;
 using ProtectorNet.MultiTenant.Abstract;
-using ProtectorNet.MultiTenant.ExpressionTree;
-using ProtectorNet.Notifications.MessageGenerator;
 using ProtectorNet.StatusManager;
 using ProtectorNet.TaskManager;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.RealTime;
-using ProtectorNet.RealTime.Definitions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
-using CommonValidators = ProtectorNet.CommonValidators.CommonValidators;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Retrieval.Abstract;
-using static ProtectorNet.Auth.Definition.AccessMethod;
 
 namespace ProtectorNet.WebServices.AreasService
 {

@@ -586,7 +586,7 @@ namespace ProtectorNet.WebServices.AreasService
 			int? nextAvailableAreaNumber = FindNextAvailableAreaForSite(db, siteId);
 			if (!nextAvailableAreaNumber.HasValue)
 			{
-				return await ReturnValidationError(request, new ValidationResult(Validation.AreaMaxCount, new []{nameof(request.SiteId)}));
+				return await ReturnValidationError(request, new ValidationResult(Validation.AreaMaxCount, new []{nameof(Area.SiteId)}));
 			}
 
 			// The new area takes the site's partition, so partition filters on areas match the

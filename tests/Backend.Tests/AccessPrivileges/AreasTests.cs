@@ -1,0 +1,142 @@
+using System.Net;
+using System.Text;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FeatureManagement;
+using Newtonsoft.Json.Linq;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using Backend.Tests.Status;
+
+namespace Backend.Tests.AccessPrivileges
+{
+    /// <summary>
+    /// Anti-passback areas (/api/Areas, /api/Sites/{siteId}/Areas) and the users' positions in them,
+    /// which the APB manager writes. The vendor build leaves anti-passback off; the other tests run
+    /// the web server with its feature flag on, as a build with anti-passback would.
+    /// </summary>
+    public class AreasTests
+    {
+        private sealed record Seeded(int SiteId, int UserId);
+
+        private static WebApplicationFactory<App.WebServer.Program> WithAntiPassback(SignedInWebServer web) =>
+            web.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(services =>
+                services.AddSingleton<IFeatureDefinitionProvider>(new ConfigurationFeatureDefinitionProvider(new ConfigurationBuilder()
+                    .AddInMemoryCollection(new Dictionary<string, string?> { ["FeatureManagement:AntiPassback"] = "true" }).Build()))));
+
+        private static HttpClient SignedIn(WebApplicationFactory<App.WebServer.Program> factory)
+        {
+            var client = factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", SignedInWebServer.CookieOf(factory, SignedInWebServer.SysAdmin()));
+            return client;
+        }
+
+        private static async Task<Seeded> Seed(WebApplicationFactory<App.WebServer.Program> factory, int? apbTimeOut = null)
+        {
+            using var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
+            var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+            var partition = new Partition { Name = "Main", Customer = customer };
+            var site = new Site("HQ", "", "UTC") { Customer = customer, Partition = partition, EnableAPBTimeOut = apbTimeOut != null, APBTimeOut = apbTimeOut };
+            var level = new SecurityLevel { Name = "Normal", Customer = customer };
+            var admin = new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer };
+            db.AddRange(customer, partition, site, level, admin);
+            await db.SaveChangesAsync();
+            var user = new User { FirstName = "Ann", LastName = "Lee", Customer = customer, SecurityLevel = level };
+            db.Add(new UserPartitions { User = user, Partition = partition });
+            await db.SaveChangesAsync();
+            return new Seeded(site.Id, user.Id);
+        }
+
+        private static async Task<int> AddArea(HttpClient client, int siteId, string name)
+        {
+            var added = await client.PostAsync($"/api/Sites/{siteId}/Areas", new StringContent($"{{\"Name\":\"{name}\"}}", Encoding.UTF8, "application/json"));
+            Assert.True(added.StatusCode == HttpStatusCode.OK, await added.Content.ReadAsStringAsync());
+            return (int)JObject.Parse(await added.Content.ReadAsStringAsync())["id"]!;
+        }
+
+        /// <summary>
+        /// The user's positions once the APB manager has written what the test waits for.
+        /// </summary>
+        private static async Task<JArray> Positions(HttpClient client, int userId, int expected) =>
+            await Positions(client, userId, rows => rows.Count == expected);
+
+        private static async Task<JArray> Positions(HttpClient client, int userId, Func<JArray, bool> written)
+        {
+            for (var i = 0; ; i++)
+            {
+                var listed = await client.GetAsync($"/api/Users/{userId}/Areas");
+                Assert.True(listed.StatusCode == HttpStatusCode.OK, await listed.Content.ReadAsStringAsync());
+                var rows = (JArray)JObject.Parse(await listed.Content.ReadAsStringAsync())["results"]!;
+                if (written(rows) || i == 50)
+                    return rows;
+                await Task.Delay(100);
+            }
+        }
+
+        [Fact]
+        public async Task TheVendorBuildLeavesAreasOff()
+        {
+            await using var web = new SignedInWebServer();
+            using var client = web.Factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+
+            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/api/Areas")).StatusCode);
+        }
+
+        [Fact]
+        public async Task AUserPutInAnAreaIsListedThereUntilReset()
+        {
+            await using var web = new SignedInWebServer();
+            var factory = WithAntiPassback(web);
+            var seeded = await Seed(factory);
+            using var client = SignedIn(factory);
+            var lab = await AddArea(client, seeded.SiteId, "Lab");
+
+            var entered = await client.PostAsync($"/api/Users/{seeded.UserId}/SetUserAPB/{lab}", null);
+
+            Assert.True(entered.StatusCode == HttpStatusCode.OK, await entered.Content.ReadAsStringAsync());
+            var position = Assert.Single(await Positions(client, seeded.UserId, 1));
+            Assert.Equal(("Lab", "HQ"), ((string)position["areaName"]!, (string)position["siteName"]!));
+            var reset = await client.PostAsync($"/api/Users/{seeded.UserId}/ResetAPB", null);
+            Assert.Equal(1, (int)JObject.Parse(await reset.Content.ReadAsStringAsync())["changes"]!);
+            Assert.Empty(await Positions(client, seeded.UserId, 0));
+        }
+
+        [Fact]
+        public async Task AUserHoldsOnePositionPerSiteAndASiteResetClearsIt()
+        {
+            await using var web = new SignedInWebServer();
+            var factory = WithAntiPassback(web);
+            var seeded = await Seed(factory);
+            using var client = SignedIn(factory);
+            var lab = await AddArea(client, seeded.SiteId, "Lab");
+            var hall = await AddArea(client, seeded.SiteId, "Hall");
+
+            await client.PostAsync($"/api/Users/{seeded.UserId}/SetUserAPB/{lab}", null);
+            await Positions(client, seeded.UserId, 1);
+            await client.PostAsync($"/api/Users/{seeded.UserId}/SetUserAPB/{hall}", null);
+
+            var position = Assert.Single(await Positions(client, seeded.UserId, rows => rows.Count == 1 && (string?)rows[0]["areaName"] == "Hall"));
+            Assert.Equal("Hall", (string)position["areaName"]!);
+            var reset = await client.PostAsync($"/api/Sites/{seeded.SiteId}/ResetAPB", null);
+            Assert.Equal(1, (int)JObject.Parse(await reset.Content.ReadAsStringAsync())["changes"]!);
+        }
+
+        [Fact]
+        public async Task WithTheSiteTimeOutAPositionExpiresThatManySecondsAfterTheEntry()
+        {
+            await using var web = new SignedInWebServer();
+            var factory = WithAntiPassback(web);
+            var seeded = await Seed(factory, apbTimeOut: 60);
+            using var client = SignedIn(factory);
+            var lab = await AddArea(client, seeded.SiteId, "Lab");
+
+            await client.PostAsync($"/api/Users/{seeded.UserId}/SetUserAPB/{lab}", null);
+
+            var position = Assert.Single(await Positions(client, seeded.UserId, 1));
+            Assert.Equal(TimeSpan.FromSeconds(60), (DateTime)position["expiresOn"]! - (DateTime)position["updatedOn"]!);
+        }
+    }
+}
