@@ -15,7 +15,6 @@ using Microsoft.EntityFrameworkCore;
 
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.ControllerHelpers;
 using ProtectorNet.Database.SQL;
 using ProtectorNet.Db;
 using ProtectorNet.RealTime.Abstract;

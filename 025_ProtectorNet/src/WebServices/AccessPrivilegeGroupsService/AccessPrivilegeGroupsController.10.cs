@@ -11,45 +11,19 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.FeatureManagement;
 using Microsoft.FeatureManagement.Mvc;
 using ProtectorNet.ACE.Abstract;
-using ProtectorNet.ACE.Requests;
-using ProtectorNet.ACE.Responses;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
-using ProtectorNet.ModelBinder.Transformer;
-using ProtectorNet.ModelBinder.Types;
-using ProtectorNet.ModelBinder.Types.Enums;
 using ProtectorNet.Obsidian;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Filters;
-using ProtectorNet.WebAPI.Filters.Authorization;
-using ProtectorNet.WebAPI.Filters.Validation;
-using ProtectorNet.WebAPI.Models.Cameras.Validation;
-using ProtectorNet.WebAPI.Models.Controls;
-using ProtectorNet.WebAPI.Models.Devices;
-using ProtectorNet.WebAPI.Models.Nodes;
-using ProtectorNet.WebAPI.Models.Panels;
-using ProtectorNet.WebAPI.Models.Partition;
-using ProtectorNet.WebAPI.Models.Reports;
-using ProtectorNet.WebAPI.Models.Shared;
-using ProtectorNet.WebAPI.Models.SubPanels;
-using ProtectorNet.WebAPI.Models.SubSystems;
-using ProtectorNet.WebAPI.Models.SystemConfig;
-using ProtectorNet.WebAPI.Models.SystemConfig.GeneralSetting;
-using ProtectorNet.WebAPI.Models.SystemConfig.Option;
-using ProtectorNet.WebAPI.Models.SystemConfig.PC5200;
-using ProtectorNet.WebAPI.Models.SystemConfig.UHSSettings;
-using ProtectorNet.WebAPI.Models.System;
-using ProtectorNet.WebAPI.Services.Session;
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using static ProtectorNet.WebAPI.Common.Enums.CommandEnums;
 
 namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 {
@@ -63,7 +37,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         [HttpGet("/api/AccessPrivilegeGroups/{id}/Floors/Unassigned")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
-        [FeatureGate(VendorFeatureFlags.HCFeaturemanagement_MFA)]
+        [FeatureGate(VendorFeatureFlags.Elevators)]
         public async Task<ActionResult<GenericPagedResponse<FloorAssignmentInfo>>> QueryUnassignedFloors([FromRoute] int id, [FromQuery] GenericPagedRequest<FloorAssignmentInfo> request, CancellationToken ct = default)
         {
 

@@ -5,6 +5,7 @@
  */
 #pragma warning disable 1591
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Db;
@@ -16,7 +17,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 {
     [Route("[controller]")]
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    public class AccessPrivilegeGroupsController : SydeRo
+    public partial class AccessPrivilegeGroupsController : SydeRo
     {
 
         /// <summary>
@@ -64,7 +65,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             var rq = db.Panels.FilterSoftDeleted()
                 .Where(e => e is DoorPanel || e is SchlageGateway || e is AssaDSR || e is LocksetIntegrationGateway)
                 .SelectMany(e => e.Readers)
-                .FilterDoorReaderByPermission(adminSession, permission: Db.Permissions.ReadPolicyReaderAssigntments, panelPermission: Db.Permissions.ControlCameraTriggers)
+                .FilterDoorReaderByPermission(adminSession, permission: Db.Permissions.View_Doors, panelPermission: Db.Permissions.View_Access_Privilege_Groups)
                     .FilterSoftDeleted()
                     .Where(e => e.ParentPanel.PartitionId == accessGroup.PartitionId && (e.InsideDoor != null || e.OutsideDoor != null) && !assigned.Contains(e.Id))
                     .Select(e => new ReaderAssignmentInfo

@@ -12,7 +12,6 @@ using Microsoft.EntityFrameworkCore;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Database.SQL;
 using ProtectorNet.Db;
-using ProtectorNet.Services.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
 using DataAnnotations = System.ComponentModel.DataAnnotations;
 

@@ -11,7 +11,6 @@ using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.WebAPI;
 using System.Collections.Concurrent;
-using CommonValidators = ProtectorNet.CommonValidators.Validators;
 using Microsoft.AspNetCore.Mvc;
 using System.Security;
 
@@ -27,18 +26,10 @@ using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.STID.Server;
 using ProtectorNet.ModelBinder;
-using ProtectorNet.WebAPI.Common.Filters;
-using ProtectorNet.WebAPI.Documentation.Abstract.Attributes;
-using ProtectorNet.WebAPI.Documentation.Abstract.Enums;
-using ProtectorNet.WebAPI.Documentation.Abstract.Exceptions;
-using ProtectorNet.WebAPI.Common.AbstractClasses;
 using ProtectorNet.Db;
-using ProtectorNet.Controllers.Gen1.Abstract.Attributes;
 using Microsoft.FeatureManagement;
 using ProtectorNet.Database.SQL;
-using ProtectorNet.Database.SQL.Abstract;
 
-using ProtectorNet.WebAPI.Common.Attributes;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Lang;
 

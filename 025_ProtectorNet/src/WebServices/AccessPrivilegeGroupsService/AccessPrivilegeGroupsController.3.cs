@@ -18,12 +18,9 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Database.SQL;
 using ProtectorNet.Db;
-using ProtectorNet.EntityInclusionModels.AccessPrivilegeGroup;
-using ProtectorNet.EntityInclusionModels.Acm;
 using ProtectorNet.Lang;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.RealTime.Abstract;
-using ProtectorNet.Validators;
 using ProtectorNet.WebAPI.Common.DTOs;
 
 using ProtectorNet.Assa.Session.Abstract;
@@ -43,7 +40,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
     /// ids. In every other case it comes back as a validation error.
     /// </summary>
     [HttpPost("/api/AccessPrivilegeGroups/Collision")]
-    [RequiresAccessToAnyPartition(Permissions.View)]
+    [RequiresAccessToAnyPartition(Permissions.View_Access_Privilege_Groups)]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(ProtectorNet.WebAPI.Common.DTOs.BaseResponse), 404)]
     public async Task<ActionResult<CheckAccessPrivilegeGroupCollisionResponse>> CheckAPGCollision([FromBody] CheckAccessPrivilegeGroupCollision request, CancellationToken ct = default)
@@ -53,7 +50,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         // Groups the admin cannot view, soft-deleted groups and unknown ids are all absent from
         // this list, and the loop below turns any of them into a not-found reply.
         var accessGroupsSelected = await db.AccessPrivilegeGroups.Include(a => a.Partition).Include(a => a.ReadersAssigned)
-                            .FilterActorByPermission(session, Permissions.View).FilterSoftDeleted().Where(a => request.AccessPrivilegeGroups.Contains(a.Id)).ToListAsync(ct);
+                            .FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups).FilterSoftDeleted().Where(a => request.AccessPrivilegeGroups.Contains(a.Id)).ToListAsync(ct);
         foreach (var accessGroupId in request.AccessPrivilegeGroups)
         {
             var record = accessGroupsSelected.Where(a => a.Id == accessGroupId).FirstOrDefault();
@@ -113,7 +110,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
     /// </summary>
     /// <param name="id"> access privilege group id</param>
     [HttpPut("/api/AccessPrivilegeGroups/{id}")]
-    [RequiresAccessToAnyPartition(Permissions.Edit)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Access_Privilege_Groups)]
     [ProducesResponseType(200)]
     [ProducesResponseType(typeof(BaseResponse), 404)]
     [ProducesResponseType(typeof(BaseResponse), 400)]
@@ -122,7 +119,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         using var db = await GetDb();
         var session = await GetAdminSession();
         var result = await db.AccessPrivilegeGroups.Include(e => e.Partition)
-                         .FilterActorByPermission(session, Permissions.Edit).FilterSoftDeleted().FirstOrDefaultAsync(a => a.Id == id);
+                         .FilterActorByPermission(session, Permissions.Edit_Access_Privilege_Groups).FilterSoftDeleted().FirstOrDefaultAsync(a => a.Id == id);
         if (result == null)
             return ReturnNotFoundError("id", id);
         // Any Name property blocks the change for directory-sourced groups, even one that repeats

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.EntityFrameworkCore;
+using System.ComponentModel.DataAnnotations;
 using static ProtectorNet.WebAPI.Common.BaseController;
 using static ProtectorNet.ServiceExtensionHelpers;
 using static ProtectorNet.Db.PermissionQueryableHelpers;
@@ -11,7 +12,6 @@ using Microsoft.AspNetCore.Mvc;
 using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.DTOs.Models;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.Database.SQL;
 
@@ -22,7 +22,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         #region Assignments
 
         [HttpPut("/api/AccessPrivilegeGroups/{id}/Users/{userId}")]
-        [RequiresAccessToAnyPartition(Permissions.Write)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Access_Privilege_Group_Membership)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
         [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status400BadRequest)]
@@ -35,7 +35,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             // make sure that partition grants access 
             var result = await db.AccessPrivilegeGroups
                 .Include(e => e.Partition)
-                .FilterActorByPermission(session, Permissions.Write)
+                .FilterActorByPermission(session, Permissions.Manage_Access_Privilege_Group_Membership)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(a => a.Id == id);
 
@@ -72,7 +72,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                     session,
                     (e) => e.PartitionId,
                     (e) => e.UserId,
-                    Permissions.Delete, Permissions.Write)
+                    Permissions.Manage_Access_Privilege_Group_Membership, Permissions.View_Users)
                 .Select(a => a.User)
                 .FilterSoftDeleted()
                 .Where(a => a.Id == userId
@@ -138,11 +138,11 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         #region Tags
 
         [HttpPut("/api/AccessPrivilegeGroups/{id}/Tags/{tagId}")]
-        [RequiresAccessToAnyPartition(Permissions.Delete)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Access_Privilege_Groups)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
         [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status400BadRequest)]
-        [Microsoft.FeatureManagement.Mvc.FeatureGate(ProtectorNet.CommonActors.VendorFeatureFlags.Advanced)]
+        [Microsoft.FeatureManagement.Mvc.FeatureGate(ProtectorNet.CommonActors.VendorFeatureFlags.TagBasedAccess)]
         public async Task<ActionResult<GenericUpdateResponse>> AddOrUpdateTagAssignment([FromRoute] int id, [FromRoute] int tagId)
         {
             using var db = await GetDb();
@@ -151,7 +151,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             var result = await db.AccessPrivilegeGroups
                 .Include(e => e.Partition)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.Write)
+                .FilterActorByPermission(session, Permissions.Edit_Access_Privilege_Groups)
                 .Include(a => a.Tags)
                 .FirstOrDefaultAsync(a => a.Id == id);
             if (result is null)

@@ -18,24 +18,18 @@ using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.Filters;
 using ProtectorNet.AD;
-using ProtectorNet.Lockset.Schlage.Common.Abstract;
 using Microsoft.FeatureManagement.Mvc;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.Assa.Session.Abstract;
-using ProtectorNet.Email.Abstract;
 using Microsoft.Extensions.Options;
 using ProtectorNet.Linking;
 using System.Data;
 using ProtectorNet.Database.SQL;
-using ProtectorNet.Database.MetaValues;
 using System.Reflection;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.CacheTools;
-using ProtectorNet.CacheTools.Abstract;
 using ProtectorNet.EntraID;
-using ProtectorNet.EntraID.Models;
 
 namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 {
@@ -48,7 +42,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         /// <response code="200">Ok. The action was successful.</response>
         /// <response code="404">Not Found. The specified access privilege group was not found.</response>
         /// <returns>A task that represents the asynchronous operation.</returns>
-        [RequiresAccessToAnyPartition(Permissions.Aggregate | Permissions.Guided)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Access_Privilege_Groups)]
         [HttpDelete("/api/AccessPrivilegeGroups/{id}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -60,7 +54,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             // passed to the external services.
             var session = await GetAdminSession();
 
-            var record = await db.AccessPrivilegeGroups.FilterActorByPermission(session, Permissions.Aggregate | Permissions.Guided).FilterSoftDeleted().Where(a => a.Id == id).FirstOrDefaultAsync();
+            var record = await db.AccessPrivilegeGroups.FilterActorByPermission(session, Permissions.Delete_Access_Privilege_Groups).FilterSoftDeleted().Where(a => a.Id == id).FirstOrDefaultAsync();
             if (record == null) return ReturnNotFoundError(nameof(id), id);
 
             // This runs before anything is saved locally, so if it throws, the local database is
@@ -115,7 +109,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         /// <response code="400">Bad Request. The user is not assigned to the access privilege group.</response>
         /// <response code="404">Not Found. The access privilege group or user was not found.</response>
         /// <returns>The result of the delete user assignment operation.</returns>
-        [RequiresAccessToAnyPartition(Permissions.Manage)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Access_Privilege_Group_Membership)]
         [HttpDelete("/api/AccessPrivilegeGroups/{id}/Users/{userId}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -128,7 +122,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
             // Removing a member requires Manage on the group itself, checked in addition to the
             // user lookup below.
-            var accessGroup = await db.AccessPrivilegeGroups.FilterActorByPermission( session, Permissions.Manage).FilterSoftDeleted().Where(a => a.Id == id).FirstOrDefaultAsync();
+            var accessGroup = await db.AccessPrivilegeGroups.FilterActorByPermission( session, Permissions.Manage_Access_Privilege_Group_Membership).FilterSoftDeleted().Where(a => a.Id == id).FirstOrDefaultAsync();
             if (accessGroup == null) return ReturnNotFoundError(nameof(id), id);
 
             // The user is reached through the customer's partitions and filtered by two permission
@@ -137,7 +131,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
                 .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.AccessPrivillegeGroups).ThenInclude(a => a.AccessPrivilegeGroup)
                 .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Partitions)
-                .SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Aggregate | Permissions.Manage | Permissions.Guided | Permissions.View, Permissions.Manage)
+                .SelectMany(a => a.Users).FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Manage_Access_Privilege_Group_Membership, Permissions.View_Users)
                 .Select(a => a.User).FilterSoftDeleted().Where(a => a.Id == userId).FirstOrDefaultAsync();
             if (user == null) return ReturnNotFoundError(nameof(userId), userId);
 
@@ -183,7 +177,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         /// <response code="200">Ok. The action was successful.</response>
         /// <response code="404">Not Found. The access privilege group or tag was not found.</response>
         /// <returns>The result of the delete tag assignment operation.</returns>
-        [RequiresAccessToAnyPartition(Permissions.Guided)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Access_Privilege_Groups)]
         [HttpDelete("/api/AccessPrivilegeGroups/{id}/Tags/{tagId}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
@@ -196,7 +190,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
             // Tags are included so that the Remove below works on the loaded collection and the
             // save deletes the link.
-            var accessGroup = await db.AccessPrivilegeGroups.FilterActorByPermission(session, Permissions.Manage).FilterSoftDeleted()
+            var accessGroup = await db.AccessPrivilegeGroups.FilterActorByPermission(session, Permissions.Edit_Access_Privilege_Groups).FilterSoftDeleted()
                 .Where(a => a.Id == id).Include(a => a.Tags).FirstOrDefaultAsync();
             if (accessGroup == null) return ReturnNotFoundError(nameof(id), id);
 

@@ -1,17 +1,14 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using ProtectorNet.ACE.IntegrationLinks;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Abstract;
 using ProtectorNet.EntraID;
 using ProtectorNet.Lang;
 using ProtectorNet.Linking.Triggers;
-using ProtectorNet.MultiTenant.Database.ConnectionDatabase;
 using ProtectorNet.Obsidian;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
@@ -22,7 +19,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService;
 public partial class AccessPrivilegeGroupsController : SydeRo
 {
     [HttpPost("/api/AccessPrivilegeGroups")]
-    [RequiresAccessToAnyPartition(Permissions.VIEW)]
+    [RequiresAccessToAnyPartition(Permissions.Add_Access_Privilege_Groups)]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
     [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status400BadRequest)]
@@ -34,7 +31,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         using var db = await GetDb();
         var session = await GetAdminSession();
         var partition = await db.Partitions.FilterSoftDeleted()
-            .BindCustomer(session.CustomerId).FilterPartitionByPermission(session, Permissions.VIEW).FirstOrDefaultAsync(e => e.Id == request.PartitionId);
+            .BindCustomer(session.CustomerId).FilterPartitionByPermission(session, Permissions.Add_Access_Privilege_Groups).FirstOrDefaultAsync(e => e.Id == request.PartitionId);
 
         if (partition == null)
             return ReturnNotFoundError(nameof(request.PartitionId), request.PartitionId);
@@ -43,18 +40,18 @@ public partial class AccessPrivilegeGroupsController : SydeRo
             return await ReturnValidationError(request,
                 new ValidationResult(request.GroupType == ObjectSource.LDAP ? Validation.APGNameConflict : Validation.NameInUse, new[] { nameof(request.Name) }));
 
-        if (request.GroupType == ObjectSource.LDAP && session.HasPermission(Permissions.LDAP_GROUPS) == false)
+        if (request.GroupType == ObjectSource.LDAP && session.HasPermission(Permissions.Manage_LDAP) == false)
         {
             return await ReturnValidationError(request,
                 new ValidationResult(Validation.APGLDAPNoPermission));
         }
-        if (request.GroupType == ObjectSource.EntraId && session.HasPermission(Permissions.ENTRA_GROUPS) == false)
+        if (request.GroupType == ObjectSource.EntraId && session.HasPermission(Permissions.Manage_EntraID) == false)
         {
             return await ReturnValidationError(request,
                 new ValidationResult(Validation.APGEntraNoPermission));
         }
 
-        var holidayGroup = await db.HolidayUserGroups.FilterActorByPermission(session, Permissions.HOLIDAY_GROUPS, Permissions.VIEW).FilterSoftDeleted()
+        var holidayGroup = await db.HolidayUserGroups.FilterActorByPermission(session, Permissions.View_User_Holiday_Groups, Permissions.Add_Access_Privilege_Groups).FilterSoftDeleted()
             .FirstOrDefaultAsync(a => a.Id == request.HolidayTimeZoneGroupId);
 
         if (holidayGroup == null)
@@ -141,7 +138,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
 
         var utzIds = request.Readers.Select(a => a.TimeZoneId).Distinct().ToList();
         utzIds.AddRange(request.Floors.Select(a => a.TimeZoneId).Distinct().ToList());
-        var utz = await db.UserTimeZones.FilterActorByPermission(session, Permissions.USER_TIME_ZONES, Permissions.VIEW).FilterSoftDeleted()
+        var utz = await db.UserTimeZones.FilterActorByPermission(session, Permissions.View_User_TimeZones, Permissions.Add_Access_Privilege_Groups).FilterSoftDeleted()
             .Where(a => utzIds.Contains(a.Id)).ToListAsync();
         foreach (var utzId in utzIds)
         {
@@ -153,7 +150,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
 
         var actualDevices = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted().
             Where(e => e is DoorPanel || e is SchlageGateway || e is AssaDSR || e is LocksetIntegrationGateway)
-            .SelectMany(a => a.Readers).FilterSoftDeleted().FilterDoorReaderByPermission(session, Permissions.DOORS, Permissions.VIEW).
+            .SelectMany(a => a.Readers).FilterSoftDeleted().FilterDoorReaderByPermission(session, Permissions.View_Doors, Permissions.Add_Access_Privilege_Groups).
             Where(e => readerIds.Contains(e.Id)).ToListAsync();
         foreach (var rId in readerIds)
         {
@@ -178,7 +175,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         var actualSites = db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).
             Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a).FilterSoftDeleted()
             .SelectMany(a => a.Elevators).FilterSoftDeleted().FilterActorByPermission(session,
-            e => e.ParentPanel.PartitionId, e => e.Id, Permissions.ELEVATORS, Permissions.VIEW);
+            e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Elevators, Permissions.Add_Access_Privilege_Groups);
         var actualFloors = await actualSites.SelectMany(a => a.Floors).FilterSoftDeleted().ToListAsync();
         foreach (var fId in floorIds)
         {
@@ -204,7 +201,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
 
         var allUsers = await db.Partitions.FilterSoftDeleted().Where(e => e.Id == partition.Id)
             .SelectMany(e => e.Users).FilterActorByPermission(session,
-            e => e.PartitionId, e => e.UserId, Permissions.USERS, Permissions.ASSIGN)
+            e => e.PartitionId, e => e.UserId, Permissions.Manage_Access_Privilege_Group_Membership, Permissions.View_Users)
             .Where(e => userIds.Contains(e.UserId)).Select(e => e.User)
             .ToListAsync();
         foreach (var user in userIds)
@@ -248,7 +245,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
             await _dsrAccessPointLink.AddAccessPointAPG(session.TenantId, grp.Id, assignment.UserTimeZoneId, assignment.Reader);
         }
 
-        await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.VIEW, grp.PartitionId, grp);
+        await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Access_Privilege_Groups, grp.PartitionId, grp);
 
         return Ok(new AddAccessPrivilegeGroupResponse()
         {

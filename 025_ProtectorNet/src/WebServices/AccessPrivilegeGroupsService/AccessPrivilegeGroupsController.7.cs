@@ -32,12 +32,12 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
     
     public partial class AccessPrivilegeGroupsController : SydeRo
     {
-        [RequiresAccessToAnyPartition(Permissions.Editor)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Access_Privilege_Groups)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         [ProducesResponseType(typeof(BaseResponse), 400)]
         [HttpPut("/api/AccessPrivilegeGroups/{id}/Floors/{floorId}/{TimeZoneId}")]
-        [FeatureGate(VendorFeatureFlags.FloorBasedAccess)]
+        [FeatureGate(VendorFeatureFlags.Elevators)]
         public async Task<ActionResult<GenericUpdateResponse>> AddOrUpdateFloorAssignment([FromRoute] int id, [FromRoute] int floorId, [FromRoute] int timeZoneId)
         {
             using MainDatabaseContext db = await this.GetDb();
@@ -51,7 +51,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 .ThenInclude(a => a.Floor).Include(a => a.FloorsAssigned).ThenInclude(a => a.UserTimeZone);
             // A group that exists but is soft-deleted or outside the admin's editor permission
             // gets the same 404 as an unknown id.
-            var result = await selectAg.FilterSoftDeleted().FilterActorByPermission(_admin, Permissions.Editor)
+            var result = await selectAg.FilterSoftDeleted().FilterActorByPermission(_admin, Permissions.Edit_Access_Privilege_Groups)
                 .FirstOrDefaultAsync(a => a.Id == id);
             if (result == null)
             {

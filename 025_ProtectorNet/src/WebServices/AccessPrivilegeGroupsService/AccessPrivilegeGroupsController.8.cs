@@ -22,7 +22,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         [HttpDelete("/api/AccessPrivilegeGroups/{id}/Floors/{floorId}")]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
-        [RequiresAccessToAnyPartitionAttribute(Permissions.Edit)]
+        [RequiresAccessToAnyPartitionAttribute(Permissions.Edit_Access_Privilege_Groups)]
         public async Task<ActionResult<GenericUpdateResponse>> DeleteFloorAssignment([FromRoute] int id, [FromRoute] int floorId)
         {
             using var db = await GetDb();
@@ -33,7 +33,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             var apg = await db.AccessPrivilegeGroups
                 .Include(a => a.FloorsAssigned)
                 .ThenInclude(a => a.Floor)
-                .FilterActorByPermission(session, Permissions.Edit)
+                .FilterActorByPermission(session, Permissions.Edit_Access_Privilege_Groups)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(a => a.Id == id);
 
@@ -48,7 +48,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 .FilterSoftDeleted()
                 .SelectMany(a => a.Elevators)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.Edit | Permissions.View, Permissions.Edit)
+                .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.Edit | Permissions.View, Permissions.Edit_Access_Privilege_Groups)
                 .SelectMany(a => a.Floors)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(a => a.Id == floorId);

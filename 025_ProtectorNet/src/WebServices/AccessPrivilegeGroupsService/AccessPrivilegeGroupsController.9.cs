@@ -22,17 +22,12 @@ using ProtectorNet.ModelBinder;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.Exceptions;
-using ProtectorNet.WebAPI.Common.SensitiveData;
-using ProtectorNet.WebAPI.Documentation.Abstract.Attributes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ProtectorNet.NCE.Expressions;
-using ProtectorNet.WebAPI.Common.RealTime;
-using static ProtectorNet.Db.AccessPrivilegeGroupAccessPointExtensions;
 
 namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 {
@@ -200,7 +195,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         /// Delete access group Reader Assignment
         /// </summary>
         [HttpDelete("/api/AccessPrivilegeGroups/{id}/Readers/{readerId}")]
-        [RequiresAccessToAnyPartition(permissions: Permissions.Read)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Access_Privilege_Groups)]
         [ProducesResponseType(200)]
         [ProducesResponseType(typeof(BaseResponse), 404)]
         public async Task<ActionResult<GenericUpdateResponse>> DeleteReaderAssignment([FromRoute] int id,
@@ -213,7 +208,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 // The group is loaded tracked because its assignment is removed through this same
                 // context. Both the Write and Read flags are required.
                 var accessGroup = await db.AccessPrivilegeGroups.FilterSoftDeleted()
-                    .FilterActorByPermission((IAdminSession)session, Permissions.Write | Permissions.Read)
+                    .FilterActorByPermission((IAdminSession)session, Permissions.Edit_Access_Privilege_Groups)
                     .Include(a => a.ReadersAssigned).ThenInclude(a => a.Reader)
                     .FirstOrDefaultAsync(a => a.Id == id).ConfigureAwait(false);
 
