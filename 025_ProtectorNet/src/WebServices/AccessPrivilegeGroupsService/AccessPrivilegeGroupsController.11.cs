@@ -42,7 +42,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 .ThenInclude(e => e.Reader)
                 .Include(e => e.ReadersAssigned)
                 .ThenInclude(e => e.UserTimeZone)
-                .FilterActorByPermission(adminSession)
+                .FilterActorByPermission(adminSession, Permissions.View_Access_Privilege_Groups)
                 .FilterSoftDeleted()
                 .Where(e => e.Id == id)
                 .FirstOrDefaultAsync(ct);
@@ -65,7 +65,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             var rq = db.Panels.FilterSoftDeleted()
                 .Where(e => e is DoorPanel || e is SchlageGateway || e is AssaDSR || e is LocksetIntegrationGateway)
                 .SelectMany(e => e.Readers)
-                .FilterDoorReaderByPermission(adminSession, permission: Db.Permissions.View_Doors, panelPermission: Db.Permissions.View_Access_Privilege_Groups)
+                .FilterDoorReaderByPermission(adminSession, Db.Permissions.View_Doors, Db.Permissions.View_Access_Privilege_Groups)
                     .FilterSoftDeleted()
                     .Where(e => e.ParentPanel.PartitionId == accessGroup.PartitionId && (e.InsideDoor != null || e.OutsideDoor != null) && !assigned.Contains(e.Id))
                     .Select(e => new ReaderAssignmentInfo

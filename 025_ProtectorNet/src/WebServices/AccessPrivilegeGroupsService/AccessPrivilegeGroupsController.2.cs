@@ -39,7 +39,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 // This is a deferred query of the users already linked to group id. It is not
                 // executed here; it is composed into the Except below and runs as part of one
                 // query.
-                var assignedUsers = db.AccessPrivilegeGroups.FilterActorByPermission(session, Permissions.READ)
+                var assignedUsers = db.AccessPrivilegeGroups.FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups)
                 .FilterSoftDeleted()
                 .Where(a => a.Id == id)
                 .SelectMany(a => a.Users)
@@ -52,12 +52,12 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 // already in the group are then removed. For example, if the partition holds A, B
                 // and C and the group holds B, the result is A and C. If the group does not exist
                 // or is filtered out, the result is an empty page rather than a 404.
-                var query = db.AccessPrivilegeGroups.FilterActorByPermission(session, Permissions.READ)
+                var query = db.AccessPrivilegeGroups.FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups)
                     .FilterSoftDeleted()
                     .Where(e=>e.Id == id)
                     .Select(e=>e.Partition)
                     .SelectMany(e=>e.Users)
-                .FilterActorByPermission(session, a=>a.PartitionId, a=>a.UserId, Permissions.ASSIGN_USER, Permissions.READ)
+                .FilterActorByPermission(session, a=>a.PartitionId, a=>a.UserId, Permissions.Manage_Access_Privilege_Group_Membership, Permissions.View_Users)
                 .Select(a=>a.User)
                 .OptionalFilter(request.Filter)
                 .FilterSoftDeleted()
@@ -91,7 +91,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 // The result is the tags of group id, provided the group is readable and not
                 // soft-deleted. If the id is unknown or filtered out, the result is an empty page,
                 // not a 404.
-                var query = db.AccessPrivilegeGroups.FilterActorByPermission(session, Permissions.READ)
+                var query = db.AccessPrivilegeGroups.FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups)
                     .FilterSoftDeleted()
                     .Include(a=>a.Tags)
                     .Where(a => a.Id == id)
@@ -123,7 +123,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
                 // This deferred query of the group's current tags is only used as the subtrahend
                 // of the Except below.
-                var assigned = db.AccessPrivilegeGroups.FilterActorByPermission(session, Permissions.READ)
+                var assigned = db.AccessPrivilegeGroups.FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups)
                     .FilterSoftDeleted()
                     .Include(a => a.Tags)
                     .Where(a => a.Id == id)
@@ -164,10 +164,9 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             {
                 session = await GetAdminSession();
 
-                // Here FilterActorByPermission is called without a permission argument, unlike the
-                // paged actions. A missing, soft-deleted or permission-filtered group all produce
+                // A missing, soft-deleted or permission-filtered group all produce
                 // the same 404 response below.
-                var record = await db.AccessPrivilegeGroups.FilterActorByPermission(session)
+                var record = await db.AccessPrivilegeGroups.FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups)
                     .FilterSoftDeleted()
                     .Where(a => a.Id == id)
                     .FirstOrDefaultAsync(ct);

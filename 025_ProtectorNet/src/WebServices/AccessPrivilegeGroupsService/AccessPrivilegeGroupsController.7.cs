@@ -60,7 +60,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
             // The schedule goes through the same deleted and permission filters, so a schedule the
             // admin cannot see is reported as not found.
-            var tmzExists = await db.UserTimeZones.Where(a => a.Id == timeZoneId).FilterSoftDeleted().FilterActorByPermission(_admin).FirstOrDefaultAsync();
+            var tmzExists = await db.UserTimeZones.Where(a => a.Id == timeZoneId).FilterSoftDeleted().FilterActorByPermission(_admin, Permissions.View_User_TimeZones, Permissions.Edit_Access_Privilege_Groups).FirstOrDefaultAsync();
             if (tmzExists == null)
             {
                 return ReturnNotFoundError(nameof(timeZoneId), timeZoneId);
@@ -70,7 +70,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             var floorExists = await db.Sites.FilterSoftDeleted()
                 .SelectMany(a => a.Panels).Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a)
                 .FilterSoftDeleted().SelectMany(a => a.Elevators).FilterSoftDeleted()
-                .FilterActorByPermission(_admin, e => e.ParentPanel.PartitionId, e => e.Id).SelectMany(a => a.Floors)
+                .FilterActorByPermission(_admin, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Elevators, Permissions.Edit_Access_Privilege_Groups).SelectMany(a => a.Floors)
                 .FilterSoftDeleted().Where(a => a.Id == floorId).FirstOrDefaultAsync();
             // The floor counts as found only when it is reached through non-deleted sites,
             // elevator panels and elevators that the admin may access by the panel's partition. A

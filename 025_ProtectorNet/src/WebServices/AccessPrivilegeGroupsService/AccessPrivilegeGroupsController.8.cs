@@ -48,7 +48,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 .FilterSoftDeleted()
                 .SelectMany(a => a.Elevators)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.Edit | Permissions.View, Permissions.Edit_Access_Privilege_Groups)
+                .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Elevators, Permissions.Edit_Access_Privilege_Groups)
                 .SelectMany(a => a.Floors)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(a => a.Id == floorId);

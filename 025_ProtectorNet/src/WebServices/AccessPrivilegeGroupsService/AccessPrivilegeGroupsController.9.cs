@@ -80,7 +80,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 // AsNoTracking fits because this endpoint never writes.
                 var query = db.AccessPrivilegeGroups
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.Read)
+                    .FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups)
                     .Include(a => a.ReadersAssigned)
                     .ThenInclude(a => a.Reader)
                     .AsNoTracking();
@@ -228,8 +228,8 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 .SelectMany(a => a.Readers).FilterSoftDeleted()
                 .FilterDoorReaderByPermission(
                     (IAdminSession)session,
-                    Permissions.EraseReaderGroupAssignments | Permissions.WriteEssential,
-                    Permissions.Read)
+                    Permissions.View_Doors,
+                    Permissions.Edit_Access_Privilege_Groups)
                 .FirstOrDefaultAsync(a => a.Id == readerId && a.ParentPanel.PartitionId == accessGroup.PartitionId)
                 .ConfigureAwait(false);
 

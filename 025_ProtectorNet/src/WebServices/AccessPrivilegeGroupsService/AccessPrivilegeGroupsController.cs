@@ -90,7 +90,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         // into memory for tag filtering. The permission check always requires View, plus the
         // optional permission from the ByPrivilege routes.
         var query = db.AccessPrivilegeGroups.Include(a => a.Tags)
-        .FilterActorByPermission(session!, Permissions.View_Access_Privilege_Groups, permission: permission)
+        .FilterActorByPermission(session!, Permissions.View_Access_Privilege_Groups, permission)
         .FilterSoftDeleted()
         .OptionalFilter(request.Filter);
 
@@ -137,15 +137,13 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         string[] subs = ids.Split(',');
         var idlist = subs.Select(int.Parse).ToArray();
 
-        // The permission filter gets only the session here, with no explicit permission argument,
-        // unlike the main query.
         var query = db.AccessPrivilegeGroups
-            .FilterActorByPermission(session)
+            .FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups)
             .FilterSoftDeleted()
             .Where(t => idlist.Contains(t.Id))
             .OptionalFilter(request.Filter);
 
-        var response = await DefaultPagedResponse(query, request, ct, new(OrderByDirection.ASC, nameof(AccessPrivilegeGroup.Name)));
+        var response = await DefaultPagedResponse(query, request, ct, new OrderByDefinition(OrderByDirection.ASC, nameof(AccessPrivilegeGroup.Name)));
         return Ok(response);
     }
 
@@ -168,12 +166,12 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         // ids are excluded. Calling both with the same list splits the visible, non-deleted groups
         // into two sets that do not overlap.
         var query = db.AccessPrivilegeGroups
-            .FilterActorByPermission(session)
+            .FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups)
             .FilterSoftDeleted()
             .Where(t => !idlist.Contains(t.Id))
             .OptionalFilter(request.Filter);
 
-        var response = await DefaultPagedResponse(query, request, ct, new(OrderByDirection.ASC, nameof(AccessPrivilegeGroup.Name)));
+        var response = await DefaultPagedResponse(query, request, ct, new OrderByDefinition(OrderByDirection.ASC, nameof(AccessPrivilegeGroup.Name)));
         return Ok(response);
     }
 
