@@ -6,6 +6,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FeatureManagement;
 using Newtonsoft.Json.Linq;
+using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using Backend.Tests.Status;
@@ -14,17 +15,25 @@ namespace Backend.Tests.AccessPrivileges
 {
     /// <summary>
     /// Anti-passback areas (/api/Areas, /api/Sites/{siteId}/Areas) and the users' positions in them,
-    /// which the APB manager writes. The vendor build leaves anti-passback off; the other tests run
-    /// the web server with its feature flag on, as a build with anti-passback would.
+    /// which the APB manager writes. The main vendor build leaves anti-passback off; the other tests
+    /// run the embedded vendor build, which has it.
     /// </summary>
     public class AreasTests
     {
         private sealed record Seeded(int SiteId, int UserId);
 
+        /// <summary>
+        /// The web server as the embedded vendor build runs it, whose features include anti-passback.
+        /// </summary>
         private static WebApplicationFactory<App.WebServer.Program> WithAntiPassback(SignedInWebServer web) =>
             web.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(services =>
-                services.AddSingleton<IFeatureDefinitionProvider>(new ConfigurationFeatureDefinitionProvider(new ConfigurationBuilder()
-                    .AddInMemoryCollection(new Dictionary<string, string?> { ["FeatureManagement:AntiPassback"] = "true" }).Build()))));
+            {
+                var vendor = new VendorSpecific.EmbeddedVendorFeatures();
+                var features = new ConfigurationBuilder();
+                vendor.GenerateFeatureConfig(features);
+                services.AddSingleton<IVendorFeatures>(vendor);
+                services.AddSingleton<IFeatureDefinitionProvider>(new ConfigurationFeatureDefinitionProvider(features.Build()));
+            }));
 
         private static HttpClient SignedIn(WebApplicationFactory<App.WebServer.Program> factory)
         {
@@ -76,7 +85,7 @@ namespace Backend.Tests.AccessPrivileges
         }
 
         [Fact]
-        public async Task TheVendorBuildLeavesAreasOff()
+        public async Task TheMainVendorBuildLeavesAreasOff()
         {
             await using var web = new SignedInWebServer();
             using var client = web.Factory.CreateClient();
