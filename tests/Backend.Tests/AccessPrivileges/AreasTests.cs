@@ -94,6 +94,55 @@ namespace Backend.Tests.AccessPrivileges
             Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/api/Areas")).StatusCode);
         }
 
+        private static async Task<JArray> Areas(HttpClient client, int siteId) =>
+            (JArray)JObject.Parse(await client.GetStringAsync($"/api/Sites/{siteId}/Areas"))["results"]!;
+
+        [Fact]
+        public async Task AnAreaIsRenamedAndDeleted()
+        {
+            await using var web = new SignedInWebServer();
+            var factory = WithAntiPassback(web);
+            var seeded = await Seed(factory);
+            using var client = SignedIn(factory);
+            var lab = await AddArea(client, seeded.SiteId, "Lab");
+
+            var renamed = await client.PutAsync($"/api/Sites/{seeded.SiteId}/Areas/{lab}",
+                new StringContent("{\"Properties\":[{\"Name\":\"Name\",\"Value\":\"Workshop\"}]}", Encoding.UTF8, "application/json"));
+
+            Assert.True(renamed.StatusCode == HttpStatusCode.OK, await renamed.Content.ReadAsStringAsync());
+            Assert.Equal("Workshop", (string)Assert.Single(await Areas(client, seeded.SiteId))["name"]!);
+            Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"/api/Sites/{seeded.SiteId}/Areas/{lab}")).StatusCode);
+            Assert.Empty(await Areas(client, seeded.SiteId));
+        }
+
+        [Fact]
+        public async Task ASecondAreaOfOneNameAndTheSiteDefaultAreaDeletedAreRefused()
+        {
+            await using var web = new SignedInWebServer();
+            var factory = WithAntiPassback(web);
+            var seeded = await Seed(factory);
+            using var client = SignedIn(factory);
+            await AddArea(client, seeded.SiteId, "Lab");
+            int outside;
+            using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var site = await db.Sites.FindAsync(seeded.SiteId);
+                var area = new Area("Outside", 0) { SiteId = site!.Id, PartitionId = site.PartitionId };
+                db.Areas.Add(area);
+                await db.SaveChangesAsync();
+                outside = area.Id;
+            }
+
+            var again = await client.PostAsync($"/api/Sites/{seeded.SiteId}/Areas", new StringContent("{\"Name\":\"lab\"}", Encoding.UTF8, "application/json"));
+            var deleted = await client.DeleteAsync($"/api/Sites/{seeded.SiteId}/Areas/{outside}");
+
+            Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
+            Assert.Contains("The chosen name is already in use.", await again.Content.ReadAsStringAsync());
+            Assert.Equal(HttpStatusCode.BadRequest, deleted.StatusCode);
+            Assert.Contains("Default area cannot be deleted.", await deleted.Content.ReadAsStringAsync());
+            Assert.Equal(new[] { "Lab", "Outside" }, (await Areas(client, seeded.SiteId)).Select(a => (string)a["name"]!).OrderBy(n => n));
+        }
+
         [Fact]
         public async Task AUserPutInAnAreaIsListedThereUntilReset()
         {
