@@ -66,8 +66,8 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
                 // Results are sorted ascending by FirstName, then by LastName.
                 var response = await DefaultPagedResponse(query, request, ct,
-                    new OrderByDefinition(OrderByDirection.ASCENDING, nameof(User.FirstName)),
-                    new OrderByDefinition(OrderByDirection.ASCENDING, nameof(User.LastName))
+                    new OrderByDefinition(OrderByDirection.ASCENDING, nameof(Db.User.FirstName)),
+                    new OrderByDefinition(OrderByDirection.ASCENDING, nameof(Db.User.LastName))
 
                 );
 

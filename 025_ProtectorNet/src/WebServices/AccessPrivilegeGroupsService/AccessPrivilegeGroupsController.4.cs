@@ -124,7 +124,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             var changeCount = await db.SaveChangesAsync();
 
             //add user to assignment
-            await _linkingManager.TriggerDbUser(session.TenantId, session, db, session.CustomerId, result.PartitionId, user, UserDbTriggers.BulkLink, "APGAssignment", result.Id);
+            await _linkingManager.TriggerDbUser(session.TenantId, session, db, session.CustomerId, result.PartitionId, user, UserDbTriggers.Updated, "APGAssignment", result.Id);
 
             //Odyssey Link
             await _odysseyDSRLink.AddUserToAuthorization(session.TenantId, user, id, user.IsSupervisor);

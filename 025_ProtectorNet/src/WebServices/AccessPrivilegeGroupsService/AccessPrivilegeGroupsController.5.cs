@@ -74,7 +74,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             // The row stays in the table; the lookups in this controller skip it afterwards
             // through FilterSoftDeleted.
             record.DoSoftDelete();
-            _adminActivityFactory.Create(db, record, ActivityType.Remove);
+            _adminActivityFactory.Create(db, record, ActivityType.Deleted);
 
             // One save commits the visit and room link removals, the soft delete and the audit
             // entry together.
@@ -162,7 +162,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
             // The linking trigger runs only after the save, so it sees the committed membership.
             // It is tagged "APGRemoval" and given the group ID.
-            await _linkingManager.TriggerDbUser(session.TenantId, session, db, session.CustomerId, result.PartitionId, user, UserDbTriggers.Computed, "APGRemoval", result.Id);
+            await _linkingManager.TriggerDbUser(session.TenantId, session, db, session.CustomerId, result.PartitionId, user, UserDbTriggers.Updated, "APGRemoval", result.Id);
 
             var response = await _odysseyDSRLink.DeleteUserFromAuthorization(session.TenantId, user, id);
 
@@ -239,7 +239,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         {
             var newId = Convert.ToInt32(value);
             var record = await db.HolidayUserGroups.Where(a => a.Id == newId && a.PartitionId == apg.PartitionId && a.DeletedOn == null).FilterSoftDeleted().FirstOrDefaultAsync();
-            if (record == null) return new ValidationResult(Validation.HolidayGroupNotFound, new[] { nameof(APG.HolidayTimeZoneGroupId) });
+            if (record == null) return new ValidationResult(Validation.HolidayGroupNotFound, new[] { nameof(AccessPrivilegeGroup.HolidayTimeZoneGroupId) });
             return ValidationResult.Success!;
         }
 

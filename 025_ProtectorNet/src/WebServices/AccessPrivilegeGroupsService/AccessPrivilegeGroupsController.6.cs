@@ -236,7 +236,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         foreach (var user in userIds)
         {
             await _linkingManager.TriggerDbUser(session.TenantId, session, db, session.CustomerId, partition.Id, allUsers.First(e => e.Id == user),
-            UserDbTriggers.APGAssignment, nameof(UserDbTriggers.APGAssignment), grp.Id);
+            UserDbTriggers.Updated, "APGAssignment", grp.Id);
         }
 
         foreach (var assignment in grp.ReadersAssigned)

@@ -65,7 +65,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 return Ok(new GenericUpdateResponse(id, 0));
 
             // Runs before Remove, while the assignment and its floor are still tracked.
-            _adminActivityFactory.Create(db, apg, ActivityType.Remove, existingAssignment.Floor);
+            _adminActivityFactory.Create(db, apg, ActivityType.RemovedChildFromTarget, existingAssignment.Floor);
 
             db.APGFloorAssignments.Remove(existingAssignment);
 

@@ -254,7 +254,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 _adminActivityFactory.Create<AccessPrivilegeGroup, Reader>(
                     db,
                     accessGroup,
-                    CommonActors.ActivityType.Erase,
+                    CommonActors.ActivityType.RemovedChildFromTarget,
                     assignment.Reader
                 );
 
