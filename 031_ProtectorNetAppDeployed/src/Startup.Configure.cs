@@ -245,6 +245,9 @@ namespace ProtectorNet.App.Deployed
             var tcpServerConfig = new ProtectorNet.Controllers.TCPServerConfiguration();
             _config.Bind("Gen1Controllers:Communication:TCP", tcpServerConfig);
             services.AddSingleton(tcpServerConfig);
+
+            // Anti-passback: the manager of the users' area positions (015 APBManager), for /api/Areas and the door controllers.
+            services.AddAntiPassback();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -295,6 +298,9 @@ namespace ProtectorNet.App.Deployed
             app.ApplicationServices.GetRequiredService<IMultiTenantConfigurationManager>().StartMonitor();
             // Hardware configuration: the vendor's panel models join the registry.
             VendorSpecific.DIExtensions.ConfigurePanelModels(app);
+
+            // Anti-passback: the manager starts writing the positions it is given.
+            app.UseAntiPassback();
         }
     }
 }
