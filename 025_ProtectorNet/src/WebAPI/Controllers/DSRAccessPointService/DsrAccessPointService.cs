@@ -19,13 +19,13 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
     using WebServices;
     using Auth.Abstract;
     using Assa.Session.Abstract;
-    using Locksets.AssaAbloy.Services.DsrManagement;
+    using Locksets.SolriRex.Services.DsrManagement;
     using ByteTable;
     using Config.Abstract;
     using Licensing;
-    using Locksets.AssaAbloy.Services.DsrAccessControl;
-    using Locksets.AssaAbloy.Common.DTO;
-    using LogEntry = Locksets.AssaAbloy.Services.DsrAccessControl.LogEntry;
+    using Locksets.SolriRex.Services.DsrAccessControl;
+    using Locksets.SolriRex.Common.DTO;
+    using LogEntry = Locksets.SolriRex.Services.DsrAccessControl.LogEntry;
     using System.ServiceModel.Channels;
     using System.ServiceModel;
     using ProtectorNet.CacheTools;
@@ -392,7 +392,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
 
 
         [HttpPut("/api/dsr/{dsrId}/accesspoints/{serialNumber}")]
-        public async Task<IActionResult> EditAccessPoint([FromRoute] int dsrId, [FromRoute] string serialNumber, [FromBody] Locksets.AssaAbloy.Common.DTO.UpdateAccessPoint request)
+        public async Task<IActionResult> EditAccessPoint([FromRoute] int dsrId, [FromRoute] string serialNumber, [FromBody] Locksets.SolriRex.Common.DTO.UpdateAccessPoint request)
 
         {
             using var db = await GetDb();
@@ -450,7 +450,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
 
 
         [HttpPut("/api/dsr/{dsrId}/accesspoints/{serialNumber}/timers")]
-        public async Task<IActionResult> EditAccessPointTimers([FromRoute] int dsrId, [FromRoute] string serialNumber, [FromBody] Locksets.AssaAbloy.Common.DTO.AccessPointTimers request)
+        public async Task<IActionResult> EditAccessPointTimers([FromRoute] int dsrId, [FromRoute] string serialNumber, [FromBody] Locksets.SolriRex.Common.DTO.AccessPointTimers request)
         {
             using var db = await GetDb();
             var session = await GetAdminSession();

@@ -14,7 +14,7 @@ using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl;
-using ProtectorNet.Locksets.Schlage.Common.Identity;
+using User = ProtectorNet.Db.User;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Notifications.Helpers;
 using Microsoft.EntityFrameworkCore;

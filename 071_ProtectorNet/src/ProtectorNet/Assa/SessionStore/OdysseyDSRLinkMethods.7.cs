@@ -15,6 +15,7 @@ using Microsoft.Extensions.Logging;
 using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl;
+using User = ProtectorNet.Db.User;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.MultiTenant.Database;
 

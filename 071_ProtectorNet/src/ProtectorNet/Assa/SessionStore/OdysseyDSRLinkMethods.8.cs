@@ -16,7 +16,6 @@ using ProtectorNet.Db;
 using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Locksets.SolriRex;
-using Z.EntityFramework.Extensions;
 
 namespace ProtectorNet.Assa.SessionStore
 {

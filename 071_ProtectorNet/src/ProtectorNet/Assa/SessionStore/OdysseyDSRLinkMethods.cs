@@ -15,13 +15,10 @@ using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Holidays;
 using ProtectorNet.Licensing;
-using ProtectorNet.Locksets.SolriRex.Helper;
 using ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl;
-using ProtectorNet.Locksets.SolriRex.Services.DsrSessionManager;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Lockset.Schlage.Common;
-using ProtectorNet.Lockset.Schlage.Common.Entities;
 using System.ServiceModel;
 
 namespace ProtectorNet.Assa.SessionStore

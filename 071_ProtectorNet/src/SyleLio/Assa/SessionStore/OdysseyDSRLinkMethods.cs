@@ -20,7 +20,7 @@ using System.Linq;
 using System.Collections.Generic;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.Locksets.AssaAbloy.Services.DsrAccessControl;
+using ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl;
 using User = ProtectorNet.Db.User;
 
 namespace ProtectorNet.Assa.SessionStore

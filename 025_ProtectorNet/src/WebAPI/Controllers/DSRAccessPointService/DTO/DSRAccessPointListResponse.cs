@@ -4,7 +4,6 @@
  * router id it sits under. It also has a door-assignment flag and an optional Id. A second small
  * class pairs one attribute name with its string value.
  */
-using ProtectorNet.ACE.Abstract.Databases;
 using System;
 using ProtectorNet.Locksets.SolriRex.Services.DsrManagement;
 

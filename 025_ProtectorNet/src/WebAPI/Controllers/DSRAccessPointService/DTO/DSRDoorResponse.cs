@@ -4,7 +4,6 @@
  * battery status. It also holds the parent router as both an id and a HardwarePanel object, along
  * with door timing values and an event-display flag.
  */
-using ProtectorNet.ACE.Abstract.Databases;
 using ProtectorNet.Db;
 using System;
 

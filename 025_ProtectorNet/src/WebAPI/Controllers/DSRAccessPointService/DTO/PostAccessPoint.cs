@@ -2,7 +2,6 @@
  * Carries what a client posts to create an access point: name, serial number, id, type and
  * description, the confirmed, online and sync state, and the router, partition and site ids.
  */
-using ProtectorNet.ACE.Abstract.Databases;
 using System.Net.Sockets;
 
 namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService.DTO

@@ -2,12 +2,9 @@
  * Paged request for access point listings, typed on the list response, that adds optional
  * partition and serial number filters.
  */
-using ProtectorNet.Assa.Session.Abstract.Services;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.ACE.Abstract.Databases;
 using static System.Net.WebRequestMethods;
-using ProtectorNet.WebAPI.Controllers.DSRController.DTO;
 using ProtectorNet.NCE;
 
 namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService.DTO

@@ -27,7 +27,7 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Intercoms;
 using ProtectorNet.Lockset.Schlage.Common.DTO.GatewayRequests;
-using ProtectorNet.Locksets.AssaAbloy.Common.DTO;
+using ProtectorNet.Locksets.SolriRex.Common.DTO;
 using ProtectorNet.Locksets.Schlage.Common;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Database.Abstract;

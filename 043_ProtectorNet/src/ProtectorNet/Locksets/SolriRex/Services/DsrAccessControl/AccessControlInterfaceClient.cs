@@ -7,15 +7,6 @@ namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
     public class AccessControlInterfaceClient : System.ServiceModel.ClientBase<AccessControlInterface>, AccessControlInterface {
         public AccessControlInterfaceClient() {
         }
-        public AccessControlInterfaceClient(string endpointConfigurationName) : 
-                base(endpointConfigurationName) {
-        }
-        public AccessControlInterfaceClient(string endpointConfigurationName, string remoteAddress) : 
-                base(endpointConfigurationName, remoteAddress) {
-        }
-        public AccessControlInterfaceClient(string endpointConfigurationName, System.ServiceModel.EndpointAddress remoteAddress) : 
-                base(endpointConfigurationName, remoteAddress) {
-        }
         public AccessControlInterfaceClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
                 base(binding, remoteAddress) {
         }

@@ -1,4 +1,4 @@
-namespace ProtectorNet.Locksets.AssaAbloy.Services.DsrAccessControl {
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("svcutil", "4.8.3928.0")]
     [System.SerializableAttribute()]

@@ -1,21 +1,9 @@
-namespace ProtectorNet.Locksets.AssaAbloy.Services.DsrManagement {
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     public class ManagementInterfaceClient : System.ServiceModel.ClientBase<ManagementInterface>, ManagementInterface {
         
         public ManagementInterfaceClient() {
-        }
-        
-        public ManagementInterfaceClient(string endpointConfigurationName) : 
-                base(endpointConfigurationName) {
-        }
-        
-        public ManagementInterfaceClient(string endpointConfigurationName, string remoteAddress) : 
-                base(endpointConfigurationName, remoteAddress) {
-        }
-        
-        public ManagementInterfaceClient(string endpointConfigurationName, System.ServiceModel.EndpointAddress remoteAddress) : 
-                base(endpointConfigurationName, remoteAddress) {
         }
         
         public ManagementInterfaceClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 

@@ -1,4 +1,4 @@
-namespace ProtectorNet.Locksets.AssaAbloy.Services.DsrManagement.xml.assaabloy.com.dsr._2._01 {
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement.xml.assaabloy.com.dsr._2._01 {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
     [System.Xml.Serialization.XmlSchemaProviderAttribute("ExportSchema")]

@@ -1,0 +1,14 @@
+// Stands in for the svcutil-generated message contract of the DSR AccessControlInterface operation addAccessPointsToAuthorization (request),
+// whose service description is not in the first commit: written from 043's AccessControlInterfaceClient.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
+    [System.ServiceModel.MessageContractAttribute(WrapperName="addAccessPointsToAuthorization", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
+    public partial class addAccessPointsToAuthorization {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("accessPointId")]
+        public string[] accessPointId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=1)]
+        public string authorizationId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=2)]
+        public DsrUUID requestId;
+    }
+}

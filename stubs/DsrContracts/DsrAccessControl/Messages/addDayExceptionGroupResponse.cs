@@ -1,0 +1,9 @@
+// Stands in for the svcutil-generated message contract of the DSR AccessControlInterface operation addDayExceptionGroup (reply),
+// whose service description is not in the first commit: written from 043's AccessControlInterfaceClient.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
+    [System.ServiceModel.MessageContractAttribute(WrapperName="addDayExceptionGroupResponse", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
+    public partial class addDayExceptionGroupResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        public string @return;
+    }
+}

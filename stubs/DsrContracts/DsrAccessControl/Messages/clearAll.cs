@@ -1,0 +1,9 @@
+// Stands in for the svcutil-generated message contract of the DSR AccessControlInterface operation clearAll (request),
+// whose service description is not in the first commit: written from 043's AccessControlInterfaceClient.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
+    [System.ServiceModel.MessageContractAttribute(WrapperName="clearAll", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
+    public partial class clearAll {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        public DsrUUID requestId;
+    }
+}

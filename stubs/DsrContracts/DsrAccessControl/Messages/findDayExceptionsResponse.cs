@@ -1,0 +1,10 @@
+// Stands in for the svcutil-generated message contract of the DSR AccessControlInterface operation findDayExceptions (reply),
+// whose service description is not in the first commit: written from 043's AccessControlInterfaceClient.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
+    [System.ServiceModel.MessageContractAttribute(WrapperName="findDayExceptionsResponse", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
+    public partial class findDayExceptionsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("dayExceptions")]
+        public DayException[] dayExceptions;
+    }
+}

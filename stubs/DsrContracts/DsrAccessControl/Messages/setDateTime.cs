@@ -1,0 +1,11 @@
+// Stands in for the svcutil-generated message contract of the DSR AccessControlInterface operation setDateTime (request),
+// whose service description is not in the first commit: written from 043's AccessControlInterfaceClient.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
+    [System.ServiceModel.MessageContractAttribute(WrapperName="setDateTime", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
+    public partial class setDateTime {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        public string accessPointId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=1)]
+        public System.DateTime date;
+    }
+}

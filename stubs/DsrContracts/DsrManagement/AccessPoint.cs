@@ -1,0 +1,7 @@
+// Stands in for the svcutil-generated data contract AccessPoint of the DSR ManagementInterface (http://xml.assaabloy.com/dsr/2.0),
+// whose service description is not in the first commit: only the members the project's code uses.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://xml.assaabloy.com/dsr/2.0")]
+    public partial class AccessPoint {
+    }
+}

@@ -1,0 +1,11 @@
+// Stands in for the svcutil-generated message contract of the DSR ManagementInterface operation addAndConfirmAccessPoint (request),
+// whose service description is not in the first commit: written from 043's ManagementInterfaceClient.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
+    [System.ServiceModel.MessageContractAttribute(WrapperName="addAndConfirmAccessPoint", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
+    public partial class addAndConfirmAccessPoint {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        public string doorTypeId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=1)]
+        public string serialNumber;
+    }
+}

@@ -1,0 +1,11 @@
+// Stands in for the svcutil-generated message contract of the DSR ManagementInterface operation addReaderDescription (request),
+// whose service description is not in the first commit: written from 043's ManagementInterfaceClient.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
+    [System.ServiceModel.MessageContractAttribute(WrapperName="addReaderDescription", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
+    public partial class addReaderDescription {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        public string accessPointId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=1)]
+        public string readerName;
+    }
+}

@@ -1,0 +1,7 @@
+// Stands in for the svcutil-generated message contract of the DSR ManagementInterface operation enableAccessPoint (reply),
+// whose service description is not in the first commit: written from 043's ManagementInterfaceClient.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
+    [System.ServiceModel.MessageContractAttribute(WrapperName="enableAccessPointResponse", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
+    public partial class enableAccessPointResponse {
+    }
+}

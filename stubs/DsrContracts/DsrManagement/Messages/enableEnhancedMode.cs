@@ -1,0 +1,12 @@
+// Stands in for the svcutil-generated message contract of the DSR ManagementInterface operation enableEnhancedMode (request),
+// whose service description is not in the first commit: written from 043's ManagementInterfaceClient.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
+    [System.ServiceModel.MessageContractAttribute(WrapperName="enableEnhancedMode", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
+    public partial class enableEnhancedMode {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        public bool applyToAll;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute("accessPointIds")]
+        public string[] accessPointIds;
+    }
+}

@@ -1,0 +1,9 @@
+// Stands in for the svcutil-generated message contract of the DSR ManagementInterface operation getAccessPointStatus (reply),
+// whose service description is not in the first commit: written from 043's ManagementInterfaceClient.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getAccessPointStatusResponse", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
+    public partial class getAccessPointStatusResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        public accessPointStatus accessPointStatus;
+    }
+}

@@ -1,0 +1,10 @@
+// Stands in for the svcutil-generated message contract of the DSR ManagementInterface operation getSupportedCredentialFormats (reply),
+// whose service description is not in the first commit: written from 043's ManagementInterfaceClient.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getSupportedCredentialFormatsResponse", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
+    public partial class getSupportedCredentialFormatsResponse {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("return")]
+        public CredentialFormat[] @return;
+    }
+}

@@ -1,0 +1,11 @@
+// Stands in for the svcutil-generated message contract of the DSR ManagementInterface operation setAccessPointEndpointParams (request),
+// whose service description is not in the first commit: written from 043's ManagementInterfaceClient.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
+    [System.ServiceModel.MessageContractAttribute(WrapperName="setAccessPointEndpointParams", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
+    public partial class setAccessPointEndpointParams {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        public string accessPointId;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=1)]
+        public EndpointParam endpointParam;
+    }
+}
