@@ -18,7 +18,7 @@ namespace ProtectorNet.Db
     /// out of Newtonsoft output.
     /// </summary>
     [DataContract]
-    public sealed class Holiday : IDisplayable, ISoftDeletable, IAmVersioned, ISupportDefaultValues, IBelongToAPartition, IAffectPanelChanges
+    public sealed class Holiday : IDisplayable, ISoftDeletable, IAmVersioned, ISupportDefaultValues, IBelongToAPartition, IAffectPanelChanges, IActor
     {
         public void SetDefaults()
         {

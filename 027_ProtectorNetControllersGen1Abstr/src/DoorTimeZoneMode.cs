@@ -39,4 +39,15 @@ public enum DoorTimeZoneMode {
   [IsSelectable(false)]
   Unknown = 8,
 
+  [Description("Free")]
+  Free = 9,
+  [Description("Not Controlled")]
+  NotControlained = 10,
+  [Description("Secure Entry")]
+  SecureEntry = 11,
+  [Description("Secure Exit")]
+  SecureExit = 12,
+  [Description("Free for AST")]
+  FreeForAST = 13,
+
 }

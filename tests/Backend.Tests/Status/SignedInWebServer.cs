@@ -10,6 +10,7 @@ using Microsoft.Extensions.Options;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AD;
 using ProtectorNet.AdminActivity;
+using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.Alarm.Abstract;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Abstract.Recording;
@@ -50,6 +51,8 @@ namespace Backend.Tests.Status
             services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
             services.TryAddSingleton(Unjoined<IADManager>.Create());
             services.TryAddSingleton(Unjoined<ILinkingCachedDataManager>.Create());
+            // The DSR link (071), which the time-zone and holiday controllers push their changes to.
+            services.TryAddSingleton(Unjoined<IDSRAccessPointLink>.Create());
             // The "apikey" scheme, which the web server registers once its IADManager builds.
             services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
         }

@@ -790,7 +790,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 
 			// The Modify activity is only created when changes.CurrentValues lists at least one
 			// property for this holiday.
-			var changes = this.FindChanges(db, result.Id, c => c.Entity.Id);
+			var changes = this.FindChanges<Holiday, int>(db, result.Id, c => c.Entity.Id);
 			if (changes.CurrentValues.Properties.Count > 0)
 				_adminActivityFactory.Create(db, result, ActivityType.Modified);
 			// Validate checks the bound entity. On failure the LastValidationResults it left are

@@ -41,6 +41,9 @@ namespace ProtectorNet.WebServices.HolidaysService
         [Description("Unique id of the group")]
         public int Id { get; set; }
 
+        [Description("Unique id of the holiday's assignment to the group")]
+        public int AssignmentId { get; set; }
+
         [Description("Unique id of the associated time zone")]
         public int? InputTimeZoneId { get; set; }
 
