@@ -32,9 +32,10 @@ namespace ProtectorNet.Db
         Hannuka1, // Hannukah (1) - All
         Hannuka2, // Hannukah (2) - All
         Hannuka3, // Hannukah (3) - All
-        /// <summary>
-        /// The explicit jump to 26 leaves 22 through 25 unassigned.
-        /// </summary>
+        Atzeret1 = 22,
+        Atzeret2 = 23,
+        Torah1 = 24,
+        Torah2 = 25,
         Shauvot1 = 26, // Shavuot (1) - All
         Shauvot2 = 27, // Shavuot (2) - All
         Shauvot3 = 28, // Shavuot Observed - All

@@ -212,6 +212,8 @@ namespace ProtectorNet.App.Deployed
             // "apikey" (APIKeyAuthenticationHandler) joins once its IADManager (065 ADManager) is registered.
             services.AddAuthentication()
                 .AddScheme<AuthenticationSchemeOptions, OpenAIKeyAuthenticationHandler>(OpenAIKeyAuthenticationHandler.AuthenticationScheme, null);
+            // Schedules: the preset holiday dates (083) of the holidays controller.
+            services.AddSingleton<ProtectorNet.Holidays.IHolidayGenerator, ProtectorNet.Holidays.HolidayGenerator>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

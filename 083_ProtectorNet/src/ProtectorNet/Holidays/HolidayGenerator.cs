@@ -37,30 +37,30 @@ namespace ProtectorNet.Holidays
             switch (holiday)
             {
                 //Canadian Holidays
-                case HolidayEnums.CanGoodFriday:
+                case HolidayEnums.GoodFriday:
                     // Every case matches on the year as a string. Only an exact four-digit string
                     // such as "2024" can find an entry; " 2024" or "24" finds nothing and the
                     // result is null. If a table holds the same year twice, only its first entry
                     // is used.
                     holidaySearch = _canadianHoliays.GoodFridayHolidays.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.CanEasterMonday:
+                case HolidayEnums.EasterMonday:
                     holidaySearch = _canadianHoliays.EasterMondayHolidays.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.CanVictoriaDay:
+                case HolidayEnums.VictoriaDay:
                     holidaySearch = _canadianHoliays.VictoriaDayHolidays.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.CanCanadaDay:
+                case HolidayEnums.CanadaDay:
                     holidaySearch = _canadianHoliays.CanadaDayHolidays.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.CanLabourDay:
+                case HolidayEnums.LabourDay:
                     holidaySearch = _canadianHoliays.LabourDayHolidays.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.CanThanksgiving:
+                case HolidayEnums.ThanksgivingDay:
                     holidaySearch = _canadianHoliays.ThanksgivingHolidays.Where(x => x.Year == year).FirstOrDefault();
                     break;
                 //American Holidays
-                case HolidayEnums.MartinLutherKingsDay:
+                case HolidayEnums.MLKDay:
                     holidaySearch = _americanHoliays.MLKHolidays.Where(x => x.Year == year).FirstOrDefault();
                     break;
                 case HolidayEnums.PresidentsDay:
@@ -72,90 +72,90 @@ namespace ProtectorNet.Holidays
                 case HolidayEnums.Juneteenth:
                     holidaySearch = _americanHoliays.JuneteenthHolidays.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.Independence:
+                case HolidayEnums.IndependenceDay:
                     holidaySearch = _americanHoliays.IndependenceDayHolidays.Where(x => x.Year == year).FirstOrDefault();
                     break;
                 case HolidayEnums.ColumbusDay:
                     holidaySearch = _americanHoliays.ColumbusDayHolidays.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.VeteransDay:
+                case HolidayEnums.VeteranDay:
                     holidaySearch = _americanHoliays.VeteransDayHolidays.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.USThanksgiving:
+                case HolidayEnums.AmericanThanksgivingDay:
                     holidaySearch = _americanHoliays.ThanksgivingHolidays.Where(x => x.Year == year).FirstOrDefault();
                     break;
 
                 //Jewish Holidays
-                case HolidayEnums.RoshHashanaDay1:
+                case HolidayEnums.RoshHashana1:
                     holidaySearch = _jewishHolidays.RoshHashanaDay1.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.RoshHashanaDay2:
+                case HolidayEnums.RoshHashana2:
                     holidaySearch = _jewishHolidays.RoshHashanaDay2.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.RoshHashanaDay3:
+                case HolidayEnums.RoshHashana3:
                     holidaySearch = _jewishHolidays.RoshHashanaDay3.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.YomKippurDay1:
+                case HolidayEnums.YomKippur1:
                     holidaySearch = _jewishHolidays.YomKippurDay1.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.YomKippurDay2:
+                case HolidayEnums.YomKippur2:
                     holidaySearch = _jewishHolidays.YomKippurDay2.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.HannukaDay1:
+                case HolidayEnums.Hannuka1:
                     holidaySearch = _jewishHolidays.HannukaDay1.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.HannukaDay2:
+                case HolidayEnums.Hannuka2:
                     holidaySearch = _jewishHolidays.HannukaDay2.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.HannukaDay3:
+                case HolidayEnums.Hannuka3:
                     holidaySearch = _jewishHolidays.HannukaDay3.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.AtzeretDay1:
+                case HolidayEnums.Atzeret1:
                     holidaySearch = _jewishHolidays.AtzeretDay1.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.AtzeretDay2:
+                case HolidayEnums.Atzeret2:
                     holidaySearch = _jewishHolidays.AtzeretDay2.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.TorahDay1:
+                case HolidayEnums.Torah1:
                     holidaySearch = _jewishHolidays.TorahDay1.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.TorahDay2:
+                case HolidayEnums.Torah2:
                     holidaySearch = _jewishHolidays.TorahDay2.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.ShavuotDay1:
+                case HolidayEnums.Shauvot1:
                     holidaySearch = _jewishHolidays.ShavuotDay1.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.ShavuotDay2:
+                case HolidayEnums.Shauvot2:
                     holidaySearch = _jewishHolidays.ShavuotDay2.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.ShavuotDay3:
+                case HolidayEnums.Shauvot3:
                     holidaySearch = _jewishHolidays.ShavuotDay3.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.PassoverDay1:
+                case HolidayEnums.Passover1:
                     holidaySearch = _jewishHolidays.PassoverDay1.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.PassoverDay2:
+                case HolidayEnums.Passover2:
                     holidaySearch = _jewishHolidays.PassoverDay2.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.PassoverDay3:
+                case HolidayEnums.Passover3:
                     holidaySearch = _jewishHolidays.PassoverDay3.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.PassoverDay4:
+                case HolidayEnums.Passover4:
                     holidaySearch = _jewishHolidays.PassoverDay4.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.PassoverDay5:
+                case HolidayEnums.Passover5:
                     holidaySearch = _jewishHolidays.PassoverDay5.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.PassoverDay6:
+                case HolidayEnums.Passover6:
                     holidaySearch = _jewishHolidays.PassoverDay6.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.PassoverDay7:
+                case HolidayEnums.Passover7:
                     holidaySearch = _jewishHolidays.PassoverDay7.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.PassoverDay8:
+                case HolidayEnums.Passover8:
                     holidaySearch = _jewishHolidays.PassoverDay8.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.PassoverDay9:
+                case HolidayEnums.Passover9:
                     holidaySearch = _jewishHolidays.PassoverDay9.Where(x => x.Year == year).FirstOrDefault();
                     break;
                 case HolidayEnums.ErevPurim:
@@ -176,25 +176,25 @@ namespace ProtectorNet.Holidays
                 case HolidayEnums.ErevSukkot:
                     holidaySearch = _jewishHolidays.ErevSukkot.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.SukkotDay1:
+                case HolidayEnums.Sukkot1:
                     holidaySearch = _jewishHolidays.SukkotDay1.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.SukkotDay2:
+                case HolidayEnums.Sukkot2:
                     holidaySearch = _jewishHolidays.SukkotDay2.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.SukkotDay3:
+                case HolidayEnums.Sukkot3:
                     holidaySearch = _jewishHolidays.SukkotDay3.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.SukkotDay4:
+                case HolidayEnums.Sukkot4:
                     holidaySearch = _jewishHolidays.SukkotDay4.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.SukkotDay5:
+                case HolidayEnums.Sukkot5:
                     holidaySearch = _jewishHolidays.SukkotDay5.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.SukkotDay6:
+                case HolidayEnums.Sukkot6:
                     holidaySearch = _jewishHolidays.SukkotDay6.Where(x => x.Year == year).FirstOrDefault();
                     break;
-                case HolidayEnums.SukkotDay7:
+                case HolidayEnums.Sukkot7:
                     holidaySearch = _jewishHolidays.SukkotDay7.Where(x => x.Year == year).FirstOrDefault();
                     break;
                 case HolidayEnums.ShminiAtzeret:

@@ -12,7 +12,6 @@ namespace ProtectorNet.Holidays
         Task UpdateHolidayTime(MainDatabaseContext db);
         DateTime? GetHolidayDate(string? year, HolidayEnums? holiday);
         List<PresetInitialDates> GetPresetInitialDates();
-        bool IsHolidayAfterToday(HolidayObject holiday);
         DateTime DateFormatter(HolidayObject date);
     }
 }
