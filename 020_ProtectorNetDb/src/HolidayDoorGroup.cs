@@ -104,7 +104,11 @@ namespace ProtectorNet.Db
         /// Protected, so code outside the class must supply a name. EF Core can still use it to
         /// materialize rows.
         /// </summary>
-        protected HolidayDoorGroup()
+        [NotMapped]
+        [DataMember]
+        public int Members { get; set; }
+
+        public HolidayDoorGroup()
         {
             Doors = new List<Door>();
             HolidayDoorGroupAssignments = new List<HolidayDoorGroupAssignment>();

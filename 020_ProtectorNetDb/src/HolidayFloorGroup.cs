@@ -122,7 +122,11 @@ namespace ProtectorNet.Db
         /// Also creates the assignment list, unlike the protected constructor of
         /// HolidayDoorGroupTimeZone, which leaves its collection null.
         /// </summary>
-        protected HolidayFloorGroup()
+        [NotMapped]
+        [DataMember]
+        public int Members { get; set; }
+
+        public HolidayFloorGroup()
         {
             HolidayFloorGroupAssignments = new List<HolidayFloorGroupAssignment>();
         }

@@ -79,7 +79,11 @@ namespace ProtectorNet.Db
          this.Description = description;
          HolidayIOGroupAssignments = new List<HolidayIOGroupAssignment>();
       }
-      protected HolidayIOGroup()
+      [NotMapped]
+      [DataMember]
+      public int Members { get; set; }
+
+      public HolidayIOGroup()
       {
          HolidayIOGroupAssignments = new List<HolidayIOGroupAssignment>();
       }

@@ -137,7 +137,11 @@ namespace ProtectorNet.Db
             Description = description;
         }
 
-        protected HolidayUserGroup() { }
+        [NotMapped]
+        [DataMember]
+        public int Members { get; set; }
+
+        public HolidayUserGroup() { }
 
     }
 

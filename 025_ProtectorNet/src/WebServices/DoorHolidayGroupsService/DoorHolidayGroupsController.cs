@@ -114,7 +114,8 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
             // projection reads only Id and Name, and a group with no visible doors gives an empty
             // list.
             var members = await db.Doors
-               .FilterDevicesByPermission(session, Permissions.View_Doors, deviceFilterPermission: Permissions.View_Door_Holiday_Groups)
+               .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors, substitutePermission: Permissions.View_Door_Holiday_Groups)
+               .OfType<Door>()
                .FilterSoftDeleted()
                .Where(a => a.HolidayTimeZoneGroupId == id)
                .Select(e => new GenericActor()
@@ -344,7 +345,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
 
             // The access-point link is told only after the save has succeeded, using the partition
             // and id from the loaded group.
-            _dsrAccessPointLink.DeleteHolidayGroup(session.TenantId, holidayGroup.PartitionId, holidayGroup.Id, DSRSourceType.HolidayGroup);
+            _dsrAccessPointLink.DeleteHolidayGroup(session.TenantId, holidayGroup.PartitionId, holidayGroup.Id, DSRSourceType.DoorHolidayGroup);
 
             return new OkObjectResult(
                 new GenericDeleteResponse(id)

@@ -294,7 +294,7 @@ public class UserHolidayGroupsController : SydeRo {
 		result.DoSoftDelete();
 		_adminActivityFactory.Create(db, result, ActivityType.Deleted);
 		// The link is called before the save, with the tenant, partition and group id.
-		_dsrAccessPointLink.DeleteHolidayGroup(session.TenantId, result.PartitionId, result.Id, DSRSourceType.HolidayGroup);
+		_dsrAccessPointLink.DeleteHolidayGroup(session.TenantId, result.PartitionId, result.Id, DSRSourceType.UserHolidayGroup);
 		await db.SaveChangesAsync();
 		return new OkObjectResult(new GenericDeleteResponse(id));
 	}
