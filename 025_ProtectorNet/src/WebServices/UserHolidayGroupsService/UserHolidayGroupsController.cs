@@ -178,7 +178,7 @@ public class UserHolidayGroupsController : SydeRo {
 			addedHolidayGroups.Add(holidayGroup);
 			
 			// One activity entry is recorded for each revived group.
-			_adminActivityFactory.Create(db, holidayGroup);
+			_adminActivityFactory.Create(db, holidayGroup, ActivityType.Added);
 		}
 
 		await db.SaveChangesAsync();
@@ -210,7 +210,7 @@ public class UserHolidayGroupsController : SydeRo {
 		#pragma warning disable CS8601 // Records all have their BaseRecords filled
 		// Membership changes only when Properties holds a "Members" entry (any case) and
 		// DefaultGroupId is given; otherwise membership is left alone.
-		if (request.Properties?.FirstOrDefault(e => e.Name.ToLower() == nameof(request.Members).ToLower()) is var membersProp && membersProp != null && request.DefaultGroupId != null) {
+		if (request.Properties?.FirstOrDefault(e => e.Name.ToLower() == "members") is var membersProp && membersProp != null && request.DefaultGroupId != null) {
 			List<int> memberIds = new ();
 			try {
 				// The value is parsed as comma-separated integers, so "4,7" becomes [4,7]. An
@@ -234,7 +234,7 @@ public class UserHolidayGroupsController : SydeRo {
 			var apgs = await db.AccessPrivilegeGroups
 										.FilterSoftDeleted()
 										.Where(e => e.PartitionId == result!.PartitionId)
-										.FilterActorByPermission(session).ToListAsync();
+										.FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups, Permissions.View_User_Holiday_Groups).ToListAsync();
 			// Example with edited group 5, default group 2 and members "4,7": APG 4 pointing at
 			// group 3 moves to 5, APG 9 pointing at 5 but not listed moves to 2, and APG 7 already
 			// at 5 is untouched. Only moved groups get an Edit activity.
@@ -251,7 +251,7 @@ public class UserHolidayGroupsController : SydeRo {
 
 		// Members is excluded so the binder never sees it. A change to Name is checked by
 		// ValidateUniqueName within the group's partition.
-		await ModelBinder.ModelBinder.Bind(result, request.Properties!.Where(e => e.Name.ToLower() != nameof(request.Members).ToLower()), db, ModelBinderCustomCheck<HolidayUserGroup, MainDatabaseContext>.Create(
+		await ModelBinder.ModelBinder.Bind(result, request.Properties!.Where(e => e.Name.ToLower() != "members"), db, ModelBinderCustomCheck<HolidayUserGroup, MainDatabaseContext>.Create(
 			e => e.Name, ValidateUniqueName
 		));
 		#pragma warning restore CS8601
