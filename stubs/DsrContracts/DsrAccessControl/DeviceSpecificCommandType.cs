@@ -3,5 +3,9 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://xml.assaabloy.com/dsr/2.0")]
     public partial class DeviceSpecificCommandType {
+        [System.Xml.Serialization.XmlElementAttribute(Order=0)]
+        public string commandName { get; set; }
+        [System.Xml.Serialization.XmlElementAttribute(Order=1)]
+        public System.Xml.XmlElement commandPayload { get; set; }
     }
 }

@@ -3,5 +3,7 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://xml.assaabloy.com/dsr/2.0")]
     public partial class DsrUUID {
+        [System.Xml.Serialization.XmlElementAttribute(Order=0)]
+        public string requestId { get; set; }
     }
 }

@@ -3,5 +3,9 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://xml.assaabloy.com/dsr/2.0")]
     public partial class LogData {
+        [System.Xml.Serialization.XmlElementAttribute(Order=0)]
+        public string name { get; set; }
+        [System.Xml.Serialization.XmlElementAttribute(Order=1)]
+        public CredentialValue value { get; set; }
     }
 }

@@ -2,6 +2,10 @@
 // whose service description is not in the first commit: only the members the project's code uses.
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://xml.assaabloy.com/dsr/2.0")]
-    public partial class Schedule {
+    public partial class Schedule : Entity {
+        [System.Xml.Serialization.XmlElementAttribute("dayPeriodIds", Order=0)]
+        public string[] dayPeriodIds { get; set; }
+        [System.Xml.Serialization.XmlElementAttribute("dayExceptionGroupIds", Order=1)]
+        public string[] dayExceptionGroupIds { get; set; }
     }
 }

@@ -2,6 +2,13 @@
 // whose service description is not in the first commit: only the members the project's code uses.
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://xml.assaabloy.com/dsr/2.0")]
-    public partial class WeekDay {
+    public enum WeekDay {
+        MONDAY,
+        TUESDAY,
+        WEDNESDAY,
+        THURSDAY,
+        FRIDAY,
+        SATURDAY,
+        SUNDAY,
     }
 }

@@ -3,5 +3,11 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://xml.assaabloy.com/dsr/2.0")]
     public enum AccessPointAttribute {
+        LOCK_STATE,
+        DOOR_STATE,
+        INPUT_VOLTAGE,
+        BATTERY_LEVEL,
+        POWER_SOURCE,
+        TAMPER,
     }
 }

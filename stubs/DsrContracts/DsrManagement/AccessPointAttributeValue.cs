@@ -3,5 +3,9 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://xml.assaabloy.com/dsr/2.0")]
     public partial class AccessPointAttributeValue {
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public AccessPointAttribute name { get; set; }
+        [System.Xml.Serialization.XmlTextAttribute()]
+        public string Value { get; set; }
     }
 }

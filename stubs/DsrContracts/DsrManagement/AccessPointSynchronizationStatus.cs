@@ -3,5 +3,6 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://xml.assaabloy.com/dsr/2.0")]
     public enum AccessPointSynchronizationStatus {
+        Synchronized,
     }
 }

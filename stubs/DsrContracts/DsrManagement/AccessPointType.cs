@@ -2,6 +2,6 @@
 // whose service description is not in the first commit: only the members the project's code uses.
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://xml.assaabloy.com/dsr/2.0")]
-    public partial class AccessPointType {
+    public partial class AccessPointType : Entity {
     }
 }

@@ -3,5 +3,7 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://xml.assaabloy.com/dsr/2.0")]
     public partial class accessPointBySerialNumber {
+        [System.Xml.Serialization.XmlElementAttribute(Order=0)]
+        public AccessPoint accessPoint { get; set; }
     }
 }

@@ -1,0 +1,11 @@
+// Stands in for the svcutil-generated data contract LogOrigin of the DSR AccessControlInterface (http://xml.assaabloy.com/dsr/2.0),
+// whose service description is not in the first commit: only the members the project's code uses.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://xml.assaabloy.com/dsr/2.0")]
+    public partial class LogOrigin {
+        [System.Xml.Serialization.XmlElementAttribute(Order=0)]
+        public string logOriginType { get; set; }
+        [System.Xml.Serialization.XmlElementAttribute(Order=1)]
+        public string originId { get; set; }
+    }
+}
