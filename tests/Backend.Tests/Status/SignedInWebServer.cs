@@ -53,6 +53,8 @@ namespace Backend.Tests.Status
             services.TryAddSingleton(Unjoined<ILinkingCachedDataManager>.Create());
             // The DSR link (071), which the time-zone and holiday controllers push their changes to.
             services.TryAddSingleton(Unjoined<IDSRAccessPointLink>.Create());
+            // The Evo Saffire lock events of the Obsidian cloud (036), which the user time-zone controller asks about its schedules.
+            services.TryAddSingleton(Unjoined<ProtectorNet.Obsidian.Kaba.IKabaEventServer>.Create());
             // The "apikey" scheme, which the web server registers once its IADManager builds.
             services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
         }

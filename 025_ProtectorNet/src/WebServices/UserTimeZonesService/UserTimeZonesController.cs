@@ -93,7 +93,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 				query = query.Where(e => e.PartitionId == partitionId.Value);
 
 			// Results are sorted by Name ascending unless the paged request gives its own order.
-			var results = await DefaultPagedResponse(query, request, ct, new OrderByDefinition(OrderByDirection.Asc, nameof(HCPartitionEntity.Name)));
+			var results = await DefaultPagedResponse(query, request, ct, new OrderByDefinition(OrderByDirection.Asc, nameof(UserTimeZone.Name)));
 
 			return Ok(results);
 		}
@@ -119,7 +119,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			// Loads into memory the ids of the access privilege groups the session can see, so the
 			// assignment query below can filter with a plain Contains list.
 			var apgQuery = await db.AccessPrivilegeGroups
-			.FilterActorByPermission(session, PrivilegeBelongTo.Global, null)
+			.FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups, null)
 			.FilterSoftDeleted()
 			.Select(e => e.Id)
 			.ToListAsync();
@@ -174,7 +174,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 				return ReturnNotFoundError(nameof(id), id);
 
 			var apgQuery = await db.AccessPrivilegeGroups
-			.FilterActorByPermission(session, PrivilegeBelongTo.Global, null)
+			.FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups, null)
 			.FilterSoftDeleted()
 			.Select(e => e.Id)
 			.ToListAsync();
@@ -242,7 +242,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			// Reserved time zones are rejected before binding, so no request property ever touches
 			// them.
 			if (_defaultCustomerIdentifiers.Contains(result.CustomerIdentifier))
-				return await ReturnValidationError(request, new ValidationResult(string.Format(Lang.Validation.UserTimeZoneReserved, result.Name), new[] { nameof(BaseResponse.Id) }));
+				return await ReturnValidationError(request, new ValidationResult(string.Format(Lang.Validation.UserTimeZoneReserved, result.Name), new[] { nameof(UserTimeZone.Id) }));
 
 			// Copies request.Properties onto the tracked entity. A change to Name also runs
 			// ValidateUniqueName, so a rename that clashes in the same partition fails during
@@ -275,10 +275,10 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			var result = await db.UserTimeZones.Include(e => e.TimeSpans).FilterActorByPermission(session, Permissions.Edit_User_TimeZones, null).FilterSoftDeleted().Where(a => a.Id == id).FirstOrDefaultAsync();
 
 			if (result == null)
-				return await ReturnValidationError(request, new ValidationResult(Lang.Validation.UserTimeZoneNotFound, new[] { nameof(BaseResponse.Id) }));
+				return await ReturnValidationError(request, new ValidationResult(Lang.Validation.UserTimeZoneNotFound, new[] { nameof(UserTimeZone.Id) }));
 
 			if (_defaultCustomerIdentifiers.Contains(result.CustomerIdentifier))
-				return await ReturnValidationError(request, new ValidationResult(string.Format(Lang.Validation.UserTimeZoneReserved, result.Name), new[] { nameof(BaseResponse.Id) }));
+				return await ReturnValidationError(request, new ValidationResult(string.Format(Lang.Validation.UserTimeZoneReserved, result.Name), new[] { nameof(UserTimeZone.Id) }));
 
 			// Old span rows are removed from the set and the collection is cleared, so the new
 			// list fully replaces the schedule instead of being appended to it.
@@ -295,7 +295,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 
 			// The block rule applies only if at least one access-type Evo Saffire reader
 			// assignment uses this time zone; otherwise any valid schedule is accepted.
-			var evoAssignments = await db.EvoSaffireReaderAssignments.Where(e => e.UserTimeZoneId == result.Id && e.RequestType == RequestType.Access)
+			var evoAssignments = await db.EvoSaffireReaderAssignments.Where(e => e.UserTimeZoneId == result.Id && e.RequestType == EvoSaffirePermissionRequestType.Assign)
 			.FirstOrDefaultAsync();
 
 			if (evoAssignments != null)
@@ -335,7 +335,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 				return ReturnNotFoundError(nameof(id), id);
 
 			if (_defaultCustomerIdentifiers.Contains(result.CustomerIdentifier))
-				return await ReturnValidationError(id, new ValidationResult(string.Format(Lang.Validation.UserTimeZoneReserved, result.Name), new[] { nameof(BaseResponse.Id) }));
+				return await ReturnValidationError(id, new ValidationResult(string.Format(Lang.Validation.UserTimeZoneReserved, result.Name), new[] { nameof(UserTimeZone.Id) }));
 
 			// Deletion is refused while any non-deleted privilege group still assigns this time
 			// zone to a reader or to a floor. The floor query runs only if the reader query finds
@@ -349,7 +349,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 					   where apg.DeletedOn == null && apga.UserTimeZoneId == result.Id
 					   select apg).AnyAsync())
 			{
-				return await ReturnValidationError(id, new ValidationResult(Lang.Validation.TimeZoneInUse, new[] { nameof(BaseResponse.Id) }));
+				return await ReturnValidationError(id, new ValidationResult(Lang.Validation.TimeZoneInUse, new[] { nameof(UserTimeZone.Id) }));
 			}
 
 			// A soft delete keeps the row. Post later draws on soft-deleted rows in the same
@@ -461,7 +461,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 				newName = newName.ToLower();
 				var conflicts = await db.UserTimeZones.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
 				if (conflicts)
-					return new ValidationResult(Lang.Validation.NameInUse, new[] { nameof(HCPartitionEntity.Name) });
+					return new ValidationResult(Lang.Validation.NameInUse, new[] { nameof(UserTimeZone.Name) });
 			}
 			// Returning Success lets the binder accept the value; a non-null failure result
 			// carries NameInUse on the Name member.
