@@ -107,6 +107,10 @@ namespace ProtectorNet.Db
         /// </summary>
         public virtual ICollection<HolidayFloorGroupAssignment> HolidayFloorGroupAssignments { get; set; }
 
+        [IgnoreDataMember]
+        [JsonIgnore]
+        public virtual ICollection<Floor> Floors { get; set; }
+
         /// <summary>
         /// Description is optional. The name's length and character rules are not checked here;
         /// they apply only when the attributes are validated.
