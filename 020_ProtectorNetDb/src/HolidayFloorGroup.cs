@@ -107,6 +107,10 @@ namespace ProtectorNet.Db
         /// </summary>
         public virtual ICollection<HolidayFloorGroupAssignment> HolidayFloorGroupAssignments { get; set; }
 
+        [IgnoreDataMember]
+        [JsonIgnore]
+        public virtual ICollection<Floor> Floors { get; set; }
+
         /// <summary>
         /// Description is optional. The name's length and character rules are not checked here;
         /// they apply only when the attributes are validated.
@@ -122,7 +126,11 @@ namespace ProtectorNet.Db
         /// Also creates the assignment list, unlike the protected constructor of
         /// HolidayDoorGroupTimeZone, which leaves its collection null.
         /// </summary>
-        protected HolidayFloorGroup()
+        [NotMapped]
+        [DataMember]
+        public int Members { get; set; }
+
+        public HolidayFloorGroup()
         {
             HolidayFloorGroupAssignments = new List<HolidayFloorGroupAssignment>();
         }

@@ -248,6 +248,9 @@ namespace ProtectorNet.App.Deployed
 
             // Anti-passback: the manager of the users' area positions (015 APBManager), for /api/Areas and the door controllers.
             services.AddAntiPassback();
+
+            // Schedules: the preset holiday dates (083) of the holidays controller.
+            services.AddSingleton<ProtectorNet.Holidays.IHolidayGenerator, ProtectorNet.Holidays.HolidayGenerator>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

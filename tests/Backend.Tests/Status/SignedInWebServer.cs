@@ -9,6 +9,7 @@ using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Options;
 using ProtectorNet.AD;
 using ProtectorNet.AdminActivity;
+using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.Alarm.Abstract;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Abstract.Recording;
@@ -49,6 +50,10 @@ namespace Backend.Tests.Status
             services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
             services.TryAddSingleton(Unjoined<IADManager>.Create());
             services.TryAddSingleton(Unjoined<IEntraID>.Create());
+            // The DSR link (071), which the time-zone and holiday controllers push their changes to.
+            services.TryAddSingleton(Unjoined<IDSRAccessPointLink>.Create());
+            // The Evo Saffire lock events of the Obsidian cloud (036), which the user time-zone controller asks about its schedules.
+            services.TryAddSingleton(Unjoined<ProtectorNet.Obsidian.Kaba.IKabaEventServer>.Create());
             // The "apikey" scheme, which the web server registers once its IADManager builds.
             services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
         }

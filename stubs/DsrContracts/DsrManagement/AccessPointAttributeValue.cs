@@ -1,0 +1,11 @@
+// Stands in for the svcutil-generated data contract AccessPointAttributeValue of the DSR ManagementInterface (http://xml.assaabloy.com/dsr/2.0),
+// whose service description is not in the first commit: only the members the project's code uses.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://xml.assaabloy.com/dsr/2.0")]
+    public partial class AccessPointAttributeValue {
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public AccessPointAttribute name { get; set; }
+        [System.Xml.Serialization.XmlTextAttribute()]
+        public string Value { get; set; }
+    }
+}

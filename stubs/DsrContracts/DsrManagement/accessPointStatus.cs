@@ -1,0 +1,9 @@
+// Stands in for the svcutil-generated data contract accessPointStatus of the DSR ManagementInterface (http://xml.assaabloy.com/dsr/2.0),
+// whose service description is not in the first commit: only the members the project's code uses.
+namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://xml.assaabloy.com/dsr/2.0")]
+    public partial class accessPointStatus {
+        [System.Xml.Serialization.XmlElementAttribute(Order=0)]
+        public AccessPoint accessPoint { get; set; }
+    }
+}
