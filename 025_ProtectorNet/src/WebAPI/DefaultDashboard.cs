@@ -1,6 +1,8 @@
+using System.Globalization;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Db;
+using ProtectorNet.Lang;
 using ProtectorNet.MultiTenant.Database;
 
 namespace ProtectorNet.WebAPI;
@@ -114,6 +116,17 @@ public static class DefaultDashboard
             }
         };
 
+        return dashboard;
+    }
+
+    /// <summary>
+    /// The standard layout of a new customer: the default widgets under the default dashboard
+    /// name of the given culture.
+    /// </summary>
+    public static DashboardLayout GetStandardDashboard(string culture)
+    {
+        var dashboard = GetDefault();
+        dashboard.Name = DefaultNames.ResourceManager.GetString(nameof(DefaultNames.Dashboard_Name), CultureInfo.GetCultureInfo(culture));
         return dashboard;
     }
 
