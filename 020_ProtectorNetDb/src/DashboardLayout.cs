@@ -39,6 +39,13 @@ namespace ProtectorNet.Db
         [SupportsModelBinding]
         public bool IsGlobal { get; set; }
 
+        /// <summary>
+        /// Whether the dashboard shows the widget of the panels online.
+        /// </summary>
+        [DataMember]
+        [SupportsModelBinding]
+        public bool ShowPanelsOnlineWidget { get; set; }
+
         [IgnoreDataMember]
         public DateTime? DeletedOn { get; set; }
 

@@ -16,6 +16,12 @@ using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Licensing;
+using ProtectorNet.Lockset.Abstract.Status;
+using ProtectorNet.Locksets.Schlage.Common;
+using ProtectorNet.Assa.Session.Abstract;
+using ProtectorNet;
+using ProtectorNet.Controllers;
+using Microsoft.Extensions.Logging.Abstractions;
 using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices;
 using Backend.Tests.WebServer;
@@ -50,6 +56,12 @@ namespace Backend.Tests.Status
             services.TryAddSingleton(Unjoined<ILinkingManager>.Create());
             services.TryAddSingleton(Unjoined<IADManager>.Create());
             services.TryAddSingleton(Unjoined<ILinkingCachedDataManager>.Create());
+            services.TryAddSingleton(Unjoined<IEngageLink>.Create());
+            services.TryAddSingleton(Unjoined<IOdysseyDSRLink>.Create());
+            services.TryAddSingleton(Unjoined<IDSRAccessPointLink>.Create());
+            services.TryAddSingleton(new LocksetIntegrationStatusStore(Unjoined<IStatusRefreshConfigProvider>.Create()));
+            // The panels logged in to the communication server (046 joins its IPanelStateManager).
+            services.TryAddSingleton<IPanelStateManager>(new InMemoryPanelStateManager(NullLogger<IPanelSession>.Instance, new StateManagerConfig()));
             // The "apikey" scheme, which the web server registers once its IADManager builds.
             services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
         }

@@ -1,8 +1,6 @@
 /*
  * Connection state of a server the web server keeps a session with (a recording server, an alarm
- * server). A recording server whose API version is not accepted is InvalidVersion, which callers
- * also read as Outdated; Disconnected and Connected are the alarm server's names for Offline and
- * Online.
+ * server). A recording server whose API version is not accepted is InvalidVersion.
  */
 namespace ProtectorNet.Cameras.Common.Recording;
 
@@ -10,8 +8,5 @@ public enum ServerConnectionStatus
 {
     Offline,
     Online,
-    InvalidVersion,
-    Outdated = InvalidVersion,
-    Disconnected = Offline,
-    Connected = Online
+    InvalidVersion
 }

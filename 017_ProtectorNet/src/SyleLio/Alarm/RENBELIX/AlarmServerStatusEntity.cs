@@ -44,12 +44,12 @@ public class AlarmServerStatusEntity : BaseStatusEntity
         StatusId = "AlarmServer::" + EntityId;
         // A new entity starts as Disconnected, so it shows the warning state until a successful
         // login sets Connected.
-        Connection = ServerConnectionStatus.Disconnected;
+        Connection = ServerConnectionStatus.Offline;
     }
 
     [Status]
     [DataMember]
-    [StatusWarning(ServerConnectionStatus.Disconnected)]
+    [StatusWarning(ServerConnectionStatus.Offline)]
     public ServerConnectionStatus? Connection
     {
         get

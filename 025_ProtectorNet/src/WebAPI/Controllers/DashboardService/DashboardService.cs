@@ -13,7 +13,6 @@ using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.WebAPI.Attributes;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Exceptions;
 using ProtectorNet.WebServices;
 
 using Microsoft.AspNetCore.Authorization;

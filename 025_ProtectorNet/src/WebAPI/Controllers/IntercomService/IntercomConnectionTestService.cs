@@ -238,7 +238,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
             // A null Status makes this pattern false, so a session without status information
             // counts as up to date.
-            if (recordingSession.Status?.Connection is Cameras.Common.Recording.ServerConnectionStatus.Outdated)
+            if (recordingSession.Status?.Connection is Cameras.Common.Recording.ServerConnectionStatus.InvalidVersion)
                 return result.Fail("RecordingServerOutdated", ("name", server.Name), ("version", server.Version));
 
             // The port detail is filled only on success, and only when the connection reports a

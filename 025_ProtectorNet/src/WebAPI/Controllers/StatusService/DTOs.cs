@@ -152,12 +152,9 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
         public int Index { get; set; }
     }
 
-    /// <summary>
-    /// Adds no members. It exists so integrators have their own record type.
-    /// </summary>
     public class CameraIntegratorStatusRecord : BaseStatusRecord
     {
-
+        public string PartitionName { get; set; }
     }
 
     public class CameraStatusRecord : BaseStatusRecord
@@ -180,6 +177,25 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
 
     public class IntercomStatusRecord : BaseStatusRecord
     {
+        public IntercomStatusRecord() { }
+
+        /// <summary>
+        /// The intercom row as it stands in the database, without live state.
+        /// </summary>
+        public IntercomStatusRecord(Db.IntercomDevice device)
+        {
+            Id = device.Id;
+            Name = device.Name;
+            Description = device.Description;
+            Category = device.Category;
+            Type = device.Type;
+            StatusId = device.Identifier;
+            ParentId = device.ParentId;
+            PartitionId = device.PartitionId;
+            Model = device.Model;
+            Extension = device.Extension;
+        }
+
         public string Model { get; set; }
         public int Extension { get; set; }
     }

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using ProtectorNet.ACE.Abstract.Status;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Controllers.Gen1.Status;
 using ProtectorNet.Db;
@@ -61,15 +60,14 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
             else if (Enum.TryParse(row.Function, out IOInputUsageOld oldUsage))
             {
                 // Older models store IOInputUsageOld names, which are mapped to the current names.
-                // EmergencyAlarm is written as the literal "Emergency_Alarm". Any unmapped old
+                // Fire_Alarm (the emergency alarm) is written as the literal "Emergency_Alarm". Any unmapped old
                 // value passes through under its old name.
                 record.Function = oldUsage switch
                 {
-                    IOInputUsageOld.General => IOInputUsage.General.ToString(),
-                    IOInputUsageOld.RequestToExit => IOInputUsage.RequestToExit.ToString(),
-                    IOInputUsageOld.Tamper => IOInputUsage.Tamper.ToString(),
-                    IOInputUsageOld.EmergencyAlarm => "Emergency_Alarm",
-                    IOInputUsageOld.DoorPosition => IOInputUsage.DoorPosition.ToString(),
+                    IOInputUsageOld.Aux_In => IOInputUsage.Aux_In.ToString(),
+                    IOInputUsageOld.Request_to_Exit => IOInputUsage.Door_Request_to_Exit.ToString(),
+                    IOInputUsageOld.Fire_Alarm => "Emergency_Alarm",
+                    IOInputUsageOld.Door_Contact => IOInputUsage.Door_Contact.ToString(),
                     _ => oldUsage.ToString()
                 };
             }
@@ -111,13 +109,13 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
             }
             else if (Enum.TryParse(row.Function, out IORelayUsageOld oldUsage))
             {
-                // Only Alarm, Strike and Buzzer are mapped. Any other old relay usage keeps its
+                // Only the alarm interface, the strike and the buzzer are mapped. Any other old relay usage keeps its
                 // old name.
                 record.Function = oldUsage switch
                 {
-                    IORelayUsageOld.Alarm => IORelayUsage.Alarm.ToString(),
-                    IORelayUsageOld.Strike => IORelayUsage.Strike.ToString(),
-                    IORelayUsageOld.Buzzer => IORelayUsage.Buzzer.ToString(),
+                    IORelayUsageOld.Alarm_Interface => IORelayUsage.Alarm_Controller_Interface.ToString(),
+                    IORelayUsageOld.Door_Strike => IORelayUsage.Door_Strike.ToString(),
+                    IORelayUsageOld.External_Buzzer => IORelayUsage.Door_External_Buzzer.ToString(),
                     _ => oldUsage.ToString()
                 };
             }

@@ -40,7 +40,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
 		    record.Health = partition?.GetHealthSummary(true) ?? HealthStatus.Unknown;
 		    record.State = partition?.States.ToDictionary(e => e.Key, e => e.Value.Value);
 		    // Online follows the parent panel's connection, not the partition itself.
-		    record.Online = panel?.Connection == ConnectionStatus.Connected;
+		    record.Online = panel?.Connection == ConnectionStatus.Online;
 		    record.PartitionId = row.PartitionId;
 		    return record;
 	    }
@@ -66,7 +66,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
 		    };
 		    record.Health = zone?.GetHealthSummary(true) ?? HealthStatus.Unknown;
 		    record.State = zone?.States.ToDictionary(e => e.Key, e => e.Value.Value);
-		    record.Online = panel?.Connection == ConnectionStatus.Connected;
+		    record.Online = panel?.Connection == ConnectionStatus.Online;
 		    record.PartitionId = row.PartitionId;
 		    record.ParentId = row.ParentId;
 		    return record;
@@ -111,7 +111,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
 				    : DoorEntityType.Managed,
 			    "Unmanaged" => DoorEntityType.Unmanaged,
 			    "Monitored" => DoorEntityType.Monitored,
-			    "SchlageLock" => DoorEntityType.SchlageLock,
+			    "SchlageLock" => DoorEntityType.EngageLockset,
 			    _ => DoorEntityType.Managed
 		    };
 
@@ -124,13 +124,13 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
 			    DoorEntityType.Aperio => $"{record.PanelMacAddress}::Door::{record.IndexOnPanel}",
 			    DoorEntityType.Unmanaged => $"{record.PanelMacAddress}::UnmanagedDoor::{record.IndexOnPanel}",
 			    DoorEntityType.Monitored => $"{record.PanelMacAddress}::MonitoredDoor::{record.Id + 64}",
-			    DoorEntityType.SchlageLock => $"{record.PanelMacAddress}::SchlageLockset::{record.Id}",
+			    DoorEntityType.EngageLockset => $"{record.PanelMacAddress}::SchlageLockset::{record.Id}",
 			    _ => $"{record.PanelMacAddress}::{record.Type}::{record.Id}"
 		    };
 
 		    // Wireless locks report their connection through the gateway, so this replaces the
 		    // panel login state set above; with no gateway the panel state stays.
-		    if (record.Type == DoorEntityType.SchlageLock && _engageLink.Gateway != null)
+		    if (record.Type == DoorEntityType.EngageLockset && _engageLink.Gateway != null)
 		    {
 			    // The gateway is queried with the identifier left-padded with '0' to 32
 			    // characters.

@@ -9,19 +9,18 @@ using System.Threading.Tasks;
 using ProtectorNet.ACE;
 using ProtectorNet.ACE.Abstract;
 using Microsoft.AspNetCore.Mvc;
+using IActionResult = Microsoft.AspNetCore.Mvc.IActionResult;
 using Microsoft.AspNetCore.Authorization;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Email;
 using ProtectorNet.StatusManager.Abstract;
-using ProtectorNet.StatusManager.DataAccess.Abstract;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.WebAPI.Common.DTOs;
 using Microsoft.AspNetCore.Mvc.Infrastructure;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.WebAPI.Common;
-using static ProtectorNet.Notifications.Abstract.INotificationsAPI;
 using System.Threading;
 using Microsoft.AspNetCore.Http;
 using System.Linq;
@@ -83,7 +82,8 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                 {
                     var groupObjectType = request.GroupBy.Value;
 
-                    var group = groupResponse.Results.FirstOrDefault(x => x.Type == groupObjectType);
+                    var groupId = groupObjectType == StatusEntityCategory.Site ? device.SiteId : device.PartitionId;
+                    var group = groupResponse.Results.FirstOrDefault(x => x.Type == groupObjectType && x.Id == groupId);
 
                     if (group == null)
                     {
@@ -92,7 +92,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                         group = new StatusNode<T>()
                         {
                             Type = groupObjectType,
-                            Id = groupObjectType == StatusEntityCategory.Site ? device.SiteId : device.PartitionId,
+                            Id = groupId,
                             Name = groupObjectType == StatusEntityCategory.Site ? device.SiteName : device.PartitionName
                         };
                         groupResponse.Results.Add(group);

@@ -43,7 +43,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
 
             using var db = await GetDb();
             var query = db.Partitions.FilterSoftDeleted().SelectMany(a => a.CameraIntegrators).FilterSoftDeleted()
-                                            .FilterActorByPermission(session, ProtectorNet.Db.Permissions.Manage | ProtectorNet.Db.Permissions.View, ProtectorNet.Db.Permissions.Manage);
+                                            .FilterActorByPermission(session, ProtectorNet.Db.Permissions.View_Camera_Systems, ProtectorNet.Db.Permissions.View_Status);
             //if partitionscope is defined
             if (session.PartitionScope.Count() > 0)
                 query = query.Where(e => session.PartitionScope.Contains(e.PartitionId));
@@ -54,7 +54,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
             // A null Health or Online value means that filter is skipped entirely.
             if (request.Health != null)
             {
-                var healthyEntities = GetEntitiesByHealth(session.TenantId, StatusEntityCategory.Device, request.Health).Select(e => e.EntityId);
+                var healthyEntities = GetEntitiesByHealth(session.TenantId, StatusEntityCategory.CameraIntegrator, request.Health).Select(e => e.EntityId);
                 // Only a Healthy request keeps devices found in the returned set; any other value
                 // keeps the devices that are absent from it.
                 if (request.Health == HealthStatus.Healthy)
@@ -65,7 +65,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
             if (request.Online != null)
             {
                 //get a list of online ids
-                var onlineEntities = _statusTracker.GetEntitiesByCategory(session.TenantId, StatusEntityCategory.Device).Where(e => e.States.TryGetValue("Connection", out var val) && val.Value == ConnectionStatus.Online.ToString()).Select(e => e.EntityId);
+                var onlineEntities = _statusTracker.GetEntitiesByCategory(session.TenantId, StatusEntityCategory.CameraIntegrator).Where(e => e.States.TryGetValue("Connection", out var val) && val.Value == ConnectionStatus.Online.ToString()).Select(e => e.EntityId);
                 if (request.Online.Value)
                     query = query.Where(e => onlineEntities.Contains(e.Id));
                 else
@@ -80,7 +80,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                 Identifier = e.Id.ToString(),
                 Name = e.Name,
                 Type = e.IntegratorType.ToString(),
-                Category = StatusEntityCategory.Device,
+                Category = StatusEntityCategory.CameraIntegrator,
                 PartitionId = e.PartitionId,
                 PartitionName = e.Partition.Name
             }).OptionalFilter(request.Filter);
@@ -94,7 +94,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                 {
                     Id = e.Id,
                     Name = e.Name,
-                    Category = StatusEntityCategory.Device,
+                    Category = StatusEntityCategory.CameraIntegrator,
                     Type = e.Type,
                     PartitionName = e.PartitionName,
                     PartitionId = e.PartitionId,

@@ -19,7 +19,6 @@ using ProtectorNet.CacheTools;
 using ProtectorNet.Reports;
 using System;
 using ProtectorNet.Health.Abstract;
-using ProtectorNet.WebServices.Filters;
 
 namespace ProtectorNet.WebAPI.Controllers.StatusService
 {
@@ -53,7 +52,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
             IQueryable<Camera> camerasQuery = db.Partitions
                 .FilterSoftDeleted()
                 .SelectMany(a => a.CameraIntegrators)
-                .FilterActorByPermission(session, Permissions.ViewCameraIntegrators, Permissions.View_Status)
+                .FilterActorByPermission(session, Permissions.View_Camera_Systems, Permissions.View_Status)
                 .FilterSoftDeleted()
                 .SelectMany(e => e.Cameras)
                 .FilterActorByPermission(session, Permissions.View_Cameras)
@@ -96,9 +95,9 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
             if (request.Online != null)
             {
                 // A camera counts as online only if its tracked "Connection" state equals the
-                // Connected name; cameras with no tracked entry or no such state count as offline.
+                // Online name; cameras with no tracked entry or no such state count as offline.
                 IEnumerable<int> onlineEntities = _statusTracker.GetEntitiesByCategory(session.TenantId, StatusEntityCategory.Camera)
-                .Where(e => e.States.TryGetValue("Connection", out State? state) && state.Value == ConnectionStatus.Connected.ToString())
+                .Where(e => e.States.TryGetValue("Connection", out State? state) && state.Value == ConnectionStatus.Online.ToString())
                 .Select(e => e.EntityId);
                 if (request.Online.Value)
                     camerasQuery = camerasQuery.Where(e => onlineEntities.Contains(e.Id));
@@ -132,6 +131,38 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
 
             // The pager receives GetCameraStatusResponse and uses it to build the response.
             return await PaginateStatusAsync(session, queryWithProjection, request, GetCameraStatusResponse, ct);
+        }
+
+        /// <summary>
+        /// One camera row with its live state: online when its tracked Connection state is Online
+        /// (as the online filter above counts it), its health and its states.
+        /// </summary>
+        private async Task<CameraStatusRecord> GetCameraStatusResponse(CameraDevice e)
+        {
+            var session = await GetAdminSession();
+            var statusEntity = _statusTracker.Get(session.TenantId, StatusEntityCategory.Camera, e.Id);
+
+            return new CameraStatusRecord
+            {
+                Id = e.Id,
+                Name = e.Name,
+                Description = e.Description,
+                Category = e.Category,
+                Type = e.Type,
+                StatusId = $"Camera::{e.Id}",
+                Online = statusEntity?.States.TryGetValue("Connection", out var connection) == true && connection.Value == ConnectionStatus.Online.ToString(),
+                Health = statusEntity?.GetHealthSummary(true) ?? HealthStatus.Unknown,
+                State = statusEntity?.States.ToDictionary(s => s.Key, s => s.Value.Value),
+                ParentId = e.ParentId,
+                PartitionId = e.PartitionId,
+                IpAddress = e.IpAddress,
+                Enable = e.Enable,
+                SupportPTZ = e.SupportPTZ,
+                Abilities = e.Abilities,
+                PrimaryProfileId = e.PrimaryProfileId,
+                SecondaryProfileId = e.SecondaryProfileId,
+                PTZPresets = e.PTZPresets
+            };
         }
         #endregion
     }

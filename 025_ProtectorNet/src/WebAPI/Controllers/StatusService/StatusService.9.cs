@@ -46,7 +46,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                 // server.
                 IQueryable<Intercom> queryable
                     = db.Partitions.FilterSoftDeleted()
-                    .SelectMany(a => a.CameraIntegrators).FilterActorByPermission(session, Permissions.View_Recording_Servers, Permissions.Edit_Recording_Servers)
+                    .SelectMany(a => a.CameraIntegrators).FilterActorByPermission(session, Permissions.View_Camera_Systems, Permissions.Edit_Camera_Systems)
                     .FilterSoftDeleted().OfType<RecordingServer>().SelectMany(e => e.IntercomIntegrations).FilterSoftDeleted()
                     .SelectMany(e => e.Intercoms)
                     .Include(e => e.Integration)

@@ -28,10 +28,8 @@ using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.StatusManager.Abstract.Enums;
-using ProtectorNet.StatusManager.Abstract.Interlocking;
 using ProtectorNet.WebServices;
 using IntercomConnectionStatus=ProtectorNet.Cameras.Recording.Status.IntercomConnectionStatus;
-using SupportedEntityTypes=ProtectorNet.Locksets.Schlage.Common.SupportedEntityTypes;
 
 namespace ProtectorNet.WebAPI.Controllers.StatusService;
 

@@ -86,7 +86,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             {
                 // The status is set to Disconnected before OFFLINE is raised, so the state already
                 // shows the drop when the notification goes out.
-                Status.Connection = ServerConnectionStatus.Disconnected;
+                Status.Connection = ServerConnectionStatus.Offline;
 
                 await this.CreateEvent(
                     "ALARM_SERVER_STATUS", "OFFLINE");
@@ -163,7 +163,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
                 Status = (AlarmServerStatusEntity)_statusTracker.GetOrAdd(TenantId, StatusEntityCategory.RENBELIXServer, RENBELIXServerId,
                     id => new AlarmServerStatusEntity(TenantId, RENBELIXServerId, _timeProvider, _featureCache));
                 Status.ConnectionTime = DateTime.UtcNow;
-                Status.Connection = ServerConnectionStatus.Connected;
+                Status.Connection = ServerConnectionStatus.Online;
 
                 // ONLINE is raised only after the status shows Connected.
                 await this.CreateEvent(

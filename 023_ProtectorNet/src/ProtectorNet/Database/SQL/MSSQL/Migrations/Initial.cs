@@ -196,6 +196,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     Description = table.Column<string>(type: "nvarchar(max)", nullable: true),
                     CreatedOn = table.Column<DateTime>(type: "datetime2", nullable: false),
                     IsGlobal = table.Column<bool>(type: "bit", nullable: false),
+                    ShowPanelsOnlineWidget = table.Column<bool>(type: "bit", nullable: false, defaultValue: true),
                     DeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true)
                 },
                 constraints: table =>
@@ -8971,11 +8972,25 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                 principalTable: "Cameras",
                 principalColumn: "Id",
                 onDelete: ReferentialAction.Restrict);
+
+            // The StatusDevices view the model maps StatusDevice to (/api/Status/Panels): the panels
+            // (category 2, Panel) and alarm panels (category 11, AlarmPanel) of sites and partitions
+            // not deleted, with their partition and site.
+            migrationBuilder.Sql(@"CREATE VIEW ""StatusDevices"" AS
+SELECT p.""Id"", 2 AS ""Category"", p.""Name"", p.""Description"", p.""PanelModel"" AS ""Type"", p.""PartitionId"", pa.""Name"" AS ""PartitionName"", p.""SiteId"", s.""Name"" AS ""SiteName"", p.""PanelMacAddress"" AS ""Identifier""
+FROM ""HardwarePanels"" p JOIN ""Sites"" s ON s.""Id"" = p.""SiteId"" JOIN ""Partitions"" pa ON pa.""Id"" = p.""PartitionId""
+WHERE p.""DeletedOn"" IS NULL AND s.""DeletedOn"" IS NULL AND pa.""DeletedOn"" IS NULL
+UNION ALL
+SELECT a.""Id"", 11, a.""Name"", NULL, CAST(a.""Type"" AS nvarchar(max)), s.""PartitionId"", pa.""Name"", a.""SiteId"", s.""Name"", a.""IntegrationId""
+FROM ""AlarmPanels"" a JOIN ""Sites"" s ON s.""Id"" = a.""SiteId"" JOIN ""Partitions"" pa ON pa.""Id"" = s.""PartitionId""
+WHERE a.""DeletedOn"" IS NULL AND s.""DeletedOn"" IS NULL AND pa.""DeletedOn"" IS NULL");
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.Sql(@"DROP VIEW ""StatusDevices""");
+
             migrationBuilder.DropForeignKey(
                 name: "FK_CameraIntegrators_Partitions_PartitionId",
                 table: "CameraIntegrators");

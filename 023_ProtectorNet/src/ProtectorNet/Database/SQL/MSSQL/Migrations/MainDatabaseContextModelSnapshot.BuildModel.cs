@@ -2626,6 +2626,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                         .IsRequired()
                         .HasColumnType("nvarchar(max)");
 
+                    b.Property<bool>("ShowPanelsOnlineWidget")
+                        .HasColumnType("bit");
+
                     b.HasKey("Id");
 
                     b.ToTable("DashboardLayouts");

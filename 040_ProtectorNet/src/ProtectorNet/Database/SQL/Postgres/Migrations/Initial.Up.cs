@@ -194,6 +194,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     Description = table.Column<string>(type: "text", nullable: true),
                     CreatedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     IsGlobal = table.Column<bool>(type: "boolean", nullable: false),
+                    ShowPanelsOnlineWidget = table.Column<bool>(type: "boolean", nullable: false, defaultValue: true),
                     DeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true)
                 },
                 constraints: table =>
@@ -8964,6 +8965,18 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                 principalTable: "Cameras",
                 principalColumn: "Id",
                 onDelete: ReferentialAction.Restrict);
+
+            // The StatusDevices view the model maps StatusDevice to (/api/Status/Panels): the panels
+            // (category 2, Panel) and alarm panels (category 11, AlarmPanel) of sites and partitions
+            // not deleted, with their partition and site.
+            migrationBuilder.Sql(@"CREATE VIEW ""StatusDevices"" AS
+SELECT p.""Id"", 2 AS ""Category"", p.""Name"", p.""Description"", p.""PanelModel"" AS ""Type"", p.""PartitionId"", pa.""Name"" AS ""PartitionName"", p.""SiteId"", s.""Name"" AS ""SiteName"", p.""PanelMacAddress"" AS ""Identifier""
+FROM ""HardwarePanels"" p JOIN ""Sites"" s ON s.""Id"" = p.""SiteId"" JOIN ""Partitions"" pa ON pa.""Id"" = p.""PartitionId""
+WHERE p.""DeletedOn"" IS NULL AND s.""DeletedOn"" IS NULL AND pa.""DeletedOn"" IS NULL
+UNION ALL
+SELECT a.""Id"", 11, a.""Name"", NULL, CAST(a.""Type"" AS text), s.""PartitionId"", pa.""Name"", a.""SiteId"", s.""Name"", a.""IntegrationId""
+FROM ""AlarmPanels"" a JOIN ""Sites"" s ON s.""Id"" = a.""SiteId"" JOIN ""Partitions"" pa ON pa.""Id"" = s.""PartitionId""
+WHERE a.""DeletedOn"" IS NULL AND s.""DeletedOn"" IS NULL AND pa.""DeletedOn"" IS NULL");
         }
     }
 }

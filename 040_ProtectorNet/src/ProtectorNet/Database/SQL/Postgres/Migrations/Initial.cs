@@ -12,6 +12,8 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
         /// </summary>
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.Sql(@"DROP VIEW ""StatusDevices""");
+
             // Join, notification, assignment and time-span tables come first; nothing else in the
             // schema depends on them, so their relative order within this block is free.
             migrationBuilder.DropTable(

@@ -2626,6 +2626,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                         .IsRequired()
                         .HasColumnType("text");
 
+                    b.Property<bool>("ShowPanelsOnlineWidget")
+                        .HasColumnType("boolean");
+
                     b.HasKey("Id");
 
                     b.ToTable("DashboardLayouts");
