@@ -3,6 +3,8 @@ using System.Text;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.Controllers.Gen1.Abstract;
+using Microsoft.EntityFrameworkCore;
+using ProtectorNet.Database.SQL;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 
@@ -65,6 +67,46 @@ namespace Backend.Tests.Status
             var standard = JObject.Parse(await client.GetStringAsync("/api/Dashboards/Default/StandardDashboard"))["result"]!;
             Assert.Equal("Default", (string)standard["name"]!);
             Assert.NotEmpty((JArray)standard["widgets"]!);
+        }
+
+        /// <summary>
+        /// Each dataset of /api/Reports/Summary counts its notifications per hour of the last day,
+        /// the newest hour last.
+        /// </summary>
+        [Fact]
+        public async Task TheDailySummaryCountsEachDatasetsNotificationsPerHour()
+        {
+            await using var web = new SignedInWebServer();
+            using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+                var partition = new Partition("Partition") { Customer = customer };
+                db.AddRange(customer, partition);
+                await db.SaveChangesAsync();
+                // Stored as the database sink stores them.
+                var operations = web.Factory.Services.GetRequiredService<IDatabaseOperations>();
+                foreach (var (type, hoursAgo) in new[] { ("READER_ACCESS_GRANTED", 0.5), ("READER_ACCESS_GRANTED", 2.5), ("READER_ACCESS_DENIED", 0.5), ("READER_ACCESS_GRANTED", 30) })
+                {
+                    var utc = DateTime.UtcNow.AddHours(-hoursAgo);
+                    await operations.InsertStoredNotification(db.Database.GetDbConnection(), utc, utc, null, DateTime.UtcNow, type, "Card", partition.Id, customer.Id, false, Guid.NewGuid());
+                }
+            }
+            using var client = web.Factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+
+            var response = await client.GetAsync("/api/Reports/Summary?timescale=Daily&timeZone=UTC" +
+                "&dataset1=%22N:READER_ACCESS_GRANTED%22&dataset2=%22N:READER_ACCESS_DENIED%22");
+            var body = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, body);
+
+            var rows = JObject.Parse(body)["results"]!.Select(r => r.Select(v => (int)v).ToArray()).ToArray();
+            Assert.Equal(2, rows.Length);
+            Assert.Equal(24, rows[0].Length);
+            Assert.Equal(1, rows[0][23]);
+            Assert.Equal(1, rows[0][21]);
+            Assert.Equal(2, rows[0].Sum());
+            Assert.Equal(1, rows[1][23]);
+            Assert.Equal(1, rows[1].Sum());
         }
 
         private static StringContent Json(string json) => new(json, Encoding.UTF8, "application/json");
