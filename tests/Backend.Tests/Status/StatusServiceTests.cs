@@ -3,6 +3,7 @@ using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.Alarm.Abstract.Enums;
+using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Controllers.Gen1.Status;
 using ProtectorNet.Controllers.Gen1.Status.Enums;
@@ -100,6 +101,27 @@ namespace Backend.Tests.Status
             var connection = states.First(e => (string)e["id"]! == "Connection");
             Assert.False(string.IsNullOrEmpty((string)connection["name"]!));
             Assert.Contains(nameof(ConnectionStatus.Online), ((JObject)connection["values"]!).Properties().Select(p => p.Name));
+        }
+
+        [Fact]
+        public async Task CameraIntegratorsAreListedWithTheirPartition()
+        {
+            await using var web = new SignedInWebServer();
+            using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+                db.Add(new ThirdPartyCameraIntegrator { Name = "Recorder", IntegratorType = CameraIntegratorType.Hikvision, TimeZone = "UTC",
+                    Address = "127.0.0.1", Partition = new Partition("Partition") { Customer = customer } });
+                await db.SaveChangesAsync();
+            }
+            using var client = web.Factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+
+            var integrator = Assert.Single(await Results(client, "/api/Status/CameraIntegrators"));
+            Assert.Equal("Recorder", (string)integrator["name"]!);
+            Assert.Equal("Partition", (string)integrator["partitionName"]!);
+            Assert.Equal(nameof(CameraIntegratorType.Hikvision), (string)integrator["type"]!);
+            Assert.Empty(await Results(client, "/api/Status/Cameras"));
         }
 
         private static async Task<List<JToken>> Results(HttpClient client, string url)
