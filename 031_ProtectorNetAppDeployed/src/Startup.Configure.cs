@@ -212,6 +212,8 @@ namespace ProtectorNet.App.Deployed
             // "apikey" (APIKeyAuthenticationHandler) joins once its IADManager (065 ADManager) is registered.
             services.AddAuthentication()
                 .AddScheme<AuthenticationSchemeOptions, OpenAIKeyAuthenticationHandler>(OpenAIKeyAuthenticationHandler.AuthenticationScheme, null);
+            // Health: the server's disk and memory use, which the server health issues read (108).
+            services.AddSingleton<ProtectorNet.Native.Abstract.IServerStats, ProtectorNet.Native.Linux.LinuxServerStats>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
