@@ -251,6 +251,9 @@ namespace ProtectorNet.App.Deployed
 
             // Schedules: the preset holiday dates (083) of the holidays controller.
             services.AddSingleton<ProtectorNet.Holidays.IHolidayGenerator, ProtectorNet.Holidays.HolidayGenerator>();
+
+            // Health: the server's disk and memory use, which the server health issues read (108).
+            services.AddSingleton<ProtectorNet.Native.Abstract.IServerStats, ProtectorNet.Native.Linux.LinuxServerStats>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

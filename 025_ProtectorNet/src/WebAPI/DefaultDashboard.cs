@@ -1,6 +1,8 @@
+using System.Globalization;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Db;
+using ProtectorNet.Lang;
 using ProtectorNet.MultiTenant.Database;
 
 namespace ProtectorNet.WebAPI;
@@ -118,12 +120,13 @@ public static class DefaultDashboard
     }
 
     /// <summary>
-    /// The standard dashboard: the default's widgets under the standard dashboard's name in the given language.
+    /// The standard layout of a new customer: the default widgets under the default dashboard
+    /// name of the given culture.
     /// </summary>
-    public static DashboardLayout GetStandardDashboard(string language)
+    public static DashboardLayout GetStandardDashboard(string culture)
     {
         var dashboard = GetDefault();
-        dashboard.Name = ProtectorNet.Lang.DefaultNames.ResourceManager.GetString("Dashboard_Name", new System.Globalization.CultureInfo(language));
+        dashboard.Name = DefaultNames.ResourceManager.GetString(nameof(DefaultNames.Dashboard_Name), CultureInfo.GetCultureInfo(culture));
         return dashboard;
     }
 

@@ -17,6 +17,9 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.EntraID;
 using ProtectorNet.Licensing;
+using ProtectorNet.Lockset.Abstract.Status;
+using ProtectorNet;
+using ProtectorNet.Controllers;
 using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices;
 using Backend.Tests.WebServer;
@@ -54,6 +57,8 @@ namespace Backend.Tests.Status
             services.TryAddSingleton(Unjoined<IDSRAccessPointLink>.Create());
             // The Evo Saffire lock events of the Obsidian cloud (036), which the user time-zone controller asks about its schedules.
             services.TryAddSingleton(Unjoined<ProtectorNet.Obsidian.Kaba.IKabaEventServer>.Create());
+            services.TryAddSingleton(Unjoined<IOdysseyDSRLink>.Create());
+            services.TryAddSingleton(new LocksetIntegrationStatusStore(Unjoined<IStatusRefreshConfigProvider>.Create()));
             // The "apikey" scheme, which the web server registers once its IADManager builds.
             services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
         }

@@ -2638,6 +2638,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                         .IsRequired()
                         .HasColumnType("nvarchar(max)");
 
+                    b.Property<bool>("ShowPanelsOnlineWidget")
+                        .HasColumnType("bit");
+
                     b.HasKey("Id");
 
                     b.ToTable("DashboardLayouts");
