@@ -366,6 +366,8 @@ public enum CardType
     Tyco,
     [Description("Valnebex 42 Bit")]
     Valnebex,
+    [Description("Credential ID Mobile")]
+    CredentialID_Mobile,
 }
 
 public enum CredentialType

@@ -15,6 +15,8 @@ namespace ProtectorNet.CacheTools
 
         T Get<T>(Guid tenantId, string key);
 
+        bool TryGet<T>(Guid tenantId, string key, out T value);
+
         T GetOrAdd<T>(Guid tenantId, string key, Func<T> create);
 
         bool Remove(Guid tenantId, string key);

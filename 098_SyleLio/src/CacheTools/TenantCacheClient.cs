@@ -31,6 +31,17 @@ namespace ProtectorNet.CacheTools
             return (T)item;
         }
 
+        public bool TryGet<T>(Guid tenantId, string key, out T value)
+        {
+            if (_memoryCache.Get(GetTenantKey(tenantId, key)) is T item)
+            {
+                value = item;
+                return true;
+            }
+            value = default;
+            return false;
+        }
+
         public T GetOrAdd<T>(Guid tenantId, string key, Func<T> create)
         {
             var cachedObject = Get<T>(tenantId, key);

@@ -3,7 +3,6 @@
  * own id, its type, card number, PIN and site code, its disabled flag and its visitor-pass
  * settings. Each Description attribute holds readable text for its property.
  */
-using ProtectorNet.Common.Json.Convertors;
 using Newtonsoft.Json;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;

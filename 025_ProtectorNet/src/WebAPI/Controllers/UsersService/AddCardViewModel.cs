@@ -13,6 +13,7 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reflection;
+using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.CommonActors;
 using CommonValidators;
@@ -72,7 +73,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         public string KabaMobileCredential { get; set; }
 
         public int? BiometricIntegrationId { get; set; }
-        public BiometricType? BiometricType { get; set; }
+        public SupremaCredentialType? BiometricType { get; set; }
         public List<AddBiometricViewModel> BiometricTemplates { get; set; }
         public bool? UseProfilePhoto { get; set; }
         public bool UseProfilePhotoAsSource { get; set; }

@@ -39,7 +39,7 @@ public partial class UsersController : SydeRo
         bool modifyOnlyCredAction,
         bool isMobileCred = false,
         CardType cardType = CardType.CredentialID_Mobile,
-        CredentialAction credentialAction = CredentialAction.Grant)
+        CredentialAction credentialAction = CredentialAction.NONE)
     {
         DataAnnotations.ValidationResult result;
 

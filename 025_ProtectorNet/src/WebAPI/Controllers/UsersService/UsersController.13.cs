@@ -8,7 +8,6 @@ using Microsoft.EntityFrameworkCore;
 using MigraDoc.DocumentObjectModel;
 using LinqKit;
 
-using ProtectorNet.Reports.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebServices;
@@ -19,7 +18,6 @@ using ProtectorNet.CacheTools;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.Notifications.Generator;
 using ProtectorNet.Database;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Assa.Session.Abstract;
@@ -28,26 +26,19 @@ using ProtectorNet.ACE;
 using ProtectorNet.Licensing;
 using ProtectorNet.Licensing.Abstract;
 using ProtectorNet.MultiTenant.Abstract;
-using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.RealTime;
 using ProtectorNet.StatusManager;
 using ProtectorNet.StatusManager.Abstract;
-using ProtectorNet.ServiceHelpers;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.Auth;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.WebServices.Filters;
 using ProtectorNet.Obsidian;
 
 using ProtectorNet.Biometrics.Abstract;
-using ProtectorNet.Obsidian.Abstract;
 using ProtectorNet.Assa.Session;
-using ProtectorNet.Biometrics.Abstract.Interfaces;
 using ProtectorNet.Biometrics.DTOs.Users;
 
-using LoginModel = ProtectorNet.WebServices.LoginModel;
-using PanelXApp.Common.PanelModels;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
 {

@@ -17,21 +17,14 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Database.SQL.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Email;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.Lang;
 using ProtectorNet.Licensing.Abstract;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.NotificationsMessageGenerator;
 using ProtectorNet.Obsidian;
-using ProtectorNet.ODSRLink.Abstract;
-using ProtectorNet.UserModels;
-using ProtectorNet.WebAPI.Models.PingService;
-using ProtectorNet.WebAPI.Validators;
 using ProtectorNet.WebServices;
-using WebAPICommon.ValidationAbstract;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
 {

@@ -31,9 +31,6 @@ using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebServices;
 using ProtectorNet.Kaba;
 using System.IO;
-using ProtectorNet.WebAPI.Controllers.UsersService.ValidationResult;
-using ProtectorNet.WebAPI.Dto.Users;
-using ProtectorNet.APG.Db_Mediator.UserService;
 namespace ProtectorNet.WebAPI.Controllers.UsersService
 {
 

@@ -12,18 +12,11 @@ using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.CommonActors.CardFormats;
-using ProtectorNet.CommonActors.PlanningActors;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Shared;
 using ProtectorNet.EmailConfig;
 using ProtectorNet.Lang;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Controllers.TimeListService;
-using ProtectorNet.WebAPI.Controllers.UsersService.DTO;
-using ProtectorNet.WebAPI.Controllers.UsersService.DTO.Queries;
 using ProtectorNet.WebServices;
-using ProtectorNet.WebServices.API;
-using ProtectorNet.WebServices.API.DTO;
 using System.ComponentModel.DataAnnotations;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
@@ -125,7 +118,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         }
 
 
-        [RequiresAccessToAnyPartition(Permissions.ViewUserTemplates)]
+        [RequiresAccessToAnyPartition(Permissions.View_Users)]
         [HttpGet("/api/Users/Templates")]
         public async Task<ActionResult<GenericPagedResponse<UserTemplate>>> QueryUserTemplates(
             [FromQuery] QueryUserTemplates request)

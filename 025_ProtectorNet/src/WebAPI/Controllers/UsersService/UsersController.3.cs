@@ -20,8 +20,6 @@ using ProtectorNet.WebAPI.Common.DTOs;
 using WebAPI = ProtectorNet.WebAPI.Common.DTOs;
 using System.Net.Http.Headers;
 using ProtectorNet.Email;
-using ProtectorNet.WebAPI.UserControllers.BLEService;
-using ProtectorNet.WebAPI.UserControllers.BLEService.Abstract;
 using ProtectorNet.EmailConfig;
 using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.Linking.Triggers;

@@ -22,18 +22,12 @@ using ProtectorNet.NCE.Expressions;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.Notifications.MessageGenerator;
 using ProtectorNet.Reports;
-using ProtectorNet.Util;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.Pagination;
-using ProtectorNet.WebAPI.Documentation;
 using ProtectorNet.WebServices;
 using System.ComponentModel.DataAnnotations;
 using System.Linq.Expressions;
-using ProtectorNet.Obsidian.Catalogs;
-using ProtectorNet.Db.Kaba;
 using ProtectorNet.Kaba;
 using ProtectorNet.Obsidian.Kaba;
 using Microsoft.Extensions.Options;
@@ -46,7 +40,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
     public partial class UsersController : SydeRo
     {
         [HttpPost("/api/Users/{userId}/Credentials/{credentialId}/KabaTokenRefresh")]
-        public async Task<IActionResult> GenerateKabaMobileToken(
+        public async Task<Microsoft.AspNetCore.Mvc.IActionResult> GenerateKabaMobileToken(
             [FromRoute] int userId,
             [FromRoute] int credentialId)
         {
@@ -97,7 +91,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         }
 
         [HttpPost("/api/Users/Templates")]
-        [RequiresAccessToAnyPartition(Permissions.ModifyUsers)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Users)]
         public async Task<ActionResult<GenericAddResponse>> AddUserTemplate([FromBody]AddUserTemplate request)
         {
             using var db = await GetDb();
@@ -148,7 +142,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         }
 
         [HttpPut("/api/Users/{id}/Notes")]
-        public async Task<IActionResult> UpdateUserNotes(
+        public async Task<Microsoft.AspNetCore.Mvc.IActionResult> UpdateUserNotes(
             [FromRoute] int id,
             [FromBody] List<Note> request)
         {
@@ -178,7 +172,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         }
 
         [HttpPut("/api/Users/Templates/{id}")]
-        [RequiresAccessToAnyPartition(Permissions.ModifyUsers)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Users)]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateUserTemplate([FromRoute]int id, [FromBody]UpdateUserTemplate request)
         {
             var session = await GetAdminSession();
@@ -210,8 +204,8 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         }
 
         [HttpPut("/api/Users/{userId}/Tags/{tagId}")]
-        [RequiresAccessToAnyPartition(Permissions.ContactUsers)]
-        public async Task<IActionResult> AddTag(
+        [RequiresAccessToAnyPartition(Permissions.Edit_Users)]
+        public async Task<Microsoft.AspNetCore.Mvc.IActionResult> AddTag(
             [FromRoute] int userId,
             [FromRoute] int tagId)
         {

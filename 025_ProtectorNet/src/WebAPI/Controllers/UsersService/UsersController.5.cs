@@ -13,42 +13,30 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using ProtectorNet.Assa.Session.Abstract;
-using ProtectorNet.Assa.Session.APIObjects.CardHolder;
 using ProtectorNet.Auth.Abstract;
-using ProtectorNet.Biometrics.Abstract.Factories;
-using ProtectorNet.Biometrics.Abstract.Interfaces;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Database;
-using ProtectorNet.Database.MultiTenant;
-using ProtectorNet.DbMigrations.Tenant;
 using ProtectorNet.Db;
-using ProtectorNet.Email.Abstract;
 using ProtectorNet.Lang;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.MultiTenant.Abstract;
-using ProtectorNet.MultiTenant.Abstract.Databases;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.Notifications;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.Notifications.Notifications;
-using ProtectorNet.PanelChangeTracker.Abstract;
-using ProtectorNet.PanelChangeTracker.Abstract.Services;
 using ProtectorNet.Reports;
 using ProtectorNet.STID;
 using ProtectorNet.STID.Server;
 using ProtectorNet.STID.Server.DTO;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Controllers.Gen1;
 using ProtectorNet.WebServices;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Security.Claims;
-using static ProtectorNet.Obsidian.Kaba.KabaServer;
 using ProtectorNet.Cameras.Abstract;
 using System.Threading.Tasks;
 using ProtectorNet.Health.Abstract;
@@ -109,7 +97,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         /// Deletes a user, or only the partitions this admin may edit; forceDelete decides whether
         /// a partial removal is carried out or rejected.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.Edit)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Users)]
         [ServiceReturnType(typeof(GenericDeleteResponse))]
         [HttpDelete("/api/Users/{id}")]
         [IgnoreLicenseRequestFilter]

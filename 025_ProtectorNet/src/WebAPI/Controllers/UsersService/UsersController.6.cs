@@ -28,8 +28,6 @@ using ProtectorNet.ACE.Abstract;
 using ProtectorNet.ACE;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Auth;
-using ProtectorNet.Cache.Redis;
-using ProtectorNet.CacheTools.Abstract;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors.CardFormats;
 using ProtectorNet.CommonActors;
@@ -38,47 +36,27 @@ using ProtectorNet.Db;
 using ProtectorNet.Email;
 using ProtectorNet.EmailConfig;
 using ProtectorNet.Health.Abstract;
-using ProtectorNet.Http;
 using ProtectorNet.Kaba;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.MultiTenant;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.NCE.Abstract.ActivityTracking;
-using ProtectorNet.NCE.Abstract;
-using ProtectorNet.NCE.Activities.Entity;
-using ProtectorNet.NCE.Entity.Users;
 using ProtectorNet.NCE.Expressions;
-using ProtectorNet.NCE.Operations;
 using ProtectorNet.NCE;
-using ProtectorNet.Notifications.MessageGenerator.Emails;
-using ProtectorNet.Notifications.MessageGenerator;
-using ProtectorNet.PanelChangeTracker.Abstract;
-using ProtectorNet.RealTime.Hubs;
 using ProtectorNet.Reports;
 using ProtectorNet.Storage;
-using ProtectorNet.WebAPI.Extensions;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.TaskManager;
-using ProtectorNet.Database.SQL.Abstract;
-using ProtectorNet.WebServices.Results;
 using ProtectorNet.Lockset.Schlage.Common;
-using ProtectorNet.WebAPI.Common.Results;
 using MimeKit;
 using QRCoder;
 using SkiaSharp;
-using NCE_VersionOperations = ProtectorNet.NCE.Operations.VersionOperations;
 using System.Security.Cryptography;
 using ProtectorNet.Lang;
-using ProtectorNet.WebAPI.MultiTenant;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.WebServices.Controllers;
-using Hydrogen.ModelBinder;
-using ProtectorNet.NCE.Abstract.ActivityTracking.Entity;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
 {
     using ProtectorNet.WebServices;
-    using VersionOperations = NCE_VersionOperations;
 
     /// <summary>
     /// User Operations
@@ -332,12 +310,12 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // card, and one with a PIN is a PIN credential.
             switch ((request.CredentialType == CredentialType.KabaMobile && request.KabaMobileCredential == "")
                     || !string.IsNullOrEmpty(request.KabaMobileCredential)
-                ? KabaFunctions.MobileCredential
+                ? KabaFunctions.MOBILE
                 : !request.PinNumber.HasValue
-                    ? KabaFunctions.KabaCard
-                    : KabaFunctions.KabaPin)
+                    ? KabaFunctions.RFID
+                    : KabaFunctions.CODE)
             {
-                case KabaFunctions.KabaCard:
+                case KabaFunctions.RFID:
 
                     // KabaCredentialRFID must be non-null in this branch and exactly 8 characters
                     // long.
@@ -352,7 +330,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     request.CardNumber = (uint)Convert.ToInt64(request.KabaCredentialRFID, 16);
                     request.SiteCode = 80; //hardcoded For kaba cards because no site code, it uses custom formatting
                     break;
-                case KabaFunctions.KabaPin:
+                case KabaFunctions.CODE:
                     // The check counts the digits of the number, so only values from 100000 to
                     // 999999 pass. A PIN such as 012345 arrives as 12345 and is rejected.
                     if (request.PinNumber.ToString().Length != 6)
@@ -362,7 +340,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     }
                     
                     break;
-                case KabaFunctions.MobileCredential:
+                case KabaFunctions.MOBILE:
                     // For mobile credentials the credential string becomes the name, and card
                     // number and site code are set to fixed values.
                     request.Name = request.KabaMobileCredential;

@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Authorization;
-using ProtectorNet.WebServices.Documentation.Abstract;
 using ProtectorNet.WebServices;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService;

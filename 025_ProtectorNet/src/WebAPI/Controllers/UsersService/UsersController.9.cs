@@ -11,11 +11,7 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
-using ProtectorNet.LockSetModels;
-using ProtectorNet.Odyssey;
-using ProtectorNet.Protector;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Controllers.Gen1.Class;
 using ProtectorNet.WebServices;
 using Newtonsoft.Json;
 using System;
@@ -23,13 +19,8 @@ using System.IO.Compression;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Security.Cryptography;
-using static ProtectorNet.WebAPI.Controllers.Gen1.Controller_UserAvatarsFolder;
 using Microsoft.AspNetCore.Authorization;
-using ProtectorNet.Config.Abstract.Class;
 using ProtectorNet.RealTime.Abstract;
-using static ProtectorNet.WebAPI.Controllers.Gen1.Controller_v2;
-using ProtectorNet.Protector.TypePositioning;
-using ProtectorNet.Protector.Sites;
 using LinqKit;
 
 

@@ -18,9 +18,7 @@ using ProtectorNet.WebServices;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Lang;
 using ProtectorNet.Email;
-using ProtectorNet.Notifications.Generator;
 
-using ProtectorNet.Biometrics.Abstract.Interfaces;
 using ProtectorNet.Biometrics.DTOs.Users;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService

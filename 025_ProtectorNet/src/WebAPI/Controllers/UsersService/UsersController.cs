@@ -21,8 +21,6 @@ using Newtonsoft.Json;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth.Abstract;
-using ProtectorNet.Biometrics.Abstract.DTO;
-using ProtectorNet.Biometrics.Abstract.Factories;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
@@ -44,7 +42,7 @@ using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebServices;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using AccessGroup = ProtectorNet.Db.AccessGroup;
+using ProtectorNet.Biometrics.Abstract.Factories;
 using ProtectorNet.Assa.Session.Abstract;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
@@ -55,7 +53,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
     [ServiceDescription("Users service", "Manage users")]
-    public class UsersController : SydeRo
+    public partial class UsersController : SydeRo
     {
         private readonly ITenantCacheClient _cacheClient;
         private readonly IDatabaseOperations _databaseOperations;
@@ -209,7 +207,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         }
 
         [HttpGet("/api/Users/{userId}/PanelActions")]
-        [RequiresAccessToAnyPartition(allowedLevels: Permissions.Create | Permissions.Read | Permissions.Update | Permissions.Delete)]
+        [RequiresAccessToAnyPartition(Permissions.View_Users)]
         public async Task<ActionResult<GenericFindResponse<List<UserReaderPanelAction>>>> FindUserPanelActions([FromRoute] int userId, [FromQuery] QueryUserPanelActions request)
         {
             var db = await GetDb();
@@ -312,7 +310,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
         [HttpGet("/api/Users/{id}")]
         [ServiceReturnType(typeof(GenericFindResponse<User>))]
-        [RequiresAccessToAnyPartition(allowedLevels:Permissions.Create | Permissions.Read | Permissions.Update)]
+        [RequiresAccessToAnyPartition(Permissions.View_Users)]
         public async Task<ActionResult<GenericFindResponse<User>>> FindUser([FromRoute] int id)
         {
             var db = await GetDb();

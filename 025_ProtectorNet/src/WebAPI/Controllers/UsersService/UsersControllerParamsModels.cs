@@ -399,7 +399,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
 		public int? BiometricIntegrationId { get; set; }
 
-		public BiometricType? BiometricType { get; set; }
+		public SupremaCredentialType? BiometricType { get; set; }
 
         /// <summary>
         /// No initializer, so this is null when a request omits it; Required then fails and

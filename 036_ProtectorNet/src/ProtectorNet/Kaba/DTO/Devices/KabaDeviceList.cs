@@ -1,0 +1,8 @@
+/*
+ * The access devices of a site as the lock vendor's cloud API returns them.
+ */
+namespace ProtectorNet.Kaba.DTO.Devices;
+
+public class KabaDeviceList
+{
+}

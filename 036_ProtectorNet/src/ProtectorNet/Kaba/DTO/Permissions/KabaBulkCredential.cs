@@ -1,0 +1,8 @@
+/*
+ * Credential permissions to add in bulk, as the lock vendor's cloud API takes them.
+ */
+namespace ProtectorNet.Kaba.DTO.Permissions;
+
+public class KabaBulkCredential
+{
+}
