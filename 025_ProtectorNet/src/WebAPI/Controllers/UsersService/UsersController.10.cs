@@ -8,6 +8,7 @@
  */
 using MigraDoc.DocumentObjectModel;
 using MigraDoc.DocumentObjectModel.Tables;
+using DataAnnotations = System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Auth.Abstract;
@@ -67,7 +68,7 @@ public partial class UsersController : SydeRo
 
         QRSettings qrsettings = null;
 
-        if (type == CredentialType.QR)
+        if (type == CredentialType.QRCode)
         {
             qrsettings = await db.GetQRSettings(session.CustomerId);
         }
@@ -135,7 +136,7 @@ public partial class UsersController : SydeRo
         }
 
         // For QR credentials the configured site code always replaces the one passed in.
-        if (type == CredentialType.QR)
+        if (type == CredentialType.QRCode)
             siteCode = qrsettings.SiteCode.Value;
         // When a site code is given without a card number, an unused number is drawn from the
         // user's partitions. The range depends on the type: 0 to 49999 for Calipsio, the
@@ -151,7 +152,7 @@ public partial class UsersController : SydeRo
                         0,
                         49999);
             }
-            else if (type == CredentialType.QR)
+            else if (type == CredentialType.QRCode)
                 cardNumber = await _databaseOperations
                     .QueryUnusedCard(db.Database.GetDbConnection(),
                         user.Partitions.Select(e => e.PartitionId).ToList(),

@@ -45,6 +45,7 @@ using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebServices;
 using System.ComponentModel.DataAnnotations;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
 {

@@ -39,6 +39,7 @@ using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.StatusManager.Abstract.Entities;
 using ProtectorNet.Storage.Models;
 using ProtectorNet.WebServices;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
 using SendImageProtectionException = ProtectorNet.Biometrics.Abstract.Exceptions.SendImageProtectionException;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService

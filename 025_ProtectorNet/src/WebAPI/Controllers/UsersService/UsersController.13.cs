@@ -38,6 +38,7 @@ using ProtectorNet.Obsidian;
 using ProtectorNet.Biometrics.Abstract;
 using ProtectorNet.Assa.Session;
 using ProtectorNet.Biometrics.DTOs.Users;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
 
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService

@@ -93,7 +93,7 @@ public partial class UsersController : SydeRo
                 // CredentialAdd three times.
                 foreach (var item in user.Partitions)
                 {
-                   await _linkingManager.TriggerDbUser(session.TenantId, session, db, user.CustomerId, item.PartitionId, user, UserDbTriggers.CredentialAdd, "CredentialAdd", result.Card.Id);
+                   await _linkingManager.TriggerDbUser(session.TenantId, session, db, user.CustomerId, item.PartitionId, user, UserDbTriggers.Updated, "CredentialAdd", result.Card.Id);
                 }
  
                 // A new device id is generated on every call and sent to the helper together with

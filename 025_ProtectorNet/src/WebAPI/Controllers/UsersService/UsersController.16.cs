@@ -90,35 +90,35 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     // Tags.Any(Name contains "vip").
                     Dictionary<string, Func<ExpressionStarter<User>, FilterCondition, FilterOperator, string, Expression<Func<User, bool>>>> filterMap = new Dictionary<string, Func<ExpressionStarter<User>, FilterCondition, FilterOperator, string, Expression<Func<User, bool>>>>() {
                         { "CardName", (query, cond, op, value) => {
-                            var cards = query.IsStarted ? cond == FilterCondition.And ? query.And(e => e.Cards.Any(f => op == FilterOperator.Eq ? f.CardName == value : f.CardName.Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.Eq ? f.CardName == value : f.CardName.Contains(value))) : PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.Eq ? f.CardName == value : f.CardName.Contains(value)));
+                            var cards = query.IsStarted ? cond == FilterCondition.And ? query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardName == value : f.CardName.Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardName == value : f.CardName.Contains(value))) : PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardName == value : f.CardName.Contains(value)));
                             return cards;
                         }},
                         { "CardNumber", (query, cond, op, value) => {
-                            var cards = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.Eq ? f.CardNumber == value : f.CardNumber.Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.Eq ? f.CardNumber == value : f.CardNumber.Contains(value))) : PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.Eq ? f.CardNumber == value : f.CardNumber.Contains(value)));
+                            var cards = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardNumber == value : f.CardNumber.Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardNumber == value : f.CardNumber.Contains(value))) : PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardNumber == value : f.CardNumber.Contains(value)));
                             return cards;
                         }},
                         { "SiteCode", (query, cond, op, value) => {
                             // The site code is compared as text, so Contains with "12" matches
                             // site codes 12, 123 and 512.
-                            var cards = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.Eq ? f.SiteCode.ToString() == value : f.SiteCode.ToString().Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.Eq ? f.SiteCode.ToString()  == value : f.SiteCode.ToString().Contains(value))) : PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.Eq ? f.SiteCode.ToString()  == value : f.SiteCode.ToString().Contains(value)));
+                            var cards = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.SiteCode.ToString() == value : f.SiteCode.ToString().Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.SiteCode.ToString()  == value : f.SiteCode.ToString().Contains(value))) : PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.SiteCode.ToString()  == value : f.SiteCode.ToString().Contains(value)));
                             return cards;
                         }},
                         { "PIN", (query, cond, op, value) => {
-                            var cards = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.Eq ? f.PIN == value : f.PIN.Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.Eq ? f.PIN == value : f.PIN.Contains(value))) : PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.Eq ? f.PIN == value : f.PIN.Contains(value)));
+                            var cards = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.PIN == value : f.PIN.Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.PIN == value : f.PIN.Contains(value))) : PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.PIN == value : f.PIN.Contains(value)));
                             return cards;
                         }},
                         { "AccessGroup", (query, cond, op, value) => {
                             // Matches on the group name reached through the user's access-group
                             // links, not on the group id.
-                            var accessGroup = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.AccessPrivilegeGroupUsers.Any(f => op == FilterOperator.Eq ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value))) : query.Or(e => e.AccessPrivilegeGroupUsers.Any(f => op == FilterOperator.Eq ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value))) : PredicateBuilder.New<User>(e => e.AccessPrivilegeGroupUsers.Any(f => op == FilterOperator.Eq ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value)));
+                            var accessGroup = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.AccessPrivilegeGroupUsers.Any(f => op == FilterOperator.EQ ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value))) : query.Or(e => e.AccessPrivilegeGroupUsers.Any(f => op == FilterOperator.EQ ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value))) : PredicateBuilder.New<User>(e => e.AccessPrivilegeGroupUsers.Any(f => op == FilterOperator.EQ ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value)));
                             return accessGroup;
                         }},
                         { "Partition", (query, cond, op, value) => {
-                            var name = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Partitions.Any(f => op == FilterOperator.Eq ? f.Partition.Name == value : f.Partition.Name.Contains(value))) : query.Or(e => e.Partitions.Any(e => op == FilterOperator.Eq ? e.Partition.Name == value : e.Partition.Name.Contains(value))) : PredicateBuilder.New<User>(e => e.Partitions.Any(e => op == FilterOperator.Eq ? e.Partition.Name == value : e.Partition.Name.Contains(value)));
+                            var name = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Partitions.Any(f => op == FilterOperator.EQ ? f.Partition.Name == value : f.Partition.Name.Contains(value))) : query.Or(e => e.Partitions.Any(e => op == FilterOperator.EQ ? e.Partition.Name == value : e.Partition.Name.Contains(value))) : PredicateBuilder.New<User>(e => e.Partitions.Any(e => op == FilterOperator.EQ ? e.Partition.Name == value : e.Partition.Name.Contains(value)));
                             return name;
                         }},
                         { "Tags", (query, cond, op, value) => {
-                            var tags = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Tags.Any(f => op == FilterOperator.Eq ? f.Name == value : f.Name.Contains(value))) : query.Or(e => e.Tags.Any( e => op == FilterOperator.Eq ? e.Name == value : e.Name.Contains(value))) : PredicateBuilder.New<User>(e => e.Tags.Any( e => op == FilterOperator.Eq ? e.Name == value : e.Name.Contains(value)));
+                            var tags = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Tags.Any(f => op == FilterOperator.EQ ? f.Name == value : f.Name.Contains(value))) : query.Or(e => e.Tags.Any( e => op == FilterOperator.EQ ? e.Name == value : e.Name.Contains(value))) : PredicateBuilder.New<User>(e => e.Tags.Any( e => op == FilterOperator.EQ ? e.Name == value : e.Name.Contains(value)));
                             return tags;
                         } }
                     };
@@ -131,7 +131,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                             // The DescriptionFieldId test keeps a value stored for another custom
                             // field from matching. Contains compares against the lowercased stored
                             // value.
-                            var fa = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.Eq ? f.Value == value : f.Value.ToLower().Contains(value))) ) : query.Or(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.Eq ? f.Value == value : f.Value.ToLower().Contains(value))) ): PredicateBuilder.New<User>(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.Eq ? f.Value == value : f.Value.ToLower().Contains(value))) );
+                            var fa = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.EQ ? f.Value == value : f.Value.ToLower().Contains(value))) ) : query.Or(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.EQ ? f.Value == value : f.Value.ToLower().Contains(value))) ): PredicateBuilder.New<User>(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.EQ ? f.Value == value : f.Value.ToLower().Contains(value))) );
                             return fa;
                         });
                     }
@@ -158,7 +158,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     // so the search text is first matched against the option labels. For example,
                     // given options 3 "Red", 4 "Dark red" and 5 "Blue", the value "red" selects
                     // "3" and "4", and users storing either id match.
-                    if (field.Type == UserDescriptionType.FixedList)
+                    if (field.Type == UserDescriptionType.Dropdown)
                     {
                         // FieldOptions is already in memory from the Include. The options sequence
                         // is evaluated when the users query is translated, then used as a list of

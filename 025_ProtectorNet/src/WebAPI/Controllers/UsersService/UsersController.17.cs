@@ -496,7 +496,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 else
                 {
                     //Check if formatting is correct
-                    if (cfRecord.Type == UserDescriptionType.Text && !String.IsNullOrEmpty(cfRecord.FormatString))
+                    if (cfRecord.Type == UserDescriptionType.String && !String.IsNullOrEmpty(cfRecord.FormatString))
                     {
                         // Regex.Match succeeds on any substring match. A pattern such as \d{4}
                         // accepts "ab1234cd" unless it is anchored with ^ and $.
@@ -506,7 +506,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                                 new ValidationResult(string.Format(Validation.CustomFieldFormat, cfRecord.Name), new[] { cfBind.Name }));
                         }
                     }
-                    else if (cfRecord.Type == UserDescriptionType.Select && cfRecord.FieldOptions.FirstOrDefault(a => a.Value == (string)cfBind.Value) == null)
+                    else if (cfRecord.Type == UserDescriptionType.Dropdown && cfRecord.FieldOptions.FirstOrDefault(a => a.Value == (string)cfBind.Value) == null)
                     {
                         // Reached when a Select field's value equals none of its options under
                         // exact, case-sensitive string comparison. Text fields without a
@@ -576,7 +576,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // Raises one Modified trigger for each partition the user belongs to.
                 foreach (var pId in result.Partitions)
                 {
-                    await _linkingManager.TriggerDbUser(session.TenantId, session, db, result.CustomerId, pId.PartitionId, result, Linking.Triggers.UserDbTriggers.Modified, "UserEdit");
+                    await _linkingManager.TriggerDbUser(session.TenantId, session, db, result.CustomerId, pId.PartitionId, result, Linking.Triggers.UserDbTriggers.Updated, "UserEdit");
                 }
 
                 // New PanelActions now have database ids, so each earlier action is pointed at its

@@ -122,10 +122,10 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // Site code info and card type info may only be changed by a system admin, or by an
             // admin who passes the application-level permission check below.
             if (session.IsSysAdmin is false &&
-                request.Properties.Any(p => p.PropertyName == CustomFieldNames.SiteCodeInfoCard || p.PropertyName == CustomFieldNames.CardTypeInfoCard))
+                request.Properties.Any(p => p.Name == CustomFieldNames.SiteCodeInfoCard || p.Name == CustomFieldNames.CardTypeInfoCard))
             {
 
-                string? cardTypeOrSiteCodePropName = request.Properties.FirstOrDefault(p => p.PropertyName == CustomFieldNames.SiteCodeInfoCard || p.PropertyName == CustomFieldNames.CardTypeInfoCard).ToString();
+                string? cardTypeOrSiteCodePropName = request.Properties.FirstOrDefault(p => p.Name == CustomFieldNames.SiteCodeInfoCard || p.Name == CustomFieldNames.CardTypeInfoCard).ToString();
 
                 // The permission check is evaluated by hand here because the request is not tied
                 // to an actor. Access is denied when EditUsers is not granted globally and either
@@ -149,12 +149,12 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             }
 
             //Checking for pin update code.
-            if (request.Properties.Any(p => p.PropertyName == CustomFieldNames.PinNumber))
+            if (request.Properties.Any(p => p.Name == CustomFieldNames.PinNumber))
             {
 
                 // First is safe because Any confirmed the property exists; only the first matching
                 // entry is used when a name is repeated.
-                object pinValue = request.Properties.Where(p => p.PropertyName == CustomFieldNames.PinNumber).Select(s => s.Value).First();
+                object pinValue = request.Properties.Where(p => p.Name == CustomFieldNames.PinNumber).Select(s => s.Value).First();
 
                 // The value is parsed as a decimal int; text such as "12a" fails and returns
                 // InvalidPIN. The parsed number goes into cardType, which is later passed as the
@@ -168,10 +168,10 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             // Card number and site code edits only take effect when the stored credential has a
             // nonzero site code; otherwise these properties are ignored.
-            if (siteCode != 0 && request.Properties.Any(p => p.PropertyName == CustomFieldNames.SiteCodeCredential))
+            if (siteCode != 0 && request.Properties.Any(p => p.Name == CustomFieldNames.SiteCodeCredential))
             {
 
-                object siteCodeValue = request.Properties.Where(p => p.PropertyName == CustomFieldNames.SiteCodeCredential).Select(s => s.Value).First();
+                object siteCodeValue = request.Properties.Where(p => p.Name == CustomFieldNames.SiteCodeCredential).Select(s => s.Value).First();
 
                 // For Kaba credentials the number arrives as hex text. For example "FF" becomes
                 // 255, is turned back into the text "255" and then parsed below. Text that is not
@@ -192,11 +192,11 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 cardNumber = siteCode2;
             }
 
-            if (siteCode != 0 && request.Properties.Any(p => p.PropertyName == CustomFieldNames.SiteCodeNumber))
+            if (siteCode != 0 && request.Properties.Any(p => p.Name == CustomFieldNames.SiteCodeNumber))
             {
 
                 // The SiteCodeNumber property supplies the new site code, parsed as a decimal int.
-                object siteCodeValue = request.Properties.Where(p => p.PropertyName == CustomFieldNames.SiteCodeNumber).Select(s => s.Value).First();
+                object siteCodeValue = request.Properties.Where(p => p.Name == CustomFieldNames.SiteCodeNumber).Select(s => s.Value).First();
 
                 if (!int.TryParse(siteCodeValue.ToString(), out int siteCode2))
                 {
@@ -207,20 +207,20 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             }
 
             //General props
-            if (request.Properties.Any(p => p.PropertyName == CustomFieldNames.CredentialName))
+            if (request.Properties.Any(p => p.Name == CustomFieldNames.CredentialName))
             {
                 // FirstOrDefault with a null value leaves cardName null, which the special-update
                 // check below treats as empty.
-                object nameValue = request.Properties.Where(p => p.PropertyName == CustomFieldNames.CredentialName).Select(s => s.Value).FirstOrDefault();
+                object nameValue = request.Properties.Where(p => p.Name == CustomFieldNames.CredentialName).Select(s => s.Value).FirstOrDefault();
                 cardName = nameValue?.ToString();
             }
 
 
             // The Type property is cast straight to CardType; values that are not numeric are
             // silently ignored, and any int is accepted without a range check.
-            if (request.Properties.Any(p => p.PropertyName == CustomFieldNames.Type))
+            if (request.Properties.Any(p => p.Name == CustomFieldNames.Type))
             {
-                object typeValue = request.Properties.Where(p => p.PropertyName == CustomFieldNames.Type).Select(s => s.Value).FirstOrDefault();
+                object typeValue = request.Properties.Where(p => p.Name == CustomFieldNames.Type).Select(s => s.Value).FirstOrDefault();
 
                 if (int.TryParse(typeValue.ToString(), out int value))
                 {
@@ -230,9 +230,9 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             // CredentialAction follows the same rule: a numeric value is cast, anything else
             // leaves the stored action.
-            if (request.Properties.Any(p => p.PropertyName == CustomFieldNames.CredentialAction))
+            if (request.Properties.Any(p => p.Name == CustomFieldNames.CredentialAction))
             {
-                object actionValue = request.Properties.Where(p => p.PropertyName == CustomFieldNames.CredentialAction).Select(s => s.Value).FirstOrDefault();
+                object actionValue = request.Properties.Where(p => p.Name == CustomFieldNames.CredentialAction).Select(s => s.Value).FirstOrDefault();
 
                 if (int.TryParse(actionValue.ToString(), out int value))
                 {
@@ -244,10 +244,10 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // This flag selects the fingerprint path later; a property that is present but null
             // does not set it.
             var fingerUpdateWithJsonBlob = false;
-            if (request.Properties.Any(p => p.PropertyName == CustomFieldNames.FingerprintCredentialTemplates))
+            if (request.Properties.Any(p => p.Name == CustomFieldNames.FingerprintCredentialTemplates))
             {
                 var property = request.Properties
-                    .FirstOrDefault(p => p.PropertyName == CustomFieldNames.FingerprintCredentialTemplates);
+                    .FirstOrDefault(p => p.Name == CustomFieldNames.FingerprintCredentialTemplates);
 
                 if (property?.Value is not null)
                 {
@@ -263,10 +263,10 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // Marks that a face blob was supplied; when the fingerprint flag is not set, this
             // selects the face path.
             var faceUpdateWithJsonBlob = false;
-            if (request.Properties.Any(p => p.PropertyName == CustomFieldNames.FaceCredentialTemplates))
+            if (request.Properties.Any(p => p.Name == CustomFieldNames.FaceCredentialTemplates))
             {
                 var property = request.Properties
-                    .FirstOrDefault(p => p.PropertyName == CustomFieldNames.FaceCredentialTemplates);
+                    .FirstOrDefault(p => p.Name == CustomFieldNames.FaceCredentialTemplates);
 
                 if (property?.Value is not null)
                 {
@@ -282,7 +282,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // A lone special-update property on a Card-type credential is refused when the
             // credential would end up with an empty name. Here cardName still holds the stored
             // name, because no name property was sent.
-            if (request.Properties.Any(p => p.PropertyName == CustomFieldNames.CredentialUpdateSpecial)
+            if (request.Properties.Any(p => p.Name == CustomFieldNames.CredentialUpdateSpecial)
                 && request.Properties.Count() == 1
                 && credential.CredentialType == CommonActors.CredentialType.Card
                 && string.IsNullOrEmpty(cardName))
@@ -291,7 +291,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     new System.ComponentModel.DataAnnotations.ValidationResult(String.Format(Validation.CustomFieldMandatory, "Credential Name"), new string[] { "Name" })
                 );
             }
-            else if (request.Properties.Any(p => p.PropertyName == CustomFieldNames.CredentialName)
+            else if (request.Properties.Any(p => p.Name == CustomFieldNames.CredentialName)
                 && request.Properties.Count() == 1)
             {
                 cfOverides.Add(new AdminActivityChange
@@ -317,7 +317,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 {
                     // A name change cannot be combined with a biometric template update in one
                     // request.
-                    if (request.Properties.Any(p => p.PropertyName == CustomFieldNames.CredentialName))
+                    if (request.Properties.Any(p => p.Name == CustomFieldNames.CredentialName))
                     {
                         return await ReturnValidationError(request,
                             new System.ComponentModel.DataAnnotations.ValidationResult(String.Format(Validation.CustomFieldMandatory, "Credential Name"), new string[] { "Name" })
@@ -384,7 +384,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 {
                     // Same rule as the fingerprint path: a name change is refused alongside a face
                     // update.
-                    if (request.Properties.Any(p => p.PropertyName == CustomFieldNames.CredentialName))
+                    if (request.Properties.Any(p => p.Name == CustomFieldNames.CredentialName))
                     {
                         return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(String.Format(Validation.CustomFieldMandatory, "Credential Name"), new string[] { "Name" }));
                     }
@@ -522,7 +522,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                         // CredentialUpdate trigger with the old credential id.
                         _panelDataManager.ClearCacheEntry(session.TenantId, "Comm::Card::" + partition.PartitionId + "::" + credential.SiteCode + "::" + credential.UnsignedCardNumber);
 
-                        await _linkingManager.TriggerDbUser(session.TenantId, session, _db, user.CustomerId, partition.PartitionId, user, UserDbTriggers.CredentialUpdate, "CredentialUpdate", credential.Id);
+                        await _linkingManager.TriggerDbUser(session.TenantId, session, _db, user.CustomerId, partition.PartitionId, user, UserDbTriggers.Updated, "CredentialUpdate", credential.Id);
                     }
 
                     // The message generator's cache is cleared for the old credential id, not the

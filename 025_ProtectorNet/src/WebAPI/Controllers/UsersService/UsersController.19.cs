@@ -230,7 +230,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // prefix.
             var mandatoryFields = await userDescriptionFields
                 .Where(a =>
-                    a.Mandatory && a.Type != UserDescriptionType.Boolean &&
+                    a.Mandatory && a.Type != UserDescriptionType.Checkbox &&
                     !customNames.Contains(a.Name.ToLower()))
                 .Select(e => e.Name)
                 .ToListAsync();
@@ -270,7 +270,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 // A value that parses as an integer must equal the Id of one of the field's
                 // options. For example, "5" fails when the options are 2 and 3.
-                if (field.Type == UserDescriptionType.Combo)
+                if (field.Type == UserDescriptionType.Dropdown)
                     if (int.TryParse(cf.Value, out var fieldId) && field.FieldOptions.FirstOrDefault(e => e.Id == fieldId) == null)
                         return new(null, new (string.Format(Lang.Validation.CustomFieldValidOption, field.Name), new[] { "cf_" + cf.Name }));
                 
@@ -287,7 +287,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // removed before any card is created.
             foreach (var cf in request.Cards.Distinct(new CardComparer()))
             {
-                if (cf.CredentialType is CredentialType.Kaba or CredentialType.KabaMobile)
+                if (cf.CredentialType is CredentialType.KabaCredential or CredentialType.KabaMobileCredential)
                 {
                     var credentialRequest = new AddCredentialRequest()
                     {
@@ -320,7 +320,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 // The Kaba credential is registered only after the card exists, because the
                 // handler needs the created card. A null response object counts as failure.
-                if (cf.CredentialType is ProtectorNet.CommonActors.CredentialType.Kaba or ProtectorNet.CommonActors.CredentialType.KabaMobile)
+                if (cf.CredentialType is ProtectorNet.CommonActors.CredentialType.KabaCredential or ProtectorNet.CommonActors.CredentialType.KabaMobileCredential)
                 {
                     var kabaResponse = await _kabaHandler.HandleKabaCredential(response.Card!, session.TenantId, record);
                     if (kabaResponse.ResponseObject == null)
@@ -329,7 +329,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     response.Card.KabaCredentialId = kabaResponse.ResponseObject;
                     // Only the Kaba type is switched to Mobile; KabaMobile keeps the card type set
                     // by AddCardForUser.
-                    if(cf.CredentialType == CredentialType.Kaba)
+                    if(cf.CredentialType == CredentialType.KabaCredential)
                         response.Card.CardType = CardType. Mobile;
                 }
 

@@ -83,10 +83,10 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                         PinNumber = viewPINs ? b.PinNumber : -1,
                         Type = b.CredentialType,
                         Disabled = b.Disabled,
-                        VisitorPass = b.CredentialType == CredentialType.Mobile || b.CredentialType == CredentialType.MobileQr ? b.MobileCredential.HasVisitorAccessLink : false,
-                        VisitorPassMaxDuration = b.CredentialType == CredentialType.Mobile || b.CredentialType == CredentialType.MobileQr ? b.MobileCredential.VisitorPassMaxDuration : null,
+                        VisitorPass = b.CredentialType == CredentialType.MobileCredential || b.CredentialType == CredentialType.MobileQr ? b.MobileCredential.HasVisitorAccessLink : false,
+                        VisitorPassMaxDuration = b.CredentialType == CredentialType.MobileCredential || b.CredentialType == CredentialType.MobileQr ? b.MobileCredential.VisitorPassMaxDuration : null,
                         Id = b.Id,
-                        Enrolled = (b.CredentialType == CredentialType.Mobile || b.CredentialType == CredentialType.MobileQr) && string.IsNullOrEmpty(b.MobileCredential.RegistrationKey),
+                        Enrolled = (b.CredentialType == CredentialType.MobileCredential || b.CredentialType == CredentialType.MobileQr) && string.IsNullOrEmpty(b.MobileCredential.RegistrationKey),
                         PushSubscribed = b.MobileCredential != null ? (!string.IsNullOrEmpty(b.MobileCredential.PushToken) || !string.IsNullOrEmpty(b.MobileCredential.VoipToken)) : false,
                         CardType = (int)b.CardType,
                         CardSource = b.CardSource,
@@ -272,7 +272,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 // Only QR credentials can be mailed; every other credential type falls through to
                 // RequestDenied below.
-                if(card.CredentialType == CredentialType.QR)
+                if(card.CredentialType == CredentialType.QRCode)
                 {
                     // The e-mail configuration is looked up per tenant and customer. A null result
                     // means no mail setup exists, and the request ends in a validation error

@@ -113,7 +113,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // user in three partitions fires three triggers for the same card id.
             foreach (var part in user.Partitions)
                 await _linkingManager.TriggerDbUser(session.TenantId, session, db, user.CustomerId, part.PartitionId,
-                    user, UserDbTriggers.CardDisable, "CredentialDisable", credential.Id);
+                    user, UserDbTriggers.Updated, "CredentialDisable", credential.Id);
 
             return new OkObjectResult(
                 new GenericUpdateResponse { Id = credential.Id, Changes = changeCount });
@@ -188,7 +188,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             foreach (var part in user.Partitions)
                 await _linkingManager.TriggerDbUser(session.TenantId, session, db, user.CustomerId, part.PartitionId,
-                    user, UserDbTriggers.CardDisable, "CredentialEnable", credential.Id);
+                    user, UserDbTriggers.Updated, "CredentialEnable", credential.Id);
 
             return new OkObjectResult(
                 new GenericUpdateResponse { Id = credential.Id, Changes = changeCount });
@@ -300,7 +300,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // Only live cards of type Mobile that have a credential row qualify. With no ordering,
             // a user holding several such cards gets whichever one the database returns first.
             var card = db.Cards.Include(a => a.MobileCredential).Where(e =>
-                e.UserId == userId && e.DeletedOn == null && e.CredentialType == CredentialType.Mobile && e.MobileCredential != null).FirstOrDefault();
+                e.UserId == userId && e.DeletedOn == null && e.CredentialType == CredentialType.MobileCredential && e.MobileCredential != null).FirstOrDefault();
             // The query already requires MobileCredential to be present, so both conditions lead
             // to the same 404 with a fixed message.
             if (card == null || card.MobileCredential == null)

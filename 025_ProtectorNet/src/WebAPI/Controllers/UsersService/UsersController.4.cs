@@ -49,7 +49,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // The user is read only through the ModifyCredentials-filtered query, so a user
             // outside the session's reach gets the same UserNotFound as one that doesn't exist.
             // Cards is included because the credential is then searched in memory.
-            var user = await FilterUsersByActorPermissionsCustomerPartition(db, session, Permissions.ModifyCredentials)
+            var user = await FilterUsersByActorPermissionsCustomerPartition(db, session, Permissions.Manage_Users_Credentials)
                 .Include(a => a.Cards)
                 .Where(a => a.Id == userId)
                 .FirstOrDefaultAsync();
@@ -99,7 +99,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // Loads only the requested partitions in which the session may modify users and which
             // are not soft-deleted.
             var partitionsSelected = await db.Partitions
-                .FilterPartitionByPermission(session, Permissions.ModifyUsers)
+                .FilterPartitionByPermission(session, Permissions.Edit_Users)
                 .FilterSoftDeleted()
                 .Where(a => request.Partitions.Contains(a.Id))
                 .ToListAsync();
@@ -151,7 +151,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             // Scoping by ContactUsers means only users the session may contact can have their
             // notes replaced.
-            var result = await FilterUsersByActorPermissionsCustomerPartition(db, session, Permissions.ContactUsers)
+            var result = await FilterUsersByActorPermissionsCustomerPartition(db, session, Permissions.Edit_Users)
                 .Where(a=> a.Id == id)
                 .FirstOrDefaultAsync();
             if (result == null)
@@ -213,7 +213,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             var session = await GetAdminSession();
             // Tags is included so the user's existing tag collection is loaded before the new tag
             // joins it.
-            var user = await FilterUsersByActorPermissionsCustomerPartition(db, session, Permissions.ContactUsers)
+            var user = await FilterUsersByActorPermissionsCustomerPartition(db, session, Permissions.Edit_Users)
                 .Include(a => a.Tags)
                 .Where(a => a.Id == userId)
                 .FirstOrDefaultAsync();

@@ -44,6 +44,8 @@ using ProtectorNet.Obsidian.Kaba;
 using ProtectorNet.Kaba;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.DateHelpers;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
+using ProtectorNet.Biometrics.Abstract.Factories;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
 {
@@ -67,7 +69,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // only elsewhere still gets 404.
                 bool userAccessible = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
                     .SelectMany(a => a.Users)
-                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit)
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit_Users)
                     .Select(a => a.User)
                     .Where(a => a.Id == id)
                     .AnyAsync();
@@ -118,7 +120,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.AccessPrivillegeGroups)
                     .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.SupremaCredentials)
                     .SelectMany(a => a.Users)
-                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit)
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Delete_Users)
                     .Select(a => a.User)
                     .FilterSoftDeleted()
                     .Where(a => a.Id == id)
@@ -149,7 +151,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 List<int> partToRemove = new List<int>();
                 if (!session.IsSysAdmin)
                 {
-                    PermissionResult permissionResults = new PermissionResult(session, Permissions.Edit);
+                    PermissionResult permissionResults = new PermissionResult(session, Permissions.Delete_Users);
                     // Only an admin without global Edit collects partitions; a global-Edit admin
                     // keeps partToRemove empty and falls through to a full delete. For example, a
                     // user in partitions 3 and 7 with an admin allowed only in 3 gives
@@ -266,7 +268,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 else
                 {
                     foreach (UserPartitions part in result.Partitions)
-                        await _linkingManager.TriggerDbUser(session.TenantId, session, db, result.CustomerId, part.PartitionId, result, UserDbTriggers.SoftDeleted);
+                        await _linkingManager.TriggerDbUser(session.TenantId, session, db, result.CustomerId, part.PartitionId, result, UserDbTriggers.Deleted);
                 }
                 _cacheClient.Remove(session.TenantId, "Comm::User::" + result.Id.ToString() + "::Cards");
 

@@ -57,6 +57,7 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 namespace ProtectorNet.WebAPI.Controllers.UsersService
 {
     using ProtectorNet.WebServices;
+    using ProtectorNet.Kaba.Enums;
 
     /// <summary>
     /// User Operations
@@ -308,7 +309,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // The mobile path is chosen when the type is KabaMobile with an empty mobile string,
             // or whenever the mobile string is non-empty. Otherwise a request with no PIN is a
             // card, and one with a PIN is a PIN credential.
-            switch ((request.CredentialType == CredentialType.KabaMobile && request.KabaMobileCredential == "")
+            switch ((request.CredentialType == CredentialType.KabaMobileCredential && request.KabaMobileCredential == "")
                     || !string.IsNullOrEmpty(request.KabaMobileCredential)
                 ? KabaFunctions.MOBILE
                 : !request.PinNumber.HasValue

@@ -39,7 +39,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         /// </summary>
         Expression<Func<User, bool>> ApplyUserDescriptionFilter(ExpressionStarter<User> e, FilterCondition condition, FilterOperator op, string val, UserDescriptionField cf)
         {
-            if (cf.Type == UserDescriptionType.DateTime)
+            if (cf.Type == UserDescriptionType.Date)
             {
                 DateTime dt;
                 // Text that does not parse is passed on unchanged. Parsed text without an offset
@@ -54,12 +54,12 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             Expression<Func<UserDescriptionFieldValue, bool>> expressionPredicate = null;
             // Contains always compares text, so on date fields it matches against the normalised
             // string form.
-            if (op == FilterOperator.Contains)
+            if (op == FilterOperator.CO)
                 expressionPredicate = FilterExtensions.DynamicContains<UserDescriptionFieldValue>("Value", val);
             else{
                 // Other operators on date fields convert to DateTime?, so comparisons are
                 // chronological rather than textual.
-                if (cf.Type == UserDescriptionType.DateTime)
+                if (cf.Type == UserDescriptionType.Date)
                     expressionPredicate = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", op, typeof(DateTime?), val);
                 else
                     expressionPredicate = FilterExtensions.DynamicExpression<UserDescriptionFieldValue>("Value", op, typeof(string), val);
@@ -70,14 +70,14 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 case FilterCondition.Or:
                     // Only the exact lowercase "false" takes this path. A user with no value row
                     // for this field then also matches.
-                    if (cf.Type == UserDescriptionType.YesNo && val == "false")
+                    if (cf.Type == UserDescriptionType.Checkbox && val == "false")
                         return e.Or(q => q.CustomFieldValues.Any(e => e.DescriptionFieldId == cf.Id) == false || q.CustomFieldValues.Where(e => e.DescriptionFieldId == cf.Id).AsQueryable().Any(expressionPredicate));
                     else
                         return e.Or(q => q.CustomFieldValues.Where(e => e.DescriptionFieldId == cf.Id).AsQueryable().Any(expressionPredicate));
                 case FilterCondition.And:
                     // Same rule as the Or branch, so an unset yes/no field counts as "false" under
                     // either condition.
-                    if (cf.Type == UserDescriptionType.YesNo && val == "false")
+                    if (cf.Type == UserDescriptionType.Checkbox && val == "false")
                         return e.And(q => q.CustomFieldValues.Any(e => e.DescriptionFieldId == cf.Id) == false || q.CustomFieldValues.Where(e => e.DescriptionFieldId == cf.Id).AsQueryable().Any(expressionPredicate));
                     else
                         return e.And(q => q.CustomFieldValues.Where(e => e.DescriptionFieldId == cf.Id).AsQueryable().Any(expressionPredicate));

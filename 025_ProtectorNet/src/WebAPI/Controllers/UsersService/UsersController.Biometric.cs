@@ -20,6 +20,7 @@ using ProtectorNet.Lang;
 using ProtectorNet.Email;
 
 using ProtectorNet.Biometrics.DTOs.Users;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
 {

@@ -38,6 +38,8 @@ using ProtectorNet.Config.Abstract;
 using ProtectorNet.StatusManager.Abstract;
 using System.Linq;
 using Microsoft.FeatureManagement.Mvc;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
+using ProtectorNet.Biometrics.Abstract.Factories;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
 {
@@ -208,7 +210,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     // Triggers run only after the save, once per partition the user belongs to.
                     foreach (var part in user.Partitions)
                     {
-                        await _linkingManager.TriggerDbUser(session.TenantId, session, db, session.CustomerId, part.PartitionId, user, UserDbTriggers.Update, "CredentialDelete", cardToRemove.Id);
+                        await _linkingManager.TriggerDbUser(session.TenantId, session, db, session.CustomerId, part.PartitionId, user, UserDbTriggers.Updated, "CredentialDelete", cardToRemove.Id);
                     }
 
                     // Two cache key shapes are cleared: the user's card list and each partition's
