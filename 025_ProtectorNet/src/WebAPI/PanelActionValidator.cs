@@ -83,10 +83,10 @@ public class PanelActionValidator
                     return new ValidationResult(Lang.Validation.ReaderNoAlarmConfigured, new[] { propName });
 
                 break;
-            case ReaderSpecialActionCode.Relay1On:
-            case ReaderSpecialActionCode.Relay1Off:
-            case ReaderSpecialActionCode.Relay1Pulse:
-            case ReaderSpecialActionCode.Relay1Toggle:
+            case ReaderSpecialActionCode.Relay_on_Aux_Out0:
+            case ReaderSpecialActionCode.Relay_off_Aux_Out0:
+            case ReaderSpecialActionCode.Relay_pulse_Aux_Out0:
+            case ReaderSpecialActionCode.Relay_toggle_Aux_Out0:
                 // Relay N maps to index N-1. Only this usage value is checked, so a relay at that
                 // index with another usage fails.
                 hasAuxProgrammed = await HasUsageInIndex(db, firstAuxRelayUsageVal, panelId, 0);
@@ -94,64 +94,64 @@ public class PanelActionValidator
                 if (!hasAuxProgrammed)
                     return new ValidationResult(string.Format(Lang.Validation.ReaderNoAuxOutput, 1), new[] { propName });
                 break;
-            case ReaderSpecialActionCode.Relay2On:
-            case ReaderSpecialActionCode.Relay2Off:
-            case ReaderSpecialActionCode.Relay2Pulse:
-            case ReaderSpecialActionCode.Relay2Toggle:
+            case ReaderSpecialActionCode.Relay_on_Aux_Out1:
+            case ReaderSpecialActionCode.Relay_off_Aux_Out1:
+            case ReaderSpecialActionCode.Relay_pulse_Aux_Out1:
+            case ReaderSpecialActionCode.Relay_toggle_Aux_Out1:
                 hasAuxProgrammed = await HasUsageInIndex(db, firstAuxRelayUsageVal, panelId, 1);
 
                 if (!hasAuxProgrammed)
                     return new ValidationResult(string.Format(Lang.Validation.ReaderNoAuxOutput, 2), new[] { propName });
                 break;
-            case ReaderSpecialActionCode.Relay3On:
-            case ReaderSpecialActionCode.Relay3Off:
-            case ReaderSpecialActionCode.Relay3Pulse:
-            case ReaderSpecialActionCode.Relay3Toggle:
+            case ReaderSpecialActionCode.Relay_on_Aux_Out2:
+            case ReaderSpecialActionCode.Relay_off_Aux_Out2:
+            case ReaderSpecialActionCode.Relay_pulse_Aux_Out2:
+            case ReaderSpecialActionCode.Relay_toggle_Aux_Out2:
                 hasAuxProgrammed = await HasUsageInIndex(db, firstAuxRelayUsageVal, panelId, 2);
                 
                 if (!hasAuxProgrammed)
                     return new ValidationResult(string.Format(Lang.Validation.ReaderNoAuxOutput, 3), new[] { propName });
                 break;
-            case ReaderSpecialActionCode.Relay4On:
-            case ReaderSpecialActionCode.Relay4Off:
-            case ReaderSpecialActionCode.Relay4Pulse:
-            case ReaderSpecialActionCode.Relay4Toggle:
+            case ReaderSpecialActionCode.Relay_on_Aux_Out3:
+            case ReaderSpecialActionCode.Relay_off_Aux_Out3:
+            case ReaderSpecialActionCode.Relay_pulse_Aux_Out3:
+            case ReaderSpecialActionCode.Relay_toggle_Aux_Out3:
                 hasAuxProgrammed = await HasUsageInIndex(db, firstAuxRelayUsageVal, panelId, 3);
                 
                 if (!hasAuxProgrammed)
                     return new ValidationResult(string.Format(Lang.Validation.ReaderNoAuxOutput, "V-1"), new[] { propName });
                 break;
-            case ReaderSpecialActionCode.Relay5On:
-            case ReaderSpecialActionCode.Relay5Off:
-            case ReaderSpecialActionCode.Relay5Pulse:
-            case ReaderSpecialActionCode.Relay5Toggle:
+            case ReaderSpecialActionCode.Relay_on_Aux_Out4:
+            case ReaderSpecialActionCode.Relay_off_Aux_Out4:
+            case ReaderSpecialActionCode.Relay_pulse_Aux_Out4:
+            case ReaderSpecialActionCode.Relay_toggle_Aux_Out4:
                 hasAuxProgrammed = await HasUsageInIndex(db, firstAuxRelayUsageVal, panelId, 4);
 
                 if (!hasAuxProgrammed)
                     return new ValidationResult(string.Format(Lang.Validation.ReaderNoAuxOutput, "V-2"), new[] { propName });
                 break;
-            case ReaderSpecialActionCode.Relay6On:
-            case ReaderSpecialActionCode.Relay6Off:
-            case ReaderSpecialActionCode.Relay6Pulse:
-            case ReaderSpecialActionCode.Relay6Toggle:
+            case ReaderSpecialActionCode.Relay_on_Aux_Out5:
+            case ReaderSpecialActionCode.Relay_off_Aux_Out5:
+            case ReaderSpecialActionCode.Relay_pulse_Aux_Out5:
+            case ReaderSpecialActionCode.Relay_toggle_Aux_Out5:
                 hasAuxProgrammed = await HasUsageInIndex(db, firstAuxRelayUsageVal, panelId, 5);
 
                 if (!hasAuxProgrammed)
                     return new ValidationResult(string.Format(Lang.Validation.ReaderNoAuxOutput, "V-3"), new[] { propName });
                 break;
-            case ReaderSpecialActionCode.Relay7On:
-            case ReaderSpecialActionCode.Relay7Off:
-            case ReaderSpecialActionCode.Relay7Pulse:
-            case ReaderSpecialActionCode.Relay7Toggle:
+            case ReaderSpecialActionCode.Relay_on_Aux_Out6:
+            case ReaderSpecialActionCode.Relay_off_Aux_Out6:
+            case ReaderSpecialActionCode.Relay_pulse_Aux_Out6:
+            case ReaderSpecialActionCode.Relay_toggle_Aux_Out6:
                 hasAuxProgrammed = await HasUsageInIndex(db, firstAuxRelayUsageVal, panelId, 6);
 
                 if (!hasAuxProgrammed)
                     return new ValidationResult(string.Format(Lang.Validation.ReaderNoAuxOutput, "V-4"), new[] { propName });
                 break;
-            case ReaderSpecialActionCode.Relay8On:
-            case ReaderSpecialActionCode.Relay8Off:
-            case ReaderSpecialActionCode.Relay8Pulse:
-            case ReaderSpecialActionCode.Relay8Toggle:
+            case ReaderSpecialActionCode.Relay_on_Aux_Out7:
+            case ReaderSpecialActionCode.Relay_off_Aux_Out7:
+            case ReaderSpecialActionCode.Relay_pulse_Aux_Out7:
+            case ReaderSpecialActionCode.Relay_toggle_Aux_Out7:
                 hasAuxProgrammed = await HasUsageInIndex(db, firstAuxRelayUsageVal, panelId, 7);
 
                 if (!hasAuxProgrammed)

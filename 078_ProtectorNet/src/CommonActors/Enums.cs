@@ -384,6 +384,7 @@ public enum CredentialType
     BiometricCredential,
     WLMobileCredential,
     Csn,
+    Calipsio,
 }
 
 public enum CheckInStatus

@@ -1,4 +1,5 @@
 using ProtectorNet.PanelChangeTracker;
+using ProtectorNet.Controllers.Gen1.Abstract;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
@@ -41,6 +42,9 @@ namespace ProtectorNet.Db
         [ForeignKey("PanelAction")]
         [DataMember]
         public int PanelActionId { get; set; }
+
+        [DataMember]
+        public ReaderSpecialActionCode POEAction { get; set; }
 
         public PanelChangeAffectsMethod AffectsChanges => PanelChangeAffectsMethod.AffectsNothing;
 

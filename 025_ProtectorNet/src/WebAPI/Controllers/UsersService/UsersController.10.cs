@@ -223,7 +223,7 @@ public partial class UsersController : SydeRo
                 // Counts the holder's partitions that remain after FilterActorByPermission for
                 // this session. A live holder produces an error either way. When no partitions
                 // remain, the message leaves out the holder's name.
-                var partitionsUserCard = card.User.Partitions.AsQueryable().FilterActorByPermission(session, e => e.PartitionId, e => e.UserId);
+                var partitionsUserCard = card.User.Partitions.AsQueryable().FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Manage_Users_Credentials);
                 if (partitionsUserCard.Count() == 0 && card.User.DeletedOn == null)
                 {
                     return new AddCardForUserResult(new DataAnnotations.ValidationResult(string.Format(ProtectorNet.Lang.Validation.CardAlreadyAssignedNoName, siteCode, cardNumber), new[] { "CardNumber", "SiteCode" }), null);

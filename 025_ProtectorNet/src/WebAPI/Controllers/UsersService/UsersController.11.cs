@@ -111,7 +111,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             byte[]? bAccessoryImage2 = null;
 
             // Check if the image is set and is valid Format
-            if (await _featureManager.IsEnabledAsync(VendorFeatureFlags.NewAddUserProcedureEnabled.ToString()))
+            if (await _featureManager.IsEnabledAsync(VendorFeatureFlags.ProfilePictures.ToString()))
             {
                 if (!string.IsNullOrEmpty(request.CardHolderImage))
                 {
@@ -163,7 +163,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // and QR settings are fetched again for each such card.
                 foreach (var card in addUserToDBResult.User.Cards)
                 {
-                    if (card.CredentialType == CredentialType.VirtualContactless)
+                    if (card.CredentialType == CredentialType.QRCode)
                     {
                         /********* Send Virtual Credentials *********/
                         var emailConfiguration = await _emailConfigManager.GetEmailConfiguration(session.TenantId, session.CustomerId);
@@ -184,7 +184,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 var imageUri = "";
                 // The flag is checked a second time, so images decoded above are stored only under
                 // the same flag. The image-saving step needs the saved user id.
-                if (await _featureManager.IsEnabledAsync(VendorFeatureFlags.NewAddUserProcedureEnabled.ToString()))
+                if (await _featureManager.IsEnabledAsync(VendorFeatureFlags.ProfilePictures.ToString()))
                     imageUri = await HandleImages(session, addUserToDBResult.User.Id, bCardHolderImage, bAccessoryImage1, bAccessoryImage2);
 
                 foreach (var partition in addUserToDBResult.User.Partitions)
@@ -206,7 +206,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     // The integrator is looked up by the request's `BiometricIntegrationId` and is
                     // null when no row matches.
                     var biometricVendor = _db.BiometricIntegrators.FirstOrDefault(b => b.Id == request.BiometricIntegrationId);
-                    var profileCard = addUserToDBResult.User.Cards.Where(e => e.CredentialType == CredentialType.Profile).FirstOrDefault();
+                    var profileCard = addUserToDBResult.User.Cards.Where(e => e.CredentialType == CredentialType.BiometricCredential).FirstOrDefault();
                     // The user action is always created for the `OrchestratedProtectorNet`
                     // integrator type; the vendor found above is passed separately to each call.
                     var biometricUserAction = _biometricFactory.CreateUserAction(BiometricIntegratorType.OrchestratedProtectorNet);

@@ -284,7 +284,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // name, because no name property was sent.
             if (request.Properties.Any(p => p.Name == CustomFieldNames.CredentialUpdateSpecial)
                 && request.Properties.Count() == 1
-                && credential.CredentialType == CommonActors.CredentialType.Card
+                && credential.CredentialType == CommonActors.CredentialType.CardAndPin
                 && string.IsNullOrEmpty(cardName))
             {
                 return await ReturnValidationError(request,

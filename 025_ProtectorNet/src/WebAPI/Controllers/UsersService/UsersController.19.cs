@@ -112,7 +112,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // soft-deleted ids, are left out, so the loop below reports them as missing.
             var partitions = await db.Partitions
                 .AsNoTracking()
-                .FilterPartitionByPermission(session, Permissions.AddEdit)
+                .FilterPartitionByPermission(session, Permissions.Add_Users)
                 .FilterSoftDeleted()
                 .Where(a => request.Partitions.Contains(a.Id))
                 .ToListAsync();
@@ -142,7 +142,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 .Include(a => a.Partition)
                 .Include(a => a.ReadersAssigned).ThenInclude(e => e.Reader)
                 .Include(a => a.FloorsAssigned).ThenInclude(e => e.Floor)
-                .FilterActorByPermission(session, Permissions.FullControl, Permissions.AddEdit)
+                .FilterActorByPermission(session, Permissions.Manage_Access_Privilege_Group_Membership, Permissions.Add_Users)
                 .FilterSoftDeleted()
                 .Where(a => request.AccessGroups.Contains(a.Id) && request.Partitions.Contains(a.PartitionId))
                 .ToListAsync();
@@ -330,7 +330,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     // Only the Kaba type is switched to Mobile; KabaMobile keeps the card type set
                     // by AddCardForUser.
                     if(cf.CredentialType == CredentialType.KabaCredential)
-                        response.Card.CardType = CardType. Mobile;
+                        response.Card.CardType = CardType.CredentialID_Mobile;
                 }
 
                 // The audit fields are updated once per card, so the values left are those from

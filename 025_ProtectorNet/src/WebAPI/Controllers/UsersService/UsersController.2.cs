@@ -44,7 +44,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
                     .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Cards)
                     .SelectMany(a => a.Users)
-                    .FilterActorByPermission(session, db.Partitions, e => e.PartitionId, e => e.UserId,
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId,
                         Permissions.View_Users)
                     .Select(a => a.User)
                     .FilterSoftDeleted()
@@ -53,14 +53,14 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 if (user == null)
                     return await ReturnValidationError(request,
-                        new ValidationResult(Validation.UserNotFound, new[] { nameof(request.Id) }));
+                        new ValidationResult(Validation.UserNotFound, new[] { nameof(User.Id) }));
 
                 // This is a separate check against ViewUsersPINs. It is true if at least one of
                 // this user's partition links passes the filter for that permission. The single
                 // bool is captured into the projection below, so it applies to every card of the
                 // user alike.
                 var viewPINs = await db.Partitions.SelectMany(e => e.Users)
-                    .FilterActorByPermission(session, db.Partitions, e => e.PartitionId, e => e.UserId,
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId,
                         Permissions.View_Users_PINs)
                     .Where(e => e.UserId == userId)
                     .AnyAsync();
@@ -78,15 +78,15 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     .Select(b => new CredentialInfo()
                     {
                         Name = b.Name,
-                        CardNumber = (uint)(b.CredentialType == CredentialType.Card && viewPINs ? 0 : b.CardNumber),
+                        CardNumber = (uint)(b.CredentialType == CredentialType.CardAndPin && viewPINs ? 0 : b.CardNumber),
                         SiteCode = b.SiteCode,
                         PinNumber = viewPINs ? b.PinNumber : -1,
                         Type = b.CredentialType,
                         Disabled = b.Disabled,
-                        VisitorPass = b.CredentialType == CredentialType.MobileCredential || b.CredentialType == CredentialType.MobileQr ? b.MobileCredential.HasVisitorAccessLink : false,
-                        VisitorPassMaxDuration = b.CredentialType == CredentialType.MobileCredential || b.CredentialType == CredentialType.MobileQr ? b.MobileCredential.VisitorPassMaxDuration : null,
+                        VisitorPass = b.CredentialType == CredentialType.MobileCredential || b.CredentialType == CredentialType.MobileCredential ? b.MobileCredential.HasVisitorAccessLink : false,
+                        VisitorPassMaxDuration = b.CredentialType == CredentialType.MobileCredential || b.CredentialType == CredentialType.MobileCredential ? b.MobileCredential.VisitorPassMaxDuration : null,
                         Id = b.Id,
-                        Enrolled = (b.CredentialType == CredentialType.MobileCredential || b.CredentialType == CredentialType.MobileQr) && string.IsNullOrEmpty(b.MobileCredential.RegistrationKey),
+                        Enrolled = (b.CredentialType == CredentialType.MobileCredential || b.CredentialType == CredentialType.MobileCredential) && string.IsNullOrEmpty(b.MobileCredential.RegistrationKey),
                         PushSubscribed = b.MobileCredential != null ? (!string.IsNullOrEmpty(b.MobileCredential.PushToken) || !string.IsNullOrEmpty(b.MobileCredential.VoipToken)) : false,
                         CardType = (int)b.CardType,
                         CardSource = b.CardSource,
@@ -167,7 +167,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // rather than an error.
                 var user = db.Users.FilterSoftDeleted().Include(a => a.Tags)
                     .SelectMany(e => e.Partitions)
-                    .FilterActorByPermission(session, db.Partitions, e => e.PartitionId, e => e.UserId,
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId,
                         Permissions.View_Users)
                     .Select(e => e.User)
                     .FilterSoftDeleted()
@@ -204,7 +204,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // non-deleted partitions instead of users.
                 var user = db.Partitions.FilterSoftDeleted()
                     .SelectMany(e => e.Users)
-                    .FilterActorByPermission(session, db.Partitions, e => e.PartitionId, e => e.UserId,
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId,
                         Permissions.View_Users)
                     .Select(e => e.User)
                     .FilterSoftDeleted()
@@ -245,7 +245,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
                     .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Cards)
                     .SelectMany(a => a.Users)
-                    .FilterActorByPermission(session, db.Partitions, e => e.PartitionId, e => e.UserId,
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId,
                         Permissions.View_Users)
                     .Select(a => a.User)
                     .FilterSoftDeleted()

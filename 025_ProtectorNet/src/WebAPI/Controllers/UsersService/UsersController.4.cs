@@ -64,7 +64,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             // A credential that exists but is not of the Wallet type gets the same
             // CredentialNotFound error, so only wallet credentials reach the refresh call.
-            if(credential.CredentialType != CommonActors.CredentialType.Wallet)
+            if(credential.CredentialType != CommonActors.CredentialType.KabaMobileCredential)
                 return await ReturnValidationError(null,
                     new ValidationResult(Validation.CredentialNotFound, new[] { "Id" }));
 

@@ -79,7 +79,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 }
                 // Matches on card id, owning user and face type together, so a non-face credential
                 // or one belonging to another user is never changed.
-                var bioCred = await db.SupremaCredentials.Where(s => s.CardId == cardId && s.userId == id && s.CredentialType == CardType.SupremaFace).FirstOrDefaultAsync();
+                var bioCred = await db.SupremaCredentials.Where(s => s.CardId == cardId && s.userId == id && s.CredentialType == SupremaCredentialType.Face).FirstOrDefaultAsync();
                 // When no such credential exists, nothing is saved and the call still answers 200
                 // OK.
                 if (bioCred != null)
@@ -178,7 +178,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     {
                         // Virtual cards are revoked and then deleted on the STID server only when
                         // the card has a site and the customer has an STID token.
-                        if (card.CardType == CardType.StidVirtual && card.StidSiteId != null && customer.StidAccessToken != null)
+                        if (card.CredentialType == CredentialType.StidCredential && card.StidSiteId != null && customer.StidAccessToken != null)
                         {
                             STIDResponse stidresult = await _stidServer.RevokeVirtualCard(session.TenantId, (Int32)card.StidSiteId, new long[] { card.StidCardId.Value });
                             STIDResponse deleteresult = await _stidServer.DeleteVirtualCard(session.TenantId, (Int32)card.StidSiteId, new long[] { card.StidCardId.Value });

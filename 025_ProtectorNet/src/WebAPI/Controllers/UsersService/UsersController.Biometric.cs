@@ -66,7 +66,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 // Any other credential type skips the biometric lookup and reaches the empty Ok at
                 // the end.
-                if(card.CredentialType == CredentialType.SupremaFace)
+                if(card.CredentialType == CredentialType.BiometricCredential)
                 {
 
                     // The first credential flagged as profile photo supplies both the integrator

@@ -141,7 +141,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // STID is only involved for virtual cards with an STID site while the customer holds
             // an access token; if the permission check here fails, any Kaba credential has already
             // been deleted.
-            if (cardToRemove.CredentialType == CredentialType.VirtualCard && cardToRemove.StidSiteId != null && customer.StidAccessToken != null)
+            if (cardToRemove.CredentialType == CredentialType.StidCredential && cardToRemove.StidSiteId != null && customer.StidAccessToken != null)
             {
                 if (!session.HasPermission(Permissions.Manage_STidCredentials))
                 {
