@@ -110,6 +110,8 @@ namespace ProtectorNet.Db
         [IgnorePanelChange]
         public bool SecureManualPin { get; set; }
 
+        public bool AllowDuplicatePINs { get; set; }
+
         /// <summary>
         /// Row version checked by EF Core on update; a save against a stale value raises a
         /// concurrency exception instead of overwriting the newer row.

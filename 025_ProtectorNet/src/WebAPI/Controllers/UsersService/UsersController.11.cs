@@ -209,7 +209,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     var profileCard = addUserToDBResult.User.Cards.Where(e => e.CredentialType == CredentialType.BiometricCredential).FirstOrDefault();
                     // The user action is always created for the `OrchestratedProtectorNet`
                     // integrator type; the vendor found above is passed separately to each call.
-                    var biometricUserAction = _biometricFactory.CreateUserAction(BiometricIntegratorType.OrchestratedProtectorNet);
+                    var biometricUserAction = _biometricFactory.CreateUserAction(BiometricIntegratorType.Suprema);
                     // Upload to Integration
                     if (request.Cards.Any(a => a.UseProfilePhotoAsSource))
                     {

@@ -81,7 +81,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             if (result == null)
             {
                 return await ReturnValidationError(request,
-                    new ValidationResult(Validation.UserNotFound, new[] { nameof(User.Id) }));
+                    new ValidationResult(Validation.UserNotFound, new[] { nameof(Db.User.Id) }));
             }
 
             // Only a system administrator may send an isadmin property, whatever its value.

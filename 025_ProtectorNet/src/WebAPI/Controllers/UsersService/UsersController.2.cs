@@ -53,7 +53,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 if (user == null)
                     return await ReturnValidationError(request,
-                        new ValidationResult(Validation.UserNotFound, new[] { nameof(User.Id) }));
+                        new ValidationResult(Validation.UserNotFound, new[] { nameof(Db.User.Id) }));
 
                 // This is a separate check against ViewUsersPINs. It is true if at least one of
                 // this user's partition links passes the filter for that permission. The single

@@ -237,7 +237,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 {
                     // Unlike the other lookups, a missing user here is reported as a validation
                     // error tied to the request's Id member, not as a 404.
-                    return await ReturnValidationError(request, new[] { new ValidationResult(Validation.UserNotFound, new[] { nameof(User.Id) }) });
+                    return await ReturnValidationError(request, new[] { new ValidationResult(Validation.UserNotFound, new[] { nameof(Db.User.Id) }) });
                 }
                 
                 var results = new List<UserPanelActionDTO>();

@@ -163,9 +163,9 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 {
                     // Only Remote integrators are called; any other type leaves canDelete true so
                     // the database deletion proceeds.
-                    if (bioIntegrator.IntegratorType == BiometricIntegratorType.Remote)
+                    if (bioIntegrator.IntegratorType == BiometricIntegratorType.Suprema)
                     {
-                        var userAction = _biometricFactory.CreateUserAction(BiometricIntegratorType.Remote);
+                        var userAction = _biometricFactory.CreateUserAction(BiometricIntegratorType.Suprema);
                         canDelete = await userAction.RemoveUserCredential(session.TenantId, userId, bioIntegrator, (int)request.BiometricType.Value, cardToRemove.Id);
                     }
                 }
