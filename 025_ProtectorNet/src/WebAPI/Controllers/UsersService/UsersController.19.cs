@@ -305,7 +305,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     // copied back to the request card before that card is created.
                     var kabaCred = HandleKabaCredentialValidation(credentialRequest, session.TenantId, record);
 
-                    if (!kabaCred.ErrorMessage.IsNullOrEmpty())
+                    if (!string.IsNullOrEmpty(kabaCred.ErrorMessage))
                         return new(null, new(kabaCred.ErrorMessage));
 
                     cf.CardNumber = credentialRequest.CardNumber;
