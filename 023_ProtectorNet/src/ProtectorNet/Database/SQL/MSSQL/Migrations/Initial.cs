@@ -133,6 +133,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     Name = table.Column<string>(type: "nvarchar(max)", nullable: false),
                     Description = table.Column<string>(type: "nvarchar(max)", nullable: true),
                     SecureManualPin = table.Column<bool>(type: "bit", nullable: false),
+                    AllowDuplicatePINs = table.Column<bool>(type: "bit", nullable: false),
                     TimeStamp = table.Column<byte[]>(type: "rowversion", rowVersion: true, nullable: true),
                     DealerName = table.Column<string>(type: "nvarchar(255)", maxLength: 255, nullable: true),
                     DealerPhoneNumber = table.Column<string>(type: "nvarchar(16)", maxLength: 16, nullable: true),
@@ -5907,7 +5908,8 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                         .Annotation("SqlServer:Identity", "1, 1"),
                     UserId = table.Column<int>(type: "int", nullable: false),
                     ReaderId = table.Column<int>(type: "int", nullable: false),
-                    PanelActionId = table.Column<int>(type: "int", nullable: false)
+                    PanelActionId = table.Column<int>(type: "int", nullable: false),
+                    POEAction = table.Column<int>(type: "int", nullable: false)
                 },
                 constraints: table =>
                 {

@@ -2404,6 +2404,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<byte[]>("AKey")
                         .HasColumnType("varbinary(max)");
 
+                    b.Property<bool>("AllowDuplicatePINs")
+                        .HasColumnType("bit");
+
                     b.Property<string>("AUKey")
                         .HasColumnType("nvarchar(max)");
 
@@ -8720,6 +8723,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                         .HasColumnType("int");
 
                     SqlServerPropertyBuilderExtensions.UseIdentityColumn(b.Property<int>("Id"));
+
+                    b.Property<int>("POEAction")
+                        .HasColumnType("int");
 
                     b.Property<int>("PanelActionId")
                         .HasColumnType("int");

@@ -131,6 +131,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     Name = table.Column<string>(type: "text", nullable: false),
                     Description = table.Column<string>(type: "text", nullable: true),
                     SecureManualPin = table.Column<bool>(type: "boolean", nullable: false),
+                    AllowDuplicatePINs = table.Column<bool>(type: "boolean", nullable: false),
                     TimeStamp = table.Column<byte[]>(type: "bytea", rowVersion: true, nullable: true),
                     DealerName = table.Column<string>(type: "character varying(255)", maxLength: 255, nullable: true),
                     DealerPhoneNumber = table.Column<string>(type: "character varying(16)", maxLength: 16, nullable: true),
@@ -5905,7 +5906,8 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                         .Annotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.IdentityByDefaultColumn),
                     UserId = table.Column<int>(type: "integer", nullable: false),
                     ReaderId = table.Column<int>(type: "integer", nullable: false),
-                    PanelActionId = table.Column<int>(type: "integer", nullable: false)
+                    PanelActionId = table.Column<int>(type: "integer", nullable: false),
+                    POEAction = table.Column<int>(type: "integer", nullable: false)
                 },
                 constraints: table =>
                 {

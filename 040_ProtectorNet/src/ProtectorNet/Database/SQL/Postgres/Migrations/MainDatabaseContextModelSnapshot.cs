@@ -2404,6 +2404,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Property<byte[]>("AKey")
                         .HasColumnType("bytea");
 
+                    b.Property<bool>("AllowDuplicatePINs")
+                        .HasColumnType("boolean");
+
                     b.Property<string>("AUKey")
                         .HasColumnType("text");
 
@@ -8717,6 +8720,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                         .HasColumnType("integer");
 
                     NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("Id"));
+
+                    b.Property<int>("POEAction")
+                        .HasColumnType("integer");
 
                     b.Property<int>("PanelActionId")
                         .HasColumnType("integer");
