@@ -191,7 +191,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 {
                     // Triggers fire once per partition the user belongs to, passing that partition
                     // id with the shared context.
-                    await _linkingManager.TriggerDbUser(session.TenantId, session, _db, addUserToDBResult.User.CustomerId, partition.PartitionId, addUserToDBResult.User);
+                    await _linkingManager.TriggerDbUser(session.TenantId, session, _db, addUserToDBResult.User.CustomerId, partition.PartitionId, addUserToDBResult.User, UserDbTriggers.Added);
                 }
 
                 // Permissions are applied using only the first partition. `First()` requires the

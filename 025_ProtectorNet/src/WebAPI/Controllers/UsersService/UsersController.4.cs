@@ -235,5 +235,16 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             await db.SaveChangesAsync();
             return new OkObjectResult(new GenericUpdateResponse() { Id = tagId });
         }
+
+        /// <summary>
+        /// The live users of the session's customer reached through a live partition where the session
+        /// holds the permission.
+        /// </summary>
+        private static IQueryable<User> FilterUsersByActorPermissionsCustomerPartition(MainDatabaseContext db, IAdminSession session, Permissions permission) =>
+            db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
+                .SelectMany(a => a.Users)
+                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, permission)
+                .Select(a => a.User)
+                .FilterSoftDeleted();
     }
 }
