@@ -371,6 +371,8 @@ public enum CardType
     GenericBit35,
     BQBit34,
     Wiegand75,
+    [Description("Credential ID Mobile")]
+    CredentialID_Mobile,
 }
 
 public enum CredentialType
@@ -387,6 +389,7 @@ public enum CredentialType
     BiometricCredential,
     WLMobileCredential,
     Csn,
+    Calipsio,
 }
 
 public enum CheckInStatus

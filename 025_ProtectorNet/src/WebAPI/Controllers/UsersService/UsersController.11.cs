@@ -18,9 +18,7 @@ using ProtectorNet.AdminActivity;
 using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.Auth;
 using ProtectorNet.Biometrics;
-using ProtectorNet.Biometrics.Abstract.Interfaces;
 using ProtectorNet.Biometrics.DTOs.Users;
-using ProtectorNet.Biometrics.Suprema.Server;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
@@ -34,17 +32,10 @@ using ProtectorNet.Licensing;
 using ProtectorNet.Licensing.Abstract;
 using ProtectorNet.Licensing.Cloud;
 using ProtectorNet.Linking;
-using ProtectorNet.Linking.Abstract;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.Notifications.MessageGenerator;
-using ProtectorNet.Odyssey.DSR.Manager;
-using ProtectorNet.Odyssey.Shared.Replay.Abstract;
-using ProtectorNet.PanelChangeTracker.Abstract;
-using ProtectorNet.ProtectorID.Abstract;
-using ProtectorNet.ProtectorID.Obsidian.Abstract;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.Reports;
 using ProtectorNet.StatusManager.Abstract;
@@ -52,16 +43,9 @@ using ProtectorNet.Storage;
 using ProtectorNet.TaskManager;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Requests.UsersService;
 using ProtectorNet.WebServices;
 using System.ComponentModel.DataAnnotations;
-using ProtectorNet.ManageVirtualTabletKeys.Abstract.RequestResponse;
-using ProtectorNet.Licensing.Interactors;
-using ProtectorNet.Notifications.Abstract.Models;
-using ProtectorNet.ActivityHubService;
-using ProtectorNet.ActivityHubService.Abstract;
-using ProtectorNet.Roles.Generator;
-using ProtectorNet.Roles.RequestResponse;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
 {
@@ -127,7 +111,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             byte[]? bAccessoryImage2 = null;
 
             // Check if the image is set and is valid Format
-            if (await _featureManager.IsEnabledAsync(VendorFeatureFlags.NewAddUserProcedureEnabled.ToString()))
+            if (await _featureManager.IsEnabledAsync(VendorFeatureFlags.ProfilePictures.ToString()))
             {
                 if (!string.IsNullOrEmpty(request.CardHolderImage))
                 {
@@ -179,7 +163,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // and QR settings are fetched again for each such card.
                 foreach (var card in addUserToDBResult.User.Cards)
                 {
-                    if (card.CredentialType == CredentialType.VirtualContactless)
+                    if (card.CredentialType == CredentialType.QRCode)
                     {
                         /********* Send Virtual Credentials *********/
                         var emailConfiguration = await _emailConfigManager.GetEmailConfiguration(session.TenantId, session.CustomerId);
@@ -200,14 +184,14 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 var imageUri = "";
                 // The flag is checked a second time, so images decoded above are stored only under
                 // the same flag. The image-saving step needs the saved user id.
-                if (await _featureManager.IsEnabledAsync(VendorFeatureFlags.NewAddUserProcedureEnabled.ToString()))
+                if (await _featureManager.IsEnabledAsync(VendorFeatureFlags.ProfilePictures.ToString()))
                     imageUri = await HandleImages(session, addUserToDBResult.User.Id, bCardHolderImage, bAccessoryImage1, bAccessoryImage2);
 
                 foreach (var partition in addUserToDBResult.User.Partitions)
                 {
                     // Triggers fire once per partition the user belongs to, passing that partition
                     // id with the shared context.
-                    await _linkingManager.TriggerDbUser(session.TenantId, session, _db, addUserToDBResult.User.CustomerId, partition.PartitionId, addUserToDBResult.User);
+                    await _linkingManager.TriggerDbUser(session.TenantId, session, _db, addUserToDBResult.User.CustomerId, partition.PartitionId, addUserToDBResult.User, UserDbTriggers.Added);
                 }
 
                 // Permissions are applied using only the first partition. `First()` requires the
@@ -222,10 +206,10 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     // The integrator is looked up by the request's `BiometricIntegrationId` and is
                     // null when no row matches.
                     var biometricVendor = _db.BiometricIntegrators.FirstOrDefault(b => b.Id == request.BiometricIntegrationId);
-                    var profileCard = addUserToDBResult.User.Cards.Where(e => e.CredentialType == CredentialType.Profile).FirstOrDefault();
+                    var profileCard = addUserToDBResult.User.Cards.Where(e => e.CredentialType == CredentialType.BiometricCredential).FirstOrDefault();
                     // The user action is always created for the `OrchestratedProtectorNet`
                     // integrator type; the vendor found above is passed separately to each call.
-                    var biometricUserAction = _biometricFactory.CreateUserAction(BiometricIntegratorType.OrchestratedProtectorNet);
+                    var biometricUserAction = _biometricFactory.CreateUserAction(BiometricIntegratorType.Suprema);
                     // Upload to Integration
                     if (request.Cards.Any(a => a.UseProfilePhotoAsSource))
                     {

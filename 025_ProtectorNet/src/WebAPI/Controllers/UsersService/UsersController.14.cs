@@ -15,34 +15,26 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Config;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.Documentation.Attributes;
 using ProtectorNet.Licensing.Abstract;
-using ProtectorNet.Mvc;
 using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.Obsidian;
-using ProtectorNet.ODataQueryEx.Abstract;
 using ProtectorNet.Reports;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebServices;
 using Microsoft.AspNetCore.Mvc;
 using ProtectorNet.Health.Abstract;
-using ProtectorNet.WebAPI.UserControllers.BLEService;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.Linking;
 using ProtectorNet.Linking.Triggers;
-using ProtectorNet.PanelChangeTracker.Abstract;
 using Microsoft.FeatureManagement;
 using static ProtectorNet.Db.Card;
 using Microsoft.AspNetCore.Authorization;
 using ProtectorNet.Lang;
 using Microsoft.AspNetCore.Http;
-using ProtectorNet.ODataQueryEx;
 using ProtectorNet.CacheTools;
-using ProtectorNet.Assa.Session.Matrix;
 using Microsoft.Extensions.DependencyInjection;
-using static ProtectorNet.BusinessLogic.Assa.Assa;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.StatusManager.Abstract;
 
@@ -101,7 +93,7 @@ public partial class UsersController : SydeRo
                 // CredentialAdd three times.
                 foreach (var item in user.Partitions)
                 {
-                   await _linkingManager.TriggerDbUser(session.TenantId, session, db, user.CustomerId, item.PartitionId, user, UserDbTriggers.CredentialAdd, "CredentialAdd", result.Card.Id);
+                   await _linkingManager.TriggerDbUser(session.TenantId, session, db, user.CustomerId, item.PartitionId, user, UserDbTriggers.Updated, "CredentialAdd", result.Card.Id);
                 }
  
                 // A new device id is generated on every call and sent to the helper together with

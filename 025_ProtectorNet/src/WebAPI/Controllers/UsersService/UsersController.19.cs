@@ -14,41 +14,25 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.Tokens;
 using ProtectorNet.ACE;
-using ProtectorNet.AccessControl;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
-using ProtectorNet.Base;
 using ProtectorNet.CacheTools;
 using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Db;
 using ProtectorNet.Email;
-using ProtectorNet.Emergency;
-using ProtectorNet.FeatureManagement;
 using ProtectorNet.Kaba;
-using ProtectorNet.KnowledgeEngine;
-using ProtectorNet.Lang.Desktop;
 using ProtectorNet.Licensing;
 using ProtectorNet.Lockset.Schlage.Common;
-using ProtectorNet.Lockset.Schlage.Common.APIResponses;
-using ProtectorNet.Lockset.Schlage.Common.AssaAbloy.APIResponses;
 using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.TaskManager;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Controllers.TenantOrderService;
-using ProtectorNet.WebAPI.Filters;
-using ProtectorNet.WebAPI.Lib;
-using ProtectorNet.WebAPI.SearchParams;
-using ProtectorNet.WebAPI.Services;
-using ProtectorNet.WebAPI.ViewModels;
-using ProtectorNet.WebAPI.ViewModels.ConsumerStates;
 using ProtectorNet.WebServices;
 using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Text.RegularExpressions;
-using static ProtectorNet.WebAPI.Common.ErrorResponse;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
 {
@@ -128,7 +112,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // soft-deleted ids, are left out, so the loop below reports them as missing.
             var partitions = await db.Partitions
                 .AsNoTracking()
-                .FilterPartitionByPermission(session, Permissions.AddEdit)
+                .FilterPartitionByPermission(session, Permissions.Add_Users)
                 .FilterSoftDeleted()
                 .Where(a => request.Partitions.Contains(a.Id))
                 .ToListAsync();
@@ -158,7 +142,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 .Include(a => a.Partition)
                 .Include(a => a.ReadersAssigned).ThenInclude(e => e.Reader)
                 .Include(a => a.FloorsAssigned).ThenInclude(e => e.Floor)
-                .FilterActorByPermission(session, Permissions.FullControl, Permissions.AddEdit)
+                .FilterActorByPermission(session, Permissions.Manage_Access_Privilege_Group_Membership, Permissions.Add_Users)
                 .FilterSoftDeleted()
                 .Where(a => request.AccessGroups.Contains(a.Id) && request.Partitions.Contains(a.PartitionId))
                 .ToListAsync();
@@ -246,7 +230,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // prefix.
             var mandatoryFields = await userDescriptionFields
                 .Where(a =>
-                    a.Mandatory && a.Type != UserDescriptionType.Boolean &&
+                    a.Mandatory && a.Type != UserDescriptionType.Checkbox &&
                     !customNames.Contains(a.Name.ToLower()))
                 .Select(e => e.Name)
                 .ToListAsync();
@@ -286,7 +270,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 // A value that parses as an integer must equal the Id of one of the field's
                 // options. For example, "5" fails when the options are 2 and 3.
-                if (field.Type == UserDescriptionType.Combo)
+                if (field.Type == UserDescriptionType.Dropdown)
                     if (int.TryParse(cf.Value, out var fieldId) && field.FieldOptions.FirstOrDefault(e => e.Id == fieldId) == null)
                         return new(null, new (string.Format(Lang.Validation.CustomFieldValidOption, field.Name), new[] { "cf_" + cf.Name }));
                 
@@ -303,7 +287,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // removed before any card is created.
             foreach (var cf in request.Cards.Distinct(new CardComparer()))
             {
-                if (cf.CredentialType is CredentialType.Kaba or CredentialType.KabaMobile)
+                if (cf.CredentialType is CredentialType.KabaCredential or CredentialType.KabaMobileCredential)
                 {
                     var credentialRequest = new AddCredentialRequest()
                     {
@@ -321,7 +305,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     // copied back to the request card before that card is created.
                     var kabaCred = HandleKabaCredentialValidation(credentialRequest, session.TenantId, record);
 
-                    if (!kabaCred.ErrorMessage.IsNullOrEmpty())
+                    if (!string.IsNullOrEmpty(kabaCred.ErrorMessage))
                         return new(null, new(kabaCred.ErrorMessage));
 
                     cf.CardNumber = credentialRequest.CardNumber;
@@ -336,7 +320,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 // The Kaba credential is registered only after the card exists, because the
                 // handler needs the created card. A null response object counts as failure.
-                if (cf.CredentialType is ProtectorNet.CommonActors.CredentialType.Kaba or ProtectorNet.CommonActors.CredentialType.KabaMobile)
+                if (cf.CredentialType is ProtectorNet.CommonActors.CredentialType.KabaCredential or ProtectorNet.CommonActors.CredentialType.KabaMobileCredential)
                 {
                     var kabaResponse = await _kabaHandler.HandleKabaCredential(response.Card!, session.TenantId, record);
                     if (kabaResponse.ResponseObject == null)
@@ -345,8 +329,8 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     response.Card.KabaCredentialId = kabaResponse.ResponseObject;
                     // Only the Kaba type is switched to Mobile; KabaMobile keeps the card type set
                     // by AddCardForUser.
-                    if(cf.CredentialType == CredentialType.Kaba)
-                        response.Card.CardType = CardType. Mobile;
+                    if(cf.CredentialType == CredentialType.KabaCredential)
+                        response.Card.CardType = CardType.CredentialID_Mobile;
                 }
 
                 // The audit fields are updated once per card, so the values left are those from

@@ -12,18 +12,11 @@ using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.CommonActors.CardFormats;
-using ProtectorNet.CommonActors.PlanningActors;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Shared;
 using ProtectorNet.EmailConfig;
 using ProtectorNet.Lang;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Controllers.TimeListService;
-using ProtectorNet.WebAPI.Controllers.UsersService.DTO;
-using ProtectorNet.WebAPI.Controllers.UsersService.DTO.Queries;
 using ProtectorNet.WebServices;
-using ProtectorNet.WebServices.API;
-using ProtectorNet.WebServices.API.DTO;
 using System.ComponentModel.DataAnnotations;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
@@ -51,7 +44,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
                     .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Cards)
                     .SelectMany(a => a.Users)
-                    .FilterActorByPermission(session, db.Partitions, e => e.PartitionId, e => e.UserId,
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId,
                         Permissions.View_Users)
                     .Select(a => a.User)
                     .FilterSoftDeleted()
@@ -60,14 +53,14 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 if (user == null)
                     return await ReturnValidationError(request,
-                        new ValidationResult(Validation.UserNotFound, new[] { nameof(request.Id) }));
+                        new ValidationResult(Validation.UserNotFound, new[] { nameof(Db.User.Id) }));
 
                 // This is a separate check against ViewUsersPINs. It is true if at least one of
                 // this user's partition links passes the filter for that permission. The single
                 // bool is captured into the projection below, so it applies to every card of the
                 // user alike.
                 var viewPINs = await db.Partitions.SelectMany(e => e.Users)
-                    .FilterActorByPermission(session, db.Partitions, e => e.PartitionId, e => e.UserId,
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId,
                         Permissions.View_Users_PINs)
                     .Where(e => e.UserId == userId)
                     .AnyAsync();
@@ -85,15 +78,15 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     .Select(b => new CredentialInfo()
                     {
                         Name = b.Name,
-                        CardNumber = (uint)(b.CredentialType == CredentialType.Card && viewPINs ? 0 : b.CardNumber),
+                        CardNumber = (uint)(b.CredentialType == CredentialType.CardAndPin && viewPINs ? 0 : b.CardNumber),
                         SiteCode = b.SiteCode,
                         PinNumber = viewPINs ? b.PinNumber : -1,
                         Type = b.CredentialType,
                         Disabled = b.Disabled,
-                        VisitorPass = b.CredentialType == CredentialType.Mobile || b.CredentialType == CredentialType.MobileQr ? b.MobileCredential.HasVisitorAccessLink : false,
-                        VisitorPassMaxDuration = b.CredentialType == CredentialType.Mobile || b.CredentialType == CredentialType.MobileQr ? b.MobileCredential.VisitorPassMaxDuration : null,
+                        VisitorPass = b.CredentialType == CredentialType.MobileCredential || b.CredentialType == CredentialType.MobileCredential ? b.MobileCredential.HasVisitorAccessLink : false,
+                        VisitorPassMaxDuration = b.CredentialType == CredentialType.MobileCredential || b.CredentialType == CredentialType.MobileCredential ? b.MobileCredential.VisitorPassMaxDuration : null,
                         Id = b.Id,
-                        Enrolled = (b.CredentialType == CredentialType.Mobile || b.CredentialType == CredentialType.MobileQr) && string.IsNullOrEmpty(b.MobileCredential.RegistrationKey),
+                        Enrolled = (b.CredentialType == CredentialType.MobileCredential || b.CredentialType == CredentialType.MobileCredential) && string.IsNullOrEmpty(b.MobileCredential.RegistrationKey),
                         PushSubscribed = b.MobileCredential != null ? (!string.IsNullOrEmpty(b.MobileCredential.PushToken) || !string.IsNullOrEmpty(b.MobileCredential.VoipToken)) : false,
                         CardType = (int)b.CardType,
                         CardSource = b.CardSource,
@@ -125,7 +118,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         }
 
 
-        [RequiresAccessToAnyPartition(Permissions.ViewUserTemplates)]
+        [RequiresAccessToAnyPartition(Permissions.View_Users)]
         [HttpGet("/api/Users/Templates")]
         public async Task<ActionResult<GenericPagedResponse<UserTemplate>>> QueryUserTemplates(
             [FromQuery] QueryUserTemplates request)
@@ -174,7 +167,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // rather than an error.
                 var user = db.Users.FilterSoftDeleted().Include(a => a.Tags)
                     .SelectMany(e => e.Partitions)
-                    .FilterActorByPermission(session, db.Partitions, e => e.PartitionId, e => e.UserId,
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId,
                         Permissions.View_Users)
                     .Select(e => e.User)
                     .FilterSoftDeleted()
@@ -211,7 +204,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // non-deleted partitions instead of users.
                 var user = db.Partitions.FilterSoftDeleted()
                     .SelectMany(e => e.Users)
-                    .FilterActorByPermission(session, db.Partitions, e => e.PartitionId, e => e.UserId,
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId,
                         Permissions.View_Users)
                     .Select(e => e.User)
                     .FilterSoftDeleted()
@@ -252,7 +245,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 var user = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
                     .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.Cards)
                     .SelectMany(a => a.Users)
-                    .FilterActorByPermission(session, db.Partitions, e => e.PartitionId, e => e.UserId,
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId,
                         Permissions.View_Users)
                     .Select(a => a.User)
                     .FilterSoftDeleted()
@@ -279,7 +272,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 // Only QR credentials can be mailed; every other credential type falls through to
                 // RequestDenied below.
-                if(card.CredentialType == CredentialType.QR)
+                if(card.CredentialType == CredentialType.QRCode)
                 {
                     // The e-mail configuration is looked up per tenant and customer. A null result
                     // means no mail setup exists, and the request ends in a validation error

@@ -22,18 +22,12 @@ using ProtectorNet.NCE.Expressions;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.Notifications.MessageGenerator;
 using ProtectorNet.Reports;
-using ProtectorNet.Util;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.Pagination;
-using ProtectorNet.WebAPI.Documentation;
 using ProtectorNet.WebServices;
 using System.ComponentModel.DataAnnotations;
 using System.Linq.Expressions;
-using ProtectorNet.Obsidian.Catalogs;
-using ProtectorNet.Db.Kaba;
 using ProtectorNet.Kaba;
 using ProtectorNet.Obsidian.Kaba;
 using Microsoft.Extensions.Options;
@@ -46,7 +40,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
     public partial class UsersController : SydeRo
     {
         [HttpPost("/api/Users/{userId}/Credentials/{credentialId}/KabaTokenRefresh")]
-        public async Task<IActionResult> GenerateKabaMobileToken(
+        public async Task<Microsoft.AspNetCore.Mvc.IActionResult> GenerateKabaMobileToken(
             [FromRoute] int userId,
             [FromRoute] int credentialId)
         {
@@ -55,7 +49,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // The user is read only through the ModifyCredentials-filtered query, so a user
             // outside the session's reach gets the same UserNotFound as one that doesn't exist.
             // Cards is included because the credential is then searched in memory.
-            var user = await FilterUsersByActorPermissionsCustomerPartition(db, session, Permissions.ModifyCredentials)
+            var user = await FilterUsersByActorPermissionsCustomerPartition(db, session, Permissions.Manage_Users_Credentials)
                 .Include(a => a.Cards)
                 .Where(a => a.Id == userId)
                 .FirstOrDefaultAsync();
@@ -70,7 +64,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             // A credential that exists but is not of the Wallet type gets the same
             // CredentialNotFound error, so only wallet credentials reach the refresh call.
-            if(credential.CredentialType != CommonActors.CredentialType.Wallet)
+            if(credential.CredentialType != CommonActors.CredentialType.KabaMobileCredential)
                 return await ReturnValidationError(null,
                     new ValidationResult(Validation.CredentialNotFound, new[] { "Id" }));
 
@@ -97,7 +91,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         }
 
         [HttpPost("/api/Users/Templates")]
-        [RequiresAccessToAnyPartition(Permissions.ModifyUsers)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Users)]
         public async Task<ActionResult<GenericAddResponse>> AddUserTemplate([FromBody]AddUserTemplate request)
         {
             using var db = await GetDb();
@@ -105,7 +99,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // Loads only the requested partitions in which the session may modify users and which
             // are not soft-deleted.
             var partitionsSelected = await db.Partitions
-                .FilterPartitionByPermission(session, Permissions.ModifyUsers)
+                .FilterPartitionByPermission(session, Permissions.Edit_Users)
                 .FilterSoftDeleted()
                 .Where(a => request.Partitions.Contains(a.Id))
                 .ToListAsync();
@@ -148,7 +142,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         }
 
         [HttpPut("/api/Users/{id}/Notes")]
-        public async Task<IActionResult> UpdateUserNotes(
+        public async Task<Microsoft.AspNetCore.Mvc.IActionResult> UpdateUserNotes(
             [FromRoute] int id,
             [FromBody] List<Note> request)
         {
@@ -157,7 +151,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             // Scoping by ContactUsers means only users the session may contact can have their
             // notes replaced.
-            var result = await FilterUsersByActorPermissionsCustomerPartition(db, session, Permissions.ContactUsers)
+            var result = await FilterUsersByActorPermissionsCustomerPartition(db, session, Permissions.Edit_Users)
                 .Where(a=> a.Id == id)
                 .FirstOrDefaultAsync();
             if (result == null)
@@ -178,7 +172,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         }
 
         [HttpPut("/api/Users/Templates/{id}")]
-        [RequiresAccessToAnyPartition(Permissions.ModifyUsers)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Users)]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateUserTemplate([FromRoute]int id, [FromBody]UpdateUserTemplate request)
         {
             var session = await GetAdminSession();
@@ -210,8 +204,8 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         }
 
         [HttpPut("/api/Users/{userId}/Tags/{tagId}")]
-        [RequiresAccessToAnyPartition(Permissions.ContactUsers)]
-        public async Task<IActionResult> AddTag(
+        [RequiresAccessToAnyPartition(Permissions.Edit_Users)]
+        public async Task<Microsoft.AspNetCore.Mvc.IActionResult> AddTag(
             [FromRoute] int userId,
             [FromRoute] int tagId)
         {
@@ -219,7 +213,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             var session = await GetAdminSession();
             // Tags is included so the user's existing tag collection is loaded before the new tag
             // joins it.
-            var user = await FilterUsersByActorPermissionsCustomerPartition(db, session, Permissions.ContactUsers)
+            var user = await FilterUsersByActorPermissionsCustomerPartition(db, session, Permissions.Edit_Users)
                 .Include(a => a.Tags)
                 .Where(a => a.Id == userId)
                 .FirstOrDefaultAsync();
@@ -241,5 +235,16 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             await db.SaveChangesAsync();
             return new OkObjectResult(new GenericUpdateResponse() { Id = tagId });
         }
+
+        /// <summary>
+        /// The live users of the session's customer reached through a live partition where the session
+        /// holds the permission.
+        /// </summary>
+        private static IQueryable<User> FilterUsersByActorPermissionsCustomerPartition(MainDatabaseContext db, IAdminSession session, Permissions permission) =>
+            db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
+                .SelectMany(a => a.Users)
+                .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, permission)
+                .Select(a => a.User)
+                .FilterSoftDeleted();
     }
 }

@@ -13,42 +13,30 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using ProtectorNet.Assa.Session.Abstract;
-using ProtectorNet.Assa.Session.APIObjects.CardHolder;
 using ProtectorNet.Auth.Abstract;
-using ProtectorNet.Biometrics.Abstract.Factories;
-using ProtectorNet.Biometrics.Abstract.Interfaces;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Database;
-using ProtectorNet.Database.MultiTenant;
-using ProtectorNet.DbMigrations.Tenant;
 using ProtectorNet.Db;
-using ProtectorNet.Email.Abstract;
 using ProtectorNet.Lang;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.MultiTenant.Abstract;
-using ProtectorNet.MultiTenant.Abstract.Databases;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.Notifications;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.Notifications.Notifications;
-using ProtectorNet.PanelChangeTracker.Abstract;
-using ProtectorNet.PanelChangeTracker.Abstract.Services;
 using ProtectorNet.Reports;
 using ProtectorNet.STID;
 using ProtectorNet.STID.Server;
 using ProtectorNet.STID.Server.DTO;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Controllers.Gen1;
 using ProtectorNet.WebServices;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Security.Claims;
-using static ProtectorNet.Obsidian.Kaba.KabaServer;
 using ProtectorNet.Cameras.Abstract;
 using System.Threading.Tasks;
 using ProtectorNet.Health.Abstract;
@@ -56,6 +44,8 @@ using ProtectorNet.Obsidian.Kaba;
 using ProtectorNet.Kaba;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.DateHelpers;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
+using ProtectorNet.Biometrics.Abstract.Factories;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
 {
@@ -79,7 +69,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // only elsewhere still gets 404.
                 bool userAccessible = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
                     .SelectMany(a => a.Users)
-                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit)
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit_Users)
                     .Select(a => a.User)
                     .Where(a => a.Id == id)
                     .AnyAsync();
@@ -89,7 +79,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 }
                 // Matches on card id, owning user and face type together, so a non-face credential
                 // or one belonging to another user is never changed.
-                var bioCred = await db.SupremaCredentials.Where(s => s.CardId == cardId && s.userId == id && s.CredentialType == CardType.SupremaFace).FirstOrDefaultAsync();
+                var bioCred = await db.SupremaCredentials.Where(s => s.CardId == cardId && s.userId == id && s.CredentialType == SupremaCredentialType.Face).FirstOrDefaultAsync();
                 // When no such credential exists, nothing is saved and the call still answers 200
                 // OK.
                 if (bioCred != null)
@@ -109,7 +99,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         /// Deletes a user, or only the partitions this admin may edit; forceDelete decides whether
         /// a partial removal is carried out or rejected.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.Edit)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Users)]
         [ServiceReturnType(typeof(GenericDeleteResponse))]
         [HttpDelete("/api/Users/{id}")]
         [IgnoreLicenseRequestFilter]
@@ -130,7 +120,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.AccessPrivillegeGroups)
                     .Include(a => a.Users).ThenInclude(a => a.User).ThenInclude(a => a.SupremaCredentials)
                     .SelectMany(a => a.Users)
-                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit)
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Delete_Users)
                     .Select(a => a.User)
                     .FilterSoftDeleted()
                     .Where(a => a.Id == id)
@@ -161,7 +151,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 List<int> partToRemove = new List<int>();
                 if (!session.IsSysAdmin)
                 {
-                    PermissionResult permissionResults = new PermissionResult(session, Permissions.Edit);
+                    PermissionResult permissionResults = new PermissionResult(session, Permissions.Delete_Users);
                     // Only an admin without global Edit collects partitions; a global-Edit admin
                     // keeps partToRemove empty and falls through to a full delete. For example, a
                     // user in partitions 3 and 7 with an admin allowed only in 3 gives
@@ -188,7 +178,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     {
                         // Virtual cards are revoked and then deleted on the STID server only when
                         // the card has a site and the customer has an STID token.
-                        if (card.CardType == CardType.StidVirtual && card.StidSiteId != null && customer.StidAccessToken != null)
+                        if (card.CredentialType == CredentialType.StidCredential && card.StidSiteId != null && customer.StidAccessToken != null)
                         {
                             STIDResponse stidresult = await _stidServer.RevokeVirtualCard(session.TenantId, (Int32)card.StidSiteId, new long[] { card.StidCardId.Value });
                             STIDResponse deleteresult = await _stidServer.DeleteVirtualCard(session.TenantId, (Int32)card.StidSiteId, new long[] { card.StidCardId.Value });
@@ -278,7 +268,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 else
                 {
                     foreach (UserPartitions part in result.Partitions)
-                        await _linkingManager.TriggerDbUser(session.TenantId, session, db, result.CustomerId, part.PartitionId, result, UserDbTriggers.SoftDeleted);
+                        await _linkingManager.TriggerDbUser(session.TenantId, session, db, result.CustomerId, part.PartitionId, result, UserDbTriggers.Deleted);
                 }
                 _cacheClient.Remove(session.TenantId, "Comm::User::" + result.Id.ToString() + "::Cards");
 

@@ -18,10 +18,9 @@ using ProtectorNet.WebServices;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Lang;
 using ProtectorNet.Email;
-using ProtectorNet.Notifications.Generator;
 
-using ProtectorNet.Biometrics.Abstract.Interfaces;
 using ProtectorNet.Biometrics.DTOs.Users;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
 {
@@ -67,7 +66,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 // Any other credential type skips the biometric lookup and reaches the empty Ok at
                 // the end.
-                if(card.CredentialType == CredentialType.SupremaFace)
+                if(card.CredentialType == CredentialType.BiometricCredential)
                 {
 
                     // The first credential flagged as profile photo supplies both the integrator

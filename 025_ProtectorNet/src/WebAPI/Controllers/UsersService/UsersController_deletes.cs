@@ -22,45 +22,24 @@ using ProtectorNet.Obsidian.Kaba;
 using ProtectorNet.STID.Server;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Model.Users;
 using ProtectorNet.WebServices;
 using System.ComponentModel.DataAnnotations;
 using ProtectorNet.Linking;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.Cameras.Abstract;
-using ProtectorNet.BaseAPIController.Models;
-using ProtectorNet.Biometrics.Abstract.Factories;
-using ProtectorNet.Biometrics.Abstract.Helpers;
-using ProtectorNet.Auth.Abstract.Constants;
-using ProtectorNet.Aurora.Shared;
-using ProtectorNet.Aurora.Shared.LiveStreaming;
-using ProtectorNet.Aurora.Shared.LiveStreaming.Abstract;
-using ProtectorNet.Aurora.Shared.LiveStreaming.Model;
-using ProtectorNet.Common.Extensions;
-using ProtectorNet.Models;
 using ProtectorNet.Reports;
-using ProtectorNet.Reports.Report_Model;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
-using ProtectorNet.BaseAPIController;
-using ProtectorNet.Biometrics.Abstract.Interfaces;
 using ProtectorNet.Assa.Session.Abstract;
-using ProtectorNet.Extensions;
-using ProtectorNet.Emailer;
-using ProtectorNet.CommonActors.Helpers;
 using LinqKit;
-using ProtectorNet.MessageGenerator;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.MessageGenerator.Model;
-using ProtectorNet.Extensions.Helpers;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.StatusManager.Abstract;
-using ProtectorNet.Extensions.Logger;
-using Lockset.Schlage.Connect;
 using System.Linq;
-using ProtectorNet.Infrastructure.Models;
 using Microsoft.FeatureManagement.Mvc;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
+using ProtectorNet.Biometrics.Abstract.Factories;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
 {
@@ -162,7 +141,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // STID is only involved for virtual cards with an STID site while the customer holds
             // an access token; if the permission check here fails, any Kaba credential has already
             // been deleted.
-            if (cardToRemove.CredentialType == CredentialType.VirtualCard && cardToRemove.StidSiteId != null && customer.StidAccessToken != null)
+            if (cardToRemove.CredentialType == CredentialType.StidCredential && cardToRemove.StidSiteId != null && customer.StidAccessToken != null)
             {
                 if (!session.HasPermission(Permissions.Manage_STidCredentials))
                 {
@@ -184,9 +163,9 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 {
                     // Only Remote integrators are called; any other type leaves canDelete true so
                     // the database deletion proceeds.
-                    if (bioIntegrator.IntegratorType == BiometricIntegratorType.Remote)
+                    if (bioIntegrator.IntegratorType == BiometricIntegratorType.Suprema)
                     {
-                        var userAction = _biometricFactory.CreateUserAction(BiometricIntegratorType.Remote);
+                        var userAction = _biometricFactory.CreateUserAction(BiometricIntegratorType.Suprema);
                         canDelete = await userAction.RemoveUserCredential(session.TenantId, userId, bioIntegrator, (int)request.BiometricType.Value, cardToRemove.Id);
                     }
                 }
@@ -231,7 +210,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     // Triggers run only after the save, once per partition the user belongs to.
                     foreach (var part in user.Partitions)
                     {
-                        await _linkingManager.TriggerDbUser(session.TenantId, session, db, session.CustomerId, part.PartitionId, user, UserDbTriggers.Update, "CredentialDelete", cardToRemove.Id);
+                        await _linkingManager.TriggerDbUser(session.TenantId, session, db, session.CustomerId, part.PartitionId, user, UserDbTriggers.Updated, "CredentialDelete", cardToRemove.Id);
                     }
 
                     // Two cache key shapes are cleared: the user's card list and each partition's
