@@ -514,6 +514,11 @@ namespace ProtectorNet.Db
         [IgnoreDataMember]
         [JsonIgnore]
         [IgnorePanelChange]
+        public ICollection<LDAPDomainConfiguration> LDAPDomainConfigurations { get; set; }
+
+        [IgnoreDataMember]
+        [JsonIgnore]
+        [IgnorePanelChange]
         public ICollection<EmailTemplate> EmailTemplates { get; set; }
         #endregion
 

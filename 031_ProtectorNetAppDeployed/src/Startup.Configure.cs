@@ -214,7 +214,7 @@ namespace ProtectorNet.App.Deployed
             services.AddSingleton<ProtectorNet.Cameras.Common.ICameraActionFactory, ProtectorNet.Cameras.Common.CameraActionFactory>();
             services.AddSingleton<ProtectorNet.Cameras.Recording.Services.SnapshotService>();
             // Sign-in: the OpenAI sign-in key (header OpenAI-SignInKey), a scheme the controllers name beside "Cookies";
-            // "apikey" (APIKeyAuthenticationHandler) joins once its IADManager (065 ADManager) is registered.
+            // "apikey" (APIKeyAuthenticationHandler) is added with the directory sync below.
             services.AddAuthentication()
                 .AddScheme<AuthenticationSchemeOptions, OpenAIKeyAuthenticationHandler>(OpenAIKeyAuthenticationHandler.AuthenticationScheme, null);
             // Automation: the lock link the linking data manager takes (085), with the vendor cloud at Engage:CloudAddress,
@@ -245,6 +245,10 @@ namespace ProtectorNet.App.Deployed
             var tcpServerConfig = new ProtectorNet.Controllers.TCPServerConfiguration();
             _config.Bind("Gen1Controllers:Communication:TCP", tcpServerConfig);
             services.AddSingleton(tcpServerConfig);
+            // Directory sync (065 ADManager, its data and DirSync cookie managers), which the "apikey" scheme's LDAP sign-in asks.
+            services.AddActiveDirectoryIntegration();
+            services.AddAuthentication()
+                .AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -293,6 +297,8 @@ namespace ProtectorNet.App.Deployed
             app.UseRealtimeNotifications();
             // Multi-tenancy: the tenants file is read again when the System Manager changes it.
             app.ApplicationServices.GetRequiredService<IMultiTenantConfigurationManager>().StartMonitor();
+            // Directory sync: the AD manager loads the tenant's LDAP settings and polls its watched groups.
+            app.UseActiveDirectoryIntegration();
         }
     }
 }

@@ -113,16 +113,6 @@ namespace ProtectorNet.AD
     }
 
     /// <summary>
-    /// Fits in one byte; Unknown uses the top value 0xFF so it stays apart from the defined kinds.
-    /// </summary>
-    public enum ADEntryType : byte
-    {
-        User = 0,
-        Group = 1,
-        Unknown = 0xFF
-    }
-
-    /// <summary>
     /// Each value is a separate bit (1, 2, 4); Synchronize uses Differential when no mode is given.
     /// </summary>
     public enum ADSyncMode

@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Options;
-using ProtectorNet.AD;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Alarm.Abstract;
 using ProtectorNet.Auth.Abstract;
@@ -40,17 +39,14 @@ namespace Backend.Tests.Status
         }
 
         /// <summary>
-        /// The services the web server's other parts will register, and its "apikey" scheme.
+        /// The services the web server's other parts will register.
         /// </summary>
         public static void FillUnjoined(IServiceCollection services)
         {
             services.TryAddSingleton(Unjoined<IAlarmFactory>.Create());
             services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
             services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
-            services.TryAddSingleton(Unjoined<IADManager>.Create());
             services.TryAddSingleton(Unjoined<IEntraID>.Create());
-            // The "apikey" scheme, which the web server registers once its IADManager builds.
-            services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
         }
 
         /// <summary>

@@ -118,7 +118,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
 
         // The request waits for the full synchronization call to return, so the response is sent
         // only after Synchronize completes or throws.
-        await _adManager.Synchronize(session.TenantId, ADSyncMode.Full);
+        await _adManager.Synchronize(session.TenantId, ADSyncMode.FullSync);
 
         // The response object carries no data. Reaching it means the sync call did not throw.
         return new OkObjectResult(new LDAPForceRefreshResponse());
@@ -452,7 +452,7 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
         await _adManager.UpdateConfiguration(session.TenantId, false);
         // Adding a domain always triggers a full sync, which this request waits for before it
         // responds.
-        await _adManager.Synchronize(session.TenantId, ADSyncMode.Full);
+        await _adManager.Synchronize(session.TenantId, ADSyncMode.FullSync);
 
         // The returned Id is the new domain configuration's key.
         return new OkObjectResult(new WebAPI.Common.DTOs.GenericAddResponse { Id = record.Id });

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace ProtectorNet.ACE
 {
-	public static class DIExtensions
+	public static partial class DIExtensions
 	{
 		public static IServiceCollection AddActiveDirectoryIntegration(this IServiceCollection serviceCollection)
 		{

@@ -423,7 +423,7 @@ namespace ProtectorNet.AD
                 }
 
             }
-            else if (credentialConfig.CredentialMethod == LDAPCredentialMethod.CardfieldAndSitecodefield) // use seperate fields for card number and site code
+            else if (credentialConfig.CredentialMethod == LDAPCredentialMethod.ImportMultipleField) // use seperate fields for card number and site code
             {
                 // Each value is the first entry of its own attribute, or null when absent.
                 // TryParse returns false for null, which sends a missing site code or card number
@@ -458,7 +458,7 @@ namespace ProtectorNet.AD
                     }
                 }
             }
-            else if (credentialConfig.CredentialMethod == LDAPCredentialMethod.SingleFieldFCCommaCardNumber) //use a single field with all required data
+            else if (credentialConfig.CredentialMethod == LDAPCredentialMethod.ImportSingleField) //use a single field with all required data
             {
                 // Expects a comma-separated site code, card number and optional pin. "12,34567"
                 // gives site 12, card 34567 and pin 0; "12,34567,4321" also gives pin 4321; any

@@ -95,7 +95,7 @@ namespace ProtectorNet.AD
             await Stop();
             await Start(tenantId);
             if (forceRefresh)
-                await Synchronize(tenantId, ADSyncMode.Refresh);
+                await Synchronize(tenantId, ADSyncMode.FullSync);
         }
         /// <summary>
         /// Only parks the timer and clears the flag. A sync that is already running in the
@@ -116,7 +116,7 @@ namespace ProtectorNet.AD
         public async Task ClearCache(Guid tenantId, int customerId)
         {
             _log.LogWarning("Clearing AD Manager Cache");
-            _adPersistenceManager.ClearToken(null, PersistenceFileType.ALL);          
+            _adPersistenceManager.ClearToken(null, PersistenceFileType.All);          
             using var scope = _serviceScopeFactory.CreateScope();
             var dbLocator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
             using var db = await dbLocator.LocateDatabase(tenantId);
@@ -205,7 +205,7 @@ namespace ProtectorNet.AD
         /// Public entry point. An incremental sync resumes from stored cookies, while Refresh or
         /// Complete also passes the initial-sync check in DoSync.
         /// </summary>
-        public async Task Synchronize(Guid tenantId, ADSyncMode syncMode = ADSyncMode.Incremental)
+        public async Task Synchronize(Guid tenantId, ADSyncMode syncMode = ADSyncMode.Differential)
         {
             await DoSync(tenantId, syncMode);
         }
@@ -234,8 +234,8 @@ namespace ProtectorNet.AD
             }
 
             // Until a first sync has set LastLDAPSync, an incremental request is refused and only
-            // a Complete or Refresh request may run.
-            if (config.LastLDAPSync == null && !syncMode.HasFlag(ADSyncMode.Complete) && !syncMode.HasFlag(ADSyncMode.Refresh))
+            // an InitialSync or FullSync request may run.
+            if (config.LastLDAPSync == null && !syncMode.HasFlag(ADSyncMode.InitialSync) && !syncMode.HasFlag(ADSyncMode.FullSync))
             {
                 _log.LogWarning("Initial sync has not been completed. Skipping sync and stopping timer");
                 return;
@@ -251,7 +251,7 @@ namespace ProtectorNet.AD
             }
 
             _log.LogInformation("{syncMode} called with {GroupsToWatch} LDAP group(s) to sync.",
-                syncMode.HasFlag(ADSyncMode.Refresh) ? "Refresh" : "Sync",
+                syncMode.HasFlag(ADSyncMode.FullSync) ? "Refresh" : "Sync",
                 config.GroupsToWatch?.Count() ?? 0);
 
             // Start a new task to perform the synchronisation
@@ -288,7 +288,7 @@ namespace ProtectorNet.AD
                                 // UpdateLDAPPaths reads the same cookies again and does not save
                                 // them, so the group and user passes start from the same point
                                 // that it did.
-                                var userToken = _adPersistenceManager.RetreiveToken(domain.Key, PersistenceFileType.LastModified);
+                                var userToken = _adPersistenceManager.RetreiveToken(domain.Key, PersistenceFileType.User);
 
                                 // One searcher is shared by all three passes. Each pass sets its
                                 // own Filter and DirectorySynchronization before it searches.
@@ -397,7 +397,7 @@ namespace ProtectorNet.AD
             // When there is no cookie, or on Refresh, a fresh DirSync with IncrementalValues
             // rereads every matching user. Otherwise the search returns only the changes made
             // since the saved cookie.
-            src.DirectorySynchronization = token == null || syncMode.HasFlag(ADSyncMode.Refresh) ? new System.DirectoryServices.DirectorySynchronization(System.DirectoryServices.DirectorySynchronizationOptions.IncrementalValues) : token.PersistenceCookie;
+            src.DirectorySynchronization = token == null || syncMode.HasFlag(ADSyncMode.FullSync) ? new System.DirectoryServices.DirectorySynchronization(System.DirectoryServices.DirectorySynchronizationOptions.IncrementalValues) : token.PersistenceCookie;
             
             try
             {
@@ -432,7 +432,7 @@ namespace ProtectorNet.AD
                 }
                 // After the results have been enumerated, src.DirectorySynchronization holds the
                 // cookie the server returned. It is saved only after processing succeeds.
-                _adPersistenceManager.SaveToken(domain.Key, PersistenceFileType.LastModified, new ADPersistenceToken(src.DirectorySynchronization));
+                _adPersistenceManager.SaveToken(domain.Key, PersistenceFileType.User, new ADPersistenceToken(src.DirectorySynchronization));
             }
             catch (System.Runtime.InteropServices.COMException ex)
             {
@@ -467,9 +467,9 @@ namespace ProtectorNet.AD
             // Start with the groups
             src.Filter = BuildGroupFilterString(config);
             var groupToken = _adPersistenceManager.RetreiveToken(domain.Key, PersistenceFileType.Group);
-            var userToken = _adPersistenceManager.RetreiveToken(domain.Key, PersistenceFileType.LastModified);
+            var userToken = _adPersistenceManager.RetreiveToken(domain.Key, PersistenceFileType.User);
 
-            src.DirectorySynchronization = groupToken == null || syncMode.HasFlag(ADSyncMode.Refresh) ? new System.DirectoryServices.DirectorySynchronization(System.DirectoryServices.DirectorySynchronizationOptions.IncrementalValues) : groupToken.PersistenceCookie;
+            src.DirectorySynchronization = groupToken == null || syncMode.HasFlag(ADSyncMode.FullSync) ? new System.DirectoryServices.DirectorySynchronization(System.DirectoryServices.DirectorySynchronizationOptions.IncrementalValues) : groupToken.PersistenceCookie;
                         
             try
             {                
@@ -507,7 +507,7 @@ namespace ProtectorNet.AD
                 // Built after the group loop, so the users of a group that has just moved still
                 // match the memberOf clause.
                 src.Filter = BuildUserFilterString(config);
-                src.DirectorySynchronization = userToken == null || syncMode.HasFlag(ADSyncMode.Refresh) ? new System.DirectoryServices.DirectorySynchronization(System.DirectoryServices.DirectorySynchronizationOptions.IncrementalValues) : userToken.PersistenceCookie;
+                src.DirectorySynchronization = userToken == null || syncMode.HasFlag(ADSyncMode.FullSync) ? new System.DirectoryServices.DirectorySynchronization(System.DirectoryServices.DirectorySynchronizationOptions.IncrementalValues) : userToken.PersistenceCookie;
                
                 foreach (System.DirectoryServices.SearchResult result in src.FindAll())
                 {
@@ -588,7 +588,7 @@ namespace ProtectorNet.AD
                 return new List<Guid>();
             }
             src.Filter = BuildGroupFilterString(config);
-            src.DirectorySynchronization = token == null || syncMode.HasFlag(ADSyncMode.Refresh) ? new System.DirectoryServices.DirectorySynchronization(System.DirectoryServices.DirectorySynchronizationOptions.IncrementalValues) : token.PersistenceCookie;
+            src.DirectorySynchronization = token == null || syncMode.HasFlag(ADSyncMode.FullSync) ? new System.DirectoryServices.DirectorySynchronization(System.DirectoryServices.DirectorySynchronizationOptions.IncrementalValues) : token.PersistenceCookie;
 
             try
             {
@@ -1023,13 +1023,13 @@ namespace ProtectorNet.AD
                 DomainFQDN = row.DomainFQDN,
                 ServerFQDN = row.ServerFQDN
             };
-            _adPersistenceManager.ClearToken(domain.Key, PersistenceFileType.ALL);
+            _adPersistenceManager.ClearToken(domain.Key, PersistenceFileType.All);
 
             // Work out the domain leg of the LDAP paths synchronized from this domain
             var domainDn = string.Join(",", row.DomainFQDN.Split('.').Select(p => "DC=" + p)).ToLower();
 
             var ldapIds = await db.Users
-                .Where(u => u.UserSource == global::ProtectorNet.Db.Enums.UserSource.LDAP && u.DeletedOn == null && u.LDAPId != null && u.LDAPPath != null && u.LDAPPath.ToLower().EndsWith(domainDn))
+                .Where(u => u.UserSource == global::ProtectorNet.CommonActors.ObjectSource.LDAP && u.DeletedOn == null && u.LDAPId != null && u.LDAPPath != null && u.LDAPPath.ToLower().EndsWith(domainDn))
                 .Select(u => u.LDAPId!.Value)
                 .ToListAsync();
 

@@ -20,7 +20,7 @@ using ProtectorNet.Linking.PanelCommunicator;
 
 namespace ProtectorNet.ACE;
 
-public static class DIExtensions
+public static partial class DIExtensions
 {
     public static IServiceCollection AddAce(this IServiceCollection serviceCollection, IConfiguration config)
     {

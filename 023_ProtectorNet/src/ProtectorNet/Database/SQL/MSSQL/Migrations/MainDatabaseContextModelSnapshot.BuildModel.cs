@@ -12675,7 +12675,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
             modelBuilder.Entity("ProtectorNet.Db.LDAPDomainConfiguration", b =>
                 {
                     b.HasOne("ProtectorNet.Db.Customer", "Customer")
-                        .WithMany()
+                        .WithMany("LDAPDomainConfigurations")
                         .HasForeignKey("CustomerId")
                         .OnDelete(DeleteBehavior.Restrict)
                         .IsRequired();
@@ -14452,6 +14452,8 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Navigation("EmailConfiguration");
 
                     b.Navigation("LDAPCredentialConfigurationItems");
+
+                    b.Navigation("LDAPDomainConfigurations");
 
                     b.Navigation("Partitions");
 

@@ -12672,7 +12672,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
             modelBuilder.Entity("ProtectorNet.Db.LDAPDomainConfiguration", b =>
                 {
                     b.HasOne("ProtectorNet.Db.Customer", "Customer")
-                        .WithMany()
+                        .WithMany("LDAPDomainConfigurations")
                         .HasForeignKey("CustomerId")
                         .OnDelete(DeleteBehavior.Restrict)
                         .IsRequired();
@@ -14449,6 +14449,8 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Navigation("EmailConfiguration");
 
                     b.Navigation("LDAPCredentialConfigurationItems");
+
+                    b.Navigation("LDAPDomainConfigurations");
 
                     b.Navigation("Partitions");
 
