@@ -249,6 +249,8 @@ namespace ProtectorNet.App.Deployed
             services.AddActiveDirectoryIntegration();
             services.AddAuthentication()
                 .AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
+            // Entra ID (057): the Microsoft Graph link of the linked groups, its sync timers and the credentials check.
+            ProtectorNet.EntraID.DIExtensions.AddEntraIDServer(services);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -299,6 +301,8 @@ namespace ProtectorNet.App.Deployed
             app.ApplicationServices.GetRequiredService<IMultiTenantConfigurationManager>().StartMonitor();
             // Directory sync: the AD manager loads the tenant's LDAP settings and polls its watched groups.
             app.UseActiveDirectoryIntegration();
+            // Entra ID: each tenant's sync timer starts.
+            ProtectorNet.EntraID.DIExtensions.UseEntraID(app);
         }
     }
 }

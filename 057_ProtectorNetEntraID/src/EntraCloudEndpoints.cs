@@ -22,14 +22,14 @@ public sealed class EntraCloudEndpoints
     public string     GraphScope    { get; }
 
     /// <summary>
-    /// UsDod uses the same authority host as UsGovernment, and only its Graph host differs. An
+    /// USGovernmentDoD uses the same authority host as USGovernment, and only its Graph host differs. An
     /// unlisted enum value throws ArgumentOutOfRangeException.
     /// </summary>
     public static EntraCloudEndpoints For(EntraIDCloud cloud) => cloud switch
     {
-        EntraIDCloud.Commercial   => new(AzureAuthorityHosts.AzurePublicCloud,  "graph.microsoft.com"),
-        EntraIDCloud.UsGovernment => new(AzureAuthorityHosts.AzureGovernment,   "graph.microsoft.us"),
-        EntraIDCloud.UsDod        => new(AzureAuthorityHosts.AzureGovernment,   "dod-graph.microsoft.us"),
+        EntraIDCloud.Public          => new(AzureAuthorityHosts.AzurePublicCloud,  "graph.microsoft.com"),
+        EntraIDCloud.USGovernment    => new(AzureAuthorityHosts.AzureGovernment,   "graph.microsoft.us"),
+        EntraIDCloud.USGovernmentDoD => new(AzureAuthorityHosts.AzureGovernment,   "dod-graph.microsoft.us"),
         _ => throw new ArgumentOutOfRangeException(nameof(cloud), cloud, null)
     };
 }

@@ -27,6 +27,7 @@ using ProtectorNet.Db.EntraID;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Database.SQL;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using Microsoft.Graph.Users.Item;
@@ -61,8 +62,8 @@ namespace ProtectorNet.EntraID
         private readonly ICredentialConverter _credentialConverter;
         private readonly IDatabaseOperations _dbOperations;
         /// <summary>
-        /// Holds profile photos as base64 strings. The user record keeps only the file name
-        /// returned by InsertOrUpdateAsync, plus the photo version fingerprint in PhotoEtag.
+        /// Holds profile photos as image files. The user record keeps only the file path
+        /// returned by SaveFileAsync, plus the photo version fingerprint in EntraPhotoEtag.
         /// </summary>
         private readonly IFileStorage _fileStorage;
         /// <summary>
@@ -112,7 +113,7 @@ namespace ProtectorNet.EntraID
 			// exactly once.
 			var tenants = _multiTenantConfigurationManager.MultiTenantMode
 				? _multiTenantConfigurationManager.GetEnabledTenants().ToList()
-				: new List<TenantConfig>() { _multiTenantConfigurationManager.GetDefaulTenant() };
+				: new List<TenantConfig>() { _multiTenantConfigurationManager.GetDefaulTenant(null) };
 
 			foreach (var tenant in tenants)
 			{
@@ -1084,6 +1085,27 @@ namespace ProtectorNet.EntraID
         }
 
         /// <summary>
+        /// Imports the members a group delta added: each added directory user is read from Graph with the
+        /// pass's select list and added to the group's access privilege group. Members that aren't users
+        /// are skipped. Only the first addition per EntraId in the pass enters createdUsers, so credentials
+        /// and photos are processed once per user.
+        /// </summary>
+        private async Task ApplyGroupAdditions(ProtectorNet.Db.MainDatabaseContext db, SyncContext context, GroupDelta groupDelta, int customerId, int slId, Dictionary<User, ProtectorNet.Db.User> createdUsers, HashSet<string> processedEntraIds)
+        {
+            foreach (var deltaUser in groupDelta.Added)
+            {
+                if (deltaUser.Id == null || (deltaUser.ODataType != null && deltaUser.ODataType != "#microsoft.graph.user"))
+                    continue;
+                var member = await context.GraphClient.Users[deltaUser.Id].GetAsync(requestConfiguration => requestConfiguration.QueryParameters.Select = context.SelectFields);
+                if (member == null)
+                    continue;
+                var addedUser = await AddUser(db, context, member, groupDelta.Group, customerId, slId);
+                if (member.Id != null && processedEntraIds.Add(member.Id))
+                    createdUsers.Add(member, addedUser);
+            }
+        }
+
+        /// <summary>
         /// Updates an already imported user. Returns null when the user is not (or no longer) imported.
         /// </summary>
         private async Task<ProtectorNet.Db.User> UpdateUser(ProtectorNet.Db.MainDatabaseContext db, SyncContext context, User entraUser)
@@ -1359,7 +1381,7 @@ namespace ProtectorNet.EntraID
 						_logger.LogWarning(ex, "EntraID: importing the profile photo of user {UserId} (EntraId {EntraId}) failed", user.Id, user.EntraId);
 					}
                 }
-                // One save commits every PhotoId and PhotoEtag change of the batch.
+                // One save commits every PathToProfilePicture and EntraPhotoEtag change of the batch.
                 await db.SaveChangesAsync();
                 if (imported > 0 || removed > 0 || failed > 0)
                     _logger.LogInformation("EntraID: profile photo import for tenant {TenantId}: {Imported} imported/updated, {Removed} removed, {Failed} failed of {UserCount} users", tenantId, imported, removed, failed, users.Count);
@@ -1718,40 +1740,40 @@ namespace ProtectorNet.EntraID
                 catch (ODataError ex) when (ex.ResponseStatusCode == 404 || ex.Error?.Code == "ImageNotFound")
                 {
                     //The user has no profile photo - only act when a local photo is still present.
-                    if (user.PhotoId == null)
+                    if (user.PathToProfilePicture == null)
                         return PhotoImportResult.Unchanged;
                     // A directory user without a photo while a local photo exists continues with
                     // photoInfo null, which removes the local copy below.
                     photoInfo = null;
                 }
 
-                // For example, a stored PhotoEtag equal to the new etag, with a PhotoId present,
+                // For example, a stored EntraPhotoEtag equal to the new etag, with a picture present,
                 // returns Unchanged without downloading.
                 string? newEtag = photoInfo != null ? GetPhotoEtag(photoInfo) : null;
 
                 //The remote photo version matches - the photo has not changed since the last import.
-                if (photoInfo != null && newEtag != null && newEtag == user.PhotoEtag && user.PhotoId != null)
+                if (photoInfo != null && newEtag != null && newEtag == user.EntraPhotoEtag && user.PathToProfilePicture != null)
                     return PhotoImportResult.Unchanged;
 
                 //Locate the previous photo file when either the version is unknown or has changed.
-                if (user.PhotoId != null && (photoInfo == null || newEtag == null || newEtag != user.PhotoEtag))
+                if (user.PathToProfilePicture != null && (photoInfo == null || newEtag == null || newEtag != user.EntraPhotoEtag))
                 {
                     // The previous file is looked up only when its version is unknown or has
                     // changed, or when the directory photo was removed.
-                    var oldFileResult = await _fileStorage.ReadStringAsync(tenantId, user.PhotoId);
+                    var oldFile = await _fileStorage.GetFileAsync(user.PathToProfilePicture);
                     // The old file is deleted when the directory photo is gone, or when the
-                    // storage read succeeds and returns text equal to the stored PhotoId.
-                    // Otherwise PhotoId keeps its value until the new upload replaces it.
-                    if (photoInfo == null || (oldFileResult.IsSuccessful && !string.IsNullOrEmpty(oldFileResult.Result) && oldFileResult.Result == user.PhotoId))
+                    // storage finds it. Otherwise PathToProfilePicture keeps its value until the
+                    // new upload replaces it.
+                    if (photoInfo == null || oldFile != null)
                     {
-                        await _fileStorage.DeleteAsync(tenantId, user.PhotoId);
-                        user.PhotoId = null;
+                        await _fileStorage.DeleteFileAsync(user.PathToProfilePicture, tenantId, UploadType.UserProfilePicture, Path.GetFileName(user.PathToProfilePicture));
+                        user.PathToProfilePicture = null;
                     }
-                    else if (!oldFileResult.IsSuccessful)
+                    else
                     {
                         // A failed lookup is only logged, and the import continues with the new
                         // download.
-                        _logger.LogWarning("EntraID: could not locate the previous photo of user {UserId}: {Message}", user.Id, oldFileResult.ErrorMessage);
+                        _logger.LogWarning("EntraID: could not locate the previous photo of user {UserId}", user.Id);
                     }
                 }
 
@@ -1777,7 +1799,7 @@ namespace ProtectorNet.EntraID
                     using var photoBitmap = SKBitmap.FromImage(SKImage.FromBitmap(bitmap));
                     // Every photo is scaled to exactly 100 by 100 pixels, whatever its aspect
                     // ratio, and encoded as WebP at quality 80 to keep stored files small.
-                    using var scaledPhotoBitmap = photoBitmap.Resize(new SKSizeI(100, 100), SKSamplingOptions.Default);
+                    using var scaledPhotoBitmap = photoBitmap.Resize(new SKSizeI(100, 100), SKFilterQuality.None);
                     using var image = SKImage.FromBitmap(scaledPhotoBitmap);
                     using var data = image.Encode(SKEncodedImageFormat.Webp, 80);
                     photoData = Convert.ToBase64String(data.AsSpan());
@@ -1787,15 +1809,15 @@ namespace ProtectorNet.EntraID
                     {
                         // A null file name asks storage for a new file. The returned name becomes
                         // pendingPhotoName until the user record takes it.
-                        var result = await _fileStorage.InsertOrUpdateAsync(tenantId, null, photoData);
-                        if (result.IsSuccessful)
+                        var result = await _fileStorage.SaveFileAsync(data.ToArray(), tenantId, user.Id.ToString(), UploadType.UserProfilePicture, $"{user.Id}.png");
+                        if (result != null)
                         {
-                            res = result.Result;
-                            pendingPhotoName = result.Result;
+                            res = result;
+                            pendingPhotoName = result;
                         }
                         else
                         {
-                            throw new Exception(result.ErrorMessage);
+                            throw new Exception("Photo could not be stored.");
                         }
                     }
                     else
@@ -1805,10 +1827,10 @@ namespace ProtectorNet.EntraID
                     }
                 }
 
-                // PhotoId and PhotoEtag change together. The next sync's etag comparison then
+                // PathToProfilePicture and EntraPhotoEtag change together. The next sync's etag comparison then
                 // matches this version and skips the download.
-                user.PhotoId = res;
-                user.PhotoEtag = newEtag;
+                user.PathToProfilePicture = res;
+                user.EntraPhotoEtag = newEtag;
                 return PhotoImportResult.Imported;
             }
             catch (Exception ex)
@@ -1816,7 +1838,7 @@ namespace ProtectorNet.EntraID
                 //A new upload which did not reach the user record would otherwise strand
                 //an orphan file in the storage.
                 if (pendingPhotoName != null)
-                    await _fileStorage.DeleteAsync(tenantId, pendingPhotoName);
+                    await _fileStorage.DeleteFileAsync(pendingPhotoName, tenantId, UploadType.UserProfilePicture, Path.GetFileName(pendingPhotoName));
                 //A transient Graph failure must not be treated as "no photo" - surface the
                 //failure and keep the existing photo whatever its state.
                 _logger.LogWarning(ex, "EntraID: refreshing the profile photo of user {UserId} failed; keeping the current photo", user.Id);
@@ -1919,7 +1941,7 @@ namespace ProtectorNet.EntraID
                     int siteCode = 0;
                     uint cardNumber = 0;
                     int pinNumber = 0;
-                    if (credentialConfig.CredentialMethod == LDAPCredentialMethod.FixedSitecode)
+                    if (credentialConfig.CredentialMethod == LDAPCredentialMethod.FixedSiteCode)
                     {
                         // FixedSitecode takes the site code from the configuration, 0 when unset,
                         // and the card and PIN from user attributes.
@@ -1955,7 +1977,7 @@ namespace ProtectorNet.EntraID
                             }
                         }
                     }
-                    else if (credentialConfig.CredentialMethod == LDAPCredentialMethod.DualAttributes)
+                    else if (credentialConfig.CredentialMethod == LDAPCredentialMethod.ImportMultipleField)
                     {
                         // DualAttributes reads site code, card number and PIN from three separate
                         // user attributes.
@@ -2002,7 +2024,7 @@ namespace ProtectorNet.EntraID
                             }
                         }
                     }
-                    else if (credentialConfig.CredentialMethod == LDAPCredentialMethod.ConcatenatedAttribute)
+                    else if (credentialConfig.CredentialMethod == LDAPCredentialMethod.ImportSingleField)
                     {
                         // ConcatenatedAttribute needs the card attribute. Without it the
                         // configuration is skipped.
@@ -2137,34 +2159,34 @@ namespace ProtectorNet.EntraID
 					// Each user involved gets at most one EntraID conflict row per site code and
 					// card number. The database is searched first, then unsaved rows from earlier
 					// users of this batch.
-					var conflict = await db.LDAPConflicts.Where(e => e.UserId == user.Id && e.CardNumber == card.CardNumber && e.SiteCode == card.SiteCode && e.ConflictType == LDAPConflictType.EntraID).FirstOrDefaultAsync();
+					var conflict = await db.LDAPConflicts.Where(e => e.UserId == user.Id && e.CardNumber == card.CardNumber && e.SiteCode == card.SiteCode && e.ConflictType == LDAPConflictType.EntraIdConflict).FirstOrDefaultAsync();
 					if (conflict == null)
 					{
                         //EF Core LINQ fails to locate all local entities for the query. Quick hotfix via excluding all entities without the user id condition.
-                        conflict = db.LDAPConflicts.Local.Where(e => e.UserId == user.Id && e.CardNumber.GetValueOrDefault() == card.CardNumber && e.SiteCode.GetValueOrDefault() == card.SiteCode && e.ConflictType == LDAPConflictType.EntraID).FirstOrDefault();
+                        conflict = db.LDAPConflicts.Local.Where(e => e.UserId == user.Id && e.CardNumber.GetValueOrDefault() == card.CardNumber && e.SiteCode.GetValueOrDefault() == card.SiteCode && e.ConflictType == LDAPConflictType.EntraIdConflict).FirstOrDefault();
                         if (conflict == null)
                             db.LDAPConflicts.Add(new ProtectorNet.Db.LDAPConflict
                             {
                                 SiteCode = card.SiteCode,
                                 CardNumber = card.CardNumber,
                                 UserId = user.Id,
-                                ConflictType = LDAPConflictType.EntraID
+                                ConflictType = LDAPConflictType.EntraIdConflict
                             });
 					}
 					// The other user also gets a row when it has a user id, so both parties show
 					// up in the conflict list.
-					var otherConfilct = await db.LDAPConflicts.Where(e => e.UserId == conflictingCard.UserId && e.CardNumber == card.CardNumber && e.SiteCode == card.SiteCode && e.ConflictType == LDAPConflictType.EntraID).FirstOrDefaultAsync();
+					var otherConfilct = await db.LDAPConflicts.Where(e => e.UserId == conflictingCard.UserId && e.CardNumber == card.CardNumber && e.SiteCode == card.SiteCode && e.ConflictType == LDAPConflictType.EntraIdConflict).FirstOrDefaultAsync();
 					if (otherConfilct == null && conflictingCard.UserId != null)
 					{
                         //EF Core LINQ fails to locate all local entities for the query. Quick hotfix via excluding all entities without the user id condition.
-                        otherConfilct = db.LDAPConflicts.Local.Where(e => e.UserId == conflictingCard.UserId && e.CardNumber.GetValueOrDefault() == card.CardNumber && e.SiteCode.GetValueOrDefault() == card.SiteCode && e.ConflictType == LDAPConflictType.EntraID).FirstOrDefault();
+                        otherConfilct = db.LDAPConflicts.Local.Where(e => e.UserId == conflictingCard.UserId && e.CardNumber.GetValueOrDefault() == card.CardNumber && e.SiteCode.GetValueOrDefault() == card.SiteCode && e.ConflictType == LDAPConflictType.EntraIdConflict).FirstOrDefault();
                         if (otherConfilct == null)
                             db.LDAPConflicts.Add(new ProtectorNet.Db.LDAPConflict
                             {
                                 SiteCode = card.SiteCode,
                                 CardNumber = card.CardNumber,
                                 UserId = conflictingCard.UserId.Value,
-                                ConflictType = LDAPConflictType.EntraID
+                                ConflictType = LDAPConflictType.EntraIdConflict
                             });
 					}
                 }
@@ -2181,7 +2203,7 @@ namespace ProtectorNet.EntraID
                     int cardNumber = oldVals.Value.Value;
                     if (card.SiteCode != siteCode || card.CardNumber != cardNumber)
                     {
-                        var conflicts = await db.LDAPConflicts.Where(e => e.CardNumber == cardNumber && e.SiteCode == siteCode && e.ConflictType == LDAPConflictType.EntraID).ToListAsync();
+                        var conflicts = await db.LDAPConflicts.Where(e => e.CardNumber == cardNumber && e.SiteCode == siteCode && e.ConflictType == LDAPConflictType.EntraIdConflict).ToListAsync();
                         var conflict = conflicts.Where(e => e.UserId == user.Id).FirstOrDefault();
                         if (conflict != null)
                             db.LDAPConflicts.Remove(conflict);

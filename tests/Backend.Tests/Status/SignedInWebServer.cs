@@ -13,7 +13,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.EntraID;
 using ProtectorNet.Licensing;
 using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices;
@@ -46,7 +45,6 @@ namespace Backend.Tests.Status
             services.TryAddSingleton(Unjoined<IAlarmFactory>.Create());
             services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
             services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
-            services.TryAddSingleton(Unjoined<IEntraID>.Create());
         }
 
         /// <summary>
