@@ -214,7 +214,7 @@ namespace ProtectorNet.App.Deployed
             services.AddSingleton<ProtectorNet.Cameras.Common.ICameraActionFactory, ProtectorNet.Cameras.Common.CameraActionFactory>();
             services.AddSingleton<ProtectorNet.Cameras.Recording.Services.SnapshotService>();
             // Sign-in: the OpenAI sign-in key (header OpenAI-SignInKey), a scheme the controllers name beside "Cookies";
-            // "apikey" (APIKeyAuthenticationHandler) joins once its IADManager (065 ADManager) is registered.
+            // "apikey" (APIKeyAuthenticationHandler) is added with the directory sync below.
             services.AddAuthentication()
                 .AddScheme<AuthenticationSchemeOptions, OpenAIKeyAuthenticationHandler>(OpenAIKeyAuthenticationHandler.AuthenticationScheme, null);
             // Automation: the lock link the linking data manager takes (085), with the vendor cloud at Engage:CloudAddress,
@@ -254,6 +254,13 @@ namespace ProtectorNet.App.Deployed
 
             // Health: the server's disk and memory use, which the server health issues read (108).
             services.AddSingleton<ProtectorNet.Native.Abstract.IServerStats, ProtectorNet.Native.Linux.LinuxServerStats>();
+
+            // Directory sync (065 ADManager, its data and DirSync cookie managers), which the "apikey" scheme's LDAP sign-in asks.
+            services.AddActiveDirectoryIntegration();
+            services.AddAuthentication()
+                .AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
+            // Entra ID (057): the Microsoft Graph link of the linked groups, its sync timers and the credentials check.
+            ProtectorNet.EntraID.DIExtensions.AddEntraIDServer(services);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -307,6 +314,11 @@ namespace ProtectorNet.App.Deployed
 
             // Anti-passback: the manager starts writing the positions it is given.
             app.UseAntiPassback();
+
+            // Directory sync: the AD manager loads the tenant's LDAP settings and polls its watched groups.
+            app.UseActiveDirectoryIntegration();
+            // Entra ID: each tenant's sync timer starts.
+            ProtectorNet.EntraID.DIExtensions.UseEntraID(app);
         }
     }
 }

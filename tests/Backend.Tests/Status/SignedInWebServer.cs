@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Options;
-using ProtectorNet.AD;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.Alarm.Abstract;
@@ -15,7 +14,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.EntraID;
 using ProtectorNet.Licensing;
 using ProtectorNet.Lockset.Abstract.Status;
 using ProtectorNet;
@@ -44,23 +42,19 @@ namespace Backend.Tests.Status
         }
 
         /// <summary>
-        /// The services the web server's other parts will register, and its "apikey" scheme.
+        /// The services the web server's other parts will register.
         /// </summary>
         public static void FillUnjoined(IServiceCollection services)
         {
             services.TryAddSingleton(Unjoined<IAlarmFactory>.Create());
             services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
             services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
-            services.TryAddSingleton(Unjoined<IADManager>.Create());
-            services.TryAddSingleton(Unjoined<IEntraID>.Create());
             // The DSR link (071), which the time-zone and holiday controllers push their changes to.
             services.TryAddSingleton(Unjoined<IDSRAccessPointLink>.Create());
             // The Evo Saffire lock events of the Obsidian cloud (036), which the user time-zone controller asks about its schedules.
             services.TryAddSingleton(Unjoined<ProtectorNet.Obsidian.Kaba.IKabaEventServer>.Create());
             services.TryAddSingleton(Unjoined<IOdysseyDSRLink>.Create());
             services.TryAddSingleton(new LocksetIntegrationStatusStore(Unjoined<IStatusRefreshConfigProvider>.Create()));
-            // The "apikey" scheme, which the web server registers once its IADManager builds.
-            services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
         }
 
         /// <summary>

@@ -12681,7 +12681,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
             modelBuilder.Entity("ProtectorNet.Db.LDAPDomainConfiguration", b =>
                 {
                     b.HasOne("ProtectorNet.Db.Customer", "Customer")
-                        .WithMany()
+                        .WithMany("LDAPDomainConfigurations")
                         .HasForeignKey("CustomerId")
                         .OnDelete(DeleteBehavior.Restrict)
                         .IsRequired();
@@ -14458,6 +14458,8 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Navigation("EmailConfiguration");
 
                     b.Navigation("LDAPCredentialConfigurationItems");
+
+                    b.Navigation("LDAPDomainConfigurations");
 
                     b.Navigation("Partitions");
 
