@@ -192,6 +192,8 @@ namespace ProtectorNet.AD
         {
             // DOMAIN\name and name@domain both name the account "name".
             var account = username.Contains('\\') ? username[(username.LastIndexOf('\\') + 1)..] : username.Split('@')[0];
+            // The characters the filter syntax reserves are escaped, as ADManager escapes its filter values.
+            account = string.Concat(account.Select(c => "\\*()\0".IndexOf(c) >= 0 ? $"\\{(int)c:x2}" : c.ToString()));
             using var searcher = new System.DirectoryServices.DirectorySearcher(entry, $"(&(objectClass=user)(sAMAccountName={account}))",
                 new[] { "givenname", "sn", "mail", "useraccountcontrol" });
             return searcher.FindOne();
