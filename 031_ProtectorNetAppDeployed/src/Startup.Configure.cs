@@ -254,6 +254,9 @@ namespace ProtectorNet.App.Deployed
 
             // Health: the server's disk and memory use, which the server health issues read (108).
             services.AddSingleton<ProtectorNet.Native.Abstract.IServerStats, ProtectorNet.Native.Linux.LinuxServerStats>();
+
+            // Notifications: the web push sink, its message queue and subscriptions (067; the health tracker's web push action takes the queue).
+            ProtectorNet.Notifications.Sinks.WebPush.DIExtensions.AddWebPushSink(services);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

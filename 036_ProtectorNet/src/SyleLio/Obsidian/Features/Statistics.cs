@@ -14,7 +14,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
-using ProtectorNet.Models.Cameras;
 using ProtectorNet.MultiTenant.Database;
 using Newtonsoft.Json;
 
