@@ -13,6 +13,6 @@ namespace Backend.Tests.Status
 
         protected override object? Invoke(MethodInfo? method, object?[]? args) =>
             method!.ReturnType == typeof(Task) ? Task.CompletedTask
-            : method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null;
+            : method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
     }
 }
