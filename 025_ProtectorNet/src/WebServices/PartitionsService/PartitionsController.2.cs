@@ -71,7 +71,7 @@ namespace ProtectorNet.WebServices.PartitionsService
 
             // Runs after the save so triggered logic sees the committed removal; relatedDbId
             // carries the partition id.
-            await _linkingManager.TriggerDbUser(session.TenantId, session, db, user.CustomerId, removalUP.PartitionId, user, ProtectorNet.Linking.Triggers.UserDbTriggers.UserLogic, "PartitionRemoval", relatedDbId: id);
+            await _linkingManager.TriggerDbUser(session.TenantId, session, db, user.CustomerId, removalUP.PartitionId, user, ProtectorNet.Linking.Triggers.UserDbTriggers.Deleted, "PartitionRemoval", id);
 
             return new OkObjectResult(new GenericUpdateResponse { Changes = changeCount, Id = id });
         }

@@ -14,7 +14,6 @@ using ProtectorNet.Db.Alarm;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.ACE.Abstract;
@@ -34,7 +33,9 @@ namespace ProtectorNet.WebServices.PartitionsService
         /// <returns>
         /// 200 OK w/ Id or 404 Not Found w/ Id
         /// </returns>
-        [HttpDelete("{id:int}")]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Partitions)]
+        [HttpDelete("/api/Partitions/{id:int}")]
+        [IgnoreLicenseRequestFilter]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteById(int id)
         {
             // Deletes a partition and retires everything that belongs to it inside one
@@ -51,7 +52,7 @@ namespace ProtectorNet.WebServices.PartitionsService
             // 404.
             Partition dbPartition =
                 await db.Partitions
-                        .FilterPartitionByPermission(session, Permissions.SUPER_EDIT)
+                        .FilterPartitionByPermission(session, Permissions.Delete_Partitions)
                         .FilterSoftDeleted()
                         .Where(a => a.Id == id).FirstOrDefaultAsync();
             // Returning here leaves the transaction open without committing, so nothing is written
@@ -72,7 +73,7 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                 var cameras = integrator.Cameras.ToList();
                 foreach (var camera in cameras)
-                    db.Cameras.Remove(camera);
+                    db.AllCameras.Remove(camera);
 
                 db.CameraIntegrators.Remove(integrator);
             }
@@ -414,7 +415,7 @@ namespace ProtectorNet.WebServices.PartitionsService
                     case ACETriggerType.Timer:
                         _taskManager.Cancel(session.TenantId + "::" + actionPlanTrigger.Id);
                         break;
-                    case ACETriggerType.UserDatabase:
+                    case ACETriggerType.UserDb:
                         _linkingCachedDataManager.Triggers.ClearAllUserDb(session.TenantId);
                         break;
                 }

@@ -9,19 +9,16 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.ACE.Abstract;
-using ProtectorNet.ACE.ACEConfigTemplates;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
-using ProtectorNet.ComplexQueries;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.STID.Server.XMLHelpers;
 using ProtectorNet.WebAPI.Common.DTOs;
 using static ProtectorNet.ServiceExtensionHelpers;
 
@@ -33,9 +30,9 @@ namespace ProtectorNet.WebServices.PartitionsService
         /// <summary>
         /// Add a new partition
         /// </summary>
-        [HttpPost]
+        [RequiresAccessToAnyPartition(Permissions.Add_Partitions)]
+        [HttpPost("/api/Partitions")]
         [Description("Add a new partition. Validation failed when the partition name exists. Make sure your current license can permit a new partition to persist")]
-        [PlayFlow(AuthType = ActionPrivilege.RequireAll, Action = ProtectorEvent.PartitionCreat, Permissions = Permissions.Create)]
         public async Task<ActionResult<GenericAddResponse>> Post([FromBody] AddPartition request)
         {
             // Model-state failures return before any database work, so an invalid request never
@@ -98,7 +95,7 @@ namespace ProtectorNet.WebServices.PartitionsService
                 await _realtimeNotificationReporter.AddOrUpdateNotificationStyle(session.TenantId, customer.Id, style);
             }
             // give current session role inclusive permission to the added partition
-            await db.InclusiveAdd(session, _privilegeCache, Permissions.Create, record);
+            await db.InclusiveAdd(session, _privilegeCache, Permissions.Add_Partitions, record);
             // return result
             return new OkObjectResult(new GenericAddResponse()
             {

@@ -215,55 +215,13 @@ namespace ProtectorNet.WebServices.PartitionsService
 
             try
             {
-                _webServerLink.DisconnectPanel(session.TenantId, session, panel.PanelMacAddress);
+                _webServerLink.DisconnectPanel(session.TenantId, panel.PanelMacAddress);
             }
             catch { }
         }
 
         #endregion
         #region Put
-
-        [RequiresAccessToAnyPartition(Permissions.Delete_Partitions)]
-        [HttpDelete("/api/Partitions/{Id}")]
-        [IgnoreLicenseRequestFilter]
-        public async Task<ActionResult<GenericDeleteResponse>> Delete([FromRoute] int id)
-        {
-
-            MainDatabaseContext db = await GetDb();
-
-            var session = await GetAdminSession();
-
-            var Partition = await db.Partitions.Where(a => a.Id == id)
-                                            .BindCustomer(session.CustomerId)
-                                            .FilterSoftDeleted()
-                                            .FirstOrDefaultAsync();
-
-            // A missing or already deleted partition still returns Ok with this id and no change
-            // count, so a repeated delete succeeds quietly.
-            if (Partition is null)
-            {
-                return Ok(new GenericDeleteResponse() { Id = id });
-            }
-
-            // Deletion is soft: the row stays and Deleted marks it, so every read path must keep
-            // calling FilterSoftDeleted to hide it.
-            Partition.Deleted = true;
-
-            _adminActivityFactory.Create(db, Partition, ActivityType.Deleted);
-
-            if (Validate(Partition))
-            {
-                int changeCount = await db.SaveChangesAsync();
-
-                // The deleted trigger fires only after SaveChangesAsync succeeds. If validation
-                // fails, no trigger fires and nothing is saved.
-                _linkingManager.TriggerDbPartition(session.TenantId, session, db, Partition.CustomerId, Partition.Id, Partition, Linking.Triggers.PartitionDbTriggers.Deleted);
-
-                return new OkObjectResult(new GenericDeleteResponse() { Id = id, Changes = changeCount });
-            }
-
-            return await ReturnValidationError(new { id }, LastValidationResults.ToArray());
-        }
 
         [RequiresAccessToAnyPartition(Permissions.Edit_Partitions)]
         [HttpPut("/api/Partitions/{Id}/Users/{UserId}")]
@@ -323,7 +281,7 @@ namespace ProtectorNet.WebServices.PartitionsService
 
 
             //push
-            await _linkingManager.TriggerDbUser(session.TenantId, session, db, result.CustomerId, result.Id, user, Linking.Triggers.UserDbTriggers.RelationshipChanged, reason: "PartitionAssignment", partitionId: id); 
+            await _linkingManager.TriggerDbUser(session.TenantId, session, db, result.CustomerId, result.Id, user, Linking.Triggers.UserDbTriggers.Added, "PartitionAssignment", id); 
 
             return new OkObjectResult(new GenericUpdateResponse { Changes = changeCount, Id = id });
         }
@@ -369,87 +327,6 @@ namespace ProtectorNet.WebServices.PartitionsService
         #endregion
         #region Post
 
-
-        [RequiresAccessToAnyPartition(Permissions.Add_Partitions)]
-        [HttpPost("/api/Partitions")]
-        [ServiceReturnType(typeof(GenericAddResponse))]
-        public async Task<ActionResult<GenericAddResponse>> Post([FromBody] AddPartition request)
-        {
-            MainDatabaseContext db = await GetDb();
-
-            var session = await GetAdminSession();
-
-            var dataQ = db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted();
-
-            // Names must be unique among the customer's partitions that are not deleted, so a
-            // deleted partition's name may be reused. The check uses the synchronous Any and
-            // compares names exactly.
-            if (dataQ.Any(a => a.Name.Equals(request.Name)))
-                return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult[] { new System.ComponentModel.DataAnnotations.ValidationResult(Validation.UniquenessError, new string[] { nameof(Partition.Name) }) });
-
-
-            var newPartition = new Partition()
-            {
-                Name = request.Name,
-                Description = request.Description,
-                CustomerId = session.CustomerId,
-            };
-
-            // With EnforceExclusivity, one access privilege per admin privilege entry is made,
-            // with its permissions taken from the entry's key and its name from the entry's value,
-            // and it applies every day.
-            if (request.EnforceExclusivity)
-            {
-                newPartition.AccessPrivileges = new List<AccessPrivilege>();
-                foreach (var priv in GetAdminPrivileges())
-                {
-                    var accessPrivilege = new AccessPrivilege();
-
-                    // The partition has no id until it is saved, so this copies the default value.
-                    // The navigation property Partition is what links the rows when they are
-                    // saved.
-                    accessPrivilege.PartitionId = newPartition.Id;
-                    accessPrivilege.Partition = newPartition;
-                    accessPrivilege.Name = priv.Value;
-                    accessPrivilege.Description = $"Administrator {accessPrivilege.Name}";
-                    accessPrivilege.EveryDay = true;
-                    accessPrivilege.Permissions = (int)priv.Key;
-                    newPartition.AccessPrivileges.Add(accessPrivilege);
-                }
-            }
-
-            // The creating user is loaded with their partitions so that the new membership below
-            // joins a tracked collection.
-            var user = await db.Users
-                .Include(a => a.Partitions).ThenInclude(a => a.Partition)
-                .FilterSoftDeleted().Where(a => a.Id == session.UserId).FirstOrDefaultAsync();
-
-            if (user is null) //Should NEVER happen.
-                return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult[] { new System.ComponentModel.DataAnnotations.ValidationResult(Validation.UserNotFound, new string[] { "TenantId" }) });
-
-            
-            _adminActivityFactory.Create(db, newPartition, ActivityType.Added, user);
-
-            // The creator is made a member of the new partition at once. Without this, a scoped
-            // creator could not see the partition they just created.
-            newPartition.Users = new List<UserPartitions>() {
-                new UserPartitions()
-                {
-                    User = user, Partition = newPartition
-                }
-            };
-            await db.Partitions.AddAsync(newPartition);
-
-            // The partition, its privileges, the creator's membership and the activity record are
-            // all saved in one SaveChangesAsync call.
-            if (Validate(newPartition))
-            {
-                await db.SaveChangesAsync();
-                return Ok(new GenericAddResponse() { Id = newPartition.Id });
-            }
-
-            return await ReturnValidationError(request, LastValidationResults.ToArray());
-        }
 
         #endregion
 
