@@ -254,6 +254,11 @@ namespace ProtectorNet.App.Deployed
 
             // Health: the server's disk and memory use, which the server health issues read (108).
             services.AddSingleton<ProtectorNet.Native.Abstract.IServerStats, ProtectorNet.Native.Linux.LinuxServerStats>();
+
+            // Partitions: the link to the comm server that a deleted partition's panels are disconnected through, as
+            // AddGen1CommServer (046, out of the build yet) registers it; that call replaces these lines.
+            services.TryAddSingleton<ProtectorNet.BiDirectionalLink.LocalCommServerLink>();
+            services.TryAddTransient<ProtectorNet.BiDirectionalLink.IWebServerLink, ProtectorNet.BiDirectionalLink.LocalWebServerLink>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
