@@ -264,6 +264,11 @@ namespace ProtectorNet.App.Deployed
 
             // Notifications: the web push sink, its message queue and subscriptions (067; the health tracker's web push action takes the queue).
             ProtectorNet.Notifications.Sinks.WebPush.DIExtensions.AddWebPushSink(services);
+
+            // Partitions: the link to the comm server that a deleted partition's panels are disconnected through, as
+            // AddGen1CommServer (046, out of the build yet) registers it; that call replaces these lines.
+            services.TryAddSingleton<ProtectorNet.BiDirectionalLink.LocalCommServerLink>();
+            services.TryAddTransient<ProtectorNet.BiDirectionalLink.IWebServerLink, ProtectorNet.BiDirectionalLink.LocalWebServerLink>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
