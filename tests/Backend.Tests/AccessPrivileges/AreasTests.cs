@@ -2,9 +2,7 @@ using System.Net;
 using System.Text;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.FeatureManagement;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
@@ -26,14 +24,7 @@ namespace Backend.Tests.AccessPrivileges
         /// The web server as the embedded vendor build runs it, whose features include anti-passback.
         /// </summary>
         private static WebApplicationFactory<App.WebServer.Program> WithAntiPassback(SignedInWebServer web) =>
-            web.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(services =>
-            {
-                var vendor = new VendorSpecific.EmbeddedVendorFeatures();
-                var features = new ConfigurationBuilder();
-                vendor.GenerateFeatureConfig(features);
-                services.AddSingleton<IVendorFeatures>(vendor);
-                services.AddSingleton<IFeatureDefinitionProvider>(new ConfigurationFeatureDefinitionProvider(features.Build()));
-            }));
+            web.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(SignedInWebServer.UseEmbeddedVendor));
 
         private static HttpClient SignedIn(WebApplicationFactory<App.WebServer.Program> factory)
         {

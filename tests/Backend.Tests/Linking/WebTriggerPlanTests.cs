@@ -3,9 +3,7 @@ using System.Net.Sockets;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.FeatureManagement;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
@@ -34,11 +32,7 @@ public sealed class WebTriggerPlanTests : IDisposable
     private static void WithActionEngine(IServiceCollection services)
     {
         SignedInWebServer.FillUnjoined(services);
-        var vendor = new VendorSpecific.EmbeddedVendorFeatures();
-        var features = new ConfigurationBuilder();
-        vendor.GenerateFeatureConfig(features);
-        services.AddSingleton<IVendorFeatures>(vendor);
-        services.AddSingleton<IFeatureDefinitionProvider>(new ConfigurationFeatureDefinitionProvider(features.Build()));
+        SignedInWebServer.UseEmbeddedVendor(services);
     }
 
     private WebApplicationFactory<App.WebServer.Program> Start(TestWebServer server) =>

@@ -1,3 +1,5 @@
+using Microsoft.FeatureManagement;
+using Microsoft.Extensions.Configuration;
 using System.Security.Claims;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
@@ -57,6 +59,18 @@ namespace Backend.Tests.Status
             // The panel table director (046 ByteTableDirectorDeployed), whose stored tables a deleted partition's panels clear.
             services.TryAddSingleton(Unjoined<ProtectorNet.ByteTable.IByteTableDirector>.Create());
             services.TryAddSingleton(new LocksetIntegrationStatusStore(Unjoined<IStatusRefreshConfigProvider>.Create()));
+        }
+
+        /// <summary>
+        /// The embedded vendor build (028 EmbeddedVendorFeatures) in place of the main one, with the features its flags switch on.
+        /// </summary>
+        public static void UseEmbeddedVendor(IServiceCollection services)
+        {
+            var vendor = new VendorSpecific.EmbeddedVendorFeatures();
+            var features = new ConfigurationBuilder();
+            vendor.GenerateFeatureConfig(features);
+            services.AddSingleton<IVendorFeatures>(vendor);
+            services.AddSingleton<IFeatureDefinitionProvider>(new ConfigurationFeatureDefinitionProvider(features.Build()));
         }
 
         /// <summary>
