@@ -1,6 +1,9 @@
 using System.Net;
+using System.Net.Http.Json;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using Npgsql;
+using Backend.Tests.WebServer;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
@@ -72,6 +75,37 @@ namespace Backend.Tests.MultiTenancy
             Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
             Assert.Contains("Subdomain provided is not associated to a tenant.", await refused.Content.ReadAsStringAsync());
             Assert.Equal(new[] { "Department" }, await CustomFields(await web.Client("a.localhost").GetAsync("/api/CustomFields")));
+        }
+
+        /// <summary>
+        /// A tenant the System Manager adds is disabled and has no database yet; the first run
+        /// through its own host creates and migrates its database and enables it in the tenants file.
+        /// </summary>
+        [Fact]
+        public async Task ANewTenantsFirstRunThroughItsHostEnablesIt()
+        {
+            await using var web = new MultiTenantWebServer("a");
+            var id = web.Tenants["c"] = Guid.NewGuid();
+            var tenants = JArray.Parse(File.ReadAllText(web.TenantsFile));
+            tenants.Add(new JObject
+            {
+                ["Id"] = id, ["Name"] = "c", ["Enabled"] = false, ["EndPoints"] = new JArray("c"),
+                ["ConnectionString"] = new NpgsqlConnectionStringBuilder(TestWebServer.Server) { Database = web.Database("c") }.ToString()
+            });
+            File.WriteAllText(web.TenantsFile, tenants.ToString());
+            var manager = web.Factory.Services.GetRequiredService<IMultiTenantConfigurationManager>();
+            for (var i = 0; i < 50 && await manager.FindTenant(id) == null; i++)
+                await Task.Delay(100);
+
+            var first = await web.Client("c.localhost").PostAsJsonAsync("/api/Customer", new
+            {
+                Name = "Contoso", ServerAddress = "127.0.0.1", FirstName = "Cy", LastName = "Roe", Username = "cyroe", EmailAddress = "cy@example.com",
+                Password = "Secret#2024", PasswordConfirmation = "Secret#2024", TimeZone = "UTC", Language = "en-US", EmailEnableSSL = false,
+            });
+
+            Assert.True(first.IsSuccessStatusCode, await first.Content.ReadAsStringAsync());
+            Assert.True((bool)JArray.Parse(File.ReadAllText(web.TenantsFile)).Single(a => (string)a["Name"]! == "c")["Enabled"]!);
+            Assert.Equal(HttpStatusCode.NotFound, (await web.Client("c.localhost").GetAsync("/api/Server/Hostname")).StatusCode);
         }
     }
 }

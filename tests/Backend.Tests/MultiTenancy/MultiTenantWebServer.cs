@@ -49,7 +49,7 @@ namespace Backend.Tests.MultiTenancy
             Cookie = SignedInWebServer.CookieOf(Factory, SignedInWebServer.SysAdmin());
         }
 
-        private string Database(string tenant) => Path.GetFileNameWithoutExtension(_tenantsFile) + "_" + tenant;
+        public string Database(string tenant) => Path.GetFileNameWithoutExtension(_tenantsFile) + "_" + tenant;
 
         /// <summary>
         /// A client whose requests name the tenant's host, as a browser on a.localhost would.

@@ -120,15 +120,16 @@ namespace ProtectorNet.MultiTenant.Deployed
         public TenantConfig GetTenantConfigByRENBELIXIntegrationId(string integrationId) => Match(a => a.RENBELIXIntegrationIds, integrationId);
 
         /// <summary>
-        /// The single tenant answers every lookup; otherwise the first enabled tenant listing the
-        /// value (compared without case) does.
+        /// The single tenant answers every lookup; otherwise the first tenant listing the value
+        /// (compared without case) does, enabled or not: a new tenant is disabled until its first
+        /// run, which comes to it by its endpoint.
         /// </summary>
         private TenantConfig Match(Func<TenantConfig, IEnumerable<string>> values, string value)
         {
             if (!MultiTenantMode)
                 return _solo;
             lock (_lock)
-                return _tenants.FirstOrDefault(a => a.Enabled && values(a).Any(v => string.Equals(v, value, StringComparison.OrdinalIgnoreCase)));
+                return _tenants.FirstOrDefault(a => values(a).Any(v => string.Equals(v, value, StringComparison.OrdinalIgnoreCase)));
         }
 
         public TenantConfig GetDefaulTenant(ICustomerInfo customer) => new SoloTenantConfig(_configuration, customer);
