@@ -127,6 +127,8 @@ namespace App.SystemManager
 
             app.ApplicationServices.GetRequiredService<BackupScheduler>().Initialize();
             VendorSpecific.DIExtensions.ConfigurePanelModels(app);
+            // The web server writes the tenants file too (a tenant's first run enables it): read it again when it changes.
+            app.ApplicationServices.GetRequiredService<IMultiTenantConfigurationManager>().StartMonitor();
         }
     }
 }

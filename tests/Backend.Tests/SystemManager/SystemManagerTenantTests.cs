@@ -11,7 +11,7 @@ namespace Backend.Tests.SystemManager
 {
     /// <summary>
     /// The tenants of a multi-tenant server through the tenant service: kept in the tenants file that
-    /// the web server's configuration manager reads, a removed tenant's backup settings going with it.
+    /// the web server's configuration manager reads and writes, a removed tenant's backup settings going with it.
     /// </summary>
     public class SystemManagerTenantTests
     {
@@ -35,6 +35,14 @@ namespace Backend.Tests.SystemManager
             var tenant = Assert.Single(JArray.Parse(await client.GetStringAsync("/api/tenant")));
             Assert.Equal(new[] { "northsite1" }, tenant["endPoints"].Select(a => (string)a));
             Assert.Equal("North Site", (await WebServersTenants(file).FindTenant(id)).Name);
+
+            // The web server enables the tenant at its first run; the System Manager reads the file again.
+            var webServers = WebServersTenants(file);
+            (await webServers.FindTenant(id)).Enabled = true;
+            await webServers.Save();
+            for (var i = 0; i < 50 && !(bool)JArray.Parse(await client.GetStringAsync("/api/tenant"))[0]["enabled"]; i++)
+                await Task.Delay(100);
+            Assert.True((bool)JArray.Parse(await client.GetStringAsync("/api/tenant"))[0]["enabled"]);
 
             var settings = await client.PostAsync($"/api/BackupSettings/{id}", new FormUrlEncodedContent(new Dictionary<string, string>
             {
