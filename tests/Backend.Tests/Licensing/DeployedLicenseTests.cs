@@ -1,6 +1,8 @@
+using System.Net;
 using System.Text;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
 using ProtectorNet.Db;
 using ProtectorNet.Licensing;
 using ProtectorNet.MultiTenant.Database;
@@ -68,6 +70,16 @@ namespace Backend.Tests.Licensing
             var license = await web.Factory.Services.GetRequiredService<ILicenseDirector>().GetLicense(Guid.Empty, customer);
             Assert.Equal(LicenseStatus.Expired, license.Status);
             Assert.Equal(0, license.NumberOfDoorsSupported);
+
+            // The licence page and the key entry stay open past the licence (the request filter lets them through).
+            using var client = web.Factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+            var page = await client.GetAsync("/api/Licensing");
+            Assert.Equal(HttpStatusCode.OK, page.StatusCode);
+            Assert.Equal((int)LicenseStatus.Expired, (int)JObject.Parse(await page.Content.ReadAsStringAsync())["status"]!["status"]!);
+            var key = await client.PutAsync("/api/Licensing", new StringContent("{\"Responsekey\":\"ABC-123\"}", Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.BadRequest, key.StatusCode);
+            Assert.Contains("Response key is invalid.", await key.Content.ReadAsStringAsync());
         }
     }
 }
