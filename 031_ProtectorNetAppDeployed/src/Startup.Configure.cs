@@ -270,6 +270,9 @@ namespace ProtectorNet.App.Deployed
             // AddGen1CommServer (046, out of the build yet) registers it; that call replaces these lines.
             services.TryAddSingleton<ProtectorNet.BiDirectionalLink.LocalCommServerLink>();
             services.TryAddTransient<ProtectorNet.BiDirectionalLink.IWebServerLink, ProtectorNet.BiDirectionalLink.LocalWebServerLink>();
+
+            // Alarm panels: the bridges' sessions, the data manager, the links and the panel commands (017).
+            services.AddRENBELIXIntegration(_config);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -328,6 +331,9 @@ namespace ProtectorNet.App.Deployed
             app.UseActiveDirectoryIntegration();
             // Entra ID: each tenant's sync timer starts.
             ProtectorNet.EntraID.DIExtensions.UseEntraID(app);
+
+            // Alarm panels: the alarm-panel bridges connect here.
+            app.UseEndpoints(endpoints => endpoints.MapHub<ProtectorNet.Alarm.RENBELIX.SignalR.RENBELIXSignalRHub>("/rt/alarmHub"));
         }
     }
 }

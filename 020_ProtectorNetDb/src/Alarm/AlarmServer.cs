@@ -26,7 +26,7 @@ namespace ProtectorNet.Db.Alarm
 {
     [Serializable]
     [DataContract]
-    public class AlarmServer : IAlarmServer, ISoftDeletable
+    public class AlarmServer : IAlarmServer, ISoftDeletable, IActor
     {
         [DataMember]
         [Key]

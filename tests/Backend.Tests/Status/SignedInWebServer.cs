@@ -48,7 +48,6 @@ namespace Backend.Tests.Status
         /// </summary>
         public static void FillUnjoined(IServiceCollection services)
         {
-            services.TryAddSingleton(Unjoined<IAlarmFactory>.Create());
             services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
             services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
             // The DSR link (071), which the time-zone and holiday controllers push their changes to.

@@ -150,18 +150,18 @@ namespace ProtectorNet.Alarm.RENBELIX
                         if (panel is null)
                             continue;
                         // Builds a bitmask of door slots on this controller: doors at IndexOnPanel
-                        // 0 and 2 give 1 + 4 = 5. Entries whose DoorType is not Door add no bit.
+                        // 0 and 2 give 1 + 4 = 5. Entries whose DoorType is not Managed add no bit.
                         int doorFlagVal = 0;
                         foreach (var door in panelGroup.Value)
                         {
-                            if (door.DoorType != DoorType.Door)
+                            if (door.DoorType != DoorType.Managed)
                                 continue;
                             doorFlagVal += (1 << door.IndexOnPanel.Value);
                         }
-                        // Every trigger other than AlarmDisarm is sent as armed. The command still
+                        // Every trigger other than Disarm is sent as armed. The command still
                         // goes out when the mask is 0, for example when a controller holds no
-                        // entries of type Door.
-                        await panel.Send(new ProtectorNet.Controllers.Gen1.CommServer.Commands.IxroViamand((uint)panelGroup.Key.Id, trigger != AlarmPartitionTriggers.AlarmDisarm, (DoorFlag)doorFlagVal));
+                        // entries of type Managed.
+                        await panel.Send(new ProtectorNet.Controllers.Gen1.CommServer.Commands.IxroViamand((uint)panelGroup.Key.Id, trigger != AlarmPartitionTriggers.Disarm, (DoorFlag)doorFlagVal));
                     }
                 }
             }
@@ -189,10 +189,10 @@ namespace ProtectorNet.Alarm.RENBELIX
         }
         public async Task UpdatePanelStatus(Guid tenantId, int alarmPanelId, int partitionId, string integrationId, Dictionary<string, string> state)
         {
-            // The panel entity is keyed by tenant, the RenbelixIntegration category and panel id. The
-            // factory builds a LightSpeed-typed entity that the tracker adds when the key is
+            // The panel entity is keyed by tenant, the AlarmPanel category and panel id. The
+            // factory builds a RENBELIX-typed entity that the tracker adds when the key is
             // absent.
-            var status = this._statusTracker.GetOrAdd(tenantId, StatusEntityCategory.RenbelixIntegration, alarmPanelId, (e) => new ProtectorNet.Alarm.Abstract.Status.AlarmPanelStatusEntity(tenantId, alarmPanelId, partitionId, integrationId, AlarmPanelType.LightSpeed.ToString(), _timeProvider, _featureCache));
+            var status = this._statusTracker.GetOrAdd(tenantId, StatusEntityCategory.AlarmPanel, alarmPanelId, (e) => new ProtectorNet.Alarm.Abstract.Status.AlarmPanelStatusEntity(tenantId, alarmPanelId, partitionId, integrationId, AlarmPanelType.RENBELIX.ToString(), _timeProvider, _featureCache));
             // Each key/value pair in the report is applied on its own, so keys that are missing
             // from the report keep their earlier values.
             foreach (var stat in state)
@@ -200,11 +200,11 @@ namespace ProtectorNet.Alarm.RENBELIX
         }
         public async Task<bool> UpdatePartitionStatus(Guid tenantId, int alarmPanelId, int partitionId, string integrationId, int partitionIndex, Dictionary<string, string> state)
         {
-            var status = this._statusTracker.GetOrAdd(tenantId, StatusEntityCategory.RenbelixIntegration, alarmPanelId, (e) => new ProtectorNet.Alarm.Abstract.Status.AlarmPanelStatusEntity(tenantId, alarmPanelId, partitionId, integrationId, AlarmPanelType.LightSpeed.ToString(), _timeProvider, _featureCache));
+            var status = this._statusTracker.GetOrAdd(tenantId, StatusEntityCategory.AlarmPanel, alarmPanelId, (e) => new ProtectorNet.Alarm.Abstract.Status.AlarmPanelStatusEntity(tenantId, alarmPanelId, partitionId, integrationId, AlarmPanelType.RENBELIX.ToString(), _timeProvider, _featureCache));
             bool didUpdate = false;
             // The partition entity is a child of the panel entity, keyed by partitionIndex, so the
             // panel is created first when a partition report arrives before any panel report.
-            var partitionStatus = status.GetOrAddChild(_statusTracker, StatusEntityCategory.RenbelixPartition, partitionIndex, AlarmPanelType.LightSpeed.ToString());
+            var partitionStatus = status.GetOrAddChild(_statusTracker, StatusEntityCategory.AlarmPartition, partitionIndex, AlarmPanelType.RENBELIX.ToString());
             // Every pair is applied, and the result is true if at least one UpdateState call
             // returned true.
             foreach (var stat in state)
@@ -214,10 +214,10 @@ namespace ProtectorNet.Alarm.RENBELIX
         }
         public async Task UpdateZoneStatus(Guid tenantId, int alarmPanelId, int partitionId, string integrationId, int zoneIndex, Dictionary<string, string> state)
         {
-            var status = this._statusTracker.GetOrAdd(tenantId, StatusEntityCategory.RenbelixIntegration, alarmPanelId, (e) => new ProtectorNet.Alarm.Abstract.Status.AlarmPanelStatusEntity(tenantId, alarmPanelId, partitionId, integrationId, AlarmPanelType.LightSpeed.ToString(), _timeProvider, _featureCache));
+            var status = this._statusTracker.GetOrAdd(tenantId, StatusEntityCategory.AlarmPanel, alarmPanelId, (e) => new ProtectorNet.Alarm.Abstract.Status.AlarmPanelStatusEntity(tenantId, alarmPanelId, partitionId, integrationId, AlarmPanelType.RENBELIX.ToString(), _timeProvider, _featureCache));
             // Despite its name, partitionStatus holds the zone child, keyed by zoneIndex under the
-            // RenbelixZone category.
-            var partitionStatus = status.GetOrAddChild(_statusTracker, StatusEntityCategory.RenbelixZone, zoneIndex, AlarmPanelType.LightSpeed.ToString());
+            // AlarmZone category.
+            var partitionStatus = status.GetOrAddChild(_statusTracker, StatusEntityCategory.AlarmZone, zoneIndex, AlarmPanelType.RENBELIX.ToString());
             foreach (var stat in state)
                 partitionStatus.UpdateState(stat.Key, stat.Value);
         }

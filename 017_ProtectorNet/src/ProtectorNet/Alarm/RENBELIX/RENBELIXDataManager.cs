@@ -548,8 +548,8 @@ namespace ProtectorNet.Alarm.RENBELIX
                     Name = string.IsNullOrEmpty(zone.Label.Trim()) ? "No Name" : zone.Label.Trim(),
                     SystemIndex = (int)zone.SystemIndex,
                     AlarmPanelId = panelId,
-                    BypassEnable = zone.Attributes.BypassEnable == RENBELIXZoneAttributesBypassEnableState.Enabled,
-                    ChimeFunctionEnable = zone.Attributes.ChimeFunction == RENBELIXZoneAttributesChimeFunctionState.Enabled,
+                    BypassEnable = zone.Attributes.BypassEnable == RENBELIXZoneAttributesBypassEnableState.BypassEnable_Enabled,
+                    ChimeFunctionEnable = zone.Attributes.ChimeFunction == RENBELIXZoneAttributesChimeFunctionState.ChimeFunction_Enabled,
 
                 };
                 // Saved straight away, so later existence checks in the same sync find this zone
@@ -584,8 +584,8 @@ namespace ProtectorNet.Alarm.RENBELIX
             {
                 existingZone.Name = string.IsNullOrEmpty(zone.Label.Trim()) ? "No Name" : zone.Label.Trim();
                 existingZone.LastSynced = DateTime.UtcNow;
-                existingZone.BypassEnable = zone.Attributes.BypassEnable == RENBELIXZoneAttributesBypassEnableState.Enabled;
-                existingZone.ChimeFunctionEnable = zone.Attributes.ChimeFunction == RENBELIXZoneAttributesChimeFunctionState.Enabled;
+                existingZone.BypassEnable = zone.Attributes.BypassEnable == RENBELIXZoneAttributesBypassEnableState.BypassEnable_Enabled;
+                existingZone.ChimeFunctionEnable = zone.Attributes.ChimeFunction == RENBELIXZoneAttributesChimeFunctionState.ChimeFunction_Enabled;
                 _context.AlarmZones.Update(existingZone);
                 await SaveChangesAsync(context);
             }

@@ -23,7 +23,7 @@ public class AlarmServerStatusEntity : BaseStatusEntity
     /// server id and casts the result to this type.
     /// </summary>
     [DataMember]
-    public override StatusEntityCategory Category => StatusEntityCategory.RENBELIXServer;
+    public override StatusEntityCategory Category => StatusEntityCategory.AlarmServer;
 
     [DataMember]
     public override string StatusId { get; }
@@ -115,7 +115,7 @@ public class AlarmServerStatusEntity : BaseStatusEntity
     {
         switch (entityCategory)
         {
-            case StatusEntityCategory.RENBELIXPanel:
+            case StatusEntityCategory.AlarmPanel:
                 // A panel inherits this server's TenantId and PartitionId. The two text arguments
                 // are fixed, so the entityType the caller passes is not used.
                 return new AlarmPanelStatusEntity(TenantId, entityId, PartitionId, "", "RENBELIX", _timeProvider, _featureCache);

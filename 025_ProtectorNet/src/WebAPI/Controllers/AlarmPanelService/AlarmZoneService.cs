@@ -32,6 +32,11 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService;
 [FeatureGate(VendorFeatureFlags.RENBELIX)]
 public class AlarmZoneService : SydeRo
 {
+    // Zones are listed through their partitions and relabelled through their panels.
+    private const Permissions DefaultPermission = Permissions.View_AlarmPartitions;
+    private const Permissions AdditionalPermission = Permissions.View_AlarmPanels;
+    private const Permissions UpdatePermission = Permissions.Edit_AlarmPanels;
+    private const Permissions AdditionalUpdatePermission = Permissions.Edit_AlarmPartitions;
     private readonly INotificationProcessor _notificationProcessor;
     private readonly IStatusTracker _statusTracker;
     /// <summary>

@@ -553,7 +553,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
 
             if (!anyPartition)
             {
-                return await ReturnValidationError(validationResults: new[]
+                return await ReturnValidationError(null, new[]
                 {
                     new ValidationResult("No permission to add Alarm Servers")
                 });

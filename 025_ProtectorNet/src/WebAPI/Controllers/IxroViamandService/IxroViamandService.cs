@@ -206,7 +206,7 @@ public class IxroViamandService : SydeRo
                 // counts as a success.
                 var panelStatus = _statusTracker.Get(
                     session.TenantId,
-                    StatusEntityCategory.AlarmingPanel,
+                    StatusEntityCategory.AlarmPanel,
                     partition.AlarmPanelId
                 );
                 if (panelStatus != null)
@@ -214,10 +214,10 @@ public class IxroViamandService : SydeRo
                     // Finds or creates the partition's child status, matched by its SystemIndex
                     // within the panel.
                     var partitionStatus = panelStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.AlarmPartition,
-                        partition.SystemIndex, AlarmPanelType.None.ToString()) as AlarmPartitionStatusEntity;
+                        partition.SystemIndex, AlarmPanelType.RENBELIX.ToString()) as AlarmPartitionStatusEntity;
                     // Clears only the duress bit and leaves every other alarm source flag as it
                     // was.
-                    partitionStatus.AlarmSource &= ~AlarmSource.DuressAlarm;
+                    partitionStatus.AlarmSource &= ~AlarmSource.Duress;
                 }
 
                 // The id is recorded only after both the panel command and the status update
@@ -236,7 +236,7 @@ public class IxroViamandService : SydeRo
     [HttpPost("/api/IxroViamands/sendmessage/{integrationId}/{message}")]
     public async Task<IActionResult> SendMessageToRENBELIX([FromRoute] string integrationId, [FromRoute] string message)
     {
-        var ixroViamand = _alarmFactory.GetIxroViamand(AlarmPanelType.None);
+        var ixroViamand = _alarmFactory.GetIxroViamand(AlarmPanelType.RENBELIX);
         return Ok(true);
     }
 

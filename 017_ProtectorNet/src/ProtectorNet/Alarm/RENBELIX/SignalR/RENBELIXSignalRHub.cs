@@ -353,11 +353,11 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
                     {
                         continue;
                     }
-                    bool panelARM = partitionTrigger.TriggerType != AlarmPartitionTriggers.SILENCE;
+                    bool panelARM = partitionTrigger.TriggerType != AlarmPartitionTriggers.Disarm;
                     int doorFlagVal = 0;
                     foreach (var door in panelGroup.Value)
                     {
-                        if (door.DoorType != DoorType.REX)
+                        if (door.DoorType != DoorType.Managed)
                             continue;
 
                         doorFlagVal += (1 << door.IndexOnPanel.Value);
@@ -417,7 +417,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
                 if (message == null || message.Count == 0)
                     return;
 
-                var status = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Alarm, alarmPanelId, (e) => new AlarmPanelStatusEntity(tenantId, alarmPanelId, partitionId, integrationId, AlarmPanelType.RENBELIX.ToString(), _timeProvider, _featureCache));
+                var status = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.AlarmPanel, alarmPanelId, (e) => new AlarmPanelStatusEntity(tenantId, alarmPanelId, partitionId, integrationId, AlarmPanelType.RENBELIX.ToString(), _timeProvider, _featureCache));
 
                 foreach (var stat in message)
                     status.UpdateState(stat.Key, stat.Value);
@@ -440,7 +440,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
                 if (message == null)
                     return false;
 
-                var status = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Alarm, alarmPanelId, (e) => new AlarmPanelStatusEntity(tenantId, alarmPanelId, partitionId, integrationId, AlarmPanelType.RENBELIX.ToString(), _timeProvider, _featureCache));
+                var status = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.AlarmPanel, alarmPanelId, (e) => new AlarmPanelStatusEntity(tenantId, alarmPanelId, partitionId, integrationId, AlarmPanelType.RENBELIX.ToString(), _timeProvider, _featureCache));
                 var didUpdate = false;
                 var partitionStatus = status.GetOrAddChild(_statusTracker, StatusEntityCategory.AlarmPartition, (int)message.PartitionIndex, AlarmPanelType.RENBELIX.ToString());
                 foreach (var stat in message.States)
@@ -467,7 +467,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
                 if (message == null)
                     return;
 
-                var status = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Alarm, alarmPanelId, (e) => new AlarmPanelStatusEntity(tenantId, alarmPanelId, partitionId, integrationId, AlarmPanelType.RENBELIX.ToString(), _timeProvider, _featureCache));
+                var status = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.AlarmPanel, alarmPanelId, (e) => new AlarmPanelStatusEntity(tenantId, alarmPanelId, partitionId, integrationId, AlarmPanelType.RENBELIX.ToString(), _timeProvider, _featureCache));
                 var partitionStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.AlarmPartition, alarmPanelId, (e) => new AlarmPanelStatusEntity(tenantId, alarmPanelId, partitionId, integrationId, AlarmPanelType.RENBELIX.ToString(), _timeProvider, _featureCache));
                 
                 var zoneStatus = status.GetOrAddChild(_statusTracker, StatusEntityCategory.AlarmZone, (int)message.PartitionIndex, AlarmPanelType.RENBELIX.ToString());

@@ -74,7 +74,7 @@ public class DoorChimeAction : PartitionActionBase
 
             // The bool maps to ToggleState, with true becoming On and false becoming Off. The step
             // therefore only ever passes one of these two explicit states to the panel.
-            await command.SetDoorChimeStateAsync(alarmPartition.AlarmPanel, alarmPartition, state ? ToggleState.On : ToggleState.Off);
+            await command.SetDoorChimeStateAsync(alarmPartition.AlarmPanel, alarmPartition, state ? ToggleState.Activate : ToggleState.Deactivate);
             
             return ActionResult.Success();
         };

@@ -84,7 +84,7 @@ namespace ProtectorNet.Alarm.RENBELIX.Services
                     return false;
                 }
 
-                if (panelStatus.Connection.Value == ProtectorNet.StatusManager.Abstract.Enums.ConnectionStatus.Disconnected)
+                if (panelStatus.Connection.Value == ProtectorNet.StatusManager.Abstract.Enums.ConnectionStatus.Offline)
                 {
                     return false;
                 }
@@ -101,7 +101,7 @@ namespace ProtectorNet.Alarm.RENBELIX.Services
 
                 // Any armed state other than NotArmed leads to a disarm; an already disarmed
                 // partition sends nothing but still ends in true.
-                if (partitionStatus.Armed.Value != AlarmArmState.NotArmed)
+                if (partitionStatus.Armed.Value != AlarmArmState.Disarmed)
                 {
                     var command = _alarmFactory.GetIxroViamand(AlarmPanelType.RENBELIX);
                     await command.DisarmPartitionAsync(panel, door.AlarmPartition);

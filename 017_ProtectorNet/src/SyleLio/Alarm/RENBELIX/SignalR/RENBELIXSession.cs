@@ -160,7 +160,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
                 // Gets the tracker's entity for this tenant and server, or builds one. A
                 // reconnecting server gets the tracker's existing entity, whose connection time is
                 // then overwritten.
-                Status = (AlarmServerStatusEntity)_statusTracker.GetOrAdd(TenantId, StatusEntityCategory.RENBELIXServer, RENBELIXServerId,
+                Status = (AlarmServerStatusEntity)_statusTracker.GetOrAdd(TenantId, StatusEntityCategory.AlarmServer, RENBELIXServerId,
                     id => new AlarmServerStatusEntity(TenantId, RENBELIXServerId, _timeProvider, _featureCache));
                 Status.ConnectionTime = DateTime.UtcNow;
                 Status.Connection = ServerConnectionStatus.Online;
@@ -218,7 +218,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             // Only ALARM_SERVER_STATUS notifications fire alarm-server triggers. Any other state
             // id is processed and returned without linking.
             if (notificationType == "ALARM_SERVER_STATUS")
-                await linkingManager.TriggerAlarmServers(this, processable.NotificationValue == "ONLINE" ? AlarmServerTriggers.STARTED : AlarmServerTriggers.STARTED, processable);
+                await linkingManager.TriggerAlarmServers(this, processable.NotificationValue == "ONLINE" ? AlarmServerTriggers.Online : AlarmServerTriggers.Offline, processable);
             return processable;
         }
     }
