@@ -273,6 +273,8 @@ namespace ProtectorNet.App.Deployed
 
             // Alarm panels: the bridges' sessions, the data manager, the links and the panel commands (017).
             services.AddRENBELIXIntegration(_config);
+            // The web side's RSA key for the bridges' key exchange (alarm.key beside the program, made at first need).
+            services.AddSingleton<ProtectorNet.Security.PKICrypto>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

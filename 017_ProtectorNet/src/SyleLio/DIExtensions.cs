@@ -1,8 +1,7 @@
 /*
  * Registers the RENBELIX alarm integration with the container and picks a lifetime for each part. The
- * session store, data manager, web link and factory are single shared instances. The SignalR
- * connection lives per scope, and sessions, linking and command services are created fresh on
- * every resolve.
+ * session store, data manager, web link and factory are single shared instances; linking and command
+ * services are created fresh on every resolve.
  */
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -17,9 +16,10 @@ namespace ProtectorNet
     {
         public static IServiceCollection AddRENBELIXIntegration(this IServiceCollection services, IConfiguration config)
         {
-            services.AddTransient<RENBELIXSession>();
-            services.AddSingleton<ProtectorNet.Alarm.Abstract.SignalR.IDSCSessionStore, RENBELIXSessionStore>();
-            services.AddScoped<SignalRDSCConnection>();
+            // One store under both names: the hub and sessions take the interface, the web link the class.
+            services.AddSingleton<RENBELIXSessionStore>();
+            services.AddSingleton<ProtectorNet.Alarm.Abstract.SignalR.IDSCSessionStore>(sp => sp.GetRequiredService<RENBELIXSessionStore>());
+            // The hub makes each SignalRDSCConnection and RENBELIXSession itself (ActivatorUtilities) for its connection.
             services.AddTransient<IAlarmLinking, AlarmLinkingService>();
             services.AddSingleton<RENBELIXAlarmToWebLink>();
             services.AddSingleton<RENBELIXDataManager>();
