@@ -71,7 +71,7 @@ namespace Backend.Tests.Licensing
             Assert.Equal(LicenseStatus.Expired, license.Status);
             Assert.Equal(0, license.NumberOfDoorsSupported);
 
-            // The licence page and the key entry stay open past the licence (the request filter lets them through).
+            // The licence page and the key entry stay open past the licence.
             using var client = web.Factory.CreateClient();
             client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
             var page = await client.GetAsync("/api/Licensing");
