@@ -108,7 +108,8 @@ public sealed class WebTriggerPlanTests : IDisposable
         await _factory.CreateClient().PostAsync("/hooks/open", new StringContent("Alice"));
 
         StoredNotification failed = null;
-        for (var i = 0; i < 200 && failed == null; i++)
+        // The notification's message row may be written just after the notification itself.
+        for (var i = 0; i < 200 && failed?.MessageNotification == null; i++)
         {
             await Task.Delay(100);
             using var db = await _factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
