@@ -1,5 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Net.Sockets;
+using System.Text.Json;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet;
@@ -15,7 +17,8 @@ namespace Backend.Tests.Auth
 {
     /// <summary>
     /// Administrators through the running web server: what a security group's privileges let a
-    /// signed-in administrator list, and the API key of a service account ("apikey" scheme).
+    /// signed-in administrator list, the API key of a service account ("apikey" scheme) and the
+    /// service-account request whose key goes to its callback.
     /// </summary>
     public class AdministratorWebTests
     {
@@ -91,6 +94,70 @@ namespace Backend.Tests.Auth
             Assert.Equal(HttpStatusCode.OK, (await client.SendAsync(revoke)).StatusCode);
 
             Assert.Equal(HttpStatusCode.Unauthorized, await WithKey(server, "/api/Administrators", key));
+        }
+
+        [Fact]
+        public async Task AddedInANewGroupSignsInAndSeesOneListAllowedAndOneRefused()
+        {
+            await using var server = new SignedInWebServer();
+            var ann = SignInWebTests.Browser(server);
+            await SignInWebTests.FirstRun(ann);
+            await SignInWebTests.SignIn(ann, "annlee", "Secret#2024");
+
+            var group = await ann.PostAsJsonAsync("/api/SecurityGroups", new { Name = "Front desk", Members = Array.Empty<int>(), Privileges = new { } });
+            var groupId = (await group.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
+            // Administrators are seen across the tenant, users in the Default partition (1) of the first run.
+            var privileges = await ann.PutAsJsonAsync($"/api/SecurityGroups/{groupId}/Privileges", new
+            {
+                Privileges = new Dictionary<string, Dictionary<int, object>>
+                {
+                    ["View_Administrators"] = new() { [0] = new { Mode = "All" } },
+                    ["View_Users"] = new() { [1] = new { Mode = "All" } },
+                },
+            });
+            Assert.Equal(HttpStatusCode.OK, privileges.StatusCode);
+            var bob = new { FirstName = "Bob", LastName = "Ray", Username = "bobray", EmailAddress = "bob@example.com", Password = "Secret#2025", PasswordConfirmation = "Secret#2025", AuthenticationMethod = "Local", Language = "en-US", SecurityGroups = new[] { groupId }, Privileges = new { } };
+            var added = await ann.PostAsJsonAsync("/api/Administrators", bob);
+            Assert.Equal(HttpStatusCode.OK, added.StatusCode);
+
+            var unnamed = await ann.PostAsJsonAsync("/api/Administrators", bob with { FirstName = "", Username = "carlray", EmailAddress = "carl@example.com" });
+            Assert.Equal(HttpStatusCode.BadRequest, unnamed.StatusCode);
+            Assert.Contains("The First name field is required.", await unnamed.Content.ReadAsStringAsync());
+
+            var asBob = SignInWebTests.Browser(server);
+            Assert.Equal(HttpStatusCode.OK, (await SignInWebTests.SignIn(asBob, "bobray", "Secret#2025")).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await asBob.GetAsync("/api/Administrators")).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await asBob.GetAsync($"/api/SecurityGroups/{groupId}/Privileges")).StatusCode);
+        }
+
+        [Fact]
+        public async Task ApprovedAccountRequestPostsItsKeyToTheCallback()
+        {
+            await using var server = new SignedInWebServer();
+            var ann = SignInWebTests.Browser(server);
+            await SignInWebTests.FirstRun(ann);
+            await SignInWebTests.SignIn(ann, "annlee", "Secret#2024");
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var callback = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/key/";
+            free.Stop();
+            using var listener = new HttpListener { Prefixes = { callback } };
+            listener.Start();
+            var posted = listener.GetContextAsync();
+
+            var request = await ann.PostAsJsonAsync("/api/ServiceAccountRequests", new { Name = "Door sync", CallbackURL = callback, RequestedPermissionsCSV = "View_Users" });
+            var id = (await request.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
+            var approve = ann.PostAsJsonAsync("/api/ServiceAccountRequests/Approve", new
+            {
+                Id = id, EmailAddress = "sync@example.com", SystemAdmin = false,
+                Privileges = new[] { new { PartitionId = 1, Permissions = new[] { "View_Users" } } },
+            });
+            var context = await posted;
+            var key = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
+            context.Response.Close();
+            Assert.Equal(HttpStatusCode.OK, (await approve).StatusCode);
+
+            Assert.Equal(HttpStatusCode.OK, await WithKey(server, "/api/SecurityGroups", key));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Text.Json;
 using Microsoft.AspNetCore.Mvc.Testing.Handlers;
 using Backend.Tests.Status;
 
@@ -11,28 +12,35 @@ namespace Backend.Tests.Auth
     /// </summary>
     public class SignInWebTests
     {
-        private static async Task FirstRun(HttpClient client)
+        /// <summary>
+        /// The first-run setup: the customer and its first administrator, annlee; with an SMTP port, its
+        /// e-mail goes to that server on 127.0.0.1.
+        /// </summary>
+        internal static async Task FirstRun(HttpClient client, int smtpPort = 0)
         {
-            var response = await client.PostAsJsonAsync("/api/Customer", new
+            var setup = JsonSerializer.SerializeToNode(new
             {
                 Name = "Northwind", Description = "Head office", ServerAddress = "127.0.0.1",
                 FirstName = "Ann", LastName = "Lee", Username = "annlee", EmailAddress = "ann@example.com",
                 Password = "Secret#2024", PasswordConfirmation = "Secret#2024",
                 TimeZone = "UTC", Language = "en-US", EmailEnableSSL = false,
-            });
+            })!;
+            if (smtpPort > 0)
+                (setup["EmailHostAddress"], setup["EmailHostPort"], setup["EmailReplyAddress"]) = ("127.0.0.1", smtpPort, "server@example.com");
+            var response = await client.PostAsJsonAsync("/api/Customer", setup);
             Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
         }
 
         /// <summary>
         /// A browser on this machine: its requests come from 127.0.0.1 and it keeps the cookies it is given.
         /// </summary>
-        private static HttpClient Browser(SignedInWebServer server) =>
+        internal static HttpClient Browser(SignedInWebServer server) =>
             new(new CookieContainerHandler { InnerHandler = server.Factory.Server.CreateHandler(c => c.Connection.RemoteIpAddress = IPAddress.Loopback) })
             {
                 BaseAddress = new Uri("http://localhost"),
             };
 
-        private static Task<HttpResponseMessage> SignIn(HttpClient client, string username, string password) =>
+        internal static Task<HttpResponseMessage> SignIn(HttpClient client, string username, string password) =>
             client.PostAsJsonAsync("/auth", new { UserName = username, Password = password });
 
         [Fact]

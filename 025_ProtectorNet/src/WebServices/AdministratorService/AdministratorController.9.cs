@@ -24,7 +24,7 @@ using System.Transactions;
 namespace ProtectorNet.WebServices.AdministratorService {
     public partial class AdministratorController : SydeRo {
 
-        [RequiresAccessToAnyPartition(Permissions.View_Administrators | Permissions.Add_Administrators | Permissions.Edit_Administrators | Permissions.Delete_Administrators)]
+        [RequiresAccessToAnyPartition(Permissions.View_Administrators)]
         [HttpGet("/api/Administrators")]
         public async Task<ActionResult<GenericPagedResponse<Administrator>>> QueryAdministrators([FromQuery] QueryAdministrators request)
         {
@@ -40,7 +40,7 @@ namespace ProtectorNet.WebServices.AdministratorService {
                     .BindCustomer(adminSession.CustomerId)
                     .FilterGlobalByPermission(
                         session: adminSession,
-                        primaryPermission: Permissions.View_Administrators | Permissions.Add_Administrators | Permissions.Edit_Administrators | Permissions.Delete_Administrators
+                        primaryPermission: Permissions.View_Administrators
                     )
                     .FilterSoftDeleted()
                     .OptionalFilter(request.Filter);

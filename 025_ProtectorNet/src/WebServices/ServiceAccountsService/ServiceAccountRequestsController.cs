@@ -175,7 +175,8 @@ public class ServiceAccountRequestsController : SydeRo
             AuthenticationMethod = AuthenticationMethod.ServiceAccount,
             Language = accountRequest.Language,
             CustomerId = session.CustomerId,
-            Timezone = TimeZoneInfo.Local.StandardName
+            Timezone = TimeZoneInfo.Local.StandardName,
+            Permissions = new List<Privilege>()
         };
         try
         {
