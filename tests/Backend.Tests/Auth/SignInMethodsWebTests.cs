@@ -1,0 +1,66 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using OtpNet;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Security;
+using Backend.Tests.Notifications;
+using Backend.Tests.Status;
+
+namespace Backend.Tests.Auth
+{
+    /// <summary>
+    /// The sign-in methods beside the password, through the running web server: an authenticator app's
+    /// code (TOTP) and the password reset by e-mail.
+    /// </summary>
+    public class SignInMethodsWebTests
+    {
+        [Fact]
+        public async Task EnrolledTotpIsAskedForAndItsCodeSignsIn()
+        {
+            await using var server = new SignedInWebServer();
+            var ann = SignInWebTests.Browser(server);
+            await SignInWebTests.FirstRun(ann);
+            await SignInWebTests.SignIn(ann, "annlee", "Secret#2024");
+
+            var options = await ann.GetFromJsonAsync<JsonElement>("/api/Administrators/TOTP/Options");
+            var totp = new Totp(Base32Encoding.ToBytes(options.GetProperty("value").GetString()));
+            var enrol = await ann.PutAsJsonAsync("/api/Administrators/TOTP", new { Code = totp.ComputeTotp() });
+            Assert.Equal(HttpStatusCode.OK, enrol.StatusCode);
+
+            var browser = SignInWebTests.Browser(server);
+            var asked = await SignInWebTests.SignIn(browser, "annlee", "Secret#2024");
+            Assert.Equal(HttpStatusCode.Unauthorized, asked.StatusCode);
+            Assert.Equal(1, (await asked.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("tfaRequired").GetInt32());
+            var signedIn = await browser.PostAsJsonAsync("/auth", new { UserName = "annlee", Password = "Secret#2024", TOTPCode = totp.ComputeTotp() });
+            Assert.Equal(HttpStatusCode.OK, signedIn.StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await browser.GetAsync("/api/Administrators")).StatusCode);
+        }
+
+        [Fact]
+        public async Task PasswordResetIsMailedAndItsCodeSetsANewPassword()
+        {
+            await using var server = new SignedInWebServer();
+            using var smtp = new SmtpCatcher();
+            var browser = SignInWebTests.Browser(server);
+            await SignInWebTests.FirstRun(browser, smtp.Port);
+
+            Assert.Equal(HttpStatusCode.OK, (await browser.PostAsJsonAsync("/api/ResetPassword", new { Username = "annlee" })).StatusCode);
+            var (recipients, data) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal(["ann@example.com"], recipients);
+            Assert.Contains("password reset", data);
+
+            // The code the e-mail's link carries, as the server keeps it.
+            using var db = await server.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
+            var code = RijndaelEncrypter.Decrypt((await db.PasswordResetRequests.SingleAsync()).ConfirmationCode);
+            var reset = new { Username = "annlee", ConfirmationCode = "WRONG", Password = "Better#2025", PasswordConfirmation = "Better#2025" };
+            Assert.Equal(HttpStatusCode.BadRequest, (await browser.PostAsJsonAsync("/api/ResetPassword/Confirm", reset)).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await browser.PostAsJsonAsync("/api/ResetPassword/Confirm", reset with { ConfirmationCode = code })).StatusCode);
+
+            Assert.Equal(HttpStatusCode.Unauthorized, (await SignInWebTests.SignIn(browser, "annlee", "Secret#2024")).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await SignInWebTests.SignIn(browser, "annlee", "Better#2025")).StatusCode);
+        }
+    }
+}
