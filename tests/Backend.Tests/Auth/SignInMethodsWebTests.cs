@@ -13,7 +13,7 @@ namespace Backend.Tests.Auth
 {
     /// <summary>
     /// The sign-in methods beside the password, through the running web server: an authenticator app's
-    /// code (TOTP) and the password reset by e-mail.
+    /// code (TOTP), a security key (FIDO2/WebAuthn) and the password reset by e-mail.
     /// </summary>
     public class SignInMethodsWebTests
     {
@@ -37,6 +37,31 @@ namespace Backend.Tests.Auth
             var signedIn = await browser.PostAsJsonAsync("/auth", new { UserName = "annlee", Password = "Secret#2024", TOTPCode = totp.ComputeTotp() });
             Assert.Equal(HttpStatusCode.OK, signedIn.StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await browser.GetAsync("/api/Administrators")).StatusCode);
+        }
+
+        [Fact]
+        public async Task RegisteredSecurityKeyIsAskedForAndItsAssertionSignsIn()
+        {
+            await using var server = new SignedInWebServer();
+            var ann = SignInWebTests.Browser(server);
+            await SignInWebTests.FirstRun(ann);
+            await SignInWebTests.SignIn(ann, "annlee", "Secret#2024");
+
+            var key = new SoftwareSecurityKey();
+            var created = await (await ann.PostAsync("/api/Administrators/FIDO2/Options", null)).Content.ReadFromJsonAsync<string>();
+            var options = JsonDocument.Parse(created!).RootElement;
+            // The relying party's origin: the customer's address (here its server address) that the icon's address starts with.
+            var icon = options.GetProperty("rp").GetProperty("icon").GetString()!;
+            var origin = icon[..icon.IndexOf("/content/")];
+            var made = await ann.PostAsJsonAsync("/api/Administrators/FIDO2", new { Options = key.Create(options, origin) });
+            Assert.True(made.IsSuccessStatusCode, await made.Content.ReadAsStringAsync());
+
+            var browser = SignInWebTests.Browser(server);
+            var asked = await (await SignInWebTests.SignIn(browser, "annlee", "Secret#2024")).Content.ReadFromJsonAsync<JsonElement>();
+            Assert.Equal(2, asked.GetProperty("tfaRequired").GetInt32());
+            var assertion = JsonDocument.Parse(asked.GetProperty("assertionOptions").GetString()!).RootElement;
+            var signedIn = await browser.PostAsJsonAsync("/auth", new { UserName = "annlee", Password = "Secret#2024", Token = key.Get(assertion, origin) });
+            Assert.True(signedIn.IsSuccessStatusCode, await signedIn.Content.ReadAsStringAsync());
         }
 
         [Fact]

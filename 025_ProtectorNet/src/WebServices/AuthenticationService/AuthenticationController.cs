@@ -641,7 +641,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
             {
                 IsUserHandleOwnerOfCredentialIdAsync callback = async (args, ct) =>
                 {
-                    var userid = Convert.ToInt32(args.UserHandle);
+                    var userid = BitConverter.ToInt32(args.UserHandle);
                     var login = await db.AdministratorAuthenticators.FirstOrDefaultAsync(e => e.AdministratorId == userid);
                     return login?.AuthenticatorId.SequenceEqual(args.CredentialId) ?? false;
                 };
@@ -651,7 +651,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 {
                     var fidoPublicKeyCredentialDescriptor = new List<PublicKeyCredentialDescriptor> { new PublicKeyCredentialDescriptor(admin.Authenticator.AuthenticatorId) };
                     var assertionOptions = fido.GetAssertionOptions(new GetAssertionOptionsParams { AllowedCredentials = fidoPublicKeyCredentialDescriptor, UserVerification = UserVerificationRequirement.Discouraged });
-                    HttpContext.Session.Set("fido2.assertionOptions", assertionOptions);
+                    HttpContext.Session.Set("fido2.assertionOptions", assertionOptions.ToJson());
                     return new UnauthorizedObjectResult(new LoginFailedResponse(TFAMethod.FIDO)
                     {
                         AssertionOptions = JsonSerializer.Serialize(assertionOptions)
@@ -660,7 +660,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 else
                 {
                     var fidoauthRsp = JsonSerializer.Deserialize<AuthenticatorAssertionRawResponse>(request.Token);
-                    var options = HttpContext.Session.Get<AssertionOptions>("fido2.assertionOptions");
+                    var options = AssertionOptions.FromJson(HttpContext.Session.Get<string>("fido2.assertionOptions"));
                     HttpContext.Session.Remove("fido2.assertionOptions");
 
                     try
