@@ -1,10 +1,12 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using OtpNet;
 using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Lang;
 using ProtectorNet.Security;
 using Backend.Tests.Notifications;
 using Backend.Tests.Status;
@@ -13,7 +15,8 @@ namespace Backend.Tests.Auth
 {
     /// <summary>
     /// The sign-in methods beside the password, through the running web server: an authenticator app's
-    /// code (TOTP), a security key (FIDO2/WebAuthn) and the password reset by e-mail.
+    /// code (TOTP), a security key (FIDO2/WebAuthn), the password reset by e-mail, and the tenant's
+    /// password policy as the sign-in prompts for a new password.
     /// </summary>
     public class SignInMethodsWebTests
     {
@@ -86,6 +89,36 @@ namespace Backend.Tests.Auth
 
             Assert.Equal(HttpStatusCode.Unauthorized, (await SignInWebTests.SignIn(browser, "annlee", "Secret#2024")).StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await SignInWebTests.SignIn(browser, "annlee", "Better#2025")).StatusCode);
+        }
+
+        [Fact]
+        public async Task PolicyIsKeptByNewAdministratorsAndByTheNewPasswordTheSignInAsksFor()
+        {
+            await using var server = new SignedInWebServer();
+            var ann = SignInWebTests.Browser(server);
+            await SignInWebTests.FirstRun(ann);
+            await SignInWebTests.SignIn(ann, "annlee", "Secret#2024");
+            var config = (await ann.GetFromJsonAsync<JsonObject>("/api/auth/config"))!;
+            config["local"]!["minPasswordLength"] = 10;
+            // Lowercase, Uppercase and Number.
+            config["local"]!["passwordRequirements"] = 7;
+            Assert.Equal(HttpStatusCode.OK, (await ann.PutAsJsonAsync("/api/auth/config", config)).StatusCode);
+
+            var bob = new { FirstName = "Bob", LastName = "Ray", Username = "bobray", EmailAddress = "bob@example.com", Password = "Secret#Abc", PasswordConfirmation = "Secret#Abc", AuthenticationMethod = "Local", CreationMethod = "Temporary", Language = "en-US", SecurityGroups = Array.Empty<int>(), Privileges = new { } };
+            var weak = await ann.PostAsJsonAsync("/api/Administrators", bob);
+            Assert.Equal(HttpStatusCode.BadRequest, weak.StatusCode);
+            Assert.Contains(Validation.PasswordRequirements, await weak.Content.ReadAsStringAsync());
+            Assert.Equal(HttpStatusCode.OK, (await ann.PostAsJsonAsync("/api/Administrators", bob with { Password = "Secret#Abc1", PasswordConfirmation = "Secret#Abc1" })).StatusCode);
+
+            // A temporary password has expired at the first sign-in, which asks for a new one within the policy.
+            var browser = SignInWebTests.Browser(server);
+            var asked = await (await SignInWebTests.SignIn(browser, "bobray", "Secret#Abc1")).Content.ReadFromJsonAsync<JsonElement>();
+            Assert.True(asked.GetProperty("passwordExpired").GetBoolean());
+            Assert.Equal(10, asked.GetProperty("passwordReqs").GetProperty("minPasswordLength").GetInt32());
+            var again = new { UserName = "bobray", Password = "Secret#Abc1", NewPassword = "Short#1a" };
+            Assert.Equal(HttpStatusCode.BadRequest, (await browser.PostAsJsonAsync("/auth", again)).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await browser.PostAsJsonAsync("/auth", again with { NewPassword = "Longer#2025x" })).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await SignInWebTests.SignIn(SignInWebTests.Browser(server), "bobray", "Longer#2025x")).StatusCode);
         }
     }
 }
