@@ -24,6 +24,7 @@ namespace Backend.Tests.Auth
                 PasswordConfirmation = "Secret#2025", AuthenticationMethod = "Local", Language = "en-US", SecurityGroups = Array.Empty<int>(), Privileges = new { },
             });
             var bobId = (await bob.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
+            await ann.PutAsJsonAsync($"/api/Administrators/{bobId}", new { Properties = new[] { new { Name = "LastName", Value = "Rayne" } } });
             await ann.DeleteAsync($"/api/Administrators/{bobId}");
 
             var (from, to) = (DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"), DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-dd"));
@@ -33,7 +34,8 @@ namespace Backend.Tests.Auth
             Assert.Contains("Ann Lee login from 127.0.0.1", entries);
             Assert.Contains("Ann Lee added SecurityGroup Front desk", entries);
             Assert.Contains("Ann Lee added Administrator Bob Ray", entries);
-            Assert.Contains("Ann Lee deleted Administrator Bob Ray", entries);
+            Assert.Contains(entries, e => e!.StartsWith("Ann Lee modified Administrator Bob Rayne"));
+            Assert.Contains("Ann Lee deleted Administrator Bob Rayne", entries);
         }
     }
 }

@@ -128,6 +128,9 @@ namespace Backend.Tests.Auth
             Assert.Equal(HttpStatusCode.OK, (await SignInWebTests.SignIn(asBob, "bobray", "Secret#2025")).StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await asBob.GetAsync("/api/Administrators")).StatusCode);
             Assert.Equal(HttpStatusCode.Forbidden, (await asBob.GetAsync($"/api/SecurityGroups/{groupId}/Privileges")).StatusCode);
+            var others = await asBob.GetStringAsync("/api/Administrators/ByPrivilege/View_Administrators/true");
+            Assert.Contains("\"firstName\":\"Ann\"", others);
+            Assert.DoesNotContain("\"firstName\":\"Bob\"", others);
         }
 
         [Fact]
