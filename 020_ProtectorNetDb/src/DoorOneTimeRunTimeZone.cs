@@ -216,6 +216,12 @@ namespace ProtectorNet.Db
         /// <summary>
         /// Null means the record is live; a value means it has been soft-deleted.
         /// </summary>
+        /// <summary>
+        /// The one-time runs made by one request (several doors or dates) share this id; null for a run of its own.
+        /// </summary>
+        [DataMember(IsRequired = false)]
+        public Guid? GroupId { get; set; }
+
         [DataMember(IsRequired = false)]
         public DateTime? DeletedOn { get; set; }
 

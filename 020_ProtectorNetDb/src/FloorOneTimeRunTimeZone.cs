@@ -157,6 +157,12 @@ namespace ProtectorNet.Db
             protected set { timeSpanState = value; }
         }
         
+        /// <summary>
+        /// The one-time runs made by one request (several floors or dates) share this id; null for a run of its own.
+        /// </summary>
+        [DataMember]
+        public Guid? GroupId { get; set; }
+
         [DataMember]
         public DateTime? DeletedOn { get; set; }
 

@@ -73,6 +73,14 @@ namespace ProtectorNet.Db
       /// </summary>
       public virtual ICollection<HolidayIOGroupAssignment> HolidayIOGroupAssignments { get; set; }
 
+      /// <summary>
+      /// The inputs and outputs in this group (the inverses of their HolidayGroup).
+      /// </summary>
+      [IgnoreDataMember, JsonIgnore]
+      public virtual ICollection<PanelInputConfiguration> Inputs { get; set; }
+      [IgnoreDataMember, JsonIgnore]
+      public virtual ICollection<IORelayConfiguration> Relays { get; set; }
+
       public HolidayIOGroup(string name, string description = null)
       {
          this.Name = name;

@@ -27,4 +27,15 @@ public class IORelayConfiguration : PanelRelayConfiguration,
         get { return (IORelayUsage)relayUsage; }
         set { relayUsage = (byte)value; }
     }
+
+    [Bindable(false)]
+    public virtual HolidayIOGroup HolidayGroup { get; set; }
+
+    /// <summary>
+    /// The device holiday group of this output, as an input's; null for none.
+    /// </summary>
+    [ForeignKey(nameof(HolidayGroup))]
+    [DataMember]
+    [Bindable(false)]
+    public int? HolidayGroupId { get; set; }
 }

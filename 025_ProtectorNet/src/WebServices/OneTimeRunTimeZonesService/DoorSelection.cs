@@ -4,7 +4,6 @@
  */
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
-using ProtectorNet.DTOs;
 using LinqKit;
 using System.ComponentModel.DataAnnotations;
 

@@ -7,7 +7,6 @@
 using CommonValidators;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
-using ProtectorNet.DTOs;
 using LinqKit;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;

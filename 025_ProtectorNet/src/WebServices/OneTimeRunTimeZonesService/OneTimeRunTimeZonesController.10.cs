@@ -31,16 +31,13 @@ using System.Threading.Tasks;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.Assa.Session.Abstract;
 using System.Collections.Concurrent;
-using DataAnnotationsValidator;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
-using ProtectorNet.ModelBinder.Attributes;
 using CommonValidators;
 using ProtectorNet.Lang;
 using System.Linq.Expressions;
 using static ProtectorNet.WebAPI.Common.BaseController;
-using ProtectorNet.NCE.Entities.Abstract;
 using static ProtectorNet.Db.PermissionQueryableHelpers;
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json.Serialization;
@@ -57,7 +54,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
         /// <param name="request"></param>
         /// <returns>200 if successful</returns>
         /// <response code="200">Returns the result of the Update Doorlock One Time Run Timezone request</response>
-        [RequiresAccessToAnyPartition(Permissions.View | Permissions.Edit | Permissions.AddDelete)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Door_OneTimeRuns)]
         [HttpPut("/api/OneTimeRunTimeZones/Doors/{id}")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateOTR([FromRoute] int id, [FromBody] GenericUpdateRequest request)
         {
@@ -70,7 +67,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             // Soft-deleted rows are removed first, then the id is matched, then the partition
             // filter is applied with any of View, Edit or AddDelete; FirstOrDefaultAsync runs the
             // composed query once, giving null when no row passes all three.
-            var entry = await PermissionQueryableHelpers.FilterActorByPermission(ServiceExtensionHelpers.FilterSoftDeleted(DB.DoorOneTimeRunTimeZones).Where(a => a.Id == id), adminSession, Permissions.View | Permissions.Edit | Permissions.AddDelete, null).FirstOrDefaultAsync();
+            var entry = await PermissionQueryableHelpers.FilterActorByPermission(ServiceExtensionHelpers.FilterSoftDeleted(DB.DoorOneTimeRunTimeZones).Where(a => a.Id == id), adminSession, Permissions.Edit_Door_OneTimeRuns, null).FirstOrDefaultAsync();
 
             // A missing id and a row in a partition the user cannot access both give the same
             // OTRNotFound error on the Id field, so the two cases look alike to the caller.

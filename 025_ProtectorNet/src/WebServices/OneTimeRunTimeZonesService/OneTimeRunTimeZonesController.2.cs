@@ -14,14 +14,9 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using ProtectorNet.Auth.Abstract;
-using ProtectorNet.AdminActivity.Activity.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
-using ProtectorNet.Dto.Gen7.Common;
-using ProtectorNet.Dto.Gen7.OneTimeRunTimeZone;
-using ProtectorNet.Dto.Gen7.Other;
-using ProtectorNet.Existing_Gen1;
 using ProtectorNet.Lang;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.WebAPI.Common.DTOs;
@@ -30,7 +25,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using ProtectorNet.Dto.Gen7.Door;
 using ProtectorNet.WebAPI.Common;
 
 namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
@@ -45,14 +39,14 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
         /// Removes a single floor override by id. A row that exists but that the caller's
         /// permissions filter out looks the same as a missing id, and both answer 404 with the id.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.DELETE_FLOOR_ONE_TIME_RUN_TIME_ZONE)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Floor_OneTimeRuns)]
         [HttpDelete("/api/OneTimeRunTimeZones/Floors/{id}")]
         public async Task<ActionResult<GenericDeleteResponse>> Delete([FromRoute]int id)
         {
             using var db = await GetDb();
             var session = await GetAdminSession();
             var result = await db.FloorOneTimeRunTimeZones.Where(a => a.Id == id)
-                .FilterActorByPermission(session, Permissions.DELETE_FLOOR_ONE_TIME_RUN_TIME_ZONE).FirstOrDefaultAsync();
+                .FilterActorByPermission(session, Permissions.Delete_Floor_OneTimeRuns).FirstOrDefaultAsync();
             if (result == null)
                 return new NotFoundObjectResult(id);
 
@@ -70,14 +64,14 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
         /// changed in place. When nothing matches, the loop does nothing and the call still returns
         /// OK.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.DELETE_FLOOR_ONE_TIME_RUN_TIME_ZONE)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Floor_OneTimeRuns)]
         [HttpDelete("/api/OneTimeRunTimeZones/Floors/group/{id}")]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteGroup([FromRoute] Guid id)
         {
             using var db = await GetDb();
             var session = await GetAdminSession();
             var result = db.FloorOneTimeRunTimeZones.Where(a => a.GroupId == id)
-                .FilterActorByPermission(session, Permissions.DELETE_FLOOR_ONE_TIME_RUN_TIME_ZONE);
+                .FilterActorByPermission(session, Permissions.Delete_Floor_OneTimeRuns);
             if (result == null)
                 return new NotFoundObjectResult(id);
 
@@ -101,14 +95,14 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
         /// Door version of the single floor delete, gated by the door permission, with the same 404
         /// and audit behaviour.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.DELETE_DOOR_ONE_TIME_RUN_TIME_ZONE)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Door_OneTimeRuns)]
         [HttpDelete("/api/OneTimeRunTimeZones/Doors/{id}")]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteDoorOTR([FromRoute] int id)
         {
             using var db = await GetDb();
             var session = await GetAdminSession();
             var result = await db.DoorOneTimeRunTimeZones.Where(a => a.Id == id)
-                    .FilterActorByPermission(session, Permissions.DELETE_DOOR_ONE_TIME_RUN_TIME_ZONE)
+                    .FilterActorByPermission(session, Permissions.Delete_Door_OneTimeRuns)
                     .FirstOrDefaultAsync();
             if (result == null)
                 return new NotFoundObjectResult(id);
@@ -122,14 +116,14 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
         /// <summary>
         /// Door version of the group delete. A group with no permitted rows still returns OK.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.DELETE_DOOR_ONE_TIME_RUN_TIME_ZONE)]
+        [RequiresAccessToAnyPartition(Permissions.Delete_Door_OneTimeRuns)]
         [HttpDelete("/api/OneTimeRunTimeZones/Doors/group/{id}")]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteDoorOTRGroup([FromRoute] Guid id)
         {
             using var db = await GetDb();
             var session = await GetAdminSession();
             var result = db.DoorOneTimeRunTimeZones.Where(a => a.GroupId == id)
-                .FilterActorByPermission(session, Permissions.DELETE_DOOR_ONE_TIME_RUN_TIME_ZONE);
+                .FilterActorByPermission(session, Permissions.Delete_Door_OneTimeRuns);
             if (result == null)
                 return new NotFoundObjectResult(id);
 
@@ -152,7 +146,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
         /// system administrator. For example, a non-administrator asking for another user's Global
         /// template gets 404.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.ADD_ONE_TIME_RUN_TIME_ZONE_DOOR_TEMPLATES)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Door_OneTimeRuns)]
         [HttpDelete("/api/OneTimeRunTimeZones/Templates/{id}")]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteOTRTemplate([FromRoute] int id)
         {
@@ -178,7 +172,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
         /// OTRType Door, so the id of a floor template counts as missing. Any non-match answers
         /// with a validation error naming the id rather than 404.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.ADD_ONE_TIME_RUN_TIME_ZONE_DOOR_TEMPLATES)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Door_OneTimeRuns)]
         [HttpPut("/api/OneTimeRunTimeZones/Doors/Templates/{id}")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateDoorOTRTemplate([FromRoute] int id, [FromBody] UpdateDoorOTRTemplate request)
         {
@@ -186,7 +180,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
 
             var session = await GetAdminSession();
             var template = await db.OTRTemplates.FilterSoftDeleted()
-                .FirstOrDefaultAsync(e => e.Id == id && e.OTRType == OTRTemplateType.Door && ((e.Global && session.IsSysAdmin) || e.AdministratorId == session.AdministratorId));
+                .FirstOrDefaultAsync(e => e.Id == id && e.OTRType == OTRTemplateType.DOOR && ((e.Global && session.IsSysAdmin) || e.AdministratorId == session.AdministratorId));
 
             if (template == null)
                 return await ReturnValidationError(request, new ValidationResult[] { new ValidationResult(String.Format(Validation.UserTemplateRequiredId, id)) });
@@ -209,7 +203,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
         /// Floor version of the door template update; only templates with OTRType Floor match,
         /// under the same owner or system administrator rule.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.ADD_ONE_TIME_RUN_TIME_ZONE_FLOOR_TEMPLATES)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Floor_OneTimeRuns)]
         [HttpPut("/api/OneTimeRunTimeZones/Floors/Templates/{id}")]
         public async Task<ActionResult<GenericUpdateResponse>> UpdateFloorOTRTemplate([FromRoute] int id, [FromBody] UpdateFloorOTRTemplate request)
         {
@@ -217,7 +211,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
 
             var session = await GetAdminSession();
             var template = await db.OTRTemplates.FilterSoftDeleted()
-                .FirstOrDefaultAsync(e => e.Id == id && e.OTRType == OTRTemplateType.Floor && ((e.Global && session.IsSysAdmin) || e.AdministratorId == session.AdministratorId));
+                .FirstOrDefaultAsync(e => e.Id == id && e.OTRType == OTRTemplateType.FLOOR && ((e.Global && session.IsSysAdmin) || e.AdministratorId == session.AdministratorId));
 
             if (template == null)
                 return await ReturnValidationError(request, new ValidationResult[] { new ValidationResult(String.Format(Validation.UserTemplateRequiredId, id)) });
@@ -284,13 +278,13 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
         /// and must appear among the partitions the caller holds the door template permission in.
         /// Otherwise a PartitionNotFound validation error is returned and nothing is added.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.ADD_ONE_TIME_RUN_TIME_ZONE_DOOR_TEMPLATES)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Door_OneTimeRuns)]
         [HttpPost("/api/OneTimeRunTimeZones/Doors/Templates")]
         public async Task<ActionResult<GenericAddResponse>> AddDoorOTRTemplate([FromBody] AddDoorOTRTemplate request)
         {
             using var db = await GetDb();
             var session = await GetAdminSession();
-            var partitionSelected = await db.Partitions.FilterPartitionByPermission(session, Permissions.ADD_ONE_TIME_RUN_TIME_ZONE_DOOR_TEMPLATES).FilterSoftDeleted()
+            var partitionSelected = await db.Partitions.FilterPartitionByPermission(session, Permissions.Add_Door_OneTimeRuns).FilterSoftDeleted()
                 .Where(a => a.Id == request.PartitionId).FirstOrDefaultAsync();
             var template = JsonConvert.SerializeObject(request);
             // The request is serialized before this check, but it is only stored when the
@@ -300,7 +294,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
 
             // The partition id is kept only inside the serialized JSON. The entity itself records
             // owner, type and the Global flag, which only system administrators can set.
-            var doorOTRTemplate = new OTRTemplate { Name = request.Name, Template = template, Global = session.IsSysAdmin ? request.Global : false, AdministratorId = session.AdministratorId, OTRType = OTRTemplateType.Door };
+            var doorOTRTemplate = new OTRTemplate { Name = request.Name, Template = template, Global = session.IsSysAdmin ? request.Global : false, AdministratorId = session.AdministratorId, OTRType = OTRTemplateType.DOOR };
             db.OTRTemplates.Add(doorOTRTemplate);
             await db.SaveChangesAsync();
             // The Id is read after SaveChangesAsync, which fills in the key the database
@@ -314,19 +308,19 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
         /// Floor version of the door template add, checked against the floor template permission
         /// and saved with OTRType Floor.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.ADD_ONE_TIME_RUN_TIME_ZONE_FLOOR_TEMPLATES)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Floor_OneTimeRuns)]
         [HttpPost("/api/OneTimeRunTimeZones/Floors/Templates")]
         public async Task<ActionResult<GenericAddResponse>> AddFloorOTRTemplate([FromBody] AddFloorOTRTemplate request)
         {
             using var db = await GetDb();
             var session = await GetAdminSession();
-            var partitionSelected = await db.Partitions.FilterPartitionByPermission(session, Permissions.ADD_ONE_TIME_RUN_TIME_ZONE_FLOOR_TEMPLATES).FilterSoftDeleted()
+            var partitionSelected = await db.Partitions.FilterPartitionByPermission(session, Permissions.Add_Floor_OneTimeRuns).FilterSoftDeleted()
                 .Where(a => a.Id == request.PartitionId).FirstOrDefaultAsync();
             var template = JsonConvert.SerializeObject(request);
             if (request.PartitionId == 0 || partitionSelected == null)
                 return await ReturnValidationError(request, new ValidationResult[] { new ValidationResult(Validation.PartitionNotFound) });
 
-            var floorOTRTemplate = new OTRTemplate { Name = request.Name, Template = template, Global = session.IsSysAdmin ? request.Global : false, AdministratorId = session.AdministratorId, OTRType = OTRTemplateType.Floor };
+            var floorOTRTemplate = new OTRTemplate { Name = request.Name, Template = template, Global = session.IsSysAdmin ? request.Global : false, AdministratorId = session.AdministratorId, OTRType = OTRTemplateType.FLOOR };
             db.OTRTemplates.Add(floorOTRTemplate);
             await db.SaveChangesAsync();
             return new OkObjectResult(new GenericAddResponse { Id = floorOTRTemplate.Id });

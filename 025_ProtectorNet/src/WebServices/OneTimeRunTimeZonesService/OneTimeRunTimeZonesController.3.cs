@@ -14,11 +14,8 @@ using ProtectorNet.ACE.Abstract;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.CommonActors.TaskManager;
 using ProtectorNet.Db;
-using ProtectorNet.TaskManager.Abstract;
 using ProtectorNet.WebAPI.Common.DTOs;
-using Customer = ProtectorNet.Common.Option.Customer;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Newtonsoft.Json;
@@ -31,7 +28,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
     public partial class OneTimeRunTimeZonesController : SydeRo
     {
-        [RequiresAccessToAnyPartition(Permissions.ScheduleManagementRead | Permissions.ScheduleManagementEdit | Permissions.ScheduleManagementDelete)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Floor_OneTimeRuns)]
         [HttpGet("/api/OneTimeRunTimeZones/Floors/Available")]
         [HttpGet("/api/OneTimeRunTimeZones/Floors/Available/{partitionId}")]
         public async Task<ActionResult<GenericPagedResponse<AvailableFloorInfo>>> Get([FromRoute] int partitionId, [FromQuery] GenericPagedRequest<AvailableFloorInfo> request, CancellationToken ct = default)
@@ -50,7 +47,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                 filteredElevators = filteredElevators.Where(e => e.ParentPanel.PartitionId == partitionId);
             // Distinct removes repeated floors produced by flattening elevators.
             var floors = filteredElevators
-                .FilterDevicesByPermission(scope, Permissions.ScheduleManagementRead, Permissions.ScheduleManagementRead | Permissions.ScheduleManagementEdit | Permissions.ScheduleManagementDelete) //Applies partition permissions AND txn 74 permissions
+                .FilterDevicesByPermission<Elevator, ElevatorPanel>(scope, Permissions.View_Elevators, Permissions.Add_Floor_OneTimeRuns) //Applies partition permissions AND txn 74 permissions
                 .SelectMany(a => a.Floors)
                 .FilterSoftDeleted()
                 .Distinct()

@@ -22,7 +22,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
         /// The first route has no partitionId, so binding leaves it at the int default 0, which the
         /// check below treats as all partitions.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.OneTimeRunTimeZones_View_All)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Door_OneTimeRuns)]
         [HttpGet("/api/OneTimeRunTimeZones/Doors/Available")]
         [HttpGet("/api/OneTimeRunTimeZones/Doors/Available/{partitionId}")]
         public async Task<ActionResult<GenericPagedResponse<AvailableDoorInfo>>> GetOTRDoorsAvailable([FromRoute] int partitionId,
@@ -50,8 +50,8 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                 .FilterActorByPermission(session,
                                          e => e.ParentPanel.PartitionId,
                                          e => e.Id,
-                                         Permissions.OneTimeRunTimeZones_View,
-                                         Permissions.OneTimeRunTimeZones_View_All)
+                                         Permissions.View_Doors,
+                                         Permissions.Add_Door_OneTimeRuns)
                 .Distinct()
                 .OrderBy(a => a.Name);
             // Projecting first means the request's filter works on these four fields, not on the

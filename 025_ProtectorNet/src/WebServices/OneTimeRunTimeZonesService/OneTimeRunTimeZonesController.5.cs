@@ -32,12 +32,12 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
         /// <summary>
         /// This method adds OTR time zones to the selected doors
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.Doors_Update)]
+        [RequiresAccessToAnyPartition(Permissions.Add_Door_OneTimeRuns)]
         [HttpPost("/api/OneTimeRunTimeZones/Doors")]
         public async Task<ActionResult<GenericAddResponse>> Post([FromBody] AddDoorOTRTimeZone request)
         {
             ActionResult validateModelState = null;
-            if (!ValidateModelState(ref validateModelState))
+            if (!ValidateModelState(out validateModelState))
                 return validateModelState;
 
             using var db = await GetDb();
@@ -63,7 +63,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                 var doorInfo = await db.Sites
                     .BindCustomer(session.CustomerId)
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.Doors_Update)
+                    .FilterActorByPermission(session, Permissions.Add_Door_OneTimeRuns)
                     .SelectMany(a => a.Panels)
                     .FilterSoftDeleted()
                     .Where(t => t is DoorPanel)
@@ -144,7 +144,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             foreach (var item in outputItems)
             {
                 // Partition assignment runs per item, only after all entries are saved.
-                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Doors_Update, item.PartitionId, item);
+                await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Door_OneTimeRuns, item.PartitionId, item);
             }
 
             return new OkObjectResult(new GenericAddResponse());

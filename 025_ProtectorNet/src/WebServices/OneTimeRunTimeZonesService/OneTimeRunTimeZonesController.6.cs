@@ -25,7 +25,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService;
 
 public partial class OneTimeRunTimeZonesController : SydeRo
 {
-    [RequiresAccessToAnyPartition(Permissions.Update)]
+    [RequiresAccessToAnyPartition(Permissions.Add_Floor_OneTimeRuns)]
     [HttpPost("/api/OneTimeRunTimeZones/Floors")]
     public async Task<ActionResult<GenericAddResponse>> Post([FromBody] AddFloorOTRTimeZone request)
     {
@@ -49,7 +49,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
             // Each hierarchy level drops soft-deleted rows, and the site's partition id is carried
             // along so the new schedule gets it.
             var query = context.Sites.Include("Panels.Elevators.Floors.OTRTimeZones").BindCustomer(adminSession.CustomerId).FilterSoftDeleted()
-                .FilterActorByPermission(adminSession, Permissions.Update)
+                .FilterActorByPermission(adminSession, Permissions.Add_Floor_OneTimeRuns)
                 .SelectMany(a => a.Panels)
                 .FilterSoftDeleted()
                 .OfType<ElevatorPanel>()
@@ -108,7 +108,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
         // Partition assignment runs after the save, one schedule at a time.
         foreach (var timeZone in timeZones)
         {
-            await context.InclusivePartitionAdd(adminSession, _privilegeCache, Permissions.Update, timeZone.PartitionId, timeZone);
+            await context.InclusivePartitionAdd(adminSession, _privilegeCache, Permissions.Add_Floor_OneTimeRuns, timeZone.PartitionId, timeZone);
         }
         return new OkObjectResult(new GenericAddResponse());
     }

@@ -8,7 +8,6 @@ using Microsoft.EntityFrameworkCore;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.ModelBinder;
-using ProtectorNet.Notifications.Abstract.Manager;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
 
@@ -21,7 +20,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
     /// <summary>
     /// Update Floor One Time RunTime Zone
     /// </summary>
-    [RequiresAccessToAnyPartition( Permissions.Delete | Permissions.Create | Permissions.Edit )]
+    [RequiresAccessToAnyPartition( Permissions.Edit_Floor_OneTimeRuns )]
     [HttpPut( "/api/OneTimeRunTimeZones/Floors/{id}" )]
     public async Task<ActionResult<GenericUpdateResponse>> Put( [FromRoute] int id, [FromBody] GenericUpdateRequest request )
     {
@@ -31,7 +30,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
         // The filter repeats the attribute's permission flags, so a record outside the admin's
         // partitions is reported as not found rather than forbidden.
         var floorOneTimeRunTimeZone = await dbContext.FloorOneTimeRunTimeZones.Where( a => a.Id == id )
-            .FilterSoftDeleted().FilterActorByPermission( adminSession, Permissions.Delete | Permissions.Create | Permissions.Edit ).FirstOrDefaultAsync();
+            .FilterSoftDeleted().FilterActorByPermission( adminSession, Permissions.Edit_Floor_OneTimeRuns ).FirstOrDefaultAsync();
         if( floorOneTimeRunTimeZone == null )
             return new NotFoundObjectResult( id );
 

@@ -29,9 +29,9 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
     /// Any of the three named authentication schemes can authenticate the caller.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    public class OneTimeRunTimeZonesController : SydeRo
+    public partial class OneTimeRunTimeZonesController : SydeRo
     {
-        [RequiresAccessToAnyPartition(Permissions.OTRTimeZonesEdit)]
+        [RequiresAccessToAnyPartition(Permissions.Edit_Floor_OneTimeRuns)]
         [HttpPut("/api/OneTimeRunTimeZones/Floors")]
         public async Task<ActionResult<GenericAddResponse>> Put([FromBody] EditFloorOTRTimeZones request)
         {
@@ -40,7 +40,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             using MainDatabaseContext db = await GetDb();
             HCCustomSession session = await GetAdminSession();
             if (request.Floors == null || request.Floors.Count == 0)
-                return (await request.ReturnValidationError(new ValidationResult(Validation.FloorsRequired)))!;
+                return (await ReturnValidationError(request, new ValidationResult(Validation.FloorsRequired)))!;
             List<FloorOneTimeRunTimeZone> newOtrTimeZones = new();
             List<FloorOneTimeRunTimeZone> updatedOtrTimeZones = new();
             // The group id comes from the request when given. Otherwise a new one is made only
@@ -57,7 +57,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                 // the site's partition for new windows.
                 var result = await db.Sites.Include("Panels.Elevators.Floors.OTRTimeZones")
                     .BindCustomer(session.CustomerId).FilterSoftDeleted()
-                    .FilterActorByPermission(session, Permissions.OTRTimeZonesView).SelectMany(a => a.Panels)
+                    .FilterActorByPermission(session, Permissions.Edit_Floor_OneTimeRuns).SelectMany(a => a.Panels)
                     .FilterSoftDeleted().Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a)
                     .SelectMany(a => a.Elevators).FilterSoftDeleted().SelectMany(a => a.Floors)
                     .FilterSoftDeleted().Distinct().Where(a => a.Id == floorEntry.Id).Select(c => new
@@ -68,7 +68,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                 // Nothing has been saved yet, so returning here drops any changes tracked for
                 // earlier floors.
                 if (result == null)
-                    return (await request.ReturnValidationError(new ValidationResult(Validation.FloorNotFound)))!;
+                    return (await ReturnValidationError(request, new ValidationResult(Validation.FloorNotFound)))!;
                 var floor = result.floor;
                 foreach (var date in request.Dates)
                 {
@@ -76,14 +76,14 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                     const uint maxDateUi = MAX_DATES * 2;
                     // Only non-deleted windows already on the floor count toward the limit, so a
                     // floor holding 32 rejects any further date.
-                    if (floor.OTRTimeZones.Where(a => !a.IsDeleted).Count() >= MAX_DATES)
-                        return (await request.ReturnValidationError(new ValidationResult(
+                    if (floor.OTRTimeZones.Where(a => !a.Deleted).Count() >= MAX_DATES)
+                        return (await ReturnValidationError(request, new ValidationResult(
                             string.Format(Validation.OTRMaxCount, maxDateUi))))!;
                     // The candidates are the floor's non-deleted windows that start at or after
                     // this date's start and end at or before its stop.
                     IEnumerable<FloorOneTimeRunTimeZone> otr = floor.OTRTimeZones!.Where(a =>
-                        !a.IsDeleted &&
-                        a.EndDateTime <= date.StopTime &&
+                        !a.Deleted &&
+                        a.StopTime <= date.StopTime &&
                         date.StartTime <= a.StartTime);
                     IEnumerable<FloorOneTimeRunTimeZone> results = otr;
                     // Excluding the window being edited and the request's own group members keeps
@@ -93,7 +93,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                     if (groupId != null)
                         results = results.Where(a => a.GroupId != request.GroupId);
                     if (results.Any())
-                        return (await request.ReturnValidationError(new ValidationResult(
+                        return (await ReturnValidationError(request, new ValidationResult(
                             string.Format(Validation.OTROverlap, results.First().Name, floor.Name))))!;
                     FloorOneTimeRunTimeZone? entity;
                     // Ungrouped requests edit exactly one existing window, found by its Id on this
@@ -182,7 +182,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             // group, the query matches nothing.
             var notUpdated =
                 db.Sites.BindCustomer(session.CustomerId)
-                    .FilterActorByPermission(session, Permissions.OTRTimeZonesView).SelectMany(a => a.Panels)
+                    .FilterActorByPermission(session, Permissions.Edit_Floor_OneTimeRuns).SelectMany(a => a.Panels)
                     .Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a)
                     .SelectMany(a => a.Elevators).SelectMany(a => a.Floors)
                     .SelectMany(a => a.OTRTimeZones).FilterSoftDeleted()
@@ -204,7 +204,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             // Partition access is added for each new window only after the save.
             foreach (var otr in newOtrTimeZones)
                 await db.InclusivePartitionAdd(session, _privilegeCache,
-                    Permissions.OTRTimeZonesView,
+                    Permissions.Edit_Floor_OneTimeRuns,
                     otr.PartitionId,
                     otr);
             return new OkObjectResult(new GenericUpdateResponse());

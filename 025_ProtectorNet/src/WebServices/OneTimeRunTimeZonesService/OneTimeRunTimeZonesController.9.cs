@@ -10,7 +10,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.WebApi.Controllers.Gen1.OneTimeRunTimeZone;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
 using Microsoft.AspNetCore.Authorization;
@@ -32,7 +31,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService;
 public partial class OneTimeRunTimeZonesController : SydeRo
 {
     [HttpPut("/api/OneTimeRunTimeZones/Doors")] 
-    [RequiresAccessToAnyPartition(Permissions.VISUALIZE_SITE | Permissions.Edit_Sites | Permissions.SITE_MODIFY_PERMISSIONS)]
+    [RequiresAccessToAnyPartition(Permissions.Edit_Door_OneTimeRuns)]
     public async Task<ActionResult<GenericAddResponse>> Put([FromBody] EditDoorOTRTimeZones request)
     {
         // Per-door ceiling on non-deleted entries, counting the dates in this request.
@@ -63,7 +62,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
             var doorInfo = await db.Sites
                 .BindCustomer(session.CustomerId)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.VISUALIZE_SITE | Permissions.Edit_Sites | Permissions.SITE_MODIFY_PERMISSIONS)
+                .FilterActorByPermission(session, Permissions.Edit_Door_OneTimeRuns)
                 .SelectMany(a => a.Panels)
                 .FilterSoftDeleted()
                 .Where(t => t is DoorPanel)
@@ -92,7 +91,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
                 // The comparison is inclusive, so an existing entry ending exactly when a new date
                 // starts counts as overlapping. This unfiltered set is reused below to find a
                 // group member to rewrite.
-                var overlappingDates = allExistingDates.Where(a => a.EndPoint() >= otrDate.StartTime && a.BeginPoint() <= otrDate.StopTime);
+                var overlappingDates = allExistingDates.Where(a => a.StopTime >= otrDate.StartTime && a.StartTime <= otrDate.StopTime);
                 var datesThatOverlap = overlappingDates;
                 if (request.Id != null)
                 {
@@ -187,7 +186,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
         var accessibleDoors = db.Sites
             .BindCustomer(session.CustomerId)
             .FilterSoftDeleted()
-            .FilterActorByPermission(session, Permissions.VISUALIZE_SITE | Permissions.Edit_Sites | Permissions.SITE_MODIFY_PERMISSIONS)
+            .FilterActorByPermission(session, Permissions.Edit_Door_OneTimeRuns)
             .SelectMany(a => a.Panels)
             .FilterSoftDeleted()
             .Where(t => t is DoorPanel)
@@ -217,7 +216,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
         // Partition access is granted only after saving, and only for newly created entries, using
         // the partition taken from each door's site.
         foreach (var otr in toAdd)
-            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.VISUALIZE_SITE | Permissions.Edit_Sites | Permissions.SITE_MODIFY_PERMISSIONS, otr.PartitionId, otr);
+            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Edit_Door_OneTimeRuns, otr.PartitionId, otr);
 
         return new OkObjectResult(new GenericUpdateResponse());
     }

@@ -18,13 +18,10 @@ using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.Db;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.ServicesApi;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ProtectorNet.WebServices.SiteService;
-using ProtectorNet.WebAPI.Services.SiteService;
 
 namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
 {
@@ -34,7 +31,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
     /// cookie, API key or the odysseykey scheme.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    public class OneTimeRunTimeZonesController : SydeRo
+    public partial class OneTimeRunTimeZonesController : SydeRo
     {
         private readonly ITimeProvider _timeProvider;
 

@@ -5186,6 +5186,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     Protected = table.Column<bool>(type: "bit", nullable: true),
                     Virtual = table.Column<bool>(type: "bit", nullable: false),
                     TimeZoneId = table.Column<int>(type: "int", nullable: true),
+                    HolidayGroupId = table.Column<int>(type: "int", nullable: true),
                     Discriminator = table.Column<string>(type: "nvarchar(34)", maxLength: 34, nullable: false)
                 },
                 constraints: table =>
@@ -5207,6 +5208,12 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                         name: "FK_PanelRelayConfigurations_OutputTimeZones_TimeZoneId",
                         column: x => x.TimeZoneId,
                         principalTable: "OutputTimeZones",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Restrict);
+                    table.ForeignKey(
+                        name: "FK_PanelRelayConfigurations_HolidayIOGroups_HolidayGroupId",
+                        column: x => x.HolidayGroupId,
+                        principalTable: "HolidayIOGroups",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Restrict);
                 });
@@ -6056,6 +6063,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     StartTime = table.Column<DateTime>(type: "datetime2", nullable: false),
                     StopTime = table.Column<DateTime>(type: "datetime2", nullable: false),
                     TimeSpanState = table.Column<int>(type: "int", nullable: false),
+                    GroupId = table.Column<Guid>(type: "uniqueidentifier", nullable: true),
                     DoorId = table.Column<int>(type: "int", nullable: false),
                     DeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true)
                 },
@@ -6458,6 +6466,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     StartTime = table.Column<DateTime>(type: "datetime2", nullable: false),
                     StopTime = table.Column<DateTime>(type: "datetime2", nullable: false),
                     TimeSpanState = table.Column<int>(type: "int", nullable: false),
+                    GroupId = table.Column<Guid>(type: "uniqueidentifier", nullable: true),
                     DeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
                     FloorId = table.Column<int>(type: "int", nullable: false)
                 },
@@ -8460,6 +8469,11 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                 name: "IX_PanelRelayConfigurations_TimeZoneId",
                 table: "PanelRelayConfigurations",
                 column: "TimeZoneId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_PanelRelayConfigurations_HolidayGroupId",
+                table: "PanelRelayConfigurations",
+                column: "HolidayGroupId");
 
             migrationBuilder.CreateIndex(
                 name: "IX_PartitionAccessCode_AlarmAccessCodeId",

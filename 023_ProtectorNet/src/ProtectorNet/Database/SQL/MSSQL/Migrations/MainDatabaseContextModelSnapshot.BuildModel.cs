@@ -2936,6 +2936,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<int>("DoorId")
                         .HasColumnType("int");
 
+                    b.Property<Guid?>("GroupId")
+                        .HasColumnType("uniqueidentifier");
+
                     b.Property<string>("Name")
                         .IsRequired()
                         .HasMaxLength(60)
@@ -3417,6 +3420,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 
                     b.Property<int>("FloorId")
                         .HasColumnType("int");
+
+                    b.Property<Guid?>("GroupId")
+                        .HasColumnType("uniqueidentifier");
 
                     b.Property<string>("Name")
                         .IsRequired()
@@ -10249,6 +10255,11 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                 {
                     b.HasBaseType("ProtectorNet.Db.PanelRelayConfiguration");
 
+                    b.Property<int?>("HolidayGroupId")
+                        .HasColumnType("int");
+
+                    b.HasIndex("HolidayGroupId");
+
                     b.ToTable("PanelRelayConfigurations");
 
                     b.HasDiscriminator().HasValue("IORelayConfiguration");
@@ -13003,7 +13014,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                         .IsRequired();
 
                     b.HasOne("ProtectorNet.Db.HolidayIOGroup", "HolidayGroup")
-                        .WithMany()
+                        .WithMany("Inputs")
                         .HasForeignKey("HolidayGroupId")
                         .OnDelete(DeleteBehavior.Restrict);
 
@@ -13058,6 +13069,16 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Navigation("Notification");
 
                     b.Navigation("Panel");
+                });
+
+            modelBuilder.Entity("ProtectorNet.Db.IORelayConfiguration", b =>
+                {
+                    b.HasOne("ProtectorNet.Db.HolidayIOGroup", "HolidayGroup")
+                        .WithMany("Relays")
+                        .HasForeignKey("HolidayGroupId")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.Navigation("HolidayGroup");
                 });
 
             modelBuilder.Entity("ProtectorNet.Db.PanelRelayConfiguration", b =>
@@ -14571,6 +14592,10 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
             modelBuilder.Entity("ProtectorNet.Db.HolidayIOGroup", b =>
                 {
                     b.Navigation("HolidayIOGroupAssignments");
+
+                    b.Navigation("Inputs");
+
+                    b.Navigation("Relays");
                 });
 
             modelBuilder.Entity("ProtectorNet.Db.HolidayInputGroupTimeZone", b =>

@@ -5184,6 +5184,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     Protected = table.Column<bool>(type: "boolean", nullable: true),
                     Virtual = table.Column<bool>(type: "boolean", nullable: false),
                     TimeZoneId = table.Column<int>(type: "integer", nullable: true),
+                    HolidayGroupId = table.Column<int>(type: "integer", nullable: true),
                     Discriminator = table.Column<string>(type: "character varying(34)", maxLength: 34, nullable: false)
                 },
                 constraints: table =>
@@ -5205,6 +5206,12 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                         name: "FK_PanelRelayConfigurations_OutputTimeZones_TimeZoneId",
                         column: x => x.TimeZoneId,
                         principalTable: "OutputTimeZones",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Restrict);
+                    table.ForeignKey(
+                        name: "FK_PanelRelayConfigurations_HolidayIOGroups_HolidayGroupId",
+                        column: x => x.HolidayGroupId,
+                        principalTable: "HolidayIOGroups",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Restrict);
                 });
@@ -6054,6 +6061,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     StartTime = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     StopTime = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     TimeSpanState = table.Column<int>(type: "integer", nullable: false),
+                    GroupId = table.Column<Guid>(type: "uuid", nullable: true),
                     DoorId = table.Column<int>(type: "integer", nullable: false),
                     DeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true)
                 },
@@ -6456,6 +6464,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     StartTime = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     StopTime = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     TimeSpanState = table.Column<int>(type: "integer", nullable: false),
+                    GroupId = table.Column<Guid>(type: "uuid", nullable: true),
                     DeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     FloorId = table.Column<int>(type: "integer", nullable: false)
                 },
@@ -8453,6 +8462,11 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                 name: "IX_PanelRelayConfigurations_TimeZoneId",
                 table: "PanelRelayConfigurations",
                 column: "TimeZoneId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_PanelRelayConfigurations_HolidayGroupId",
+                table: "PanelRelayConfigurations",
+                column: "HolidayGroupId");
 
             migrationBuilder.CreateIndex(
                 name: "IX_PartitionAccessCode_AlarmAccessCodeId",

@@ -2934,6 +2934,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Property<int>("DoorId")
                         .HasColumnType("integer");
 
+                    b.Property<Guid?>("GroupId")
+                        .HasColumnType("uuid");
+
                     b.Property<string>("Name")
                         .IsRequired()
                         .HasMaxLength(60)
@@ -3414,6 +3417,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
 
                     b.Property<int>("FloorId")
                         .HasColumnType("integer");
+
+                    b.Property<Guid?>("GroupId")
+                        .HasColumnType("uuid");
 
                     b.Property<string>("Name")
                         .IsRequired()
@@ -10246,6 +10252,11 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                 {
                     b.HasBaseType("ProtectorNet.Db.PanelRelayConfiguration");
 
+                    b.Property<int?>("HolidayGroupId")
+                        .HasColumnType("integer");
+
+                    b.HasIndex("HolidayGroupId");
+
                     b.ToTable("PanelRelayConfigurations");
 
                     b.HasDiscriminator().HasValue("IORelayConfiguration");
@@ -13000,7 +13011,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                         .IsRequired();
 
                     b.HasOne("ProtectorNet.Db.HolidayIOGroup", "HolidayGroup")
-                        .WithMany()
+                        .WithMany("Inputs")
                         .HasForeignKey("HolidayGroupId")
                         .OnDelete(DeleteBehavior.Restrict);
 
@@ -13055,6 +13066,16 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Navigation("Notification");
 
                     b.Navigation("Panel");
+                });
+
+            modelBuilder.Entity("ProtectorNet.Db.IORelayConfiguration", b =>
+                {
+                    b.HasOne("ProtectorNet.Db.HolidayIOGroup", "HolidayGroup")
+                        .WithMany("Relays")
+                        .HasForeignKey("HolidayGroupId")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.Navigation("HolidayGroup");
                 });
 
             modelBuilder.Entity("ProtectorNet.Db.PanelRelayConfiguration", b =>
@@ -14568,6 +14589,10 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
             modelBuilder.Entity("ProtectorNet.Db.HolidayIOGroup", b =>
                 {
                     b.Navigation("HolidayIOGroupAssignments");
+
+                    b.Navigation("Inputs");
+
+                    b.Navigation("Relays");
                 });
 
             modelBuilder.Entity("ProtectorNet.Db.HolidayInputGroupTimeZone", b =>
