@@ -24,6 +24,8 @@ public class TempUserEntry
     public bool HandicapOpener { get; set; }
     public bool CanTripleSwipe { get; set; }
     public bool CanDisengageEmergencyAlarm { get; set; }
+    /// <summary>The card's user is no temporary user (a visitor's card is disabled when its temporary entry goes).</summary>
+    public bool IsExistingUser { get; set; }
     public DateTime? StartedOn { get; set; }
     public DateTime? ExpiresOn { get; set; }
     public DateTime? Reader1StartedOn { get; set; }

@@ -441,6 +441,9 @@ namespace ProtectorNet.Db {
 		/// </summary>
 		[Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Lang.Validation)), DataMember, SupportsModelBinding,DefaultValue(15), Range(5,1440, ErrorMessageResourceName = "AttributeRange", ErrorMessageResourceType = typeof(Lang.Validation)), Utilities.UnitType(Utilities.UnitTypes.MINUTES)]
 		public int AutoUpdateTimer { get; set; }
+		/// <summary>Hours without a card read after which the daily card purge disables a card; none when unset.</summary>
+		[DataMember, SupportsModelBinding]
+		public int? CardExpiryTime { get; set; }
 		private ICollection<AdministratorPartitionPrivilege> AdministratorPrivileges { get; set; }
 		[IgnoreDataMember, JsonIgnore]
 		public ICollection<HolidayUserGroupTimeZone> HolidayUserGroupTimeZones { get; set; }

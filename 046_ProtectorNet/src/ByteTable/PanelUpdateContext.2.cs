@@ -31,13 +31,14 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         private readonly object _safetyLock = new object();
 
-        public PanelUpdateContext(ILogger<PanelUpdateContext> log, ITimeProvider timeProvider, string macAddress, int panelId)
+        public PanelUpdateContext(ILogger<PanelUpdateContext> log, ITimeProvider timeProvider, string macAddress, int panelId, bool firmwareOutOfDate)
         {
             _log = log;
             _timeProvider = timeProvider;
 
             MacAddress = macAddress;
             PanelId = panelId;
+            FirmwareUpToDate = !firmwareOutOfDate;
             // lastUpdate starts at DateTime.MinValue, so UpdateTimeExpired is true until the first
             // SetX call.
             State = PanelUpdateState.Idle;
@@ -48,6 +49,10 @@ namespace ProtectorNet.ByteTable
         public string MacAddress { get; }
 
         public int PanelId { get; set; }
+
+        public bool FirmwareUpToDate { get; set; }
+
+        public bool ForceSend { get; set; }
 
         /// <summary>
         /// A new update may start only when Idle or once the current state is stale.

@@ -12,7 +12,7 @@ namespace ProtectorNet.ByteTable
     {
         int PanelId { get; }
         string MacAddress { get; }
-        bool FirmwareUpToDate { get; }
+        bool FirmwareUpToDate { get; set; }
         bool ForceSend { get; set; } 
         PanelUpdateState State { get; }
         PanelUpdatePriority Priority { get; }

@@ -16,7 +16,6 @@ using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
-using ProtectorNet.ACE.DataManager;
 using ProtectorNet.Lang;
 using System;
 using System.Collections.Generic;

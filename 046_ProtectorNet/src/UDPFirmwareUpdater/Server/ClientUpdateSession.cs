@@ -180,14 +180,14 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
                 // The two comm firmware types are compared with the PRSBootLoader setting and
                 // every other type with ODMBootLoader. FirmwareVersion and BootloaderVersion come
                 // from the login packet, so this is only meaningful after HandleLogin.
-                if (FirmwareVersion.TypeOfDevice == FirmwareDeviceType.CommFW_Intel || FirmwareVersion.TypeOfDevice == FirmwareDeviceType.CommFW_Microchip)
+                if (FirmwareVersion.TypeOfDevice == FirmwareDeviceType.ODM || FirmwareVersion.TypeOfDevice == FirmwareDeviceType.ODM_WIFI)
                 {
-                    if (BootloaderVersion < _config.PRSBootLoader)
+                    if (BootloaderVersion < _config.PRSBootLoaderVersion)
                         return true;
                 }
                 else
                 {
-                    if (BootloaderVersion < _config.ODMBootLoader)
+                    if (BootloaderVersion < _config.ODMBootLoaderVersion)
                         return true;
                 }
 
@@ -417,7 +417,7 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
             // Fields are read in order: the panel id, bootloader version and firmware version. The
             // MAC address is read only when the payload is longer than 12 bytes; otherwise
             // MacAddress stays null and is looked up from the tracker later.
-            var reply = new LoginCommand().MapTo(data, (context, obj) =>
+            var reply = ByteParser.MapTo(new LoginCommand(), data, (context, obj) =>
             {
                 obj.PanelId = context.ReadUInt32();
                 obj.BootloaderVersion = context.ReadBootLoaderVersion();
@@ -440,7 +440,7 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
             // reported type is used.
             if ( FirmwareVersion.TypeOfDevice != savedVal )
             {
-                if (FirmwareVersion.TypeOfDevice == FirmwareDeviceType.UNKNOWN )
+                if (FirmwareVersion.TypeOfDevice == FirmwareDeviceType.Unknown )
                 {
                     _log.LogWarning("Received Unknown Firmware Device Type for {0}", Id);
                     if (savedVal.HasValue)
@@ -485,19 +485,19 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
             Stage = UDPFirmwareUpdateServer.UpdateStage.LoggedIn;
 
             //figure out the right file
-            var updaterHex = (FirmwareVersion.TypeOfDevice == FirmwareDeviceType.CommFW_Intel || FirmwareVersion.TypeOfDevice == FirmwareDeviceType.CommFW_Microchip) 
-                ? FirmwareDeviceType.ODMBootUpdater_Intel 
-                : FirmwareDeviceType.PRSBootUpdater;
+            var updaterHex = (FirmwareVersion.TypeOfDevice == FirmwareDeviceType.ODM || FirmwareVersion.TypeOfDevice == FirmwareDeviceType.ODM_WIFI) 
+                ? FirmwareDeviceType.BootUpdater 
+                : FirmwareDeviceType.BootUpdaterPRS;
             // Both pairs depend on the firmware family: the comm types get the Intel ODM files and
             // all others get the PRS files.
-            var updateHex = (FirmwareVersion.TypeOfDevice == FirmwareDeviceType.CommFW_Intel || FirmwareVersion.TypeOfDevice == FirmwareDeviceType.CommFW_Microchip)
-                ? FirmwareDeviceType.ODMBootUpdate_Intel
-                : FirmwareDeviceType.PRSBootUpdate;
+            var updateHex = (FirmwareVersion.TypeOfDevice == FirmwareDeviceType.ODM || FirmwareVersion.TypeOfDevice == FirmwareDeviceType.ODM_WIFI)
+                ? FirmwareDeviceType.BootODM
+                : FirmwareDeviceType.BootPRS;
 
             // The boot path is taken when the bootloader is already an updater, or when it is out
             // of date and the firmware is newer than the fixed cutoff version. A panel running an
             // updater gets the update file; any other panel gets the updater file.
-            if (_isBootUpdater || (NeedsBootLoaderUpdate && FirmwareVersion > FirmwareVersion.GetVersion(new DateTime(2018, 5, 1), 0)))
+            if (_isBootUpdater || (NeedsBootLoaderUpdate && FirmwareVersion > FirmwareVersion.GetVersion(new DateTime(2018, 5, 1), 0, FirmwareVersion.TypeOfDevice, FirmwareVersion.FirmwareMode.Release)))
             {
                 _log.LogInformation("Connected Client {0} Entering boot updater mode", Id, FirmwareVersion);
                 var hexFile = await _hexFileManager.GetEntry(updaterHex);
@@ -685,7 +685,7 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
                                     (byte)(_currentHexFile.FirmwareByteLength >> 24),
                                     (byte)_currentHexFile.CRC,
                                     (byte)(_currentHexFile.CRC >> 8)
-                                }), _config.MaxAttempts, new Packet(Commands.ReadCRC)));
+                                }), _config.MaxAttempts, new Packet(Commands.ReadCRC, new byte[0])));
                 // Resetting the index prepares for a retry of the whole upload; while VerifyCRC is
                 // the stage, progress stays at 0.99 regardless of it.
                 _currentHexLine = 0;

@@ -893,6 +893,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     DeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
                     EnableAutoUpdate = table.Column<bool>(type: "bit", nullable: false),
                     AutoUpdateTimer = table.Column<int>(type: "int", nullable: false),
+                    CardExpiryTime = table.Column<int>(type: "int", nullable: true),
                     MaxTimeZones = table.Column<int>(type: "int", nullable: false),
                     MaxHolidayGroups = table.Column<int>(type: "int", nullable: false),
                     PendingChanges = table.Column<bool>(type: "bit", nullable: false)

@@ -6394,6 +6394,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<int>("AutoUpdateTimer")
                         .HasColumnType("int");
 
+                    b.Property<int?>("CardExpiryTime")
+                        .HasColumnType("int");
+
                     b.Property<int>("CustomerId")
                         .HasColumnType("int");
 

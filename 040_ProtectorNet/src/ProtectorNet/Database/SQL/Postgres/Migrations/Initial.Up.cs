@@ -891,6 +891,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     DeletedOn = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     EnableAutoUpdate = table.Column<bool>(type: "boolean", nullable: false),
                     AutoUpdateTimer = table.Column<int>(type: "integer", nullable: false),
+                    CardExpiryTime = table.Column<int>(type: "integer", nullable: true),
                     MaxTimeZones = table.Column<int>(type: "integer", nullable: false),
                     MaxHolidayGroups = table.Column<int>(type: "integer", nullable: false),
                     PendingChanges = table.Column<bool>(type: "boolean", nullable: false)

@@ -6391,6 +6391,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Property<int>("AutoUpdateTimer")
                         .HasColumnType("integer");
 
+                    b.Property<int?>("CardExpiryTime")
+                        .HasColumnType("integer");
+
                     b.Property<int>("CustomerId")
                         .HasColumnType("integer");
 
