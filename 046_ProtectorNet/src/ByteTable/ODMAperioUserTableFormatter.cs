@@ -91,7 +91,7 @@ namespace ProtectorNet.ByteTable
 					// The header is bank, sector, the bank's sector count and the sector's word
 					// count. The sequence number advances on every step, including a step whose
 					// sector has no words, so sequence numbers can skip a value.
-					TablePacket tp = new TablePacket(PanelId, ServerPacketType.Table, PanelPacketType.ConfirmTable, PanelPacketType.UnsupportedTable, sequence);
+					TablePacket tp = new TablePacket(PanelId, ServerPacketType.UpdateFlashUserTable, PanelPacketType.UpdateFlashUserTable_Ack, PanelPacketType.UpdateFlashUserTable_Nack, sequence);
 
 					//Make Header
 					byte[] packetHeader = new byte[] {

@@ -234,6 +234,23 @@ namespace ProtectorNet.ByteTable
 
         [DataMember]
         public Controllers.Gen1.Abstract.HeldOpenDuration HeldOpenPublicBuzzerTime { get; set; }
+
+        /// <summary>The input that keeps the door locked while active; none when null.</summary>
+        [DataMember]
+        public int? DoNotUnlockInput { get; set; }
+
+        [DataMember]
+        public bool DoNotUnlockInputOutsideRequestOnly { get; set; }
+
+        [DataMember]
+        public bool DoNotUnlockInputWhenOff { get; set; }
+
+        [DataMember]
+        public bool KeepUnlockedInputWhenOff { get; set; }
+
+        /// <summary>The first-card-in hold-off, the high nibble beside the default security level.</summary>
+        [DataMember]
+        public byte FirstCardInHoldOff { get; set; }
     }
 
     /// <summary>
@@ -392,8 +409,8 @@ namespace ProtectorNet.ByteTable
                 // Sequence numbers therefore follow the walk position and can have gaps.
                 if (NumOfValidWordsInSector[sector] != 0)
                 {
-                    Controllers.TablePacket packet = new Controllers.TablePacket(this.PanelId, Controllers.ServerPacketType.ODM_TABLE_UPLOAD_REQ,
-                        PanelPacketType.ODM_PCTABLE_REQ_ACK, PanelPacketType.ODM_PCTABLE_REQ_RESEND, seq);
+                    Controllers.TablePacket packet = new Controllers.TablePacket(this.PanelId, Controllers.ServerPacketType.UpdateFlashDoorHgTable,
+                        PanelPacketType.UpdateFlashDoorHgTable_Ack, PanelPacketType.UpdateFlashDoorHgTable_Nack, seq);
 
                     // The header holds the bank, the sector, the valid-sector count for the whole
                     // bank and the valid words in this sector.

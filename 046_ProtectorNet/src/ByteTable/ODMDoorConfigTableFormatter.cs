@@ -122,7 +122,7 @@ namespace ProtectorNet.ByteTable
             {
                 // The final argument names the write with the panel id, so tables for different
                 // panels get distinct labels.
-                mem.WriteTo(true, writer =>
+                ByteWriter.WriteTo(mem, true, writer =>
                 {
                     // Each door gets a 32-byte slot. Counting the fields below gives one int,
                     // three shorts, nineteen single bytes and one padding byte, which fills that
@@ -308,13 +308,13 @@ namespace ProtectorNet.ByteTable
             // The buzzer time occupies bits 0x02 and 0x04.
             switch (doorConfigTable.HeldOpenBuzzerTime)
             {
-                case HeldOpenDuration.Option1 :
+                case HeldOpenDuration.FiveSeconds :
                     result |= BitField4Values.HeldOpenBuzzerTimeBit0; // 0x02
                     break;
-                case HeldOpenDuration.Option2:
+                case HeldOpenDuration.OneMinute:
                     result |= BitField4Values.HeldOpenBuzzerTimeBit1; // 0x04
                     break;
-                case HeldOpenDuration.Option3:
+                case HeldOpenDuration.TenMinutes:
                     result |= BitField4Values.HeldOpenBuzzerTimeBit0; // 0x02
                     result |= BitField4Values.HeldOpenBuzzerTimeBit1; // 0x04
                     break;
@@ -327,13 +327,13 @@ namespace ProtectorNet.ByteTable
             // buzzer time two positions higher.
             switch (doorConfigTable.HeldOpenPublicBuzzerTime)
             {
-                case HeldOpenDuration.Option1:
+                case HeldOpenDuration.FiveSeconds:
                     result |= BitField4Values.HeldOpenPublicBuzzerTimerBit0; // 0x20
                     break;
-                case HeldOpenDuration.Option2:
+                case HeldOpenDuration.OneMinute:
                     result |= BitField4Values.HeldOpenPublicBuzzerTimerBit1; // 0x40
                     break;
-                case HeldOpenDuration.Option3:
+                case HeldOpenDuration.TenMinutes:
                     result |= BitField4Values.HeldOpenPublicBuzzerTimerBit0; // 0x20
                     result |= BitField4Values.HeldOpenPublicBuzzerTimerBit1; // 0x40
                     break;
@@ -409,8 +409,8 @@ namespace ProtectorNet.ByteTable
                 if (this.NumOfValidWordsInSector[sector] != 0)
                 {
 
-                    var record = new TablePacket((uint)this.PanelId, (ServerPacketType)0x55, PanelPacketType.TABLE_CONFIG,
-                        PanelPacketType.TABLE_ACK, messageId);
+                    var record = new TablePacket((uint)this.PanelId, ServerPacketType.UpdateFlashDoorCfgTable, PanelPacketType.UpdateFlashDoorCfgTable_Ack,
+                        PanelPacketType.UpdateFlashDoorCfgTable_Nack, messageId);
 
 
                     // The four-byte header is bank, sector, the bank's valid sector count and this

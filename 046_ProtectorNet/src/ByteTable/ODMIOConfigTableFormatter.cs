@@ -168,7 +168,7 @@ namespace ProtectorNet.ByteTable
                 // used up.
                 if (NumOfValidWordsInSector[sector] != 0)
                 {
-                    var packet = new TablePacket(PanelId, ServerPacketType.TableDownload, PanelPacketType.TableDownloadAck, PanelPacketType.TableDownloadNack, packetNumber);
+                    var packet = new TablePacket(PanelId, ServerPacketType.UpdateFlashIOCfgTable, PanelPacketType.UpdateFlashIOCfgTable_Ack, PanelPacketType.UpdateFlashIOCfgTable_Nack, packetNumber);
                     // The header is bank, sector, valid sector count and this sector's word count;
                     // the payload is two bytes per word.
                     var header = new byte[] { bank, sector, NumOfValidSectorsInBank, NumOfValidWordsInSector[sector] };

@@ -432,7 +432,7 @@ namespace ProtectorNet.ByteTable
 
                 if (NumOfValidWordsInSector[sector] != 0)
                 {
-                    var tablePacket = new TablePacket((uint)PanelId, ServerPacketType.NETOP_COMMAND_SEND_PANEL_DATA, PanelPacketType.NETOP_DATA_PANELCONFIG_NACK, PanelPacketType.NETOP_COMMAND_PANELCONFIG_ACK, increment);
+                    var tablePacket = new TablePacket((uint)PanelId, ServerPacketType.UpdateFlashPanelCfgTable, PanelPacketType.UpdateFlashPanelCfgTable_Ack, PanelPacketType.UpdateFlashPanelCfgTable_Nack, increment);
 
                     // The four header bytes tell the panel where the data goes: bank, sector,
                     // total valid sectors, and the word count of this sector.

@@ -182,7 +182,7 @@ namespace ProtectorNet.ByteTable
 
                 if (numOfValidWordsInSector[(bank << 7) + sector] != 0)
                 {
-                    TablePacket tp = new TablePacket(PanelId, ServerPacketType.SCT_RECORD_TEMPLATE, PanelPacketType.STORE_STATUS_SCT_RECORD_TEMPLATE, PanelPacketType.STORAGE_STATUS_SCT_RECORD_TEMPLATE, fileIndex);
+                    TablePacket tp = new TablePacket(PanelId, ServerPacketType.UpdateFlashUserTable, PanelPacketType.UpdateFlashUserTable_Ack, PanelPacketType.UpdateFlashUserTable_Nack, fileIndex);
                     // The header is the bank, the sector, the number of used sectors in the bank
                     // and the number of 16-bit words that follow.
                     byte[] headerArr = new byte[] { bank, sector, numOfValidSectorsInBank[bank], numOfValidWordsInSector[(bank << 7) + sector] };

@@ -182,7 +182,7 @@ namespace ProtectorNet.ByteTable
                 }
                 if (NumOfValidWordsInSector[sector] != 0)
                 {
-                    var packet = new Controllers.TablePacket(PanelId, Controllers.ServerPacketType.ODM_ReaderTable, PanelPacketType.ODM_ReaderTable_Ack, PanelPacketType.ODM_ReaderTable_Rdy, packetId);
+                    var packet = new Controllers.TablePacket(PanelId, Controllers.ServerPacketType.UpdateFlashReaderCfgTable, PanelPacketType.UpdateFlashReaderCfgTable_Ack, PanelPacketType.UpdateFlashReaderCfgTable_Nack, packetId);
                     // Header is bank, sector, valid sectors in the bank, and 16-bit words in this
                     // sector. The payload is words * 2 bytes.
                     var extPayloadHeader = new byte[] { bank, sector, NumOfValidSectorsInBank, NumOfValidWordsInSector[sector] };
@@ -221,13 +221,13 @@ namespace ProtectorNet.ByteTable
 
             switch (table.SamplingMode)
             {
-                case ReaderSamplingMode.SamplingModeOne:
+                case ReaderSamplingMode.Mode1:
                     bitField |= (int)ReaderBitField2Settings.SamplingMode1;
                     break;
-                case ReaderSamplingMode.SamplingModeTwo:
+                case ReaderSamplingMode.Mode2:
                     bitField |= (int)ReaderBitField2Settings.SamplingMode2;
                     break;
-                case ReaderSamplingMode.SamplingModeThree:
+                case ReaderSamplingMode.Mode3:
                     bitField |= (int)ReaderBitField2Settings.SamplingMode3;
                     break;
             }

@@ -56,6 +56,17 @@ namespace ProtectorNet.ByteTable
         }
 
         /// <summary>
+        /// Fails when a group of rows (for example one door's rows) is larger than its room.
+        /// </summary>
+        protected ValidationResult ValidateMaxCapacity(IEnumerable<T> rows, int maxCapacity)
+        {
+            var count = rows.Count();
+            if (count > maxCapacity)
+                return new ValidationResult($"{Lang.ByteTables.Table_MaxCapacity}: {count} > {maxCapacity}");
+            return null;
+        }
+
+        /// <summary>
         /// Fails when two rows share a value in the named column.
         /// </summary>
         protected ValidationResult ValidateUniqueColumn<TV>(string columnName, Func<T, TV> column)

@@ -76,7 +76,7 @@ namespace ProtectorNet.ByteTable
                 if (NumOfValidWordsInSector[sector] != 0)
                 {
                     TablePacket p = new TablePacket(PanelId
-                        , ServerPacketType.ServerCommandTimeZones
+                        , ServerPacketType.UpdateFlashDoorTzTable
                         , (PanelPacketType)0x5C
                         , (PanelPacketType)0x5D
                         , TransactionId);

@@ -76,10 +76,10 @@ namespace ProtectorNet.ByteTable
                 {
                     var tablePacket = new ProtectorNet.Controllers.TablePacket(
                         panelId: PanelId,
-                        controllerPacketType: ProtectorNet.Controllers.ServerPacketType.UserTimeZoneTable,
-                        panelAckPacketType: ProtectorNet.Controllers.PanelPacketType.UserTimeZoneTableAck,
-                        panelNackPacketType: ProtectorNet.Controllers.PanelPacketType.UserTimeZoneTableNack,
-                        blockId: blockId
+                        packetType: ProtectorNet.Controllers.ServerPacketType.UpdateFlashUserTzTable,
+                        successfullResponse: ProtectorNet.PanelPacketType.UpdateFlashUserTzTable_Ack,
+                        failedResponse: ProtectorNet.PanelPacketType.UpdateFlashUserTzTable_Nack,
+                        packetNumber: blockId
                         );
                     var payloadHeader = new byte[] { bank, sector, numOfValidSectorsInBank[bank], numOfValidWordsInSector[bank * 128 + sector] };
                     // A sector's payload is its word count times two bytes. For example, 16 words

@@ -5,7 +5,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
 using System.Runtime.Serialization;
 using Dapper;
-using ProtectorNet.ACE.DataManager;
 using ProtectorNet.ByteTable;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Lang;
