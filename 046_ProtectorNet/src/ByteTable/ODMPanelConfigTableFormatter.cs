@@ -85,7 +85,7 @@ namespace ProtectorNet.ByteTable
         /// Stays None until PrepareAsync manages to read a license, so a table built without it
         /// advertises no licensed formats.
         /// </summary>
-        private PanelAllowedCardFormats _licensedCardFormats = PanelAllowedCardFormats.None;
+        private PanelAllowedCardFormats _licensedCardFormats = PanelAllowedCardFormats.CyvonixOnly;
 
         public ODMPanelConfigTableFormatter(ITimeProvider timeProvider,
             ILicenseManager licenseManager, ILicenseDirector licenseDirector,
@@ -151,8 +151,8 @@ namespace ProtectorNet.ByteTable
             // A server address holding a dotted quad is sent as an IP; anything else, such as a
             // host name, is sent as a DNS name at offset 160 and the IP field is zeroed.
             var connectionMode = Regex.Match(panelConfig.ServerAddress, IPV4AddressExpression).Success
-                    ? ServerConnectWithMode.IPSTATIC_USEIP
-                    : ServerConnectWithMode.IPSTATIC_USEDDNSNAME;
+                    ? ServerConnectWithMode.IPAddress
+                    : ServerConnectWithMode.HostName;
             // The stream wraps TableRawByte itself, so every write and MoveToPos lands directly in
             // the table buffer at that byte offset.
             using (var stream = new MemoryStream(TableRawByte))
@@ -169,7 +169,7 @@ namespace ProtectorNet.ByteTable
                     writer.WriteInt((int)panelConfig.PanelId, "panelID")
                         .WriteIP(panelConfig.PanelConnectionMode == 1 ? "1.1.1.1" :
                             panelConfig.PanelIpAddress, "panelIP")
-                        .WriteIP(connectionMode == ServerConnectWithMode.IPSTATIC_USEIP ? panelConfig.ServerAddress : "0.0.0.0", "panelTCPServerIP")
+                        .WriteIP(connectionMode == ServerConnectWithMode.IPAddress ? panelConfig.ServerAddress : "0.0.0.0", "panelTCPServerIP")
                         .WriteShort(_tcpConfig.OverridePort > 0 ? _tcpConfig.OverridePort : (int)_tcpConfig.ListenPort, "panelTCPServerIPPort")
                         .WriteShort((int)panelConfig.PanelPassword, "pPassword")
                         .WriteByte((byte)panelConfig.PanelConnectionMode, "pConnectionMode")
@@ -261,7 +261,7 @@ namespace ProtectorNet.ByteTable
                         MoveToPos(128).
                         WriteString(panelConfig.PanelName ?? string.Empty, 32, 0x00, "panelName").
                         MoveToPos(160).
-                        WriteString((connectionMode == ServerConnectWithMode.IPSTATIC_USEIP ? string.Empty : panelConfig.ServerAddress) ?? string.Empty, 64, 0x00, "panelServerDNS");
+                        WriteString((connectionMode == ServerConnectWithMode.IPAddress ? string.Empty : panelConfig.ServerAddress) ?? string.Empty, 64, 0x00, "panelServerDNS");
 
                     // From offset 224 each card format byte packs two per-length settings into its
                     // nibbles. The custom format bytes follow, then a fixed trailer at 252-255
@@ -349,18 +349,18 @@ namespace ProtectorNet.ByteTable
 
             switch (panelConfig.AutoRebootHoldOffTime)
             {
-                case AutoRebootHoldOffTime.Offline5Min: //00 - 5 minutes
+                case AutoRebootHoldOffTime.TenMinutes: //00 - 5 minutes
 
                     break;
-                case AutoRebootHoldOffTime.Offline30Min: //01 - 30 minutes
+                case AutoRebootHoldOffTime.TwoHours: //01 - 30 minutes
 
                     flags |= (int)PanelFlags2.AutoRebootHoldOffTime0;
                     break;
-                case AutoRebootHoldOffTime.Offline1Hr: //10 - 60 minutes
+                case AutoRebootHoldOffTime.EightHours: //10 - 60 minutes
 
                     flags |= (int)PanelFlags2.AutoRebootHoldOffTime1;
                     break;
-                case AutoRebootHoldOffTime.Offline1Hr30Min: //11 - 90 minutes
+                case AutoRebootHoldOffTime.OneDay: //11 - 90 minutes
 
                     flags |= (int)PanelFlags2.AutoRebootHoldOffTime0;
                     flags |= (int)PanelFlags2.AutoRebootHoldOffTime1;
