@@ -118,56 +118,56 @@ namespace ProtectorNet.ByteTable
                             // Each branch stores its result under the table's numeric value.
                             // Dictionary-style Add throws on a duplicate key, so each table may
                             // appear only once in the sequence.
-                            if (table == DoorPanelTables.UserHolidayGroup)
+                            if (table == DoorPanelTables.UserHolidayGroupTable)
                             {
 
                                 verInfo.TableInfo.Add((int)table, result = await FormatAndWriteTable<ODMUserHolidayGroupFormatter, ODMUserHolidayGroupTableCollection, ODMUserHolidayGroupTable>
                                     (tenantId, customer, panel, versionNumber, uhg, (int) table));
 
                             }
-                            else if (table == DoorPanelTables.IOMap)
+                            else if (table == DoorPanelTables.IOConfigTable)
                             {
                                 verInfo.TableInfo.Add((int)table, result = await FormatAndWriteTable<ODMIOConfigTableFormatter, ODMIOConfigTableCollection, ODMIOConfigTable>
                                     (tenantId, customer, panel, versionNumber, io, (int) table));
                             }
-                            else if (table == DoorPanelTables.ReaderConfig)
+                            else if (table == DoorPanelTables.ReaderConfigTable)
                             {
                                 verInfo.TableInfo.Add((int)table, result = await FormatAndWriteTable<ODMReaderConfigTableFormatter, ODMReaderConfigTableCollection, ODMReaderConfigTable>
                                     (tenantId, customer, panel, versionNumber, reader, (int)table));
 
                             }
-                            else if (table == DoorPanelTables.UserTimeZone)
+                            else if (table == DoorPanelTables.UserTimeZoneTable)
                             {
                                 verInfo.TableInfo.Add((int)table, result = await FormatAndWriteTable<ODMUserTimeZoneTableFormatter, ODMUserTimeZoneTableCollection, ODMUserTimeZoneTable>
                                     (tenantId, customer, panel, versionNumber, utz, (int)table));
                             }
-                            else if (table == DoorPanelTables.DoorHolidayGroup)
+                            else if (table == DoorPanelTables.DoorHolidayGroupTable)
                             {
                                 verInfo.TableInfo.Add((int)table, result = await FormatAndWriteTable<ODMDoorHolidayGroupTableFormatter, ODMDoorHolidayGroupTableCollection, ODMDoorHolidayGroupTable>
                                     (tenantId, customer, panel, versionNumber, dhg, (int)table));
                             }
-                            else if (table == DoorPanelTables.UserHolidayTimeZone)
+                            else if (table == DoorPanelTables.UserHolidayTimeZoneTable)
                             {
                                 verInfo.TableInfo.Add((int)table, result = await FormatAndWriteTable<ODMUserHolidayTimeZoneTableFormatter, ODMUserHolidayTimeZoneTableCollection, ODMUserHolidayTimeZoneTable>
                                     (tenantId, customer, panel, versionNumber, uhtz, (int)table));
                             }
-                            else if (table == DoorPanelTables.DoorConfig)
+                            else if (table == DoorPanelTables.DoorConfigTable)
                             {
                                 verInfo.TableInfo.Add((int)table, result = await FormatAndWriteTable<ODMDoorConfigTableFormatter, ODMDoorConfigTableCollection, ODMDoorConfigTable>
                                     (tenantId, customer, panel, versionNumber, door, (int)table));
 
                             }
-                            else if (table == DoorPanelTables.DoorTimeZone)
+                            else if (table == DoorPanelTables.DoorTimeZoneTable)
                             {
                                 verInfo.TableInfo.Add((int)table, result = await FormatAndWriteTable<ODMDoorTimeZoneTableFormatter, ODMDoorTimeZoneTableCollection, ODMDoorTimeZoneTable>
                                     (tenantId, customer, panel, versionNumber, dtz, (int)table));
                             }
-                            else if (table == DoorPanelTables.DoorHolidayTimeZone)
+                            else if (table == DoorPanelTables.DoorHolidayTimeZoneTable)
                             {
                                 verInfo.TableInfo.Add((int)table, result = await FormatAndWriteTable<ODMDoorHolidayTimeZoneTableFormatter, ODMDoorHolidayTimeZoneTableCollection, ODMDoorHolidayTimeZoneTable>
                                     (tenantId, customer, panel, versionNumber, dhtz, (int)table));
                             }
-                            else if (table == DoorPanelTables.User)
+                            else if (table == DoorPanelTables.UserTable)
                             {
 
                                 // Aperio panels format the same user rows with a different
@@ -190,7 +190,7 @@ namespace ProtectorNet.ByteTable
 
                                 }
                             }
-                            else if (table == DoorPanelTables.UserName)
+                            else if (table == DoorPanelTables.UserNameTable)
                             {
                                 // This takes the next unread result set from the same reader, so
                                 // it depends on the query returning one more user set after the
@@ -199,14 +199,14 @@ namespace ProtectorNet.ByteTable
                                 verInfo.TableInfo.Add((int)table, result = await FormatAndWriteTable<ODMUserNameTableFormatter, ODMUserTableCollection, ODMUserTable>
                                     (tenantId, customer, panel, versionNumber, user, (int)table));
                             }
-                            else if (table == DoorPanelTables.PanelConfig)
+                            else if (table == DoorPanelTables.PanelConfigTable)
                             {
 
                                 verInfo.TableInfo.Add((int)table, result = await FormatAndWriteTable<ODMPanelConfigTableFormatter, ODMPanelConfigTableCollection, ODMPanelConfigTable>
                                     (tenantId, customer, panel, versionNumber, panelCfg, (int)table));
 
                             }
-                            else if (table == DoorPanelTables.DoorOTR)
+                            else if (table == DoorPanelTables.DoorOTZTable)
                             {
                                 verInfo.TableInfo.Add((int)table, result = await FormatAndWriteTable<ODMDoorOTRTableFormatter, ODMDoorOTRTableCollection, ODMDoorOTRTable>
                                     (tenantId, customer, panel, versionNumber, doorOtr, (int)table));
@@ -351,7 +351,7 @@ namespace ProtectorNet.ByteTable
         {
             return Enum.GetValues(typeof(DoorPanelTables))
                     .OfType<DoorPanelTables>()
-                    .Where(a => a != DoorPanelTables.UserName)
+                    .Where(a => a != DoorPanelTables.UserNameTable)
                     .OrderBy(a => (int)a);
         }
         

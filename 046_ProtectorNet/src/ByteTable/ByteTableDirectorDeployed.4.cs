@@ -34,7 +34,7 @@ namespace ProtectorNet.ByteTable
 
         private async Task HandleRefusedCommand(IGen1PanelSession panel, IGen1Command command, CommandDeniedReason reason)
         {
-            var panelInfo = await _panelDataManager.FindPanel(panel.TenantId, panel.PanelId);
+            var panelInfo = await _panelDataManager.FindPanel(panel.TenantId, (int)panel.PanelId);
             // A missing panel ends the handling silently, with no log entry and no notification.
             if (panelInfo == null)
                 return;

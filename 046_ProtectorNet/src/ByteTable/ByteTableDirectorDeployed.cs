@@ -133,7 +133,7 @@ namespace ProtectorNet.ByteTable
                     if (panelIds.Select(a => a.ToString()).Contains(fileId))
                     {
                         _log.LogDebug("Deleting file - {0} - because it matches a panelIds", file.Name);
-                        await DeleteFile(file);
+                        await DeleteFile(file, false);
                     }
                     else _log.LogDebug("Not deleting file - {0} - because it does not match a panelIds", file.Name);
                 });
@@ -219,9 +219,9 @@ namespace ProtectorNet.ByteTable
                         try
                         {
                             // ADA-2593 - Adjust the thread priority for table generation according to the panel's update priority
-                            if (panel.Item1.UpdatePriority > PanelUpdatePriority.Normal)
+                            if (panel.Item1.UpdatePriority > Controllers.Gen1.Abstract.PanelUpdatePriority.Normal)
                                 Thread.CurrentThread.Priority = ThreadPriority.AboveNormal;
-                            else if (panel.Item1.UpdatePriority < PanelUpdatePriority.Normal)
+                            else if (panel.Item1.UpdatePriority < Controllers.Gen1.Abstract.PanelUpdatePriority.Normal)
                                 Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
 
                             var panelModel = await _panelModelManager.FindPanelModel(panel.Item1.PanelModel);
