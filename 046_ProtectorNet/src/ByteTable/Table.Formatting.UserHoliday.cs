@@ -111,7 +111,7 @@ namespace ProtectorNet.ByteTable
                 }
                 if (NumOfValidWordsInSector[sector] != 0)
                 {
-                    var packet = new Controllers.TablePacket(PanelId, Controllers.ServerPacketType.ODM_UserHolidayTable, PanelPacketType.ODM_UserHolidayTable_Ack, PanelPacketType.ODM_UserHolidayTable_Rdy, packetId);
+                    var packet = new Controllers.TablePacket(PanelId, Controllers.ServerPacketType.UpdateFlashUserHgTable, PanelPacketType.UpdateFlashUserHgTable_Ack, PanelPacketType.UpdateFlashUserHgTable_Nack, packetId);
                     var extPayloadHeader = new byte[] { bank, sector, NumOfValidSectorsInBank, NumOfValidWordsInSector[sector] };
                     packet.InitPayloadBuffer(extPayloadHeader.Length, NumOfValidWordsInSector[sector] * 2);
                     var payload = new byte[NumOfValidWordsInSector[sector] * 2];
