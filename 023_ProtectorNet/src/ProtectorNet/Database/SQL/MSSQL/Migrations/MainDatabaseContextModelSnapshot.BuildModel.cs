@@ -6400,6 +6400,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<int>("AutoUpdateTimer")
                         .HasColumnType("int");
 
+                    b.Property<int?>("CardExpiryTime")
+                        .HasColumnType("int");
+
                     b.Property<int>("CustomerId")
                         .HasColumnType("int");
 
