@@ -522,6 +522,11 @@ namespace ProtectorNet.Db {
 		/// </summary>
 		[DataMember, DefaultValue(false)]
 		public bool PendingChanges { get; set; }
+		/// <summary>
+		/// Access privilege groups of this partition that share readers or floors are merged rather than refused
+		/// </summary>
+		[DataMember, DefaultValue(false)]
+		public bool MergeAPGConflicts { get; set; }
 
 		/// <summary>
 		/// The navigation collections are created here so that SetupConfigurationOptions can Add to

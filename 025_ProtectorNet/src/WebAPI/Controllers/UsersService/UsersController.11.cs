@@ -46,6 +46,7 @@ using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebServices;
 using System.ComponentModel.DataAnnotations;
 using ProtectorNet.Biometrics.Abstract.Interfaces;
+using ProtectorNet.Biometrics.Suprema.Server;
 
 namespace ProtectorNet.WebAPI.Controllers.UsersService
 {

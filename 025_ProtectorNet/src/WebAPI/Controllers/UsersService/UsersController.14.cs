@@ -43,7 +43,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService;
 public partial class UsersController : SydeRo
 {
     [HttpPost("/api/Users/{userId}/WavelynxBLECredentials")]
-    public async Task<IActionResult> GenerateWavelynxBLECredential([FromRoute] int userId, [FromBody] AddWLBLECardRequest request)
+    public async Task<Microsoft.AspNetCore.Mvc.IActionResult> GenerateWavelynxBLECredential([FromRoute] int userId, [FromBody] AddWLBLECardRequest request)
     {
         try
         {

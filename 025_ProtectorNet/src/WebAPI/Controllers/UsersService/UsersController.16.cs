@@ -70,17 +70,17 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // along with Permissions.Users and the requested permission. Projecting to User
                 // and then calling Distinct collapses the duplicates left over from
                 // multi-partition membership.
-                var users = partitionUsers.FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Users, permission).Select(e => e.User).Distinct();
+                var users = partitionUsers.FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users, permission).Select(e => e.User).Distinct();
 
                 // Only cards that are neither deleted nor disabled and that have a WiFi or
                 // Bluetooth mobile credential type count.
                 if (request.WithMobileCred)
-                    users = users.Where(e => e.Cards.Any(f => f.DeletedOn == null && !f.Disabled && (f.CredentialType == CredentialType.WiFiMobile || f.CredentialType == CredentialType.BluetoothMobile)));
+                    users = users.Where(e => e.Cards.Any(f => f.DeletedOn == null && !f.Disabled && (f.CredentialType == CredentialType.MobileCredential || f.CredentialType == CredentialType.WLMobileCredential)));
                 if (request.AdvFilter != null && request.AdvFilter.Length > 0)
                 {
                     // Loads the custom field definitions visible to the session for the requested
                     // permission. Each one becomes its own filter key below.
-                    var fieldsIds = await db.UserDescriptionFields.Include(e => e.FieldOptions).FilterCustomFieldsByPartition(session, Permissions.UsersDescriptionFields, permission).Where(e => e.DeletedOn == null).ToListAsync().ConfigureAwait(false);
+                    var fieldsIds = await db.UserDescriptionFields.Include(e => e.FieldOptions).FilterCustomFieldsByPartition(session, Permissions.View_CustomFields, permission).Where(e => e.DeletedOn == null).ToListAsync().ConfigureAwait(false);
                     // Maps a filter field name to a function that extends the predicate built so
                     // far. If the predicate has not been started, the function starts it with this
                     // test. Otherwise it joins the test with And or Or as the condition says. Eq
@@ -90,35 +90,35 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     // Tags.Any(Name contains "vip").
                     Dictionary<string, Func<ExpressionStarter<User>, FilterCondition, FilterOperator, string, Expression<Func<User, bool>>>> filterMap = new Dictionary<string, Func<ExpressionStarter<User>, FilterCondition, FilterOperator, string, Expression<Func<User, bool>>>>() {
                         { "CardName", (query, cond, op, value) => {
-                            var cards = query.IsStarted ? cond == FilterCondition.And ? query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardName == value : f.CardName.Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardName == value : f.CardName.Contains(value))) : PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardName == value : f.CardName.Contains(value)));
+                            var cards = query.IsStarted ? cond == FilterCondition.And ? query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.Name == value : f.Name.Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.Name == value : f.Name.Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.Name == value : f.Name.Contains(value)));
                             return cards;
                         }},
                         { "CardNumber", (query, cond, op, value) => {
-                            var cards = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardNumber == value : f.CardNumber.Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardNumber == value : f.CardNumber.Contains(value))) : PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardNumber == value : f.CardNumber.Contains(value)));
+                            var cards = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardNumber.ToString() == value : f.CardNumber.ToString().Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardNumber.ToString() == value : f.CardNumber.ToString().Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardNumber.ToString() == value : f.CardNumber.ToString().Contains(value)));
                             return cards;
                         }},
                         { "SiteCode", (query, cond, op, value) => {
                             // The site code is compared as text, so Contains with "12" matches
                             // site codes 12, 123 and 512.
-                            var cards = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.SiteCode.ToString() == value : f.SiteCode.ToString().Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.SiteCode.ToString()  == value : f.SiteCode.ToString().Contains(value))) : PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.SiteCode.ToString()  == value : f.SiteCode.ToString().Contains(value)));
+                            var cards = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.SiteCode.ToString() == value : f.SiteCode.ToString().Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.SiteCode.ToString()  == value : f.SiteCode.ToString().Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.SiteCode.ToString()  == value : f.SiteCode.ToString().Contains(value)));
                             return cards;
                         }},
                         { "PIN", (query, cond, op, value) => {
-                            var cards = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.PIN == value : f.PIN.Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.PIN == value : f.PIN.Contains(value))) : PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.PIN == value : f.PIN.Contains(value)));
+                            var cards = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.PinNumber.ToString() == value : f.PinNumber.ToString().Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.PinNumber.ToString() == value : f.PinNumber.ToString().Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.PinNumber.ToString() == value : f.PinNumber.ToString().Contains(value)));
                             return cards;
                         }},
                         { "AccessGroup", (query, cond, op, value) => {
                             // Matches on the group name reached through the user's access-group
                             // links, not on the group id.
-                            var accessGroup = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.AccessPrivilegeGroupUsers.Any(f => op == FilterOperator.EQ ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value))) : query.Or(e => e.AccessPrivilegeGroupUsers.Any(f => op == FilterOperator.EQ ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value))) : PredicateBuilder.New<User>(e => e.AccessPrivilegeGroupUsers.Any(f => op == FilterOperator.EQ ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value)));
+                            var accessGroup = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.AccessPrivillegeGroups.Any(f => op == FilterOperator.EQ ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value))) : query.Or(e => e.AccessPrivillegeGroups.Any(f => op == FilterOperator.EQ ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.AccessPrivillegeGroups.Any(f => op == FilterOperator.EQ ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value)));
                             return accessGroup;
                         }},
                         { "Partition", (query, cond, op, value) => {
-                            var name = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Partitions.Any(f => op == FilterOperator.EQ ? f.Partition.Name == value : f.Partition.Name.Contains(value))) : query.Or(e => e.Partitions.Any(e => op == FilterOperator.EQ ? e.Partition.Name == value : e.Partition.Name.Contains(value))) : PredicateBuilder.New<User>(e => e.Partitions.Any(e => op == FilterOperator.EQ ? e.Partition.Name == value : e.Partition.Name.Contains(value)));
+                            var name = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Partitions.Any(f => op == FilterOperator.EQ ? f.Partition.Name == value : f.Partition.Name.Contains(value))) : query.Or(e => e.Partitions.Any(e => op == FilterOperator.EQ ? e.Partition.Name == value : e.Partition.Name.Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Partitions.Any(e => op == FilterOperator.EQ ? e.Partition.Name == value : e.Partition.Name.Contains(value)));
                             return name;
                         }},
                         { "Tags", (query, cond, op, value) => {
-                            var tags = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Tags.Any(f => op == FilterOperator.EQ ? f.Name == value : f.Name.Contains(value))) : query.Or(e => e.Tags.Any( e => op == FilterOperator.EQ ? e.Name == value : e.Name.Contains(value))) : PredicateBuilder.New<User>(e => e.Tags.Any( e => op == FilterOperator.EQ ? e.Name == value : e.Name.Contains(value)));
+                            var tags = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Tags.Any(f => op == FilterOperator.EQ ? f.Name == value : f.Name.Contains(value))) : query.Or(e => e.Tags.Any( e => op == FilterOperator.EQ ? e.Name == value : e.Name.Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Tags.Any( e => op == FilterOperator.EQ ? e.Name == value : e.Name.Contains(value)));
                             return tags;
                         } }
                     };
@@ -131,7 +131,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                             // The DescriptionFieldId test keeps a value stored for another custom
                             // field from matching. Contains compares against the lowercased stored
                             // value.
-                            var fa = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.EQ ? f.Value == value : f.Value.ToLower().Contains(value))) ) : query.Or(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.EQ ? f.Value == value : f.Value.ToLower().Contains(value))) ): PredicateBuilder.New<User>(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.EQ ? f.Value == value : f.Value.ToLower().Contains(value))) );
+                            var fa = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.EQ ? f.Value == value : f.Value.ToLower().Contains(value))) ) : query.Or(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.EQ ? f.Value == value : f.Value.ToLower().Contains(value))) ): (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.EQ ? f.Value == value : f.Value.ToLower().Contains(value))) );
                             return fa;
                         });
                     }
@@ -163,7 +163,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                         // FieldOptions is already in memory from the Include. The options sequence
                         // is evaluated when the users query is translated, then used as a list of
                         // values.
-                        var options = field.FieldOptions.Where(e => e.Option.ToLower().Contains(value)).Select(e => e.Id.ToString());
+                        var options = field.FieldOptions.Where(e => e.Name.ToLower().Contains(value)).Select(e => e.Id.ToString());
                         users = users.Where(e => e.CustomFieldValues.Where(f => f.DescriptionFieldId == field.Id && options.Contains(f.Value)).FirstOrDefault() != null);
                     }
                     else
@@ -222,7 +222,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 }
 
                 // A permission other than Users returns only names and ids in a UserWrapper.
-                if (permission.HasValue && permission.Value != Permissions.Users)
+                if (permission.HasValue && permission.Value != Permissions.View_Users)
                 {
                     var usersWrapper = users.Select(qs => new UserWrapper
                     {

@@ -46,18 +46,18 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // Names are compared case-insensitively. This flag later decides whether
             // EditPartitionAccess must also be held over one of the user's partitions.
             var isEdittingPrimaryInfo = request.Properties.Any(x =>
-                x.Name.ToLower() == nameof(User.FullName).ToLower()
-                || x.Name.ToLower() == nameof(User.Status).ToLower()
-                || x.Name.ToLower() == nameof(User.UserSource).ToLower()
-                || x.Name.ToLower() == nameof(User.CardNumber).ToLower());
+                x.Name.ToLower() == nameof(Db.User.FirstName).ToLower() || x.Name.ToLower() == nameof(Db.User.LastName).ToLower()
+                || x.Name.ToLower() == nameof(Db.User.Disabled).ToLower()
+                || x.Name.ToLower() == nameof(Db.User.UserSource).ToLower()
+                || x.Name.ToLower() == nameof(Card.CardNumber).ToLower());
             // This prefix test is case-sensitive: only names starting with exactly "RPA_" raise
-            // the required permission from Edit to EditPanelAccess for the lookup below.
+            // the required permission from Edit_Users to Manage_Users_Actions for the lookup below.
             var isEdittingPanelAccess = request.Properties.Any(x => x.Name.StartsWith("RPA_"));
-            var requiredPermission = Permissions.Edit;
+            var requiredPermission = Permissions.Edit_Users;
 
             if (isEdittingPanelAccess)
             {
-                requiredPermission = Permissions.EditPanelAccess;
+                requiredPermission = Permissions.Manage_Users_Actions;
             }
 
             // Starts from the customer's non-soft-deleted partitions and eager-loads each member's
@@ -132,7 +132,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     && (oldUserSource == CommonActors.ObjectSource.LDAP || newUserSource == CommonActors.ObjectSource.LDAP))
             {
                 return await ReturnValidationError(request,
-                    new ValidationResult(Validation.UserSourceChange, new[] { nameof(User.UserSource) }));
+                    new ValidationResult(Validation.UserSourceChange, new[] { nameof(Db.User.UserSource) }));
             }
 
             // Maps an earlier action in a chain to a newly added PanelAction. The new action has
@@ -142,10 +142,10 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             if (request.Properties.Where(a => a.Name.ToLower().StartsWith("rpa_")).Any())
             {
-                // Reader changes also need ManagePOEs on at least one partition link of this user.
+                // Reader changes also need Manage_Users_Actions on at least one partition link of this user.
                 // Otherwise the request fails before any reader is touched.
                 var rdrs = from s in db.Partitions.SelectMany(e => e.Users)
-                           .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.ManagePOEs)
+                           .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Manage_Users_Actions)
                            where s.UserId == id
                            select s;
 
@@ -327,13 +327,13 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                             continue;
                         }
 
-                        // Invalid clears an existing special action. Invalid sent for a reader
+                        // Do_nothing clears an existing special action. Do_nothing sent for a reader
                         // with no action does nothing.
-                        if (existingAction != null && action == ReaderSpecialActionCode.Invalid)
+                        if (existingAction != null && action == ReaderSpecialActionCode.Do_nothing)
                         {
                             db.Entry(existingAction).State = EntityState.Deleted;
                         }
-                        else if (action != ReaderSpecialActionCode.Invalid)
+                        else if (action != ReaderSpecialActionCode.Do_nothing)
                         {
                             // Checked against the reader's parent panel. The first failing reader
                             // aborts the whole request, including changes already staged for
@@ -372,9 +372,9 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // with "true" after lowercasing, and a missing property counts as not "true".
                 var eoType = request.Properties.FirstOrDefault(a => a.Name.ToLower() == "employ_occupational_type")?.Value.ToString()?.ToLower();
 
-                var identity = new PermissionResult(session, Permissions.EditPanelAccess, null, false);
+                var identity = new PermissionResult(session, Permissions.Manage_Users_Actions, null, false);
 
-                // Applies only to a non-system administrator whose EditPanelAccess is
+                // Applies only to a non-system administrator whose Manage_Users_Actions is
                 // partition-scoped rather than global.
                 if (!identity.GlobalAllow && (identity.PartitionAllow.Count > 0 || identity.PartitionDeny.Count > 0))
                 {
@@ -408,7 +408,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             {
                 //Only check if they have permissions to remove our existing partitions
                 var partitions = await (from s in db.Partitions.SelectMany(e => e.Users)
-                                  .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.EditPartitionAccess)
+                                  .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit_Users)
                                   where s.UserId == result.Id
                                   select s).AnyAsync();
 
@@ -464,7 +464,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     //Operation not permitted
                     continue;
                 }
-                else if (result.UserSource == CommonActors.ObjectSource.EntraId && entraMapping.Any(a => a.MapFrom == modName))
+                else if (result.UserSource == CommonActors.ObjectSource.EntraId && entraMapping.Any(a => a.CustomId == cfRecord.Id))
                 {
                     //Operation not permitted
                     continue;
@@ -506,7 +506,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                                 new ValidationResult(string.Format(Validation.CustomFieldFormat, cfRecord.Name), new[] { cfBind.Name }));
                         }
                     }
-                    else if (cfRecord.Type == UserDescriptionType.Dropdown && cfRecord.FieldOptions.FirstOrDefault(a => a.Value == (string)cfBind.Value) == null)
+                    else if (cfRecord.Type == UserDescriptionType.Dropdown && cfRecord.FieldOptions.FirstOrDefault(a => a.Name == (string)cfBind.Value) == null)
                     {
                         // Reached when a Select field's value equals none of its options under
                         // exact, case-sensitive string comparison. Text fields without a
@@ -558,17 +558,17 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // included.
                 if (request.Properties.Length > 0
                     && request.Properties.Where(a =>
-                    a.Name.ToLower() == nameof(User.FullName).ToLower()
-                    || a.Name.ToLower() == nameof(User.UserSource).ToLower()
-                    || a.Name.ToLower() == nameof(User.PinCode).ToLower()
-                    || a.Name.ToLower() == nameof(User.CardNumber).ToLower()
-                    || a.Name.ToLower() == nameof(User.Status).ToLower()).Count() > 0)
+                    a.Name.ToLower() == nameof(Db.User.FirstName).ToLower() || a.Name.ToLower() == nameof(Db.User.LastName).ToLower()
+                    || a.Name.ToLower() == nameof(Db.User.UserSource).ToLower()
+                    || a.Name.ToLower() == nameof(Card.PinNumber).ToLower()
+                    || a.Name.ToLower() == nameof(Card.CardNumber).ToLower()
+                    || a.Name.ToLower() == nameof(Db.User.Disabled).ToLower()).Count() > 0)
                 {
                     var linkingResult = await this._odysseyDSRLink.ModifyUser(
                         session.TenantId,
                         result,
-                        request.Properties.Any(a => a.Name.ToLower() == nameof(User.Status).ToLower()),
-                        request.Properties.Any(a => a.Name.ToLower() == nameof(User.FullName).ToLower()),
+                        request.Properties.Any(a => a.Name.ToLower() == nameof(Db.User.Disabled).ToLower()),
+                        request.Properties.Any(a => a.Name.ToLower() == nameof(Db.User.FirstName).ToLower() || a.Name.ToLower() == nameof(Db.User.LastName).ToLower()),
                         request.Properties.Any(a => a.Name.ToLower().StartsWith("custom_"))
                         );
                 }

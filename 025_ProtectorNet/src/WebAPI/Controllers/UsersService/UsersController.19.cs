@@ -94,12 +94,10 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 CreatedOn = _timeProvider.UtcNow()
             };
 
-            // Each tag is looked up with its own synchronous query, limited to the session's
-            // customer.
+            // Each tag is looked up with its own synchronous query (tags carry no customer).
             foreach (var tagId in request.Tags)
             {
                 var tag = db.Tags
-                    .BindCustomer(session.CustomerId)
                     .SingleOrDefault(t => t.Id == tagId);
                 record.Tags.Add(tag);
             }

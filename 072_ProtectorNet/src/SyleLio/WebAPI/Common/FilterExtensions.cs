@@ -45,7 +45,7 @@ public static class FilterExtensions
     /// operators must match exactly in case. Splitting on ',' and '~' happens before HTML decoding,
     /// so a value can carry those characters as HTML entities.
     /// </summary>
-    public static ExpressionStarter<T> Filter <T>(string[] conditionGroups, Dictionary<string, Func<ExpressionStarter<T>, FilterCondition, FilterOperator, string, Expression<Func<T, bool>>>> customColumns = null, List<string> excludedColumns = null)
+    public static ExpressionStarter<T> Filter <T>(this string[] conditionGroups, Dictionary<string, Func<ExpressionStarter<T>, FilterCondition, FilterOperator, string, Expression<Func<T, bool>>>> customColumns = null, List<string> excludedColumns = null)
     {
         // This will get us all properties of the generic object T that are publicly readable
         var scalarProperties = typeof(T).GetProperties().Where(e => e.IsPubliclyReadable());

@@ -21,7 +21,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
-using ProtectorNet.Biometrics.Suprema.Helpers;
 
 namespace ProtectorNet.Biometrics.Suprema.Server
 {

@@ -895,7 +895,8 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     AutoUpdateTimer = table.Column<int>(type: "int", nullable: false),
                     MaxTimeZones = table.Column<int>(type: "int", nullable: false),
                     MaxHolidayGroups = table.Column<int>(type: "int", nullable: false),
-                    PendingChanges = table.Column<bool>(type: "bit", nullable: false)
+                    PendingChanges = table.Column<bool>(type: "bit", nullable: false),
+                    MergeAPGConflicts = table.Column<bool>(type: "bit", nullable: false)
                 },
                 constraints: table =>
                 {

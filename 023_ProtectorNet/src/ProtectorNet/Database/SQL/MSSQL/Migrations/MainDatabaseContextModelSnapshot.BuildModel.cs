@@ -6413,6 +6413,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<int>("MaxTimeZones")
                         .HasColumnType("int");
 
+                    b.Property<bool>("MergeAPGConflicts")
+                        .HasColumnType("bit");
+
                     b.Property<string>("Name")
                         .IsRequired()
                         .HasMaxLength(60)

@@ -893,7 +893,8 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     AutoUpdateTimer = table.Column<int>(type: "integer", nullable: false),
                     MaxTimeZones = table.Column<int>(type: "integer", nullable: false),
                     MaxHolidayGroups = table.Column<int>(type: "integer", nullable: false),
-                    PendingChanges = table.Column<bool>(type: "boolean", nullable: false)
+                    PendingChanges = table.Column<bool>(type: "boolean", nullable: false),
+                    MergeAPGConflicts = table.Column<bool>(type: "boolean", nullable: false)
                 },
                 constraints: table =>
                 {

@@ -6410,6 +6410,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Property<int>("MaxTimeZones")
                         .HasColumnType("integer");
 
+                    b.Property<bool>("MergeAPGConflicts")
+                        .HasColumnType("boolean");
+
                     b.Property<string>("Name")
                         .IsRequired()
                         .HasMaxLength(60)
