@@ -269,6 +269,10 @@ namespace ProtectorNet.App.Deployed
             // AddGen1CommServer (046, out of the build yet) registers it; that call replaces these lines.
             services.TryAddSingleton<ProtectorNet.BiDirectionalLink.LocalCommServerLink>();
             services.TryAddTransient<ProtectorNet.BiDirectionalLink.IWebServerLink, ProtectorNet.BiDirectionalLink.LocalWebServerLink>();
+
+            // Users (/api/Users): the STid Mobile ID link its virtual cards are revoked through (077), and the reader-action check.
+            ProtectorNet.STID.Server.DIExtensions.AddStidServer(services, _config);
+            services.AddTransient<PanelActionValidator>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

@@ -131,7 +131,7 @@ namespace ProtectorNet.STID.Server
                     // UpdateOrangeCardNumber uses the same filter, so a timer starts only when it
                     // will find work.
                     List<Card> orangeCards = await tenantDb.Cards.Include(e => e.User)
-                   .Where(e => e.StidType == StidTypeEnum.OrangePass && e.CardNumber == 1 && e.Disabled == true && e.DeletedOn == null).ToListAsync();
+                   .Where(e => e.StidType == StidTypeEnum.Orange && e.CardNumber == 1 && e.Disabled == true && e.DeletedOn == null).ToListAsync();
 
                     Customer? Customer = await tenantDb.Customers.FirstOrDefaultAsync();
 
@@ -158,7 +158,7 @@ namespace ProtectorNet.STID.Server
                     // from the user's ExpiresOn.
                     List<Card>?
                         orphanCards = await tenantDb.Cards.Include(e => e.User)
-                        .Where(e => e.StidType == StidTypeEnum.ActiveVisitorPass).ToListAsync();
+                        .Where(e => e.StidType == StidTypeEnum.Visitor).ToListAsync();
                     Customer? Customer = await tenantDb.Customers.FirstOrDefaultAsync();
 
                     // Without a Customer row nothing is revoked, and the timer keeps running.
@@ -187,7 +187,7 @@ namespace ProtectorNet.STID.Server
                                 // next tick.
                                 var response = await _stidServer.RevokeVirtualCard(tenantId, (long)card.StidSiteId!,
                                     new long[] { (long)card.StidCardId! });
-                                card.StidType = StidTypeEnum.ExpiredVisitorPass;
+                                card.StidType = StidTypeEnum.VisitorExpired;
                                 // Saving after each card keeps earlier revocations recorded if a
                                 // later one fails; the 220 ms pause spaces successive provider
                                 // calls.
@@ -215,7 +215,7 @@ namespace ProtectorNet.STID.Server
                 {
                     using var tenantDb = await _databaseLocator.LocateDatabase(tenantId);
                     List<Card> orphanCards = await tenantDb.Cards.Include(e => e.User)
-                       .Where(e => e.StidType == StidTypeEnum.OrangePass && e.CardNumber == 1 && e.Disabled == true && e.DeletedOn == null).ToListAsync();
+                       .Where(e => e.StidType == StidTypeEnum.Orange && e.CardNumber == 1 && e.Disabled == true && e.DeletedOn == null).ToListAsync();
 
                     // Grouping by site means one GetVirtualCards request per distinct site, not
                     // per card.
@@ -275,7 +275,7 @@ namespace ProtectorNet.STID.Server
                     await tenantDb.SaveChangesAsync();
 
                     orphanCards = await tenantDb.Cards.Include(e => e.User)
-                      .Where(e => e.StidType == StidTypeEnum.OrangePass && e.CardNumber == 1 && e.Disabled == true && e.DeletedOn == null).ToListAsync();
+                      .Where(e => e.StidType == StidTypeEnum.Orange && e.CardNumber == 1 && e.Disabled == true && e.DeletedOn == null).ToListAsync();
 
                     if (orphanCards.Count == 0)
                     {

@@ -5,7 +5,7 @@ namespace Backend.Tests.Status
     /// <summary>
     /// Stands for a service the hub and the controllers take that the web server does not register
     /// yet (alarm panels, recordings, raw card reads, licences, vendor features, privileges):
-    /// each call does nothing and answers a completed task or the default.
+    /// each call does nothing and answers a completed task (of the default) or the default.
     /// </summary>
     public class Unjoined<T> : DispatchProxy where T : class
     {
@@ -13,6 +13,12 @@ namespace Backend.Tests.Status
 
         protected override object? Invoke(MethodInfo? method, object?[]? args) =>
             method!.ReturnType == typeof(Task) ? Task.CompletedTask
-            : method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+            : method.ReturnType.IsGenericType && method.ReturnType.GetGenericTypeDefinition() == typeof(Task<>) ? Completed(method.ReturnType.GetGenericArguments()[0])
+            : Default(method.ReturnType);
+
+        private static object? Default(Type type) => type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+
+        private static object Completed(Type result) =>
+            typeof(Task).GetMethod(nameof(Task.FromResult))!.MakeGenericMethod(result).Invoke(null, [Default(result)])!;
     }
 }

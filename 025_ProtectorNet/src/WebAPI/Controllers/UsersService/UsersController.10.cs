@@ -197,7 +197,7 @@ public partial class UsersController : SydeRo
             .Where(e => partitions.Contains(e.PartitionId))
             .Select(e => e.User)
             .SelectMany(e => e.Cards)
-            .Include(e => e.User)
+            .Include(e => e.User).ThenInclude(e => e.Partitions)
             .Where(a => a.SiteCode == siteCode && a.CardNumber == (int)cardNumber && a.DeletedOn == null && a.CustomerId == session.CustomerId)
             .FirstOrDefaultAsync() ?? db.Cards.Local.Where(a => a.SiteCode == siteCode && a.CardNumber == (int)cardNumber && a.CustomerId == session.CustomerId).FirstOrDefault();
 

@@ -1,0 +1,167 @@
+using System.Net;
+using System.Text;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using ProtectorNet.Db;
+using ProtectorNet.Licensing;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Storage;
+using Backend.Tests.Status;
+
+namespace Backend.Tests.Users
+{
+    /// <summary>
+    /// The web server's users (/api/Users): cardholders added with a card and a PIN or a photo, a card
+    /// another user holds refused, edited, and deleted with their cards.
+    /// </summary>
+    [Collection("Status metadata")]
+    public class UsersTests
+    {
+        private sealed class Web : IAsyncDisposable
+        {
+            private readonly SignedInWebServer _server = new();
+            public WebApplicationFactory<App.WebServer.Program> Factory { get; private set; } = null!;
+            public HttpClient Client { get; private set; } = null!;
+            public int PartitionId { get; private set; }
+            public int SecurityLevelId { get; private set; }
+
+            /// <summary>
+            /// A customer as the first-run setup makes it, its partition, a security level and the signed-in administrator (id 1);
+            /// the embedded vendor build is the one whose features include profile pictures.
+            /// </summary>
+            public static async Task<Web> Start(bool embedded = false)
+            {
+                var web = new Web();
+                web.Factory = embedded ? web._server.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(SignedInWebServer.UseEmbeddedVendor)) : web._server.Factory;
+                var ids = await web.Factory.Services.GetRequiredService<ILicenseManager>().GenerateIdentifiers();
+                using (var db = await web.Db())
+                {
+                    var customer = new Customer("Customer", "", ids.FKey, ids.DKey, ids.MKey) { ServerAddress = "127.0.0.1", ServerPort = 11000 };
+                    var partition = new Partition("Main") { Customer = customer };
+                    var level = new SecurityLevel { Name = "Normal", Customer = customer };
+                    db.AddRange(partition, level, new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer });
+                    await db.SaveChangesAsync();
+                    (web.PartitionId, web.SecurityLevelId) = (partition.Id, level.Id);
+                }
+                web.Client = web.Factory.CreateClient();
+                web.Client.DefaultRequestHeaders.Add("Cookie", SignedInWebServer.CookieOf(web.Factory, SignedInWebServer.SysAdmin()));
+                return web;
+            }
+
+            public async Task<MainDatabaseContext> Db() =>
+                (await Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))!;
+
+            public Task<HttpResponseMessage> Add(string firstName, string lastName, string cards = "[]", string? photo = null) =>
+                Client.PostAsync("/api/Users", Json(new JObject
+                {
+                    ["FirstName"] = firstName, ["LastName"] = lastName, ["SecurityLevelId"] = SecurityLevelId,
+                    ["Partitions"] = new JArray(PartitionId), ["Cards"] = JArray.Parse(cards), ["CardHolderImage"] = photo,
+                }));
+
+            public async Task<int> Added(string firstName, string lastName, string cards = "[]", string? photo = null)
+            {
+                var added = await Add(firstName, lastName, cards, photo);
+                var body = await added.Content.ReadAsStringAsync();
+                Assert.True(added.StatusCode == HttpStatusCode.OK, body);
+                return (int)JObject.Parse(body)["id"]!;
+            }
+
+            public async Task<string[]> Listed()
+            {
+                var listed = await Client.GetAsync("/api/Users");
+                var body = await listed.Content.ReadAsStringAsync();
+                Assert.True(listed.StatusCode == HttpStatusCode.OK, body);
+                return JObject.Parse(body)["results"]!.Select(a => (string)a["lastName"]!).ToArray();
+            }
+
+            public ValueTask DisposeAsync()
+            {
+                Client?.Dispose();
+                return _server.DisposeAsync();
+            }
+        }
+
+        private static StringContent Json(JToken body) => new(body.ToString(), Encoding.UTF8, "application/json");
+
+        [Fact]
+        public async Task AUserIsAddedWithACardAndAPinAndListed()
+        {
+            await using var web = await Web.Start();
+
+            var id = await web.Added("Ann", "Lee", "[{\"SiteCode\":12,\"CardNumber\":4512,\"PinNumber\":1234}]");
+
+            Assert.Equal(new[] { "Lee" }, await web.Listed());
+            var found = await web.Client.GetAsync($"/api/Users/{id}");
+            Assert.Equal("Ann", (string)JObject.Parse(await found.Content.ReadAsStringAsync())["result"]!["firstName"]!);
+            using var db = await web.Db();
+            var card = await db.Cards.SingleAsync(a => a.UserId == id);
+            Assert.Equal((12, 4512, 1234), (card.SiteCode, card.CardNumber, card.PinNumber));
+        }
+
+        [Fact]
+        public async Task ACardAnotherUserHoldsIsRefusedWithItsHolder()
+        {
+            await using var web = await Web.Start();
+            await web.Added("Ann", "Lee", "[{\"SiteCode\":12,\"CardNumber\":4512,\"PinNumber\":1234}]");
+
+            var refused = await web.Add("Bob", "Ray", "[{\"SiteCode\":12,\"CardNumber\":4512,\"PinNumber\":4321}]");
+
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            Assert.Contains("\"Card already assigned.\"", await refused.Content.ReadAsStringAsync());
+            Assert.Equal(new[] { "Lee" }, await web.Listed());
+        }
+
+        [Fact]
+        public async Task APinOnlyCredentialIsAddedAndItsPinRefusedToAnother()
+        {
+            await using var web = await Web.Start();
+            var id = await web.Added("Ann", "Lee", "[{\"SiteCode\":0,\"CardNumber\":0,\"PinNumber\":5678}]");
+
+            var refused = await web.Add("Bob", "Ray", "[{\"SiteCode\":0,\"CardNumber\":0,\"PinNumber\":5678}]");
+
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            Assert.Contains("PIN already associated with another credential.", await refused.Content.ReadAsStringAsync());
+            using var db = await web.Db();
+            var card = await db.Cards.SingleAsync();
+            Assert.Equal((id, true, 0, 5678), (card.UserId, card.PinOnly, card.SiteCode, card.PinNumber));
+        }
+
+        [Fact]
+        public async Task AUserIsEdited()
+        {
+            await using var web = await Web.Start();
+            var id = await web.Added("Ann", "Lee");
+
+            var edited = await web.Client.PutAsync($"/api/Users/{id}", Json(JObject.Parse("{\"Properties\":[{\"Name\":\"LastName\",\"Value\":\"Smith\"}]}")));
+
+            Assert.True(edited.StatusCode == HttpStatusCode.OK, await edited.Content.ReadAsStringAsync());
+            Assert.Equal(new[] { "Smith" }, await web.Listed());
+        }
+
+        [Fact]
+        public async Task APhotoIsStoredWithTheUserAndReadBackAndGoesWithTheUser()
+        {
+            await using var web = await Web.Start(embedded: true);
+            var png = Convert.ToBase64String(Convert.FromBase64String(
+                "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+            var id = await web.Added("Ann", "Lee", photo: "data:image/png;base64," + png);
+
+            var found = JObject.Parse(await (await web.Client.GetAsync($"/api/Users/{id}")).Content.ReadAsStringAsync());
+            Assert.EndsWith($"/UserProfilePictures/{id}.png", (string)found["result"]!["cardHolderImage"]!);
+            var storage = web.Factory.Services.GetRequiredService<IFileStorage>();
+            var path = await storage.GetFilePathAsync(Guid.Empty, id.ToString(), ProtectorNet.Config.Abstract.UploadType.UserProfilePicture, $"{id}.png");
+            Assert.NotNull(await storage.GetFileAsync(path!));
+
+            var deleted = await web.Client.DeleteAsync($"/api/Users/{id}");
+
+            Assert.True(deleted.StatusCode == HttpStatusCode.OK, await deleted.Content.ReadAsStringAsync());
+            Assert.Empty(await web.Listed());
+            using var db = await web.Db();
+            Assert.NotNull((await db.Users.SingleAsync(a => a.Id == id)).DeletedOn);
+            Assert.Null(await storage.GetFilePathAsync(Guid.Empty, id.ToString(), ProtectorNet.Config.Abstract.UploadType.UserProfilePicture, $"{id}.png"));
+        }
+    }
+}
