@@ -274,6 +274,10 @@ namespace ProtectorNet.App.Deployed
             services.AddRENBELIXIntegration(_config);
             // The web side's RSA key for the bridges' key exchange (alarm.key beside the program, made at first need).
             services.AddSingleton<ProtectorNet.Security.PKICrypto>();
+
+            // Users (/api/Users): the STid Mobile ID link its virtual cards are revoked through (077), and the reader-action check.
+            ProtectorNet.STID.Server.DIExtensions.AddStidServer(services, _config);
+            services.AddTransient<PanelActionValidator>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

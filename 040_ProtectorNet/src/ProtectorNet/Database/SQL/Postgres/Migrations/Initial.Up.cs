@@ -894,7 +894,8 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     CardExpiryTime = table.Column<int>(type: "integer", nullable: true),
                     MaxTimeZones = table.Column<int>(type: "integer", nullable: false),
                     MaxHolidayGroups = table.Column<int>(type: "integer", nullable: false),
-                    PendingChanges = table.Column<bool>(type: "boolean", nullable: false)
+                    PendingChanges = table.Column<bool>(type: "boolean", nullable: false),
+                    MergeAPGConflicts = table.Column<bool>(type: "boolean", nullable: false)
                 },
                 constraints: table =>
                 {
