@@ -158,7 +158,11 @@ namespace ProtectorNet.MultiTenant.Deployed
             {
                 if (!File.Exists(_settings.TenantsFile))
                     return;
-                var records = JsonSerializer.Deserialize<List<TenantRecord>>(File.ReadAllText(_settings.TenantsFile)) ?? new();
+                var text = File.ReadAllText(_settings.TenantsFile);
+                // The other program is writing the file (it is emptied first); its next change event brings the content.
+                if (string.IsNullOrWhiteSpace(text))
+                    return;
+                var records = JsonSerializer.Deserialize<List<TenantRecord>>(text) ?? new();
                 var loaded = records.Select(a => a.ToConfig()).ToList();
                 List<TenantConfig> removed;
                 lock (_lock)
