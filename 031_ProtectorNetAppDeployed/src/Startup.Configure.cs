@@ -269,6 +269,9 @@ namespace ProtectorNet.App.Deployed
             // AddGen1CommServer (046, out of the build yet) registers it; that call replaces these lines.
             services.TryAddSingleton<ProtectorNet.BiDirectionalLink.LocalCommServerLink>();
             services.TryAddTransient<ProtectorNet.BiDirectionalLink.IWebServerLink, ProtectorNet.BiDirectionalLink.LocalWebServerLink>();
+
+            // ASSA ABLOY DSR (071): the session store, the DSR and access-point links, the schedule helper, the log processor and the loader.
+            ProtectorNet.Assa.SessionStore.DIExtensions.AddDSRSessionStore(services);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -280,8 +283,7 @@ namespace ProtectorNet.App.Deployed
         public void Configure(IApplicationBuilder app)
         {
             // Each enabled tenant's database is created or brought up to date and seeded before
-            // anything below reads it. LoadDSRConnections (src/Startup.DSRConnections.cs) follows
-            // once 071 builds. Then permissions and each tenant's auth settings are loaded, and the rules.
+            // anything below reads it. Then permissions and each tenant's auth settings are loaded, and the rules.
             UpdateDatabase(app).Wait();
             Seed(app).Wait();
             app.UseHCAuth();
@@ -327,6 +329,12 @@ namespace ProtectorNet.App.Deployed
             app.UseActiveDirectoryIntegration();
             // Entra ID: each tenant's sync timer starts.
             ProtectorNet.EntraID.DIExtensions.UseEntraID(app);
+
+            // ASSA ABLOY DSR: each tenant's DSR servers connect and are asked to call back (src/Startup.DSRConnections.cs),
+            // the log processor is built, and the daily holiday task is scheduled.
+            LoadDSRConnections(app).Wait();
+            ProtectorNet.Assa.SessionStore.DIExtensions.UseDSRLogs(app);
+            ProtectorNet.Assa.SessionStore.DIExtensions.UpdateHolidays(app).Wait();
         }
     }
 }

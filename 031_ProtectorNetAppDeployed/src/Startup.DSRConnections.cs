@@ -9,7 +9,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.Assa.SessionStore;
-using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.CommonActors;
 
 namespace ProtectorNet.App.Deployed
 {

@@ -10,7 +10,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Options;
 using ProtectorNet.AdminActivity;
-using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.Alarm.Abstract;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Abstract.Recording;
@@ -51,11 +50,8 @@ namespace Backend.Tests.Status
             services.TryAddSingleton(Unjoined<IAlarmFactory>.Create());
             services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
             services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
-            // The DSR link (071), which the time-zone and holiday controllers push their changes to.
-            services.TryAddSingleton(Unjoined<IDSRAccessPointLink>.Create());
             // The Evo Saffire lock events of the Obsidian cloud (036), which the user time-zone controller asks about its schedules.
             services.TryAddSingleton(Unjoined<ProtectorNet.Obsidian.Kaba.IKabaEventServer>.Create());
-            services.TryAddSingleton(Unjoined<IOdysseyDSRLink>.Create());
             // The panel table director (046 ByteTableDirectorDeployed), whose stored tables a deleted partition's panels clear.
             services.TryAddSingleton(Unjoined<ProtectorNet.ByteTable.IByteTableDirector>.Create());
             services.TryAddSingleton(new LocksetIntegrationStatusStore(Unjoined<IStatusRefreshConfigProvider>.Create()));

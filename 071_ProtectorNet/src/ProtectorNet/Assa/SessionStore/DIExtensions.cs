@@ -28,6 +28,7 @@ namespace ProtectorNet.Assa.SessionStore
             serviceCollection.AddSingleton<ICommonLinkers, CommonLinkerMethods>();
             serviceCollection.AddSingleton<IDSRScheduleHelper, DSRScheduleHelper>();
             serviceCollection.AddSingleton<IDSRNotificationProcessor, DSRNotificationProcessor>();
+            serviceCollection.AddSingleton<DSRSessionLoader>();
             return serviceCollection;
         }
 
@@ -45,7 +46,7 @@ namespace ProtectorNet.Assa.SessionStore
         {
             var scope = appBuilder.ApplicationServices.CreateScope();
             var multiTenantConfigurationManager = scope.ServiceProvider.GetRequiredService<CMNAct.IMultiTenantConfigurationManager>();
-            var odysseyDsrLinkMethod = scope.ServiceProvider.GetRequiredService<OdysseyDSRLinkMethods>();
+            var odysseyDsrLinkMethod = scope.ServiceProvider.GetRequiredService<IOdysseyDSRLink>();
             // The task manager comes from the root provider, while the other services come from
             // the scope created above.
             var taskManager = appBuilder.ApplicationServices.GetRequiredService<ITaskManager>();

@@ -312,11 +312,11 @@ namespace ProtectorNet.Assa.SessionStore
         /// <summary>
         /// A door time zone is stored under three source types: normal, additional hours and
         /// inferior hours. Each reachable DSR therefore gets three DeleteTimeZone calls in that
-        /// order, while DeleteUserTimeZone uses only the userTimeZone type.
+        /// order, while DeleteUserTimeZone uses only the UserTimeZone type.
         /// </summary>
         public async Task DeleteDoorTimeZone(Guid tenantId, int partitionId, int timezoneId)
         {
-            var sourceTypes = new List<DSRSourceType>() { DSRSourceType.doorTimeZone, DSRSourceType.doorTimeZoneAdditionalHours, DSRSourceType.doorTimeZoneInferiorHours};
+            var sourceTypes = new List<DSRSourceType>() { DSRSourceType.DoorTimeZoneCardDay, DSRSourceType.DoorTimeZoneUnlock, DSRSourceType.DoorTimeZoneCardAndPIN};
             using (MainDatabaseContext db = await _databaseLocator.LocateDatabase(tenantId))
             {
                 List<AssaDSR> dsrs = await db.AssaDSR.FilterSoftDeleted().Where(e => e.PartitionId == partitionId).ToListAsync();
@@ -353,7 +353,7 @@ namespace ProtectorNet.Assa.SessionStore
                         if (dsrClientWS == null) continue;
                         AccessControlInterfaceClient accessControlInterface = dsrClientWS.CreateConfiguredAccessControlClient();
                         if (accessControlInterface == null) continue;
-                        await _scheduleHelper.DeleteTimeZone(db, accessControlInterface, timezoneId, DSRSourceType.userTimeZone);
+                        await _scheduleHelper.DeleteTimeZone(db, accessControlInterface, timezoneId, DSRSourceType.UserTimeZone);
                     }
                 }
             }
@@ -911,7 +911,7 @@ namespace ProtectorNet.Assa.SessionStore
             return responseXml.DocumentElement;
         }
         /// <summary>
-        /// Gets or creates the DSRReader door entry for accessPoint.Id under drsStatus, reads the
+        /// Gets or creates the AssaLockset door entry for accessPoint.Id under drsStatus, reads the
         /// lock status, and writes the Connection, Position, Lock, TimeZone and Tamper states. It
         /// returns the lock's online flag. A null status or an exception marks only Connection as
         /// Offline, returns false, and leaves the other states as they were.
@@ -920,7 +920,7 @@ namespace ProtectorNet.Assa.SessionStore
         {
             // The as cast means a child that exists but is not a DoorStatusEntity yields null, and
             // the method returns false without touching it.
-            DoorStatusEntity locksetStatus = drsStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, accessPoint.Id, DoorEntityType.DSRReader.ToString()) as DoorStatusEntity;
+            DoorStatusEntity locksetStatus = drsStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, accessPoint.Id, DoorEntityType.AssaLockset.ToString()) as DoorStatusEntity;
             if (locksetStatus == null) return false;
             try
             {
@@ -933,51 +933,51 @@ namespace ProtectorNet.Assa.SessionStore
                         locksetStatus.UpdateState("Connection", ConnectionStatus.Offline);
 
                     // Each door state text maps to a DoorStatus; any other value, including null,
-                    // becomes NotAvail.
+                    // becomes Unknown.
                     if (statusResponse.DoorState == "OPEN")
-                        locksetStatus.UpdateState("Position", DoorStatus.OPEN);
+                        locksetStatus.UpdateState("Position", DoorStatus.Open);
                     else if (statusResponse.DoorState == "FORCED_OPEN")
-                        locksetStatus.UpdateState("Position", DoorStatus.FORCED_OPEN);
+                        locksetStatus.UpdateState("Position", DoorStatus.Forced_Open);
                     else if (statusResponse.DoorState == "DOOR_HELD")
-                        locksetStatus.UpdateState("Position", DoorStatus.HELD_OPEN);
+                        locksetStatus.UpdateState("Position", DoorStatus.Held_Open);
                     else if (statusResponse.DoorState == "CLOSED")
-                        locksetStatus.UpdateState("Position", DoorStatus.CLOSED);
+                        locksetStatus.UpdateState("Position", DoorStatus.Closed);
                     else
-                        locksetStatus.UpdateState("Position", DoorStatus.NotAvail);
+                        locksetStatus.UpdateState("Position", DoorStatus.Unknown);
 
                     // PASSAGE gives Unlocked and Passage, LOCKDOWN gives Unlocked and Locked, and
                     // every other lock state gives Unlocked and Normal.
                     if (statusResponse.LockState == "PASSAGE")
                     {
                         locksetStatus.UpdateState("Lock", DoorLockState.Unlocked);
-                        locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Passage);
+                        locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Unlock);
                     }
                     else if (statusResponse.LockState == "LOCKDOWN")
                     {
                         locksetStatus.UpdateState("Lock", DoorLockState.Unlocked);
-                        locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Locked);
+                        locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Lockdown);
                     }
                     else if (statusResponse.LockState == "PASSAGE" && statusResponse.DoorState == "NONE")
                     {
                         locksetStatus.UpdateState("Lock", DoorLockState.Locked);
-                        locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Passage);
+                        locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Unlock);
                     }
                     else
                     {
                         locksetStatus.UpdateState("Lock", DoorLockState.Unlocked);
-                        locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Normal);
+                        locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Card);
                     }
                     // The comparison ignores case, so "True" and "TRUE" both count as tampered,
-                    // and a missing TAMPER attribute gives NotTampered.
+                    // and a missing TAMPER attribute gives Normal.
                     if (statusResponse.Tampered != null)
                     {
                         if (statusResponse.Tampered.ToLower() == "true")
-                            locksetStatus.UpdateState("Tamper", TamperStatus.Tampered);
+                            locksetStatus.UpdateState("Tamper", TamperStatus.Tamper);
                         else
-                            locksetStatus.UpdateState("Tamper", TamperStatus.NotTampered);
+                            locksetStatus.UpdateState("Tamper", TamperStatus.Normal);
                     }
                     else
-                        locksetStatus.UpdateState("Tamper", TamperStatus.NotTampered);
+                        locksetStatus.UpdateState("Tamper", TamperStatus.Normal);
 
                     return statusResponse.IsOnline;
                 }

@@ -200,9 +200,9 @@ namespace ProtectorNet.Assa.SessionStore
 
         /// <summary>
         /// Splits each door time zone's spans into four schedule kinds by `TimeSpanState`.
-        /// `CardOrPin`, `CardAndPin`, `UnlockEvenIf` and `Apb` go to `DoorTimeZone`,
-        /// `CardAndPinLock` to `DoorLoginTimeZone`, `FireAlarmOverride` to `FciTimeZone` and
-        /// `UnlockOnly` to `UnlockTimeZone`. A null `dtztype` builds every kind; a value limits
+        /// `CardOrPin`, `CardAndPin`, `UnlockWithFirstCardIn` and `DualCard` go to `DoorTimeZoneCardDay`,
+        /// `Card` to `DoorTimeZoneCardAndPIN`, `Lockdown` to `DoorTimeZoneFCI` and
+        /// `Unlock` to `DoorTimeZoneUnlock`. A null `dtztype` builds every kind; a value limits
         /// which kinds get a schedule. Within each kind, periods are merged exactly as in the user
         /// time zone method. `id` and `byPartition` have the same meaning there.
         /// </summary>
@@ -214,10 +214,10 @@ namespace ProtectorNet.Assa.SessionStore
 
                 // All four link types for `id` are removed before rebuilding, whatever `dtztype`
                 // is.
-                await DeleteTimeZone(db, ac, id, DSRSourceType.DoorTimeZone);
-                await DeleteTimeZone(db, ac, id, DSRSourceType.DoorLoginTimeZone);
-                await DeleteTimeZone(db, ac, id, DSRSourceType.FciTimeZone);
-                await DeleteTimeZone(db, ac, id, DSRSourceType.UnlockTimeZone);
+                await DeleteTimeZone(db, ac, id, DSRSourceType.DoorTimeZoneCardDay);
+                await DeleteTimeZone(db, ac, id, DSRSourceType.DoorTimeZoneCardAndPIN);
+                await DeleteTimeZone(db, ac, id, DSRSourceType.DoorTimeZoneFCI);
+                await DeleteTimeZone(db, ac, id, DSRSourceType.DoorTimeZoneUnlock);
 
                 foreach (var timeZone in doorTimeZones)
                 {
@@ -246,12 +246,12 @@ namespace ProtectorNet.Assa.SessionStore
                     foreach (var timeSpan in timeZone.TimeSpans)
                     {
                         // The card-access states feed the `cardDayPeriods` mirror and the
-                        // `DoorTimeZone` schedule.
+                        // `DoorTimeZoneCardDay` schedule.
                         if (
                            timeSpan.TimeSpanState == DoorTimeZoneMode.CardOrPin
                            || timeSpan.TimeSpanState == DoorTimeZoneMode.CardAndPin
-                           || timeSpan.TimeSpanState == DoorTimeZoneMode.UnlockEvenIf
-                           || timeSpan.TimeSpanState == DoorTimeZoneMode.Apb && (!dtztype.HasValue || dtztype.Value == DSRSourceType.DoorTimeZone))
+                           || timeSpan.TimeSpanState == DoorTimeZoneMode.UnlockWithFirstCardIn
+                           || timeSpan.TimeSpanState == DoorTimeZoneMode.DualCard && (!dtztype.HasValue || dtztype.Value == DSRSourceType.DoorTimeZoneCardDay))
                         {
                             // Same hour-and-minute match as in the user method, but searched only
                             // among card periods.
@@ -323,7 +323,7 @@ namespace ProtectorNet.Assa.SessionStore
                                 cardDayPeriodIds.Add(addDayResponse.@return);
                             }
                         }
-                        else if (timeSpan.TimeSpanState == DoorTimeZoneMode.CardAndPinLock && (!dtztype.HasValue || dtztype.Value == DSRSourceType.DoorLoginTimeZone))
+                        else if (timeSpan.TimeSpanState == DoorTimeZoneMode.Card && (!dtztype.HasValue || dtztype.Value == DSRSourceType.DoorTimeZoneCardAndPIN))
                         {
                             // Searched only among login periods, so a card period with the same
                             // times is not reused.
@@ -381,7 +381,7 @@ namespace ProtectorNet.Assa.SessionStore
                                 };
 
                                 // The new id goes into `cardAndPinDayPeriodIds`, which becomes the
-                                // `DoorLoginTimeZone` schedule.
+                                // `DoorTimeZoneCardAndPIN` schedule.
                                 var addDayResponse = await ac.addDayPeriodAsync(dayPeriod, new DsrUUID { requestId = Guid.NewGuid().ToString() });
 
                                 dayPeriod.id = addDayResponse.@return;
@@ -390,7 +390,7 @@ namespace ProtectorNet.Assa.SessionStore
                                 cardAndPinDayPeriodIds.Add(addDayResponse.@return);
                             }
                         }
-                        else if (timeSpan.TimeSpanState == DoorTimeZoneMode.FireAlarmOverride && (!dtztype.HasValue ||dtztype.Value == DSRSourceType.FciTimeZone))
+                        else if (timeSpan.TimeSpanState == DoorTimeZoneMode.Lockdown && (!dtztype.HasValue ||dtztype.Value == DSRSourceType.DoorTimeZoneFCI))
                         {
                             // Searched only among the FCI periods of this time zone.
                             var isSameTime = fciDayPeriods.Where(e => e.timePeriods.Any(x => x.start.hour == timeSpan.StartTime.Hour
@@ -455,7 +455,7 @@ namespace ProtectorNet.Assa.SessionStore
                                 fciDayPeriodIds.Add(addDayResponse.@return);
                             }
                         }
-                        else if (timeSpan.TimeSpanState == DoorTimeZoneMode.UnlockOnly && (!dtztype.HasValue || dtztype.Value == DSRSourceType.UnlockTimeZone))
+                        else if (timeSpan.TimeSpanState == DoorTimeZoneMode.Unlock && (!dtztype.HasValue || dtztype.Value == DSRSourceType.DoorTimeZoneUnlock))
                         {
                             // Searched only among the unlock periods of this time zone.
                             var isSameTime = unlockDayPeriods.Where(e => e.timePeriods.Any(x => x.start.hour == timeSpan.StartTime.Hour
@@ -526,38 +526,38 @@ namespace ProtectorNet.Assa.SessionStore
                     }
                     // A kind gets a schedule only if it has at least one period id and `dtztype`
                     // allows it. The same test is repeated for each of the four kinds.
-                    if (cardDayPeriodIds.Count > 0 && (!dtztype.HasValue || dtztype.Value == DSRSourceType.DoorTimeZone))
+                    if (cardDayPeriodIds.Count > 0 && (!dtztype.HasValue || dtztype.Value == DSRSourceType.DoorTimeZoneCardDay))
                     {
                         if (modify)
-                            await ModifySchedule(cardDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.DoorTimeZone);
+                            await ModifySchedule(cardDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.DoorTimeZoneCardDay);
                         else
-                            await CreateSchedule(cardDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.DoorTimeZone);
+                            await CreateSchedule(cardDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.DoorTimeZoneCardDay);
                     }
-                    // Login schedule, stored under `DoorLoginTimeZone` with the door time zone's
+                    // Login schedule, stored under `DoorTimeZoneCardAndPIN` with the door time zone's
                     // id as `SourceId`.
-                    if (cardAndPinDayPeriodIds.Count > 0 && (!dtztype.HasValue || dtztype.Value == DSRSourceType.DoorLoginTimeZone))
+                    if (cardAndPinDayPeriodIds.Count > 0 && (!dtztype.HasValue || dtztype.Value == DSRSourceType.DoorTimeZoneCardAndPIN))
                     {
                         if (modify)
-                            await ModifySchedule(cardAndPinDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.DoorLoginTimeZone);
+                            await ModifySchedule(cardAndPinDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.DoorTimeZoneCardAndPIN);
                         else
-                            await CreateSchedule(cardAndPinDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.DoorLoginTimeZone);
+                            await CreateSchedule(cardAndPinDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.DoorTimeZoneCardAndPIN);
                     }
-                    // FCI schedule, stored under `FciTimeZone`.
-                    if (fciDayPeriodIds.Count > 0 && (!dtztype.HasValue || dtztype.Value == DSRSourceType.FciTimeZone))
+                    // FCI schedule, stored under `DoorTimeZoneFCI`.
+                    if (fciDayPeriodIds.Count > 0 && (!dtztype.HasValue || dtztype.Value == DSRSourceType.DoorTimeZoneFCI))
                     {
                         if (modify)
-                            await ModifySchedule(fciDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.FciTimeZone);
+                            await ModifySchedule(fciDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.DoorTimeZoneFCI);
                         else
-                            await CreateSchedule(fciDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.FciTimeZone);
+                            await CreateSchedule(fciDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.DoorTimeZoneFCI);
 
                     }
-                    // Unlock schedule, stored under `UnlockTimeZone`.
-                    if(unlockDayPeriodIds.Count > 0 && (!dtztype.HasValue || dtztype.Value == DSRSourceType.UnlockTimeZone))
+                    // Unlock schedule, stored under `DoorTimeZoneUnlock`.
+                    if(unlockDayPeriodIds.Count > 0 && (!dtztype.HasValue || dtztype.Value == DSRSourceType.DoorTimeZoneUnlock))
                     {
                         if (modify)
-                            await ModifySchedule(unlockDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.UnlockTimeZone);
+                            await ModifySchedule(unlockDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.DoorTimeZoneUnlock);
                         else
-                            await CreateSchedule(unlockDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.UnlockTimeZone);
+                            await CreateSchedule(unlockDayPeriodIds, dsrId, timeZone.Id, ac, db, DSRSourceType.DoorTimeZoneUnlock);
                     }
                   
                     // One save per door time zone persists the up to four link rows that
@@ -577,7 +577,7 @@ namespace ProtectorNet.Assa.SessionStore
         /// <summary>
         /// Turns each one-time run into remote day exceptions, one per calendar day it touches, and
         /// links each one under `OneTimeRunTimeZone`. No schedule is created. Only the five listed
-        /// states are sent, so `FireAlarmOverride` and `UnlockOnly` runs are skipped. Unlike the
+        /// states are sent, so `Lockdown` and `Unlock` runs are skipped. Unlike the
         /// time zone methods, this method deletes nothing first.
         /// </summary>
         public async Task<bool> AddOTRTimeZoneSchedule(MainDatabaseContext db, AccessControlInterfaceClient ac, int dsrId, int id, bool byPartition)
@@ -594,9 +594,9 @@ namespace ProtectorNet.Assa.SessionStore
                     // Runs in states outside this list produce no exception and no link row.
                     if (item.TimeSpanState == DoorTimeZoneMode.CardOrPin
                            || item.TimeSpanState == DoorTimeZoneMode.CardAndPin
-                           || item.TimeSpanState == DoorTimeZoneMode.UnlockEvenIf
-                           || item.TimeSpanState == DoorTimeZoneMode.Apb
-                           || item.TimeSpanState == DoorTimeZoneMode.CardAndPinLock)
+                           || item.TimeSpanState == DoorTimeZoneMode.UnlockWithFirstCardIn
+                           || item.TimeSpanState == DoorTimeZoneMode.DualCard
+                           || item.TimeSpanState == DoorTimeZoneMode.Card)
                     {
                         // `Days` counts whole 24-hour blocks of the difference, not calendar
                         // dates. Example: 09:00 on a Monday to 17:00 on the Wednesday is 2 days 8
@@ -632,7 +632,7 @@ namespace ProtectorNet.Assa.SessionStore
                                         DSRDestId = addDayExceptionResponse.@return,
                                         PanelId = dsrId,
                                         SourceId = item.Id,
-                                        SourceType = DSRSourceType.OneTimeRunTimeZone
+                                        SourceType = DSRSourceType.DoorOTR
                                     };
                                     db.OdysseyDSRLink.Add(odysseyDSR);
                                     // Each exception's link row is saved right away, so exceptions
@@ -655,7 +655,7 @@ namespace ProtectorNet.Assa.SessionStore
                                         DSRDestId = addDayExceptionResponse.@return,
                                         PanelId = dsrId,
                                         SourceId = item.Id,
-                                        SourceType = DSRSourceType.OneTimeRunTimeZone
+                                        SourceType = DSRSourceType.DoorOTR
                                     };
                                     db.OdysseyDSRLink.Add(odysseyDSR);
                                     await db.SaveChangesAsync();
@@ -676,7 +676,7 @@ namespace ProtectorNet.Assa.SessionStore
                                         DSRDestId = addDayExceptionResponse.@return,
                                         PanelId = dsrId,
                                         SourceId = item.Id,
-                                        SourceType = DSRSourceType.OneTimeRunTimeZone
+                                        SourceType = DSRSourceType.DoorOTR
                                     };
                                     db.OdysseyDSRLink.Add(odysseyDSR);
                                     await db.SaveChangesAsync();
@@ -699,7 +699,7 @@ namespace ProtectorNet.Assa.SessionStore
                                 DSRDestId = addDayExceptionResponse.@return,
                                 PanelId = dsrId,
                                 SourceId = item.Id,
-                                SourceType = DSRSourceType.OneTimeRunTimeZone
+                                SourceType = DSRSourceType.DoorOTR
                             };
                             db.OdysseyDSRLink.Add(odysseyDSR);
                             // Saved per run, as in the multi-day path.

@@ -92,8 +92,8 @@ namespace ProtectorNet.Assa.SessionStore
                         var confirmed = await managementInterface.addAndConfirmAccessPointAsync(accessPointType, dsrAP.SerialNumber);
                         if (!dsrAP.Confirmed || isAccessPointAddedToOdyssey)
                         {
-                            int currentDoorCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.DoorCount);
-                            int currentLocksetCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.LocksetCount);
+                            int currentDoorCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Doors);
+                            int currentLocksetCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Locksets);
                             var license = await _licenseDirector.GetLicense(session.TenantId, customer);
                             // When the lockset count has reached the licensed number, this door is
                             // skipped. Its stored record is left unchanged and no reader is
@@ -144,7 +144,7 @@ namespace ProtectorNet.Assa.SessionStore
                             newDoor.UnlockTime = 7000;
                             newDoor.DoorTimeZoneId = 3;
                             newDoor.HolidayTimeZoneGroupId = 2;
-                            _adminActivityFactory.Create(db, dsr, ActivityType.DSRUpdated);
+                            _adminActivityFactory.Create(db, dsr, ActivityType.Updated);
                             // Save failures are logged and swallowed, so the loop goes on to
                             // create the reader and the next door.
                             try

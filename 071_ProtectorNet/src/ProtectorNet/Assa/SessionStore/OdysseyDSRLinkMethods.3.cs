@@ -72,23 +72,23 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
             // by card id. A supervisor's normal cards therefore also land in the regular list, and
             // a user with both card kinds appears in both card lists.
             var superUsers = apg.Users.Where(e => e.User.IsSupervisor).Select(e => e.UserId).ToArray();
-            var UAPMUsers = apg.Users.SelectMany(e => e.User.Cards).Where(e => e.CredentialAction == CredentialAction.Add_V_Mobile && e.DeletedOn is null).Select(e => e.Id).ToList();
-            var regularUsers = apg.Users.SelectMany(e => e.User.Cards).Where(e => e.CredentialAction == CredentialAction.Normal && e.DeletedOn is null).Select(e => e.Id).ToList();
+            var UAPMUsers = apg.Users.SelectMany(e => e.User.Cards).Where(e => e.CredentialAction == CredentialAction.PASSAGEMODE && e.DeletedOn is null).Select(e => e.Id).ToList();
+            var regularUsers = apg.Users.SelectMany(e => e.User.Cards).Where(e => e.CredentialAction == CredentialAction.NONE && e.DeletedOn is null).Select(e => e.Id).ToList();
 
-            var authorization = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.SCHEDULE_WEEK && e.SourceId == apgId && e.PanelId == dsrId).ToListAsync();
-            var superAuthorization = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.SUPERVISOR_SCHEDULE_WEEK && e.SourceId == apgId && e.PanelId == dsrId).ToListAsync();
-            var uapmAuthorization = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.UAPM_SCHEDULE_WEEK && e.SourceId == apgId && e.PanelId == dsrId).ToListAsync();
+            var authorization = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.APG && e.SourceId == apgId && e.PanelId == dsrId).ToListAsync();
+            var superAuthorization = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.SupervisorUserAPG && e.SourceId == apgId && e.PanelId == dsrId).ToListAsync();
+            var uapmAuthorization = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.UAPMUserAPG && e.SourceId == apgId && e.PanelId == dsrId).ToListAsync();
             // Server user ids come from USERS link rows for this server. Regular and mobile
             // lookups match the row's CardId against card ids, while the supervisor lookup matches
             // SourceId against user ids. Cards or users without a stored link are left out of the
             // authorizations.
-            var dsrUserIds = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.USERS && e.PanelId == dsrId && regularUsers.Contains((int)e.CardId)).Select(e => e.DSRDestId).ToListAsync();
-            var dsrSuperIds = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.USERS && e.PanelId == dsrId && superUsers.Contains(e.SourceId)).Select(e => e.DSRDestId).ToListAsync();
-            var dsrUAPMIds = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.USERS && e.PanelId == dsrId && UAPMUsers.Contains((int)e.CardId)).Select(e => e.DSRDestId).ToListAsync();
+            var dsrUserIds = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.User && e.PanelId == dsrId && regularUsers.Contains((int)e.CardId)).Select(e => e.DSRDestId).ToListAsync();
+            var dsrSuperIds = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.User && e.PanelId == dsrId && superUsers.Contains(e.SourceId)).Select(e => e.DSRDestId).ToListAsync();
+            var dsrUAPMIds = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.User && e.PanelId == dsrId && UAPMUsers.Contains((int)e.CardId)).Select(e => e.DSRDestId).ToListAsync();
 
             // The stored link between the requested user time zone and its schedule on this
             // server, which all authorizations below use as scheduleId.
-            var linkSchedule = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.SCHEDULE_USER_TZ && e.PanelId == dsrId && e.SourceId == userTimeZoneId).FirstOrDefaultAsync();
+            var linkSchedule = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.UserTimeZone && e.PanelId == dsrId && e.SourceId == userTimeZoneId).FirstOrDefaultAsync();
             // Asks the server for that schedule; an empty result means the stored link points at a
             // schedule the server no longer has.
             var scheduleInDSR = await accessControlInterface.findSchedulesAsync(new[] { linkSchedule.DSRDestId });
@@ -100,7 +100,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                 await _dSRSchedulerHelper.AddUserTimeZoneSchedule(db, accessControlInterface, dsrId, userTimeZoneId, false, false);
                 // Reloads the link so the recreated schedule's id is used; if none is found, the
                 // method stops with false.
-                linkSchedule = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.SCHEDULE_USER_TZ && e.PanelId == dsrId && e.SourceId == userTimeZoneId).FirstOrDefaultAsync();
+                linkSchedule = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.UserTimeZone && e.PanelId == dsrId && e.SourceId == userTimeZoneId).FirstOrDefaultAsync();
                 if (linkSchedule is null)
                     return false;
             }
@@ -108,7 +108,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
             // Server ids of the group's holiday group for this server. The two branches below
             // differ in effect: one id is added to whatever groups the schedule already has, while
             // two or more replace the schedule's whole list.
-            var dayExceptionGroups = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.SCHEDULE_HOLIDAY_GROUP && e.SourceId == apg.HolidayTimeZoneGroupId && e.PanelId == dsrId).Select(e => e.DSRDestId).ToListAsync();
+            var dayExceptionGroups = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.UserHolidayGroup && e.SourceId == apg.HolidayTimeZoneGroupId && e.PanelId == dsrId).Select(e => e.DSRDestId).ToListAsync();
             if (dayExceptionGroups != null && dayExceptionGroups.Count == 1)
             {
                 var dsrSchedule = await accessControlInterface.addDayExceptionGroupToScheduleAsync(linkSchedule.DSRDestId, dayExceptionGroups[0], new DsrUUID() { requestId = new Guid().ToString() });
@@ -141,7 +141,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                 var response = await accessControlInterface.addAuthorizationAsync(dsrAuthorization, new DsrUUID() { requestId = new Guid().ToString() });
                 if (response.@return != null)
                 {
-                    var odysseyDSR = new OdysseyDSRLink { DSRDestId = response.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.SCHEDULE_WEEK };
+                    var odysseyDSR = new OdysseyDSRLink { DSRDestId = response.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.APG };
                     db.OdysseyDSRLink.Add(odysseyDSR);
                     await db.SaveChangesAsync();
                 }
@@ -159,7 +159,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                 var superResponse = await accessControlInterface.addAuthorizationAsync(superDSRAuthorization, new DsrUUID() { requestId = new Guid().ToString() });
                 if (superResponse.@return != null)
                 {
-                    var odysseyDSR = new OdysseyDSRLink { DSRDestId = superResponse.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.SUPERVISOR_SCHEDULE_WEEK };
+                    var odysseyDSR = new OdysseyDSRLink { DSRDestId = superResponse.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.SupervisorUserAPG };
                     db.OdysseyDSRLink.Add(odysseyDSR);
                     await db.SaveChangesAsync();
                 }
@@ -176,7 +176,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                 var uapmResponse = await accessControlInterface.addAuthorizationAsync(uapmAuth, new DsrUUID() { requestId = new Guid().ToString() });
                 if (uapmResponse.@return != null)
                 {
-                    var odysseyDSR = new OdysseyDSRLink { DSRDestId = uapmResponse.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.UAPM_SCHEDULE_WEEK };
+                    var odysseyDSR = new OdysseyDSRLink { DSRDestId = uapmResponse.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.UAPMUserAPG };
                     db.OdysseyDSRLink.Add(odysseyDSR);
                     await db.SaveChangesAsync();
                 }
@@ -193,7 +193,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                 // authorizations themselves stay on the server for their other access points.
                 if (oldUserTimeZoneId != null)
                 {
-                    var oldSchedule = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.SCHEDULE_USER_TZ && e.SourceId == oldUserTimeZoneId && e.PanelId == dsrId).FirstOrDefaultAsync();
+                    var oldSchedule = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.UserTimeZone && e.SourceId == oldUserTimeZoneId && e.PanelId == dsrId).FirstOrDefaultAsync();
                     if (oldSchedule is not null)
                     {
                         var oldAuthorizations = dsrAuthorizations.authorizations.ToList()
@@ -244,7 +244,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                     var response = await accessControlInterface.addAuthorizationAsync(newAuthorization, new DsrUUID() { requestId = new Guid().ToString() });
                     if (response.@return is not null)
                     {
-                        var odysseyDSR = new OdysseyDSRLink { DSRDestId = response.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.SCHEDULE_WEEK };
+                        var odysseyDSR = new OdysseyDSRLink { DSRDestId = response.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.APG };
                         db.OdysseyDSRLink.Add(odysseyDSR);
                         await db.SaveChangesAsync();
                     }
@@ -270,7 +270,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                     var superResponse = await accessControlInterface.addAuthorizationAsync(newSuperAuthorization, new DsrUUID() { requestId = new Guid().ToString() });
                     if (superResponse.@return is not null)
                     {
-                        var odysseyDSR = new OdysseyDSRLink { DSRDestId = superResponse.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.SUPERVISOR_SCHEDULE_WEEK };
+                        var odysseyDSR = new OdysseyDSRLink { DSRDestId = superResponse.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.SupervisorUserAPG };
                         db.OdysseyDSRLink.Add(odysseyDSR);
                         await db.SaveChangesAsync();
                     }
@@ -296,7 +296,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                     var commResponse = await accessControlInterface.addAuthorizationAsync(newUAPMAuth, new DsrUUID() { requestId = new Guid().ToString() });
                     if (commResponse.@return is not null)
                     {
-                        var odysseyDSR = new OdysseyDSRLink { DSRDestId = commResponse.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.UAPM_SCHEDULE_WEEK };
+                        var odysseyDSR = new OdysseyDSRLink { DSRDestId = commResponse.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.UAPMUserAPG };
                         db.OdysseyDSRLink.Add(odysseyDSR);
                         await db.SaveChangesAsync();
                     }

@@ -62,7 +62,7 @@ namespace ProtectorNet.Assa.SessionStore
                     // These are the server ids of the door's holiday group. An empty list means
                     // the group is not yet on the server, so the helper adds it and the list is
                     // read again; later schedule matching then compares against the fresh ids.
-                    var dayExceptionGroups = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.HolidayGroup 
+                    var dayExceptionGroups = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.DoorHolidayGroup 
                                                                            && e.SourceId == accessPoint.HolidayTimeZoneGroupId 
                                                                            && e.PanelId == accessPoint.ParentDSRID)
                                                                     .Select(e => e.DSRDestId).ToListAsync();
@@ -72,7 +72,7 @@ namespace ProtectorNet.Assa.SessionStore
                     await _dSRSchedulerHelper.AddDoorHolidayGroups(db, accessControlInterface, dsr.Id, accessPoint.HolidayTimeZoneGroupId, false);
 
                     //Update SessionStore
-                    dayExceptionGroups = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.HolidayGroup
+                    dayExceptionGroups = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.DoorHolidayGroup
                                                                            && e.SourceId == accessPoint.HolidayTimeZoneGroupId 
                                                                            )
                                                                     .Select(e => e.DSRDestId).ToListAsync();
@@ -87,7 +87,7 @@ namespace ProtectorNet.Assa.SessionStore
                         // so rows whose server object is already gone are cleaned too. The single
                         // save after this block commits these deletions.
                         var accessPointModes = await db.OdysseyDSRLink.Where(e => e.SourceId == doorId
-                                                                            && e.SourceType == DSRSourceType.DoorWorkMode
+                                                                            && e.SourceType == DSRSourceType.AccessPointMode
                                                                             && e.PanelId == dsr.Id).ToListAsync();
 
                         foreach (var accessPointMode in accessPointModes)
@@ -123,10 +123,10 @@ namespace ProtectorNet.Assa.SessionStore
                 //The first search will be to get the access point start and end schedules
                 var typeArray = new List<DSRSourceType>()
                 {
-                    DSRSourceType.DoorTimeZone,
-                    DSRSourceType.DoorUnlock,
-                    DSRSourceType.DoorUnlockDisable,
-                    DSRSourceType.AppModeRegular
+                    DSRSourceType.DoorTimeZoneCardDay,
+                    DSRSourceType.DoorTimeZoneUnlock,
+                    DSRSourceType.DoorTimeZoneFCI,
+                    DSRSourceType.DoorTimeZoneCardAndPIN
                 };
 
                 // This query collects the schedule links of all four types for the door's time
@@ -219,13 +219,13 @@ namespace ProtectorNet.Assa.SessionStore
                         }
                     }
                     //this is going to define if the access point mode is regular, first person, etc.
-                    var modeType = type == DSRSourceType.DoorUnlock ? AccessPointModeType.UNLOCK :
-                        type == DSRSourceType.DoorUnlockDisable ? AccessPointModeType.DISABLED :
-                        type == DSRSourceType.AppModeRegular ? AccessPointModeType.REGULAR :
+                    var modeType = type == DSRSourceType.DoorTimeZoneUnlock ? AccessPointModeType.UNLOCK :
+                        type == DSRSourceType.DoorTimeZoneFCI ? AccessPointModeType.DISABLED :
+                        type == DSRSourceType.DoorTimeZoneCardAndPIN ? AccessPointModeType.REGULAR :
                         AccessPointModeType.FIRST_PERSON;
-                    // The mode type follows the source type: DoorUnlock maps to UNLOCK,
-                    // DoorUnlockDisable to DISABLED and AppModeRegular to REGULAR, while
-                    // DoorTimeZone falls through to FIRST_PERSON.
+                    // The mode type follows the source type: DoorTimeZoneUnlock maps to UNLOCK,
+                    // DoorTimeZoneFCI to DISABLED and DoorTimeZoneCardAndPIN to REGULAR, while
+                    // DoorTimeZoneCardDay falls through to FIRST_PERSON.
                     var modelObject = new AccessPointMode()
                     {
                         accessPointIds = new string[] { accessPoint.AccesPointId },
@@ -245,7 +245,7 @@ namespace ProtectorNet.Assa.SessionStore
                         DSRDestId = response.@return,
                         PanelId = dsr.Id,
                         SourceId = accessPoint.Id,
-                        SourceType = DSRSourceType.DoorWorkMode
+                        SourceType = DSRSourceType.AccessPointMode
                     };
                     db.OdysseyDSRLink.Add(odysseyDSRLink);
 
@@ -279,16 +279,16 @@ namespace ProtectorNet.Assa.SessionStore
                     var accessPoint = await db.DSRAccessPoint.FilterSoftDeleted().Where(e => e.InsideReaderId == readerId)
                         .FirstOrDefaultAsync();
                     //GET AUthorization inside Holidays
-                   var authorization = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.DSRAuthorization
+                   var authorization = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.APG
                                                                      && e.SourceId == apgId
                                                                      && e.PanelId == dsrId).ToListAsync();
                     //GET AUthorization outside Holidays
-                    var superAuthorization = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.DSRAuthorizationSuper
+                    var superAuthorization = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.SupervisorUserAPG
                                                                        && e.SourceId == apgId
                                                                        && e.PanelId == dsrId).ToListAsync();
 
                     //GET UAPM AUthorization
-                    var uapmAuthorization = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.UAPMAuthorization
+                    var uapmAuthorization = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.UAPMUserAPG
                                                                               && e.SourceId == apgId
                                                                               && e.PanelId == dsrId).ToListAsync();
 

@@ -3,9 +3,7 @@
  * method first opens the tenant's database through _databaseLocator and reaches a DSR through
  * GetDSRConnection with the tenant id and the DSR address. Authorization links in OdysseyDSRLink
  * tie an access group (SourceId) and a DSR (PanelId) to an authorization id on the DSR
- * (DSRDestId). The delete and add paths both look these links up by SourceType. Holiday upload is
- * handed out as an Action so a task manager can start it, and it reports its outcome as a browser
- * notification rather than to the caller.
+ * (DSRDestId). The delete and add paths both look these links up by SourceType.
  */
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
@@ -59,7 +57,7 @@ namespace ProtectorNet.Assa.SessionStore
                             {
                                 //delete the authorization
                                 await accessControlInterface.removeAuthorizationAsync(lnk.DSRDestId, new DsrUUID() { requestId = Guid.Empty.ToString() });
-                                await db.OdysseyDSRLink.SingleDeleteAsync(lnk);
+                                await db.OdysseyDSRLink.Where(e => e.Id == lnk.Id).ExecuteDeleteAsync();
                             }
                         }
 
@@ -72,7 +70,7 @@ namespace ProtectorNet.Assa.SessionStore
                             {
                                 //delete the authorization
                                 await accessControlInterface.removeAuthorizationAsync(lnk.DSRDestId, new DsrUUID() { requestId = Guid.Empty.ToString() });
-                                await db.OdysseyDSRLink.SingleDeleteAsync(lnk);
+                                await db.OdysseyDSRLink.Where(e => e.Id == lnk.Id).ExecuteDeleteAsync();
                             }
                         }
 
@@ -255,7 +253,7 @@ namespace ProtectorNet.Assa.SessionStore
                             var superResp = await accessControlClient.addUsersToAuthorizationAsync(new string[] { userId }, superAuth.id, new DsrUUID() { requestId = Guid.Empty.ToString() });
                         }
                     }
-                    else if (card.CredentialAction == CredentialAction.ModifyUserAccessPrivilegeMembership) // if card modified then UAPM needs to be considered
+                    else if (card.CredentialAction == CredentialAction.PASSAGEMODE) // if card modified then UAPM needs to be considered
                     {
                         foreach (var commAuth in dsrUAPMAuthorizations.authorizations)
                         {
@@ -280,152 +278,6 @@ namespace ProtectorNet.Assa.SessionStore
             }
 
 
-        }
-
-        /// <summary>
-        /// Builds the holiday upload job for a tenant. Calling the returned Action starts the async
-        /// void Act and returns at its first await, so the caller neither waits for the upload nor
-        /// sees its exceptions. The handle argument is not used.
-        /// </summary>
-        public Action<ITaskManagerHandle> UpdateHolidaysToDSR(Guid tenantId)
-        {
-            return (handle) =>
-            {
-                // Any exception in Act, including duplicate keys in the dictionaries below, is
-                // caught and shown to the user as a notification.
-                async void Act()
-                {
-                    try
-                    {
-                        using var db = await _databaseLocator.LocateDatabase(tenantId);
-                        // Only the single DSR returned by GetAllDSR is updated. Its Address, Id
-                        // and PartitionId drive the whole run.
-                        var DSRConnection = OdysseyHelper.GetAllDSR(db);
-                        // Maps each live access group id to a dictionary of its group-partition
-                        // row ids and their partition ids.
-                        var APGConnection = db.AccessPrivilegeGroups.FilterSoftDeleted().Include(x => x.AccessPrivilegeGroupPartitions).ToList().ToDictionary(x => x.Id, x => x.AccessPrivilegeGroupPartitions.ToDictionary(y => y.Id, y => y.PartitionId));
-
-                        var connection = GetDSRConnection(tenantId, DSRConnection.Address);
-
-                        // Asks the DSR for holidays whose holidayDate is on or after today's local
-                        // date, formatted "yyyy-MM-dd", nested inside an "alldata" outer
-                        // expression.
-                        var res = await connection.CreateConfiguredClient().listHolidaysAsync(new ProtectorNet.Locksets.SolriRex.Services.DsrHolidayManagement.listHolidaysRequest(new ProtectorNet.Locksets.SolriRex.Services.DsrHolidayManagement.filterExpression()
-                        {
-                            innerExpressions = new ProtectorNet.Locksets.SolriRex.Services.DsrHolidayManagement.filterExpression[]
-                            {
-                        new ProtectorNet.Locksets.SolriRex.Services.DsrHolidayManagement.filterExpression(){
-                        selector="holidayDate",
-                        @operator="gte",
-                        value=$"{DateTime.Now.ToString("yyyy-MM-dd")}"
-                        }
-
-                            },
-                            selector = "",
-                            @operator = "alldata"
-
-                        }));
-                        // Maps each timezone linked to this DSR to its holiday group. ToDictionary
-                        // throws if one timezone appears twice.
-                        var ALLODYSHLDSofDSR = db.OdysseyHolidayDSRLink.Where(x => x.PanelId == DSRConnection.Id).ToDictionary(x => x.Timezone, x => x.HolidayGroupId);
-
-                        var HolidayGroupIds = db.HolidayGroup.ToDictionary(x => x.Id, y => y.Name);
-                        // Keys local holiday dates as group id, '#', holiday name, '#',
-                        // day-of-week number. Date must be non-null for the cast to succeed.
-                        var HolidayDateIDs = db.HolidayDate.ToDictionary(x => x.HolidayGroupId + "#" + x.HolidayName + "#" + (int)((DateTime)x.Date).DayOfWeek, x => x.HolidayGroupId);
-
-                        // Inverts the map to holiday group id → timezone, keeping only groups that
-                        // still exist. Two timezones sharing a group throw here.
-                        var CHGLIST = ALLODYSHLDSofDSR.Where(x => HolidayGroupIds.Keys.Contains(x.Value)).ToDictionary(x => x.Value, x => x.Key);
-
-                        var changeCounter = 0;
-                        foreach (var CachedHolidayGroup in CHGLIST)
-                        {
-                            foreach (var DSRHLdata in res.holidayDateNameGroups)
-                            {
-                                // Keeps only DSR holidays whose local time is now or later, so
-                                // dates earlier today that the server filter let through are
-                                // dropped.
-                                foreach (var CHD in DSRHLdata.holidayDateGroup.holidays.Where(x => x.holidayDate.ToLocalTime() >= DateTime.Now))
-                                {
-
-                                    // When the DSR group's timezone id differs from the cached
-                                    // timezone, the cached timezone is created or replaced on the
-                                    // DSR. It is named with the group name followed by the
-                                    // timezone id.
-                                    if (CachedHolidayGroup.Value != DSRHLdata.timeZone.id)
-                                    {
-                                        var name = "DELETED";
-                                        if (HolidayGroupIds.TryGetValue(CachedHolidayGroup.Key, out name))
-                                        {
-                                            // The etag is looked up in APGConnection by the
-                                            // timezone id, then by the DSR's partition id. If
-                                            // either key is missing, a KeyNotFoundException ends
-                                            // the run through the catch.
-                                            await connection.CreateConfiguredClient().createOrReplaceTimeZoneAsync(new ProtectorNet.Locksets.SolriRex.Services.DsrHolidayManagement.createOrReplaceTimeZoneRequest()
-                                            {
-                                                name = name + CachedHolidayGroup.Value,
-                                                comment = "",
-                                                id = CachedHolidayGroup.Value,
-                                                etag = APGConnection[CachedHolidayGroup.Value][DSRConnection.PartitionId]
-                                            });
-                                            // changeCounter counts both timezone writes and
-                                            // holiday-date writes, and its total appears in the
-                                            // notification.
-                                            changeCounter++;
-                                        }
-                                    }
-                                    // The lookup key joins the group id, the holiday's
-                                    // "yyyy-MM-dd" local date followed directly by its name, and
-                                    // the numeric dayOfWeek, all separated by '#'.
-                                    var index = CHD.holidayDate.ToLocalTime().ToString("yyyy-MM-dd") + CHD.name;
-                                    if (!HolidayDateIDs.TryGetValue(CachedHolidayGroup.Key + "#" + index + "#" + (int)CHD.dayOfWeek, out var ids))
-                                    {
-                                        var name = "DELETED";
-                                        if (HolidayGroupIds.TryGetValue(CachedHolidayGroup.Key, out name))
-                                        {
-                                            // The date is sent with its UTC offset (format
-                                            // "yyyy-MM-ddzzz"). Etag "-1" and replaceLink true go
-                                            // with every write.
-                                            await connection.CreateConfiguredClient().createOrReplaceHolidayDateAsync(new ProtectorNet.Locksets.SolriRex.Services.DsrHolidayManagement.createOrReplaceHolidayDateRequest()
-                                            {
-                                                zoneId = CachedHolidayGroup.Value,
-                                                date = CHD.holidayDate.ToLocalTime().ToString("yyyy-MM-ddzzz"),
-                                                dayOfWeek = CHD.dayOfWeek,
-                                                name = CHD.name,
-                                                comment = "",
-                                                etag = "-1",
-                                                replaceLink = new bool[] { true }
-                                            });
-                                            changeCounter++;
-                                        }
-
-
-                                    }
-
-                                }
-
-                            }
-
-                        }
-                        var tmp = "No Triggers in Odyssey Configurator for this DSR";
-                        // A counter of zero gives the "No Triggers" message. Otherwise the message
-                        // reports the counter, for example "Installed 3 holidays." after three
-                        // writes.
-                        if (changeCounter > 0)
-                            tmp = "Installed " + changeCounter + " holidays.";
-                        Core.Controllers.NotificationProxyController.AppendToUI(Core.Controllers.NotificationProxyController.ToBrowserNotification("Odyssey ACVS", tmp, "OdysseyDSRLink", NotificationOutput.ToClient, EventClassification.Unimportant, ""), NotificationOutputOptions.PriorityForClient);
-
-                    }
-                    catch (Exception ex)
-                    {
-                        // Failures reach the user only through this notification carrying the
-                        // exception message. Nothing is logged or rethrown.
-                        Core.Controllers.NotificationProxyController.AppendToUI(Core.Controllers.NotificationProxyController.ToBrowserNotification("Odyssey ACVS", "Installing odyssey calendar: " + ex.Message, "OdysseyDSRLink", NotificationOutput.ToClient, EventClassification.Unimportant, ""), NotificationOutputOptions.PriorityForClient);
-                    }
-                }
-                Act();
-            };
         }
     }
 }

@@ -71,20 +71,20 @@ namespace ProtectorNet.Assa.SessionStore
 
                         // Cards are split by CredentialAction; a card with any other action lands
                         // in neither list and gets no authorization changes.
-                        var UAPMCardIds = user.Cards.Where(e => e.CredentialAction == CredentialAction.UAPM).Select(e => e.Id).ToList();
-                        var userCardIds = user.Cards.Where(e => e.CredentialAction == CredentialAction.AddUser).Select(e => e.Id).ToList();
+                        var UAPMCardIds = user.Cards.Where(e => e.CredentialAction == CredentialAction.PASSAGEMODE).Select(e => e.Id).ToList();
+                        var userCardIds = user.Cards.Where(e => e.CredentialAction == CredentialAction.NONE).Select(e => e.Id).ToList();
 
                         // Card links turn local card ids into user ids on this gateway: DSRDestId
                         // of rows for UAPM cards gives the special-mode users, and rows for
                         // AddUser cards give the regular users.
-                        var dsrUAPMCardIds = await db.OdysseyDSRLink.Where(e => (int)e.SourceType == (int)DBObjectType.Card && e.PanelId == dsr.Id && UAPMCardIds.Contains((int)e.CardId)).Select(e => e.DSRDestId).ToListAsync();
-                        var dsrUserIds = await db.OdysseyDSRLink.Where(e => (int)e.SourceType == (int)DBObjectType.Card && e.PanelId == dsr.Id && userCardIds.Contains((int)e.CardId)).Select(e => e.DSRDestId).ToListAsync();
+                        var dsrUAPMCardIds = await db.OdysseyDSRLink.Where(e => (int)e.SourceType == (int)DSRSourceType.User && e.PanelId == dsr.Id && UAPMCardIds.Contains((int)e.CardId)).Select(e => e.DSRDestId).ToListAsync();
+                        var dsrUserIds = await db.OdysseyDSRLink.Where(e => (int)e.SourceType == (int)DSRSourceType.User && e.PanelId == dsr.Id && userCardIds.Contains((int)e.CardId)).Select(e => e.DSRDestId).ToListAsync();
                         // The three authorization lists hold this gateway's ids for the group's
                         // regular, supervisor and special-mode authorizations, each matched to
                         // apgId through SourceId.
-                        var authorizationIds = await db.OdysseyDSRLink.Where(e => (int)e.SourceType == (int)DBObjectType.Authorization && e.SourceId == apgId && e.PanelId == dsr.Id).Select(e => e.DSRDestId).ToListAsync();
-                        var superAuthIds = await db.OdysseyDSRLink.Where(e => (int)e.SourceType == (int)DBObjectType.SuperAuthorization && e.SourceId == apgId && e.PanelId == dsr.Id).Select(e => e.DSRDestId).ToListAsync();
-                        var uapmAuthIds = await db.OdysseyDSRLink.Where(e => (int)e.SourceType == (int)DBObjectType.UAPMAccessLevel && e.SourceId == apgId && e.PanelId == dsr.Id).Select(e => e.DSRDestId).ToListAsync();
+                        var authorizationIds = await db.OdysseyDSRLink.Where(e => (int)e.SourceType == (int)DSRSourceType.APG && e.SourceId == apgId && e.PanelId == dsr.Id).Select(e => e.DSRDestId).ToListAsync();
+                        var superAuthIds = await db.OdysseyDSRLink.Where(e => (int)e.SourceType == (int)DSRSourceType.SupervisorUserAPG && e.SourceId == apgId && e.PanelId == dsr.Id).Select(e => e.DSRDestId).ToListAsync();
+                        var uapmAuthIds = await db.OdysseyDSRLink.Where(e => (int)e.SourceType == (int)DSRSourceType.UAPMUserAPG && e.SourceId == apgId && e.PanelId == dsr.Id).Select(e => e.DSRDestId).ToListAsync();
 
                         try
                         {
@@ -258,8 +258,8 @@ namespace ProtectorNet.Assa.SessionStore
                     {
                         var connection = GetDSRConnection(tenantId, dsr.DSRAddress);
                         var accessControlClient = connection.CreateConfiguredAccessControlClient();
-                        var dsrUserIds = await db.OdysseyDSRLink.Where(e => (int)e.SourceType == (int)DBObjectType.Card && e.SourceId == user.Id && e.PanelId == dsr.Id).Select(e => e.DSRDestId).ToListAsync();
-                        var authorizationIds = await db.OdysseyDSRLink.Where(e => (int)e.SourceType == (int)DBObjectType.SuperAuthorization && e.SourceId == apgId && e.PanelId == dsr.Id).Select(e => e.DSRDestId).ToListAsync();
+                        var dsrUserIds = await db.OdysseyDSRLink.Where(e => (int)e.SourceType == (int)DSRSourceType.User && e.SourceId == user.Id && e.PanelId == dsr.Id).Select(e => e.DSRDestId).ToListAsync();
+                        var authorizationIds = await db.OdysseyDSRLink.Where(e => (int)e.SourceType == (int)DSRSourceType.SupervisorUserAPG && e.SourceId == apgId && e.PanelId == dsr.Id).Select(e => e.DSRDestId).ToListAsync();
 
                         findAuthorizationsResponse dsrAuthorizations = await accessControlClient.findAuthorizationsAsync(authorizationIds.ToArray());
 

@@ -59,7 +59,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                 // These are the user's ids on this gateway, found through User links whose PanelId
                 // is this gateway. The same array is reused for every removal call below.
                 var dsrUserIds = await db.OdysseyDSRLink
-                    .Where(e => e.SourceType == OdysseyDSRLinkTypes.Common.Types.User && e.SourceId == user.Id &&
+                    .Where(e => e.SourceType == DSRSourceType.User && e.SourceId == user.Id &&
                                 e.PanelId == dsr.Id).Select(e => e.DSRDestId)
                     .ToListAsync();
 
@@ -69,7 +69,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                 if (user.IsSupervisor)
                 {
                     var superAuthorizationIds = await db.OdysseyDSRLink
-                        .Where(e => e.SourceType == OdysseyDSRLinkTypes.Common.Types.SuperAuthGroup &&
+                        .Where(e => e.SourceType == DSRSourceType.SupervisorUserAPG &&
                                     e.SourceId == apgId && e.PanelId == dsr.Id).Select(e => e.DSRDestId)
                         .ToListAsync();
 
@@ -94,7 +94,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                 if (user.CanTripleSwipe)
                 {
                     var uapmAuthorizationIds = await db.OdysseyDSRLink
-                        .Where(e => e.SourceType == OdysseyDSRLinkTypes.Common.Types.UnlockAccess &&
+                        .Where(e => e.SourceType == DSRSourceType.UAPMUserAPG &&
                                     e.SourceId == apgId && e.PanelId == dsr.Id).Select(e => e.DSRDestId)
                         .ToListAsync();
 
@@ -114,7 +114,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                 // Regular privilege-group authorizations are always processed, whatever the user's
                 // flags.
                 var authorizationIds = await db.OdysseyDSRLink
-                    .Where(e => e.SourceType == OdysseyDSRLinkTypes.Common.Types.AccessPrivilegeGroup &&
+                    .Where(e => e.SourceType == DSRSourceType.APG &&
                                 e.SourceId == apgId && e.PanelId == dsr.Id).Select(e => e.DSRDestId)
                     .ToListAsync();
 
@@ -189,20 +189,20 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                 // every kind of authorization the group has gets the holiday group, whatever any
                 // user's flags.
                 var authorizationIds = await db.OdysseyDSRLink
-                    .Where(e => e.PanelId == dsr.Id && e.SourceType == OdysseyDSRLinkTypes.Common.Types.AccessPrivilegeGroup && e.SourceId == apgId).Select(e => e.DSRDestId)
+                    .Where(e => e.PanelId == dsr.Id && e.SourceType == DSRSourceType.APG && e.SourceId == apgId).Select(e => e.DSRDestId)
                     .ToListAsync();
                 var superAuthorizationIds = await db.OdysseyDSRLink
-                    .Where(e => e.PanelId == dsr.Id && e.SourceType == OdysseyDSRLinkTypes.Common.Types.SuperAuthGroup && e.SourceId == apgId).Select(e => e.DSRDestId)
+                    .Where(e => e.PanelId == dsr.Id && e.SourceType == DSRSourceType.SupervisorUserAPG && e.SourceId == apgId).Select(e => e.DSRDestId)
                     .ToListAsync();
                 var uapmAuthorizationIds = await db.OdysseyDSRLink
-                    .Where(e => e.PanelId == dsr.Id && e.SourceType == OdysseyDSRLinkTypes.Common.Types.UnlockAccess && e.SourceId == apgId).Select(e => e.DSRDestId)
+                    .Where(e => e.PanelId == dsr.Id && e.SourceType == DSRSourceType.UAPMUserAPG && e.SourceId == apgId).Select(e => e.DSRDestId)
                     .ToListAsync();
                 
                 
                 // This is the gateway's id for the holiday group, taken from the first Schedule
                 // link on this gateway keyed by holidayTimeZoneGroupId.
                 var schedule = await db.OdysseyDSRLink
-                        .Where(e => e.PanelId == dsr.Id && e.SourceType == OdysseyDSRLinkTypes.Common.Types.Schedule && e.SourceId == holidayTimeZoneGroupId).Select(e => e.DSRDestId)
+                        .Where(e => e.PanelId == dsr.Id && e.SourceType == DSRSourceType.UserHolidayGroup && e.SourceId == holidayTimeZoneGroupId).Select(e => e.DSRDestId)
                         .FirstOrDefaultAsync();
                 
                 // The day-exception group is looked up once per gateway, and its first entry is

@@ -50,7 +50,7 @@ namespace ProtectorNet.Assa.SessionStore
                     {
                         // Matching PanelId to dsr.Id keeps the remote ids sent to this server
                         // limited to those recorded for it.
-                        var dsrUsers = await db.OdysseyDSRLink.Where(e => e.SourceType == OdysseyDSRLinkSourceType.User && e.SourceId == user.Id && e.PanelId == dsr.Id).ToListAsync();
+                        var dsrUsers = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.User && e.SourceId == user.Id && e.PanelId == dsr.Id).ToListAsync();
                         var connection = GetDSRConnection(tenantId, dsr.DSRAddress);
                         var accessControlClient = connection.CreateConfiguredAccessControlClient();
 
@@ -65,7 +65,7 @@ namespace ProtectorNet.Assa.SessionStore
                                     requestId = Guid.Empty.ToString()
                                 });
                                 // This line is reached only when the remote removal did not throw.
-                                await db.OdysseyDSRLink.SingleDeleteAsync(dsrUser);
+                                await db.OdysseyDSRLink.Where(e => e.Id == dsrUser.Id).ExecuteDeleteAsync();
                             }
                             catch (Exception ex)
                             {
@@ -148,7 +148,7 @@ namespace ProtectorNet.Assa.SessionStore
 
                     foreach (var dsr in dsrs)
                     {
-                        var dsrUsers = await db.OdysseyDSRLink.Where(e => e.SourceType == OdysseyDSRLinkSourceType.User && e.SourceId == user.Id && e.PanelId == dsr.Id).ToListAsync();
+                        var dsrUsers = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.User && e.SourceId == user.Id && e.PanelId == dsr.Id).ToListAsync();
                         var connection = GetDSRConnection(tenantId, dsr.DSRAddress);
                         var accessControlClient = connection.CreateConfiguredAccessControlClient();
 
@@ -220,7 +220,7 @@ namespace ProtectorNet.Assa.SessionStore
 
                     foreach (var dsr in dsrs)
                     {
-                        var dsrUsers = await db.OdysseyDSRLink.Where(e => e.SourceType == OdysseyDSRLinkSourceType.User && e.SourceId == user.Id && e.PanelId == dsr.Id).ToListAsync();
+                        var dsrUsers = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.User && e.SourceId == user.Id && e.PanelId == dsr.Id).ToListAsync();
                         var connection = GetDSRConnection(tenantId, dsr.DSRAddress);
                         var accessControlClient = connection.CreateConfiguredAccessControlClient();
 
@@ -287,7 +287,7 @@ namespace ProtectorNet.Assa.SessionStore
                     {
                         // Adding CardId narrows the links to the remote users made for this card,
                         // so the person's other cards on the same DSR are not touched.
-                        var dsrUsers = await db.OdysseyDSRLink.Where(e => e.SourceType == OdysseyDSRLinkSourceType.User && e.CardId == card.Id && e.SourceId == card.UserId && e.PanelId == dsr.Id).ToListAsync();
+                        var dsrUsers = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.User && e.CardId == card.Id && e.SourceId == card.UserId && e.PanelId == dsr.Id).ToListAsync();
                         var connection = GetDSRConnection(tenantId, dsr.DSRAddress);
                         var accessControlClient = connection.CreateConfiguredAccessControlClient();
 

@@ -16,6 +16,7 @@ using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.CommonActors;
 using ProtectorNet.TaskManager;
 using ProtectorNet.NCE;
+using Credential = ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl.Credential;
 
 namespace ProtectorNet.Assa.SessionStore
 {
@@ -33,20 +34,20 @@ namespace ProtectorNet.Assa.SessionStore
 				value = new CredentialValue
 				{
 					intValueSpecified = false,
-					stringValue = card.CredentialType == CredentialType.Pin 
+					stringValue = card.CredentialType == CredentialType.PinOnly 
 						? card.PinNumber.ToString():
 					_credentialConverter.ConvertBinaryStringToHex("01" + 
 						_credentialConverter.EncryptCredential(
 							card.SiteCode, card.CardNumber, card.CardType)),
 				},
-				format = card.CredentialType == CredentialType.Pin
+				format = card.CredentialType == CredentialType.PinOnly
 					? CredentialFormat.OSDP_KEYPAD
 					: CredentialFormat.FC_50_BIT,
 				ordinal = 0
 			};
 
 			dsrCredentials[0] = credential;
-			if (card.CredentialType == CredentialType.PinPlusCard)
+			if (card.CredentialType == CredentialType.CardAndPin)
 			{
 				// The PIN becomes a second keypad credential at ordinal 1 alongside the card.
 				var dsrSecondaryCredential = new Credential()
@@ -129,7 +130,7 @@ namespace ProtectorNet.Assa.SessionStore
 					DSRDestId = userResponse.@return,
 					PanelId = dsrId,
 					SourceId = user.Id,
-					SourceType = DSRSourceType.Card,
+					SourceType = DSRSourceType.User,
 					CardId =  cardId,
 				};
 				// The link row is added only after the controller accepted the user.
@@ -163,7 +164,10 @@ namespace ProtectorNet.Assa.SessionStore
 		}
 
 
-		private Action<ITaskManagerHandle> GenerateYearlyHoliday(Guid tenantId)
+		/// <summary>
+		/// The daily holiday task (UpdateHolidays schedules it per tenant).
+		/// </summary>
+		public Action<ITaskManagerHandle> UpdateHolidaysToDSR(Guid tenantId)
 		{
 			return async handle =>
 			{

@@ -20,6 +20,7 @@ using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Lockset.Schlage.Common;
 using System.ServiceModel;
+using User = ProtectorNet.Db.User;
 
 namespace ProtectorNet.Assa.SessionStore
 {

@@ -217,11 +217,11 @@ namespace ProtectorNet.Assa.SessionStore
 				// The factory runs only when no panel entry exists yet. It seeds the entry from
 				// the door's parent panel as a DSR panel type.
 				var dsrStatus = (IStatusEntity)_statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, door.ParentPanelId,
-					e => new PanelStatusEntity(tenantId, (uint)door.ParentPanelId, door.ParentPanel.PanelMacAddress, Controllers.Gen1.Status.Enums.PanelEntityType.DSR, door.ParentPanel.PartitionId, door.ParentPanel.SiteId, _timeProvider, _featureCache, null));
+					e => new PanelStatusEntity(tenantId, (uint)door.ParentPanelId, door.ParentPanel.PanelMacAddress, Controllers.Gen1.Status.Enums.PanelEntityType.AssaDSR, door.ParentPanel.PartitionId, door.ParentPanel.SiteId, _timeProvider, _featureCache, null));
 
 				// The `as` cast yields null if the child is some other type. Each state update
 				// below is guarded by a null check for this reason.
-				var locksetStatus = dsrStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, door.Id, Controllers.Gen1.Status.Enums.DoorEntityType.DSRDoor.ToString()) as DoorStatusEntity;
+				var locksetStatus = dsrStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, door.Id, Controllers.Gen1.Status.Enums.DoorEntityType.AssaLockset.ToString()) as DoorStatusEntity;
 
 				// Local to UTC and back: utctime is stored on the notification, and _localTime is
 				// the same instant expressed in the site zone.
@@ -260,14 +260,14 @@ namespace ProtectorNet.Assa.SessionStore
 					// credential could be read, INCORRECT_PIN is sent with 0.
 					case LogCode.A302:
 						var invalidResult = await ProcessInvalidCard(logData, db, door);
-						if (invalidResult is not null && invalidResult.CredentialType != CredentialType.Password)
+						if (invalidResult is not null && invalidResult.CredentialType != CredentialType.PinOnly)
 							notifications.Add(notificationCreator()
 								.WithStateType("READER_ACCESS_DENIED")
 								.WithStateVal("CARD_INVALID",
 									invalidResult.SiteCode, invalidResult.CardNumber, (int)invalidResult.CardType)
 								.AddUser(card?.User, card)
 								.AddReader(door.InsideReader));
-						else if (invalidResult is not null && invalidResult.CredentialType == CredentialType.Password)
+						else if (invalidResult is not null && invalidResult.CredentialType == CredentialType.PinOnly)
 							notifications.Add(notificationCreator()
 					.WithStateType("READER_ACCESS_DENIED")
 					.WithStateVal("INCORRECT_PIN",
@@ -353,9 +353,9 @@ namespace ProtectorNet.Assa.SessionStore
 							// The override is set to Cleared before RESUMED is added. A repeat of
 							// this code therefore finds it already Cleared and sends no second
 							// RESUMED.
-							if (locksetStatus.Override != OverrideType.Cleared)
+							if (locksetStatus.Override != OverrideType.NoOverride)
 							{
-								locksetStatus.UpdateState("Override", OverrideType.Cleared);
+								locksetStatus.UpdateState("Override", OverrideType.NoOverride);
 								notifications.Add(notificationCreator()
 									.WithStateType("DOOR_OVERRIDE_STATE")
 									.WithStateVal("RESUMED"));
@@ -368,8 +368,8 @@ namespace ProtectorNet.Assa.SessionStore
 							// The tracker first records the schedule mode and Online override. The
 							// notifications after it carry the same mode, so the tracked state and
 							// the message agree.
-							locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.AutoUnlockSchedule);
-							locksetStatus.UpdateState("Override", OverrideType.Online);
+							locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Lockdown);
+							locksetStatus.UpdateState("Override", OverrideType.OverriddenUntilResume);
 						}
 						notifications.Add(notificationCreator()
 												.WithStateType("DOOR_LOCK_STATE")
@@ -377,7 +377,7 @@ namespace ProtectorNet.Assa.SessionStore
 						notifications.Add(notificationCreator()
 							.WithStateType("DOOR_OVERRIDE_STATE")
 							.WithStateVal("MANUAL",
-								DoorTimeZoneMode.AutoUnlockSchedule));
+								DoorTimeZoneMode.Lockdown));
 						break;
 					case LogCode.A20F:
 						if (card is not null)
@@ -394,9 +394,9 @@ namespace ProtectorNet.Assa.SessionStore
 						{
 							// Same clear-once rule as the locking branch above, here paired with
 							// UNLOCKED.
-							if (locksetStatus.Override != OverrideType.Cleared)
+							if (locksetStatus.Override != OverrideType.NoOverride)
 							{
-								locksetStatus.UpdateState("Override", OverrideType.Cleared);
+								locksetStatus.UpdateState("Override", OverrideType.NoOverride);
 								notifications.Add(notificationCreator()
 									.WithStateType("DOOR_OVERRIDE_STATE")
 									.WithStateVal("RESUMED"));
@@ -417,8 +417,8 @@ namespace ProtectorNet.Assa.SessionStore
 					case LogCode.A20E:
 						if (locksetStatus is not null)
 						{
-							locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Unlocked);
-							locksetStatus.UpdateState("Override", OverrideType.Online);
+							locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Unlock);
+							locksetStatus.UpdateState("Override", OverrideType.OverriddenUntilResume);
 						}
 
 						notifications.Add(notificationCreator()
@@ -427,7 +427,7 @@ namespace ProtectorNet.Assa.SessionStore
 						notifications.Add(notificationCreator()
 							.WithStateType("DOOR_OVERRIDE_STATE")
 							.WithStateVal("MANUAL",
-								DoorTimeZoneMode.Unlocked));
+								DoorTimeZoneMode.Unlock));
 						break;
 					case LogCode.A224:
 						if (card is not null)
@@ -443,8 +443,8 @@ namespace ProtectorNet.Assa.SessionStore
 					case LogCode.A20B:
 						if (locksetStatus is not null)
 						{
-							locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.NormalSchedule);
-							locksetStatus.UpdateState("Override", OverrideType.Online);
+							locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Card);
+							locksetStatus.UpdateState("Override", OverrideType.OverriddenUntilResume);
 						}
 
 						notifications.Add(notificationCreator()
@@ -453,15 +453,15 @@ namespace ProtectorNet.Assa.SessionStore
 						notifications.Add(notificationCreator()
 							.WithStateType("DOOR_OVERRIDE_STATE")
 							.WithStateVal("MANUAL",
-								DoorTimeZoneMode.NormalSchedule));
+								DoorTimeZoneMode.Card));
 						break;
 					// Resets the tracked mode to NormalSchedule and sends a DOOR_LOCK_STATE of
 					// RESUMED rather than a lock value.
 					case LogCode.A215:
 						if (locksetStatus is not null)
 						{
-							locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.NormalSchedule);
-							locksetStatus.UpdateState("Override", OverrideType.Online);
+							locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Card);
+							locksetStatus.UpdateState("Override", OverrideType.OverriddenUntilResume);
 						}
 
 						notifications.Add(notificationCreator()
@@ -511,9 +511,9 @@ namespace ProtectorNet.Assa.SessionStore
 			try
 			{
 				var dsrStatus = (IStatusEntity)_statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, door.ParentPanelId,
-					e => new PanelStatusEntity(tenantId, (uint)door.ParentPanelId, door.ParentPanel.PanelMacAddress, Controllers.Gen1.Status.Enums.PanelEntityType.DSR, door.ParentPanel.PartitionId, door.ParentPanel.SiteId, _timeProvider, _featureCache, null));
+					e => new PanelStatusEntity(tenantId, (uint)door.ParentPanelId, door.ParentPanel.PanelMacAddress, Controllers.Gen1.Status.Enums.PanelEntityType.AssaDSR, door.ParentPanel.PartitionId, door.ParentPanel.SiteId, _timeProvider, _featureCache, null));
 
-				var locksetStatus = dsrStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, door.Id, Controllers.Gen1.Status.Enums.DoorEntityType.DSRDoor.ToString()) as DoorStatusEntity;
+				var locksetStatus = dsrStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, door.Id, Controllers.Gen1.Status.Enums.DoorEntityType.AssaLockset.ToString()) as DoorStatusEntity;
 
 				var utctime = TimeZoneInfo.ConvertTimeToUtc(time, timeZone);
 				var _localTime = TimeZoneInfo.ConvertTimeFromUtc(utctime, timeZone);
@@ -590,14 +590,14 @@ namespace ProtectorNet.Assa.SessionStore
 						// When the credential cannot be read (null result), this handler adds no
 						// notification.
 						var invalidResult = await ProcessInvalidCard(logData, db, door);
-						if (invalidResult is not null && invalidResult.CredentialType != CredentialType.Password)
+						if (invalidResult is not null && invalidResult.CredentialType != CredentialType.PinOnly)
 							notifications.Add(notificationCreator()
 								.WithStateType("READER_ACCESS_DENIED")
 								.WithStateVal("CARD_INVALID",
 									invalidResult.SiteCode, invalidResult.CardNumber, (int)invalidResult.CardType)
 								.AddUser(card?.User, card)
 								.AddReader(door.InsideReader));
-						else if (invalidResult is not null && invalidResult.CredentialType == CredentialType.Password)
+						else if (invalidResult is not null && invalidResult.CredentialType == CredentialType.PinOnly)
 							notifications.Add(notificationCreator()
 								.WithStateType("READER_ACCESS_DENIED")
 								.WithStateVal("INCORRECT_PIN",
@@ -641,15 +641,15 @@ namespace ProtectorNet.Assa.SessionStore
 				
 				return new InvalidCardResult
 				{
-					CredentialType = CredentialType.Password,
+					CredentialType = CredentialType.PinOnly,
 					SiteCode = 0,
 					CardNumber = uint.Parse(credentialString)
 				};
 			}
 
-			// H10301 is the fallback for any bit length not listed below, and for a 35-bit
-			// credential whose format is not CASI_RUSCO.
-			CardType cardType = CardType.H10301;
+			// HIDStandard is the fallback for any bit length not listed below, and for a 35-bit
+			// credential whose format is not XceedID.
+			CardType cardType = CardType.HIDStandard;
 			// The panel's own formats are used when OverrideSitesCardFormats is set; otherwise the
 			// site's formats apply. The same choice is made for each width.
 			CardFormat32Bit _32bit = door.ParentPanel.OverrideSitesCardFormats ? door.ParentPanel.CardFormat32Bit : door.ParentPanel.Site.CardFormat32Bit;
@@ -657,42 +657,42 @@ namespace ProtectorNet.Assa.SessionStore
 			CardFormat35Bit _35bit = door.ParentPanel.OverrideSitesCardFormats ? door.ParentPanel.CardFormat35Bit : door.ParentPanel.Site.CardFormat35Bit;
 			CardFormat36Bit _36bit = door.ParentPanel.OverrideSitesCardFormats ? door.ParentPanel.CardFormat36Bit : door.ParentPanel.Site.CardFormat36Bit;
 			CardFormat37Bit _37bit = door.ParentPanel.OverrideSitesCardFormats ? door.ParentPanel.CardFormat37Bit : door.ParentPanel.Site.CardFormat37Bit;
-			// Worked case: 34 bits on a panel whose chosen 34-bit format is MODIFIED_H10301_34Bit
-			// gives Corporate1K; any other 34-bit format gives Corporate1KStd35.
-			if (cardLength == 26) cardType = CardType.H10301;
+			// Worked case: 34 bits on a panel whose chosen 34-bit format is HIDC10001 gives
+			// HIDC10001; any other 34-bit format gives HID.
+			if (cardLength == 26) cardType = CardType.HIDStandard;
 			else if (cardLength == 32)
 			{
-				if (_32bit == CardFormat32Bit.BASIC_MONITOR_AND_DOPPLEX) cardType = CardType.BasicMonitorDoplex;
-				else if (_32bit == CardFormat32Bit.MODIFIED_H10301_32Bit) cardType = CardType.Corporate32Bit;
-				else cardType = CardType.Corporate32Bit1000;
+				if (_32bit == CardFormat32Bit.Kantech) cardType = CardType.Kantech;
+				else if (_32bit == CardFormat32Bit.CSN) cardType = CardType.CSN;
+				else cardType = CardType.CSNType2;
 			}
 
 			else if (cardLength == 34)
 			{
-				if (_34bit == CardFormat34Bit.MODIFIED_H10301_34Bit) cardType = CardType.Corporate1K;
-				else cardType = CardType.Corporate1KStd35;
+				if (_34bit == CardFormat34Bit.HIDC10001) cardType = CardType.HIDC10001;
+				else cardType = CardType.HID;
 			}
 
 			else if (cardLength == 35)
 			{
-				if (_35bit == CardFormat35Bit.CASI_RUSCO) cardType = CardType.CasiRusco48;
+				if (_35bit == CardFormat35Bit.XceedID) cardType = CardType.XceedID35;
 			}
 
 			else if (cardLength == 36)
 			{
-				if (_36bit == CardFormat36Bit.INDENIX) cardType = CardType.Indentix;
-				else cardType = CardType.C15001;
+				if (_36bit == CardFormat36Bit.Continental) cardType = CardType.Continental;
+				else cardType = CardType.KeyscanIndala;
 			}
 
 			else if (cardLength == 37)
 			{
-				if (_37bit == CardFormat37Bit.H10304) cardType = CardType.H10304;
-				else cardType = CardType.Corporate1000;
+				if (_37bit == CardFormat37Bit.Interlogix) cardType = CardType.Interlogix;
+				else cardType = CardType.XceedID37;
 			}
 
-			else if (cardLength == 40 || cardLength == 41) { cardType = CardType.HIDiClass; }
-			else if (cardLength == 42) cardType = CardType.HIDiClass;
-			else if (cardLength == 50) cardType = CardType.MifareDESFireEV1;
+			else if (cardLength == 40 || cardLength == 41) { cardType = CardType.Valnebex; }
+			else if (cardLength == 42) cardType = CardType.Valnebex;
+			else if (cardLength == 50) cardType = CardType.NORLETO;
 
 			// Item1 is read as the card number and Item2 as the site code. An Item2 of -1 is
 			// treated as a failed conversion.
@@ -704,7 +704,7 @@ namespace ProtectorNet.Assa.SessionStore
 
 			return new InvalidCardResult
 			{
-				CredentialType = CredentialType.Normal,
+				CredentialType = CredentialType.CardAndPin,
 				CardType = cardType,
 				SiteCode = siteCodeCardNumber.Item2,
 				CardNumber = siteCodeCardNumber.Item1
@@ -741,7 +741,7 @@ namespace ProtectorNet.Assa.SessionStore
 			{
 				string dsrUserId = userLogData.value.stringValue;
 				var odysseyLinkObject = await db.OdysseyDSRLink.Where(e =>
-						e.DSRDestId == dsrUserId && e.SourceType == MultiTenant.AssaDSR.Constants.LinkSource.Underlined)
+						e.DSRDestId == dsrUserId && e.SourceType == DSRSourceType.User)
 					.FirstOrDefaultAsync();
 				// A link row without a CardId ends the lookup just as a missing row does.
 				if (odysseyLinkObject is null || odysseyLinkObject.CardId is null) return null;

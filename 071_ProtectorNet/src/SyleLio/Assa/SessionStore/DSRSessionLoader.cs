@@ -161,7 +161,7 @@ namespace ProtectorNet.Assa.SessionStore
 			// GetOrAdd builds the panel entity only the first time for this tenant, category and
 			// server id; later calls get the same entity, and the factory casts the id to uint and
 			// carries MAC, partition and site.
-			var dsrStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, dsr.Id, e => new PanelStatusEntity(tenantId, (uint)dsr.Id, dsr.PanelMacAddress, PanelEntityType.AssaAbloyDSR, dsr.PartitionId, dsr.SiteId, _timeProvider, _featureCache));
+			var dsrStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, dsr.Id, e => new PanelStatusEntity(tenantId, (uint)dsr.Id, dsr.PanelMacAddress, PanelEntityType.AssaDSR, dsr.PartitionId, dsr.SiteId, _timeProvider, _featureCache));
 			dsrStatus.UpdateState("Connection", "Online", null);
 
 			// When the link has no client for this address, or that client yields no management
@@ -190,7 +190,7 @@ namespace ProtectorNet.Assa.SessionStore
 		{
 			// Uses the same factory as the online path, so a server first seen offline gets the
 			// entity that a later online call updates; its doors are left untouched.
-			var dsrStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, dsr.Id, e => new PanelStatusEntity(tenantId, (uint)dsr.Id, dsr.PanelMacAddress, PanelEntityType.AssaAbloyDSR, dsr.PartitionId, dsr.SiteId, _timeProvider, _featureCache));
+			var dsrStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, dsr.Id, e => new PanelStatusEntity(tenantId, (uint)dsr.Id, dsr.PanelMacAddress, PanelEntityType.AssaDSR, dsr.PartitionId, dsr.SiteId, _timeProvider, _featureCache));
 			dsrStatus.UpdateState("Connection", "Offline", null);
 		}
 		/*---------------------------------------------------------------------------------------------------*/ /*---------------------------------------------------------------------------------------------------*/

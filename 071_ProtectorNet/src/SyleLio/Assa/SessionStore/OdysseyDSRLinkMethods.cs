@@ -63,7 +63,7 @@ namespace ProtectorNet.Assa.SessionStore
 
                         // Link rows for this user on this gateway. DSRDestId holds the
                         // gateway-side user id passed to findUsersAsync.
-                        List<OdysseyDSRLink> dsrUserIds = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRLinkSourceType.User && e.SourceId == user.Id
+                        List<OdysseyDSRLink> dsrUserIds = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.User && e.SourceId == user.Id
 
                           && e.PanelId == dsr.Id).ToListAsync();
 
@@ -215,7 +215,7 @@ namespace ProtectorNet.Assa.SessionStore
 
                         // Narrowed to links created for the old card, so only gateway users tied
                         // to that card are looked up.
-                        List<OdysseyDSRLink> dsrUserIds = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRLinkSourceType.User && e.SourceId == user.Id
+                        List<OdysseyDSRLink> dsrUserIds = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.User && e.SourceId == user.Id
 
                           && e.PanelId == dsr.Id && e.CardId == oldCard.Id).ToListAsync();
 
@@ -242,7 +242,7 @@ namespace ProtectorNet.Assa.SessionStore
                             {
                                 // The link row is found by the gateway user id rather than by
                                 // card, and it is the row deleted below.
-                                var userToBeDeleted = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRLinkSourceType.User && e.SourceId == user.Id
+                                var userToBeDeleted = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.User && e.SourceId == user.Id
 
                                  && e.PanelId == dsr.Id && e.DSRDestId == dsrUser.id).FirstOrDefaultAsync();
 
@@ -253,7 +253,7 @@ namespace ProtectorNet.Assa.SessionStore
                                  await accessControlClient.removeUserCascadingAsync(dsrUser.id, new DsrUUID { requestId = new Guid().ToString() });
 
 
-                                await db.OdysseyDSRLink.SingleDeleteAsync(userToBeDeleted);
+                                await db.OdysseyDSRLink.Where(e => e.Id == userToBeDeleted.Id).ExecuteDeleteAsync();
 
                             }
 
@@ -316,7 +316,7 @@ namespace ProtectorNet.Assa.SessionStore
                         var accessControlClient = connection.CreateConfiguredAccessControlClient();
 
 
-                        List<string> dsrDestIds = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRLinkSourceType.User && e.SourceId == dbUser.Id
+                        List<string> dsrDestIds = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.User && e.SourceId == dbUser.Id
 
                           && e.PanelId == dsr.Id && e.CardId == card.Id).Select(e => e.DSRDestId).ToListAsync();
 
@@ -348,7 +348,7 @@ namespace ProtectorNet.Assa.SessionStore
                             if (selectedUser != null)
                             {
                                 var odysseyDsrLinkToBeDeleted = await db.OdysseyDSRLink
-                                  .Where(e => e.DSRDestId == user.id && e.SourceType == DSRLinkSourceType.User && e.PanelId == dsr.Id  &&  e.CardId == card.Id).FirstOrDefaultAsync();
+                                  .Where(e => e.DSRDestId == user.id && e.SourceType == DSRSourceType.User && e.PanelId == dsr.Id  &&  e.CardId == card.Id).FirstOrDefaultAsync();
                                 // A failed gateway removal is only logged, so the local link row
                                 // is still deleted and the remaining gateways are still processed.
                                 try
@@ -362,7 +362,7 @@ namespace ProtectorNet.Assa.SessionStore
                                     _logger.LogError($"Error: {e.Message + "\r\n\r\n" + e.ToString()}", e);
 
                                 }
-                                await db.OdysseyDSRLink.SingleDeleteAsync(odysseyDsrLinkToBeDeleted);
+                                await db.OdysseyDSRLink.Where(e => e.Id == odysseyDsrLinkToBeDeleted.Id).ExecuteDeleteAsync();
 
                                 // Stops after the first matching gateway user on this gateway.
                                 // Other gateway users there that hold the same credential stay.

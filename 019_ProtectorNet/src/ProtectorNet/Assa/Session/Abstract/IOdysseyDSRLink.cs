@@ -36,7 +36,7 @@ namespace ProtectorNet.Assa.Session.Abstract
         /// oldUserTimeZoneId is nullable, so a caller can pass the prior user time zone when there
         /// is one.
         /// </summary>
-        Task<bool> AddDoorToDSRAuthorization(Guid tenantId, int apgId, int dsrId, int userTimeZoneId, int readerID, int? oldUserTimeZoneId);
+        Task<bool> AddDoorToDSRAuthorization(Guid tenantId, int apgId, int dsrId, int userTimeZoneId, int readerID, int? oldUserTimeZoneId = null);
         Task<bool> RemoveDoorFromDSRAuthorization(Guid tenantId, int apgId, int dsrId, int readerID);
         Task<bool> DeleteDSRAuthorization(Guid tenantId, int apgId, int dsrId);
 
