@@ -21,24 +21,18 @@ using ProtectorNet.Config;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1;
-using ProtectorNet.CustomerDatabase.Db;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl;
-using ProtectorNet.Locksets.OdysseyDSR.ObjectModels;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.NCE;
 using ProtectorNet.StatusManager.Abstract;
-using ProtectorNet.WebAPI.Automation.User.Abstract.Models.Actuation;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Common.Bindings;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.WebCommunicationModels;
 using ProtectorNet.WebAPI.Controllers.AssaDSRServerService.DTO;
-using ProtectorNet.WebAPI.Controllers.AssaDSRServerService.DTO.DSRServerRequestDTOs;
-using ProtectorNet.WebAPI.Controllers.AssaDSRServerService.DTO.DSRServerResponseDTO;
 using ProtectorNet.WebAPI.Controllers.SchlageServerService;
-using ProtectorNet.WebAPI.FileParser;
+using static ProtectorNet.WebAPI.Controllers.AssaDSRServerService.DTO.DSRServerRequestDTOs;
+using static ProtectorNet.WebAPI.Controllers.AssaDSRServerService.DTO.DSRServerResponseDTO;
 using ProtectorNet.WebServices;
 using System;
 using System.Collections.Generic;
@@ -363,7 +357,7 @@ namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService
         {
             using MainDatabaseContext db = await GetDb();
             var session = await GetAdminSession();
-            var dsrAccessPoint= await db.DSRAccessPoint.FilterSoftDeleted().Where(e => e.Id == id).FilterDevicesByPermission(session, Permissions.View_AccessPoints).FirstOrDefaultAsync();
+            var dsrAccessPoint= await db.DSRAccessPoint.FilterSoftDeleted().Where(e => e.Id == id).FilterDevicesByPermission<DSRAccessPoint, HardwarePanel>(session, Permissions.View_AccessPoints).FirstOrDefaultAsync();
             if (dsrAccessPoint is null)
                 return ReturnNotFoundError(nameof(id), id);
             var dsrLock=dsrAccessPoint as DSRAccessPoint;

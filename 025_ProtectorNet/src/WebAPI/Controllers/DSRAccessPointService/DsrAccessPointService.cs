@@ -95,7 +95,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
                 var DSRClient = item.ClientWS;
                 ManagementInterfaceClient managementClient = DSRClient.CreateConfiguredManagementInterfaceClient();
                 var dsr = db.AssaDSR.FilterSoftDeleted().Where(e => e.DSRAddress == item.ServerAddress).FirstOrDefault();
-                var doors = db.DSRAccessPoint.FilterSoftDeleted().Include(e => e.ParentDSR).FilterDevicesByPermission(session, Permissions.View_AccessPoints).Where(e => e.ParentDSRID == dsr.Id).ToList();
+                var doors = db.DSRAccessPoint.FilterSoftDeleted().Include(e => e.ParentDSR).FilterDevicesByPermission<DSRAccessPoint, HardwarePanel>(session, Permissions.View_AccessPoints).Where(e => e.ParentDSRID == dsr.Id).ToList();
                 accessPoints
                 .AddRange(managementClient.listAllAccessPoints()
                 .ToList()
@@ -117,7 +117,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
                     Id = doors.Where(e => e.SerialNumber == x.serialNumber).Select(e => e.Id).FirstOrDefault()
                 }));
             }
-            return new OkObjectResult(await DefaultPagedResponse(accessPoints.AsQueryable(), request, new OrderByDefinition(OrderByDirection.none, nameof(DSRAccessPointListResponse.SerialNumber))));
+            return new OkObjectResult(await DefaultPagedResponse(accessPoints.AsQueryable(), request, new OrderByDefinition(OrderByDirection.Asc, nameof(DSRAccessPointListResponse.SerialNumber))));
         }
 
 
@@ -142,7 +142,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
             {
                 ManagementInterfaceClient managementClient = DSRClient.CreateConfiguredManagementInterfaceClient();
                 if (managementClient == null || managementClient.ChannelFactory.State == System.ServiceModel.CommunicationState.Faulted) return ReturnNotFoundError("DSR Connection Error", "Faulty Channel");
-                var doors = db.DSRAccessPoint.FilterSoftDeleted().Where(e => e.ParentDSRID == dsrId).FilterDevicesByPermission(session, Permissions.View_AccessPoints).ToList();
+                var doors = db.DSRAccessPoint.FilterSoftDeleted().Where(e => e.ParentDSRID == dsrId).FilterDevicesByPermission<DSRAccessPoint, HardwarePanel>(session, Permissions.View_AccessPoints).ToList();
                 listAllAccessPointsResponse dsrAccessPoints = await managementClient.listAllAccessPointsAsync();
 
                 if (dsrAccessPoints != null && dsrAccessPoints.accessPoints.Length != 0)
@@ -335,7 +335,7 @@ namespace ProtectorNet.WebAPI.Controllers.DSRAccessPointService
 
             try
             {
-                bool result = await _dsrAccessPointLink.AddOrModifyDoorTimeZone(session.TenantId, newDoor.DoorTimeZoneId, dsr.PartitionId, false);
+                await _dsrAccessPointLink.AddOrModifyDoorTimeZone(session.TenantId, newDoor.DoorTimeZoneId, dsr.PartitionId, false);
 
                 bool response = await _odysseyDSRLink.AddDoorTimeZoneToAccessPoint(session.TenantId, newDoor.Id, false);
 

@@ -1,8 +1,5 @@
-using ACEActors;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.FeatureManagement;
-using NCE;
-using NCEExpressions;
 using ProtectorNet.WebAPI.Common;
 using System.Runtime.Serialization;
 

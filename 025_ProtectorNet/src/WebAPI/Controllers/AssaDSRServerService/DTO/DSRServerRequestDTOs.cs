@@ -5,7 +5,6 @@
  * partitions use int ids.
  */
 using ProtectorNet.CacheTools;
-using ProtectorNet.DateHelpers.DateTimes;
 using System;
 
 namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService.DTO

@@ -1,11 +1,8 @@
 /*
  * Defines the row shape QueryDSR returns for each listed lock-management server.
  */
-using ProtectorNet.AdminActivity.Enums;
 using System.ComponentModel.DataAnnotations;
-using ProtectorNet.WebAPI.Controllers.AdminActivity.DTO;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.ErrorTypes;
 
 namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService.DTO
 {

@@ -44,8 +44,8 @@ public class DSRConnection : IDSRConnection
         _partitionScopes.Add(partitionId);
         PartitionId = partitionId;
         SiteId = siteId;
-        string acUrl = string.Format(http ? @"https://{0}:{1}/dsr/AccessControl?wsdl" : @"http://{0}:{1}/dsr/AccessControl?wsdl", serverAddress, port);
-        string mgtUrl = string.Format(http ? @"https://{0}:{1}/dsr/Management?wsdl" : @"http://{0}:{1}/dsr/Management?wsdl", serverAddress, port);
-        ClientWS = new DSRClientWS(acUrl, mgtUrl, http);
+        string acUrl = string.Format(!http ? @"https://{0}:{1}/dsr/AccessControl?wsdl" : @"http://{0}:{1}/dsr/AccessControl?wsdl", serverAddress, port);
+        string mgtUrl = string.Format(!http ? @"https://{0}:{1}/dsr/Management?wsdl" : @"http://{0}:{1}/dsr/Management?wsdl", serverAddress, port);
+        ClientWS = new DSRClientWS(acUrl, mgtUrl, !http);
     }
 }
