@@ -3,8 +3,8 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
     [System.ServiceModel.MessageContractAttribute(WrapperName="findAuthorizations", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
     public partial class findAuthorizations {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
-        [System.Xml.Serialization.XmlElementAttribute("authorizationIds")]
+        [System.ServiceModel.MessageBodyMemberAttribute(Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("authorizationIds", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public string[] authorizationIds;
     }
 }

@@ -3,8 +3,8 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
     [System.ServiceModel.MessageContractAttribute(WrapperName="findAuthorizationsResponse", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
     public partial class findAuthorizationsResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
-        [System.Xml.Serialization.XmlElementAttribute("authorizations")]
+        [System.ServiceModel.MessageBodyMemberAttribute(Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("authorizations", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public Authorization[] authorizations;
     }
 }

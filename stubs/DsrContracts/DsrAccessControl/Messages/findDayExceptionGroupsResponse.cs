@@ -3,8 +3,8 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
     [System.ServiceModel.MessageContractAttribute(WrapperName="findDayExceptionGroupsResponse", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
     public partial class findDayExceptionGroupsResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
-        [System.Xml.Serialization.XmlElementAttribute("dayExceptionGroups")]
+        [System.ServiceModel.MessageBodyMemberAttribute(Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("dayExceptionGroups", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public DayExceptionGroup[] dayExceptionGroups;
     }
 }

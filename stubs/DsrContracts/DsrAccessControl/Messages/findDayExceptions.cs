@@ -3,8 +3,8 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
     [System.ServiceModel.MessageContractAttribute(WrapperName="findDayExceptions", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
     public partial class findDayExceptions {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
-        [System.Xml.Serialization.XmlElementAttribute("dayExceptionIds")]
+        [System.ServiceModel.MessageBodyMemberAttribute(Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("dayExceptionIds", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public string[] dayExceptionIds;
     }
 }

@@ -3,8 +3,8 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
     [System.ServiceModel.MessageContractAttribute(WrapperName="findDayExceptionsResponse", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
     public partial class findDayExceptionsResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
-        [System.Xml.Serialization.XmlElementAttribute("dayExceptions")]
+        [System.ServiceModel.MessageBodyMemberAttribute(Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("dayExceptions", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public DayException[] dayExceptions;
     }
 }

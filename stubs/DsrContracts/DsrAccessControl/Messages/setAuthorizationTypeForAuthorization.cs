@@ -3,11 +3,14 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl {
     [System.ServiceModel.MessageContractAttribute(WrapperName="setAuthorizationTypeForAuthorization", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
     public partial class setAuthorizationTypeForAuthorization {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public string authorizationId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=1)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public AuthorizationType authorizationType;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=2)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Order=2)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public DsrUUID requestId;
     }
 }

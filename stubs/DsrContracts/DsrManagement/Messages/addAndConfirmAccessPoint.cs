@@ -3,9 +3,11 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
     [System.ServiceModel.MessageContractAttribute(WrapperName="addAndConfirmAccessPoint", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
     public partial class addAndConfirmAccessPoint {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public string doorTypeId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=1)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public string serialNumber;
     }
 }

@@ -3,10 +3,11 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
     [System.ServiceModel.MessageContractAttribute(WrapperName="disableEnhancedMode", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
     public partial class disableEnhancedMode {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public bool applyToAll;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=1)]
-        [System.Xml.Serialization.XmlElementAttribute("accessPointIds")]
+        [System.ServiceModel.MessageBodyMemberAttribute(Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute("accessPointIds", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public string[] accessPointIds;
     }
 }

@@ -3,7 +3,8 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
     [System.ServiceModel.MessageContractAttribute(WrapperName="getAccessPointStatusResponse", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
     public partial class getAccessPointStatusResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public accessPointStatus accessPointStatus;
     }
 }

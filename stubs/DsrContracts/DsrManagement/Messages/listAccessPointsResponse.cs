@@ -3,8 +3,8 @@
 namespace ProtectorNet.Locksets.SolriRex.Services.DsrManagement {
     [System.ServiceModel.MessageContractAttribute(WrapperName="listAccessPointsResponse", WrapperNamespace="http://xml.assaabloy.com/dsr/2.0", IsWrapped=true)]
     public partial class listAccessPointsResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
-        [System.Xml.Serialization.XmlElementAttribute("accessPoints")]
+        [System.ServiceModel.MessageBodyMemberAttribute(Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("accessPoints", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public AccessPoint[] accessPoints;
     }
 }

@@ -106,8 +106,9 @@ namespace ProtectorNet.Assa.SessionStore
             try
             {
                 // Every endpoint currently listed on the DSR is unregistered, so after a
-                // successful run this server's URL is the only callback left.
-                var accessPoints = (await mgmtClient.listCallbackEndpointsAsync()).accessPoints.ToList().Select(x => x.url);
+                // successful run this server's URL is the only callback left. A DSR with none
+                // answers no element, which reads as null.
+                var accessPoints = ((await mgmtClient.listCallbackEndpointsAsync()).accessPoints ?? Array.Empty<Locksets.SolriRex.Services.DsrManagement.CallbackEndpoint>()).Select(x => x.url);
                 foreach( var ap in accessPoints)
                 {
                     // Each unregister has its own try, so one endpoint that fails to unregister is

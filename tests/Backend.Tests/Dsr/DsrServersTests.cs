@@ -1,0 +1,69 @@
+using System.Net;
+using System.Text;
+using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Stubs.DsrStandIn;
+using Backend.Tests.Status;
+using AC = ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl;
+
+namespace Backend.Tests.Dsr
+{
+    /// <summary>
+    /// The web server's ASSA ABLOY DSR link (/api/dsr, 071) against the DSR stand-in with two access points.
+    /// </summary>
+    public class DsrServersTests
+    {
+        private static StringContent Json(string json) => new(json, Encoding.UTF8, "application/json");
+
+        [Fact]
+        public async Task ADsrIsAddedAndRegistersTheCallbackItsLocksetImportWaitsForTheLicenceAndADoorTimeZoneIsPushedToIt()
+        {
+            var standIn = new StandInDsr(new[] { ("0000A1", "SxPx_Batteries"), ("0000A2", "SxPx_Batteries") }, TextWriter.Null);
+            await using var dsrServer = await StandInHost.StartAsync(standIn, "http://127.0.0.1:11273");
+            await using var web = new SignedInWebServer();
+            int partitionId, siteId;
+            using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+                var partition = new Partition("Partition") { Customer = customer };
+                var site = new Site("Site", null, "UTC") { Customer = customer, Partition = partition };
+                db.Sites.Add(site);
+                db.Administrators.Add(new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer });
+                await db.SaveChangesAsync();
+                (partitionId, siteId) = (partition.Id, site.Id);
+            }
+            using var client = web.Factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+
+            var added = await client.PostAsync("/api/dsr/adddsr", Json(
+                $"{{\"DSRAddress\":\"127.0.0.1\",\"DSRPort\":11273,\"Name\":\"DSR\",\"PartitionId\":{partitionId},\"SiteId\":{siteId},\"IsHttp\":true}}"));
+            Assert.True(added.StatusCode == HttpStatusCode.OK, await added.Content.ReadAsStringAsync());
+            int dsrId;
+            using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+                dsrId = db.AssaDSR.Single().Id;
+
+            Assert.Equal(new[] { "https://127.0.0.1:11001/api/dsr/callback" }, standIn.Callbacks);
+
+            var first = standIn.AccessPoints[0];
+            var imported = await client.PostAsync("/api/dsr/addDoor", Json(
+                $"{{\"Name\":\"Front door\",\"SerialNumber\":\"0000A1\",\"AccessPointId\":\"{first.id}\",\"DSRId\":{dsrId},\"PartitionId\":{partitionId},\"SiteId\":{siteId},\"AccessPointType\":\"SxPx_Batteries\"}}"));
+            // The trial licence holds no locksets, so importing one as a door is refused (the licence stays in force).
+            Assert.Equal(HttpStatusCode.BadRequest, imported.StatusCode);
+            Assert.Contains("License does not allow the installation of additional locksets", await imported.Content.ReadAsStringAsync());
+
+            string Span(int day, int start, int stop, DoorTimeZoneMode mode) => $"{{\"DayOfWeek\":{day},\"StartTime\":{start},\"StopTime\":{stop},\"Mode\":{(int)mode}}}";
+            var spans = string.Join(",", Enumerable.Range(0, 7).SelectMany(day => day is 0 or 6
+                ? new[] { Span(day, 0, 1439, DoorTimeZoneMode.Lockdown) }
+                : new[] { Span(day, 0, 479, DoorTimeZoneMode.Lockdown), Span(day, 480, 1019, DoorTimeZoneMode.Card), Span(day, 1020, 1439, DoorTimeZoneMode.Lockdown) }));
+            var pushed = await client.PostAsync("/api/DoorTimeZones", Json($"{{\"PartitionIds\":[{partitionId}],\"Name\":\"Office hours\",\"TimeSpans\":[{spans}]}}"));
+            Assert.True(pushed.StatusCode == HttpStatusCode.OK, await pushed.Content.ReadAsStringAsync());
+            // The time zones controller hands the push on without waiting for it.
+            for (var i = 0; i < 50 && !standIn.Entities.OfType<AC.Schedule>().Any(); i++) await Task.Delay(200);
+            var card = Assert.Single(standIn.Entities.OfType<AC.DayPeriod>(), p => p.timePeriods.Any(t => t.start.hour == 8 && t.end.hour == 16));
+            Assert.Equal(5, card.weekDays.Length);
+            Assert.Contains(standIn.Entities.OfType<AC.Schedule>(), s => s.dayPeriodIds.Contains(card.id));
+        }
+    }
+}
