@@ -65,13 +65,13 @@ namespace ProtectorNet.Assa.SessionStore
             }
             else
             {
-                // If no tenants are enabled, nothing is scheduled. Each tenant's task shares the
-                // same name and differs only by tenant id.
+                // If no tenants are enabled, nothing is scheduled. Each tenant's task is named
+                // with its tenant id, as the task manager keeps one task per name.
                 var tenants = multiTenantConfigurationManager.GetEnabledTenants();
                 foreach (var tenant in tenants)
                 {
 #pragma warning disable CS8604 // Possible null reference argument.
-                    taskManager.Schedule("***DSR Holiday Schedule Task***",
+                    taskManager.Schedule($"***DSR Holiday Schedule Task*** {tenant.Id}",
                         TimeZoneInfo.Local, allDow, 0, 0, TimeSpan.FromDays(1), TaskType.System, odysseyDsrLinkMethod.UpdateHolidaysToDSR
                         (tenant.Id));
 #pragma warning restore CS8604 // Possible null reference argument.
