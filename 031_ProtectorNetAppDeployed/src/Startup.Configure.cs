@@ -278,6 +278,9 @@ namespace ProtectorNet.App.Deployed
             // Users (/api/Users): the STid Mobile ID link its virtual cards are revoked through (077), and the reader-action check.
             ProtectorNet.STID.Server.DIExtensions.AddStidServer(services, _config);
             services.AddTransient<PanelActionValidator>();
+
+            // ASSA ABLOY DSR (071): the session store, the DSR and access-point links, the schedule helper, the log processor and the loader.
+            ProtectorNet.Assa.SessionStore.DIExtensions.AddDSRSessionStore(services);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -289,8 +292,7 @@ namespace ProtectorNet.App.Deployed
         public void Configure(IApplicationBuilder app)
         {
             // Each enabled tenant's database is created or brought up to date and seeded before
-            // anything below reads it. LoadDSRConnections (src/Startup.DSRConnections.cs) follows
-            // once 071 builds. Then permissions and each tenant's auth settings are loaded, and the rules.
+            // anything below reads it. Then permissions and each tenant's auth settings are loaded, and the rules.
             UpdateDatabase(app).Wait();
             Seed(app).Wait();
             app.UseHCAuth();
@@ -339,6 +341,12 @@ namespace ProtectorNet.App.Deployed
 
             // Alarm panels: the alarm-panel bridges connect here.
             app.UseEndpoints(endpoints => endpoints.MapHub<ProtectorNet.Alarm.RENBELIX.SignalR.RENBELIXSignalRHub>("/rt/alarmHub"));
+
+            // ASSA ABLOY DSR: each tenant's DSR servers connect and are asked to call back (src/Startup.DSRConnections.cs),
+            // the log processor is built, and the daily holiday task is scheduled.
+            LoadDSRConnections(app).Wait();
+            ProtectorNet.Assa.SessionStore.DIExtensions.UseDSRLogs(app);
+            ProtectorNet.Assa.SessionStore.DIExtensions.UpdateHolidays(app).Wait();
         }
     }
 }

@@ -28,6 +28,7 @@ namespace ProtectorNet.Assa.SessionStore
             serviceCollection.AddSingleton<ICommonLinkers, CommonLinkerMethods>();
             serviceCollection.AddSingleton<IDSRScheduleHelper, DSRScheduleHelper>();
             serviceCollection.AddSingleton<IDSRNotificationProcessor, DSRNotificationProcessor>();
+            serviceCollection.AddSingleton<DSRSessionLoader>();
             return serviceCollection;
         }
 
@@ -45,7 +46,7 @@ namespace ProtectorNet.Assa.SessionStore
         {
             var scope = appBuilder.ApplicationServices.CreateScope();
             var multiTenantConfigurationManager = scope.ServiceProvider.GetRequiredService<CMNAct.IMultiTenantConfigurationManager>();
-            var odysseyDsrLinkMethod = scope.ServiceProvider.GetRequiredService<OdysseyDSRLinkMethods>();
+            var odysseyDsrLinkMethod = scope.ServiceProvider.GetRequiredService<IOdysseyDSRLink>();
             // The task manager comes from the root provider, while the other services come from
             // the scope created above.
             var taskManager = appBuilder.ApplicationServices.GetRequiredService<ITaskManager>();
@@ -64,13 +65,13 @@ namespace ProtectorNet.Assa.SessionStore
             }
             else
             {
-                // If no tenants are enabled, nothing is scheduled. Each tenant's task shares the
-                // same name and differs only by tenant id.
+                // If no tenants are enabled, nothing is scheduled. Each tenant's task is named
+                // with its tenant id, as the task manager keeps one task per name.
                 var tenants = multiTenantConfigurationManager.GetEnabledTenants();
                 foreach (var tenant in tenants)
                 {
 #pragma warning disable CS8604 // Possible null reference argument.
-                    taskManager.Schedule("***DSR Holiday Schedule Task***",
+                    taskManager.Schedule($"***DSR Holiday Schedule Task*** {tenant.Id}",
                         TimeZoneInfo.Local, allDow, 0, 0, TimeSpan.FromDays(1), TaskType.System, odysseyDsrLinkMethod.UpdateHolidaysToDSR
                         (tenant.Id));
 #pragma warning restore CS8604 // Possible null reference argument.
