@@ -1,4 +1,6 @@
 using Backend.Tests.WebServer;
+using System.Text;
+using Backend.Tests.Status;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.CommonActors;
@@ -12,7 +14,8 @@ using ProtectorNet.TaskManager;
 namespace Backend.Tests.Notifications;
 
 // The web server's notification purger (011, started by 066): its retention purge removes the
-// notifications whose rule's retention period has run out and keeps the others.
+// notifications whose rule's retention period has run out and keeps the others; the purge by date
+// of /api/Database/Notifications removes those stored before its cutoff.
 public class PurgeTests
 {
     // The handle the task manager hands the purge when the tenant's schedule comes round.
@@ -68,5 +71,39 @@ public class PurgeTests
 
         var kept = Assert.Single(await StoredAsync(services, 1));
         Assert.Equal(recent, kept, TimeSpan.FromMilliseconds(1));
+    }
+
+    [Fact]
+    public async Task The_purge_by_date_removes_the_stored_door_forced_notification()
+    {
+        await using var web = new SignedInWebServer();
+        var services = web.Factory.Services;
+        int partitionId;
+        using (var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+        {
+            var customer = new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" };
+            var partition = new Partition("Main") { Customer = customer };
+            db!.AddRange(customer, partition, new Administrator("Ann", "Lee", "ann", "ann@example.com", true) { Customer = customer });
+            await db.SaveChangesAsync();
+            partitionId = partition.Id;
+            db.Add(new NotificationRule
+            {
+                CustomerId = customer.Id, PartitionId = partition.Id, DestinationSinkId = "Database", Accept = true,
+                Expression = "STATE=FORCED_OPEN", NotificationTypesCSV = StateIds.DOOR_CONTACT_STATE
+            });
+            await db.SaveChangesAsync();
+        }
+        await services.GetRequiredService<RuleLoader>().LoadRules(Guid.Empty, services.GetRequiredService<IRuleManager>());
+        await services.GetRequiredService<INotificationProcessor>().Process(Guid.Empty,
+            new CreateNotificationContext(1, partitionId, DateTime.UtcNow, DateTime.Now, StateIds.DOOR_CONTACT_STATE).WithStateVal("forced_open").Finalize());
+        Assert.Single(await StoredAsync(services, 1));
+
+        using var client = web.Factory.CreateClient();
+        client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+        var purge = await client.SendAsync(new HttpRequestMessage(HttpMethod.Delete, "/api/Database/Notifications")
+            { Content = new StringContent("{\"AgeInDays\":0}", Encoding.UTF8, "application/json") });
+
+        Assert.Equal("{\"responseStatus\":null,\"records\":0}", await purge.Content.ReadAsStringAsync());
+        Assert.Empty(await StoredAsync(services, 0));
     }
 }

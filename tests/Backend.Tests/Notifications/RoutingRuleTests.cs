@@ -1,14 +1,18 @@
+using Backend.Tests.WebServer;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
 using ProtectorNet.Notifications;
 
 namespace Backend.Tests.Notifications;
 
 // A routing rule made as the rule controllers make it (082 expression parser, 113 partitioned rule)
-// picks the sink for a door-forced notification built by 011's CreateNotificationContext.
+// picks the sink for a door-forced notification built by 011's CreateNotificationContext; the web
+// server's start loads the rules stored in the tenant's database (Startup's LoadRules).
 public class RoutingRuleTests
 {
     static readonly Guid Tenant = Guid.NewGuid();
@@ -44,5 +48,38 @@ public class RoutingRuleTests
         var parser = Parser();
         Assert.Equal("Expecting STATE to contain 2 values, recieved 1", Assert.Throws<ArgumentException>(() => parser.Parse("STATE")).Message);
         Assert.Contains("Invalid value given for variable STATE", Assert.Throws<ArgumentOutOfRangeException>(() => parser.Parse("STATE=MELTED")).Message);
+    }
+
+    [Fact]
+    public async Task The_start_loads_the_stored_rules_that_route_the_tenants_notifications()
+    {
+        using var first = new TestWebServer();
+        int partitionId;
+        using (var db = await first.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+        {
+            var partition = new Partition("Main") { Customer = new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" } };
+            db!.Add(partition);
+            await db.SaveChangesAsync();
+            partitionId = partition.Id;
+            db.Add(new NotificationRule
+            {
+                CustomerId = partition.CustomerId, PartitionId = partition.Id, DestinationSinkId = "Database", Accept = true,
+                Expression = "STATE=FORCED_OPEN", NotificationTypesCSV = StateIds.DOOR_CONTACT_STATE
+            });
+            await db.SaveChangesAsync();
+        }
+
+        using var restarted = new TestWebServer(first.Database);
+        var services = restarted.Services;
+        await services.GetRequiredService<INotificationProcessor>().Process(Guid.Empty,
+            new CreateNotificationContext(1, partitionId, DateTime.UtcNow, DateTime.Now, StateIds.DOOR_CONTACT_STATE).WithStateVal("forced_open").Finalize());
+
+        var stored = 0;
+        for (var i = 0; i < 100 && stored == 0; i++, await Task.Delay(200))
+        {
+            using var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
+            stored = await db!.StoredNotifications.CountAsync(e => e.StateVal == "FORCED_OPEN");
+        }
+        Assert.Equal(1, stored);
     }
 }
