@@ -547,7 +547,7 @@ namespace ProtectorNet.Notifications.Sinks.Camera
 
                 // Any response other than SUCCESS is logged with its reason and yields null, just
                 // like a missing response.
-                if (snapshotResult.Result != SnapshotResponses.SUCCESS)
+                if (snapshotResult.Result != CommandResult.Success)
                 {
                     _logger.LogError("Failed to retrieve snapshot due to {Result}: {Error}", snapshotResult.Result, snapshotResult.Error);
                     return null;
