@@ -9,6 +9,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.ACE.ActionVariables;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
 #endregion
@@ -25,6 +26,8 @@ namespace ProtectorNet.Linking.Actions
     public class SMSClickatellAction : ActionBase, IAction
     {
         private readonly IHTTPSenderFactory senderFactory;
+        // The gateway's address: the SMS:ClickatellAddress setting, or Clickatell's own.
+        private readonly string address;
 
         public SMSClickatellAction(IServiceProvider serviceProvider, int customerId, int partitionId, Dictionary<string, object> parameters)
             : base(serviceProvider, customerId, partitionId, parameters)
@@ -41,6 +44,7 @@ namespace ProtectorNet.Linking.Actions
             // Falls back to the default HTTP sender when none is registered, so the send can be
             // replaced through the service container.
             senderFactory = serviceProvider.GetService<IHTTPSenderFactory>() ?? new DefaultHTTPSenderFactory();
+            address = serviceProvider.GetService<IConfiguration>()?["SMS:ClickatellAddress"] ?? "https://api.clickatell.com";
         }
 
         public override ActionExpense Expense => ActionExpense.MEDIUM;
@@ -104,10 +108,11 @@ namespace ProtectorNet.Linking.Actions
 		#endregion
 
 		/// <summary>
-		/// The placeholders are filled in this order: user, password, api_id, to, text. Only the
-		/// text is URL-encoded, so the credentials must not contain characters such as &amp; or #.
+		/// The placeholders are filled in this order: user, password, api_id, to, text, the gateway's
+		/// address. Only the text is URL-encoded, so the credentials must not contain characters such
+		/// as &amp; or #.
 		/// </summary>
-		private const string UriFormat = "https://api.clickatell.com/http/sendmsg?user={0}&password={1}&api_id={2}&to={3}&text={4}";
+		private const string UriFormat = "{5}/http/sendmsg?user={0}&password={1}&api_id={2}&to={3}&text={4}";
 
 		protected override Func<IActionContext, Task<ActionResult>> BuildExecutionFunction()
         {
@@ -135,7 +140,8 @@ namespace ProtectorNet.Linking.Actions
                     password,
                     apiKey,
                     smsAddress,
-                    FormatMessage(message));
+                    FormatMessage(message),
+                    address);
 
                 var msg = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
