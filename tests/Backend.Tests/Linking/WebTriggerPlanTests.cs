@@ -112,7 +112,7 @@ public sealed class WebTriggerPlanTests : IDisposable
         {
             await Task.Delay(100);
             using var db = await _factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
-            failed = await db.StoredNotifications.Include(n => n.MessageNotification).FirstOrDefaultAsync(n => n.StateVal == "ERROR");
+            failed = await db.StoredNotifications.Include(n => n.MessageNotification).FirstOrDefaultAsync(n => n.StateVal == "ERROR" && n.MessageNotification != null);
         }
         Assert.NotNull(failed);
         Assert.Contains(ProtectorNet.Lang.Validation.AttributeRequired, failed.MessageNotification.Message);
