@@ -677,6 +677,87 @@ namespace ProtectorNet.Db
 
         public virtual ICollection<PanelRelayConfiguration> RelayConfigurationItems { get; set; }
 
+        /// <summary>
+        /// The card mappings whose output is this panel (the inverse of CardMapping.Panel, as Site.CardMapping).
+        /// </summary>
+        public virtual ICollection<CardMapping> CardMapping { get; set; }
+
+        /// <summary>
+        /// The default points of an elevator or IO panel (the elevator panel's, which the IO panel shares).
+        /// </summary>
+        public void SetupDefaultRelaysAndInputs(Customer customer)
+        {
+            // Only a panel whose model passes PanelHelpers.PRS gets default points; any other
+            // panel is left with whatever lists it already has, and nothing is cleared first, so a
+            // second call on a PRS panel appends a duplicate set.
+            if (!PanelModelHelpers.PRS(PanelModelHelpers.Is<HardwarePanel>(this))) return;
+
+            // First eight boards: every input has no usage and every relay is unused, indexed
+            // contiguously as point + board * BoardSize.
+            for (int board = 0; board < 8; board++)
+            {
+                for (int point = 0; point < (int)ThirdGenModelConstants.BoardSize; point++)
+                {
+                    InputConfigurationItems.Add(new PRSInputConfiguration()
+                    {
+                        IndexOnPanel = point + board * (int)ThirdGenModelConstants.BoardSize,
+                        InputUsage = IOInputUsage.None,
+                        Customer = this.Customer,
+                        ParentPanel = this,
+                        Name = $"{Lang.SystemWide.Input} {board + 1}-{point + 1}"
+                    });
+
+                    RelayConfigurationItems.Add(new IORelayConfiguration()
+                    {
+                        IndexOnPanel = point + board * (int)ThirdGenModelConstants.BoardSize,
+                        RelayUsage = IORelayUsage.Unused,
+                        DoNotReportEvents = true,
+                        IsNormallyClosed = false,
+                        Customer = this.Customer,
+                        ParentPanel = this,
+                        Name = $"{Lang.SystemWide.Output} {board + 1}-{point + 1}"
+                    });
+                }
+            }
+
+            // The two trailing boards continue the index after the first eight, so with a
+            // BoardSize of 8 they cover indexes 64 to 79.
+            var start = (int)ThirdGenModelConstants.BoardSize * 8;
+            for (int board = 0; board < 2; board++)
+            {
+                for (int point = 0; point < (int)ThirdGenModelConstants.BoardSize; point++)
+                {
+                    InputConfigurationItems.Add(new PRSInputConfiguration()
+                    {
+                        IndexOnPanel = start + point + board * (int)ThirdGenModelConstants.BoardSize,
+                        InputUsage = point >= 6 ? IOInputUsage.Any : IOInputUsage.None,
+                        Customer = this.Customer,
+                        ParentPanel = this,
+                        Name = $"{Lang.SystemWide.Input} {board + 1 + ThirdGenModelConstants.BoardSize}-{point + 1}"
+                    });
+
+                    // The relay label skips a number: points 0 to 3 are shown as 1 to 4, and
+                    // points 4 to 7 are shown as 4 to 7, so two relays share the label 4.
+                    var pointPlusOne = point > 3 ? point : point + 1;
+
+                    RelayConfigurationItems.Add(new IORelayConfiguration()
+                    {
+                        IndexOnPanel = start + point + board * (int)ThirdGenModelConstants.BoardSize,
+                        RelayUsage = point switch
+                        {
+                            3 or 7 => IORelayUsage.Custom,
+                            _ => IORelayUsage.Unused
+                        },
+                        DoNotReportEvents = true,
+                        IsNormallyClosed = false,
+                        Customer = this.Customer,
+                        ParentPanel = this,
+                        Name = $"{Lang.SystemWide.Output} {board + 1 + ThirdGenModelConstants.BoardSize}-{pointPlusOne}"
+                    });
+                }
+            }
+        }
+
         //This constructor will be used by Entity Framework
         public HardwarePanel()
         {

@@ -368,6 +368,23 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         Relay_pulse2_Aux_Out5 = 70,
         Relay_pulse2_Aux_Out6 = 71,
         Relay_pulse2_Aux_Out7 = 72,
+        Disarm = 73,
+        DisarmPresets = 74,
+        ArmPresets = 75,
+        ArmPresetsWithAlarmSilenced = 76,
+        Level1SetUnlocked = 77,
+        Level1SetCardOnly = 78,
+        Level1SetCardOrPIN = 79,
+        Level1SetCardWithPin = 80,
+        Level1SetPassageTimeNoPIN = 81,
+        ArmFull = 82,
+        ArmPerimeter = 83,
+        ArmInterior = 84,
+        ArmPerimeterWithRexBeep = 85,
+        ArmInteriorWithRexBeep = 86,
+        ArmFullWithRexBeep = 87,
+        ArmFullyEx = 88,
+        ArmDelayed = 89,
 
         /// <summary>
         /// Inputs follow the same bank rule from 145: disable is 145+N and enable 161+N for input

@@ -269,6 +269,15 @@ namespace ProtectorNet.App.Deployed
             // AddGen1CommServer (046, out of the build yet) registers it; that call replaces these lines.
             services.TryAddSingleton<ProtectorNet.BiDirectionalLink.LocalCommServerLink>();
             services.TryAddTransient<ProtectorNet.BiDirectionalLink.IWebServerLink, ProtectorNet.BiDirectionalLink.LocalWebServerLink>();
+
+            // Panels and doors: the byte-table options (Gen1Controllers:ByteTables) and the firmware-update unlock that the panel
+            // controller reads, as AddGen1CommServer (046, out of the build yet) registers them; that call replaces these lines.
+            // The door controller's reader action checks (025 PanelActionValidator).
+            var byteTableOptions = new ProtectorNet.Config.Abstract.ByteTableOptions();
+            _config.Bind("Gen1Controllers:ByteTables", byteTableOptions);
+            services.TryAddSingleton(byteTableOptions);
+            services.TryAddSingleton<ProtectorNet.Controllers.Gen1.CommServer.FirmwareUpdateUnlock>();
+            services.AddTransient<ProtectorNet.WebAPI.PanelActionValidator>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

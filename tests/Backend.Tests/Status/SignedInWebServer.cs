@@ -55,6 +55,8 @@ namespace Backend.Tests.Status
             services.TryAddSingleton(Unjoined<IDSRAccessPointLink>.Create());
             // The Evo Saffire lock events of the Obsidian cloud (036), which the user time-zone controller asks about its schedules.
             services.TryAddSingleton(Unjoined<ProtectorNet.Obsidian.Kaba.IKabaEventServer>.Create());
+            // The Evo Saffire lock server of the Obsidian cloud (036 KabaServer), which the door controller takes.
+            services.TryAddSingleton(Unjoined<ProtectorNet.Obsidian.Kaba.IKabaServer>.Create());
             services.TryAddSingleton(Unjoined<IOdysseyDSRLink>.Create());
             // The panel table director (046 ByteTableDirectorDeployed), whose stored tables a deleted partition's panels clear.
             services.TryAddSingleton(Unjoined<ProtectorNet.ByteTable.IByteTableDirector>.Create());

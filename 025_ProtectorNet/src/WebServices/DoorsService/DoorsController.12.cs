@@ -47,7 +47,7 @@
                 var doorsQuery = db.AllDoors
                    .AsNoTracking()
                    .Include(a => a.Tags)
-                   .FilterDevicesByPermission(session, ProtectorNet.Db.Permissions.ViewPanels | ProtectorNet.Db.Permissions.ViewLocks, permission)
+                   .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, ProtectorNet.Db.Permissions.View_Doors, permission)
                    .Where(a => a.ParentPanel.DeletedOn == null)
                    .FilterSoftDeleted()
                    .OptionalFilter(request.Filter);
@@ -138,9 +138,9 @@
                             },
 
                             {"PartitionId", (z, condition, op, val) => DynamicInt32<DoorBase>(e => e.ParentPanel.PartitionId, condition, op, val)},
-                            {"SiteId", (z, condition, op, val) => DynamicInt32<DoorBase>(e => e.ParentPanel.Partition.SiteId, condition, op, val)},
-                            {"DoorTimeZoneId", (z, condition, op, val) => DynamicInt32<DoorBase>(e => e.ManagedDoorProperties.DoorTimeZoneId, condition, op, val)},
-                            {"HolidayTimeZoneGroupId", (z, condition, op, val) => DynamicInt32<DoorBase>(e => e.ManagedDoorProperties.HolidayTimeZoneGroupId, condition, op, val)},
+                            {"SiteId", (z, condition, op, val) => DynamicInt32<DoorBase>(e => e.ParentPanel.SiteId, condition, op, val)},
+                            {"DoorTimeZoneId", (z, condition, op, val) => DynamicInt32<DoorBase>(e => ((Door)e).DoorTimeZoneId, condition, op, val)},
+                            {"HolidayTimeZoneGroupId", (z, condition, op, val) => DynamicInt32<DoorBase>(e => ((Door)e).HolidayTimeZoneGroupId, condition, op, val)},
                             {"ParentPanelId", (z, condition, op, val) => DynamicInt32<DoorBase>(e => e.ParentPanel.Id, condition, op, val)},
                             {"Tags", (z, condition, op, val) => DynamicTag<DoorBase>(e => e.Tags, e => e.Id, condition, op, val)}
 

@@ -30,13 +30,14 @@ namespace ProtectorNet.WebServices.DoorsService
 
     #region QueryDoors
 
-    public class QueryDoors : GenericPagedRequest<DoorBase>
+    public class QueryDoors : GenericPagedPartitionRequest<DoorBase>
     {
         /// <summary>
         /// A null value applies no partition or door type filter.
         /// </summary>
-        public int? PartitionId { get; set; }
         public DoorType? DoorType { get; set; }
+        public bool? SupportsDoorSchedules { get; set; }
+        public string[] AdvFilter { get; set; }
     }
 
     #endregion
@@ -128,6 +129,12 @@ namespace ProtectorNet.WebServices.DoorsService
         [Required(ErrorMessageResourceName = nameof(ResValidation.AttributeRequired),
             ErrorMessageResourceType = typeof(ResValidation))]
         public int InputId { get; set; }
+
+        /// <summary>
+        /// Ids of the tags the new door gets.
+        /// </summary>
+        [DataMember]
+        public List<int> Tags { get; set; } = new List<int>();
     }
 
     public class AddUnmanagedDoor
@@ -188,6 +195,12 @@ namespace ProtectorNet.WebServices.DoorsService
         [Display(Name = nameof(InputInfo.Door_ParentPanelId_Label), ResourceType = typeof(InputInfo))]
         [Description("The unique Id of the parent panel this door connects to")]
         public int ParentPanelId { get; set; }
+
+        /// <summary>
+        /// Ids of the tags the new door gets.
+        /// </summary>
+        [DataMember]
+        public List<int> Tags { get; set; } = new List<int>();
     }
 
     #endregion
@@ -383,6 +396,12 @@ namespace ProtectorNet.WebServices.DoorsService
         [Display(Name = nameof(InputInfo.Door_ParentPanelId_Label), ResourceType = typeof(InputInfo))]
         [Description("The unique Id of the parent panel this door connects to")]
         public int ParentPanelId { get; set; }
+
+        /// <summary>
+        /// Ids of the tags the new door gets.
+        /// </summary>
+        [DataMember]
+        public List<int> Tags { get; set; } = new List<int>();
 
 
         #region Fields for Aperio door

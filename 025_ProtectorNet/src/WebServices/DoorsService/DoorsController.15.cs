@@ -39,7 +39,7 @@ namespace ProtectorNet.WebServices.DoorsService
             var areaSettings = new List<string>() { "enableapb", "apbreportuserlocation", "apbignoredoorcontact", "apbsoft", "apbexcludesecurity",
                 "apbexcludesupervisor", "enableapbtimeout", "apbtimeout", "overridesiteapbsettings", "insideareaid", "outsideareaid"};
 
-            var permission = request.Properties.Any(a => areaSettings.Contains(a.Name.ToLower())) ? Permissions.EditDevices | Permissions.EditLocks | Permissions.Edit_Sites | Permissions.EditEntrances | Permissions.EditSecureAreas : Permissions.EditDevices | Permissions.EditLocks | Permissions.Edit_Sites | Permissions.EditEntrances;
+            var permission = request.Properties.Any(a => areaSettings.Contains(a.Name.ToLower())) ? Permissions.Manage_Door_AntiPassback : Permissions.Edit_Doors;
 
             // Walks sites, then panels, then doors, dropping soft-deleted rows at each level. A
             // door the admin cannot edit, or one under a deleted site or panel, comes back null
@@ -48,7 +48,7 @@ namespace ProtectorNet.WebServices.DoorsService
             var result = await siteContext.Sites.FilterSoftDeleted()
                         .SelectMany(a => a.Panels).FilterSoftDeleted()
                         .SelectMany(a => a.Doors)
-                        .FilterDevicesByPermission(session, permission)
+                        .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, permission)
                         .FilterSoftDeleted()
                         .Include(a => a.ParentPanel)
                         .Include(a => a.Associations)
@@ -60,7 +60,7 @@ namespace ProtectorNet.WebServices.DoorsService
             // Doors set.
             if (request.Properties.Any(a => a.Name.ToLower() == "name"))
             {
-                var check = await siteContext.Doors.FilterDevicesByPermission(session, Permissions.EditDevices | Permissions.EditLocks | Permissions.Edit_Sites).AnyAsync(e => e.Id == id);
+                var check = await siteContext.Doors.FilterDevicesByPermission<Door, HardwarePanel>(session, Permissions.Edit_Doors).AnyAsync(e => e.Id == id);
                 if (!check)
                     return await ReturnValidationError(request, new ValidationResult(Validation.NoPermissionsTo));
             }
@@ -69,7 +69,7 @@ namespace ProtectorNet.WebServices.DoorsService
             // permission set.
             if (request.Properties.Any(a => a.Name.ToLower() == "cameraintegratorid"))
             {
-                var check = await siteContext.AllDoors.FilterDevicesByPermission(session, Permissions.EditDevices | Permissions.EditLocks | Permissions.Edit_Sites | Permissions.EditEntrances).AnyAsync(e => e.Id == id);
+                var check = await siteContext.AllDoors.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Edit_Doors).AnyAsync(e => e.Id == id);
                 if (!check)
                     return await ReturnValidationError(request, new ValidationResult(Validation.NoPermissionsTo));
             }

@@ -183,7 +183,7 @@ namespace ProtectorNet.WebServices.DoorsService
                         // must not be soft-deleted, so an Id from another partition gives
                         // AreaNotFound.
                         Area area = await PermissionQueryableHelpers
-                            .FilterActorByPermission(dbContext.Sites, session, Permissions.AreaRead, Permissions.AreaWrite)
+                            .FilterActorByPermission(dbContext.Sites, session, Permissions.View_Sites, Permissions.Edit_Sites)
                             .SelectMany(e => e.Areas)
                             .FilterSoftDeleted()
                             .FirstOrDefaultAsync(a => a.Id == areaId);

@@ -49,7 +49,7 @@ public partial class DoorsController : SydeRo
         {
             // Only elevators that have a ReaderId are used, and the session must hold EDIT or
             // VIEW_CONFIG as combined in this flag value before the elevator's reader is selected.
-            record = await db.Elevators.FilterSoftDeleted().Where(e => e.ReaderId.HasValue).FilterDevicesByPermission(session, Permissions.EDIT | Permissions.VIEW_CONFIG).Select(e => e.Reader)
+            record = await db.Elevators.FilterSoftDeleted().Where(e => e.ReaderId.HasValue).FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators).Select(e => e.Reader)
             .Where(e => e.Id == id)
             .Include(e => e.ReaderAction)
             .Include(e => e.ReaderTSAction0)
@@ -64,7 +64,7 @@ public partial class DoorsController : SydeRo
             // Each level, from site to panel to reader, is filtered for soft deletion, so a reader
             // whose panel or site is deleted drops out here even though the first lookup found it.
             record = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted().SelectMany(a => a.Readers).FilterSoftDeleted()
-            .FilterDoorReaderByPermission(session).Where(a => a.Id == id)
+            .FilterDoorReaderByPermission(session, Permissions.View_Doors).Where(a => a.Id == id)
             .Include(e => e.ReaderAction)
             .Include(e => e.ReaderTSAction0)
             .Include(e => e.ReaderTSAction1)
@@ -142,7 +142,7 @@ public partial class DoorsController : SydeRo
         // The whole chain runs as one query; the reader filter uses VIEW_CONFIG and NONE as passed
         // here before the assignments are expanded.
         var query = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted().SelectMany(a => a.Readers).FilterSoftDeleted()
-            .FilterDoorReaderByPermission(session, Permissions.VIEW_CONFIG, Permissions.NONE)
+            .FilterDoorReaderByPermission(session, Permissions.View_Doors, Permissions.None)
             .Where(e => e.Id == id).SelectMany(e => e.AssignedToGroups).Where(e => e.UserTimeZone.DeletedOn == null).Include(e => e.AccessPrivilegeGroup).Include(e => e.Reader).ToListAsync();
         var result = query.ToList();
         return Ok(new GenericFindResponse<ICollection<APGReaderAssignment>>(result));
@@ -219,7 +219,7 @@ public partial class DoorsController : SydeRo
         using MainDatabaseContext db = await GetDb();
 
         HCCustomSession session = await GetAdminSession();
-        var query = db.AllDoors.FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.VIEW_CONFIG)
+        var query = db.AllDoors.FilterSoftDeleted().FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors)
             .Where(a => a.ParentPanel.DeletedOn == null).Include(a => a.Tags)
             .Where(a => a.Id == id).SelectMany(a => a.Tags)
             .OptionalFilter(request.Filter);
@@ -238,7 +238,7 @@ public partial class DoorsController : SydeRo
         HCCustomSession session = await GetAdminSession();
         // Not executed on its own; it is combined into the Except below as a subquery. It passes
         // no explicit permission to FilterDevicesByPermission, unlike QueryDoorTag.
-        var assignedTags = db.AllDoors.FilterSoftDeleted().FilterDevicesByPermission(session)
+        var assignedTags = db.AllDoors.FilterSoftDeleted().FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors)
             .Where(a => a.ParentPanel.DeletedOn == null).Include(a => a.Tags)
             .Where(a => a.Id == id).SelectMany(a => a.Tags);
         // Except is a set difference. If the door is not visible, assignedTags is empty, so every
@@ -259,7 +259,7 @@ public partial class DoorsController : SydeRo
         using MainDatabaseContext db = await GetDb();
 
         HCCustomSession session = await GetAdminSession();
-        var door = await db.AllDoors.FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.EDIT)
+        var door = await db.AllDoors.FilterSoftDeleted().FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Edit_Doors)
             .Include(a => a.Tags)
             .Where(a => a.ParentPanel.DeletedOn == null)
             .FirstOrDefaultAsync(a => a.Id == id);

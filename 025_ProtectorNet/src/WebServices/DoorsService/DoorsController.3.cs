@@ -59,7 +59,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 // missing. Associations are loaded so the camera links can be removed below.
                 var result = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted().SelectMany(a => a.Doors)
                     .FilterSoftDeleted()
-                    .FilterDevicesByPermission(session, Permissions.Delete_Doors)
+                    .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Delete_Doors)
                     .Where(a => a.Id == id).Include("Associations").FirstOrDefaultAsync();
                 if (result == null)
                     return new NotFoundObjectResult(id);
@@ -171,7 +171,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 var session = await GetAdminSession();
 
                 var door = await db.AllDoors.Include(a => a.Tags)
-                    .FilterDevicesByPermission(session, Permissions.EditPartition_ManageTags)
+                    .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Edit_Doors)
                     .Where(a => a.ParentPanel.DeletedOn == null)
                     .FilterSoftDeleted()
                     .Where(a => a.Id == id).FirstOrDefaultAsync();
@@ -265,7 +265,7 @@ namespace ProtectorNet.WebServices.DoorsService
             PanelInputConfiguration oldInput = await db.InputConfigurationItems.Where(a => a.Id == record.InputId).FirstAsync();
             PanelInputConfiguration newInput = await db.InputConfigurationItems.Where(a => a.Id == newId).FirstOrDefaultAsync();
 
-            if (newInput == null || oldInput.ParentPanelId != newInput.ParentPanelId || newInput.InputUsageVal != (int)PanelInputUsage.MonitoredDoor)
+            if (newInput == null || oldInput.ParentPanelId != newInput.ParentPanelId || newInput.InputUsageVal != (int)IOInputUsage.Monitored_Door_Contact)
                 return new ValidationResult(Validation.InputNotFound, new[] { "InputId" });
 
             // The conflicting door's name is inserted into the InputInUse message.
@@ -288,7 +288,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 return ValidationResult.Success;
             // int.Parse throws on a non-numeric value rather than returning a validation error.
             int newId = int.Parse(value.ToString());
-            if (!await db.CameraIntegrators.FilterActorByPermission(session, Permissions.SystemSettings_ManageIntegrationServices, Permissions.Delete_Doors).Where(a => a.Id == newId && a.PartitionId == record.ParentPanel.PartitionId).AnyAsync())
+            if (!await db.CameraIntegrators.FilterActorByPermission(session, Permissions.View_Camera_Systems, Permissions.Delete_Doors).Where(a => a.Id == newId && a.PartitionId == record.ParentPanel.PartitionId).AnyAsync())
                 return new ValidationResult(Validation.CameraIntegratorNotFound, new[] { "CameraIntegratorId" });
             return ValidationResult.Success;
         }
@@ -302,7 +302,7 @@ namespace ProtectorNet.WebServices.DoorsService
             if (value == null)
                 return ValidationResult.Success;
             int newId = int.Parse(value.ToString());
-            if (!await db.Cards.FilterSoftDeleted().Where(c => c.Id == newId && c.CustomerId == record.CustomerId && ((int)c.CredentialType) == (int)CredentialRecord.CredentialType.Card).AnyAsync())
+            if (!await db.Cards.FilterSoftDeleted().Where(c => c.Id == newId && c.CustomerId == record.CustomerId && ((int)c.CredentialType) == (int)CredentialType.CardAndPin).AnyAsync())
                 return new ValidationResult(Validation.InvalidMasterCredential, new[] { "MasterCredentialId" });
             return ValidationResult.Success;
         }

@@ -168,7 +168,7 @@ namespace ProtectorNet.WebServices.DoorsService
             // soft-deleted, and must belong to the partition of the door's parent panel. A
             // schedule id from another partition fails even if it exists.
             var exists = await db.DoorTimeZones
-                .FilterActorByPermission(session, Permissions.AllowView, Permissions.View_Partitions)
+                .FilterActorByPermission(session, Permissions.View_Door_TimeZones, Permissions.View_Partitions)
                 .FilterSoftDeleted()
                 .AnyAsync(a => a.Id == newId && a.PartitionId == record.ParentPanel.PartitionId);
             if (!exists)
@@ -185,7 +185,7 @@ namespace ProtectorNet.WebServices.DoorsService
             var session = await GetAdminSession();
             var newId = Int32.Parse(value.ToString());
             var exists = await db.HolidayDoorGroups
-                .FilterActorByPermission(session, Permissions.DeviceDatesView, Permissions.View_Partitions)
+                .FilterActorByPermission(session, Permissions.View_Door_Holiday_Groups, Permissions.View_Partitions)
                 .FilterSoftDeleted()
                 .AnyAsync(a => a.Id == newId && a.PartitionId == record.ParentPanel.PartitionId);
             if (!exists)

@@ -46,7 +46,7 @@ public partial class DoorsController : SydeRo
 
         var licenseInfo = await _licenseDirector.GetLicense(session.TenantId, customer, false);
         //check if limit reached for tenant
-        int currentCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.NumberOfDoors);
+        int currentCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Doors);
         // The count must stay below the limit: with 10 doors supported, a current count of 9
         // passes and 10 is rejected, with the limit placed in the message.
         if (currentCount >= licenseInfo.NumberOfDoorsSupported)
@@ -63,7 +63,7 @@ public partial class DoorsController : SydeRo
                                    .Include(a => a.Customer)
                                    .Include(a => a.Doors)
                                    .Include(a => a.Readers)
-                                   .FilterActorByPermission(session, Permissions.DeleteManagedDoor)
+                                   .FilterActorByPermission(session, Permissions.Add_Doors)
                                    .FilterSoftDeleted()
                                    .BindCustomer(session.CustomerId)
                                    .Where(a => a.Id == request.ParentPanelId)
@@ -93,10 +93,10 @@ public partial class DoorsController : SydeRo
                 }
             }
 
-            await _adminActivityFactory.SaveLinked(db, door);
+            await _adminActivityFactory.SaveLinked(db, door, ActivityType.Added);
 
             // The new door's partition is taken from its parent panel's partition id.
-            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.DeleteManagedDoor, panel.PartitionId,
+            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Doors, panel.PartitionId,
                 door);
 
             await _deviceFeatureCache.UpdateDoorFeaturesAsync(session.TenantId, door.Id);

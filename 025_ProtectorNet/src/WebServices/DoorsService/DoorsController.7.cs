@@ -125,7 +125,7 @@ namespace ProtectorNet.WebServices.DoorsService
 
             // The save comes first so the door is stored before partition rights are granted on it
             // under the panel's partition.
-            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add | Permissions.Edit, panel.PartitionId, newMonitoredDoor);
+            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Doors, panel.PartitionId, newMonitoredDoor);
 
             // The status entry is optional: if the panel is not tracked, the null-conditional call
             // skips it.

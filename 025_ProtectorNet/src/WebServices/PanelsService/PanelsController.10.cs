@@ -350,7 +350,7 @@ public partial class PanelsController : SydeRo
 			int numberOfDoorsToAdd = 0;
 			// Doors are auto-added only for door panels, only on request, and only when the
 			// session can view the security model of the site's partition.
-			if (panel.Is<HardwarePanel>().Door() && request.AutoAddDoors && db.Partitions.FilterPartitionByPermission(session, Permissions.SecurityModelView).Any((Partition e) => e.Id == site.PartitionId))
+			if (panel.Is<HardwarePanel>().Door() && request.AutoAddDoors && db.Partitions.FilterPartitionByPermission(session, Permissions.View_Partitions).Any((Partition e) => e.Id == site.PartitionId))
 			{
 				// PRS panels get two doors per expander, so 3 expanders give 6 doors; other panels
 				// use the model's supported door count. The maximum is kept so a capped result can
@@ -375,23 +375,23 @@ public partial class PanelsController : SydeRo
 					// Prefers the partition's always-card door time zone and falls back to any
 					// visible one. FirstOrDefaultAsync on an int id yields 0 when nothing matches,
 					// so 0 means not found.
-					int doorTimeZoneId = await db.DoorTimeZones.FilterActorByPermission(session, Permissions.SecurityModelEdit, Permissions.SecurityModelView).FilterSoftDeleted().Where((DoorTimeZone a) => a.PartitionId == panel.PartitionId && a.Name == DefaultNames.Door_TimeZone_AlwaysCard)
+					int doorTimeZoneId = await db.DoorTimeZones.FilterActorByPermission(session, Permissions.Edit_Door_TimeZones, Permissions.View_Door_TimeZones).FilterSoftDeleted().Where((DoorTimeZone a) => a.PartitionId == panel.PartitionId && a.Name == DefaultNames.Door_TimeZone_AlwaysCard)
 						.Select((DoorTimeZone a) => a.Id)
 						.FirstOrDefaultAsync();
 					if (doorTimeZoneId == 0)
 					{
-						doorTimeZoneId = await db.DoorTimeZones.FilterActorByPermission(session, Permissions.SecurityModelEdit, Permissions.SecurityModelView).FilterSoftDeleted().Where((DoorTimeZone a) => a.PartitionId == panel.PartitionId)
+						doorTimeZoneId = await db.DoorTimeZones.FilterActorByPermission(session, Permissions.Edit_Door_TimeZones, Permissions.View_Door_TimeZones).FilterSoftDeleted().Where((DoorTimeZone a) => a.PartitionId == panel.PartitionId)
 							.Select((DoorTimeZone a) => a.Id)
 							.FirstOrDefaultAsync();
 					}
 					// Holiday groups follow the same rule: the no-holidays group first, then any
 					// visible group in the partition.
-					int holidayGroupId = await db.HolidayDoorGroups.FilterActorByPermission(session, Permissions.SecurityModelDelete, Permissions.SecurityModelView).FilterSoftDeleted().Where((HolidayDoorGroup a) => a.PartitionId == panel.PartitionId && a.Name == DefaultNames.HolidayGroup_NoHolidays)
+					int holidayGroupId = await db.HolidayDoorGroups.FilterActorByPermission(session, Permissions.Delete_Door_Holiday_Groups, Permissions.View_Door_Holiday_Groups).FilterSoftDeleted().Where((HolidayDoorGroup a) => a.PartitionId == panel.PartitionId && a.Name == DefaultNames.HolidayGroup_NoHolidays)
 						.Select((HolidayDoorGroup a) => a.Id)
 						.FirstOrDefaultAsync();
 					if (holidayGroupId == 0)
 					{
-						holidayGroupId = await db.HolidayDoorGroups.FilterActorByPermission(session, Permissions.SecurityModelDelete, Permissions.SecurityModelView).FilterSoftDeleted().Where((HolidayDoorGroup a) => a.PartitionId == panel.PartitionId)
+						holidayGroupId = await db.HolidayDoorGroups.FilterActorByPermission(session, Permissions.Delete_Door_Holiday_Groups, Permissions.View_Door_Holiday_Groups).FilterSoftDeleted().Where((HolidayDoorGroup a) => a.PartitionId == panel.PartitionId)
 							.Select((HolidayDoorGroup a) => a.Id)
 							.FirstOrDefaultAsync();
 					}
@@ -409,7 +409,7 @@ public partial class PanelsController : SydeRo
 					// both i - 1.
 					for (int i = 1; i <= numberOfDoorsToAdd; i++)
 					{
-						Door door = await DoorHelpers.AddDoor(Request, session, db, customer, panelModel, panel as DoorPanel, new AddDoorWithPanel
+						Door door = await DoorHelpers.AddDoor(Request, session, db, customer, panelModel, panel as DoorPanel, new DoorsService.AddDoor
 						{
 							Description = DefaultNames.Door_Description,
 							DoorTimeZoneId = doorTimeZoneId,

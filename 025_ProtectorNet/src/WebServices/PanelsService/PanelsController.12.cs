@@ -52,7 +52,7 @@ public partial class PanelsController : SydeRo
         // Permission and customer scope apply only here, so a panel outside the admin's scope
         // gives an empty list, not an error.
         var inputConfigurationItems = await db.Panels.Where(t => t is IOPanel)
-            .FilterActorByPermission(session, Db.Permissions.Controlling)
+            .FilterActorByPermission(session, Db.Permissions.View_Panels)
             .BindCustomer(session.CustomerId)
             .SelectMany(a => a.InputConfigurationItems)
             .Where(a => a.InputUsageVal == panelType &&

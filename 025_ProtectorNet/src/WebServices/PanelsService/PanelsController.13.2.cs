@@ -87,6 +87,7 @@ namespace ProtectorNet.WebServices.PanelsService
         /// A null value here applies no filter by model.
         /// </summary>
         public string PanelModel { get; set; } = null;
+        public string[] AdvFilter { get; set; }
     }
 
     public class QueryPanelInputs
@@ -104,6 +105,7 @@ namespace ProtectorNet.WebServices.PanelsService
 
         [Description("Input Configuration Results")]
         public List<T> Results { get; set; }
+        public Dictionary<int, Dictionary<string, string>> State { get; set; }
         public ResponseStatus ResponseStatus { get; set; }
     }
 
@@ -112,6 +114,7 @@ namespace ProtectorNet.WebServices.PanelsService
 
         [Description("Relay Configuration Results")]
         public List<T> Results { get; set; }
+        public Dictionary<int, Dictionary<string, string>> State { get; set; }
         public ResponseStatus ResponseStatus { get; set; }
     }
 
@@ -382,7 +385,7 @@ namespace ProtectorNet.WebServices.PanelsService
         {
 
             var validationResults = new List<ValidationResult>();
-            if (this.ConnectionMode == TCPConnectionMode.StaticIP)
+            if (this.ConnectionMode == TCPConnectionMode.Static)
             {
                 if (string.IsNullOrEmpty(this.PanelIPAddress))
                 {

@@ -38,7 +38,7 @@ namespace ProtectorNet.WebServices.PanelsService
             // these collections in memory.
             HardwarePanel hardwarePanel = await _context.Sites.FilterSoftDeleted()
                 .SelectMany(a => a.Panels)
-                .FilterActorByPermission(session, Permissions.AccessControl, permission)
+                .FilterActorByPermission(session, Permissions.View_Doors, permission)
                 .Where(t => t is DoorPanel || t is SchlageGateway)
                 .FilterSoftDeleted()
                 .Where(a => a.Id == panelId)

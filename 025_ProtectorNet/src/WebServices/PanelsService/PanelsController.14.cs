@@ -43,7 +43,7 @@ namespace ProtectorNet.WebServices.PanelsService
 				// A panel of another type, or one under a site the admin cannot read, comes back
 				// as null, just like an unknown id.
 				var hardwarePanel =
-					await db.Sites.FilterActorByPermission(session, Permissions.ReadPanel).FilterSoftDeleted().SelectMany(s => s.Panels)
+					await db.Sites.FilterActorByPermission(session, Permissions.View_Panels).FilterSoftDeleted().SelectMany(s => s.Panels)
 						.Where(t => t is IOPanel).FilterSoftDeleted()
 						.Where(p => p.Id == panelId)
 						.Include(p => p.Doors)
@@ -91,7 +91,7 @@ namespace ProtectorNet.WebServices.PanelsService
 					 .Include("Panels.Elevators.Reader")
 					 .Include("Panels.Readers")
 					 .FilterSoftDeleted().SelectMany(s => s.Panels).FilterActorByPermission(session,
-						Permissions.ReadElevator, permission);
+						Permissions.View_Elevators, permission);
 
 
 				var hardwarePanel =

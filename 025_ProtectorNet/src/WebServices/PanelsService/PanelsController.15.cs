@@ -50,7 +50,7 @@ namespace ProtectorNet.WebServices.PanelsService
                 .FilterSoftDeleted()
                 .Where(e => e.Site.DeletedOn == null)
                 .Where(e => e.PanelModel != "Evo-Saffire" && e.PanelModel != "TorneTra")
-                .FilterActorByPermission(session, Permissions.View, permission)
+                .FilterActorByPermission(session, Permissions.View_Panels, permission)
                 .OptionalFilter(request.Filter);
 
             IQueryable<HardwarePanel> stage2Query;
@@ -61,13 +61,13 @@ namespace ProtectorNet.WebServices.PanelsService
                 // keeps every panel kind.
                 switch (panelType)
                 {
-                    case (PanelClassification)PanelClassificationOptions.Door:
+                    case PanelClassification.Door:
                         stage2Query = innerQuery.Where(t => t is DoorPanel);
                         break;
-                    case (PanelClassification)PanelClassificationOptions.Elevator:
+                    case PanelClassification.Elevator:
                         stage2Query = innerQuery.Where(t => t is ElevatorPanel);
                         break;
-                    case (PanelClassification)PanelClassificationOptions.IO:
+                    case PanelClassification.InputOutput:
                         stage2Query = innerQuery.Where(t => t is IOPanel);
                         break;
                     default:
@@ -133,9 +133,9 @@ namespace ProtectorNet.WebServices.PanelsService
                 // predicate. PartitionId and SiteId are compared as ints, and Online as a bool.
                 var filterMap = new Dictionary<string, Func<ExpressionStarter<HardwarePanel>, FilterCondition, FilterOperator, string, System.Linq.Expressions.Expression<Func<HardwarePanel, bool>>>>()
                 {
-                    ["PartitionId"] = ExpressionHelpers.ExpressionFilterInt,
-                    ["SiteId"] = ExpressionHelpers.ExpressionFilterInt,
-                    ["Online"] = ExpressionHelpers.ExpressionFilterBool
+                    ["PartitionId"] = HardwarePartitionInnerExp,
+                    ["SiteId"] = HardwareSitePanelInnerExp,
+                    ["Online"] = HardwareStatusInnerExp
                 };
                 // AsExpandable lets LinqKit expand the predicate assembled by Filter before the
                 // query provider sees it.

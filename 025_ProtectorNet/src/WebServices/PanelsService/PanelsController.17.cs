@@ -76,7 +76,7 @@ public partial class PanelsController : SydeRo
         var panelModel = await _panelModelManager.FindPanelModel(panel.PanelModel);
         // Set before binding so the forced encryption mode is saved together with the requested
         // changes.
-        if (_byteTableOptions.ForcePanelEncryption) panel.AesFlag = AESMode.Security;
+        if (_byteTableOptions.ForcePanelEncryption) panel.AesFlag = AESMode.Enabled256Bit;
 
         // The licence and the expander totals are only loaded when the request touches the IO8
         // expander count.
@@ -105,8 +105,8 @@ public partial class PanelsController : SydeRo
 
             // Only IO panels with an onboard PSU, or IO-classified gateway panels, are counted
             // against the licence; other panel models skip the licence check.
-            var isInstalledPanel = panelModel.FirmwareDeviceType == FirmwareDeviceType.IOPanelOnboardPSU ||
-                                   (panelModel.FirmwareDeviceType == FirmwareDeviceType.IOPanelGateway &&
+            var isInstalledPanel = panelModel.FirmwareDeviceType == FirmwareDeviceType.IO64 ||
+                                   (panelModel.FirmwareDeviceType == FirmwareDeviceType.PRSMaster &&
                                     panelModel.PanelType == PanelClassification.InputOutput);
             if (isInstalledPanel)
             {
@@ -163,7 +163,7 @@ public partial class PanelsController : SydeRo
 
                 // Binds the request properties onto the panel, running the custom checks for MAC,
                 // name, site and motion; a failing check surfaces as the exception caught below.
-                await ModelBinder.ModelBinder.Bind(doorPanel, request.Properties, db,
+                await ProtectorNet.ModelBinder.ModelBinder.Bind(doorPanel, request.Properties, db,
                     // mac address
                     ModelBinderCustomCheck<DoorPanel, MainDatabaseContext>.Create(a => a.PanelMacAddress, ValidateMacAddress),
                     // name
@@ -179,7 +179,7 @@ public partial class PanelsController : SydeRo
             }
             else if (panel is SchlageGateway schlageGateway)
             {
-                await ModelBinder.ModelBinder.Bind(schlageGateway, request.Properties, db,
+                await ProtectorNet.ModelBinder.ModelBinder.Bind(schlageGateway, request.Properties, db,
                     // mac address
                     ModelBinderCustomCheck<SchlageGateway, MainDatabaseContext>.Create(a => a.PanelMacAddress, ValidateMacAddress),
                     // name
@@ -191,7 +191,7 @@ public partial class PanelsController : SydeRo
             }
             else if (panel is LocksetIntegrationGateway integrationGateway)
             {
-                await ModelBinder.ModelBinder.Bind(integrationGateway, request.Properties, db,
+                await ProtectorNet.ModelBinder.ModelBinder.Bind(integrationGateway, request.Properties, db,
                     // mac address
                     ModelBinderCustomCheck<LocksetIntegrationGateway, MainDatabaseContext>.Create(a => a.PanelMacAddress, ValidateMacAddress),
                     // name
@@ -203,7 +203,7 @@ public partial class PanelsController : SydeRo
             }
             else if (panel is ElevatorPanel elevatorPanel)
             {
-                await ModelBinder.ModelBinder.Bind(elevatorPanel, request.Properties, db,
+                await ProtectorNet.ModelBinder.ModelBinder.Bind(elevatorPanel, request.Properties, db,
                     // mac address
                     ModelBinderCustomCheck<ElevatorPanel, MainDatabaseContext>.Create(a => a.PanelMacAddress, ValidateMacAddress),
                     // name
@@ -215,7 +215,7 @@ public partial class PanelsController : SydeRo
             }
             else if (panel is IOPanel ioPanel)
             {
-                await ModelBinder.ModelBinder.Bind(ioPanel, request.Properties, db,
+                await ProtectorNet.ModelBinder.ModelBinder.Bind(ioPanel, request.Properties, db,
                     // mac address
                     ModelBinderCustomCheck<IOPanel, MainDatabaseContext>.Create(a => a.PanelMacAddress, ValidateMacAddress),
                     // name
@@ -265,7 +265,7 @@ public partial class PanelsController : SydeRo
             if (_statusTracker.Get(session.TenantId, StatusEntityCategory.Panel,
                     panel.Id) is PanelStatusEntity panelStatus)
                 if (panelStatus.Tamper == TamperStatus.NotSupported && !panel.TamperSensorEnabled)
-                    panelStatus.Tamper = TamperStatus.Cleared;
+                    panelStatus.Tamper = TamperStatus.Normal;
 
             // Clears the cached message data for this panel so later messages pick up the saved
             // values.

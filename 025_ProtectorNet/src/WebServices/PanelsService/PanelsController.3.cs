@@ -47,7 +47,7 @@ public partial class PanelsController : SydeRo
         // A panel that is missing, soft-deleted or outside the session's Panels|Read permission
         // gives the same not-found error. The caller cannot tell these cases apart.
         if (!await db.Panels.FilterSoftDeleted()
-                             .FilterActorByPermission(session, Permissions.Panels | Permissions.Read)
+                             .FilterActorByPermission(session, Permissions.View_Panels)
                              .AnyAsync(e => e.Id == id, ct))
             return ReturnNotFoundError(nameof(id), id);
         // Input actions are the OnAction of each input item on the panel. SourceDesc is left unset
@@ -78,10 +78,10 @@ public partial class PanelsController : SydeRo
             .Where(e => e.Reader.ParentPanelId == id && e.Reader.DeletedOn == null
                      && !e.Reader.UserActionDisable
                      && e.User.DeletedOn == null
-                     && e.PanelActionId.HasValue)
+                     && e.PanelAction != null)
             .Select(e => new PanelActionView()
             {
-                Id = e.PanelActionId!.Value,
+                Id = e.PanelActionId,
                 ActionType = e.PanelAction!.ActionType,
                 Condition = e.PanelAction!.Condition,
                 Target = e.PanelAction.Target,

@@ -216,7 +216,7 @@ namespace ProtectorNet.WebServices.PanelsService
                                 if (newInputConfig.TimeZoneId != existingInput.TimeZoneId)
                                 {
                                     InputTimeZone inputTz = await db.InputTimeZones
-                                        .FilterActorByPermission(session, Permissions.InputTimeZones, Permissions.Access).FilterSoftDeleted()
+                                        .FilterActorByPermission(session, Permissions.View_Input_TimeZones, Permissions.Manage_Panel_IO).FilterSoftDeleted()
                                         .Where(a => a.PartitionId == result.PartitionId && a.Id == newInputConfig.TimeZoneId)
                                         .FirstOrDefaultAsync();
 
@@ -240,7 +240,7 @@ namespace ProtectorNet.WebServices.PanelsService
                                     // As with schedules, the group must be a non-deleted holiday
                                     // group the caller may access, in the panel's own partition.
                                     HolidayIOGroup holidayGroup = await db.HolidayDeviceGroups
-                                        .FilterActorByPermission(session, Permissions.HolidayGroups, Permissions.Access).FilterSoftDeleted()
+                                        .FilterActorByPermission(session, Permissions.View_Device_Holiday_Groups, Permissions.Manage_Panel_IO).FilterSoftDeleted()
                                         .Where(a => a.PartitionId == result.PartitionId && a.Id == newInputConfig.HolidayGroupId)
                                         .FirstOrDefaultAsync();
 
@@ -285,7 +285,7 @@ namespace ProtectorNet.WebServices.PanelsService
                                 if (newRelayConfig.TimeZoneId != existingRelay.TimeZoneId)
                                 {
                                     OutputTimeZone inputTz = await db.OutputTimeZones
-                                        .FilterActorByPermission(session, Permissions.OutputTimeZones, Permissions.Access).FilterSoftDeleted()
+                                        .FilterActorByPermission(session, Permissions.View_Output_TimeZones, Permissions.Manage_Panel_IO).FilterSoftDeleted()
                                         .Where(a => a.PartitionId == result.PartitionId && a.Id == newRelayConfig.TimeZoneId)
                                         .FirstOrDefaultAsync();
 
@@ -306,7 +306,7 @@ namespace ProtectorNet.WebServices.PanelsService
                                 if (newRelayConfig.HolidayGroupId != existingRelay.HolidayGroupId)
                                 {
                                     HolidayIOGroup holidayGroup = await db.HolidayDeviceGroups
-                                        .FilterActorByPermission(session, Permissions.HolidayGroups, Permissions.Access).FilterSoftDeleted()
+                                        .FilterActorByPermission(session, Permissions.View_Device_Holiday_Groups, Permissions.Manage_Panel_IO).FilterSoftDeleted()
                                         .Where(a => a.PartitionId == result.PartitionId && a.Id == newRelayConfig.HolidayGroupId)
                                         .FirstOrDefaultAsync();
 

@@ -123,7 +123,7 @@ namespace ProtectorNet.WebServices.PanelsService
                             {
                                 //get timezone
                                 var inputTz = await db.InputTimeZones.FilterActorByPermission(session,
-                                    Permissions.Partition_PanelInputTimeZone_Edit, Permissions.Manage_Panel_IO).FilterSoftDeleted()
+                                    Permissions.Edit_Input_TimeZones, Permissions.Manage_Panel_IO).FilterSoftDeleted()
                                     .Where(a => a.PartitionId == panel.PartitionId && a.Id == newInputConfig.TimeZoneId).FirstOrDefaultAsync();
 
                                 // The time zone must be non-deleted, in the panel's partition and
@@ -152,7 +152,7 @@ namespace ProtectorNet.WebServices.PanelsService
                             if (newInputConfig.HolidayGroupId != existingInput.HolidayGroupId)
                             {
                                 var holidayGroup = await db.HolidayDeviceGroups.FilterActorByPermission(session,
-                                    Permissions.Partition_HolidayIO_Edit, Permissions.Manage_Panel_IO).FilterSoftDeleted()
+                                    Permissions.Edit_Device_Holiday_Groups, Permissions.Manage_Panel_IO).FilterSoftDeleted()
                                     .Where(a => a.PartitionId == panel.PartitionId && a.Id == newInputConfig.HolidayGroupId).FirstOrDefaultAsync();
 
                                 if (holidayGroup is null)
@@ -210,7 +210,7 @@ namespace ProtectorNet.WebServices.PanelsService
                             {
                                 //get timezone
                                 var inputTz = await db.OutputTimeZones.FilterActorByPermission(session,
-                                    Permissions.Partition_PanelOutputTimeZone_Edit, Permissions.Manage_Panel_IO).FilterSoftDeleted()
+                                    Permissions.Edit_Output_TimeZones, Permissions.Manage_Panel_IO).FilterSoftDeleted()
                                     .Where(a => a.PartitionId == panel.PartitionId && a.Id == newRelayConfig.TimeZoneId).FirstOrDefaultAsync();
 
                                 // The output time zone must be non-deleted, in the panel's
@@ -236,7 +236,7 @@ namespace ProtectorNet.WebServices.PanelsService
                             if (newRelayConfig.HolidayGroupId != existingRelay.HolidayGroupId)
                             {
                                 var holidayGroup = await db.HolidayDeviceGroups.FilterActorByPermission(session,
-                                    Permissions.Partition_HolidayIO_Edit, Permissions.Manage_Panel_IO).FilterSoftDeleted()
+                                    Permissions.Edit_Device_Holiday_Groups, Permissions.Manage_Panel_IO).FilterSoftDeleted()
                                     .Where(a => a.PartitionId == panel.PartitionId && a.Id == newRelayConfig.HolidayGroupId).FirstOrDefaultAsync();
 
                                 if (holidayGroup is null)

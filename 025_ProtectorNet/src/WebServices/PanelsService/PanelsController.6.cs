@@ -51,7 +51,7 @@ namespace ProtectorNet.WebServices.PanelsService
             // the result is null and the id is returned with 404.
             var result = await db.Sites.FilterSoftDeleted()
                                 .SelectMany(a => a.Panels)
-                                .FilterActorByPermission(session, Permissions.ReadWriteAll)
+                                .FilterActorByPermission(session, Permissions.Delete_Panels)
                                 .FilterSoftDeleted()
                                 .Where(a => a.Id == id)
                                 .FirstOrDefaultAsync();
@@ -260,7 +260,7 @@ namespace ProtectorNet.WebServices.PanelsService
             var session = await GetAdminSession();
             // Sites are filtered by SiteRead and PanelRead before the panel is picked. A panel
             // that is hidden or deleted gives a validation error, unlike the 404 from DeletePanel.
-            var panel = await db.Sites.FilterActorByPermission(session, Permissions.SiteRead, Permissions.PanelRead)
+            var panel = await db.Sites.FilterActorByPermission(session, Permissions.View_Sites, Permissions.View_Panels)
                                .FilterSoftDeleted()
                                .SelectMany(a => a.Panels)
                                .FilterSoftDeleted()
@@ -272,14 +272,14 @@ namespace ProtectorNet.WebServices.PanelsService
             // These queries are deferred. Nothing runs until ToListAsync, so both sources are
             // fetched in one round trip.
             var panelCardMapping =
-                (from panelx in db.Panels.FilterActorByPermission(session, Permissions.PanelRead).Include(e => e.CardMapping).FilterSoftDeleted()
+                (from panelx in db.Panels.FilterActorByPermission(session, Permissions.View_Panels).Include(e => e.CardMapping).FilterSoftDeleted()
                 from card in panelx.CardMapping
                 where card.PanelId == panelId
                 select card);
 
             // The site filter uses panel.SiteId, which is taken from the panel loaded above.
             var siteCardMappings =
-                from site in db.Sites.FilterActorByPermission(session, Permissions.SiteRead, Permissions.PanelRead).Include(e => e.CardMapping).FilterSoftDeleted()
+                from site in db.Sites.FilterActorByPermission(session, Permissions.View_Sites, Permissions.View_Panels).Include(e => e.CardMapping).FilterSoftDeleted()
                 from card in site.CardMapping
                 where card.SiteId == panel.SiteId
                 select card;

@@ -375,32 +375,5 @@ namespace ProtectorNet.WebServices.PanelsService
 			// relay 0.
 			return targets.Where(e => e != 0xFF).ToList();
 		}
-
-		/// <summary>
-		/// Copies the identity, network, firmware, tenant and connection fields into a new
-		/// UnknownPanel with Valid set to true. Every other property keeps its default, and the
-		/// source object is left unchanged.
-		/// </summary>
-		private static UnknownPanel AsAddable(UnknownPanel panel)
-		{
-			return new UnknownPanel
-			{
-				Name = panel.Name,
-				MacAddress = panel.MacAddress,
-				IPAddress = panel.IPAddress,
-				Firmware = panel.Firmware,
-				FirstConnection = panel.FirstConnection,
-				LastConnection = panel.LastConnection,
-				Tenant = panel.Tenant,
-				ConfiguredIP = panel.ConfiguredIP,
-				SubnetMask = panel.SubnetMask,
-				Gateway = panel.Gateway,
-				DNS = panel.DNS,
-				ConnectionMode = panel.ConnectionMode,
-				Model = panel.Model,
-				OEM = panel.OEM,
-				Valid = true
-			};
-		}
 	}
 }

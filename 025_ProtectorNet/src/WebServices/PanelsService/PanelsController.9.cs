@@ -33,10 +33,10 @@ namespace ProtectorNet.WebServices.PanelsService
             var vals = val.Split('|').Select(int.Parse);
             switch(condition)
             {
-                case FilterCondition.OR:
+                case FilterCondition.Or:
                     // A panel matches when its PartitionId equals any listed value.
                     return e.Or(l => vals.Contains(l.PartitionId));
-                case FilterCondition.AND:
+                case FilterCondition.And:
                     return e.And(l => vals.Contains(l.PartitionId));
             }
             throw new ArgumentException("Unsupported FilterCondition for Partition filter");
@@ -46,10 +46,10 @@ namespace ProtectorNet.WebServices.PanelsService
             var vals = val.Split('|').Select(int.Parse);
             switch(condition)
             {
-                case FilterCondition.OR:
+                case FilterCondition.Or:
                     // Same list rule as partitions, applied to SiteId.
                     return e.Or(l => vals.Contains(l.SiteId));
-                case FilterCondition.AND:
+                case FilterCondition.And:
                     return e.And(l => vals.Contains(l.SiteId));
                 }
             throw new ArgumentException("Unsupported FilterCondition for Site filter");
@@ -66,16 +66,17 @@ namespace ProtectorNet.WebServices.PanelsService
         {
             // A panel counts as online only if it has a "Connection" state whose value is the
             // Online name; a panel with no such state is treated as offline.
+            var session = GetAdminSession().Result;
             var panelsOnline = _statusTracker.GetEntitiesByCategory(session.TenantId, StatusEntityCategory.Panel).Where(b => b.States.TryGetValue("Connection", out var s) && s.Value == nameof(ConnectionStatus.Online)).Select(h => h.EntityId);
             switch (condition)
             {
-                case FilterCondition.OR:
+                case FilterCondition.Or:
                     // bool.Parse accepts "true" or "false" in any case and throws on anything
                     // else; true keeps online panels and false keeps the rest.
                     return bool.Parse(val)
                        ? e.Or(l => panelsOnline.Contains(l.Id))
                        : e.Or(l => !panelsOnline.Contains(l.Id));
-                case FilterCondition.AND:
+                case FilterCondition.And:
                     return bool.Parse(val)
                        ? e.And(l => panelsOnline.Contains(l.Id))
                        : e.And(l => !panelsOnline.Contains(l.Id));

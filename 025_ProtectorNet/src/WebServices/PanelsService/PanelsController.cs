@@ -244,7 +244,7 @@ namespace ProtectorNet.WebServices.PanelsService
 
                         // Obtains the status child for this input index under the panel entry,
                         // passing the panel model along with it.
-                        var children = panelStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.PanelInput, index, panel.PanelModel);
+                        var children = panelStatus.GetOrAddChild(_statusTracker, StatusEntityCategory.Input, index, panel.PanelModel);
                         // Keyed by input Id, not index, so clients join state to Results by record
                         // id. Each state's inner Value is flattened to a plain string.
                         state[input.Id] = children.States.ToDictionary(e => e.Key, e => e.Value.Value);

@@ -114,6 +114,13 @@ namespace ProtectorNet.Controllers.Gen1.Status
 
         #region Properties
 
+        [DataMember]
+        public TamperStatus? Tamper
+        {
+            get => GetEnum<TamperStatus>(nameof(Tamper));
+            set => UpdateState(nameof(Tamper), value.ToString());
+        }
+
         [Status(false)]
         [StatusCritical(ConnectionStatus.Offline)]
         [DataMember]

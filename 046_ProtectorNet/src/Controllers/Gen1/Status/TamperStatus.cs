@@ -7,4 +7,5 @@ public enum TamperStatus
 {
     Normal = 0,
     Tamper = 1,
+    NotSupported = 2,
 }

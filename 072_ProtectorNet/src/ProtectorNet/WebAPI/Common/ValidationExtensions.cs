@@ -1,9 +1,16 @@
 namespace ProtectorNet.WebAPI.Common
 {
     /// <summary>
-    /// Has no members.
+    /// Helpers for building validation results.
     /// </summary>
-    internal class ValidationExtensions
+    public static class ValidationExtensions
     {
+        /// <summary>
+        /// The one member name a ValidationResult names, as the sequence its constructor takes.
+        /// </summary>
+        public static IEnumerable<T> ToEnumerable<T>(this T item)
+        {
+            yield return item;
+        }
     }
 }

@@ -45,7 +45,7 @@ public static class FilterExtensions
     /// operators must match exactly in case. Splitting on ',' and '~' happens before HTML decoding,
     /// so a value can carry those characters as HTML entities.
     /// </summary>
-    public static ExpressionStarter<T> Filter <T>(string[] conditionGroups, Dictionary<string, Func<ExpressionStarter<T>, FilterCondition, FilterOperator, string, Expression<Func<T, bool>>>> customColumns = null, List<string> excludedColumns = null)
+    public static ExpressionStarter<T> Filter <T>(this string[] conditionGroups, Dictionary<string, Func<ExpressionStarter<T>, FilterCondition, FilterOperator, string, Expression<Func<T, bool>>>> customColumns = null, List<string> excludedColumns = null)
     {
         // This will get us all properties of the generic object T that are publicly readable
         var scalarProperties = typeof(T).GetProperties().Where(e => e.IsPubliclyReadable());
@@ -285,6 +285,37 @@ public static class FilterExtensions
         var miContains = typeof(List<TV>).GetMethod("All", new Type[] { typeof(TV) });
 
         return Expression.Lambda<Func<T, bool>>(Expression.Call(list, miContains, left), param);
+    }
+
+    /// <summary>
+    /// Builds the test of an int reached through selector: with EQ the '|'-separated values are a
+    /// list the int must be in ("1|2" keeps 1 and 2), with the other operators the one value is
+    /// compared. The condition is applied by Filter, which joins the result.
+    /// </summary>
+    public static Expression<Func<T, bool>> DynamicInt32<T>(Expression<Func<T, int>> selector, FilterCondition condition, FilterOperator op, string value)
+    {
+        if (op == FilterOperator.EQ || op == FilterOperator.CO)
+        {
+            var values = value.Split("|").Select(int.Parse).ToList();
+            var miContains = typeof(List<int>).GetMethod("Contains", new Type[] { typeof(int) });
+            return Expression.Lambda<Func<T, bool>>(Expression.Call(Expression.Constant(values), miContains, selector.Body), selector.Parameters);
+        }
+        if (!operatorMap.TryGetValue(op, out var oper))
+            throw new ArgumentException("DynamicInt32 does not support operator " + op.ToString());
+        return Expression.Lambda<Func<T, bool>>(Expression.MakeBinary(oper, selector.Body, Expression.Constant(int.Parse(value))), selector.Parameters);
+    }
+
+    /// <summary>
+    /// Builds e =&gt; e.Tags.Any(t =&gt; ids.Contains(t.Id)) from the '|'-separated tag ids, so "3|7"
+    /// keeps the rows tagged 3 or 7.
+    /// </summary>
+    public static Expression<Func<T, bool>> DynamicTag<T>(Expression<Func<T, IEnumerable<ProtectorNet.Db.Tag>>> tags, Expression<Func<ProtectorNet.Db.Tag, int>> idSelector, FilterCondition condition, FilterOperator op, string value)
+    {
+        var values = value.Split("|").Select(int.Parse).ToList();
+        var miContains = typeof(List<int>).GetMethod("Contains", new Type[] { typeof(int) });
+        var tagTest = Expression.Lambda<Func<ProtectorNet.Db.Tag, bool>>(Expression.Call(Expression.Constant(values), miContains, idSelector.Body), idSelector.Parameters);
+        var any = typeof(Enumerable).GetMethods().First(m => m.Name == nameof(Enumerable.Any) && m.GetParameters().Length == 2).MakeGenericMethod(typeof(ProtectorNet.Db.Tag));
+        return Expression.Lambda<Func<T, bool>>(Expression.Call(any, tags.Body, tagTest), tags.Parameters);
     }
 
 }

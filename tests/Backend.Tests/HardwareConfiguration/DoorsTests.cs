@@ -1,0 +1,68 @@
+using System.Net;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.PanelChangeTracker;
+using Backend.Tests.Status;
+using static Backend.Tests.HardwareConfiguration.PanelsTests;
+
+namespace Backend.Tests.HardwareConfiguration
+{
+    /// <summary>
+    /// The web server's door controller (/api/Doors, /api/Readers) on a two-door panel added by its MAC address: its doors
+    /// listed with their generated names, one renamed, deleted and added again with its reader, each change logged and
+    /// flagged for the panel's reconfiguration.
+    /// </summary>
+    [Collection("Status metadata")]
+    public class DoorsTests
+    {
+        [Fact]
+        public async Task ADoorIsRenamedDeletedAndAddedAgainWithItsReaderEachChangeFlagged()
+        {
+            await using var web = new SignedInWebServer();
+            var (partitionId, siteId) = await AddSite(web);
+            using var client = Client(web);
+            var panelId = (int)JObject.Parse(await (await client.PostAsync("/api/Panels", TwoDoorPanel(siteId, "0012F3000012"))).Content.ReadAsStringAsync())["id"]!;
+            var tracker = web.Factory.Services.GetRequiredService<IPanelChangeTracker>();
+
+            var listed = await client.GetAsync($"/api/Panels/{panelId}/Doors");
+            Assert.True(listed.StatusCode == HttpStatusCode.OK, await listed.Content.ReadAsStringAsync());
+            var doors = JObject.Parse(await listed.Content.ReadAsStringAsync())["results"]!;
+            Assert.Equal(2, doors.Count());
+            var doorId = (int)doors.OrderBy(a => (int)a["indexOnPanel"]!).First()["id"]!;
+
+            await tracker.ClearChanges(Guid.Empty, 1, partitionId);
+            var renamed = await client.PutAsync($"/api/Doors/{doorId}", Json("{\"Properties\":[{\"Name\":\"Name\",\"Value\":\"Lobby door\"}]}"));
+            Assert.True(renamed.StatusCode == HttpStatusCode.OK, await renamed.Content.ReadAsStringAsync());
+            var found = JObject.Parse(await (await client.GetAsync($"/api/Doors/{doorId}")).Content.ReadAsStringAsync());
+            Assert.Equal("Lobby door", (string)found["result"]!["name"]!);
+
+            var deleted = await client.DeleteAsync($"/api/Doors/{doorId}");
+            Assert.True(deleted.StatusCode == HttpStatusCode.OK, await deleted.Content.ReadAsStringAsync());
+            Assert.True(await tracker.ChangesPending(Guid.Empty, partitionId));
+            await tracker.ClearChanges(Guid.Empty, 1, partitionId);
+
+            int timeZoneId, holidayGroupId;
+            using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+                (timeZoneId, holidayGroupId) = (await db!.DoorTimeZones.Select(a => a.Id).SingleAsync(), await db.HolidayDoorGroups.Select(a => a.Id).SingleAsync());
+            var added = await client.PostAsync("/api/Doors", Json(
+                $"{{\"Name\":\"Lobby door\",\"ParentPanelId\":{panelId},\"IndexOnPanel\":0,\"InsideReaderIndexOnPanel\":0,\"InsideReaderName\":\"Lobby reader\"," +
+                $"\"DoorTimeZoneId\":{timeZoneId},\"HolidayTimeZoneGroupId\":{holidayGroupId}}}"));
+
+            Assert.True(added.StatusCode == HttpStatusCode.OK, await added.Content.ReadAsStringAsync());
+            var newId = (int)JObject.Parse(await added.Content.ReadAsStringAsync())["id"]!;
+            Assert.True(await tracker.ChangesPending(Guid.Empty, partitionId));
+            using var after = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
+            var door = await after!.AllDoors.OfType<Door>().Include(a => a.InsideReader).SingleAsync(a => a.Id == newId);
+            Assert.Equal("Lobby reader", door.InsideReader.Name);
+            Assert.NotNull((await after.AllDoors.SingleAsync(a => a.Id == doorId)).DeletedOn);
+            var reader = await client.GetAsync($"/api/Readers/{door.InsideReader.Id}");
+            Assert.True(reader.StatusCode == HttpStatusCode.OK, await reader.Content.ReadAsStringAsync());
+            foreach (var (id, type) in new[] { (doorId, ActivityType.Modified), (doorId, ActivityType.Deleted), (newId, ActivityType.Added) })
+                Assert.True(await after.AdministrativeActivity.AnyAsync(a => a.TargetId == id && a.ActivityType == type), $"{type} of door {id} logged");
+        }
+    }
+}
