@@ -76,7 +76,7 @@ namespace ProtectorNet.WebServices.DoorsService
             if (!license.SupportsMonitoredDoors)
                 return await ReturnValidationError(request, new ValidationResult(string.Format(Lang.Validation.LicenseNoMonitoredDoors, license.NumberOfDoorsSupported)));
 
-            var licenseValue = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.MonitoredDoorWithPartReaders);
+            var licenseValue = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.MonitoredDoorsWithDSR);
 
             // The check rejects when the current count has already reached the limit: with a limit
             // of 10, a value of 9 passes and a value of 10 is rejected.
@@ -129,7 +129,7 @@ namespace ProtectorNet.WebServices.DoorsService
 
             // The status entry is optional: if the panel is not tracked, the null-conditional call
             // skips it.
-            var status = _statusTracker.Get(session.TenantId, StatusEntityCategory.Device, newMonitoredDoor.ParentPanelId);
+            var status = _statusTracker.Get(session.TenantId, StatusEntityCategory.Panel, newMonitoredDoor.ParentPanelId);
 
             // add a row that shows the monitored door into the panel status
             status?.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, newMonitoredDoor.Id + 64, "Monitored");

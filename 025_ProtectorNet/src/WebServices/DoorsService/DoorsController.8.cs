@@ -127,7 +127,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.View_Doors, parentPanel.PartitionId, item);
                 await _deviceFeatureCache.UpdateDoorFeaturesAsync(session.TenantId, item.Id);
 
-                var statusParent = _statusTracker.Get(session.TenantId, StatusEntityCategory.IOPanel, item.ParentPanelId);
+                var statusParent = _statusTracker.Get(session.TenantId, StatusEntityCategory.Panel, item.ParentPanelId);
                 // Status children are keyed by port index, so nothing is added when the door has
                 // no index or the panel has no live status entry.
                 if (statusParent != null && item.IndexOnPanel.HasValue)

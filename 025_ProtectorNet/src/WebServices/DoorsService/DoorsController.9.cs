@@ -54,7 +54,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 .SelectMany(a => a.Doors)
                 .Where(t => t is Door)
                 .FilterSoftDeleted()
-                .FilterDevicesByPermission(session, Permissions.Edit_Doors)
+                .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Edit_Doors)
                 .Where(a => a.Id == id)
                 .Include(a => a.InsideReader).Include(a => a.OutsideReader)
                 .FirstOrDefaultAsync();
@@ -113,7 +113,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 .SelectMany(a => a.Doors)
                 .Where(t => t is Door)
                 .Select(a => (Door)a)
-                .FilterDevicesByPermission(session, Permissions.View_Doors)
+                .FilterDevicesByPermission<Door, HardwarePanel>(session, Permissions.View_Doors)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(a => a.Id == id, ct);
 
