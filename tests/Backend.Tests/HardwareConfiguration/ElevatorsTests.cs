@@ -95,6 +95,10 @@ namespace Backend.Tests.HardwareConfiguration
             Assert.Equal(2, floors.Select(a => (a.ExpanderIndex, a.RelayIndex)).Distinct().Count());
             Assert.Equal(2, await after.AdministrativeActivity.CountAsync(a => ids.Contains(a.TargetId) && a.ActivityType == ActivityType.Added));
             Assert.True(await tracker.ChangesPending(Guid.Empty, partitionId));
+            // The panel's floor map (/api/Panels/{id}/FloorMap) shows the two floors on their relays.
+            var map = await client.GetAsync($"/api/Panels/{panelId}/FloorMap");
+            Assert.True(map.StatusCode == HttpStatusCode.OK, await map.Content.ReadAsStringAsync());
+            Assert.Equal(new[] { "Lobby", "Offices" }, JObject.Parse(await map.Content.ReadAsStringAsync()).SelectTokens("$..floorName").Select(a => (string?)a).Where(a => a != null).OrderBy(a => a));
         }
     }
 }

@@ -35,7 +35,7 @@ namespace ProtectorNet.WebServices.PanelsService
                 var filter1 = db.Sites
                 .FilterSoftDeleted()
                 .SelectMany(s => s.Panels)
-                .FilterActorByPermission(session)
+                .FilterActorByPermission(session, Permissions.View_Panels)
                 .FilterSoftDeleted();
                 // A panel with this id that is not an ElevatorPanel is treated as not found.
                 var filter2 = filter1
