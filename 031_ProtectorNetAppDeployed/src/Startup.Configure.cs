@@ -275,12 +275,19 @@ namespace ProtectorNet.App.Deployed
             // The web side's RSA key for the bridges' key exchange (alarm.key beside the program, made at first need).
             services.AddSingleton<ProtectorNet.Security.PKICrypto>();
 
-            // Users (/api/Users): the STid Mobile ID link its virtual cards are revoked through (077), and the reader-action check.
+            // Users, panels and doors: the STid Mobile ID link users' virtual cards are revoked through (077), and the reader-action check.
             ProtectorNet.STID.Server.DIExtensions.AddStidServer(services, _config);
             services.AddTransient<PanelActionValidator>();
 
             // ASSA ABLOY DSR (071): the session store, the DSR and access-point links, the schedule helper, the log processor and the loader.
             ProtectorNet.Assa.SessionStore.DIExtensions.AddDSRSessionStore(services);
+
+            // Panels and doors: the byte-table options (Gen1Controllers:ByteTables) and the firmware-update unlock that the panel
+            // controller reads, as AddGen1CommServer (046, out of the build yet) registers them; that call replaces these lines.
+            var byteTableOptions = new ProtectorNet.Config.Abstract.ByteTableOptions();
+            _config.Bind("Gen1Controllers:ByteTables", byteTableOptions);
+            services.TryAddSingleton(byteTableOptions);
+            services.TryAddSingleton<ProtectorNet.Controllers.Gen1.CommServer.FirmwareUpdateUnlock>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

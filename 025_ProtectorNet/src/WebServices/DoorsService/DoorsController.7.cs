@@ -76,7 +76,7 @@ namespace ProtectorNet.WebServices.DoorsService
             if (!license.SupportsMonitoredDoors)
                 return await ReturnValidationError(request, new ValidationResult(string.Format(Lang.Validation.LicenseNoMonitoredDoors, license.NumberOfDoorsSupported)));
 
-            var licenseValue = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.MonitoredDoorWithPartReaders);
+            var licenseValue = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.MonitoredDoorsWithDSR);
 
             // The check rejects when the current count has already reached the limit: with a limit
             // of 10, a value of 9 passes and a value of 10 is rejected.
@@ -125,11 +125,11 @@ namespace ProtectorNet.WebServices.DoorsService
 
             // The save comes first so the door is stored before partition rights are granted on it
             // under the panel's partition.
-            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add | Permissions.Edit, panel.PartitionId, newMonitoredDoor);
+            await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Doors, panel.PartitionId, newMonitoredDoor);
 
             // The status entry is optional: if the panel is not tracked, the null-conditional call
             // skips it.
-            var status = _statusTracker.Get(session.TenantId, StatusEntityCategory.Device, newMonitoredDoor.ParentPanelId);
+            var status = _statusTracker.Get(session.TenantId, StatusEntityCategory.Panel, newMonitoredDoor.ParentPanelId);
 
             // add a row that shows the monitored door into the panel status
             status?.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, newMonitoredDoor.Id + 64, "Monitored");
