@@ -439,6 +439,11 @@ namespace ProtectorNet.Db
 
         [DataMember]
         [ModelBinder.SupportsModelBinding]
+        [IgnorePanelChange]
+        public bool PreventRemoteUnlock { get; set; }
+
+        [DataMember]
+        [ModelBinder.SupportsModelBinding]
         public int DefaultDashboardId { get; set; }
         #endregion
 

@@ -1,12 +1,10 @@
 /*
- * Template kinds: Visit (0), the visit e-mails; Default names the same kind for the defaults
- * a customer is given.
+ * Template kinds, with Visit (0) as the only member.
  */
 namespace ProtectorNet.Db
 {
     public enum TemplateType
     {
-        Visit,
-        Default = Visit
+        Visit
     }
 }

@@ -269,6 +269,14 @@ namespace ProtectorNet.App.Deployed
             // AddGen1CommServer (046, out of the build yet) registers it; that call replaces these lines.
             services.TryAddSingleton<ProtectorNet.BiDirectionalLink.LocalCommServerLink>();
             services.TryAddTransient<ProtectorNet.BiDirectionalLink.IWebServerLink, ProtectorNet.BiDirectionalLink.LocalWebServerLink>();
+
+            // Customer settings: the e-mail templates (074) and the STid credentials a settings update hands on (077; its
+            // AddStidServer, out of the build with the STid timer server, registers these same two).
+            services.AddSingleton<ProtectorNet.Email.Template.IEmailTemplateManager, ProtectorNet.Email.Template.EmailTemplateManager>();
+            var stidOptions = new ProtectorNet.STID.Server.STidOptions();
+            _config.Bind("STid", stidOptions);
+            services.AddSingleton(stidOptions);
+            services.AddSingleton<ProtectorNet.STID.Server.TenantSTidServer>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

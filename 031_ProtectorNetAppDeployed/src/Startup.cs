@@ -101,7 +101,7 @@ namespace ProtectorNet.App.Deployed
                     // template of its own gets none of the defaults.
                     if (customer.EmailTemplates.Count() == 0)
                     {
-                        // Each default has type TemplateType.Default, and its Name is the file
+                        // Each default has type TemplateType.Visit, and its Name is the file
                         // name without the .html extension.
                         customer.EmailTemplates = new List<EmailTemplate>()
 
@@ -109,59 +109,59 @@ namespace ProtectorNet.App.Deployed
                             new EmailTemplate()
 
                             {
-                                Type = TemplateType.Default,
+                                Type = TemplateType.Visit,
                                 Name = "Invitation-attendee",
                                 FileName = "Invitation-attendee.html",
                             },
                             new EmailTemplate()
                             {
-                                Type = TemplateType.Default,
+                                Type = TemplateType.Visit,
                                 Name = "Invitation-host",
                                 FileName = "Invitation-host.html",
                             },
                             new EmailTemplate()
 
                             {
-                                Type = TemplateType.Default,
+                                Type = TemplateType.Visit,
                                 Name = "CancelNotification-attendee",
                                 FileName = "CancelNotification-attendee.html",
                             },
                             new EmailTemplate()
                             {
-                                Type = TemplateType.Default,
+                                Type = TemplateType.Visit,
                                 Name = "CancelNotification-host",
                                 FileName = "CancelNotification-host.html",
                             },
                             new EmailTemplate()
 
                             {
-                                Type = TemplateType.Default,
+                                Type = TemplateType.Visit,
                                 Name = "MobileCredentialEnrollment",
                                 FileName = "MobileCredentialEnrollment.html",
                             },
                             new EmailTemplate()
                             {
-                                Type = TemplateType.Default,
+                                Type = TemplateType.Visit,
                                 Name = "CheckinSuccess-attendee",
                                 FileName = "CheckinSuccess-attendee.html",
                             },
                             new EmailTemplate()
 
                             {
-                                Type = TemplateType.Default,
+                                Type = TemplateType.Visit,
                                 Name = "CheckinSuccess-host",
                                 FileName = "CheckinSuccess-host.html",
                             },
                             new EmailTemplate()
                             {
-                                Type = TemplateType.Default,
+                                Type = TemplateType.Visit,
                                 Name = "ApproveRequest",
                                 FileName = "ApproveRequest.html",
                             },
                             new EmailTemplate()
 
                             {
-                                Type = TemplateType.Default,
+                                Type = TemplateType.Visit,
                                 Name = "VisitStatus",
                                 FileName = "VisitStatus.html",
                             },

@@ -344,7 +344,7 @@ namespace ProtectorNet.App.Deployed.Controllers
             }
             finally
             {
-                
+                client.Dispose();
             }
             return testEmailSent;
         }

@@ -47,17 +47,12 @@ using System.Threading.Tasks;
 using LinqKit;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
-using ProtectorNet.Email.Emailing;
-using ProtectorNet.Helpers;
 using ProtectorNet.Lockset.Schlage;
 using ProtectorNet.Notifications.Helpers;
-using ProtectorNet.ServiceExtensionHelpers;
-using ProtectorNet.Email.Generate;
 using ProtectorNet.STID.Server;
 using Microsoft.FeatureManagement.Mvc;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebServices;
-using ProtectorNet.WebServices.AuthService;
 
 namespace ProtectorNet.WebServices.CustomerService
 {
@@ -856,13 +851,13 @@ namespace ProtectorNet.WebServices.CustomerService
             switch (doorType)
             {
                 case nameof(MonitoredDoor):
-                    return allowedTypes.HasFlag(DoorType.MonitoredDoor);
+                    return allowedTypes.HasFlag(DoorType.Monitored);
                 case nameof(UnmanagedDoor):
-                    return allowedTypes.HasFlag(DoorType.UnmanagedDoor);
+                    return allowedTypes.HasFlag(DoorType.Unmanaged);
                 case nameof(Door):
-                    return allowedTypes.HasFlag(DoorType.Door);
+                    return allowedTypes.HasFlag(DoorType.Managed);
                 case "SchlageLock":
-                    return allowedTypes.HasFlag(DoorType.Door);
+                    return allowedTypes.HasFlag(DoorType.Managed);
             }
 
             return false;
@@ -908,7 +903,7 @@ namespace ProtectorNet.WebServices.CustomerService
                     {
                         var stuff = await db.IORelayConfigurationItems.AnyAsync(e =>
                             e.ParentPanelId == item.PanelId && e.DoorIndex == indexOnPanel &&
-                            e.RelayUsageVal == (int)PanelRelayEntity.RelayUsages.AccessControlDoor);
+                            e.RelayUsageVal == (int)IORelayUsage.Door_Strike);
                         if (!stuff) continue;
                     }
                 }
@@ -1250,7 +1245,7 @@ namespace ProtectorNet.WebServices.CustomerService
 
                 //Continue assigning defaults
                 if (request.DoorType == null)
-                    request.DoorType = request.OnlyManaged ? DoorType.Door : DoorType.All;
+                    request.DoorType = request.OnlyManaged ? DoorType.Managed : DoorType.All;
                 
                 //Get this list needed for some queries
                 var panels = await _panelStateManager.Connected(session.TenantId);

@@ -38,31 +38,29 @@ namespace ProtectorNet.WebServices.MapsService
       switch (mapObject.Type)
       {
         case MapObjectType.Door:
-        case MapObjectType.DoorProtectedArea:
-        case MapObjectType.DoorSying:
+        case MapObjectType.MonitoredDoor:
+        case MapObjectType.UnmanagedDoor:
           {
             // The door key is IndexOnPanel when present and otherwise falls back to DoorId, so
             // this case needs the Door navigation to be loaded.
             return _statusTracker
-                     .GetChild(tenantId, StatusEntityCategory.Region, mapObject.Door.ParentPanelId,
-                               StatusEntityCategory.Hardware, mapObject.Door.IndexOnPanel ?? mapObject.DoorId.Value);
+                     .GetChild(tenantId, StatusEntityCategory.Panel, mapObject.Door.ParentPanelId,
+                               StatusEntityCategory.Door, mapObject.Door.IndexOnPanel ?? mapObject.DoorId.Value);
           }
 
-        case MapObjectType.Reader1:
-        case MapObjectType.Reader2:
-        case MapObjectType.ReaderLoop:
+        case MapObjectType.SchlageLockset:
           {
             // Readers are keyed by the door's Id, not its IndexOnPanel, under the Hardware
             // category of the door's panel.
             return _statusTracker
-                     .GetChild(tenantId, StatusEntityCategory.Region, mapObject.Door.ParentPanelId,
-                               StatusEntityCategory.Hardware, mapObject.Door.Id);
+                     .GetChild(tenantId, StatusEntityCategory.Panel, mapObject.Door.ParentPanelId,
+                               StatusEntityCategory.Door, mapObject.Door.Id);
           }
 
-        case MapObjectType.Elevator:
+        case MapObjectType.Floor:
           {
             var latch = _statusTracker
-                     .GetChild(tenantId, StatusEntityCategory.Region, mapObject.Floor.Parent.ParentPanelId,
+                     .GetChild(tenantId, StatusEntityCategory.Panel, mapObject.Floor.Parent.ParentPanelId,
                                StatusEntityCategory.Elevator, mapObject.Floor.ParentlId);
 
             // Both indexes are 1-based, with eight relays per expander, giving a flat 0-based
@@ -70,7 +68,7 @@ namespace ProtectorNet.WebServices.MapsService
             var index = ((mapObject.Floor.ExpanderIndex - 1) * 8) + (mapObject.Floor.RelayIndex - 1);
             // If the elevator node is missing, the null-conditional returns null. Otherwise the
             // relay child is fetched or added, which needs the panel's model.
-            return latch?.GetOrAddChild(_statusTracker, StatusEntityCategory.Relay, index, ((HardwarePanel)mapObject.Floor.Parent.ParentPanel).PanelModel);
+            return latch?.GetOrAddChild(_statusTracker, StatusEntityCategory.Floor, index, ((HardwarePanel)mapObject.Floor.Parent.ParentPanel).PanelModel);
           }
 
         case MapObjectType.Input:
@@ -78,7 +76,7 @@ namespace ProtectorNet.WebServices.MapsService
             // On the two door-master panel models the input key is IndexOnPanel plus 64, so index
             // 3 becomes 67. All other models use IndexOnPanel unchanged.
             return _statusTracker
-                     .GetChild(tenantId, StatusEntityCategory.Region, mapObject.Input.ParentPanelId,
+                     .GetChild(tenantId, StatusEntityCategory.Panel, mapObject.Input.ParentPanelId,
                                StatusEntityCategory.Input, mapObject.Input.ParentPanel.PanelModel == "PRS-Door-Master" || mapObject.Input.ParentPanel.PanelModel == "PRS-Door-Master-OSDP" ?
                                mapObject.Input.IndexOnPanel + 64 : mapObject.Input.IndexOnPanel);
           }
@@ -87,7 +85,7 @@ namespace ProtectorNet.WebServices.MapsService
           {
             // Outputs use the same 64 offset for the same two panel models.
             return _statusTracker
-                     .GetChild(tenantId, StatusEntityCategory.Region, mapObject.Output.ParentPanelId,
+                     .GetChild(tenantId, StatusEntityCategory.Panel, mapObject.Output.ParentPanelId,
                                StatusEntityCategory.Output, mapObject.Output.ParentPanel.PanelModel == "PRS-Door-Master" || mapObject.Output.ParentPanel.PanelModel == "PRS-Door-Master-OSDP" ?
                                mapObject.Output.IndexOnPanel + 64 : mapObject.Output.IndexOnPanel);
           }
@@ -113,7 +111,7 @@ namespace ProtectorNet.WebServices.MapsService
       using var db = await GetDb();
       // Filtering on Id == mapId leaves at most one map, so a map that is missing or not permitted
       // gives an empty page rather than NotFound.
-      var query = db.Maps.FilterActorByPermissionWithFailover(session, Permissions.Map_Read, Permissions.Map_Control).FilterSoftDeleted().Where(e => e.Id == mapId);
+      var query = db.Maps.FilterActorByPermissionWithFailover(session, Permissions.View_Maps, Permissions.View_Maps).FilterSoftDeleted().Where(e => e.Id == mapId);
 
       // Results are paged with ascending Id as the default ordering.
       var result = await DefaultPagedResponse(await BuildMapObjectQuery(session, session.TenantId, db, query), request, new OrderByDefinition(OrderByDirection.Asc, nameof(ObjectResult.Id)));
@@ -128,7 +126,7 @@ namespace ProtectorNet.WebServices.MapsService
       var session = await GetAdminSession();
       // AsNoTracking is used because nothing is saved here. This overload narrows the result to
       // the object with the given id.
-      var query = await BuildMapObjectQuery(session, session.TenantId, db, db.Maps.AsNoTracking().FilterActorByPermissionWithFailover(session, Permissions.Map_Read, Permissions.Map_Control).FilterSoftDeleted().Where(e => e.Id == mapId), id);
+      var query = await BuildMapObjectQuery(session, session.TenantId, db, db.Maps.AsNoTracking().FilterActorByPermissionWithFailover(session, Permissions.View_Maps, Permissions.View_Maps).FilterSoftDeleted().Where(e => e.Id == mapId), id);
 
       // No match returns 200 with a null item, not NotFound.
       return new OkObjectResult(new GenericFindResponse<ObjectResult>(query.FirstOrDefault()));

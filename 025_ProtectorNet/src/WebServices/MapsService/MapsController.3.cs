@@ -77,7 +77,7 @@ namespace ProtectorNet.WebServices.MapsService
 					// Special case for Monitored Doors
 					if ((md = await db.Sites.FilterSoftDeleted()
 						.SelectMany(e => e.Panels).Where(t => t is IOPanel).FilterSoftDeleted() // IO Panel
-						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Edit_Maps)
+						.SelectMany(e => e.Doors).FilterDevicesByPermission<DoorBase, HardwarePanel>(adminSession, Db.Permissions.View_Doors, Db.Permissions.Edit_Maps)
 						.Where(t => t is MonitoredDoor).FilterSoftDeleted()
 							.FirstOrDefaultAsync(e => e.Id == request.MonitoredDoorId.Value)!) == null) return await ReturnValidationError(request,
 								new ValidationResult(Validation.DoorNotFound, new[] { nameof(request.DoorId) }));
@@ -96,7 +96,7 @@ namespace ProtectorNet.WebServices.MapsService
 					DoorBase sl;
 					if ((sl = await db.Sites.FilterSoftDeleted()
 						.SelectMany(e => e.Panels).Where(t => t is SchlageGateway).FilterSoftDeleted() // Schlage Gateway
-						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Edit_Maps)
+						.SelectMany(e => e.Doors).FilterDevicesByPermission<DoorBase, HardwarePanel>(adminSession, Db.Permissions.View_Doors, Db.Permissions.Edit_Maps)
 						.Where(t => t is SchlageLock).FilterSoftDeleted()
 							.FirstOrDefaultAsync(e => e.Id == request.SchlageLocksetId.Value)!) == null) return await ReturnValidationError(request,
 								new ValidationResult(Validation.DoorNotFound, new[] { nameof(request.DoorId) }));
@@ -114,7 +114,7 @@ namespace ProtectorNet.WebServices.MapsService
 					// Special case for EvoSaffireLockset
 					if ((esl = await db.Sites.FilterSoftDeleted()
 						.SelectMany(e => e.Panels).FilterSoftDeleted()
-						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Edit_Maps)
+						.SelectMany(e => e.Doors).FilterDevicesByPermission<DoorBase, HardwarePanel>(adminSession, Db.Permissions.View_Doors, Db.Permissions.Edit_Maps)
 						.Where(t => t is EvoSaffireLockset).FilterSoftDeleted()
 							.FirstOrDefaultAsync(e => e.Id == request.EvoSaffireLocksetId.Value)!) == null) return await ReturnValidationError(request,
 								new ValidationResult(Validation.DoorNotFound, new[] { nameof(request.DoorId) }));
@@ -131,7 +131,7 @@ namespace ProtectorNet.WebServices.MapsService
 					DoorBase li;
 					if ((li = await db.Sites.FilterSoftDeleted()
 						.SelectMany(e => e.Panels).FilterSoftDeleted()
-						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Edit_Maps)
+						.SelectMany(e => e.Doors).FilterDevicesByPermission<DoorBase, HardwarePanel>(adminSession, Db.Permissions.View_Doors, Db.Permissions.Edit_Maps)
 						.Where(t => t is LocksetIntegrationDoor).FilterSoftDeleted()
 							.FirstOrDefaultAsync(e => e.Id == request.LocksetIntegrationDoorId.Value)!) == null) return await ReturnValidationError(request,
 								new ValidationResult(Validation.DoorNotFound, new[] { nameof(request.DoorId) }));
@@ -150,7 +150,7 @@ namespace ProtectorNet.WebServices.MapsService
 					// Special case for UnmanagedDoor
 					if ((ud = await db.Sites.FilterSoftDeleted()
 						.SelectMany(e => e.Panels).Where(t => t is IOPanel).FilterSoftDeleted() // IO Panel
-						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Edit_Maps)
+						.SelectMany(e => e.Doors).FilterDevicesByPermission<DoorBase, HardwarePanel>(adminSession, Db.Permissions.View_Doors, Db.Permissions.Edit_Maps)
 						.Where(t => t is UnmanagedDoor).FilterSoftDeleted()
 							.FirstOrDefaultAsync(e => e.Id == request.UnmanagedDoorId.Value)!) == null) return await ReturnValidationError(request,
 								new ValidationResult(Validation.DoorNotFound, new[] { nameof(request.DoorId) }));
@@ -167,17 +167,17 @@ namespace ProtectorNet.WebServices.MapsService
 					DoorBase d;
 					if ((d = await db.Sites.FilterSoftDeleted()
 						.SelectMany(e => e.Panels).Where(t => t is DoorPanel).FilterSoftDeleted() // Door Panel
-						.SelectMany(e => e.Doors).FilterDevicesByPermission(adminSession, Db.Permissions.Doors, permissions: Db.Permissions.Edit_Maps)
+						.SelectMany(e => e.Doors).FilterDevicesByPermission<DoorBase, HardwarePanel>(adminSession, Db.Permissions.View_Doors, Db.Permissions.Edit_Maps)
 						.Where(t => t is Door).FilterSoftDeleted()
 							.FirstOrDefaultAsync(e => e.Id == request.DoorId.Value)!) == null) return await ReturnValidationError(request,
 								new ValidationResult(Validation.DoorNotFound, new[] { nameof(request.DoorId) }));
 					obj.DoorId = d.Id;
 					break;
 
-				case MapObjectType.Elevator:
+				case MapObjectType.Floor:
 					if (request.FloorId == null)
 						return await ReturnValidationError(request,
-							new ValidationResult(Validation.ElevatorNotFound, new[] { nameof(request.ElevatorId) }));
+							new ValidationResult(Validation.ElevatorNotFound, new[] { nameof(request.FloorId) }));
 
 					// Special case for Floor
 					Floor f;
@@ -187,9 +187,9 @@ namespace ProtectorNet.WebServices.MapsService
 					if ((f = await db.Sites
 						.SelectMany(e => e.Panels).Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a).FilterSoftDeleted()
 						.SelectMany(e => e.Elevators).FilterSoftDeleted()
-						.FilterDevicesByPermission(adminSession, Db.Permissions.Elevators, permissions: Db.Permissions.Edit_Maps)
+						.FilterDevicesByPermission<Elevator, ElevatorPanel>(adminSession, Db.Permissions.View_Elevators, Db.Permissions.Edit_Maps)
 						.SelectMany(e => e.Floors).FirstOrDefaultAsync(f => f.Id == request.FloorId)!) == null) return await ReturnValidationError(request,
-							new ValidationResult(Validation.ElevatorNotFound, new[] { nameof(request.ElevatorId) }));
+							new ValidationResult(Validation.ElevatorNotFound, new[] { nameof(request.FloorId) }));
 					obj.FloorId = f.Id;
 					break;
 
@@ -202,14 +202,14 @@ namespace ProtectorNet.WebServices.MapsService
 					// Cameras are found through the camera integrators of each partition, and the
 					// permission check is VideoConfiguration on the integrator, not on the camera
 					// itself.
-					if ((c = await db.Partitions.SelectMany(e => e.CameraIntegrators).FilterActorByPermission(adminSession, Db.Permissions.VideoConfiguration, permissions: Db.Permissions.Edit_Maps)
+					if ((c = await db.Partitions.SelectMany(e => e.CameraIntegrators).FilterActorByPermission(adminSession, Db.Permissions.View_Camera_Systems, Db.Permissions.Edit_Maps)
 						.SelectMany(e => e.Cameras)
 							.FirstOrDefaultAsync(e => e.Id == request.CameraId.Value)!) == null) return await ReturnValidationError(request,
 								new ValidationResult(Validation.CameraNotFound, new[] { nameof(request.CameraId) }));
 					obj.CameraId = c.Id;
 					break;
 
-				case MapObjectType.PanelInput:
+				case MapObjectType.Input:
 					if (request.InputId == null)
 						return await ReturnValidationError(request,
 							new ValidationResult(Validation.InputNotFound, new[] { nameof(request.InputId) }));
@@ -220,14 +220,14 @@ namespace ProtectorNet.WebServices.MapsService
 
 					// Special case for InputConfiguration
 					if ((pi = await db.Sites.SelectMany(e => e.Panels).FilterSoftDeleted()
-							.FilterActorByPermission(adminSession, Db.Permissions.Panels, permissions: Db.Permissions.Edit_Maps)
+							.FilterActorByPermission(adminSession, Db.Permissions.View_Panels, Db.Permissions.Edit_Maps)
 							.SelectMany(e => e.InputConfigurationItems)
 							.FirstOrDefaultAsync(e => e.Id == request.InputId.Value)!) == null) return await ReturnValidationError(request,
 							new ValidationResult(Validation.InputNotFound, new[] { nameof(request.InputId) }));
 					obj.InputId = pi.Id;
 					break;
 
-				case MapObjectType.PanelOutput:
+				case MapObjectType.Output:
 					if (request.OutputId == null)
 						return await ReturnValidationError(request,
 							new ValidationResult(Validation.OutputNotFound, new[] { nameof(request.OutputId) }));
@@ -238,7 +238,7 @@ namespace ProtectorNet.WebServices.MapsService
 					// Special case for RelayConfiguration
 
 					if ((prc = await db.Sites.SelectMany(e => e.Panels).FilterSoftDeleted()
-							.FilterActorByPermission(adminSession, Db.Permissions.Panels, permissions: Db.Permissions.Edit_Maps)
+							.FilterActorByPermission(adminSession, Db.Permissions.View_Panels, Db.Permissions.Edit_Maps)
 							.SelectMany(e => e.RelayConfigurationItems)
 							.FirstOrDefaultAsync(e => e.Id == request.OutputId.Value)!) == null) return await ReturnValidationError(request,
 							new ValidationResult(Validation.OutputNotFound, new[] { nameof(request.OutputId) }));
@@ -253,7 +253,7 @@ namespace ProtectorNet.WebServices.MapsService
 					// The Access permission is checked on the site, and the area must belong to
 					// one of the sites that pass.
 					Area? a = await db.Sites.FilterActorByPermission(adminSession,
-							Db.Permissions.Access, permissions: Db.Permissions.Edit_Maps)
+							Db.Permissions.View_Sites, Db.Permissions.Edit_Maps)
 						.SelectMany(site => site.Areas).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == request.AreaId.Value);
 					if (a == null) return await ReturnValidationError(request,
 						new ValidationResult(Validation.AreaNotFound, new[] { nameof(request.AreaId) }));
@@ -284,7 +284,7 @@ namespace ProtectorNet.WebServices.MapsService
 						.Intercoms
 						.Include(e => e.Site)
 						.FilterSoftDeleted()
-						.FilterActorByPermission(adminSession, e => e.Site.PartitionId, e => e.Id, Db.Permissions.Intercoms, Db.Permissions.Edit_Maps)
+						.FilterActorByPermission(adminSession, e => e.Site.PartitionId, e => e.Id, Db.Permissions.View_Intercoms, Db.Permissions.Edit_Maps)
 						.FirstOrDefaultAsync(e => e.Id == request.IntercomId.Value);
 					if (intercom == null) return await ReturnValidationError(request,
 						new ValidationResult(Validation.NotFound, new[] { nameof(request.IntercomId) }));
@@ -295,9 +295,9 @@ namespace ProtectorNet.WebServices.MapsService
 			// Adding through the map's collection ties the object to the map that was already
 			// checked, alongside the MapId set above.
 			map.Objects.Add(obj);
-			// SaveLinked receives the same context, so the object and its CreateMapObject activity
+			// SaveLinked receives the same context, so the object and its Added activity
 			// record are handed over together.
-			await _adminActivityFactory.SaveLinked(db, obj, ActivityType.CreateMapObject);
+			await _adminActivityFactory.SaveLinked(db, obj, ActivityType.Added);
 			// obj.Id is read only after SaveLinked, so the returned Id depends on that call having
 			// saved the object.
 			return new OkObjectResult(new GenericAddResponse { Id = obj.Id });

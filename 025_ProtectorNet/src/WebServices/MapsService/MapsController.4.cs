@@ -65,14 +65,14 @@ namespace ProtectorNet.WebServices.MapsService
             // ValidateModelState fills fail when it returns false, and that result is returned
             // unchanged.
             ActionResult fail = null;
-            if (!ValidateModelState(ref fail)) return fail;//validation of model state goes first (standard)
+            if (!ValidateModelState(out fail)) return fail;//validation of model state goes first (standard)
             using (var db = await GetDb())
             {
                 var session = await GetAdminSession();
                 // A missing partition id, a soft-deleted partition and a partition the session
                 // lacks permission for all give the same PartitionRequired error.
                 Partition partition = await db.Partitions
-                    .FilterPartitionByPermission(session, Permissions.Admin | Permissions.Write | Permissions.Read | Permissions.SystemSetup)
+                    .FilterPartitionByPermission(session, Permissions.Add_Maps)
                     .FilterSoftDeleted()
                     .FirstOrDefaultAsync(e => e.Id == request.PartitionId);
                 if (partition == null) 
@@ -83,7 +83,7 @@ namespace ProtectorNet.WebServices.MapsService
                     // The site must be visible to the session, not soft-deleted, and belong to the
                     // requested partition. A site from another partition is reported as not found.
                     Site site = await db.Sites
-                        .FilterActorByPermission<Site>(session, Permissions.Read, Permissions.Admin | Permissions.Write | Permissions.Read | Permissions.SystemSetup)
+                        .FilterActorByPermission<Site>(session, Permissions.View_Sites, Permissions.Add_Maps)
                         .FilterSoftDeleted()
                         .FirstOrDefaultAsync(e => e.Id == request.SiteId && e.PartitionId == request.PartitionId);
                     if (site == null)
@@ -140,7 +140,7 @@ namespace ProtectorNet.WebServices.MapsService
                     source.Dispose();
                     // Runs after both uploads, so access is granted only when both file saves
                     // finished without an exception.
-                    await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Admin | Permissions.Read | Permissions.Write | Permissions.SystemSetup, entity.PartitionId, entity);
+                    await db.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Maps, entity.PartitionId, entity);
                     return new OkObjectResult(new GenericAddResponse
                     {
                         Id = entity.Id

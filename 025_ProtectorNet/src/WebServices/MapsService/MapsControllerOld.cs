@@ -76,9 +76,9 @@ namespace ProtectorNet.WebServices.MapsService
                         // with ViewDoorStatus, and DoorId.Value assumes that such an object always
                         // has one.
                         case MapObjectType.Door:
-                        case MapObjectType.SLL:
-                        case MapObjectType.EvoSaffire:
-                        case MapObjectType.LocksetIntegration:
+                        case MapObjectType.SchlageLockset:
+                        case MapObjectType.EvoSaffireLockset:
+                        case MapObjectType.LocksetIntegrationDoor:
                         case MapObjectType.MonitoredDoor:
                         case MapObjectType.UnmanagedDoor:
                             if (!session.HasPermission(o.Map.PartitionId, o.DoorId.Value, Permissions.View_Doors, Permissions.View_Map_Viewer)) return null;
@@ -127,9 +127,9 @@ namespace ProtectorNet.WebServices.MapsService
                         State = status?.States.ToDictionary(e => e.Key, e => e.Value.Value),
                         StatusId =
                             o.Type == MapObjectType.Door ? o.Door.ParentPanel.PanelMacAddress.ToUpper() + "::Door::" + o.Door.IndexOnPanel :
-                            o.Type == MapObjectType.SLL ? o.Door.ParentPanel.PanelMacAddress.ToUpper() + "::SchlageLockset::" + o.Door.Id :
-                            o.Type == MapObjectType.EvoSaffire ? o.Door.ParentPanel.PanelMacAddress.ToUpper() + "::EvoSaffire::" + o.Door.Id :
-                            o.Type == MapObjectType.LocksetIntegration ? o.Door.ParentPanel.PanelMacAddress.ToUpper() + "::LocksetIntegration::" + o.Door.Id :
+                            o.Type == MapObjectType.SchlageLockset ? o.Door.ParentPanel.PanelMacAddress.ToUpper() + "::SchlageLockset::" + o.Door.Id :
+                            o.Type == MapObjectType.EvoSaffireLockset ? o.Door.ParentPanel.PanelMacAddress.ToUpper() + "::EvoSaffire::" + o.Door.Id :
+                            o.Type == MapObjectType.LocksetIntegrationDoor ? o.Door.ParentPanel.PanelMacAddress.ToUpper() + "::LocksetIntegration::" + o.Door.Id :
                             o.Type == MapObjectType.MonitoredDoor ? o.Door.ParentPanel.PanelMacAddress.ToUpper() + "::MonitoredDoor::" + o.Door.Id :
                             o.Type == MapObjectType.UnmanagedDoor ? o.Door.ParentPanel.PanelMacAddress.ToUpper() + "::UnmanagedDoor::" + o.Door.IndexOnPanel:
                             o.Type == MapObjectType.Input ? o.Input.ParentPanel.PanelMacAddress.ToUpper() + "::Input::" + (PanelModelHelpers.IndexMod(PanelModelHelpers.Has(o.Input.ParentPanel)) ? o.Input.IndexOnPanel - 1 : PanelModelHelpers.PRSDoor(PanelModelHelpers.Is(o.Input.ParentPanel)) ? o.Input.IndexOnPanel + 64 : o.Input.IndexOnPanel) :
@@ -142,7 +142,7 @@ namespace ProtectorNet.WebServices.MapsService
                         Z = o.Z,
                         Type = o.Type,
                         Data = o.Data,
-                        Id = !(o.Type != MapObjectType.Door && o.Type != MapObjectType.SLL && o.Type != MapObjectType.EvoSaffire && o.Type != MapObjectType.LocksetIntegration && o.Type != MapObjectType.MonitoredDoor && o.Type != MapObjectType.UnmanagedDoor) ? o.DoorId.Value :
+                        Id = !(o.Type != MapObjectType.Door && o.Type != MapObjectType.SchlageLockset && o.Type != MapObjectType.EvoSaffireLockset && o.Type != MapObjectType.LocksetIntegrationDoor && o.Type != MapObjectType.MonitoredDoor && o.Type != MapObjectType.UnmanagedDoor) ? o.DoorId.Value :
                             o.Type == MapObjectType.Floor ? o.FloorId.Value :
                             o.Type == MapObjectType.Camera ? o.CameraId.Value :
                             o.Type == MapObjectType.Input ? o.InputId.Value :
@@ -152,9 +152,9 @@ namespace ProtectorNet.WebServices.MapsService
                             0,
                         Name =
                             o.Type == MapObjectType.Door ? o.Door.Name :
-                            o.Type == MapObjectType.SLL ? o.Door.Name :
-                            o.Type == MapObjectType.EvoSaffire ? o.Door.Name :
-                            o.Type == MapObjectType.LocksetIntegration ? o.Door.Name :
+                            o.Type == MapObjectType.SchlageLockset ? o.Door.Name :
+                            o.Type == MapObjectType.EvoSaffireLockset ? o.Door.Name :
+                            o.Type == MapObjectType.LocksetIntegrationDoor ? o.Door.Name :
                             o.Type == MapObjectType.MonitoredDoor ? o.Door.Name :
                             o.Type == MapObjectType.UnmanagedDoor ? o.Door.Name :
                             o.Type == MapObjectType.Floor ? o.Floor.Parent.Name + " (" + o.Floor.Name + ")" :
@@ -166,9 +166,9 @@ namespace ProtectorNet.WebServices.MapsService
                             string.Empty,
                         ParentName =
                             o.Type == MapObjectType.Door ? o.Door.ParentPanel.Name :
-                            o.Type == MapObjectType.SLL ? o.Door.ParentPanel.Name :
-                            o.Type == MapObjectType.EvoSaffire ? o.Door.ParentPanel.Name :
-                            o.Type == MapObjectType.LocksetIntegration ? o.Door.ParentPanel.Name :
+                            o.Type == MapObjectType.SchlageLockset ? o.Door.ParentPanel.Name :
+                            o.Type == MapObjectType.EvoSaffireLockset ? o.Door.ParentPanel.Name :
+                            o.Type == MapObjectType.LocksetIntegrationDoor ? o.Door.ParentPanel.Name :
                             o.Type == MapObjectType.MonitoredDoor ? o.Door.ParentPanel.Name :
                             o.Type == MapObjectType.UnmanagedDoor ? o.Door.ParentPanel.Name :
                             o.Type == MapObjectType.Floor ? ((HardwarePanel)o.Floor.Parent.ParentPanel).Name :
@@ -180,9 +180,9 @@ namespace ProtectorNet.WebServices.MapsService
                             string.Empty,
                         ParentId =
                             o.Type == MapObjectType.Door ? o.Door.ParentPanel.Id :
-                            o.Type == MapObjectType.SLL ? o.Door.ParentPanel.Id :
-                            o.Type == MapObjectType.EvoSaffire ? o.Door.ParentPanel.Id :
-                            o.Type == MapObjectType.LocksetIntegration ? o.Door.ParentPanel.Id :
+                            o.Type == MapObjectType.SchlageLockset ? o.Door.ParentPanel.Id :
+                            o.Type == MapObjectType.EvoSaffireLockset ? o.Door.ParentPanel.Id :
+                            o.Type == MapObjectType.LocksetIntegrationDoor ? o.Door.ParentPanel.Id :
                             o.Type == MapObjectType.MonitoredDoor ? o.Door.ParentPanel.Id :
                             o.Type == MapObjectType.UnmanagedDoor ? o.Door.ParentPanel.Id :
                             o.Type == MapObjectType.Floor ? o.Floor.Parent.Id :
@@ -194,9 +194,9 @@ namespace ProtectorNet.WebServices.MapsService
                             0,
                         Description =
                             o.Type == MapObjectType.Door ? o.Door.Description :
-                            o.Type == MapObjectType.SLL ? o.Door.Description :
-                            o.Type == MapObjectType.EvoSaffire ? o.Door.Description :
-                            o.Type == MapObjectType.LocksetIntegration ? o.Door.Description :
+                            o.Type == MapObjectType.SchlageLockset ? o.Door.Description :
+                            o.Type == MapObjectType.EvoSaffireLockset ? o.Door.Description :
+                            o.Type == MapObjectType.LocksetIntegrationDoor ? o.Door.Description :
                             o.Type == MapObjectType.MonitoredDoor ? o.Door.Description :
                             o.Type == MapObjectType.UnmanagedDoor ? o.Door.Description :
                             o.Type == MapObjectType.Floor ? o.Floor.Parent.Description :

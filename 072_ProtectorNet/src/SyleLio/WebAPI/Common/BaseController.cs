@@ -80,9 +80,11 @@ ControllerBase
     [System.Runtime.CompilerServices.OverloadResolutionPriority(1)]
     protected async Task<GenericPagedResponse<T>> DefaultPagedResponse<T> (IQueryable<T> query, IPagedRequest<T> request, params OrderByDefinition[] defaultOrderBy)
     {
+        // A query over objects already in memory (the map objects with their live state) has no
+        // database behind it and is counted as it is.
         return new GenericPagedResponse<T>(
             await PagedResultSet<T>.Create(
-                await query.CountAsync(),
+                query.Provider is Microsoft.EntityFrameworkCore.Query.IAsyncQueryProvider ? await query.CountAsync() : query.Count(),
                 query,
                 request.PageNumber <= 0 ? 1 : request.PageNumber,
                 request.PerPage <= 0 ? Int32.MaxValue : request.PerPage,

@@ -300,7 +300,9 @@ namespace ProtectorNet.WebAPI.Common.DTOs
            List<OrderByDefinition> orderedBy,
            CancellationToken ct = default)
         {
-            var resTask = results.HandlePagination(pageNum, perPage, orderedBy).ToListAsync(ct);
+            var page = results.HandlePagination(pageNum, perPage, orderedBy);
+            // A page of objects already in memory is read as it is; a database query asynchronously.
+            var resTask = page.Provider is Microsoft.EntityFrameworkCore.Query.IAsyncQueryProvider ? page.ToListAsync(ct) : Task.FromResult(page.ToList());
             // OrderedBy holds the definitions as JSON with the enum as a number, so Name
             // descending gives [{"Direction":1,"PropertyName":"Name"}]; null stays null.
             return new PagedResultSet<T>

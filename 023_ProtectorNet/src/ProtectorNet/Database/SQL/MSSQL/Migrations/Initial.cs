@@ -161,6 +161,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     AllowKabaEvo = table.Column<bool>(type: "bit", nullable: false),
                     CredentialNameRequired = table.Column<bool>(type: "bit", nullable: false),
                     ShowUserAudit = table.Column<bool>(type: "bit", nullable: false),
+                    PreventRemoteUnlock = table.Column<bool>(type: "bit", nullable: false),
                     DefaultSiteCode = table.Column<int>(type: "int", nullable: true),
                     DefaultCardFormat = table.Column<int>(type: "int", nullable: false),
                     DefaultQRSiteCode = table.Column<int>(type: "int", nullable: true),

@@ -2571,6 +2571,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<bool>("ShowUserAudit")
                         .HasColumnType("bit");
 
+                    b.Property<bool>("PreventRemoteUnlock")
+                        .HasColumnType("bit");
+
                     b.Property<long>("SnapshotSpaceLimit")
                         .HasColumnType("bigint");
 

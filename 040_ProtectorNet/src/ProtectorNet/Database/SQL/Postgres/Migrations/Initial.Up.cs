@@ -159,6 +159,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     AllowKabaEvo = table.Column<bool>(type: "boolean", nullable: false),
                     CredentialNameRequired = table.Column<bool>(type: "boolean", nullable: false),
                     ShowUserAudit = table.Column<bool>(type: "boolean", nullable: false),
+                    PreventRemoteUnlock = table.Column<bool>(type: "boolean", nullable: false),
                     DefaultSiteCode = table.Column<int>(type: "integer", nullable: true),
                     DefaultCardFormat = table.Column<int>(type: "integer", nullable: false),
                     DefaultQRSiteCode = table.Column<int>(type: "integer", nullable: true),

@@ -2571,6 +2571,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Property<bool>("ShowUserAudit")
                         .HasColumnType("boolean");
 
+                    b.Property<bool>("PreventRemoteUnlock")
+                        .HasColumnType("boolean");
+
                     b.Property<long>("SnapshotSpaceLimit")
                         .HasColumnType("bigint");
 
