@@ -1,16 +1,19 @@
+using System.Net;
+using System.Text;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Db;
 using ProtectorNet.Db.VMS;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Storage.Snapshots;
-using Backend.Tests.WebServer;
+using Backend.Tests.Status;
 
 namespace Backend.Tests.Storage
 {
     /// <summary>
     /// The snapshot space manager of the web server keeps the notification snapshots within the
-    /// customer's snapshot space limit by purging the oldest, rows and files.
+    /// customer's snapshot space limit, set through the customer settings, by purging the oldest,
+    /// rows and files.
     /// </summary>
     // The web server's start loads the status metadata cache, which loads once per process.
     [Collection("Status metadata")]
@@ -19,10 +22,12 @@ namespace Backend.Tests.Storage
         [Fact]
         public async Task TheOldestSnapshotsArePurgedToMakeRoom()
         {
-            using var server = new TestWebServer();
-            var storage = server.Services.GetRequiredService<ISnapshotStorage>();
-            using var db = await server.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
-            db!.Customers.Add(new Customer { Name = "Northwind", ServerAddress = "127.0.0.1", SnapshotSpaceLimit = 250 });
+            await using var web = new SignedInWebServer();
+            var services = web.Factory.Services;
+            var storage = services.GetRequiredService<ISnapshotStorage>();
+            using var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
+            var customer = new Customer { Name = "Northwind", ServerAddress = "127.0.0.1", ServerPort = 11000, SnapshotSpaceLimit = 1_000_000 };
+            db!.AddRange(customer, new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer });
             var start = DateTime.UtcNow.AddHours(-3);
             var snapshots = Enumerable.Range(0, 3)
                 .Select(i => new CameraSnapshot { NotificationId = Guid.NewGuid(), Size = 100, Time = start.AddHours(i) }).ToList();
@@ -31,9 +36,15 @@ namespace Backend.Tests.Storage
             var keys = snapshots.Select(e => SnapshotKey.ForNotificationCamera(e.NotificationId, e.CameraId)).ToList();
             foreach (var key in keys)
                 await storage.SaveAsync(Guid.Empty, key, new byte[100]);
+            using var client = web.Factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
 
+            var quota = await client.PutAsync($"/api/Customer/{customer.Id}", new StringContent(
+                "{\"Properties\":[{\"Name\":\"SnapshotSpaceLimit\",\"Value\":250}]}", Encoding.UTF8, "application/json"));
+            Assert.True(quota.StatusCode == HttpStatusCode.OK, await quota.Content.ReadAsStringAsync());
             // 300 stored and 100 coming, against 250: the two oldest go.
-            await server.Services.GetRequiredService<SnapshotSpaceManager>().EnforceQuotaAsync(db, Guid.Empty, 100);
+            using (var later = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+                await services.GetRequiredService<SnapshotSpaceManager>().EnforceQuotaAsync(later!, Guid.Empty, 100);
 
             Assert.Equal([snapshots[2].Id], await db.CameraSnapshots.Select(e => e.Id).ToListAsync());
             Assert.Null(await storage.ReadAsync(Guid.Empty, keys[0]));
