@@ -288,6 +288,9 @@ namespace ProtectorNet.App.Deployed
             _config.Bind("Gen1Controllers:ByteTables", byteTableOptions);
             services.TryAddSingleton(byteTableOptions);
             services.TryAddSingleton<ProtectorNet.Controllers.Gen1.CommServer.FirmwareUpdateUnlock>();
+
+            // Customer settings: the e-mail templates (074); the STid credentials a settings update hands on come from AddStidServer above.
+            services.AddSingleton<ProtectorNet.Email.Template.IEmailTemplateManager, ProtectorNet.Email.Template.EmailTemplateManager>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
