@@ -92,6 +92,31 @@ namespace Backend.Tests.Auth
         }
 
         [Fact]
+        public async Task AnInvitedAdministratorIsMailedTheInvitation()
+        {
+            await using var server = new SignedInWebServer();
+            using var smtp = new SmtpCatcher();
+            var ann = SignInWebTests.Browser(server);
+            await SignInWebTests.FirstRun(ann, smtp.Port);
+            await SignInWebTests.SignIn(ann, "annlee", "Secret#2024");
+            var config = (await ann.GetFromJsonAsync<JsonObject>("/api/auth/config"))!;
+            config["enableInvitations"] = true;
+            Assert.Equal(HttpStatusCode.OK, (await ann.PutAsJsonAsync("/api/auth/config", config)).StatusCode);
+
+            // The invitation's link is made from the page the browser was on.
+            ann.DefaultRequestHeaders.Referrer = new Uri("http://127.0.0.1:11001/");
+            var dee = new { FirstName = "Dee", LastName = "Fox", Username = "deefox", EmailAddress = "dee@example.com", AuthenticationMethod = "Local", CreationMethod = "Invite", Language = "en-US", SecurityGroups = Array.Empty<int>(), Privileges = new { } };
+            Assert.Equal(HttpStatusCode.OK, (await ann.PostAsJsonAsync("/api/Administrators", dee)).StatusCode);
+
+            var (recipients, data) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal(["dee@example.com"], recipients);
+            // The vendor's invitation page, with the e-mail images it shows inline.
+            Assert.Contains("name=mail.png", data);
+            using var db = await server.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
+            Assert.NotNull((await db.Administrators.SingleAsync(a => a.EmailAddress == "dee@example.com")).InviteKey);
+        }
+
+        [Fact]
         public async Task PolicyIsKeptByNewAdministratorsAndByTheNewPasswordTheSignInAsksFor()
         {
             await using var server = new SignedInWebServer();
