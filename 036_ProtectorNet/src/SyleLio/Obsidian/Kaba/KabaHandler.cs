@@ -9,6 +9,7 @@ using ProtectorNet.Db;
 using ProtectorNet.Kaba;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Kaba.DTO.Credentials;
+using ProtectorNet.Kaba.Enums;
 using System;
 using System.Threading.Tasks;
 
@@ -24,12 +25,12 @@ namespace ProtectorNet.Obsidian.Kaba
         public async Task<KabaAPIResponse<string>> HandleKabaCredential(Card credential, Guid tenantId, User user)
         {
             KabaAPIResponse<string> response = new KabaAPIResponse<string>();
-            // Proxy credentials and Bluetooth cards are always sent as RFID, even when
-            // CredentialType is MOBILE. Otherwise only MOBILE maps to the mobile type, and every
+            // Kaba card credentials and Credential ID Mobile cards are always sent as RFID, even when
+            // CredentialType is KabaMobileCredential. Otherwise only KabaMobileCredential maps to the mobile type, and every
             // other credential type falls through to a PIN code.
-            var kabaCredentialType = credential.CredentialType == CredentialType.Proxy || credential.CardType == CardType.BluetoothCard
+            var kabaCredentialType = credential.CredentialType == CredentialType.KabaCredential || credential.CardType == CardType.CredentialID_Mobile
                 ? KabaFunctions.RFID
-                : credential.CredentialType == CredentialType.MOBILE ? KabaFunctions.MOBILE : KabaFunctions.CODE;
+                : credential.CredentialType == CredentialType.KabaMobileCredential ? KabaFunctions.MOBILE : KabaFunctions.CODE;
             var requestInformation = KabaRequestInformation(kabaCredentialType, credential);
             if (requestInformation is null)
             {

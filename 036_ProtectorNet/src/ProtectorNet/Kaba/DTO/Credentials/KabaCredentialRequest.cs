@@ -5,4 +5,6 @@ namespace ProtectorNet.Kaba.DTO.Credentials;
 
 public class KabaCredentialRequest
 {
+    public CredentialRequestInformation Information { get; set; }
+    public CredentialConfiguration Configuration { get; set; }
 }

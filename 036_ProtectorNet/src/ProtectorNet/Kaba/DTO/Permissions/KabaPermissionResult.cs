@@ -5,4 +5,9 @@ namespace ProtectorNet.Kaba.DTO.Permissions;
 
 public class KabaPermissionResult
 {
+    public string DeviceId { get; set; }
+    public string CredentialId { get; set; }
+    public bool IsSuccess { get; set; }
+    public string ErrorMessage { get; set; }
+    public string CorrelationId { get; set; }
 }
