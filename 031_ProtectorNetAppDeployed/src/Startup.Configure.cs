@@ -291,6 +291,11 @@ namespace ProtectorNet.App.Deployed
 
             // Customer settings: the e-mail templates (074); the STid credentials a settings update hands on come from AddStidServer above.
             services.AddSingleton<ProtectorNet.Email.Template.IEmailTemplateManager, ProtectorNet.Email.Template.EmailTemplateManager>();
+
+            // dormakaba Evo (036): the Kaba routes of the cloud link and the credential handler, as AddObsidianClient registers them;
+            // they go through the unlinked ObsidianHTTPClient above. KabaEventServer (out of the build yet) joins with that call.
+            services.AddSingleton<ProtectorNet.Obsidian.Kaba.IKabaServer, ProtectorNet.Obsidian.Kaba.KabaServer>();
+            services.AddSingleton<ProtectorNet.Obsidian.Kaba.IKabaHandler, ProtectorNet.Obsidian.Kaba.KabaHandler>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
