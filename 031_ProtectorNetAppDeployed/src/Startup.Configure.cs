@@ -291,6 +291,12 @@ namespace ProtectorNet.App.Deployed
 
             // Customer settings: the e-mail templates (074); the STid credentials a settings update hands on come from AddStidServer above.
             services.AddSingleton<ProtectorNet.Email.Template.IEmailTemplateManager, ProtectorNet.Email.Template.EmailTemplateManager>();
+
+            // Users: the mobile credentials' enrollment, update and e-mail (025 MobileCredentialHelper), and the panels' temporary
+            // users with their duplicate-PIN tables, as AddGen1CommServer (046, out of the build yet) registers them; that call replaces these lines.
+            services.AddTransient<ProtectorNet.WebAPI.IMobileCredentialHelper, ProtectorNet.WebAPI.MobileCredentialHelper>();
+            services.TryAddSingleton<ITempUserManager, ProtectorNet.Controllers.Gen1.ByteTables.TempUserManager>();
+            services.TryAddTransient<ProtectorNet.ByteTable.DuplicatePINTableProcessor>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

@@ -86,7 +86,7 @@ namespace ProtectorNet.WebAPI
          Card card = new Card
          {
             Name = name,
-            CredentialType = CredentialType.AccessToken,
+            CredentialType = CredentialType.MobileCredential,
             SiteCode = _authOptions.MobileCredentialSiteCode
          };
 
@@ -210,7 +210,7 @@ namespace ProtectorNet.WebAPI
                   mobileCred.VisitorPassMaxDuration = visitorPassMaxDuration == null || visitorPassMaxDuration == "" ? null : float.Parse(visitorPassMaxDuration.ToString());
          }
 
-         card.CredentialType = CredentialType.AccessToken;
+         card.CredentialType = CredentialType.MobileCredential;
          card.MobileCredential = mobileCred;
          card.MobileCredential.VisitorPassMaxDuration = card.MobileCredential.HasVisitorAccessLink ? card.MobileCredential.VisitorPassMaxDuration : 0;
 
@@ -228,7 +228,7 @@ namespace ProtectorNet.WebAPI
             Name = card.Name,
             PinNumber = card.PinNumber,
             SiteCode = card.SiteCode,
-            Type = CredentialType.AccessToken,
+            Type = CredentialType.MobileCredential,
             VisitorPass = card.MobileCredential.HasVisitorAccessLink,
             VisitorPassMaxDuration = card.MobileCredential.VisitorPassMaxDuration,
             CardNumber = card.UnsignedCardNumber,

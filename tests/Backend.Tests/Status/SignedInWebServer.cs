@@ -54,13 +54,10 @@ namespace Backend.Tests.Status
             // The panel table director (046 ByteTableDirectorDeployed), whose stored tables a deleted partition's panels clear.
             services.TryAddSingleton(Unjoined<ProtectorNet.ByteTable.IByteTableDirector>.Create());
             services.TryAddSingleton(new LocksetIntegrationStatusStore(Unjoined<IStatusRefreshConfigProvider>.Create()));
-            // The users controller's Kaba cloud credentials (036), mobile credentials (025 MobileCredentialHelper), biometric
-            // servers (042 BiometricUserFactory) and the panels' temporary users (046 TempUserManager).
+            // The users controller's Kaba cloud credentials (036) and biometric servers (042 BiometricUserFactory).
             services.TryAddSingleton(Unjoined<ProtectorNet.Obsidian.Kaba.IKabaServer>.Create());
             services.TryAddSingleton(Unjoined<ProtectorNet.Obsidian.Kaba.IKabaHandler>.Create());
-            services.TryAddSingleton(Unjoined<ProtectorNet.WebAPI.IMobileCredentialHelper>.Create());
             services.TryAddSingleton(Unjoined<ProtectorNet.Biometrics.Abstract.Factories.IBiometricFactory>.Create());
-            services.TryAddSingleton(Unjoined<ITempUserManager>.Create());
         }
 
         /// <summary>

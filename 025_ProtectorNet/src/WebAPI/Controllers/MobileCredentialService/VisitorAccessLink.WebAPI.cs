@@ -6,10 +6,8 @@
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonDateTime;
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.Json.Convertors;
 using System;
 
 namespace ProtectorNet.WebAPI.Controllers.MobileCredentialService

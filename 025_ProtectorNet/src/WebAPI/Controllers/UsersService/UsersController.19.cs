@@ -344,7 +344,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             foreach (var cf in request.MobileCredentials)
             {
                 await _mobileCredentialHelper.EnrollMobileCredential(db, session, Request,
-                record, cf.Name, cf.HasVisitorAccessLink, cf.PinNumber);
+                record, cf.Name, cf.HasVisitorAccessLink, cf.PinNumber, null);
             }
 
             // SaveLinked records the user's Created activity before the single SaveChangesAsync

@@ -19,35 +19,23 @@ using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
 using ProtectorNet.VisitManagement;
-using ProtectorNet.WebAPI.Controllers.Model.Door.Request;
 using ProtectorNet.WebServices;
-using WebServerSignalR.Helpers;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using ProtectorNet.AccessLogs.Common;
 using ProtectorNet.Lang;
-using ProtectorNet.Lang.Models;
 using ProtectorNet.Notifications;
 using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.Cameras.Common.Recording;
 using ProtectorNet.Controllers.Gen1;
-using ProtectorNet.Cameras.Gen1;
 using ProtectorNet.Cameras;
 using ProtectorNet.Cameras.Recording;
-using ProtectorNet.Cameras.Gen1.Models;
 using ProtectorNet.Cameras.Common;
-using ProtectorNet.Constants;
 using ProtectorNet.Health;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.Licensing.Abstract;
-using ProtectorNet.WebAPI.ExternalIntegration.Model.Response;
 using ProtectorNet.AdminActivity;
-using ProtectorNet.Controllers.PanelManager;
 using ProtectorNet.Cameras.Abstract;
-using ProtectorNet.CameraPTZ;
-using ProtectorNet.WebServerSignalR;
-using ProtectorNet.Health.Common;
 using System.Security.Cryptography;
 using System.Runtime.InteropServices.JavaScript;
 using System.Reflection.PortableExecutable;
@@ -156,7 +144,7 @@ namespace ProtectorNet.WebAPI.UserControllers.BLEService
                 card.MobileCredential.WaveBLECredentialPayLoad = genAccessPayload.CredentialPayloadHEX;
                 // Switching the type away from Mobile also removes the card from the Mobile-only
                 // lookup that RegisterDevice uses for registration keys.
-                card.CredentialType = CredentialType.WaveLynx;
+                card.CredentialType = CredentialType.WLMobileCredential;
                 await db.SaveChangesAsync(); //save the new credential payload
                 // UserId.Value throws if the card has no user id. Message is left unset on
                 // success.
