@@ -163,5 +163,23 @@ namespace Backend.Tests.Users
             Assert.NotNull((await db.Users.SingleAsync(a => a.Id == id)).DeletedOn);
             Assert.Null(await storage.GetFilePathAsync(Guid.Empty, id.ToString(), ProtectorNet.Config.Abstract.UploadType.UserProfilePicture, $"{id}.png"));
         }
+
+        [Fact]
+        public async Task AUserIsAddedWithAMobileCredential()
+        {
+            await using var web = await Web.Start();
+
+            var added = await web.Client.PostAsync("/api/Users", Json(new JObject
+            {
+                ["FirstName"] = "Ann", ["LastName"] = "Lee", ["SecurityLevelId"] = web.SecurityLevelId, ["Partitions"] = new JArray(web.PartitionId),
+                ["MobileCredentials"] = JArray.Parse("[{\"Name\":\"Phone\",\"PinNumber\":4321}]"),
+            }));
+
+            Assert.True(added.StatusCode == HttpStatusCode.OK, await added.Content.ReadAsStringAsync());
+            using var db = await web.Db();
+            var card = await db.Cards.Include(a => a.MobileCredential).SingleAsync();
+            Assert.Equal(("Phone", ProtectorNet.CommonActors.CredentialType.MobileCredential, 4321), (card.Name, card.CredentialType, card.PinNumber));
+            Assert.False(string.IsNullOrEmpty(card.MobileCredential.RegistrationKey));
+        }
     }
 }
