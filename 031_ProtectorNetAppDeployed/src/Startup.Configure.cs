@@ -296,6 +296,12 @@ namespace ProtectorNet.App.Deployed
             // they go through the unlinked ObsidianHTTPClient above. KabaEventServer (out of the build yet) joins with that call.
             services.AddSingleton<ProtectorNet.Obsidian.Kaba.IKabaServer, ProtectorNet.Obsidian.Kaba.KabaServer>();
             services.AddSingleton<ProtectorNet.Obsidian.Kaba.IKabaHandler, ProtectorNet.Obsidian.Kaba.KabaHandler>();
+
+            // Users: the mobile credentials' enrollment, update and e-mail (025 MobileCredentialHelper), and the panels' temporary
+            // users with their duplicate-PIN tables, as AddGen1CommServer (046, out of the build yet) registers them; that call replaces these lines.
+            services.AddTransient<ProtectorNet.WebAPI.IMobileCredentialHelper, ProtectorNet.WebAPI.MobileCredentialHelper>();
+            services.TryAddSingleton<ITempUserManager, ProtectorNet.Controllers.Gen1.ByteTables.TempUserManager>();
+            services.TryAddTransient<ProtectorNet.ByteTable.DuplicatePINTableProcessor>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
