@@ -36,7 +36,7 @@ namespace Backend.Tests.AccessPrivileges
         private static async Task<Seeded> Seed(WebApplicationFactory<App.WebServer.Program> factory, int? apbTimeOut = null)
         {
             using var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
-            var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+            var customer = SignedInWebServer.InTrial(factory.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 });
             var partition = new Partition { Name = "Main", Customer = customer };
             var site = new Site("HQ", "", "UTC") { Customer = customer, Partition = partition, EnableAPBTimeOut = apbTimeOut != null, APBTimeOut = apbTimeOut };
             var level = new SecurityLevel { Name = "Normal", Customer = customer };

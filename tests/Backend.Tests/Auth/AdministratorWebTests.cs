@@ -25,7 +25,7 @@ namespace Backend.Tests.Auth
         private static async Task<(Administrator, int)> AddAdministratorInGroup(SignedInWebServer server, bool systemAdmin, params Permissions[] permissions)
         {
             using var db = await server.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
-            var customer = new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" };
+            var customer = SignedInWebServer.InTrial(server.Factory.Services, new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" });
             var partition = new Partition("Main") { Customer = customer };
             var group = new SecurityGroup { Name = "Front desk", Customer = customer, CreatedOn = DateTime.UtcNow };
             var ann = new Administrator("ann", "Lee", "ann", "ann@example.com", systemAdmin) { Customer = customer, Language = "en-US" };

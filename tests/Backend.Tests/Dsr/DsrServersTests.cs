@@ -26,7 +26,7 @@ namespace Backend.Tests.Dsr
             int partitionId, siteId;
             using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
             {
-                var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+                var customer = SignedInWebServer.InTrial(web.Factory.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 });
                 var partition = new Partition("Partition") { Customer = customer };
                 var site = new Site("Site", null, "UTC") { Customer = customer, Partition = partition };
                 db.Sites.Add(site);

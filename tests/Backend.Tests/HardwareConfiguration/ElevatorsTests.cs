@@ -23,7 +23,7 @@ namespace Backend.Tests.HardwareConfiguration
         {
             var model = await web.Factory.Services.GetRequiredService<IPanelModelManager>().FindPanelModel("POE-Elevator-64");
             using var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
-            var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+            var customer = SignedInWebServer.InTrial(web.Factory.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 });
             var partition = new Partition("Partition") { Customer = customer };
             var site = new Site("Tower", "", TimeZoneInfo.Utc.StandardName) { Partition = partition, Customer = customer };
             db!.Sites.Add(site);

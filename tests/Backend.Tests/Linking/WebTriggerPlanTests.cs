@@ -45,7 +45,7 @@ public sealed class WebTriggerPlanTests : IDisposable
     {
         _factory ??= Start(_server);
         using var db = await _factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
-        var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+        var customer = SignedInWebServer.InTrial(_factory.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 });
         var partition = new Partition("Partition") { Customer = customer };
         var plan = new ActionPlan { Name = "Open", Contents = contents, Customer = customer, Partition = partition };
         db.ActionPlans.Add(plan);

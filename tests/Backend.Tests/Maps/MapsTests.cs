@@ -39,7 +39,7 @@ namespace Backend.Tests.Maps
             int partitionId, siteId, doorId;
             using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
             {
-                var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+                var customer = SignedInWebServer.InTrial(factory.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 });
                 var partition = new Partition("Main") { Customer = customer };
                 var site = new Site("HQ", null, "UTC") { Customer = customer, Partition = partition };
                 var panel = new DoorPanel { Name = "Lobby", PanelMacAddress = "001122334455", PanelModel = "PRS-Door-Master", Customer = customer, Partition = partition, Site = site };

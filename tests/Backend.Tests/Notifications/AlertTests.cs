@@ -23,7 +23,7 @@ public class AlertTests
         int partitionId;
         using (var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
         {
-            var customer = new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" };
+            var customer = SignedInWebServer.InTrial(services, new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" });
             var partition = new Partition("Main") { Customer = customer };
             var admin = new Administrator("Ann", "Lee", "ann", "ann@example.com", false) { Customer = customer, Language = "en-US" };
             db!.AddRange(customer, partition, admin);

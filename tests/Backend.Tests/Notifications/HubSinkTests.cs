@@ -26,7 +26,7 @@ public class HubSinkTests
         int partitionId;
         using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
         {
-            var customer = new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" };
+            var customer = SignedInWebServer.InTrial(factory.Services, new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" });
             var partition = new Partition("Main") { Customer = customer };
             var admin = new Administrator("Ann", "Lee", "ann", "ann@example.com", true) { Customer = customer, Language = "en-US" };
             db!.AddRange(customer, partition, admin);

@@ -81,7 +81,7 @@ public class PurgeTests
         int partitionId;
         using (var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
         {
-            var customer = new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" };
+            var customer = SignedInWebServer.InTrial(services, new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" });
             var partition = new Partition("Main") { Customer = customer };
             db!.AddRange(customer, partition, new Administrator("Ann", "Lee", "ann", "ann@example.com", true) { Customer = customer });
             await db.SaveChangesAsync();

@@ -39,11 +39,11 @@ namespace Backend.Tests.Reports
         internal static async Task<(MainDatabaseContext, IAdminSession, Partition, Door)> Seed(IServiceProvider services, int smtpPort = 25)
         {
             var db = (await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))!;
-            var customer = new Customer
+            var customer = SignedInWebServer.InTrial(services, new Customer
             {
                 Name = "Northwind", ServerAddress = "127.0.0.1",
                 EmailConfiguration = new EmailConfiguration { Name = "Mail", HostAddress = "127.0.0.1", HostPort = smtpPort, ReplyAddress = "reports@example.com" }
-            };
+            });
             var partition = new Partition { Name = "Main", Customer = customer };
             var site = new Site("HQ", "", "UTC") { Customer = customer, Partition = partition };
             var panel = new DoorPanel { Name = "Lobby", PanelMacAddress = "001122334455", PanelModel = "PRS-Door-Master", Customer = customer, Partition = partition, Site = site };

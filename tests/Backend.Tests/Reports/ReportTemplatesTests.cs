@@ -20,7 +20,7 @@ namespace Backend.Tests.Reports
             await using var web = new SignedInWebServer();
             using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
             {
-                var customer = new Customer("Customer", "", new byte[16], new byte[16], new byte[16]) { ServerAddress = "127.0.0.1", ServerPort = 11000 };
+                var customer = SignedInWebServer.InTrial(web.Factory.Services, new Customer("Customer", "", new byte[16], new byte[16], new byte[16]) { ServerAddress = "127.0.0.1", ServerPort = 11000 });
                 db!.Customers.Add(customer);
                 await db.SaveChangesAsync();
                 db.Administrators.Add(new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { CustomerId = customer.Id });

@@ -22,7 +22,7 @@ namespace Backend.Tests.Schedules
             int partitionId;
             using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
             {
-                var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+                var customer = SignedInWebServer.InTrial(web.Factory.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 });
                 var partition = new Partition("Partition") { Customer = customer };
                 db.Partitions.Add(partition);
                 // The signed-in administrator (id 1), whom the activity log names.

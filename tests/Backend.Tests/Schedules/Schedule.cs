@@ -15,7 +15,7 @@ namespace Backend.Tests.Schedules
         public static async Task<int> AddPartition(SignedInWebServer web)
         {
             using var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
-            var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+            var customer = SignedInWebServer.InTrial(web.Factory.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 });
             var partition = new Partition("Partition") { Customer = customer };
             db.Partitions.Add(partition);
             db.Administrators.Add(new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer });

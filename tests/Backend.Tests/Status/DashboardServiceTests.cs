@@ -79,7 +79,7 @@ namespace Backend.Tests.Status
             await using var web = new SignedInWebServer();
             using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
             {
-                var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+                var customer = SignedInWebServer.InTrial(web.Factory.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 });
                 var partition = new Partition("Partition") { Customer = customer };
                 db.AddRange(customer, partition);
                 await db.SaveChangesAsync();
@@ -120,7 +120,7 @@ namespace Backend.Tests.Status
         private static async Task AddCustomer(IServiceProvider services, bool withPanel)
         {
             using var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
-            var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+            var customer = SignedInWebServer.InTrial(services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 });
             db.Administrators.Add(new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer });
             if (withPanel)
             {

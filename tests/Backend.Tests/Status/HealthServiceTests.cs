@@ -29,7 +29,7 @@ namespace Backend.Tests.Status
             int online, offline;
             using (var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
             {
-                var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+                var customer = SignedInWebServer.InTrial(services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 });
                 var site = new Site("Site", null, "UTC") { Customer = customer, Partition = new Partition("Partition") { Customer = customer } };
                 var first = new AlarmPanel { Name = "Hall", Type = AlarmPanelType.RENBELIX, Site = site };
                 var second = new AlarmPanel { Name = "Store", Type = AlarmPanelType.RENBELIX, Site = site };

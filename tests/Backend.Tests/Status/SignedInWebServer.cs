@@ -19,6 +19,7 @@ using ProtectorNet.Licensing;
 using ProtectorNet.Lockset.Abstract.Status;
 using ProtectorNet;
 using ProtectorNet.Controllers;
+using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices;
 using Backend.Tests.WebServer;
@@ -73,6 +74,18 @@ namespace Backend.Tests.Status
             vendor.GenerateFeatureConfig(features);
             services.AddSingleton<IVendorFeatures>(vendor);
             services.AddSingleton<IFeatureDefinitionProvider>(new ConfigurationFeatureDefinitionProvider(features.Build()));
+        }
+
+        /// <summary>
+        /// The customer in the trial that a fresh install's first run starts (031 CustomerController): the licence
+        /// identifiers that ILicenseManager.GenerateIdentifiers makes today, and today as the licence start date.
+        /// </summary>
+        public static Customer InTrial(IServiceProvider services, Customer customer)
+        {
+            var ids = services.GetRequiredService<ILicenseManager>().GenerateIdentifiers().GetAwaiter().GetResult();
+            (customer.FKey, customer.DKey, customer.LKey) = (ids.FKey, ids.DKey, ids.MKey);
+            customer.OriginalLicenseStartDate = DateTime.UtcNow;
+            return customer;
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace Backend.Tests.Storage
             var services = web.Factory.Services;
             var storage = services.GetRequiredService<ISnapshotStorage>();
             using var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
-            var customer = new Customer { Name = "Northwind", ServerAddress = "127.0.0.1", ServerPort = 11000, SnapshotSpaceLimit = 1_000_000 };
+            var customer = SignedInWebServer.InTrial(services, new Customer { Name = "Northwind", ServerAddress = "127.0.0.1", ServerPort = 11000, SnapshotSpaceLimit = 1_000_000 });
             db!.AddRange(customer, new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer });
             var start = DateTime.UtcNow.AddHours(-3);
             var snapshots = Enumerable.Range(0, 3)
