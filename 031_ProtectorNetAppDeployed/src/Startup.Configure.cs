@@ -115,7 +115,8 @@ namespace ProtectorNet.App.Deployed
             TypeDescriptor.AddAttributes(typeof(Dictionary<int, string>), new TypeConverterAttribute(typeof(StringIntDictionaryTypeConverter)));
             TypeDescriptor.AddAttributes(typeof(List<OrderBy>), new TypeConverterAttribute(typeof(OrderByListTypeConverter)));
 
-            services.AddControllers(options => options.Filters.Add<IgnoreRouteActionFilter>())
+            // Licensing: an expired licence refuses what the actions' licence markers do not let through.
+            services.AddControllers(options => { options.Filters.Add<IgnoreRouteActionFilter>(); options.Filters.Add<LicenseRequestFilter>(); })
                 .AddApplicationPart(typeof(IntercomModelManager).Assembly)
                 .AddNewtonsoftJson();
             services.AddSignalR();

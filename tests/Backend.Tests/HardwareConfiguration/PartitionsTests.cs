@@ -81,8 +81,10 @@ namespace Backend.Tests.HardwareConfiguration
 
             var refused = await Add(client, "East wing");
 
+            // The licence request filter refuses the change before the controller's count check; reads still run.
             Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
-            Assert.Contains("License does not allow the addition of more partitions.", await refused.Content.ReadAsStringAsync());
+            Assert.Contains("\"ProductNotLicensedException\",\"Message\":\"Expired\"", await refused.Content.ReadAsStringAsync());
+            Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/api/Partitions")).StatusCode);
             using var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
             Assert.Equal(new[] { "Main" }, await db!.Partitions.Select(a => a.Name).ToListAsync());
         }
