@@ -5,7 +5,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
-using ProtectorNet.Licensing;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.PanelChangeTracker;
 using Backend.Tests.Status;
@@ -27,11 +26,10 @@ namespace Backend.Tests.HardwareConfiguration
         /// </summary>
         internal static async Task<(int PartitionId, int SiteId)> AddSite(SignedInWebServer web)
         {
-            var ids = await web.Factory.Services.GetRequiredService<ILicenseManager>().GenerateIdentifiers();
             int partitionId;
             using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
             {
-                var customer = new Customer("Customer", "", ids.FKey, ids.DKey, ids.MKey) { ServerAddress = "127.0.0.1", ServerPort = 11000 };
+                var customer = SignedInWebServer.InTrial(web.Factory.Services, new Customer("Customer", "", null, null, null) { ServerAddress = "127.0.0.1", ServerPort = 11000 });
                 var partition = new Partition("Partition") { Customer = customer };
                 db!.Partitions.Add(partition);
                 db.DoorTimeZones.Add(new DoorTimeZone("Card always", "") { Partition = partition });

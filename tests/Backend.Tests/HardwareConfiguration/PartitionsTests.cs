@@ -5,7 +5,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
-using ProtectorNet.Licensing;
 using ProtectorNet.MultiTenant.Database;
 using Backend.Tests.Status;
 
@@ -18,12 +17,12 @@ namespace Backend.Tests.HardwareConfiguration
     [Collection("Status metadata")]
     public class PartitionsTests
     {
-        /// <summary>A customer as the first-run setup makes it (or with the given DKey), its partition and the signed-in administrator (id 1).</summary>
+        /// <summary>A customer in the first run's trial (or with the given DKey), its partition and the signed-in administrator (id 1).</summary>
         private static async Task Seed(SignedInWebServer web, byte[]? dKey = null)
         {
-            var ids = await web.Factory.Services.GetRequiredService<ILicenseManager>().GenerateIdentifiers();
             using var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
-            var customer = new Customer("Customer", "", ids.FKey, dKey ?? ids.DKey, ids.MKey) { ServerAddress = "127.0.0.1", ServerPort = 11000 };
+            var customer = SignedInWebServer.InTrial(web.Factory.Services, new Customer("Customer", "", null, null, null) { ServerAddress = "127.0.0.1", ServerPort = 11000 });
+            customer.DKey = dKey ?? customer.DKey;
             db!.Partitions.Add(new Partition("Main") { Customer = customer });
             db.Administrators.Add(new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer });
             await db.SaveChangesAsync();

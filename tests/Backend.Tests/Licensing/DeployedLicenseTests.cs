@@ -17,12 +17,11 @@ namespace Backend.Tests.Licensing
     [Collection("Status metadata")]
     public class DeployedLicenseTests
     {
-        /// <summary>A customer as the first-run setup makes it: its DKey and FKey from GenerateIdentifiers.</summary>
+        /// <summary>A customer in the trial the first-run setup starts (SignedInWebServer.InTrial).</summary>
         private static async Task<Customer> AddCustomer(SignedInWebServer web, Action<Customer>? change = null)
         {
-            var ids = await web.Factory.Services.GetRequiredService<ILicenseManager>().GenerateIdentifiers();
             using var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
-            var customer = new Customer("Customer", "", ids.FKey, ids.DKey, ids.MKey) { ServerAddress = "127.0.0.1", ServerPort = 11000 };
+            var customer = SignedInWebServer.InTrial(web.Factory.Services, new Customer("Customer", "", null, null, null) { ServerAddress = "127.0.0.1", ServerPort = 11000 });
             change?.Invoke(customer);
             db.Customers.Add(customer);
             await db.SaveChangesAsync();

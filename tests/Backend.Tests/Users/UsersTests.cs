@@ -6,7 +6,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.Db;
-using ProtectorNet.Licensing;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Storage;
 using Backend.Tests.Status;
@@ -36,10 +35,9 @@ namespace Backend.Tests.Users
             {
                 var web = new Web();
                 web.Factory = embedded ? web._server.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(SignedInWebServer.UseEmbeddedVendor)) : web._server.Factory;
-                var ids = await web.Factory.Services.GetRequiredService<ILicenseManager>().GenerateIdentifiers();
                 using (var db = await web.Db())
                 {
-                    var customer = new Customer("Customer", "", ids.FKey, ids.DKey, ids.MKey) { ServerAddress = "127.0.0.1", ServerPort = 11000 };
+                    var customer = SignedInWebServer.InTrial(web.Factory.Services, new Customer("Customer", "", null, null, null) { ServerAddress = "127.0.0.1", ServerPort = 11000 });
                     var partition = new Partition("Main") { Customer = customer };
                     var level = new SecurityLevel { Name = "Normal", Customer = customer };
                     db.AddRange(partition, level, new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer });
