@@ -50,6 +50,8 @@ namespace Backend.Tests.AlarmPanels
             Panel.Start();
             PanelWithOtherCode.Start();
             await Until(() => Received("PanelConnected").Count() == 2);
+            // A panel takes commands once its session has read the panel and its partitions, after which it is reported online.
+            await Until(() => Received("TriggerAlarmPanel").Count() >= 2);
         }
 
         public static IEnumerable<string> Received(string method) => AlarmHubDouble.Received.Where(e => e.Method == method).Select(e => e.Json);
