@@ -27,6 +27,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 		private DateTime m_dtLastReceived = DateTime.UtcNow;
 		private bool m_bHalfOpenRaised;
 		private bool m_bSynced;
+		private bool m_bAttached;
 
 		public Channel(ProtocolType flgProtocol)
 		{
@@ -67,9 +68,20 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 			StatusFlags = 0;
 		}
 
-		/// <summary>A panel silent for longer than RxIdleTimeout seconds leaves the channel half open.</summary>
+		/// <summary>A security base reads this channel's panel from now on.</summary>
+		internal void Attach() => m_bAttached = true;
+
+		/// <summary>
+		/// The channel reports Authenticated at the first tick after the panel has synced and a security base reads it.
+		/// A panel left half open: silent for longer than RxIdleTimeout seconds.
+		/// </summary>
 		public void ProcessState()
 		{
+			if (m_bSynced && m_bAttached && (StatusFlags & (uint)ChannelState.Authenticated) == 0)
+			{
+				StatusFlags |= (uint)ChannelState.Authenticated;
+				StateNotificationEvent?.Invoke(this, PeerIdentifier, ChannelEvent.InternalState, StatusFlags);
+			}
 			if (m_bSynced && RxIdleTimeout > 0 && !m_bHalfOpenRaised && DateTime.UtcNow - m_dtLastReceived > TimeSpan.FromSeconds(RxIdleTimeout))
 			{
 				m_bHalfOpenRaised = true;
@@ -152,12 +164,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 						clsPending.TrySetResult((RequestResultCode)int.Parse(tblFields[2]));
 					break;
 				case "SYNCED":
-					if (!m_bSynced)
-					{
-						m_bSynced = true;
-						StatusFlags |= (uint)ChannelState.Authenticated;
-						StateNotificationEvent?.Invoke(this, PeerIdentifier, ChannelEvent.InternalState, StatusFlags);
-					}
+					m_bSynced = true;
 					break;
 				case "PING":
 					break;

@@ -36,6 +36,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 			var clsOwn = (Channel)clsChannel;
 			lock (m_lstChannels) m_lstChannels.Add(clsOwn);
 			clsOwn.Image.Changed += Image_Changed;
+			clsOwn.Attach();
 		}
 
 		public void RemoveChannel(IChannel clsChannel)

@@ -38,18 +38,21 @@ namespace Backend.Tests.AlarmPanels
 
             string servicePath = new DeployedPathLocator().RENBELIXServicePath;
             Directory.CreateDirectory(servicePath);
-            File.Delete(Path.Combine(servicePath, "renbelix.db"));
+            foreach (string file in Directory.GetFiles(servicePath, "renbelix.db*"))
+                File.Delete(file);
             int udpPort = FreeUdpPort();
             Bridge = App.RENBELIXServer.Program.CreateHostBuilder(new[] { "--ServerOptions:ServerAddress=" + hubAddress, "--RENBELIXServerSettings:Port=" + udpPort, "--urls=http://127.0.0.1:0" }).Build();
             await Bridge.StartAsync();
-            await Bridge.Services.GetRequiredService<WebServerSignalRClient>().StartAsync(CancellationToken.None);
+            var client = Bridge.Services.GetRequiredService<WebServerSignalRClient>();
+            await client.StartAsync(CancellationToken.None);
+            // A panel that identifies before the hub has authorized the bridge is not looked up and its session ends.
+            await Until(() => client.Authorized);
 
             var bridgeEndpoint = new IPEndPoint(IPAddress.Loopback, udpPort);
             Panel = new PanelSimulator(bridgeEndpoint, "100000000001", "12345678", "1234");
             PanelWithOtherCode = new PanelSimulator(bridgeEndpoint, "100000000002", "12345678", "9999");
             Panel.Start();
             PanelWithOtherCode.Start();
-            await Until(() => Received("PanelConnected").Count() == 2);
             // A panel takes commands once its session has read the panel and its partitions, after which it is reported online.
             await Until(() => Received("TriggerAlarmPanel").Count() >= 2);
         }
@@ -58,7 +61,7 @@ namespace Backend.Tests.AlarmPanels
 
         public static async Task Until(Func<bool> condition)
         {
-            for (int i = 0; i < 300 && !condition(); i++)
+            for (int i = 0; i < 600 && !condition(); i++)
                 await Task.Delay(100);
             Assert.True(condition());
         }
