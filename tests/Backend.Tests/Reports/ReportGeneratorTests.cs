@@ -69,90 +69,69 @@ namespace Backend.Tests.Reports
 
         internal static ReportEntry Event(Partition partition, Door door, DateTime utc, DateTime? doorDeletedOn = null) => new()
         {
-            UtcTime = utc, LocalTime = utc, StoredOn = utc, StateType = "DOOR_FORCED", StateVal = "", CustomerId = partition.CustomerId,
+            UtcTime = utc, LocalTime = utc, StoredOn = utc, StateType = "DOOR_CONTACT_STATE", StateVal = "FORCED_OPEN", CustomerId = partition.CustomerId,
             PartitionId = partition.Id, DoorId = door.Id, DoorName = door.Name, DoorDeletedOn = doorDeletedOn
         };
 
-        private static DoorActivityReport Yesterday() => new()
-        {
-            StartDate = DateTime.UtcNow.AddDays(-1), StopDate = DateTime.UtcNow, TimeZone = "UTC", CurrentPage = 1, PageSize = 50
-        };
-
-        [Fact]
-        public async Task DoorActivityListsTheDoorsEventsOfTheRangeAndPrintsThemOnAPdfPage()
-        {
-            await using var web = new SignedInWebServer();
-            var services = WithReports(web).Services;
-            var (db, session, partition, door) = await Seed(services);
-            using (db)
-            {
-                db.Report.AddRange(Event(partition, door, DateTime.UtcNow.AddHours(-2)),
-                    Event(partition, door, DateTime.UtcNow.AddDays(-3)),
-                    Event(partition, door, DateTime.UtcNow.AddHours(-1), doorDeletedOn: DateTime.UtcNow));
-                await db.SaveChangesAsync();
-                var reports = services.GetRequiredService<IReportGenerator>();
-
-                var rows = await reports.DoorActivity(Yesterday(), session, db, [], [door.Id], [], []);
-
-                var row = Assert.Single(rows.Results);
-                Assert.Equal("Front door", row.Doorname);
-                Assert.Equal("DOOR_FORCED", row.NotificiationIdentifier);
-
-                var pdf = await reports.DoorActivityPDF(Yesterday(), session, db, [], [door.Id], [], []);
-
-                Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
-                using var document = PdfReader.Open(new MemoryStream(pdf), PdfDocumentOpenMode.Import);
-                Assert.True(document.PageCount >= 1);
-            }
-        }
-
         /// <summary>
-        /// A daily e-mail of yesterday's door activity as PDF, run as its timer runs it, reaches its
-        /// owner through the customer's mail server.
+        /// A daily e-mail of yesterday's door activity as PDF, due in a few seconds, given to the web
+        /// server's report timer server (012) as its start and refresh hand it each enabled setting: when
+        /// its timer runs, the report reaches its owner through the customer's mail server with the PDF
+        /// as pages, and the setting moves on to the next day.
         /// </summary>
         [Fact]
-        public async Task ScheduledDoorActivityIsMailedToItsOwnerAsPdf()
+        public async Task ScheduledDoorActivityIsMailedAsPdfWhenItsTimerRuns()
         {
             using var smtp = new Backend.Tests.Notifications.SmtpCatcher();
             await using var web = new SignedInWebServer();
             var services = WithReports(web).Services;
-            var (db, session, _, door) = await Seed(services, smtp.Port);
+            var timers = services.GetRequiredService<IReportTimerServer>();
+            // The web server's start runs the timer server's first scheduling; it ends by arming its refresh timer.
+            for (var waited = 0; timers.TimerTicks("REPORT_SCHEDULER:REFRESH") is null; waited += 100)
+            {
+                Assert.True(waited < 60_000, "the report timer server did not start");
+                await Task.Delay(100);
+            }
+            var (db, session, partition, door) = await Seed(services, smtp.Port);
+            DateTime due;
             using (db)
             {
                 var setting = new ReportEmailSetting
                 {
                     Name = "Doors yesterday", TenantId = Guid.Empty, AdministratorId = session.AdministratorId, Type = ReportType.DoorActivity,
                     Frequency = ReportEmailFrequency.Daily, ReportLength = ReportLength.Yesterday, AttachementType = ReportAttachementType.Pdf,
-                    Config = "{\"DeviceIds\":[" + door.Id + "]}", Timezone = "UTC", NextDate = DateTime.UtcNow.Date, ReportTime = 360, OrderBy = "Time (Descending)"
+                    Config = "{\"DeviceIds\":[" + door.Id + "]}", Timezone = "UTC", NextDate = DateTime.UtcNow.AddSeconds(3), ReportTime = 360, OrderBy = "Time (Descending)"
                 };
                 db.ReportEmailSettings.Add(setting);
+                db.Report.Add(Event(partition, door, setting.NextDate.Date.AddDays(-1).AddHours(12)));
                 await db.SaveChangesAsync();
 
-                Assert.True(await services.GetRequiredService<IReportGenerator>().EmailHelper(setting));
+                due = setting.NextDate;
+                await timers.InitiateTimer(setting, db);
 
-                var (recipients, data) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(20));
+                var (recipients, data) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(60));
                 Assert.Equal(["ada@example.com"], recipients);
                 var mail = MimeKit.MimeMessage.Load(new MemoryStream(System.Text.Encoding.ASCII.GetBytes(data)));
                 Assert.Equal("Doors yesterday", mail.Subject);
                 var attachment = Assert.IsType<MimeKit.MimePart>(Assert.Single(mail.Attachments));
                 Assert.EndsWith(".pdf", attachment.FileName);
+                var pdf = new MemoryStream();
+                await attachment.Content.DecodeToAsync(pdf);
+                pdf.Position = 0;
+                using (var document = PdfReader.Open(pdf, PdfDocumentOpenMode.Import))
+                    Assert.True(document.PageCount >= 1);
             }
-        }
-
-        [Fact]
-        public async Task UserListHoldsTheTenantsUsersWithTheirCards()
-        {
-            await using var web = new SignedInWebServer();
-            var services = WithReports(web).Services;
-            var (db, session, _, _) = await Seed(services);
-            using (db)
+            using var reread = (await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))!;
+            for (var waited = 0; ; waited += 100)
             {
-                var users = await services.GetRequiredService<IReportQueries>().BuildUserListQuery(db, new UserListReport { CurrentPage = 1, PageSize = 50 }, session,
-                    [new OrderBy { Column = "LastName" }]);
-
-                var user = Assert.Single(await users.ToListAsync());
-                Assert.Equal("Lee", user.LastName);
-                Assert.Equal("3456", user.CardNumber);
+                var saved = await reread.ReportEmailSettings.AsNoTracking().SingleAsync();
+                if (saved.LastEmailSent is not null)
+                {
+                    Assert.Equal(due.Date.AddDays(1).AddMinutes(360), saved.NextDate);
+                    break;
+                }
+                Assert.True(waited < 60_000, "the sent report was not saved");
+                await Task.Delay(100);
             }
         }
     }

@@ -32,7 +32,7 @@ namespace Backend.Tests.Reports
             var rows = JObject.Parse(await client.GetStringAsync("/api/Reports/DoorActivity?" + query));
             var row = Assert.Single((JArray)rows["results"]!);
             Assert.Equal("Front door", (string)row["doorname"]!);
-            Assert.Equal("DOOR_FORCED", (string)row["notificiationIdentifier"]!);
+            Assert.Equal("Door forced open.", (string)row["message"]!);
 
             var csv = await client.GetAsync("/api/Reports/DoorActivity/CSV?" + query);
             Assert.Equal("application/csv", csv.Content.Headers.ContentType!.MediaType);
