@@ -303,6 +303,9 @@ namespace ProtectorNet.App.Deployed
             services.AddTransient<ProtectorNet.WebAPI.IMobileCredentialHelper, ProtectorNet.WebAPI.MobileCredentialHelper>();
             services.TryAddSingleton<ITempUserManager, ProtectorNet.Controllers.Gen1.ByteTables.TempUserManager>();
             services.TryAddTransient<ProtectorNet.ByteTable.DuplicatePINTableProcessor>();
+
+            // Automation: the handler of the action-plan feature policy ([ActionPlanFeature] on /api/ActionPlans and /api/Triggers).
+            services.AddSingleton<IAuthorizationHandler, ActionPlanFeatureHandler>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

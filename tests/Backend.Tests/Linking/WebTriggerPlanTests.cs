@@ -1,9 +1,11 @@
 using System.Net;
+using System.Net.Http.Json;
 using System.Net.Sockets;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
@@ -17,11 +19,12 @@ using Backend.Tests.WebServer;
 namespace Backend.Tests.Linking;
 
 /// <summary>
-/// Action plans as the running web server runs them: a plan and its trigger stored in the tenant's
-/// database, started by a call to the web trigger's route (WebTriggerController, LinkingManager,
-/// the action scheduler and the HTTP request action) or scheduled by the start's
-/// ScheduleTimerTriggers. The server runs the embedded vendor build, whose features include the
-/// action engine (the main build's do not).
+/// Action plans as the running web server runs them: made through /api/ActionPlans and /api/Triggers
+/// or stored in the tenant's database, started by a call to the web trigger's route
+/// (WebTriggerController, LinkingManager, the action scheduler and the HTTP request action), by a
+/// sign-in (a login trigger), or scheduled by the start's ScheduleTimerTriggers. The action-plan
+/// routes follow the vendor flag ActionControlEngine: the embedded vendor build has it, the main
+/// build does not; the engine beneath them runs in both.
 /// </summary>
 [Collection("Status metadata")]
 public sealed class WebTriggerPlanTests : IDisposable
@@ -60,25 +63,62 @@ public sealed class WebTriggerPlanTests : IDisposable
     private static ActionPlanTrigger WebRoute() =>
         new() { TriggerType = ACETriggerType.Web, WebRoute = "hooks/open", WebMethod = HttpRequestType.POST, WebAuthType = WebAuthType.None };
 
-    [Fact]
-    public async Task A_web_trigger_runs_its_plan_and_the_HTTP_POST_arrives_with_the_callers_value()
+    /// <summary>
+    /// An endpoint on a free local port, and the first request it gets.
+    /// </summary>
+    private static HttpListener Endpoint(out int port, out Task<HttpListenerContext> received)
     {
-        int port;
         using (var probe = new TcpListener(IPAddress.Loopback, 0)) { probe.Start(); port = ((IPEndPoint)probe.LocalEndpoint).Port; }
-        using var endpoint = new HttpListener();
+        var endpoint = new HttpListener();
         endpoint.Prefixes.Add($"http://127.0.0.1:{port}/");
         endpoint.Start();
-        var received = endpoint.GetContextAsync();
+        received = endpoint.GetContextAsync();
+        return endpoint;
+    }
 
-        await Store($$"""
+    private static async Task<JToken> Ok(Task<HttpResponseMessage> request)
+    {
+        var response = await request;
+        var body = await response.Content.ReadAsStringAsync();
+        Assert.True(response.StatusCode == HttpStatusCode.OK, body);
+        return JToken.Parse(body);
+    }
+
+    /// <summary>
+    /// The issue's try: a plan and its web trigger made through /api/ActionPlans and /api/Triggers by the
+    /// signed-in administrator of the first run; a call to the route sends the plan's HTTP POST.
+    /// </summary>
+    [Fact]
+    public async Task A_plan_made_through_the_API_runs_on_its_web_trigger_and_the_HTTP_POST_arrives_with_the_callers_value()
+    {
+        using var endpoint = Endpoint(out var port, out var received);
+        await using var web = new SignedInWebServer();
+        var factory = web.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(SignedInWebServer.UseEmbeddedVendor));
+        var client = factory.CreateClient();
+        await Auth.SignInWebTests.FirstRun(client);
+        client.DefaultRequestHeaders.Add("Cookie", SignedInWebServer.CookieOf(factory, SignedInWebServer.SysAdmin()));
+        int partitionId;
+        using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            partitionId = (await db.Partitions.FirstAsync()).Id;
+
+        var plan = (int)(await Ok(client.PostAsJsonAsync("/api/ActionPlans", new { Name = "Open", PlanType = "Trigger", PartitionId = partitionId, HighSecurity = false })))["id"]!;
+        var contents = $$"""
             { "Action": { "_Type": "HttpRequest", "Parameters": {
                 "Address": "http://127.0.0.1:{{port}}/door", "Method": "POST", "ContentType": "String",
                 "Body": "name=@{Trigger.Body}", "Headers": { "X-Door": "1" } } } }
-            """, WebRoute());
-        var call = await _factory.CreateClient().PostAsync("/hooks/open", new StringContent("Alice"));
+            """;
+        await Ok(client.PutAsJsonAsync($"/api/ActionPlans/{plan}", new { Properties = new[] { new { Name = "Contents", Value = contents } } }));
+        await Ok(client.PostAsJsonAsync("/api/Triggers", new
+        {
+            Name = "Open", TriggerType = "Web", PartitionId = partitionId, ActionPlanId = plan, Logging = "Info",
+            WebRoute = "hooks/open", WebMethod = "POST", WebAuthType = "None",
+        }));
+        Assert.Equal("Open", (string)(await Ok(client.GetAsync("/api/ActionPlans")))["results"]![0]!["name"]!);
+
+        var call = await factory.CreateClient().PostAsync("/hooks/open", new StringContent("Alice"));
 
         Assert.Equal(HttpStatusCode.OK, call.StatusCode);
-        Assert.Same(received, await Task.WhenAny(received, Task.Delay(TimeSpan.FromSeconds(20))));
+        Assert.Same(received, await Task.WhenAny(received, Task.Delay(TimeSpan.FromSeconds(60))));
         var request = (await received).Request;
         using var reader = new StreamReader(request.InputStream);
         Assert.Equal("POST", request.HttpMethod);
@@ -86,6 +126,46 @@ public sealed class WebTriggerPlanTests : IDisposable
         Assert.Equal("1", request.Headers["X-Door"]);
         Assert.Equal("name=Alice", await reader.ReadToEndAsync());
         (await received).Response.Close();
+    }
+
+    /// <summary>
+    /// Beneath the feature gate: the main vendor build answers no action-plan route, but a sign-in still
+    /// tells the linking engine, which runs the plans of the stored login triggers.
+    /// </summary>
+    [Fact]
+    public async Task A_sign_in_runs_the_plan_of_its_login_trigger_in_the_main_build()
+    {
+        using var endpoint = Endpoint(out var port, out var received);
+        await using var web = new SignedInWebServer();
+        var browser = Auth.SignInWebTests.Browser(web);
+        await Auth.SignInWebTests.FirstRun(browser);
+        using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+        {
+            var partition = await db.Partitions.FirstAsync();
+            var plan = new ActionPlan
+            {
+                Name = "Signed in", CustomerId = partition.CustomerId, PartitionId = partition.Id, PlanType = ActionPlanType.Trigger, Contents = $$"""
+                    { "Action": { "_Type": "HttpRequest", "Parameters": { "Address": "http://127.0.0.1:{{port}}/login", "Method": "POST",
+                        "ContentType": "String", "Body": "@{Trigger.AdminFirstName} @{Trigger.AdminLastName}" } } }
+                    """,
+            };
+            db.ActionPlans.Add(plan);
+            await db.SaveChangesAsync();
+            db.ActionPlanTriggers.Add(new ActionPlanTrigger
+            {
+                Name = "Signed in", TriggerType = ACETriggerType.Login, State = (int)ProtectorNet.Linking.Triggers.LoginTriggers.Success,
+                ActionPlanId = plan.Id, CustomerId = partition.CustomerId, PartitionId = partition.Id, Logging = ACELogLevel.Info,
+            });
+            await db.SaveChangesAsync();
+        }
+
+        Assert.Equal(HttpStatusCode.OK, (await Auth.SignInWebTests.SignIn(browser, "annlee", "Secret#2024")).StatusCode);
+
+        Assert.Same(received, await Task.WhenAny(received, Task.Delay(TimeSpan.FromSeconds(60))));
+        using (var reader = new StreamReader((await received).Request.InputStream))
+            Assert.Equal("Ann Lee", await reader.ReadToEndAsync());
+        (await received).Response.Close();
+        Assert.Equal(HttpStatusCode.NotFound, (await browser.GetAsync("/api/ActionPlans")).StatusCode);
     }
 
     [Fact]

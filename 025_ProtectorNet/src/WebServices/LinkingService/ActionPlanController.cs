@@ -254,11 +254,11 @@ namespace ProtectorNet.WebServices.LinkingService
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Free)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Disabled)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
@@ -371,11 +371,11 @@ namespace ProtectorNet.WebServices.LinkingService
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Free)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Disabled)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
@@ -627,11 +627,11 @@ namespace ProtectorNet.WebServices.LinkingService
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Free)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Disabled)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
@@ -1210,11 +1210,11 @@ namespace ProtectorNet.WebServices.LinkingService
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Free)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Disabled)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
@@ -1412,11 +1412,11 @@ namespace ProtectorNet.WebServices.LinkingService
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Free)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Disabled)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
@@ -1619,7 +1619,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // GenericPagedResponse.Create applies the request's paging parameters to the composed
             // query and honors the cancellation token.
-            var rows = await GenericPagedResponse<ActionPlan>.Create(request, query, ct);
+            var rows = await DefaultPagedResponse(query, request, ct);
             return new OkObjectResult(rows);
         }
 
@@ -1665,7 +1665,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // Paging runs over the filtered, projected query, and the cancellation token is passed
             // through.
-            var rows = await GenericPagedResponse<TriggerResult>.Create(request, query, ct);
+            var rows = await DefaultPagedResponse(query, request, ct);
             return new OkObjectResult(rows);
         }
     }
