@@ -44,16 +44,17 @@ public sealed class WebTriggerPlanTests : IDisposable
     /// <summary>
     /// The plan and its trigger in the single tenant's database, in a partition of their own.
     /// </summary>
-    private async Task<ActionPlanTrigger> Store(string contents, ActionPlanTrigger trigger)
+    private async Task<ActionPlanTrigger> Store(string contents, ActionPlanTrigger trigger, Partition partition = null)
     {
         _factory ??= Start(_server);
         using var db = await _factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
-        var customer = SignedInWebServer.InTrial(_factory.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 });
-        var partition = new Partition("Partition") { Customer = customer };
-        var plan = new ActionPlan { Name = "Open", Contents = contents, Customer = customer, Partition = partition };
+        partition ??= new Partition("Partition") { Customer = SignedInWebServer.InTrial(_factory.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 }) };
+        var plan = new ActionPlan { Name = "Open", Contents = contents, CustomerId = partition.CustomerId, PartitionId = partition.Id };
+        if (partition.Id == 0)
+            (plan.Customer, plan.Partition) = (partition.Customer, partition);
         db.ActionPlans.Add(plan);
         await db.SaveChangesAsync();
-        trigger.Name = "Open"; trigger.ActionPlanId = plan.Id; trigger.CustomerId = customer.Id; trigger.PartitionId = partition.Id;
+        trigger.Name = "Open"; trigger.ActionPlanId = plan.Id; trigger.CustomerId = plan.CustomerId; trigger.PartitionId = plan.PartitionId;
         trigger.Logging = ACELogLevel.Info;
         db.ActionPlanTriggers.Add(trigger);
         await db.SaveChangesAsync();
@@ -114,6 +115,7 @@ public sealed class WebTriggerPlanTests : IDisposable
             WebRoute = "hooks/open", WebMethod = "POST", WebAuthType = "None",
         }));
         Assert.Equal("Open", (string)(await Ok(client.GetAsync("/api/ActionPlans")))["results"]![0]!["name"]!);
+        Assert.Contains((JArray)(await Ok(client.GetAsync("/api/ActionPlans/ActionDefinitions")))["results"]!, d => (string)d["name"]! == "PulseDoor");
 
         var call = await factory.CreateClient().PostAsync("/hooks/open", new StringContent("Alice"));
 
@@ -197,6 +199,41 @@ public sealed class WebTriggerPlanTests : IDisposable
         }
         Assert.NotNull(failed);
         Assert.Contains(ProtectorNet.Lang.Validation.AttributeRequired, failed.MessageNotification.Message);
+    }
+
+    /// <summary>
+    /// An action through its own integration: the anti-passback action puts the user in the area
+    /// through the APB manager, and the user's positions list it.
+    /// </summary>
+    [Fact]
+    public async Task A_web_trigger_puts_a_user_in_an_area_through_the_anti_passback_manager()
+    {
+        _factory ??= Start(_server);
+        Partition partition;
+        int userId, areaId;
+        using (var db = await _factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+        {
+            var customer = SignedInWebServer.InTrial(_factory.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 });
+            partition = new Partition("Partition") { Customer = customer };
+            var site = new Site("HQ", "", "UTC") { Customer = customer, Partition = partition };
+            var user = new User { FirstName = "Ann", LastName = "Lee", Customer = customer, SecurityLevel = new SecurityLevel { Name = "Normal", Customer = customer } };
+            db.AddRange(site, new UserPartitions { User = user, Partition = partition });
+            await db.SaveChangesAsync();
+            var area = new Area("Lobby", 1) { SiteId = site.Id, PartitionId = partition.Id };
+            db.Areas.Add(area);
+            await db.SaveChangesAsync();
+            (userId, areaId) = (user.Id, area.Id);
+        }
+        await Store($$"""{ "Action": { "_Type": "SetUsersAPB", "Parameters": { "UserId": {{userId}}, "AreaId": {{areaId}} } } }""", WebRoute(), partition);
+
+        Assert.Equal(HttpStatusCode.OK, (await _factory.CreateClient().PostAsync("/hooks/open", new StringContent(""))).StatusCode);
+
+        var client = _factory.CreateClient();
+        client.DefaultRequestHeaders.Add("Cookie", SignedInWebServer.CookieOf(_factory, SignedInWebServer.SysAdmin()));
+        JArray positions = null;
+        for (var i = 0; i < 600 && positions is not { Count: > 0 }; i++, await Task.Delay(100))
+            positions = (JArray)(await Ok(client.GetAsync($"/api/Users/{userId}/Areas")))["results"]!;
+        Assert.Equal("Lobby", (string)Assert.Single(positions!)["areaName"]!);
     }
 
     [Fact]

@@ -44,7 +44,7 @@ namespace ProtectorNet.Linking.Actions
     [Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof (Lang.Validation))]
     public PrimitiveActionVariable<int> AccessPrivilegeGroupId { get; set; }
 
-    public override ACETriggerType TriggerType => ACETriggerType.Event;
+    public override ACETriggerType TriggerType => ACETriggerType.Reader;
 
     public WaitForReaderWithAPGAction(
       IServiceProvider serviceProvider,

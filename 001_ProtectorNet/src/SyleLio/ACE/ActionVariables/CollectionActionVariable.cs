@@ -28,6 +28,7 @@ namespace ProtectorNet.ACE.ActionVariables
         /// </summary>
         /// <param name="parser">Parser.</param>
         /// <param name="globalVariableManager">Global variable manager.</param>
+        [Microsoft.Extensions.DependencyInjection.ActivatorUtilitiesConstructor]
         public CollectionActionVariable(IVariableParser parser, IGlobalVariableManager globalVariableManager)
         {
             // The expression and literal fields are mutually exclusive; isExpression chooses which

@@ -65,7 +65,7 @@ namespace ProtectorNet.Linking.Actions
 
                 // We do not check here if uses actually exists on area: 
                 // we need to reset this user anyway before changing anything about him.
-                _apbManager.UserIn(context.TenantId, _timeProvider.UtcNow(), user, user.Cards, site, area);
+                _apbManager.UserIn(context.TenantId, _timeProvider.UtcNow(), user, user.Cards, site, area, 0);
 
                 return ActionResult.Success();
             };
