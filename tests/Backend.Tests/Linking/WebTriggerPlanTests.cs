@@ -1,7 +1,9 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Net.Sockets;
+using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -234,6 +236,35 @@ public sealed class WebTriggerPlanTests : IDisposable
         for (var i = 0; i < 600 && positions is not { Count: > 0 }; i++, await Task.Delay(100))
             positions = (JArray)(await Ok(client.GetAsync($"/api/Users/{userId}/Areas")))["results"]!;
         Assert.Equal("Lobby", (string)Assert.Single(positions!)["areaName"]!);
+    }
+
+    /// <summary>
+    /// The live dialog: the plan's administrator notification reaches the administrator's browser
+    /// on the realtime hub.
+    /// </summary>
+    [Fact]
+    public async Task A_web_trigger_opens_a_dialog_in_the_administrators_browser()
+    {
+        await Store("""
+            { "Action": { "_Type": "NotifyAdministrator", "Parameters": { "Title": "Door 1", "Message": "Opened by @{Trigger.Body}", "AdministratorId": 1 } } }
+            """, WebRoute());
+        await using var hub = new HubConnectionBuilder()
+            .WithUrl(new Uri(_factory.Server.BaseAddress, "rt/notificationHub"), options =>
+            {
+                options.Transports = HttpTransportType.LongPolling;
+                options.HttpMessageHandlerFactory = _ => _factory.Server.CreateHandler();
+                options.Headers["Cookie"] = SignedInWebServer.CookieOf(_factory, SignedInWebServer.SysAdmin());
+            })
+            .Build();
+        var received = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        hub.On<string>("notifyAdministrator", content => received.TrySetResult(content));
+        await hub.StartAsync();
+
+        Assert.Equal(HttpStatusCode.OK, (await _factory.CreateClient().PostAsync("/hooks/open", new StringContent("Alice"))).StatusCode);
+
+        var dialog = JObject.Parse(await received.Task.WaitAsync(TimeSpan.FromSeconds(60)));
+        Assert.Equal("Door 1", (string)dialog["Title"]!);
+        Assert.Equal("Opened by Alice", (string)dialog["Message"]!);
     }
 
     [Fact]
