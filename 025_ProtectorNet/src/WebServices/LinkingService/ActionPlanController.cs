@@ -246,10 +246,10 @@ namespace ProtectorNet.WebServices.LinkingService
             {
                 var cloudLicense = license as CloudLicenseInfo;
                 // A cloud license blocks the request when it supports action plans, the ACE card
-                // is unpaid and the status is Expired, Free or Disabled, and all three give the
-                // same LicenseExpiredACE error. For example, SupportsActionPlans true, ACECardPaid
-                // false and Status Free is refused, while the same license with ACECardPaid true
-                // goes on. So does one with Status Active.
+                // is unpaid and the status is Expired (a free or disabled hosted deployment reads
+                // as Expired), with the LicenseExpiredACE error. For example, SupportsActionPlans
+                // true, ACECardPaid false and Status Expired is refused, while the same license
+                // with ACECardPaid true goes on. So does one with Status Licensed.
                 if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
