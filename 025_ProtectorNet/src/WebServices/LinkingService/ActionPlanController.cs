@@ -246,19 +246,19 @@ namespace ProtectorNet.WebServices.LinkingService
             {
                 var cloudLicense = license as CloudLicenseInfo;
                 // A cloud license blocks the request when it supports action plans, the ACE card
-                // is unpaid and the status is Expired, Free or Disabled, and all three give the
-                // same LicenseExpiredACE error. For example, SupportsActionPlans true, ACECardPaid
-                // false and Status Free is refused, while the same license with ACECardPaid true
-                // goes on. So does one with Status Active.
+                // is unpaid and the status is Expired (a free or disabled hosted deployment reads
+                // as Expired), with the LicenseExpiredACE error. For example, SupportsActionPlans
+                // true, ACECardPaid false and Status Expired is refused, while the same license
+                // with ACECardPaid true goes on. So does one with Status Licensed.
                 if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Free)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Disabled)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
@@ -371,11 +371,11 @@ namespace ProtectorNet.WebServices.LinkingService
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Free)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Disabled)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
@@ -627,11 +627,11 @@ namespace ProtectorNet.WebServices.LinkingService
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Free)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Disabled)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
@@ -1210,11 +1210,11 @@ namespace ProtectorNet.WebServices.LinkingService
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Free)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Disabled)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
@@ -1412,11 +1412,11 @@ namespace ProtectorNet.WebServices.LinkingService
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Free)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
-                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Disabled)
+                else if (cloudLicense.SupportsActionPlans == true && cloudLicense.ACECardPaid == false && cloudLicense.Status == LicenseStatus.Expired)
                 {
                     return await ReturnValidationError(request, new ValidationResult(Validation.LicenseExpiredACE));
                 }
@@ -1619,7 +1619,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // GenericPagedResponse.Create applies the request's paging parameters to the composed
             // query and honors the cancellation token.
-            var rows = await GenericPagedResponse<ActionPlan>.Create(request, query, ct);
+            var rows = await DefaultPagedResponse(query, request, ct);
             return new OkObjectResult(rows);
         }
 
@@ -1665,7 +1665,7 @@ namespace ProtectorNet.WebServices.LinkingService
 
             // Paging runs over the filtered, projected query, and the cancellation token is passed
             // through.
-            var rows = await GenericPagedResponse<TriggerResult>.Create(request, query, ct);
+            var rows = await DefaultPagedResponse(query, request, ct);
             return new OkObjectResult(rows);
         }
     }
