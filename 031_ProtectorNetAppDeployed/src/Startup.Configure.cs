@@ -303,6 +303,10 @@ namespace ProtectorNet.App.Deployed
             services.AddTransient<ProtectorNet.WebAPI.IMobileCredentialHelper, ProtectorNet.WebAPI.MobileCredentialHelper>();
             services.TryAddSingleton<ITempUserManager, ProtectorNet.Controllers.Gen1.ByteTables.TempUserManager>();
             services.TryAddTransient<ProtectorNet.ByteTable.DuplicatePINTableProcessor>();
+
+            // Biometrics (042): the user, device-configurator and API-client factories, the session refresher and the Suprema
+            // BioStar 2 module (048: sessions, API client, WebSocket events, user actions, device configurator).
+            ProtectorNet.Biometrics.Extentions.IntegrationExtentions.AddBiometricIntegrations(services);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -369,6 +373,9 @@ namespace ProtectorNet.App.Deployed
             LoadDSRConnections(app).Wait();
             ProtectorNet.Assa.SessionStore.DIExtensions.UseDSRLogs(app);
             ProtectorNet.Assa.SessionStore.DIExtensions.UpdateHolidays(app).Wait();
+
+            // Biometrics: each tenant's BioStar 2 servers are signed in to and their event feeds opened.
+            ProtectorNet.Biometrics.Extentions.IntegrationExtentions.UseBiometricIntegrationsAsync(app).Wait();
         }
     }
 }

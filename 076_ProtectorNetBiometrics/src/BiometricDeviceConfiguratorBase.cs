@@ -157,7 +157,7 @@ namespace ProtectorNet.Biometrics
 
             // انیمیشن شروع
             var status = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.BiometricIntegrator, job.IntegationId,
-                                   _ => new BiometricIntegratorStatusEntity(tenantId, job.IntegationId, 1, job.IntegationId.ToString(), BiometricIntegratorType.Device.ToString(), _timeProvider, _featureCache));
+                                   _ => new BiometricIntegratorStatusEntity(tenantId, job.IntegationId, 1, job.IntegationId.ToString(), BiometricIntegratorType.Suprema.ToString(), _timeProvider, _featureCache));
             // Resets the integrator's Completion to 0 before any reader is touched, so the
             // percentage from a previous run is not shown for this one.
             status.UpdateState(nameof(BiometricIntegratorStatusEntity.Completion), 0);
@@ -245,7 +245,7 @@ namespace ProtectorNet.Biometrics
 
                             // Uses the same factory as at start, so the integrator's status entity
                             // is created here if the tracker has no entry for it.
-                            var status = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.BiometricIntegrator, job.IntegationId, _ => new BiometricIntegratorStatusEntity(tenantId, job.IntegationId, 1, job.IntegationId.ToString(), BiometricIntegratorType.Device.ToString(), _timeProvider, _featureCache));
+                            var status = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.BiometricIntegrator, job.IntegationId, _ => new BiometricIntegratorStatusEntity(tenantId, job.IntegationId, 1, job.IntegationId.ToString(), BiometricIntegratorType.Suprema.ToString(), _timeProvider, _featureCache));
                             status.UpdateState(nameof(BiometricIntegratorStatusEntity.Completion), job.Percent);
                             // Gets or creates the per-reader child status. UpdatedDate is stamped
                             // only on success, so a failed reader keeps its previous date.

@@ -75,9 +75,6 @@ public static class IntegrationExtentions
     /// </returns>
     public static async Task<IApplicationBuilder> UseBiometricIntegrationsAsync(this IApplicationBuilder app)
     {
-        // Modules to add
-        _modules.Add(new SupremaIntegrationModule()); // Default
-
         //Run services
         foreach (var module in _modules)
             await module.StartServicesAsync(app);

@@ -1,7 +1,7 @@
 /*
  * Maps an integrator's provider type to the server API client for that provider. The client is
  * resolved from the dependency-injection container rather than constructed here, so its lifetime
- * and dependencies come from its registration. Only SupremaLTS is mapped, and every other type
+ * and dependencies come from its registration. Only Suprema is mapped, and every other type
  * throws NotSupportedException. Supporting another provider therefore takes both a new case here
  * and a container registration for its client.
  */
@@ -49,7 +49,7 @@ namespace ProtectorNet.Biometrics.Factories
             {
                 // SupremaApiClient must be registered under its own concrete type, because
                 // GetRequiredService throws when it is absent instead of returning null.
-                case BiometricIntegratorType.SupremaLTS:
+                case BiometricIntegratorType.Suprema:
                     // Use the DI container to get the registered SupremaApiClient
                     SupremaApiClient supremaServerClient = _serviceProvider.GetRequiredService<SupremaApiClient>();
                     return supremaServerClient;

@@ -1,7 +1,7 @@
 /*
  * Hands out the user-action handler for a biometric provider through an explicit IBiometricFactory
  * implementation. CreateUserAction can be reached only through that interface, so code holding a
- * BiometricUserFactory reference must cast it first. SupremaLTS resolves SupremaUserAction from
+ * BiometricUserFactory reference must cast it first. Suprema resolves SupremaUserAction from
  * the container, and any other type throws NotSupportedException from the switch's discard arm.
  */
 using ProtectorNet.Biometrics.Suprema;
@@ -42,7 +42,7 @@ public class BiometricUserFactory: IBiometricFactory
     IBiometricUserAction IBiometricFactory.CreateUserAction(BiometricIntegratorType integrationType) =>
         integrationType switch
         {
-            BiometricIntegratorType.SupremaLTS => _serviceProvider.GetRequiredService<SupremaUserAction>(),
+            BiometricIntegratorType.Suprema => _serviceProvider.GetRequiredService<SupremaUserAction>(),
             _ => throw new NotSupportedException($"Biometric integrator type {integrationType} is not supported.")
         };
 }

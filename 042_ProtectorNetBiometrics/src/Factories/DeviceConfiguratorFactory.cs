@@ -1,7 +1,7 @@
 /*
  * Resolves the device configuration handler for a provider type from the container, so
  * provider-specific configurators stay behind the IBiometricDeviceConfigurator interface.
- * SupremaLTS returns SupremaDeviceConfigurator, and any other type throws NotSupportedException.
+ * Suprema returns SupremaDeviceConfigurator, and any other type throws NotSupportedException.
  */
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Biometrics.Abstract;
@@ -47,7 +47,7 @@ public class DeviceConfiguratorFactory : IBiometricDeviceConfigFactory
             // produces a null configurator.
             return integrationType switch
             {
-                BiometricIntegratorType.SupremaLTS => _serviceProvider.GetRequiredService<SupremaDeviceConfigurator>(),
+                BiometricIntegratorType.Suprema => _serviceProvider.GetRequiredService<SupremaDeviceConfigurator>(),
                 _ => throw new NotSupportedException($"Biometric integrator type {integrationType} is not supported.")
             };
         }

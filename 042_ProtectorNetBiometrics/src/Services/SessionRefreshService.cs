@@ -4,7 +4,7 @@
  * RefreshSessionAsync picks the provider from the integrator type and resolves that provider's
  * refresher and session store from the service provider on every call. It hands both to the
  * generic RefreshCore, which runs the check, remove and refresh steps in that order. Only
- * SupremaLTS is handled, and any other type is logged as a warning and rejected with
+ * Suprema is handled, and any other type is logged as a warning and rejected with
  * NotSupportedException. Failures in the Suprema branch are logged with the tenant and integrator
  * type, then rethrown unchanged.
  */
@@ -57,7 +57,7 @@ namespace ProtectorNet.Biometrics.Services
             {
                 // Each provider needs its own case because its session type, here
                 // SupremaSessionInfo, fixes which generic refresher and store are resolved.
-                case BiometricIntegratorType.SupremaLTS:
+                case BiometricIntegratorType.Suprema:
                     try
                     {
                         // resolve provider-specific services

@@ -136,6 +136,7 @@ public enum BiometricDeviceType
     CardReader = 4,
     MobileAccess = 8,
     MultiFactor = 16,
+    Keypad = 32,
 }
 
 /// <summary>

@@ -55,8 +55,6 @@ namespace Backend.Tests.Status
             // The panel table director (046 ByteTableDirectorDeployed), whose stored tables a deleted partition's panels clear.
             services.TryAddSingleton(Unjoined<ProtectorNet.ByteTable.IByteTableDirector>.Create());
             services.TryAddSingleton(new LocksetIntegrationStatusStore(Unjoined<IStatusRefreshConfigProvider>.Create()));
-            // The users controller's biometric servers (042 BiometricUserFactory).
-            services.TryAddSingleton(Unjoined<ProtectorNet.Biometrics.Abstract.Factories.IBiometricFactory>.Create());
         }
 
         /// <summary>

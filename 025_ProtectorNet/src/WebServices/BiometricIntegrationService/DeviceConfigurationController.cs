@@ -435,7 +435,7 @@ public partial class DeviceConfigurationController : SydeRo
         /// Running is only the initializer; both actions overwrite it with the configurator's
         /// status.
         /// </summary>
-        public ConfigurationJobState Status { get; set; } = ConfigurationJobState.Running;
+        public ConfigurationJobState Status { get; set; } = ConfigurationJobState.InProgress;
         public int Total { get; set; }
         public int Succeeded { get; set; }
         public int Failed { get; set; }

@@ -39,7 +39,7 @@ namespace ProtectorNet.Biometrics.Common.Status
             StatusId = integrationId;
         }
 
-        [Status(false, BiometricIntegratorType.Device)]
+        [Status(false, BiometricIntegratorType.Suprema)]
         [DataMember]
         public string? Completion
         {

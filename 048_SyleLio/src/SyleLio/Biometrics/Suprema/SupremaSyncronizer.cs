@@ -5,7 +5,6 @@
  * It then flags every associated device not seen in this run. The data-contract classes below
  * describe the device-type response.
  */
-using pan.Constants.Messages;
 using ProtectorNet.Biometrics.Abstract;
 
 using ProtectorNet.Biometrics.Abstract.Factories;
@@ -16,11 +15,10 @@ using ProtectorNet.Db;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.StatusManager.Abstract;
-using ProtectorNet.StatusManager.Abstract.Models;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Microsoft.VisualBasic;
-using ProtectorNet.Biometrics.Suprema.Server.SupremaApiClient;
+using static ProtectorNet.Biometrics.Suprema.Server.SupremaApiClient;
 using System;
 using System.Net.Http;
 using System.Runtime.Serialization;
@@ -79,8 +77,8 @@ namespace ProtectorNet.Biometrics.Suprema
                             var type = BiometricDeviceType.None;
 
                             if (deviceType.SupportFingerPrint) type |= BiometricDeviceType.Fingerprint;
-                            if (deviceType.SupportFace) type |= BiometricDeviceType.Face;
-                            if (deviceType.SupportCard) type |= BiometricDeviceType.Card;
+                            if (deviceType.SupportFace) type |= BiometricDeviceType.FaceRecognition;
+                            if (deviceType.SupportCard) type |= BiometricDeviceType.CardReader;
                             if (deviceType.SupportKeyPad) type |= BiometricDeviceType.Keypad;
 
                             // The new record is only added to the context here; it is tied to the

@@ -12,14 +12,11 @@
 using ProtectorNet.Biometrics.Abstract;
 using ProtectorNet.Biometrics.Abstract.Factories;
 using ProtectorNet.Biometrics.Abstract.Interfaces;
-using ProtectorNet.Biometrics.Common.Services.Interfaces;
 using ProtectorNet.Biometrics.Suprema.DTOs;
 using ProtectorNet.CommonActors;
 using ProtectorNet.CommonActors.CardFormats;
-using ProtectorNet.CommonActors.Validation;
 using ProtectorNet.Db;
 using ProtectorNet.DateHelpers;
-using ProtectorNet.InstallationOnPremise.Server.Biometrics;
 using ProtectorNet.MultiTenant.Database;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
@@ -83,7 +80,7 @@ namespace ProtectorNet.Biometrics.Suprema
                 // Both strings must parse as numbers before any server call is made; for example,
                 // "12" and "3456" become 12 and 3456L. Non-numeric or out-of-range text throws
                 // FormatException or OverflowException here.
-                var qr = QRCredentialEncoder.Encode(QREncoder.CSN, int.Parse(siteCode), long.Parse(cardNumber));
+                var qr = QRCredentialEncoder.Encode(QREncoder.Suprema, int.Parse(siteCode), long.Parse(cardNumber));
                 // An invalid encoding is turned into a validation error that names both input
                 // members, so callers can attach the message to those fields.
                 if (!qr.IsValid) throw new ValidationErrorException(new ValidationResult(qr.Error, new[] { nameof(siteCode), nameof(cardNumber) }));

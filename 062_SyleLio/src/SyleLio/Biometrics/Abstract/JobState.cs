@@ -12,7 +12,7 @@ namespace ProtectorNet.Biometrics.Abstract
         public Guid JobId { get; set; } = Guid.NewGuid();
         public int IntegationId { get; set; }
 
-        public ConfigurationJobState Status { get; set; } = ConfigurationJobState.Running;
+        public ConfigurationJobState Status { get; set; } = ConfigurationJobState.InProgress;
         public int Total { get; set; }
         public int Succeeded { get; set; }
         public int Failed { get; set; }

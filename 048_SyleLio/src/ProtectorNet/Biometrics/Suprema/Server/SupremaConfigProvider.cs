@@ -5,9 +5,9 @@
  * FilterSoftDeleted, and dispose the context before moving to the next tenant.
  */
 using ProtectorNet.Biometrics.Suprema.Models;
+using ProtectorNet.Biometrics.Abstract;
 using ProtectorNet.Biometrics.Abstract.Interfaces;
 using ProtectorNet.CommonActors;
-using ProtectorNet.Db.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.MultiTenant.Database;

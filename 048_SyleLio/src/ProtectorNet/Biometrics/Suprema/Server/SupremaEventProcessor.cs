@@ -10,6 +10,7 @@ using ProtectorNet.Biometrics.Common.Status;
 using ProtectorNet.Notifications;
 using ProtectorNet.NCE;
 using ProtectorNet.DateHelpers;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -17,7 +18,6 @@ using System;
 using System.Threading.Tasks;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.NCE.Adapters;
 
 namespace ProtectorNet.Biometrics.Suprema.Server
 {
@@ -57,7 +57,7 @@ namespace ProtectorNet.Biometrics.Suprema.Server
 
 
         /// <summary>
-        /// Runs synchronously despite its async signature. Any failure, including bad JSON or a
+        /// Looks up the integrator's partition, then updates the status and notifies. Any failure, including bad JSON or a
         /// device id that int.Parse rejects, is logged and swallowed, so the caller never sees an
         /// exception. A message without a device is ignored.
         /// </summary>
@@ -69,28 +69,39 @@ namespace ProtectorNet.Biometrics.Suprema.Server
                 if (parsed != null && parsed.Device!=null)
                 {
                     
+                    // The integrator's partition, whose subscribers see its status.
+                    int partitionId;
+                    using (var db = await _databaseLocator.LocateDatabase(tenantId))
+                        partitionId = await db.BiometricIntegrators.Where(i => i.Id == integratorId).Select(i => i.PartitionId).FirstOrDefaultAsync();
                     // The factory runs only when the tracker has no entry for this tenant and
                     // integrator, so later messages reuse the same entry and its device children.
-                    var status = _statusTracker.GetOrAdd(tenantId,StatusEntityCategory.SupremaIntegrator,integratorId,
-                        _=>new BiometricIntegratorStatusEntity(tenantId,integratorId,(int)BiometricIntegratorSubTypeType.Xpass,integratorId.ToString(),BiometricIntegratorType.Suprema.ToString(),_timeProvider,_featureCache));
-                    var deviceStatus = status.GetOrAddChild(_statusTracker,StatusEntityCategory.SupremaDevice,int.Parse(parsed.Device.Id),null);
+                    var status = _statusTracker.GetOrAdd(tenantId,StatusEntityCategory.BiometricIntegrator,integratorId,
+                        _=>new BiometricIntegratorStatusEntity(tenantId,integratorId,partitionId,integratorId.ToString(),BiometricIntegratorType.Suprema.ToString(),_timeProvider,_featureCache));
+                    var deviceStatus = status.GetOrAddChild(_statusTracker,StatusEntityCategory.BiometricReader,int.Parse(parsed.Device.Id),null);
                     
-                    // Online maps to Connected, Offline to Disconnected, SyncError to
-                    // HardwareError, and every other status to Reconnecting.
+                    // Online, Offline and SyncError keep their names, and every other status is Unknown.
                     if (parsed.Device.Status == DeviceStatus.Online)
                     {
-                        deviceStatus.UpdateState("Connection",BiometricReaderConnectionStatus.Connected);
+                        deviceStatus.UpdateState("Connection",BiometricReaderConnectionStatus.Online);
                     }else if (parsed.Device.Status == DeviceStatus.Offline)
                     {
-                        deviceStatus.UpdateState("Connection",BiometricReaderConnectionStatus.Disconnected);
+                        deviceStatus.UpdateState("Connection",BiometricReaderConnectionStatus.Offline);
                     }else if (parsed.Device.Status == DeviceStatus.SyncError)
                     {
-                        deviceStatus.UpdateState("Connection",BiometricReaderConnectionStatus.HardwareError);
+                        deviceStatus.UpdateState("Connection",BiometricReaderConnectionStatus.SyncError);
                     }
                     else
                     {
-                        deviceStatus.UpdateState("Connection",BiometricReaderConnectionStatus.Reconnecting);
+                        deviceStatus.UpdateState("Connection",BiometricReaderConnectionStatus.Unknown);
                     }
+                    // ... and the same state as a notification of the device.
+                    await CreateEvent(tenantId, StateIds.SUPREMA_DEVICE_STATE, parsed.Device.Status switch
+                    {
+                        DeviceStatus.Online => StateValues.BIOMETRIC_DEVICE_CONNECTED,
+                        DeviceStatus.Offline => StateValues.BIOMETRIC_DEVICE_UNCONNECTED,
+                        DeviceStatus.SyncError => StateValues.BIOMETRIC_DEVICE_SYNCERROR,
+                        _ => StateValues.BIOMETRIC_DEVICE_UNKNOWN,
+                    });
  
                 }
  
@@ -112,7 +123,7 @@ namespace ProtectorNet.Biometrics.Suprema.Server
             string? stateVal,
             Action<CreateNotificationContext>? func = null)
         {
-            var context = new CreateNotificationContext(1, 1, DateTime.UtcNow, _timeProvider.Now, stateId)
+            var context = new CreateNotificationContext(1, 1, DateTime.UtcNow, _timeProvider.Now(), stateId)
                 .WithStateVal(stateVal);
 
             func?.Invoke(context);

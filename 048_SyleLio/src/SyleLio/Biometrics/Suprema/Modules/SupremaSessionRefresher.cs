@@ -12,7 +12,6 @@ using ProtectorNet.Biometrics.Abstract;
 using ProtectorNet.Biometrics.Abstract.Interfaces;
 using ProtectorNet.Biometrics.Abstract.Models;
 using ProtectorNet.Biometrics.Suprema.Server;
-using ProtectorNet.Database.Tables;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;

@@ -18,7 +18,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using static ProtectorNet.NCE.NceHelper.ApiResponse;
 
 
 namespace ProtectorNet.Biometrics.Suprema.Server
