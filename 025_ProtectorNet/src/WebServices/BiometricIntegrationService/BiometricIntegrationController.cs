@@ -1,3 +1,28 @@
+using System.ComponentModel.DataAnnotations;
+using System.Text;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.ACE.Server;
+using ProtectorNet.AdminActivity;
+using ProtectorNet.Auth;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Biometrics.Abstract.Interfaces;
+using ProtectorNet.Biometrics.Abstract.Models;
+using ProtectorNet.Biometrics.Suprema;
+using ProtectorNet.Biometrics.Suprema.Exceptions;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers;
+using ProtectorNet.Database.SQL;
+using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Licensing;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.StatusManager.Abstract;
+using ProtectorNet.WebAPI.Common.DTOs;
+using static ProtectorNet.Biometrics.Suprema.Server.SupremaApiClient;
+
 namespace ProtectorNet.WebServices.BiometricIntegrationService;
 [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
 [ServiceDescription("Biometric Integration Service", "Manage third party biometric integration with Protector.Net")]
@@ -124,7 +149,7 @@ public class BiometricIntegrationController : SydeRo
 
         switch (biometricIntegrator.IntegratorType)
         {
-            case BiometricIntegratorType.SupremaServer:
+            case BiometricIntegratorType.Suprema:
                 break;
             default:
                 return await ReturnValidationError(new ValidationResult(Lang.Validation.BiometricIntegratorNotSupported, new string[] { "Id" }));
@@ -304,7 +329,7 @@ public class BiometricIntegrationController : SydeRo
 
         switch (device.BiometricIntegrator.IntegratorType)
         {
-            case BiometricIntegratorType.SupremaServer:
+            case BiometricIntegratorType.Suprema:
                 break;
             default:
                 return await ReturnValidationError(
@@ -370,7 +395,7 @@ public class BiometricIntegrationController : SydeRo
 
         switch (device.BiometricIntegrator.IntegratorType)
         {
-            case BiometricIntegratorType.SupremaServer:
+            case BiometricIntegratorType.Suprema:
                 break;
             default:
                 return await ReturnValidationError(
@@ -431,7 +456,7 @@ public class BiometricIntegrationController : SydeRo
         else
             parts = await session.GetPartitionsWithPermission(Permissions.View_Users);
 
-        var id = await _dbOperations.QueryUnusedCard(db.Database.GetDbConnection(), parts.ToList(), (int)CardType.CardNumber);
+        var id = await _dbOperations.QueryUnusedCard(db.Database.GetDbConnection(), parts.ToList(), 0, 1, 9999999);
         return Ok(id);
     }
 
@@ -484,11 +509,11 @@ public class BiometricIntegrationController : SydeRo
         if (biometricIntegrator == null)
             return new NotFoundObjectResult(id);
 
-        if (biometricIntegrator.IntegratorType == BiometricIntegratorType.SupremaServer)
+        if (biometricIntegrator.IntegratorType == BiometricIntegratorType.Suprema)
         {
             switch (biometricIntegrator.IntegratorType)
             {
-                case BiometricIntegratorType.SupremaServer:
+                case BiometricIntegratorType.Suprema:
                     break;
                 default:
                     return await ReturnValidationError(new ValidationResult(Lang.Validation.BiometricIntegratorNotSupported, new string[] { "Id" }));
@@ -522,7 +547,7 @@ public class BiometricIntegrationController : SydeRo
             var credentialsWithFilteredCards =
                 await db.SupremaCredentials
                     .Include(sc => sc.User)
-                        .ThenInclude(u => u.Cards.Where(c => (int)c.CredentialType == (int)CardType.Biometric))
+                        .ThenInclude(u => u.Cards.Where(c => c.CredentialType == CredentialType.BiometricCredential))
                     .Where(sc => sc.BiometricIntegratorId == id)
                     .ToListAsync();
 
@@ -554,8 +579,7 @@ public class BiometricIntegrationController : SydeRo
     [HttpPost("/api/BiometricIntegrators")]
     public async Task<ActionResult<GenericAddResponse>> AddBiometricIntegrator([FromBody] AddBiometricIntegrator request)
     {
-        var validationResult = ValidateModelState();
-        if (validationResult != null) return validationResult;
+        if (!ValidateModelState(out var validationResult)) return validationResult;
 
         using var db = await GetDb();
         var session = await GetAdminSession();
@@ -618,9 +642,9 @@ public class BiometricIntegrationController : SydeRo
         if (deviceType.HasValue)
         {
             if (deviceType == 0)
-                query = query.Where(e => e.BiometricDeviceType.HasFlag(BiometricDeviceType.FingerPrint));
+                query = query.Where(e => e.BiometricDeviceType.HasFlag(BiometricDeviceType.Fingerprint));
             else
-                query = query.Where(e => e.BiometricDeviceType.HasFlag(BiometricDeviceType.Face));
+                query = query.Where(e => e.BiometricDeviceType.HasFlag(BiometricDeviceType.FaceRecognition));
         }
 
         if (request.OrderByDefintion == null || request.OrderByDefintion.Count == 0)

@@ -34,7 +34,6 @@ using ProtectorNet.Database.SQL;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using static ProtectorNet.CommonValidators.CommonConstants;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
@@ -98,15 +97,14 @@ public partial class DeviceConfigurationController : SydeRo
             await GetAdminSession();
 
         // A row survives only if it matches the id, is not soft-deleted, and the session may
-        // access its partition and integrator; no permission level is passed, so the filter's
-        // default applies, unlike the editing actions. The integrator is included because its type
+        // access its partition and integrator with the view permission, unlike the editing actions. The integrator is included because its type
         // picks the configurator.
         var device = await db.BiometricDevices
                 .Where(b => b.Id == id)
                 .Include(e=>e.BiometricIntegrator)
                 .FilterSoftDeleted()
                 .FilterActorByPermission(session, e => e.PartitionId,
-                    e => e.BiometricIntegratorId)
+                    e => e.BiometricIntegratorId, Permissions.View_Biometric_Integration)
                 .FirstOrDefaultAsync();
 
         // A device that does not exist and one the admin may not access both end here with the
@@ -186,13 +184,13 @@ public partial class DeviceConfigurationController : SydeRo
         using var db = await GetDb();
         var session = await GetAdminSession();
 
-        // Reconnecting uses the filter's default permission level, not Permissions.Edit_Biometric_Integration.
+        // Reconnecting takes the view permission, not Permissions.Edit_Biometric_Integration.
         var device = await db.BiometricDevices
                 .Where(b => b.Id == id)
                 .Include(e => e.BiometricIntegrator)
                 .FilterSoftDeleted()
                 .FilterActorByPermission(session, e => e.PartitionId,
-                    e => e.BiometricIntegratorId)
+                    e => e.BiometricIntegratorId, Permissions.View_Biometric_Integration)
                 .FirstOrDefaultAsync();
 
         if (device is null)
@@ -385,11 +383,11 @@ public partial class DeviceConfigurationController : SydeRo
         var session =
             await GetAdminSession();
 
-        // Polling uses the filter's default permission level, while starting a job requires Edit.
+        // Polling takes the view permission, while starting a job requires Edit.
         var integration = await db.BiometricIntegrators
             .FilterSoftDeleted()
             .Where(b => b.Id == integrationId)
-            .FilterActorByPermission(session)
+            .FilterActorByPermission(session, Permissions.View_Biometric_Integration)
             .FirstOrDefaultAsync();
 
         if (integration is null)
