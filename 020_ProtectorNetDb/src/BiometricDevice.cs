@@ -56,7 +56,7 @@ namespace ProtectorNet.Db
         public string Model { get; set; }
 
         [DataMember]
-        public string SerialNumber { get; set; }
+        public string? SerialNumber { get; set; }
 
         [DataMember]
         public string FirmwareVersion { get; set; }
@@ -94,11 +94,11 @@ namespace ProtectorNet.Db
         [DataMember]
         public int DeviceId { get; set; }
         [DataMember]
-        public string SourceId { get; set; }
+        public string? SourceId { get; set; }
         [DataMember]
-        public string SourceAddr { get; set; }
+        public string? SourceAddr { get; set; }
         [DataMember]
-        public string ServerName { get; set; }
+        public string? ServerName { get; set; }
         [DataMember]
         public string LastSyncId { get; set; }
         /// <summary>

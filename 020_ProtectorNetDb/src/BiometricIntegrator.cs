@@ -113,7 +113,7 @@ namespace ProtectorNet.Db
         public int IntegratorFlags { get; set; }
         [DataMember]
         [SupportsModelBinding]
-        public string UsbAgentAddress { get; set; }
+        public string? UsbAgentAddress { get; set; }
         /// <summary>
         /// Readers and Devices carry no DataMember, so they are left out of data-contract output;
         /// no constructor initialises Readers, so it starts null.

@@ -31,11 +31,11 @@ namespace ProtectorNet.Biometrics.Suprema.Modules
         private readonly SupremaWebSocketClient _webSocketClient;
         private readonly SupremaEventProcessor _eventProcessor;
         /// <summary>
-        /// Static, so across all instances of one closed generic type only the first constructor
-        /// attaches the handler. Without it, each new instance would add another handler and every
-        /// message would be processed again.
+        /// Set once the handler is attached to this application's socket client. The refresher and the
+        /// client are both singletons, so each application's client gets one handler and no message is
+        /// processed twice; a second application in the same process (a test host) gets its own.
         /// </summary>
-        private static bool _subscribed = false;
+        private bool _subscribed = false;
         private readonly ILogger<SupremaSessionRefresher<TSession>> _logger;
         public SupremaSessionRefresher(ISessionStore<TSession> sessionStore, IAuthenticator<Models.SupremaSessionInfo> authenticator,
             SupremaWebSocketClient webSocketClient,  SupremaEventProcessor eventProcessor, ILogger<SupremaSessionRefresher<TSession>> logger)

@@ -1498,19 +1498,15 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                         .HasColumnType("int");
 
                     b.Property<string>("SerialNumber")
-                        .IsRequired()
                         .HasColumnType("nvarchar(max)");
 
                     b.Property<string>("ServerName")
-                        .IsRequired()
                         .HasColumnType("nvarchar(max)");
 
                     b.Property<string>("SourceAddr")
-                        .IsRequired()
                         .HasColumnType("nvarchar(max)");
 
                     b.Property<string>("SourceId")
-                        .IsRequired()
                         .HasColumnType("nvarchar(max)");
 
                     b.Property<bool>("SyncFailed")
@@ -1563,7 +1559,6 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                         .HasColumnType("nvarchar(max)");
 
                     b.Property<string>("UsbAgentAddress")
-                        .IsRequired()
                         .HasColumnType("nvarchar(max)");
 
                     b.Property<string>("Username")

@@ -1499,19 +1499,15 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                         .HasColumnType("integer");
 
                     b.Property<string>("SerialNumber")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("ServerName")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("SourceAddr")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("SourceId")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<bool>("SyncFailed")
@@ -1564,7 +1560,6 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("UsbAgentAddress")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("Username")
