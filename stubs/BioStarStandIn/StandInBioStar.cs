@@ -15,6 +15,8 @@
  *   PUT  /api/users/check/upload_picture    a photo's face templates
  *   wss  /wsapi                             first frame "bs-session-id=...", then {"Device":{"id","status"}} for
  *                                           each device and for each later status change
+ * and, for whoever stands at the devices, POST /standin/devices/{id}/face|finger (the body is the sample presented),
+ * POST /standin/devices/{id}/online|offline, GET /standin/users (the users it keeps).
  * Templates are the SHA-256 of the presented sample, so a test can tell which sample a template came from.
  */
 using System.Collections.Concurrent;
@@ -55,6 +57,8 @@ namespace ProtectorNet.Stubs.BioStarStandIn
             AddDevice("541530001", "BioStation 3 Lobby", 1, "BioStation 3");
             AddDevice("544130002", "BioEntry W3 Yard", 2, "BioEntry W3");
             var builder = WebApplication.CreateSlimBuilder();
+            // Its one endpoint is the port below, whatever Kestrel settings the environment holds for the web server.
+            builder.Configuration.Sources.Clear();
             builder.Logging.ClearProviders();
             builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port, l => l.UseHttps(Certificate)));
             _app = builder.Build();
@@ -138,9 +142,20 @@ namespace ProtectorNet.Stubs.BioStarStandIn
                 await Feed(await http.WebSockets.AcceptWebSocketAsync());
                 return;
             }
-            var body = http.Request.ContentLength > 0 || http.Request.Headers.ContainsKey("Transfer-Encoding")
+            if (path.StartsWith("/standin/devices/") && method == "POST")
+            {
+                var sample = new MemoryStream();
+                await http.Request.Body.CopyToAsync(sample);
+                http.Items["sample"] = sample.ToArray();
+            }
+            var body = !path.StartsWith("/standin/") && http.Request.ContentLength > 0 || http.Request.Headers.ContainsKey("Transfer-Encoding")
                 ? JsonNode.Parse(await new StreamReader(http.Request.Body).ReadToEndAsync()) as JsonObject : null;
             _log.WriteLine($"{method} {path}{http.Request.QueryString}");
+            if (path.StartsWith("/standin/"))
+            {
+                await Control(http, path.Split('/', StringSplitOptions.RemoveEmptyEntries));
+                return;
+            }
             if (path == "/api/login" && method == "POST")
             {
                 var user = body?["User"];
@@ -185,6 +200,27 @@ namespace ProtectorNet.Stubs.BioStarStandIn
                 _ => (404, Status("404", $"No route {method} {path}")),
             };
             await Reply(http, code, reply);
+        }
+
+        private async Task Control(HttpContext http, string[] parts)
+        {
+            if (parts is ["standin", "users"])
+            {
+                http.Response.ContentType = "application/json";
+                await http.Response.WriteAsync(UsersJson());
+                return;
+            }
+            if (parts is not ["standin", "devices", var deviceId, var what] || !_devices.ContainsKey(deviceId))
+            {
+                http.Response.StatusCode = 404;
+                return;
+            }
+            if (what is "face" or "finger")
+                Present(deviceId, what, (byte[])http.Items["sample"]);
+            else if (what is "online" or "offline")
+                await SetStatus(deviceId, what == "online" ? "Online" : "Offline");
+            else
+                http.Response.StatusCode = 404;
         }
 
         private (int, JsonObject) DeviceConfig(string method, string deviceId, JsonObject body)
