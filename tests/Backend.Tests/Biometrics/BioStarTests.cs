@@ -207,5 +207,29 @@ namespace Backend.Tests.Biometrics
 
             Assert.Equal("30", (string)web.BioStar.Device(Lobby)["display"]!["volume"]!);
         }
+
+        [Fact]
+        public async Task AConfigurationJobConfiguresEveryDeviceOfTheServer()
+        {
+            await using var web = await Web.Start();
+            var integratorId = await web.AddIntegrator();
+            var devices = await web.Sync(integratorId);
+
+            var started = await web.Ok(web.Client.PostAsync($"/api/BiometriAllDeviceConfig/{integratorId}", null));
+
+            Assert.Equal(2, (int)started["total"]!);
+            async Task<bool> Configured()
+            {
+                using var db = await web.Db();
+                return await db.BiometricDevices.CountAsync(d => d.LastUpdated != null) == 2;
+            }
+            for (var waited = 0; !await Configured(); waited += 200)
+            {
+                Assert.True(waited < 60_000, "both devices configured");
+                await Task.Delay(200);
+            }
+            Assert.Equal(("2", "1"), ((string)web.BioStar.Device(Lobby)["wiegand"]!["wiegand_in_out"]!, (string)web.BioStar.Device(Yard)["wiegand"]!["wiegand_in_out"]!));
+            Assert.Equal(int.Parse(Yard), (int)web.BioStar.Device(Yard)["trigger_actions"]![0]!["output_device_id"]!["id"]!);
+        }
     }
 }

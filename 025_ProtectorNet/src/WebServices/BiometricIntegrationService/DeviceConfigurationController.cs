@@ -430,7 +430,7 @@ public partial class DeviceConfigurationController : SydeRo
     {
         public Guid JobId { get; set; }
         /// <summary>
-        /// Running is only the initializer; both actions overwrite it with the configurator's
+        /// InProgress is only the initializer; both actions overwrite it with the configurator's
         /// status.
         /// </summary>
         public ConfigurationJobState Status { get; set; } = ConfigurationJobState.InProgress;
