@@ -12,6 +12,6 @@ namespace ProtectorNet.UserManager
         public List<AddCardViewModel> CardViewModel { get; set; }
         public bool ModifyOnlyCredAction { get; set; } = false;
         public bool IsMobileCred { get; set; } = false;
-        public CredentialAction CredentialAction { get; set; } = CredentialAction.NoAction;
+        public CredentialAction CredentialAction { get; set; } = CredentialAction.NONE;
     }
 }

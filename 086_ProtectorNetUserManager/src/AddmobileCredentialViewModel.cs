@@ -12,7 +12,7 @@ namespace ProtectorNet.UserManager
     {
         [Description("Mobile Credential Name")]
         [StringLength(60, ErrorMessageResourceName = "AttributeStringLength", ErrorMessageResourceType = typeof(Lang.Validation))]
-        [MayNotContainValidator(banned: new char[] { '?', '#', '$', '%', '^', '&', '*', '@', '!', '<', '>', '+', '=', '\\', '/', ';', '"', '~' })]
+        [MayNotContainValidator(new char[] { '?', '#', '$', '%', '^', '&', '*', '@', '!', '<', '>', '+', '=', '\\', '/', ';', '"', '~' })]
         public string Name { get; set; }
 
         /// <summary>

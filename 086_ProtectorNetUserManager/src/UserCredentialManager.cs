@@ -175,7 +175,7 @@ namespace ProtectorNet.UserManager
             if (user == null)
                 return null;
 
-            if (credentialType == CredentialType.Mobile)
+            if (credentialType == CredentialType.MobileCredential)
             {
                 var header = _httpRequest.GetTypedHeaders();
                 var webAddr = header.Referer.ToString();
@@ -205,7 +205,7 @@ namespace ProtectorNet.UserManager
 
             foreach (var part in user.Partitions)
             {
-                await _linkingManager.TriggerDbUser(_session.TenantId, _session, db, user.CustomerId, part.PartitionId, user, UserDbTriggers.Update, "CredentialAdd", result.Card.Id);
+                await _linkingManager.TriggerDbUser(_session.TenantId, _session, db, user.CustomerId, part.PartitionId, user, UserDbTriggers.Updated, "CredentialAdd", result.Card.Id);
             }
 
             return result.Card;
@@ -317,7 +317,7 @@ namespace ProtectorNet.UserManager
                     .ThenInclude(e => e.Reader)
                 .Include(a => a.FloorsAssigned)
                     .ThenInclude(e => e.Floor)
-                .FilterActorByPermission(_session, e => e.PartitionId, Permissions.None, Permissions.Manage_Users_Credentials)
+                .FilterActorByPermission(_session, e => e.PartitionId, e => e.Id, Permissions.None, Permissions.Manage_Users_Credentials)
                 .FilterSoftDeleted()    // Cannot add an APG that is deleted
                 .Where(a => accessGroups.Contains(a.Id) && partitions.Contains(a.PartitionId))
                 .ToListAsync();
@@ -386,7 +386,7 @@ namespace ProtectorNet.UserManager
                 .FilterSoftDeleted()
                 .Where(a =>
                     a.Mandatory &&
-                    a.Type != UserDescriptionType.CheckBox &&
+                    a.Type != UserDescriptionType.Checkbox &&
                     !customNames.Contains(a.Name.ToLower()))
                 .Select(e => e.Name)
                 .ToListAsync();
@@ -420,12 +420,12 @@ namespace ProtectorNet.UserManager
                     return new AddUserToDBResult(null, new ValidationResult(string.Format(Validation.CustomFieldMandatory, cf.Name), new string[] { "cf_" + cf.Name }));
 
                 // Field required format
-                if (cfRecord.Type == UserDescriptionType.Textbox && !string.IsNullOrEmpty(cfRecord.FormatString))
+                if (cfRecord.Type == UserDescriptionType.String && !string.IsNullOrEmpty(cfRecord.FormatString))
                     if (!Regex.Match(cf.Value, cfRecord.FormatString).Success)
                         return new AddUserToDBResult(null, new ValidationResult(string.Format(Validation.CustomFieldFormat, cfRecord.Name), new string[] { "cf_" + cf.Name }));
 
                 // Field is a dropdown with custom options, validate options list
-                if (cfRecord.Type == UserDescriptionType.DropDown && int.TryParse(cf.Value, out fieldId))
+                if (cfRecord.Type == UserDescriptionType.Dropdown && int.TryParse(cf.Value, out fieldId))
                     if (cfRecord.FieldOptions.FirstOrDefault(e => e.Id == fieldId) == null)
                         return new AddUserToDBResult(null, new ValidationResult(string.Format(Validation.CustomFieldValidOption, cfRecord.Name), new string[] { "cf_" + cf.Name }));
 
@@ -447,7 +447,7 @@ namespace ProtectorNet.UserManager
             var card = new Card()
             {
                 Name = name,
-                CredentialType = CredentialType.Mobile,
+                CredentialType = CredentialType.MobileCredential,
                 SiteCode = _authOptions.MobileCredentialSiteCode,
                 CardNumber = (int)await _dbOperations.QueryUnusedCard(
                     db.Database.GetDbConnection(),
@@ -645,8 +645,8 @@ namespace ProtectorNet.UserManager
             CredentialType? type,
             bool modifyOnlyCredAction,
             bool isMobileCred = false,
-            CardType cardType = CardType.Normal,
-            CredentialAction credentialAction = CredentialAction.Use)
+            CardType cardType = CardType.HIDStandard,
+            CredentialAction credentialAction = CredentialAction.NONE)
         {
             if (user == null)
                 return new AddCardForUserResult(
@@ -668,7 +668,7 @@ namespace ProtectorNet.UserManager
                     new ValidationResult(Validation.PINOnlyWithCard, new string[] { nameof(Card.SiteCode), nameof(Card.CardNumber) }),
                     null);
 
-            var qr = type == CredentialType.QR
+            var qr = type == CredentialType.QRCode
                 ? (await db.GetQRSettings(session.CustomerId))
                 : null;
 
@@ -721,12 +721,12 @@ namespace ProtectorNet.UserManager
                 }
             }
 
-            if (type == CredentialType.QR)
+            if (type == CredentialType.QRCode)
                 siteCode = qr.SiteCode.Value;
 
             if (siteCode != 0 && cardNumber == 0)
             {
-                if (type == CredentialType.QR)
+                if (type == CredentialType.QRCode)
                 {
                     cardNumber = await _databaseOperations.QueryUnusedCard(
                         db.Database.GetDbConnection(),

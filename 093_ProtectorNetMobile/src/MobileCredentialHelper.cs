@@ -28,7 +28,7 @@ namespace ProtectorNet.Mobile
     using System.Collections.Generic;
     using System.Threading.Tasks;
     using ProtectorNet.MultiTenant.Database;
-    using CommonActors.Abstract;
+
     using ProtectorNet.Database;
     using ACE.Server;
     using AdminActivity;
@@ -80,7 +80,7 @@ namespace ProtectorNet.Mobile
             var card = new Card
             {
                 Name = name,
-                CredentialType = CredentialType.MobileRegistration,
+                CredentialType = CredentialType.MobileCredential,
                 SiteCode = _authOptions.MobileCredentialSiteCode,
                 CardNumber = (int)(await _dbOperations.QueryUnusedCard(db.Database.GetDbConnection(), user.Partitions
                     .Select(e => e.PartitionId).ToList(), _authOptions.MobileCredentialSiteCode, 1, 999999999)),
@@ -285,7 +285,7 @@ namespace ProtectorNet.Mobile
         public async Task<IEnumerable<Card>> GetMobileCredentials(MainDatabaseContext db, int userId)
         {
             return await db.Cards.FilterSoftDeleted().Where(a => a.UserId == userId
-                                                      && (a.CredentialType == CredentialType.MobileRegistration || a.CredentialType == CredentialType.MobileRegistrationCSN)
+                                                      && (a.CredentialType == CredentialType.MobileCredential || a.CredentialType == CredentialType.WLMobileCredential)
                                                       && a.Disabled == false).Include(u=>u.MobileCredential).ToListAsync();
         }
     }

@@ -53,8 +53,8 @@ public class ReservationManager
         var tempFutureVisits = db.Visits.FilterSoftDeleted().AsNoTracking()
                                                             .Where(v => v.UtcStartTime > DateTime.UtcNow)
                                                             .Where(v => v.Date != date)
-                                                            .Where(v => v.Status != VisitStatus.Canceled &&
-                                                                        v.Status != VisitStatus.FinishedWithoutExit)
+                                                            .Where(v => v.Status != VisitStatus.Cancelled &&
+                                                                        v.Status != VisitStatus.Completed)
                                                             .Where(v => v.ReservationRoomId == roomId);
 
         // With NoRepeat, only earlier yearly visits, or earlier weekly visits on the same weekday,
@@ -63,20 +63,20 @@ public class ReservationManager
         // SwitchExpressionException.
         var futureVisits = recurring switch
         {
-            Recurrence.NoRepeat =>
+            Recurrence.None =>
                 tempFutureVisits.Where(v => v.Date < date)
-                                .Where(v => v.Recurring == Recurrence.Yearly
+                                .Where(v => v.Recurring == Recurrence.Daily
                                             || (v.Recurring == Recurrence.Weekly && v.DayOfWeek == date.DayOfWeek)),
             Recurrence.Weekly =>
                 tempFutureVisits
                     .Where(v => v.Date < date &&
-                                ((v.Recurring == Recurrence.Yearly) ||
+                                ((v.Recurring == Recurrence.Daily) ||
                                  (v.Recurring == Recurrence.Weekly && v.DayOfWeek == date.DayOfWeek)) ||
-                                (v.Date > date && ((v.Recurring == Recurrence.Yearly) ||
+                                (v.Date > date && ((v.Recurring == Recurrence.Daily) ||
                                                    (v.DayOfWeek == date.DayOfWeek)))),
-            Recurrence.Yearly =>
+            Recurrence.Daily =>
                 tempFutureVisits.Where(v =>
-                    v.Date < date && ((v.Recurring == Recurrence.Yearly) ||
+                    v.Date < date && ((v.Recurring == Recurrence.Daily) ||
                                       (v.Recurring == Recurrence.Weekly && v.DayOfWeek == date.DayOfWeek)) ||
                     (v.Date > date))
         };

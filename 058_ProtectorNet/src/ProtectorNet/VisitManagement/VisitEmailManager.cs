@@ -95,10 +95,10 @@ public class VisitEmailManager : IEmailManager
 		string link;
 		switch (attendee.Visit.CredentialType)
 		{
-			case CredentialType.Card:
+			case CredentialType.PinOnly:
 				link = webAddress + "#visitorAccess/checkin/" + attendee.CheckInKey;
 				break;
-			case CredentialType.Mobile:
+			case CredentialType.MobileCredential:
 				link = isNewCredential
 					? $"{Vendor.MobileCredentialLink}?key={card.MobileCredential!.RegistrationKey}&visitorAccess={card.MobileCredential.HasVisitorAccessLink}&serverAddress={webAddress}"
 					: $"{Vendor.MobileCredentialLink}?checkInKey={attendee.CheckInKey}&serverAddress={webAddress}";
@@ -113,7 +113,7 @@ public class VisitEmailManager : IEmailManager
 			new("DATE", attendee.Visit.Date.ToString()),
 			new("TIME", attendee.Visit.StartTime.ToString()),
 			new("SENDER", attendee.Visit.Creator.Name),
-			new("PIN", attendee.Visit.CredentialType == CredentialType.Card
+			new("PIN", attendee.Visit.CredentialType == CredentialType.PinOnly
 				? $"PIN number: <strong style=\"color:#1898c2;\">{card.PinNumber}</strong>"
 				: null),
 			new("ROOM", attendee.Visit.IsRoomSelected
@@ -239,7 +239,7 @@ public class VisitEmailManager : IEmailManager
 	private async Task BaseOperation(Guid tenantId, string fileName, string templateName, string from, string to,
 		List<Tuple<string, string>> variables)
 	{
-		string html = _emailTemplateManager.LoadHtml(TemplateType.VisitManagement, fileName);
+		string html = _emailTemplateManager.LoadHtml(TemplateType.Visit, fileName);
 		EmailTemplate template = await _emailTemplateManager.GetTemplate(tenantId, templateName);
 		template.SetHTML(html);
 		template.Fill(variables);

@@ -19,10 +19,11 @@ using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Database.SQL;
-using ProtectorNet.Database.SQL.Abstract;
+
 using ProtectorNet.Db;
 using ProtectorNet.Db.Visitor;
 using ProtectorNet.Db.Visitor.DTOs;
+using ProtectorNet.VisitManagement.Requests;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Linking.Triggers;
 using ProtectorNet.Lang;
@@ -398,7 +399,7 @@ public class VisitManager : IVisitManager
                         .Include(e => e.Attendees)
                         .ThenInclude(a => a.User)
                         .Include(e=>e.Creator)
-                        .Where(e=>e.Status==VisitStatus.Pending)
+                        .Where(e=>e.Status==VisitStatus.Requested)
                         .Skip(skip)
                         .Take(take);
     }
@@ -735,7 +736,7 @@ public class VisitManager : IVisitManager
         if (visit is null) throw new KeyNotFoundException();
         if (visit.UtcStartTime < DateTime.UtcNow)
             throw new ArgumentOutOfRangeException(Lang.VisitManagement.VisitHasStarted);
-        if (visit.Status == VisitStatus.Pending) visit.UpdateStatus(VisitStatus.Approved);
+        if (visit.Status == VisitStatus.Requested) visit.UpdateStatus(VisitStatus.Approved);
     }
 
     /// <summary>
@@ -755,7 +756,7 @@ public class VisitManager : IVisitManager
             throw new ArgumentOutOfRangeException(Lang.VisitManagement.VisitHasStarted);
         }
 
-        if (visit.Status == VisitStatus.Pending) visit.UpdateStatus(VisitStatus.Rejected);
+        if (visit.Status == VisitStatus.Requested) visit.UpdateStatus(VisitStatus.Denied);
 
         return visit;
     }
@@ -855,7 +856,7 @@ public class VisitManager : IVisitManager
                 attendee.User.CustomerId,
                 part.PartitionId,
                 attendee.User,
-                UserDbTriggers.CredentialDisable,
+                UserDbTriggers.Updated,
                 "CredentialDisable");
             }
         }
@@ -873,8 +874,8 @@ public class VisitManager : IVisitManager
                                                                   .ThenInclude(u => u.Cards)
                                                                   .SingleOrDefault();
         if (visit is null) throw new KeyNotFoundException(nameof(visitId));
-        visit.UpdateStatus(VisitStatus.ManuallyCheckedOut);
-        foreach (var attendee in visit.Attendees.Where(a=>a.CheckInStatus==CheckInStatus.CheckedIn))
+        visit.UpdateStatus(VisitStatus.Completed);
+        foreach (var attendee in visit.Attendees.Where(a=>a.CheckInStatus==CheckInStatus.CheckIn))
         {
             attendee.CheckOut(visit.Recurring);
             if(visit.Recurring == Recurrence.None)
@@ -885,7 +886,7 @@ public class VisitManager : IVisitManager
                     attendee.User.CustomerId,
                     part.PartitionId,
                     attendee.User,
-                    UserDbTriggers.CredentialDisable,
+                    UserDbTriggers.Updated,
                     "CredentialDisable");
                 }
             }
@@ -1004,7 +1005,7 @@ public class VisitManager : IVisitManager
         if (attendee is null) throw new KeyNotFoundException();
 
         var cards = attendee.User.Cards
-                                        .Where(c => c.CredentialType == CredentialType.MobileAndWeb || c.CredentialType == CredentialType.ClientAndWeb);
+                                        .Where(c => c.CredentialType == CredentialType.MobileCredential || c.CredentialType == CredentialType.WLMobileCredential);
 
         return cards.FirstOrDefault()?.MobileCredential;
     }
@@ -1015,10 +1016,10 @@ public class VisitManager : IVisitManager
     /// card. Only when none exists is a temporary card created through the user manager.
     /// attendee.Visit and attendee.User must be loaded.
     /// </summary>
-    public async Task<(Card,bool)> AddUserCredential(MainDatabaseContext db, VisitAttendee attendee)
+    public async Task<(Card Card, bool NewPin)> AddUserCredential(MainDatabaseContext db, VisitAttendee attendee)
     {
         Card card;
-        if (attendee.Visit.CredentialType == CredentialType.MobileAndWeb|| attendee.Visit.CredentialType == CredentialType.ClientAndWeb)
+        if (attendee.Visit.CredentialType == CredentialType.MobileCredential|| attendee.Visit.CredentialType == CredentialType.WLMobileCredential)
         {
             var credentials = await _mobileCredentialHelper.GetMobileCredentials(db, attendee.User.Id);
             card = credentials.FirstOrDefault();
@@ -1035,7 +1036,7 @@ public class VisitManager : IVisitManager
                                                      0,
                                                      0,
                                                      null,
-                                                     CardType.Temporary,
+                                                     CardType.HIDStandard,
                                                      false);
             return (card, true);
         }
@@ -1046,10 +1047,10 @@ public class VisitManager : IVisitManager
     /// Follows the same reuse-or-create rule for a host. The only difference is the last argument
     /// passed to AddUserCredentialAsync.
     /// </summary>
-    public async Task<(Card,bool)> AddUserCredential(MainDatabaseContext db, VisitHost host)
+    public async Task<(Card Card, bool NewPin)> AddUserCredential(MainDatabaseContext db, VisitHost host)
     {
         Card card;
-        if (host.Visit.CredentialType == CredentialType.MobileAndWeb || host.Visit.CredentialType == CredentialType.ClientAndWeb)
+        if (host.Visit.CredentialType == CredentialType.MobileCredential || host.Visit.CredentialType == CredentialType.WLMobileCredential)
         {
             var credentials = await _mobileCredentialHelper.GetMobileCredentials(db, host.User.Id);
             card = credentials.FirstOrDefault();
@@ -1066,7 +1067,7 @@ public class VisitManager : IVisitManager
                                                      0,
                                                      0,
                                                      null,
-                                                     CardType.Temporary,
+                                                     CardType.HIDStandard,
                                                      true);
             return (card, true);
         }

@@ -138,7 +138,7 @@ namespace ProtectorNet.VisitManagement
             _taskMgr.Schedule(
                 $"{tenantId}::visit::checkin::" + visit.Id,
                 timeZone,
-                CommonActors.DayOfWeekMultiSelection.None,
+                CommonActors.DayOfWeekMultiSelection.All,
                 checkinTime,
                 TimeSpan.Zero,
                 TaskType.System,
@@ -150,7 +150,7 @@ namespace ProtectorNet.VisitManagement
             _taskMgr.Schedule(
                 $"{tenantId}::visit::checkout::" + visit.Id,
                 SystemTimeZoneHelper.FindTimeZoneByStandardName(visit.TimeZone),
-                CommonActors.DayOfWeekMultiSelection.None,
+                CommonActors.DayOfWeekMultiSelection.All,
                 visit.LocalAutoCheckOutTime,
                 TimeSpan.Zero,
                 TaskType.System,
@@ -175,7 +175,7 @@ namespace ProtectorNet.VisitManagement
             _taskMgr.Schedule(
                 $"{tenantId}::visit::checkout::" + visit.Id,
                 SystemTimeZoneHelper.FindTimeZoneByStandardName(visit.TimeZone),
-                CommonActors.DayOfWeekMultiSelection.None,
+                CommonActors.DayOfWeekMultiSelection.All,
                 visit.LocalAutoCheckOutTime,
                 TimeSpan.Zero,
                 TaskType.System,
@@ -241,7 +241,7 @@ namespace ProtectorNet.VisitManagement
                             // 3- Attach Hosts to Default Access Privilege Group
                             userIds.AddRange(visit.Hosts.Select(h => h.UserId).ToList());
                             // 4- Attach Attendees to Default Access Privilege Group
-                            userIds.AddRange(visit.Attendees.Where(a => a.CheckInStatus == CommonActors.CheckInStatus.CheckedIn)
+                            userIds.AddRange(visit.Attendees.Where(a => a.CheckInStatus == CommonActors.CheckInStatus.CheckIn)
                                 .Select(a => a.UserId));
                             // Distinct means a user who is both a host and a checked-in attendee
                             // gets each assignment and temp user once, not twice.
@@ -399,7 +399,7 @@ namespace ProtectorNet.VisitManagement
                     }
 
                     // Any recurring type other than None produces a next occurrence.
-                    if (visit.Recurring != CommonActors.RecurringType.None)
+                    if (visit.Recurring != CommonActors.Recurrence.None)
                     {
                         // Create a scope to call opertion as a transactional operation
                         using (TransactionScope scope2 = new TransactionScope(
@@ -447,7 +447,7 @@ namespace ProtectorNet.VisitManagement
                                 _taskMgr.Schedule(
                                     $"{tenantId}::visit::checkin::" + cloned.Id,
                                     timeZone,
-                                    CommonActors.DayOfWeekMultiSelection.None,
+                                    CommonActors.DayOfWeekMultiSelection.All,
                                     checkinTime,
                                     TimeSpan.Zero,
                                     TaskType.System,
@@ -458,7 +458,7 @@ namespace ProtectorNet.VisitManagement
                                 _taskMgr.Schedule(
                                     $"{tenantId}::visit::checkout::" + cloned.Id,
                                     SystemTimeZoneHelper.FindTimeZoneByStandardName(cloned.TimeZone),
-                                    CommonActors.DayOfWeekMultiSelection.None,
+                                    CommonActors.DayOfWeekMultiSelection.All,
                                     cloned.LocalAutoCheckOutTime,
                                     TimeSpan.Zero,
                                     TaskType.System,

@@ -10,17 +10,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
-using ProtectorNet.Email.Abstract;
-using ProtectorNet.Engine._1._0._0._0.Visitor;
 using ProtectorNet.Lang;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.ProtectorNet.Default.VisitManagement.Events;
-using ProtectorNet.ProtectorNet.Default.VisitManagement.Models;
-using ProtectorNet.ProtectorNet.Default.VisitManagement.Services;
-using ProtectorNet.VisitManagement.Services;
-using ProtectorNet.VisitManagement.Services.Visit2;
-using ProtectorNet.VisitManagement.Services.Visit2.Controllers;
-using ProtectorNet.VisitManagement.Services.Visit2.Controllers.VisitFrom;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,7 +31,7 @@ namespace ProtectorNet.VisitManagement
             // just the default tenant.
             var toProcess = mtm.MultiTenantMode ? mtm.GetEnabledTenants().ToList() : new List<TenantConfig>()
             {
-                mtm.GetDefaulTenant()
+                mtm.GetDefaulTenant(null)
             };
             foreach (var i in toProcess)
             {
@@ -54,7 +45,7 @@ namespace ProtectorNet.VisitManagement
 
                     // Each checked-in visit whose auto check-out time has passed is checked out in
                     // turn, waiting for each to finish.
-                    var passedChekcout = visits.Where(x => x.UtcAutoCheckOutTime < DateTime.UtcNow && x.Status == VisitStatus.CheckedIn);
+                    var passedChekcout = visits.Where(x => x.UtcAutoCheckOutTime < DateTime.UtcNow && x.Status == VisitStatus.Approved);
                     foreach (var x in passedChekcout)
                     {
                         await preProcess.CheckoutWithReschedule(i.Id, x.Id);

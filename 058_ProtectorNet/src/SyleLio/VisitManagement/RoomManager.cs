@@ -93,7 +93,7 @@ public class RoomManager
             validationErrors.Add(new ValidationResult($"Partition Id {partitionId} is not a valid Id"));
 
         if (!APGIds.Any())
-            validationErrors.Add(new ValidationResult(VisitManagement.APGIsRequired, ["APG"]));
+            validationErrors.Add(new ValidationResult(Lang.VisitManagement.APGIsRequired, ["APG"]));
 
         // Distinct gives one error per id. For example, [3, 3, 7] with 7 hidden reports only "APG
         // Id 7".

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.HttpResults;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using ProtectorNet.Abstract;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth;
@@ -82,11 +81,8 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
 
             var visits = _visitMgr.GetVisitsAsync(db,
                                                   permission,
-                                                  selectedSearchTerm: request.SelectedSearchTerm,
-                                                  filter: request.Filter,
-                                                  future: false,
-                                                  includeCreator: true,
-                                                  listView: false
+                                                  term: request.SelectedSearchTerm,
+                                                  filter: request.Filter
                                                   );
 
             IQueryable<VisitDTO> projection = visits.Select(e => new VisitDTO
@@ -195,7 +191,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                 _taskManager.Schedule(
                     $"{session.TenantId}::visit::checkin::{visit.Id}",
                     tz,
-                    DayOfWeekMultiSelection.Empty,
+                    DayOfWeekMultiSelection.All,
                     checkinTime,
                     TimeSpan.Zero,
                     TaskType.System,
@@ -204,7 +200,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                 _taskManager.Schedule(
                     $"{session.TenantId}::visit::checkout::{visit.Id}",
                     SystemTimeZoneHelper.FindTimeZoneByStandardName(visit.TimeZone),
-                    DayOfWeekMultiSelection.Empty,
+                    DayOfWeekMultiSelection.All,
                     visit.LocalAutoCheckOutTime,
                     TimeSpan.Zero,
                     TaskType.System,
@@ -224,7 +220,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                 return await ReturnValidationError("Invalid parameter, please check your input");
 
             ActionResult? invalidModel = null;
-            if (!ValidateModelState(ref invalidModel)) return invalidModel!;
+            if (!ValidateModelState(out invalidModel)) return invalidModel!;
 
             if (rqst.IsRoomSelected)
             {
@@ -334,7 +330,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                 _taskManager.Schedule(
                     $"{session.TenantId}::visit::checkin::{visit.Id}",
                     tz,
-                    DayOfWeekMultiSelection.Empty,
+                    DayOfWeekMultiSelection.All,
                     checkinTime,
                     TimeSpan.Zero,
                     TaskType.System,
@@ -343,7 +339,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                 _taskManager.Schedule(
                     $"{session.TenantId}::visit::checkout::{visit.Id}",
                     SystemTimeZoneHelper.FindTimeZoneByStandardName(visit.TimeZone),
-                    DayOfWeekMultiSelection.Empty,
+                    DayOfWeekMultiSelection.All,
                     visit.LocalAutoCheckOutTime,
                     TimeSpan.Zero,
                     TaskType.System,
@@ -484,7 +480,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                     _taskManager.Schedule(
                     $"{session.TenantId}::visit::checkin::{visit.Id}",
                     tz,
-                    DayOfWeekMultiSelection.Empty,
+                    DayOfWeekMultiSelection.All,
                     checkinTime,
                     TimeSpan.Zero,
                     TaskType.System,
@@ -493,7 +489,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                     _taskManager.Schedule(
                     $"{session.TenantId}::visit::checkout::{visit.Id}",
                     SystemTimeZoneHelper.FindTimeZoneByStandardName(visit.TimeZone),
-                    DayOfWeekMultiSelection.Empty,
+                    DayOfWeekMultiSelection.All,
                     visit.LocalAutoCheckOutTime,
                     TimeSpan.Zero,
                     TaskType.System,
@@ -544,7 +540,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
 
                 var visit = await _visitMgr.GetVisitAsync(db, req.VisitId, Permissions.Approve_Visits, false);
 
-                await _emailMgr.VisitStatusChangedNotification(session.TenantId, visit.Creator.EmailAddress, visit.Name, VisitStatus.Rejected.ToString());
+                await _emailMgr.VisitStatusChangedNotification(session.TenantId, visit.Creator.EmailAddress, visit.Name, VisitStatus.Denied.ToString());
                 return Ok(visit.ToDTO(true));
             }
 
@@ -1122,7 +1118,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
             var tenantId = checkInKey.TenantId;
 
             using var db = await GetDb();
-            var visit = await _visitMgr.GetVisitAsync(db, visitId, isTracking: true);
+            var visit = await _visitMgr.GetVisitAsync(db, visitId, tracking: true);
 
             if (visit is null) return ReturnNotFoundError(nameof(visitId), visitId);
 
@@ -1139,7 +1135,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
 
             var attendee = visit.Attendees.Where(a => a.CheckInKey == request.CheckInKey).Single();
 
-            if (attendee.CheckInStatus != CheckInOutStatus.Pending)
+            if (attendee.CheckInStatus != CheckInStatus.NotYet)
             {
                 return await ReturnValidationError(VisitManagement.AlreadyCheckedIn);
             }
@@ -1243,7 +1239,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
             }
             using var db = await GetDb();
 
-            var visit = await _visitMgr.GetVisitAsync(db, rqst.VisitId, isTracking: true);
+            var visit = await _visitMgr.GetVisitAsync(db, rqst.VisitId, tracking: true);
             if (visit is null) return ReturnNotFoundError(nameof(ForceCheckOout.VisitId), rqst.VisitId);
 
             Room? room = null;
@@ -1333,7 +1329,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
         public async Task<IActionResult> CreateTempUser([FromBody] TempUserRequest request)
         {
             ActionResult? invalidModel = null;
-            if (!ValidateModelState(ref invalidModel)) return invalidModel!;
+            if (!ValidateModelState(out invalidModel)) return invalidModel!;
 
             var session = await GetAdminSession();
             using var db = await GetDb();

@@ -12,19 +12,15 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.ACE.Server;
-using ProtectorNet.APGs.Mapper;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Visitor;
-using ProtectorNet.Lang.Services;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.VisitManagement;
 using ProtectorNet.VisitManagement.Requests;
-using ProtectorNet.Visitors.Mapper;
-using ProtectorNet.Visits.Mapper;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebServices;
@@ -96,7 +92,7 @@ public class RoomService : SydeRo
         var query = _roomMgr.GetRoomsAsync(db, request.PartitionId, permission, request.Filter);
 
         var roomsPerPage = await DefaultPagedResponse(
-            query, request, ct, new("Name"));
+            query, request, ct, new OrderByDefinition(OrderByDirection.Asc, "Name"));
 
         return Ok(roomsPerPage);
     }
@@ -262,7 +258,7 @@ public class RoomService : SydeRo
         // The join rows of this room are projected to their groups, so paging and the Name
         // ordering apply to the group entities.
         var query = db.RoomAPGs.Where(r => r.RoomId == id).Include(r => r.AccessPrivilege).Select(r => r.AccessPrivilege);
-        var apgPerPage = await DefaultPagedResponse(query, request, ct, new("Name"));
+        var apgPerPage = await DefaultPagedResponse(query, request, ct, new OrderByDefinition(OrderByDirection.Asc, "Name"));
 
         return Ok(apgPerPage);
     }
@@ -291,7 +287,7 @@ public class RoomService : SydeRo
         // same database query instead of loading the linked groups first.
         var apgs = db.AccessPrivilegeGroups.Where(c => !assigned.Contains(c));
 
-        var apgsPerPage = await DefaultPagedResponse(apgs, request, ct, new("Name"));
+        var apgsPerPage = await DefaultPagedResponse(apgs, request, ct, new OrderByDefinition(OrderByDirection.Asc, "Name"));
 
         return Ok(apgsPerPage);
     }
