@@ -671,6 +671,10 @@ namespace ProtectorNet.Db
             // Visitors
             modelBuilder.Entity<VisitAPG>().HasKey(e => new { e.VisitId, e.AccessPrivilegeGroupId });
             modelBuilder.Entity<VisitAttendee>().HasKey(e => new { e.VisitId, e.UserId });
+            // A visit's UTC start, end and auto check-out are stored through their backing fields.
+            modelBuilder.Entity<Visit>().Property(e => e.UtcStartTime);
+            modelBuilder.Entity<Visit>().Property(e => e.UtcEndTime);
+            modelBuilder.Entity<Visit>().Property(e => e.UtcAutoCheckOutTime);
             // A branch leads from its node, which lists it, to the next node.
             modelBuilder.Entity<VisitEnrollmentFlowBranch>().HasKey(e => new { e.NodeId, e.NextNodeId });
             modelBuilder.Entity<VisitEnrollmentFlowBranch>().HasOne(e => e.Node).WithMany(e => e.Branches).HasForeignKey(e => e.NodeId);

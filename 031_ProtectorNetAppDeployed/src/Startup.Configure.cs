@@ -303,6 +303,12 @@ namespace ProtectorNet.App.Deployed
             services.AddTransient<ProtectorNet.WebAPI.IMobileCredentialHelper, ProtectorNet.WebAPI.MobileCredentialHelper>();
             services.TryAddSingleton<ITempUserManager, ProtectorNet.Controllers.Gen1.ByteTables.TempUserManager>();
             services.TryAddTransient<ProtectorNet.ByteTable.DuplicatePINTableProcessor>();
+
+            // Visitors: the visit managers and e-mails (058), the user manager that makes visitors' credentials (086) and its
+            // mobile credential helper (093).
+            ProtectorNet.VisitManagement.DIExtensions.AddVisitManagement(services);
+            services.AddTransient<ProtectorNet.UserManager.IUserManager, ProtectorNet.UserManager.UserCredentialManager>();
+            services.AddTransient<ProtectorNet.Mobile.IMobileCredentialHelper, ProtectorNet.Mobile.MobileCredentialHelper>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -369,6 +375,11 @@ namespace ProtectorNet.App.Deployed
             LoadDSRConnections(app).Wait();
             ProtectorNet.Assa.SessionStore.DIExtensions.UseDSRLogs(app);
             ProtectorNet.Assa.SessionStore.DIExtensions.UpdateHolidays(app).Wait();
+
+            // Task manager: the daily purges of old one-time runs and holidays (026); visitors: each tenant's visits get their
+            // check-in and check-out tasks again (058).
+            app.ScheduleTasks();
+            ProtectorNet.VisitManagement.DIExtensions.RearrangeVisit(app).Wait();
         }
     }
 }

@@ -1,5 +1,5 @@
 /*
- * Runs once at startup over every tenant's visits and re-establishes their check-in and check-out
+ * AddVisitManagement registers the visit managers. RearrangeVisit runs once at startup over every tenant's visits and re-establishes their check-in and check-out
  * work through VisitPreProcessing. Each tenant's database is opened, its visits minus soft-deleted
  * ones are split by comparing start, end and auto check-out times with the current UTC time, and
  * each group goes to a different scheduling call.
@@ -21,6 +21,20 @@ namespace ProtectorNet.VisitManagement
 {
     public static class DIExtensions
     {
+        /// <summary>
+        /// The visit, room and reservation managers, the visit e-mails and the check-in/out scheduling of VisitPreProcessing.
+        /// Each is made per use: the visit and e-mail managers read the session of the request that makes them.
+        /// </summary>
+        public static IServiceCollection AddVisitManagement(this IServiceCollection services)
+        {
+            services.AddTransient<IVisitManager, VisitManager>();
+            services.AddTransient<IEmailManager, VisitEmailManager>();
+            services.AddTransient<ReservationManager>();
+            services.AddTransient<RoomManager>();
+            services.AddTransient<VisitPreProcessing>();
+            return services;
+        }
+
         public static async Task<IApplicationBuilder> RearrangeVisit(this IApplicationBuilder appBuilder)
         {
             var databaseLocator = appBuilder.ApplicationServices.GetRequiredService<ITenantDatabaseLocator>();

@@ -3526,7 +3526,10 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     UtcStartDateOnly = table.Column<DateOnly>(type: "date", nullable: false),
                     UtcStartTimeOnly = table.Column<TimeOnly>(type: "time", nullable: false),
                     UtcEndDateOnly = table.Column<DateOnly>(type: "date", nullable: false),
-                    UtcEndTimeOnly = table.Column<TimeOnly>(type: "time", nullable: false)
+                    UtcEndTimeOnly = table.Column<TimeOnly>(type: "time", nullable: false),
+                    UtcStartTime = table.Column<DateTime>(type: "datetime2", nullable: false),
+                    UtcEndTime = table.Column<DateTime>(type: "datetime2", nullable: false),
+                    UtcAutoCheckOutTime = table.Column<DateTime>(type: "datetime2", nullable: false)
                 },
                 constraints: table =>
                 {

@@ -9436,14 +9436,23 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<string>("TimeZone")
                         .HasColumnType("nvarchar(max)");
 
+                    b.Property<DateTime>("UtcAutoCheckOutTime")
+                        .HasColumnType("datetime2");
+
                     b.Property<DateOnly>("UtcEndDateOnly")
                         .HasColumnType("date");
+
+                    b.Property<DateTime>("UtcEndTime")
+                        .HasColumnType("datetime2");
 
                     b.Property<TimeOnly>("UtcEndTimeOnly")
                         .HasColumnType("time");
 
                     b.Property<DateOnly>("UtcStartDateOnly")
                         .HasColumnType("date");
+
+                    b.Property<DateTime>("UtcStartTime")
+                        .HasColumnType("datetime2");
 
                     b.Property<TimeOnly>("UtcStartTimeOnly")
                         .HasColumnType("time");

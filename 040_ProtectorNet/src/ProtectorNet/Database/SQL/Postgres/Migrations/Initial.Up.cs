@@ -3524,7 +3524,10 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     UtcStartDateOnly = table.Column<DateOnly>(type: "date", nullable: false),
                     UtcStartTimeOnly = table.Column<TimeOnly>(type: "time without time zone", nullable: false),
                     UtcEndDateOnly = table.Column<DateOnly>(type: "date", nullable: false),
-                    UtcEndTimeOnly = table.Column<TimeOnly>(type: "time without time zone", nullable: false)
+                    UtcEndTimeOnly = table.Column<TimeOnly>(type: "time without time zone", nullable: false),
+                    UtcStartTime = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    UtcEndTime = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    UtcAutoCheckOutTime = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
                 },
                 constraints: table =>
                 {

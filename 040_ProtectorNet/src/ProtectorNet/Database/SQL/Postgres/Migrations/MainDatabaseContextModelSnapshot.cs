@@ -9433,14 +9433,23 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Property<string>("TimeZone")
                         .HasColumnType("text");
 
+                    b.Property<DateTime>("UtcAutoCheckOutTime")
+                        .HasColumnType("timestamp without time zone");
+
                     b.Property<DateOnly>("UtcEndDateOnly")
                         .HasColumnType("date");
+
+                    b.Property<DateTime>("UtcEndTime")
+                        .HasColumnType("timestamp without time zone");
 
                     b.Property<TimeOnly>("UtcEndTimeOnly")
                         .HasColumnType("time without time zone");
 
                     b.Property<DateOnly>("UtcStartDateOnly")
                         .HasColumnType("date");
+
+                    b.Property<DateTime>("UtcStartTime")
+                        .HasColumnType("timestamp without time zone");
 
                     b.Property<TimeOnly>("UtcStartTimeOnly")
                         .HasColumnType("time without time zone");
