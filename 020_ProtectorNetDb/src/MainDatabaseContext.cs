@@ -675,6 +675,8 @@ namespace ProtectorNet.Db
             modelBuilder.Entity<Visit>().Property(e => e.UtcStartTime);
             modelBuilder.Entity<Visit>().Property(e => e.UtcEndTime);
             modelBuilder.Entity<Visit>().Property(e => e.UtcAutoCheckOutTime);
+            // A host taken off a visit is deleted with the link (the hosts' cascade of the visit migrations).
+            modelBuilder.Entity<VisitHost>().HasOne(e => e.Visit).WithMany(e => e.Hosts).HasForeignKey(e => e.VisitId).OnDelete(DeleteBehavior.Cascade);
             // A branch leads from its node, which lists it, to the next node.
             modelBuilder.Entity<VisitEnrollmentFlowBranch>().HasKey(e => new { e.NodeId, e.NextNodeId });
             modelBuilder.Entity<VisitEnrollmentFlowBranch>().HasOne(e => e.Node).WithMany(e => e.Branches).HasForeignKey(e => e.NodeId);

@@ -173,7 +173,7 @@ public class Visit : ISoftDeletable, IActor, IBelongToAPartition
 
         
         Date = date;
-        if (MIN_DURATION > duration) throw new ArgumentException(nameof(start), $"Minimum duration is {MIN_DURATION} minutes");
+        if (MIN_DURATION > duration) throw new ArgumentException($"Minimum duration is {MIN_DURATION} minutes", nameof(start));
         StartTime = start;
         Duration = duration;
 
@@ -197,7 +197,7 @@ public class Visit : ISoftDeletable, IActor, IBelongToAPartition
         }
 
     
-        if(MIN_DURATION > duration) throw new ArgumentException(nameof(start), $"Minimum duration is {MIN_DURATION} minutes");
+        if(MIN_DURATION > duration) throw new ArgumentException($"Minimum duration is {MIN_DURATION} minutes", nameof(start));
         _startTime = t_start;
         _endTime = _startTime.AddMinutes(duration);
         _autoCheckOutTime = _startTime.AddMinutes(duration + duration2);
@@ -314,7 +314,7 @@ public class Visit : ISoftDeletable, IActor, IBelongToAPartition
         Description = description;
         TimeZone = timeZone;
         Date = date;
-        if (MIN_DURATION > duration) throw new ArgumentException(nameof(start), $"Minimum duration is {MIN_DURATION} minutes");
+        if (MIN_DURATION > duration) throw new ArgumentException($"Minimum duration is {MIN_DURATION} minutes", nameof(start));
         StartTime = start;
         Duration = duration;
         Duration2 = duration2;
@@ -335,7 +335,7 @@ public class Visit : ISoftDeletable, IActor, IBelongToAPartition
         }
 
         
-        if(MIN_DURATION > duration) throw new ArgumentException(nameof(start), $"Minimum duration is {MIN_DURATION} minutes");
+        if(MIN_DURATION > duration) throw new ArgumentException($"Minimum duration is {MIN_DURATION} minutes", nameof(start));
         _startTime = t_start;
         _endTime = _startTime.AddMinutes(duration);
         _autoCheckOutTime = _startTime.AddMinutes(duration + duration2);

@@ -4612,7 +4612,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                         column: x => x.VisitId,
                         principalTable: "Visits",
                         principalColumn: "Id",
-                        onDelete: ReferentialAction.Restrict);
+                        onDelete: ReferentialAction.Cascade);
                 });
 
             migrationBuilder.CreateTable(

@@ -14146,7 +14146,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.HasOne("ProtectorNet.Db.Visitor.Visit", "Visit")
                         .WithMany("Hosts")
                         .HasForeignKey("VisitId")
-                        .OnDelete(DeleteBehavior.Restrict)
+                        .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
                     b.Navigation("User");

@@ -4610,7 +4610,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                         column: x => x.VisitId,
                         principalTable: "Visits",
                         principalColumn: "Id",
-                        onDelete: ReferentialAction.Restrict);
+                        onDelete: ReferentialAction.Cascade);
                 });
 
             migrationBuilder.CreateTable(

@@ -14143,7 +14143,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.HasOne("ProtectorNet.Db.Visitor.Visit", "Visit")
                         .WithMany("Hosts")
                         .HasForeignKey("VisitId")
-                        .OnDelete(DeleteBehavior.Restrict)
+                        .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
                     b.Navigation("User");
