@@ -1,0 +1,170 @@
+using System.Net;
+using System.Net.Http.Json;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.TaskManager;
+using Backend.Tests.Auth;
+using Backend.Tests.Status;
+
+namespace Backend.Tests.Visitors
+{
+    /// <summary>
+    /// Visits (/api/Visits) through the running web server after its first run, with the customer's e-mail going to a
+    /// mailbox on 127.0.0.1, and the task manager's tasks (026) that the start and the visits schedule.
+    /// </summary>
+    [Collection("Status metadata")]
+    public class VisitsTests
+    {
+        private sealed class Web : IAsyncDisposable
+        {
+            private readonly SignedInWebServer _server = new();
+            public Mailbox Mail { get; } = new();
+            public HttpClient Client { get; private set; } = null!;
+            public int PartitionId { get; private set; }
+            public int GroupId { get; private set; }
+            public Dictionary<string, int> Users { get; } = new();
+
+            /// <summary>
+            /// The first run and annlee signed in; the access group and the people the user and group controllers
+            /// (which wait for other parts) would add: Hugo the host, Alice and Bob the visitors, with their e-mail addresses.
+            /// </summary>
+            public static async Task<Web> Start()
+            {
+                var web = new Web();
+                web.Client = SignInWebTests.Browser(web._server);
+                await SignInWebTests.FirstRun(web.Client, web.Mail.Port);
+                Assert.Equal(HttpStatusCode.OK, (await SignInWebTests.SignIn(web.Client, "annlee", "Secret#2024")).StatusCode);
+                using var db = await web.Db();
+                var partition = await db.Partitions.FirstAsync();
+                var holidays = await db.HolidayUserGroups.FirstAsync(h => h.PartitionId == partition.Id);
+                var level = await db.SecurityLevels.FirstAsync();
+                var group = new AccessPrivilegeGroup { Name = "Visitors", PartitionId = partition.Id, HolidayTimeZoneGroupId = holidays.Id };
+                db.Add(group);
+                foreach (var name in new[] { "Hugo", "Alice", "Bob" })
+                {
+                    var user = new User { FirstName = name, LastName = "Example", Email = name.ToLowerInvariant() + "@example.com", CustomerId = partition.CustomerId, SecurityLevelId = level.Id };
+                    user.Partitions = [new UserPartitions { User = user, PartitionId = partition.Id }];
+                    db.Add(user);
+                    await db.SaveChangesAsync();
+                    web.Users[name] = user.Id;
+                }
+                await db.SaveChangesAsync();
+                (web.PartitionId, web.GroupId) = (partition.Id, group.Id);
+                return web;
+            }
+
+            public ITaskManager Tasks => _server.Factory.Services.GetRequiredService<ITaskManager>();
+
+            public async Task<MainDatabaseContext> Db() =>
+                (await _server.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))!;
+
+            /// <summary>
+            /// A visit of the visitors with Hugo as host in the group, starting at this UTC time for that many minutes.
+            /// </summary>
+            public Task<HttpResponseMessage> Plan(DateTime start, int duration, params string[] attendees) =>
+                Client.PostAsJsonAsync("/api/Visits", new
+                {
+                    PartitionId, Name = "Supplier meeting", Description = "Q1 review", StartTime = start.ToString("yyyy-MM-ddTHH:mm:00"),
+                    Duration = duration, Duration2 = 30, TimeZone = "UTC", ClientTimeZone = 0, CredentialType = 0, Recurring = 0,
+                    Attendees = attendees.Select(a => Users[a]).ToArray(), Hosts = new[] { Users["Hugo"] }, APGs = new[] { GroupId },
+                });
+
+            public async Task<int> Planned(DateTime start, params string[] attendees)
+            {
+                var planned = await Plan(start, 60, attendees);
+                var body = await planned.Content.ReadAsStringAsync();
+                Assert.True(planned.StatusCode == HttpStatusCode.OK, body);
+                return (int)JObject.Parse(body)["id"]!;
+            }
+
+            public async ValueTask DisposeAsync()
+            {
+                // The visits' tasks would outlive the server in the task manager's timers.
+                foreach (var task in Tasks.GetTasks("::visit::"))
+                    Tasks.Cancel(task.Key);
+                Client?.Dispose();
+                await _server.DisposeAsync();
+                Mail.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task AVisitInvitesItsAttendeesOneChecksInAndTheOtherIsCancelled()
+        {
+            await using var web = await Web.Start();
+
+            var id = await web.Planned(DateTime.UtcNow.AddMinutes(30), "Alice", "Bob");
+
+            var invitation = Assert.Single(await web.Mail.WaitFor("alice@example.com", "Visit Invitation"));
+            Assert.Contains("PIN number", invitation);
+            Assert.Single(await web.Mail.WaitFor("bob@example.com", "Visit Invitation"));
+            Assert.Single(await web.Mail.WaitFor("hugo@example.com", "Visit Invitation"));
+            string key;
+            using (var db = await web.Db())
+                key = (await db.VisitAttendees.SingleAsync(a => a.VisitId == id && a.UserId == web.Users["Alice"])).CheckInKey!;
+
+            var checkIn = await web.Client.PostAsJsonAsync("/api/Visits/checkin", new { CheckInKey = key });
+            Assert.True(checkIn.IsSuccessStatusCode, await checkIn.Content.ReadAsStringAsync());
+            Assert.Single(await web.Mail.WaitFor("hugo@example.com", "Check-in"));
+            Assert.Single(await web.Mail.WaitFor("alice@example.com", "Check-in"));
+            var again = await web.Client.PostAsJsonAsync("/api/Visits/checkin", new { CheckInKey = key });
+            Assert.Contains("Already checked in", await again.Content.ReadAsStringAsync());
+            var visit = JObject.Parse(await web.Client.GetStringAsync($"/api/Visits/{id}"))["result"]!;
+            Assert.Equal(new[] { ("Alice", 1), ("Bob", 0) }, visit["attendees"]!.Select(a => ((string)a["firstName"]!, (int)a["checkInStatus"]!)).OrderBy(a => a.Item1));
+
+            var cancel = new HttpRequestMessage(HttpMethod.Delete, "/api/Visits/attendee/remove")
+            {
+                Content = JsonContent.Create(new { VisitId = id, web.PartitionId, UserId = web.Users["Bob"] }),
+            };
+            Assert.Equal(HttpStatusCode.OK, (await web.Client.SendAsync(cancel)).StatusCode);
+            Assert.Single(await web.Mail.WaitFor("bob@example.com", "Visit Cancelled"));
+            using (var db = await web.Db())
+                Assert.Equal(new[] { web.Users["Alice"] }, await db.VisitAttendees.Where(a => a.VisitId == id).Select(a => a.UserId).ToArrayAsync());
+        }
+
+        [Fact]
+        public async Task AVisitThatEndsBeforeItStartsOrHasPassedIsRefusedWithItsMessage()
+        {
+            await using var web = await Web.Start();
+
+            var backwards = await web.Plan(DateTime.UtcNow.AddDays(1), -60, "Alice");
+            Assert.Equal(HttpStatusCode.BadRequest, backwards.StatusCode);
+            Assert.Contains("Minimum duration is 15 minutes", await backwards.Content.ReadAsStringAsync());
+            var passed = await web.Plan(DateTime.UtcNow.AddDays(-1), 60, "Alice");
+            Assert.Equal(HttpStatusCode.BadRequest, passed.StatusCode);
+            Assert.Contains("Cannot schedule a date in the past", await passed.Content.ReadAsStringAsync());
+            using var db = await web.Db();
+            Assert.Empty(await db.Visits.ToListAsync());
+        }
+
+        [Fact]
+        public async Task TheTaskManagerRunsTheDailyPurgesAndAVisitsCheckInAndCheckOutUntilItIsDeleted()
+        {
+            await using var web = await Web.Start();
+            var midnight = DateTime.Now.Date.AddDays(1).ToUniversalTime();
+            foreach (var daily in new[] { "***System OTR Task***", "***System Holiday Task***" })
+            {
+                var task = Assert.Single(web.Tasks.GetTasks(daily)).Value;
+                Assert.Equal(TaskType.System, task.TaskType);
+                Assert.Equal(midnight, task.WillExecuteOn, TimeSpan.FromSeconds(2));
+            }
+
+            var tomorrow = DateTime.UtcNow.Date.AddDays(1);
+            var id = await web.Planned(tomorrow.AddHours(10), "Alice");
+
+            // Check-in an hour before the start, check-out after the visit's 60 and 30 minutes, each at its next such time.
+            var checkIn = Assert.Single(web.Tasks.GetTasks($"{Guid.Empty}::visit::checkin::{id}")).Value;
+            var checkOut = Assert.Single(web.Tasks.GetTasks($"{Guid.Empty}::visit::checkout::{id}")).Value;
+            Assert.Equal(new TimeSpan(9, 0, 0), TimeSpan.FromMinutes(Math.Round(checkIn.WillExecuteOn.TimeOfDay.TotalMinutes)));
+            Assert.Equal(new TimeSpan(11, 30, 0), TimeSpan.FromMinutes(Math.Round(checkOut.WillExecuteOn.TimeOfDay.TotalMinutes)));
+            Assert.Equal(ExecutionStatus.Waiting, checkIn.Status);
+
+            Assert.Equal(HttpStatusCode.OK, (await web.Client.DeleteAsync($"/api/Visits/{id}")).StatusCode);
+            Assert.Empty(web.Tasks.GetTasks($"::visit::"));
+            Assert.Equal(ExecutionStatus.Cancelled, checkIn.Status);
+        }
+    }
+}
