@@ -24,9 +24,7 @@ using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
 using ProtectorNet.Notifications;
 using ProtectorNet.Obsidian.Kaba;
-using ProtectorNet.User;
 using ProtectorNet.WebServices;
-using ProtectorNet.WebServices.DTO.Mobile;
 
 namespace ProtectorNet.WebAPI.UserControllers.VisitorDoorService
 {
@@ -270,7 +268,7 @@ namespace ProtectorNet.WebAPI.UserControllers.VisitorDoorService
                         // Access is valid if any enabled span for today's weekday covers the
                         // current minute, with both bounds inclusive. For example, a Monday span
                         // of 480–1020 with the time at Monday 870 grants access.
-                        valid = timeSpans.Where(e => e.StartMinFromMidnight <= localTime && e.StopMinFromMidnight >= localTime && e.TimeSpanState == UserTimeZoneMode.Enabled && e.DayOfWeek == localDayOfWeek).Any();
+                        valid = timeSpans.Where(e => e.StartMinFromMidnight <= localTime && e.StopMinFromMidnight >= localTime && e.TimeSpanState == UserTimeZoneMode.Allowed && e.DayOfWeek == localDayOfWeek).Any();
                     }
                     
                     if (valid)
@@ -310,7 +308,7 @@ namespace ProtectorNet.WebAPI.UserControllers.VisitorDoorService
             else
             {
                 // all other panels
-                _webLink.SendMobileCredential(tenant.Id, (int)CredentialSource.VisitorPass, panelInfo.PanelMacAddress,
+                _webLink.SendMobileCredential(tenant.Id, visitorLink.MobileCredential.Card.CustomerId, panelInfo.PanelMacAddress,
                     visitorLink.Reader.IndexOnPanel, panelInfo.Id, panelInfo.SiteId, visitorLink.MobileCredential.Card.SiteCode,
                     visitorLink.MobileCredential.Card.UnsignedCardNumber);
             }
