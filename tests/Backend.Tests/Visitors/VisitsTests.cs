@@ -126,6 +126,36 @@ namespace Backend.Tests.Visitors
         }
 
         [Fact]
+        public async Task ARequestedVisitApprovedInvitesItsAttendeeAndMailsItsCreatorTheStatus()
+        {
+            await using var web = await Web.Start();
+            int id;
+            // As an administrator who may only request visits leaves it: requested, for annlee (administrator 1) to approve.
+            using (var db = await web.Db())
+            {
+                var start = DateTime.UtcNow.Date.AddDays(1).AddHours(10);
+                var requested = new ProtectorNet.Db.Visitor.Visit(1, web.PartitionId, "Supplier meeting", null, DateOnly.FromDateTime(start), TimeOnly.FromDateTime(start),
+                    60, 30, "UTC", ProtectorNet.CommonActors.CredentialType.PinOnly, ProtectorNet.CommonActors.Recurrence.None, null);
+                db.Visits.Add(requested);
+                await db.SaveChangesAsync();
+                requested.AddAttendee(web.Users["Alice"], Guid.Empty);
+                requested.AddHost(web.Users["Hugo"]);
+                requested.AddAPG(web.GroupId);
+                await db.SaveChangesAsync();
+                id = requested.Id;
+            }
+
+            var approved = await web.Client.PutAsJsonAsync("/api/Visits/approve", new { VisitId = id, web.PartitionId });
+
+            Assert.True(approved.IsSuccessStatusCode, await approved.Content.ReadAsStringAsync());
+            Assert.Contains("PIN number", Assert.Single(await web.Mail.WaitFor("alice@example.com", "Visit Invitation")));
+            Assert.Single(await web.Mail.WaitFor("hugo@example.com", "Visit Invitation"));
+            // The status template's subject is the cancellation's (EmailTemplate's default subjects).
+            Assert.Contains("status has been updated to Approved", Assert.Single(await web.Mail.WaitFor("ann@example.com", "Visit Cancelled")));
+            Assert.Single(web.Tasks.GetTasks($"{Guid.Empty}::visit::checkin::{id}"));
+        }
+
+        [Fact]
         public async Task AVisitThatEndsBeforeItStartsOrHasPassedIsRefusedWithItsMessage()
         {
             await using var web = await Web.Start();
