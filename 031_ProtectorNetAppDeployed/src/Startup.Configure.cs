@@ -310,6 +310,12 @@ namespace ProtectorNet.App.Deployed
             // Biometrics (042): the user, device-configurator and API-client factories, the session refresher and the Suprema
             // BioStar 2 module (048: sessions, API client, WebSocket events, user actions, device configurator).
             ProtectorNet.Biometrics.Extentions.IntegrationExtentions.AddBiometricIntegrations(services);
+
+            // Visitors: the visit managers and e-mails (058), the user manager that makes visitors' credentials (086) and its
+            // mobile credential helper (093).
+            ProtectorNet.VisitManagement.DIExtensions.AddVisitManagement(services);
+            services.AddTransient<ProtectorNet.UserManager.IUserManager, ProtectorNet.UserManager.UserCredentialManager>();
+            services.AddTransient<ProtectorNet.Mobile.IMobileCredentialHelper, ProtectorNet.Mobile.MobileCredentialHelper>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -379,6 +385,11 @@ namespace ProtectorNet.App.Deployed
 
             // Biometrics: each tenant's BioStar 2 servers are signed in to and their event feeds opened.
             ProtectorNet.Biometrics.Extentions.IntegrationExtentions.UseBiometricIntegrationsAsync(app).Wait();
+
+            // Task manager: the daily purges of old one-time runs and holidays (026); visitors: each tenant's visits get their
+            // check-in and check-out tasks again (058).
+            app.ScheduleTasks();
+            ProtectorNet.VisitManagement.DIExtensions.RearrangeVisit(app).Wait();
         }
     }
 }

@@ -1,5 +1,5 @@
 /*
- * Runs once at startup over every tenant's visits and re-establishes their check-in and check-out
+ * AddVisitManagement registers the visit managers. RearrangeVisit runs once at startup over every tenant's visits and re-establishes their check-in and check-out
  * work through VisitPreProcessing. Each tenant's database is opened, its visits minus soft-deleted
  * ones are split by comparing start, end and auto check-out times with the current UTC time, and
  * each group goes to a different scheduling call.
@@ -10,17 +10,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
-using ProtectorNet.Email.Abstract;
-using ProtectorNet.Engine._1._0._0._0.Visitor;
 using ProtectorNet.Lang;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.ProtectorNet.Default.VisitManagement.Events;
-using ProtectorNet.ProtectorNet.Default.VisitManagement.Models;
-using ProtectorNet.ProtectorNet.Default.VisitManagement.Services;
-using ProtectorNet.VisitManagement.Services;
-using ProtectorNet.VisitManagement.Services.Visit2;
-using ProtectorNet.VisitManagement.Services.Visit2.Controllers;
-using ProtectorNet.VisitManagement.Services.Visit2.Controllers.VisitFrom;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,6 +21,20 @@ namespace ProtectorNet.VisitManagement
 {
     public static class DIExtensions
     {
+        /// <summary>
+        /// The visit, room and reservation managers, the visit e-mails and the check-in/out scheduling of VisitPreProcessing.
+        /// Each is made per use: the visit and e-mail managers read the session of the request that makes them.
+        /// </summary>
+        public static IServiceCollection AddVisitManagement(this IServiceCollection services)
+        {
+            services.AddTransient<IVisitManager, VisitManager>();
+            services.AddTransient<IEmailManager, VisitEmailManager>();
+            services.AddTransient<ReservationManager>();
+            services.AddTransient<RoomManager>();
+            services.AddTransient<VisitPreProcessing>();
+            return services;
+        }
+
         public static async Task<IApplicationBuilder> RearrangeVisit(this IApplicationBuilder appBuilder)
         {
             var databaseLocator = appBuilder.ApplicationServices.GetRequiredService<ITenantDatabaseLocator>();
@@ -40,7 +45,7 @@ namespace ProtectorNet.VisitManagement
             // just the default tenant.
             var toProcess = mtm.MultiTenantMode ? mtm.GetEnabledTenants().ToList() : new List<TenantConfig>()
             {
-                mtm.GetDefaulTenant()
+                mtm.GetDefaulTenant(null)
             };
             foreach (var i in toProcess)
             {
@@ -54,7 +59,7 @@ namespace ProtectorNet.VisitManagement
 
                     // Each checked-in visit whose auto check-out time has passed is checked out in
                     // turn, waiting for each to finish.
-                    var passedChekcout = visits.Where(x => x.UtcAutoCheckOutTime < DateTime.UtcNow && x.Status == VisitStatus.CheckedIn);
+                    var passedChekcout = visits.Where(x => x.UtcAutoCheckOutTime < DateTime.UtcNow && x.Status == VisitStatus.Approved);
                     foreach (var x in passedChekcout)
                     {
                         await preProcess.CheckoutWithReschedule(i.Id, x.Id);

@@ -9431,14 +9431,23 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<string>("TimeZone")
                         .HasColumnType("nvarchar(max)");
 
+                    b.Property<DateTime>("UtcAutoCheckOutTime")
+                        .HasColumnType("datetime2");
+
                     b.Property<DateOnly>("UtcEndDateOnly")
                         .HasColumnType("date");
+
+                    b.Property<DateTime>("UtcEndTime")
+                        .HasColumnType("datetime2");
 
                     b.Property<TimeOnly>("UtcEndTimeOnly")
                         .HasColumnType("time");
 
                     b.Property<DateOnly>("UtcStartDateOnly")
                         .HasColumnType("date");
+
+                    b.Property<DateTime>("UtcStartTime")
+                        .HasColumnType("datetime2");
 
                     b.Property<TimeOnly>("UtcStartTimeOnly")
                         .HasColumnType("time");
@@ -14132,7 +14141,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.HasOne("ProtectorNet.Db.Visitor.Visit", "Visit")
                         .WithMany("Hosts")
                         .HasForeignKey("VisitId")
-                        .OnDelete(DeleteBehavior.Restrict)
+                        .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
                     b.Navigation("User");

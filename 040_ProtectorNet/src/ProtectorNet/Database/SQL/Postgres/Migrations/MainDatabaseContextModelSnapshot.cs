@@ -9428,14 +9428,23 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Property<string>("TimeZone")
                         .HasColumnType("text");
 
+                    b.Property<DateTime>("UtcAutoCheckOutTime")
+                        .HasColumnType("timestamp without time zone");
+
                     b.Property<DateOnly>("UtcEndDateOnly")
                         .HasColumnType("date");
+
+                    b.Property<DateTime>("UtcEndTime")
+                        .HasColumnType("timestamp without time zone");
 
                     b.Property<TimeOnly>("UtcEndTimeOnly")
                         .HasColumnType("time without time zone");
 
                     b.Property<DateOnly>("UtcStartDateOnly")
                         .HasColumnType("date");
+
+                    b.Property<DateTime>("UtcStartTime")
+                        .HasColumnType("timestamp without time zone");
 
                     b.Property<TimeOnly>("UtcStartTimeOnly")
                         .HasColumnType("time without time zone");
@@ -14129,7 +14138,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.HasOne("ProtectorNet.Db.Visitor.Visit", "Visit")
                         .WithMany("Hosts")
                         .HasForeignKey("VisitId")
-                        .OnDelete(DeleteBehavior.Restrict)
+                        .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
                     b.Navigation("User");
