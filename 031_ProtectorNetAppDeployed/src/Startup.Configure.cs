@@ -293,10 +293,9 @@ namespace ProtectorNet.App.Deployed
             // Customer settings: the e-mail templates (074); the STid credentials a settings update hands on come from AddStidServer above.
             services.AddSingleton<ProtectorNet.Email.Template.IEmailTemplateManager, ProtectorNet.Email.Template.EmailTemplateManager>();
 
-            // dormakaba Evo (036): the Kaba routes of the cloud link and the credential handler, as AddObsidianClient registers them;
-            // they go through the unlinked ObsidianHTTPClient above. KabaEventServer (out of the build yet) joins with that call.
-            services.AddSingleton<ProtectorNet.Obsidian.Kaba.IKabaServer, ProtectorNet.Obsidian.Kaba.KabaServer>();
-            services.AddSingleton<ProtectorNet.Obsidian.Kaba.IKabaHandler, ProtectorNet.Obsidian.Kaba.KabaHandler>();
+            // dormakaba Evo (036): the Kaba routes of the cloud link, the credential handler and the event server with its
+            // permission tracker, as AddObsidianClient registers them; they go through the unlinked ObsidianHTTPClient above.
+            ProtectorNet.Obsidian.Kaba.KabaDIExtensions.AddKabaEventServer(services, _config);
 
             // Users: the mobile credentials' enrollment, update and e-mail (025 MobileCredentialHelper), and the panels' temporary
             // users with their duplicate-PIN tables, as AddGen1CommServer (046, out of the build yet) registers them; that call replaces these lines.

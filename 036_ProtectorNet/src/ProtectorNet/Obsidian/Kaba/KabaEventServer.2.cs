@@ -13,7 +13,6 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
-using ProtectorNet.Config.Notifications;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Db;
 using ProtectorNet.DateHelpers;
@@ -28,7 +27,6 @@ using ProtectorNet.Notifications;
 using ProtectorNet.Notifications.Helpers;
 using ProtectorNet.Obsidian.Features;
 using ProtectorNet.RealTime;
-using ProtectorNet.RealTime.Interfaces;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.Utilities;
 
@@ -103,7 +101,7 @@ namespace ProtectorNet.Obsidian.Kaba
 
                         // this permission was already assigned in a previous sync
                         if (permissionExists &&
-                            storedAssignment.RequestType == EvoSaffirePermissionRequestType.Add &&
+                            storedAssignment.RequestType == EvoSaffirePermissionRequestType.Assign &&
                             (storedAssignment.UserTimeZoneId == accessLevel.UserTimeZoneId ||
                             (storedAssignment.UserTimeZoneId == null && accessLevel.UserTimeZoneId == 0)) &&
                             (accessLevel.UserTimeZoneId == 0 || storedAssignment.LastUpdated >= (existingSchedulesForUser.FirstOrDefault().LastUpdated)) &&
@@ -196,7 +194,7 @@ namespace ProtectorNet.Obsidian.Kaba
                 using var transaction = await db.Database.BeginTransactionAsync();
                 try
                 {
-                    var KabaResponse = await _kabaServer.BulkCreateCredentialPermissions(tenantId, kabaBulkCredential);
+                    var KabaResponse = await _kabaServer.BulkAddCredentialPermission(tenantId, kabaBulkCredential);
 
                     // IsSuccess here covers the whole request. Individual credentials can still
                     // fail inside a successful response.
@@ -225,16 +223,16 @@ namespace ProtectorNet.Obsidian.Kaba
                             var tracking = result.TryGetValue(item.CredentialId, out var r) ? r.CorrelationId : null;
                             if (tracking is not null)
                             {
-                                EvoSaffirePermissionTracker.MarkSent(db, item.Assignment, tracking, EvoSaffirePermissionRequestType.Add);
+                                EvoSaffirePermissionTracker.MarkSent(db, item.Assignment, tracking, EvoSaffirePermissionRequestType.Assign);
                             }
                             else
                             {
-                                EvoSaffirePermissionTracker.MarkSent(db, item.Assignment, null, EvoSaffirePermissionRequestType.Add);
+                                EvoSaffirePermissionTracker.MarkSent(db, item.Assignment, null, EvoSaffirePermissionRequestType.Assign);
 
                                 // A credential that has no correlation id is flagged and removed
                                 // from the EvoSaffireReaderAssignments set instead of being kept
                                 // as a sent row.
-                                item.Assignment.SyncStatus = EvoSaffireCredentialSyncState.CrednetialActivationFail;
+                                item.Assignment.SyncStatus = EvoSaffireCredentialSyncState.Failed;
                                 db.EvoSaffireReaderAssignments.Remove(item.Assignment);
                             }
                         }
@@ -353,7 +351,7 @@ namespace ProtectorNet.Obsidian.Kaba
                                     // The status is flagged only when the credential has no
                                     // accepted response at all. In every case the row is then
                                     // removed from the set.
-                                    if (r is null) item.SyncStatus = EvoSaffireCredentialSyncState.CrednetialActivationFail;
+                                    if (r is null) item.SyncStatus = EvoSaffireCredentialSyncState.Failed;
                                     db.EvoSaffireReaderAssignments.Remove(item);
                                 }
                             }

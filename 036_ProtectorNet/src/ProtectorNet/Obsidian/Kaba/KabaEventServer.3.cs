@@ -3,10 +3,8 @@
  * authorization it subscribes to permission events first and, unless SkipDormakabaStatus is set,
  * opens each enabled tenant's database and requests status for every lockset that is not
  * soft-deleted. For removal it compares each device's stored reader assignments with the
- * credentials still granted and passes the stale ones to BulkRequest. The callback given to
- * BulkRequest builds user records, sends replace and delete commands through SendCommand, and
- * returns the parameter strings still counted as failed. The failures from all devices are joined
- * into one list.
+ * credentials still granted and passes the stale ones to SyncRemovedPermssions. The failures from
+ * all devices are joined into one list.
  */
 using System;
 using System.Collections.Generic;
@@ -30,7 +28,6 @@ using System.Net.Http;
 using ProtectorNet.Security;
 using Microsoft.IdentityModel.Tokens;
 using Microsoft.Extensions.Configuration;
-using Porter2Stemmer;
 using System.Linq;
 
 namespace ProtectorNet.Obsidian.Kaba
@@ -80,98 +77,17 @@ namespace ProtectorNet.Obsidian.Kaba
                 // A device with no stored entry gets an empty dictionary, so nothing is removed
                 // for it. ToDictionary throws if two stored assignments share a CredentialId.
                 var kabaStoredAssignments = storedAssignments.TryGetValue(kabaDeviceId, out var t) ? t.ToDictionary(r => r.CredentialId, r => r) : new Dictionary<string, EvoSaffireReaderAssignment>();
-                // Credential ids missing from credentials are ignored. Card numbers are kept as
-                // strings so they can be matched against the stored keys.
-                var kabaCredentialIds = new HashSet<string>(kabaGroup.Permissions.SelectMany(p => p.Users).SelectMany(u => u.Credentials).Where(credentials.ContainsKey).Select(id => credentials[id].CardNumber.ToString()));
-                // Example: stored keys {A, B, C}, where C is already Deleted, and a granted set
+                // Credential ids missing from credentials are ignored. The cards' Kaba credential
+                // ids are matched against the stored keys.
+                var kabaCredentialIds = new HashSet<string>(kabaGroup.Permissions.SelectMany(p => p.Users).SelectMany(u => u.Credentials).Where(credentials.ContainsKey).Select(id => credentials[id].KabaCredentialId));
+                // Example: stored keys {A, B, C}, where C is already removed, and a granted set
                 // {A} leave B as the only removal.
-                var removedAssignments = kabaStoredAssignments.Where(k => !kabaCredentialIds.Contains(k.Key)).Where(k => k.Value.RequestType != EvoSaffirePermissionRequestType.Deleted).Select(k => k.Value).ToList();
+                var removedAssignments = kabaStoredAssignments.Where(k => !kabaCredentialIds.Contains(k.Key)).Where(k => k.Value.RequestType != EvoSaffirePermissionRequestType.Remove).Select(k => k.Value).ToList();
                 // Skipping here avoids a BulkRequest call and the log lines for devices with
                 // nothing to remove.
                 if (removedAssignments.Count == 0) continue;
                 _logger.LogInformation("EvoSaffire: Queueing device {deviceId} delete {permissionTotal} permissions.", kabaDeviceId, removedAssignments.Count);
-                var failures = await BulkRequest(removedAssignments, async (deviceId, permissions) =>
-                {
-                    // Two request bodies target the same device, one for ReplaceAllCard and one
-                    // for RemoveAllCard, and each is sent under its own action below.
-                    var devicePermissions = new BatchUserPermissions
-                    {
-                        IdDevice = deviceId,
-                        BulkOperation = EvoSaffireBatchMethods.ReplaceAllCard,
-                        Users = new List<PopUserPermissions>()
-                    };
-                    var devicePermissionsDelete = new BatchUserPermissions
-                    {
-                        IdDevice = deviceId,
-                        BulkOperation = EvoSaffireBatchMethods.RemoveAllCard,
-                        Users = new List<PopUserPermissions>()
-                    };
-                    var userPermissions = new List<PopUserPermissions>();
-                    var deletedPermissions = new List<EvoSaffireReaderAssignment>();
-                    var failedParameters = new List<string>();
-                    foreach (var permission in permissions)
-                    {
-                        // int.Parse throws on a non-numeric CredentialId. Ids not found in
-                        // credentials are skipped without adding any failure entry.
-                        if (!credentials.TryGetValue(int.Parse(permission.CredentialId), out var credential))
-                            continue;
-                        var user = new PopUserPermissions
-                        {
-                            IdUserData = credential.CardNumber.ToString(),
-                            Credential = new PopUsersPermissionsData()
-                        };
-                        if (credential is ECard ecard)
-                        {
-                            user.Credential.Bitmap = ecard.Bitmap;
-                        }
-                        var handler = GetEvoSaffireUserFieldHandler(credential, tenantId, db);
-                        // Every credential that gets a handler adds its parameter-map values here
-                        // before any command is sent. This includes credentials already marked
-                        // Deleted or incomplete.
-                        failedParameters.AddRange(handler.KabaEvoParameterMap.Values);
-                        user.User = handler.GetEvoSaffireUser();
-
-                        if (permission.RequestType == EvoSaffirePermissionRequestType.Deleted)
-                        {
-                            continue;
-                        }
-                        else if (handler.IsIncomplete)
-                        {
-                            continue;
-                        }
-                        else
-                        {
-                            // An accepted credential is added to both lists, so the two counts
-                            // checked below are always equal.
-                            userPermissions.Add(user);
-                            deletedPermissions.Add(permission);
-                        }
-                    }
-
-                    var failedReplacements = new List<string>();
-                    if (userPermissions.Count > 0)
-                    {
-                        var wrapper = new KabaCommandWrapper(new KabaCommand(BackboneEvoSaffireCommunicationManager.Action_ReplaceAllPermissions_Card, devicePermissions), null, null);
-                        var result = await SendCommand(tenantId, deviceId, wrapper.IdMessage, false, wrapper);
-                        _logger.LogInformation("Kaba Send command response {response}", JsonConvert.SerializeObject(result));
-                        failedReplacements.AddRange(result.Data);
-                    }
-                    if (deletedPermissions.Count > 0)
-                    {
-                        var wrapper = new KabaCommandWrapper(new KabaCommand(BackboneEvoSaffireCommunicationManager.Action_DeleteRequestedPermissions_Card, devicePermissionsDelete), null, null);
-                        var result = await SendCommand(tenantId, deviceId, wrapper.IdMessage, false, wrapper);
-                        _logger.LogInformation("Kaba Send command response {response}", JsonConvert.SerializeObject(result));
-                        // Each returned string clears one matching entry. List.Remove drops only
-                        // the first match, so a duplicated parameter needs one returned string per
-                        // copy.
-                        foreach (var dataIndex in result.Data)
-                        {
-                            failedParameters.Remove(dataIndex);
-                        }
-                    }
-
-                    return failedParameters;
-                });
+                var failures = await SyncRemovedPermssions(tenantId, db, kabaDeviceId, removedAssignments);
                 // Example: 10 removals with 3 failure strings logs 7 successes and 3 failures.
                 _logger.LogInformation("EvoSaffire: For device {deviceId} deleted {permissionSuccessCount} permissions and failed {permissionFailCount}.", kabaDeviceId, removedAssignments.Count - failures.Count, failures.Count);
                 failedPermissions.AddRange(failures);

@@ -25,7 +25,6 @@ using ProtectorNet.Health.Abstract;
 using ProtectorNet.Kaba;
 using ProtectorNet.Kaba.DTO.Devices;
 using ProtectorNet.Kaba.DTO.Events;
-using ProtectorNet.MultiTenant.Abstract.Helper;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
 using ProtectorNet.StatusManager.Abstract;
@@ -41,8 +40,6 @@ using ProtectorNet.Obsidian.Features;
 using ProtectorNet.RealTime;
 using ProtectorNet.Reports;
 using ProtectorNet.Utilities;
-using ProtectorNet.WebAPI.Common.DtoHelpers;
-using ProtectorNet.WebAPI.Common.Parameters;
 
 namespace ProtectorNet.Obsidian.Kaba
 {
@@ -114,9 +111,9 @@ namespace ProtectorNet.Obsidian.Kaba
 
             // Each registration binds a hub method name to a handler with matching argument types.
             // If the hub sends a different argument list, the handler is not invoked.
-            _signalRClient.Connection.On<Guid, KabaEventDescription, bool>("KabaEvent", KabaEventMessage);
+            _signalRClient.Connection.On<Guid, KabaEventDescription, bool>("KabaEvent", (tenantId, eventMsg, _) => HandleObsidianEventMessage(tenantId, eventMsg));
             _signalRClient.Connection.On<Guid>("AllowKaba", AllowKabaMessage);
-            _signalRClient.Connection.On<Guid, KabaUpdateEvent>("KabaUpdate", KabaUpdateMessage);
+            _signalRClient.Connection.On<Guid, KabaUpdateEvent>("KabaUpdate", HandleObsidianUpdateMessage);
             _signalRClient.Connection.On<Guid, KabaPermissionEvent>("KabaPermissionEvent", ObsidianPermissionEventMessage);
 
             return Task.CompletedTask;
@@ -152,7 +149,7 @@ namespace ProtectorNet.Obsidian.Kaba
             // The panel status entity is created on demand from the lockset's parent panel, so the
             // parent panel must be loaded on the door passed in.
             var panelStatus = _statusTracker.GetOrAdd(tenantId, StatusEntityCategory.Panel, door.ParentPanel.Id, e => new PanelStatusEntity(tenantId,
-                    (uint)door.ParentPanel.Id, door.ParentPanel.PanelMacAddress, PanelEntityType.GenericPanel, door.ParentPanel.PartitionId, door.ParentPanel.SiteId,
+                    (uint)door.ParentPanel.Id, door.ParentPanel.PanelMacAddress, PanelEntityType.EvoSaffire, door.ParentPanel.PartitionId, door.ParentPanel.SiteId,
                     _timeProvider, _featureCache, _healthSettingsManager));
 
             // The cast yields null if the existing child is not a DoorStatusEntity, and the state
@@ -166,7 +163,7 @@ namespace ProtectorNet.Obsidian.Kaba
                 // maps to Online.
                 deviceStatus.UpdateState("Connection", device.Status.Connected == true ? ConnectionStatus.Online : ConnectionStatus.Offline);
                 deviceStatus.UpdateState("Lock", DoorLockState.Unlocked);
-                deviceStatus.UpdateState("TimeZone", DoorTimeZoneMode.FreeAccess);
+                deviceStatus.UpdateState("TimeZone", DoorTimeZoneMode.Free);
                 deviceStatus.UpdateState("WifiLevel", device.Status.WifiRssiLevel);
                 SetBatteryStatus(deviceStatus, device.Status.BatteryLevel);
             }
@@ -242,7 +239,7 @@ namespace ProtectorNet.Obsidian.Kaba
         /// Pushes the current counters and name to real-time listeners. Callers set isComplete or
         /// cancelled to mark the final message.
         /// </summary>
-        private async Task NotifyRefreshProgress(Guid tenantId, EvoUpdate state, bool isComplete, bool cancelled)
+        private async Task NotifyRefreshProgress(Guid tenantId, EvoUpdate state, bool isComplete = false, bool cancelled = false)
         {
             await _realtimeNotificationReporter.EvoStatusRefreshProgress(
                 tenantId,
@@ -290,7 +287,7 @@ namespace ProtectorNet.Obsidian.Kaba
                 $"tenant:{tenantId}:evo-site-timezone",
                 "EvoSiteTimeZone",
                 (sp, ct) => SendSiteTimeZone(tenantId, siteId, ct),
-                WorkPriority.UserCommand,
+                WorkPriority.High,
                 null));
         }
 
@@ -386,7 +383,7 @@ namespace ProtectorNet.Obsidian.Kaba
             //foreach timespan in timezone
             foreach (UserTimeSpan timeSpan in userTimeZone.TimeSpans)
             {
-                if (timeSpan.TimeSpanState == UserTimeZoneMode.ManualAccess)
+                if (timeSpan.TimeSpanState == UserTimeZoneMode.Allowed)
                 {
                     //use HH:mm because Confidence needs that format
                     string startTime = timeSpan.StartTime.ToString("HH:mm");
@@ -628,7 +625,7 @@ namespace ProtectorNet.Obsidian.Kaba
                     $"tenant:{tenantId}:evo-permission",
                     "EvoPermissionEvent",
                     (sp, ct) => _permissionTracker.ApplyEventsAsync(tenantId, new[] { permissionEvent }),
-                    WorkPriority.UserCommand,
+                    WorkPriority.High,
                     permissionEvent?.CorrelationId));
             }
             catch (Exception ex)

@@ -112,7 +112,7 @@ namespace ProtectorNet.Obsidian.Kaba
             {
                 // Publish the synchronization itself before a terminal state: the UI needs to
                 // see the pending state it is confirming.
-                await SendAsync(tenantId, assignments.Where(a => a.SyncStatus != EvoSaffireCredentialSyncState.None).ToList());
+                await SendAsync(tenantId, assignments.Where(a => a.SyncStatus != EvoSaffireCredentialSyncState.Unknown).ToList());
 
                 // Only rows still Pending with a correlation can have a held result; two saved
                 // rows sharing correlation X both look up X, and the first TryRemove takes the
@@ -221,9 +221,9 @@ namespace ProtectorNet.Obsidian.Kaba
         /// </summary>
         private static EvoSaffireCredentialSyncState? ResultOf(string action) => action switch
         {
-            "credentialPermissionCreated" => EvoSaffireCredentialSyncState.Confirmed,
-            "credentialPermissionUpdated" => EvoSaffireCredentialSyncState.Confirmed,
-            "credentialPermissionDeleted" => EvoSaffireCredentialSyncState.Confirmed,
+            "credentialPermissionCreated" => EvoSaffireCredentialSyncState.Synced,
+            "credentialPermissionUpdated" => EvoSaffireCredentialSyncState.Synced,
+            "credentialPermissionDeleted" => EvoSaffireCredentialSyncState.Synced,
             "createCredentialPermissionFailed" => EvoSaffireCredentialSyncState.Failed,
             "updateCredentialPermissionFailed" => EvoSaffireCredentialSyncState.Failed,
             "deleteCredentialPermissionFailed" => EvoSaffireCredentialSyncState.Failed,
@@ -319,7 +319,7 @@ namespace ProtectorNet.Obsidian.Kaba
                     DoorId = door.Id,
                     DoorName = door.Name,
                     State = assignment.SyncStatus,
-                    RequestType = assignment.SyncStatus == EvoSaffireCredentialSyncState.None ? null : assignment.RequestType,
+                    RequestType = assignment.SyncStatus == EvoSaffireCredentialSyncState.Unknown ? null : assignment.RequestType,
                     StartedOn = assignment.StartedOn,
                     ExpiresOn = assignment.ExpiresOn,
                     UserTimeZoneId = assignment.UserTimeZoneId,

@@ -7,20 +7,13 @@
  */
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using ProtectorNet.Auth.Abstract;
-using ProtectorNet.Config.Abstract.IMultiTenant;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Helpers.Devices;
 using ProtectorNet.Health.Abstract;
-using ProtectorNet.Issabel.Abstract;
-using ProtectorNet.Kaba.Contracts;
 using ProtectorNet.Kaba.DTO.Events;
-using ProtectorNet.Kaba.ExceptionHandling;
-using ProtectorNet.Kaba.Helpers;
-using ProtectorNet.Null;
 using ProtectorNet.Obsidian.Features;
-using ProtectorNet.Obsidian.Helpers;
 using ProtectorNet.StatusManager.Abstract;
 using System.Collections.Concurrent;
 using System.Diagnostics.Eventing.Reader;
@@ -48,7 +41,7 @@ public partial class KabaEventServer : IKabaEventServer, IObsidianFeature
             // The whole list is loaded before any progress is sent, so RefreshTotal is known from
             // the first update.
             var doors = await query
-                .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Update)
+                .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Update_Panel)
                 .FilterSoftDeleted()
                 .Select(e => e as EvoSaffireLockset)
                 .ToListAsync(token);

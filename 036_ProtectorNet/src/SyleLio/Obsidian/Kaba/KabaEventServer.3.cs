@@ -17,7 +17,6 @@ using Newtonsoft.Json;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.Db.QueryableHelperStatics;
 using ProtectorNet.Kaba;
 using ProtectorNet.Kaba.DTO;
 using ProtectorNet.Kaba.DTO.Permissions;
@@ -26,10 +25,7 @@ using ProtectorNet.Licensing.Abstract;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Obsidian.Features;
-using ProtectorNet.Obsidian.Interfaces;
-using ProtectorNet.Obsidian.Messages;
 using ProtectorNet.Security;
-using ProtectorNet.Util;
 using ProtectorNet.Utilities;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.RealTime;
@@ -56,13 +52,13 @@ public partial class KabaEventServer : IKabaEventServer, IObsidianFeature
             // master permissions further down.
             var cachedPartitionIds = await dbContext.Partitions
                 .FilterSoftDeleted()
-                .FilterPartitionByPermission(session, Permissions.ManageHardware)
+                .FilterPartitionByPermission(session, Permissions.Update_Panel)
                 .Select(p => p.Id)
                 .ToListAsync();
             // These are the devices the user intends to modify
             IQueryable<DoorBase> requestedEvoDevices = dbContext.EvoSaffireLocksets
                 .FilterSoftDeleted()
-                .FilterDevicesByPermission(session, Permissions.ManageHardware);
+                .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Update_Panel);
 
             // With an id, only that one lockset is processed; without it, every permitted lockset
             // is.
@@ -94,9 +90,9 @@ public partial class KabaEventServer : IKabaEventServer, IObsidianFeature
                                 FirstName = u.User.FirstName,
                                 LastName = u.User.LastName,
                                 PrivacyOverride = u.User.PrivacyOverride,
-                                Credentials = u.User.Cards.Where(c => c.DeletedOn == null && !c.Disabled && (c.PinOnly || c.CredentialType == CredentialType.Prox || c.CredentialType == CredentialType.Desfire || c.CardType == CardType.Desfire)).Select(c => c.Id),
+                                Credentials = u.User.Cards.Where(c => c.DeletedOn == null && !c.Disabled && (c.PinOnly || c.CredentialType == CredentialType.KabaCredential || c.CredentialType == CredentialType.KabaMobileCredential || c.CardType == CardType.CredentialID_Mobile)).Select(c => c.Id),
                             }).Where(u => u.Credentials.Any())
-                        }).Where(p => p.Users.Any())
+                        }).Where(p => p.Users.Any()).ToList()
                 });
 
             List<DeviceAssignments> Results = await requestedEvoDeviceDetails.AsNoTracking().ToListAsync();
@@ -143,7 +139,7 @@ public partial class KabaEventServer : IKabaEventServer, IObsidianFeature
                     FirstName = u.FirstName,
                     LastName = u.LastName,
                     PartitionIds = u.Partitions.Select(p => p.PartitionId).ToArray(),
-                    Credentials = u.Cards.Where(c => c.DeletedOn == null && !c.Disabled && (c.PinOnly || c.CredentialType == CredentialType.Prox || c.CredentialType == CredentialType.Desfire || c.CardType == CardType.Desfire)).Select(c => c.Id),
+                    Credentials = u.Cards.Where(c => c.DeletedOn == null && !c.Disabled && (c.PinOnly || c.CredentialType == CredentialType.KabaCredential || c.CredentialType == CredentialType.KabaMobileCredential || c.CardType == CardType.CredentialID_Mobile)).Select(c => c.Id),
                 });
 
             var allMasters = await allMastersQuery.AsNoTracking().ToListAsync();

@@ -21,7 +21,6 @@ using ProtectorNet.Lang;
 using ProtectorNet.NCE;
 using ProtectorNet.Notifications;
 using ProtectorNet.Obsidian.Features;
-using ProtectorNet.Obsidian.MultiTenant;
 using ProtectorNet.StatusManager.Abstract;
 using System;
 using System.Threading.Tasks;
@@ -88,17 +87,17 @@ public partial class KabaEventServer : IKabaEventServer, IObsidianFeature
         else
             voltage = 0;
 
-        BatteryStatus status = BatteryStatus.None;
+        BatteryStatus status = BatteryStatus.Unknown;
         // Percent bands map to levels as follows: 60 and above is Good, 30 to 50 is Low, 20 is
         // Bad, and 10 or 0 is Critical.
         if (voltage > 50)
-            status = BatteryStatus.Good;
+            status = BatteryStatus.Normal;
         else if (voltage > 20)
             status = BatteryStatus.Low;
         else if (voltage > 10)
-            status = BatteryStatus.Bad;
+            status = BatteryStatus.VeryLow;
         else
-            status = BatteryStatus.Critical;
+            status = BatteryStatus.VeryLow;
 
         deviceStatus.UpdateState("BatteryPercent", voltage);
         deviceStatus.UpdateState("Battery", status);
@@ -140,6 +139,43 @@ public partial class KabaEventServer : IKabaEventServer, IObsidianFeature
         catch (Exception ex)
         {
             _logger.LogError(ex, "Failed to build camera assocation to notification");
+        }
+    }
+
+    /// <summary>
+    /// Turns a lock event into a notification on its lockset, with the card holder when a known
+    /// credential was used and the door's camera where it has one. Returns false for an unknown
+    /// device or a failure, which is logged.
+    /// </summary>
+    private async Task<bool> ObsidianEventMessage(Guid tenantId, KabaEventDescription eventMsg)
+    {
+        try
+        {
+            await using MainDatabaseContext db = await _databaseLocator.LocateDatabase(tenantId);
+            EvoSaffireLockset door = await db.EvoSaffireLocksets.FilterSoftDeleted()
+                .Include(e => e.ParentPanel).ThenInclude(p => p.Site)
+                .FirstOrDefaultAsync(e => e.KabaEvoDeviceId == eventMsg.DeviceId);
+            if (door == null) return false;
+
+            var tzInfo = SystemTimeZoneHelper.FindTimeZoneByStandardName(door.ParentPanel.Site.TimeZone);
+            var notification = NotificationHelpers.CreateNotification(door.ParentPanel.CustomerId, door.ParentPanel.PartitionId,
+                    eventMsg.UtcTime, TimeZoneInfo.ConvertTime(eventMsg.UtcTime, TimeZoneInfo.Utc, tzInfo))
+                .AddPanel(door.ParentPanel).AddDoor(door)
+                .WithStateType(eventMsg.StateId).WithStateVal(eventMsg.StateVal);
+            if (eventMsg.CredentialId != null)
+            {
+                Card card = await db.Cards.Include(c => c.User).FirstOrDefaultAsync(c => c.KabaCredentialId == eventMsg.CredentialId);
+                if (card?.User != null) notification.AddUser(card.User, card);
+            }
+
+            await SetCameraAssociationIfApplicableAsync(tenantId, notification, db);
+            await _notificationProcessor.Process(tenantId, notification.Finalize());
+            return true;
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "EvoSaffire: Unable to handle the event of device {deviceId}.", eventMsg?.DeviceId);
+            return false;
         }
     }
 

@@ -1,8 +1,10 @@
 /*
- * A device's new configuration as the lock vendor's cloud API takes it.
+ * A device's new name and configuration as the lock vendor's cloud API takes it.
  */
 namespace ProtectorNet.Kaba.DTO.Devices;
 
 public class KabaDeviceConfigurationUpdate
 {
+    public string Name { get; set; }
+    public KabaDeviceConfigurationAttributes Configuration { get; set; }
 }
