@@ -12,7 +12,6 @@ using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.Lockset.Abstract;
 using ProtectorNet.Lockset.Abstract.Configuration;
-using ProtectorNet.Lockset.Abstract.Models.Enums;
 using ProtectorNet.Lockset.IntegrationEngine.Abstractions;
 using ProtectorNet.MultiTenant.Database;
 using System.Security.Cryptography;

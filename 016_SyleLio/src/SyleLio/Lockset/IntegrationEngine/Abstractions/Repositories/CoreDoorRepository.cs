@@ -8,7 +8,6 @@
  */
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Db;
-using ProtectorNet.Lockset.Abstract.Db;
 using ProtectorNet.MultiTenant.Database;
 
 namespace ProtectorNet.Lockset.IntegrationEngine.Abstractions.Repositories;

@@ -53,9 +53,8 @@ public class IntegrationEntityLinkRepository : IIntegrationEntityLinkRepository
         {
             var device = await db.LocksetIntegrationDevices
                 .FirstOrDefaultAsync(d =>
-                    d.IntegrationKey == integrationKey.Key &&
-                    d.ExternalRefType == locksetExternalId.Type &&
-                    d.ExternalRefValue == locksetExternalId.Value,
+                    d.IntegrationConfig.IntegrationKey == integrationKey.Value &&
+                    d.ExternalEntityId == locksetExternalId.Value,
                     ct);
             // No device row means this external reference is unknown, so the result is null rather
             // than an error.
@@ -83,13 +82,12 @@ public class IntegrationEntityLinkRepository : IIntegrationEntityLinkRepository
         {
             var gateway = await db.LocksetIntegrationGateways
                 .FirstOrDefaultAsync(g =>
-                    g.IntegrationKey == integrationKey.Key &&
-                    g.ExternalRefType == gatewayExternalId.Type &&
-                    g.ExternalRefValue == gatewayExternalId.Value,
+                    g.IntegrationConfig.IntegrationKey == integrationKey.Value &&
+                    g.ExternalDeviceId == gatewayExternalId.Value,
                     ct);
             // The panel id comes from the gateway row's own column, not from a link row, and is
             // null when no gateway matches.
-            return gateway?.LocksetCorePanelId;
+            return gateway?.Id;
         }
         finally { db?.Dispose(); }
     }
@@ -172,9 +170,8 @@ public class IntegrationEntityLinkRepository : IIntegrationEntityLinkRepository
             // same way doors are.
             var device = await db.LocksetIntegrationDevices
                 .FirstOrDefaultAsync(d =>
-                    d.IntegrationKey == integrationKey.Key &&
-                    d.ExternalRefType == gatewayExternalId.Type &&
-                    d.ExternalRefValue == gatewayExternalId.Value,
+                    d.IntegrationConfig.IntegrationKey == integrationKey.Value &&
+                    d.ExternalEntityId == gatewayExternalId.Value,
                     ct);
             // An unknown gateway leaves the database untouched.
             if (device is null) return;

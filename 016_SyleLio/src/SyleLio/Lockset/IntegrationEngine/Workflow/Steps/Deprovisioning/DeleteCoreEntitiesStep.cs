@@ -79,7 +79,7 @@ public sealed class DeleteCoreEntitiesStep : ILocksetIntegrationStep
             // An existing DeletedOn is kept, so a rerun does not move the original deletion time,
             // but the status is set every time.
             d.DeletedOn = d.DeletedOn.HasValue ? d.DeletedOn : now;
-            d.VendorSyncStatus = ProtectorNet.Db.LocksetIntegations.VendorSyncStatus.Deprovisioned;
+            d.VendorSyncStatus = ProtectorNet.Db.LocksetIntegations.VendorSyncStatus.DeletedOnVendor;
         }
 
         // Soft-delete Gateways / Panels (same config)

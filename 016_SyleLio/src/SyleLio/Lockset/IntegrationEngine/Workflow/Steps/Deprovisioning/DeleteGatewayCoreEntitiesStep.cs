@@ -103,7 +103,7 @@ public sealed class DeleteGatewayCoreEntitiesStep : ILocksetIntegrationStep
             // sync status and UpdatedAt are overwritten on every run.
             d.DeletedOn ??= now;
             d.Status = "Deleted";
-            d.VendorSyncStatus = VendorSyncStatus.SUCCESS;
+            d.VendorSyncStatus = VendorSyncStatus.InSync;
             d.UpdatedAt = now;
         }
 
@@ -132,7 +132,7 @@ public sealed class DeleteGatewayCoreEntitiesStep : ILocksetIntegrationStep
         {
             gwDevice.DeletedOn ??= now;
             gwDevice.Status = "Deleted";
-            gwDevice.VendorSyncStatus = VendorSyncStatus.SUCCESS;
+            gwDevice.VendorSyncStatus = VendorSyncStatus.InSync;
             gwDevice.UpdatedAt = now;
         }
 

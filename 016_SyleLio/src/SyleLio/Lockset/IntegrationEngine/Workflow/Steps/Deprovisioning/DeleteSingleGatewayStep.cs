@@ -63,7 +63,7 @@ public sealed class DeleteSingleGatewayStep : ILocksetIntegrationStep
             await gatewayPort.DeleteGatewayAsync(gwId, ctx.IntegrationConfigId, ctx.ConfigJson, ct);
 
             if (gatewayDevice != null)
-                gatewayDevice.VendorSyncStatus = VendorSyncStatus.Success;
+                gatewayDevice.VendorSyncStatus = VendorSyncStatus.InSync;
 
             await db.SaveChangesAsync(ct);
 
@@ -74,7 +74,7 @@ public sealed class DeleteSingleGatewayStep : ILocksetIntegrationStep
             logger.LogWarning("Gateway {GwId} not found on vendor — already deleted.", gwId);
 
             if (gatewayDevice != null)
-                gatewayDevice.VendorSyncStatus = VendorSyncStatus.Success;
+                gatewayDevice.VendorSyncStatus = VendorSyncStatus.InSync;
 
             await db.SaveChangesAsync(ct);
 
@@ -85,11 +85,11 @@ public sealed class DeleteSingleGatewayStep : ILocksetIntegrationStep
             logger.LogWarning(ex, "Could not delete gateway {GwId} from vendor — continuing with local cleanup.", gwId);
 
             if (gatewayDevice != null)
-                gatewayDevice.VendorSyncStatus = VendorSyncStatus.Fail;
+                gatewayDevice.VendorSyncStatus = VendorSyncStatus.OutOfSync;
 
             await db.SaveChangesAsync(ct);
 
-            // Returns Ok even though the vendor call failed, so the Fail status on the device is
+            // Returns Ok even though the vendor call failed, so the OutOfSync status on the device is
             // the only record of the failure.
             return StepResult.Ok($"Vendor gateway deletion skipped — continuing.");
         }

@@ -2,7 +2,7 @@
  * Removes one lockset from the vendor through the integration's gateway port and records the
  * outcome on the tenant's matching device row. ExecuteAsync checks the ids, builds the port from
  * the descriptor's factory, opens the tenant database, finds the device row, then calls the
- * vendor. A not-found reply marks the row Deleted, any other exception marks it NotDeleted, and
+ * vendor. A not-found reply marks the row DeletedOnVendor, any other exception marks it OutOfSync, and
  * every path past the id checks returns Ok, so later steps still run.
  */
 using Microsoft.EntityFrameworkCore;
@@ -23,7 +23,7 @@ namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
 /// Deletes a single lockset from the vendor.
 ///
 /// Finds the integration device for this lockset, calls DeleteLocksetAsync, and updates
-/// VendorSyncStatus to Deleted on success or NotFound, and to NotDeleted on any other failure.
+/// VendorSyncStatus to DeletedOnVendor on success or NotFound, and to OutOfSync on any other failure.
 /// </summary>
 public sealed class DeleteSingleLocksetStep : ILocksetIntegrationStep
 {
@@ -70,7 +70,7 @@ public sealed class DeleteSingleLocksetStep : ILocksetIntegrationStep
             await gatewayPort.DeleteLocksetAsync(gwId, lockId, ctx.IntegrationConfigId, ctx.ConfigJson, ct);
             if (device is not null)
             {
-                device.VendorSyncStatus = VendorSyncStatus.Deleted;
+                device.VendorSyncStatus = VendorSyncStatus.DeletedOnVendor;
                 await db.SaveChangesAsync(ct);
             }
             return StepResult.Ok($"Lockset {lockId} deleted from vendor.");
@@ -82,19 +82,19 @@ public sealed class DeleteSingleLocksetStep : ILocksetIntegrationStep
             logger.LogWarning("Lockset {LockId} not found on vendor — already deleted.", lockId);
             if (device is not null)
             {
-                device.VendorSyncStatus = VendorSyncStatus.Deleted;
+                device.VendorSyncStatus = VendorSyncStatus.DeletedOnVendor;
                 await db.SaveChangesAsync(ct);
             }
             return StepResult.Ok($"Lockset {lockId} was already gone from vendor.");
         }
         catch (Exception ex)
         {
-            // The row becomes NotDeleted, but Ok is still returned, so the failed deletion shows
+            // The row becomes OutOfSync, but Ok is still returned, so the failed deletion shows
             // only in that status.
             logger.LogWarning(ex, "Could not delete lockset {LockId} from vendor — continuing.", lockId);
             if (device is not null)
             {
-                device.VendorSyncStatus = VendorSyncStatus.NotDeleted;
+                device.VendorSyncStatus = VendorSyncStatus.OutOfSync;
                 await db.SaveChangesAsync(ct);
             }
             return StepResult.Ok("Vendor lockset deletion skipped — continuing.");

@@ -11,6 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.Lockset.Abstract;
 using ProtectorNet.Lockset.Abstract.Gateways;
+using ProtectorNet.Db.LocksetIntegations;
 using ProtectorNet.Lockset.Abstract.Models;
 
 namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Deprovisioning;
@@ -25,6 +26,30 @@ internal static class DeprovisionHelpers
         ex.Message.Contains("404") ||
         ex.Message.Contains("Not Found") ||
         ex.Message.Contains("not found");
+
+    /// <summary>
+    /// Deletes one lockset on the vendor and gives the status its device row takes: Deleted, also
+    /// when the vendor no longer has it, or OutOfSync when the call fails (logged, not thrown).
+    /// </summary>
+    public static async Task<VendorSyncStatus> DeleteLocksetAsync(ILocksetGatewayPort gatewayPort, string gwId, string lockId,
+        LocksetIntegrationContext ctx, ILogger logger, CancellationToken ct)
+    {
+        try
+        {
+            await gatewayPort.DeleteLocksetAsync(gwId, lockId, ctx.IntegrationConfigId, ctx.ConfigJson, ct);
+            return VendorSyncStatus.DeletedOnVendor;
+        }
+        catch (Exception ex) when (IsNotFound(ex))
+        {
+            logger.LogWarning("Lockset {LockId} not found on vendor — already deleted.", lockId);
+            return VendorSyncStatus.DeletedOnVendor;
+        }
+        catch (Exception ex)
+        {
+            logger.LogWarning(ex, "Could not delete lockset {LockId} from vendor — continuing.", lockId);
+            return VendorSyncStatus.OutOfSync;
+        }
+    }
 }
 
 public sealed partial class DeleteExternalLocksetsStep : ILocksetIntegrationStep

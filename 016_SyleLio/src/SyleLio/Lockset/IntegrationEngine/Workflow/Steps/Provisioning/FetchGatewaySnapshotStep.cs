@@ -4,7 +4,7 @@
  * RequireGateway checks this both when the scope is built and again on execution.
  */
 using ProtectorNet.Lockset.Abstract;
-using ProtectorNet.Lockset.Abstract.Gateways;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Models.Types;
 using ProtectorNet.Lockset.Abstract.Models;
 
 namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
@@ -34,10 +34,10 @@ public sealed class FetchGatewaySnapshotStep : ILocksetIntegrationStep
             return StepResult.Fail("NOT_FOUND", $"Gateway '{ctx.GatewayExternalId}' not found.");
 
         // The gateway counts as online if the vendor flags it either online or connected, e.g.
-        // IsOnline=false with IsConnected=true gives true; LastUpdateTime is always null here.
-        ctx.Bag["GatewaySnapshot"] = new GatewaySnapshot(
-            GatewayExternalId: ctx.GatewayExternalId!.Value, Name: dto.Name,
-            IsOnline: dto.IsOnline || dto.IsConnected, LastUpdateTime: null);
+        // IsOnline=false with IsConnected=true gives true.
+        ctx.Bag["GatewaySnapshot"] = new GatewaySnapshot {
+            GatewayExternalId = ctx.GatewayExternalId!.Value, Name = dto.Name,
+            Online = dto.IsOnline || dto.IsConnected };
 
         return StepResult.Ok("Gateway snapshot fetched.");
     }

@@ -5,7 +5,7 @@
  * again on execution.
  */
 using ProtectorNet.Lockset.Abstract;
-using ProtectorNet.Lockset.Abstract.Gateways;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Models.Types;
 using ProtectorNet.Lockset.Abstract.Models;
 
 namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
@@ -37,10 +37,10 @@ public sealed class FetchLocksetSnapshotStep : ILocksetIntegrationStep
         if (match is null)
             return StepResult.Fail("NOT_FOUND", $"Lockset '{ctx.LocksetExternalId}' not found.");
 
-        // IsOnline is always set to true; only Name and IsAccepted come from the vendor entry.
-        ctx.Bag["LocksetSnapshot"] = new LocksetSnapshot(
-            LocksetExternalId: ctx.LocksetExternalId!.Value, GatewayExternalId: ctx.GatewayExternalId!.Value,
-            Name: match.Name, IsOnline: true, IsAccepted: match.IsAccepted, LastUpdateTime: null);
+        // Online is always set to true; only Name and IsAccepted (in Raw) come from the vendor entry.
+        ctx.Bag["LocksetSnapshot"] = new LocksetSnapshot {
+            LocksetExternalId = ctx.LocksetExternalId!.Value, GatewayExternalId = ctx.GatewayExternalId!.Value,
+            Name = match.Name, Online = true, Raw = { ["IsAccepted"] = match.IsAccepted } };
 
         return StepResult.Ok("Lockset snapshot fetched.");
     }
