@@ -7,6 +7,8 @@
  */
 using ProtectorNet.Db;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using ProtectorNet.Lockset.Abstract.Configuration;
 using ProtectorNet.Lockset.Abstract.Models;
 using ProtectorNet.MultiTenant.Database;
@@ -79,9 +81,9 @@ public sealed class ConfigApplyProcessor : IConfigApplyProcessor
                     item.ProcessedAt = DateTime.UtcNow;
                     break;
 
-                // Pending leaves ProcessedAt unset and keeps the job open, because finalization
+                // AcceptedAsync leaves ProcessedAt unset and keeps the job open, because finalization
                 // waits while any item is Pending.
-                case ConfigApplyStatus.Pending:
+                case ConfigApplyStatus.AcceptedAsync:
                     // AcceptedAsync — låt item vara "Pending" med info i ErrorDetail.
                     item.Status = "Pending";
                     item.ErrorDetail = "AcceptedAsync — polling";

@@ -1,5 +1,5 @@
 /*
- * Outcomes of applying a config: done, accepted to finish later, skipped, or failed.
+ * Outcomes of applying a config: done, accepted to finish later, skipped, failed, or not supported by the vendor.
  */
 namespace ProtectorNet.Lockset.Abstract.Models;
 
@@ -8,5 +8,6 @@ public enum ConfigApplyStatus
     Success = 0,
     AcceptedAsync = 1,
     Skipped = 2,
-    Failed = 3
+    Failed = 3,
+    NotSupported = 4
 }
