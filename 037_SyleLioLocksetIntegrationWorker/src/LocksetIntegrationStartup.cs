@@ -55,7 +55,7 @@ public static class LocksetIntegrationStartup
         IConfiguration configuration,
         IVendorFeatures vendorFeatures)
     {
-        // HasFlag is true only when every bit of LockManagerAccessControl is set in FeatureFlags;
+        // HasFlag is true only when every bit of EPlex is set in FeatureFlags;
         // the result decides only whether the background hosts are added.
         var isLockSetFeatureEnabled = vendorFeatures.FeatureFlags.HasFlag(VendorFeatureFlags.EPlex);
 
