@@ -529,6 +529,11 @@ namespace ProtectorNet.Db
 
         [DataMember]
         [SupportsModelBinding]
+        [DefaultValue(CardFormat56Bit.HID)]
+        public CardFormat56Bit CardFormat56Bit { get; set; }
+
+        [DataMember]
+        [SupportsModelBinding]
         [DefaultValue(CardFormat75Bit.CAC)]
         public CardFormat75Bit CardFormat75Bit { get; set; }
 

@@ -29,4 +29,34 @@ public class IOInputConfiguration : PanelInputConfiguration,
         get => (IOInputUsage)inputUsage;
         set => inputUsage = (int)value;
     }
+
+    /// <summary>
+    /// The action code of the input, stored in the column InputActionCode as an ODM input's;
+    /// InputActionCode is its enum view.
+    /// </summary>
+    [Column("InputActionCode")]
+    [DataMember]
+    public int? InputActionCodeVal
+    {
+        get => inputActionCode;
+        set => inputActionCode = value;
+    }
+
+    [NotMapped]
+    [DataMember]
+    [Bindable(false)]
+    public InputActionCode InputActionCode
+    {
+        get => (InputActionCode)(inputActionCode ?? 0);
+        set => inputActionCode = (int)value;
+    }
+
+    /// <summary>
+    /// The relay indexes the action targets, comma separated (e.g. "3,7").
+    /// </summary>
+    [DataMember]
+    public string TargetedOutputs { get; set; }
+
+    [DataMember]
+    public bool? UnconditionalPulse { get; set; }
 }

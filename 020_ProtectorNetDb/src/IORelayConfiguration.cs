@@ -38,4 +38,7 @@ public class IORelayConfiguration : PanelRelayConfiguration,
     [DataMember]
     [Bindable(false)]
     public int? HolidayGroupId { get; set; }
+
+    [DataMember]
+    public int? Target { get; set; }
 }

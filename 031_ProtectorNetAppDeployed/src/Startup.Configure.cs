@@ -303,6 +303,9 @@ namespace ProtectorNet.App.Deployed
             services.AddTransient<ProtectorNet.WebAPI.IMobileCredentialHelper, ProtectorNet.WebAPI.MobileCredentialHelper>();
             services.TryAddSingleton<ITempUserManager, ProtectorNet.Controllers.Gen1.ByteTables.TempUserManager>();
             services.TryAddTransient<ProtectorNet.ByteTable.DuplicatePINTableProcessor>();
+
+            // Configuration export and import (052): /api/DataMigrator's export, summary and import utilities.
+            services.AddDataMigrator(_config);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

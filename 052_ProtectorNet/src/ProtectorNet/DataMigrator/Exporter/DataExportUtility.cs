@@ -297,8 +297,7 @@ namespace ProtectorNet.DataMigrator.Exporter
                 .Include(a => a.Doors).ThenInclude(a => a.InsideReader).ThenInclude(a => a.ReaderAction)
                 .Include(a => a.Doors).ThenInclude(a => a.OutsideReader).ThenInclude(a => a.ReaderAction)
                 .Include(a => a.Doors).ThenInclude(a => a.CameraIntegrator)
-                .Include(a => a.Doors).ThenInclude(a => a.Associations).ThenInclude(a => a.Siteview).ThenInclude(a => a.Area).ThenInclude(a => a.Site)
-                .Include(a => a.Doors).ThenInclude(a => a.Associations).ThenInclude(a => a.Camera).ThenInclude(a => a.Integrator)
+                .Include(a => a.Doors).ThenInclude(a => a.Associations).ThenInclude(a => a.Camera).ThenInclude(a => a.CameraIntegrator)
                 .Include(a => a.Readers).ThenInclude(a => a.ReaderAction)
                 .Include(a => a.Readers).ThenInclude(a => a.ReaderTSAction0)
                 .Include(a => a.Readers).ThenInclude(a => a.ReaderTSAction1)
@@ -322,8 +321,7 @@ namespace ProtectorNet.DataMigrator.Exporter
                 .Include(a => a.Doors).ThenInclude(a => a.InsideReader).ThenInclude(a => a.ReaderAction)
                 .Include(a => a.Doors).ThenInclude(a => a.OutsideReader).ThenInclude(a => a.ReaderAction)
                 .Include(a => a.Doors).ThenInclude(a => a.CameraIntegrator)
-                .Include(a => a.Doors).ThenInclude(a => a.Associations).ThenInclude(a => a.Siteview).ThenInclude(a => a.Area).ThenInclude(a => a.Site)
-                .Include(a => a.Doors).ThenInclude(a => a.Associations).ThenInclude(a => a.Camera).ThenInclude(a => a.Integrator)
+                .Include(a => a.Doors).ThenInclude(a => a.Associations).ThenInclude(a => a.Camera).ThenInclude(a => a.CameraIntegrator)
                 .Include(a => a.Readers).ThenInclude(a => a.ReaderAction)
                 .Include(a => a.Readers).ThenInclude(a => a.ReaderTSAction0)
                 .Include(a => a.Readers).ThenInclude(a => a.ReaderTSAction1)
@@ -344,8 +342,7 @@ namespace ProtectorNet.DataMigrator.Exporter
             // loaded.
             var IOPanelsPRS = await db.Panels.AsNoTracking().FilterSoftDeleted()
                 .Include(a => a.Doors).ThenInclude(a => a.CameraIntegrator)
-                .Include(a => a.Doors).ThenInclude(a => a.Associations).ThenInclude(a => a.Siteview).ThenInclude(a => a.Area).ThenInclude(a => a.Site)
-                .Include(a => a.Doors).ThenInclude(a => a.Associations).ThenInclude(a => a.Camera).ThenInclude(a => a.Integrator)
+                .Include(a => a.Doors).ThenInclude(a => a.Associations).ThenInclude(a => a.Camera).ThenInclude(a => a.CameraIntegrator)
                 .Include(a => a.Readers)
                 .Include(a => a.InputConfigurationItems).ThenInclude(a => a.OnAction)
                 .Include(a => a.InputConfigurationItems).ThenInclude(a => a.OffAction)
@@ -359,8 +356,7 @@ namespace ProtectorNet.DataMigrator.Exporter
 
             var IOPanelsODM = await db.Panels.AsNoTracking().FilterSoftDeleted()
                 .Include(a => a.Doors).ThenInclude(a => a.CameraIntegrator)
-                .Include(a => a.Doors).ThenInclude(a => a.Associations).ThenInclude(a => a.Siteview).ThenInclude(a => a.Area).ThenInclude(a => a.Site)
-                .Include(a => a.Doors).ThenInclude(a => a.Associations).ThenInclude(a => a.Camera).ThenInclude(a => a.Integrator)                
+                .Include(a => a.Doors).ThenInclude(a => a.Associations).ThenInclude(a => a.Camera).ThenInclude(a => a.CameraIntegrator)                
                 .Include(a => a.Readers)
                 .Include(a => a.InputConfigurationItems).ThenInclude(a => a.OnAction)
                 .Include(a => a.InputConfigurationItems).ThenInclude(a => a.OffAction)
@@ -373,9 +369,8 @@ namespace ProtectorNet.DataMigrator.Exporter
             IOPanelsODM.ProjectInto<IOPanel, IOPanelExportModel, PanelExportModelBase>(partitionContainer.Panels, _log, a => new IOPanelExportModel(), (m, em) => em.PopulateFromModel(container, m, _log, _serviceProvider));
 
             var EL8PanelsPRS = await db.Panels.AsNoTracking().FilterSoftDeleted()
-                .Include(a => a.Elevators).ThenInclude(a => a.Floors)
-                .Include(a => a.Elevators).ThenInclude(a => a.Associations).ThenInclude(a => a.Siteview).ThenInclude(a => a.Area).ThenInclude(a => a.Site)
-                .Include(a => a.Elevators).ThenInclude(a => a.Associations).ThenInclude(a => a.Camera).ThenInclude(a => a.Integrator)
+                .Include(a => ((ElevatorPanel)a).Elevators).ThenInclude(a => a.Floors)
+                .Include(a => ((ElevatorPanel)a).Elevators).ThenInclude(a => a.Associations).ThenInclude(a => a.Camera).ThenInclude(a => a.CameraIntegrator)
                 .Include(a => a.Readers)
                 .Where(t => t is ElevatorPanel).Select(t => (ElevatorPanel)t)
                 .IsNot()
@@ -389,9 +384,8 @@ namespace ProtectorNet.DataMigrator.Exporter
             var EL8PanelsODM = await db.Panels.AsNoTracking().FilterSoftDeleted()
                 .Include(a => a.InputConfigurationItems).ThenInclude(a => a.OnAction)
                 .Include(a => a.RelayConfigurationItems)
-                .Include(a => a.Elevators).ThenInclude(a => a.Floors)
-                .Include(a => a.Elevators).ThenInclude(a => a.Associations).ThenInclude(a => a.Siteview).ThenInclude(a => a.Area).ThenInclude(a => a.Site)
-                .Include(a => a.Elevators).ThenInclude(a => a.Associations).ThenInclude(a => a.Camera).ThenInclude(a => a.Integrator)
+                .Include(a => ((ElevatorPanel)a).Elevators).ThenInclude(a => a.Floors)
+                .Include(a => ((ElevatorPanel)a).Elevators).ThenInclude(a => a.Associations).ThenInclude(a => a.Camera).ThenInclude(a => a.CameraIntegrator)
                 .Include(a => a.Readers).ThenInclude(a => a.ReaderAction)
                 .Include(a => a.Readers).ThenInclude(a => a.ReaderTSAction0)
                 .Include(a => a.Readers).ThenInclude(a => a.ReaderTSAction1)
@@ -460,7 +454,7 @@ namespace ProtectorNet.DataMigrator.Exporter
         private async Task LoadPartitionActionPlanData(ContainerExportModel container, MainDatabaseContext db, int partId, PartitionExportModel partitionContainer)
         {
             (await db.ActionPlans.AsNoTracking().Include(e => e.Customer).FilterSoftDeleted().Where(a => a.PartitionId == partId).ToListAsync()).ProjectInto<ActionPlan, ActionPlanExportModel, ActionPlanExportModel>(partitionContainer.ActionPlans, _log, m => new ActionPlanExportModel(), (m, em) => em.PopulateFromModel(container, m, _log, _serviceProvider));
-            (await db.ActionPlanTriggers.AsNoTracking().Where(a => a.PartitionId == partId && a.TriggerType != Database.Enums.ActionPlanTriggerTypes.TimeSpan && a.ActionPlan.DeletedOn == null).ToListAsync()).ProjectInto<ActionPlanTrigger, ActionPlanTriggerExportModel, ActionPlanTriggerExportModel>(partitionContainer.ActionPlanTriggers, _log, m => new ActionPlanTriggerExportModel(), (m, em) => em.PopulateFromModel(container, m, _log, _serviceProvider));
+            (await db.ActionPlanTriggers.AsNoTracking().Where(a => a.PartitionId == partId && a.TriggerType != ACE.Abstract.ACETriggerType.Timer && a.ActionPlan.DeletedOn == null).ToListAsync()).ProjectInto<ActionPlanTrigger, ActionPlanTriggerExportModel, ActionPlanTriggerExportModel>(partitionContainer.ActionPlanTriggers, _log, m => new ActionPlanTriggerExportModel(), (m, em) => em.PopulateFromModel(container, m, _log, _serviceProvider));
         }
 
         /// <summary>

@@ -72,7 +72,7 @@ namespace ProtectorNet.DataMigrator.Importer
                     if (instances[tenantId].HasRun)
                     {
                         _log.LogDebug("Tenant container marked as stopped, reinitializing");
-                        instances[tenantId] = ActivatorUtilities.CreateInstance<TalsaTecImportContainer>(_serviceFactoryProvider, tenantId, toImport, partitionMapping, settings);
+                        instances[tenantId] = ActivatorUtilities.CreateInstance<TalsaTecImportContainer>(_serviceFactoryProvider, db, tenantId, toImport, partitionMapping, settings);
                     }
                 }
 
@@ -394,10 +394,12 @@ namespace ProtectorNet.DataMigrator.Importer
             foreach (var cam in importPart.CameraIntegrators)
             {
                 success = await DoImportWithReferences<CameraExportModel, Camera>(importContainer, customer, cam.Cameras,
-                    importContainer.Db.Cameras,
+                    importContainer.Db.AllCameras,
                     iModel =>
-                        new Camera(iModel.Name, newPartition.Id)
+                        new Camera
                         {
+                            Name = iModel.Name,
+                            PartitionId = newPartition.Id,
                             CameraIntegrator = importContainer.References.FindReferenceByOriginalId<CameraIntegrator>(cam.Id)
                         }, iModel => iModel.Id, true);
             }
@@ -446,7 +448,7 @@ namespace ProtectorNet.DataMigrator.Importer
                 panel =>
                 {
                     var pm = panelModels.Where(a =>
-                        a.PanelType == PanelClassification.IO && a.FirmwareDeviceType == panel.FirmwareType).First();
+                        a.PanelType == PanelClassification.InputOutput && a.FirmwareDeviceType == panel.FirmwareType).First();
 
                     var result = new IOPanel(customer, newPartition, pm, importContainer.References.FindReferenceByOriginalId<Site>(panel.Site.Id).Id, panel.Name,
                         panel.Description, panel.Network.MacAddress, panel.PanelPassword, panel.Expanders);
@@ -465,7 +467,7 @@ namespace ProtectorNet.DataMigrator.Importer
                     {
                         var result = new ElevatorPanel(customer, newPartition, panelModels
                                 .Where(a =>
-                                    a.PanelType == PanelClassification.ELE8 && a.FirmwareDeviceType == panel.FirmwareType)
+                                    a.PanelType == PanelClassification.Elevator && a.FirmwareDeviceType == panel.FirmwareType)
                                 .First(), importContainer.References.FindReferenceByOriginalId<Site>(panel.Site.Id).Id,
                             panel.Name, panel.Description, panel.Network.MacAddress, panel.PanelPassword,
                             panel.Expanders);
@@ -476,7 +478,7 @@ namespace ProtectorNet.DataMigrator.Importer
                 panel =>
                 {
                     var pm = panelModels.Where(a =>
-                        a.PanelType == PanelClassification.IO && a.FirmwareDeviceType == panel.FirmwareType).First();
+                        a.PanelType == PanelClassification.InputOutput && a.FirmwareDeviceType == panel.FirmwareType).First();
 
                     var result = new IOPanel(customer, newPartition, pm, importContainer.References.FindReferenceByOriginalId<Site>(panel.Site.Id).Id, panel.Name,
                         panel.Description, panel.Network.MacAddress, panel.PanelPassword, panel.Expanders);
@@ -493,7 +495,7 @@ namespace ProtectorNet.DataMigrator.Importer
                     {
                         var result = new ElevatorPanel(customer, newPartition, panelModels
                                 .Where(a =>
-                                    a.PanelType == PanelClassification.ELE8 && a.FirmwareDeviceType == panel.FirmwareType)
+                                    a.PanelType == PanelClassification.Elevator && a.FirmwareDeviceType == panel.FirmwareType)
                                 .First(), importContainer.References.FindReferenceByOriginalId<Site>(panel.Site.Id).Id,
                             panel.Name, panel.Description, panel.Network.MacAddress, panel.PanelPassword,
                             panel.Expanders);
@@ -887,7 +889,7 @@ namespace ProtectorNet.DataMigrator.Importer
                         importContainer.References.AddReference<UserDescriptionField>(cf.Id, newCf);
                 }
 
-                if (cf.FieldType == UserDescriptionType.SingleSelectList)
+                if (cf.FieldType == UserDescriptionType.Dropdown)
                 {
                     // Options are matched by name, ignoring case, only when the field already
                     // existed. For a new field every option is created.
@@ -1301,13 +1303,13 @@ namespace ProtectorNet.DataMigrator.Importer
                             CustomerIdentifier = i,
                             DeletedOn = _timeProvider.UtcNow(),
                             TimeSpans = new List<UserTimeSpan>{
-                            new UserTimeSpan(DayOfWeek.Sunday, new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.None),
-                            new UserTimeSpan(DayOfWeek.Monday, new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.None),
-                            new UserTimeSpan(DayOfWeek.Tuesday, new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.None),
-                            new UserTimeSpan(DayOfWeek.Wednesday, new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.None),
-                            new UserTimeSpan(DayOfWeek.Thursday, new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.None),
-                            new UserTimeSpan(DayOfWeek.Friday, new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.None),
-                            new UserTimeSpan(DayOfWeek.Saturday, new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.None)
+                            new UserTimeSpan(DayOfWeek.Sunday, new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.NotAllowed),
+                            new UserTimeSpan(DayOfWeek.Monday, new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.NotAllowed),
+                            new UserTimeSpan(DayOfWeek.Tuesday, new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.NotAllowed),
+                            new UserTimeSpan(DayOfWeek.Wednesday, new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.NotAllowed),
+                            new UserTimeSpan(DayOfWeek.Thursday, new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.NotAllowed),
+                            new UserTimeSpan(DayOfWeek.Friday, new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.NotAllowed),
+                            new UserTimeSpan(DayOfWeek.Saturday, new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.NotAllowed)
                             }
                         });
                         var success = await importContainer.Save();
@@ -1369,7 +1371,7 @@ namespace ProtectorNet.DataMigrator.Importer
                             CustomerIdentifier = i,
                             DeletedOn = _timeProvider.UtcNow(),
                             TimeSpans = new List<HolidayUserGroupTimeSpan> {
-                            new HolidayUserGroupTimeSpan(new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.None) }
+                            new HolidayUserGroupTimeSpan(new DateTime(2012,1,1,0,0,0), new DateTime(2012,1,1,23,59,0), UserTimeZoneMode.NotAllowed) }
                         });
                         var success = await importContainer.Save();
                     }

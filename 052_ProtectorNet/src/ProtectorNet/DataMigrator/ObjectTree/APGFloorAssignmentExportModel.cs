@@ -9,7 +9,7 @@ using IServiceProvider = System.IServiceProvider;
 
 namespace ProtectorNet.DataMigrator.ObjectTree
 {
-    public class APGFloorAssignmentExportModel : IExportableObject<APGFloorAssignment, APGFloorAssignmentExportModel>
+    public class APGFloorAssignmentExportModel : IExportableObject<APGFloorAssignment, APGFloorAssignmentExportModel>, IImportableObject<APGFloorAssignment, APGFloorAssignmentExportModel>
     {
         public APGFloorAssignmentExportModel()
         {

@@ -9,7 +9,7 @@ using IServiceProvider = System.IServiceProvider;
 
 namespace ProtectorNet.DataMigrator.ObjectTree
 {
-    public class APGReaderAssignmentExportModel : IExportableObject<APGReaderAssignment, APGReaderAssignmentExportModel>
+    public class APGReaderAssignmentExportModel : IExportableObject<APGReaderAssignment, APGReaderAssignmentExportModel>, IImportableObject<APGReaderAssignment, APGReaderAssignmentExportModel>
     {
         public APGReaderAssignmentExportModel()
         {

@@ -10,7 +10,7 @@ using IServiceProvider = System.IServiceProvider;
 
 namespace ProtectorNet.DataMigrator.ObjectTree
 {
-    public class AreaExportModel : IExportableObject<Area, AreaExportModel>
+    public class AreaExportModel : IExportableObject<Area, AreaExportModel>, IImportableObject<Area, AreaExportModel>
     {
         public AreaExportModel()
         {

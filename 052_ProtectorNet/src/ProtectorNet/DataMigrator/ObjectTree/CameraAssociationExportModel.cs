@@ -7,8 +7,6 @@
  * skipped.
  */
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonActors.Hardware.Base;
-using ProtectorNet.CommonActors.Models;
 using ProtectorNet.Db;
 using ProtectorNet.DataMigrator.Exporter;
 using ProtectorNet.DataMigrator.Importer;

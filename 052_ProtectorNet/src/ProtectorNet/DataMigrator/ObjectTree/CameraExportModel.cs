@@ -14,8 +14,6 @@ using ProtectorNet.DataMigrator.Importer;
 using ProtectorNet.Lang;
 using SharpYaml.Serialization;
 using System.ComponentModel;
-using ProtectorNet.CommonActors.Hardware.Base;
-using ProtectorNet.CommonActors.Models;
 using System.Linq;
 
 namespace ProtectorNet.DataMigrator.ObjectTree
@@ -129,7 +127,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         /// Set only from third-party cameras, so any other camera exports with whatever value the
         /// constructor's defaults gave it.
         /// </summary>
-        [DefaultValue(CameraStates.Normal)]
+        [DefaultValue(CameraStates.Online)]
         [YamlMember("state")]
         public CameraStates CameraState
         {

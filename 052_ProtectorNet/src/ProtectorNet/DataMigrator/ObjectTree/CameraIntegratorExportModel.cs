@@ -13,8 +13,7 @@ using ProtectorNet.DataMigrator.Importer;
 using ProtectorNet.Lang;
 using SharpYaml.Serialization;
 using System.ComponentModel;
-using ProtectorNet.CommonActors.Hardware.Base;
-using ProtectorNet.CommonActors.Models;
+using CameraIntegratorType = ProtectorNet.Cameras.Abstract.CameraIntegratorType;
 
 namespace ProtectorNet.DataMigrator.ObjectTree
 {

@@ -13,8 +13,6 @@ using ProtectorNet.Db;
 using ProtectorNet.DataMigrator.Importer;
 using ProtectorNet.Lang;
 using SharpYaml.Serialization;
-using ProtectorNet.CommonActors.Hardware.Base;
-using ProtectorNet.CommonActors.Models;
 
 namespace ProtectorNet.DataMigrator.ObjectTree
 {
@@ -35,7 +33,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         /// missing from the YAML is written to the panel or site as this starting value rather than
         /// left as it was.
         /// </summary>
-        [DefaultValue(CardFormat26Bit.Off)]
+        [DefaultValue(CardFormat26Bit.HIDStandard)]
         [YamlMember("26")]
         public CardFormat26Bit CardFormat26Bit
         {
@@ -43,7 +41,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             set;
         }
 
-        [DefaultValue(CardFormat32Bit.Off)]
+        [DefaultValue(CardFormat32Bit.Kantech)]
         [YamlMember("32")]
         public CardFormat32Bit CardFormat32Bit
         {
@@ -51,7 +49,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             set;
         }
 
-        [DefaultValue(CardFormat33Bit.Off)]
+        [DefaultValue(CardFormat33Bit.DSX)]
         [YamlMember("33")]
         public CardFormat33Bit CardFormat33Bit
         {
@@ -59,7 +57,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             set;
         }
 
-        [DefaultValue(CardFormat34Bit.Off)]
+        [DefaultValue(CardFormat34Bit.HID)]
         [YamlMember("34")]
         public CardFormat34Bit CardFormat34Bit
         {
@@ -67,7 +65,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             set;
         }
 
-        [DefaultValue(CardFormat35Bit.Off)]
+        [DefaultValue(CardFormat35Bit.XceedID)]
         [YamlMember("35")]
         public CardFormat35Bit CardFormat35Bit
         {
@@ -75,7 +73,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             set;
         }
 
-        [DefaultValue(CardFormat36Bit.Off)]
+        [DefaultValue(CardFormat36Bit.KeyscanIndala)]
         [YamlMember("36")]
         public CardFormat36Bit CardFormat36Bit
         {
@@ -83,7 +81,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             set;
         }
 
-        [DefaultValue(CardFormat37Bit.Off)]
+        [DefaultValue(CardFormat37Bit.XceedID)]
         [YamlMember("37")]
         public CardFormat37Bit CardFormat37Bit
         {
@@ -95,21 +93,21 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         /// With no YamlMember attribute, this property's key comes from the serializer's default
         /// naming for the property instead of a short alias.
         /// </summary>
-        [DefaultValue(CardFormat39Bit.Off)]
+        [DefaultValue(CardFormat39Bit.KantechXSF)]
         public CardFormat39Bit CardFormat39Bit
         {
             get;
             set;
         }
 
-        [DefaultValue(CardFormat56Bit.Off)]
+        [DefaultValue(CardFormat56Bit.HID)]
         public CardFormat56Bit CardFormat56Bit
         {
             get;
             set;
         }
 
-        [DefaultValue(CardFormat75Bit.Off)]
+        [DefaultValue(CardFormat75Bit.CAC)]
         public CardFormat75Bit CardFormat75Bit
         {
             get;

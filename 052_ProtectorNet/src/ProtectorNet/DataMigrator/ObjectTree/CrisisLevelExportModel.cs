@@ -13,8 +13,6 @@ using ProtectorNet.Db;
 using ProtectorNet.DataMigrator.Importer;
 using ProtectorNet.Lang;
 using SharpYaml.Serialization;
-using ProtectorNet.CommonActors.Hardware.Base;
-using ProtectorNet.CommonActors.Models;
 
 namespace ProtectorNet.DataMigrator.ObjectTree
 {
@@ -48,7 +46,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         }
 
         [YamlMember("doorState")]
-        [DefaultValue(DoorTimeZoneMode.Hardware)]
+        [DefaultValue(DoorTimeZoneMode.Unknown)]
         public DoorTimeZoneMode DoorState
         {
             get;

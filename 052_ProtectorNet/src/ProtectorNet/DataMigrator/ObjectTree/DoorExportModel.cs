@@ -110,11 +110,11 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         public bool DisableHeldOpenPreWarning { get; set; }
 
         [YamlMember("hoTime")]
-        [DefaultValue(HeldOpenDuration.None)]
+        [DefaultValue(HeldOpenDuration.OneMinute)]
         public HeldOpenDuration HeldOpenBuzzerTime { get; set; }
 
         [YamlMember("hoPubTime")]
-        [DefaultValue(HeldOpenDuration.None)]
+        [DefaultValue(HeldOpenDuration.OneMinute)]
         public HeldOpenDuration HeldOpenPublicBuzzerTime { get; set; }
 
         /// <summary>

@@ -7,7 +7,6 @@ using ProtectorNet.DataMigrator.Importer;
 using System;
 using System.ComponentModel;
 using System.Linq;
-using ProtectorNet.Lang.Strings.ObjectTree;
 using SharpYaml.Serialization;
 
 namespace ProtectorNet.DataMigrator.ObjectTree;

@@ -5,7 +5,6 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.DataMigrator.Exporter;
 using ProtectorNet.DataMigrator.Importer;
-using ProtectorNet.Lang.Strings.ObjectTree;
 using SharpYaml.Serialization;
 using System;
 using System.Collections.Generic;

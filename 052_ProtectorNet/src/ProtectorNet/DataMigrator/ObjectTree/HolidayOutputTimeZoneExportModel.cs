@@ -3,7 +3,6 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.DataMigrator.Exporter;
 using ProtectorNet.DataMigrator.Importer;
-using ProtectorNet.DataMigrator.ObjectTree.Timezones;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using SharpYaml.Serialization;
@@ -99,7 +98,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
 
         public void SetDefaults()
         {
-            this.SetToDefaults();
+            DefaultsModelManager.SetToDefaults(this);
         }
     }
 }

@@ -51,7 +51,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         [YamlMember("hg")]
         public HolidayIOGroupExportModel HolidayGroup { get; set; }
 
-        [DefaultValue((IORelayUsage)IORelayUsage.Disabled)]
+        [DefaultValue((IORelayUsage)IORelayUsage.Disable)]
         [YamlMember("use")]
         public IORelayUsage Usage
         {

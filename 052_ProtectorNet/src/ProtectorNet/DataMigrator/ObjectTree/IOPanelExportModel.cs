@@ -34,8 +34,8 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         {
             // Inputs and relays marked NotInUse are left out of the file, so a panel with no
             // active points exports empty lists.
-            model.InputConfigurationItems.Where(a => a.InputUsageVal != (byte)IOInputUsage.NotInUse).OfType<IOInputConfiguration>().ProjectInto(Inputs, _log, m => new IOInputExportModel(), (m, em) => em.PopulateFromModel(container, m, _log, serviceProvider));
-            model.RelayConfigurationItems.Where(a => a.RelayUsageVal != (byte)IORelayUsage.NotInUse).OfType<IORelayConfiguration>().ProjectInto(Outputs, _log, m => new IOOutputExportModel(), (m, em) => em.PopulateFromModel(container, m, _log, serviceProvider));
+            model.InputConfigurationItems.Where(a => a.InputUsageVal != (byte)IOInputUsage.Disable).OfType<IOInputConfiguration>().ProjectInto(Inputs, _log, m => new IOInputExportModel(), (m, em) => em.PopulateFromModel(container, m, _log, serviceProvider));
+            model.RelayConfigurationItems.Where(a => a.RelayUsageVal != (byte)IORelayUsage.Disable).OfType<IORelayConfiguration>().ProjectInto(Outputs, _log, m => new IOOutputExportModel(), (m, em) => em.PopulateFromModel(container, m, _log, serviceProvider));
 
             // Common panel properties are written after the child lists are filled.
             HandleCommonExportProperties(container, model, _log, serviceProvider);

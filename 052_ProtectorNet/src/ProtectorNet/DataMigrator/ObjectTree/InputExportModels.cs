@@ -19,41 +19,41 @@ namespace ProtectorNet.DataMigrator.ObjectTree;
 /// </summary>
 public abstract class InputExportModelBase
 {
-    [YamlMember(Alias = "$i")]
+    [YamlMember("$i")]
     public int Id { get; set; }
-    [YamlMember(Alias = "nm")]
+    [YamlMember("nm")]
     public string Name { get; set; }
     /// <summary>
     /// The nullable settings carry DefaultValue attributes, presumably so the serializer can skip
     /// values equal to the default. A null value is still copied to the record as null on import.
     /// </summary>
-    [YamlMember(Alias = "repEnd")]
+    [YamlMember("repEnd")]
     [DefaultValue(true)]
     public bool? ReportEnd { get; set; }
-    [YamlMember(Alias = "repStart")]
+    [YamlMember("repStart")]
     [DefaultValue(false)]
     public bool? ReportStart { get; set; }
-    [YamlMember(Alias = "dur")]
+    [YamlMember("dur")]
     [DefaultValue(0)]
     public int? Duration { get; set; }
-    [YamlMember(Alias = "delay")]
+    [YamlMember("delay")]
     [DefaultValue(0)]
     public int? Delay { get; set; }
-    [YamlMember(Alias = "detect")]
+    [YamlMember("detect")]
     [DefaultValue(0)]
     public int? DetectionTime { get; set; }
-    [YamlMember(Alias = "doorIndex")]
+    [YamlMember("doorIndex")]
     [DefaultValue(null)]
     public int? DoorIndex { get; set; }
-    [YamlMember(Alias = "index")]
+    [YamlMember("index")]
     public int IndexOnPanel { get; set; }
-    [YamlMember(Alias = "noEvents")]
+    [YamlMember("noEvents")]
     [DefaultValue(false)]
     public bool DoNotReportEvents { get; set; }
-    [YamlMember(Alias = "invert")]
+    [YamlMember("invert")]
     [DefaultValue(false)]
     public bool IsInverted { get; set; }
-    [YamlMember(Alias = "supervise")]
+    [YamlMember("supervise")]
     [DefaultValue(false)]
     public bool IsSupervised { get; set; }
     [YamlIgnore]
@@ -107,14 +107,14 @@ public class HolidayInputTimeZoneExportModel
     IImportableObject<HolidayInputGroupTimeZone, HolidayInputTimeZoneExportModel>,
     ISupportDefaultValues
 {
-    [YamlMember(Alias = "$i")]
+    [YamlMember("$i")]
     public int Id { get; set; }
-    [YamlMember(Alias = "nm")]
+    [YamlMember("nm")]
     public string Name { get; set; }
-    [YamlMember(Alias = "desc")]
+    [YamlMember("desc")]
     [DefaultValue(null)]
     public string Description { get; set; }
-    [YamlMember(Alias = "sch")]
+    [YamlMember("sch")]
     public Dictionary<string, InputTimeZoneMode> Schedule { get; set; } = new();
 
     /// <summary>
@@ -190,26 +190,26 @@ public class InputTimeZoneExportModel :
     IImportableObject<InputTimeZone, InputTimeZoneExportModel>,
     ISupportDefaultValues
 {
-    [YamlMember(Alias = "$i")]
+    [YamlMember("$i")]
     public int Id { get; set; }
-    [YamlMember(Alias = "nm")]
+    [YamlMember("nm")]
     public string Name { get; set; }
-    [YamlMember(Alias = "desc")]
+    [YamlMember("desc")]
     [DefaultValue(null)]
     public string Description { get; set; }
-    [YamlMember(Alias = "sun")]
+    [YamlMember("sun")]
     public Dictionary<string, InputTimeZoneMode> Sunday { get; set; } = new();
-    [YamlMember(Alias = "mon")]
+    [YamlMember("mon")]
     public Dictionary<string, InputTimeZoneMode> Monday { get; set; } = new();
-    [YamlMember(Alias = "tue")]
+    [YamlMember("tue")]
     public Dictionary<string, InputTimeZoneMode> Tuesday { get; set; } = new();
-    [YamlMember(Alias = "wed")]
+    [YamlMember("wed")]
     public Dictionary<string, InputTimeZoneMode> Wednesday { get; set; } = new();
-    [YamlMember(Alias = "thu")]
+    [YamlMember("thu")]
     public Dictionary<string, InputTimeZoneMode> Thursday { get; set; } = new();
-    [YamlMember(Alias = "fri")]
+    [YamlMember("fri")]
     public Dictionary<string, InputTimeZoneMode> Friday { get; set; } = new();
-    [YamlMember(Alias = "sat")]
+    [YamlMember("sat")]
     public Dictionary<string, InputTimeZoneMode> Saturday { get; set; } = new();
 
     /// <summary>
@@ -334,11 +334,11 @@ public class HolidayIOGroupExportModel
     IImportableObject<HolidayIOGroup, HolidayIOGroupExportModel>,
     ISupportDefaultValues
 {
-    [YamlMember(Alias = "$i")]
+    [YamlMember("$i")]
     public int Id { get; set; }
-    [YamlMember(Alias = "nm")]
+    [YamlMember("nm")]
     public string Name { get; set; }
-    [YamlMember(Alias = "desc")]
+    [YamlMember("desc")]
     [DefaultValue(null)]
     public string Description { get; set; }
 
@@ -393,16 +393,16 @@ public class IOInputExportModel : InputExportModelBase,
     IImportableObject<PanelInputConfiguration, IOInputExportModel>,
     ISupportDefaultValues
 {
-    [YamlMember(Alias = "targets")]
+    [YamlMember("targets")]
     [DefaultValue(null)]
     public string TargetedOutputs { get; set; }
-    [YamlMember(Alias = "uPulse")]
+    [YamlMember("uPulse")]
     public bool? UnconditionalPulse { get; set; }
-    [YamlMember(Alias = "exec")]
-    [DefaultValue(InputActionCode.None)]
+    [YamlMember("exec")]
+    [DefaultValue(InputActionCode.Do_Nothing)]
     public InputActionCode Action { get; set; }
-    [YamlMember(Alias = "use")]
-    [DefaultValue(IOInputUsage.NotInUse)]
+    [YamlMember("use")]
+    [DefaultValue(IOInputUsage.Disable)]
     public IOInputUsage Usage
     {
         // Usage is stored in InputUsageVal, which the base class keeps out of the YAML. The setter
@@ -411,9 +411,9 @@ public class IOInputExportModel : InputExportModelBase,
         set => InputUsageVal = (byte)value;
     }
 
-    [YamlMember(Alias = "tz")]
+    [YamlMember("tz")]
     public InputTimeZoneExportModel TimeZone { get; set; }
-    [YamlMember(Alias = "hg")]
+    [YamlMember("hg")]
     public HolidayIOGroupExportModel HolidayGroup { get; set; }
 
     /// <summary>

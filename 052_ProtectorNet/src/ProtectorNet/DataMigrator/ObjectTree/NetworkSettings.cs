@@ -32,11 +32,11 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         [YamlMember("overrideServer")]
         public string OverrideServerAddress { get; set; }
 
-        [DefaultValue((HTTPServerRunMode)HTTPServerRunMode.ConnectAndServe)]
+        [DefaultValue((HTTPServerRunMode)HTTPServerRunMode.AlwaysOn)]
         [YamlMember("httpMode")]
         public HTTPServerRunMode HTTPServerMode { get; set; }
 
-        [DefaultValue((TCPConnectionMode)TCPConnectionMode.Enabled)]
+        [DefaultValue((TCPConnectionMode)TCPConnectionMode.DHCP)]
         [YamlMember("conMode")]
         public TCPConnectionMode ConnectionMode { get; set; }
 

@@ -60,8 +60,8 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             MotionOffDetections = model.MotionOffDetections;
             MotionMinimumHoldTime = model.MotionMinimumHoldTime;
             // Inputs and relays marked NotInUse are left out, and only ODM-typed items are kept.
-            model.InputConfigurationItems.Where(a => a.InputUsageVal != (byte)ODMInputUsage.NotInUse).OfType<ODMInputConfiguration>().ProjectInto(Inputs, _log, m => new ODMInputExportModel(), (m, em) => em.PopulateFromModel(container, m, _log, serviceProvider));
-            model.RelayConfigurationItems.Where(a => a.RelayUsageVal != (byte)ODMRelayUsage.NotInUse).OfType<ODMRelayConfiguration>().ProjectInto(Outputs, _log, m => new ODMOutputExportModel(), (m, em) => em.PopulateFromModel(container, m, _log, serviceProvider));
+            model.InputConfigurationItems.Where(a => a.InputUsageVal != (byte)IOInputUsage.Disable).OfType<ODMInputConfiguration>().ProjectInto(Inputs, _log, m => new ODMInputExportModel(), (m, em) => em.PopulateFromModel(container, m, _log, serviceProvider));
+            model.RelayConfigurationItems.Where(a => a.RelayUsageVal != (byte)IORelayUsage.Disable).OfType<ODMRelayConfiguration>().ProjectInto(Outputs, _log, m => new ODMOutputExportModel(), (m, em) => em.PopulateFromModel(container, m, _log, serviceProvider));
 
             return this;
         }

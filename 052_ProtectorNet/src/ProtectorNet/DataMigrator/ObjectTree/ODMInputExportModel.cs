@@ -3,7 +3,6 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.DataMigrator.Exporter;
 using ProtectorNet.DataMigrator.Importer;
-using ProtectorNet.DataMigrator.ObjectTree.IO.Input;
 using Microsoft.Extensions.Logging;
 using SharpYaml.Serialization;
 using System;
@@ -55,7 +54,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
 
             Action = model.InputActionCode;
             Target = model.InputTarget;
-            Usage = model.InputUsage;
+            Usage = (IOInputUsageOld)model.InputUsage;
 
             return this;
         }
@@ -72,7 +71,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             {
                 odmInput.InputActionCode = Action;
                 odmInput.InputTarget = Target;
-                odmInput.InputUsage = Usage;
+                odmInput.InputUsage = (IOInputUsage)Usage;
             }
 
             return importResult;
@@ -91,7 +90,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
 
         public void SetDefaults()
         {
-            this.SetToDefaults();
+            DefaultsModelManager.SetToDefaults(this);
         }
     }
 }

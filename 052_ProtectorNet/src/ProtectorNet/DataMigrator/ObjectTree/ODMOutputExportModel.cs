@@ -34,7 +34,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         /// <summary>
         /// With a default of Normal, a file that has no "use" key imports as Normal.
         /// </summary>
-        [DefaultValue(IORelayUsageOld.Normal)]
+        [DefaultValue(IORelayUsageOld.Aux_Out)]
         [YamlMember("use")]
         public IORelayUsageOld Usage
         {
@@ -46,7 +46,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         {
             HandleCommonProperties(container, model);
 
-            Usage = model.RelayUsage;
+            Usage = (IORelayUsageOld)model.RelayUsage;
 
             return this;
         }
@@ -60,7 +60,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             // Any other relay subtype keeps its current usage. Only the shared base properties are
             // overwritten.
             if (model is ODMRelayConfiguration odmInput)
-                odmInput.RelayUsage = Usage;
+                odmInput.RelayUsage = (IORelayUsage)Usage;
             
             return importResult;
         }
@@ -79,7 +79,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
 
         public void SetDefaults()
         {
-            this.SetToDefaults();
+            DefaultsModelManager.SetToDefaults(this);
         }
     }
 }

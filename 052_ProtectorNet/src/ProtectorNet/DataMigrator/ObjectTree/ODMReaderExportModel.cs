@@ -3,7 +3,6 @@ using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.DataMigrator.Exporter;
 using ProtectorNet.DataMigrator.Importer;
-using ProtectorNet.DataMigrator.ObjectTree.IO.Reader;
 using Microsoft.Extensions.Logging;
 using SharpYaml.Serialization;
 using System;
@@ -29,23 +28,23 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         /// Slots 0 to 4 map one-to-one onto SpecialActionCode0 to 4. A missing key falls back to
         /// NotAssigned.
         /// </summary>
-        [DefaultValue(ReaderSpecialActionCode.NotAssigned)]
+        [DefaultValue(ReaderSpecialActionCode.Do_nothing)]
         [YamlMember("rAction0")]
         public ReaderSpecialActionCode ReaderAction0 { get; set; }
 
-        [DefaultValue(ReaderSpecialActionCode.NotAssigned)]
+        [DefaultValue(ReaderSpecialActionCode.Do_nothing)]
         [YamlMember("rAction1")]
         public ReaderSpecialActionCode ReaderAction1 { get; set; }
 
-        [DefaultValue(ReaderSpecialActionCode.NotAssigned)]
+        [DefaultValue(ReaderSpecialActionCode.Do_nothing)]
         [YamlMember("rAction2")]
         public ReaderSpecialActionCode ReaderAction2 { get; set; }
         
-        [DefaultValue(ReaderSpecialActionCode.NotAssigned)]
+        [DefaultValue(ReaderSpecialActionCode.Do_nothing)]
         [YamlMember("rAction3")]
         public ReaderSpecialActionCode ReaderAction3 { get; set; }
 
-        [DefaultValue(ReaderSpecialActionCode.NotAssigned)]
+        [DefaultValue(ReaderSpecialActionCode.Do_nothing)]
         [YamlMember("rAction4")]
         public ReaderSpecialActionCode ReaderAction4 { get; set; }
 
@@ -94,7 +93,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
 
         public void SetDefaults()
         {
-            this.SetToDefaults();
+            DefaultsModelManager.SetToDefaults(this);
         }
     }
 }

@@ -33,7 +33,7 @@ public class PRSInputExportModel : InputExportModelBase,
     [YamlMember("offAction")]
     public PanelActionExportModel? OffAction { get; set; }
 
-    [DefaultValue(PanelActionCode.None)]
+    [DefaultValue(PanelActionCode.Do_Nothing)]
     [YamlMember("action")]
     public PanelActionCode? Action { get; set; }
 
@@ -67,7 +67,7 @@ public class PRSInputExportModel : InputExportModelBase,
     /// Usage is stored in the base byte InputUsageVal. The cast means a byte with no named
     /// IOInputUsage value still round-trips unchanged.
     /// </summary>
-    [DefaultValue(IOInputUsage.Generic)]
+    [DefaultValue(IOInputUsage.Aux_In)]
     [YamlMember("use")]
     public IOInputUsage Usage
     {

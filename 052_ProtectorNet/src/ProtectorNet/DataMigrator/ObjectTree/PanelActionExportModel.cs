@@ -44,7 +44,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         /// Gets or sets condition
         /// </summary>
         [YamlMember("cond")]
-        [System.ComponentModel.DefaultValue(PanelActionCondition.Always)]
+        [System.ComponentModel.DefaultValue(PanelActionCondition.No_Condition)]
         public PanelActionCondition Condition { get; set; }
 
         /// <summary>

@@ -140,7 +140,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         /// Gets or sets running mode
         /// </summary>
         [YamlMember("mode")]
-        [DefaultValue(PanelRunMode.Normal)]
+        [DefaultValue(PanelRunMode.Regular)]
         public PanelRunMode RunningMode { get; set; }
 
         /// <summary>

@@ -1,12 +1,10 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.CommonActors;
-using ProtectorNet.Controllers.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.DataMigrator.Exporter;
 using ProtectorNet.DataMigrator.Importer;
 using ProtectorNet.Security;
-using ProtectorNet.Security.Abstract;
 using SharpYaml.Serialization;
 using System;
 using System.Collections.Generic;
@@ -250,7 +248,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
                     // Options fields store an option id, so the exported original id is remapped
                     // to the imported option's id. A value that does not parse or has no imported
                     // match is kept as written.
-                    if (customField.Type == UserDescriptionType.Options)
+                    if (customField.Type == UserDescriptionType.Dropdown)
                     {
                         Int32 selectedOptionId;
                         if (Int32.TryParse(cf.Value, out selectedOptionId))

@@ -6,7 +6,7 @@ namespace ProtectorNet.DataMigrator.Importer;
 
 internal static class InputReplacementHelpers
 {
-    internal static ReplacementResult<T> ByCustomFilter<T>(IQueryable<T> models, ErrorActionTaken reccomendation, Func<T, bool> filter, string errorMessage = null)
+    internal static ReplacementResult<T> ByCustomFilter<T>(this IQueryable<T> models, ErrorActionTaken reccomendation, Func<T, bool> filter, string errorMessage = null)
         where T : class
     {
         // Passing a Func rather than an expression makes Where the enumerable overload, so the
@@ -34,7 +34,7 @@ internal static class InputReplacementHelpers
         return ReplacementResult<T>.None();
     }
     
-    internal static ReplacementResult<T> ByCustomFilterIgnoreDeleted<T>(IQueryable<T> models, ErrorActionTaken reccomendation, Func<T, bool> filter, string errorMessage = null)
+    internal static ReplacementResult<T> ByCustomFilterIgnoreDeleted<T>(this IQueryable<T> models, ErrorActionTaken reccomendation, Func<T, bool> filter, string errorMessage = null)
         where T : class, ISoftDeletable
     {
         // Soft-deleted rows are dropped before the filter, so a deleted record never counts as a
@@ -59,7 +59,7 @@ internal static class InputReplacementHelpers
         return ReplacementResult<T>.None();
     }
     
-    internal static ReplacementResult<T> ByCustomFilterIgnoreDeleted<T>(IQueryable<T> models, string[] includes, ErrorActionTaken reccomendation, Func<T, bool> filter, string errorMessage = null)
+    internal static ReplacementResult<T> ByCustomFilterIgnoreDeleted<T>(this IQueryable<T> models, string[] includes, ErrorActionTaken reccomendation, Func<T, bool> filter, string errorMessage = null)
         where T : class, ISoftDeletable
     {
         // Includes are added before any filtering, so the returned conflict has those navigations
@@ -89,7 +89,7 @@ internal static class InputReplacementHelpers
         return ReplacementResult<T>.None();
     }
 
-    internal static ReplacementResult<T> ByPartition<T>(IQueryable<T> models, int partitionId, ErrorActionTaken reccomendation
+    internal static ReplacementResult<T> ByPartition<T>(this IQueryable<T> models, int partitionId, ErrorActionTaken reccomendation
         , Func<T, bool> additionalFilter = null, string errorMessage = null)
         where T : class, IBelongToAPartition
     {
@@ -124,7 +124,7 @@ internal static class InputReplacementHelpers
         return ReplacementResult<T>.None();
     }
     
-    internal static ReplacementResult<T> ByPartitionAndName<T>(IQueryable<T> models, int partitionId, string name, ErrorActionTaken reccomendation, 
+    internal static ReplacementResult<T> ByPartitionAndName<T>(this IQueryable<T> models, int partitionId, string name, ErrorActionTaken reccomendation, 
         Func<T, bool> additionalFilter = null, string errorMessage = null)
         where T : class, IBelongToAPartition, IActor
     {
@@ -160,7 +160,7 @@ internal static class InputReplacementHelpers
         return ReplacementResult<T>.None();
     }
 
-    internal static ReplacementResult<T> ByPartitionAndNameIgnoreDeleted<T>(IQueryable<T> models, int partitionId, string name, ErrorActionTaken reccomendation,
+    internal static ReplacementResult<T> ByPartitionAndNameIgnoreDeleted<T>(this IQueryable<T> models, int partitionId, string name, ErrorActionTaken reccomendation,
         Func<T, bool> additionalFilter = null, string errorMessage = null)
         where T : class, IBelongToAPartition, IActor, ISoftDeletable
     {

@@ -2,7 +2,6 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.DataMigrator.Exporter;
 using ProtectorNet.DataMigrator.Importer;
-using ProtectorNet.Lang.Localization;
 using SharpYaml.Serialization;
 using Microsoft.Extensions.Logging;
 using System;

@@ -5,7 +5,6 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.DataMigrator.Exporter;
 using ProtectorNet.DataMigrator.Importer;
-using ProtectorNet.Lang.Localization;
 using SharpYaml.Serialization;
 using Microsoft.Extensions.Logging;
 
@@ -53,7 +52,7 @@ public class ActionPlanTriggerExportModel : IExportableObject<ActionPlanTrigger,
     [YamlMember("eTime")]
     public string EndTime { get; set; }
 
-    [System.ComponentModel.DefaultValue(ACELogLevel.Medium)]
+    [System.ComponentModel.DefaultValue(ACELogLevel.NotifyMain)]
     [YamlMember("log")]
     public ACELogLevel Logging { get; set; }
 
@@ -246,15 +245,15 @@ public class ActionPlanTriggerExportModel : IExportableObject<ActionPlanTrigger,
                 var floor = container.References.FindReferenceByOriginalId<Floor>(DeviceId.Value);
                 if (floor != null) return floor.Id;
                 break;
-            case ACETriggerType.PanelInput:
+            case ACETriggerType.Input:
                 var input = container.References.FindReferenceByOriginalId<PanelInputConfiguration>(DeviceId.Value);
                 if (input != null) return input.Id;
                 break;
-            case ACETriggerType.PanelRelay:
+            case ACETriggerType.Output:
                 var output = container.References.FindReferenceByOriginalId<PanelRelayConfiguration>(DeviceId.Value);
                 if (output != null) return output.Id;
                 break;
-            case ACETriggerType.MainPanel:
+            case ACETriggerType.Panel:
                 var panel = container.References.FindReferenceByOriginalId<HardwarePanel>(DeviceId.Value);
                 if (panel != null) return panel.Id;
                 break;
@@ -262,7 +261,7 @@ public class ActionPlanTriggerExportModel : IExportableObject<ActionPlanTrigger,
                 var reader = container.References.FindReferenceByOriginalId<Reader>(DeviceId.Value);
                 if (reader != null) return reader.Id;
                 break;
-            case ACETriggerType.User:
+            case ACETriggerType.UserDb:
                 var user = container.References.FindReferenceByOriginalId<User>(DeviceId.Value);
                 if (user != null) return user.Id;
                 break;

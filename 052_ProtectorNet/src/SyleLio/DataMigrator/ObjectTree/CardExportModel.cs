@@ -142,9 +142,9 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         {
             switch (credentialType)
             {
-                case CommonActors.CredentialType.CardAndPIN:
+                case CommonActors.CredentialType.CardAndPin:
                     return CredenialType.CardAndPin;
-                case CommonActors.CredentialType.PIN:
+                case CommonActors.CredentialType.PinOnly:
                     return CredenialType.Pin;
                 case CommonActors.CredentialType.STIDGreen:
                     return CredenialType.STIDGreen;
@@ -163,15 +163,15 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             switch (credenialType)
             {
                 case CredenialType.CardAndPin:
-                    return CommonActors.CredentialType.CardAndPIN;
+                    return CommonActors.CredentialType.CardAndPin;
                 case CredenialType.Pin:
-                    return CommonActors.CredentialType.PIN;
+                    return CommonActors.CredentialType.PinOnly;
                 case CredenialType.STIDGreen:
                     return CommonActors.CredentialType.STIDGreen;
                 case CredenialType.QRCode:
                     return CommonActors.CredentialType.QRCode;
                 default:
-                    return CommonActors.CredentialType.CardAndPIN;
+                    return CommonActors.CredentialType.CardAndPin;
             }
         }
 

@@ -53,7 +53,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         /// Gets/Sets the type of the field
         /// </summary>
         [YamlMember("type")]
-        [DefaultValue(UserDescriptionType.Text)]
+        [DefaultValue(UserDescriptionType.String)]
         public UserDescriptionType FieldType { get; set; }
         /// <summary>
         /// Gets/Sets the sort order of this field
@@ -92,7 +92,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             this.MappedToLDAPField = model.MappedToLDAPField;
             // Options are exported only for Selectable fields that have an option list; for any
             // other type "opts" stays an empty list, never null.
-            if (model.Type == UserDescriptionType.Selectable && model.FieldOptions != null)
+            if (model.Type == UserDescriptionType.Dropdown && model.FieldOptions != null)
                 model.FieldOptions.ProjectInto(Options, _log, m => new CustomFieldOptionExportModel(), (m, em) => em.PopulateFromModel(container,m, _log, serviceProvider));
 
             return this;

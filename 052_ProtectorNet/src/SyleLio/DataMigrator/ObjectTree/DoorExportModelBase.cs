@@ -43,7 +43,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         /// Gets/Sets the type of the door
         /// </summary>
         [YamlMember("type")]
-        [DefaultValue(DoorType.Door)]
+        [DefaultValue(DoorType.Managed)]
         public DoorType DoorType { get; set; }
         /// <summary>
         /// Gets/Sets the index of the <see cref="DoorBase"/> as it is on the panel.

@@ -1,7 +1,6 @@
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.DataMigrator.Exporter;
-using ProtectorNet.DataMigrator.Helpers;
 using ProtectorNet.DataMigrator.Importer;
 using ProtectorNet.Db;
 using SharpYaml.Serialization;
@@ -9,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Extensions.Logging;
-using ProtectorNet.DataMigrator.CsvAdapters;
 using ProtectorNet.Lang;
 
 namespace ProtectorNet.DataMigrator.ObjectTree

@@ -1,9 +1,7 @@
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.DataMigrator.CsvAdapters;
 using ProtectorNet.DataMigrator.Exporter;
-using ProtectorNet.DataMigrator.Helpers;
 using ProtectorNet.DataMigrator.Importer;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

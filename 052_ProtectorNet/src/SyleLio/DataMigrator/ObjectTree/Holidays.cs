@@ -15,7 +15,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree;
 /// Export/import shape for a holiday. Assignment lists stay null unless the source holiday has at
 /// least one link, so empty groups are omitted from the YAML rather than written as empty lists.
 /// </summary>
-public class HolidayExportModel : IExportableObject<Holiday, HolidayExportModel>, ISupportDefaultValues
+public class HolidayExportModel : IExportableObject<Holiday, HolidayExportModel>, IImportableObject<Holiday, HolidayExportModel>, ISupportDefaultValues
 {
     /// <summary>
     /// Defaults are applied before deserialization fills properties, so members absent from the
@@ -166,7 +166,7 @@ public class HolidayExportModel : IExportableObject<Holiday, HolidayExportModel>
     /// </summary>
     public ReplacementResult<Holiday> HasConflict(IQueryable<Holiday> models, Holiday model)
     {
-        return InputReplacementHelpers.ByPartitionAndNameIgnoreDeleted(models, model.Partition.Id, model.Name);
+        return InputReplacementHelpers.ByPartitionAndNameIgnoreDeleted(models, model.Partition.Id, model.Name, ErrorActionTaken.Replace);
     }
 
     public void SetDefaults()
@@ -175,7 +175,7 @@ public class HolidayExportModel : IExportableObject<Holiday, HolidayExportModel>
     }
 }
 
-public class HolidayFloorAssignmentExportModel : IExportableObject<HolidayFloorGroupAssignment, HolidayFloorAssignmentExportModel>, ISupportDefaultValues
+public class HolidayFloorAssignmentExportModel : IExportableObject<HolidayFloorGroupAssignment, HolidayFloorAssignmentExportModel>, IImportableObject<HolidayFloorGroupAssignment, HolidayFloorAssignmentExportModel>, ISupportDefaultValues
 {
     public HolidayFloorAssignmentExportModel()
     {
@@ -253,7 +253,7 @@ public class HolidayFloorAssignmentExportModel : IExportableObject<HolidayFloorG
     }
 }
 
-public class HolidayUserAssignmentExportModel : IExportableObject<HolidayUserGroupAssignment, HolidayUserAssignmentExportModel>, ISupportDefaultValues
+public class HolidayUserAssignmentExportModel : IExportableObject<HolidayUserGroupAssignment, HolidayUserAssignmentExportModel>, IImportableObject<HolidayUserGroupAssignment, HolidayUserAssignmentExportModel>, ISupportDefaultValues
 {
     public HolidayUserAssignmentExportModel()
     {
@@ -327,7 +327,7 @@ public class HolidayUserAssignmentExportModel : IExportableObject<HolidayUserGro
     }
 }
 
-public class HolidayIOAssignmentModel : IExportableObject<HolidayIOGroupAssignment, HolidayIOAssignmentModel>, ISupportDefaultValues
+public class HolidayIOAssignmentModel : IExportableObject<HolidayIOGroupAssignment, HolidayIOAssignmentModel>, IImportableObject<HolidayIOGroupAssignment, HolidayIOAssignmentModel>, ISupportDefaultValues
 {
     public HolidayIOAssignmentModel()
     {

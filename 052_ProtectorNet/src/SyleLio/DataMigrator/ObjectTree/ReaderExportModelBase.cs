@@ -117,7 +117,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
         /// Specified the behavior of the reader input reading
         /// </summary>
         [YamlMember("sample")]
-        [DefaultValue(ReaderSamplingMode.Normal)]
+        [DefaultValue(ReaderSamplingMode.Default)]
         public ReaderSamplingMode SamplingMode { get; set; }
 
         /// <summary>

@@ -4371,6 +4371,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     CardFormat36Bit = table.Column<int>(type: "int", nullable: false),
                     CardFormat37Bit = table.Column<int>(type: "int", nullable: false),
                     CardFormat39Bit = table.Column<int>(type: "int", nullable: false),
+                    CardFormat56Bit = table.Column<int>(type: "int", nullable: false),
                     CardFormat75Bit = table.Column<int>(type: "int", nullable: false),
                     LastKnownIPAddress = table.Column<string>(type: "nvarchar(max)", nullable: true),
                     SuppressUnknownCardFormatEvents = table.Column<bool>(type: "bit", nullable: false),
@@ -5190,6 +5191,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     Virtual = table.Column<bool>(type: "bit", nullable: false),
                     TimeZoneId = table.Column<int>(type: "int", nullable: true),
                     HolidayGroupId = table.Column<int>(type: "int", nullable: true),
+                    Target = table.Column<int>(type: "int", nullable: true),
                     Discriminator = table.Column<string>(type: "nvarchar(34)", maxLength: 34, nullable: false)
                 },
                 constraints: table =>
@@ -5379,6 +5381,8 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     OffActionId = table.Column<int>(type: "int", nullable: true),
                     Discriminator = table.Column<string>(type: "nvarchar(34)", maxLength: 34, nullable: false),
                     InputActionCode = table.Column<int>(type: "int", nullable: true),
+                    TargetedOutputs = table.Column<string>(type: "nvarchar(max)", nullable: true),
+                    UnconditionalPulse = table.Column<bool>(type: "bit", nullable: true),
                     InputTarget = table.Column<int>(type: "int", nullable: true),
                     DefaultInputUsage = table.Column<int>(type: "int", nullable: true),
                     InputAction2StartDelay = table.Column<byte>(type: "tinyint", nullable: true),

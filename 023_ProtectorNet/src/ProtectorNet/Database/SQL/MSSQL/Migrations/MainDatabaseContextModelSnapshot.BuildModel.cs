@@ -3575,6 +3575,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<int>("CardFormat39Bit")
                         .HasColumnType("int");
 
+                    b.Property<int>("CardFormat56Bit")
+                        .HasColumnType("int");
+
                     b.Property<int>("CardFormat75Bit")
                         .HasColumnType("int");
 
@@ -10196,6 +10199,16 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                 {
                     b.HasBaseType("ProtectorNet.Db.PanelInputConfiguration");
 
+                    b.Property<int?>("InputActionCodeVal")
+                        .HasColumnType("int")
+                        .HasColumnName("InputActionCode");
+
+                    b.Property<string>("TargetedOutputs")
+                        .HasColumnType("nvarchar(max)");
+
+                    b.Property<bool?>("UnconditionalPulse")
+                        .HasColumnType("bit");
+
                     b.ToTable("PanelInputConfigurations");
 
                     b.HasDiscriminator().HasValue("IOInputConfiguration");
@@ -10265,6 +10278,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.HasBaseType("ProtectorNet.Db.PanelRelayConfiguration");
 
                     b.Property<int?>("HolidayGroupId")
+                        .HasColumnType("int");
+
+                    b.Property<int?>("Target")
                         .HasColumnType("int");
 
                     b.HasIndex("HolidayGroupId");

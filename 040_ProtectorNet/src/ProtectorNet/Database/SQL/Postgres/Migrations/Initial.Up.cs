@@ -4369,6 +4369,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     CardFormat36Bit = table.Column<int>(type: "integer", nullable: false),
                     CardFormat37Bit = table.Column<int>(type: "integer", nullable: false),
                     CardFormat39Bit = table.Column<int>(type: "integer", nullable: false),
+                    CardFormat56Bit = table.Column<int>(type: "integer", nullable: false),
                     CardFormat75Bit = table.Column<int>(type: "integer", nullable: false),
                     LastKnownIPAddress = table.Column<string>(type: "text", nullable: true),
                     SuppressUnknownCardFormatEvents = table.Column<bool>(type: "boolean", nullable: false),
@@ -5188,6 +5189,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     Virtual = table.Column<bool>(type: "boolean", nullable: false),
                     TimeZoneId = table.Column<int>(type: "integer", nullable: true),
                     HolidayGroupId = table.Column<int>(type: "integer", nullable: true),
+                    Target = table.Column<int>(type: "integer", nullable: true),
                     Discriminator = table.Column<string>(type: "character varying(34)", maxLength: 34, nullable: false)
                 },
                 constraints: table =>
@@ -5377,6 +5379,8 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     OffActionId = table.Column<int>(type: "integer", nullable: true),
                     Discriminator = table.Column<string>(type: "character varying(34)", maxLength: 34, nullable: false),
                     InputActionCode = table.Column<int>(type: "integer", nullable: true),
+                    TargetedOutputs = table.Column<string>(type: "text", nullable: true),
+                    UnconditionalPulse = table.Column<bool>(type: "boolean", nullable: true),
                     InputTarget = table.Column<int>(type: "integer", nullable: true),
                     DefaultInputUsage = table.Column<int>(type: "integer", nullable: true),
                     InputAction2StartDelay = table.Column<byte>(type: "smallint", nullable: true),

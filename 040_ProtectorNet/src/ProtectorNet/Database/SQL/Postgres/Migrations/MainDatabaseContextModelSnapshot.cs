@@ -3572,6 +3572,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Property<int>("CardFormat39Bit")
                         .HasColumnType("integer");
 
+                    b.Property<int>("CardFormat56Bit")
+                        .HasColumnType("integer");
+
                     b.Property<int>("CardFormat75Bit")
                         .HasColumnType("integer");
 
@@ -10193,6 +10196,16 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                 {
                     b.HasBaseType("ProtectorNet.Db.PanelInputConfiguration");
 
+                    b.Property<int?>("InputActionCodeVal")
+                        .HasColumnType("integer")
+                        .HasColumnName("InputActionCode");
+
+                    b.Property<string>("TargetedOutputs")
+                        .HasColumnType("text");
+
+                    b.Property<bool?>("UnconditionalPulse")
+                        .HasColumnType("boolean");
+
                     b.ToTable("PanelInputConfigurations");
 
                     b.HasDiscriminator().HasValue("IOInputConfiguration");
@@ -10262,6 +10275,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.HasBaseType("ProtectorNet.Db.PanelRelayConfiguration");
 
                     b.Property<int?>("HolidayGroupId")
+                        .HasColumnType("integer");
+
+                    b.Property<int?>("Target")
                         .HasColumnType("integer");
 
                     b.HasIndex("HolidayGroupId");
