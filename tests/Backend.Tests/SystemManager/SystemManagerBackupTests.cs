@@ -84,6 +84,28 @@ namespace Backend.Tests.SystemManager
         }
 
         [Fact]
+        public async Task RefusesATruncatedBackupUploadedForRestore()
+        {
+            const string database = "sysman_truncated_test";
+            var options = await Database(database);
+            using var host = new SystemManagerHost { Services = services => services.AddSingleton(options) };
+            using var client = await host.SignedIn();
+            var output = Directory.CreateTempSubdirectory("sysman-backups").FullName;
+            await SaveSettings(client, output, "Disabled");
+            await client.PostAsync("/api/BackupSettings/DoBackup", null);
+            var backup = await File.ReadAllBytesAsync(Assert.Single(Directory.GetFiles(output, "*.prbak")));
+
+            using var form = new MultipartFormDataContent { { new ByteArrayContent(backup[..(backup.Length / 2)]), "fileName", "tenant.prbak" } };
+            var restore = await client.PostAsync("/api/RestoreDBFromRemoteFile", form);
+
+            Assert.Equal(HttpStatusCode.BadRequest, restore.StatusCode);
+            Assert.Contains("Cannot read that as a ZipFile", await restore.Content.ReadAsStringAsync());
+            await using var connection = new NpgsqlConnection(options.ConnectionString);
+            await connection.OpenAsync();
+            Assert.Equal("front", await new NpgsqlCommand("SELECT name FROM doors", connection).ExecuteScalarAsync());
+        }
+
+        [Fact]
         public async Task RunsTheDailyBackupAtItsTime()
         {
             var options = await Database("sysman_schedule_test");
