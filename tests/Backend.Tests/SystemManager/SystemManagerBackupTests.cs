@@ -11,6 +11,7 @@ namespace Backend.Tests.SystemManager
     /// A backup of the tenant's database through 070 and the real pg_dump, and its restore through
     /// pg_restore, on the PostgreSQL server .ci/run starts (BACKEND_TEST_DB) in a database of its own.
     /// </summary>
+    [Collection("System Manager services")]
     public class SystemManagerBackupTests
     {
         private static readonly string Server = Environment.GetEnvironmentVariable("BACKEND_TEST_DB")
@@ -103,6 +104,12 @@ namespace Backend.Tests.SystemManager
             await using var connection = new NpgsqlConnection(options.ConnectionString);
             await connection.OpenAsync();
             Assert.Equal("front", await new NpgsqlCommand("SELECT name FROM doors", connection).ExecuteScalarAsync());
+            // The web server was stopped for the restore and stays stopped; the administrator starts it again.
+            Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/SystemInfo/StartService/WebServer", null)).StatusCode);
+            bool Started() => host.ToolCalls().Reverse().TakeWhile(a => a != "systemctl stop webserver").Contains("systemctl start webserver");
+            for (var i = 0; i < 600 && !Started(); i++)
+                await Task.Delay(100);
+            Assert.True(Started());
         }
 
         [Fact]

@@ -8,6 +8,8 @@ namespace Backend.Tests.SystemManager
     /// System information and service control go through the systemd units (108), here the
     /// systemctl stand-in of stubs/SystemTools.
     /// </summary>
+    // Not beside the backup tests, whose restores stop the web server's unit for a while.
+    [Collection("System Manager services")]
     public class SystemManagerServiceTests
     {
         [Fact]
