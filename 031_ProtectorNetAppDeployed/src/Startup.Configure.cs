@@ -315,6 +315,9 @@ namespace ProtectorNet.App.Deployed
             ProtectorNet.VisitManagement.DIExtensions.AddVisitManagement(services);
             services.AddTransient<ProtectorNet.UserManager.IUserManager, ProtectorNet.UserManager.UserCredentialManager>();
             services.AddTransient<ProtectorNet.Mobile.IMobileCredentialHelper, ProtectorNet.Mobile.MobileCredentialHelper>();
+
+            // Configuration export and import (052): /api/DataMigrator's export, summary and import utilities.
+            services.AddDataMigrator(_config);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

@@ -3570,6 +3570,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<int>("CardFormat39Bit")
                         .HasColumnType("int");
 
+                    b.Property<int>("CardFormat56Bit")
+                        .HasColumnType("int");
+
                     b.Property<int>("CardFormat75Bit")
                         .HasColumnType("int");
 
@@ -10200,6 +10203,16 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                 {
                     b.HasBaseType("ProtectorNet.Db.PanelInputConfiguration");
 
+                    b.Property<int?>("InputActionCodeVal")
+                        .HasColumnType("int")
+                        .HasColumnName("InputActionCode");
+
+                    b.Property<string>("TargetedOutputs")
+                        .HasColumnType("nvarchar(max)");
+
+                    b.Property<bool?>("UnconditionalPulse")
+                        .HasColumnType("bit");
+
                     b.ToTable("PanelInputConfigurations");
 
                     b.HasDiscriminator().HasValue("IOInputConfiguration");
@@ -10269,6 +10282,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.HasBaseType("ProtectorNet.Db.PanelRelayConfiguration");
 
                     b.Property<int?>("HolidayGroupId")
+                        .HasColumnType("int");
+
+                    b.Property<int?>("Target")
                         .HasColumnType("int");
 
                     b.HasIndex("HolidayGroupId");
