@@ -303,6 +303,10 @@ namespace ProtectorNet.App.Deployed
             services.AddTransient<ProtectorNet.WebAPI.IMobileCredentialHelper, ProtectorNet.WebAPI.MobileCredentialHelper>();
             services.TryAddSingleton<ITempUserManager, ProtectorNet.Controllers.Gen1.ByteTables.TempUserManager>();
             services.TryAddTransient<ProtectorNet.ByteTable.DuplicatePINTableProcessor>();
+
+            // Live status and the realtime hub: the recording servers' session store (055), which the status pages and the hub ask,
+            // as AddRecordingServer (out of the build yet: the recording session and its services) registers it; that call replaces this line.
+            services.TryAddSingleton<ProtectorNet.Cameras.Abstract.Recording.IRecordingSessionStore, ProtectorNet.Cameras.Recording.RecordingSessionStore>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

@@ -14,5 +14,6 @@ namespace ProtectorNet.Cameras.Recording
         Task<string?> PreviewCall(AnswerCallRequest request);
         Task<string?> AnswerCall(AnswerCallRequest request);
         Task HangupCall(Guid callId, CallDestinationType destType, int destId);
+        bool TryGetCall(Guid callId, out ProtectorNet.Cameras.Common.Recording.ICallSession? session);
     }
 }

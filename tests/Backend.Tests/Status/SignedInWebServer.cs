@@ -12,7 +12,6 @@ using Microsoft.Extensions.Options;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Alarm.Abstract;
 using ProtectorNet.Auth.Abstract;
-using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Licensing;
@@ -35,6 +34,7 @@ namespace Backend.Tests.Status
     {
         private readonly TestWebServer _server = new();
         public WebApplicationFactory<App.WebServer.Program> Factory { get; }
+        public string Database => _server.Database;
         public string Cookie { get; }
 
         public SignedInWebServer()
@@ -48,7 +48,6 @@ namespace Backend.Tests.Status
         /// </summary>
         public static void FillUnjoined(IServiceCollection services)
         {
-            services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
             services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
             // The Evo Saffire lock events of the Obsidian cloud (036), which the user time-zone controller asks about its schedules.
             services.TryAddSingleton(Unjoined<ProtectorNet.Obsidian.Kaba.IKabaEventServer>.Create());

@@ -136,7 +136,7 @@ namespace ProtectorNet.Health.Issues
                 {
                     PartitionId = panel.PartitionId,
                     Category = StatusEntityCategory.Panel,
-                    Tampered = status?.Tamper == TamperStatus.Tampered,
+                    Tampered = status?.Tamper == TamperStatus.Tamper,
                     StatusId = panel.PanelMacAddress
                 });
             }

@@ -83,7 +83,7 @@ public class DeviceBatteryPercent : StatusHealthIssue
         if (entity.TenantId != TenantId)
             return;
 
-        if (entity.Category != StatusEntityCategory.ExpanderDevice)
+        if (entity.Category != StatusEntityCategory.Door)
             return;
 
         // The record is created before the state is checked, so an event for an unrelated state
@@ -125,7 +125,7 @@ public class DeviceBatteryPercent : StatusHealthIssue
     /// <summary>
     /// Once a percentage has been received it decides alone and the enum status is ignored. A
     /// threshold of 0 disables its tier. With Critical 10 and Warning 25, a reading of 8 is
-    /// Critical, 20 is Warned and 30 is Normal. Without a percentage, Unavailable or Unknown is
+    /// Critical, 20 is Warned and 30 is Normal. Without a percentage, NotConnected or Unknown is
     /// Critical, Low is Warned, and null or anything else is Normal.
     /// </summary>
     private static HealthStatus EvaluateBattery(
@@ -142,7 +142,7 @@ public class DeviceBatteryPercent : StatusHealthIssue
             )
             : device.Battery switch
             {
-                BatteryStatus.Unavailable or BatteryStatus.Unknown
+                BatteryStatus.NotConnected or BatteryStatus.Unknown
                     => HealthStatus.Critical,
                 BatteryStatus.Low => HealthStatus.Warning,
                 _ => HealthStatus.Healthy,
