@@ -1,5 +1,6 @@
 using System.Net;
 using System.Reflection;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.Alarm.Abstract.Enums;
@@ -10,6 +11,7 @@ using ProtectorNet.Controllers.Gen1.Status.Enums;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Alarm;
+using ProtectorNet.Health.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.StatusManager.Abstract.Enums;
@@ -122,6 +124,80 @@ namespace Backend.Tests.Status
             Assert.Equal("Partition", (string)integrator["partitionName"]!);
             Assert.Equal(nameof(CameraIntegratorType.Hikvision), (string)integrator["type"]!);
             Assert.Empty(await Results(client, "/api/Status/Cameras"));
+        }
+
+        /// <summary>
+        /// /api/Status/Doors lists the doors of the panels with the live states the panel's session keeps for each door
+        /// at its index on the panel; ByPanel keeps the doors of one panel.
+        /// </summary>
+        [Fact]
+        public async Task DoorsAreListedWithTheirLiveStates()
+        {
+            await using var web = new SignedInWebServer();
+            var services = web.Factory.Services;
+            var (lobby, store, _) = await AddPanels(services);
+            using (var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var panel = await db.Panels.Include(e => e.Site).Include(e => e.Partition).Include(e => e.Customer).SingleAsync(e => e.Id == lobby);
+                var area = new Area("Outside", 0) { Site = panel.Site, Partition = panel.Partition };
+                db.Add(new Door
+                {
+                    Name = "Front", ParentPanel = panel, IndexOnPanel = 0, Customer = panel.Customer, SecurityLevel = new SecurityLevel { Name = "Normal", Customer = panel.Customer },
+                    DoorTimeZone = new DoorTimeZone("Always") { Partition = panel.Partition }, HolidayTimeZoneGroup = new HolidayDoorGroup("Holidays") { Partition = panel.Partition },
+                    InsideArea = area, OutsideArea = area
+                });
+                await db.SaveChangesAsync();
+            }
+            var tracker = services.GetRequiredService<IStatusTracker>();
+            var live = tracker.GetOrAdd(Guid.Empty, StatusEntityCategory.Panel, lobby,
+                _ => new PanelStatusEntity(Guid.Empty, (uint)lobby, "001122334455", PanelEntityType.PRSDoor, 1, 1, new LocalTimeProvider(), services.GetRequiredService<IDeviceFeatureCache>()));
+            ((DoorStatusEntity)live.GetOrAddChild(tracker, StatusEntityCategory.Door, 0, DoorEntityType.Managed.ToString())).REX = InputStatus.Short;
+            using var client = web.Factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+
+            var door = Assert.Single(await Results(client, "/api/Status/Doors"));
+            Assert.Equal("Front", (string)door["name"]!);
+            Assert.Equal("001122334455::Door::0", (string)door["statusId"]!);
+            Assert.Equal(nameof(InputStatus.Short), (string)((JObject)door["state"]!).GetValue("REX", StringComparison.OrdinalIgnoreCase)!);
+            Assert.Equal((int)HealthStatus.Critical, (int)door["health"]!);
+            Assert.Empty(await Results(client, $"/api/Status/Doors/ByPanel/{store}"));
+        }
+
+        /// <summary>
+        /// /api/Inputs/{id}/Status answers the live state the panel's session keeps for the input at its index on the
+        /// panel, and not found for an input with no live state.
+        /// </summary>
+        [Fact]
+        public async Task AnInputsLiveStateIsReadByItsId()
+        {
+            await using var web = new SignedInWebServer();
+            var services = web.Factory.Services;
+            DoorPanel panel;
+            using (var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 };
+                var partition = new Partition("Partition") { Customer = customer };
+                panel = new DoorPanel { Name = "Lobby", PanelMacAddress = "001122334455", PanelModel = "PRS-Door-Master", Customer = customer, Partition = partition,
+                    Site = new Site("Site", null, "UTC") { Customer = customer, Partition = partition } };
+                panel.SetupPRSDoorInputsAndRelays();
+                db.Add(panel);
+                await db.SaveChangesAsync();
+            }
+            var sensor = panel.InputConfigurationItems.Single(e => e.IndexOnPanel == 0);
+            var other = panel.InputConfigurationItems.Single(e => e.IndexOnPanel == 1);
+            var tracker = services.GetRequiredService<IStatusTracker>();
+            var features = services.GetRequiredService<IDeviceFeatureCache>();
+            var live = tracker.GetOrAdd(Guid.Empty, StatusEntityCategory.Panel, panel.Id,
+                _ => new PanelStatusEntity(Guid.Empty, (uint)panel.Id, panel.PanelMacAddress, PanelEntityType.PRSDoor, 1, 1, new LocalTimeProvider(), features));
+            ((InputStatusEntity)live.GetOrAddChild(tracker, StatusEntityCategory.Input, 0)).Status = InputStatus.Short;
+            using var client = web.Factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+
+            var response = await client.GetAsync($"/api/Inputs/{sensor.Id}/Status");
+            var body = await response.Content.ReadAsStringAsync();
+            Assert.True(response.StatusCode == HttpStatusCode.OK, body);
+            Assert.True((int?)JObject.Parse(body).GetValue("Status", StringComparison.OrdinalIgnoreCase) == (int)InputStatus.Short, body);
+            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/api/Inputs/{other.Id}/Status")).StatusCode);
         }
 
         private static async Task<List<JToken>> Results(HttpClient client, string url)
