@@ -307,6 +307,10 @@ namespace ProtectorNet.App.Deployed
             // Live status and the realtime hub: the recording servers' session store (055), which the status pages and the hub ask,
             // as AddRecordingServer (out of the build yet: the recording session and its services) registers it; that call replaces this line.
             services.TryAddSingleton<ProtectorNet.Cameras.Abstract.Recording.IRecordingSessionStore, ProtectorNet.Cameras.Recording.RecordingSessionStore>();
+            // The status page's lockset-integration gateways (088 LocksetIntegrationStatusStore with 037's refresh settings), as the
+            // lockset integration's start (037 LocksetIntegrationStartup, out of the build yet) registers them; that call replaces these lines.
+            services.TryAddSingleton<ProtectorNet.Lockset.Abstract.Status.IStatusRefreshConfigProvider, ProtectorNet.Lockset.IntegrationWorker.Status.DefaultStatusRefreshConfigProvider>();
+            services.TryAddSingleton<LocksetIntegrationStatusStore>();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

@@ -15,7 +15,6 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Licensing;
-using ProtectorNet.Lockset.Abstract.Status;
 using ProtectorNet;
 using ProtectorNet.Controllers;
 using ProtectorNet.Db;
@@ -53,7 +52,6 @@ namespace Backend.Tests.Status
             services.TryAddSingleton(Unjoined<ProtectorNet.Obsidian.Kaba.IKabaEventServer>.Create());
             // The panel table director (046 ByteTableDirectorDeployed), whose stored tables a deleted partition's panels clear.
             services.TryAddSingleton(Unjoined<ProtectorNet.ByteTable.IByteTableDirector>.Create());
-            services.TryAddSingleton(new LocksetIntegrationStatusStore(Unjoined<IStatusRefreshConfigProvider>.Create()));
             // The users controller's biometric servers (042 BiometricUserFactory).
             services.TryAddSingleton(Unjoined<ProtectorNet.Biometrics.Abstract.Factories.IBiometricFactory>.Create());
         }
