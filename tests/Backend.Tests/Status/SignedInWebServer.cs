@@ -33,7 +33,6 @@ namespace Backend.Tests.Status
     {
         private readonly TestWebServer _server = new();
         public WebApplicationFactory<App.WebServer.Program> Factory { get; }
-        public string Database => _server.Database;
         public string Cookie { get; }
 
         public SignedInWebServer()
