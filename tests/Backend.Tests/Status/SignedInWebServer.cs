@@ -12,11 +12,9 @@ using Microsoft.Extensions.Options;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Alarm.Abstract;
 using ProtectorNet.Auth.Abstract;
-using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Licensing;
-using ProtectorNet.Lockset.Abstract.Status;
 using ProtectorNet;
 using ProtectorNet.Controllers;
 using ProtectorNet.Db;
@@ -48,11 +46,9 @@ namespace Backend.Tests.Status
         /// </summary>
         public static void FillUnjoined(IServiceCollection services)
         {
-            services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
             services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
             // The panel table director (046 ByteTableDirectorDeployed), whose stored tables a deleted partition's panels clear.
             services.TryAddSingleton(Unjoined<ProtectorNet.ByteTable.IByteTableDirector>.Create());
-            services.TryAddSingleton(new LocksetIntegrationStatusStore(Unjoined<IStatusRefreshConfigProvider>.Create()));
         }
 
         /// <summary>
