@@ -222,16 +222,6 @@ namespace ProtectorNet.App.Deployed
             // and its credential converter as the Schlage Server registers it.
             ProtectorNet.Locksets.Schlage.WebServer.DIExtensions.AddSchlageServerLink(services);
             services.AddSingleton<ProtectorNet.Lockset.Schlage.Common.ICredentialConverter, ProtectorNet.Lockset.Schlage.Common.EngageStringConverter>();
-            // ... and, as AddGen1CommServer (046, not yet building) registers them, the connected panels'
-            // sessions the panel communicator of the actions looks up, and the panel data and unknown-panel
-            // tracker the lock link reads; that call replaces these lines.
-            var stateManagerConfig = new StateManagerConfig();
-            _config.Bind("Gen1Controllers:StateManager", stateManagerConfig);
-            services.TryAddSingleton(stateManagerConfig);
-            services.TryAddSingleton<IPanelStateManager, InMemoryPanelStateManager>();
-            services.TryAddTransient<IPanelDataManager, PanelDataManagerV1>();
-            services.TryAddSingleton<IPanelModelManager, PanelModelManager>();
-            services.TryAddTransient<IUnknownPanelTracker, UnknownPanelTracker>();
             // The cloud link's client that the sign-in details and the first-run setup ask (linked, connected), as
             // AddObsidianClient (036) registers it, with no features; unlinked until a link key is stored, and not
             // started, so it asks no portal (Obsidian:OverridePortalAddress points it at this machine).
@@ -241,11 +231,6 @@ namespace ProtectorNet.App.Deployed
             services.AddSingleton<ProtectorNet.Obsidian.ObsidianHTTPClient>();
             services.AddSingleton<ProtectorNet.Obsidian.ObsidianSignalRClientV2>();
             services.AddSingleton<ProtectorNet.Obsidian.LinkCredentialStore>();
-            // The comm server's settings, whose listen port the first-run setup gives the customer, bound as
-            // AddGen1CommServer (046, out of the build yet) binds them; that call takes this place once it builds.
-            var tcpServerConfig = new ProtectorNet.Controllers.TCPServerConfiguration();
-            _config.Bind("Gen1Controllers:Communication:TCP", tcpServerConfig);
-            services.AddSingleton(tcpServerConfig);
 
             // Anti-passback: the manager of the users' area positions (015 APBManager), for /api/Areas and the door controllers.
             services.AddAntiPassback();
@@ -266,11 +251,6 @@ namespace ProtectorNet.App.Deployed
             // Notifications: the web push sink, its message queue and subscriptions (067; the health tracker's web push action takes the queue).
             ProtectorNet.Notifications.Sinks.WebPush.DIExtensions.AddWebPushSink(services);
 
-            // Partitions: the link to the comm server that a deleted partition's panels are disconnected through, as
-            // AddGen1CommServer (046, out of the build yet) registers it; that call replaces these lines.
-            services.TryAddSingleton<ProtectorNet.BiDirectionalLink.LocalCommServerLink>();
-            services.TryAddTransient<ProtectorNet.BiDirectionalLink.IWebServerLink, ProtectorNet.BiDirectionalLink.LocalWebServerLink>();
-
             // Alarm panels: the bridges' sessions, the data manager, the links and the panel commands (017).
             services.AddRENBELIXIntegration(_config);
             // The web side's RSA key for the bridges' key exchange (alarm.key beside the program, made at first need).
@@ -283,13 +263,6 @@ namespace ProtectorNet.App.Deployed
             // ASSA ABLOY DSR (071): the session store, the DSR and access-point links, the schedule helper, the log processor and the loader.
             ProtectorNet.Assa.SessionStore.DIExtensions.AddDSRSessionStore(services);
 
-            // Panels and doors: the byte-table options (Gen1Controllers:ByteTables) and the firmware-update unlock that the panel
-            // controller reads, as AddGen1CommServer (046, out of the build yet) registers them; that call replaces these lines.
-            var byteTableOptions = new ProtectorNet.Config.Abstract.ByteTableOptions();
-            _config.Bind("Gen1Controllers:ByteTables", byteTableOptions);
-            services.TryAddSingleton(byteTableOptions);
-            services.TryAddSingleton<ProtectorNet.Controllers.Gen1.CommServer.FirmwareUpdateUnlock>();
-
             // Customer settings: the e-mail templates (074); the STid credentials a settings update hands on come from AddStidServer above.
             services.AddSingleton<ProtectorNet.Email.Template.IEmailTemplateManager, ProtectorNet.Email.Template.EmailTemplateManager>();
 
@@ -298,11 +271,13 @@ namespace ProtectorNet.App.Deployed
             services.AddSingleton<ProtectorNet.Obsidian.Kaba.IKabaServer, ProtectorNet.Obsidian.Kaba.KabaServer>();
             services.AddSingleton<ProtectorNet.Obsidian.Kaba.IKabaHandler, ProtectorNet.Obsidian.Kaba.KabaHandler>();
 
-            // Users: the mobile credentials' enrollment, update and e-mail (025 MobileCredentialHelper), and the panels' temporary
-            // users with their duplicate-PIN tables, as AddGen1CommServer (046, out of the build yet) registers them; that call replaces these lines.
+            // Users: the mobile credentials' enrollment, update and e-mail (025 MobileCredentialHelper).
             services.AddTransient<ProtectorNet.WebAPI.IMobileCredentialHelper, ProtectorNet.WebAPI.MobileCredentialHelper>();
-            services.TryAddSingleton<ITempUserManager, ProtectorNet.Controllers.Gen1.ByteTables.TempUserManager>();
-            services.TryAddTransient<ProtectorNet.ByteTable.DuplicatePINTableProcessor>();
+
+            // Door controllers (046): the comm server and its settings (Gen1Controllers), the panel table director, the
+            // connected panels' sessions, panel data and models, the unknown-panel tracker, the link a deleted partition's
+            // panels are disconnected through, the firmware store and UDP firmware server, and the panels' temporary users.
+            services.AddGen1CommServer(_config);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -369,6 +344,10 @@ namespace ProtectorNet.App.Deployed
             LoadDSRConnections(app).Wait();
             ProtectorNet.Assa.SessionStore.DIExtensions.UseDSRLogs(app);
             ProtectorNet.Assa.SessionStore.DIExtensions.UpdateHolidays(app).Wait();
+
+            // Door controllers: the comm server listens for panels (Gen1Controllers:Communication:TCP, port 9876) and the
+            // UDP firmware server starts.
+            app.UseGen1CommServer();
         }
     }
 }

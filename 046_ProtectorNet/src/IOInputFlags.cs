@@ -8,5 +8,9 @@ namespace ProtectorNet
     Supervised = 1,
     Inverted = 2,
     DoNotReport = 4,
+    SoftwareInput = 0x10,
+    SoftwareInputInitValue = 0x20,
+    UseLinkedInput = 0x40,
+    UseLinkedRelay = 0x80,
   }
 }

@@ -362,21 +362,16 @@ namespace ProtectorNet.ByteTable
         {
             List<PRSMasterTables> updateTablesIO = new List<PRSMasterTables>
             {
-                PRSMasterTables.PanelConfiguration,
+                PRSMasterTables.Panel_CFG_Table,
 
-                PRSMasterTables.ReaderConfig,
 
-                PRSMasterTables.PRSHardwareConfig,
+                PRSMasterTables.Device_CFG_Bundle_Table,
 
-                PRSMasterTables.PRSIOConfig,
                 
-                PRSMasterTables.PRSFormatIn,
 
-                PRSMasterTables.PRSFormatOut,
 
-                PRSMasterTables.Debug,
 
-                PRSMasterTables.DoorOTR
+                PRSMasterTables.Door_OTZ_Table
                 
             };
 
@@ -393,29 +388,26 @@ namespace ProtectorNet.ByteTable
         {
             List<PRSMasterTables> updateTablesIO = new List<PRSMasterTables>
             {
-                PRSMasterTables.User,
+                PRSMasterTables.User_Table,
 
-                PRSMasterTables.ReaderConfig,
 
-                PRSMasterTables.UserTimeZone,
+                PRSMasterTables.User_TZ_Table,
 
-                PRSMasterTables.UserHolidayTimeZone,
+                PRSMasterTables.User_HTZ_Table,
 
-                PRSMasterTables.DoorTimeZone,
+                PRSMasterTables.Door_TZ_Table,
 
-                PRSMasterTables.DoorHolidayTimeZone,
+                PRSMasterTables.Door_HTZ_Table,
 
-                PRSMasterTables.UserHolidayGroup,
+                PRSMasterTables.User_HG_Table,
 
-                PRSMasterTables.DoorHolidayGroup,
+                PRSMasterTables.Device_HG_Table,
 
-                PRSMasterTables.PanelConfiguration,
+                PRSMasterTables.Panel_CFG_Table,
 
-                PRSMasterTables.IOMap,
 
-                PRSMasterTables.Debug,
 
-                PRSMasterTables.DoorOTR
+                PRSMasterTables.Door_OTZ_Table
 
             };
 
@@ -431,37 +423,32 @@ namespace ProtectorNet.ByteTable
         {
             List<PRSMasterTables> updateTablesIO = new List<PRSMasterTables>
             {
-                PRSMasterTables.User,
+                PRSMasterTables.User_Table,
 
-                PRSMasterTables.UserTimeZone,
+                PRSMasterTables.User_TZ_Table,
 
-                PRSMasterTables.UserHolidayTimeZone,
+                PRSMasterTables.User_HTZ_Table,
 
-                PRSMasterTables.DoorTimeZone,
+                PRSMasterTables.Door_TZ_Table,
 
-                PRSMasterTables.DoorHolidayTimeZone,
+                PRSMasterTables.Door_HTZ_Table,
 
-                PRSMasterTables.UserHolidayGroup,
+                PRSMasterTables.User_HG_Table,
 
-                PRSMasterTables.DoorHolidayGroup,
-
-                PRSMasterTables.ReaderConfig,
+                PRSMasterTables.Device_HG_Table,
 
 
-                PRSMasterTables.Debug,
 
-                PRSMasterTables.PanelConfiguration,
 
-                PRSMasterTables.PRSHardwareConfig,
+                PRSMasterTables.Panel_CFG_Table,
+
+                PRSMasterTables.Device_CFG_Bundle_Table,
                 
-                PRSMasterTables.PRSIOConfig,
 
 
-                PRSMasterTables.PRSFormatIn,
 
-                PRSMasterTables.PRSFormatOut,
 
-                PRSMasterTables.DoorOTR
+                PRSMasterTables.Door_OTZ_Table
 
 
             };

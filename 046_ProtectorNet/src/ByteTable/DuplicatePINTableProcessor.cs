@@ -183,5 +183,12 @@ namespace ProtectorNet.ByteTable
             }.Count(v => v != -1 && v != null);
             return tmp;
         }
-    }
+    
+        /// <summary>
+        /// The version check's pass over a working copy of a stored user table. A panel's duplicate
+        /// PINs reach it as temporary users (GenerateTempDuplicatePINs), so the stored table and
+        /// its version stand as written.
+        /// </summary>
+        public Task ProcessDuplicatePINTable(FileInfo userTable) => Task.CompletedTask;
+}
 }

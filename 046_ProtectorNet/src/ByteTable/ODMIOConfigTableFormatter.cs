@@ -41,12 +41,14 @@ namespace ProtectorNet.ByteTable
             var tableData = data.AsOrdered().ToArray();
 
             var auxIOInputActionCodeOptions = new List<InputActionCodeOld>() {
-                InputActionCodeOld.WatchDog,
-                InputActionCodeOld.ReportAcc,
-                InputActionCodeOld.Unconditional,
-                InputActionCodeOld.Conditional,
-                InputActionCodeOld.MechanicalTamper,
-                InputActionCodeOld.AcPowerAcquired
+                InputActionCodeOld.Relay_on_Aux_Out,
+                InputActionCodeOld.Relay_off_Aux_Out,
+                InputActionCodeOld.Relay_toggle_Aux_Out,
+                InputActionCodeOld.Relay_pulse_Aux_Out,
+                InputActionCodeOld.Relay_on_Aux_Out_with_Sound,
+                InputActionCodeOld.Relay_off_Aux_Out_with_Sound,
+                InputActionCodeOld.Relay_toggle_Aux_Out_with_Sound,
+                InputActionCodeOld.Relay_pulse_Aux_Out_with_Sound
             };
 
             int count = tableData.Count();

@@ -49,11 +49,8 @@ namespace Backend.Tests.Status
         public static void FillUnjoined(IServiceCollection services)
         {
             services.TryAddSingleton(Unjoined<IRecordingSessionStore>.Create());
-            services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
             // The Evo Saffire lock events of the Obsidian cloud (036), which the user time-zone controller asks about its schedules.
             services.TryAddSingleton(Unjoined<ProtectorNet.Obsidian.Kaba.IKabaEventServer>.Create());
-            // The panel table director (046 ByteTableDirectorDeployed), whose stored tables a deleted partition's panels clear.
-            services.TryAddSingleton(Unjoined<ProtectorNet.ByteTable.IByteTableDirector>.Create());
             services.TryAddSingleton(new LocksetIntegrationStatusStore(Unjoined<IStatusRefreshConfigProvider>.Create()));
             // The users controller's biometric servers (042 BiometricUserFactory).
             services.TryAddSingleton(Unjoined<ProtectorNet.Biometrics.Abstract.Factories.IBiometricFactory>.Create());

@@ -80,119 +80,119 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
                 // dictionary first because tablesToUpdate may name tables the gatherer left out.
                 switch (table)
                 {
-                    case PRSMasterTables.PrsAnyActionTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsAnyActionTable))
+                    case PRSMasterTables.Action_CFG_Table:
+                        if (data.ContainsKey(PRSMasterTables.Action_CFG_Table))
                             command = new UpdatePanelActionCfgTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsVeConfigTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsVeConfigTable))
+                    case PRSMasterTables.Panel_CFG_Table:
+                        if (data.ContainsKey(PRSMasterTables.Panel_CFG_Table))
                             command = new UpdatePanelConfigTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsHoliGroupTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsHoliGroupTable))
+                    case PRSMasterTables.Device_HG_Table:
+                        if (data.ContainsKey(PRSMasterTables.Device_HG_Table))
                             command = new UpdateElevatorDeviceHGTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsDoorCtrlUnitTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsDoorCtrlUnitTable))
+                    case PRSMasterTables.Door_HTZ_Table:
+                        if (data.ContainsKey(PRSMasterTables.Door_HTZ_Table))
                             command = new UpdateDoorHtzTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsTimezonesTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsTimezonesTable))
+                    case PRSMasterTables.Door_TZ_Table:
+                        if (data.ContainsKey(PRSMasterTables.Door_TZ_Table))
                             command = new UpdateDoorTzTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsOutputsTimezonesTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsOutputsTimezonesTable))
+                    case PRSMasterTables.Door_OTZ_Table:
+                        if (data.ContainsKey(PRSMasterTables.Door_OTZ_Table))
                             command = new UpdateDoorOTRTzTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsElevCtrlUnitTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsElevCtrlUnitTable))
+                    case PRSMasterTables.Floor_HTZ_Table:
+                        if (data.ContainsKey(PRSMasterTables.Floor_HTZ_Table))
                             command = new UpdateElevatorFloorHTZTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsElevOutputsTimezonesTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsElevOutputsTimezonesTable))
+                    case PRSMasterTables.Elevator_OTZ_Table:
+                        if (data.ContainsKey(PRSMasterTables.Elevator_OTZ_Table))
                             command = new UpdateElevatorOTZTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsElevTimezonesTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsElevTimezonesTable))
+                    case PRSMasterTables.Floor_TZ_Table:
+                        if (data.ContainsKey(PRSMasterTables.Floor_TZ_Table))
                             command = new UpdateElevatorFloorTZTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsIoInputTimezonesTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsIoInputTimezonesTable))
+                    case PRSMasterTables.Input_TZ_Table:
+                        if (data.ContainsKey(PRSMasterTables.Input_TZ_Table))
                             command = new UpdateIOInputTZTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsIoOutputTimezonesTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsIoOutputTimezonesTable))
+                    case PRSMasterTables.Output_TZ_Table:
+                        if (data.ContainsKey(PRSMasterTables.Output_TZ_Table))
                             command = new UpdateIOOutputTZTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsUserCtrlUnitTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsUserCtrlUnitTable))
+                    case PRSMasterTables.User_HTZ_Table:
+                        if (data.ContainsKey(PRSMasterTables.User_HTZ_Table))
                             command = new UpdateUserHtzTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsUserTimezonesTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsUserTimezonesTable))
+                    case PRSMasterTables.User_TZ_Table:
+                        if (data.ContainsKey(PRSMasterTables.User_TZ_Table))
                             command = new UpdateUserTzTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsUserHoliTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsUserHoliTable))
+                    case PRSMasterTables.User_HG_Table:
+                        if (data.ContainsKey(PRSMasterTables.User_HG_Table))
                             command = new UpdateUserHgTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsDoorUsersTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsDoorUsersTable))
+                    case PRSMasterTables.User_Table:
+                        if (data.ContainsKey(PRSMasterTables.User_Table))
                             command = new UpdateDoorUserTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsElevUserFloorGroupTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsElevUserFloorGroupTable))
+                    case PRSMasterTables.User_Floor_Table:
+                        if (data.ContainsKey(PRSMasterTables.User_Floor_Table))
                             command = new UpdateElevatorUserFloorTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsEquipConfigTable:
+                    case PRSMasterTables.Device_CFG_Bundle_Table:
                         // Equipment configuration is left out entirely when the context reports
                         // that the firmware is not up to date. continue skips both the send and
                         // the reset, and the loop moves to the next table.
@@ -201,28 +201,28 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
                             continue;
                         }
 
-                        if (data.ContainsKey(PRSMasterTables.PrsEquipConfigTable))
+                        if (data.ContainsKey(PRSMasterTables.Device_CFG_Bundle_Table))
                             command = new UpdateIODeviceConfigBundleTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
 
                         break;
 
-                    case PRSMasterTables.PrsIoInputHolidayTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsIoInputHolidayTable))
+                    case PRSMasterTables.Input_HTZ_Table:
+                        if (data.ContainsKey(PRSMasterTables.Input_HTZ_Table))
                             command = new UpdateIOInputHTZTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsIoOutputHolidayTable:
-                        if (data.ContainsKey(PRSMasterTables.PrsIoOutputHolidayTable))
+                    case PRSMasterTables.Output_HTZ_Table:
+                        if (data.ContainsKey(PRSMasterTables.Output_HTZ_Table))
                             command = new UpdateIOOutputHTZTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
                         break;
 
-                    case PRSMasterTables.PrsIoCardMapTable:
+                    case PRSMasterTables.Card_Mapping_Table:
 
                         // Card mapping uses the same firmware gate. The version pass below only
                         // looks at the data dictionary, so a gathered card map table still has its
@@ -232,7 +232,7 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
                             continue;
                         }
 
-                        if (data.ContainsKey(PRSMasterTables.PrsIoCardMapTable))
+                        if (data.ContainsKey(PRSMasterTables.Card_Mapping_Table))
                             command = new UpdateCardMappingTableCommand(customer, panel, data[table].Packets);
                         else
                             commandCreated = false;
@@ -344,62 +344,62 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
             {
                 switch (table)
                 {
-                    case DoorPanelTables.PrsUserHoliTable:
+                    case DoorPanelTables.UserHolidayGroupTable:
                         command = new UpdateUserHgTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case DoorPanelTables.PrsIoConfigTable:
+                    case DoorPanelTables.IOConfigTable:
                         // The I/O configuration command is built only when the context reports
                         // up-to-date firmware; the door configuration and card map cases below use
                         // the same gate.
                         if (context.FirmwareUpToDate) command = new UpdateIOConfigTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case DoorPanelTables.PrsReaderConfigTable:
+                    case DoorPanelTables.ReaderConfigTable:
                         command = new UpdateReaderConfigTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case DoorPanelTables.PrsUserTimezonesTable:
+                    case DoorPanelTables.UserTimeZoneTable:
                         command = new UpdateUserTzTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case DoorPanelTables.PrsUsersTable:
+                    case DoorPanelTables.DoorHolidayGroupTable:
                         command = new UpdateDoorHgTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case DoorPanelTables.PrsUserCtrlUnitTable:
+                    case DoorPanelTables.UserHolidayTimeZoneTable:
                         command = new UpdateUserHtzTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case DoorPanelTables.PrsDoorConfigTable:
+                    case DoorPanelTables.DoorConfigTable:
                         if (context.FirmwareUpToDate) command = new UpdateDoorConfigTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case DoorPanelTables.PrsTimezonesTable:
+                    case DoorPanelTables.DoorTimeZoneTable:
                         command = new UpdateDoorTzTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case DoorPanelTables.PrsDoorCtrlUnitTable:
+                    case DoorPanelTables.DoorHolidayTimeZoneTable:
                         command = new UpdateDoorHtzTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case DoorPanelTables.PrsDoorUsersTable:
-                        command = new UpdateDoorUserTableCommand(customer, panel, data[DoorPanelTables.PrsDoorUsersTable].Packets);
+                    case DoorPanelTables.UserTable:
+                        command = new UpdateDoorUserTableCommand(customer, panel, data[DoorPanelTables.UserTable].Packets);
                         break;
 
-                    case DoorPanelTables.PrsPanelUsersTable:
+                    case DoorPanelTables.UserNameTable:
                         commandCreated = true;
                         break;
 
-                    case DoorPanelTables.PrsVeConfigTable:
+                    case DoorPanelTables.PanelConfigTable:
                         command = new UpdatePanelConfigTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case DoorPanelTables.PrsOutputsTimezonesTable:
+                    case DoorPanelTables.DoorOTZTable:
                         command = new UpdateDoorOTRTzTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case DoorPanelTables.PrsIoCardMapTable:
+                    case DoorPanelTables.CardMappingTable:
                         if (context.FirmwareUpToDate) command = new UpdateCardMappingTableCommand(customer, panel, data[table].Packets);
                         break;
 
@@ -519,47 +519,47 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
                 switch (table)
                 {
 
-                    case ElevatorPanelTables.PrsUsersTable:
+                    case ElevatorPanelTables.UserHolidayGroupTable:
                         command = new UpdateUserHgTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case ElevatorPanelTables.PrsEquipConfigTable:
+                    case ElevatorPanelTables.DeviceConfigTable:
                         command = new UpdateElevatorDeviceConfigBundleTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case ElevatorPanelTables.PrsHoliGroupTable:
+                    case ElevatorPanelTables.FloorHolidayGroupTable:
                         command = new UpdateElevatorDeviceHGTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case ElevatorPanelTables.PrsTimezonesTable:
+                    case ElevatorPanelTables.UserTimeZoneTable:
                         command = new UpdateUserTzTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case ElevatorPanelTables.PrsUserCtrlUnitTable:
+                    case ElevatorPanelTables.UserHolidayTimeZoneTable:
                         command = new UpdateUserHtzTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case ElevatorPanelTables.PrsElevCtrlUnitTable:
+                    case ElevatorPanelTables.FloorHolidayTimeZoneTable:
                         command = new UpdateElevatorFloorHTZTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case ElevatorPanelTables.PrsElevTimezonesTable:
+                    case ElevatorPanelTables.FloorTimeZoneTable:
                         command = new UpdateElevatorFloorTZTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case ElevatorPanelTables.PrsElevOutputsTimezonesTable:
+                    case ElevatorPanelTables.FloorOTZTable:
                         command = new UpdateElevatorOTZTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case ElevatorPanelTables.PrsVeConfigTable:
+                    case ElevatorPanelTables.PanelConfigTable:
                         command = new UpdatePanelConfigTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case ElevatorPanelTables.PrsElevatorUsersTable:
+                    case ElevatorPanelTables.UserTable:
                         command = new UpdateElevatorUserTableCommand(customer, panel, data[table].Packets);
                         break;
 
-                    case ElevatorPanelTables.PrsElevUserFloorGroupTable:
+                    case ElevatorPanelTables.UserFloorTable:
                         command = new UpdateElevatorUserFloorTableCommand(customer, panel, data[table].Packets);
                         break;
 

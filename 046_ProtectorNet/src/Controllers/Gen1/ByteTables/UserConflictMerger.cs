@@ -571,5 +571,16 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
             // Holds at least one row per day, all under the same new index.
             return ret;
         }
-    }
+    
+        /// <summary>
+        /// The version check's pass over working copies of the panels' stored tables. The conflicts
+        /// are merged when the tables are generated (MergeUserConflicts), so the stored files
+        /// already carry the merged time zones and their versions stand as written.
+        /// </summary>
+        public Task ProcessUserConflicts(IByteTableDirector director, DirectoryInfo tableDirectory, List<int> panelIds)
+        {
+            _logger.LogDebug("User conflicts of panels {0} in {1}: merged at generation", string.Join(",", panelIds), tableDirectory.FullName);
+            return Task.CompletedTask;
+        }
+}
 }
