@@ -14,8 +14,8 @@ public class StandInOptions
     public string AesKey { get; set; } = "";
     /// <summary>Firmware as the hex digits YYMMDDtm, e.g. 25123102 for 2025-12-31, type 0, major 2.</summary>
     public uint Firmware { get; set; } = 0x25123102;
-    /// <summary>The OEM/flags byte of the prelogin (bits 4-6 are the OEM partner).</summary>
-    public byte Oem { get; set; }
+    /// <summary>The OEM/flags byte of the prelogin (bits 4-6 are the OEM partner): 0x30 is VPI (3), the vendor build's partner.</summary>
+    public byte Oem { get; set; } = 0x30;
     /// <summary>Folder where the tables the server sends are kept.</summary>
     public string Tables { get; set; } = "panel-tables";
 

@@ -345,13 +345,14 @@ namespace ProtectorNet.ByteTable
                     .OrderBy(a => (int)a);
         }
         /// <summary>
-        /// Used by the full update, which writes every table except UserName.
+        /// Used by the full update, which writes every table except UserName and the card mapping table (which
+        /// the panel's table query does not read and GetPanelData has no branch for).
         /// </summary>
         private static IOrderedEnumerable<DoorPanelTables> GetDoorPanelTablesToUpdateInOrder()
         {
             return Enum.GetValues(typeof(DoorPanelTables))
                     .OfType<DoorPanelTables>()
-                    .Where(a => a != DoorPanelTables.UserNameTable)
+                    .Where(a => a != DoorPanelTables.UserNameTable && a != DoorPanelTables.CardMappingTable)
                     .OrderBy(a => (int)a);
         }
         

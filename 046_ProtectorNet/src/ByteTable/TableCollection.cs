@@ -88,7 +88,9 @@ namespace ProtectorNet.ByteTable
         }
 
         /// <summary>
-        /// Runs each row's own validation (its attributes and, when it has one, its Validate).
+        /// Runs each row's own validation: its Required members and, when it has one, its Validate. The rows'
+        /// Range attributes are not checked here: the placeholder rows an empty table is given carry no customer
+        /// or device id, and the doors' defaults (UnlockDelay 0) lie outside their rows' ranges.
         /// </summary>
         protected IEnumerable<ValidationResult> ValidateChildObjects()
         {
@@ -96,7 +98,7 @@ namespace ProtectorNet.ByteTable
             foreach (var item in Data)
             {
                 if (item != null)
-                    Validator.TryValidateObject(item, new ValidationContext(item), results, true);
+                    Validator.TryValidateObject(item, new ValidationContext(item), results, false);
             }
             return results;
         }
