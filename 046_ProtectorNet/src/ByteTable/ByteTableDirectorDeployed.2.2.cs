@@ -345,13 +345,14 @@ namespace ProtectorNet.ByteTable
                     .OrderBy(a => (int)a);
         }
         /// <summary>
-        /// Used by the full update, which writes every table except UserName.
+        /// Used by the full update, which writes every table except UserName and the card mapping table (which
+        /// the panel's table query does not read and GetPanelData has no branch for).
         /// </summary>
         private static IOrderedEnumerable<DoorPanelTables> GetDoorPanelTablesToUpdateInOrder()
         {
             return Enum.GetValues(typeof(DoorPanelTables))
                     .OfType<DoorPanelTables>()
-                    .Where(a => a != DoorPanelTables.UserNameTable)
+                    .Where(a => a != DoorPanelTables.UserNameTable && a != DoorPanelTables.CardMappingTable)
                     .OrderBy(a => (int)a);
         }
         
@@ -362,21 +363,16 @@ namespace ProtectorNet.ByteTable
         {
             List<PRSMasterTables> updateTablesIO = new List<PRSMasterTables>
             {
-                PRSMasterTables.PanelConfiguration,
+                PRSMasterTables.Panel_CFG_Table,
 
-                PRSMasterTables.ReaderConfig,
 
-                PRSMasterTables.PRSHardwareConfig,
+                PRSMasterTables.Device_CFG_Bundle_Table,
 
-                PRSMasterTables.PRSIOConfig,
                 
-                PRSMasterTables.PRSFormatIn,
 
-                PRSMasterTables.PRSFormatOut,
 
-                PRSMasterTables.Debug,
 
-                PRSMasterTables.DoorOTR
+                PRSMasterTables.Door_OTZ_Table
                 
             };
 
@@ -393,29 +389,26 @@ namespace ProtectorNet.ByteTable
         {
             List<PRSMasterTables> updateTablesIO = new List<PRSMasterTables>
             {
-                PRSMasterTables.User,
+                PRSMasterTables.User_Table,
 
-                PRSMasterTables.ReaderConfig,
 
-                PRSMasterTables.UserTimeZone,
+                PRSMasterTables.User_TZ_Table,
 
-                PRSMasterTables.UserHolidayTimeZone,
+                PRSMasterTables.User_HTZ_Table,
 
-                PRSMasterTables.DoorTimeZone,
+                PRSMasterTables.Door_TZ_Table,
 
-                PRSMasterTables.DoorHolidayTimeZone,
+                PRSMasterTables.Door_HTZ_Table,
 
-                PRSMasterTables.UserHolidayGroup,
+                PRSMasterTables.User_HG_Table,
 
-                PRSMasterTables.DoorHolidayGroup,
+                PRSMasterTables.Device_HG_Table,
 
-                PRSMasterTables.PanelConfiguration,
+                PRSMasterTables.Panel_CFG_Table,
 
-                PRSMasterTables.IOMap,
 
-                PRSMasterTables.Debug,
 
-                PRSMasterTables.DoorOTR
+                PRSMasterTables.Door_OTZ_Table
 
             };
 
@@ -431,37 +424,32 @@ namespace ProtectorNet.ByteTable
         {
             List<PRSMasterTables> updateTablesIO = new List<PRSMasterTables>
             {
-                PRSMasterTables.User,
+                PRSMasterTables.User_Table,
 
-                PRSMasterTables.UserTimeZone,
+                PRSMasterTables.User_TZ_Table,
 
-                PRSMasterTables.UserHolidayTimeZone,
+                PRSMasterTables.User_HTZ_Table,
 
-                PRSMasterTables.DoorTimeZone,
+                PRSMasterTables.Door_TZ_Table,
 
-                PRSMasterTables.DoorHolidayTimeZone,
+                PRSMasterTables.Door_HTZ_Table,
 
-                PRSMasterTables.UserHolidayGroup,
+                PRSMasterTables.User_HG_Table,
 
-                PRSMasterTables.DoorHolidayGroup,
-
-                PRSMasterTables.ReaderConfig,
+                PRSMasterTables.Device_HG_Table,
 
 
-                PRSMasterTables.Debug,
 
-                PRSMasterTables.PanelConfiguration,
 
-                PRSMasterTables.PRSHardwareConfig,
+                PRSMasterTables.Panel_CFG_Table,
+
+                PRSMasterTables.Device_CFG_Bundle_Table,
                 
-                PRSMasterTables.PRSIOConfig,
 
 
-                PRSMasterTables.PRSFormatIn,
 
-                PRSMasterTables.PRSFormatOut,
 
-                PRSMasterTables.DoorOTR
+                PRSMasterTables.Door_OTZ_Table
 
 
             };

@@ -46,9 +46,6 @@ namespace Backend.Tests.Status
         /// </summary>
         public static void FillUnjoined(IServiceCollection services)
         {
-            services.TryAddSingleton(Unjoined<IRawCardDataSubscription>.Create());
-            // The panel table director (046 ByteTableDirectorDeployed), whose stored tables a deleted partition's panels clear.
-            services.TryAddSingleton(Unjoined<ProtectorNet.ByteTable.IByteTableDirector>.Create());
         }
 
         /// <summary>
