@@ -34,14 +34,8 @@ public sealed class WebTriggerPlanTests : IDisposable
     private readonly TestWebServer _server = new();
     private WebApplicationFactory<App.WebServer.Program> _factory;
 
-    private static void WithActionEngine(IServiceCollection services)
-    {
-        SignedInWebServer.FillUnjoined(services);
-        SignedInWebServer.UseEmbeddedVendor(services);
-    }
-
     private WebApplicationFactory<App.WebServer.Program> Start(TestWebServer server) =>
-        server.WithWebHostBuilder(web => web.ConfigureTestServices(WithActionEngine));
+        server.WithWebHostBuilder(web => web.ConfigureTestServices(SignedInWebServer.UseEmbeddedVendor));
 
     /// <summary>
     /// The plan and its trigger in the single tenant's database, in a partition of their own.

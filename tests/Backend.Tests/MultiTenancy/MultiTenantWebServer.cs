@@ -43,8 +43,7 @@ namespace Backend.Tests.MultiTenancy
                 {
                     ["MultiTenantMode"] = "true",
                     ["TenantsFile"] = _tenantsFile
-                }))
-                .ConfigureTestServices(SignedInWebServer.FillUnjoined));
+                })));
 
             Cookie = SignedInWebServer.CookieOf(Factory, SignedInWebServer.SysAdmin());
         }

@@ -27,11 +27,7 @@ public class SmsActionTests
         using var factory = server.WithWebHostBuilder(web => web
             .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(
                 new Dictionary<string, string?> { ["SMS:ClickatellAddress"] = gateway.Address }))
-            .ConfigureTestServices(services =>
-            {
-                SignedInWebServer.FillUnjoined(services);
-                SignedInWebServer.UseEmbeddedVendor(services);
-            }));
+            .ConfigureTestServices(SignedInWebServer.UseEmbeddedVendor));
         using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
         {
             var partition = new Partition("Main") { Customer = new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" } };

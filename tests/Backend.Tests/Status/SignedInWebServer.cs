@@ -25,8 +25,7 @@ using Backend.Tests.WebServer;
 namespace Backend.Tests.Status
 {
     /// <summary>
-    /// The web server of <see cref="TestWebServer"/> (its own database, dropped at the end), with the
-    /// services its other parts will register filled by <see cref="Unjoined{T}"/>, and the sign-in
+    /// The web server of <see cref="TestWebServer"/> (its own database, dropped at the end) and the sign-in
     /// cookie of a system administrator of the single tenant.
     /// </summary>
     public sealed class SignedInWebServer : IAsyncDisposable
@@ -37,15 +36,8 @@ namespace Backend.Tests.Status
 
         public SignedInWebServer()
         {
-            Factory = _server.WithWebHostBuilder(web => web.ConfigureTestServices(FillUnjoined));
+            Factory = _server.WithWebHostBuilder(_ => { });
             Cookie = CookieOf(SysAdmin());
-        }
-
-        /// <summary>
-        /// The services the web server's other parts will register.
-        /// </summary>
-        public static void FillUnjoined(IServiceCollection services)
-        {
         }
 
         /// <summary>
