@@ -5,6 +5,7 @@ using Newtonsoft.Json.Linq;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.PanelChangeTracker;
 using Backend.Tests.Status;
 
 namespace Backend.Tests.Schedules
@@ -19,13 +20,13 @@ namespace Backend.Tests.Schedules
         public async Task ADoorRunNextTuesdayIsListedAndAnOverlapOrABackwardsRunRefused()
         {
             await using var web = new SignedInWebServer();
-            await Schedule.AddPartition(web);
+            var partitionId = await Schedule.AddPartition(web);
             int doorId;
             using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
             {
                 var partition = await db.Partitions.Include(a => a.Customer).SingleAsync();
                 var site = new Site("HQ", null, "UTC") { Customer = partition.Customer, Partition = partition };
-                var panel = new DoorPanel { Name = "Lobby panel", PanelMacAddress = "001122334455", PanelModel = "PRS-Door-Master", Customer = partition.Customer, Partition = partition, Site = site };
+                var panel = new DoorPanel { Name = "Lobby panel", PanelMacAddress = "001122334455", PanelModel = "PRS-Door-Master", Installed = true, Customer = partition.Customer, Partition = partition, Site = site };
                 var door = new Door { Name = "Lobby door", ParentPanel = panel, Customer = partition.Customer,
                     DoorTimeZone = new DoorTimeZone("Always") { Partition = partition }, HolidayTimeZoneGroup = new HolidayDoorGroup("Holidays") { Partition = partition },
                     InsideArea = new Area("Inside", 1) { Site = site, Partition = partition }, OutsideArea = new Area("Outside", 2) { Site = site, Partition = partition } };
@@ -40,9 +41,14 @@ namespace Backend.Tests.Schedules
                 $"{{\"Name\":\"{name}\",\"Doors\":[{{\"Id\":{doorId},\"Mode\":{(int)DoorTimeZoneMode.Unlock}}}]," +
                 $"\"Dates\":[{{\"StartTime\":\"{tuesday.AddHours(startHour):s}\",\"StopTime\":\"{tuesday.AddHours(stopHour):s}\"}}]}}"));
 
+            // The run flags the partition of the door's panel for the panels' reconfiguration.
+            var tracker = web.Factory.Services.GetRequiredService<IPanelChangeTracker>();
+            await tracker.ClearChanges(Guid.Empty, 1, partitionId);
+
             var added = await Run("Open day", 8, 17);
 
             Assert.True(added.StatusCode == HttpStatusCode.OK, await added.Content.ReadAsStringAsync());
+            Assert.True(await tracker.ChangesPending(Guid.Empty, partitionId));
             var listed = Assert.Single(JObject.Parse(await client.GetStringAsync("/api/DoorOneTimeRuns"))["results"]!);
             Assert.Equal(("Open day", "Lobby door", (int)DoorTimeZoneMode.Unlock), ((string)listed["name"]!, (string)listed["doorName"]!, (int)listed["timeSpanStateVal"]!));
             Assert.Equal(tuesday.AddHours(8), (DateTime)listed["startTime"]!);
