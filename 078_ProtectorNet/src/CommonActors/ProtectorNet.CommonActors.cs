@@ -69,6 +69,7 @@ public enum ObjectSource
     LDAP = 1,
     Visitor = 2,
     EntraId = 3,
+    Partition = 4,
     Other = byte.MaxValue,
 }
 

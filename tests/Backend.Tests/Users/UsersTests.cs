@@ -179,5 +179,39 @@ namespace Backend.Tests.Users
             Assert.Equal(("Phone", ProtectorNet.CommonActors.CredentialType.MobileCredential, 4321), (card.Name, card.CredentialType, card.PinNumber));
             Assert.False(string.IsNullOrEmpty(card.MobileCredential.RegistrationKey));
         }
+    
+
+        [Fact]
+        public async Task TwoRecordsAreImportedIntoAnAccessGroupAndARecordWithoutOneFails()
+        {
+            await using var web = await Web.Start();
+            int groupId;
+            using (var db = await web.Db())
+            {
+                var partition = await db.Partitions.SingleAsync(a => a.Id == web.PartitionId);
+                var holidays = new HolidayUserGroup(0, "Holidays") { Partition = partition };
+                db.Add(holidays);
+                await db.SaveChangesAsync();
+                var group = new AccessPrivilegeGroup { Name = "Staff", Partition = partition, HolidayTimeZoneGroupId = holidays.Id };
+                db.Add(group);
+                await db.SaveChangesAsync();
+                groupId = group.Id;
+            }
+            JObject Row(string id, string first, string last, params int[] groups) => new()
+            {
+                ["RecordId"] = id, ["FirstName"] = first, ["LastName"] = last, ["SecurityLevelId"] = web.SecurityLevelId,
+                ["Partitions"] = new JArray(web.PartitionId), ["AccessGroups"] = new JArray(groups),
+            };
+
+            var imported = await web.Client.PostAsync("/api/Users/$batch", Json(new JObject
+            {
+                ["UserRecords"] = new JArray(Row("r1", "Ann", "Lee", groupId), Row("r2", "Bob", "Ray", groupId), Row("r3", "Cid", "Moe")),
+            }));
+
+            var body = JObject.Parse(await imported.Content.ReadAsStringAsync());
+            Assert.Equal(new[] { "r1", "r2" }, body["successfull"]!.Select(a => (string)a!).ToArray());
+            Assert.Equal(new[] { "r3" }, ((JObject)body["failed"]!).Properties().Select(a => a.Name).ToArray());
+            Assert.Equal(new[] { "Lee", "Ray" }, await web.Listed());
+        }
     }
 }

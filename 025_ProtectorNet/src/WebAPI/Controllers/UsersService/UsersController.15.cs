@@ -46,7 +46,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 			// Model-state errors end the request before any database reads, so no record is
 			// processed.
 			ActionResult validationError = null;
-			if (!ValidateModelState(ref validationError))
+			if (!ValidateModelState(out validationError))
 				return (ActionResult<ImportUsersResponse>)validationError;
 
 			var customerdb = await db.Customers.AsNoTracking().FirstAsync(a => a.Id == session.CustomerId);
@@ -60,9 +60,9 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 			// may keep.
 			CardholdersAccessGroups = await db.AccessPrivilegeGroups
 				.AsNoTracking()
-				.FilterActorByPermission(session, exclude: Permissions.None, include: Permissions.View_Users | Permissions.Edit_Users)
+				.FilterActorByPermission(session, Permissions.View_Users, Permissions.Edit_Users)
 				.FilterSoftDeleted()
-				.Where(a => accessGroupsSelected.Contains(a.Id) && a.GroupSource != AccessPrivilegeGroupSourceEnum.Partition)
+				.Where(a => accessGroupsSelected.Contains(a.Id) && a.GroupSource != ObjectSource.Partition)
 				.ToListAsync();
 			var license = await _licenseDirector.GetLicense(session.TenantId, customerdb);
 			var currentUsers = await db.Users.AsNoTracking()
