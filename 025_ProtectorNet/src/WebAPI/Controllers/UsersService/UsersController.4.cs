@@ -240,11 +240,14 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         /// The live users of the session's customer reached through a live partition where the session
         /// holds the permission.
         /// </summary>
-        private static IQueryable<User> FilterUsersByActorPermissionsCustomerPartition(MainDatabaseContext db, IAdminSession session, Permissions permission) =>
-            db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
+        private static IQueryable<User> FilterUsersByActorPermissionsCustomerPartition(MainDatabaseContext db, IAdminSession session, Permissions permission)
+        {
+            // A query over Users (not a Select through the join) so that callers may Include the user's Cards and Tags.
+            var userIds = db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
                 .SelectMany(a => a.Users)
                 .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, permission)
-                .Select(a => a.User)
-                .FilterSoftDeleted();
+                .Select(a => a.UserId);
+            return db.Users.Where(a => userIds.Contains(a.Id)).FilterSoftDeleted();
+        }
     }
 }
