@@ -1,6 +1,6 @@
 /*
  * The entry points of the event processor: the services its handlers use, the hand-off of each
- * panel event to the handler for its source (panel or reader), the panel-time notification, and
+ * panel event to the handler for its source (panel, door or reader), the panel-time notification, and
  * the camera link of a door notification. Events from sources with no handler go to
  * HandleUnknownEvent, which logs them and raises nothing.
  */
@@ -9,6 +9,7 @@ using ProtectorNet.ACE.Server;
 using ProtectorNet.Alarm.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.DateHelpers;
+using ProtectorNet.Linking.Triggers;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.Notifications;
@@ -47,8 +48,8 @@ namespace ProtectorNet.Controllers
         }
 
         /// <summary>
-        /// Panel events go to HandlePanelEvent, reader events to HandleReaderEvent, others to
-        /// HandleUnknownEvent; each context is finished by PostNotificationProcessing.
+        /// Panel events go to HandlePanelEvent, door events to HandleDoorEvent, reader events to
+        /// HandleReaderEvent, others to HandleUnknownEvent; each context is finished by PostNotificationProcessing.
         /// </summary>
         public async Task<List<IProcessableNotification>> ToNotification(IGen1PanelSession session, IPanelEvent panelEvent, HardwarePanel panel, Site site)
         {
@@ -57,6 +58,9 @@ namespace ProtectorNet.Controllers
             {
                 case EventDeviceType.EventDevicePanel:
                     contexts = await HandlePanelEvent(session, panelEvent, panel, site);
+                    break;
+                case EventDeviceType.EventDeviceDoor:
+                    contexts = new List<CreateNotificationContext>() { await HandleDoorEvent(session, panelEvent, panel, site) };
                     break;
                 case EventDeviceType.EventDeviceReader:
                 case EventDeviceType.EventDeviceDoorReaderOutside:
@@ -89,6 +93,45 @@ namespace ProtectorNet.Controllers
             var now = TimeZoneInfo.ConvertTime(DateTimeOffset.UtcNow, siteTimeZone);
             var panelEvent = new PanelEvent(session, now, session.PanelId, EventDeviceType.EventDevicePanel, 0);
             return Task.FromResult(_notificationFactory.PanelEventNotifications.CreatePanelEventReportPanelTime(panelEvent, site, doorPanel, doorPanel.Name, time));
+        }
+
+        /// <summary>
+        /// A door event names the door by its id (DeviceId, as a reader event names its reader) and
+        /// its EventDoor code (EventType); the door's trigger fires before its notification is built.
+        /// Codes with no notification here go to HandleUnknownEvent.
+        /// </summary>
+        private async Task<CreateNotificationContext> HandleDoorEvent(IGen1PanelSession session, IPanelEvent panelEvent, HardwarePanel panel, Site site)
+        {
+            if (panel == null) return null;
+            var door = await _panelDataManager.FindDoorById(session.TenantId, (int)panelEvent.DeviceId);
+            if (door == null) return null;
+
+            var factory = _notificationFactory.PanelEventNotifications;
+            switch ((EventDoor)(byte)panelEvent.EventType)
+            {
+                case EventDoor.EventDoorOpen:
+                    await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, door, DoorTriggers.Open);
+                    return factory.CreateDoorEventDoorOpenNotification(panelEvent, site, panel, door, door.Name);
+                case EventDoor.EventDoorForcedOpen:
+                    await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, door, DoorTriggers.ForcedOpen);
+                    return factory.CreateDoorEventDoorForcedOpenNotification(panelEvent, site, panel, door, door.Name);
+                case EventDoor.EventDoorHeldOpen:
+                    await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, door, DoorTriggers.HeldOpen);
+                    return factory.CreateDoorEventDoorHeldOpenNotification(panelEvent, site, panel, door, door.Name);
+                case EventDoor.EventDoorClosed:
+                    await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, door, DoorTriggers.Closed);
+                    return factory.CreateDoorEventDoorClosedNotification(panelEvent, site, panel, door, door.Name);
+                case EventDoor.EventDoorForcedOpenEnded:
+                    return factory.CreateDoorEventDoorForcedOpenEndedNotification(panelEvent, site, panel, door, door.Name);
+                case EventDoor.EventDoorLocked:
+                    await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, door, DoorTriggers.Locked);
+                    return factory.CreateDoorEventDoorLockedNotification(panelEvent, site, panel, door, door.Name);
+                case EventDoor.EventDoorUnlocked:
+                    await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, door, DoorTriggers.Unlocked);
+                    return factory.CreateDoorEventDoorUnlockedNotification(panelEvent, site, panel, door, door.Name);
+                default:
+                    return HandleUnknownEvent(session, panelEvent, panel, site);
+            }
         }
 
         private CreateNotificationContext HandleUnknownEvent(IGen1PanelSession session, IPanelEvent panelEvent, HardwarePanel panel, Site site)

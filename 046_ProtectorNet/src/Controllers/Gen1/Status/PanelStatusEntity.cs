@@ -1,6 +1,6 @@
 /*
- * Keeps the live status of one panel and is the root of its door, elevator, input and output
- * records. Its ID is the panel's MAC address. Each reading is stored as text in the base class's
+ * Keeps the live status of one panel and is the root of its door, elevator, input, output and
+ * reader records. Its ID is the panel's MAC address. Each reading is stored as text in the base class's
  * state map under the property's own name; the getter reads it back through a typed base helper.
  * GetOrAddChild builds a child on first request, subscribes it to the status tracker, and the
  * child takes the panel's tenant and partition. MapPanelModel turns a panel model identifier into
@@ -108,6 +108,7 @@ namespace ProtectorNet.Controllers.Gen1.Status
                 StatusEntityCategory.Elevator => new ElevatorStatusEntity(TenantId, entityId, entityType, this, _timeProvider, _featureCache),
                 StatusEntityCategory.Input => new InputStatusEntity(TenantId, entityId, entityType, this, _timeProvider, _featureCache),
                 StatusEntityCategory.Output => new OutputStatusEntity(TenantId, entityId, entityType, this, _timeProvider, _featureCache),
+                StatusEntityCategory.Reader => new ReaderStatusEntity(TenantId, entityId, entityType, this, _timeProvider, _featureCache),
                 _ => throw new NotImplementedException($"{category} is not supported"),
             };
         }
