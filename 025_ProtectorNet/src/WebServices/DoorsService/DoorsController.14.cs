@@ -66,7 +66,7 @@ namespace ProtectorNet.WebServices.DoorsService
 					.Include(e => e.ReaderTSAction3)
 					.Include(e => e.ReaderTSAction4)
 					.FilterSoftDeleted()
-					.FilterDoorReaderByPermission(session, Reader.Permission, permission)
+					.FilterDoorReaderByPermission(session, Permissions.View_Doors, permission)
 					.Where(e =>
 						(e.ParentPanel is DoorPanel && ((HardwarePanel)e.ParentPanel).DeletedOn == null)
 						|| (e.ParentPanel is AssaDSR && ((HardwarePanel)e.ParentPanel).DeletedOn == null)
@@ -98,7 +98,7 @@ namespace ProtectorNet.WebServices.DoorsService
 					.Include(e => e.Reader).ThenInclude(e => e.ReaderTSAction4)
 					.FilterSoftDeleted()
 					.Where(e => e.ReaderId != null && e.ParentPanel.DeletedOn == null)
-					.FilterDevicesByPermission(session, ElevatorFloor.Permission, permission)
+					.FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators, permission)
 					.Select(e => e.Reader);
 
 			// Applies the same PRS narrowing as for doors, but with the elevator master model.

@@ -48,6 +48,8 @@ namespace ProtectorNet.WebServices.DoorsService
     {
         public int? PartitionId { get; set; }
 
+        public int? SiteId { get; set; }
+
         /// <summary>
         /// Flag values are powers of two so sources can be combined. For example, Doors | Elevators
         /// = 3, and all three sources together = 7.
