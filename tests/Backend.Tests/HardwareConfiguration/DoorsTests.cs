@@ -64,5 +64,25 @@ namespace Backend.Tests.HardwareConfiguration
             foreach (var (id, type) in new[] { (doorId, ActivityType.Modified), (doorId, ActivityType.Deleted), (newId, ActivityType.Added) })
                 Assert.True(await after.AdministrativeActivity.AnyAsync(a => a.TargetId == id && a.ActivityType == type), $"{type} of door {id} logged");
         }
+
+        [Fact]
+        public async Task ThePanelsReadersAreListedAndOnlyItsOwnUnderThePanel()
+        {
+            await using var web = new SignedInWebServer();
+            var (_, siteId) = await AddSite(web);
+            using var client = Client(web);
+            var panelId = (int)JObject.Parse(await (await client.PostAsync("/api/Panels", TwoDoorPanel(siteId, "0012F3000013"))).Content.ReadAsStringAsync())["id"]!;
+
+            var all = await client.GetAsync("/api/Readers");
+            var ofPanel = await client.GetAsync($"/api/Panels/{panelId}/Readers");
+            var ofNone = await client.GetAsync($"/api/Panels/{panelId + 1}/Readers");
+
+            Assert.True(all.StatusCode == HttpStatusCode.OK, await all.Content.ReadAsStringAsync());
+            Assert.Equal(2, (int)JObject.Parse(await all.Content.ReadAsStringAsync())["totalRecords"]!);
+            var listed = JObject.Parse(await ofPanel.Content.ReadAsStringAsync())["results"]!;
+            Assert.Equal(new[] { 0, 1 }, listed.Select(a => (int)a["indexOnPanel"]!).OrderBy(a => a));
+            Assert.All(listed, a => Assert.Equal(panelId, (int)a["parentPanelId"]!));
+            Assert.Equal(0, (int)JObject.Parse(await ofNone.Content.ReadAsStringAsync())["totalRecords"]!);
+        }
     }
 }
