@@ -7,6 +7,7 @@ using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.TaskManager;
 using Backend.Tests.Auth;
+using Backend.Tests.Notifications;
 using Backend.Tests.Status;
 
 namespace Backend.Tests.Visitors
@@ -21,7 +22,7 @@ namespace Backend.Tests.Visitors
         private sealed class Web : IAsyncDisposable
         {
             private readonly SignedInWebServer _server = new();
-            public Mailbox Mail { get; } = new();
+            public SmtpCatcher Mail { get; } = new();
             public HttpClient Client { get; private set; } = null!;
             public int PartitionId { get; private set; }
             public int GroupId { get; private set; }
