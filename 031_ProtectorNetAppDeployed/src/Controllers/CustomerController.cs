@@ -221,7 +221,10 @@ namespace ProtectorNet.App.Deployed.Controllers
                     publicIP = string.Empty;
                     try
                     {
-                        publicIP = webClient.DownloadString("http://icanhazip.com").Replace("\n", string.Empty, StringComparison.InvariantCultureIgnoreCase);
+                        // The public address lookup: the Server:PublicIPLookupAddress setting, or icanhazip.com.
+                        var lookup = HttpContext?.RequestServices.GetService(typeof(Microsoft.Extensions.Configuration.IConfiguration)) is Microsoft.Extensions.Configuration.IConfiguration configuration
+                            ? configuration["Server:PublicIPLookupAddress"] : null;
+                        publicIP = webClient.DownloadString(lookup ?? "http://icanhazip.com").Replace("\n", string.Empty, StringComparison.InvariantCultureIgnoreCase);
                     }
                     catch (Exception)
                     {
