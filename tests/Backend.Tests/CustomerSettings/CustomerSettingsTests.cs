@@ -3,6 +3,7 @@ using System.Text;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Newtonsoft.Json.Linq;
+using Backend.Tests.HardwareConfiguration;
 using Backend.Tests.Notifications;
 using Backend.Tests.Status;
 
@@ -51,12 +52,46 @@ namespace Backend.Tests.CustomerSettings
             using var client = await FirstRun(web.Factory);
 
             await Ok(client.PutAsync("/api/Customer/1", Json(
-                "{\"Properties\":[{\"Name\":\"DealerName\",\"Value\":\"Acme Security\"},{\"Name\":\"SnapshotSpaceLimit\",\"Value\":1000}]}")));
+                "{\"Properties\":[{\"Name\":\"DealerName\",\"Value\":\"Acme Security\"},{\"Name\":\"SnapshotSpaceLimit\",\"Value\":1000}," +
+                "{\"Name\":\"StidAccessToken\",\"Value\":\"client-id::client-secret\"}]}")));
 
             var settings = await Ok(client.GetAsync("/api/Customer"));
             Assert.Equal("Northwind", (string)settings["name"]!);
             Assert.Equal("Acme Security", (string)settings["dealerName"]!);
             Assert.Equal(1000, (long)settings["snapshotSpaceLimit"]!);
+            Assert.True((bool)settings["stidAccessToken"]!);
+        }
+
+        [Fact]
+        public async Task TheHostnameIsToldOnlyBeforeTheFirstRunTheEulaAndSoftwareVersionAfterIt()
+        {
+            await using var web = new SignedInWebServer();
+            using (var anonymous = web.Factory.CreateClient())
+            {
+                var host = await Ok(anonymous.GetAsync("/api/Server/Hostname"));
+                Assert.Contains(host["interfaces"]!, e => (string)e["ipAddress"]! == "127.0.0.1");
+            }
+            using var client = await FirstRun(web.Factory);
+
+            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/api/Server/Hostname")).StatusCode);
+            Assert.Equal(ProtectorNet.Lang.Vendor.EULA, (string)(await Ok(client.GetAsync("/api/Server/EULA")))!);
+            var version = await Ok(client.GetAsync("/api/Customer/SoftwareVersion"));
+            Assert.False((bool)version["newerAvailable"]!);
+            Assert.False(string.IsNullOrEmpty((string?)version["currentVersion"]));
+        }
+
+        [Fact]
+        public async Task TheSystemOverviewListsASitesPanelWithItsDoors()
+        {
+            await using var web = new SignedInWebServer();
+            var (_, siteId) = await PanelsTests.AddSite(web);
+            using var client = PanelsTests.Client(web);
+            await Ok(client.PostAsync("/api/Panels", PanelsTests.TwoDoorPanel(siteId, "0012F3000020")));
+
+            var site = Assert.Single((await Ok(client.GetAsync("/api/system/overview")))["status"]!["nodes"]!);
+            var panel = Assert.Single(site["nodes"]!);
+            Assert.Equal(("Panel", "Front entrance", false), ((string)panel["type"]!, (string)panel["name"]!, (bool)panel["online"]!));
+            Assert.Equal(["0012F3000020::Door::0", "0012F3000020::Door::1"], panel["nodes"]!.Select(e => (string)e["statusId"]!));
         }
 
         [Fact]
