@@ -44,6 +44,14 @@ public class APGReaderAssignment : IAffectPanelChanges, IBelongToAPartitionIndir
     [DataMember]
     public int ReaderId { get; set; }
 
+    /// <summary>
+    /// The partitions the assignment counts in: its group's partition, once the group is loaded.
+    /// </summary>
+    [IgnoreDataMember]
+    [JsonIgnore]
+    [NotMapped]
+    public List<int> AssignedPartitions => AccessPrivilegeGroup == null ? new List<int>() : new List<int> { AccessPrivilegeGroup.PartitionId };
+
     #region IAfffectPanelChanges
     [IgnoreDataMember]
     [JsonIgnore]

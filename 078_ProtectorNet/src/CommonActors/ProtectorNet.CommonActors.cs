@@ -326,6 +326,7 @@ public enum VendorFeatureFlags : long
     UnlimitedInputReports = 8589934592,
     MusterReport = 17179869184,
     DataExchangeOverHostedLoopTiled = 34359738368,
+    TagBasedAccess = 68719476736,
 }
 
 public enum VisitEnrollmentFlowFieldType

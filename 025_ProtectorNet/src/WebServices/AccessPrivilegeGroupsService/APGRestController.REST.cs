@@ -112,7 +112,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                     // Any conflict is rejected unless the partition merges conflicts and this
                     // group has no start or expiry. For example, with merging on and both dates
                     // null, conflicting groups are accepted only if none of them has a start, an
-                    // expiry or holidays included.
+                    // expiry or another holiday group.
                     if (!accessGroup.Partition.MergeAPGConflicts || accessGroup.StartedOn != null ||
                         accessGroup.ExpiresOn != null)
                     {
@@ -136,7 +136,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                                     string.Join(", ", hasActivationConflicts.Select(a => a.Name)))));
                         }
 
-                        var holidaysConflicts = conflictingAPGs.Where(a => a.IncludeHolidays);
+                        var holidaysConflicts = conflictingAPGs.Where(a => a.HolidayTimezoneGroupId != accessGroup.HolidayTimeZoneGroupId);
                         if (holidaysConflicts.Any())
                         {
                             return await ReturnValidationError(id,

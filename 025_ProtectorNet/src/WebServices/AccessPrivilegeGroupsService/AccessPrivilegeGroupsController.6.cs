@@ -91,7 +91,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
                 }
                 else
                 {
-                    var holidayConflicts = conflicts.Where(e => e.IsHolidayConflict);
+                    var holidayConflicts = conflicts.Where(e => e.HolidayTimezoneGroupId != request.HolidayTimeZoneGroupId);
                     if (holidayConflicts.Any())
                     {
                         return await ReturnValidationError(request,

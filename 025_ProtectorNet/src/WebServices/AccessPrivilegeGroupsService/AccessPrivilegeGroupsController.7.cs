@@ -112,10 +112,10 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 {
                     return await ReturnValidationError(id, new [] {new ValidationResult(string.Format(Validation.APGExpiryConflictEdit, String.Join(", ", 
                         conflicts.Where(e => e.StartedOn != null || e.ExpiresOn != null).Select(a => a.Name))))});
-                }else if(conflicts.Where(e => e.isHolidayOverlap  == true).Any())
+                }else if(conflicts.Where(e => e.HolidayTimezoneGroupId != result.HolidayTimeZoneGroupId).Any())
                 {
                     return await ReturnValidationError(id, new[] {new ValidationResult(string.Format(Validation.APGHolidayConflictEdit, String.Join(", ", 
-                        conflicts.Where(e => e.isHolidayOverlap  == true).Select(a => a.Name))))});
+                        conflicts.Where(e => e.HolidayTimezoneGroupId != result.HolidayTimeZoneGroupId).Select(a => a.Name))))});
                 }
 
                 existingAssignment = new APGFloorAssignment

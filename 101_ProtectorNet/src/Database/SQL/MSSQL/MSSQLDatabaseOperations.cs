@@ -1155,10 +1155,10 @@ namespace ProtectorNet.Database.SQL.MSSQL
 
 		/// <summary>
 		/// Groups that share a reader with another group: for one group, the others on any of its
-		/// readers; for a partition, every group of it that shares a reader with another of it.
+		/// readers that share a user with it; for a partition, every group of it that shares a reader with another of it.
 		/// </summary>
 		public Task<IEnumerable<APGConflict>> QueryUpdateAPGConflictCheck(IDbConnection connection, int apgId)
-			=> connection.QueryAsync<APGConflict>("SELECT DISTINCT g.\"Id\", g.\"Name\" FROM \"APGReaderAssignments\" a JOIN \"APGReaderAssignments\" b ON b.\"ReaderId\" = a.\"ReaderId\" AND b.\"AccessPrivilegeGroupId\" <> a.\"AccessPrivilegeGroupId\" JOIN \"AccessPrivilegeGroups\" g ON g.\"Id\" = b.\"AccessPrivilegeGroupId\" WHERE a.\"AccessPrivilegeGroupId\" = @apgid AND g.\"DeletedOn\" IS NULL", new { apgid = apgId });
+			=> connection.QueryAsync<APGConflict>("SELECT DISTINCT g.\"Id\", g.\"Name\", g.\"StartedOn\", g.\"ExpiresOn\", g.\"HolidayTimeZoneGroupId\" FROM \"APGReaderAssignments\" a JOIN \"APGReaderAssignments\" b ON b.\"ReaderId\" = a.\"ReaderId\" AND b.\"AccessPrivilegeGroupId\" <> a.\"AccessPrivilegeGroupId\" JOIN \"AccessPrivilegeGroups\" g ON g.\"Id\" = b.\"AccessPrivilegeGroupId\" WHERE a.\"AccessPrivilegeGroupId\" = @apgid AND g.\"DeletedOn\" IS NULL AND EXISTS (SELECT 1 FROM \"AccessPrivilegeGroupUsers\" gu JOIN \"AccessPrivilegeGroupUsers\" mu ON mu.\"User_Id\" = gu.\"User_Id\" WHERE gu.\"AccessPrivilegeGroup_Id\" = g.\"Id\" AND mu.\"AccessPrivilegeGroup_Id\" = @apgid)", new { apgid = apgId });
 
 		public Task<IEnumerable<APGConflict>> QueryPartitionAPGConflicts(IDbConnection connection, int partitionId)
 			=> connection.QueryAsync<APGConflict>("SELECT DISTINCT g.\"Id\", g.\"Name\" FROM \"AccessPrivilegeGroups\" g JOIN \"APGReaderAssignments\" a ON a.\"AccessPrivilegeGroupId\" = g.\"Id\" JOIN \"APGReaderAssignments\" b ON b.\"ReaderId\" = a.\"ReaderId\" AND b.\"AccessPrivilegeGroupId\" <> g.\"Id\" JOIN \"AccessPrivilegeGroups\" o ON o.\"Id\" = b.\"AccessPrivilegeGroupId\" AND o.\"PartitionId\" = g.\"PartitionId\" AND o.\"DeletedOn\" IS NULL WHERE g.\"PartitionId\" = @partitionid AND g.\"DeletedOn\" IS NULL", new { partitionid = partitionId });
