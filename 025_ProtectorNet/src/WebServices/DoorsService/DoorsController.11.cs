@@ -72,23 +72,20 @@ namespace ProtectorNet.WebServices.DoorsService
 			// the next local day, so day-of-week and holiday matching use that next day.
 			var date = TimeZoneInfo.ConvertTimeFromUtc(request.Date ?? _timeProvider.UtcNow(), siteTimeZone);
 			var mins = (date - date.Date).TotalMinutes;
-			var utcDate = DateTime.UtcNow;
+			var utcDate = request.Date ?? _timeProvider.UtcNow();
 			// Shared by all branches; each branch assigns it before reading it.
 			Holiday holidays = null;
 
 			// Door types without a case fall through to the final error.
 			switch (door.DoorType)
 			{
-				// These three types share the standard-door path, which reads DoorTimeZoneId
-				// through a cast to Door.
-				case DoorType.OnionDoor:
-				case DoorType.Door:
-				case DoorType.CIOorIndustrial:
+				// The standard-door path reads DoorTimeZoneId through a cast to Door.
+				case DoorType.Managed:
 					// OTR Check
 					var oneTimeRun = await db.DoorOneTimeRunTimeZones
 						.FilterSoftDeleted()
 						.FirstOrDefaultAsync(e => utcDate >= e.StartTime && utcDate <= e.StopTime && e.DoorId == door.Id);
-					// A one-time run is active when the current UTC instant lies inclusively
+					// A one-time run is active when the requested UTC instant lies inclusively
 					// between its StartTime and StopTime. It outranks everything else, and its
 					// stored times are returned as they are rather than rebuilt from local
 					// minutes.
@@ -114,18 +111,17 @@ namespace ProtectorNet.WebServices.DoorsService
 					// group for this door the regular time zone is used.
 					if (holidays != null)
 					{
-						// Door holiday groups identify the door by its panel and its index on that
-						// panel, not by door id.
-						var group = holidays.HolidayDoorGroups.FirstOrDefault(e => e.DoorIndex == door.IndexOnPanel &&
-						                                                            e.PanelId == door.ParentPanelId);
+						// Door holiday groups identify the door by the door's holiday group, not by door id.
+						var group = holidays.HolidayDoorGroups.FirstOrDefault(e => e.DoorGroupId == (door as Door).HolidayTimeZoneGroupId);
 						if (group != null)
 						{
 							var timeZone = await db.HolidayDoorGroupTimeZones
 								.Include(a => a.TimeSpans)
 								.FirstOrDefaultAsync(e => e.Id == group.TimeZoneId);
-							// If the holiday time zone has no span for this local weekday, the
+							// A holiday time zone's spans are for the holiday itself (no weekday); the one
+							// holding the local minute is taken (its stop minute included); if none does, the
 							// code falls through to the regular time zone.
-							var timeSpan = timeZone.TimeSpans.FirstOrDefault(e => e.Day == date.DayOfWeek);
+							var timeSpan = timeZone.TimeSpans.FirstOrDefault(e => e.StartMinFromMidnight <= mins && mins < e.StopMinFromMidnight + 1);
 							if (timeSpan != null)
 							{
 								return new OkObjectResult(new GetDoorTimespanResponse<DoorTimeZoneMode>()
@@ -151,9 +147,9 @@ namespace ProtectorNet.WebServices.DoorsService
 					if (timeZones == null)
 						return await ReturnValidationError(request, new ValidationResult(Validation.DoorTimeZoneNotFound));
 					
-					// Only the first span for the weekday is taken; the current minute of the day
-					// is not compared against it.
-					var timeZoneSpans = timeZones.TimeSpans.FirstOrDefault(e => e.Day == date.DayOfWeek);
+					// The span of the local weekday that holds the local minute (its stop minute
+					// included) is taken.
+					var timeZoneSpans = timeZones.TimeSpans.FirstOrDefault(e => e.DayOfWeek == date.DayOfWeek && e.StartMinFromMidnight <= mins && mins < e.StopMinFromMidnight + 1);
 
 					if (timeZoneSpans == null)
 						return await ReturnValidationError(request, new ValidationResult(Validation.DoorTimeZoneNotFound));
@@ -168,16 +164,16 @@ namespace ProtectorNet.WebServices.DoorsService
 						EndTime = date.Date.AddMinutes(timeZoneSpans.StopMinFromMidnight),
 						Mode = timeZoneSpans.TimeSpanState,
 					});
-				// A relay door is tied to an output configuration item by its panel and its index
+				// An unmanaged door is driven by a relay, tied to it by its panel and its index
 				// on that panel.
-				case DoorType.RelayDoor:
+				case DoorType.Unmanaged:
 					// Output Configuration Check
 				var output = await db.IORelayConfigurationItems
 					.Where(e => e.ParentPanelId == door.ParentPanelId && e.DoorIndex == door.IndexOnPanel)
 					.FirstOrDefaultAsync();
 				// The item must exist and be configured as a system output door, or the request
 				// fails.
-				if (output == null || output.RelayUsage != IORelayUsage.SystemOutputDoor)
+				if (output == null || output.RelayUsage != IORelayUsage.Door)
 					return await ReturnValidationError(request, new ValidationResult(Validation.OutputNotFound));
 				
 					// Holidays
@@ -186,16 +182,16 @@ namespace ProtectorNet.WebServices.DoorsService
 					.FilterSoftDeleted()
 					.FirstOrDefaultAsync(e => (e.InitialDate.Day == date.Day && e.InitialDate.Month == date.Month) && (e.WillReoccur || e.InitialDate.Year == date.Year));
 				// Uses the same date rule as the standard path, but groups come from
-				// HolidayIOGroups and are matched by the output item's id.
+				// HolidayIOGroups and are matched by the output item's holiday group.
 				if (holidays != null)
 				{
-					var group = holidays.HolidayIOGroups.FirstOrDefault(e => e.OutputIdToRelay == output.Id);
+					var group = holidays.HolidayIOGroups.FirstOrDefault(e => e.DeviceGroupId == output.HolidayGroupId);
 					if (group != null)
 					{
 						var timeZone = await db.HolidayOutputGroupTimeZones
 							.Include(a => a.TimeSpans)
 							.FirstOrDefaultAsync(e => e.Id == group.OutputTimeZoneId);
-						var timeSpan = timeZone.TimeSpans.FirstOrDefault(e => e.Day == date.DayOfWeek);
+						var timeSpan = timeZone.TimeSpans.FirstOrDefault(e => e.StartMinFromMidnight <= mins && mins < e.StopMinFromMidnight + 1);
 						if (timeSpan != null)
 						{
 							return new OkObjectResult(new GetDoorTimespanResponse<OutputTimeZoneMode>()
@@ -220,7 +216,7 @@ namespace ProtectorNet.WebServices.DoorsService
 				if (outputNotificationTimeZone == null)
 					return await ReturnValidationError(request, new ValidationResult(Validation.OutputTimeZoneForOutputNotFound));
 				var outputNotificationTimeZoneSpans =
-					outputNotificationTimeZone.TimeSpans.FirstOrDefault(e => e.Day == date.DayOfWeek);
+					outputNotificationTimeZone.TimeSpans.FirstOrDefault(e => e.DayOfWeek == date.DayOfWeek && e.StartMinFromMidnight <= mins && mins < e.StopMinFromMidnight + 1);
 				if (outputNotificationTimeZoneSpans == null)
 					return await ReturnValidationError(request, new ValidationResult(Validation.OutputTimeZoneForOutputNotFound));
 				return new OkObjectResult(new GetDoorTimespanResponse<OutputTimeZoneMode>()
@@ -236,14 +232,15 @@ namespace ProtectorNet.WebServices.DoorsService
 
 				// A monitored door names its input directly through InputId, and the lookup also
 				// requires that input to be on the same panel.
-				case DoorType.MonitoredDoor:
+				case DoorType.Monitored:
 				// Input Configuration Check
 				var input = await db.InputConfigurationItems
 					.Where(e => e.ParentPanelId == door.ParentPanelId && e.Id == (door as MonitoredDoor).InputId)
+					.WhereInputTypeIs(new[] { "POE-IO-64" }, (int) IOInputUsage.Door_Contact, new[] { "PRS-IO-Master" }, (int) IOInputUsage.Monitored_Door_Contact)
 					.FirstOrDefaultAsync();
 				
-				// Input usage is stored as an integer, so the enum is cast for the comparison.
-				if (input == null || input.InputUsageVal != (int) InputUsage.SystemInputDoor)
+				// The input must be the panel model's door contact.
+				if (input == null)
 					return await ReturnValidationError(request, new ValidationResult(Validation.InputNotFound));
 				
 				// Holidays
@@ -253,15 +250,14 @@ namespace ProtectorNet.WebServices.DoorsService
 					.FirstOrDefaultAsync(e => (e.InitialDate.Day == date.Day && e.InitialDate.Month == date.Month) && (e.WillReoccur || e.InitialDate.Year == date.Year));
 				if (holidays != null)
 				{
-					// Input holiday groups are matched by the input item's id through
-					// InputIdToRelay.
-					var group = holidays.HolidayIOGroups.FirstOrDefault(e => e.InputIdToRelay == input.Id);
+					// Input holiday groups are matched by the input item's holiday group.
+					var group = holidays.HolidayIOGroups.FirstOrDefault(e => e.DeviceGroupId == input.HolidayGroupId);
 					if (group != null)
 					{
 						var timeZone = await db.HolidayInputGroupTimeZones
 							.Include(a => a.TimeSpans)
 							.FirstOrDefaultAsync(e => e.Id == group.InputTimeZoneId);
-						var timeSpan = timeZone.TimeSpans.FirstOrDefault(e => e.Day == date.DayOfWeek);
+						var timeSpan = timeZone.TimeSpans.FirstOrDefault(e => e.StartMinFromMidnight <= mins && mins < e.StopMinFromMidnight + 1);
 						if (timeSpan != null)
 						{
 							return new OkObjectResult(new GetDoorTimespanResponse<InputTimeZoneMode>()
@@ -284,7 +280,7 @@ namespace ProtectorNet.WebServices.DoorsService
 					.FirstOrDefaultAsync(e => e.Id == input.TimeZoneId);
 				if (inputTimeZone == null)
 					return await ReturnValidationError(request, new ValidationResult(Validation.InputTimeZoneForInputNotFound));
-				var inputTimeZoneSpans = inputTimeZone.TimeSpans.FirstOrDefault(e => e.Day == date.DayOfWeek);
+				var inputTimeZoneSpans = inputTimeZone.TimeSpans.FirstOrDefault(e => e.DayOfWeek == date.DayOfWeek && e.StartMinFromMidnight <= mins && mins < e.StopMinFromMidnight + 1);
 				if (inputTimeZoneSpans == null)
 					return await ReturnValidationError(request, new ValidationResult(Validation.InputTimeZoneForInputNotFound));
 				return new OkObjectResult(new GetDoorTimespanResponse<InputTimeZoneMode>()
