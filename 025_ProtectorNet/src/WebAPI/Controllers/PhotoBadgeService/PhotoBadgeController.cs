@@ -13,6 +13,7 @@ using ProtectorNet.Storage;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebServices;
+using ProtectorNet.WebServices.CustomFieldsService;
 using SkiaSharp;
 using System;
 using System.Buffers;
@@ -582,7 +583,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                                 Src = "temp",
                             };
                             db.PhotoBadgeImages.Add(existingImage);
-                            _adminActivityFactory.Create(db, existingImage);
+                            _adminActivityFactory.Create(db, existingImage, ActivityType.Added);
                             try
                             {
                                 await db.SaveChangesAsync().ConfigureAwait(false);
@@ -656,7 +657,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
             };
 
             db.PhotoBadgeTemplates.Add(pbTemplate);
-            _adminActivityFactory.Create(db, pbTemplate);
+            _adminActivityFactory.Create(db, pbTemplate, ActivityType.Added);
             await db.SaveChangesAsync().ConfigureAwait(false);
             pbTemplate.Name = pbTemplate.Name.Contains("Untitled") ? pbTemplate.Name + " " + pbTemplate.Id : pbTemplate.Name;
             await db.SaveChangesAsync().ConfigureAwait(false);
@@ -739,7 +740,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                 };
 
                 db.PhotoBadgeImages.Add(pbImage);
-                _adminActivityFactory.Create(db, pbImage);
+                _adminActivityFactory.Create(db, pbImage, ActivityType.Added);
                 try
                 {
                     await db.SaveChangesAsync().ConfigureAwait(false);
@@ -899,7 +900,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                                 Src = "temp",
                             };
                             db.PhotoBadgeImages.Add(existingImage);
-                            _adminActivityFactory.Create(db, existingImage);
+                            _adminActivityFactory.Create(db, existingImage, ActivityType.Added);
                             try
                             {
                                 await db.SaveChangesAsync().ConfigureAwait(false);
