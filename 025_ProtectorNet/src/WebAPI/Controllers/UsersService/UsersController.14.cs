@@ -47,7 +47,7 @@ public partial class UsersController : SydeRo
     {
         try
         {
-            if (!ValidateModelState(out ActionResult validationError))
+            if (!ValidateModelState(out Microsoft.AspNetCore.Mvc.ActionResult validationError))
                 return validationError;
 
             using (var db = await GetDb()) 
@@ -65,7 +65,7 @@ public partial class UsersController : SydeRo
                     .SelectMany(a => a.Users)
                     .Include(a => a.User)
                     .ThenInclude(a => a.Partitions)
-                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Users | Permissions.View)
+                    .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.View_Users)
                     .Select(a => a.User)
                     .FilterSoftDeleted();
 
@@ -77,8 +77,8 @@ public partial class UsersController : SydeRo
 
                 // Any result other than success returns here, before the activity is recorded or
                 // anything is saved.
-                var result = await AddCardForUser(db, session, user, "", false, request.SiteCode, request.CardNumber, null, CredentialType.WmBluetoothLite);
-                if (result.ValidationResult != ValidationResult.Success)
+                var result = await AddCardForUser(db, session, user, "", false, request.SiteCode, request.CardNumber, null, CredentialType.WLMobileCredential, false);
+                if (result.ValidationResult != System.ComponentModel.DataAnnotations.ValidationResult.Success)
                 {
                     return await ReturnValidationError(request, result.ValidationResult);
                 }
@@ -98,7 +98,7 @@ public partial class UsersController : SydeRo
  
                 // A new device id is generated on every call and sent to the helper together with
                 // the card.
-                var deviceId = BLEHelpers.GenerateBLEDeviceId();
+                var deviceId = ProtectorNet.WebAPI.UserControllers.BLEService.BLEHelpers.GenerateBLEDeviceId();
                 var wavelynxResponse = await _mobileCredentialHelper.GenerateWLMobileCredential(db, user, result.Card, deviceId, "w-36");
                 return Ok(wavelynxResponse);
             }

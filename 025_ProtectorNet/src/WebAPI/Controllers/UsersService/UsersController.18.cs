@@ -135,7 +135,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 //Perform the permission on app level becaus we dont have an actor parameter
                 if (permissionResults.GlobalAllow == false
                     && (permissionResults.ActorDeny.Contains(user.Id)
-                        || user.Partitions.Any(partition => true == permissionResults.PartitionsDeny.Contains(partition.PartitionId)))
+                        || user.Partitions.Any(partition => true == permissionResults.PartitionDeny.Contains(partition.PartitionId)))
                 )
                 {
 

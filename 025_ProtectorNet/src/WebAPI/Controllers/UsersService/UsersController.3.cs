@@ -253,8 +253,8 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             var emailConfig = await _emailConfigManager.GetEmailConfiguration(session.TenantId, session.CustomerId);
             if (emailConfig == null)
                 return await ReturnValidationError(cardNumber,
-                    new ValidationResult(Lang.Validation.EmailSettingsNotConfigured, new[] { nameof(SMTPConfig.Username) }));
-            var header = Request.GetTypedHeaders();
+                    new ValidationResult(Lang.Validation.EmailSettingsNotConfigured, new[] { nameof(ProtectorNet.EmailConfig.EmailConfig.Username) }));
+            var header = Microsoft.AspNetCore.Http.HeaderDictionaryTypeExtensions.GetTypedHeaders(Request);
             var webAddress = customer.WebAddress;
 
             // When the customer has no web address, the request's Referer header is used instead.
@@ -300,7 +300,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // Only live cards of type Mobile that have a credential row qualify. With no ordering,
             // a user holding several such cards gets whichever one the database returns first.
             var card = db.Cards.Include(a => a.MobileCredential).Where(e =>
-                e.UserId == userId && e.DeletedOn == null && e.CredentialType == CredentialType.MobileCredential && e.MobileCredential != null).FirstOrDefault();
+                e.UserId == userId && e.DeletedOn == null && e.CredentialType == CommonActors.CredentialType.MobileCredential && e.MobileCredential != null).FirstOrDefault();
             // The query already requires MobileCredential to be present, so both conditions lead
             // to the same 404 with a fixed message.
             if (card == null || card.MobileCredential == null)
