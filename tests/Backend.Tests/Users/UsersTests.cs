@@ -14,7 +14,7 @@ namespace Backend.Tests.Users
 {
     /// <summary>
     /// The web server's users (/api/Users): cardholders added with a card and a PIN or a photo, a card
-    /// another user holds refused, edited, and deleted with their cards.
+    /// another user holds refused, edited, and deleted with their cards; credentials disabled, edited and deleted; photo badge images.
     /// </summary>
     [Collection("Status metadata")]
     public class UsersTests
@@ -160,6 +160,78 @@ namespace Backend.Tests.Users
             using var db = await web.Db();
             Assert.NotNull((await db.Users.SingleAsync(a => a.Id == id)).DeletedOn);
             Assert.Null(await storage.GetFilePathAsync(Guid.Empty, id.ToString(), ProtectorNet.Config.Abstract.UploadType.UserProfilePicture, $"{id}.png"));
+        }
+
+        [Fact]
+        public async Task ACredentialIsDisabledAndEnabledAgain()
+        {
+            await using var web = await Web.Start();
+            var id = await web.Added("Ann", "Lee", "[{\"SiteCode\":12,\"CardNumber\":4512,\"PinNumber\":1234}]");
+
+            var disabled = await web.Client.PostAsync($"/api/Users/{id}/Credentials/12/4512/Disable", null);
+
+            Assert.True(disabled.StatusCode == HttpStatusCode.OK, await disabled.Content.ReadAsStringAsync());
+            using (var db = await web.Db()) Assert.True((await db.Cards.SingleAsync()).Disabled);
+            var enabled = await web.Client.PostAsync($"/api/Users/{id}/Credentials/12/4512/Enable", null);
+            Assert.True(enabled.StatusCode == HttpStatusCode.OK, await enabled.Content.ReadAsStringAsync());
+            using (var db = await web.Db()) Assert.False((await db.Cards.SingleAsync()).Disabled);
+            Assert.Equal(HttpStatusCode.NotFound, (await web.Client.PostAsync($"/api/Users/{id}/Credentials/12/9999/Disable", null)).StatusCode);
+        }
+
+        [Fact]
+        public async Task ACredentialsPinIsEditedByReplacingTheCard()
+        {
+            await using var web = await Web.Start();
+            var id = await web.Added("Ann", "Lee", "[{\"SiteCode\":12,\"CardNumber\":4512,\"PinNumber\":1234}]");
+            int cardId;
+            using (var db = await web.Db()) cardId = (await db.Cards.SingleAsync()).Id;
+
+            var edited = await web.Client.PutAsync($"/api/Users/{id}/Credentials/{cardId}", Json(JObject.Parse("{\"Properties\":[{\"Name\":\"PinNumber\",\"Value\":\"2468\"}]}")));
+
+            Assert.True(edited.StatusCode == HttpStatusCode.OK, await edited.Content.ReadAsStringAsync());
+            using var after = await web.Db();
+            var live = await after.Cards.SingleAsync(a => a.DeletedOn == null);
+            Assert.Equal((12, 4512, 2468), (live.SiteCode, live.CardNumber, live.PinNumber));
+            Assert.NotEqual(cardId, live.Id);
+        }
+
+        [Fact]
+        public async Task ACredentialIsDeleted()
+        {
+            await using var web = await Web.Start();
+            var id = await web.Added("Ann", "Lee", "[{\"SiteCode\":12,\"CardNumber\":4512,\"PinNumber\":1234}]");
+
+            var deleted = await web.Client.SendAsync(new HttpRequestMessage(HttpMethod.Delete, $"/api/Users/{id}/Credentials")
+                { Content = Json(JObject.Parse("{\"SiteCode\":12,\"CardNumber\":4512}")) });
+
+            Assert.True(deleted.StatusCode == HttpStatusCode.OK, await deleted.Content.ReadAsStringAsync());
+            using var after = await web.Db();
+            Assert.NotNull((await after.Cards.SingleAsync()).DeletedOn);
+        }
+
+        [Fact]
+        public async Task ABadgeImageIsStoredOnceServedAndKeptWhileATemplateUsesIt()
+        {
+            await using var web = await Web.Start();
+            var image = Json(new JObject { ["Name"] = "Logo", ["PartitionId"] = web.PartitionId,
+                ["Src"] = "data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==" });
+
+            var added = JObject.Parse(await (await web.Client.PostAsync("/api/PBImages", image)).Content.ReadAsStringAsync());
+            var again = JObject.Parse(await (await web.Client.PostAsync("/api/PBImages", image)).Content.ReadAsStringAsync());
+
+            var src = (string)added["message"]!;
+            Assert.StartsWith("/api/PhotoBadge/Image/", src);
+            Assert.Equal((int)added["id"]!, (int)again["id"]!);
+            var served = await web.Client.GetAsync(src);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, (await served.Content.ReadAsByteArrayAsync()).Take(4).ToArray());
+            var template = await web.Client.PostAsync("/api/PBTemplates", Json(JObject.Parse($$"""
+                {"Name":"Staff","Description":"Staff badge","PartitionId":{{web.PartitionId}},"FrontOrBack":"Front","Portrait":true,
+                 "Images":[{"Src":"http://localhost{{src}}","Filter":"NotBarcode NotQRCode"}],"Texts":[{"Value":"FirstName","DynamicText":true}]}
+                """)));
+            Assert.True(template.StatusCode == HttpStatusCode.OK, await template.Content.ReadAsStringAsync());
+            var inUse = await web.Client.DeleteAsync($"/api/PBImages/{added["id"]}");
+            Assert.Equal(HttpStatusCode.BadRequest, inUse.StatusCode);
+            Assert.Contains("Cannot Delete Image That Is Currently In Use By a Template", await inUse.Content.ReadAsStringAsync());
         }
 
         [Fact]
