@@ -151,7 +151,9 @@ namespace Backend.Tests.Users
             Assert.EndsWith($"/UserProfilePictures/{id}.png", (string)found["result"]!["cardHolderImage"]!);
             var storage = web.Factory.Services.GetRequiredService<IFileStorage>();
             var path = await storage.GetFilePathAsync(Guid.Empty, id.ToString(), ProtectorNet.Config.Abstract.UploadType.UserProfilePicture, $"{id}.png");
-            Assert.NotNull(await storage.GetFileAsync(path!));
+            Assert.True(File.Exists(path));
+            var fetched = await web.Client.GetAsync($"/content/cloud/UserProfilePictures/{id}.png");
+            Assert.Equal("image/png", fetched.Content.Headers.ContentType?.MediaType);
 
             var deleted = await web.Client.DeleteAsync($"/api/Users/{id}");
 
@@ -159,7 +161,8 @@ namespace Backend.Tests.Users
             Assert.Empty(await web.Listed());
             using var db = await web.Db();
             Assert.NotNull((await db.Users.SingleAsync(a => a.Id == id)).DeletedOn);
-            Assert.Null(await storage.GetFilePathAsync(Guid.Empty, id.ToString(), ProtectorNet.Config.Abstract.UploadType.UserProfilePicture, $"{id}.png"));
+            Assert.False(File.Exists(path));
+            Assert.Equal(HttpStatusCode.NotFound, (await web.Client.GetAsync($"/content/cloud/UserProfilePictures/{id}.png")).StatusCode);
         }
 
         [Fact]
