@@ -8,6 +8,7 @@ using Newtonsoft.Json.Linq;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Storage;
+using ProtectorNet.PanelChangeTracker;
 using Backend.Tests.Status;
 
 namespace Backend.Tests.Users
@@ -163,6 +164,33 @@ namespace Backend.Tests.Users
             Assert.NotNull((await db.Users.SingleAsync(a => a.Id == id)).DeletedOn);
             Assert.False(File.Exists(path));
             Assert.Equal(HttpStatusCode.NotFound, (await web.Client.GetAsync($"/content/cloud/UserProfilePictures/{id}.png")).StatusCode);
+        }
+
+        [Fact]
+        public async Task AnAddedUserFlagsItsPartitionForItsPanelsAndIsLogged()
+        {
+            await using var server = new SignedInWebServer();
+            var (partitionId, siteId) = await HardwareConfiguration.PanelsTests.AddSite(server);
+            using var client = HardwareConfiguration.PanelsTests.Client(server);
+            Assert.True((await client.PostAsync("/api/Panels", HardwareConfiguration.PanelsTests.TwoDoorPanel(siteId, "0012F3000020"))).IsSuccessStatusCode);
+            int levelId, customerId;
+            using (var db = (await server.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))!)
+            {
+                var level = new SecurityLevel { Name = "Normal", Customer = await db.Customers.SingleAsync() };
+                db.Add(level);
+                await db.SaveChangesAsync();
+                (levelId, customerId) = (level.Id, level.Customer.Id);
+            }
+            var tracker = server.Factory.Services.GetRequiredService<IPanelChangeTracker>();
+            await tracker.ClearChanges(Guid.Empty, customerId, partitionId);
+
+            var added = await client.PostAsync("/api/Users", Json(JObject.Parse($"{{\"FirstName\":\"Ann\",\"LastName\":\"Lee\",\"SecurityLevelId\":{levelId},\"Partitions\":[{partitionId}]}}")));
+
+            Assert.True(added.StatusCode == HttpStatusCode.OK, await added.Content.ReadAsStringAsync());
+            var id = (int)JObject.Parse(await added.Content.ReadAsStringAsync())["id"]!;
+            Assert.True(await tracker.ChangesPending(Guid.Empty, partitionId));
+            using var after = (await server.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))!;
+            Assert.True(await after.AdministrativeActivity.AnyAsync(a => a.TargetId == id && a.ActivityType == ProtectorNet.CommonActors.ActivityType.Added));
         }
 
         [Fact]
