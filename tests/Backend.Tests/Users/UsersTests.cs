@@ -8,13 +8,14 @@ using Newtonsoft.Json.Linq;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Storage;
+using ProtectorNet.PanelChangeTracker;
 using Backend.Tests.Status;
 
 namespace Backend.Tests.Users
 {
     /// <summary>
     /// The web server's users (/api/Users): cardholders added with a card and a PIN or a photo, a card
-    /// another user holds refused, edited, and deleted with their cards.
+    /// another user holds refused, edited, and deleted with their cards; credentials disabled, edited and deleted; photo badge images.
     /// </summary>
     [Collection("Status metadata")]
     public class UsersTests
@@ -151,7 +152,9 @@ namespace Backend.Tests.Users
             Assert.EndsWith($"/UserProfilePictures/{id}.png", (string)found["result"]!["cardHolderImage"]!);
             var storage = web.Factory.Services.GetRequiredService<IFileStorage>();
             var path = await storage.GetFilePathAsync(Guid.Empty, id.ToString(), ProtectorNet.Config.Abstract.UploadType.UserProfilePicture, $"{id}.png");
-            Assert.NotNull(await storage.GetFileAsync(path!));
+            Assert.True(File.Exists(path));
+            var fetched = await web.Client.GetAsync($"/content/cloud/UserProfilePictures/{id}.png");
+            Assert.Equal("image/png", fetched.Content.Headers.ContentType?.MediaType);
 
             var deleted = await web.Client.DeleteAsync($"/api/Users/{id}");
 
@@ -159,7 +162,107 @@ namespace Backend.Tests.Users
             Assert.Empty(await web.Listed());
             using var db = await web.Db();
             Assert.NotNull((await db.Users.SingleAsync(a => a.Id == id)).DeletedOn);
-            Assert.Null(await storage.GetFilePathAsync(Guid.Empty, id.ToString(), ProtectorNet.Config.Abstract.UploadType.UserProfilePicture, $"{id}.png"));
+            Assert.False(File.Exists(path));
+            Assert.Equal(HttpStatusCode.NotFound, (await web.Client.GetAsync($"/content/cloud/UserProfilePictures/{id}.png")).StatusCode);
+        }
+
+        [Fact]
+        public async Task AnAddedUserFlagsItsPartitionForItsPanelsAndIsLogged()
+        {
+            await using var server = new SignedInWebServer();
+            var (partitionId, siteId) = await HardwareConfiguration.PanelsTests.AddSite(server);
+            using var client = HardwareConfiguration.PanelsTests.Client(server);
+            Assert.True((await client.PostAsync("/api/Panels", HardwareConfiguration.PanelsTests.TwoDoorPanel(siteId, "0012F3000020"))).IsSuccessStatusCode);
+            int levelId, customerId;
+            using (var db = (await server.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))!)
+            {
+                var level = new SecurityLevel { Name = "Normal", Customer = await db.Customers.SingleAsync() };
+                db.Add(level);
+                await db.SaveChangesAsync();
+                (levelId, customerId) = (level.Id, level.Customer.Id);
+            }
+            var tracker = server.Factory.Services.GetRequiredService<IPanelChangeTracker>();
+            await tracker.ClearChanges(Guid.Empty, customerId, partitionId);
+
+            var added = await client.PostAsync("/api/Users", Json(JObject.Parse($"{{\"FirstName\":\"Ann\",\"LastName\":\"Lee\",\"SecurityLevelId\":{levelId},\"Partitions\":[{partitionId}]}}")));
+
+            Assert.True(added.StatusCode == HttpStatusCode.OK, await added.Content.ReadAsStringAsync());
+            var id = (int)JObject.Parse(await added.Content.ReadAsStringAsync())["id"]!;
+            Assert.True(await tracker.ChangesPending(Guid.Empty, partitionId));
+            using var after = (await server.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))!;
+            Assert.True(await after.AdministrativeActivity.AnyAsync(a => a.TargetId == id && a.ActivityType == ProtectorNet.CommonActors.ActivityType.Added));
+        }
+
+        [Fact]
+        public async Task ACredentialIsDisabledAndEnabledAgain()
+        {
+            await using var web = await Web.Start();
+            var id = await web.Added("Ann", "Lee", "[{\"SiteCode\":12,\"CardNumber\":4512,\"PinNumber\":1234}]");
+
+            var disabled = await web.Client.PostAsync($"/api/Users/{id}/Credentials/12/4512/Disable", null);
+
+            Assert.True(disabled.StatusCode == HttpStatusCode.OK, await disabled.Content.ReadAsStringAsync());
+            using (var db = await web.Db()) Assert.True((await db.Cards.SingleAsync()).Disabled);
+            var enabled = await web.Client.PostAsync($"/api/Users/{id}/Credentials/12/4512/Enable", null);
+            Assert.True(enabled.StatusCode == HttpStatusCode.OK, await enabled.Content.ReadAsStringAsync());
+            using (var db = await web.Db()) Assert.False((await db.Cards.SingleAsync()).Disabled);
+            Assert.Equal(HttpStatusCode.NotFound, (await web.Client.PostAsync($"/api/Users/{id}/Credentials/12/9999/Disable", null)).StatusCode);
+        }
+
+        [Fact]
+        public async Task ACredentialsPinIsEditedByReplacingTheCard()
+        {
+            await using var web = await Web.Start();
+            var id = await web.Added("Ann", "Lee", "[{\"SiteCode\":12,\"CardNumber\":4512,\"PinNumber\":1234}]");
+            int cardId;
+            using (var db = await web.Db()) cardId = (await db.Cards.SingleAsync()).Id;
+
+            var edited = await web.Client.PutAsync($"/api/Users/{id}/Credentials/{cardId}", Json(JObject.Parse("{\"Properties\":[{\"Name\":\"PinNumber\",\"Value\":\"2468\"}]}")));
+
+            Assert.True(edited.StatusCode == HttpStatusCode.OK, await edited.Content.ReadAsStringAsync());
+            using var after = await web.Db();
+            var live = await after.Cards.SingleAsync(a => a.DeletedOn == null);
+            Assert.Equal((12, 4512, 2468), (live.SiteCode, live.CardNumber, live.PinNumber));
+            Assert.NotEqual(cardId, live.Id);
+        }
+
+        [Fact]
+        public async Task ACredentialIsDeleted()
+        {
+            await using var web = await Web.Start();
+            var id = await web.Added("Ann", "Lee", "[{\"SiteCode\":12,\"CardNumber\":4512,\"PinNumber\":1234}]");
+
+            var deleted = await web.Client.SendAsync(new HttpRequestMessage(HttpMethod.Delete, $"/api/Users/{id}/Credentials")
+                { Content = Json(JObject.Parse("{\"SiteCode\":12,\"CardNumber\":4512}")) });
+
+            Assert.True(deleted.StatusCode == HttpStatusCode.OK, await deleted.Content.ReadAsStringAsync());
+            using var after = await web.Db();
+            Assert.NotNull((await after.Cards.SingleAsync()).DeletedOn);
+        }
+
+        [Fact]
+        public async Task ABadgeImageIsStoredOnceServedAndKeptWhileATemplateUsesIt()
+        {
+            await using var web = await Web.Start();
+            var image = Json(new JObject { ["Name"] = "Logo", ["PartitionId"] = web.PartitionId,
+                ["Src"] = "data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==" });
+
+            var added = JObject.Parse(await (await web.Client.PostAsync("/api/PBImages", image)).Content.ReadAsStringAsync());
+            var again = JObject.Parse(await (await web.Client.PostAsync("/api/PBImages", image)).Content.ReadAsStringAsync());
+
+            var src = (string)added["message"]!;
+            Assert.StartsWith("/api/PhotoBadge/Image/", src);
+            Assert.Equal((int)added["id"]!, (int)again["id"]!);
+            var served = await web.Client.GetAsync(src);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, (await served.Content.ReadAsByteArrayAsync()).Take(4).ToArray());
+            var template = await web.Client.PostAsync("/api/PBTemplates", Json(JObject.Parse($$"""
+                {"Name":"Staff","Description":"Staff badge","PartitionId":{{web.PartitionId}},"FrontOrBack":"Front","Portrait":true,
+                 "Images":[{"Src":"http://localhost{{src}}","Filter":"NotBarcode NotQRCode"}],"Texts":[{"Value":"FirstName","DynamicText":true}]}
+                """)));
+            Assert.True(template.StatusCode == HttpStatusCode.OK, await template.Content.ReadAsStringAsync());
+            var inUse = await web.Client.DeleteAsync($"/api/PBImages/{added["id"]}");
+            Assert.Equal(HttpStatusCode.BadRequest, inUse.StatusCode);
+            Assert.Contains("Cannot Delete Image That Is Currently In Use By a Template", await inUse.Content.ReadAsStringAsync());
         }
 
         [Fact]
