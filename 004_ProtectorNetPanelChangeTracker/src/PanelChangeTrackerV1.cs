@@ -82,7 +82,7 @@ public class PanelChangeTrackerV1 : IPanelChangeTracker
 
             // Mark the partition as changed
             changes[tenantId][partition.Id].MarkAsChanged(partition);
-            await UpdateTableData(tenantId, partition.CustomerId, partition.Id, false, false);
+            await UpdateTableData(tenantId, partition.CustomerId, partition.Id, true, true);
 
             // With auto update on, the notice carries the full countdown in seconds, so an
             // AutoUpdateTimer of 5 gives 300; otherwise the time argument is null.
