@@ -52,6 +52,16 @@ public enum IORelayUsage
     [Description("Alarm Interface")]
     Alarm_Controller_Interface = 0x20,
 
+    // The PRS panels' per-door outputs (ValidatePRS limits each per door).
+    [Description("Door Lockout")]
+    DoorLockout = 0x21,
+
+    [Description("Counter")]
+    Counter = 0x22,
+
+    [Description("Latch Forgot")]
+    LatchForgot = 0x23,
+
     /// <summary>
     /// The last two are reserved markers, not relay uses.
     /// </summary>

@@ -66,7 +66,7 @@ public partial class PanelsController : SydeRo
 
         var panelModel = await _panelModelManager.FindPanelModel(accCtrl.PanelModel);
 
-        foreach (var existingInput in accCtrl.InputConfigurationItems.OfType<ODMInputConfiguration>().Where(a => a.IndexOnPanel > 0 && a.DefaultInputUsage != InputUsage.None))
+        foreach (var existingInput in accCtrl.InputConfigurationItems.OfType<ODMInputConfiguration>().Where(a => a.IndexOnPanel > 0 && a.DefaultInputUsage != IOInputUsage.Disable))
         {
             var input = request.Inputs.Where(a => existingInput.Id == a.Id).FirstOrDefault();
 
@@ -74,17 +74,17 @@ public partial class PanelsController : SydeRo
             {
                 existingInput.DoNotReportEvents = input.DoNotReportEvents;
                 existingInput.DoorIndex = input.DoorIndex;
-                existingInput.InputActionCode = input.InputActionCodeVal;
+                existingInput.InputActionCodeVal = input.InputActionCodeVal;
                 existingInput.InputTarget = input.InputTarget;
                 existingInput.InputUsageVal = (byte)input.InputUsageVal;
                 existingInput.IsInverted = input.IsInverted;
                 existingInput.IsSupervised = input.IsSupervised;
                 (existingInput as PanelInputConfiguration).Name = input.Name ?? $"Input {existingInput.IndexOnPanel}";
                 existingInput.DetectionTime = input.DetectionTime;
-                existingInput.InputAction2Code = input.InputAction2Code ?? InputActionCodeOld.Nothing;
-                existingInput.InputAction2StartDelay = (byte)(input.InputAction2StartDelay ?? 0);
+                existingInput.InputAction2Code = input.InputAction2Code ?? InputActionCodeOld.Do_nothing;
+                existingInput.InputAction2StartDelay = input.InputAction2StartDelay;
                 existingInput.InputAction2Target = input.InputAction2Target ?? 0;
-                existingInput.InputActionCondition = input.InputActionCondition ?? POEActionCondition.WhenActiveAndNotTampered;
+                existingInput.InputActionCondition = input.InputActionCondition ?? POEActionCondition.No_Condition;
                 existingInput.SoftwareInput = input.SoftwareInput;
                 existingInput.SoftwareInputInitValue = input.SoftwareInputInitValue;
                 existingInput.UseLinkedInput = input.UseLinkedInput;
@@ -95,13 +95,13 @@ public partial class PanelsController : SydeRo
 
                 if (ioChanges.State != EntityState.Unchanged)
                 {
-                    _adminActivityFactory.Create(db, existingInput, ActivityType.DoorUpdated);
+                    _adminActivityFactory.Create(db, existingInput, ActivityType.Modified);
                     _messageGenerator.ClearCacheEntry(adminSession.TenantId, $"Input::{existingInput.Id.ToString()}");
                 }
             }
         }
 
-        foreach (var existingRelay in accCtrl.RelayConfigurationItems.OfType<ODMRelayConfiguration>().Where(a => a.DefaultRelayUsage != RelayUsage.None))
+        foreach (var existingRelay in accCtrl.RelayConfigurationItems.OfType<ODMRelayConfiguration>().Where(a => a.DefaultRelayUsage != IORelayUsage.Disable))
         {
             var relay = request.Relays.Where(a => existingRelay.Id == a.Id).FirstOrDefault();
 
@@ -119,14 +119,14 @@ public partial class PanelsController : SydeRo
 
                 if (ioChanges.State != EntityState.Unchanged)
                 {
-                    _adminActivityFactory.Create(db, existingRelay, ActivityType.DoorUpdated);
+                    _adminActivityFactory.Create(db, existingRelay, ActivityType.Modified);
                     _messageGenerator.ClearCacheEntry(adminSession.TenantId, $"Relay::{existingRelay.Id.ToString()}");
                 }
             }
         }
 
         string[] requireStrikeRelayToBeSelected = { "POE-ODM-X", "POE-ODM-M", "POE-ODM-XW", "POE-ODM-MW", "POE-TDM" };
-        var usingStrikeRelay = !requireStrikeRelayToBeSelected.Contains(panelModel.Name) || accCtrl.RelayConfigurationItems.Where(a => a.RelayUsageVal == (byte)RelayUsage.DoorStrike).Any();
+        var usingStrikeRelay = !requireStrikeRelayToBeSelected.Contains(panelModel.Name) || accCtrl.RelayConfigurationItems.Where(a => a.RelayUsageVal == (byte)IORelayUsage.Door_Strike).Any();
 
         if (!usingStrikeRelay)
         {
@@ -144,7 +144,7 @@ public partial class PanelsController : SydeRo
 
             if (Validate(accCtrl))
             {
-                var changesCount = await _adminActivityFactory.SaveLinked(db, accCtrl, ActivityType.PanelUpdated);
+                var changesCount = await _adminActivityFactory.SaveLinked(db, accCtrl, ActivityType.UpdatedIO);
                 _messageGenerator.ClearCacheEntry(adminSession.TenantId, $"Panel::{accCtrl.Id.ToString()}");
                 await _featureCache.UpdatePanelFeaturesAsync(adminSession.TenantId, accCtrl.Id);
                 return new OkObjectResult(new GenericUpdateResponse { Changes = changesCount, Id = panelId });

@@ -9,6 +9,8 @@
 using System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using ACETriggerType = ProtectorNet.ACE.Abstract.ACETriggerType;
+using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Controllers.Gen1.Status;
 using ProtectorNet.Db;
@@ -129,14 +131,14 @@ public partial class PanelsController
         // Disabled triggers are skipped. An enabled input or output trigger with no DeviceId
         // matches every panel and is reported with SourceId 0.
         var triggers = await db.ActionPlanTriggers.Where(e => !e.Disabled && (
-                (e.TriggerType == ActionPlanTriggerType.Input &&
+                (e.TriggerType == ACETriggerType.Input &&
                  (e.DeviceId == null || inputIds.Contains(e.DeviceId.Value))) ||
-                (e.TriggerType == ActionPlanTriggerType.Output &&
+                (e.TriggerType == ACETriggerType.Output &&
                  (e.DeviceId == null || outputIds.Contains(e.DeviceId.Value)))))
             .Select(e => new PanelAssociationView
             {
                 Type = PanelAssociationType.ActionTrigger,
-                Source = e.TriggerType == ActionPlanTriggerType.Input
+                Source = e.TriggerType == ACETriggerType.Input
                     ? StatusEntityCategory.Input
                     : StatusEntityCategory.Output,
                 SourceId = e.DeviceId != null ? e.DeviceId.Value : 0,
@@ -152,24 +154,23 @@ public partial class PanelsController
         // carries the MapId.
         var mapObjects = await db.MapObjects.Where(e =>
                 e.Map.DeletedOn == null && (
-                    (e.Type == MapItemType.Input && inputIds.Contains(e.InputId.Value)) ||
-                    (e.Type == MapItemType.Output && outputIds.Contains(e.OutputId.Value))))
+                    (e.Type == MapObjectType.Input && inputIds.Contains(e.InputId.Value)) ||
+                    (e.Type == MapObjectType.Output && outputIds.Contains(e.OutputId.Value))))
             .Select(e => new PanelAssociationView
             {
                 Type = PanelAssociationType.Map,
-                Source = e.Type == MapItemType.Input ? StatusEntityCategory.Input : StatusEntityCategory.Output,
-                SourceId = e.Type == MapItemType.Door || e.Type == MapItemType.DoorElement ||
-                           e.Type == MapItemType.ParkingArm || e.Type == MapItemType.Gate
+                Source = e.Type == MapObjectType.Input ? StatusEntityCategory.Input : StatusEntityCategory.Output,
+                SourceId = e.Type == MapObjectType.Door
                     ? e.DoorId.Value
-                    : e.Type == MapItemType.Floor
+                    : e.Type == MapObjectType.Floor
                         ? e.FloorId.Value
-                        : e.Type == MapItemType.Camera
+                        : e.Type == MapObjectType.Camera
                             ? e.CameraId.Value
-                            : e.Type == MapItemType.Input
+                            : e.Type == MapObjectType.Input
                                 ? e.InputId.Value
-                                : e.Type == MapItemType.Output
+                                : e.Type == MapObjectType.Output
                                     ? e.OutputId.Value
-                                    : e.Type == MapItemType.Area
+                                    : e.Type == MapObjectType.Area
                                         ? e.AreaId.Value
                                         : 0,
                 SourceName = e.Map.Name,

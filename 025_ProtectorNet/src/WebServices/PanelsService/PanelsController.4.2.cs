@@ -143,9 +143,9 @@ namespace ProtectorNet.WebServices.PanelsService
             if (addNew)
             {
                 db.PanelActions.Add(linkedAction);
-                // A new action of type NoAction returns before SaveChangesAsync runs, and the
+                // A new action of type Do_Nothing returns before SaveChangesAsync runs, and the
                 // parent's link stays unchanged.
-                if (linkedAction.ActionType == PanelActionCode.NoAction)
+                if (linkedAction.ActionType == PanelActionCode.Do_Nothing)
                 {
                     var resp = new UpdateLinkedActionResponse()
                     {
@@ -158,7 +158,7 @@ namespace ProtectorNet.WebServices.PanelsService
             }
             else
             {
-                if (linkedAction.ActionType == PanelActionCode.NoAction)
+                if (linkedAction.ActionType == PanelActionCode.Do_Nothing)
                 {
                     // Removing the next action splices the chain. The parent takes over the
                     // removed action's next index, or null if it had none.

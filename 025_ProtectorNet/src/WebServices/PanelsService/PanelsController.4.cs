@@ -127,7 +127,7 @@ namespace ProtectorNet.WebServices.PanelsService
                             }
 
                             // first handle the creation / modification of the input-on action
-                            if (newInputConfig.OnAction != null && newInputConfig.OnAction.ActionType != SingleAction.Actions.NoAction)
+                            if (newInputConfig.OnAction != null && newInputConfig.OnAction.ActionType != PanelActionCode.Do_Nothing)
                             {
                                 // With no stored on-action a new row is added for this panel;
                                 // otherwise the stored row is found by OnActionId and updated.
@@ -189,7 +189,7 @@ namespace ProtectorNet.WebServices.PanelsService
                                 // Clears the shared out variable so no list from this input
                                 // carries over after the block.
                                 actions = null;
-                            } // if (newInputConfig.OnAction != null && newInputConfig.OnAction.ActionType != SingleAction.Actions.NoAction)
+                            } // if (newInputConfig.OnAction != null && newInputConfig.OnAction.ActionType != PanelActionCode.Do_Nothing)
                             else // remove the existing action
                             {
                                 // Removing the on-action leaves inputLinkedActions untouched, so

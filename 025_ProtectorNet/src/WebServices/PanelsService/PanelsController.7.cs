@@ -142,12 +142,12 @@ namespace ProtectorNet.WebServices.PanelsService
         {
             var errors = new List<ValidationResult>();
 
-            // Only inputs with the FireAlarm_Normal usage are counted. One such input is allowed,
+            // Only inputs with the External_Alarm_Status usage are counted. One such input is allowed,
             // and two or more add a single error.
-            if (inputs.Where(a => a.InputUsage == IOInputUsage.FireAlarm_Normal).Count() > 1)
+            if (inputs.Where(a => a.InputUsage == IOInputUsage.External_Alarm_Status).Count() > 1)
                 errors.Add(new ValidationResult(String.Format(Lang.Validation.MultipleExternalAlarm)));
 
-            if (relays.Where(a => a.RelayUsage == IORelayUsage.FireAlarmInterface).Count() > 1)
+            if (relays.Where(a => a.RelayUsage == IORelayUsage.Alarm_Controller_Interface).Count() > 1)
                 errors.Add(new ValidationResult(String.Format(Lang.Validation.MultipleAlarmInterface)));
 
             return errors;

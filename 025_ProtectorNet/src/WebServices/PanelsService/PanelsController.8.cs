@@ -63,15 +63,15 @@ namespace ProtectorNet.WebServices.PanelsService
 
 			// Inputs are compared by their raw InputUsageVal, and two or more External inputs add
 			// one error in total rather than one for each extra input.
-			if (inputs.Where(a => a.InputUsageVal == (int)IOInputUsage.External).Count() > 1)
+			if (inputs.Where(a => a.InputUsageVal == (int)IOInputUsage.External_Alarm_Status).Count() > 1)
 				results.Add(new ValidationResult(string.Format(Lang.Validation.MultipleExternalAlarm)));
 
 			// On this path any elevator input is rejected outright, whatever the panel type.
-			if (inputs.Where(a => a.InputUsageVal == (int)IOInputUsage.Elevator).Any())
+			if (inputs.Where(a => a.InputUsageVal == (int)IOInputUsage.Elevator_Button).Any())
 				results.Add(new ValidationResult(string.Format(Lang.Validation.NoElevatorOnIO)));
 
 			//Only one 'alarm' relay
-			if (relays.Where(a => a.RelayUsageVal == (int)IORelayUsage.AlarmInterface).Count() > 1)
+			if (relays.Where(a => a.RelayUsageVal == (int)IORelayUsage.Alarm_Controller_Interface).Count() > 1)
 				results.Add(new ValidationResult(string.Format(Lang.Validation.MultipleAlarmInterface)));
 
 			foreach (IOInputConfiguration input in inputs)
@@ -99,7 +99,7 @@ namespace ProtectorNet.WebServices.PanelsService
 
 				// A null ResetValue counts as false, so only an Output relay that has both a time
 				// zone and ResetValue set to true is flagged.
-				if (relay.RelayUsage == IORelayUsage.Output && relay.TimeZoneId.HasValue && relay.ResetValue.GetValueOrDefault())
+				if (relay.RelayUsage == IORelayUsage.Aux_Out && relay.TimeZoneId.HasValue && relay.ResetValue.GetValueOrDefault())
 					results.Add(new ValidationResult(string.Format(Lang.Validation.IONoInitialStateWithTimeZone, relay.Name)));
 			}
 
@@ -116,16 +116,16 @@ namespace ProtectorNet.WebServices.PanelsService
 		{
 			var results = new List<ValidationResult>();
 
-			if (inputs.Where(a => a.InputUsage == IOInputUsage.External).Count() > 1)
+			if (inputs.Where(a => a.InputUsage == IOInputUsage.External_Alarm_Status).Count() > 1)
 				results.Add(new ValidationResult(string.Format(Lang.Validation.MultipleExternalAlarm)));
 
 			// Elevator inputs are allowed only when panel.Is().Elevator() is true.
 			if (!panel.Is().Elevator() &&
-				inputs.Where(a => a.InputUsage == IOInputUsage.Elevator).Any())
+				inputs.Where(a => a.InputUsage == IOInputUsage.Elevator_Button).Any())
 				results.Add(new ValidationResult(string.Format(Lang.Validation.NoElevatorOnIO)));
 
 			//Only one 'alarm' relay
-			if (relays.Where(a => a.RelayUsage == IORelayUsage.AlarmInterface).Count() > 1)
+			if (relays.Where(a => a.RelayUsage == IORelayUsage.Alarm_Controller_Interface).Count() > 1)
 				results.Add(new ValidationResult(string.Format(Lang.Validation.MultipleAlarmInterface)));
 
 			foreach (var input in inputs)
@@ -155,7 +155,7 @@ namespace ProtectorNet.WebServices.PanelsService
 				if (!relay.TimeZoneId.HasValue && relay.HolidayGroupId.HasValue)
 					results.Add(new ValidationResult(string.Format(Lang.Validation.IORequiresHolidayGroup, relay.Name)));
 
-				if (relay.RelayUsage == IORelayUsage.Output && relay.TimeZoneId.HasValue && relay.ResetValue.GetValueOrDefault())
+				if (relay.RelayUsage == IORelayUsage.Aux_Out && relay.TimeZoneId.HasValue && relay.ResetValue.GetValueOrDefault())
 					results.Add(new ValidationResult(string.Format(Lang.Validation.IONoInitialStateWithTimeZone, relay.Name)));
 
 				// Each DoorLockout relay looks for another one on the same DoorIndex with a
@@ -197,7 +197,7 @@ namespace ProtectorNet.WebServices.PanelsService
 		private void ValidateAuxInput(IEnumerable<IORelayConfiguration> relays, IOInputConfiguration input, List<ValidationResult> results)
 		{
 			// Inputs whose action code is ACEInput or NotUsed skip all target checks.
-			if (input.InputActionCode == InputActionCode.ACEInput || input.InputActionCode == InputActionCode.NotUsed)
+			if (input.InputActionCode == InputActionCode.Do_Nothing || input.InputActionCode == InputActionCode.Do_Nothing2)
 				return;
 
 			// TargetedOutputs is a comma-separated list of relay indexes such as "3,7". Null,
@@ -235,7 +235,7 @@ namespace ProtectorNet.WebServices.PanelsService
 					}
 
 					// validate target is output
-					if (target.RelayUsage != IORelayUsage.Output)
+					if (target.RelayUsage != IORelayUsage.Aux_Out)
 					{
 						// The message names the relay rather than the index, because a matching
 						// relay was found.
@@ -271,17 +271,14 @@ namespace ProtectorNet.WebServices.PanelsService
 		{
 			List<ValidationResult> results = new List<ValidationResult>();
 
-			// Single-relay actions read only target, while opto-toggle and zone actions also
+			// Single-relay actions read only target, while the multiple-output actions also
 			// unpack indexes from param1 and param2. Any other code returns an empty list.
 			switch (actionCode)
 			{
-				case PanelActionCode.MomentaryContactEvent:
-				case PanelActionCode.RelayToggle:
-				case PanelActionCode.RelayOn:
-				case PanelActionCode.RelayOff:
-				case PanelActionCode.RelayForDuration:
-				case PanelActionCode.Unlock:
-				case PanelActionCode.Lockdown:
+				case PanelActionCode.Relay_Toggle:
+				case PanelActionCode.Relay_Turn_On:
+				case PanelActionCode.Relay_Turn_Off:
+				case PanelActionCode.Relay_Pulse_High:
 					// A missing target adds one error with an empty index and returns at once,
 					// skipping the relay lookup.
 					if (!target.HasValue)
@@ -291,9 +288,9 @@ namespace ProtectorNet.WebServices.PanelsService
 					}
 					results.AddRange(ValidateTargetOutput(relays, input, target.Value));
 					break;
-				case PanelActionCode.RelayOptoToggle:
-				case PanelActionCode.LockdownTozone:
-				case PanelActionCode.UnlockTozone:
+				case PanelActionCode.Relay_Toggle_Multi:
+				case PanelActionCode.Relay_Turn_Off_Multi:
+				case PanelActionCode.Relay_Turn_On_Multi:
 					// Up to five indexes can come back: target plus the high and low bytes of each
 					// parameter.
 					List<int> targets = GetOutputIndexs(param1, param2, target);
