@@ -245,7 +245,7 @@ namespace ProtectorNet.Controllers
             {
                 // A missing file yields a new empty list that is kept in memory until the first
                 // save creates the file.
-                this.config = new UnknownPanelConfig();
+                this.config ??= new UnknownPanelConfig();
                 return this.config;
             }
             lock (_LockObj)
