@@ -39,22 +39,20 @@ namespace ProtectorNet.WebServices.DoorsService
                 .SelectMany(a => a.Doors)
                 .Where(t => t is Door)
                 .Select(a => (Door)a)
-                .FilterDevicesByPermission(adminSession, Permissions.View_Doors)
+                .FilterDevicesByPermission<Door, HardwarePanel>(adminSession, Permissions.View_Doors)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync(a => a.Id == id, ct);
 
             if (door == null)
                 return ReturnNotFoundError(nameof(id),id);
 
-            // Doors with an IndexOnPanel use that index as key unless they are ASAB, Axis, Aperio
-            // or Apec controller doors; those, and doors without an index, use their Id.
-            var localIndex =  door is { IndexOnPanel: { } } && door.DoorType is not DoorType.ASABControllerDoor 
-                and not DoorType.AxisControllerDoor && door.DoorType != DoorType.AperioControllerDoor &&
-                              door.DoorType != DoorType.ApecControllerDoor ?  door.IndexOnPanel.Value : door.Id ;
+            // Doors with an IndexOnPanel use that index as key unless they are ASSA ABLOY lock doors;
+            // those, and doors without an index, use their Id.
+            var localIndex =  door is { IndexOnPanel: { } } && door.DoorType is not DoorType.AssaLock ?  door.IndexOnPanel.Value : door.Id ;
 
             // A missing entry and one that is not a DoorStatusEntity both count as not found.
             if (_statusTracker.GetChild(adminSession.TenantId,
-                    StatusEntityCategory.HardwarePanel,
+                    StatusEntityCategory.Panel,
                     door.ParentPanelId,
                     StatusEntityCategory.Door,
                     localIndex) is not DoorStatusEntity doorStatusEntity)

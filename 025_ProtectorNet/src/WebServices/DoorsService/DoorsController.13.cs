@@ -34,7 +34,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 .Include(e => e.ReaderTSAction4)
                 // !SECTION
                 .FilterSoftDeleted()
-                .FilterDoorReaderByPermission(hcsession)
+                .FilterDoorReaderByPermission(hcsession, Permissions.View_Doors)
                 .Where(e => e.ParentPanel is DoorPanel && ((HardwarePanel)e.ParentPanel).DeletedOn == null);
 
             // Elevator readers are checked with FilterDevicesByPermission on the elevator, not the
@@ -55,7 +55,7 @@ namespace ProtectorNet.WebServices.DoorsService
                     .ThenInclude(e => e.ReaderTSAction4)
                 .FilterSoftDeleted()
                 .Where(e => e.ReaderId != null && e.ParentPanel.DeletedOn == null)
-                .FilterDevicesByPermission(hcsession)
+                .FilterDevicesByPermission<Elevator, ElevatorPanel>(hcsession, Permissions.View_Elevators)
                 .Select(e => e.Reader);
 
             // Union removes duplicates, so a reader reached both ways gives one row.
