@@ -40,9 +40,9 @@ public partial class PanelsController : SydeRo
                 new ValidationResult("No Panel Found"));
         }
 
-        // The input usage value an input needs depends on IsHaltonPanel: 253 when it returns true,
+        // The input usage value an input needs depends on the panel model: 253 for a PRS panel,
         // otherwise 2.
-        var panelType = PanelModelHelpers.IsHaltonPanel(PanelModelHelpers.AsPanelModel(result)) ? 253 : 2;
+        var panelType = result.Is().PRS() ? 253 : 2;
         // Soft-deleted doors are skipped, so their inputs become available again.
         var usedInputs = await db.MonitoredDoors.FilterSoftDeleted()
                                                 .Where(a => a.ParentPanelId == panelId)
