@@ -301,6 +301,11 @@ namespace ProtectorNet.App.Deployed
             // connected panels' sessions, panel data and models, the unknown-panel tracker, the link a deleted partition's
             // panels are disconnected through, the firmware store and UDP firmware server, and the panels' temporary users.
             services.AddGen1CommServer(_config);
+
+            // Notifications: the camera sink (032; presets, recordings and snapshots of the cameras linked to a notification, for the
+            // live-camera rules' tags), with the camera analytics (024) it hands its stored snapshots to.
+            services.AddCameraAnalytics();
+            services.AddCameraSink();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -379,6 +384,9 @@ namespace ProtectorNet.App.Deployed
             // Door controllers: the comm server listens for panels (Gen1Controllers:Communication:TCP, port 9876) and the
             // UDP firmware server starts.
             app.UseGen1CommServer();
+
+            // Notifications: the camera analytics' snapshot consumer starts (the camera sink joined with the other sinks above).
+            app.UseCameraAnalytics();
         }
     }
 }

@@ -8996,6 +8996,10 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                 principalColumn: "Id",
                 onDelete: ReferentialAction.Restrict);
 
+            // As 023's SnapshotProfileNotRequired drops it: a snapshot of a camera with no profile (the camera sink's profile 0
+            // for the cameras of other video systems) keeps no key to CameraProfile.
+            migrationBuilder.DropForeignKey("FK_CameraSnapshots_CameraProfile_CameraProfileId", "CameraSnapshots");
+
             // The StatusDevices view the model maps StatusDevice to (/api/Status/Panels): the panels
             // (category 2, Panel) and alarm panels (category 11, AlarmPanel) of sites and partitions
             // not deleted, with their partition and site.
