@@ -7,7 +7,6 @@ using ProtectorNet.Db.VMS;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
 using ProtectorNet.Notifications;
-using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.Storage.Snapshots;
 using ProtectorNet.Stubs.HikvisionStandIn;
 using Backend.Tests.Reports;
@@ -15,7 +14,7 @@ using Backend.Tests.Status;
 
 namespace Backend.Tests.Notifications;
 
-// The camera sink (032): a live-camera rule tags a door-forced notification "snapshot"; the sink takes the snapshot of
+// The camera sink (032): a live-camera rule added at /api/LiveCameraRules tags a door-forced notification "snapshot"; the sink takes the snapshot of
 // the camera linked to the door (a Hikvision recorder, the ISAPI stand-in) and, as the database sink stores the
 // notification, keeps it in the snapshot storage with its CameraSnapshot row.
 [Collection("Status metadata")]
@@ -41,11 +40,6 @@ public class CameraSinkTests
                 },
             };
             db.AddRange(camera, new CameraAssociation { Camera = camera, DoorId = door.Id, IsPrimary = true },
-                new LiveCameraRule
-                {
-                    Id = Guid.NewGuid(), PartitionId = partition.Id, CustomerId = partition.CustomerId, Type = CameraRuleFlag.Snapshot,
-                    Expression = "STATE=FORCED_OPEN", NotificationTypes = [StateIds.DOOR_CONTACT_STATE],
-                },
                 new NotificationRule
                 {
                     CustomerId = partition.CustomerId, PartitionId = partition.Id, DestinationSinkId = "database", Accept = true,
@@ -53,9 +47,12 @@ public class CameraSinkTests
                 });
             await db.SaveChangesAsync();
         }
-        var loader = services.GetRequiredService<RuleLoader>();
-        await loader.LoadRules(Guid.Empty, services.GetRequiredService<IRuleManager>());
-        await loader.LoadLiveCameraRules(Guid.Empty, services.GetRequiredService<IRuleMetadataManager>());
+        await services.GetRequiredService<RuleLoader>().LoadRules(Guid.Empty, services.GetRequiredService<IRuleManager>());
+        using var client = web.Factory.CreateClient();
+        client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+        var rule = await client.PostAsync("/api/LiveCameraRules", new StringContent($"{{\"PartitionId\":{partition.Id},\"Type\":\"Snapshot\"," +
+            $"\"Expression\":\"STATE=FORCED_OPEN\",\"NotificationTypesCSV\":\"{StateIds.DOOR_CONTACT_STATE}\"}}", System.Text.Encoding.UTF8, "application/json"));
+        Assert.True(rule.IsSuccessStatusCode, await rule.Content.ReadAsStringAsync());
 
         var at = DateTime.UtcNow;
         var notification = (StoredNotification)new CreateNotificationContext(partition.CustomerId, partition.Id, at, at, StateIds.DOOR_CONTACT_STATE)

@@ -17,11 +17,8 @@ using ProtectorNet.NCE.Expressions;
 using ProtectorNet.Notifications;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.Notifications.Sinks.Camera;
-using ProtectorNet.Reports.Generators.Cameras;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.Services;
-using ProtectorNet.WebAPI.DTOs;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -132,9 +129,9 @@ namespace ProtectorNet.WebServices.NotificationService
             }
 
             if (request.AdministratorId != null
-                && (request.Type.HasFlag(CameraRuleFlag.CameraBookmark)
-                    || request.Type.HasFlag(CameraRuleFlag.CameraClip)
-                    || request.Type.HasFlag(CameraRuleFlag.CameraSnapshot)))
+                && (request.Type.HasFlag(CameraRuleFlag.ShowOnTimeline)
+                    || request.Type.HasFlag(CameraRuleFlag.TriggerRecording)
+                    || request.Type.HasFlag(CameraRuleFlag.Snapshot)))
             {
                 return await ReturnValidationError(request, new ValidationResult("Admin type live camera rules can only be configured as Live Camera rules."));
             }
@@ -172,7 +169,7 @@ namespace ProtectorNet.WebServices.NotificationService
             {
                 if (newRule.Type.HasFlag(flag))
                 {
-                    if (flag == CameraRuleFlag.RuleBookmark)
+                    if (flag == CameraRuleFlag.ShowOnTimeline)
                         actionSubqueries.Add(AttributeHelper.GetAttribute<CameraNotificationAttribute>(flag).Metadata + newRule.Id.ToString("N"));
                     else
                         actionSubqueries.Add(AttributeHelper.GetAttribute<CameraNotificationAttribute>(flag).Metadata);
@@ -264,9 +261,9 @@ namespace ProtectorNet.WebServices.NotificationService
                 if (Enum.TryParse(typeof(ProtectorNet.Notifications.Abstract.CameraRuleFlag), typePatch!.Value.ToString(), out object? admFlagObj))
                 {
                     ProtectorNet.Notifications.Abstract.CameraRuleFlag admFlag = (ProtectorNet.Notifications.Abstract.CameraRuleFlag)admFlagObj!;
-                    if ((admFlag.HasFlag(ProtectorNet.Notifications.Abstract.CameraRuleFlag.CameraBookmark))
-                        || (admFlag.HasFlag(ProtectorNet.Notifications.Abstract.CameraRuleFlag.CameraClip))
-                        || admFlag.HasFlag(ProtectorNet.Notifications.Abstract.CameraRuleFlag.CameraSnapshot))
+                    if ((admFlag.HasFlag(ProtectorNet.Notifications.Abstract.CameraRuleFlag.ShowOnTimeline))
+                        || (admFlag.HasFlag(ProtectorNet.Notifications.Abstract.CameraRuleFlag.TriggerRecording))
+                        || admFlag.HasFlag(ProtectorNet.Notifications.Abstract.CameraRuleFlag.Snapshot))
                     {
                         return await ReturnValidationError(request, new ValidationResult("Admin type live camera rules can only be configured as Live Camera rules."));
                     }
@@ -286,7 +283,7 @@ namespace ProtectorNet.WebServices.NotificationService
             {
                 if (rule.Type.HasFlag(flag))
                 {
-                    if (flag == CameraRuleFlag.RuleBookmark)
+                    if (flag == CameraRuleFlag.ShowOnTimeline)
                         actionSubqueries.Add(AttributeHelper.GetAttribute<CameraNotificationAttribute>(flag).Metadata + rule.Id.ToString("N"));
                     else
                         actionSubqueries.Add(AttributeHelper.GetAttribute<CameraNotificationAttribute>(flag).Metadata);
