@@ -39,7 +39,7 @@ public class EmailSinkTests
         await services.GetRequiredService<RuleLoader>().LoadRules(Guid.Empty, services.GetRequiredService<IRuleManager>());
 
         var notification = (StoredNotification)new CreateNotificationContext(customer.Id, partition.Id, DateTime.UtcNow, DateTime.Now, StateIds.DOOR_CONTACT_STATE)
-            .WithStateVal("forced_open").Finalize();
+            .WithStateVal("forced_open").AddCamera(new CameraDeviceReturn { DeviceType = "Door", DeviceId = 1 }, DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fff")).Finalize();
         notification.Id = await services.GetRequiredService<IDatabaseOperations>().InsertStoredNotification(db.Database.GetDbConnection(),
             notification.UtcTime, notification.LocalTime, null, DateTime.UtcNow, notification.StateType, notification.StateVal,
             partition.Id, customer.Id, false, Guid.NewGuid());
@@ -94,5 +94,32 @@ public class EmailSinkTests
         var body = HtmlBody(data);
         Assert.Contains("requires your acknowledgement", body);
         Assert.Contains("Check the back door", body);
+    }
+
+    // A live-camera rule tags it "snapshot", but no camera is linked to the door: the camera sink gives the e-mail sink,
+    // which waits for the snapshots, none, and the mail goes out.
+    [Fact]
+    public async Task A_notification_tagged_snapshot_with_no_camera_linked_is_still_mailed()
+    {
+        using var smtp = new SmtpCatcher();
+        using var server = new TestWebServer();
+        var services = server.Services;
+        var (notification, partition, _) = await Seed(services, smtp.Port);
+        using (var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+        {
+            db!.Add(new LiveCameraRule
+            {
+                Id = Guid.NewGuid(), PartitionId = partition.Id, CustomerId = partition.CustomerId, Type = ProtectorNet.Notifications.Abstract.CameraRuleFlag.Snapshot,
+                Expression = "STATE=FORCED_OPEN", NotificationTypes = [StateIds.DOOR_CONTACT_STATE],
+            });
+            await db.SaveChangesAsync();
+        }
+        await services.GetRequiredService<RuleLoader>().LoadLiveCameraRules(Guid.Empty, services.GetRequiredService<IRuleMetadataManager>());
+
+        await services.GetRequiredService<INotificationProcessor>().Process(Guid.Empty, notification);
+
+        Assert.Contains("snapshot", notification.Metadata);
+        var (recipients, _) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(20));
+        Assert.Equal(["ann@example.com"], recipients);
     }
 }

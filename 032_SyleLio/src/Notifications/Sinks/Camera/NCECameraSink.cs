@@ -130,7 +130,7 @@ namespace ProtectorNet.Notifications.Sinks.Camera
 
             // The completion source is created before queuing so that anything holding the wrapper
             // can await OnSnapshot. ProcessItem sets its result once every snapshot task started
-            // for the message has finished.
+            // for the message has finished, or empty when none starts.
             if (wrapper.Notification.Metadata.Contains("snapshot"))
             {
                 wrapper.OnSnapshot = new TaskCompletionSource<List<SnapshotResult>>();
@@ -232,9 +232,13 @@ namespace ProtectorNet.Notifications.Sinks.Camera
                         intercom = await db.Intercoms.Include(e => e.Integration).Where(e => e.Id == storedNotification!.IntercomNotification!.IntercomId).FirstOrDefaultAsync();
                     }
 
-                    // Nothing to act on, so no options are read and no snapshot task is created.
+                    // Nothing to act on, so no options are read and no snapshot task is created; a
+                    // sink awaiting OnSnapshot (e-mail) is given no snapshots.
                     if (associations.Count == 0 && intercom == null)
+                    {
+                        msg.OnSnapshot?.TrySetResult(new List<SnapshotResult>());
                         return false;
+                    }
 
                     // A missing or unparseable value leaves useSecondaryStream false, so the
                     // primary profile is used.
@@ -362,6 +366,8 @@ namespace ProtectorNet.Notifications.Sinks.Camera
                             msg.OnSnapshot.TrySetResult(snapshotTasks.Select(e => e.Result).ToList());
                         });
                     }
+                    else
+                        msg.OnSnapshot?.TrySetResult(new List<SnapshotResult>());
 
                     _logger.LogDebug("Done process Camera event {0} {1} {2}",
                         msg.Notification.OccuredOnLocal,
@@ -375,6 +381,7 @@ namespace ProtectorNet.Notifications.Sinks.Camera
                 // handled.
                 _logger.LogError("Camera sink encountered an error: {0}", ex.Message);
                 _logger.LogError(ex.StackTrace);
+                msg.OnSnapshot?.TrySetResult(new List<SnapshotResult>());
             }
 
             return true;
