@@ -62,7 +62,7 @@ namespace ProtectorNet.Linking.Actions
 					// continues after Update returns.
 					await Task.Factory.StartNew(async () =>
 					{
-						await _byteTableDirector.GenerateTablesForPanel(tenantId,true, panels);
+						await _byteTableDirector.GenerateTablesForPanel(tenantId, true, false, panels);
 					});
 				}
 
