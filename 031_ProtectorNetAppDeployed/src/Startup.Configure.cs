@@ -41,6 +41,7 @@ using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices;
 using ProtectorNet.Reports;
 using VendorSpecific;
+using ProtectorNet.Lockset.IntegrationWorker;
 
 namespace ProtectorNet.App.Deployed
 {
@@ -291,16 +292,17 @@ namespace ProtectorNet.App.Deployed
             // Live status and the realtime hub: the recording servers' session store (055), which the status pages and the hub ask,
             // as AddRecordingServer (out of the build yet: the recording session and its services) registers it; that call replaces this line.
             services.TryAddSingleton<ProtectorNet.Cameras.Abstract.Recording.IRecordingSessionStore, ProtectorNet.Cameras.Recording.RecordingSessionStore>();
-            // The status page's lockset-integration gateways (088 LocksetIntegrationStatusStore with 037's refresh settings), as the
-            // lockset integration's start (037 LocksetIntegrationStartup, out of the build yet) registers them; that call replaces these lines.
-            services.TryAddSingleton<ProtectorNet.Lockset.Abstract.Status.IStatusRefreshConfigProvider, ProtectorNet.Lockset.IntegrationWorker.Status.DefaultStatusRefreshConfigProvider>();
-            services.TryAddSingleton<LocksetIntegrationStatusStore>();
 
 
             // Door controllers (046): the comm server and its settings (Gen1Controllers), the panel table director, the
             // connected panels' sessions, panel data and models, the unknown-panel tracker, the link a deleted partition's
             // panels are disconnected through, the firmware store and UDP firmware server, and the panels' temporary users.
             services.AddGen1CommServer(_config);
+
+            // Lockset integrations (037 AddLocksetIntegration): the workflow engine (016), the event pipeline, the job and door-command
+            // workers, dormakaba E-Plex (064), the status store the status page reads; its background hosts run where the vendor
+            // build has E-Plex. Configs are kept encrypted with LocksetIntegration:EncryptionKey.
+            services.AddLocksetIntegration(_config, _vendorSpecific);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -379,6 +381,9 @@ namespace ProtectorNet.App.Deployed
             // Door controllers: the comm server listens for panels (Gen1Controllers:Communication:TCP, port 9876) and the
             // UDP firmware server starts.
             app.UseGen1CommServer();
+
+            // Lockset integrations: nothing to add to the pipeline (their hosts start with the web server).
+            app.UseLocksetIntegration();
         }
     }
 }

@@ -242,28 +242,28 @@ public sealed class LocksetStatusEventHandler : ICanonicalEventHandler
                     _ => new PanelStatusEntity(
                         tenantId:          evt.TenantId,
                         panelId:           (uint)door.ParentPanel.Id,
-                        panelMacAddr:      door.ParentPanel.PanelMacAddress,
-                        panelType:         PanelEntityType.Lockset,
+                        macAddress:        door.ParentPanel.PanelMacAddress,
+                        entityType:        PanelEntityType.LocksetIntegration,
                         partitionId:       door.ParentPanel.PartitionId,
                         siteId:            door.ParentPanel.SiteId,
                         timeProvider:      _timeProvider,
                         featureCache:      _featureCache,
-                        healthSettingsMan: null));
+                        healthSettingsManager: null));
 
-                // The child is created as a SwingGen2 door when it is missing. If an existing
+                // The child is created as a lockset-integration door when it is missing. If an existing
                 // child is not a DoorStatusEntity, the cast yields null and the battery update
                 // below is skipped.
                 var locksetStatus = panelStatus.GetOrAddChild(
                         _statusTracker,
                         StatusEntityCategory.Door,
                         door.Id,
-                        DoorEntityType.SwingGen2.ToString()) as DoorStatusEntity;
+                        DoorEntityType.LocksetIntegration.ToString()) as DoorStatusEntity;
 
                 if (locksetStatus is not null && batteryStatus > 0)
                 {
                     // Battery is updated even while the lock is in transfer; only the override,
                     // lock state and notifications are held back.
-                    locksetStatus.Battery = batteryStatus.ToBatteryStatus();
+                    locksetStatus.Battery = DormaRules.ToBatteryStatus(batteryStatus);
                 }
 
                 // This is a factory rather than one context, so each queued notification gets its
@@ -389,16 +389,16 @@ public sealed class LocksetStatusEventHandler : ICanonicalEventHandler
                 var lockdownPrevLock     = locksetStatus.Lock;
                 var lockdownPrevOverride = locksetStatus.Override;
 
-                locksetStatus.UpdateState("Override", OverrideType.Manual);
-                locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Locked);
+                locksetStatus.UpdateState("Override", OverrideType.OverriddenUntilResume);
+                locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Card);
                 locksetStatus.UpdateState("Lock", DoorLockState.Locked);
 
                 // Repeated Lockdown events find Lock already Locked and Override already Manual,
                 // so only the first one produces notifications.
                 if (lockdownPrevLock != DoorLockState.Locked)
                     notifications.Add(notificationCreator().WithStateType("DOOR_LOCK_STATE").WithStateVal("LOCKED"));
-                if (lockdownPrevOverride != OverrideType.Manual)
-                    notifications.Add(notificationCreator().WithStateType("DOOR_OVERRIDE_STATE").WithStateVal("MANUAL", DoorTimeZoneMode.Locked));
+                if (lockdownPrevOverride != OverrideType.OverriddenUntilResume)
+                    notifications.Add(notificationCreator().WithStateType("DOOR_OVERRIDE_STATE").WithStateVal("MANUAL", DoorTimeZoneMode.Card));
                 break;
             }
 
@@ -411,14 +411,14 @@ public sealed class LocksetStatusEventHandler : ICanonicalEventHandler
                 // Mirrors the Lockdown case with Unlocked values; switching straight from Lockdown
                 // to Unlock sends a lock-state notification but no override notification, because
                 // Override is Manual in both.
-                locksetStatus.UpdateState("Override", OverrideType.Manual);
-                locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Unlocked);
+                locksetStatus.UpdateState("Override", OverrideType.OverriddenUntilResume);
+                locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Unlock);
                 locksetStatus.UpdateState("Lock", DoorLockState.Unlocked);
 
                 if (unlockPrevLock != DoorLockState.Unlocked)
                     notifications.Add(notificationCreator().WithStateType("DOOR_LOCK_STATE").WithStateVal("UNLOCKED"));
-                if (unlockPrevOverride != OverrideType.Manual)
-                    notifications.Add(notificationCreator().WithStateType("DOOR_OVERRIDE_STATE").WithStateVal("MANUAL", DoorTimeZoneMode.Unlocked));
+                if (unlockPrevOverride != OverrideType.OverriddenUntilResume)
+                    notifications.Add(notificationCreator().WithStateType("DOOR_OVERRIDE_STATE").WithStateVal("MANUAL", DoorTimeZoneMode.Unlock));
                 break;
             }
 
@@ -427,7 +427,7 @@ public sealed class LocksetStatusEventHandler : ICanonicalEventHandler
             {
                 // Override is cleared before the schedule lookup and never produces a
                 // notification, even when it was Manual before.
-                locksetStatus.UpdateState("Override", OverrideType.None);
+                locksetStatus.UpdateState("Override", OverrideType.NoOverride);
 
                 var prevLock = locksetStatus.Lock;
                 var prevTz   = locksetStatus.TimeZone;
@@ -440,7 +440,7 @@ public sealed class LocksetStatusEventHandler : ICanonicalEventHandler
                 // The database schedule takes precedence; the lock's own access-schedule flag is
                 // used only when the database gives no answer.
                 if (!tzModeRaw.HasValue && unlockedPassageModeAccessSchedule)
-                    tzModeRaw = DoorTimeZoneMode.Unlocked;
+                    tzModeRaw = DoorTimeZoneMode.Unlock;
 
                 // When both sources are unknown, TimeZone and Lock keep their previous values and
                 // no notification is sent, although Override has already been reset.
@@ -450,18 +450,18 @@ public sealed class LocksetStatusEventHandler : ICanonicalEventHandler
                 var tzMode = tzModeRaw.Value;
                 // A None mode is stored as NoSchedules, so a door without a schedule reports as
                 // locked.
-                if (tzMode == DoorTimeZoneMode.None) tzMode = DoorTimeZoneMode.NoSchedules;
+                if (tzMode == DoorTimeZoneMode.Unknown) tzMode = DoorTimeZoneMode.Unknown;
 
                 // Only Unlocked maps to an unlocked door. For example, NoSchedules or Locked both
                 // give Locked, so a change from Locked to NoSchedules sends a time-zone
                 // notification but no lock notification.
-                var newLock = tzMode == DoorTimeZoneMode.Unlocked
+                var newLock = tzMode == DoorTimeZoneMode.Unlock
                     ? DoorLockState.Unlocked
                     : DoorLockState.Locked;
 
                 locksetStatus.UpdateState("TimeZone", tzMode);
                 locksetStatus.UpdateState("Lock",
-                    tzMode == DoorTimeZoneMode.Unlocked ? DoorLockState.Unlocked : DoorLockState.Locked);
+                    tzMode == DoorTimeZoneMode.Unlock ? DoorLockState.Unlocked : DoorLockState.Locked);
 
                 if (prevLock != newLock)
                     notifications.Add(notificationCreator()

@@ -54,7 +54,7 @@ internal sealed class NotificationEventHandler : ICanonicalEventHandler
     /// events.
     /// </summary>
     public bool CanHandle(CanonicalEvent ev)
-        => ev.Type == CanonicalEventType.State;
+        => ev.Type == CanonicalEventType.Audit;
 
     /// <summary>
     /// Adds camera details only when the notification names a door and the panel data manager
@@ -170,13 +170,13 @@ internal sealed class NotificationEventHandler : ICanonicalEventHandler
         IStatusEntity Make(string e) => new PanelStatusEntity(
             ev.TenantId, (uint)door.ParentPanel.Id,
             door.ParentPanel.PanelMacAddress,
-            PanelEntityType.HardwarePanel, door.ParentPanel.PartitionId,
+            PanelEntityType.LocksetIntegration, door.ParentPanel.PartitionId,
             door.ParentPanel.SiteId, timeProvider, featureCache, null);
 
         IStatusEntity MakeTz(string e) => new PanelStatusEntity(
             ev.TenantId, (uint)door.ParentPanel.Id,
             door.ParentPanel.PanelMacAddress,
-            PanelEntityType.HardwarePanel, door.ParentPanel.PartitionId,
+            PanelEntityType.LocksetIntegration, door.ParentPanel.PartitionId,
             door.ParentPanel.SiteId, timeProvider, featureCache, null);
 
         // ── Shared services needed across state blocks ──
@@ -226,8 +226,8 @@ internal sealed class NotificationEventHandler : ICanonicalEventHandler
 
             if (panelStatus.GetOrAddChild(tracker,
                     StatusEntityCategory.Door, door.Id,
-                    DoorEntityType.Door.ToString()) is DoorStatusEntity doorEntity)
-                doorEntity.Connection = ConnectionStatus.Connected;
+                    DoorEntityType.LocksetIntegration.ToString()) is DoorStatusEntity doorEntity)
+                doorEntity.Connection = ConnectionStatus.Online;
         }
 
         foreach (var state in ev.States)
@@ -322,12 +322,12 @@ internal sealed class NotificationEventHandler : ICanonicalEventHandler
 
                     var dsMan = panelStatus.GetOrAddChild(tracker,
                         StatusEntityCategory.Door, door.Id,
-                        DoorEntityType.Door.ToString()) as DoorStatusEntity;
+                        DoorEntityType.LocksetIntegration.ToString()) as DoorStatusEntity;
                     // The lock value is captured before the updates so the lock notification fires
                     // only on a real change. Example: a Lockdown override on a door already Locked
                     // sends only the override notification.
                     var originalLock = dsMan?.Lock;
-                    dsMan?.UpdateState("Override", OverrideType.Manual);
+                    dsMan?.UpdateState("Override", OverrideType.OverriddenUntilResume);
                     dsMan?.UpdateState("TimeZone", overrideMode);
                     dsMan?.UpdateState("Lock", targetLock);
 
@@ -405,12 +405,12 @@ internal sealed class NotificationEventHandler : ICanonicalEventHandler
 
                 var dsMan = panelStatus.GetOrAddChild(tracker,
                     StatusEntityCategory.Door, door.Id,
-                    DoorEntityType.Door.ToString()) as DoorStatusEntity;
+                    DoorEntityType.LocksetIntegration.ToString()) as DoorStatusEntity;
                 // Both original values are captured before the updates so each of the two
                 // notifications below is sent only when its own value actually changed.
                 var originalLock = dsMan?.Lock;
                 var originalTz = dsMan?.TimeZone;
-                dsMan?.UpdateState("Override", OverrideType.None);
+                dsMan?.UpdateState("Override", OverrideType.NoOverride);
                 dsMan?.UpdateState("TimeZone", tzMode);
                 dsMan?.UpdateState("Lock", targetLock);
 
@@ -548,8 +548,8 @@ internal sealed class NotificationEventHandler : ICanonicalEventHandler
                 StatusEntityCategory.Panel, door.ParentPanel.Id, Make);
             var doorStatus = panelStatus.GetOrAddChild(tracker,
                 StatusEntityCategory.Door, door.Id,
-                DoorEntityType.Door.ToString()) as DoorStatusEntity;
-            doorStatus?.UpdateState("Override", OverrideType.None);
+                DoorEntityType.LocksetIntegration.ToString()) as DoorStatusEntity;
+            doorStatus?.UpdateState("Override", OverrideType.NoOverride);
             // The final lock follows the door's time-zone mode: an Unlock passage mode leaves the
             // door Unlocked; any other mode, including no status entity, ends Locked and reports
             // "LOCKED".

@@ -53,7 +53,7 @@ internal class StatusTrackerEventHandler : ICanonicalEventHandler
     private readonly IDeviceFeatureCache _featureCache;
     private readonly ITenantDatabaseLocator _dbLocator;
 
-    public bool CanHandle(CanonicalEvent ev) => ev.Type == CanonicalEventType.PanelPoll;
+    public bool CanHandle(CanonicalEvent ev) => ev.Type == CanonicalEventType.DeviceStatusChanged;
 
     public StatusTrackerEventHandler(StatusRequestTracker tracker, LocksetIntegrationStatusStore store, ILogger<StatusTrackerEventHandler> logger, IStatusTracker statusTracker
         , ITimeProvider timeProvider, IDeviceFeatureCache featureCache
@@ -87,7 +87,7 @@ internal class StatusTrackerEventHandler : ICanonicalEventHandler
     {
         switch (ev.Type)
         {
-            case CanonicalEventType.PanelPoll:
+            case CanonicalEventType.DeviceStatusChanged:
                 {
                     // A database context is opened for the event's tenant and disposed when this
                     // case block ends.
@@ -141,10 +141,10 @@ internal class StatusTrackerEventHandler : ICanonicalEventHandler
                         // injected time provider.
                         _store.UpsertGateway(new GatewayStatusSnapshot(
                             TenantId: tenantId,
-                            IntegrationKey: integrationKey,
-                            GatewayExternalId: gExternalId,
-                            Mac: panelMac,
-                            Timestamp: DateTimeOffset.UtcNow,
+                            Provider: integrationKey,
+                            GatewayId: gExternalId,
+                            PanelMacAddress: panelMac,
+                            LastSeenAt: DateTimeOffset.UtcNow,
                             IsOnline: isOnline,
                             Summary: ev.Summary));
 
@@ -156,11 +156,11 @@ internal class StatusTrackerEventHandler : ICanonicalEventHandler
                             var entity = _statusTracker.GetOrAdd(tenantId
                                 , StatusEntityCategory.Panel
                                 , panelDbId
-                                , _ => new PanelStatusEntity(tenantId, (uint)panelDbId, panelMac, PanelEntityType.ZQ
+                                , _ => new PanelStatusEntity(tenantId, (uint)panelDbId, panelMac, PanelEntityType.LocksetIntegration
                                     , partitionId, siteId, _timeProvider, _featureCache));
                             entity.UpdateState("Connection", isOnline
-                                ? ReaderConnectionStatus.Connected
-                                : ReaderConnectionStatus.Disconnected);
+                                ? ReaderConnectionStatus.Online
+                                : ReaderConnectionStatus.Offline);
                         }
                         // Both panel ids get the same connection state when they are positive, so
                         // a gateway found in both tables updates two panel entities.
@@ -169,11 +169,11 @@ internal class StatusTrackerEventHandler : ICanonicalEventHandler
                             var entity = _statusTracker.GetOrAdd(tenantId
                                 , StatusEntityCategory.Panel
                                 , panelDbId2
-                                , _ => new PanelStatusEntity(tenantId, (uint)panelDbId, panelMac ?? "", PanelEntityType.ZQ
+                                , _ => new PanelStatusEntity(tenantId, (uint)panelDbId, panelMac ?? "", PanelEntityType.LocksetIntegration
                                     , partitionId, siteId, _timeProvider, _featureCache));
                             entity.UpdateState("Connection", isOnline
-                                ? ReaderConnectionStatus.Connected
-                                : ReaderConnectionStatus.Disconnected);
+                                ? ReaderConnectionStatus.Online
+                                : ReaderConnectionStatus.Offline);
                         }
 
                         // The topic falls back to "(none)" when the event has no raw payload or
@@ -217,21 +217,19 @@ internal class StatusTrackerEventHandler : ICanonicalEventHandler
                             // null. Voltage and thumb-turn values are passed on as raw strings.
                             _store.UpsertLock(new LockStatusSnapshot(
                                 TenantId: ev.TenantId,
-                                IntegrationKey: ev.IntegrationKey,
-                                GatewayExternalId: Norm(device?.ParentExternalEntityId ?? ""),
-                                LockExternalId: laExternalId,
-                                Timestamp: DateTimeOffset.UtcNow,
+                                Provider: ev.IntegrationKey,
+                                GatewayId: Norm(device?.ParentExternalEntityId ?? ""),
+                                LockId: laExternalId,
+                                LastSeenAt: DateTimeOffset.UtcNow,
                                 IsOnline: true,
-                                BatteryVoltage: voltageRaw,
-                                BatteryStatusRaw: batteryStatusRaw is not null
+                                Voltage: voltageRaw,
+                                BatteryStatus: batteryStatusRaw is not null
                                     ? int.TryParse(batteryStatusRaw, out var bs) ? bs : null
                                     : null,
                                 Summary: ev.Summary,
                                 RemoteUnlock: remoteUnlock,
-                                LastOpenedAt: lastOpen,
-                                ThumbTurnPresent: thumbTurnRaw,
-                                AlarmCode: 0,
-                                AlarmDescription: "Normal"));
+                                LockTime: lastOpen,
+                                ThumbTurnPresent: thumbTurnRaw));
 
                             // The door is found by the event's raw lock id. Its id counts only
                             // when the row is a DoorBase; otherwise doorDbId stays 0.
@@ -248,12 +246,12 @@ internal class StatusTrackerEventHandler : ICanonicalEventHandler
                                 var panelEntity = _statusTracker.GetOrAdd(ev.TenantId
                                     , StatusEntityCategory.Panel
                                     , panelDbId
-                                    , _ => new PanelStatusEntity(ev.TenantId, (uint)panelDbId, panelMac ?? "", PanelEntityType.ZQ
+                                    , _ => new PanelStatusEntity(ev.TenantId, (uint)panelDbId, panelMac ?? "", PanelEntityType.LocksetIntegration
                                         , partitionId, siteId, _timeProvider, _featureCache));
                                 var panel2Entity = _statusTracker.GetOrAdd(ev.TenantId
                                     , StatusEntityCategory.Panel
                                     , panelDbId2
-                                    , _ => new PanelStatusEntity(ev.TenantId, (uint)panelDbId, panelMac ?? "", PanelEntityType.ZQ
+                                    , _ => new PanelStatusEntity(ev.TenantId, (uint)panelDbId, panelMac ?? "", PanelEntityType.LocksetIntegration
                                         , partitionId, siteId, _timeProvider, _featureCache));
                                 // The same door id is attached as a child under both panel
                                 // entities. The casts yield null if the child is not a
@@ -273,7 +271,7 @@ internal class StatusTrackerEventHandler : ICanonicalEventHandler
                                     {
                                         doorEntity.Battery = DormaRules.ToBatteryStatus(status);
                                     }
-                                    doorEntity.Connection = ConnectionStatus.Connected;
+                                    doorEntity.Connection = ConnectionStatus.Online;
                                 }
 
                                 if (doorEntity2 is not null)
@@ -284,7 +282,7 @@ internal class StatusTrackerEventHandler : ICanonicalEventHandler
                                     {
                                         doorEntity2.Battery = DormaRules.ToBatteryStatus(status);
                                     }
-                                    doorEntity2.Connection = ConnectionStatus.Connected;
+                                    doorEntity2.Connection = ConnectionStatus.Online;
                                 }
                             }
                         }

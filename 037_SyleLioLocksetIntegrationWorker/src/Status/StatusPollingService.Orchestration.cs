@@ -11,10 +11,7 @@
 using Microsoft.Extensions.Logging;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Status;
-using ProtectorNet.Controllers.Gen1.Status.Bindings;
-using ProtectorNet.Controllers.Gen1.Status.Contributors;
 using ProtectorNet.Controllers.Gen1.Status.Enums;
-using ProtectorNet.Controllers.Gen1.Status.Models;
 using ProtectorNet.Db;
 using ProtectorNet.Lockset.Abstract;
 using ProtectorNet.Lockset.Abstract.Configuration;
@@ -176,7 +173,7 @@ public sealed partial class StatusPollingService
                     _statusTracker,
                     StatusEntityCategory.Door,
                     door.Id,
-                    DoorEntityType.Badge.ToString()) as DoorStatusEntity;
+                    DoorEntityType.LocksetIntegration.ToString()) as DoorStatusEntity;
                 badge?.UpdateState("Signal", signal.Value);
             }
 
@@ -382,7 +379,7 @@ public sealed partial class StatusPollingService
                 tenantId,
                 (uint)dbId,
                 mac,
-                PanelEntityType.Gateway,
+                PanelEntityType.LocksetIntegration,
                 partitionId,
                 siteId,
                 _timeProvider,
@@ -401,11 +398,11 @@ public sealed partial class StatusPollingService
     private static SignalStrength? MapSignalStrength(int vendorSignalStrength) =>
         vendorSignalStrength switch
         {
-            1 => SignalStrength.VeryLow,
-            2 => SignalStrength.Low,
-            3 => SignalStrength.Medium,
-            4 => SignalStrength.Strong,
-            5 => SignalStrength.VeryStrong,
+            1 => SignalStrength.Weak,
+            2 => SignalStrength.Fair,
+            3 => SignalStrength.Good,
+            4 => SignalStrength.VeryGood,
+            5 => SignalStrength.Excellent,
             _ => null
         };
 }

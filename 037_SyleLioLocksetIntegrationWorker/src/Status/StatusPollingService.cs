@@ -156,18 +156,18 @@ public sealed partial class StatusPollingService : BackgroundService, ILocksetTo
                         var panel = _statusTracker.GetOrAdd(
                             tenant.Id, StatusEntityCategory.Panel, door.ParentPanel.Id,
                             _ => new PanelStatusEntity(tenant.Id, (uint)door.ParentPanel.Id,
-                                    door.ParentPanel.PanelMacAddress, PanelEntityType.Gateway,
+                                    door.ParentPanel.PanelMacAddress, PanelEntityType.LocksetIntegration,
                                     door.ParentPanel.PartitionId, door.ParentPanel.SiteId,
                                     _timeProvider, _featureCache));
 
                         // If the child under this door id is not a DoorStatusEntity, seeding is
                         // skipped but the vendor request below still happens.
                         if (panel.GetOrAddChild(_statusTracker, StatusEntityCategory.Door, door.Id,
-                                DoorEntityType.Badge.ToString()) is DoorStatusEntity badge)
+                                DoorEntityType.LocksetIntegration.ToString()) is DoorStatusEntity badge)
                         {
                             // The override is reset to None for every badge, whether or not a
                             // schedule is restored.
-                            badge.UpdateState("Override", OverrideType.None);
+                            badge.UpdateState("Override", OverrideType.NoOverride);
 
                             // Restore the last known schedule from the DB so the UI and
                             // commands have the correct mode immediately after reboot.
@@ -175,12 +175,12 @@ public sealed partial class StatusPollingService : BackgroundService, ILocksetTo
                             {
                                 var tz = scheduleMode.Value;
                                 // Seed the in-memory entity only — never write the DB here.
-                                if (tz == DoorTimeZoneMode.None) tz = DoorTimeZoneMode.Schedule;
+                                if (tz == DoorTimeZoneMode.Unknown) tz = DoorTimeZoneMode.Card;
                                 badge.UpdateState("TimeZone", tz);
                                 // Only SchedulePrivacy seeds Locked; every other mode gets
                                 // default(DoorLockState), the enum's zero value.
                                 badge.UpdateState("Lock",
-                                    tz == DoorTimeZoneMode.SchedulePrivacy ? DoorLockState.Locked : default(DoorLockState));
+                                    tz == DoorTimeZoneMode.Lockdown ? DoorLockState.Locked : default(DoorLockState));
 
                                 seeded++;
                             }

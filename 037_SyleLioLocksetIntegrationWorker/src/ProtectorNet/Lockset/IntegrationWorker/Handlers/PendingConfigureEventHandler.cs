@@ -21,6 +21,7 @@ using ProtectorNet.Lockset.Abstract.Configuration;
 using ProtectorNet.Lockset.Abstract.Events;
 using ProtectorNet.Lockset.Abstract.Status;
 using ProtectorNet.Lockset.IntegrationWorker.Status;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Repositories;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
 using ProtectorNet.Notifications;
@@ -87,7 +88,49 @@ public sealed class PendingConfigureEventHandler : ICanonicalEventHandler
     /// <summary>
     /// Accepts only DataTransfer events, whatever their payload.
     /// </summary>
-    public bool CanHandle(CanonicalEvent ev) => ev.Type == CanonicalEventType.DataTransfer;
+    public bool CanHandle(CanonicalEvent ev) => ev.Type == CanonicalEventType.LocksetTransfer;
+
+    /// <summary>
+    /// A lock's transfer at 100 % confirms the command it names, whose id is the job item's id: the
+    /// item's pending configurations are confirmed and become the lock's applied snapshot, the item
+    /// succeeds, and the job is finished and reported once no item is left, or else signalled for
+    /// its next item. Lower percentages and unknown commands change nothing.
+    /// </summary>
+    public async Task HandleAsync(CanonicalEvent ev, CancellationToken ct)
+    {
+        var percent = ev.States.FirstOrDefault(s => s.StateId == "TransferPercent")?.StateVal;
+        var command = ev.States.FirstOrDefault(s => s.StateId == "CommandId")?.StateVal;
+        if (percent != "100" || !int.TryParse(command, out var itemId) || itemId <= 0) return;
+
+        await using var db = await _dbLocator.LocateDatabase(ev.TenantId);
+        var now = _timeProvider.UtcNow();
+        var item = await db.LocksetIntegrationJobItems.AsNoTracking().FirstOrDefaultAsync(i => i.Id == itemId, ct);
+        if (item == null || item.Status != "WaitingCompletionResult") return;
+
+        var pending = await db.LocksetIntegrationPendingConfigures
+            .Where(p => p.JobItemId == itemId && p.ConfirmedAt == null)
+            .ToListAsync(ct);
+        foreach (var p in pending)
+        {
+            p.ConfirmedAt = now;
+            await LocksetJobRepository.UpsertSnapshotAsync(db, p.LocksetExternalId, p.RecordType, p.RecordId,
+                p.ExternalId ?? p.RecordId, p.DataHash, now, ct);
+        }
+        await db.SaveChangesAsync(ct);
+
+        if (!await LocksetJobRepository.TrySetItemSuccessAsync(db, itemId, now, ct)) return;
+        _logger.LogInformation("Lockset transfer confirmed. JobItemId={Id} Lockset={Lockset}", itemId, ev.LocksetExternalId);
+
+        if (!await LocksetJobRepository.FinalizeJobAsync(db, item.LocksetJobId, now, ct))
+        {
+            _jobChannel.Enqueue(ev.TenantId, item.LocksetJobId);
+            return;
+        }
+        var job = await db.LocksetIntegrationJobs.AsNoTracking().FirstAsync(j => j.Id == item.LocksetJobId, ct);
+        var config = await db.LocksetIntegrationConfigs.AsNoTracking().FirstOrDefaultAsync(c => c.Id == job.IntegrationConfigId, ct);
+        if (config == null) return;
+        await SendJobCompletionNotificationAsync(db, ev.TenantId, job.Id, config.Id, config.CustomerId, config.PartitionId, ct);
+    }
 
     private static async Task<string> ResolveMacAsync(MainDatabaseContext db, int configId, string? gwId, CancellationToken ct)
     {
@@ -125,7 +168,7 @@ public sealed class PendingConfigureEventHandler : ICanonicalEventHandler
         
         // Override is cleared before the schedule query, so it stays cleared even when no mode is
         // found.
-        locksetStatus.UpdateState("Override", OverrideType.None);
+        locksetStatus.UpdateState("Override", OverrideType.NoOverride);
         
         var modeRaw = await QueryCurrentDoorSchedule(tenantId, door, ct);
         // With no resolved schedule the list comes back empty and TimeZone and Lock keep their
@@ -136,7 +179,7 @@ public sealed class PendingConfigureEventHandler : ICanonicalEventHandler
         locksetStatus.UpdateState("TimeZone", mode);
 
         // Only FreePassage leaves the door unlocked; every other mode locks it
-        var lockState = mode == DoorTimeZoneMode.FreePassage ? DoorLockState.Unlocked : DoorLockState.Locked;
+        var lockState = mode == DoorTimeZoneMode.Unlock ? DoorLockState.Unlocked : DoorLockState.Locked;
         locksetStatus.UpdateState("Lock", lockState);
 
         // A single notification reports the schedule mode; the lock state change is not announced
@@ -160,8 +203,8 @@ public sealed class PendingConfigureEventHandler : ICanonicalEventHandler
     {
         var notifications = new List<CreateNotificationContext>();
         
-        locksetStatus.UpdateState("Override", OverrideType.None);
-        locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.FreePassage);
+        locksetStatus.UpdateState("Override", OverrideType.NoOverride);
+        locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Unlock);
         locksetStatus.UpdateState("Lock", DoorLockState.Unlocked);
         
         notifications.Add(
@@ -172,7 +215,7 @@ public sealed class PendingConfigureEventHandler : ICanonicalEventHandler
         notifications.Add(
             notificationCreator()
                 .WithStateType("DOOR_TZ_STATE")
-                .WithStateVal("SCHEDULE", DoorTimeZoneMode.FreePassage));
+                .WithStateVal("SCHEDULE", DoorTimeZoneMode.Unlock));
 
         return notifications;
     }
@@ -236,7 +279,7 @@ public sealed class PendingConfigureEventHandler : ICanonicalEventHandler
                 }
                 // The row key is the lockset id followed by a colon; the failed flag marks the row
                 // as an error.
-                await _reporter.TableUpdateStatus(tenantId, customerId, partitionId, $"{lsId}:", message, anyFailed, showTime: true);
+                await _reporter.TableUpdateStatus(tenantId, customerId, partitionId, $"{lsId}:", message, anyFailed, isComplete: true);
             }
             catch (Exception ex)
             {
@@ -264,7 +307,7 @@ public sealed class PendingConfigureEventHandler : ICanonicalEventHandler
         // unchanged, 1 failed." with the error flag set.
         try
         {
-            await _reporter.TableUpdateStatus(tenantId, customerId, partitionId, gwMac, gwMessage, (failed > 0), showTime: true);
+            await _reporter.TableUpdateStatus(tenantId, customerId, partitionId, gwMac, gwMessage, (failed > 0), isComplete: true);
         }
         catch (Exception ex)
         {

@@ -16,7 +16,8 @@ public enum CanonicalEntityType
     Lockset,
     Door,
     User,
-    Credential
+    Credential,
+    Reader
 }
 
 public static class CanonicalEventNames

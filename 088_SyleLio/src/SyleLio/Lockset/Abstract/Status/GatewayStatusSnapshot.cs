@@ -10,5 +10,5 @@ public sealed record GatewayStatusSnapshot(
     string PanelMacAddress,
     DateTimeOffset LastSeenAt,
     bool IsOnline,
-    string Summary
+    string Summary = null
 );

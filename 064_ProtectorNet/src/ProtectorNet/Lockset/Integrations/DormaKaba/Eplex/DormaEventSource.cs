@@ -2,17 +2,17 @@
  * Runs a background loop that keeps an MQTT connection to the lock vendor's broker alive for one
  * tenant configuration and hands every received message to a caller-supplied callback. StartAsync
  * stores the callback and launches RunLoopAsync on the thread pool. When TLS with a client
- * certificate is on, each pass first obtains a certificate: it builds a CSR from a persisted CNG
- * P-384 key, posts it over HTTP and pairs the returned certificate with that key. The loop then
+ * certificate is on, each pass first obtains a certificate: it builds a CSR from a P-384 key (a
+ * persisted CNG key on Windows), posts it over HTTP and pairs the returned certificate with that key. The loop then
  * connects, subscribes and re-checks the connection every ReconnectSeconds. StopAsync cancels the
  * loop, disconnects and releases the key.
  */
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Buffers;
 using System.Text;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Formatter;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.Lockset.Abstract;
@@ -144,7 +144,7 @@ public sealed class DormaEventSource : IIntegrationEventSource
         // which forces a fresh CSR on the next pass.
         List<X509Certificate2>? clientCerts = null;
 
-        var mqttFactory = new MqttFactory();
+        var mqttFactory = new MqttClientFactory();
         _client = mqttFactory.CreateMqttClient();
 
         _client.ConnectedAsync += e =>
@@ -182,7 +182,7 @@ public sealed class DormaEventSource : IIntegrationEventSource
                     var topic = msg?.Topic ?? string.Empty;
                     // A null message or an empty payload yields an empty string instead of a
                     // decode attempt.
-                    var bytes = msg?.PayloadSegment.ToArray() ?? Array.Empty<byte>();
+                    var bytes = msg?.Payload.ToArray() ?? Array.Empty<byte>();
                     var payload = bytes.Length == 0 ? string.Empty : Encoding.UTF8.GetString(bytes);
                     // For topic "site/Gateway/gw1/Lock/L7/Opened", eventType is "Opened", gateway
                     // is "gw1" and lock is "L7".
@@ -237,15 +237,16 @@ public sealed class DormaEventSource : IIntegrationEventSource
                     if (!sub.StartsWith("CN=", StringComparison.OrdinalIgnoreCase))
                         sub = "CN=" + sub;
 
-                    var ecdsa = GetOrCreateEcdsaCngKey(sub);
+                    // CNG keys exist on Windows only; elsewhere the key is a new one of the same curve (P-384).
+                    var ecdsa = OperatingSystem.IsWindows() ? GetOrCreateEcdsaCngKey(sub) : ECDsa.Create(ECCurve.NamedCurves.nistP384);
 
                     var certRequest = new CertificateRequest(
                         sub,
                         ecdsa,
                         HashAlgorithmName.SHA256);
 
-                    // Only the PEM-encoded CSR leaves the process. The private key stays in the
-                    // CNG key store.
+                    // Only the PEM-encoded CSR leaves the process. The private key stays in
+                    // this process (the CNG key store on Windows).
                     var signingRequestPem = certRequest.CreateSigningRequestPem();
 
                     // ③ API ile cert iste (CSR gönder, sertifika geri al)
@@ -305,6 +306,7 @@ public sealed class DormaEventSource : IIntegrationEventSource
                 builder = builder.WithTlsOptions(tls =>
                 {
                     tls.UseTls(true);
+                    tls.WithAllowUntrustedCertificates(_opt.AllowUntrustedCertificates);
                     if (useClientCert)
                     {
                         // Step 1 continues the loop until certificates are loaded, so with TLS and

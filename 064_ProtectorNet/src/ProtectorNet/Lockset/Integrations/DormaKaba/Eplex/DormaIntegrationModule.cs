@@ -10,7 +10,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.Lockset.Abstract;
-using ProtectorNet.Lockset.Abstract.DTO;
 using ProtectorNet.Lockset.Abstract.Events;
 using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex;
 using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp;

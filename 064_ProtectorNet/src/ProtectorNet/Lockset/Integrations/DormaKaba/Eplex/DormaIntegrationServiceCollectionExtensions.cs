@@ -37,7 +37,7 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
             services.AddScoped<ILocksetGatewayPort, DormaGatewayPort>();
             services.AddScoped<ILocksetConfigApplyPort, DormaConfigApplyPort>();
             // global:: refers to a type declared outside any namespace.
-            services.AddSingleton<IIntegrationDoorCommandPort, global::DormaDoorCommandPort>();
+            services.AddSingleton<IIntegrationDoorCommandPort, ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.DormaDoorCommandPort>();
 
             services.AddSingleton<DormaEventNormalizer>();
             // The interface resolves to the same singleton as the concrete registration, so both

@@ -177,7 +177,7 @@ public sealed class DormaConfigApplyPort : ILocksetConfigApplyPort
             // only signal that is used.
             await _statusRequester.ReadLockStatusAsync(
                 tenantId, integrationConfigId, configJson,
-                locksetExternalId, ct: ct);
+                locksetExternalId, 0, ct: ct);
 
             // If we reach here, the lock responded
             return true;
@@ -208,7 +208,7 @@ public sealed class DormaConfigApplyPort : ILocksetConfigApplyPort
         if (item is null)
         {
             _logger.LogInformation("LocksetJobItem not found. ItemId={Id}", plan.OperationItemId);
-            return ApplyResult.Fail("LocksetJobItem not found.", isRetryable: false);
+            return ApplyResult.Fail("LocksetJobItem not found.", temporary: false);
         }
 
         var config = await db.LocksetIntegrationConfigs
@@ -217,7 +217,7 @@ public sealed class DormaConfigApplyPort : ILocksetConfigApplyPort
         if (config is null)
         {
             _logger.LogError("IntegrationConfig not found. ConfigId={Id}", plan.IntegrationConfigId);
-            return ApplyResult.Fail("IntegrationConfig not found.", isRetryable: false);
+            return ApplyResult.Fail("IntegrationConfig not found.", temporary: false);
         }
 
         try
@@ -276,7 +276,7 @@ public sealed class DormaConfigApplyPort : ILocksetConfigApplyPort
                     await FailRemainingItemsAsync(db, item, reason, now, ct);
                     await db.SaveChangesAsync(ct);
 
-                    return ApplyResult.Fail(reason, isRetryable: false);
+                    return ApplyResult.Fail(reason, temporary: false);
                 }
 
                 _logger.LogDebug("Lockset online. Lockset={Lock}", item.LocksetExternalId);
@@ -320,7 +320,7 @@ public sealed class DormaConfigApplyPort : ILocksetConfigApplyPort
             {
                 IntegrationJobItemStatus.WaitingCompletionResult => ApplyResult.Accepted(item.Id),
                 IntegrationJobItemStatus.Skip                    => ApplyResult.Skip(),
-                IntegrationJobItemStatus.Failed                  => ApplyResult.Fail(item.ErrorDetail ?? "Failed", isRetryable: false),
+                IntegrationJobItemStatus.Failed                  => ApplyResult.Fail(item.ErrorDetail ?? "Failed", temporary: false),
                 _                                                => ApplyResult.Ok()
             };
         }
@@ -348,7 +348,7 @@ public sealed class DormaConfigApplyPort : ILocksetConfigApplyPort
 
             // This is the only retryable failure. Handled failures returned through the switch
             // above are marked not retryable.
-            return ApplyResult.Fail(errorMsg, isRetryable: true);
+            return ApplyResult.Fail(errorMsg, temporary: true);
         }
     }
     

@@ -118,26 +118,26 @@ public sealed class DormaDoorCommandPort : IIntegrationDoorCommandPort
 
         switch (kind)
         {
-            case DoorCommandKind.OverrideLockLocksetsIndefinitely:
-                locksetStatus.UpdateState("Override", OverrideType.Temporarily);
-                locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.IgnoreTimeZones);
+            case DoorCommandKind.Lockdown:
+                locksetStatus.UpdateState("Override", OverrideType.OverriddenUntilResume);
+                locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Lockdown);
                 locksetStatus.UpdateState("Lock", DoorLockState.Locked);
                 // Each notification calls notificationCreator again, so every entry is a separate
                 // context with its own timestamps.
                 notifications.Add(notificationCreator().WithStateType("DOOR_LOCK_STATE").WithStateVal("LOCKED"));
-                notifications.Add(notificationCreator().WithStateType("DOOR_OVERRIDE_STATE").WithStateVal("MANUAL", DoorTimeZoneMode.IgnoreTimeZones));
+                notifications.Add(notificationCreator().WithStateType("DOOR_OVERRIDE_STATE").WithStateVal("MANUAL", DoorTimeZoneMode.Lockdown));
                 break;
-            case DoorCommandKind.OverrideUnlockLocksetsIndefinitely:
-                locksetStatus.UpdateState("Override", OverrideType.Temporarily);
-                locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.UnlockedAndIgnoreTimeZones);
+            case DoorCommandKind.EmergencyPassage:
+                locksetStatus.UpdateState("Override", OverrideType.OverriddenUntilResume);
+                locksetStatus.UpdateState("TimeZone", DoorTimeZoneMode.Unlock);
                 locksetStatus.UpdateState("Lock", DoorLockState.Unlocked);
                 notifications.Add(notificationCreator().WithStateType("DOOR_LOCK_STATE").WithStateVal("UNLOCKED"));
-                notifications.Add(notificationCreator().WithStateType("DOOR_OVERRIDE_STATE").WithStateVal("MANUAL", DoorTimeZoneMode.UnlockedAndIgnoreTimeZones));
+                notifications.Add(notificationCreator().WithStateType("DOOR_OVERRIDE_STATE").WithStateVal("MANUAL", DoorTimeZoneMode.Unlock));
                 // Indefinite unlock also reports the contact as open, which the indefinite lock
                 // case does not.
                 notifications.Add(notificationCreator().WithStateType("DOOR_CONTACT_STATE").WithStateVal("OPEN"));
                 break;
-            case DoorCommandKind.PulseOpenLockset:
+            case DoorCommandKind.Pulse:
                 // A pulse only changes the lock state and leaves the override and time-zone
                 // entries as they were.
                 locksetStatus.UpdateState("Lock", DoorLockState.Unlocked);
@@ -200,7 +200,7 @@ public sealed class DormaDoorCommandPort : IIntegrationDoorCommandPort
                 p.TenantId,
                 (uint)door.ParentPanel.Id,
                 door.ParentPanel.PanelMacAddress,
-                PanelEntityType.Panel,
+                PanelEntityType.LocksetIntegration,
                 door.ParentPanel.PartitionId,
                 door.ParentPanel.SiteId,
                 _timeProvider,
@@ -213,27 +213,27 @@ public sealed class DormaDoorCommandPort : IIntegrationDoorCommandPort
             _statusTracker,
             StatusEntityCategory.Door,
             door.Id,
-            DoorEntityType.DOOR.ToString()) as DoorStatusEntity;
+            DoorEntityType.LocksetIntegration.ToString()) as DoorStatusEntity;
 
-        // Each call reads Now() twice, so createdAt and updateAt come from separate reads, and it
+        // Each call reads the clock twice, for the UTC and the local time, and it
         // attaches the parent panel and door.
         Func<CreateNotificationContext> notificationCreator = () =>
             NotificationHelpers.CreateNotification(
                 customerId: door.ParentPanel.CustomerId,
                 partitionId: door.ParentPanel.PartitionId,
-                createdAt: _timeProvider.Now(),
-                updateAt: _timeProvider.Now())
+                utcTime: _timeProvider.UtcNow(),
+                localTime: _timeProvider.Now())
                 .AddPanel(door.ParentPanel)
                 .AddDoor(door);
 
         var notifications = new List<CreateNotificationContext>();
 
         // Record a pulse for this lockset.
-        if (p.Command == DoorCommandKind.PulseOpenLockset)
+        if (p.Command == DoorCommandKind.Pulse)
             _statusStore.RegisterPulse(p.TenantId, IntegrationKey.From("Dorma"), p.GatewayExternalId, lockId);
 
         // Record a resume for this lockset.
-        if (p.Command == DoorCommandKind.CancelLocksetLockdown)
+        if (p.Command == DoorCommandKind.Resume)
             _statusStore.RegisterResume(p.TenantId, IntegrationKey.From("Dorma"), p.GatewayExternalId, lockId);
 
         // Supersede earlier pending jobs and idle running jobs for the same lockset.
@@ -290,7 +290,7 @@ public sealed class DormaDoorCommandPort : IIntegrationDoorCommandPort
         await db.SaveChangesAsync(ct);
 
         // A resume is skipped while any item for this lockset and integration is still running.
-        if (p.Command == DoorCommandKind.CancelLocksetLockdown)
+        if (p.Command == DoorCommandKind.Resume)
         {
             // Matches any Running item for this lock whose job belongs to the same config, so
             // items from other integrations cannot block the resume. Only the single-lockset
@@ -321,27 +321,27 @@ public sealed class DormaDoorCommandPort : IIntegrationDoorCommandPort
             // general catch below logs.
             var result = p.Command switch
             {
-                DoorCommandKind.PulseOpenLockset => await session.PostAsync<ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
+                DoorCommandKind.Pulse => await session.PostAsync<ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
                     ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp.DormaEndpoints.LockPulse(lockId),
                     new ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandOnlyRequest(), ct),
 
-                DoorCommandKind.OverrideRelockLocksetTemporarily => await session.PostAsync<ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
+                DoorCommandKind.Lock => await session.PostAsync<ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
                     ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp.DormaEndpoints.LockLock(lockId),
                     new ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandOnlyRequest(), ct),
 
-                DoorCommandKind.OverrideUnlockLocksetTemporarily => await session.PostAsync<ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
+                DoorCommandKind.Unlock => await session.PostAsync<ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
                     ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp.DormaEndpoints.LockUnlock(lockId),
                     new ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandOnlyRequest(), ct),
 
-                DoorCommandKind.OverrideLockLocksetsIndefinitely => await session.PostAsync<ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
+                DoorCommandKind.Lockdown => await session.PostAsync<ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
                     ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp.DormaEndpoints.LockLockdown(lockId),
                     new ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandOnlyRequest(), ct),
 
-                DoorCommandKind.CancelLocksetLockdown => await TryCancelLockdownAsync(session, lockId, ct),
+                DoorCommandKind.Resume => await TryCancelLockdownAsync(session, lockId, ct),
 
-                DoorCommandKind.CancelLocksetsLockdown => await TryCancelLockdownAsync(session, lockId, ct),
+                DoorCommandKind.CancelLockdown => await TryCancelLockdownAsync(session, lockId, ct),
 
-                DoorCommandKind.OverrideUnlockLocksetsIndefinitely => await session.PostAsync<ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
+                DoorCommandKind.EmergencyPassage => await session.PostAsync<ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandResultDTO>(
                     ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp.DormaEndpoints.LockEmergencyPassage(lockId),
                     new ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos.CommandOnlyRequest(), ct),
 

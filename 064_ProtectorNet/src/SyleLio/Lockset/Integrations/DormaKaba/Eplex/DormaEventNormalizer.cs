@@ -95,7 +95,7 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
 
                 // DoorAccess only comes from an Audit kind. Every other outcome of this branch is
                 // either a mapped event or a drop.
-                if (type == CanonicalEventType.DoorAccess)
+                if (type == CanonicalEventType.Audit)
                 {
                     // Lock reports reading-reader-card: code + credential.
                     var code = GetLong(root, "Event");
@@ -128,7 +128,7 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
                         return Array.Empty<CanonicalEvent>();
                     }
                 }
-                else if (type == CanonicalEventType.TransferStatus)
+                else if (type == CanonicalEventType.LocksetTransfer)
                 {
                     // PercentDone transfer feedback during firmware updates etc.
                     int pct = root.TryGetProperty("PercentDone", out var p)
@@ -153,7 +153,7 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
                         new CanonicalState("ID",              transferId)
                     };
                 }
-                else if (type == CanonicalEventType.DeviceConnection)
+                else if (type == CanonicalEventType.DeviceStatusChanged)
                 {
                     // Gateway status: "Online" bool.
                     if (!root.TryGetProperty("Online", out var onlineEl))
@@ -166,7 +166,7 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
                         ? "device.online"
                         : "device.offline";
                 }
-                else if (type == CanonicalEventType.DeviceLockset)
+                else if (type == CanonicalEventType.LocksetStatus)
                 {
                     // Door lockset status report (periodic). Full snapshot of lock state.
                     eventName = "device.online"; // lock is communicating = online
@@ -238,19 +238,19 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
             // Comparisons ignore case. A null kind fails all three checks and falls through to
             // DeviceConnection.
             if (kind?.Equals("Audit", StringComparison.OrdinalIgnoreCase) == true)
-                return CanonicalEventType.DoorAccess;
+                return CanonicalEventType.Audit;
             if (kind?.Equals("TransferStatus", StringComparison.OrdinalIgnoreCase) == true)
-                return CanonicalEventType.TransferStatus;
+                return CanonicalEventType.LocksetTransfer;
             // Status splits on whether a lock id is known at this point. Normalize only passes the
             // id from the raw message or the topic.
             if (kind?.Equals("Status", StringComparison.OrdinalIgnoreCase) == true)
                 return string.IsNullOrWhiteSpace(locksetId)
-                    ? CanonicalEventType.DeviceConnection          // gateway status
-                    : CanonicalEventType.DeviceLockset;             // door lockset status
+                    ? CanonicalEventType.DeviceStatusChanged          // gateway status
+                    : CanonicalEventType.LocksetStatus;             // door lockset status
             // Any other kind, such as Event or a null kind from a blank topic, is treated as a
             // gateway connection message. Such a message only produces an event if its body has an
             // Online property.
-            return CanonicalEventType.DeviceConnection;
+            return CanonicalEventType.DeviceStatusChanged;
         }
 
         /// <summary>
@@ -347,9 +347,9 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
                         new[] { new CanonicalState("SCHLAGE_LOCK_BATTERY_STATUS", "SCHLAGE_LOCK_LOW_BATTERY") }),
                 [8]  = null,
                 [9]  = null,
-                [10] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_TZ_STATE", "SCHEDULE") { Params = new object[] { DoorTimeZoneMode.UnlockedSchedule, 0 } } }),
-                [11] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_TZ_STATE", "SCHEDULE") { Params = new object[] { DoorTimeZoneMode.LockedSchedule, 0 } } }),
-                [12] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.UnlockedSchedule } } }),
+                [10] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_TZ_STATE", "SCHEDULE") { Params = new object[] { DoorTimeZoneMode.Unlock, 0 } } }),
+                [11] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_TZ_STATE", "SCHEDULE") { Params = new object[] { DoorTimeZoneMode.Card, 0 } } }),
+                [12] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.Unlock } } }),
                 [13] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "RESUMED") }),
                 [14] = null,
                 [15] = null,
@@ -385,7 +385,7 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
                 [45] = null,
                 [46] = null,
                 [47] = null,
-                [48] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.UnlockedSchedule } } }),
+                [48] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.Unlock } } }),
                 [49] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "RESUMED") }),
                 [50] = ("door.denied", CanonicalSeverity.Error, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_LOCK_STATE", "LOCKED") }),
                 [51] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "RESUMED") }),
@@ -405,7 +405,7 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
                 [66] = null,
                 [67] = null,
                 [68] = null,
-                [69] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.UnlockedSchedule } } }),
+                [69] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.Unlock } } }),
                 [70] = null,
                 [71] = null,
                 [72] = null,
@@ -421,11 +421,11 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
                 [82] = null,
                 [83] = null,
                 [84] = null,
-                [86] = ("door.denied", CanonicalSeverity.Error, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.TimezoneLock } } }),
-                [87] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.UnlockedSchedule } } }),
+                [86] = ("door.denied", CanonicalSeverity.Error, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.Card } } }),
+                [87] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.Unlock } } }),
                 [88] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "RESUMED") }),
-                [89] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.UnlockedSchedule } } }),
-                [90] = ("door.denied", CanonicalSeverity.Error, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.TimezoneLock } } }),
+                [89] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.Unlock } } }),
+                [90] = ("door.denied", CanonicalSeverity.Error, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.Card } } }),
                 [91] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "RESUMED") }),
                 [92] = null,
                 [93] = null,
@@ -440,7 +440,7 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
                 [102] = null,
                 [103] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "RESUMED") }),
                 [104] = ("door.denied", CanonicalSeverity.Error, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_LOCK_STATE", "LOCKED") }),
-                [105] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.UnlockedSchedule } } }),
+                [105] = ("door.opened", CanonicalSeverity.Info, CanonicalEntityType.Door, new CanonicalState[] { new CanonicalState("DOOR_OVERRIDE_STATE", "MANUAL") { Params = new object[] { DoorTimeZoneMode.Unlock } } }),
                 [106] = null,
                 [107] = null,
                 [108] = null,

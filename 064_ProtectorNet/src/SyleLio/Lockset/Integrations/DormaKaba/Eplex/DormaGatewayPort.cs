@@ -185,7 +185,7 @@ public sealed class DormaGatewayPort : ILocksetGatewayPort
             return;
         }
 
-        if (request.Mode == GatewayProgrammingMode.JoinOff)
+        if (request.Mode == GatewayProgrammingMode.Off)
         {
             await client.PostAsync(DormaEndpoints.GatewayJoinOff(gwId), new CommandOnlyRequest(), ct);
             return;
@@ -256,7 +256,7 @@ public sealed class DormaGatewayPort : ILocksetGatewayPort
                     await client.DeleteAsync($"api/v1/ProcRouters('{routerId}')", ct);
 
                 if (publicRouter is not null)
-                    await client.DeleteAsync(DormaEndpoints.Router(routerId), ct);
+                    await client.DeleteAsync(DormaEndpoints.GatewayRouter(routerId), ct);
             }
 
             // The gateway delete is sent only after every router delete has completed.

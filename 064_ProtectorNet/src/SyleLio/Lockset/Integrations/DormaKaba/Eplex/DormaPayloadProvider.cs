@@ -499,7 +499,7 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
                 var mode = DormaRules.ToPassageMode(seg.TimeSpanState);
                 // LockAll blocks do not depend on user grants and are kept whole; adding one turns
                 // the inclusive end into the exclusive end the rows use, so 0-1439 becomes 0-1440.
-                if (seg.TimeSpanState == DoorTimeZoneMode.LockAll)
+                if (seg.TimeSpanState == DoorTimeZoneMode.Lockdown)
                 {
                     rows.Add((seg.StartMin, seg.EndMin + 1, mode, seg.DayOfWeek));
                     continue;

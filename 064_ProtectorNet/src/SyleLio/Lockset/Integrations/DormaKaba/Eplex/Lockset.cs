@@ -9,11 +9,8 @@
  */
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using ProtectorNet.CommonActors.Helpers;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Core.Extensions;
-using ProtectorNet.Core.Models.Enums;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.Lockset.Abstract;
@@ -22,7 +19,6 @@ using ProtectorNet.Lockset.Abstract.Configuration;
 using ProtectorNet.Lockset.Abstract.Events;
 using ProtectorNet.Lockset.Abstract.Gateways;
 using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Dtos;
-using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Events;
 using ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp;
 using ProtectorNet.Notifications.Helpers;
 using ProtectorNet.StatusManager.Abstract;
@@ -79,7 +75,7 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
             services.AddSingleton<DormaSessionManager>();
             services.AddSingleton<IDormaEventSourceFactory, DormaEventSourceFactory>();
 
-            services.AddSingleton<IIntegrationDoorCommandPort, global::DormaDoorCommandPort>();
+            services.AddSingleton<IIntegrationDoorCommandPort, ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.DormaDoorCommandPort>();
 
             services.AddScoped<DormaHashProvider>();
         }
@@ -153,17 +149,17 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
         /// <summary>Main DB DoorTimeZoneMode → Dorma PassageModes dönüşümü.</summary>
         public static PassageModes ToPassageMode(DoorTimeZoneMode state) => state switch
         {
-            DoorTimeZoneMode.AutorizedPassage => PassageModes.Auto,
-            DoorTimeZoneMode.FirstAuthorizedPassage => PassageModes.FirstAuthorizedPassage,
+            DoorTimeZoneMode.Unlock => PassageModes.Auto,
+            DoorTimeZoneMode.UnlockWithFirstCardIn => PassageModes.FirstAuthorizedPassage,
             _ => PassageModes.None
         };
 
         /// <summary>Dorma battery int → <see cref="BatteryStatus"/> (SyleLio.Controllers).</summary>
         public static BatteryStatus ToBatteryStatus(int battery) => battery switch
         {
-            1 => BatteryStatus.DormaLow,
-            2 => BatteryStatus.DormaMedium,
-            3 => BatteryStatus.DormaHigh,
+            1 => BatteryStatus.Low,
+            2 => BatteryStatus.Normal,
+            3 => BatteryStatus.Full,
             _ => BatteryStatus.Unknown
         };
 
@@ -215,7 +211,7 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
             // the query, the same way ToMinutes computes them.
             var userSpans = await db.UserTimeSpans
                 .FilterSoftDeleted()
-                .Where(s => s.TimeZoneId == userTimeZoneId.Value && s.TimeSpanStateVal == (int)TimeSpanState.Active)
+                .Where(s => s.TimeZoneId == userTimeZoneId.Value && s.TimeSpanStateVal == (int)UserTimeZoneMode.Allowed)
                 .Select(s => new
                 {
                     DayOfWeek = (DayOfWeek)s.DayOfWeekVal,
