@@ -2,12 +2,8 @@
  * Returned after a site integration is created: the new config id, a correlation id and the
  * external site id.
  */
-using ProtectorNet.DB;
 using ProtectorNet.Db;
 using ProtectorNet.Lockset.Schlage.Common;
-using ProtectorNet.LocksetController;
-using ProtectorNet.LocksetIntegrations.Enums;
-using ProtectorNet.LocksetIntegrations.Exceptions;
 using ProtectorNet.WebAPI.Common;
 
 namespace ProtectorNet.WebServices.LocksetService;

@@ -12,7 +12,6 @@ using ProtectorNet.Db;
 using ProtectorNet.Lockset.Abstract;
 using ProtectorNet.Lockset.Abstract.Configuration;
 using ProtectorNet.Lockset.Abstract.Models;
-using ProtectorNet.Lockset.Abstract.Operations;
 using ProtectorNet.Lockset.Abstract.Recipes;
 using ProtectorNet.Lockset.Abstract.Repositories;
 using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Repositories;
@@ -319,7 +318,7 @@ public class LocksetIntegrationConfigsController : SydeRo
         _logger.LogInformation("InitConfig starting. Key={Key} SiteId={SiteId}",
             integrationKey, req.SiteId);
 
-        await _orchestrator.StartAsync(_recipe, ctx, ct, waitForCompletion: true);
+        await _orchestrator.StartAsync(_recipe, ctx, ct, wait: true);
 
         _logger.LogInformation("InitConfig completed. ExternalSiteId={ExternalSiteId}",
             ctx.ExternalSiteId);
@@ -404,7 +403,7 @@ public class LocksetIntegrationConfigsController : SydeRo
         _logger.LogInformation("DeleteSite starting. Key={Key} ExternalSiteId={SiteId} ConfigId={ConfigId} Recipe={Recipe}",
             integrationKey, config.ExternalSiteId, integrationConfigId, recipe.GetType().Name);
 
-        await _orchestrator.StartAsync(recipe, ctx, ct, waitForCompletion: true);
+        await _orchestrator.StartAsync(recipe, ctx, ct, wait: true);
 
         _logger.LogInformation("DeleteSite completed. ExternalSiteId={ExternalSiteId}", config.ExternalSiteId);
 
@@ -418,7 +417,7 @@ public class LocksetIntegrationConfigsController : SydeRo
         await using var db = await GetDb();
         var session = await GetAdminSession();
 
-        var permittedPartitions = db.Partitions.FilterPartitionByPermission(session);
+        var permittedPartitions = db.Partitions.FilterPartitionByPermission(session, Permissions.View_Sites);
 
         var rows = await db.LocksetIntegrationConfigs
             .AsNoTracking()

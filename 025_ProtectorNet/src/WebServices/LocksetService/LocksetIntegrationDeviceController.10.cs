@@ -10,27 +10,10 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.FeatureManagement.Mvc;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonActors.ConfigurationDTO.Diagnostics;
-using ProtectorNet.CommonActors.ConfigurationDTO.Main;
-using ProtectorNet.CommonActors.Device;
-using ProtectorNet.CommonActors.Dto;
-using ProtectorNet.CommonActors.Dto.DoorDashboard;
-using ProtectorNet.CommonActors.Notification;
-using ProtectorNet.CommonActors.RealTimeStatuses;
-using ProtectorNet.CommonActors.RealTimeStatuses.RealTimeInformer;
-using ProtectorNet.CommonActors.RuleFile;
-using ProtectorNet.CommonActors.ScheduleSettings;
-using ProtectorNet.CommonActors.SelectLists;
-using ProtectorNet.CommonActors.User.UserTypes;
-using ProtectorNet.CommunicationActorHelpers;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
-using ProtectorNet.Lockset.Schlage.Connection;
-using ProtectorNet.Lockset.Schlage.Models;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.MultiTenant.Database.CommandHandlers;
-using ProtectorNet.ServiceExtensionHelpers;
 
 namespace ProtectorNet.WebServices.LocksetService;
 

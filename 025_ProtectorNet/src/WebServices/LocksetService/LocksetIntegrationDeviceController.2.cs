@@ -3,8 +3,8 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Microsoft.FeatureManagement.Mvc;
-using ProtectorNet.Auth.Abstract.Api;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Lockset.Abstract;
 using ProtectorNet.Lockset.Abstract.Configuration;
@@ -15,7 +15,6 @@ using ProtectorNet.Lockset.Abstract.Status;
 using ProtectorNet.Lockset.IntegrationEngine.Registry;
 using ProtectorNet.Lockset.IntegrationEngine.Workflow;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Common.Abstract.Attributes;
 
 namespace ProtectorNet.WebServices.LocksetService
 {

@@ -273,7 +273,7 @@ namespace ProtectorNet.WebServices.LocksetService
                     new SetGatewayProgrammingModeRequest
                     {
                         ExternalGatewayId = externalGatewayId,
-                        Mode = IntegrationOperationMode.Operation,
+                        Mode = IntegrationOperationMode.JoinOn,
                         DurationMinutes = request.Minutes,
                     },
                     config.Id,
@@ -329,7 +329,7 @@ namespace ProtectorNet.WebServices.LocksetService
                     new SetGatewayProgrammingModeRequest
                     {
                         ExternalGatewayId = externalGatewayId,
-                        Mode = IntegrationOperationMode.Normal,
+                        Mode = IntegrationOperationMode.Off,
                         DurationMinutes = request?.Minutes,
                     },
                     config.Id,

@@ -4,11 +4,8 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using ProtectorNet.Auth;
-using ProtectorNet.Auth.Abstract.UserDetails.Session;
-using ProtectorNet.CacheTools.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers;
-using ProtectorNet.CoreDomain.Vendors;
 using ProtectorNet.Db;
 using ProtectorNet.Db.LocksetIntegations;
 using ProtectorNet.Health.Abstract;
@@ -17,9 +14,6 @@ using ProtectorNet.Lockset.Abstract.Configuration;
 using ProtectorNet.Lockset.Abstract.Gateways;
 using ProtectorNet.Lockset.Abstract.Recipes;
 using ProtectorNet.Lockset.Abstract.Repositories;
-using ProtectorNet.Lockset.Abstract.Security;
-using ProtectorNet.Lockset.Abstract.Services;
-using ProtectorNet.Lockset.Abstract.Validation;
 using ProtectorNet.Lockset.IntegrationEngine.Registry;
 using ProtectorNet.Lockset.IntegrationEngine.Workflow;
 using ProtectorNet.Lockset.IntegrationEngine.Workflow.Recipes;
@@ -416,7 +410,7 @@ public partial class LocksetIntegrationDeviceController : SydeRo
 
             if (device is not null)
             {
-                if (device.VendorSyncStatus == VendorSyncStatus.Pending)
+                if (device.VendorSyncStatus == VendorSyncStatus.PendingDelete)
                     device.DeletedOn = _timeProvider.Now();
 
                 // Always free the device regardless of sync status

@@ -13,8 +13,6 @@ using ProtectorNet.Lockset.Abstract;
 using ProtectorNet.Lockset.Abstract.Gateways;
 using ProtectorNet.Lockset.IntegrationEngine.Registry;
 using ProtectorNet.Lockset.IntegrationEngine.Workflow;
-using ProtectorNet.WebAPI.Common.Utilities;
-using ProtectorNet.WebServices.Services.Abstract;
 using System;                                                      // DateTime
 using System.Collections.Generic;                                   // Preview items
 using System.Linq;                                                 // LINQ ops

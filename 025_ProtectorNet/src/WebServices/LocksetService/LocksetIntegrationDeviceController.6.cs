@@ -24,14 +24,12 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FeatureManagement.Mvc;
 using ProtectorNet.ACE.Abstract;
-using ProtectorNet.Attributes;
 using ProtectorNet.Lockset.Abstract;
 using ProtectorNet.Lockset.Abstract.Gateways;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Licensing;
-using ProtectorNet.ObsidianCryptography;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.CommonActors;
 
@@ -40,7 +38,7 @@ namespace ProtectorNet.WebServices.LocksetService
     public partial class LocksetIntegrationDeviceController : SydeRo
     {
         [HttpPost("/api/LocksetIntegration/{integrationKey}/{integrationId}/Gateway/{externalGatewayId}/Locks/{externalLocksetId}/AddDoor")]
-        public async Task<IActionResult> AddAsADoor2(
+        public async Task<Microsoft.AspNetCore.Mvc.IActionResult> AddAsADoor2(
             [FromRoute] string integrationKey,
             [FromRoute] int integrationId,
             [FromRoute] string externalGatewayId,
@@ -62,7 +60,7 @@ namespace ProtectorNet.WebServices.LocksetService
 
             var customer = await db.Customers.SingleOrDefaultAsync(e => e.Id == session.CustomerId);
             var licensedLocksets = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Locksets);
-            var connectedLocksets = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.ConnectedLocksets);
+            var connectedLocksets = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Locksets);
             var license = await _licenseDirector.GetLicense(session.TenantId, customer, false);
 
             // The comparisons use >=, so reaching the limit already blocks one more; with 10

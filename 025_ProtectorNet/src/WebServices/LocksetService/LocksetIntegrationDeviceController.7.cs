@@ -21,11 +21,8 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Lockset.Abstract;
 using ProtectorNet.Lockset.Schlage.Common;
 using LocksetStatus = ProtectorNet.Lockset.Abstract.Status;
-using ProtectorNet.RuleManagement.Abstract;
 using Microsoft.AspNetCore.Routing;
-using ProtectorNet.Hardware.Abstract.Actions;
 using ProtectorNet.NCE.Expressions;
-using ProtectorNet.RealTime.Obsidian;
 
 namespace ProtectorNet.WebServices.LocksetService
 {
@@ -62,10 +59,10 @@ namespace ProtectorNet.WebServices.LocksetService
           displayName = x.DisplayName,
 
           hasStatus = snapshots.ContainsKey(x.ExternalEntityId),
-          BatteryLevel = snapshots.TryGetValue(x.ExternalEntityId, out var s) ? (int?)s.BatteryLevel : null,
-          ConnectionStatus = snapshots.TryGetValue(x.ExternalEntityId, out s) ? s.ConnectionStatus : null,
-          AlertData = snapshots.TryGetValue(x.ExternalEntityId, out s) ? s.AlertData : null,
-          LastEventAtUtc = snapshots.TryGetValue(x.ExternalEntityId, out s) ? (DateTimeOffset?)s.LastEventAtUtc : null
+          BatteryLevel = snapshots.TryGetValue(x.ExternalEntityId, out var s) ? s.BatteryStatus : null,
+          ConnectionStatus = snapshots.TryGetValue(x.ExternalEntityId, out s) ? (bool?)s.IsOnline : null,
+          AlertData = snapshots.TryGetValue(x.ExternalEntityId, out s) ? s.Summary : null,
+          LastEventAtUtc = snapshots.TryGetValue(x.ExternalEntityId, out s) ? (DateTimeOffset?)s.LastSeenAt : null
         })
         .ToList();
 

@@ -155,8 +155,8 @@ namespace ProtectorNet.WebServices.LocksetService
                     snapshot is null
                         ? new GatewayStatusSnapshot(
                             TenantId:        session.TenantId,
-                            IntegrationKey:  intKey,
-                            ExternalGatewayId: normalized1,
+                            Provider:        intKey,
+                            GatewayId:       normalized1,
                             PanelMacAddress: normalized,
                             LastSeenAt:      DateTimeOffset.UtcNow,
                             IsOnline:        true,

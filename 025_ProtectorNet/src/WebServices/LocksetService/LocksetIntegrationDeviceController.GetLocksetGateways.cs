@@ -25,22 +25,17 @@ using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.Db.LocksetIntegations;
-using ProtectorNet.DocumentationAttributes;
 using ProtectorNet.Health.Abstract;
-using ProtectorNet.Lib;
 using ProtectorNet.Licensing.Abstract;
 using ProtectorNet.Lockset.Abstract;
 using ProtectorNet.Lockset.Abstract.Exceptions;
 using ProtectorNet.Lockset.Abstract.Models;
-using ProtectorNet.Lockset.Abstract.Resolver;
 using ProtectorNet.Lockset.Abstract.Status;
 using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.TaskManager;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Attributes;
-using ProtectorNet.WebServices.Contracts.CommandModels.LocksetCommandModels;
 
 namespace ProtectorNet.WebServices.LocksetService
 {
@@ -219,7 +214,7 @@ namespace ProtectorNet.WebServices.LocksetService
                         localRecord.MissingSince = null;
                         localRecord.Status = "Active";
                         localRecord.UpdatedAt = now;
-                        localRecord.VendorSyncStatus = VendorSyncStatus.Synced;
+                        localRecord.VendorSyncStatus = VendorSyncStatus.InSync;
                     }
 
                     // A panel counts as linked only when an active link exists and the linked
@@ -294,7 +289,7 @@ namespace ProtectorNet.WebServices.LocksetService
                         PanelName = localPanel?.Name,
                         SuggestedAction = existsAsPanel ? "None" : "AddAsPanel",
                         Status = existsAsPanel ? "Active" : "New",
-                        VendorSyncStatus = VendorSyncStatus.Synced.ToString()
+                        VendorSyncStatus = VendorSyncStatus.InSync.ToString()
                     });
                 }
 
@@ -354,7 +349,7 @@ namespace ProtectorNet.WebServices.LocksetService
                     device.MissingSince ??= now;
                     device.Status = "MissingCandidate";
                     device.UpdatedAt = now;
-                    device.VendorSyncStatus = VendorSyncStatus.VendorMissing;
+                    device.VendorSyncStatus = VendorSyncStatus.DeletedOnVendor;
 
                     results.Add(new GatewayResponse
                     {
@@ -370,7 +365,7 @@ namespace ProtectorNet.WebServices.LocksetService
                         PanelName = panel.Name,
                         SuggestedAction = "ReviewMissing",
                         Status = "Missing",
-                        VendorSyncStatus = VendorSyncStatus.VendorMissing.ToString()
+                        VendorSyncStatus = VendorSyncStatus.DeletedOnVendor.ToString()
                     });
                 }
 
@@ -447,5 +442,13 @@ namespace ProtectorNet.WebServices.LocksetService
                     new[] { new OrderByDefinition(OrderByDirection.Ascending, "Name") }));
             }
         }
+
+        /// <summary>
+        /// A MAC address of six hex pairs, with or without ':' or '-' between them
+        /// ("aa:bb:cc:dd:ee:ff", "AABBCCDDEEFF"); anything else (a serial, an id) is not one.
+        /// </summary>
+        private static bool IsStrictMacAddress(string? value) =>
+            !string.IsNullOrEmpty(value) &&
+            System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-9A-Fa-f]{2}([:-]?[0-9A-Fa-f]{2}){5}$");
     }
 }

@@ -285,7 +285,7 @@ public partial class LocksetIntegrationDeviceController : SydeRo
                     DoorName = door?.Name,
                     InSystem = existsAsDoor,
                     IsOnline = lockSnapshot?.IsOnline ?? false,
-                    Status = existsAsDoor ? LocksetStatuses.Synced : LocksetStatuses.Discovered,
+                    Status = existsAsDoor ? LocksetStatuses.Active : LocksetStatuses.Discovered,
                     SuggestedAction = existsAsDoor ? "None" : "AddAsDoor"
                 });
             }
@@ -373,7 +373,7 @@ public partial class LocksetIntegrationDeviceController : SydeRo
                     db,
                     config,
                     externalGatewayId,
-                    preloadedDoors: null,
+                    doors: null,
                     ct: ct);
 
                 if (topology == null)

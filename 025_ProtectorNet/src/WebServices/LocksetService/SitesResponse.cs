@@ -3,9 +3,6 @@
  * config JSON.
  */
 using ProtectorNet.Db;
-using ProtectorNet.DB;
-using ProtectorNet.LocksetIntegrations.Entities;
-using ProtectorNet.LocksetIntegrations.Enums;
 
 namespace ProtectorNet.WebServices.LocksetService;
 
