@@ -126,6 +126,8 @@ public static class LocksetIntegrationStartup
         services.AddScoped<IIntegrationSessionFactory, DormaIntegrationSessionFactory>();
 
         services.AddScoped<ICoreDoorRepository, CoreDoorRepository>();
+        services.AddScoped<ICorePanelRepository, CorePanelRepository>();
+        services.AddSingleton<ProtectorNet.Lockset.IntegrationEngine.Abstractions.Mapping.ILocksetCoreMapper, ProtectorNet.Lockset.IntegrationEngine.Abstractions.Mapping.LocksetCoreMapper>();
         services.AddScoped<IIntegrationDeviceRepository, IntegrationDeviceRepository>();
         services.AddScoped<IIntegrationEntityLinkRepository, IntegrationEntityLinkRepository>();
         services.AddScoped<IIntegrationConfigRepository, IntegrationConfigRepository>();
