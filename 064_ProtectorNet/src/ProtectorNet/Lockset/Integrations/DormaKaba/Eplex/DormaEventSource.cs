@@ -306,7 +306,8 @@ public sealed class DormaEventSource : IIntegrationEventSource
                 builder = builder.WithTlsOptions(tls =>
                 {
                     tls.UseTls(true);
-                    tls.WithAllowUntrustedCertificates(_opt.AllowUntrustedCertificates);
+                    tls.WithAllowUntrustedCertificates(_opt.AllowUntrustedCertificates)
+                        .WithIgnoreCertificateChainErrors(_opt.AllowUntrustedCertificates);
                     if (useClientCert)
                     {
                         // Step 1 continues the loop until certificates are loaded, so with TLS and
