@@ -41,6 +41,7 @@ using ProtectorNet.WebAPI.Middleware;
 using ProtectorNet.WebServices;
 using ProtectorNet.Reports;
 using VendorSpecific;
+using ProtectorNet.Lockset.IntegrationWorker;
 
 namespace ProtectorNet.App.Deployed
 {
@@ -291,10 +292,6 @@ namespace ProtectorNet.App.Deployed
             // Live status and the realtime hub: the recording servers' session store (055), which the status pages and the hub ask,
             // as AddRecordingServer (out of the build yet: the recording session and its services) registers it; that call replaces this line.
             services.TryAddSingleton<ProtectorNet.Cameras.Abstract.Recording.IRecordingSessionStore, ProtectorNet.Cameras.Recording.RecordingSessionStore>();
-            // The status page's lockset-integration gateways (088 LocksetIntegrationStatusStore with 037's refresh settings), as the
-            // lockset integration's start (037 LocksetIntegrationStartup, out of the build yet) registers them; that call replaces these lines.
-            services.TryAddSingleton<ProtectorNet.Lockset.Abstract.Status.IStatusRefreshConfigProvider, ProtectorNet.Lockset.IntegrationWorker.Status.DefaultStatusRefreshConfigProvider>();
-            services.TryAddSingleton<LocksetIntegrationStatusStore>();
 
 
             // Door controllers (046): the comm server and its settings (Gen1Controllers), the panel table director, the
@@ -306,6 +303,10 @@ namespace ProtectorNet.App.Deployed
             // live-camera rules' tags), with the camera analytics (024) it hands its stored snapshots to.
             services.AddCameraAnalytics();
             services.AddCameraSink();
+            // Lockset integrations (037 AddLocksetIntegration): the workflow engine (016), the event pipeline, the job and door-command
+            // workers, dormakaba E-Plex (064), the status store the status page reads; its background hosts run where the vendor
+            // build has E-Plex. Configs are kept encrypted with LocksetIntegration:EncryptionKey.
+            services.AddLocksetIntegration(_config, _vendorSpecific);
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters
@@ -387,6 +388,8 @@ namespace ProtectorNet.App.Deployed
 
             // Notifications: the camera analytics' snapshot consumer starts (the camera sink joined with the other sinks above).
             app.UseCameraAnalytics();
+            // Lockset integrations: nothing to add to the pipeline (their hosts start with the web server).
+            app.UseLocksetIntegration();
         }
     }
 }
