@@ -572,6 +572,11 @@ namespace ProtectorNet.Db
             // and Id, so the same Id may appear under different categories.
             modelBuilder.Entity<StatusDevice>().ToView("StatusDevices").HasKey(new[] { "Category", "Id" });
 
+            // The activity reports read these views over the stored notifications and their actors (Report: partition
+            // and actors not deleted; ReportDeleted: all), which is why UtcDate has no public setter.
+            modelBuilder.Entity<ReportEntry>().ToView("Report");
+            modelBuilder.Entity<ReportEntryDeleted>().ToView("ReportDeleted");
+
             // The detector's grid geometry is stored in the detector's own row.
             modelBuilder.Entity<CameraCellMotionDetector>().OwnsOne(e => e.Info);
             modelBuilder.Entity<CameraVideoSource>().OwnsOne(e => e.Exposure);

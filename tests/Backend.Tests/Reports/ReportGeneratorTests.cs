@@ -8,6 +8,7 @@ using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
+using ProtectorNet.Database.SQL;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Reports;
@@ -67,11 +68,17 @@ namespace Backend.Tests.Reports
             return (db, session, partition, door);
         }
 
-        internal static ReportEntry Event(Partition partition, Door door, DateTime utc, DateTime? doorDeletedOn = null) => new()
+        /// <summary>
+        /// A door forced open, stored as the database sink stores it: the notification and its door
+        /// link, which the Report views join to the door.
+        /// </summary>
+        internal static async Task Event(IServiceProvider services, MainDatabaseContext db, Partition partition, Door door, DateTime utc)
         {
-            UtcTime = utc, LocalTime = utc, StoredOn = utc, StateType = "DOOR_CONTACT_STATE", StateVal = "FORCED_OPEN", CustomerId = partition.CustomerId,
-            PartitionId = partition.Id, DoorId = door.Id, DoorName = door.Name, DoorDeletedOn = doorDeletedOn
-        };
+            var operations = services.GetRequiredService<IDatabaseOperations>();
+            var id = await operations.InsertStoredNotification(db.Database.GetDbConnection(), utc, utc, null, utc, "DOOR_CONTACT_STATE", "FORCED_OPEN",
+                partition.Id, partition.CustomerId, false, Guid.NewGuid());
+            await operations.InsertDoorNotification(db.Database.GetDbConnection(), id, door.Id);
+        }
 
         /// <summary>
         /// A daily e-mail of yesterday's door activity as PDF, due in a few seconds, given to the web
@@ -103,8 +110,8 @@ namespace Backend.Tests.Reports
                     Config = "{\"DeviceIds\":[" + door.Id + "]}", Timezone = "UTC", NextDate = DateTime.UtcNow.AddSeconds(3), ReportTime = 360, OrderBy = "Time (Descending)"
                 };
                 db.ReportEmailSettings.Add(setting);
-                db.Report.Add(Event(partition, door, setting.NextDate.Date.AddDays(-1).AddHours(12)));
                 await db.SaveChangesAsync();
+                await Event(services, db, partition, door, setting.NextDate.Date.AddDays(-1).AddHours(12));
 
                 due = setting.NextDate;
                 await timers.InitiateTimer(setting, db);

@@ -21,9 +21,8 @@ namespace Backend.Tests.Reports
             var (db, _, partition, door) = await ReportGeneratorTests.Seed(web.Factory.Services);
             using (db)
             {
-                db.Report.AddRange(ReportGeneratorTests.Event(partition, door, DateTime.UtcNow.AddHours(-2)),
-                    ReportGeneratorTests.Event(partition, door, DateTime.UtcNow.AddDays(-3)));
-                await db.SaveChangesAsync();
+                await ReportGeneratorTests.Event(web.Factory.Services, db, partition, door, DateTime.UtcNow.AddHours(-2));
+                await ReportGeneratorTests.Event(web.Factory.Services, db, partition, door, DateTime.UtcNow.AddDays(-3));
             }
             using var client = web.Factory.CreateClient();
             client.DefaultRequestHeaders.Add("Cookie", web.Cookie);

@@ -7343,7 +7343,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 
                     b.HasKey("Id");
 
-                    b.ToTable("Report");
+                    b.ToTable((string)null);
+
+                    b.ToView("Report", (string)null);
                 });
 
             modelBuilder.Entity("ProtectorNet.Db.ReportEntryDeleted", b =>
@@ -7638,7 +7640,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 
                     b.HasKey("Id");
 
-                    b.ToTable("ReportDeleted");
+                    b.ToTable((string)null);
+
+                    b.ToView("ReportDeleted", (string)null);
                 });
 
             modelBuilder.Entity("ProtectorNet.Db.ReportTemplateSettings", b =>

@@ -13,6 +13,8 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
         protected override void Down(MigrationBuilder migrationBuilder)
         {
             migrationBuilder.Sql(@"DROP VIEW ""StatusDevices""");
+            migrationBuilder.Sql(@"DROP VIEW ""Report""");
+            migrationBuilder.Sql(@"DROP VIEW ""ReportDeleted""");
 
             // Join, notification, assignment and time-span tables come first; nothing else in the
             // schema depends on them, so their relative order within this block is free.

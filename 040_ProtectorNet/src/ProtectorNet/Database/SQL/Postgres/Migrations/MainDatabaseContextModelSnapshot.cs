@@ -7340,7 +7340,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
 
                     b.HasKey("Id");
 
-                    b.ToTable("Report");
+                    b.ToTable((string)null);
+
+                    b.ToView("Report", (string)null);
                 });
 
             modelBuilder.Entity("ProtectorNet.Db.ReportEntryDeleted", b =>
@@ -7635,7 +7637,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
 
                     b.HasKey("Id");
 
-                    b.ToTable("ReportDeleted");
+                    b.ToTable((string)null);
+
+                    b.ToView("ReportDeleted", (string)null);
                 });
 
             modelBuilder.Entity("ProtectorNet.Db.ReportTemplateSettings", b =>
