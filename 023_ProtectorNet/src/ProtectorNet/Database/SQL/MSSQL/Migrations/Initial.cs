@@ -458,218 +458,6 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                 });
 
             migrationBuilder.CreateTable(
-                name: "Report",
-                columns: table => new
-                {
-                    Id = table.Column<long>(type: "bigint", nullable: false)
-                        .Annotation("SqlServer:Identity", "1, 1"),
-                    UtcTime = table.Column<DateTime>(type: "datetime2", nullable: false),
-                    LocalTime = table.Column<DateTime>(type: "datetime2", nullable: false),
-                    UtcDate = table.Column<DateTime>(type: "datetime2", nullable: false),
-                    ExpiresOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    StoredOn = table.Column<DateTime>(type: "datetime2", nullable: false),
-                    RequiresAck = table.Column<bool>(type: "bit", nullable: false),
-                    StateType = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    StateVal = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    UniqueId = table.Column<Guid>(type: "uniqueidentifier", nullable: true),
-                    CustomerId = table.Column<int>(type: "int", nullable: false),
-                    PartitionId = table.Column<int>(type: "int", nullable: false),
-                    ActionPlanId = table.Column<int>(type: "int", nullable: true),
-                    ActionPlanName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    AdministratorId = table.Column<int>(type: "int", nullable: true),
-                    AdministratorFirstName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    AdministratorLastName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    AlarmPanelId = table.Column<int>(type: "int", nullable: true),
-                    AlarmPanelName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    AlarmPartitionId = table.Column<int>(type: "int", nullable: true),
-                    AlarmPartitionName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    AlarmZoneId = table.Column<int>(type: "int", nullable: true),
-                    AlarmZoneName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    ApartmentId = table.Column<int>(type: "int", nullable: true),
-                    ApartmentName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    AreaId = table.Column<int>(type: "int", nullable: true),
-                    AreaName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    CameraId = table.Column<int>(type: "int", nullable: true),
-                    CameraName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    CameraAssociationDevice = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    CameraHasSnapshot = table.Column<bool>(type: "bit", nullable: true),
-                    CameraProfileId = table.Column<int>(type: "int", nullable: true),
-                    CameraProfileName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    CameraIntegratorId = table.Column<int>(type: "int", nullable: true),
-                    CameraIntegratorName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    CardId = table.Column<int>(type: "int", nullable: true),
-                    CardName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    CredentialType = table.Column<int>(type: "int", nullable: true),
-                    CardSiteCode = table.Column<int>(type: "int", nullable: true),
-                    CardNumber = table.Column<int>(type: "int", nullable: true),
-                    DoorId = table.Column<int>(type: "int", nullable: true),
-                    DoorName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    ElevatorId = table.Column<int>(type: "int", nullable: true),
-                    ElevatorName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    FloorId = table.Column<int>(type: "int", nullable: true),
-                    FloorName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    InputId = table.Column<int>(type: "int", nullable: true),
-                    InputName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    IntercomId = table.Column<int>(type: "int", nullable: true),
-                    IntercomName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    Message = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    OutputId = table.Column<int>(type: "int", nullable: true),
-                    OutputName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    PanelId = table.Column<int>(type: "int", nullable: true),
-                    PanelName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    ReaderId = table.Column<int>(type: "int", nullable: true),
-                    ReaderName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    RecordingStorageId = table.Column<int>(type: "int", nullable: true),
-                    RecordingStorageName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    UserId = table.Column<int>(type: "int", nullable: true),
-                    UserFirstName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    UserLastName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    MotionY0 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY1 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY2 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY3 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY4 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY5 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY6 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY7 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY8 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY9 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY10 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY11 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY12 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY13 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY14 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY15 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY16 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY17 = table.Column<long>(type: "bigint", nullable: true),
-                    PartitionDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    ActionPlanDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    AdministratorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    AlarmPartitionDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    AlarmZoneDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    ApartmentDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    AreaDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    CardDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    DoorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    ElevatorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    FloorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    IntercomDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    PanelDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    ReaderDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    UserDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true)
-                },
-                constraints: table =>
-                {
-                    table.PrimaryKey("PK_Report", x => x.Id);
-                });
-
-            migrationBuilder.CreateTable(
-                name: "ReportDeleted",
-                columns: table => new
-                {
-                    Id = table.Column<long>(type: "bigint", nullable: false)
-                        .Annotation("SqlServer:Identity", "1, 1"),
-                    UtcTime = table.Column<DateTime>(type: "datetime2", nullable: false),
-                    LocalTime = table.Column<DateTime>(type: "datetime2", nullable: false),
-                    UtcDate = table.Column<DateTime>(type: "datetime2", nullable: false),
-                    ExpiresOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    StoredOn = table.Column<DateTime>(type: "datetime2", nullable: false),
-                    RequiresAck = table.Column<bool>(type: "bit", nullable: false),
-                    StateType = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    StateVal = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    UniqueId = table.Column<Guid>(type: "uniqueidentifier", nullable: true),
-                    CustomerId = table.Column<int>(type: "int", nullable: false),
-                    PartitionId = table.Column<int>(type: "int", nullable: false),
-                    ActionPlanId = table.Column<int>(type: "int", nullable: true),
-                    ActionPlanName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    AdministratorId = table.Column<int>(type: "int", nullable: true),
-                    AdministratorFirstName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    AdministratorLastName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    AlarmPanelId = table.Column<int>(type: "int", nullable: true),
-                    AlarmPanelName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    AlarmPartitionId = table.Column<int>(type: "int", nullable: true),
-                    AlarmPartitionName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    AlarmZoneId = table.Column<int>(type: "int", nullable: true),
-                    AlarmZoneName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    ApartmentId = table.Column<int>(type: "int", nullable: true),
-                    ApartmentName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    AreaId = table.Column<int>(type: "int", nullable: true),
-                    AreaName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    CameraId = table.Column<int>(type: "int", nullable: true),
-                    CameraName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    CameraAssociationDevice = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    CameraHasSnapshot = table.Column<bool>(type: "bit", nullable: true),
-                    CameraProfileId = table.Column<int>(type: "int", nullable: true),
-                    CameraProfileName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    CameraIntegratorId = table.Column<int>(type: "int", nullable: true),
-                    CameraIntegratorName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    CardId = table.Column<int>(type: "int", nullable: true),
-                    CardName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    CredentialType = table.Column<int>(type: "int", nullable: true),
-                    CardSiteCode = table.Column<int>(type: "int", nullable: true),
-                    CardNumber = table.Column<int>(type: "int", nullable: true),
-                    DoorId = table.Column<int>(type: "int", nullable: true),
-                    DoorName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    ElevatorId = table.Column<int>(type: "int", nullable: true),
-                    ElevatorName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    FloorId = table.Column<int>(type: "int", nullable: true),
-                    FloorName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    InputId = table.Column<int>(type: "int", nullable: true),
-                    InputName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    IntercomId = table.Column<int>(type: "int", nullable: true),
-                    IntercomName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    Message = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    OutputId = table.Column<int>(type: "int", nullable: true),
-                    OutputName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    PanelId = table.Column<int>(type: "int", nullable: true),
-                    PanelName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    ReaderId = table.Column<int>(type: "int", nullable: true),
-                    ReaderName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    RecordingStorageId = table.Column<int>(type: "int", nullable: true),
-                    RecordingStorageName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    UserId = table.Column<int>(type: "int", nullable: true),
-                    UserFirstName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    UserLastName = table.Column<string>(type: "nvarchar(max)", nullable: true),
-                    MotionY0 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY1 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY2 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY3 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY4 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY5 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY6 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY7 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY8 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY9 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY10 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY11 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY12 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY13 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY14 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY15 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY16 = table.Column<long>(type: "bigint", nullable: true),
-                    MotionY17 = table.Column<long>(type: "bigint", nullable: true),
-                    PartitionDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    ActionPlanDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    AdministratorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    AlarmPartitionDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    AlarmZoneDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    ApartmentDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    AreaDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    CardDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    DoorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    ElevatorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    FloorDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    IntercomDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    PanelDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    ReaderDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true),
-                    UserDeletedOn = table.Column<DateTime>(type: "datetime2", nullable: true)
-                },
-                constraints: table =>
-                {
-                    table.PrimaryKey("PK_ReportDeleted", x => x.Id);
-                });
-
-            migrationBuilder.CreateTable(
                 name: "SchlageLockCredentials",
                 columns: table => new
                 {
@@ -9018,12 +8806,74 @@ UNION ALL
 SELECT a.""Id"", 11, a.""Name"", NULL, CAST(a.""Type"" AS nvarchar(max)), s.""PartitionId"", pa.""Name"", a.""SiteId"", s.""Name"", a.""IntegrationId""
 FROM ""AlarmPanels"" a JOIN ""Sites"" s ON s.""Id"" = a.""SiteId"" JOIN ""Partitions"" pa ON pa.""Id"" = s.""PartitionId""
 WHERE a.""DeletedOn"" IS NULL AND s.""DeletedOn"" IS NULL AND pa.""DeletedOn"" IS NULL");
+
+            // The report views the model maps ReportEntryDeleted and ReportEntry to (the activity reports of 012's
+            // ReportHelpers.BuildQuery): each stored notification with the id and name of each actor it links to,
+            // its message, camera motion values, and the DeletedOn of its partition and actors. ReportDeleted holds
+            // them all (IncludeDeletedRecords); Report only those whose partition and actors are not deleted.
+            migrationBuilder.Sql(@"CREATE VIEW ""ReportDeleted"" AS
+SELECT n.""Id"", n.""UtcTime"", n.""LocalTime"", n.""UtcDate"", n.""ExpiresOn"", n.""StoredOn"", n.""RequiresAck"", n.""StateType"", n.""StateVal"", n.""UniqueId"", n.""CustomerId"", n.""PartitionId"", apl.""ActionPlanId"" AS ""ActionPlanId"", ap.""Name"" AS ""ActionPlanName"", adl.""AdministratorId"" AS ""AdministratorId"", ad.""FirstName"" AS ""AdministratorFirstName"", ad.""LastName"" AS ""AdministratorLastName"", alpl.""AlarmPanelId"" AS ""AlarmPanelId"", alp.""Name"" AS ""AlarmPanelName"", apal.""AlarmPartitionId"" AS ""AlarmPartitionId"", apa.""Name"" AS ""AlarmPartitionName"", azl.""AlarmZoneId"" AS ""AlarmZoneId"", az.""Name"" AS ""AlarmZoneName"", aptl.""ApartmentId"" AS ""ApartmentId"", apt.""Name"" AS ""ApartmentName"", arl.""AreaId"" AS ""AreaId"", ar.""Name"" AS ""AreaName"", caml.""CameraId"" AS ""CameraId"", cam.""Name"" AS ""CameraName"", cna.""CameraAssociationDevice"", caml.""HasSnapshot"" AS ""CameraHasSnapshot"", cpl.""CameraProfileId"" AS ""CameraProfileId"", cp.""Name"" AS ""CameraProfileName"", cil.""CameraIntegratorId"" AS ""CameraIntegratorId"", ci.""Name"" AS ""CameraIntegratorName"", cal.""CardId"" AS ""CardId"", ca.""Name"" AS ""CardName"", ca.""CredentialType"", ca.""SiteCode"" AS ""CardSiteCode"", ca.""CardNumber"", dl.""DoorId"" AS ""DoorId"", d.""Name"" AS ""DoorName"", el.""ElevatorId"" AS ""ElevatorId"", e.""Name"" AS ""ElevatorName"", fl.""FloorId"" AS ""FloorId"", f.""Name"" AS ""FloorName"", il.""InputId"" AS ""InputId"", i.""Name"" AS ""InputName"", icl.""IntercomId"" AS ""IntercomId"", ic.""Name"" AS ""IntercomName"", m.""Message"", ol.""OutputId"" AS ""OutputId"", o.""Name"" AS ""OutputName"", pl.""PanelId"" AS ""PanelId"", p.""Name"" AS ""PanelName"", rl.""ReaderId"" AS ""ReaderId"", r.""Name"" AS ""ReaderName"", rsl.""RecordingStorageId"" AS ""RecordingStorageId"", rs.""Name"" AS ""RecordingStorageName"", ul.""UserId"" AS ""UserId"", u.""FirstName"" AS ""UserFirstName"", u.""LastName"" AS ""UserLastName"", mo.""Y0"" AS ""MotionY0"", mo.""Y1"" AS ""MotionY1"", mo.""Y2"" AS ""MotionY2"", mo.""Y3"" AS ""MotionY3"", mo.""Y4"" AS ""MotionY4"", mo.""Y5"" AS ""MotionY5"", mo.""Y6"" AS ""MotionY6"", mo.""Y7"" AS ""MotionY7"", mo.""Y8"" AS ""MotionY8"", mo.""Y9"" AS ""MotionY9"", mo.""Y10"" AS ""MotionY10"", mo.""Y11"" AS ""MotionY11"", mo.""Y12"" AS ""MotionY12"", mo.""Y13"" AS ""MotionY13"", mo.""Y14"" AS ""MotionY14"", mo.""Y15"" AS ""MotionY15"", mo.""Y16"" AS ""MotionY16"", mo.""Y17"" AS ""MotionY17"", pa.""DeletedOn"" AS ""PartitionDeletedOn"", ap.""DeletedOn"" AS ""ActionPlanDeletedOn"", ad.""DeletedOn"" AS ""AdministratorDeletedOn"", apa.""DeletedOn"" AS ""AlarmPartitionDeletedOn"", az.""DeletedOn"" AS ""AlarmZoneDeletedOn"", apt.""DeletedOn"" AS ""ApartmentDeletedOn"", ar.""DeletedOn"" AS ""AreaDeletedOn"", ca.""DeletedOn"" AS ""CardDeletedOn"", d.""DeletedOn"" AS ""DoorDeletedOn"", e.""DeletedOn"" AS ""ElevatorDeletedOn"", f.""DeletedOn"" AS ""FloorDeletedOn"", ic.""DeletedOn"" AS ""IntercomDeletedOn"", p.""DeletedOn"" AS ""PanelDeletedOn"", r.""DeletedOn"" AS ""ReaderDeletedOn"", u.""DeletedOn"" AS ""UserDeletedOn""
+FROM ""StoredNotifications"" n JOIN ""Partitions"" pa ON pa.""Id"" = n.""PartitionId""
+LEFT JOIN ""ActionPlanNotifications"" apl ON apl.""NotificationId"" = n.""Id"" LEFT JOIN ""ActionPlans"" ap ON ap.""Id"" = apl.""ActionPlanId""
+LEFT JOIN ""AdministratorNotification"" adl ON adl.""NotificationId"" = n.""Id"" LEFT JOIN ""Administrators"" ad ON ad.""Id"" = adl.""AdministratorId""
+LEFT JOIN ""AlarmPanelNotification"" alpl ON alpl.""NotificationId"" = n.""Id"" LEFT JOIN ""AlarmPanels"" alp ON alp.""Id"" = alpl.""AlarmPanelId""
+LEFT JOIN ""AlarmPartitionNotification"" apal ON apal.""NotificationId"" = n.""Id"" LEFT JOIN ""AlarmPartitions"" apa ON apa.""Id"" = apal.""AlarmPartitionId""
+LEFT JOIN ""AlarmZoneNotification"" azl ON azl.""NotificationId"" = n.""Id"" LEFT JOIN ""AlarmZones"" az ON az.""Id"" = azl.""AlarmZoneId""
+LEFT JOIN ""ApartmentNotification"" aptl ON aptl.""NotificationId"" = n.""Id"" LEFT JOIN ""Apartments"" apt ON apt.""Id"" = aptl.""ApartmentId""
+LEFT JOIN ""AreaNotifications"" arl ON arl.""NotificationId"" = n.""Id"" LEFT JOIN ""Areas"" ar ON ar.""Id"" = arl.""AreaId""
+LEFT JOIN ""CameraNotification"" caml ON caml.""NotificationId"" = n.""Id"" LEFT JOIN ""Cameras"" cam ON cam.""Id"" = caml.""CameraId""
+LEFT JOIN ""CameraNotificationAssociations"" cna ON cna.""NotificationId"" = n.""Id""
+LEFT JOIN ""CameraProfileNotification"" cpl ON cpl.""NotificationId"" = n.""Id"" LEFT JOIN ""CameraProfile"" cp ON cp.""Id"" = cpl.""CameraProfileId""
+LEFT JOIN ""CameraIntegratorNotification"" cil ON cil.""NotificationId"" = n.""Id"" LEFT JOIN ""CameraIntegrators"" ci ON ci.""Id"" = cil.""CameraIntegratorId""
+LEFT JOIN ""CardNotifications"" cal ON cal.""NotificationId"" = n.""Id"" LEFT JOIN ""Cards"" ca ON ca.""Id"" = cal.""CardId""
+LEFT JOIN ""DoorNotifications"" dl ON dl.""NotificationId"" = n.""Id"" LEFT JOIN ""Doors"" d ON d.""Id"" = dl.""DoorId""
+LEFT JOIN ""ElevatorNotifications"" el ON el.""NotificationId"" = n.""Id"" LEFT JOIN ""Elevators"" e ON e.""Id"" = el.""ElevatorId""
+LEFT JOIN ""FloorNotifications"" fl ON fl.""NotificationId"" = n.""Id"" LEFT JOIN ""Floors"" f ON f.""Id"" = fl.""FloorId""
+LEFT JOIN ""InputNotifications"" il ON il.""NotificationId"" = n.""Id"" LEFT JOIN ""PanelInputConfigurations"" i ON i.""Id"" = il.""InputId""
+LEFT JOIN ""IntercomNotification"" icl ON icl.""NotificationId"" = n.""Id"" LEFT JOIN ""Intercoms"" ic ON ic.""Id"" = icl.""IntercomId""
+LEFT JOIN ""MessageNotifications"" m ON m.""NotificationId"" = n.""Id""
+LEFT JOIN ""OutputNotifications"" ol ON ol.""NotificationId"" = n.""Id"" LEFT JOIN ""PanelRelayConfigurations"" o ON o.""Id"" = ol.""OutputId""
+LEFT JOIN ""PanelNotifications"" pl ON pl.""NotificationId"" = n.""Id"" LEFT JOIN ""HardwarePanels"" p ON p.""Id"" = pl.""PanelId""
+LEFT JOIN ""ReaderNotifications"" rl ON rl.""NotificationId"" = n.""Id"" LEFT JOIN ""Readers"" r ON r.""Id"" = rl.""ReaderId""
+LEFT JOIN ""RecordingStorageNotification"" rsl ON rsl.""NotificationId"" = n.""Id"" LEFT JOIN ""RecordingStorage"" rs ON rs.""Id"" = rsl.""RecordingStorageId""
+LEFT JOIN ""UserNotifications"" ul ON ul.""NotificationId"" = n.""Id"" LEFT JOIN ""Users"" u ON u.""Id"" = ul.""UserId""
+LEFT JOIN ""CameraMotionNotification"" mo ON mo.""NotificationId"" = n.""Id""");
+            migrationBuilder.Sql(@"CREATE VIEW ""Report"" AS
+SELECT n.""Id"", n.""UtcTime"", n.""LocalTime"", n.""UtcDate"", n.""ExpiresOn"", n.""StoredOn"", n.""RequiresAck"", n.""StateType"", n.""StateVal"", n.""UniqueId"", n.""CustomerId"", n.""PartitionId"", apl.""ActionPlanId"" AS ""ActionPlanId"", ap.""Name"" AS ""ActionPlanName"", adl.""AdministratorId"" AS ""AdministratorId"", ad.""FirstName"" AS ""AdministratorFirstName"", ad.""LastName"" AS ""AdministratorLastName"", alpl.""AlarmPanelId"" AS ""AlarmPanelId"", alp.""Name"" AS ""AlarmPanelName"", apal.""AlarmPartitionId"" AS ""AlarmPartitionId"", apa.""Name"" AS ""AlarmPartitionName"", azl.""AlarmZoneId"" AS ""AlarmZoneId"", az.""Name"" AS ""AlarmZoneName"", aptl.""ApartmentId"" AS ""ApartmentId"", apt.""Name"" AS ""ApartmentName"", arl.""AreaId"" AS ""AreaId"", ar.""Name"" AS ""AreaName"", caml.""CameraId"" AS ""CameraId"", cam.""Name"" AS ""CameraName"", cna.""CameraAssociationDevice"", caml.""HasSnapshot"" AS ""CameraHasSnapshot"", cpl.""CameraProfileId"" AS ""CameraProfileId"", cp.""Name"" AS ""CameraProfileName"", cil.""CameraIntegratorId"" AS ""CameraIntegratorId"", ci.""Name"" AS ""CameraIntegratorName"", cal.""CardId"" AS ""CardId"", ca.""Name"" AS ""CardName"", ca.""CredentialType"", ca.""SiteCode"" AS ""CardSiteCode"", ca.""CardNumber"", dl.""DoorId"" AS ""DoorId"", d.""Name"" AS ""DoorName"", el.""ElevatorId"" AS ""ElevatorId"", e.""Name"" AS ""ElevatorName"", fl.""FloorId"" AS ""FloorId"", f.""Name"" AS ""FloorName"", il.""InputId"" AS ""InputId"", i.""Name"" AS ""InputName"", icl.""IntercomId"" AS ""IntercomId"", ic.""Name"" AS ""IntercomName"", m.""Message"", ol.""OutputId"" AS ""OutputId"", o.""Name"" AS ""OutputName"", pl.""PanelId"" AS ""PanelId"", p.""Name"" AS ""PanelName"", rl.""ReaderId"" AS ""ReaderId"", r.""Name"" AS ""ReaderName"", rsl.""RecordingStorageId"" AS ""RecordingStorageId"", rs.""Name"" AS ""RecordingStorageName"", ul.""UserId"" AS ""UserId"", u.""FirstName"" AS ""UserFirstName"", u.""LastName"" AS ""UserLastName"", mo.""Y0"" AS ""MotionY0"", mo.""Y1"" AS ""MotionY1"", mo.""Y2"" AS ""MotionY2"", mo.""Y3"" AS ""MotionY3"", mo.""Y4"" AS ""MotionY4"", mo.""Y5"" AS ""MotionY5"", mo.""Y6"" AS ""MotionY6"", mo.""Y7"" AS ""MotionY7"", mo.""Y8"" AS ""MotionY8"", mo.""Y9"" AS ""MotionY9"", mo.""Y10"" AS ""MotionY10"", mo.""Y11"" AS ""MotionY11"", mo.""Y12"" AS ""MotionY12"", mo.""Y13"" AS ""MotionY13"", mo.""Y14"" AS ""MotionY14"", mo.""Y15"" AS ""MotionY15"", mo.""Y16"" AS ""MotionY16"", mo.""Y17"" AS ""MotionY17"", pa.""DeletedOn"" AS ""PartitionDeletedOn"", ap.""DeletedOn"" AS ""ActionPlanDeletedOn"", ad.""DeletedOn"" AS ""AdministratorDeletedOn"", apa.""DeletedOn"" AS ""AlarmPartitionDeletedOn"", az.""DeletedOn"" AS ""AlarmZoneDeletedOn"", apt.""DeletedOn"" AS ""ApartmentDeletedOn"", ar.""DeletedOn"" AS ""AreaDeletedOn"", ca.""DeletedOn"" AS ""CardDeletedOn"", d.""DeletedOn"" AS ""DoorDeletedOn"", e.""DeletedOn"" AS ""ElevatorDeletedOn"", f.""DeletedOn"" AS ""FloorDeletedOn"", ic.""DeletedOn"" AS ""IntercomDeletedOn"", p.""DeletedOn"" AS ""PanelDeletedOn"", r.""DeletedOn"" AS ""ReaderDeletedOn"", u.""DeletedOn"" AS ""UserDeletedOn""
+FROM ""StoredNotifications"" n JOIN ""Partitions"" pa ON pa.""Id"" = n.""PartitionId""
+LEFT JOIN ""ActionPlanNotifications"" apl ON apl.""NotificationId"" = n.""Id"" LEFT JOIN ""ActionPlans"" ap ON ap.""Id"" = apl.""ActionPlanId""
+LEFT JOIN ""AdministratorNotification"" adl ON adl.""NotificationId"" = n.""Id"" LEFT JOIN ""Administrators"" ad ON ad.""Id"" = adl.""AdministratorId""
+LEFT JOIN ""AlarmPanelNotification"" alpl ON alpl.""NotificationId"" = n.""Id"" LEFT JOIN ""AlarmPanels"" alp ON alp.""Id"" = alpl.""AlarmPanelId""
+LEFT JOIN ""AlarmPartitionNotification"" apal ON apal.""NotificationId"" = n.""Id"" LEFT JOIN ""AlarmPartitions"" apa ON apa.""Id"" = apal.""AlarmPartitionId""
+LEFT JOIN ""AlarmZoneNotification"" azl ON azl.""NotificationId"" = n.""Id"" LEFT JOIN ""AlarmZones"" az ON az.""Id"" = azl.""AlarmZoneId""
+LEFT JOIN ""ApartmentNotification"" aptl ON aptl.""NotificationId"" = n.""Id"" LEFT JOIN ""Apartments"" apt ON apt.""Id"" = aptl.""ApartmentId""
+LEFT JOIN ""AreaNotifications"" arl ON arl.""NotificationId"" = n.""Id"" LEFT JOIN ""Areas"" ar ON ar.""Id"" = arl.""AreaId""
+LEFT JOIN ""CameraNotification"" caml ON caml.""NotificationId"" = n.""Id"" LEFT JOIN ""Cameras"" cam ON cam.""Id"" = caml.""CameraId""
+LEFT JOIN ""CameraNotificationAssociations"" cna ON cna.""NotificationId"" = n.""Id""
+LEFT JOIN ""CameraProfileNotification"" cpl ON cpl.""NotificationId"" = n.""Id"" LEFT JOIN ""CameraProfile"" cp ON cp.""Id"" = cpl.""CameraProfileId""
+LEFT JOIN ""CameraIntegratorNotification"" cil ON cil.""NotificationId"" = n.""Id"" LEFT JOIN ""CameraIntegrators"" ci ON ci.""Id"" = cil.""CameraIntegratorId""
+LEFT JOIN ""CardNotifications"" cal ON cal.""NotificationId"" = n.""Id"" LEFT JOIN ""Cards"" ca ON ca.""Id"" = cal.""CardId""
+LEFT JOIN ""DoorNotifications"" dl ON dl.""NotificationId"" = n.""Id"" LEFT JOIN ""Doors"" d ON d.""Id"" = dl.""DoorId""
+LEFT JOIN ""ElevatorNotifications"" el ON el.""NotificationId"" = n.""Id"" LEFT JOIN ""Elevators"" e ON e.""Id"" = el.""ElevatorId""
+LEFT JOIN ""FloorNotifications"" fl ON fl.""NotificationId"" = n.""Id"" LEFT JOIN ""Floors"" f ON f.""Id"" = fl.""FloorId""
+LEFT JOIN ""InputNotifications"" il ON il.""NotificationId"" = n.""Id"" LEFT JOIN ""PanelInputConfigurations"" i ON i.""Id"" = il.""InputId""
+LEFT JOIN ""IntercomNotification"" icl ON icl.""NotificationId"" = n.""Id"" LEFT JOIN ""Intercoms"" ic ON ic.""Id"" = icl.""IntercomId""
+LEFT JOIN ""MessageNotifications"" m ON m.""NotificationId"" = n.""Id""
+LEFT JOIN ""OutputNotifications"" ol ON ol.""NotificationId"" = n.""Id"" LEFT JOIN ""PanelRelayConfigurations"" o ON o.""Id"" = ol.""OutputId""
+LEFT JOIN ""PanelNotifications"" pl ON pl.""NotificationId"" = n.""Id"" LEFT JOIN ""HardwarePanels"" p ON p.""Id"" = pl.""PanelId""
+LEFT JOIN ""ReaderNotifications"" rl ON rl.""NotificationId"" = n.""Id"" LEFT JOIN ""Readers"" r ON r.""Id"" = rl.""ReaderId""
+LEFT JOIN ""RecordingStorageNotification"" rsl ON rsl.""NotificationId"" = n.""Id"" LEFT JOIN ""RecordingStorage"" rs ON rs.""Id"" = rsl.""RecordingStorageId""
+LEFT JOIN ""UserNotifications"" ul ON ul.""NotificationId"" = n.""Id"" LEFT JOIN ""Users"" u ON u.""Id"" = ul.""UserId""
+LEFT JOIN ""CameraMotionNotification"" mo ON mo.""NotificationId"" = n.""Id""
+WHERE pa.""DeletedOn"" IS NULL AND ap.""DeletedOn"" IS NULL AND ad.""DeletedOn"" IS NULL AND apa.""DeletedOn"" IS NULL AND az.""DeletedOn"" IS NULL AND apt.""DeletedOn"" IS NULL AND ar.""DeletedOn"" IS NULL AND ca.""DeletedOn"" IS NULL AND d.""DeletedOn"" IS NULL AND e.""DeletedOn"" IS NULL AND f.""DeletedOn"" IS NULL AND ic.""DeletedOn"" IS NULL AND p.""DeletedOn"" IS NULL AND r.""DeletedOn"" IS NULL AND u.""DeletedOn"" IS NULL");
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
             migrationBuilder.Sql(@"DROP VIEW ""StatusDevices""");
+            migrationBuilder.Sql(@"DROP VIEW ""Report""");
+            migrationBuilder.Sql(@"DROP VIEW ""ReportDeleted""");
 
             migrationBuilder.DropForeignKey(
                 name: "FK_CameraIntegrators_Partitions_PartitionId",
@@ -9385,12 +9235,6 @@ WHERE a.""DeletedOn"" IS NULL AND s.""DeletedOn"" IS NULL AND pa.""DeletedOn"" I
 
             migrationBuilder.DropTable(
                 name: "RecordingTimeSpans");
-
-            migrationBuilder.DropTable(
-                name: "Report");
-
-            migrationBuilder.DropTable(
-                name: "ReportDeleted");
 
             migrationBuilder.DropTable(
                 name: "ReportEmailSettings");
