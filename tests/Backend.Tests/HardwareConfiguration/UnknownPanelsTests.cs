@@ -34,9 +34,15 @@ namespace Backend.Tests.HardwareConfiguration
                 Port = port, Mac = mac, PanelId = 99, Tables = Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N")),
             }, TextWriter.Null);
 
+            // The comm server starts listening in the background once the web server has started.
+            var until = DateTime.UtcNow.AddSeconds(60);
+            while (true)
+            {
+                try { using var probe = new TcpClient(); await probe.ConnectAsync(IPAddress.Loopback, port); break; }
+                catch (SocketException) when (DateTime.UtcNow < until) { await Task.Delay(200); }
+            }
             await standIn.ConnectAsync();
             _ = standIn.RunAsync();
-            var until = DateTime.UtcNow.AddSeconds(60);
             JToken? listed = null;
             while (listed == null && DateTime.UtcNow < until)
             {
