@@ -556,6 +556,13 @@ namespace ProtectorNet.Db
         public bool ContinuousHeldOpenBuzzer { get; set; }
 
         /// <summary>
+        /// The panel's board family; 0 (none of the listed families) unless set.
+        /// </summary>
+        [DataMember]
+        [SupportsModelBinding]
+        public ClearpassBoardFamily FamilyType { get; set; }
+
+        /// <summary>
         /// The range limits the underlying number to -1 through 1, whatever PanelUpdatePriority
         /// defines.
         /// </summary>

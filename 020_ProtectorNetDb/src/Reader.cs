@@ -410,6 +410,15 @@ namespace ProtectorNet.Db
         [SupportsModelBinding]
         public ReaderSamplingMode SamplingMode { get; set; }
 
+        /// <summary>
+        /// The action a POE panel's reader runs, stored as the POEReaderAction column; no action
+        /// (255) by default.
+        /// </summary>
+        [DefaultValue(ReaderSpecialActionCode.Do_nothing)]
+        [DataMember]
+        [SupportsModelBinding]
+        public ReaderSpecialActionCode POEReaderAction { get; set; }
+
         
         /// <summary>
         /// Navigation to the parent panel is kept out of serialization; only ParentPanelId is sent.

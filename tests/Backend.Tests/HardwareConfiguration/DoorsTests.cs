@@ -66,6 +66,51 @@ namespace Backend.Tests.HardwareConfiguration
         }
 
         [Fact]
+        public async Task ADoorsWiringListsItsPanelsStrikeRelaysAndItsOwnReaderPortAsFree()
+        {
+            await using var web = new SignedInWebServer();
+            var (_, siteId) = await AddSite(web);
+            using var client = Client(web);
+            var panelId = (int)JObject.Parse(await (await client.PostAsync("/api/Panels", TwoDoorPanel(siteId, "0012F3000014"))).Content.ReadAsStringAsync())["id"]!;
+            var doorId = (int)JObject.Parse(await (await client.GetAsync($"/api/Panels/{panelId}/Doors")).Content.ReadAsStringAsync())["results"]!
+                .Single(a => (int)a["indexOnPanel"]! == 1)["id"]!;
+
+            var info = await client.GetAsync($"/api/Panels/{panelId}/DoorInfo/{doorId}");
+            var unknown = await client.GetAsync($"/api/Panels/{panelId}/DoorInfo/{doorId + 100}");
+
+            Assert.True(info.StatusCode == HttpStatusCode.OK, await info.Content.ReadAsStringAsync());
+            var ports = JObject.Parse(await info.Content.ReadAsStringAsync());
+            // The two-door panel's strike relays: relays 0 and 2 strike door 0, relay 1 door 1.
+            Assert.Equal(new[] { 0, 0, 1 }, ports["doorPorts"]!.Select(a => (int)a));
+            Assert.Equal(new[] { 1 }, ports["reader1Ports"]!.Select(a => (int)a));
+            Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
+        }
+
+        [Fact]
+        public async Task ADoorsInsideReaderIsRenamedGivenItsKeypadLoggedAndFlaggedAndNotMovedOntoAnotherDoorsReaderPort()
+        {
+            await using var web = new SignedInWebServer();
+            var (partitionId, siteId) = await AddSite(web);
+            using var client = Client(web);
+            var panelId = (int)JObject.Parse(await (await client.PostAsync("/api/Panels", TwoDoorPanel(siteId, "0012F3000015"))).Content.ReadAsStringAsync())["id"]!;
+            var doorId = (int)JObject.Parse(await (await client.GetAsync($"/api/Panels/{panelId}/Doors")).Content.ReadAsStringAsync())["results"]!
+                .Single(a => (int)a["indexOnPanel"]! == 0)["id"]!;
+            var tracker = web.Factory.Services.GetRequiredService<IPanelChangeTracker>();
+            await tracker.ClearChanges(Guid.Empty, 1, partitionId);
+
+            var renamed = await client.PutAsync($"/api/Doors/{doorId}/InsideReader", Json("{\"Properties\":[{\"Name\":\"Name\",\"Value\":\"Lobby in\"},{\"Name\":\"KeypadEnabled\",\"Value\":true}]}"));
+            var moved = await client.PutAsync($"/api/Doors/{doorId}/InsideReader", Json("{\"Properties\":[{\"Name\":\"IndexOnPanel\",\"Value\":1}]}"));
+
+            Assert.True(renamed.StatusCode == HttpStatusCode.OK, await renamed.Content.ReadAsStringAsync());
+            Assert.True(await tracker.ChangesPending(Guid.Empty, partitionId));
+            Assert.Equal(HttpStatusCode.BadRequest, moved.StatusCode);
+            using var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
+            var reader = (await db!.AllDoors.OfType<Door>().Include(a => a.InsideReader).SingleAsync(a => a.Id == doorId)).InsideReader;
+            Assert.Equal(("Lobby in", true, 0), (reader.Name, reader.KeypadEnabled, reader.IndexOnPanel));
+            Assert.True(await db.AdministrativeActivity.AnyAsync(a => a.TargetId == reader.Id && a.ActivityType == ActivityType.Modified));
+        }
+
+        [Fact]
         public async Task ThePanelsReadersAreListedAndOnlyItsOwnUnderThePanel()
         {
             await using var web = new SignedInWebServer();

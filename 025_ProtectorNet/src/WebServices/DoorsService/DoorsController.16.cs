@@ -149,9 +149,9 @@ namespace ProtectorNet.WebServices.DoorsService
                 // save, which is why the Modified activity below is skipped for it.
                 selectedReader = new Reader { CustomerId = result.CustomerId, ParentPanelId = result.ParentPanelId };
                 dbContext.Readers.Add(selectedReader);
-                // Logs the creation with the default activity overload; the same reader is not
+                // Logs the creation as Added; the same reader is not
                 // logged again as Modified.
-                _adminActivityFactory.Create<Reader>(dbContext, selectedReader);
+                _adminActivityFactory.Create<Reader>(dbContext, selectedReader, ActivityType.Added);
                 // Setting the door's navigation property links the reader to this side of the
                 // door.
                 if (isInside) result.InsideReader = selectedReader; else result.OutsideReader = selectedReader;
@@ -211,7 +211,7 @@ namespace ProtectorNet.WebServices.DoorsService
                     ModelBinderCustomCheck<Reader, MainDatabaseContext>.Create(a => a.Name, ValidateUniqueReaderName));
                 // Runs the index check again even when the request did not send IndexOnPanel,
                 // which covers a newly created or revived reader keeping its default index.
-                await ValidateUniqueReaderIndex(dbContext, selectedReader);
+                await ValidateUniqueReaderIndex(dbContext, selectedReader, null, null);
                 // A revived reader has a non-zero Id, so it is logged as Modified here.
                 if (selectedReader.Id != 0) _adminActivityFactory.Create<Reader>(dbContext, selectedReader, ActivityType.Modified);
             }
@@ -243,18 +243,18 @@ namespace ProtectorNet.WebServices.DoorsService
                 // Without triple swipe, all five codes are forced off and nothing is validated.
                 if (!selectedReader.TripleSwipeEnabled)
                 {
-                    selectedReader.SpecialActionCode0 = ReaderSpecialActionCode.Disabled;
-                    selectedReader.SpecialActionCode1 = ReaderSpecialActionCode.Disabled;
-                    selectedReader.SpecialActionCode2 = ReaderSpecialActionCode.Disabled;
-                    selectedReader.SpecialActionCode3 = ReaderSpecialActionCode.Disabled;
-                    selectedReader.SpecialActionCode4 = ReaderSpecialActionCode.Disabled;
+                    selectedReader.SpecialActionCode0 = ReaderSpecialActionCode.Do_nothing;
+                    selectedReader.SpecialActionCode1 = ReaderSpecialActionCode.Do_nothing;
+                    selectedReader.SpecialActionCode2 = ReaderSpecialActionCode.Do_nothing;
+                    selectedReader.SpecialActionCode3 = ReaderSpecialActionCode.Do_nothing;
+                    selectedReader.SpecialActionCode4 = ReaderSpecialActionCode.Do_nothing;
                 }
                 else if (!selectedReader.KeypadEnabled && !isAperio)
                 {
-                    selectedReader.SpecialActionCode1 = ReaderSpecialActionCode.Disabled;
-                    selectedReader.SpecialActionCode2 = ReaderSpecialActionCode.Disabled;
-                    selectedReader.SpecialActionCode3 = ReaderSpecialActionCode.Disabled;
-                    selectedReader.SpecialActionCode4 = ReaderSpecialActionCode.Disabled;
+                    selectedReader.SpecialActionCode1 = ReaderSpecialActionCode.Do_nothing;
+                    selectedReader.SpecialActionCode2 = ReaderSpecialActionCode.Do_nothing;
+                    selectedReader.SpecialActionCode3 = ReaderSpecialActionCode.Do_nothing;
+                    selectedReader.SpecialActionCode4 = ReaderSpecialActionCode.Do_nothing;
                     ValidationResult validationResult2 = await _panelActionValidator.ValidateReaderSpecialActionCode(dbContext, selectedReader, a => a.SpecialActionCode0);
                     if (validationResult2 != ValidationResult.Success)
                     {
@@ -277,11 +277,11 @@ namespace ProtectorNet.WebServices.DoorsService
 
                 // Special action codes are always disabled on this branch; reader behaviour is
                 // expressed through the PanelAction chains instead.
-                selectedReader.SpecialActionCode0 = ReaderSpecialActionCode.Disabled;
-                selectedReader.SpecialActionCode1 = ReaderSpecialActionCode.Disabled;
-                selectedReader.SpecialActionCode2 = ReaderSpecialActionCode.Disabled;
-                selectedReader.SpecialActionCode3 = ReaderSpecialActionCode.Disabled;
-                selectedReader.SpecialActionCode4 = ReaderSpecialActionCode.Disabled;
+                selectedReader.SpecialActionCode0 = ReaderSpecialActionCode.Do_nothing;
+                selectedReader.SpecialActionCode1 = ReaderSpecialActionCode.Do_nothing;
+                selectedReader.SpecialActionCode2 = ReaderSpecialActionCode.Do_nothing;
+                selectedReader.SpecialActionCode3 = ReaderSpecialActionCode.Do_nothing;
+                selectedReader.SpecialActionCode4 = ReaderSpecialActionCode.Do_nothing;
                 // ReaderTSAction names match in any case, while ReaderAction must match exactly.
                 // The lowercasing switch below therefore accepts both spellings of the former.
                 var readerActions = request.Properties.Where(a => a.Name.StartsWith("ReaderTSAction", StringComparison.CurrentCultureIgnoreCase) || a.Name == "ReaderAction");

@@ -85,16 +85,16 @@ namespace ProtectorNet.WebServices.PanelsService
                 if (hardwarePanel.Is<HardwarePanel>().PRS<HardwarePanel>())
                 {
                     var strikeCode = 1;
-                    // Keeps the door indexes of RemoteAccess items with StrikeCode 1 whose index
+                    // Keeps the door indexes of relays used as the door strike (relay usage 1,
+                    // IORelayUsage.Door_Strike) whose index
                     // belongs to a live door, sorted ascending, without removing duplicates.
-                    usedRelays = hardwarePanel.RelayConfigurationItems.Where(a => a.SelectedDoorMode == DoorModes.RemoteAccess && a.StrikeCode == strikeCode && usedDoorPorts.Contains(a.DoorIndex)).Select(a => a.DoorIndex).OrderBy(e => e).ToList();
+                    usedRelays = hardwarePanel.RelayConfigurationItems.Where(a => a.RelayUsageVal == strikeCode && usedDoorPorts.Contains(a.DoorIndex)).Select(a => a.DoorIndex).OrderBy(e => e).ToList();
                 }
                 else
                 {
                     var strikeCode = 1;
-                    // Uses the same rule as the other branch, but matches a connected strike
-                    // peripheral instead of the door mode.
-                    usedRelays = hardwarePanel.RelayConfigurationItems.Where(a => a.ConnectedPeriphral == PeriphralTypes.Strike && a.StrikeCode == strikeCode && usedDoorPorts.Contains(a.DoorIndex)).Select(a => a.DoorIndex).OrderBy(e => e).ToList();
+                    // Uses the same rule as the other branch.
+                    usedRelays = hardwarePanel.RelayConfigurationItems.Where(a => a.RelayUsageVal == strikeCode && usedDoorPorts.Contains(a.DoorIndex)).Select(a => a.DoorIndex).OrderBy(e => e).ToList();
                 }
                 // On this path the port count is two per IO8 expander; otherwise it comes from the
                 // model.

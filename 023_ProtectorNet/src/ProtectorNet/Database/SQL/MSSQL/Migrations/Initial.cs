@@ -4168,6 +4168,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     SuppressUnknownCardFormatEvents = table.Column<bool>(type: "bit", nullable: false),
                     SuppressInvalidCardFormatEvents = table.Column<bool>(type: "bit", nullable: false),
                     ContinuousHeldOpenBuzzer = table.Column<bool>(type: "bit", nullable: false),
+                    FamilyType = table.Column<int>(type: "int", nullable: false),
                     UpdatePriority = table.Column<int>(type: "int", nullable: false),
                     UninstalledNotify = table.Column<bool>(type: "bit", nullable: false),
                     RemapSiteCode0 = table.Column<bool>(type: "bit", nullable: false),
@@ -5264,6 +5265,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     OSDPAddress = table.Column<int>(type: "int", nullable: true),
                     OSDPEncryptedDataOnly = table.Column<bool>(type: "bit", nullable: false),
                     SamplingMode = table.Column<int>(type: "int", nullable: false),
+                    POEReaderAction = table.Column<int>(type: "int", nullable: false),
                     ParentPanelId = table.Column<int>(type: "int", nullable: false),
                     CustomerId = table.Column<int>(type: "int", nullable: false),
                     BiometricIntegratorId = table.Column<int>(type: "int", nullable: true)

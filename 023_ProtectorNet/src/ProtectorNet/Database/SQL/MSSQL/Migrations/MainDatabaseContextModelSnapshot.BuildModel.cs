@@ -3583,6 +3583,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     b.Property<bool>("ContinuousHeldOpenBuzzer")
                         .HasColumnType("bit");
 
+                    b.Property<int>("FamilyType")
+                        .HasColumnType("int");
+
                     b.Property<int>("CustomerId")
                         .HasColumnType("int");
 
@@ -6821,6 +6824,9 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                         .HasColumnType("int");
 
                     b.Property<int>("SameCardFilterInterval")
+                        .HasColumnType("int");
+
+                    b.Property<int>("POEReaderAction")
                         .HasColumnType("int");
 
                     b.Property<int>("SamplingMode")

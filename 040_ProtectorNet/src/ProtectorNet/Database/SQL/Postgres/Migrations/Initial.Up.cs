@@ -4166,6 +4166,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     SuppressUnknownCardFormatEvents = table.Column<bool>(type: "boolean", nullable: false),
                     SuppressInvalidCardFormatEvents = table.Column<bool>(type: "boolean", nullable: false),
                     ContinuousHeldOpenBuzzer = table.Column<bool>(type: "boolean", nullable: false),
+                    FamilyType = table.Column<int>(type: "integer", nullable: false),
                     UpdatePriority = table.Column<int>(type: "integer", nullable: false),
                     UninstalledNotify = table.Column<bool>(type: "boolean", nullable: false),
                     RemapSiteCode0 = table.Column<bool>(type: "boolean", nullable: false),
@@ -5262,6 +5263,7 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     OSDPAddress = table.Column<int>(type: "integer", nullable: true),
                     OSDPEncryptedDataOnly = table.Column<bool>(type: "boolean", nullable: false),
                     SamplingMode = table.Column<int>(type: "integer", nullable: false),
+                    POEReaderAction = table.Column<int>(type: "integer", nullable: false),
                     ParentPanelId = table.Column<int>(type: "integer", nullable: false),
                     CustomerId = table.Column<int>(type: "integer", nullable: false),
                     BiometricIntegratorId = table.Column<int>(type: "integer", nullable: true)

@@ -3580,6 +3580,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                     b.Property<bool>("ContinuousHeldOpenBuzzer")
                         .HasColumnType("boolean");
 
+                    b.Property<int>("FamilyType")
+                        .HasColumnType("integer");
+
                     b.Property<int>("CustomerId")
                         .HasColumnType("integer");
 
@@ -6818,6 +6821,9 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations
                         .HasColumnType("integer");
 
                     b.Property<int>("SameCardFilterInterval")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("POEReaderAction")
                         .HasColumnType("integer");
 
                     b.Property<int>("SamplingMode")
