@@ -307,6 +307,22 @@ namespace ProtectorNet.App.Deployed
             // workers, dormakaba E-Plex (064), the status store the status page reads; its background hosts run where the vendor
             // build has E-Plex. Configs are kept encrypted with LocksetIntegration:EncryptionKey.
             services.AddLocksetIntegration(_config, _vendorSpecific);
+
+            // The phone app (025 UserControllers): its tokens (053 TokenGenerator) are signed with the customer's key (025
+            // SigningKeyStore), which the "user-access" and "user-refresh" schemes take for the request's tenant.
+            services.AddSingleton<ISigningKeyStore, SigningKeyStore>();
+            services.AddSingleton<ITokenGenerator, ProtectorNet.Auth.Jwt.TokenGenerator>();
+            foreach (var scheme in new[] { UserAuthenticationSchemes.AccessScheme, UserAuthenticationSchemes.RefreshScheme })
+                services.AddOptions<JwtBearerOptions>(scheme).Configure<IHttpContextAccessor, ISigningKeyStore, ITenantDatabaseLocator>((options, accessor, keyStore, dbLocator) =>
+                    options.TokenValidationParameters.IssuerSigningKeyResolver = (token, securityToken, kid, parameters) => UserSigningKeys(accessor, keyStore, dbLocator));
+        }
+
+        private static IEnumerable<SecurityKey> UserSigningKeys(IHttpContextAccessor accessor, ISigningKeyStore keyStore, ITenantDatabaseLocator dbLocator)
+        {
+            if (accessor.HttpContext?.Items["TenantId"] is not System.Guid tenantId) return new List<SecurityKey>();
+            using var db = dbLocator.LocateDatabase(tenantId).GetAwaiter().GetResult();
+            var customerIds = db.Customers.Select(e => e.Id).ToList();
+            return customerIds.Select(id => (SecurityKey)keyStore.GetSigningKey(tenantId, id).GetAwaiter().GetResult()).ToList();
         }
 
         private TokenValidationParameters UserTokenParameters(string audience) => new TokenValidationParameters

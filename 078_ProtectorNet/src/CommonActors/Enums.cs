@@ -374,6 +374,7 @@ public enum CardType
     Wiegand75,
     [Description("Credential ID Mobile")]
     CredentialID_Mobile,
+    PublicId,
 }
 
 public enum CredentialType

@@ -2,7 +2,6 @@
  * Request for associating a mobile credential; it has no properties, and its Validate always
  * returns an empty sequence, so validating it never reports errors.
  */
-using ProtectorNet.Common.Json.Convertors;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;

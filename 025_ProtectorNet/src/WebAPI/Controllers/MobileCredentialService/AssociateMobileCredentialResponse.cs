@@ -3,10 +3,8 @@
  * ResponseStatus for the outcome, and a nested CredentialInfo with the credential's name, type,
  * card, PIN, site code, disabled flag and id.
  */
-using ProtectorNet.Common.Json.Convertors;
 using ProtectorNet.CommonActors;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.Json.Convertors;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel;

@@ -93,7 +93,7 @@ public class MobileCredentialController : SydeRo
                 Id = e.Id,
                 Identifier = e.Identifier,
                 DoorId = e.Reader.InsideDoor != null ? e.Reader.InsideDoor.Id : (e.Reader.OutsideDoor != null ? e.Reader.OutsideDoor.Id : 0),
-                DoorType = e.Reader.InsideDoor != null ? e.Reader.InsideDoor.DoorType : (e.Reader.OutsideDoor != null ? e.Reader.OutsideDoor.DoorType : DoorType.None),
+                DoorType = e.Reader.InsideDoor != null ? e.Reader.InsideDoor.DoorType : (e.Reader.OutsideDoor != null ? e.Reader.OutsideDoor.DoorType : DoorType.Unknown),
                 Reader = e.Reader,
                 ExpiresOn = e.ExpiresOn,
                 StartedOn = e.StartedOn,
@@ -196,7 +196,7 @@ public class MobileCredentialController : SydeRo
 
         var mobileCred = await db.MobileCredentials
             .Where(x => x.CardId == cardId
-                && (x.Card.CredentialType == CredentialType.SmartPhoneBLE || x.Card.CredentialType == CredentialType.MultiPhoneBle))
+                && (x.Card.CredentialType == CredentialType.MobileCredential || x.Card.CredentialType == CredentialType.WLMobileCredential))
             .FirstOrDefaultAsync();
 
         if (mobileCred == null)
@@ -322,7 +322,7 @@ public class MobileCredentialController : SydeRo
             .FirstOrDefaultAsync();
 
         var mobileCred = await db.MobileCredentials
-            .Where(x => x.CardId == id && (x.Card.CredentialType == CredentialType.SmartPhoneBLE || x.Card.CredentialType == CredentialType.MultiPhoneBle))
+            .Where(x => x.CardId == id && (x.Card.CredentialType == CredentialType.MobileCredential || x.Card.CredentialType == CredentialType.WLMobileCredential))
             .FirstOrDefaultAsync();
 
         var card = await _mobileCredentialHelper.UpdateMobileCredential(

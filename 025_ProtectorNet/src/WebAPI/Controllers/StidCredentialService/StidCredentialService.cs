@@ -248,7 +248,7 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
                     // On CardExists the call is retried once with a reshaped id; any other STid
                     // error returns its message as a validation error, and non-STid exceptions
                     // propagate.
-                    if (ex.ErrorCode == StidErrorCode.CardExists)
+                    if (ex.ErrorCode == StidErrorCode.VCardAlreadyExists)
                     {
                         // Example: "1234567" is resent as "000-12345" and the stored number
                         // becomes 12345, while "42" is resent as "00042" and the stored number
@@ -286,15 +286,15 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
                 // the StidType choice puts visitor ahead of public, and only public credentials
                 // start disabled.
                 var dbcard = new Card(session.CustomerId, 1, isPublic == false ? (uint) cardnumber : 1,
-                    cardSerial, CredentialType.Card)
+                    cardSerial, CredentialType.StidCredential)
                 {
                     User = user,
                     Name = request.Name,
                     CardType = CardType.PublicId,
                     StidSiteId = request.StidSiteId,
                     StidCardId = response.VirtualCardId,
-                    CredentialType = CredentialType.StidCredentail,
-                    StidType = isVisitorPass ? StidTypeEnum.Visitor : isPublic ? StidTypeEnum.Card : StidTypeEnum.Virtual,
+                    CredentialType = CredentialType.StidCredential,
+                    StidType = isVisitorPass ? StidTypeEnum.Visitor : isPublic ? StidTypeEnum.Orange : StidTypeEnum.Blue,
                     Disabled = isPublic ? true : false
                 };
                 db.Cards.Add(dbcard);

@@ -77,7 +77,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserAuthService
                 .Include(e => e.MobileCredential)
                 .Include(e => e.User)
                 .FilterSoftDeleted()
-                .Where(e => e.CredentialType == CredentialType.Mobile)
+                .Where(e => e.CredentialType == CredentialType.MobileCredential)
                 .Where(e => e.MobileCredential.RegistrationKey == request.RegistrationToken)
                 .FirstOrDefaultAsync();
 

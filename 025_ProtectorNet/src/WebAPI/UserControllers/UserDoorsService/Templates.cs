@@ -239,16 +239,16 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
             PartitionId = _PartitionId;
             // The status comes from the first attendee whose UserId matches, from any visit in the
             // list. With no attendees, or no match, it falls back to NotCheckedin.
-            CheckinStatus = _Attendes.Count > 0 ? (_Attendes.Where(e => e.UserId == UserId).FirstOrDefault() != null ? (_Attendes.Where(e => e.UserId == UserId).FirstOrDefault()!).CheckInStatus : CheckInStatus.NotCheckedin) : CheckInStatus.NotCheckedin;
+            CheckinStatus = _Attendes.Count > 0 ? (_Attendes.Where(e => e.UserId == UserId).FirstOrDefault() != null ? (_Attendes.Where(e => e.UserId == UserId).FirstOrDefault()!).CheckInStatus : CheckInStatus.NotYet) : CheckInStatus.NotYet;
             // The check-in key is taken only while the user is NotCheckedin. It comes from the
             // first attendee matching user, visit and NotCheckedin status, and otherwise it is a
             // single space. For example, with attendee {UserId 7, VisitId 3, NotCheckedin, key K}
             // and user 7 on visit 3, CheckinKey is K and CheckoutKey is " ".
-            CheckinKey = CheckinStatus == CheckInStatus.NotCheckedin ? (_Attendes.Count > 0 ? (_Attendes.Where(e => e.UserId == UserId && e.VisitId == _VisitId && e.CheckInStatus == CheckInStatus.NotCheckedin).FirstOrDefault() != null ? (_Attendes.Where(e => e.UserId == UserId && e.VisitId == _VisitId && e.CheckInStatus == CheckInStatus.NotCheckedin).FirstOrDefault()!).CheckInKey : " ") : " ") : " ";
+            CheckinKey = CheckinStatus == CheckInStatus.NotYet ? (_Attendes.Count > 0 ? (_Attendes.Where(e => e.UserId == UserId && e.VisitId == _VisitId && e.CheckInStatus == CheckInStatus.NotYet).FirstOrDefault() != null ? (_Attendes.Where(e => e.UserId == UserId && e.VisitId == _VisitId && e.CheckInStatus == CheckInStatus.NotYet).FirstOrDefault()!).CheckInKey : " ") : " ") : " ";
             // This is the mirror of the check-in key: the check-out key is taken only once the
             // status is something other than NotCheckedin. In any case at most one of the two keys
             // holds a real value, and the other is " ".
-            CheckoutKey = CheckinStatus != CheckInStatus.NotCheckedin ? (_Attendes.Count > 0 ? (_Attendes.Where(e => e.UserId == UserId && e.VisitId == _VisitId && e.CheckInStatus != CheckInStatus.NotCheckedin).FirstOrDefault() != null ? (_Attendes.Where(e => e.UserId == UserId && e.VisitId == _VisitId && e.CheckInStatus != CheckInStatus.NotCheckedin).FirstOrDefault()!).CheckOutKey : " ") : " ") : " ";
+            CheckoutKey = CheckinStatus != CheckInStatus.NotYet ? (_Attendes.Count > 0 ? (_Attendes.Where(e => e.UserId == UserId && e.VisitId == _VisitId && e.CheckInStatus != CheckInStatus.NotYet).FirstOrDefault() != null ? (_Attendes.Where(e => e.UserId == UserId && e.VisitId == _VisitId && e.CheckInStatus != CheckInStatus.NotYet).FirstOrDefault()!).CheckOutKey : " ") : " ") : " ";
         }
     }
 

@@ -29,7 +29,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
     /// </summary>
     [Route("[controller]")]
     [Authorize(AuthenticationSchemes = "user-access")]
-    public class UserDoorsService : UserServiceBase
+    public partial class UserDoorsService : UserServiceBase
     {
         [HttpGet("/api/Mobile/Elevators/{partitionId}")]
         public async Task<ActionResult<List<ElevatorTemplate>>> QueryElevatorsByPartition([FromRoute] int partitionId)

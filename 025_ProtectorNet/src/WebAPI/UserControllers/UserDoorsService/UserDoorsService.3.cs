@@ -11,13 +11,9 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.BiDirectionalLink;
-using ProtectorNet.CacheTools.CacheModels;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers;
-using ProtectorNet.Controllers.Abstract.RQBModels;
 using ProtectorNet.Db;
-using ProtectorNet.Lang.Models;
-using ProtectorNet.StatusManager.MessagesQueue;
 using ProtectorNet.WebAPI.Controllers.MobileCredentialService;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
@@ -156,7 +152,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                     Id = e.Id,
                     Identifier = e.Identifier,
                     DoorId = e.Reader.InsideDoor != null ? e.Reader.InsideDoor.Id : e.Reader.OutsideDoor != null ? e.Reader.OutsideDoor.Id : 0,
-                    DoorType =  e.Reader.InsideDoor != null ? e.Reader.InsideDoor.DoorType : e.Reader.OutsideDoor != null ? e.Reader.OutsideDoor.DoorType : DoorType.Barrier,
+                    DoorType =  e.Reader.InsideDoor != null ? e.Reader.InsideDoor.DoorType : e.Reader.OutsideDoor != null ? e.Reader.OutsideDoor.DoorType : DoorType.Unknown,
                     Reader = e.Reader,
                     ExpiresOn = e.ExpiresOn,
                     StartedOn = e.StartedOn,
@@ -205,7 +201,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
             // Both timestamps are written only after the send; each reads UtcNow separately.
             await _panelDataManager.LastAccessGranted(tenant.Id, card.Id, DateTime.UtcNow);
             await _panelDataManager.LastCardSwiped(tenant.Id, card.Id, DateTime.UtcNow);
-            return Ok(new ei<int>(1));
+            return Ok(new ValueResponse<int>(1));
         }
     }
 

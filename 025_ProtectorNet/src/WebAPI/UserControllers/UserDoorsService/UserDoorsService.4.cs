@@ -11,7 +11,6 @@ using Microsoft.EntityFrameworkCore;
 
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Common.Abstract;
 
 using System;
 using System.ComponentModel.DataAnnotations;
@@ -22,10 +21,7 @@ using ProtectorNet.CacheTools;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.WebServices;
 using ProtectorNet.Notifications;
-using ProtectorNet.Notifications.Abstract.Services;
 using ProtectorNet.CommonActors;
-using ProtectorNet.Notifications.Models;
-using ProtectorNet.CommonGenerator;
 using Microsoft.AspNetCore.Http;
 
 namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService

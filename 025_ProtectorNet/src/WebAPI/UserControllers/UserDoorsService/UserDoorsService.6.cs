@@ -12,8 +12,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.FeatureManagement;
 using ProtectorNet.Db;
 using ProtectorNet.NCE.Expressions;
-using ProtectorNet.WebAPI.CommonActors.Services;
-using ProtectorNet.WebAPI.Controllers.Gen1;
 using static Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions;
 
 namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService

@@ -14,6 +14,8 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
+using ProtectorNet.Lockset.Schlage.Common.DTO.GatewayRequests;
+using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebServices;
 
 namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
@@ -209,8 +211,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                     if (hasValidTimeZone)
                     {
 
-                        // Only the count of this list is used. The device ids themselves are never
-                        // sent.
+                        // The Evo-Saffire locksets behind the reader, pulsed through the Kaba event server.
                         var evoSaffirePulse = await mb.EvoSaffireLocksets.Where(e => e.InsideReaderId == reader.Id).Select(e => e.KabaEvoDeviceId).ToListAsync();
 
                         // Keys combine the gateway serial and link id. ToDictionaryAsync throws on
@@ -232,35 +233,8 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                         // the reader has no lockset and a gateway is connected.
                         if (evoSaffirePulse.Count > 0)
                         {
-                            // This task is not awaited, so the response is returned without
-                            // waiting for the credential send to finish.
-                            Task.Run(async () =>
-                            {
-                                using (var db = await GetDb())
-                                {
-                                    // Collects the MAC address of every panel on the same panel
-                                    // line as the reader's panel.
-                                    var paneLines =
-                                        await
-                                            db.PanelLines
-                                            .FilterSoftDeleted()
-                                            .Where(e => e.Id == reader.ParentPanel.ParentPanelLineId)
-                                            .SelectMany(e => e.Panels)
-                                            .Select(e => e.PanelMacAddress)
-
-                                            .ToListAsync();
-
-
-
-                                    // Every panel on the line receives the same reader index,
-                                    // panel id, site id, site code and card number.
-                                    foreach (var l in paneLines)
-                                    {
-                                        _webLink.SendMobileCredential(tenant.Id, 1, l, reader.IndexOnPanel, reader.ParentPanelId, reader.ParentPanel.SiteId, card.SiteCode, card.UnsignedCardNumber);
-                                    }
-                                }
-
-                            });
+                            // Not awaited, so the response is returned without waiting for the pulse.
+                            Task.Run(() => _kabaEventServer.PulseDoors(tenant.Id, evoSaffirePulse));
                         }
                         else
                         if (schlagePulse.Count > 0 && _engageLink.Gateway != null)
@@ -270,7 +244,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                                 // gateway was checked for null just before the loop.
                                 Task.Run(async () =>
                                     {
-                                        await _engageLink.Gateway.SendPulseUnlockAsync(item.Value);
+                                        await _engageLink.Gateway.EdgeDeviceLockPulseControl(tenant.Id, item.Key.Split(":")[0], item.Value, new EngageLockState { NextLockState = "momentaryUnlock" });
                                     });
                             }
 
@@ -330,7 +304,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                 await _panelDataManager.LastAccessGranted(tenant.Id, card.Id, DateTime.UtcNow);
                 await _panelDataManager.LastCardSwiped(tenant.Id, card.Id, DateTime.UtcNow);
 
-                return Ok(new ei<int>(1));
+                return Ok(new ValueResponse<int>(1));
             }
 
         }

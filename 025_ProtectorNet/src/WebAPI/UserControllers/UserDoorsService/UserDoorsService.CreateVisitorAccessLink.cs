@@ -14,7 +14,6 @@ using Microsoft.EntityFrameworkCore;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
-using ProtectorNet.NCE.Contracts;
 using ProtectorNet.Notifications;
 using System;
 using System.ComponentModel.DataAnnotations;

@@ -26,7 +26,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
 {
     [Route("[controller]")]
     [Authorize(AuthenticationSchemes = "user-access")]
-    public class UserDoorsService : UserServiceBase
+    public partial class UserDoorsService : UserServiceBase
     {
         private readonly IWebServerLink _webLink;
         private readonly INotificationProcessor _notificationProcessor;
@@ -144,7 +144,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
             var db = await GetDb();
             var visits = await _visitMgr.GetVisitsByUserId(db, userId);
 
-            return Ok(visits.Where(e => e.CredentialType == Db.Visitor.VisitCredentialType.Visitor).Select(v =>
+            return Ok(visits.Where(e => e.CredentialType == CredentialType.MobileCredential).Select(v =>
                 new VisitByUser(
                     v.Name, v.Id, v.Description, v.Date, v.StartTime, v.EndTime,
                     TimeZoneInfo.ConvertTimeFromUtc(v.UtcStartTime,
