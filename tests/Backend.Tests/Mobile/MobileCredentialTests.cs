@@ -1,0 +1,243 @@
+using System.IdentityModel.Tokens.Jwt;
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Sockets;
+using System.Security.Claims;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.IdentityModel.Tokens;
+using Newtonsoft.Json.Linq;
+using ProtectorNet.Auth.Abstract;
+using ProtectorNet.Config.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Stubs.PanelStandIn;
+using ProtectorNet.Stubs.StidStandIn;
+using Backend.Tests.Notifications;
+using Backend.Tests.Status;
+using static Backend.Tests.HardwareConfiguration.PanelsTests;
+
+namespace Backend.Tests.Mobile
+{
+    /// <summary>
+    /// Mobile credentials (/api/Users/{id}/MobileCredential) and the phone app's API (025 UserControllers, /api/Mobile):
+    /// enrolment and its e-mail, the phone's registration and tokens ("user-refresh", "user-access"), its doors and their
+    /// opening at the stand-in panel; STid Mobile ID virtual cards (/api/stid) at the stand-in portal (stubs/StidStandIn).
+    /// </summary>
+    [Collection("Status metadata")]
+    public class MobileCredentialTests
+    {
+        private sealed class Web : IAsyncDisposable
+        {
+            private readonly SignedInWebServer _server = new();
+            public SmtpCatcher Smtp { get; } = new();
+            public WebApplicationFactory<App.WebServer.Program> Factory { get; private set; } = null!;
+            public HttpClient Client { get; private set; } = null!;
+            public int UserId { get; private set; }
+            public int CommPort { get; private set; }
+
+            /// <summary>
+            /// A customer in its trial with its SMTP server (the catcher) and STid key, its partition with a site, and a master user
+            /// with an e-mail address; the comm server on a free port.
+            /// </summary>
+            public static async Task<Web> Start(string stidAddress = null, string stidKey = null)
+            {
+                var web = new Web();
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                web.CommPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                web.Factory = web._server.Factory.WithWebHostBuilder(b => b.ConfigureAppConfiguration((_, c) => c.AddInMemoryCollection(new Dictionary<string, string?>
+                {
+                    ["Gen1Controllers:Communication:TCP:ListenPort"] = web.CommPort.ToString(),
+                    ["STid:APIAddress"] = stidAddress + "/api", ["STid:OAuthAPIAddress"] = stidAddress + "/api", ["STid:OAuthTokenAddress"] = stidAddress + "/token",
+                })));
+                int partitionId, levelId;
+                using (var db = await web.Db())
+                {
+                    var customer = SignedInWebServer.InTrial(web.Factory.Services, new Customer("Customer", "", null, null, null)
+                    {
+                        ServerAddress = "127.0.0.1", ServerPort = web.CommPort, StidAccessToken = stidKey,
+                        EmailConfiguration = new EmailConfiguration { Name = "Mail", HostAddress = "127.0.0.1", HostPort = web.Smtp.Port, ReplyAddress = "doors@example.com" },
+                    });
+                    var partition = new Partition("Main") { Customer = customer };
+                    var level = new SecurityLevel { Name = "Normal", Customer = customer };
+                    db.AddRange(partition, level, new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer },
+                        new DoorTimeZone("Card always", "") { Partition = partition }, new HolidayDoorGroup("No holidays", "") { Partition = partition });
+                    await db.SaveChangesAsync();
+                    (partitionId, levelId) = (partition.Id, level.Id);
+                }
+                web.Client = web.Factory.CreateClient();
+                web.Client.DefaultRequestHeaders.Add("Cookie", SignedInWebServer.CookieOf(web.Factory, SignedInWebServer.SysAdmin()));
+                web.UserId = (int)JObject.Parse(await Ok(await web.Client.PostAsync("/api/Users", Json(
+                    $"{{\"FirstName\":\"Bob\",\"LastName\":\"Stone\",\"Email\":\"bob@example.com\",\"IsMaster\":true,\"SecurityLevelId\":{levelId},\"Partitions\":[{partitionId}]}}"))))["id"]!;
+                return web;
+            }
+
+            public async Task<MainDatabaseContext> Db() =>
+                (await Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))!;
+
+            /// <summary>The user's phone credential enrolled from the browser (which sends its address as the referrer): its card id and registration key.</summary>
+            public async Task<(int CardId, string Key)> Enrol()
+            {
+                var enrol = new HttpRequestMessage(HttpMethod.Post, $"/api/Users/{UserId}/MobileCredential") { Content = Json("{\"Name\":\"Bob's phone\"}") };
+                enrol.Headers.Referrer = new Uri("http://127.0.0.1/");
+                var cardId = (int)JObject.Parse(await Ok(await Client.SendAsync(enrol)))["id"]!;
+                var key = (string)JObject.Parse(await Ok(await Client.GetAsync($"/api/Users/{UserId}/MobileCredential/{cardId}/RegistrationToken")))["data"]!;
+                return (cardId, key);
+            }
+
+            public Task<HttpResponseMessage> Register(string key) => Factory.CreateClient().PostAsync("/api/Mobile/Register",
+                Json($"{{\"RegistrationToken\":\"{key}\",\"DeviceId\":\"313aa3e022698333\",\"DeviceType\":\"iPhone\",\"Language\":\"English\"}}"));
+
+            /// <summary>The phone app's client with its bearer token.</summary>
+            public HttpClient Phone(string token)
+            {
+                var phone = Factory.CreateClient();
+                phone.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                return phone;
+            }
+
+            /// <summary>The phone enrolled and registered, with the tokens of its first /api/Mobile/Auth.</summary>
+            public async Task<(string Access, string Refresh)> SignedInPhone()
+            {
+                var refresh = (string)JObject.Parse(await Ok(await Register((await Enrol()).Key)))["refreshToken"]!;
+                var tokens = JObject.Parse(await Ok(await Phone(refresh).PostAsync("/api/Mobile/Auth", null)));
+                return ((string)tokens["accessToken"]!, (string)tokens["refreshToken"]!);
+            }
+
+            public async ValueTask DisposeAsync()
+            {
+                Smtp.Dispose();
+                await _server.DisposeAsync();
+            }
+        }
+
+        private static async Task<string> Ok(HttpResponseMessage response)
+        {
+            var body = await response.Content.ReadAsStringAsync();
+            Assert.True(response.StatusCode == HttpStatusCode.OK, $"{(int)response.StatusCode} {body}");
+            return body;
+        }
+
+        [Fact]
+        public async Task AnEnrolledPhoneCredentialIsMailedToTheUserAndItsKeyRegistersOnePhone()
+        {
+            await using var web = await Web.Start();
+            var (cardId, key) = await web.Enrol();
+
+            Assert.Single(await web.Smtp.WaitFor("bob@example.com", "Mobile Enrollment"));
+            Assert.Contains("refreshToken", await Ok(await web.Register(key)));
+            Assert.Equal(HttpStatusCode.NotFound, (await web.Register(key)).StatusCode);
+            using var db = await web.Db();
+            Assert.Equal("313aa3e022698333", (await db.MobileCredentials.SingleAsync(a => a.CardId == cardId)).DeviceId);
+        }
+
+        [Fact]
+        public async Task ARefreshedTokenReplacesTheOldOneWhichIsThenRefused()
+        {
+            await using var web = await Web.Start();
+            var (access, refresh) = await web.SignedInPhone();
+
+            var renewed = (string)JObject.Parse(await Ok(await web.Phone(refresh).PostAsync("/api/Mobile/Refresh", null)))["refreshToken"]!;
+            Assert.Equal(HttpStatusCode.Unauthorized, (await web.Phone(refresh).PostAsync("/api/Mobile/Auth", null)).StatusCode);
+            Assert.Contains("accessToken", await Ok(await web.Phone(renewed).PostAsync("/api/Mobile/Auth", null)));
+            // The access token is an access token only: it does not renew tokens.
+            Assert.Equal(HttpStatusCode.Unauthorized, (await web.Phone(access).PostAsync("/api/Mobile/Refresh", null)).StatusCode);
+        }
+
+        [Fact]
+        public async Task AnExpiredAccessTokenIsRefused()
+        {
+            await using var web = await Web.Start();
+            var (access, _) = await web.SignedInPhone();
+            await Ok(await web.Phone(access).GetAsync("/api/Mobile/Doors"));
+            using var db = await web.Db();
+            var credential = await db.MobileCredentials.Include(a => a.Card).SingleAsync();
+            // The phone's current token id, signed with the customer's key, but expired ten minutes ago.
+            var key = await web.Factory.Services.GetRequiredService<ISigningKeyStore>().GetSigningKey(Guid.Empty, credential.Card.CustomerId);
+            var expired = new JwtSecurityTokenHandler().CreateEncodedJwt(new SecurityTokenDescriptor
+            {
+                Subject = new ClaimsIdentity([new Claim("cid", credential.CardId.ToString()), new Claim("tkid", credential.AccessTokenId)]),
+                Audience = "user-access", Issuer = web.Factory.Services.GetRequiredService<AuthOptions>().Issuer,
+                IssuedAt = DateTime.UtcNow.AddMinutes(-11), NotBefore = DateTime.UtcNow.AddMinutes(-11), Expires = DateTime.UtcNow.AddMinutes(-10),
+                SigningCredentials = new SigningCredentials(key, SecurityAlgorithms.HmacSha256),
+            });
+
+            Assert.Equal(HttpStatusCode.Unauthorized, (await web.Phone(expired).GetAsync("/api/Mobile/Doors")).StatusCode);
+        }
+
+        [Fact]
+        public async Task ThePhoneListsItsDoorsAndOpeningOnePulsesItAtTheStandInPanel()
+        {
+            await using var web = await Web.Start();
+            int partitionId;
+            using (var db = await web.Db()) partitionId = (await db.Partitions.SingleAsync()).Id;
+            var siteId = (int)JObject.Parse(await Ok(await web.Client.PostAsync("/api/Sites", Json($"{{\"Name\":\"Head office\",\"TimeZone\":\"UTC\",\"PartitionId\":{partitionId}}}"))))["id"]!;
+            var panelId = (int)JObject.Parse(await Ok(await web.Client.PostAsync("/api/Panels", TwoDoorPanel(siteId, "0050C2000028"))))["id"]!;
+            Reader reader;
+            using (var db = await web.Db())
+            {
+                (await db.Panels.SingleAsync(a => a.Id == panelId)).AesKey = "0123456789ABCDEF0123456789ABCDEF";
+                await db.SaveChangesAsync();
+                reader = await db.Readers.OrderBy(a => a.IndexOnPanel).LastAsync(a => a.ParentPanelId == panelId);
+            }
+            var log = new StringWriter();
+            using var panel = new StandInPanel(new StandInOptions
+            {
+                Port = web.CommPort, Mac = "0050C2000028", PanelId = (uint)panelId, AesKey = "0123456789ABCDEF0123456789ABCDEF",
+                Tables = Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N")),
+            }, TextWriter.Synchronized(log));
+            await panel.ConnectAsync();
+            _ = panel.RunAsync();
+            var (access, _) = await web.SignedInPhone();
+            await WaitFor(() => panel.LoggedIn, () => "the stand-in is logged in\n" + log);
+
+            var doors = JArray.Parse(await Ok(await web.Phone(access).GetAsync("/api/Mobile/Doors")));
+            Assert.Contains(reader.Id, doors.SelectMany(a => a["readers"]!).Select(a => (int)a["id"]!));
+            await Ok(await web.Phone(access).PostAsync($"/api/Mobile/Doors/Pulse/{reader.Id}", null));
+            await WaitFor(() => panel.PulsedDoors.Contains(reader.IndexOnPanel), () => "the reader's door is pulsed\n" + log);
+        }
+
+        [Fact]
+        public async Task AnStidVirtualCardIsAddedAtThePortalAndDeletedWithTheCredential()
+        {
+            using var portal = new StandInStid(0, ["stid-key"]);
+            await using var web = await Web.Start(portal.Address, "stid-key");
+
+            var added = JObject.Parse(await Ok(await web.Client.PostAsync($"/api/stid/addCard/{web.UserId}",
+                Json("{\"Name\":\"Bob's badge\",\"CardNumber\":\"12345\",\"ConfigurationId\":1,\"StidSiteId\":1,\"Transferable\":\"yes\"}"))));
+            var card = Assert.Single(portal.Cards);
+            Assert.Equal(("bob@example.com", "3039", "Sent"), (card.Email, card.PrivateorStidId, card.Status));
+
+            await Ok(await web.Client.SendAsync(new HttpRequestMessage(HttpMethod.Delete, $"/api/Users/{web.UserId}/Credentials")
+            {
+                Content = Json($"{{\"SiteCode\":1,\"CardNumber\":{(int)added["credential"]!["cardNumber"]!}}}"),
+            }));
+            Assert.Empty(portal.Cards);
+        }
+
+        [Fact]
+        public async Task AnStidKeyThePortalRefusesGivesItsError()
+        {
+            using var portal = new StandInStid(0, ["stid-key"]);
+            await using var web = await Web.Start(portal.Address, "another-key");
+
+            var refused = await web.Client.GetAsync("/api/stid/sites");
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            Assert.Contains("GetSiteListV1: 401", await refused.Content.ReadAsStringAsync());
+        }
+
+        private static async Task WaitFor(Func<bool> condition, Func<string> what)
+        {
+            var until = DateTime.UtcNow.AddSeconds(60);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < until, "timed out waiting until " + what());
+                await Task.Delay(200);
+            }
+        }
+    }
+}
