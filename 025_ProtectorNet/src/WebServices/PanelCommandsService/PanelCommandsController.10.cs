@@ -12,10 +12,7 @@ using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Mvc;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonActors.WebServices;
-using ProtectorNet.CommonValidators.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Controllers.Gen1.Abstract.ModelBinder;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.Email;
@@ -24,57 +21,27 @@ using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.ACE;
 using ProtectorNet.Auth.Abstract;
-using ProtectorNet.HCInterface;
-using ProtectorNet.Terminal;
 using ProtectorNet.Lang;
-using ProtectorNet.Health.Abstract.StatusUpdateNotification;
-using ProtectorNet.ServiceLayer;
-using ProtectorNet.WebValidators;
-using DbElevatorType = ProtectorNet.Db.ElevatorType;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.EntityFrameworkCore;
 using System.Net.Mail;
 using System.Security.Cryptography;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth;
-using ProtectorNet.CommonValidators.WebServices;
-using ProtectorNet.DateHelpers.Converters;
-using ProtectorNet.Email.Builders;
-using ProtectorNet.Exceptions;
 using ProtectorNet.Licensing.Abstract;
-using ProtectorNet.Notifications.Abstract.Dispatch;
-using ProtectorNet.Notifications.TriggerEvaluation;
-using ProtectorNet.PanelChangeTracker.Abstract;
-using ProtectorNet.PanelDataSync.Abstract;
-using ProtectorNet.PanelLifeCycle.Abstract.Services.Common;
-using ProtectorNet.ReportEmailNames;
-using ProtectorNet.Services.Helpers;
 using ProtectorNet.TaskManager;
-using ProtectorNet.TerminalConfig.Abstract;
-using ProtectorNet.WebSocket.Abstract;
 using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.Assa.Session;
-using ProtectorNet.Cameras.Abstract.Helpers;
-using ProtectorNet.Cameras.Abstract.Model.InfinitySofts;
-using ProtectorNet.Config.UserSpecificUISettings;
-using ProtectorNet.CurveAppData.Abstract;
-using ProtectorNet.CurveAppData.Abstract.Dtos;
 using ProtectorNet.StatusManager.Abstract;
-using ProtectorNet.WebServices.PatsService;
 using System.Collections.Concurrent;
-using ProtectorNet.Communication.Abstract;
 using Microsoft.AspNetCore.SignalR;
 using ProtectorNet.RealTime;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.Reports;
 using Microsoft.EntityFrameworkCore.Query;
-using ProtectorNet.Db.Sql.Abstract;
-using ProtectorNet.SecurityException;
 using System.Security.Claims;
 using System.Security.Policy;
 using ProtectorNet.Cameras.Abstract;
-using ProtectorNet.CommonValidators.Services;
-using ProtectorNet.Health.Abstract.Enums;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Licensing;
@@ -82,28 +49,16 @@ using Microsoft.EntityFrameworkCore.ChangeTracking;
 using ProtectorNet.NCE;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Config;
-using ProtectorNet.Notifications.Abstract.Contract;
-using ProtectorNet.IntegrationTypes;
 using Microsoft.Extensions.Options;
-using ProtectorNet.PanelCardCodingHelpers;
 using Microsoft.FeatureManagement;
-using ProtectorNet.FM.Abstract;
 using ProtectorNet.Obsidian;
-using ProtectorNet.PanelMonitor.Abstract;
-using ProtectorNet.WebAPI.Documentation.Middleware;
-using ProtectorNet.WebValidators.Implementations;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Database;
-using ProtectorNet.Database.SQL.Abstract;
 using ProtectorNet.NCE.Expressions;
-using ProtectorNet.WebAPI.UserSpecificUISettings;
-using ProtectorNet.FloorLifeCycle.Abstract;
 using ProtectorNet.MultiTenant.Abstract;
-using ProtectorNet.WebAPI.WebServices.PanelInterceptor;
 using ProtectorNet.WebServices;
-using ProtectorNet.WebService;
 using System.IO.Compression;
 using System.IO;
 using System.Net.Http;
@@ -117,7 +72,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         /// may actually touch is decided later by `FilterActorByPermission`. On the route without
         /// `{siteId}`, `siteId` is null, so the caller must supply `FloorIds`.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.ManageElevators)]
+        [RequiresAccessToAnyPartition(Permissions.Override_Floor)]
         [IgnoreLicenseRequestFilter]
         [HttpPost("/api/PanelCommands/ResumeFloor")]
         [HttpPost("/api/PanelCommands/{siteId}/ResumeFloor")]
@@ -147,7 +102,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     hardwarePanels.Where(a => a.SiteId == siteId)
                     .SelectMany(a => a.Elevators).FilterSoftDeleted()
                     .SelectMany(a => a.Floors).FilterSoftDeleted()
-                    .FilterActorByPermission(session, e => e.Parent.ParentPanel.PartitionId, e=> e.Id, Permissions.ManageElevators);
+                    .FilterActorByPermission(session, e => e.Parent.ParentPanel.PartitionId, e=> e.Id, Permissions.Override_Floor);
                 // Floors outside the admin's permitted partitions were already removed in the
                 // query. A site whose floors are all filtered out yields an empty list here.
                 var floors = await query.ToListAsync();
@@ -168,7 +123,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     .SelectMany(a => a.Floors).FilterSoftDeleted()
                     .Where(a => floorsIds.Contains(a.Id))
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, e => e.Parent.ParentPanel.PartitionId, e=> e.Id, Permissions.ManageElevators);
+                    .FilterActorByPermission(session, e => e.Parent.ParentPanel.PartitionId, e=> e.Id, Permissions.Override_Floor);
 
                 var floors = await query.ToListAsync();
 

@@ -22,17 +22,11 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Health.Abstract;
-using ProtectorNet.HyperLink.Abstract;
 using ProtectorNet.Lang;
 using ProtectorNet.Licensing;
 using ProtectorNet.NCE;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Common.DataResult;
-using ProtectorNet.WebAPI.Common.Filters;
-using ProtectorNet.WebAPI.Common.Session;
-using ProtectorNet.WebAPI.Documentation.TagServices;
-using ProtectorNet.WebAPI.Documentation.TagServices.Filters;
 
 namespace ProtectorNet.WebServices.PanelCommandsService
 {
@@ -43,7 +37,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         /// </summary>
         [HttpPost("/api/PanelCommands/ResumeUnmanagedDoor")]
         [IgnoreLicenseRequestFilter]
-        [RequiresAccessToAnyPartition(Permissions.AllowDelete | Permissions.AllowWrite | Permissions.AllowRead)]
+        [RequiresAccessToAnyPartition(Permissions.Override_Door_Resume)]
         [HttpPost("/api/PanelCommands/{siteId}/ResumeUnmanagedDoor")]
         public async Task<ActionResult<ResumeDoorResponse>> ResumeUnmanagedDoor([FromRoute] int? siteId, [FromBody] ResumeUnmanagedDoor request)
         {
@@ -61,7 +55,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 // memory after ToListAsync, has the panel available.
                 var doors = (await PanelModelHelpers.PRS(PanelModelHelpers.Is(query.Where(a => a.SiteId == siteId)
                     .Where(a => a is IOPanel)))
-                    .SelectMany(a => a.Doors).Include(a => a.ParentPanel).Where(t => t is UnmanagedDoor).Select(a => (UnmanagedDoor)a).FilterDevicesByPermission(session, Permissions.AllowDelete | Permissions.AllowRead | Permissions.AllowWrite).FilterSoftDeleted().ToListAsync()).
+                    .SelectMany(a => a.Doors).Include(a => a.ParentPanel).Where(t => t is UnmanagedDoor).Select(a => (UnmanagedDoor)a).FilterDevicesByPermission<UnmanagedDoor, HardwarePanel>(session, Permissions.Override_Door_Resume).FilterSoftDeleted().ToListAsync()).
                      GroupBy(a => a.ParentPanel.PanelMacAddress).ToDictionary(a => a.Key, a => a.Select(a => a).ToList());
 
 
@@ -78,7 +72,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                    .Where(t => t is IOPanel)))
                    .SelectMany(a => a.Doors).Include(a => a.ParentPanel)
                        .Where(t => t is UnmanagedDoor).Select(a => (UnmanagedDoor)a)
-                       .FilterDevicesByPermission(session, Permissions.AllowDelete | Permissions.AllowRead | Permissions.AllowWrite)
+                       .FilterDevicesByPermission<UnmanagedDoor, HardwarePanel>(session, Permissions.Override_Door_Resume)
                        .Where(a=>doorIds.Contains(a.Id))
                        .FilterSoftDeleted()
                        .ToListAsync()).GroupBy(a => a.ParentPanel.PanelMacAddress).ToDictionary(a => a.Key, a => a.Select(a => a).ToList());

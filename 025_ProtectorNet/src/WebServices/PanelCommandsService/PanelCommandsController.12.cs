@@ -25,9 +25,9 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 {
 
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")] // Users can access this interface
-    public class PanelCommandsController : SydeRo
+    public partial class PanelCommandsController : SydeRo
     {
-        [RequiresAccessToAnyPartition(Permissions.DeviceManagement)]
+        [RequiresAccessToAnyPartition(Permissions.Override_Door_CrisisLevel)]
         [HttpPost("/api/PanelCommands/SetCrisisLevel")]
         [HttpPost("/api/PanelCommands/{siteId}/SetCrisisLevel")]
         [IgnoreLicenseRequestFilter]
@@ -56,7 +56,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     .Include(e => e.ParentPanel)
                     .Where(t => t is Door)
                     .Select(a => (Door)a)
-                    .FilterDevicesByPermission(session, Permissions.DeviceManagement)
+                    .FilterDevicesByPermission<Door, HardwarePanel>(session, Permissions.Override_Door_CrisisLevel)
                     .FilterSoftDeleted()
                     .ToListAsync());
 
@@ -76,7 +76,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                                                   .Include(e => e.ParentPanel)
                                                   .Where(t => t is Door)
                                                   .Select(a => (Door)a)
-                                                  .FilterDevicesByPermission(session, Permissions.DeviceManagement)
+                                                  .FilterDevicesByPermission<Door, HardwarePanel>(session, Permissions.Override_Door_CrisisLevel)
                                                   .Where(a => doorIds.Contains(a.Id))
                                                   .FilterSoftDeleted()
                                                   .ToListAsync();

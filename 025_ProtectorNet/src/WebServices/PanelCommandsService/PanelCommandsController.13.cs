@@ -63,9 +63,9 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 
             var customerLicense = await _licenseDirector.GetLicense(session.TenantId, customer);
 
-            // Limits are enforced only when the licence status is not None. With None, no counts
+            // Limits are enforced only when the licence status is not Error. With Error, no counts
             // are taken and every permitted panel is updated.
-            if (customerLicense.Status != LicenseStatus.None)
+            if (customerLicense.Status != LicenseStatus.Error)
             {
                 int configuredDoors = await this._licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Doors);
                 int configuredPartitions = await this._licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Partitions);
@@ -124,13 +124,12 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 
             if (allPanels.Count > 0)
             {
-                // Generates tables in a single call for all selected panels, archiving the old
-                // ones. The call is skipped when nothing was selected.
-                await _byteTableDirector.GenerateTablesForPanel(session.TenantId, archiveOldTables: true, force: forceSend, allPanels.ToArray());
+                // Generates tables in a single call for all selected panels and sends them. The call is skipped when nothing was selected.
+                await _byteTableDirector.GenerateTablesForPanel(session.TenantId, true, forceSend, allPanels.ToArray());
 
                 foreach (var hardwarePanel in allPanels)
                 {
-                    _adminActivityFactory.Create(db, hardwarePanel, ActivityType.HardwarePanelUpdate);
+                    _adminActivityFactory.Create(db, hardwarePanel, ActivityType.Updated);
                 }
             }
 
@@ -167,7 +166,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 
                 if (localDeletedSchlageLocks.Count > 0)
                 {
-                    _adminActivityFactory.Create(db, schlageGateway, ActivityType.HardwareSchlageMissingSwitchLocksetExternal);
+                    _adminActivityFactory.Create(db, schlageGateway, ActivityType.Updated);
                 }
 
                 foreach (var deletedLock in localDeletedSchlageLocks)
@@ -256,7 +255,8 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                             Lockset.Abstract.IntegrationKey.From(integrationKey),
                             gateway.IntegrationConfigId.Value,
                             gateway.ExternalDeviceId,
-                            session.UserName);
+                            session.UserName,
+                            CancellationToken.None);
                     }
                 }
             }

@@ -26,14 +26,13 @@ using ProtectorNet.Licensing;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Controllers.SchlageServerService;
 using System.ComponentModel.DataAnnotations;
-using ProtectorNet.WebAPI.Models.Errors;
 using ProtectorNet.Licensing.Abstract;
 
 namespace ProtectorNet.WebServices.PanelCommandsService;
 
 public partial class PanelCommandsController : SydeRo
 {
-    [RequiresAccessToAnyPartition(Permissions.CanRenderEdit)]
+    [RequiresAccessToAnyPartition(Permissions.Update_Panel)]
     [HttpPost("/api/PanelCommands/{macAddress}/Update")]
     [IgnoreLicenseRequestFilter]
     public async Task<ActionResult<UpdatePanelsResponse>> UpdatePanel([FromRoute, MacAddressValidator] string macAddress, [FromQuery] bool forceUpdate = false)
@@ -45,7 +44,7 @@ public partial class PanelCommandsController : SydeRo
         // Both sides are lowered before comparing, so a route value "AA:BB:CC:DD:EE:FF" matches a
         // stored "aa:bb:cc:dd:ee:ff".
         var record = await db.Panels
-            .FilterActorByPermission(session, Permissions.CanRenderEdit)
+            .FilterActorByPermission(session, Permissions.Update_Panel)
             .Include(e => e.Site)
             .FilterSoftDeleted()
             .Where(a => a.PanelMacAddress.ToLower() == macAddress.ToLower())
@@ -68,9 +67,9 @@ public partial class PanelCommandsController : SydeRo
 
         var licStatus = await _licenseDirector.GetLicense(session.TenantId, customer, false);
 
-        // When the license reports LicenseDisabled, every capacity check is skipped and the update
+        // When the license reports Error, every capacity check is skipped and the update
         // goes ahead.
-        var enforceCapacityLimits = licStatus.Status != LicenseCalculatorResult.LicenseDisabled;
+        var enforceCapacityLimits = licStatus.Status != LicenseStatus.Error;
         if (enforceCapacityLimits)
         {
             var doorCount = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Doors);
@@ -165,7 +164,7 @@ public partial class PanelCommandsController : SydeRo
         return new OkObjectResult(new UpdatePanelResponse(record.PanelMacAddress));
     }
 
-    [RequiresAccessToAnyPartition(Permissions.CanEdit)]
+    [RequiresAccessToAnyPartition(Permissions.View_Panels)]
     [HttpPost("/api/PanelCommands/{macAddress}/ResetAllAPB")]
     [IgnoreLicenseRequestFilter]
     public async Task<ActionResult<ResetAllAPBResponse>> ResetAPB([FromRoute, MacAddressValidator] string macAddress)
@@ -175,7 +174,7 @@ public partial class PanelCommandsController : SydeRo
         var session = await GetAdminSession();
 
         var record = await db.Panels
-            .FilterActorByPermission(session, Permissions.CanEdit)
+            .FilterActorByPermission(session, Permissions.View_Panels)
             .FilterSoftDeleted()
             .Where(a => a.PanelMacAddress.ToLower() == macAddress.ToLower())
             .FirstOrDefaultAsync();
@@ -192,7 +191,7 @@ public partial class PanelCommandsController : SydeRo
         return new OkObjectResult(new ResetAllAPBResponse(record.PanelMacAddress));
     }
 
-    [RequiresAccessToAnyPartition(Permissions.CanEdit)]
+    [RequiresAccessToAnyPartition(Permissions.View_Panels)]
     [HttpPost("/api/PanelCommands/{macAddress}/GetTime")]
     [IgnoreLicenseRequestFilter]
     public async Task<ActionResult<GetTimeResponse>> GetPanelTime([FromRoute, MacAddressValidator] string macAddress)
@@ -202,7 +201,7 @@ public partial class PanelCommandsController : SydeRo
         var session = await GetAdminSession();
 
         var record = await db.Panels
-            .FilterActorByPermission(session, Permissions.CanEdit)
+            .FilterActorByPermission(session, Permissions.View_Panels)
             .FilterSoftDeleted()
             .Where(a => a.PanelMacAddress.ToLower() == macAddress.ToLower())
             .FirstOrDefaultAsync();

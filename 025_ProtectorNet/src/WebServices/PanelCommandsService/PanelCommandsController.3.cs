@@ -20,8 +20,6 @@ using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebServices.PanelCommandsService.Common;
-using ProtectorNet.WebServices.PanelCommandsService.PanelToServerCommands;
 
 namespace ProtectorNet.WebServices.PanelCommandsService;
 
@@ -30,7 +28,7 @@ public partial class PanelCommandsController : SydeRo
     /// <summary>
     /// A siteId in the route takes precedence: when it is present, InputIds in the body is ignored.
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.Control)]
+    [RequiresAccessToAnyPartition(Permissions.Override_Input)]
     [HttpPost("/api/PanelCommands/OverrideInput")]
     [HttpPost("/api/PanelCommands/{siteId}/OverrideInput")]
     [IgnoreLicenseRequestFilter]
@@ -63,10 +61,10 @@ public partial class PanelCommandsController : SydeRo
             // example, inputs 1 and 3 on panel AA and input 2 on panel BB become {AA: [1, 3], BB:
             // [2]}.
             toOverride = (await baseQuery.Where(a => a.SiteId == siteId)
-                                    .WherePanelTypeIs(panelTypes)
+                                    .Where(a => panelTypes.Contains(a.PanelModel))
                                     .SelectMany(a => a.InputConfigurationItems)
                                     .Include(a => a.ParentPanel)
-                                .FilterDevicesByPermission<PanelInputConfiguration, HardwarePanel>(session, Permissions.Control).ToListAsync())
+                                .FilterDevicesByPermission<PanelInputConfiguration, HardwarePanel>(session, Permissions.Override_Input).ToListAsync())
                 .GroupBy(a => a.ParentPanel.PanelMacAddress)
                 .ToDictionary(a => a.Key, a => a
                     .Select(b => b)
@@ -77,9 +75,9 @@ public partial class PanelCommandsController : SydeRo
             // An id listed twice still matches its input only once, because the ids are used in a
             // Contains test.
             int[] inputIds = request.InputIds.ToArray();
-            toOverride = (await baseQuery.WherePanelTypeIs(panelTypes)
+            toOverride = (await baseQuery.Where(a => panelTypes.Contains(a.PanelModel))
                                     .SelectMany(a => a.InputConfigurationItems)
-                                    .FilterDevicesByPermission<PanelInputConfiguration, HardwarePanel>(session, Permissions.Control)
+                                    .FilterDevicesByPermission<PanelInputConfiguration, HardwarePanel>(session, Permissions.Override_Input)
                                 .Include(a => a.ParentPanel)
                                 .Where(a => inputIds.Contains(a.Id)).ToListAsync())
                 .GroupBy(a => a.ParentPanel.PanelMacAddress)
@@ -109,14 +107,14 @@ public partial class PanelCommandsController : SydeRo
                 // Any OverrideType value other than these three records no activity for the input.
                 switch (request.OverrideType)
                 {
-                    case InputOverrideType.Closed:
-                        _adminActivityFactory.Create(db, input, ActivityType.PanelClosedInputTriggered);
+                    case InputOverrideType.NotAllowed:
+                        _adminActivityFactory.Create(db, input, ActivityType.OverrideInputNotMonitored);
                         break;
-                    case InputOverrideType.Open:
-                        _adminActivityFactory.Create(db, input, ActivityType.PanelOpenInputTriggered);
+                    case InputOverrideType.Allowed:
+                        _adminActivityFactory.Create(db, input, ActivityType.OverrideInputMonitored);
                         break;
-                    case InputOverrideType.Normalized:
-                        _adminActivityFactory.Create(db, input, ActivityType.InputForceNormalized);
+                    case InputOverrideType.Resume:
+                        _adminActivityFactory.Create(db, input, ActivityType.Resumed);
                         break;
                 }
             }
@@ -136,7 +134,7 @@ public partial class PanelCommandsController : SydeRo
     /// Follows the same flow as OverrideInput, except that only inputs flagged SoftwareInput are
     /// eligible and the panel type is not checked.
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.Control)]
+    [RequiresAccessToAnyPartition(Permissions.Override_Input)]
     [HttpPost("/api/PanelCommands/SetSoftwareInput")]
     [HttpPost("/api/PanelCommands/{siteId}/SetSoftwareInput")]
     [IgnoreLicenseRequestFilter]
@@ -165,7 +163,7 @@ public partial class PanelCommandsController : SydeRo
                                     .SelectMany(a => a.InputConfigurationItems)
                                     .Where(a => a.SoftwareInput)
                                     .Include(a => a.ParentPanel)
-                                .FilterDevicesByPermission<PanelInputConfiguration, HardwarePanel>(session, Permissions.Control).ToListAsync())
+                                .FilterDevicesByPermission<PanelInputConfiguration, HardwarePanel>(session, Permissions.Override_Input).ToListAsync())
                 .GroupBy(a => a.ParentPanel.PanelMacAddress)
                 .ToDictionary(a => a.Key, a => a
                     .Select(b => b)
@@ -177,7 +175,7 @@ public partial class PanelCommandsController : SydeRo
             // The SoftwareInput flag and the id list are tested together, so ids of hardware
             // inputs are dropped without any error.
             toOverride = (await baseQuery.SelectMany(a => a.InputConfigurationItems)
-                                    .FilterDevicesByPermission<PanelInputConfiguration, HardwarePanel>(session, Permissions.Control)
+                                    .FilterDevicesByPermission<PanelInputConfiguration, HardwarePanel>(session, Permissions.Override_Input)
                                 .Include(a => a.ParentPanel)
                                 .Where(a => a.SoftwareInput && inputIds.Contains(a.Id)).ToListAsync())
                 .GroupBy(a => a.ParentPanel.PanelMacAddress)
@@ -199,8 +197,8 @@ public partial class PanelCommandsController : SydeRo
         {
             foreach (PanelInputConfiguration input in panel.Value)
             {
-                // A State of true is logged as normalized in software, and false as pulled open.
-                _adminActivityFactory.Create(db, input, request.State ? ActivityType.InputNormalizedInSoftware : ActivityType.InputPulledOpenInSoftware);
+                // A State of true is logged as the software input switched on, and false as off.
+                _adminActivityFactory.Create(db, input, request.State ? ActivityType.SoftwareInputOn : ActivityType.SoftwareInputOff);
             }
         }
 

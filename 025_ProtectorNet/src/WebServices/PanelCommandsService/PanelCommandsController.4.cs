@@ -8,12 +8,8 @@
  * name.
  */
 using CommonValidators;
-using DateHelpers;
-using LocksetIntegrationBridge;
-using Lockset.Common;
 
 using LinqKit;
-using MessageGen;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
@@ -23,7 +19,6 @@ using Microsoft.FeatureManagement;
 using Microsoft.IdentityModel.Tokens;
 
 using Newtonsoft.Json;
-using ProtectorNet.Controllers.Gen1.Abstract.HCWebProtocol;
 
 using ProtectorNet.Assa.Session;
 using ProtectorNet.Assa.Session.Abstract;
@@ -32,9 +27,7 @@ using ProtectorNet.BiDirectionalLink;
 using ProtectorNet.Controllers.Gen1.Abstract;
 
 using ProtectorNet.Db;
-using ProtectorNet.Db.HardwarePanelActivity;
 using ProtectorNet.Locksets.Schlage.Common;
-using ProtectorNet.NotificationMessage.Abstract;
 using ProtectorNet.RealTime;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.WebAPI;
@@ -57,7 +50,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         /// </summary>
         [HttpPost("/api/PanelCommands/OverrideRelay")]
         [HttpPost("/api/PanelCommands/{siteId}/OverrideRelay")]
-        [RequiresAccessToAnyPartition(Permissions.AU_OverrideRelays)]
+        [RequiresAccessToAnyPartition(Permissions.Override_Output)]
         [IgnoreLicenseRequestFilter]
         public async Task<ActionResult<OverrideRelayResponse>> OverrideRelay([FromRoute] int? siteId, [FromBody] OverrideRelay request)
         {
@@ -88,8 +81,8 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 toOverride = (await baseQuery
                     .Where(a => a.SiteId == siteId)
                     .SelectMany(a => a.RelayConfigurationItems)
-                    .FilterDevicesByPermission(session, Permissions.AU_OverrideRelays)
-                    .Where(e => e.RelayUsageVal != (byte)RelayUsage.Disabled)
+                    .FilterDevicesByPermission<PanelRelayConfiguration, HardwarePanel>(session, Permissions.Override_Output)
+                    .Where(e => e.RelayUsageVal != (byte)IORelayUsage.Disable)
                     .ToListAsync()).GroupBy(a => a.ParentPanel.PanelMacAddress).ToDictionary(a => a.Key, a => a.Select(b => b).ToList());
             }
             else if (request.RelayIds != null && request.RelayIds.Count > 0)
@@ -100,8 +93,8 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 var relayIds = request.RelayIds.ToArray();
                 toOverride = (await baseQuery
                     .SelectMany(a => a.RelayConfigurationItems)
-                    .FilterDevicesByPermission(session, Permissions.AU_OverrideRelays)
-                    .Where(e => e.RelayUsageVal != (byte)RelayUsage.Disabled)
+                    .FilterDevicesByPermission<PanelRelayConfiguration, HardwarePanel>(session, Permissions.Override_Output)
+                    .Where(e => e.RelayUsageVal != (byte)IORelayUsage.Disable)
                     .Where(a => relayIds.Contains(a.Id))
                     .ToListAsync()).GroupBy(a => a.ParentPanel.PanelMacAddress).ToDictionary(a => a.Key, a => a.Select(b => b).ToList());
             }
@@ -129,27 +122,25 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             {
                 foreach (var relay in panel.Value)
                 {
-                    // Each override type writes one audit entry for each relay. ActiveMomentary
-                    // and unlisted values write no entry, but they are still sent to the panels
-                    // below.
+                    // Each override type writes one audit entry for each relay. Unlisted values
+                    // write no entry, but they are still sent to the panels below.
                     switch (request.OverrideType)
                     {
-                        case RelayOverrideType.DeactivateOutput:
-                            _adminActivityFactory.Create(db, relay, ProtectorNet.CommonActors.ActivityType.RelayOverride_DeactivateOutput);
+                        case RelayOverrideType.Deactivate:
+                            _adminActivityFactory.Create(db, relay, ProtectorNet.CommonActors.ActivityType.OverrideOutputDeactivated);
                             break;
-                        case RelayOverrideType.Unsecured:
-                            _adminActivityFactory.Create(db, relay, ProtectorNet.CommonActors.ActivityType.RelayOverride_Unsecured);
+                        case RelayOverrideType.Activate:
+                            _adminActivityFactory.Create(db, relay, ProtectorNet.CommonActors.ActivityType.OverrideOutputActivated);
                             break;
-                        case RelayOverrideType.Pulsed:
-                            _adminActivityFactory.Create(db, relay, ProtectorNet.CommonActors.ActivityType.RelayOverride_Pulsed);
+                        case RelayOverrideType.Toggle:
+                            _adminActivityFactory.Create(db, relay, ProtectorNet.CommonActors.ActivityType.OverrideOutputToggle);
                             break;
-                        case RelayOverrideType.ReleaseForced:
-                            _adminActivityFactory.Create(db, relay, ProtectorNet.CommonActors.ActivityType.RelayOverride_ReleaseForced);
+                        case RelayOverrideType.ResumeLastState:
+                            _adminActivityFactory.Create(db, relay, ProtectorNet.CommonActors.ActivityType.ResumeOutputLastState);
                             break;
-                        case RelayOverrideType.None:
-                            _adminActivityFactory.Create(db, relay, ProtectorNet.CommonActors.ActivityType.RelayOverride_Clear);
+                        case RelayOverrideType.ResumeLastSchedule:
+                            _adminActivityFactory.Create(db, relay, ProtectorNet.CommonActors.ActivityType.ResumeOutputLastSchedule);
                             break;
-                        case RelayOverrideType.ActiveMomentary:
                         default:
                             break;
                     }
@@ -176,7 +167,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         [HttpPost("/api/PanelCommands/StartRealtimeStatus")]
         [HttpPost("/api/PanelCommands/StartRealtimeStatus/{statusMode}")]
         [HttpPost("/api/PanelCommands/StartRealtimeStatus/{macAddress}/{statusMode}")]
-        [RequiresAccessToAnyPartition(Permissions.AU_MonitorStatus)]
+        [RequiresAccessToAnyPartition(Permissions.View_Status)]
         [IgnoreLicenseRequestFilter]
         public async Task<ActionResult<StartRealtimeStatusResponse>> StartRealtimeStatus([FromRoute] string statusMode, [FromRoute][MacAddressValidator] string macAddress, [FromBody] StartRealtimeStatus request)
         {
@@ -186,7 +177,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             // Sites the user may monitor, optionally narrowed to the partitions named in the body.
             // The body may be null, hence the null-conditional checks.
             var sites = db.Sites
-                .FilterActorByPermission(session, Permissions.AU_MonitorStatus)
+                .FilterActorByPermission(session, Permissions.View_Status)
                 .FilterSoftDeleted();
 
             if (request?.PartitionIds?.Any() ?? false)
@@ -249,7 +240,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         /// Returns an empty StopRealtimeStatusResponse without changing any subscription.
         /// </summary>
         [HttpPost("/api/PanelCommands/StopRealtimeStatus")]
-        [RequiresAccessToAnyPartition(Permissions.AU_MonitorStatus)]
+        [RequiresAccessToAnyPartition(Permissions.View_Status)]
         [SwaggerNotDocumented]
         [IgnoreLicenseRequestFilter]
         public async Task<ActionResult<StopRealtimeStatusResponse>> Post()
@@ -270,7 +261,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 
             // MAC addresses are upper-cased so they can be compared directly with the upper-cased
             // connection lists below.
-            var allPanels = await db.Panels.BindCustomer(session.CustomerId).FilterActorByPermission(session, Permissions.AU_MonitorStatus)
+            var allPanels = await db.Panels.BindCustomer(session.CustomerId).FilterActorByPermission(session, Permissions.View_Status)
                 .FilterSoftDeleted()
                 .Where(a => a.Installed)
                 .Select(a => a.PanelMacAddress.ToUpper())

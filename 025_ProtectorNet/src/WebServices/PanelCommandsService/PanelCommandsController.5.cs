@@ -16,10 +16,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 	public partial class PanelCommandsController : SydeRo
 	{
 		[HttpPost("/api/PanelCommands/{doorId}/AperioVersion")]
-		[RequiresAccessToAnyPartition(Permissions.ManageGroups +
-									Permissions.CreateEditGroupMembership +
-									Permissions.CreateEditAccessPointGroupMembers +
-									Permissions.CreateEditCredentialGroupMembers)]
+		[RequiresAccessToAnyPartition(Permissions.Perform_Panel_Commands)]
 		public async Task<ActionResult<GetAperioVersionResponse>> GetAperioVersion([FromRoute] int? doorId)
 		{
 			HCCustomSession session;
@@ -31,8 +28,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 				// may manage are searched. Doors without IndexOnPanel are dropped, which makes
 				// DoorIndex.Value below non-null.
 				var macAddressAndIndex = await db.Panels
-					.FilterActorByPermission(session, Permissions.ManageGroups + Permissions.CreateEditGroupMembership
-						+ Permissions.CreateEditAccessPointGroupMembers + Permissions.CreateEditCredentialGroupMembers)
+					.FilterActorByPermission(session, Permissions.Perform_Panel_Commands)
 					.FilterSoftDeleted()
 					.Where(a => a is DoorPanel)
 					.SelectMany(a => a.Doors)

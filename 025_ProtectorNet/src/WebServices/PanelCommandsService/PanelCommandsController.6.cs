@@ -11,9 +11,9 @@ using Microsoft.AspNetCore.Http;
 using ProtectorNet.WebAPI.Common;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using ProtectorNet.Locksets.SolriRex.Common.DTO;
+using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Db;
-using ProtectorNet.WebAPI.Documentation.Extensions;
-using ProtectorNet.Db.Abstract.Response;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using Microsoft.AspNetCore.Authorization;
 using System.IO;
@@ -37,7 +37,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
     /// filters below do the finer checks.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    public class PanelCommandsController : SydeRo
+    public partial class PanelCommandsController : SydeRo
     {
         /// <summary>
         /// All four routes share this handler; siteId is bound only by the last route and stays
@@ -73,25 +73,23 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             var dsxDoors = new List<DSRAccessPoint>();
             var integrationDoors = new List<LocksetIntegrationDoor>();
 
-            // The default and the Card case both map to the unlock permission, so any mode not
-            // listed also needs it; the modes are exclusive, so at most one later line overrides
-            // it.
-            var timeZonePermission = Permissions.AccessControlTimeZoneLockunlockUnlock;
-            if (request.TimeZoneMode == DoorTimeZoneMode.Card) timeZonePermission = Permissions.AccessControlTimeZoneLockunlockUnlock;
-            if (request.TimeZoneMode == DoorTimeZoneMode.Facilitylock) timeZonePermission = Permissions.AccessControlTimeZoneLockunlockFacilitylockdown;
-            if (request.TimeZoneMode == DoorTimeZoneMode.Lockout) timeZonePermission = Permissions.AccessControlTimeZoneLockunlockLockout;
-            if (request.TimeZoneMode == DoorTimeZoneMode.Standard) timeZonePermission = Permissions.AccessControlTimeZoneLockunlockLockdown;
-            if (request.TimeZoneMode == DoorTimeZoneMode.Unlocked) timeZonePermission = Permissions.AccessControlTimeZoneLockunlockPermunlocked;
-            if (request.TimeZoneMode == DoorTimeZoneMode.ExitOnly) timeZonePermission = Permissions.AccessControlTimeZoneLockunlockExitOnly;
-            if (request.TimeZoneMode == DoorTimeZoneMode.Passage) timeZonePermission = Permissions.AccessControlTimeZoneLockunlockPassage;
-            if (request.TimeZoneMode == DoorTimeZoneMode.Locked) timeZonePermission = Permissions.AccessControlTimeZoneLockunlockPermLocked;
+            // The default maps to the unlock permission, so any mode not listed also needs it; the
+            // modes are exclusive, so at most one later line overrides it.
+            var timeZonePermission = Permissions.Override_Door_Unlock;
+            if (request.TimeZoneMode == DoorTimeZoneMode.Card) timeZonePermission = Permissions.Override_Door_Card;
+            if (request.TimeZoneMode == DoorTimeZoneMode.Lockdown) timeZonePermission = Permissions.Override_Door_Lockdown;
+            if (request.TimeZoneMode == DoorTimeZoneMode.Pin) timeZonePermission = Permissions.Override_Door_Pin;
+            if (request.TimeZoneMode == DoorTimeZoneMode.CardOrPin) timeZonePermission = Permissions.Override_Door_CardOrPin;
+            if (request.TimeZoneMode == DoorTimeZoneMode.CardAndPin) timeZonePermission = Permissions.Override_Door_CardAndPin;
+            if (request.TimeZoneMode == DoorTimeZoneMode.UnlockWithFirstCardIn) timeZonePermission = Permissions.Override_Door_FirstCredentialIn;
+            if (request.TimeZoneMode == DoorTimeZoneMode.DualCard) timeZonePermission = Permissions.Override_Door_DualCredential;
 
-            // Permanent and any unlisted override type need the plain override permission;
-            // temporary and clear-all each have their own.
-            var overridePermission = Permissions.AccessControlTouchanddoorAccessOverride;
-            if (request.OverrideType == OverrideTypes.Permanent) overridePermission = Permissions.AccessControlTouchanddoorAccessOverride;
-            else if (request.OverrideType == OverrideTypes.Temporary) overridePermission = Permissions.AccessControlTouchanddoorOverrideTimeoutAction;
-            else if (request.OverrideType == OverrideTypes.ClearAllOverride) overridePermission = Permissions.AccessControlTouchanddoorOverrideClearAll;
+            // Until-resumed and any unlisted override type need the until-resumed permission;
+            // next-schedule and timed each have their own.
+            var overridePermission = Permissions.Override_Door_UntilResumed;
+            if (request.OverrideType == OverrideTypes.Resume) overridePermission = Permissions.Override_Door_UntilResumed;
+            else if (request.OverrideType == OverrideTypes.Schedule) overridePermission = Permissions.Override_Door_NextSchedule;
+            else if (request.OverrideType == OverrideTypes.Time) overridePermission = Permissions.Override_Door_TimedOverride;
 
             // A siteId takes precedence: DoorIds are then ignored for selection but still used in
             // the count check at the end.
@@ -101,7 +99,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 // the override permission; the grouping by panel MAC address runs in the database.
                 doorsByPanel = await doorPanelsQuery.Where(a => a.SiteId == siteId)
                     .SelectMany(a => a.Doors)
-                    .Where(t => t is Door).Select(a => (Door) a).FilterDevicesByPermission(session, timeZonePermission).FilterDevicesByPermission(session, overridePermission).FilterSoftDeleted()
+                    .Where(t => t is Door).Select(a => (Door) a).FilterDevicesByPermission<Door, HardwarePanel>(session, timeZonePermission).FilterDevicesByPermission<Door, HardwarePanel>(session, overridePermission).FilterSoftDeleted()
                     .GroupBy(a => a.ParentPanel.PanelMacAddress)
                     .ToDictionaryAsync(a => a.Key, a => a.Select(b => b).ToList());
 
@@ -109,15 +107,15 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 // "G1:12", so the same link id on two gateways stays distinct; ToDictionaryAsync
                 // throws if two locks produce the same key.
                 unifiDoors = await db.SchlageLocks.Where(e => e.ParentPanel.SiteId == siteId)
-                    .FilterDevicesByPermission(session, timeZonePermission).FilterDevicesByPermission(session, overridePermission).FilterSoftDeleted()
+                    .FilterDevicesByPermission<SchlageLock, HardwarePanel>(session, timeZonePermission).FilterDevicesByPermission<SchlageLock, HardwarePanel>(session, overridePermission).FilterSoftDeleted()
                     .ToDictionaryAsync(a => a.GatewaySerialNumber + ":" + a.LinkId, a => a.LinkId);
 
                 // Only access points of this exact type string are loaded for output overrides;
                 // other DSRAccessPoint types are left out.
                 dsxDoors = await db.DSRAccessPoint
                     .Where(e => e.ParentPanel.SiteId == siteId && e.AccessPointType == "SxPx External Powered")
-                    .FilterDevicesByPermission(session, timeZonePermission)
-                    .FilterDevicesByPermission(session, overridePermission)
+                    .FilterDevicesByPermission<DSRAccessPoint, HardwarePanel>(session, timeZonePermission)
+                    .FilterDevicesByPermission<DSRAccessPoint, HardwarePanel>(session, overridePermission)
                     .FilterSoftDeleted()
                     .ToListAsync();
 
@@ -125,8 +123,8 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 // in memory, since the queued commands address a door by both ids.
                 integrationDoors = await db.Set<LocksetIntegrationDoor>()
                     .Where(d => d.ParentPanel.SiteId == siteId)
-                    .FilterDevicesByPermission(session, timeZonePermission)
-                    .FilterDevicesByPermission(session, overridePermission)
+                    .FilterDevicesByPermission<LocksetIntegrationDoor, HardwarePanel>(session, timeZonePermission)
+                    .FilterDevicesByPermission<LocksetIntegrationDoor, HardwarePanel>(session, overridePermission)
                     .FilterSoftDeleted()
                     .AsNoTracking()
                     .ToListAsync()
@@ -148,8 +146,8 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                             .Where(t => t is Door)
                             .Select(a => (Door) a)
                             .Where(a => doorsArray.Contains(a.Id))
-                            .FilterDevicesByPermission(session, timeZonePermission)
-                            .FilterDevicesByPermission(session, overridePermission)
+                            .FilterDevicesByPermission<Door, HardwarePanel>(session, timeZonePermission)
+                            .FilterDevicesByPermission<Door, HardwarePanel>(session, overridePermission)
                             .FilterSoftDeleted()
                             .ToListAsync()
                         )
@@ -159,17 +157,17 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     // The same id list is matched against each device table, so an id found in
                     // more than one is counted once per table.
                     unifiDoors = await db.SchlageLocks.Where(e => doorsArray.Contains(e.Id))
-                        .FilterDevicesByPermission(session, timeZonePermission).FilterDevicesByPermission(session, overridePermission).FilterSoftDeleted()
+                        .FilterDevicesByPermission<SchlageLock, HardwarePanel>(session, timeZonePermission).FilterDevicesByPermission<SchlageLock, HardwarePanel>(session, overridePermission).FilterSoftDeleted()
                         .ToDictionaryAsync(a => a.GatewaySerialNumber + ":" + a.LinkId , a => a.LinkId);
 
                     dsxDoors = await db.DSRAccessPoint.Where(e => doorsArray.Contains(e.Id) && e.AccessPointType == "SxPx External Powered")
-                        .FilterDevicesByPermission(session, timeZonePermission).FilterDevicesByPermission(session, overridePermission).FilterSoftDeleted()
+                        .FilterDevicesByPermission<DSRAccessPoint, HardwarePanel>(session, timeZonePermission).FilterDevicesByPermission<DSRAccessPoint, HardwarePanel>(session, overridePermission).FilterSoftDeleted()
                         .ToListAsync();
 
                     integrationDoors = await db.Set<LocksetIntegrationDoor>()
                         .Where(d => doorsArray.Contains(d.Id))
-                        .FilterDevicesByPermission(session, timeZonePermission)
-                        .FilterDevicesByPermission(session, overridePermission)
+                        .FilterDevicesByPermission<LocksetIntegrationDoor, HardwarePanel>(session, timeZonePermission)
+                        .FilterDevicesByPermission<LocksetIntegrationDoor, HardwarePanel>(session, overridePermission)
                         .FilterSoftDeleted()
                         .ToListAsync();
                 }
@@ -208,14 +206,14 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 overriddenDoorCount++;
                 switch (request.OverrideType)
                 {
-                    case OverrideTypes.Permanent:
+                    case OverrideTypes.Schedule:
                         _adminActivityFactory.Create(db, door, ActivityType.OverrideDoorAuto, request.TimeZoneMode.ToString());
                         break;
-                    case OverrideTypes.Temporary:
+                    case OverrideTypes.Time:
                         _adminActivityFactory.Create(db, door, ActivityType.OverrideDoorTimed, request.TimeZoneMode.ToString());
                         break;
-                    case OverrideTypes.ClearAllOverride:
-                        // Only clear-all records the Minutes value as an extra activity detail.
+                    case OverrideTypes.Resume:
+                        // Only until-resumed records the Minutes value as an extra activity detail.
                         _adminActivityFactory.Create(db, door, ActivityType.OverrideDoorResume, request.TimeZoneMode.ToString(), request.Minutes.ToString());
                         break;
                 }
@@ -229,17 +227,17 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 await _engageLink.Gateway.OverrideDoors(session.TenantId, unifiDoors, request.OverrideType, request.TimeZoneMode);
             }
 
-            // Each output is counted whatever the mode, but only Facilitylock, Lockout and Card
+            // Each output is counted whatever the mode, but only Lockdown, Unlock and Card
             // start a command; the tasks are not awaited, so the response does not wait for them.
             foreach (var item in dsxDoors)
             {
                 overriddenDoorCount++;
-                if (request.TimeZoneMode == DoorTimeZoneMode.Facilitylock)
-                    Task.Run(async () => await _engageLink.OverrideDSXPanel(session.TenantId, item, request.DSxOutputNumber, request.OverrideType));
-                else if (request.TimeZoneMode == DoorTimeZoneMode.Lockout)
-                    Task.Run(async () => await _engageLink.OverrideDSXPanel(session.TenantId, item, request.DSxOutputNumber, request.OverrideType, true));
+                if (request.TimeZoneMode == DoorTimeZoneMode.Lockdown)
+                    Task.Run(async () => await _dsrAccessPointLink.LockControl(session.TenantId, item, AssaLockControl.SetLockdown));
+                else if (request.TimeZoneMode == DoorTimeZoneMode.Unlock)
+                    Task.Run(async () => await _dsrAccessPointLink.LockControl(session.TenantId, item, AssaLockControl.Unlock));
                 else if (request.TimeZoneMode == DoorTimeZoneMode.Card)
-                    Task.Run(async () => await _engageLink.OverrideDSXPanel(session.TenantId, item, request.DSxOutputNumber, request.OverrideType, false, true));
+                    Task.Run(async () => await _dsrAccessPointLink.LockControl(session.TenantId, item, AssaLockControl.Normal));
             }
 
             // Every integration door first gets an override cancel, so an earlier override is
@@ -254,24 +252,24 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     "Dorma",
                     door.ParentExternalDeviceId,
                     door.ExternalDeviceId,
-                    DoorCommandKind.OverrideCancel,
+                    DoorCommandKind.Resume,
                     Guid.NewGuid().ToString("N"));
                 // The dedup key is per tenant and gateway, e.g. tenant 5 and gateway GW1 give
                 // "tenant:5:intgw:GW1", so the cancel and apply items for doors on one gateway
                 // share a key.
                 _workQueue.Enqueue(new ScopedWorkItem(
-                    dedupKey: $"tenant:{session.TenantId}:intgw:{payloadCancel.GatewayExternalId}",
-                    kind: "door.command",
-                    run: async (sp, ct) => await sp.SendIntegrationDoorCommandAsync(payloadCancel),
-                    priority: WorkPriority.Interactive,
-                    correlationId: payloadCancel.CorrelationId));
+                    $"tenant:{session.TenantId}:intgw:{payloadCancel.GatewayExternalId}",
+                    "door.command",
+                    async (sp, ct) => await sp.GetRequiredService<IDoorCommandProcessor>().ExecuteAsync(payloadCancel, ct),
+                    WorkPriority.High,
+                    payloadCancel.CorrelationId));
 
-                // Facilitylock maps to the lockdown profile and Card to the standard profile;
-                // every other mode leaves only the cancel queued.
+                // Lockdown and Unlock map to the lockset's lockdown and unlock commands; every other
+                // mode leaves only the cancel queued.
                 var cmdKind = request.TimeZoneMode switch
                 {
-                    DoorTimeZoneMode.Facilitylock => (DoorCommandKind?)DoorCommandKind.ApplyLockdownProfile,
-                    DoorTimeZoneMode.Card => (DoorCommandKind?)DoorCommandKind.ApplyStandardProfile,
+                    DoorTimeZoneMode.Lockdown => (DoorCommandKind?)DoorCommandKind.Lockdown,
+                    DoorTimeZoneMode.Unlock => (DoorCommandKind?)DoorCommandKind.Unlock,
                     _ => null
                 };
                 // The door was already counted above, so a cancel-only door still counts as
@@ -288,11 +286,11 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     Guid.NewGuid().ToString("N"));
 
                 _workQueue.Enqueue(new ScopedWorkItem(
-                    dedupKey: $"tenant:{session.TenantId}:intgw:{payload.GatewayExternalId}",
-                    kind: "door.command",
-                    run: async (sp, ct) => await sp.SendIntegrationDoorCommandAsync(payload),
-                    priority: WorkPriority.Interactive,
-                    correlationId: payload.CorrelationId));
+                    $"tenant:{session.TenantId}:intgw:{payload.GatewayExternalId}",
+                    "door.command",
+                    async (sp, ct) => await sp.GetRequiredService<IDoorCommandProcessor>().ExecuteAsync(payload, ct),
+                    WorkPriority.High,
+                    payload.CorrelationId));
             }
 
             // Save activity records

@@ -21,7 +21,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 {
 
   [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-  public class PanelCommandsController : SydeRo
+  public partial class PanelCommandsController : SydeRo
   {
     /// <summary>
     /// The first route leaves siteId null, so only a request that lists DoorIds can succeed through
@@ -49,23 +49,23 @@ namespace ProtectorNet.WebServices.PanelCommandsService
           .ThenInclude(a => a.ParentPanel)
           .FilterSoftDeleted();
 
-      // A mode matching neither branch keeps this default, so it is checked as OriginalTimeZone.
-      Permissions timeZonePermission = Permissions.General_UnmanagedDoors_Actions_OverrideWithOriginalTimeZone;
+      // A mode matching neither branch keeps this default, so it is checked as Unlocked.
+      Permissions timeZonePermission = Permissions.Override_Door_Unlock;
 
-      if (request.TimeZoneMode == UnmanagedDoorTimeZoneMode.OriginalTimeZone)
-        timeZonePermission = Permissions.General_UnmanagedDoors_Actions_OverrideWithOriginalTimeZone;
-      else if (request.TimeZoneMode == UnmanagedDoorTimeZoneMode.SiteTimeZone)
-        timeZonePermission = Permissions.General_UnmanagedDoors_Actions_OverrideWithSiteTimeZone;
+      if (request.TimeZoneMode == UnmanagedDoorTimeZoneMode.Unlocked)
+        timeZonePermission = Permissions.Override_Door_Unlock;
+      else if (request.TimeZoneMode == UnmanagedDoorTimeZoneMode.Locked)
+        timeZonePermission = Permissions.Override_Door_Lockdown;
 
-      // Likewise, an override type outside the three listed cases is checked as a normal override.
-      Permissions overrideTypePermission = Permissions.General_UnmanagedDoors_Actions_NormalOverride;
+      // Likewise, an override type outside the three listed cases is checked as until resumed.
+      Permissions overrideTypePermission = Permissions.Override_Door_UntilResumed;
 
-      if (request.OverrideType == OverrideTypes.Normal)
-        overrideTypePermission = Permissions.General_UnmanagedDoors_Actions_NormalOverride;
-      else if (request.OverrideType == OverrideTypes.Unlock)
-        overrideTypePermission = Permissions.General_UnmanagedDoors_Actions_Unlock;
-      else if (request.OverrideType == OverrideTypes.Lockdown)
-        overrideTypePermission = Permissions.General_UnmanagedDoors_Actions_Lockdown;
+      if (request.OverrideType == OverrideTypes.Resume)
+        overrideTypePermission = Permissions.Override_Door_UntilResumed;
+      else if (request.OverrideType == OverrideTypes.Schedule)
+        overrideTypePermission = Permissions.Override_Door_NextSchedule;
+      else if (request.OverrideType == OverrideTypes.Time)
+        overrideTypePermission = Permissions.Override_Door_TimedOverride;
 
       List<Db.UnmanagedDoor> doors;
 
@@ -80,8 +80,8 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             .SelectMany(a => a.Doors)
             .Where(t => t is UnmanagedDoor)
             .Select(a => (UnmanagedDoor)a)
-            .FilterDevicesByPermission(session, timeZonePermission)
-            .FilterDevicesByPermission(session, overrideTypePermission)
+            .FilterDevicesByPermission<UnmanagedDoor, HardwarePanel>(session, timeZonePermission)
+            .FilterDevicesByPermission<UnmanagedDoor, HardwarePanel>(session, overrideTypePermission)
             .FilterSoftDeleted()
             .ToListAsync();
       else if (request.DoorIds != null && request.DoorIds.Count > 0)
@@ -96,15 +96,15 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             .SelectMany(a => a.Doors)
             .Where(t => t is UnmanagedDoor)
             .Select(a => (UnmanagedDoor)a)
-            .FilterDevicesByPermission(session, timeZonePermission)
-            .FilterDevicesByPermission(session, overrideTypePermission)
+            .FilterDevicesByPermission<UnmanagedDoor, HardwarePanel>(session, timeZonePermission)
+            .FilterDevicesByPermission<UnmanagedDoor, HardwarePanel>(session, overrideTypePermission)
             .Where(a => doorIds.Contains(a.Id))
             .FilterSoftDeleted()
             .ToListAsync();
       }
       else
         return await ReturnValidationError(request,
-          new ValidationResult(Lang.Validation.SiteOrDoorRequired, new[] { nameof(request.SiteId), nameof(request.DoorIds) }));
+          new ValidationResult(Lang.Validation.SiteOrDoorRequired, new[] { "SiteId", nameof(request.DoorIds) }));
 
       // Example: doors A and B on panel M1 and door C on panel M2 give {M1: [A, B], M2: [C]}.
       var doorsGroupedByPanel = doors.GroupBy(a => a.ParentPanel.PanelMacAddress)
@@ -141,17 +141,17 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         {
           // Counts each matched door, including those without an index.
           ++overridenDoorCount;
-          // Only Lockdown records the minutes; an unlisted type writes no activity.
+          // Only a timed override records the minutes; an unlisted type writes no activity.
           switch (request.OverrideType)
           {
-            case OverrideTypes.Normal:
-              _adminActivityFactory.Create(db, door, ActivityType.UnmanagedDoorOverride, request.TimeZoneMode.ToString());
+            case OverrideTypes.Resume:
+              _adminActivityFactory.Create(db, door, ActivityType.OverrideUnmanagedDoorResume, request.TimeZoneMode.ToString());
               break;
-            case OverrideTypes.Unlock:
-              _adminActivityFactory.Create(db, door, ActivityType.UnmanagedDoorUnlocked, request.TimeZoneMode.ToString());
+            case OverrideTypes.Schedule:
+              _adminActivityFactory.Create(db, door, ActivityType.OverrideUnmanagedDoorAuto, request.TimeZoneMode.ToString());
               break;
-            case OverrideTypes.Lockdown:
-              _adminActivityFactory.Create(db, door, ActivityType.UnmanagedDoorLockdown, request.TimeZoneMode.ToString(), request.Minutes.ToString());
+            case OverrideTypes.Time:
+              _adminActivityFactory.Create(db, door, ActivityType.OverrideUnmanagedDoorTimed, request.TimeZoneMode.ToString(), request.Minutes.ToString());
               break;
             default:
               break;

@@ -16,6 +16,8 @@ using ProtectorNet.Lockset.IntegrationWorker.Commands;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.Utilities.Queueing;
+using ProtectorNet.Locksets.SolriRex.Common.DTO;
+using ProtectorNet.Lockset.Schlage.Common.DTO.GatewayRequests;
 using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Common;
 
@@ -26,7 +28,7 @@ public partial class PanelCommandsController : SydeRo
     /// <summary>
     /// Requires ManualLockControl OR SetLockDownSecurityMode at any partition. (mutation)
     /// </summary>
-    [RequiresAccessToAnyPartition(Permissions.ManualLockControl | Permissions.SetLockDownSecurityMode)]
+    [RequiresAccessToAnyPartition(Permissions.Pulse_Door)]
     [HttpPost("/api/PanelCommands/PulseDoor")]
     [HttpPost("/api/PanelCommands/PulseSchlageLockset")]
     [HttpPost("/api/PanelCommands/PulseEvoSaffireLockset")]
@@ -59,7 +61,7 @@ public partial class PanelCommandsController : SydeRo
                 .SelectMany(a => a.Doors)
                 .Where(t => t is Door)
                 .Select(a => (Door)a)
-                .FilterDevicesByPermission<Door, HardwarePanel>(_session, Permissions.ManualLockControl | Permissions.SetLockDownSecurityMode)
+                .FilterDevicesByPermission<Door, HardwarePanel>(_session, Permissions.Pulse_Door)
                 .FilterSoftDeleted()
                 .ToListAsync();
 
@@ -96,7 +98,7 @@ public partial class PanelCommandsController : SydeRo
                 .SelectMany(a => a.Doors).Include(e => e.ParentPanel)
                 .Where(t => t is Door)
                 .Select(a => (Door)a)
-                .FilterDevicesByPermission<Door, HardwarePanel>(_session, Permissions.ManualLockControl | Permissions.SetLockDownSecurityMode)
+                .FilterDevicesByPermission<Door, HardwarePanel>(_session, Permissions.Pulse_Door)
                 .Where(a => targetDoorIds.Contains(a.Id))
                 .FilterSoftDeleted()
                 .ToListAsync();
@@ -163,23 +165,7 @@ public partial class PanelCommandsController : SydeRo
                 {
                     total++;
 
-                    _ = Task.Run(async () =>
-                    {
-                        try
-                        {
-                            var b = new PulseSetMockPayload(_session.TenantId, new[] { item.Key }, new[] { item.Value });
-                            _workQueue.Fire(new ScopedWorkItem(
-                                key: $"tenant:{_session.TenantId}:door:{item.Key}",
-                                kind: JobKinds.PulseSet,
-                                handler: async (sp, ct) => { await sp.GetRequiredService<IJobFactory>().Get<PulseSetMock>().Execute(b); },
-                                priority: WorkPriority.Interactive
-                                ));
-                        }
-                        catch (Exception e)
-                        {
-                            Console.WriteLine($"Error while pulsing panels lockset in mock mode {e.Message} {e.StackTrace}");
-                        }
-                    });
+                    _ = Task.Run(async () => await _engageLink.Gateway.EdgeDeviceLockPulseControl(_session.TenantId, item.Key.Split(":")[0], item.Value, new EngageLockState { NextLockState = "momentaryUnlock" }));
                 }
 
             }
@@ -188,40 +174,30 @@ public partial class PanelCommandsController : SydeRo
             {
                 total++;
 
-                _ = Task.Run(() =>
-                {
-                    _dsrLink.PulseDoorOpenAcsInput(item.InstanceId);
-
-                    return _dsrLink.RefreshPanel(_session.TenantId, item.ParentPanel!);
-                });
+                _ = Task.Run(() => _dsrAccessPointLink.LockControl(_session.TenantId, item, AssaLockControl.Pulse));
             }
 
-            if (evoSaffirePulse.Count > 0) { _ = Task.Run(async () => { await PulseEvoSaffireLocksetDoor(_session, evoSaffirePulse.ToArray()); }); }
+            if (evoSaffirePulse.Count > 0) { _ = Task.Run(async () => { await _kabaEventServer.PulseDoors(_session.TenantId, evoSaffirePulse); }); }
 
             foreach (var it in pulsedLocksIntegration)
             {
                 total++;
 
                 var payload = new ProtectorNet.Lockset.IntegrationWorker.Commands.IntegrationDoorCommandPayload(
-                    TenantId: _session.TenantId,
-                    IntegrationConfigId: it.IntegrationConfigId,
-                    IntegrationType: "Dorma",
-                    ParentExternalDeviceId: it.ParentExternalDeviceId!,
-                    ExternalDeviceId: it.ExternalDeviceId!,
-                    Cmd: ProtectorNet.Lockset.Abstract.Commands.DoorCommandKind.UnlockSecuring,
-                    CorrelationId: Guid.NewGuid().ToString("N")
+                    _session.TenantId,
+                    it.IntegrationConfigId,
+                    "Dorma",
+                    it.ParentExternalDeviceId!,
+                    it.ExternalDeviceId!,
+                    ProtectorNet.Lockset.Abstract.Commands.DoorCommandKind.Pulse,
+                    Guid.NewGuid().ToString("N")
                 );
                 _workQueue.Enqueue(new ScopedWorkItem(
-                    key: $"tenant:{_session.TenantId}:intgw:{payload.GatewayExternalId}",
-                        kind: "door.command",
-                        handler: async (sp, ct) =>
-                        {
-                            await sp.GetRequiredService<IJobFactory>()
-                                    .Get<ProtectorNet.WebAPI.Services.LiteJobs.SendIntegrationDoorCommand>()
-                                    .Execute(payload);
-                        },
-                        priority: WorkPriority.Interactive,
-                        correlationId: payload.CorrelationId)
+                    $"tenant:{_session.TenantId}:intgw:{payload.GatewayExternalId}",
+                    "door.command",
+                    async (sp, ct) => await sp.GetRequiredService<IDoorCommandProcessor>().ExecuteAsync(payload, ct),
+                    WorkPriority.High,
+                    payload.CorrelationId)
                 );
             }
 

@@ -18,7 +18,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 {
     public partial class PanelCommandsController : SydeRo
     {
-        [RequiresAccessToAnyPartitionAttribute(Permissions.DisableReaders_Enable_Unlock_ResetDevice_ManageAll)]
+        [RequiresAccessToAnyPartitionAttribute(Permissions.Perform_Panel_Commands)]
         [HttpPost("/api/PanelCommands/{doorId}/ResetAperioDevice")]
         public async Task<ActionResult<ResetAperioDeviceResponse>> ResetAperioDevice([FromRoute] int? doorId)
         {
@@ -28,7 +28,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             // Only a door with Id equal to doorId and a set IndexOnPanel, on a door panel kept by
             // both filters, is returned; a null doorId, an unknown id, or a door outside the
             // session's filtered panels all yield null.
-            var door = await db.Panels.FilterActorByPermission(session, Permissions.DisableReaders_Enable_Unlock_ResetDevice_ManageAll)
+            var door = await db.Panels.FilterActorByPermission(session, Permissions.Perform_Panel_Commands)
                 .FilterSoftDeleted()
                 .Where(a => a is DoorPanel)
                 .SelectMany(a => a.Doors)

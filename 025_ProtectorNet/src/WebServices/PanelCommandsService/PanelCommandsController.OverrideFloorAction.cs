@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Security.Attributes;
 using System.ComponentModel.DataAnnotations;
 using ProtectorNet.Lang;
 
@@ -114,14 +113,14 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     // activity for that floor.
                     switch (request.OverrideType)
                     {
-                        case OverrideTypes.Lock:
+                        case OverrideTypes.Resume:
+                            _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.OverrideFloorResume, floor, request.TimeZoneMode.ToString());
+                            break;
+                        case OverrideTypes.Schedule:
                             _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.OverrideFloorAuto, floor, request.TimeZoneMode.ToString());
                             break;
-                        case OverrideTypes.Unlock:
-                            _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.OverrideFloorAuto, floor, request.TimeZoneMode.ToString());
-                            break;
-                        case OverrideTypes.TimedUnlock:
-                            // Only the timed unlock records the Minutes value alongside the
+                        case OverrideTypes.Time:
+                            // Only the timed override records the Minutes value alongside the
                             // time-zone mode.
                             _adminActivityFactory.Create(db, floor.Parent, ProtectorNet.CommonActors.ActivityType.OverrideFloorTimed, floor, request.TimeZoneMode.ToString(), request.Minutes.ToString());
                             break;

@@ -47,7 +47,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
     /// A request is accepted if it authenticates with any one of the three named schemes.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    public class PanelCommandsController : SydeRo
+    public partial class PanelCommandsController : SydeRo
     {
         private readonly IByteTableDirector _byteTableDirector;
         /// <summary>
@@ -152,12 +152,12 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             // because there is no live version to compare.
             if (sess is null) return Ok(new { BootloaderVersion = DateTime.MinValue, OutOfDate = false });
 
-            // Both repeater types are compared with the PRS bootloader date and every other device
+            // Both PRS master types are compared with the PRS bootloader date and every other device
             // type with the ODM date. The test is strict less-than, so a version one day before
             // the configured date gives true and an equal version gives false.
-            var outOfDate = sess.FirmwareDeviceType is FirmwareDeviceType.RepeaterODM or FirmwareDeviceType.RepeaterPRS ?
-                                sess.BootloaderVersion < _firmwareSettings.PRSBootLoader.FirmwareDate :
-                                sess.BootloaderVersion < _firmwareSettings.ODMBootLoader.FirmwareDate;
+            var outOfDate = sess.FirmwareDeviceType is FirmwareDeviceType.PRSMaster or FirmwareDeviceType.PRSMasterOSDP ?
+                                sess.BootloaderVersion < _firmwareSettings.PRSBootLoaderVersion.FirmwareDate :
+                                sess.BootloaderVersion < _firmwareSettings.ODMBootLoaderVersion.FirmwareDate;
 
             // The anonymous object's first property takes its name, BootloaderVersion, from the
             // session member.
@@ -196,7 +196,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 // MAC through the web link. Only the gateway call is awaited.
                 if (record.PanelModel == "Engage-Gateway")
                 {
-                    await _engageLink.DisconnectEngageGateway(session.TenantId, (uint)record.Id);
+                    await _engageLink.DisconnectEngageGateway(session.TenantId, (uint)record.Id, null);
                 }
                 else
                 {
@@ -279,7 +279,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             // Uses the same gateway-or-panel branching as the bulk disconnect. Gateways are
             // addressed by row id, which is cast to uint.
             if (record.PanelModel == "Engage-Gateway")
-                await _engageLink.DisconnectEngageGateway(session.TenantId, (uint)record.Id);
+                await _engageLink.DisconnectEngageGateway(session.TenantId, (uint)record.Id, null);
             else
                 _webLink.DisconnectPanel(session.TenantId, record.PanelMacAddress);
 

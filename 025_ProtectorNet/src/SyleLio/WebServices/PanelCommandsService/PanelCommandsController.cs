@@ -14,54 +14,36 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FeatureManagement;
 using Newtonsoft.Json;
-using ProtectorNet.WebServices.ProblemDetails;
 using ProtectorNet.ACE;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CacheTools;
-using ProtectorNet.CacheTools.Abstract;
-using ProtectorNet.ChangeTracker.Util;
-using ProtectorNet.Common;
-using ProtectorNet.Common.Caching.Abstract;
-using ProtectorNet.Common.Constants;
 using ProtectorNet.CommonActors;
-using ProtectorNet.Database.SQL.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Licensing.Abstract;
-using ProtectorNet.License;
-using ProtectorNet.License.Abstract;
-using ProtectorNet.Logging.Abstract;
 using ProtectorNet.ModelBinder;
-using ProtectorNet.Models;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.NCE;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.Obsidian;
 using ProtectorNet.PanelChangeTracker;
-using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.TaskManager;
-using ProtectorNet.Time;
 using ProtectorNet.Utilities.Queueing;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Common.Util;
-using ProtectorNet.WrappedModels.TransactionAcceptanceCriteria;
-using ProtectorNet.WrappedModels.TransactionAcceptanceCriteria.Validators;
-using ProtectorNet.WrappedModels.TransactionAcceptanceCriteria.Validators.Policy;
 using LinqKit;
 using ProtectorNet.Lang;
 using System.ComponentModel.DataAnnotations;
 using System.Net;
 using System.Net.Http;
-using ProtectorNet.License.Extensions;
 using Microsoft.AspNetCore.Mvc.Abstractions;
 using Microsoft.AspNetCore.Http.Features;
 using System.Net.Mime;
-using ProtectorNet.Lockset.IntegrationWorker.Services.Abstract;
 using ProtectorNet.Lockset.IntegrationWorker.Commands;
 using ProtectorNet.Lockset.Abstract.Commands;
+using ProtectorNet.Locksets.SolriRex.Common.DTO;
 
 namespace ProtectorNet.WebServices.PanelCommandsService
 {
@@ -71,7 +53,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         /// <summary>
         /// Resume Doors
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.UnlockDoor | Permissions.AccessControlOverride | Permissions.OverrideUnlockSchedule)]
+        [RequiresAccessToAnyPartition(Permissions.Override_Door_Resume)]
         [HttpPost("/api/PanelCommands/ResumeDoor")]
         [HttpPost("/api/PanelCommands/ResumeSchlageLockset")]
         [HttpPost("/api/PanelCommands/ResumeLocksetIntegrationDoor")]
@@ -112,9 +94,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                                                 .Include(e => e.ParentPanel)
                                                 .Where(t => t is Door)
                                                 .Select(a => (Door)a)
-                                                .FilterDevicesByPermission(session, Permissions.UnlockDoor |
-                                                           Permissions.AccessControlOverride |
-                                                           Permissions.OverrideUnlockSchedule)
+                                                .FilterDevicesByPermission<Door, HardwarePanel>(session, Permissions.Override_Door_Resume)
                                                 .FilterSoftDeleted()
                                                 .ToListAsync();
 
@@ -127,9 +107,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     // Each lock is keyed by its index on its panel, because that index is the
                     // value the gateway resume call takes.
                     var schlageLocks = await db.SchlageLocks.FilterSoftDeleted()
-                        .FilterDevicesByPermission(session, Permissions.UnlockDoor |
-                                   Permissions.AccessControlOverride |
-                                   Permissions.OverrideUnlockSchedule)
+                        .FilterDevicesByPermission<SchlageLock, HardwarePanel>(session, Permissions.Override_Door_Resume)
                         .Where(e => e.ParentPanel.SiteId == siteId)
                         .ToDictionaryAsync(a => a.IndexOnPanel.Value, a => a.ParentPanel.PanelMacAddress);
 
@@ -137,9 +115,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 
                     var accessPointsResults = await db.DSRAccessPoint
                         .FilterSoftDeleted()
-                        .FilterDevicesByPermission(session, Permissions.UnlockDoor |
-                                   Permissions.AccessControlOverride |
-                                   Permissions.OverrideUnlockSchedule)
+                        .FilterDevicesByPermission<DSRAccessPoint, HardwarePanel>(session, Permissions.Override_Door_Resume)
                         .Where(e => e.ParentPanel.SiteId == siteId)
                         .ToListAsync();
 
@@ -149,9 +125,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     // command payloads.
                     var locksetIntegrationDoorQuery = db.Set<LocksetIntegrationDoor>()
                         .FilterSoftDeleted()
-                        .FilterDevicesByPermission(session, Permissions.UnlockDoor |
-                                   Permissions.AccessControlOverride |
-                                   Permissions.OverrideUnlockSchedule)
+                        .FilterDevicesByPermission<LocksetIntegrationDoor, HardwarePanel>(session, Permissions.Override_Door_Resume)
                         .Where(d => d.ParentPanel.SiteId == siteId)
                         .AsNoTracking();
 
@@ -176,9 +150,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                                                .Include(e => e.ParentPanel)
                                                .Where(t => t is Door)
                                                .Select(a => (Door)a)
-                                               .FilterDevicesByPermission(session, Permissions.UnlockDoor |
-                                                          Permissions.AccessControlOverride |
-                                                          Permissions.OverrideUnlockSchedule)
+                                               .FilterDevicesByPermission<Door, HardwarePanel>(session, Permissions.Override_Door_Resume)
                                                .FilterSoftDeleted()
                                                .Where(a => doorIds.Contains(a.Id))
                                                 .ToListAsync();
@@ -192,9 +164,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     // is dispatched and counted once per set.
                     var schlageLocks = await db.SchlageLocks.FilterSoftDeleted()
                         .Include(e => e.ParentPanel)
-                        .FilterDevicesByPermission(session, Permissions.UnlockDoor |
-                                   Permissions.AccessControlOverride |
-                                   Permissions.OverrideUnlockSchedule)
+                        .FilterDevicesByPermission<SchlageLock, HardwarePanel>(session, Permissions.Override_Door_Resume)
                         .Where(a => doorIds.Contains(a.Id))
                         .ToDictionaryAsync(a => a.IndexOnPanel.Value, a => a.ParentPanel.PanelMacAddress);
 
@@ -202,9 +172,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 
                     var accessPointsResults = await db.DSRAccessPoint
                         .FilterSoftDeleted()
-                        .FilterDevicesByPermission(session, Permissions.UnlockDoor |
-                                   Permissions.AccessControlOverride |
-                                   Permissions.OverrideUnlockSchedule)
+                        .FilterDevicesByPermission<DSRAccessPoint, HardwarePanel>(session, Permissions.Override_Door_Resume)
                         .Where(a => doorIds.Contains(a.Id))
                         .ToListAsync();
 
@@ -214,9 +182,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     // external ids.
                     var locksetIntegrationDoorResults = await db.Set<LocksetIntegrationDoor>()
                        .FilterSoftDeleted()
-                       .FilterDevicesByPermission(session, Permissions.UnlockDoor |
-                                  Permissions.AccessControlOverride |
-                                  Permissions.OverrideUnlockSchedule)
+                       .FilterDevicesByPermission<LocksetIntegrationDoor, HardwarePanel>(session, Permissions.Override_Door_Resume)
                        .Where(a => doorIds.Contains(a.Id))
                        .ToListAsync();
 
@@ -226,7 +192,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 {
                     // With neither a route site nor any door ids, the request is rejected before
                     // anything is dispatched or saved.
-                    return await BaseController.ReturnValidationError(request, new ValidationResult[] { new ValidationResult(Validation.SiteOrDoorRequired, new[] { nameof(request.SiteId), nameof(request.DoorIds) }) });
+                    return await BaseController.ReturnValidationError(request, new ValidationResult[] { new ValidationResult(Validation.SiteOrDoorRequired, new[] { "SiteId", nameof(request.DoorIds) }) });
                 }
 
                 // Nothing selected in any set means nothing can be resumed. If ids were given, the
@@ -276,13 +242,13 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                         // The task is discarded, so the response does not wait for the gateway,
                         // and failures inside it are not seen here. Each iteration captures its
                         // own item because foreach variables are scoped per iteration.
-                        _ = Task.Run(() => _engageLink.GatewayClient.ResumeDevice(session.TenantId, item.Key));
+                        _ = Task.Run(() => _engageLink.ResumeDoor(session.TenantId, item.Key, item.Value));
                     }
                 }
                 foreach (var item in accessPoints)
                 {
                     commandSentCount++;
-                    _ = Task.Run(() => _engageLink.GatewayClient.ResumeDevice(session.TenantId, item.IndexOnPanel.Value));
+                    _ = Task.Run(() => _dsrAccessPointLink.LockControl(session.TenantId, item, AssaLockControl.Normal));
                 }
 
                 foreach (var door in locksetIntegrationDoors)
@@ -292,22 +258,22 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     var payload = new IntegrationDoorCommandPayload(
                         TenantId: session.TenantId,
                         IntegrationConfigId: door.IntegrationConfigId,
-                        IntegrationType: "Dorma",
+                        Provider: "Dorma",
                         GatewayExternalId: door.ParentExternalDeviceId,
-                        DoorExternalId: door.ExternalDeviceId,
-                        Kind: DoorCommandKind.Resume,
+                        DeviceExternalId: door.ExternalDeviceId,
+                        Command: DoorCommandKind.Resume,
                         CorrelationId: Guid.NewGuid().ToString("N"));
 
                     // The lock key joins tenant and gateway external id; for example tenant 7 and
                     // gateway "gw1" give "tenant:7:intgw:gw1". The work delegate resolves the
-                    // commander from the service provider it is handed at run time instead of
+                    // door command processor from the service provider it is handed at run time instead of
                     // capturing this request's services.
                     _workQueue.Enqueue(new ScopedWorkItem(
-                        lockKey: $"tenant:{session.TenantId}:intgw:{payload.GatewayExternalId}",
-                        kind: "door.command",
-                        work: (sp, ct) => sp.GetRequiredService<IIntegrationGatewayCommander>().ResumeAsync(payload, DoorCommandSource.Admin, ct),
-                        priority: WorkPriority.UserAction,
-                        correlationId: payload.CorrelationId));
+                        ScopeKey: $"tenant:{session.TenantId}:intgw:{payload.GatewayExternalId}",
+                        Kind: "door.command",
+                        ExecuteAsync: (sp, ct) => sp.GetRequiredService<IDoorCommandProcessor>().ExecuteAsync(payload, ct),
+                        Priority: WorkPriority.High,
+                        CorrelationId: payload.CorrelationId));
                 }
 
                 // Commands have already been sent at this point, so a failing save leaves doors

@@ -21,8 +21,6 @@ using ProtectorNet.Db;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Locksets.Schlage.Common;
 
-using Z.EntityFramework.Plus;
-
 namespace ProtectorNet.WebAPI.Controllers.SchlageServerService;
 
 internal static class SchlageLocksetCleanup
@@ -56,9 +54,9 @@ internal static class SchlageLocksetCleanup
         if (schlageLock == null)
             return;
 
-        // This Z.EntityFramework.Plus batch delete runs against the database at once and does not
+        // This batch delete (EF Core's ExecuteDeleteAsync) runs against the database at once and does not
         // wait for SaveChanges, so it stays done even if the caller never saves.
-        await db.SchlageLockDbUpdates.Where(e => e.LockId == schlageLock.Id).DeleteAsync();
+        await db.SchlageLockDbUpdates.Where(e => e.LockId == schlageLock.Id).ExecuteDeleteAsync();
 
         // The notification gets the lock while its device reference and serial numbers are still
         // set, because they are cleared just below.
