@@ -29,6 +29,7 @@ using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
 using ProtectorNet.Native.Linux;
 using ProtectorNet.Obsidian;
+using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.SSLHelper;
 using ProtectorNet.WebAPI.Common.Middleware;
 using VendorSpecific;
@@ -80,6 +81,8 @@ namespace App.SystemManager
             services.AddSingleton(obsidianConfig);
             services.AddSingleton<LinkCredentialStore>();
             services.AddSingleton<ObsidianHTTPClient>();
+            // The panel change tracker that a tenant's database context takes (004), as the web server registers it.
+            services.AddSingleton<IPanelChangeTracker, PanelChangeTrackerV1>();
 
             // Only this program's controllers: the library's web API belongs to the web server.
             services.AddControllers()

@@ -24,6 +24,8 @@ using ProtectorNet.Db;
 using ProtectorNet.Db.Alarm;
 using ProtectorNet.Licensing;
 using ProtectorNet.Lockset.Schlage.Common;
+using ProtectorNet.Native.Abstract;
+using ProtectorNet.Native.Abstract.Services;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Obsidian;
@@ -31,7 +33,6 @@ using ProtectorNet.Obsidian.API.HTTP;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.ServiceProcess;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -71,6 +72,7 @@ namespace App.SystemManager
         /// </summary>
         private readonly ICredentialConverter _encryptor;
         private readonly ObsidianHTTPClient _httpService;
+        private readonly IServiceManager _serviceManager;
 
         public TenantService(ICredentialConverter encryptor,
             IEngageCloudService engageCloudService,
@@ -84,7 +86,8 @@ namespace App.SystemManager
             IPathLocator pathLocator,
             WebServerOptions webServerOptions,
             ILicenseCalculator licenseCalculator,
-            ObsidianHTTPClient httpService)
+            ObsidianHTTPClient httpService,
+            IServiceManager serviceManager)
         {
             _multiTenantConfigurationManager = multiTenantConfigurationManager;
             _unknownPanels = unknownPanels;
@@ -99,6 +102,7 @@ namespace App.SystemManager
             _encryptor = encryptor;
             _licenseCalculator = licenseCalculator;
             _httpService = httpService;
+            _serviceManager = serviceManager;
         }
 
         /// <summary>
@@ -306,13 +310,13 @@ namespace App.SystemManager
             }, false);
 
             bool stoppedService = false;
-            var serviceController = ServiceController.GetServices().FirstOrDefault(e => e.ServiceName == Lang.Vendor.WebServerService);
+            var serviceController = _serviceManager.GetService(ServiceCategory.WebServer);
 
             // The web server service is stopped only if it is found and running, and the flag
             // makes sure it is restarted only when this method stopped it.
-            if (serviceController != null && serviceController.Status == ServiceControllerStatus.Running)
+            if (serviceController != null && await serviceController.GetStatus() == ServiceStatus.Running)
             {
-                serviceController.Stop();
+                await serviceController.Stop();
                 stoppedService = true;
             }
 
@@ -386,7 +390,7 @@ namespace App.SystemManager
             }
             
             if (stoppedService)
-                serviceController.Start();
+                await serviceController.Start();
 
             return tenant.Id;
         }
@@ -488,19 +492,19 @@ namespace App.SystemManager
             ServerLinkResponse response= await _httpService.LinkServer(request.LinkKey);
 
             bool stoppedService = false;
-            var serviceController = ServiceController.GetServices().FirstOrDefault(e => e.ServiceName == Lang.Vendor.WebServerService);
+            var serviceController = _serviceManager.GetService(ServiceCategory.WebServer);
 
             //restart the server service after the link
-            if (serviceController != null && serviceController.Status == ServiceControllerStatus.Running)
+            if (serviceController != null && await serviceController.GetStatus() == ServiceStatus.Running)
             {
-                serviceController.Stop();
+                await serviceController.Stop();
                 stoppedService = true;
             }
 
             // Stop and Start run back to back, so the service is started again only when this call
             // stopped it.
             if (stoppedService)
-                serviceController.Start();
+                await serviceController.Start();
 
             return new
             {

@@ -4,7 +4,10 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json.Linq;
+using Npgsql;
+using ProtectorNet.Config.Abstract;
 using ProtectorNet.Config.Common;
+using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.MultiTenant.Deployed;
 
 namespace Backend.Tests.SystemManager
@@ -13,6 +16,8 @@ namespace Backend.Tests.SystemManager
     /// The tenants of a multi-tenant server through the tenant service: kept in the tenants file that
     /// the web server's configuration manager reads and writes, a removed tenant's backup settings going with it.
     /// </summary>
+    // The conversion stops and starts the web server's unit, as the backup tests' restores do.
+    [Collection("System Manager services")]
     public class SystemManagerTenantTests
     {
         private static MultiTenantConfigurationManager WebServersTenants(string file) => new(new ConfigurationBuilder().Build(),
@@ -56,6 +61,34 @@ namespace Backend.Tests.SystemManager
             Assert.Null(await WebServersTenants(file).FindTenant(id));
             // The backup scheduler drops the removed tenant's settings.
             Assert.False(File.Exists(Path.Combine(new DeployedPathLocator().SysManagerConfigPath, $"{id}.settings")));
+        }
+
+        [Fact]
+        public async Task ConvertsTheSingleSiteIntoItsFirstTenant()
+        {
+            var file = Path.Combine(Directory.CreateTempSubdirectory("sysman-tenants").FullName, "tenants.json");
+            var site = new WebServerOptions { DatabaseProvider = DatabaseProviderType.Postgre, ConnectionString =
+                new NpgsqlConnectionStringBuilder(Environment.GetEnvironmentVariable("BACKEND_TEST_DB") ?? "Host=127.0.0.1;Username=postgres;Password=postgres") { Database = "sysman_no_site" }.ToString() };
+            using var host = new SystemManagerHost { Settings = { ["TenantsFile"] = file }, Services = services => services.AddSingleton(site) };
+            using var client = await host.SignedIn();
+
+            var before = host.ToolCalls().Length;
+            var enabled = await client.PostAsync("/api/tenant/enable", null);
+            Assert.Equal(HttpStatusCode.OK, enabled.StatusCode);
+            var id = await enabled.Content.ReadFromJsonAsync<Guid>();
+            var tenant = Assert.Single(JArray.Parse(await client.GetStringAsync("/api/tenant")));
+            Assert.Equal(id, (Guid)tenant["id"]);
+            Assert.Equal(site.ConnectionString, (string)tenant["connectionString"]);
+            Assert.Equal(new[] { "tenant" }, tenant["endPoints"].Select(a => (string)a));
+            // The web server, stopped for the conversion and started again, reads its tenants from the file.
+            Assert.True(new MultiTenantConfigurationManager(new ConfigurationBuilder().Build(), Options.Create(new SSPMultiTenantSettings { TenantsFile = file }),
+                NullLogger<MultiTenantConfigurationManager>.Instance).MultiTenantMode);
+            bool Restarted() => host.ToolCalls().Skip(before).SkipWhile(a => a != "systemctl stop webserver").Contains("systemctl start webserver");
+            for (var i = 0; i < 600 && !Restarted(); i++)
+                await Task.Delay(100);
+            Assert.True(Restarted());
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/api/tenant/enable", null)).StatusCode);
+            File.Delete(Path.Combine(new DeployedPathLocator().SysManagerConfigPath, $"{id}.settings"));
         }
     }
 }

@@ -38,12 +38,15 @@ namespace ProtectorNet.MultiTenant.Deployed
             _settings = settings.Value;
             _log = log;
             _solo = new SoloTenantConfig(configuration, null);
-            if (MultiTenantMode)
-                Load();
+            Load();
         }
 
         public string ServerAddress { get; set; }
-        public bool MultiTenantMode => _settings.MultiTenantMode;
+        /// <summary>
+        /// On by the setting, or once the tenants file holds tenants: the System Manager's conversion
+        /// of a single-site install writes its first tenant there while the web server is stopped.
+        /// </summary>
+        public bool MultiTenantMode => _settings.MultiTenantMode || _tenants.Count > 0;
         public string DealerName { get; set; }
         public string DealerPhone { get; set; }
         public string DealerSite { get; set; }
