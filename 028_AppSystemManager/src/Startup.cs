@@ -28,6 +28,7 @@ using ProtectorNet.Locksets.Schlage.WebServer;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
 using ProtectorNet.Native.Linux;
+using ProtectorNet.Native.Windows;
 using ProtectorNet.Obsidian;
 using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.SSLHelper;
@@ -61,7 +62,12 @@ namespace App.SystemManager
             services.AddVendorSpecific();
             // The door-controller models, which ConfigurePanelModels adds at the start.
             services.AddSingleton<IPanelModelManager, PanelModelManager>();
-            services.AddLinuxSettings();
+            // The host's services, time, network and database dump: systemd and the pg tools on the
+            // appliance (108), Windows services on a Windows install (092).
+            if (System.OperatingSystem.IsWindows())
+                services.AddWindowsSettings();
+            else
+                services.AddLinuxSettings();
             services.AddCertHelpers();
             // Backups of the tenants (070): the dump through the platform's pg_dump (108), the
             // settings files in the config folder, and the scheduler of the automatic ones.

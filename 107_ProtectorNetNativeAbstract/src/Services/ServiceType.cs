@@ -6,7 +6,8 @@ public enum ServiceCategory
     SystemManager,
     Database,
     OS,
-    SchlageServer
+    SchlageServer,
+    RecordingServer
 }
 
 /// <summary>

@@ -61,7 +61,7 @@ namespace ProtectorNet.Native.Windows.Services
         /// Builds a new, uncached controller on every call, with the given id used as both the
         /// service id and the display name.
         /// </summary>
-        public IServiceController? GetOSService(string id) => CreateController(ServiceCategory.Os, id, id);
+        public IServiceController? GetOSService(string id) => CreateController(ServiceCategory.OS, id, id);
 
         private List<IServiceController> LoadServices()
         {
@@ -75,7 +75,7 @@ namespace ProtectorNet.Native.Windows.Services
                 _serviceCache = new List<IServiceController>()
                 {
                     CreateController(ServiceCategory.WebServer, Vendor.WebServerService, SystemWide.WebServer),
-                    CreateController(ServiceCategory.SysManager, Vendor.SysManagerService, SystemWide.SysManagerService),
+                    CreateController(ServiceCategory.SystemManager, Vendor.SysManagerService, SystemWide.SysManagerService),
                 };
 
                 // get all services installed on this machine
@@ -87,7 +87,7 @@ namespace ProtectorNet.Native.Windows.Services
                     // The install check is a prefix match on service names, but the controller is
                     // always given the fixed vendor name as its id rather than the name that
                     // matched.
-                    var item = CreateController(ServiceCategory.SchlageService, Vendor.SchlageServerService, SystemWide.SchlageServerService);
+                    var item = CreateController(ServiceCategory.SchlageServer, Vendor.SchlageServerService, SystemWide.SchlageServerService);
 
                     _serviceCache.Add(item);
                 }
@@ -95,7 +95,7 @@ namespace ProtectorNet.Native.Windows.Services
                 // look for recording service
                 if (systemServices.Any(e => e.ServiceName.StartsWith(Vendor.RecordingService)))
                 {
-                    var item = CreateController(ServiceCategory.RecordingService, Vendor.RecordingService, SystemWide.RecordingServerService);
+                    var item = CreateController(ServiceCategory.RecordingServer, Vendor.RecordingService, SystemWide.RecordingServerService);
 
                     _serviceCache.Add(item);
                 }
@@ -148,7 +148,7 @@ namespace ProtectorNet.Native.Windows.Services
 
                 var instance = connectionStringBuilder.DataSource.Substring(connectionStringBuilder.DataSource.IndexOf("\\") + 1);
 
-                return CreateController(ServiceCategory.SqlService, $"MSSQL${instance}", string.Format(SystemWide.MSSQLService, instance));
+                return CreateController(ServiceCategory.Database, $"MSSQL${instance}", string.Format(SystemWide.MSSQLService, instance));
             }
 
             if (providerType == DatabaseProviderType.Postgre)
@@ -167,7 +167,7 @@ namespace ProtectorNet.Native.Windows.Services
                 if (item == null)
                     return null;
 
-                return CreateController(ServiceCategory.SqlService, item.ServiceName, SystemWide.PostgresService);
+                return CreateController(ServiceCategory.Database, item.ServiceName, SystemWide.PostgresService);
             }
 
             // Any other provider throws here, and the exception propagates out of LoadServices.

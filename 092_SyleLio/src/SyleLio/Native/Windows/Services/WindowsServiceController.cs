@@ -39,9 +39,9 @@ public class WindowsServiceController : IServiceController
                 switch (svc.Status)
                 {
                     case ServiceControllerStatus.Stopped:
-                        return Task.FromResult(Abstract.Services.ServiceStatus.Inactive);
+                        return Task.FromResult(Abstract.Services.ServiceStatus.Stopped);
                     case ServiceControllerStatus.Running:
-                        return Task.FromResult(Abstract.Services.ServiceStatus.Active);
+                        return Task.FromResult(Abstract.Services.ServiceStatus.Running);
                     // ContinuePending is grouped with paused states, so a resuming service still
                     // reads as Paused.
                     case ServiceControllerStatus.ContinuePending:
