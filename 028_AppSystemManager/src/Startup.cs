@@ -28,7 +28,9 @@ using ProtectorNet.Locksets.Schlage.WebServer;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.MultiTenant.Deployed;
 using ProtectorNet.Native.Linux;
+using ProtectorNet.Native.Windows;
 using ProtectorNet.Obsidian;
+using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.SSLHelper;
 using ProtectorNet.WebAPI.Common.Middleware;
 using VendorSpecific;
@@ -60,7 +62,12 @@ namespace App.SystemManager
             services.AddVendorSpecific();
             // The door-controller models, which ConfigurePanelModels adds at the start.
             services.AddSingleton<IPanelModelManager, PanelModelManager>();
-            services.AddLinuxSettings();
+            // The host's services, time, network and database dump: systemd and the pg tools on the
+            // appliance (108), Windows services on a Windows install (092).
+            if (System.OperatingSystem.IsWindows())
+                services.AddWindowsSettings();
+            else
+                services.AddLinuxSettings();
             services.AddCertHelpers();
             // Backups of the tenants (070): the dump through the platform's pg_dump (108), the
             // settings files in the config folder, and the scheduler of the automatic ones.
@@ -80,6 +87,8 @@ namespace App.SystemManager
             services.AddSingleton(obsidianConfig);
             services.AddSingleton<LinkCredentialStore>();
             services.AddSingleton<ObsidianHTTPClient>();
+            // The panel change tracker that a tenant's database context takes (004), as the web server registers it.
+            services.AddSingleton<IPanelChangeTracker, PanelChangeTrackerV1>();
 
             // Only this program's controllers: the library's web API belongs to the web server.
             services.AddControllers()
