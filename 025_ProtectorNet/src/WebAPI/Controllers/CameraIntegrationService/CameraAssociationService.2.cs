@@ -23,22 +23,14 @@ using ProtectorNet.Email;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.Lang;
 using ProtectorNet.ModelBinder;
-using ProtectorNet.Notifications.MessageGenerator;
 using ProtectorNet.NCE;
-using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.TaskManager;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Common.ApiModels;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Documentation.Abstract.Attributes;
 using ProtectorNet.Database;
-using ProtectorNet.WebAPI.Controllers.Gen1.Credential;
-using ProtectorNet.WebAPI.Controllers.Gen1.Devices;
 using ProtectorNet.WebServices;
-using ProtectorNet.WebServices.Basic;
-using ProtectorNet.WebAPI.Controllers.Gen1.Env;
 using ProtectorNet.CacheTools;
 using Microsoft.FeatureManagement.Mvc;
 using Microsoft.FeatureManagement;
@@ -52,19 +44,8 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
     /// Endpoints for the links between doors and cameras, built on SydeRo, which supplies
     /// GetDb, GetAdminSession and ReturnValidationError.
     /// </summary>
-    public class CameraAssociationService: SydeRo
+    public partial class CameraAssociationService: SydeRo
     {
-        /// <summary>
-        /// Source of the live state for cameras and their profiles, looked up by tenant, integrator
-        /// and camera id.
-        /// </summary>
-        private readonly IStatusTracker _statusTracker;
-        /// <summary>
-        /// Used here only to clear cached camera-integration entries after a link is added or
-        /// removed.
-        /// </summary>
-        private readonly IPanelDataManager _panelDataManager;
-
         /// <summary>
         /// Returns one record per camera linked to the door. Each record carries the link's preset,
         /// the camera's PTZ presets, its usable profiles and the current status values.
@@ -86,7 +67,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                                     .SelectMany(a => a.Doors)
                                     .Include(e => e.Associations)
                                     .FilterSoftDeleted()
-                                    .FilterDevicesByPermission(session, Permissions.ManageDevices, Permissions.ViewDevices)
+                                    .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Manage_Door_Cameras, Permissions.View_Cameras)
                                     .Where(a => a.Id == id)
                                     .FirstOrDefaultAsync();
 
@@ -193,7 +174,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
         /// received, without the "0" to "1" mapping that AddDoorAssociation applies, and no cache
         /// entries are cleared.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.ManageAccessRules )]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Door_Cameras )]
         [HttpPost("/api/Doors/{DoorId}/Cameras/{Id}/Preset/{CameraPreset}")]
         public async Task<ActionResult<UpdateDoorAssociationPresetResponse>> UpdateDoorAssociationPreset(
             [FromRoute] int id,
@@ -209,7 +190,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                                .FilterSoftDeleted()
                                .SelectMany(a => a.Doors)
                                .FilterSoftDeleted()
-                               .FilterDevicesByPermission(session, Permissions.ManageAccessRules)
+                               .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Manage_Door_Cameras)
                                .Where(a => a.Id == doorId)
                                .Include("Associations")
                                .FirstOrDefaultAsync();
@@ -246,7 +227,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
         /// Links a camera to a door. If the link already exists, it only updates IsPrimary: the
         /// preset is left as it was and no cache is cleared.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.ManageAccessRules)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Door_Cameras)]
         [HttpPost("/api/Doors/{DoorId}/Cameras/{Id}")]
         public async Task<ActionResult<AddDoorAssociationResponse>> AddDoorAssociation(
             [FromRoute] int doorId,
@@ -260,7 +241,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                                .FilterSoftDeleted()
                                .SelectMany(a => a.Doors)
                                .FilterSoftDeleted()
-                               .FilterDevicesByPermission(session, Permissions.ManageAccessRules)
+                               .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Manage_Door_Cameras)
                                .Where(a => a.Id == doorId)
                                .Include("Associations")
                                .FirstOrDefaultAsync();
@@ -289,7 +270,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // therefore reported as CameraNotFound.
             var camera = await db.CameraIntegrators
                                  .FilterSoftDeleted()
-                                 .FilterActorByPermission(session, Permissions.ViewCameraIntegrators, Permissions.ManageAccessRules)
+                                 .FilterActorByPermission(session, Permissions.View_Camera_Systems, Permissions.View_Cameras)
                                  .SelectMany(e => e.Cameras)
                                  .Include(e=>e.CameraIntegrator)
                                  .FilterSoftDeleted()
@@ -335,7 +316,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
         /// Removes every link between the door and the camera. It succeeds even when no link
         /// exists, still saving and clearing the caches.
         /// </summary>
-        [RequiresAccessToAnyPartition(Permissions.ManageAccessRules)]
+        [RequiresAccessToAnyPartition(Permissions.Manage_Door_Cameras)]
         [HttpDelete("/api/Doors/{DoorId}/Cameras/{Id}")]
         public async Task<ActionResult<RemoveDoorAssociationResponse>> DeleteDoorAssociation(
             [FromRoute] int doorId,
@@ -349,7 +330,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                                .FilterSoftDeleted()
                                .SelectMany(a => a.Doors)
                                .FilterSoftDeleted()
-                               .FilterDevicesByPermission(session, Permissions.ManageAccessRules)
+                               .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Manage_Door_Cameras)
                                .Where(a => a.Id == doorId)
                                .Include("Associations")
                                .FirstOrDefaultAsync();

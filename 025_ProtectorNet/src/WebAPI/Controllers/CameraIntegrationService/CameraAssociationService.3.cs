@@ -14,12 +14,10 @@ using ProtectorNet.NCE;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebServices;
 using ProtectorNet.WebServices.CameraIntegrationService;
-using SS.Extensions;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Threading.Tasks;
-using static ProtectorNet.Db.DbConstants;
 
 namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
 {
@@ -29,7 +27,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
 		#region Elevator Association
 
 		[HttpPost("/api/Elevators/{ElevatorId}/Cameras/{Id}")]
-		[RequiresAccessToAnyPartition(Permissions.View | Permissions.CustomPermission2)]
+		[RequiresAccessToAnyPartition(Permissions.Manage_Elevator_Cameras)]
 		[ServiceReturnType(typeof(AddElevatorAssociationResponse))]
 		public async Task<ActionResult<AddElevatorAssociationResponse>> AddElevatorAssociation([FromRoute] int elevatorId, [FromRoute] int id, [FromBody] AddElevatorAssociation request)
 		{
@@ -51,7 +49,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
 					.FilterSoftDeleted()
 					.SelectMany(a => a.Elevators)
 					.FilterSoftDeleted()
-					.FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View | Permissions.CustomPermission2)
+					.FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.Manage_Elevator_Cameras)
 					.Where(a => a.Id == _elevatorId).FirstOrDefaultAsync();
 				if (elevator == null)
 				{
@@ -77,7 +75,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
 				// yields a validation error on Id, not a 404.
 				var camera = await db.CameraIntegrators
 					.FilterSoftDeleted()
-					.FilterActorByPermission(session, Permissions.View | Permissions.CustomPermission1, Permissions.View | Permissions.CustomPermission2)
+					.FilterActorByPermission(session, Permissions.View_Camera_Systems, Permissions.View_Cameras)
 					.SelectMany(e => e.Cameras)
 					.Include(e => e.CameraIntegrator)
 					.FilterSoftDeleted()

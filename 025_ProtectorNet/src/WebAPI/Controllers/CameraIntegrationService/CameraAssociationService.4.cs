@@ -19,14 +19,12 @@ using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.Config.Abstract;
-using ProtectorNet.Database.SQL.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.Lang;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.NCE;
-using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebServices;
 using Microsoft.EntityFrameworkCore;
@@ -41,10 +39,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
         [ServiceReturnType(typeof(RemoveElevatorAssociationResponse))]
         [HttpDelete("/api/Elevators/{ElevatorId}/Cameras/{Id}")]
         [RequiresAccessToAnyPartition(
-              Permissions.GetCameraAssociationFromAnyPartition |
-              Permissions.GetPanelFromAnyPartition |
-              Permissions.CUDCameraAssociation |
-              Permissions.CUDStatus
+              Permissions.Manage_Elevator_Cameras
           )]
         public async Task<ActionResult<RemoveElevatorAssociationResponse>> DeleteElevatorAssociation(
           [FromRoute]int elevatorId, [FromRoute]int id
@@ -65,10 +60,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                 .Select(a => (ElevatorPanel)a).FilterSoftDeleted()
                 .SelectMany(a => a.Elevators)
                 .FilterDevicesByPermission<Elevator, ElevatorPanel>(session,
-                    Permissions.GetCameraAssociationFromAnyPartition |
-                    Permissions.GetPanelFromAnyPartition |
-                    Permissions.CUDCameraAssociation |
-                    Permissions.CUDStatus)
+                    Permissions.Manage_Elevator_Cameras)
                 .FilterSoftDeleted();
 
             // The Id match runs on the filtered query, so an elevator that is hidden by permission
@@ -77,11 +69,11 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             if (elevator == null)
                 return await ReturnValidationError(id, new ValidationResult(Validation.ElevatorNotFound, new[] { "ElevatorId" }));
 
-            // Matches associations whose CameraBrand equals the route id; for id 3, every
-            // association with CameraBrand 3 goes. ToList copies them first, so the loop does not
+            // Matches associations whose CameraId equals the route id; for id 3, every
+            // association with camera 3 goes. ToList copies them first, so the loop does not
             // enumerate a collection while it is being changed. If nothing matches, the save
             // changes nothing and Ok is still returned.
-            var removeItems = elevator.Associations.Where(e => e.CameraBrand == id).ToList();
+            var removeItems = elevator.Associations.Where(e => e.CameraId == id).ToList();
             foreach (var item in removeItems)
                 _db.CameraAssociations.Remove(item);
 

@@ -35,7 +35,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // Only elevators on elevator panels that are not soft-deleted, and that pass the
             // permission filter, can match, so a forbidden elevator looks the same as a missing
             // one.
-            var elevator = await db.Panels.FilterSoftDeleted().Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a).SelectMany(a => a.Elevators).Include(e => e.Associations).FilterSoftDeleted().FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.Read, Permissions.Privileged).Where(a => a.Id == id).FirstOrDefaultAsync();
+            var elevator = await db.Panels.FilterSoftDeleted().Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a).SelectMany(a => a.Elevators).Include(e => e.Associations).FilterSoftDeleted().FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.Manage_Elevator_Cameras, Permissions.View_Cameras).Where(a => a.Id == id).FirstOrDefaultAsync();
             // The error is keyed to request.Id, not to the route id.
             if (elevator is null) return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(Lang.Validation.ElevatorNotFound, new[] { nameof(request.Id) }));
             var cameraIds = elevator.Associations.Select(e => e.CameraId).ToList();
@@ -84,14 +84,14 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
 
                 // Status is looked up by tenant, integrator and camera id. When no entry is found,
                 // State stays null.
-                var cameraStatus = _statusTracker.GetChild(session.TenantId, StatusEntityCategory.Integrator, c.CameraIntegratorId, StatusEntityCategory.Camera, c.Id);
+                var cameraStatus = _statusTracker.GetChild(session.TenantId, StatusEntityCategory.CameraIntegrator, c.CameraIntegratorId, StatusEntityCategory.Camera, c.Id);
                 view.State = cameraStatus?.States.ToDictionary(e => e.Key, e => e.Value.Value);
                 view.Profiles = profiles.Where(p => p.CameraId == c.Id).ToList();
                 foreach (var profile in view.Profiles)
                 {
                     // Profile states hang under the camera's status node. With no camera node,
                     // every profile State is null.
-                    var profileStatus = cameraStatus?.GetOrAddChild(_statusTracker, StatusEntityCategory.Profile, profile.Id, null);
+                    var profileStatus = cameraStatus?.GetOrAddChild(_statusTracker, StatusEntityCategory.CameraProfile, profile.Id, null);
                     profile.State = profileStatus?.States.ToDictionary(e => e.Key, e => e.Value.Value);
                 }
                 if (c is ThirdPartyCamera tpc)

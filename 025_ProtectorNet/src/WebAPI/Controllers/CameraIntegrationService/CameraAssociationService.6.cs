@@ -10,7 +10,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Extensions;
 using ProtectorNet.Lang;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
@@ -44,7 +43,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // permission filter for this session. ParentPanel is included so that its PartitionId
             // can be read in the camera query.
             var elevator = await db.Panels.OfType<ElevatorPanel>().FilterSoftDeleted()
-                .SelectMany(a => a.Elevators).FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.ConfigureService, Permissions.ViewEntryAndExitReport)
+                .SelectMany(a => a.Elevators).FilterSoftDeleted().FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.Manage_Elevator_Cameras, Permissions.View_Cameras)
                 .Include(a => a.ParentPanel).Where(a => a.Id == id).FirstOrDefaultAsync();
             // An elevator that does not exist and one hidden by the filters give the same
             // validation error, attached to "Id".

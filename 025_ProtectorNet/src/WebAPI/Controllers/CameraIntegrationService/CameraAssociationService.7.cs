@@ -22,7 +22,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
    public partial class CameraAssociationService : SydeRo
    {
       // POST /api/Elevators/{elevatorId}/Cameras/{id}/Preset/{cameraPreset}
-      [RequiresAccessToAnyPartition(Permissions.DeleteCameraFeed | Permissions.EditCameraFeed | Permissions.ConfigureHardware)] // Anyone who can remvoe a feed can delete an association
+      [RequiresAccessToAnyPartition(Permissions.Manage_Elevator_Cameras)] // Anyone who can remvoe a feed can delete an association
       [HttpPost("/api/Elevators/{ElevatorId}/Cameras/{Id}/Preset/{CameraPreset}")]
       public async Task<ActionResult<UpdateElevatorAssociationPresetResponse>> UpdateElevatorAssociation([FromRoute] int id, [FromRoute] int elevatorId, [FromRoute] string cameraPreset)
       {
@@ -41,7 +41,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                .FilterSoftDeleted()
                .SelectMany(a => a.Elevators)
                .FilterSoftDeleted()
-               .FilterDevicesByPermission<Elevator, ElevatorPanel>(s, Permissions.DeleteCameraFeed | Permissions.EditCameraFeed | Permissions.ConfigureHardware)
+               .FilterDevicesByPermission<Elevator, ElevatorPanel>(s, Permissions.Manage_Elevator_Cameras)
                .Where(a => a.Id == elevatorId)
                .Include(nameof(Elevator.Associations))
                .FirstOrDefaultAsync();

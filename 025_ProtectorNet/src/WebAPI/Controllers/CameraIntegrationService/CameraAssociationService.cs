@@ -35,7 +35,6 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
     using Microsoft.FeatureManagement.Mvc;
     using ProtectorNet.Cameras.Abstract;
     using ProtectorNet.StatusManager.Abstract;
-    using ProtectorNet.PanelChangeTracker.Abstract;
     using ProtectorNet.Health.Abstract;
 
     /// <summary>
@@ -128,7 +127,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // so both the panel and the door must be undeleted. The permission filter asks for
             // Read or Write together with Security or All. ParentPanel is included because its
             // PartitionId selects the candidate cameras below.
-            var door = await db.Panels.FilterSoftDeleted().SelectMany(a => a.Doors).FilterDevicesByPermission(session, Permissions.Manage_Door_Cameras, Permissions.View_Cameras).FilterSoftDeleted().Include(a=> a.ParentPanel).Where(a => a.Id == id).FirstOrDefaultAsync();
+            var door = await db.Panels.FilterSoftDeleted().SelectMany(a => a.Doors).FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Manage_Door_Cameras, Permissions.View_Cameras).FilterSoftDeleted().Include(a=> a.ParentPanel).Where(a => a.Id == id).FirstOrDefaultAsync();
             if (door == null)
             {
                 // An unknown or hidden door is reported as a validation error on the Id field, not

@@ -1,0 +1,72 @@
+using System.Net;
+using System.Text;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Newtonsoft.Json.Linq;
+using ProtectorNet.Stubs.HikvisionStandIn;
+using Backend.Tests.Reports;
+using Backend.Tests.Status;
+
+namespace Backend.Tests.Cameras;
+
+// A Hikvision recorder (the ISAPI stand-in, Digest auth) added as a video system at /api/CameraIntegrators in the embedded
+// vendor build (the main one gates cameras off), synced, its cameras listed, one linked to a door and its snapshot taken.
+[Collection("Status metadata")]
+public class HikvisionIntegratorTests
+{
+    private static StringContent Json(string json) => new(json, Encoding.UTF8, "application/json");
+
+    private static async Task<(HttpClient, int Integrator, int Door)> AddRecorder(SignedInWebServer web, string address, string password)
+    {
+        var factory = web.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(SignedInWebServer.UseEmbeddedVendor));
+        var (db, _, partition, door) = await ReportGeneratorTests.Seed(factory.Services);
+        db.Dispose();
+        var client = factory.CreateClient();
+        client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+        var added = await client.PostAsync("/api/CameraIntegrators", Json($"{{\"Name\":\"Recorder\",\"PartitionId\":{partition.Id},\"IntegratorType\":5," +
+            $"\"Address\":\"{address}\",\"Username\":\"admin\",\"Password\":\"{password}\",\"TimeZone\":\"UTC\"}}"));
+        Assert.True(added.IsSuccessStatusCode, await added.Content.ReadAsStringAsync());
+        return (client, (int)JObject.Parse(await added.Content.ReadAsStringAsync())["id"]!, door.Id);
+    }
+
+    [Fact]
+    public async Task The_recorders_cameras_are_synced_one_is_linked_to_a_door_and_its_snapshot_comes_from_the_recorder()
+    {
+        using var recorder = new StandInRecorder(0, "admin", "secret", "Lobby", "Yard", "Gate");
+        await using var web = new SignedInWebServer();
+        var (client, id, door) = await AddRecorder(web, recorder.Address, "secret");
+        using (client)
+        {
+            var sync = await client.PostAsync($"/api/CameraIntegrators/{id}/Sync", Json("{}"));
+            Assert.True(sync.IsSuccessStatusCode, await sync.Content.ReadAsStringAsync());
+
+            var cameras = (JArray)JObject.Parse(await client.GetStringAsync($"/api/CameraIntegrators/{id}/Cameras/All"))["results"]!;
+            Assert.Equal(["Gate", "Lobby", "Yard"], cameras.Select(e => (string)e["name"]!).Order());
+            var lobby = (int)cameras.Single(e => (string)e["name"]! == "Lobby")["id"]!;
+
+            var link = await client.PostAsync($"/api/Doors/{door}/Cameras/{lobby}", Json("{\"IsPrimary\":true}"));
+            Assert.True(link.IsSuccessStatusCode, await link.Content.ReadAsStringAsync());
+            var assigned = JObject.Parse(await client.GetStringAsync($"/api/Doors/{door}/CamerasAssigned"))["results"]!;
+            Assert.Equal([lobby], assigned.Select(e => (int)e["id"]!));
+
+            var snapshot = await client.GetAsync($"/api/Cameras/{lobby}/Snapshot");
+            Assert.Equal(HttpStatusCode.OK, snapshot.StatusCode);
+            Assert.Equal(StandInRecorder.Png(16, 16, 70, 205, 128), await snapshot.Content.ReadAsByteArrayAsync());
+        }
+    }
+
+    [Fact]
+    public async Task A_wrong_password_fails_the_sync_with_the_integrators_error()
+    {
+        using var recorder = new StandInRecorder(0, "admin", "secret", "Lobby");
+        await using var web = new SignedInWebServer();
+        var (client, id, _) = await AddRecorder(web, recorder.Address, "wrong");
+        using (client)
+        {
+            var sync = await client.PostAsync($"/api/CameraIntegrators/{id}/Sync", Json("{}"));
+            Assert.Equal(HttpStatusCode.BadRequest, sync.StatusCode);
+            Assert.Equal("Failed to syncronize with integrator. Error Code: InternalError",
+                (string)JObject.Parse(await sync.Content.ReadAsStringAsync())["ResponseStatus"]!["Message"]!);
+        }
+    }
+}
