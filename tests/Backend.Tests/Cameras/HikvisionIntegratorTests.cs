@@ -14,16 +14,17 @@ namespace Backend.Tests.Cameras;
 [Collection("Status metadata")]
 public class HikvisionIntegratorTests
 {
-    private static StringContent Json(string json) => new(json, Encoding.UTF8, "application/json");
+    internal static StringContent Json(string json) => new(json, Encoding.UTF8, "application/json");
 
-    private static async Task<(HttpClient, int Integrator, int Door)> AddRecorder(SignedInWebServer web, string address, string password)
+    /// <summary>The video system of the given type, added at /api/CameraIntegrators for a seeded partition with one door.</summary>
+    internal static async Task<(HttpClient, int Integrator, int Door)> AddRecorder(SignedInWebServer web, string address, string password, int type = 5)
     {
         var factory = web.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(SignedInWebServer.UseEmbeddedVendor));
         var (db, _, partition, door) = await ReportGeneratorTests.Seed(factory.Services);
         db.Dispose();
         var client = factory.CreateClient();
         client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
-        var added = await client.PostAsync("/api/CameraIntegrators", Json($"{{\"Name\":\"Recorder\",\"PartitionId\":{partition.Id},\"IntegratorType\":5," +
+        var added = await client.PostAsync("/api/CameraIntegrators", Json($"{{\"Name\":\"Recorder\",\"PartitionId\":{partition.Id},\"IntegratorType\":{type}," +
             $"\"Address\":\"{address}\",\"Username\":\"admin\",\"Password\":\"{password}\",\"TimeZone\":\"UTC\"}}"));
         Assert.True(added.IsSuccessStatusCode, await added.Content.ReadAsStringAsync());
         return (client, (int)JObject.Parse(await added.Content.ReadAsStringAsync())["id"]!, door.Id);

@@ -96,46 +96,34 @@ namespace ProtectorNet.Cameras.Valerus
         public async Task<string> AddPreset(Guid tenantId, int cameraIntegratorId, int cameraId,
             string presetName, int? profileId)
         {
-            using var ctx = await _databaseLocator.Locate<MainDatabaseContext>(tenantId);
-            var camera = await ctx.ThirdPartyCameras.FirstOrDefaultAsync(c => c.Id == cameraId);
+            using var ctx = await _databaseLocator.LocateDatabase(tenantId);
+            var camera = await ctx.ThirdPartyCameras.Include(c => c.CameraIntegrator).FirstOrDefaultAsync(c => c.Id == cameraId);
 
-            var api = new ValerusAPI(camera.Integrator);
+            var api = new ValerusAPI((IThirdPartyCameraIntegrator)camera.CameraIntegrator);
             if (!await api.Login())
                 throw new Exception("Failed to login to valerus.");
 
-            var data = new PTZCreatePresetRequest
-            {
-                PresetName = presetName
-            };
-
-            // The API is addressed with the camera's Valerus id, not the local cameraId used for
-            // the database lookup.
-            var response = await api.PTZ(camera.ThirdPartyCameraId, "Create", data);
-            if (!response.IsSuccessful)
-                throw new Exception($"Failed to create preset on Valerus: {response.StatusCode}: {response.Content}");
-
-            var parsed = ValerusJsonHelper.DeserializeObject<PTZCreatePresetResponse>(response.Content);
-            return parsed.PresetToken;
+            // The API is addressed with the camera's Valerus id (its SourceId), not the local
+            // cameraId used for the database lookup.
+            return await api.CreatePreset(camera.SourceId, presetName);
         }
 
         /// <summary>
         /// Logs in, fetches the recording sources for the camera and profile, and shifts each range
-        /// from UTC into the zone named by ValerusJsonHelper.TimeZone.
+        /// from UTC into the integrator's time zone.
         /// </summary>
         public async Task<List<RecordingRange>> GetRecordingRange(Guid tenantId, int cameraIntegratorId,
             int cameraId, int profileId, string motionRegions = null)
         {
-            using var ctx = await _databaseLocator.Locate<MainDatabaseContext>(tenantId);
-            var camera = await ctx.ThirdPartyCameras.FirstOrDefaultAsync(c => c.Id == cameraId);
+            using var ctx = await _databaseLocator.LocateDatabase(tenantId);
+            var camera = await ctx.ThirdPartyCameras.Include(c => c.CameraIntegrator).FirstOrDefaultAsync(c => c.Id == cameraId);
 
-            var api = new ValerusAPI(camera.Integrator);
+            var api = new ValerusAPI((IThirdPartyCameraIntegrator)camera.CameraIntegrator);
             if (!await api.Login())
                 throw new Exception("Failed to login to valerus.");
 
-            var sources = await api.GetRecordingSources(camera.ThirdPartyCameraId, profileId);
-            // FindSystemTimeZoneById throws if the host has no zone with that id, so the method
-            // fails before any range is converted.
-            var tz = TimeZoneInfo.FindSystemTimeZoneById(ValerusJsonHelper.TimeZone);
+            var sources = await api.GetSourceRecordings(camera.SourceId);
+            var tz = SystemTimeZoneHelper.FindTimeZoneByStandardName(camera.CameraIntegrator.TimeZone);
             return sources.ConvertAll(e => new RecordingRange
             {
                 StartTime = TimeZoneInfo.ConvertTimeFromUtc(e.StartTime, tz),
@@ -146,24 +134,20 @@ namespace ProtectorNet.Cameras.Valerus
         public async Task<SnapshotResponse> GetSnapshot(Guid tenantId, int cameraIntegratorId, int cameraId,
             DateTime? snapshotTime, int? profileId, AnalyticsType type)
         {
-            using var ctx = await _databaseLocator.Locate<MainDatabaseContext>(tenantId);
-            var camera = await ctx.ThirdPartyCameras.FirstOrDefaultAsync(c => c.Id == cameraId);
+            using var ctx = await _databaseLocator.LocateDatabase(tenantId);
+            var camera = await ctx.ThirdPartyCameras.Include(c => c.CameraIntegrator).FirstOrDefaultAsync(c => c.Id == cameraId);
 
-            var api = new ValerusAPI(camera.Integrator);
+            var api = new ValerusAPI((IThirdPartyCameraIntegrator)camera.CameraIntegrator);
             if (!await api.Login())
                 throw new Exception("Failed to login to valerus.");
 
-            // A missing time defaults to the current UTC time and a missing profile to 1, so a
-            // call with both null asks for profile 1 at the present moment.
-            var response = await api.GetJpegSnapshot(camera.ThirdPartyCameraId,
-                snapshotTime ?? DateTime.UtcNow, profileId ?? 1, type);
-
-            // Whatever GetJpegSnapshot returned is passed through as the body and is always
-            // labelled image/jpeg; the content type is not read from Valerus.
+            // The recorder gives its current picture of the camera; the bytes are carried as
+            // Base64 text, as SnapshotResponse holds them.
+            var response = await api.RetrieveSnapshot(camera.SourceId);
             return new SnapshotResponse
             {
-                Body = response,
-                ContentType = "image/jpeg"
+                Result = CommandResult.Success,
+                Snapshot = Convert.ToBase64String(response)
             };
         }
 
@@ -175,71 +159,42 @@ namespace ProtectorNet.Cameras.Valerus
         public async Task MoveToPreset(Guid tenantId, int cameraIntegratorId, int cameraId,
             string presetToken, int? profileId)
         {
-            using var ctx = await _databaseLocator.Locate<MainDatabaseContext>(tenantId);
-            var camera = await ctx.ThirdPartyCameras.FirstOrDefaultAsync(c => c.Id == cameraId);
+            using var ctx = await _databaseLocator.LocateDatabase(tenantId);
+            var camera = await ctx.ThirdPartyCameras.Include(c => c.CameraIntegrator).FirstOrDefaultAsync(c => c.Id == cameraId);
 
-            var api = new ValerusAPI(camera.Integrator);
+            var api = new ValerusAPI((IThirdPartyCameraIntegrator)camera.CameraIntegrator);
             if (!await api.Login())
                 throw new Exception("Failed to login to valerus.");
 
-            // Every GoToPreset request carries the same fixed priority level and user name,
-            // whoever triggers the move.
-            var data = new PTZGoToPreset
-            {
-                PresetToken = presetToken,
-                Priority = new ValerusPTZPriority
-                {
-                    PriorityLevel = 1,
-                    UserName = "ptzoperator"
-                }
-            };
-            var response = await api.PTZ(camera.ThirdPartyCameraId, "GoToPreset", data);
-            if (!response.IsSuccessful)
-                throw new Exception($"Failed to goto preset on Valerus: {response.StatusCode}: {response.Content}");
+            await api.GoToPreset(camera.SourceId, presetToken);
         }
 
         public async Task RemovePreset(Guid tenantId, int cameraIntegratorId, int cameraId,
             string presetToken, int? profileId)
         {
-            using var ctx = await _databaseLocator.Locate<MainDatabaseContext>(tenantId);
-            var camera = await ctx.ThirdPartyCameras.FirstOrDefaultAsync(c => c.Id == cameraId);
+            using var ctx = await _databaseLocator.LocateDatabase(tenantId);
+            var camera = await ctx.ThirdPartyCameras.Include(c => c.CameraIntegrator).FirstOrDefaultAsync(c => c.Id == cameraId);
 
-            var api = new ValerusAPI(camera.Integrator);
+            var api = new ValerusAPI((IThirdPartyCameraIntegrator)camera.CameraIntegrator);
             if (!await api.Login())
                 throw new Exception("Failed to login to valerus.");
 
-            // Removal identifies the preset by its token alone, so the name is sent as null.
-            var data = new PTZSetPresetRequest
-            {
-                PresetName = null,
-                PresetToken = presetToken
-            };
-            var response = await api.PTZ(camera.ThirdPartyCameraId, "RemovePreset", data);
-            if (!response.IsSuccessful)
-                throw new Exception($"Failed to goto preset on Valerus: {response.StatusCode}: {response.Content}");
+            // Removal identifies the preset by its token alone.
+            await api.RemovePreset(camera.SourceId, presetToken);
         }
 
         public async Task UpdatePreset(Guid tenantId, int cameraIntegratorId, int cameraId,
             string presetToken, string presetName, int? profileId)
         {
-            using var ctx = await _databaseLocator.Locate<MainDatabaseContext>(tenantId);
-            var camera = await ctx.ThirdPartyCameras.FirstOrDefaultAsync(c => c.Id == cameraId);
+            using var ctx = await _databaseLocator.LocateDatabase(tenantId);
+            var camera = await ctx.ThirdPartyCameras.Include(c => c.CameraIntegrator).FirstOrDefaultAsync(c => c.Id == cameraId);
 
-            var api = new ValerusAPI(camera.Integrator);
+            var api = new ValerusAPI((IThirdPartyCameraIntegrator)camera.CameraIntegrator);
             if (!await api.Login())
                 throw new Exception("Failed to login to valerus.");
 
-            var data = new PTZSetPresetRequest
-            {
-                PresetName = presetName,
-                PresetToken = presetToken
-            };
-
-            // SetPreset receives both the token that selects the preset and the new name; a
-            // non-success response throws.
-            var response = await api.PTZ(camera.ThirdPartyCameraId, "SetPreset", data);
-            if (!response.IsSuccessful)
-                throw new Exception($"Failed to update preset on Valerus: {response.StatusCode}: {response.Content}");
+            // SetPreset receives both the token that selects the preset and the new name.
+            await api.SetPreset(camera.SourceId, presetToken, presetName);
         }
     }
 }
