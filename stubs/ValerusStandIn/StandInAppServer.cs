@@ -5,7 +5,8 @@
  * stream, all recorded by one NVR, and the PTZ presets it is sent, and answers
  *   POST /AppServer/api/v1/login                  {Username, Password: "Basic base64(user:password)"} -> Status, Token; 401 else
  *   POST /AppServer/api/v1/logout, /sessions/keep-alive
- *   GET  /AppServer/api/v1/devices, /nvrs, /resources, /streams, /resource-groups/tree
+ *   GET  /AppServer/api/v1/devices, /nvrs, /resources, /streams
+ *   GET  /AppServer/api/v1/resource-groups/tree   the root with one group, "Cameras" (group-1), holding every camera
  *   GET/POST/PUT/DELETE /AppServer/api/v1/videos/{id}/ptz/presets(/goto)
  *   GET  /AppServer/api/v1/videos/{id}/playbacks  one recording, from the server's start until now
  *   GET  /nvr/api/v1/videos/{id}/snapshot         a PNG of camera id (a solid colour of its own)
@@ -133,8 +134,12 @@ namespace ProtectorNet.Stubs.ValerusStandIn
             else if (path == api + "/resource-groups/tree")
                 Json(context, 200, new
                 {
-                    Id = "root", Name = "All cameras", Type = "Group", Order = 0,
-                    Children = ids.Select(n => new { Id = $"{n}", Name = _cameras[n - 1], Type = "VideoSource", Order = n, Children = Array.Empty<object>() }),
+                    Id = "root", Name = "Resource Tree Root", Type = "ResourceGroup", Order = 0,
+                    Children = new[] { new
+                    {
+                        Id = "group-1", Name = "Cameras", Type = "ResourceGroup", Order = 1,
+                        Children = ids.Select(n => new { Id = $"{n}", Name = _cameras[n - 1], Type = "VideoSource", Order = n, Children = Array.Empty<object>() }),
+                    } },
                 });
             else if (parts.Length >= 7 && path.StartsWith(api + "/videos/") && int.TryParse(parts[5], out var video) && ids.Contains(video))
                 Video(context, request.HttpMethod, $"{video}", string.Join('/', parts.Skip(6)), body);
