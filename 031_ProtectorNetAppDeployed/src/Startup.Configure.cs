@@ -223,15 +223,20 @@ namespace ProtectorNet.App.Deployed
             // and its credential converter as the Schlage Server registers it.
             ProtectorNet.Locksets.Schlage.WebServer.DIExtensions.AddSchlageServerLink(services);
             services.AddSingleton<ProtectorNet.Lockset.Schlage.Common.ICredentialConverter, ProtectorNet.Lockset.Schlage.Common.EngageStringConverter>();
-            // The cloud link's client that the sign-in details and the first-run setup ask (linked, connected), as
-            // AddObsidianClient (036) registers it, with no features; unlinked until a link key is stored, and not
-            // started, so it asks no portal (Obsidian:OverridePortalAddress points it at this machine).
+            // The cloud link (036), as AddObsidianClient registers it but for the assistant (OpenAIHandler is out of the
+            // build yet): its HTTP client (/api/ServerLink), the hub client with the licence, call and push features,
+            // the link.key store, and the hosted service that connects the hub once a link is stored (to
+            // Obsidian:OverridePortalAddress, this machine). The dormakaba Evo feature comes with AddKabaEventServer below.
             var obsidianConfig = new ProtectorNet.Obsidian.ObsidianConfig();
             _config.Bind("Obsidian", obsidianConfig);
             services.AddSingleton(obsidianConfig);
+            services.AddSingleton<ProtectorNet.Obsidian.Features.IObsidianFeature, ProtectorNet.Obsidian.Features.OnlineLicensing>();
+            services.AddSingleton<ProtectorNet.Obsidian.Features.IObsidianFeature, ProtectorNet.Obsidian.Features.Calls>();
+            services.AddSingleton<ProtectorNet.Obsidian.Features.IObsidianFeature, ProtectorNet.Obsidian.Features.PushNotifications>();
             services.AddSingleton<ProtectorNet.Obsidian.ObsidianHTTPClient>();
             services.AddSingleton<ProtectorNet.Obsidian.ObsidianSignalRClientV2>();
             services.AddSingleton<ProtectorNet.Obsidian.LinkCredentialStore>();
+            services.AddHostedService<ProtectorNet.Obsidian.ObsidianService>();
 
             // Anti-passback: the manager of the users' area positions (015 APBManager), for /api/Areas and the door controllers.
             services.AddAntiPassback();
@@ -268,7 +273,7 @@ namespace ProtectorNet.App.Deployed
             services.AddSingleton<ProtectorNet.Email.Template.IEmailTemplateManager, ProtectorNet.Email.Template.EmailTemplateManager>();
 
             // dormakaba Evo (036): the Kaba routes of the cloud link, the credential handler and the event server with its
-            // permission tracker, as AddObsidianClient registers them; they go through the unlinked ObsidianHTTPClient above.
+            // permission tracker, as AddObsidianClient registers them; they go through the ObsidianHTTPClient above.
             ProtectorNet.Obsidian.Kaba.KabaDIExtensions.AddKabaEventServer(services, _config);
 
             // Users: the mobile credentials' enrollment, update and e-mail (025 MobileCredentialHelper).

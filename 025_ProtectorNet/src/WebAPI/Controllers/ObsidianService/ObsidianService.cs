@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using System.Threading.Tasks;
 using ProtectorNet.WebAPI.Controllers;
-using ProtectorNet.WebAPI.Controllers.Gen1.Abstract;
 using Microsoft.AspNetCore.Authorization;
 using ProtectorNet.Auth;
 using ProtectorNet.AdminActivity;
@@ -12,10 +11,7 @@ using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Licensing;
 using ProtectorNet.CacheTools;
 using ProtectorNet.Controllers;
-using ProtectorNet.Controllers.ConfigGen1;
 using ProtectorNet.Controllers.Gen1;
-using ProtectorNet.FacDetails;
-using ProtectorNet.NCE.Abstract;
 using ProtectorNet.NCE.Common;
 using ProtectorNet.Obsidian;
 using ProtectorNet.Obsidian.Features.OpenAI;

@@ -5,6 +5,7 @@
  */
 using ProtectorNet.CommonActors;
 using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.Db.Intercoms;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;
 using System;

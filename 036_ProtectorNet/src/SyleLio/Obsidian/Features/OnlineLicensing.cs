@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 using ProtectorNet.Obsidian.API;
 using ProtectorNet.MultiTenant.Database;
 using Microsoft.Extensions.Logging;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 
 namespace ProtectorNet.Obsidian.Features
