@@ -209,8 +209,13 @@ namespace ProtectorNet.App.Deployed
             services.AddRealtimeNotifications();
             // ... and the database sink, which stores each notification in the tenant's database (035).
             ProtectorNet.Notifications.Sinks.Database.DIExtensions.AddDatabaseSink(services);
-            // The on-premises licence (051): the director, its key manager, the usage calculator and the server identity.
-            services.AddDeployedLicensing();
+            // The on-premises licence (051): the director, its key manager, the usage calculator and the server identity; in the
+            // cloud mode (Cloud:ObsidianConnectionString, the hosting SQL Server database the cloud licence reads) the cloud
+            // licence (080) in their place.
+            if (string.IsNullOrEmpty(cloudOptions.ObsidianConnectionString))
+                services.AddDeployedLicensing();
+            else
+                services.AddCloudLicensing();
             // Cameras: the actions of each video system (CameraActionFactory finds them) and the camera
             // snapshot refresher that the camera integrators controller reschedules.
             services.AddSingleton<ProtectorNet.Cameras.Common.ICameraActionFactory, ProtectorNet.Cameras.Common.CameraActionFactory>();

@@ -6,7 +6,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Licensing;
 using ProtectorNet.Licensing.Cloud;
-using ProtectorNet.Licensing.Cloud.BE_Related;
 using ProtectorNet.Licensing.Cloud.Helpers;
 using ProtectorNet.MultiTenant.Abstract;
 

@@ -1,4 +1,3 @@
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Licensing.Cameras;
 using ProtectorNet.Licensing.Cloud;
-using ProtectorNet.Licensing.Cloud.BE_Related;

@@ -60,7 +60,7 @@ public class CloudCameraLicenseInfo : ICameraLicenseInfo
         {
             AccountNumber = accountNumber,
             ExpiryDate = expiresOn ?? DateTime.UtcNow,
-            Package = CameraPackage.Unknown,
+            Package = CameraPackage.NoFeatures,
             Status = LicenseStatus.Trial
         };
     }

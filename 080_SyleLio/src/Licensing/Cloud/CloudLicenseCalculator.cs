@@ -61,7 +61,7 @@ public class CloudLicenseCalculator : ILicenseCalculator
                 return panelCount + io8Controllers;
             case LicenseValueType.Cameras:
                 // Cameras are counted by the Enable flag alone, with no soft-delete filter.
-                return await db.Cameras.Where(e => e.Enable).CountAsync();
+                return await db.AllCameras.Where(e => e.Enable).CountAsync();
 
             case LicenseValueType.Doors:
                 return await db.AllDoors.FilterSoftDeleted().Where(e => e.ParentPanel.DeletedOn == null).CountAsync();
@@ -137,7 +137,7 @@ public class CloudLicenseCalculator : ILicenseCalculator
             }
         }
 
-        // When no package fits, Basic is returned even though the usage exceeds it.
-        return FeatureSelection.Basic;
+        // When no package fits, NoFeatures is returned even though the usage exceeds it.
+        return FeatureSelection.NoFeatures;
     }
 }

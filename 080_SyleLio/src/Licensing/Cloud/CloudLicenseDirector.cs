@@ -2,7 +2,7 @@
  * Works out a tenant's licence from a five-minute per-tenant cache, or from the hosting database
  * through Dapper when the cache misses or is skipped. It reads the tenant row, then the deployment
  * for the configured region, then that deployment's hosted devices and locksets, and passes them
- * to CloudLicenseInfo.Create. A missing row or a non-LSA tier gives a NotExisting licence instead.
+ * to CloudLicenseInfo.Create. A missing row or another tier than ProtectorNet gives a NotExisting (expired) licence instead.
  * Every result is written back to the cache.
  */
 using Dapper;
@@ -49,7 +49,7 @@ namespace ProtectorNet.Licensing.Cloud
             var tenant = await dbConnection.QueryFirstOrDefaultAsync<Tenant>("SELECT * FROM Tenants WHERE TenantId = @Id", new { Id = tenantId });
 
             if (tenant is null)
-                license = CloudLicenseInfo.NotExisting(LicenseStatus.NotExisting);
+                license = CloudLicenseInfo.NotExisting(LicenseStatus.Expired);
             else
             {
                 // A deployment matches when its region's code, or the default region's code if
@@ -57,9 +57,9 @@ namespace ProtectorNet.Licensing.Cloud
                 // is not in Regions at all, any deployment of the tenant matches.
                 var deployment = await dbConnection.QueryFirstOrDefaultAsync<ObsidianHostedDeployment>("SELECT d.* FROM Deployments d LEFT JOIN Regions r ON r.Id = d.RegionId WHERE d.TenantId = @Id AND (NOT EXISTS (SELECT 1 FROM Regions WHERE Code = @Region) OR COALESCE(r.Code, (SELECT Code FROM Regions WHERE IsDefault = 1)) = @Region)", new { Id = tenant.Id, Region = _cloudOptions.Region });
                 if (deployment is null)
-                    license = CloudLicenseInfo.NotExisting(LicenseStatus.NotExisting);
-                else if (deployment.TierType != LicenseTierType.LSA)
-                    license = CloudLicenseInfo.NotExisting(LicenseStatus.NotExisting);
+                    license = CloudLicenseInfo.NotExisting(LicenseStatus.Expired);
+                else if (deployment.TierType != LicenseTierType.ProtectorNet)
+                    license = CloudLicenseInfo.NotExisting(LicenseStatus.Expired);
                 else
                 {
                     var hostedDevices = await dbConnection.QueryAsync<HostedDevice>("SELECT * FROM  HostedDevice Where DeploymentId = @Id ", new { Id = deployment.Id });
@@ -88,8 +88,8 @@ namespace ProtectorNet.Licensing.Cloud
                 accountNumber = _accountNumber;
 
             // A non-numeric account number gives null, and every tenant gets the same
-            // never-expiring trial LSA camera licence.
-            var result = CloudCameraLicenseInfo.Create(accountNumber, LicenseStatus.Trial, CameraPackage.LSA, CameraFeature.None, DateTime.MaxValue);
+            // never-expiring trial camera licence of the largest package.
+            var result = CloudCameraLicenseInfo.Create(accountNumber, LicenseStatus.Trial, CameraPackage.Enterprise, CameraFeature.None, DateTime.MaxValue);
             return result;
         }
     }
