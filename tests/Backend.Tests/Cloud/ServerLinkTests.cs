@@ -2,6 +2,8 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
+using ProtectorNet.CommonActors;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
@@ -54,6 +56,61 @@ namespace Backend.Tests.Cloud
 
                 Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync("/api/ServerLink")).StatusCode);
                 Assert.Null(await store.Load());
+            }
+            finally
+            {
+                if (File.Exists(store.KeyPath))
+                    await store.Save(null);
+            }
+        }
+
+        /// <summary>The main vendor build with the Online flag, which the hub connection needs (neither build here has it).</summary>
+        private sealed class OnlineVendorFeatures : VendorSpecific.VendorFeatures
+        {
+            public override VendorFeatureFlags FeatureFlags => base.FeatureFlags | VendorFeatureFlags.Online;
+        }
+
+        [Fact]
+        public async Task ALinkedServerLogsInToTheHubAndAPushedLicenceStillMeetsTheKeyCheck()
+        {
+            using var portal = new StandInPortal(0);
+            await using var web = new SignedInWebServer();
+            var factory = web.Factory.WithWebHostBuilder(b => b.ConfigureTestServices(s =>
+            {
+                s.AddSingleton(new ObsidianConfig { OverridePortalAddress = portal.Address });
+                s.AddSingleton<IVendorFeatures>(new OnlineVendorFeatures());
+            }));
+            var locator = factory.Services.GetRequiredService<ITenantDatabaseLocator>();
+            using (var db = await locator.LocateDatabase(Guid.Empty))
+            {
+                db!.Customers.Add(SignedInWebServer.InTrial(factory.Services, new Customer("Northwind", "", null, null, null) { ServerAddress = "127.0.0.1" }));
+                await db.SaveChangesAsync();
+            }
+            var store = factory.Services.GetRequiredService<LinkCredentialStore>();
+            var hub = factory.Services.GetRequiredService<ObsidianSignalRClientV2>();
+            var client = factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", SignedInWebServer.CookieOf(factory, SignedInWebServer.SysAdmin()));
+            using var portalClient = new HttpClient { BaseAddress = new Uri(portal.Address) };
+            try
+            {
+                var key = (await (await portalClient.PostAsync("/standin/linkkeys", null)).Content.ReadFromJsonAsync<JsonObject>())!["LinkKey"]!.ToString();
+                Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("/api/ServerLink", new { LinkKey = key })).StatusCode);
+                var until = DateTime.UtcNow.AddSeconds(60);
+                while (!hub.Authorized && DateTime.UtcNow < until)
+                    await Task.Delay(100);
+                Assert.True(hub.Authorized);
+                var id = (int)(await store.Load())!.LinkedServerId;
+
+                async Task<int> Invoke(string method, object argument) =>
+                    (int)(await (await portalClient.PostAsJsonAsync($"/standin/servers/{id}/invoke/{method}", new[] { argument })).Content.ReadFromJsonAsync<JsonNode>())!;
+                // MethodResult: 20 AccountNumberNotSet before the account number, 0 Success, 1 UnhandledException.
+                Assert.Equal(20, await Invoke("UpdateLicense", new { TenantId = Guid.Empty, LicenseType = 0, LicenseKey = "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY" }));
+                Assert.Equal(0, await Invoke("SetAccountNumber", new { TenantId = Guid.Empty, AccountNumber = 123456L }));
+                Assert.Equal(1, await Invoke("UpdateLicense", new { TenantId = Guid.Empty, LicenseType = 0, LicenseKey = "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY" }));
+                using var db = await locator.LocateDatabase(Guid.Empty);
+                var customer = await db!.Customers.AsNoTracking().SingleAsync();
+                Assert.Equal("123456", customer.AccountNumber);
+                Assert.Null(customer.SKey);
             }
             finally
             {
