@@ -29,7 +29,11 @@ public class StandInDsr
             _accessPoints.Add(new MG.AccessPoint
             {
                 id = Guid.NewGuid().ToString(), serialNumber = serial, online = true, lastSeen = DateTime.UtcNow,
-                accessPointType = new MG.AccessPointType { id = type }, accessPointAttributes = Array.Empty<MG.AccessPointAttributeValue>(),
+                accessPointType = new MG.AccessPointType { id = type },
+                // A battery lock's state as it reports it: locked, door closed, 6 V from its batteries.
+                accessPointAttributes = new[] { (MG.AccessPointAttribute.LOCK_STATE, "LOCKED"), (MG.AccessPointAttribute.DOOR_STATE, "CLOSED"),
+                    (MG.AccessPointAttribute.INPUT_VOLTAGE, "6.0"), (MG.AccessPointAttribute.BATTERY_LEVEL, "6.0") }
+                    .Select(a => new MG.AccessPointAttributeValue { name = a.Item1, Value = a.Item2 }).ToArray(),
             });
     }
 
@@ -99,16 +103,18 @@ public class StandInDsr
     }
 
     /// <summary>A log entry of an access point (by serial number), as the lock would report it.</summary>
-    public void MakeLog(string serial, AC.LogCode code, string? userId)
+    public void MakeLog(string serial, AC.LogCode code, string? userId, AC.LogFamily family = AC.LogFamily.access)
     {
         lock (this)
         {
+            var accessPoint = AccessPointBySerial(serial);
             var entry = new AC.LogEntry
             {
-                code = code, timeStamp = DateTime.Now,
+                code = code, family = family, timeStamp = DateTime.Now,
+                origin = new AC.LogOrigin { logOriginType = "ACCESS_POINT", originId = accessPoint.id },
                 logData = userId == null ? Array.Empty<AC.LogData>() : new[] { new AC.LogData { name = "userId", value = new AC.CredentialValue { stringValue = userId } } },
             };
-            _logs.Add((AccessPointBySerial(serial).id, entry));
+            _logs.Add((accessPoint.id, entry));
         }
     }
 
