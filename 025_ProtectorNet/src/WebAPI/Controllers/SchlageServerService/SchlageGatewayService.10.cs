@@ -13,32 +13,25 @@ using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Controllers.SchlageWeb;
 using ProtectorNet.WebServices;
 using System;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using ProtectorNet.WebAPI.Controllers.Panels;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Controllers.SchlageGatewayService;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.NCE;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.StatusManager.Abstract;
 using Microsoft.AspNetCore.Mvc.Infrastructure;
 using ProtectorNet.CacheTools;
-using ProtectorNet.WebAPI.Controllers.SchlageServerService.SchlageGatewayServiceClasses;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.Lockset.Schlage.Common.DTO.EngageCommands;
 using ProtectorNet.Lockset.Schlage.Common.DTO;
-using ProtectorNet.WebAPI.Controllers.SchlageServerService.SchlageGatewayServiceClasses.Config;
 using ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses;
 using ProtectorNet.Reports;
 using Microsoft.Extensions.Options;
-using ProtectorNet.AuthLib;
 using System.Data.Common;
 
 namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
@@ -68,7 +61,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var edgeDevice = await db.SchlageDevices.FilterSoftDeleted().Where((e) => e.SerialNumberShort.ToUpper() == normsSerialNumber).FirstOrDefaultAsync();
             // The lock is searched only among locks the session may view and edit, so a lock
             // outside those rights gives null here.
-            var lockData = await PermissionQueryableHelpers.FilterDevicesByPermission<DoorBase, HardwarePanel>(db.SchlageLocks.FilterSoftDeleted(), session, Permissions.View | Permissions.Edit).Select((e) => e as SchlageLock).Where((e) => e.SerialNumberShort.ToUpper() == normsSerialNumber).FirstOrDefaultAsync();
+            var lockData = await PermissionQueryableHelpers.FilterDevicesByPermission<DoorBase, HardwarePanel>(db.SchlageLocks.FilterSoftDeleted(), session, Permissions.Edit_Doors).Select((e) => e as SchlageLock).Where((e) => e.SerialNumberShort.ToUpper() == normsSerialNumber).FirstOrDefaultAsync();
             var deviceIsNull = lockData is null;
             // With no permitted lock, deviceIsNull becomes true only if a lock with this serial
             // exists anyway. An existing but unpermitted lock therefore gets a not-found error,
@@ -88,7 +81,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 response = await _engageLink.Gateway.LinkList(tenant.Id, gatewayRef);
                 // The link must have device type "Lockset" and a matching upper-cased serial; a
                 // null list or no match leaves LinkId null.
-                LinkId = response.LinkList?.FirstOrDefault((e) => e.DeviceType == "Lockset" && e.SerialNumber.ToUpper() == normsSerialNumber)?.LinkId;
+                LinkId = response.LinkList?.FirstOrDefault((e) => e.DeviceType == "Lockset" && e.DeviceId.ToUpper() == normsSerialNumber)?.LinkId;
             }
             catch (Exception)
             {

@@ -12,13 +12,12 @@ using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebServices;
-using ServiceExtensionHelpers = ProtectorNet.Db.ServiceExtensionHelpers;
 using Microsoft.EntityFrameworkCore;
 
 namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    public class SchlageGatewayService : SydeRo
+    public partial class SchlageGatewayService : SydeRo
     {
         [HttpPut("/api/Schlage/Gateway/UpdateDeviceConfig/{serialNumber}/{save}")]
         public async Task<IActionResult> UpdateDeviceConfig([FromRoute] string serialNumber, [FromRoute] string save, [FromBody] EngageConfigBody configBody)
@@ -27,7 +26,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             using var db = await GetDb();
             var adminSession = await GetAdminSession();
             var gateway = await db.SchlageGateways
-                .FilterActorByPermission(adminSession, Permissions.ViewHardwarePanels)
+                .FilterActorByPermission(adminSession, Permissions.View_Panels)
                 .FilterSoftDeleted()
                 .Include(e => e.LinkedLocks)
                 .Where(e => e.SerialNumberLong == serialNumber || e.SerialNumberShort == serialNumber)

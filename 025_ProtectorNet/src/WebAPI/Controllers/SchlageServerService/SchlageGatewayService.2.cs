@@ -44,8 +44,8 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var session = await GetAdminSession();
             var customer = await Db.Customers.FirstOrDefaultAsync(a => a.Id == session.CustomerId);
 
-            int numberOfDoorsConfigured = await _licenseCaluclator.GetLicenseValue(session.TenantId, LicenseValueType.NumberOfDoorsSupported);
-            int numberOfLocksetsSupported = await _licenseCaluclator.GetLicenseValue(session.TenantId, LicenseValueType.NumberOfLocksetsSupported);
+            int numberOfDoorsConfigured = await _licenseCaluclator.GetLicenseValue(session.TenantId, LicenseValueType.Doors);
+            int numberOfLocksetsSupported = await _licenseCaluclator.GetLicenseValue(session.TenantId, LicenseValueType.Locksets);
             var license = await _licenseDirector.GetLicense(session.TenantId, customer, false);
             // The calculator value is compared as the count already in use: with a licence of 50
             // doors and a value of 50, the request is rejected. The lockset check below works the
@@ -64,7 +64,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             // soft-deleted. LinkedLocks is loaded because it later supplies the new door's index
             // and receives the new lock.
             var gateway = await Db.SchlageGateways
-                .FilterActorByPermission(session, Permissions.ModifyHardware)
+                .FilterActorByPermission(session, Permissions.Edit_Panels)
                 .FilterSoftDeleted()
                 .Include(e => e.LinkedLocks)
                 .FirstOrDefaultAsync(e => e.SerialNumberLong == gatewayRef);
@@ -110,7 +110,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 return ReturnNotFoundError(nameof(gatewayRef), "RPC Connection Not made");
 
             List<SchlageLock> oldLocks = await Db.SchlageLocks.FilterSoftDeleted()
-                .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.ModifyDoors)
+                .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Edit_Doors)
                 .Select(e => e as SchlageLock)
                 .Where(e => e.SerialNumberShort.ToUpper() == normalizedDeviceId)
                 .ToListAsync();
@@ -128,7 +128,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 var linkResponse = await _engageLink.Gateway.LinkList(tenant.Id, gatewayRef);
                 // Only links for this lockset are kept, and a null response or list yields an
                 // empty list. A read failure aborts before anything has changed.
-                existingLinks = linkResponse?.LinkList?.Where(a => string.Equals(a.LockSerialNumber, normalizedDeviceId, StringComparison.OrdinalIgnoreCase)).ToList() ?? new List<GatewayLinkListResponseBody>();
+                existingLinks = linkResponse?.LinkList?.Where(a => string.Equals(a.DeviceId, normalizedDeviceId, StringComparison.OrdinalIgnoreCase)).ToList() ?? new List<GatewayLinkListResponseBody>();
             }
             catch(Exception ex)
             {
@@ -332,7 +332,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 // Runs only after all three saves, so the door and reader being announced already
                 // exist in the database.
                 await _engageLink.LockLinkedNotification(session.TenantId, door as SchlageLock, gateway);
-                await _engageWebServerLink.LockStatusUpdate(session.TenantId, gateway, door as SchlageLock, true, OverrideType.None, DoorTimeZoneMode.Default, false);
+                await _engageWebServerLink.LockStatusUpdate(session.TenantId, gateway, door as SchlageLock, true, OverrideType.NoOverride, DoorTimeZoneMode.Card, false);
                 _engageLink.Gateway.OnAddEdgeDevice(newLock, gateway, session.TenantId);
                 return Ok(new GenericFindResponse<AddingEdgeDeviceToGatewayResponse>(response));
             }

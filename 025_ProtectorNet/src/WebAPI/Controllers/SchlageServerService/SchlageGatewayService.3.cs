@@ -66,7 +66,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var schlageDevice = await Db.SchlageDevices.FilterSoftDeleted().Where(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId).FirstOrDefaultAsync();
             // Because of the permission filter, a lock the session may not access gives the same
             // not-found response as a lock that does not exist.
-            var schlageLock = await Db.SchlageLocks.FilterDevicesByPermission(session, Permissions.AccessLock).Select(e => e as SchlageLock).FilterSoftDeleted().Where(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId).FirstOrDefaultAsync();
+            var schlageLock = await Db.SchlageLocks.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Edit_Doors).Select(e => e as SchlageLock).FilterSoftDeleted().Where(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId).FirstOrDefaultAsync();
 
             if (schlageDevice is null || schlageLock is null)
             {

@@ -16,7 +16,7 @@ using ProtectorNet.WebServices;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Db;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.Lockset.Schlage.Common.DTO.EngageCloudDataStructures;
+using static ProtectorNet.Lockset.Schlage.Common.DTO.EngageCloudDataStructures;
 
 namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 {
@@ -55,7 +55,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             // The permission filter returns no row when the admin lacks the edit-hardware right,
             // so a lock they cannot edit gives the same not-found result as a missing one.
             SchlageLock schlageLock = await ServiceExtensionHelpers.FilterSoftDeleted(db.SchlageLocks
-                .FilterDevicesByPermission(session, Permissions.CanEditHardware)
+                .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Edit_Doors)
                 .Select(e => e as SchlageLock))
                 .FirstOrDefaultAsync(e => e.DeviceReference == request.DeviceReference);
             if (edgeDevice == null || schlageLock == null) return ReturnNotFoundError(nameof(request.DeviceReference), request.DeviceReference);

@@ -40,7 +40,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var linkedGateway = await db.SchlageDevices.FilterSoftDeleted().FirstOrDefaultAsync(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId);
             // The permission filter runs before the cast to SchlageLock, so a lock the session may
             // not read looks absent and returns not found rather than forbidden.
-            var lock1 = await db.SchlageLocks.FilterDevicesByPermission<DoorBase, HardwarePanel>(ses, ProtectorNet.Db.Permissions.SchlageLockRead).Select(e => e as SchlageLock).FilterSoftDeleted().FirstOrDefaultAsync(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId);
+            var lock1 = await db.SchlageLocks.FilterDevicesByPermission<DoorBase, HardwarePanel>(ses, ProtectorNet.Db.Permissions.View_Doors).Select(e => e as SchlageLock).FilterSoftDeleted().FirstOrDefaultAsync(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId);
             if (linkedGateway == null || lock1 == null) { return BaseController.ReturnNotFoundError(nameof(linkId), linkId); }
             // The gateway link is null when no RPC connection exists, and this is reported as a
             // not-found on gatewayRef.

@@ -13,17 +13,13 @@ using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using ProtectorNet.CustomValidationAttributes;
 using ProtectorNet.Db;
-using ProtectorNet.Log;
 using ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses;
 using ProtectorNet.Lockset.Schlage.Common.DTO;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Controllers.SchlageServerService.DTO;
 using ProtectorNet.WebServices;
 using System.Linq.Expressions;
-using static ProtectorNet.Lang.ApiEnums.ControllerEnums;
 
 namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 {
@@ -46,7 +42,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 
             // The lock query is filtered by the admin session with the View, Config, Edit and
             // Delete flags combined, and soft-deleted locks are excluded.
-            SchlageLock? slock = await db.SchlageLocks.FilterDevicesByPermission<DoorBase, HardwarePanel>(sx, Permissions.View | Permissions.Config | Permissions.Edit | Permissions.Delete).Select(e => e as SchlageLock).FilterSoftDeleted().Where(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId).FirstOrDefaultAsync();
+            SchlageLock? slock = await db.SchlageLocks.FilterDevicesByPermission<DoorBase, HardwarePanel>(sx, Permissions.View_Doors).Select(e => e as SchlageLock).FilterSoftDeleted().Where(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId).FirstOrDefaultAsync();
             // A missing device record and an unseen lock give the same not-found error on linkId,
             // so the caller cannot tell them apart.
             if (sdev == null || slock == null) return BaseController.ReturnNotFoundError(nameof(linkId), linkId);

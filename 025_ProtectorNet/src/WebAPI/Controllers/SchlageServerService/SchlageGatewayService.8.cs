@@ -10,35 +10,20 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.CommonActors.Components.AuthActors.Sessions;
-using ProtectorNet.CommonActors.Services;
-using ProtectorNet.Config.Abstract.Loading;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
-using ProtectorNet.Db.SQL;
-using ProtectorNet.Health.Abstract.Services;
 using ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses;
-using ProtectorNet.Lockset.Schlage.Common.DTO.HubResponses;
-using ProtectorNet.Logger.Interface;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.MultiTenant.Database.DefaultDB;
-using ProtectorNet.NCE.Abstract.ValueObject;
-using ProtectorNet.RealTime.Hubs;
 using ProtectorNet.Reports;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Common.Filters;
-using ProtectorNet.WebAPI.Documentation.Abstract.Attributes;
-using ProtectorNet.WebAPI.Documentation.Abstract.Models.Response;
-using ProtectorNet.WebAPI.Documentation.Abstract.Models.Response.DataTypes;
-using ProtectorNet.WebAPI.Documentation.Abstract.Models.Response.ErrorCodes;
 using ProtectorNet.WebServices;
 
 namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    public class SchlageGatewayService : SydeRo
+    public partial class SchlageGatewayService : SydeRo
     {
 
 
@@ -49,7 +34,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var adminSession = await GetAdminSession();
             using var db = await GetDb();
 
-            var gateway = await db.SchlageGateways.FilterActorByPermission(adminSession).FilterSoftDeleted().FirstOrDefaultAsync(e => e.SerialNumberLong == gatewayRef);
+            var gateway = await db.SchlageGateways.FilterActorByPermission(adminSession, Permissions.View_Panels).FilterSoftDeleted().FirstOrDefaultAsync(e => e.SerialNumberLong == gatewayRef);
             if (gateway == null) return BaseController.ReturnNotFoundError("gatewayRef", gatewayRef);
             // This check runs after the database lookup, so an unknown gateway serial is reported
             // as not found before a missing RPC connection is reported.
@@ -93,7 +78,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             // This is set even when no link list came back, so removed doors are still reported.
             response.DoorsRemovedInEngage = removedFromEngage.Select(e => e.Name).ToList();
 
-            return Ok(new DTOs.GenericFindResponse<GatewayLinkListResponse>(response));
+            return Ok(new GenericFindResponse<GatewayLinkListResponse>(response));
         }
     }
 }

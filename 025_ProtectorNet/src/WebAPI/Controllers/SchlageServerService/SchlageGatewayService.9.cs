@@ -13,23 +13,15 @@ using Microsoft.AspNetCore.Mvc;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.Db;
 using ProtectorNet.ACE.Abstract;
+using IActionResult = Microsoft.AspNetCore.Mvc.IActionResult;
 using System.Net.Http;
 using System.Threading;
-using ProtectorNet.Lockset.Schlage.Common.HttpObjects;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.DependencyInjection;
-using ProtectorNet.Db.StatusManager;
-using ProtectorNet.Lockset.Schlage.Common.CommandObjects;
 using Microsoft.AspNetCore.Authorization;
-using NCE;
-using ProtectorNet.Engage.Gen1.Common;
 using ProtectorNet.WebServices;
-using ProtectorNet.WebServices.Schlage;
-using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.Licensing.Abstract;
-using static ProtectorNet.PanelChangeTracker.Abstract.TrackerEnums;
 using ProtectorNet.WebAPI.Attributes;
-using ProtectorNet.Licensing.Abstract.Enums;
 using ProtectorNet.NCE;
 using ProtectorNet.CacheTools;
 using ProtectorNet.CommonActors;
@@ -39,13 +31,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.NCE.Expressions;
 using ProtectorNet.Lockset.Schlage.Common;
-using ProtectorNet.Lockset.Schlage.Common.Objects;
-using ProtectorNet.Lockset.Schlage.Common.Enums;
-using ProtectorNet.WebAPI.Controllers.Gen1;
 using ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses;
-using static ProtectorNet.WebAPI.Controllers.Gen1.UtilitiesController;
-using IntraMuralDevice;
-using ProtectorNet.RealTime.Abstract.Hubs;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.WebAPI.Common.DTOs;
 
@@ -66,7 +52,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             // Soft-deleted gateways are excluded first, then the rest are filtered by the combined
             // LockControl and View flags before matching the route value on SerialNumberLong, so
             // an unknown gateway and a gateway without permission both yield null.
-            var gateway = await PermissionQueryableHelpers.FilterActorByPermission(obj.SchlageGateways.FilterSoftDeleted(), session, Permissions.LockControl | Permissions.View)
+            var gateway = await PermissionQueryableHelpers.FilterActorByPermission(obj.SchlageGateways.FilterSoftDeleted(), session, Permissions.View_Panels)
                 .Where(e => e.SerialNumberLong == gatewayRef)
                 .FirstOrDefaultAsync();
 

@@ -8,18 +8,16 @@
  * DatabaseQueueResponse that combines live link data with pending database rows.
  */
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using ProtectorNet.Obsidian.Common.DTO.GatewayResponses;
+using Microsoft.Extensions.Logging;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
-using ProtectorNet.AssaSession;
 using ProtectorNet.Auth.Abstract;
-using ProtectorNet.Common.Extensions;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.Health.Client.Schema.Metrics;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Lockset.Schlage.Common.DTO;
 using ProtectorNet.Locksets.Schlage.Common;
@@ -321,9 +319,9 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 
             var active = await this._engageLink.Gateway.GetActiveDatabaseUpdate(gateway.SerialNumberLong);
             // Pending work is every update row whose lock's ParentPanelId equals this gateway's id
-            // and whose state is neither Success nor Cancelled, so rows in any other state,
+            // and whose state is neither Completed nor Skipped (the states the lock database director leaves behind), so rows in any other state,
             // including failed ones, are listed.
-            var updates = await db.SchlageLockDbUpdates.Where(e => e.Lock.ParentPanelId == gateway.Id).Where(e => e.State != SchlageDatabaseUpdateState.Success && e.State != SchlageDatabaseUpdateState.Cancelled).ToListAsync();
+            var updates = await db.SchlageLockDbUpdates.Where(e => e.Lock.ParentPanelId == gateway.Id).Where(e => e.State != SchlageLockDbUpdateState.Completed && e.State != SchlageLockDbUpdateState.Skipped).ToListAsync();
 
             return Ok(new DatabaseQueueResponse { Active = active, Queue = updates });
         }

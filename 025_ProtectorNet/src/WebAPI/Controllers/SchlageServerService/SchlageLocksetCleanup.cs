@@ -21,7 +21,6 @@ using ProtectorNet.Db;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Locksets.Schlage.Common;
 
-using Z.EntityFramework.Plus;
 
 namespace ProtectorNet.WebAPI.Controllers.SchlageServerService;
 
@@ -58,7 +57,7 @@ internal static class SchlageLocksetCleanup
 
         // This Z.EntityFramework.Plus batch delete runs against the database at once and does not
         // wait for SaveChanges, so it stays done even if the caller never saves.
-        await db.SchlageLockDbUpdates.Where(e => e.LockId == schlageLock.Id).DeleteAsync();
+        await db.SchlageLockDbUpdates.Where(e => e.LockId == schlageLock.Id).ExecuteDeleteAsync();
 
         // The notification gets the lock while its device reference and serial numbers are still
         // set, because they are cleared just below.

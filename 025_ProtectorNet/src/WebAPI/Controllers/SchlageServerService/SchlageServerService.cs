@@ -12,25 +12,20 @@ using ProtectorNet.Locksets.Schlage.Common;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
-using ProtectorNet.Lockset.Schlage.Common.DTO.EngageCloudDataStructures;
+using static ProtectorNet.Lockset.Schlage.Common.DTO.EngageCloudDataStructures;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.PermissionDenied;
 using ProtectorNet.NCE;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1;
-using ProtectorNet.Controllers.Gen1.DeviceCommands;
-using ProtectorNet.Lockset.Schlage.Common.DTO.FirmwareCommands;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.WebServices;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.ACE;
-using SchlageEngage.CommonLogics;
 using System.Net;
 using ProtectorNet.ByteTable;
 
-using L = ProtectorNet.Lang.Lang;
 namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 {
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
@@ -142,7 +137,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             if (record == null) return ReturnNotFoundError(nameof(reqSN), reqSN);
             var doorsWithPermission = await db.SchlageLocks
                 .FilterSoftDeleted()
-                .FilterDevicesByPermission(session, Permissions.Edit_Doors)
+                .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Edit_Doors).Select(e => e as SchlageLock)
                 .Where(a => a.ParentPanel.DeletedOn == null)
                 .ToListAsync();
             var query = db.SchlageDevices
@@ -295,7 +290,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 var Lock = await db.SchlageLocks
                     .FilterSoftDeleted()
                     .Where(e => e.SerialNumberLong == device.SerialNumberLong)
-                    .FilterDevicesByPermission(session, Permissions.Edit_Doors)
+                    .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Edit_Doors)
                     .ToListAsync();
                 if (Lock.Count == 0)return ReturnNotFoundError(nameof(serialNumber), serialNumber);
                 device.type = "Lock";
@@ -316,7 +311,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var record = await db.SchlageLocks
                 .FilterSoftDeleted()
                 .Where(e => e.SerialNumberLong == serialNumber || e.SerialNumberShort== serialNumber)
-                .FilterDevicesByPermission(session, Permissions.Edit_Doors)
+                .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Edit_Doors)
                 .FirstOrDefaultAsync();
             var edgeDevice = await db.SchlageDevices
                 .FilterSoftDeleted()
@@ -335,7 +330,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var edgeDevice = await db.SchlageLocks
                 .FilterSoftDeleted()
                 .Where(e => e.SerialNumberLong == serialNumber || e.SerialNumberShort == serialNumber)
-                .FilterDevicesByPermission(session, Permissions.Edit_Doors)
+                .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Edit_Doors)
                 .FirstOrDefaultAsync();
             if (edgeDevice == null) return ReturnNotFoundError(nameof(serialNumber), serialNumber);
 
@@ -427,7 +422,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 }
             }
 
-            var response = await DefaultPagedResponse(sites, request, new OrderByDefinition(OrderByDirection.Asc, nameof(User.FirstName)), new OrderByDefinition(OrderByDirection.Asc, nameof(User.LastName)));
+            var response = await DefaultPagedResponse(sites, request, new OrderByDefinition(OrderByDirection.Asc, nameof(Db.User.FirstName)), new OrderByDefinition(OrderByDirection.Asc, nameof(Db.User.LastName)));
             return new OkObjectResult(response);
         }
 

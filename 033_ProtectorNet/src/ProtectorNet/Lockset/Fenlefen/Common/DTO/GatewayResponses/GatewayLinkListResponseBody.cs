@@ -28,6 +28,12 @@ namespace ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses
         public string ModelType { get; set; }
 
         /// <summary>
+        /// "Lockset"
+        /// </summary>
+        [DataMember(Name = "deviceType")]
+        public string DeviceType { get; set; }
+
+        /// <summary>
         /// "102390928"
         /// </summary>
         [DataMember(Name = "deviceId")]

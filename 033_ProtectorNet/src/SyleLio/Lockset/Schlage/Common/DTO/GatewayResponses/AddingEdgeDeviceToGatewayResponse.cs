@@ -11,6 +11,12 @@ namespace ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses
     {
         [DataMember(Name = "linkInfo")]
         public AddingEdgeDeviceToGatewayResposeBody LinkInfo { get; set; }
+
+        /// <summary>
+        /// Set by the web server when adding the lock removed its old door records or links.
+        /// </summary>
+        [DataMember(Name = "oldRecordsRemoved")]
+        public bool OldRecordsRemoved { get; set; }
     }
 
     [DataContract]
