@@ -390,6 +390,10 @@ namespace ProtectorNet.App.Deployed
             app.UseCameraAnalytics();
             // Lockset integrations: nothing to add to the pipeline (their hosts start with the web server).
             app.UseLocksetIntegration();
+
+            // Schlage ENGAGE: the lock link connects to the Schlage Server's "GatewayServer" pipe and
+            // serves the "EngageWebServer" pipe the Schlage Server calls back on (085).
+            ProtectorNet.Locksets.Schlage.WebServer.DIExtensions.UseSchlageServerLink(app);
         }
     }
 }

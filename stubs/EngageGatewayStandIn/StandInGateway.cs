@@ -148,7 +148,7 @@ public sealed class StandInGateway : IDisposable
             {
                 LinkList = Locks.Select(e => new GatewayLinkListResponseBody
                 {
-                    LinkId = e.LinkId, DeviceId = e.DeviceId, DeviceName = e.Name, LinkCommStatus = "connected", ModelType = "nde",
+                    LinkId = e.LinkId, DeviceId = e.DeviceId, DeviceName = e.Name, LinkCommStatus = "connected", ModelType = "nde", DeviceType = "Lockset",
                 }).ToList()
             });
         if (parts.Length == 2 && parts[0] == "edgeDevices" && parts[1] == "lockStatus")
