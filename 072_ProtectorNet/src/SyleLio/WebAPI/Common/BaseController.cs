@@ -63,9 +63,10 @@ ControllerBase
     [System.Runtime.CompilerServices.OverloadResolutionPriority(1)]
     protected async Task<GenericPagedResponse<T>> DefaultPagedResponse<T> (IQueryable<T> query, IPagedRequest<T> request, CancellationToken ct, params OrderByDefinition[] defaultOrderBy)
     {
+        // A query over objects already in memory (the lock gateways with their connection state) is counted as it is.
         return new GenericPagedResponse<T>(
             await PagedResultSet<T>.Create(
-                await query.CountAsync(),
+                query.Provider is Microsoft.EntityFrameworkCore.Query.IAsyncQueryProvider ? await query.CountAsync() : query.Count(),
                 query,
                 request.PageNumber <= 0 ? 1 : request.PageNumber,
                 request.PerPage <= 0 ? Int32.MaxValue : request.PerPage,
