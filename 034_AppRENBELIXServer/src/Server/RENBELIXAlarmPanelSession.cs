@@ -174,8 +174,9 @@ public class RENBELIXAlarmPanelSession : IUDPSession ,IDisposable
     /// <summary>
     /// Assigns id, endpoint, SDK and socket before SetupChannel, because the channel's Tag uses Id
     /// and its send handler uses the endpoint and socket. The timer starts last, after the channel
-    /// exists, and its 100 ms ticks are serialized by Lock, so overlapping ticks wait rather than
-    /// run together.
+    /// exists, and its 100 ms ticks are serialized by Lock: a tick that finds Lock taken is skipped
+    /// rather than waiting, since each waiting tick would hold a pool thread (while a datagram waits
+    /// on the web server's account lookup, they starved the pool its reply needs).
     /// </summary>
     public void Setup(InteractiveSDK sdk, string id, IPEndPoint endpoint, UdpClient client)
     {
@@ -199,7 +200,9 @@ public class RENBELIXAlarmPanelSession : IUDPSession ,IDisposable
     private void _tickTimer_Elapsed(object? sender, ElapsedEventArgs e)
     {
 
-        lock (Lock)
+        if (!Monitor.TryEnter(Lock))
+            return;
+        try
         {
             if (Channel != null)
             {
@@ -218,6 +221,10 @@ public class RENBELIXAlarmPanelSession : IUDPSession ,IDisposable
             }
 
             SecurityBase?.ProcessState();
+        }
+        finally
+        {
+            Monitor.Exit(Lock);
         }
     }
 
