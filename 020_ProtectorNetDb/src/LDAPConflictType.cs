@@ -1,5 +1,5 @@
 /*
- * Kinds of LDAP sync conflict: a duplicate reader, floor or card, or EntraIdConflict.
+ * Kinds of LDAP sync conflict: a duplicate reader, floor or card, EntraIdConflict, or a directory group that no access privilege group is linked to (UnknownGroup).
  */
 namespace ProtectorNet.Db
 {
@@ -8,6 +8,7 @@ namespace ProtectorNet.Db
         DuplicateReader,
         DuplicateFloor,
         DuplicateCard,
-        EntraIdConflict
+        EntraIdConflict,
+        UnknownGroup
     }
 }

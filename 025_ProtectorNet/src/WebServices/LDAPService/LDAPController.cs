@@ -365,10 +365,10 @@ public class LDAPController(IMultiTenantConfigurationManager multiTenantConfigur
             string domainDn = BuildDomainDn(d.DomainFQDN);
             // Only live LDAP-sourced users with a path count. The path is lowercased so that a
             // stored "DC=EMEA,DC=Corp,DC=Local" matches the lowercased suffix.
-            int users = await db.Users.CountAsync(u => u.UserSource == UserSource.LDAP && u.DeletedOn == null && u.LDAPPath != null && u.LDAPPath.ToLower().EndsWith(domainDn), cancellationToken);
+            int users = await db.Users.CountAsync(u => u.UserSource == ObjectSource.LDAP && u.DeletedOn == null && u.LDAPPath != null && u.LDAPPath.ToLower().EndsWith(domainDn), cancellationToken);
             // Groups are matched with the same rules as users, limited to live Active
             // Directory-sourced groups with a path. Each domain costs two count queries.
-            int groups = await db.AccessPrivilegeGroups.CountAsync(a => a.GroupSource == AccPrivGroupsSource.ActiveDirectory && a.DeletedOn == null && a.LDAPPath != null && a.LDAPPath.ToLower().EndsWith(domainDn), cancellationToken);
+            int groups = await db.AccessPrivilegeGroups.CountAsync(a => a.GroupSource == ObjectSource.LDAP && a.DeletedOn == null && a.LDAPPath != null && a.LDAPPath.ToLower().EndsWith(domainDn), cancellationToken);
             results.Add(ToDomainItem(d, users, groups));
             }
 

@@ -66,7 +66,7 @@ public class EntraIDService : SydeRo
 
         List<EntraMapping> mappings = entraConfig.UserMapping == null ? new List<EntraMapping>() : JsonConvert.DeserializeObject<List<EntraMapping>>(entraConfig.UserMapping);
         List<EntraIDCredentialConfiguration> credentialConfigurations = await  db.EntraIDCredentialConfigurations.ToListAsync();
-        var entraConflicts = (await db.LDAPConflicts.Where(e => e.ConflictType == LDAPConflictsEnum.EntraId)
+        var entraConflicts = (await db.LDAPConflicts.Where(e => e.ConflictType == LDAPConflictType.EntraIdConflict)
             .Include(e => e.User).ToListAsync())
             .GroupBy(a => a.UserId)
             .Select(a => new LDAPUserConflictsResponse.LDAPConflictByUser()

@@ -9,7 +9,7 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Db.EntraID;
 using ProtectorNet.EntraID.DTO;
 using ProtectorNet.Lang;
-using ProtectorNet.WebServices.LDAPService.LDAPUserConflictsResponse;
+using static ProtectorNet.WebServices.LDAPService.LDAPUserConflictsResponse;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
@@ -63,13 +63,13 @@ namespace ProtectorNet.WebAPI.Controllers.EntraIDService
             var resultsList = new List<ValidationResult>();
             // For PIN, only PinField is checked; the card and site-code fields are ignored even if
             // filled.
-            if (CredentialType == LDAPCredentialType.PIN)
+            if (CredentialType == LDAPCredentialType.Pin)
             {
                 if (string.IsNullOrEmpty(PinField))
                     resultsList.Add(new ValidationResult(Validation.PINRequired, new[] { nameof(PinField) }));
                 return resultsList;
             }
-            if (CredentialType == LDAPCredentialType.CSN)
+            if (CredentialType == LDAPCredentialType.Card)
             {
                 if (string.IsNullOrEmpty(CardField))
                 {
@@ -78,7 +78,7 @@ namespace ProtectorNet.WebAPI.Controllers.EntraIDService
                     // supplied.
                     return resultsList;
                 }
-                if (CredentialMethod == LDAPCredentialMethod.BrivoMethod)
+                if (CredentialMethod == LDAPCredentialMethod.FixedSiteCode)
                 {
                     if (!FixedSiteCode.HasValue)
                     {
@@ -95,7 +95,7 @@ namespace ProtectorNet.WebAPI.Controllers.EntraIDService
                 }
                 // This method needs SiteCodeField rather than FixedSiteCode, so a fixed site code
                 // alone does not satisfy it.
-                if (CredentialMethod == LDAPCredentialMethod.COMMON_FIRST_CARD_FIELD)
+                if (CredentialMethod == LDAPCredentialMethod.ImportMultipleField)
                 {
                     if (string.IsNullOrEmpty(SiteCodeField))
                     {
