@@ -9,6 +9,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FeatureManagement.Mvc;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.ACE.ActionVariables;
+using ProtectorNet.ACE.Server;
 using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers;
@@ -17,6 +18,7 @@ using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.Linking.PanelCommunicator;
 using ProtectorNet.Locksets.Schlage.Common;
+using ProtectorNet.Locksets.SolriRex.Common.DTO;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -61,7 +63,7 @@ namespace ProtectorNet.Linking.Actions
             {
                 // Runs before any lookup or command, so nothing reaches a device until the
                 // parameters have been checked.
-                await ValidateParameters(context, trackChanges: true);
+                await ValidateParameters(context, throwException: true);
                 int doorId = await DoorId.GetValue(context);
                 DeviceAssociationInfo doorSelection = await FindDoor(context, doorId);
                 if (doorSelection == null)
@@ -71,10 +73,10 @@ namespace ProtectorNet.Linking.Actions
                 else
                 if (doorSelection.PanelType == "Engage-Gateway")
                 {
-                    // Engage doors always get OverrideTypes.Unlocked together with the time-zone
+                    // Engage doors always get OverrideTypes.Schedule together with the time-zone
                     // mode, and ResumeOnNextTZ is not passed. A false return is reported as a
                     // disconnected gateway.
-                    if (await _engageLink.EngageOverrideDoor(context.TenantId, doorSelection.DeviceIndex, doorSelection.PanelMacAddress, OverrideTypes.Unlocked, await TimeZoneMode.GetValue(context)))
+                    if (await _engageLink.EngageOverrideDoor(context.TenantId, doorSelection.DeviceIndex, doorSelection.PanelMacAddress, OverrideTypes.Schedule, await TimeZoneMode.GetValue(context)))
                     {
                         return ActionResult.Success();
                     }
@@ -94,12 +96,12 @@ namespace ProtectorNet.Linking.Actions
                     }
 
                     var mode = await TimeZoneMode.GetValue(context);
-                    // Example mapping: Secure gives AssaLockControl.Secure, Open gives
+                    // Example mapping: Lockdown gives AssaLockControl.Secure, Unlock gives
                     // NormalUnlocked, and any other mode value falls back to Normal.
                     var lockControl = mode switch
                     {
-                        DoorTimeZoneMode.Secure => AssaLockControl.Secure,
-                        DoorTimeZoneMode.Open => AssaLockControl.NormalUnlocked,
+                        DoorTimeZoneMode.Lockdown => AssaLockControl.Secure,
+                        DoorTimeZoneMode.Unlock => AssaLockControl.NormalUnlocked,
                         _ => AssaLockControl.Normal
                     };
 
@@ -112,7 +114,7 @@ namespace ProtectorNet.Linking.Actions
                 {
                     // The session is opened for the door's panel MAC address. The using block
                     // disposes it after the command is sent and the result is built.
-                    using (IPanelCommunicatorSession session = await _panelCommunicator.GetSession(context.TenantId, context, doorSelection.PanelMacAddress, trackChanges: true))
+                    using (IPanelCommunicatorSession session = await _panelCommunicator.GetSession(context.TenantId, context, doorSelection.PanelMacAddress, throwException: true))
                     {
                         // IsNewFormat chooses the OverrideDoorCommand builders, which take the
                         // panel id from the door record. Otherwise the ODM command is used, which

@@ -11,8 +11,9 @@ namespace ProtectorNet.ACE.Abstract
     {
         public ParameterPriorityAttribute() { }
 
-        public ParameterPriorityAttribute(int priority, bool visible = false)
+        public ParameterPriorityAttribute(int priority, bool visible = false, bool trackChanges = false)
         {
+            this.TrackChanges = trackChanges;
 
             this.Priority = priority;
 
@@ -23,6 +24,9 @@ namespace ProtectorNet.ACE.Abstract
 
 
         public bool Visible { get; set; }
+
+        /// <summary>The parameter's changes are followed by the plan editor.</summary>
+        public bool TrackChanges { get; set; }
     }
 
 }
