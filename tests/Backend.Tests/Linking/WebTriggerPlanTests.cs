@@ -111,7 +111,8 @@ public sealed class WebTriggerPlanTests : IDisposable
             WebRoute = "hooks/open", WebMethod = "POST", WebAuthType = "None",
         }));
         Assert.Equal("Open", (string)(await Ok(client.GetAsync("/api/ActionPlans")))["results"]![0]!["name"]!);
-        Assert.Contains((JArray)(await Ok(client.GetAsync("/api/ActionPlans/ActionDefinitions")))["results"]!, d => (string)d["name"]! == "PulseDoor");
+        var catalogue = (JArray)(await Ok(client.GetAsync("/api/ActionPlans/ActionDefinitions")))["results"]!;
+        Assert.All(new[] { "PulseDoor", "OverrideDoor", "Each", "Count" }, name => Assert.Contains(catalogue, d => (string)d["name"]! == name));
 
         var call = await factory.CreateClient().PostAsync("/hooks/open", new StringContent("Alice"));
 
