@@ -325,6 +325,8 @@ namespace ProtectorNet.App.Deployed
             foreach (var scheme in new[] { UserAuthenticationSchemes.AccessScheme, UserAuthenticationSchemes.RefreshScheme })
                 services.AddOptions<JwtBearerOptions>(scheme).Configure<IHttpContextAccessor, ISigningKeyStore, ITenantDatabaseLocator>((options, accessor, keyStore, dbLocator) =>
                     options.TokenValidationParameters.IssuerSigningKeyResolver = (token, securityToken, kid, parameters) => UserSigningKeys(accessor, keyStore, dbLocator));
+            // Intercom calls answered on the phone (UserCallService) open the call's door through the door pulse dispatcher.
+            services.AddTransient<ProtectorNet.WebAPI.Controllers.IntercomService.DoorPulseDispatcher>();
         }
 
         private static IEnumerable<SecurityKey> UserSigningKeys(IHttpContextAccessor accessor, ISigningKeyStore keyStore, ITenantDatabaseLocator dbLocator)

@@ -258,12 +258,3 @@ public class DeviceAssociationConfig
 	[Required]
 	public int UnlockDelay { get; set; }
 }
-
-/// <summary>
-/// Pairs a device Id with a Delay value.
-/// </summary>
-public class IntercomUnlockResponse
-{
-	public int Id { get; set; }
-	public int Delay { get; set; }
-}

@@ -5,6 +5,7 @@
  */
 using ProtectorNet.Cameras.Common.Recording;
 using ProtectorNet.CommonActors;
+using ProtectorNet.Db.Intercoms;
 using System;
 using System.Collections.Generic;
 

@@ -9,13 +9,10 @@ using ProtectorNet.CommonActors;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using IResponseContent = System.Object;
-using ProtectorNet.WebAPI.Controllers.VisitManagement.Models.Response;
 using ProtectorNet.WebServices;
 using System;
 using ProtectorNet.Cameras;
 using ProtectorNet.Db;
-using ProtectorNet.Cameras.Gen1;
-using ProtectorNet.VisitManagement.Gen1;
 
 namespace ProtectorNet.WebAPI.UserControllers.UserCallService
 {

@@ -12,7 +12,6 @@ using Microsoft.Extensions.Options;
 using ProtectorNet.ACE;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
-using ProtectorNet.Auth.Abstract.Users;
 using ProtectorNet.BiDirectionalLink;
 using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.Cameras.Common.Intercoms;
@@ -228,7 +227,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserCallService
             if (doorStatus == null && !_doorPulseDispatcher.IsIntegrationDoor(door))
                 return ReturnNotFoundError(nameof(doorId), doorId);
             
-            if (doorStatus?.TimeZone == DoorTimeZoneMode.LockDown)
+            if (doorStatus?.TimeZone == DoorTimeZoneMode.Lockdown)
                 return await ReturnValidationError("Door is in a Lockdown state and cannot be unlocked.");
 				
             Task.Factory.StartNew(async () =>
@@ -241,7 +240,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserCallService
                 var tz = SystemTimeZoneHelper.FindTimeZoneByStandardName(door.ParentPanel.Site.TimeZone);
                 var dt = TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZoneInfo.Utc, tz);
                 var notif = new CreateNotificationContext(session.CustomerId, door.ParentPanel.PartitionId, DateTime.UtcNow, dt)
-                    .WithStateType(Notifications.StateTypes.IntercomAccessGranted).WithStateVal(NotificationHelper.UserSource, callSession.Extension)
+                    .WithStateType(StateIds.INTERCOM_ACCESS_GRANTED).WithStateVal("USER", callSession.Extension)
                     .AddIntercom(intercom.Id)
                     .AddPanel(door.ParentPanel)
                     .AddDoor(door)
@@ -321,7 +320,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserCallService
             if(floorStatus == null)
                 return await ReturnValidationError($"Cannot find corresponding floor {apt.Floor} on elevator {elevator.Name}");
 			
-            if (floorStatus?.TimeZone == FloorTimeZoneMode.LockDown)
+            if (floorStatus?.TimeZone == FloorTimeZoneMode.Lockdown)
                 return await ReturnValidationError($"Floor {apt.Floor} is in a Lockdown state and cannot be unlocked.");
 
             
@@ -330,12 +329,12 @@ namespace ProtectorNet.WebAPI.UserControllers.UserCallService
                 if (elevAssoc.UnlockDelay > 0)
                     await Task.Delay(elevAssoc.UnlockDelay);
 				
-                _webLink.OverrideFloors(session.TenantId, new() { { elevator.ParentPanel.PanelMacAddress, new() { (floor.ExpanderIndex - 1) * 8 + floor.RelayIndex } } }, FloorTimeZoneMode.Pulse);
+                _webLink.OverrideFloors(session.TenantId, new() { { elevator.ParentPanel.PanelMacAddress, new() { (floor.ExpanderIndex - 1) * 8 + floor.RelayIndex } } }, FloorTimeZoneMode.Unlock, OverrideTypes.Time, 1);
 				
                 var tz = SystemTimeZoneHelper.FindTimeZoneByStandardName(elevator.ParentPanel.Site.TimeZone);
                 var dt = TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZoneInfo.Utc, tz);
                 var notif = new CreateNotificationContext(session.CustomerId, elevator.ParentPanel.PartitionId, DateTime.UtcNow, dt)
-                    .WithStateType(Notifications.StateTypes.IntercomAccessGranted).WithStateVal(NotificationHelper.UserSource, callSession.Extension)
+                    .WithStateType(StateIds.INTERCOM_ACCESS_GRANTED).WithStateVal("USER", callSession.Extension)
                     .AddIntercom(intercom.Id)
                     .AddPanel(elevator.ParentPanel)
                     .AddFloor(elevator, floor)
