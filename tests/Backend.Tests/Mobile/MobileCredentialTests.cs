@@ -10,6 +10,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.Auth.Abstract;
+using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
@@ -82,7 +83,7 @@ namespace Backend.Tests.Mobile
             /// <summary>The user's phone credential enrolled from the browser (which sends its address as the referrer): its card id and registration key.</summary>
             public async Task<(int CardId, string Key)> Enrol()
             {
-                var enrol = new HttpRequestMessage(HttpMethod.Post, $"/api/Users/{UserId}/MobileCredential") { Content = Json("{\"Name\":\"Bob's phone\"}") };
+                var enrol = new HttpRequestMessage(HttpMethod.Post, $"/api/Users/{UserId}/MobileCredential") { Content = Json("{\"Name\":\"Bob's phone\",\"HasVisitorAccessLink\":true}") };
                 enrol.Headers.Referrer = new Uri("http://127.0.0.1/");
                 var cardId = (int)JObject.Parse(await Ok(await Client.SendAsync(enrol)))["id"]!;
                 var key = (string)JObject.Parse(await Ok(await Client.GetAsync($"/api/Users/{UserId}/MobileCredential/{cardId}/RegistrationToken")))["data"]!;
@@ -128,7 +129,8 @@ namespace Backend.Tests.Mobile
             await using var web = await Web.Start();
             var (cardId, key) = await web.Enrol();
 
-            Assert.Single(await web.Smtp.WaitFor("bob@example.com", "Mobile Enrollment"));
+            var mail = MimeKit.MimeMessage.Load(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(Assert.Single(await web.Smtp.WaitFor("bob@example.com", "Mobile Enrollment")))));
+            Assert.Contains(key, mail.HtmlBody);
             Assert.Contains("refreshToken", await Ok(await web.Register(key)));
             Assert.Equal(HttpStatusCode.NotFound, (await web.Register(key)).StatusCode);
             using var db = await web.Db();
@@ -169,10 +171,9 @@ namespace Backend.Tests.Mobile
             Assert.Equal(HttpStatusCode.Unauthorized, (await web.Phone(expired).GetAsync("/api/Mobile/Doors")).StatusCode);
         }
 
-        [Fact]
-        public async Task ThePhoneListsItsDoorsAndOpeningOnePulsesItAtTheStandInPanel()
+        /// <summary>A two-door panel of a new site, logged in as the stand-in panel, and its last reader.</summary>
+        private static async Task<(StandInPanel Panel, Reader Reader, StringWriter Log)> ConnectedPanel(Web web)
         {
-            await using var web = await Web.Start();
             int partitionId;
             using (var db = await web.Db()) partitionId = (await db.Partitions.SingleAsync()).Id;
             var siteId = (int)JObject.Parse(await Ok(await web.Client.PostAsync("/api/Sites", Json($"{{\"Name\":\"Head office\",\"TimeZone\":\"UTC\",\"PartitionId\":{partitionId}}}"))))["id"]!;
@@ -185,20 +186,99 @@ namespace Backend.Tests.Mobile
                 reader = await db.Readers.OrderBy(a => a.IndexOnPanel).LastAsync(a => a.ParentPanelId == panelId);
             }
             var log = new StringWriter();
-            using var panel = new StandInPanel(new StandInOptions
+            var panel = new StandInPanel(new StandInOptions
             {
                 Port = web.CommPort, Mac = "0050C2000028", PanelId = (uint)panelId, AesKey = "0123456789ABCDEF0123456789ABCDEF",
                 Tables = Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N")),
             }, TextWriter.Synchronized(log));
             await panel.ConnectAsync();
             _ = panel.RunAsync();
-            var (access, _) = await web.SignedInPhone();
             await WaitFor(() => panel.LoggedIn, () => "the stand-in is logged in\n" + log);
+            return (panel, reader, log);
+        }
+
+        [Fact]
+        public async Task ThePhoneListsItsDoorsAndOpeningOnePulsesItAtTheStandInPanel()
+        {
+            await using var web = await Web.Start();
+            var (panel, reader, log) = await ConnectedPanel(web);
+            using var standIn = panel;
+            var (access, _) = await web.SignedInPhone();
 
             var doors = JArray.Parse(await Ok(await web.Phone(access).GetAsync("/api/Mobile/Doors")));
             Assert.Contains(reader.Id, doors.SelectMany(a => a["readers"]!).Select(a => (int)a["id"]!));
             await Ok(await web.Phone(access).PostAsync($"/api/Mobile/Doors/Pulse/{reader.Id}", null));
             await WaitFor(() => panel.PulsedDoors.Contains(reader.IndexOnPanel), () => "the reader's door is pulsed\n" + log);
+        }
+
+        [Fact]
+        public async Task AVisitorPassFromThePhoneOpensTheDoorForTheVisitorAsOftenAsItAllows()
+        {
+            await using var web = await Web.Start();
+            var (panel, reader, log) = await ConnectedPanel(web);
+            using var standIn = panel;
+            var (access, _) = await web.SignedInPhone();
+            string At(int hours) => DateTime.UtcNow.AddHours(hours).ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+
+            var pass = JToken.Parse(await Ok(await web.Phone(access).PostAsync("/api/Mobile/VisitorPass",
+                Json($"{{\"ReaderId\":{reader.Id},\"StartDate\":\"{At(-1)}\",\"EndDate\":\"{At(24)}\",\"NumOfUses\":1}}")))).ToString();
+            var visitor = web.Factory.CreateClient();
+            Assert.True((bool)JObject.Parse(await Ok(await visitor.GetAsync($"/api/Mobile/VisitorPass/{pass}")))["valid"]!);
+            await Ok(await visitor.PostAsync($"/api/Mobile/VisitorPass/{pass}", null));
+            await WaitFor(() => panel.PulsedDoors.Contains(reader.IndexOnPanel), () => "the reader's door is pulsed\n" + log);
+            Assert.Equal(HttpStatusCode.NotFound, (await visitor.PostAsync($"/api/Mobile/VisitorPass/{pass}", null)).StatusCode);
+        }
+
+        [Fact]
+        public async Task ThePhonesBleDeviceIdGetsItsWaveLynxCredentialAndAnotherIdIsRefused()
+        {
+            await using var web = await Web.Start();
+            var (access, _) = await web.SignedInPhone();
+
+            var deviceId = JToken.Parse(await Ok(await web.Phone(access).GetAsync("/api/Mobile/BLE/DeviceId"))).ToString();
+            Assert.Equal(HttpStatusCode.BadRequest, (await web.Phone(access).GetAsync("/api/Mobile/BLE/Credentials/0000000000000000")).StatusCode);
+            var credential = JObject.Parse(await Ok(await web.Phone(access).GetAsync($"/api/Mobile/BLE/Credentials/{deviceId}")));
+            Assert.NotEmpty((string)credential["credentialPayloadHEX"]!);
+            Assert.NotEmpty((string)credential["diversifiedKeyHEX"]!);
+            using var db = await web.Db();
+            Assert.Equal(CredentialType.WLMobileCredential, (await db.MobileCredentials.Include(a => a.Card).SingleAsync()).Card.CredentialType);
+        }
+
+        [Fact]
+        public async Task ThePhonesPushTokenIsKeptUntilItIsDeleted()
+        {
+            await using var web = await Web.Start();
+            var (access, _) = await web.SignedInPhone();
+
+            await Ok(await web.Phone(access).PostAsync("/api/Mobile/Push", Json("{\"Token\":\"fcm-1\",\"VoipToken\":\"voip-1\"}")));
+            using (var db = await web.Db())
+            {
+                var credential = await db.MobileCredentials.SingleAsync();
+                Assert.Equal(("fcm-1", "voip-1"), (credential.PushToken, credential.VoipToken));
+            }
+            await Ok(await web.Phone(access).DeleteAsync("/api/Mobile/Push"));
+            using (var db = await web.Db())
+                Assert.Null(await db.MobileCredentials.Select(a => a.PushToken).SingleAsync());
+        }
+
+        [Fact]
+        public async Task ThePhoneHasNoElevatorsInTheTrial()
+        {
+            await using var web = await Web.Start();
+            var (access, _) = await web.SignedInPhone();
+
+            Assert.Empty(JArray.Parse(await Ok(await web.Phone(access).GetAsync("/api/Mobile/Elevators"))));
+        }
+
+        [Fact]
+        public async Task ACallNoRecordingServerHoldsIsUnknownToThePhone()
+        {
+            await using var web = await Web.Start();
+            var (access, _) = await web.SignedInPhone();
+
+            var unknown = await web.Phone(access).GetAsync($"/api/Mobile/Calls/{Guid.NewGuid()}");
+            Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
+            Assert.Contains("callId", await unknown.Content.ReadAsStringAsync());
         }
 
         [Fact]
