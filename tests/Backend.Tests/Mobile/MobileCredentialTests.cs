@@ -230,6 +230,32 @@ namespace Backend.Tests.Mobile
         }
 
         [Fact]
+        public async Task TheAdministratorEditsTheCredentialAndItsVisitorPassButNotToFewerThanNoUses()
+        {
+            await using var web = await Web.Start();
+            int partitionId;
+            using (var db = await web.Db()) partitionId = (await db.Partitions.SingleAsync()).Id;
+            var siteId = (int)JObject.Parse(await Ok(await web.Client.PostAsync("/api/Sites", Json($"{{\"Name\":\"Head office\",\"TimeZone\":\"UTC\",\"PartitionId\":{partitionId}}}"))))["id"]!;
+            var panelId = (int)JObject.Parse(await Ok(await web.Client.PostAsync("/api/Panels", TwoDoorPanel(siteId, "0050C2000029"))))["id"]!;
+            var (access, _) = await web.SignedInPhone();
+            int readerId, cardId;
+            using (var db = await web.Db())
+                (readerId, cardId) = ((await db.Readers.FirstAsync(a => a.ParentPanelId == panelId)).Id, (await db.MobileCredentials.SingleAsync()).CardId);
+            var until = DateTime.UtcNow.AddHours(5).ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+            await Ok(await web.Phone(access).PostAsync("/api/Mobile/VisitorPass", Json($"{{\"ReaderId\":{readerId},\"StartDate\":\"{until}\",\"EndDate\":\"{until}\",\"NumOfUses\":1}}")));
+            var passId = (int)JObject.Parse(await Ok(await web.Client.GetAsync($"/api/Users/{web.UserId}/VisitorPasses")))["results"]![0]!["id"]!;
+
+            await Ok(await web.Client.PutAsync($"/api/Users/{web.UserId}/MobileCredential/{cardId}",
+                Json("{\"Properties\":[{\"Name\":\"Name\",\"Value\":\"Bob's work phone\"},{\"Name\":\"VisitorPassMaxDuration\",\"Value\":\"3\"}]}")));
+            await Ok(await web.Client.PutAsync($"/api/Users/{web.UserId}/VisitorPass/{passId}", Json("{\"Properties\":[{\"Name\":\"NumOfUses\",\"Value\":\"4\"}]}")));
+            Assert.Equal(HttpStatusCode.BadRequest,
+                (await web.Client.PutAsync($"/api/Users/{web.UserId}/VisitorPass/{passId}", Json("{\"Properties\":[{\"Name\":\"NumOfUses\",\"Value\":\"-3\"}]}"))).StatusCode);
+            using var after = await web.Db();
+            var credential = await after.MobileCredentials.Include(a => a.Card).Include(a => a.VisitorAccessLinks).SingleAsync();
+            Assert.Equal(("Bob's work phone", 3f, 4), (credential.Card.Name, credential.VisitorPassMaxDuration, credential.VisitorAccessLinks.Single().NumOfUses));
+        }
+
+        [Fact]
         public async Task ThePhonesBleDeviceIdGetsItsWaveLynxCredentialAndAnotherIdIsRefused()
         {
             await using var web = await Web.Start();
