@@ -448,6 +448,8 @@ public enum DoorType
     EvoSaffire = 8,
     TorneTra = 9,
     LocksetIntegration = 10,
+    PhysicalItem = 16,
+    LockupItem = 32,
 }
 
 /// <summary>

@@ -327,6 +327,7 @@ public enum VendorFeatureFlags : long
     MusterReport = 17179869184,
     DataExchangeOverHostedLoopTiled = 34359738368,
     TagBasedAccess = 68719476736,
+    VOF_CALRANEX_1_0_1_0 = 137438953472,
 }
 
 public enum VisitEnrollmentFlowFieldType

@@ -10,6 +10,7 @@ using ProtectorNet.Controllers.Gen1.Status;
 using ProtectorNet.Db;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.StatusManager.Abstract.Enums;
+using ActionsLang = ProtectorNet.Lang.LangKeys.Linking;
 
 namespace ProtectorNet.Linking.Actions
 {

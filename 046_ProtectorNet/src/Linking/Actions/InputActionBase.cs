@@ -8,6 +8,7 @@ using ProtectorNet.Db;
 using ProtectorNet.ACE.ActionVariables;
 using ProtectorNet.Controllers;
 using ProtectorNet.ACE.Server;
+using ActionsLang = ProtectorNet.Lang.LangKeys.Linking;
 
 namespace ProtectorNet.Linking.Actions
 {
@@ -31,7 +32,7 @@ namespace ProtectorNet.Linking.Actions
         [SupportsBinding]
         [Required(ErrorMessageResourceName = nameof(Lang.Validation.AttributeRequired), ErrorMessageResourceType = typeof(Lang.Validation))]
         [ParameterPriority(1)]
-        [UIHints(UIHints.Foreignkey)]
+        [UIHints(UIHintsAttribute.ForeignKey)]
         [ActionDescription(ActionsLang.InputActionBase_InputId_Name, ActionsLang.InputActionBase_InputId_Description)]
         public PrimitiveActionVariable<int> InputId { get; set; }
 

@@ -45,7 +45,7 @@ namespace ProtectorNet.Linking.Actions
         {
             return async (IActionContext context) =>
             {
-                await ValidateParameters(context, trackChanges: true);
+                await ValidateParameters(context, throwException: true);
                 int floorId = await FloorId.GetValue(context);
                 DeviceAssociationInfo floorSelection = await FindFloor(context, floorId);
 
@@ -57,17 +57,16 @@ namespace ProtectorNet.Linking.Actions
 
                 // The session is chosen by the panel MAC address from the floor record and is
                 // disposed when the block exits.
-                using (IPanelCommunicatorSession session = await _panelCommunicator.GetSession(context.TenantId, context, floorSelection.PanelMacAddress, trackChanges: true))
+                using (IPanelCommunicatorSession session = await _panelCommunicator.GetSession(context.TenantId, context, floorSelection.PanelMacAddress, throwException: true))
                 {
-                    // The panel id is cast to uint and the lock mode is fixed at
-                    // LockModes.AutoBlind. Only the time-zone mode and the resume flag come from
-                    // the rule's parameters.
+                    // The panel id is cast to uint and the command covers this one floor. Only
+                    // the time-zone mode and the resume flag come from the rule's parameters.
                     session.SendCommand(new OverrideFloorCommand(
                         (uint)floorSelection.PanelId,
                         floorSelection.DeviceIndex,
-                        mode: LockModes.AutoBlind,
-                        tzMode: await TimeZoneMode.GetValue(context),
-                        resumeOnNextTZ: await ResumeOnNextTZ.GetValue(context)));
+                        numberOfFloors: 1,
+                        mode: await TimeZoneMode.GetValue(context),
+                        autoResumeOnNextTZ: await ResumeOnNextTZ.GetValue(context)));
 
                     // Success only means the command was handed to the session; nothing in this
                     // method waits for a reply from the panel.

@@ -41,7 +41,7 @@ namespace ProtectorNet.Linking.Actions
         {
             return async (IActionContext context) =>
             {
-                await ValidateParameters(context, trackChanges: true);
+                await ValidateParameters(context, throwException: true);
                 int inputId = await InputId.GetValue(context);
                 DeviceAssociationInfo inputSelection = await FindInput(context, inputId);
 
@@ -53,14 +53,14 @@ namespace ProtectorNet.Linking.Actions
 
                 // The session is keyed by the input's panel MAC address and is disposed after the
                 // command is sent.
-                using (IPanelCommunicatorSession session = await _panelCommunicator.GetSession(context.TenantId, context, inputSelection.PanelMacAddress, trackChanges: true))
+                using (IPanelCommunicatorSession session = await _panelCommunicator.GetSession(context.TenantId, context, inputSelection.PanelMacAddress, throwException: true))
                 {
                     // The device index is narrowed to a byte. In C#'s default unchecked context
                     // only the low 8 bits survive, so an index of 257 would be sent as 1.
                     session.SendCommand(new OverrideIOInputCommand(
                         (uint)inputSelection.PanelId,
-                        mode: await Mode.GetValue(context),
-                        input: (byte)inputSelection.DeviceIndex));
+                        overrideType: await Mode.GetValue(context),
+                        inputIndex: (byte)inputSelection.DeviceIndex));
 
                     return ActionResult.Success();
                 }

@@ -40,7 +40,7 @@ namespace ProtectorNet.Linking.Actions
         {
             return async (IActionContext context) =>
             {
-                await ValidateParameters(context, trackChanges: true);
+                await ValidateParameters(context, throwException: true);
                 int outputId = await OutputId.GetValue(context);
                 DeviceAssociationInfo outputSelection = await FindOutput(context, outputId);
 
@@ -51,15 +51,15 @@ namespace ProtectorNet.Linking.Actions
                     return ActionResult.Error(new Exception("Output Not Found"));
                 }
 
-                using (IPanelCommunicatorSession session = await _panelCommunicator.GetSession(context.TenantId, context, outputSelection.PanelMacAddress, trackChanges: true))
+                using (IPanelCommunicatorSession session = await _panelCommunicator.GetSession(context.TenantId, context, outputSelection.PanelMacAddress, throwException: true))
                 {
                     // Unlike the input and floor actions, this command is built by CommandHelper
                     // from the underlying session rather than constructed directly. No panel id is
                     // passed, and the device index goes through as an int.
                     session.SendCommand(CommandHelper.OverrideOutput(
                         session: session.UnderlyingSession,
-                        type: await Mode.GetValue(context),
-                        index: outputSelection.DeviceIndex));
+                        overrideType: await Mode.GetValue(context),
+                        outputIndexs: outputSelection.DeviceIndex));
 
                     // Returned inside the using block, so the session is disposed after the result
                     // is created.

@@ -42,7 +42,7 @@ namespace ProtectorNet.Linking.Actions
 
 		#region Public Section
 
-		[Required(ErrorMessageResourceName="AttributeRequired", ErrorMessageResourceType=typeof(Lang.Validation)), ParameterPriority(1), SupportsBinding, ActionDescription(nameof(Lang.Linking.StopEmergencyAlarm_Panel_Name), nameof(Lang.Linking.StopEmergencyAlarm_Panel_Description)), UIHints(UIHint.foreignkey, UIHint.noEngageGateway)]
+		[Required(ErrorMessageResourceName="AttributeRequired", ErrorMessageResourceType=typeof(Lang.Validation)), ParameterPriority(1), SupportsBinding, ActionDescription(nameof(Lang.Linking.StopEmergencyAlarm_Panel_Name), nameof(Lang.Linking.StopEmergencyAlarm_Panel_Description)), UIHints(UIHintsAttribute.ForeignKey, UIHintsAttribute.NoEngageGateway)]
 		public PrimitiveActionVariable<int> PanelId { get; set; }
 
 

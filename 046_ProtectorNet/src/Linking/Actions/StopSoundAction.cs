@@ -80,7 +80,7 @@ namespace ProtectorNet.Linking.Actions
 
 
 
-		[Required(ErrorMessageResourceName="AttributeRequired", ErrorMessageResourceType=typeof(Lang.Validation)), ParameterPriority(1), SupportsBinding, ActionDescription(nameof(Lang.Linking.StopSound_PanelId_Name), nameof(Lang.Linking.StopSound_PanelId_Description)), UIHints(UIHint.foreignkey, UIHint.noEngageGateway)]
+		[Required(ErrorMessageResourceName="AttributeRequired", ErrorMessageResourceType=typeof(Lang.Validation)), ParameterPriority(1), SupportsBinding, ActionDescription(nameof(Lang.Linking.StopSound_PanelId_Name), nameof(Lang.Linking.StopSound_PanelId_Description)), UIHints(UIHintsAttribute.ForeignKey, UIHintsAttribute.NoEngageGateway)]
 		public PrimitiveActionVariable<int> PanelId { get; set; }
 
 		#endregion

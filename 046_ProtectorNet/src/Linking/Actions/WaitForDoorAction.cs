@@ -61,14 +61,14 @@ namespace ProtectorNet.Linking.Actions
 		#region Public Section
 
 
-		public override ACETriggerType TriggerType => ACETriggerType.DoorTrigger;
+		public override ACETriggerType TriggerType => ACETriggerType.Door;
 
-		[Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Lang.Validation)), ParameterPriority(6), SupportsBinding, ActionDescription(nameof(Lang.Linking.WaitForDoor_State_Name), nameof(Lang.Linking.WaitForDoor_State_Description)), UIHints(UIHint.flag)]
+		[Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Lang.Validation)), ParameterPriority(6), SupportsBinding, ActionDescription(nameof(Lang.Linking.WaitForDoor_State_Name), nameof(Lang.Linking.WaitForDoor_State_Description)), UIHints(UIHintsAttribute.Flag)]
 		public PrimitiveActionVariable<DoorTriggers> State { get; set; }
 
 
 
-		[ParameterPriority(5), SupportsBinding, ActionDescription(nameof(Lang.Linking.WaitForDoor_DoorId_Name), nameof(Lang.Linking.WaitForDoor_DoorId_Description)), UIHints(UIHint.foreignkey, UIHint.any)]
+		[ParameterPriority(5), SupportsBinding, ActionDescription(nameof(Lang.Linking.WaitForDoor_DoorId_Name), nameof(Lang.Linking.WaitForDoor_DoorId_Description)), UIHints(UIHintsAttribute.ForeignKey, UIHintsAttribute.Any)]
 		public PrimitiveActionVariable<int> DoorId { get; set; }
 		#endregion
 	}

@@ -17,8 +17,8 @@ namespace ProtectorNet.Linking.Actions
     /// Waits for a floor event that passes the shared checks and whose trigger type is among the
     /// selected states. The feature gate is an extra condition not found in the other wait steps.
     /// </summary>
-    [ActionCategory(nameof(Validation.Category_Triggers))]
-    [ActionDescription(nameof(Validation.WaitForFloor_Name), nameof(Validation.WaitForFloor_Description))]
+    [ActionCategory(nameof(Lang.Linking.Category_Triggers))]
+    [ActionDescription(nameof(Lang.Linking.WaitForFloor_Name), nameof(Lang.Linking.WaitForFloor_Description))]
     [FeatureGate(VendorFeatureFlags.Elevators)]
     public class WaitForFloorAction : WaitForTriggerActionBase, IAction
     {
@@ -28,15 +28,15 @@ namespace ProtectorNet.Linking.Actions
         /// </summary>
         [Required(ErrorMessageResourceName = nameof(Validation.AttributeRequired), ErrorMessageResourceType = typeof(Validation))]
         [SupportsBinding]
-        [UIHints(HintsKeyword.Flag)]
+        [UIHints(UIHintsAttribute.Flag)]
         [ParameterPriority(6)]
-        [ActionDescription(nameof(Validation.WaitForFloor_State_Name), nameof(Validation.WaitForFloor_State_Description))]
+        [ActionDescription(nameof(Lang.Linking.WaitForFloor_State_Name), nameof(Lang.Linking.WaitForFloor_State_Description))]
         public PrimitiveActionVariable<FloorTriggers> State { get; set; }
 
         [SupportsBinding]
-        [UIHints(HintsKeyword.ForeignKey, HintsKeyword.Any)]
+        [UIHints(UIHintsAttribute.ForeignKey, UIHintsAttribute.Any)]
         [ParameterPriority(5)]
-        [ActionDescription(nameof(Validation.WaitForFloor_FloorId_Name), nameof(Validation.WaitForFloor_FloorId_Description))]
+        [ActionDescription(nameof(Lang.Linking.WaitForFloor_FloorId_Name), nameof(Lang.Linking.WaitForFloor_FloorId_Description))]
         public PrimitiveActionVariable<int> FloorId { get; set; }
 
         public override ACETriggerType TriggerType => ACETriggerType.Floor;

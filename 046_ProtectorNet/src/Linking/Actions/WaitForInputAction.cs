@@ -16,21 +16,21 @@ namespace ProtectorNet.Linking.Actions
     /// Waits for an input event that passes the shared checks and whose trigger type lies within
     /// the selected input states.
     /// </summary>
-    [ActionCategory(nameof(Validation.Category_Triggers))]
-    [ActionDescription(nameof(Validation.WaitForInput_Name), nameof(Validation.WaitForInput_Description))]
+    [ActionCategory(nameof(Lang.Linking.Category_Triggers))]
+    [ActionDescription(nameof(Lang.Linking.WaitForInput_Name), nameof(Lang.Linking.WaitForInput_Description))]
     public class WaitForInputAction : WaitForTriggerActionBase, IAction
     {
         [Required(ErrorMessageResourceName = nameof(Validation.AttributeRequired), ErrorMessageResourceType = typeof(Validation))]
         [SupportsBinding]
-        [UIHints(HintsKeyword.Flag)]
+        [UIHints(UIHintsAttribute.Flag)]
         [ParameterPriority(6)]
-        [ActionDescription(nameof(Validation.WaitForInput_State_Name), nameof(Validation.WaitForInput_State_Description))]
+        [ActionDescription(nameof(Lang.Linking.WaitForInput_State_Name), nameof(Lang.Linking.WaitForInput_State_Description))]
         public PrimitiveActionVariable<InputTriggers> State { get; set; }
 
         [SupportsBinding]
-        [UIHints(HintsKeyword.ForeignKey, HintsKeyword.Any)]
+        [UIHints(UIHintsAttribute.ForeignKey, UIHintsAttribute.Any)]
         [ParameterPriority(5)]
-        [ActionDescription(nameof(Validation.WaitForInput_InputId_Name), nameof(Validation.WaitForInput_InputId_Description))]
+        [ActionDescription(nameof(Lang.Linking.WaitForInput_InputId_Name), nameof(Lang.Linking.WaitForInput_InputId_Description))]
         public PrimitiveActionVariable<int> InputId { get; set; }
 
         public override ACETriggerType TriggerType => ACETriggerType.Input;

@@ -16,21 +16,21 @@ namespace ProtectorNet.Linking.Actions
     /// Waits for an output event that passes the shared checks and whose trigger type lies within
     /// the selected output states.
     /// </summary>
-    [ActionCategory(nameof(Validation.Category_Triggers))]
-    [ActionDescription(nameof(Validation.WaitForOutput_Name), nameof(Validation.WaitForOutput_Description))]
+    [ActionCategory(nameof(Lang.Linking.Category_Triggers))]
+    [ActionDescription(nameof(Lang.Linking.WaitForOutput_Name), nameof(Lang.Linking.WaitForOutput_Description))]
     public class WaitForOutputAction : WaitForTriggerActionBase, IAction
     {
         [Required(ErrorMessageResourceName = nameof(Validation.AttributeRequired), ErrorMessageResourceType = typeof(Validation))]
         [SupportsBinding]
-        [UIHints(HintsKeyword.Flag)]
+        [UIHints(UIHintsAttribute.Flag)]
         [ParameterPriority(6)]
-        [ActionDescription(nameof(Validation.WaitForOutput_State_Name), nameof(Validation.WaitForOutput_State_Description))]
+        [ActionDescription(nameof(Lang.Linking.WaitForOutput_State_Name), nameof(Lang.Linking.WaitForOutput_State_Description))]
         public PrimitiveActionVariable<OutputTriggers> State { get; set; }
 
         [SupportsBinding]
-        [UIHints(HintsKeyword.ForeignKey, HintsKeyword.Any)]
+        [UIHints(UIHintsAttribute.ForeignKey, UIHintsAttribute.Any)]
         [ParameterPriority(5)]
-        [ActionDescription(nameof(Validation.WaitForOutput_OutputId_Name), nameof(Validation.WaitForOutput_OutputId_Description))]
+        [ActionDescription(nameof(Lang.Linking.WaitForOutput_OutputId_Name), nameof(Lang.Linking.WaitForOutput_OutputId_Description))]
         public PrimitiveActionVariable<int> OutputId { get; set; }
 
         public override ACETriggerType TriggerType => ACETriggerType.Output;

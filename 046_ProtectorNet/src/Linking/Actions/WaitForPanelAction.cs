@@ -17,20 +17,20 @@ namespace ProtectorNet.Linking.Actions
     /// selected panel states.
     /// </summary>
     [ActionCategory("Triggers")]
-    [ActionDescription(nameof(Validation.WaitForPanel_Name), nameof(Validation.WaitForPanel_Description))]
+    [ActionDescription(nameof(Lang.Linking.WaitForPanel_Name), nameof(Lang.Linking.WaitForPanel_Description))]
     public class WaitForPanelAction : WaitForTriggerActionBase, IAction
     {
         [Required]
         [SupportsBinding]
-        [UIHints(HintsKeyword.Flag)]
+        [UIHints(UIHintsAttribute.Flag)]
         [ParameterPriority(6)]
-        [ActionDescription(nameof(Validation.WaitForPanel_State_Name), nameof(Validation.WaitForPanel_State_Description))]
+        [ActionDescription(nameof(Lang.Linking.WaitForPanel_State_Name), nameof(Lang.Linking.WaitForPanel_State_Description))]
         public PrimitiveActionVariable<PanelTriggers> State { get; set; }
 
         [SupportsBinding]
-        [UIHints(HintsKeyword.ForeignKey, HintsKeyword.Any)]
+        [UIHints(UIHintsAttribute.ForeignKey, UIHintsAttribute.Any)]
         [ParameterPriority(5)]
-        [ActionDescription(nameof(Validation.WaitForPanel_PanelId_Name), nameof(Validation.WaitForPanel_PanelId_Description))]
+        [ActionDescription(nameof(Lang.Linking.WaitForPanel_PanelId_Name), nameof(Lang.Linking.WaitForPanel_PanelId_Description))]
         public PrimitiveActionVariable<int> PanelId { get; set; }
 
         public override ACETriggerType TriggerType => ACETriggerType.Panel;

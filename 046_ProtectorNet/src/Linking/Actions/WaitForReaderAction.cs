@@ -16,21 +16,21 @@ namespace ProtectorNet.Linking.Actions
     /// Waits for a reader event that passes the shared checks, whose trigger type lies within the
     /// selected states, and that optionally comes from one user.
     /// </summary>
-    [ActionCategory(nameof(Validation.Category_Triggers))]
-    [ActionDescription(nameof(Validation.WaitForReader_Name), nameof(Validation.WaitForReader_Description))]
+    [ActionCategory(nameof(Lang.Linking.Category_Triggers))]
+    [ActionDescription(nameof(Lang.Linking.WaitForReader_Name), nameof(Lang.Linking.WaitForReader_Description))]
     public class WaitForReaderAction : WaitForTriggerActionBase, IAction
     {
         [Required(ErrorMessageResourceName = nameof(Validation.AttributeRequired), ErrorMessageResourceType = typeof(Validation))]
         [SupportsBinding]
-        [UIHints(HintsKeyword.Flag)]
+        [UIHints(UIHintsAttribute.Flag)]
         [ParameterPriority(7)]
-        [ActionDescription(nameof(Validation.WaitForReader_State_Name), nameof(Validation.WaitForReader_State_Description))]
+        [ActionDescription(nameof(Lang.Linking.WaitForReader_State_Name), nameof(Lang.Linking.WaitForReader_State_Description))]
         public PrimitiveActionVariable<ReaderTriggers> State { get; set; }
 
         [SupportsBinding]
-        [UIHints(HintsKeyword.ForeignKey, HintsKeyword.Any)]
+        [UIHints(UIHintsAttribute.ForeignKey, UIHintsAttribute.Any)]
         [ParameterPriority(5)]
-        [ActionDescription(nameof(Validation.WaitForReader_ReaderId_Name), nameof(Validation.WaitForReader_ReaderId_Description))]
+        [ActionDescription(nameof(Lang.Linking.WaitForReader_ReaderId_Name), nameof(Lang.Linking.WaitForReader_ReaderId_Description))]
         public PrimitiveActionVariable<int> ReaderId { get; set; }
 
         /// <summary>
@@ -38,9 +38,9 @@ namespace ProtectorNet.Linking.Actions
         /// event's user id.
         /// </summary>
         [SupportsBinding]
-        [UIHints(HintsKeyword.ForeignKey, HintsKeyword.Any)]
+        [UIHints(UIHintsAttribute.ForeignKey, UIHintsAttribute.Any)]
         [ParameterPriority(6)]
-        [ActionDescription(nameof(Validation.WaitForReader_UserId_Name), nameof(Validation.WaitForReader_UserId_Description))]
+        [ActionDescription(nameof(Lang.Linking.WaitForReader_UserId_Name), nameof(Lang.Linking.WaitForReader_UserId_Description))]
         public PrimitiveActionVariable<int> UserId { get; set; }
         public override ACETriggerType TriggerType => ACETriggerType.Reader;
 
