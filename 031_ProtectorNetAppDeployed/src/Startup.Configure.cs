@@ -411,6 +411,9 @@ namespace ProtectorNet.App.Deployed
             // Door controllers: the comm server listens for panels (Gen1Controllers:Communication:TCP, port 9876) and the
             // UDP firmware server starts.
             app.UseGen1CommServer();
+            // Door controllers: the card purge (***System Auto Purge Card***, every hour from 00:00) disables the cards unused for
+            // longer than their partition's CardExpiryTime at the connected panels.
+            app.SchedulePanelTasks();
 
             // Notifications: the camera analytics' snapshot consumer starts (the camera sink joined with the other sinks above).
             app.UseCameraAnalytics();
