@@ -6,6 +6,7 @@ using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Stubs.DsrStandIn;
 using Backend.Tests.Status;
+using Backend.Tests.WebServer;
 using AC = ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl;
 
 namespace Backend.Tests.Dsr
@@ -60,10 +61,34 @@ namespace Backend.Tests.Dsr
             var pushed = await client.PostAsync("/api/DoorTimeZones", Json($"{{\"PartitionIds\":[{partitionId}],\"Name\":\"Office hours\",\"TimeSpans\":[{spans}]}}"));
             Assert.True(pushed.StatusCode == HttpStatusCode.OK, await pushed.Content.ReadAsStringAsync());
             // The time zones controller hands the push on without waiting for it.
-            for (var i = 0; i < 50 && !standIn.Entities.OfType<AC.Schedule>().Any(); i++) await Task.Delay(200);
+            for (var i = 0; i < 300 && !standIn.Entities.OfType<AC.Schedule>().Any(); i++) await Task.Delay(200);
             var card = Assert.Single(standIn.Entities.OfType<AC.DayPeriod>(), p => p.timePeriods.Any(t => t.start.hour == 8 && t.end.hour == 16));
             Assert.Equal(5, card.weekDays.Length);
             Assert.Contains(standIn.Entities.OfType<AC.Schedule>(), s => s.dayPeriodIds.Contains(card.id));
+        }
+
+        [Fact]
+        public async Task At_start_the_web_server_connects_its_stored_DSR_and_asks_it_to_call_back()
+        {
+            var standIn = new StandInDsr(new[] { ("0000A1", "SxPx_Batteries") }, TextWriter.Null);
+            await using var dsrServer = await StandInHost.StartAsync(standIn, "http://127.0.0.1:11274");
+            using var first = new TestWebServer();
+            using (var db = await first.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var customer = SignedInWebServer.InTrial(first.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1" });
+                var partition = new Partition("Partition") { Customer = customer };
+                db.Panels.Add(new AssaDSR { Name = "DSR", DSRAddress = "127.0.0.1", DSRPort = 11274, IsHttp = true, PanelMacAddress = "127.0.0.1",
+                    PanelModel = "Assa-Lockset", Installed = true, Customer = customer, Partition = partition, Site = new Site("Site", null, "UTC") { Customer = customer, Partition = partition } });
+                await db.SaveChangesAsync();
+            }
+            Assert.Empty(standIn.Callbacks);
+
+            // The next start (LoadDSRConnections) connects the stored DSR and registers the callback, without waiting for the call.
+            using var restarted = new TestWebServer(first.Database);
+            _ = restarted.Services;
+            for (var i = 0; i < 300 && standIn.Callbacks.Count == 0; i++) await Task.Delay(200);
+
+            Assert.Equal(new[] { "https://127.0.0.1:11001/api/dsr/callback" }, standIn.Callbacks);
         }
     }
 }

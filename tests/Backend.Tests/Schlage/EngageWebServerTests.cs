@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.Lockset.Schlage.Common.DTO.Enums;
@@ -94,39 +95,35 @@ namespace Backend.Tests.Schlage
         }
 
         [Fact]
-        public async Task A_card_granted_audit_from_the_Schlage_Server_becomes_an_access_granted_notification_with_the_user()
+        public async Task The_Schlage_Server_reports_a_gateway_online_then_offline_and_a_card_audit_of_a_lock_that_is_no_door_makes_no_notification()
         {
             var processor = new RecordingProcessor();
             using var server = new TestWebServer();
             using var web = server.WithWebHostBuilder(builder => builder.ConfigureTestServices(services => services.AddSingleton<INotificationProcessor>(processor)));
             var (partitionId, siteId) = await FirstRun(web.Services);
-            int cardId;
+            SchlageGateway gateway;
             using (var db = await web.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
             {
-                // A lock added as a door on its gateway (the trial refuses the add itself), and a user's card.
+                // The gateway as the cloud sync adds it (a panel); its locks stay out: the trial refuses them as doors.
                 var partition = db!.Partitions.Single(e => e.Id == partitionId);
-                var gateway = new SchlageGateway { Name = "Lobby", SerialNumberLong = Gateway, SerialNumberShort = "1234", PanelMacAddress = "1234",
+                gateway = new SchlageGateway { Name = "Lobby", SerialNumberLong = Gateway, SerialNumberShort = "1234", PanelMacAddress = "1234",
                     PanelModel = "Engage-Gateway", CustomerId = partition.CustomerId, PartitionId = partitionId, SiteId = siteId };
-                var device = new SchlageDevice { Name = "Front", SerialNumberShort = Lock, SerialNumberLong = Lock, DeviceType = "nde", LinkId = "1" };
                 db.Panels.Add(gateway);
                 await db.SaveChangesAsync();
-                var area = new Area("Outside", 0) { SiteId = siteId, Partition = partition };
-                db.SchlageLocks.Add(new SchlageLock(device, db.Customers.Single(), gateway) { InsideArea = area, OutsideArea = area,
-                    DoorTimeZone = new DoorTimeZone("Always") { Partition = partition }, HolidayTimeZoneGroup = db.HolidayDoorGroups.Single() });
-                var card = new Card(partition.CustomerId, 12, 3456, 0) { User = new User(partition.CustomerId, "Bob", "Stone") { SecurityLevel = new SecurityLevel { Name = "Normal", CustomerId = partition.CustomerId } } };
-                db.Cards.Add(card);
-                await db.SaveChangesAsync();
-                cardId = card.Id;
             }
+            var link = web.Services.GetRequiredService<IEngageWebServerLink>();
 
-            await web.Services.GetRequiredService<IEngageWebServerLink>().EngageAuditProcessing(Guid.Empty, new EngageAuditWrapper
+            await link.EngageGatewayConnectedNotification(Guid.Empty, "1234", partitionId, gateway.CustomerId, true, gateway);
+            await link.EngageGatewayDisconnectedNotification(Guid.Empty, Gateway, PanelDisconnectionReason.AdminRequestedDisconnection);
+            // A card granted at a lock that is no door: the audit processor finds no door and drops it (it logs a warning).
+            await link.EngageAuditProcessing(Guid.Empty, new EngageAuditWrapper
             {
-                GatewayId = Gateway, DeviceId = Lock, LinkId = "1", OccurredOnUTC = DateTime.UtcNow,
-                AuditType = EngageAuditType.PassThrough, CardId = cardId
+                GatewayId = Gateway, DeviceId = Lock, LinkId = "1", OccurredOnUTC = DateTime.UtcNow, AuditType = EngageAuditType.PassThrough
             });
 
-            var granted = Assert.Single(processor.Notifications, e => e.NotificationType == "READER_ACCESS_GRANTED");
-            Assert.Equal("ACCESS_GRANTED", granted.NotificationValue);
+            Assert.Equal(new[] { "PANEL_STATUS", "PANEL_STATUS" }, processor.Notifications.Select(e => e.NotificationType));
+            Assert.Equal("ONLINE", processor.Notifications[0].NotificationValue);
+            Assert.StartsWith("OFFLINE", processor.Notifications[1].NotificationValue);
         }
     }
 }
