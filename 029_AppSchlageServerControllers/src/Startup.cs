@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc.ApplicationParts;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Common;
 using ProtectorNet.Lockset.Schlage;
@@ -37,6 +38,8 @@ namespace App.SchlageServer
             services.AddSingleton<IMultiTenantConfigurationManager, MultiTenantConfigurationManager>();
             services.AddSingleton<IPanelChangeTracker, App.RENBELIXServer.StubbedPanelChangeTracker>();
             services.AddMultiTenantDatabase();
+            // As the web server: its timestamp mode, without which a gateway's local connect time is refused.
+            services.AddPostgresDatabaseOperations();
 
             services.AddSingleton<ICredentialConverter, EngageStringConverter>();
             services.AddSchlageWebSocketManager();
