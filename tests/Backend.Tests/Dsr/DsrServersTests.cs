@@ -90,5 +90,36 @@ namespace Backend.Tests.Dsr
 
             Assert.Equal(new[] { "https://127.0.0.1:11001/api/dsr/callback" }, standIn.Callbacks);
         }
+
+        [Fact]
+        public async Task A_DSR_at_a_closed_port_shows_its_connection_error_on_its_access_points()
+        {
+            await using var web = new SignedInWebServer();
+            int partitionId, siteId;
+            using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var customer = SignedInWebServer.InTrial(web.Factory.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1" });
+                var site = new Site("Site", null, "UTC") { Customer = customer, Partition = new Partition("Partition") { Customer = customer } };
+                db.Sites.Add(site);
+                db.Administrators.Add(new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer });
+                await db.SaveChangesAsync();
+                (partitionId, siteId) = (site.PartitionId, site.Id);
+            }
+            using var client = web.Factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
+
+            // Nothing probes the DSR when it is added: the add is accepted and the connection fails when it is used.
+            var added = await client.PostAsync("/api/dsr/adddsr", Json(
+                $"{{\"DSRAddress\":\"127.0.0.2\",\"DSRPort\":11275,\"Name\":\"Closed\",\"PartitionId\":{partitionId},\"SiteId\":{siteId},\"IsHttp\":true}}"));
+            Assert.True(added.StatusCode == HttpStatusCode.OK, await added.Content.ReadAsStringAsync());
+            int dsrId;
+            using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+                dsrId = db.AssaDSR.Single().Id;
+
+            var accessPoints = await client.GetAsync($"/api/accesspoints/{dsrId}/dsr");
+
+            Assert.Equal(HttpStatusCode.BadRequest, accessPoints.StatusCode);
+            Assert.Contains("Connection refused", await accessPoints.Content.ReadAsStringAsync());
+        }
     }
 }
