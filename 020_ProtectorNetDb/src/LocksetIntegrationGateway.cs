@@ -4,6 +4,7 @@
  */
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
+using ProtectorNet.CommonActors;
 
 namespace ProtectorNet.Db
 {
@@ -26,5 +27,13 @@ namespace ProtectorNet.Db
 
         [DataMember]
         public string? IntegrationDataJson { get; set; }
+
+        // The panel defaults as the other panel kinds take them (DHCP: a static address needs an IP the gateway has not).
+        public LocksetIntegrationGateway()
+        {
+            SetDefaults();
+        }
+
+        public override void SetDefaults() => DefaultsModelManager.SetToDefaults(this);
     }
 }

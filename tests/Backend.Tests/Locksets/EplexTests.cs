@@ -134,5 +134,36 @@ namespace Backend.Tests.Locksets
             Assert.Contains("401", body);
             Assert.Empty(web.Cloud.Sites);
         }
+
+        [Fact]
+        public async Task TwoGatewaysWithThreeLocksAreSyncedTheirStatusArrivesOverMqttAndTheTrialRefusesALockAsADoor()
+        {
+            await using var web = await Web.Start();
+            var made = await Ok(web.AddConfig());
+            var (site, configId) = ((string)made["externalSiteId"]!, (int)made["integrationConfigId"]!);
+            var first = await web.Cloud.AddGatewayAsync(Guid.Parse(site), null);
+            var second = await web.Cloud.AddGatewayAsync(Guid.Parse(site), null);
+            var gateway = ((Guid)first["Id"]!).ToString();
+            var frontLock = ((Guid)web.Cloud.AddLock((Guid)first["Id"]!)["Id"]!).ToString();
+            web.Cloud.AddLock((Guid)first["Id"]!);
+            web.Cloud.AddLock((Guid)second["Id"]!);
+
+            var gateways = await Ok(web.Client.GetAsync($"/api/LocksetIntegration/Dorma/Gateways/{site}"));
+            Assert.True(2 == (int)gateways["totalRecords"]!, gateways.ToString());
+            await Ok(web.Client.PostAsync($"/api/LocksetIntegration/Dorma/Gateways/{site}/{gateway}/AddAsPanel", null));
+            // The gateway reports itself online over MQTT; the event pipeline keeps it in the status store.
+            await web.Cloud.PublishAsync($"Gateway/{gateway}/Status", new System.Text.Json.Nodes.JsonObject { ["Online"] = true });
+            var store = web.Factory.Services.GetRequiredService<LocksetIntegrationStatusStore>();
+            for (var i = 0; i < 300 && store.GetGateway(Guid.Empty, ProtectorNet.Lockset.Abstract.IntegrationKey.From("Dorma"), gateway.ToUpperInvariant()) is null; i++)
+                await Task.Delay(200);
+            Assert.True(store.GetGateway(Guid.Empty, ProtectorNet.Lockset.Abstract.IntegrationKey.From("Dorma"), gateway.ToUpperInvariant())?.IsOnline);
+            var locks = await Ok(web.Client.GetAsync($"/api/LocksetIntegration/Dorma/{configId}/Gateways/{gateway}/Locksets"));
+            Assert.True(locks.ToString().Contains(frontLock), locks.ToString());
+
+            var door = await web.Client.PostAsync($"/api/LocksetIntegration/Dorma/{configId}/Gateway/{gateway}/Locks/{frontLock}/AddDoor", null);
+            // The trial licence holds no locksets (the licence stays in force).
+            Assert.Equal(HttpStatusCode.BadRequest, door.StatusCode);
+            Assert.Contains("License does not allow the installation of additional locksets", await door.Content.ReadAsStringAsync());
+        }
     }
 }
