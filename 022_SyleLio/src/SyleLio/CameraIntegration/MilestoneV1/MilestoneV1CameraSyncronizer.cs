@@ -279,6 +279,9 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
                     cam.CreatedOn = _timeProvider.UtcNow();
                     cam.LastSynced = cam.CreatedOn;
                     cam.LastUpdated = cam.CreatedOn;
+                    // The integrator and its partition are the camera's, as the other syncronizers set them.
+                    result.CameraIntegrator = integrator as CameraIntegrator;
+                    result.PartitionId = integrator.PartitionId;
 
                     db.AllCameras.Add(cam as ThirdPartyCamera);
                 }

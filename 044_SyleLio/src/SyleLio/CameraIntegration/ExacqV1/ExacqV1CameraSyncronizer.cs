@@ -241,6 +241,9 @@ namespace ProtectorNet.CameraIntegration.ExacqV1 {
                     matchingCamera.CreatedOn = _timeProvider.UtcNow();
                     matchingCamera.LastSynced = matchingCamera.CreatedOn;
                     matchingCamera.LastUpdated = matchingCamera.CreatedOn;
+                    // The integrator and its partition are the camera's, as the other syncronizers set them.
+                    result.CameraIntegrator = integrator as CameraIntegrator;
+                    result.PartitionId = integrator.PartitionId;
                     db.AllCameras.Add(matchingCamera as ThirdPartyCamera);
                 } else {
                     if (matchingCamera is ThirdPartyCamera thirdPartyCamera) {
