@@ -23,6 +23,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
+using CameraIntegratorType = ProtectorNet.Cameras.Abstract.CameraIntegratorType;
 
 namespace ProtectorNet.Cameras.DW
 {
@@ -182,25 +183,18 @@ namespace ProtectorNet.Cameras.DW
 
             }
             // Null here means neither attempt produced an image, so the method returns null
-            // instead of a SnapshotResponse with no Image.
+            // instead of a SnapshotResponse with no picture.
             if (response is null)
             {
                 Utilities.Logger.LogForAgentPanel(Microsoft.Extensions.Logging.LogLevel.Information, "DWSpectrumActions:GetSnapshot", $"no Snapshot found for camera :{cameraId}", tenantId, cameraId);
 
                 return null;
             }
-            // A missing snapshotTime is replaced with the current UTC time before Age is computed,
-            // so Age always has a value.
-            if (!snapshotTime.HasValue)
-                snapshotTime = DateTime.UtcNow;
-
-            // TimeStamp and Age both apply TZF.Time to the current UTC time with camera.TimeZone.
-            // Image is the raw response from whichever attempt returned non-null.
+            // The picture from whichever attempt answered, carried as Base64 text as SnapshotResponse holds it.
             return new SnapshotResponse
             {
-                Age = TZF.Time(DateTime.UtcNow, camera.TimeZone) - snapshotTime,
-                TimeStamp = TZF.Time(DateTime.UtcNow, camera.TimeZone),
-                Image = response
+                Result = CommandResult.Success,
+                Snapshot = Convert.ToBase64String(response)
             };
         }
 
