@@ -11,11 +11,17 @@
  *   GET    /ec2/recordedTimePeriods?cameraId={id}       one period, from the server's start and still recording
  *   POST   /rest/v1/devices/{id}/ptz/presets            {name} -> {id} of the new preset
  *   POST   /rest/v1/devices/{id}/ptz/presets/{p}/activate, DELETE /rest/v1/devices/{id}/ptz/presets/{p}
+ * and, for the older interface's digest login (the automation's DW login),
+ *   GET    /api/gettime                                 the realm and the server time in seconds
+ *   GET    /ec2/getMediaServersEx?auth=TOKEN            the media server when TOKEN is Base64 of "user:time:digest" with
+ *          digest = MD5(MD5("user:realm:password") + ":" + time + ":" + MD5("GET:")) (counted in LegacyLogins); 401 else
  * A request without a token it issued gets 401; an unknown camera or preset 404.
  */
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using ProtectorNet.Stubs.HikvisionStandIn;
@@ -59,6 +65,24 @@ namespace ProtectorNet.Stubs.DWSpectrumStandIn
         /// <summary>The PTZ presets of the first camera, id to name.</summary>
         public IReadOnlyDictionary<string, string> Presets => _presets;
 
+        /// <summary>How many requests came with a valid digest token of the older interface.</summary>
+        public int LegacyLogins => _legacyLogins;
+        private int _legacyLogins;
+        private const string Realm = "DWStandIn";
+
+        private static string Md5(string text) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
+
+        private bool ValidDigest(string? token)
+        {
+            try
+            {
+                var parts = Encoding.UTF8.GetString(Convert.FromBase64String((token ?? "").Replace(' ', '+'))).Split(':');
+                return parts.Length == 3 && parts[0] == _user.ToLowerInvariant() &&
+                       parts[2] == Md5(Md5($"{parts[0]}:{Realm}:{_password}") + ":" + parts[1] + ":" + Md5("GET:"));
+            }
+            catch (FormatException) { return false; }
+        }
+
         private async Task Serve()
         {
             while (_listener.IsListening)
@@ -90,6 +114,24 @@ namespace ProtectorNet.Stubs.DWSpectrumStandIn
                 var issued = Guid.NewGuid().ToString("N");
                 _tokens[issued] = true;
                 Json(context, 200, new { token = issued, username = _user });
+                return;
+            }
+
+            if (path == "/api/gettime")
+            {
+                Json(context, 200, new { error = "0", errorString = "", reply = new { realm = Realm, timeZoneOffset = "0", timezoneId = "UTC",
+                    utcTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString() } });
+                return;
+            }
+            if (path == "/ec2/getMediaServersEx")
+            {
+                if (!ValidDigest(request.QueryString["auth"]))
+                    Json(context, 401, new { error = "401", errorString = "Unauthorized" });
+                else
+                {
+                    Interlocked.Increment(ref _legacyLogins);
+                    Json(context, 200, new[] { new { id = "server-1", name = "Recorder", status = "Online" } });
+                }
                 return;
             }
 

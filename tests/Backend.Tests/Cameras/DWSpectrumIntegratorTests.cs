@@ -1,4 +1,9 @@
 using System.Net;
+using System.Net.Http.Json;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.MultiTenant.Database;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.Stubs.DWSpectrumStandIn;
 using Backend.Tests.Status;
@@ -43,5 +48,44 @@ public class DWSpectrumIntegratorTests
             var ticket = JObject.Parse(await client.GetStringAsync($"/api/CameraIntegrators/{id}/StreamCredential"));
             Assert.StartsWith("ticket-", (string)ticket["token"]!);
         }
+    }
+
+    /// <summary>
+    /// The automation's DW login (008 DWAuthAction) in a web-triggered plan: it takes the server time and makes the digest
+    /// token, and the plan's next step sends it to the server's older interface, which accepts it.
+    /// </summary>
+    [Fact]
+    public async Task A_plans_DW_login_makes_a_token_the_server_accepts()
+    {
+        using var server = new StandInMediaServer(0, "admin", "secret", "Lobby");
+        await using var web = new SignedInWebServer();
+        var factory = web.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(SignedInWebServer.UseEmbeddedVendor));
+        var client = factory.CreateClient();
+        await Auth.SignInWebTests.FirstRun(client);
+        client.DefaultRequestHeaders.Add("Cookie", SignedInWebServer.CookieOf(factory, SignedInWebServer.SysAdmin()));
+        int partitionId;
+        using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            partitionId = (await db.Partitions.FirstAsync()).Id;
+
+        var plan = await client.PostAsJsonAsync("/api/ActionPlans", new { Name = "DW", PlanType = "Trigger", PartitionId = partitionId, HighSecurity = false });
+        var planId = (int)JObject.Parse(await plan.Content.ReadAsStringAsync())["id"]!;
+        var contents = $$"""
+            { "Action": { "_Type": "DWAuth", "Parameters": { "Address": "{{server.Address}}", "Username": "admin", "Password": "secret" },
+                "Then": { "_Type": "HttpRequest", "Parameters": { "Address": "{{server.Address}}/ec2/getMediaServersEx?auth=@{LastResult.AuthToken}",
+                    "Method": "GET", "ContentType": "String", "Body": "" } } } }
+            """;
+        Assert.True((await client.PutAsJsonAsync($"/api/ActionPlans/{planId}", new { Properties = new[] { new { Name = "Contents", Value = contents } } })).IsSuccessStatusCode);
+        var trigger = await client.PostAsJsonAsync("/api/Triggers", new
+        {
+            Name = "DW", TriggerType = "Web", PartitionId = partitionId, ActionPlanId = planId, Logging = "Info",
+            WebRoute = "hooks/dw", WebMethod = "POST", WebAuthType = "None",
+        });
+        Assert.True(trigger.IsSuccessStatusCode, await trigger.Content.ReadAsStringAsync());
+
+        Assert.Equal(HttpStatusCode.OK, (await factory.CreateClient().PostAsync("/hooks/dw", new StringContent(""))).StatusCode);
+        var until = DateTime.UtcNow.AddSeconds(60);
+        while (server.LegacyLogins == 0 && DateTime.UtcNow < until)
+            await Task.Delay(200);
+        Assert.Equal(1, server.LegacyLogins);
     }
 }

@@ -25,7 +25,7 @@ namespace ProtectorNet.CameraIntegration.DWSpectrumV1
     /// <summary>
     ///     Provides implementation for synchronizing DWSpectrumV1 cameras with the internal database
     /// </summary>
-    public class DWSpectrumV1CameraSyncronizer : ICameraSyncronizer
+    public partial class DWSpectrumV1CameraSyncronizer : ICameraSyncronizer
     {
         private readonly ITenantDatabaseLocator _dbLocator;
         private readonly ILogger<DWSpectrumV1CameraSyncronizer> _log;
