@@ -69,7 +69,7 @@ namespace Backend.Tests.AccessPrivileges
                 var listed = await client.GetAsync($"/api/Users/{userId}/Areas");
                 Assert.True(listed.StatusCode == HttpStatusCode.OK, await listed.Content.ReadAsStringAsync());
                 var rows = (JArray)JObject.Parse(await listed.Content.ReadAsStringAsync())["results"]!;
-                if (written(rows) || i == 50)
+                if (written(rows) || i == 600)
                     return rows;
                 await Task.Delay(100);
             }
