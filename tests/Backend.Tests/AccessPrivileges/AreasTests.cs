@@ -41,7 +41,8 @@ namespace Backend.Tests.AccessPrivileges
             var site = new Site("HQ", "", "UTC") { Customer = customer, Partition = partition, EnableAPBTimeOut = apbTimeOut != null, APBTimeOut = apbTimeOut };
             var level = new SecurityLevel { Name = "Normal", Customer = customer };
             var admin = new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer };
-            db.AddRange(customer, partition, site, level, admin);
+            db.AddRange(customer, partition, site, level, admin, new DoorTimeZone("Card always", "") { Partition = partition },
+                new HolidayDoorGroup("No holidays", "") { Partition = partition });
             await db.SaveChangesAsync();
             var user = new User { FirstName = "Ann", LastName = "Lee", Customer = customer, SecurityLevel = level };
             db.Add(new UserPartitions { User = user, Partition = partition });
@@ -132,6 +133,42 @@ namespace Backend.Tests.AccessPrivileges
             Assert.Equal(HttpStatusCode.BadRequest, deleted.StatusCode);
             Assert.Contains("Default area cannot be deleted.", await deleted.Content.ReadAsStringAsync());
             Assert.Equal(new[] { "Lab", "Outside" }, (await Areas(client, seeded.SiteId)).Select(a => (string)a["name"]!).OrderBy(n => n));
+        }
+
+        private static StringContent Json(string json) => new(json, Encoding.UTF8, "application/json");
+
+        [Fact]
+        public async Task AnAreaThatADoorLeadsIntoOrOutOfCannotBeDeleted()
+        {
+            await using var web = new SignedInWebServer();
+            var factory = WithAntiPassback(web);
+            var seeded = await Seed(factory);
+            using var client = SignedIn(factory);
+            int partitionId;
+            using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+                partitionId = (await db.Sites.FindAsync(seeded.SiteId))!.PartitionId;
+            var site = await client.PostAsync("/api/Sites", Json($"{{\"Name\":\"Lab building\",\"TimeZone\":\"UTC\",\"PartitionId\":{partitionId}}}"));
+            var siteId = (int)JObject.Parse(await site.Content.ReadAsStringAsync())["id"]!;
+            var panel = await client.PostAsync("/api/Panels", Backend.Tests.HardwareConfiguration.PanelsTests.TwoDoorPanel(siteId, "0012F3000121"));
+            Assert.True(panel.StatusCode == HttpStatusCode.OK, await panel.Content.ReadAsStringAsync());
+            var panelId = (int)JObject.Parse(await panel.Content.ReadAsStringAsync())["id"]!;
+            var lab = await AddArea(client, siteId, "Lab");
+            int[] doors;
+            using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+                doors = db.Doors.Where(a => a.ParentPanelId == panelId).OrderBy(a => a.IndexOnPanel).Select(a => a.Id).ToArray();
+
+            // The first door's reader enters the lab, the second one's leaves it.
+            foreach (var (door, side) in new[] { (doors[0], "InsideAreaId"), (doors[1], "OutsideAreaId") })
+            {
+                var changed = await client.PutAsync($"/api/Doors/{door}", Json($"{{\"Properties\":[{{\"Name\":\"EnableAPB\",\"Value\":true}},{{\"Name\":\"{side}\",\"Value\":{lab}}}]}}"));
+                Assert.True(changed.StatusCode == HttpStatusCode.OK, await changed.Content.ReadAsStringAsync());
+            }
+
+            var entering = JObject.Parse(await client.GetStringAsync($"/api/Doors/{doors[0]}"))["result"]!;
+            Assert.Equal(lab, (int)entering["insideReader"]!["areaId"]!);
+            var deleted = await client.DeleteAsync($"/api/Sites/{siteId}/Areas/{lab}");
+            Assert.Equal(HttpStatusCode.BadRequest, deleted.StatusCode);
+            Assert.Contains("Area is in use.", await deleted.Content.ReadAsStringAsync());
         }
 
         [Fact]
