@@ -1,6 +1,10 @@
 using System.Net;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FeatureManagement;
+using ProtectorNet.CommonActors;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
@@ -107,6 +111,58 @@ namespace Backend.Tests.AccessPrivileges
             Assert.True(merged.StatusCode == HttpStatusCode.OK, await merged.Content.ReadAsStringAsync());
             Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
             Assert.Contains("APG holiday conflict edit: Day staff", await refused.Content.ReadAsStringAsync());
+        }
+
+        /// <summary>
+        /// A vendor build with tag-based access, which neither of the program's vendor builds has.
+        /// </summary>
+        private sealed class TagVendor : VendorSpecific.VendorFeatures
+        {
+            public override VendorFeatureFlags FeatureFlags => base.FeatureFlags | VendorFeatureFlags.TagBasedAccess;
+        }
+
+        [Fact]
+        public async Task UnderAVendorWithTagBasedAccessATagIsPutOnAGroupAndTakenOff()
+        {
+            await using var web = new SignedInWebServer();
+            var factory = web.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(services =>
+            {
+                var vendor = new TagVendor();
+                var features = new ConfigurationBuilder();
+                vendor.GenerateFeatureConfig(features);
+                services.AddSingleton<IVendorFeatures>(vendor);
+                services.AddSingleton<IFeatureDefinitionProvider>(new ConfigurationFeatureDefinitionProvider(features.Build()));
+            }));
+            var locator = factory.Services.GetRequiredService<ITenantDatabaseLocator>();
+            int groupId, tagId;
+            using (var db = await locator.LocateDatabase(Guid.Empty))
+            {
+                var customer = SignedInWebServer.InTrial(factory.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 });
+                var partition = new Partition("Main") { Customer = customer };
+                var holidays = new HolidayUserGroup(1, "Holidays") { Partition = partition };
+                var tag = new Tag { Name = "Night", Category = TagCategory.APG };
+                db!.AddRange(holidays, tag, new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer });
+                await db.SaveChangesAsync();
+                var group = new AccessPrivilegeGroup(partition, holidays, "Night staff") { HolidayTimeZoneGroupId = holidays.Id };
+                db.Add(group);
+                await db.SaveChangesAsync();
+                (groupId, tagId) = (group.Id, tag.Id);
+            }
+            using var client = factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", SignedInWebServer.CookieOf(factory, SignedInWebServer.SysAdmin()));
+            async Task<string[]> Tags()
+            {
+                using var db = await locator.LocateDatabase(Guid.Empty);
+                return await db!.AccessPrivilegeGroups.Where(a => a.Id == groupId).SelectMany(a => a.Tags).Select(a => a.Name).ToArrayAsync();
+            }
+
+            var put = await client.PutAsync($"/api/AccessPrivilegeGroups/{groupId}/Tags/{tagId}", null);
+
+            Assert.True(put.StatusCode == HttpStatusCode.OK, await put.Content.ReadAsStringAsync());
+            Assert.Equal(["Night"], await Tags());
+            var taken = await client.DeleteAsync($"/api/AccessPrivilegeGroups/{groupId}/Tags/{tagId}");
+            Assert.True(taken.StatusCode == HttpStatusCode.OK, await taken.Content.ReadAsStringAsync());
+            Assert.Empty(await Tags());
         }
     }
 }
