@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using ProtectorNet.ACE.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
@@ -188,6 +189,39 @@ namespace Backend.Tests.AccessPrivileges
             var reset = await client.PostAsync($"/api/Users/{seeded.UserId}/ResetAPB", null);
             Assert.Equal(1, (int)JObject.Parse(await reset.Content.ReadAsStringAsync())["changes"]!);
             Assert.Empty(await Positions(client, seeded.UserId, 0));
+        }
+
+        /// <summary>
+        /// The linking engine's anti-passback action (095 SetUsersAPBAction) on a web trigger puts the user in the area
+        /// through the APB manager's own entry call.
+        /// </summary>
+        [Fact]
+        public async Task APlansSetUsersAPBActionPutsTheUserInTheArea()
+        {
+            await using var web = new SignedInWebServer();
+            var factory = WithAntiPassback(web);
+            var seeded = await Seed(factory);
+            using var client = SignedIn(factory);
+            var lab = await AddArea(client, seeded.SiteId, "Lab");
+            using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var site = (await db.Sites.FindAsync(seeded.SiteId))!;
+                var plan = new ActionPlan { Name = "In", CustomerId = site.CustomerId, PartitionId = site.PartitionId, PlanType = ActionPlanType.Trigger,
+                    Contents = $$"""{ "Action": { "_Type": "SetUsersAPB", "Parameters": { "UserId": {{seeded.UserId}}, "AreaId": {{lab}} } } }""" };
+                db.ActionPlans.Add(plan);
+                await db.SaveChangesAsync();
+                db.ActionPlanTriggers.Add(new ActionPlanTrigger
+                {
+                    Name = "In", TriggerType = ACETriggerType.Web, WebRoute = "hooks/in", WebMethod = HttpRequestType.POST, WebAuthType = WebAuthType.None,
+                    ActionPlanId = plan.Id, CustomerId = plan.CustomerId, PartitionId = plan.PartitionId, Logging = ACELogLevel.Info,
+                });
+                await db.SaveChangesAsync();
+            }
+
+            var call = await factory.CreateClient().PostAsync("/hooks/in", new StringContent(""));
+
+            Assert.True(call.IsSuccessStatusCode, await call.Content.ReadAsStringAsync());
+            Assert.Equal("Lab", (string)Assert.Single(await Positions(client, seeded.UserId, 1))["areaName"]!);
         }
 
         [Fact]
