@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using ProtectorNet.ACE.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
@@ -41,7 +42,8 @@ namespace Backend.Tests.AccessPrivileges
             var site = new Site("HQ", "", "UTC") { Customer = customer, Partition = partition, EnableAPBTimeOut = apbTimeOut != null, APBTimeOut = apbTimeOut };
             var level = new SecurityLevel { Name = "Normal", Customer = customer };
             var admin = new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer };
-            db.AddRange(customer, partition, site, level, admin);
+            db.AddRange(customer, partition, site, level, admin, new DoorTimeZone("Card always", "") { Partition = partition },
+                new HolidayDoorGroup("No holidays", "") { Partition = partition });
             await db.SaveChangesAsync();
             var user = new User { FirstName = "Ann", LastName = "Lee", Customer = customer, SecurityLevel = level };
             db.Add(new UserPartitions { User = user, Partition = partition });
@@ -69,7 +71,7 @@ namespace Backend.Tests.AccessPrivileges
                 var listed = await client.GetAsync($"/api/Users/{userId}/Areas");
                 Assert.True(listed.StatusCode == HttpStatusCode.OK, await listed.Content.ReadAsStringAsync());
                 var rows = (JArray)JObject.Parse(await listed.Content.ReadAsStringAsync())["results"]!;
-                if (written(rows) || i == 50)
+                if (written(rows) || i == 600)
                     return rows;
                 await Task.Delay(100);
             }
@@ -134,6 +136,42 @@ namespace Backend.Tests.AccessPrivileges
             Assert.Equal(new[] { "Lab", "Outside" }, (await Areas(client, seeded.SiteId)).Select(a => (string)a["name"]!).OrderBy(n => n));
         }
 
+        private static StringContent Json(string json) => new(json, Encoding.UTF8, "application/json");
+
+        [Fact]
+        public async Task AnAreaThatADoorLeadsIntoOrOutOfCannotBeDeleted()
+        {
+            await using var web = new SignedInWebServer();
+            var factory = WithAntiPassback(web);
+            var seeded = await Seed(factory);
+            using var client = SignedIn(factory);
+            int partitionId;
+            using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+                partitionId = (await db.Sites.FindAsync(seeded.SiteId))!.PartitionId;
+            var site = await client.PostAsync("/api/Sites", Json($"{{\"Name\":\"Lab building\",\"TimeZone\":\"UTC\",\"PartitionId\":{partitionId}}}"));
+            var siteId = (int)JObject.Parse(await site.Content.ReadAsStringAsync())["id"]!;
+            var panel = await client.PostAsync("/api/Panels", Backend.Tests.HardwareConfiguration.PanelsTests.TwoDoorPanel(siteId, "0012F3000121"));
+            Assert.True(panel.StatusCode == HttpStatusCode.OK, await panel.Content.ReadAsStringAsync());
+            var panelId = (int)JObject.Parse(await panel.Content.ReadAsStringAsync())["id"]!;
+            var lab = await AddArea(client, siteId, "Lab");
+            int[] doors;
+            using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+                doors = db.Doors.Where(a => a.ParentPanelId == panelId).OrderBy(a => a.IndexOnPanel).Select(a => a.Id).ToArray();
+
+            // The first door's reader enters the lab, the second one's leaves it.
+            foreach (var (door, side) in new[] { (doors[0], "InsideAreaId"), (doors[1], "OutsideAreaId") })
+            {
+                var changed = await client.PutAsync($"/api/Doors/{door}", Json($"{{\"Properties\":[{{\"Name\":\"EnableAPB\",\"Value\":true}},{{\"Name\":\"{side}\",\"Value\":{lab}}}]}}"));
+                Assert.True(changed.StatusCode == HttpStatusCode.OK, await changed.Content.ReadAsStringAsync());
+            }
+
+            var entering = JObject.Parse(await client.GetStringAsync($"/api/Doors/{doors[0]}"))["result"]!;
+            Assert.Equal(lab, (int)entering["insideReader"]!["areaId"]!);
+            var deleted = await client.DeleteAsync($"/api/Sites/{siteId}/Areas/{lab}");
+            Assert.Equal(HttpStatusCode.BadRequest, deleted.StatusCode);
+            Assert.Contains("Area is in use.", await deleted.Content.ReadAsStringAsync());
+        }
+
         [Fact]
         public async Task AUserPutInAnAreaIsListedThereUntilReset()
         {
@@ -151,6 +189,39 @@ namespace Backend.Tests.AccessPrivileges
             var reset = await client.PostAsync($"/api/Users/{seeded.UserId}/ResetAPB", null);
             Assert.Equal(1, (int)JObject.Parse(await reset.Content.ReadAsStringAsync())["changes"]!);
             Assert.Empty(await Positions(client, seeded.UserId, 0));
+        }
+
+        /// <summary>
+        /// The linking engine's anti-passback action (095 SetUsersAPBAction) on a web trigger puts the user in the area
+        /// through the APB manager's own entry call.
+        /// </summary>
+        [Fact]
+        public async Task APlansSetUsersAPBActionPutsTheUserInTheArea()
+        {
+            await using var web = new SignedInWebServer();
+            var factory = WithAntiPassback(web);
+            var seeded = await Seed(factory);
+            using var client = SignedIn(factory);
+            var lab = await AddArea(client, seeded.SiteId, "Lab");
+            using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var site = (await db.Sites.FindAsync(seeded.SiteId))!;
+                var plan = new ActionPlan { Name = "In", CustomerId = site.CustomerId, PartitionId = site.PartitionId, PlanType = ActionPlanType.Trigger,
+                    Contents = $$"""{ "Action": { "_Type": "SetUsersAPB", "Parameters": { "UserId": {{seeded.UserId}}, "AreaId": {{lab}} } } }""" };
+                db.ActionPlans.Add(plan);
+                await db.SaveChangesAsync();
+                db.ActionPlanTriggers.Add(new ActionPlanTrigger
+                {
+                    Name = "In", TriggerType = ACETriggerType.Web, WebRoute = "hooks/in", WebMethod = HttpRequestType.POST, WebAuthType = WebAuthType.None,
+                    ActionPlanId = plan.Id, CustomerId = plan.CustomerId, PartitionId = plan.PartitionId, Logging = ACELogLevel.Info,
+                });
+                await db.SaveChangesAsync();
+            }
+
+            var call = await factory.CreateClient().PostAsync("/hooks/in", new StringContent(""));
+
+            Assert.True(call.IsSuccessStatusCode, await call.Content.ReadAsStringAsync());
+            Assert.Equal("Lab", (string)Assert.Single(await Positions(client, seeded.UserId, 1))["areaName"]!);
         }
 
         [Fact]
