@@ -150,6 +150,13 @@ namespace Backend.Tests.AlarmPanels
         }
 
         [Fact]
+        public async Task AServerIsNotReplacedWhileItsBridgeIsConnected()
+        {
+            var refused = await _web.Client.PostAsync($"/api/AlarmServers/{_web.ServerId}/Replace/0", null);
+            Assert.Contains("must be not connected", await refused.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
         public async Task APanelAddedWithItsIntegrationIdListsThePartitionsAndZonesItsBridgeReports()
         {
             Assert.Contains("\"MasterCode\":\"1234\"", _web.PanelRead);

@@ -1,6 +1,6 @@
 /*
  * Keeps active sessions in memory, keyed by connection id. A lookup by connection id is direct.
- * Lookups by public key, or by tenant and panel, scan every session and return the first match.
+ * Lookups by public key, or by tenant and alarm server, scan every session and return the first match.
  */
 using Microsoft.Extensions.Logging;
 using ProtectorNet.Alarm.Abstract.SignalR;
@@ -36,11 +36,11 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             return session != null;
         }
 
-        public bool TryGetSession(Guid tenantId, int alarmPanelId, out IDSCSession session)
+        public bool TryGetSession(Guid tenantId, int renbelixServerId, out IDSCSession session)
         {
-            // Matches each session's own TenantId and AlarmPanelId. If several sessions match, the
-            // first one in enumeration order is returned.
-            session = _session.Values.FirstOrDefault(e => e.TenantId == tenantId && e.AlarmPanelId == alarmPanelId);
+            // Matches each session's own TenantId and the alarm server id its Login set (callers pass
+            // the server's id). If several sessions match, the first one in enumeration order is returned.
+            session = _session.Values.FirstOrDefault(e => e.TenantId == tenantId && e.RENBELIXServerId == renbelixServerId);
             return session != null;
         }
 
