@@ -115,7 +115,7 @@ namespace RENBELIXPanelSimulator
 			}
 		}
 
-		/// <summary>ARM|partition|mode|code, DISARM|partition|code, BYPASS|partition|zone|0 or 1|code.</summary>
+		/// <summary>ARM|partition|mode|code, DISARM|partition|code, BYPASS|partition|zone|0 or 1|code, LABEL|partition|zone or 0|label.</summary>
 		private RequestResultCode Execute(string[] tblCommand)
 		{
 			Log?.Invoke(string.Join(' ', tblCommand.Take(tblCommand.Length - 1)));
@@ -141,6 +141,14 @@ namespace RENBELIXPanelSimulator
 					if (tblCommand[4] != m_strUserCode) return RequestResultCode.Common_InvalidUserCredentials;
 					if (!Zones.TryGetValue(uint.Parse(tblCommand[2]), out var clsZone) || clsZone.Partition != numPartition) return RequestResultCode.Zone_ZoneCannotBeBypassed;
 					clsZone.Bypassed = tblCommand[3] == "1";
+					SendZone(uint.Parse(tblCommand[2]));
+					return RequestResultCode.Common_Success;
+				case "LABEL" when tblCommand[2] == "0":
+					clsPartition.Label = tblCommand[3];
+					SendPartition(numPartition);
+					return RequestResultCode.Common_Success;
+				case "LABEL" when Zones.TryGetValue(uint.Parse(tblCommand[2]), out var clsLabelled):
+					clsLabelled.Label = tblCommand[3];
 					SendZone(uint.Parse(tblCommand[2]));
 					return RequestResultCode.Common_Success;
 				default:
