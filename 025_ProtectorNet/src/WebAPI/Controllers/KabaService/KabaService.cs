@@ -5,12 +5,11 @@ using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
-using ProtectorNet.Controllers.Gen1.Abstract.Communicator;
+using Microsoft.AspNetCore.Http;
 using ProtectorNet.Db;
 using ProtectorNet.Kaba.DTO.Devices;
 using ProtectorNet.Kaba.DTO.Response;
 using ProtectorNet.Kaba.LocalServer;
-using ProtectorNet.Kaba.SessionTokenServer.RestApi;
 using ProtectorNet.Lang;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Obsidian.Kaba;
@@ -98,7 +97,7 @@ public class KabaService : SydeRo
         var session = await GetAdminSession();
         using var db = await GetDb();
         var query = ServiceExtensionHelpers.OptionalFilter(db.AllDoors.AsNoTracking().FilterSoftDeleted()
-                    .FilterDevicesByPermission(session, Permissions.View_Doors), request.Filter)
+                    .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors), request.Filter)
             .Where(t => t is Door).Select(a => (EvoSaffireLockset)a)
             .Where(g => g.KabaEvoDeviceId != null);
         var pagedResult = await DefaultPagedResponse<Door>(query, request, ct,
@@ -114,7 +113,7 @@ public class KabaService : SydeRo
         var session = await GetAdminSession();
         using var db = await GetDb();
         var result = await db.EvoSaffireLocksets.Include(e => e.ParentPanel).ThenInclude(e => e.Site)
-            .FilterDevicesByPermission(session, Permissions.View_Doors)
+            .FilterDevicesByPermission<EvoSaffireLockset, HardwarePanel>(session, Permissions.View_Doors)
             .FilterSoftDeleted()
             .Where(e => e.Id == id && e is EvoSaffireLockset)
             .Select(e => e as EvoSaffireLockset)
@@ -147,7 +146,7 @@ public class KabaService : SydeRo
         var session = await GetAdminSession();
         using var db = await GetDb();
         var door = await db.EvoSaffireLocksets.Include(e => e.ParentPanel).ThenInclude(e => e.Site)
-            .FilterDevicesByPermission(session, Permissions.View_Doors)
+            .FilterDevicesByPermission<EvoSaffireLockset, HardwarePanel>(session, Permissions.View_Doors)
             .FilterSoftDeleted()
             .Where(e => e.Id == id && e is EvoSaffireLockset)
             .Select(a => a as EvoSaffireLockset).FirstOrDefaultAsync();
@@ -211,7 +210,7 @@ public class KabaService : SydeRo
         var session = await GetAdminSession();
         using var db = await GetDb();
         var door = await db.EvoSaffireLocksets.Include(e => e.ParentPanel).ThenInclude(e => e.Site)
-            .FilterDevicesByPermission(session, Permissions.View_Doors)
+            .FilterDevicesByPermission<EvoSaffireLockset, HardwarePanel>(session, Permissions.View_Doors)
             .FilterSoftDeleted()
             .Where(e => e.Id == id && e is EvoSaffireLockset)
             .Select(a => a as EvoSaffireLockset).FirstOrDefaultAsync();
@@ -359,7 +358,7 @@ public class KabaService : SydeRo
             .ToListAsync(cancellationToken);
 
         var visibleLocksets = db.EvoSaffireLocksets
-            .FilterDevicesByPermission(session, Permissions.View_Doors)
+            .FilterDevicesByPermission<EvoSaffireLockset, HardwarePanel>(session, Permissions.View_Doors)
             .OfType<EvoSaffireLockset>();
 
         var statuses = await _permissionTracker.GetCredentialStatusesAsync(
@@ -387,7 +386,7 @@ public class KabaService : SydeRo
             .Select(e => e.Id);
 
         var visibleLocksets = db.EvoSaffireLocksets
-            .FilterDevicesByPermission(session, Permissions.View_Doors)
+            .FilterDevicesByPermission<EvoSaffireLockset, HardwarePanel>(session, Permissions.View_Doors)
             .OfType<EvoSaffireLockset>();
 
         var query = _permissionTracker.QueryCredentialStatuses(db, visibleLocksets, visibleUserIds)

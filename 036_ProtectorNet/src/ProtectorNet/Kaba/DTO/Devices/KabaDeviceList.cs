@@ -5,4 +5,5 @@ namespace ProtectorNet.Kaba.DTO.Devices;
 
 public class KabaDeviceList
 {
+    public List<KabaDeviceShort> Devices { get; set; } = new();
 }
