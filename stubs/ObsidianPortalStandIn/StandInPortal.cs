@@ -15,7 +15,8 @@
  *   hub connection (UpdateLicense, SetAccountNumber, ...) and answers what the server returned; .../send/{method} (KabaUpdate,
  *   AllowKaba, ...) sends it without waiting
  *   GET /standin/messages: what the servers sent over the hub; POST /standin/kaba/{tenant}/locks ({"Id","Name"}): a lock
- *   at that tenant's site.
+ *   at that tenant's site; GET /standin/kaba/{tenant}/locks: its locks with what the servers set (Linked, Configuration,
+ *   Permissions, Pulses).
  */
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
@@ -242,6 +243,7 @@ namespace ProtectorNet.Stubs.ObsidianPortalStandIn
                 await context.Response.WriteAsJsonAsync(result);
             });
             _app.MapGet("/standin/messages", () => _messages.ToList());
+            _app.MapGet("/standin/kaba/{tenant:guid}/locks", (Guid tenant) => Site(tenant)["Devices"]!.DeepClone());
             _app.MapPost("/standin/kaba/{tenant:guid}/locks", async (HttpContext context, Guid tenant) =>
             {
                 var device = await ReadJson(context);
