@@ -247,7 +247,8 @@ namespace ProtectorNet.Stubs.ObsidianPortalStandIn
             _app.MapPost("/standin/kaba/{tenant:guid}/locks", async (HttpContext context, Guid tenant) =>
             {
                 var device = await ReadJson(context);
-                device["Status"] ??= new JsonObject { ["Online"] = true };
+                // A lock posted without a status is connected, with a full battery (volts) and its Wi-Fi level.
+                device["Status"] ??= new JsonObject { ["Connected"] = true, ["WifiRssiLevel"] = 3, ["BatteryLevel"] = "5.0" };
                 Site(tenant)["Devices"]!.AsArray().Add(device);
                 await context.Response.WriteAsJsonAsync(device);
             });
