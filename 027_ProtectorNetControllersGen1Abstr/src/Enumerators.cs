@@ -245,6 +245,23 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         ReaderOutputTripleSwipeDoneSignal,
         [Description("Long Beep")]
         ReaderOutputTripleSwipeDoneSignal2,
+
+        [Description("None")]
+        None,
+        [Description("Local Unlock")]
+        LocalUnlock,
+        [Description("Remote Unlock")]
+        RemoteUnlock,
+        [Description("Local Unlock Without LED")]
+        LocalUnlockWithoutLED,
+        [Description("Remote Unlock Without LED")]
+        RemoteUnlockWithoutLED,
+        [Description("Local Lock")]
+        LocalLock,
+        [Description("LEDs Ready To Arm")]
+        LEDsReadyToArm,
+        [Description("Remote Lock")]
+        RemoteLock,
     }
 
     /// <summary>

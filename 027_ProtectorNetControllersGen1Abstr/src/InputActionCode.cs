@@ -194,6 +194,16 @@ public enum InputActionCodeOld : byte
     /// FennoLin and the override codes have no Description, so they have no display label.
     /// </summary>
     FennoLin = 0xF5,
+    [Description("Emergency - Fire")]
+    EmergencyFire = 0xF0,
+    [Description("Emergency - Auxiliary")]
+    EmergencyAuxiliary = 0xF1,
+    [Description("Emergency - Police")]
+    EmergencyPolice = 0xF2,
+    [Description("Emergency - Panic")]
+    EmergencyPanic = 0xF3,
+    [Description("Emergency - Medical")]
+    EmergencyMedical = 0xF4,
 
     [Description("No Action")]
     Do_nothing = 0xFF

@@ -398,6 +398,26 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         [PanelActionTargetType("Door", allowMultiple: true)]
         Emergency_Alarm_Sound_Unlock_Unprotected_Doors = 180,
 
+        [Description("Emergency - Fire")]
+        [PanelActionTargetType(null)]
+        EmergencyFire = 181,
+
+        [Description("Emergency - Auxiliary")]
+        [PanelActionTargetType(null)]
+        EmergencyAuxiliary = 182,
+
+        [Description("Emergency - Police")]
+        [PanelActionTargetType(null)]
+        EmergencyPolice = 183,
+
+        [Description("Emergency - Panic")]
+        [PanelActionTargetType(null)]
+        EmergencyPanic = 184,
+
+        [Description("Emergency - Medical")]
+        [PanelActionTargetType(null)]
+        EmergencyMedical = 185,
+
         #endregion Emergency Alarms
 
         #region Buzzer Stops

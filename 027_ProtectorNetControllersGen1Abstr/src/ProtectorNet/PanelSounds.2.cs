@@ -54,5 +54,7 @@ namespace ProtectorNet
         Doorbell_Sound2 = 19,
         [Description("Doorbell 4 Sound")]
         Doorbell_Sound3 = 20,
+        [Description("Public Address Sound")]
+        PubAddr = 27,
     }
 }

@@ -25,20 +25,20 @@ namespace ProtectorNet.Controllers
                 // packet.
                 switch (Behavior)
                 {
-                    // IsStop is ignored for None, LEDsOff, BuzzerOff and LEDsReadyToArm, which
-                    // always send the same bytes.
+                    // IsStop is ignored for None, ReaderOutputLedTurnOff, ReaderOutputBuzzerTurnOff
+                    // and LEDsReadyToArm, which always send the same bytes.
                     case ReaderBehaviorOverrides.None:
                         data[2] = 2;
                         data[3] = 0;
                         break;
-                    case ReaderBehaviorOverrides.LEDsOff:
+                    case ReaderBehaviorOverrides.ReaderOutputLedTurnOff:
                         data[0] = 5;
                         data[2] = 2;
                         data[3] = 0xFF;
                         data[4] = 0xFF;
                         data[5] = 0;
                         break;
-                    case ReaderBehaviorOverrides.BuzzerOff:
+                    case ReaderBehaviorOverrides.ReaderOutputBuzzerTurnOff:
                         data[2] = 1;
                         data[3] = 0;
                         break;

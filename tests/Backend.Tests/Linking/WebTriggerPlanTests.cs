@@ -112,7 +112,7 @@ public sealed class WebTriggerPlanTests : IDisposable
         }));
         Assert.Equal("Open", (string)(await Ok(client.GetAsync("/api/ActionPlans")))["results"]![0]!["name"]!);
         var catalogue = (JArray)(await Ok(client.GetAsync("/api/ActionPlans/ActionDefinitions")))["results"]!;
-        Assert.All(new[] { "PulseDoor", "OverrideDoor", "Each", "Count", "OverrideOutput", "OverrideInput", "StopSound", "StopEmergencyAlarm", "GetInputStatus", "WaitForDoor",
+        Assert.All(new[] { "PulseDoor", "OverrideDoor", "Each", "Count", "OverrideOutput", "OverrideInput", "StopSound", "StopEmergencyAlarm", "GetInputStatus", "WaitForDoor", "PlaySound", "StartEmergencyAlarm", "ExecuteReader", "StopReader",
                 "HttpRequest", "SetUsersAPB", "NotifyAdministrator", "PushNotifyAdministrator", "TriggerRecording", "Arm", "SMSTwilio" },
             name => Assert.Contains(catalogue, d => (string)d["name"]! == name));
         // Actions behind a vendor flag this build lacks (Elevators; VOF_CALRANEX_1_0_1_0, which no build sets) are left out.

@@ -40,12 +40,12 @@ namespace ProtectorNet.Linking.Actions
         {
             return async (IActionContext context) =>
             {
-                await ValidateParameters(context, trackChanges: true);
+                await ValidateParameters(context, true);
 
                 // This GetSession overload takes the panel id cast to uint instead of a MAC
                 // address. A using statement on a null session is allowed in C# and simply skips
                 // disposal.
-                using (IPanelCommunicatorSession session = await _panelCommunicator.GetSession(context.TenantId, context, (uint)await PanelId.GetValue(context), trackChanges: true))
+                using (IPanelCommunicatorSession session = await _panelCommunicator.GetSession(context.TenantId, context, (uint)await PanelId.GetValue(context), true))
                 {
                     // A null session is reported as "Panel Offline".
                     if (session != null)

@@ -87,7 +87,7 @@ namespace ProtectorNet.Linking.Actions
 
 
 
-		[Required(ErrorMessageResourceName="AttributeRequired", ErrorMessageResourceType=typeof(Lang.Validation)), ParameterPriority(1), SupportsBinding, ActionDescription(nameof(Lang.Linking.StartEmergencyAlarm_Panel_Name), nameof(Lang.Linking.StartEmergencyAlarm_Panel_Description)), UIHints(UIHint.foreignkey, UIHint.noEngageGateway)]
+		[Required(ErrorMessageResourceName="AttributeRequired", ErrorMessageResourceType=typeof(Lang.Validation)), ParameterPriority(1), SupportsBinding, ActionDescription(nameof(Lang.Linking.StartEmergencyAlarm_Panel_Name), nameof(Lang.Linking.StartEmergencyAlarm_Panel_Description)), UIHints(UIHintsAttribute.ForeignKey, UIHintsAttribute.NoEngageGateway)]
 		public PrimitiveActionVariable<int> PanelId { get; set; }
 
 

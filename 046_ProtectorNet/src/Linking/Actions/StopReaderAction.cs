@@ -85,7 +85,7 @@ namespace ProtectorNet.Linking.Actions
 
 
 
-		[Required(ErrorMessageResourceName="AttributeRequired", ErrorMessageResourceType=typeof(Lang.Validation)), ParameterPriority(1), SupportsBinding, ActionDescription(nameof(Lang.Linking.StopReader_ReaderId_Name), nameof(Lang.Linking.StopReader_ReaderId_Description)), UIHints(UIHint.foreignkey)]
+		[Required(ErrorMessageResourceName="AttributeRequired", ErrorMessageResourceType=typeof(Lang.Validation)), ParameterPriority(1), SupportsBinding, ActionDescription(nameof(Lang.Linking.StopReader_ReaderId_Name), nameof(Lang.Linking.StopReader_ReaderId_Description)), UIHints(UIHintsAttribute.ForeignKey)]
 		public PrimitiveActionVariable<int> ReaderId { get; set; }
 
 		#endregion
