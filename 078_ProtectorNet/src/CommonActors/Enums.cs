@@ -489,6 +489,13 @@ public enum FirmwareDeviceType : byte
     EngageGateway = 21,
     EvoSaffire = 22,
     LocksetIntegration = 23,
+    A1000 = 24,
+    C610 = 25,
+    DLSnapP10_P30_P50 = 26,
+    DLSnapP20 = 27,
+    Snap_B50 = 28,
+    Snap_CX = 29,
+    Snap_C1 = 30,
     Unknown = 0xFF,
 }
 

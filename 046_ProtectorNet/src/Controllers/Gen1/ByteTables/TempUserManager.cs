@@ -34,7 +34,11 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
         /// credentials. All other panels get UnsupportedModel.
         /// </summary>
         private static List<FirmwareDeviceType>? _supportedModels = new List<FirmwareDeviceType>
-        {
+        { 
+            FirmwareDeviceType.A1000,
+            FirmwareDeviceType.C610, 
+            FirmwareDeviceType.DLSnapP10_P30_P50, 
+            FirmwareDeviceType.DLSnapP20
         };
 
         /// <summary>
@@ -87,6 +91,13 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
 
         public async Task ClearTemporaryUsers(IPanelSession session)
         {
+            // Panels of these three firmware types never receive the clear command, and their
+            // cache entry is left untouched.
+            if (session.FirmwareDeviceType == FirmwareDeviceType.Snap_B50 ||
+                session.FirmwareDeviceType == FirmwareDeviceType.Snap_CX ||
+                session.FirmwareDeviceType == FirmwareDeviceType.Snap_C1)
+                return;
+
             var cmd = new UserControlClearTempTableCommand(session.PanelId);
             await session.Send(cmd);
 
@@ -182,6 +193,13 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
                     continue;
                 }
 
+                // Panels of these types are skipped without adding any result, so callers will
+                // find no key for them.
+                if (panel.FirmwareDeviceType == FirmwareDeviceType.Snap_B50 ||
+                  panel.FirmwareDeviceType == FirmwareDeviceType.Snap_CX ||
+                  panel.FirmwareDeviceType == FirmwareDeviceType.Snap_C1)
+                    continue;
+
                 foreach (var cred in group)
                 {
                     var command = new UserControlAddTempCommand(cred);
@@ -244,6 +262,11 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
                     continue;
                 }
 
+                if (panel.FirmwareDeviceType == FirmwareDeviceType.Snap_B50 ||
+                  panel.FirmwareDeviceType == FirmwareDeviceType.Snap_CX ||
+                  panel.FirmwareDeviceType == FirmwareDeviceType.Snap_C1)
+                    continue;
+
                 var command = new UserControlAddTempCommand(cred);
                 await panel.Send(command);
 
@@ -287,6 +310,11 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
                     retval.Add(group.Key, TempUserResult.UnregisteredPanel);
                     continue;
                 }
+
+                if (panel.FirmwareDeviceType == FirmwareDeviceType.Snap_B50 ||
+                  panel.FirmwareDeviceType == FirmwareDeviceType.Snap_CX ||
+                  panel.FirmwareDeviceType == FirmwareDeviceType.Snap_C1)
+                    continue;
 
                 foreach (var cred in group)
                 {
