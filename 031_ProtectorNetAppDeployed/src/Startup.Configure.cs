@@ -258,6 +258,7 @@ namespace ProtectorNet.App.Deployed
                 .AddScheme<AuthenticationSchemeOptions, APIKeyAuthenticationHandler>(APIKeyAuthenticationHandler.AuthenticationScheme, null);
             // Entra ID (057): the Microsoft Graph link of the linked groups, its sync timers and the credentials check.
             ProtectorNet.EntraID.DIExtensions.AddEntraIDServer(services);
+            services.Configure<ProtectorNet.EntraID.EntraIDOptions>(_config.GetSection(ProtectorNet.EntraID.EntraIDOptions.Section));
 
             // Notifications: the web push sink, its message queue and subscriptions (067; the health tracker's web push action takes the queue).
             ProtectorNet.Notifications.Sinks.WebPush.DIExtensions.AddWebPushSink(services);

@@ -32,4 +32,16 @@ public sealed class EntraCloudEndpoints
         EntraIDCloud.USGovernmentDoD => new(AzureAuthorityHosts.AzureGovernment,   "dod-graph.microsoft.us"),
         _ => throw new ArgumentOutOfRangeException(nameof(cloud), cloud, null)
     };
+
+    /// <summary>
+    /// The cloud's addresses, with the authority host and the Graph host of the settings in their place where set.
+    /// </summary>
+    public static EntraCloudEndpoints For(EntraIDCloud cloud, EntraIDOptions options)
+    {
+        var endpoints = For(cloud);
+        if (string.IsNullOrEmpty(options?.OverrideAuthorityHost) && string.IsNullOrEmpty(options?.OverrideGraphHost))
+            return endpoints;
+        return new(string.IsNullOrEmpty(options.OverrideAuthorityHost) ? endpoints.AuthorityHost : new Uri(options.OverrideAuthorityHost),
+            string.IsNullOrEmpty(options.OverrideGraphHost) ? new Uri(endpoints.GraphBaseUrl).Authority : options.OverrideGraphHost);
+    }
 }

@@ -10,6 +10,7 @@
 using ProtectorNet.EntraID.DTO;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
 using Azure.Identity;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
@@ -72,6 +73,10 @@ namespace ProtectorNet.EntraID
         /// </summary>
         private readonly IFeatureManager _featureManager;
         /// <summary>
+        /// The "EntraID" settings: the authority and Graph hosts that take the place of the cloud's own where set.
+        /// </summary>
+        private readonly EntraIDOptions _options;
+        /// <summary>
         /// Trigger labels used only in log messages. SyncTriggerManual is also the default trigger
         /// argument of DoSync.
         /// </summary>
@@ -95,8 +100,9 @@ namespace ProtectorNet.EntraID
 
         public EntraIDServer(ITenantDatabaseLocator databaseLocator, IMultiTenantConfigurationManager multiTenantConfigurationManager, 
             ILogger<EntraIDServer> logger, ICredentialConverter credentialConverter, IDatabaseOperations dbOperations, 
-            IFileStorage fileStorage, IFeatureManager featureManager)
+            IFileStorage fileStorage, IFeatureManager featureManager, IOptions<EntraIDOptions> options)
         {
+            _options = options.Value;
             _databaseLocator = databaseLocator;
             _multiTenantConfigurationManager = multiTenantConfigurationManager;
             _logger = logger;
@@ -714,13 +720,20 @@ namespace ProtectorNet.EntraID
         /// <summary>
         /// Creates a Graph client on top of the cloud specific endpoints.
         /// </summary>
-        private static GraphServiceClient CreateGraphClient(string tenantId, string clientId, string clientSecret, EntraIDCloud cloud)
+        private GraphServiceClient CreateGraphClient(string tenantId, string clientId, string clientSecret, EntraIDCloud cloud)
         {
             // The cloud selects the authority host, the Graph scope and the Graph base URL
             // together, so the token and the requests always target the same national cloud.
-            var endpoints = EntraCloudEndpoints.For(cloud);
-            var options = new TokenCredentialOptions { AuthorityHost = endpoints.AuthorityHost };
+            // An authority host from the settings is not one of the clouds' own, so it is asked
+            // directly, without the cloud's instance discovery.
+            var endpoints = EntraCloudEndpoints.For(cloud, _options);
+            var options = new ClientSecretCredentialOptions { AuthorityHost = endpoints.AuthorityHost, DisableInstanceDiscovery = !string.IsNullOrEmpty(_options.OverrideAuthorityHost) };
             var clientSecretCredential = new ClientSecretCredential(tenantId, clientId, clientSecret, options);
+            // The SDK sends its tokens to the clouds' own Graph hosts only: a Graph host from the
+            // settings is named to it as the one host that gets them.
+            if (!string.IsNullOrEmpty(_options.OverrideGraphHost))
+                return new GraphServiceClient(new Microsoft.Graph.Authentication.AzureIdentityAuthenticationProvider(clientSecretCredential,
+                    new[] { new Uri(endpoints.GraphBaseUrl).Host }, null, true, endpoints.GraphScope), endpoints.GraphBaseUrl);
             return new GraphServiceClient(clientSecretCredential, new[] { endpoints.GraphScope }, endpoints.GraphBaseUrl);
         }
 
