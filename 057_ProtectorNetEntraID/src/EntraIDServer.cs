@@ -1013,6 +1013,13 @@ namespace ProtectorNet.EntraID
         }
 
         /// <summary>
+        /// The JSON text of a members@delta value: the Graph SDK keeps it as an untyped node (UntypedArray),
+        /// whose ToString is only its type name.
+        /// </summary>
+        private static async Task<string> MembersDeltaJson(object value) => value is Microsoft.Kiota.Abstractions.Serialization.UntypedNode node
+            ? await Microsoft.Kiota.Abstractions.Serialization.KiotaJsonSerializer.SerializeAsStringAsync(node) : value.ToString();
+
+        /// <summary>
         /// Fetches the membership delta of a linked group. Resolving the deltagroup query with one APG id yields one entry.
         /// </summary>
         /// <param name="context">The sync context</param>
@@ -1054,7 +1061,7 @@ namespace ProtectorNet.EntraID
                 {
                     // The additional data value is turned into JSON text and read into
                     // EntraIdDelta entries. A JSON null adds nothing.
-                    var events = JsonConvert.DeserializeObject<List<EntraIdDelta>>(group.AdditionalData["members@delta"].ToString());
+                    var events = JsonConvert.DeserializeObject<List<EntraIdDelta>>(await MembersDeltaJson(group.AdditionalData["members@delta"]));
                     if (events != null)
                         deltaGroupUsers.AddRange(events);
                 }
@@ -1075,7 +1082,7 @@ namespace ProtectorNet.EntraID
                     var group = deltaGroups.Value.First();
                     if (group != null && group.AdditionalData != null && group.AdditionalData.ContainsKey("members@delta"))
                     {
-                        var events = JsonConvert.DeserializeObject<List<EntraIdDelta>>(group.AdditionalData["members@delta"].ToString());
+                        var events = JsonConvert.DeserializeObject<List<EntraIdDelta>>(await MembersDeltaJson(group.AdditionalData["members@delta"]));
                         if (events != null)
                             deltaGroupUsers.AddRange(events);
                     }
