@@ -2,6 +2,7 @@ using System.Net.WebSockets;
 using System.Text;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -32,8 +33,11 @@ namespace Backend.Tests.Schlage
         {
             // Production, as the program runs: the lock database director and generator are
             // registered but made per session with it, so they can't be resolved on their own.
+            // Its pipe link to a web server is not started: the pipe names are fixed, and the loop would outlive the test
+            // and answer the web servers of other tests in this process from a disposed host.
             _factory = new WebApplicationFactory<App.SchlageServer.Program>().WithWebHostBuilder(builder => builder
-                .UseEnvironment("Production"));
+                .UseEnvironment("Production")
+                .ConfigureTestServices(services => services.AddSingleton<ISchlageGatewayServer>(s => new NotStartedGatewayServer(ActivatorUtilities.CreateInstance<SchlageGatewayServer>(s)))));
 
             var services = _factory.Services;
             var session = new GatewaySession(_tenantId, services.GetRequiredService<ICredentialConverter>(),
@@ -75,6 +79,14 @@ namespace Backend.Tests.Schlage
         public async Task AGatewayWithTheWrongPasswordIsRefused()
         {
             await Assert.ThrowsAsync<InvalidOperationException>(() => ConnectAsGateway("wrong"));
+        }
+
+        private sealed class NotStartedGatewayServer(ISchlageGatewayServer server) : ISchlageGatewayServer
+        {
+            public IEngageWebServerLink WebServer => server.WebServer;
+            public Task Start() => Task.CompletedTask;
+            public byte[] getCa() => server.getCa();
+            public void setCa(byte[] caData) => server.setCa(caData);
         }
 
         /// <summary>
