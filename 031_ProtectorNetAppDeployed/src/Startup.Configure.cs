@@ -216,10 +216,9 @@ namespace ProtectorNet.App.Deployed
                 services.AddDeployedLicensing();
             else
                 services.AddCloudLicensing();
-            // Cameras: the actions of each video system (CameraActionFactory finds them) and the camera
-            // snapshot refresher that the camera integrators controller reschedules.
+            // Cameras: the actions of each video system (CameraActionFactory finds them); the camera snapshot refresher that the
+            // camera integrators controller reschedules comes with AddRecordingServer (below).
             services.AddSingleton<ProtectorNet.Cameras.Common.ICameraActionFactory, ProtectorNet.Cameras.Common.CameraActionFactory>();
-            services.AddSingleton<ProtectorNet.Cameras.Recording.Services.SnapshotService>();
             // Sign-in: the OpenAI sign-in key (header OpenAI-SignInKey), a scheme the controllers name beside "Cookies";
             // "apikey" (APIKeyAuthenticationHandler) is added with the directory sync below.
             services.AddAuthentication()
@@ -300,9 +299,6 @@ namespace ProtectorNet.App.Deployed
             // Configuration export and import (052): /api/DataMigrator's export, summary and import utilities.
             services.AddDataMigrator(_config);
 
-            // Live status and the realtime hub: the recording servers' session store (055), which the status pages and the hub ask,
-            // as AddRecordingServer (out of the build yet: the recording session and its services) registers it; that call replaces this line.
-            services.TryAddSingleton<ProtectorNet.Cameras.Abstract.Recording.IRecordingSessionStore, ProtectorNet.Cameras.Recording.RecordingSessionStore>();
 
 
             // Door controllers (046): the comm server and its settings (Gen1Controllers), the panel table director, the
@@ -328,6 +324,10 @@ namespace ProtectorNet.App.Deployed
                     options.TokenValidationParameters.IssuerSigningKeyResolver = (token, securityToken, kid, parameters) => UserSigningKeys(accessor, keyStore, dbLocator));
             // Intercom calls answered on the phone (UserCallService) open the call's door through the door pulse dispatcher.
             services.AddTransient<ProtectorNet.WebAPI.Controllers.IntercomService.DoorPulseDispatcher>();
+
+            // Recording servers (055): their sessions and session store (which the status pages and the hub ask), the
+            // configuration, stream and call services, the snapshot refresher and the RSA keys of their login.
+            ProtectorNet.Cameras.Recording.DIExtensions.AddRecordingServer(services);
         }
 
         private static IEnumerable<SecurityKey> UserSigningKeys(IHttpContextAccessor accessor, ISigningKeyStore keyStore, ITenantDatabaseLocator dbLocator)
@@ -426,6 +426,10 @@ namespace ProtectorNet.App.Deployed
             // Schlage ENGAGE: the lock link connects to the Schlage Server's "GatewayServer" pipe and
             // serves the "EngageWebServer" pipe the Schlage Server calls back on (085).
             ProtectorNet.Locksets.Schlage.WebServer.DIExtensions.UseSchlageServerLink(app);
+
+            // Recording servers: they connect to this hub; the snapshot refresher starts.
+            app.UseEndpoints(endpoints => endpoints.MapHub<ProtectorNet.Cameras.Recording.SignalR.RecordingHub>("/rt/recordingHub"));
+            ProtectorNet.Cameras.Recording.DIExtensions.UseRecordingServer(app);
         }
     }
 }

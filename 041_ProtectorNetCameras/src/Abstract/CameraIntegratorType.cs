@@ -53,6 +53,11 @@ namespace ProtectorNet.Cameras.Abstract
         Dahua = 13,
         [Description("LiveView")]
         [CameraIntegratorConfiguration()]
-        LiveView = 14
+        LiveView = 14,
+        // The vendor's own recording server, which connects in to the RecordingHub (055). Guess: the
+        // next free value (the files name no number for it).
+        [Description("Recording Server")]
+        [CameraIntegratorConfiguration()]
+        RecordingServer = 15
     }
 }

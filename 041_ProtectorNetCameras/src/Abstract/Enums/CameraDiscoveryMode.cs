@@ -10,5 +10,7 @@ namespace ProtectorNet.Cameras.Abstract.Enums
         None,
         Semi,
         Auto,
+        // Discovery with the server's DiscoveryCredentials (ConfigService warns when there are none).
+        Credentials,
     }
 }

@@ -13,6 +13,9 @@ namespace ProtectorNet.Cameras.Abstract.Enums
         Intercom,
         Integration,
         ForwardList,
-        Apartment
+        Apartment,
+        // The names ConfigService (055) uses for the recording server's own entry and its storages.
+        CameraIntegrator = Server,
+        RecordingStorage = Storage
     }
 }

@@ -7,6 +7,7 @@
  * registered action whose code ends that running string is raised through OnDTMFAction.
  */
 using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.Db.Intercoms;
 using ProtectorNet.Cameras.Recording.Services;
 
 namespace ProtectorNet.Cameras.Recording

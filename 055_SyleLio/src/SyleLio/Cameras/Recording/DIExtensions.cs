@@ -15,14 +15,12 @@ namespace ProtectorNet.Cameras.Recording
     {
         public static IServiceCollection AddRecordingServer(this IServiceCollection services)
         {
-            // The session store and SnapshotService are singletons shared by every request, the
-            // connection and the config and stream services live for one scope each, and every
-            // RecordingSession resolve gives a new instance.
-            services.AddTransient<RecordingSession>();
+            // The session store and SnapshotService are singletons shared by every request. The
+            // hub makes each connection and RecordingSession, and the session its config, stream
+            // and call services, with ActivatorUtilities and their run-time arguments (connection
+            // id, session): the container cannot build them, so they are not registered (its
+            // validation at the start refused them).
             services.AddSingleton<IRecordingSessionStore, RecordingSessionStore>();
-            services.AddScoped<SignalRRecordingConnection>();
-            services.AddScoped<ConfigService>();
-            services.AddScoped<IStreamService, StreamService>();
             services.AddSingleton<SnapshotService>();
             services.AddSingleton<PKICrypto>();
 

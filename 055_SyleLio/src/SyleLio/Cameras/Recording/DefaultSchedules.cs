@@ -39,7 +39,7 @@ namespace ProtectorNet.Cameras.Recording
                         DayOfWeek = DayOfWeek.Sunday,
                         StartTime = new DateTime(2022, 1, 1),
                         StopTime = new DateTime(2022, 1, 1).AddMinutes(1439),
-                        TimeSpanState = RecordingScheduleMode.AlwaysRecord,
+                        TimeSpanState = RecordingScheduleMode.Always,
                         TimeSpanLength = 1440
                     },
                     new RecordingTimeSpan
@@ -47,7 +47,7 @@ namespace ProtectorNet.Cameras.Recording
                         DayOfWeek = DayOfWeek.Monday,
                         StartTime = new DateTime(2022, 1, 1),
                         StopTime = new DateTime(2022, 1, 1).AddMinutes(1439),
-                        TimeSpanState = RecordingScheduleMode.AlwaysRecord,
+                        TimeSpanState = RecordingScheduleMode.Always,
                         TimeSpanLength = 1440
                     },
                     new RecordingTimeSpan
@@ -55,7 +55,7 @@ namespace ProtectorNet.Cameras.Recording
                         DayOfWeek = DayOfWeek.Tuesday,
                         StartTime = new DateTime(2022, 1, 1),
                         StopTime = new DateTime(2022, 1, 1).AddMinutes(1439),
-                        TimeSpanState = RecordingScheduleMode.AlwaysRecord,
+                        TimeSpanState = RecordingScheduleMode.Always,
                         TimeSpanLength = 1440
                     },
                     new RecordingTimeSpan
@@ -63,7 +63,7 @@ namespace ProtectorNet.Cameras.Recording
                         DayOfWeek = DayOfWeek.Wednesday,
                         StartTime = new DateTime(2022, 1, 1),
                         StopTime = new DateTime(2022, 1, 1).AddMinutes(1439),
-                        TimeSpanState = RecordingScheduleMode.AlwaysRecord,
+                        TimeSpanState = RecordingScheduleMode.Always,
                         TimeSpanLength = 1440
                     },
                     new RecordingTimeSpan
@@ -71,7 +71,7 @@ namespace ProtectorNet.Cameras.Recording
                         DayOfWeek = DayOfWeek.Thursday,
                         StartTime = new DateTime(2022, 1, 1),
                         StopTime = new DateTime(2022, 1, 1).AddMinutes(1439),
-                        TimeSpanState = RecordingScheduleMode.AlwaysRecord,
+                        TimeSpanState = RecordingScheduleMode.Always,
                         TimeSpanLength = 1440
                     },
                     new RecordingTimeSpan
@@ -79,7 +79,7 @@ namespace ProtectorNet.Cameras.Recording
                         DayOfWeek = DayOfWeek.Friday,
                         StartTime = new DateTime(2022, 1, 1),
                         StopTime = new DateTime(2022, 1, 1).AddMinutes(1439),
-                        TimeSpanState = RecordingScheduleMode.AlwaysRecord,
+                        TimeSpanState = RecordingScheduleMode.Always,
                         TimeSpanLength = 1440
                     },
                     new RecordingTimeSpan
@@ -87,7 +87,7 @@ namespace ProtectorNet.Cameras.Recording
                         DayOfWeek = DayOfWeek.Saturday,
                         StartTime = new DateTime(2022, 1, 1),
                         StopTime = new DateTime(2022, 1, 1).AddMinutes(1439),
-                        TimeSpanState = RecordingScheduleMode.AlwaysRecord,
+                        TimeSpanState = RecordingScheduleMode.Always,
                         TimeSpanLength = 1440
                     }
                 }
@@ -117,7 +117,7 @@ namespace ProtectorNet.Cameras.Recording
                         DayOfWeek = DayOfWeek.Sunday,
                         StartTime = new DateTime(2022, 1, 1),
                         StopTime = new DateTime(2022, 1, 1).AddMinutes(1439),
-                        TimeSpanState = RecordingScheduleMode.RecordOnMotion,
+                        TimeSpanState = RecordingScheduleMode.Motion,
                         TimeSpanLength = 1440
                     },
                     new RecordingTimeSpan
@@ -125,7 +125,7 @@ namespace ProtectorNet.Cameras.Recording
                         DayOfWeek = DayOfWeek.Monday,
                         StartTime = new DateTime(2022, 1, 1),
                         StopTime = new DateTime(2022, 1, 1).AddMinutes(1439),
-                        TimeSpanState = RecordingScheduleMode.RecordOnMotion,
+                        TimeSpanState = RecordingScheduleMode.Motion,
                         TimeSpanLength = 1440
                     },
                     new RecordingTimeSpan
@@ -133,7 +133,7 @@ namespace ProtectorNet.Cameras.Recording
                         DayOfWeek = DayOfWeek.Tuesday,
                         StartTime = new DateTime(2022, 1, 1),
                         StopTime = new DateTime(2022, 1, 1).AddMinutes(1439),
-                        TimeSpanState = RecordingScheduleMode.RecordOnMotion,
+                        TimeSpanState = RecordingScheduleMode.Motion,
                         TimeSpanLength = 1440
                     },
                     new RecordingTimeSpan
@@ -141,7 +141,7 @@ namespace ProtectorNet.Cameras.Recording
                         DayOfWeek = DayOfWeek.Wednesday,
                         StartTime = new DateTime(2022, 1, 1),
                         StopTime = new DateTime(2022, 1, 1).AddMinutes(1439),
-                        TimeSpanState = RecordingScheduleMode.RecordOnMotion,
+                        TimeSpanState = RecordingScheduleMode.Motion,
                         TimeSpanLength = 1440
                     },
                     new RecordingTimeSpan
@@ -149,7 +149,7 @@ namespace ProtectorNet.Cameras.Recording
                         DayOfWeek = DayOfWeek.Thursday,
                         StartTime = new DateTime(2022, 1, 1),
                         StopTime = new DateTime(2022, 1, 1).AddMinutes(1439),
-                        TimeSpanState = RecordingScheduleMode.RecordOnMotion,
+                        TimeSpanState = RecordingScheduleMode.Motion,
                         TimeSpanLength = 1440
                     },
                     new RecordingTimeSpan
@@ -157,7 +157,7 @@ namespace ProtectorNet.Cameras.Recording
                         DayOfWeek = DayOfWeek.Friday,
                         StartTime = new DateTime(2022, 1, 1),
                         StopTime = new DateTime(2022, 1, 1).AddMinutes(1439),
-                        TimeSpanState = RecordingScheduleMode.RecordOnMotion,
+                        TimeSpanState = RecordingScheduleMode.Motion,
                         TimeSpanLength = 1440
                     },
                     new RecordingTimeSpan
@@ -165,7 +165,7 @@ namespace ProtectorNet.Cameras.Recording
                         DayOfWeek = DayOfWeek.Saturday,
                         StartTime = new DateTime(2022, 1, 1),
                         StopTime = new DateTime(2022, 1, 1).AddMinutes(1439),
-                        TimeSpanState = RecordingScheduleMode.RecordOnMotion,
+                        TimeSpanState = RecordingScheduleMode.Motion,
                         TimeSpanLength = 1440
                     }
                 }

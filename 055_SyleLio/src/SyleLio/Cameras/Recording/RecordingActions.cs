@@ -12,6 +12,7 @@ using ProtectorNet.Cameras.Common;
 using ProtectorNet.Cameras.Common.Enums;
 using ProtectorNet.Cameras.Common.Recording;
 using ProtectorNet.CommonActors;
+using CameraIntegratorType = ProtectorNet.Cameras.Abstract.CameraIntegratorType;
 using ProtectorNet.Lang;
 
 namespace ProtectorNet.Cameras.Recording

@@ -311,7 +311,7 @@ public class RecordingSession : IRecordingSession
                     {
                         // Any value starting with "ON" fires motion start, and everything else
                         // fires motion stop.
-                        await linkingManager.TriggerCamera(this, relatedCamera, notification.NotificationValue.StartsWith("ON") ? CameraTriggers.MotionstartTrigger : CameraTriggers.MotionstopTrigger, notification);
+                        await linkingManager.TriggerCamera(this, relatedCamera, notification.NotificationValue.StartsWith("ON") ? CameraTriggers.MotionOn : CameraTriggers.MotionOff, notification);
                         break;
                     }
             }

@@ -348,10 +348,10 @@ namespace ProtectorNet.Cameras.Recording.SignalR
                 IStatusEntity statusEntity;
                 switch (status.Category)
                 {
-                    // Camera and integration entities are direct children of the server's status
+                    // Camera and intercom entities are direct children of the server's status
                     // entity, keyed by category and id and created when first reported.
                     case StatusEntityCategory.Camera:
-                    case StatusEntityCategory.Integrations:
+                    case StatusEntityCategory.Intercom:
                         {
                             statusEntity = session.Status.GetOrAddChild(_statusTracker, status.Category, status.Id);
                             break;
@@ -360,7 +360,7 @@ namespace ProtectorNet.Cameras.Recording.SignalR
                     // CameraProfiles; when the profile is not in the database FirstOrDefaultAsync
                     // yields 0 and the report's ParentId is used instead. For example, profile 42
                     // of camera 5 ends up at server, then Camera 5, then Profile 42.
-                    case StatusEntityCategory.Profile:
+                    case StatusEntityCategory.CameraProfile:
                         {
                             var rootCamera = await db.CameraProfiles
                                 .Where(e => e.Id == status.Id)
@@ -852,10 +852,10 @@ namespace ProtectorNet.Cameras.Recording.SignalR
                         cameraAbilities |= Cameras.Abstract.Enums.CameraAbilities.Zoom;
 
                     if (info.Capabilities.PresetLimit > 0)
-                        cameraAbilities |= Cameras.Abstract.Enums.CameraAbilities.Preset;
+                        cameraAbilities |= Cameras.Abstract.Enums.CameraAbilities.Presets;
 
                     if (info.Capabilities.PresetTours > 0)
-                        cameraAbilities |= Cameras.Abstract.Enums.CameraAbilities.Tours;
+                        cameraAbilities |= Cameras.Abstract.Enums.CameraAbilities.PresetTours;
                 }
 
                 // The device matches a camera of this server either by id, when config.Id is

@@ -30,7 +30,6 @@ using ProtectorNet.Lockset.Schlage.Common.DTO.GatewayRequests;
 using ProtectorNet.Locksets.SolriRex.Common.DTO;
 using ProtectorNet.Locksets.Schlage.Common;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.MultiTenant.Database.Abstract;
 using ProtectorNet.Notifications;
 using ProtectorNet.NCE;
 using ProtectorNet.Obsidian;
@@ -273,7 +272,7 @@ namespace ProtectorNet.Cameras.Recording.Services
 
                 // Linking rules for the intercom see the call starting only after its name and
                 // status are in place.
-                await _linkingManager.TriggerIntercom(_recordingSession, IntercomTriggers.CallInitiated, callSession);
+                await _linkingManager.TriggerIntercom(_recordingSession, IntercomTriggers.CallOutbound, callSession);
 
                 // Setup DTMF
                 var doorAssocs = await db.Intercoms
@@ -351,7 +350,7 @@ namespace ProtectorNet.Cameras.Recording.Services
                         .SelectMany(e => e.Cards)
                         .Include(e => e.MobileCredential)
                         .FilterSoftDeleted()
-                        .Where(e => (e.CredentialType == CredentialType.MobileKeyBLE || e.CredentialType == CredentialType.MobileKeyCellular)
+                        .Where(e => (e.CredentialType == CredentialType.WLMobileCredential || e.CredentialType == CredentialType.MobileCredential)
                             && e.MobileCredential.PushToken != null)
                         .ToListAsync();
 
@@ -537,7 +536,7 @@ namespace ProtectorNet.Cameras.Recording.Services
                 }
 
                 // Linking rules fire after the status shows the call active with its start time.
-                await _linkingManager.TriggerIntercom(_recordingSession, IntercomTriggers.CallAnswered, callSession);
+                await _linkingManager.TriggerIntercom(_recordingSession, IntercomTriggers.CallAnswer, callSession);
             }
 
             _logger.LogDebug("Call {CallId} answered by {DestType} {Number}", body.CallId, body.DestType, body.Number);
@@ -567,7 +566,7 @@ namespace ProtectorNet.Cameras.Recording.Services
             callSession.OnDTMFTone(body);
 
             if (callSession.SourceType == CallSourceType.Intercom)
-                await _linkingManager.TriggerIntercom(_recordingSession, IntercomTriggers.CallReceivedDTMFTone, callSession);
+                await _linkingManager.TriggerIntercom(_recordingSession, IntercomTriggers.CallDTMF, callSession);
 
             _logger.LogDebug("Call {CallId} DTMF Tone {Tone}", body.CallId, body.Tone);
             return null;
@@ -630,7 +629,7 @@ namespace ProtectorNet.Cameras.Recording.Services
                 if (intercomStatus is IntercomStatusEntity ise)
                     ise.CallStatus = IntercomCallStatus.Idle;
 
-                await _linkingManager.TriggerIntercom(_recordingSession, IntercomTriggers.CallEnded, callSession);
+                await _linkingManager.TriggerIntercom(_recordingSession, IntercomTriggers.CallHangup, callSession);
             }
 
             _logger.LogDebug("Call {CallId} hung up", body.CallId);
@@ -687,14 +686,14 @@ namespace ProtectorNet.Cameras.Recording.Services
             switch (recipient.Type)
             {
                 case CallDestinationType.MobileCredential:
-                    // Only cards of type MobileKeyBLE with a push token are loaded here, and each
+                    // Only cards of type WLMobileCredential (BLE) with a push token are loaded here, and each
                     // is sent a call-end push through that push token.
                     var cards = await db.Users
                         .FilterSoftDeleted()
                         .Where(e => recipient.RecipientIds.Contains(e.Id))
                         .SelectMany(e => e.Cards)
                         .Include(e => e.MobileCredential)
-                        .Where(e => e.CredentialType == CredentialType.MobileKeyBLE && e.MobileCredential.PushToken != null)
+                        .Where(e => e.CredentialType == CredentialType.WLMobileCredential && e.MobileCredential.PushToken != null)
                         .ToListAsync();
 
                     var callFeature = _obsidianSignalR.GetFeature<Calls>();
@@ -881,11 +880,11 @@ namespace ProtectorNet.Cameras.Recording.Services
 
                     // The relay address is built as (ExpanderIndex - 1) * 8 + RelayIndex, so
                     // expander 2 relay 3 becomes 11; it is keyed by the elevator panel's MAC
-                    // address and enabled in residential mode.
+                    // address and unlocked for one timed minute.
                     _webServerLink.OverrideFloors(_recordingSession.TenantId, new Dictionary<string, List<int>>
                     {
                         [elev.ParentPanel.PanelMacAddress] = new List<int> { (floor.ExpanderIndex - 1) * 8 + floor.RelayIndex }
-                    }, FloorTimeZoneMode.Residential, OverrideTypes.Enable, 1);
+                    }, FloorTimeZoneMode.Unlock, OverrideTypes.Time, 1);
 
                     // Same intercom-only access notification as for doors, but it carries the
                     // elevator and floor instead of a door.

@@ -3,6 +3,7 @@
  * call; no validation or defaults are applied.
  */
 using ProtectorNet.Cameras.Common.Recording;
+using ProtectorNet.Db.Intercoms;
 
 namespace ProtectorNet.Cameras.Recording.Services;
 public class CallIncomingBody

@@ -20,6 +20,8 @@ using ProtectorNet.Cameras.Common;
 using ProtectorNet.Cameras.Recording.Status;
 using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.Cameras.Common.Enums;
+using ProtectorNet.Cameras.Abstract.Enums;
+using ProtectorNet.Db.Intercoms;
 using ProtectorNet.Licensing;
 using ProtectorNet.RealTime.Abstract;
 using ProtectorNet.MultiTenant.Database;
@@ -243,7 +245,7 @@ namespace ProtectorNet.Cameras.Recording.Services
             var licenseDirector = serviceScope.ServiceProvider.GetRequiredService<ILicenseDirector>();
             var cameraLicense = await licenseDirector.GetCameraLicense(adminSession.TenantId, customer);        
             // Any licence status other than the enum's default value counts as active.
-            return cameraLicense.Status != default(ProtectorNet.Licensing.Cameras.CameraLicenseStatus);
+            return cameraLicense.Status != default(ProtectorNet.Licensing.LicenseStatus);
         }
 
         public bool TryGetSession(Guid sessionId, out WebRTCSession session)
