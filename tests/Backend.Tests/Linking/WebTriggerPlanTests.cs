@@ -15,6 +15,7 @@ using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
 using ProtectorNet.Notifications;
 using ProtectorNet.TaskManager;
+using Backend.Tests.DoorControllers;
 using Backend.Tests.Status;
 using Backend.Tests.WebServer;
 
@@ -113,7 +114,7 @@ public sealed class WebTriggerPlanTests : IDisposable
         Assert.Equal("Open", (string)(await Ok(client.GetAsync("/api/ActionPlans")))["results"]![0]!["name"]!);
         var catalogue = (JArray)(await Ok(client.GetAsync("/api/ActionPlans/ActionDefinitions")))["results"]!;
         Assert.All(new[] { "PulseDoor", "OverrideDoor", "Each", "Count", "OverrideOutput", "OverrideInput", "StopSound", "StopEmergencyAlarm", "GetInputStatus", "WaitForDoor", "PlaySound", "StartEmergencyAlarm", "ExecuteReader", "StopReader",
-                "HttpRequest", "SetUsersAPB", "NotifyAdministrator", "PushNotifyAdministrator", "TriggerRecording", "Arm", "SMSTwilio" },
+                "DisableUser", "HttpRequest", "SetUsersAPB", "NotifyAdministrator", "PushNotifyAdministrator", "TriggerRecording", "Arm", "SMSTwilio" },
             name => Assert.Contains(catalogue, d => (string)d["name"]! == name));
         // Actions behind a vendor flag this build lacks (Elevators; VOF_CALRANEX_1_0_1_0, which no build sets) are left out.
         Assert.All(new[] { "OverrideFloor", "GetDoorStatus" }, name => Assert.DoesNotContain(catalogue, d => (string)d["name"]! == name));
@@ -286,6 +287,41 @@ public sealed class WebTriggerPlanTests : IDisposable
         Assert.Equal(new DateTime(at.Year, at.Month, at.Day, at.Hour, at.Minute, 0), job.WillExecuteOn, TimeSpan.FromSeconds(2));
         // The task manager's timer outlives the disposed server: firing there would crash the test host.
         taskManager.Cancel($"{Guid.Empty}::{trigger.Id}");
+    }
+
+    /// <summary>
+    /// A plan "disable the user" (046 DisableUserAction) on a web trigger: the user is disabled in the database and the
+    /// user's card at the connected panel (UserControlCommand 1, site code 12, card number 3456).
+    /// </summary>
+    [Fact]
+    public async Task A_web_trigger_disables_a_user_and_the_users_card_at_the_connected_panel()
+    {
+        await using var web = new SignedInWebServer();
+        var (factory, _, panelId, port) = await CommServerTests.PanelOnItsOwnPort(web, SignedInWebServer.UseEmbeddedVendor);
+        _factory = factory;
+        var locator = factory.Services.GetRequiredService<ITenantDatabaseLocator>();
+        Partition partition;
+        int userId;
+        using (var db = await locator.LocateDatabase(Guid.Empty))
+        {
+            partition = await db.Partitions.Include(a => a.Customer).SingleAsync(a => a.Name == "Partition");
+            var user = new User(partition.CustomerId, "Bob", "Stone") { SecurityLevel = new SecurityLevel { Name = "Normal", Customer = partition.Customer } };
+            db.AddRange(new Card(partition.CustomerId, 12, 3456, 0) { User = user }, new UserPartitions { User = user, Partition = partition });
+            await db.SaveChangesAsync();
+            userId = user.Id;
+        }
+        await Store($$"""{ "Action": { "_Type": "DisableUser", "Parameters": { "UserId": {{userId}}, "PanelId": 0, "Temporary": false } } }""", WebRoute(), partition);
+        var log = new StringWriter();
+        using var standIn = CommServerTests.StandIn(port, panelId, CommServerTests.AesKey, log);
+        await standIn.ConnectAsync();
+        _ = standIn.RunAsync();
+        await CommServerTests.WaitFor(() => standIn.LoggedIn, () => "the stand-in is logged in\n" + log);
+
+        Assert.Equal(HttpStatusCode.OK, (await factory.CreateClient().PostAsync("/hooks/open", new StringContent(""))).StatusCode);
+
+        await CommServerTests.WaitFor(() => log.ToString().Contains("< UserControlCommand 010C00800D0000"), () => "the card is disabled at the panel\n" + log);
+        using (var db = await locator.LocateDatabase(Guid.Empty))
+            Assert.True((await db.Users.SingleAsync(a => a.Id == userId)).Disabled);
     }
 
     public void Dispose()

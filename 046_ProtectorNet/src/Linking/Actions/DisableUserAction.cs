@@ -13,7 +13,6 @@ using Microsoft.Extensions.Logging;
 using ProtectorNet.ACE;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.ACE.ActionVariables;
-using ProtectorNet.ACE.DataManager;
 using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
