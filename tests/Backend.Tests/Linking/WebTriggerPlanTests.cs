@@ -9,7 +9,9 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.Server;
 using ProtectorNet.CommonActors;
+using ProtectorNet.DateHelpers;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
@@ -287,6 +289,46 @@ public sealed class WebTriggerPlanTests : IDisposable
         Assert.Equal(new DateTime(at.Year, at.Month, at.Day, at.Hour, at.Minute, 0), job.WillExecuteOn, TimeSpan.FromSeconds(2));
         // The task manager's timer outlives the disposed server: firing there would crash the test host.
         taskManager.Cancel($"{Guid.Empty}::{trigger.Id}");
+    }
+
+    /// <summary>
+    /// The timer's job runs its plan: the server's clock reads five seconds before the minute the trigger names, the
+    /// task manager's timer fires at that minute and the plan's HTTP request arrives.
+    /// </summary>
+    [Fact]
+    public async Task A_timer_trigger_runs_its_plan_at_the_minute_it_names()
+    {
+        var clock = new Clock();
+        _factory = _server.WithWebHostBuilder(web => web.ConfigureTestServices(services =>
+        {
+            SignedInWebServer.UseEmbeddedVendor(services);
+            services.AddSingleton<ITimeProvider>(clock);
+        }));
+        using var endpoint = Endpoint(out var port, out var received);
+        var minute = DateTime.UtcNow;
+        minute = new DateTime(minute.Year, minute.Month, minute.Day, minute.Hour, minute.Minute, 0, DateTimeKind.Utc);
+        var trigger = await Store($$"""
+            { "Action": { "_Type": "HttpRequest", "Parameters": { "Address": "http://127.0.0.1:{{port}}/tick", "Method": "POST", "ContentType": "String", "Body": "tick" } } }
+            """, new ActionPlanTrigger
+        {
+            TriggerType = ACETriggerType.Timer, StartTime = minute.ToString("HH:mm"), TimeZone = "UTC",
+            Days = DayOfWeekMultiSelection.Monday | DayOfWeekMultiSelection.Tuesday | DayOfWeekMultiSelection.Wednesday |
+                DayOfWeekMultiSelection.Thursday | DayOfWeekMultiSelection.Friday | DayOfWeekMultiSelection.Saturday | DayOfWeekMultiSelection.Sunday,
+        });
+        clock.Behind = DateTime.UtcNow - minute + TimeSpan.FromSeconds(5);
+
+        _factory.Services.GetRequiredService<ITimerScheduler>().Schedule(Guid.Empty, trigger);
+
+        Assert.Same(received, await Task.WhenAny(received, Task.Delay(TimeSpan.FromSeconds(60))));
+        Assert.Equal("/tick", (await received).Request.Url!.AbsolutePath);
+        (await received).Response.Close();
+    }
+
+    private sealed class Clock : ITimeProvider
+    {
+        public TimeSpan Behind;
+        public DateTime UtcNow() => DateTime.UtcNow - Behind;
+        public DateTime Now() => DateTime.Now - Behind;
     }
 
     /// <summary>
