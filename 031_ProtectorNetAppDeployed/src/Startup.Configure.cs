@@ -228,8 +228,7 @@ namespace ProtectorNet.App.Deployed
             // and its credential converter as the Schlage Server registers it.
             ProtectorNet.Locksets.Schlage.WebServer.DIExtensions.AddSchlageServerLink(services);
             services.AddSingleton<ProtectorNet.Lockset.Schlage.Common.ICredentialConverter, ProtectorNet.Lockset.Schlage.Common.EngageStringConverter>();
-            // The cloud link (036), as AddObsidianClient registers it but for the assistant (OpenAIHandler is out of the
-            // build yet): its HTTP client (/api/ServerLink), the hub client with the licence, call and push features,
+            // The cloud link (036), as AddObsidianClient registers it: its HTTP client (/api/ServerLink), the hub client with the licence, call and push features,
             // the link.key store, and the hosted service that connects the hub once a link is stored (to
             // Obsidian:OverridePortalAddress, this machine). The dormakaba Evo feature comes with AddKabaEventServer below.
             var obsidianConfig = new ProtectorNet.Obsidian.ObsidianConfig();
@@ -238,6 +237,11 @@ namespace ProtectorNet.App.Deployed
             services.AddSingleton<ProtectorNet.Obsidian.Features.IObsidianFeature, ProtectorNet.Obsidian.Features.OnlineLicensing>();
             services.AddSingleton<ProtectorNet.Obsidian.Features.IObsidianFeature, ProtectorNet.Obsidian.Features.Calls>();
             services.AddSingleton<ProtectorNet.Obsidian.Features.IObsidianFeature, ProtectorNet.Obsidian.Features.PushNotifications>();
+            // ... and the AI assistant: the portal's assistant routes (/api/openai), the tool calls it sends over the hub
+            // (run against this web API with the administrator's sign-in key) and the administrators' kept chats.
+            services.AddSingleton<ProtectorNet.Obsidian.Features.OpenAI.IOpenAIServer, ProtectorNet.Obsidian.Features.OpenAI.OpenAIServer>();
+            services.AddSingleton<ProtectorNet.Obsidian.Features.IObsidianFeature, ProtectorNet.Obsidian.Features.OpenAI.OpenAIHandler>();
+            services.AddSingleton<ProtectorNet.Obsidian.ChatHistoryStore>();
             services.AddSingleton<ProtectorNet.Obsidian.ObsidianHTTPClient>();
             services.AddSingleton<ProtectorNet.Obsidian.ObsidianSignalRClientV2>();
             services.AddSingleton<ProtectorNet.Obsidian.LinkCredentialStore>();

@@ -17,6 +17,7 @@
  *   GET /standin/messages: what the servers sent over the hub; POST /standin/kaba/{tenant}/locks ({"Id","Name"}): a lock
  *   at that tenant's site; GET /standin/kaba/{tenant}/locks: its locks with what the servers set (Linked, Configuration,
  *   Permissions, Pulses).
+ * The AI assistant's routes (openai/...) are in StandInPortal.Assistant.cs.
  */
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
@@ -33,7 +34,7 @@ using Microsoft.Extensions.Logging;
 
 namespace ProtectorNet.Stubs.ObsidianPortalStandIn
 {
-    public sealed class StandInPortal : IDisposable
+    public sealed partial class StandInPortal : IDisposable
     {
         private readonly WebApplication _app;
         private readonly TextWriter _log;
@@ -76,6 +77,7 @@ namespace ProtectorNet.Stubs.ObsidianPortalStandIn
             });
             MapPortal();
             MapKaba();
+            MapAssistant();
             MapStandIn();
             _app.MapHub<DealerPortalHub>("/dealerPortalServer");
             _app.StartAsync().GetAwaiter().GetResult();

@@ -7,7 +7,6 @@ using ProtectorNet.Obsidian.Features;
 using ProtectorNet.Obsidian.Features.OpenAI;
 using ProtectorNet.Obsidian.Kaba;
 using ProtectorNet.Utilities.Queueing;
-using ProtectorNet.WebAPI.Common.Auth.MultiTenant;
 
 namespace ProtectorNet.Obsidian
 {

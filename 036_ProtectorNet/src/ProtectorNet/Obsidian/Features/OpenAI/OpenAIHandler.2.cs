@@ -23,12 +23,9 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.Utilities.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.CommonActors;
-using ProtectorNet.Notifications.Helpers.Abstract;
 using ProtectorNet.Config.Abstract;
-using ProtectorNet.Cameras.Abstract.Dtos;
 
 namespace ProtectorNet.Obsidian.Features.OpenAI;
 

@@ -15,7 +15,6 @@ using ProtectorNet.Db;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.Kaba;
 using ProtectorNet.Notifications.Helpers;
-using ProtectorNet.Obsidian.Features.OpenAI.ApiClient;
 using ProtectorNet.Obsidian.Features.OpenAI.DTO;
 
 namespace ProtectorNet.Obsidian.Features.OpenAI
@@ -138,6 +137,39 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
             // case-insensitive, so "cameras" matches "Cameras".
             return categories == null || categories.Length == 0 ||
                    categories.Any(x => x.Equals(c, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// Lists the names the other tools take (partitions, door, floor and user schedules, the holiday groups
+        /// of each kind and the access groups), each kind only when requested (all when none is).
+        /// </summary>
+        private async Task ListReferenceData(string args, Guid _tenantId, int _administratorId, string authToken, string toolCallId)
+        {
+            try
+            {
+                var categories = _openAIArgsMapper.DeSerializeOpenAIArguments<OpenAIArgsMapper.ReferenceDataArgs>(args)?.Categories;
+                using var db = await _tenantDatabaseLocator.LocateDatabase(_tenantId);
+                var data = new Dictionary<string, List<string>>();
+                void Add(string category, Func<IEnumerable<string>> names)
+                {
+                    if (IsCategoryRequested(category, categories))
+                        data[category] = names().ToList();
+                }
+                Add("Partitions", () => db.Partitions.FilterSoftDeleted().Select(e => e.Name));
+                Add("DoorSchedules", () => db.DoorTimeZones.FilterSoftDeleted().Select(e => e.Name));
+                Add("FloorSchedules", () => db.FloorTimeZones.Select(e => e.Name));
+                Add("UserSchedules", () => db.UserTimeZones.Select(e => e.Name));
+                Add("DoorHolidayGroups", () => db.HolidayDoorGroups.Select(e => e.Name));
+                Add("FloorHolidayGroups", () => db.HolidayFloorGroups.Select(e => e.Name));
+                Add("UserHolidayGroups", () => db.HolidayUserGroups.Select(e => e.Name));
+                Add("AccessGroups", () => db.AccessPrivilegeGroups.FilterSoftDeleted().Select(e => e.Name));
+
+                await SendResponseToOpenAIRun(_tenantId, _administratorId, toolCallId, JsonConvert.SerializeObject(data));
+            }
+            catch (Exception ex)
+            {
+                await SendResponseToOpenAIRun(_tenantId, _administratorId, toolCallId, "Error listing reference data: " + ex.Message);
+            }
         }
 
         // MARK: - Holiday endpoints

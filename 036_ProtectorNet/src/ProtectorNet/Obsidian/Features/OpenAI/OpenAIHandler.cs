@@ -19,8 +19,6 @@ using ProtectorNet.Health.Abstract;
 using ProtectorNet.Licensing.Abstract;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.MultiTenant.Database;
-using ProtectorNet.Notifications.Helpers.Modern;
-using ProtectorNet.NotificationsHelpers.Modern;
 using ProtectorNet.RealTime;
 using ProtectorNet.Reports;
 using ProtectorNet.WebAPI.Common.DTOs;

@@ -25,19 +25,19 @@ public partial class OpenAIHandler : IObsidianFeature
             if (user != null)
             {
                 var credsStringType = argums.CredentialType.ToLower();
-                CredentialType credentialType = credsStringType.Contains("pin") ? CredentialType.Pin : credsStringType.Contains("qr") ? CredentialType.Prox26 : CredentialType.Prox;
+                CredentialType credentialType = credsStringType.Contains("pin") ? CredentialType.PinOnly : credsStringType.Contains("qr") ? CredentialType.QRCode : CredentialType.CardAndPin;
 
                 OpenAIAddCredential addCreds = new()
                 {
                     credentialType = credentialType,
                 };
 
-                if (credentialType == CredentialType.Pin)
+                if (credentialType == CredentialType.PinOnly)
                 {
                     if (argums.PIN != null)
                         addCreds.PinNumber = int.Parse(argums.PIN);
                 }
-                else if (credentialType == CredentialType.Prox)
+                else if (credentialType == CredentialType.CardAndPin)
                 {
                     if (argums.SiteCode != "")
                         addCreds.SiteCode = int.Parse(argums.SiteCode);
@@ -46,7 +46,7 @@ public partial class OpenAIHandler : IObsidianFeature
                     if (argums.PIN != null)
                         addCreds.PinNumber = int.Parse(argums.PIN);
                 }
-                else if (credentialType == CredentialType.Prox26)
+                else if (credentialType == CredentialType.QRCode)
                 {
                     addCreds.SiteCode = 60000;
                 }
@@ -237,7 +237,7 @@ public partial class OpenAIHandler : IObsidianFeature
             var notificationTypes = new List<string>();
 
             if (argums.CameraNames != null && argums.CameraNames.Length > 0)
-                cameraList = db.AllCameras.FilterSoftDeleted().Where(e => argums.CameraNames.Contains(e.Name.ToLower()) && e.CameraIntegrator.IntegratorType == IntegratorType.Nvr).Select(e => e.Id).ToList();
+                cameraList = db.AllCameras.FilterSoftDeleted().Where(e => argums.CameraNames.Contains(e.Name.ToLower())).Select(e => e.Id).ToList();
 
             notificationTypes = argums.NotificationTypes == null ? notificationTypes : argums.NotificationTypes.ToList().ConvertAll(s => s.Replace(" ", "_"));
 
@@ -318,19 +318,19 @@ public partial class OpenAIHandler : IObsidianFeature
             else
             {
                 var credsStringType = argums.CredentialType.ToLower();
-                CredentialType credentialType = credsStringType.Contains("pin") ? CredentialType.Pin : credsStringType.Contains("qr") ? CredentialType.Prox26 : CredentialType.Prox;
+                CredentialType credentialType = credsStringType.Contains("pin") ? CredentialType.PinOnly : credsStringType.Contains("qr") ? CredentialType.QRCode : CredentialType.CardAndPin;
 
                 OpenAIAddCredential addCreds = new()
                 {
                     credentialType = credentialType,
                 };
 
-                if (credentialType == CredentialType.Pin)
+                if (credentialType == CredentialType.PinOnly)
                 {
                     if (argums.PIN != null)
                         addCreds.PinNumber = int.Parse(argums.PIN);
                 }
-                else if (credentialType == CredentialType.Prox)
+                else if (credentialType == CredentialType.CardAndPin)
                 {
                     if (argums.SiteCode != "")
                         addCreds.SiteCode = int.Parse(argums.SiteCode);
@@ -339,7 +339,7 @@ public partial class OpenAIHandler : IObsidianFeature
                     if (argums.PIN != null)
                         addCreds.PinNumber = int.Parse(argums.PIN);
                 }
-                else if (credentialType == CredentialType.Prox26)
+                else if (credentialType == CredentialType.QRCode)
                 {
                     addCreds.SiteCode = 60000;
                 }

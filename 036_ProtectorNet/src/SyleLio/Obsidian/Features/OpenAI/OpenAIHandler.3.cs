@@ -11,9 +11,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using ProtectorNet.Db.Models.Notifications;
 using ProtectorNet.Obsidian.Features.OpenAI.DTO;
-using ProtectorNet.StatusManager.Abstract.DTOs;
 using ProtectorNet.WebAPI.Common.DTOs;
 using System.Data;
 using System.IdentityModel.Tokens.Jwt;
@@ -50,8 +48,8 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
                                .SelectMany(da => dbDoors.Where(d => d.Name.Contains(da.Door, StringComparison.OrdinalIgnoreCase))
                                                         .Select(d => new DoorSelections
                                                         {
-                                                            DoorId = d.Id,
-                                                            TimeZoneId = da.TimeZoneId
+                                                            Id = d.Id,
+                                                            Mode = da.TimeZoneId
                                                         }))
                                .ToList());
                 // A null or empty item list, or fragments that match no door, both end here before

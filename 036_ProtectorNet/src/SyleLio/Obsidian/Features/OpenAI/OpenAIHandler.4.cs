@@ -363,9 +363,29 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
                 throw new HttpRequestException(errorMessage);
             }
 
+            // The web API writes its names in camel case while the tools read them as its DTOs declare them
+            // ("Results", "TotalRecords", "Id"): a reply read as JSON nodes gets each name's first letter in capitals.
+            if (typeof(JToken).IsAssignableFrom(typeof(T)) && !string.IsNullOrWhiteSpace(json))
+                return (T)(object)PascalCased(JToken.Parse(json));
             var obj = JsonConvert.DeserializeObject<T>(json);
 
             return obj!;
+        }
+
+        private static JToken PascalCased(JToken token)
+        {
+            switch (token)
+            {
+                case JObject o:
+                    var result = new JObject();
+                    foreach (var property in o.Properties())
+                        result[property.Name.Length == 0 ? property.Name : char.ToUpperInvariant(property.Name[0]) + property.Name[1..]] = PascalCased(property.Value);
+                    return result;
+                case JArray a:
+                    return new JArray(a.Select(PascalCased));
+                default:
+                    return token;
+            }
         }
 
         // True when the tenant has no allotted tokens or its remaining tokens are within the buffer,

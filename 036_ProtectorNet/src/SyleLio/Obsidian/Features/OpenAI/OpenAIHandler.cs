@@ -1,15 +1,12 @@
 using ProtectorNet.Db;
 using ProtectorNet.Obsidian.Features.OpenAI.DTO;
-using ProtectorNet.Obsidian.Util;
 using ProtectorNet.RealTime;
-using ProtectorNet.StatusManager.Abstract.Util;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using System.Text.Json.Nodes;
 using Microsoft.EntityFrameworkCore;
-using ProtectorNet.Obsidian.Features.OpenAI.DTO.Accesscontrollers;
 using ProtectorNet.CommonActors;
 using ProtectorNet.MultiTenant.Database;
 using System.Reflection.Metadata;
@@ -19,11 +16,7 @@ using System.Net.Http.Json;
 using ProtectorNet.DateHelpers;
 using System.Text.Json;
 using System;
-using ProtectorNet.Utilities.BDC;
 using ProtectorNet.Config.Abstract;
-using Porter2Stemmer;
-using static ProtectorNet.Obsidian.Features.OpenAI.DTO.ToolDescription;
-using ProtectorNet.Obsidian.Dashboard;
 
 namespace ProtectorNet.Obsidian.Features.OpenAI
 {
@@ -182,7 +175,7 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
             var customer = db.Customers.FirstOrDefault();
             WebAddress = customer.WebAddress;
             if (string.IsNullOrEmpty(WebAddress)) WebAddress = "https://" + "" + customer.ServerAddress + ":" + _webServerOptions.Port;
-            if (authToken.IsNullOrEmpty())
+            if (string.IsNullOrEmpty(authToken))
             {
                 await _rtCommunicator.Clients.All.SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, "error occured while making a request to Odyssey", "Run Failed", ""));
                 return;
@@ -259,9 +252,9 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
 
                 };
 
-                var response = await this.SendJSONAsync<OpenAIAddUsersResponse>(endpoint: $"/users",
-                    method: HttpMethod.Post,
-                    value: user, authToken: authToken);
+                var response = await this.SendJSONAsync<OpenAIAddUsersResponse>($"/users",
+                    HttpMethod.Post,
+                    user, authToken: authToken);
 
                 var message = $"User {userArgs.FirstName} {userArgs.LastName} Added Successfully. Dont forget to update panels to add credentials to panels";
                 if (response.Id == 0)

@@ -17,10 +17,10 @@ namespace ProtectorNet.Obsidian.Features.OpenAI.DTO;
       public string StreamResponseType { get; set; }
       public string ResponseId { get; set; } = default!;
       /// <summary>
-      /// Every property is set here from its positional argument, so each instance needs all five
-      /// values up front.
+      /// Every property is set here from its positional argument; the response id may be left out
+      /// (an empty string).
       /// </summary>
-      public OpenAIResponseEvent(Guid _tenantId, int _administratorId, string _streamText, string streamResponseType, string responseId)
+      public OpenAIResponseEvent(Guid _tenantId, int _administratorId, string _streamText, string streamResponseType, string responseId = "")
       {
          TenantId = _tenantId;
          AdministratorId = _administratorId;
