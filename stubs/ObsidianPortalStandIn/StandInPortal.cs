@@ -181,31 +181,50 @@ namespace ProtectorNet.Stubs.ObsidianPortalStandIn
             _app.MapPost(site + "/Credential/Mobile/{customId}", (Guid tenant, string customId) => Convert.ToHexString(RandomNumberGenerator.GetBytes(16)));
             _app.MapDelete(site + "/Credential/{id}", (Guid tenant, string id) => Site(tenant)["Credentials"]!.AsObject().Remove(id));
             // Grants: {"Credentials":[{"DeviceId","CredentialId",...}]}; revocations: {"DeviceId","CredentialIds":[...]}. The answer
-            // is the flat array of errors, one string per pair the site does not know (empty when all were applied).
+            // is the flat array of errors ("credential:::device:::reason", one a pair the site does not know; empty when all were
+            // applied), or with ?detailed=true one result a pair with the correlation id of an applied one, whose outcome the hub
+            // then sends to the tenant's linked server (KabaPermissionEvent) where it is logged in.
             _app.MapPost(site + "/Credential/Permission", async (HttpContext context, Guid tenant) =>
             {
                 var body = await ReadJson(context);
-                var errors = new JsonArray();
+                var results = new List<(string, string, string)>();
                 foreach (var grant in body?["Credentials"]?.AsArray() ?? new JsonArray())
                 {
                     var (deviceId, credentialId) = (grant!["DeviceId"]?.GetValue<string>(), grant["CredentialId"]?.GetValue<string>());
                     if (Lock(tenant, deviceId) is { } device)
                         (device["Permissions"] as JsonObject ?? (JsonObject)(device["Permissions"] = new JsonObject()))[credentialId] = grant.DeepClone();
-                    else
-                        errors.Add($"Device {deviceId} not found for credential {credentialId}");
+                    results.Add((deviceId, credentialId, Lock(tenant, deviceId) == null ? $"{credentialId}:::{deviceId}:::Device not found" : null));
                 }
-                await context.Response.WriteAsJsonAsync(errors);
+                await PermissionResults(context, tenant, results, "credentialPermissionCreated");
             });
             _app.MapDelete(site + "/Credential/Permission", async (HttpContext context, Guid tenant) =>
             {
                 var body = await ReadJson(context);
                 var deviceId = body?["DeviceId"]?.GetValue<string>();
-                var errors = new JsonArray();
-                foreach (var credentialId in body?["CredentialIds"]?.AsArray() ?? new JsonArray())
-                    if (!(Lock(tenant, deviceId)?["Permissions"] is JsonObject permissions && permissions.Remove(credentialId!.GetValue<string>())))
-                        errors.Add($"Device {deviceId} has no permission for credential {credentialId}");
-                await context.Response.WriteAsJsonAsync(errors);
+                var results = new List<(string, string, string)>();
+                foreach (var credentialId in (body?["CredentialIds"]?.AsArray() ?? new JsonArray()).Select(c => c!.GetValue<string>()))
+                    results.Add((deviceId, credentialId, Lock(tenant, deviceId)?["Permissions"] is JsonObject permissions && permissions.Remove(credentialId)
+                        ? null : $"{credentialId}:::{deviceId}:::Not found"));
+                await PermissionResults(context, tenant, results, "credentialPermissionDeleted");
             });
+        }
+
+        private async Task PermissionResults(HttpContext context, Guid tenant, List<(string DeviceId, string CredentialId, string Error)> results, string action)
+        {
+            var detailed = new JsonArray();
+            foreach (var (deviceId, credentialId, error) in results)
+            {
+                var correlationId = error == null ? Guid.NewGuid().ToString() : null;
+                detailed.Add(new JsonObject { ["DeviceId"] = deviceId, ["CredentialId"] = credentialId, ["IsSuccess"] = error == null, ["ErrorMessage"] = error, ["CorrelationId"] = correlationId });
+                var server = _servers.Values.FirstOrDefault(s => (s["Request"]?["Tenants"] as JsonArray)?.Any(t => t?["TenantId"]?.GetValue<Guid>() == tenant) == true);
+                if (correlationId != null && server != null && _connections.TryGetValue((int)server["Id"]!, out var connectionId))
+                    await _app.Services.GetRequiredService<IHubContext<DealerPortalHub>>().Clients.Client(connectionId)
+                        .SendAsync("KabaPermissionEvent", tenant, new { CorrelationId = correlationId, Action = action });
+            }
+            if (context.Request.Query["detailed"] == "true")
+                await context.Response.WriteAsJsonAsync(detailed);
+            else
+                await context.Response.WriteAsJsonAsync(results.Where(r => r.Error != null).Select(r => r.Error));
         }
 
         private void MapStandIn()

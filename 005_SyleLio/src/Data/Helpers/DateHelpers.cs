@@ -141,7 +141,7 @@ public static class DateHelpers
     /// <summary>
     /// A null input compares equal to default and stays null.
     /// </summary>
-    public static DateTime? AsUtc(this DateTime? time) => time == default ? default : time.Value.AsUtc();
+    public static DateTime? AsUtc(this DateTime? time) => time == default ? null : time.Value.AsUtc();
 
     public static DateTime SpecifyKind(this DateTime time, DateTimeKind kind) => DateTime.SpecifyKind(time, kind);
 

@@ -218,12 +218,17 @@ namespace ProtectorNet.Obsidian.Kaba
                         // We want them saved even if there are failures
                         foreach (var item in items)
                         {
+                            // The item's new row is added to the context here (nothing else adds it).
+                            db.EvoSaffireReaderAssignments.Add(item.Assignment);
                             // The correlation id is looked up by credential id alone, using the
                             // first successful response for that credential.
                             var tracking = result.TryGetValue(item.CredentialId, out var r) ? r.CorrelationId : null;
                             if (tracking is not null)
                             {
                                 EvoSaffirePermissionTracker.MarkSent(db, item.Assignment, tracking, EvoSaffirePermissionRequestType.Assign);
+                                // The new row takes the place of the stored row it supersedes.
+                                if (storedByItem.TryGetValue(item, out var superseded)) db.EvoSaffireReaderAssignments.Remove(superseded);
+                                if (replacedByItem.TryGetValue(item, out var replacedId)) db.EvoSaffireReaderAssignments.Remove(await db.EvoSaffireReaderAssignments.FindAsync(replacedId));
                             }
                             else
                             {
