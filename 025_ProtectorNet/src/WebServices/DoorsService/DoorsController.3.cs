@@ -110,7 +110,9 @@ namespace ProtectorNet.WebServices.DoorsService
                         outsideReader.DoSoftDelete();
                     }
 
-                } else if (result is EvoSaffireLockset)
+                }
+                // EvoSaffireLockset and DSRAccessPoint are Doors too: their steps follow the Door steps above.
+                if (result is EvoSaffireLockset)
                 {
                     var evoDoor = result as EvoSaffireLockset;
                 

@@ -298,7 +298,7 @@ public class KabaService : SydeRo
 
         var kabaDevices = devices.Devices.ToList();
 
-        var existingKabaDevices = await db.EvoSaffireLocksets.Where(e => e.KabaEvoDeviceId != null)
+        var existingKabaDevices = await db.EvoSaffireLocksets.FilterSoftDeleted().Where(e => e.KabaEvoDeviceId != null)
             .Select(e => e.KabaEvoDeviceId!).ToListAsync();
 
         
