@@ -328,6 +328,8 @@ namespace ProtectorNet.App.Deployed
             // Recording servers (055): their sessions and session store (which the status pages and the hub ask), the
             // configuration, stream and call services, the snapshot refresher and the RSA keys of their login.
             ProtectorNet.Cameras.Recording.DIExtensions.AddRecordingServer(services);
+            // Their config service (and the intercom controllers) take the Intercoms settings as the plain class.
+            services.AddSingleton(sp => sp.GetRequiredService<Microsoft.Extensions.Options.IOptions<IntercomOptions>>().Value);
         }
 
         private static IEnumerable<SecurityKey> UserSigningKeys(IHttpContextAccessor accessor, ISigningKeyStore keyStore, ITenantDatabaseLocator dbLocator)

@@ -35,7 +35,6 @@ using System.ComponentModel.DataAnnotations;
 using ValidationResult = System.ComponentModel.DataAnnotations.ValidationResult;
 using ModelBinderNS = ProtectorNet.ModelBinder.ModelBinder;
 using ProtectorNet.CacheTools;
-using ProtectorNet.Notifications.MessageGenerator;
 using ProtectorNet.WebAPI.Controllers.CameraIntegrationService;
 
 namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
@@ -262,7 +261,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                 return ReturnNotFoundError(nameof(cameraId), cameraId);
             // Live state is looked up as a child of the recording server's status entity. When
             // none is tracked, `State` is returned as null.
-            var statusEntity = _statusTracker.GetChild(session.TenantId, StatusEntityCategory.RecordingServer,
+            var statusEntity = _statusTracker.GetChild(session.TenantId, StatusEntityCategory.CameraIntegrator,
                 camera.CameraIntegratorId, StatusEntityCategory.Camera, cameraId);
             // Each state entry is flattened to its key and inner `Value`, dropping the wrapper
             // object.

@@ -240,9 +240,9 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             var session = await GetAdminSession();
 
             ActionResult result = null;
-            // ValidateModelState fills result through the ref parameter when the request body
+            // ValidateModelState fills result through the out parameter when the request body
             // fails model validation.
-            if (!ValidateModelState(ref result))
+            if (!ValidateModelState(out result))
                 return result;
             // Every partition listed must pass the Create-permission partition check before any
             // record is built.

@@ -26,6 +26,7 @@ using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.Cameras.Recording;
 using ProtectorNet.Cameras.Recording.Services;
 using ProtectorNet.CommonActors;
+using CameraIntegratorType = ProtectorNet.Cameras.Abstract.CameraIntegratorType;
 using ProtectorNet.Db;
 using ProtectorNet.Lang;
 using ProtectorNet.MultiTenant.Database;
@@ -210,7 +211,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             }
 
             // Save the database
-            await _adminActivityFactory.SaveLinked(db, dto);
+            await _adminActivityFactory.SaveLinked(db, dto, ActivityType.Added);
 
             // Send the connection request to the recording server if it has signed in
             if (_recordingSessionStore.TryGetSessionByPublicKey(dto.PublicKey, out var rs))

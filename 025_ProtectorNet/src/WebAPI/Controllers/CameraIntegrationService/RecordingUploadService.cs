@@ -77,7 +77,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
 			RecordingTransfer transfer = null;
 			if (_recordingSessionStore.TryGetSession(tenant.Id, localCamera.CameraIntegratorId, out var session) && session is RecordingSession recordingSession)
 			{
-				if (recordingSession.TryGetTransfer(transferIdFromQuery, ref transfer) == false)
+				if (recordingSession.TryGetTransfer(transferIdFromQuery, out transfer) == false)
 				{
 					return Unauthorized();
 				}

@@ -13,7 +13,6 @@ using ProtectorNet.Db.VMS;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
 using ProtectorNet.WebServices;
-using ProtectorNet.WebServices.WebAPI.Abstract;
 using System.ComponentModel.DataAnnotations;
 
 namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
