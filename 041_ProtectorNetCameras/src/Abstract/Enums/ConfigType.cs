@@ -13,9 +13,6 @@ namespace ProtectorNet.Cameras.Abstract.Enums
         Intercom,
         Integration,
         ForwardList,
-        Apartment,
-        // The names ConfigService (055) uses for the recording server's own entry and its storages.
-        CameraIntegrator = Server,
-        RecordingStorage = Storage
+        Apartment
     }
 }

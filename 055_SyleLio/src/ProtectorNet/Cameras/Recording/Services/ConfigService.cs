@@ -130,7 +130,7 @@ namespace ProtectorNet.Cameras.Recording.Services
         /// </summary>
         public bool Update(Guid configId, RecordingServer server, Customer customer, List<string> ignoreCameras)
         {
-            return _queue.Writer.TryWrite(new ConfigItem() { ConfigId = configId, Operation = ConfigOperation.Update, Contents = Serialize(server, customer, ignoreCameras), Id = server.Id, LastUpdated = server.LastUpdated, Type = ConfigType.CameraIntegrator });
+            return _queue.Writer.TryWrite(new ConfigItem() { ConfigId = configId, Operation = ConfigOperation.Update, Contents = Serialize(server, customer, ignoreCameras), Id = server.Id, LastUpdated = server.LastUpdated, Type = ConfigType.Server });
         }
 
         public bool Add(Guid configId, LocalCamera camera)
@@ -169,17 +169,17 @@ namespace ProtectorNet.Cameras.Recording.Services
 
         public bool Add(Guid configId, RecordingStorage storage)
         {
-            return _queue.Writer.TryWrite(new ConfigItem() { ConfigId = configId, Type = ConfigType.RecordingStorage, Id = storage.Id, LastUpdated = storage.LastUpdated, Contents = Serialize(storage), Operation = ConfigOperation.Add });
+            return _queue.Writer.TryWrite(new ConfigItem() { ConfigId = configId, Type = ConfigType.Storage, Id = storage.Id, LastUpdated = storage.LastUpdated, Contents = Serialize(storage), Operation = ConfigOperation.Add });
         }
         public bool Update(Guid configId, RecordingStorage storage)
         {
-            return _queue.Writer.TryWrite(new ConfigItem() { ConfigId = configId, Type = ConfigType.RecordingStorage, Id = storage.Id, LastUpdated = storage.LastUpdated, Contents = Serialize(storage), Operation = ConfigOperation.Update });
+            return _queue.Writer.TryWrite(new ConfigItem() { ConfigId = configId, Type = ConfigType.Storage, Id = storage.Id, LastUpdated = storage.LastUpdated, Contents = Serialize(storage), Operation = ConfigOperation.Update });
         }
 
 
         public bool DeleteStorage(Guid configId, int id)
         {
-            return _queue.Writer.TryWrite(new ConfigItem() { ConfigId = configId, Type = ConfigType.RecordingStorage, Id = id, LastUpdated = DateTime.MinValue, Operation = ConfigOperation.Delete });
+            return _queue.Writer.TryWrite(new ConfigItem() { ConfigId = configId, Type = ConfigType.Storage, Id = id, LastUpdated = DateTime.MinValue, Operation = ConfigOperation.Delete });
         }
         public bool Add<T>(Guid configId, T val) where T : IConfigEntry
         {
@@ -342,7 +342,7 @@ namespace ProtectorNet.Cameras.Recording.Services
                         // An id the server does not report is sent as an Add. A reported id is
                         // sent as an Update only when the database time is at least one second
                         // newer.
-                        if (!lastUpdated.ContainsKey(ConfigType.RecordingStorage) || !lastUpdated[ConfigType.RecordingStorage].TryGetValue(storage.Id, out var updated))
+                        if (!lastUpdated.ContainsKey(ConfigType.Storage) || !lastUpdated[ConfigType.Storage].TryGetValue(storage.Id, out var updated))
                         {
                             this.Add(sendingGuid, storage);
                             _logger.LogInformation("Add Storage {0} to Recording Server {1}", storage.Name, Session.Id);
@@ -439,7 +439,7 @@ namespace ProtectorNet.Cameras.Recording.Services
                     // Only the first reported CameraIntegrator entry is used. If that type is
                     // present but empty, FirstOrDefault yields a default pair whose Value is
                     // DateTime.MinValue, so the settings are sent.
-                    DateTime? latestConfigLocal = lastUpdated.ContainsKey(ConfigType.CameraIntegrator) ? lastUpdated[ConfigType.CameraIntegrator].FirstOrDefault().Value : null;
+                    DateTime? latestConfigLocal = lastUpdated.ContainsKey(ConfigType.Server) ? lastUpdated[ConfigType.Server].FirstOrDefault().Value : null;
                     // If no server row is found, nothing is sent. Otherwise the settings go when
                     // no time was reported or the row is at least one second newer.
                     if (recordingServer != null && (!latestConfigLocal.HasValue || (recordingServer.LastUpdated - latestConfigLocal.Value) >= TimeSpan.FromSeconds(1)))
