@@ -1,6 +1,6 @@
 /*
  * Stand-in for a Gen1 door controller: its settings, taken from the command line as --name value
- * pairs (host, port, mac, panel-id, aes-key, firmware, oem, tables).
+ * pairs (host, port, udp-port, mac, panel-id, aes-key, firmware, oem, tables).
  */
 namespace ProtectorNet.Stubs.PanelStandIn;
 
@@ -8,6 +8,8 @@ public class StandInOptions
 {
     public string Host { get; set; } = "127.0.0.1";
     public int Port { get; set; } = 9876;
+    /// <summary>The UDP firmware server's port, which the bootloader logs in to; 0 is the comm server's port.</summary>
+    public int UdpPort { get; set; }
     public string Mac { get; set; } = "0050C2000001";
     public uint PanelId { get; set; } = 1;
     /// <summary>Empty means AES mode off; otherwise the panel's AesKey (its Latin-1 bytes are the AES key).</summary>
@@ -29,6 +31,7 @@ public class StandInOptions
             {
                 case "host": o.Host = v; break;
                 case "port": o.Port = int.Parse(v); break;
+                case "udp-port": o.UdpPort = int.Parse(v); break;
                 case "mac": o.Mac = v.Replace(":", "").Replace("-", "").ToUpperInvariant(); break;
                 case "panel-id": o.PanelId = uint.Parse(v); break;
                 case "aes-key": o.AesKey = v; break;

@@ -154,7 +154,9 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
             this._serviceScope = this._serviceScopeFactory.CreateScope();
 
             this.listener = new UdpClient();
-            this.listener.AllowNatTraversal(true);
+            // NAT traversal (an IP protection level) can be set on Windows only; elsewhere it throws and the server never bound.
+            if (OperatingSystem.IsWindows())
+                this.listener.AllowNatTraversal(true);
             // Turns off exclusive use of the address before the bind, which must come after this
             // setting for it to take effect.
             this.listener.ExclusiveAddressUse = false;
