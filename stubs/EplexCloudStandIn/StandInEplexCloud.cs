@@ -4,8 +4,9 @@
  * locks and what each lock is sent (settings, schedules, holidays, credentials), and publishes the locks' events to
  * the MQTT broker (MosquittoBroker) as E-Plex does:
  *   POST/DELETE api/v1/Sites[/{id}], GET api/v1/Sites/{id}/Gateways (404 for a site it does not keep)
- *   GET/DELETE api/v1/Gateways/{id}, GET .../Locks, .../Routers, api/v1/ProcRouters, api/v1/Enums/TimeZones, api/v1/Firmware
- *   POST api/v1/Gateways/{id}/Status|Identification|Topology|JoinOn|JoinOff|SetDateTime
+ *   GET/DELETE api/v1/Gateways/{id}, GET .../Locks, .../Routers, .../FirmwareStoreStatus, api/v1/ProcRouters, api/v1/Enums/TimeZones
+ *   POST api/v1/Gateways/{id}/Status|Identification|Topology|JoinOn|JoinOff|SetDateTime|UpdateFirmware ({"firmwareId"}, kept)
+ *   GET/POST api/v1/Firmware (multipart "file": kept, its version the file's name), DELETE api/v1/Firmware/{id}
  *   PUT api/v1/Locks/{id}/Accept, DELETE api/v1/Locks/{id}, POST api/v1/Locks/{id}/Status (the lock's status)
  *   POST api/v1/Locks/{id}/Configure|UpdateLockSettings|UpdateLockSchedules|UpdateLockHolidays|AddLockCredentials|
  *        RemoveLockCredentials|SetDateTime|Pulse|Lock|Unlock|Lockdown|CancelLockdown|EmergencyPassage: kept, answered
@@ -41,7 +42,7 @@ namespace ProtectorNet.Stubs.EplexCloudStandIn
         private readonly MosquittoBroker _broker;
         private readonly TextWriter _log;
         private readonly IMqttClient _mqtt;
-        private readonly ConcurrentDictionary<Guid, JsonObject> _sites = new(), _gateways = new(), _locks = new();
+        private readonly ConcurrentDictionary<Guid, JsonObject> _sites = new(), _gateways = new(), _locks = new(), _firmware = new();
         private int _nextNumber;
 
         public string Address { get; }
@@ -144,7 +145,19 @@ namespace ProtectorNet.Stubs.EplexCloudStandIn
                 _gateways.ContainsKey(id) ? Results.Json(new JsonArray(LocksOf(id).Select(l => (JsonNode)Summary(l)).ToArray())) : Results.NotFound());
             _app.MapGet("/api/v1/Gateways/{id:guid}/Routers", () => Results.Json(new JsonArray()));
             _app.MapGet("/api/v1/ProcRouters", () => Results.Json(new JsonArray()));
-            _app.MapGet("/api/v1/Firmware", () => Results.Json(new JsonArray()));
+            _app.MapGet("/api/v1/Firmware", () => Results.Json(new JsonArray(_firmware.Values.Select(f => (JsonNode)f.DeepClone()).ToArray())));
+            _app.MapPost("/api/v1/Firmware", async (HttpRequest request) =>
+            {
+                var file = (await request.ReadFormAsync()).Files["file"];
+                if (file is null) return Results.BadRequest();
+                var f = new JsonObject { ["Id"] = Guid.NewGuid(), ["Version"] = Path.GetFileNameWithoutExtension(file.FileName), ["Type"] = "Gateway", ["Size"] = file.Length };
+                _firmware[(Guid)f["Id"]!] = f;
+                return Results.Json(f);
+            });
+            _app.MapDelete("/api/v1/Firmware/{id:guid}", (Guid id) => _firmware.TryRemove(id, out _) ? Results.Ok() : Results.NotFound());
+            _app.MapGet("/api/v1/Gateways/{id:guid}/FirmwareStoreStatus", (Guid id) => _gateways.TryGetValue(id, out var g)
+                ? Results.Json(new JsonObject { ["Status"] = g["FirmwareId"] is null ? "Idle" : "Stored", ["Percent"] = g["FirmwareId"] is null ? 0 : 100 })
+                : Results.NotFound());
             _app.MapGet("/api/v1/Enums/TimeZones", () => Results.Json(new JsonArray(
                 TimeZoneInfo.GetSystemTimeZones().Take(50).Select(t => (JsonNode)new JsonObject { ["Id"] = t.Id, ["DisplayName"] = t.DisplayName }).ToArray())));
             _app.MapPost("/api/v1/Gateways/{id:guid}/{command}", async (Guid id, string command, HttpRequest request) =>
@@ -162,6 +175,10 @@ namespace ProtectorNet.Stubs.EplexCloudStandIn
                     case "Topology":
                         return Results.Json(new JsonArray(LocksOf(id).Select(l => (JsonNode)new JsonObject { ["Id"] = l["Id"]!.DeepClone(), ["ParentId"] = id,
                             ["DeviceType"] = 2, ["Node"] = l["Number"]!.DeepClone(), ["ParentNode"] = 0, ["SignalStrength"] = 3, ["Decibels"] = "-60" }).ToArray()));
+                    case "UpdateFirmware":
+                        if (body["firmwareId"] is not JsonNode firmwareId || !_firmware.ContainsKey(Guid.Parse((string)firmwareId!))) return Results.NotFound();
+                        g["FirmwareId"] = firmwareId.DeepClone();
+                        return Results.Json(Result(CommandIdOf(body)));
                     case "JoinOn": g["JoinOn"] = true; return Results.Json(Result(CommandIdOf(body)));
                     case "JoinOff": g["JoinOn"] = false; return Results.Json(Result(CommandIdOf(body)));
                     case "SetDateTime":
@@ -194,7 +211,7 @@ namespace ProtectorNet.Stubs.EplexCloudStandIn
                     _ = Task.Run(async () =>
                     {
                         await Task.Delay(200);
-                        await PublishAsync($"Gateway/{l["Gateway_ID"]}/Lock/{id}/Event/TransferStatus",
+                        await PublishAsync($"Gateway/{(Guid)l["Gateway_ID"]!}/Lock/{id}/Event/TransferStatus",
                             new JsonObject { ["PercentDone"] = 100, ["CommandID"] = commandId, ["ID"] = Guid.NewGuid().ToString() });
                     });
                 return Results.Json(Result(commandId));
@@ -251,7 +268,7 @@ namespace ProtectorNet.Stubs.EplexCloudStandIn
                 ["Online"] = true, ["JoinOn"] = false, ["ReadyToProgram"] = true, ["TimeZoneInformation_ID"] = "UTC",
             };
             _gateways[(Guid)g["Id"]!] = g;
-            await PublishAsync($"Gateway/{g["Id"]}/Status", new JsonObject { ["Online"] = true });
+            await PublishAsync($"Gateway/{(Guid)g["Id"]!}/Status", new JsonObject { ["Online"] = true });
             return g;
         }
 
@@ -268,6 +285,7 @@ namespace ProtectorNet.Stubs.EplexCloudStandIn
         }
 
         public JsonObject Lock(Guid id) => _locks.TryGetValue(id, out var l) ? l : null;
+        public JsonObject Gateway(Guid id) => _gateways.TryGetValue(id, out var g) ? g : null;
 
         private void MapStandIn()
         {
@@ -279,7 +297,7 @@ namespace ProtectorNet.Stubs.EplexCloudStandIn
             _app.MapPost("/standin/locks/{id:guid}/audit", async (Guid id, HttpRequest request) =>
             {
                 if (Lock(id) is not { } l) return Results.NotFound();
-                await PublishAsync($"Gateway/{l["Gateway_ID"]}/Lock/{id}/Event/Audit", await BodyAsync(request));
+                await PublishAsync($"Gateway/{(Guid)l["Gateway_ID"]!}/Lock/{id}/Event/Audit", await BodyAsync(request));
                 return Results.Ok();
             });
         }

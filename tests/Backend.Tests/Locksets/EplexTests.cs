@@ -23,7 +23,7 @@ namespace Backend.Tests.Locksets
     [Collection("Status metadata")]
     public class EplexTests
     {
-        private const int BrokerPort = 12075, CloudPort = 12076;
+        private const int BrokerPort = 12033, CloudPort = 12034;
 
         /// <summary>The main vendor build with E-Plex switched on.</summary>
         private sealed class EplexVendor : VendorSpecific.VendorFeatures
@@ -101,6 +101,25 @@ namespace Backend.Tests.Locksets
             }
         }
 
+        /// <summary>Waits (60 s at most) until the condition holds.</summary>
+        private static async Task Until(Func<Task<bool>> condition, string what)
+        {
+            for (var i = 0; i < 300 && !await condition(); i++) await Task.Delay(200);
+            Assert.True(await condition(), what);
+        }
+
+        /// <summary>An E-Plex config with a gateway holding a lock on the cloud, the gateway listed and added as a panel (its events taken from then on).</summary>
+        private static async Task<(string Site, int ConfigId, string Gateway, string Lock)> ConfigWithAGatewayAndALock(Web web)
+        {
+            var made = await Ok(web.AddConfig());
+            var site = (string)made["externalSiteId"]!;
+            var gateway = (Guid)(await web.Cloud.AddGatewayAsync(Guid.Parse(site), null))["Id"]!;
+            var theLock = (Guid)web.Cloud.AddLock(gateway)["Id"]!;
+            await Ok(web.Client.GetAsync($"/api/LocksetIntegration/Dorma/Gateways/{site}"));
+            await Ok(web.Client.PostAsync($"/api/LocksetIntegration/Dorma/Gateways/{site}/{gateway}/AddAsPanel", null));
+            return (site, (int)made["integrationConfigId"]!, gateway.ToString(), theLock.ToString());
+        }
+
         private static StringContent Json(JToken body) => new(body.ToString(), Encoding.UTF8, "application/json");
 
         private static async Task<JToken> Ok(Task<HttpResponseMessage> sent)
@@ -164,6 +183,83 @@ namespace Backend.Tests.Locksets
             // The trial licence holds no locksets (the licence stays in force).
             Assert.Equal(HttpStatusCode.BadRequest, door.StatusCode);
             Assert.Contains("License does not allow the installation of additional locksets", await door.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task ALocksSettingsAreSentToItByTheJobWorkerAndAGatewayWithNoLockDoorsHasNothingToConfigure()
+        {
+            await using var web = await Web.Start();
+            var (_, configId, gateway, theLock) = await ConfigWithAGatewayAndALock(web);
+            var settings = new JObject { ["FunctionType"] = 1, ["UnlockTime"] = 7, ["TamperCount"] = 9, ["ShuntTimer"] = 90, ["ManualPassageDuration"] = 24, ["DoorHeldOpenTime"] = 30 };
+
+            var started = await Ok(web.Client.PutAsync($"/api/LocksetIntegration/Dorma/{configId}/Locksets/{theLock}/Settings", Json(settings)));
+            var jobId = (int)started["jobId"]!;
+            Assert.NotEqual(0, jobId);
+            await Until(async () => (int?)web.Cloud.Lock(Guid.Parse(theLock))["Settings"]?["UnlockTime"] == 7, "the lock was not sent its settings");
+            Assert.Equal(30, (int)web.Cloud.Lock(Guid.Parse(theLock))["Settings"]!["DoorHeldOpenTime"]!);
+            // The lock reports the transfer done over MQTT; the job closes.
+            await Until(async () => { using var db = await web.Db(); return db.LocksetIntegrationJobs.Single(j => j.Id == jobId).Status == "Done"; },
+                "the settings job did not close");
+            // The confirmed settings are kept as the lock's: the same settings again make no job.
+            Assert.True((bool)(await Ok(web.Client.PutAsync($"/api/LocksetIntegration/Dorma/{configId}/Locksets/{theLock}/Settings", Json(settings))))["unchanged"]!);
+
+            // Configuring a gateway sends its lock doors' configuration; the trial holds no lock doors, so none is queued.
+            var configure = await Ok(web.Client.PostAsync($"/api/lockset-integrations/Dorma/gateways/{gateway}/configure", Json(new JObject { ["IntegrationConfigId"] = configId })));
+            Assert.Equal(0, (int)configure["externalRequestId"]!);
+        }
+
+        [Fact]
+        public async Task FirmwareIsUploadedToTheCloudAppliedToAGatewayAndDeleted()
+        {
+            await using var web = await Web.Start();
+            var (_, configId, gateway, _) = await ConfigWithAGatewayAndALock(web);
+            var firmware = $"/api/LocksetIntegration/Dorma/{configId}/Gateways/{gateway}/Firmware";
+            MultipartFormDataContent File(string name) => new() { { new ByteArrayContent(new byte[] { 1, 2, 3 }), "file", name } };
+
+            var refused = await web.Client.PostAsync(firmware, File("gateway-2.1.bin"));
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            var uploaded = await Ok(web.Client.PostAsync(firmware, File("gateway-2.1.enc2")));
+            Assert.Equal("gateway-2.1", (string)uploaded["version"]!);
+            var id = (string)uploaded["id"]!;
+            Assert.Contains(id, (await Ok(web.Client.GetAsync(firmware))).ToString());
+
+            await Ok(web.Client.PostAsync($"{firmware}/{id}/Apply", null));
+            Assert.Equal(id, (string)web.Cloud.Gateway(Guid.Parse(gateway))["FirmwareId"]!);
+            Assert.Equal("Stored", (string)(await Ok(web.Client.GetAsync($"{firmware}/Status")))["status"]!);
+
+            await Ok(web.Client.DeleteAsync($"{firmware}/{id}"));
+            Assert.DoesNotContain(id, (await Ok(web.Client.GetAsync(firmware))).ToString());
+        }
+
+        [Fact]
+        public async Task ALockAGatewayAndTheSiteAreDeletedOnTheCloudAndTheirRecordsWithThem()
+        {
+            await using var web = await Web.Start();
+            var (site, configId, gateway, theLock) = await ConfigWithAGatewayAndALock(web);
+            var other = (Guid)(await web.Cloud.AddGatewayAsync(Guid.Parse(site), null))["Id"]!;
+            var otherLock = (Guid)web.Cloud.AddLock(other)["Id"]!;
+            await Ok(web.Client.GetAsync($"/api/LocksetIntegration/Dorma/Gateways/{site}"));
+
+            await Ok(web.Client.DeleteAsync($"/api/LocksetIntegration/Dorma/{configId}/Gateway/{gateway}/Locksets/{theLock}"));
+            Assert.Null(web.Cloud.Lock(Guid.Parse(theLock)));
+
+            // The gateway recipe: its locks, the gateway on the cloud, then its records here.
+            await Ok(web.Client.DeleteAsync($"/api/lockset-integrations/Dorma/configs/{configId}/gateways/{gateway}"));
+            Assert.Null(web.Cloud.Gateway(Guid.Parse(gateway)));
+            Assert.NotNull(web.Cloud.Gateway(other));
+            using (var db = await web.Db())
+                Assert.NotNull(db.LocksetIntegrationGateways.Single(g => g.ExternalDeviceId == gateway).DeletedOn);
+
+            // The site recipe: the remaining gateways and their locks, the records, then the site.
+            await Ok(web.Client.DeleteAsync($"/api/lockset-integrations/Dorma/configs/{configId}"));
+            Assert.Empty(web.Cloud.Sites);
+            Assert.Null(web.Cloud.Gateway(other));
+            Assert.Null(web.Cloud.Lock(otherLock));
+            using (var db = await web.Db())
+            {
+                Assert.False(db.LocksetIntegrationConfigs.Single(c => c.Id == configId).IsEnabled);
+                Assert.All(db.LocksetIntegrationGateways.Where(g => g.IntegrationConfigId == configId), g => Assert.NotNull(g.DeletedOn));
+            }
         }
     }
 }
