@@ -261,5 +261,27 @@ namespace Backend.Tests.Locksets
                 Assert.All(db.LocksetIntegrationGateways.Where(g => g.IntegrationConfigId == configId), g => Assert.NotNull(g.DeletedOn));
             }
         }
+
+        [Fact]
+        public async Task AGatewaysTimeZoneAndJoinModeAreSetOnTheCloudAndAGatewayTheCloudDoesNotKnowIsAnsweredBadGateway()
+        {
+            await using var web = await Web.Start();
+            var (_, configId, gateway, _) = await ConfigWithAGatewayAndALock(web);
+            var routes = $"/api/LocksetIntegration/Dorma/{configId}/Gateways";
+
+            var zone = await Ok(web.Client.PutAsync($"{routes}/{gateway}/Timezone", Json(new JObject { ["TimeZoneId"] = "Eastern Standard Time" })));
+            Assert.True((bool)zone["gatewayUpdated"]!);
+            Assert.Equal("Eastern Standard Time", (string)web.Cloud.Gateway(Guid.Parse(gateway))["TimeZoneInformation_ID"]!);
+            using (var db = await web.Db())
+                Assert.Equal("Eastern Standard Time", db.Sites.Single(s => s.Id == web.SiteId).TimeZone);
+
+            await Ok(web.Client.PostAsync($"{routes}/{gateway}/JoinOn", Json(new JObject { ["Minutes"] = 5 })));
+            Assert.True((bool)web.Cloud.Gateway(Guid.Parse(gateway))["JoinOn"]!);
+            await Ok(web.Client.PostAsync($"{routes}/{gateway}/JoinOff", Json(new JObject { ["Minutes"] = 0 })));
+            Assert.False((bool)web.Cloud.Gateway(Guid.Parse(gateway))["JoinOn"]!);
+
+            var unknown = await web.Client.PostAsync($"{routes}/{Guid.NewGuid()}/JoinOn", Json(new JObject { ["Minutes"] = 5 }));
+            Assert.Equal(HttpStatusCode.BadGateway, unknown.StatusCode);
+        }
     }
 }
