@@ -283,5 +283,27 @@ namespace Backend.Tests.Locksets
             var unknown = await web.Client.PostAsync($"{routes}/{Guid.NewGuid()}/JoinOn", Json(new JObject { ["Minutes"] = 5 }));
             Assert.Equal(HttpStatusCode.BadGateway, unknown.StatusCode);
         }
+
+        [Fact]
+        public async Task TheConfigIsRenamedAndItsConnectionChangedAndAWrongSecretGivesTheCloudsRefusal()
+        {
+            await using var web = await Web.Start();
+            var (site, configId, gateway, _) = await ConfigWithAGatewayAndALock(web);
+            var config = $"/api/lockset-integrations/Dorma/configs/{configId}";
+            var joinOn = $"/api/LocksetIntegration/Dorma/{configId}/Gateways/{gateway}/JoinOn";
+
+            await Ok(web.Client.PutAsync($"{config}/name", Json(new JObject { ["Name"] = "E-Plex HQ" })));
+            Assert.Contains("E-Plex HQ", (await Ok(web.Client.GetAsync("/api/lockset-integrations/by-integration-key/Dorma"))).ToString());
+
+            await Ok(web.Client.PutAsync($"{config}/connection", Json(new JObject { ["ClientSecret"] = "wrong-secret", ["MqttPort"] = BrokerPort.ToString() })));
+            Assert.Contains("wrong-secret", (string)(await Ok(web.Client.GetAsync($"/api/LocksetIntegrationConfig/Dorma/{site}")))["result"]!["configJson"]!);
+            var refused = await web.Client.PostAsync(joinOn, Json(new JObject { ["Minutes"] = 5 }));
+            Assert.Equal(HttpStatusCode.BadGateway, refused.StatusCode);
+            Assert.Contains("401", await refused.Content.ReadAsStringAsync());
+
+            await Ok(web.Client.PutAsync($"{config}/connection", Json(new JObject { ["ClientSecret"] = "eplex-secret" })));
+            await Ok(web.Client.PostAsync(joinOn, Json(new JObject { ["Minutes"] = 5 })));
+            Assert.True((bool)web.Cloud.Gateway(Guid.Parse(gateway))["JoinOn"]!);
+        }
     }
 }

@@ -12,6 +12,8 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex.Htpp;
 
 public sealed class DormaHttpClient
 {
+    /// <summary>As the bootstrapper reads the config: camelCase names, numbers also as text (the connection update writes mqttPort so).</summary>
+    private static readonly JsonSerializerOptions JsonOpts = new(JsonSerializerDefaults.Web);
     private readonly IHttpClientFactory _httpClientFactory;
     private readonly LocksetConfigJsonCrypto _crypto;
 
@@ -25,7 +27,7 @@ public sealed class DormaHttpClient
     /// The config's JSON (baseUrl, clientId, clientSecret, ...), decrypted here where it comes as stored.
     /// </summary>
     public DormaApiSession CreateSession(string configJson) =>
-        CreateSession(JsonSerializer.Deserialize<DormaIntegrationConfig>(_crypto.IsEncrypted(configJson) ? _crypto.Decrypt(configJson) : configJson)
+        CreateSession(JsonSerializer.Deserialize<DormaIntegrationConfig>(_crypto.IsEncrypted(configJson) ? _crypto.Decrypt(configJson) : configJson, JsonOpts)
             ?? throw new InvalidOperationException("The E-Plex configuration is empty."));
 
     public DormaApiSession CreateSession(DormaIntegrationConfig config)
