@@ -1,7 +1,8 @@
 // Stands in for a RENBELIX alarm panel with an IP module: it identifies itself to the bridge with its
 // integration id, proves it knows its integration access code, then reports 2 partitions and 4 zones
-// (zones 1-2 in partition 1, 3-4 in partition 2), arms, disarms and bypasses when told with a valid user
-// code, and raises zone and alarm events. It speaks the SDK stand-in's datagram format (PanelWire).
+// (zones 1-2 in partition 1, 3-4 in partition 2), arms, disarms and bypasses, switches its command outputs,
+// door chime and zone attributes when told with a valid user code, raises fire, medical and panic alarms,
+// and raises zone, alarm and duress events. It speaks the SDK stand-in's datagram format (PanelWire).
 using System.Net;
 using System.Net.Sockets;
 using BRAVEBEX.RENBELIX_InteractiveSDK;
@@ -16,6 +17,8 @@ namespace RENBELIXPanelSimulator
 			public string Label;
 			public PartitionArmedState Armed = PartitionArmedState.Disarmed;
 			public bool Alarm;
+			public bool Chime;
+			public readonly SortedDictionary<int, bool> Outputs = new();
 		}
 
 		public class ZoneState
@@ -25,6 +28,8 @@ namespace RENBELIXPanelSimulator
 			public bool Open;
 			public bool Bypassed;
 			public bool Alarm;
+			public bool Chime;
+			public bool BypassEnabled = true;
 		}
 
 		private readonly UdpClient m_clsClient = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
@@ -115,7 +120,11 @@ namespace RENBELIXPanelSimulator
 			}
 		}
 
-		/// <summary>ARM|partition|mode|code, DISARM|partition|code, BYPASS|partition|zone|0 or 1|code, LABEL|partition|zone or 0|label.</summary>
+		/// <summary>
+		/// ARM|partition|mode|code, DISARM|partition|code, BYPASS|partition|zone|0 or 1|code, LABEL|partition|zone or 0|label,
+		/// OUTPUT|partition|output|state|code, CHIME|partition|state|code, SILENCE|partition|code, FAP|partition|type and
+		/// ZATTR|partition|zone|chime|bypass enable|code (states are the SDK enums' numbers).
+		/// </summary>
 		private RequestResultCode Execute(string[] tblCommand)
 		{
 			Log?.Invoke(string.Join(' ', tblCommand.Take(tblCommand.Length - 1)));
@@ -139,7 +148,7 @@ namespace RENBELIXPanelSimulator
 					return RequestResultCode.Common_Success;
 				case "BYPASS":
 					if (tblCommand[4] != m_strUserCode) return RequestResultCode.Common_InvalidUserCredentials;
-					if (!Zones.TryGetValue(uint.Parse(tblCommand[2]), out var clsZone) || clsZone.Partition != numPartition) return RequestResultCode.Zone_ZoneCannotBeBypassed;
+					if (!Zones.TryGetValue(uint.Parse(tblCommand[2]), out var clsZone) || clsZone.Partition != numPartition || !clsZone.BypassEnabled) return RequestResultCode.Zone_ZoneCannotBeBypassed;
 					clsZone.Bypassed = tblCommand[3] == "1";
 					SendZone(uint.Parse(tblCommand[2]));
 					return RequestResultCode.Common_Success;
@@ -151,8 +160,54 @@ namespace RENBELIXPanelSimulator
 					clsLabelled.Label = tblCommand[3];
 					SendZone(uint.Parse(tblCommand[2]));
 					return RequestResultCode.Common_Success;
+				case "OUTPUT":
+					if (tblCommand[4] != m_strUserCode) return RequestResultCode.Common_InvalidUserCredentials;
+					int numOutput = int.Parse(tblCommand[2]);
+					clsPartition.Outputs.TryGetValue(numOutput, out bool bOn);
+					// A pulse switches the output on for a moment: it is off again when the command is answered.
+					clsPartition.Outputs[numOutput] = (CommandOutputState)int.Parse(tblCommand[3]) switch
+					{
+						CommandOutputState.Output_Activate => true,
+						CommandOutputState.Output_Toggle => !bOn,
+						_ => false,
+					};
+					return RequestResultCode.Common_Success;
+				case "CHIME":
+					if (tblCommand[3] != m_strUserCode) return RequestResultCode.Common_InvalidUserCredentials;
+					var flgChime = (DoorChimeEnabledState)int.Parse(tblCommand[2]);
+					clsPartition.Chime = flgChime == DoorChimeEnabledState.Chime_Toggle ? !clsPartition.Chime : flgChime == DoorChimeEnabledState.Chime_Enabled;
+					return RequestResultCode.Common_Success;
+				case "SILENCE":
+					return tblCommand[2] != m_strUserCode ? RequestResultCode.Common_InvalidUserCredentials : RequestResultCode.Common_Success;
+				case "FAP":
+					clsPartition.Alarm = true;
+					SendPartition(numPartition);
+					Send("ALARM", numPartition, 0, (int)((FAPType)int.Parse(tblCommand[2]) switch
+					{
+						FAPType.Fire => AlarmType.Fire_Alarm,
+						FAPType.Aux => AlarmType.Medical_Alarm,
+						_ => AlarmType.Panic_Alarm,
+					}));
+					return RequestResultCode.Common_Success;
+				case "ZATTR":
+					if (tblCommand[5] != m_strUserCode) return RequestResultCode.Common_InvalidUserCredentials;
+					if (!Zones.TryGetValue(uint.Parse(tblCommand[2]), out var clsAttributed) || clsAttributed.Partition != numPartition) return RequestResultCode.Common_FunctionNotAvailable;
+					clsAttributed.Chime = (ZoneAttributesChimeFunctionState)int.Parse(tblCommand[3]) == ZoneAttributesChimeFunctionState.ChimeFunction_Enabled;
+					clsAttributed.BypassEnabled = (ZoneAttributesBypassEnableState)int.Parse(tblCommand[4]) == ZoneAttributesBypassEnableState.BypassEnable_Enabled;
+					return RequestResultCode.Common_Success;
 				default:
 					return RequestResultCode.Common_FunctionNotAvailable;
+			}
+		}
+
+		/// <summary>A user disarms the partition at the keypad with a duress code: disarmed, with a silent duress alarm.</summary>
+		public void DisarmUnderDuress(uint numPartition)
+		{
+			lock (this)
+			{
+				Partitions[numPartition].Armed = PartitionArmedState.Disarmed;
+				SendPartition(numPartition);
+				Send("ALARM", numPartition, 0, (int)AlarmType.Duress_Alarm);
 			}
 		}
 
