@@ -29,7 +29,7 @@ namespace App.RENBELIXServer.SignalR
         private readonly PKICrypto _pkiCrypto;
         private readonly RENBELIXDbBufferHelper _renbeLixDbBufferHelper;
         /// <summary>
-        /// Set only from Login's result and cleared when the connection closes;
+        /// Set only from Login's result and cleared when the connection closes or reconnects;
         /// Connection_Reconnected checks it to decide whether to repeat the handshake.
         /// </summary>
         private bool _authorized = false;
@@ -186,9 +186,8 @@ namespace App.RENBELIXServer.SignalR
         }
 
         /// <summary>
-        /// Reconnecting does not clear _authorized, so after a reconnect that follows a successful
-        /// login the handshake is skipped. It runs again only when the last login failed or never
-        /// happened.
+        /// A reconnect is a new connection, and the server keeps a login per connection: Reconnecting
+        /// clears _authorized, so the handshake runs again here.
         /// </summary>
         private async Task Connection_Reconnected(string? arg)
         {
@@ -206,6 +205,7 @@ namespace App.RENBELIXServer.SignalR
         private async Task Connection_Reconnecting(Exception? arg)
         {
             _logger.LogInformation(arg, "Connection Reconnecting");
+            _authorized = false;
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace App.RENBELIXServer.SignalR
         /// <summary>
         /// Does nothing, and leaves _authorized unchanged, unless the id is non-zero, both keys are
         /// non-empty and the connection is up. The proof sent is Encrypt(publicKey, secret). If the
-        /// server rejects it, the gateway asks to register again.
+        /// server rejects it, the gateway asks to register again under that id.
         /// </summary>
         private async Task Login(int id, string publicKey, string secret)
         {
@@ -238,8 +238,9 @@ namespace App.RENBELIXServer.SignalR
                             publicKey,
                             hash);
 
+                        // Refused: asks again under its own id, so that the server can be reauthenticated.
                         if(!_authorized)
-                            await Connection.InvokeAsync<bool>("NewRENBELIXServer", 0, _pkiCrypto.EncodePublicKey());
+                            await Connection.InvokeAsync<bool>("NewRENBELIXServer", id, _pkiCrypto.EncodePublicKey());
                     }
                  }
             }

@@ -7,8 +7,9 @@ namespace Backend.Tests.AlarmPanels
 {
     /// <summary>
     /// Plays the web server's /rt/alarmHub for the bridge until the web side is joined: accepts a new bridge at
-    /// once (Authorize with a secret encrypted for its key), checks its Login, answers GetAlarmPanel from Panels
-    /// and records every event the bridge sends, acknowledging it.
+    /// once (Authorize with a secret encrypted for its key), checks its Login (all refused while RefuseLogin is set),
+    /// keeps the id of a bridge that asks again after a refused login, answers GetAlarmPanel from Panels and records
+    /// every event the bridge sends, acknowledging it.
     /// </summary>
     public class AlarmHubDouble : Hub
     {
@@ -16,14 +17,19 @@ namespace Backend.Tests.AlarmPanels
         public static readonly PKICrypto WebKey = new();
         public static readonly ConcurrentDictionary<string, object> Panels = new();
         public static readonly ConcurrentQueue<(string Method, string Json)> Received = new();
+        public static readonly ConcurrentQueue<int> AskedAgain = new();
+        public static volatile bool RefuseLogin;
 
         public async Task<bool> NewRENBELIXServer(int id, string publicKey)
         {
-            await Clients.Caller.SendAsync("Authorize", 1, WebKey.EncodePublicKey(), WebKey.Encrypt(publicKey, Secret));
+            if (id != 0)
+                AskedAgain.Enqueue(id);
+            else
+                await Clients.Caller.SendAsync("Authorize", 1, WebKey.EncodePublicKey(), WebKey.Encrypt(publicKey, Secret));
             return true;
         }
 
-        public bool Login(int id, string publicKey, string hash) => id == 1 && WebKey.Decrypt(hash) == Secret;
+        public bool Login(int id, string publicKey, string hash) => !RefuseLogin && id == 1 && WebKey.Decrypt(hash) == Secret;
 
         public string GetAlarmPanel(string integrationId) => Panels.TryGetValue(integrationId, out var panel) ? JsonSerializer.Serialize(panel) : "";
 

@@ -7,10 +7,12 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using ProtectorNet.Alarm.Abstract.Enums;
 using ProtectorNet.Config.Common;
+using ProtectorNet.Security;
 using RENBELIXPanelSimulator;
 
 namespace Backend.Tests.AlarmPanels
@@ -103,6 +105,23 @@ namespace Backend.Tests.AlarmPanels
             await BridgeFixture.Until(() => AlarmHubDouble.Received.Skip(before).Any(e => e.Method == "ProcessEvent" && e.Json.Contains("Burglary")));
             var sent = AlarmHubDouble.Received.Skip(before).Select(e => e.Method).ToList();
             Assert.True(sent.IndexOf("UpdateZoneStatus") < sent.IndexOf("TriggerAlarmZone"));
+        }
+
+        [Fact]
+        public async Task ABridgeWhoseLoginIsRefusedAsksAgainUnderItsIdAndLogsInWhenReauthorized()
+        {
+            var client = _fixture.Bridge.Services.GetRequiredService<WebServerSignalRClient>();
+            AlarmHubDouble.RefuseLogin = true;
+
+            await client.Relogin();
+
+            Assert.False(client.Authorized);
+            await BridgeFixture.Until(() => AlarmHubDouble.AskedAgain.Contains(1));
+            AlarmHubDouble.RefuseLogin = false;
+            // As the web server's Reauthenticate answers it: the same id, a new secret for its key.
+            var hub = _fixture.Hub.Services.GetRequiredService<IHubContext<AlarmHubDouble>>();
+            await hub.Clients.All.SendAsync("Authorize", 1, AlarmHubDouble.WebKey.EncodePublicKey(), AlarmHubDouble.WebKey.Encrypt(_fixture.Bridge.Services.GetRequiredService<PKICrypto>().EncodePublicKey(), AlarmHubDouble.Secret));
+            await BridgeFixture.Until(() => client.Authorized);
         }
 
         [Fact]

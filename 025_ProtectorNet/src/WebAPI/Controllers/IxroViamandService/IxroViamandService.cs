@@ -116,12 +116,12 @@ public class IxroViamandService : SydeRo
     }
 
     [HttpPost("/api/IxroViamands/SetDoorChimeState")]
-    public async Task<IActionResult> SetDoorChimeStateAsync([FromBody] AlarmPartitionCommandRequest request)
+    public async Task<IActionResult> SetDoorChimeStateAsync([FromBody] SetDoorChimeStateRequest request)
     {
         return await PartitionCommandAsync(request,
             Permissions.Perform_AlarmPartition_Actions,
             (ixroViamand, partition) =>
-                ixroViamand.SilenceAlarmAsync(partition.AlarmPanel, partition)
+                ixroViamand.SetDoorChimeStateAsync(partition.AlarmPanel, partition, request.State)
         );
     }
 
@@ -236,7 +236,13 @@ public class IxroViamandService : SydeRo
     [HttpPost("/api/IxroViamands/sendmessage/{integrationId}/{message}")]
     public async Task<IActionResult> SendMessageToRENBELIX([FromRoute] string integrationId, [FromRoute] string message)
     {
+        using var db = await GetDb();
+        var panel = await db.RENBELIXAlarmPanels.Include(e => e.AlarmServer).FilterSoftDeleted()
+            .FirstOrDefaultAsync(e => e.IntegrationId == integrationId);
+        if (panel == null)
+            return ReturnNotFoundError(nameof(integrationId), integrationId);
         var ixroViamand = _alarmFactory.GetIxroViamand(AlarmPanelType.RENBELIX);
+        await ixroViamand.SendMessage(panel, message);
         return Ok(true);
     }
 
