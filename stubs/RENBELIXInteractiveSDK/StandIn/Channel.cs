@@ -98,6 +98,9 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 			if (strText == null)
 			{
 				ErrorNotificationEvent?.Invoke(this, PeerIdentifier, ChannelEvent.ProtocolFailure, ChannelError.Decryption_Failure);
+				// A panel of a session this channel never opened (its bridge was replaced or restarted) is told to identify again.
+				if (m_bufKey == null)
+					Send(PanelWire.Join("DENY"));
 				return 0;
 			}
 			string[] tblFields = PanelWire.Split(strText);
