@@ -161,6 +161,7 @@ namespace ProtectorNet.App.Deployed
             services.AddSingleton<IOpenAISignInKeyStore, OpenAISignInKeyStore>();
 
             services.Configure<IntercomOptions>(_config.GetSection(IntercomOptions.Section));
+            services.AddSingleton(sp => sp.GetRequiredService<Microsoft.Extensions.Options.IOptions<IntercomOptions>>().Value);
             var intercomModels = services.AddIntercomIntegration();
             services.AddBasIPIntercomIntegration(intercomModels)
                 .AddAkuvoxIntercomIntegration(intercomModels);

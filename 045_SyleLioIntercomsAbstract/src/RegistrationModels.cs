@@ -9,7 +9,8 @@ public enum IntercomInterfaceType
     SingleButton,   // One button for opening door
     MultiButton,    // Multiple buttons for opening doors
     ApartmentPanel, // Apartment panel
-    Monitor         // Monitor interface
+    Monitor,        // Monitor interface
+    SIP             // Generic SIP device (AddGenericIntercom)
 }
 
 public enum IntercomIntegrationType
@@ -17,5 +18,6 @@ public enum IntercomIntegrationType
     Generic,
     BasIP,
     Akuvox,
-    Aiphone
+    Aiphone,
+    AxisIntercom
 }

@@ -257,7 +257,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 // adds to the count.
                 if (!string.IsNullOrEmpty(number.Number))
                 {
-                    if (forwardList.ForwardStrategy == ForwardStrategy.Serial && number.RingDuration <= 0)
+                    if (forwardList.ForwardStrategy == ForwardStrategy.Sequential && number.RingDuration <= 0)
                         return await BaseController.ReturnValidationError(null,
                             new ValidationResult($"Number {number.Number} is missing Ring Duration."));
 
@@ -283,7 +283,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
                     // Under the serial strategy each target needs its own positive ring duration;
                     // zero or a negative value is rejected.
-                    if (forwardList.ForwardStrategy == ForwardStrategy.Serial && number.RingDuration <= 0)
+                    if (forwardList.ForwardStrategy == ForwardStrategy.Sequential && number.RingDuration <= 0)
                         return await BaseController.ReturnValidationError(null,
                             new ValidationResult($"Admin {admin.Name} is missing Ring Duration."));
 
@@ -317,7 +317,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                     if (user == null)
                         return BaseController.ReturnNotFoundError(nameof(number.UserId), number.UserId.Value);
 
-                    if (forwardList.ForwardStrategy == ForwardStrategy.Serial && number.RingDuration <= 0)
+                    if (forwardList.ForwardStrategy == ForwardStrategy.Sequential && number.RingDuration <= 0)
                         return await BaseController.ReturnValidationError(null,
                             new ValidationResult($"User {user.Name} is missing Ring Duration."));
 
@@ -338,7 +338,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                     if (securityGroup == null)
                         return BaseController.ReturnNotFoundError(nameof(number.SecurityGroupId), number.SecurityGroupId.Value);
 
-                    if (forwardList.ForwardStrategy == ForwardStrategy.Serial && number.RingDuration <= 0)
+                    if (forwardList.ForwardStrategy == ForwardStrategy.Sequential && number.RingDuration <= 0)
                         return await BaseController.ReturnValidationError(null,
                             new ValidationResult($"Security Group {securityGroup.Name} is missing Ring Duration."));
 

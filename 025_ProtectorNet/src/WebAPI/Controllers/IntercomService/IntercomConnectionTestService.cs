@@ -217,7 +217,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             // generic failure reason.
             return response.Result switch
             {
-                Recording.WebRtc.TestPeerConnectionResponseResult.OK => Ok(new TestPeerConnectionAnswer { Answer = response.Answer }),
+                CommandResult.Success => Ok(new TestPeerConnectionAnswer { Answer = response.Answer }),
                 _ => Ok(new TestPeerConnectionAnswer 
                 { 
                     Reason = new("WebRtcAnswerFailed") 
@@ -363,7 +363,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 .Where(e => userIds.Contains(e.Id))
                 .SelectMany(e => e.Cards)
                 .FilterSoftDeleted()
-                .Where(e => (e.CredentialType == Db.Security.CredentialType.MobilePhone || e.CredentialType == Db.Security.CredentialType.ProtectorGo)
+                .Where(e => (e.CredentialType == CredentialType.MobileCredential || e.CredentialType == CredentialType.WLMobileCredential)
                     && e.MobileCredential.PushToken != null)
                 .Select(e => new
                 {

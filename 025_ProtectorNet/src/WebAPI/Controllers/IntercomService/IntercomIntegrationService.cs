@@ -10,7 +10,9 @@
 using System.Runtime.InteropServices;
 using Microsoft.AspNetCore.Antiforgery;
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
+using System.ComponentModel.DataAnnotations;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.FeatureManagement.Mvc;
 using ProtectorNet.ACE.Server;
@@ -21,7 +23,6 @@ using ProtectorNet.Cameras.Common.Recording;
 using ProtectorNet.Cameras.Recording;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Audio;
 using ProtectorNet.Db.Intercoms;
 using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.ModelBinder;
@@ -235,20 +236,20 @@ public class IntercomIntegrationService : SydeRo
                         return Ok(new GenericListResponse<SearchedIntercom>(res.Intercoms));
                     }
                 case IntercomSearchResult.NoResponse:
-                    return await ReturnValidationError(request, new("No response at the specified address", new List<string> { nameof(request.Address) }));
+                    return await ReturnValidationError(request, new ValidationResult("No response at the specified address", new List<string> { nameof(request.Address) }));
                 case IntercomSearchResult.InvalidAddress:
-                    return await ReturnValidationError(request, new("Invalid address specified", new List<string> { nameof(request.Address) }));
+                    return await ReturnValidationError(request, new ValidationResult("Invalid address specified", new List<string> { nameof(request.Address) }));
                 case IntercomSearchResult.InvalidAuth:
-                    return await ReturnValidationError(request, new("Invalid username or password", new List<string> { nameof(request.Username), nameof(request.Password) }));
+                    return await ReturnValidationError(request, new ValidationResult("Invalid username or password", new List<string> { nameof(request.Username), nameof(request.Password) }));
                 case IntercomSearchResult.ServerError:
-                    return await ReturnValidationError(request, new($"An error occurred while searching: {res.Error}"));
+                    return await ReturnValidationError(request, new ValidationResult($"An error occurred while searching: {res.Error}"));
             }
 
             // Any search result not matched above falls through to this offline validation error.
-            return await ReturnValidationError(request, new(Lang.Validation.RecordingServerOffline, new List<string> { nameof(request.RecordingServerId) }));
+            return await ReturnValidationError(request, new ValidationResult(Lang.Validation.RecordingServerOffline, new List<string> { nameof(request.RecordingServerId) }));
         }
 
         // Reached when no live RecordingSession exists for the server, so discovery cannot run.
-        return await ReturnValidationError(request, new("The selected Recording Server is offline.", new List<string> { nameof(request.RecordingServerId) }));
+        return await ReturnValidationError(request, new ValidationResult("The selected Recording Server is offline.", new List<string> { nameof(request.RecordingServerId) }));
     }
 }

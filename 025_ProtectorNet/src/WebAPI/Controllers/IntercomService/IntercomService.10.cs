@@ -22,9 +22,7 @@ using ProtectorNet.Db.Intercoms;
 using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.MultiTenant.Abstract;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Common.Authentication;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Services;
 using ProtectorNet.WebAPI.UserControllers.UserCallService;
 using ProtectorNet.WebServices;
 using System.ComponentModel.DataAnnotations;
@@ -57,7 +55,7 @@ public partial class IntercomService : SydeRo
 			.Include(e => e.Doors).ThenInclude(e => e.Door)
 			.Include(e => e.Elevators).ThenInclude(e => e.Elevator)
 			.FilterSoftDeleted()
-			.FilterActorByPermission(adminSession, e => e.Site.PartitionId, e => e.Id, Permissions.Read);
+			.FilterActorByPermission(adminSession, e => e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms);
 		// An intercom that is soft-deleted or not readable by this session gets the same not-found
 		// result as an id that does not exist.
 		var intercom = await query.FirstOrDefaultAsync(x => x.Id == id, ct);

@@ -33,7 +33,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
     /// </summary>
     [FeatureGate(VendorFeatureFlags.Intercom)]
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    public class IntercomService : SydeRo
+    public partial class IntercomService : SydeRo
     {
         /// <summary>
         /// Reboot The Intercom

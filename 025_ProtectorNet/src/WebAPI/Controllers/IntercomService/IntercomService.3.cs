@@ -1,12 +1,11 @@
 using LinqKit;
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.FeatureManagement.Mvc;
 using Newtonsoft.Json;
 using ProtectorNet.ACE;
-using ProtectorNet.ACE.Enums;
-using ProtectorNet.AdminActivity.Protocol;
 using ProtectorNet.Auth;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Abstract.Recording;
@@ -17,56 +16,26 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Intercoms;
-using ProtectorNet.Db.SQL.Abstract;
-using ProtectorNet.Db.SQL.Interfaces;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.Intercoms.Abstract;
-using ProtectorNet.Intercoms.Enum;
-using ProtectorNet.Intercoms.Protocol;
-using ProtectorNet.Lockset.Schlage.Common.Protocol.Gen1;
-using ProtectorNet.MultiTenant.Abstract.Services;
-using ProtectorNet.MultiTenant.Abstract.Services.Admin;
-using ProtectorNet.MultiTenant.Database.Greenhouse;
-using ProtectorNet.Notifications.Abstract.Services.Admin;
-using ProtectorNet.Notifications.UrgentMessaging.Protocol;
-using ProtectorNet.NotificationsFramework.AlarmActions.Actions;
-using ProtectorNet.NotificationsFramework.AlarmActions.Actions.Abstract;
 using ProtectorNet.RealTime.Abstract;
-using ProtectorNet.Tenants.Abstract.Services.Admin;
-using ProtectorNet.Tools;
-using ProtectorNet.Web.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Controllers.IntercomService.Doors;
-using ProtectorNet.WebAPI.Controllers.IntercomService.Elevators;
-using ProtectorNet.WebAPI.Controllers.IntercomService.Models;
-using ProtectorNet.WebAPI.Controllers.Widgets.WebSockets;
-using ProtectorNet.WebAPI.Filters;
 using ProtectorNet.WebAPI.UserControllers;
 using ProtectorNet.WebAPI.UserControllers.UserCallService;
-using ProtectorNet.WebAPI.WebSockets.Ace;
 using ProtectorNet.WebServices;
 using System.ComponentModel.DataAnnotations;
 using System.Security.Cryptography;
 using ProtectorNet.ModelBinder;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Controllers.IntercomService.Common;
-using ProtectorNet.WebAPI.Controllers.IntercomService.Basic;
 using Microsoft.AspNetCore.Authentication.Cookies;
-using ProtectorNet.WebAPI.Controllers.IntercomService.PermissionGroups;
-using ProtectorNet.WebAPI.Controllers.KioskService;
-using ProtectorNet.WebAPI.Controllers.AceService.Rules;
 using System.Linq.Expressions;
-using ProtectorNet.WebAPI.Controllers.IntercomService.IntercomEvents;
-using ProtectorNet.WebAPI.Controllers.PanelLED;
-using ProtectorNet.Web.Common.PanelLED.Protocol;
-using ProtectorNet.Panels.Panel;
 
 namespace ProtectorNet.WebAPI.Controllers.IntercomService
 {
     public partial class IntercomService : SydeRo
     {
         [HttpPut("/api/Intercoms/{id}/Elevators/{elevatorId}")]
-        [ProducesResponseType(typeof(BaseResponse), (int)Common.StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(BaseResponse), (int)StatusCodes.Status404NotFound)]
         public async Task<ActionResult<GenericUpdateResponse>> AddOrUpdateElevatorAssociation([FromRoute]int id, [FromRoute]int elevatorId,
             [FromBody]DeviceAssociationConfig request)
         {
@@ -77,14 +46,14 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 var intercom = await db.Intercoms
                     .Include(e => e.Elevators)
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Edit)
+                    .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Edit_Intercoms)
                     .FirstOrDefaultAsync(x => x.Id == id);
 
                 if (intercom == null)
                     return ReturnNotFoundError(nameof(id), id);
 
                 var elevator = await db.Elevators.FilterSoftDeleted()
-                    .FilterDevicesByPermission(session, Permissions.View_Elevators, Permissions.Edit)
+                    .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators, Permissions.Edit_Elevators)
                     .Where(e => e.Id == elevatorId && e.ParentPanel.DeletedOn == null)
                     .FirstOrDefaultAsync();
 
@@ -121,7 +90,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
         }
 
         [HttpDelete("/api/Intercoms/{id}/Doors/{doorId}")]
-        [ProducesResponseType(typeof(BaseResponse), (int)Common.StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(BaseResponse), (int)StatusCodes.Status404NotFound)]
         public async Task<ActionResult<GenericDeleteResponse>> RemoveDoorAssociation([FromRoute] int id, [FromRoute] int doorId)
         {
             var session = await GetAdminSession();
@@ -130,13 +99,13 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             {
                 var intercom = await db.Intercoms.Include(e => e.Doors)
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, ProtectorNet.Db.Permissions.Edit)
+                    .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, ProtectorNet.Db.Permissions.Edit_Intercoms)
                     .FirstOrDefaultAsync(x => x.Id == id);
 
                 if (intercom == null)
                     return ReturnNotFoundError(nameof(id), id);
 
-                var door = await db.AllDoors.FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.View, Permissions.Edit)
+                var door = await db.AllDoors.FilterSoftDeleted().FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors, Permissions.Edit_Doors)
                                             .Where(e => e.Id == doorId && e.ParentPanel.DeletedOn == null)
                                             .FirstOrDefaultAsync();
                 if (door == null)
@@ -157,7 +126,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
         }
 
         [HttpDelete("/api/Intercoms/{id}/Elevators/{elevatorId}")]
-        [ProducesResponseType(typeof(BaseResponse), (int)Common.StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(BaseResponse), (int)StatusCodes.Status404NotFound)]
         public async Task<ActionResult<GenericDeleteResponse>> RemoveElevatorAssociation([FromRoute] int id, [FromRoute] int elevatorId)
         {
             var session = await GetAdminSession();
@@ -166,14 +135,14 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             {
                 var intercom = await db.Intercoms.Include(e=> e.Elevators)
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, ProtectorNet.Db.Permissions.Edit)
+                    .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, ProtectorNet.Db.Permissions.Edit_Intercoms)
                     .FirstOrDefaultAsync(x => x.Id == id);
 
                 if (intercom == null)
                     return ReturnNotFoundError(nameof(id), id);
 
                 var elevator = await db.Elevators.FilterSoftDeleted()
-                    .FilterDevicesByPermission(session, Permissions.View_Elevators, Permissions.Edit)
+                    .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators, Permissions.Edit_Elevators)
                     .Where(e => e.Id == elevatorId && e.ParentPanel.DeletedOn == null)
                     .FirstOrDefaultAsync();
                 if (elevator == null)
@@ -194,7 +163,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
 
         [HttpDelete("/api/Intercoms/{id}/CallLogs/{callId}")]
-        [ProducesResponseType(typeof(BaseResponse), (int)Common.StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(BaseResponse), (int)StatusCodes.Status404NotFound)]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteCallLog([FromRoute] int id, [FromRoute] Guid callId)
         {
             var session = await GetAdminSession();
@@ -203,13 +172,13 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             {
                 var intercom = await db.Intercoms
                     .FilterSoftDeleted()
-                    .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, ProtectorNet.Db.Permissions.Edit)
+                    .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, ProtectorNet.Db.Permissions.Edit_Intercoms)
                     .FirstOrDefaultAsync(x => x.Id == id);
 
                 if (intercom == null)
                     return ReturnNotFoundError(nameof(id), id);
 
-                var callLog = await db.CallLogs.Where(e => e.SourceType == AuditCardLogSourceType.Intercom && e.Id == callId).FirstOrDefaultAsync();
+                var callLog = await db.CallLogs.Where(e => e.SourceType == CallSourceType.Intercom && e.Id == callId).FirstOrDefaultAsync();
 
                 if (callLog == null)
                     return ReturnNotFoundError(nameof(callId), callId);

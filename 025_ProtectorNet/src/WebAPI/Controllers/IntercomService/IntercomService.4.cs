@@ -13,7 +13,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 using Microsoft.FeatureManagement.Mvc;
 using Microsoft.FeatureManagement;
-using ProtectorNet.CacheTools.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1;
 using ProtectorNet.Controllers.Gen1.Abstract;
@@ -21,8 +20,6 @@ using ProtectorNet.Cameras.Common;
 using ProtectorNet.Cameras.Common.Recording;
 using ProtectorNet.Db;
 using ProtectorNet.Db.Intercoms;
-using ProtectorNet.Email.Abstract;
-using ProtectorNet.DateHelpers.Abstract;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.Lockset.Schlage.Common;
 using ProtectorNet.NCE;
@@ -33,7 +30,6 @@ using Microsoft.AspNetCore.SignalR;
 using ProtectorNet.Notifications;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.RealTime;
-using ProtectorNet.PanelChangeTracker.Abstract;
 using ProtectorNet.Config;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.MultiTenant.Abstract;
@@ -110,8 +106,8 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 {
                     { elevator.ParentPanel.PanelMacAddress, new List<int>() { ((floor.ExpanderIndex - 1) * 8) + floor.RelayIndex } }
                 },
-                ProtectorNet.Controllers.Gen1.Abstract.FloorTimeZoneMode.ManualUnlock,
-                OverrideTypes.Relay,
+                ProtectorNet.Controllers.Gen1.Abstract.FloorTimeZoneMode.Unlock,
+                OverrideTypes.Time,
                 1
                 );
 

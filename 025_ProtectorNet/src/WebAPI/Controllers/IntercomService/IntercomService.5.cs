@@ -12,7 +12,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Auth.Abstract;
-using ProtectorNet.CameraIntegration.Common;
 using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.Cameras.Recording;
 using ProtectorNet.CommonActors;

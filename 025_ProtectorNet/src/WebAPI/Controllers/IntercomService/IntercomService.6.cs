@@ -40,7 +40,7 @@ public partial class IntercomService : SydeRo
             await using MainDatabaseContext context = await GetDb();
             // The vendor feature gate answers with 404 rather than a validation error, so the
             // endpoint looks absent when this integration type is disabled.
-            if (!_vendorFeatures.IntercomIntegrators.Contains(IntercomIntegrationType.BASIP))
+            if (!_vendorFeatures.IntercomIntegrators.Contains(IntercomIntegrationType.BasIP))
             {
                 return NotFound();
             }
@@ -107,7 +107,7 @@ public partial class IntercomService : SydeRo
 
             var integration = new IntercomIntegration()
             {
-                IntegrationType = IntercomIntegrationType.BASIP,
+                IntegrationType = IntercomIntegrationType.BasIP,
                 Name = request.Name,
                 CreatedOn = DateTime.UtcNow,
                 LastUpdated = DateTime.UtcNow,

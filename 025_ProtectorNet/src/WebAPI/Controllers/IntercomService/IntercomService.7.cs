@@ -8,40 +8,17 @@
  */
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using ProtectorNet.CameraManager;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db.Intercoms;
 using ProtectorNet.Db;
-using ProtectorNet.Db.Intercoms.Helpers;
-using ProtectorNet.Http;
-using ProtectorNet.Intercom;
 using ProtectorNet.Notifications.Abstract;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Controllers.IntercomService.Helpers;
-using ProtectorNet.WebAPI.Controllers.IntercomService.Serializers;
-using ProtectorNet.WebAPI.Controllers.IntercomService.Validators;
-using ProtectorNet.WebAPI.VideoDistribution;
-using ProtectorNet.WebAPIPermissions;
 using ProtectorNet.WebServices;
 using Microsoft.FeatureManagement.Mvc;
-using static ProtectorNet.Db.Intercoms.Helpers.IntercomResolver;
-using static ProtectorNet.WebAPI.Controllers.IntercomService.Helpers.IntercomTransmitter;
-using ProtectorNet.WebAPIPermissions.Extensions;
 using Microsoft.AspNetCore.Authorization;
-using ProtectorNet.Documentation.Abstract;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.ModelBinder;
-using ProtectorNet.JsonFieldNames;
-using ProtectorNet.Intercoms.Data.IntercomManager.Models;
-using ProtectorNet.Intercoms.Data.IntercomManager;
-using ProtectorNet.Db.SyncEngineEvents.IntercomManager;
-using ProtectorNet.DataSyncEngine.WebAPI.ActionFilters;
-using ProtectorNet.Database.SQL.Abstract.Interfaces;
-using ProtectorNet.Integrations.Abstract.IntercomM1.ServerSide;
 using ProtectorNet.WebAPI.Common.DTOs;
-using ProtectorNet.WebAPI.Database.Helpers;
-using ProtectorNet.WebAPI.Exceptions;
-using ProtectorNet.WebServices.Realtime;
 
 namespace ProtectorNet.WebAPI.Controllers.IntercomService;
 
@@ -65,8 +42,7 @@ public partial class IntercomService : SydeRo
                 hcSession,
                 e => e.Site.PartitionId,
                 e => e.Id,
-                Permissions.EditObject |
-                Permissions.DeleteObject)
+                Permissions.Delete_Intercoms)
             .FirstOrDefaultAsync(x => x.Id == id);
 
         if (intercom == null)

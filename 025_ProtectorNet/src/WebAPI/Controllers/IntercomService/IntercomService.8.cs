@@ -8,26 +8,17 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using ProtectorNet.Api.Exceptions;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Cameras.Abstract.Recording;
 using ProtectorNet.Db;
-using ProtectorNet.CommonEnums;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.CommonActors;
-using ProtectorNet.Db.Events;
 using ProtectorNet.Db.Intercoms;
-using ProtectorNet.Db.ViewModels.Intercom;
 using ProtectorNet.Email;
 using ProtectorNet.Notifications.Abstract;
-using ProtectorNet.Notifications.MessageGenerator;
 using ProtectorNet.Reports;
 using ProtectorNet.WebAPI.Common;
-using ProtectorNet.WebAPI.Common.Filters;
-using ProtectorNet.WebAPI.Models;
-using ProtectorNet.WebAPI.Models.Documentation;
 using ProtectorNet.WebServices;
-using static ProtectorNet.AdminActivity.EventCode;
 using Microsoft.FeatureManagement.Mvc;
 using ProtectorNet.Controllers.Gen1.Status;
 using ProtectorNet.Controllers.Gen1.Abstract;
@@ -39,7 +30,6 @@ using ProtectorNet.WebAPI;
 using Microsoft.AspNetCore.Mvc.Abstractions;
 using System.Net.Http;
 using Microsoft.AspNetCore.Http;
-using ProtectorNet.PanelChangeTracker.Abstract;
 
 
 namespace ProtectorNet.WebAPI.Controllers.IntercomService

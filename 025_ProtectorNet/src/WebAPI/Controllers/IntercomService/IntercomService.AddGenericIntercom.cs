@@ -8,6 +8,7 @@
  */
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
+using System.ComponentModel.DataAnnotations;
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.Cameras.Abstract.Recording;
@@ -20,7 +21,6 @@ using ProtectorNet.Lang;
 using ProtectorNet.WebAPI.Common;
 using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Controllers.CameraIntegrationService;
-using ProtectorNet.WebAPI.Documentation.Abstract.IntercomService;
 
 namespace ProtectorNet.WebAPI.Controllers.IntercomService;
 
@@ -40,7 +40,7 @@ public partial class IntercomService
 
         // When the vendor lacks the generic integrator, the code returns a bare 404 rather than a
         // validation error, so the endpoint looks absent.
-        if (!_vendorFeatures.IntercomIntegrators.Contains(IntercomIntegrationType.IntercomGeneric))
+        if (!_vendorFeatures.IntercomIntegrators.Contains(IntercomIntegrationType.Generic))
         {
             return NotFound();
         }
@@ -49,21 +49,21 @@ public partial class IntercomService
          .FirstOrDefaultAsync(e => e.Id == request.SiteId);
         if (site == null)
         {
-            return await ReturnValidationError(request, new(Validation.SiteNotFound));
+            return await ReturnValidationError(request, new ValidationResult(Validation.SiteNotFound));
         }
 
         RecordingServer? recordingServer = await db.RecordingServers.FilterSoftDeleted().FilterActorByPermission(mySession, Permissions.View_Camera_Systems)
             .FirstOrDefaultAsync(e => e.Id == request.RecordingServerId);
         if (recordingServer == null)
         {
-            return await ReturnValidationError(request, new(Validation.CameraIntegratorNotFound));
+            return await ReturnValidationError(request, new ValidationResult(Validation.CameraIntegratorNotFound));
         }
 
         // Doors and elevators are later matched against the recording server's partition, so this
         // equality also binds them to the site's partition.
         if (recordingServer.PartitionId != site.PartitionId)
         {
-            return await ReturnValidationError(request, new("Recording Server must belong to same partition as the selected site.", new List<string> { "RecordingServerId" }));
+            return await ReturnValidationError(request, new ValidationResult("Recording Server must belong to same partition as the selected site.", new List<string> { "RecordingServerId" }));
         }
 
         if (request.PrimarySIPId > 0 && !await db.RecordingServers
@@ -71,7 +71,7 @@ public partial class IntercomService
             .Select(e => e.SIPService)
             .AnyAsync(e => e.Hosts.Any(e => e.Id == request.PrimarySIPId)))
         {
-            return await ReturnValidationError(request, new("Primary Outbound SIP host not found"));
+            return await ReturnValidationError(request, new ValidationResult("Primary Outbound SIP host not found"));
         }
 
         // Extensions only have to be unique among non-deleted intercoms on the same recording
@@ -80,12 +80,12 @@ public partial class IntercomService
         if (await db.Intercoms.FilterSoftDeleted()
             .Where(e => e.Integration.RecordingServerId == request.RecordingServerId && e.Extension == request.Extension).AnyAsync())
         {
-            return await ReturnValidationError(request, new($"Extension '{request.Extension}' is already in use by another device.", new List<string> { "Extension" }));
+            return await ReturnValidationError(request, new ValidationResult($"Extension '{request.Extension}' is already in use by another device.", new List<string> { "Extension" }));
         }
 
         IntercomIntegration integration = new IntercomIntegration
         {
-            IntegrationType = IntercomIntegrationType.IntercomGeneric,
+            IntegrationType = IntercomIntegrationType.Generic,
             Name = request.Name,
             CreatedOn = DateTime.UtcNow,
             LastUpdated = DateTime.UtcNow,

@@ -41,7 +41,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
     /// </summary>
     [FeatureGate(VendorFeatureFlags.Intercom)]
     [Authorize(AuthenticationSchemes = "Cookies,apikey,odysseykey")]
-    public class IntercomService: SydeRo
+    public partial class IntercomService : SydeRo
     {
         private readonly IntercomModelManager _intercomModelManager;
         private readonly IRecordingSessionStore _recordingSessionStore;
@@ -185,7 +185,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             // Status entries are stored as children of their recording server, so the lookup needs
             // the tenant, the server id and the intercom id. The as cast yields null when the
             // entry is missing or is not an intercom status, and both cases return 404.
-            IntercomStatusEntity? status = _statusTracker.GetChild(session.TenantId, StatusEntityCategory.RecordingServer, intercom.Integration.RecordingServerId, StatusEntityCategory.Intercom, intercom.Id) as IntercomStatusEntity;
+            IntercomStatusEntity? status = _statusTracker.GetChild(session.TenantId, StatusEntityCategory.CameraIntegrator, intercom.Integration.RecordingServerId, StatusEntityCategory.Intercom, intercom.Id) as IntercomStatusEntity;
             if (status == null)
                 return ReturnNotFoundError(nameof(id), id);
 
@@ -217,7 +217,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             // string when no apartment is linked. Each attached notification is labelled Door,
             // Elevator or empty. An elevator device name gets its floor appended, so elevator Lift
             // A at floor 3 reads "Lift A (3)".
-            var callLogs = db.CallLogs.Where(e => e.SourceType == NotificationSourceType.Intercom && e.SourceId == intercom.Id)
+            var callLogs = db.CallLogs.Where(e => e.SourceType == CallSourceType.Intercom && e.SourceId == intercom.Id)
                 .Select(e => new CallLogDTO()
                 {
                     Id = e.Id,

@@ -27,6 +27,7 @@ using Microsoft.AspNetCore.Authorization;
 using ProtectorNet.AdminActivity;
 using ProtectorNet.ModelBinder;
 using Microsoft.FeatureManagement.Mvc;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
 

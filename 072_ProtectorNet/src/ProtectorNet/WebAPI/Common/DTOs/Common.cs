@@ -119,6 +119,15 @@ namespace ProtectorNet.WebAPI.Common.DTOs
         }
     }
 
+    public class GenericValueResponse<T>
+    {
+        public T Value { get; set; }
+        public GenericValueResponse(T value)
+        {
+            Value = value;
+        }
+    }
+
     public class GenericListResponse<T>
     {
         public IEnumerable<T> Results { get; set; }
