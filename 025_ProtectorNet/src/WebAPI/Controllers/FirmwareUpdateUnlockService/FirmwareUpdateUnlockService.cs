@@ -172,7 +172,7 @@ public class FirmwareUpdateUnlockService : SydeRo
     // Keeps panels with a known OEM other than this installation's partner that connected within
     // the window, newest first.
     var waitingPanels = _unknownPanelTracker.GetPanels(tenant)
-        .Where(p => p.OEM is not null && p.OEM != OEMIds.Unknown && p.OEM != _vendorFeatures.OEMPartner && p.LastConnection >= since)
+        .Where(p => p.OEM is not null && p.OEM != OEMPartner.Unspecified && p.OEM != _vendorFeatures.OEMPartner && p.LastConnection >= since)
         .Select(p => new FirmwareUpdateUnlockWaitingPanel(p.MacAddress, ToUtc(p.LastConnection)))
         .OrderByDescending(p => p.LastAttempt)
         .ToList();
