@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using ComponentId = ProtectorNet.CommServer.Components.ComponentRegistration.Types.EditableComponentId;
 using ProtectorNet.Lang;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
