@@ -404,7 +404,7 @@ namespace Backend.Tests.AlarmPanels
                 using var db = _web.Db().GetAwaiter().GetResult();
                 stored = db.StoredNotifications.Include(n => n.AlarmZoneNotification).ThenInclude(z => z.Zone)
                     .SingleOrDefault(n => n.StateType == "ALARM_ZONE_ALARM_STATE");
-                return stored != null;
+                return stored?.AlarmZoneNotification?.Zone != null;
             });
             Assert.Equal("IN_ALARM|BURGLARY", stored.StateVal, ignoreCase: true);
             Assert.Equal(3, (int)stored.AlarmZoneNotification.Zone.SystemIndex);
