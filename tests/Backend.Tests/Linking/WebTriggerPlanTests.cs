@@ -354,16 +354,54 @@ public sealed class WebTriggerPlanTests : IDisposable
         }
         await Store($$"""{ "Action": { "_Type": "DisableUser", "Parameters": { "UserId": {{userId}}, "PanelId": 0, "Temporary": false } } }""", WebRoute(), partition);
         var log = new StringWriter();
-        using var standIn = CommServerTests.StandIn(port, panelId, CommServerTests.AesKey, log);
-        await standIn.ConnectAsync();
-        _ = standIn.RunAsync();
-        await CommServerTests.WaitFor(() => standIn.LoggedIn, () => "the stand-in is logged in\n" + log);
+        using var standIn = await LoggedInStandIn(port, panelId, log);
 
         Assert.Equal(HttpStatusCode.OK, (await factory.CreateClient().PostAsync("/hooks/open", new StringContent(""))).StatusCode);
 
         await CommServerTests.WaitFor(() => log.ToString().Contains("< UserControlCommand 010C00800D0000"), () => "the card is disabled at the panel\n" + log);
         using (var db = await locator.LocateDatabase(Guid.Empty))
             Assert.True((await db.Users.SingleAsync(a => a.Id == userId)).Disabled);
+    }
+
+    /// <summary>
+    /// A plan "set the software input" (046 SetSoftwareInputStateAction) on a web trigger: the connected panel's software input
+    /// is switched on, at the 0-based index an ODM-series panel (the stand-in's POE-TDM) takes for input 3.
+    /// </summary>
+    [Fact]
+    public async Task A_web_trigger_switches_on_a_software_input_at_the_connected_panel()
+    {
+        await using var web = new SignedInWebServer();
+        var (factory, _, panelId, port) = await CommServerTests.PanelOnItsOwnPort(web, SignedInWebServer.UseEmbeddedVendor);
+        _factory = factory;
+        Partition partition;
+        int inputId;
+        using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+        {
+            partition = await db.Partitions.SingleAsync(a => a.Name == "Partition");
+            var input = new PanelInputConfiguration { ParentPanelId = panelId, CustomerId = partition.CustomerId, IndexOnPanel = 3, Name = "Remote unlock", SoftwareInput = true };
+            db.InputConfigurationItems.Add(input);
+            await db.SaveChangesAsync();
+            inputId = input.Id;
+        }
+        await Store($$"""{ "Action": { "_Type": "SetSoftwareInputState", "Parameters": { "InputId": {{inputId}}, "State": true } } }""", WebRoute(), partition);
+        var log = new StringWriter();
+        using var standIn = await LoggedInStandIn(port, panelId, log);
+
+        Assert.Equal(HttpStatusCode.OK, (await factory.CreateClient().PostAsync("/hooks/open", new StringContent(""))).StatusCode);
+
+        await CommServerTests.WaitFor(() => standIn.SoftwareInputs.TryGetValue(2, out var on) && on, () => "software input 2 is on at the panel\n" + log);
+    }
+
+    /// <summary>
+    /// The stand-in door controller of CommServerTests.PanelOnItsOwnPort, logged in to the comm server.
+    /// </summary>
+    private static async Task<ProtectorNet.Stubs.PanelStandIn.StandInPanel> LoggedInStandIn(int port, int panelId, StringWriter log)
+    {
+        var standIn = CommServerTests.StandIn(port, panelId, CommServerTests.AesKey, log);
+        await standIn.ConnectAsync();
+        _ = standIn.RunAsync();
+        await CommServerTests.WaitFor(() => standIn.LoggedIn, () => "the stand-in is logged in\n" + log);
+        return standIn;
     }
 
     public void Dispose()

@@ -97,7 +97,7 @@ namespace ProtectorNet.Controllers.Gen1.Actions
 
                 // The session is found by the input's panel MAC address. The using block disposes
                 // it after the command is sent, or if sending throws.
-                using (var panelSession = await _panelCommunicator.GetSession(context.TenantId, context, inputSelection.PanelMacAddress, logSendReceiveBuffer: true))
+                using (var panelSession = await _panelCommunicator.GetSession(context.TenantId, context, inputSelection.PanelMacAddress))
                 {
                     int CommandIndex = inputSelection.DeviceIndex;
 

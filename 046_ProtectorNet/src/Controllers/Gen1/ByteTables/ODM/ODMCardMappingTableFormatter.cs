@@ -97,7 +97,7 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables.ODM
                 // the identifiers sent may have gaps.
                 if (this.NumOfValidWordsInSector[sector] != 0)
                 {
-                    TablePacket tablePacket = new TablePacket(this.PanelId, ServerPacketType.ODMCardMappingTable, PanelPacketType.TABLE_SEND_ACK, PanelPacketType.TABLE_SEND_END, packetIdentifier);
+                    TablePacket tablePacket = new TablePacket(this.PanelId, ServerPacketType.UpdateFlashCardMappingTable, PanelPacketType.UpdateFlashCardMappingTable_Ack, PanelPacketType.UpdateFlashCardMappingTable_Nack, packetIdentifier);
                     // The bank fits one byte here (99). The header is then bank, sector, total
                     // valid sectors and the word count of this sector.
                     byte[] payloadHeader = { bank, sector, (byte)this.NumOfValidSectorsInBank, (byte)(this.NumOfValidWordsInSector[sector]) };

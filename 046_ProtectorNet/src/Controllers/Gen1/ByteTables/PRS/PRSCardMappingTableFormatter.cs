@@ -90,7 +90,7 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables.PRS
                 // packetIdentifier still increases, so identifiers can skip numbers.
                 if (this.NumOfValidWordsInSector[sector] != 0)
                 {
-                    TablePacket tablePacket = new TablePacket(this.PanelId, ServerPacketType.PRSCardMappingTable , PanelPacketType.TABLE_SEND_ACK, PanelPacketType.TABLE_SEND_END, packetIdentifier);
+                    TablePacket tablePacket = new TablePacket(this.PanelId, ServerPacketType.UpdateFlashCardMappingTable, PanelPacketType.UpdateFlashCardMappingTable_Ack, PanelPacketType.UpdateFlashCardMappingTable_Nack, packetIdentifier);
                     // The bank is sent as two bytes, low byte first: 411 is 0x019B, sent as 0x9B
                     // then 0x01. Sector, sector count and word count follow.
                     byte[] payloadHeader = { (byte)bank, (byte)(bank >> 8), (byte)sector, (byte)this.NumOfValidSectorsInBank, (byte)(this.NumOfValidWordsInSector[sector]) };
