@@ -35,6 +35,9 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 			Image = new PanelImage(this);
 		}
 
+		/// <summary>How many virtual keypads the panel hosts, as it tells when it has sent its picture (SYNCED|keypads).</summary>
+		public uint SupportedKeypads { get; private set; }
+
 		/// <summary>The panel as its datagrams describe it; security bases read and watch it.</summary>
 		public PanelImage Image { get; }
 
@@ -167,6 +170,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 						clsPending.TrySetResult((RequestResultCode)int.Parse(tblFields[2]));
 					break;
 				case "SYNCED":
+					SupportedKeypads = tblFields.Length > 1 ? uint.Parse(tblFields[1]) : 0;
 					m_bSynced = true;
 					break;
 				case "PING":

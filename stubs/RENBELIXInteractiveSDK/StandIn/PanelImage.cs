@@ -1,6 +1,7 @@
-// Stands in for the panel data that the vendor SDK's native half kept per channel: the partitions and zones
-// as the panel's PART, ZONE and ALARM datagrams describe them. Each change is raised with the selectors it
-// touched, the way the SDK's data update notification names them.
+// Stands in for the panel data that the vendor SDK's native half kept per channel: the partitions, zones and access
+// codes as the panel's PART, ZONE, ALARM and CODE datagrams describe them. Each change is raised with the selectors it
+// touched, the way the SDK's data update notification names them; keypad display lines (LCD) and keypad programming
+// sessions (PROG) are raised as general notifications.
 using BRAVEBEX.RENBELIX_InteractiveSDK.Security;
 
 namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
@@ -9,6 +10,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 	{
 		private readonly Channel m_clsChannel;
 		private readonly SortedDictionary<uint, Partition> m_lstPartitions = new();
+		private readonly SortedDictionary<uint, AccessCode> m_lstAccessCodes = new();
 
 		public PanelImage(Channel clsChannel)
 		{
@@ -16,6 +18,12 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 		}
 
 		public event Action<IDataContainer, SecurityDataSelector[]> Changed;
+		public event Action<SecurityEventCategory, SecurityEventType, IDataContainer> Notified;
+
+		public AccessCode[] AccessCodes
+		{
+			get { lock (m_lstAccessCodes) return m_lstAccessCodes.Values.ToArray(); }
+		}
 
 		public IPartition[] Partitions
 		{
@@ -28,6 +36,24 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 		/// </summary>
 		public void Apply(string[] tblFields)
 		{
+			switch (tblFields[0])
+			{
+				case "CODE":
+					lock (m_lstAccessCodes)
+					{
+						uint numCode = uint.Parse(tblFields[2]);
+						if (!m_lstAccessCodes.TryGetValue(numCode, out AccessCode clsCode))
+							m_lstAccessCodes[numCode] = clsCode = new AccessCode(m_clsChannel, numCode);
+						clsCode.Update(tblFields);
+					}
+					return;
+				case "LCD":
+					Notified?.Invoke(SecurityEventCategory.VirtualKeypad, SecurityEventType.LCDUpdate, new LCDUpdate(tblFields));
+					return;
+				case "PROG":
+					Notified?.Invoke(SecurityEventCategory.Programming, SecurityEventType.Programming, new ProgrammingInformation(tblFields));
+					return;
+			}
 			uint numPartition = uint.Parse(tblFields[1]);
 			Partition clsPartition;
 			bool bNew;

@@ -24,7 +24,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 		internal PartitionStateData State { get; }
 		public IPartitionStateData PartitionStateData => State;
 		public IZoneManager ZoneManager => Zones;
-		public IAccessCodeManager AccessCodeManager { get; } = new AccessCodeManager();
+		public IAccessCodeManager AccessCodeManager => new AccessCodeManager(m_clsChannel.Image, SystemIndex);
 		public DoorChimeEnabledState DoorChimeEnabled { get; private set; } = DoorChimeEnabledState.Unknown;
 		public AlarmType[] AlarmTypes { get; set; } = Array.Empty<AlarmType>();
 

@@ -1,6 +1,6 @@
 // Stands in for the vendor SDK's security base and its system manager (094 Security/SecurityBase.cs,
-// SystemManager.cs and their native half): the containers of the panels on its channels, and their changes
-// raised as data update notifications.
+// SystemManager.cs, VirtualKeypadManager.cs and their native half): the containers of the panels on its channels,
+// their changes raised as data update notifications, and the virtual keypads the panel hosts.
 using BRAVEBEX.RENBELIX_InteractiveSDK.Security;
 
 namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
@@ -36,6 +36,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 			var clsOwn = (Channel)clsChannel;
 			lock (m_lstChannels) m_lstChannels.Add(clsOwn);
 			clsOwn.Image.Changed += Image_Changed;
+			clsOwn.Image.Notified += Image_Notified;
 			clsOwn.Attach();
 		}
 
@@ -44,6 +45,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 			if (clsChannel is not Channel clsOwn)
 				return;
 			clsOwn.Image.Changed -= Image_Changed;
+			clsOwn.Image.Notified -= Image_Notified;
 			lock (m_lstChannels) m_lstChannels.Remove(clsOwn);
 		}
 
@@ -52,6 +54,9 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 			DataUpdateNotificationEvent?.Invoke(this, clsContainer, tblSelectors);
 			DataUpdateNotificationExtEvent?.Invoke(this, clsContainer, tblSelectors, null);
 		}
+
+		private void Image_Notified(SecurityEventCategory flgCategory, SecurityEventType flgType, IDataContainer clsContainer) =>
+			GeneralNotificationEvent?.Invoke(this, flgCategory, flgType, clsContainer);
 
 		/// <summary>The stand-in raises its notifications as the datagrams arrive; there is nothing left to pump.</summary>
 		public void ProcessState()
@@ -64,6 +69,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 	internal class SystemManager : ComponentBase, ISystemManager, IVirtualKeypadManager, IVirtualZoneManager
 	{
 		private readonly SecurityBase m_clsSecurityBase;
+		private readonly List<VirtualKeypad> m_lstKeypads = new();
 
 		public SystemManager(SecurityBase clsSecurityBase)
 		{
@@ -78,7 +84,7 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 		public IVirtualZoneManager VirtualZoneManager => this;
 		public IVirtualKeypadManager VirtualKeypadManager => this;
 		public AlarmType[] AlarmTypes => Array.Empty<AlarmType>();
-		public IVirtualKeypad[] VirtualKeypads => Array.Empty<IVirtualKeypad>();
+		public IVirtualKeypad[] VirtualKeypads { get { lock (m_lstKeypads) return m_lstKeypads.ToArray(); } }
 		public IVirtualZone[] VirtualZones => Array.Empty<IVirtualZone>();
 
 		public IRequestResult Refresh(IAccessCredentials clsCredentials) => new RequestResult(RequestResultCode.Common_Success);
@@ -103,27 +109,38 @@ namespace BRAVEBEX.RENBELIX_InteractiveSDK.StandIn
 		public IRequestResult RemoveAccessCodeFromPartitions(IAccessCredentials clsCredentials, uint numAccessCodeSystemIndex, uint[] tblPartitionSystemIndexes) =>
 			Request("UNASSIGN", 0, numAccessCodeSystemIndex, string.Join(',', tblPartitionSystemIndexes), clsCredentials?.CredentialsString);
 
-		/// <summary>The stand-in panel has no virtual keypad.</summary>
+		/// <summary>The panel's own count, whatever the type asked for: the stand-in has one kind of keypad.</summary>
 		public IRequestResult NumberOfSupportedVirtualKeypads(VirtualKeypadType flgType, out uint numCount)
 		{
-			numCount = 0;
+			numCount = m_clsSecurityBase.Channel?.SupportedKeypads ?? 0;
 			return new RequestResult(RequestResultCode.Common_Success);
 		}
 
+		/// <summary>A keypad takes the first free index; it is bound to a partition by its Configure.</summary>
 		public IRequestResult CreateVirtualKeypad(VirtualKeypadType flgType, out IVirtualKeypad clsVirtualKeypad)
 		{
 			clsVirtualKeypad = null;
-			return new RequestResult(RequestResultCode.VirtualKeypad_NotSupported);
+			Channel clsChannel = m_clsSecurityBase.Channel;
+			if (clsChannel == null)
+				return new RequestResult(RequestResultCode.Target_NoActiveSession);
+			lock (m_lstKeypads)
+			{
+				if (m_lstKeypads.Count >= clsChannel.SupportedKeypads)
+					return new RequestResult(clsChannel.SupportedKeypads == 0 ? RequestResultCode.VirtualKeypad_NotSupported : RequestResultCode.VirtualKeypad_MaximumSupportedKeypadsActive);
+				uint numIndex = 1;
+				while (m_lstKeypads.Any(k => k.SystemIndex == numIndex))
+					numIndex++;
+				var clsKeypad = new VirtualKeypad(clsChannel, numIndex, flgType);
+				m_lstKeypads.Add(clsKeypad);
+				clsVirtualKeypad = clsKeypad;
+			}
+			return new RequestResult(RequestResultCode.Common_Success);
 		}
 
-		public IRequestResult DeleteVirtualKeypad(uint numSystemIndex) => new RequestResult(RequestResultCode.VirtualKeypad_NotSupported);
-	}
-
-	/// <summary>The stand-in panel reports no access codes.</summary>
-	internal class AccessCodeManager : ComponentBase, IAccessCodeManager
-	{
-		public IAccessCode[] AccessCodes => Array.Empty<IAccessCode>();
-
-		public IRequestResult Refresh(IAccessCredentials clsCredentials) => new RequestResult(RequestResultCode.Common_Success);
+		public IRequestResult DeleteVirtualKeypad(uint numSystemIndex)
+		{
+			lock (m_lstKeypads)
+				return new RequestResult(m_lstKeypads.RemoveAll(k => k.SystemIndex == numSystemIndex) > 0 ? RequestResultCode.Common_Success : RequestResultCode.VirtualKeypad_InvalidKeypadNumber);
+		}
 	}
 }

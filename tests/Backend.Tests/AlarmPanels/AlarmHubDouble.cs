@@ -9,7 +9,7 @@ namespace Backend.Tests.AlarmPanels
     /// Plays the web server's /rt/alarmHub for the bridge until the web side is joined: accepts a new bridge at
     /// once (Authorize with a secret encrypted for its key), checks its Login (all refused while RefuseLogin is set),
     /// keeps the id of a bridge that asks again after a refused login, answers GetAlarmPanel from Panels and records
-    /// every event the bridge sends, acknowledging it.
+    /// every event the bridge sends, acknowledging it, and the keypad's display lines.
     /// </summary>
     public class AlarmHubDouble : Hub
     {
@@ -43,7 +43,7 @@ namespace Backend.Tests.AlarmPanels
         public Task TriggerAlarmPartition(Guid eventId, Guid tenantId, int alarmPanelId, string integrationId, JsonElement message) => Record(eventId, nameof(TriggerAlarmPartition), message);
         public Task TriggerAlarmZone(Guid eventId, Guid tenantId, int alarmPanelId, string integrationId, JsonElement message) => Record(eventId, nameof(TriggerAlarmZone), message);
         public Task SyncPanel(Guid eventId, string integrationId, JsonElement syncPanel) => Record(eventId, nameof(SyncPanel), syncPanel);
-        public Task UpdateKeypadText(Guid tenantId, int alarmPanelId, string keypadText) => Task.CompletedTask;
+        public void UpdateKeypadText(Guid tenantId, int alarmPanelId, string keypadText) => Received.Enqueue((nameof(UpdateKeypadText), keypadText));
 
         private async Task Record(Guid eventId, string method, object message)
         {

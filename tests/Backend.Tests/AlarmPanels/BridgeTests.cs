@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using App.RENBELIXServer.SDK;
 using App.RENBELIXServer.SignalR;
 using App.RENBELIXServer.WebToRENBELIX;
 using BRAVEBEX.RENBELIX_InteractiveSDK.Security;
@@ -122,6 +123,37 @@ namespace Backend.Tests.AlarmPanels
             var hub = _fixture.Hub.Services.GetRequiredService<IHubContext<AlarmHubDouble>>();
             await hub.Clients.All.SendAsync("Authorize", 1, AlarmHubDouble.WebKey.EncodePublicKey(), AlarmHubDouble.WebKey.Encrypt(_fixture.Bridge.Services.GetRequiredService<PKICrypto>().EncodePublicKey(), AlarmHubDouble.Secret));
             await BridgeFixture.Until(() => client.Authorized);
+        }
+
+        [Fact]
+        public async Task ACodeAndAwayTypedOnTheVirtualKeypadArmThePanelWhoseDisplayReachesTheWebAndTheCodeDisarmsIt()
+        {
+            var link = _fixture.Bridge.Services.GetRequiredService<IWebToAlarmLink>();
+            _fixture.Panel.SetZone(1, false);
+            await link.DisarmPartitionAsync("100000000001", 1);
+
+            foreach (var key in "1234".FromString().Append(AlarmKeypad.KeyFunc2))
+                await link.KeyPressed("100000000001", 1, key);
+
+            Assert.Equal(PartitionArmedState.AwayArmed, _fixture.Panel.Partitions[1].Armed);
+            await BridgeFixture.Until(() => BridgeFixture.Received("UpdateKeypadText").Contains("Armed Away"));
+            foreach (var key in "1234".FromString())
+                await link.KeyPressed("100000000001", 1, key);
+            Assert.Equal(PartitionArmedState.Disarmed, _fixture.Panel.Partitions[1].Armed);
+        }
+
+        [Fact]
+        public async Task AnAccessCodeProgrammedOnTheVirtualKeypadReachesTheWebWhenProgrammingEnds()
+        {
+            var link = _fixture.Bridge.Services.GetRequiredService<IWebToAlarmLink>();
+            int before = AlarmHubDouble.Received.Count;
+
+            // * 5 and the master code, code 02, its value 5678, then # to end programming.
+            foreach (var key in new[] { AlarmKeypad.KeyStar, AlarmKeypad.Key5 }.Concat("1234025678".FromString()).Append(AlarmKeypad.KeyPound))
+                await link.KeyPressed("100000000001", 1, key);
+
+            await BridgeFixture.Until(() => AlarmHubDouble.Received.Skip(before).Any(e => e.Method == "SyncPanel" && e.Json.Contains("User 02")));
+            Assert.Contains(AlarmHubDouble.Received.Skip(before), e => e.Method == "ProcessEvent" && e.Json.Contains("ACCESSCODE"));
         }
 
         [Fact]
