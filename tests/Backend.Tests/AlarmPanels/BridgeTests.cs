@@ -157,6 +157,18 @@ namespace Backend.Tests.AlarmPanels
         }
 
         [Fact]
+        public async Task ANewMasterCodeFromTheWebIsWrittenToThePanelsCodeThatHeldTheOldOne()
+        {
+            var link = _fixture.Bridge.Services.GetRequiredService<IWebToAlarmLink>();
+
+            await link.UpdateMasterCode("100000000001", "4321");
+
+            Assert.Equal("4321", _fixture.Panel.Codes[1].Value);
+            await link.UpdateMasterCode("100000000001", "1234");
+            Assert.Equal("1234", _fixture.Panel.Codes[1].Value);
+        }
+
+        [Fact]
         public async Task ArmWithACodeThePanelDoesNotKnowIsRefused()
         {
             var link = _fixture.Bridge.Services.GetRequiredService<IWebToAlarmLink>();
