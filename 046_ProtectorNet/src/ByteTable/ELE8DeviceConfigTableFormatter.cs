@@ -185,7 +185,7 @@ namespace ProtectorNet.ByteTable
                 {
                     // The slot is taken from ElevatorNum, not from loop order. Elevators numbered
                     // 4 or higher are skipped, so nothing is written past 0x160.
-                    currentAddress = ELEVATOR_CFG_START_ADDR + (c.ElevatorNum) * (BYTE_TOTAL_WITH_OFFSET_ELEVATOR_CFG_RECORD);
+                    currentAddress = (uint)(ELEVATOR_CFG_START_ADDR + (c.ElevatorNum) * (BYTE_TOTAL_WITH_OFFSET_ELEVATOR_CFG_RECORD));
 
                     TableRawByte[currentAddress++] = (byte)(c.DeviceId >> 0);
                     TableRawByte[currentAddress++] = (byte)(c.DeviceId >> 8);
@@ -363,9 +363,9 @@ namespace ProtectorNet.ByteTable
                 {
                     var packet = new TablePacket(
                         PanelId,
-                        ServerPacketType.CONFIG_DT_BANK_110,
-                        PanelPacketType.CONFIG_DT_BANK_110,
-                        PanelPacketType.CONFIG_DT_BANK_111,
+                        ServerPacketType.UpdateFlashDeviceCfgBundleTable,
+                        PanelPacketType.UpdateFlashDeviceCfgBundleTable_Ack,
+                        PanelPacketType.UpdateFlashDeviceCfgBundleTable_Nack,
                         numOfPackets
                     );
 

@@ -81,9 +81,9 @@ namespace ProtectorNet.ByteTable
                 {
                     var packet = new TablePacket(
                         PanelId,
-                        ServerPacketType.CONFIG_DT_BANK_112,
-                        PanelPacketType.CONFIG_DT_BANK_112,
-                        PanelPacketType.CONFIG_DT_BANK_113,
+                        ServerPacketType.UpdateFlashDeviceHgTable,
+                        PanelPacketType.UpdateFlashDeviceHgTable_Ack,
+                        PanelPacketType.UpdateFlashDeviceHgTable_Nack,
                         numOfPackets
                     );
 

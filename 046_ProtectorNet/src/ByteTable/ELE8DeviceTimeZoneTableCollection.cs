@@ -108,7 +108,7 @@ namespace ProtectorNet.ByteTable
                     if (spans.Count > 0)
                         Data.AddRange(spans);
                     else //topup each relay with generic TZ
-                        Data.AddRange(CreateGenericFloorTimeZone(panelId, i, j, FloorTimeZoneMode.RelayDisabled));
+                        Data.AddRange(CreateGenericFloorTimeZone(panelId, i, j, FloorTimeZoneMode.Lockdown));
                 }
             }
         }

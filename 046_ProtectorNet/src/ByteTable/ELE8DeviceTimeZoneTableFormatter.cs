@@ -113,7 +113,7 @@ namespace ProtectorNet.ByteTable
 
                 if (NumOfValidWordsInSector[sectorNumber] != 0)
                 {
-                    TablePacket p = new TablePacket(PanelId, ServerPacketType.RelayTable, PanelPacketType.RelayTableWrading, PanelPacketType.ThisIsLastPacket, i);
+                    TablePacket p = new TablePacket(PanelId, ServerPacketType.UpdateFlashFloorTzTable, PanelPacketType.UpdateFlashFloorTzTable_Ack, PanelPacketType.UpdateFlashFloorTzTable_Nack, i);
                     // The four header bytes are the bank, the sector, the total number of valid
                     // sectors, and this sector's word count.
                     byte[] payloadHeaderByte = new byte[] { bankNumber, sectorNumber, NumOfValidSectorsInBank, NumOfValidWordsInSector[sectorNumber] };

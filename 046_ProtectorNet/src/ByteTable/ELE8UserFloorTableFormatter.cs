@@ -122,7 +122,7 @@ namespace ProtectorNet.ByteTable
                 if (numOfValidWordsInSector[(bank << 7) + sector] != 0)
                 {
 
-                    var packet = new TablePacket(PanelId, ServerPacketType.EleSix_Type1, PanelPacketType.EleSix_FloorUserTable_BlockRequest_Response, PanelPacketType.EleSix_FloorUserTable_BlockDone_Response, messageId);
+                    var packet = new TablePacket(PanelId, ServerPacketType.UpdateFlashUserFloorTable, PanelPacketType.UpdateFlashUserFloorTable_Ack, PanelPacketType.UpdateFlashUserFloorTable_Nack, messageId);
                     byte[] bitmapPayload = { bank, sector, numOfValidSectorsInBank[bank], numOfValidWordsInSector[(bank << 7) + sector] };
                     // The header is 4 bytes and the payload is counted in 16-bit words, e.g. 32
                     // words gives 64 bytes.
@@ -249,7 +249,7 @@ namespace ProtectorNet.ByteTable
             for (i = 0; i < numberOfUserTableEntries; )
             {
                 numberOfSiteUsers = siteCodeArray[userTableEntries[i].SiteCode.Value].numOfSiteCodeUsers;
-                referenceAddress = siteCodeArray[userTableEntries[i].SiteCode.Value].bankNum * 32768;
+                referenceAddress = (uint)(siteCodeArray[userTableEntries[i].SiteCode.Value].bankNum * 32768);
 
                 for (j = 0; j < numberOfSiteUsers; j++)
                 {

@@ -98,7 +98,7 @@ namespace ProtectorNet.ByteTable
                 if (NumOfValidWordsInSector[sector] != 0)
                 {
 
-                    var packet = new TablePacket(PanelId, ServerPacketType.EleSix_Type3, PanelPacketType.EleSix_Message_BankRequest_Response, PanelPacketType.EleSix_Message_Done_Response, messageId);
+                    var packet = new TablePacket(PanelId, ServerPacketType.UpdateFlashUserHgTable, PanelPacketType.UpdateFlashUserHgTable_Ack, PanelPacketType.UpdateFlashUserHgTable_Nack, messageId);
                     byte[] bitmapPayload = { bank, sector, NumOfValidSectorsInBank, NumOfValidWordsInSector[sector] };
                     packet.InitPayloadBuffer(bitmapPayload.Length, (NumOfValidWordsInSector[sector] * 2));
                     byte[] payload = new byte[(NumOfValidWordsInSector[sector] * 2)];

@@ -96,7 +96,7 @@ namespace ProtectorNet.ByteTable
 
                 if (NumOfValidWordsInSector[currentSector] != 0)
                 {
-                    var packet = new TablePacket(this.PanelId, ServerPacketType.LoadHolidayTimeZoneTablePacket, PanelPacketType.LoadHolidayTimeZoneTableACK, PanelPacketType.LoadHolidayTimeZoneTableNAK, sequenceID);
+                    var packet = new TablePacket(this.PanelId, ServerPacketType.UpdateFlashUserHtzTable, PanelPacketType.UpdateFlashUserHtzTable_Ack, PanelPacketType.UpdateFlashUserHtzTable_Nack, sequenceID);
 
                     // The header holds the bank, the sector, the bank's valid sector count and the
                     // sector's word count. The payload is that many 16-bit words, so it is twice

@@ -182,7 +182,7 @@ namespace ProtectorNet.ByteTable
 
                 if (numOfValidWordsInSector[(currentBank << 7) + currentSector] != 0)
                 {
-                    var packet = new TablePacket(PanelId, ServerPacketType.LoadTablePacket, PanelPacketType.LoadTableACK, PanelPacketType.LoadTableNAK, sequenceID);
+                    var packet = new TablePacket(PanelId, ServerPacketType.UpdateFlashUserTable, PanelPacketType.UpdateFlashUserTable_Ack, PanelPacketType.UpdateFlashUserTable_Nack, sequenceID);
 
                     // The header holds the bank, the sector, the bank's sector count and the
                     // sector's word count. The payload is twice the word count in bytes.

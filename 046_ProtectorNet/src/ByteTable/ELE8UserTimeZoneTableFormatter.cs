@@ -79,7 +79,7 @@ namespace ProtectorNet.ByteTable
 
                     if(numOfValidWordsInSector[(index1 << 7) + index2] != 0)
                     {
-                        TablePacket packet = new TablePacket((uint)PanelId, ServerPacketType.UploadTableTripleByteWithSW, PanelPacketType.UploadTableReqTriByteWithSw, PanelPacketType.UploadTableReqTribyteWithSwError, uuidCounter);
+                        TablePacket packet = new TablePacket((uint)PanelId, ServerPacketType.UpdateFlashUserTzTable, PanelPacketType.UpdateFlashUserTzTable_Ack, PanelPacketType.UpdateFlashUserTzTable_Nack, uuidCounter);
                         // The header holds the bank, the sector, the number of sectors in this
                         // bank and the number of words in this sector. The payload is words × 2
                         // bytes, read from the start of the sector.

@@ -329,7 +329,7 @@ namespace ProtectorNet.ByteTable
             PRSDDoorHolidayTimeZoneTable[] tableData = data.AsOrdered().ToArray();
             using (MemoryStream ms = new MemoryStream(TableRawByte))
             {
-                ms.WriteTo(true, writer =>
+                ByteWriter.WriteTo(ms, true, writer =>
                 {                    
                     // Writing always starts at offset 0 of the single bank.
                     writer.MoveToPos(0);
@@ -388,7 +388,7 @@ namespace ProtectorNet.ByteTable
                 // header, not from the sequence.
                 if (NumOfValidWordsInSector[(int)sector] != 0)
                 {
-                    var packet = new ProtectorNet.Controllers.TablePacket((uint)PanelId, ProtectorNet.Controllers.ServerPacketType.PRS_PANEL_PARAMETERS, PanelPacketType.PRS_DATA_CHUNK_ACK, PanelPacketType.PRS_ERROR_ACK, packetSeq);
+                    var packet = new ProtectorNet.Controllers.TablePacket((uint)PanelId, ProtectorNet.Controllers.ServerPacketType.UpdateFlashDoorHtzTable, PanelPacketType.UpdateFlashDoorHtzTable_Ack, PanelPacketType.UpdateFlashDoorHtzTable_Nack, packetSeq);
 
                     // The five-byte header is the bank as two bytes, low byte first, then the
                     // sector, the number of valid sectors in the bank, and the word count of this

@@ -295,7 +295,7 @@ namespace ProtectorNet.ByteTable
                 }
                 if (NumOfValidWordsInSector[newSector] != 0)
                 {
-                    TablePacket packet = new TablePacket(PanelId, ServerPacketType.TABLE_DEVICE_IOB_CFG_DAT, PanelPacketType.TABLE_DEVICE_IOB_CFG_SEND_REQ, PanelPacketType.TABLE_DEVICE_IOB_CFG_DAT_ACK, count);
+                    TablePacket packet = new TablePacket(PanelId, ServerPacketType.UpdateFlashDeviceCfgBundleTable, PanelPacketType.UpdateFlashDeviceCfgBundleTable_Ack, PanelPacketType.UpdateFlashDeviceCfgBundleTable_Nack, count);
 
 
                     byte[] header = new byte[] { newBank, newSector, NumOfValidSectorsInBank, NumOfValidWordsInSector[newSector] };

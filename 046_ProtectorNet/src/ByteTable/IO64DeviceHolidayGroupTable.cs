@@ -3,7 +3,6 @@ using System;
 using ProtectorNet.ByteTools;
 using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.Controllers;
-using ModelValidator = ProtectorNet.CustomAttributes.ModelValidator;
 using ProtectorNet.Db;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

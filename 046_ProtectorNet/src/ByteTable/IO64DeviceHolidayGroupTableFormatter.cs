@@ -91,7 +91,7 @@ namespace ProtectorNet.ByteTable
                 }
                 if (NumOfValidWordsInSector[newSector] != 0)
                 {
-                    TablePacket packet = new TablePacket(PanelId, ServerPacketType.TABLE_HOLIDAY_CFG_DAT, PanelPacketType.TABLE_HOLIDAY_CFG_SEND_REQ, PanelPacketType.TABLE_HOLIDAY_CFG_DAT_ACK, count);
+                    TablePacket packet = new TablePacket(PanelId, ServerPacketType.UpdateFlashDeviceHgTable, PanelPacketType.UpdateFlashDeviceHgTable_Ack, PanelPacketType.UpdateFlashDeviceHgTable_Nack, count);
                     // Fill up the packet
                     // payload =  Bank + Sector + LastBank(#ofValidSectors-in-the-LAST-bank) + WordCntInSector (#ofValidWords)+ TANK_DATA (count of words)*2
 

@@ -5,15 +5,12 @@ using System;
 using ProtectorNet.ByteTools;
 using ProtectorNet.Cameras.Abstract;
 using ProtectorNet.Controllers;
-using ModelValidator = ProtectorNet.CustomAttributes.ModelValidator;
 using ProtectorNet.Db;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using ProtectorNet.Controllers.Gen1.Abstract;
-using RelayOutputOptions = ProtectorNet.Controllers.Gen1.Abstract.RelayOutputOptions;
-using RelayOutputOptionsConfigHelper = ProtectorNet.Lockset.Schlage.Common.RelayOutputOptionsConfigHelper;
 using validation = ProtectorNet.Lang.Validation;
 using ProtectorNet.Lockset.Schlage.Common;
 
@@ -50,7 +47,7 @@ namespace ProtectorNet.ByteTable
                 isPlaceHolder = true,
                 StartTime = new DateTime(2012, 1, 1,0,0,0),
                 StopTime = new DateTime(2012, 1, 1, 0, 0, 1),
-                Mode = (int)FloorTimeZoneMode.TimeZone
+                Mode = (int)FloorTimeZoneMode.Card
             };
         }
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using ProtectorNet.ByteTools;
 using ProtectorNet.Controllers;
-using ModelValidator = ProtectorNet.CustomAttributes.ModelValidator;
 using ProtectorNet.Db;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
@@ -11,7 +10,6 @@ using Newtonsoft.Json;
 using System.Collections;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using validation = ProtectorNet.Lang.Validation;
-using InputTimeZoneConfigHelper = ProtectorNet.Lockset.Schlage.Common.InputTimeZoneConfigHelper;
 using ProtectorNet.Lockset.Schlage.Common;
 
 namespace ProtectorNet.ByteTable

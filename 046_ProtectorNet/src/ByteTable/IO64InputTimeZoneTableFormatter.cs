@@ -105,7 +105,7 @@ namespace ProtectorNet.ByteTable
                 // next bank and sector.
                 if (NumOfValidWordsInSector[sector] != 0)
                 {
-                    var newTablePacket = new TablePacket(PanelId, ServerPacketType.GetInputTimeZoneTable, PanelPacketType.InputTimeZoneTableChunk, PanelPacketType.InputTimeZoneTableChunkAck, incTableId);
+                    var newTablePacket = new TablePacket(PanelId, ServerPacketType.UpdateFlashInputTzTable, PanelPacketType.UpdateFlashInputTzTable_Ack, PanelPacketType.UpdateFlashInputTzTable_Nack, incTableId);
                     // The header holds the bank, the sector, the number of valid sectors, and the
                     // word count, each cast to one byte.
                     var payloadHeaderBuffer = new byte[] { bank, sector, (byte)NumOfValidSectorsInBank, (byte)NumOfValidWordsInSector[sector] };

@@ -92,7 +92,7 @@ namespace ProtectorNet.ByteTable
                 // Empty sectors are skipped, but the packet id still increases.
                 if (NumOfValidWordsInSector[sector] != 0)
                 {
-                    var newTablePacket = new TablePacket(PanelId, ServerPacketType.GetOutputHolidayTimeZoneTable, PanelPacketType.UpdateOutputHolidayTimeZoneTableChunk, PanelPacketType.UpdateOutputHolidayTimeZoneTableChunkAck, incTableId);
+                    var newTablePacket = new TablePacket(PanelId, ServerPacketType.UpdateFlashOutputHtzTable, PanelPacketType.UpdateFlashOutputHtzTable_Ack, PanelPacketType.UpdateFlashOutputHtzTable_Nack, incTableId);
                     var payloadHeaderBuffer = new byte[] { bank, sector, (byte)NumOfValidSectorsInBank, (byte)NumOfValidWordsInSector[sector] };
                     newTablePacket.InitPayloadBuffer(payloadHeaderBuffer.Length, NumOfValidWordsInSector[sector] * 2);
                     var newPayload = new byte[NumOfValidWordsInSector[sector] * 2];

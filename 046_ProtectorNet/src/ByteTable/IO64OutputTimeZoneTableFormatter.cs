@@ -100,7 +100,7 @@ namespace ProtectorNet.ByteTable
                 }
                 if (NumOfValidWordsInSector[sector] != 0)
                 {
-                    var newTablePacket = new TablePacket(PanelId, ServerPacketType.GetOutputTimeZoneTable, PanelPacketType.UpdateOutputTimeZoneTableChunk, PanelPacketType.UpdateOutputTimeZoneTableChunkAck, incTableId);
+                    var newTablePacket = new TablePacket(PanelId, ServerPacketType.UpdateFlashOutputTzTable, PanelPacketType.UpdateFlashOutputTzTable_Ack, PanelPacketType.UpdateFlashOutputTzTable_Nack, incTableId);
                     var payloadHeaderBuffer = new byte[] { bank, sector, (byte)NumOfValidSectorsInBank, (byte)NumOfValidWordsInSector[sector] };
                     newTablePacket.InitPayloadBuffer(payloadHeaderBuffer.Length, NumOfValidWordsInSector[sector] * 2);
                     var newPayload = new byte[NumOfValidWordsInSector[sector] * 2];

@@ -298,7 +298,7 @@ public class IO64PanelConfigTableFormatter : OneBankTableFormatter<IO64PanelConf
             if (NumOfValidWordsInSector[currentSector] != 0)
             {
                 //create a packet
-                var packet = new TablePacket(PanelId, ServerPacketType.FWUpdatePacket, PanelPacketType.FWUpdatePacketAckOk, PanelPacketType.FWUpdatePacketAckFail, packetNumber);
+                var packet = new TablePacket(PanelId, ServerPacketType.UpdateFlashPanelCfgTable, PanelPacketType.UpdateFlashPanelCfgTable_Ack, PanelPacketType.UpdateFlashPanelCfgTable_Nack, packetNumber);
 
                 // The four-byte header is bank, sector, valid sector count in the bank, and word
                 // count of this sector.

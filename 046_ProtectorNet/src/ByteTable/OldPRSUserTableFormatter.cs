@@ -232,7 +232,7 @@ namespace ProtectorNet.ByteTable
                 // the count covers the sector from its start up to its last non-0xFF byte.
                 if (numOfValidWordsInSector[(bankNum << 7) + sectorNum] != 0)
                 {
-                    var tablePacket = new TablePacket(PanelId, ServerPacketType.UserTableData, PanelPacketType.UserTablePart, PanelPacketType.CardStatus, packetNumber);
+                    var tablePacket = new TablePacket(PanelId, ServerPacketType.UpdateFlashUserTable, PanelPacketType.UpdateFlashUserTable_Ack, PanelPacketType.UpdateFlashUserTable_Nack, packetNumber);
                     // Five-byte header: bank number low byte then high byte, sector, the bank's
                     // sector count, and the word count; for example, bank 199 sector 3 of a
                     // 4-sector bank with 118 words gives C7 00 03 04 76.

@@ -55,7 +55,7 @@ namespace ProtectorNet.ByteTable
                 // them.
                 if (NumOfValidWordsInSector[nextSector] != 0)
                 {
-                    TablePacket td = new TablePacket(PanelId, ServerPacketType.ServerTransmitSetupData, PanelPacketType.TransmitSetupDataLastTable, PanelPacketType.TransmitSetupData, logicalIndex);
+                    TablePacket td = new TablePacket(PanelId, ServerPacketType.UpdateFlashActionCfgBundleTable, PanelPacketType.UpdateFlashActionCfgBundleTable_Ack, PanelPacketType.UpdateFlashActionCfgBundleTable_Nack, logicalIndex);
 
                     // Five header bytes: bank low byte, bank high byte, sector, total valid
                     // sectors, and words in this sector. Bank 423 is sent as 0xA7, 0x01.
@@ -282,7 +282,7 @@ namespace ProtectorNet.ByteTable
             // copy, so the table bytes end up in TableRawByte.
             using (MemoryStream contentStream = new MemoryStream(TableRawByte))
             {
-                contentStream.WriteTo(true, (writer) =>
+                ByteWriter.WriteTo(contentStream, true, (writer) =>
                 {
                     writer.MoveToPos(0);
                     // Each record is 10 bytes: type 1, target 1, param1 2, param2 2, flags 1,

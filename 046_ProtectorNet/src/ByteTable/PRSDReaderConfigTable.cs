@@ -49,8 +49,8 @@ public class PRSDReaderConfigTable : IValidatableObject, ISupportDefaultValues
     {
         get
         {
-            if(ForElevator) return ReaderLinkedDevice.Elevator;
-            return IsInside ? ReaderLinkedDevice.Internal : DeviceId != default ? ReaderLinkedDevice.External : ReaderLinkedDevice.None;
+            if(ForElevator) return ReaderLinkedDevice.Reader_Linked_Elevator;
+            return IsInside ? ReaderLinkedDevice.Reader_Linked_Door_Inside : DeviceId != default ? ReaderLinkedDevice.Reader_Linked_Door_Outside : ReaderLinkedDevice.Reader_Linked_None;
         }
     }
 

@@ -116,9 +116,9 @@ namespace ProtectorNet.ByteTable
 
         public override IEnumerable<TablePacket> GetTablePackets()
         {
-            var serverPacketType = (byte)ServerPacketType.Q1PRSDeviceHolidayGroups;//0x5F
-            var panelComPacketType = (byte)PanelPacketType.PRSDeviceHolidayGroup;//0x6E
-            var panelAckPacketType = (byte)PanelPacketType.PRSDeviceHolidayGroupAck;//0x6F
+            var serverPacketType = (byte)ServerPacketType.UpdateFlashDeviceHgTable;//0x5F
+            var panelComPacketType = (byte)PanelPacketType.UpdateFlashDeviceHgTable_Ack;//0x6E
+            var panelAckPacketType = (byte)PanelPacketType.UpdateFlashDeviceHgTable_Nack;//0x6F
 
             var requestedBank = (ushort)StartBank;
             var requestedSector = (byte)0;

@@ -35,7 +35,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         [Range(0d, 1d)]
         [Required(ErrorMessageResourceName = nameof(Validation.AttributeRequired), ErrorMessageResourceType = typeof(Validation))]
-        [DefaultValue(ReaderLocation.External)]
+        [DefaultValue(ReaderLocation.Reader_0)]
         public ReaderLocation ReaderNum { get; set; }
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace ProtectorNet.ByteTable
                         Index = 0,
                         Hour = 0,
                         Min = 0,
-                        Mode = (int)FloorTimeZoneMode.Free
+                        Mode = (int)FloorTimeZoneMode.Unlock
                     }
                 );
             }

@@ -89,7 +89,7 @@ namespace ProtectorNet.ByteTable
 
                 if (NumOfValidWordsInSector[startingSector] != 0)
                 {
-                    var packet = new ProtectorNet.Controllers.TablePacket(this.PanelId, ServerPacketType.EL2SetTimeZones, PanelPacketType.CSP_ELEVATOR_HOLIDAY_TIMEZONES_INFO, PanelPacketType.CSP_ELEVATOR_HOLIDAY_TIMEZONES_DATA_SEGMENT, tablePacketNumber);
+                    var packet = new ProtectorNet.Controllers.TablePacket(this.PanelId, ServerPacketType.UpdateFlashFloorHtzTable, PanelPacketType.UpdateFlashFloorHtzTable_Ack, PanelPacketType.UpdateFlashFloorHtzTable_Nack, tablePacketNumber);
                     // Bank number low byte first, then sector, valid sector count and this
                     // sector's word count.
                     var packetHeader = new byte[]

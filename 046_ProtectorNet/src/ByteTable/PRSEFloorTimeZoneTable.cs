@@ -122,9 +122,9 @@ namespace ProtectorNet.ByteTable
                 if (NumOfValidWordsInSector[startingSectorNumber] != 0)
                 {
                     TablePacket tablePacket = new TablePacket(PanelId,
-                        ServerPacketType.SendTableData,
-                        PanelPacketType.TableDataAck,
-                        PanelPacketType.PanelError,
+                        ServerPacketType.UpdateFlashFloorTzTable,
+                        PanelPacketType.UpdateFlashFloorTzTable_Ack,
+                        PanelPacketType.UpdateFlashFloorTzTable_Nack,
                         commandSeqNo);
                     // Five-byte header: bank low byte, bank high byte, sector number, valid sector
                     // count and this sector's word count; bank 408 gives 0x98 then 0x01.
@@ -375,7 +375,7 @@ namespace ProtectorNet.ByteTable
                     if (items.Count > 0)
                         Data.AddRange(items);
                     else
-                        Data.AddRange(CreateGenericFloorTimeZone(panelId,i, j,FloorTimeZoneMode.NoAccess));
+                        Data.AddRange(CreateGenericFloorTimeZone(panelId,i, j,FloorTimeZoneMode.Lockdown));
                 }
             }
         }

@@ -148,9 +148,9 @@ namespace ProtectorNet.ByteTable
 					//panelId, sendPacket, ackPacket, nakPacket, sequence
 					var packet = new TablePacket(
 						PanelId,
-						ServerPacketType.CloudToPanelFlash2WriteReqV3,
-						PanelPacketType.PanelToCloudFlash2WriteAckV3,
-						PanelPacketType.PanelToCloudFlash2WriteNakV3,
+						ServerPacketType.UpdateFlashUserFloorTable,
+						PanelPacketType.UpdateFlashUserFloorTable_Ack,
+						PanelPacketType.UpdateFlashUserFloorTable_Nack,
 						Sequence
 						);
 

@@ -119,9 +119,9 @@ namespace ProtectorNet.ByteTable
                 if (NumOfValidWordsInSector[startingSectorNumber] != 0)
                 {
                     var tablePacket = new TablePacket(PanelId,
-                        ServerPacketType.SendInputTimeZones,
-                        PanelPacketType.InputTimeZonesAck,
-                        PanelPacketType.PanelError,
+                        ServerPacketType.UpdateFlashInputHtzTable,
+                        PanelPacketType.UpdateFlashInputHtzTable_Ack,
+                        PanelPacketType.UpdateFlashInputHtzTable_Nack,
                         commandSeqNo);
                     // Header: bank low byte, bank high byte, sector, valid sector count and word
                     // count; bank 421 gives 0xA5 then 0x01.

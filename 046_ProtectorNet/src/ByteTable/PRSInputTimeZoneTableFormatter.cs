@@ -85,7 +85,7 @@ public class PRSInputTimeZoneTableFormatter : PRSOneBankTableFormatter<PRSInputT
             // request ids can have gaps.
             if (NumOfValidWordsInSector[(byte)nextSector] != 0)
             {
-                var packet = new TablePacket(this.PanelId, ServerPacketType.BtldrTable, PanelPacketType.BtldrDataRequest, PanelPacketType.BtldrDataResponse, requestId);
+                var packet = new TablePacket(this.PanelId, ServerPacketType.UpdateFlashInputTzTable, PanelPacketType.UpdateFlashInputTzTable_Ack, PanelPacketType.UpdateFlashInputTzTable_Nack, requestId);
                 // The bank goes low byte first, then the sector, the bank's valid sector count and
                 // this sector's word count.
                 byte[] header = [(byte)nextBank, (byte)(nextBank >> 8), nextSector, (byte)NumOfValidSectorsInBank, (byte)NumOfValidWordsInSector[(byte)nextSector]];

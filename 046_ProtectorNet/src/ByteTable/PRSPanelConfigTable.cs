@@ -1,3 +1,4 @@
+using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.NetworkingHeleprs;
 using ProtectorNet.Notifications.Helpers;

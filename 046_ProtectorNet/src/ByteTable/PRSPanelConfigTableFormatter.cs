@@ -175,7 +175,7 @@ namespace ProtectorNet.ByteTable
 
             using (MemoryStream ms = new MemoryStream(TableRawByte))
             {
-                ms.WriteTo(true, writer =>
+                ByteWriter.WriteTo(ms, true, writer =>
                 {
                     // The time zone is looked up by its standard name and evaluated at the
                     // provider's current UTC time, so the DST transitions written are those
@@ -412,7 +412,7 @@ namespace ProtectorNet.ByteTable
                 if (NumOfValidWordsInSector[sector] != 0)
                 {
                     TablePacket storeTable = new TablePacket(PanelId,
-                        ServerPacketType.StoreTable, PanelPacketType.StoreTable, PanelPacketType.StoreTableResponse,
+                        ServerPacketType.UpdateFlashPanelCfgTable, PanelPacketType.UpdateFlashPanelCfgTable_Ack, PanelPacketType.UpdateFlashPanelCfgTable_Nack,
                         sequence);
                     // The five-byte header is the bank low byte, the bank high byte, the sector,
                     // the valid sector count and the word count. Bank 416 gives 0xA0 and then

@@ -80,8 +80,8 @@ namespace ProtectorNet.ByteTable
                 }
                 if (NumOfValidWordsInSector[currSectorNumber] != 0)
                 {
-                    var tablePacket = new TablePacket(PanelId, ServerPacketType.ConfigUpdateData,
-                                                      PanelPacketType.ConfigUpdateResponse, PanelPacketType.ConfigUpdateResponseNAK, configSequence);
+                    var tablePacket = new TablePacket(PanelId, ServerPacketType.UpdateFlashUserHgTable,
+                                                      PanelPacketType.UpdateFlashUserHgTable_Ack, PanelPacketType.UpdateFlashUserHgTable_Nack, configSequence);
                     // The bank number goes low byte first.
                     var packetHeader = new byte[] { (byte)currBankNumber, (byte)(currBankNumber >> 8), currSectorNumber, NumOfValidSectorsInBank, NumOfValidWordsInSector[currSectorNumber] };
                     // The payload is two bytes per valid word. Sectors are taken 256 bytes apart,

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ProtectorNet.Controllers;
 using ProtectorNet.Db;
-using static ProtectorNet.Controllers.ChecksumGenerator;
 
 namespace ProtectorNet.ByteTable
 {
@@ -114,7 +113,7 @@ namespace ProtectorNet.ByteTable
                 // PopulateDataArray set to one word are still sent.
                 if (numOfValidWordsInSector[bank * SECTOR_COUNT_MAX + sector] != 0)
                 {
-                    var packet = new TablePacket(PanelId, ServerPacketType.DownloadUserTableTimeZone, PanelPacketType.ControllerAttemptUserTimeZoneTableDownload, PanelPacketType.ControllerReceivedAllUserTimeZoneTable, packetIndex);
+                    var packet = new TablePacket(PanelId, ServerPacketType.UpdateFlashUserTzTable, PanelPacketType.UpdateFlashUserTzTable_Ack, PanelPacketType.UpdateFlashUserTzTable_Nack, packetIndex);
                     // The header is 5 bytes: the bank number low byte first, then the sector, the
                     // bank's valid-sector count and the sector's valid-word count. For example,
                     // bank 398 (0x018E) goes out as 0x8E, 0x01.

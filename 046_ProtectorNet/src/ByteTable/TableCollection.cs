@@ -22,6 +22,8 @@ namespace ProtectorNet.ByteTable
 
         public bool Remove(T item) => Data.Remove(item);
 
+        public int IndexOf(T item) => Data.IndexOf(item);
+
         protected TableCollection()
         {
         }

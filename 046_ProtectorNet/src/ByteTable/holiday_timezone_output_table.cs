@@ -104,9 +104,9 @@ namespace ProtectorNet.ByteTable
                 if (NumOfValidWordsInSector[nextSectorNo] != 0)
                 {
                     var packet = new TablePacket(PanelId,
-                        ServerPacketType.PRS_DOWNLOAD_HOLIDAY_TABLE_RESPONSE,
-                        PanelPacketType.TABLE_OUT_HOLIDAY,
-                        PanelPacketType.TABLE_OUT_HOLIDAY_OFFSET,
+                        ServerPacketType.UpdateFlashOutputHtzTable,
+                        PanelPacketType.UpdateFlashOutputHtzTable_Ack,
+                        PanelPacketType.UpdateFlashOutputHtzTable_Nack,
                         index);
 
                     // The bank number goes low byte first, so 422 (0x01A6) is sent as 0xA6, 0x01.

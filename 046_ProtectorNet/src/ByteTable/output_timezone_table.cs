@@ -85,9 +85,9 @@ namespace ProtectorNet.ByteTable
                 if (NumOfValidWordsInSector[nextSectorNo] != 0)
                 {
                     var packet = new TablePacket(PanelId,
-                        ServerPacketType.PRS_DOWNLOAD_TABLE_RESPONSE,
-                        PanelPacketType.TABLE_OUT_TIME_ZONE,
-                        PanelPacketType.TABLE_OUT_TIME_ZONE_OFFSET,
+                        ServerPacketType.UpdateFlashOutputTzTable,
+                        PanelPacketType.UpdateFlashOutputTzTable_Ack,
+                        PanelPacketType.UpdateFlashOutputTzTable_Nack,
                         index);
 
                     // The bank number goes low byte first, so 403 (0x0193) is sent as 0x93, 0x01.

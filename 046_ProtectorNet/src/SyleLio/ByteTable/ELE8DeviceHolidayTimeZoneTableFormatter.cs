@@ -93,7 +93,7 @@ namespace ProtectorNet.ByteTable
 
                 if (NumOfValidWordsInSector[sectorId] != 0)
                 {
-                    var oPacket = new TablePacket(PanelId, ServerPacketType.gen1TablePacket, PanelPacketType.HolidayTableAck_112, PanelPacketType.HolidayTableNAck_113, packetSeqId);
+                    var oPacket = new TablePacket(PanelId, ServerPacketType.UpdateFlashFloorHtzTable, PanelPacketType.UpdateFlashFloorHtzTable_Ack, PanelPacketType.UpdateFlashFloorHtzTable_Nack, packetSeqId);
                     byte[] loPayloadHead = { bankId, sectorId, NumOfValidSectorsInBank, NumOfValidWordsInSector[sectorId] };
 
                     oPacket.InitPayloadBuffer(loPayloadHead.Length, NumOfValidWordsInSector[sectorId] * 2);

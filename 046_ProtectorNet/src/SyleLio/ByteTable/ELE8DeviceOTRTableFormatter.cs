@@ -106,7 +106,7 @@ namespace ProtectorNet.ByteTable
 
                 if (NumOfValidWordsInSector[sectorId] != 0)
                 {
-                    var oPacket = new TablePacket(PanelId, ServerPacketType.gen1OTRTablePacket, PanelPacketType.OTRTableAck_114, PanelPacketType.OTRTableNAck_115, packetSeqId);
+                    var oPacket = new TablePacket(PanelId, ServerPacketType.UpdateFlashElevatorOtzTable, PanelPacketType.UpdateFlashElevatorOtzTable_Ack, PanelPacketType.UpdateFlashElevatorOtzTable_Nack, packetSeqId);
                     // The header is bank, sector, valid-sector count and word count. The payload
                     // is twice the word count in bytes.
                     byte[] loPayloadHead = { bankId, sectorId, NumOfValidSectorsInBank, NumOfValidWordsInSector[sectorId] };

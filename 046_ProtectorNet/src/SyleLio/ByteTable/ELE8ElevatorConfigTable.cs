@@ -31,7 +31,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         [Range(0d, 1d)]
         [Required(ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeRequired")]
-        [DefaultValue(ReaderLocation.NotApplicable)]
+        [DefaultValue(ReaderLocation.Reader_None)]
         public ReaderLocation ReaderNum { get; set; }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Lang;
 using System;
@@ -35,7 +36,7 @@ namespace ProtectorNet.ByteTable
         {
             var results = new List<ValidationResult>();
 
-            if (PanelConnectionMode == (byte)TCPConnectionMode.ClientOnly)
+            if (PanelConnectionMode == (byte)TCPConnectionMode.Static)
             {
                 // The address is parsed in the form returned by RemoveLeadingZerosOnIP, not as
                 // stored. The stored string keeps whatever was entered.

@@ -312,7 +312,7 @@ namespace ProtectorNet.ByteTable
 				// advances, so each ID tracks the position in the walk.
 				if (NumOfValidWordsInSector[currentSector] != 0)
 				{
-					TablePacket i = new TablePacket(PanelId, ServerPacketType.SET_TABLE_PACKET, PanelPacketType.ELE8_SEND_CONFIG1_TABLE, PanelPacketType.ELE8_RECEIVE_CONFIG1_TABLE, PanelMessageID);
+					TablePacket i = new TablePacket(PanelId, ServerPacketType.UpdateFlashPanelCfgTable, PanelPacketType.UpdateFlashPanelCfgTable_Ack, PanelPacketType.UpdateFlashPanelCfgTable_Nack, PanelMessageID);
 					// The four-byte header is bank, sector, total valid sectors and this sector's
 					// word count.
 					var headerInfo = new byte[] { currentBank, currentSector, (byte)NumOfValidSectorsInBank, (byte)NumOfValidWordsInSector[currentSector] };

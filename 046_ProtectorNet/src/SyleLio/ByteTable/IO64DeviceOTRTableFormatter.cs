@@ -94,7 +94,7 @@ namespace ProtectorNet.ByteTable
                 // numbers can skip values.
                 if (NumOfValidWordsInSector[Sector] != 0)
                 {
-                    var packet = new TablePacket(PanelId, ServerPacketType.TablesSync, PanelPacketType.OverrideTableAckPacket, PanelPacketType.PanelTables, Index);
+                    var packet = new TablePacket(PanelId, ServerPacketType.UpdateFlashElevatorOtzTable, PanelPacketType.UpdateFlashElevatorOtzTable_Ack, PanelPacketType.UpdateFlashElevatorOtzTable_Nack, Index);
                     var header = new byte[] { Bank, Sector, NumOfValidSectorsInBank, NumOfValidWordsInSector[Sector] };
 
                     packet.InitPayloadBuffer(header.Length, NumOfValidWordsInSector[Sector] * 2);
