@@ -149,7 +149,7 @@ namespace ProtectorNet.ByteTable
 
                 ELE8InputConfigTable input = new ELE8InputConfigTable();
                 input.SetDefaults();
-                input.Usage = IOInputUsage.NotUsed;
+                input.Usage = IOInputUsage.Disable;
                 input.DoNotReportEvents = true;
                 input.Index = index;
                 result.InputConfigTables.Add(input);
@@ -160,14 +160,14 @@ namespace ProtectorNet.ByteTable
 
                 ELE8OutputConfigTable output = new ELE8OutputConfigTable();
                 output.SetDefaults();
-                output.Usage = IORelayUsage.NotUsed;
+                output.Usage = IORelayUsage.Disable;
                 output.Index = index;
                 // The default time zone equals the output index, e.g. output 5 uses time zone 5.
                 output.TimeZone = (Byte)index;
                 result.OutputConfigTables.Add(output);
             }
 
-            var relayMap = panel.CreateRelayMap(forOutput: false);
+            var relayMap = panel.CreateRelayMap(false);
 
             int elevNum = 0;
             foreach (var elevator in panel.Elevators.Where(a => !a.DeletedOn.HasValue).OrderBy(a => a.Id))
@@ -195,8 +195,8 @@ namespace ProtectorNet.ByteTable
                 var endFloor = elevator.Floors.OrderByDescending(a => a.ExpanderIndex).ThenByDescending(a => a.RelayIndex).FirstOrDefault();
                 // Each elevator needs at least one floor. With none, FirstOrDefault returns null
                 // and this dereference throws.
-                elevConfig.StartRelayIndex = startFloor.ExpanderIndex.ConvertLocalRelayIndexToGlobalIndex(startFloor.RelayIndex);
-                elevConfig.EndRelayIndex = endFloor.ExpanderIndex.ConvertLocalRelayIndexToGlobalIndex(endFloor.RelayIndex);
+                elevConfig.StartRelayIndex = ElevatorHelpers.ConvertLocalRelayIndexToGlobalIndex(startFloor.ExpanderIndex, startFloor.RelayIndex);
+                elevConfig.EndRelayIndex = ElevatorHelpers.ConvertLocalRelayIndexToGlobalIndex(endFloor.ExpanderIndex, endFloor.RelayIndex);
                 elevConfig.LinkedExpanders = CalculateUsedExpanders(elevator);
 
                 //Now "test" to see if all the expanders are sequential
@@ -263,7 +263,7 @@ namespace ProtectorNet.ByteTable
                     if (assignment.FloorId == default(Int32))
                         continue;
 
-                    var ioNum = expander.Index.ConvertLocalRelayIndexToGlobalIndex(assignment.Index);
+                    var ioNum = ElevatorHelpers.ConvertLocalRelayIndexToGlobalIndex(expander.Index, assignment.Index);
                     var elevator = panel.Elevators.Where(a => a.Id == expander.ElevatorId).FirstOrDefault();
                     if (elevator == null)
                         throw new System.InvalidOperationException("Unable to locate elevator for id " + expander.ElevatorId);
@@ -283,7 +283,7 @@ namespace ProtectorNet.ByteTable
 
                     // A disabled floor still gets its target, time zone, holiday group and
                     // elevator index. Only its usage is set to Unused instead of FloorPulse.
-                    output.Usage = floor.Disabled ? IORelayUsage.Unused : IORelayUsage.FloorPulse;
+                    output.Usage = floor.Disabled ? IORelayUsage.Disable : IORelayUsage.Elevator_Floor;
                     output.Target = (Byte)floor.FloorNumber;
                     // Each relay keeps the time zone that matches its own global io number, the
                     // same as the default set when the outputs are created.
@@ -299,7 +299,7 @@ namespace ProtectorNet.ByteTable
                         ELE8InputConfigTable inputEntry = result.InputConfigTables.Where(a => a.Index == ioNum).FirstOrDefault();
                         if (inputEntry == null)
                             throw new System.InvalidOperationException("Unable to locate the input for io " + ioNum);
-                        inputEntry.Usage = IOInputUsage.FloorExitButton;
+                        inputEntry.Usage = IOInputUsage.Elevator_Button;
                         inputEntry.Target = (Byte)assignment.FloorNumber;
                         inputEntry.IsInverted = elevator.InputsInverted;
                     }

@@ -35,7 +35,7 @@ public class IO64PanelConfigTableFormatter : OneBankTableFormatter<IO64PanelConf
     /// <summary>
     /// Stays NotEnabled unless PrepareAsync reads a licence.
     /// </summary>
-    private PanelAllowedCardFormats _licensedCardFormats = PanelAllowedCardFormats.NotEnabled;
+    private PanelAllowedCardFormats _licensedCardFormats = PanelAllowedCardFormats.CyvonixOnly;
 
     /// <summary>
     /// Bank 0x74 is the first bank sent in packets and is recorded as LastBankNumber.
@@ -100,7 +100,7 @@ public class IO64PanelConfigTableFormatter : OneBankTableFormatter<IO64PanelConf
 
         var compensatedCardFormat = _licensedCardFormats;
 
-        var compensatedConnectionMode = Regex.Match(panelConfig.ServerAddress, IPV4AddressExpression).Success ? ServerConnectWithMode.SERVER_CONNECT_WITH_IP_ADDRESS : ServerConnectWithMode.SERVER_CONNECT_WITH_DOMAIN_NAME;
+        var compensatedConnectionMode = Regex.Match(panelConfig.ServerAddress, IPV4AddressExpression).Success ? ServerConnectWithMode.IPAddress : ServerConnectWithMode.HostName;
 
         // A MemoryStream over an existing array writes straight into TableRawByte and cannot grow
         // past its length.
@@ -119,14 +119,14 @@ public class IO64PanelConfigTableFormatter : OneBankTableFormatter<IO64PanelConf
 
                 
                 writer.WriteInt(panelConfig.PanelId)
-                      .WriteIP(panelConfig.PanelConnectionMode == (byte)PanelConnectMode.LOCK_CONNECT_CLIENT ? "1.1.1.1" : panelConfig.PanelIpAddress) 
-                      .WriteIP(compensatedConnectionMode == ServerConnectWithMode.SERVER_CONNECT_WITH_IP_ADDRESS ? panelConfig.ServerAddress : "0.0.0.0")
+                      .WriteIP(panelConfig.PanelConnectionMode == (byte)TCPConnectionMode.DHCP ? "1.1.1.1" : panelConfig.PanelIpAddress) 
+                      .WriteIP(compensatedConnectionMode == ServerConnectWithMode.IPAddress ? panelConfig.ServerAddress : "0.0.0.0")
                       .WriteShort(_tcpConfig.OverridePort > 0 ? _tcpConfig.OverridePort : _tcpConfig.ListenPort)
                       .WriteShort(panelConfig.PanelPassword)
                       .WriteByte(panelConfig.PanelConnectionMode)
                       .WriteByte(panelConfig.RunMode)
                       .WriteByte((byte)compensatedConnectionMode)
-                      .WritePadding()
+                      .WritePadding(1)
                       .WriteByte((byte)compensatedCardFormat)
                       .WriteByte(panelConfig.LCDBackLightMode)
                       .WriteByte(panelConfig.LCDBackLightDuty)
@@ -142,10 +142,10 @@ public class IO64PanelConfigTableFormatter : OneBankTableFormatter<IO64PanelConf
                     // week in month, and hour. A week number above 4 is written as 0.
                     writer.WriteBytes(new byte[] {
                             ((byte)dstSet.Item1.Month),
-                            new Nibble((int)dstSet.Item1.DayOfWeek, GetWeekInMonth(dstSet.Item1) > 4 ? 0 : GetWeekInMonth(dstSet.Item1)).values,
+                            new Nibble((int)dstSet.Item1.DayOfWeek, dstSet.Item1.GetWeekInMonth() > 4 ? 0 : dstSet.Item1.GetWeekInMonth()).values,
                             ((byte)dstSet.Item1.Hour),
                             ((byte)dstSet.Item2.Month),
-                            new Nibble((int)dstSet.Item2.DayOfWeek, GetWeekInMonth(dstSet.Item2) > 4 ? 0 : GetWeekInMonth(dstSet.Item2)).values,
+                            new Nibble((int)dstSet.Item2.DayOfWeek, dstSet.Item2.GetWeekInMonth() > 4 ? 0 : dstSet.Item2.GetWeekInMonth()).values,
                             ((byte)dstSet.Item2.Hour)
                         });
                 }
@@ -167,9 +167,9 @@ public class IO64PanelConfigTableFormatter : OneBankTableFormatter<IO64PanelConf
                       .WriteByte(panelConfig.ForcedOpenBuzzerAdditionalTime)
                       .WriteByte(panelConfig.ForcedOpenBlockingTimeAfterDoorClosed)
                       .WriteByte(0) //reserved motion
-                      .WriteIP(panelConfig.PanelConnectionMode == (byte)PanelConnectMode.LOCK_CONNECT_CLIENT ? "255.255.255.0" : panelConfig.PanelSubnetMask)
-                      .WriteIP(panelConfig.PanelConnectionMode == (byte)PanelConnectMode.LOCK_CONNECT_CLIENT ? "0.0.0.0" : panelConfig.GatewayIpAddress)
-                      .WriteIP(panelConfig.PanelConnectionMode == (byte)PanelConnectMode.LOCK_CONNECT_CLIENT ? "8.8.8.8" : panelConfig.DnsIpAddress)
+                      .WriteIP(panelConfig.PanelConnectionMode == (byte)TCPConnectionMode.DHCP ? "255.255.255.0" : panelConfig.PanelSubnetMask)
+                      .WriteIP(panelConfig.PanelConnectionMode == (byte)TCPConnectionMode.DHCP ? "0.0.0.0" : panelConfig.GatewayIpAddress)
+                      .WriteIP(panelConfig.PanelConnectionMode == (byte)TCPConnectionMode.DHCP ? "8.8.8.8" : panelConfig.DnsIpAddress)
                       .WriteByte(panelConfig.HTTPServerMode)
                       .WriteByte(panelConfig.WifiNetworkType)
                       .WriteByte(panelConfig.WifiSecurityType)
@@ -210,7 +210,7 @@ public class IO64PanelConfigTableFormatter : OneBankTableFormatter<IO64PanelConf
                       .MoveToPos(128)
                       .WriteString(panelConfig.PanelName,32,0x00)
                       .MoveToPos(160)
-                      .WriteString(compensatedConnectionMode == ServerConnectWithMode.SERVER_CONNECT_WITH_IP_ADDRESS ? string.Empty : panelConfig.ServerAddress, 64, 0x00)
+                      .WriteString(compensatedConnectionMode == ServerConnectWithMode.IPAddress ? string.Empty : panelConfig.ServerAddress, 64, 0x00)
                       .MoveToPos(224) 
                       .WriteString(panelConfig.WifiSSID, 31, 0x00) 
                       .MoveToPos(256)
@@ -262,7 +262,7 @@ public class IO64PanelConfigTableFormatter : OneBankTableFormatter<IO64PanelConf
         PanelFlags2 result = 0;
         result |= PanelFlags2.ENABLE_USER_DISABLE_FEATURE;
 
-        if (panelConfig.CardFormat34Bit == CardFormat34Bit.HID1)
+        if (panelConfig.CardFormat34Bit == CardFormat34Bit.HID)
         {
             result |= PanelFlags2.HID34BITC10001Format;
         }

@@ -56,9 +56,9 @@ namespace ProtectorNet.ByteTable
 
         public override IEnumerable<TablePacket> GetTablePackets()
         {
-            var serverPacketType = (byte)ServerPacketType.Q1UserHolidayTimeZone;//0x54
-            var panelComPacketType = (byte)PanelPacketType.UserHolidayTimeZone;//0x58
-            var panelAckPacketType = (byte)PanelPacketType.UserHolidayTimeZoneAck;//0x59
+            var serverPacketType = (byte)ServerPacketType.UpdateFlashUserHtzTable;//0x54
+            var panelComPacketType = (byte)PanelPacketType.UpdateFlashUserHtzTable_Ack;//0x58
+            var panelAckPacketType = (byte)PanelPacketType.UpdateFlashUserHtzTable_Nack;//0x59
 
             var requestedBank = (ushort)StartBank;
             var requestedSector = (byte)0;

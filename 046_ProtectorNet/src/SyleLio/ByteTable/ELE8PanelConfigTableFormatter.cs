@@ -81,7 +81,7 @@ namespace ProtectorNet.ByteTable
 			if (string.IsNullOrEmpty(panelConfig.ServerAddress)) panelConfig.ServerAddress = "0.0.0.0";
 
 			var cardFormat = _licensedCardFormats;
-			var connectionMode = (Regex.Match(panelConfig.ServerAddress, IPV4AddressExpression).Success ? ServerConnectWithMode.ByIp : ServerConnectWithMode.ByName);
+			var connectionMode = (Regex.Match(panelConfig.ServerAddress, IPV4AddressExpression).Success ? ServerConnectWithMode.IPAddress : ServerConnectWithMode.HostName);
 			// The stream wraps the existing TableRawByte buffer, so writes land directly in the
 			// table and cannot grow it past its length.
 			using (MemoryStream stream = new MemoryStream(TableRawByte))
@@ -99,8 +99,8 @@ namespace ProtectorNet.ByteTable
 					// port falls back to ListenPort unless OverridePort is positive.
 					writer
 						.WriteInt(panelConfig.PanelId)
-						.WriteIP(panelConfig.PanelConnectionMode == (byte) ConnectionMode.PullFromServerEner8 ? "1.1.1.1" : panelConfig.PanelIpAddress)
-						.WriteIP(connectionMode == ServerConnectWithMode.ByIp ? panelConfig.ServerAddress : "0.0.0.0")
+						.WriteIP(panelConfig.PanelConnectionMode == (byte)TCPConnectionMode.DHCP ? "1.1.1.1" : panelConfig.PanelIpAddress)
+						.WriteIP(connectionMode == ServerConnectWithMode.IPAddress ? panelConfig.ServerAddress : "0.0.0.0")
                         .WriteShort(_tcpConfig.OverridePort > 0 ? _tcpConfig.OverridePort : _tcpConfig.ListenPort)
 						.WriteShort(panelConfig.PanelPassword)
 						.WriteByte(panelConfig.PanelConnectionMode)
@@ -138,9 +138,9 @@ namespace ProtectorNet.ByteTable
 						.WriteByte(panelConfig.ForcedOpenBuzzerAdditionalTime)
 						.WriteByte(panelConfig.ForcedOpenBlockingTimeAfterDoorClosed)
 						.WriteByte((byte)GetPanelFlags(panelConfig))
-						.WriteIP(panelConfig.PanelConnectionMode == (byte) ConnectionMode.PullFromServerEner8 ? "255.255.255.0" : panelConfig.PanelSubnetMask)
-						.WriteIP(panelConfig.PanelConnectionMode == (byte) ConnectionMode.PullFromServerEner8 ? "0.0.0.0" : panelConfig.GatewayIpAddress)
-						.WriteIP(panelConfig.PanelConnectionMode == (byte) ConnectionMode.PullFromServerEner8 ? "8.8.8.8" : panelConfig.DnsIpAddress)
+						.WriteIP(panelConfig.PanelConnectionMode == (byte)TCPConnectionMode.DHCP ? "255.255.255.0" : panelConfig.PanelSubnetMask)
+						.WriteIP(panelConfig.PanelConnectionMode == (byte)TCPConnectionMode.DHCP ? "0.0.0.0" : panelConfig.GatewayIpAddress)
+						.WriteIP(panelConfig.PanelConnectionMode == (byte)TCPConnectionMode.DHCP ? "8.8.8.8" : panelConfig.DnsIpAddress)
 						.WriteByte(panelConfig.HTTPServerMode)
 						.WriteByte(panelConfig.WifiNetworkType)
 						.WriteByte(panelConfig.WifiSecurityType)
@@ -171,7 +171,7 @@ namespace ProtectorNet.ByteTable
 						.MoveToPos(0x80)
 						.WriteString(panelConfig.PanelName, 32, 0)
 						.MoveToPos(0xA0)
-						.WriteString(connectionMode == ServerConnectWithMode.ByIp ? String.Empty : panelConfig.ServerAddress, 64, 0)
+						.WriteString(connectionMode == ServerConnectWithMode.IPAddress ? String.Empty : panelConfig.ServerAddress, 64, 0)
 						.WriteByte(GetCardFormat32_26(panelConfig), "cardFormat32_26")
 						.WriteByte(GetCardFormat36_34(panelConfig), "cardFormat36_34")
 						.WriteByte(GetCardFormat40_37(panelConfig), "cardFormat40_37")
