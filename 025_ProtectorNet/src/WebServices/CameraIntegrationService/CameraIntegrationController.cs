@@ -760,7 +760,6 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 						.Where(e => e.Id == recordingServer.Partition.CustomerId)
 						.FirstOrDefaultAsync();
 
-#if RECORDING_SESSION // RecordingSession (055, the recording-server hub) does not build yet; no session can exist until it does.
 					if (_recordingSessionStore.TryGetSession(session.TenantId, cameraIntegrator.Id, out var recordingSessionBase)
 						&& recordingSessionBase is ProtectorNet.Cameras.Recording.RecordingSession recordingSession) {
 						recordingSession.Name = cameraIntegrator.Name;
@@ -776,7 +775,6 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 							ConfigId = (Guid?)configId
 						};
 					}
-#endif
 				}
                 
 				return Ok(new CameraConfigResponse() {
@@ -852,9 +850,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 			if (cameras == null || cameras.Count == 0)
 				return new NotFoundObjectResult(id);
 
-#if RECORDING_SESSION // RecordingSession (055, the recording-server hub) does not build yet; no session can exist until it does.
 			ProtectorNet.Cameras.Recording.RecordingSession recSession = null;
-#endif
 			foreach (var camera in cameras) {
 				var associationList = camera.Associations.ToList();
 				foreach (var association in associationList) {
@@ -873,7 +869,6 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 					foreach (var profile in profiles)
 						profile.DoSoftDelete();
 
-#if RECORDING_SESSION // RecordingSession (055, the recording-server hub) does not build yet; no session can exist until it does.
 					if (!localCamera.ParentCameraId.HasValue
 						&& _recordingSessionStore.TryGetSession(session.TenantId, camera.CameraIntegratorId, out var recSessionBase)
 						&& recSessionBase is ProtectorNet.Cameras.Recording.RecordingSession recordingSession) {
@@ -885,7 +880,6 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 						recSession.Config.DeleteCamera(Guid.NewGuid(), localCamera.Id);
 
 					recSession = null;
-#endif
 				}
 			}
 

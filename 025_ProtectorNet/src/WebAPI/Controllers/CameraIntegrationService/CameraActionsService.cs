@@ -152,7 +152,6 @@ public class CameraActionsService : SydeRo
 
         // Only a concrete RecordingSession is used here. Any other session type falls through to
         // the offline error.
-#if RECORDING_SESSION // RecordingSession (055, the recording-server hub) does not build yet; no session can exist until it does.
         if (_recordingSessionStore.TryGetSession(session.TenantId, camera.CameraIntegratorId, out var iSession)
             && iSession is RecordingSession recordingSession)
         {
@@ -160,7 +159,6 @@ public class CameraActionsService : SydeRo
             // The query profileId is not checked against the camera.
             return AsActionResult(await recordingSession.Connection.GotoPreset(camId, profileId ?? (preset.CameraProfileId ?? 0), preset.SourceId));
         }
-#endif
         return await ReturnValidationError(Validation.RecordingServerOffline);
     }
     
@@ -267,7 +265,6 @@ public class CameraActionsService : SydeRo
             && local.ParentCameraId is not null)
             camId = local.ParentCameraId.Value;
         
-#if RECORDING_SESSION // RecordingSession (055, the recording-server hub) does not build yet; no session can exist until it does.
         if (_recordingSessionStore.TryGetSession(session.TenantId, ((Camera)camera).CameraIntegratorId, out var iSession)
             && iSession is RecordingSession recordingSession)
         {
@@ -313,7 +310,6 @@ public class CameraActionsService : SydeRo
                 await stream.CopyToAsync(outputStream);
             }){FileDownloadName = "export.mp4"};
         }
-#endif
         return await ReturnValidationError(Validation.RecordingServerOffline);;
     }
 
@@ -351,7 +347,6 @@ public class CameraActionsService : SydeRo
             && local.ParentCameraId is not null)
             camId = local.ParentCameraId.Value;
         
-#if RECORDING_SESSION // RecordingSession (055, the recording-server hub) does not build yet; no session can exist until it does.
         if (_recordingSessionStore.TryGetSession(session.TenantId, ((Camera)camera).CameraIntegratorId, out var iSession)
             && iSession is RecordingSession recordingSession)
         {
@@ -363,7 +358,6 @@ public class CameraActionsService : SydeRo
             
             return AsActionResult(await recordingSession.Connection.ContinuousMove(camId, profileId.Value, x, y, z));
         }
-#endif
         return await ReturnValidationError(Validation.RecordingServerOffline);;
     }
     
