@@ -5,7 +5,16 @@
  * encrypted with the hub's key, reports its status and its cameras (one video source each, NewCamera), answers the
  * hub's requests by their request id (Response): a snapshot it makes (a PNG of the camera's own colour, with the
  * time asked for in its log) and the configuration it keeps (AddOrUpdateConfig, DeleteConfig, SendLatestConfig).
- * No cameras, streams or recordings stand behind it.
+ * Recordings: a triggered recording (TriggerRecording) is kept as a range from the pre-buffer before now to the
+ * post-buffer after it, and its frame is written as a file under the first enabled storage folder it was configured
+ * with (<path>/<camera id>/<range id>.png); GetRecordingRanges lists a camera's ranges, GetStorageDrives the drive of
+ * this machine that holds the temporary folder, GetStorageStatus each kept storage's drive space and the files and
+ * recorded seconds per camera in its folder, ResyncStorageDatabase counts a storage's files again, and ExportVideo
+ * uploads the frames of the ranges in the span asked for to the web server's /api/Cameras/Upload.
+ * Streams: StartLiveStream and StartPlaybackStream answer the browser's offer with an SDP answer (one sendonly media
+ * section per section of the offer) and one host ICE candidate through the hub (WebRTCOffer, WebRTCICECandidate);
+ * a playback at a time no range holds answers StreamError; later candidates, offers, speed changes and the close are
+ * kept per session. No camera, video or media transport stands behind it.
  */
 using System.Collections.Concurrent;
 using Microsoft.AspNetCore.SignalR.Client;
@@ -31,7 +40,10 @@ namespace ProtectorNet.Stubs.RecordingServerStandIn
         private readonly HubConnection _hub;
         private readonly PKICrypto _keys = new();
         private readonly string[] _cameras;
+        private readonly string _hubUrl;
+        private readonly Func<HttpMessageHandler>? _handler;
         private string? _secret;
+        private int _lastRangeId;
 
         public int Id { get; private set; }
         /// <summary>The hub's public key, as Authorize gave it.</summary>
@@ -42,6 +54,21 @@ namespace ProtectorNet.Stubs.RecordingServerStandIn
         /// <summary>The configuration the hub sent, by type and id (its JSON).</summary>
         public ConcurrentDictionary<(string Type, int Id), string> Config { get; } = new();
         public Action<string> Log { get; set; } = _ => { };
+        /// <summary>The recorded ranges, by camera id.</summary>
+        public ConcurrentDictionary<int, List<RecordingRange>> Recordings { get; } = new();
+        /// <summary>The open stream sessions, by session id.</summary>
+        public ConcurrentDictionary<Guid, StreamSession> Streams { get; } = new();
+
+        /// <summary>A stream session as the browser opened it through the hub, with what was signalled since.</summary>
+        public class StreamSession
+        {
+            public int CameraId { get; set; }
+            public DateTime? PlaybackTime { get; set; }
+            public int Speed { get; set; } = 1;
+            public string Offer { get; set; } = "";
+            public string Answer { get; set; } = "";
+            public List<string> Candidates { get; } = new();
+        }
 
         public StandInRecordingServer(string hubUrl, string keyFile, params string[] cameras) : this(hubUrl, keyFile, null, cameras) { }
 
@@ -50,6 +77,7 @@ namespace ProtectorNet.Stubs.RecordingServerStandIn
         {
             _keys.GenerateOrLoad(keyFile);
             _cameras = cameras;
+            (_hubUrl, _handler) = (hubUrl, handler);
             _hub = new HubConnectionBuilder().WithUrl(hubUrl, options =>
             {
                 if (handler == null) return;
@@ -61,6 +89,33 @@ namespace ProtectorNet.Stubs.RecordingServerStandIn
                 Respond(request, Snapshot(camera, time)));
             _hub.On<string, Guid, string>("AddOrUpdateConfig", (type, configId, content) => Task.Run(() => Configured(type, configId, content)));
             _hub.On<string, Guid, int>("DeleteConfig", (type, configId, id) => Config.TryRemove((type, id), out _));
+            _hub.On<Guid, int, int, int, int>("TriggerRecording", (request, camera, profile, pre, post) =>
+                Respond(request, Trigger(camera, pre, post)));
+            _hub.On<Guid, int, int, string>("GetRecordingRanges", (request, camera, profile, _) =>
+                Respond(request, Recordings.GetValueOrDefault(camera, [])));
+            _hub.On<Guid>("GetStorageDrives", request => Respond(request, new[] { Drive(Path.GetTempPath()) }));
+            _hub.On<Guid>("GetStorageStatus", request => Respond(request, Storages().Select(e => Stats(e.Id, e.Path)).ToList()));
+            _hub.On<Guid, int>("ResyncStorageDatabase", (request, storage) =>
+            {
+                var found = Storages().FirstOrDefault(e => e.Id == storage);
+                Log($"storage {storage} resynced: {(found.Path == null ? 0 : Stats(found.Id, found.Path).Recordings!.Sum(e => e.Size))} bytes");
+                return _hub.InvokeAsync("Response", request, "");
+            });
+            _hub.On<Guid, int, int, Guid, DateTime, DateTime, bool>("ExportVideo", (request, camera, profile, transfer, start, stop, _) =>
+                Export(request, camera, transfer, start, stop));
+            _hub.On<Guid, int, int, WebRTCProtocol, string>("StartLiveStream", (session, camera, _, _, offer) =>
+                Open(session, camera, null, offer));
+            _hub.On<Guid, int, int, WebRTCProtocol, DateTime, string, string>("StartPlaybackStream", (session, camera, _, _, time, offer, _) =>
+                Open(session, camera, time, offer));
+            _hub.On<Guid, string>("WebRTCICECandidate", (session, candidate) => Streams.GetValueOrDefault(session)?.Candidates.Add(candidate));
+            _hub.On<Guid, string>("WebRTCOffer", (session, offer) =>
+                Streams.TryGetValue(session, out var stream) ? Answer(session, stream, offer) : Task.CompletedTask);
+            _hub.On<Guid, int>("ChangePlaybackSpeed", (session, speed) =>
+            {
+                if (Streams.TryGetValue(session, out var stream)) stream.Speed = speed;
+                Log($"stream {session} at speed {speed}");
+            });
+            _hub.On<Guid>("ClosePeerConnection", session => Log(Streams.TryRemove(session, out _) ? $"stream {session} closed" : $"no stream {session}"));
         }
 
         /// <summary>Connects and registers; true when the hub took the registration.</summary>
@@ -125,10 +180,116 @@ namespace ProtectorNet.Stubs.RecordingServerStandIn
         /// <summary>The picture of the camera at that index: 16 by 16 pixels of its own colour.</summary>
         public static byte[] Png(int index) => StandInRecorder.Png(16, 16, (byte)(index * 70), 90, (byte)(255 - index * 60));
 
+        /// <summary>A triggered recording: kept as a range, its frame written to the first enabled storage.</summary>
+        private RecordingServerResult Trigger(int camera, int pre, int post)
+        {
+            if (!Cameras.TryGetValue(camera, out var name))
+                return new RecordingServerResult { Message = $"Camera {camera} not found" };
+            var now = DateTime.UtcNow;
+            var range = new RecordingRange
+            {
+                Id = Interlocked.Increment(ref _lastRangeId), StartTime = now.AddSeconds(-pre),
+                StopTime = now.AddSeconds(post), Reason = "Triggered"
+            };
+            Recordings.GetOrAdd(camera, _ => []).Add(range);
+            var storage = Storages().FirstOrDefault(e => !e.Disabled);
+            if (storage.Path != null)
+            {
+                Directory.CreateDirectory(Path.Combine(storage.Path, $"{camera}"));
+                File.WriteAllBytes(Path.Combine(storage.Path, $"{camera}", $"{range.Id}.png"), Png(Array.IndexOf(_cameras, name)));
+            }
+            Log($"recording {range.Id} of {name} from {range.StartTime:HH:mm:ss} to {range.StopTime:HH:mm:ss} in {storage.Path ?? "no storage"}");
+            return new RecordingServerResult { Result = CommandResult.Success, Id = $"{range.Id}" };
+        }
+
+        /// <summary>The storage folders the hub configured (Storage), with their ids.</summary>
+        private IEnumerable<(int Id, string Path, bool Disabled)> Storages() => Config
+            .Where(e => e.Key.Type == nameof(ConfigType.Storage)).OrderBy(e => e.Key.Id)
+            .Select(e => Newtonsoft.Json.Linq.JObject.Parse(e.Value))
+            .Select(e => ((int)e["Id"]!, (string)e["Path"]!, (bool?)e["Disabled"] ?? false));
+
+        /// <summary>The drive of this machine that holds the path, as one disk with one partition.</summary>
+        private static DiskInformation Drive(string path)
+        {
+            var drive = new DriveInfo(path);
+            return new DiskInformation
+            {
+                Model = drive.DriveFormat, TotalSize = drive.TotalSize, AllocatedSize = drive.TotalSize - drive.TotalFreeSpace,
+                Partitions = [new PartitionInformation
+                {
+                    Path = drive.RootDirectory.FullName, TotalSize = drive.TotalSize, FreeSpace = drive.TotalFreeSpace,
+                    AvailableBytes = drive.AvailableFreeSpace
+                }]
+            };
+        }
+
+        /// <summary>A storage folder's drive space, and per camera folder in it the bytes kept and the seconds recorded.</summary>
+        private StorageStats Stats(int id, string path)
+        {
+            var drive = new DriveInfo(Directory.Exists(path) ? path : Path.GetTempPath());
+            var folders = Directory.Exists(path) ? new DirectoryInfo(path).GetDirectories() : [];
+            return new StorageStats
+            {
+                Id = id, FreeSpace = drive.AvailableFreeSpace, TotalSpace = drive.TotalSize,
+                Recordings = folders.Where(e => int.TryParse(e.Name, out _)).Select(e =>
+                {
+                    var camera = int.Parse(e.Name);
+                    var files = e.GetFiles("*.png").Select(f => Path.GetFileNameWithoutExtension(f.Name)).ToHashSet();
+                    var ranges = Recordings.GetValueOrDefault(camera, []).Where(f => files.Contains($"{f.Id}")).ToList();
+                    return new RecordingStats
+                    {
+                        CameraId = camera, Size = e.GetFiles().Sum(f => f.Length), Active = ranges.Any(f => f.StopTime > DateTime.UtcNow),
+                        Duration = (long)ranges.Sum(f => (f.StopTime - f.StartTime).TotalSeconds)
+                    };
+                }).ToList()
+            };
+        }
+
+        /// <summary>Answers the export, then uploads the frames of the ranges in the span to the web server, as a file.</summary>
+        private async Task Export(Guid request, int camera, Guid transfer, DateTime start, DateTime stop)
+        {
+            var ranges = Recordings.GetValueOrDefault(camera, []).Where(e => e.StartTime < stop && e.StopTime > start).ToList();
+            await Respond(request, new RecordingServerResult { Result = CommandResult.Success, Message = $"{ranges.Count} recordings" });
+            var frames = ranges.SelectMany(_ => Png(Array.IndexOf(_cameras, Cameras.GetValueOrDefault(camera)))).ToArray();
+            using var http = _handler == null ? new HttpClient() : new HttpClient(_handler());
+            using var form = new MultipartFormDataContent { { new ByteArrayContent(frames), "file", $"{camera}-{start:yyyyMMddHHmmss}.mp4" } };
+            var uploaded = await http.PostAsync(new Uri(new Uri(_hubUrl), $"/api/Cameras/Upload?TransferId={transfer}&CameraId={camera}"), form);
+            Log($"export of {ranges.Count} recordings of camera {camera} uploaded: {(int)uploaded.StatusCode}");
+        }
+
+        /// <summary>A stream the browser opened: a playback needs a range at its time, else the hub is told the error.</summary>
+        private async Task Open(Guid session, int camera, DateTime? time, string offer)
+        {
+            if (time != null && !Recordings.GetValueOrDefault(camera, []).Any(e => e.StartTime <= time && e.StopTime >= time))
+            {
+                await _hub.InvokeAsync("StreamError", session, camera, StreamErrorType.CameraNotActive, $"No recording at {time:yyyy-MM-dd HH:mm:ss}");
+                return;
+            }
+            var stream = Streams[session] = new StreamSession { CameraId = camera, PlaybackTime = time };
+            await Answer(session, stream, offer);
+            await _hub.InvokeAsync("WebRTCICECandidate", session, $"candidate:1 1 udp 2130706431 127.0.0.1 {40000 + camera} typ host");
+            Log($"{(time == null ? "live" : "playback")} stream {session} of camera {camera} answered");
+        }
+
+        /// <summary>Answers an offer: the SDP with each media section of the offer, sent only from here.</summary>
+        private Task Answer(Guid session, StreamSession stream, string offer)
+        {
+            var lines = offer.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            var answer = new List<string> { "v=0", $"o=- {session.GetHashCode() & int.MaxValue} 2 IN IP4 127.0.0.1", "s=-", "t=0 0" };
+            foreach (var line in lines)
+                if (line.StartsWith("m=")) answer.AddRange([line, "c=IN IP4 127.0.0.1", "a=sendonly"]);
+                else if (line.StartsWith("a=mid:")) answer.Add(line);
+            (stream.Offer, stream.Answer) = (offer, string.Join("\r\n", answer) + "\r\n");
+            return _hub.InvokeAsync("WebRTCOffer", session, stream.Answer);
+        }
+
         private async Task Configured(string type, Guid configId, string content)
         {
-            var id = (int?)Newtonsoft.Json.Linq.JObject.Parse(content)["Id"] ?? 0;
+            var json = Newtonsoft.Json.Linq.JObject.Parse(content);
+            var id = (int?)json["Id"] ?? 0;
             Config[(type, id)] = content;
+            if (type == nameof(ConfigType.Camera) && json["Name"] != null)
+                Cameras.TryAdd(id, (string)json["Name"]!);
             Log($"configuration {type} {id} kept");
             if (type == nameof(ConfigType.Camera))
                 await _hub.InvokeAsync("ConfigSuccess", id, configId, content);

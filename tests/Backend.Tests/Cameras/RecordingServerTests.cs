@@ -1,7 +1,17 @@
 using System.Net;
+using System.Net.Http.Json;
+using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FeatureManagement;
 using Newtonsoft.Json.Linq;
+using ProtectorNet.ACE.Abstract;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Stubs.RecordingServerStandIn;
 using Backend.Tests.Reports;
 using Backend.Tests.Status;
@@ -10,20 +20,35 @@ using static Backend.Tests.Cameras.HikvisionIntegratorTests;
 namespace Backend.Tests.Cameras;
 
 // The vendor's recording server (stubs/RecordingServerStandIn) connects to the RecordingHub, registers with its key, is
-// accepted at /api/RecordingServers in the embedded vendor build (the main one gates cameras off), logs in with the
-// secret the hub gave it, reports its cameras, and a camera's snapshot comes back through the hub.
+// accepted at /api/RecordingServers in the embedded vendor build (the main one gates cameras off; the storage routes
+// follow the RecordingServer flag, which no vendor build sets, added here), logs in with the
+// secret the hub gave it, reports its cameras, and a camera's snapshot comes back through the hub; its storage, a
+// recording an action plan triggers (range, storage use, export uploaded back), and a browser's streams signalled through
+// both hubs.
 [Collection("Status metadata")]
 public class RecordingServerTests
 {
+    private sealed class RecordingVendor : VendorSpecific.EmbeddedVendorFeatures
+    {
+        public override VendorFeatureFlags FeatureFlags => base.FeatureFlags | VendorFeatureFlags.RecordingServer;
+    }
+
     private static WebApplicationFactory<App.WebServer.Program> Embedded(SignedInWebServer web) =>
-        web.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(SignedInWebServer.UseEmbeddedVendor));
+        web.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(services =>
+        {
+            var vendor = new RecordingVendor();
+            var features = new ConfigurationBuilder();
+            vendor.GenerateFeatureConfig(features);
+            services.AddSingleton<IVendorFeatures>(vendor);
+            services.AddSingleton<IFeatureDefinitionProvider>(new ConfigurationFeatureDefinitionProvider(features.Build()));
+        }));
 
     private static StandInRecordingServer StandIn(WebApplicationFactory<App.WebServer.Program> factory, params string[] cameras) =>
         new(new Uri(factory.Server.BaseAddress, "rt/recordingHub").ToString(),
             Path.Combine(Path.GetTempPath(), $"recording-server-{Guid.NewGuid():N}.key"), factory.Server.CreateHandler, cameras);
 
     /// <summary>A registered stand-in with three cameras, accepted into a seeded partition; its id once it has logged in.</summary>
-    private static async Task<(HttpClient, StandInRecordingServer, int Id)> Accepted(WebApplicationFactory<App.WebServer.Program> factory, SignedInWebServer web)
+    private static async Task<(HttpClient, StandInRecordingServer, int Id, Partition)> Accepted(WebApplicationFactory<App.WebServer.Program> factory, SignedInWebServer web)
     {
         var (db, _, partition, _) = await ReportGeneratorTests.Seed(factory.Services);
         db.Dispose();
@@ -37,14 +62,14 @@ public class RecordingServerTests
         Assert.True(added.IsSuccessStatusCode, await added.Content.ReadAsStringAsync());
         var id = (int)JObject.Parse(await added.Content.ReadAsStringAsync())["id"]!;
         for (var waited = 0; server.Cameras.Count < 3 && waited < 600; waited++) await Task.Delay(100);
-        return (client, server, id);
+        return (client, server, id, partition);
     }
 
     [Fact]
     public async Task An_accepted_recording_server_logs_in_its_cameras_are_listed_and_a_snapshot_comes_through_the_hub()
     {
         await using var web = new SignedInWebServer();
-        var (client, server, id) = await Accepted(Embedded(web), web);
+        var (client, server, id, _) = await Accepted(Embedded(web), web);
         await using (server)
         using (client)
         {
@@ -69,13 +94,126 @@ public class RecordingServerTests
     {
         await using var web = new SignedInWebServer();
         var factory = Embedded(web);
-        var (client, server, id) = await Accepted(factory, web);
+        var (client, server, id, _) = await Accepted(factory, web);
         await using var other = StandIn(factory);
         await using (server)
         using (client)
         {
             Assert.True(await other.Start());
             Assert.False(await other.LoginWith(id, "not-the-secret", server.HubKey!));
+        }
+    }
+
+    private static async Task WaitFor(Func<bool> condition, string what)
+    {
+        for (var until = DateTime.UtcNow.AddSeconds(60); !condition(); await Task.Delay(100))
+            Assert.True(DateTime.UtcNow < until, $"waited 60 s for {what}");
+    }
+
+    [Fact]
+    public async Task A_storage_folder_keeps_a_triggered_recording_whose_range_use_and_export_come_through_the_hub()
+    {
+        await using var web = new SignedInWebServer();
+        var factory = Embedded(web);
+        var (client, server, id, partition) = await Accepted(factory, web);
+        await using (server)
+        using (client)
+        {
+            var folder = Directory.CreateTempSubdirectory("recording-storage-").FullName;
+            var drive = JObject.Parse(await client.GetStringAsync($"/api/RecordingServers/{id}/LocalStorage"))["results"]![0]!["partitions"]![0]!;
+            var total = (long)drive["totalSize"]!;
+            // Less than 5% of the partition reserved is refused; the rest is kept by the server.
+            var refused = await client.PostAsJsonAsync($"/api/RecordingServers/{id}/Storage", new { Name = "Disk", Path = folder, Type = 0, ReservedSpace = total / 100 });
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            var added = await client.PostAsJsonAsync($"/api/RecordingServers/{id}/Storage", new { Name = "Disk", Path = folder, Type = 0, ReservedSpace = total / 10 });
+            Assert.True(added.IsSuccessStatusCode, await added.Content.ReadAsStringAsync());
+            var storage = (int)JObject.Parse(await added.Content.ReadAsStringAsync())["id"]!;
+            await WaitFor(() => server.Config.ContainsKey(("Storage", storage)), "the storage at the server");
+
+            // An action plan on a web trigger records the lobby camera: 5 s before, 5 s after.
+            var lobby = server.Cameras.Single(e => e.Value == "Lobby").Key;
+            using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var plan = new ActionPlan { Name = "Record", CustomerId = partition.CustomerId, PartitionId = partition.Id, PlanType = ActionPlanType.Trigger,
+                    Contents = $$"""{ "Action": { "_Type": "TriggerRecording", "Parameters": { "CameraId": {{lobby}}, "PreBuffer": 5, "PostBuffer": 5 } } }""" };
+                db.ActionPlans.Add(plan);
+                await db.SaveChangesAsync();
+                db.ActionPlanTriggers.Add(new ActionPlanTrigger { Name = "Record", TriggerType = ACETriggerType.Web, WebRoute = "hooks/record", WebMethod = HttpRequestType.POST,
+                    WebAuthType = WebAuthType.None, ActionPlanId = plan.Id, CustomerId = plan.CustomerId, PartitionId = plan.PartitionId, Logging = ACELogLevel.Info });
+                await db.SaveChangesAsync();
+            }
+            Assert.True((await factory.CreateClient().PostAsync("/hooks/record", new StringContent(""))).IsSuccessStatusCode);
+            await WaitFor(() => server.Recordings.ContainsKey(lobby), "the recording at the server");
+
+            var range = JArray.Parse(await client.GetStringAsync($"/api/Camera/{lobby}/Profiles/0/Recordings")).Single();
+            Assert.Equal("Triggered", (string)range["reason"]!);
+            Assert.Equal(10, ((DateTime)range["stopTime"]! - (DateTime)range["startTime"]!).TotalSeconds, 1);
+            var use = JObject.Parse(await client.GetStringAsync($"/api/RecordingServers/{id}/StorageStats"))["results"]!.Single()["recordings"]!.Single();
+            Assert.Equal("Lobby", (string)use["cameraName"]!);
+            Assert.Equal(StandInRecordingServer.Png(0).Length, (long)use["size"]!);
+            var span = $"startTime={(DateTime)range["startTime"]!:yyyy-MM-ddTHH:mm:ssZ}&stopTime={(DateTime)range["stopTime"]!:yyyy-MM-ddTHH:mm:ssZ}";
+            Assert.Equal(StandInRecordingServer.Png(0), await client.GetByteArrayAsync($"/api/Cameras/{lobby}/ExportVideo?{span}"));
+
+            // While its folder is there, a storage is only disabled; once the folder is gone it is removed at the server too.
+            Assert.True((bool)JObject.Parse(await (await client.DeleteAsync($"/api/RecordingStorage/{storage}")).Content.ReadAsStringAsync())["disabled"]!);
+            Directory.Delete(folder, true);
+            Assert.False((bool)JObject.Parse(await (await client.DeleteAsync($"/api/RecordingStorage/{storage}")).Content.ReadAsStringAsync())["disabled"]!);
+            await WaitFor(() => !server.Config.ContainsKey(("Storage", storage)), "the storage removed at the server");
+        }
+    }
+
+    [Fact]
+    public async Task A_browsers_streams_are_refused_for_a_disabled_camera_and_answered_by_the_recording_server_through_the_hubs()
+    {
+        await using var web = new SignedInWebServer();
+        var factory = Embedded(web);
+        var (client, server, id, _) = await Accepted(factory, web);
+        await using (server)
+        using (client)
+        {
+            // The reported cameras stay disabled (the trial's camera licence); one added by hand is enabled.
+            var added = await client.PostAsJsonAsync("/api/Cameras", new { RecordingServerId = id, Name = "Door", IpAddress = "127.0.0.20", Username = "admin", Password = "admin" });
+            Assert.True(added.IsSuccessStatusCode, await added.Content.ReadAsStringAsync());
+            var door = (int)JObject.Parse(await added.Content.ReadAsStringAsync())["id"]!;
+            var lobby = server.Cameras.Single(e => e.Value == "Lobby").Key;
+            HubConnection Browser() => new HubConnectionBuilder().WithUrl(new Uri(factory.Server.BaseAddress, "rt/notificationHub"), options =>
+            {
+                options.Transports = HttpTransportType.LongPolling;
+                options.HttpMessageHandlerFactory = _ => factory.Server.CreateHandler();
+                options.Headers["Cookie"] = web.Cookie;
+            }).Build();
+            await using var browser = Browser();
+            var errors = new List<(Guid, int, string)>();
+            var answers = new List<(Guid, string)>();
+            var candidates = new List<(Guid, string)>();
+            browser.On<Guid, int, string>("StreamError", (session, camera, error) => errors.Add((session, camera, error)));
+            browser.On<Guid, string>("WebRTCOffer", (session, answer) => answers.Add((session, answer)));
+            browser.On<Guid, string>("WebRTCICECandidate", (session, candidate) => candidates.Add((session, candidate)));
+            await browser.StartAsync();
+            const string offer = "v=0\r\no=- 1 2 IN IP4 127.0.0.1\r\ns=-\r\nt=0 0\r\nm=video 9 UDP/TLS/RTP/SAVPF 96\r\na=mid:0\r\na=recvonly\r\n";
+
+            var refused = Guid.NewGuid();
+            await browser.InvokeAsync("AddLiveStream", id, refused, lobby, 0, 0, offer);
+            Assert.Equal((refused, lobby, "CameraNotActive"), Assert.Single(errors));
+
+            var live = Guid.NewGuid();
+            await browser.InvokeAsync("AddLiveStream", id, live, door, 0, 0, offer);
+            await WaitFor(() => answers.Count == 1 && candidates.Count == 1, "the server's answer and candidate");
+            Assert.Single(errors);
+            Assert.Equal(live, answers[0].Item1);
+            Assert.Contains("m=video 9 UDP/TLS/RTP/SAVPF 96\r\nc=IN IP4 127.0.0.1\r\na=sendonly\r\na=mid:0", answers[0].Item2);
+            await browser.InvokeAsync("WebRTCICECandidate", id, live, "candidate:1 1 udp 1 127.0.0.1 50000 typ host");
+            await WaitFor(() => server.Streams[live].Candidates.Count == 1, "the browser's candidate at the server");
+            await browser.InvokeAsync("ClosePeerConnection", id, live);
+            await WaitFor(() => server.Streams.IsEmpty, "the stream closed at the server");
+
+            // A playback at a time the server holds no recording of: the server's error reaches the browser.
+            await using var player = Browser();
+            var playbackError = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+            player.On<Guid, int, string, string>("StreamError", (_, _, type, error) => playbackError.TrySetResult($"{type}: {error}"));
+            await player.StartAsync();
+            await player.InvokeAsync("AddPlaybackStream", id, Guid.NewGuid(), door, 0, 0, new DateTime(2026, 1, 1, 8, 0, 0, DateTimeKind.Utc), offer, "");
+            Assert.Equal("CameraNotActive: No recording at 2026-01-01 08:00:00", await playbackError.Task.WaitAsync(TimeSpan.FromSeconds(60)));
         }
     }
 }
