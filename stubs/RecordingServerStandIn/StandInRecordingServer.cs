@@ -2,7 +2,7 @@
  * Stands in for the vendor's on-site recording server (NVR) as the web server's RecordingHub (055) expects it: it
  * connects over SignalR, registers with its RSA public key (NewServer), is authorized by the hub (Authorize: its id,
  * the hub's public key and its secret encrypted with its own key, through PKICrypto), logs in with the secret
- * encrypted with the hub's key, reports its status and its cameras (one video source each, NewCamera), answers the
+ * encrypted with the hub's key, reports its status and its cameras (one video source and one PTZ profile each, NewCamera), answers the
  * hub's requests by their request id (Response): a snapshot it makes (a PNG of the camera's own colour, with the
  * time asked for in its log) and the configuration it keeps (AddOrUpdateConfig, DeleteConfig, SendLatestConfig).
  * Recordings: a triggered recording (TriggerRecording) is kept as a range from the pre-buffer before now to the
@@ -11,6 +11,9 @@
  * this machine that holds the temporary folder, GetStorageStatus each kept storage's drive space and the files and
  * recorded seconds per camera in its folder, ResyncStorageDatabase counts a storage's files again, and ExportVideo
  * uploads the frames of the ranges in the span asked for to the web server's /api/Cameras/Upload.
+ * PTZ: each camera keeps its pan, tilt and zoom; ContinuousMove moves it at the speed given until StopPTZ, AddPreset
+ * keeps the position under a new token, UpdatePreset renames it, RemovePreset drops it, GotoPreset moves back to it;
+ * RebootCamera, FactoryResetCamera and ResyncCamera are logged and answered.
  * Streams: StartLiveStream and StartPlaybackStream answer the browser's offer with an SDP answer (one sendonly media
  * section per section of the offer) and one host ICE candidate through the hub (WebRTCOffer, WebRTCICECandidate);
  * a playback at a time no range holds answers StreamError; later candidates, offers, speed changes and the close are
@@ -25,6 +28,7 @@ using ProtectorNet.Cameras.Common.Enums;
 using ProtectorNet.Cameras.Common.Recording;
 using ProtectorNet.Cameras.Recording;
 using ProtectorNet.Cameras.Recording.SignalR;
+using ProtectorNet.Db;
 using ProtectorNet.Db.VMS;
 using ProtectorNet.Security;
 using ProtectorNet.StatusManager.Abstract;
@@ -56,6 +60,12 @@ namespace ProtectorNet.Stubs.RecordingServerStandIn
         public Action<string> Log { get; set; } = _ => { };
         /// <summary>The recorded ranges, by camera id.</summary>
         public ConcurrentDictionary<int, List<RecordingRange>> Recordings { get; } = new();
+        /// <summary>Each camera's pan, tilt and zoom, and its presets by token (name and position).</summary>
+        public ConcurrentDictionary<int, (float X, float Y, float Z)> Positions { get; } = new();
+        public ConcurrentDictionary<(int Camera, string Token), (string Name, (float X, float Y, float Z) Position)> Presets { get; } = new();
+        private readonly ConcurrentDictionary<int, (float X, float Y, float Z, DateTime Since)> _moves = new();
+        private int _lastPreset;
+
         /// <summary>The open stream sessions, by session id.</summary>
         public ConcurrentDictionary<Guid, StreamSession> Streams { get; } = new();
 
@@ -91,6 +101,35 @@ namespace ProtectorNet.Stubs.RecordingServerStandIn
             _hub.On<string, Guid, int>("DeleteConfig", (type, configId, id) => Config.TryRemove((type, id), out _));
             _hub.On<Guid, int, int, int, int>("TriggerRecording", (request, camera, profile, pre, post) =>
                 Respond(request, Trigger(camera, pre, post)));
+            _hub.On<Guid, int, int, float, float, float>("ContinuousMove", (request, camera, _, x, y, z) =>
+            {
+                Stop(camera);
+                _moves[camera] = (x, y, z, DateTime.UtcNow);
+                return Respond(request, Done($"camera {camera} moving {x} {y} {z}"));
+            });
+            _hub.On<Guid, int, int>("StopPTZ", (request, camera, _) => Respond(request, Done($"camera {camera} stopped at {Stop(camera)}")));
+            _hub.On<Guid, int, int, string>("AddPreset", (request, camera, _, name) =>
+            {
+                var token = $"preset{Interlocked.Increment(ref _lastPreset)}";
+                Presets[(camera, token)] = (name, Stop(camera));
+                return Respond(request, new RecordingServerResult { Result = CommandResult.Success, Id = token, Message = $"preset {name} at {Presets[(camera, token)].Position}" });
+            });
+            _hub.On<Guid, int, int, string, string>("UpdatePreset", (request, camera, _, token, name) =>
+            {
+                if (Presets.TryGetValue((camera, token), out var preset)) Presets[(camera, token)] = (name, preset.Position);
+                return Respond(request, Done($"preset {token} of camera {camera} named {name}"));
+            });
+            _hub.On<Guid, int, int, string>("RemovePreset", (request, camera, _, token) =>
+                Respond(request, Done(Presets.TryRemove((camera, token), out var _) ? $"preset {token} of camera {camera} removed" : $"no preset {token}")));
+            _hub.On<Guid, int, int, string>("GotoPreset", (request, camera, _, token) =>
+            {
+                Stop(camera);
+                if (Presets.TryGetValue((camera, token), out var preset)) Positions[camera] = preset.Position;
+                return Respond(request, Done($"camera {camera} at {Positions.GetValueOrDefault(camera)}"));
+            });
+            _hub.On<Guid, int>("RebootCamera", (request, camera) => Respond(request, Done($"camera {camera} rebooted")));
+            _hub.On<Guid, int, bool>("FactoryResetCamera", (request, camera, hard) => Respond(request, Done($"camera {camera} reset{(hard ? " (hard)" : "")}")));
+            _hub.On<Guid, int>("ResyncCamera", (request, camera) => Respond(request, Done($"camera {camera} resynced")));
             _hub.On<Guid, int, int, string>("GetRecordingRanges", (request, camera, profile, _) =>
                 Respond(request, Recordings.GetValueOrDefault(camera, [])));
             _hub.On<Guid>("GetStorageDrives", request => Respond(request, new[] { Drive(Path.GetTempPath()) }));
@@ -147,12 +186,13 @@ namespace ProtectorNet.Stubs.RecordingServerStandIn
                 {
                     Name = _cameras[i], IpAddress = $"127.0.0.{i + 10}", Username = "admin", Password = "admin",
                     SerialNumber = $"SN{i + 1:D4}", LastUpdated = now,
-                    VideoSources = [new CameraVideoSource { Token = $"source{i + 1}", ResolutionWidth = 16, ResolutionHeight = 16, Framerate = 25, LastUpdated = now }]
+                    VideoSources = [new CameraVideoSource { Token = $"source{i + 1}", ResolutionWidth = 16, ResolutionHeight = 16, Framerate = 25, LastUpdated = now }],
+                    Profiles = [new CameraProfile { Name = "Main", Token = $"profile{i + 1}", VideoSourceToken = $"source{i + 1}", PTZToken = $"ptz{i + 1}", Enable = true, CreatedOn = now, LastUpdated = now }]
                 };
                 var info = new CameraInformation
                 {
                     Manufacturer = "Stand-in", Model = "Camera", SerialNumber = camera.SerialNumber, FirmwareVersion = "1.0",
-                    Capabilities = new CameraCapabilities { VideoSources = 1 }
+                    Capabilities = new CameraCapabilities { VideoSources = 1, PanTilt = true, Zoom = true, PresetLimit = 8 }
                 };
                 var added = await _hub.InvokeAsync<NewCameraResponse?>("NewCamera", camera, info);
                 if (added == null) continue;
@@ -200,6 +240,24 @@ namespace ProtectorNet.Stubs.RecordingServerStandIn
             }
             Log($"recording {range.Id} of {name} from {range.StartTime:HH:mm:ss} to {range.StopTime:HH:mm:ss} in {storage.Path ?? "no storage"}");
             return new RecordingServerResult { Result = CommandResult.Success, Id = $"{range.Id}" };
+        }
+
+        /// <summary>Ends a camera's move: its position moved by the speed for the seconds it ran; the position.</summary>
+        private (float X, float Y, float Z) Stop(int camera)
+        {
+            var at = Positions.GetValueOrDefault(camera);
+            if (_moves.TryRemove(camera, out var move))
+            {
+                var seconds = (float)(DateTime.UtcNow - move.Since).TotalSeconds;
+                at = Positions[camera] = (at.X + move.X * seconds, at.Y + move.Y * seconds, at.Z + move.Z * seconds);
+            }
+            return at;
+        }
+
+        private RecordingServerResult Done(string what)
+        {
+            Log(what);
+            return new RecordingServerResult { Result = CommandResult.Success, Message = what };
         }
 
         /// <summary>The storage folders the hub configured (Storage), with their ids.</summary>

@@ -23,8 +23,8 @@ namespace Backend.Tests.Cameras;
 // accepted at /api/RecordingServers in the embedded vendor build (the main one gates cameras off; the storage routes
 // follow the RecordingServer flag, which no vendor build sets, added here), logs in with the
 // secret the hub gave it, reports its cameras, and a camera's snapshot comes back through the hub; its storage, a
-// recording an action plan triggers (range, storage use, export uploaded back), and a browser's streams signalled through
-// both hubs.
+// recording an action plan triggers (range, storage use, export uploaded back), a browser's streams signalled through
+// both hubs, and a camera's moves and presets.
 [Collection("Status metadata")]
 public class RecordingServerTests
 {
@@ -214,6 +214,37 @@ public class RecordingServerTests
             await player.StartAsync();
             await player.InvokeAsync("AddPlaybackStream", id, Guid.NewGuid(), door, 0, 0, new DateTime(2026, 1, 1, 8, 0, 0, DateTimeKind.Utc), offer, "");
             Assert.Equal("CameraNotActive: No recording at 2026-01-01 08:00:00", await playbackError.Task.WaitAsync(TimeSpan.FromSeconds(60)));
+        }
+    }
+
+    [Fact]
+    public async Task A_cameras_moves_and_presets_reach_the_recording_server()
+    {
+        await using var web = new SignedInWebServer();
+        var (client, server, id, _) = await Accepted(Embedded(web), web);
+        await using (server)
+        using (client)
+        {
+            var yard = server.Cameras.Single(e => e.Value == "Yard").Key;
+            // Moves right at full speed until the stop: further right by the time between the two calls.
+            Assert.True((await client.PostAsync($"/api/Camera/{yard}/MovePTZ?x=1&y=0&z=0", null)).IsSuccessStatusCode);
+            Assert.True((await client.PostAsync($"/api/Camera/{yard}/MovePTZ?x=0&y=0&z=0", null)).IsSuccessStatusCode);
+            var panned = server.Positions[yard];
+            Assert.True(panned.X > 0 && panned.Y == 0, $"{panned}");
+
+            // The place is kept as a preset at the server (its token kept with it), renamed, recalled after another move, removed.
+            var added = await client.PostAsJsonAsync($"/api/Cameras/{yard}/Presets", new { Name = "Gate view" });
+            Assert.True(added.IsSuccessStatusCode, await added.Content.ReadAsStringAsync());
+            var preset = JObject.Parse(await added.Content.ReadAsStringAsync());
+            var token = (string)preset["sourceId"]!;
+            Assert.Equal(("Gate view", panned), server.Presets[(yard, token)]);
+            Assert.True((await client.PutAsJsonAsync($"/api/Cameras/{yard}/Presets/{preset["id"]}", new { Name = "Yard gate" })).IsSuccessStatusCode);
+            Assert.Equal("Yard gate", server.Presets[(yard, token)].Name);
+            Assert.True((await client.PostAsync($"/api/Camera/{yard}/MovePTZ?x=0&y=1&z=0", null)).IsSuccessStatusCode);
+            Assert.True((await client.PostAsync($"/api/Camera/{yard}/GotoPreset/{token}", null)).IsSuccessStatusCode);
+            Assert.Equal(panned, server.Positions[yard]);
+            Assert.True((await client.DeleteAsync($"/api/Cameras/{yard}/Presets/{preset["id"]}")).IsSuccessStatusCode);
+            Assert.Empty(server.Presets);
         }
     }
 }
