@@ -19,5 +19,6 @@ public enum IntercomIntegrationType
     BasIP,
     Akuvox,
     Aiphone,
-    AxisIntercom
+    AxisIntercom,
+    TDLFPS          // The integration whose dial and talk timeouts UpdateIntercom range-checks
 }

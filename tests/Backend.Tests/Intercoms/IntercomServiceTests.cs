@@ -1,11 +1,15 @@
 using System.Net;
+using System.Net.Http.Json;
 using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.Mvc.Testing.Handlers;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.MultiTenant.Database;
+using Backend.Tests.Auth;
 using Backend.Tests.Status;
 
 namespace Backend.Tests.Intercoms
@@ -21,7 +25,56 @@ namespace Backend.Tests.Intercoms
         private sealed class IntercomVendor : VendorSpecific.VendorFeatures
         {
             public override VendorFeatureFlags FeatureFlags => base.FeatureFlags | VendorFeatureFlags.Intercom;
-            public override IEnumerable<IntercomIntegrationType> IntercomIntegrators => new[] { IntercomIntegrationType.Generic };
+            public override IEnumerable<IntercomIntegrationType> IntercomIntegrators =>
+                new[] { IntercomIntegrationType.Generic, IntercomIntegrationType.BasIP, IntercomIntegrationType.Akuvox };
+        }
+
+        private static WebApplicationFactory<App.WebServer.Program> WithIntercomVendor(SignedInWebServer web) =>
+            web.Factory.WithWebHostBuilder(b => b.ConfigureTestServices(s =>
+            {
+                var vendor = new IntercomVendor();
+                var features = new Microsoft.Extensions.Configuration.ConfigurationBuilder();
+                vendor.GenerateFeatureConfig(features);
+                s.AddSingleton<IVendorFeatures>(vendor);
+                s.AddSingleton<Microsoft.FeatureManagement.IFeatureDefinitionProvider>(new Microsoft.FeatureManagement.ConfigurationFeatureDefinitionProvider(features.Build()));
+            }));
+
+        /// <summary>
+        /// Ann's first run and sign-in under the intercom vendor, a site, and a recording server row of the Default partition
+        /// (what accepting a registered recording server stores; no recording server is connected). Returns her browser, the
+        /// site and the recording server.
+        /// </summary>
+        private static async Task<(HttpClient Ann, int Site, int Server)> FirstRunWithARecordingServer(SignedInWebServer web)
+        {
+            var factory = WithIntercomVendor(web);
+            var ann = new HttpClient(new CookieContainerHandler { InnerHandler = factory.Server.CreateHandler(c => c.Connection.RemoteIpAddress = IPAddress.Loopback) })
+            {
+                BaseAddress = new Uri("http://localhost"),
+            };
+            await SignInWebTests.FirstRun(ann);
+            await SignInWebTests.SignIn(ann, "annlee", "Secret#2024");
+            var site = await ann.PostAsJsonAsync("/api/Sites", new { Name = "East office", TimeZone = "UTC", PartitionId = 1 });
+            using var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
+            var server = new RecordingServer { Name = "NVR", IntegratorType = ProtectorNet.Cameras.Abstract.CameraIntegratorType.RecordingServer, TimeZone = "UTC", PartitionId = 1, LastUpdated = DateTime.UtcNow };
+            db!.RecordingServers.Add(server);
+            await db.SaveChangesAsync();
+            return (ann, (int)(await site.Content.ReadFromJsonAsync<JsonNode>())!["id"]!, server.Id);
+        }
+
+        private static async Task<JsonNode> Ok(HttpResponseMessage response)
+        {
+            var body = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, body);
+            return JsonNode.Parse(body)!;
+        }
+
+        private static async Task<int> AddGeneric(HttpClient ann, int site, int server, string name, int extension) =>
+            (int)(await Ok(await ann.PostAsJsonAsync("/api/Intercoms/Generic", new { Name = name, SiteId = site, RecordingServerId = server, Extension = extension, Doors = Array.Empty<object>(), Elevators = Array.Empty<object>() })))["id"]!;
+
+        private static async Task AssertRefused(HttpResponseMessage response, string message)
+        {
+            Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+            Assert.Contains(message, await response.Content.ReadAsStringAsync());
         }
 
         [Fact]
@@ -50,7 +103,92 @@ namespace Backend.Tests.Intercoms
             var response = await gated.GetAsync("/api/Intercoms/AvailableIntegrators");
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             var value = JsonNode.Parse(await response.Content.ReadAsStringAsync())!["value"]!.AsArray();
-            Assert.Equal((int)IntercomIntegrationType.Generic, (int)Assert.Single(value)!);
+            Assert.Equal(new IntercomVendor().IntercomIntegrators.Select(e => (int)e), value.Select(e => (int)e!));
+        }
+    
+        [Fact]
+        public async Task AnApartmentRingsAnAdministratorAndAnEmptyForwardListIsRefused()
+        {
+            await using var web = new SignedInWebServer();
+            var (ann, site, server) = await FirstRunWithARecordingServer(web);
+            var lobby = await AddGeneric(ann, site, server, "Lobby", 100);
+            object Flat(object[] numbers) => new { Name = "Flat 1", Unit = "1", Floor = 1, SiteId = site, Intercoms = new[] { lobby }, Users = Array.Empty<int>(),
+                ForwardList = new { ForwardStrategy = ForwardStrategy.Sequential, RingDuration = 30, Numbers = numbers } };
+
+            await AssertRefused(await ann.PostAsJsonAsync("/api/Apartments", Flat([])), "At least one number must be assigned.");
+            await Ok(await ann.PostAsJsonAsync("/api/Apartments", Flat([new { Sequence = 1, RingDuration = 20, AdministratorId = 1 }])));
+            var list = (int)(await Ok(await ann.GetAsync("/api/ForwardLists")))["results"]!.AsArray().Single()!["id"]!;
+            var number = (await Ok(await ann.GetAsync($"/api/ForwardLists/{list}")))["result"]!["numbers"]!.AsArray().Single()!;
+            Assert.Equal(1, (int)number["administratorId"]!);
+        }
+
+        [Fact]
+        public async Task AnIntercomsIntegrationIsListedAndRenamed()
+        {
+            await using var web = new SignedInWebServer();
+            var (ann, site, server) = await FirstRunWithARecordingServer(web);
+            await AddGeneric(ann, site, server, "Lobby", 100);
+
+            var integration = (int)(await Ok(await ann.GetAsync("/api/IntercomIntegrations")))["results"]!.AsArray().Single()!["id"]!;
+            await Ok(await ann.PutAsJsonAsync($"/api/IntercomIntegrations/{integration}", new { Properties = new[] { new { Name = "Name", Value = "Lobby SIP" } } }));
+            Assert.Equal("Lobby SIP", (string)(await Ok(await ann.GetAsync($"/api/IntercomIntegrations/{integration}")))["result"]!["name"]!);
+            Assert.Contains("\"model\":\"X915\"", await ann.GetStringAsync("/api/IntercomIntegrations/Models"));
+        }
+
+        [Fact]
+        public async Task AnIntercomIsUpdatedButNotOntoAnExtensionInUseNorRebootedOffline()
+        {
+            await using var web = new SignedInWebServer();
+            var (ann, site, server) = await FirstRunWithARecordingServer(web);
+            var lobby = await AddGeneric(ann, site, server, "Lobby", 100);
+            await AddGeneric(ann, site, server, "Gate", 101);
+
+            await Ok(await ann.PutAsJsonAsync($"/api/Intercoms/{lobby}", new { Properties = new[] { new { Name = "Description", Value = "Main door" } } }));
+            Assert.Equal("Main door", (string)(await Ok(await ann.GetAsync($"/api/Intercoms/{lobby}")))["result"]!["description"]!);
+            await AssertRefused(await ann.PutAsJsonAsync($"/api/Intercoms/{lobby}", new { Properties = new[] { new { Name = "Extension", Value = "101" } } }), "Extension is already in use");
+            await AssertRefused(await ann.PostAsync($"/api/Intercoms/{lobby}/Reboot", null), "The Recording Server the intercom belongs to is offline.");
+        }
+
+        private static object Device(int site, int server, string model, string address) => new
+        {
+            Name = "Entrance", IpAddress = address, Username = "admin", Password = "secret", Model = model, SerialNumber = "S1", FirmwareVersion = "1.0",
+            MacAddress = "00:11:22:33:44:55", RecordingServerId = server, SiteId = site, Extension = 200, Config = new Dictionary<string, string>(),
+            Doors = Array.Empty<object>(), Elevators = Array.Empty<object>(),
+        };
+
+        [Fact]
+        public async Task ABasIPIntercomTakesItsModelFromTheCatalogue()
+        {
+            await using var web = new SignedInWebServer();
+            var (ann, site, server) = await FirstRunWithARecordingServer(web);
+
+            await AssertRefused(await ann.PostAsJsonAsync("/api/Intercoms/BasIP", Device(site, server, "nosuch", "10.1.1.5")), "Model not found");
+            var id = (int)(await Ok(await ann.PostAsJsonAsync("/api/Intercoms/BasIP", Device(site, server, "aa07fb", "10.1.1.5"))))["id"]!;
+            Assert.Equal((int)IntercomInterfaceType.ApartmentPanel, (int)(await Ok(await ann.GetAsync($"/api/Intercoms/{id}")))["result"]!["interfaceType"]!);
+        }
+
+        [Fact]
+        public async Task AnAkuvoxIntercomIsAddedUnderTheAkuvoxIntegration()
+        {
+            await using var web = new SignedInWebServer();
+            var (ann, site, server) = await FirstRunWithARecordingServer(web);
+
+            await Ok(await ann.PostAsJsonAsync("/api/Intercoms/Akuvox", Device(site, server, "X915", "10.1.1.6")));
+            var integration = (await Ok(await ann.GetAsync("/api/IntercomIntegrations")))["results"]!.AsArray().Single()!;
+            Assert.Equal((int)IntercomIntegrationType.Akuvox, (int)integration["integrationType"]!);
+        }
+
+        [Fact]
+        public async Task AnUnlockDuringACallNeedsTheCall()
+        {
+            await using var web = new SignedInWebServer();
+            var (ann, site, server) = await FirstRunWithARecordingServer(web);
+            var lobby = await AddGeneric(ann, site, server, "Lobby", 100);
+
+            var door = await ann.PostAsync($"/api/Intercoms/{lobby}/Call/{Guid.NewGuid()}/Door/1", null);
+            Assert.Equal(HttpStatusCode.NotFound, door.StatusCode);
+            Assert.Contains("callId", await door.Content.ReadAsStringAsync());
+            Assert.Equal(HttpStatusCode.NotFound, (await ann.PostAsync($"/api/Intercoms/{lobby}/Call/{Guid.NewGuid()}/Elevator/1", null)).StatusCode);
         }
     }
 }

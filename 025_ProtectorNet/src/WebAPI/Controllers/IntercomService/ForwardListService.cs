@@ -83,9 +83,10 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                     permission)                  // this specifies which privilege to use as override for normal context (only applies if not null)
                 .OptionalFilter(request.Filter);
 
-            // When the request gives no ordering, results are sorted by Name ascending.
+            // When the request gives no ordering, results are sorted by Extension ascending (the
+            // column behind the unmapped Name).
             var response = await DefaultPagedResponse(query, request, ct,
-                new OrderByDefinition(OrderByDirection.Ascending, nameof(ForwardList.Name)));
+                new OrderByDefinition(OrderByDirection.Ascending, nameof(ForwardList.Extension)));
             return Ok(response);
         }
 

@@ -78,7 +78,7 @@ public class IntercomIntegrationService : SydeRo
         // Soft-deleted intercoms and intercoms outside the admin's permitted partitions are
         // removed before projecting to their integrations, and the request's filter then applies
         // to the integration rows.
-        IQueryable<IntercomIntegration> query = db.Intercoms.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id).Select(e => e.Integration).OptionalFilter(request.Filter);
+        IQueryable<IntercomIntegration> query = db.Intercoms.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms).Select(e => e.Integration).OptionalFilter(request.Filter);
         if (recordingServerId != null) query = query.Where(e => e.RecordingServerId == recordingServerId);
         // Name ascending is the default sort, applied through the shared paging helper.
         var response = await DefaultPagedResponse(query, request, ct, new OrderByDefinition(OrderByDirection.ASC, "Name"));
@@ -93,7 +93,7 @@ public class IntercomIntegrationService : SydeRo
         using MainDatabaseContext db = await GetDb();
         // An integration is found only through a non-deleted intercom the admin may see. An
         // existing integration whose intercoms are all hidden or deleted still returns 404.
-        var intercomServer = await db.Intercoms.Include(e => e.Integration).ThenInclude(e => e.RecordingServer).ThenInclude(e => e.SIPService).ThenInclude(e => e.Hosts).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id).Select(e => e.Integration).Where(e => e.Id == id).FirstOrDefaultAsync();
+        var intercomServer = await db.Intercoms.Include(e => e.Integration).ThenInclude(e => e.RecordingServer).ThenInclude(e => e.SIPService).ThenInclude(e => e.Hosts).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms).Select(e => e.Integration).Where(e => e.Id == id).FirstOrDefaultAsync();
         if (intercomServer == null)
         {
             return ReturnNotFoundError(nameof(id), id);

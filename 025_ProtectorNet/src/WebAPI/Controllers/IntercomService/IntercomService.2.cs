@@ -53,7 +53,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             var intercom = await db.Intercoms
                 .Include(e => e.Integration)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Add | Permissions.Update)
+                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Edit_Intercoms)
                 .FirstOrDefaultAsync(x => x.Id == id);
 
             if (intercom == null)
@@ -94,7 +94,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             var intercom = await db.Intercoms
                 .Include(e => e.Integration)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Add | Permissions.Update)
+                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Edit_Intercoms)
                 .FirstOrDefaultAsync(x => x.Id == id);
 
             if (intercom == null)
@@ -135,7 +135,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             var intercom = await db.Intercoms
                 .Include(e => e.Integration)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Add | Permissions.Update)
+                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Edit_Intercoms)
                 .FirstOrDefaultAsync(x => x.Id == id);
 
             if (intercom == null)
@@ -272,7 +272,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             var intercom = await db.Intercoms
                 .Include(e => e.Doors)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Add | Permissions.Update)
+                .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Edit_Intercoms)
                 .FirstOrDefaultAsync(x => x.Id == id);
 
             if (intercom == null)
@@ -282,7 +282,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             // panel is deleted counts as not found.
             var door = await db.AllDoors
                 .FilterSoftDeleted()
-                .FilterDevicesByPermission(session, Permissions.View, Permissions.Add | Permissions.Update)
+                .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors, Permissions.Edit_Doors)
                 .Where(e => e.Id == doorId && e.ParentPanel.DeletedOn == null)
                 .FirstOrDefaultAsync();
 

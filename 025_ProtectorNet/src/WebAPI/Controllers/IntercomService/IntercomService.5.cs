@@ -54,7 +54,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
                 // This availability check runs before any request validation, so a disabled
                 // integration yields 404 even for an invalid request.
-                if (!_vendorFeatures.IntercomIntegrators.Contains(IntercomIntegrationType.AkuvoxSmartCube))
+                if (!_vendorFeatures.IntercomIntegrators.Contains(IntercomIntegrationType.Akuvox))
                 {
                     return NotFound();
                 }
@@ -68,8 +68,8 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                         {
                             Model = request.Model,
                             Name = request.Model,
-                            IntegrationType = IntercomIntegrationType.AkuvoxSmartCube,
-                            Type = IntercomInterfaceType.SinglePort
+                            IntegrationType = IntercomIntegrationType.Akuvox,
+                            Type = IntercomInterfaceType.SingleButton
                         };
                     }
                     else
@@ -81,7 +81,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 // A site that is soft-deleted or not writable by this session gives the same
                 // not-found error as one that does not exist.
                 var site = await dbContext.Sites.FilterSoftDeleted().FilterActorByPermission(session,
-                    Permissions.Write)
+                    Permissions.View_Sites)
                     .Where(e => e.Id == request.SiteId)
                     .FirstOrDefaultAsync();
 
@@ -95,7 +95,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 // missing or inaccessible server reports the integrator-not-found message.
                 var recordingServer = await dbContext.RecordingServers.FilterSoftDeleted()
                     .FilterActorByPermission(session,
-                    Permissions.RecordingServers)
+                    Permissions.View_Camera_Systems)
                         .Where(e => e.Id == request.RecordingServerId)
                         .FirstOrDefaultAsync();
                 if (recordingServer == null)
@@ -145,7 +145,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 // value used in the uniqueness query above.
                 var integration = new IntercomIntegration
                 {
-                    IntegrationType = IntercomIntegrationType.AkuvoxSmartCube,
+                    IntegrationType = IntercomIntegrationType.Akuvox,
                     Name = request.Name,
                     CreatedOn = DateTime.UtcNow,
                     LastUpdated = DateTime.UtcNow,
@@ -197,7 +197,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 foreach (var door in request.Doors)
                 {
                     var d = await dbContext.Doors.FilterSoftDeleted().FilterDevicesByPermission<DoorBase, HardwarePanel>(session,
-                    Permissions.Doors, Permissions.Write)
+                    Permissions.View_Doors, Permissions.View_Sites)
                     .Where(e => e.ParentPanel.PartitionId == recordingServer.PartitionId
                     && e.Id == door.Id).AnyAsync();
                     if (!d)
@@ -218,7 +218,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 foreach (var elevator in request.Elevators)
                 {
                     var found = await dbContext.Elevators.FilterSoftDeleted().FilterDevicesByPermission<Elevator, ElevatorPanel>(session,
-                    Permissions.Elevators, Permissions.Write)
+                    Permissions.View_Elevators, Permissions.View_Sites)
                     .Where(e => e.ParentPanel.PartitionId == recordingServer.PartitionId
                     && e.Id == elevator.Id).AnyAsync();
                     if (!found)

@@ -47,19 +47,19 @@ public partial class IntercomService : SydeRo
 
             // The matched model is kept because its Type later becomes the intercom's
             // InterfaceType.
-            var model = _intercomModelManager.GetModels().FirstOrDefault(m => m.GetId() == request.Model);
+            var model = _intercomModelManager.GetModels().FirstOrDefault(m => m.Model == request.Model);
             if (model is null)
             {
                 return await ReturnValidationError(request, new ValidationResult("Model not found"));
             }
 
-            Site? site = await context.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Create_X | Permissions.Update_X | Permissions.Delete_X).FirstOrDefaultAsync(e => e.Id == request.SiteId);
+            Site? site = await context.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Sites).FirstOrDefaultAsync(e => e.Id == request.SiteId);
             if (site == null)
             {
                 return await ReturnValidationError(request, new ValidationResult(Validation.SiteNotFound));
             }
 
-            var recordingServer = await context.RecordingServers.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Update_X | Permissions.Delete_X).FirstOrDefaultAsync(e => e.Id == request.RecordingServerId);
+            var recordingServer = await context.RecordingServers.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Camera_Systems).FirstOrDefaultAsync(e => e.Id == request.RecordingServerId);
 
             if (recordingServer == null)
             {
@@ -152,7 +152,7 @@ public partial class IntercomService : SydeRo
             // association.
             foreach (var door in request.Doors)
             {
-                bool doorExists = await context.Doors.FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.Create_X, Permissions.Read_X | Permissions.Update_X | Permissions.Delete_X).AnyAsync(e => e.ParentPanel.PartitionId == recordingServer.PartitionId && e.Id == door.Id);
+                bool doorExists = await context.Doors.FilterSoftDeleted().FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors, Permissions.View_Sites).AnyAsync(e => e.ParentPanel.PartitionId == recordingServer.PartitionId && e.Id == door.Id);
                 if (!doorExists)
                 {
                     return await ReturnValidationError($"Door {door.Id} does not exist");
@@ -170,7 +170,7 @@ public partial class IntercomService : SydeRo
             // early return on the first miss.
             foreach (var elevator in request.Elevators)
             {
-                bool elevatorExists = await context.Elevators.FilterSoftDeleted().FilterDevicesByPermission(session, Permissions.Create_X, Permissions.Read_X | Permissions.Update_X | Permissions.Delete_X).AnyAsync(e => e.ParentPanel.PartitionId == recordingServer.PartitionId && e.Id == elevator.Id);
+                bool elevatorExists = await context.Elevators.FilterSoftDeleted().FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators, Permissions.View_Sites).AnyAsync(e => e.ParentPanel.PartitionId == recordingServer.PartitionId && e.Id == elevator.Id);
                 if (!elevatorExists)
                 {
                     return await ReturnValidationError($"Elevator {elevator.Id} does not exist");
@@ -190,7 +190,7 @@ public partial class IntercomService : SydeRo
             context.Intercoms.Add(intercom);
             // The response reads intercom.Id after this call, so this save has to complete before
             // the response is built.
-            await _adminActivityFactory.SaveLinked(context, intercom);
+            await _adminActivityFactory.SaveLinked(context, intercom, CommonActors.ActivityType.Added);
             Guid? configId = null;
 
             // ConfigId stays null when no session exists for this tenant and server, or when the

@@ -52,7 +52,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
             // The doors linked to the intercom are loaded with the intercom. A missing,
             // soft-deleted or unpermitted intercom all give the same not-found result.
-            var intercom = await db.Intercoms.Include(e => e.Doors).ThenInclude(e => e.Door).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View | Permissions.Edit).FirstOrDefaultAsync(x => x.Id == id);
+            var intercom = await db.Intercoms.Include(e => e.Doors).ThenInclude(e => e.Door).ThenInclude(e => e.ParentPanel).ThenInclude(e => e.Site).FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms).FirstOrDefaultAsync(x => x.Id == id);
             if (intercom is null)
             {
                 return ReturnNotFoundError("id", id);
@@ -69,13 +69,12 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 return ReturnNotFoundError("callId", callId);
             }
 
-            // The door must be linked to this intercom, and the door, its site, its panel and the
-            // panel's site must all share the session's partition.
+            // The door must be linked to this intercom, and its panel and the panel's site must
+            // both lie in the session's partition scope (an empty scope is unrestricted).
+            bool InScope(int partitionId) => !session.PartitionScope.Any() || session.PartitionScope.Contains(partitionId);
             var doorAssoc = intercom.Doors.Where(e=>e.Door.Id == doorId
-            && e.Door.PartitionId==session.PartitionId 
-            && e.Door.Site.PartitionId == session.PartitionId 
-            && e.Door.ParentPanel.PartitionId== session.PartitionId
-            && e.Door.ParentPanel.Site.PartitionId== session.PartitionId).FirstOrDefault();
+            && InScope(e.Door.ParentPanel.PartitionId)
+            && InScope(e.Door.ParentPanel.Site.PartitionId)).FirstOrDefault();
             if (doorAssoc is null)
             {
                 return ReturnNotFoundError("doorId", doorId);
@@ -83,7 +82,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
             // The door is reloaded on its own under the Access and Unlock permission filter. A
             // linked door the caller cannot unlock is reported as not found.
-            var door = await db.Sites.FilterSoftDeleted().SelectMany(e => e.Panels).FilterSoftDeleted().SelectMany(a => a.Doors).Include(e => e.ParentPanel).ThenInclude(e => e.Site).Where(t => t is Door).Select(a => (Door)a).FilterDevicesByPermission<Door, HardwarePanel>(session, Permissions.Access | Permissions.Unlock).FirstOrDefaultAsync(a => a.Id == doorId);
+            var door = await db.Sites.FilterSoftDeleted().SelectMany(e => e.Panels).FilterSoftDeleted().SelectMany(a => a.Doors).Include(e => e.ParentPanel).ThenInclude(e => e.Site).Where(t => t is Door).Select(a => (Door)a).FilterDevicesByPermission<Door, HardwarePanel>(session, Permissions.Pulse_Door).FirstOrDefaultAsync(a => a.Id == doorId);
             if (door is null)
             {
                 return ReturnNotFoundError("doorId", doorId);
@@ -114,7 +113,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             {
                 // The request does not await this task, so the outcome of the unlock never reaches
                 // the caller.
-                await _doorPulseDispatcher.SendIntercomUnlockAsync(intercom, session, tenant, door, "Intercom Connect", doorAssoc.UnlockDelay);
+                await Unlock(session, callSession, intercom, door, doorAssoc, callId);
 
             });
 

@@ -48,7 +48,7 @@ public partial class IntercomService : SydeRo
             .Include(e => e.Elevators)
                 .ThenInclude(e => e.Elevator)
             .FilterSoftDeleted()
-            .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.Watch)
+            .FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms)
             .FirstOrDefaultAsync(x => x.Id == id);
 
         if (intercom == null)
@@ -81,7 +81,7 @@ public partial class IntercomService : SydeRo
             .SelectMany(a => a.Elevators)
                 .Include(e => e.ParentPanel)
                     .ThenInclude(e => e.Site)
-            .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.UnlockUnlimited | Permissions.Watch)
+            .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.Override_Floor)
             .Where(a => a.Id == elevatorId)
             .FirstOrDefaultAsync();
         if (elevator == null)
@@ -122,9 +122,9 @@ public partial class IntercomService : SydeRo
         if(floorStatus.TimeZone == FloorTimeZoneMode.Lockdown)
             return await ReturnValidationError($"Floor {apt.Floor} is in a Lockdown state and cannot be unlocked."); 
 
-        // Sets the relay to timed-on on a separate task, so the response does not wait for the
-        // change.
-        Task.Factory.StartNew(() => floorStatus.RelayState = FixtureRelayState.OnTimed);
+        // Unlocks the floor (after the link's delay) on a separate task, so the response does not
+        // wait for the change.
+        _ = Task.Factory.StartNew(() => Unlock(session, callSession, intercom, elevator, elevAssoc, floor, callId));
         // The delay comes from the intercom-elevator link, not from the elevator or floor.
         return Ok(new IntercomUnlockResponse(){
             Id = elevatorId,
