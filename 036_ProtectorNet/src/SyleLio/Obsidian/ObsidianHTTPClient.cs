@@ -187,6 +187,7 @@ namespace ProtectorNet.Obsidian
 
 
             var linkResponse = await SendJSONAsync<ServerLinkResponse>("Link", HttpMethod.Post, req, null);
+            _accessTokenExpiry = null; // an access token kept from an earlier link names that link's server
             await _linkKeystore.Save(new LinkCredentials
             {
                 LinkedServerId = linkResponse.Id,
