@@ -335,6 +335,9 @@ namespace ProtectorNet.App.Deployed
             ProtectorNet.Cameras.Recording.DIExtensions.AddRecordingServer(services);
             // Their config service (and the intercom controllers) take the Intercoms settings as the plain class.
             services.AddSingleton(sp => sp.GetRequiredService<Microsoft.Extensions.Options.IOptions<IntercomOptions>>().Value);
+
+            // The cloud link's statistics feature (036): once the hub login is accepted, each tenant's customer and counts go to the portal.
+            services.AddSingleton<ProtectorNet.Obsidian.Features.IObsidianFeature, ProtectorNet.Obsidian.Features.Statistics>();
         }
 
         private static IEnumerable<SecurityKey> UserSigningKeys(IHttpContextAccessor accessor, ISigningKeyStore keyStore, ITenantDatabaseLocator dbLocator)

@@ -118,5 +118,65 @@ namespace Backend.Tests.Cloud
                     await store.Save(null);
             }
         }
+
+        [Fact]
+        public async Task TheHubLoginSendsTheStatisticsAndTheNextOneCarriesTheAccountNumberThePortalPushed()
+        {
+            using var portal = new StandInPortal(0);
+            await using var web = new SignedInWebServer();
+            var factory = web.Factory.WithWebHostBuilder(b => b.ConfigureTestServices(s =>
+            {
+                s.AddSingleton(new ObsidianConfig { OverridePortalAddress = portal.Address });
+                s.AddSingleton<IVendorFeatures>(new OnlineVendorFeatures());
+            }));
+            using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var customer = SignedInWebServer.InTrial(factory.Services, new Customer("Northwind", "", null, null, null) { ServerAddress = "127.0.0.1" });
+                db!.AddRange(new Partition("Main") { Customer = customer }, new Partition("Annex") { Customer = customer });
+                await db.SaveChangesAsync();
+            }
+            var store = factory.Services.GetRequiredService<LinkCredentialStore>();
+            var hub = factory.Services.GetRequiredService<ObsidianSignalRClientV2>();
+            var client = factory.CreateClient();
+            client.DefaultRequestHeaders.Add("Cookie", SignedInWebServer.CookieOf(factory, SignedInWebServer.SysAdmin()));
+            using var portalClient = new HttpClient { BaseAddress = new Uri(portal.Address) };
+            async Task<JsonNode> Statistics(int count)
+            {
+                var until = DateTime.UtcNow.AddSeconds(60);
+                List<JsonNode> stats;
+                while ((stats = (await portalClient.GetFromJsonAsync<JsonArray>("/standin/messages"))!.Where(m => m!["Method"]!.ToString() == "UpdateDeploymentStats").ToList()).Count < count && DateTime.UtcNow < until)
+                    await Task.Delay(100);
+                Assert.Equal(count, stats.Count);
+                return stats[^1]!["Args"]![0]!;
+            }
+            async Task Link()
+            {
+                var key = (await (await portalClient.PostAsync("/standin/linkkeys", null)).Content.ReadFromJsonAsync<JsonObject>())!["LinkKey"]!.ToString();
+                Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("/api/ServerLink", new { LinkKey = key })).StatusCode);
+            }
+            try
+            {
+                await Link();
+                var stats = await Statistics(1);
+                Assert.Equal(Guid.Empty, stats["tenantId"]!.GetValue<Guid>());
+                Assert.Equal(0, (int)stats["accountNumber"]!);
+                Assert.Equal(2, (int)stats["counts"]!["Partitions"]!);
+                var id = (await store.Load())!.LinkedServerId;
+                Assert.Equal("0", (await (await portalClient.PostAsJsonAsync($"/standin/servers/{id}/invoke/SetAccountNumber",
+                    new[] { new { TenantId = Guid.Empty, AccountNumber = 123456L } })).Content.ReadAsStringAsync()));
+
+                Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync("/api/ServerLink")).StatusCode);
+                var until = DateTime.UtcNow.AddSeconds(60);
+                while (hub.Connection != null && DateTime.UtcNow < until)
+                    await Task.Delay(100);
+                await Link();
+                Assert.Equal(123456, (int)(await Statistics(2))["accountNumber"]!);
+            }
+            finally
+            {
+                if (File.Exists(store.KeyPath))
+                    await store.Save(null);
+            }
+        }
     }
 }

@@ -29,6 +29,7 @@ namespace ProtectorNet.Obsidian
             serviceCollection.AddSingleton<IObsidianFeature, OpenAIHandler>();
             serviceCollection.AddSingleton<IObsidianFeature, Calls>();
             serviceCollection.AddSingleton<IObsidianFeature, PushNotifications>();
+            serviceCollection.AddSingleton<IObsidianFeature, Statistics>();
             serviceCollection.AddSingleton<IObsidianFeature>(x => x.GetRequiredService<IKabaEventServer>() as KabaEventServer); // Dormakaba EV/ES Integration
 
             serviceCollection.AddSingleton<ObsidianHTTPClient>();

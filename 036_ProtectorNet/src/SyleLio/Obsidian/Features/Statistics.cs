@@ -1,8 +1,8 @@
 /*
  * OnAuthorized is the only entry point that does work: it calls SendDeploymentsAsync, which takes
  * each enabled tenant in turn, looks up that tenant's database, reads its first Customer row and
- * four row counts, and sends one UpdateDeploymentStats message over the injected client's
- * connection. Start, stop and disconnection do nothing, so no state is kept between calls.
+ * four row counts, and sends one UpdateDeploymentStats message over the connection of the client
+ * that StartAsync hands in. Stop and disconnection do nothing.
  */
 using System;
 using System.Collections.Generic;
@@ -22,7 +22,7 @@ namespace ProtectorNet.Obsidian.Features;
 public class Statistics : IObsidianFeature
 {
     private readonly ILogger<Statistics> _logger;
-    private readonly ObsidianSignalRClientV2 _signalRClient;
+    private ObsidianSignalRClientV2 _signalRClient;
     private readonly IMultiTenantConfigurationManager _multiTenantConfigManager;
     private readonly ITenantDatabaseLocator _dbLocator;
 
@@ -31,22 +31,21 @@ public class Statistics : IObsidianFeature
     public string Name { get; } = nameof(Statistics);
 
     public Statistics(ILogger<Statistics> logger,
-        ObsidianSignalRClientV2 signalRClient,
         IMultiTenantConfigurationManager multiTenantConfigManager,
         ITenantDatabaseLocator dbLocator)
     {
         _logger = logger;
-        _signalRClient = signalRClient;
         _multiTenantConfigManager = multiTenantConfigManager;
         _dbLocator = dbLocator;
     }
 
     /// <summary>
-    /// The client passed in here is ignored, and sending always goes through the one given to the
-    /// constructor.
+    /// Keeps the client that sending goes through (the client itself takes the features, so it
+    /// cannot be handed to the constructor).
     /// </summary>
     public Task StartAsync(ObsidianSignalRClientV2 signalRClient, CancellationToken ct)
     {
+        _signalRClient = signalRClient;
         return Task.CompletedTask;
     }
 
