@@ -16,8 +16,9 @@ namespace Backend.Tests.Cloud
 {
     /// <summary>
     /// Push notifications to the phone app through the portal (067 WebPushMessageQueue's "Obsidian" queue, 036 PushNotifications):
-    /// the administrator's phone push token (PUT /api/Administrators/Push), a door-forced notification routed to him by a
-    /// "webpush" rule, and the portal stand-in receiving ServerPushNotification with that token and the message.
+    /// the administrator's phone push token (PUT /api/Administrators/Push) and a phone's device token (/api/Obsidian/AddDeviceToken),
+    /// a door-forced notification routed to him by a "webpush" rule, and the portal stand-in receiving ServerPushNotification
+    /// with each token and the message.
     /// </summary>
     [Collection("Status metadata")]
     public class PushNotificationTests
@@ -68,21 +69,21 @@ namespace Backend.Tests.Cloud
                     await Task.Delay(100);
                 Assert.True(hub.Authorized);
                 Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync("/api/Administrators/Push", new { Token = "phone-token-1" })).StatusCode);
+                Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/Obsidian/AddDeviceToken/device-token-2/Ada-phone", null)).StatusCode);
 
                 await factory.Services.GetRequiredService<INotificationProcessor>().Process(Guid.Empty,
                     new CreateNotificationContext(1, partitionId, DateTime.UtcNow, DateTime.Now, StateIds.DOOR_CONTACT_STATE).WithStateVal("forced_open").Finalize());
 
-                JsonNode? push = null;
+                List<JsonNode> pushes = [];
                 until = DateTime.UtcNow.AddSeconds(60);
-                while (push == null && DateTime.UtcNow < until)
+                while (pushes.Count < 2 && DateTime.UtcNow < until)
                 {
-                    push = (await portalClient.GetFromJsonAsync<JsonArray>("/standin/messages"))!.FirstOrDefault(m => m!["Method"]!.ToString() == "ServerPushNotification");
-                    if (push == null)
+                    pushes = (await portalClient.GetFromJsonAsync<JsonArray>("/standin/messages"))!.Where(m => m!["Method"]!.ToString() == "ServerPushNotification").Select(m => m!["Args"]![0]!).ToList();
+                    if (pushes.Count < 2)
                         await Task.Delay(100);
                 }
-                Assert.NotNull(push);
-                Assert.Equal("phone-token-1", push!["Args"]![0]!["pushToken"]!.ToString());
-                Assert.Contains("Door forced open.", push["Args"]![0]!["message"]!.ToString());
+                Assert.Equal(["device-token-2", "phone-token-1"], pushes.Select(p => p["pushToken"]!.ToString()).Order());
+                Assert.All(pushes, p => Assert.Contains("Door forced open.", p["message"]!.ToString()));
             }
             finally
             {

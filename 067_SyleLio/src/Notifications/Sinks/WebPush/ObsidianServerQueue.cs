@@ -61,8 +61,11 @@ namespace ProtectorNet.Notifications.Sinks.WebPush
                 await foreach (var item in queue.Reader.ReadAllAsync(_tokenSource.Token))
                     try
                     {
-                        // Messages without a push token are skipped silently.
-                        if (item.PushToken != null)
+                        // An administrator's token comes as PushToken; a phone's device token added
+                        // as a subscription (/api/Obsidian/AddDeviceToken) is kept as its Auth.
+                        // Messages with neither are skipped silently.
+                        var pushToken = item.PushToken ?? item.Subscription?.Auth;
+                        if (pushToken != null)
                         {
                             //data in obsidian client should be single - being sent only one item in it
 
@@ -74,7 +77,7 @@ namespace ProtectorNet.Notifications.Sinks.WebPush
 
                             if (webPushNotification != null)
                                 await pushNotification.SendPushNotification(
-                                    item.PushToken,
+                                    pushToken,
                                     webPushNotification.SourceType,
                                     webPushNotification.Message,
                                     webPushNotification.OccuredOnUTC.ToString());
