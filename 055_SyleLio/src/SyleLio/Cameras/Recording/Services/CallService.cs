@@ -174,7 +174,7 @@ namespace ProtectorNet.Cameras.Recording.Services
             // Before a call is answered, any destination may hang it up. Once answered, only the
             // answering party may: the session keeps DestinationId as a string, so destId 17 must
             // match the stored "17".
-            if (callSession.State == CallState.Answered && (callSession.DestinationType != destType || callSession.DestinationId != destId.ToString()))
+            if (callSession.State == CallState.Active && (callSession.DestinationType != destType || callSession.DestinationId != destId.ToString()))
                 throw new ArgumentOutOfRangeException(nameof(destId), "Incorrect Call Id");
 
             await _recordingSession.Connection.HangupCall(callId);
@@ -597,9 +597,9 @@ namespace ProtectorNet.Cameras.Recording.Services
                 return null;
             }
 
-            // Ringing alerts are withdrawn only for Initiated or Answered calls, judged by the
-            // state before OnHangup runs below.
-            if (callSession.State == CallState.Initiated || callSession.State == CallState.Answered)
+            // Ringing alerts are withdrawn only for ringing or answered (Active) calls, judged by
+            // the state before OnHangup runs below.
+            if (callSession.State == CallState.Ringing || callSession.State == CallState.Active)
             {
                 // Notify to stop ringing
                 foreach (var recipient in callSession.RingingRecipients)
@@ -686,14 +686,15 @@ namespace ProtectorNet.Cameras.Recording.Services
             switch (recipient.Type)
             {
                 case CallDestinationType.MobileCredential:
-                    // Only cards of type WLMobileCredential (BLE) with a push token are loaded here, and each
-                    // is sent a call-end push through that push token.
+                    // The mobile-key cards, BLE or cellular, with a push token are loaded here, as the ringing
+                    // found them, and each is sent a call-end push through that push token.
                     var cards = await db.Users
                         .FilterSoftDeleted()
                         .Where(e => recipient.RecipientIds.Contains(e.Id))
                         .SelectMany(e => e.Cards)
                         .Include(e => e.MobileCredential)
-                        .Where(e => e.CredentialType == CredentialType.WLMobileCredential && e.MobileCredential.PushToken != null)
+                        .Where(e => (e.CredentialType == CredentialType.WLMobileCredential || e.CredentialType == CredentialType.MobileCredential)
+                            && e.MobileCredential.PushToken != null)
                         .ToListAsync();
 
                     var callFeature = _obsidianSignalR.GetFeature<Calls>();
