@@ -18,6 +18,9 @@
  *   hangup                      the call ends (CallHangup)
  * An AnswerCall from the hub (a browser or phone answering) is answered with an SDP text and raises
  * CallAnswer for that destination; a PreviewCall is answered with an SDP text; a HangupCall raises CallHangup.
+ * It also keeps the intercoms and integrations it is sent: SearchIntercoms lists the intercoms of the integrations at the
+ * searched address (NoResponse when none), CheckIntercomConnection checks a step against them (an unknown intercom or
+ * integration fails), and StartTestPeerConnection answers the browser's offer with an SDP text.
  */
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
@@ -41,6 +44,9 @@ public sealed class StandInDoorStation : IAsyncDisposable
     public Guid CallId { get; private set; }
     /// <summary>The forward lists the hub configured, by the extension they answer (their JSON).</summary>
     public ConcurrentDictionary<string, JsonElement> ForwardLists { get; } = new();
+    /// <summary>The intercoms and intercom integrations the hub configured, by their id (their JSON).</summary>
+    public ConcurrentDictionary<int, JsonElement> Intercoms { get; } = new();
+    public ConcurrentDictionary<int, JsonElement> Integrations { get; } = new();
     public Action<string> Log { get; set; } = _ => { };
 
     /// <summary>With a handler (a test server's), over long polling through it.</summary>
@@ -69,6 +75,8 @@ public sealed class StandInDoorStation : IAsyncDisposable
         {
             var item = JsonDocument.Parse(content).RootElement;
             if (type == "ForwardList") ForwardLists[item.GetProperty("Extension").GetString() ?? ""] = item;
+            if (type == "Intercom") Intercoms[item.GetProperty("Id").GetInt32()] = item;
+            if (type == "Integration") Integrations[item.GetProperty("Id").GetInt32()] = item;
             Log($"config {type} {configId}: {content}");
         });
         _connection.On<string, Guid, int>("DeleteConfig", (type, configId, id) => Log($"config {type} {id} deleted"));
@@ -80,6 +88,27 @@ public sealed class StandInDoorStation : IAsyncDisposable
             _picked.TrySetResult();
         }));
         _connection.On<Guid, JsonElement>("PreviewCall", (requestId, request) => Task.Run(() => _connection.InvokeAsync("Response", requestId, "v=0 stand-in-preview")));
+        _connection.On<Guid, JsonElement>("SearchIntercoms", (requestId, request) => Task.Run(() =>
+        {
+            var address = request.GetProperty("Address").GetString();
+            var found = Intercoms.Values.Where(i => Integrations.TryGetValue(i.GetProperty("IntercomIntegrationId").GetInt32(), out var integration)
+                && Text(integration, "Address") == address).Select(i => new { Name = Text(i, "Name"), Model = Text(i, "Model"),
+                Serial = Text(i, "SerialNumber"), MACAddress = Text(i, "MACAddress"), FirmwareVersion = Text(i, "FirmwareVersion") }).ToList();
+            return Reply(requestId, found.Count > 0 ? new { Result = 0, Intercoms = found } : new { Result = 1, Intercoms = found });
+        }));
+        _connection.On<Guid, int, string>("CheckIntercomConnection", (requestId, intercomId, step) => Task.Run(() =>
+        {
+            var fails = new List<object>();
+            var notes = new List<object>();
+            if (!Intercoms.TryGetValue(intercomId, out var intercom)) fails.Add(Reason("IntercomUnknown", ("id", intercomId.ToString())));
+            else if (!Integrations.TryGetValue(intercom.GetProperty("IntercomIntegrationId").GetInt32(), out var integration))
+                fails.Add(Reason("IntegrationUnknown", ("name", Text(intercom, "Name"))));
+            else notes.Add(step == "IntercomSIP" ? Reason("IntercomExtension", ("extension", intercom.GetProperty("Extension").ToString()))
+                : Reason(step + "Reached", ("address", Text(integration, "Address"))));
+            return Reply(requestId, new { Result = fails.Count > 0 ? 1 : 0, Reasons = fails, Notes = notes });
+        }));
+        _connection.On<Guid, Guid, string>("StartTestPeerConnection", (requestId, sessionId, offer) => Task.Run(() =>
+            Reply(requestId, new { Result = 0, Answer = $"v=0 stand-in-test {sessionId}" })));
         _connection.On<Guid>("HangupCall", id => Task.Run(() => Hangup(id)));
     }
 
@@ -149,6 +178,10 @@ public sealed class StandInDoorStation : IAsyncDisposable
         }
         if (!picked.IsCompleted && callId == CallId) await Hangup(callId);
     }
+
+    private static string? Text(JsonElement item, string name) => item.TryGetProperty(name, out var value) && value.ValueKind == JsonValueKind.String ? value.GetString() : null;
+    private static object Reason(string key, params (string Name, string? Value)[] values) => new { Key = key, Params = values.ToDictionary(v => v.Name, v => v.Value) };
+    private Task Reply(Guid requestId, object body) => _connection.InvokeAsync("Response", requestId, JsonSerializer.Serialize(body));
 
     private async Task Hangup(Guid callId)
     {

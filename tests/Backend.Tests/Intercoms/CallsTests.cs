@@ -210,5 +210,24 @@ namespace Backend.Tests.Intercoms
                     await store.Save(null);
             }
         }
+
+        [Fact]
+        public async Task TheConnectionTestRunsItsStepsOnTheDoorStationAndASearchFindsNoneAtAnUnknownAddress()
+        {
+            await using var web = new SignedInWebServer();
+            var s = await IntercomOnADoorStation(web, Vendor(0));
+            await using var station = s.Station;
+            var plan = JObject.Parse(await s.Client.GetStringAsync($"/api/Intercoms/{s.IntercomId}/ConnectionTest"));
+            Assert.Equal(new[] { "RecordingServer", "IntercomAPI", "IntercomSIP", "BrowserWebRTC" }, plan["steps"]!.Select(e => e["key"]!.ToString()));
+            async Task<JObject> Step(string step) => JObject.Parse(await (await s.Client.PostAsync($"/api/Intercoms/{s.IntercomId}/ConnectionTest/{step}", null)).Content.ReadAsStringAsync());
+            Assert.Equal("RecordingServerConnected", (await Step("RecordingServer"))["notes"]![0]!["key"]!.ToString());
+            var sip = await Step("IntercomSIP");
+            Assert.Equal(("0", "100"), (sip["result"]!.ToString(), sip["notes"]![0]!["params"]!["extension"]!.ToString()));
+            var offer = await s.Client.PostAsync($"/api/Intercoms/{s.IntercomId}/ConnectionTest/BrowserWebRTC/Offer", Json("{\"Offer\":\"v=0 browser\"}"));
+            Assert.StartsWith("v=0 stand-in-test", JObject.Parse(await offer.Content.ReadAsStringAsync())["answer"]!.ToString());
+            var search = await s.Client.PostAsync("/api/IntercomIntegrations/Search", Json($"{{\"RecordingServerId\":{s.ServerId},\"Address\":\"10.0.0.9\",\"Type\":{(int)IntercomIntegrationType.Generic}}}"));
+            Assert.Equal(HttpStatusCode.BadRequest, search.StatusCode);
+            Assert.Contains("No response at the specified address", await search.Content.ReadAsStringAsync());
+        }
     }
 }
