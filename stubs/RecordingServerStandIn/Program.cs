@@ -1,6 +1,7 @@
 /*
  * Runs the recording-server stand-in until Enter: dotnet run --project stubs/RecordingServerStandIn --
  * HUBURL KEYFILE CAMERA... (for example http://127.0.0.1:11104/rt/recordingHub /tmp/rec.key Lobby Yard Gate).
+ * A line "EVENT STATEID STATEVAL CAMERAID [MESSAGE]" reports that event to the hub (for example EVENT CAMERA_MOTION_STATUS ON 1).
  */
 namespace ProtectorNet.Stubs.RecordingServerStandIn
 {
@@ -12,7 +13,9 @@ namespace ProtectorNet.Stubs.RecordingServerStandIn
             server.Log = Console.WriteLine;
             Console.WriteLine(await server.Start() ? "Registered; waiting to be accepted (POST /api/RecordingServers). Enter stops it."
                 : "The hub refused the registration. Enter stops it.");
-            Console.ReadLine();
+            for (string? line; !string.IsNullOrEmpty(line = Console.ReadLine());)
+                if (line.Split(' ', 5) is ["EVENT", var state, var value, var camera, .. var rest])
+                    await server.SendEvent(state, value, int.Parse(camera), rest.FirstOrDefault());
         }
     }
 }

@@ -17,7 +17,8 @@
  * Streams: StartLiveStream and StartPlaybackStream answer the browser's offer with an SDP answer (one sendonly media
  * section per section of the offer) and one host ICE candidate through the hub (WebRTCOffer, WebRTCICECandidate);
  * a playback at a time no range holds answers StreamError; later candidates, offers, speed changes and the close are
- * kept per session. No camera, video or media transport stands behind it.
+ * kept per session. SendEvent reports a camera's event (Event: state, value, camera id, message), as the console's
+ * EVENT lines ask. No camera, video or media transport stands behind it.
  */
 using System.Collections.Concurrent;
 using Microsoft.AspNetCore.SignalR.Client;
@@ -352,6 +353,10 @@ namespace ProtectorNet.Stubs.RecordingServerStandIn
             if (type == nameof(ConfigType.Camera))
                 await _hub.InvokeAsync("ConfigSuccess", id, configId, content);
         }
+
+        /// <summary>Reports an event as the server does when a camera's state changes (Event): its state, value and message.</summary>
+        public Task SendEvent(string stateId, string stateVal, int? camera, string? message = null) => _hub.InvokeAsync("Event",
+            new RecordingEvent { Timestamp = DateTime.UtcNow, CameraId = camera, StateId = stateId, StateVal = stateVal, Message = message });
 
         private Task Respond(Guid request, object reply) => _hub.InvokeAsync("Response", request, JsonConvert.SerializeObject(reply));
 

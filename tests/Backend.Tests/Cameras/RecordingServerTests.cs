@@ -4,14 +4,20 @@ using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FeatureManagement;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.ACE.Abstract;
 using ProtectorNet.CommonActors;
+using ProtectorNet.Database.SQL;
 using ProtectorNet.Db;
+using ProtectorNet.Db.VMS;
 using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.NCE;
+using ProtectorNet.Notifications;
+using ProtectorNet.Storage.Snapshots;
 using ProtectorNet.Stubs.RecordingServerStandIn;
 using Backend.Tests.Reports;
 using Backend.Tests.Status;
@@ -110,6 +116,24 @@ public class RecordingServerTests
             Assert.True(DateTime.UtcNow < until, $"waited 60 s for {what}");
     }
 
+    /// <summary>Stores an action plan of that one action on a web trigger at hooks/NAME (before any hook is called: the triggers are cached).</summary>
+    private static async Task Store(WebApplicationFactory<App.WebServer.Program> factory, Partition partition, string name, string action)
+    {
+        using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+        {
+            var plan = new ActionPlan { Name = name, CustomerId = partition.CustomerId, PartitionId = partition.Id, PlanType = ActionPlanType.Trigger,
+                Contents = $"{{ \"Action\": {action} }}" };
+            db.ActionPlans.Add(plan);
+            await db.SaveChangesAsync();
+            db.ActionPlanTriggers.Add(new ActionPlanTrigger { Name = name, TriggerType = ACETriggerType.Web, WebRoute = $"hooks/{name}", WebMethod = HttpRequestType.POST,
+                WebAuthType = WebAuthType.None, ActionPlanId = plan.Id, CustomerId = plan.CustomerId, PartitionId = plan.PartitionId, Logging = ACELogLevel.Info });
+            await db.SaveChangesAsync();
+        }
+    }
+
+    private static async Task Hook(WebApplicationFactory<App.WebServer.Program> factory, string name) =>
+        Assert.True((await factory.CreateClient().PostAsync($"/hooks/{name}", new StringContent(""))).IsSuccessStatusCode);
+
     [Fact]
     public async Task A_storage_folder_keeps_a_triggered_recording_whose_range_use_and_export_come_through_the_hub()
     {
@@ -132,17 +156,8 @@ public class RecordingServerTests
 
             // An action plan on a web trigger records the lobby camera: 5 s before, 5 s after.
             var lobby = server.Cameras.Single(e => e.Value == "Lobby").Key;
-            using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
-            {
-                var plan = new ActionPlan { Name = "Record", CustomerId = partition.CustomerId, PartitionId = partition.Id, PlanType = ActionPlanType.Trigger,
-                    Contents = $$"""{ "Action": { "_Type": "TriggerRecording", "Parameters": { "CameraId": {{lobby}}, "PreBuffer": 5, "PostBuffer": 5 } } }""" };
-                db.ActionPlans.Add(plan);
-                await db.SaveChangesAsync();
-                db.ActionPlanTriggers.Add(new ActionPlanTrigger { Name = "Record", TriggerType = ACETriggerType.Web, WebRoute = "hooks/record", WebMethod = HttpRequestType.POST,
-                    WebAuthType = WebAuthType.None, ActionPlanId = plan.Id, CustomerId = plan.CustomerId, PartitionId = plan.PartitionId, Logging = ACELogLevel.Info });
-                await db.SaveChangesAsync();
-            }
-            Assert.True((await factory.CreateClient().PostAsync("/hooks/record", new StringContent(""))).IsSuccessStatusCode);
+            await Store(factory, partition, "record", $$"""{ "_Type": "TriggerRecording", "Parameters": { "CameraId": {{lobby}}, "PreBuffer": 5, "PostBuffer": 5 } }""");
+            await Hook(factory, "record");
             await WaitFor(() => server.Recordings.ContainsKey(lobby), "the recording at the server");
 
             var range = JArray.Parse(await client.GetStringAsync($"/api/Camera/{lobby}/Profiles/0/Recordings")).Single();
@@ -246,5 +261,86 @@ public class RecordingServerTests
             Assert.True((await client.DeleteAsync($"/api/Cameras/{yard}/Presets/{preset["id"]}")).IsSuccessStatusCode);
             Assert.Empty(server.Presets);
         }
+    }
+
+    [Fact]
+    public async Task Automation_recalls_a_cameras_preset_and_retrieves_its_snapshot_through_the_hub()
+    {
+        await using var web = new SignedInWebServer();
+        var factory = Embedded(web);
+        var (client, server, _, partition) = await Accepted(factory, web);
+        await using (server)
+        using (client)
+        {
+            var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            server.Log = log.Enqueue;
+            var yard = server.Cameras.Single(e => e.Value == "Yard").Key;
+            var preset = JObject.Parse(await (await client.PostAsJsonAsync($"/api/Cameras/{yard}/Presets", new { Name = "Home" })).Content.ReadAsStringAsync());
+            Assert.True((await client.PostAsync($"/api/Camera/{yard}/MovePTZ?x=1&y=0&z=0", null)).IsSuccessStatusCode);
+            Assert.True((await client.PostAsync($"/api/Camera/{yard}/MovePTZ?x=0&y=0&z=0", null)).IsSuccessStatusCode);
+            Assert.NotEqual(default, server.Positions[yard]);
+
+            await Store(factory, partition, "recall", $$"""{ "_Type": "RecallPTZPreset", "Parameters": { "CameraId": {{yard}}, "PresetId": "{{preset["sourceId"]}}" } }""");
+            await Store(factory, partition, "snap", $$"""{ "_Type": "RetrieveSnapshot", "Parameters": { "CameraId": {{yard}} } }""");
+            await Hook(factory, "recall");
+            await WaitFor(() => server.Positions[yard] == default, "the camera back at its preset");
+            await Hook(factory, "snap");
+            await WaitFor(() => log.Contains("snapshot of Yard at now"), "the snapshot asked of the server");
+        }
+    }
+
+    [Fact]
+    public async Task A_door_event_makes_its_linked_camera_record_and_snap_and_an_event_the_server_reports_is_stored()
+    {
+        await using var web = new SignedInWebServer();
+        var factory = Embedded(web);
+        var (client, server, _, partition) = await Accepted(factory, web);
+        await using (server)
+        using (client)
+        {
+            var services = factory.Services;
+            var lobby = server.Cameras.Single(e => e.Value == "Lobby").Key;
+            DoorBase door;
+            using (var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                door = await db.AllDoors.FirstAsync(e => e.Name == "Front door");
+                db.AddRange(new CameraAssociation { CameraId = lobby, DoorId = door.Id, IsPrimary = true },
+                    new NotificationRule { CustomerId = partition.CustomerId, PartitionId = partition.Id, DestinationSinkId = "database", Accept = true,
+                        Expression = "STATE=FORCED_OPEN", NotificationTypesCSV = StateIds.DOOR_CONTACT_STATE },
+                    new NotificationRule { CustomerId = partition.CustomerId, PartitionId = partition.Id, DestinationSinkId = "database", Accept = true,
+                        Expression = "STATE=ON", NotificationTypesCSV = StateIds.CAMERA_MOTION_STATUS });
+                await db.SaveChangesAsync();
+            }
+            await services.GetRequiredService<RuleLoader>().LoadRules(Guid.Empty, services.GetRequiredService<IRuleManager>());
+            var rule = await client.PostAsync("/api/LiveCameraRules", Json($"{{\"PartitionId\":{partition.Id},\"Type\":\"Snapshot, TriggerRecording\"," +
+                $"\"PostBuffer\":5,\"Expression\":\"STATE=FORCED_OPEN\",\"NotificationTypesCSV\":\"{StateIds.DOOR_CONTACT_STATE}\"}}"));
+            Assert.True(rule.IsSuccessStatusCode, await rule.Content.ReadAsStringAsync());
+
+            // The camera sink: the door's camera records 0 s before and 5 s after, and its snapshot is kept with the notification.
+            var at = DateTime.UtcNow;
+            var forced = (StoredNotification)new CreateNotificationContext(partition.CustomerId, partition.Id, at, at, StateIds.DOOR_CONTACT_STATE)
+                .WithStateVal("forced_open").AddDoor(door).AddCamera(new CameraDeviceReturn { DeviceType = "Door", DeviceId = door.Id }, at.ToString("yyyy-MM-ddTHH:mm:ss.fff"))
+                .Finalize();
+            await services.GetRequiredService<INotificationProcessor>().Process(Guid.Empty, forced);
+            await WaitFor(() => server.Recordings.ContainsKey(lobby), "the recording at the server");
+            Assert.Equal(5, (server.Recordings[lobby].Single().StopTime - server.Recordings[lobby].Single().StartTime).TotalSeconds, 1);
+            CameraSnapshot? snapshot = null;
+            await WaitFor(() => (snapshot = Stored(services, db => db.CameraSnapshots.SingleOrDefault(e => e.NotificationId == forced.UniqueId))) != null, "the snapshot");
+            Assert.Equal(lobby, snapshot!.CameraId);
+            Assert.Equal(StandInRecordingServer.Png(0), await services.GetRequiredService<ISnapshotStorage>().ReadAsync(Guid.Empty, SnapshotKey.ForNotificationCamera(forced.UniqueId, lobby)));
+
+            // The recording server's motion event is stored as the camera's notification, with its message.
+            await server.SendEvent(StateIds.CAMERA_MOTION_STATUS, "ON", lobby, "Motion in the lobby");
+            StoredNotification? motion = null;
+            await WaitFor(() => (motion = Stored(services, db => db.StoredNotifications.Include(e => e.CameraNotification).Include(e => e.MessageNotification)
+                .SingleOrDefault(e => e.StateType == StateIds.CAMERA_MOTION_STATUS))) != null, "the motion event stored");
+            Assert.Equal((lobby, "Motion in the lobby"), (motion!.CameraNotification.CameraId, motion.MessageNotification.Message));
+        }
+    }
+
+    private static T? Stored<T>(IServiceProvider services, Func<MainDatabaseContext, T> find)
+    {
+        using var db = services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty).GetAwaiter().GetResult();
+        return find(db!);
     }
 }
