@@ -333,7 +333,8 @@ public class RecordingServerTests
             await server.SendEvent(StateIds.CAMERA_MOTION_STATUS, "ON", lobby, "Motion in the lobby");
             StoredNotification? motion = null;
             await WaitFor(() => (motion = Stored(services, db => db.StoredNotifications.Include(e => e.CameraNotification).Include(e => e.MessageNotification)
-                .SingleOrDefault(e => e.StateType == StateIds.CAMERA_MOTION_STATUS))) != null, "the motion event stored");
+                .SingleOrDefault(e => e.StateType == StateIds.CAMERA_MOTION_STATUS && e.CameraNotification != null && e.MessageNotification != null))) != null,
+                "the motion event stored with its camera and message");
             Assert.Equal((lobby, "Motion in the lobby"), (motion!.CameraNotification.CameraId, motion.MessageNotification.Message));
         }
     }
