@@ -209,6 +209,7 @@ public class RecordingServerTests
 
             var refused = Guid.NewGuid();
             await browser.InvokeAsync("AddLiveStream", id, refused, lobby, 0, 0, offer);
+            await WaitFor(() => errors.Count == 1, "the refusal at the browser");
             Assert.Equal((refused, lobby, "CameraNotActive"), Assert.Single(errors));
 
             var live = Guid.NewGuid();
