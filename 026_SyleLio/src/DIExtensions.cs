@@ -1,6 +1,6 @@
 /*
  * Wires the scheduler into the host in three steps. AddLocalTaskManager registers one shared
- * LocalTaskManager as ITaskManager, UseLocalTaskManager starts it on a thread-pool task, and
+ * LocalTaskManager as ITaskManager, UseLocalTaskManager starts it, and
  * ScheduleTasks registers the two daily system jobs. All three resolve the same singleton from
  * ApplicationServices. Schedule only takes effect once Start has set IsRunning; before that it
  * logs a warning and returns null.
@@ -33,8 +33,8 @@ namespace ProtectorNet
             if (taskScheduler == null)
                 throw new Exception("TaskScheduler not registered.  Please call AddLocalTaskManager before calling UseLocalTaskManager");
 
-            // Start is not awaited, so this returns before the manager is known to be running.
-            Task.Run(() => taskScheduler.Start());
+            // Started before this returns: the timer triggers scheduled next are ignored while it is not running.
+            taskScheduler.Start().Wait();
 
             return appBuilder;
         }
