@@ -18,6 +18,8 @@
  *   hangup                      the call ends (CallHangup)
  * An AnswerCall from the hub (a browser or phone answering) is answered with an SDP text and raises
  * CallAnswer for that destination; a PreviewCall is answered with an SDP text; a HangupCall raises CallHangup.
+ * A GetCallSnapshot for a call it raised is answered with the caller's image (a PNG it makes, of the calling intercom's own
+ * colour, base64 as SnapshotResponse.Snapshot); an unknown call id is answered null (no snapshot).
  * It also keeps the intercoms and integrations it is sent: SearchIntercoms lists the intercoms of the integrations at the
  * searched address (NoResponse when none), CheckIntercomConnection checks a step against them (an unknown intercom or
  * integration fails), and StartTestPeerConnection answers the browser's offer with an SDP text.
@@ -27,6 +29,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using Microsoft.AspNetCore.SignalR.Client;
+using ProtectorNet.Stubs.HikvisionStandIn;
 
 namespace ProtectorNet.Stubs.DoorStationStandIn;
 
@@ -42,6 +45,8 @@ public sealed class StandInDoorStation : IAsyncDisposable
     public int Id { get; private set; }
     public bool LoggedIn { get; private set; }
     public Guid CallId { get; private set; }
+    /// <summary>The calls it raised, with the intercom that calls.</summary>
+    public ConcurrentDictionary<Guid, int> Calls { get; } = new();
     /// <summary>The forward lists the hub configured, by the extension they answer (their JSON).</summary>
     public ConcurrentDictionary<string, JsonElement> ForwardLists { get; } = new();
     /// <summary>The intercoms and intercom integrations the hub configured, by their id (their JSON).</summary>
@@ -88,6 +93,12 @@ public sealed class StandInDoorStation : IAsyncDisposable
             _picked.TrySetResult();
         }));
         _connection.On<Guid, JsonElement>("PreviewCall", (requestId, request) => Task.Run(() => _connection.InvokeAsync("Response", requestId, "v=0 stand-in-preview")));
+        _connection.On<Guid, Guid>("GetCallSnapshot", (requestId, callId) => Task.Run(() =>
+        {
+            var known = Calls.TryGetValue(callId, out var intercomId);
+            Log(known ? $"snapshot of call {callId} from intercom {intercomId}" : $"snapshot of unknown call {callId}");
+            return Reply(requestId, known ? new { Result = 0, Snapshot = Convert.ToBase64String(Snapshot(intercomId)) } : null);
+        }));
         _connection.On<Guid, JsonElement>("SearchIntercoms", (requestId, request) => Task.Run(() =>
         {
             var address = request.GetProperty("Address").GetString();
@@ -128,6 +139,7 @@ public sealed class StandInDoorStation : IAsyncDisposable
             case "call":
                 CallId = Guid.NewGuid();
                 _picked = new();
+                Calls[CallId] = int.Parse(p[1]);
                 await Raise("CallIncoming", new { CallId, SourceType = 0, SourceId = int.Parse(p[1]), Extension = p[2], SupportsVideo = false });
                 if (ForwardLists.TryGetValue(p[2], out var list))
                     _ = Task.Run(() => RingForwardList(CallId, list));
@@ -179,9 +191,12 @@ public sealed class StandInDoorStation : IAsyncDisposable
         if (!picked.IsCompleted && callId == CallId) await Hangup(callId);
     }
 
+    /// <summary>The caller's image at an intercom: a 32 x 24 PNG of that intercom's own colour.</summary>
+    public static byte[] Snapshot(int intercomId) => StandInRecorder.Png(32, 24, (byte)(intercomId * 50), 140, (byte)(255 - intercomId * 30));
+
     private static string? Text(JsonElement item, string name) => item.TryGetProperty(name, out var value) && value.ValueKind == JsonValueKind.String ? value.GetString() : null;
     private static object Reason(string key, params (string Name, string? Value)[] values) => new { Key = key, Params = values.ToDictionary(v => v.Name, v => v.Value) };
-    private Task Reply(Guid requestId, object body) => _connection.InvokeAsync("Response", requestId, JsonSerializer.Serialize(body));
+    private Task Reply(Guid requestId, object? body) => _connection.InvokeAsync("Response", requestId, JsonSerializer.Serialize(body));
 
     private async Task Hangup(Guid callId)
     {

@@ -10,8 +10,10 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
+using ProtectorNet.Db.VMS;
 using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Obsidian;
@@ -145,6 +147,39 @@ namespace Backend.Tests.Intercoms
             Assert.Equal("Flat 1", call["apartment"]!.ToString());
             var opened = Assert.Single(call["notifications"]!);
             Assert.Equal(("INTERCOM_ACCESS_GRANTED", s.DoorId), (opened["stateType"]!.ToString(), (int)opened["deviceId"]!));
+        }
+
+        [Fact]
+        public async Task ADoorOpenedDuringACallKeepsTheCallersSnapshotWithItsNotification()
+        {
+            await using var web = new SignedInWebServer();
+            var s = await IntercomOnADoorStation(web, Vendor(0));
+            await using var station = s.Station;
+            Assert.True((await s.Client.PostAsync("/api/NotificationRules", Json($"{{\"PartitionId\":{s.PartitionId},\"DestinationSinkId\":\"database\"," +
+                "\"Accept\":true,\"NotificationTypesCSV\":\"INTERCOM_ACCESS_GRANTED\"}"))).IsSuccessStatusCode);
+            var rule = await s.Client.PostAsync("/api/LiveCameraRules", Json($"{{\"PartitionId\":{s.PartitionId},\"Type\":\"Snapshot\",\"NotificationTypesCSV\":\"INTERCOM_ACCESS_GRANTED\"}}"));
+            Assert.True(rule.IsSuccessStatusCode, await rule.Content.ReadAsStringAsync());
+
+            // The sign-in's privileges, which the snapshot route's partition filter reads (the test's cookie skips the sign-in).
+            s.Factory.Services.GetRequiredService<IPrivilegeCache>().AddOrUpdatePrivileges(Guid.Empty, 1, true, [], []);
+            // The unlock tone's access notification goes through the camera sink, which asks the door station for the caller's image.
+            await station.HandleAsync($"call {s.IntercomId} 100");
+            await station.HandleAsync("answer 1 1");
+            await station.HandleAsync("dtmf #1");
+            CameraSnapshot? snapshot = null;
+            await CommServerTests.WaitFor(() => (snapshot = Stored(s.Factory, db => db.CameraSnapshots.SingleOrDefault(e => e.IntercomId == s.IntercomId))) != null,
+                () => "the caller's snapshot is stored");
+            HttpResponseMessage? image = null;
+            await CommServerTests.WaitFor(() => (image = s.Client.GetAsync($"/api/Reports/{snapshot!.NotificationId}/Snapshots?intercomId={s.IntercomId}").Result).IsSuccessStatusCode,
+                () => "the notification's snapshot is served: " + image!.Content.ReadAsStringAsync().Result);
+            Assert.Equal(StandInDoorStation.Snapshot(s.IntercomId), await image!.Content.ReadAsByteArrayAsync());
+            Assert.Equal(station.CallId, Stored(s.Factory, db => db.StoredNotifications.Where(e => e.UniqueId == snapshot!.NotificationId).Select(e => e.CallNotification.CallId).Single()));
+        }
+
+        private static T? Stored<T>(WebApplicationFactory<App.WebServer.Program> factory, Func<MainDatabaseContext, T> find)
+        {
+            using var db = factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty).GetAwaiter().GetResult();
+            return find(db!);
         }
 
         [Fact]
