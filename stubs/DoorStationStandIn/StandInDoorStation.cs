@@ -18,9 +18,12 @@
  *   hangup                      the call ends (CallHangup)
  * An AnswerCall from the hub (a browser or phone answering) is answered with an SDP text and raises
  * CallAnswer for that destination; a PreviewCall is answered with an SDP text; a HangupCall raises CallHangup.
- * It also keeps the intercoms and integrations it is sent: SearchIntercoms lists the intercoms of the integrations at the
- * searched address (NoResponse when none), CheckIntercomConnection checks a step against them (an unknown intercom or
- * integration fails), and StartTestPeerConnection answers the browser's offer with an SDP text.
+ * It also keeps the intercoms and integrations it is sent: CheckIntercomConnection checks a step against them (an unknown
+ * intercom or integration fails), and StartTestPeerConnection answers the browser's offer with an SDP text.
+ * It plays one door station at its Address (a setting pointing at this machine; none, no search reaches it), with its
+ * integration type, credentials, model and settings: SearchIntercoms at that address with that type answers it, with the
+ * right username and password (InvalidAuth otherwise); any other address gets NoResponse, an unparsable one InvalidAddress.
+ * RebootIntercom and FactoryResetIntercom are logged; a reboot is counted, a factory reset drops the intercom's config.
  */
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
@@ -88,14 +91,6 @@ public sealed class StandInDoorStation : IAsyncDisposable
             _picked.TrySetResult();
         }));
         _connection.On<Guid, JsonElement>("PreviewCall", (requestId, request) => Task.Run(() => _connection.InvokeAsync("Response", requestId, "v=0 stand-in-preview")));
-        _connection.On<Guid, JsonElement>("SearchIntercoms", (requestId, request) => Task.Run(() =>
-        {
-            var address = request.GetProperty("Address").GetString();
-            var found = Intercoms.Values.Where(i => Integrations.TryGetValue(i.GetProperty("IntercomIntegrationId").GetInt32(), out var integration)
-                && Text(integration, "Address") == address).Select(i => new { Name = Text(i, "Name"), Model = Text(i, "Model"),
-                Serial = Text(i, "SerialNumber"), MACAddress = Text(i, "MACAddress"), FirmwareVersion = Text(i, "FirmwareVersion") }).ToList();
-            return Reply(requestId, found.Count > 0 ? new { Result = 0, Intercoms = found } : new { Result = 1, Intercoms = found });
-        }));
         _connection.On<Guid, int, string>("CheckIntercomConnection", (requestId, intercomId, step) => Task.Run(() =>
         {
             var fails = new List<object>();
@@ -110,6 +105,7 @@ public sealed class StandInDoorStation : IAsyncDisposable
         _connection.On<Guid, Guid, string>("StartTestPeerConnection", (requestId, sessionId, offer) => Task.Run(() =>
             Reply(requestId, new { Result = 0, Answer = $"v=0 stand-in-test {sessionId}" })));
         _connection.On<Guid>("HangupCall", id => Task.Run(() => Hangup(id)));
+        OnDeviceRequests();
     }
 
     /// <summary>Connects and registers with its public key; true when the hub took the registration.</summary>
@@ -201,4 +197,46 @@ public sealed class StandInDoorStation : IAsyncDisposable
         await _connection.DisposeAsync();
         _rsa.Dispose();
     }
+
+    /// <summary>The door station's HTTP API address (e.g. http://127.0.0.1:12220); null plays none.</summary>
+    public string? Address { get; set; }
+    /// <summary>Its integration type as the hub numbers it (1 Bas-IP, 2 Akuvox), credentials and identity.</summary>
+    public int Type { get; set; } = 2;
+    public string Username { get; set; } = "admin";
+    public string Password { get; set; } = "admin";
+    public string Name { get; set; } = "Door station";
+    public string Model { get; set; } = "X915";
+    public string Serial { get; set; } = "DS0001";
+    public string MACAddress { get; set; } = "02:00:00:00:00:01";
+    public string FirmwareVersion { get; set; } = "1.0.0";
+    /// <summary>Its settings as a search reports them (its Network.IP is its address's host).</summary>
+    public Dictionary<string, string> Config { get; } = new() { ["Device.Timezone"] = "UTC" };
+    /// <summary>How often each intercom was rebooted.</summary>
+    public ConcurrentDictionary<int, int> Reboots { get; } = new();
+
+    private void OnDeviceRequests()
+    {
+        _connection.On<Guid, JsonElement>("SearchIntercoms", (requestId, request) => Task.Run(() =>
+        {
+            var address = At(Text(request, "Address"));
+            // IntercomSearchResult: 0 Success, 1 NoResponse, 2 InvalidAddress, 3 InvalidAuth.
+            var result = address == null ? 2
+                : !address.Authority.Equals(At(Address)?.Authority, StringComparison.OrdinalIgnoreCase) || request.GetProperty("Type").GetInt32() != Type ? 1
+                : Text(request, "Username") != Username || Text(request, "Password") != Password ? 3 : 0;
+            Log($"search at {Text(request, "Address")}: {result}");
+            var found = new[] { result }.Where(r => r == 0).Select(_ => new { Name, Model, Serial, MACAddress, FirmwareVersion, Features = 0,
+                Config = new Dictionary<string, string>(Config) { ["Network.IP"] = At(Address)!.Host } });
+            return Reply(requestId, new { Result = result, Intercoms = found.ToList() });
+        }));
+        _connection.On<int>("RebootIntercom", id =>
+        {
+            Reboots.AddOrUpdate(id, 1, (_, n) => n + 1);
+            Log($"intercom {id} rebooting");
+        });
+        _connection.On<int>("FactoryResetIntercom", id =>
+            Log(Intercoms.TryRemove(id, out _) ? $"intercom {id} reset to its factory settings" : $"intercom {id} reset: it had no config"));
+    }
+
+    private static Uri? At(string? address) =>
+        address != null && Uri.TryCreate(address.Contains("://") ? address : "http://" + address, UriKind.Absolute, out var uri) ? uri : null;
 }

@@ -9,7 +9,9 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.Intercoms.Abstract;
 using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.Stubs.DoorStationStandIn;
 using Backend.Tests.Auth;
+using Backend.Tests.DoorControllers;
 using Backend.Tests.Status;
 
 namespace Backend.Tests.Intercoms
@@ -21,10 +23,13 @@ namespace Backend.Tests.Intercoms
     [Collection("Status metadata")]
     public class IntercomServiceTests
     {
-        /// <summary>The main vendor build with the Intercom flag and the generic SIP integrator (neither build here has them).</summary>
+        /// <summary>
+        /// The main vendor build with the Intercom flag, the generic SIP, Bas-IP and Akuvox integrators and the Cameras flag that
+        /// accepts a recording server (neither build here has them).
+        /// </summary>
         private sealed class IntercomVendor : VendorSpecific.VendorFeatures
         {
-            public override VendorFeatureFlags FeatureFlags => base.FeatureFlags | VendorFeatureFlags.Intercom;
+            public override VendorFeatureFlags FeatureFlags => base.FeatureFlags | VendorFeatureFlags.Intercom | VendorFeatureFlags.Cameras;
             public override IEnumerable<IntercomIntegrationType> IntercomIntegrators =>
                 new[] { IntercomIntegrationType.Generic, IntercomIntegrationType.BasIP, IntercomIntegrationType.Akuvox };
         }
@@ -39,12 +44,8 @@ namespace Backend.Tests.Intercoms
                 s.AddSingleton<Microsoft.FeatureManagement.IFeatureDefinitionProvider>(new Microsoft.FeatureManagement.ConfigurationFeatureDefinitionProvider(features.Build()));
             }));
 
-        /// <summary>
-        /// Ann's first run and sign-in under the intercom vendor, a site, and a recording server row of the Default partition
-        /// (what accepting a registered recording server stores; no recording server is connected). Returns her browser, the
-        /// site and the recording server.
-        /// </summary>
-        private static async Task<(HttpClient Ann, int Site, int Server)> FirstRunWithARecordingServer(SignedInWebServer web)
+        /// <summary>Ann's first run and sign-in under the intercom vendor and a site: the server, her browser and the site.</summary>
+        private static async Task<(WebApplicationFactory<App.WebServer.Program> Factory, HttpClient Ann, int Site)> FirstRun(SignedInWebServer web)
         {
             var factory = WithIntercomVendor(web);
             var ann = new HttpClient(new CookieContainerHandler { InnerHandler = factory.Server.CreateHandler(c => c.Connection.RemoteIpAddress = IPAddress.Loopback) })
@@ -54,11 +55,21 @@ namespace Backend.Tests.Intercoms
             await SignInWebTests.FirstRun(ann);
             await SignInWebTests.SignIn(ann, "annlee", "Secret#2024");
             var site = await ann.PostAsJsonAsync("/api/Sites", new { Name = "East office", TimeZone = "UTC", PartitionId = 1 });
+            return (factory, ann, (int)(await Ok(site))["id"]!);
+        }
+
+        /// <summary>
+        /// Ann's first run, and a recording server row of the Default partition (what accepting a registered recording server
+        /// stores; no recording server is connected). Returns her browser, the site and the recording server.
+        /// </summary>
+        private static async Task<(HttpClient Ann, int Site, int Server)> FirstRunWithARecordingServer(SignedInWebServer web)
+        {
+            var (factory, ann, site) = await FirstRun(web);
             using var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
             var server = new RecordingServer { Name = "NVR", IntegratorType = ProtectorNet.Cameras.Abstract.CameraIntegratorType.RecordingServer, TimeZone = "UTC", PartitionId = 1, LastUpdated = DateTime.UtcNow };
             db!.RecordingServers.Add(server);
             await db.SaveChangesAsync();
-            return (ann, (int)(await site.Content.ReadFromJsonAsync<JsonNode>())!["id"]!, server.Id);
+            return (ann, site, server.Id);
         }
 
         private static async Task<JsonNode> Ok(HttpResponseMessage response)
@@ -189,6 +200,59 @@ namespace Backend.Tests.Intercoms
             Assert.Equal(HttpStatusCode.NotFound, door.StatusCode);
             Assert.Contains("callId", await door.Content.ReadAsStringAsync());
             Assert.Equal(HttpStatusCode.NotFound, (await ann.PostAsync($"/api/Intercoms/{lobby}/Call/{Guid.NewGuid()}/Elevator/1", null)).StatusCode);
+        }
+
+        /// <summary>
+        /// Ann's first run with the door-station stand-in accepted as the recording server of her partition and logged in; it plays
+        /// an Akuvox door station at 127.0.0.1:12220 (admin, secret).
+        /// </summary>
+        private static async Task<(HttpClient Ann, int Site, int Server, StandInDoorStation Station)> FirstRunWithADoorStation(SignedInWebServer web)
+        {
+            var (factory, ann, site) = await FirstRun(web);
+            var station = new StandInDoorStation(new Uri(factory.Server.BaseAddress, "rt/recordingHub").ToString(),
+                Path.Combine(Path.GetTempPath(), $"door-station-{Guid.NewGuid():N}.key"), factory.Server.CreateHandler) { Address = "http://127.0.0.1:12220", Password = "secret" };
+            Assert.True(await station.Start());
+            var unknown = (int)(await Ok(await ann.GetAsync("/api/RecordingServers/Unknown")))["results"]![0]!["id"]!;
+            var server = (int)(await Ok(await ann.PostAsJsonAsync("/api/RecordingServers", new { Name = "NVR", UnknownServerId = unknown, PartitionId = 1, TimeZone = "UTC",
+                CameraDiscoveryMode = 0, Credentials = Array.Empty<object>() })))["id"]!;
+            await CommServerTests.WaitFor(() => station.LoggedIn, () => "the door station is logged in");
+            return (ann, site, server, station);
+        }
+
+        [Fact]
+        public async Task ASearchFindsTheDoorStationAtItsAddressWhichIsAddedAndSentToIt()
+        {
+            await using var web = new SignedInWebServer();
+            var (ann, site, server, station) = await FirstRunWithADoorStation(web);
+            await using var _ = station;
+            object Search(string password) => new { RecordingServerId = server, Address = "127.0.0.1:12220", Username = "admin", Password = password, Type = IntercomIntegrationType.Akuvox };
+
+            await AssertRefused(await ann.PostAsJsonAsync("/api/IntercomIntegrations/Search", Search("wrong")), "Invalid username or password");
+            var found = (await Ok(await ann.PostAsJsonAsync("/api/IntercomIntegrations/Search", Search("secret"))))["results"]!.AsArray().Single()!;
+            Assert.Equal(("X915", "UTC"), ((string)found["model"]!, (string)found["config"]!["Device.Timezone"]!));
+            var id = (int)(await Ok(await ann.PostAsJsonAsync("/api/Intercoms/Akuvox", new
+            {
+                Name = "Entrance", IpAddress = "127.0.0.1:12220", Username = "admin", Password = "secret", Model = (string)found["model"]!, SerialNumber = (string)found["serial"]!,
+                FirmwareVersion = (string)found["firmwareVersion"]!, MacAddress = (string)found["macAddress"]!, RecordingServerId = server, SiteId = site, Extension = 200,
+                Config = found["config"], Doors = Array.Empty<object>(), Elevators = Array.Empty<object>(),
+            })))["id"]!;
+            await CommServerTests.WaitFor(() => station.Intercoms.ContainsKey(id), () => "the door station has the intercom");
+            Assert.Equal("127.0.0.1", station.Intercoms[id].GetProperty("Config").GetProperty("Network.IP").GetString());
+        }
+
+        [Fact]
+        public async Task AnIntercomsRebootAndFactoryResetReachItsDoorStation()
+        {
+            await using var web = new SignedInWebServer();
+            var (ann, site, server, station) = await FirstRunWithADoorStation(web);
+            await using var _ = station;
+            var lobby = await AddGeneric(ann, site, server, "Lobby", 100);
+            await CommServerTests.WaitFor(() => station.Intercoms.ContainsKey(lobby), () => "the door station has the intercom");
+
+            await Ok(await ann.PostAsync($"/api/Intercoms/{lobby}/Reboot", null));
+            await CommServerTests.WaitFor(() => station.Reboots.GetValueOrDefault(lobby) == 1, () => "the door station rebooted the intercom");
+            await Ok(await ann.PostAsync($"/api/Intercoms/{lobby}/FactoryReset", null));
+            await CommServerTests.WaitFor(() => !station.Intercoms.ContainsKey(lobby), () => "the door station dropped the intercom's config");
         }
     }
 }
