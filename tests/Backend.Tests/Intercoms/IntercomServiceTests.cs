@@ -230,14 +230,16 @@ namespace Backend.Tests.Intercoms
             await AssertRefused(await ann.PostAsJsonAsync("/api/IntercomIntegrations/Search", Search("wrong")), "Invalid username or password");
             var found = (await Ok(await ann.PostAsJsonAsync("/api/IntercomIntegrations/Search", Search("secret"))))["results"]!.AsArray().Single()!;
             Assert.Equal(("X915", "UTC"), ((string)found["model"]!, (string)found["config"]!["Device.Timezone"]!));
-            var id = (int)(await Ok(await ann.PostAsJsonAsync("/api/Intercoms/Akuvox", new
+            Task<HttpResponseMessage> Add(int extension) => ann.PostAsJsonAsync("/api/Intercoms/Akuvox", new
             {
                 Name = "Entrance", IpAddress = "127.0.0.1:12220", Username = "admin", Password = "secret", Model = (string)found["model"]!, SerialNumber = (string)found["serial"]!,
-                FirmwareVersion = (string)found["firmwareVersion"]!, MacAddress = (string)found["macAddress"]!, RecordingServerId = server, SiteId = site, Extension = 200,
+                FirmwareVersion = (string)found["firmwareVersion"]!, MacAddress = (string)found["macAddress"]!, RecordingServerId = server, SiteId = site, Extension = extension,
                 Config = found["config"], Doors = Array.Empty<object>(), Elevators = Array.Empty<object>(),
-            })))["id"]!;
+            });
+            var id = (int)(await Ok(await Add(200)))["id"]!;
             await CommServerTests.WaitFor(() => station.Intercoms.ContainsKey(id), () => "the door station has the intercom");
             Assert.Equal("127.0.0.1", station.Intercoms[id].GetProperty("Config").GetProperty("Network.IP").GetString());
+            await AssertRefused(await Add(201), "Intercom with the same address already exists on the Recording Server.");
         }
 
         [Fact]

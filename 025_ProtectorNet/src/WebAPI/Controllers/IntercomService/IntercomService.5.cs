@@ -116,10 +116,10 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 }
 
                 // Address uniqueness is scoped to one recording server, so the same address on a
-                // different server is allowed. The stored address is lowercased, but the request
-                // address is compared as sent.
+                // different server is allowed. The request address is compared as it is stored
+                // (ValidateHTTPAddress), both lowercased.
                 if (await dbContext.IntercomIntegrations.FilterSoftDeleted()
-                    .Where(e => e.Address.ToLower() == request.IpAddress &&
+                    .Where(e => e.Address.ToLower() == ValidateHTTPAddress(request.IpAddress).ToLower() &&
                 e.RecordingServerId == request.RecordingServerId).AnyAsync())
                 {
                     return await ReturnValidationError(request, 
@@ -141,8 +141,8 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                             new ValidationResult($"Primary Outbound SIP host not found"));
                     }
                 }
-                // The address stored is the result of ValidateHTTPAddress, not the raw request
-                // value used in the uniqueness query above.
+                // The address stored is the result of ValidateHTTPAddress, as in the uniqueness
+                // query above.
                 var integration = new IntercomIntegration
                 {
                     IntegrationType = IntercomIntegrationType.Akuvox,

@@ -75,7 +75,7 @@ public partial class IntercomService : SydeRo
 
             // Address uniqueness is scoped to one recording server, so the same address may exist
             // on a different server.
-            var sameAddressExists = await context.IntercomIntegrations.FilterSoftDeleted().AnyAsync(e => e.Address.ToLower() == request.IpAddress && e.RecordingServerId == request.RecordingServerId);
+            var sameAddressExists = await context.IntercomIntegrations.FilterSoftDeleted().AnyAsync(e => e.Address.ToLower() == ValidateHTTPAddress(request.IpAddress).ToLower() && e.RecordingServerId == request.RecordingServerId);
             if (sameAddressExists)
             {
                 return await ReturnValidationError(request, new ValidationResult("Intercom with the same address already exists on the Recording Server.", new[] {nameof(IntercomIntegration.Address)}));
