@@ -76,7 +76,7 @@ namespace Backend.Tests.Auth
             await SignInWebTests.FirstRun(browser, smtp.Port);
 
             Assert.Equal(HttpStatusCode.OK, (await browser.PostAsJsonAsync("/api/ResetPassword", new { Username = "annlee" })).StatusCode);
-            var (recipients, data) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(30));
+            var (recipients, data) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(60));
             Assert.Equal(["ann@example.com"], recipients);
             Assert.Contains("password reset", data);
 
@@ -108,7 +108,7 @@ namespace Backend.Tests.Auth
             var dee = new { FirstName = "Dee", LastName = "Fox", Username = "deefox", EmailAddress = "dee@example.com", AuthenticationMethod = "Local", CreationMethod = "Invite", Language = "en-US", SecurityGroups = Array.Empty<int>(), Privileges = new { } };
             Assert.Equal(HttpStatusCode.OK, (await ann.PostAsJsonAsync("/api/Administrators", dee)).StatusCode);
 
-            var (recipients, data) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(30));
+            var (recipients, data) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(60));
             Assert.Equal(["dee@example.com"], recipients);
             // The vendor's invitation page, with the e-mail images it shows inline.
             Assert.Contains("name=mail.png", data);

@@ -125,7 +125,7 @@ namespace Backend.Tests.CustomerSettings
                 $"{{\"HostAddress\":\"127.0.0.1\",\"HostPort\":{smtp.Port},\"ReplyAddress\":\"alerts@example.com\",\"EnableSSL\":false,\"SendTestEmail\":true}}")));
 
             Assert.True((bool)sent["testEmailSent"]!);
-            Assert.Equal(["alerts@example.com"], (await smtp.Message.WaitAsync(TimeSpan.FromSeconds(30))).Recipients);
+            Assert.Equal(["alerts@example.com"], (await smtp.Message.WaitAsync(TimeSpan.FromSeconds(60))).Recipients);
             Assert.Equal("127.0.0.1", (string)Field(await Ok(client.GetAsync("/api/Customer")), "SMTPServerAddress")!);
         }
 

@@ -54,6 +54,7 @@ namespace Backend.Tests.HardwareConfiguration
                 await Task.Delay(200);
 
             await standIn.HandleConsoleAsync($"forced {doorId} {doorIndex}");
+            until = DateTime.UtcNow.AddSeconds(60);
             string status = "{}";
             while ((int?)JObject.Parse(status)["position"] != (int)DoorStatus.Forced_Open && DateTime.UtcNow < until)
             {

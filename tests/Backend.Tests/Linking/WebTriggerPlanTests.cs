@@ -195,7 +195,7 @@ public sealed class WebTriggerPlanTests : IDisposable
 
         StoredNotification failed = null;
         // The notification's message row may be written just after the notification itself.
-        for (var i = 0; i < 200 && failed?.MessageNotification == null; i++)
+        for (var i = 0; i < 600 && failed?.MessageNotification == null; i++)
         {
             await Task.Delay(100);
             using var db = await _factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);

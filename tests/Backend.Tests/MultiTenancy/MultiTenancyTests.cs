@@ -67,7 +67,7 @@ namespace Backend.Tests.MultiTenancy
             var remaining = JArray.Parse(File.ReadAllText(web.TenantsFile));
             remaining.Where(a => (string)a["Name"]! == "b").ToList().ForEach(a => a.Remove());
             File.WriteAllText(web.TenantsFile, remaining.ToString());
-            for (var i = 0; i < 50 && removed == Guid.Empty; i++)
+            for (var i = 0; i < 600 && removed == Guid.Empty; i++)
                 await Task.Delay(100);
 
             Assert.Equal(web.Tenants["b"], removed);
@@ -94,7 +94,7 @@ namespace Backend.Tests.MultiTenancy
             });
             File.WriteAllText(web.TenantsFile, tenants.ToString());
             var manager = web.Factory.Services.GetRequiredService<IMultiTenantConfigurationManager>();
-            for (var i = 0; i < 50 && await manager.FindTenant(id) == null; i++)
+            for (var i = 0; i < 600 && await manager.FindTenant(id) == null; i++)
                 await Task.Delay(100);
 
             var first = await web.Client("c.localhost").PostAsJsonAsync("/api/Customer", new

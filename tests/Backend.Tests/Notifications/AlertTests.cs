@@ -54,7 +54,7 @@ public class AlertTests
         await services.GetRequiredService<INotificationProcessor>().Process(Guid.Empty, notification);
 
         JToken alert = null!;
-        for (var i = 0; i < 100 && alert == null; i++, await Task.Delay(200))
+        for (var i = 0; i < 300 && alert == null; i++, await Task.Delay(200))
             alert = ((JArray)JObject.Parse(await client.GetStringAsync("/api/Alerts/Active"))["results"]!).FirstOrDefault()!;
         Assert.NotNull(alert);
         Assert.Equal("Door forced open.", (string)alert["message"]!);

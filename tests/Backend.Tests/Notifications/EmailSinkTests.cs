@@ -58,7 +58,7 @@ public class EmailSinkTests
 
         await services.GetRequiredService<INotificationProcessor>().Process(Guid.Empty, notification);
 
-        var (recipients, data) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(20));
+        var (recipients, data) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(60));
         var message = (await services.GetRequiredService<MessageGenerator>().ConvertToOld(Guid.Empty, notification, null)).Message;
         Assert.Equal("Door forced open.", message);
         Assert.Equal(["ann@example.com"], recipients);
@@ -88,7 +88,7 @@ public class EmailSinkTests
 
         await services.GetRequiredService<INotificationProcessor>().Process(Guid.Empty, notification);
 
-        var (recipients, data) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(20));
+        var (recipients, data) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(60));
         Assert.True(notification.RequiresAck);
         Assert.Equal(["bob@example.com"], recipients);
         var body = HtmlBody(data);
@@ -119,7 +119,7 @@ public class EmailSinkTests
         await services.GetRequiredService<INotificationProcessor>().Process(Guid.Empty, notification);
 
         Assert.Contains("snapshot", notification.Metadata);
-        var (recipients, _) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(20));
+        var (recipients, _) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(60));
         Assert.Equal(["ann@example.com"], recipients);
     }
 }

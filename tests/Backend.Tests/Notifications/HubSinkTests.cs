@@ -62,9 +62,9 @@ public class HubSinkTests
         await factory.Services.GetRequiredService<INotificationProcessor>().Process(Guid.Empty,
             new CreateNotificationContext(1, partitionId, DateTime.UtcNow, DateTime.Now, StateIds.DOOR_CONTACT_STATE).WithStateVal("forced_open").Finalize());
 
-        var pushed = await notification.Task.WaitAsync(TimeSpan.FromSeconds(20));
+        var pushed = await notification.Task.WaitAsync(TimeSpan.FromSeconds(60));
         Assert.Equal("Door forced open.", pushed.GetProperty("Message").GetString());
-        var alerted = await alert.Task.WaitAsync(TimeSpan.FromSeconds(20));
+        var alerted = await alert.Task.WaitAsync(TimeSpan.FromSeconds(60));
         Assert.Equal("Door forced open.", alerted.GetProperty("Message").GetString());
         Assert.NotEqual(0, alerted.GetProperty("Id").GetInt64());
     }

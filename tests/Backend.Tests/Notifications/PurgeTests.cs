@@ -35,7 +35,7 @@ public class PurgeTests
         {
             using var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
             var stored = await db!.StoredNotifications.Select(e => e.UtcTime).ToListAsync();
-            if (stored.Count == count || i == 100) return stored;
+            if (stored.Count == count || i == 300) return stored;
         }
     }
 

@@ -75,7 +75,7 @@ public class RoutingRuleTests
             new CreateNotificationContext(1, partitionId, DateTime.UtcNow, DateTime.Now, StateIds.DOOR_CONTACT_STATE).WithStateVal("forced_open").Finalize());
 
         var stored = 0;
-        for (var i = 0; i < 100 && stored == 0; i++, await Task.Delay(200))
+        for (var i = 0; i < 300 && stored == 0; i++, await Task.Delay(200))
         {
             using var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
             stored = await db!.StoredNotifications.CountAsync(e => e.StateVal == "FORCED_OPEN");

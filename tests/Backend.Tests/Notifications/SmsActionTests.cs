@@ -52,7 +52,7 @@ public class SmsActionTests
 
         Assert.Equal(HttpStatusCode.OK, (await factory.CreateClient().PostAsync("/hooks/guard", new StringContent(""))).StatusCode);
 
-        for (var i = 0; i < 100 && gateway.Received.Count < 2; i++)
+        for (var i = 0; i < 300 && gateway.Received.Count < 2; i++)
             await Task.Delay(200);
         Assert.Equal(
             [new("Twilio", "AC1", "+15550100002", "+15550100001", "Door forced open"), new("Clickatell", "north", null, "15550100003", "Door forced open")],

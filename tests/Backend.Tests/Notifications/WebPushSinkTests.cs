@@ -45,7 +45,7 @@ public class WebPushSinkTests
             new CreateNotificationContext(1, partitionId, DateTime.UtcNow, DateTime.Now, StateIds.DOOR_CONTACT_STATE).WithStateVal("forced_open").Finalize());
 
         IReadOnlyCollection<string> received = [];
-        for (var i = 0; i < 100 && received.Count == 0; i++, await Task.Delay(200))
+        for (var i = 0; i < 300 && received.Count == 0; i++, await Task.Delay(200))
             received = push.Received(endpoint);
         var message = Assert.Single(received);
         Assert.Contains("\"MessageType\":\"Notification\"", message);

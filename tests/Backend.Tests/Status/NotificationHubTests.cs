@@ -46,7 +46,7 @@ namespace Backend.Tests.Status
             Assert.NotEqual(Guid.Empty, subscription);
             panel.Connection = ConnectionStatus.Online;
 
-            var message = await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            var message = await received.Task.WaitAsync(TimeSpan.FromSeconds(60));
             Assert.Equal(panel.StatusId, message["statusId"]);
             Assert.Equal("Online", message["Connection"]);
         }

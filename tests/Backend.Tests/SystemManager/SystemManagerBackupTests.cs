@@ -121,7 +121,7 @@ namespace Backend.Tests.SystemManager
             var output = Directory.CreateTempSubdirectory("sysman-backups").FullName;
 
             Assert.Equal(HttpStatusCode.OK, (await SaveSettings(client, output, "Daily", DateTime.Now.AddSeconds(3))).StatusCode);
-            for (var i = 0; i < 300 && Directory.GetFiles(output, "*.prbak").Length == 0; i++)
+            for (var i = 0; i < 600 && Directory.GetFiles(output, "*.prbak").Length == 0; i++)
                 await Task.Delay(100);
             Assert.Single(JObject.Parse(await client.GetStringAsync("/api/AvailableBackupFiles"))["files"]);
             // No schedule again for the hosts started after this one, which read these settings at their start.

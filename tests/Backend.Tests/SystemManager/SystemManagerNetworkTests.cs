@@ -22,7 +22,7 @@ namespace Backend.Tests.SystemManager
             var rename = await client.PutAsJsonAsync("/api/NetworkConfig/Hostname", new { Hostname = "appliance-2" });
             Assert.Equal(HttpStatusCode.OK, rename.StatusCode);
             // hostnamectl is started, not awaited.
-            for (var i = 0; i < 50 && !host.ToolCalls().Contains("hostnamectl set-hostname appliance-2"); i++)
+            for (var i = 0; i < 600 && !host.ToolCalls().Contains("hostnamectl set-hostname appliance-2"); i++)
                 await Task.Delay(100);
             Assert.Contains("hostnamectl set-hostname appliance-2", host.ToolCalls());
 

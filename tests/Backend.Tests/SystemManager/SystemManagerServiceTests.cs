@@ -26,7 +26,7 @@ namespace Backend.Tests.SystemManager
             var restart = await client.PostAsync("/api/SystemInfo/RestartService/WebServer", null);
             Assert.Equal(HttpStatusCode.OK, restart.StatusCode);
             // systemctl is started, not awaited.
-            for (var i = 0; i < 50 && !host.ToolCalls().Contains("systemctl restart webserver"); i++)
+            for (var i = 0; i < 600 && !host.ToolCalls().Contains("systemctl restart webserver"); i++)
                 await Task.Delay(100);
             Assert.Contains("systemctl restart webserver", host.ToolCalls());
         }

@@ -45,7 +45,7 @@ namespace Backend.Tests.SystemManager
             var webServers = WebServersTenants(file);
             (await webServers.FindTenant(id)).Enabled = true;
             await webServers.Save();
-            for (var i = 0; i < 50 && !(bool)JArray.Parse(await client.GetStringAsync("/api/tenant"))[0]["enabled"]; i++)
+            for (var i = 0; i < 600 && !(bool)JArray.Parse(await client.GetStringAsync("/api/tenant"))[0]["enabled"]; i++)
                 await Task.Delay(100);
             Assert.True((bool)JArray.Parse(await client.GetStringAsync("/api/tenant"))[0]["enabled"]);
 

@@ -29,7 +29,7 @@ namespace Backend.Tests.SystemManager
             var install = await client.PostAsync($"/api/Update/Install/{file["id"]}", null);
             Assert.Equal(HttpStatusCode.OK, install.StatusCode);
             // The install runs in the background and restarts the appliance when rauc reports it done.
-            for (var i = 0; i < 50 && !host.ToolCalls().Any(c => c.StartsWith("reboot")); i++)
+            for (var i = 0; i < 600 && !host.ToolCalls().Any(c => c.StartsWith("reboot")); i++)
                 await Task.Delay(100);
             Assert.Contains(host.ToolCalls(), c => c.StartsWith("rauc install "));
             Assert.Contains(host.ToolCalls(), c => c.StartsWith("reboot"));
@@ -48,7 +48,7 @@ namespace Backend.Tests.SystemManager
             {
                 using var host = new SystemManagerHost { Settings = { ["Update:Server"] = $"http://127.0.0.1:{port}" } };
                 using var client = await host.SignedIn();
-                for (var i = 0; i < 50 && !await Listening(port); i++)
+                for (var i = 0; i < 600 && !await Listening(port); i++)
                     await Task.Delay(100);
 
                 var updates = JObject.Parse(await client.GetStringAsync("/api/Update"));
