@@ -234,14 +234,15 @@ public sealed class StandInDoorStation : IAsyncDisposable
         _connection.On<Guid, JsonElement>("SearchIntercoms", (requestId, request) => Task.Run(() =>
         {
             var address = At(Text(request, "Address"));
+            var own = At(Address);
             // IntercomSearchResult: 0 Success, 1 NoResponse, 2 InvalidAddress, 3 InvalidAuth.
             var result = address == null ? 2
-                : !address.Authority.Equals(At(Address)?.Authority, StringComparison.OrdinalIgnoreCase) || request.GetProperty("Type").GetInt32() != Type ? 1
+                : !address.Authority.Equals(own?.Authority, StringComparison.OrdinalIgnoreCase) || request.GetProperty("Type").GetInt32() != Type ? 1
                 : Text(request, "Username") != Username || Text(request, "Password") != Password ? 3 : 0;
             Log($"search at {Text(request, "Address")}: {result}");
-            var found = new[] { result }.Where(r => r == 0).Select(_ => new { Name, Model, Serial, MACAddress, FirmwareVersion, Features = 0,
-                Config = new Dictionary<string, string>(Config) { ["Network.IP"] = At(Address)!.Host } });
-            return Reply(requestId, new { Result = result, Intercoms = found.ToList() });
+            var found = result != 0 ? [] : new[] { new { Name, Model, Serial, MACAddress, FirmwareVersion, Features = 0,
+                Config = new Dictionary<string, string>(Config) { ["Network.IP"] = own!.Host } } };
+            return Reply(requestId, new { Result = result, Intercoms = found });
         }));
         _connection.On<int>("RebootIntercom", id =>
         {

@@ -118,8 +118,9 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 // Address uniqueness is scoped to one recording server, so the same address on a
                 // different server is allowed. The request address is compared as it is stored
                 // (ValidateHTTPAddress), both lowercased.
+                var address = ValidateHTTPAddress(request.IpAddress);
                 if (await dbContext.IntercomIntegrations.FilterSoftDeleted()
-                    .Where(e => e.Address.ToLower() == ValidateHTTPAddress(request.IpAddress).ToLower() &&
+                    .Where(e => e.Address.ToLower() == address.ToLower() &&
                 e.RecordingServerId == request.RecordingServerId).AnyAsync())
                 {
                     return await ReturnValidationError(request, 
@@ -149,7 +150,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                     Name = request.Name,
                     CreatedOn = DateTime.UtcNow,
                     LastUpdated = DateTime.UtcNow,
-                    Address = ValidateHTTPAddress(request.IpAddress),
+                    Address = address,
                     Username = request.Username,
                     Password = request.Password,
                     RecordingServerId = request.RecordingServerId

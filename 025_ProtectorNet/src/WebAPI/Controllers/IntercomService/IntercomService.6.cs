@@ -75,7 +75,8 @@ public partial class IntercomService : SydeRo
 
             // Address uniqueness is scoped to one recording server, so the same address may exist
             // on a different server.
-            var sameAddressExists = await context.IntercomIntegrations.FilterSoftDeleted().AnyAsync(e => e.Address.ToLower() == ValidateHTTPAddress(request.IpAddress).ToLower() && e.RecordingServerId == request.RecordingServerId);
+            var address = ValidateHTTPAddress(request.IpAddress);
+            var sameAddressExists = await context.IntercomIntegrations.FilterSoftDeleted().AnyAsync(e => e.Address.ToLower() == address.ToLower() && e.RecordingServerId == request.RecordingServerId);
             if (sameAddressExists)
             {
                 return await ReturnValidationError(request, new ValidationResult("Intercom with the same address already exists on the Recording Server.", new[] {nameof(IntercomIntegration.Address)}));
@@ -111,7 +112,7 @@ public partial class IntercomService : SydeRo
                 Name = request.Name,
                 CreatedOn = DateTime.UtcNow,
                 LastUpdated = DateTime.UtcNow,
-                Address = ValidateHTTPAddress(request.IpAddress),
+                Address = address,
                 Username =  request.Username,
                 Password = request.Password,
                 RecordingServerId = request.RecordingServerId
