@@ -66,6 +66,7 @@ namespace Backend.Tests.SystemManager
             using var host = new SystemManagerHost { Services = services => services.AddSingleton(options) };
             using var client = await host.SignedIn();
             var output = Directory.CreateTempSubdirectory("sysman-backups").FullName;
+            var before = host.ToolCalls().Length;
 
             Assert.Equal(HttpStatusCode.OK, (await SaveSettings(client, output, "Disabled")).StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/BackupSettings/DoBackup", null)).StatusCode);
@@ -80,8 +81,11 @@ namespace Backend.Tests.SystemManager
             await using var connection = new NpgsqlConnection(options.ConnectionString);
             await connection.OpenAsync();
             Assert.Equal("front", await new NpgsqlCommand("SELECT name FROM doors", connection).ExecuteScalarAsync());
-            // The web server is stopped for the restore and started again.
-            Assert.Contains("systemctl stop webserver", host.ToolCalls());
+            // The web server is stopped for the restore and started again (systemctl is started and not awaited).
+            bool Restarted() => host.ToolCalls().Skip(before).SkipWhile(a => a != "systemctl stop webserver").Contains("systemctl start webserver");
+            for (var i = 0; i < 600 && !Restarted(); i++)
+                await Task.Delay(100);
+            Assert.True(Restarted());
         }
 
         [Fact]
@@ -92,6 +96,7 @@ namespace Backend.Tests.SystemManager
             using var host = new SystemManagerHost { Services = services => services.AddSingleton(options) };
             using var client = await host.SignedIn();
             var output = Directory.CreateTempSubdirectory("sysman-backups").FullName;
+            var before = host.ToolCalls().Length;
             await SaveSettings(client, output, "Disabled");
             await client.PostAsync("/api/BackupSettings/DoBackup", null);
             var backup = await File.ReadAllBytesAsync(Assert.Single(Directory.GetFiles(output, "*.prbak")));
@@ -106,7 +111,7 @@ namespace Backend.Tests.SystemManager
             Assert.Equal("front", await new NpgsqlCommand("SELECT name FROM doors", connection).ExecuteScalarAsync());
             // The web server was stopped for the restore and stays stopped; the administrator starts it again.
             Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/SystemInfo/StartService/WebServer", null)).StatusCode);
-            bool Started() => host.ToolCalls().Reverse().TakeWhile(a => a != "systemctl stop webserver").Contains("systemctl start webserver");
+            bool Started() => host.ToolCalls().Skip(before).SkipWhile(a => a != "systemctl stop webserver").Contains("systemctl start webserver");
             for (var i = 0; i < 600 && !Started(); i++)
                 await Task.Delay(100);
             Assert.True(Started());
