@@ -81,11 +81,8 @@ namespace Backend.Tests.SystemManager
             await using var connection = new NpgsqlConnection(options.ConnectionString);
             await connection.OpenAsync();
             Assert.Equal("front", await new NpgsqlCommand("SELECT name FROM doors", connection).ExecuteScalarAsync());
-            // The web server is stopped for the restore and started again (systemctl is started and not awaited).
-            bool Restarted() => host.ToolCalls().Skip(before).SkipWhile(a => a != "systemctl stop webserver").Contains("systemctl start webserver");
-            for (var i = 0; i < 600 && !Restarted(); i++)
-                await Task.Delay(100);
-            Assert.True(Restarted());
+            // The web server is stopped for the restore and started again.
+            Assert.True(await host.WebServerStoppedAndStartedSince(before));
         }
 
         [Fact]
@@ -111,10 +108,7 @@ namespace Backend.Tests.SystemManager
             Assert.Equal("front", await new NpgsqlCommand("SELECT name FROM doors", connection).ExecuteScalarAsync());
             // The web server was stopped for the restore and stays stopped; the administrator starts it again.
             Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/SystemInfo/StartService/WebServer", null)).StatusCode);
-            bool Started() => host.ToolCalls().Skip(before).SkipWhile(a => a != "systemctl stop webserver").Contains("systemctl start webserver");
-            for (var i = 0; i < 600 && !Started(); i++)
-                await Task.Delay(100);
-            Assert.True(Started());
+            Assert.True(await host.WebServerStoppedAndStartedSince(before));
         }
 
         [Fact]

@@ -77,5 +77,17 @@ namespace Backend.Tests.SystemManager
 
         public string[] ToolCalls() =>
             File.Exists(Path.Combine(ToolsDir, "calls.log")) ? File.ReadAllLines(Path.Combine(ToolsDir, "calls.log")) : [];
+
+        /// <summary>
+        /// Waits (60 s at most) until the tool calls after the first <paramref name="before"/> stop the web server and
+        /// then start it: the program starts systemctl and does not wait for it.
+        /// </summary>
+        public async Task<bool> WebServerStoppedAndStartedSince(int before)
+        {
+            bool Done() => ToolCalls().Skip(before).SkipWhile(a => a != "systemctl stop webserver").Contains("systemctl start webserver");
+            for (var i = 0; i < 600 && !Done(); i++)
+                await Task.Delay(100);
+            return Done();
+        }
     }
 }

@@ -83,10 +83,7 @@ namespace Backend.Tests.SystemManager
             // The web server, stopped for the conversion and started again, reads its tenants from the file.
             Assert.True(new MultiTenantConfigurationManager(new ConfigurationBuilder().Build(), Options.Create(new SSPMultiTenantSettings { TenantsFile = file }),
                 NullLogger<MultiTenantConfigurationManager>.Instance).MultiTenantMode);
-            bool Restarted() => host.ToolCalls().Skip(before).SkipWhile(a => a != "systemctl stop webserver").Contains("systemctl start webserver");
-            for (var i = 0; i < 600 && !Restarted(); i++)
-                await Task.Delay(100);
-            Assert.True(Restarted());
+            Assert.True(await host.WebServerStoppedAndStartedSince(before));
             Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/api/tenant/enable", null)).StatusCode);
             File.Delete(Path.Combine(new DeployedPathLocator().SysManagerConfigPath, $"{id}.settings"));
         }
