@@ -393,6 +393,12 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
 
                     case DoorPanelTables.PanelConfigTable:
                         command = new UpdatePanelConfigTableCommand(customer, panel, data[table].Packets);
+                        // A panel with no key of its own is sent the one the formatter made (its first sector,
+                        // past the 4-byte header: the AES flag at 35, the key at 64); the session keeps it until
+                        // HandleUpdateFlashPanelCfgTable_Ack stores it for the panel.
+                        var config = data[table].Packets[0].PacketData;
+                        if (panel.EncryptionKey.Length == 0 && config[4 + 35] == (byte)AESMode.Enabled256Bit)
+                            panel.NewKey = System.Text.Encoding.Latin1.GetString(config, 4 + 64, 32);
                         break;
 
                     case DoorPanelTables.DoorOTZTable:
