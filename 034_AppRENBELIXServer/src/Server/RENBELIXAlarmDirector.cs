@@ -209,7 +209,7 @@ namespace App.RENBELIXServer.Server
             await RefreshVirtualKeypadAsync();
         }
         /// <summary>
-        /// The values are joined with "|" into StateVal, so ("A","B") becomes "A|B" and no values
+        /// The values are joined with ":" into StateVal, so ("A","B") becomes "A:B" and no values
         /// give an empty string. No partition or zone ID is set, which marks the event as
         /// panel-level.
         /// </summary>
@@ -229,7 +229,7 @@ namespace App.RENBELIXServer.Server
                 {
                     UTCTime = DateTime.UtcNow,
                     StateId = stateId,
-                    StateVal = String.Join("|", vals),
+                    StateVal = String.Join(":", vals),
                     AlarmPanelId = _session.AlarmPanelId
                 }
             };
@@ -300,7 +300,7 @@ namespace App.RENBELIXServer.Server
                     AlarmPanelId = _session.AlarmPanelId,
                     AlarmPartitionId = (int)partitionIndex,
                     StateId = stateId,
-                    StateVal = String.Join("|", vals),
+                    StateVal = String.Join(":", vals),
                     UTCTime = DateTime.UtcNow
                 }
             };
@@ -425,7 +425,7 @@ namespace App.RENBELIXServer.Server
                     AlarmPanelId = _session.AlarmPanelId,
                     AlarmZoneId = (int)zoneIndex,
                     StateId = stateId,
-                    StateVal = String.Join("|", vals),
+                    StateVal = String.Join(":", vals),
                     UTCTime = DateTime.UtcNow
                 },
                 MessageType = BufferEventType.ProcessEvent

@@ -394,7 +394,7 @@ namespace Backend.Tests.AlarmPanels
             // As the bridge's event emitter sends a buffered zone notification (the zone by its index on the panel).
             await _web.Bridge.InvokeAsync("ProcessEvent", eventId, Guid.Empty, _web.PartitionId, _web.CustomerId, AlarmWebFixture.IntegrationId, new AlarmEvent
             {
-                UTCTime = DateTime.UtcNow, StateId = "ALARM_ZONE_ALARM_STATE", StateVal = "IN_ALARM|Burglary", AlarmPanelId = _web.PanelId, AlarmZoneId = 3,
+                UTCTime = DateTime.UtcNow, StateId = "ALARM_ZONE_ALARM_STATE", StateVal = "IN_ALARM:Burglary", AlarmPanelId = _web.PanelId, AlarmZoneId = 3,
             });
 
             await BridgeFixture.Until(() => _web.Received.Contains(("SendAck", eventId.ToString())));
@@ -406,7 +406,7 @@ namespace Backend.Tests.AlarmPanels
                     .SingleOrDefault(n => n.StateType == "ALARM_ZONE_ALARM_STATE");
                 return stored?.AlarmZoneNotification?.Zone != null;
             });
-            Assert.Equal("IN_ALARM|BURGLARY", stored.StateVal, ignoreCase: true);
+            Assert.Equal("IN_ALARM:BURGLARY", stored.StateVal, ignoreCase: true);
             Assert.Equal(3, (int)stored.AlarmZoneNotification.Zone.SystemIndex);
         }
     }

@@ -106,6 +106,7 @@ namespace Backend.Tests.AlarmPanels
             await BridgeFixture.Until(() => AlarmHubDouble.Received.Skip(before).Any(e => e.Method == "ProcessEvent" && e.Json.Contains("Burglary")));
             var sent = AlarmHubDouble.Received.Skip(before).Select(e => e.Method).ToList();
             Assert.True(sent.IndexOf("UpdateZoneStatus") < sent.IndexOf("TriggerAlarmZone"));
+            Assert.Contains(BridgeFixture.Received("ProcessEvent"), e => e.Contains("IN_ALARM:Burglary"));
         }
 
         [Fact]

@@ -7,9 +7,9 @@ using ProtectorNet.Notifications;
 
 namespace Backend.Tests.Notifications;
 
-// The message text of floor and alarm-partition notifications in the state values their producers
-// send (046 ElevatorNotifications, the alarm bridge): MessageGenerator's dispatcher picks the
-// handler that reads that form.
+// The message text of floor, alarm-partition and panel-status notifications in the state values their
+// producers send (046 ElevatorNotifications, the alarm bridge, 046 CommServerNotificationFactory):
+// MessageGenerator's dispatcher picks the handler that reads that form.
 public class MessageTests
 {
     [Fact]
@@ -20,6 +20,7 @@ public class MessageTests
         var cache = services.GetRequiredService<ITenantCacheClient>();
         cache.Set(Guid.Empty, "Elevator::7", "Lift A", TimeSpan.FromMinutes(5));
         cache.Set(Guid.Empty, "Floor::3", "Lobby", TimeSpan.FromMinutes(5));
+        cache.Set(Guid.Empty, "Panel::5", "Front panel", TimeSpan.FromMinutes(5));
         var generator = services.GetRequiredService<MessageGenerator>();
 
         async Task<string> Message(string type, string value, Func<CreateNotificationContext, CreateNotificationContext> add) =>
@@ -30,5 +31,8 @@ public class MessageTests
         Assert.Equal("Lift A Lobby TimeZone mode changed to Override disabled.", await Message(StateIds.FLOOR_OVERRIDE_STATE, "RESUMED", floor));
         Assert.Equal("Lift A floor permitted without card", await Message(StateIds.FLOOR_LOCK_STATE, "UNLOCKED_WITHOUT_CARD", floor));
         Assert.Equal("Partition not ready", await Message(StateIds.ALARM_PARTITION_READY_STATE, "NOT_READY", c => c.AddAlarmPartition(new AlarmPartition { Id = 2 })));
+        Assert.Equal("Partition armed", await Message(StateIds.ALARM_PARTITION_ARM_STATE, "DISARMED:", c => c.AddAlarmPartition(new AlarmPartition { Id = 2 })));
+        Assert.Equal("Front panel (TCP Comm Server timed out) in group 1 has logged out from the configuration project. Communication stopped.",
+            await Message(StateIds.PANEL_STATUS, "OFFLINE:TIMEDOUT", c => c.AddPanel(new HardwarePanel { Id = 5 })));
     }
 }

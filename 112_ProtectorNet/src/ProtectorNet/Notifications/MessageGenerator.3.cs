@@ -81,23 +81,23 @@ namespace ProtectorNet.Notifications
             // what follows it. For example, "TIME:12:30" becomes "12:30". The prefix check ignores
             // case, but the cut is fixed at five characters.
             if (notification.StateVal.StartsWith("TIME", StringComparison.CurrentCultureIgnoreCase))
-                return string.Format(Notifications.PanelNotificationReportTime, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.StateVal.Substring(5));
+                return string.Format(Notifications.PanelNotificationReportTime, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, notification.StateVal.Substring(5));
             if (notification.StateVal.StartsWith("STARTED", StringComparison.CurrentCultureIgnoreCase))
-                return string.Format(notification.StateVal.Split(':').Last() == "COLD" ? Notifications.PanelNotificationStartedCold : Notifications.PanelNotificationStartedWarm, await WithPanelName(tenantId, notification.PanelNotification?.PanelId));
+                return string.Format(notification.StateVal.Split(':').Last() == "COLD" ? Notifications.PanelNotificationStartedCold : Notifications.PanelNotificationStartedWarm, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId);
             if (notification.StateVal == "FIRMWARE_UPDATE_MODE_COMPLETE")
-                return string.Format(Notifications.PanelFirmwareUpdateModeComplete, await WithPanelName(tenantId, notification.PanelNotification?.PanelId));
+                return string.Format(Notifications.PanelFirmwareUpdateModeComplete, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId);
             if (notification.StateVal == "FIRMWARE_UPDATE_MODE") 
-                return string.Format(Notifications.PanelNotificationUpdatingFirmwareMode, await WithPanelName(tenantId, notification.PanelNotification?.PanelId));
+                return string.Format(Notifications.PanelNotificationUpdatingFirmwareMode, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId);
             // The failure detail is whatever follows the last colon. With no colon, the whole
             // state string is shown as the detail.
             if (notification.StateVal.StartsWith("FIRMWARE_UPDATE_FAILED", StringComparison.CurrentCultureIgnoreCase))
-                return string.Format(Notifications.PanelFirmwareUpdateFailed, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.StateVal.Split(':').Last());
+                return string.Format(Notifications.PanelFirmwareUpdateFailed, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.StateVal.Split(':').Last(), notification.PartitionId);
             if (notification.StateVal.StartsWith("COMMAND_REFUSED", StringComparison.CurrentCultureIgnoreCase))
                 return string.Format(Notifications.CommCommandFailed, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.StateVal.Split(':').Last());
             // ONLINE has to match exactly, while OFFLINE is matched as a prefix so that it can
             // carry a reason.
             if (notification.StateVal == "ONLINE")
-                return string.Format(Notifications.CommPanelConnected, await WithPanelName(tenantId, notification.PanelNotification?.PanelId));
+                return string.Format(Notifications.CommPanelConnected, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId);
             if (notification.StateVal.StartsWith("OFFLINE", StringComparison.CurrentCultureIgnoreCase)) {
                 var split = notification.StateVal.Split(':');
                 // An OFFLINE value may carry a reason after the first colon, such as
@@ -105,7 +105,7 @@ namespace ProtectorNet.Notifications
                 // PanelDisconnectionReason and shown by its description. A plain "OFFLINE" gives
                 // an empty reason. A name that is not in the enum makes Enum.Parse throw
                 // ArgumentException.
-                return string.Format(Notifications.CommPanelDisconnected,  await WithPanelName(tenantId, notification.PanelNotification?.PanelId), split.Length > 1 ? ((PanelDisconnectionReason)Enum.Parse(typeof(PanelDisconnectionReason), split[1], true)).GetDescriptionForEnum() : "");
+                return string.Format(Notifications.CommPanelDisconnected,  await WithPanelName(tenantId, notification.PanelNotification?.PanelId), split.Length > 1 ? ((PanelDisconnectionReason)Enum.Parse(typeof(PanelDisconnectionReason), split[1], true)).GetDescriptionForEnum() : "", notification.PartitionId);
             }
                 
             return null;

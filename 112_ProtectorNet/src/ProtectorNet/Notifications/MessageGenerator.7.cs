@@ -48,10 +48,8 @@ public partial class MessageGenerator
     public async Task<string> GetAlarmPartitionArmedNotification(Guid tenantId,StoredNotification notification)
     {
         var arr = notification.StateVal.Split(':');
-        var notificationText =notification.StateVal;
-        // The whole StateVal is matched, not its first part. A value with extra ":" segments falls
-        // to default even if it starts with a known mode.
-        switch (notificationText)
+        // The first part is matched: the bridge sends the mode and its user text, "DISARMED:" with none.
+        switch (arr[0])
         {
             case "STAY_ARMED":
                 return string.Format(Lang.Notifications.AlarmPartitionArm, (await WithAlarmPartitionName(tenantId,notification.AlarmPartitionNotification?.AlarmPartitionId)), Enums.PartitionArmed_StayArmed);
