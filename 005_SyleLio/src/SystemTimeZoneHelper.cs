@@ -196,6 +196,10 @@ public static class SystemTimeZoneHelper
         if (string.IsNullOrEmpty(name))
             throw new ArgumentNullException(nameof(name));
 
+        // An ID first (Windows IDs are taken on Linux too): a standard name is shared by several zones.
+        if (TimeZoneInfo.TryFindSystemTimeZoneById(name, out var byId))
+            return byId;
+
         // The scan follows the order of the system list, so the first zone matching by either
         // field wins.
         foreach (var tzi in System.TimeZoneInfo.GetSystemTimeZones())

@@ -62,6 +62,14 @@ namespace Backend.Tests.Schedules
             Assert.Equal(("Holiday", "Open house", (int)DoorTimeZoneMode.Unlock, holiday.AddHours(10)),
                 ((string)onHoliday["scheduleType"]!, (string)onHoliday["scheduleName"]!, (int)onHoliday["mode"]!, (DateTime)onHoliday["startTime"]!));
             Assert.Equal(("OTR", "Move in"), ((string)inRun["scheduleType"]!, (string)inRun["scheduleName"]!));
+
+            // The site moved to New York: 12:30 UTC on a July Monday is 08:30 there (daylight time), in the office hours.
+            using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                (await db.Sites.SingleAsync(a => a.Name == "HQ")).TimeZone = "Eastern Standard Time";
+                await db.SaveChangesAsync();
+            }
+            Assert.Equal(DoorTimeZoneMode.Card, (DoorTimeZoneMode)(int)(await At(new DateTime(2027, 7, 12, 12, 30, 0)))["mode"]!);
         }
     }
 }
