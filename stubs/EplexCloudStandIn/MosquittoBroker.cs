@@ -33,6 +33,10 @@ namespace ProtectorNet.Stubs.EplexCloudStandIn
             using var server = request.Create(Authority, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1), RandomNumberGenerator.GetBytes(8));
             File.WriteAllText(Path.Combine(dir, "server.pem"), server.ExportCertificatePem());
             File.WriteAllText(Path.Combine(dir, "server.key"), serverKey.ExportPkcs8PrivateKeyPem());
+            // mosquitto started as root drops to its own user: it reads the folder, its certificates and its key as such.
+            var readable = UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.GroupRead | UnixFileMode.OtherRead;
+            File.SetUnixFileMode(dir, readable | UnixFileMode.UserExecute | UnixFileMode.GroupExecute | UnixFileMode.OtherExecute);
+            foreach (var file in new[] { "ca.pem", "server.pem", "server.key" }) File.SetUnixFileMode(Path.Combine(dir, file), readable);
             var conf = Path.Combine(dir, "mosquitto.conf");
             File.WriteAllText(conf, $"""
                 per_listener_settings false

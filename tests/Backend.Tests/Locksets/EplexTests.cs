@@ -58,7 +58,9 @@ namespace Backend.Tests.Locksets
             public static async Task<Web> Start()
             {
                 var web = new Web();
-                web._broker = MosquittoBroker.Start(Path.Combine(Path.GetTempPath(), "eplex-test-" + Guid.NewGuid().ToString("N")[..8]), BrokerPort);
+                // A folder only its owner reads (as under umask 077): the broker, dropped to its own user, must still read its certificates.
+                var certs = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "eplex-test-" + Guid.NewGuid().ToString("N")[..8]), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+                web._broker = MosquittoBroker.Start(certs.FullName, BrokerPort);
                 web.Cloud = await StandInEplexCloud.Start(CloudPort, "eplex-client", "eplex-secret", web._broker);
                 web.Factory = web._server.Factory.WithWebHostBuilder(host => host.ConfigureTestServices(UseEplexVendor));
                 using (var db = await web.Db())
