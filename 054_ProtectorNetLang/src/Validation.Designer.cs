@@ -2387,11 +2387,11 @@ namespace ProtectorNet.Lang {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ldap not configured.
+        ///   Looks up a localized string similar to LDAP is not configured..
         /// </summary>
         public static string LdapNotConfigured {
             get {
-                return ResourceManager.GetString("LdapNotConfigured", resourceCulture);
+                return ResourceManager.GetString("LDAPNotConfigured", resourceCulture);
             }
         }
         

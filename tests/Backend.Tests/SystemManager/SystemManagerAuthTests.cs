@@ -42,6 +42,8 @@ namespace Backend.Tests.SystemManager
             var again = await admin.PostAsJsonAsync("/api/Administrators",
                 new { Username = "operator", Password = "operator-pw", Enabled = true, SystemAdmin = false });
             Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
+            Assert.Contains("must not contain any of the Characters", await (await admin.PostAsJsonAsync("/api/Administrators",
+                new { Username = "bad@name", Password = "operator-pw", Enabled = true, SystemAdmin = false })).Content.ReadAsStringAsync());
 
             var list = JObject.Parse(await admin.GetStringAsync("/api/Administrators"));
             Assert.Equal(["admin", "operator"], list["administrators"].Select(a => (string)a["username"]).Order());
