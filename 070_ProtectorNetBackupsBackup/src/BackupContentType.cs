@@ -23,7 +23,6 @@ namespace ProtectorNet.Backups.Backup
         RecordingDatabase = 55,
         RecordingKey = 56,
         RecordingCertificateFiles = RecordingKey,
-        ContentImages = 57,
         RecordingPresetFiles = 58
     }
 }

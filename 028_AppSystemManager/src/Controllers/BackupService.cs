@@ -447,8 +447,8 @@ namespace App.SystemManager.Controllers
                     throw e;
                 }
 
-                //ContentImages
-                RestoreFolder(doc, tenantId, UploadType.ContentImages, BackupContentType.ContentImages);
+                //Profile Images
+                RestoreFolder(doc, tenantId, UploadType.UserProfilePicture, BackupContentType.ProfileImages);
                 //MapImages
                 RestoreFolder(doc, tenantId, UploadType.Map, BackupContentType.MapImages);
                 //Notifications Pictures

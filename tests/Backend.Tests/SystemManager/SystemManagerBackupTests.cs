@@ -4,6 +4,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Npgsql;
 using ProtectorNet.Config.Abstract;
+using ProtectorNet.Config.Common;
 
 namespace Backend.Tests.SystemManager
 {
@@ -48,13 +49,14 @@ namespace Backend.Tests.SystemManager
             };
         }
 
-        private static Task<HttpResponseMessage> SaveSettings(HttpClient client, string output, string interval, DateTime? time = null) =>
+        private static Task<HttpResponseMessage> SaveSettings(HttpClient client, string output, string interval, DateTime? time = null, bool photos = false) =>
             client.PostAsync("/api/BackupSettings", new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 ["OutputFolder"] = output,
                 ["BackupInterval"] = interval,
                 ["SelectedTime"] = time?.ToString("s") ?? "",
                 ["BackupDatabase"] = "true",
+                ["BackupUserProfilePictures"] = photos.ToString(),
                 ["CompressBackup"] = "true",
             }));
 
@@ -67,20 +69,26 @@ namespace Backend.Tests.SystemManager
             using var client = await host.SignedIn();
             var output = Directory.CreateTempSubdirectory("sysman-backups").FullName;
             var before = host.ToolCalls().Length;
+            var photos = Directory.CreateDirectory(new DeployedPathLocator().GetUploadPath(null, UploadType.UserProfilePicture)).FullName;
+            var photo = Path.Combine(photos, $"{Guid.NewGuid()}.jpg");
+            await File.WriteAllBytesAsync(photo, [0xFF, 0xD8, 0xFF]);
 
-            Assert.Equal(HttpStatusCode.OK, (await SaveSettings(client, output, "Disabled")).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await SaveSettings(client, output, "Disabled", photos: true)).StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/BackupSettings/DoBackup", null)).StatusCode);
 
             var files = JObject.Parse(await client.GetStringAsync("/api/AvailableBackupFiles"));
             var file = (string)Assert.Single(files["files"])["name"];
 
             await Sql(database, "DELETE FROM doors");
+            File.Delete(photo);
             var restore = await client.PostAsJsonAsync("/api/RestoreDBFromLocalFile", new { FileName = file });
             Assert.Equal(HttpStatusCode.OK, restore.StatusCode);
 
             await using var connection = new NpgsqlConnection(options.ConnectionString);
             await connection.OpenAsync();
             Assert.Equal("front", await new NpgsqlCommand("SELECT name FROM doors", connection).ExecuteScalarAsync());
+            // The user's photo comes back with the database.
+            Assert.True(File.Exists(photo));
             // The web server is stopped for the restore and started again.
             Assert.True(await host.WebServerStoppedAndStartedSince(before));
         }
