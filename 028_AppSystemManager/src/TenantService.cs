@@ -152,7 +152,7 @@ namespace App.SystemManager
                 switch (backupSettings.BackupInterval)
                 {
                     case BackupIntervalMode.Daily:
-                        backupSchedule = string.Format(Lang.SysManager.DailySchedule, backupSettings.SelectedTime.Value.ToShortTimeString());
+                        backupSchedule = string.Format(Lang.SysManager.DailySchedule, backupSettings.SelectedTime.Value.Hour, backupSettings.SelectedTime.Value.Minute);
                         break;
                     case BackupIntervalMode.Weekly:
                         backupSchedule = $"{backupSettings.WeeklyDayOfWeek.ToString()} @ {backupSettings.SelectedTime.Value.ToShortTimeString()}";

@@ -27,12 +27,13 @@ namespace Backend.Tests.SystemManager
         public async Task AddsListsAndRemovesATenant()
         {
             var file = Path.Combine(Directory.CreateTempSubdirectory("sysman-tenants").FullName, "tenants.json");
-            using var host = new SystemManagerHost { Settings = { ["MultiTenantMode"] = "true", ["TenantsFile"] = file } };
+            using var host = new SystemManagerHost { Settings = { ["MultiTenantMode"] = "true", ["TenantsFile"] = file },
+                Services = services => services.AddSingleton(new WebServerOptions { DatabaseProvider = DatabaseProviderType.Postgre }) };
             using var client = await host.SignedIn();
 
             var added = await client.PostAsJsonAsync("/api/tenant", new
             {
-                Name = "North Site", ConnectionString = "Host=127.0.0.1;Database=north",
+                Name = "North Site", ConnectionString = new NpgsqlConnectionStringBuilder(Environment.GetEnvironmentVariable("BACKEND_TEST_DB") ?? "Host=127.0.0.1;Username=postgres;Password=postgres") { Database = "north" }.ToString(),
                 EndPoints = new[] { "North Site-1" }, PanelMACs = Array.Empty<string>(), RENBELIXIntgIds = Array.Empty<string>()
             });
             Assert.Equal(HttpStatusCode.OK, added.StatusCode);
@@ -52,9 +53,11 @@ namespace Backend.Tests.SystemManager
             var settings = await client.PostAsync($"/api/BackupSettings/{id}", new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 ["OutputFolder"] = Directory.CreateTempSubdirectory("sysman-backups").FullName,
-                ["BackupInterval"] = "Disabled",
+                ["BackupInterval"] = "Daily",
+                ["SelectedTime"] = "2026-01-01T07:05:00",
             }));
             Assert.Equal(HttpStatusCode.OK, settings.StatusCode);
+            Assert.Equal("Daily at 07:05", (string)JObject.Parse(await client.GetStringAsync($"/api/tenant/{id}/Info"))["backupSchedule"]);
 
             Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"/api/tenant/{id}")).StatusCode);
             Assert.Empty(JArray.Parse(await client.GetStringAsync("/api/tenant")));
