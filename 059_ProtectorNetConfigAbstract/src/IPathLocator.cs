@@ -18,8 +18,7 @@ namespace ProtectorNet.Config.Abstract
         Snapshot,
         CardTemplate,
         HcKeys,
-        ReferenceHcKeys,
-        ContentImages
+        ReferenceHcKeys
     }
 
     public interface IPathLocator
