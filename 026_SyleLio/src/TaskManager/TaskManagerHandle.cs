@@ -1,6 +1,7 @@
 /*
  * Represents one scheduled job and drives it with a one-shot timer. A constructor computes the
- * first run time through NextOccurenceCalculator and arms the timer. Each firing runs the job on a
+ * first run time through NextOccurenceCalculator (a job given a start time and no repeat runs at
+ * that date and time) and arms the timer. Each firing runs the job on a
  * task, then either marks it Executed when the repeat interval is zero, or asks the calculator
  * again and re-arms the timer. Status changes go through SetStatus under a lock, where Cancelled
  * is final and stops the timer, so the manager cancels a job by calling it.
@@ -49,13 +50,16 @@ public class TaskManagerHandle : ITaskManagerHandle
         // cover our time
         var nowLocal = TimeZoneInfo.ConvertTime(_timeProvider.Now(), TimeZoneInfo.Local, tz);
         // Today's date in tz plus the start time's clock, but only the hour and minute reach the
-        // calculator, so seconds are dropped: 16:30:45 schedules at 16:30.
-        DateTime tempTime = nowLocal.Date;
+        // calculator, so seconds are dropped: 16:30:45 schedules at 16:30. A job that runs once
+        // (zero repeat) keeps the start time's own date and runs at that time in tz, whatever the
+        // days of the week: a visit's check-in two days ahead runs on that day.
+        DateTime tempTime = ts == TimeSpan.Zero ? startTime.Date : nowLocal.Date;
         tempTime = tempTime.AddHours(startTime.Hour);
         tempTime = tempTime.AddMinutes(startTime.Minute);
         var modStart = tempTime.AddSeconds(startTime.Second);
 
-        var newTime = _occurenceCalculator.CalculateNextOccurence(tz, dow, modStart.Hour, modStart.Minute, ts);
+        var newTime = ts == TimeSpan.Zero ? TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(tempTime, DateTimeKind.Unspecified), tz)
+            : _occurenceCalculator.CalculateNextOccurence(tz, dow, modStart.Hour, modStart.Minute, ts);
         // With no next occurrence the handle gets no timer, so the job never runs.
         if (!newTime.HasValue) return;
         var nextOccurence = (long)(newTime.Value - _timeProvider.UtcNow()).TotalMilliseconds;

@@ -183,14 +183,15 @@ namespace Backend.Tests.Visitors
                 Assert.Equal(midnight, task.WillExecuteOn, TimeSpan.FromSeconds(2));
             }
 
-            var tomorrow = DateTime.UtcNow.Date.AddDays(1);
-            var id = await web.Planned(tomorrow.AddHours(10), "Alice");
+            var twoDaysAhead = DateTime.UtcNow.Date.AddDays(2);
+            var id = await web.Planned(twoDaysAhead.AddHours(10), "Alice");
 
-            // Check-in an hour before the start, check-out after the visit's 60 and 30 minutes, each at its next such time.
+            // Check-in an hour before the start, check-out after the visit's 60 and 30 minutes, both on the visit's day.
             var checkIn = Assert.Single(web.Tasks.GetTasks($"{Guid.Empty}::visit::checkin::{id}")).Value;
             var checkOut = Assert.Single(web.Tasks.GetTasks($"{Guid.Empty}::visit::checkout::{id}")).Value;
             Assert.Equal(new TimeSpan(9, 0, 0), TimeSpan.FromMinutes(Math.Round(checkIn.WillExecuteOn.TimeOfDay.TotalMinutes)));
             Assert.Equal(new TimeSpan(11, 30, 0), TimeSpan.FromMinutes(Math.Round(checkOut.WillExecuteOn.TimeOfDay.TotalMinutes)));
+            Assert.Equal(new[] { twoDaysAhead, twoDaysAhead }, new[] { checkIn.WillExecuteOn.Date, checkOut.WillExecuteOn.Date });
             Assert.Equal(ExecutionStatus.Waiting, checkIn.Status);
 
             Assert.Equal(HttpStatusCode.OK, (await web.Client.DeleteAsync($"/api/Visits/{id}")).StatusCode);
