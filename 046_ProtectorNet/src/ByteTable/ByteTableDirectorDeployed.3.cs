@@ -93,7 +93,7 @@ namespace ProtectorNet.ByteTable
                     PanelSpecificTableInfo? tableData = null;
                     switch (table)
                     {
-                        case IOPanelTables.IOX64DeviceConfigTable:
+                        case IOPanelTables.DeviceConfigTable:
                             {
                                 // The combined config is a single record, so it is wrapped in a
                                 // one-item collection to fit the generic formatter.
@@ -104,32 +104,32 @@ namespace ProtectorNet.ByteTable
                                 break;
                             }
 
-                        case IOPanelTables.IOX64ConfigDeviceHolidayGroupTable:
+                        case IOPanelTables.DeviceHolidayGroupTable:
                             {
                                 tableInfo.TableInfo.Add((int)table, tableData = await FormatAndWriteTable<IO64DeviceHolidayGroupTableFormatter, IO64DeviceHolidayGroupTableCollection, IO64DeviceHolidayGroupTable>(tenantId, customer, panel, versionNumber, deviceHolidayGroupTables, (int)table));
                                 break;
                             }
-                        case IOPanelTables.IOX64ConfigInputHolidayTimezoneGroupTable:
+                        case IOPanelTables.InputHTZTable:
                             {
                                 tableInfo.TableInfo.Add((int)table, tableData = await FormatAndWriteTable<IO64InputHolidayTimeZoneTableFormatter, IO64InputHolidayTimeZoneTableCollection, IO64InputHolidayTimeZoneTable>(tenantId, customer, panel, versionNumber, inputHolidayTimeZoneTables, (int)table));
                                 break;
                             }
-                        case IOPanelTables.IOX64ConfigOutputHolidayTimezoneGroupTable:
+                        case IOPanelTables.OutputHTZTable:
                             {
                                 tableInfo.TableInfo.Add((int)table, tableData = await FormatAndWriteTable<IO64OutputHolidayTimeZoneTableFormatter, IO64OutputHolidayTimeZoneTableCollection, IO64OutputHolidayTimeZoneTable>(tenantId, customer, panel, versionNumber, outputHolidayTimeZoneTables, (int)table));
                                 break;
                             }
-                        case IOPanelTables.IOX64ConfigInputTimezoneGroupTable:
+                        case IOPanelTables.InputTZTable:
                             {
                                 tableInfo.TableInfo.Add((int)table, tableData = await FormatAndWriteTable<IO64InputTimeZoneTableFormatter, IO64InputTimeZoneTableCollection, IO64InputTimeZoneTable>(tenantId, customer, panel, versionNumber, inputTimeZoneTables, (int)table));
                                 break;
                             }
-                        case IOPanelTables.IOX64ConfigOutputTimezoneGroupTable:
+                        case IOPanelTables.OutputTZTable:
                             {
                                 tableInfo.TableInfo.Add((int)table, tableData = await FormatAndWriteTable<IO64OutputTimeZoneTableFormatter, IO64OutputTimeZoneTableCollection, IO64OutputTimeZoneTable>(tenantId, customer, panel, versionNumber, outputTimeZoneTables, (int)table));
                                 break;
                             }
-                        case IOPanelTables.IOX64ConfigPanelTable:
+                        case IOPanelTables.PanelConfigTable:
                             {
                                 tableInfo.TableInfo.Add((int)table, tableData = await FormatAndWriteTable<IO64PanelConfigTableFormatter, IO64PanelConfigTableCollection, IO64PanelConfigTable>(tenantId, customer, panel, versionNumber, panelConfigTables, (int)table));
                                 break;

@@ -249,9 +249,9 @@ namespace ProtectorNet.ByteTable
                 if (this.NumOfValidWordsInSector[lastSector] != 0)
                 {
                     TablePacket packet = new TablePacket(this.PanelId,
-                        ServerPacketType.AC2PanelDataTableTransfer,
-                        PanelPacketType.SetInformationErrorResponse,
-                        PanelPacketType.SetInformationPanelResponse,
+                        ServerPacketType.UpdateFlashDeviceCfgBundleTable,
+                        PanelPacketType.UpdateFlashDeviceCfgBundleTable_Ack,
+                        PanelPacketType.UpdateFlashDeviceCfgBundleTable_Nack,
                         txnId);
 
                     byte[] packetHeader = new byte[4]
