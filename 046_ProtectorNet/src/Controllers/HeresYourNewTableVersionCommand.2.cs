@@ -255,7 +255,7 @@ namespace ProtectorNet.Controllers
 
 	/// <summary>
 	/// Shared base: every subclass sends the same version number in each field and expects
-	/// TableVersionsChanged back.
+	/// HeresYourNewTableVersions_Ack back.
 	/// </summary>
 	public abstract class HeresYourNewTableVersionsCommand : CommandBase, IGen1Command
     {
@@ -283,7 +283,7 @@ namespace ProtectorNet.Controllers
 
         public override bool RequiresReponse => true;
 
-        public override PanelPacketType? SuccessResponse => PanelPacketType.TableVersionsChanged;
+        public override PanelPacketType? SuccessResponse => PanelPacketType.HeresYourNewTableVersions_Ack;
 
         public override PanelPacketType? FailedResponse => null;
 

@@ -1,3 +1,5 @@
+using ProtectorNet.Reports;
+
 namespace ProtectorNet.WebServices.ReportsService;
 
 /// <summary>
