@@ -33,7 +33,7 @@ namespace Backend.Tests.SystemManager
 
             var added = await client.PostAsJsonAsync("/api/tenant", new
             {
-                Name = "North Site", ConnectionString = new NpgsqlConnectionStringBuilder(Environment.GetEnvironmentVariable("BACKEND_TEST_DB") ?? "Host=127.0.0.1;Username=postgres;Password=postgres") { Database = "north" }.ToString(),
+                Name = "North Site", ConnectionString = new NpgsqlConnectionStringBuilder(Backend.Tests.WebServer.TestWebServer.Server) { Database = "north" }.ToString(),
                 EndPoints = new[] { "North Site-1" }, PanelMACs = Array.Empty<string>(), RENBELIXIntgIds = Array.Empty<string>()
             });
             Assert.Equal(HttpStatusCode.OK, added.StatusCode);
