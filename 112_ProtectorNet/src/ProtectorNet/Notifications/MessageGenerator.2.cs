@@ -109,7 +109,7 @@ public partial class MessageGenerator
         {
             var strLookup = Notifications.ReaderLockedCardFormat;
             var panelName = await WithPanelName(tenantId, notification.PanelNotification?.PanelId);
-            return string.Format(strLookup, panelName, notification.StateVal.Split(':').Last());
+            return string.Format(strLookup, panelName, notification.PanelNotification?.PanelId, notification.PartitionId, notification.StateVal.Split(':').Last());
         }
 
         return null;
@@ -124,62 +124,61 @@ public partial class MessageGenerator
         {
             var strLookup = Notifications.ReaderNotificationKeypadBlocked;
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
-            return string.Format(strLookup, readerName);
+            return string.Format(strLookup, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, readerName);
         }
         if (notification.StateVal == "PIN_EXPECTED")
         {
             var strLookup = Notifications.ReaderNotificationExceptingPin;
-            var userName = await WithUserName(tenantId, notification.UserNotification?.UserId);
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
-            return string.Format(strLookup, userName, readerName);
+            return string.Format(strLookup, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, readerName);
         }
         if (notification.StateVal == "TAMPER_NORMAL")
         {
             var strLookup = Notifications.ReaderNotificationTamperNormal;
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
-            return string.Format(strLookup, readerName);
+            return string.Format(strLookup, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, readerName);
         }
         if (notification.StateVal == "TAMPER_TAMPERED")
         {
             var strLookup = Notifications.ReaderNotificationTamperTampered;
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
-            return string.Format(strLookup, readerName);
+            return string.Format(strLookup, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, readerName);
         }
         if (notification.StateVal == "ONLINE")
         {
             var strLookup = Notifications.ReaderNotificationConnectionOnline;
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
-            return string.Format(strLookup, readerName);
+            return string.Format(strLookup, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, readerName);
         }
         if (notification.StateVal == "OFFLINE")
         {
             var strLookup = Notifications.ReaderNotificationConnectionOffline;
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
-            return string.Format(strLookup, readerName);
+            return string.Format(strLookup, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, readerName);
         }
         if (notification.StateVal == "SECURE")
         {
             var strLookup = Notifications.ReaderNotificationConnectionSecure;
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
-            return string.Format(strLookup, readerName);
+            return string.Format(strLookup, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, readerName);
         }
         if (notification.StateVal == "SECURE_FAIL")
         {
             var strLookup = Notifications.ReaderNotificiationConnectionSecureFail;
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
-            return string.Format(strLookup, readerName);
+            return string.Format(strLookup, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, readerName);
         }
         if (notification.StateVal == "NOT_ENCRYPTED")
         {
             var strLookup = Notifications.ReaderNotificationNotEncrypted;
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
-            return string.Format(strLookup, readerName);
+            return string.Format(strLookup, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, readerName);
         }
         if (notification.StateVal == "NOT_ENCRYPTED_KEYPAD")
         {
             var strLookup = Notifications.ReaderNotificationNotEncryptedKeypad;
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
-            return string.Format(strLookup, readerName);
+            return string.Format(strLookup, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, readerName);
         }
         return null;
     }
@@ -392,18 +391,14 @@ public partial class MessageGenerator
         if (notification.StateVal == "USER_TRIGGERED_ACTION")
         {
             var strLookup = Notifications.ReaderNotificationUserActionTriggered;
-            var userName = await WithUserName(tenantId, notification.UserNotification?.UserId);
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
-            var cardNumber = await WithCardNumber(tenantId, notification.CardNotification?.CardId);
-            return string.Format(strLookup, userName, readerName, cardNumber);
+            return string.Format(strLookup, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, readerName, "", "", "", "");
         }
         if (notification.StateVal == "USER_ACTION_DENIED")
         {
             var strLookup = Notifications.ReaderNotificationUserActionDenied;
-            var userName = await WithUserName(tenantId, notification.UserNotification?.UserId);
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
-            var cardNumber = await WithCardNumber(tenantId, notification.CardNotification?.CardId);
-            return string.Format(strLookup, userName, readerName, cardNumber);
+            return string.Format(strLookup, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, readerName, "", "", "", "");
         }
         if (notification.StateVal.StartsWith("ACTION_EXECUTED", StringComparison.CurrentCultureIgnoreCase))
         {
@@ -411,13 +406,14 @@ public partial class MessageGenerator
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
             // Enum.Parse ignores case but throws if the last ':' segment is neither a
             // PanelActionCode name nor a number. Without a ':', the whole StateVal is parsed.
-            return string.Format(strLookup, readerName, DescriptiveEnumHelper.GetDescriptionForEnum((PanelActionCode) Enum.Parse(typeof(PanelActionCode), notification.StateVal.Split(':').Last(), true)));
+            return string.Format(strLookup, readerName, DescriptiveEnumHelper.GetDescriptionForEnum((PanelActionCode) Enum.Parse(typeof(PanelActionCode), notification.StateVal.Split(':').Last(), true)), "", "", "", "", "");
         }
         return null;
     }
 
     /// <summary>
-    /// Both anti-passback outcomes share the same three-argument order: user, reader, card.
+    /// Both anti-passback outcomes share the same argument order: user, reader, card, and an empty
+    /// fourth place that the notification carries nothing for.
     /// </summary>
     private async Task<string> HandleAPBStatus(Guid tenantId, StoredNotification notification)
     {
@@ -427,7 +423,7 @@ public partial class MessageGenerator
             var userName = await WithUserName(tenantId, notification.UserNotification?.UserId);
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
             var cardNumber = await WithCardNumber(tenantId, notification.CardNotification?.CardId);
-            return string.Format(strLookup, userName, readerName, cardNumber);
+            return string.Format(strLookup, userName, readerName, cardNumber, "");
         }
 
         if (notification.StateVal == "APB_VIOLATED_ALLOWED")
@@ -436,7 +432,7 @@ public partial class MessageGenerator
             var userName = await WithUserName(tenantId, notification.UserNotification?.UserId);
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
             var cardNumber = await WithCardNumber(tenantId, notification.CardNotification?.CardId);
-            return string.Format(strLookup, userName, readerName, cardNumber);
+            return string.Format(strLookup, userName, readerName, cardNumber, "");
         }
         return null;
     }
@@ -504,7 +500,8 @@ public partial class MessageGenerator
     }
 
     /// <summary>
-    /// All lock states are exact, case-sensitive matches that format only the door name.
+    /// All lock states are exact, case-sensitive matches that format the door name, except the
+    /// unlock by interior push button, whose text names the panel.
     /// </summary>
     private async Task<string> HandleDoorLockState(Guid tenantId, StoredNotification notification)
     {
@@ -523,8 +520,7 @@ public partial class MessageGenerator
         if (notification.StateVal == "UNLOCKED_BY_INTERIOR_PUSH_BUTTON")
         {
             var strLookup = Notifications.DoorUnlockedByIPB;
-            var doorName = await WithDoorName(tenantId, notification.DoorNotification?.DoorId);
-            return string.Format(strLookup, doorName);
+            return string.Format(strLookup, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId);
         }
         if (notification.StateVal == "LOCKED")
         {
@@ -619,13 +615,12 @@ public partial class MessageGenerator
             var cardNumber = await WithCardNumber(tenantId, notification.CardNotification?.CardId);
             return string.Format(strLookup, userName, readerName, reason, cardNumber);
         }
-        // MAN_TRAP uses its own template with user and reader only.
+        // MAN_TRAP uses its own template with the panel and the reader.
         if (notification.StateVal == "MAN_TRAP")
         {
             var strLookup = Notifications.ReaderNotificationDoorBannedFromUnlocking;
-            var userName = await WithUserName(tenantId, notification.UserNotification?.UserId);
             var readerName = await WithReaderName(tenantId, notification.ReaderNotification?.ReaderId);
-            return string.Format(strLookup, userName, readerName);
+            return string.Format(strLookup, await WithPanelName(tenantId, notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, readerName);
         }
 
         return null;

@@ -113,10 +113,10 @@ namespace ProtectorNet.Notifications
 
                     var _fireInputPanel = await WithPanelName(tenantId, notification.PanelNotification?.PanelId);
 
-                    // The same single-panel-plus-InputStatus pattern is shared by the fire input,
-                    // fire alarm and external alarm cases; only the format string differs.
+                    // The same panel, id, group and InputStatus are given in the fire input and
+                    // external alarm cases; only the format string differs.
                     _message = string.Format(_fireInputFormat,
-                        _fireInputPanel,
+                        _fireInputPanel, notification.PanelNotification?.PanelId, notification.PartitionId,
                         Enum.Parse(typeof(InputStatus), notification.StateVal, true).GetDescriptionForEnum()
                     );
                     break;
@@ -138,7 +138,7 @@ namespace ProtectorNet.Notifications
                     var _externalPanel = await WithPanelName(tenantId, notification.PanelNotification?.PanelId);
 
                     _message = string.Format(_externalFormat,
-                        _externalPanel,
+                        _externalPanel, notification.PanelNotification?.PanelId, notification.PartitionId,
                         Enum.Parse(typeof(InputStatus), notification.StateVal, true).GetDescriptionForEnum()
                     );
                     break;
@@ -151,10 +151,11 @@ namespace ProtectorNet.Notifications
                     var _inputNotification = await WithInputName(tenantId, notification.InputNotification?.InputId);
 
                     // Argument order must match the placeholders in PanelEventAuxInputChanged: {0}
-                    // panel, {1} input, {2} status.
+                    // panel, {1} its id, {2} group, {3} input, {4} empty (the notification carries no
+                    // input number), {5} status.
                     _message = string.Format(_inputFormat,
-                        _inputPanel,
-                        _inputNotification,
+                        _inputPanel, notification.PanelNotification?.PanelId, notification.PartitionId,
+                        _inputNotification, "",
                         Enum.Parse(typeof(InputStatus), notification.StateVal, true).GetDescriptionForEnum()
                     );
                     break;
@@ -171,7 +172,7 @@ namespace ProtectorNet.Notifications
                     var _pcNotification = await WithPanelName(tenantId, notification.PanelNotification?.PanelId);
 
                     _message = string.Format(_panelCoverFormat, 
-                        _pcNotification
+                        _pcNotification, notification.PanelNotification?.PanelId, notification.PartitionId
                     );
                     break;
 

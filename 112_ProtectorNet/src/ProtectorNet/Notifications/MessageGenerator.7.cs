@@ -106,13 +106,13 @@ public partial class MessageGenerator
         {
             case "SCHEDULE":
                 return string.Format(Lang.Notifications.PanelDebugNotificationRelayTZModeChanged,
-                    await WithPanelName(tenantId,notification.PanelNotification?.PanelId),
+                    await WithPanelName(tenantId,notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId,
                     await WithInputName(tenantId,notification.InputNotification?.InputId),
                     preferredTimeZoneMode);
 
             case "HOLIDAY":
                 return string.Format(Lang.Notifications.PanelDebugNotificationRelayHTZModeChanged,
-                    await WithPanelName(tenantId,notification.PanelNotification?.PanelId),
+                    await WithPanelName(tenantId,notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId,
                     await WithInputName(tenantId,notification.InputNotification?.InputId),
                     preferredTimeZoneMode);
             default:
@@ -141,9 +141,9 @@ public partial class MessageGenerator
             case "ACTION":
                 return string.Format(Lang.Notifications.PanelDebugNotificationRelayTZModeChangedByAction, await WithPanelName(tenantId,notification.PanelNotification?.PanelId), await WithOutputName(tenantId,notification.OutputNotification?.OutputId), preferredTimeZoneMode);
             case "SCHEDULE":
-                return string.Format(Lang.Notifications.PanelDebugNotificationRelayTZModeChanged, await WithPanelName(tenantId,notification.PanelNotification?.PanelId), await WithOutputName(tenantId,notification.OutputNotification?.OutputId), preferredTimeZoneMode);
+                return string.Format(Lang.Notifications.PanelDebugNotificationRelayTZModeChanged, await WithPanelName(tenantId,notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, await WithOutputName(tenantId,notification.OutputNotification?.OutputId), preferredTimeZoneMode);
             case "HOLIDAY":
-                return string.Format(Lang.Notifications.PanelDebugNotificationRelayHTZModeChanged, await WithPanelName(tenantId,notification.PanelNotification?.PanelId), await WithOutputName(tenantId,notification.OutputNotification?.OutputId), preferredTimeZoneMode);
+                return string.Format(Lang.Notifications.PanelDebugNotificationRelayHTZModeChanged, await WithPanelName(tenantId,notification.PanelNotification?.PanelId), notification.PanelNotification?.PanelId, notification.PartitionId, await WithOutputName(tenantId,notification.OutputNotification?.OutputId), preferredTimeZoneMode);
             default:
                 return string.Empty;
         }
