@@ -422,7 +422,7 @@ namespace ProtectorNet.UserManager
                 // Field required format
                 if (cfRecord.Type == UserDescriptionType.String && !string.IsNullOrEmpty(cfRecord.FormatString))
                     if (!Regex.Match(cf.Value, cfRecord.FormatString).Success)
-                        return new AddUserToDBResult(null, new ValidationResult(string.Format(Validation.CustomFieldFormat, cfRecord.Name), new string[] { "cf_" + cf.Name }));
+                        return new AddUserToDBResult(null, new ValidationResult(string.Format(Validation.CustomFieldFormat, cfRecord.Name, cfRecord.FormatString), new string[] { "cf_" + cf.Name }));
 
                 // Field is a dropdown with custom options, validate options list
                 if (cfRecord.Type == UserDescriptionType.Dropdown && int.TryParse(cf.Value, out fieldId))

@@ -138,6 +138,13 @@ namespace Backend.Tests.Users
 
             Assert.True(edited.StatusCode == HttpStatusCode.OK, await edited.Content.ReadAsStringAsync());
             Assert.Equal(new[] { "Smith" }, await web.Listed());
+            using (var db = await web.Db())
+            {
+                db.Add(new UserDescriptionField((await db.Partitions.SingleAsync()).CustomerId, "Badge") { FormatString = "^[0-9]{4}$" });
+                await db.SaveChangesAsync();
+            }
+            var badge = await web.Client.PutAsync($"/api/Users/{id}", Json(JObject.Parse("{\"Properties\":[{\"Name\":\"Custom_Badge\",\"Value\":\"ab\"}]}")));
+            Assert.Contains("Custom field, 'Badge', must contain ^[0-9]{4}$.", await badge.Content.ReadAsStringAsync());
         }
 
         [Fact]

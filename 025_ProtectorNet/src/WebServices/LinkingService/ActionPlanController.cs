@@ -1156,7 +1156,7 @@ namespace ProtectorNet.WebServices.LinkingService
             // The limit is inclusive: a route of exactly 100 characters passes and one of 101
             // characters fails.
             if (route.Length > 100)
-                return new ValidationResult(String.Format(Validation.AttributeStringLength, "Web Route", 100), new string[] { "WebRoute" });
+                return new ValidationResult(String.Format(Validation.AttributeStringLength, "Web Route", 100, ""), new string[] { "WebRoute" });
 
             // A route containing any of these characters is rejected. For example, "door/open?x"
             // fails on '?' and "v1.0/hook" fails on '.', while "door/open-1" passes.

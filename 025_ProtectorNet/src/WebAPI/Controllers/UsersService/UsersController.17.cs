@@ -503,7 +503,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                         if (!Regex.Match((cfBind.Value).ToString(), cfRecord.FormatString).Success)
                         {
                             return await ReturnValidationError(request,
-                                new ValidationResult(string.Format(Validation.CustomFieldFormat, cfRecord.Name), new[] { cfBind.Name }));
+                                new ValidationResult(string.Format(Validation.CustomFieldFormat, cfRecord.Name, cfRecord.FormatString), new[] { cfBind.Name }));
                         }
                     }
                     else if (cfRecord.Type == UserDescriptionType.Dropdown && cfRecord.FieldOptions.FirstOrDefault(a => a.Name == (string)cfBind.Value) == null)

@@ -264,7 +264,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // FormatString anchors it.
                 if (field.Type == UserDescriptionType.String && !string.IsNullOrEmpty(field.FormatString))
                     if (!Regex.Match(cf.Value, field.FormatString).Success)
-                        return new(null, new(string.Format(Lang.Validation.CustomFieldFormat, field.Name), new[] { "cf_" + cf.Name }));
+                        return new(null, new(string.Format(Lang.Validation.CustomFieldFormat, field.Name, field.FormatString), new[] { "cf_" + cf.Name }));
 
                 // A value that parses as an integer must equal the Id of one of the field's
                 // options. For example, "5" fails when the options are 2 and 3.

@@ -238,7 +238,7 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
                                   .Where(u => rqst.Hosts.Union(rqst.Attendees).Contains(u.Id))
                                   .Where(u => string.IsNullOrEmpty(u.Email))
                                   .ToList()
-                                  .Select(x => new ValidationResult(string.Format(Emails.InvalidEmail, x.DisplayName), new[] { "Email" }))
+                                  .Select(x => new ValidationResult(string.Format(Emails.InvalidEmail, x.Email, x.DisplayName, x.Id, ""), new[] { "Email" }))
                                   .ToArray();
             errors.AddRange(invalidEmails);
 

@@ -24,7 +24,7 @@ internal static class InputReplacementHelpers
             case ErrorActionTaken.Error:
                 // With no message given, Error falls back to the generic text, while Skip keeps a
                 // null message, so AddError records nothing for it.
-                return ReplacementResult<T>.Error(firstModel, errorMessage ?? string.Format(Validation.ErrorImportingObject, typeof(T)));
+                return ReplacementResult<T>.Error(firstModel, errorMessage ?? string.Format(Validation.ErrorImportingObject, typeof(T), ""));
             case ErrorActionTaken.Replace:
                 return ReplacementResult<T>.Replace(firstModel);
             case ErrorActionTaken.Skip:
@@ -49,7 +49,7 @@ internal static class InputReplacementHelpers
         switch (reccomendation)
         {
             case ErrorActionTaken.Error:
-                return ReplacementResult<T>.Error(firstModel, errorMessage ?? string.Format(Validation.ErrorImportingObject, typeof(T)));
+                return ReplacementResult<T>.Error(firstModel, errorMessage ?? string.Format(Validation.ErrorImportingObject, typeof(T), ""));
             case ErrorActionTaken.Replace:
                 return ReplacementResult<T>.Replace(firstModel);
             case ErrorActionTaken.Skip:
@@ -77,7 +77,7 @@ internal static class InputReplacementHelpers
         switch (reccomendation)
         {
             case ErrorActionTaken.Error:
-                return ReplacementResult<T>.Error(firstModel, errorMessage ?? string.Format(Validation.ErrorImportingObject, typeof(T)));
+                return ReplacementResult<T>.Error(firstModel, errorMessage ?? string.Format(Validation.ErrorImportingObject, typeof(T), ""));
             case ErrorActionTaken.Replace:
                 return ReplacementResult<T>.Replace(firstModel);
             case ErrorActionTaken.Skip:
