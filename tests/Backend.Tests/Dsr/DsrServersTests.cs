@@ -44,6 +44,8 @@ namespace Backend.Tests.Dsr
             int dsrId;
             using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
                 dsrId = db.AssaDSR.Single().Id;
+            // The system overview lists the DSR as a panel, though no registered panel model names its "Assa-Lockset".
+            Assert.Contains("\"type\":\"Panel\",\"name\":\"DSR\"", await (await client.GetAsync("/api/system/overview")).Content.ReadAsStringAsync());
 
             Assert.Equal(new[] { "https://127.0.0.1:11001/api/dsr/callback" }, standIn.Callbacks);
 

@@ -1083,7 +1083,7 @@ namespace ProtectorNet.WebServices.CustomerService
                 if (panelNode == null)
                 {
                     var panelModel = await _panelModelManager.FindPanelModel(panel.PanelModel);
-                    panelNode = new PanelStatusNode("Panel", panel.Id, panel.Name, panelModel.FirmwareDeviceType,
+                    panelNode = new PanelStatusNode("Panel", panel.Id, panel.Name, panelModel?.FirmwareDeviceType ?? FirmwareDeviceType.Unknown,
                         panel.FirmwareOutOfDate, online, panel.PanelMacAddress);
 
                     PanelStatusEntity panelStatus = _statusTracker.Get(session.TenantId, StatusEntityCategory.Panel, panel.Id) as PanelStatusEntity;
