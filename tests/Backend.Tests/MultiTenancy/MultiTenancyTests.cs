@@ -104,7 +104,7 @@ namespace Backend.Tests.MultiTenancy
             });
 
             Assert.True(first.IsSuccessStatusCode, await first.Content.ReadAsStringAsync());
-            Assert.True((bool)JArray.Parse(File.ReadAllText(web.TenantsFile)).Single(a => (string)a["Name"]! == "c")["Enabled"]!);
+            Assert.True((bool)JObject.Parse(File.ReadAllText(web.TenantsFile))["Tenants"]!.Single(a => (string)a["Name"]! == "c")["Enabled"]!);
             Assert.Equal(HttpStatusCode.NotFound, (await web.Client("c.localhost").GetAsync("/api/Server/Hostname")).StatusCode);
         }
     }

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http.Json;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.Native.Abstract.Services;
 
@@ -29,6 +30,26 @@ namespace Backend.Tests.SystemManager
             for (var i = 0; i < 600 && !host.ToolCalls().Contains("systemctl restart webserver"); i++)
                 await Task.Delay(100);
             Assert.Contains("systemctl restart webserver", host.ToolCalls());
+        }
+
+        /// <summary>
+        /// The system settings are kept in the tenants file, where the next start finds them.
+        /// </summary>
+        [Fact]
+        public async Task KeepsTheSystemSettingsOverARestart()
+        {
+            var settings = new Dictionary<string, string> { ["TenantsFile"] = Path.Combine(Directory.CreateTempSubdirectory("sysman-settings").FullName, "tenants.json") };
+            using (var host = new SystemManagerHost { Settings = settings })
+            using (var client = await host.SignedIn())
+                Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("/api/SystemInfo/Settings", new
+                {
+                    ServerAddress = "10.0.0.5", DealerName = "Acme Security", DealerPhone = "5550100123", DealerSite = "acme.example", DealerEmail = "sales@acme.example"
+                })).StatusCode);
+
+            using var restarted = new SystemManagerHost { Settings = settings };
+            var shown = JObject.Parse(await (await restarted.SignedIn()).GetStringAsync("/api/SystemInfo/Settings"));
+            Assert.Equal(new[] { "10.0.0.5", "Acme Security", "5550100123", "acme.example", "sales@acme.example" },
+                new[] { "serverAddress", "dealerName", "dealerPhone", "dealerSite", "dealerEmail" }.Select(a => (string)shown[a]));
         }
     }
 }

@@ -18,7 +18,8 @@ namespace ProtectorNet.MultiTenant.Deployed
     /// lookup finds. In multi-tenant mode the tenants live in the settings' JSON file: lookups by
     /// id, endpoint, panel MAC or alarm integration id search the enabled ones, and changes are
     /// written back to the file, which StartMonitor reloads when it changes (raising OnTenantRemove
-    /// for each tenant no longer in it).
+    /// for each tenant no longer in it). The file also keeps the server address and the dealer's
+    /// name, phone, site and e-mail (the System Manager's system settings), read back with the tenants.
     /// </summary>
     public class MultiTenantConfigurationManager : IMultiTenantConfigurationManager
     {
@@ -149,10 +150,14 @@ namespace ProtectorNet.MultiTenant.Deployed
 
         public async Task Save()
         {
-            List<TenantRecord> records;
+            FileRecord file;
             lock (_lock)
-                records = _tenants.Select(TenantRecord.From).ToList();
-            await File.WriteAllTextAsync(_settings.TenantsFile, JsonSerializer.Serialize(records, new JsonSerializerOptions { WriteIndented = true }));
+                file = new FileRecord
+                {
+                    ServerAddress = ServerAddress, DealerName = DealerName, DealerPhone = DealerPhone, DealerSite = DealerSite, DealerEmail = DealerEmail,
+                    Tenants = _tenants.Select(TenantRecord.From).ToList()
+                };
+            await File.WriteAllTextAsync(_settings.TenantsFile, JsonSerializer.Serialize(file, new JsonSerializerOptions { WriteIndented = true }));
         }
 
         private void Load()
@@ -165,7 +170,16 @@ namespace ProtectorNet.MultiTenant.Deployed
                 // The other program is writing the file (it is emptied first); its next change event brings the content.
                 if (string.IsNullOrWhiteSpace(text))
                     return;
-                var records = JsonSerializer.Deserialize<List<TenantRecord>>(text) ?? new();
+                List<TenantRecord> records;
+                // A file of the tenants alone (written before it kept the settings) leaves the settings as they are.
+                if (text.TrimStart().StartsWith('['))
+                    records = JsonSerializer.Deserialize<List<TenantRecord>>(text) ?? new();
+                else
+                {
+                    var file = JsonSerializer.Deserialize<FileRecord>(text);
+                    (ServerAddress, DealerName, DealerPhone, DealerSite, DealerEmail) = (file.ServerAddress, file.DealerName, file.DealerPhone, file.DealerSite, file.DealerEmail);
+                    records = file.Tenants ?? new();
+                }
                 var loaded = records.Select(a => a.ToConfig()).ToList();
                 List<TenantConfig> removed;
                 lock (_lock)
@@ -181,6 +195,19 @@ namespace ProtectorNet.MultiTenant.Deployed
             {
                 _log.LogError(ex, "Could not read the tenants from {0}", _settings.TenantsFile);
             }
+        }
+
+        /// <summary>
+        /// The tenants file: the system settings and the tenants.
+        /// </summary>
+        private class FileRecord
+        {
+            public string ServerAddress { get; set; }
+            public string DealerName { get; set; }
+            public string DealerPhone { get; set; }
+            public string DealerSite { get; set; }
+            public string DealerEmail { get; set; }
+            public List<TenantRecord> Tenants { get; set; } = new();
         }
 
         /// <summary>
