@@ -115,11 +115,44 @@ namespace ProtectorNet.Controllers.Gen1.Status
 
         #region Properties
 
+        [Status(false)]
         [DataMember]
         public TamperStatus? Tamper
         {
             get => GetEnum<TamperStatus>(nameof(Tamper));
             set => UpdateState(nameof(Tamper), value.ToString());
+        }
+
+        [Status(false)]
+        [DataMember]
+        public BatteryStatus? Battery
+        {
+            get => GetEnum<BatteryStatus>(nameof(Battery));
+            set => UpdateState(nameof(Battery), value.ToString());
+        }
+
+        [Status(false)]
+        [DataMember]
+        public BatteryChargeMode? BatteryCharge
+        {
+            get => GetEnum<BatteryChargeMode>(nameof(BatteryCharge));
+            set => UpdateState(nameof(BatteryCharge), value.ToString());
+        }
+
+        [Status(false)]
+        [DataMember]
+        public InputStatus? AlarmArmed
+        {
+            get => GetEnum<InputStatus>(nameof(AlarmArmed));
+            set => UpdateState(nameof(AlarmArmed), value.ToString());
+        }
+
+        [Status(false)]
+        [DataMember]
+        public InputStatus? EmergencyAlarm
+        {
+            get => GetEnum<InputStatus>(nameof(EmergencyAlarm));
+            set => UpdateState(nameof(EmergencyAlarm), value.ToString());
         }
 
         [Status(false)]
@@ -177,6 +210,96 @@ namespace ProtectorNet.Controllers.Gen1.Status
         {
             get => GetEnum<TableUpdateStatus>(nameof(TableUpdate));
             set => UpdateState(nameof(TableUpdate), value.ToString());
+        }
+
+        [Status(false)]
+        [StatusCritical(ExpanderStatus.Offline)]
+        [DataMember]
+        public ExpanderStatus? Expander1
+        {
+            get => GetEnum<ExpanderStatus>(nameof(Expander1));
+            set => UpdateState(nameof(Expander1), value.ToString());
+        }
+
+        [Status(false)]
+        [StatusCritical(ExpanderStatus.Offline)]
+        [DataMember]
+        public ExpanderStatus? Expander2
+        {
+            get => GetEnum<ExpanderStatus>(nameof(Expander2));
+            set => UpdateState(nameof(Expander2), value.ToString());
+        }
+
+        [Status(false)]
+        [StatusCritical(ExpanderStatus.Offline)]
+        [DataMember]
+        public ExpanderStatus? Expander3
+        {
+            get => GetEnum<ExpanderStatus>(nameof(Expander3));
+            set => UpdateState(nameof(Expander3), value.ToString());
+        }
+
+        [Status(false)]
+        [StatusCritical(ExpanderStatus.Offline)]
+        [DataMember]
+        public ExpanderStatus? Expander4
+        {
+            get => GetEnum<ExpanderStatus>(nameof(Expander4));
+            set => UpdateState(nameof(Expander4), value.ToString());
+        }
+
+        [Status(false)]
+        [StatusCritical(ExpanderStatus.Offline)]
+        [DataMember]
+        public ExpanderStatus? Expander5
+        {
+            get => GetEnum<ExpanderStatus>(nameof(Expander5));
+            set => UpdateState(nameof(Expander5), value.ToString());
+        }
+
+        [Status(false)]
+        [StatusCritical(ExpanderStatus.Offline)]
+        [DataMember]
+        public ExpanderStatus? Expander6
+        {
+            get => GetEnum<ExpanderStatus>(nameof(Expander6));
+            set => UpdateState(nameof(Expander6), value.ToString());
+        }
+
+        [Status(false)]
+        [StatusCritical(ExpanderStatus.Offline)]
+        [DataMember]
+        public ExpanderStatus? Expander7
+        {
+            get => GetEnum<ExpanderStatus>(nameof(Expander7));
+            set => UpdateState(nameof(Expander7), value.ToString());
+        }
+
+        [Status(false)]
+        [StatusCritical(ExpanderStatus.Offline)]
+        [DataMember]
+        public ExpanderStatus? Expander8
+        {
+            get => GetEnum<ExpanderStatus>(nameof(Expander8));
+            set => UpdateState(nameof(Expander8), value.ToString());
+        }
+
+        [Status(false)]
+        [StatusCritical(ExpanderStatus.Offline)]
+        [DataMember]
+        public ExpanderStatus? Expander9
+        {
+            get => GetEnum<ExpanderStatus>(nameof(Expander9));
+            set => UpdateState(nameof(Expander9), value.ToString());
+        }
+
+        [Status(false)]
+        [StatusCritical(ExpanderStatus.Offline)]
+        [DataMember]
+        public ExpanderStatus? Expander10
+        {
+            get => GetEnum<ExpanderStatus>(nameof(Expander10));
+            set => UpdateState(nameof(Expander10), value.ToString());
         }
 
         #endregion
