@@ -98,6 +98,11 @@ namespace Backend.Tests.Users
             using var db = await web.Db();
             var card = await db.Cards.SingleAsync(a => a.UserId == id);
             Assert.Equal((12, 4512, 1234), (card.SiteCode, card.CardNumber, card.PinNumber));
+            var vip = JObject.Parse(await (await web.Client.PostAsync("/api/Tags", Json(JObject.Parse("{\"Name\":\"VIP\",\"Type\":\"Users\"}")))).Content.ReadAsStringAsync());
+            await web.Client.PostAsync("/api/Tags", Json(JObject.Parse("{\"Name\":\"Night\",\"Type\":\"Users\"}")));
+            await web.Client.PutAsync($"/api/Users/{id}/Tags/{vip["id"]}", null);
+            var unassigned = await (await web.Client.GetAsync($"/api/Users/{id}/Tags/Unassigned")).Content.ReadAsStringAsync();
+            Assert.Equal("Night", string.Join(",", JObject.Parse(unassigned)["results"]?.Select(a => (string)a["name"]!) ?? new[] { unassigned }));
         }
 
         [Fact]

@@ -208,7 +208,6 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                         Permissions.View_Users)
                     .Select(e => e.User)
                     .FilterSoftDeleted()
-                    .Include(a => a.Tags)
                     .Where(a => a.Id == userId);
 
 
