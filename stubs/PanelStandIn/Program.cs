@@ -1,7 +1,7 @@
 /*
  * Stand-in for a Gen1 door controller: connects to the comm server and reads commands typed on
  * its console (card READER CARDNUMBER [SITECODE], forced DOOR INDEX, status TYPE HEXBYTES,
- * event DEVICE SOURCE TYPE PARAM, quit).
+ * event DEVICE SOURCE TYPE PARAM [META], quit).
  */
 using ProtectorNet.Stubs.PanelStandIn;
 
