@@ -15,11 +15,11 @@ namespace ProtectorNet.ACE.Abstract
         public int Timeout { get; set; } = 0;
         public abstract ActionExpense Expense { get; }
         /// <summary>
-        /// True when any stored validation result is something other than ValidationResult.Success,
+        /// True when no stored validation result is something other than ValidationResult.Success,
         /// so it reflects the last ValidationParameters run; before any run the list is empty and
-        /// this is false.
+        /// this is true.
         /// </summary>
-        public bool IsValid => ValidationResults.Where(a => !(a == ValidationResult.Success)).Any();        
+        public bool IsValid => !ValidationResults.Where(a => !(a == ValidationResult.Success)).Any();        
 
         public IEnumerable<ValidationResult> ValidationResults { get; protected set; }
 
