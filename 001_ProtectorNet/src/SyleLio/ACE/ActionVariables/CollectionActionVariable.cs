@@ -227,7 +227,7 @@ namespace ProtectorNet.ACE.ActionVariables
                     variableName = variableName.Replace("Session.", "", StringComparison.InvariantCultureIgnoreCase);
                     finalValue = await context.GetSessionVariable(variableName);
                 }
-                else if (variableName.StartsWith("Global.", StringComparison.InvariantCultureIgnoreCase))
+                else if (this._globalVariableManager != null && variableName.StartsWith("Global.", StringComparison.InvariantCultureIgnoreCase))
                 {
                     variableName = variableName.Replace("Global.", "", StringComparison.InvariantCultureIgnoreCase);
                     finalValue = await this._globalVariableManager.GetGlobalVariable(context.TenantId, context.PartitionId, variableName);
