@@ -108,9 +108,8 @@ namespace ProtectorNet.ACE.ActionVariables
                     value = val.Value;
                 }
 
-                // Two stored keys that resolve to the same string make Add throw
-                // ArgumentException.
-                results.Add(key, value);
+                // Two stored keys that resolve to the same string keep the later value.
+                results[key] = value;
             }
 
             return results;
