@@ -34,7 +34,7 @@ namespace ProtectorNet.Health
 
         public async Task LoadTenant(Guid tenantId)
         {
-            var scope = _serviceScopeFactory.CreateScope();
+            using var scope = _serviceScopeFactory.CreateScope();
             var tenantDbLocator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
             using (var db = await tenantDbLocator.LocateDatabase(tenantId))
             {
@@ -68,7 +68,7 @@ namespace ProtectorNet.Health
 
         public async Task UpdateSettings(Guid tenantId, IHealthSettings newSettings)
         {
-            var scope = _serviceScopeFactory.CreateScope();
+            using var scope = _serviceScopeFactory.CreateScope();
             var tenantDbLocator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
             using (var db = await tenantDbLocator.LocateDatabase(tenantId))
             {
