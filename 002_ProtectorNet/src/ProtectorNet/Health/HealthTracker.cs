@@ -239,9 +239,9 @@ namespace ProtectorNet.Health
             // The timestamp is written only when at least one notifying action succeeded, so a
             // failed notification is tried again on the next change or hourly tick.
             if (notified && status == HealthStatus.Warning)
-                settings.LastWarningNotify = DateTime.UtcNow;
+                settings.LastWarningNotify = _timeProvider.UtcNow();
             else if (notified && status == HealthStatus.Critical)
-                settings.LastCritcalNotify = DateTime.UtcNow;
+                settings.LastCritcalNotify = _timeProvider.UtcNow();
             else
                 return;
 

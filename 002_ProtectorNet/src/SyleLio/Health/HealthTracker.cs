@@ -190,9 +190,9 @@ namespace ProtectorNet.Health
             if (notified)
             {
                 if (status == Abstract.HealthStatus.Warning)
-                    settings.LastWarningNotify = DateTime.UtcNow;
+                    settings.LastWarningNotify = _timeProvider.UtcNow();
                 else if (status == Abstract.HealthStatus.Critical)
-                    settings.LastCritcalNotify = DateTime.UtcNow;
+                    settings.LastCritcalNotify = _timeProvider.UtcNow();
                 else
                     return;
 
