@@ -77,7 +77,19 @@ namespace ProtectorNet.Health.Issues
         private async Task<Version> GetLatestVersionAsync()
         {
             using var httpClient = new HttpClient();
-            var response = await httpClient.GetAsync(_versionURL);
+            HttpResponseMessage response;
+            try
+            {
+                response = await httpClient.GetAsync(_versionURL);
+            }
+            catch (HttpRequestException)
+            {
+                return null;
+            }
+            catch (TaskCanceledException)
+            {
+                return null;
+            }
             if (!response.IsSuccessStatusCode)
                 return null;
 
