@@ -41,9 +41,10 @@ public abstract class TimerHealthIssue : IHealthIssue, IDisposable
 
     public Task StartAsync()
     {
-        // The timer starts only when settings exist and the interval changed; without settings the
+        // The timer starts only when settings exist; without settings the
         // issue is refreshed only when RefreshAsync is called from outside.
-        if(UpdateTimerInterval())
+        UpdateTimerInterval();
+        if(TryGetSettings(out _))
             _timer.Start();
 
         return Task.CompletedTask;
