@@ -73,7 +73,10 @@ namespace ProtectorNet.Health.Actions
             foreach (var admin in admins)
             {
                 if (admin.EmailAddress == "test@test.com")
-                    return true;
+                {
+                    sent = true;
+                    continue;
+                }
 
                 // Each administrator gets a separate body so that the greeting can carry their own
                 // name.
