@@ -35,7 +35,7 @@ namespace ProtectorNet.Health
         {
             // Each call gets its own scope so the tenant database locator and context are resolved
             // fresh, not from the singleton's root provider.
-            var scope = _serviceScopeFactory.CreateScope();
+            using var scope = _serviceScopeFactory.CreateScope();
             var tenantDbLocator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
             using var db = await tenantDbLocator.LocateDatabase(tenantId);
 
@@ -76,7 +76,7 @@ namespace ProtectorNet.Health
         /// </summary>
         public async Task UpdateSettings(Guid tenantId, IHealthSettings newSettings)
         {
-            var scope = _serviceScopeFactory.CreateScope();
+            using var scope = _serviceScopeFactory.CreateScope();
             var tenantDbLocator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
             using var db = await tenantDbLocator.LocateDatabase(tenantId);
 
