@@ -45,9 +45,10 @@ public abstract class TimerHealthIssue : IHealthIssue, IDisposable
     }
     public Task StartAsync()
     {
-        // The timer starts only when settings exist and the interval was actually changed;
+        // The timer starts only when settings exist, after the interval is refreshed from them;
         // otherwise StartAsync leaves it stopped.
-        if (UpdateTimerInterval())
+        UpdateTimerInterval();
+        if (TryGetSettings(out _))
             _timer.Start();
         return Task.CompletedTask;
     }
