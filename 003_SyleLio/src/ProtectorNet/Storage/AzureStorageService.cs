@@ -38,7 +38,7 @@ namespace ProtectorNet.Storage
         }
         /// <summary>
         /// Lists blobs under the given prefix, which covers the whole container when fileName is
-        /// null. Keeps the names that contain the text produced by mapId.ToString("N"); other blobs
+        /// null. Keeps the names that contain the text produced by mapId.ToString(); other blobs
         /// are logged as errors and skipped. A failure while listing returns an empty list and
         /// discards any names already collected.
         /// </summary>
@@ -59,7 +59,7 @@ namespace ProtectorNet.Storage
                         var result = await blobClient.ExistsAsync();
                         if (result)
                         {
-                            if (blobClient.Name.Contains(mapId.ToString("N")))
+                            if (blobClient.Name.Contains(mapId.ToString()))
                             {
                                 fileNameList.Add(blobClient.Name);
                             }
