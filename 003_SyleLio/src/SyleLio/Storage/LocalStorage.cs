@@ -197,7 +197,7 @@ public class LocalStorage : IFileStorage
             returnPath = relativePath + "/NotificationImages/";
         }
         if (tenantId != Guid.Empty)
-            returnPath = tenantId + "/";
+            returnPath = returnPath + tenantId + "/";
         
         var outputDir =
             _pathLocator.GetUploadPath(tenantId, uploadType);
