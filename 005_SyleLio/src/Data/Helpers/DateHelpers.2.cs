@@ -79,10 +79,10 @@ namespace ProtectorNet.Data.Helpers
         {
             // Week numbers come from ISO weeks (Monday start), so day 1 of a month is week 1 even
             // if it is a Sunday.
-            int currentWeek = ISOWeek.GetWeekOfYear(time);
-            // Across a year boundary the ISO week of the 1st can be 52 or 53 while the date's week
-            // is 1, giving a negative result.
-            return currentWeek - ISOWeek.GetWeekOfYear(new DateTime(time.Year, time.Month, 1)) + 1;
+            int currentWeek = (time.Day - 1 + ((int)new DateTime(time.Year, time.Month, 1).DayOfWeek + 6) % 7) / 7;
+            // Counting Monday-start weeks from the 1st keeps the result positive across a year
+            // boundary.
+            return currentWeek + 1;
         }
     }
 }
