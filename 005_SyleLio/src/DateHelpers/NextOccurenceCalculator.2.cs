@@ -75,6 +75,9 @@ namespace ProtectorNet.DateHelpers
             }
 
             // time zone bug -- never keep local
+            // A wall time skipped by a spring-forward change is read with the standard offset.
+            if (tz.IsInvalidTime(potential))
+                return DateTime.SpecifyKind(potential - tz.BaseUtcOffset, DateTimeKind.Utc);
             return TimeZoneInfo.ConvertTimeToUtc(potential, tz);
         }
 

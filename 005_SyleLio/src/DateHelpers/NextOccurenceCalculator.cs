@@ -114,6 +114,9 @@ public class NextOccurenceCalculator
 
         // Only this step applies the zone's offset, for the date that was chosen, so the UTC
         // result shifts by the DST difference while the local time stays fixed.
+        // A wall time skipped by a spring-forward change is read with the standard offset.
+        if (tz.IsInvalidTime(rollover))
+            return DateTime.SpecifyKind(rollover - tz.BaseUtcOffset, DateTimeKind.Utc);
         return TimeZoneInfo.ConvertTimeToUtc(rollover, tz);
     }
 
