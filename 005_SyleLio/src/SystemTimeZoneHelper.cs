@@ -64,7 +64,7 @@ public static class SystemTimeZoneHelper
         // if asked to force fixed-offset zone IDs, then try to return one first.
         // It gets slower if we don't force the fixed offset id since we have to go
         // through more iterations to get try all the options.
-        if (useFixedOffsetZones && timeZone != null && timeZone.SupportsDaylightSavingTime
+        if (useFixedOffsetZones && timeZone != null
             && TryGetFixedOffsetIanaId(timeZone, out var fixedId))
         {
             // Returning here skips the table lookups entirely, so a forced fixed-offset ID wins
@@ -244,7 +244,7 @@ public static class SystemTimeZoneHelper
         // in force.
         DateTime serverTime = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, tzInfo);
         //POSIX string minus the "TZ=" prefix
-        var retVal = $"{GetStandardAbbreviation(tzInfo)}{Math.Abs(tzInfo.BaseUtcOffset.Hours)}";
+        var retVal = $"{GetStandardAbbreviation(tzInfo)}{ToPosixOffset(tzInfo.BaseUtcOffset)}";
         // Zones without daylight saving produce just the abbreviation and hours; for example, a
         // StandardName of "Eastern Standard Time" with a base offset of -5 gives "EST5".
         if (tzInfo.SupportsDaylightSavingTime)
@@ -259,7 +259,7 @@ public static class SystemTimeZoneHelper
                 // The daylight offset is the base offset plus the rule's delta, for example -5h +
                 // 1h = -4h, which appends "EDT4".
                 TimeSpan offsetWithDst = tzInfo.BaseUtcOffset + adjustmentRule.DaylightDelta;
-                retVal += $"{GetDaylightAbbreviation(tzInfo)}{Math.Abs(offsetWithDst.Hours)}";
+                retVal += $"{GetDaylightAbbreviation(tzInfo)}{ToPosixOffset(offsetWithDst)}";
                 // POSIX Mm.w.d/time fields come straight from TransitionTime: month, week (5
                 // meaning the last), and DayOfWeek as 0 for Sunday; a start on the second Sunday
                 // of March at 2 AM renders ",M3.2.0/2:00:00".
@@ -270,5 +270,15 @@ public static class SystemTimeZoneHelper
             }
         }
         return retVal;
+    }
+
+    private static string ToPosixOffset(TimeSpan offset)
+    {
+        // POSIX offsets are inverted: zones east of UTC carry a leading minus sign.
+        var sign = offset > TimeSpan.Zero ? "-" : "";
+        var abs = offset.Duration();
+        return abs.Minutes != 0
+            ? $"{sign}{(int)abs.TotalHours}:{abs.Minutes:D2}"
+            : $"{sign}{(int)abs.TotalHours}";
     }
 }
