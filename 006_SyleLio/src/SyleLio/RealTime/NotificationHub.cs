@@ -230,7 +230,7 @@ namespace ProtectorNet.RealTime
 
             string tenantPrefix = "tenant::" + connection.Session.TenantId + "::";
             await Groups.RemoveFromGroupAsync(Context.ConnectionId, tenantPrefix + "virtualKeypad::" + alarmPanelId);
-            return VirtualKeypadStatus.Subscribed.ToString();
+            return VirtualKeypadStatus.Unsubscribed.ToString();
         }
     }
 }
