@@ -21,7 +21,7 @@ namespace ProtectorNet.RealTime
         public async Task SendGroup(Guid tenantId, string groupId, string method, params object[] args)
         {
             // Send specific method to specific group
-            await _hubContext.Clients.Groups("tenant::" + tenantId + "::" + groupId).SendAsync(method, args);
+            await _hubContext.Clients.Groups("tenant::" + tenantId + "::" + groupId).SendCoreAsync(method, args);
         }
     }
 }
