@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Health.Abstract;
 using ProtectorNet.MultiTenant.Database;
@@ -33,7 +34,14 @@ public class SignalRStatusEmitter(IStatusTracker statusTracker, IHubContext<Noti
                 // Run cleanup every 30 seconds.
                 if (DateTime.UtcNow > _lastCleanup.AddSeconds(30))
                 {
-                    await CleanupSubscriptions();
+                    try
+                    {
+                        await CleanupSubscriptions();
+                    }
+                    catch (Exception ex)
+                    {
+                        LogFailure(ex, "Realtime subscription cleanup failed.");
+                    }
                 }
 
                 foreach (IStatusEntity entity in _statusTracker.GetUpdatedEntities())
@@ -102,8 +110,15 @@ public class SignalRStatusEmitter(IStatusTracker statusTracker, IHubContext<Noti
             }
             catch (Exception ex)
             {
+                LogFailure(ex, "Realtime status emission failed.");
             }
         }
+    }
+
+    private void LogFailure(Exception ex, string message)
+    {
+        using Microsoft.Extensions.DependencyInjection.IServiceScope scope = _serviceScopeFactory.CreateScope();
+        scope.ServiceProvider.GetService<ILogger<SignalRStatusEmitter>>()?.LogError(ex, message);
     }
 
     private async Task CleanupSubscriptions()
