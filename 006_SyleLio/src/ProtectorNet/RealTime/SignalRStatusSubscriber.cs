@@ -127,8 +127,8 @@ namespace ProtectorNet.RealTime
                         .Select(e => $"{e.MacAddress}::Output::{e.Index}"));
                     break;
                 case StatusEntityCategory.Floor:
-                    // The ids are matched against each floor's ParentlId, so one requested id
-                    // selects every floor under that parent. Soft-delete filtering is applied at
+                    // The ids are matched against each floor's own Id, the Id that the status
+                    // records report for floors. Soft-delete filtering is applied at
                     // the panel, elevator and floor levels in turn. The key index is
                     // (ExpanderIndex - 1) * 8 + (RelayIndex - 1); expander 2, relay 3 gives
                     // Floor::10, and expander 1, relay 1 gives Floor::0.
@@ -140,7 +140,7 @@ namespace ProtectorNet.RealTime
                         .FilterDevicesByPermission<Elevator, ElevatorPanel>(connection.Session.AdminSession, Permissions.View_Elevators, Permissions.View_Status)
                         .SelectMany(e => e.Floors)
                         .FilterSoftDeleted()
-                        .Where(e => ids.Contains(e.ParentlId))
+                        .Where(e => ids.Contains(e.Id))
                         .Select(e => new { MacAddress = e.Parent.ParentPanel.PanelMacAddress, e.ExpanderIndex, e.RelayIndex })
                         .ToListAsync())
                         .Select(e => $"{e.MacAddress}::Floor::{(e.ExpanderIndex-1)*8 + (e.RelayIndex-1)}"));

@@ -253,7 +253,7 @@ public class SignalRStatusSubscriber(IServiceScopeFactory serviceScopeFactory, I
                     .FilterDevicesByPermission(connection.Session.AdminSession, Permissions.Read | Permissions.ManageCommunication)
                     .SelectMany(e => e.Floors)
                     .FilterSoftDeleted()
-                    .Where(e => ids.Contains(e.ParentlId))
+                    .Where(e => ids.Contains(e.Id))
                     .Select(e => new
                     {
                         e.Parent.ParentPanel.PanelMacAddress,
