@@ -64,6 +64,9 @@ namespace ProtectorNet.CameraIntegration.DWSpectrumV1
             authToken = loginData.Token;
 
             var servers = await GetMediaServers(integrator, maxAttemptsOnFailed, delayBetweenFailed);
+            if (servers == null)
+                throw new SyncronizeFailedException(
+                    "Failed to retrieve list of media servers. Please double check your server credentials.");
 
             return servers.Select(e => new KeyValuePair<string, string>(e.Name, e.Id)).ToList();
         }
@@ -276,9 +279,9 @@ namespace ProtectorNet.CameraIntegration.DWSpectrumV1
         public async Task<CreateLoginSessionResponse> DoLogin(IThirdPartyCameraIntegrator integrator,
             int maxAttemptsOnFailed, int delayBetweenFailed)
         {
-            try
+            for (var i = 1; i <= maxAttemptsOnFailed; i++)
             {
-                for (var i = 1; i <= maxAttemptsOnFailed; i++)
+                try
                 {
                     var result = await SendJSONAsync<CreateLoginSessionResponse>(
                         GetRootURI(integrator) + "/rest/v1/login/sessions", HttpMethod.Post,
@@ -289,17 +292,25 @@ namespace ProtectorNet.CameraIntegration.DWSpectrumV1
                             SetCookie = false
                         });
                     if (result != null) return result;
-
-                    await Task.Delay(delayBetweenFailed);
+                }
+                catch (FormatException e)
+                {
+                    throw new SyncronizeFailedException("Failed to read the stored integrator password.", e);
+                }
+                catch (HttpRequestException e) when (e.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    throw new SyncronizeFailedException(
+                        "Failed to login to server. Please double check your server credentials.", e);
+                }
+                catch (Exception e)
+                {
+                    _log.LogWarning("Failed to login to server: {0}", e.ToString());
                 }
 
-                return null;
+                await Task.Delay(delayBetweenFailed);
             }
-            catch (Exception e)
-            {
-                _log.LogWarning("Failed to login to server: {0}", e.ToString());
-                return null;
-            }
+
+            return null;
         }
 
         /// <summary>
