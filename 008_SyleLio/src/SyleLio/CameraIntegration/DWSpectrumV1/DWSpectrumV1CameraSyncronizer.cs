@@ -247,11 +247,11 @@ namespace ProtectorNet.CameraIntegration.DWSpectrumV1
         }
         public async Task<GetTimeResponse> DoLogin(ICameraIntegrator integrator, int maxAttemptsOnFailed, int delayBetweenFailed)
         {
-            try
+            // Attempts are counted from 1, so a value of 0 or less makes no request and
+            // returns null.
+            for (int i = 1; i <= maxAttemptsOnFailed; i++)
             {
-                // Attempts are counted from 1, so a value of 0 or less makes no request and
-                // returns null.
-                for (int i = 1; i <= maxAttemptsOnFailed; i++)
+                try
                 {
                     GetTimeResponse result = await DoRequest<GetTimeResponse>(GetServerTime(integrator), i > 1);
                     if (result != null && result.Error == "0")
@@ -261,14 +261,13 @@ namespace ProtectorNet.CameraIntegration.DWSpectrumV1
                         authToken = GenerateToken(integrator.Username, FromBase64(integrator.Password), result);
                         return result;
                     }
-                    await Task.Delay(delayBetweenFailed);
                 }
-            }
-            catch (Exception e)
-            {
-                // Any exception ends all retries at once instead of moving on to the next attempt.
-                _log.LogWarning("Failed to login to DW Spectrum server: {0}", e.ToString());
-                return null;
+                catch (Exception e)
+                {
+                    // An exception counts as a failed attempt and moves on to the next attempt.
+                    _log.LogWarning("Failed to login to DW Spectrum server: {0}", e.ToString());
+                }
+                await Task.Delay(delayBetweenFailed);
             }
             return null;
         }
@@ -336,12 +335,17 @@ namespace ProtectorNet.CameraIntegration.DWSpectrumV1
                 reqStream.Close();
             }
             DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(T));
-            var response = (await request.GetResponseAsync());
-            watch.Stop();
-            _log.LogDebug("Completed Web Request to {0} in {1} milliseconds", logUrl, watch.ElapsedMilliseconds);
-            // The response is read with the DataContract attributes of the model types, not with
-            // Newtonsoft.
-            return (T)ser.ReadObject(response.GetResponseStream());
+            using (var response = (await request.GetResponseAsync()))
+            {
+                watch.Stop();
+                _log.LogDebug("Completed Web Request to {0} in {1} milliseconds", logUrl, watch.ElapsedMilliseconds);
+                // The response is read with the DataContract attributes of the model types, not with
+                // Newtonsoft.
+                using (var stream = response.GetResponseStream())
+                {
+                    return (T)ser.ReadObject(stream);
+                }
+            }
         }
 
         /// <summary>
