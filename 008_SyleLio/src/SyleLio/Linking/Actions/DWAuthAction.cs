@@ -53,15 +53,15 @@ namespace ProtectorNet.Linking.Actions
 
                 // The address is joined as text, so a trailing slash on it gives a double slash in
                 // the path.
-                var message = new HttpRequestMessage(HttpMethod.Get, await Address.GetValue(context) + "/api/gettime");
+                using var message = new HttpRequestMessage(HttpMethod.Get, await Address.GetValue(context) + "/api/gettime");
                 var sender = senderFactory.Create();
                 try
                 {
                     // A fresh cookie container per run keeps no session state between executions.
-                    var result = await sender.SendAsync(message, new CookieContainer(), true, Timeout);
+                    using var result = await sender.SendAsync(message, new CookieContainer(), true, Timeout);
 
                     result.EnsureSuccessStatusCode();
-                    var stream = await result.Content.ReadAsStreamAsync();
+                    using var stream = await result.Content.ReadAsStreamAsync();
                     var serializer = new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(DWSpectrumV1CameraSyncronizer.GetTimeResponse));
                     var json = (DWSpectrumV1CameraSyncronizer.GetTimeResponse)serializer.ReadObject(stream);
 
