@@ -149,6 +149,8 @@ namespace ProtectorNet.StatusManager.Abstract
             {
                 lock (_lock)
                 {
+                    if (state.Value == stateValue.ToString() || (state.Timestamp is not null && state.Timestamp > occurredAt))
+                        return false;
                     var now = _timeProvider.UtcNow();
                     // FirstUpdate marks the start of the batch DequeueState will return; it is set
                     // once per batch and cleared only by DequeueState.
@@ -177,15 +179,17 @@ namespace ProtectorNet.StatusManager.Abstract
                         state.Health = HealthStatus.Healthy;
                     }
                     
+                    var warningMin = metadata.WarningMinValue;
+                    var criticalMin = metadata.CriticalMinValue;
                     //Range settings
                     if (_healthSettingsManager is not null && metadata.HealthSetting.HasValue && _healthSettingsManager.TryGetSettings(TenantId, metadata.HealthSetting.Value, out var healthSetting))
                     {
                         // A tenant setting of zero leaves the attribute's threshold in place; a
-                        // nonzero value replaces it on the metadata.
+                        // nonzero value replaces it for this rating.
                         if (healthSetting.WarningValue != 0)
-                            metadata.WarningMinValue = healthSetting.WarningValue;
+                            warningMin = healthSetting.WarningValue;
                         if (healthSetting.CriticalValue != 0)
-                            metadata.CriticalMinValue = healthSetting.CriticalValue;
+                            criticalMin = healthSetting.CriticalValue;
                     }
 
                     int tmp;
@@ -193,11 +197,11 @@ namespace ProtectorNet.StatusManager.Abstract
                     // with critical checked last so it wins, e.g. WarningMin 20 and CriticalMin 10
                     // make "15" Warning and "10" Critical, keep the list rating for "25" and skip
                     // "abc".
-                    if ((metadata.WarningMinValue != null || metadata.CriticalMinValue != null) && int.TryParse(state.Value, out tmp))
+                    if ((warningMin != null || criticalMin != null) && int.TryParse(state.Value, out tmp))
                     {
-                        if (metadata.WarningMinValue != null && tmp <= metadata.WarningMinValue)//If under the warning value
+                        if (warningMin != null && tmp <= warningMin)//If under the warning value
                             state.Health = HealthStatus.Warning;
-                        if (metadata.CriticalMinValue != null && tmp <= metadata.CriticalMinValue)//If under the critical value
+                        if (criticalMin != null && tmp <= criticalMin)//If under the critical value
                             state.Health = HealthStatus.Critical;
                     }
                     if ((metadata.WarningMaxValue != null || metadata.WarningMaxValue != null) && int.TryParse(state.Value, out tmp))
