@@ -84,12 +84,13 @@ public abstract class BaseStatusEntity : IStatusEntity
         if (state.Value == stateValue.ToString()) return false;
         if (!StatusMetadataCache.TryGetPropertyMetadata(stateId, this.Category, out var metadata))
             throw new ArgumentOutOfRangeException(nameof(stateId), $"StateId {stateId} not found in metadata cache.");
-        // The update applies only if occurredAt is later than when this state was last applied.
+        // The update applies only if occurredAt is later than the occurredAt of the last applied update.
         // Equal or earlier times are dropped and return false.
-        if (state.LastUpdated == null || state.LastUpdated < occurredAt)
+        if (state.Timestamp == null || state.Timestamp < occurredAt)
         {
             lock (_lock)
             {
+                if (state.Value == stateValue.ToString() || (state.Timestamp != null && state.Timestamp >= occurredAt)) return false;
                 var utcNow = _timeProvider.UtcNow();
                 // Marks the start of a pending batch. It stays set until DequeueState clears it.
                 FirstUpdate ??= utcNow;
