@@ -66,6 +66,8 @@ namespace ProtectorNet.DbSizeNotifier
             // GetDatabaseInfo fails for every entry, so every call queries the database.
             TimeSpan.TryParse(cfg.CacheLifeSpan, out cacheLifespan);
             TimeSpan.TryParse(cfg.TimerInterval, out timerInterval);
+
+            notifierTimer = new Timer(TimerElapsed, null, timerInterval, timerInterval);
         }
 
         /// <summary>
