@@ -20,7 +20,7 @@ namespace ProtectorNet.DbSizeNotifier
 {
     /// <summary>
     /// Singleton holding a per-tenant cache in a plain Dictionary, so concurrent callers share it
-    /// without locking.
+    /// under a lock on the cache.
     /// </summary>
     public class DatabaseSizeNotifier : IDbSizeNotifier
     {
@@ -32,8 +32,7 @@ namespace ProtectorNet.DbSizeNotifier
         private readonly DatabaseOptions _databaseConfiguration;
         private readonly TimeSpan cacheLifespan;
         /// <summary>
-        /// notifierTimer is never assigned in the constructor, so TimerElapsed only runs if
-        /// something else starts it.
+        /// notifierTimer is created in the constructor and runs TimerElapsed every timerInterval.
         /// </summary>
         private readonly Timer notifierTimer;
         private readonly TimeSpan timerInterval;
@@ -61,6 +60,7 @@ namespace ProtectorNet.DbSizeNotifier
             // call re-queries.
             TimeSpan.TryParse(config1.CacheLifeSpan, out cacheLifespan);
             TimeSpan.TryParse(config1.TimerInterval, out timerInterval);
+            notifierTimer = new Timer(TimerElapsed, null, timerInterval, timerInterval);
         }
 
         private static readonly Dictionary<double, string> versionMap = new()
@@ -83,6 +83,7 @@ namespace ProtectorNet.DbSizeNotifier
         {
             // Compares UtcNow against QueriedOn, which is also stamped with UtcNow, so both sides
             // use the same clock.
+            lock (cache)
             if (!force && cache.ContainsKey(tenantId) && _timeProvider.UtcNow() - cache[tenantId].QueriedOn < cacheLifespan)
                 return cache[tenantId];
 
@@ -109,7 +110,7 @@ namespace ProtectorNet.DbSizeNotifier
 
                     // The SQL Server result is both cached and returned; Size is rounded only
                     // after Percent is taken from the raw value.
-                    return cache[tenantId] = new DatabaseInformation
+                    lock (cache) return cache[tenantId] = new DatabaseInformation
                     {
                         QueriedOn = _timeProvider.UtcNow(),
                         Product = "SQL Server " + (versionMap.Keys.Contains(version) ? versionMap[version] : ""),
