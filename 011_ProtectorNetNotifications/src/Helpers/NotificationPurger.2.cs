@@ -96,18 +96,26 @@ public class NotificationPurger
         if (!StartTenantPurge(tenantId))
             return;
         
-        var db = await _tenantDatabaseLocator.LocateDatabase(tenantId);
-        
-        var customer = await GetCustomer(tenantId);
-        
-        _logger.LogInformation("Starting purge of notifications older than {0} from {1}", cutoffDate, tenantId);
-        
-        // Selects notifications older than the cutoff date.
-        var notIds = await _databaseOperations.QueryNotificationsByAge(db.Database.GetDbConnection(), cutoffDate);
+        try
+        {
+            var db = await _tenantDatabaseLocator.LocateDatabase(tenantId);
+            
+            var customer = await GetCustomer(tenantId);
+            
+            if (db == null || customer == null)
+                return;
+            
+            _logger.LogInformation("Starting purge of notifications older than {0} from {1}", cutoffDate, tenantId);
+            
+            // Selects notifications older than the cutoff date.
+            var notIds = await _databaseOperations.QueryNotificationsByAge(db.Database.GetDbConnection(), cutoffDate);
 
-        await PurgeNotifications(tenantId, db, customer.StorePurgedNotifications, notIds);
-        
-        FinishTenantPurge(tenantId);
+            await PurgeNotifications(tenantId, db, customer.StorePurgedNotifications, notIds);
+        }
+        finally
+        {
+            FinishTenantPurge(tenantId);
+        }
     }
     
     public async void PerformRetentionPurge(ProtectorNet.TaskManager.ITaskManagerHandle handle)
@@ -138,18 +146,30 @@ public class NotificationPurger
         if (!StartTenantPurge(tenantId))
             return;
         
-        var db = await _tenantDatabaseLocator.LocateDatabase(tenantId);
-        
-        var customer = await GetCustomer(tenantId);
-        
-        _logger.LogInformation("Starting limit purge of {0} notifications from {1}", batchSize, tenantId);
-       
-        // Selects up to batchSize ids for the limit purge.
-        var notIds = await _databaseOperations.QueryNotificationsByCutoff(db.Database.GetDbConnection(), batchSize);
+        try
+        {
+            var db = await _tenantDatabaseLocator.LocateDatabase(tenantId);
+            
+            var customer = await GetCustomer(tenantId);
+            
+            if (db == null || customer == null)
+                return;
+            
+            _logger.LogInformation("Starting limit purge of {0} notifications from {1}", batchSize, tenantId);
+           
+            // Selects up to batchSize ids for the limit purge.
+            var notIds = await _databaseOperations.QueryNotificationsByCutoff(db.Database.GetDbConnection(), batchSize);
 
-        await PurgeNotifications(tenantId, db, customer.StorePurgedNotifications, notIds);
-        
-        FinishTenantPurge(tenantId);
+            await PurgeNotifications(tenantId, db, customer.StorePurgedNotifications, notIds);
+        }
+        catch (Exception e)
+        {
+            _logger.LogError("Failed to perform limit purge: " + e.Message);
+        }
+        finally
+        {
+            FinishTenantPurge(tenantId);
+        }
     }
 
     /// <summary>
@@ -167,11 +187,12 @@ public class NotificationPurger
         
         if (!_notificationCount.TryGetValue(tenantId, out var count)) return;
         
-        // TryUpdate applies only if the count has not changed since it was read. If another update
-        // got in first, this increment is not applied.
-        _notificationCount.TryUpdate(tenantId, count + 1, count);
+        // The increment is applied atomically, and count holds the value just before it.
+        count = _notificationCount.AddOrUpdate(tenantId, 1, (_, c) => c + 1) - 1;
         
         var customer = await GetCustomer(tenantId);
+        
+        if (customer is null) return;
 
         // A NotificationLimit of 0 turns off limit purging. With a limit of 1,000, the
         // notification that brings the count to 1,001 starts a purge of NotificationPurgeBatch
@@ -255,14 +276,14 @@ public class NotificationPurger
 
     private async Task PurgeNotifications(Guid tenantId, MainDatabaseContext db, bool store, IEnumerable<long> notificationIds)
     {
+        StreamWriter? stream = null;
+        FileStream? file = null;
+        
         try
         {
             // A timeout of 0 removes the command time limit, so long deletes and loads are not cut
             // off.
             db.Database.SetCommandTimeout(0);
-            
-            StreamWriter? stream = null;
-            FileStream? file = null;
                 
             if (store)
             {
@@ -271,10 +292,9 @@ public class NotificationPurger
                 if (!Directory.Exists(archiveDir))
                     Directory.CreateDirectory(archiveDir);
                     
-                // The file name has minute resolution, so two purges started in the same minute
-                // open the same file. OpenWrite writes from the start of an existing file without
-                // truncating it.
-                file = File.OpenWrite(Path.Combine(archiveDir, DateTime.Now.ToString("yyyy-MM-dd HH-mm") + ".csv"));
+                // The file name has minute resolution and includes the tenant id. A later purge of
+                // the same tenant in the same minute appends to the existing file.
+                file = File.Open(Path.Combine(archiveDir, DateTime.Now.ToString("yyyy-MM-dd HH-mm") + " " + tenantId + ".csv"), FileMode.Append);
                 
                 stream = new StreamWriter(file);
             }
@@ -335,7 +355,7 @@ public class NotificationPurger
                         var msg = await _messageGenerator.ConvertToOld(tenantId, not);
                         // Each CSV line holds the local time, partition name, state type, state
                         // value and the message in quotes.
-                        stream!.WriteLine($"{not.LocalTime},{not.Partition.Name},{not.StateType},{not.StateVal},\"{msg.Message}\"");
+                        stream!.WriteLine($"{not.LocalTime},{not.Partition?.Name},{not.StateType},{not.StateVal},\"{msg.Message?.Replace("\"", "\"\"")}\"");
                     }
                 }
                 
@@ -420,7 +440,8 @@ public class NotificationPurger
                 
             // The cached count is reduced by the number of ids passed in, and only after every
             // batch has committed. A failure skips this line, so the count stays unchanged.
-            _notificationCount[tenantId] -= notificationIds.Count();
+            var purged = notificationIds.Count();
+            while (_notificationCount.TryGetValue(tenantId, out var current) && !_notificationCount.TryUpdate(tenantId, current - purged, current)) { }
             
             if (store)
             {
@@ -435,6 +456,11 @@ public class NotificationPurger
         catch (Exception e)
         {
             _logger.LogError("Failed to perform notification purge: " + e.Message);
+        }
+        finally
+        {
+            stream?.Dispose();
+            file?.Dispose();
         }
     }
 }
