@@ -56,6 +56,10 @@ public class NotificationPurger
 	/// finished purge was given.
 	/// </summary>
 	private readonly ConcurrentDictionary<Guid, long> _notificationCount = new();
+	/// <summary>
+	/// Serialises row writes to archive files, which several purges may share.
+	/// </summary>
+	private static readonly object _archiveLock = new();
 
 	public NotificationPurger(IMultiTenantConfigurationManager mtfConfig, ITenantDatabaseLocator tenantDatabaseLocator, ITaskManager taskManager, IDatabaseOperations databaseOperations, ITenantCacheClient tenantCacheClient, ILogger<NotificationPurger> logger, MessageGenerator messageGenerator, IPathLocator pathLocator, ISnapshotStorage snapshotStorage, WebServerOptions webServerOptions)
 	{
@@ -120,13 +124,19 @@ public class NotificationPurger
 	public async Task PerformDatePurge(Guid tenantId, DateTime cutoffDate)
 	{
 		if (!StartTenantPurge(tenantId)) return;
-		using var db = await _tenantDatabaseLocator.LocateDatabase(tenantId);
-		var customer = await GetCustomer(tenantId);
-		_logger.LogInformation("Starting purge of notifications older than {0} from {1}", cutoffDate, tenantId);
-		var notIds =
-			await _databaseOperations.QueryNotificationsByAge((IDbConnection)db.Database.GetDbConnection(), cutoffDate);
-		await PurgeNotifications(tenantId, db, customer.StorePurgedNotifications, notIds);
-		FinishTenantPurge(tenantId);
+		try
+		{
+			using var db = await _tenantDatabaseLocator.LocateDatabase(tenantId);
+			var customer = await GetCustomer(tenantId);
+			_logger.LogInformation("Starting purge of notifications older than {0} from {1}", cutoffDate, tenantId);
+			var notIds =
+				await _databaseOperations.QueryNotificationsByAge((IDbConnection)db.Database.GetDbConnection(), cutoffDate);
+			await PurgeNotifications(tenantId, db, customer.StorePurgedNotifications, notIds);
+		}
+		finally
+		{
+			FinishTenantPurge(tenantId);
+		}
 	}
 
 	/// <summary>
@@ -141,16 +151,22 @@ public class NotificationPurger
 			// An id that does not start with a Guid is ignored.
 			if (!Guid.TryParse(handle.Id.Split("::")[0], out var tenantId)) return;
 			if (!StartTenantPurge(tenantId)) return;
-			using (var db = await _tenantDatabaseLocator.LocateDatabase(tenantId))
+			try
 			{
-				var customer = await GetCustomer(tenantId);
-				var notIds =
-					await _databaseOperations.QueryNotificationsByExpiresOn((IDbConnection)db.Database.GetDbConnection());
-				_logger.LogInformation("Starting auto purge of {0} notifications from {1}", notIds.Count(), tenantId);
-				await PurgeNotifications(tenantId, db, customer.StorePurgedNotifications, notIds);
-				// Runs after the notification purge on the same context, and removes snapshots
-				// that have expired on their own.
-				await PurgeSnapshots(tenantId, db);
+				using (var db = await _tenantDatabaseLocator.LocateDatabase(tenantId))
+				{
+					var customer = await GetCustomer(tenantId);
+					var notIds =
+						await _databaseOperations.QueryNotificationsByExpiresOn((IDbConnection)db.Database.GetDbConnection());
+					_logger.LogInformation("Starting auto purge of {0} notifications from {1}", notIds.Count(), tenantId);
+					await PurgeNotifications(tenantId, db, customer.StorePurgedNotifications, notIds);
+					// Runs after the notification purge on the same context, and removes snapshots
+					// that have expired on their own.
+					await PurgeSnapshots(tenantId, db);
+				}
+			}
+			finally
+			{
 				FinishTenantPurge(tenantId);
 			}
 		}
@@ -170,14 +186,20 @@ public class NotificationPurger
 		try
 		{
 			if (!StartTenantPurge(tenantId)) return;
-			using (var db = await _tenantDatabaseLocator.LocateDatabase(tenantId))
+			try
 			{
-				var customer = await GetCustomer(tenantId);
-				_logger.LogInformation("Starting limit purge of {0} notifications from {1}", batchSize, tenantId);
-				var notIds =
-					await _databaseOperations.QueryNotificationsByCutoff((IDbConnection)db.Database.GetDbConnection(),
-						batchSize);
-				await PurgeNotifications(tenantId, db, customer.StorePurgedNotifications, notIds);
+				using (var db = await _tenantDatabaseLocator.LocateDatabase(tenantId))
+				{
+					var customer = await GetCustomer(tenantId);
+					_logger.LogInformation("Starting limit purge of {0} notifications from {1}", batchSize, tenantId);
+					var notIds =
+						await _databaseOperations.QueryNotificationsByCutoff((IDbConnection)db.Database.GetDbConnection(),
+							batchSize);
+					await PurgeNotifications(tenantId, db, customer.StorePurgedNotifications, notIds);
+				}
+			}
+			finally
+			{
 				FinishTenantPurge(tenantId);
 			}
 		}
@@ -202,9 +224,8 @@ public class NotificationPurger
 					_notificationCount.TryAdd(tenantId,
 						await _databaseOperations.QueryNotificationCount((IDbConnection)db.Database
 							.GetDbConnection()));
-				if (!_notificationCount.TryGetValue(tenantId, out var cnt)) return;
-				// TryUpdate writes cnt + 1 only if the stored value still equals cnt.
-				_notificationCount.TryUpdate(tenantId, cnt + 1, cnt);
+				// AddOrUpdate raises the stored value by one atomically; cnt is the value before it.
+				var cnt = _notificationCount.AddOrUpdate(tenantId, 1, (_, c) => c + 1) - 1;
 
 				var customer = await GetCustomer(tenantId);
 				// A NotificationLimit of 0 turns limit purging off. Example: with a limit of 1000
@@ -299,9 +320,10 @@ public class NotificationPurger
 				// local time to the minute in the form "yyyy-MM-dd HH-mm.csv".
 				var archiveDir = Path.Combine(_pathLocator.WebServerPath, "archive");
 				if (!Directory.Exists(archiveDir)) Directory.CreateDirectory(archiveDir);
-				file = File.OpenWrite(
+				file = new FileStream(
 					Path.Combine(archiveDir,
-						DateTime.Now.ToString("yyyy-MM-dd HH-mm") + ".csv"));
+						DateTime.Now.ToString("yyyy-MM-dd HH-mm") + ".csv"),
+					FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
 				stream = new StreamWriter(file);
 			}
 
@@ -369,7 +391,12 @@ public class NotificationPurger
 						var msg = await _messageGenerator.ConvertToOld(tenantId, not, _webServerOptions.DefaultLanguage);
 						// Each row holds the local time, partition name, state type and state
 						// value, followed by the generated message in quotes.
-						stream.WriteLine($"{not.LocalTime},{not.Partition.Name},{not.StateType},{not.StateVal},\"{msg.Message}\"");
+						lock (_archiveLock)
+						{
+							file.Seek(0, SeekOrigin.End);
+							stream.WriteLine($"{not.LocalTime},\"{CsvEscape(not.Partition.Name)}\",{not.StateType},{not.StateVal},\"{CsvEscape(msg.Message)}\"");
+							stream.Flush();
+						}
 					}
 				}
 				
@@ -416,7 +443,9 @@ public class NotificationPurger
 			}
 
 			// Lowered only after every batch succeeds. An exception skips this line.
-			_notificationCount[tenantId] -= notificationIds.Count();
+			var purgedCount = notificationIds.Count();
+			while (_notificationCount.TryGetValue(tenantId, out var current) &&
+			       !_notificationCount.TryUpdate(tenantId, current - purgedCount, current)) { }
 			_logger.LogInformation("Completed purged of {0} notifications in {1} seconds for tenant {2}",
 				notificationIds.Count(), (DateTime.UtcNow - context.StartedOn).TotalSeconds, tenantId);
 		}
@@ -436,6 +465,11 @@ public class NotificationPurger
 				file?.Dispose();
 			}
 		}
+	}
+
+	private static string CsvEscape(string value)
+	{
+		return value?.Replace("\"", "\"\"");
 	}
 
 	private async Task PurgeSnapshots(Guid tenantId, MainDatabaseContext db)
