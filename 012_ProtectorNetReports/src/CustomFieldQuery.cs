@@ -90,17 +90,17 @@ namespace ProtectorNet.Reports
                 // trailing marker, so "*ab*" is Contains rather than StartsWith, and "~x~" is
                 // EqualsDate rather than StartsOn. Only the whole value was trimmed, so spaces
                 // inside the markers stay in FieldValue.
-                if(val.StartsWith("*", StringComparison.CurrentCultureIgnoreCase) && val.EndsWith("*", StringComparison.CurrentCultureIgnoreCase))
+                if(val.Length > 1 && val.StartsWith("*", StringComparison.CurrentCultureIgnoreCase) && val.EndsWith("*", StringComparison.CurrentCultureIgnoreCase))
                 {
                     result.Operator = CustomFieldOperator.Contains;
                     result.FieldValue = val.Substring(1, val.Length - 2);
                 }
-                else if (val.StartsWith("~", StringComparison.CurrentCultureIgnoreCase) && val.EndsWith("~", StringComparison.CurrentCultureIgnoreCase))
+                else if (val.Length > 1 && val.StartsWith("~", StringComparison.CurrentCultureIgnoreCase) && val.EndsWith("~", StringComparison.CurrentCultureIgnoreCase))
                 {
                     result.Operator = CustomFieldOperator.EqualsDate;
                     result.FieldValue = val.Substring(1, val.Length - 2);
                 }
-                else if (val.StartsWith("^", StringComparison.CurrentCultureIgnoreCase) && val.EndsWith("^", StringComparison.CurrentCultureIgnoreCase))
+                else if (val.Length > 1 && val.StartsWith("^", StringComparison.CurrentCultureIgnoreCase) && val.EndsWith("^", StringComparison.CurrentCultureIgnoreCase))
                 {
                     result.Operator = CustomFieldOperator.EqualsTime;
                     result.FieldValue = val.Substring(1, val.Length - 2);
