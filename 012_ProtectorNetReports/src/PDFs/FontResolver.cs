@@ -31,7 +31,7 @@ namespace ProtectorNet.Reports.PDFs
             {
                 // FileMode.Open throws if the file is missing, so every path returned by
                 // ResolveTypeface must exist.
-                using (FileStream fs = File.Open(faceName, FileMode.Open))
+                using (FileStream fs = File.Open(faceName, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     fs.CopyTo(memoryStream);
                     memoryStream.Position = 0;
