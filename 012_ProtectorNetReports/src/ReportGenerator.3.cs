@@ -401,9 +401,9 @@ public partial class ReportGenerator : IReportGenerator
         try
         {
             var reportBase = JsonConvert.DeserializeObject<FloorActivityReportBase>(JsonConvert.SerializeObject(request));
-            // When the copied request is null, this method returns true without building or
+            // When the copied request is null, this method returns false without building or
             // sending anything.
-            if (reportBase == null) return true;
+            if (reportBase == null) return false;
             if (attachmentType == ReportAttachementType.Csv)
             {
                 var csv = await FloorActivityCSV(reportBase, session, db, partitionIds, selectedFloors, orderBy,notificationTypes, includeDeleted);
