@@ -32,9 +32,9 @@ namespace ProtectorNet.Reports
     public partial class ReportGenerator : IReportGenerator
     {
         /// <summary>
-        /// Returns false when a builder yields null, or when building or naming throws. Returns
-        /// true once a send helper returns, which also happens when no mail configuration exists or
-        /// the send failed, because the helpers handle those cases without signalling.
+        /// Returns false when a builder yields null, or when building, naming or sending throws.
+        /// Returns true once a send helper returns, which also happens when no mail configuration
+        /// exists, because the helpers skip that case without signalling.
         /// </summary>
         public async Task<bool> SendUserTimeTrackingEmail(MainDatabaseContext db, IAdminSession session, UserTimeTrackingReportBase request, List<int> inReaderIds, List<int> outReaderIds, string reportName, ReportAttachementType attachmentType = ReportAttachementType.Csv, List<string> ccAdmins = null)
         {
@@ -140,9 +140,10 @@ namespace ProtectorNet.Reports
             }
             catch (Exception e)
             {
-                // Only the message text is logged and nothing is rethrown, so
-                // SendUserTimeTrackingEmail still reports success.
+                // Only the message text is logged here; the exception is rethrown so
+                // SendUserTimeTrackingEmail reports failure.
                 Console.WriteLine(e.Message);
+                throw;
             }
         }
         /// <summary>
@@ -195,6 +196,7 @@ namespace ProtectorNet.Reports
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                throw;
             }
         }
 
@@ -245,9 +247,10 @@ namespace ProtectorNet.Reports
             }
             catch (Exception e)
             {
-                // As in the other helpers, a failure caught here still leaves the caller returning
-                // true.
+                // As in the other helpers, a failure caught here is rethrown so the caller returns
+                // false.
                 Console.WriteLine(e.Message);
+                throw;
             }
         }
     }
