@@ -199,7 +199,7 @@ public partial class ReportGenerator : IReportGenerator
                 // Monday windows, versus one window from Monday StartTime to Wednesday StopTime.
                 if (settings.InclusiveCustomDates is false)
                 {
-                    for (var x = 1; x < config.LastXDays + 1; x++)
+                    for (var x = 1; x < lastXDays + 1; x++)
                     {
                         Times.Add(new StartAndEndDate()
                         {
@@ -316,8 +316,8 @@ public partial class ReportGenerator : IReportGenerator
 
             foreach (var item in list)
             {
-                item.StartDate = TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(item.StartDate, DateTimeKind.Local));
-                item.EndDate = TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(item.EndDate, DateTimeKind.Local));
+                item.StartDate = TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(item.StartDate, DateTimeKind.Unspecified), tzInfo);
+                item.EndDate = TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(item.EndDate, DateTimeKind.Unspecified), tzInfo);
             }
 
             // Keeps the text before the first '(' and appends '!' when the setting contains
