@@ -81,7 +81,7 @@ namespace ProtectorNet.Reports
                     // any other count yields no indexes.
                     var values = item.Targets.Split('|', StringSplitOptions.RemoveEmptyEntries).Select(e => int.Parse(e)).ToList();
 
-                    if (values.Count == 3)
+                    if (values.Count == 3 && item.InputActionCodeVal != null)
                     {
                         var outputType = values[0];
                         var macthType = values[1];
@@ -150,7 +150,7 @@ namespace ProtectorNet.Reports
                 {
                     var values = item.Targets.Split('|', StringSplitOptions.RemoveEmptyEntries).Select(e => int.Parse(e)).ToList();
 
-                    if (values.Count == 3)
+                    if (values.Count == 3 && item.InputActionCodeVal != null)
                     {
                         var outputType = values[0];
                         var macthType = values[1];
