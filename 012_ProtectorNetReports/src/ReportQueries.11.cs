@@ -132,6 +132,8 @@ namespace ProtectorNet.Reports
                    .ThenInclude(e => e.DescriptionField)
                    .Include(e => e.User)
                    .ThenInclude(e => e.SecurityLevel)
+                   .Include(e => e.User)
+                   .ThenInclude(e => e.Partitions)
                    .Where(a => a.DeletedOn == null)
                    .ToList()
                    .AsQueryable()
@@ -146,7 +148,7 @@ namespace ProtectorNet.Reports
                 FirstName = card.User.FirstName,
                 LastName = card.User.LastName,
                 Email = card.User.Email,
-                CrisisLevel = card.User.SecurityLevel.Name,
+                CrisisLevel = card.User.SecurityLevel == null ? null : card.User.SecurityLevel.Name,
                 StartWorkingDate = card.User.StartedOn,
                 LastWorkingDate = card.User.ExpiresOn,
                 IsMaster = card.User.IsMaster,

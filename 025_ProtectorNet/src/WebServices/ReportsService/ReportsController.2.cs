@@ -189,6 +189,8 @@ public partial class ReportsController : SydeRo
 			.ThenInclude(e => e.DescriptionField)
 			.Include(a => a.User)
 			.ThenInclude(e => e.SecurityLevel)
+			.Include(a => a.User)
+			.ThenInclude(e => e.Partitions)
 			.Where(a => a.DeletedOn == null)
 			.ToList().AsQueryable()
 			.GroupBy(a => a.User.Id).Select(x => x.FirstOrDefault());
@@ -198,7 +200,7 @@ public partial class ReportsController : SydeRo
 			{
 				FirstName = card.User.FirstName,
 				LastName = card.User.LastName,
-				CrisisLevel = card.User.SecurityLevel.Name,
+				CrisisLevel = card.User.SecurityLevel == null ? null : card.User.SecurityLevel.Name,
 				StartWorkingDate = card.User.StartedOn,
 				LastWorkingDate = card.User.ExpiresOn,
 				IsMaster = card.User.IsMaster,
