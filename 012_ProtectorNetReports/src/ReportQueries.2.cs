@@ -305,6 +305,7 @@ public partial class ReportQueries : IReportQueries
                 string lastDayOfWeek = null;
                 StringBuilder dynamicContent = null;
                 bool first = true;
+                int nextDay = 0;
 
                 foreach (var zone in timezone.TimeSpans)
                 {
@@ -322,6 +323,9 @@ public partial class ReportQueries : IReportQueries
                             dynamicContent.Append("</td>");
                             sb.Append(dynamicContent);
                         }
+                        for (; nextDay < (int)zone.DayOfWeek; nextDay++)
+                            sb.Append("<td></td>");
+                        nextDay = (int)zone.DayOfWeek + 1;
                         dynamicContent = new StringBuilder("<td>");
                         first = false;
                     }
@@ -330,13 +334,15 @@ public partial class ReportQueries : IReportQueries
                     dynamicContent.Append("<strong>" + zone.StartTime.ToString("HH:mm") + "</strong>- <strong>" + zone.EndTime.ToString("HH:mm") + "</strong><br/><span>" + zone.Mode + "</span><br/>");
                 }
                 // The last day's cell is still open after the loop and is flushed here. If a
-                // schedule has no spans, dynamicContent stays null and the row holds only the
-                // name.
+                // schedule has no spans, dynamicContent stays null and the row holds the name
+                // and seven empty cells.
                 if (dynamicContent != null)
                 {
                     dynamicContent.Append("</td>");
                     sb.Append(dynamicContent);
                 }
+                for (; nextDay < 7; nextDay++)
+                    sb.Append("<td></td>");
             }
             else
             {
