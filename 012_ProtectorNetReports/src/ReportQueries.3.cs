@@ -59,7 +59,7 @@ namespace ProtectorNet.Reports
                 if (item.SiteName != sitename)
                 {
                     sb.Append("<tr class='sub-header'>");
-                    sb.Append("<td colspan='5'>");
+                    sb.Append("<td colspan='7'>");
                     // The label joins site and partition names, but a new sub-header is triggered
                     // only by a change of SiteName, so a partition change within one site adds no
                     // row.
@@ -199,7 +199,7 @@ namespace ProtectorNet.Reports
                 if (item.SiteName != sitename)
                 {
                     sb.Append("<tr class='sub-header'>");
-                    sb.Append("<td colspan='6'>");
+                    sb.Append("<td colspan='7'>");
                     sb.Append(EncodeReportCell(item.SiteName));
                     sb.Append("</td>");
                     sb.Append("</tr>");
