@@ -77,7 +77,7 @@ public partial class ReportQueries : IReportQueries
         // an unknown state yields null.
         return await ReportHelpers.BuildQuery<AccessHistory>(
             session, _notificationMetadataProcessor, _ruleMetadataManager,
-            partitionIds, db, new ReportOptions(possibleInputs.Where(a => selectedInputs.Contains(a)).ToList(), notificationTypes, orderBy)
+            partitionIds, db, new ReportOptions(possibleInputs.Where(a => selectedInputs.Contains(a)).ToList(), notTypes, orderBy)
             {
                 // The options carry the request's paging, time zone, metadata flag and date range
                 // unchanged. For this report only, includeDeleted is passed as
@@ -256,7 +256,7 @@ public partial class ReportQueries : IReportQueries
                     // bitFlag is declared inside the loop, so every lambda added below captures
                     // its own copy. A single variable shared across iterations would leave every
                     // clause testing whatever value it held last.
-                    var bitFlag = (long)(1 << (32 - j));
+                    var bitFlag = 1L << (32 - j);
                     // Bits that are clear in the requested row add no clause. For example, if all
                     // 18 values are 0, no clause is added at all.
                     if ((pieces[i] & bitFlag) == 0)
