@@ -182,7 +182,7 @@ namespace ProtectorNet.Reports {
                                 Name = cf.DescriptionField.Name,
                                 Value = cf.DescriptionField.Type == UserDescriptionType.Dropdown
                                     ? cf.DescriptionField.FieldOptions.Where(o => o.Id.ToString() == cf.Value)
-                                        .FirstOrDefault().Name
+                                        .FirstOrDefault()?.Name
                                     : cf.Value
                             }
                         )
