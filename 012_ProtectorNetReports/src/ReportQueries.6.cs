@@ -68,11 +68,12 @@ namespace ProtectorNet.Reports
                                 // still written, so the line keeps its column count.
                                 if (!string.IsNullOrEmpty(cell))
                                 {
-                                    // A cell containing a comma is wrapped in double quotes. For
+                                    // A cell containing a comma, double quote or line break is
+                                    // wrapped in double quotes, with inner quotes doubled. For
                                     // example, the cells "a", "b,c" and null produce the line
                                     // a,"b,c",
-                                    if (cell.Contains(","))
-                                        writer.Write("\"" + cell + "\"");
+                                    if (cell.Contains(",") || cell.Contains("\"") || cell.Contains("\n") || cell.Contains("\r"))
+                                        writer.Write("\"" + cell.Replace("\"", "\"\"") + "\"");
                                     else
                                         writer.Write(cell);
                                 }
@@ -317,7 +318,7 @@ namespace ProtectorNet.Reports
                     divisionalSize;
 
                 // The width is formatted into a centimetre string and parsed back into a Unit.
-                var c = table.AddColumn(Unit.Parse($"{width}cm"));
+                var c = table.AddColumn(Unit.Parse(width.ToString(System.Globalization.CultureInfo.InvariantCulture) + "cm"));
             }
 
             //ADD HEADER
