@@ -124,9 +124,9 @@ namespace ProtectorNet.Reports
                     endDate = to.Value.Date.AddHours(23).AddMinutes(59).AddSeconds(59).AddMilliseconds(999);
 
                 var queryString = GetUserDateQuery(startDate, endDate, includeUnregistered);
-                // Only the rank limit is bound as a parameter; the date bounds only steer which
-                // conditions GetUserDateQuery writes into the SQL text.
-                var result = session.QueryAsync<MusterReportEntry>(queryString, new { userRank = minUserRank }).SyncResult().Value;
+                // The date bounds and the rank limit are bound as parameters; the date bounds also
+                // steer which conditions GetUserDateQuery writes into the SQL text.
+                var result = session.QueryAsync<MusterReportEntry>(queryString, new { startDate = startDate, endDate = endDate, userRank = minUserRank }).SyncResult().Value;
                 // The ids come from the in-memory result, so Contains in the next query becomes a
                 // list of constant ids. A user appearing on several rows gives repeated ids, which
                 // is harmless in an IN list.
@@ -173,7 +173,7 @@ namespace ProtectorNet.Reports
             locationSnapshotPeriodExpressions.Add("LocationSnapshotPeriodStartTimeStamp >= TimePeriodSets.Date");
             //1.b
             if (startDate <= DateTime.MinValue)
-                lastDetectedConditions.Add("LocationSnapshots.LastDetected IS NULL");
+                lastDetectedConditions.Add("(LocationSnapshots.LastDetected IS NULL OR LocationSnapshots.LastDetected IS NOT NULL)");
             else
                 lastDetectedConditions.Add("LocationSnapshots.LastDetected >= TimePeriodSets.Date");
 
@@ -305,11 +305,13 @@ namespace ProtectorNet.Reports
                          // source in the group serves all of its records.
                          var result = v.Key;
                          var issue = v.FirstOrDefault();
-                         // Runs one more query for each group, fetching all health issues with
-                         // this IssueId, newest first. Each record's message is localized with the
-                         // issue source and the request culture.
+                         // Runs one more query for each group, fetching the health issues with
+                         // this IssueId for this user within the requested span, newest first.
+                         // Each record's message is localized with the issue source and the
+                         // request culture.
                          var records = dbContext.HealthIssues
-                         .Where(e => e.IssueId == result.IssueId)
+                         .Where(e => e.IssueId == result.IssueId && e.UserId == result.UserId
+                                     && e.OccurredOn >= request.StartDate && e.OccurredOn <= request.EndDate)
                          .OrderByDescending(e => e.OccurredOn)
                          .AsEnumerable()
                          .Select(e => new HealthRecord
@@ -388,10 +390,10 @@ namespace ProtectorNet.Reports
                     expressionPredicate = expressionPredicate.Or(a => a.DescriptionFieldId == fieldId && a.Value == customField.Value);
                     break;
                 case FilterOperation.Gt:
-                    expressionPredicate = expressionPredicate.Or(a => a.DescriptionFieldId == fieldId && TypedValue.LiteralCompareGreaterThanOrEqual(a.Value, customField.Value));
+                    expressionPredicate = expressionPredicate.Or(a => a.DescriptionFieldId == fieldId && !TypedValue.LiteralCompareLessThanOrEqual(a.Value, customField.Value));
                     break;
                 case FilterOperation.Lt:
-                    expressionPredicate = expressionPredicate.Or(a => a.DescriptionFieldId == fieldId && TypedValue.LiteralCompareLessThanOrEqual(a.Value, customField.Value));
+                    expressionPredicate = expressionPredicate.Or(a => a.DescriptionFieldId == fieldId && !TypedValue.LiteralCompareGreaterThanOrEqual(a.Value, customField.Value));
                     break;
                 // TypedValue.LiteralCompare* compares the stored text against the filter value,
                 // both given as strings.
