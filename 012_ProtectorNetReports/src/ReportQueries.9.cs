@@ -58,7 +58,7 @@ namespace ProtectorNet.Reports
                         // The field's definition is loaded to learn its type, because a checkbox a
                         // user never saved may have no value row at all.
                         var customFieldDescription = await db.UserDescriptionFields.FirstOrDefaultAsync(f => f.Id == fieldId);
-                        if (customFieldDescription.Type != ProtectorNet.CommonActors.UserDescriptionType.Checkbox)
+                        if (customFieldDescription?.Type != ProtectorNet.CommonActors.UserDescriptionType.Checkbox)
                         {
                             // Non-checkbox fields compare the whole stored text exactly. With no
                             // empty-value guard, an empty FieldValue matches only rows whose
