@@ -203,6 +203,7 @@ namespace ProtectorNet.Reports
 
 					// Copy the site over
 					previousSite = item.SiteName;
+					previousElevator = null;
 				}
 
 				if (item.ElevatorName != previousElevator)
