@@ -52,7 +52,17 @@ namespace ProtectorNet.Reports
             // Timers repeat by default, so this one refires at that interval.
             double tickTime = (maxDatetime - DateTime.UtcNow).TotalMilliseconds;
             System.Timers.Timer timer = new(tickTime);
-            timer.Elapsed += (sender, e) => ScheduleNextTimers(DateTime.UtcNow.AddDays(MAX_TIMER_DAYS));
+            timer.Elapsed += async (sender, e) =>
+            {
+                try
+                {
+                    await ScheduleNextTimers(DateTime.UtcNow.AddDays(MAX_TIMER_DAYS));
+                }
+                catch (Exception ex)
+                {
+                    this._logger.LogError("Refresh Timer Error: " + ex.ToString());
+                }
+            };
             timer.Enabled = true;
             timer.Start();
             // If Start runs again, the previous refresh timer is stopped and disposed before it is
@@ -146,7 +156,7 @@ namespace ProtectorNet.Reports
             double tickTime = (reportTime - nowTime).TotalMilliseconds;
             // A report three days away exceeds a refresh interval of about 172,800,000 ms, so it
             // gets no timer now. A later refresh schedules it once it comes into range.
-            if (!InCurrentRefreshInterval(tickTime)) return;
+            if (tickTime <= 0 || !InCurrentRefreshInterval(tickTime)) return;
             System.Timers.Timer timer = new(tickTime);
             // Only the id and tenant are captured, not the entity, so each firing reloads the
             // current setting from the database.
@@ -186,7 +196,13 @@ namespace ProtectorNet.Reports
                 string identifier = $"{tenantId}:{id}";
                 /* Update the ticktime of the current timer if it still exists*/
                 var tenant = _multiTenantConfigurationManager.FindTenant(tenantId);
-                if (tenant is null) return;
+                if (tenant is null)
+                {
+                    var orphan = DeleteTimer(identifier);
+                    orphan?.Stop();
+                    orphan?.Dispose();
+                    return;
+                }
                 var existing = GetTimer(identifier);
                 if (existing is not null)
                 {
@@ -209,10 +225,14 @@ namespace ProtectorNet.Reports
                     var tickTime = (reportTime - nowTime).TotalMilliseconds;
                     // Setting Interval on a running System.Timers.Timer restarts its countdown, so
                     // the same timer next fires at the new NextDate.
-                    if (InCurrentRefreshInterval(tickTime))
+                    if (tickTime > 0 && InCurrentRefreshInterval(tickTime))
                         existing.Interval = tickTime;
                     else
+                    {
+                        existing.Stop();
+                        existing.Dispose();
                         DeleteTimer(identifier);
+                    }
                 };
             }
             catch (Exception e)
