@@ -186,7 +186,7 @@ namespace ProtectorNet.Reports
                 totalPages = options.PageSize > 0 ? (int)Math.Ceiling((double)totalRecords / options.PageSize.Value) : 1;
             // Pages are 1-based: CurrentPage 2 with PageSize 20 skips 20 rows and takes 20. A null
             // PageSize compares as false here, so the whole ordered set is loaded.
-            if (options.PageSize >= 0)
+            if (options.PageSize > 0)
                 query = query.Skip((options.CurrentPage - 1) * options.PageSize.Value).Take(options.PageSize.Value);
             if (options.ApplyMetaData)
             {
@@ -426,7 +426,7 @@ namespace ProtectorNet.Reports
             int totalPages = 0;
             if (totalRecords > 0)
                 totalPages = options.PageSize > 0 ? (int)Math.Ceiling((double)totalRecords / options.PageSize.Value) : 1;
-            if (options.PageSize >= 0)
+            if (options.PageSize > 0)
                 query = query.Skip((options.CurrentPage - 1) * options.PageSize.Value).Take(options.PageSize.Value);
             if (options.ApplyMetaData)
             {
