@@ -82,6 +82,7 @@ public sealed class DeleteLocksetCoreEntitiesStep : ILocksetIntegrationStep
         // `ExternalDeviceId` is the lockset's external id.
         var door = await db.LocksetIntegrationDoors
             .FirstOrDefaultAsync(d =>
+                d.IntegrationConfigId == configId &&
                 d.ExternalDeviceId == lockId && d.DeletedOn == null, ct);
 
         // Only doors not yet deleted are fetched, so after a successful run a re-run finds none
@@ -104,7 +105,7 @@ public sealed class DeleteLocksetCoreEntitiesStep : ILocksetIntegrationStep
         db.LocksetIntegrationSnapshots.RemoveRange(snapshots);
 
         var pending = await db.LocksetIntegrationPendingConfigures
-            .Where(p => p.LocksetExternalId == lockId)
+            .Where(p => p.IntegrationConfigId == configId && p.LocksetExternalId == lockId)
             .ToListAsync(ct);
         db.LocksetIntegrationPendingConfigures.RemoveRange(pending);
 
