@@ -29,7 +29,7 @@ public class CoreDoorRepository : ICoreDoorRepository
             throw new ArgumentNullException(nameof(existingDoorId));
         }
        
-        var db = await _dbLocator.LocateDatabase(Guid.Empty) as MainDatabaseContext;
+        var db = await _dbLocator.LocateDatabase(tenantId) as MainDatabaseContext;
         try
         {
             var door =
