@@ -165,14 +165,14 @@ public static class LocksetJobRepository
         CancellationToken ct)
     {
         DateTime from = expireTime.AddSeconds(-2);
-        // Matches only items whose ProcessedAt equals expireTime exactly, so it finds items an
+        // Matches items whose ProcessedAt lies in the two seconds up to expireTime, so it finds items an
         // expiry pass stamped with that same now. The MQTT filter picks the
         // ExpireWaitingItemsAsync message, while the Running-timeout text has no MQTT and is not
         // found here. Each job id appears once.
         return await db.LocksetIntegrationJobItems
             .Where(i => i.Status == "Failed"
                      && i.ProcessedAt >= from
-                     && i.ProcessedAt == expireTime
+                     && i.ProcessedAt <= expireTime
                      && i.ErrorDetail != null
                      && i.ErrorDetail.Contains("MQTT"))
             .Select(i => i.LocksetJobId)
