@@ -31,7 +31,17 @@ public sealed class InMemoryWorkflowQueue : IWorkflowQueue
         if (!_global.TryDequeue(out var item)) return;
 
         var gate = _locks.GetOrAdd(item.Key.Value, _ => new SemaphoreSlim(1, 1));
-        await gate.WaitAsync(ct).ConfigureAwait(false);
+        try
+        {
+            await gate.WaitAsync(ct).ConfigureAwait(false);
+        }
+        catch (OperationCanceledException)
+        {
+            // Put the item back so another consumer can run it.
+            _global.Enqueue(item);
+            _signal.Release();
+            throw;
+        }
         try
         {
             await item.Work(ct).ConfigureAwait(false);
