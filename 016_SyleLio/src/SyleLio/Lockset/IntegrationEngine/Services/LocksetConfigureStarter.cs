@@ -88,8 +88,8 @@ public sealed class LocksetConfigureStarter : ILocksetConfigureStarter
                string notifyMac = NormalizeMac(gwDevice?.ExternalKey ?? gatewayExternalId);
 
             // This is an inner join of live lockset devices with live doors whose parent is this
-            // gateway, and it yields one row per matching door. A device linked to two such doors
-            // is therefore listed twice.
+            // gateway, and it yields one row per matching door. Distinct keeps a device linked to
+            // two such doors listed once.
             var locksets = await db.LocksetIntegrationDevices
                 .Where(dev => dev.IntegrationConfigId == integrationConfigId
                            && dev.EntityType == "Lockset"
@@ -99,6 +99,7 @@ public sealed class LocksetConfigureStarter : ILocksetConfigureStarter
                     device => device.ExternalEntityId,
                     door   => door.ExternalDeviceId,
                     (device, door) => device)
+                .Distinct()
                 .ToListAsync(ct);
 
             // With no locksets, the operator gets a notice marked complete and no job is created.
