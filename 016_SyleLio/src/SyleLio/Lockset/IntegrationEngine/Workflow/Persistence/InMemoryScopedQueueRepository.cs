@@ -44,7 +44,11 @@ public class InMemoryScopedQueueRepository : IScopedQueueRepository
             Attempt = candidate.Attempt + 1
         };
 
-        _items[candidate.Id] = dequeued;
+        if (!_items.TryUpdate(candidate.Id, dequeued, candidate))
+        {
+            _scopeLocks.TryRemove(candidate.ScopeKey, out _);
+            return Task.FromResult<ScopedQueueItem?>(null);
+        }
         return Task.FromResult<ScopedQueueItem?>(dequeued);
     }
 
