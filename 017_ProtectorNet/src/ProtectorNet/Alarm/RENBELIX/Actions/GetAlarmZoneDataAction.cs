@@ -52,14 +52,12 @@ namespace ProtectorNet.Alarm.RENBELIX.Actions
                 var alarmZone = await dbContext.AlarmZones.Include(e => e.AlarmPanel).FilterSoftDeleted().Where(e => e.Id == alarmZoneId).FirstOrDefaultAsync();
                 if (alarmZone == null) return ActionResult.Error("Invalid Zone");
 
-                // The partition is loaded only for its AlarmPanelId, so no Include is needed.
+                // The partition is only checked to exist, so no Include is needed.
                 var alarmPartition = await dbContext.AlarmPartitions.FilterSoftDeleted().Where(e => e.Id == alarmPartitionId).FirstOrDefaultAsync();
                 if (alarmPartition == null) return ActionResult.Error("Invalid Partition");
 
-                // The status key uses the partition's panel id with the zone's SystemIndex. If the
-                // zone is on a different panel, the lookup can return another zone's status or
-                // none.
-                var status = _statusTracker.GetChild(context.TenantId, StatusEntityCategory.AlarmPanel, alarmPartition.AlarmPanelId, StatusEntityCategory.AlarmZone, alarmZone.SystemIndex) as AlarmZoneStatusEntity;
+                // The status key uses the zone's panel id with the zone's SystemIndex.
+                var status = _statusTracker.GetChild(context.TenantId, StatusEntityCategory.AlarmPanel, alarmZone.AlarmPanel.Id, StatusEntityCategory.AlarmZone, alarmZone.SystemIndex) as AlarmZoneStatusEntity;
                 // "Offline" means that no status of the zone type exists for this key.
                 if (status == null) return ActionResult.Error("Offline");
 
