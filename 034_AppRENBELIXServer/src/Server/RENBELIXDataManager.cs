@@ -214,7 +214,7 @@ namespace App.RENBELIXServer.Server
         public async Task<IAlarmPartition> UpdateAlarmPartitionAsync(DbContext context, int panelId, IPartition newPartition)
         {
             // The SDK's uint index is cast to int to match the stored SystemIndex column.
-            var oldPartition = await GetAlarmPartitionAsync(context, panelId, (int)newPartition.SystemIndex) as AlarmPartition;
+            var oldPartition = await GetAlarmPartitionAsync(context, panelId, (int)newPartition.SystemIndex, true) as AlarmPartition;
             if (oldPartition == null)
             {
                 _logger.LogWarning("Cand not find partition {0}", panelId);
@@ -511,7 +511,7 @@ namespace App.RENBELIXServer.Server
         {
             var _context = context as MainDatabaseContext;
             var ret = false;
-            var zone = await _context.AlarmZones.FilterSoftDeleted().Where(z => z.Id == zoneId).FirstOrDefaultAsync();
+            var zone = await _context.AlarmZones.FilterSoftDeleted().Include(z => z.PartitionZones).Where(z => z.Id == zoneId).FirstOrDefaultAsync();
 
             if (zone != null)
                 ret = await RemoveAlarmZoneAsync(context, zone);
@@ -703,7 +703,7 @@ namespace App.RENBELIXServer.Server
         {
             var _context = context as MainDatabaseContext;
             var ret = false;
-            var accessCode = await _context.AlarmAccessCodes.FilterSoftDeleted().Where(z => z.Id == accessCodeId).FirstOrDefaultAsync();
+            var accessCode = await _context.AlarmAccessCodes.FilterSoftDeleted().Include(z => z.PartitionAccessCodes).Where(z => z.Id == accessCodeId).FirstOrDefaultAsync();
 
             if (accessCode != null)
                 ret = await RemoveAlarmAccessCodeAsync(context, accessCode);

@@ -310,12 +310,12 @@ namespace ProtectorNet.Alarm.RENBELIX
             return ret;
         }
         /// <summary>
-        /// Looks up the live partition by panel and SystemIndex without loading its children and
+        /// Looks up the live partition by panel and SystemIndex with its children loaded and
         /// passes it to the private overload; logs a warning and returns null when there is none.
         /// </summary>
         public async Task<IAlarmPartition> UpdateAlarmPartitionAsync(DbContext context, int panelId, RENBELIXAlarmPartition newPartition)
         {
-            var oldPartition = await GetAlarmPartitionAsync(context, panelId, (int)newPartition.SystemIndex) as AlarmPartition;
+            var oldPartition = await GetAlarmPartitionAsync(context, panelId, (int)newPartition.SystemIndex, true) as AlarmPartition;
             if (oldPartition is null)
             {
                 _logger.LogWarning("Cand not find partition {0}", panelId);
@@ -665,14 +665,14 @@ namespace ProtectorNet.Alarm.RENBELIX
         }
         /// <summary>
         /// Removes a zone by database Id, or logs at debug level and returns false when no live
-        /// zone has it. Links are not loaded here, so only links the context already tracks are
-        /// cleared.
+        /// zone has it. Its PartitionZone links are loaded here so the clear step can drop them.
         /// </summary>
         public async Task<bool> RemoveAlarmZoneAsync(DbContext context, int zoneId)
         {
             var _context = context as MainDatabaseContext;
             var ret = false;
             var zone = await _context.AlarmZones
+                .Include(z => z.PartitionZones)
                 .Where(z => z.Id == zoneId)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync();
@@ -857,6 +857,7 @@ namespace ProtectorNet.Alarm.RENBELIX
             var _context = context as MainDatabaseContext;
             var ret = false;
             var accessCode = await _context.AlarmAccessCodes
+                .Include(z => z.PartitionAccessCodes)
                 .Where(z => z.Id == accessCodeId)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync();
