@@ -260,6 +260,9 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
+                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                    return;
+
                 var tenantPrefix = $"tenant::{tenantId}::";
                 var clientProxy = _notificationHub.Clients.Groups(new List<string> { $"{tenantPrefix}partition::{partitionId}", $"{tenantPrefix}customer::{customerId}" });
                 await clientProxy.SendAsync("alarm-connected", integrationId, alarmPanelId);
@@ -274,6 +277,8 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
         //Call SendACK when done
         public async Task PanelDisconnected(Guid eventId, Guid tenantId, int alarmPanelId, int partitionId, int customerId, string integrationId)
         {
+            if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                return;
             tenantId = GetTenantId();
             var tenantPrefix = $"tenant::{tenantId}::";
             var clientProxy = _notificationHub.Clients.Groups(new List<string> { $"{tenantPrefix}partition::{partitionId}", $"{tenantPrefix}customer::{customerId}" });
@@ -283,6 +288,8 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
 
         public async Task UpdateKeypadText(Guid tenantId, int alarmPanelId, string keypadText)
         {
+            if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                return;
             tenantId = GetTenantId();
             var tenantPrefix = $"tenant::{tenantId}::";
             var clientProxy = _notificationHub.Clients.Groups(new List<string> { $"{tenantPrefix}virtualKeypad::{alarmPanelId}" });
@@ -296,6 +303,9 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
+                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                    return;
+
                 using var db = await GetDb();
                 if (db == null)
                     return;
@@ -323,6 +333,9 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
+                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                    return;
+
                 if(partitionTrigger == null)
                     return;
 
@@ -384,6 +397,9 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
+                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                    return;
+
                 if (message == null)
                     return;
 
@@ -414,6 +430,9 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
+                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                    return;
+
                 if (message == null || message.Count == 0)
                     return;
 
@@ -437,6 +456,9 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
+                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                    return false;
+
                 if (message == null)
                     return false;
 
@@ -464,6 +486,9 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
+                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                    return;
+
                 if (message == null)
                     return;
 
@@ -491,9 +516,12 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
         //Call SendACK when done
         public async Task SyncPanel(Guid eventId, string integrationId, RENBELIXSyncPanel syncPanel)
         {
-            var _context = await GetDb();
+            using var _context = await GetDb();
             try
             {
+                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                    return;
+
                 await _renbelixDataManager.SyncPanelAsync(_context, integrationId, syncPanel.Partitions);
 
                 await SendACK(integrationId, eventId);
@@ -510,10 +538,13 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
+                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                    return;
+
                 if (message == null)
                     return;
 
-                var db = await GetDb();
+                using var db = await GetDb();
                 if (message.AlarmZoneId != null)
                 {
                     IAlarmZone zone = await _renbelixDataManager.GetAlarmZoneAsync(db, message.AlarmPanelId, message.AlarmZoneId.Value, false);
