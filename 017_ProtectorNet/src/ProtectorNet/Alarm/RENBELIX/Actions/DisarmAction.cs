@@ -40,7 +40,7 @@ namespace ProtectorNet.Alarm.RENBELIX.Actions
 
                 var alarmPartitionId = await AlarmPartitionId.GetValue(context);
 
-                var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
+                using var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
                 // Soft-deleted partitions are filtered out, so a removed partition gets the same
                 // error as an unknown id.
                 var alarmPartition = await dbContext.AlarmPartitions.Include(e => e.AlarmPanel).FilterSoftDeleted().Where(e => e.Id == alarmPartitionId).FirstOrDefaultAsync();

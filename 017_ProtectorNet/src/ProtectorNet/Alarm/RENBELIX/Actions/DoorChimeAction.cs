@@ -56,7 +56,7 @@ namespace ProtectorNet.Alarm.RENBELIX.Actions
                 // resolve stops the action before any query is made.
                 var state = await DoorChimeEnabledState.GetValue(context);
 
-                var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
+                using var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
                 var alarmPartition = await dbContext.AlarmPartitions.Include(e => e.AlarmPanel).FilterSoftDeleted().Where(e => e.Id == alarmPartitionId).FirstOrDefaultAsync();
                 if (alarmPartition == null) return ActionResult.Error("Invalid Partition");
 

@@ -46,7 +46,7 @@ namespace ProtectorNet.Alarm.RENBELIX.Actions
 
                 var alarmPartitionId = await AlarmPartitionId.GetValue(context);
 
-                var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
+                using var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
                 var alarmPartition = await dbContext.AlarmPartitions.Include(e => e.AlarmPanel).FilterSoftDeleted().Where(e => e.Id == alarmPartitionId).FirstOrDefaultAsync();
                 if (alarmPartition == null) return ActionResult.Error("Invalid Partition");
 

@@ -46,7 +46,7 @@ namespace ProtectorNet.Alarm.RENBELIX.Actions
                 var alarmPartitionId = await AlarmPartitionId.GetValue(context);
                 var alarmZoneId = await AlarmZoneId.GetValue(context);
 
-                var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
+                using var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
                 // The zone is looked up on its own id; nothing here checks that it belongs to the
                 // given partition.
                 var alarmZone = await dbContext.AlarmZones.Include(e => e.AlarmPanel).FilterSoftDeleted().Where(e => e.Id == alarmZoneId).FirstOrDefaultAsync();

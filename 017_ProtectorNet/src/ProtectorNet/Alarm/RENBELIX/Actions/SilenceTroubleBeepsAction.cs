@@ -41,7 +41,7 @@ namespace ProtectorNet.Alarm.RENBELIX.Actions
 
                 var alarmPartitionId = await AlarmPartitionId.GetValue(context);
 
-                var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
+                using var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
                 // Soft-deleted partitions are skipped, and the panel is included because the panel
                 // type selects the command implementation.
                 var alarmPartition = await dbContext.AlarmPartitions.Include(e => e.AlarmPanel).FilterSoftDeleted().Where(e => e.Id == alarmPartitionId).FirstOrDefaultAsync();

@@ -54,7 +54,7 @@ namespace ProtectorNet.Alarm.RENBELIX.Actions
 
 				// Each tenant has its own database, so lookups use context.TenantId rather than
 				// the customerId given to the constructor.
-				var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
+				using var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
 
 				// AlarmPanel is eager-loaded because its Type picks the command implementation
 				// below; soft-deleted zones count as missing.

@@ -51,7 +51,7 @@ namespace ProtectorNet.Alarm.RENBELIX.Actions
 				var state = await PartitionArmedState.GetValue(context);
 				// The database is chosen by the tenant of the running context on every execution,
 				// not fixed when the action is built.
-				var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
+				using var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
 
 				// AlarmPanel is included because its Type selects the command; a soft-deleted
 				// partition is treated as not found.

@@ -51,7 +51,7 @@ namespace ProtectorNet.Alarm.RENBELIX.Actions
 				var alarmZoneId = await AlarmZoneId.GetValue(context);
 				var bypassState = await Flag.GetValue(context);
 
-				var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
+				using var dbContext = await _dbLocator.LocateDatabase(context.TenantId);
 
 				// The zone is looked up first with its panel included, because the panel Type
 				// decides which command implementation is used.
