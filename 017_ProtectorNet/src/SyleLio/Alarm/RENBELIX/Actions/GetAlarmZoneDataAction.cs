@@ -2,8 +2,8 @@
  * Reports the live state of one alarm zone. The lambda loads the zone with its panel, and the
  * partition, from the tenant's database. If either is missing or soft-deleted, it fails with an
  * error result. It then fetches the zone's live status entry from the status tracker and copies
- * stored and live fields into a GetAlarmZoneDataActionResult. The partition is read only for its
- * AlarmPanelId, which keys the tracker lookup.
+ * stored and live fields into a GetAlarmZoneDataActionResult. The partition is only checked to
+ * exist; the zone's own panel keys the tracker lookup.
  */
 using Microsoft.EntityFrameworkCore;
 
@@ -68,11 +68,10 @@ public class GetAlarmZoneDataAction : ZoneActionBase
 
             if(alarmPartition == null) return ActionResult.Error("Invalid Partition");
 
-            // The parent key is the partition's AlarmPanelId and the child key is the zone's
-            // SystemIndex. For example, a zone with SystemIndex 5 whose partition has AlarmPanelId
-            // 12 is looked up as panel 12, zone 5. An entry of another type makes the as cast
-            // yield null.
-            var status = _statusTracker.GetChild(context.TenantId, StatusEntityCategory.AlarmPanel, alarmPartition.AlarmPanelId, StatusEntityCategory.AlarmZone, alarmZone.SystemIndex) as AlarmZoneStatusEntity;
+            // The parent key is the Id of the zone's own panel and the child key is the zone's
+            // SystemIndex. For example, a zone with SystemIndex 5 on panel 12 is looked up as
+            // panel 12, zone 5. An entry of another type makes the as cast yield null.
+            var status = _statusTracker.GetChild(context.TenantId, StatusEntityCategory.AlarmPanel, alarmZone.AlarmPanel.Id, StatusEntityCategory.AlarmZone, alarmZone.SystemIndex) as AlarmZoneStatusEntity;
 
             // With no live entry the step fails as Offline instead of returning stored data alone.
             if(status == null) return ActionResult.Error("Offline");
