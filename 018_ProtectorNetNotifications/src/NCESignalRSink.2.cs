@@ -165,7 +165,7 @@ namespace ProtectorNet.Notifications
 
                 // Recipients get the "alert" event with the rule, whatever the rule result says.
                 if(recipients.Contains(user.Id))
-                    _hub.Clients.Clients(scopedConnections.Select(e => e.ConnectionId).ToList()).SendAsync("alert", formatted, alertRule);
+                    await _hub.Clients.Clients(scopedConnections.Select(e => e.ConnectionId).ToList()).SendAsync("alert", formatted, alertRule);
 
 
                 if (isDenyRule == false)
@@ -173,7 +173,7 @@ namespace ProtectorNet.Notifications
                     // Context is matched without regard to case, and a null context matches only
                     // connections whose context is also null.
                     var contextFiltered = scopedConnections.Where(e => (e.Context)?.ToLower() == (context)?.ToLower()).Select(e => e.ConnectionId).ToList();
-                    _hub.Clients.Clients(contextFiltered).SendAsync("notification", formatted);
+                    await _hub.Clients.Clients(contextFiltered).SendAsync("notification", formatted);
                 }
 
                 formatted = null;
