@@ -164,13 +164,15 @@ namespace ProtectorNet.Notifications
                         localizedNotification.Add(user.Language, formatted);
                     }
 
+                    if (formatted == null) continue;
+
                     // Each user gets the "_system" metadata plus entries keyed by their own id,
-                    // with duplicates removed. The list is set on the shared per-language object
-                    // just before this user's sends.
-                    formatted.Metadata = globalMetadata
+                    // with duplicates removed. The list is set on a per-user copy of the shared
+                    // per-language object just before this user's sends.
+                    var userFormatted = WithMetadata(formatted, globalMetadata
                         .Union(wrapper.MetadataResults.Results.Where(e => e.Key == user.Id.ToString()).SelectMany(e => e.Value))
                         .Distinct()
-                        .ToList();
+                        .ToList());
 
                     // The alert goes out only in the empty context, so each recipient gets it
                     // once, even if a deny rule blocks the plain notification.
@@ -179,8 +181,8 @@ namespace ProtectorNet.Notifications
                         // Runs in the background and waits for OnSaved to supply the stored id
                         // before sending, so Execute never blocks on persistence. The alert rule
                         // travels along with the message.
-                        _ = Task.Factory.StartNew(async () => { formatted.Id = await wrapper.OnSaved.Task; _hub.Clients.Clients(scopedConnections.Select(e => e.ConnectionId).ToList())
-                                                .SendAsync("alert", formatted, wrapper.AlertRule); });
+                        _ = Task.Factory.StartNew(async () => { userFormatted.Id = await wrapper.OnSaved.Task; _hub.Clients.Clients(scopedConnections.Select(e => e.ConnectionId).ToList())
+                                                .SendAsync("alert", userFormatted, wrapper.AlertRule); });
                     }
                     
                     // Allowed users get the plain notification only on connections whose context
@@ -194,7 +196,7 @@ namespace ProtectorNet.Notifications
                                         context.Length > 0 && e.Context?.ToLower() == context.Substring(1).ToLower())
                             .Select(e => e.ConnectionId).ToList();
                         _hub.Clients.Clients(contextFiltered)
-                            .SendAsync("notification", formatted);
+                            .SendAsync("notification", userFormatted);
                     }
                 }
             }
@@ -240,6 +242,28 @@ namespace ProtectorNet.Notifications
             };
 
             return b;
+        }
+
+        private static RealtimeNotification WithMetadata(RealtimeNotification source, List<string> metadata)
+        {
+            return new RealtimeNotification
+            {
+                Id = source.Id,
+                SourceType = source.SourceType,
+                SourceName = source.SourceName,
+                SourceId = source.SourceId,
+                Message = source.Message,
+                Link = source.Link,
+                Date = source.Date,
+                Metadata = metadata,
+                UserId = source.UserId,
+                NotificationType = source.NotificationType,
+                PartitionId = source.PartitionId,
+                StateValues = source.StateValues,
+                CameraAssociationDevice = source.CameraAssociationDevice,
+                CameraAssociationTime = source.CameraAssociationTime,
+                UniqueId = source.UniqueId
+            };
         }
 
         /// <summary>
