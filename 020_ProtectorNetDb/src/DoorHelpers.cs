@@ -35,9 +35,8 @@ namespace ProtectorNet.Db
                 throw new ValidationErrorException(new ValidationResult(Validation.NameInUse, new[] { nameof(IAddDoor.Name) }));
             }
 
-            // Only indexes above NumOfDoorsSupported are rejected, so an index equal to the count
-            // passes here.
-            if (request.IndexOnPanel > panelModel.NumOfDoorsSupported)
+            // Indexes at or above NumOfDoorsSupported are rejected, because ports are zero-based.
+            if (request.IndexOnPanel >= panelModel.NumOfDoorsSupported)
             {
                 throw new ValidationErrorException(new ValidationResult(Validation.DoorExceedMaximumPorts, new[] { nameof(IAddDoor.IndexOnPanel) }));
             }
@@ -58,7 +57,7 @@ namespace ProtectorNet.Db
             {
                 throw new ValidationErrorException(new ValidationResult(string.Format(Validation.ReaderPortInUse, request.InsideReaderIndexOnPanel + 1), new[] { nameof(IAddDoor.InsideReaderIndexOnPanel) }));
             }
-            else if (request.OutsideReaderEnabled && parentPanel.Readers.Any(a => !a.DeletedOn.HasValue && a.IndexOnPanel == request.OutsideReaderIndexOnPanel))
+            else if (request.OutsideReaderEnabled && parentPanel.Readers != null && parentPanel.Readers.Any(a => !a.DeletedOn.HasValue && a.IndexOnPanel == request.OutsideReaderIndexOnPanel))
             {
                 throw new ValidationErrorException(new ValidationResult(string.Format(Validation.ReaderPortInUse, request.OutsideReaderIndexOnPanel + 1), new[] { nameof(IAddDoor.OutsideReaderIndexOnPanel) }));
             }
@@ -118,7 +117,7 @@ namespace ProtectorNet.Db
             {
                 throw new ValidationErrorException(new ValidationResult(string.Format(Validation.ReaderPortInUse, request.InsideReaderIndexOnPanel + 1), new[] { nameof(IAddDoor.InsideReaderIndexOnPanel) }));
             }
-            else if (request.InsideReaderIndexOnPanel > panelModel.NumOfReadersSupported)
+            else if (request.InsideReaderIndexOnPanel >= panelModel.NumOfReadersSupported)
             {
                 throw new ValidationErrorException(new ValidationResult(Validation.ReaderExceedMaximumPort, new[] { nameof(IAddDoor.InsideReaderIndexOnPanel) }));
             }
@@ -144,14 +143,14 @@ namespace ProtectorNet.Db
             // does not see unsaved entities, so the new reader does not match itself. Inside and
             // outside reader names are never compared with each other, so the two readers may
             // share a name.
-            if (await db.Readers.AnyAsync(a => a.CustomerId == session.CustomerId && a.ParentPanel.SiteId == parentPanel.SiteId && a.DeletedOn == default && a.Name.ToLower() == request.InsideReaderName.ToLower()))
+            if (await db.Readers.AnyAsync(a => a.CustomerId == customer.Id && a.ParentPanel.SiteId == parentPanel.SiteId && a.DeletedOn == default && a.Name.ToLower() == request.InsideReaderName.ToLower()))
             {
                 throw new ValidationErrorException(new ValidationResult(Validation.ReaderNameInUse, new[] { nameof(IAddDoor.InsideReaderName) }));
             }
 
             if (request.OutsideReaderEnabled)
             {
-                if (request.OutsideReaderIndexOnPanel > panelModel.NumOfReadersSupported)
+                if (request.OutsideReaderIndexOnPanel >= panelModel.NumOfReadersSupported)
                 {
                     throw new ValidationErrorException(new ValidationResult(Validation.ReaderExceedMaximumPort, new[] { nameof(IAddDoor.OutsideReaderIndexOnPanel) }));
                 }

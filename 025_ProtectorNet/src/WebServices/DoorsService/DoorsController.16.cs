@@ -458,9 +458,9 @@ namespace ProtectorNet.WebServices.DoorsService
                 // The panel model supplies the reader port limit used in the check below.
                 IPanelModel model = await _panelModelManager.FindPanelModel(result.ParentPanel.PanelModel);
 
-                // Only an index strictly greater than the supported count fails. With 2 readers
-                // supported, index 2 passes and index 3 is rejected.
-                if (selectedReader.IndexOnPanel > model.NumOfReadersSupported)
+                // Ports are zero-based, so an index at or above the supported count fails. With 2
+                // readers supported, index 1 passes and index 2 is rejected.
+                if (selectedReader.IndexOnPanel >= model.NumOfReadersSupported)
                 {
                     // The error is attached to the InsideReaderIndexOnPanel member even when the
                     // outside reader is being edited.

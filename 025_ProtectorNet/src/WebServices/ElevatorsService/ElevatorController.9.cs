@@ -350,9 +350,9 @@ namespace ProtectorNet.WebServices.ElevatorsService
                     }
                 }
 
-                // Runs after binding so a newly supplied IndexOnPanel is checked; with 4 supported
-                // readers an index of 4 passes and 5 is rejected.
-                if (result.Reader.IndexOnPanel > panelModel.NumOfReadersSupported)
+                // Runs after binding so a newly supplied IndexOnPanel is checked; ports are
+                // zero-based, so with 4 supported readers an index of 3 passes and 4 is rejected.
+                if (result.Reader.IndexOnPanel >= panelModel.NumOfReadersSupported)
                 {
                     bindingResults = new ValidationResult(Validation.ReaderExceedMaximumPort, new[] { "IndexOnPanel" });
                     return await BaseController.ReturnValidationError(request, (ValidationResult)bindingResults);
