@@ -1355,7 +1355,7 @@ namespace ProtectorNet.Db
                 {
                     IndexOnPanel = 9,
                     InputUsage = IOInputUsage.NotApplicable,
-                    DefaultInputUsage = IOInputUsage.None,
+                    DefaultInputUsage = IOInputUsage.NotApplicable,
                     DoorIndex = 0,
                     IsSupervised = false,
                     IsInverted = false,
