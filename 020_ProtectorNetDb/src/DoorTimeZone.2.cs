@@ -177,7 +177,7 @@ namespace ProtectorNet.Db
 
                         lastNr = currentStopMin;
 
-                        if (currentStopMin >= 1339)
+                        if (currentStopMin >= 1439)
                         { //Next row must start on a new day
                             if ((int)expectedDayOfWeek < 6) expectedDayOfWeek = (DayOfWeek)((int)expectedDayOfWeek + 1);
                             else break;
@@ -189,9 +189,9 @@ namespace ProtectorNet.Db
                         expectedStartMin = lastNr + 1; //lastMinutes == int always bacause minute based precition
                     }
                     
-                    if (lastNr < 1339) // If last minute is not reached
+                    if (lastNr < 1439) // If last minute is not reached
                     {
-                        errors.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, lastNr , (DayOfWeek)((int)g.Key - 1))));
+                        errors.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, lastNr , g.Key)));
                         lastNr = (int)DayOfWeek.Sunday;
                     }
                 }
