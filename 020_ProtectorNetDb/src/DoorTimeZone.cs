@@ -2,7 +2,7 @@
  * Models a named weekly door schedule inside a partition, owning a flat collection of DoorTimeSpan
  * rows. Validation runs through IValidatableObject and groups the spans by weekday. For each day
  * present, the spans sorted by start time must begin at minute 0 and follow each other with no gap
- * or overlap. The last span must stop at minute 1339 or later, and a day may hold at most 40
+ * or overlap. The last span must stop at minute 1439 or later, and a day may hold at most 40
  * spans. Soft-deleted zones are not validated, and the TimeStamp row version lets concurrent edits
  * of the same zone be detected on save.
  */
@@ -172,17 +172,17 @@ namespace ProtectorNet.Db
                     foreach (var ts in group)
                     {
                         double start = (ts.StartTime - ts.StartTime.Date).TotalMinutes;
-                        // Example: with spans 0–479 and 500–1339, the second span gets
+                        // Example: with spans 0–479 and 500–1439, the second span gets
                         // shouldBeStart 480, so 480 and 500 are reported. A second span of
-                        // 480–1339 would pass.
+                        // 480–1439 would pass.
                         if (start != shouldBeStart)
                             ret.Add(new ValidationResult(String.Format(Validation.TimeSpanInvalidStartTime, shouldBeStart, start, ts.DayOfWeek)));
                         // Stop is truncated to whole minutes while start keeps its fraction, so a
                         // start that has seconds never matches shouldBeStart.
                         int stop = (int)(ts.StopTime - ts.StopTime.Date).TotalMinutes;
                         outcomeStop = stop;
-                        // A stop at minute 1339 or later counts as reaching the end of the day.
-                        if (stop >= 1339)
+                        // A stop at minute 1439 or later counts as reaching the end of the day.
+                        if (stop >= 1439)
                         {
                             // This one was the last of the day, let's go check the next day.
                             if (next < DayOfWeek.Saturday)
@@ -194,11 +194,11 @@ namespace ProtectorNet.Db
                         // stop of 479 requires the next start at 480.
                         shouldBeStart = outcomeStop + 1;
                     }
-                    // If the day's last stop is below 1339, the day is not covered to its end. For
+                    // If the day's last stop is below 1439, the day is not covered to its end. For
                     // example, spans ending at 1200 add a stop-time error.
-                    if (outcomeStop < 1339)
+                    if (outcomeStop < 1439)
                     {
-                        ret.Add(new ValidationResult(String.Format(Validation.TimeSpanInvalidStopTime, outcomeStop, (DayOfWeek)(int)(d.Key - 1))));
+                        ret.Add(new ValidationResult(String.Format(Validation.TimeSpanInvalidStopTime, outcomeStop, d.Key)));
                         outcomeStop = 0;
                     }
                 }

@@ -88,7 +88,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                     {
                         var startTime = timespan.StartTime;
                         // Each span must start one after the previous stop. For example, 0–599
-                        // then 600–1339 passes, but 0–599 then 601–1339 reports that 600 was
+                        // then 600–1439 passes, but 0–599 then 601–1439 reports that 600 was
                         // expected and 601 was found.
                         if (startTime != previousStopTime)
                         {
@@ -97,7 +97,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
 
                         var temp = timespan.StopTime;
                         stopTime = temp;
-                        if (temp >= 1339)
+                        if (temp >= 1439)
                         {
                             if (day < DayOfWeek.Saturday)
                             {
@@ -113,9 +113,9 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                         previousStopTime = stopTime + 1;
                     }
 
-                    // The last span of each day must reach 1339; otherwise the error names the
+                    // The last span of each day must reach 1439; otherwise the error names the
                     // actual stop time and the day.
-                    if (stopTime < 1339)
+                    if (stopTime < 1439)
                     {
                         results.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, stopTime, groupedRequest.Key)));
                         stopTime = 0;
@@ -186,7 +186,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
 
                         var temp = timespan.StopTime;
                         stopTime = temp;
-                        if (temp >= 1339)
+                        if (temp >= 1439)
                         {
                             if (day < DayOfWeek.Saturday)
                             {
@@ -200,7 +200,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                         previousStopTime = stopTime + 1;
                     }
 
-                    if (stopTime < 1339)
+                    if (stopTime < 1439)
                     {
                         results.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, stopTime, groupedRequest.Key)));
                         stopTime = 0;
