@@ -63,10 +63,10 @@ namespace ProtectorNet.Db
         public string HostAddress { get; set; }
 
         /// <summary>
-        /// The Range upper bound 65536 is one above the highest TCP port, and SmtpClient rejects
-        /// that value when the client is built.
+        /// The Range upper bound 65535 is the highest TCP port that SmtpClient accepts when the
+        /// client is built.
         /// </summary>
-        [Range(1, 65536, ErrorMessageResourceName = "AttributeRange", ErrorMessageResourceType = typeof(Validation))]
+        [Range(1, 65535, ErrorMessageResourceName = "AttributeRange", ErrorMessageResourceType = typeof(Validation))]
         [DisplayName("SMTP Port")]
         [Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Validation))]
         public int HostPort { get => port; set => port = value; }
@@ -101,7 +101,7 @@ namespace ProtectorNet.Db
             {
                 EnableSsl = EnableSSL,
                 UseDefaultCredentials = !useCredentials,
-                Credentials = useCredentials ? new NetworkCredential(Username, GetPassword()) : null
+                Credentials = useCredentials ? new NetworkCredential(Username, GetPassword()) : CredentialCache.DefaultNetworkCredentials
             };
         }
 
