@@ -175,7 +175,7 @@ namespace ProtectorNet.Db
 
                         prevStop = stopVal;
 
-                        if (stopVal >= 1339)
+                        if (stopVal >= 1439)
                         {
                             if ((int)day < 6)
                             {
@@ -191,10 +191,10 @@ namespace ProtectorNet.Db
                     }
 
 
-                    // The last span of each day must stop at minute 1339 or later.
-                    if (prevStop < 1339)
+                    // The last span of each day must stop at minute 1439 or later.
+                    if (prevStop < 1439)
                     {
-                        results.Add(new ValidationResult(string.Format(Lang.Validation.TimeSpanInvalidStopTime, prevStop, (DayOfWeek)(((int)group.Key) - 1))));
+                        results.Add(new ValidationResult(string.Format(Lang.Validation.TimeSpanInvalidStopTime, prevStop, group.Key)));
                         prevStop = 0;
                     }
 

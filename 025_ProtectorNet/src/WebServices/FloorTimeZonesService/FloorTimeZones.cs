@@ -83,7 +83,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
             // but it is only enumerated inside the non-empty guard below. Days are ordered by
             // their numeric value, so Sunday is checked first.
             var tsByDay = TimeSpans?.GroupBy(a => a.DayOfWeek).OrderBy(a => (int)a.Key);
-            // Shared across all day groups rather than reset per day. Each span that reaches 1339
+            // Shared across all day groups rather than reset per day. Each span that reaches 1439
             // or more advances it. Once it is Saturday, a further such span leaves the inner loop
             // early.
             DayOfWeek currentDayOfWeek = DayOfWeek.Sunday;
@@ -113,10 +113,10 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                         if (currentStartTime != expectedStartTime) validationResults.Add(new ValidationResult(string.Format(Lang.Validation.TimeSpanInvalidStartTime, expectedStartTime, currentStartTime, timeSpan.DayOfWeek)));
                         var currentStopTime = timeSpan.StopTime;
                         // Holds the stop of the last span visited. After the loop, it decides
-                        // whether the day reached 1339.
+                        // whether the day reached 1439.
                         stopTime = currentStopTime;
                         //If we're reporting an end of day...
-                        if (currentStopTime >= 1339)
+                        if (currentStopTime >= 1439)
                         {
                             //...move on to the next day of the week,
                             //...or break out the foreach loop if it's the last day of the week.
@@ -124,13 +124,13 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                             else break;
                         }
                         // Spans must be contiguous, with each one starting one past the previous
-                        // stop. For example, spans 0–599 and 600–1339 pass: the expected starts
-                        // are 0 and then 600, and the final stop is 1339. A span 0–599 followed by
-                        // 650–1339 reports that 600 was expected and 650 was found.
+                        // stop. For example, spans 0–599 and 600–1439 pass: the expected starts
+                        // are 0 and then 600, and the final stop is 1439. A span 0–599 followed by
+                        // 650–1439 reports that 600 was expected and 650 was found.
                         expectedStartTime = stopTime + 1;
                     }
                     //Ensure the day's spans reach the end of the day.
-                    if (stopTime < 1339) { validationResults.Add(new ValidationResult(string.Format(Lang.Validation.TimeSpanInvalidStopTime, stopTime, timeSpanGroup.Key))); stopTime = 0; }
+                    if (stopTime < 1439) { validationResults.Add(new ValidationResult(string.Format(Lang.Validation.TimeSpanInvalidStopTime, stopTime, timeSpanGroup.Key))); stopTime = 0; }
                     //Repeat until all these days of the week are validated.
                 }
             }
@@ -162,7 +162,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
 
         /// <summary>
         /// Same rules as AddFloorTimeZone: at most 8 spans per day, each day's spans contiguous
-        /// from 0, and each day ending at 1339 or later.
+        /// from 0, and each day ending at 1439 or later.
         /// </summary>
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
@@ -180,7 +180,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
             // Deferred and null-propagating, as in AddFloorTimeZone. Days are ordered by their
             // numeric value, starting from Sunday.
             var tsByDay = TimeSpans?.GroupBy(a => a.DayOfWeek).OrderBy(a => (int)a.Key);
-            // Shared across day groups. Once it reaches Saturday, a further span stopping at 1339
+            // Shared across day groups. Once it reaches Saturday, a further span stopping at 1439
             // or more leaves the inner loop early.
             DayOfWeek currentDayOfWeek = DayOfWeek.Sunday;
             List<ValidationResult> validationResults = new();
@@ -206,7 +206,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                         var currentStopTime = timeSpan.StopTime;
                         stopTime = currentStopTime;
                         //If we're reporting an end of day...
-                        if (currentStopTime >= 1339)
+                        if (currentStopTime >= 1439)
                         {
                             //...move on to the next day of the week,
                             //...or break out the foreach loop if it's the last day of the week.
@@ -218,7 +218,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                         expectedStartTime = stopTime + 1;
                     }
                     //Ensure the day's spans reach the end of the day.
-                    if (stopTime < 1339) { validationResults.Add(new ValidationResult(string.Format(Lang.Validation.TimeSpanInvalidStopTime, stopTime, timeSpanGroup.Key))); stopTime = 0; }
+                    if (stopTime < 1439) { validationResults.Add(new ValidationResult(string.Format(Lang.Validation.TimeSpanInvalidStopTime, stopTime, timeSpanGroup.Key))); stopTime = 0; }
                     //Repeat until all these days of the week are validated.
                 }
             }
