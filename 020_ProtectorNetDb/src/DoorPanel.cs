@@ -1808,7 +1808,7 @@ namespace ProtectorNet.Db
             // Sets the site by its key only, whereas the other constructor sets the Site
             // navigation instead.
             this.SiteId = siteId;
-            // Keeps the full int, whereas the other constructor keeps only its first byte.
+            // Keeps the full int, as the other constructor does.
             this.PanelPassword = password;
             // A fresh empty list replaces anything SetDefaults may have left, so the panel starts
             // with no inputs until a setup method adds sixteen or thirty-two.
@@ -1822,7 +1822,7 @@ namespace ProtectorNet.Db
         /// Creates a panel attached to a Site object and a model identifier given as a string. Here
         /// every assignment comes first and SetDefaults runs last. Wherever SetDefaults sets a
         /// member that was also assigned here, the default therefore replaces the argument. The
-        /// password is cut down to a single byte, and Doors, the two configuration lists and
+        /// password is kept as given, and Doors, the two configuration lists and
         /// TamperSensorEnabled are all initialized explicitly.
         /// </summary>
         public DoorPanel(Customer customer, Partition partition, string panelModel, Site site, string name,
@@ -1838,11 +1838,9 @@ namespace ProtectorNet.Db
             this.PanelModel = panelModel;
             // Sets the Site navigation rather than a SiteId key.
             this.Site = site;
-            // BitConverter.GetBytes returns the four bytes of the int in machine byte order, and
-            // only the first byte is kept. On a little-endian machine that is the lowest byte: 300
-            // (0x012C) becomes 44 (0x2C), 255 stays 255, and -1 becomes 255. Passwords that differ
-            // only above the lowest byte therefore store the same value.
-            this.PanelPassword = BitConverter.GetBytes(password).FirstOrDefault();
+            // The password is kept as given, so the [Range(0, 9999)] check later sees the number
+            // the caller passed.
+            this.PanelPassword = password;
             // This constructor is the only one that assigns Doors; the others leave it untouched.
             this.Doors = new List<DoorBase>();
             // The lists are replaced before SetDefaults runs, so anything SetDefaults puts into

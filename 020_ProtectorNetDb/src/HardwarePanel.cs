@@ -789,11 +789,9 @@ namespace ProtectorNet.Db
             Description = description;
             PanelModel = model.Identifier;
             Site = site;
-            // Only the first byte of the password's bytes is kept, in the byte order BitConverter
-            // uses on this machine. On a little-endian machine 1234 (0x04D2) stores 210 and 300
-            // (0x012C) stores 44, so values above 255 are cut down, and the [Range(0, 9999)] check
-            // later sees a number the caller did not pass.
-            PanelPassword = BitConverter.GetBytes(password).FirstOrDefault();
+            // The password is kept as given, so the [Range(0, 9999)] check later sees the number
+            // the caller passed.
+            PanelPassword = password;
             // SetDefaults runs last, so an override may replace any value assigned above.
             SetDefaults();
         }
