@@ -186,9 +186,9 @@ namespace ProtectorNet.Db
                     lastStop = totalStop + 1;
                 }
 
-                // The last stop must be at least minute 1339 (22:19). Otherwise the day is treated
+                // The last stop must be at least minute 1439 (23:59). Otherwise the day is treated
                 // as not fully covered.
-                if (totalStop < 1339)
+                if (totalStop < 1439)
                 {
                     results.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, totalStop)));
                     totalStop = 0;

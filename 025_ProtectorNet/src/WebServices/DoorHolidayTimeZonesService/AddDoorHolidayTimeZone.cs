@@ -56,7 +56,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
 				int nextTimeSpanStart = 0;
 				int stopTimeSpan = 0;
 				// Each span must begin one after the previous span's stop. For example, spans
-				// 0–599 then 600–1339 pass, but 0–599 then 601–1339 fail. The first span must
+				// 0–599 then 600–1439 pass, but 0–599 then 601–1439 fail. The first span must
 				// start at 0.
 				foreach (var timeSpan in TimeSpans)
 				{
@@ -70,7 +70,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
 					nextTimeSpanStart = stopTimeSpan + 1;
 				}
 
-				int mustEndTimeSpan = 1339;
+				int mustEndTimeSpan = 1439;
 				// Only the last span's stop is checked against the end value. A value past the end
 				// is not rejected here.
 				if (stopTimeSpan < mustEndTimeSpan)

@@ -41,7 +41,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
                 int nextTimeSpanStart = 0;
                 int stopTimeSpan = 0;
                 // The spans must follow on from each other. Each start must equal the previous
-                // stop plus one, and the first must start at 0. For example, 0–719 then 720–1339
+                // stop plus one, and the first must start at 0. For example, 0–719 then 720–1439
                 // is valid.
                 foreach (var timeSpan in TimeSpans)
                 {
@@ -55,7 +55,7 @@ namespace ProtectorNet.WebServices.DoorHolidayTimeZonesService
                     nextTimeSpanStart = stopTimeSpan + 1;
                 }
 
-                int mustEndTimeSpan = 1339;
+                int mustEndTimeSpan = 1439;
                 // Only the last span's stop decides whether the day is fully covered.
                 if (stopTimeSpan < mustEndTimeSpan)
                 {
