@@ -19,7 +19,7 @@ namespace ProtectorNet.Db
 {
    /// <summary>
    /// Holiday schedule for floor groups. Its spans are checked to start at midnight and follow each
-   /// other minute by minute, to number at most four, and to end at minute 1339 or later.
+   /// other minute by minute, to number at most four, and to end at minute 1439 or later.
    /// </summary>
    [DataContract]
    public class HolidayFloorGroupTimeZone : IAmVersioned, ISoftDeletable, IActor, IBelongToAPartition, IAffectPanelChanges
@@ -134,7 +134,7 @@ namespace ProtectorNet.Db
 
             // An empty span list leaves stop at 0, so it fails here even though the count check
             // passed.
-            if (stop < 1339)
+            if (stop < 1439)
             {
                results.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, stop)));
             }

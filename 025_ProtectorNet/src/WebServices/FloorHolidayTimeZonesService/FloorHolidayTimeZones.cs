@@ -106,15 +106,15 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
                     var stop = timespan.StopTime;
                     validStop = stop;
                     // The next span must start one unit after this stop, so 0–479 followed by
-                    // 480–1339 passes, while 0–479 followed by 481–1339 reports that 480 was
+                    // 480–1439 passes, while 0–479 followed by 481–1439 reports that 480 was
                     // expected and 481 was found.
                     validStart = validStop + 1;
                 }
 
-                // Only the last span's stop is checked here, and it must be at least 1339. Earlier
+                // Only the last span's stop is checked here, and it must be at least 1439. Earlier
                 // stops are only used to work out the next expected start, and no stop is compared
                 // with its own span's start.
-                if (validStop < 1339)
+                if (validStop < 1439)
                 {
                     results.Add(new ValidationResult(String.Format(Validation.HolidayTimeSpansInvalidStop, validStop)));
                 }
@@ -193,8 +193,8 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
                 }
 
                 // Same rule as in AddFloorHolidayTimeZone: only the last stop is checked, and it
-                // must be at least 1339.
-                if (validStop < 1339)
+                // must be at least 1439.
+                if (validStop < 1439)
                 {
                     results.Add(new ValidationResult(String.Format(Validation.HolidayTimeSpansInvalidStop, validStop)));
                 }
