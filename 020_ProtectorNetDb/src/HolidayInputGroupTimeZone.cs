@@ -208,7 +208,7 @@ namespace ProtectorNet.Db
             }
 
             // With no spans, stop is still 0 and this error is reported.
-            if (stop < 1339)
+            if (stop < 1439)
             {
                results.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, stop)));
             }
