@@ -158,7 +158,7 @@ namespace ProtectorNet.Db
                 }
                 // An empty collection leaves entryTill at 0, so it always gets this stop-time
                 // error.
-                if (entryTill < 1339)
+                if (entryTill < 1439)
                 {
                     results.Add(new ValidationResult(string.Format(Lang.Validation.TimeSpanInvalidStopTime, entryTill)));
                     entryTill = 0;

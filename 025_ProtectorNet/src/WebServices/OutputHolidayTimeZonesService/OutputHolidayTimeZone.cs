@@ -97,7 +97,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
 
                 // Only the stop of the last span is checked here. Earlier stops are limited only
                 // through the start of the span that follows them.
-                if (stop < 1339)
+                if (stop < 1439)
                 {
                     validationResults.Add(new ValidationResult(
                         string.Format(Validation.HolidayTimeSpansInvalidStop, stop))
@@ -172,8 +172,8 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                     id = stop + 1;
                 }
 
-                // The last span's stop must be at least 1339 for the spans to cover the whole day.
-                if (stop < 1339)
+                // The last span's stop must be at least 1439 for the spans to cover the whole day.
+                if (stop < 1439)
                 {
                     validationResults.Add(new ValidationResult(
                         string.Format(Validation.HolidayTimeSpansInvalidStop, stop))
