@@ -223,7 +223,7 @@ namespace ProtectorNet.Db
 
                 // Only the last span's stop time is compared against this threshold. Earlier stop
                 // times are checked only through the next span's start.
-                if (lastEnd < 1339)
+                if (lastEnd < 1439)
                 {
                     results.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, lastEnd)));
                 }

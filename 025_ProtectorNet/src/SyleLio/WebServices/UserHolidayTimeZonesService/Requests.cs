@@ -83,7 +83,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
                 {
                     int StartTime = TimeSpan.StartTime;
                     // Each span must start exactly one index after the previous span's stop, and
-                    // the first must start at 0. For example, spans 0–599 and 600–1339 pass, but a
+                    // the first must start at 0. For example, spans 0–599 and 600–1439 pass, but a
                     // second span starting at 601 is reported with expected 600 and actual 601.
                     if (StartTime != PreviousIndex) Validations.Add(new ValidationResult(string.Format(Validation.HolidayTimeSpansInvalidStart, PreviousIndex, StartTime)));
 
@@ -94,8 +94,8 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
                     PreviousIndex = LastStopTime + 1;
                 }
 
-                // Check if definition covered whole day (index 1339)
-                if (LastStopTime < 1339)
+                // Check if definition covered whole day (index 1439)
+                if (LastStopTime < 1439)
                 {
                     // Only the stop of the last span is compared against the end of the day.
                     Validations.Add(new ValidationResult(string.Format(Validation.HolidayTimeSpansInvalidStop, LastStopTime)));
@@ -156,7 +156,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
                 {
                     int StartTime = TimeSpan.StartTime;
                     // Each span must start exactly one index after the previous span's stop, and
-                    // the first must start at 0. For example, spans 0–599 and 600–1339 pass, but a
+                    // the first must start at 0. For example, spans 0–599 and 600–1439 pass, but a
                     // second span starting at 601 is reported with expected 600 and actual 601.
                     if (StartTime != PreviousIndex) Validations.Add(new ValidationResult(string.Format(Validation.HolidayTimeSpansInvalidStart, PreviousIndex, StartTime)));
 
@@ -167,8 +167,8 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
                     PreviousIndex = LastStopTime + 1;
                 }
 
-                // Check if definition covered whole day (index 1339)
-                if (LastStopTime < 1339)
+                // Check if definition covered whole day (index 1439)
+                if (LastStopTime < 1439)
                 {
                     // Only the stop of the last span is compared against the end of the day.
                     Validations.Add(new ValidationResult(string.Format(Validation.HolidayTimeSpansInvalidStop, LastStopTime)));
