@@ -52,8 +52,7 @@ namespace ProtectorNet.Db
 
         /// <summary>
         /// Constructor that leaves the tenant, tracker and loggers null. Contexts built this way
-        /// must not save with UseChangeTracker on: TrackChangesInContextAsync writes to the null
-        /// logger before anything else.
+        /// save without flagging partitions, because no tracker is present.
         /// </summary>
         public MainDatabaseContext(DbContextOptions dbOptions)
             : base(dbOptions)
@@ -270,7 +269,7 @@ namespace ProtectorNet.Db
             IPanelChangeTracker panelChangeTracker = _panelChangeTracker;
             if (panelChangeTracker == null)
             {
-                _log.LogWarning("Change Tracker not loaded, changes will not be processed");
+                _log?.LogWarning("Change Tracker not loaded, changes will not be processed");
                 return false;
             }
             List<PartitionsInfo> partInfo = await GetPartitionInfoAsync();
@@ -719,10 +718,9 @@ namespace ProtectorNet.Db
 
 
             modelBuilder.Entity<RuleGroupAdministrator>().HasKey(bc => new { bc.AdministratorId, bc.RuleGroupId });
-            // The Administrator side of this relationship uses RuleGroupId as its foreign key, the
-            // same column as the RuleGroup side. The Administrator relationship is therefore
-            // joined through the rule group id, not AdministratorId.
-            modelBuilder.Entity<RuleGroupAdministrator>().HasOne(bc => bc.Administrator).WithMany(b => b.RuleGroups).HasForeignKey(bc => bc.RuleGroupId);
+            // The Administrator side of this relationship uses AdministratorId as its foreign key,
+            // and the RuleGroup side uses RuleGroupId.
+            modelBuilder.Entity<RuleGroupAdministrator>().HasOne(bc => bc.Administrator).WithMany(b => b.RuleGroups).HasForeignKey(bc => bc.AdministratorId);
             modelBuilder.Entity<RuleGroupAdministrator>().HasOne(bc => bc.RuleGroup).WithMany(c => c.Administrators).HasForeignKey(bc => bc.RuleGroupId);
 
             modelBuilder.Entity<SecurityGroupAdministrator>().HasKey(bc => new { bc.AdministratorId, bc.SecurityGroupId });
