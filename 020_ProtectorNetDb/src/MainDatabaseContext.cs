@@ -528,7 +528,7 @@ namespace ProtectorNet.Db
         {
             // Marks the given partition for the current tenant directly, without looking at
             // pending changes or whether the partition has panels.
-            _panelChangeTracker.MarkAsChanged(_tenant.Id, partition);
+            _panelChangeTracker.MarkAsChanged(_tenant.Id, partition).GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -540,7 +540,7 @@ namespace ProtectorNet.Db
         {
             // Loads the partition by id with First, which throws if no partition has that id.
             // Unlike the save path, this query does not exclude soft-deleted partitions.
-            _panelChangeTracker.MarkAsChanged(_tenant.Id, Partitions.Where(a => a.Id == partitionId).First());
+            _panelChangeTracker.MarkAsChanged(_tenant.Id, Partitions.Where(a => a.Id == partitionId).First()).GetAwaiter().GetResult();
         }
 
         #endregion
