@@ -207,7 +207,7 @@ public class OutputTimeZone: IAmVersioned, ISoftDeletable, IValidatableObject, I
                 if (currSpanStart < 1439) {
                     valResults.Add(new ValidationResult
                         (string.Format(Validation.TimeSpanInvalidStopTime,
-                            currSpanStart, (DayOfWeek)(currDayTSpans.Key - 1))));
+                            currSpanStart, currDayTSpans.Key)));
                     currSpanStart = 0;
                 }
 
