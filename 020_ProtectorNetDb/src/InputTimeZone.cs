@@ -233,7 +233,7 @@ public class InputTimeZone : IAmVersioned, ISoftDeletable, IValidatableObject, I
 					// lastStop keeps the stop of the latest span for the end-of-day check below.
 					lastStop = sEnd;
 
-					if (sEnd >= 1339)
+					if (sEnd >= 1439)
 					{
 						if (actDay < DayOfWeek.Saturday)
 							actDay = actDay + 1;
@@ -248,11 +248,11 @@ public class InputTimeZone : IAmVersioned, ISoftDeletable, IValidatableObject, I
 
 				}
 
-				// The day's last span must stop at minute 1339 or later, otherwise an error is
+				// The day's last span must stop at minute 1439 or later, otherwise an error is
 				// added for that day.
-				if (lastStop < 1339)
+				if (lastStop < 1439)
 				{
-					results.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, lastStop, grp.Key - 1)));
+					results.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, lastStop, grp.Key)));
 					lastStop = 0;
 				}
 

@@ -98,8 +98,8 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
         private IEnumerable<ValidationResult> ValidateTimeSpans()
         {
             const int _maxSpans = 5;
-            // A day counts as fully covered only once its last span stops at 1339 or later.
-            const int _fullDaySpanEnd = 1339;
+            // A day counts as fully covered only once its last span stops at 1439 or later.
+            const int _fullDaySpanEnd = 1439;
 
             // Grouping is deferred, so it runs only inside the non-empty branch below. Days come
             // out in DayOfWeek order, Sunday first, and days with no spans are not checked at all.

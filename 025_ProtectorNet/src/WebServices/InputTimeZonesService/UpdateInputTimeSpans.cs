@@ -49,7 +49,7 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
         private IEnumerable<ValidationResult> ValidateTimeSpans()
         {
             const int _maxSpans = 5;
-            const int _fullDaySpanEnd = 1339;
+            const int _fullDaySpanEnd = 1439;
 
             // This is the same chaining check as in AddInputTimeZone, and the two must be kept in
             // step. Days absent from the request are not checked.
@@ -106,7 +106,7 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
                         spanDayStart = spanDayEnd + 1;
                     }
 
-                    // spanDayEnd holds the last span's stop, so a day ending before 1339 is
+                    // spanDayEnd holds the last span's stop, so a day ending before 1439 is
                     // reported once here.
                     if (spanDayEnd < _fullDaySpanEnd)
                     {
