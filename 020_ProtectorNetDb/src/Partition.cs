@@ -158,6 +158,7 @@ namespace ProtectorNet.Db {
 			closedInHoliday.TimeSpans.AddRange(new HolidayDoorGroupTimeSpan[] {
 				new HolidayDoorGroupTimeSpan(new DateTime(2011, 1, 1, 0, 0, 0), new DateTime(2011, 1, 1, 23, 59, 59), DoorTimeZoneMode.Lockdown)
 			});
+			HolidayDoorGroupTimeZones.Add(cardDuringHoliday);
 			HolidayDoorGroupTimeZones.Add(closedInHoliday);
 			// DoorHolidayGroups.Last() is the "standard holidays" door group, so both default
 			// holidays put that group on the card-during-holiday door schedule.
@@ -585,6 +586,7 @@ namespace ProtectorNet.Db {
 			InputTimeZones = new List<InputTimeZone>();
 			OutputTimeZones = new List<OutputTimeZone>();
 			DeviceHolidayGroups = new List<HolidayIOGroup>();
+			ActionPlans = new List<ActionPlan>();
 			NotificationRules = new List<NotificationRule>();
 			NotificationStyles = new List<NotificationStyle>();
 			LiveCameraRules = new List<LiveCameraRule>();
