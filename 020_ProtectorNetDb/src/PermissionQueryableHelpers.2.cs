@@ -17,7 +17,7 @@ namespace ProtectorNet.Db {
 
 		public static bool HasPermission(this IAdminSession session, int partitionId, Permissions permission) {
 			var result = new PermissionResult(session, permission);
-			return ((result.GlobalAllow || result.PartitionAllow.Contains(partitionId)));
+			return (!result.PartitionDeny.Contains(partitionId) && (result.GlobalAllow || result.PartitionAllow.Contains(partitionId)));
 		}
 
 		public static bool HasPermission(this IAdminSession session, int partitionId, int actorId, Permissions permission, Permissions? subsititePermission = null) {
@@ -48,12 +48,22 @@ namespace ProtectorNet.Db {
 				switch(privileges.Result) {
 				case PermissionResults.PartitionAllow:
 				case PermissionResults.PartitionAllow | PermissionResults.PartitionDeny:
+				case PermissionResults.PartitionAllow | PermissionResults.ActorDeny:
+				case PermissionResults.PartitionAllow | PermissionResults.PartitionDeny | PermissionResults.ActorDeny:
+				case PermissionResults.PartitionAllow | PermissionResults.ActorAllow:
+				case PermissionResults.PartitionAllow | PermissionResults.ActorAllow | PermissionResults.ActorDeny:
+				case PermissionResults.PartitionAllow | PermissionResults.PartitionDeny | PermissionResults.ActorAllow:
+				case PermissionResults.PartitionAllow | PermissionResults.PartitionDeny | PermissionResults.ActorAllow | PermissionResults.ActorDeny:
 					return query.Where(e => privileges.PartitionAllow.Contains(e.Id));
 
 				case PermissionResults.None:
 				case PermissionResults.ActorDeny:
 				case PermissionResults.PartitionDeny:
 				case PermissionResults.PartitionDeny | PermissionResults.ActorDeny:
+				case PermissionResults.ActorAllow:
+				case PermissionResults.ActorAllow | PermissionResults.ActorDeny:
+				case PermissionResults.ActorAllow | PermissionResults.PartitionDeny:
+				case PermissionResults.ActorAllow | PermissionResults.PartitionDeny | PermissionResults.ActorDeny:
 					return query.Where(e => false);
 
 				default:
@@ -78,14 +88,27 @@ namespace ProtectorNet.Db {
 			switch(privileges.Result) {
 			case PermissionResults.ActorAllow:
 			case PermissionResults.ActorDeny | PermissionResults.ActorAllow:
+			case PermissionResults.ActorAllow | PermissionResults.PartitionDeny:
+			case PermissionResults.ActorDeny | PermissionResults.ActorAllow | PermissionResults.PartitionDeny:
 				return query.Where("@0.Contains(" + id + ")", privileges.ActorAllow);
 
 			case PermissionResults.PartitionAllow:
 			case PermissionResults.PartitionDeny | PermissionResults.PartitionAllow:
-				return query.Where("@0.Contains(" + id + ")", privileges.PartitionAllow);
+			case PermissionResults.ActorDeny | PermissionResults.PartitionAllow:
+			case PermissionResults.ActorDeny | PermissionResults.PartitionDeny | PermissionResults.PartitionAllow:
+			case PermissionResults.ActorAllow | PermissionResults.PartitionAllow:
+			case PermissionResults.ActorAllow | PermissionResults.PartitionDeny | PermissionResults.PartitionAllow:
+			case PermissionResults.ActorDeny | PermissionResults.ActorAllow | PermissionResults.PartitionAllow:
+			case PermissionResults.ActorDeny | PermissionResults.ActorAllow | PermissionResults.PartitionDeny | PermissionResults.PartitionAllow:
+				if(privileges.ActorDeny.Count > 0)
+					return query.Where("!@0.Contains(" + id + ")", privileges.ActorDeny);
+				else
+					return query;
 
 			case PermissionResults.None:
 			case PermissionResults.ActorDeny:
+			case PermissionResults.PartitionDeny:
+			case PermissionResults.ActorDeny | PermissionResults.PartitionDeny:
 				return query.Where(e => false);
 
 			default:

@@ -49,12 +49,12 @@ namespace ProtectorNet.Db
         public static bool HasPermission(this IAdminSession session, int partitionId, Permissions permission)
         {
             // Partition-level check: it passes on GlobalAllow or when partitionId is in
-            // PartitionAllow. Actor grants and every deny list are ignored, so a session whose
-            // only grants are on actors inside partition 4 gets false for partition 4.
+            // PartitionAllow, unless partitionId is in PartitionDeny. Actor grants are ignored, so
+            // a session whose only grants are on actors inside partition 4 gets false for partition 4.
             var privileges = new PermissionResult(session, permission);
             
             
-            if (privileges.GlobalAllow || privileges.PartitionAllow.Contains(partitionId))
+            if (!privileges.PartitionDeny.Contains(partitionId) && (privileges.GlobalAllow || privileges.PartitionAllow.Contains(partitionId)))
                 return true;
             
             return false;
@@ -132,22 +132,30 @@ namespace ProtectorNet.Db
                 // @0 in the string refers to the first argument after it, so the id list is passed
                 // as a value and not written into the text. Under GlobalAllow only ActorDeny
                 // removes rows. Without it, Results holding ActorAllow but not PartitionAllow keep
-                // the ActorAllow ids, and Results with neither allow flag return nothing.
+                // the ActorAllow ids, Results holding PartitionAllow keep every row but the
+                // ActorDeny ids, and Results with neither allow flag return nothing.
                 return privileges.GlobalAllow
                     ? privileges.ActorDeny.Count > 0 ? query.Where($"!@0.Contains({actorSelectorStr})", privileges.ActorDeny) : query
                     : privileges.Result switch
                     {
                         PermissionResults.ActorAllow or
-                            PermissionResults.ActorDeny | PermissionResults.ActorAllow => query.Where(
+                            PermissionResults.ActorDeny | PermissionResults.ActorAllow or
+                            PermissionResults.ActorAllow | PermissionResults.PartitionDeny or
+                            PermissionResults.ActorDeny | PermissionResults.ActorAllow | PermissionResults.PartitionDeny => query.Where(
                             $"@0.Contains({actorSelectorStr})", privileges.ActorAllow),
                         PermissionResults.PartitionAllow or
                             PermissionResults.ActorDeny | PermissionResults.PartitionAllow or
                             PermissionResults.ActorAllow | PermissionResults.PartitionAllow or
-                            PermissionResults.PartitionDeny | PermissionResults.PartitionAllow => query.Where(
-                            $"@0.Contains({actorSelectorStr})", privileges.PartitionAllow),
+                            PermissionResults.ActorDeny | PermissionResults.ActorAllow | PermissionResults.PartitionAllow or
+                            PermissionResults.PartitionDeny | PermissionResults.PartitionAllow or
+                            PermissionResults.ActorDeny | PermissionResults.PartitionDeny | PermissionResults.PartitionAllow or
+                            PermissionResults.ActorAllow | PermissionResults.PartitionDeny | PermissionResults.PartitionAllow or
+                            PermissionResults.ActorDeny | PermissionResults.ActorAllow | PermissionResults.PartitionDeny | PermissionResults.PartitionAllow =>
+                            privileges.ActorDeny.Count > 0 ? query.Where($"!@0.Contains({actorSelectorStr})", privileges.ActorDeny) : query,
                         PermissionResults.None
                             or PermissionResults.ActorDeny
-                            or PermissionResults.PartitionDeny => query.Where(e =>
+                            or PermissionResults.PartitionDeny
+                            or PermissionResults.ActorDeny | PermissionResults.PartitionDeny => query.Where(e =>
                             false),
                         _ => throw new InvalidOperationException($"Unknown permission result: {privileges.Result}")
                     };
