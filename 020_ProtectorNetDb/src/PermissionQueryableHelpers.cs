@@ -103,12 +103,19 @@ namespace ProtectorNet.Db
                         PermissionResults.ActorDeny | PermissionResults.PartitionAllow or
                         PermissionResults.ActorAllow | PermissionResults.PartitionAllow or
                         PermissionResults.ActorDeny | PermissionResults.ActorAllow | PermissionResults.PartitionAllow
-                        or PermissionResults.PartitionDeny | PermissionResults.PartitionAllow => query.Where(e =>
+                        or PermissionResults.PartitionDeny | PermissionResults.PartitionAllow
+                        or PermissionResults.ActorDeny | PermissionResults.PartitionDeny | PermissionResults.PartitionAllow
+                        or PermissionResults.ActorAllow | PermissionResults.PartitionDeny | PermissionResults.PartitionAllow
+                        or PermissionResults.ActorDeny | PermissionResults.ActorAllow | PermissionResults.PartitionDeny | PermissionResults.PartitionAllow => query.Where(e =>
                         privileges.PartitionAllow.Contains(e.Id)),
                     PermissionResults.None
                         or PermissionResults.ActorDeny
                         or PermissionResults.PartitionDeny
-                        or PermissionResults.ActorDeny | PermissionResults.PartitionDeny => query.Where(e =>
+                        or PermissionResults.ActorDeny | PermissionResults.PartitionDeny
+                        or PermissionResults.ActorAllow
+                        or PermissionResults.ActorDeny | PermissionResults.ActorAllow
+                        or PermissionResults.ActorAllow | PermissionResults.PartitionDeny
+                        or PermissionResults.ActorDeny | PermissionResults.ActorAllow | PermissionResults.PartitionDeny => query.Where(e =>
                         false),
                     _ => throw new InvalidOperationException($"Unknown permission result: {privileges.Result}")
 
@@ -445,7 +452,7 @@ namespace ProtectorNet.Db
                         queryStatements = queryStatements.Or(e =>e.Category == category &&  !privileges.PartitionDeny.Contains(e.PartitionId));
                         break;
                     case true :
-                        queryStatements = PredicateBuilder.New<StatusDevice>(true);
+                        queryStatements = queryStatements.Or(e => e.Category == category);
                         break;
                     default:
                         // Same predicate table as FilterActorByPermission, with each clause also
