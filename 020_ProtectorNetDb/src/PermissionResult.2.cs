@@ -113,7 +113,7 @@ public class PermissionResult
                     PermissionId = e.PermissionId,
                     ActorId = e.ActorId,
                     ActorType = e.ActorType,
-                    Priority = e.Priority + (e.PermissionId == primaryPermission.ToString() ? 10 : 0),
+                    Priority = e.Priority + (e.PermissionId == this.PrimaryPermission.ToString() ? 10 : 0),
                     Allow = e.Allow
                 })
                 .OrderByDescending(e => e.Priority).ToList();

@@ -126,7 +126,7 @@ namespace ProtectorNet.Db
                 PermissionId = e.PermissionId,
                 ActorId = e.ActorId,
                 ActorType = e.ActorType,
-                Priority = e.Priority + (e.PermissionId == primaryPermission.ToString() ? 10 : 0),
+                Priority = e.Priority + (e.PermissionId == PrimaryPermission.ToString() ? 10 : 0),
                 Allow = e.Allow
             }).OrderByDescending(e => e.Priority).ToList();
 
