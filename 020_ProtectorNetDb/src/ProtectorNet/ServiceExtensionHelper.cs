@@ -76,7 +76,7 @@ namespace ProtectorNet
             // { 1, 2, 5 } pass and tags { 1 } fail. An empty tagIds array passes every row. The
             // comparison is case sensitive, so "AND" does not match here.
             if (logicalOperator == "and")
-                return query.Where(x => set.IsSubsetOf(x.Tags.Select(t => t.Id)));
+                return query.Where(x => x.Tags.Count(t => set.Contains(t.Id)) == set.Count);
 
             // A row passes when at least one of its tag ids is in tagIds, so tags { 4, 9 } pass
             // for tagIds { 9 }. An empty tagIds array passes no row.
