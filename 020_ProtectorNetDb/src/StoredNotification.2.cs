@@ -20,7 +20,7 @@ namespace ProtectorNet.Db
         /// EmitDefaultValue false drops Id 0, so an unsaved notification has no Id on the wire, and
         /// its UniqueId is then "0".
         /// </summary>
-        [DataMember(Order = 0, EmitDefaultValue = false, IsRequired = true)]
+        [DataMember(Order = 0, EmitDefaultValue = false, IsRequired = false)]
         [Key]
         public long Id { get; set; }
 
@@ -50,7 +50,7 @@ namespace ProtectorNet.Db
         /// EmitDefaultValue false means a false value is left out of serialized output, so a reader
         /// must treat a missing value as false.
         /// </summary>
-        [DataMember(Order = 5, EmitDefaultValue = false, IsRequired = true)]
+        [DataMember(Order = 5, EmitDefaultValue = false, IsRequired = false)]
         [Required]
         public bool RequiresAck { get; set; }
 
