@@ -34,7 +34,7 @@ namespace ProtectorNet.Db
         /// <summary>
         /// Has no SupportsModelBinding, so model binding does not change it.
         /// </summary>
-        [DataMember]
+        [IgnoreDataMember]
         public string Password { get; set; }
 
         #endregion Connection Settings
