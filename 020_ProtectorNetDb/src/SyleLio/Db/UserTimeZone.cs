@@ -48,8 +48,8 @@ namespace ProtectorNet.Db
         /// <summary>
         /// Spans are grouped by weekday and sorted by start, and they must chain without gaps. The
         /// first starts at minute 0, each next one starts one minute after the previous stop, and
-        /// the last stops at minute 1339 or later. For example, 0–599 then 600–1339 passes, but
-        /// 0–599 then 601–1339 reports a bad start. The check is skipped when TimeSpans is null or
+        /// the last stops at minute 1439 or later. For example, 0–599 then 600–1439 passes, but
+        /// 0–599 then 601–1439 reports a bad start. The check is skipped when TimeSpans is null or
         /// the zone is deleted.
         /// </summary>
         IEnumerable<ValidationResult> ValidateTimeSpans(ValidationContext validationContext)
@@ -77,7 +77,7 @@ namespace ProtectorNet.Db
 
                         int val2 = (int)(span.StopTime - span.StopTime.Date).TotalMinutes;
                         next = val2;
-                        if (val2 >= 1339)
+                        if (val2 >= 1439)
                         {
                             if (dow < DayOfWeek.Saturday)
                                 dow++;
@@ -86,9 +86,9 @@ namespace ProtectorNet.Db
                         }
                         sum = next + 1;
                     }
-                    if (next < 1339)
+                    if (next < 1439)
                     {
-                        retVal.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, next, g.Key - 1)));
+                        retVal.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, next, g.Key)));
                         next = 0;
                     }
                 }
