@@ -48,7 +48,7 @@ namespace ProtectorNet.Db
 
         /// <summary>
         /// Per weekday: at most 8 spans, the first starting at minute 0, each next one starting the
-        /// minute after the previous stop, and the last stopping at minute 1339 or later. Deleted
+        /// minute after the previous stop, and the last stopping at minute 1439 or later. Deleted
         /// schedules and a null collection skip every check. Example: 00:00–11:59 then 12:00–23:59
         /// gives start 0, stop 719, expected 720, start 720, stop 1439, so no error; starting the
         /// second at 12:30 reports 720 expected against 750.
@@ -81,9 +81,9 @@ namespace ProtectorNet.Db
                         var lastMinute = (int)(timeSpan.StopTime - timeSpan.StopTime.Date).TotalMinutes;
                         lmm = lastMinute;
                         // startOfWeek is shared by all weekday groups, so it counts spans reaching
-                        // minute 1339 across the week; once it is Saturday, the next such span
+                        // minute 1439 across the week; once it is Saturday, the next such span
                         // ends its day's walk.
-                        if (lastMinute >= 1339)
+                        if (lastMinute >= 1439)
                         {
                             if(startOfWeek < DayOfWeek.Saturday)
                                 startOfWeek++;
@@ -96,11 +96,11 @@ namespace ProtectorNet.Db
                         // 480.
                         fmm = (lmm + 1);
                     }
-                    // A last stop before minute 1339 leaves the day partly uncovered, and the last
+                    // A last stop before minute 1439 leaves the day partly uncovered, and the last
                     // stop minute reached is reported.
-                    if (lmm < 1339)
+                    if (lmm < 1439)
                     {
-                        results.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, lmm, (DayOfWeek)(daySpans.Key - 1))));
+                        results.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, lmm, daySpans.Key)));
                         lmm = 0;
                     }
                 }

@@ -116,7 +116,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
                         int presentStopTime = timeSpan.StopTime;
                         presentValue = presentStopTime;
 
-                        if (presentStopTime >= 1339)
+                        if (presentStopTime >= 1439)
                         {
                             if (dayOfWeek < DayOfWeek.Saturday)
                                 dayOfWeek += 1;
@@ -127,9 +127,9 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
                         currentValue = presentValue + 1;
                     }
 
-                    // The last slot of each day must stop at 1339 or later, or the day is left
+                    // The last slot of each day must stop at 1439 or later, or the day is left
                     // open.
-                    if (presentValue < 1339)
+                    if (presentValue < 1439)
                     {
                         returnResult.Add(
                            new ValidationResult(
@@ -220,7 +220,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
                         int presentStopTime = timeSpan.StopTime;
                         presentValue = presentStopTime;
 
-                        if (presentStopTime >= 1339)
+                        if (presentStopTime >= 1439)
                         {
                             if (dayOfWeek < DayOfWeek.Saturday)
                                 dayOfWeek += 1;
@@ -231,8 +231,8 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
                         currentValue = presentValue + 1;
                     }
 
-                    // The day's final stop must reach 1339, or the day is reported as incomplete.
-                    if (presentValue < 1339)
+                    // The day's final stop must reach 1439, or the day is reported as incomplete.
+                    if (presentValue < 1439)
                     {
                         returnResult.Add(
                            new ValidationResult(
