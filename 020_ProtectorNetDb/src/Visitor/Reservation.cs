@@ -422,7 +422,7 @@ namespace ProtectorNet.Db.Visitor
 
 			//winding right 
 
-			UInt128 vall = (((UInt128)range << 64) - 1) ^ ((((UInt128)1 << abs) - 1)) & bits1;
+			UInt128 vall = (((UInt128)range << 64) - 1) & bits1;
 
 			UInt128 temp2 = bits2;
 			UInt128 throughIdx = (UInt128)range2 << 64;
