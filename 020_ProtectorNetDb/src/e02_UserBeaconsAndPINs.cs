@@ -82,7 +82,7 @@ namespace ProtectorNet.Db
 
         [DataMember]
         [FieldDescription(typeof(Lang.InputInfo), "UserDescriptionField_AppearsInMonitoring_Description")]
-        [Display(Name = "UserDescriptionField_AppearsInMonitoring_Label")]
+        [Display(Name = "UserDescriptionField_AppearsInMonitoring_Label", ResourceType = typeof(Lang.InputInfo))]
         [SupportsModelBinding]
         public bool AppearsInMonitoring { get; set; }
 

@@ -5883,6 +5883,15 @@ namespace ProtectorNet.Lang {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Appears in monitoring.
+        /// </summary>
+        public static string UserDescriptionField_AppearsInMonitoring_Label {
+            get {
+                return ResourceManager.GetString("UserDescriptionField_AppearsInMonitoring_Label", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Format string.
         /// </summary>
         public static string UserDescriptionField_FormatString_Description {
