@@ -49,6 +49,9 @@ namespace ProtectorNet.Feature
                 };
                 // EnableRaisingEvents must be set, or Exited never fires and the restart in
                 // _process_Exited never runs.
+                _rpc?.Dispose();
+                _stream?.Dispose();
+                _process?.Dispose();
                 _process = new Process
                 {
                     StartInfo = processStartInfo,
@@ -63,8 +66,8 @@ namespace ProtectorNet.Feature
                 _stream = Nerdbank.Streams.FullDuplexStream.Splice(_process.StandardOutput.BaseStream, _process.StandardInput.BaseStream);
                 // Calls arriving from the helper are dispatched to _serverRPC; a null target
                 // exposes no methods to the helper.
-                var rpc = JsonRpc.Attach(_stream, _serverRPC);
-                _childRPC = rpc.Attach<TChildRPC>();
+                _rpc = JsonRpc.Attach(_stream, _serverRPC);
+                _childRPC = _rpc.Attach<TChildRPC>();
                 // Set only after the channel is attached, so TryGetRPC never reports true with a
                 // null proxy.
                 _running = true;
@@ -73,8 +76,9 @@ namespace ProtectorNet.Feature
             {
                 _logger.LogError("Failed to start child process {ProcessName}: {Message}", _process.StartInfo.FileName, ex.Message);
                 _running = false;
-                _process?.Kill();
+                try { _process?.Kill(); } catch (InvalidOperationException) { }
                 _process?.Dispose();
+                return false;
             }
             return true;
         }
@@ -111,6 +115,8 @@ namespace ProtectorNet.Feature
 
         public void Dispose()
         {
+            Stop();
+            _rpc?.Dispose();
             _stream?.Dispose();
             _process?.Dispose();
         }
