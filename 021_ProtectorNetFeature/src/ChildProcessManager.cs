@@ -33,6 +33,8 @@ namespace ProtectorNet.Feature
 
         private TChildRPC? _childRPC;
 
+        private readonly object _startLock = new object();
+
         #endregion
 
         #region Public properties
@@ -60,6 +62,8 @@ namespace ProtectorNet.Feature
 
         public virtual bool Start()
         {
+            lock (_startLock)
+            {
             if (Running)
                 return true;
 
@@ -71,6 +75,8 @@ namespace ProtectorNet.Feature
                     RedirectStandardOutput = true,
                 };
                 // Events must be raised for Exited to fire, which is what drives the restart.
+                _stream?.Dispose();
+                _process?.Dispose();
                 _process = new Process
                 {
                     StartInfo = startInfo,
@@ -98,9 +104,11 @@ namespace ProtectorNet.Feature
                 try { _process?.Kill(); } catch (Exception) { }
 
                 _process?.Dispose();
+                return false;
             }
 
             return true;
+            }
         }
 
         public bool Stop()
@@ -122,8 +130,11 @@ namespace ProtectorNet.Feature
         {
             // The proxy may be left over from an earlier launch, so only the return value says
             // whether it is usable.
-            rpc = _childRPC;
-            return Running;
+            lock (_startLock)
+            {
+                rpc = _childRPC;
+                return Running;
+            }
         }
 
         #endregion
@@ -145,6 +156,7 @@ namespace ProtectorNet.Feature
         public void Dispose()
         {
             _running = false;
+            try { _process?.Kill(); } catch (Exception) { }
             _stream?.Dispose();
             _process?.Dispose();
         }
