@@ -52,6 +52,7 @@ namespace ProtectorNet.Feature
             {
                 _logger.LogError("Failed to attach to the server process: {Message}", ex.Message);
                 _running = false;
+                return false;
             }
             return true;
         }
@@ -64,8 +65,8 @@ namespace ProtectorNet.Feature
 
         private async Task ConnectionTask()
         {
-            // After each connection completes, a new JsonRpc is attached to the same stream, until
-            // Dispose cancels _cts.
+            // The stream cannot be reattached once the connection completes, so the loop ends after
+            // the connection ends or Dispose cancels _cts.
             while (!_cts.IsCancellationRequested)
             {
                 _logger.LogDebug("Attaching to Server RPC!");
@@ -80,10 +81,21 @@ namespace ProtectorNet.Feature
                 // completes only on the first connection.
                 _runningTcs.TrySetResult(true);
                 _logger.LogDebug("Awaiting connection end");
-                await _rpc.Completion;
-                // Cleared when the connection ends, so TryGetRPC returns false until the next
-                // attach.
-                _running = false;
+                try
+                {
+                    await _rpc.Completion;
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError("Server RPC connection failed: {Message}", ex.Message);
+                }
+                finally
+                {
+                    // Cleared when the connection ends, so TryGetRPC returns false from then on.
+                    _running = false;
+                }
+                _rpc.Dispose();
+                break;
             }
         }
     }

@@ -86,6 +86,7 @@ namespace ProtectorNet.Feature
             {
                 _logger.LogError("Failed to attach to the server process: {Message}", ex.Message);
                 _running = false;
+                return false;
             }
 
             return true;
