@@ -70,12 +70,21 @@ namespace ProtectorNet.Feature
             while (!_cts.IsCancellationRequested)
             {
                 _logger.LogDebug("Attaching to Server RPC!");
-                _rpc = new JsonRpc(_stream, _stream, _childRPC);
-                // JSON-RPC trace output goes to NLog rather than the console, since stdout carries
-                // the RPC stream.
-                _rpc.TraceSource.Listeners.Add(new NLog.NLogTraceListener());
-                _serverRPC = _rpc.Attach<TServerRPC>();
-                _rpc.StartListening();
+                try
+                {
+                    _rpc = new JsonRpc(_stream, _stream, _childRPC);
+                    // JSON-RPC trace output goes to NLog rather than the console, since stdout carries
+                    // the RPC stream.
+                    _rpc.TraceSource.Listeners.Add(new NLog.NLogTraceListener());
+                    _serverRPC = _rpc.Attach<TServerRPC>();
+                    _rpc.StartListening();
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError("Failed to attach to the server process: {Message}", ex.Message);
+                    _runningTcs.TrySetException(ex);
+                    return;
+                }
                 _running = true;
                 // TrySetResult lets later reconnects pass without throwing; WaitForConnectAsync
                 // completes only on the first connection.

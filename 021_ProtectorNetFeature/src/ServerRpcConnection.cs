@@ -106,21 +106,40 @@ namespace ProtectorNet.Feature
         private async Task ConnectionTask()
         {
             _logger.LogDebug("Attaching to Server RPC!");
-            _rpc = new JsonRpc(_stream, _stream, _childRPC);
-            _rpc.TraceSource.Listeners.Add(new NLog.NLogTraceListener());
-            _serverRPC = _rpc.Attach<TServerRPC>();
-            // Handler and proxy are in place before listening starts, so the first incoming call
-            // finds them.
-            _rpc.StartListening();
+            try
+            {
+                _rpc = new JsonRpc(_stream, _stream, _childRPC);
+                _rpc.TraceSource.Listeners.Add(new NLog.NLogTraceListener());
+                _serverRPC = _rpc.Attach<TServerRPC>();
+                // Handler and proxy are in place before listening starts, so the first incoming call
+                // finds them.
+                _rpc.StartListening();
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("Failed to attach to the server process: {Message}", ex.Message);
+                _runningTcs.TrySetException(ex);
+                return;
+            }
 
             _running = true;
             _runningTcs.SetResult(true);
             _logger.LogDebug("Awaiting connection end");
             // Completes when the connection ends, for example when the parent closes the pipes or
             // is killed.
-            await _rpc.Completion;
-            _running = false;
-            _applicationLifetime.StopApplication();
+            try
+            {
+                await _rpc.Completion;
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("Server connection ended with an error: {Message}", ex.Message);
+            }
+            finally
+            {
+                _running = false;
+                _applicationLifetime.StopApplication();
+            }
         }
 
         #endregion
