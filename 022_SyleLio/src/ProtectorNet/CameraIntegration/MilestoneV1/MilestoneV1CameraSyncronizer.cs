@@ -94,8 +94,8 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
             /// literals.
             /// </summary>
             CommandTimedOut = Int32.MaxValue - 2,
-            InternalError = 214783646,
-            Unknown = 214783647
+            InternalError = 2147483646,
+            Unknown = 2147483647
         }
 
         public class CapabilitiesResponse
@@ -468,7 +468,7 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
                 var abilities = await GetCapabilities(integrator, device.Id, maxAttemptsOnFailed, delayBetweenFailed);
                 // Devices without live capability are left out entirely. Their records therefore
                 // never receive this sync id and are flagged SyncFailed afterwards.
-                if (!abilities.Data.Live)
+                if (abilities?.Data == null || !abilities.Data.Live)
                 {
                     continue;
                 }
@@ -582,9 +582,9 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
             {
                 var result = await DoRequest<GroupsResponse>(GetCommURI(integrator), MilestoneCommand.GetViews, viewParams, x > 1);
                 // Do not Retry if server successfully returned an error code that is NOT retryable
-                if (result.Command.Success || x == maxAttemptsOnFailed)
+                if (result != null && (result.Command.Success || x == maxAttemptsOnFailed))
                     return result;
-                if (result.Command.ErrorCode == 17)
+                if (result == null || result.Command.ErrorCode == 17)
                 {
                     if (delayBetweenFailed > 0)
                         await Task.Delay(delayBetweenFailed);
@@ -609,9 +609,9 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
             {
                 var result = await DoRequest<GroupsResponse>(GetCommURI(integrator), MilestoneCommand.GetViews, cameraParams, x > 1);
                 // Do not Retry if server successfully returned an error code that is NOT retryable
-                if (result.Command.Success || x == maxAttemptsOnFailed)
+                if (result != null && (result.Command.Success || x == maxAttemptsOnFailed))
                     return result;
-                if (result.Command.ErrorCode == 17)
+                if (result == null || result.Command.ErrorCode == 17)
                 {
                     if (delayBetweenFailed > 0)
                         await Task.Delay(delayBetweenFailed);
@@ -635,9 +635,9 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
             {
                 var result = await DoRequest<CapabilitiesResponse>(GetCommURI(integrator), MilestoneCommand.GetCapabilities, cameraParams, x > 1);
                 // Do not Retry if server successfully returned an error code that is NOT retryable
-                if (result.Command.Success || x == maxAttemptsOnFailed)
+                if (result != null && (result.Command.Success || x == maxAttemptsOnFailed))
                     return result;
-                if (result.Command.ErrorCode == 17)
+                if (result == null || result.Command.ErrorCode == 17)
                 {
                     if (delayBetweenFailed > 0)
                         await Task.Delay(delayBetweenFailed);
@@ -661,18 +661,18 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
             {
                 var result = await DoRequest<PresetsResponse>(GetCommURI(integrator), MilestoneCommand.GetPtzPresets, cameraParams, x > 1);
                 // Do not Retry if server successfully returned an error code that is NOT retryable
-                if (result.Command.Success || x == maxAttemptsOnFailed)
+                if (result != null && (result.Command.Success || x == maxAttemptsOnFailed))
                 {
                     // Presets is rebuilt from the Value of every OutputParam, in the order the
                     // server returned them. The Name of each param is not checked.
-                    result.Data.Presets = new List<string>();
-                    foreach (var param in result.Command.OutputParams)
+                    result.Data = new PresetsResponse { Presets = new List<string>() };
+                    foreach (var param in result.Command.OutputParams ?? new List<MilestoneParam>())
                     {
                         result.Data.Presets.Add(param.Value);
                     }
                     return result;
                 }
-                if (result.Command.ErrorCode == 17)
+                if (result == null || result.Command.ErrorCode == 17)
                 {
                     if (delayBetweenFailed > 0)
                         await Task.Delay(delayBetweenFailed);
@@ -736,12 +736,16 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
 
                 var deRequest = new XmlSerializer(typeof(MilestoneXmlResponse<T>));
                 var xmlResponse = await httpRequest.GetResponseAsync();
-                var xmlStream = xmlResponse.GetResponseStream();
-                // Only the stream is needed from here on; the response object is dropped and the
-                // stream is read to the end by the deserializer.
-                xmlResponse = null;
+                MilestoneXmlResponse<T> response;
+                using (xmlResponse)
+                using (var xmlStream = xmlResponse.GetResponseStream())
+                {
+                    // Only the stream is needed from here on; the response object is dropped and the
+                    // stream is read to the end by the deserializer.
+                    xmlResponse = null;
 
-                var response = (MilestoneXmlResponse<T>)deRequest.Deserialize(xmlStream);
+                    response = (MilestoneXmlResponse<T>)deRequest.Deserialize(xmlStream);
+                }
                 _log.LogDebug("Response: {0}", JsonConvert.SerializeObject(response));
 
                 // On a failed command Data is left as deserialized and OutputParams are not

@@ -1050,8 +1050,8 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
             TooManySessions,
             Redirection = 30,
             CommandTimedOut = int.MaxValue - 2,
-            InternalError = 214783646,
-            Unknown = 214783647
+            InternalError = 2147483646,
+            Unknown = 2147483647
         }
 
         #endregion
