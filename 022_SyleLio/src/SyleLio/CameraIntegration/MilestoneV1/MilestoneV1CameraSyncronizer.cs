@@ -104,7 +104,7 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
                 var connectData = await DoConnect(integrator, maxAttemptsOnFailed, delayBetweenFailed);
 
                 if (connectData == null || !connectData.Command.Success)
-                    throw new SyncronizeFailedException("Failed to connect to server, error: {0}", connectData.Command.Error);
+                    throw new SyncronizeFailedException("Failed to connect to server, error: {0}", connectData?.Command?.Error);
 
                 // Must be stored before DoLogin, which throws while connectionId is null and
                 // otherwise sends it with the login command.
@@ -113,13 +113,13 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
                 var loginData = await DoLogin(integrator, maxAttemptsOnFailed, delayBetweenFailed);
 
                 if (loginData == null || !loginData.Command.Success)
-                    throw new SyncronizeFailedException("Failed to login to server, error: {0}", loginData.Command.Error);
+                    throw new SyncronizeFailedException("Failed to login to server, error: {0}", loginData?.Command?.Error);
 
                 // View Groups
                 var groupsData = await GetViews(integrator, ROOT_VIEW, maxAttemptsOnFailed, delayBetweenFailed);
 
                 if (groupsData == null || !groupsData.Command.Success)
-                    throw new SyncronizeFailedException("Failed to retrieve list of groups: {0}", groupsData.Command.Error);
+                    throw new SyncronizeFailedException("Failed to retrieve list of groups: {0}", groupsData?.Command?.Error);
 
                 var results = new List<KeyValuePair<string, string>>();
 
@@ -164,7 +164,8 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
             try
             {
                 // The tenant's context lives only for this pass. ProcessDeviceResults adds new
-                // cameras to it, and it is disposed when the block ends.
+                // cameras to it, and it is disposed when the block ends; the caller's context, which
+                // tracks the integrator, finds them as added and saves them.
                 using (var db = await _dbLocator.LocateDatabase(tenantId))
                 {
                     // Connect
@@ -224,7 +225,7 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
                 var deviceData = await GetViews(integrator, grpId, maxAttemptsOnFailed, delayBetweenFailed);
 
                 if (deviceData == null || !deviceData.Command.Success)
-                    throw new SyncronizeFailedException("Failed to retrieve cameras for " + grpId + ": " + deviceData.Command.Error);
+                    throw new SyncronizeFailedException("Failed to retrieve cameras for " + grpId + ": " + deviceData?.Command?.Error);
 
                 var results = await ParseDeviceResults(integrator, maxAttemptsOnFailed, delayBetweenFailed, deviceData);
 
@@ -244,7 +245,7 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
             var cameraData = await GetCameras(integrator, maxAttemptsOnFailed, delayBetweenFailed);
 
             if (cameraData == null || !cameraData.Command.Success)
-                throw new SyncronizeFailedException("Failed to retrieve Milestone cameras, error: {0}", cameraData.Command.Error);
+                throw new SyncronizeFailedException("Failed to retrieve Milestone cameras, error: {0}", cameraData?.Command?.Error);
 
             var results = await ParseDeviceResults(integrator, maxAttemptsOnFailed, delayBetweenFailed, cameraData);
 
@@ -269,6 +270,7 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
                 {
                     // Completely new camera, add it!
                     cam = result;
+                    cam.Name = result.Name.Sanitize('<', '>');
 
                     // A newly found camera starts Offline. CreatedOn, LastSynced and LastUpdated
                     // are all set from one UtcNow reading, and the camera gets the current syncId
@@ -319,6 +321,8 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
                             foreach (var preset in toRemove)
                                 model.PTZPresets.Remove(preset);
                         }
+                        else
+                            model.PTZPresets = new List<CameraPreset>();
 
                         // Update existing and add new
                         foreach (var preset in result.PTZPresets)
@@ -333,7 +337,7 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
                     }
 
                     // Update Last Synced and Clear Sync Failed/Last Failure
-                    cam.LastSynced = _timeProvider.Now();
+                    cam.LastSynced = _timeProvider.UtcNow();
                     // Clearing SyncFailed and setting LastSyncId keeps the cleanup after this pass
                     // from flagging the camera. A camera found again is marked Online, while a new
                     // one starts Offline.
@@ -359,7 +363,7 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
             {
                 var abilities = await GetCapabilities(integrator, device.Id, maxAttemptsOnFailed, delayBetweenFailed);
 
-                if (!abilities.Data.Live)
+                if (abilities?.Data == null || !abilities.Data.Live)
                     // This device can't live stream, no point in syncing it
                     continue;
 
@@ -525,10 +529,10 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
             {
                 var result = await DoRequest<GroupsResponse>(GetCommURI(integrator), MilestoneCommand.GetViews, viewParams, i > 1);
 
-                if (result.Command.Success || i == maxAttemptsOnFailed)
+                if (result != null && (result.Command.Success || i == maxAttemptsOnFailed))
                     return result;
 
-                if (result.Command.ErrorCode == (int)MilestoneReturnCodes.SurveillanceServerDown)
+                if (result == null || result.Command.ErrorCode == (int)MilestoneReturnCodes.SurveillanceServerDown)
                 {
                     if (delayBetweenFailed > 0)
                         await Task.Delay(delayBetweenFailed);
@@ -564,10 +568,10 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
             {
                 var result = await DoRequest<GroupsResponse>(GetCommURI(integrator), MilestoneCommand.GetViews, cameraParams, i > 1);
 
-                if (result.Command.Success || i == maxAttemptsOnFailed)
+                if (result != null && (result.Command.Success || i == maxAttemptsOnFailed))
                     return result;
 
-                if (result.Command.ErrorCode == (int)MilestoneReturnCodes.SurveillanceServerDown)
+                if (result == null || result.Command.ErrorCode == (int)MilestoneReturnCodes.SurveillanceServerDown)
                 {
                     if (delayBetweenFailed > 0)
                         await Task.Delay(delayBetweenFailed);
@@ -603,10 +607,10 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
             {
                 var result = await DoRequest<CapabilitiesResponse>(GetCommURI(integrator), MilestoneCommand.GetCapabilities, cameraParams, i > 1);
 
-                if (result.Command.Success || i == maxAttemptsOnFailed)
+                if (result != null && (result.Command.Success || i == maxAttemptsOnFailed))
                     return result;
 
-                if (result.Command.ErrorCode == (int)MilestoneReturnCodes.SurveillanceServerDown)
+                if (result == null || result.Command.ErrorCode == (int)MilestoneReturnCodes.SurveillanceServerDown)
                 {
                     if (delayBetweenFailed > 0)
                         await Task.Delay(delayBetweenFailed);
@@ -619,7 +623,7 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
         }
 
         /// <summary>
-        /// When the reply is returned through the first branch, Presets is rebuilt from the Value
+        /// When a successful reply is returned through the first branch, Presets is rebuilt from the Value
         /// of every output parameter, in reply order and whatever the parameter names are. For
         /// example, values P1 and P2 yield the list P1, P2, replacing anything DoRequest's name
         /// matching set.
@@ -644,8 +648,11 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
             {
                 var result = await DoRequest<PresetsResponse>(GetCommURI(integrator), MilestoneCommand.GetPtzPresets, cameraParams, i > 1);
 
-                if (result.Command.Success || i == maxAttemptsOnFailed)
+                if (result != null && (result.Command.Success || i == maxAttemptsOnFailed))
                 {
+                    if (!result.Command.Success)
+                        return result;
+
                     result.Data.Presets = new List<string>();
 
                     foreach (var param in result.Command.OutputParams)
@@ -654,7 +661,7 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
                     return result;
                 }
 
-                if (result.Command.ErrorCode == (int)MilestoneReturnCodes.SurveillanceServerDown)
+                if (result == null || result.Command.ErrorCode == (int)MilestoneReturnCodes.SurveillanceServerDown)
                 {
                     if (delayBetweenFailed > 0)
                         await Task.Delay(delayBetweenFailed);
@@ -719,9 +726,10 @@ namespace ProtectorNet.CameraIntegration.MilestoneV1
                 _log.LogDebug("Request: {0}", command == MilestoneCommand.LogIn ? "[redacted]" : Newtonsoft.Json.JsonConvert.SerializeObject(request));
 
                 var responser = new XmlSerializer(typeof(MilestoneXmlResponse<T>));
-                var response = await httpWebRequest.GetResponseAsync();
+                using var response = await httpWebRequest.GetResponseAsync();
+                using var responseStream = response.GetResponseStream();
 
-                var xmlResponse = (MilestoneXmlResponse<T>)responser.Deserialize(response.GetResponseStream());
+                var xmlResponse = (MilestoneXmlResponse<T>)responser.Deserialize(responseStream);
 
                 _log.LogDebug("Response: {0}", Newtonsoft.Json.JsonConvert.SerializeObject(xmlResponse));
 
