@@ -115,9 +115,12 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                 oldClrType: typeof(System.DateTime),
                 oldType: "datetime2(7)");
 
-            // Existing rows all receive 0 here, so a table holding more than one row would violate
-            // the primary key added next, and a 0 with no matching notification would make the
-            // foreign key below fail.
+            // The acknowledgement rows belong to the alert notifications dropped above and carry no
+            // stored notification to key on, so they are removed before the key column is added.
+            migrationBuilder.Sql("DELETE FROM [AlertAcknowledgements];");
+
+            // The table is empty here, so the default of 0 only satisfies the non-null column, and
+            // the primary key added below can be created.
             migrationBuilder.AddColumn<long>(
                 name: "NotificationId",
                 table: "AlertAcknowledgements",

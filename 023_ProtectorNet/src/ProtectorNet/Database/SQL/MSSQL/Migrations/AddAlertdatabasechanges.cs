@@ -129,8 +129,12 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                 oldClrType: typeof(DateTime),
                 oldType: "datetime2(7)");
 
-            // Every existing row gets 0, and the primary key added below needs each NotificationId
-            // to be distinct.
+            // The acknowledgement rows belong to the alert notifications dropped above and carry no
+            // stored notification to key on, so they are removed before the key column is added.
+            migrationBuilder.Sql("DELETE FROM [AlertAcknowledgements];");
+
+            // The table is empty here, so the default of 0 only satisfies the non-null column, and
+            // the primary key added below can be created.
             migrationBuilder.AddColumn<long>(
                 name: "NotificationId",
                 table: "AlertAcknowledgements",
