@@ -21,7 +21,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                     table.PrimaryKey("PK_RuleGroupAdministrator", x => new { x.Administrator_Id, x.RuleGroup_Id });
                     table.ForeignKey(
                         name: "FK_RuleGroupAdministrator_Administrators_Administrator_Id",
-                        column: x => x.RuleGroup_Id,
+                        column: x => x.Administrator_Id,
                         principalTable: "Administrators",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
