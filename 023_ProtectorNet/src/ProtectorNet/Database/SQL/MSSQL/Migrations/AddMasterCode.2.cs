@@ -5,8 +5,6 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
     using Microsoft.EntityFrameworkCore.Metadata;
     using ProtectorNet.Db;
 
-    [DbContext(typeof(MainDatabaseContext))]
-    [Migration("20210921172641_AddMasterCode")]
     public partial class AddMasterCode : Migration
     {
         /// <summary>
