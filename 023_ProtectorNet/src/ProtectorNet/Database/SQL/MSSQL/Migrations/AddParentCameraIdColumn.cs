@@ -11,8 +11,6 @@ using ProtectorNet.Db;
 namespace ProtectorNet.Database.SQL.MSSQL.Migrations;
 
 /// <inheritdoc />
-[DbContext(typeof(MainDatabaseContext))]
-[Migration("20240111191728_AddParentCameraIdColumn")]
 public partial class AddParentCameraIdColumn : Migration
 {
     /// <inheritdoc />
