@@ -14,8 +14,6 @@ using ProtectorNet.Db;
 namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(MainDatabaseContext))]
-    [Migration("20250721175816_AddWavelynxCredsToMobileCreds")]
     public partial class AddWavelynxCredsToMobileCreds : Migration
     {
         /// <inheritdoc />
