@@ -11,8 +11,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
-    [DbContext(typeof(Db.MainDatabaseContext))]
-    [Migration("20260114164713_Added56BitCardFormat")]
     /// <inheritdoc />
     public partial class Added56BitCardFormat : Migration
     {
