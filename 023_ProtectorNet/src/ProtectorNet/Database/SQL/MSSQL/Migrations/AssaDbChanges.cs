@@ -9,9 +9,7 @@ using ProtectorNet.Db;
 
 namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
-    [DbContext(typeof(MainDatabaseContext))]
-    [Migration("20221209214750_AssaDbChanges")]
-    public class AssaDbChanges : Migration
+    public partial class AssaDbChanges : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {
