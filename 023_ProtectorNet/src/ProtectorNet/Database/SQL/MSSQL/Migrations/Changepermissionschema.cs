@@ -74,10 +74,6 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                 name: "PK_AdministratorPartitionPrivileges",
                 table: "AdministratorPartitionPrivileges");
 
-            migrationBuilder.DropColumn(
-                name: "Permission",
-                table: "AdministratorPartitionPrivileges");
-
             // Reverting needs every NotificationValues row to be non-null, otherwise SQL Server
             // rejects this change.
             migrationBuilder.AlterColumn<string>(
@@ -88,14 +84,20 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                 oldClrType: typeof(string),
                 oldNullable: true);
 
-            // Existing rows receive an empty string here, because the permission names left with
-            // the Permission column dropped above.
+            // Existing rows receive an empty string here, then the permission names are copied
+            // from the Permission column before it is dropped.
             migrationBuilder.AddColumn<string>(
                 name: "AvailablePermissionId",
                 table: "AdministratorPartitionPrivileges",
                 type: "nvarchar(450)",
                 nullable: false,
                 defaultValue: "");
+
+            migrationBuilder.Sql("Update AdministratorPartitionPrivileges Set AvailablePermissionId = Permission");
+
+            migrationBuilder.DropColumn(
+                name: "Permission",
+                table: "AdministratorPartitionPrivileges");
 
             migrationBuilder.AddPrimaryKey(
                 name: "PK_AdministratorPartitionPrivileges",
