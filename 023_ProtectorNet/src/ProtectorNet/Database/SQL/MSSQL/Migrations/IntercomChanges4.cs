@@ -37,7 +37,8 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                 name: "RingDuration",
                 table: "ForwardListNumber",
                 type: "int",
-                nullable: false);
+                nullable: false,
+                defaultValue: 0);
         }
 
         /// <inheritdoc />
@@ -47,14 +48,17 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
                 name: "RingDuration",
                 table: "ForwardLists");
 
-            // Unlike Up, which rebuilds the per-number column, Down changes its type in place.
-            migrationBuilder.AlterColumn<TimeSpan>(
+            // Like Up, Down rebuilds the per-number column, because int cannot be converted to time in place.
+            migrationBuilder.DropColumn(
+                name: "RingDuration",
+                table: "ForwardListNumber");
+
+            migrationBuilder.AddColumn<TimeSpan>(
                 name: "RingDuration",
                 table: "ForwardListNumber",
                 type: "time",
                 nullable: false,
-                oldClrType: typeof(int),
-                oldType: "int");
+                defaultValue: TimeSpan.Zero);
         }
     }
 }
