@@ -6,8 +6,6 @@ using ProtectorNet.Db;
 
 namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
-    [DbContext(typeof(MainDatabaseContext))]
-    [Migration("20201020192607_RemapSiteCode60000To0")]
     public partial class RemapSiteCode60000To0 : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
