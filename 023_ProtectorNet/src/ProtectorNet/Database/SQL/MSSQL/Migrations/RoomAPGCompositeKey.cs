@@ -9,8 +9,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace ProtectorNet.Database.SQL.MSSQL.Migrations
 {
-    [DbContext(typeof(ProtectorNet.Db.MainDatabaseContext))]
-    [Migration("20240621152902_RoomAPGCompositeKey")]
     public partial class RoomAPGCompositeKey : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
