@@ -50,7 +50,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
             migrationBuilder.AddForeignKey(
                 name: "FK_RuleGroupAdministrators_Administrators_Administrator_Id",
                 table: "RuleGroupAdministrators",
-                column: "RuleGroup_Id",
+                column: "Administrator_Id",
                 principalTable: "Administrators",
                 principalColumn: "Id",
                 onDelete: ReferentialAction.Restrict);
@@ -102,7 +102,7 @@ namespace ProtectorNet.Database.SQL.MSSQL.Migrations
             migrationBuilder.AddForeignKey(
                 name: "FK_RuleGroupAdministrator_Administrators_Administrator_Id",
                 table: "RuleGroupAdministrator",
-                column: "RuleGroup_Id",
+                column: "Administrator_Id",
                 principalTable: "Administrators",
                 principalColumn: "Id",
                 onDelete: ReferentialAction.Restrict);
