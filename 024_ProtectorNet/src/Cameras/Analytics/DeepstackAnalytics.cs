@@ -32,7 +32,7 @@ public class DeepstackAnalytics : IAnalyticsEngine
                 new ByteArrayContent(Convert.FromBase64String(snapshot.Snapshot)), "image", "snapshot.jpg"
             }
         });
-        return predictions.Predictions.Select(e => new DetectedObject
+        return (predictions.Predictions ?? new List<DeepstackPredicition>()).Select(e => new DetectedObject
         {
             Left = e.Left,
             Top = e.Top,
