@@ -7,6 +7,7 @@
 
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using ProtectorNet.Cameras.Analytics;
 
 #endregion
@@ -30,6 +31,7 @@ public static partial class DIExtensions
         // start the background consumer that processes queued snapshots
         var snapshotBuffer = app.ApplicationServices.GetRequiredService<SnapshotProcessor>();
         var cts = new CancellationTokenSource();
+        app.ApplicationServices.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping.Register(cts.Cancel);
         snapshotBuffer.Start(cts.Token);
         return app;
     }

@@ -54,13 +54,12 @@ public class SnapshotProcessor
 
     private async Task ConsumeAsync()
     {
-        // Cancellation is checked only between items, not while waiting for an item or processing
-        // one.
+        // Cancellation ends the wait for an item; it is not checked while one is processed.
         while (!_ct.IsCancellationRequested)
         {
             try
             {
-                if (!await _channel.Reader.WaitToReadAsync())
+                if (!await _channel.Reader.WaitToReadAsync(_ct))
                 {
                     break;
                 }
@@ -97,6 +96,10 @@ public class SnapshotProcessor
 
                 // One save per snapshot writes all of its rows together.
                 await db.SaveChangesAsync();
+            }
+            catch (OperationCanceledException) when (_ct.IsCancellationRequested)
+            {
+                break;
             }
             catch (Exception ex)
             {
