@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Primitives;
 using Microsoft.FeatureManagement.Mvc;
@@ -42,10 +43,12 @@ namespace ProtectorNet.WebAPI.Controllers.ActionPlanService
             string body = "";
             if (method != HttpRequestType.Get && Request.Body != null)
             {
-                using (var reader = new StreamReader(Request.Body))
+                Request.EnableBuffering();
+                using (var reader = new StreamReader(Request.Body, Encoding.UTF8, true, 1024, true))
                 {
                     body = await reader.ReadToEndAsync();
                 }
+                Request.Body.Position = 0;
             }
 
             if (!string.IsNullOrEmpty(trigger.WebAllowList) && !CheckIPAllowList(trigger.WebAllowList))
@@ -73,7 +76,7 @@ namespace ProtectorNet.WebAPI.Controllers.ActionPlanService
                 }
             }
 
-            switch (Request.ContentType?.ToLower() ?? "")
+            switch (Request.ContentType?.Split(';')[0].Trim().ToLower() ?? "")
             {
                 case "application/json":
                     triggerParams.Body = new JSONContentWrapper(body);
@@ -108,7 +111,15 @@ namespace ProtectorNet.WebAPI.Controllers.ActionPlanService
                     if (!authHeader[0].StartsWith("Basic "))
                         return false;
 
-                    string basicData = Encoding.UTF8.GetString(Convert.FromBase64String(authHeader[0].Substring(6)));
+                    string basicData;
+                    try
+                    {
+                        basicData = Encoding.UTF8.GetString(Convert.FromBase64String(authHeader[0].Substring(6)));
+                    }
+                    catch (FormatException)
+                    {
+                        return false;
+                    }
                     string[] pieces = basicData.Split(":", 2);
                     if (pieces.Length != 2)
                         return false;
@@ -138,7 +149,7 @@ namespace ProtectorNet.WebAPI.Controllers.ActionPlanService
             if (string.IsNullOrEmpty(allowList))
                 return true;
 
-            string[] entries = allowList.Split(',');
+            string[] entries = allowList.Split(',', StringSplitOptions.TrimEntries);
             string clientIP = HttpContext.Connection.RemoteIpAddress!.MapToIPv4().ToString();
 
             foreach (string entry in entries)
