@@ -150,9 +150,9 @@ public class RoomService : SydeRo
     {
         using var db = await GetDb();
 
-        // The room is fetched with a null permission, unlike the read actions, which pass
+        // The room is fetched with Manage_Rooms, unlike the read actions, which pass
         // ViewRooms.
-        var room = await _roomMgr.GetRoomAsync(db, id, null);
+        var room = await _roomMgr.GetRoomAsync(db, id, Permissions.Manage_Rooms);
 
         if (room == null)
             return ReturnNotFoundError(nameof(id), id);
