@@ -85,15 +85,11 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
 					.Select(e => e.AccessPrivilegeGroup)
 					.FilterSoftDeleted()
 					.SelectMany(e => e.FloorsAssigned)
-					.Include(e => e.Floor)
-					.ThenInclude(e => e.Parent)
-					.Include(e => e.Floor)
-					.ThenInclude(e => e.Parent)
-					.ThenInclude(e => e.Reader)
-					.ThenInclude(e => e.ParentPanel)
+					.Select(e => e.Floor.Parent)
+					.Include(e => e.Reader)
+					.Include(e => e.ParentPanel)
 					.ThenInclude(e => e.Site)
 					.ThenInclude(e => e.Partition)
-					.Select(e => e.Floor.Parent)
 					.FilterSoftDeleted()
 					.Distinct().ToListAsync();
 			}

@@ -124,6 +124,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                     .Where(e => partIds.Contains(e.PartitionId))
                     .SelectMany(e => e.Elevators)
                     .Include(e => e.ParentPanel)
+                    .Include(e => e.Reader)
                     .FilterSoftDeleted()
                     .FirstOrDefaultAsync(e => e.ReaderId == readerId);
             }
@@ -133,12 +134,10 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                 .Where(e => !e.Disabled)
                 .FilterSoftDeleted()
                 .SelectMany(e => e.FloorsAssigned)
-                .Include(e => e.Floor)
-                .ThenInclude(e => e.Parent)
-                .ThenInclude(e => e.Reader)
-                .ThenInclude(e => e.ParentPanel)
                 .Select(e => e.Floor)
                 .Select(e => e.Parent)
+                .Include(e => e.Reader)
+                .Include(e => e.ParentPanel)
                 .Where(e => e.Reader.DeletedOn == null && e.ReaderId == readerId && e.Reader.ParentPanel.DeletedOn == null)
                 .FirstOrDefaultAsync();
         }

@@ -185,7 +185,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                 // an elevator if at least one of its floors is granted.
                 baseQuery = await db.Cards.FilterSoftDeleted().Where(e => e.Id == card.Id).Select(e => e.User).FilterSoftDeleted().
                     SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).FilterSoftDeleted().SelectMany(e => e.FloorsAssigned)
-                    .Include(e => e.Floor).ThenInclude(e => e.Parent).Include(e => e.Floor).ThenInclude(e => e.Parent).ThenInclude(e => e.Reader).ThenInclude(e => e.ParentPanel).ThenInclude(e => e.Site).ThenInclude(e => e.Partition).Select(e => e.Floor.Parent).FilterSoftDeleted().Where(e => e.ParentPanel.PartitionId == partitionId).Distinct().ToListAsync();
+                    .Select(e => e.Floor.Parent).Include(e => e.Reader).Include(e => e.ParentPanel).ThenInclude(e => e.Site).ThenInclude(e => e.Partition).FilterSoftDeleted().Where(e => e.ParentPanel.PartitionId == partitionId).Distinct().ToListAsync();
             }
 
             foreach (var item in baseQuery)
@@ -241,7 +241,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
 
                 baseQuery = await db.Cards.FilterSoftDeleted().Where(e => e.Id == card.Id).Select(e => e.User).FilterSoftDeleted().
                     SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).FilterSoftDeleted().SelectMany(e => e.FloorsAssigned)
-                    .Include(e => e.Floor).ThenInclude(e => e.Parent).Include(e => e.Floor).ThenInclude(e => e.Parent).ThenInclude(e => e.Reader).ThenInclude(e => e.ParentPanel).ThenInclude(e => e.Site).ThenInclude(e => e.Partition).Select(e => e.Floor.Parent).FilterSoftDeleted().Distinct().ToListAsync();
+                    .Select(e => e.Floor.Parent).Include(e => e.Reader).Include(e => e.ParentPanel).ThenInclude(e => e.Site).ThenInclude(e => e.Partition).FilterSoftDeleted().Distinct().ToListAsync();
             }
 
             foreach (var item in baseQuery)
@@ -544,7 +544,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                 int[] partIds = card.User.Partitions.Select(e => e.PartitionId).ToArray();
 
                 return await db.Panels.OfType<ElevatorPanel>().FilterSoftDeleted().Where(e => partIds.Contains(e.PartitionId)).SelectMany(e => e.Elevators)
-                    .Include(e => e.ParentPanel).FilterSoftDeleted().Where(e => e.ReaderId == readerId).FirstOrDefaultAsync();
+                    .Include(e => e.ParentPanel).Include(e => e.Reader).ThenInclude(e => e.ParentPanel).FilterSoftDeleted().Where(e => e.ReaderId == readerId).FirstOrDefaultAsync();
             }
             else
             {
@@ -554,8 +554,8 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                 return await db.Users.Where(e => e.Id == card.UserId)
                 .SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup)
                 .FilterSoftDeleted().SelectMany(e => e.FloorsAssigned).
-                Include(e => e.Floor).ThenInclude(e => e.Parent).ThenInclude(e => e.Reader).ThenInclude(e => e.ParentPanel)
-                .Select(e => e.Floor).Select(e => e.Parent)
+                Select(e => e.Floor).Select(e => e.Parent)
+                .Include(e => e.Reader).ThenInclude(e => e.ParentPanel).Include(e => e.ParentPanel)
                 .FirstOrDefaultAsync(e => e.Reader.DeletedOn == null && e.ReaderId == readerId && e.Reader.ParentPanel.DeletedOn == null);
             }
         }
