@@ -178,13 +178,10 @@ namespace ProtectorNet.WebAPI.UserControllers.VisitorDoorService
                     // no uses left
                     return NotFound();
                 }
-                // For example, 3 becomes 2 on the tracked entity. The change reaches the database
-                // only at SaveChangesAsync.
-                visitorLink.NumOfUses--;
             }
 
             var userCard = visitorLink.MobileCredential.Card;
-            // This returns before the save, so the use just decremented is not consumed.
+            // This returns before a use is taken, so no use is consumed.
             if (userCard.User.PreventRemoteUnlock)
             {
                 return Unauthorized();
@@ -202,8 +199,8 @@ namespace ProtectorNet.WebAPI.UserControllers.VisitorDoorService
                 var user = userCard.User;
 
                 // Each denial follows the same order: a READER_ACCESS_DENIED notification with a
-                // state value, a last-swipe timestamp, then 400. Because this happens before the
-                // save, the use is not consumed.
+                // state value, a last-swipe timestamp, then 400. Because this happens before
+                // TakeVisitorUse, the use is not consumed.
                 if (user.Disabled || userCard.Disabled)
                 {
                     cm = NotificationHelpers.CreateNotification(userCard.CustomerId, visitorLink.Reader.ParentPanel.PartitionId, DateTime.UtcNow, DateTime.Now, "READER_ACCESS_DENIED")
@@ -273,6 +270,8 @@ namespace ProtectorNet.WebAPI.UserControllers.VisitorDoorService
                     
                     if (valid)
                     {
+                        if (!await TakeVisitorUse(dbContext, visitorLink))
+                            return NotFound();
                         // first pulse
                         var evoSaffirePulse = await dbContext.EvoSaffireLocksets.Where(e =>
                             e.InsideReaderId == visitorLink.Reader.Id).Select(e => e.KabaEvoDeviceId).ToListAsync();
@@ -308,13 +307,15 @@ namespace ProtectorNet.WebAPI.UserControllers.VisitorDoorService
             else
             {
                 // all other panels
+                if (!await TakeVisitorUse(dbContext, visitorLink))
+                    return NotFound();
                 _webLink.SendMobileCredential(tenant.Id, visitorLink.MobileCredential.Card.CustomerId, panelInfo.PanelMacAddress,
                     visitorLink.Reader.IndexOnPanel, panelInfo.Id, panelInfo.SiteId, visitorLink.MobileCredential.Card.SiteCode,
                     visitorLink.MobileCredential.Card.UnsignedCardNumber);
             }
             
-            // Reached only by an Evo-Saffire grant or the web link path, and this is where the
-            // decremented use count is persisted.
+            // Reached only by an Evo-Saffire grant or the web link path, after TakeVisitorUse has
+            // taken the use.
             await dbContext.SaveChangesAsync();
             // On the Evo-Saffire grant path LastAccessGranted has already been called once, so it
             // runs twice there.
@@ -327,6 +328,12 @@ namespace ProtectorNet.WebAPI.UserControllers.VisitorDoorService
             return new OkResult();
         }
 
-        
+        /// <summary>
+        /// Takes one use in a single conditional update just before the door opens, so two
+        /// requests that read the same count cannot both spend the last use. -1 is unlimited.
+        /// </summary>
+        private static async Task<bool> TakeVisitorUse(MainDatabaseContext db, VisitorAccessLink link) =>
+            link.NumOfUses == -1 || await db.VisitorAccessLink.Where(e => e.Id == link.Id && e.NumOfUses > 0)
+                .ExecuteUpdateAsync(s => s.SetProperty(e => e.NumOfUses, e => e.NumOfUses - 1)) > 0;
     }
 }

@@ -135,8 +135,11 @@ namespace ProtectorNet.WebAPI.UserControllers.VisitorDoorService
                 return NotFound();
             // A use is consumed and saved before the door controller is told; if sending the
             // credential fails afterwards, the use stays spent.
-            link.NumOfUses -= 1;
-            await db.SaveChangesAsync();
+            var spent = await db.VisitorAccessLink
+                .Where(e => e.Identifier == identifier && e.NumOfUses > 0)
+                .ExecuteUpdateAsync(s => s.SetProperty(e => e.NumOfUses, e => e.NumOfUses - 1));
+            if (spent == 0)
+                return NotFound();
             // associate mobile credential with door
             _webLink.SendMobileCredential(tenant.Id, 1, panel.PanelMacAddress, link.Reader.IndexOnPanel, panel.Id, panel.SiteId, link.MobileCredential.Card.SiteCode, link.MobileCredential.Card.UnsignedCardNumber);
             return new OkResult();
