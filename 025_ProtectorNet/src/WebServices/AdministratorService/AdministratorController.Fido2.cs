@@ -44,6 +44,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 // An earlier options request must have stored these under this session key,
                 // because they hold the challenge the attestation is checked against.
                 var jsonoptions = HttpContext.Session.Get<string>("fido2.attestationOptions");
+                if (string.IsNullOrEmpty(jsonoptions)) return BadRequest();
 
                 var options = CredentialCreateOptions.FromJson(jsonoptions);
                 var response = JsonSerializer.Deserialize<AuthenticatorAttestationRawResponse>(attestationResponse.Options);

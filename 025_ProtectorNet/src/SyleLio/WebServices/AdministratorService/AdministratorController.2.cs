@@ -41,6 +41,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             // Options come from the session saved when the registration began; if that step was
             // skipped there is nothing to verify against.
             string sessionFidoMakeOptions = HttpContext.Session.Get<string>("fido2.attestationOptions");
+            if (string.IsNullOrEmpty(sessionFidoMakeOptions)) return BadRequest();
             CredentialCreateOptions? makeOptions = CredentialCreateOptions.FromJson(sessionFidoMakeOptions);
 
             AuthenticatorAttestationRawResponse? attestationResponseRaw =
