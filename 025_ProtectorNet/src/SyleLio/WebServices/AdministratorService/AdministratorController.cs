@@ -64,12 +64,6 @@ namespace ProtectorNet.WebServices.AdministratorService
                             e.SecurityGroups.Any(e => e.SecurityGroup.DeletedOn == null && e.SecurityGroup.Privileges.Any(e => e.Allow && (!e.PartitionId.HasValue || partitions.Contains(e.PartitionId!.Value))))
                 );
 
-            var dtoqry = qry.Select(e => new LimitedAdmin()
-            {
-                Id = e.Id,
-                Name = e.Name
-            });
-
             // A null ordering gives null from ?.Any(), which ?? turns into true, and an empty one
             // gives !false. Both fall back to first name, then last name.
             var response = await DefaultPagedResponse(qry, request, (!request.OrderByDefintion?.Any() ?? true) ?
@@ -78,7 +72,14 @@ namespace ProtectorNet.WebServices.AdministratorService
                 new OrderByDefinition(OrderByDirection.Ascending, nameof(Administrator.LastName))
             } : request.OrderByDefintion.ToArray());
 
-            return Ok(response);
+            // The page is ordered and cut on the administrators, then only the id and name are
+            // returned (Name is computed, so it is read from the loaded rows).
+            return Ok(new GenericPagedResponse<LimitedAdmin>
+            {
+                TotalRecords = response.TotalRecords,
+                OrderedBy = response.OrderedBy,
+                Results = response.Results.Select(e => new LimitedAdmin() { Id = e.Id, Name = e.Name }).ToList()
+            });
         }
     }
 }
