@@ -155,7 +155,7 @@ namespace ProtectorNet.WebServices.CustomerService
 		/// The SMTP port range check. The number is compared as an integer, so 0 and negatives are
 		/// rejected.
 		/// </summary>
-		[Range(1, 65536, ErrorMessageResourceName = "AttributeRange", ErrorMessageResourceType = typeof(Validation))]
+		[Range(1, 65535, ErrorMessageResourceName = "AttributeRange", ErrorMessageResourceType = typeof(Validation))]
 		[Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Validation))]
 		[DisplayName("SMTP Port")]
 		[System.Runtime.Serialization.DataMember]
