@@ -61,7 +61,7 @@ namespace ProtectorNet.WebServices.CustomerService
 		[DisplayName("SMTP Server")]
 		public string HostAddress { get; set; }
 
-		[Range(1, 65536, ErrorMessageResourceName = "AttributeRange", ErrorMessageResourceType = typeof(Validation))]
+		[Range(1, 65535, ErrorMessageResourceName = "AttributeRange", ErrorMessageResourceType = typeof(Validation))]
 		[RequiredIf("HostAddress")]
 
 		[DisplayName("SMTP Port")]
