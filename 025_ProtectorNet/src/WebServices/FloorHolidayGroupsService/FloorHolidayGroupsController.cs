@@ -133,7 +133,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
             // Any failed check inside this loop returns before SaveChangesAsync, so no partition
             // gets a group. For example, with PartitionIds [1,2] and "Summer" already in partition
             // 2, partition 1 gets nothing either.
-            foreach (int partId in request.PartitionIds)
+            foreach (int partId in request.PartitionIds.Distinct())
             {
                 if (await db.HolidayFloorGroups
                     .Where(a => a.PartitionId == partId && a.DeletedOn == null && a.Name.ToLower() == request.Name.ToLower())
@@ -321,7 +321,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
             if (value is string newName)
             {
                 newName = newName.ToLower();
-                var conflicts = await db.HolidayFloorGroups.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
+                var conflicts = await db.HolidayFloorGroups.Where(a => a.PartitionId == record.PartitionId && a.Id != record.Id && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
                 if (conflicts) return new ValidationResult(Validation.NameInUse, new[] { nameof(HolidayFloorGroup.Name) });
             }
             return ValidationResult.Success;

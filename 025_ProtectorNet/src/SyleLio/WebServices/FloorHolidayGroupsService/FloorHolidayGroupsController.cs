@@ -106,7 +106,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
 
             // One group is created per selected partition. Any failed check returns before
             // SaveChangesAsync, so if one partition fails, no group is stored for any partition.
-            foreach (var partId in request.PartitionIds)
+            foreach (var partId in request.PartitionIds.Distinct())
             {
                 // Validate duplicate names per partition
                 bool nameConflict = await db.HolidayFloorGroups.AnyAsync(a =>
@@ -244,7 +244,7 @@ namespace ProtectorNet.WebServices.FloorHolidayGroupsService
                 // in other partitions.
                 bool conflicts = await db.HolidayFloorGroups
                     .Where(a =>
-                        a.PartitionId == record.PartitionId &&
+                        a.PartitionId == record.PartitionId && a.Id != record.Id &&
                         a.DeletedOn == null && a.Name.ToLower() == newName)
                     .AnyAsync();
 
