@@ -82,10 +82,11 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 
                 }
 
-                 //the last entry's stop time should always be 1339
-                 if (lastStop < 1339)
+                 //the last entry's stop time should always be 1439
+                 if (lastStop != 1439)
                 {
-                    // Only a final stop below 1339 is reported, with the stop that was found.
+                    // Any final stop other than the last minute of the day (1439) is reported,
+                    // with the stop that was found.
                     result.Add(new ValidationResult(string.Format(Lang.Validation.HolidayTimeSpansInvalidStop, lastStop)));
                     lastStop = 0;
                 }
@@ -151,8 +152,8 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 
                 }
 
-                //the last entry's stop time should always be 1339
-                if (lastStop < 1339)
+                //the last entry's stop time should always be 1439
+                if (lastStop != 1439)
                 {
                     result.Add(new ValidationResult(string.Format(Lang.Validation.HolidayTimeSpansInvalidStop, lastStop)));
                     lastStop = 0;
