@@ -262,7 +262,7 @@ public class InputTimeZonesController : SydeRo
             newName = newName.ToLower();
             // Both sides are lowercased, so renaming to "night" conflicts with an existing "Night"
             // in the same partition, while soft-deleted zones never conflict.
-            bool conflicts = await db.InputTimeZones.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
+            bool conflicts = await db.InputTimeZones.Where(a => a.PartitionId == record.PartitionId && a.Id != record.Id && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
             if (conflicts) return new ValidationResult(Lang.Validation.NameInUse, [nameof(InputTimeZone.Name)]);
         }
         return ValidationResult.Success; // valid

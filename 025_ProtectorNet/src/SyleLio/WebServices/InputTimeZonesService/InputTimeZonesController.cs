@@ -354,6 +354,7 @@ namespace ProtectorNet.WebServices.InputTimeZonesService
                 bool conflicts = await db.InputTimeZones
                   .AnyAsync(a =>
                     a.PartitionId == record.PartitionId
+                    && a.Id != record.Id
                     && a.DeletedOn == null
                     && a.Name.ToLower() == newName);
 
