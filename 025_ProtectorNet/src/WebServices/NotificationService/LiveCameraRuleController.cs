@@ -158,12 +158,12 @@ namespace ProtectorNet.WebServices.NotificationService
                 AnalyticsEngineId = request.AnalyticsEngineId
             };
 
+            var expressionParser = ExpressionHelper.GetParser(db, newRule.NotificationTypes);
+            var expressionSubquery = expressionParser.Parse(newRule.Expression);
+
             db.LiveCameraRules.Add(newRule);
 
             await db.SaveChangesAsync();
-
-            var expressionParser = ExpressionHelper.GetParser(db, newRule.NotificationTypes);
-            var expressionSubquery = expressionParser.Parse(newRule.Expression);
             List<string> actionSubqueries = new List<string>();
             foreach (CameraRuleFlag flag in Enum.GetValues(typeof(CameraRuleFlag)))
             {
@@ -289,8 +289,9 @@ namespace ProtectorNet.WebServices.NotificationService
                         actionSubqueries.Add(AttributeHelper.GetAttribute<CameraNotificationAttribute>(flag).Metadata);
                 }
             }
+            var expressionSubquery = expressionParser.Parse(rule.Expression);
             ruleMetadataManager.RemoveRule(session.TenantId, id.ToString());
-            ruleMetadataManager.AddRule(session.TenantId, new CameraMetadataRule(session.TenantId, rule.Id.ToString(), expressionParser.Parse(rule.Expression), string.Join(' ', actionSubqueries), rule.PartitionId, rule.StartTime, rule.EndTime)
+            ruleMetadataManager.AddRule(session.TenantId, new CameraMetadataRule(session.TenantId, rule.Id.ToString(), expressionSubquery, string.Join(' ', actionSubqueries), rule.PartitionId, rule.StartTime, rule.EndTime)
             {
                 DayOfWeek = (DayOfWeekMultiSelection)rule.DayOfWeek,
                 NotificationTypes = new HashSet<string>(rule.NotificationTypes.Select(e => e.ToString())),

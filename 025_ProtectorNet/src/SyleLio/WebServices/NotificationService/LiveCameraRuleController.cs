@@ -133,15 +133,16 @@ namespace ProtectorNet.WebServices.NotificationService
                 Expression = request.Expression
             };
 
-            db.LiveCameraRules.Add(rule);
-            // Saved before the engine is updated so rule.Id is known for the engine key. If
-            // parsing or AddRule then throws, the row stays stored but is not in the engine.
-            await db.SaveChangesAsync();
-
             // The parser depends on the rule's notification types, so an expression is only parsed
             // against the types stored with it.
             var expressionBuilder = db.GetParser(rule.NotificationTypes);
             var builtExpression = expressionBuilder.Parse(rule.Expression);
+
+            db.LiveCameraRules.Add(rule);
+            // Saved before the engine is updated so rule.Id is known for the engine key. If
+            // AddRule then throws, the row stays stored but is not in the engine.
+            await db.SaveChangesAsync();
+
             var ruleManager = _ruleMetadataManager;
             ruleManager.AddRule(session.TenantId, new PartitionedNotificationMetadataRule(session.TenantId, rule.Id.ToString(), builtExpression, "CAMERA", rule.PartitionId, rule.StartTime, rule.EndTime)
             {
@@ -212,13 +213,15 @@ namespace ProtectorNet.WebServices.NotificationService
                 rule.EndTime = DateTime.SpecifyKind(rule.EndTime.Value, DateTimeKind.Utc).ToUniversalTime();
 
             var expressionBuilder = db.GetParser(rule.NotificationTypes);
+            var builtExpression = expressionBuilder.Parse(rule.Expression);
+            // The expression is parsed and the row saved before the engine is touched, so a
+            // rejected expression or a failed save leaves the engine with the old rule.
+            var changes = await db.SaveChangesAsync();
             var metadataRuleManager = _ruleMetadataManager;
             // The engine has no update; the rule is replaced by removing and re-adding under the
             // same id string.
             metadataRuleManager.RemoveRule(session.TenantId, id.ToString());
-            // The engine is updated before SaveChangesAsync, so a failed save leaves the engine
-            // with the new rule and the database with the old one.
-            metadataRuleManager.AddRule(session.TenantId, new PartitionedNotificationMetadataRule(session.TenantId, rule.Id.ToString(), expressionBuilder.Parse(rule.Expression), "CAMERA", rule.PartitionId, rule.StartTime, rule.EndTime)
+            metadataRuleManager.AddRule(session.TenantId, new PartitionedNotificationMetadataRule(session.TenantId, rule.Id.ToString(), builtExpression, "CAMERA", rule.PartitionId, rule.StartTime, rule.EndTime)
             {
                 DayOfWeek = (ProtectorNet.CommonActors.DayOfWeekMultiSelection)rule.DayOfWeek,
                 NotificationTypes = new HashSet<string>(rule.NotificationTypes.Select(a => a.ToString()))
@@ -228,7 +231,7 @@ namespace ProtectorNet.WebServices.NotificationService
             // equal the stored ones.
             return Ok(new GenericGUIDUpdateResponse
             {
-                Changes = await db.SaveChangesAsync(),
+                Changes = changes,
                 Id = rule.Id
             });
         }
