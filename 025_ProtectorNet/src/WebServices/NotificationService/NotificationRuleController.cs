@@ -593,9 +593,10 @@ public class NotificationRuleController : SydeRo
             
         // The old in-memory rule is removed and the rebuilt one added under the same id string,
         // before the database save.
+        var expression = parser.Parse(rule.Expression);
         _ruleManager.RemoveRule(session.TenantId, rule.Id.ToString());
         _ruleManager.AddRule(session.TenantId, new PartitionedNotificationRule(session.TenantId, rule.Id.ToString(), 
-            parser.Parse(rule.Expression), rule.DestinationSinkId, rule.PartitionId, rule.StartTime, rule.EndTime, rule.RetentionPeriod)
+            expression, rule.DestinationSinkId, rule.PartitionId, rule.StartTime, rule.EndTime, rule.RetentionPeriod)
         {
             DayOfWeek = (DayOfWeekMultiSelection)rule.DayOfWeek,
             Priority = rule.Priority,

@@ -464,9 +464,11 @@ namespace ProtectorNet.WebServices.NotificationService
 
             // The in-memory rule is replaced by id with one built from the bound values. This
             // happens before the database save.
+            var expression = expressionBuilder.Parse(rule.Expression);
+
             _ruleManager.RemoveRule(session.TenantId, rule.Id.ToString());
 
-            _ruleManager.AddRule(session.TenantId, new PartitionedNotificationRule(session.TenantId, rule.Id.ToString(), expressionBuilder.Parse(rule.Expression),
+            _ruleManager.AddRule(session.TenantId, new PartitionedNotificationRule(session.TenantId, rule.Id.ToString(), expression,
                     rule.DestinationSinkId, rule.PartitionId, rule.StartTime, rule.EndTime, rule.RetentionPeriod)
             {
                 DayOfWeek = (DayOfWeekMultiSelection)rule.DayOfWeek,
