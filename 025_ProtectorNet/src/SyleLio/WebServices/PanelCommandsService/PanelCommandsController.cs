@@ -109,6 +109,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     var schlageLocks = await db.SchlageLocks.FilterSoftDeleted()
                         .FilterDevicesByPermission<SchlageLock, HardwarePanel>(session, Permissions.Override_Door_Resume)
                         .Where(e => e.ParentPanel.SiteId == siteId)
+                        .Include(e => e.ParentPanel)
                         .ToDictionaryAsync(a => a.IndexOnPanel.Value, a => a.ParentPanel.PanelMacAddress);
 
                     schlageLockKeys = schlageLocks;
