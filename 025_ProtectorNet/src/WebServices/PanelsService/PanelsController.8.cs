@@ -201,10 +201,10 @@ namespace ProtectorNet.WebServices.PanelsService
 				return;
 
 			// TargetedOutputs is a comma-separated list of relay indexes such as "3,7". Null,
-			// empty or the literal "undefined" gives no targets, and int.Parse throws on any entry
-			// that is not an integer.
+			// empty or the literal "undefined" gives no targets, and an entry that is not an
+			// integer is read as -1 and reported as an invalid target.
 			var outputs = string.IsNullOrEmpty(input.TargetedOutputs) || input.TargetedOutputs == "undefined" ? Array.Empty<int>() :
-				input.TargetedOutputs.Split(",").Select(a => int.Parse(a)).ToArray();
+				input.TargetedOutputs.Split(",").Select(a => int.TryParse(a, out var parsed) ? parsed : -1).ToArray();
 
 			// validate outputs
 			if (outputs.Length == 0)

@@ -181,9 +181,9 @@ namespace ProtectorNet.WebServices.PanelsService
             if (input.InputUsage == IOInputUsage.AuxInput && input.InputActionCode != InputActionCode.none && (int)input.InputActionCode != 255)
             {
                 // TargetedOutputs is a comma-separated index list, e.g. "3,7". The literal
-                // "undefined" counts as empty. Any other non-numeric entry makes int.Parse throw
-                // rather than add a validation result.
-                var outputIndexs = string.IsNullOrEmpty(input.TargetedOutputs) || input.TargetedOutputs == "undefined" ? Array.Empty<int>() : input.TargetedOutputs.Split(',').Select(a => int.Parse(a)).ToArray();
+                // "undefined" counts as empty. Any other non-numeric entry is read as -1 and
+                // reported as an invalid target.
+                var outputIndexs = string.IsNullOrEmpty(input.TargetedOutputs) || input.TargetedOutputs == "undefined" ? Array.Empty<int>() : input.TargetedOutputs.Split(',').Select(a => int.TryParse(a, out var parsed) ? parsed : -1).ToArray();
 
                 // An action needs between one and five targets. When the count is out of range,
                 // the individual indexes are not checked.
