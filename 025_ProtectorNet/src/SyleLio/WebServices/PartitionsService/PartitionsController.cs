@@ -57,7 +57,7 @@ namespace ProtectorNet.WebServices.PartitionsService
                 // Contains on the in-memory id list becomes an IN clause; an empty list yields no
                 // partitions.
                 queryFilter = queryFilter.Where(e => partitionIds.Contains(e.Id));
-                sites = sites.Where(e => partitionIds.Contains(e.Id));
+                sites = sites.Where(e => partitionIds.Contains(e.PartitionId));
             }
 
             // An empty scope or SkipScope leaves the list unnarrowed; otherwise the result is the
