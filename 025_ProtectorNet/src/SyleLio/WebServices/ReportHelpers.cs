@@ -155,7 +155,7 @@ namespace ProtectorNet.WebServices
                     totalPages = 1;
             }
 
-            if (options.PageSize != null && options.PageSize >= 0)
+            if (options.PageSize != null && options.PageSize > 0)
             {
                 // CurrentPage is 1-based. Page 3 with PageSize 20 skips 40 rows and takes 20.
                 query = query.Skip((options.CurrentPage - 1) * (int)options.PageSize).Take((int)options.PageSize);
