@@ -153,41 +153,41 @@ namespace ProtectorNet.WebServices.ReportsService
                         // ignored and every row stays in. Stored values are parsed per row as rows
                         // are enumerated.
                         if (DateTime.TryParse(value, out startDate))
-                            query = query.Where(a => a.CustomFieldValue != null && ConvertToDateOnly(DateTime.Parse(a.CustomFieldValue)) == startDate);
+                            query = query.Where(a => a.CustomFieldValue != null && DateTime.TryParse(a.CustomFieldValue, out _) && ConvertToDateOnly(DateTime.Parse(a.CustomFieldValue)) == startDate);
                         break;
                     case CustomFieldOperator.EqualsTime:
                         if (DateTime.TryParse(value, out startDate))
-                            query = query.Where(a => a.CustomFieldValue != null && ConvertToTimeOnly(DateTime.Parse(a.CustomFieldValue)) == startDate);
+                            query = query.Where(a => a.CustomFieldValue != null && DateTime.TryParse(a.CustomFieldValue, out _) && ConvertToTimeOnly(DateTime.Parse(a.CustomFieldValue)) == startDate);
                         break;
 
                     case CustomFieldOperator.StartsOn:
                         // The bound is inclusive: a field dated on the start day is kept.
                         if (!string.IsNullOrEmpty(value) && DateTime.TryParse(value, out startDate))
-                            query = query.Where(a => a.CustomFieldValue != null && ConvertToDateOnly(DateTime.Parse(a.CustomFieldValue)) >= startDate);
+                            query = query.Where(a => a.CustomFieldValue != null && DateTime.TryParse(a.CustomFieldValue, out _) && ConvertToDateOnly(DateTime.Parse(a.CustomFieldValue)) >= startDate);
                         break;
                     case CustomFieldOperator.StartsOnTime:
                         if (!string.IsNullOrEmpty(value) && DateTime.TryParse(value, out startDate))
-                            query = query.Where(a => a.CustomFieldValue != null && ConvertToTimeOnly(DateTime.Parse(a.CustomFieldValue)) >= startDate);
+                            query = query.Where(a => a.CustomFieldValue != null && DateTime.TryParse(a.CustomFieldValue, out _) && ConvertToTimeOnly(DateTime.Parse(a.CustomFieldValue)) >= startDate);
                         break;
 
                     case CustomFieldOperator.EndsOn:
                         if (!string.IsNullOrEmpty(value) && DateTime.TryParse(value, out endDate))
-                            query = query.Where(a => a.CustomFieldValue != null && ConvertToDateOnly(DateTime.Parse(a.CustomFieldValue)) <= endDate);
+                            query = query.Where(a => a.CustomFieldValue != null && DateTime.TryParse(a.CustomFieldValue, out _) && ConvertToDateOnly(DateTime.Parse(a.CustomFieldValue)) <= endDate);
                         break;
                     case CustomFieldOperator.EndsOnTime:
                         if (!string.IsNullOrEmpty(value) && DateTime.TryParse(value, out endDate))
-                            query = query.Where(a => a.CustomFieldValue != null && ConvertToTimeOnly(DateTime.Parse(a.CustomFieldValue)) <= endDate);
+                            query = query.Where(a => a.CustomFieldValue != null && DateTime.TryParse(a.CustomFieldValue, out _) && ConvertToTimeOnly(DateTime.Parse(a.CustomFieldValue)) <= endDate);
                         break;
 
                     case CustomFieldOperator.Between:
                         // Both bounds are inclusive and both must parse; if either is missing or
                         // unparseable, no filter is applied.
                         if (!string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(request.CustomFieldQuery.FieldValue2) && DateTime.TryParse(value, out startDate) && DateTime.TryParse(request.CustomFieldQuery.FieldValue2, out endDate))
-                            query = query.Where(a => a.CustomFieldValue != null && ConvertToDateOnly(DateTime.Parse(a.CustomFieldValue)) >= startDate && ConvertToDateOnly(DateTime.Parse(a.CustomFieldValue)) <= endDate);
+                            query = query.Where(a => a.CustomFieldValue != null && DateTime.TryParse(a.CustomFieldValue, out _) && ConvertToDateOnly(DateTime.Parse(a.CustomFieldValue)) >= startDate && ConvertToDateOnly(DateTime.Parse(a.CustomFieldValue)) <= endDate);
                         break;
                     case CustomFieldOperator.BetweenTime:
                         if (!string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(request.CustomFieldQuery.FieldValue2) && DateTime.TryParse(value, out startDate) && DateTime.TryParse(request.CustomFieldQuery.FieldValue2, out endDate))
-                            query = query.Where(a => a.CustomFieldValue != null && ConvertToTimeOnly(DateTime.Parse(a.CustomFieldValue)) >= startDate && ConvertToTimeOnly(DateTime.Parse(a.CustomFieldValue)) <= endDate);
+                            query = query.Where(a => a.CustomFieldValue != null && DateTime.TryParse(a.CustomFieldValue, out _) && ConvertToTimeOnly(DateTime.Parse(a.CustomFieldValue)) >= startDate && ConvertToTimeOnly(DateTime.Parse(a.CustomFieldValue)) <= endDate);
                         break;
                 }
             }           
