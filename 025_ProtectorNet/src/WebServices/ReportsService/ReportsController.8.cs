@@ -46,7 +46,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
             var query = await ReportHelpers.BuildQuery<AccessHistory>(session, _notificationMetadataProcessor, _ruleMetadataManager, partitionIds, db,
                 new ReportOptions(possibleActionPlans.Where(a => selectedActionPlans.Contains(a)).ToList(),
-                    notificationTypes, orderBy)
+                    notTypes, orderBy)
                 {
                     PartitionIds = possiblePartitions,
                     DeviceType = ReportDeviceType.ActionPlans,
@@ -247,7 +247,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
             var query = await ReportHelpers.BuildQuery<AccessHistory>(session, _notificationMetadataProcessor, _ruleMetadataManager,
                 partitionIds, db, new ReportOptions(possibleOutputs.Where(a => selectedOutputs.Contains(a)).ToList(),
-                    notificationTypes, orderBy)
+                    notTypes, orderBy)
                 {
                     PartitionIds = possiblePartitions,
                     DeviceType = ReportDeviceType.Outputs,

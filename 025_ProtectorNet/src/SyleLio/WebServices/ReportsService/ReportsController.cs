@@ -64,7 +64,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // or forbidden IDs are dropped silently, and an empty selection gives an empty device
             // list. Both ID lists are already materialised, so this intersection runs in memory,
             // not in SQL.
-            return await ReportHelpers.BuildQuery<AccessHistory>(session, _notificationMetadataProcessor, _ruleMetadataManager, partitionIds, db, new ReportOptions(possibleInputs.Where(a => selectedInputs.Contains(a)).ToList(), notificationTypes, orderBy)
+            return await ReportHelpers.BuildQuery<AccessHistory>(session, _notificationMetadataProcessor, _ruleMetadataManager, partitionIds, db, new ReportOptions(possibleInputs.Where(a => selectedInputs.Contains(a)).ToList(), notTypes, orderBy)
             {
                 // The partitions derived from the administrator's permissions go into the options.
                 // The partitionIds from the request are passed to BuildQuery on their own.
@@ -274,7 +274,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
             // Only selected floors that also appear in the permitted floor set are reported, so
             // floor IDs the administrator cannot see are ignored.
-            return await ReportHelpers.BuildQuery<AccessHistory>(session, _notificationMetadataProcessor, _ruleMetadataManager, partitionIds, db, new ReportOptions(possibleFloors.Where(a => selectedFloors.Contains(a)).ToList(), notificationTypes, orderBy)
+            return await ReportHelpers.BuildQuery<AccessHistory>(session, _notificationMetadataProcessor, _ruleMetadataManager, partitionIds, db, new ReportOptions(possibleFloors.Where(a => selectedFloors.Contains(a)).ToList(), notTypes, orderBy)
             {
                 PartitionIds = possiblePartitions,
                 DeviceType = ReportDeviceType.Floors,
@@ -466,7 +466,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
             // Only selected elevators that also appear in the permitted elevator set reach the
             // query.
-            return await ReportHelpers.BuildQuery<AccessHistory>(session, _notificationMetadataProcessor, _ruleMetadataManager, partitions, db, new ReportOptions(possibleFloors.Where(a => selectedElevators.Contains(a)).ToList(), notificationTypes, orderBy)
+            return await ReportHelpers.BuildQuery<AccessHistory>(session, _notificationMetadataProcessor, _ruleMetadataManager, partitions, db, new ReportOptions(possibleFloors.Where(a => selectedElevators.Contains(a)).ToList(), notTypes, orderBy)
             {
                 PartitionIds = possiblePartitions,
                 DeviceType = ReportDeviceType.Elevators,
