@@ -309,7 +309,7 @@ public class UserHolidayGroupsController : SydeRo {
 		newName = newName.ToLower();
 		// The check looks only at live groups in the record's partition and ignores case, matching
 		// the rule used when adding.
-		bool conflicts = await db.HolidayUserGroups.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
+		bool conflicts = await db.HolidayUserGroups.Where(a => a.PartitionId == record.PartitionId && a.Id != record.Id && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
 		if (conflicts) return new(Validation.NameInUse, new[]{ nameof(record.Name) });
 
 		return ValidationResult.Success;

@@ -189,7 +189,7 @@ public class UserHolidayGroupsController : SydeRo
         {
             newName = newName.ToLower();
             // Both sides are lowercased, so "Xmas" and "XMAS" collide.
-            var conflicts = await db.HolidayUserGroups.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
+            var conflicts = await db.HolidayUserGroups.Where(a => a.PartitionId == record.PartitionId && a.Id != record.Id && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
 
             if (conflicts)
                 return new ValidationResult(Lang.Validation.NameInUse, new[] { nameof(HolidayUserGroup.Name) });
