@@ -26,10 +26,10 @@ namespace ProtectorNet {
             var res = Convert.FromBase64String(data.Substring(trimIndex + 7));
             if (res.Length > 1000000 * maxSize)
                 throw new InvalidOperationException($"Image Exceeds {maxSize}MB");
-            // The stream is disposed when the method returns, but the returned Image may still
-            // read from it.
-            using var imgStream = new MemoryStream(res, 0, res.Length);
+            // The stream is left open because the returned Image may still read from it.
+            var imgStream = new MemoryStream(res, 0, res.Length);
             imgStream.Write(res, 0, res.Length);
+            imgStream.Position = 0;
             // The second argument asks for the embedded color profile to be used.
             var image = Image.FromStream(imgStream, true);
             return image;
