@@ -59,7 +59,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService
             var db = await GetDb();
             var session = await GetAdminSession();
             var query = db.AlarmPartitions
-                .FilterActorByPermission(session, e => request.PartitionId.HasValue ? request.PartitionId.Value : e.AlarmPanel.Site.PartitionId, e => e.Id, Permissions.RENBELIXAlarmPartitionWrite, Permissions.RENBELIXAlarmPartitionDetail)
+                .FilterActorByPermission(session, e => e.AlarmPanel.Site.PartitionId, e => e.Id, Permissions.RENBELIXAlarmPartitionWrite, Permissions.RENBELIXAlarmPartitionDetail)
                 .FilterSoftDeleted()
                 .OptionalFilter(request.Filter);
             if (panelId.HasValue == true)
@@ -198,6 +198,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService
                 .SelectMany(e => e.AlarmPartitions)
                 .Include(e => e.AlarmPanel)
                 .Where(e => e.SystemIndex == param.PartitionIndex)
+                .FilterSoftDeleted()
                 .SingleOrDefaultAsync();
 
             if (partition == null)

@@ -164,6 +164,7 @@ public class AlarmPartitionService : SydeRo
             .Include(e => e.AlarmPanel)
             .ThenInclude(e => e!.AlarmServer)
             .Where(e => e.SystemIndex == param.PartitionIndex)
+            .FilterSoftDeleted()
             .SingleOrDefaultAsync();
 
         // The error names PanelId whether the panel or the partition index failed to match.
