@@ -49,7 +49,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService
         {
             // Database and admin session come from the caller's tenant and login, so results are
             // scoped to what this operator may view.
-            var db = await GetDb();
+            using var db = await GetDb();
             var session = await GetAdminSession();
 
             // A zone is visible when it belongs to at least one partition the operator can view or
@@ -85,7 +85,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService
         [HttpPut("RENBELIX/Label")]
         public async ValueTask<ActionResult> WriteZoneLabel([FromQuery] ZoneQueryParam param, [FromBody] string label)
         {
-            var db = await GetDb();
+            using var db = await GetDb();
             var session = await GetAdminSession();
 
             // Only panels the operator may edit labels or configure are searched, so a zone
