@@ -102,8 +102,8 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService
             if (zone == null)
                 return ReturnNotFoundError(nameof(param.PanelId), param.PanelId);
             
-            // The partition is looked up without the soft-delete filter, unlike the zone query.
-            var partition = await db.AlarmPartitions
+            // The partition is looked up with the soft-delete filter, like the panel query.
+            var partition = await db.AlarmPartitions.FilterSoftDeleted()
                 .Where(e => e.AlarmPanelId == param.PanelId && e.SystemIndex == param.PartitionIndex)
                 .FirstOrDefaultAsync();
 

@@ -123,7 +123,7 @@ public class AlarmZoneService : SydeRo
         
         // Only partitions of this panel whose SystemIndex appears in PartitionIndex receive the
         // label; requested indexes with no matching partition are skipped without error.
-        var partitions = await db.AlarmPartitions.Include(e => e.AlarmPanel).ThenInclude(e => e.AlarmServer)
+        var partitions = await db.AlarmPartitions.FilterSoftDeleted().Include(e => e.AlarmPanel).ThenInclude(e => e.AlarmServer)
             .Where(e => e.AlarmPanelId == param.PanelId && param.PartitionIndex.Contains(e.SystemIndex)).ToListAsync();
 
         // When no command exists for the panel type, nothing is written to the panel, but the name
