@@ -136,7 +136,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService
             if ((int)model.Type != id)
                 throw new ArgumentException("PanelModel id does not match");
 
-            _panelModels.AddOrUpdate(id, model, (a, b) => b);
+            _panelModels.AddOrUpdate(id, model, (a, b) => model);
         }
     }
 }

@@ -57,7 +57,7 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmPanelService
                 throw new ArgumentException("PanelModel id does not match");
 
             // A repeated id replaces the earlier model, including the built-in RENBELIX entry.
-            _panelModels.AddOrUpdate(id, model, (a, b) => b);
+            _panelModels.AddOrUpdate(id, model, (a, b) => model);
         }
     }
 
