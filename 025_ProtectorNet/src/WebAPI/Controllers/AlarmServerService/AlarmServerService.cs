@@ -184,9 +184,10 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
 
             if (server == null) return NotFound(id);
 
-            // Iterates over a copied list of the panels, so changes made inside the loop do not
-            // affect the iteration.
-            foreach (var panel in server.AlarmPanels.ToList())
+            // Iterates over a separately loaded list of the panels that are not yet deleted, so
+            // changes made inside the loop do not affect the iteration.
+            foreach (var panel in await db.AlarmServers.Where(a => a.Id == server.Id)
+                .SelectMany(a => a.AlarmPanels).FilterSoftDeleted().ToListAsync())
             {
                 // Panel types with no registered command skip the disconnect step but are still
                 // soft-deleted.
@@ -273,8 +274,8 @@ namespace ProtectorNet.WebAPI.Controllers.AlarmServerService
                 .Where(a => a.Id == id)
                 .FilterGlobalByPermission(session, Permissions.View_AlarmServers,
                     Permissions.Edit_AlarmServers)
-                .OptionalFilter(request.Filter)
-                .SelectMany(a => a.AlarmPanels).FilterSoftDeleted();
+                .SelectMany(a => a.AlarmPanels).FilterSoftDeleted()
+                .OptionalFilter(request.Filter);
 
             // When the caller gives no ordering, results are sorted by Name ascending. The same
             // default is also passed to DefaultPagedResponse.
