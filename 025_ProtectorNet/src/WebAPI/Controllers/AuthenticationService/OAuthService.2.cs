@@ -146,7 +146,7 @@ namespace ProtectorNet.WebAPI.Controllers.AuthenticationService
         
         private async Task<JwtSecurityToken> GetJwtTokenAsync(OAuthConfig config, string code)
         {
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             var tokenReq = new TokenRequest {
                 Code = code,
                 ClientId = config.ClientId,
@@ -154,7 +154,8 @@ namespace ProtectorNet.WebAPI.Controllers.AuthenticationService
                 RedirectURI = config.RedirectURI,
                 GrantType = "authorization_code"
             };
-            var httpResponse = await httpClient.PostAsync(config.TokenURL, new StringContent(JsonConvert.SerializeObject(tokenReq)));
+            using var requestContent = new FormUrlEncodedContent(JsonConvert.DeserializeObject<Dictionary<string, string>>(JsonConvert.SerializeObject(tokenReq)));
+            using var httpResponse = await httpClient.PostAsync(config.TokenURL, requestContent);
             string response = await httpResponse.Content.ReadAsStringAsync();
             OAuthTokenResponse tokenResponse;
             try
