@@ -40,7 +40,7 @@ namespace ProtectorNet.WebAPI.Controllers.AuthenticationService
 
         private async System.Threading.Tasks.Task<JwtSecurityToken> GetJwtTokenAsync(OAuthConfig config, string code)
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             var formContent = new FormUrlEncodedContent(new[]
             {
                 new KeyValuePair<string, string>("code", code),
@@ -50,7 +50,7 @@ namespace ProtectorNet.WebAPI.Controllers.AuthenticationService
                 new KeyValuePair<string, string>("grant_type", "authorization_code"),
             });
 
-            var httpResponse = await httpClient.PostAsync(config.TokenURL, formContent);
+            using var httpResponse = await httpClient.PostAsync(config.TokenURL, formContent);
             string response = await httpResponse.Content.ReadAsStringAsync();
 
             OAuthTokenResponse tokenResponse;
@@ -129,6 +129,7 @@ namespace ProtectorNet.WebAPI.Controllers.AuthenticationService
 
                     sub = token.Claims.FirstOrDefault(e => e.Type == config.IdentifierClaim)?.Value;
                     email = token.Claims.FirstOrDefault(e => e.Type == config.EmailClaim)?.Value;
+                    bool emailFromClaim = !string.IsNullOrEmpty(email);
 
                     if (string.IsNullOrEmpty(email)) email = token.Claims.FirstOrDefault(e => e.Type == "preferred_username")?.Value;
 
@@ -165,7 +166,7 @@ namespace ProtectorNet.WebAPI.Controllers.AuthenticationService
                             )
                             .FirstOrDefaultAsync();
 
-                        if (administrator == null)
+                        if (administrator == null || !emailFromClaim)
                         {
                             // There is no existing account we can use with this email, user needs to create their own account
                             return NotFound();
