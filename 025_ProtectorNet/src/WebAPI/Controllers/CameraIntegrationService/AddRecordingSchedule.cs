@@ -3,7 +3,7 @@
  * time-span update also uses. Attributes limit the name, description and partition list.
  * ValidateTimeSpans groups the spans by day and sorts each day by start time. It then expects the
  * first span to start at 0, each later start to be one past the previous stop, and the last stop
- * to reach 1339.
+ * to reach 1439.
  */
 using System.Collections.Generic;
 using System; 
@@ -15,7 +15,7 @@ using ProtectorNet.Lang;
 
 namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
 {
-    public class AddRecordingSchedule
+    public class AddRecordingSchedule : IValidatableObject
     {
         /// <summary>
         /// Name must be 2 to 60 characters long. Description below allows up to 255 and may be
@@ -56,7 +56,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // each day's spans are sorted below, so the order of the input does not matter.
             var GroupedByDay = TimeSpans.GroupBy(x => x.DayOfWeek).OrderBy(i => (int)i.Key);
 
-            // Advances for every span that reaches 1339, whatever its day, and is read only by the
+            // Advances for every span that reaches 1439, whatever its day, and is read only by the
             // Saturday comparison below.
             DayOfWeek expectedDayOfWeek = DayOfWeek.Sunday;
             List<ValidationResult> errors = new List<ValidationResult>();
@@ -82,7 +82,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                             errors.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStartTime, date, startTime, day.DayOfWeek)));
                         }
                             endTime = day.StopTime;
-                        if (endTime >= 1339)
+                        if (endTime >= 1439)
                         {
                             if (expectedDayOfWeek < DayOfWeek.Saturday)
                             {
@@ -90,7 +90,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                             }
                             else
                             {
-                                break;
+                                expectedDayOfWeek = DayOfWeek.Saturday;
                             }
                         }
                         // With spans 0–599 and 600–1339, date becomes 600 after the first, which
@@ -99,7 +99,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                     }
                     // Only the stop of the last span visited is checked, so a day ending at 1200
                     // reports 1200 and that day.
-                    if (endTime < 1339)
+                    if (endTime < 1439)
                     { 
                         errors.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, endTime, byDay.Key)));
                         endTime = 0;

@@ -2,7 +2,7 @@
  * Request for replacing the time spans of the existing schedule given by Id. As an
  * IValidatableObject, it supplies Validate, which applies the same span rules as schedule
  * creation. Each day's spans, sorted by start, must begin at 0, follow one past the previous stop,
- * and end at 1339 or later.
+ * and end at 1439 or later.
  */
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -64,7 +64,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                             errors.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStartTime, date, startTime, day.DayOfWeek)));
                         }
                             endTime = day.StopTime;
-                        if (endTime >= 1339)
+                        if (endTime >= 1439)
                         {
                             if (expectedDayOfWeek < DayOfWeek.Saturday)
                             {
@@ -72,14 +72,14 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                             }
                             else
                             {
-                                break;
+                                expectedDayOfWeek = DayOfWeek.Saturday;
                             }
                         }
                         // For a day of 0–719 and 720–1339, date becomes 720 after the first span
                         // and matches the second start.
                         date = endTime + 1;
                     }
-                    if (endTime < 1339)
+                    if (endTime < 1439)
                     {
                         // Reports the last span's stop, for example 1200, together with the day.
                         errors.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, endTime, byDay.Key)));
