@@ -98,6 +98,8 @@ public class CameraActionsService : SydeRo
             profileId = 0;
 
         var actions = _cameraActionFactory.GetActions(camera.CameraIntegrator.IntegratorType);
+        if (actions == null)
+            return await ReturnValidationError(cameraId, new ValidationResult($"Snapshot is not supported by {camera.CameraIntegrator.IntegratorType}"));
         var timezone = SystemTimeZoneHelper.FindTimeZoneByStandardName(camera.CameraIntegrator.TimeZone);
         // With no time given, the current moment is expressed in the integrator's time zone. For
         // example, 12:00 UTC with a UTC-5 zone gives 07:00, which is also the time shown in the

@@ -209,6 +209,8 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             if (camera == null)
                 return ReturnNotFoundError(nameof(cameraId), cameraId);
             var actions = _cameraActionFactory.GetActions(camera.CameraIntegrator.IntegratorType);
+            if (actions == null)
+                return await ReturnValidationError(cameraId, new ValidationResult($"Recordings are not supported by {camera.CameraIntegrator.IntegratorType}"));
             var camId = camera.Id;
             // A local camera with a parent reads recordings stored under the parent's id. For
             // example, camera 12 with parent 7 queries recordings for 7 while keeping the

@@ -60,6 +60,7 @@ public class CameraSnapshotService : SydeRo
                     profileId = localCam.PrimaryProfileId;
                 }
                 var actions = _cameraActionFactory.GetActions(camera.CameraIntegrator.IntegratorType);
+                if (actions == null) return ReturnNotFoundError(nameof(cameraId), cameraId);
                 var res = await actions.GetSnapshot(session.TenantId, camera.CameraIntegrator.Id, camId, null, profileId, AnalyticsType.None);
                 if (res == null) return ReturnNotFoundError(nameof(cameraId), cameraId);
                 bytes = Convert.FromBase64String(res.Snapshot);
@@ -80,6 +81,7 @@ public class CameraSnapshotService : SydeRo
             var camera = await db.LocalCameras.Include(e => e.CameraIntegrator).FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Cameras).FirstOrDefaultAsync(e => e.Id == cameraId);
             if (camera == null) return ReturnNotFoundError(nameof(cameraId), cameraId);
             var actions = _cameraActionFactory.GetActions(camera.CameraIntegrator.IntegratorType);
+            if (actions == null) return ReturnNotFoundError(nameof(cameraId), cameraId);
             var snapshot = await actions.GetSnapshot(session.TenantId, camera.CameraIntegrator.Id, camera.ParentCameraId ?? camera.Id, null, camera.PrimaryProfileId, AnalyticsType.None);
             if (snapshot == null) return ReturnNotFoundError(nameof(cameraId), cameraId);
             if (snapshot.Snapshot.Length > 0) await _snapshotStorage.SaveAsync(session.TenantId, SnapshotKey.ForCameraThumbnail(camera.Id), Convert.FromBase64String(snapshot.Snapshot));
