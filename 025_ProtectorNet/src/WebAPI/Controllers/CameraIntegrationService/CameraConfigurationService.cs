@@ -480,8 +480,8 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                             }
                         }
 
-                        updated = updated || row.CellMotion.Rules.RemoveAll(e => e.Id > 0 && !analytics.CellMotion.Rules.Any(f => f.Id == e.Id)) >
-                                  0;
+                        updated = row.CellMotion.Rules.RemoveAll(e => e.Id > 0 && !analytics.CellMotion.Rules.Any(f => f.Id == e.Id)) >
+                                  0 || updated;
                         // Logs one activity entry for the whole analytics row, not one per rule.
                         if (updated)
                         {
@@ -547,9 +547,9 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                     // request list are logged as deleted, then removed. Rules just added still
                     // have id 0, so they survive. Because this runs per request rule, later passes
                     // over the same profile find nothing more to remove.
-                    var toBeRemoved=profile.MotionRules.Where(e=>e.Id>0&&!request.ServerMotionRules.Any(f=>f.Id==e.Id)).ToList();
+                    var toBeRemoved=profile.MotionRules.Where(e=>e is ServerMotionRule&&e.Id>0&&!request.ServerMotionRules.Any(f=>f.Id==e.Id)).ToList();
                     foreach(var remove in toBeRemoved)
-                        _adminActivityFactory.Create(db, profile, ActivityType.Deleted, remove);
+                        _adminActivityFactory.Create(db, remove, ActivityType.Deleted, profile);
                     profile.MotionRules.RemoveAll(toBeRemoved.Contains);
                 }
             }
