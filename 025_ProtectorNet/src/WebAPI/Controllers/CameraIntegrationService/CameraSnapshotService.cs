@@ -156,7 +156,7 @@ public class CameraSnapshotService : SydeRo
                                                        session.MilitaryTime)) + ".png"
                         };
             }
-            if (notification.IntercomNotification != null)
+            if (notification.IntercomNotification != null && (!intercomId.HasValue || notification.IntercomNotification.Intercom.Id == intercomId.Value))
             {
                 var intercom = notification.IntercomNotification.Intercom;
                 var data = await _snapshotStorage.ReadAsync(session.TenantId,
@@ -183,9 +183,9 @@ public class CameraSnapshotService : SydeRo
 
             return Ok(new GenericListResponse<SnapshotResponse>(results));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return NotFound(ex.Message);
+                throw;
             }
         }
         finally { if (db != null) db.Dispose(); }
