@@ -188,8 +188,8 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                     recordingSession.Config.Update(configId, result);
                 }
             }
-            // The response reports the change count from this second save, not the first.
-            changes = await db.SaveChangesAsync();
+            // The response reports the change count from the first save, not this second one.
+            await db.SaveChangesAsync();
 
             return Ok(new GenericUpdateResponse(id, changes));
         }
@@ -207,11 +207,12 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                 .FirstOrDefaultAsync();
             if (result == null) return ReturnNotFoundError(nameof(id), id);
 
-            // Builds one label per profile on a non-deleted camera that references the schedule;
-            // profile "Night" on camera "Lobby" becomes "Night (Lobby)".
+            // Builds one label per non-deleted profile on a non-deleted camera that references the
+            // schedule; profile "Night" on camera "Lobby" becomes "Night (Lobby)".
             var inUse = await db.LocalCameras
                 .FilterSoftDeleted()
                 .SelectMany(e => e.Profiles)
+                .FilterSoftDeleted()
                 .Where(e => e.ScheduleId == result.Id)
                 .Select(e => e.Name + " (" + e.Camera.Name + ")")
                 .ToListAsync();
@@ -297,7 +298,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             {
                 newName = newName.ToLower();
                 // Both sides are lowered, so the match ignores case just as it does on create.
-                bool conflicts = await db.RecordingSchedules.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
+                bool conflicts = await db.RecordingSchedules.Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
                 if (conflicts)
                     return new ValidationResult(Lang.Validation.NameInUse, new[] { nameof(record.Name) });
             }
