@@ -111,10 +111,20 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
 			transfer.Stream = new MemoryStream();
 			var pipe = new Pipe();
 			transfer.OnStream.TrySetResult(pipe.Reader.AsStream());
-			await section.Body.CopyToAsync(pipe.Writer);
-			await pipe.Writer.CompleteAsync();
-
-			recordingSession.TryRemoveTransfer(transferIdFromQuery);
+			try
+			{
+				await section.Body.CopyToAsync(pipe.Writer);
+				await pipe.Writer.CompleteAsync();
+			}
+			catch (Exception ex)
+			{
+				await pipe.Writer.CompleteAsync(ex);
+				throw;
+			}
+			finally
+			{
+				recordingSession.TryRemoveTransfer(transferIdFromQuery);
+			}
 			return Ok();
 		}
 	}
