@@ -258,7 +258,7 @@ namespace ProtectorNet.WebAPI.Controllers.DashboardService
 					SummaryTimescale.Hourly => final.GroupBy(e => Math.Floor((now - e.UtcTime).TotalMinutes)),
 					SummaryTimescale.Daily => final.GroupBy(e => Math.Floor((now - e.UtcTime).TotalHours)),
 					SummaryTimescale.Weekly => final.GroupBy(e => Math.Floor((now - e.UtcTime).TotalDays)),
-					SummaryTimescale.Monthly => final.GroupBy(e => Math.Floor((now - e.UtcTime).TotalDays / 7)),
+					SummaryTimescale.Monthly => final.GroupBy(e => Math.Floor((now - e.UtcTime).TotalDays)),
 					SummaryTimescale.Yearly => final.GroupBy(e => Math.Floor((now - e.UtcTime).TotalDays / 30)),
 					_ => throw new NotImplementedException(nameof(timescale)),
 				};
@@ -277,7 +277,7 @@ namespace ProtectorNet.WebAPI.Controllers.DashboardService
 					// example, Daily key 3 goes to row 24 - 3 - 1 = 20.
 					var row = scales[timescale] - key - 1;
 					// Keys outside the row range are dropped. For example, a Monthly window can
-					// reach 31 days, which produces key 4 against rows 0 to 29.
+					// reach 31 days, which produces key 30 against rows 0 to 29.
 					if (row >= 0 && row < dataset.Count) dataset[row] = data.Value;
 				}
 			}
