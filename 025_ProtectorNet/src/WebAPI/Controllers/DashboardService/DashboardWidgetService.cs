@@ -133,8 +133,10 @@ public class DashboardWidgetService : SydeRo
         try
         {
             var tzInfo = SystemTimeZoneHelper.FindTimeZoneByStandardName(timeZone);
+            var zone = tzInfo ?? TimeZoneInfo.Utc;
             // now is fixed once and is the reference point for every bucket key below.
             var now = DateTime.UtcNow;
+            var localToday = TimeZoneInfo.ConvertTimeFromUtc(now, zone).Date;
             // Start of the reporting window. Monthly and Yearly use calendar arithmetic, so a
             // month back can be 28 to 31 days. A timescale outside these five throws here, before
             // any query runs.
@@ -294,13 +296,13 @@ public class DashboardWidgetService : SydeRo
                         groupQuery = final.GroupBy(e => Math.Floor((now - e.UtcTime).TotalHours));
                         break;
                     case SummaryTimescale.Weekly:
-                        groupQuery = final.GroupBy(e => Math.Floor((now.Date - e.UtcDate).TotalDays));
+                        groupQuery = final.GroupBy(e => Math.Floor((localToday - TimeZoneInfo.ConvertTimeFromUtc(e.UtcTime, zone).Date).TotalDays));
                         break;
                     case SummaryTimescale.Monthly:
-                        groupQuery = final.GroupBy(e => Math.Floor((now.Date - e.UtcDate).TotalDays));
+                        groupQuery = final.GroupBy(e => Math.Floor((localToday - TimeZoneInfo.ConvertTimeFromUtc(e.UtcTime, zone).Date).TotalDays));
                         break;
                     case SummaryTimescale.Yearly:
-                        groupQuery = final.GroupBy(e => Math.Floor((now.Date - e.UtcDate).TotalDays / 30));
+                        groupQuery = final.GroupBy(e => Math.Floor((localToday - TimeZoneInfo.ConvertTimeFromUtc(e.UtcTime, zone).Date).TotalDays / 30));
                         break;
                     default:
                         // Not reached for any value the window switch accepted, since that switch
