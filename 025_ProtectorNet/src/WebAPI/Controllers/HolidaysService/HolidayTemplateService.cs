@@ -2,8 +2,8 @@
  * Serves HTTP endpoints that list, add, replace and soft-delete holiday templates. Each template
  * is one row whose Template column holds the whole request body as JSON. Every action opens its
  * own database context through GetDb and reads the admin session, whose AdministratorId and
- * IsSysAdmin decide which rows it may see or change. Adding also requires that every partition id
- * used as a dictionary key is one the session may use with CreateEditHolidayTemplate.
+ * IsSysAdmin decide which rows it may see or change. Adding and replacing also require that every
+ * partition id used as a dictionary key is one the session may use with Add_Holidays.
  */
 using ProtectorNet.ACE.Server;
 using ProtectorNet.AdminActivity;
@@ -130,6 +130,24 @@ public class HolidayTemplateService : SydeRo
             // A missing or non-matching id is reported as a validation error, whereas delete
             // answers NotFound.
             return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.UserTemplateRequiredId, id)));
+        }
+        // Every partition id used as a key must pass the same permission filter as add.
+        var partitions = request.Door.Keys
+            .Union(request.Floor.Keys)
+            .Union(request.Device.Keys)
+            .Union(request.User.Keys)
+            .ToList();
+        var partitionsSelected = await db.Partitions
+            .FilterPartitionByPermission(session, Permissions.Add_Holidays)
+            .FilterSoftDeleted()
+            .Where(a => partitions.Contains(a.Id))
+            .ToListAsync();
+        foreach (var partitionId in partitions)
+        {
+            if (!partitionsSelected.Any(a => a.Id == partitionId))
+            {
+                return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.PartitionRequiredId, partitionId)));
+            }
         }
         template.Name = request.Name;
         template.Template = JsonConvert.SerializeObject(request);
