@@ -64,7 +64,7 @@ namespace Backend.Tests.Status
                 await sp.GetRequiredService<IDatabaseMigrator>().PerformMigration(Guid.Empty);
                 var settings = sp.GetRequiredService<IHealthSettingsManager>();
                 await settings.LoadTenant(Guid.Empty);
-                await settings.UpdateSettings(Guid.Empty, new ProtectorNet.Db.HealthSettings { Id = HealthIssueType.ServerLowDiskSpace, Enabled = true, WarningValue = 1, CriticalValue = 95 });
+                await settings.UpdateSettings(Guid.Empty, new ProtectorNet.Db.HealthSettings { Id = HealthIssueType.ServerLowDiskSpace, Enabled = true, WarningValue = 1, CriticalValue = 95, Interval = TimeSpan.FromMilliseconds(200) });
                 await settings.LoadTenant(Guid.Empty);
 
                 var disk = new DiskAt { Percent = 40 };
@@ -80,6 +80,17 @@ namespace Backend.Tests.Status
                 Assert.Equal(HealthStatus.Healthy, issue.Status);
                 Assert.Equal(new HealthStatus?[] { null, HealthStatus.Warning }, changes.Select(e => e.OldStatus));
                 Assert.Equal("40", changes[0].Value);
+
+                // Stopped and started again, the issue polls again on its interval.
+                await issue.StartAsync();
+                await issue.StopAsync();
+                await issue.StartAsync();
+                var checkedBefore = issue.LastCheck;
+                await Task.Delay(1000);
+                await issue.StopAsync();
+                Assert.NotNull(issue.LastCheck);
+                Assert.NotEqual(checkedBefore, issue.LastCheck);
+                issue.Dispose();
             }
             finally
             {
