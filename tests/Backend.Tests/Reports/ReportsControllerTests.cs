@@ -46,7 +46,8 @@ namespace Backend.Tests.Reports
         public async Task UserListHoldsTheTenantsUsersWithTheirCards()
         {
             await using var web = new SignedInWebServer();
-            (await ReportGeneratorTests.Seed(web.Factory.Services)).Item1.Dispose();
+            var (db, _, partition, _) = await ReportGeneratorTests.Seed(web.Factory.Services);
+            db.Dispose();
             using var client = web.Factory.CreateClient();
             client.DefaultRequestHeaders.Add("Cookie", web.Cookie);
 
@@ -55,6 +56,10 @@ namespace Backend.Tests.Reports
             var user = Assert.Single((JArray)list["results"]!);
             Assert.Equal("Lee", (string)user["lastName"]!);
             Assert.Equal("3456", (string)user["cardNumber"]!);
+
+            // One card a user ("1"): the row still carries the user's partitions.
+            var oneCard = JObject.Parse(await client.GetStringAsync("/api/Reports/UserList?CurrentPage=1&PageSize=50&orderBy=[LastName]&Include=1"));
+            Assert.Equal([partition.Id], Assert.Single((JArray)oneCard["results"]!)["partitions"]!.Select(e => (int)e));
         }
 
         [Fact]
