@@ -211,6 +211,9 @@ namespace Backend.Tests.AlarmPanels
             int serverId = (int)(await _web.Send(HttpMethod.Post, "/api/AlarmServers", new { UnknownServerId = await _web.UnknownServerOf(oldKey), Name = "Store bridge", TimeZone = "UTC", AlarmPanelType = "RENBELIX" }))["id"]!;
             // The bridge was set up again with a new key: the web server refuses its login, and it asks again under its server's id.
             Assert.False(await hub.InvokeAsync<bool>("Login", serverId, "", "not a proof"));
+            // Until it is logged in, what it reports of a partition changes nothing.
+            Assert.False(await hub.InvokeAsync<bool>("UpdatePartitionStatus", Guid.NewGuid(), Guid.Empty, _web.PanelId, _web.PartitionId, AlarmWebFixture.IntegrationId,
+                new { PartitionIndex = 1, States = new Dictionary<string, string> { ["AlarmSource"] = "Fire" } }));
             await hub.InvokeAsync<bool>("NewRENBELIXServer", serverId, newKey.EncodePublicKey());
             await _web.UnknownServerOf(newKey);
 
