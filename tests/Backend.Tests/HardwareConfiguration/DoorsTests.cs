@@ -48,6 +48,11 @@ namespace Backend.Tests.HardwareConfiguration
             int timeZoneId, holidayGroupId;
             using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
                 (timeZoneId, holidayGroupId) = (await db!.DoorTimeZones.Select(a => a.Id).SingleAsync(), await db.HolidayDoorGroups.Select(a => a.Id).SingleAsync());
+            // The two-door panel's ports are 0 and 1, so port index 2 does not exist on it.
+            var beyond = await client.PostAsync("/api/Doors", Json(
+                $"{{\"Name\":\"Port 3 door\",\"ParentPanelId\":{panelId},\"IndexOnPanel\":2,\"InsideReaderIndexOnPanel\":2,\"InsideReaderName\":\"Port 3 reader\"," +
+                $"\"DoorTimeZoneId\":{timeZoneId},\"HolidayTimeZoneGroupId\":{holidayGroupId}}}"));
+            Assert.Equal(HttpStatusCode.BadRequest, beyond.StatusCode);
             var added = await client.PostAsync("/api/Doors", Json(
                 $"{{\"Name\":\"Lobby door\",\"ParentPanelId\":{panelId},\"IndexOnPanel\":0,\"InsideReaderIndexOnPanel\":0,\"InsideReaderName\":\"Lobby reader\"," +
                 $"\"DoorTimeZoneId\":{timeZoneId},\"HolidayTimeZoneGroupId\":{holidayGroupId}}}"));

@@ -40,6 +40,11 @@ namespace Backend.Tests.Schedules
                 ? new[] { Span(day, 0, 1439, DoorTimeZoneMode.Lockdown) }
                 : new[] { Span(day, 0, 479, DoorTimeZoneMode.Lockdown), Span(day, 480, 1019, DoorTimeZoneMode.Card), Span(day, 1020, 1439, DoorTimeZoneMode.Lockdown) });
 
+            // A Sunday that stops at 23:20 (minute 1400) leaves its last minutes without a door mode.
+            var gap = await client.PostAsync("/api/DoorTimeZones", new StringContent(
+                $"{{\"PartitionIds\":[{partitionId}],\"Name\":\"Gap\",\"TimeSpans\":[{string.Join(",", spans.Skip(1).Prepend(Span(0, 0, 1400, DoorTimeZoneMode.Lockdown)))}]}}", Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.BadRequest, gap.StatusCode);
+
             var added = await client.PostAsync("/api/DoorTimeZones", new StringContent(
                 $"{{\"PartitionIds\":[{partitionId}],\"Name\":\"Office hours\",\"TimeSpans\":[{string.Join(",", spans)}]}}", Encoding.UTF8, "application/json"));
 
