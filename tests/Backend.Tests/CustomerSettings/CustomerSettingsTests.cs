@@ -138,7 +138,7 @@ namespace Backend.Tests.CustomerSettings
 
             var refused = await client.PutAsync("/api/Customer/Email", Json("{\"HostAddress\":\"\",\"ReplyAddress\":\"alerts@example.com\",\"SendTestEmail\":true}"));
             Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
-            Assert.Contains("The field Host port must be between 1 and 65536.", await refused.Content.ReadAsStringAsync());
+            Assert.Contains("The field Host port must be between 1 and 65535.", await refused.Content.ReadAsStringAsync());
             var cleared = await Ok(client.PutAsync("/api/Customer/Email", Json("{\"HostAddress\":\"\",\"HostPort\":25,\"ReplyAddress\":\"alerts@example.com\",\"SendTestEmail\":true}")));
 
             Assert.False((bool)cleared["testEmailSent"]!);
