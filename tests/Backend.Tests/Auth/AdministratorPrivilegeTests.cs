@@ -155,6 +155,9 @@ namespace Backend.Tests.Auth
 
                 await db.InclusivePartitionAdd(session, privilegeCache, Permissions.Add_Sites, partition.Id, annex);
 
+                // Site by site rights give no partition: the partition list is empty, not an error.
+                Assert.Empty(await db.Partitions.FilterPartitionByPermission(session, Permissions.View_Sites).ToListAsync());
+
                 return await db.Privileges.AsNoTracking().Where(e => e.AdministratorId == ann.Id && e.ActorId == annex.Id)
                     .Select(e => e.PermissionId).ToListAsync();
             });
