@@ -156,6 +156,18 @@ namespace Backend.Tests.Visitors
             Assert.Single(web.Tasks.GetTasks($"{Guid.Empty}::visit::checkin::{id}"));
         }
 
+        /// <summary>
+        /// A room's local day ahead of UTC takes its first slots from the last slots of the UTC day before: at UTC+2
+        /// the UTC 23:45 slot is the local 01:45 slot, at UTC+13 the UTC 12:30 slot is the local 01:30 slot.
+        /// </summary>
+        [Fact]
+        public void ARoomsLocalDayTakesItsFirstSlotsFromTheUtcDayBefore()
+        {
+            Assert.Equal((UInt128)1 << 7, ProtectorNet.Db.Visitor.Reservation.MergeBits((UInt128)1 << 95, (UInt128)0, 8));
+            Assert.Equal((UInt128)1 << 6, ProtectorNet.Db.Visitor.Reservation.MergeBits((UInt128)1 << 50, (UInt128)0, 52));
+            Assert.Equal((UInt128)1 << 8, ProtectorNet.Db.Visitor.Reservation.MergeBits((UInt128)0, (UInt128)1, 8));
+        }
+
         [Fact]
         public async Task AVisitThatEndsBeforeItStartsOrHasPassedIsRefusedWithItsMessage()
         {
