@@ -41,6 +41,12 @@ namespace Backend.Tests.Schedules
                 ? new[] { Span(day, 0, 1439, UserTimeZoneMode.NotAllowed) }
                 : new[] { Span(day, 0, 479, UserTimeZoneMode.NotAllowed), Span(day, 480, 1019, UserTimeZoneMode.Allowed), Span(day, 1020, 1439, UserTimeZoneMode.NotAllowed) });
 
+            // A day that stops at 23:20 leaves its last minutes without a mode and is refused.
+            var shortSaturday = spans.Take(spans.Count() - 1).Append(Span(6, 0, 1400, UserTimeZoneMode.NotAllowed));
+            var refused = await client.PostAsync("/api/UserTimeZones", new StringContent(
+                $"{{\"PartitionIds\":[{partitionId}],\"Name\":\"Staff hours\",\"TimeSpans\":[{string.Join(",", shortSaturday)}]}}", Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+
             var added = await client.PostAsync("/api/UserTimeZones", new StringContent(
                 $"{{\"PartitionIds\":[{partitionId}],\"Name\":\"Staff hours\",\"TimeSpans\":[{string.Join(",", spans)}]}}", Encoding.UTF8, "application/json"));
 
