@@ -129,8 +129,10 @@ namespace Backend.Tests.Auth
             Assert.Equal(HttpStatusCode.OK, (await asBob.GetAsync("/api/Administrators")).StatusCode);
             Assert.Equal(HttpStatusCode.Forbidden, (await asBob.GetAsync($"/api/SecurityGroups/{groupId}/Privileges")).StatusCode);
             var others = await asBob.GetStringAsync("/api/Administrators/ByPrivilege/View_Administrators/true");
-            Assert.Contains("\"firstName\":\"Ann\"", others);
-            Assert.DoesNotContain("\"firstName\":\"Bob\"", others);
+            // Only the id and name of each administrator come back, not the whole account.
+            Assert.Contains("\"name\":\"Ann Lee\"", others);
+            Assert.DoesNotContain("Bob Ray", others);
+            Assert.DoesNotContain("firstName", others);
         }
 
         [Fact]
