@@ -38,6 +38,10 @@ namespace Backend.Tests.Schedules
 
             Assert.True(added.StatusCode == HttpStatusCode.OK, await added.Content.ReadAsStringAsync());
             var id = (int)JObject.Parse(await added.Content.ReadAsStringAsync())["ids"]![0]!;
+            // Saving the group with its own name is no clash with itself.
+            var renamed = await client.PutAsync($"/api/FloorHolidayGroups/{id}", new StringContent(
+                "{\"Properties\":[{\"Name\":\"Name\",\"Value\":\"Upper floors\"}]}", Encoding.UTF8, "application/json"));
+            Assert.True(renamed.StatusCode == HttpStatusCode.OK, await renamed.Content.ReadAsStringAsync());
             var listed = await client.GetAsync($"/api/FloorHolidayGroups?partitionId={partitionId}");
             var list = await listed.Content.ReadAsStringAsync();
             Assert.True(listed.StatusCode == HttpStatusCode.OK, list);
