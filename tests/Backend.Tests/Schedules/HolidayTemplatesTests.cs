@@ -11,7 +11,7 @@ namespace Backend.Tests.Schedules
     /// <summary>
     /// The web server's holiday templates (/api/Holidays/Templates): the holiday time zone each door
     /// holiday group of a partition takes, kept for the next holidays; a template naming a partition
-    /// that does not exist is refused.
+    /// that does not exist is refused, when added and when replaced.
     /// </summary>
     public class HolidayTemplatesTests
     {
@@ -43,6 +43,12 @@ namespace Backend.Tests.Schedules
             var unknown = await client.PostAsync("/api/Holidays/Templates", Schedule.Json(Template(partitionId + 100)));
             Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
             Assert.Contains("Partition ID required.", await unknown.Content.ReadAsStringAsync());
+            var templateId = (int)JObject.Parse(await added.Content.ReadAsStringAsync())["id"]!;
+            var moved = await client.PutAsync($"/api/Holidays/Templates/{templateId}", Schedule.Json(Template(partitionId + 100)));
+            Assert.Equal(HttpStatusCode.BadRequest, moved.StatusCode);
+            Assert.Contains("Partition ID required.", await moved.Content.ReadAsStringAsync());
+            var replaced = await client.PutAsync($"/api/Holidays/Templates/{templateId}", Schedule.Json(Template(partitionId)));
+            Assert.True(replaced.StatusCode == HttpStatusCode.OK, await replaced.Content.ReadAsStringAsync());
             using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
                 Assert.Equal(1, await db.HolidayTemplates.CountAsync());
         }
