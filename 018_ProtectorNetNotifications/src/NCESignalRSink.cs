@@ -169,7 +169,7 @@ namespace ProtectorNet.Notifications
                     // Each user gets the "_system" metadata plus entries keyed by their own id,
                     // with duplicates removed. The list is set on a per-user copy of the shared
                     // per-language object just before this user's sends.
-                    var userFormatted = WithMetadata(formatted, globalMetadata
+                    var userFormatted = formatted.WithMetadata(globalMetadata
                         .Union(wrapper.MetadataResults.Results.Where(e => e.Key == user.Id.ToString()).SelectMany(e => e.Value))
                         .Distinct()
                         .ToList());
@@ -244,28 +244,6 @@ namespace ProtectorNet.Notifications
             return b;
         }
 
-        private static RealtimeNotification WithMetadata(RealtimeNotification source, List<string> metadata)
-        {
-            return new RealtimeNotification
-            {
-                Id = source.Id,
-                SourceType = source.SourceType,
-                SourceName = source.SourceName,
-                SourceId = source.SourceId,
-                Message = source.Message,
-                Link = source.Link,
-                Date = source.Date,
-                Metadata = metadata,
-                UserId = source.UserId,
-                NotificationType = source.NotificationType,
-                PartitionId = source.PartitionId,
-                StateValues = source.StateValues,
-                CameraAssociationDevice = source.CameraAssociationDevice,
-                CameraAssociationTime = source.CameraAssociationTime,
-                UniqueId = source.UniqueId
-            };
-        }
-
         /// <summary>
         /// Returns a client-side route fragment for the entity the notification concerns, or null
         /// when none applies. Door, panel and action plan states match by case-insensitive prefix.
@@ -322,7 +300,7 @@ namespace ProtectorNet.Notifications
             public string Link { get; set; }
             public DateTime Date { get; set; }
             /// <summary>
-            /// Replaced for each user in Execute just before sending.
+            /// Set on each user's copy in Execute just before sending.
             /// </summary>
             public List<string> Metadata { get; set; }
 
@@ -337,6 +315,16 @@ namespace ProtectorNet.Notifications
 
             // For re-rendering
             public Guid UniqueId { get; set; }
+
+            /// <summary>
+            /// A copy of this notification with its own metadata list.
+            /// </summary>
+            public RealtimeNotification WithMetadata(List<string> metadata)
+            {
+                var copy = (RealtimeNotification)MemberwiseClone();
+                copy.Metadata = metadata;
+                return copy;
+            }
         }
     }
 }
