@@ -220,7 +220,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
         {
             try
             {
-                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                if (!IsAuthorized())
                     return "Login Failed";
 
                 using var db = await GetDb();
@@ -260,7 +260,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
-                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                if (!IsAuthorized())
                     return;
 
                 var tenantPrefix = $"tenant::{tenantId}::";
@@ -277,7 +277,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
         //Call SendACK when done
         public async Task PanelDisconnected(Guid eventId, Guid tenantId, int alarmPanelId, int partitionId, int customerId, string integrationId)
         {
-            if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+            if (!IsAuthorized())
                 return;
             tenantId = GetTenantId();
             var tenantPrefix = $"tenant::{tenantId}::";
@@ -288,7 +288,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
 
         public async Task UpdateKeypadText(Guid tenantId, int alarmPanelId, string keypadText)
         {
-            if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+            if (!IsAuthorized())
                 return;
             tenantId = GetTenantId();
             var tenantPrefix = $"tenant::{tenantId}::";
@@ -303,7 +303,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
-                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                if (!IsAuthorized())
                     return;
 
                 using var db = await GetDb();
@@ -333,7 +333,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
-                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                if (!IsAuthorized())
                     return;
 
                 if(partitionTrigger == null)
@@ -397,7 +397,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
-                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                if (!IsAuthorized())
                     return;
 
                 if (message == null)
@@ -430,7 +430,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
-                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                if (!IsAuthorized())
                     return;
 
                 if (message == null || message.Count == 0)
@@ -456,7 +456,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
-                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                if (!IsAuthorized())
                     return false;
 
                 if (message == null)
@@ -486,7 +486,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
-                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                if (!IsAuthorized())
                     return;
 
                 if (message == null)
@@ -519,7 +519,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             using var _context = await GetDb();
             try
             {
-                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                if (!IsAuthorized())
                     return;
 
                 await _renbelixDataManager.SyncPanelAsync(_context, integrationId, syncPanel.Partitions);
@@ -538,7 +538,7 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
             tenantId = GetTenantId();
             try
             {
-                if (!_sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) || !session.Authorized)
+                if (!IsAuthorized())
                     return;
 
                 if (message == null)
@@ -565,6 +565,11 @@ namespace ProtectorNet.Alarm.RENBELIX.SignalR
                 _logger.LogError(ex.Message);
             }
         }
+
+        /// <summary>
+        /// True when this connection's bridge session has logged in.
+        /// </summary>
+        private bool IsAuthorized() => _sessionStore.TryGetSessionByConnectionId(Context.ConnectionId, out var session) && session.Authorized;
 
         private async Task SendACK(string integrationId, Guid eventId)
         {
