@@ -15,11 +15,12 @@ namespace ProtectorNet.RealTime;
 /// changes to SignalR groups keyed by tenant and status id. Roughly every 30 seconds it also
 /// removes expired subscriptions.
 /// </summary>
-public class SignalRStatusEmitter(IStatusTracker statusTracker, IHubContext<NotificationHub> hubContext, Microsoft.Extensions.DependencyInjection.IServiceScopeFactory serviceScopeFactory) : BackgroundService
+public class SignalRStatusEmitter(IStatusTracker statusTracker, IHubContext<NotificationHub> hubContext, Microsoft.Extensions.DependencyInjection.IServiceScopeFactory serviceScopeFactory, ILogger<SignalRStatusEmitter> logger) : BackgroundService
 {
     private readonly IStatusTracker _statusTracker = statusTracker;
     private readonly Microsoft.Extensions.DependencyInjection.IServiceScopeFactory _serviceScopeFactory = serviceScopeFactory;
     private readonly IHubContext<NotificationHub> _hubContext = hubContext;
+    private readonly ILogger<SignalRStatusEmitter> _logger = logger;
     private DateTime _lastCleanup = DateTime.UtcNow;
 
     protected override async Task ExecuteAsync(CancellationToken stoppingToken)
@@ -40,7 +41,7 @@ public class SignalRStatusEmitter(IStatusTracker statusTracker, IHubContext<Noti
                     }
                     catch (Exception ex)
                     {
-                        LogFailure(ex, "Realtime subscription cleanup failed.");
+                        _logger.LogError(ex, "Realtime subscription cleanup failed.");
                     }
                 }
 
@@ -110,15 +111,9 @@ public class SignalRStatusEmitter(IStatusTracker statusTracker, IHubContext<Noti
             }
             catch (Exception ex)
             {
-                LogFailure(ex, "Realtime status emission failed.");
+                _logger.LogError(ex, "Realtime status emission failed.");
             }
         }
-    }
-
-    private void LogFailure(Exception ex, string message)
-    {
-        using Microsoft.Extensions.DependencyInjection.IServiceScope scope = _serviceScopeFactory.CreateScope();
-        scope.ServiceProvider.GetService<ILogger<SignalRStatusEmitter>>()?.LogError(ex, message);
     }
 
     private async Task CleanupSubscriptions()

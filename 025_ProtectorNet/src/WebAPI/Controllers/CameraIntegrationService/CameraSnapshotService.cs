@@ -102,8 +102,6 @@ public class CameraSnapshotService : SydeRo
         try
         {
             var session = await GetAdminSession();
-            try
-            {
             var partitions = await session.GetPartitions();
             IQueryable<StoredNotification> query = db.StoredNotifications
                 .Include(e => e.CameraNotification).ThenInclude(e => e.Camera)
@@ -182,11 +180,6 @@ public class CameraSnapshotService : SydeRo
             }
 
             return Ok(new GenericListResponse<SnapshotResponse>(results));
-            }
-            catch (Exception)
-            {
-                throw;
-            }
         }
         finally { if (db != null) db.Dispose(); }
     }
