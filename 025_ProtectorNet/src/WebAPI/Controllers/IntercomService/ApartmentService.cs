@@ -163,7 +163,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 if (intercoms.Any(e => e.Integration.IntegrationType == IntercomIntegrationType.AxisIntercom))
                 {
                     //Check Axis integration and check for duplicate apartments on same intercoms
-                    if (!uint.TryParse(request.Unit, out var unitNumber) || unitNumber > 99)
+                    if (!uint.TryParse(request.Unit, out var unitNumber) || unitNumber < 1 || unitNumber > 99)
                         return await ReturnValidationError(request, new ValidationResult("Unit value must be between 1 and 99."));
 
                     // Floors above 98 are rejected; for example, 98 passes and 99 fails.
