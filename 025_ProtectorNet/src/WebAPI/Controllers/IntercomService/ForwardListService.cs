@@ -161,7 +161,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             {
                 // Entries are matched by Id. A request entry whose Id matches no existing number
                 // becomes a new row, and its Id is not copied onto that row.
-                var existing = result.Numbers.FirstOrDefault(e => e.Id == num.Id);
+                var existing = num.Id == 0 ? null : result.Numbers.FirstOrDefault(e => e.Id == num.Id);
                 if (existing == null)
                 {
                     result.Numbers.Add(new ForwardListNumber
@@ -187,10 +187,13 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             }
             // Remove numbers which are not included in request
             var removed = result.Numbers.Where(e => !request.Numbers.Any(f => f.Id == e.Id)).ToList();
-            // Existing numbers left out of the request are marked Deleted in the change tracker;
-            // the rows are removed when SaveChangesAsync runs.
+            // Existing numbers left out of the request are marked Deleted in the change tracker and
+            // dropped from Numbers; the rows are removed when SaveChangesAsync runs.
             foreach (var num in removed)
+            {
                 db.Entry(num).State = EntityState.Deleted;
+                result.Numbers.Remove(num);
+            }
 
             // Validate forwarding configuration (strategy vs amount of numbers)
             var validation = await ValidateForwardList(db, session, result);
