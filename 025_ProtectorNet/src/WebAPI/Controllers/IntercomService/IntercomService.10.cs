@@ -68,7 +68,7 @@ public partial class IntercomService : SydeRo
 			return ReturnNotFoundError("callId", callId);
 
 		// Either miss is reported against callId, so callers see one error for both cases.
-		if (!recordingSession.Calls.TryGetCall(callId, out var call))
+		if (!recordingSession.Calls.TryGetCall(callId, out var call) || call.SourceId != id)
 			return ReturnNotFoundError("callId", callId);
 
 		// Source type, id, extension and time come from the recorded call, while the name and

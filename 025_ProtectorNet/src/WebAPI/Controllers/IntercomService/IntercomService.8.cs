@@ -64,7 +64,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
             {
                 return ReturnNotFoundError("callId", callId);
             }
-            if (!session1.Calls.TryGetCall(callId, out var callSession))
+            if (!session1.Calls.TryGetCall(callId, out var callSession) || callSession.SourceId != id)
             {
                 return ReturnNotFoundError("callId", callId);
             }

@@ -59,7 +59,7 @@ public partial class IntercomService : SydeRo
         if (!_recordingSessionStore.TryGetSessionByCallId(tenant.Id, callId, out var recordingSession))
             return ReturnNotFoundError(nameof(callId), callId);
 
-        if (!recordingSession.Calls.TryGetCall(callId, out var callSession))
+        if (!recordingSession.Calls.TryGetCall(callId, out var callSession) || callSession.SourceId != id)
             return ReturnNotFoundError(nameof(callId), callId);
 
 
