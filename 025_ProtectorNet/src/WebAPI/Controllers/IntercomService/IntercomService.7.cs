@@ -76,9 +76,11 @@ public partial class IntercomService : SydeRo
             recordingSession?.Config.Delete(configTransactionId, intercom.Integration);
         }
 
-        // The query is not limited to this intercom's apartments; any apartment whose linked
-        // intercoms all have DeletedOn set, or that has no links at all, is selected.
+        // Only live apartments linked to this intercom are selected, and only when all of their
+        // linked intercoms now have DeletedOn set.
         var orphanedApartments = await db.Apartments
+            .FilterSoftDeleted()
+            .Where(e => e.Intercoms.Any(a => a.Intercom.Id == intercom.Id))
             .Where(e => !e.Intercoms.Any(a => !a.Intercom.DeletedOn.HasValue))
             .ToListAsync();
 
