@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Security.Claims;
@@ -139,15 +140,16 @@ public class MobileCredentialController : SydeRo
 
         if (request.Properties.Where(e => e.Name.ToLower() == "numofuses").Any())
         {
-            string numOfUses = request.Properties.Where(e => e.Name.ToLower() == "numofuses" && e.Value != null).Select(e => e.Value).FirstOrDefault().ToString();
-            if(int.Parse(numOfUses) < 0) 
+            string numOfUses = request.Properties.Where(e => e.Name.ToLower() == "numofuses" && e.Value != null).Select(e => e.Value).FirstOrDefault()?.ToString();
+            if(!int.TryParse(numOfUses, out var parsedNumOfUses) || parsedNumOfUses < 0) 
                 return await ReturnValidationError(request, new ValidationResult("Number Of Uses can not be less than 0"));
         }
 
         if(request.Properties.Where(e => e.Name.ToLower() == "startedon").Any())
         {
-            DateTime startedDate = DateTime.Parse(request.Properties.Where(e => e.Name.ToLower() == "startedon" && e.Value != null).Select(e => e.Value).FirstOrDefault().ToString());
-            if (startedDate < DateTime.Now || startedDate > visitorPass.ExpiresOn)
+            if (!DateTime.TryParse(request.Properties.Where(e => e.Name.ToLower() == "startedon" && e.Value != null).Select(e => e.Value).FirstOrDefault()?.ToString(), null, DateTimeStyles.AdjustToUniversal, out DateTime startedDate))
+                return await ReturnValidationError(request, new ValidationResult("Invalid start date."));
+            if (startedDate < DateTime.UtcNow || startedDate > visitorPass.ExpiresOn)
                 return await ReturnValidationError(request, new ValidationResult("Invalid start date. Past dates are not allowed."));
 
             TimeSpan? timeDiff = visitorPass.ExpiresOn - startedDate;
@@ -157,8 +159,9 @@ public class MobileCredentialController : SydeRo
 
         if(request.Properties.Where(e => e.Name.ToLower() == "expireson").Any())
         {
-            DateTime expiresOn = DateTime.Parse(request.Properties.Where(e => e.Name.ToLower() == "expireson" && e.Value != null).Select(e => e.Value).FirstOrDefault().ToString());
-            if (expiresOn < DateTime.Now || expiresOn < visitorPass.StartedOn)
+            if (!DateTime.TryParse(request.Properties.Where(e => e.Name.ToLower() == "expireson" && e.Value != null).Select(e => e.Value).FirstOrDefault()?.ToString(), null, DateTimeStyles.AdjustToUniversal, out DateTime expiresOn))
+                return await ReturnValidationError(request, new ValidationResult("Invalid expiration date."));
+            if (expiresOn < DateTime.UtcNow || expiresOn < visitorPass.StartedOn)
                 return await ReturnValidationError(request, new ValidationResult("Invalid expiration date. Past dates are not allowed."));
 
             TimeSpan? timeDiff = expiresOn - visitorPass.StartedOn;
@@ -278,7 +281,7 @@ public class MobileCredentialController : SydeRo
         if (mobileCred == null)
             return ReturnNotFoundError(nameof(id), id);
 
-        if (string.IsNullOrEmpty(mobileCred.PushToken) && string.IsNullOrEmpty(mobileCred.VoipToken))
+        if (string.IsNullOrEmpty(mobileCred.PushToken))
             return await ReturnValidationError(id, new ValidationResult("No push token registered for this credential"));
 
         if (_obsidianSignalRClientV2 == null || !_obsidianSignalRClientV2.Connected)
