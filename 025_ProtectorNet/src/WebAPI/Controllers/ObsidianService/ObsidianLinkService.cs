@@ -57,6 +57,7 @@ namespace ProtectorNet.WebAPI.Controllers.ObsidianService
         }
 
         [HttpDelete("api/ServerLink")]
+        [RequiresSysAdmin()]
         public async Task<IActionResult> UnlinkServer()
         {
             if (_multiTenantConfigurationManager.MultiTenantMode)
