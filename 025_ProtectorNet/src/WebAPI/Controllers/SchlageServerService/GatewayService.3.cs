@@ -121,6 +121,11 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                         .Where(e => e.Id == gateway.SiteId)
                         .FirstOrDefaultAsync(ct);
 
+                if (site is null)
+                {
+                    return ReturnNotFoundError(nameof(gateway.SiteId), gateway.SiteId.ToString());
+                }
+
                 var siteTimeZone = SystemTimeZoneHelper.FindTimeZoneByStandardName(site.TimeZone);
                 var localTime = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, siteTimeZone);
 

@@ -93,6 +93,10 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 
             //Add site local clock time
             var site = await Db.Sites.FilterSoftDeleted().Where(e => e.Id == gateway.SiteId).FirstOrDefaultAsync();
+            if (site is null)
+            {
+                return ReturnNotFoundError("SiteId", gateway.SiteId);
+            }
             var tz = SystemTimeZoneHelper.FindTimeZoneByStandardName(site.TimeZone);
             DateTime localTime = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, tz);
             // Builds the time as year, month, day, hour, minute and second, each after the year
