@@ -107,6 +107,8 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 			string auth = Convert.ToBase64String(Encoding.UTF8.GetBytes(buf));
 
 			var result = await _engageCloudService.GetEngageFirmwareInfo(auth, deviceType);
+			if (result == null || !result.Any())
+				return ReturnNotFoundError(nameof(deviceType), deviceType);
 			return Ok(result[0]);
 
 		}
@@ -375,7 +377,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 				.FilterSoftDeleted()
 				.FirstOrDefaultAsync();
 
-			if (records == null)
+			if (records == null || (siteReference != "all" && records.Count == 0))
 				return ReturnNotFoundError(nameof(siteReference), siteReference);
 
 			foreach (var record in records) {
@@ -520,12 +522,12 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 
 
 
-			var result = await _engageCloudService.EditEngageSiteName(auth, request.SiteReference, request.NewName);
-
 			record.Name = request.NewName;
 
 			if (!this.Validate(record))
 				return await ReturnValidationError(request, LastValidationResults.ToArray());
+
+			var result = await _engageCloudService.EditEngageSiteName(auth, request.SiteReference, request.NewName);
 
 			_adminActivityFactory.Create(db, record, ActivityType.Updated);
 			var changeCount = await db.SaveChangesAsync();
@@ -748,8 +750,8 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService {
 					item.LinkId = "";
 
 					var SchlageLock = await db.SchlageLocks.FilterSoftDeleted().Where(e => e.SerialNumberShort == item.SerialNumberShort).FirstOrDefaultAsync();
-					SchlageLock.DoSoftDelete();
-					if (SchlageLock.InsideReaderId != null) {
+					SchlageLock?.DoSoftDelete();
+					if (SchlageLock?.InsideReaderId != null) {
 						var insideReader = db.Readers.Where(a=> a.Id == SchlageLock.InsideReaderId).First();
 						insideReader.DoSoftDelete();
 					}

@@ -128,6 +128,8 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var auth = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(buf));
             // make sure to ge the right site -> right user and password combo based off the user names from the api key
             var result = await _engageCloudService.GetEngageFirmwareInfo(auth, deviceType);
+            if (result == null || !result.Any())
+                return ReturnNotFoundError(nameof(deviceType), deviceType);
             return Ok(result[0]);
         }
 
@@ -333,7 +335,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync();
 
-            if (records == null)
+            if (records == null || (siteReference != "all" && records.Count == 0))
                 return ReturnNotFoundError(nameof(siteReference), siteReference);
 
             // For each site registered in our database, make a request to the engage app
@@ -609,11 +611,12 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var buf = $"{record.Email}:{password}";
             
             var auth = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(buf));
-            var result = await _engageCloudService.EditEngageSiteName(auth, request.SiteReference, request.NewName);
             record.Name = request.NewName;
 
             if (!Validate(record))
                 return await ReturnValidationError(request, LastValidationResults.ToArray());
+
+            var result = await _engageCloudService.EditEngageSiteName(auth, request.SiteReference, request.NewName);
 
             _adminActivityFactory.Create(db, record, ActivityType.Modified);
 
@@ -808,7 +811,12 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 if (panel.LinkedLocks.Where(e => e.DeletedOn == null == true).Count() > 0)
                     return await ReturnValidationError($"Please delete all linked locksets from '{panel.Name}' First"); 
 
-                try { result = await _engageCloudService.DeleteEngageDevice(auth, devRecord.SiteReference, devRecord.DeviceReference); } catch (Exception) { }
+                try { result = await _engageCloudService.DeleteEngageDevice(auth, devRecord.SiteReference, devRecord.DeviceReference); }
+                catch (Exception ex)
+                {
+                    _logger.LogWarning(ex, "Failed to delete gateway {DeviceReference} from the Engage cloud", devRecord.DeviceReference);
+                    return await ReturnValidationError($"Unable to delete '{panel.Name}' from the Engage cloud");
+                }
 
                 // delete all the devices that are linked to this gateway from our database
                 var locksRecord = await db.SchlageDevices
@@ -828,8 +836,9 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                         .Where(e => e.SerialNumberShort == item.SerialNumberShort)
                         .FirstOrDefaultAsync();
 
-                    ServiceExtensionHelpers.DoSoftDelete(SchlageLock);
-                    if (SchlageLock.InsideReaderId != null)
+                    if (SchlageLock != null)
+                        ServiceExtensionHelpers.DoSoftDelete(SchlageLock);
+                    if (SchlageLock?.InsideReaderId != null)
                     {
                         var insideReader = db.Readers.Where(a => a.Id == SchlageLock.InsideReaderId).First();
                         ServiceExtensionHelpers.DoSoftDelete(insideReader);
