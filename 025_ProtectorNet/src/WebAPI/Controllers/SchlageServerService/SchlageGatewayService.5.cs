@@ -112,11 +112,13 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                             request.DeviceReference,
                             request.Timestamp
                         );
-                    // A reply with no device reference returns its friendly name at once, before
-                    // the activity is logged and before the save.
-                    if (response.DeviceReference == null) return Ok(new GenericFindResponse<string>(response.FriendlyName));
-                    edgeDevice.Timestamp = response.Timestamp;
-                    activeLockName = response.FriendlyName;
+                    // A reply with no device reference keeps the requested name and timestamp, and
+                    // the other edits are still logged and saved.
+                    if (response.DeviceReference != null)
+                    {
+                        edgeDevice.Timestamp = response.Timestamp;
+                        activeLockName = response.FriendlyName;
+                    }
                 }
                 catch (Exception) { }
                 // Both records receive the same final name.
