@@ -254,6 +254,7 @@ public class SecurityGroupService : SydeRo
         _adminActivityFactory.Create(db, securityGroup, ActivityType.AddedChildToTarget, administrator);
 
         var response = new GenericUpdateResponse(id, await db.SaveChangesAsync());
+        await _privilegeCache.UpdateAdmin(session.TenantId, administrator.Id);
         return response;
     }
 
@@ -364,7 +365,9 @@ public class SecurityGroupService : SydeRo
         }
 
         securityGroup.Administrators.Remove(association);_adminActivityFactory.Create(db, securityGroup, ActivityType.AddedChildToTarget, administrator);
-        return new GenericUpdateResponse(id, await db.SaveChangesAsync());
+        var removeChangeResult = await db.SaveChangesAsync();
+        await _privilegeCache.UpdateAdmin(session.TenantId, administrator.Id);
+        return new GenericUpdateResponse(id, removeChangeResult);
     }
 
     /// <summary>

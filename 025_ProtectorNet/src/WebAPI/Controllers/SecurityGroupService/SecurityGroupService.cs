@@ -203,6 +203,7 @@ public class SecurityGroupService : SydeRo
         // The activity entry names the added administrator as the actor of the change.
         _adminActivityFactory.Create(db, securityGroup, ActivityType.ModifiedChild, administrator);
         var saveChangeResult = await db.SaveChangesAsync();
+        await _privilegeCache.UpdateAdmin(session.TenantId, administrator.Id);
         return new GenericUpdateResponse(id, saveChangeResult);
     }
 
@@ -274,7 +275,9 @@ public class SecurityGroupService : SydeRo
         // membership.
         securityGroup.Administrators.Remove(association);
         _adminActivityFactory.Create(db, securityGroup, ActivityType.ModifiedChild, administrator);
-        return new GenericUpdateResponse(id, await db.SaveChangesAsync());
+        var removeChangeResult = await db.SaveChangesAsync();
+        await _privilegeCache.UpdateAdmin(session.TenantId, administrator.Id);
+        return new GenericUpdateResponse(id, removeChangeResult);
     }
     /// <summary>
     /// Flattens a request keyed by permission, then by partition id, into Privilege rows, where
