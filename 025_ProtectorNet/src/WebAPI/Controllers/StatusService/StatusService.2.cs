@@ -140,17 +140,17 @@ public partial class StatusService: SydeRo
         // site and partition together. aid with sid matches a site-and-partition pair or the
         // door's own Id. aid alone matches SiteId or Id. sid alone matches PartitionId. Every
         // non-default branch also requires the Doors category.
-        var predicate = new Func<Db.DoorStatusDevice, bool>(x => x != null);
+        System.Linq.Expressions.Expression<Func<Db.DoorStatusDevice, bool>> predicate = x => x != null;
         if (tid is not null)
-            predicate = s => ((s != null && s.Category == StatusEntityCategory.Doors) && (s?.ParentId == tid || (s?.ParentId == aid && s?.PartitionId == sid)));
+            predicate = s => ((s != null && s.Category == StatusEntityCategory.Doors) && (s.ParentId == tid || (s.ParentId == aid && s.PartitionId == sid)));
         else if (aid is not null && sid is not null)
             predicate = s => (s != null && s.Category == StatusEntityCategory.Doors) && ((s.SiteId == aid && s.PartitionId == sid) || s.Id == aid);
         else if (aid is not null)
             predicate = s => (s != null && s.Category == StatusEntityCategory.Doors) && ((s.SiteId == aid) || s.Id == aid);
         else if (sid is not null)
-            predicate = s => (s != null && s.Category == StatusEntityCategory.Doors) && s?.PartitionId == sid;
+            predicate = s => (s != null && s.Category == StatusEntityCategory.Doors) && s.PartitionId == sid;
 
-        query = query.Where(s => predicate(s));
+        query = query.Where(predicate);
 
         // Access points are fetched for the first non-null of sid, aid and tid. When all three are
         // null, the comparison is against a null PanelId.
