@@ -156,6 +156,12 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
 
             foreach (var device in devices)
             {
+                var record = await Convert(device);
+                if ((partitionId != null && record.PartitionId != partitionId) || (parentId != null && record.ParentId != parentId))
+                {
+                    continue;
+                }
+
                 // Example: with groupBy Group, a device with PartitionId 3 looks for a node whose
                 // Id is 3. SingleOrDefault returns null when none matches and throws if more than
                 // one does.
@@ -168,7 +174,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                     var child2 = await Convert(device);
                     child = new StatusNode<T>
                     {
-                        Id = child2.Id,
+                        Id = groupBy == StatusEntityCategory.Site ? device.SiteId : device.PartitionId,
                         Name = child2.Name,
                         Type = child2.Type,
                         Category = child2.Category,
@@ -180,7 +186,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                 }
                 // Every device is added to its node's children, including the one that created the
                 // node.
-                child.Children.Add(await Convert(device));
+                child.Children.Add(record);
             }
 
             return children;
@@ -272,7 +278,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                 {
                     Name = "Sites",
                     StatusId = "Cameras::Sites",
-                    Children = (await ConvertDeviceIntoStatus(db.Sites, e => e.ToSiteStatusRecord(_recordingSessionStore, _statusTracker), StatusEntityCategory.Site, partitionId, parentId))
+                    Children = (await ConvertDeviceIntoStatus(await db.Sites.FilterSoftDeleted().ToListAsync(), e => e.ToSiteStatusRecord(_recordingSessionStore, _statusTracker), StatusEntityCategory.Site, partitionId, parentId))
                         .Filter(db.PartitionFilterResult(session.TenantId))
                         .ToList<BaseStatusRecord>(),
                 },
@@ -281,7 +287,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                 {
                     Name = "Cameras",
                     StatusId = "Sites::Cameras",
-                    Children = (await ConvertDeviceIntoStatus(db.Cameras, ConvertCamera, StatusEntityCategory.Group, partitionId, parentId))
+                    Children = (await ConvertDeviceIntoStatus(await db.Cameras.FilterSoftDeleted().ToListAsync(), ConvertCamera, StatusEntityCategory.Group, partitionId, parentId))
                         .Filter(db.PartitionFilterResult(session.TenantId))
                         .ToList<BaseStatusRecord>(),
                 },
@@ -290,7 +296,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                 {
                     Name = "Intercoms",
                     StatusId = "Sites::Intercoms",
-                    Children = (await ConvertDeviceIntoStatus(db.Intercoms, ConvertIntercom, StatusEntityCategory.Group, partitionId, parentId))
+                    Children = (await ConvertDeviceIntoStatus(await db.Intercoms.FilterSoftDeleted().ToListAsync(), ConvertIntercom, StatusEntityCategory.Group, partitionId, parentId))
                         .Filter(db.PartitionFilterResult(session.TenantId))
                         .ToList<BaseStatusRecord>(),
                 },
