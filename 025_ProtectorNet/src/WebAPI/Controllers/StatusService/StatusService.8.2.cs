@@ -32,7 +32,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
     /// Either cookie login or an API key is accepted on every action of this service.
     /// </summary>
     [Authorize(AuthenticationSchemes = "Cookies" + "," + "apikey")]
-    public class StatusService : ProtectorNet.WebServices.SydeRo
+    public partial class StatusService : ProtectorNet.WebServices.SydeRo
     {
         public async Task<IActionResult> GetServiceOutputStatusesPaged(
              int? siteId = null
@@ -55,13 +55,13 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                 var devices = (from pr in prn join d in ioDevices on pr.RelayConfigurationID equals d.RelayConfigurationID where pr.RelayConfigurationID == d.RelayConfigurationID select d);
 
                 // Filters on equality with the nullable siteId, partitionId and panelId. An
-                // omitted argument compares against null, so the caller needs all three to get
-                // rows. The paging request is never applied, and every matching device comes back
+                // omitted argument applies no filter on that key.
+                // The paging request is never applied, and every matching device comes back
                 // in one list.
                 var result = (from device in database.IOStatusDevices.AsQueryable()
-                              where device.PanelRelayConfiguration.PartitionPanel.Panel.PanelID == panelId &&
-                              device.PanelRelayConfiguration.PartitionPanel.Panel.Partition.PartitionID == partitionId &&
-                              device.PanelRelayConfiguration.PartitionPanel.Panel.Partition.Site.SiteID == siteId
+                              where (panelId == null || device.PanelRelayConfiguration.PartitionPanel.Panel.PanelID == panelId) &&
+                              (partitionId == null || device.PanelRelayConfiguration.PartitionPanel.Panel.Partition.PartitionID == partitionId) &&
+                              (siteId == null || device.PanelRelayConfiguration.PartitionPanel.Panel.Partition.Site.SiteID == siteId)
                               select new OutputStatus
                               {
                                   Site = new Site
