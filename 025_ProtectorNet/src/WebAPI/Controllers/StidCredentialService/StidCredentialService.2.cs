@@ -278,7 +278,9 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
             var cardNumberString = "";
             if (isOrange == false)
             {
-                cardNumber = long.Parse(request.CardNumber);
+                if (!long.TryParse(request.CardNumber, out cardNumber) || cardNumber > uint.MaxValue)
+                    return await ReturnValidationError(request, new ValidationResult(
+                        "Please Input a valid Card Number", new[] { nameof(request.CardNumber) }));
                 cardNumberString = cardNumber.ToString("X");
             }
 
@@ -313,7 +315,7 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
                         cardNumber = long.Parse(request.CardNumber.Substring(0, 5));
                     }
                     else
-                        body.PrivateorStidId = request.CardNumber.PadLeft(5, '0');
+                        body.PrivateorStidId = "000-" + request.CardNumber.PadLeft(5, '0');
 
                     try
                     {
@@ -401,7 +403,12 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
             if (customer.StidAccessToken == null)
                 return ReturnNotFoundError(nameof(customer.StidAccessToken), customer.StidAccessToken);
 
+            if (body.Ids == null || body.Ids.Length == 0)
+                return await ReturnValidationError(body, new ValidationResult(
+                    "Please Input at least one card id", new[] { nameof(body.Ids) }));
             var result = await _stidServer.RevokeVirtualCard(customer.StidAccessToken, body.SiteId, body.Ids[0]);
+            for (var i = 1; i < body.Ids.Length; i++)
+                result = await _stidServer.RevokeVirtualCard(customer.StidAccessToken, body.SiteId, body.Ids[i]);
 
             return Ok(result);
         }
@@ -446,7 +453,7 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
             var card = await db.Cards
                 .Where(e => e.Id == id && permittedUsers.Any(u => u.Id == e.User.Id))
                 .FirstOrDefaultAsync();
-            if (card == null)
+            if (card == null || card.StidSiteId == null || card.StidCardId == null)
                 return ReturnNotFoundError(nameof(id), id);
             var result = await _stidServer.DeleteVirtualCard(customer.StidAccessToken,
                 (long)card.StidSiteId, (long)card.StidCardId);
