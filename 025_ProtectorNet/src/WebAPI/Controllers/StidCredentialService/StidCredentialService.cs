@@ -168,14 +168,14 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
                 // Duplicate check only runs when a number is given: it looks for an undeleted card
                 // of this customer, held by an undeleted user sharing any partition with the
                 // target user, with that number and either SiteCode 1 or an existing STid link.
-                if (request.CardNumber != null)
+                if (long.TryParse(request.CardNumber, out var requestedNumber))
                 {
                     var partitions = user.Partitions.Select(e => e.PartitionId).ToList();
                     
                     var card = await db.Users.FilterSoftDeleted().SelectMany(e => e.Partitions)
                         .Where(e => partitions.Contains(e.PartitionId))
                         .Select(e => e.User).SelectMany(e => e.Cards).Include(e => e.User).Where(a =>
-                            a.CardNumber == long.Parse(request.CardNumber)
+                            a.CardNumber == requestedNumber
                             && (a.SiteCode == 1 || a.StidCardId != null)
                             && a.CustomerId == session.CustomerId && a.DeletedOn == null)
                         .FirstOrDefaultAsync();
@@ -211,7 +211,9 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
                 // and then "3039".
                 if (!isPublic)
                 {
-                    cardnumber = long.Parse(request.CardNumber);
+                    if (!long.TryParse(request.CardNumber, out cardnumber) || cardnumber > uint.MaxValue)
+                        return await ReturnValidationError(request,
+                            new ValidationResult("Please Input valid Card Number"));
                     cardnumber_hex = cardnumber.ToString("X");
                 }
 
