@@ -837,7 +837,7 @@ namespace ProtectorNet.UserManager
                 return (x.SiteCode != 0 && x.SiteCode == y.SiteCode && x.CardNumber == y.CardNumber)
                     // Check if both cards are Pin-Only then check their pin number
                     || (
-                        x.SiteCode == 0 && x.PinNumber == y.PinNumber && x.PinNumber != null
+                        x.SiteCode == 0 && y.SiteCode == 0 && x.PinNumber == y.PinNumber && x.PinNumber != null
                     );
             }
 

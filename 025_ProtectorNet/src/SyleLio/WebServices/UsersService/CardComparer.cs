@@ -12,9 +12,9 @@ namespace ProtectorNet.WebServices.UsersService
 			{
 				return false;
 			}
-			// A nonzero site code matches on site and card number. Site code 0 matches on PIN only
+			// A nonzero site code matches on site and card number. Two site code 0 cards match on PIN only
 			// when a PIN is present.
-			return x.SiteCode != 0 && (x.SiteCode == y.SiteCode && x.CardNumber == y.CardNumber) || x.SiteCode == 0 && x.PinNumber == y.PinNumber && x.PinNumber.HasValue;
+			return x.SiteCode != 0 && (x.SiteCode == y.SiteCode && x.CardNumber == y.CardNumber) || x.SiteCode == 0 && y.SiteCode == 0 && x.PinNumber == y.PinNumber && x.PinNumber.HasValue;
 		}
 
 		public int GetHashCode(AddCardViewModel obj)

@@ -15,8 +15,8 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // Two cards that both have site 60000 and card number 0 never match.
             if (x.SiteCode == 60000 && y.SiteCode == 60000 && x.CardNumber == 0 && y.CardNumber == 0) return false;
             // Otherwise, a nonzero site matches on site and card number, so 10/500 equals 10/500.
-            // Site 0 matches on an equal, non-null PIN.
-            return x.SiteCode != 0 && x.SiteCode == y.SiteCode && x.CardNumber == y.CardNumber || x.SiteCode == 0 && x.PinNumber == y.PinNumber && x.PinNumber != null;
+            // Two site-0 cards match on an equal, non-null PIN.
+            return x.SiteCode != 0 && x.SiteCode == y.SiteCode && x.CardNumber == y.CardNumber || x.SiteCode == 0 && y.SiteCode == 0 && x.PinNumber == y.PinNumber && x.PinNumber != null;
         }
 
 
