@@ -803,6 +803,8 @@ namespace ProtectorNet.UserManager
                             card = new Card(session.CustomerId, siteCode, cardNumber, pinNumberResult, type);
                             card.User = user;
                             card.Name = name;
+                            card.CardType = cardType;
+                            card.CredentialAction = credentialAction;
                             db.Cards.Add(card);
 
                             return new AddCardForUserResult(ValidationResult.Success, card);

@@ -239,7 +239,10 @@ public partial class UsersController : SydeRo
                 card = new Card(session.CustomerId, siteCode, cardNumber, pin, type)
                 {
                     User = user,
-                    Name = name
+                    Name = name,
+                    CardType = cardType,
+                    CredentialAction = credentialAction,
+                    MobileCredential = isMobileCred ? new MobileCredential() : null
                 };
                 db.Cards.Add(card);
                 _adminActivityFactory.Create(db, user, ActivityType.Added, card);
