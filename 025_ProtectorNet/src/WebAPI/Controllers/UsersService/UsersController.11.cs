@@ -238,7 +238,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                         // Only a response code of `"0"` counts as accepted; any other code returns
                         // the integration's message as a validation error.
                         if (response?.Response?.Code != "0")
-                            return await BaseController.ReturnValidationError(request, new ValidationResult(response.Response.Message));
+                            return await BaseController.ReturnValidationError(request, new ValidationResult(response?.Response?.Message));
 
                         // Add to list Templates with the Profile
                         request.BiometricTemplates.Add(new AddBiometricViewModel()
