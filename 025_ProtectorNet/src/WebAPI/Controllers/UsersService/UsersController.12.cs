@@ -207,6 +207,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 {
                     await KabaActions.CreateLockCode(user, customer.KabaConfig);
                     customer.LastKabaLockCode = user.LockCode;
+                    await dbContext.SaveChangesAsync();
                 }
                 var responseKabaManageCreds = await KabaActions.ManageCredentials(request.Credential, request.Description,
                     customer.KabaConfig, user.LockCode, customer.LastKabaLockCode);
@@ -286,7 +287,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // template.
             imageString = Convert.ToBase64String(byteData);
             Logger.Debug("Compare packages: REQUEST !!!!!!! lenght -> " + imageString.Length);
-            Logger.Debug("Compare packages: DB !!!!!!! lenght -> " + user.ImageString.Length);
+            Logger.Debug("Compare packages: DB !!!!!!! lenght -> " + user.ImageString?.Length);
             // An upload identical to the stored ImageString is refused with 400 and no further
             // work.
             if (imageString.Equals(user.ImageString))
