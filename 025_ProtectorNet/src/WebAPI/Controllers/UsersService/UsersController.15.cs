@@ -127,10 +127,10 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 							// Saving per record means a failure here affects only this group;
 							// users saved earlier stay committed.
 							await db.SaveChangesAsync();
-							// All of the group's RecordIds are reported as successful only when
-							// more than one distinct card was merged. Otherwise only the chosen
-							// record's id is listed.
-							if (userCards.Count > 1) response.Successfull.AddRange(eachGroup.Select(e => e.RecordId));
+							// All of the group's RecordIds are reported as successful when more
+							// than one record was merged. Otherwise only the chosen record's id
+							// is listed.
+							if (eachGroup.Count() > 1) response.Successfull.AddRange(eachGroup.Select(e => e.RecordId));
 							else response.Successfull.Add(selectedUser.RecordId);
 							var dsrResult = await _odysseyDSRLink.AddUserToDSR(session.TenantId, dbResult.User);
 						}
@@ -150,6 +150,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 						if (validationResult.Count > 0) response.Failed.Add(selectedUser.RecordId, validationResult.First());
 						else response.Failed.Add(selectedUser.RecordId, dbResult.ValidationResult);
 					}
+					db.ChangeTracker.Clear();
 				}
 				// Returns the response directly, which ASP.NET Core sends as a 200 result.
 				return response;
@@ -201,6 +202,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 						if (validationResult.Count > 0) response.Failed.Add(user.RecordId, validationResult.First());
 						else response.Failed.Add(user.RecordId, dbResult.ValidationResult);
 					}
+					db.ChangeTracker.Clear();
 				}
 				// Always returns 200, even when every record failed; callers must inspect Failed.
 				return new OkObjectResult(response);
