@@ -80,7 +80,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             // The credential must belong to the loaded user, so a credential id of another user
             // gives CredentialNotFound.
-            var credential = user.Cards.Where(a => a.Id == id).FirstOrDefault();
+            var credential = user.Cards.Where(a => a.Id == id && a.DeletedOn == null).FirstOrDefault();
             if (credential is null)
             {
                 return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(Validation.CredentialNotFound, new[] { "Id" }));
@@ -222,7 +222,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             {
                 object typeValue = request.Properties.Where(p => p.Name == CustomFieldNames.Type).Select(s => s.Value).FirstOrDefault();
 
-                if (int.TryParse(typeValue.ToString(), out int value))
+                if (int.TryParse(typeValue?.ToString(), out int value))
                 {
                     cardCardType = (ProtectorNet.CommonActors.CardType)value;
                 }
@@ -234,7 +234,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             {
                 object actionValue = request.Properties.Where(p => p.Name == CustomFieldNames.CredentialAction).Select(s => s.Value).FirstOrDefault();
 
-                if (int.TryParse(actionValue.ToString(), out int value))
+                if (int.TryParse(actionValue?.ToString(), out int value))
                 {
                     credentialAction = (CredentialAction)value;
                 }
@@ -263,6 +263,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // Marks that a face blob was supplied; when the fingerprint flag is not set, this
             // selects the face path.
             var faceUpdateWithJsonBlob = false;
+            string? faceTemplate2 = null;
             if (request.Properties.Any(p => p.Name == CustomFieldNames.FaceCredentialTemplates))
             {
                 var property = request.Properties
@@ -275,7 +276,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     var fpjson = JObject.Parse(property.Value.ToString());
                     faceTemplate.Image = (string?)fpjson!["image"];
                     faceTemplate.Template0 = (string?)fpjson!["image_template"];
-                    fingerTemplate.Template0 = (string?)fpjson!["image_template_2"];
+                    faceTemplate2 = (string?)fpjson!["image_template_2"];
                 }
             }
 
@@ -400,8 +401,8 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                         return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult("Biometric Integrator not found"));
                     }
 
-                    // Sends the raw image and the one parsed face template in both face slots,
-                    // with fingerprint fields null.
+                    // Sends the raw image and the parsed face templates, reusing the first template
+                    // when no second one was given, with fingerprint fields null.
                     var biometricUserAction = _biometricFactory.CreateUserAction(BiometricIntegratorType.Suprema);
                     try
                     {
@@ -410,7 +411,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                             Id = Convert.ToInt32(cred.BioStarUserId),
                             RawFaceImage = faceTemplate?.Image,
                             FaceTemplate1 = faceTemplate?.Template0,
-                            FaceTemplate2 = faceTemplate?.Template0,
+                            FaceTemplate2 = faceTemplate2 ?? faceTemplate?.Template0,
                             FingerprintTemplate1 = null,
                             FingerprintTemplate2 = null
 
