@@ -99,6 +99,8 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             {
                 var tag = db.Tags
                     .SingleOrDefault(t => t.Id == tagId);
+                if (tag == null)
+                    return new(null, new ValidationResult($"Tag {tagId} not found", new[] { nameof(request.Tags) }));
                 record.Tags.Add(tag);
             }
 
@@ -262,7 +264,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 // Regex.Match succeeds if the pattern matches anywhere in the value, unless
                 // FormatString anchors it.
-                if (field.Type == UserDescriptionType.String && !string.IsNullOrEmpty(field.FormatString))
+                if (field.Type == UserDescriptionType.String && !string.IsNullOrEmpty(field.FormatString) && cf.Value != null)
                     if (!Regex.Match(cf.Value, field.FormatString).Success)
                         return new(null, new(string.Format(Lang.Validation.CustomFieldFormat, field.Name, field.FormatString), new[] { "cf_" + cf.Name }));
 
