@@ -222,7 +222,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             // The card must belong to the found user. cardNumber arrives as an int in this action
             // and is compared against the stored card number.
-            var card = await db.Cards.Where(a => a.UserId == user.Id && a.CardNumber == cardNumber && a.SiteCode == siteCode)
+            var card = await db.Cards.Where(a => a.UserId == user.Id && a.CardNumber == cardNumber && a.SiteCode == siteCode && a.DeletedOn == null)
                 .FirstOrDefaultAsync();
             if (card == null)
                 return ReturnNotFoundError(nameof(siteCode), $"{siteCode} - {cardNumber}");
