@@ -184,13 +184,14 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                             STIDResponse deleteresult = await _stidServer.DeleteVirtualCard(session.TenantId, (Int32)card.StidSiteId, new long[] { card.StidCardId.Value });
                         }
                         // Lock credentials already marked deleted are skipped. A failed
-                        // lock-system delete returns at once, before SaveChangesAsync, so none of
-                        // this request's in-memory soft deletes are persisted.
+                        // lock-system delete saves the card soft deletes made so far, whose lock
+                        // credentials are already gone, and then returns without deleting the user.
                         if (!String.IsNullOrEmpty(card.KabaCredentialId) && card.Deleted == false)
                         {
                             KabaAPIResponse<bool> kabaResponse = await _kabaServer.DeleteCredential(session.TenantId, card.KabaCredentialId);
                             if (!kabaResponse.IsSuccess)
                             {
+                                await db.SaveChangesAsync();
                                 return await ReturnValidationError(id, new ValidationResult(kabaResponse.ErrorMessage));
                             }
 
@@ -273,11 +274,17 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 _cacheClient.Remove(session.TenantId, "Comm::User::" + result.Id.ToString() + "::Cards");
 
                 // In limited mode, result.Partitions no longer holds the removed partitions, so
-                // card cache keys are cleared only for the remaining ones. A key looks like
+                // card cache keys are also cleared for each partition in partToRemove. A key looks like
                 // Comm::Card::3::12::4501 for partition 3, site code 12 and card number 4501.
                 foreach (Card card in result.Cards)
                 {
                     _messageGenerator.ClearCacheEntry(session.TenantId, "Card::" + card.Id.ToString());
+                    if (limitedDeletedMode)
+                        foreach (int removedPart in partToRemove)
+                            _cacheClient.Remove(session.TenantId, "Comm::Card::" +
+                                                               removedPart.ToString() + "::" +
+                                                               card.SiteCode.ToString() + "::" +
+                                                               card.UnsignedCardNumber.ToString());
                     foreach (UserPartitions partition in result.Partitions)
                         _cacheClient.Remove(session.TenantId, "Comm::Card::" +
                                                            partition.PartitionId.ToString() + "::" +
