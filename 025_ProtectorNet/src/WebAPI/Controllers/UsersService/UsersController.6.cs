@@ -251,13 +251,13 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             // The QR image is attached as a file with the fixed content id "qrcode", separate from
             // the linked images below.
-            builder.Attachments.Add(new MimePart("image", "jpeg")
+            builder.Attachments.Add(new MimePart("image", "png")
             {
                 Content = new MimeContent(qrCodeBuffer, ContentEncoding.Default),
 
                 ContentDisposition = new ContentDisposition(ContentDisposition.Attachment),
                 ContentTransferEncoding = ContentEncoding.Base64,
-                FileName = "qrcode.jpeg",
+                FileName = "qrcode.png",
                 ContentId = "qrcode"
             });
             // Each key is an image file under the images folder, and each value is the name of its
@@ -327,8 +327,16 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     }
 
                     // The RFID is read as hexadecimal, so "0000001A" becomes card number 26. Eight
-                    // hex digits always fit in a uint, and non-hex characters make Convert throw.
-                    request.CardNumber = (uint)Convert.ToInt64(request.KabaCredentialRFID, 16);
+                    // hex digits always fit in a uint, and non-hex characters are rejected.
+                    try
+                    {
+                        request.CardNumber = (uint)Convert.ToInt64(request.KabaCredentialRFID, 16);
+                    }
+                    catch (FormatException)
+                    {
+                        response.ErrorMessage = "Dormakaba Card Credential must be 8 hexadecimal digits";
+                        return response;
+                    }
                     request.SiteCode = 80; //hardcoded For kaba cards because no site code, it uses custom formatting
                     break;
                 case KabaFunctions.CODE:
