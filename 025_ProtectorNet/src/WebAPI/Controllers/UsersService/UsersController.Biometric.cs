@@ -72,6 +72,13 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     // The first credential flagged as profile photo supplies both the integrator
                     // id and the biometric user id used below.
                     var faceCred =  card.SupremaCredentials.Where(a=> a.IsProfilePhoto).FirstOrDefault();
+                    if (faceCred == null)
+                    {
+                        return await ReturnValidationError(
+                            null,
+                            new ValidationResult(Validation.CredentialNotFound, new[] { "credId" })
+                        );
+                    }
 
                     var integrator =  db.BiometricIntegrators.Where(b=> b.Id == faceCred.BiometricIntegratorId).FirstOrDefault();
                     if(integrator == null)
