@@ -211,8 +211,8 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             List<ValidationResult> results = new List<ValidationResult> { };
             foreach (AddUser record in UserRecords)
             {
-                // Passes this import's own context to each record; AddUser.Validate hands it on to
-                // its attribute checks.
+                // Passes this import's own context to each record; AddUser.Validate builds a
+                // per-property context from it for its attribute checks.
                 var recordResults = record.Validate(validationContext);
                 // AddUser.Validate never adds ValidationResult.Success, which is null, so this
                 // filter only drops null entries. Member names get the RecordId prefix when one is
@@ -443,7 +443,8 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 foreach (ValidationAttribute attribute in attrStack)
                 {
                     //attribute class will know how to validate the value
-                    System.ComponentModel.DataAnnotations.ValidationResult validation = attribute.GetValidationResult(prop.GetValue(this), validationContext);
+                    var memberContext = new ValidationContext(this, validationContext, validationContext.Items) { MemberName = prop.Name };
+                    System.ComponentModel.DataAnnotations.ValidationResult validation = attribute.GetValidationResult(prop.GetValue(this), memberContext);
                     // GetValidationResult returns null on success, so only failures reach this
                     // branch.
                     if (validation != null)
