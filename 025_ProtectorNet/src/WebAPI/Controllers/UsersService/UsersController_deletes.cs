@@ -125,6 +125,11 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 }
             }
 
+            if (cardToRemove.CredentialType == CredentialType.StidCredential && cardToRemove.StidSiteId != null && customer.StidAccessToken != null && !session.HasPermission(Permissions.Manage_STidCredentials))
+            {
+                return await ReturnValidationError(userId, new ValidationResult(Validation.CredentialDeleteDenied));
+            }
+
             // Kaba deletion comes first; a failure returns before STID, biometric or database
             // changes happen.
             if (!string.IsNullOrEmpty(cardToRemove.KabaCredentialId))
@@ -139,8 +144,8 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             }
 
             // STID is only involved for virtual cards with an STID site while the customer holds
-            // an access token; if the permission check here fails, any Kaba credential has already
-            // been deleted.
+            // an access token; the permission is also checked before any Kaba credential is
+            // deleted.
             if (cardToRemove.CredentialType == CredentialType.StidCredential && cardToRemove.StidSiteId != null && customer.StidAccessToken != null)
             {
                 if (!session.HasPermission(Permissions.Manage_STidCredentials))
