@@ -95,7 +95,7 @@ public static class DefaultDashboard
                 },
                 new()
                 {
-                    X = 10,
+                    X = 8,
                     Y = 1,
                     Width = 4,
                     Height = 2,
@@ -105,7 +105,7 @@ public static class DefaultDashboard
                 },
                 new()
                 {
-                    X = 10,
+                    X = 8,
                     Y = 3,
                     Width = 4,
                     Height = 2,
