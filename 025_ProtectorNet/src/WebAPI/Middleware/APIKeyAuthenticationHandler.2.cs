@@ -66,9 +66,11 @@ namespace ProtectorNet.WebAPI.Middleware
             if (_multiTenantConfigurationManager.MultiTenantMode)
             {
                 // Takes the text before the first dot as the tenant endpoint; for
-                // "site1.example.com" that is "site1". A host with no dot makes IndexOf return -1
-                // and Substring throw.
-                var subdomain = Context.Request.Host.Host.Substring(0, Context.Request.Host.Host.IndexOf('.'));
+                // "site1.example.com" that is "site1". A host with no dot fails authentication.
+                var dotIndex = Context.Request.Host.Host.IndexOf('.');
+                if (dotIndex < 0)
+                    return AuthenticateResult.Fail("Invalid tenant");
+                var subdomain = Context.Request.Host.Host.Substring(0, dotIndex);
                 tenant = _multiTenantConfigurationManager.GetTenantConfigByEndpoint(subdomain);
             }
             else
@@ -98,9 +100,11 @@ namespace ProtectorNet.WebAPI.Middleware
                 return AuthenticateResult.Fail("Invalid Administrator Id");
             }
 
-            // The remote address is mapped to IPv4 before the whitelist check, so an IPv4-mapped
-            // IPv6 peer compares as plain IPv4.
-            if (!admin.CheckIPWhitelist(Context.Connection.RemoteIpAddress.MapToIPv4().ToString()))
+            // An IPv4-mapped remote address is mapped to IPv4 before the whitelist check, so an
+            // IPv4-mapped IPv6 peer compares as plain IPv4.
+            var remoteIp = Context.Connection.RemoteIpAddress;
+            if (remoteIp.IsIPv4MappedToIPv6) remoteIp = remoteIp.MapToIPv4();
+            if (!admin.CheckIPWhitelist(remoteIp.ToString()))
             {
                 Logger.LogWarning("Attempt to use API Key {0} from IP {1} but IP is not on whitelist",
                     admin.EmailAddress, Context.Connection.RemoteIpAddress);

@@ -108,9 +108,10 @@ public class APIKeyAuthenticationHandler : AuthenticationHandler<AuthenticationS
             return AuthenticateResult.Fail("Invalid Administrator Id");
         }
 
-        // The remote address is mapped to IPv4 text before the check, so IPv4-mapped IPv6
-        // addresses compare as plain IPv4.
-        if (!admin.CheckIPWhitelist(Context.Connection.RemoteIpAddress.MapToIPv4().ToString()))
+        // An IPv4-mapped IPv6 remote address is mapped to IPv4 text before the check, so it
+        // compares as plain IPv4; a native IPv6 address is checked as it is.
+        var remoteIp = Context.Connection.RemoteIpAddress;
+        if (!admin.CheckIPWhitelist((remoteIp.IsIPv4MappedToIPv6 ? remoteIp.MapToIPv4() : remoteIp).ToString()))
         {
             Logger.LogWarning("Attempt to use API Key {0} from IP {1} but IP is not on whitelist", admin.EmailAddress, Context.Connection.RemoteIpAddress);
             return AuthenticateResult.Fail("IP not in whitelist");
