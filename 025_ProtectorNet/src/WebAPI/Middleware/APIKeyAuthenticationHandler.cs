@@ -73,7 +73,10 @@ public class APIKeyAuthenticationHandler : AuthenticationHandler<AuthenticationS
         {
             // A subdomain already stored in Context.Items takes precedence; otherwise the host
             // text before the first dot is used, so "acme.example.com" gives "acme".
-            var subdomain = Context.Items.ContainsKey("Subdomain") ? Context.Items["Subdomain"].ToString() : Context.Request.Host.Host.Substring(0, Context.Request.Host.Host.IndexOf('.'));
+            var dotIndex = Context.Request.Host.Host.IndexOf('.');
+            if (!Context.Items.ContainsKey("Subdomain") && dotIndex < 0)
+                return AuthenticateResult.Fail("Invalid host");
+            var subdomain = Context.Items.ContainsKey("Subdomain") ? Context.Items["Subdomain"].ToString() : Context.Request.Host.Host.Substring(0, dotIndex);
             tenant = _multiTenantConfigurationManager.GetTenantConfigByEndpoint(subdomain);
         }
         else

@@ -69,7 +69,10 @@ namespace ProtectorNet.WebAPI.Middleware
                 {
                 // A subdomain already placed in Context.Items takes precedence; otherwise the
                 // first label of the host is used, e.g. "acme.example.com" gives "acme".
-                var subdomain = Context.Items.ContainsKey("Subdomain") ? Context.Items["Subdomain"].ToString() : Context.Request.Host.Host.Substring(0, Context.Request.Host.Host.IndexOf('.'));
+                var dotIndex = Context.Request.Host.Host.IndexOf('.');
+                if (!Context.Items.ContainsKey("Subdomain") && dotIndex < 0)
+                    return AuthenticateResult.Fail("Invalid host");
+                var subdomain = Context.Items.ContainsKey("Subdomain") ? Context.Items["Subdomain"].ToString() : Context.Request.Host.Host.Substring(0, dotIndex);
                    tenant = _multiTenantConfigurationManager.GetTenantConfigByEndpoint(subdomain);
                 }
                 else
