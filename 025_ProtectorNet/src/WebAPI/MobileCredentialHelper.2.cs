@@ -97,7 +97,7 @@ public class MobileCredentialHelper : IMobileCredentialHelper
         string webAddress = customer.WebAddress;
 
         if (string.IsNullOrEmpty(webAddress))
-            webAddress = header.Referer.ToString();
+            webAddress = header.Referer?.ToString() ?? string.Empty;
 
         client.Send(CreateEnrollMailMessage(user, card, emailConfig.ReplyAddress, hasVisitorAccess, webAddress));
         await db.SaveChangesAsync();
