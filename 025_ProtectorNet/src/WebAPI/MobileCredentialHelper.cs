@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 using MimeKit;
@@ -126,7 +127,7 @@ namespace ProtectorNet.WebAPI
          await db.SaveChangesAsync();
          RequestHeaders header = Request.GetTypedHeaders();
          string webAddress = customer.WebAddress;
-         if (string.IsNullOrEmpty(webAddress)) webAddress = header.Referer.ToString();
+         if (string.IsNullOrEmpty(webAddress)) webAddress = header.Referer?.ToString();
          await emailConfig.SendEmail(CreateEnrollMailMessage(user, card, emailConfig.ReplyAddress, hasVisitorAccess, webAddress));
          await db.SaveChangesAsync();
          return card;
@@ -173,13 +174,13 @@ namespace ProtectorNet.WebAPI
 
          await db.SaveChangesAsync();
 
-         string credsPayload = Convert.ToHexString(genAccessPayload.CredentialPayload);
+         string credsPayload = genAccessPayload.CredentialPayload != null ? Convert.ToHexString(genAccessPayload.CredentialPayload) : "";
          string keyHEX = Convert.ToHexString(genAccessPayload.DiversifiedKey);
          var waveCredResp = new WaveCredentialResponse()
          {
             CardNumber = card.CardNumber.ToString(),
             SiteCode = card.SiteCode.ToString(),
-            CredentialPayloadHEX = Convert.ToHexString(genAccessPayload.CredentialPayload),
+            CredentialPayloadHEX = credsPayload,
             DiversifiedKeyHEX = Convert.ToHexString(genAccessPayload.DiversifiedKey),
             DeviceIdHEX = deviceId,
             UserId = user.Id
@@ -197,10 +198,10 @@ namespace ProtectorNet.WebAPI
          [FromBody] GenericUpdateRequest request)
       {
 
-         if (request.Properties.Where(e => e.Name.ToLower() == "visitorpass").Any())
+         if (request.Properties.Where(e => e.Name.ToLower() == "visitorpass" && e.Value != null).Any())
             mobileCred.HasVisitorAccessLink = bool.Parse(request.Properties.Where(e => e.Name.ToLower() == "visitorpass" && e.Value != null).Select(e => e.Value).FirstOrDefault().ToString());
 
-         if (request.Properties.Where(e => e.Name.ToLower() == "name").Any())
+         if (request.Properties.Where(e => e.Name.ToLower() == "name" && e.Value != null).Any())
             card.Name = request.Properties.Where(e => e.Name.ToLower() == "name" && e.Value != null).Select(e => e.Value).FirstOrDefault().ToString();
 
         
@@ -248,7 +249,7 @@ namespace ProtectorNet.WebAPI
          [FromBody] GenericUpdateRequest request)
       {
 
-         if (request.Properties.Where(e => e.Name.ToLower() == "disabled").Any())
+         if (request.Properties.Where(e => e.Name.ToLower() == "disabled" && e.Value != null).Any())
             visitorAccessLink.Disabled =
                bool.Parse(request.Properties.
                Where(e => e.Name.ToLower() == "disabled" && e.Value != null).
@@ -262,7 +263,7 @@ namespace ProtectorNet.WebAPI
                request.Properties.
                Where(e => e.Name.ToLower() == "numofuses" && e.Value != null).
                Select(e => e.Value).
-               FirstOrDefault().
+               FirstOrDefault()?.
                ToString();
 
             visitorAccessLink.NumOfUses = numOfUses != null && numOfUses != ""
@@ -270,16 +271,16 @@ namespace ProtectorNet.WebAPI
                : 0;
          }
 
-         if (request.Properties.Where(e => e.Name.ToLower() == "startedon").Any())
+         if (request.Properties.Where(e => e.Name.ToLower() == "startedon" && e.Value != null).Any())
          {
-            var startedDate = DateTime.Parse(request.Properties.Where(e => e.Name.ToLower() == "startedon" && e.Value != null).Select(e => e.Value).FirstOrDefault().ToString());
+            var startedDate = DateTime.Parse(request.Properties.Where(e => e.Name.ToLower() == "startedon" && e.Value != null).Select(e => e.Value).FirstOrDefault().ToString(), null, DateTimeStyles.AdjustToUniversal);
 
             visitorAccessLink.StartedOn = startedDate;
          }
 
-         if (request.Properties.Where(e => e.Name.ToLower() == "expireson").Any())
+         if (request.Properties.Where(e => e.Name.ToLower() == "expireson" && e.Value != null).Any())
          {
-            var expiresOn = DateTime.Parse(request.Properties.Where(e => e.Name.ToLower() == "expireson" && e.Value != null).Select(e => e.Value).FirstOrDefault().ToString());
+            var expiresOn = DateTime.Parse(request.Properties.Where(e => e.Name.ToLower() == "expireson" && e.Value != null).Select(e => e.Value).FirstOrDefault().ToString(), null, DateTimeStyles.AdjustToUniversal);
 
             visitorAccessLink.ExpiresOn = expiresOn;
          }
