@@ -13,6 +13,8 @@ public class SigningKeyStore : ISigningKeyStore
 
     readonly ConcurrentDictionary<(Guid TenantId, int CustomerId), SymmetricSecurityKey> _cache = new ConcurrentDictionary<(Guid TenantId, int CustomerId), SymmetricSecurityKey>();
 
+    readonly SemaphoreSlim _createLock = new SemaphoreSlim(1, 1);
+
     public SigningKeyStore(ITenantDatabaseLocator tenantDatabaseLocator)
     {
         _tenantDatabaseLocator = tenantDatabaseLocator;
@@ -32,8 +34,20 @@ public class SigningKeyStore : ISigningKeyStore
         // validating after a restart.
         if (customer.MCKey == null)
         {
-            customer.MCKey = GenerateSecretKey();
-            await db.SaveChangesAsync();
+            await _createLock.WaitAsync();
+            try
+            {
+                await db.Entry(customer).ReloadAsync();
+                if (customer.MCKey == null)
+                {
+                    customer.MCKey = GenerateSecretKey();
+                    await db.SaveChangesAsync();
+                }
+            }
+            finally
+            {
+                _createLock.Release();
+            }
         }
 
         key = new SymmetricSecurityKey(customer.MCKey);
