@@ -92,13 +92,13 @@ namespace ProtectorNet.WebAPI.UserControllers.BLEService
 
         public static BitStream Generate56CredentialToBitStream(long SiteCode, long CardNumber)
         {
-            // Site codes are limited to 16 bits (0 to 65535) and card numbers to 32 bits.
+            // Site codes are limited to 16 bits (0 to 65535) and card numbers to 31 bits.
             // Out-of-range input returns an empty BitStream with Bits 0 and no data instead of
             // throwing.
             if (SiteCode > 65535 || SiteCode < 0)
                 return new BitStream();
 
-            if (CardNumber > 4294967295 || CardNumber < 0)
+            if (CardNumber > 2147483647 || CardNumber < 0)
                 return new BitStream();
 
             // Bit 0 stays clear, the card number starts at bit 1 and the site code at bit 32.
@@ -128,12 +128,12 @@ namespace ProtectorNet.WebAPI.UserControllers.BLEService
 
         public static BitStream Generate36BitCredentialToBitStream(long SiteCode, long CardNumber)
         {
-            // Site codes are limited to 5 bits (0 to 31) and card numbers to 31 bits. Out-of-range
+            // Site codes are limited to 5 bits (0 to 31) and card numbers to 26 bits. Out-of-range
             // input returns an empty BitStream.
             if (SiteCode > 0x1F || SiteCode < 0)
                 return new BitStream();
 
-            if (CardNumber > 0x7fffffff || CardNumber < 0)
+            if (CardNumber > 0x3ffffff || CardNumber < 0)
                 return new BitStream();
 
             // Example: site 1 and card 1 give 0x8000000 | 0x2 = 0x8000002 before the parity bits
