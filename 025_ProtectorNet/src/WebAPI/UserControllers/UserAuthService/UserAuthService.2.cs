@@ -52,7 +52,7 @@ public class UserAuthService : UserServiceBase
             .Include(e => e.MobileCredential)
             .Include(e => e.User)
             .FilterSoftDeleted()
-            .Where(e => e.CredentialType == CredentialType.WalletCredential)
+            .Where(e => e.CredentialType == CredentialType.MobileCredential)
             .Where(e => e.MobileCredential.RegistrationKey == request.RegistrationToken)
             .FirstOrDefaultAsync();
         // A deleted card or one without a mobile credential gives the same answer, so callers
