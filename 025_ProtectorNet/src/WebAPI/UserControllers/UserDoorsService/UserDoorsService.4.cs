@@ -72,7 +72,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
 			float? VisitorPassMaxDuration = userCard.MobileCredential.VisitorPassMaxDuration;
 			// Days counts whole days only, so 01/01 00:00 to 04/01 12:00 gives 3 and passes a
 			// maximum of 3.
-			if (VisitorPassMaxDuration != null && (to - from).Value.Days > VisitorPassMaxDuration)
+			if (VisitorPassMaxDuration != null && (to == null || from == null || (to - from).Value.Days > VisitorPassMaxDuration))
 			{
 				return await ReturnValidationError(request,
 				   new ValidationResult(string.Format(Lang.Validation.DurationMax,VisitorPassMaxDuration, Lang.PropName.Prop_Days)));
