@@ -56,7 +56,8 @@ public partial class UserDoorsService : UserServiceBase
                 .SelectMany(e => e.ReadersAssigned)
                 .Where(e => e.Reader.DeletedOn == null)
                 .Select(e => e.Reader)
-                .Where(e => e.ParentPanel.PartitionId == partitionId);
+                .Where(e => e.ParentPanel.PartitionId == partitionId)
+                .Distinct();
         }
 
         // With no mobile credential row for the card, this yields false.
