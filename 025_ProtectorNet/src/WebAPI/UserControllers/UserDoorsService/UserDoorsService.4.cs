@@ -60,7 +60,11 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
 			
 
 			// An empty or missing date leaves that end of the pass open; a non-empty one must
-			// match the exact day-first format, or ParseExact throws.
+			// match the exact day-first format, and the end may not precede the start, or a
+			// validation error is returned.
+			if ((!string.IsNullOrEmpty(request.StartDate) && !DateTime.TryParseExact(request.StartDate, "dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out _))
+				|| (!string.IsNullOrEmpty(request.EndDate) && !DateTime.TryParseExact(request.EndDate, "dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out _)))
+				return await ReturnValidationError(request, new ValidationResult(Lang.Validation.InvalidDate));
 			DateTime? from = null;
 			if (!string.IsNullOrEmpty(request.StartDate))
 				from = DateTime.ParseExact(request.StartDate, "dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
@@ -68,6 +72,9 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
 			DateTime? to = null;
 			if (!string.IsNullOrEmpty(request.EndDate))
 				to = DateTime.ParseExact(request.EndDate, "dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+
+			if (to < from)
+				return await ReturnValidationError(request, new ValidationResult(Lang.Validation.InvalidDate));
 
 			float? VisitorPassMaxDuration = userCard.MobileCredential.VisitorPassMaxDuration;
 			// Days counts whole days only, so 01/01 00:00 to 04/01 12:00 gives 3 and passes a

@@ -86,10 +86,19 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
 				});
 			}
 
-			// Both strings must match the exact day/month/year 24-hour pattern; a string that
-			// doesn't match makes ParseExact throw a FormatException.
-			DateTime? startDate = DateTime.ParseExact(request.StartDate, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-			DateTime? endDate = DateTime.ParseExact(request.EndDate, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+			// Both strings must match the exact day/month/year 24-hour pattern, and the end may not
+			// precede the start; otherwise a validation error is returned.
+			if (!DateTime.TryParseExact(request.StartDate, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime parsedStart)
+				|| !DateTime.TryParseExact(request.EndDate, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime parsedEnd)
+				|| parsedEnd < parsedStart)
+			{
+				return await ReturnValidationError(request, new ValidationResult[]
+				{
+					new ValidationResult(Validation.InvalidDate)
+				});
+			}
+			DateTime? startDate = parsedStart;
+			DateTime? endDate = parsedEnd;
 			var userConfigumVisitorLinkDuration = userCard.MobileCredential.VisitorPassMaxDuration;
 
 			if(userConfigumVisitorLinkDuration.HasValue)

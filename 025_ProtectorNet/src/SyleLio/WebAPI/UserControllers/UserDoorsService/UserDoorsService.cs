@@ -407,11 +407,15 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
             if (reader == null)
                 return ReturnNotFoundError("ReaderId", request.ReaderId);
 
+            if ((!string.IsNullOrEmpty(request.StartDate) && !DateTime.TryParseExact(request.StartDate, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
+                || (!string.IsNullOrEmpty(request.EndDate) && !DateTime.TryParseExact(request.EndDate, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out _)))
+                return await ReturnValidationError(request, new ValidationResult(ProtectorNet.Lang.Validation.InvalidDate));
+
             DateTime? startDate = null;
 
             // Dates must match "dd/MM/yyyy HH:mm:ss" exactly under the invariant culture; any
-            // other shape throws FormatException. A null or empty value leaves the pass without a
-            // start bound.
+            // other shape, or an end before the start, gives a validation error. A null or empty
+            // value leaves the pass without a start bound.
             if(!string.IsNullOrEmpty(request.StartDate))
                 startDate = DateTime.ParseExact(request.StartDate, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 
@@ -420,6 +424,9 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
             // A null or empty end date leaves the pass without an expiry.
             if(!string.IsNullOrEmpty(request.EndDate))
                 endDate = DateTime.ParseExact(request.EndDate, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+
+            if (endDate < startDate)
+                return await ReturnValidationError(request, new ValidationResult(ProtectorNet.Lang.Validation.InvalidDate));
 
             // The new Guid is the pass identifier handed back to the caller.
             VisitorAccessLink link = new()
@@ -466,6 +473,10 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
             if (readerAssignment == null)
                 return ReturnNotFoundError("ReaderId", request.ReaderId);
 
+            if ((!string.IsNullOrEmpty(request.StartDate) && !DateTime.TryParseExact(request.StartDate, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
+                || (!string.IsNullOrEmpty(request.EndDate) && !DateTime.TryParseExact(request.EndDate, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out _)))
+                return await ReturnValidationError(request, new ValidationResult(ProtectorNet.Lang.Validation.InvalidDate));
+
             DateTime? startDate = null;
 
             if(!string.IsNullOrEmpty(request.StartDate))
@@ -475,6 +486,9 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
 
             if(!string.IsNullOrEmpty(request.EndDate))
                 endDate = DateTime.ParseExact(request.EndDate, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+
+            if (endDate < startDate)
+                return await ReturnValidationError(request, new ValidationResult(ProtectorNet.Lang.Validation.InvalidDate));
 
             VisitorAccessLink link = new()
             {
