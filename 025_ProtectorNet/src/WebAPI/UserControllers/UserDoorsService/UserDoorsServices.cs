@@ -20,6 +20,7 @@ using ProtectorNet.WebAPI.Common.DTOs;
 using ProtectorNet.WebAPI.Controllers;
 using ProtectorNet.WebServices;
 using System;
+using System.Globalization;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Threading.Channels;
@@ -42,18 +43,20 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
             if (request.Properties.Where(e=>e.Name.ToLower() == "numofuses").Any())
             {
                 var numOfUses = request.Properties.Where(e => e.Name.ToLower() == "numofuses" && e.Value != null)
-                    .Select(e => e.Value).FirstOrDefault().ToString();
-                if (int.Parse(numOfUses) < 0)
+                    .Select(e => e.Value).FirstOrDefault()?.ToString();
+                if (!int.TryParse(numOfUses, out var parsedUses) || parsedUses < 0)
                     return await ReturnValidationError(request,
                         new ValidationResult("Number Of Uses can not be less than 0"));
             }
 
             if (request.Properties.Where(e=>e.Name.ToLower() == "startedon").Any())
             {
-                DateTime startedDate = DateTime.Parse(request.Properties.Where(e => e.Name.ToLower() == "startedon"&& e.Value != null)
-                    .Select(e => e.Value).FirstOrDefault().ToString());
+                if (!DateTime.TryParse(request.Properties.Where(e => e.Name.ToLower() == "startedon"&& e.Value != null)
+                    .Select(e => e.Value).FirstOrDefault()?.ToString(), null, DateTimeStyles.AdjustToUniversal, out DateTime startedDate))
+                    return await ReturnValidationError(request,
+                        new ValidationResult("Invalid start date."));
 
-                if (startedDate < DateTime.Now ||
+                if (startedDate < DateTime.UtcNow ||
                     startedDate > visitorPass.ExpiresOn)
                     return await ReturnValidationError(request,
                         new ValidationResult("Invalid start date. Past dates are not allowed."));
@@ -66,9 +69,11 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
             
             if (request.Properties.Where(e=>e.Name.ToLower() == "expireson").Any())
             {
-                DateTime expiresOn = DateTime.Parse(request.Properties.Where(e => e.Name.ToLower() == "expireson" && e.Value != null)
-                    .Select(e => e.Value).FirstOrDefault().ToString());
-                if (expiresOn < DateTime.Now ||
+                if (!DateTime.TryParse(request.Properties.Where(e => e.Name.ToLower() == "expireson" && e.Value != null)
+                    .Select(e => e.Value).FirstOrDefault()?.ToString(), null, DateTimeStyles.AdjustToUniversal, out DateTime expiresOn))
+                    return await ReturnValidationError(request,
+                        new ValidationResult("Invalid expiration date."));
+                if (expiresOn < DateTime.UtcNow ||
                     expiresOn < visitorPass.StartedOn)
                     return await ReturnValidationError(request,
                         new ValidationResult("Invalid expiration date. Past dates are not allowed."));
