@@ -56,6 +56,7 @@ public class UserPushService : UserServiceBase
     if (card == null) return Unauthorized();
 
     card.MobileCredential.PushToken = null;
+    card.MobileCredential.VoipToken = null;
     await db.SaveChangesAsync();
 
     return Ok(new ValueResponse<bool>(true));
