@@ -276,9 +276,9 @@ namespace ProtectorNet.WebAPI.UserControllers.VisitorDoorService
                         var evoSaffirePulse = await dbContext.EvoSaffireLocksets.Where(e =>
                             e.InsideReaderId == visitorLink.Reader.Id).Select(e => e.KabaEvoDeviceId).ToListAsync();
                         
-                        // Not awaited, so the grant notification and the save go ahead whether or
-                        // not the pulse succeeds, and its exceptions never reach this request.
-                        Task.Run(() =>
+                        // Awaited, so a failed pulse ends this request before the grant
+                        // notification and the save.
+                        await Task.Run(() =>
                             _kabaEventServer.PulseDoors(tenant.Id, evoSaffirePulse));
                         
                         await _panelDataManager.LastAccessGranted(tenant.Id, userCard.Id, DateTime.UtcNow);
