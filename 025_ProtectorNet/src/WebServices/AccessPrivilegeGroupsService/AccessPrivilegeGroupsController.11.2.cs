@@ -109,9 +109,9 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 ExitReaderBTB = r.ReaderPurpose == ReaderPurpose.Exit,
                 Name = r.Name,
                 Id = r.Id,
-                ParentPanelId = r.Parent.Id,
+                ParentPanelId = r.Parent.ParentPanel.Id,
                 ParentName = r.Parent.Name,
-                ParentElevatorId = r.Parent.ParentPanel.Id,
+                ParentElevatorId = r.Parent.Id,
             };
 
 
