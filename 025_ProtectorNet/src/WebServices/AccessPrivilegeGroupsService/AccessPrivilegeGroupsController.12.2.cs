@@ -51,7 +51,7 @@ public class AccessPrivilegeGroupsController : SydeRo
         // results.
         var filtered = readers
             .Where(e =>
-                e.ParentPanel.PartitionId == accessGroup.Id //Lectores dentro de la particion
+                e.ParentPanel.PartitionId == accessGroup.PartitionId //Lectores dentro de la particion
                 &&
                 (e.InsideDoor != null || e.OutsideDoor != null) //Que estén enparejados o tengan puertas sueltas
                 &&
