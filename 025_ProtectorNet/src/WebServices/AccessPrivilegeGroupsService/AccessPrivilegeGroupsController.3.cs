@@ -70,7 +70,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
                     // Collects the other selected groups that hold at least one shared reader.
                     // With A undated and B expiring in the example above, B is collected and an
                     // expiry conflict naming B is returned.
-                    var conflictAPG = accessGroupsSelected.Where(e => e.Id != accessGroupId && e.ReadersAssigned.Any(f => duplicateReaders.Contains(f.ReaderId))).ToList();
+                    var conflictAPG = accessGroupsSelected.Where(e => e.Id != accessGroupId && e.ReadersAssigned.Any(f => duplicateReaders.Contains(f.ReaderId) && record.ReadersAssigned.Any(r => r.ReaderId == f.ReaderId))).ToList();
                     var expiryConflicts = conflictAPG.Where(e => e.StartedOn != null || e.ExpiresOn != null);
                     if (expiryConflicts.Any()) return new OkObjectResult(new CheckAccessPrivilegeGroupCollisionResponse(duplicateReaders, string.Format(Validation.APGExpiryConflict, string.Join(",", expiryConflicts.Select(a => a.Name)))));
                     // Reached only when none of the overlapping groups is dated. A different
@@ -83,12 +83,12 @@ public partial class AccessPrivilegeGroupsController : SydeRo
             {
                 if (duplicateReaders.Count > 0) //needs to merge since there are duplicate readers
                 {
-                    var conflictAPG = accessGroupsSelected.Where(e => e.Id != accessGroupId && e.ReadersAssigned.Any(f => duplicateReaders.Contains(f.ReaderId))).ToList();
+                    var conflictAPG = accessGroupsSelected.Where(e => e.Id != accessGroupId && e.ReadersAssigned.Any(f => duplicateReaders.Contains(f.ReaderId) && record.ReadersAssigned.Any(r => r.ReaderId == f.ReaderId))).ToList();
                     // A dated group in a merging partition cannot be merged at all, so every
                     // overlapping group is reported as an error.
                     if (record.Partition.MergeAPGConflicts && (record.StartedOn != null || record.ExpiresOn != null))
                     {
-                        if (duplicateReaders.Any())
+                        if (conflictAPG.Any())
                         {
                             return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.APGExpiryConflictEdit, string.Join(",", conflictAPG.Select(a => a.Name)))));
                         }
