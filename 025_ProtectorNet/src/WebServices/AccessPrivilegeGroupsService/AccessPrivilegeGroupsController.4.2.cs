@@ -40,7 +40,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         [ProducesResponseType(typeof(BaseResponse), 400)]
         public async Task<ActionResult<GenericUpdateResponse>> DeleteUserAssignment([FromRoute] int id, [FromRoute] int userId)
         {
-            var db = await GetDb();
+            using var db = await GetDb();
             var session = await GetAdminSession();
 
             // Soft-deleted groups and groups the admin may not update are both reported as not
