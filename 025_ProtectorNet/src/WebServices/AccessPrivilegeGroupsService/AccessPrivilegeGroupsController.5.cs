@@ -194,12 +194,12 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 .Where(a => a.Id == id).Include(a => a.Tags).FirstOrDefaultAsync();
             if (accessGroup == null) return ReturnNotFoundError(nameof(id), id);
 
-            // The tag is looked up by ID alone, with no partition or permission filter.
-            var tag = db.Tags.Where(t => t.Id == tagId).SingleOrDefault();
+            // The tag is looked up among the group's loaded tags, so a tag not linked to the group
+            // returns 404.
+            var tag = accessGroup.Tags.Where(t => t.Id == tagId).SingleOrDefault();
             if (tag == null) return ReturnNotFoundError(nameof(tagId), tagId);
 
-            // If the tag is not linked to the group, Remove changes nothing; the audit entry is
-            // still created and the call still returns 200.
+            // Removing the tag from the loaded collection makes the save delete the link.
             accessGroup.Tags.Remove(tag);
 
             _adminActivityFactory.Create(db, accessGroup, ActivityType.Modified, tag);
