@@ -76,9 +76,9 @@ public partial class AccessPrivilegeGroupsController : SydeRo
 		{
 			return ReturnNotFoundError("HolidayTimeZoneGroupId", request.HolidayTimeZoneGroupId);
 		}
-		// User ids are not de-duplicated, so a repeated id adds the same user to the group twice
-		// and triggers the linked update twice.
-		List<int> userIds = request.Users.ToList();
+		// User ids are de-duplicated, so a repeated id adds the user to the group once
+		// and triggers the linked update once.
+		List<int> userIds = request.Users.Distinct().ToList();
 		List<int> readerIds = request.Readers.Select((ReaderAssignment a) => a.ReaderId).Distinct().ToList();
 		List<int> floorIds = request.Floors.Select((FloorAssignment a) => a.FloorId).Distinct().ToList();
 		// Conflict checks on users, readers and floors apply only to non-LDAP groups, whose
