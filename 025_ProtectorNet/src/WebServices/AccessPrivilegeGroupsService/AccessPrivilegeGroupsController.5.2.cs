@@ -193,7 +193,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
             if (request.Users.Count > 0)
             {
-                foreach (int userId in request.Users)
+                foreach (int userId in request.Users.Distinct())
                 {
                     UserApgAssignment apgUser = new UserApgAssignment()
                     {

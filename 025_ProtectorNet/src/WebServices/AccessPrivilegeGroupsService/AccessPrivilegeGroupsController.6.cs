@@ -57,7 +57,7 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         if (holidayGroup == null)
             return ReturnNotFoundError(nameof(request.HolidayTimeZoneGroupId), request.HolidayTimeZoneGroupId);
 
-        var userIds = request.Users.ToList();
+        var userIds = request.Users.Distinct().ToList();
         var readerIds = request.Readers.Select(a => a.ReaderId).Distinct().ToList();
         var floorIds = request.Floors.Select(a => a.FloorId).Distinct().ToList();
         if ((request.GroupType != ObjectSource.LDAP) && (request.GroupType != ObjectSource.EntraId))
