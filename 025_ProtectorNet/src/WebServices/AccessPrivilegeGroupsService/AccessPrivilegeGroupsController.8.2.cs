@@ -21,7 +21,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 {
     [Route("[controller]")]
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
-    public class AccessPrivilegeGroupsController : SydeRo
+    public partial class AccessPrivilegeGroupsController : SydeRo
     {
         /// <summary>
         /// Removes one reader from a privilege group. Needs Edit on the group, and View on the
@@ -36,6 +36,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
             var apg = await dbCtx.AccessPrivilegeGroups
                 .FilterActorByPermission(session, Permissions.Edit)
+                .FilterSoftDeleted()
                 .Include(a => a.ReadersAssigned)
                 .ThenInclude(a => a.Reader)
                 .Where(a => a.Id == id)
@@ -77,7 +78,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         public async Task<ActionResult<GenericUpdateResponse>> RemoveFloorFromAccessPrivilegeGroup(
             int id, int floorId)
         {
-            var dbCtx = await GetDb();
+            using var dbCtx = await GetDb();
             var session = await GetAdminSession();
 
             var apg = await dbCtx.AccessPrivilegeGroups
