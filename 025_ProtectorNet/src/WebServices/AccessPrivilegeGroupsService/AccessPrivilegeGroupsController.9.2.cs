@@ -105,15 +105,16 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             var db = await GetDb();
             var session = await GetAdminSession();
             Db.AccessPrivilegeGroup? accessGroup = await db.AccessPrivilegeGroups
+                .Include(c => c.ReadersAssigned)
                 .FilterSoftDeleted()
                 .FilterActorByPermission(session, Permissions.Edit)
                 .FirstOrDefaultAsync(a => a.Id == id, ct);
             if (accessGroup == null)
                 return ReturnNotFoundError("id", id);
             var readersIds = request.Select(a => a.Id);
-            var readers = await db.Readers.Where(a => readersIds.Contains(a.Id))
+            var readers = await db.Readers.Where(a => readersIds.Contains(a.Id) && a.ParentPanel.PartitionId == accessGroup.PartitionId)
                 .FilterSoftDeleted()
-                .FilterActorByPermission(session, Permissions.View)
+                .FilterDoorReaderByPermission(session, Db.Permissions.AssignAccessPrivilegeGroup, Db.Permissions.Edit)
                 .ToListAsync(ct);
 
             var notFound = request.Select(a => a.Id).Except(readers.Select(a => a.Id)).ToList();
@@ -121,7 +122,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             {
                 return ReturnNotFoundError(notFound);
             }
-            var readersNotHaveAssignment = readers.Where(reader => !accessGroup.ReadersAssigned.Any(a => a.ReaderId == reader.Id));
+            var readersNotHaveAssignment = readers.Where(reader => !accessGroup.ReadersAssigned.Any(a => a.ReaderId == reader.Id)).ToList();
             var apgAssignment = new List<APGReaderAssignment>();
             foreach (var reader in readersNotHaveAssignment)
             {
@@ -159,7 +160,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             var db = await GetDb();
             var session = await GetAdminSession();
 
-            var accessGroup = await db.AccessPrivilegeGroups.Include(c => c.ReadersAssigned).ThenInclude(a => a.Reader).FilterActorByPermission(session, Db.Permissions.Edit).FilterSoftDeleted().FirstOrDefaultAsync(a => a.Id == id);
+            var accessGroup = await db.AccessPrivilegeGroups.Include(c => c.ReadersAssigned).ThenInclude(a => a.Reader).ThenInclude(r => r.ParentPanel).FilterActorByPermission(session, Db.Permissions.Edit).FilterSoftDeleted().FirstOrDefaultAsync(a => a.Id == id);
             if (accessGroup == null)
             {
                 return ReturnNotFoundError("id", id);
