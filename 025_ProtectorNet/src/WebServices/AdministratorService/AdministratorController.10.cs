@@ -124,7 +124,9 @@ namespace ProtectorNet.WebServices.AdministratorService
                 await _db.SaveChangesAsync();
             }
             string webAddress = !string.IsNullOrEmpty(customer.WebAddress) ?
-                customer.WebAddress : Request.GetTypedHeaders().Referer.ToString();
+                customer.WebAddress : Request.GetTypedHeaders().Referer?.ToString() ?? $"{Request.Scheme}://{Request.Host}{Request.PathBase}/";
+            if (admin.InviteExpiry is null)
+                return new NotFoundObjectResult(id);
             await smtpConfig.SendEmail(BuildNewEnrollmentEmail(customer, admin, webAddress + "#invite/" + admin.InviteKey, admin.InviteExpiry.Value, smtpConfig));
             return new OkObjectResult(new AddAdministratorResponse
             {
