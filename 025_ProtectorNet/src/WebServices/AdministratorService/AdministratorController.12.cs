@@ -107,7 +107,9 @@ public partial class AdministratorController:SydeRo
              (a.SecurityGroupId.HasValue && db.SecurityGroupAdministrators.Where(b => b.SecurityGroupId == a.SecurityGroupId && adminIds.Contains(b.AdministratorId)).Any())) &&
              a.PermissionId == permission.ToString()));
             
-        IEnumerable<int> allowedIds = privileges.Where(a => a.Allow.Value).Select(a => a.AdministratorId!.Value).ToList();
+        IEnumerable<int> allowedIds = privileges.Where(a => a.Allow.Value).SelectMany(a => a.AdministratorId.HasValue
+            ? new[] { a.AdministratorId.Value }
+            : db.SecurityGroupAdministrators.Where(b => b.SecurityGroupId == a.SecurityGroupId && adminIds.Contains(b.AdministratorId)).Select(b => b.AdministratorId).ToArray()).ToList();
 
         IQueryable<Administrator> result = db.Administrators.Where(a => allowedIds.Contains(a.Id));
         
@@ -440,7 +442,7 @@ public partial class AdministratorController:SydeRo
                 return await ReturnValidationError(request, new ValidationResult(Validation.UserLDAPNameChange));
             }
             string email = request.Properties.FirstOrDefault(e => e.Name == nameof(result.EmailAddress))!.Value!.ToString()!.ToLower();
-            if (await db.Administrators.FilterSoftDeleted().AnyAsync(e => e.EmailAddress.ToLower() == email))
+            if (await db.Administrators.FilterSoftDeleted().AnyAsync(e => e.Id != id && e.EmailAddress.ToLower() == email))
             {
                 return await ReturnValidationError(request, new ValidationResult(Validation.AdminEmailInUse, new List<string>() { nameof(result.EmailAddress) }));
             }
