@@ -212,8 +212,8 @@ public partial class AdministratorController : SydeRo
         bool silentSetup = request.TOTPSecret != null;
 
 
-        // A secret is created on every call; it is stored only when the client supplied TOTPSecret
-        // together with a code.
+        // A secret is created on every call for the options response; the client-supplied
+        // TOTPSecret is stored only when it comes together with a code.
         ProtectorNet.TOTPHelpers.TOTPHelper.TOTPOptions totpOptions = ProtectorNet.TOTPHelpers.TOTPHelper.CreateSecret(hcAppName, admin.Username,null,request.Algorithm);
         // Without a code nothing is verified or stored, and the call only hands out options.
         if (!string.IsNullOrEmpty(request.TOTPCode))
@@ -221,8 +221,8 @@ public partial class AdministratorController : SydeRo
             var timestep = _timeProvider.CurrentTimestep();
             // Step 1 stores the secret, so it has to run before step 2 verifies the code against
             // it.
-            if (request.TOTPSecret != null && totpOptions.Base32Secret != null)
-                AdministratorAuthHelpers.SetupAdministratorTOTPStep1(admin!, totpOptions.Base32Secret);
+            if (request.TOTPSecret != null)
+                AdministratorAuthHelpers.SetupAdministratorTOTPStep1(admin!, request.TOTPSecret);
 
             // Step 2 checks the code for the current timestep and reports whether the setup may
             // continue.
@@ -352,6 +352,7 @@ public partial class AdministratorController : SydeRo
             }
 
             await credentialsDb.SaveChangesAsync();
+            await db.SaveChangesAsync();
             return Ok(new FIDO2AssertionResult() { IsVerified = true });
         }
         else
@@ -656,7 +657,7 @@ public partial class AdministratorController : SydeRo
     /// </summary>
     private Task<ValidationResult?> ValidateIpWhitelist(MainDatabaseContext db, Administrator admin, PropertyInfo property, object? value)
     {
-        var str = value.ToString() as string;
+        var str = value?.ToString();
         if (string.IsNullOrEmpty(str)) return Task.FromResult((ValidationResult?) ValidationResult.Success);
         var entries = str.Split('|');
 

@@ -51,7 +51,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             PropertyInfo property,
             object value)
         {
-            var val = value.ToString();
+            var val = value?.ToString();
 
             // A blank list means no restriction to check, so it passes at once.
             if (string.IsNullOrEmpty(val))
