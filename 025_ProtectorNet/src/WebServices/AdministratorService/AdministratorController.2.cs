@@ -114,7 +114,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
                     if (await db.Administrators
                             .FilterSoftDeleted()
-                            .Where(e => e.EmailAddress.ToLower() == email)
+                            .Where(e => e.EmailAddress.ToLower() == email && e.Id != result.Id)
                             .AnyAsync())
                     {
                         return await ReturnValidationError(request, new ValidationResult(Validation.AdminEmailInUse,new List<string>(){"EmailAddress"}));
