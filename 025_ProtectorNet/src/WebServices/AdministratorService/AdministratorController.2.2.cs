@@ -467,6 +467,7 @@ public partial class AdministratorController : SydeRo
 
         var admin = await db.Administrators.FilterSoftDeleted()
             .Where(a => a.Id == adminId)
+            .BindCustomer(session.CustomerId)
             .FirstOrDefaultAsync();
         if (admin == null) return NotFound(administratorId);
         // Key and verifier are set to empty arrays and the expiry to null, which together mark the

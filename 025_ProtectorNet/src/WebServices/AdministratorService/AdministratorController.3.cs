@@ -303,7 +303,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
                 // The administrator is matched by id through FilterSoftDeleted, and not-found
                 // echoes the route value, which is null when none was given.
-                var admin = await db.Administrators.Where(a => a.Id == adminId).FilterSoftDeleted().FirstOrDefaultAsync();
+                var admin = await db.Administrators.Where(a => a.Id == adminId).FilterSoftDeleted().BindCustomer(session.CustomerId).FirstOrDefaultAsync();
 
                 if (admin == null)
                     return new NotFoundObjectResult(administratorId);
