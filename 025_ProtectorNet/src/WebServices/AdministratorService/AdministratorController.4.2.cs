@@ -229,8 +229,8 @@ public partial class AdministratorController : SydeRo
             administrator.InviteExpiry = _timeProvider.UtcNow().AddDays(authConfig.InviteDuration);
 
             // With no web address on the customer, the link is built from the request's Referer
-            // header.
-            var url = !string.IsNullOrEmpty(customer.WebAddress) ? customer.WebAddress : Request.GetTypedHeaders().Referer.ToString();
+            // header, or from the request's own address when there is none.
+            var url = !string.IsNullOrEmpty(customer.WebAddress) ? customer.WebAddress : Request.GetTypedHeaders().Referer?.ToString() ?? $"{Request.Scheme}://{Request.Host}{Request.PathBase}/";
 
             var message = new System.Net.Mail.MailMessage
             {
