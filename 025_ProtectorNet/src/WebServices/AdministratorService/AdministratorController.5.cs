@@ -185,7 +185,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 administrator.InviteKey = Convert.ToBase64String(tokenBytes).Replace('+', '_').Replace('/', '_').Replace("=", "");
                 administrator.InviteExpiry = _timeProvider.UtcNow().AddDays(authConfig.InviteDuration);
 
-                var baseUrl = !string.IsNullOrEmpty(customer.WebAddress) ? customer.WebAddress : this.Request.GetTypedHeaders().Referer.ToString();
+                var baseUrl = !string.IsNullOrEmpty(customer.WebAddress) ? customer.WebAddress : this.Request.GetTypedHeaders().Referer?.ToString() ?? $"{this.Request.Scheme}://{this.Request.Host}{this.Request.PathBase}/";
                 if (baseUrl.StartsWith("http://"))
                     baseUrl = "https" + baseUrl.Substring(4);
                 else if (!baseUrl.StartsWith("https://"))
