@@ -72,7 +72,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 		{
             var session = await GetAdminSession();
 
-            var db = await GetDb();
+            using var db = await GetDb();
 
             if(
                 !_authConfigManager.TryGetConfig(session.TenantId, out var _authConfig) ||
@@ -123,7 +123,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 		{
             var session = await GetAdminSession();
 
-            var db = await GetDb();
+            using var db = await GetDb();
 
             if(
                 !_authConfigManager.TryGetConfig(session.TenantId, out var _authConfig) ||
@@ -176,7 +176,7 @@ namespace ProtectorNet.WebServices.AdministratorService
         public async Task<IActionResult> EnrollFIDO([FromBody] FIDOMake attestationResponse, [FromServices] IMetadataService metadataRepo, CancellationToken cancellationToken)
 		{
             var session = await GetAdminSession();
-            var db = await GetDb();
+            using var db = await GetDb();
 
             if(
                 !_authConfigManager.TryGetConfig(session.TenantId, out var _authConfig) ||
@@ -204,7 +204,7 @@ namespace ProtectorNet.WebServices.AdministratorService
 
             IsCredentialIdUniqueToUserAsyncDelegate callback = async (args, cancellationToken) =>
             {
-                var db = await GetDb();
+                using var db = await GetDb();
                 var matchingCreds = await db.Credentials.Where(e => e.CredentialId == args.CredentialId).CountAsync();
                 return matchingCreds == 0;
             };
