@@ -98,8 +98,9 @@ namespace ProtectorNet.WebServices.AdministratorService
             if (partitions.Count == 0 && Request.HasPartitionScope())
                 partitions = Request.GetPartitionsScoped();
 
-            // Only administrators with at least one allowed permission pass. If the partition list
-            // is empty, only permissions with no partition count.
+            // Only administrators with at least one allowed permission, matching the given permission
+            // when one is supplied, pass. If the partition list is empty, only permissions with no
+            // partition count.
             var mq = Db.Administrators
                 .BindCustomer(session.CustomerId)
                 .FilterSoftDeleted()
@@ -107,6 +108,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 .Include(a => a.Credentials)
                 .Where(a => a.Permissions.Any(e =>
                 e.Allow &&
+                (!permission.HasValue || e.PermissionId == permission.ToString()) &&
                 (!e.PartitionId.HasValue || partitions.Contains(e.PartitionId.Value))));
 
             var rs = await DefaultPagedResponse(mq, request);
