@@ -93,7 +93,13 @@ namespace ProtectorNet.WebServices.AdministratorService
                         new OrderByDefinition(OrderByDirection.Ascending, "LastName")
                     }.ToArray());
 
-            return Ok(paged);
+            // The page is sorted and cut on the administrators; only the id and name are returned.
+            return Ok(new GenericPagedResponse<LimitedAdmin>
+            {
+                TotalRecords = paged.TotalRecords,
+                OrderedBy = paged.OrderedBy,
+                Results = paged.Results.Select(e => new LimitedAdmin() { Id = e.Id, Name = e.Name }).ToList()
+            });
 
         }
 
