@@ -54,6 +54,8 @@ namespace ProtectorNet.WebServices.AdministratorService
             Administrator? adminToUpdate = await db.Administrators.Include(e => e.Credentials).FilterSoftDeleted().FirstOrDefaultAsync(e =>
             e.Id == session.AdministratorId
             );
+            if (adminToUpdate == null)
+                return NotFound();
             // Only the first `Update_Security` entry is used. If the privilege list has several
             // entries for it, the rest are ignored.
             var perm = session.GetPrivileges().Where(e => e.PermissionId == "Update_Security").FirstOrDefault();
@@ -83,6 +85,8 @@ namespace ProtectorNet.WebServices.AdministratorService
             // The secret is expected to be in the session under this key before this request. The
             // client only sends a code made from it, never the secret itself.
             HttpContext.Session.TryGetValue("tfa:totpSecret", out var secret);
+            if (secret == null)
+                return await ReturnValidationError(null, new ValidationResult("No pending TOTP secret to confirm."));
             var totp = new Totp(secret);
             // `VerifyTotp` checks the code against the current UTC time.
             // `RfcSpecifiedNetworkDelay` also accepts one time step before and one after. With the

@@ -35,6 +35,8 @@ namespace ProtectorNet.WebServices.AdministratorService
             if (!_authConfigManager.TryGetConfig(session.TenantId, out var authConfig) || !authConfig.TFA.EnableTOTP)
                 return NotFound();
             var admin = await db.Administrators.Include(e => e.Credentials).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == session.AdministratorId);
+            if (admin == null)
+                return NotFound();
             // These authentication methods cannot take a TOTP second factor.
             if (admin.AuthenticationMethod == AuthenticationMethod.WEBAUTHN || admin.AuthenticationMethod == AuthenticationMethod.USERDEFINED2)
                 return await ReturnValidationError(validationErrors: new ValidationResult("Two factor authentication not supported by authentication method " + admin.AuthenticationMethod.ToString()));
@@ -45,6 +47,8 @@ namespace ProtectorNet.WebServices.AdministratorService
             // The secret comes from the session, not the request, so the code is checked only
             // against what the server issued earlier.
             var totpSecret = HttpContext.Session.Get<byte[]>("tfa:totpSecret");
+            if (totpSecret == null)
+                return await ReturnValidationError(validationErrors: new ValidationResult("No pending TOTP secret to confirm."));
             var totp = new OtpNet.Totp(totpSecret);
             // The RFC network-delay window also accepts the code from one step before or after the
             // current one.
