@@ -289,12 +289,13 @@ namespace ProtectorNet.WebServices.AdministratorService
                 // The cap applies only when MaxAPIKeyExpiry is positive and the request asks for
                 // more than that. For example, with a maximum of 24, a request of 48 becomes 24,
                 // while a request of 10 is kept. A missing request or a missing expiry falls back
-                // to 12.
-                if (_authOptions.MaxAPIKeyExpiry > 0 && request?.Expiry is > 0 && request.Expiry > _authOptions.MaxAPIKeyExpiry)
-                        request.Expiry = _authOptions.MaxAPIKeyExpiry;
+                // to 12, which is capped the same way.
+                var expiry = request?.Expiry ?? 12;
+                if (_authOptions.MaxAPIKeyExpiry > 0 && expiry > _authOptions.MaxAPIKeyExpiry)
+                        expiry = _authOptions.MaxAPIKeyExpiry;
                 // The response below reads ServiceAccountValidTo.Value, so the administrator must
                 // have that value after key generation.
-                var result = APIKeyGenerator.GenerateAPIKey(admin, _timeProvider, request?.Expiry ?? 12);
+                var result = APIKeyGenerator.GenerateAPIKey(admin, _timeProvider, expiry);
 
                 _adminActivityFactory.Create(db, admin, ActivityType.RegeneratedParamForTarget, "ServiceAccountKey");
 

@@ -330,13 +330,14 @@ namespace ProtectorNet.WebServices.AdministratorService
 
             // The 404 carries the route value, which is null when the caller's own id was used.
             if (admin is null) return new NotFoundObjectResult(administratorId);
+            // When no request body is given, an expiry of 12 is used.
+            var expiry = request?.Expiry ?? 12;
             // For example, with MaxAPIKeyExpiry 24 a requested Expiry of 48 becomes 24. A cap of 0
-            // or less disables the limit, and a null request skips the check.
-            if (_authOptions.MaxAPIKeyExpiry > 0 && request is not null && request.Expiry > _authOptions.MaxAPIKeyExpiry)
-                request.Expiry = _authOptions.MaxAPIKeyExpiry;
+            // or less disables the limit.
+            if (_authOptions.MaxAPIKeyExpiry > 0 && expiry > _authOptions.MaxAPIKeyExpiry)
+                expiry = _authOptions.MaxAPIKeyExpiry;
 
-            // When no request body is given, an expiry of 12 is passed to the generator.
-            var result = APIKeyGenerator.GenerateAPIKey(admin, _timeProvider, request?.Expiry ?? 12);
+            var result = APIKeyGenerator.GenerateAPIKey(admin, _timeProvider, expiry);
 
             // The activity is added to the same context, so the single SaveChanges below persists
             // it together with any changes key generation made to the administrator.
