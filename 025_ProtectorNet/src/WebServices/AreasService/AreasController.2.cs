@@ -234,9 +234,9 @@ namespace ProtectorNet.WebServices.AreasService
             MainDatabaseContext db = await this.GetDb();
 
             HCCustomSession session = await this.GetAdminSession();
-            // The extra permission from the route narrows the sites further. Unlike QueryAreas,
-            // soft-deleted areas are not filtered out here.
-            IQueryable<Area> query = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.ReadOnly, permission).SelectMany(e => e.Areas);
+            // The extra permission from the route narrows the sites further. As in QueryAreas,
+            // soft-deleted areas are filtered out here.
+            IQueryable<Area> query = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, Permissions.ReadOnly, permission).SelectMany(e => e.Areas).FilterSoftDeleted();
 
             if (siteId.HasValue)
             {
