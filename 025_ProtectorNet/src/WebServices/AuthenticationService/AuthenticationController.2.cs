@@ -215,7 +215,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 response.OAuth.Add(new OAuthOption
                 {
                     Name = item.Name,
-                    URL = $"{item.AuthURL}?client_id={item.ClientId}&redirect_uri={item.RedirectURI}&response_type=code&scope={item.Scopes}&state={state}",
+                    URL = $"{item.AuthURL}?client_id={Uri.EscapeDataString(item.ClientId ?? "")}&redirect_uri={Uri.EscapeDataString(item.RedirectURI ?? "")}&response_type=code&scope={Uri.EscapeDataString(item.Scopes ?? "")}&state={state}",
                     Icon = icon
                 });
             }
@@ -395,7 +395,8 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 passwordValid = totp.VerifyTotp(request.TOTPCode, out var timeMatched, VerificationWindow.RfcSpecifiedNetworkDelay);
                 if (passwordValid && admin.Credentials.TOTPLastTimestep != null)
                     passwordValid = admin.Credentials.TOTPLastTimestep != timeMatched;
-                admin.Credentials.TOTPLastTimestep = timeMatched;
+                if (passwordValid)
+                    admin.Credentials.TOTPLastTimestep = timeMatched;
                 activityType = ActivityType.LoginWithTFA;
             }
             else if (passwordValid && config.TFA.EnableWebAuthn && admin.Authenticator != null)
@@ -442,6 +443,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 }
                 catch (Exception ex)
                 {
+                    _log.LogWarning(ex, "Security key assertion failed for {0} from IP {1}", admin.EmailAddress, ipAddress);
                     passwordValid = false;
                 }
             }
@@ -629,6 +631,11 @@ namespace ProtectorNet.WebServices.AuthenticationService
             int salt = CyvonixSecurityProvider.GetSalt();
             admin.Credentials.SetPassword(CyvonixSecurityProvider.Encrypt(request.Password, salt));
             admin.Credentials.Salt = salt;
+            admin.Credentials.LastUpdated = _timeProvider.UtcNow();
+            if (config.Local.PasswordExpiry > 0) admin.Credentials.ExpiresOn = _timeProvider.UtcNow().AddDays(config.Local.PasswordExpiry);
+            else admin.Credentials.ExpiresOn = null;
+            admin.LoginAttempts = 0;
+            admin.LastLoginAttempt = null;
             _adminActivityFactory.Create(db, admin, ActivityType.ChangedPassword);
             await db.SaveChangesAsync();
 

@@ -511,6 +511,10 @@ namespace ProtectorNet.WebServices.AuthenticationService
 
 			admin.Credentials.SetPasswordV2(CyvonixSecurityProvider.EncryptUpdate(request.Password, salt));
 			admin.Credentials.Salt = salt;
+			admin.Credentials.LastUpdated = _timeProvider.UtcNow();
+			admin.Credentials.ExpiresOn = authconfig.Local.PasswordExpiry > 0 ? (DateTime?)_timeProvider.UtcNow().AddDays(authconfig.Local.PasswordExpiry) : null;
+			admin.LoginAttempts = 0;
+			admin.LastLoginAttempt = null;
 
 			_adminActivityFactory.Create(db, admin, ActivityType.ResetPassword);
 			await db.SaveChangesAsync();
@@ -634,7 +638,8 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 passwordValid = totp.VerifyTotp(request.TOTPCode, out var timeStepMatched, VerificationWindow.RfcSpecifiedNetworkDelay);
                 if (passwordValid && admin.Credentials.TOTPLastTimestep == timeStepMatched)
                     passwordValid = false;
-                admin.Credentials.TOTPLastTimestep = timeStepMatched;
+                if (passwordValid)
+                    admin.Credentials.TOTPLastTimestep = timeStepMatched;
                 adminActivity = ActivityType.LoginWithTFA;
             }
             else if(passwordValid && authconfig.TFA.EnableWebAuthn && admin.Authenticator != null)
@@ -675,8 +680,9 @@ namespace ProtectorNet.WebServices.AuthenticationService
                         admin.Authenticator.SignatureCounter = res.SignCount;
                         adminActivity = ActivityType.LoginWithTFA;
                     }
-                    catch(Exception)
+                    catch(Exception ex)
                     {
+                        _log.LogWarning(ex, "Security key assertion failed for {0} from IP {1}", admin.EmailAddress, ipaddress);
                         passwordValid = false;
                     }
                     
