@@ -352,9 +352,11 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 return NotFound();
 
             // Cleanup any secrets that might have been accidentally serialized
-            authconfig.OAuth.Select(e => e.ClientSecret = "");
+            var responseConfig = JsonSerializer.Deserialize<ProtectorNet.Auth.Abstract.Config.AuthConfig>(JsonSerializer.Serialize(authconfig));
+            foreach (var oauth in responseConfig.OAuth)
+                oauth.ClientSecret = "";
 
-            return Ok(authconfig);
+            return Ok(responseConfig);
 		}
 
 		[RequiresSysAdmin]
@@ -419,7 +421,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
 				response.OAuth.Add(new OAuthOption()
 				{
 					Name = oauth.Name,
-                    URL = $"{oauth.AuthURL}?client_id={oauth.ClientId}&redirect_uri={oauth.RedirectURI}&response_type=code&scope={scopes}&state={state}",
+                    URL = $"{oauth.AuthURL}?client_id={Uri.EscapeDataString(oauth.ClientId ?? "")}&redirect_uri={Uri.EscapeDataString(oauth.RedirectURI ?? "")}&response_type=code&scope={Uri.EscapeDataString(scopes)}&state={Uri.EscapeDataString(state)}",
                     Icon = icon
 				});
 			}
