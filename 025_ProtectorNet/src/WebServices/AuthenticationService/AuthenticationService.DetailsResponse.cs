@@ -89,6 +89,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
 				WebServerPort = webServerOptions.Port,
 				ManagementPort = systemManagerOptions.Port,
 			};
+			Hosted = tenant.Id != Guid.Empty;
 			Dealer = new DealerDetails
 			{
 				EmailAddress = Hosted ? tenant.DealerEmail : customer.DealerEmail,

@@ -147,6 +147,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
             // Each dealer field is taken from the tenant configuration when Hosted is true and
             // from the customer record otherwise. Hosted is read here, so its value at this point
             // decides which source is used.
+            Hosted = tenant.Id != Guid.Empty;
             Dealer = new DealerDetails {
                 EmailAddress = Hosted ? tenant.DealerEmail : customer.DealerEmail,
                 Name = Hosted ? tenant.DealerName : customer.DealerName,
