@@ -259,12 +259,12 @@ public class BiometricIntegrationController : SydeRo
         await ModelBinder.ModelBinder.Bind<BiometricIntegrator, MainDatabaseContext>(result,
             request.Properties.Where(a => !string.Equals(a.Name, nameof(BiometricIntegrator.Password), StringComparison.CurrentCultureIgnoreCase)).ToArray(), db);
 
+        _adminActivityFactory.Create(db, result, ActivityType.Updated);
+
         await db.SaveChangesAsync();
 
         await _sessionRefresherService
             .RefreshSessionAsync(session.TenantId, result);
-
-        _adminActivityFactory.Create(db, result, ActivityType.Updated);
 
         return Ok(new BiometricIntegratorConfigResponse()
         {
@@ -283,6 +283,9 @@ public class BiometricIntegrationController : SydeRo
             .FilterActorByPermission(session, Permissions.View_Biometric_Integration)
             .Where(a => a.Id == id)
             .FirstOrDefaultAsync();
+
+        if (integrator == null)
+            return await ReturnValidationError(new ValidationResult(Lang.Validation.BiometricIntegratorNotFound, new string[] { "Id" }));
 
         IBiometricDeviceConfigurator configurator;
         try
@@ -567,11 +570,11 @@ public class BiometricIntegrationController : SydeRo
             db.RemoveRange(supremaCredentials);
             biometricIntegrator.DoSoftDelete();
 
+            _adminActivityFactory.Create(db, biometricIntegrator, ActivityType.Deleted);
             await db.SaveChangesAsync();
 
         }
 
-        _adminActivityFactory.Create(db, biometricIntegrator, ActivityType.Deleted);
         return new OkObjectResult(new GenericDeleteResponse());
     }
 
