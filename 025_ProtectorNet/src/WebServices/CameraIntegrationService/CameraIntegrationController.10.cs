@@ -73,6 +73,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
             var query = db.CameraIntegrators
                 .FilterSoftDeleted()
                 .Include(a => a.Partition)
+                .Where(a => partitionId == null || a.PartitionId == partitionId)
                 .FilterActorByPermission(session, Permissions.CameraIntegrators_View)
                 .OptionalFilter(request.Filter);
 
@@ -89,6 +90,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
             HCCustomSession session = await GetAdminSession();
             var elevator = await db.Elevators
                 .FilterSoftDeleted()
+                .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.Panel_Manage_View, Permissions.CameraIntegration_Search)
                 .Include(a => a.ParentPanel)
                 .ThenInclude(a => a.CameraOwnerGroup)
                 .ThenInclude(a => a.CameraIntegrator).FirstOrDefaultAsync(a => a.Id == id);
@@ -98,7 +100,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                 return await ReturnValidationError(request, new[] { new ValidationResult(Validation.ElevatorNotFound, new[] { "Id" })});
             }
 
-            var integratorId = elevator.ParentPanel.CameraOwnerGroup.CameraIntegratorId;
+            var integratorId = elevator.ParentPanel.CameraOwnerGroup?.CameraIntegratorId ?? 0;
 
             var query = db.Cameras
                 .Include(a => a.Associations)
@@ -126,6 +128,8 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
             return new OkObjectResult(await DefaultPagedResponse(query, request, new OrderByDefinition(OrderByDirection.ascending, "Name")));
         }
+
+        private static readonly HttpClient ProxyHttpClient = new HttpClient();
 
         [SwaggerNotDocumented]
         [HttpGet("/api/CameraIntegrators/{Id}/Proxy")]
@@ -157,8 +161,8 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
             if (!IsIntegratorOrigin(targetUri, integrator.Address))
                 return BadRequest();
 
-            HttpClient client = new HttpClient();
-            HttpRequestMessage webRequest = new HttpRequestMessage
+            HttpClient client = ProxyHttpClient;
+            using HttpRequestMessage webRequest = new HttpRequestMessage
             {
                 Method = new HttpMethod(Request.Method),
                 RequestUri = targetUri,
@@ -166,6 +170,10 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
             foreach (var header in Request.Headers.Select(a => a.Key))
             {
+                if (string.Equals(header, "Cookie", StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(header, Vendor.APITokenName, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(header, "OpenAI-SignInKey", StringComparison.OrdinalIgnoreCase))
+                    continue;
                 try
                 {
                     if (Request.Headers.TryGetValue(header, out var value))
@@ -182,10 +190,10 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                 webRequest.Content = new StringContent(request.Data.ToString());
                 var headers = Request.GetTypedHeaders();
                 webRequest.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(headers.ContentType.MediaType.ToString().Split(';').First());
-                webRequest.Content.Headers.ContentEncoding.Add("UTF8");
+                webRequest.Content.Headers.ContentType.CharSet = Encoding.UTF8.WebName;
             }
 
-            var httpResponse =await client.SendAsync(webRequest);
+            using var httpResponse =await client.SendAsync(webRequest);
 
             return await FormatHttpProxyResponse(httpResponse);
         }
