@@ -321,8 +321,9 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                 return new NotFoundObjectResult(elevatorId);
             }
             associations.CameraPreset = cameraPreset;
-            // Unlike add and delete, the preset updates do not clear the panel cache entry.
+            // As with add and delete, the panel cache entry is cleared after the save.
             await db.SaveChangesAsync();
+            _panelDataManager.ClearCacheEntry(this.TenantId, "Comm::CameraIntegration::Elevator::" + elevatorId);
             return new OkObjectResult(new UpdateElevatorAssociationPresetResponse { CameraPreset = cameraPreset, ElevatorId = elevatorId, Id = id });
         }
 
@@ -355,6 +356,11 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
             association.CameraPreset = cameraPreset;
             await db.SaveChangesAsync();
+            _panelDataManager.ClearCacheEntry(session.TenantId, "Comm::CameraIntegration::Door::" + door.Id);
+            if (door.InsideReaderId.HasValue)
+                _panelDataManager.ClearCacheEntry(session.TenantId, "Comm::CameraIntegration::Reader::" + door.InsideReaderId);
+            if (door.OutsideReaderId.HasValue)
+                _panelDataManager.ClearCacheEntry(session.TenantId, "Comm::CameraIntegration::Reader::" + door.OutsideReaderId);
             return new OkObjectResult(new UpdateDoorAssociationPresetResponse() { CameraPreset = cameraPreset, DoorId = doorId, Id = id });
         }
         #endregion
