@@ -43,13 +43,18 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
                 return await ReturnValidationError(request, new ValidationResult(Validation.DoorNotFound, new[] { nameof(request.DoorId) }));
             }
             // Re-posting an existing door-camera pair only updates IsPrimary and skips the camera
-            // lookup, the association limit and the cache clearing.
+            // lookup and the association limit.
             var association = door.Associations.Where(a=>a.CameraId == id).FirstOrDefault();
             if (association != null)
             {
                 // A missing request body means the link is saved as not primary.
                 association.IsPrimary = request?.IsPrimary ?? false;
                 await db.SaveChangesAsync();
+                _panelDataManager.ClearCacheEntry(session.TenantId, "Comm::CameraIntegration::Door::" + door.Id);
+                if (door.InsideReaderId.HasValue)
+                    _panelDataManager.ClearCacheEntry(session.TenantId, "Comm::CameraIntegration::Reader::" + door.InsideReaderId);
+                if (door.OutsideReaderId.HasValue)
+                    _panelDataManager.ClearCacheEntry(session.TenantId, "Comm::CameraIntegration::Reader::" + door.OutsideReaderId);
                 return new OkObjectResult(new AddDoorAssociationResponse() { DoorId = doorId, Id = id });
             }
 

@@ -225,7 +225,7 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
 
         /// <summary>
         /// Links a camera to a door. If the link already exists, it only updates IsPrimary: the
-        /// preset is left as it was and no cache is cleared.
+        /// preset is left as it was.
         /// </summary>
         [RequiresAccessToAnyPartition(Permissions.Manage_Door_Cameras)]
         [HttpPost("/api/Doors/{DoorId}/Cameras/{Id}")]
@@ -257,6 +257,11 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                 // A missing body resets IsPrimary to false on the existing link.
                 association.IsPrimary = request?.IsPrimary ?? false;
                 await db.SaveChangesAsync();
+                _panelDataManager.ClearCacheEntry(session.TenantId, $"Comm::CameraIntegration::Door::{door.Id}");
+                if(door.InsideReaderId.HasValue)
+                    _panelDataManager.ClearCacheEntry(session.TenantId, $"Comm::CameraIntegration::Reader::{door.InsideReaderId}");
+                if(door.OutsideReaderId.HasValue)
+                    _panelDataManager.ClearCacheEntry(session.TenantId, $"Comm::CameraIntegration::Reader::{door.OutsideReaderId}");
 
                 return new OkObjectResult(new AddDoorAssociationResponse()
                 {
