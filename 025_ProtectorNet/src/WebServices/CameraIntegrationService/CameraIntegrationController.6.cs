@@ -128,7 +128,7 @@ public partial class CameraIntegrationController : SydeRo
         // Here the permission filter is applied at panel level, before the elevators are expanded.
         // Camera and integrator are included with each association.
         var elevator = await db.Panels.Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a).FilterSoftDeleted().FilterDevicesByPermission<ElevatorPanel>(adminSession, Permissions.ReadWrite)
-           .Include(a =>a.Elevators).ThenInclude(e => e.Associations).ThenInclude(e => e.Camera ).ThenInclude(e => e.CameraIntegrator).SelectMany(a => a.Elevators).Where(a => a.Id == elevatorId).FirstOrDefaultAsync();
+           .Include(a =>a.Elevators).ThenInclude(e => e.Associations).ThenInclude(e => e.Camera ).ThenInclude(e => e.CameraIntegrator).Include(a => a.Elevators).ThenInclude(e => e.Floors).SelectMany(a => a.Elevators).Where(a => a.Id == elevatorId).FirstOrDefaultAsync();
 
         if (elevator == null)
             return new NotFoundObjectResult(elevatorId);
