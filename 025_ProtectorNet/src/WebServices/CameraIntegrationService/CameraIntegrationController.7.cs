@@ -23,14 +23,14 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
     [Authorize(AuthenticationSchemes = "Cookies,apikey")]
     [ServiceDescription("Camera Integration Service", "Manage third party camera integration with Protector.Net")]
     [FeatureGate(VendorFeatureFlags.Cameras)]
-    public class CameraIntegrationController : SydeRo
+    public partial class CameraIntegrationController : SydeRo
     {
 
 
         [HttpPost("RemoveElevatorAssociation")]
         public async Task<ActionResult<RemoveElevatorAssociationResponse>> RemoveElevatorAssociation(int elevatorId, int id)
         {
-            var DbContext = await GetDb();
+            using var DbContext = await GetDb();
             var SessionContext = await GetAdminSession();
 
             // Only elevators the admin holds one of these permissions for are found, so an
