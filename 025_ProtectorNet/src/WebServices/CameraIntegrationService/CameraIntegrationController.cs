@@ -157,18 +157,23 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 	        if (httpResponse?.StatusCode == System.Net.HttpStatusCode.Unauthorized && actions != null) {
 		        await actions.InvalidateProxySession(webRequest, integrator);
 		        httpResponse.Dispose();
+		        webRequest.Dispose();
 		        webRequest = await BuildProxyRequest(integrator, actions, target, request);
 		        httpResponse = webRequest == null ? null : await ProxyHttpClient.SendAsync(webRequest);
 	        }
 	        if (httpResponse == null || httpResponse.StatusCode == System.Net.HttpStatusCode.Unauthorized) {
 		        httpResponse?.Dispose();
+		        webRequest?.Dispose();
 		        return await ReturnValidationError(
 			        request,
 			        new ValidationResult(Validation.ValidationErrorAuthticationFailed, new[] { "Id" })
 		        );
 	        }
 
-	        return await FormatHttpProxyResponse(httpResponse);
+	        using (webRequest)
+	        using (httpResponse) {
+		        return await FormatHttpProxyResponse(httpResponse);
+	        }
         }
 
         private static readonly string[] ForwardedProxyHeaders = {
@@ -418,7 +423,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 		[HttpGet("/api/Cameras")]
 		[HttpGet("/api/Cameras/ByPrivilege/{Privilege}")]
 		[LiceningBlockedGetRequestFilter]
-		public async Task<ActionResult<GenericPagedResponse<Camera>>> QueryAllCamerasByPartition([FromRoute] int? id, [FromRoute] Permissions? permission, [FromQuery] QueryAllCamerasByPartition request) {
+		public async Task<ActionResult<GenericPagedResponse<Camera>>> QueryAllCamerasByPartition([FromRoute] int? id, [FromRoute(Name = "Privilege")] Permissions? permission, [FromQuery] QueryAllCamerasByPartition request) {
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
@@ -446,7 +451,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 		[HttpGet("/api/Cameras/list")]
 		[HttpGet("/api/Cameras/list/ByPrivilege/{Privilege}")]
 		[LiceningBlockedGetRequestFilter]
-		public async Task<ActionResult<GenericPagedResponse<Camera>>> QueryCameraList([FromRoute] Permissions? permission, [FromQuery] GenericPagedRequest<CameraListViewModel> request) {
+		public async Task<ActionResult<GenericPagedResponse<Camera>>> QueryCameraList([FromRoute(Name = "Privilege")] Permissions? permission, [FromQuery] GenericPagedRequest<CameraListViewModel> request) {
 			using var db = await GetDb();
 			var session = await GetAdminSession();
 
@@ -796,6 +801,7 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
 
 			var query = db.CameraIntegrators
 				.FilterSoftDeleted()
+				.FilterActorByPermission(session, Permissions.View_Cameras, Permissions.View_Camera_Systems)
 				.OptionalFilter(request.Filter);
 
 			if (partitionId != null && partitionId.HasValue) {
