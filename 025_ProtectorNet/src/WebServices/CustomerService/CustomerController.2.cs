@@ -365,10 +365,7 @@ namespace ProtectorNet.WebServices.CustomerService
 				}
 			}
 			
-			// The tenant's purge schedule is cancelled before validation, so a request that fails
-			// below leaves the tenant with no running schedule until the next successful update or
-			// restart.
-			_notificationPurger.CancelTenantSchedule(session.TenantId);
+
 
 			// A stored null PurgeDay becomes the zero selection, so days is never null here and
 			// the days == null check below cannot trigger; an empty day set passes validation.
@@ -377,9 +374,14 @@ namespace ProtectorNet.WebServices.CustomerService
 			if (request.Properties.Any(e => e.Name == "PurgeDay"))
 			{
 				var val = request.Properties.First(e => e.Name == "PurgeDay").Value.ToString();
-				// Enum.Parse throws on an unknown name, which is not caught here. PurgeDay is
+				// An unknown name is returned as a validation error. PurgeDay is
 				// written to the entity directly, ahead of binding.
-				days = (DayOfWeekMultiSelection)System.Enum.Parse(typeof(CommonActors.DayOfWeekMultiSelection), val);
+				if (!System.Enum.TryParse(val, out DayOfWeekMultiSelection parsedDays))
+				{
+					var validationResult = await ReturnValidationError(request, new ValidationResult("Purge day is not valid.", new[] { "PurgeDay" }));
+					return (ActionResult<UpdateCustomerSettingsResponse>)validationResult;
+				}
+				days = parsedDays;
 				result.PurgeDay = days;
 
 			}
@@ -409,9 +411,7 @@ namespace ProtectorNet.WebServices.CustomerService
 				return (ActionResult<UpdateCustomerSettingsResponse>)validationResult;
 			}
 
-			// The schedule is restarted only when auto purge is enabled; turning it off leaves it
-			// cancelled.
-			if (IsPurgeNotificationEnabled && days != null && purgeTime != null) _notificationPurger.UpdateTenantSchedule(session.TenantId, (DayOfWeekMultiSelection)days, (DateTime)purgeTime);
+
 
 			// PurgeSetup records the first time a notification limit was set and is never
 			// overwritten once present. The name match ignores case here, unlike the other
@@ -446,6 +446,13 @@ namespace ProtectorNet.WebServices.CustomerService
 				// The response echoes the route id, while the customer that was updated is always
 				// the session's own, whatever id the route carries.
 				var changeCount = await db.SaveChangesAsync();
+
+				// The tenant's purge schedule is replaced only once the update has been saved.
+				_notificationPurger.CancelTenantSchedule(session.TenantId);
+				// The schedule is restarted only when auto purge is enabled; turning it off leaves it
+				// cancelled.
+				if (IsPurgeNotificationEnabled && days != null && purgeTime != null) _notificationPurger.UpdateTenantSchedule(session.TenantId, (DayOfWeekMultiSelection)days, (DateTime)purgeTime);
+
 				return Ok(new UpdateCustomerSettingsResponse()
 				{
 					Changes = changeCount,
@@ -510,7 +517,7 @@ namespace ProtectorNet.WebServices.CustomerService
 					siteNode.Nodes.Add(panelNode);
 				}
 
-				var doorStatus = _statusTracker.Get(session.TenantId, ProtectorNet.StatusManager.Abstract.StatusEntityCategory.Door, item.DoorIndex) as Controllers.Gen1.Status.DoorStatusEntity;
+				var doorStatus = _statusTracker.GetChild(session.TenantId, ProtectorNet.StatusManager.Abstract.StatusEntityCategory.Panel, item.PanelId, ProtectorNet.StatusManager.Abstract.StatusEntityCategory.Door, item.DoorIndex) as Controllers.Gen1.Status.DoorStatusEntity;
 				var doorNode = new StatusNode(item.DoorType, item.DoorId, item.DoorName, online, item.Cameras, item.DoorStatusId)
 				{
 					State = doorStatus == null ? null : doorStatus.States.ToDictionary(e => e.Key, e => e.Value.Value)
@@ -559,6 +566,7 @@ namespace ProtectorNet.WebServices.CustomerService
 
 			var panels = await partone.Include(a => a.Panels).ThenInclude(a => a.Site)
 				.SelectMany(a => a.Panels).FilterSoftDeleted()
+				.Where(a => a.Installed)
 				.Where(a => !panelIdsUsed.Contains(a.Id))
 				.ToListAsync();
 
@@ -575,7 +583,7 @@ namespace ProtectorNet.WebServices.CustomerService
 					result.Nodes.Add(siteNode);
 				}
 
-				bool online = onlineMac.Contains(panel.PanelMacAddress.ToUpper());
+				bool online = panel.PanelMacAddress != null && onlineMac.Contains(panel.PanelMacAddress.ToUpper());
 
 				var panelNode = siteNode.Nodes.Where(a => a.Id == panel.Id).OfType<PanelStatusNode>().FirstOrDefault();
 				if (panelNode == null)

@@ -401,21 +401,16 @@ namespace ProtectorNet.WebServices.CustomerService
                     _stidServer.UpdateCredentials(session.TenantId, val);
                 }
 
-                // Every update first drops the tenant's purge schedule, whether or not purge
-                // properties are sent. The schedule is registered again further down only when
-                // purge is enabled and a day and time are known, so any early return after this
-                // point leaves the tenant without a schedule.
-                _notificationPurger.CancelTenantSchedule(session.TenantId);
-
                 // days starts from the stored PurgeDay, or the enum's default when none is stored,
-                // and a PurgeDay property replaces it. Enum.Parse accepts a member name or a
-                // number. A string matching neither throws, and this method does not catch that
-                // exception.
+                // and a PurgeDay property replaces it. A member name or a number is accepted; a
+                // string matching neither is returned as a validation error.
                 DayOfWeekMultiSelection? days = result.PurgeDay.GetValueOrDefault();
                 if (request.Properties.Any(e => e.Name == "PurgeDay"))
                 {
                     var val = request.Properties.First(e => e.Name == "PurgeDay").Value.ToString();
-                    days = (DayOfWeekMultiSelection)Enum.Parse(typeof(DayOfWeekMultiSelection), val);
+                    if (!Enum.TryParse(val, out DayOfWeekMultiSelection parsedDays))
+                        return await ReturnValidationError(request, new ValidationResult("Purge day is not valid.", new[] { "PurgeDay" }));
+                    days = parsedDays;
                     // PurgeDay is written to the entity directly. The same property is still in
                     // request.Properties when the binder runs later.
                     result.PurgeDay = days;
@@ -448,12 +443,6 @@ namespace ProtectorNet.WebServices.CustomerService
                 if (IsPurgeNotificationEnabled && days == null)
                     return await ReturnValidationError(request, new ValidationResult("Purge time must be specified if Auto Purge is enabled."));
 
-
-                // The schedule is re-registered from the resolved day and time. So an update that
-                // only switches IsPurgeNotificationEnabled on reuses the stored PurgeDay and
-                // PurgeTime.
-                if (IsPurgeNotificationEnabled && days.HasValue && purgeTime.HasValue)
-                    _notificationPurger.UpdateTenantSchedule(session.TenantId, days.Value, purgeTime.Value);
                 
                 // NotificationLimit is matched case-insensitively, unlike the other property
                 // names. When a limit arrives and PurgeSetup has never been set, PurgeSetup is
@@ -487,6 +476,14 @@ namespace ProtectorNet.WebServices.CustomerService
                 {
                     //Save the changes
                     int changeCount = await db.SaveChangesAsync();
+
+                    // Every saved update drops the tenant's purge schedule and registers it again
+                    // from the resolved day and time when purge is enabled. So an update that
+                    // only switches IsPurgeNotificationEnabled on reuses the stored PurgeDay and
+                    // PurgeTime.
+                    _notificationPurger.CancelTenantSchedule(session.TenantId);
+                    if (IsPurgeNotificationEnabled && days.HasValue && purgeTime.HasValue)
+                        _notificationPurger.UpdateTenantSchedule(session.TenantId, days.Value, purgeTime.Value);
 
                     //Return OK
                     return new OkObjectResult(new UpdateCustomerSettingsResponse { Changes = changeCount, Id = id });
@@ -995,8 +992,8 @@ namespace ProtectorNet.WebServices.CustomerService
                 }
 
                 //Create DoorStatusNode
-                DoorStatusEntity status= _statusTracker.Get(session.TenantId, StatusEntityCategory.Door, item.DoorIndex) as DoorStatusEntity;
-                // The door's state is looked up by the tenant, the Door category and DoorIndex. A
+                DoorStatusEntity status= _statusTracker.GetChild(session.TenantId, StatusEntityCategory.Panel, item.PanelId, StatusEntityCategory.Door, item.DoorIndex) as DoorStatusEntity;
+                // The door's state is looked up by the tenant, its panel and DoorIndex. A
                 // missing or differently typed entity leaves State null.
                 var doorNode = new StatusNode(item.DoorType, item.DoorId, item.DoorName, online, item.Cameras, item.DoorStatusId)
                 {
@@ -1076,7 +1073,7 @@ namespace ProtectorNet.WebServices.CustomerService
 
                 // These panels come from the entity rather than a status row, so PanelMacAddress
                 // serves both as the online key and as the status id.
-                bool online = onlineMac.Contains(panel.PanelMacAddress.ToUpper());
+                bool online = panel.PanelMacAddress != null && onlineMac.Contains(panel.PanelMacAddress.ToUpper());
                 //Load or create PanelStatusNode
                 var panelNode = siteNode.Nodes.Where(a => a.Id == panel.Id).OfType<PanelStatusNode>()
                     .FirstOrDefault();
