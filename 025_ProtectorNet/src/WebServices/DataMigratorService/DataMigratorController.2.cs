@@ -56,6 +56,7 @@ public class DataMigratorController : SydeRo
         }
 
         [HttpGet("/api/DataMigrator/Export")]
+        [RequiresAccessToAnyPartition(Permissions.View | Permissions.ViewSecurityActivity | Permissions.Add | Permissions.Change)]
         public async Task<IActionResult> ExportData([FromQuery] ExportData request, [FromQuery] int[] partitionIds)
         {
             var session = await GetAdminSession();

@@ -59,6 +59,7 @@ namespace ProtectorNet.WebServices.DataMigratorService
         }
 
         [HttpGet("/api/DataMigrator/Export")]
+        [RequiresAccessToAnyPartition(Permissions.Manage_DataMigrator)]
         public async Task<IActionResult> ExportData([FromQuery]ExportData request, [FromQuery] int[] partitionIds)
         {
             HCCustomSession session = await GetAdminSession();
