@@ -72,7 +72,7 @@ namespace ProtectorNet.WebServices.DataMigratorService
             {
                 file.AddEntry("data.yaml", result, Encoding.UTF8);
                 file.Save(ms);
-                return new FileContentResult(ms.GetBuffer(), "application/zip")
+                return new FileContentResult(ms.ToArray(), "application/zip")
                 {
                     FileDownloadName = Vendor.ProductName.Replace(" ", "") + "-Export-" + _timeProvider.Now().ToString("s") + ".prData"
                 };
@@ -186,10 +186,10 @@ namespace ProtectorNet.WebServices.DataMigratorService
                     if (foundPartition && !line.StartsWith(" ", StringComparison.CurrentCultureIgnoreCase))
                         break;
 
-                    if ((foundPartition && line.StartsWith("    nm: ", StringComparison.CurrentCultureIgnoreCase) || line.StartsWith("    name: ", StringComparison.CurrentCultureIgnoreCase)))
+                    if (foundPartition && (line.StartsWith("    nm: ", StringComparison.CurrentCultureIgnoreCase) || line.StartsWith("    name: ", StringComparison.CurrentCultureIgnoreCase)))
                         currentName = line.Split(':', 2).Last().Trim();
 
-                    if ((foundPartition && line.StartsWith("  - $i: ", StringComparison.CurrentCultureIgnoreCase) || line.StartsWith("  - id: ", StringComparison.CurrentCultureIgnoreCase) || line.StartsWith("    $i: ", StringComparison.CurrentCultureIgnoreCase) || line.StartsWith("    id: ", StringComparison.CurrentCultureIgnoreCase)))
+                    if (foundPartition && (line.StartsWith("  - $i: ", StringComparison.CurrentCultureIgnoreCase) || line.StartsWith("  - id: ", StringComparison.CurrentCultureIgnoreCase) || line.StartsWith("    $i: ", StringComparison.CurrentCultureIgnoreCase) || line.StartsWith("    id: ", StringComparison.CurrentCultureIgnoreCase)))
                         currentId = int.Parse(line.Split(':', 2).Last().Trim());
 
                     if (currentName != null && currentId != 0)
