@@ -105,7 +105,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
 
                 // Names are compared case-insensitively within one partition, and soft-deleted
                 // groups do not block a name.
-                if (await grp.Where(a => a.PartitionId == partId && a.DeletedOn == null && a.Name.ToLower() == request.Name.ToLower()).AnyAsync())
+                if (created.Any(c => c.PartitionId == partId) || await grp.Where(a => a.PartitionId == partId && a.DeletedOn == null && a.Name.ToLower() == request.Name.ToLower()).AnyAsync())
                 {
                     var arl = await ReturnValidationError(request, new ValidationResult(Validation.NameInUse, new[] { nameof(request.Name) }));
                     return arl;
@@ -223,7 +223,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
 
                 var grp = db.HolidayDeviceGroups;
 
-                bool conflicts = await grp.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
+                bool conflicts = await grp.Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
                 if (conflicts)
                     return new ValidationResult(Validation.NameInUse, new[] { nameof(property.Name) });
             }

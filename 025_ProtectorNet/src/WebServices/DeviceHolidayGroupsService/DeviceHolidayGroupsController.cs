@@ -77,7 +77,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
             {
                 // Names are compared case-insensitively among non-deleted groups of the same
                 // partition, so "Summer" clashes with an existing "summer".
-                if (await db.HolidayDeviceGroups.AnyAsync(a => a.PartitionId == partId && a.DeletedOn == null && a.Name.ToLower() == request.Name.ToLower()))
+                if (outputList.Any(g => g.PartitionId == partId) || await db.HolidayDeviceGroups.AnyAsync(a => a.PartitionId == partId && a.DeletedOn == null && a.Name.ToLower() == request.Name.ToLower()))
                 {
                     ActionResult c2 = await ReturnValidationError(request, new ValidationResult(Validation.NameInUse, new string[] { nameof(request.Name) }));
 
@@ -405,9 +405,9 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
             {
                 newName = newName.ToLower();
 
-                // The new name is checked case-insensitively against non-deleted groups in the
-                // record's own partition.
-                bool conflicts = await db.HolidayDeviceGroups.AnyAsync(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName);
+                // The new name is checked case-insensitively against the other non-deleted groups
+                // in the record's own partition.
+                bool conflicts = await db.HolidayDeviceGroups.AnyAsync(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName);
 
                 if (conflicts) return new ValidationResult(Validation.NameInUse, new string[] { nameof(Db.HolidayIOGroup.Name) });
             }
