@@ -260,7 +260,7 @@ public class DoorHolidayGroupsController : SydeRo
         {
             newName = newName.ToLower();
             var conflicts = await db.HolidayDoorGroups
-                .AnyAsync(a => a.PartitionId == record.PartitionId && a.DeletedOn == null
+                .AnyAsync(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Id != record.Id
                 && a.Name.ToLower() == newName);
             if (conflicts)
                 return new ValidationResult(Validation.NameInUse, new[] { nameof(record.Name) });
