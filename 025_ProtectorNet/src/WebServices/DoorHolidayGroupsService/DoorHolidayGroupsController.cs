@@ -442,7 +442,7 @@ namespace ProtectorNet.WebServices.DoorHolidayGroupsService
                 // The lower-cased name is matched against live groups in the record's own
                 // partition, so the same name may exist in other partitions.
                 var conflicts = await db.HolidayDoorGroups
-                    .Where(a => a.PartitionId==record.PartitionId&& a.DeletedOn == null && a.Name.ToLower() == newName)
+                    .Where(a => a.Id != record.Id && a.PartitionId==record.PartitionId&& a.DeletedOn == null && a.Name.ToLower() == newName)
                     .AnyAsync();
                 
                 if (conflicts)
