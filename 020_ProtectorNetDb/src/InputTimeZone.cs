@@ -239,7 +239,7 @@ public class InputTimeZone : IAmVersioned, ISoftDeletable, IValidatableObject, I
 							actDay = actDay + 1;
 
 						else
-							break;
+							actDay = DayOfWeek.Saturday;
 					}
 
 					// Stops are inclusive whole minutes, so the next span is expected one minute

@@ -239,7 +239,7 @@ public class OutputTimeZone : IAmVersioned, ISoftDeletable, IValidatableObject, 
 							actDay = actDay + 1;
 
 						else
-							break;
+							actDay = DayOfWeek.Saturday;
 					}
 
 					// Stops are inclusive whole minutes, so the next span is expected one minute

@@ -82,7 +82,7 @@ namespace ProtectorNet.Db
                             if (dow < DayOfWeek.Saturday)
                                 dow++;
                             else
-                                break;
+                                dow = DayOfWeek.Saturday;
                         }
                         sum = next + 1;
                     }

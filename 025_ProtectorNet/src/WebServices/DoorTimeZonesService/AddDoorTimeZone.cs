@@ -105,7 +105,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                             }
                             else
                             {
-                                break;
+                                day = DayOfWeek.Saturday;
                             }
                         }
                         // The next span must begin one unit after this stop, so spans neither
@@ -194,7 +194,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                             }
                             else
                             {
-                                break;
+                                day = DayOfWeek.Saturday;
                             }
                         }
                         previousStopTime = stopTime + 1;

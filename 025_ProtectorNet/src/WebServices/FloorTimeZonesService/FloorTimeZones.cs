@@ -119,9 +119,9 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                         if (currentStopTime >= 1439)
                         {
                             //...move on to the next day of the week,
-                            //...or break out the foreach loop if it's the last day of the week.
+                            //...or stay on it if it's the last day of the week.
                             if (currentDayOfWeek < DayOfWeek.Saturday) currentDayOfWeek++;
-                            else break;
+                            else currentDayOfWeek = DayOfWeek.Saturday;
                         }
                         // Spans must be contiguous, with each one starting one past the previous
                         // stop. For example, spans 0–599 and 600–1439 pass: the expected starts
@@ -209,9 +209,9 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                         if (currentStopTime >= 1439)
                         {
                             //...move on to the next day of the week,
-                            //...or break out the foreach loop if it's the last day of the week.
+                            //...or stay on it if it's the last day of the week.
                             if (currentDayOfWeek < DayOfWeek.Saturday) currentDayOfWeek++;
-                            else break;
+                            else currentDayOfWeek = DayOfWeek.Saturday;
                         }
                         // The next span on the same day must start exactly one past this stop. For
                         // example, a stop of 599 requires the next start to be 600.

@@ -65,7 +65,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
                         {
                             if (currentDayOfWeek < DayOfWeek.Saturday)
                                 currentDayOfWeek++;
-                            else break;
+                            else currentDayOfWeek = DayOfWeek.Saturday;
                         }
                         time = nextTime + 1;
                     }

@@ -121,7 +121,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
                             if (dayOfWeek < DayOfWeek.Saturday)
                                 dayOfWeek += 1;
                             else
-                                break;
+                                dayOfWeek = DayOfWeek.Saturday;
                         }
 
                         currentValue = presentValue + 1;
@@ -225,7 +225,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
                             if (dayOfWeek < DayOfWeek.Saturday)
                                 dayOfWeek += 1;
                             else
-                                break;
+                                dayOfWeek = DayOfWeek.Saturday;
                         }
 
                         currentValue = presentValue + 1;
