@@ -257,7 +257,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                 name = name.ToLower();
                 // The check is scoped to the record's own partition and uses the same
                 // case-insensitive rule as AddDoorTimeZone.
-                var conflicts = await db.DoorTimeZones.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == name).AnyAsync();
+                var conflicts = await db.DoorTimeZones.Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == name).AnyAsync();
 
                 if (conflicts) return new ValidationResult(Validation.NameInUse, new[] { nameof(DoorTimeZone.Name) });
             }
