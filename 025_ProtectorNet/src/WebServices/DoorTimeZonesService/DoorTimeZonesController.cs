@@ -345,7 +345,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             // Uses the Ids assigned by the save; the returned Ids list them in request partition
             // order.
             foreach(var n in newRecords)
-                _dsrAccessPointLink.AddOrModifyDoorTimeZone(session.TenantId, n.Id, n.PartitionId, false);
+                await _dsrAccessPointLink.AddOrModifyDoorTimeZone(session.TenantId, n.Id, n.PartitionId, false);
 
 
             return new OkObjectResult(new GenericMultiAddResponse { Ids = newRecords.Select(e => e.Id) });
@@ -389,7 +389,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
 
         /// <summary>
         /// Custom check used by the model binder for Name. Values that are not strings pass through
-        /// as Success; a string fails when any non-deleted zone in the record's partition already
+        /// as Success; a string fails when any other non-deleted zone in the record's partition already
         /// has that name, compared in lower case.
         /// </summary>
         private async Task<ValidationResult?> ValidateUniqueName(MainDatabaseContext db, DoorTimeZone record, PropertyInfo property, object? value)
@@ -398,6 +398,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             {
                 newName = newName.ToLower();
                 var conflicts = await db.DoorTimeZones.Where(a => a.PartitionId == record.PartitionId 
+                    && a.Id != record.Id
                     && a.DeletedOn == null
                     && a.Name.ToLower() == newName).AnyAsync();
                 if (conflicts)
