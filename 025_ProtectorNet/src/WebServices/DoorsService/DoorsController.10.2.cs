@@ -83,13 +83,13 @@ public partial class DoorsController : SydeRo
         // The panel filter is applied after sorting and filtering, so it narrows the paged results
         // and not the base query.
         if (panelId is not null) sortedAndFiltered = sortedAndFiltered.Where(a => a.ParentPanelId == panelId);
-        var includedManagedPanelQuery = query.Where(a => a.ParentPanel is DoorPanel)
+        var includedManagedPanelQuery = sortedAndFiltered.Where(a => a.ParentPanel is DoorPanel)
             .Select(a => a as Door).WhereNotNull();
         switch (request?.ControllerFilter)
         {
             case ControllerFilter.Managed:
                 var totalCount = await includedManagedPanelQuery.CountAsync(ct);
-                var list = await sortedAndFiltered.getPage(request, ref totalCount)
+                var list = await includedManagedPanelQuery.getPage(request, ref totalCount)
                     .Select(a => a as Door).WhereNotNull().Select(a => new
                     {
                         data = a,
