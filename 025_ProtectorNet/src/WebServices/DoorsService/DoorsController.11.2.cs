@@ -16,7 +16,7 @@ namespace ProtectorNet.WebServices.DoorsService
         /// </summary>
         private async Task<ActionResult<GenericPagedResponse<Door>>> GetDoorsPaged(int? panelId, Permissions? permission, QueryDoors request)
         {
-            var db = await this.GetDb();
+            using var db = await this.GetDb();
             var session = await this.GetAdminSession();
             // Doors on a deleted panel are dropped here as well as deleted doors themselves;
             // permission filtering runs first, against Permissions.Doors and the optional caller
