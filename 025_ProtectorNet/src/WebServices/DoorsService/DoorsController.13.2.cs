@@ -108,6 +108,8 @@ namespace ProtectorNet.WebServices.DoorsService
                 allQuery = elevatorReaders;
             else if (doorReaders != null && elevatorReaders != null)
                 allQuery = doorReaders.Union(elevatorReaders);
+            else
+                allQuery = readers.Readers.Where(e => false);
 
             // The panel and partition filters are applied after combining, so they narrow door and
             // elevator readers alike.

@@ -120,6 +120,8 @@ namespace ProtectorNet.WebServices.DoorsService
 				allReaders = elevatorReaders;
 			else if (hardwareReaders != null && elevatorReaders != null)
 				allReaders = hardwareReaders.Union(elevatorReaders);
+			else
+				allReaders = db.Readers.Where(e => false);
 
 			// The panel, partition and site filters test the reader's parent panel. They run after
 			// the merge, so they act on door and elevator readers alike.
