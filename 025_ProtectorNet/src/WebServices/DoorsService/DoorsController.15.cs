@@ -108,7 +108,7 @@ namespace ProtectorNet.WebServices.DoorsService
             }
 
 
-            if (request.Properties.Any(a => a.Name == "CameraIntegratorId"))
+            if (request.Properties.Any(a => a.Name.ToLower() == "cameraintegratorid"))
             {
                 // The associations are copied to a list first, so removing them does not change
                 // the collection while it is being enumerated.
@@ -127,7 +127,7 @@ namespace ProtectorNet.WebServices.DoorsService
                     _panelDataManager.ClearCacheEntry(session.TenantId, $"Comm::CameraIntegration::Reader::{result.OutsideReaderId}");
             }
 
-            if (request.Properties.Any(a => a.Name == "Name"))
+            if (request.Properties.Any(a => a.Name.ToLower() == "name"))
             {
                 // Only lockset doors have their inside reader and the integration device matched
                 // by ExternalDeviceId renamed along with the door.
