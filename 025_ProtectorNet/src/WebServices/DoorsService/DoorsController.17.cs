@@ -167,15 +167,15 @@ namespace ProtectorNet.WebServices.DoorsService
 
                 var queryResult = await wiegandQueryReaders.GetAsync(request);
 
-                // This filter keeps a reader only when a permission is given and either the reader
+                // When a permission is given, this filter keeps a reader only when either the reader
                 // or its door grants it. A request with no permission, such as /api/Readers or
-                // /api/Panels/{PanelId}/Readers, therefore returns no readers on this path.
+                // /api/Panels/{PanelId}/Readers, keeps every reader on this path.
                 var filteredQueryResult = queryResult.Where(p =>
                 {
                     var hasDoorPermission = permission.HasValue && p.DoorPermissions != null && p.DoorPermissions.Contains(permission.Value);
                     var hasReaderPermission = permission.HasValue && p.ReaderPermissions != null && p.ReaderPermissions.Contains(permission.Value);
 
-                    return hasReaderPermission || hasDoorPermission;
+                    return !permission.HasValue || hasReaderPermission || hasDoorPermission;
                 });
 
                 // Filtering and paging happen in memory over the full Wiegand result. Page and
