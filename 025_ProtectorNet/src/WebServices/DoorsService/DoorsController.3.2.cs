@@ -600,15 +600,17 @@ namespace ProtectorNet.WebServices.DoorsService
 				}
 
 				// With skipNulls, a missing or null field leaves the stored value as it is.
+				var storedOperationalMode = door.OperationalMode;
+				var storedWhenToUsePINcode = door.WhenToUsePINcode;
 				request.TrySet(v => v.OperationalMode, v => door.OperationalMode = (OperationalMode)v, skipNulls: true);
 				request.TrySet(v => v.WhenToUsePinCode, v => door.WhenToUsePINcode = (WhenToUsePinCode)v, skipNulls: true);
 				request.TrySet(v => v.AccessCardAndPINCode, v => door.AccessCardAndPINcode = v, skipNulls: true);
 				request.TrySet(v => v.StrikeTimeInSecondsX10, v => door.UnlockStrikeTime = v, skipNulls: true);
 
-				// This compares the request with the mode already copied onto the door above, so
-				// the reader override is copied only when the mode was not set in this request, or
-				// was set to a value that differs from the stored one.
-				if (request.Data.OperationalMode != (int)door.OperationalMode)
+				// This compares the request with the mode stored before the values above were
+				// copied, so the reader override is copied only when the mode was not set in this
+				// request, or was set to a value that differs from the stored one.
+				if (request.Data.OperationalMode != (int)storedOperationalMode)
 				{
 					if (request.TrySet(v => v.OperationalModeSectionOverride, v => door.OperationalModeReaderOverride = v))
 					{
@@ -624,7 +626,7 @@ namespace ProtectorNet.WebServices.DoorsService
 				}
 
 
-				if (request.Data.WhenToUsePinCode != (int)door.WhenToUsePINcode)
+				if (request.Data.WhenToUsePinCode != (int)storedWhenToUsePINcode)
 				{
 					if (request.TrySet(v => v.WhenToUsePinCodeReaderOverride, v => door.WhenToUseReaderOverride = v))
 					{
@@ -985,7 +987,7 @@ namespace ProtectorNet.WebServices.DoorsService
 				if (result == null) return ReturnNotFoundError<Door>("doorId", id);
 
 				// toggle the Reader IsUsed to false...
-				if (HttpContext.Request.Path.ToString().Contains("InsideReader")) 
+				if (HttpContext.Request.Path.ToString().Contains("InsideReader", StringComparison.OrdinalIgnoreCase)) 
 				{
 					var doorReaders = db.Doors
 						.AsNoTracking()
