@@ -251,7 +251,7 @@ namespace ProtectorNet.WebServices.DoorsService
         /// <summary>
         /// The new input id must parse as an integer, must be on the same panel as the door's
         /// current input, and must be configured for monitored-door usage. It must also not be used
-        /// by any non-deleted monitored door. Null and non-numeric values both give InputNotFound.
+        /// by any other non-deleted monitored door. Null and non-numeric values both give InputNotFound.
         /// </summary>
         private async Task<ValidationResult> ValidateSelectedMonitoredDoorInput(MainDatabaseContext db, MonitoredDoor record, PropertyInfo property, object value)
         {
@@ -271,7 +271,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 return new ValidationResult(Validation.InputNotFound, new[] { "InputId" });
 
             // The conflicting door's name is inserted into the InputInUse message.
-            MonitoredDoor otherDoorsUsingThisInput = db.MonitoredDoors.FilterSoftDeleted().Where(a => a.InputId == newInput.Id).FirstOrDefault();
+            MonitoredDoor otherDoorsUsingThisInput = db.MonitoredDoors.FilterSoftDeleted().Where(a => a.InputId == newInput.Id && a.Id != record.Id).FirstOrDefault();
             if (otherDoorsUsingThisInput != null)
                 return new ValidationResult(string.Format(Validation.InputInUse, otherDoorsUsingThisInput.Name), new[] { "InputId" });
 
