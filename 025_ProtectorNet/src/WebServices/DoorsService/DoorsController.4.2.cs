@@ -110,11 +110,11 @@ namespace ProtectorNet.WebServices.DoorsService
             if (newInput == null || oldInput.ParentPanelId != newInput.ParentPanelId || newInput.InputUsageVal != 2)
                 return new ValidationResult(Validation.InputNotFound, new[] { nameof(MonitoredDoor.InputId) });
 
-            // The current door is not excluded here. Re-submitting the input the door already uses
-            // finds the door itself and reports it as in use by its own name.
+            // The current door is excluded here, so re-submitting the input the door already uses
+            // passes.
             var otherDoorsUsingThisInput = db.MonitoredDoors
                                             .FilterSoftDeleted()
-                                            .Where(a => a.InputId == newInput.Id)
+                                            .Where(a => a.InputId == newInput.Id && a.Id != record.Id)
                                             .FirstOrDefault();
 
             if (otherDoorsUsingThisInput != null)
@@ -173,7 +173,7 @@ namespace ProtectorNet.WebServices.DoorsService
                                     .Where(a => a.DeletedOn == null && a.Id != record.Id && a.CustomerId == record.CustomerId && a.IndexOnPanel == newIndex && a.ParentPanelId == record.ParentPanelId)
                                     .AnyAsync();
             if (conflicts)
-                return new ValidationResult(string.Format(Validation.ReaderPortInUse, newIndex), new[] { nameof(Reader.Name) });
+                return new ValidationResult(string.Format(Validation.ReaderPortInUse, newIndex), new[] { nameof(Reader.IndexOnPanel) });
             return ValidationResult.Success;
         }
 

@@ -150,7 +150,7 @@ namespace ProtectorNet.WebServices.DoorsService
                                                         && a.ParentPanelId == record.ParentPanelId)
                 .AnyAsync();
             if (conflicts)
-                return new ValidationResult(string.Format(Validation.ReaderPortInUse, newIndex), new[] { "Name" });
+                return new ValidationResult(string.Format(Validation.ReaderPortInUse, newIndex), new[] { "IndexOnPanel" });
             return ValidationResult.Success;
         }
 
