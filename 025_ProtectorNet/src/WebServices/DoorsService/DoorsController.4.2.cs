@@ -196,6 +196,8 @@ namespace ProtectorNet.WebServices.DoorsService
 
         private async Task<ValidationResult> ValidateDoorHolidayGroup(MainDatabaseContext db, Door record, PropertyInfo property, object value)
         {
+            if (value == null)
+                return ValidationResult.Success;
             var session = await GetAdminSession();
             int newId = int.Parse(value.ToString());
             // The holiday group is checked the same way as the schedule, but with the ViewHolidays

@@ -182,6 +182,8 @@ namespace ProtectorNet.WebServices.DoorsService
         /// </summary>
         private async Task<ValidationResult> ValidateDoorHolidayGroup(MainDatabaseContext db, Door record, PropertyInfo property, object value)
         {
+            if (value == null)
+                return ValidationResult.Success;
             var session = await GetAdminSession();
             var newId = Int32.Parse(value.ToString());
             var exists = await db.HolidayDoorGroups
