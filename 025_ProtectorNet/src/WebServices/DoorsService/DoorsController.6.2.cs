@@ -105,7 +105,11 @@ public class DoorsController : SydeRo
 			.FirstOrDefaultAsync(e => e.Id == door.DoorTimeZoneId);
 		
 		{
+			if (rgTZ == null)
+				return new OkObjectResult(new GetDoorTimespanResponse());
 			var ts = rgTZ.TimeSpans.FirstOrDefault(e => (int)e.WeekDay == (int)date.DayOfWeek);
+			if (ts == null)
+				return new OkObjectResult(new GetDoorTimespanResponse());
 			
 			return new OkObjectResult(new GetDoorTimespanResponse()
 			{
