@@ -94,7 +94,7 @@ namespace ProtectorNet.WebServices.DoorsService
 
             // Changing the camera integrator drops every camera association on the door. The list
             // is copied first so removals don't change the collection being iterated.
-            if (request.Properties.Where(a => a.Name == "CameraIntegratorId").Any())
+            if (request.Properties.Where(a => a.Name.ToLower() == "cameraintegratorid").Any())
             {
                 foreach (var ass in door.Associations.ToList()) 
                 {
