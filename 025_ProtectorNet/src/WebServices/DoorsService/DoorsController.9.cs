@@ -56,7 +56,8 @@ namespace ProtectorNet.WebServices.DoorsService
                 .FilterSoftDeleted()
                 .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Edit_Doors)
                 .Where(a => a.Id == id)
-                .Include(a => a.InsideReader).Include(a => a.OutsideReader)
+                .Include(a => a.InsideReader).ThenInclude(r => r.AssignedToGroups)
+                .Include(a => a.OutsideReader).ThenInclude(r => r.AssignedToGroups)
                 .FirstOrDefaultAsync();
 
             if (door == null) return new NotFoundObjectResult(id);
