@@ -339,8 +339,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                     }
                 }
 
-                // The update path saves only here. Relay linking and the final panel sync add no
-                // extra save in this method.
+                // This save commits the floor and holiday-group links before relay linking.
                 db.SaveChanges();
 
                 List<Tuple<int, int>>? sycnPerms;
@@ -355,6 +354,8 @@ namespace ProtectorNet.WebServices.ElevatorsService
                 {
                     return linkRelaysResult;
                 }
+
+                db.SaveChanges();
 
                 if (sycnPerms is not null)
                     Modules.LiftCommonEngine.AddOrDeleteFloorTimeZoneAccessesToPanel(db, sycnPerms);
