@@ -107,6 +107,7 @@ public partial class ElevatorController : SydeRo
         .Where(t => t is ElevatorPanel)
         .Select(a => (ElevatorPanel)a)
         .SelectMany(a => a.Elevators)
+        .FilterSoftDeleted()
         .FilterDevicesByPermission<Elevator, ElevatorPanel>(admin, Permissions.View)
         .Include(a => a.Reader).ThenInclude(e => e.ReaderAction);
 
