@@ -18,7 +18,7 @@ namespace ProtectorNet.WebServices.ElevatorsService;
 [Authorize(AuthenticationSchemes = "Cookies,apikey")]
 [ServiceDescription("Elevators Service", "Manage elevators")]
 [FeatureGate(VendorFeatureFlags.Elevators)]
-public class ElevatorController : SydeRo
+public partial class ElevatorController : SydeRo
 {
     /// <summary>
     /// Action to get all elevators.
@@ -79,7 +79,7 @@ public class ElevatorController : SydeRo
                     .FilterSoftDeleted()
                     .FilterDevicesByPermission(session, Permissions.ElevatorRead, null)
                     .SelectMany(a => a.Floors)
-                    .Include(e => e.Parent).FirstOrDefaultAsync(e => e.Id == id, ct);
+                    .Include(e => e.Parent).ThenInclude(p => p.ParentPanel).FirstOrDefaultAsync(e => e.Id == id, ct);
 
         if (floor == null)
             return ReturnNotFoundError("id", id);
@@ -165,9 +165,9 @@ public class ElevatorController : SydeRo
             Enabled = e.Enabled
         });
 
-        // The default sort uses the Name member of Floor, while the rows returned are
-        // QueryFloorsData.
-        var result = await DefaultPagedResponse(generalPanelList, request, new OrderByDefinition(OrderByDirection.Asc, nameof(Floor.Name)));
+        // The default sort uses FloorIdentifier, which holds the floor name in the returned
+        // QueryFloorsData rows.
+        var result = await DefaultPagedResponse(generalPanelList, request, new OrderByDefinition(OrderByDirection.Asc, nameof(QueryFloorsData.FloorIdentifier)));
         return Ok(result);
     }
 }
