@@ -111,7 +111,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
             // Include loads the parent elevator, which is needed for its ParentPanelId in the
             // status lookup below.
             var floor = await elevatorPanels.SelectMany(a => a.Floors).FilterSoftDeleted()
-                .Include(e => e.Parent)
+                .Include(e => e.Parent).ThenInclude(p => p.ParentPanel)
                 .FirstOrDefaultAsync(e => e.Id == id, ct);
 
             if (floor is null)
