@@ -1,7 +1,7 @@
 /*
  * Handles a PUT that updates one elevator. It loads the elevator through soft-delete and
  * permission filters, then binds the requested property changes onto it with custom checks on name
- * and camera integrator. When the camera integrator is among the properties, it removes the
+ * and camera integrator. When the camera integrator is among the properties and the admin may change it, it removes the
  * elevator's camera associations and clears the related cache entries. The admin activity record
  * is added to the same context before validation, so it is saved together with the elevator
  * changes. The elevator's cache entry is cleared only after a successful save.
@@ -53,6 +53,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
             if (model == null)
                 return await ReturnValidationError(request, (new ValidationResult(Validation.ElevatorNotFound)));
 
+            var cameraAccess = true;
             try
             {
                 // Changing the camera link also needs the Cameras permission on this elevator.
@@ -62,7 +63,10 @@ namespace ProtectorNet.WebServices.ElevatorsService
                 {
                     var ids = ctx.Elevators.FilterDevicesByPermission<Elevator, ElevatorPanel>(adminSession, Permissions.Manage_Elevator_Cameras);
                     if (!await ids.AnyAsync(e => e.Id == id))
+                    {
                         request.Properties.First(a => a.Name == nameof(Elevator.CameraIntegratorId)).Value = model.CameraIntegratorId; // revert changes in case of no access to the device
+                        cameraAccess = false;
+                    }
                 }
 
                 // Bind applies each named property to the tracked model and runs the custom checks
@@ -79,9 +83,9 @@ namespace ProtectorNet.WebServices.ElevatorsService
                 return await ReturnValidationError(request, ex.ValidationResult);
             }
 
-            // This branch runs whenever the property is present, including when it was reset to
-            // the current value above.
-            if (request.Properties.Any(a => a.Name == nameof(Elevator.CameraIntegratorId)))
+            // This branch runs when the property is present and the admin may change the camera
+            // link; a value reset above leaves the associations untouched.
+            if (cameraAccess && request.Properties.Any(a => a.Name == nameof(Elevator.CameraIntegratorId)))
             {
                 var cameraIntegratorUpdate = request.Properties.First(a => a.Name == nameof(Elevator.CameraIntegratorId));
                 // Copying to a list keeps the loop from enumerating the navigation collection
