@@ -256,7 +256,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                                                          && a.ParentPanelId == record.ParentPanelId).AnyAsync();
                 // Example: if port 2 is already used on that panel, the message is formatted with
                 // 2; the same port on a different panel is allowed.
-                if (conflicts) return new ValidationResult(String.Format(Validation.ReaderPortInUse,newIndex), new[] { "Name" });
+                if (conflicts) return new ValidationResult(String.Format(Validation.ReaderPortInUse,newIndex), new[] { "IndexOnPanel" });
 
             return ValidationResult.Success;
         }
