@@ -310,6 +310,7 @@ public class FloorHolidayTimeZonesController
             newName = newName.ToLower();
 
             bool conflicts = await db.HolidayFloorGroupTimeZones.AnyAsync(a => a.PartitionId == record.PartitionId
+                                                    && a.Id != record.Id
                                                     && a.DeletedOn == null
                                                     && a.Name.ToLower() == newName);
             if (conflicts == true)
