@@ -124,7 +124,7 @@ public class FloorHolidayTimeZonesController
 
         // One separate record is created for each chosen partition, each with its own copy of the
         // time spans.
-        foreach(int partId in request.PartitionIds)
+        foreach(int partId in request.PartitionIds.Distinct())
         {
             // Names must be unique within a partition, compared case-insensitively. Soft-deleted
             // records are ignored, so a deleted record's name can be used again. The same name may

@@ -169,7 +169,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
             // name check queries the database, not pending adds. If partition 2 of [1, 2] already
             // has the name, the method returns before SaveChangesAsync, so the zone staged for
             // partition 1 is discarded with the context and nothing is created.
-            foreach (var partId in request.PartitionIds)
+            foreach (var partId in request.PartitionIds.Distinct())
             {
                 // Check if name is already in use
                 var nameIsInUse = await db.HolidayFloorGroupTimeZones.AnyAsync(a => a.PartitionId == partId && a.DeletedOn == null && a.Name.ToLower() == request.Name.ToLower());
@@ -381,7 +381,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
         #region Validation
         /// <summary>
         /// Called by the model binder with the proposed value. Only string values are checked, and
-        /// the name is compared lowercased against non-deleted zones in the record's own partition.
+        /// the name is compared lowercased against other non-deleted zones in the record's own partition.
         /// For example, "summer" conflicts with an existing "SUMMER" in the same partition.
         /// </summary>
         private async Task<ValidationResult> ValidateUniqueName(MainDatabaseContext db, HolidayFloorGroupTimeZone record, PropertyInfo property, object value)
@@ -391,7 +391,7 @@ namespace ProtectorNet.WebServices.FloorHolidayTimeZonesService
                 newName = newName.ToLower();
 
                 // Check for conflicts
-                var conflicts = await db.HolidayFloorGroupTimeZones.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
+                var conflicts = await db.HolidayFloorGroupTimeZones.Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
                 if (conflicts)
                     return new ValidationResult(Validation.NameInUse, new string[] { $"{nameof(record.Name)}" });
             }
