@@ -241,7 +241,7 @@ public class FloorTimeZonesController : SydeRo
 		{
 			newName = newName.ToLower();
 
-			bool conflicts = await db.FloorTimeZones.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
+			bool conflicts = await db.FloorTimeZones.Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
 			if (conflicts)
 				return new ValidationResult(Validation.NameInUse, new string[] { nameof(FloorTimeZone.Name) });
 		}
