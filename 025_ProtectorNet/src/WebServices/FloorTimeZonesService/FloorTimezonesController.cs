@@ -317,7 +317,7 @@ public class FloorTimeZonesController : SydeRo
 			newName = newName.ToLower();
 
 			var conflicts = await db.FloorTimeZones
-				.Where(a => a.PartitionId == record.PartitionId && 
+				.Where(a => a.PartitionId == record.PartitionId && a.Id != record.Id &&
 					a.DeletedOn == null && 
 					a.Name.ToLower() == newName)
 				.AnyAsync();
