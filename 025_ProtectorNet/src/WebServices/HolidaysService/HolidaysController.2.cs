@@ -350,9 +350,9 @@ namespace ProtectorNet.WebServices.HolidaysService
                     return await ReturnValidationError(request, new[] { new System.ComponentModel.DataAnnotations.ValidationResult(ProtectorNet.Lang.Validation.PartitionNotFound) });
 
                 // Check to see if this is a duplicate based on initialdate and partition
-                bool testForDuplicates = await db.Holidays.Where(a => a.PartitionId == holiday.PartitionId && a.InitialDate == holiday.InitialDate && a.DeletedOn == null).AnyAsync();
+                bool testForDuplicates = await db.Holidays.Where(a => a.PartitionId == holiday.PartitionId && a.InitialDate.Date == holiday.InitialDate.Date && a.DeletedOn == null).AnyAsync();
                 // A duplicate is an undeleted holiday in the same partition whose InitialDate
-                // equals the new one exactly. Holidays in other partitions with the same date do
+                // falls on the same calendar date as the new one. Holidays in other partitions with the same date do
                 // not count.
                 if (testForDuplicates)
                     return await ReturnValidationError(request, new[]
