@@ -1036,10 +1036,10 @@ namespace ProtectorNet.WebServices.HolidaysService
 				}
 				else
 				{
-					// Unlike the edit route, this compares the full InitialDate values, not only
-					// their date parts.
+					// As in the edit route, this compares only the date parts of the InitialDate
+					// values.
 					var testForDuplicates = await db.Holidays
-						.Where(a => a.PartitionId == holiday.PartitionId && a.InitialDate == holiday.InitialDate && a.DeletedOn == null)
+						.Where(a => a.PartitionId == holiday.PartitionId && a.InitialDate.Date == holiday.InitialDate.Date && a.DeletedOn == null)
 						.AnyAsync();
 
 					if (testForDuplicates)
