@@ -92,9 +92,9 @@ namespace ProtectorNet.WebServices.IOService
                     .OptionalFilter(request.Filter)
                     ;
 
-                // When the flag is supplied, only software inputs are kept and no usage filter is
+                // When the flag is true, only software inputs are kept and no usage filter is
                 // applied; otherwise only inputs whose usage is Normal are kept.
-                if (request.OnlySoftwareInputs.HasValue)
+                if (request.OnlySoftwareInputs.HasValue && request.OnlySoftwareInputs.Value)
                     query = query.Where(e => e.SoftwareInput == true);
                 else
                     query = query.Where(e => e.InputUsageVal == (int)IOInputUsage.Aux_In);
