@@ -320,7 +320,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
 				newName = newName.ToLower();
 				var conflicts =
 					await db.HolidayInputGroupTimeZones
-					.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName)
+					.Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName)
 					.AnyAsync();
 
 				// Soft-deleted zones are ignored, so their names can be reused.
