@@ -347,7 +347,7 @@ namespace ProtectorNet.WebServices.InputHolidayTimeZonesService
                 // Compares lower-cased names among undeleted zones in the record's current
                 // partition, the same rule AddInputHolidayTimeZone applies per partition.
                 bool conflicts = await db.HolidayInputGroupTimeZones
-                    .Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
+                    .Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
 
                 if (conflicts)
                     return new ValidationResult(Validation.NameInUse, new[] { nameof(record.Name) });
