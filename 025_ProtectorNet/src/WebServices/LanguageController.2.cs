@@ -70,6 +70,7 @@ namespace ProtectorNet.WebServices
             string name = request.File + "_" + language.Replace('-', '_');
 
             object o = global::ProtectorNet.Lang.Locales.ResourceManager.GetObject(name);
+            if (!(o is byte[])) return NotFound();
 
             var encoding = new UTF8Encoding();
             // Expects the resource to be stored as raw bytes holding UTF-8 JSON text, which is

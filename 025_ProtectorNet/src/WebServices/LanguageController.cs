@@ -98,9 +98,11 @@ namespace ProtectorNet.WebServices
             // no language segment the key is "common_en_US".
             var resourceKey = request.File + "_" + lang.Replace('-', '_');
             var resourceText = Locales.ResourceManager.GetObject(resourceKey);
-            // A missing key or a resource that is not a byte array gives null here, and GetString
-            // rejects null with an exception.
-            var strArray = Encoding.UTF8.GetString(resourceText as byte[]);
+            // A missing key or a resource that is not a byte array gives null here, which is
+            // answered with not found.
+            var resourceBytes = resourceText as byte[];
+            if (resourceBytes == null) return NotFound();
+            var strArray = Encoding.UTF8.GetString(resourceBytes);
             // The bytes are returned as they are, so each resource must already hold JSON text.
             return new ContentResult() { Content = strArray, ContentType = "application/json" };
         }
