@@ -405,6 +405,16 @@ namespace ProtectorNet.WebServices.LinkingService
             var origTriggerType = result.TriggerType;
             await ProtectorNet.ModelBinder.ModelBinder.Bind(result, request.Properties, db);
 
+            if (request.Properties.Any(e => e.Name == nameof(result.PartitionId)) && await PermissionQueryableHelpers.FilterPartitionByPermission(
+                ServiceExtensionHelpers.FilterSoftDeleted(db.Partitions), session, Permissions.ModifyActionTrigger
+            ).FirstOrDefaultAsync(e => e.Id == result.PartitionId) == null)
+                return ReturnNotFoundError(nameof(result.PartitionId), result.PartitionId);
+
+            if (request.Properties.Any(e => e.Name == nameof(result.ActionPlanId)) && await PermissionQueryableHelpers.FilterActorByPermission(
+                ServiceExtensionHelpers.FilterSoftDeleted(db.ActionPlans), session, Permissions.View_ActionPlans, Permissions.ModifyActionTrigger
+            ).FirstOrDefaultAsync(e => e.Id == result.ActionPlanId && e.CustomerId == session.CustomerId) == null)
+                return ReturnNotFoundError(nameof(result.ActionPlanId), result.ActionPlanId);
+
             // A Time trigger cannot be saved without a StartTime. This also applies when the
             // update switches an existing trigger to Time.
             if (result.TriggerType == ACETriggerType.Time && result.StartTime == null)

@@ -657,6 +657,33 @@ namespace ProtectorNet.WebServices.LinkingService
             // SaveChangesAsync is never reached.
             await ModelBinder.ModelBinder.Bind(result, request.Properties, db);
 
+            // A new partition must not be soft-deleted and must allow EditTriggers.
+            if (request.Properties.Any(e => e.Name == nameof(result.PartitionId)))
+            {
+                var partition = await db.Partitions
+                    .FilterSoftDeleted()
+                    .FilterPartitionByPermission(session, Permissions.Edit_ActionTriggers)
+                    .FirstOrDefaultAsync(e => e.Id == result.PartitionId);
+
+                if (partition == null)
+                    return ReturnNotFoundError("PartitionId", result.PartitionId);
+            }
+
+            // A new plan must not be soft-deleted, must belong to the session's customer and must
+            // pass ViewActionPlans together with EditTriggers.
+            if (request.Properties.Any(e => e.Name == nameof(result.ActionPlanId)))
+            {
+                var actionPlan = await db.ActionPlans
+                    .FilterSoftDeleted()
+                    .FilterActorByPermission(session, Permissions.View_ActionPlans, Permissions.Edit_ActionTriggers)
+                    .Where(a => a.Id == result.ActionPlanId)
+                    .BindCustomer(session.CustomerId)
+                    .FirstOrDefaultAsync();
+
+                if (actionPlan == null)
+                    return ReturnNotFoundError("ActionPlanId", result.ActionPlanId);
+            }
+
             // Validation of Inputs
             if (result.TriggerType == ACETriggerType.Web)
             {
