@@ -298,7 +298,7 @@ namespace Backend.Tests.Locksets
             Assert.Contains("E-Plex HQ", (await Ok(web.Client.GetAsync("/api/lockset-integrations/by-integration-key/Dorma"))).ToString());
 
             await Ok(web.Client.PutAsync($"{config}/connection", Json(new JObject { ["ClientSecret"] = "wrong-secret", ["MqttPort"] = BrokerPort.ToString() })));
-            Assert.Contains("wrong-secret", (string)(await Ok(web.Client.GetAsync($"/api/LocksetIntegrationConfig/Dorma/{site}")))["result"]!["configJson"]!);
+            Assert.Equal("****", (string)JObject.Parse((string)(await Ok(web.Client.GetAsync($"/api/LocksetIntegrationConfig/Dorma/{site}")))["result"]!["configJson"]!)["clientSecret"]!);
             var refused = await web.Client.PostAsync(joinOn, Json(new JObject { ["Minutes"] = 5 }));
             Assert.Equal(HttpStatusCode.BadGateway, refused.StatusCode);
             Assert.Contains("401", await refused.Content.ReadAsStringAsync());

@@ -93,9 +93,7 @@ public class LocksetIntegrationConfigsController : SydeRo
             IsEngageManaged = false,
             AssociatedSite = await db.Sites.Where(e => e.Id == siteConfig.SiteId).FirstOrDefaultAsync(ct),
             AssociatedPartition = await db.Partitions.Where(e => e.Id == siteConfig.PartitionId).FirstOrDefaultAsync(ct),
-            ConfigJson = _crypto.IsEncrypted(siteConfig.ConfigJson)
-    ? _crypto.Decrypt(siteConfig.ConfigJson)
-    : siteConfig.ConfigJson
+            ConfigJson = MaskConfigJson(siteConfig.ConfigJson)
         };
 
         return new OkObjectResult(new GenericFindResponse<SitesResponse>(temp));
@@ -746,6 +744,18 @@ public class LocksetIntegrationConfigsController : SydeRo
             .Where(d => d.ExternalEntityId == locksetExternalId && d.DeletedOn == null)
             .Select(d => d.DisplayName ?? d.ExternalEntityId)
             .FirstOrDefaultAsync(ct);
+    }
+
+    // Helper: decrypt the stored config and replace the client secret with the placeholder
+    private string MaskConfigJson(string configJson)
+    {
+        var json = _crypto.IsEncrypted(configJson) ? _crypto.Decrypt(configJson) : configJson;
+        if (string.IsNullOrWhiteSpace(json)) return json;
+        if (System.Text.Json.Nodes.JsonNode.Parse(json) is not System.Text.Json.Nodes.JsonObject obj
+            || !obj.ContainsKey("clientSecret"))
+            return json;
+        obj["clientSecret"] = "****";
+        return obj.ToJsonString();
     }
 
     // helper method that builds descriptive status message from counts only
