@@ -74,8 +74,9 @@ namespace ProtectorNet.WebServices.LocksetService
                     await resolveResult.port.SetLockDateTimeAsync(lockId, config.Id, configJson, ct);
                     return Ok(new { LockId = lockId, Synced = true });
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    _logger.LogError(ex, "Set lock date time failed. LockId={LockId}", lockId);
                     return Ok(new { LockId = lockId, Synced = false });
                 }
             }
@@ -90,7 +91,7 @@ namespace ProtectorNet.WebServices.LocksetService
             CancellationToken ct)
         {
             var session = await GetAdminSession();
-            var db = await GetDb();
+            using var db = await GetDb();
             var config = await _configRepo.GetByIdAsync(session.TenantId, db, integrationKey, integrationId, ct);
             if (config == null) return ReturnNotFoundError(nameof(integrationId), integrationId);
             var configJson = _crypto.IsEncrypted(config.ConfigJson)
@@ -182,7 +183,7 @@ namespace ProtectorNet.WebServices.LocksetService
             CancellationToken ct)
         {
             var session = await GetAdminSession();
-            var db = await GetDb();
+            using var db = await GetDb();
             var store = HttpContext.RequestServices.GetService(typeof(LocksetIntegrationStatusStore)) as LocksetIntegrationStatusStore;
 
             var config = await _configRepo.GetByIdAsync(session.TenantId, db, integrationKey, integrationId, ct);
@@ -224,8 +225,9 @@ namespace ProtectorNet.WebServices.LocksetService
                     session.TenantId, config.Id, lockId, configJson, ct);
                 return Ok(status);
             }
-            catch
+            catch (Exception ex)
             {
+                _logger.LogError(ex, "Get lock status failed. LockId={LockId}", lockId);
                 return Ok(new { isOnline = false, fromCache = false });
             }
         }
@@ -272,7 +274,7 @@ namespace ProtectorNet.WebServices.LocksetService
             [FromRoute] string integrationKey, [FromRoute] int integrationId,
             [FromRoute] string gwId, CancellationToken ct)
         {
-            var db = await GetDb();
+            using var db = await GetDb();
             var session = await GetAdminSession();
 
             var config = await _configRepo.GetByIdAsync(session.TenantId, db, integrationKey, integrationId, ct);
