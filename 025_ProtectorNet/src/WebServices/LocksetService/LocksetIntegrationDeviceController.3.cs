@@ -398,7 +398,7 @@ namespace ProtectorNet.WebServices.LocksetService
             // Soft-delete the local door so it disappears from hierarchy queries
             var door = await db.LocksetIntegrationDoors
                 .FilterSoftDeleted()
-                .FirstOrDefaultAsync(d => d.ExternalDeviceId == lockId, CancellationToken.None);
+                .FirstOrDefaultAsync(d => d.Id == link.LocalEntityId && d.ExternalDeviceId == lockId, CancellationToken.None);
             if (door != null)
             {
                 ((DoorBase)door).DeletedOn = _timeProvider.Now();
