@@ -337,7 +337,7 @@ public partial class LocksetIntegrationDeviceController : SydeRo
             await port.DeleteLocksetAsync(externalGatewayId, lockId, config.Id, configJson, ct);
 
             var device = await db.LocksetIntegrationDevices
-                .FirstOrDefaultAsync(d => d.ExternalEntityId == lockId && d.DeletedOn == null, ct);
+                .FirstOrDefaultAsync(d => d.IntegrationConfigId == config.Id && d.ExternalEntityId == lockId && d.DeletedOn == null, ct);
 
             if (device is not null)
             {
@@ -415,7 +415,6 @@ public partial class LocksetIntegrationDeviceController : SydeRo
 
                 // Always free the device regardless of sync status
                 device.Status = "Active";
-                device.DeletedOn = _timeProvider.Now();
             }
         }
 
