@@ -194,15 +194,22 @@ namespace ProtectorNet.WebServices.LocksetService
                             meta["PartitionName"] = config.Partition.Name;
                             meta["SiteId"]        = config.SiteId;
                             meta["SiteName"]      = config.Site.Name;
-                            // The fallback always reports Installed as true and uses the route id
-                            // as both ExternalId and ExternalKey, whatever the stored record says.
+                            // The fallback reads Installed from the stored rows and uses the route
+                            // id as both ExternalId and ExternalKey.
                             return Ok(new ProtectorNet.Lockset.Abstract.Gateways.ExternalGatewayDto
                             {
                                 ExternalId  = externalGatewayId,
                                 ExternalKey = externalGatewayId,
                                 SiteId      = config.SiteId.ToString(),
                                 Name        = blackSheep.DisplayName ?? externalGatewayId,
-                                Installed   = true,
+                                Installed   = await db.LocksetIntegrationDevices.AnyAsync(
+                                                  d => d.IntegrationConfigId == config.Id
+                                                    && d.EntityType          == "Gateway"
+                                                    && d.ExternalEntityId    == externalGatewayId, ct)
+                                              && await db.LocksetIntegrationGateways.AnyAsync(
+                                                  g => g.IntegrationConfigId == config.Id
+                                                    && g.ExternalDeviceId    == externalGatewayId
+                                                    && g.Installed == true, ct),
                                 Metadata    = meta
                             });
                         }
