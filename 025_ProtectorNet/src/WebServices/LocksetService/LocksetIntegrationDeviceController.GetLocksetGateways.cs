@@ -242,7 +242,7 @@ namespace ProtectorNet.WebServices.LocksetService
                             // reported as "New" with "AddAsPanel" until someone installs it.
                             var hl = new LocksetIntegrationGateway
                             {
-                                CustomerId = 1,
+                                CustomerId = config.CustomerId,
                                 SiteId = config.SiteId,
                                 PartitionId = config.PartitionId,
                                 Name = ext.Name,
@@ -312,7 +312,7 @@ namespace ProtectorNet.WebServices.LocksetService
                         IntegrationDeviceId = device.Id,
                         LocalEntityType = "Panel",
                         LocalEntityId = kvp.Value.Id,
-                        LinkedAt = DateTime.Now,
+                        LinkedAt = now,
                         UnlinkedAt = null
                     });
                     // Both maps are updated so the missing check below sees the new links.
