@@ -404,7 +404,7 @@ public partial class LocksetIntegrationDeviceController : SydeRo
     }
     /// <summary>
     /// Fetches the vendor's time schedules for a config and maps failures to either a 401 response
-    /// or an empty list.
+    /// or a 400 response.
     /// </summary>
     [HttpGet("/api/LocksetIntegration/{integrationKey}/{integrationId}/Timezones")]
     public async Task<IActionResult> GetDormaTimezones(
@@ -434,14 +434,16 @@ public partial class LocksetIntegrationDeviceController : SydeRo
             {
                 // Failures are classified by message text alone: a message containing "401" or
                 // "Unauthorized" becomes 401 with a hint about connection settings, and any other
-                // failure returns 200 with an empty list.
+                // failure is logged and returned as 400 carrying the exception message.
                 if (ex.Message.Contains("401") || ex.Message.Contains("Unauthorized")) return base.Unauthorized(new { message = "Unauthorized — Please check your connection settings (Base URL, Client ID, Client Secret)." });
-                return base.Ok(new List<object>());
+                _logger.LogError(ex, "Timezone fetch failed: {Reason}. IntegrationId={IntegrationId}",
+                    ex.Message, integrationId);
+                return BadRequest(ex.Message);
             }
         }
         finally
         {
-            // Disposal happens here even when the 401 or empty-list response is returned from the
+            // Disposal happens here even when the 401 or 400 response is returned from the
             // catch block.
             if (db != null) ((IDisposable)db).Dispose();
         }
