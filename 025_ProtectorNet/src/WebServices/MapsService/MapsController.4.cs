@@ -125,8 +125,9 @@ namespace ProtectorNet.WebServices.MapsService
                 // Keeps the aspect ratio at a fixed 400-pixel width using integer division. For
                 // example, a 1600x1200 image gives (1200*400)/1600 = 300, and a 1000x333 image
                 // gives 133 after truncation.
-                var newThumbHeight = (source.Height * 400) / source.Width;
+                var newThumbHeight = Math.Max(1, (source.Height * 400) / source.Width);
                 //resized version of image for the thumbnail
+                using (source)
                 using (SKBitmap thumb = UploadHelper.ResizeImage(source, 400, newThumbHeight))
                 {
                     //upload thumbnail version of image first

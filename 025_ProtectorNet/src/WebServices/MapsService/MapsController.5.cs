@@ -140,7 +140,7 @@ namespace ProtectorNet.WebServices.MapsService
             // The thumbnail is always 400 pixels wide and keeps the aspect ratio with integer
             // division: a 1600x900 image gives 900*400/1600 = 225. The zero-size check above keeps
             // the width from being zero here.
-            var height = mapImage.Height * 400 / mapImage.Width;
+            var height = Math.Max(1, mapImage.Height * 400 / mapImage.Width);
             var thumb = mapImage.GetThumbnailImage(400, height, () => false, IntPtr.Zero);
 
             // Files are named "{id}-thumb" and "{id}" under the tenant's Map upload area. Delete
@@ -186,7 +186,7 @@ namespace ProtectorNet.WebServices.MapsService
 
 				// Same 400-pixel-wide thumbnail as on create, but this path has no zero-size
 				// check, so the width here is only whatever the Bitmap constructor accepted.
-				var height = mapImage.Height * 400 / mapImage.Width;
+				var height = Math.Max(1, mapImage.Height * 400 / mapImage.Width);
 				var thumb = mapImage.GetThumbnailImage(400, height, () => false, IntPtr.Zero);
 
 				UploadHelper.SaveImage(thumb, session.TenantId, _pathLocator, map.Id + "-thumb", UploadType.Map);

@@ -178,7 +178,8 @@ public partial class MapsController : SydeRo
                     
                 // The thumbnail keeps the aspect ratio at 400 pixels wide; a 1600×1200 image gives
                 // 1200*400/1600 = 300, and integer division truncates any remainder.
-                int height = mapImage.Height * 400 / mapImage.Width;
+                int height = Math.Max(1, mapImage.Height * 400 / mapImage.Width);
+                using  SKBitmap source = mapImage;
                 using  SKBitmap thumb = UploadHelper.ResizeImage(mapImage, 400, height);
                 // Both files use the names GetMapImage looks up, so changing them here means
                 // changing them there and in Delete.
