@@ -82,7 +82,7 @@ namespace ProtectorNet.WebServices.NotificationService
             var notificationIds = await _databaseOperations.QueryUnacknowledgedAlerts(db.Database.GetDbConnection(), session.AdministratorId);
 
             // If specific notification identifier provided remove all other identifiers
-            if (notificationId.HasValue && notificationIds.Contains(notificationId.Value))
+            if (notificationId.HasValue)
                 notificationIds = notificationIds.Where(e => e == notificationId.Value);
 
             // Restricts to alerts this administrator still has to acknowledge, then applies the
