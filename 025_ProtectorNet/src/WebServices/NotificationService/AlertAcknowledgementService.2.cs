@@ -284,7 +284,7 @@ namespace ProtectorNet.WebServices.NotificationService
 
                 // Get hub connection for signalR signal
                 var scopedConnections = connectedAdmin.Connections
-                    .Where(e => (e?.PartitionScopes != null && e.PartitionScopes.Count() == 0) || e.PartitionScopes.Contains(ackedRequirement.PartitionId))
+                    .Where(e => (e?.PartitionScopes != null && e.PartitionScopes.Count() == 0) || e?.PartitionScopes?.Contains(ackedRequirement.PartitionId) == true)
                     .Select(e => e.ConnectionId)
                     .ToList();
 

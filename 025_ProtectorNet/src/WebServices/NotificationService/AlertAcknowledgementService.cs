@@ -192,7 +192,7 @@ namespace ProtectorNet.WebServices.NotificationService
 				// A connection with an empty scope list receives events for every partition. For
 				// partition 5, scopes [] or [3,5] are included and [3] is excluded.
 				var scopedConnections = connectedAdmin.Connections
-					.Where(e => e?.PartitionScopes?.Count() == 0 || e.PartitionScopes.Contains(ackedRequirement.PartitionId))
+					.Where(e => e?.PartitionScopes?.Count() == 0 || e?.PartitionScopes?.Contains(ackedRequirement.PartitionId) == true)
 					.Select(e => e.ConnectionId)
 					.ToList();
 				if (!scopedConnections.Any())
