@@ -270,14 +270,15 @@ namespace ProtectorNet.WebServices.NotificationService
             if (request.Properties.Any(e => e.Name == "EndTime") && rule.EndTime.HasValue)
                 rule.EndTime = DateTime.SpecifyKind(rule.EndTime.Value, DateTimeKind.Utc).ToUniversalTime();
             // The cached entry is keyed by the rule id as a string. Removing and re-adding
-            // replaces it with the updated rule, and this happens before the changes are saved.
+            // replaces it with the updated rule, and this happens after the changes are saved.
+            _adminActivityFactory.Create(db, rule, ActivityType.Updated);
+            int changes = await db.SaveChangesAsync();
             _alertRuleManager.RemoveRule(session.TenantId, rule.Id.ToString());
             _alertRuleManager.AddRule(session.TenantId, new PartitionedAlertRule(rule));
-            _adminActivityFactory.Create(db, rule, ActivityType.Updated);
 
             return new GenericUpdateResponse()
             {
-                Changes = await db.SaveChangesAsync(),
+                Changes = changes,
                 Id = rule.Id
             };
         }
@@ -324,7 +325,7 @@ namespace ProtectorNet.WebServices.NotificationService
             MainDatabaseContext db = await GetDb();
             HCCustomSession session = await GetAdminSession();
             AlertRule? reorderedRule = await db.Partitions.FilterSoftDeleted().FilterPartitionByPermission(session, (Permissions.EditAlertRules)).SelectMany(e => e.AlertRules)
-                .FirstOrDefaultAsync(e => e.Id == id);
+                .FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id);
 
             if (reorderedRule == null)
                 return await ReturnValidationError(id, new ValidationResult[] { new ValidationResult(Validation.RecordNotFound) });

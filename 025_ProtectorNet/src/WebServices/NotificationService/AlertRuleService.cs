@@ -367,15 +367,16 @@ namespace ProtectorNet.WebServices.NotificationService {
             if (request.Properties.Any(e => e.Name == "StartTime") && rule.StartTime != null) rule.StartTime = DateTime.SpecifyKind(rule.StartTime.Value, DateTimeKind.Utc).ToUniversalTime();
             if (request.Properties.Any(e => e.Name == "EndTime") && rule.EndTime != null) rule.EndTime = DateTime.SpecifyKind(rule.EndTime.Value, DateTimeKind.Utc).ToUniversalTime();
 
-            // The in-memory rule is replaced before the database save; if that save throws, the
-            // rule set already holds the new version.
+            // The in-memory rule is replaced after the database save; if that save throws, the
+            // rule set keeps the old version.
+            _adminActivityFactory.Create(db, rule, ActivityType.Updated);
+            int changes = await db.SaveChangesAsync();
+
             _alertRuleManager.RemoveRule(session.TenantId, rule.Id.ToString());
             _alertRuleManager.AddRule(session.TenantId, new PartitionedAlertRule(rule));
 
-            _adminActivityFactory.Create(db, rule, ActivityType.Updated);
-
             return new GenericUpdateResponse {
-                Changes = await db.SaveChangesAsync(),
+                Changes = changes,
                 Id = rule.Id
             };
         }
@@ -394,6 +395,7 @@ namespace ProtectorNet.WebServices.NotificationService {
                     .FilterSoftDeleted()
                     .FilterPartitionByPermission(session, Permissions.Manage_Alert_Rules)
                     .SelectMany(e => e.AlertRules)
+                    .FilterSoftDeleted()
                     .FirstOrDefaultAsync(e => e.Id == id);
 
             if (reorderedRule == null) {
