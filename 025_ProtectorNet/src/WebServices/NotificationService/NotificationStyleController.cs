@@ -402,6 +402,7 @@ namespace ProtectorNet.WebServices.NotificationService
             // The parser uses the notification types after binding, so a changed type list affects
             // how the new expression is read.
             var expressionBuilder = ExpressionHelper.GetParser(db, style.NotificationTypes);
+            var builtExpression = expressionBuilder.Parse(style.Expression);
 
             // Find metadata manager associated with this partition
             var metadataRuleManager = _ruleMetadataManager;
@@ -410,7 +411,7 @@ namespace ProtectorNet.WebServices.NotificationService
             metadataRuleManager.RemoveRule(session.TenantId, id.ToString());
 
             // Add metadata rule
-            metadataRuleManager.AddRule(session.TenantId, new PartitionedNotificationMetadataRule(session.TenantId, style.Id.ToString(), expressionBuilder.Parse(style.Expression), "style-" + style.Id.ToString("N"), style.PartitionId, style.StartTime, style.EndTime)
+            metadataRuleManager.AddRule(session.TenantId, new PartitionedNotificationMetadataRule(session.TenantId, style.Id.ToString(), builtExpression, "style-" + style.Id.ToString("N"), style.PartitionId, style.StartTime, style.EndTime)
             {
                 DayOfWeek = (ProtectorNet.CommonActors.DayOfWeekMultiSelection)style.DayOfWeek,
                 NotificationTypes = new HashSet<String>(style.NotificationTypes.Select(a => a.ToString())),

@@ -355,11 +355,11 @@ namespace ProtectorNet.WebServices.NotificationService
             }
 
             var expressionBuilder = ExpressionHelper.GetParser(db, style.NotificationTypes);
+            var builtExpression = expressionBuilder.Parse(style.Expression);
 
             var metadataRuleManager = _ruleMetadataManager;
             // Remove comes before add so the engine never holds two rules under one id. The parse
-            // inside AddRule runs after the removal, so if it throws, the style has no rule until
-            // it is saved again.
+            // runs before the removal, so if it throws, the style keeps its old rule.
             metadataRuleManager.RemoveRule(session.TenantId, id.ToString());
 
             metadataRuleManager.AddRule(
@@ -367,7 +367,7 @@ namespace ProtectorNet.WebServices.NotificationService
                 new PartitionedNotificationMetadataRule(
                     session.TenantId,
                     style.Id.ToString(),
-                    expressionBuilder.Parse(style.Expression),
+                    builtExpression,
                     "STYLE-" + style.Id.ToString("N"),
                     style.PartitionId, style.StartTime, style.EndTime)
                 {
