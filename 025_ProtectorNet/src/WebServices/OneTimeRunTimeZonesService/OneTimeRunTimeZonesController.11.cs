@@ -225,6 +225,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             var session = await GetAdminSession();
             var result = await db.FloorOneTimeRunTimeZones
                 .Where(a => a.Id == id)
+                .FilterSoftDeleted()
                 .FilterActorByPermission(session, Permissions.OTRFloorsDelete)
                 .FirstOrDefaultAsync();
 
@@ -251,6 +252,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             var session = await GetAdminSession();
             var result = await db.DoorOneTimeRunTimeZones
                 .Where(a => a.Id == id)
+                .FilterSoftDeleted()
                 .FilterActorByPermission(session, Permissions.OTRDoorsDelete)
                 .FirstOrDefaultAsync();
 
@@ -340,7 +342,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
 
                 // The query compares the name against every row, including soft-deleted ones, so a
                 // deleted override's name still counts as taken.
-                var conflicts = await db.FloorOneTimeRunTimeZones.Where(a => a.PartitionId == record.PartitionId && a.Name.ToLower() == newName).AnyAsync();
+                var conflicts = await db.FloorOneTimeRunTimeZones.Where(a => a.PartitionId == record.PartitionId && a.Id != record.Id && a.Name.ToLower() == newName).AnyAsync();
 
                 if (conflicts)
                     return new ValidationResult(Validation.NameInUse, new[] { "Name" });
@@ -361,7 +363,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             {
                 newName = newName.ToLower();
 
-                var conflicts = await db.DoorOneTimeRunTimeZones.Where(a => a.PartitionId == record.PartitionId && a.Name.ToLower() == newName).AnyAsync();
+                var conflicts = await db.DoorOneTimeRunTimeZones.Where(a => a.PartitionId == record.PartitionId && a.Id != record.Id && a.Name.ToLower() == newName).AnyAsync();
 
                 if (conflicts)
                     return new ValidationResult(Validation.NameInUse, new[] { "Name" });
@@ -468,8 +470,8 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             List<FloorOneTimeRunTimeZone> addedOTR = new List<FloorOneTimeRunTimeZone>();
             foreach (FloorSelections floorEntry in request.Floors)
             {
-                // The include loads each floor's existing overrides together with the floor, so
-                // the limit and overlap checks below run in memory without another query.
+                // The floor is looked up here; its existing overrides are loaded by a separate
+                // query below for the limit and overlap checks.
                 var grp = await db.Sites
                     .Include("Panels.Elevators.Floors.OTRTimeZones")
                     .BindCustomer(session.CustomerId)
@@ -492,16 +494,16 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                     return await ReturnValidationError(request, new ValidationResult(Validation.FloorNotFound));
 
                 var floor = grp.floor;
+                var floorOtrs = await db.FloorOneTimeRunTimeZones.FilterSoftDeleted().Where(a => a.Floor.Id == floor.Id).ToListAsync();
 
                 // Only floor overrides whose stop time is now or later count toward the limit.
                 // Expired ones stay in the collection but are ignored.
-                if (floor.OTRTimeZones.Where(a => a.StopTime >= _timeProvider.UtcNow()).Count() >= 32)
+                if (floorOtrs.Where(a => a.StopTime >= _timeProvider.UtcNow()).Count() >= 32)
                     return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.OTRMaxCount, 64)));
                 
                 // This is the same closed-range test used for doors. Touching endpoints count as
-                // an overlap, and soft-deleted rows are excluded here because the included
-                // collection is not filtered.
-                var existingOtr = floor.OTRTimeZones.Where(a => a.StartTime <= request.StopTime && request.StartTime <= a.StopTime && a.DeletedOn == null);
+                // an overlap, and soft-deleted rows are excluded.
+                var existingOtr = floorOtrs.Where(a => a.StartTime <= request.StopTime && request.StartTime <= a.StopTime && a.DeletedOn == null);
                 
                 if (existingOtr.Any())
                     return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.OTROverlap, floor.Name)));

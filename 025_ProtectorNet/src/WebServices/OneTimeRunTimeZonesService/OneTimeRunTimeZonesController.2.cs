@@ -45,7 +45,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
         {
             using var db = await GetDb();
             var session = await GetAdminSession();
-            var result = await db.FloorOneTimeRunTimeZones.Where(a => a.Id == id)
+            var result = await db.FloorOneTimeRunTimeZones.Where(a => a.Id == id).FilterSoftDeleted()
                 .FilterActorByPermission(session, Permissions.Delete_Floor_OneTimeRuns).FirstOrDefaultAsync();
             if (result == null)
                 return new NotFoundObjectResult(id);
@@ -101,7 +101,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
         {
             using var db = await GetDb();
             var session = await GetAdminSession();
-            var result = await db.DoorOneTimeRunTimeZones.Where(a => a.Id == id)
+            var result = await db.DoorOneTimeRunTimeZones.Where(a => a.Id == id).FilterSoftDeleted()
                     .FilterActorByPermission(session, Permissions.Delete_Door_OneTimeRuns)
                     .FirstOrDefaultAsync();
             if (result == null)
