@@ -340,9 +340,8 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             {
                 newName = newName.ToLower();
 
-                // The query compares the name against every row, including soft-deleted ones, so a
-                // deleted override's name still counts as taken.
-                var conflicts = await db.FloorOneTimeRunTimeZones.Where(a => a.PartitionId == record.PartitionId && a.Id != record.Id && a.Name.ToLower() == newName).AnyAsync();
+                // Soft-deleted rows are left out, so a deleted override's name can be reused.
+                var conflicts = await db.FloorOneTimeRunTimeZones.Where(a => a.PartitionId == record.PartitionId && a.Id != record.Id && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
 
                 if (conflicts)
                     return new ValidationResult(Validation.NameInUse, new[] { "Name" });
@@ -363,7 +362,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             {
                 newName = newName.ToLower();
 
-                var conflicts = await db.DoorOneTimeRunTimeZones.Where(a => a.PartitionId == record.PartitionId && a.Id != record.Id && a.Name.ToLower() == newName).AnyAsync();
+                var conflicts = await db.DoorOneTimeRunTimeZones.Where(a => a.PartitionId == record.PartitionId && a.Id != record.Id && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
 
                 if (conflicts)
                     return new ValidationResult(Validation.NameInUse, new[] { "Name" });

@@ -241,7 +241,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             if (newName != null)
             {
                 newName = newName.ToLower();
-                var conflicts = await db.FloorOneTimeRunTimeZones.Where(a => a.PartitionId == record.PartitionId && a.Name.ToLower() == newName)
+                var conflicts = await db.FloorOneTimeRunTimeZones.Where(a => a.Id != record.Id && a.DeletedOn == null && a.PartitionId == record.PartitionId && a.Name.ToLower() == newName)
                     .AnyAsync();
                 if (conflicts)
                     return new ValidationResult(Validation.NameInUse, new[] { "Name" });
@@ -260,7 +260,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             if (newName != null)
             {
                 newName = newName.ToLower();
-                var conflicts = await db.DoorOneTimeRunTimeZones.Where(a => a.PartitionId == record.PartitionId && a.Name.ToLower() == newName)
+                var conflicts = await db.DoorOneTimeRunTimeZones.Where(a => a.Id != record.Id && a.DeletedOn == null && a.PartitionId == record.PartitionId && a.Name.ToLower() == newName)
                     .AnyAsync();
                 if (conflicts)
                     return new ValidationResult(Validation.NameInUse, new[] { nameof(record.Name) });
