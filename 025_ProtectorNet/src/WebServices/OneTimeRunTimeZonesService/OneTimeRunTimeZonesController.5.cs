@@ -130,6 +130,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                     newOTRTE.PartitionId = doorInfo.partitionId;
                     newOTRTE.GroupId = groupId;
                     outputItems.Add(newOTRTE);
+                    existingOTRs.Add(newOTRTE);
 
                     db.DoorOneTimeRunTimeZones.Add(newOTRTE);
 
