@@ -73,12 +73,12 @@ public partial class OneTimeRunTimeZonesController : SydeRo
             foreach (var date in request.Dates)
             {
                 // Only schedules whose stop time is now or later count toward the limit.
-                if (floor.OTRTimeZones.Count(a => a.StopTime >= _timeProvider.UtcNow()) >= 32)
+                if (floor.OTRTimeZones.AsQueryable().FilterSoftDeleted().Count(a => a.StopTime >= _timeProvider.UtcNow()) >= 32)
                     return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.OTRMaxCount, 64u)));
 
                 // Ranges that merely touch do not overlap: an existing stop of 10:00 and a new
                 // start of 10:00 pass.
-                var exist = floor.OTRTimeZones.Where(a => a.StartTime < date.StopTime && a.StopTime > date.StartTime);
+                var exist = floor.OTRTimeZones.AsQueryable().FilterSoftDeleted().Where(a => a.StartTime < date.StopTime && a.StopTime > date.StartTime);
 
                 if (exist.Any())
                     return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.OTROverlap, exist.First().Name, floor.Name)));
