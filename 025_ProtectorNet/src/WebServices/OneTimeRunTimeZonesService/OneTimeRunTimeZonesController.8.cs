@@ -75,8 +75,9 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                     const uint MAX_DATES = 32;
                     const uint maxDateUi = MAX_DATES * 2;
                     // Only non-deleted windows already on the floor count toward the limit, so a
-                    // floor holding 32 rejects any further date.
-                    if (floor.OTRTimeZones.Where(a => !a.Deleted).Count() >= MAX_DATES)
+                    // floor holding 32 rejects any further date. Members of the request's group
+                    // count only once rewritten here, as the others are retired below.
+                    if (floor.OTRTimeZones.Where(a => !a.Deleted && (request.GroupId == null || a.GroupId != request.GroupId || a.Id == 0 || updatedOtrTimeZones.Contains(a))).Count() >= MAX_DATES)
                         return (await ReturnValidationError(request, new ValidationResult(
                             string.Format(Validation.OTRMaxCount, maxDateUi))))!;
                     // The candidates are the floor's non-deleted windows that start at or after
@@ -90,7 +91,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                     // an edit from conflicting with itself.
                     if (request.Id != null)
                         results = results.Where(a => a.Id != request.Id.Value);
-                    if (groupId != null)
+                    if (request.GroupId != null)
                         results = results.Where(a => a.GroupId != request.GroupId);
                     if (results.Any())
                         return (await ReturnValidationError(request, new ValidationResult(
@@ -98,7 +99,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
                     FloorOneTimeRunTimeZone? entity;
                     // Ungrouped requests edit exactly one existing window, found by its Id on this
                     // floor.
-                    if (groupId == null)
+                    if (groupId == null && request.Id != null && floor.OTRTimeZones.Any(a => !a.Deleted && a.Id == request.Id))
                     {
                         entity = db.FloorOneTimeRunTimeZones.FilterSoftDeleted().SingleOrDefault(a =>
                             a.Id == request.Id.Value && a.FloorId == floor.Id);

@@ -77,10 +77,11 @@ public partial class OneTimeRunTimeZonesController : SydeRo
                 return await ReturnValidationError(request, new ValidationResult(Validation.FloorNotFound));
 
             var allExistingDates = await db.DoorOneTimeRunTimeZones.FilterSoftDeleted().Where(a => a.DoorId == doorInfo.door.Id).ToListAsync();
-            // The entry being edited is left out of the count because its dates are replaced. For
+            // The entry being edited and the request's group members are left out of the count
+            // because their dates are replaced. For
             // example, 30 existing entries, one of them request.Id, plus 3 requested dates gives
             // 29 + 3 = 32, which is not above 32 and so is allowed.
-            var countExcludingCurrentOTR = allExistingDates.Count(a => a.Id != request.Id);
+            var countExcludingCurrentOTR = allExistingDates.Count(a => a.Id != request.Id && (request.GroupId == null || a.GroupId != request.GroupId));
 
             var newDateCount = request.Dates.Count;
             if (countExcludingCurrentOTR + newDateCount > MaxCountOtr)
@@ -98,7 +99,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
                     datesThatOverlap = datesThatOverlap.Where(a => a.Id != request.Id);
                 }
                 
-                if(groupId != null)
+                if(request.GroupId != null)
                 {
                     // Members of the request's own group are not conflicts, since they are
                     // rewritten or retired by this request.
@@ -112,7 +113,7 @@ public partial class OneTimeRunTimeZonesController : SydeRo
 
                 // Without a group, the request is treated as an edit of the single entry named by
                 // request.Id on this door.
-                if (groupId == null)
+                if (groupId == null && request.Id != null && allExistingDates.Any(a => a.Id == request.Id))
                 {
                     var doorToUpdate = db.DoorOneTimeRunTimeZones.FilterSoftDeleted().SingleOrDefault(a => a.Id == request.Id.Value && a.DoorId == doorInfo.door.Id);
                     doorToUpdate.Name = request.Name;
