@@ -109,7 +109,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
 
             List<HolidayOutputGroupTimeZone> created = new List<HolidayOutputGroupTimeZone>();
 
-            foreach (int partId in request.PartitionIds)
+            foreach (int partId in request.PartitionIds.Distinct())
             {
                 // Names are unique per partition, case-insensitively, and soft-deleted records
                 // don't count. Returning here comes before SaveChangesAsync, so if any partition
@@ -282,7 +282,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
                 newName = newName.ToLower();
 
                 bool conflicts = await db.HolidayOutputGroupTimeZones
-                    .Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName)
+                    .Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName)
                     .AnyAsync();
 
                 if (conflicts)

@@ -113,7 +113,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
 
             // Validate unique names before add
             var results = new List<HolidayOutputGroupTimeZone>();
-            foreach (var partId in request.PartitionIds)
+            foreach (var partId in request.PartitionIds.Distinct())
             {
                 // The name match ignores case through ToLower and only counts rows with DeletedOn
                 // null, so a soft-deleted zone's name can be reused. An early return here leaves
