@@ -345,7 +345,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
 
         /// <summary>
         /// Returns Success when value is null or not a string. Otherwise it lowercases the name and
-        /// looks for a live zone in the record's partition with the same lowercased name. For
+        /// looks for another live zone in the record's partition with the same lowercased name. For
         /// example, if another zone in partition 4 is named "Summer", renaming this one to "SUMMER"
         /// gives "summer", which matches and yields NameInUse on Name.
         /// </summary>
@@ -356,6 +356,7 @@ namespace ProtectorNet.WebServices.OutputHolidayTimeZonesService
             {
                 newName = newName.ToLower();
                 bool conflicts = await db.HolidayOutputGroupTimeZones.AnyAsync(a => a.PartitionId == record.PartitionId
+                        && a.Id != record.Id
                         && a.DeletedOn == null
                         && a.Name.ToLower() == newName);
 
