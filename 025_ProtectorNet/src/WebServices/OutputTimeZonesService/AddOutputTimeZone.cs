@@ -104,13 +104,12 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
                         {
                             if (currentDayOfWeek < DayOfWeek.Saturday)
                                 currentDayOfWeek++;
-                            else break;
                         }
                         time = nextTime + 1;
                     }
-                    // The day's last stop must reach 1439 (23:59), otherwise the day is reported
-                    // as not covered to its end.
-                    if (nextTime < 1439)
+                    // The day's last stop must be exactly 1439 (23:59), otherwise the day is reported
+                    // as not ending at 23:59.
+                    if (nextTime != 1439)
                     {
                         combinedResults.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, nextTime, timeSpanDays.Key)));
                         nextTime = 0;

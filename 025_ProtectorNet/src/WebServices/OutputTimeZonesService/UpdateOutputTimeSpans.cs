@@ -65,13 +65,12 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
                         {
                             if (currentDayOfWeek < DayOfWeek.Saturday)
                                 currentDayOfWeek++;
-                            else currentDayOfWeek = DayOfWeek.Saturday;
                         }
                         time = nextTime + 1;
                     }
-                    // A day whose last span stops before 1439 does not reach the end of the day
-                    // and is rejected.
-                    if (nextTime < 1439)
+                    // A day whose last span stops before or after 1439 does not end at the end of
+                    // the day and is rejected.
+                    if (nextTime != 1439)
                     {
                         combinedResults.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, nextTime, timeSpanDays.Key)));
                         nextTime = 0;
