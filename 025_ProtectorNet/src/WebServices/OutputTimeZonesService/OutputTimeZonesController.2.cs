@@ -79,7 +79,7 @@ public class OutputTimeZonesController : SydeRo
         if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Output_TimeZones)) return ReturnNotFoundError(nameof(request.PartitionIds), request.PartitionIds);
 
         var addList = new List<OutputTimeZone>();
-        foreach (var partId in request.PartitionIds)
+        foreach (var partId in request.PartitionIds.Distinct())
         {
             // The name check runs per partition, ignores case and skips soft-deleted zones, so a
             // deleted zone's name can be reused. It returns before SaveChangesAsync, so a conflict

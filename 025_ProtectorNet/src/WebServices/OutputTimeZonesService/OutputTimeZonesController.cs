@@ -80,7 +80,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
             // example, partitions [1, 2] with "Night", where partition 2 already holds "night",
             // return NameInUse and save nothing, because the zone tracked for partition 1 is
             // dropped with the context.
-            foreach (int partId in request.PartitionIds)
+            foreach (int partId in request.PartitionIds.Distinct())
             {
                 if (await db.OutputTimeZones.AnyAsync(a => a.PartitionId == partId && a.DeletedOn == null && a.Name.ToLower() == request.Name.ToLower()))
                     return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(Validation.NameInUse, new[] { nameof(request.Name) }));
