@@ -325,7 +325,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
                 newName = newName.ToLower();
                 // The conflict check is limited to the record's own partition and to rows with no
                 // DeletedOn, using the same lower-case comparison as AddOutputTimeZone.
-                bool conflicts = await db.OutputTimeZones.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
+                bool conflicts = await db.OutputTimeZones.Where(a => a.PartitionId == record.PartitionId && a.Id != record.Id && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
                 if (conflicts)
                     return new ValidationResult(Validation.NameInUse, new[] { nameof(OutputTimeZone.Name) });
             }
