@@ -51,7 +51,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 passedValidation = false;
             if (!passedValidation)
                 return BadRequest("Host ports must be provided for all channels used");
-            var db = new MainDatabaseContext();
+            using var db = new MainDatabaseContext();
             IQueryable<HardwarePanel> hardwarePanels = db.HardwarePanels.Where(x => x.SiteId == siteId);
             HashSet<string> sitePanelSerials = hardwarePanels.Select(x => x.Serial).ToHashSet();
             Dictionary<string, List<Door>> panelToDoorsWithStrike = new Dictionary<string, List<Door>>();
@@ -141,8 +141,9 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     var SPActionResult = await request.PulseDoorCommandXmlGenerator.GeneratePulseDoorCommandXml("1", panelSerialAndDoorStrikes.Value.DistinctBy(d => d.HardwarePanelsHardwareDigitalInputId).ToList(), "", customSession, panelSerialAndDoorStrikes.Key);
                     if (SPActionResult.IsSuccessfull)
                     {
-                        if (SPActionResult.SPRoutingInfo?.HostPort == null || !ipToHosts.TryGetValue(SPActionResult.SPRoutingInfo.HostPort, out var host) || host == null)
+                        if (SPActionResult.SPRoutingInfo?.HostPort == null || !ipToHosts.ContainsValue(SPActionResult.SPRoutingInfo.HostPort))
                             continue;
+                        string host = SPActionResult.SPRoutingInfo.HostPort;
                         string myIp = HttpContext.Connection.RemoteIpAddress?.ToString();
                         if (myIp == null || !ipToHosts.TryGetValue(myIp, out var myHost) || myHost == null)
                             continue;
