@@ -37,7 +37,7 @@ public partial class PanelCommandsController
         // A siteId takes precedence; DoorIds are ignored whenever it is present.
         if (siteId.HasValue)
         {
-            var doors = await sites.Where(a => a.SiteId == siteId).Where(p => p is DoorPanel).Select(a => (DoorPanel)a).SelectMany(a => a.Doors)
+            var doors = await sites.Where(a => a.SiteId == siteId).Where(p => p is DoorPanel).Select(a => (DoorPanel)a).SelectMany(a => a.Doors).Include(e => e.ParentPanel)
                 .Where(a => a is Door).Select(a => (Door)a).FilterDevicesByPermission(session, Permissions.View | Permissions.Unlock).FilterSoftDeleted().ToListAsync();
             doorByParentPanelMac = doors.GroupBy(a => a.ParentPanel.PanelMacAddress).ToDictionary(a => a.Key, a => a.ToList());
             // Keyed by gateway serial plus link id, so two gateways sharing a link id stay

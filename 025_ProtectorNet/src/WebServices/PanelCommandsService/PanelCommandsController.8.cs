@@ -58,7 +58,7 @@ public partial class PanelCommandsController : SydeRo
             var doors = await _sitePanelCollection.Where(a => a.SiteId == siteId)
                 .Where(t => t is DoorPanel && t.PanelModel != "Evo-Saffire")
                 .Select(a => (DoorPanel)a)
-                .SelectMany(a => a.Doors)
+                .SelectMany(a => a.Doors).Include(e => e.ParentPanel)
                 .Where(t => t is Door)
                 .Select(a => (Door)a)
                 .FilterDevicesByPermission<Door, HardwarePanel>(_session, Permissions.Pulse_Door)
