@@ -124,8 +124,8 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 {
                     // For example, 5 requested ids with 3 matching doors gives i = 3, which is
                     // less than 5, so an error is returned although 3 doors were resumed. A
-                    // repeated id also raises the requested count without adding a door.
-                    var resumedcount = request.DoorIds.Count;
+                    // repeated id is counted once.
+                    var resumedcount = request.DoorIds.Distinct().Count();
                     if (i < resumedcount)
                     {
                         return await ReturnValidationError(request,new ValidationResult("Some Doors Were Not Resumed due to Incorrect Permissions"));
