@@ -80,7 +80,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 			if (request.DoorIds.Count > 0)
 			{
                 //load doors into a dictionary, <PanelMacAddress, List<Door>>
-                var query = _panelGuardSchedulingHelper.GetDoorQueryForPanel(entityContext, adminSession, null, request.DoorIds);
+                var query = _panelGuardSchedulingHelper.GetDoorQueryForPanel(entityContext, adminSession, siteId, request.DoorIds);
 
                 var doors = await query.Include(d => d.ParentPanel).ToListAsync();
             
@@ -117,7 +117,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 					{
 						return await ReturnValidationError(door.Id, new ValidationResult(Validation.InvalidDoorIndex));
 					}
-					doorIndicesToSiteCode.Add(door.IndexOnPanel.Value, kvp.Key);
+					doorIndicesToSiteCode[door.IndexOnPanel.Value] = kvp.Key;
 				}
 			}
 
@@ -133,9 +133,12 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 			{
 				if(doorIndicesToSiteCode.ContainsKey(resume.DoorIndex))
 				{
-					var siteCode = doorIndicesToSiteCode[resume.DoorIndex];
-					var door = doorsToPullForSites[siteCode].Where(d => d.IndexOnPanel == resume.DoorIndex).FirstOrDefault();
-					_webLink.ResetAperioDevice(adminSession.TenantId, adminSession, door.ParentPanel.PanelMacAddress, resume.DoorIndex);
+					foreach (var siteDoors in doorsToPullForSites.Values)
+					{
+						var door = siteDoors.Where(d => d.IndexOnPanel == resume.DoorIndex).FirstOrDefault();
+						if (door != null)
+							_webLink.ResetAperioDevice(adminSession.TenantId, adminSession, door.ParentPanel.PanelMacAddress, resume.DoorIndex);
+					}
                 }
 			}
 
