@@ -182,7 +182,7 @@ public partial class PanelCommandsController : SydeRo
         else
         {
             var validationError = await ReturnValidationError(request, 
-                new [] { new ValidationResult(Validation.SiteOrFloorRequired, new [] { "SiteId", "FloorIds" }) });
+                new [] { new ValidationResult(Validation.SiteOrDoorRequired, new [] { "SiteId", "DoorIds" }) });
             return (ActionResult<ResumeDoorResponse>)validationError;
         }
         
