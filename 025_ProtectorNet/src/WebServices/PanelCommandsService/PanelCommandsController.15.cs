@@ -143,6 +143,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
             // ones; managed and unmanaged doors both receive the crisis level.
             var doorsQuery = panelQuery
                 .SelectMany(a => a.Doors)
+                .Include(a => a.ParentPanel)
                 .FilterDevicesByPermission(adminSession, Permissions.ControlDoors)
                 .FilterSoftDeleted();
             
