@@ -290,6 +290,7 @@ namespace ProtectorNet.WebServices.NotificationService
                 }
             }
             var expressionSubquery = expressionParser.Parse(rule.Expression);
+            var changes = await db.SaveChangesAsync();
             ruleMetadataManager.RemoveRule(session.TenantId, id.ToString());
             ruleMetadataManager.AddRule(session.TenantId, new CameraMetadataRule(session.TenantId, rule.Id.ToString(), expressionSubquery, string.Join(' ', actionSubqueries), rule.PartitionId, rule.StartTime, rule.EndTime)
             {
@@ -311,7 +312,7 @@ namespace ProtectorNet.WebServices.NotificationService
             });
             var updateResponse = new GenericGUIDUpdateResponse()
             {
-                Changes = await db.SaveChangesAsync()
+                Changes = changes
             };
             updateResponse.Id = rule.Id;
 
