@@ -100,7 +100,7 @@ public class NotificationRuleController : SydeRo
         return new OkObjectResult(new GenericPagedResponse<string>()
         {
             Results = sinks,
-            TotalRecords = _sinkManager.SinkFactories.Keys.Count
+            TotalRecords = sinks.Count
         });
     }
 
@@ -316,7 +316,9 @@ public class NotificationRuleController : SydeRo
                 return new OkObjectResult(new LookupNotificationActorResponse(floor.Id, floor.Name));
             case "camera":
                 var camera = await partitions.SelectMany(e => e.CameraIntegrators)
+                    .FilterSoftDeleted()
                     .SelectMany(a => a.Cameras)
+                    .FilterSoftDeleted()
                     .FirstOrDefaultAsync(e => e.Id == id);
 
                 if (camera == null)
@@ -577,14 +579,14 @@ public class NotificationRuleController : SydeRo
         //Check duplicate context name in db
         if (request.Properties.Any(e => e.Name == nameof(rule.Context)))
         {
-            // Unlike create, this check spans every partition: any other rule of this admin with
-            // the same context blocks the name. A null value skips the check.
+            // As on create, any other rule of this admin with the same context in another
+            // partition blocks the name. A null value skips the check.
             var newContext = request.Properties.FirstOrDefault(e => e.Name == nameof(rule.Context))!.Value;
 
             if (newContext != null)
             {
                 var existingRule = db.NotificationRules.FirstOrDefault(e => 
-                    e.OwnerId == session.AdministratorId.ToString() && e.Context == newContext.ToString() && e.Id != rule.Id);
+                    e.OwnerId == session.AdministratorId.ToString() && e.Context == newContext.ToString() && e.Id != rule.Id && e.PartitionId != rule.PartitionId);
                     
                 if(existingRule != null)
                     return await ReturnValidationError(request, new ValidationResult(Lang.Validation.RuleGroupNameInUse));

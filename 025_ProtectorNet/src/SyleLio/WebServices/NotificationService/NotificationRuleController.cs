@@ -155,10 +155,9 @@ namespace ProtectorNet.WebServices.NotificationService
 
                     return new OkObjectResult(new LookupNotificationActorResponse(floor.Id, floor.Name));
                 case "camera":
-                    // Unlike most branches, this one applies no soft-delete filter to partitions,
-                    // integrators or cameras.
+                    // Unlike most branches, this one applies no soft-delete filter to partitions.
                     var camera = await db.Partitions.FilterPartitionByPermission(session, Permissions.Gen1CamerasRead)
-                        .SelectMany(e => e.CameraIntegrators).SelectMany(a => a.Cameras)
+                        .SelectMany(e => e.CameraIntegrators).FilterSoftDeleted().SelectMany(a => a.Cameras).FilterSoftDeleted()
                         .FirstOrDefaultAsync(e => e.Id == id);
 
                     if (camera == null)
@@ -237,12 +236,11 @@ namespace ProtectorNet.WebServices.NotificationService
                 sinks.Remove("webpush");
             }
 
-            // TotalRecords counts every registered sink, before the permission and feature
-            // removals. It can therefore exceed Results.Count.
+            // TotalRecords counts the sinks left after the permission and feature removals.
             return new OkObjectResult(new GenericPagedResponse<string>
             {
                 Results = sinks,
-                TotalRecords = _sinkManager.SinkFactories.Keys.Count()
+                TotalRecords = sinks.Count
             });
         }
 
@@ -449,11 +447,11 @@ namespace ProtectorNet.WebServices.NotificationService
                 // Check that the context is not already in use if the rule is for a group
                 if (newContext != null)
                 {
-                    // Contexts must be unique per admin across that admin's rules, ignoring this
-                    // rule itself. The check is keyed on the calling admin, not on the rule's
-                    // owner.
+                    // As on create, a context this admin uses in another partition is refused,
+                    // ignoring this rule itself. The check is keyed on the calling admin, not on
+                    // the rule's owner.
                     var existing = db.NotificationRules.FirstOrDefault(e =>
-                        e.OwnerId == session.AdministratorId.ToString() && e.Context == newContext.ToString() && e.Id != rule.Id);
+                        e.OwnerId == session.AdministratorId.ToString() && e.Context == newContext.ToString() && e.Id != rule.Id && e.PartitionId != rule.PartitionId);
 
                     if (existing != null)
                     {
