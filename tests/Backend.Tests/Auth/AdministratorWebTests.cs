@@ -133,6 +133,11 @@ namespace Backend.Tests.Auth
             Assert.Contains("\"name\":\"Ann Lee\"", others);
             Assert.DoesNotContain("Bob Ray", others);
             Assert.DoesNotContain("firstName", others);
+
+            // Taken out of the group, Bob loses its privileges at once.
+            var bobId = (await added.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
+            Assert.Equal(HttpStatusCode.OK, (await ann.DeleteAsync($"/api/SecurityGroups/{groupId}/Administrators/{bobId}")).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await asBob.GetAsync("/api/Administrators")).StatusCode);
         }
 
         [Fact]
