@@ -327,6 +327,17 @@ namespace Backend.Tests.Users
             Assert.Equal(new[] { "r1", "r2" }, body["successfull"]!.Select(a => (string)a!).ToArray());
             Assert.Equal(new[] { "r3" }, ((JObject)body["failed"]!).Properties().Select(a => a.Name).ToArray());
             Assert.Equal(new[] { "Lee", "Ray" }, await web.Listed());
+
+            // A record refused after it was staged (a custom field the customer lacks) is not saved with the next record.
+            var refused = Row("r4", "Dan", "Fox", groupId);
+            refused["CustomFields"] = JArray.Parse("[{\"Name\":\"Badge\",\"Value\":\"1234\"}]");
+            var second = JObject.Parse(await (await web.Client.PostAsync("/api/Users/$batch", Json(new JObject
+            {
+                ["UserRecords"] = new JArray(refused, Row("r5", "Eve", "Gay", groupId)),
+            }))).Content.ReadAsStringAsync());
+            Assert.Equal(new[] { "r5" }, second["successfull"]!.Select(a => (string)a!).ToArray());
+            Assert.Equal(new[] { "r4" }, ((JObject)second["failed"]!).Properties().Select(a => a.Name).ToArray());
+            Assert.Equal(new[] { "Gay", "Lee", "Ray" }, (await web.Listed()).OrderBy(a => a).ToArray());
         }
     }
 }
