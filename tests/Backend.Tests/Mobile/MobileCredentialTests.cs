@@ -227,6 +227,10 @@ namespace Backend.Tests.Mobile
             await Ok(await visitor.PostAsync($"/api/Mobile/VisitorPass/{pass}", null));
             await WaitFor(() => panel.PulsedDoors.Contains(reader.IndexOnPanel), () => "the reader's door is pulsed\n" + log);
             Assert.Equal(HttpStatusCode.NotFound, (await visitor.PostAsync($"/api/Mobile/VisitorPass/{pass}", null)).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, (await web.Phone(access).PostAsync("/api/Mobile/VisitorPass",
+                Json($"{{\"ReaderId\":{reader.Id},\"StartDate\":\"{At(24)}\",\"EndDate\":\"{At(-1)}\",\"NumOfUses\":1}}"))).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, (await web.Phone(access).PostAsync("/api/Mobile/VisitorPass",
+                Json($"{{\"ReaderId\":{reader.Id},\"StartDate\":\"{DateTime.UtcNow:yyyy-MM-dd}\",\"EndDate\":\"{At(24)}\",\"NumOfUses\":1}}"))).StatusCode);
         }
 
         [Fact]
@@ -284,7 +288,10 @@ namespace Backend.Tests.Mobile
             }
             await Ok(await web.Phone(access).DeleteAsync("/api/Mobile/Push"));
             using (var db = await web.Db())
-                Assert.Null(await db.MobileCredentials.Select(a => a.PushToken).SingleAsync());
+            {
+                var credential = await db.MobileCredentials.SingleAsync();
+                Assert.Equal<(string, string)>((null, null), (credential.PushToken, credential.VoipToken));
+            }
         }
 
         [Fact]
