@@ -37,9 +37,16 @@ namespace Backend.Tests.Auth
             var asked = await SignInWebTests.SignIn(browser, "annlee", "Secret#2024");
             Assert.Equal(HttpStatusCode.Unauthorized, asked.StatusCode);
             Assert.Equal(1, (await asked.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("tfaRequired").GetInt32());
-            var signedIn = await browser.PostAsJsonAsync("/auth", new { UserName = "annlee", Password = "Secret#2024", TOTPCode = totp.ComputeTotp() });
+            var code = totp.ComputeTotp();
+            var signedIn = await browser.PostAsJsonAsync("/auth", new { UserName = "annlee", Password = "Secret#2024", TOTPCode = code });
             Assert.Equal(HttpStatusCode.OK, signedIn.StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await browser.GetAsync("/api/Administrators")).StatusCode);
+
+            // A wrong code in between does not let the code already used sign in again.
+            var other = SignInWebTests.Browser(server);
+            var wrong = ((int.Parse(code) + 1) % 1000000).ToString("D6");
+            Assert.Equal(HttpStatusCode.Unauthorized, (await other.PostAsJsonAsync("/auth", new { UserName = "annlee", Password = "Secret#2024", TOTPCode = wrong })).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await other.PostAsJsonAsync("/auth", new { UserName = "annlee", Password = "Secret#2024", TOTPCode = code })).StatusCode);
         }
 
         [Fact]
@@ -74,6 +81,9 @@ namespace Backend.Tests.Auth
             using var smtp = new SmtpCatcher();
             var browser = SignInWebTests.Browser(server);
             await SignInWebTests.FirstRun(browser, smtp.Port);
+            // The account is locked by wrong passwords; the reset unlocks it.
+            for (var i = 0; i < 5; i++)
+                Assert.Equal(HttpStatusCode.Unauthorized, (await SignInWebTests.SignIn(browser, "annlee", "wrong")).StatusCode);
 
             Assert.Equal(HttpStatusCode.OK, (await browser.PostAsJsonAsync("/api/ResetPassword", new { Username = "annlee" })).StatusCode);
             var (recipients, data) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(60));
