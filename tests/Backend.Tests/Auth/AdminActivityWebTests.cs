@@ -25,6 +25,9 @@ namespace Backend.Tests.Auth
             });
             var bobId = (await bob.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
             await ann.PutAsJsonAsync($"/api/Administrators/{bobId}", new { Properties = new[] { new { Name = "LastName", Value = "Rayne" } } });
+            // An edit that sends Bob's own e-mail address again is no clash with another administrator.
+            var sameEmail = await ann.PutAsJsonAsync($"/api/Administrators/{bobId}", new { Properties = new[] { new { Name = "EmailAddress", Value = "bob@example.com" } } });
+            Assert.True(sameEmail.IsSuccessStatusCode, await sameEmail.Content.ReadAsStringAsync());
             await ann.DeleteAsync($"/api/Administrators/{bobId}");
 
             var (from, to) = (DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"), DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-dd"));
