@@ -44,6 +44,10 @@ namespace Backend.Tests.Schedules
             var gap = await client.PostAsync("/api/DoorTimeZones", new StringContent(
                 $"{{\"PartitionIds\":[{partitionId}],\"Name\":\"Gap\",\"TimeSpans\":[{string.Join(",", spans.Skip(1).Prepend(Span(0, 0, 1400, DoorTimeZoneMode.Lockdown)))}]}}", Encoding.UTF8, "application/json"));
             Assert.Equal(HttpStatusCode.BadRequest, gap.StatusCode);
+            // A second Saturday span inside the day's full span overlaps it.
+            var overlap = await client.PostAsync("/api/DoorTimeZones", new StringContent(
+                $"{{\"PartitionIds\":[{partitionId}],\"Name\":\"Overlap\",\"TimeSpans\":[{string.Join(",", spans.Append(Span(6, 600, 899, DoorTimeZoneMode.Card)))}]}}", Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.BadRequest, overlap.StatusCode);
 
             var added = await client.PostAsync("/api/DoorTimeZones", new StringContent(
                 $"{{\"PartitionIds\":[{partitionId}],\"Name\":\"Office hours\",\"TimeSpans\":[{string.Join(",", spans)}]}}", Encoding.UTF8, "application/json"));
@@ -53,6 +57,9 @@ namespace Backend.Tests.Schedules
             var found = await client.GetAsync($"/api/DoorTimeZones/{id}");
             Assert.True(found.StatusCode == HttpStatusCode.OK, await found.Content.ReadAsStringAsync());
             Assert.Contains("Office hours", await found.Content.ReadAsStringAsync());
+            var kept = await client.PutAsync($"/api/DoorTimeZones/{id}", new StringContent(
+                "{\"Properties\":[{\"Name\":\"Name\",\"Value\":\"Office hours\"}]}", Encoding.UTF8, "application/json"));
+            Assert.True(kept.StatusCode == HttpStatusCode.OK, await kept.Content.ReadAsStringAsync());
             using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
             {
                 var card = (await db.DoorTimeZones.Include(a => a.TimeSpans).SingleAsync(a => a.Id == id)).TimeSpans
