@@ -42,6 +42,9 @@ namespace Backend.Tests.Schedules
             var list = await listed.Content.ReadAsStringAsync();
             Assert.True(listed.StatusCode == HttpStatusCode.OK, list);
             Assert.Contains("Front doors", list);
+            var kept = await client.PutAsync($"/api/DoorHolidayGroups/{id}", new StringContent(
+                "{\"Properties\":[{\"Name\":\"Name\",\"Value\":\"Front doors\"}]}", Encoding.UTF8, "application/json"));
+            Assert.True(kept.StatusCode == HttpStatusCode.OK, await kept.Content.ReadAsStringAsync());
 
             var deleted = await client.DeleteAsync($"/api/DoorHolidayGroups/{id}");
 
