@@ -36,6 +36,8 @@ namespace Backend.Tests.Schedules
             Assert.Contains("The chosen name is already in use.", await taken.Content.ReadAsStringAsync());
             var renamed = await client.PutAsync($"/api/DeviceHolidayGroups/{inputs}", Schedule.Json("{\"Properties\":[{\"Name\":\"Name\",\"Value\":\"Sensors\"}]}"));
             Assert.True(renamed.StatusCode == HttpStatusCode.OK, await renamed.Content.ReadAsStringAsync());
+            var kept = await client.PutAsync($"/api/DeviceHolidayGroups/{inputs}", Schedule.Json("{\"Properties\":[{\"Name\":\"Name\",\"Value\":\"Sensors\"}]}"));
+            Assert.True(kept.StatusCode == HttpStatusCode.OK, await kept.Content.ReadAsStringAsync());
             var deleted = await client.DeleteAsync($"/api/DeviceHolidayGroups/{outputs}");
             Assert.True(deleted.StatusCode == HttpStatusCode.OK, await deleted.Content.ReadAsStringAsync());
             using var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
