@@ -39,6 +39,9 @@ namespace Backend.Tests.HardwareConfiguration
             Assert.True(renamed.StatusCode == HttpStatusCode.OK, await renamed.Content.ReadAsStringAsync());
             var found = JObject.Parse(await (await client.GetAsync($"/api/Doors/{doorId}")).Content.ReadAsStringAsync());
             Assert.Equal("Lobby door", (string)found["result"]!["name"]!);
+            // A null holiday group leaves the door's group as it is and is no server error.
+            var nullGroup = await client.PutAsync($"/api/Doors/{doorId}", Json("{\"Properties\":[{\"Name\":\"HolidayTimeZoneGroupId\",\"Value\":null}]}"));
+            Assert.True(nullGroup.StatusCode == HttpStatusCode.OK, await nullGroup.Content.ReadAsStringAsync());
 
             var deleted = await client.DeleteAsync($"/api/Doors/{doorId}");
             Assert.True(deleted.StatusCode == HttpStatusCode.OK, await deleted.Content.ReadAsStringAsync());
