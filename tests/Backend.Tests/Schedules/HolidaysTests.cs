@@ -54,6 +54,12 @@ namespace Backend.Tests.Schedules
             }
             var presets = await client.GetAsync("/api/Holidays/Preset/GetInitialDates");
             Assert.True(presets.StatusCode == HttpStatusCode.OK, await presets.Content.ReadAsStringAsync());
+
+            // A second holiday on the same day, at another hour, is a duplicate.
+            var again = await client.PostAsync("/api/Holidays", new StringContent(
+                $"{{\"Name\":\"Fourth\",\"InitialDate\":\"2027-07-04T10:00:00\",\"WillReoccur\":false," +
+                $"\"DoorGroups\":[{{\"Id\":{groupId},\"TimeZoneId\":{timeZoneId}}}]}}", Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
         }
     }
 }
