@@ -48,6 +48,9 @@ namespace Backend.Tests.HardwareConfiguration
             var output = Assert.Single(JObject.Parse(await outputs.Content.ReadAsStringAsync())["results"]!);
             Assert.Equal(("Smoke", "Plant IO"), ((string)input["name"]!, (string)input["parentName"]!));
             Assert.Equal(("Siren", "Plant IO"), ((string)output["name"]!, (string)output["parentName"]!));
+            // The software-inputs option set to false lists the aux inputs as without it.
+            var notSoftware = await client.GetAsync("/api/Inputs?OnlySoftwareInputs=false");
+            Assert.Equal("Smoke", (string)Assert.Single(JObject.Parse(await notSoftware.Content.ReadAsStringAsync())["results"]!)["name"]!);
         }
     }
 }
