@@ -28,6 +28,8 @@ namespace Backend.Tests.Lang
             Assert.Equal(HttpStatusCode.OK, file.StatusCode);
             Assert.Equal("application/json", file.Content.Headers.ContentType?.MediaType);
             Assert.Equal(Encoding.UTF8.GetString(Locales.enums_en_US), await file.Content.ReadAsStringAsync());
+            // A file that has no resource in that language is not found.
+            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/api/Language/enums/xx-XX")).StatusCode);
         }
     }
 }
