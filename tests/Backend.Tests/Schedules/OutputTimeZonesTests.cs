@@ -55,6 +55,10 @@ namespace Backend.Tests.Schedules
             var on = zone.TimeSpans.Where(a => a.TimeSpanState == OutputTimeZoneMode.On).OrderBy(a => a.DayOfWeek).ToList();
             Assert.Equal(new[] { DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday, DayOfWeek.Thursday, DayOfWeek.Friday }, on.Select(a => a.DayOfWeek));
             Assert.All(on, a => Assert.Equal((new TimeSpan(8, 0, 0), new TimeSpan(16, 59, 0)), (a.StartTime.TimeOfDay, a.StopTime.TimeOfDay)));
+            // The zone may keep its own name, here with only its letter case changed.
+            var renamed = await client.PutAsync($"/api/OutputTimeZones/{id}", new StringContent(
+                "{\"Properties\":[{\"Name\":\"Name\",\"Value\":\"OFFICE HOURS\"}]}", Encoding.UTF8, "application/json"));
+            Assert.True(renamed.StatusCode == HttpStatusCode.OK, await renamed.Content.ReadAsStringAsync());
         }
 
         [Fact]
