@@ -58,6 +58,12 @@ namespace Backend.Tests.Schedules
             var backwards = await Run("Backwards", 20, 18);
             Assert.Equal(HttpStatusCode.BadRequest, backwards.StatusCode);
             Assert.Contains("Stop time must be greater then Start time.", await backwards.Content.ReadAsStringAsync());
+            // Two dates of one request that overlap each other are refused as well.
+            var twice = await client.PostAsync("/api/OneTimeRunTimeZones/Doors", Schedule.Json(
+                $"{{\"Name\":\"Twice\",\"Doors\":[{{\"Id\":{doorId},\"Mode\":{(int)DoorTimeZoneMode.Unlock}}}],\"Dates\":[" +
+                $"{{\"StartTime\":\"{tuesday.AddDays(7).AddHours(8):s}\",\"StopTime\":\"{tuesday.AddDays(7).AddHours(12):s}\"}}," +
+                $"{{\"StartTime\":\"{tuesday.AddDays(7).AddHours(10):s}\",\"StopTime\":\"{tuesday.AddDays(7).AddHours(14):s}\"}}]}}"));
+            Assert.Equal(HttpStatusCode.BadRequest, twice.StatusCode);
             using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
                 Assert.Equal("Open day", (await db.DoorOneTimeRunTimeZones.SingleAsync()).Name);
         }
