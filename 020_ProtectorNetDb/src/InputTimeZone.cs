@@ -237,9 +237,6 @@ public class InputTimeZone : IAmVersioned, ISoftDeletable, IValidatableObject, I
 					{
 						if (actDay < DayOfWeek.Saturday)
 							actDay = actDay + 1;
-
-						else
-							actDay = DayOfWeek.Saturday;
 					}
 
 					// Stops are inclusive whole minutes, so the next span is expected one minute

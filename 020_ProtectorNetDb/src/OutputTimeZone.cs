@@ -237,9 +237,6 @@ public class OutputTimeZone : IAmVersioned, ISoftDeletable, IValidatableObject, 
 					{
 						if (actDay < DayOfWeek.Saturday)
 							actDay = actDay + 1;
-
-						else
-							actDay = DayOfWeek.Saturday;
 					}
 
 					// Stops are inclusive whole minutes, so the next span is expected one minute

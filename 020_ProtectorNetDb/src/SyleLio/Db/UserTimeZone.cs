@@ -81,8 +81,6 @@ namespace ProtectorNet.Db
                         {
                             if (dow < DayOfWeek.Saturday)
                                 dow++;
-                            else
-                                dow = DayOfWeek.Saturday;
                         }
                         sum = next + 1;
                     }

@@ -103,10 +103,6 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                             {
                                 day += 1;
                             }
-                            else
-                            {
-                                day = DayOfWeek.Saturday;
-                            }
                         }
                         // The next span must begin one unit after this stop, so spans neither
                         // overlap nor leave gaps.
@@ -191,10 +187,6 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                             if (day < DayOfWeek.Saturday)
                             {
                                 day += 1;
-                            }
-                            else
-                            {
-                                day = DayOfWeek.Saturday;
                             }
                         }
                         previousStopTime = stopTime + 1;

@@ -118,10 +118,8 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                         //If we're reporting an end of day...
                         if (currentStopTime >= 1439)
                         {
-                            //...move on to the next day of the week,
-                            //...or stay on it if it's the last day of the week.
+                            //...move on to the next day of the week if it's not the last one.
                             if (currentDayOfWeek < DayOfWeek.Saturday) currentDayOfWeek++;
-                            else currentDayOfWeek = DayOfWeek.Saturday;
                         }
                         // Spans must be contiguous, with each one starting one past the previous
                         // stop. For example, spans 0–599 and 600–1439 pass: the expected starts
@@ -208,10 +206,8 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
                         //If we're reporting an end of day...
                         if (currentStopTime >= 1439)
                         {
-                            //...move on to the next day of the week,
-                            //...or stay on it if it's the last day of the week.
+                            //...move on to the next day of the week if it's not the last one.
                             if (currentDayOfWeek < DayOfWeek.Saturday) currentDayOfWeek++;
-                            else currentDayOfWeek = DayOfWeek.Saturday;
                         }
                         // The next span on the same day must start exactly one past this stop. For
                         // example, a stop of 599 requires the next start to be 600.

@@ -120,8 +120,6 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
                         {
                             if (dayOfWeek < DayOfWeek.Saturday)
                                 dayOfWeek += 1;
-                            else
-                                dayOfWeek = DayOfWeek.Saturday;
                         }
 
                         currentValue = presentValue + 1;
@@ -224,8 +222,6 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
                         {
                             if (dayOfWeek < DayOfWeek.Saturday)
                                 dayOfWeek += 1;
-                            else
-                                dayOfWeek = DayOfWeek.Saturday;
                         }
 
                         currentValue = presentValue + 1;

@@ -88,10 +88,6 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                             {
                                 expectedDayOfWeek += 1;
                             }
-                            else
-                            {
-                                expectedDayOfWeek = DayOfWeek.Saturday;
-                            }
                         }
                         // With spans 0–599 and 600–1339, date becomes 600 after the first, which
                         // matches the second start.

@@ -70,10 +70,6 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                             {
                                 expectedDayOfWeek += 1;
                             }
-                            else
-                            {
-                                expectedDayOfWeek = DayOfWeek.Saturday;
-                            }
                         }
                         // For a day of 0–719 and 720–1339, date becomes 720 after the first span
                         // and matches the second start.
