@@ -169,18 +169,16 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                 if (child == null)
                 {
                     // The node's header fields are copied from the converted record of the first
-                    // device that opens it. That conversion is separate from the one appended as a
-                    // child below, so the converter runs twice for such a device.
-                    var child2 = await Convert(device);
+                    // device that opens it, the same record that is appended as a child below.
                     child = new StatusNode<T>
                     {
                         Id = groupBy == StatusEntityCategory.Site ? device.SiteId : device.PartitionId,
-                        Name = child2.Name,
-                        Type = child2.Type,
-                        Category = child2.Category,
-                        StatusId = child2.StatusId,
-                        PartitionId = child2.PartitionId,
-                        ParentId = child2.ParentId,
+                        Name = record.Name,
+                        Type = record.Type,
+                        Category = record.Category,
+                        StatusId = record.StatusId,
+                        PartitionId = record.PartitionId,
+                        ParentId = record.ParentId,
                     };
                     children.Add(child);
                 }
