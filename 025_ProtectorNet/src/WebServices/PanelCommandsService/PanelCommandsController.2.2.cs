@@ -85,13 +85,13 @@ public partial class PanelCommandsController : SydeRo
     [IgnoreLicenseRequestFilter]
     public async Task<ActionResult<ResumeDoorResponse>> ResumeDoor([FromRoute] int? siteId, [FromBody] ResumeDoor request)
     {
-        // Checks the TemporarilyEnergise permission, not the ResumePassageOrDeadBolt permission
-        // named on the attribute, so a caller needs both for this route to reach a lockset.
+        // Checks the ResumePassageOrDeadBolt permission named on the attribute when selecting
+        // the lockset.
         MainDatabaseContext db = await GetDb();
         HCCustomSession session = await GetAdminSession();
         
         
-        var dev = await db.HardwarePanels.Include(p=>p.IOControllerConfig).SelectManyWithPartitionedSessionPermission(session, Permissions.Devices_DoorUnlockEnergize_TemporarilyEnergise)
+        var dev = await db.HardwarePanels.Include(p=>p.IOControllerConfig).SelectManyWithPartitionedSessionPermission(session, Permissions.Devices_SchlageLockSet_ResumePassageOrDeadBolt)
             .FilterSoftDeleted()
             .WherePanelTypeIs(SPC_LOCK_TYPES)
             .Where(doorState => doorState.NodeId == request.NodeId)
@@ -128,9 +128,9 @@ public partial class PanelCommandsController : SydeRo
         HCCustomSession session = await GetAdminSession();
         
         
-        // Like ResumeDoor, this filters devices by the TemporarilyEnergise permission, so holding
-        // only the resume permission leads to the not-found validation error below.
-        var dev = await db.HardwarePanels.Include(p=>p.IOControllerConfig).SelectManyWithPartitionedSessionPermission(session, Permissions.Devices_DoorUnlockEnergize_TemporarilyEnergise)
+        // Like ResumeDoor, this filters devices by the ResumePassageOrDeadBolt permission, so a
+        // lockset outside the caller's permitted partitions leads to the not-found validation error below.
+        var dev = await db.HardwarePanels.Include(p=>p.IOControllerConfig).SelectManyWithPartitionedSessionPermission(session, Permissions.Devices_SchlageLockSet_ResumePassageOrDeadBolt)
             .FilterSoftDeleted()
             .WherePanelTypeIs(SPC_LOCK_TYPES)
             .Where(doorState => doorState.NodeId == request.NodeId)
