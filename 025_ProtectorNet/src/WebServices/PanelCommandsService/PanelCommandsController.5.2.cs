@@ -131,9 +131,9 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     NextLockState = "momentaryUnlock"
                 })));
             }
-            // This waits only for the outer tasks, so the response can be sent before any lock has
-            // changed state.
-            await Task.WhenAll(allTheUnlocks);
+            // This waits for the outer tasks and then for the gateway calls they started, so a
+            // failed gateway call surfaces here.
+            await Task.WhenAll(await Task.WhenAll(allTheUnlocks));
 
             // Success is always true here. Nothing above feeds a per-door or per-panel outcome
             // into the result.
@@ -238,8 +238,8 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                     NextLockState = EngageLockState.LOCK
                 })));
             }
-            // Completes once every gateway call has been started, not necessarily finished.
-            await Task.WhenAll(allTheUnlocks);
+            // As in the unlock endpoint, waits for the gateway calls themselves as well.
+            await Task.WhenAll(await Task.WhenAll(allTheUnlocks));
 
             // Always reports success regardless of panel or gateway outcome.
             return new PanelCommandResultModel() { Success = true };
