@@ -497,7 +497,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         [HttpPost("/api/PanelCommands/{DoorId}/AperioVersion")]
         public async Task<ActionResult<GetAperioVersionResponse>> GetAperioVersion([FromRoute] int? doorId)
         {
-            MainDatabaseContext db = await GetDb();
+            using MainDatabaseContext db = await GetDb();
             HCCustomSession session = await GetAdminSession();
 
             // SingleOrDefaultAsync throws if more than one door matches; ids are expected to be

@@ -32,7 +32,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
         [HttpGet, WebApiPublicApi]
         public async Task<ActionResult<GetAperioVersionResponse>> GetAperioVersion(int? doorId)
         {
-            var mainDb = await GetDb();
+            using var mainDb = await GetDb();
             var session = await GetAdminSession();
 
             // The permission filter runs before the door lookup, so a door the administrator may
