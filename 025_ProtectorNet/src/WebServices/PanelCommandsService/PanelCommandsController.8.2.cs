@@ -271,7 +271,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 // and blocks the request thread while the database answers.
                 var queryFloors = panelsQuery
                     .Where(a => (int)a.SiteId == siteId)
-                    .FilterActorByPermission(session, e => e.Partition.Id, e => e.Id, Permissions.ManageVisitors)
+                    .FilterActorByPermission(session, e => e.Partition.Id, e => e.Id, Permissions.ManageMagneticLockElevatorFloors)
                     .FilterSoftDeleted()
                     .ToList();
 
@@ -292,7 +292,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 
                 var queryFloors = panelsQuery
                     .Where(a => partitionIds.Contains(a.Partition.Id))
-                    .FilterActorByPermission(session, e => e.Partition.Id, e => e.Id, Permissions.ManageVisitors)
+                    .FilterActorByPermission(session, e => e.Partition.Id, e => e.Id, Permissions.ManageMagneticLockElevatorFloors)
                     .FilterSoftDeleted()
                     .ToList();
 
