@@ -223,6 +223,11 @@ namespace ProtectorNet.WebServices.PanelsService
                 .FilterActorByPermission(session, Permissions.View, permission)
                 .FilterSoftDeleted()
                 .Where(p => p.Id == panelId)
+                .Include(p => p.Readers)
+                .Include(p => p.RelayConfigurationItems)
+                .Include(p => p.Elevators)
+                    .ThenInclude(e => e.RelayConnections)
+                    .ThenInclude(r => r.ElevatorReaders)
                 .FirstOrDefaultAsync();
             if (panel == null)
                 return new NotFoundObjectResult(panelId);
