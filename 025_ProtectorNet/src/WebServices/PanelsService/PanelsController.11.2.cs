@@ -465,11 +465,10 @@ namespace ProtectorNet.WebServices.PanelsService
                         db.Remove(entry);
                     }
                 }
-                else
                 {
                     // Rows whose values already equal the new ones are left untracked, so they
                     // cause no update statement.
-                    for (int i = 0; i < inputSettingsLength; i++)
+                    for (int i = 0; i < Math.Min(inputSettingsLength, configListCount); i++)
                     {
                         var entry = inputArray[i];
                         var targetEntry = configList[i];
@@ -522,9 +521,8 @@ namespace ProtectorNet.WebServices.PanelsService
                         db.Remove(entry);
                     }
                 }
-                else
                 {
-                    for (int i = 0; i < relayArray.Length; i++)
+                    for (int i = 0; i < Math.Min(relayArray.Length, relayConfigCount); i++)
                     {
                         var entry = relayArray[i];
                         var targetEntry = relayConfigs[i];
@@ -546,9 +544,8 @@ namespace ProtectorNet.WebServices.PanelsService
 
                 #endregion
 
-                // The index advances once per relay input across all relays, not once per relay.
-                // It selects both the element of relayArray and the Order value, so relayArray
-                // must have at least as many entries as there are relay inputs in total.
+                // The index advances once per relay. It selects the stored relay at that position,
+                // or the newly added relay when fewer were stored, and also gives the Order value.
                 var index = 0;
 
                 foreach (ODMRelayConfiguration relay in relayConfigList)
@@ -563,7 +560,8 @@ namespace ProtectorNet.WebServices.PanelsService
 
                         #region NEW INPUT SAVING
 
-                        var relayInputArray = relayArray?[index].PanelRelayConfigurationInputs.ToArray();
+                        var relayEntry = index < relayArray.Length ? relayArray[index] : relayConfigs[index];
+                        var relayInputArray = relayEntry.PanelRelayConfigurationInputs.ToArray();
                         var inputConfigs = relay.InputConfigurations.Select(request => new PanelRelayConfigurationInput
                         {
                             InputIndex = request.Input,
@@ -581,19 +579,14 @@ namespace ProtectorNet.WebServices.PanelsService
                                 db.Remove(entry);
                             }
                         }
-                        else
                         {
-                            for (int i = 0; i < relayInputArray?.Length; i++)
+                            for (int i = 0; i < Math.Min(relayInputArray.Length, inputConfigCount); i++)
                             {
                                 var entry = relayInputArray[i];
 
-                                // Each value in inputConfigs is applied to the same entry in turn,
-                                // so the entry ends up with the values of the last one.
-                                foreach (var inputSettingConfig in inputConfigs)
-                                {
-                                    db.Update(entry);
-                                    db.Entry(entry).CurrentValues.SetValues(inputSettingConfig);
-                                }
+                                // Each entry receives the value in inputConfigs at the same position.
+                                db.Update(entry);
+                                db.Entry(entry).CurrentValues.SetValues(inputConfigs[i]);
                             }
                         }
 
@@ -604,13 +597,13 @@ namespace ProtectorNet.WebServices.PanelsService
                             {
                                 var entry = inputConfigs[i];
                                 db.Add(entry);
-                                relayArray?[index].PanelRelayConfigurationInputs.Add(entry);
+                                relayEntry.PanelRelayConfigurationInputs.Add(entry);
                             }
                         }
                         #endregion
-
-                        index = index + 1;
                     }
+
+                    index = index + 1;
                 }
                     
                 // The timestamp uses server local time.
