@@ -35,7 +35,7 @@ namespace ProtectorNet.WebServices.PanelsService
         public async Task<ActionResult<GenericUpdateResponse>> SaveIODoorPanel(
             int panelId, [FromBody] UpdateDoorIO request)
         {
-            var dbContext = await GetDb();
+            using var dbContext = await GetDb();
             var adminSession = await GetAdminSession();
             // Panels outside the caller's Admin or Write rights, soft-deleted panels and panels
             // that are not DoorPanel all come back null. They get the same not-found error, so the
