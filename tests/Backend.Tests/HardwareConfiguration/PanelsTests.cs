@@ -46,8 +46,9 @@ namespace Backend.Tests.HardwareConfiguration
 
         internal static StringContent Json(string json) => new(json, Encoding.UTF8, "application/json");
 
-        internal static StringContent TwoDoorPanel(int siteId, string mac) => Json(
+        internal static StringContent TwoDoorPanel(int siteId, string mac, bool? tamperSensor = null) => Json(
             $"{{\"Name\":\"Front entrance\",\"PanelMacAddress\":\"{mac}\",\"PanelPassword\":1234,\"SiteId\":{siteId},\"ConnectionModeVal\":1," +
+            (tamperSensor is bool tamper ? $"\"EnableTamperSensor\":{(tamper ? "true" : "false")}," : "") +
             "\"PanelModelId\":\"POE-TDM\",\"WifiHiddenSSID\":false,\"WifiSecurityTypeVal\":0,\"AutoAddDoors\":true,\"EnableDoorContact\":true,\"Installed\":true}");
 
         internal static HttpClient Client(SignedInWebServer web)
@@ -100,7 +101,7 @@ namespace Backend.Tests.HardwareConfiguration
             await using var web = new SignedInWebServer();
             var (partitionId, siteId) = await AddSite(web);
             using var client = Client(web);
-            var panelId = (int)JObject.Parse(await (await client.PostAsync("/api/Panels", TwoDoorPanel(siteId, "0012F3000011"))).Content.ReadAsStringAsync())["id"]!;
+            var panelId = (int)JObject.Parse(await (await client.PostAsync("/api/Panels", TwoDoorPanel(siteId, "0012F3000011", tamperSensor: false))).Content.ReadAsStringAsync())["id"]!;
             var tracker = web.Factory.Services.GetRequiredService<IPanelChangeTracker>();
             await tracker.ClearChanges(Guid.Empty, 1, partitionId);
 

@@ -307,14 +307,14 @@ namespace ProtectorNet.WebServices.PanelsService
         [PlaceHolder(typeof(InputInfo), "Panel_EnableTamperSensor_PlaceHolder")]
         [DataMember]
         [DefaultValue(true)]
-        public bool EnableTamperSensor { get; set; }
+        public bool EnableTamperSensor { get; set; } = true;
 
         [Display(Name = "DoorPanel_EnableDoorContact_Label", ResourceType = typeof(InputInfo))]
         [FieldDescription(typeof(InputInfo), "DoorPanel_EnableDoorContact_Description")]
         [PlaceHolder(typeof(InputInfo), "DoorPanel_EnableDoorContact_PlaceHolder")]
         [DataMember]
         [DefaultValue(true)]
-        public bool EnableDoorContact { get; set; }
+        public bool EnableDoorContact { get; set; } = true;
 
         /// <summary>
         /// The description limits this to ODM or TDM, but no check in this class enforces that.
