@@ -127,10 +127,8 @@ namespace ProtectorNet.WebServices.PanelsService;
                                 existingAction.ActionType = newInputConfig.OnAction.ActionType;
                                 existingAction.Condition = newInputConfig.OnAction.Condition;
                                 existingAction.ConditionTarget = newInputConfig.OnAction.ConditionTarget;
-                                // The linked index is resolved through GetLinkedActionIndex for
-                                // the on-action only. The off-action below copies
-                                // LinkedActionIndex unchanged and also does not copy Condition or
-                                // ConditionTarget.
+                                // The linked index is resolved through GetLinkedActionIndex, in
+                                // the same way as for the off-action below.
                                 existingAction.LinkedActionIndex = await GetLinkedActionIndex(newInputConfig.OnAction.LinkedActionIndex, panelId, db);
                                 existingAction.Param1 = newInputConfig.OnAction.Param1;
                                 existingAction.Param2 = newInputConfig.OnAction.Param2;
@@ -159,7 +157,9 @@ namespace ProtectorNet.WebServices.PanelsService;
                                     ActionOnly = newInputConfig.OffAction.ActionOnly,
                                     ActionStartReport = newInputConfig.OffAction.ActionStartReport,
                                     ActionType = newInputConfig.OffAction.ActionType,
-                                    LinkedActionIndex = newInputConfig.OffAction.LinkedActionIndex,
+                                    Condition = newInputConfig.OffAction.Condition,
+                                    ConditionTarget = newInputConfig.OffAction.ConditionTarget,
+                                    LinkedActionIndex = await GetLinkedActionIndex(newInputConfig.OffAction.LinkedActionIndex, panelId, db),
                                     Param1 = newInputConfig.OffAction.Param1,
                                     Param2 = newInputConfig.OffAction.Param2,
                                     Target = newInputConfig.OffAction.Target,
@@ -174,7 +174,9 @@ namespace ProtectorNet.WebServices.PanelsService;
                                 existingAction.ActionOnly = newInputConfig.OffAction.ActionOnly;
                                 existingAction.ActionStartReport = newInputConfig.OffAction.ActionStartReport;
                                 existingAction.ActionType = newInputConfig.OffAction.ActionType;
-                                existingAction.LinkedActionIndex = newInputConfig.OffAction.LinkedActionIndex;
+                                existingAction.Condition = newInputConfig.OffAction.Condition;
+                                existingAction.ConditionTarget = newInputConfig.OffAction.ConditionTarget;
+                                existingAction.LinkedActionIndex = await GetLinkedActionIndex(newInputConfig.OffAction.LinkedActionIndex, panelId, db);
                                 existingAction.Param1 = newInputConfig.OffAction.Param1;
                                 existingAction.Param2 = newInputConfig.OffAction.Param2;
                                 existingAction.Target = newInputConfig.OffAction.Target;
