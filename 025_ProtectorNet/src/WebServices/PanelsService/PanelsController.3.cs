@@ -268,6 +268,7 @@ public partial class PanelsController : SydeRo
             // 11 becomes the parent. Next, action 10 links to 11 and becomes the parent. Nothing
             // links to 10, so the loop stops and action 12 takes the source of input action 10.
             var parent = action;
+            var visited = new[] { action.Id }.ToHashSet();
             PanelActionView? found;
             do
             {
@@ -277,11 +278,13 @@ public partial class PanelsController : SydeRo
                 found = allActions.FirstOrDefault(e => e.LinkedActionIndex == parent.Id); //  Is this the ultimate parent
                 if (found == null)
                     found = linked.FirstOrDefault(e => e.LinkedActionIndex == parent.Id);  //  Is it intermediate?
-                if (found != null)
+                if (found != null && visited.Add(found.Id))
                     parent = found;
+                else
+                    found = null;
             } while (found != null);
-            // The loop stops only at an action that no other action links to, so the links must
-            // not form a cycle. If the head is itself a linked action with no source, the source
+            // The loop stops at an action that no other action links to, or where the next step
+            // would return to an action already on the path. If the head is itself a linked action with no source, the source
             // fields copied here are the ones it already holds.
             action.SourceType = parent.SourceType;
             action.SourceDesc = parent.SourceDesc;

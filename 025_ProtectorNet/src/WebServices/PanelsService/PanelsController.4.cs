@@ -112,14 +112,15 @@ namespace ProtectorNet.WebServices.PanelsService
                             // Walks the stored chain after the on-action by following
                             // LinkedActionIndex through the loaded actions, so that chain rows can
                             // be reused or deleted. For example A→B→C yields [B, C], and the walk
-                            // stops early at an Id it can't find.
+                            // stops early at an Id it can't find or at one already walked.
                             if (existingInput.OnAction != null && existingInput.OnAction.LinkedActionIndex != null)
                             {
                                 PanelAction curr = existingInput.OnAction;
                                 while (curr?.LinkedActionIndex != null)
                                 {
                                     curr = actionList.FirstOrDefault(e => e.Id == curr.LinkedActionIndex.Value);
-                                    if (curr == null)
+                                    // A chain that returns to an action already on it ends there.
+                                    if (curr == null || curr == existingInput.OnAction || inputLinkedActions.Contains(curr))
                                         break;
 
                                     inputLinkedActions.Add(curr);

@@ -400,13 +400,16 @@ namespace ProtectorNet.WebServices.PanelsService
                         int myindex = 0;
                         bool getAllLinkedActions = false;
                         Stack<PanelAction> pastActions = new Stack<PanelAction>();
+                        HashSet<int> visited = new HashSet<int>();
 
                         // Walks LinkedActionIndex from the given action until it reaches one with
-                        // no link. Every action on the way is pushed, so the last action of the
-                        // chain ends up on top of the stack.
+                        // no link, or one already pushed. Every action on the way is pushed, so the
+                        // last action of the chain ends up on top of the stack.
                         while (!getAllLinkedActions)
                         {
-                            if (linkedAction.LinkedActionIndex == null)
+                            if (!visited.Add(linkedAction.Id))
+                                getAllLinkedActions = true;
+                            else if (linkedAction.LinkedActionIndex == null)
                             {
                                 getAllLinkedActions = true;
                                 pastActions.Push(linkedAction);

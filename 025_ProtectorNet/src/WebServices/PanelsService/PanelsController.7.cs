@@ -72,12 +72,19 @@ namespace ProtectorNet.WebServices.PanelsService
                 var index = 0;
                 var getAllLinkedActions = false;
                 var panelActions = new Stack<PanelAction>();
+                var visited = new HashSet<int>();
 
                 // Follows LinkedActionIndex from the given action until it reaches an action with
-                // no link, pushing each action so that the last one in the chain ends up on top of
-                // the stack.
+                // no link, or one already pushed, pushing each action so that the last one in the
+                // chain ends up on top of the stack.
                 while (!getAllLinkedActions)
                 {
+                    if (!visited.Add(linkedAction.Id))
+                    {
+                        getAllLinkedActions = true;
+                        continue;
+                    }
+
                     if (!linkedAction.LinkedActionIndex.HasValue)
                     {
                         getAllLinkedActions = true;
