@@ -305,7 +305,7 @@ namespace ProtectorNet.WebServices.PanelsService
             // Any panel type implementing IDoorPanel qualifies. Other types give null and a 404.
             var panel = (await db.Panels.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Update, permission).WhereById(panelId).ToListAsync()).FirstOrDefault() as IDoorPanel;
             if (panel == null)
-                return new NotFoundObjectResult(doorId);
+                return new NotFoundObjectResult(panelId);
             
             List<DoorReaderCard> cards = new List<DoorReaderCard>();
 
