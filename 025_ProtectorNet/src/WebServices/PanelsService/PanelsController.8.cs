@@ -332,6 +332,13 @@ namespace ProtectorNet.WebServices.PanelsService
 				return results;
 			}
 
+			// Target relay is not a standard output.
+			if (target.RelayUsage != IORelayUsage.Aux_Out)
+			{
+				results.Add(new ValidationResult(string.Format(Lang.Validation.AuxInputInvalidTargetNotOutput, input.Name, target.Name)));
+				return results;
+			}
+
 			// Target relay is protected.
 			if (target.Protected.GetValueOrDefault())
 				results.Add(new ValidationResult(string.Format(Lang.Validation.AuxInputInvalidTargetProtected, input.Name, target.Name)));
