@@ -189,12 +189,12 @@ namespace ProtectorNet.WebServices.PanelsService
 
 				int configuredDoors = taken.MaskedButtonsAndInputsCount;
 
-				// View and Delete fall through to this capacity check together with a request that
-				// has no permission, so all of them fail once the panel already has maxDoors doors
-				// configured.
+				// View falls through to this capacity check together with a request that has no
+				// permission, so both fail once the panel already has maxDoors doors configured;
+				// Delete skips the check.
 				if (permission != Permissions.Modify)
 				{
-					if (configuredDoors >= maxDoors)
+					if (permission != Permissions.Delete && configuredDoors >= maxDoors)
 					{
 						throw new ApplicationException($"{panel.Name} is already configured for a Maximum of {maxDoors} Doors");
 					}
