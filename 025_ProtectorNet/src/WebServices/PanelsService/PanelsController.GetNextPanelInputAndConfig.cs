@@ -68,7 +68,7 @@ partial class PanelsController
             await panel.HandleTenantLogin(ctx);
 
         // Non-admin panels copy geographical information from the first viewable panel with the
-        // same IP address, which may be this same panel.
+        // same IP address, other than this panel itself.
         if (panel != null && !panel.AdminOnly!.Value) // then refresh with geographical info.
         {
             // A second context runs the IP lookup, so the tracked panel in the first context is
@@ -77,7 +77,7 @@ partial class PanelsController
             var queryByIpAdress =
                 from s in ctx2.Sites
                 from p in s.Panels!.FilterActorByPermission(adminSession, Permissions.View_Panels)
-                where p.IPAddress == panel.IPAddress
+                where p.IPAddress == panel.IPAddress && p.Id != panel.Id
                 select p;
             var otherpanel = await queryByIpAdress.FirstOrDefaultAsync();
 
