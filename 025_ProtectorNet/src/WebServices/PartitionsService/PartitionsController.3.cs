@@ -70,7 +70,6 @@ namespace ProtectorNet.WebServices.PartitionsService
                     // rather than deleting it. Each kind has a separate default field, so keep
                     // them paired correctly when adding a kind.
                     List<CameraIntegrator>? cameraIntegrators = await dbContext.CameraIntegrators
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -80,7 +79,6 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                     #region Delete Camera Associations
                     List<CameraAssociation>? cameraAssociations = await dbContext.CameraAssociations
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -115,7 +113,6 @@ namespace ProtectorNet.WebServices.PartitionsService
                     #region Delete Schlage Engage Sites
 
                     var schlageEngageSites = await dbContext.SchlageEngageSites
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -126,7 +123,6 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                     #region Delete Access Privilege Groups
                     var privilegeGroups = await dbContext.AccessPrivilegeGroups
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -136,7 +132,6 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                     #region Delete HolidayDoorGroups
                     var holidayDoorGroups = await dbContext.HolidayDoorGroups
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -146,7 +141,6 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                     #region Delete Holiday Floor Groups
                     var holidayFloorGroups = await dbContext.HolidayFloorGroups
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -156,7 +150,6 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                     #region Delete FloorTimeZones
                     var floorTimeZones = await dbContext.FloorTimeZones
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -166,7 +159,6 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                     #region Delete HolidayFloorGroupTimeZones
                     var holidayFloorGroupTimeZones = await dbContext.HolidayFloorGroupTimeZones
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -176,7 +168,6 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                     #region Delete DoorTimeZones
                     var doorTimeZones = await dbContext.DoorTimeZones
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -186,7 +177,6 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                     #region Delete HolidayDoorGroupTimeZones
                     var holidayDoorGroupTimeZones = await dbContext.HolidayDoorGroupTimeZones
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -196,7 +186,6 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                     #region Delete Holidays
                     var holidays = await dbContext.Holidays
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -206,7 +195,6 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                     #region Delete HolidayUserGroupTimeZones
                     var holidayUserGroupTimeZones = await dbContext.HolidayUserGroupTimeZones
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -216,7 +204,6 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                     #region Delete HolidayUserGroups
                     var holidayUserGroups = await dbContext.HolidayUserGroups
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -226,7 +213,6 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                     #region Delete UserTimeZones
                     var userTimeZones = await dbContext.UserTimeZones
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -236,7 +222,6 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                     #region Delete Input TimeZones
                     var inputTimeZones = await dbContext.InputTimeZones
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -246,7 +231,6 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                     #region Delete Output TimeZones
                     var outputTimeZones = await dbContext.OutputTimeZones
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -257,7 +241,6 @@ namespace ProtectorNet.WebServices.PartitionsService
                     #region Delete Holiday Input and Output Groups
 
                     var holidayInputAndOutputGroups = await dbContext.HolidayIOGroup
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -268,7 +251,6 @@ namespace ProtectorNet.WebServices.PartitionsService
                     #region Delete HolidayInputGroupTimeZones
 
                     var holidayInputGroupTimeZones = await dbContext.HolidayInputGroupTimeZones
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -280,7 +262,6 @@ namespace ProtectorNet.WebServices.PartitionsService
                     #region Delete HolidayOutputGroupTimeZones
 
                     var holidayOutputGroupTimeZones = await dbContext.HolidayOutputGroupTimeZones
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -295,7 +276,6 @@ namespace ProtectorNet.WebServices.PartitionsService
                     // partition are not touched.
                     var alarmVariables = await dbContext.AceVariables
                         .Where(v => v.VariableType == AceVariableType.Alarm)
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -307,7 +287,6 @@ namespace ProtectorNet.WebServices.PartitionsService
                     #region Delete Alarm Zones
 
                     var alarmZones = await dbContext.AlarmZones
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -319,7 +298,6 @@ namespace ProtectorNet.WebServices.PartitionsService
                     #region Delete Alarm Partitions
 
                     var alarmPartitions = await dbContext.AlarmPartitions
-                        .AsNoTracking()
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -334,7 +312,6 @@ namespace ProtectorNet.WebServices.PartitionsService
                     // partitions of this partition were already handled separately above.
                     var alarmPanels = await dbContext.AlarmPanels
                         .IgnoreQueryFilters()
-                        .AsNoTracking()
                         .Include(x => x.AlarmZones)
                         .Include(x => x.AlarmPartitions)
                         .Where(x => x.PartitionID == id)
@@ -452,7 +429,9 @@ namespace ProtectorNet.WebServices.PartitionsService
                     // readers, the panels, and finally the site. Dependents are queued before the
                     // rows they refer to.
                     var sites = await dbContext.Sites
-                        .AsNoTracking()
+                        .Include(x => x.ElevatorPanels).ThenInclude(x => x.Floors)
+                        .Include(x => x.HardwarePanels)
+                        .Include(x => x.IOPanels)
                         .IgnoreQueryFilters()
                         .Where(x => x.PartitionID == id)
                         .ToListAsync();
@@ -573,7 +552,6 @@ namespace ProtectorNet.WebServices.PartitionsService
 
                         var integrators = await dbContext.Integrators
                             .IgnoreQueryFilters()
-                            .AsNoTracking()
                             .Where(x => x.SiteID == site.SiteID)
                             .ToListAsync();
 
@@ -585,7 +563,6 @@ namespace ProtectorNet.WebServices.PartitionsService
                         //if other record points to this site in the IntegratorModificationAudit table, set that other SiteID to the Home Site
                         var integratorModificationAudit = await dbContext.IntegratorModificationAudits
                             .IgnoreQueryFilters()
-                            .AsNoTracking()
                             .Where(x => x.IntegratorSiteID == site.SiteID)
                             .ToListAsync();
 
@@ -645,7 +622,6 @@ namespace ProtectorNet.WebServices.PartitionsService
                         {
                             IQueryable<Door>? dbDoors = dbContext.Doors
                                 .IgnoreQueryFilters()
-                                .AsNoTracking()
                                 .Include(x => x.DoorCameraBiometricReader)
                                 .Include(x => x.DoorGUIReader)
                                 .Include(x => x.DoorIOSchedules)
@@ -676,7 +652,6 @@ namespace ProtectorNet.WebServices.PartitionsService
                         foreach (var panel in site.HardwarePanels)
                         {
                             IQueryable<Reader>? dbReaders = dbContext.Readers
-                                .AsNoTracking()
                                 .IgnoreQueryFilters()
                                 .Include(x => x.ExitDoors)
                                 .Include(x => x.LinkedReaders)
@@ -757,7 +732,7 @@ namespace ProtectorNet.WebServices.PartitionsService
                     {
                         return NotFound(new GenericDeleteError()
                         {
-                            Code = ((int)HttpStatusCodes.UnprocessableEntity).ToString(),
+                            Code = ((int)HttpStatusCodes.NotFound).ToString(),
                             Message = "Partition record not found."
                         });
                     }
