@@ -77,7 +77,7 @@ namespace ProtectorNet.WebServices.ReportTemplatesService
 
             // Names are compared after lowercasing both sides, so "Weekly" and "weekly" collide;
             // the request's ReportName is matched against the stored ReportType.
-            var sameNameEntires = await db.ReportTemplateSettings.Where(a => a.ReportType == request.ReportName && a.Name.ToLower() == request.Name.ToLower()).ToListAsync();
+            var sameNameEntires = await db.ReportTemplateSettings.Where(a => a.AdministratorId == session.AdministratorId && a.ReportType == request.ReportName && a.Name.ToLower() == request.Name.ToLower()).ToListAsync();
             if (sameNameEntires.Count > 0)
                 return await ReturnValidationError(request, new[] { new ValidationResult(Validation.NameInUse,new[] {nameof(request.Name) }) });
 
@@ -114,11 +114,11 @@ namespace ProtectorNet.WebServices.ReportTemplatesService
 
             // Fields are patched selectively: an empty or missing Name keeps the stored name, and
             // the settings JSON is rewritten from the request's dictionary when Settings is
-            // present.
+            // non-empty.
             if (!string.IsNullOrEmpty(request.Name))
                 record.Name = request.Name;
 
-            if(request.Settings!=null)
+            if(request.Settings!=null && request.Settings.Count > 0)
             {
                 var json = JsonConvert.SerializeObject(request.Settings);
                 record.Settings = json;

@@ -123,9 +123,9 @@ namespace ProtectorNet.WebServices.ReportTemplatesService
             if (!string.IsNullOrEmpty(request.Name))
                 record.Name = request.Name;
 
-            // A null or empty Name and null Settings leave the stored values unchanged, so a
+            // A null or empty Name and null or empty Settings leave the stored values unchanged, so a
             // request can update either field on its own.
-            if (request.Settings != null)
+            if (request.Settings != null && request.Settings.Count > 0)
             {
                 var json = Newtonsoft.Json.JsonConvert.SerializeObject(request.Settings);
                 record.Settings = json;
