@@ -66,7 +66,7 @@ namespace ProtectorNet.WebServices.ReportTemplatesService
             var session = await GetAdminSession();
 
             //Make sure it doesn't collide with existing names of other reports
-            var sameNameEntires = await db.ReportTemplateSettings.Where(a => a.ReportType == request.ReportName && a.Name.ToLower() == request.Name.ToLower()).ToListAsync();
+            var sameNameEntires = await db.ReportTemplateSettings.Where(a => a.AdministratorId == session.AdministratorId && a.ReportType == request.ReportName && a.Name.ToLower() == request.Name.ToLower()).ToListAsync();
             // The name comparison lowercases both sides, so names differing only in case count as
             // the same. Any match rejects the add, with the error attached to Name.
             if(sameNameEntires.Count > 0)
