@@ -86,17 +86,17 @@ namespace ProtectorNet.WebServices.ReportsService
 
                 // Checks for markers on both ends must run before the one-ended checks. Otherwise
                 // "*abc*" would match the StartsWith branch and keep a trailing '*' in the value.
-                if (value.StartsWith("*", StringComparison.CurrentCultureIgnoreCase) && value.EndsWith("*", StringComparison.CurrentCultureIgnoreCase))
+                if (value.Length > 1 && value.StartsWith("*", StringComparison.CurrentCultureIgnoreCase) && value.EndsWith("*", StringComparison.CurrentCultureIgnoreCase))
                 {
                     data.Operator = CustomFieldOperator.Contains;
                     data.FieldValue = value.Substring(1, value.Length - 2);
                 }
-                else if (value.StartsWith("~", StringComparison.CurrentCultureIgnoreCase) && value.EndsWith("~", StringComparison.CurrentCultureIgnoreCase))
+                else if (value.Length > 1 && value.StartsWith("~", StringComparison.CurrentCultureIgnoreCase) && value.EndsWith("~", StringComparison.CurrentCultureIgnoreCase))
                 {
                     data.Operator = CustomFieldOperator.EqualsDate;
                     data.FieldValue = value.Substring(1, value.Length - 2);
                 }
-                else if (value.StartsWith("^", StringComparison.CurrentCultureIgnoreCase) && value.EndsWith("^", StringComparison.CurrentCultureIgnoreCase))
+                else if (value.Length > 1 && value.StartsWith("^", StringComparison.CurrentCultureIgnoreCase) && value.EndsWith("^", StringComparison.CurrentCultureIgnoreCase))
                 {
                     data.Operator = CustomFieldOperator.EqualsTime;
                     data.FieldValue = value.Substring(1, value.Length - 2);
