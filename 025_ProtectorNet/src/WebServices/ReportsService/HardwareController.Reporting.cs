@@ -115,6 +115,14 @@ namespace ProtectorNet.WebServices.ReportsService
             }
         }
         
+        // Quotes a CSV cell when it holds a comma, quote or line break, doubling any quotes inside
+        private static string EscapeApgCsvCell(string cell)
+        {
+            if (cell == null) return string.Empty;
+            if (cell.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0) return cell;
+            return "\"" + cell.Replace("\"", "\"\"") + "\"";
+        }
+
         // Helper to generate HTML for Elevator Configuration
         private string GenerateHtmlContent<T>(string reportName, params ElevatorConfigurationEntry[] configItems)
         {
@@ -276,7 +284,7 @@ namespace ProtectorNet.WebServices.ReportsService
                                 floor.FloorName + " (" + floor.ElevatorName + ")",
                                 floor.TimeZoneName
                             };                            
-                            writer.WriteLine(string.Join(",", rowData));
+                            writer.WriteLine(string.Join(",", rowData.Select(EscapeApgCsvCell)));
                         }
                         foreach (var reader in apg.Readers)
                         {
@@ -293,7 +301,7 @@ namespace ProtectorNet.WebServices.ReportsService
                                 reader.ReaderName + " (" + reader.DoorName + ")",
                                 reader.TimeZoneName
                             };                            
-                            writer.WriteLine(string.Join(",", rowData));
+                            writer.WriteLine(string.Join(",", rowData.Select(EscapeApgCsvCell)));
                         }                        
                     }
                 }
