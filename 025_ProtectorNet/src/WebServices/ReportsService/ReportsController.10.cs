@@ -340,10 +340,10 @@ namespace ProtectorNet.WebServices.ReportsService
                 totalPages = (int)Math.Ceiling(baseQuery.Count() / (double)request.PageSize);
 
                 // Pages are 1-based: CurrentPage 3 with PageSize 20 skips 40 rows and takes the
-                // remaining rows of that page. The final ordering is applied after Skip/Take in
-                // the response, so it sorts only the rows of this page; the order the page itself
-                // is cut in comes from whatever order BuildMusterQuery produces.
-                baseQuery = baseQuery.Skip(request.PageSize * (request.CurrentPage - 1))
+                // remaining rows of that page. The rows are sorted by area, then last name, then
+                // first name before Skip/Take, so each page is a slice of that sorted order.
+                baseQuery = baseQuery.OrderBy(a => a.AreaName).ThenBy(a => a.LastName).ThenBy(a => a.FirstName)
+                    .Skip(request.PageSize * (request.CurrentPage - 1))
                     .Take(request.PageSize);
             }
 
