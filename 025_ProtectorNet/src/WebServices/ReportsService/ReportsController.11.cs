@@ -51,7 +51,9 @@ namespace ProtectorNet.WebServices.ReportsService
 			var inReaders = await (db.Panels.FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_UserTimeTracking).SelectMany(a => a.Readers).FilterSoftDeleted().Where(a => inReaderIds.Contains(a.Id))).ToListAsync();
 			var outReaders = await (db.Panels.FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_UserTimeTracking).SelectMany(a => a.Readers).FilterSoftDeleted().Where(a => outReaderIds.Contains(a.Id))).ToListAsync();
 
-			var sqlResults = await BuildUserTrackingQuery(db, request, inReaderIds, outReaderIds);
+			var sqlResults = (inReaderIds?.Count > 0 && (inReaders.Count == 0 || outReaders.Count == 0))
+				? Enumerable.Empty<UserTimeTrackingSqlEntry>()
+				: await BuildUserTrackingQuery(db, request, inReaders.Select(a => a.Id).ToList(), outReaders.Select(a => a.Id).ToList());
 
 			// Rows come back one per entry/exit pair. They are grouped by user in memory, so a
 			// user with three pairs becomes one entry with three Entries. Card, site and name
