@@ -402,11 +402,12 @@ namespace ProtectorNet.WebServices.ReportsService
                                 var val = compledRowData[i].Invoke(q);
                                 // Null or empty values write nothing but still get their
                                 // separating comma, so the column count stays fixed. Values
-                                // containing a comma are wrapped in double quotes.
+                                // containing a comma, double quote or line break are wrapped in
+                                // double quotes, with embedded quotes doubled.
                                 if (!string.IsNullOrEmpty(val))
                                 {
-                                    if (val.Contains(","))
-                                        writer.Write("\"" + val + "\"");
+                                    if (val.Contains(",") || val.Contains("\"") || val.Contains("\r") || val.Contains("\n"))
+                                        writer.Write("\"" + val.Replace("\"", "\"\"") + "\"");
                                     else
                                         writer.Write(val);
                                 }
