@@ -142,7 +142,7 @@ namespace ProtectorNet.WebServices.ReportsService
                     // The id is copied into a local variable so that each lambda captures its own
                     // field id.
                     var fieldId = field.Id;
-                    queryColumns.Add(a => a.UserDescriptionFieldExpressions.FirstOrDefault(x=>x.Id == fieldId).Field);
+                    queryColumns.Add(a => a.UserDescriptionFieldExpressions.Where(x=>x.Id == fieldId).Select(x=>x.Field).FirstOrDefault());
                 }
             }
 
@@ -164,7 +164,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
             if (orderBy != null)
             {
-                for (int i = 0; i < orderBy.Count; i++)
+                for (int i = orderBy.Count - 1; i >= 0; i--)
                 {
                     var order = orderBy[i];
 
