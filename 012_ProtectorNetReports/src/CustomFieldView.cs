@@ -19,7 +19,7 @@ namespace ProtectorNet.Database.SQL
             {
                 Name = cf.DescriptionField.Name,
                 Value = cf.DescriptionField.Type == UserDescriptionType.Dropdown
-                    ? cf.DescriptionField.FieldOptions.Where(o => o.Id.ToString() == cf.Value).FirstOrDefault().Name
+                    ? cf.DescriptionField.FieldOptions.Where(o => o.Id.ToString() == cf.Value).Select(o => o.Name).FirstOrDefault()
                     : cf.Value
             };
         }

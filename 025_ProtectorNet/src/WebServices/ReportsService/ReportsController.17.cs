@@ -99,7 +99,7 @@ namespace ProtectorNet.WebServices.ReportsService
         {
           columns.Add(cf.Name);
           if (cf.Type == UserDescriptionType.Options)
-            test.Add((Expression<Func<UserListView, string>>) (a => a.CustomFields.Where(b => b.Name == cf.Name).Select(b => cf.FieldOptions.FirstOrDefault(e => e.Id.ToString() == b.Value).Name).FirstOrDefault()));
+            test.Add((Expression<Func<UserListView, string>>) (a => a.CustomFields.Where(b => b.Name == cf.Name).Select(b => cf.FieldOptions.Where(e => e.Id.ToString() == b.Value).Select(e => e.Name).FirstOrDefault()).FirstOrDefault()));
           else
             test.Add((Expression<Func<UserListView, string>>) (a => a.CustomFields.Where(b => b.Name == cf.Name).Select(b => b.Value).FirstOrDefault()));
         }
