@@ -128,13 +128,13 @@ namespace ProtectorNet.WebServices.ReportsService
                     {
                         // Select fields store the option id as text, so the stored value is
                         // matched against each option's Id to show the option name instead.
-                        includedColumnsFunctions.Add(a => a.CustomFields.Where(b => b.Name == cf.Name).Select(b => cf.FieldOptions.Where(e => e.Id.ToString() == b.Value).FirstOrDefault().Name).FirstOrDefault());
+                        includedColumnsFunctions.Add(a => a.CustomFields.Where(b => b.Name == cf.Name).Select(b => cf.FieldOptions.Where(e => e.Id.ToString() == b.Value).Select(e => e.Name).FirstOrDefault()).FirstOrDefault());
                     }
                     else
                     {
                         // Free-form fields show the stored value of the first entry with this
                         // field name.
-                        includedColumnsFunctions.Add(a => a.CustomFields.Where(b => b.Name == cf.Name).FirstOrDefault().Value);
+                        includedColumnsFunctions.Add(a => a.CustomFields.Where(b => b.Name == cf.Name).Select(b => b.Value).FirstOrDefault());
                     }
                 }
             }
@@ -149,7 +149,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 writer.AutoFlush = true;
                 writer.Write(reportString);
 
-                return new FileContentResult(memoryStream.ToArray(), "application/html")
+                return new FileContentResult(memoryStream.ToArray(), "text/html")
                 {
                     FileDownloadName = await GenerateFileName(Reporting.File_UserList, @"html")
                 };
