@@ -251,6 +251,8 @@ namespace ProtectorNet.WebServices.ReportsService
                     // initDay is true only before the first span. At that point there is no open
                     // cell to close yet.
                     bool initDay = true;
+                    // nextCol is the index of the next weekday column to be written.
+                    int nextCol = 0;
                     foreach (var timeSpan in confItem.TimeSpans)
                     {
                         // The weekday is compared as its name. For example, spans for Monday,
@@ -265,6 +267,9 @@ namespace ProtectorNet.WebServices.ReportsService
                                 sb.Append(thisDay);
                             }
 
+                            for (; nextCol < (int) timeSpan.DayOfWeek; nextCol++)
+                                sb.Append("<td></td>");
+                            nextCol++;
                             thisDay = new StringBuilder("<td>");
                             initDay = false;
                         }
@@ -274,14 +279,16 @@ namespace ProtectorNet.WebServices.ReportsService
                         // the mode name on the next line.
                         thisDay.Append("<strong>" + timeSpan.StartTime.ToString("HH:mm") + "</strong>- <strong>" + timeSpan.EndTime.ToString("HH:mm") + "</strong><br/><span>" + timeSpan.Mode + "</span><br/>");
                     }
-                    // thisDay stays null when the schedule has no spans, so no day cell is written
-                    // for it. Otherwise this closes the last day cell, which the loop never
+                    // thisDay stays null when the schedule has no spans, so only empty day cells
+                    // are written for it. Otherwise this closes the last day cell, which the loop never
                     // closes.
                     if (thisDay != null)
                     {
                         thisDay.Append("</td>");
                         sb.Append(thisDay);
                     }
+                    for (; nextCol < 7; nextCol++)
+                        sb.Append("<td></td>");
                 }
                 else
                 {
