@@ -52,21 +52,22 @@ namespace ProtectorNet.Reports
             // Starts null so the first item with a non-null site name opens a group; an item whose
             // SiteName is null while this is still null gets no sub-header.
             string sitename = null;
+            string partitionName = null;
             foreach (var item in configItems)
             {
                 // Only adjacent items are compared, so unsorted input such as sites A, B, A
                 // produces three sub-headers and splits site A into two groups.
-                if (item.SiteName != sitename)
+                if (item.SiteName != sitename || item.PartitionName != partitionName)
                 {
                     sb.Append("<tr class='sub-header'>");
                     sb.Append("<td colspan='7'>");
-                    // The label joins site and partition names, but a new sub-header is triggered
-                    // only by a change of SiteName, so a partition change within one site adds no
-                    // row.
+                    // The label joins site and partition names, and a change of either starts a
+                    // new sub-header.
                     sb.Append(EncodeReportCell(item.SiteName + " - " + item.PartitionName));
                     sb.Append("</td>");
                     sb.Append("</tr>");
                     sitename = item.SiteName;
+                    partitionName = item.PartitionName;
                 }
 
                 sb.Append("<tr>");

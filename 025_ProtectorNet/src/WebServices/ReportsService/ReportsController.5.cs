@@ -99,7 +99,7 @@ namespace ProtectorNet.WebServices.ReportsService
             var results = await BuildPanelNetworkConfigurationQuery(session, db, validPartIds);
             // ToArray runs the query synchronously here, unlike the awaited ToListAsync in the
             // data endpoint.
-            var htmlContent = GenerateHtmlContent<PanelNetworkConfigurationItem>(Reporting.Title_PanelNetworkConfiguration, results.ToArray());
+            var htmlContent = GenerateHtmlContent<PanelNetworkConfigurationItem>(Reporting.Title_PanelNetworkConfiguration, results.ThenBy(a => a.PartitionName).ToArray());
             using (var ms = new MemoryStream())
             {
                 using (var writer = new StreamWriter(ms))
@@ -142,12 +142,13 @@ namespace ProtectorNet.WebServices.ReportsService
             resultantRows.Append("</tr>");
             
             string currentSite = null;
+            string currentPartition = null;
             foreach (var panel in configItems)
             {
-                // A sub-header is written each time the site name differs from the previous row.
+                // A sub-header is written each time the site or partition name differs from the previous row.
                 // For example, sites A, A, B give two sub-headers. If the same site appeared again
                 // after B, it would get a second heading.
-                if (panel.SiteName != currentSite)
+                if (panel.SiteName != currentSite || panel.PartitionName != currentPartition)
                 {
                     resultantRows.Append("<tr class='sub-header'>");
                     // colspan 7 matches the seven header columns written above, so the site
@@ -159,6 +160,7 @@ namespace ProtectorNet.WebServices.ReportsService
                     resultantRows.Append("</td>");
                     resultantRows.Append("</tr>");
                     currentSite = panel.SiteName;
+                    currentPartition = panel.PartitionName;
                 }
                 resultantRows.Append("<tr>");
                 resultantRows.Append("<td>" + WebUtility.HtmlEncode(panel.PanelName) + "</td>");
