@@ -108,7 +108,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 // the return.
                 writer.AutoFlush = true;
                 writer.Write(htmlContent);
-                return new FileContentResult(ms.ToArray(), "application/html")
+                return new FileContentResult(ms.ToArray(), "text/html")
                 {
                     FileDownloadName = await GenerateFileName(ProtectorNet.Lang.Reporting.File_ElevatorConfig, "html")
                 };
@@ -209,7 +209,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 // below sees the whole document before the writer is disposed.
                 writer.AutoFlush = true;
                 writer.Write(htmlContent);
-                return new FileContentResult(ms.ToArray(), "application/html")
+                return new FileContentResult(ms.ToArray(), "text/html")
                 {
                     FileDownloadName = await GenerateFileName(ProtectorNet.Lang.Reporting.File_APGConfig, "html")
                 };

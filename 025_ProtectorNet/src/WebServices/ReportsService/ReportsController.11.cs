@@ -310,7 +310,7 @@ namespace ProtectorNet.WebServices.ReportsService
 				using (var writer = new StreamWriter(ms) { AutoFlush = true })
 				{
 					writer.Write(htmlContent);
-					return new FileContentResult(ms.ToArray(), "application/html")
+					return new FileContentResult(ms.ToArray(), "text/html")
 					{
 						FileDownloadName = await GenerateFileName(Reporting.File_AlertActivity, "html", request)
 					};

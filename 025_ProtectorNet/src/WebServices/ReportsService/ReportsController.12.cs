@@ -125,7 +125,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 using (var writer = new StreamWriter(ms) { AutoFlush = true })
                 {
                     writer.Write(htmlContent);
-                    return new FileContentResult(ms.ToArray(), "application/html") { FileDownloadName = await GenerateFileName(Reporting.File_HealthHistory, "html", (DateRangeReport)request) };
+                    return new FileContentResult(ms.ToArray(), "text/html") { FileDownloadName = await GenerateFileName(Reporting.File_HealthHistory, "html", (DateRangeReport)request) };
                 }
             }
         }

@@ -280,7 +280,7 @@ public partial class ReportsController // Time Zone
             // read just below.
             writer.AutoFlush = true;
             writer.Write(htmlContent);
-            return new FileContentResult(ms.ToArray(), "application/html")
+            return new FileContentResult(ms.ToArray(), "text/html")
             {
                 FileDownloadName = await GenerateFileName(GetReportName(timeZoneType), "html")
             };

@@ -111,7 +111,7 @@ namespace ProtectorNet.WebServices.ReportsService
                     writer.Write(htmlContent);
                     // The byte array is copied out before the writer and stream are disposed, so
                     // disposing them does not affect the response.
-                    return new FileContentResult(ms.ToArray(), "application/html") {
+                    return new FileContentResult(ms.ToArray(), "text/html") {
                         FileDownloadName = await GenerateFileName(Reporting.File_PanelNetworkConfig, "html")
                     };
                 }
@@ -265,7 +265,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 {
                     writer.AutoFlush = true;
                     writer.Write(htmlContent);
-                    return new FileContentResult(ms.ToArray(), "application/html") {
+                    return new FileContentResult(ms.ToArray(), "text/html") {
                         FileDownloadName = await GenerateFileName(Reporting.File_OutputConfig, "html")
                     };
                 }

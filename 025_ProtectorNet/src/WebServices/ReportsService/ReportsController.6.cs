@@ -167,7 +167,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
                     // The bytes are copied out while the writer is still open, since disposing the
                     // writer also disposes the stream.
-                    return new FileContentResult(ms.ToArray(), "application/html")
+                    return new FileContentResult(ms.ToArray(), "text/html")
                     {
                         FileDownloadName = await GenerateFileName(Reporting.File_InputConfig, "html")
                     };
@@ -201,7 +201,7 @@ namespace ProtectorNet.WebServices.ReportsService
                     writer.AutoFlush = true;
                     writer.Write(htmlContent);
 
-                    return new FileContentResult(ms.ToArray(), "application/html")
+                    return new FileContentResult(ms.ToArray(), "text/html")
                     {
                         FileDownloadName = await GenerateFileName(Reporting.File_InputConfig, "html")
                     };
@@ -260,7 +260,7 @@ namespace ProtectorNet.WebServices.ReportsService
                         // For this panel type the affected output indexes depend on the action
                         // code, so they are worked out from the code and its three numbers rather
                         // than read directly.
-                        var targets = PRSActionHelper.ParseOutputIndex((PanelActionCode)(int)item.InputActionCodeVal.Value, target, param1, param2);
+                        var targets = item.InputActionCodeVal.HasValue ? PRSActionHelper.ParseOutputIndex((PanelActionCode)(int)item.InputActionCodeVal.Value, target, param1, param2) : new List<int>();
                         foreach (var ind in targets)
                             if (!indexes.Contains(ind))
                                 indexes.Add(ind);
@@ -329,7 +329,7 @@ namespace ProtectorNet.WebServices.ReportsService
                         int param1 = split[1];
                         int param2 = split[2];
 
-                        targets = PRSActionHelper.ParseOutputIndex((PanelActionCode)(int)item.InputActionCodeVal.Value, target, param1, param2);
+                        targets = item.InputActionCodeVal.HasValue ? PRSActionHelper.ParseOutputIndex((PanelActionCode)(int)item.InputActionCodeVal.Value, target, param1, param2) : new List<int>();
                     }
                 }                
                 else
@@ -378,7 +378,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 if (row.SiteName != lastSite)
                 {
                     inner.Append("<tr class='sub-header'>");
-                    inner.Append("<td colspan='6'>");
+                    inner.Append("<td colspan='7'>");
                     inner.Append(System.Net.WebUtility.HtmlEncode(row.SiteName));
                     inner.Append("</td>");
                     inner.Append("</tr>");

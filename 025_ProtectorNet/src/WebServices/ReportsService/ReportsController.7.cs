@@ -98,7 +98,7 @@ public partial class ReportsController : SydeRo
 
                 // The bytes are copied out with ToArray while the writer is still open, and the
                 // copy stays valid after both usings dispose the stream.
-                var file = new FileContentResult(ms.ToArray(), "application/html")
+                var file = new FileContentResult(ms.ToArray(), "text/html")
                 {
                     FileDownloadName = await GenerateFileName(Lang.Reporting.File_DoorConfig, "html")
                 };
@@ -322,7 +322,7 @@ public partial class ReportsController : SydeRo
                 writer.Write(htmlContent);
                 // AutoFlush is set in the initializer, so by this point the whole HTML string is
                 // in ms and ToArray copies all of it.
-                var file = new FileContentResult(ms.ToArray(), "application/html")
+                var file = new FileContentResult(ms.ToArray(), "text/html")
                 {
                     FileDownloadName = await GenerateFileName(Lang.Reporting.File_ActionPlanActivity, "html")
                 };

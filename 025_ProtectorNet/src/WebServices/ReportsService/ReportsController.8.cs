@@ -212,7 +212,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 writer.AutoFlush = true;
                 writer.Write(htmlContent);
 
-                return new FileContentResult(ms.ToArray(), "application/html")
+                return new FileContentResult(ms.ToArray(), "text/html")
                 {
                     FileDownloadName =
                         await GenerateFileName(Lang.Reporting.File_OutputActivity, "html", request)
@@ -425,7 +425,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 writer.AutoFlush = true;
                 writer.Write(htmlContent);
                 
-                return new FileContentResult(ms.ToArray(), "application/html")
+                return new FileContentResult(ms.ToArray(), "text/html")
                 {
                     FileDownloadName =
                         await GenerateFileName(Lang.Reporting.File_InputActivity, "html", request)

@@ -139,7 +139,7 @@ namespace ProtectorNet.WebServices.ReportsService
 				writer.AutoFlush = true;
 				writer.Write(htmlContent);
 
-				return new FileContentResult(ms.ToArray(), "application/html")
+				return new FileContentResult(ms.ToArray(), "text/html")
 				{
 					FileDownloadName = await GenerateFileName(Reporting.File_DoorActivity, "html", request)
 				};
@@ -324,7 +324,7 @@ namespace ProtectorNet.WebServices.ReportsService
 					writer.AutoFlush = true;
 					writer.Write(htmlContent);
 
-					return new FileContentResult(ms.ToArray(), "application/html")
+					return new FileContentResult(ms.ToArray(), "text/html")
 					{
 						FileDownloadName = await GenerateFileName(Reporting.File_UserActivity, "html", request)
 					};

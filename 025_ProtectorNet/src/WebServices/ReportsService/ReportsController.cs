@@ -121,7 +121,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
         [RequiresAccessToAnyPartition(Db.Permissions.Reporting_Notifications)]
         [HttpGet("/api/Reports/Notifications/HTML")]
-        [Produces("application/html", "application/json")]
+        [Produces("text/html", "application/json")]
         [LiceningBlockedGetRequestFilter]
         public async Task<IActionResult> NotificationReportHTML([FromQuery] NotificationReportHTML request, [FromQuery] int[] partitions = null,
             [FromQuery] List<string> notificationTypes = null, [FromQuery] List<OrderBy> orderBy = null, [FromQuery] bool includeDeleted = false)
@@ -157,7 +157,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
                     // The result is returned inside the using blocks. ToArray copies the bytes, so
                     // disposing the stream afterwards does not affect the result.
-                    return new FileContentResult(ms.ToArray(), "application/html")
+                    return new FileContentResult(ms.ToArray(), "text/html")
                     {
                         FileDownloadName = await this.GenerateFileName(Lang.Reporting.File_Notifications, "html", request)
                     };
@@ -306,7 +306,7 @@ namespace ProtectorNet.WebServices.ReportsService
                     writer.AutoFlush = true;
                     writer.Write(htmlContent);
 
-                    return new FileContentResult(ms.ToArray(), "application/html")
+                    return new FileContentResult(ms.ToArray(), "text/html")
                     {
                         FileDownloadName = await this.GenerateFileName(Lang.Reporting.File_AdminLog, "html", request)
                     };

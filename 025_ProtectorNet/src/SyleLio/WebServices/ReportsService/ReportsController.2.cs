@@ -96,7 +96,7 @@ namespace ProtectorNet.WebServices.ReportsService
                 // ms.ToArray() already holds the whole document before the writer is disposed.
                 writer.AutoFlush = true;
                 writer.Write(htmlContent);
-                return new FileContentResult(ms.ToArray(), "application/html")
+                return new FileContentResult(ms.ToArray(), "text/html")
                 {
                     FileDownloadName = await GenerateFileName(Reporting.File_MusterReport, "html", request.StartDate!.Value)
                 };
@@ -278,7 +278,7 @@ namespace ProtectorNet.WebServices.ReportsService
             {
                 writer.AutoFlush = true;
                 writer.Write(htmlContent);
-                return new FileContentResult(ms.ToArray(), "application/html")
+                return new FileContentResult(ms.ToArray(), "text/html")
                 {
                     FileDownloadName = await GenerateFileName(Reporting.File_TimeTracking, "html", request)
                 };

@@ -240,7 +240,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
                     // ToArray copies the bytes, so the result does not depend on the stream after
                     // the using blocks dispose it.
-                    var fcr = new FileContentResult(ms.ToArray(), "application/html");
+                    var fcr = new FileContentResult(ms.ToArray(), "text/html");
                     fcr.FileDownloadName = await GenerateFileName(Reporting.File_FloorActivity, "html", request);
                     return fcr;
                 }
@@ -433,7 +433,7 @@ namespace ProtectorNet.WebServices.ReportsService
                     writer.AutoFlush = true;
                     writer.Write(htmlContent);
 
-                    var fcr = new FileContentResult(ms.ToArray(), "application/html");
+                    var fcr = new FileContentResult(ms.ToArray(), "text/html");
                     fcr.FileDownloadName = await GenerateFileName(Reporting.File_ElevatorActivity, "html", request);
                     return fcr;
                 }
