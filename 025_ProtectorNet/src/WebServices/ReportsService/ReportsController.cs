@@ -221,6 +221,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // Related is included so the child entries arrive with this query. Skip uses 1-based
             // pages, so CurrentPage 3 with PageSize 20 skips 40 rows. A CurrentPage of 0 or less
             // would produce a negative skip.
+            if (!(orderBy?.Count > 0)) baseQuery = baseQuery.OrderByDescending(e => e.ChangedOn).ThenBy(e => e.Id);
             baseQuery = baseQuery.Include(e => e.Related).Skip((request.CurrentPage - 1) * request.PageSize).Take(request.PageSize);
 
             var records = await baseQuery.ToListAsync();
@@ -291,9 +292,10 @@ namespace ProtectorNet.WebServices.ReportsService
             var baseQuery = (await BuildAdminReportQuery(db, request, session, selectedAdministrators, partitionIds, orderBy)).OrderByDescending(a => a.ChangedOn);
 
             var tzInfo = SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone);
-            // Unlike the notification export, the range in this header is passed without
-            // conversion from UTC.
-            var htmlContent = GenerateHtmlContent(Lang.Reporting.Title_AdministrativeHistory, request.StartDate, request.StopDate, SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone), baseQuery,
+            // As in the notification export, the range in this header is converted from UTC
+            // into the user's zone.
+            var htmlContent = GenerateHtmlContent(Lang.Reporting.Title_AdministrativeHistory, TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
+                TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone), baseQuery,
                 new[] { Lang.Reporting.Column_Time, Lang.Reporting.Column_Administrator, Lang.Reporting.Column_Message },
                 a => TimeZoneInfo.ConvertTime(a.ChangedOn, TimeZoneInfo.Utc, tzInfo).ToString(_dateFormat.GetDateFormatString(session.DateFormat, session.MilitaryTime)),
                 a => a.Administrator.Name,
@@ -341,7 +343,7 @@ namespace ProtectorNet.WebServices.ReportsService
             if (partitionIds?.Count > 0) baseQuery = baseQuery.Where(a => !a.PartitionId.HasValue || partitionIds.Contains(a.PartitionId.Value));
 
             // Ordering is applied only when the caller asks for it. Otherwise the result has no
-            // defined order, so paging in AdministrativeReport may be unstable across pages.
+            // defined order here, and AdministrativeReport supplies a default order for paging.
             if (orderBy?.Count > 0) baseQuery = ReportHelpers.HandleOrderBy(baseQuery, orderBy);
             return baseQuery;
         }
