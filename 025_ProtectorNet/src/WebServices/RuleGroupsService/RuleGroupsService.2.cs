@@ -170,6 +170,7 @@ public class RuleGroupsService : SydeRo
             // Only ids belonging to this customer are inserted, so ids from another tenant are
             // ignored.
             List<int> customerAdmins = await db.Administrators.BindCustomer(session.CustomerId)
+                .FilterSoftDeleted() // Administrators can be deleted as well
                 .Where(e => candidates.Contains(e.Id))
                 .Select(e => e.Id)
                 .ToListAsync();
