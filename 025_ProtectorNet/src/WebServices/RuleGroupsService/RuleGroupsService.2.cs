@@ -159,7 +159,7 @@ public class RuleGroupsService : SydeRo
                 .Select(e => int.Parse(e));
 
             IEnumerable<int> toAdd = members
-                .Where(e => !adminGroup.Administrators.Any(f => f.AdministratorId == e));
+                .Where(e => !adminGroup.Administrators.Any(f => f.AdministratorId == e)).Distinct();
 
             // Existing memberships not named in the request are removed.
             List<RuleGroupAdministrator> toRemove = adminGroup.Administrators

@@ -194,9 +194,10 @@ public class RuleGroupsService : SydeRo
 
             // toAdd starts as the listed ids that are not yet members and is then cut to ids of
             // administrators belonging to this customer.
-            var toAdd = members.Where(e => !adminGroup.Administrators.Any(f => f.AdministratorId == e)).ToList();
+            var toAdd = members.Where(e => !adminGroup.Administrators.Any(f => f.AdministratorId == e)).Distinct().ToList();
 
             var customerAdminIds = await db.Administrators.BindCustomer(session.CustomerId)
+                .FilterSoftDeleted()
                 .Where(e => toAdd.Contains(e.Id))
                 .Select(e => e.Id)
                 .ToListAsync();
