@@ -33,9 +33,9 @@ public class RequestServiceAccount : IValidatableObject
 
 		// A lone "*" requests every permission and skips the per-name check below; it has to be
 		// tested before the split, since "*" is not a Permissions name and would be rejected.
-		if(RequestedPermissionsCSV == "*") return r;
-		// A null list throws here instead of producing a validation error. Entries are not
+		// An omitted list (null) requests nothing and passes as well. Entries are not
 		// trimmed, so "A, B" checks " B" with its leading space.
+		if(RequestedPermissionsCSV == null || RequestedPermissionsCSV == "*") return r;
 		var permissions = RequestedPermissionsCSV.Split(',');
 		foreach(var p in permissions)
 		{
