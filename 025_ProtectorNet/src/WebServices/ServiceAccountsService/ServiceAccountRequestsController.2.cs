@@ -160,14 +160,18 @@ public class ServiceAccountRequestsController: SydeRo
                         var part = await db.Partitions.FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == partDetails.PartitionId);
 
                         if (part == null)
+                        {
+                            accountRequest.Status = ServiceAccountRequestStatus.Pending;
+                            accountRequest.AdministratorId = null;
                             return await ReturnValidationError(request, new ValidationResult(Lang.Validation.PartitionNotFound));
+                        }
                         
                         foreach (var perm in partDetails.Permissions)
                         {
                             foreach (var mappedPermission in _permissionMigrator.MapOldPermission(perm))
                             {
                                 admin.Permissions.Add(new Privilege()
-                                    { Administrator = admin, Partition = part, PermissionId = perm.ToString() });
+                                    { Administrator = admin, Partition = part, PermissionId = mappedPermission.ToString() });
                             }
                         }
                     }
