@@ -206,7 +206,7 @@ public class ServiceAccountRequestsController : SydeRo
                             {
                                 Administrator = administrator,
                                 Partition = partition,
-                                PermissionId = permissionGroup.ToString() // Store old permission in database as-is
+                                PermissionId = permission.ToString() // Store each mapped permission
                             });
                     }
                 }
