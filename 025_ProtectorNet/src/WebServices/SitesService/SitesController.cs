@@ -139,10 +139,10 @@ public class SitesController : SydeRo
                 Description = a.Description,
                 Panels = perm == null ? null :
                     a.Panels
-                        .Where(e => e.DeletedOn == null && (
+                        .Where(e => e.DeletedOn == null && ((
                             perm.GlobalAllow && !perm.PartitionDeny.Contains(a.PartitionId) && !perm.ActorDeny.Contains(e.Id))
                             || (!perm.GlobalAllow && (perm.PartitionAllow.Contains(a.PartitionId) && !perm.ActorDeny.Contains(e.Id))
-                            || !perm.PartitionDeny.Contains(a.PartitionId) && perm.ActorAllow.Contains(e.Id)))
+                            || !perm.PartitionDeny.Contains(a.PartitionId) && perm.ActorAllow.Contains(e.Id))))
                         .Select(b => b.Id),
                 PartitionId = a.PartitionId,
             }).OptionalFilter(request.Filter);
