@@ -312,7 +312,7 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
 
                 // Lower-casing both sides makes "Main" and "MAIN" collide. Rows in other
                 // partitions and soft-deleted rows never conflict.
-                var conflicts = await db.HolidayUserGroupTimeZones.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
+                var conflicts = await db.HolidayUserGroupTimeZones.Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
 
                 if (conflicts)
                     return new ValidationResult(Validation.NameInUse, new[] { nameof(AddHolidayGroup.Name) });
