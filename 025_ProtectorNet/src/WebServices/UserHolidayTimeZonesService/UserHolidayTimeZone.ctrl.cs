@@ -132,8 +132,9 @@ namespace ProtectorNet.WebServices.UserHolidayTimeZonesService
             {
                 // Names are unique per partition among live rows, compared case-insensitively. A
                 // clash in any one partition rejects the whole request. Nothing from earlier
-                // iterations is kept, because SaveChangesAsync runs only after the loop.
-                if (await db.HolidayUserGroupTimeZones.AnyAsync(a => a.PartitionId == partId && a.DeletedOn == null && a.Name.ToLower() == request.Name.ToLower()))
+                // iterations is kept, because SaveChangesAsync runs only after the loop. A partition
+                // listed twice clashes with the zone revived for it earlier in this request.
+                if (results.Any(r => r.PartitionId == partId) || await db.HolidayUserGroupTimeZones.AnyAsync(a => a.PartitionId == partId && a.DeletedOn == null && a.Name.ToLower() == request.Name.ToLower()))
                     return await ReturnValidationError(request, new ValidationResult(Validation.NameInUse, new[] { nameof(AddHolidayGroup.Name) }));
 
                 // Creating never inserts a row. It revives one soft-deleted time zone from the

@@ -165,7 +165,7 @@ public class UserHolidayTimeZonesController : SydeRo
         foreach (var partId in request.PartitionIds)
         {
             //Make sure this user Holiday time zone name is not already in use in this partition
-            if (await db.HolidayUserGroupTimeZones.AnyAsync(a => a.PartitionId == partId && a.DeletedOn == null && a.Name.ToLower() == request.Name.ToLower()))
+            if (inserted.Any(i => i.PartitionId == partId) || await db.HolidayUserGroupTimeZones.AnyAsync(a => a.PartitionId == partId && a.DeletedOn == null && a.Name.ToLower() == request.Name.ToLower()))
                 return await ReturnValidationError(request, new ValidationResult(Validation.NameInUse, new[] {nameof(request.Name)}));
             
             //locate a deleted TimeZone to reuse
