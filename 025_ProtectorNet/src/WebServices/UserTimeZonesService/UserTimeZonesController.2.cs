@@ -342,7 +342,7 @@ public class UserTimeZonesController : SydeRo
     #region Private
 
     /// <summary>
-    /// Returns Success for a null or non-string value. Otherwise it reports a clash with any
+    /// Returns Success for a null or non-string value. Otherwise it reports a clash with any other
     /// non-deleted time zone in the record's partition whose name matches ignoring case.
     /// </summary>
     private async Task<ValidationResult?> ValidateUniqueName(MainDatabaseContext db, UserTimeZone record, PropertyInfo property, object value)
@@ -352,7 +352,7 @@ public class UserTimeZonesController : SydeRo
         {
             // Both sides are lowered so the comparison ignores case the same way Post does.
             newName = newName.ToLower();
-            var conflicts = await db.UserTimeZones.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName)
+            var conflicts = await db.UserTimeZones.Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName)
                                     .AnyAsync();
             if (conflicts)
                 return new ValidationResult(Lang.Validation.NameInUse, new[]
