@@ -459,7 +459,7 @@ namespace ProtectorNet.WebServices.UserTimeZonesService
 			if (value is string newName)
 			{
 				newName = newName.ToLower();
-				var conflicts = await db.UserTimeZones.Where(a => a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
+				var conflicts = await db.UserTimeZones.Where(a => a.Id != record.Id && a.PartitionId == record.PartitionId && a.DeletedOn == null && a.Name.ToLower() == newName).AnyAsync();
 				if (conflicts)
 					return new ValidationResult(Lang.Validation.NameInUse, new[] { nameof(UserTimeZone.Name) });
 			}
