@@ -22,7 +22,7 @@ namespace ProtectorNet.WebServices.UsersService
         /// the caller's permissions allow it, and changes to permissions, groups, description
         /// fields and partitions are recorded in the administrative activity log.
         /// </summary>
-        [HttpPut("/users/update", Name = "Update user object")]
+        [HttpPut("/users/update/{id}", Name = "Update user object")]
         public async Task<ActionResult<GenericUpdateResponse>> Update(
             [FromRoute(Name="id")] int id,
             [FromBody] GenericUpdateRequest request) {
