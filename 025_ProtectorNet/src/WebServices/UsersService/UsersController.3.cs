@@ -97,7 +97,11 @@ namespace ProtectorNet.WebServices.UsersService
                 }
 
                 var readerIds = request.Properties.Where(a => a.Path.StartsWith("RPA_")).Select(a => Convert.ToInt32(a.Name.Replace("RPA_", "", StringComparison.CurrentCultureIgnoreCase))).ToList();
-                var relevantReaders = dbContext.Readers.Where(a => readerIds.Contains(a.Id)).Select(a => new { ReaderId = a.Id, PanelId = a.ParentPanelId });
+                var relevantReaders = dbContext.Readers.BindCustomer(reqCf.CustomerId).Where(a => readerIds.Contains(a.Id)).Select(a => new { ReaderId = a.Id, PanelId = a.ParentPanelId });
+                if (await relevantReaders.CountAsync() != readerIds.Distinct().Count())
+                {
+                    return await ReturnValidationError(request, new ValidationResult(Validation.NoPermissionsTo));
+                }
 
 
 
@@ -161,7 +165,7 @@ namespace ProtectorNet.WebServices.UsersService
 
                 PermissionResult permissionResults = new PermissionResult(reqCf, Permissions.EnableDisableUsers);
 
-                if (!permissionResults.GlobalAllow && (permissionResults.ActorDeny.Contains(id) || result.Partitions.Any(a => permissionResults.ActorAllow.Contains(a.PartitionId))))
+                if (!permissionResults.GlobalAllow && (permissionResults.ActorDeny.Contains(id) || !result.Partitions.Any(a => permissionResults.PartitionAllow.Contains(a.PartitionId))))
                 {
                     //If the object is being enabled and the user has enableuserdenied then return a validation error
 
