@@ -182,6 +182,7 @@ namespace ProtectorNet.WebServices.UsersService
                     }
                     catch (Exception ex)
                     {
+                        CardHolderImage?.Dispose();
                         return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.InvalidImage, ex.Message), new string[] { nameof(request.AccessoryImage1) })) as ActionResult;
                     }
                 }
@@ -194,6 +195,8 @@ namespace ProtectorNet.WebServices.UsersService
                     }
                     catch (Exception ex)
                     {
+                        CardHolderImage?.Dispose();
+                        AccessoryImage1?.Dispose();
                         return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.InvalidImage, ex.Message), new string[] { nameof(request.AccessoryImage2) })) as ActionResult;
                     }
                 }
@@ -221,7 +224,12 @@ namespace ProtectorNet.WebServices.UsersService
                 return Ok(new GenericAddResponse() { Id = result.User.Id });
             }
             else
+            {
+                CardHolderImage?.Dispose();
+                AccessoryImage1?.Dispose();
+                AccessoryImage2?.Dispose();
                 return await ReturnValidationError(request, result.ValidationResult) as ActionResult;
+            }
         }
     }
 }
