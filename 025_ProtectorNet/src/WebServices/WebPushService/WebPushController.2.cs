@@ -62,6 +62,8 @@ namespace ProtectorNet.WebServices.WebPushService;
         {
             var db = await GetDb();
             var session = await GetAdminSession();
+            if (RouteData.Values.TryGetValue("AdministratorId", out var routeAdministratorId) && int.TryParse(routeAdministratorId?.ToString(), out var parsedAdministratorId))
+                request.AdministratorId = parsedAdministratorId;
             
             var subs = db.PushSubscriptions.FilterSoftDeleted().OptionalFilter(request.Filter);
 
@@ -152,12 +154,12 @@ namespace ProtectorNet.WebServices.WebPushService;
 
             await ProtectorNet.ModelBinder.ModelBinder.Bind<ProtectorNet.Db.AdministratorPushSubscription, ProtectorNet.Db.MainDatabaseContext>(sub, request.Properties);
 
-            _tenantCacheClient.RemoveStartingWith(session.TenantId, "WebPush::Subscriptions::Admin::" + session.AdministratorId);
+            var result = new GenericUpdateResponse {Id = sub.Id, Changes = await db.SaveChangesAsync()};
+
+            _tenantCacheClient.RemoveStartingWith(session.TenantId, "WebPush::Subscriptions::Admin::" + sub.AdministratorId);
             _tenantCacheClient.RemoveStartingWith(session.TenantId, "WebPush::Subscriptions::Partition::");
             _tenantCacheClient.Remove(session.TenantId, "WebPush::Subscriptions::Subscription::" + id);
             _tenantCacheClient.Remove(session.TenantId, "WebPush::AdminList");
-
-            var result = new GenericUpdateResponse {Id = sub.Id, Changes = await db.SaveChangesAsync()};
 
             return new OkObjectResult(result);
         }
@@ -188,12 +190,12 @@ namespace ProtectorNet.WebServices.WebPushService;
 
             sub.DoSoftDelete();
 
-            _tenantCacheClient.RemoveStartingWith(session.TenantId, "WebPush::Subscriptions::Admin::" + session.AdministratorId);
+            await db.SaveChangesAsync();
+
+            _tenantCacheClient.RemoveStartingWith(session.TenantId, "WebPush::Subscriptions::Admin::" + sub.AdministratorId);
             _tenantCacheClient.RemoveStartingWith(session.TenantId, "WebPush::Subscriptions::Partition::");
             _tenantCacheClient.Remove(session.TenantId, "WebPush::Subscriptions::Subscription::" + sub.Id);
             _tenantCacheClient.Remove(session.TenantId, "WebPush::AdminList");
-
-            await db.SaveChangesAsync();
 
             return new OkObjectResult(new GenericAddResponse { Id = sub.Id});
         }
