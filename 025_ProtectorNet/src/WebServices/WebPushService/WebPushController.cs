@@ -74,6 +74,8 @@ namespace ProtectorNet.WebServices.WebPushService
         {
             using var db = await GetDb();
             var session = (await GetAdminSession());
+            if(RouteData.Values.TryGetValue("AdministratorId", out var routeAdministratorId) && int.TryParse(routeAdministratorId?.ToString(), out var parsedAdministratorId))
+                request.AdministratorId = parsedAdministratorId;
             var subs = db.PushSubscriptions.FilterSoftDeleted()
                 .OptionalFilter(request.Filter);
 
@@ -166,18 +168,18 @@ namespace ProtectorNet.WebServices.WebPushService
                 sub,
                 request.Properties );
 
-            // The cache entries are removed before SaveChangesAsync, so they are cleared even if
-            // the save then throws.
-            _tenantCacheClient.RemoveStartingWith(session.TenantId, $"WebPush::Subscriptions::Admin::{session.AdministratorId}");
-            _tenantCacheClient.RemoveStartingWith(session.TenantId, $"WebPush::Subscriptions::Partition::");
-            _tenantCacheClient.Remove(session.TenantId, $"WebPush::Subscriptions::Subscription::{id}");
-            _tenantCacheClient.Remove(session.TenantId, $"WebPush::AdminList");
-            
             var response = new GenericUpdateResponse();
             response.Id = sub.Id;
             // SaveChangesAsync returns the number of entries written, so Changes is 0 when the
             // bound values left the entity unchanged.
             response.Changes = await db.SaveChangesAsync();
+
+            // The cache entries are removed after the save, so a read in between cannot put the
+            // old values back.
+            _tenantCacheClient.RemoveStartingWith(session.TenantId, $"WebPush::Subscriptions::Admin::{sub.AdministratorId}");
+            _tenantCacheClient.RemoveStartingWith(session.TenantId, $"WebPush::Subscriptions::Partition::");
+            _tenantCacheClient.Remove(session.TenantId, $"WebPush::Subscriptions::Subscription::{id}");
+            _tenantCacheClient.Remove(session.TenantId, $"WebPush::AdminList");
 
             return new OkObjectResult(response);
         }
@@ -216,14 +218,14 @@ namespace ProtectorNet.WebServices.WebPushService
             // controller exclude it afterwards. Deleting it again therefore yields RecordNotFound.
             sub.DoSoftDelete();
 
-            _tenantCacheClient.RemoveStartingWith(session.TenantId, $"WebPush::Subscriptions::Admin::{session.AdministratorId}");
+            await db.SaveChangesAsync();
+
+            _tenantCacheClient.RemoveStartingWith(session.TenantId, $"WebPush::Subscriptions::Admin::{sub.AdministratorId}");
             _tenantCacheClient.RemoveStartingWith(session.TenantId, $"WebPush::Subscriptions::Partition::");
             // Uses sub.Id rather than the route id because the record may have been found by
             // public key.
             _tenantCacheClient.Remove(session.TenantId, $"WebPush::Subscriptions::Subscription::{sub.Id}");
             _tenantCacheClient.Remove(session.TenantId, $"WebPush::AdminList");
-
-            await db.SaveChangesAsync();
 
             return new OkObjectResult(new GenericAddResponse{Id = sub.Id} );
         }
