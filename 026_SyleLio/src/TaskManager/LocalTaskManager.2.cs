@@ -39,18 +39,16 @@ namespace ProtectorNet.TaskManager
 			// Keys is a snapshot, so handles added while this loop runs are left alone.
 			foreach (var key in storage.Keys)
 			{
-				// A non-matching handle is removed and then put back under its id. A Cancel on
-				// that id in the gap finds nothing.
-				if (storage.TryRemove(key, out ITaskManagerHandle handle))
+				// A handle is read first and removed only when it matches, so a non-matching one
+				// stays stored and a Cancel on its id still finds it.
+				if (storage.TryGetValue(key, out ITaskManagerHandle handle))
 				{
 					// Each flag is tested separately, so passing Linking | System cancels both
 					// kinds.
-					if ((taskType & TaskType.Linking) == TaskType.Linking && handle.TaskType == TaskType.Linking)
+					if (((taskType & TaskType.Linking) == TaskType.Linking && handle.TaskType == TaskType.Linking
+						|| (taskType & TaskType.System) == TaskType.System && handle.TaskType == TaskType.System)
+						&& storage.TryRemove(new KeyValuePair<string, ITaskManagerHandle>(key, handle)))
 						((TaskManagerHandle)handle).SetStatus(ExecutionStatus.Cancelled);
-					else if ((taskType & TaskType.System) == TaskType.System && handle.TaskType == TaskType.System)
-						((TaskManagerHandle)handle).SetStatus(ExecutionStatus.Cancelled);
-					else
-						storage.GetOrAdd(handle.Id, handle);
 				}
 			}
 		}
@@ -65,12 +63,10 @@ namespace ProtectorNet.TaskManager
 
 			foreach (var key in storage.Keys)
 			{
-				if (storage.TryRemove(key, out ITaskManagerHandle handle))
+				if (storage.TryGetValue(key, out ITaskManagerHandle handle))
 				{
-					if (executionStatus == handle.Status)
+					if (executionStatus == handle.Status && storage.TryRemove(new KeyValuePair<string, ITaskManagerHandle>(key, handle)))
 						((TaskManagerHandle)handle).SetStatus(ExecutionStatus.Cancelled);
-					else
-						storage.GetOrAdd(handle.Id, handle);
 				}
 			}
 		}

@@ -71,24 +71,23 @@ internal class LocalTaskManager : ITaskManager
         var idStorage = storage.Keys;
         foreach (var id in storage.Keys)
         {
-            // Each entry is taken out first and put back with GetOrAdd when it does not match, so
-            // a matching handle is cancelled only by the caller that removed it. Flags combine:
+            // Each entry is read first and removed only when it matches, so a matching handle is
+            // cancelled only by the caller that removed it. Flags combine:
             // passing Linking | System (value 3) cancels both kinds.
-            if (storage.TryRemove(id, out var handle))
+            if (storage.TryGetValue(id, out var handle))
             {
                 //Apply filters for task type to execute
                 if (((taskType & TaskType.Linking) == TaskType.Linking) && handle.TaskType == TaskType.Linking)
                 {
-                    ((TaskManagerHandle)handle).SetStatus(ExecutionStatus.Cancelled);
+                    if (storage.TryRemove(new KeyValuePair<string, ITaskManagerHandle>(id, handle)))
+                        ((TaskManagerHandle)handle).SetStatus(ExecutionStatus.Cancelled);
                 }
                 else if (((taskType & TaskType.System) == TaskType.System) && handle.TaskType == TaskType.System)
                 {
-                    ((TaskManagerHandle)handle).SetStatus(ExecutionStatus.Cancelled);
+                    if (storage.TryRemove(new KeyValuePair<string, ITaskManagerHandle>(id, handle)))
+                        ((TaskManagerHandle)handle).SetStatus(ExecutionStatus.Cancelled);
                 }
-                else //do not remove from storage, we didn't cancel this
-                {
-                    storage.GetOrAdd(handle.Id, handle);
-                }
+                // Any other handle is left in storage untouched, we didn't cancel it.
             }
         }
     }
@@ -103,17 +102,14 @@ internal class LocalTaskManager : ITaskManager
         var idStorage = storage.Keys;
         foreach (var id in storage.Keys)
         {
-            if (storage.TryRemove(id, out var handle))
+            if (storage.TryGetValue(id, out var handle))
             {
                 // Only exact status equality counts, so passing Waiting skips handles that are
-                // executing at that moment.
-                if (executionStatus == handle.Status)
+                // executing at that moment. Other handles are not removed from storage, we didn't
+                // cancel them.
+                if (executionStatus == handle.Status && storage.TryRemove(new KeyValuePair<string, ITaskManagerHandle>(id, handle)))
                 {
                     ((TaskManagerHandle)handle).SetStatus(ExecutionStatus.Cancelled);
-                }
-                else //do not remove from storage, we didn't cancel this
-                {
-                    storage.GetOrAdd(handle.Id, handle);
                 }
             }
         }
