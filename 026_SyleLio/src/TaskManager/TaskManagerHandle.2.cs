@@ -50,7 +50,7 @@ namespace ProtectorNet.TaskManager
 			if (startTime.Kind == DateTimeKind.Unspecified)
 				startTime = DateTime.SpecifyKind(startTime, DateTimeKind.Utc);
 
-			startTime = TimeZoneInfo.ConvertTimeFromUtc(startTime, TimeZoneInfo.Local);
+			startTime = TimeZoneInfo.ConvertTime(startTime, TimeZoneInfo.Local);
 
 			// Only the hour and minute of the start time reach the calculator, so seconds and date
 			// are dropped. Example: 14:30:45 on any date schedules at 14:30.
