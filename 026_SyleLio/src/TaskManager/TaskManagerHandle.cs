@@ -232,8 +232,8 @@ public class TaskManagerHandle : ITaskManagerHandle
             {
                 Status = status;
                 isCancelled = true;
-                timer.Change(-1, -1);
-                timer.Dispose();
+                timer?.Change(-1, -1);
+                timer?.Dispose();
             }
 
             if (isCancelled)
