@@ -318,8 +318,8 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         Reader4Enabled = 8,
         Reader5Enabled = 0x10,
         Reader6Enabled = 0x20,
-        Reader7Enabled = 0x30,
-        Reader8Enabled = 0x40,
+        Reader7Enabled = 0x40,
+        Reader8Enabled = 0x80,
         AllEnabled = 0xFF,
     };
 

@@ -2,8 +2,7 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
 {
     /// <summary>
     /// Byte bit mask of enabled reader ports, one bit per port, with AllEnabled setting all eight
-    /// bits. Reader7Enabled is 0x30, which is the Reader5 and Reader6 bits together rather than a
-    /// bit of its own.
+    /// bits.
     /// </summary>
     public enum ReaderPortEnableModes : byte
     {
@@ -14,8 +13,8 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         Reader4Enabled  = 0x08,
         Reader5Enabled  = 0x10,
         Reader6Enabled  = 0x20,
-        Reader7Enabled  = 0x30,
-        Reader8Enabled  = 0x40,
+        Reader7Enabled  = 0x40,
+        Reader8Enabled  = 0x80,
         AllEnabled      = 0xff
     }
 }
