@@ -118,9 +118,10 @@ public struct FirmwareVersion
 		{
 			// This is our default 'initial' version.
 			FirmwareDate = new DateTime(2000, 4, 1, 0, 0, 0, DateTimeKind.Utc);
-			// Only the date and device type are set on this fallback path, so MajorVersion and
-			// Mode keep whatever values the struct already held.
+			// MajorVersion and Mode go back to their initial values on this fallback path as well.
 			TypeOfDevice = (FirmwareDeviceType)255;
+			MajorVersion = 0;
+			Mode = FirmwareMode.Release;
 		}
 		else
 		{
@@ -143,6 +144,8 @@ public struct FirmwareVersion
 					// This is our default 'initial' version.
 					FirmwareDate = new DateTime(2000, 4, 1, 0, 0, 0, DateTimeKind.Utc);
 					TypeOfDevice = (FirmwareDeviceType)255;
+					MajorVersion = 0;
+					Mode = FirmwareMode.Release;
 				}
 				else
 				{
@@ -179,12 +182,14 @@ public struct FirmwareVersion
 						// is pinned at 7 and the excess goes to Mode. For example, tmp 8 gives
 						// MajorVersion 7 and Mode 1 (Testing).
 						MajorVersion = (uint)(tmp - (tmp - MaxMajorVersion));
-						// Mode is written only on this branch. When tmp is 7 or less, Mode keeps
-						// its current value, which is Release on a fresh struct.
+						// When tmp is 7 or less, the else branch sets Mode to Release.
 						Mode = (FirmwareMode)(byte)((byte)tmp - MaxMajorVersion);
 					}
 					else
+					{
 						MajorVersion = (uint)tmp;
+						Mode = FirmwareMode.Release;
+					}
 				}
 			}
 			catch (Exception)
@@ -192,6 +197,8 @@ public struct FirmwareVersion
 				// This is our default 'initial' version.
 				FirmwareDate = new DateTime(2000, 4, 1, 0, 0, 0, DateTimeKind.Utc);
 				TypeOfDevice = (FirmwareDeviceType)255;
+				MajorVersion = 0;
+				Mode = FirmwareMode.Release;
 			}
 		}
 	}
