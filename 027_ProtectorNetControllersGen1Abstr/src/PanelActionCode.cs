@@ -98,7 +98,7 @@ namespace ProtectorNet.Controllers.Gen1.Abstract
         /// <summary>
         /// Readers are targeted at 28 and 29, apart from the input codes 24 and 25.
         /// </summary>
-        [Description("Input - Disable")]
+        [Description("Reader - Disable")]
         [PanelActionTargetType("Reader")]
         Reader_Disable = 28,
 
