@@ -49,9 +49,8 @@ namespace App.SystemManager
         public List<BackupRunnerSettings> LoadAll()
         {
             List<BackupRunnerSettings> result = new List<BackupRunnerSettings>();
-            // Enumerates the application base directory and not SysManagerConfigPath, so it only
-            // finds the files Save writes when those two paths are the same.
-            foreach (string file in Directory.EnumerateFiles(AppDomain.CurrentDomain.BaseDirectory, "*.settings"))
+            // Enumerates SysManagerConfigPath, the folder that Save writes to.
+            foreach (string file in Directory.EnumerateFiles(_pathLocator.SysManagerConfigPath, "*.settings"))
             {
                 result.Add(Load(file, true));
             }
