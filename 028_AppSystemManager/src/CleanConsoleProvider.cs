@@ -48,6 +48,10 @@ namespace App.SystemManager
                     Console.Write(DateTime.Now.ToString("MMM dd hh:mm:ss.ff tt"));
                     switch (logLevel)
                     {
+                        case LogLevel.Critical:
+                            Console.ForegroundColor = ConsoleColor.DarkRed;
+                            Console.Write(" CRIT  ");
+                            break;
                         case LogLevel.Error:
                             Console.ForegroundColor = ConsoleColor.Red;
                             Console.Write(" ERROR ");

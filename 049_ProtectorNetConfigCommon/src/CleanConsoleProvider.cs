@@ -64,8 +64,8 @@ namespace ProtectorNet.Config.Common
 
             public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter)
             {
-                // The time uses a 12-hour clock with AM/PM, and Critical or None match no case
-                // below, so those entries are written without a level tag.
+                // The time uses a 12-hour clock with AM/PM, and None matches no case below, so
+                // those entries are written without a level tag.
                 lock (consoleLock)
                 {
                     // Write time
@@ -73,6 +73,10 @@ namespace ProtectorNet.Config.Common
                     // Write level
                     switch (logLevel)
                     {
+                        case LogLevel.Critical:
+                            Console.ForegroundColor = ConsoleColor.DarkRed;
+                            Console.Write(" CRIT  ");
+                            break;
                         case LogLevel.Error:
                             Console.ForegroundColor = ConsoleColor.Red;
                             Console.Write(" ERROR ");
