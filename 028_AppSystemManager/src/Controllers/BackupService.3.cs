@@ -117,16 +117,17 @@ namespace App.SystemManager.Controllers
             var settings = _backupSettingsManager.Load(tenantId);
             if (settings == null) return new AvailableBackupFilesResponse();
 
-            if (settings.OutputFileName == null || settings.OutputFileName.Length == 0) settings.OutputFileName = global::App.SystemManager.Lang.Vendor.SQLDatabase + "_";
-            if (id != null) settings.OutputFileName = tenantId.ToString().Replace(" ", "") + "_";
+            if (id == null && (settings.OutputFileName == null || settings.OutputFileName.Length == 0)) settings.OutputFileName = global::App.SystemManager.Lang.Vendor.SQLDatabase + "_";
+            if (id != null && string.IsNullOrEmpty(settings.OutputFileName)) settings.OutputFileName = tenantId.ToString().Replace(" ", "") + "_";
             if (!Directory.Exists(settings.OutputFolder)) return new AvailableBackupFilesResponse();
             var availableFiles = new List<BackupFileDesription>();
-            var regex = new Regex($"{settings.OutputFileName}" + "[0-9]{14}" + ".prbak");
+            var regex = new Regex($"^{Regex.Escape(settings.OutputFileName)}" + "[0-9]{14}" + "\\.prbak$");
             foreach (var file in Directory.GetFiles(settings.OutputFolder, "*.prbak"))
             {
+                if (!regex.IsMatch(Path.GetFileName(file))) continue;
                 var fileNameWithoutExt = Path.GetFileNameWithoutExtension(file);
                 if (!fileNameWithoutExt.Contains("_")) continue;
-                if (fileNameWithoutExt.Length - fileNameWithoutExt.LastIndexOf('_') < 14) continue;
+                if (fileNameWithoutExt.Length - fileNameWithoutExt.LastIndexOf('_') < 15) continue;
                 var dateIndex = fileNameWithoutExt.LastIndexOf('_') + 1;
                 
                 var year = int.Parse(fileNameWithoutExt.Substring(dateIndex, 4));
@@ -247,7 +248,14 @@ namespace App.SystemManager.Controllers
                 connectionString = tenant.ConnectionString;
             }
 
-            await DoRestore(tenantId, outputPath, password, _webServerOptions.DatabaseProvider, connectionString, _pathLocator.WebServerPath, _pathLocator.InstallPath);
+            try
+            {
+                await DoRestore(tenantId, outputPath, password, _webServerOptions.DatabaseProvider, connectionString, _pathLocator.WebServerPath, _pathLocator.InstallPath);
+            }
+            finally
+            {
+                System.IO.File.Delete(outputPath);
+            }
             return new RestoreDBFromRemoteFileResponse();
         }
 
@@ -256,6 +264,8 @@ namespace App.SystemManager.Controllers
             var webService = _serviceManager.GetService(ServiceCategory.WebServer);
             var shouldStop = (await webService.GetStatus() == ServiceStatus.Running);
             if (shouldStop) await webService.Stop();
+            try
+            {
             System.Data.SqlClient.SqlConnection.ClearAllPools();
 
             using (var doc = BackupDocument.OpenFile(pathToFile))
@@ -312,6 +322,10 @@ namespace App.SystemManager.Controllers
                 RestoreFolder(doc, tenantId, UploadType.Map, BackupContentType.MapImages);
                 RestoreFolder(doc, tenantId, UploadType.NotificationImage, BackupContentType.NotificationPictures);
                 RestoreFolder(doc, tenantId, UploadType.NotificationSound, BackupContentType.NotificationSounds);
+            }
+            }
+            finally
+            {
                 if (shouldStop) await webService.Start();
             }
         }

@@ -158,18 +158,20 @@ namespace App.SystemManager.Controllers
             var runnerSettings = _backupSettingsManager.Load(tenantId);
             if (runnerSettings == null)
                 return new AvailableBackupFilesResponse();
-            if (string.IsNullOrEmpty(runnerSettings.OutputFileName) || runnerSettings.OutputFileName.Length == 0)
+            if (!id.HasValue && (string.IsNullOrEmpty(runnerSettings.OutputFileName) || runnerSettings.OutputFileName.Length == 0))
                 runnerSettings.OutputFileName = $"{Vendor.SQLDatabase}_";
-            if (id.HasValue)
+            if (id.HasValue && string.IsNullOrEmpty(runnerSettings.OutputFileName))
                 runnerSettings.OutputFileName = $"{tenantId.ToString().Replace(" ", "")}_";
 
             if (!System.IO.Directory.Exists(runnerSettings.OutputFolder))
                 return new AvailableBackupFilesResponse();
             var backupFiles = new List<BackupFileDesription>();
             var namePatternRegex = new System.Text.RegularExpressions.Regex(
-                $"{runnerSettings.OutputFileName}" + "[0-9]{14}.prbak");
+                $"^{System.Text.RegularExpressions.Regex.Escape(runnerSettings.OutputFileName)}" + "[0-9]{14}\\.prbak$");
             foreach (var file in System.IO.Directory.GetFiles(runnerSettings.OutputFolder, "*.prbak"))
             {
+                if (!namePatternRegex.IsMatch(System.IO.Path.GetFileName(file)))
+                    continue;
 
                 var name = System.IO.Path.GetFileNameWithoutExtension(file);
                 
@@ -178,10 +180,12 @@ namespace App.SystemManager.Controllers
                     continue;
 
                 //must be atleast 14 length
-                if (name.Length-name.LastIndexOf('_') < 14)
+                if (name.Length-name.LastIndexOf('_') < 15)
                     continue;
 
                 var startIndex = name.LastIndexOf('_') + 1;
+                if (!name.Substring(startIndex, 14).All(c => c >= '0' && c <= '9'))
+                    continue;
 
                 int year = int.Parse(name.Substring(startIndex, 4));
                 int month = int.Parse(name.Substring(startIndex + 4, 2));
@@ -343,16 +347,23 @@ namespace App.SystemManager.Controllers
                 await fileName.CopyToAsync(fs);
             }
 
-            var connectionString = _webServerOptions.ConnectionString;
-            if (_multiTenantConfigurationManager.MultiTenantMode)
+            try
             {
-                var tenant = await _multiTenantConfigurationManager.FindTenant(tenantId.Value);
-                if (tenant == null)
-                    throw new ArgumentException(SysManager.TenantInvalid);
-                connectionString = tenant.ConnectionString;
+                var connectionString = _webServerOptions.ConnectionString;
+                if (_multiTenantConfigurationManager.MultiTenantMode)
+                {
+                    var tenant = await _multiTenantConfigurationManager.FindTenant(tenantId.Value);
+                    if (tenant == null)
+                        throw new ArgumentException(SysManager.TenantInvalid);
+                    connectionString = tenant.ConnectionString;
+                }
+
+                await DoRestore(tenantId, outputPath, password, _webServerOptions.DatabaseProvider, connectionString, _pathLocator.WebServerPath, _pathLocator.InstallPath);
             }
-            
-            await DoRestore(tenantId, outputPath, password, _webServerOptions.DatabaseProvider, connectionString, _pathLocator.WebServerPath, _pathLocator.InstallPath);
+            finally
+            {
+                System.IO.File.Delete(outputPath);
+            }
 
             return new RestoreDBFromRemoteFileResponse();
         }
@@ -383,6 +394,8 @@ namespace App.SystemManager.Controllers
             var shouldStop = await webService.GetStatus() == ServiceStatus.Running;
             if (shouldStop)
                 await webService.Stop();
+            try
+            {
            
             //we must do this otherwise SQL server has filestream restore still holding add certain files
             System.Data.SqlClient.SqlConnection.ClearAllPools();
@@ -464,7 +477,10 @@ namespace App.SystemManager.Controllers
                 RestoreFolder(doc, tenantId, _pathLocator.RecordingServerPath, BackupContentType.RecordingCertificateFiles);
 
                 RestoreFolder(doc, tenantId, _pathLocator.RecordingServerPath, BackupContentType.RecordingPresetFiles);
-
+            }
+            }
+            finally
+            {
                 if (shouldStop)
                     await webService.Start();
             }
