@@ -45,8 +45,10 @@ namespace App.SystemManager.Controllers
 
       string key = file + "_" + lang.Replace('-', '_');
       var langRes = Lang.Locales.ResourceManager.GetObject(key);
+      if (!(langRes is byte[] langBytes))
+        return new NotFoundResult();
 
-      string str = Encoding.UTF8.GetString(langRes as byte[]);
+      string str = Encoding.UTF8.GetString(langBytes);
       return new ContentResult() { Content = str, ContentType = "application/json" };
     }
   }
