@@ -61,7 +61,14 @@ namespace App.SystemManager.Controllers
 
       if (!string.IsNullOrEmpty(request.TimeZone) && request.TimeZone != TimeZoneInfo.Local.Id)
       {
-        var tz = TimeZoneInfo.FindSystemTimeZoneById(request.TimeZone);
+        TimeZoneInfo tz = null;
+        try
+        {
+          tz = TimeZoneInfo.FindSystemTimeZoneById(request.TimeZone);
+        }
+        catch (TimeZoneNotFoundException)
+        {
+        }
         if (tz == null)
           throw new ArgumentException("Invalid timezone specified");
 
