@@ -66,13 +66,13 @@ namespace App.SystemManager.Controllers {
                 DealerPhone = _multiTenantConfigurationManager.DealerPhone,    
                 DealerEmail = _multiTenantConfigurationManager.DealerEmail,
                 DealerSite = _multiTenantConfigurationManager.DealerSite,
-                ConnectionString = _webServerOptions.ConnectionString,
+                ConnectionString = User.IsInRole("SystemAdmin") ? _webServerOptions.ConnectionString : null,
                 WebPort = _webServerOptions.Port
             });
         }
 
 
-        [Authorize]
+        [Authorize(Roles = "SystemAdmin")]
         [HttpPost("/api/SystemInfo/Settings")]
         public async Task<GenericResponse> SetSystemSettings(SetSystemSettings request) {
             _multiTenantConfigurationManager.ServerAddress = request.ServerAddress;
