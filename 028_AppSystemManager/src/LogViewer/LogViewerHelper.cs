@@ -25,8 +25,8 @@ namespace App.SystemManager.LogViewer
             if (!File.Exists(logPath))
                 return string.Empty;
 
-            // Open our filestream with read-only FileAccess and read-only FileShare to minimize impact
-            using (var fs = new FileStream(logPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+            // Open our filestream with read-only FileAccess and read/write FileShare so the active writer is not blocked
+            using (var fs = new FileStream(logPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 var sr = new StreamReader(fs);
                 while (!sr.EndOfStream)
@@ -52,8 +52,8 @@ namespace App.SystemManager.LogViewer
             if (!File.Exists(logPath))
                 return 0;
 
-            // Open our filestream with read-only FileAccess and read-only FileShare to minimize impact
-            using (var fs = new FileStream(logPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+            // Open our filestream with read-only FileAccess and read/write FileShare so the active writer is not blocked
+            using (var fs = new FileStream(logPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 var sr = new StreamReader(fs);
                 while (!sr.EndOfStream)
