@@ -282,6 +282,7 @@ public class TenantService : SystemManagerBaseController
         if (serviceController != null && serviceController.Status == ServiceControllerStatus.Running)
         {
             serviceController.Stop();
+            serviceController.WaitForStatus(ServiceControllerStatus.Stopped);
             stoppedService = true;
         }
 
@@ -428,6 +429,27 @@ public class TenantService : SystemManagerBaseController
             }
         }
 
+        // The comparison uses the tenant instance returned by FindTenant, so a value already owned
+        // by this tenant does not count as a clash.
+        var duplicateEndpoint = request.EndPoints
+            .FirstOrDefault(e => _multiTenantConfigurationManager.GetTenantConfigByEndpoint(e) is { } owner && owner != tenant);
+
+        if (duplicateEndpoint != null)
+            throw new ArgumentException(string.Format(SysManager.EndpointInUse, duplicateEndpoint));
+
+
+        var duplicatePanel = request.PanelMACs
+            .FirstOrDefault(e => _multiTenantConfigurationManager.GetTenantConfigByMAC(e) is { } owner && owner != tenant);
+
+        if (duplicatePanel != null)
+            throw new ArgumentException(string.Format(SysManager.PanelInUse, duplicatePanel));
+
+        var duplicateIntgId = request.RENBELIXIntgIds
+            .FirstOrDefault(e => _multiTenantConfigurationManager.GetTenantConfigByRENBELIXIntegrationId(e) is { } owner && owner != tenant);
+
+        if (duplicateIntgId != null)
+            throw new ArgumentException(string.Format(SysManager.PanelInUse, duplicateIntgId));
+
         tenant.Name = request.Name;
         tenant.Enabled = request.Enabled;
         tenant.ConnectionString = request.ConnectionString;
@@ -441,27 +463,6 @@ public class TenantService : SystemManagerBaseController
         tenant.UpdateMacAddresses(request.PanelMACs);
 
         tenant.UpdateIntegrationId(request.RENBELIXIntgIds);
-
-        // The comparison uses the tenant instance returned by FindTenant, so a value already owned
-        // by this tenant does not count as a clash.
-        var duplicateEndpoint = request.EndPoints
-            .FirstOrDefault(e => _multiTenantConfigurationManager.GetTenantConfigByEndpoint(e) != tenant);
-
-        if (duplicateEndpoint != null)
-            throw new ArgumentException(string.Format(SysManager.EndpointInUse, duplicateEndpoint));
-
-
-        var duplicatePanel = request.PanelMACs
-            .FirstOrDefault(e => _multiTenantConfigurationManager.GetTenantConfigByMAC(e) != tenant);
-
-        if (duplicatePanel != null)
-            throw new ArgumentException(string.Format(SysManager.PanelInUse, duplicatePanel));
-
-        var duplicateIntgId = request.RENBELIXIntgIds
-            .FirstOrDefault(e => _multiTenantConfigurationManager.GetTenantConfigByRENBELIXIntegrationId(e) != tenant);
-
-        if (duplicateIntgId != null)
-            throw new ArgumentException(string.Format(SysManager.PanelInUse, duplicateIntgId));
 
         // Requested panels are associated first, then panels dropped from the request are
         // unassociated. The tenant is written only after all checks pass.
@@ -480,7 +481,9 @@ public class TenantService : SystemManagerBaseController
     public async Task<IActionResult> UpdateEngageDevices([FromRoute] Guid id)
     {
         var tenant = await _multiTenantConfigurationManager.FindTenant(id);
-        var db = await _dbLocator.LocateDatabase(tenant.Id);
+        if (tenant == null)
+            throw new ArgumentException(SysManager.TenantInvalid);
+        using var db = await _dbLocator.LocateDatabase(tenant.Id);
         // Only sites that are not soft-deleted are synced, with their devices loaded so they can
         // be rebuilt.
         var records = await db.SchlageEngageSites.Where(a => a.DeletedOn == null).Include(e => e.Devices)

@@ -563,9 +563,20 @@ namespace App.SystemManager
                 }
             }
 
-            // The tenant object is changed before the clash checks below, so a request that then
-            // fails them has already altered this in-memory object, though UpdateTenant is not
-            // called.
+            // The clash checks run before the tenant object is changed, so a refused request leaves
+            // it as it was. A value counts as in use when another tenant owns it.
+            string duplicateEndpoint = request.EndPoints.FirstOrDefault(e => _multiTenantConfigurationManager.GetTenantConfigByEndpoint(e) is { } owner && owner != tenant);
+            if (duplicateEndpoint != null)
+                throw new ArgumentException(string.Format(Lang.SysManager.EndpointInUse, duplicateEndpoint, _multiTenantConfigurationManager.GetTenantConfigByEndpoint(duplicateEndpoint).Name));
+
+            string duplicatePanel = request.PanelMACs.FirstOrDefault(e => _multiTenantConfigurationManager.GetTenantConfigByMAC(e) is { } owner && owner != tenant);
+            if (duplicatePanel != null)
+                throw new ArgumentException(string.Format(Lang.SysManager.PanelInUse, duplicatePanel, _multiTenantConfigurationManager.GetTenantConfigByMAC(duplicatePanel).Name));
+
+            string duplicateIntgId = request.RENBELIXIntgIds.FirstOrDefault(e => _multiTenantConfigurationManager.GetTenantConfigByRENBELIXIntegrationId(e) is { } owner && owner != tenant);
+            if (duplicateIntgId != null)
+                throw new ArgumentException(string.Format(Lang.SysManager.PanelInUse, duplicateIntgId, _multiTenantConfigurationManager.GetTenantConfigByRENBELIXIntegrationId(duplicateIntgId).Name));
+
             tenant.Name = request.Name;
             tenant.Enabled = request.Enabled;
             tenant.ConnectionString = request.ConnectionString;
@@ -575,20 +586,6 @@ namespace App.SystemManager
             tenant.UpdateMacAddresses(request.PanelMACs);
 
             tenant.UpdateIntegrationId(request.RENBELIXIntgIds);
-
-            // An endpoint counts as in use when its lookup returns anything but this same tenant
-            // object, a null result included, which is why the message reads the name with ?.
-            string duplicateEndpoint = request.EndPoints.FirstOrDefault(e => _multiTenantConfigurationManager.GetTenantConfigByEndpoint(e) != tenant);
-            if (duplicateEndpoint != null)
-                throw new ArgumentException(string.Format(Lang.SysManager.EndpointInUse, duplicateEndpoint, _multiTenantConfigurationManager.GetTenantConfigByEndpoint(duplicateEndpoint)?.Name));
-
-            string duplicatePanel = request.PanelMACs.FirstOrDefault(e => _multiTenantConfigurationManager.GetTenantConfigByMAC(e) != tenant);
-            if (duplicatePanel != null)
-                throw new ArgumentException(string.Format(Lang.SysManager.PanelInUse, duplicatePanel, _multiTenantConfigurationManager.GetTenantConfigByMAC(duplicatePanel).Name));
-
-            string duplicateIntgId = request.RENBELIXIntgIds.FirstOrDefault(e => _multiTenantConfigurationManager.GetTenantConfigByRENBELIXIntegrationId(e) != tenant);
-            if (duplicateIntgId != null)
-                throw new ArgumentException(string.Format(Lang.SysManager.PanelInUse, duplicateIntgId, _multiTenantConfigurationManager.GetTenantConfigByRENBELIXIntegrationId(duplicateIntgId).Name));
 
             // Requested MACs are claimed for this tenant in the tracker, and the removedMacs
             // sequence is enumerated only here, after the update calls above.
@@ -611,6 +608,8 @@ namespace App.SystemManager
         public async Task<IActionResult> UpdateEngageDevices([FromRoute] Guid id)
         {
             var tenant = await _multiTenantConfigurationManager.FindTenant(id);
+            if (tenant == null)
+                throw new ArgumentException(Lang.SysManager.TenantInvalid);
             // The context is opened directly rather than in a using block and is disposed in the
             // finally block.
             MainDatabaseContext db = await _dbLocator.LocateDatabase(tenant.Id);

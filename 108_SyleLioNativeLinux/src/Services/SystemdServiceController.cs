@@ -100,6 +100,9 @@ namespace ProtectorNet.Native.Linux.Services
                     }
                 };
                 process.Start();
+                // Waited for, so the unit is stopped before the caller goes on to use its files
+                // or to start it again.
+                process.WaitForExit();
             }
             catch (Exception ex)
             {

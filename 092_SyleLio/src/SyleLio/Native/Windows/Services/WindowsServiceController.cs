@@ -81,6 +81,7 @@ public class WindowsServiceController : IServiceController
         using (var svc = new ServiceController(this.Id))
         {
             svc.Stop();
+            svc.WaitForStatus(ServiceControllerStatus.Stopped);
             return Task.CompletedTask;
         }
     }
