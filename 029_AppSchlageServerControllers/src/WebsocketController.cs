@@ -64,7 +64,16 @@ namespace App.SchlageServer.Controllers
             }
 
             var encryptedBody = await new StreamReader(Request.Body).ReadToEndAsync();
-            var base64DecodedBytes = Encoding.UTF8.GetString(Convert.FromBase64String(encryptedBody));
+            string base64DecodedBytes;
+            try
+            {
+                base64DecodedBytes = Encoding.UTF8.GetString(Convert.FromBase64String(encryptedBody));
+            }
+            catch (FormatException)
+            {
+                Response.StatusCode = 400;
+                return;
+            }
             var serialNumber = base64DecodedBytes.ToString().Split(':')[0];
 
             _logger.LogInformation($"Gateway:{serialNumber} Requesting New Credentials at Port {HttpContext.Connection.LocalPort.ToString()} ");
@@ -136,13 +145,25 @@ namespace App.SchlageServer.Controllers
         {
             if (HttpContext.WebSockets.IsWebSocketRequest && HttpContext.Request.IsHttps)
             {
-                var EncodedCredentials = HttpContext.Request.Headers["Authorization"].ToString().Split(" ")[1];
+                var authParts = HttpContext.Request.Headers["Authorization"].ToString().Split(" ");
+                if (authParts.Length < 2)
+                {
+                    Response.StatusCode = 401;
+                    return;
+                }
+                var EncodedCredentials = authParts[1];
 
                 var base64DecodedCredentials = Encoding.UTF8.GetString(Convert.FromBase64String(EncodedCredentials));
 
                 // extract gateway serial number and password
-                var gwSerialNum = base64DecodedCredentials.ToString().Split(":")[0];
-                var gwPassword = base64DecodedCredentials.ToString().Split(":")[1];
+                var credentialParts = base64DecodedCredentials.ToString().Split(":");
+                if (credentialParts.Length < 2)
+                {
+                    Response.StatusCode = 401;
+                    return;
+                }
+                var gwSerialNum = credentialParts[0];
+                var gwPassword = credentialParts[1];
 
                 _logger.LogInformation("Gateway WebSocket Request with Serial Number : " + gwSerialNum);
 
