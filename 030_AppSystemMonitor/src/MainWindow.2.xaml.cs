@@ -184,7 +184,7 @@ namespace AppSystemMonitor
                 {
                     Dispatcher.BeginInvoke(() =>
                     {
-                        MainPopup.ShowBalloonTip(string.Format(UIResources.SchlageServerStartedTitle, Vendor.ProductName), UIResources.SchlageServerStoppedMessage, BalloonIcon.Warning);
+                        MainPopup.ShowBalloonTip(string.Format(UIResources.SchlageServerStoppedTitle, Vendor.ProductName), UIResources.SchlageServerStoppedMessage, BalloonIcon.Warning);
                     });
                 }
                 else if (e.NewStatus == ServiceControllerStatus.Running)
@@ -206,6 +206,9 @@ namespace AppSystemMonitor
         protected override void OnClosing(CancelEventArgs e)
         {
             WebMonitor.Stop();
+            ManagerMonitor.Stop();
+            SqlMonitor.Stop();
+            SchlageMonitor.Stop();
 
             MainPopup.Dispose();
 

@@ -336,12 +336,17 @@ namespace AppSystemMonitor
         }
 
         /// <summary>
-        /// Stops the web server monitor and then disposes the tray icon, so the icon leaves the
+        /// Stops every monitor and then disposes the tray icon, so the icon leaves the
         /// notification area before the window closes.
         /// </summary>
         protected override void OnClosing(CancelEventArgs e)
         {
             WebMonitor.Stop();
+            ManagerMonitor.Stop();
+            SqlMonitor.Stop();
+            SchlageMonitor.Stop();
+            RecordingMonitor.Stop();
+            RENBELIXMonitor.Stop();
             MainPopup.Dispose();
             base.OnClosing(e);
         }
