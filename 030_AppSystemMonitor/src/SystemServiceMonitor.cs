@@ -130,6 +130,7 @@ namespace AppSystemMonitor
 
                 proc.Start();
                 proc.WaitForExit();
+                proc.Dispose();
             });
         }
 
@@ -146,6 +147,7 @@ namespace AppSystemMonitor
 
                 proc.Start();
                 proc.WaitForExit();
+                proc.Dispose();
             });
         }
 
@@ -164,13 +166,15 @@ namespace AppSystemMonitor
             {
                 try
                 {
-                    var service = new ServiceController(ServiceName);
-                    // An event fires only on a change; the first successful poll always fires
-                    // because Status starts null.
-                    if (Status != service.Status)
+                    using (var service = new ServiceController(ServiceName))
                     {
-                        Status = service.Status;
-                        RaiseStatusChanged(Status);
+                        // An event fires only on a change; the first successful poll always fires
+                        // because Status starts null.
+                        if (Status != service.Status)
+                        {
+                            Status = service.Status;
+                            RaiseStatusChanged(Status);
+                        }
                     }
 
                     _logger.LogInformation("Finished Checking Service State.  State of Service {0} is {1}", ServiceName, Status);
