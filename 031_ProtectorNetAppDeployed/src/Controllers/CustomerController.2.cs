@@ -234,7 +234,10 @@ namespace ProtectorNet.App.Deployed.Controllers
             if (request.SendTestEmail && !string.IsNullOrEmpty(request.EmailHostAddress))
                 testEmailSent = await SendTestEmail(newCustomer.Entity.EmailConfiguration);
 
-            return Ok();
+            return new OkObjectResult(new UpdateEmailSettingsResponse
+            {
+                TestEmailSent = testEmailSent
+            });
         }
 
         [ServiceReturnType(typeof(GetServerHostNameResponse))]
@@ -389,6 +392,7 @@ namespace ProtectorNet.App.Deployed.Controllers
             if (emailConfiguration != null)
                 db.EmailConfiguration.Remove(emailConfiguration);
             await db.SaveChangesAsync();
+            _emailConfigManager.ClearCache(session.TenantId);
             return new OkObjectResult(new UpdateEmailSettingsResponse
             {
                 TestEmailSent = false
@@ -403,14 +407,15 @@ namespace ProtectorNet.App.Deployed.Controllers
 
             try
             {
-                await client.SendMailAsync(new MailMessage(record.ReplyAddress, record.ReplyAddress, string.Format(Emails.TestMessage_Subject, Vendor.CompanyName), Emails.TestMessage_Body));
+                using (var message = new MailMessage(record.ReplyAddress, record.ReplyAddress, string.Format(Emails.TestMessage_Subject, Vendor.CompanyName), Emails.TestMessage_Body))
+                    await client.SendMailAsync(message);
                 testEmailSent = true;
             }
             catch
             {
                 testEmailSent = false;
             }
-            finally { }
+            finally { client.Dispose(); }
 
             return testEmailSent;
         }

@@ -320,6 +320,7 @@ namespace ProtectorNet.App.Deployed.Controllers
                     if (record != null)
                         db.EmailConfiguration.Remove(record);
                     await db.SaveChangesAsync();
+                    _emailConfigManager.ClearCache(session.TenantId);
                     return new OkObjectResult(new WebServices.CustomerService.UpdateEmailSettingsResponse()
                     {
                         TestEmailSent = false
@@ -334,9 +335,10 @@ namespace ProtectorNet.App.Deployed.Controllers
             var client = record.GetClient();
             try
             {
-                await client.SendMailAsync(new MailMessage(record.ReplyAddress, record.ReplyAddress,
+                using (var message = new MailMessage(record.ReplyAddress, record.ReplyAddress,
                    string.Format(Lang.Emails.TestMessage_Subject, Lang.Vendor.CompanyName), 
-                   Lang.Emails.TestMessage_Body));
+                   Lang.Emails.TestMessage_Body))
+                    await client.SendMailAsync(message);
 
                 testEmailSent = true;
             }
@@ -360,7 +362,7 @@ namespace ProtectorNet.App.Deployed.Controllers
         /// This may only be run once, once the customer has already been configured it will return an error.
         /// </summary>
         /// <param name="request">The client request for initial configuration.</param>
-        /// <returns>An empty task.</returns>
+        /// <returns>Whether the requested test email was sent.</returns>
         [HttpPost("/api/Customer")]
         [IgnoreLicenseRequestFilter]
         [SwaggerNotDocumented]
@@ -495,7 +497,10 @@ namespace ProtectorNet.App.Deployed.Controllers
                     _logger.LogError(ex, "Failed to add tenant to Obsidian");
                 }
 
-                return Ok();
+                return new OkObjectResult(new WebServices.CustomerService.UpdateEmailSettingsResponse()
+                {
+                    TestEmailSent = emailTestSent
+                });
             }
         }
         private async Task InitialConfiguration(Customer newCustomer, Administrator newAdmin, string timeZone)
