@@ -351,7 +351,7 @@ namespace ProtectorNet.Lockset.Schlage.Common
         public string Encrypt50NORLETO(int SiteCode, long CardNumber)
         {
             var bSiteCode = Convert.ToString(int.Parse(SiteCode.ToString()), 2);
-            var bCardNumber = Convert.ToString(int.Parse(CardNumber.ToString()), 2);
+            var bCardNumber = Convert.ToString(long.Parse(CardNumber.ToString()), 2);
             bCardNumber = bCardNumber.PadLeft(32, '0');
             bSiteCode = bSiteCode.PadLeft(16, '0');
             var lastParity = (((bSiteCode + bCardNumber).Split('1').Length - 1) % 2) == 0 ? '1' : '0';
