@@ -386,7 +386,7 @@ namespace ProtectorNet.Lockset.Schlage.Common
         public string Encrypt50NORLETO(int SiteCode, long CardNumber)
         {
             string sitecode = Convert.ToString(int.Parse(SiteCode.ToString()), 2);
-            string CardNo = Convert.ToString(int.Parse(CardNumber.ToString()), 2);
+            string CardNo = Convert.ToString(long.Parse(CardNumber.ToString()), 2);
             CardNo = CardNo.PadLeft(32, '0');
             sitecode = sitecode.PadLeft(16, '0');
             char b2 = (((sitecode + CardNo).Split('1').Length - 1) % 2) == 0 ? '1' : '0';
