@@ -128,9 +128,10 @@ namespace ProtectorNet.Lockset.Schlage.Common.DTO.GatewayResponses
         public string SecureConnection { get; set; }
 
         /// <summary>
-        /// Carries no DataMember attribute, so DataContractSerializer skips it while
-        /// Newtonsoft.Json still reads and writes it as "Ip".
+        /// Carries a DataMember attribute, so both DataContractSerializer and
+        /// Newtonsoft.Json read and write it as "Ip".
         /// </summary>
+        [DataMember(Name = "Ip")]
         public string Ip { get; set; }
 
         [DataMember(Name = "ipDNS")]
