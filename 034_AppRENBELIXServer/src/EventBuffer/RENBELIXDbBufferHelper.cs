@@ -8,6 +8,7 @@
  * record, written and read under Id 1, which the SignalR client uses to decide between logging in
  * and registering.
  */
+using System.Globalization;
 using Dapper;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
@@ -174,20 +175,19 @@ public class RENBELIXDbBufferHelper
             var message = JsonConvert.SerializeObject(bufferEvent.Message);
             using (var connection = new SqliteConnection(_connectionString))
             {
-                // TenantId and EventTime are written as their ToString text; GetNextEventAsync
-                // reverses this with Guid.Parse and DateTime.Parse, so both must round-trip in the
-                // same culture.
+                // EventId and TenantId are written as their ToString text and EventTime as sortable
+                // invariant text; GetNextEventAsync reverses this with Guid.Parse and DateTime.Parse.
                 await connection.ExecuteAsync(
                     "INSERT OR IGNORE INTO PanelEvents (EventId,TenantId,AlarmPanelId,CustomerId,HCPartitionId,IntegrationId,EventTime,MessageType,Message,EventSent) VALUES (@EventId,@TenantId,@AlarmPanelId,@CustomerId,@HCPartitionId,@IntegrationId,@EventTime,@MessageType,@Message,@EventSent);",
                     new
                     {
-                        EventId = bufferEvent.EventId,
+                        EventId = bufferEvent.EventId.ToString(),
                         TenantId = bufferEvent.TenantId.ToString(),
                         AlarmPanelId = bufferEvent.AlarmPanelId,
                         CustomerId = bufferEvent.CustomerId,
                         HCPartitionId = bufferEvent.HCPartitionId,
                         IntegrationId = bufferEvent.IntegrationId != null ? bufferEvent.IntegrationId : bufferEvent.IntegrationId,
-                        EventTime = bufferEvent.EventTime.ToString(),
+                        EventTime = bufferEvent.EventTime.ToString("yyyy-MM-dd HH:mm:ss.fffffff", CultureInfo.InvariantCulture),
                         MessageType = (int)bufferEvent.MessageType,
                         Message = message,
                         EventSent = 0
@@ -234,8 +234,8 @@ public class RENBELIXDbBufferHelper
             using (var connection = new SqliteConnection(_connectionString))
             {
                 await connection.ExecuteAsync(@"
-                        INSERT OR IGNORE INTO ServerConfig (WebServerId, PublicKey, Secret)
-                        SELECT @WebServerId, @PublicKey, @Secret
+                        INSERT OR IGNORE INTO ServerConfig (Id, WebServerId, PublicKey, Secret)
+                        SELECT 1, @WebServerId, @PublicKey, @Secret
                         WHERE (SELECT COUNT(*) FROM ServerConfig) = 0",
                     new
                     {
