@@ -61,7 +61,9 @@ namespace App.RENBELIXServer
 
         public Task StopAsync(CancellationToken cancellationToken)
         {
-            // Stopping disposes the SDK, and the host may call Dispose again afterwards.
+            // Stopping stops a running server and disposes the SDK, and the host may call Dispose again afterwards.
+            if (_renbelixUDPServer.IsRunning)
+                _renbelixUDPServer.Stop();
             Dispose();
             return Task.CompletedTask;
         }
