@@ -79,12 +79,13 @@ namespace App.RENBELIXServer.Keypad
 
         /// <summary>
         /// Sorted ascending; returns one past the first value not followed by its successor, e.g.
-        /// {1,2,4} gives 3 and {1,2,3} gives 4. A single entry 5 gives 6; an empty array throws at
-        /// the final line.
+        /// {1,2,4} gives 3 and {1,2,3} gives 4. A single entry 5 gives 6; an empty array gives 1.
         /// </summary>
         private int GetIndex(uint[] indice)
         {
             uint[] indexes = indice.OrderBy(i => i).ToArray();
+            if (indexes.Length == 0)
+                return 1;
             if (indexes.Length == 1)
                 return (int)indexes[0] + 1;
             for (int i = 0; i <= indexes.Length - 2; i++)

@@ -33,7 +33,8 @@ namespace App.RENBELIXServer.Keypad
         }
 
         /// <summary>
-        /// Releases the next queued action only while the session is connected.
+        /// Releases the next queued action only while the session is connected, and then stops
+        /// listening to the session.
         /// </summary>
         public void SetEvent(Object sender, EventArgs args)
         {
@@ -41,6 +42,7 @@ namespace App.RENBELIXServer.Keypad
             if((sender as RENBELIXAlarmPanelSession).IsConnected)
             {
                 _auto.Set();
+                _session.SetEvent -= SetEvent;
             }
         }
 

@@ -36,13 +36,15 @@ namespace App.RENBELIXServer.Keypad
 
         /// <summary>
         /// Handles the session's SetEvent and releases the gate only when the sending session
-        /// reports it is connected. The sender must be a RENBELIXAlarmPanelSession.
+        /// reports it is connected, and then stops listening to the session. The sender must be a
+        /// RENBELIXAlarmPanelSession.
         /// </summary>
         public void SetEvent(object sender, EventArgs args)
         {
             if((sender as App.RENBELIXServer.Server.RENBELIXAlarmPanelSession).IsConnected)
             {
                 _auto.Set();
+                _session.SetEvent -= SetEvent;
             }
         }
         public void SetResetEvent(AutoResetEvent autoEvent)
