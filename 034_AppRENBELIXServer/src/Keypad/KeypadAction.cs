@@ -82,7 +82,15 @@ namespace App.RENBELIXServer.Keypad
             uint maxKeypad = 0;
             // maxKeypad is written when the lambda runs, before ExecuteRequest's first await, so
             // it is set by the time the check below reads it.
-            ExecuteRequest(()=> _session.VirtualKeypadManager.NumberOfSupportedVirtualKeypads(VirtualKeypadType.LocalTouchpad,out maxKeypad));
+            try
+            {
+                ExecuteRequest(()=> _session.VirtualKeypadManager.NumberOfSupportedVirtualKeypads(VirtualKeypadType.LocalTouchpad,out maxKeypad)).GetAwaiter().GetResult();
+            }
+            catch (System.Exception ex)
+            {
+                _logger.LogError(ex, "Failed to read the number of supported virtual keypads");
+                return false;
+            }
             return maxKeypad != 0;
         }
 
@@ -105,7 +113,7 @@ namespace App.RENBELIXServer.Keypad
             {
                 throw;
             }
-            await Task.Delay(100);
+            await Task.Delay(100).ConfigureAwait(false);
             if (response.ReadWriteResultCode == RequestResultCode.ResultCode_Success)
                 return;
             string[] message = response.ReadWriteResultCode.ToString().Split("_");
