@@ -64,6 +64,7 @@ namespace App.RENBELIXServer.Keypad
                             {
                                 // On failure the handle is released here so later actions are not
                                 // blocked.
+                                Console.WriteLine(ex);
                                 autoEvent.Set();
                             }
                         });

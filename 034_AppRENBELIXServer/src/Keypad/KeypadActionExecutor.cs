@@ -62,13 +62,14 @@ namespace App.RENBELIXServer.Keypad
                         autoEvent.Reset();
                         action.SetResetEvent(autoEvent);
                         // Process the action here
-                        action.SetKeypad();
                         try
                         {
+                            action.SetKeypad();
                             action.Ex();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            Console.WriteLine(ex);
                             autoEvent.Set();
                         }
                     });
