@@ -61,7 +61,8 @@ namespace ProtectorNet.Security
             else
             {
                 var keyFile = File.ReadAllBytes(keyPath);
-                PemReader reader = new(File.OpenText(keyPath));
+                using StreamReader textReader = File.OpenText(keyPath);
+                PemReader reader = new(textReader);
                 _keypair = reader.ReadObject() as AsymmetricCipherKeyPair;
             }
         }
