@@ -76,6 +76,7 @@ namespace App.RENBELIXServer.Server
                 {
                     ExecuteRequest(() => code.WriteAccessCodeLabel(credential, oldName));
                     ExecuteRequest(() => code.WriteAccessCodeValue(credential, oldValue));
+                    throw;
                 }
 
                 return;
