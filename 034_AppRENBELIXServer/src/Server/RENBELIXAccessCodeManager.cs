@@ -52,7 +52,7 @@ namespace App.RENBELIXServer.Server
         /// <summary>
         /// Changes the first code found with this system index, in partition order. It writes the
         /// label, then the value. If either write throws, it writes back the old label and value
-        /// and does not rethrow, so the caller sees no error when that restore succeeds. If the
+        /// and then rethrows the original error. If the
         /// restore itself fails, that exception reaches the caller. No partition holding the index
         /// means nothing is written.
         /// </summary>
@@ -79,6 +79,7 @@ namespace App.RENBELIXServer.Server
                 {
                     ExecuteRequest(() => code.WriteAccessCodeLabel(credential, oldName));
                     ExecuteRequest(() => code.WriteAccessCodeValue(credential, oldValue));
+                    throw;
                 }
                 break;
             }
