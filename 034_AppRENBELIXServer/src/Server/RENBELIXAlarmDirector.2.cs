@@ -92,9 +92,16 @@ namespace App.RENBELIXServer.Server
         /// </summary>
         public async void OnDisconnected(string integrationId)
         {
-            if (_rpcService.TryGetRPC(out IAlarmToWebLink? link))
+            try
             {
-                await link.PanelDisconnected(_session.TenantId, _session.AlarmPanelId, _session.HCPartitionId, _session.CustomerId, _session.IntegrationId);
+                if (_rpcService.TryGetRPC(out IAlarmToWebLink? link))
+                {
+                    await link.PanelDisconnected(_session.TenantId, _session.AlarmPanelId, _session.HCPartitionId, _session.CustomerId, _session.IntegrationId);
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Failed to report disconnect of Alarm Panel {IntegrationId}", integrationId);
             }
         }
 
@@ -302,12 +309,13 @@ namespace App.RENBELIXServer.Server
                 // Create the Virtual keypad
                 virtualKeypadManager.CreateVirtualKeypad(VirtualKeypadType.TwoLineMasterQwerty, out IVirtualKeypad virtualKeypad);
                 // Keypad 1 is configured in transparent mode. Any failure leaves the session's
-                // keypad manager unset, with no log.
+                // keypad manager unset and is logged.
                 virtualKeypad.Configure(1, VirtualKeypadMode.TransparentMode);
                 _session.VirtualKeypadManager = virtualKeypadManager;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _logger.LogError(ex, "Failed to set up virtual keypad on Alarm Panel {IntegrationId}", _session.IntegrationId);
                 return;
             }
         }

@@ -474,7 +474,7 @@ namespace App.RENBELIXServer.Server
         /// <summary>
         /// Reads the panel again from the web server to get its master code, then sets up one
         /// virtual keypad. An empty or "Login Failed" reply returns before any keypad work. Any exception during
-        /// keypad setup is swallowed, and the session keeps its previous VirtualKeypadManager.
+        /// keypad setup is logged, and the session keeps its previous VirtualKeypadManager.
         /// </summary>
         public async Task RefreshVirtualKeypadAsync()
         {
@@ -505,8 +505,10 @@ namespace App.RENBELIXServer.Server
                 // manager whose keypad failed to configure.
                 _session.VirtualKeypadManager = keypadManager;
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Failed to set up virtual keypad on Alarm Panel {IntegrationId}", _session.IntegrationId);
+            }
         }
     }
 }
