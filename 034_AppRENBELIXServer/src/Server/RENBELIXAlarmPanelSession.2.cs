@@ -250,6 +250,7 @@ namespace App.RENBELIXServer.Server
         public void SetupSecurityBase(string installerCode)
         {
             _logger.LogTrace("Creating Security Base");
+            lock (Lock) {
             // If creation fails the session keeps running without security-base notifications.
             // Only a later identification with SecurityBase still null tries again.
             SecurityBase = _sdk.CreateSecurityBase(ProtocolType.ITv2);
@@ -271,6 +272,7 @@ namespace App.RENBELIXServer.Server
             _logger.LogTrace("Subscribing to SecurityBase");
             SecurityBase.GeneralNotificationEvent += _eventProcessor.SecurityBase_GeneralNotificationEvent;
             SecurityBase.DataUpdateNotificationEvent += _eventProcessor.SecurityBase_DataUpdateNotificationEvent;
+            }
 
         }
 
@@ -386,6 +388,7 @@ namespace App.RENBELIXServer.Server
         /// </summary>
         private async void Channel_EventNotificationEvent(IChannel ptrSender, string strText, ChannelEvent flgNotification)
         {
+            try {
             switch (flgNotification)
             {
                 case ChannelEvent.CloseGraceful:
@@ -480,6 +483,11 @@ namespace App.RENBELIXServer.Server
                 default:
                     _logger.LogTrace("RENBELIX Panel {0} Channel Event {1}", Id, flgNotification);
                     break;
+            }
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "RENBELIX Panel {0} Channel Event {1} failed", Id, flgNotification);
             }
            
         }
