@@ -49,6 +49,7 @@ namespace App.RENBELIXServer.Server
         public string MasterCode { get; protected set; }
 
         private bool disposedValue;
+        private int disposeStarted;
 
         /// <summary>
         /// The director and event processor are given a back-reference to this session here, so
@@ -73,7 +74,7 @@ namespace App.RENBELIXServer.Server
         
         protected virtual void Dispose(bool disposing)
         {
-            if (!disposedValue)
+            if (!disposedValue && System.Threading.Interlocked.Exchange(ref disposeStarted, 1) == 0)
             {
                 if (disposing)
                 {
@@ -378,7 +379,8 @@ namespace App.RENBELIXServer.Server
             catch (Exception e)
             {
                 _logger.LogError(e, "Failed to send data to {0}, disconnecting.", Id);
-                Dispose();
+                // The caller may hold Lock, so the disposal waits for it on the thread pool.
+                _ = Task.Run(() => Dispose());
             }
         }
 
@@ -394,10 +396,18 @@ namespace App.RENBELIXServer.Server
                 case ChannelEvent.CloseGraceful:
                 case ChannelEvent.CloseGracefulAck:
                     _logger.LogTrace("RENBELIX Panel {0} closed", Id);
-                    // Only the channel is released here, and the session stays alive. Later ticks
-                    // and received data skip the null channel.
-                    Channel.Dispose();
-                    Channel = null;
+                    // Only the security base and the channel are released here, under Lock off the
+                    // callback thread, and the session stays alive. Later ticks and received data
+                    // skip the null channel.
+                    _ = Task.Run(() =>
+                    {
+                        lock (Lock)
+                        {
+                            DisconnectSecurityBase();
+                            Channel?.Dispose();
+                            Channel = null;
+                        }
+                    });
                     break;
                 case ChannelEvent.PeerIdentified:
                     _logger.LogTrace("Peer is identified : {0}", Channel.PeerIdentifier);

@@ -124,14 +124,14 @@ public class RENBELIXAlarmPanelSession : IUDPSession ,IDisposable
     private readonly object Lock = new object();
 
     /// <summary>
-    /// The body runs once, guarded by disposedValue. On the Dispose path the timer stops first so
+    /// The body runs once, guarded by disposedValue and disposeStarted. On the Dispose path the timer stops first so
     /// that no tick overlaps the teardown, handlers are unhooked, and the channel is disposed under
     /// the lock. Server removal, offline status and the director's disconnect run on both the
     /// Dispose and the finalizer paths.
     /// </summary>
     protected virtual void Dispose(bool disposing)
     {
-        if (!disposedValue)
+        if (!disposedValue && System.Threading.Interlocked.Exchange(ref disposeStarted, 1) == 0)
         {
             if (disposing)
             {
@@ -162,6 +162,7 @@ public class RENBELIXAlarmPanelSession : IUDPSession ,IDisposable
     }
 
     private bool disposedValue;
+    private int disposeStarted;
 
     // This code added to correctly implement the disposable pattern.
     public void Dispose()
@@ -329,26 +330,31 @@ public class RENBELIXAlarmPanelSession : IUDPSession ,IDisposable
     /// </summary>
     public void SetupSecurityBase(string installerCode)
     {
-
-        _logger.LogTrace("Creating Security Base");
-        SecurityBase = _sdk.CreateSecurityBase(BRAVEBEX.RENBELIX_InteractiveSDK.ProtocolType.ITv2);
-        if (SecurityBase == null)
+        lock (Lock)
         {
-            _logger.LogWarning("Failed to create SecurityBase for {0}", Id);
-            return;
-        }
+            if (Channel == null)
+                return;
 
-        _logger.LogTrace("Adding Channel to SecurityBase");
-        SecurityBase.AddChannel(Channel);
-        if (!string.IsNullOrEmpty(installerCode)){
-            _logger.LogTrace("Adding InstallerCode to SecurityBase");
-            SecurityBase.InstallerCredentials = _sdk.CreateAccessCredentials(AccessCredentialsType.PlainText);
-            SecurityBase.InstallerCredentials.CredentialsString = installerCode;
+            _logger.LogTrace("Creating Security Base");
+            SecurityBase = _sdk.CreateSecurityBase(BRAVEBEX.RENBELIX_InteractiveSDK.ProtocolType.ITv2);
+            if (SecurityBase == null)
+            {
+                _logger.LogWarning("Failed to create SecurityBase for {0}", Id);
+                return;
+            }
+
+            _logger.LogTrace("Adding Channel to SecurityBase");
+            SecurityBase.AddChannel(Channel);
+            if (!string.IsNullOrEmpty(installerCode)){
+                _logger.LogTrace("Adding InstallerCode to SecurityBase");
+                SecurityBase.InstallerCredentials = _sdk.CreateAccessCredentials(AccessCredentialsType.PlainText);
+                SecurityBase.InstallerCredentials.CredentialsString = installerCode;
+            }
+            
+            _logger.LogTrace("Subscribing to SecurityBase");
+            SecurityBase.GeneralNotificationEvent += _eventProcessor.SecurityBase_GeneralNotificationEventAsync;
+            SecurityBase.DataUpdateNotificationExtEvent += _eventProcessor.SecurityBase_DataUpdateNotificationEvent;
         }
-        
-        _logger.LogTrace("Subscribing to SecurityBase");
-        SecurityBase.GeneralNotificationEvent += _eventProcessor.SecurityBase_GeneralNotificationEventAsync;
-        SecurityBase.DataUpdateNotificationExtEvent += _eventProcessor.SecurityBase_DataUpdateNotificationEvent;
     }
 
     /// <summary>
@@ -443,8 +449,8 @@ public class RENBELIXAlarmPanelSession : IUDPSession ,IDisposable
 
     /// <summary>
     /// Sends each encrypted packet to the panel's endpoint over the server's shared socket. A short
-    /// write or socket error disposes the session. This can happen while the caller holds Lock;
-    /// Monitor locks are re-entrant, so Dispose's own lock on the same thread does not block.
+    /// write or socket error disposes the session. This can happen while the caller holds Lock,
+    /// so the disposal runs on the thread pool and waits for the lock to be released.
     /// </summary>
     void Channel_SendDataPacketEvent(IChannel? ptrSender, string? strText, ChannelEvent flgNotification, byte[]? bufData)
     {
@@ -456,7 +462,7 @@ public class RENBELIXAlarmPanelSession : IUDPSession ,IDisposable
         catch (Exception e)
         {
             _logger.LogError(e, "Failed to send data to {0}, disconnecting.", Id);
-            this.Dispose();
+            _ = Task.Run(() => this.Dispose());
         }
     }
 
@@ -470,13 +476,21 @@ public class RENBELIXAlarmPanelSession : IUDPSession ,IDisposable
         {
             switch (flgNotification)
             {
-                // Disposing and clearing Channel stops the tick and ProcessReceivedData from using
-                // it; the session itself is not disposed here.
+                // Detaching the security base, then disposing and clearing Channel under Lock off
+                // the callback thread, stops the tick and ProcessReceivedData from using it; the
+                // session itself is not disposed here.
                 case ChannelEvent.Closed:
                 case ChannelEvent.Disconnected:
                     _logger.LogTrace("RENBELIX Panel {0} closed", Id);
-                    Channel.Dispose();
-                    Channel = null;
+                    _ = Task.Run(() =>
+                    {
+                        lock (Lock)
+                        {
+                            DisconnectSecurityBase();
+                            Channel?.Dispose();
+                            Channel = null;
+                        }
+                    });
                     break;
 
                 // strText carries the panel's integration identifier, which the director resolves
@@ -543,7 +557,7 @@ public class RENBELIXAlarmPanelSession : IUDPSession ,IDisposable
                         // but don't let failures here prevent cleanup.
                         try
                         {
-                            Console.WriteLine(strText, ptrSender, flgNotification);
+                            Console.WriteLine("{0} {1} {2}", strText, ptrSender, flgNotification);
                             _director.OnDisconnected(strText);
                             await _director.PanelNotification("ALARM_PANEL_STATUS", "OFFLINE");
                             await _director.TriggerAlarmPanel(AlarmPanel.Id, AlarmPanelTriggers.Offline);
