@@ -29,6 +29,7 @@ namespace App.RENBELIXServer.Server
     public class RENBELIXAlarmUDPServer : AbstractUDPServer
     {
         private InteractiveSDK _sdk;
+        private readonly ConcurrentDictionary<IUDPSession, IServiceScope> _sessionScopes = new ConcurrentDictionary<IUDPSession, IServiceScope>();
         public ConcurrentDictionary<string, IUDPSession> Clients => _clients;
 
         public RENBELIXAlarmUDPServer(ILogger<RENBELIXAlarmUDPServer> logger, IServiceScopeFactory serviceScopeFactory) : base(logger, serviceScopeFactory) { }
@@ -53,12 +54,13 @@ namespace App.RENBELIXServer.Server
             _logger.LogInformation("Creating new session for {0}", id);
 
             // The scope is not disposed here, so the session and its scoped services outlive this
-            // call.
+            // call; RemoveSession disposes it.
             var scope = _serviceScopeFactory.CreateScope();
             var session = scope.ServiceProvider.GetRequiredService<RENBELIXAlarmPanelSession>();
 
             session.Setup(_sdk, id, endpoint, this.listener);
             session.RemoveSession += RemoveSession;
+            _sessionScopes[session] = scope;
 
             return session;
         }
@@ -79,8 +81,8 @@ namespace App.RENBELIXServer.Server
         }
 
         /// <summary>
-        /// async void because it handles the session's RemoveSession event. An exception thrown by
-        /// PanelDisconnected is not observed by the raiser.
+        /// async void because it handles the session's RemoveSession event, so an exception thrown
+        /// by PanelDisconnected is logged here.
         /// </summary>
         public async void RemoveSession(object sender, EventArgs args)
         {
@@ -88,11 +90,23 @@ namespace App.RENBELIXServer.Server
             // session out notifies the web side.
             if (_clients.Remove((sender as RENBELIXAlarmPanelSession).Id, out var session))
             {
-                var renbelixSession = session as RENBELIXAlarmPanelSession;
-                if (renbelixSession != null && renbelixSession.TryGetWebLink(out IAlarmToWebLink alarmWebLink))
-                    await alarmWebLink.PanelDisconnected(renbelixSession.TenantId, renbelixSession.AlarmPanelId, renbelixSession.HCPartitionId, renbelixSession.CustomerId, renbelixSession.IntegrationId);
+                try
+                {
+                    var renbelixSession = session as RENBELIXAlarmPanelSession;
+                    if (renbelixSession != null && renbelixSession.TryGetWebLink(out IAlarmToWebLink alarmWebLink))
+                        await alarmWebLink.PanelDisconnected(renbelixSession.TenantId, renbelixSession.AlarmPanelId, renbelixSession.HCPartitionId, renbelixSession.CustomerId, renbelixSession.IntegrationId);
 
-                _logger.LogInformation("session {0} is removed.", session.Id);
+                    _logger.LogInformation("session {0} is removed.", session.Id);
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError("Failed to notify disconnect of session {0}: {1}", session.Id, ex.Message);
+                }
+                finally
+                {
+                    if (_sessionScopes.TryRemove(session, out var scope))
+                        scope.Dispose();
+                }
             }
             else
                 _logger.LogInformation("Failed to remove the session");
