@@ -67,6 +67,7 @@ public class RENBELIXAlarmUDPServer : AbstractUDPServer
 
         session.Setup(_sdk, id, endpoint, listener);
         session.RemoveSession += RemoveSession;
+        session.RemoveSession += (s, e) => scope.Dispose();
         return session;
     }
 
