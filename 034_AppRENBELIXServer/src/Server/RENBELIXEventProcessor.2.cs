@@ -112,13 +112,13 @@ namespace App.RENBELIXServer.Server
                                             string vals = alarms.Aggregate(EnumToString(partition.PartitionStateData.PartitionAlarm), (t, n) => t + ":" + n);
 
                                             await _director.PartitionNotification(partition.SystemIndex, "ALARM_PARTITION_ALARM_STATE", new string[] { vals });
-                                            // The trigger takes the armed-state trigger, not the
-                                            // alarm state, together with the alarm sources. Value
+                                            // The trigger takes the alarm-state trigger together
+                                            // with the alarm sources. Value
                                             // throws if any alarm type maps to no source, and that
                                             // ends this update through the outer catch.
                                             await _director.TriggerAlarmPartition(
                                                 (int)partition.SystemIndex,
-                                                ConvertArmStateToTrigger(partition.PartitionStateData.PartitionArmed),
+                                                ConveretAlarmStateToTrigger(partition.PartitionStateData.PartitionAlarm),
                                                 partition.AlarmTypes.Select(e => e.FromRENBELIX().Value).ToArray()
                                             );
                                         }

@@ -218,8 +218,8 @@ namespace App.RENBELIXServer.Server
                                             // out.
                                             await _director.TriggerAlarmPartition(
                                                 (int)partition.SystemIndex,
-                                                ConvertArmStateToTrigger(
-                                                    partition.PartitionStateData.PartitionArmed),
+                                                ConveretAlarmStateToTrigger(
+                                                    partition.PartitionStateData.PartitionAlarm),
                                                 partition.AlarmTypes.Select(e => 
                                                                 e.FromRENBELIX().Value).ToArray(), 
                                                 null);
@@ -694,9 +694,9 @@ namespace App.RENBELIXServer.Server
         /// <summary>
         /// Compares the incoming alarm types with the stored flags. A type whose enum name ends in
         /// Restore clears; any other type raises. Types that FromRENBELIX cannot map are skipped. Both
-        /// checks use the original currentAlarm, not the running result. So a raise repeated in the
-        /// array is listed once per occurrence, and a raise plus a restore for a source not yet
-        /// stored leave it set. Example: current holds Fire. A mapped raise for Police adds Police
+        /// checks use the running result, not the original currentAlarm. So a raise repeated in the
+        /// array is listed once, and a raise followed by a restore for a source not yet stored
+        /// leaves it clear. Example: current holds Fire. A mapped raise for Police adds Police
         /// to CurrentAlarms and NewAlarms. A restore mapping to Fire clears Fire from CurrentAlarms
         /// without listing it as restored.
         /// </summary>
@@ -715,12 +715,12 @@ namespace App.RENBELIXServer.Server
                 if (!cvAlarm.HasValue) continue;
                 // A raise is reported only when the source is not already stored, so an alarm that
                 // is already active is not announced again.
-                if (!currentAlarm.HasFlag(cvAlarm) && !isReset)
+                if (!results.CurrentAlarms.HasFlag(cvAlarm) && !isReset)
                 {
                     results.CurrentAlarms |= cvAlarm.Value;
                     results.NewAlarms.Add(cvAlarm.Value);
                 }
-                else if (currentAlarm.HasFlag(cvAlarm) && isReset)
+                else if (results.CurrentAlarms.HasFlag(cvAlarm) && isReset)
                 {
                     // A restore acts only when the source is currently stored. A restore for a
                     // source that was never raised changes nothing.
