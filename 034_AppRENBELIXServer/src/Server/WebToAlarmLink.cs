@@ -66,15 +66,15 @@ namespace App.RENBELIXServer.Server
                     {
                         continue;
                     }
-                    // The break only leaves the current partition. The next partition compares
-                    // against the already updated master code, so further matches are unlikely.
+                    // The first code written ends the update, as later partitions would be checked
+                    // against the new master code with the old credential.
                     if (code.Value == session.AlarmPanel.MasterCode)
                     {
-                        code.SetValue(credential, newCode);
-                        // The stored master code is updated locally without checking the result of
-                        // SetValue. Every later command builds its credential from this value.
+                        await ExecuteRequest(() => code.SetValue(credential, newCode));
+                        // The stored master code is updated locally only after SetValue succeeds.
+                        // Every later command builds its credential from this value.
                         session.AlarmPanel.MasterCode = newCode;
-                        break;
+                        return;
                     }
                 }
 
@@ -224,10 +224,11 @@ namespace App.RENBELIXServer.Server
             await ExecuteRequest(() =>
             {
                 // The attribute is set on the in-memory zone, written to the panel, then
-                // refreshed. Only the refresh result decides success, so the write's own result is
-                // never checked.
+                // refreshed. A failed write is returned as the result before any refresh.
                 renbelixZone.Attributes.BypassEnable = state ? ZoneAttributesBypassEnableState.Enabled : ZoneAttributesBypassEnableState.Disabled;
-                renbelixZone.Attributes.WriteZoneAttributes(accessCred);
+                var writeResult = renbelixZone.Attributes.WriteZoneAttributes(accessCred);
+                if (writeResult.ReadWriteResultCode != RequestResultCode.Success)
+                    return writeResult;
                 return renbelixZone.Refresh(accessCred);
             });
             // The match is on SystemIndex and panel only, not partition. If no row matches, the
@@ -250,7 +251,9 @@ namespace App.RENBELIXServer.Server
             await ExecuteRequest(() =>
             {
                 renbelixZone.Attributes.ChimeFunction = state ? ZoneAttributesChimeFunctionState.Enabled : ZoneAttributesChimeFunctionState.Disabled;
-                renbelixZone.Attributes.WriteZoneAttributes(accessCred);
+                var writeResult = renbelixZone.Attributes.WriteZoneAttributes(accessCred);
+                if (writeResult.ReadWriteResultCode != RequestResultCode.Success)
+                    return writeResult;
                 return renbelixZone.Refresh(accessCred);
             });
         }
@@ -341,8 +344,8 @@ namespace App.RENBELIXServer.Server
             if (numberOfSupportedVirtualKeypads < 1)
                 throw new Exception(string.Format(Validation.AlarmZoneNotFound, partitionIndex, integrationId));
             IVirtualKeypad keypad = null;
-            // Only one virtual keypad is ever made, configured for the partition of the first
-            // call. Later calls reuse keypad 0 whatever partitionIndex they pass.
+            // Only one virtual keypad is ever made. Later calls reuse keypad 0 and configure it
+            // for the partitionIndex they pass when it is bound to another one.
             if (keypadManager.VirtualKeypads.Count() < 1)
             {
                 keypadManager.CreateVirtualKeypad(VirtualKeypadType.IP100, out keypad);
@@ -351,6 +354,8 @@ namespace App.RENBELIXServer.Server
             else
             {
                 keypad = keypadManager.VirtualKeypads[0];
+                if (keypad.Partition != (uint)partitionIndex)
+                    keypad.Configure((uint)partitionIndex, keypad.Mode);
             }
 
             return keypad;
