@@ -64,9 +64,8 @@ namespace App.RENBELIXServer.WebToRENBELIX
             // read access code indexes
             IAccessCredentials credential = session.CreateAccessCredential(session.AlarmPanel.MasterCode);
             // Freshens each code and skips codes whose read fails. It stops at the first code
-            // equal to the master code and returns that code's Freshen result, not the SetValue
-            // result. With no codes it returns null; with no match it returns the last Freshen
-            // result.
+            // equal to the master code and returns the SetValue result. With no match it returns
+            // null.
             IRequestResult getAllCodes(IPartition partition, IAccessCredentials credential)
             {
                 IRequestResult ret = null;
@@ -81,20 +80,29 @@ namespace App.RENBELIXServer.WebToRENBELIX
                     if (code.Value == session.AlarmPanel.MasterCode)
                     {
                         // write access codes
-                        code.SetValue(credential, newCode);
+                        ret = code.SetValue(credential, newCode);
+                        if (ret.ReadWriteResultCode != RequestResultCode.Request_Ok)
+                        {
+                            return ret;
+                        }
                         session.AlarmPanel.MasterCode = newCode;
                         return ret;
                     }
                 }
-                return ret;
+                return null;
             }
 
             // get user code to update
             foreach (var partition in session.SecurityBase.PartitionManager.Partitions)
             {
-                // The result of each partition's search is not used, so a failed read or write
-                // raises nothing here.
-                getAllCodes(partition, credential);
+                // A failed write raises an exception here. The first code written ends the search,
+                // as the codes of later partitions are then checked against the new master code.
+                var result = getAllCodes(partition, credential);
+                if (result != null)
+                {
+                    await ExecuteRequest(() => result);
+                    return;
+                }
             }
         }
 
@@ -256,7 +264,7 @@ namespace App.RENBELIXServer.WebToRENBELIX
 
         /// <summary>
         /// ToRENBELIX converts the front-end key to the SDK key. The press goes to the keypad GetKeyPad
-        /// returns, which may be configured for another partition.
+        /// returns, configured for partitionIndex.
         /// </summary>
         public async Task KeyPressed(string integrationId, int partitionIndex, AlarmKeypad key)
         {
@@ -294,9 +302,9 @@ namespace App.RENBELIXServer.WebToRENBELIX
             var accessCred = renbelixSession.CreateAccessCredential(renbelixSession.AlarmPanel.MasterCode);
             var renbelixZone = GetRENBELIXZone(integrationId, partitionIndex, zoneIndex);
             // Changes the zone's local attributes, writes them to the panel and then refreshes the
-            // zone. Only the refresh result is checked by ExecuteRequest; the write's result is
-            // discarded.
-            await ExecuteRequest(() => { renbelixZone.Attributes.BypassEnable = state ? ZoneAttributesBypassEnableState.On : ZoneAttributesBypassEnableState.Off; renbelixZone.Attributes.WriteZoneAttributes(accessCred);return renbelixZone.Refresh(accessCred); });
+            // zone. A failed write is returned to ExecuteRequest; otherwise the refresh result is
+            // checked.
+            await ExecuteRequest(() => { renbelixZone.Attributes.BypassEnable = state ? ZoneAttributesBypassEnableState.On : ZoneAttributesBypassEnableState.Off; var writeResult = renbelixZone.Attributes.WriteZoneAttributes(accessCred); if (writeResult.ReadWriteResultCode != RequestResultCode.Request_Ok) return writeResult; return renbelixZone.Refresh(accessCred); });
         }
 
         public async Task SetZoneChimeFunctionEnableAsync(string integrationId, int partitionIndex, int zoneIndex, bool state)
@@ -306,7 +314,7 @@ namespace App.RENBELIXServer.WebToRENBELIX
             var renbelixZone = GetRENBELIXZone(integrationId, partitionIndex, zoneIndex);
             // Same sequence as the bypass-enable setter, applied to the zone's chime function
             // attribute.
-            await ExecuteRequest(() => { renbelixZone.Attributes.ChimeFunction = state ? ZoneAttributesChimeFunctionState.On : ZoneAttributesChimeFunctionState.Off; renbelixZone.Attributes.WriteZoneAttributes(accessCred); return renbelixZone.Refresh(accessCred); });
+            await ExecuteRequest(() => { renbelixZone.Attributes.ChimeFunction = state ? ZoneAttributesChimeFunctionState.On : ZoneAttributesChimeFunctionState.Off; var writeResult = renbelixZone.Attributes.WriteZoneAttributes(accessCred); if (writeResult.ReadWriteResultCode != RequestResultCode.Request_Ok) return writeResult; return renbelixZone.Refresh(accessCred); });
         }
 
         /// <summary>
@@ -435,7 +443,8 @@ namespace App.RENBELIXServer.WebToRENBELIX
         /// <summary>
         /// Throws when the panel reports no support for LCD addressable virtual keypads. A keypad
         /// is created and configured for partitionIndex only when none exists yet. Otherwise the
-        /// first existing keypad is reused as it is, so partitionIndex has no effect on it.
+        /// first existing keypad is reused, and configured for partitionIndex in its own mode when
+        /// it is bound to another partition.
         /// </summary>
         private IVirtualKeypad GetKeyPad(string integrationId, int partitionIndex)
         {
@@ -455,6 +464,8 @@ namespace App.RENBELIXServer.WebToRENBELIX
             else
             {
                 keypad = manager.VirtualKeypads[0];
+                if (keypad.Partition != (uint)partitionIndex)
+                    keypad.Configure((uint)partitionIndex, keypad.Mode);
             }
 
             return keypad;
