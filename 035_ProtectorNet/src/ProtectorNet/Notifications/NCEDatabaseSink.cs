@@ -105,17 +105,15 @@ namespace ProtectorNet.Notifications
         }
 
         /// <summary>
-        /// With finishWork the buffer stays open and the loop keeps draining queued items. Without
-        /// it, Complete stops the buffer from offering further items, so OutputAvailableAsync turns
-        /// false and the loop ends.
+        /// Complete stops the buffer from taking further items, so OutputAvailableAsync turns
+        /// false once the queued items are drained and the loop ends.
         /// </summary>
         public Task Shutdown(bool finishWork)
         {
             IsInitialized = false;
             Disabled = true;
             _blockAdd = true;
-            if (!finishWork)
-                _buffer.Complete();
+            _buffer.Complete();
 
             return Task.FromResult(true);
         }
@@ -238,7 +236,7 @@ namespace ProtectorNet.Notifications
         {
             // Until shutdown the loop waits for items even while the buffer is empty. After
             // shutdown it keeps going only while output is still available.
-            while (!_blockAdd || await source.OutputAvailableAsync())
+            while (await source.OutputAvailableAsync())
             {
                 var msg = await source.ReceiveAsync();
 
