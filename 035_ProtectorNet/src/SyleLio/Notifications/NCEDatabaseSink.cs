@@ -51,8 +51,7 @@ namespace ProtectorNet.Notifications
 
 		readonly NotificationPurger _notificationPurger;
 		/// <summary>
-		/// Set by Shutdown. After that, Execute rejects new items and ConsumeAsync stops looping
-		/// once no more output is available.
+		/// Set by Shutdown. After that, Execute rejects new items.
 		/// </summary>
 		bool _blockAdd;
 
@@ -115,8 +114,8 @@ namespace ProtectorNet.Notifications
 		}
 
 		/// <summary>
-		/// When finishWork is false, completing the buffer lets OutputAvailableAsync report false
-		/// once the buffer is drained, which ends the consumer loop.
+		/// Completing the buffer lets OutputAvailableAsync report false once the buffer is
+		/// drained, which ends the consumer loop.
 		/// </summary>
 		public Task Shutdown(bool finishWork)
 		{
@@ -124,8 +123,7 @@ namespace ProtectorNet.Notifications
 			Disabled = true;
 			_blockAdd = true;
 
-			if (!finishWork)
-				_buffer.Complete();
+			_buffer.Complete();
 			
 			return Task.FromResult(true);
 		}
@@ -287,8 +285,8 @@ namespace ProtectorNet.Notifications
 					msg.Notification.Id = recordId;
 
 					// TrySetResult does not throw if the result was already set. If an insert
-					// fails, this line is not reached, and the exception is logged by
-					// ConsumeAsync.
+					// fails, this line is not reached, and ConsumeAsync logs the exception and
+					// sets it on OnSaved.
 					msg.OnSaved.TrySetResult(recordId);
 				}
 			}
@@ -298,12 +296,12 @@ namespace ProtectorNet.Notifications
 
 		/// <summary>
 		/// Catches and logs each item's failure, so one bad notification does not stop the loop.
-		/// The loop keeps waiting for work until Shutdown sets _blockAdd; after that, it drains
-		/// whatever output is still available and then returns.
+		/// The loop keeps waiting for work until Shutdown completes the buffer; after that, it
+		/// drains whatever output is still available and then returns.
 		/// </summary>
 		private async Task<ISourceBlock<ProcessedNotification>> ConsumeAsync(ISourceBlock<ProcessedNotification> source)
 		{
-			while (!_blockAdd || await source.OutputAvailableAsync())
+			while (await source.OutputAvailableAsync())
 			{
 				ProcessedNotification msg = await source.ReceiveAsync();
 
@@ -314,6 +312,7 @@ namespace ProtectorNet.Notifications
 				catch (Exception ex)
 				{
 					_log.LogError(ex, $"Error saving notification: {ex.Message}");
+					msg.OnSaved.TrySetException(ex);
 				}
 
 			}
