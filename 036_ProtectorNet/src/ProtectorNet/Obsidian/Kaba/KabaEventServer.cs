@@ -199,9 +199,9 @@ namespace ProtectorNet.Obsidian.Kaba
             // before Refreshing became visible as true.
             CancellationToken token = state.RefreshCts!.Token;
             // Fire-and-forget: the caller gets a snapshot right away, typically Refreshing = true
-            // with 0 of 0 completed. Passing the token to Task.Run also means a cancel issued
-            // before the task starts prevents it from running at all.
-            _ = Task.Run(() => RunRefreshAllDoorStatuses(tenantId, session, state, token), token);
+            // with 0 of 0 completed. The token is not given to Task.Run, so a cancel issued
+            // before the task starts still lets it run and observe the cancellation itself.
+            _ = Task.Run(() => RunRefreshAllDoorStatuses(tenantId, session, state, token));
 
             return Snapshot(state);
         }
