@@ -111,10 +111,18 @@ namespace ProtectorNet.Obsidian
 
             // Features receive this client before the hub connection starts, but OnAuthorized is
             // raised only after the server accepts the login.
-            foreach (var feature in _features)
-                await feature.StartAsync(this, cancellationToken);
+            try
+            {
+                foreach (var feature in _features)
+                    await feature.StartAsync(this, cancellationToken);
 
-            await this.Connection.StartAsync(cancellationToken);
+                await this.Connection.StartAsync(cancellationToken);
+            }
+            catch
+            {
+                await StopAsync(CancellationToken.None);
+                throw;
+            }
             // On a false login the connection stays open but _authorized stays false.
             if (!await LoginAsync(credentials))
             {
@@ -179,6 +187,7 @@ namespace ProtectorNet.Obsidian
 
             if (!await LoginAsync(creds))
             {
+                _authorized = false;
                 _logger.LogError("Failed to login to SignalR connection");
                 return;
             }
