@@ -12,6 +12,7 @@ namespace ProtectorNet.Obsidian
     {
         private readonly IPathLocator _pathLocator;
         private readonly ILogger<ChatHistoryStore> _logger;
+        private static readonly object _fileLock = new object();
 
         public ChatHistoryStore(IPathLocator pathLocator, ILogger<ChatHistoryStore> logger)
         {
@@ -30,9 +31,12 @@ namespace ProtectorNet.Obsidian
             try
             {
 
-                var chatHistories = ReadChatHistoryFromFile(tenantId); // Read existing chat history
-                chatHistories.Add(chatHistory); // Add new chat history
-                return WriteChatHistoryToFile(tenantId, chatHistories); // Write the updated chat history to the file
+                lock (_fileLock)
+                {
+                    var chatHistories = ReadChatHistoryFromFile(tenantId); // Read existing chat history
+                    chatHistories.Add(chatHistory); // Add new chat history
+                    return WriteChatHistoryToFile(tenantId, chatHistories); // Write the updated chat history to the file
+                }
             
             }
             catch (Exception ex)
@@ -53,18 +57,21 @@ namespace ProtectorNet.Obsidian
         {
             try
             {
-                List<ChatHistory> chatHistories = ReadChatHistoryFromFile(tenantId); // Read existing chat history
-                if (chatHistories.Count() > 0) // Check if there are any chat history
+                lock (_fileLock)
                 {
-                    ChatHistory? chatHistory = chatHistories.Where(e => e.ChatHistoryId == chatHistoryId && e.AdministratorId == adminId).FirstOrDefault(); // Find the chat history to delete for the admin
-
-                    if (chatHistory != null)
+                    List<ChatHistory> chatHistories = ReadChatHistoryFromFile(tenantId); // Read existing chat history
+                    if (chatHistories.Count() > 0) // Check if there are any chat history
                     {
-                        chatHistories.Remove(chatHistory); // Remove the chat history
-                        return WriteChatHistoryToFile(tenantId, chatHistories); // Write the updated chat history to the file
+                        ChatHistory? chatHistory = chatHistories.Where(e => e.ChatHistoryId == chatHistoryId && e.AdministratorId == adminId).FirstOrDefault(); // Find the chat history to delete for the admin
+
+                        if (chatHistory != null)
+                        {
+                            chatHistories.Remove(chatHistory); // Remove the chat history
+                            return WriteChatHistoryToFile(tenantId, chatHistories); // Write the updated chat history to the file
+                        }
                     }
+                    return false; // Return false if the chat history was not found
                 }
-                return false; // Return false if the chat history was not found
             }
             catch (Exception ex)
             {
@@ -85,19 +92,22 @@ namespace ProtectorNet.Obsidian
         {
             try
             {
-                List<ChatHistory> chatHistories = ReadChatHistoryFromFile(tenantId); // Read existing chat history
-                if (chatHistories != null && chatHistories.Count() > 0) // Check if there are any chat history
+                lock (_fileLock)
                 {
-                    ChatHistory? chatHistory = chatHistories.Where(e => e.ChatHistoryId == chatHistoryId && e.AdministratorId == adminId).FirstOrDefault(); // Find the chat history to update for the admin
-
-                    if(chatHistory != null)
+                    List<ChatHistory> chatHistories = ReadChatHistoryFromFile(tenantId); // Read existing chat history
+                    if (chatHistories != null && chatHistories.Count() > 0) // Check if there are any chat history
                     {
-                        chatHistories.Remove(chatHistory);  // Remove the existing chat history
-                        chatHistories.Add(updateChatHistory);   // Add the updated chat history
-                        return WriteChatHistoryToFile(tenantId, chatHistories); // Write the updated chat history to the file
+                        ChatHistory? chatHistory = chatHistories.Where(e => e.ChatHistoryId == chatHistoryId && e.AdministratorId == adminId).FirstOrDefault(); // Find the chat history to update for the admin
+
+                        if(chatHistory != null)
+                        {
+                            chatHistories.Remove(chatHistory);  // Remove the existing chat history
+                            chatHistories.Add(updateChatHistory);   // Add the updated chat history
+                            return WriteChatHistoryToFile(tenantId, chatHistories); // Write the updated chat history to the file
+                        }
                     }
+                    return false; // Return false if the chat history was not found
                 }
-                return false; // Return false if the chat history was not found
             }
             catch (Exception ex)
             {
@@ -120,7 +130,9 @@ namespace ProtectorNet.Obsidian
                 {
                     return new List<ChatHistory>();
                 }
-                List<ChatHistory> chatHistories = ReadChatHistoryFromFile(tenantId);
+                List<ChatHistory> chatHistories;
+                lock (_fileLock)
+                    chatHistories = ReadChatHistoryFromFile(tenantId);
                 if (chatHistories != null && chatHistories.Count() > 0)
                 {
                     var adminChatHistory = chatHistories.Where(e => e.AdministratorId == adminId);
@@ -196,7 +208,7 @@ namespace ProtectorNet.Obsidian
             catch(Exception ex)
             {
                 _logger.LogError(ex.Message);
-                return new List<ChatHistory>();
+                throw;
             }
         }
 
