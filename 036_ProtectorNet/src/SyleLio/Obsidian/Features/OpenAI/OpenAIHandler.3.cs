@@ -410,10 +410,11 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
                 using var db = await _tenantDatabaseLocator.LocateDatabase(_tenantId);
 
                 // AsEnumerable moves the filtering into memory, where the case-insensitive
-                // Contains overload runs. The first partition whose name contains the fragment is
-                // chosen, so "Main" could match "Main Campus".
-                var partition = db.Partitions.FilterSoftDeleted().AsEnumerable()
-                                  .FirstOrDefault(e => e.Name.Contains(o!.Partition, StringComparison.OrdinalIgnoreCase));
+                // Contains overload runs. An exact name wins; otherwise the first partition whose
+                // name contains the fragment is chosen.
+                var partitions = db.Partitions.FilterSoftDeleted().AsEnumerable().ToList();
+                var partition = partitions.FirstOrDefault(e => e.Name.Equals(o!.Partition, StringComparison.OrdinalIgnoreCase))
+                                ?? partitions.FirstOrDefault(e => e.Name.Contains(o!.Partition, StringComparison.OrdinalIgnoreCase));
                 if (partition == null)
                 {
                     await SendResponseToOpenAIRun(_tenantId, _administratorId, toolCallId, $"Partition '{o.Partition}' not found.");

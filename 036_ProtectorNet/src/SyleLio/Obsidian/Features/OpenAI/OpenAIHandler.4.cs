@@ -223,9 +223,11 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
         private static int? ResolvePartitionId(ProtectorNet.Db.MainDatabaseContext db, string? name)
         {
             if (string.IsNullOrWhiteSpace(name)) return null;
-            return db.Partitions.FilterSoftDeleted()
+            var partitions = db.Partitions.FilterSoftDeleted()
                 .AsEnumerable()
-                .FirstOrDefault(e => e.Name.Contains(name, StringComparison.OrdinalIgnoreCase))?.Id;
+                .ToList();
+            return partitions.FirstOrDefault(e => e.Name.Equals(name, StringComparison.OrdinalIgnoreCase))?.Id
+                ?? partitions.FirstOrDefault(e => e.Name.Contains(name, StringComparison.OrdinalIgnoreCase))?.Id;
         }
 
         private static int? ResolveCameraIdByName(ProtectorNet.Db.MainDatabaseContext db, string? name)
@@ -311,7 +313,7 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
                 else
                     content = new StringContent(body.ToString()!, Encoding.UTF8, "application/json");
 
-            var req = new HttpRequestMessage()
+            using var req = new HttpRequestMessage()
             {
                 Method = method,
                 RequestUri = new Uri(WebAddress + "/api" + route),
@@ -322,7 +324,7 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
                 req.Headers.Add("OpenAI-SignInKey", authToken);
 
             var stopwatch = System.Diagnostics.Stopwatch.StartNew();
-            var response = await _httpClient.SendAsync(req);
+            using var response = await _httpClient.SendAsync(req);
             Console.WriteLine($"{method} {route} returned {response.StatusCode} after {stopwatch.ElapsedMilliseconds}ms");
             stopwatch.Stop();
             var json = await response.Content.ReadAsStringAsync();
