@@ -279,7 +279,7 @@ public partial class OpenAIHandler : IObsidianFeature
         {
             var argums = _openAIArgsMapper.DeSerializeOpenAIArguments<OpenAIArgsMapper.AddUserAndCredentialsArgs>(args);
 
-            List<int> partitionsList = db.Partitions.FilterSoftDeleted().AsEnumerable().Where(e => argums.Partitions.Any(y => e.Name.Contains(y, StringComparison.OrdinalIgnoreCase))).Select(e => e.Id).ToList();
+            List<int> partitionsList = db.Partitions.FilterSoftDeleted().AsEnumerable().Where(e => argums.Partitions?.Any(y => e.Name.Contains(y, StringComparison.OrdinalIgnoreCase)) == true).Select(e => e.Id).ToList();
             List<int> apgs = new();
             if (argums.AccessGroups != null)
                 apgs = db.AccessPrivilegeGroups.FilterSoftDeleted().AsEnumerable().Where(e => argums.AccessGroups.Any(y => e.Name.Contains(y, StringComparison.OrdinalIgnoreCase))).Select(e => e.Id).ToList();

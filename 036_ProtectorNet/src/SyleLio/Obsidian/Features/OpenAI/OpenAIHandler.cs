@@ -218,7 +218,7 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
             var partitionsList = db.Partitions
                .FilterSoftDeleted()
                .AsEnumerable()
-               .Where(e => userArgs.Partitions.Any(y => e.Name.Contains(y, StringComparison.OrdinalIgnoreCase)))
+               .Where(e => userArgs.Partitions?.Any(y => e.Name.Contains(y, StringComparison.OrdinalIgnoreCase)) == true)
                .Select(e=>e.Id).ToList();
 
                 var apgs = new List<int>();
