@@ -64,8 +64,8 @@ public class Statistics : IObsidianFeature
     private async Task SendDeploymentsAsync()
     {
         IEnumerable<TenantConfig> tenants = _multiTenantConfigManager.GetEnabledTenants();
-        // Tenants are handled one after another, so an exception for one tenant, such as one
-        // thrown by int.Parse, ends the loop before any later tenants are sent.
+        // Tenants are handled one after another, so an exception for one tenant ends the loop
+        // before any later tenants are sent.
         foreach (var tenant in tenants)
         {
             MainDatabaseContext db = await _dbLocator.LocateDatabase(tenant.Id);
@@ -76,14 +76,20 @@ public class Statistics : IObsidianFeature
             if (customer == null)
                 continue;
             
+            if (!int.TryParse(String.IsNullOrEmpty(customer.AccountNumber) ? "0" : customer.AccountNumber, out int accountNumber))
+            {
+                _logger.LogWarning("Skipping deployment stats for tenant {TenantId}: account number is not numeric", tenant.Id);
+                continue;
+            }
+
             var connection = _signalRClient.Connection;
             // A null or empty account number becomes 0, "1234" becomes 1234, and a non-numeric
-            // value throws; Usage is never set here, so it keeps its default.
+            // value skips the tenant; Usage is never set here, so it keeps its default.
             UpdateDeploymentStats deploymentStats = new UpdateDeploymentStats()
             {
                 TenantId = tenant.Id,
                 UniqueId = customer.UniqueServerId,
-                AccountNumber = int.Parse(String.IsNullOrEmpty(customer.AccountNumber) ? "0" : customer.AccountNumber),
+                AccountNumber = accountNumber,
                 Counts = new Dictionary<string, int>()
                 {
                     { "User", await db.Users.FilterSoftDeleted().CountAsync() },
