@@ -29,6 +29,8 @@ namespace ProtectorNet.Obsidian.Kaba
         /// means nothing is cached yet.
         /// </summary>
         private Tuple<KabaSite, DateTime> _siteInfoCache;
+        private Guid _siteInfoTenantId;
+        private readonly object _siteInfoLock = new object();
         private readonly ObsidianHTTPClient _httpClient;
         public KabaServer(ObsidianHTTPClient httpClient)
         {
@@ -103,21 +105,32 @@ namespace ProtectorNet.Obsidian.Kaba
             // A cached site younger than five minutes is returned without a request. For example,
             // if the site was cached at 10:00, a call at 10:04 is served from memory and a call at
             // 10:05 fetches again.
-            if (_siteInfoCache.Item1 is not null)
+            Tuple<KabaSite, DateTime> cache;
+            Guid cacheTenantId;
+            lock (_siteInfoLock)
             {
-                var lastSentTIme = _siteInfoCache.Item2;
+                cache = _siteInfoCache;
+                cacheTenantId = _siteInfoTenantId;
+            }
+            if (cache.Item1 is not null && cacheTenantId == tenantId)
+            {
+                var lastSentTIme = cache.Item2;
                 var currentTime = DateTime.UtcNow;
                 var span = currentTime.Subtract(lastSentTIme);
                 if (span.TotalMinutes < 5d)
                 {
-                    return new KabaAPIResponse<KabaSite>() { IsSuccess = true, ResponseObject = _siteInfoCache.Item1 };
+                    return new KabaAPIResponse<KabaSite>() { IsSuccess = true, ResponseObject = cache.Item1 };
                 }
             }
             var site = await SendRequest<KabaSite>($"Site/{tenantId}", HttpMethod.Get);
             // Only a successful fetch replaces the cache, so a failed request leaves the previous
             // site and timestamp in place.
             if (site.IsSuccess)
-                _siteInfoCache = new Tuple<KabaSite, DateTime>(site.ResponseObject, DateTime.UtcNow);
+                lock (_siteInfoLock)
+                {
+                    _siteInfoCache = new Tuple<KabaSite, DateTime>(site.ResponseObject, DateTime.UtcNow);
+                    _siteInfoTenantId = tenantId;
+                }
             return site;
         }
 
