@@ -302,7 +302,14 @@ namespace ProtectorNet.Obsidian
                 _logger.LogError("Obsidian HTTP request returned {StatusCode} with {json}", response.StatusCode, json);
                 if (!string.IsNullOrEmpty(json))
                 {
-                    var errorRes = JsonConvert.DeserializeObject<ObsidianErrorResponse>(json); // Try to read error response
+                    ObsidianErrorResponse errorRes = null;
+                    try
+                    {
+                        errorRes = JsonConvert.DeserializeObject<ObsidianErrorResponse>(json); // Try to read error response
+                    }
+                    catch (JsonException)
+                    {
+                    }
                     if (errorRes != null)
                         throw new HttpRequestException(errorRes.Message); // If succeeded, throw an exception contianing the error message
                 }
