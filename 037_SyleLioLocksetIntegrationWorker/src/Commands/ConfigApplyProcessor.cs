@@ -56,12 +56,12 @@ public sealed class ConfigApplyProcessor : IConfigApplyProcessor
             return;
         }
 
-        var reg = _resolver.Resolve(payload.IntegrationKey);
-
-        var port = reg.Descriptor.ConfigApplyPortFactory(sp);
-
         try
         {
+            var reg = _resolver.Resolve(payload.IntegrationKey);
+
+            var port = reg.Descriptor.ConfigApplyPortFactory(sp);
+
             var result = await port.ApplyAsync(payload, ct);
 
             switch (result.Status)
@@ -108,8 +108,6 @@ public sealed class ConfigApplyProcessor : IConfigApplyProcessor
             // The save must come first: the finalization queries read the database, not the change
             // tracker, so this item's new status has to be stored before it can count.
             await db.SaveChangesAsync(ct);
-
-            await MaybeFinalizeJobAsync(db, item.LocksetJobId, ct);
         }
         catch (Exception ex)
         {
@@ -117,11 +115,13 @@ public sealed class ConfigApplyProcessor : IConfigApplyProcessor
             item.ErrorDetail = Truncate(ex.Message, 4000);
             item.ProcessedAt = DateTime.UtcNow;
             item.RetryCount++;
-            await db.SaveChangesAsync(ct);
+            await db.SaveChangesAsync(CancellationToken.None);
             _logger.LogError(ex, "ConfigApplyProcessor exception. ItemId={Id} Lock={Lock}",
                 item.Id, item.LocksetExternalId);
             throw;
         }
+
+        await MaybeFinalizeJobAsync(db, item.LocksetJobId, ct);
     }
 
     /// <summary>
