@@ -196,15 +196,17 @@ public sealed class LocksetStatusEventHandler : ICanonicalEventHandler
         if (existing?.OverrideMode == "Pulse")
             effectiveOverrideMode = "Pulse";
 
-        // The with expression copies the stored snapshot and replaces only the listed members, so
-        // CurrentTime, RemoteUnlockEnabled and ThumbTurnPresent keep the values from the first
-        // event seen for that lock. During a transfer the stored mode is kept as it is.
+        // The with expression copies the stored snapshot and replaces only the listed members.
+        // During a transfer the stored mode is kept as it is.
         var snapshot = existing is not null
             ? existing with
             {
                 OverrideMode            = isInTransfer ? existing.OverrideMode : effectiveOverrideMode,
                 Voltage                 = voltageStr,
                 BatteryStatus           = batteryStatus,
+                RemoteUnlock            = remoteUnlockValue,
+                LockTime                = panelTime,
+                ThumbTurnPresent        = thumbTurnPresentStr,
                 LastSeenAt              = DateTimeOffset.UtcNow,
                 IsOnline                = true
             }
@@ -216,7 +218,7 @@ public sealed class LocksetStatusEventHandler : ICanonicalEventHandler
                 panelTime,                    // CurrentTime
                 thumbTurnPresentStr,          // ThumbTurnPresent
                 0,                            // EscutcheonSerialNumber (not present on wire events yet)
-                overrideMode,                 // OverrideMode
+                effectiveOverrideMode,        // OverrideMode
                 false,                        // IsScheduleControlled (not present on wire events yet)
                 null,                         // TransferringUntil (set by station engine, not here)
                 false);
