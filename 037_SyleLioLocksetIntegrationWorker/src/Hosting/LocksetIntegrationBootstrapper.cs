@@ -221,6 +221,23 @@ namespace ProtectorNet.Lockset.IntegrationWorker.Hosting
 
             // Records the tenant so the periodic sync keeps watching it.
             _tenantsWithDormaConfig.TryAdd(tenantId, 0);
+
+            await _lock.WaitAsync(ct);
+            bool running;
+            try
+            {
+                running = _activeSources
+                    .OfType<DormaEventSource>()
+                    .Any(s => s.TenantId == tenantId && s.ConfigId == configId);
+            }
+            finally { _lock.Release(); }
+
+            if (running)
+            {
+                _logger.LogInformation("Session already running, skipping. TenantId={TenantId} ConfigId={ConfigId}", tenantId, configId);
+                return;
+            }
+
             await StartConfigSessionAsync(tenantId, config.Id, configJson, ct);
         }
 
@@ -331,18 +348,24 @@ namespace ProtectorNet.Lockset.IntegrationWorker.Hosting
         }
 
         /// <summary>
-        /// Stops every tracked source, logging each failure and moving on, then lets the base class
-        /// cancel ExecuteAsync.
+        /// Lets the base class cancel ExecuteAsync first, then stops every tracked source, logging
+        /// each failure and moving on.
         /// </summary>
         public override async Task StopAsync(CancellationToken ct)
         {
-            foreach (var src in _activeSources)
+            await base.StopAsync(ct);
+
+            await _lock.WaitAsync(ct);
+            List<IIntegrationEventSource> toStop;
+            try { toStop = _activeSources.ToList(); }
+            finally { _lock.Release(); }
+
+            foreach (var src in toStop)
             {
                 try { await src.StopAsync(ct); }
                 catch (Exception ex)
                 { _logger.LogWarning(ex, "Error while stopping MQTT."); }
             }
-            await base.StopAsync(ct);
         }
 
         // ILocksetSessionManager
