@@ -247,10 +247,11 @@ public sealed class LocksetJobWorkerHost2 : BackgroundService
                     await db.SaveChangesAsync(ct);
 
                     // Zero created items leaves nothing to send, so the job is finalized at once;
-                    // no result notification or next-job signal is sent from this path.
+                    // when it closes, its results are reported and the next job is signalled.
                     if (count == 0)
                     {
-                        await LocksetJobRepository.FinalizeJobAsync(db, job.Id, now, ct);
+                        if (await LocksetJobRepository.FinalizeJobAsync(db, job.Id, now, ct))
+                            await FinalizeAndNotifyAsync(db, tenantId, job.Id, now, ct);
                         _logger.LogInformation("Job promoted — nothing to do, closed. JobId={Id}", job.Id);
                         return;
                     }
