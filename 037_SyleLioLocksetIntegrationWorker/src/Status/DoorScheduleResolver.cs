@@ -85,11 +85,12 @@ public sealed class DoorScheduleResolver : IDoorScheduleResolver
                 e =>
                     e.InitialDate.Day == date.Day
                     && e.InitialDate.Month == date.Month
-                    && (e.WillReoccur || e.InitialDate.Year == date.Year),
+                    && (e.WillReoccur || e.InitialDate.Year == date.Year)
+                    && e.HolidayDoorGroups.Any(g => g.DoorGroupId == door.HolidayTimeZoneGroupId),
                 ct);
 
         // Matching uses the local day and month, and a recurring holiday ignores the year. Only
-        // the first matching holiday is checked, so if the door's group is not in it, the weekly
+        // holidays that include the door's group are considered; if none match, the weekly
         // schedule decides.
         if (holiday is not null)
         {
