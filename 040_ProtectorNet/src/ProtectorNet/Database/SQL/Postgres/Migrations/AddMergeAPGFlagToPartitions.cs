@@ -11,8 +11,6 @@ using ProtectorNet.Db;
 namespace ProtectorNet.Database.SQL.Postgres.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(MainDatabaseContext))]
-    [Migration("20230726193136_AddMergeAPGFlagToPartitions")]
     public partial class AddMergeAPGFlagToPartitions : Migration
     {
         /// <inheritdoc />
