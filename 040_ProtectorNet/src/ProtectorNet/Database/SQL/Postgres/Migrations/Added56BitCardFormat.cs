@@ -12,8 +12,6 @@ using ProtectorNet.Db;
 namespace ProtectorNet.Database.SQL.Postgres.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(MainDatabaseContext))]
-    [Migration("20260114165155_Added56BitCardFormat")]
     public partial class Added56BitCardFormat : Migration
     {
         /// <inheritdoc />
