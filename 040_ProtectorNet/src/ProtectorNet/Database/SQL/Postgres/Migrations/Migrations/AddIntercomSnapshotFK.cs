@@ -130,14 +130,13 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations.Migrations
                 oldType: "integer",
                 oldNullable: true);
 
-            // Every existing metadata row gets 0, because the camera values removed by Up are
+            // Every existing metadata row gets null, because the camera values removed by Up are
             // gone.
             migrationBuilder.AddColumn<int>(
                 name: "CameraId",
                 table: "CameraSnapshotMetadata",
                 type: "integer",
-                nullable: false,
-                defaultValue: 0);
+                nullable: true);
 
             migrationBuilder.CreateIndex(
                 name: "IX_CameraSnapshotMetadata_CameraId",
