@@ -12,8 +12,6 @@ using ProtectorNet.Db;
 namespace ProtectorNet.Database.SQL.Postgres.Migrations.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(MainDatabaseContext))]
-    [Migration("20260804194205_QRParameters")]
     public partial class QRParameters : Migration
     {
         /// <inheritdoc />
