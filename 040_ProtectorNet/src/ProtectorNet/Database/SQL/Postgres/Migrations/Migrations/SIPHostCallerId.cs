@@ -8,8 +8,6 @@ using ProtectorNet.Db;
 namespace ProtectorNet.Database.SQL.Postgres.Migrations.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(MainDatabaseContext))]
-    [Migration("20260915211204_SIPHostCallerId")]
     public partial class SIPHostCallerId : Migration
     {
     }
