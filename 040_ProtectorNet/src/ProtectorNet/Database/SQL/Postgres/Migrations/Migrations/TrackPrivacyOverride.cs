@@ -11,8 +11,6 @@ namespace ProtectorNet.Database.SQL.Postgres.Migrations.Migrations
     using ProtectorNet.Db;
 
     /// <inheritdoc />
-    [DbContext(typeof(MainDatabaseContext))]
-    [Migration("20260526190709_TrackPrivacyOverride")]
     public partial class TrackPrivacyOverride : Migration
     {
         /// <inheritdoc />
