@@ -20,7 +20,7 @@ public partial class UpdateTimeToUTCInVisitorAccessLink : Migration
     protected override void Up(MigrationBuilder migrationBuilder)
     {
         // Doubling single quotes keeps the zone name valid inside the SQL string literal below.
-        var localTimeZone = TimeZoneInfo.Local.DisplayName.Replace("'", "''");
+        var localTimeZone = (TimeZoneInfo.TryConvertWindowsIdToIanaId(TimeZoneInfo.Local.Id, out var ianaId) ? ianaId : TimeZoneInfo.Local.Id).Replace("'", "''");
 
         // Reads each value as wall time in that zone, then expresses it in UTC; false keeps the
         // statement inside the migration transaction.
