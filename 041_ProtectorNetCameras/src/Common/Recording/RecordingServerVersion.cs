@@ -29,7 +29,7 @@ namespace ProtectorNet.Cameras.Common.Recording
             var apiVersion = controlled & 0xFFFF;
             var oemType = (controlled >> 16);
 
-            if (!Enum.TryParse<OEMPartner>(oemType.ToString(), out var type))
+            if (!Enum.TryParse<OEMPartner>(oemType.ToString(), out var type) || !Enum.IsDefined(typeof(OEMPartner), type))
                 throw new ArgumentOutOfRangeException(nameof(val), "OEM Partner value incorrect");
 
             return new RecordingServerVersion
