@@ -58,6 +58,7 @@ public class BiometricUserDetailResponse
     /// <summary>
     /// Gets or sets the response information from the biometric system.
     /// </summary>
+    [DataMember(Name = "Response")]
     public Response Response { get; set; }
 }
 
