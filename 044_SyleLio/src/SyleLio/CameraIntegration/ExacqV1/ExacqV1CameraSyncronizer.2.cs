@@ -157,7 +157,7 @@ namespace ProtectorNet.CameraIntegration.ExacqV1
             // found zero groups, so either case stops the sync of this server.
             var groupData = await GetRemoteGroups(integrator, sessionId, maxAttemptsOnFailed, delayBetweenFailed);
             if (groupData == null)
-                throw new SyncronizeFailedException("Failed to retrieve list of groups from exacq: {0}", groupData?.ErrorText);
+                return;
 
             foreach (var grpId in groupIds)
             {
@@ -185,11 +185,19 @@ namespace ProtectorNet.CameraIntegration.ExacqV1
                         SiteName = serverId
                     };
 
-                    // Any non-null preset response marks the camera as a PTZ Camera, even when its
+                    // Any preset response with a list marks the camera as a PTZ Camera, even when its
                     // preset list is empty. Here the camera's ptz flag is not checked, unlike
                     // DoRequestBySite.
-                    var presets = await GetPresets(integrator, sessionId, camera.Id, maxAttemptsOnFailed, delayBetweenFailed);
-                    if (presets != null)
+                    PresetResponse presets = null;
+                    try
+                    {
+                        presets = await GetPresets(integrator, sessionId, camera.Id, maxAttemptsOnFailed, delayBetweenFailed);
+                    }
+                    catch (Exception e)
+                    {
+                        _log.LogDebug("No presets read for camera {0}: {1}", camera.Id, e.Message);
+                    }
+                    if (presets?.Presets != null)
                     {
                         var presetList = new List<string>();
                         foreach (var preset in presets.Presets)
@@ -330,13 +338,16 @@ namespace ProtectorNet.CameraIntegration.ExacqV1
 
             var ser = new DataContractJsonSerializer(typeof(T));
 
-            var response = await request.GetResponseAsync();
-            watch.Stop();
+            using (var response = await request.GetResponseAsync())
+            {
+                watch.Stop();
 
-            _log.LogDebug("Completed Web Request to {0} in {1} milliseconds", logUrl, watch.ElapsedMilliseconds);
-            // An HTTP error status throws from GetResponseAsync above, so this line only sees
-            // successful responses. The response stream is not disposed here.
-            return (T)ser.ReadObject(response.GetResponseStream());
+                _log.LogDebug("Completed Web Request to {0} in {1} milliseconds", logUrl, watch.ElapsedMilliseconds);
+                // An HTTP error status throws from GetResponseAsync above, so this line only sees
+                // successful responses. The response and its stream are disposed after reading.
+                using (var stream = response.GetResponseStream())
+                    return (T)ser.ReadObject(stream);
+            }
         }
 
         public string GetRootURI(ICameraIntegrator integrator)
@@ -441,9 +452,9 @@ namespace ProtectorNet.CameraIntegration.ExacqV1
             {
                 var result =
                     await DoRequest<GroupResponse>(GetGroupURL(integrator, sessionId), currentAttempt > 1, "GET", null);
-                if (result != null && result.Groups.Count > 0)
+                if (result != null && result.Groups?.Count > 0)
                     return result;
-                if (result != null && result.Groups.Count == 0)
+                if (result != null && result.Groups?.Count == 0)
                 {
                     if (delayBetweenFailed > 0)
                         await Task.Delay(delayBetweenFailed);
