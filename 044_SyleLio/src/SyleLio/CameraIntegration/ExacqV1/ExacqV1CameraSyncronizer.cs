@@ -139,7 +139,7 @@ namespace ProtectorNet.CameraIntegration.ExacqV1 {
         ) {
             var groupData = await GetRemoteGroups(integrator, sessionId, maxAttemptsOnFailed, delayBetweenFailed);
             if (groupData == null)
-                throw new SyncronizeFailedException("Failed to retrieve list of groups from exacq: {0}", groupData?.ErrorText);
+                return;
 
             foreach (var grpId in groupIds) {
                 var group = groupData.Groups.Where(e => e.Id == grpId).FirstOrDefault();
@@ -162,9 +162,14 @@ namespace ProtectorNet.CameraIntegration.ExacqV1 {
                         SourceAddr = serverId
                     };
 
-                    var presets = await GetPresets(integrator, sessionId, camera.Id, maxAttemptsOnFailed, delayBetweenFailed);
+                    PresetResponse presets = null;
+                    try {
+                        presets = await GetPresets(integrator, sessionId, camera.Id, maxAttemptsOnFailed, delayBetweenFailed);
+                    } catch (Exception e) {
+                        _log.LogDebug("No presets read for camera {0}: {1}", camera.Id, e.Message);
+                    }
 
-                    if (presets != null) {
+                    if (presets?.Presets != null) {
                         exacqCamera.Abilities = CameraAbilities.PanTilt | CameraAbilities.Zoom | CameraAbilities.Presets;
                         exacqCamera.PTZPresets = new List<CameraPreset>();
                         foreach (var preset in presets.Presets) {
@@ -192,6 +197,8 @@ namespace ProtectorNet.CameraIntegration.ExacqV1 {
             string syncId
         ) {
             var sitesData = await GetCameras(integrator, sessionId, maxAttemptsOnFailed, delayBetweenFailed);
+            if (sitesData == null)
+                return;
             var results = new List<ThirdPartyCamera>();
 
             foreach (var camera in sitesData.Cameras) {
@@ -266,6 +273,7 @@ namespace ProtectorNet.CameraIntegration.ExacqV1 {
                                         .ExecuteDeleteAsync();
                             }
 
+                            thirdPartyCamera.PTZPresets ??= new List<CameraPreset>();
                             foreach (var preset in result.PTZPresets) {
                                 var existing = thirdPartyCamera.PTZPresets.Where(e => e.SourceId == preset.SourceId).FirstOrDefault();
                                 if (existing == null) {
@@ -276,7 +284,7 @@ namespace ProtectorNet.CameraIntegration.ExacqV1 {
                             }
                         }
 
-                        matchingCamera.LastSynced = _timeProvider.Now();
+                        matchingCamera.LastSynced = _timeProvider.UtcNow();
                         matchingCamera.SyncFailed = false;
                         matchingCamera.LastSyncId = syncId;
                         matchingCamera.CameraState = CameraStates.Online;
@@ -302,11 +310,12 @@ namespace ProtectorNet.CameraIntegration.ExacqV1 {
                 reqStream.Close();
             }
             var ser = new DataContractJsonSerializer(typeof(T));
-            var response = await request.GetResponseAsync();
+            using var response = await request.GetResponseAsync();
             watch.Stop();
             _log.LogDebug("Completed Web Request to {0} in {1} milliseconds", url, watch.ElapsedMilliseconds);
 
-            return (T)ser.ReadObject(response.GetResponseStream());
+            using var responseStream = response.GetResponseStream();
+            return (T)ser.ReadObject(responseStream);
         }
 
         #region Urls
@@ -345,9 +354,14 @@ namespace ProtectorNet.CameraIntegration.ExacqV1 {
             int delayBetweenFailed
         ) {
             for (var i = 1; i <= maxAttemptsOnFailed; i++) {
-                var result = await DoRequest<ServerListResponse>(
-                    GetServersURL(integrator), (i > 1)
-                );
+                ServerListResponse result = null;
+                try {
+                    result = await DoRequest<ServerListResponse>(
+                        GetServersURL(integrator), (i > 1)
+                    );
+                } catch (Exception e) when (i < maxAttemptsOnFailed) {
+                    _log.LogWarning("Failed to retrieve exacqVision server list: {0}", e.ToString());
+                }
 
                 if (result != null && result.Servers.Count > 0)
                     return result;
@@ -393,10 +407,10 @@ namespace ProtectorNet.CameraIntegration.ExacqV1 {
                     GetGroupURL(integrator, sessionId), (i > 1)
                 );
 
-                if (result != null && result.Groups.Count > 0)
+                if (result != null && result.Groups?.Count > 0)
                     return result;
 
-                if (result != null && result.Groups.Count > 0) {
+                if (result != null && result.Groups?.Count > 0) {
                     if (delayBetweenFailed > 0)
                         await Task.Delay(delayBetweenFailed);
                 } else {
