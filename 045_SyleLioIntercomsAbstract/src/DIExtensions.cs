@@ -219,7 +219,7 @@ public static class DIExtensions
 
             new IntercomModel
             {
-                Model           = "aa07b2m",
+                Model           = "aa12bm",
                 Name            = "Bas-IP AA-12BM",
                 IntegrationType = IntercomIntegrationType.BasIP,
                 Type            = IntercomInterfaceType.ApartmentPanel
