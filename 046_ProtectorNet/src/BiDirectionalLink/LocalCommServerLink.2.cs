@@ -61,7 +61,7 @@ namespace ProtectorNet.BiDirectionalLink
         internal void RaiseResumeUnmanagedDoors(DoorsSelectionEventArgs args) { ResumeUnmanagedDoors?.Invoke(this, args); }
         internal void RaiseResumeFloors(FloorsSelectionEventArgs args) { ResumeFloors?.Invoke(this, args); }
         internal void RaisePulseDoors(DoorsSelectionEventArgs args) { PulseDoors?.Invoke(this, args); }
-        internal void RasieSendMobileCredential(SendMobileCredentialArgs args) { SendMobileCredential.Invoke(this, args); }
+        internal void RasieSendMobileCredential(SendMobileCredentialArgs args) { SendMobileCredential?.Invoke(this, args); }
         internal void RaisePulseUnmanagedDoors(DoorsSelectionEventArgs args) { PulseUnmanagedDoors?.Invoke(this, args); }
         internal void RaiseGetAperioFirmwareVersion(DoorSelectionEventArgs args) { GetAperioFirmwareVersion?.Invoke(this, args); }
         internal void RaiseResetAperioDevice(DoorSelectionEventArgs args) { ResetAperioDevice?.Invoke(this, args); }

@@ -135,8 +135,6 @@ namespace ProtectorNet.BiDirectionalLink
                                          int siteCode,
                                          uint cardNumber)
         {
-            // RasieSendMobileCredential invokes the event without a null-conditional, unlike the
-            // other raise methods.
             _commServerLink
                 .RasieSendMobileCredential(new SendMobileCredentialArgs(tenantId,
                                                                    customerId,
