@@ -66,12 +66,12 @@ namespace ProtectorNet
         }
 
         /// <summary>
-        /// Reads four bytes as a little-endian Int32 and hands its decimal text to the string
+        /// Reads four bytes as a little-endian Int32 and hands its eight hex digits to the string
         /// overload.
         /// </summary>
         public void SetValue(byte[] data, int startIndex)
         {
-            SetValue(BitConverter.ToInt32(data, startIndex).ToString());
+            SetValue(BitConverter.ToInt32(data, startIndex).ToString("X8"));
         }
         /// <summary>
         /// Text that is not eight characters long is read as a decimal number and rewritten as hex,
@@ -81,7 +81,7 @@ namespace ProtectorNet
         public void SetValue(string version)
         {
             if (version.Length != 8)
-                version =  Convert.ToUInt32(version).ToString("X");
+                version =  Convert.ToUInt32(version).ToString("X8");
             int year = 2000 + int.Parse(version.Substring(0, 2));
             int month = int.Parse(version.Substring(2, 2));
             int day = int.Parse(version.Substring(4, 2));
@@ -111,7 +111,7 @@ namespace ProtectorNet
 
         public void SetValue(int version)
         {
-            SetValue(version.ToString());
+            SetValue(version.ToString("X8"));
         }
                                            
         public override bool Equals(object obj)

@@ -77,15 +77,15 @@ namespace ProtectorNet {
 		}
 
 		public void SetValue(byte[] data, int startIndex) {
-			SetValue(BitConverter.ToInt32(data, startIndex).ToString());
+			SetValue(BitConverter.ToInt32(data, startIndex).ToString("X8"));
 		}
 
 		public void SetValue(string version) {
 			// A string of exactly eight characters is taken as the hex digits themselves. Any
-			// other length is parsed as a decimal number and rewritten in hex, which is how the
-			// int and byte overloads arrive: 553850225 becomes "21031571".
+			// other length is parsed as a decimal number and rewritten as eight hex digits:
+			// 553850225 becomes "21031571".
 			if (version.Length != 8)
-				version = Convert.ToUInt32(version).ToString("X");
+				version = Convert.ToUInt32(version).ToString("X8");
 			// Example "21031571": year 2021, month 3, day 15, and the last byte 0x71 gives device
 			// type 7 and low nibble 1.
 			int year = 2000 + int.Parse(version.Substring(0, 2));
@@ -112,7 +112,7 @@ namespace ProtectorNet {
 		}
 
 		public void SetValue(int version) {
-			SetValue(version.ToString());
+			SetValue(version.ToString("X8"));
 		}
 
 		public override bool Equals(object obj) {
