@@ -58,10 +58,12 @@ public class IO64OutputTimeZoneTableCollection : TableCollection<IO64OutputTimeZ
         var prevTimeZoneId = -1;
         foreach (var k in Data)
         {
-            // The very first row only seeds prevTimeZoneId and keeps whatever Index it already
-            // had.
+            // The very first row seeds prevTimeZoneId and gets Index 0.
             if (prevTimeZoneId == -1)
+            {
                 prevTimeZoneId = k.TimeZoneId;
+                k.Index = idx;
+            }
             else
             {
                 if (prevTimeZoneId != k.TimeZoneId)

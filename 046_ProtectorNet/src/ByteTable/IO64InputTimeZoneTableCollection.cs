@@ -26,8 +26,7 @@ namespace ProtectorNet.ByteTable
                 if (iLastTimeZoneIndex == -1)
                 {
                     iLastTimeZoneIndex = item.TimeZoneId;
-                    // The first item is skipped, so its Index is left as it was. Only later items
-                    // are assigned.
+                    item.Index = iIndex;
                     continue;
                 }
                 // The numbering uses Data order, not AsOrdered, so only runs that are next to each

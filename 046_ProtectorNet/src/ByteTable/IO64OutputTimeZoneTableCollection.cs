@@ -12,8 +12,7 @@ public class IO64OutputTimeZoneTableCollection : TableCollection<IO64OutputTimeZ
 {
     /// <summary>
     /// Index counts TimeZoneId changes between neighbouring rows, so rows of one zone must be
-    /// adjacent; ids 5, 5, 9 give the second row 0 and the third 1, and the first row keeps its
-    /// existing Index.
+    /// adjacent; ids 5, 5, 9 give the first two rows 0 and the third 1.
     /// </summary>
     private void PopulateIndexValues()
     {
@@ -25,6 +24,7 @@ public class IO64OutputTimeZoneTableCollection : TableCollection<IO64OutputTimeZ
             if(currentTimeZoneId == -1)
             {
                 currentTimeZoneId = oto.TimeZoneId;
+                oto.Index = index;
             }
             else
             {

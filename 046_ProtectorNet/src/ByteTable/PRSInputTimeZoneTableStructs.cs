@@ -40,7 +40,7 @@ public class PRSInputTimeZoneTableCollection : TableCollection<PRSInputTimeZoneT
         int lastTimeZoneId = -1;
         foreach (var item in this.Data)
         {
-            if (lastTimeZoneId == -1) lastTimeZoneId = item.TimeZoneId;
+            if (lastTimeZoneId == -1) { lastTimeZoneId = item.TimeZoneId; item.Index = index; }
             else
             {
                 if (lastTimeZoneId != item.TimeZoneId)

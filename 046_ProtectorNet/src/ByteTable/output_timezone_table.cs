@@ -168,7 +168,10 @@ namespace ProtectorNet.ByteTable
             foreach (var item in Data)
             {
                 if (last == -1)
+                {
                     last = item.TimeZoneId;
+                    item.Index = index;
+                }
                 else
                 {
                     if (last != item.TimeZoneId)
