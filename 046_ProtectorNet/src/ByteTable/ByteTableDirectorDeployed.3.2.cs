@@ -25,6 +25,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         public async Task<bool> CreateTables(int tenantId, IUpdateContextManager updateContext, HardwarePanel panel, string panelModel, byte versionNumber)
         {
+            var priorityThread = Thread.CurrentThread;
             try
             {
 				// An UpdatePriority of zero leaves the thread priority as it was. The finally
@@ -113,7 +114,7 @@ namespace ProtectorNet.ByteTable
 			}
             finally
             {
-                Thread.CurrentThread.Priority = ThreadPriority.Normal;
+                priorityThread.Priority = ThreadPriority.Normal;
             }
 
             // This line is reached only after an exception, because every branch in the try
