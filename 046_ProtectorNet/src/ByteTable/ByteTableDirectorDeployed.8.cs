@@ -44,6 +44,7 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
     private readonly IPanelModelManager _panelModelManager;
     private readonly IPathLocator _pathLocator;
     private readonly ByteTableOptions _byteTableOptions;
+    private static readonly SemaphoreSlim _panelStateLock = new SemaphoreSlim(1, 1);
 
     private const int FILE_HEADER_LENGTH = 16;
     private const int FILE_PACKET_HEADER_LENGTH = 32;
@@ -161,7 +162,19 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
                 PanelUpdateContext context = _tenantCacheClient.GetOrAdd<PanelUpdateContext>(tenantId, cacheEntryLabel, () =>
                     ActivatorUtilities.CreateInstance<PanelUpdateContext>(_serviceProvider, panel.PanelMacAddress, panel.Id));
 
-                if (!context.CanUpdate)
+                bool canUpdate;
+                await _panelStateLock.WaitAsync();
+                try
+                {
+                    canUpdate = context.CanUpdate;
+                    if (canUpdate) await context.SetGenerating();
+                }
+                finally
+                {
+                    _panelStateLock.Release();
+                }
+
+                if (!canUpdate)
                 {
                     await _realtimeNotificationReporter.TableUpdateStatus(
                         tenantId, panel.CustomerId, panel.PartitionId, panel.PanelMacAddress,
@@ -173,7 +186,6 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
                 {
                     // Marked as generating before any batch starts, so a second call for the same
                     // panel that arrives during this loop already sees CanUpdate as false.
-                    await context.SetGenerating();
                     updateList.Add(new Tuple<ProtectorNet.Db.HardwarePanel, IPanelUpdateContext>(panel, context));
                 }
             }
@@ -193,11 +205,12 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
             {
                 await Task.Run(async () =>
                 {
+                    Thread priorityThread = Thread.CurrentThread;
                     try
                     {
                         // Runs inside Task.Run so the priority change lands on a thread-pool
-                        // thread; the finally block puts it back to Normal before the thread
-                        // returns to the pool, otherwise later unrelated work would inherit the
+                        // thread; the finally block puts that same thread back to Normal,
+                        // otherwise later unrelated work would inherit the
                         // raised or lowered priority.
                         if ((int)panel.Item1.UpdatePriority > 0) Thread.CurrentThread.Priority = ThreadPriority.AboveNormal; else if ((int)panel.Item1.UpdatePriority < 0) Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
                         IPanelModel panelModel = await _panelModelManager.FindPanelModel(panel.Item1.PanelModel);
@@ -240,7 +253,7 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
                     }
                     finally
                     {
-                        Thread.CurrentThread.Priority = ThreadPriority.Normal;
+                        priorityThread.Priority = ThreadPriority.Normal;
                         // Runs on every path, including after SetComplete was already called above
                         // and after an exception, so the panel's context never stays in the
                         // generating state and later requests are not reported as busy.
@@ -424,6 +437,7 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
                         ProtectorNet.Lang.ByteTables.TableUpdateProcess_Comm_SendFailedPanelOutOfDate,
                         true, false
                     );
+                    await context.Cancel();
                 }
             }
             catch (Exception ex)
