@@ -136,6 +136,7 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
         IEnumerable<int>? allowedPanels = null;
 
         List<Tuple<ProtectorNet.Db.HardwarePanel, IPanelUpdateContext>> updateList = new List<Tuple<ProtectorNet.Db.HardwarePanel, IPanelUpdateContext>>();
+        var notGenerated = new System.Collections.Concurrent.ConcurrentBag<ProtectorNet.Db.HardwarePanel>();
         foreach (ProtectorNet.Db.HardwarePanel panel in panels)
         {
             if (!panel.Installed)
@@ -176,6 +177,7 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
 
                 if (!canUpdate)
                 {
+                    notGenerated.Add(panel);
                     await _realtimeNotificationReporter.TableUpdateStatus(
                         tenantId, panel.CustomerId, panel.PartitionId, panel.PanelMacAddress,
                         string.Format(ProtectorNet.Lang.ByteTables.TableUpdateProcess_Generate_PanelBusy, context.State),
@@ -217,6 +219,7 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
                         // Each panel gets a version number generated from the current time when
                         // its own generation starts, not one shared value for the whole call.
                         bool tablesCreated = await StartTableGeneration(tenantId, GenerateVersionNumber(_timeProvider.Now()), panel.Item2, panel.Item1, panelModel);
+                        if (!tablesCreated) notGenerated.Add(panel.Item1);
                         if (autoSend && tablesCreated)
                         {
                             IGen1PanelSession panelSession = await _panelStateManager.FindPanel<IGen1PanelSession>(tenantId, panel.Item1.PanelMacAddress);
@@ -264,11 +267,12 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
         );
 
         // Pending changes are cleared once per distinct customer and partition of the installed
-        // panels, after all batches finish, including panels that were skipped as busy or
-        // unlicensed.
+        // panels, after all batches finish, except where a panel was skipped as busy or got no
+        // tables.
         if (_panelChangeTracker != null)
         {
-            var partIds = panels.Where(a => a.Installed).Select(a => new { CustomerId = a.CustomerId, PartitionId = a.PartitionId }).Distinct();
+            var partIds = panels.Where(a => a.Installed).Select(a => new { CustomerId = a.CustomerId, PartitionId = a.PartitionId }).Distinct()
+                .Where(a => !notGenerated.Any(n => n.CustomerId == a.CustomerId && n.PartitionId == a.PartitionId));
             foreach (var pId in partIds)
                 if (await _panelChangeTracker.ChangesPending(tenantId, pId.PartitionId))
                     await _panelChangeTracker.ClearChanges(tenantId, pId.CustomerId, pId.PartitionId);

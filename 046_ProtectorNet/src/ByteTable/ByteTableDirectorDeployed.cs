@@ -25,6 +25,7 @@ using ProtectorNet.Notifications;
 using ProtectorNet.PanelChangeTracker;
 using ProtectorNet.Utilities;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Data;
@@ -57,6 +58,7 @@ namespace ProtectorNet.ByteTable
         private readonly IPanelModelManager _panelModelManager;
         private readonly IPathLocator _pathLocator;
         private readonly ByteTableOptions _byteTableOptions;
+        private static readonly SemaphoreSlim _panelStateLock = new SemaphoreSlim(1, 1);
         private readonly UserConflictMerger _userConflictMerger;
         private readonly DuplicatePINTableProcessor _duplicatePINTableProcessor;
 
@@ -164,6 +166,7 @@ namespace ProtectorNet.ByteTable
         public async Task GenerateTablesForPanel(Guid tenantId, bool autoSend, bool forceSend, params HardwarePanel[] panels)
         {
             var updateList = new List<Tuple<HardwarePanel, IPanelUpdateContext>>();
+            var notGenerated = new ConcurrentBag<HardwarePanel>();
 
             foreach (var panel in panels)
             {
@@ -185,10 +188,23 @@ namespace ProtectorNet.ByteTable
                 context.FirmwareUpToDate = !panel.FirmwareOutOfDate;
                 context.ForceSend = forceSend;
 
+                bool canUpdate;
+                await _panelStateLock.WaitAsync();
+                try
+                {
+                    canUpdate = context.CanUpdate;
+                    if (canUpdate) await context.SetGenerating();
+                }
+                finally
+                {
+                    _panelStateLock.Release();
+                }
+
                 // A busy panel is only reported to the live view and left out of updateList; it is
                 // not queued for later.
-                if (!context.CanUpdate)
+                if (!canUpdate)
                 {
+                    notGenerated.Add(panel);
                     await _realtimeNotificationReporter.TableUpdateStatus(tenantId, panel.CustomerId, panel.PartitionId, panel.PanelMacAddress,
                             string.Format(ByteTables.TableUpdateProcess_Generate_PanelBusy, context.State), true, false);                    
                 }
@@ -196,7 +212,6 @@ namespace ProtectorNet.ByteTable
                 {
                     // The context is marked generating before any table work starts, so it reads
                     // as busy until the finally block below completes it.
-                    await context.SetGenerating();
                     updateList.Add(new Tuple<HardwarePanel, IPanelUpdateContext>(panel, context));                    
                 }
             }            
@@ -214,6 +229,7 @@ namespace ProtectorNet.ByteTable
                 // unrelated work.
                 await Task.Run(async () =>
                 {
+                    var priorityThread = Thread.CurrentThread;
                     try
                     {
                         try
@@ -229,6 +245,7 @@ namespace ProtectorNet.ByteTable
                             // The table version number is derived from the current time from the
                             // injected time provider.
                             var tablesCreated = await StartTableGeneration(tenantId, GenerateVersionNumber(_timeProvider.Now()), panel.Item2, panel.Item1, panelModel);
+                            if (!tablesCreated) notGenerated.Add(panel.Item1);
 
                             // Sending needs both autoSend and a successful generation. An offline
                             // panel, with no Gen1 session found, is completed and reported as a
@@ -266,7 +283,7 @@ namespace ProtectorNet.ByteTable
                     finally
                     {
                         // ADA-2593
-                        Thread.CurrentThread.Priority = ThreadPriority.Normal;
+                        priorityThread.Priority = ThreadPriority.Normal;
                         // The context is always marked complete here, even after a successful send
                         // or an earlier SetComplete, so it never stays in the generating state.
                         await panel.Item2.SetComplete();
@@ -281,7 +298,8 @@ namespace ProtectorNet.ByteTable
             {
                 // Distinct customer and partition pairs are taken from installed panels, so a
                 // partition with several panels is checked and cleared once.
-                var partIds = panels.Where(a => a.Installed).Select(a => new { a.CustomerId, PartitionId = a.PartitionId }).Distinct();
+                var partIds = panels.Where(a => a.Installed).Select(a => new { a.CustomerId, PartitionId = a.PartitionId }).Distinct()
+                    .Where(a => !notGenerated.Any(n => n.CustomerId == a.CustomerId && n.PartitionId == a.PartitionId));
 
                 foreach (var pId in partIds)
                     if (await _panelChangeTracker.ChangesPending(tenantId, pId.PartitionId))
@@ -432,7 +450,10 @@ namespace ProtectorNet.ByteTable
                             }
                         }
                         else
+                        {
                             await _realtimeNotificationReporter.TableUpdateStatus(panel.TenantId, panel.CustomerId, panel.PartitionId, panel.MacAddress, ByteTables.TableUpdateProcess_Comm_SendFailedPanelOutOfDate, true, false);                        
+                            await context.Cancel();
+                        }
                     }
                     catch (Exception ex)
                     {
