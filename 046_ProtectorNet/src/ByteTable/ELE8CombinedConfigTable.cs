@@ -191,12 +191,14 @@ namespace ProtectorNet.ByteTable
 
                 elevConfig.NumberOfFloors = (Byte)elevator.Floors.Where(a => !a.DeletedOn.HasValue).Count();
 
-                var startFloor = elevator.Floors.OrderBy(a => a.ExpanderIndex).ThenBy(a => a.RelayIndex).FirstOrDefault();
-                var endFloor = elevator.Floors.OrderByDescending(a => a.ExpanderIndex).ThenByDescending(a => a.RelayIndex).FirstOrDefault();
-                // Each elevator needs at least one floor. With none, FirstOrDefault returns null
-                // and this dereference throws.
-                elevConfig.StartRelayIndex = ElevatorHelpers.ConvertLocalRelayIndexToGlobalIndex(startFloor.ExpanderIndex, startFloor.RelayIndex);
-                elevConfig.EndRelayIndex = ElevatorHelpers.ConvertLocalRelayIndexToGlobalIndex(endFloor.ExpanderIndex, endFloor.RelayIndex);
+                var startFloor = elevator.Floors.Where(a => !a.DeletedOn.HasValue).OrderBy(a => a.ExpanderIndex).ThenBy(a => a.RelayIndex).FirstOrDefault();
+                var endFloor = elevator.Floors.Where(a => !a.DeletedOn.HasValue).OrderByDescending(a => a.ExpanderIndex).ThenByDescending(a => a.RelayIndex).FirstOrDefault();
+                // An elevator whose floors are all deleted keeps the default relay range 0 to 0.
+                if (startFloor != null)
+                {
+                    elevConfig.StartRelayIndex = ElevatorHelpers.ConvertLocalRelayIndexToGlobalIndex(startFloor.ExpanderIndex, startFloor.RelayIndex);
+                    elevConfig.EndRelayIndex = ElevatorHelpers.ConvertLocalRelayIndexToGlobalIndex(endFloor.ExpanderIndex, endFloor.RelayIndex);
+                }
                 elevConfig.LinkedExpanders = CalculateUsedExpanders(elevator);
 
                 //Now "test" to see if all the expanders are sequential
@@ -338,7 +340,7 @@ namespace ProtectorNet.ByteTable
         public override IOrderedEnumerable<ELE8CombinedConfigTable> AsOrdered()
         {
 
-            return this.OrderBy(a => a);
+            return this.OrderBy(a => 0);
         }
         #endregion
     }

@@ -19,12 +19,11 @@ namespace ProtectorNet.ByteTable
         }
 
         /// <summary>
-        /// Orders by the element itself, which needs IO64CombinedConfigTable to be comparable, or
-        /// enumeration throws.
+        /// Keeps the stored order.
         /// </summary>
         public override IOrderedEnumerable<IO64CombinedConfigTable> AsOrdered()
         {
-            return this.OrderBy(a => a);
+            return this.OrderBy(a => 0);
         }
      
     }

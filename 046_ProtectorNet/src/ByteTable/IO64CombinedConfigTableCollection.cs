@@ -1,6 +1,6 @@
 /*
- * Collection of combined tables whose validation always passes; AsOrdered sorts by the element
- * itself, and the device config formatter uses only the first entry.
+ * Collection of combined tables whose validation always passes; AsOrdered keeps the stored
+ * order, and the device config formatter uses only the first entry.
  */
 using System.ComponentModel.DataAnnotations;
 
@@ -17,7 +17,7 @@ namespace ProtectorNet.ByteTable
 
         public override IOrderedEnumerable<IO64CombinedConfigTable> AsOrdered()
         {
-            return this.OrderBy<IO64CombinedConfigTable, IO64CombinedConfigTable>(a => a);
+            return this.OrderBy(a => 0);
         }
     }
 }

@@ -1,6 +1,6 @@
 /*
- * Holds combined configuration tables. Validate always returns an empty list, and AsOrdered sorts
- * items by their default comparer, so the items must be comparable.
+ * Holds combined configuration tables. Validate always returns an empty list, and AsOrdered keeps
+ * the stored order.
  */
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -19,7 +19,7 @@ namespace ProtectorNet.ByteTable
 
 		public override IOrderedEnumerable<IPRSCombinedConfigTable> AsOrdered()
 		{
-			return this.OrderBy(a => a);
+			return this.OrderBy(a => 0);
 		}
 	}
 

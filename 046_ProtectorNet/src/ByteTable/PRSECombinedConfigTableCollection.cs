@@ -25,9 +25,8 @@ namespace ProtectorNet.ByteTable
 
         public override IOrderedEnumerable<PRSECombinedConfigTable> AsOrdered()
         {
-            // Sorts by the element itself, so the type's default comparer decides the order and
-            // the type must be comparable when enumerated.
-            return this.OrderBy(a => a);
+            // Keeps the stored order.
+            return this.OrderBy(a => 0);
         }
     }
 }
