@@ -48,12 +48,12 @@ namespace ProtectorNet.ByteTable
 
             for (int i = 0; i < count; i++)
             {
-                // The write position moves only when the day differs from the previous entry's
-                // day; otherwise the entry follows the last one written.
+                // The write position moves only when the day or relay differs from the previous
+                // entry's; otherwise the entry follows the last one written.
                 var dayOfWeek = (uint)Data[i].DayOfWeek;
 
                 //move index to appropriate location
-                if (dayOfWeek != curDayOfWeek)
+                if (dayOfWeek != curDayOfWeek || (i > 0 && Data[i].Index != Data[i - 1].Index))
                 {
                     //if we havent made it to the last relay yet then 
                     if (Data[i].Index < 64)

@@ -60,9 +60,9 @@ namespace ProtectorNet.ByteTable
                 // 3 becomes "3", then Wednesday, then 3.
                 uint currentDayOfWeek = Convert.ToUInt32(Enum.Parse(typeof(DayOfWeek),d[i].DayOfWeek.ToString()));
 
-                // The write position only jumps when the day changes, so entries must arrive
-                // sorted by index, day, hour and minute, as AsOrdered gives them.
-                if (currentDayOfWeek != lastDayOfWeek)
+                // The write position only jumps when the day or relay changes, so entries must
+                // arrive sorted by index, day, hour and minute, as AsOrdered gives them.
+                if (currentDayOfWeek != lastDayOfWeek || (i > 0 && d[i].Index != d[i - 1].Index))
                 {
                     // Relay indexes of 64 and above have no block in the table and are skipped.
                     if (d[i].Index >= 64)

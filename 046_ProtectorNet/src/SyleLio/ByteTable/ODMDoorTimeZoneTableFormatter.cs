@@ -35,11 +35,11 @@ namespace ProtectorNet.ByteTable
                 // Maps the day name to System.DayOfWeek (Sunday = 0 through Saturday = 6), which
                 // selects the day sector within the zone.
                 tmpIndex = Convert.ToUInt32(Enum.Parse(typeof(DayOfWeek), dataArray[i].DayOfWeek.ToString()));
-                if (tmpIndex != lastIndex)
+                if (tmpIndex != lastIndex || (i > 0 && dataArray[i].Index != dataArray[i - 1].Index))
                 {
                     lastIndex = tmpIndex;
                     // Example: Index 2 on Tuesday starts at 2*1792 + 2*256 = 4096. The reset only
-                    // happens when the day changes between consecutive entries.
+                    // happens when the day or Index changes between consecutive entries.
                     idx = (UInt32)(dataArray[i].Index) * (7 * 256) + lastIndex * 256;
                 }
                 TableRawByte[idx++] = (byte)(dataArray[i].Hour);
