@@ -218,7 +218,7 @@ namespace ProtectorNet.ByteTable
 
             // First pass gives each site code run a start bank. A run of n users takes n / 512 + 1
             // banks, e.g. 700 users take banks b and b+1, and the next site code starts at b+2.
-            // The pass stops once the bank reaches 106.
+            // The pass stops before a run would reach the site code index at bank 98.
             for (i = 0; i < numberOfUserTableEntries; i = j)
             {
                 uint numOfSiteCodeUsers = 0;
@@ -234,9 +234,15 @@ namespace ProtectorNet.ByteTable
                 }
 
                 siteCodeArray[userTableEntries[i].SiteCode.Value].numOfSiteCodeUsers = numOfSiteCodeUsers;
+                if (startBank + numOfSiteCodeUsers / 512 >= UT_BANK_COUNT)
+                {
+                    siteCodeArray[userTableEntries[i].SiteCode.Value].bankNum = 0xff;
+                    siteCodeArray[userTableEntries[i].SiteCode.Value].numOfSiteCodeUsers = 0xffffff;
+                    break;
+                }
                 startBank += (byte)(numOfSiteCodeUsers / 512);
                 startBank++;
-                if (startBank >= (int)BANK_COUNT)
+                if (startBank >= (int)UT_BANK_COUNT)
                 {
                     break;
                 }
@@ -248,6 +254,12 @@ namespace ProtectorNet.ByteTable
             // 64 per earlier user of that site code.
             for (i = 0; i < numberOfUserTableEntries; )
             {
+                // Entries whose site code got no bank are not written.
+                if (siteCodeArray[userTableEntries[i].SiteCode.Value].bankNum == 0xff)
+                {
+                    i++;
+                    continue;
+                }
                 numberOfSiteUsers = siteCodeArray[userTableEntries[i].SiteCode.Value].numOfSiteCodeUsers;
                 referenceAddress = (uint)(siteCodeArray[userTableEntries[i].SiteCode.Value].bankNum * 32768);
 
