@@ -52,23 +52,27 @@ namespace ProtectorNet.ByteTable
         public int PanelId { get; set; }
 
         /// <summary>
-        /// Year, Month, Date and TimeZoneIndex have no DataMember, so a DataContract serializer
-        /// leaves them out.
+        /// Year, Month, Date and TimeZoneIndex carry DataMember, so a DataContract serializer
+        /// includes them.
         /// </summary>
         [Range(2000, 2099, ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeRange")]
         [Required(ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeRequired")]
+        [DataMember]
         public int Year { get; set; }
 
         [Range(1, 12, ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeRange")]
         [Required(ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeRequired")]
+        [DataMember]
         public int Month { get; set; }
 
         [Range(1, 31, ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeRange")]
         [Required(ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeRequired")]
+        [DataMember]
         public int Date { get; set; }
 
         [Range(0d, 49d)]
         [Required(ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeRequired")]
+        [DataMember]
         public int TimeZoneIndex { get; set; }
 
         public ELE8UserHolidayGroupTable()
