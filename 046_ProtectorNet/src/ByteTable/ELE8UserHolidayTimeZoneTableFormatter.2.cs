@@ -40,7 +40,7 @@ namespace ProtectorNet.ByteTable
                 if (currentTableId != arr[outter].Index)
                 {
                     currentTableId = (byte)arr[outter].Index;
-                    offset = (byte)(arr[outter].Index * 16);
+                    offset = (uint)(arr[outter].Index * 16);
                 }
 
                 // Each entry takes 3 bytes (hour, minute, mode), and entries of one Index follow
