@@ -165,6 +165,7 @@ namespace ProtectorNet.ByteTable
 
                 var dataList = data.AsOrdered().ToArray();
                 var startIndex = dataList[0].Index;
+                var currentIndex = startIndex;
 
             // Each Index owns 7 days × 32 bytes = 224 bytes. Each day is a 32-byte slot that
             // starts at dayOfWeek << 5. Example: Index 2, Tuesday (2) starts at 448 + 64 = 512.
@@ -175,14 +176,15 @@ namespace ProtectorNet.ByteTable
                 {
                         // Maps the stored day to its number, from Sunday 0 to Saturday 6.
                         currentDow = Convert.ToUInt32(Enum.Parse(typeof(DayOfWeek), ((DayOfWeek)dataList[i].DayOfWeek).ToString()));
-                if (currentDow != dayOfWeek)
+                if (currentDow != dayOfWeek || dataList[i].Index != currentIndex)
                         {
                             dayOfWeek = currentDow;
+                            currentIndex = dataList[i].Index;
                             idx = (uint)((dataList[i].Index * 7 * 32) + (dayOfWeek << 5));
                         }
 
                 // Each entry takes three bytes: hour, minute, mode. The offset jumps to a new slot
-                // only when the day changes.
+                // only when the day or Index changes.
                 tableRawByte[idx++] = (byte)dataList[i].Hour;
                 tableRawByte[idx++] = (byte)dataList[i].Min;
                 tableRawByte[idx++] = (byte)dataList[i].Mode;

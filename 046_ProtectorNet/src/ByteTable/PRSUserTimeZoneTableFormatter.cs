@@ -207,9 +207,9 @@ namespace ProtectorNet.ByteTable
                 // The day is parsed by name into System.DayOfWeek (Sunday = 0). A name outside
                 // that enum makes Enum.Parse throw.
                 var temp = Convert.ToUInt32(Enum.Parse(typeof(DayOfWeek), userTimeZoneTables[i].DayOfWeek.ToString()));
-                // The write offset is recomputed only when the day differs from the previous
-                // record's day. Records with the same day keep appending after the last entry.
-                if (temp != currDayOfWeek)
+                // The write offset is recomputed only when the day or Index differs from the
+                // previous record's. Records with the same day keep appending after the last entry.
+                if (temp != currDayOfWeek || (i > 0 && userTimeZoneTables[i].Index != userTimeZoneTables[i - 1].Index))
                 {
                     currDayOfWeek = temp;
                     dataIndex = (ushort)(userTimeZoneTables[i].Index * 32 * 7 + currDayOfWeek * 32);

@@ -169,10 +169,10 @@ namespace ProtectorNet.ByteTable
             for (i = 0; i < n; i++)
             {
                 bi = Convert.ToUInt32(Enum.Parse(typeof(System.DayOfWeek), parsedData[i].DayOfWeek.ToString()));
-                // Each time the day changes, the write position jumps to that day's 32-byte slot.
+                // Each time the day or Index changes, the write position jumps to that day's 32-byte slot.
                 // Entries for the same day follow each other in 3-byte triples, hour, minute and
                 // mode, so up to 10 fit in a slot.
-                if (bi != day_index)
+                if (bi != day_index || (i > 0 && parsedData[i].Index != parsedData[i - 1].Index))
                 {
                     day_index = bi;
                     biPresent = (UInt32)(parsedData[i].Index * 32 * 7);
