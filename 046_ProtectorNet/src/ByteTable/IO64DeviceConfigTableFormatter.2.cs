@@ -201,7 +201,7 @@ namespace ProtectorNet.ByteTable
                 param1 = 65535;
                 param2 = 65535;
 
-                if (input.TargetsFormatted.Count > 1)
+                if (input.TargetsFormatted != null && input.TargetsFormatted.Count > 1)
                 {
                     var targets = input.TargetsFormatted.ToArray();
                     for (var i = 0; i < targets.Length; i++)
