@@ -251,7 +251,7 @@ namespace ProtectorNet.ByteTable
                 // byte, and targets past index 4 are dropped.
                 param1 = 65535;
                 param2 = 65535;
-                if (input.TargetsFormatted.Count > 1)
+                if (input.TargetsFormatted != null && input.TargetsFormatted.Count > 1)
                 {
                     byte[] formattedArray = input.TargetsFormatted.ToArray();
                     for (int i = 0; i < formattedArray.Length; i++)
