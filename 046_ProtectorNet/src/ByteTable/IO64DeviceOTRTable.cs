@@ -55,37 +55,47 @@ namespace ProtectorNet.ByteTable
 
         [Range(1, Int32.MaxValue)]
         [Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(validation))]
+        [DataMember]
         public int CustomerId { get; set; }
 
         [Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(validation))]
+        [DataMember]
         public int ElevatorNum { get; set; }
 
         [Range(1d, 8d)]
+        [DataMember]
         public int ExpanderIndex { get; set; }
 
         [Range(1d, 8d)]
+        [DataMember]
         public int RelayIndex { get; set; }
 
         [Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(validation))]
+        [DataMember]
         public int FloorNumber { get; set; }
 
         [Key]
         [Range(1, Int32.MaxValue)]
         [Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(validation))]
+        [DataMember]
         public int DeviceId { get; set; }
 
         [Range(1, Int32.MaxValue)]
         [Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(validation))]
+        [DataMember]
         public int PanelId { get; set; }
 
         [Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(validation))]
+        [DataMember]
         public DateTime StartTime { get; set; }
 
         [Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(validation))]
+        [DataMember]
         public DateTime StopTime { get; set; }
 
         [EnumDataType(typeof(FloorTimeZoneMode))]
         [Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(validation))]
+        [DataMember]
         public int Mode { get; set; }
     }
 
