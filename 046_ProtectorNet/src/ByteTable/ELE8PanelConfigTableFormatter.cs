@@ -70,7 +70,7 @@ public class ELE8PanelConfigTableFormatter : OneBankTableFormatter<ELE8PanelConf
         }
         catch { }
 
-        var connectionMode = (Regex.Match(panelConfig.ServerAddress, IPV4AddressExpression).Success) ? ServerConnectWithMode.PrimaryAddress : ServerConnectWithMode.DNSName;
+        var connectionMode = (Regex.Match(panelConfig.ServerAddress, "^" + IPV4AddressExpression + "$").Success) ? ServerConnectWithMode.PrimaryAddress : ServerConnectWithMode.DNSName;
 
         using (var ms = new MemoryStream(TableRawByte))
         {
@@ -78,10 +78,10 @@ public class ELE8PanelConfigTableFormatter : OneBankTableFormatter<ELE8PanelConf
             ByteWriter.WriteTo(ms, true, writer =>
             {
                 var timezone = SystemTimeZoneHelper.FindTimeZoneByStandardName(panelConfig.TimeZone);
-                // Offset is in half-hours from the time zone's offset on 1 January of the current
-                // year. For example, UTC-5 gives -10 and UTC+5:30 gives 11. The int cast truncates
+                // Offset is in half-hours from the time zone's base offset, without summer time.
+                // For example, UTC-5 gives -10 and UTC+5:30 gives 11. The int cast truncates
                 // toward zero, so +5:45 (11.5) becomes 11.
-                var currentOffset = (int)(timezone.GetUtcOffset(new DateTime(_timeProvider.UtcNow().Year, 1, 1)).TotalHours * 2);
+                var currentOffset = (int)(timezone.BaseUtcOffset.TotalHours * 2);
                 var daylightSavingTransition = DaylightSavings.GetDaylightSavingsTransition(panelConfig.TimeZone);
 
                 writer

@@ -66,9 +66,9 @@ public class IO64PanelConfigTableFormatter : OneBankTableFormatter<IO64PanelConf
             // can't sweat it if it goes wrong. License is just Invalid.
         }
 
-        // A server address that holds a dotted IPv4 address goes into the IP field. Any other text
+        // A server address that is a dotted IPv4 address goes into the IP field. Any other text
         // counts as a hostname and goes into the string at 0xa0.
-        var connMode = Regex.Match(panelConfig.ServerAddress, IPV4AddressExpression).Success
+        var connMode = Regex.Match(panelConfig.ServerAddress, "^" + IPV4AddressExpression + "$").Success
             ? ServerConnectWithMode.IpAddress
             : ServerConnectWithMode.Hostname;
 
@@ -77,10 +77,10 @@ public class IO64PanelConfigTableFormatter : OneBankTableFormatter<IO64PanelConf
             ms.WriteTo(true, writer =>
             {
                 var pst = SystemTimeZoneHelper.FindTimeZoneByStandardName(panelConfig.TimeZone);
-                // Offset in half hours, read on 1 January of the current UTC year so summer time
+                // Offset in half hours, taken from the zone's base offset so summer time
                 // is left out. UTC-5 becomes -10 and UTC+5:30 becomes 11.
                 var gmtOffset =
-                    (int)(pst.GetUtcOffset(new DateTime(_timeProvider.UtcNow().Year, 1, 1))
+                    (int)(pst.BaseUtcOffset
                         .TotalHours * 2);
 
                 var transition = DaylightSavings.GetDaylightSavingsTransition(panelConfig.TimeZone);

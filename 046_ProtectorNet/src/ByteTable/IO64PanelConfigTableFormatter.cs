@@ -100,7 +100,7 @@ public class IO64PanelConfigTableFormatter : OneBankTableFormatter<IO64PanelConf
 
         var compensatedCardFormat = _licensedCardFormats;
 
-        var compensatedConnectionMode = Regex.Match(panelConfig.ServerAddress, IPV4AddressExpression).Success ? ServerConnectWithMode.IPAddress : ServerConnectWithMode.HostName;
+        var compensatedConnectionMode = Regex.Match(panelConfig.ServerAddress, "^" + IPV4AddressExpression + "$").Success ? ServerConnectWithMode.IPAddress : ServerConnectWithMode.HostName;
 
         // A MemoryStream over an existing array writes straight into TableRawByte and cannot grow
         // past its length.

@@ -97,7 +97,7 @@ namespace ProtectorNet.ByteTable
                 // Do nothing, defaulting to the value above
             }
 
-            var connectionMode = Regex.Match(panelConfig.ServerAddress, IPV4AddressExpression).Success
+            var connectionMode = Regex.Match(panelConfig.ServerAddress, "^" + IPV4AddressExpression + "$").Success
                                          ? ServerConnectWithMode.UsingIPAddress
                                          : ServerConnectWithMode.UsingDNSName;
 
@@ -106,9 +106,9 @@ namespace ProtectorNet.ByteTable
                 ByteWriter.WriteTo(data2, true, writer =>
                 {
                     var timeZoneInfo = SystemTimeZoneHelper.FindTimeZoneByStandardName(panelConfig.TimeZone);
-                    // Offset in half hours, taken on 1 January of the current UTC year: UTC-5
+                    // Offset in half hours, from the zone's base offset without summer time: UTC-5
                     // gives -10, UTC+5:30 gives 11.
-                    var utcOffset = (int)(timeZoneInfo.GetUtcOffset(new DateTime(_timeProvider.UtcNow().Year, 1, 1))
+                    var utcOffset = (int)(timeZoneInfo.BaseUtcOffset
                                                .TotalHours * 2);
 
                     Tuple<DateTime, DateTime> daylightTransitions = DaylightSavings.GetDaylightSavingsTransition(panelConfig.TimeZone);

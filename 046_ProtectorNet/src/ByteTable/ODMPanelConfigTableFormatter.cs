@@ -32,8 +32,8 @@ namespace ProtectorNet.ByteTable
     public class ODMPanelConfigTableFormatter : OneBankTableFormatter<ODMPanelConfigTable, ODMPanelConfigTableCollection>
     {
         /// <summary>
-        /// Matches a dotted quad with each octet 0-255 between word boundaries; Regex.Match is
-        /// unanchored, so it succeeds if such a quad appears anywhere in the string.
+        /// Matches a dotted quad with each octet 0-255 between word boundaries; the caller anchors
+        /// it, so only an address that is such a quad as a whole matches.
         /// </summary>
         public const string IPV4AddressExpression = @"\b(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\b";
 
@@ -148,9 +148,9 @@ namespace ProtectorNet.ByteTable
             // Read from the field now so the value cached by PrepareAsync is the one written to
             // cardFormats.
             var cardFormat = _licensedCardFormats;
-            // A server address holding a dotted quad is sent as an IP; anything else, such as a
+            // A server address that is a dotted quad is sent as an IP; anything else, such as a
             // host name, is sent as a DNS name at offset 160 and the IP field is zeroed.
-            var connectionMode = Regex.Match(panelConfig.ServerAddress, IPV4AddressExpression).Success
+            var connectionMode = Regex.Match(panelConfig.ServerAddress, "^" + IPV4AddressExpression + "$").Success
                     ? ServerConnectWithMode.IPAddress
                     : ServerConnectWithMode.HostName;
             // The stream wraps TableRawByte itself, so every write and MoveToPos lands directly in

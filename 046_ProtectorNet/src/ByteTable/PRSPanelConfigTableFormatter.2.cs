@@ -76,11 +76,11 @@ public class PRSPanelConfigTableFormatter : PRSOneBankTableFormatter<PRSPanelCon
         }
         catch { }
 
-        // Only an address that contains a dotted IPv4 address counts as direct connect; a host
+        // Only an address that is a dotted IPv4 address counts as direct connect; a host
         // name selects remote connect, and is then written as text at offset 160 while the IP
         // field gets 0.0.0.0.
         ServerConnectWithMode connectionMode =
-            Regex.Match(panelConfig.ServerAddress, IPV4AddressExpression).Success
+            Regex.Match(panelConfig.ServerAddress, "^" + IPV4AddressExpression + "$").Success
                 ? ServerConnectWithMode.DirectConnect
                 : ServerConnectWithMode.RemoteConnect;
 
@@ -88,10 +88,10 @@ public class PRSPanelConfigTableFormatter : PRSOneBankTableFormatter<PRSPanelCon
         stream.WriteTo(true, writer =>
         {
             var siteTimeZone = panelConfig.TimeZone.FindTimeZoneByStandardName();
-            // The offset is stored in half hours, taken on 1 January of the current UTC year; for
+            // The offset is stored in half hours, from the zone's base offset without summer time; for
             // a zone at UTC-5 that is -10, and for UTC+5:30 it is 11. The cast truncates toward
             // zero.
-            var utcOffsetTotalHours = (int)(siteTimeZone.GetUtcOffset(new DateTime(_timeProvider.UtcNow().Year, 1, 1)).TotalHours * 2);
+            var utcOffsetTotalHours = (int)(siteTimeZone.BaseUtcOffset.TotalHours * 2);
 
             var dstTransitions = ProtectorNet.DateHelpers.DaylightSavings.GetDaylightSavingsTransition(panelConfig.TimeZone);
             writer

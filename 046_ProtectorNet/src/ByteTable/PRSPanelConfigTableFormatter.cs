@@ -35,8 +35,8 @@ namespace ProtectorNet.ByteTable
         #region Constants
 
         /// <summary>
-        /// The pattern has no ^ or $ anchors, so a dotted quad of four 0–255 parts found anywhere
-        /// in the string between word boundaries counts as a match. Each part allows at most three
+        /// The pattern has no ^ or $ anchors; the caller adds them, so only an address that is a
+        /// dotted quad of four 0–255 parts as a whole counts as a match. Each part allows at most three
         /// digits, with optional leading zeros.
         /// </summary>
         public const string IPV4AddressExpression = @"\b(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\b";
@@ -168,7 +168,7 @@ namespace ProtectorNet.ByteTable
             // A match selects IPv4 mode: the address goes into the 4-byte server IP field and the
             // 64-byte name field is left empty. Otherwise the IP field holds the zero address and
             // the full text goes into the name field at offset 160.
-            if (Regex.Match(panelConfig.ServerAddress, IPV4AddressExpression).Success)
+            if (Regex.Match(panelConfig.ServerAddress, "^" + IPV4AddressExpression + "$").Success)
                 connectionMode = ServerConnectWithMode.IPV4Address;
             else
                 connectionMode = ServerConnectWithMode.ServerName;

@@ -81,7 +81,7 @@ namespace ProtectorNet.ByteTable
 			if (string.IsNullOrEmpty(panelConfig.ServerAddress)) panelConfig.ServerAddress = "0.0.0.0";
 
 			var cardFormat = _licensedCardFormats;
-			var connectionMode = (Regex.Match(panelConfig.ServerAddress, IPV4AddressExpression).Success ? ServerConnectWithMode.IPAddress : ServerConnectWithMode.HostName);
+			var connectionMode = (Regex.Match(panelConfig.ServerAddress, "^" + IPV4AddressExpression + "$").Success ? ServerConnectWithMode.IPAddress : ServerConnectWithMode.HostName);
 			// The stream wraps the existing TableRawByte buffer, so writes land directly in the
 			// table and cannot grow it past its length.
 			using (MemoryStream stream = new MemoryStream(TableRawByte))
