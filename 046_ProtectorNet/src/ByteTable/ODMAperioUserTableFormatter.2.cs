@@ -202,8 +202,8 @@ namespace ProtectorNet.ByteTable
                 // A bank holds 1024 records of 32 bytes (32768 / 32). For example, 1500 users add
                 // 1 bank here and 1 more below, so the next site code starts 2 banks later.
                 bankNum += (byte)(i / 1024);
-                //Bump the bank up by 1 for the next site code and check to see if we reached 98
-                if ((bankNum = (byte)(bankNum + 1)) >= UT_BANK_COUNT)
+                //Bump the bank up by 1 for the next site code and check that the users fit below bank 98
+                if ((bankNum = (byte)(bankNum + 1)) > UT_BANK_COUNT || (bankNum == UT_BANK_COUNT && j < totalCount))
                 {
                     exceeded = true;
                     break;
