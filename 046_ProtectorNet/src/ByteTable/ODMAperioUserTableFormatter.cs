@@ -318,10 +318,10 @@ namespace ProtectorNet.ByteTable
 
 				//Bump the Current Bank Number by 1 (always)
 				//whether if the Bank is used or  not
-				if ( ++currentBankNumber >= UT_BANK_COUNT )
+				if ( ++currentBankNumber > UT_BANK_COUNT || (currentBankNumber == UT_BANK_COUNT && j < users_count) )
 				{
-					// This is set when the bank counter reaches UT_BANK_COUNT after any run,
-					// including a run placed in bank 97.
+					// This is set when a run goes past bank 97, or when the bank counter reaches
+					// UT_BANK_COUNT while more runs remain.
 					gaveUp = true;
 					break; //break out of loop, status will trigger after if statement
 				}
