@@ -165,6 +165,7 @@ namespace ProtectorNet.ByteTable
         /// DefaultValue is metadata only: a new object still starts with 0 here, which the 1–16
         /// range rejects.
         /// </summary>
+        [DataMember]
         [Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Lang.Validation))]
         [Range(1, 16, ErrorMessageResourceName = "AttributeRange", ErrorMessageResourceType = typeof(Lang.Validation))]
         [DefaultValue((short)8)]

@@ -2,8 +2,8 @@
  * Holds one panel's configuration and checks it in two stages. The data annotations on each
  * property set the ranges, the required fields and the enum membership. Validate then adds a check
  * that reads two fields together: the panel IP must parse when PanelConnectionMode is 0. Under the
- * DataContract attribute, only properties marked DataMember are serialized. AesKey,
- * MotionTotalSampling and the card format objects have no DataMember, so they are left out. The
+ * DataContract attribute, only properties marked DataMember are serialized. AesKey and the card
+ * format objects have no DataMember, so they are left out. The
  * constructor fills in defaults so that the string fields begin non-null.
  */
 using System;
@@ -178,6 +178,7 @@ namespace ProtectorNet.ByteTable
         [Required(ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = nameof(Validation.AttributeRequired))]
         [Range(1, 16, ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = nameof(Validation.AttributeRange))]
         [DefaultValue((short)8)]
+        [DataMember]
         public short MotionTotalSampling { get; set; }
         /// <summary>
         /// The on-detection count runs from 1 to 16, and the off count below runs from 0 to 15.
