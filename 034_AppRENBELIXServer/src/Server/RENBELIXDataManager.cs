@@ -240,9 +240,9 @@ namespace App.RENBELIXServer.Server
         public async Task RemoveAllAlarmPartitionAsync(DbContext context, int panelId)
         {
             var _context = context as MainDatabaseContext;
-            // Partition-zone links are included so that clearing them on removal affects the
-            // loaded collection.
-            var partitions = await _context.AlarmPartitions.FilterSoftDeleted().Include(p => p.PartitionZones).Where(p => p.AlarmPanelId == panelId).ToListAsync();
+            // Partition-zone and partition-access-code links are included so that clearing them on
+            // removal affects the loaded collections.
+            var partitions = await _context.AlarmPartitions.FilterSoftDeleted().Include(p => p.PartitionZones).Include(p => p.PartitionAccessCodes).Where(p => p.AlarmPanelId == panelId).ToListAsync();
 
 
             await RemoveAllAlarmPartitionAsync(context, partitions);
@@ -397,7 +397,7 @@ namespace App.RENBELIXServer.Server
             // Zones are reached through the partition's link rows, so a zone shared by several
             // partitions appears under each of them.
             var partition = await _context.AlarmPartitions.FilterSoftDeleted().Where(p => p.Id == partitionId).Include(e => e.PartitionZones).ThenInclude(e => e.AlarmZone).FirstOrDefaultAsync();
-            return partition.PartitionZones?.Select(pz => pz.AlarmZone)
+            return partition?.PartitionZones?.Select(pz => pz.AlarmZone)
                 ?? Enumerable.Empty<AlarmZone>();
         }
         /// <summary>
@@ -599,7 +599,7 @@ namespace App.RENBELIXServer.Server
             var _context = context as MainDatabaseContext;
             // Access codes are reached through partition link rows, the same way as zones.
             var partition = await _context.AlarmPartitions.FilterSoftDeleted().Where(p => p.Id == partitionId).Include(e => e.PartitionAccessCodes).ThenInclude(e => e.AlarmAccessCode).FirstOrDefaultAsync();
-            return partition.PartitionAccessCodes?.Select(pa => pa.AlarmAccessCode)
+            return partition?.PartitionAccessCodes?.Select(pa => pa.AlarmAccessCode)
                 ?? Enumerable.Empty<AlarmAccessCode>();
         }
         /// <summary>

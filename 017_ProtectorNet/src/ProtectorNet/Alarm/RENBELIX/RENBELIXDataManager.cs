@@ -464,14 +464,15 @@ namespace ProtectorNet.Alarm.RENBELIX
             return ret;
         }
         /// <summary>
-        /// Soft-deletes every live partition of a panel. PartitionZones are included for the clear
-        /// step, while PartitionAccessCodes hold only what the context already tracks.
+        /// Soft-deletes every live partition of a panel. PartitionZones and PartitionAccessCodes are
+        /// included for the clear step.
         /// </summary>
         public async Task RemoveAllAlarmPartitionAsync(DbContext context, int panelId)
         {
             var _context = context as MainDatabaseContext;
             var partitions = await _context.AlarmPartitions
                 .Include(p => p.PartitionZones)
+                .Include(p => p.PartitionAccessCodes)
                 .Where(p => p.AlarmPanelId == panelId)
                 .FilterSoftDeleted()
                 .ToListAsync();
@@ -481,9 +482,8 @@ namespace ProtectorNet.Alarm.RENBELIX
 
         #region Zone
         /// <summary>
-        /// Lists the zones linked to a partition through its PartitionZone rows. The partition must
-        /// exist and be live; otherwise partition is null and reading PartitionZones throws
-        /// NullReferenceException.
+        /// Lists the zones linked to a partition through its PartitionZone rows. A missing or
+        /// deleted partition gives an empty list.
         /// </summary>
         public async Task<IEnumerable<IAlarmZone>> GetAlarmZonesAsync(DbContext context, int partitionId)
         {
@@ -496,7 +496,7 @@ namespace ProtectorNet.Alarm.RENBELIX
                 .FirstOrDefaultAsync();
             // The ?? yields an empty sequence only when the collection itself is null. The result
             // is a lazy Select over the loaded links and is evaluated when enumerated.
-            return partition.PartitionZones?.Select(pz => pz.AlarmZone) ?? Enumerable.Empty<IAlarmZone>();
+            return partition?.PartitionZones?.Select(pz => pz.AlarmZone) ?? Enumerable.Empty<IAlarmZone>();
         }
         /// <summary>
         /// Finds a zone by panel and SystemIndex, joined to live panels like the partition lookup.
@@ -686,8 +686,8 @@ namespace ProtectorNet.Alarm.RENBELIX
 
         #region Access Codes
         /// <summary>
-        /// Lists the access codes linked to a partition. It has the same precondition as
-        /// GetAlarmZonesAsync: a missing or deleted partition makes the member access throw.
+        /// Lists the access codes linked to a partition. As in GetAlarmZonesAsync, a missing or
+        /// deleted partition gives an empty list.
         /// </summary>
         public async Task<IEnumerable<IAlarmAccessCode>> GetAlarmAccessCodesAsync(DbContext context, int partitionId)
         {
@@ -698,7 +698,7 @@ namespace ProtectorNet.Alarm.RENBELIX
                 .Include(e => e.PartitionAccessCodes)
                 .ThenInclude(e => e.AlarmAccessCode)
                 .FirstOrDefaultAsync();
-            return partition.PartitionAccessCodes?.Select(pa => pa.AlarmAccessCode) ?? Enumerable.Empty<IAlarmAccessCode>();
+            return partition?.PartitionAccessCodes?.Select(pa => pa.AlarmAccessCode) ?? Enumerable.Empty<IAlarmAccessCode>();
         }
         /// <summary>
         /// Finds an access code by panel and SystemIndex among live panels. There is no Count
