@@ -76,6 +76,8 @@ namespace Backend.Tests.HardwareConfiguration
             Assert.Equal(ProtectorNet.Controllers.Gen1.Abstract.AESMode.Enabled256Bit, panel.AesFlag);
             Assert.Equal(2, panel.Doors.Count);
             Assert.Equal(2, panel.Readers.Count);
+            // The request leaves out EnableTamperSensor, whose declared default is true.
+            Assert.True(panel.TamperSensorEnabled);
             Assert.True(await db.AdministrativeActivity.AnyAsync(a => a.TargetId == panelId && a.ActivityType == ActivityType.Added));
             Assert.True(await web.Factory.Services.GetRequiredService<IPanelChangeTracker>().ChangesPending(Guid.Empty, partitionId));
         }
