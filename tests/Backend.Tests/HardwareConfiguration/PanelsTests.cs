@@ -83,6 +83,25 @@ namespace Backend.Tests.HardwareConfiguration
         }
 
         [Fact]
+        public async Task AnMDKDoorPanelWithoutAnExpanderCountIsAddedWithNoDoors()
+        {
+            await using var web = new SignedInWebServer();
+            var (_, siteId) = await AddSite(web);
+            using var client = Client(web);
+
+            var added = await client.PostAsync("/api/Panels", Json(
+                $"{{\"Name\":\"Plant door\",\"PanelMacAddress\":\"0012F3000016\",\"PanelPassword\":1234,\"SiteId\":{siteId},\"ConnectionModeVal\":1," +
+                "\"PanelModelId\":\"PRS-Door-Master\",\"WifiHiddenSSID\":false,\"WifiSecurityTypeVal\":0,\"AutoAddDoors\":true,\"Installed\":true}"));
+
+            Assert.True(added.StatusCode == HttpStatusCode.OK, await added.Content.ReadAsStringAsync());
+            var panelId = (int)JObject.Parse(await added.Content.ReadAsStringAsync())["id"]!;
+            using var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
+            var panel = await db!.Panels.Include(a => a.Doors).SingleAsync(a => a.Id == panelId);
+            Assert.Equal(0, panel.NumberOfIO8Expanders);
+            Assert.Empty(panel.Doors);
+        }
+
+        [Fact]
         public async Task APanelWithAMalformedMacIsRefusedWithItsMessage()
         {
             await using var web = new SignedInWebServer();
