@@ -42,6 +42,14 @@ namespace Backend.Tests.Reports
             var again = await client.PostAsync("/api/ReportsSettingsTemplates", Template("mornings"));
             Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
             Assert.Contains(ProtectorNet.Lang.Validation.NameInUse, await again.Content.ReadAsStringAsync());
+
+            // A rename alone keeps the stored settings.
+            var id = (int)JObject.Parse(await added.Content.ReadAsStringAsync())["id"]!;
+            var renamed = await client.PutAsync($"/api/ReportsSettingsTemplates/{id}", new StringContent("{\"Name\":\"Early mornings\"}", Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.OK, renamed.StatusCode);
+            var relisted = Assert.Single((JArray)JObject.Parse(await client.GetStringAsync("/api/ReportsSettingsTemplates/DoorActivity"))["results"]!);
+            Assert.Equal("Early mornings", (string)relisted["name"]!);
+            Assert.Equal(3, (int)JObject.Parse((string)relisted["settings"]!)["selectedDoors"]![0]!);
         }
     }
 }
