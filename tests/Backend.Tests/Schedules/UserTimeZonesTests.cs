@@ -30,7 +30,7 @@ namespace Backend.Tests.Schedules
                 var partition = new Partition("Partition") { Customer = customer };
                 // The signed-in administrator (id 1), whom the activity log names.
                 db.Administrators.Add(new Administrator("Ada", "Admin", "admin", "admin@example.com", true) { Customer = customer });
-                var free = new UserTimeZone("User time zone 2") { Partition = partition, DeletedOn = DateTime.UtcNow };
+                var free = new UserTimeZone("User time zone 2") { Partition = partition, DeletedOn = DateTime.UtcNow, CustomerIdentifier = 2 };
                 db.Add(free);
                 await db.SaveChangesAsync();
                 (partitionId, poolId) = (partition.Id, free.Id);
@@ -57,6 +57,11 @@ namespace Backend.Tests.Schedules
             Assert.Equal(("Staff hours", (DateTime?)null), (zone.Name, zone.DeletedOn));
             var allowed = zone.TimeSpans.Where(a => a.TimeSpanState == UserTimeZoneMode.Allowed).OrderBy(a => a.DayOfWeek).ToList();
             Assert.Equal(new[] { DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday, DayOfWeek.Thursday, DayOfWeek.Friday }, allowed.Select(a => a.DayOfWeek));
+
+            // Changing only the letter case of its own name is no clash with itself.
+            var recased = await client.PutAsync($"/api/UserTimeZones/{poolId}", new StringContent(
+                "{\"Properties\":[{\"Name\":\"Name\",\"Value\":\"Staff Hours\"}]}", Encoding.UTF8, "application/json"));
+            Assert.True(recased.StatusCode == HttpStatusCode.OK, await recased.Content.ReadAsStringAsync());
         }
     }
 }
