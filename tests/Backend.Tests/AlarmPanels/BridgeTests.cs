@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json;
 using App.RENBELIXServer.SDK;
 using App.RENBELIXServer.SignalR;
 using App.RENBELIXServer.WebToRENBELIX;
@@ -12,6 +13,7 @@ using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using ProtectorNet.Alarm.Abstract.Enums;
+using ProtectorNet.Alarm.Abstract.Triggers;
 using ProtectorNet.Config.Common;
 using ProtectorNet.Security;
 using RENBELIXPanelSimulator;
@@ -107,6 +109,15 @@ namespace Backend.Tests.AlarmPanels
             var sent = AlarmHubDouble.Received.Skip(before).Select(e => e.Method).ToList();
             Assert.True(sent.IndexOf("UpdateZoneStatus") < sent.IndexOf("TriggerAlarmZone"));
             Assert.Contains(BridgeFixture.Received("ProcessEvent"), e => e.Contains("IN_ALARM:Burglary"));
+            // The partition's alarm state fires the Alarm trigger, as its alarm sources do, not the trigger of its arm state.
+            var armTriggers = new[] { AlarmPartitionTriggers.StayArm, AlarmPartitionTriggers.AwayArm, AlarmPartitionTriggers.Disarm }.Select(t => (int)t);
+            IEnumerable<int> AlarmTriggers() => AlarmHubDouble.Received.Skip(before).Where(e => e.Method == "TriggerAlarmPartition")
+                .Select(e => JsonDocument.Parse(e.Json).RootElement)
+                .Where(t => t.GetProperty("alarmTypes").ValueKind == JsonValueKind.Array)
+                .Select(t => t.GetProperty("triggerType").GetInt32())
+                .Where(t => t == (int)AlarmPartitionTriggers.Alarm || armTriggers.Contains(t));
+            await BridgeFixture.Until(() => AlarmTriggers().Count() >= 2);
+            Assert.All(AlarmTriggers(), t => Assert.Equal((int)AlarmPartitionTriggers.Alarm, t));
         }
 
         [Fact]
