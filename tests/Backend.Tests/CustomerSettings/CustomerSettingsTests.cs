@@ -2,7 +2,9 @@ using System.Net;
 using System.Text;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using ProtectorNet.EmailConfig;
 using Backend.Tests.HardwareConfiguration;
 using Backend.Tests.Notifications;
 using Backend.Tests.Status;
@@ -135,6 +137,9 @@ namespace Backend.Tests.CustomerSettings
             await using var web = new SignedInWebServer();
             using var client = await FirstRun(web.Factory);
             await Ok(client.PutAsync("/api/Customer/Email", Json("{\"HostAddress\":\"127.0.0.1\",\"HostPort\":25,\"ReplyAddress\":\"alerts@example.com\"}")));
+            // The settings outgoing mail is sent with, as an alert e-mail reads them.
+            var emailConfig = web.Factory.Services.GetRequiredService<IEmailConfigManager>();
+            Assert.Equal("127.0.0.1", (await emailConfig.GetEmailConfiguration(Guid.Empty, 1)).HostAddress);
 
             var refused = await client.PutAsync("/api/Customer/Email", Json("{\"HostAddress\":\"\",\"ReplyAddress\":\"alerts@example.com\",\"SendTestEmail\":true}"));
             Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
@@ -143,6 +148,7 @@ namespace Backend.Tests.CustomerSettings
 
             Assert.False((bool)cleared["testEmailSent"]!);
             Assert.Null((string?)Field(await Ok(client.GetAsync("/api/Customer")), "SMTPServerAddress"));
+            Assert.Null(await emailConfig.GetEmailConfiguration(Guid.Empty, 1));
         }
 
         [Fact]
