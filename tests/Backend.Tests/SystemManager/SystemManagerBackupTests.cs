@@ -75,6 +75,8 @@ namespace Backend.Tests.SystemManager
 
             Assert.Equal(HttpStatusCode.OK, (await SaveSettings(client, output, "Disabled", photos: true)).StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/BackupSettings/DoBackup", null)).StatusCode);
+            // A copy the administrator named by hand is not one of the scheduled backups.
+            await File.WriteAllBytesAsync(Path.Combine(output, "copy_before-upgrade.prbak"), [0]);
 
             var files = JObject.Parse(await client.GetStringAsync("/api/AvailableBackupFiles"));
             var file = (string)Assert.Single(files["files"])["name"];
