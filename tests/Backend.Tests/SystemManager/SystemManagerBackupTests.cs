@@ -116,8 +116,7 @@ namespace Backend.Tests.SystemManager
             await using var connection = new NpgsqlConnection(options.ConnectionString);
             await connection.OpenAsync();
             Assert.Equal("front", await new NpgsqlCommand("SELECT name FROM doors", connection).ExecuteScalarAsync());
-            // The web server was stopped for the restore and stays stopped; the administrator starts it again.
-            Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/SystemInfo/StartService/WebServer", null)).StatusCode);
+            // The web server stopped for the restore is started again.
             Assert.True(await host.WebServerStoppedAndStartedSince(before));
         }
 
