@@ -11,6 +11,11 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Obsidian;
+using ProtectorNet.Obsidian.Features;
+using ProtectorNet.Obsidian.Features.OpenAI;
+using ProtectorNet.Obsidian.Features.OpenAI.DTO;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Stubs.ObsidianPortalStandIn;
 using Backend.Tests.HardwareConfiguration;
 using Backend.Tests.Status;
@@ -95,6 +100,23 @@ namespace Backend.Tests.Cloud.OpenAI
                 Assert.NotNull(answered);
                 Assert.Equal("list_doors", answered!["Tool"]!.ToString());
                 Assert.Equal($"There are 2 doors: {string.Join(", ", doors)}.", answered["Reply"]!.ToString());
+
+                // A one-time schedule asked for by door name is added to that door.
+                var handler = factory.Services.GetServices<IObsidianFeature>().OfType<OpenAIHandler>().Single();
+                var start = DateTime.UtcNow.Date.AddDays(1).AddHours(8);
+                await handler.MethodHandler(Guid.Empty, 1, new OpenAIMethodResponse
+                {
+                    FunctionName = "add_one_time_door_schedule",
+                    CallId = "call-otr",
+                    FunctionArguments = new JsonObject
+                    {
+                        ["Name"] = "Cleaners",
+                        ["Items"] = new JsonArray(new JsonObject { ["Door"] = doors[0].ToUpperInvariant(), ["TimeZoneId"] = (int)DoorTimeZoneMode.Unlock }),
+                        ["Dates"] = new JsonArray(new JsonObject { ["StartTime"] = start.ToString("o"), ["EndTime"] = start.AddHours(2).ToString("o") })
+                    }.ToJsonString()
+                });
+                using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+                    Assert.Contains(doors[0], db!.DoorOneTimeRunTimeZones.Where(e => e.Name == "Cleaners").Select(e => e.Door.Name).ToList());
             }
             finally
             {
