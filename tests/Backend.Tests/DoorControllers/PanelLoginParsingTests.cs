@@ -58,4 +58,14 @@ public class PanelLoginParsingTests
         Assert.Equal(4u, login.NumberOfInputs);
         Assert.Equal(AESMode.Enabled256Bit, login.AesMode);
     }
+
+    [Fact]
+    public void Bootloader_version_reply_of_2005_gives_its_date()
+    {
+        var reply = BitConverter.GetBytes(0x05031571u);          // bootloader 2005-03-15, type 7, major 1
+
+        var command = WhatsYourBootLoaderVersionPanelCommand.PopulateFieldsFromData(reply);
+
+        Assert.Equal(new DateTime(2005, 3, 15), command.BootloaderVersion.Date);
+    }
 }
