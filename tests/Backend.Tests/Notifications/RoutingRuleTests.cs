@@ -51,6 +51,14 @@ public class RoutingRuleTests
     }
 
     [Fact]
+    public void A_reader_debug_rule_takes_the_dual_card_not_supervisor_value_the_panel_sends()
+    {
+        var db = new MainDatabaseContext(new DbContextOptionsBuilder<MainDatabaseContext>().UseNpgsql("Host=127.0.0.1").Options);
+        var parser = ExpressionHelper.GetParser(db, new List<string> { StateIds.READER_DEBUG });
+        Assert.NotNull(parser.Parse("STATE=DOOR_IS_IN_DUALCARD_NOT_SUPERVISOR"));
+    }
+
+    [Fact]
     public async Task The_start_loads_the_stored_rules_that_route_the_tenants_notifications()
     {
         using var first = new TestWebServer();
