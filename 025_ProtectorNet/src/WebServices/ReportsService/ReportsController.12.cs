@@ -404,13 +404,7 @@ namespace ProtectorNet.WebServices.ReportsService
                                 // separating comma, so the column count stays fixed. Values
                                 // containing a comma, double quote or line break are wrapped in
                                 // double quotes, with embedded quotes doubled.
-                                if (!string.IsNullOrEmpty(val))
-                                {
-                                    if (val.Contains(",") || val.Contains("\"") || val.Contains("\r") || val.Contains("\n"))
-                                        writer.Write("\"" + val.Replace("\"", "\"\"") + "\"");
-                                    else
-                                        writer.Write(val);
-                                }
+                                writer.Write(EscapeApgCsvCell(val));
                                 if (i < rowData.Length - 1)
                                     writer.Write(",");
                                 i++;
