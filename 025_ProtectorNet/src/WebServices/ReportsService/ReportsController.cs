@@ -295,7 +295,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // As in the notification export, the range in this header is converted from UTC
             // into the user's zone.
             var htmlContent = GenerateHtmlContent(Lang.Reporting.Title_AdministrativeHistory, TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
-                TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone), baseQuery,
+                TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), tzInfo, baseQuery,
                 new[] { Lang.Reporting.Column_Time, Lang.Reporting.Column_Administrator, Lang.Reporting.Column_Message },
                 a => TimeZoneInfo.ConvertTime(a.ChangedOn, TimeZoneInfo.Utc, tzInfo).ToString(_dateFormat.GetDateFormatString(session.DateFormat, session.MilitaryTime)),
                 a => a.Administrator.Name,
