@@ -188,7 +188,6 @@ public partial class MapsController : SydeRo
                 // Width and Height store the full image size, not the thumbnail size.
                 map.Width = mapImage.Width;
                 map.Height = mapImage.Height;
-                mapImage.Dispose();
                 // The whole entity is marked modified so the new size is written even if the
                 // binder changes nothing else.
                 db.Entry(map).State = EntityState.Modified;
