@@ -144,15 +144,10 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             }
 
             // STID is only involved for virtual cards with an STID site while the customer holds
-            // an access token; the permission is also checked before any Kaba credential is
+            // an access token; the permission was checked before any Kaba credential was
             // deleted.
             if (cardToRemove.CredentialType == CredentialType.StidCredential && cardToRemove.StidSiteId != null && customer.StidAccessToken != null)
             {
-                if (!session.HasPermission(Permissions.Manage_STidCredentials))
-                {
-                    return await ReturnValidationError(userId, new ValidationResult(Validation.CredentialDeleteDenied));
-                }
-
                 //soft delete virtual card from stid
                 await _stidServer.RevokeVirtualCard(session.TenantId, cardToRemove.StidSiteId.Value, new long[] { cardToRemove.StidCardId.Value });
                 // The card is revoked before it is deleted on the same STID site.
