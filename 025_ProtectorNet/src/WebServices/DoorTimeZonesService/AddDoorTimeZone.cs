@@ -62,7 +62,6 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
             // Groups are ordered by the enum value (Sunday = 0 to Saturday = 6), so errors come
             // out in weekday order. The query is deferred and runs at the foreach.
             var groupedRequests = TimeSpans.GroupBy(a => a.DayOfWeek).OrderBy(a => (int)a.Key);
-            DayOfWeek day = DayOfWeek.Sunday;
 
             List<ValidationResult> results = new List<ValidationResult>();
 
@@ -95,15 +94,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                             results.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStartTime, previousStopTime, startTime, timespan.DayOfWeek)));
                         }
 
-                        var temp = timespan.StopTime;
-                        stopTime = temp;
-                        if (temp >= 1439)
-                        {
-                            if (day < DayOfWeek.Saturday)
-                            {
-                                day += 1;
-                            }
-                        }
+                        stopTime = timespan.StopTime;
                         // The next span must begin one unit after this stop, so spans neither
                         // overlap nor leave gaps.
                         previousStopTime = stopTime + 1;
@@ -155,7 +146,6 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
         private IEnumerable<ValidationResult> ValidateTimeSpans(ValidationContext validationContext)
         {
             var groupedRequests = TimeSpans.GroupBy(a => a.DayOfWeek).OrderBy(a => (int)a.Key);
-            DayOfWeek day = DayOfWeek.Sunday;
 
             List<ValidationResult> results = new List<ValidationResult>();
 
@@ -180,15 +170,7 @@ namespace ProtectorNet.WebServices.DoorTimeZonesService
                             results.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStartTime, previousStopTime, startTime, timespan.DayOfWeek)));
                         }
 
-                        var temp = timespan.StopTime;
-                        stopTime = temp;
-                        if (temp >= 1439)
-                        {
-                            if (day < DayOfWeek.Saturday)
-                            {
-                                day += 1;
-                            }
-                        }
+                        stopTime = timespan.StopTime;
                         previousStopTime = stopTime + 1;
                     }
 

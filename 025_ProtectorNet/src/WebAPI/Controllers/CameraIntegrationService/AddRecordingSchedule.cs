@@ -56,9 +56,6 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // each day's spans are sorted below, so the order of the input does not matter.
             var GroupedByDay = TimeSpans.GroupBy(x => x.DayOfWeek).OrderBy(i => (int)i.Key);
 
-            // Advances for every span that reaches 1439, whatever its day, and is read only by the
-            // Saturday comparison below.
-            DayOfWeek expectedDayOfWeek = DayOfWeek.Sunday;
             List<ValidationResult> errors = new List<ValidationResult>();
 
             if (TimeSpans != null && TimeSpans.Count > 0)
@@ -82,13 +79,6 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                             errors.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStartTime, date, startTime, day.DayOfWeek)));
                         }
                             endTime = day.StopTime;
-                        if (endTime >= 1439)
-                        {
-                            if (expectedDayOfWeek < DayOfWeek.Saturday)
-                            {
-                                expectedDayOfWeek += 1;
-                            }
-                        }
                         // With spans 0–599 and 600–1339, date becomes 600 after the first, which
                         // matches the second start.
                         date = endTime + 1;  

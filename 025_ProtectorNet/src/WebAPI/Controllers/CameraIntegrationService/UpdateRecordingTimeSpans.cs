@@ -42,7 +42,6 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             // so the input may arrive in any order.
             var GroupedByDay = TimeSpans.GroupBy(x => x.DayOfWeek).OrderBy(i => (int)i.Key);
 
-            DayOfWeek expectedDayOfWeek = DayOfWeek.Sunday;
             List<ValidationResult> errors = new List<ValidationResult>();
 
             if (TimeSpans != null && TimeSpans.Count > 0)
@@ -64,13 +63,6 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
                             errors.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStartTime, date, startTime, day.DayOfWeek)));
                         }
                             endTime = day.StopTime;
-                        if (endTime >= 1439)
-                        {
-                            if (expectedDayOfWeek < DayOfWeek.Saturday)
-                            {
-                                expectedDayOfWeek += 1;
-                            }
-                        }
                         // For a day of 0–719 and 720–1339, date becomes 720 after the first span
                         // and matches the second start.
                         date = endTime + 1;
