@@ -196,7 +196,6 @@ public class OutputTimeZone : IAmVersioned, ISoftDeletable, IValidatableObject, 
 		// Spans are grouped per weekday and ordered Sunday to Saturday; a day with no spans forms
 		// no group and is not checked.
 		var grpTS = TimeSpans.GroupBy(a => a.DayOfWeek).OrderBy(a => (int)a.Key);
-		var actDay = DayOfWeek.Sunday;
 
 		var results = new List<ValidationResult>();
 		// A deleted zone skips every span check and is reported as valid.
@@ -232,12 +231,6 @@ public class OutputTimeZone : IAmVersioned, ISoftDeletable, IValidatableObject, 
 					var sEnd = (int)(t.StopTime - t.StopTime.Date).TotalMinutes;
 					// lastStop keeps the stop of the latest span for the end-of-day check below.
 					lastStop = sEnd;
-
-					if (sEnd >= 1439)
-					{
-						if (actDay < DayOfWeek.Saturday)
-							actDay = actDay + 1;
-					}
 
 					// Stops are inclusive whole minutes, so the next span is expected one minute
 					// later; a stop of 599 expects a start of 600.

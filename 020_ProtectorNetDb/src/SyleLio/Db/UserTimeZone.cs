@@ -55,7 +55,6 @@ namespace ProtectorNet.Db
         IEnumerable<ValidationResult> ValidateTimeSpans(ValidationContext validationContext)
         {
             IEnumerable<IGrouping<DayOfWeek, UserTimeSpan>> spansPerDay = TimeSpans?.GroupBy(a => a.DayOfWeek);
-            DayOfWeek dow = DayOfWeek.Sunday;
             List<ValidationResult> retVal = new List<ValidationResult>();
             if(TimeSpans !=null && !DeletedOn.HasValue)
                 foreach (var g in spansPerDay)
@@ -77,11 +76,6 @@ namespace ProtectorNet.Db
 
                         int val2 = (int)(span.StopTime - span.StopTime.Date).TotalMinutes;
                         next = val2;
-                        if (val2 >= 1439)
-                        {
-                            if (dow < DayOfWeek.Saturday)
-                                dow++;
-                        }
                         sum = next + 1;
                     }
                     if (next < 1439)
