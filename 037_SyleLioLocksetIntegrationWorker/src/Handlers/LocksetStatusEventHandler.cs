@@ -109,7 +109,6 @@ public sealed class LocksetStatusEventHandler : ICanonicalEventHandler
         bool unlockedPassageScheduled = evt.States.FirstOrDefault(s => s.StateId == "UnlockedManualPassageMode")?.StateVal == "true";
         bool emergencyPassage         = evt.States.FirstOrDefault(s => s.StateId == "EmergencyPassage")?.StateVal     == "true";
         bool individualPassage        = evt.States.FirstOrDefault(s => s.StateId == "IndividualPassage")?.StateVal    == "true";
-        bool isUnlock                 = unlockedManualPassage || emergencyPassage || individualPassage;
 
         bool lockoutActive            = evt.States.FirstOrDefault(s => s.StateId == "LockoutState")?.StateVal == "true";
         bool accessScheduleActive     = evt.States.FirstOrDefault(s => s.StateId == "UnlockedPassageModeAccessSchedule")?.StateVal == "true";
@@ -141,12 +140,7 @@ public sealed class LocksetStatusEventHandler : ICanonicalEventHandler
         // "Schedule" and never re-sends "Unlock" when the schedule window ends.
         // Fix: always derive the mode from stable state flags via priority so the schedule window
         // opening and closing are both observed correctly.
-        string overrideMode = isLockdown  ? "Lockdown"
-                            : isUnlock    ? "Unlock"
-                            : "Schedule";
-
-        // LockoutState also forces Lockdown in the effective mode, but the priority result above
-        // ignores it.
+        // LockoutState also forces Lockdown in the effective mode.
         bool lockdownState = lockoutActive || isLockdown;
 
         // Priority order is lockdown, then emergency or individual passage, then manual passage
