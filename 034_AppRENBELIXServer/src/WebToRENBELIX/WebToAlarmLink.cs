@@ -51,10 +51,10 @@ namespace App.RENBELIXServer.WebToRENBELIX
         }
 
         /// <summary>
-        /// The credential is built from the old master code before anything changes, and every
-        /// partition's codes are read with it. When a match is written, AlarmPanel.MasterCode
-        /// becomes newCode, so later partitions look for codes equal to the new value. The
-        /// credential still holds the old one.
+        /// The credential is built from the old master code before anything changes, and the
+        /// partitions' codes are read with it. The first code equal to the master code is written
+        /// with newCode and that ends the update; AlarmPanel.MasterCode becomes newCode only when
+        /// the write succeeds.
         /// </summary>
         public async Task UpdateMasterCode(string integrationId, string newCode)
         {
@@ -81,11 +81,8 @@ namespace App.RENBELIXServer.WebToRENBELIX
                     {
                         // write access codes
                         ret = code.SetValue(credential, newCode);
-                        if (ret.ReadWriteResultCode != RequestResultCode.Request_Ok)
-                        {
-                            return ret;
-                        }
-                        session.AlarmPanel.MasterCode = newCode;
+                        if (ret.ReadWriteResultCode == RequestResultCode.Request_Ok)
+                            session.AlarmPanel.MasterCode = newCode;
                         return ret;
                     }
                 }
