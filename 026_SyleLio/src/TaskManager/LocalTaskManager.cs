@@ -77,16 +77,10 @@ internal class LocalTaskManager : ITaskManager
             if (storage.TryGetValue(id, out var handle))
             {
                 //Apply filters for task type to execute
-                if (((taskType & TaskType.Linking) == TaskType.Linking) && handle.TaskType == TaskType.Linking)
-                {
-                    if (storage.TryRemove(new KeyValuePair<string, ITaskManagerHandle>(id, handle)))
-                        ((TaskManagerHandle)handle).SetStatus(ExecutionStatus.Cancelled);
-                }
-                else if (((taskType & TaskType.System) == TaskType.System) && handle.TaskType == TaskType.System)
-                {
-                    if (storage.TryRemove(new KeyValuePair<string, ITaskManagerHandle>(id, handle)))
-                        ((TaskManagerHandle)handle).SetStatus(ExecutionStatus.Cancelled);
-                }
+                if ((((taskType & TaskType.Linking) == TaskType.Linking) && handle.TaskType == TaskType.Linking
+                    || ((taskType & TaskType.System) == TaskType.System) && handle.TaskType == TaskType.System)
+                    && storage.TryRemove(new KeyValuePair<string, ITaskManagerHandle>(id, handle)))
+                    ((TaskManagerHandle)handle).SetStatus(ExecutionStatus.Cancelled);
                 // Any other handle is left in storage untouched, we didn't cancel it.
             }
         }
