@@ -116,12 +116,7 @@ public struct FirmwareVersion
 		// Set values....
 		if (version == null)
 		{
-			// This is our default 'initial' version.
-			FirmwareDate = new DateTime(2000, 4, 1, 0, 0, 0, DateTimeKind.Utc);
-			// MajorVersion and Mode go back to their initial values on this fallback path as well.
-			TypeOfDevice = (FirmwareDeviceType)255;
-			MajorVersion = 0;
-			Mode = FirmwareMode.Release;
+			SetInitialVersion();
 		}
 		else
 		{
@@ -141,11 +136,7 @@ public struct FirmwareVersion
 				// "ff..." and "FF..." take the fallback.
 				if (version.StartsWith("10", StringComparison.CurrentCultureIgnoreCase) || version.StartsWith("FF", StringComparison.CurrentCultureIgnoreCase))
 				{
-					// This is our default 'initial' version.
-					FirmwareDate = new DateTime(2000, 4, 1, 0, 0, 0, DateTimeKind.Utc);
-					TypeOfDevice = (FirmwareDeviceType)255;
-					MajorVersion = 0;
-					Mode = FirmwareMode.Release;
+					SetInitialVersion();
 				}
 				else
 				{
@@ -194,13 +185,21 @@ public struct FirmwareVersion
 			}
 			catch (Exception)
 			{
-				// This is our default 'initial' version.
-				FirmwareDate = new DateTime(2000, 4, 1, 0, 0, 0, DateTimeKind.Utc);
-				TypeOfDevice = (FirmwareDeviceType)255;
-				MajorVersion = 0;
-				Mode = FirmwareMode.Release;
+				SetInitialVersion();
 			}
 		}
+	}
+
+	/// <summary>
+	/// Sets our default 'initial' version. All four fields are set, so any values already written
+	/// by a failed parse are overwritten.
+	/// </summary>
+	private void SetInitialVersion()
+	{
+		FirmwareDate = new DateTime(2000, 4, 1, 0, 0, 0, DateTimeKind.Utc);
+		TypeOfDevice = (FirmwareDeviceType)255;
+		MajorVersion = 0;
+		Mode = FirmwareMode.Release;
 	}
 
 	/// <summary>
