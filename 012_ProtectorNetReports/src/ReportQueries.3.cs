@@ -49,8 +49,8 @@ namespace ProtectorNet.Reports
             sb.Append("<th class='left'>" + Reporting.Column_DNS + "</td>");
             sb.Append("</tr>");
 
-            // Starts null so the first item with a non-null site name opens a group; an item whose
-            // SiteName is null while this is still null gets no sub-header.
+            // Both start null, so leading items whose SiteName and PartitionName are both null get
+            // no sub-header; the first item with either name non-null opens a group.
             string sitename = null;
             string partitionName = null;
             foreach (var item in configItems)

@@ -494,8 +494,8 @@ namespace ProtectorNet.Alarm.RENBELIX
                 .Include(e => e.PartitionZones)
                 .ThenInclude(e => e.AlarmZone)
                 .FirstOrDefaultAsync();
-            // The ?? yields an empty sequence only when the collection itself is null. The result
-            // is a lazy Select over the loaded links and is evaluated when enumerated.
+            // The ?? yields an empty sequence when the partition is missing or its collection is
+            // null. The result is a lazy Select over the loaded links and is evaluated when enumerated.
             return partition?.PartitionZones?.Select(pz => pz.AlarmZone) ?? Enumerable.Empty<IAlarmZone>();
         }
         /// <summary>
