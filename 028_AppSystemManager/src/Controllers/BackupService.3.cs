@@ -127,7 +127,6 @@ namespace App.SystemManager.Controllers
                 if (!regex.IsMatch(Path.GetFileName(file))) continue;
                 var fileNameWithoutExt = Path.GetFileNameWithoutExtension(file);
                 if (!fileNameWithoutExt.Contains("_")) continue;
-                if (fileNameWithoutExt.Length - fileNameWithoutExt.LastIndexOf('_') < 15) continue;
                 var dateIndex = fileNameWithoutExt.LastIndexOf('_') + 1;
                 
                 var year = int.Parse(fileNameWithoutExt.Substring(dateIndex, 4));

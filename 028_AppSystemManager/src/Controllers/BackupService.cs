@@ -179,10 +179,6 @@ namespace App.SystemManager.Controllers
                 if (!name.Contains("_"))
                     continue;
 
-                //must be atleast 14 length
-                if (name.Length-name.LastIndexOf('_') < 15)
-                    continue;
-
                 var startIndex = name.LastIndexOf('_') + 1;
                 if (!name.Substring(startIndex, 14).All(c => c >= '0' && c <= '9'))
                     continue;
