@@ -337,11 +337,6 @@ namespace ProtectorNet.ByteTable
 
             return results;
         }
-        public override IOrderedEnumerable<ELE8CombinedConfigTable> AsOrdered()
-        {
-
-            return this.OrderBy(a => 0);
-        }
         #endregion
     }
     #endregion

@@ -17,14 +17,6 @@ namespace ProtectorNet.ByteTable
         
             return ret;
         }
-
-        /// <summary>
-        /// Keeps the stored order.
-        /// </summary>
-        public override IOrderedEnumerable<IO64CombinedConfigTable> AsOrdered()
-        {
-            return this.OrderBy(a => 0);
-        }
      
     }
 }

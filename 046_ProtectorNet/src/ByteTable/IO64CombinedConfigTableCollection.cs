@@ -1,6 +1,6 @@
 /*
- * Collection of combined tables whose validation always passes; AsOrdered keeps the stored
- * order, and the device config formatter uses only the first entry.
+ * Collection of combined tables whose validation always passes; the device config formatter
+ * uses only the first entry.
  */
 using System.ComponentModel.DataAnnotations;
 
@@ -13,11 +13,6 @@ namespace ProtectorNet.ByteTable
             List<ValidationResult> result = new();
 
             return result;
-        }
-
-        public override IOrderedEnumerable<IO64CombinedConfigTable> AsOrdered()
-        {
-            return this.OrderBy(a => 0);
         }
     }
 }

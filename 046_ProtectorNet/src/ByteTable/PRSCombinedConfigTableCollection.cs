@@ -1,6 +1,5 @@
 /*
- * Holds combined configuration tables. Validate always returns an empty list, and AsOrdered keeps
- * the stored order.
+ * Holds combined configuration tables. Validate always returns an empty list.
  */
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -15,11 +14,6 @@ namespace ProtectorNet.ByteTable
 			var results = new List<ValidationResult>();
 
 			return results;
-		}
-
-		public override IOrderedEnumerable<IPRSCombinedConfigTable> AsOrdered()
-		{
-			return this.OrderBy(a => 0);
 		}
 	}
 

@@ -22,11 +22,5 @@ namespace ProtectorNet.ByteTable
 
             return validationResults;
         }
-
-        public override IOrderedEnumerable<PRSECombinedConfigTable> AsOrdered()
-        {
-            // Keeps the stored order.
-            return this.OrderBy(a => 0);
-        }
     }
 }
