@@ -60,20 +60,14 @@ public class IO64OutputTimeZoneTableCollection : TableCollection<IO64OutputTimeZ
         {
             // The very first row seeds prevTimeZoneId and gets Index 0.
             if (prevTimeZoneId == -1)
+                prevTimeZoneId = k.TimeZoneId;
+            else if (prevTimeZoneId != k.TimeZoneId)
             {
                 prevTimeZoneId = k.TimeZoneId;
-                k.Index = idx;
+                idx++;
             }
-            else
-            {
-                if (prevTimeZoneId != k.TimeZoneId)
-                {
-                    prevTimeZoneId = k.TimeZoneId;
-                    idx++;
-                }
 
-                k.Index = idx;
-            }
+            k.Index = idx;
         }
     }
 

@@ -26,8 +26,6 @@ namespace ProtectorNet.ByteTable
                 if (iLastTimeZoneIndex == -1)
                 {
                     iLastTimeZoneIndex = item.TimeZoneId;
-                    item.Index = iIndex;
-                    continue;
                 }
                 // The numbering uses Data order, not AsOrdered, so only runs that are next to each
                 // other count as the same time zone.

@@ -24,18 +24,14 @@ public class IO64OutputTimeZoneTableCollection : TableCollection<IO64OutputTimeZ
             if(currentTimeZoneId == -1)
             {
                 currentTimeZoneId = oto.TimeZoneId;
-                oto.Index = index;
             }
-            else
+            else if(currentTimeZoneId != oto.TimeZoneId)
             {
-                if(currentTimeZoneId != oto.TimeZoneId)
-                {
-                    currentTimeZoneId = oto.TimeZoneId;
-                    index++;
-                }
-
-                oto.Index = index;
+                currentTimeZoneId = oto.TimeZoneId;
+                index++;
             }
+
+            oto.Index = index;
         }
     }
 

@@ -40,16 +40,13 @@ public class PRSInputTimeZoneTableCollection : TableCollection<PRSInputTimeZoneT
         int lastTimeZoneId = -1;
         foreach (var item in this.Data)
         {
-            if (lastTimeZoneId == -1) { lastTimeZoneId = item.TimeZoneId; item.Index = index; }
-            else
+            if (lastTimeZoneId == -1) lastTimeZoneId = item.TimeZoneId;
+            else if (lastTimeZoneId != item.TimeZoneId)
             {
-                if (lastTimeZoneId != item.TimeZoneId)
-                {
-                    lastTimeZoneId = item.TimeZoneId;
-                    index++;
-                }
-                item.Index = index;
+                lastTimeZoneId = item.TimeZoneId;
+                index++;
             }
+            item.Index = index;
         }
     }
 

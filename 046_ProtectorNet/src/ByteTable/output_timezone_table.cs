@@ -168,19 +168,13 @@ namespace ProtectorNet.ByteTable
             foreach (var item in Data)
             {
                 if (last == -1)
+                    last = item.TimeZoneId;
+                else if (last != item.TimeZoneId)
                 {
                     last = item.TimeZoneId;
-                    item.Index = index;
+                    index++;
                 }
-                else
-                {
-                    if (last != item.TimeZoneId)
-                    {
-                        last = item.TimeZoneId;
-                        index++;
-                    }
-                    item.Index = index;
-                }
+                item.Index = index;
             }
         }
 
