@@ -165,7 +165,6 @@ namespace ProtectorNet.ByteTable
 
                 var dataList = data.AsOrdered().ToArray();
                 var startIndex = dataList[0].Index;
-                var currentIndex = startIndex;
 
             // Each Index owns 7 days × 32 bytes = 224 bytes. Each day is a 32-byte slot that
             // starts at dayOfWeek << 5. Example: Index 2, Tuesday (2) starts at 448 + 64 = 512.
@@ -176,10 +175,9 @@ namespace ProtectorNet.ByteTable
                 {
                         // Maps the stored day to its number, from Sunday 0 to Saturday 6.
                         currentDow = Convert.ToUInt32(Enum.Parse(typeof(DayOfWeek), ((DayOfWeek)dataList[i].DayOfWeek).ToString()));
-                if (currentDow != dayOfWeek || dataList[i].Index != currentIndex)
+                if (currentDow != dayOfWeek || (i > 0 && dataList[i].Index != dataList[i - 1].Index))
                         {
                             dayOfWeek = currentDow;
-                            currentIndex = dataList[i].Index;
                             idx = (uint)((dataList[i].Index * 7 * 32) + (dayOfWeek << 5));
                         }
 
