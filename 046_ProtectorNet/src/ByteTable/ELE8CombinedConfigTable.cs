@@ -189,10 +189,11 @@ namespace ProtectorNet.ByteTable
                 elevConfig.InputWaitTime = (Byte)(elevator.InputWaitTime > 0 ? elevator.InputWaitTime / 100 : 0);
                 elevConfig.RelayPulseTime = (Byte)(elevator.RelayPulseTime > 0 ? elevator.RelayPulseTime / 100 : 0);
 
-                elevConfig.NumberOfFloors = (Byte)elevator.Floors.Where(a => !a.DeletedOn.HasValue).Count();
+                var liveFloors = elevator.Floors.Where(a => !a.DeletedOn.HasValue).ToList();
+                elevConfig.NumberOfFloors = (Byte)liveFloors.Count;
 
-                var startFloor = elevator.Floors.Where(a => !a.DeletedOn.HasValue).OrderBy(a => a.ExpanderIndex).ThenBy(a => a.RelayIndex).FirstOrDefault();
-                var endFloor = elevator.Floors.Where(a => !a.DeletedOn.HasValue).OrderByDescending(a => a.ExpanderIndex).ThenByDescending(a => a.RelayIndex).FirstOrDefault();
+                var startFloor = liveFloors.OrderBy(a => a.ExpanderIndex).ThenBy(a => a.RelayIndex).FirstOrDefault();
+                var endFloor = liveFloors.OrderByDescending(a => a.ExpanderIndex).ThenByDescending(a => a.RelayIndex).FirstOrDefault();
                 // An elevator whose floors are all deleted keeps the default relay range 0 to 0.
                 if (startFloor != null)
                 {
@@ -207,7 +208,7 @@ namespace ProtectorNet.ByteTable
                 // Distinct expander indexes in ascending order must step by one, e.g. {1,2,3} is
                 // sequential and {1,3} is not. A single expander, or no live floors, counts as
                 // sequential.
-                foreach (Int32 nextValue in elevator.Floors.Where(a => !a.DeletedOn.HasValue).Select(a => a.ExpanderIndex).Distinct().OrderBy(a => a))
+                foreach (Int32 nextValue in liveFloors.Select(a => a.ExpanderIndex).Distinct().OrderBy(a => a))
                 {
 
                     if (!lastValue.HasValue)
