@@ -347,9 +347,9 @@ namespace ProtectorNet.ByteTable
                 siteCodeArray[flash1SiteCodes].NumOfSiteCodeUsers = numSiteUsers;
                 // Compute bank numbers to be write SITE CODE table
                 bankNum += (byte)(numSiteUsers / 512);
-                // bankNum now holds the first free bank; going past 199 marks an overflow, and the
+                // bankNum now holds the first free bank; going past 198 marks an overflow, and the
                 // throw below rejects the whole table.
-                if (++bankNum > BANK_COUNT_FLASH1)
+                if (++bankNum > SITE_CODE_BANK)
                 {
                     flash1SiteCodes++;
                     usedExtraBanks = true;
@@ -753,7 +753,7 @@ namespace ProtectorNet.ByteTable
         /// Writes one reader's 3-byte start date at byteIndex and always advances it by 3. A null
         /// date leaves the bytes at 0xFF. Otherwise the UTC date is converted to site time, raised
         /// to referenceDate if that is later, and packed like the main record dates; referenceDate
-        /// is used as passed, without conversion.
+        /// is converted to site time the same way.
         /// </summary>
         void SetStartDate(ref uint byteIndex, DateTime? referenceDate, TimeZoneInfo siteTimeZone, DateTime? date)
         {
@@ -765,6 +765,8 @@ namespace ProtectorNet.ByteTable
             else
             {
                 date = TimeZoneInfo.ConvertTimeFromUtc(date.Value, siteTimeZone);
+                if (referenceDate != null)
+                    referenceDate = TimeZoneInfo.ConvertTimeFromUtc(referenceDate.Value, siteTimeZone);
 
                 if ((referenceDate != null) && (referenceDate > date))
                     date = referenceDate;
@@ -809,6 +811,8 @@ namespace ProtectorNet.ByteTable
             else
             {
                 date = TimeZoneInfo.ConvertTimeFromUtc(date.Value, siteTimeZone);
+                if (referenceDate != null)
+                    referenceDate = TimeZoneInfo.ConvertTimeFromUtc(referenceDate.Value, siteTimeZone);
 
                 if ((referenceDate != null) && (referenceDate < date))
                     date = referenceDate;
