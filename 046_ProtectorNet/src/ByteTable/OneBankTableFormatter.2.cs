@@ -122,12 +122,12 @@ namespace ProtectorNet.ByteTable
                 // Scans each sector backward for its last byte that is not 255. For example, if
                 // the last data byte is at offset 9, then j = 9 and the count is 9 / 2 + 1 = 5
                 // words.
-                for (j = 255; j > 0; j--)
+                for (j = 255; j >= 0; j--)
                     if (tableRawByte[(i << 8) + j] != 255)
                         break;
                 // Counts are only set here, never cleared, so a sector keeps any count it already
                 // had.
-                if (j != 0)
+                if (j >= 0)
                     numOfValidWordsInSector[i] = (byte)((j / 2) + 1);
 
                 if (numOfValidWordsInSector[i] != 0)
