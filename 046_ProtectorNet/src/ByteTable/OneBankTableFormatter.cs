@@ -68,7 +68,7 @@ namespace ProtectorNet.ByteTable
 
         /// <summary>
         /// Sets each sector's word count from its last non-0xff byte (j / 2 + 1) and returns how
-        /// many sectors have a non-zero count. When bytes 1–255 are all 0xff the entry keeps its
+        /// many sectors have a non-zero count. When bytes 0–255 are all 0xff the entry keeps its
         /// earlier value, which after InitTableArrays is 0.
         /// </summary>
         protected Byte CountValidWordsInSector(Byte[] tableRawByte, Byte[] numOfValidWordsInSector)
@@ -78,13 +78,13 @@ namespace ProtectorNet.ByteTable
 
             for (i = 0; i < 128; i++)
             {
-                for (j = 255; j > 0; j--)
+                for (j = 255; j >= 0; j--)
                 {
                     if (tableRawByte[i * 256 + j] != 0xff)
                         break;
                 }
 
-                if (j != 0)
+                if (j >= 0)
                     numOfValidWordsInSector[i] = (Byte)((j / 2) + 1);
 
                 if (numOfValidWordsInSector[i] != 0)
