@@ -53,7 +53,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         public const int DOOR_CFG_START_ADDR = 0x180;
         public const int NUM_OF_BYTES_PER_DOOR_CFG_RECORD = 32;
-        public const int NUM_OF_DOORS = 728;
+        public const int NUM_OF_DOORS = 72;
         public const int BYTE_TOTAL_WITH_OFFSET_DOOR_CFG_RECORD = 32;
         
         /// <summary>
@@ -275,7 +275,7 @@ namespace ProtectorNet.ByteTable
                         {
                             target = item.DoorIndex.Value;
                         }
-                        else if (item.RelayUsage == (int)(OutputUsages.ReaderLed) || item.RelayUsage == (int)(OutputUsages.ReaderBuzzer))
+                        else if ((item.RelayUsage == (int)(OutputUsages.ReaderLed) || item.RelayUsage == (int)(OutputUsages.ReaderBuzzer)) && item.DoorIndex.HasValue)
                             target = item.DoorIndex.Value + (offsetIOIndexes ? (int)READER_CFG_START_ADDR : 0);
                         else if (item.RelayUsage == (int)(OutputUsages.TimeZone1))
                             target = 0;
