@@ -309,7 +309,7 @@ namespace ProtectorNet.ByteTable
         {
             // Users must arrive grouped by site code: each run of equal site codes becomes one
             // index entry, and the first pass finds runs by comparing neighbouring entries of
-            // data.
+            // orderedData.
             var orderedData = data.AsOrdered().ToArray();
 
             int siteCodeIndex;
@@ -336,7 +336,7 @@ namespace ProtectorNet.ByteTable
                 siteCodeIndex = userIndex + 1;
                 while (siteCodeIndex < userCount)
                 {
-                    if (data[siteCodeIndex].SiteCode == data[userIndex].SiteCode)
+                    if (orderedData[siteCodeIndex].SiteCode == orderedData[userIndex].SiteCode)
                         numSiteUsers++;
                     else
                         break;

@@ -261,7 +261,7 @@ namespace ProtectorNet.ByteTable
 				// site code must be adjacent to share a group.
 				for (j = index + 1; j < total; j++)
 				{
-					if (data[j].SiteCode == data[index].SiteCode)
+					if (users[j].SiteCode == users[index].SiteCode)
 						NumOfUsersWithSameSite++;
 					else
 					{
@@ -274,9 +274,10 @@ namespace ProtectorNet.ByteTable
 				// increment on the next line. Example: 600 users take 2 + 1 = 3 banks, 255 users
 				// take 1, and exactly 256 users take 2.
 				LReaderBankNum += (ushort)(NumOfUsersWithSameSite / 256);
-				// Going past BANK_COUNT_FLASH2 banks stops the grouping. k is still bumped, and
-				// the flag makes the check below throw.
-				if ((++LReaderBankNum) > BANK_COUNT_FLASH2)
+				// Each bank counted here is doubled when the records are placed below, so going
+				// past half of BANK_COUNT_FLASH2 stops the grouping. k is still bumped, and the
+				// flag makes the check below throw.
+				if ((++LReaderBankNum) > (BANK_COUNT_FLASH2 + 1) / 2)
 				{
 					k++;
 					x18_AlreadyExists = true;

@@ -350,7 +350,7 @@ namespace ProtectorNet.ByteTable
                 // the first user of the next run or at dataLen.
                 while (end < dataLen)
                 {
-                    if (data[end].SiteCode == data[start].SiteCode)
+                    if (collection[end].SiteCode == collection[start].SiteCode)
                     {
                         userCountForThisSiteCode++;
                     }
