@@ -38,9 +38,9 @@ public class PRSInputTimeZoneTableFormatter : PRSOneBankTableFormatter<PRSInputT
                 (IGrouping<int, PRSInputTimeZoneTable> tzItems, int outerIndex) =>
                 {
                     writer.PartitionBy(
-                        tzItems.GroupBy((a) => a.DayOfWeek),
+                        Enumerable.Range(0, 7).Select(day => tzItems.Where(a => a.DayOfWeek == day)),
                         16,
-                        (IGrouping<int, PRSInputTimeZoneTable> dailyItems, int index) =>
+                        (IEnumerable<PRSInputTimeZoneTable> dailyItems, int index) =>
                         {
                             foreach (var item in dailyItems)
                             {

@@ -39,7 +39,7 @@ namespace ProtectorNet.ByteTable
                     // day block holds 16 three-byte spans, but Validate allows only 11 per day.
                     writer.PartitionBy(tzArray.GroupBy(a => a.Index), 336, (tzItems, outerIndex) =>
                     {
-                        writer.PartitionBy(tzItems.GroupBy(a => a.DayOfWeek), 48, (dailyItems, index) =>
+                        writer.PartitionBy(Enumerable.Range(0, 7).Select(day => tzItems.Where(a => a.DayOfWeek == day)), 48, (dailyItems, index) =>
                         {
                             foreach (var item in dailyItems)
                             {
