@@ -121,11 +121,11 @@ namespace ProtectorNet.ByteTable
             {
                 // Finds each sector's last byte that is not 255. A last data byte at offset 19
                 // gives 19 / 2 + 1 = 10 words.
-                for (j = 255; j > 0; j--)
+                for (j = 255; j >= 0; j--)
                     if (tableRawByte[(i << 8) + j] != 255)
                         break;
                 // Existing counts are overwritten or left alone here, but never reset to zero.
-                if (j != 0)
+                if (j >= 0)
                     numOfValidWordsInSector[i] = (byte)((j / 2) + 1);
 
                 if (numOfValidWordsInSector[i] != 0)
