@@ -50,21 +50,25 @@ namespace ProtectorNet.ByteTable
         /// Only the low byte of the year goes into the table image.
         /// </summary>
         [Range(2000, 2099, ErrorMessageResourceName = "AttributeRange", ErrorMessageResourceType = typeof(Lang.Validation)), Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Lang.Validation))]
+        [DataMember]
         public int Year { get; set; }
 
         [Range(1,12, ErrorMessageResourceName = "AttributeRange", ErrorMessageResourceType = typeof(Lang.Validation)), Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Lang.Validation))]
+        [DataMember]
         public int Month { get; set; }
 
         /// <summary>
         /// Checked on its own rather than against the month, so 31 February passes.
         /// </summary>
         [Range(1, 31, ErrorMessageResourceName = "AttributeRange", ErrorMessageResourceType = typeof(Lang.Validation)), Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Lang.Validation))]
+        [DataMember]
         public int Date { get; set; }
 
         /// <summary>
         /// Written as a single byte per entry.
         /// </summary>
         [Range(0d, 49d), Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Lang.Validation))]
+        [DataMember]
         public int TimeZoneIndex { get; set; }
     }
 }
