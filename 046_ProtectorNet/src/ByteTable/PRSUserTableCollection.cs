@@ -32,7 +32,8 @@ namespace ProtectorNet.ByteTable
             {
                 ValidateMaxCapacity(100000),
 	            //Check that the PanelIds of all the elements in the data collection match
-	            ValidateColumnShouldbeConsistent(nameof(PRSUserTable.PanelId), a => a.PanelId, Count > 0 ? this[0].PanelId : 0)
+	            ValidateColumnShouldbeConsistent(nameof(PRSUserTable.PanelId), a => a.PanelId, Count > 0 ? this[0].PanelId : 0),
+	            ValidateSiteCodeCount(MaxSiteCodes)
 			};
 	        return results;
         }
