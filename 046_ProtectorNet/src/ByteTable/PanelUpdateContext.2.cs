@@ -133,7 +133,7 @@ namespace ProtectorNet.ByteTable
         {
             _log.LogDebug("Setting Panel {0} to Sending Mode", MacAddress);
             State = PanelUpdateState.SendingTables;
-            lastUpdate = _timeProvider.UtcNow();
+            LastUpdate = _timeProvider.UtcNow();
             return Task.CompletedTask;
         }
 
