@@ -114,7 +114,7 @@ namespace ProtectorNet.Controllers
         /// <summary>
         /// Writes each non-null item as a 4-byte length in BitConverter's host byte order, followed
         /// by the item's DataContractSerializer XML for its runtime type. A null item writes
-        /// nothing, not even a length. Example: items of 120 and 80 bytes give a 4+120+4+80 =
+        /// only a zero length. Example: items of 120 and 80 bytes give a 4+120+4+80 =
         /// 208-byte blob.
         /// </summary>
         public static byte[] SerializeObjectArray(object[] data)
@@ -135,6 +135,11 @@ namespace ProtectorNet.Controllers
                         var sizeBytes = BitConverter.GetBytes(bytes.Length);
                         stream.Write(sizeBytes, 0, sizeBytes.Length);
                         stream.Write(bytes, 0, bytes.Length);
+                    }
+                    else
+                    {
+                        var zeroBytes = BitConverter.GetBytes(0);
+                        stream.Write(zeroBytes, 0, zeroBytes.Length);
                     }
                 }
                 return stream.ToArray();
@@ -209,6 +214,9 @@ namespace ProtectorNet.Controllers
             this.RemoveHandlerFromEvent(this.CommandFailed);
             this.RemoveHandlerFromEvent(this.CommandSuccessful);
             this.RemoveHandlerFromEvent(this.CommandComplete);
+            this.CommandFailed = null;
+            this.CommandSuccessful = null;
+            this.CommandComplete = null;
         }
         
         private void RemoveHandlerFromEvent<T>(EventHandler<T> eventObj) where T : System.EventArgs
