@@ -112,6 +112,10 @@ namespace ProtectorNet.Controllers
             this.RemoveHandlerFromEvent(this.CommandFailed);
             this.RemoveHandlerFromEvent(this.CommandSuccessful);
             this.RemoveHandlerFromEvent(this.Completed);
+            this.CommandComplete = null;
+            this.CommandFailed = null;
+            this.CommandSuccessful = null;
+            this.Completed = null;
         }
 
         private void RemoveHandlerFromEvent<T>(EventHandler<T> eventObj) where T : System.EventArgs
