@@ -182,6 +182,13 @@ namespace ProtectorNet.Controllers
             try
             {
                 listenSocket.Shutdown(SocketShutdown.Both);
+            }
+            catch (Exception _)
+            {
+            }
+
+            try
+            {
                 listenSocket.Close();
             }
             catch (Exception _)
@@ -320,7 +327,8 @@ namespace ProtectorNet.Controllers
         /// <summary>
         /// Handles tenant removal. It flushes the tenant cache and removes rules and rule metadata
         /// for the tenant, then closes every live panel of that tenant with reason ServerShuttingDown.
-        /// Any exception is logged by message only, so one failure ends the rest of the loop.
+        /// A socket that fails to shut down or close does not stop the loop; any other exception
+        /// is logged by message only and ends the rest of the loop.
         /// </summary>
         private async void DisconnectPanelsOnTenantRemove(object sender, Guid tenantId)
         {
@@ -337,14 +345,23 @@ namespace ProtectorNet.Controllers
                 foreach (var panel in panels)
                 {
                     await _panelStateManager.RemoveConnection(panel, PanelDisconnectionReason.ServerShuttingDown);
-                    // Unlike CloseClientSocket, these socket calls are not wrapped one by one, so
-                    // a throw here goes to the outer catch and the remaining panels are not
-                    // processed.
+                    // As in CloseClientSocket, these socket calls are wrapped one by one, so a
+                    // failing socket does not stop the remaining panels from being processed.
                     var e = panel.ReceiveArgs;
                     if (e.AcceptSocket != null)
                     {
-                        e.AcceptSocket.Shutdown(SocketShutdown.Both);
-                        e.AcceptSocket.Close();
+                        try
+                        {
+                            e.AcceptSocket.Shutdown(SocketShutdown.Both);
+                        }
+                        catch { }
+
+                        try
+                        {
+                            e.AcceptSocket.Close();
+                        }
+                        catch { }
+
                         e.AcceptSocket = null;
                     }
 
@@ -401,7 +418,7 @@ namespace ProtectorNet.Controllers
         {
             if (acceptEventArgs.SocketError != SocketError.Success)
             {
-                acceptEventArgs.AcceptSocket.Close();
+                acceptEventArgs.AcceptSocket?.Close();
             }
             else
             {
@@ -443,7 +460,7 @@ namespace ProtectorNet.Controllers
 
                 // Receives are chained: this first StartReceive leads to ProcessReceive, which
                 // calls StartReceive again after handling each buffer.
-                await StartReceive(receiveArgs);
+                _ = Task.Run(() => StartReceive(receiveArgs));
             }
             // Runs after both the error and success branches, so one failed accept does not stop
             // the server from accepting further panels.
@@ -815,6 +832,8 @@ namespace ProtectorNet.Controllers
             var linkingManager = scope.ServiceProvider.GetRequiredService<ILinkingManager>();
             var realtimeNotificationReporter = scope.ServiceProvider.GetRequiredService<IRealtimeNotificationReporter>();
 
+            try
+            {
             var session = sender as PanelSession;
 
             _log.LogDebug("Panel {0} Completed Command of type {1} was completed at {2}", e.Panel.GlobalIdentifier,
@@ -857,6 +876,11 @@ namespace ProtectorNet.Controllers
 
                     break;
             }
+            }
+            catch (Exception ex)
+            {
+                _log.LogError(ex, "Command Completed Exception: {0}", ex.Message);
+            }
         }
 
         /// <summary>
@@ -874,8 +898,17 @@ namespace ProtectorNet.Controllers
                 // Site code and card number are cast to the field widths the command takes, ushort
                 // and uint.
                 foreach (var card in e.ToDisable)
-                    await panel.Send(
-                        new UserDisableCommand(panel.PanelId, (ushort)card.SiteCode, (uint)card.CardNumber));
+                {
+                    try
+                    {
+                        await panel.Send(
+                            new UserDisableCommand(panel.PanelId, (ushort)card.SiteCode, (uint)card.CardNumber));
+                    }
+                    catch (Exception ex)
+                    {
+                        _log.LogError(ex, "User Disable Exception: {0}", ex.Message);
+                    }
+                }
             }
         }
 
@@ -954,7 +987,7 @@ namespace ProtectorNet.Controllers
                     if (panel != null)
                     {
                         if (panelMac.Value == null || panelMac.Value.Count == 0)
-                            return;
+                            continue;
 
                         // floorIndexRef holds the last floor number added; -1 marks that no floor
                         // has been seen yet, which assumes floor numbers are never -1.
@@ -1253,7 +1286,7 @@ namespace ProtectorNet.Controllers
                     if (panel != null)
                     {
                         if (panelMac.Value == null || panelMac.Value.Count == 0)
-                            return;
+                            continue;
 
                         // The run packing matches CommLink_ResumeFloors: floors {3,4,5,8,9} are
                         // sent as start 2 count 3 and start 7 count 2.

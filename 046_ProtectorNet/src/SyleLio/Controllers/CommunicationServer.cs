@@ -103,6 +103,13 @@ namespace ProtectorNet.Controllers
             try
             {
                 listenSocket.Shutdown(SocketShutdown.Both);
+            }
+            catch (Exception)
+            {
+            }
+
+            try
+            {
                 listenSocket.Close();
             }
             catch (Exception)
@@ -268,7 +275,7 @@ namespace ProtectorNet.Controllers
                 token.MarkAsActive(await _panelStateManager.GetNextSessionId());
 
                 //Start the socket recieveing from the client
-                await StartReceive(receiveArgs);
+                _ = Task.Run(() => StartReceive(receiveArgs));
             }
 
 
@@ -550,6 +557,8 @@ namespace ProtectorNet.Controllers
             var panelDataManager = scope.ServiceProvider.GetRequiredService<IPanelDataManager>();
             var linkingManager = scope.ServiceProvider.GetRequiredService<ACE.Server.ILinkingManager>();
             var realtimeNotificationReporter = scope.ServiceProvider.GetRequiredService<IRealtimeNotificationReporter>();
+            try
+            {
             var session = sender as PanelSession;
             _log.LogDebug("Panel {0} Completed Command of type {1} was completed at {2}", e.Panel.GlobalIdentifier, e.CommandType, e.CompletedOn.ToLocalTime());
             switch(e.CommandType)
@@ -573,6 +582,11 @@ namespace ProtectorNet.Controllers
 
                     break;
             }
+            }
+            catch (Exception ex)
+            {
+                _log.LogError(ex, "Command Completed Exception: {0}", ex.Message);
+            }
         }
 
         /// <summary>
@@ -588,7 +602,14 @@ namespace ProtectorNet.Controllers
             {
                 foreach (var card in e.ToDisable)
                 {
-                    await panel.Send(new UserDisableCommand(panel.PanelId, (ushort)card.SiteCode, (uint)card.CardNumber));
+                    try
+                    {
+                        await panel.Send(new UserDisableCommand(panel.PanelId, (ushort)card.SiteCode, (uint)card.CardNumber));
+                    }
+                    catch (Exception ex)
+                    {
+                        _log.LogError(ex, "User Disable Exception: {0}", ex.Message);
+                    }
                 }
             }
         }
@@ -648,10 +669,9 @@ namespace ProtectorNet.Controllers
                     IGen1PanelSession panel = await _panelStateManager.FindPanel<IGen1PanelSession>(e.TenantId, panelMac.Key);
                     if (panel != null)
                     {
-                        // Returns instead of continuing, so an empty or null floor list ends
-                        // handling for the remaining panels as well.
+                        // An empty or null floor list skips this panel only.
                         if (panelMac.Value == null || panelMac.Value.Count == 0)
-                            return;
+                            continue;
 
                         int floorIndexRef = -1;
                         List<int> currentCommandFloors = new List<int>();
@@ -966,10 +986,9 @@ namespace ProtectorNet.Controllers
                     IGen1PanelSession panel = await _panelStateManager.FindPanel<IGen1PanelSession>(e.TenantId, panelMac.Key);
                     if (panel != null)
                     {
-                        // As with resume, an empty floor list returns and skips the remaining
-                        // panels.
+                        // As with resume, an empty floor list skips this panel only.
                         if (panelMac.Value == null || panelMac.Value.Count == 0)
-                            return;
+                            continue;
 
                         int floorIndexRef = -1;
                         List<int> currentCommandFloors = new List<int>();
