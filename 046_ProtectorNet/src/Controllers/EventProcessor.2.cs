@@ -92,7 +92,10 @@ namespace ProtectorNet.Controllers
                     // The AccessDenied trigger fires even when the card was not found, and then
                     // receives a null user and card.
                     await _linkingManager.TriggerReader(session.TenantId, panelEvent, session, site, panel, door, reader, ReaderTriggers.AccessDenied, card?.User, card);
-                    await _panelDataManager.LastCardSwiped(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
+                    if (card != null)
+                    {
+                        await _panelDataManager.LastCardSwiped(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
+                    }
                     return _notificationFactory.PanelEventNotifications.CreateReaderEventReaderWrongTimeZoneNotification(panelEvent, site, panel, reader, door, card, card?.User, readerName, user, (int)panelEvent.WParam, (int)panelEvent.DParam);
                 }
                 case 3: // card access denied
@@ -284,8 +287,11 @@ namespace ProtectorNet.Controllers
                     if (door != null)
                     {
                         await _alarmIntegration.OnAccessGranted(session.TenantId, door.Id, panelEvent);
-                        await _panelDataManager.LastAccessGranted(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
-                        await _panelDataManager.LastCardSwiped(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
+                        if (card != null)
+                        {
+                            await _panelDataManager.LastAccessGranted(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
+                            await _panelDataManager.LastCardSwiped(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
+                        }
                     }
                     return _notificationFactory.PanelEventNotifications.CreateReaderEventFirstFirstCardInPrivilegeNotification(panelEvent, site, panel, card?.User, card, reader, door, readerName, user, panelEvent.WParam, (int)panelEvent.DParam);
                 }
@@ -298,8 +304,11 @@ namespace ProtectorNet.Controllers
                     await _linkingManager.TriggerReader(session.TenantId, panelEvent, session, site, panel, door, reader, ReaderTriggers.TripleSwipe, card?.User, card);
                     // The access timestamps are written whether or not the reader has a door,
                     // unlike the granted cases above.
-                    await _panelDataManager.LastAccessGranted(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
-                    await _panelDataManager.LastCardSwiped(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
+                    if (card != null)
+                    {
+                        await _panelDataManager.LastAccessGranted(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
+                        await _panelDataManager.LastCardSwiped(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
+                    }
                     return _notificationFactory.PanelEventNotifications.CreateReaderEventTripleSwipeActivated(panelEvent, site, panel, card?.User, card, reader, door, readerName, user, (int)panelEvent.WParam, panelEvent.DParam);
                 }
                 case 13: // triple swipe action activated
@@ -356,10 +365,14 @@ namespace ProtectorNet.Controllers
                 }
                 case 17: // user action denied
                 {
-                    // A denied user action records the swipe time but fires no link trigger.
+                    // A denied user action records the swipe time of a known credential but fires
+                    // no link trigger.
                     var card = await _panelDataManager.FindCard(session.TenantId, panel.PartitionId, panelEvent.WParam, panelEvent.DParam, true);
                     var user = card?.User != null ? card.User.FirstName + " " + card.User.LastName : Lang.Generic.UnknownUser;
-                    await _panelDataManager.LastCardSwiped(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
+                    if (card != null)
+                    {
+                        await _panelDataManager.LastCardSwiped(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
+                    }
                     return _notificationFactory.PanelEventNotifications.CreateReaderEventUserActionDenied(panelEvent, site, panel, card?.User, card, reader, door, readerName, user, (int)panelEvent.WParam, (int)panelEvent.DParam);
                 }
                 case 14: // wrong security level
@@ -368,14 +381,20 @@ namespace ProtectorNet.Controllers
                     var user = card?.User != null ? card.User.FirstName + " " + card.User.LastName : Lang.Generic.UnknownUser;
                     // As with a denied user action, only the swipe time is recorded, and no
                     // trigger or alarm hook runs.
-                    await _panelDataManager.LastCardSwiped(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
+                    if (card != null)
+                    {
+                        await _panelDataManager.LastCardSwiped(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
+                    }
                     return _notificationFactory.PanelEventNotifications.CreateReaderEventReaderCardWrongSecurityLevelNotification(panelEvent, site, panel, card?.User, card, reader, door, readerName, user, (int)panelEvent.WParam, panelEvent.DParam);
                 }
                 case 20: // banned from unlocking
                 {
                     var card = await _panelDataManager.FindCard(session.TenantId, panel.PartitionId, panelEvent.WParam, panelEvent.DParam, true);
                     var user = card?.User != null ? card.User.FirstName + " " + card.User.LastName : Lang.Generic.UnknownUser;
-                    await _panelDataManager.LastCardSwiped(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
+                    if (card != null)
+                    {
+                        await _panelDataManager.LastCardSwiped(session.TenantId, card.Id, panelEvent.EventDate.UtcDateTime);
+                    }
                     // This case uses a door trigger rather than a reader trigger, so it is keyed
                     // by the door and carries no user or card.
                     await _linkingManager.TriggerDoor(session.TenantId, panelEvent, session, site, panel, door, DoorTriggers.DoorPreventUnlocking);
