@@ -40,7 +40,9 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables.ODM
             // The capacity check is given 100 records, which is 1600 bytes at 16 bytes per record.
             results.Add(this.ValidateMaxCapacity(100));
 
-            return base.Validate(validationContext);
+            results.AddRange(base.Validate(validationContext));
+
+            return results;
         }
 
         public override IOrderedEnumerable<ODMCardMappingTable> AsOrdered()
