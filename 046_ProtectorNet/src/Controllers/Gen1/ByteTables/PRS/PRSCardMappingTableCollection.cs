@@ -41,7 +41,8 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables.PRS
             // parts of 7 sectors.
             results.Add(this.ValidateMaxCapacity(100));
 
-            return base.Validate(validationContext);
+            results.AddRange(base.Validate(validationContext));
+            return results;
         }
 
         public override IOrderedEnumerable<PRSCardMappingTable> AsOrdered()
