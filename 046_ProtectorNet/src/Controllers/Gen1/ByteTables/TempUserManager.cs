@@ -112,16 +112,17 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
 
             using var db = await _dbLocator.LocateDatabase(session.TenantId);
 
-            // Loads every TempAPGUsers row of the tenant with its Visit, then re-adds each user
-            // for that visit's start and end times. AddTempUser takes the target panels from its
-            // own query results, not from this session.
+            // Loads every TempAPGUsers row of the tenant with its Visit, then re-sends each user's
+            // credentials for that visit's start and end times to this session's panel only.
             var records = await db.TempAPGUsers
                 .Include(a => a.Visit)
                 .ToListAsync();
 
             foreach (var record in records)
             {
-                await AddTempUser(session.TenantId, record.UserId, record.Visit.UtcStartTime, record.Visit.UtcEndTime);
+                var userInfo = await _databaseOperations.QueryTempUser(db.Database.GetDbConnection(), record.UserId, record.Visit.UtcStartTime, record.Visit.UtcEndTime);
+                foreach (var cred in userInfo.Where(e => e.PanelId == (int)session.PanelId))
+                    await AddTempUser(session.TenantId, (int)session.PanelId, new List<TempUserEntry> { cred });
             }
 
             // FirstAsync throws if no customer row matches the session's CustomerId, so the
@@ -144,7 +145,7 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
 
         /// <summary>
         /// Sends credentials one panel at a time, working through the query rows grouped by panel.
-        /// The checks run in this order: cached entry, supported model, non-zero Capacity, live
+        /// The checks run in this order: cached entry, supported model, enough Capacity for the group, live
         /// session, then the excluded Snap types. The first check that fails records that panel's
         /// result and skips the panel. Capacity is checked once per panel, before its group is
         /// sent.
@@ -176,7 +177,7 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
                     continue;
                 }
 
-                if (info.Capacity == 0)
+                if (info.Capacity < group.Count())
                 {
                     //add panel feedback that no space is available
                     retval.Add(group.Key, TempUserResult.InsufficientSpace);
@@ -207,8 +208,11 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
 
                     // The counters follow commands sent, not panel replies. Each credential sent
                     // adds one user and takes one unit of capacity.
-                    info.TempUserCount++;
-                    info.Capacity--;
+                    lock (info)
+                    {
+                        info.TempUserCount++;
+                        info.Capacity--;
+                    }
                 }
 
                 retval.Add(group.Key, TempUserResult.Success);
@@ -270,8 +274,11 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
                 var command = new UserControlAddTempCommand(cred);
                 await panel.Send(command);
 
-                info.TempUserCount++;
-                info.Capacity--;
+                lock (info)
+                {
+                    info.TempUserCount++;
+                    info.Capacity--;
+                }
 
                 retval.Add(credKey, TempUserResult.Success);
             }
@@ -329,7 +336,11 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables
                     if (cred.IsExistingUser == false)
                         await panel.Send(new UserDisableCommand(panel.PanelId, (ushort)cred.SiteCode.Value, (uint)cred.UnsignedCardNumber.Value));
 
-                    info.TempUserCount--;
+                    lock (info)
+                    {
+                        info.TempUserCount--;
+                        info.Capacity++;
+                    }
                 }
 
                 retval.Add(group.Key, TempUserResult.Success);
