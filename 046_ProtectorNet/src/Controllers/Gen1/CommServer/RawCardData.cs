@@ -2,7 +2,7 @@
  * Relays raw card reads from panels to operator connections that subscribed to a panel's reader.
  * Subscriptions are kept per connection. A panel is told to start sending raw card data when its
  * first subscriber arrives and to stop when its last one leaves. A read arrives as one or more
- * unknown-card-format events, whose data words are collected under a tenant and reader key. The
+ * unknown-card-format events, whose data words are collected under a tenant, panel and reader key. The
  * read is sent to every matching subscriber when an access-denied event for that reader supplies
  * the site code and card number, or once a second passes with no further word.
  */
@@ -30,10 +30,11 @@ public class RawCardDataSubscription : IRawCardDataSubscription
     /// </summary>
     private readonly ConcurrentDictionary<string, RawCardSubscription> _subscriptions = new();
     /// <summary>
-    /// Pending reads, keyed '{tenantId}::{readerId}'. An entry lives from its first data word until
+    /// Pending reads, keyed '{tenantId}::{panelId}::{readerId}'. An entry lives from its first data word until
     /// SendRawCard removes it.
     /// </summary>
     private readonly ConcurrentDictionary<string, RawCardRead> _cardReads = new();
+    private readonly object _readLock = new();
 
     public RawCardDataSubscription(IPanelStateManager panelStateManager, IRealtimeNotificationReporter realtimeNotificationReporter)
     {
@@ -98,7 +99,8 @@ public class RawCardDataSubscription : IRawCardDataSubscription
 
         System.Console.WriteLine("OnUnknownCardFormat IsHigh: {0} Data: {1}", isHigh, panelEvent.DParam.ToString("X8"));
 
-        if (_cardReads.TryGetValue($"{tenantId}::{readerId}", out var read))
+        lock (_readLock)
+        if (_cardReads.TryGetValue($"{tenantId}::{panelId}::{readerId}", out var read))
         {
             // Each word is appended as 8 upper-case hex digits; for example, 0x1234 adds
             // '00001234'.
@@ -129,7 +131,7 @@ public class RawCardDataSubscription : IRawCardDataSubscription
             newRead.SendTimer.Elapsed += (object sender, ElapsedEventArgs e) => SendRawCard(newRead).Wait();
             newRead.SendTimer.Start();
 
-            _cardReads.TryAdd($"{tenantId}::{readerId}", newRead);
+            _cardReads.TryAdd($"{tenantId}::{panelId}::{readerId}", newRead);
         }
 
         return true;
@@ -144,7 +146,7 @@ public class RawCardDataSubscription : IRawCardDataSubscription
 
         // Without a pending raw read there is nothing to complete, so the denial is not handled
         // here.
-        if (!_cardReads.TryGetValue($"{tenantId}::{readerId}", out var read))
+        if (!_cardReads.TryGetValue($"{tenantId}::{panelId}::{readerId}", out var read))
             return false;
 
         // The denial's site code and card number complete the read, which is then sent at once
@@ -157,18 +159,21 @@ public class RawCardDataSubscription : IRawCardDataSubscription
 
     private async Task<bool> SendRawCard(RawCardRead read)
     {
-        var subs = _subscriptions.Values.Where(e => e.PanelId == read.PanelId && e.ReaderId == read.ReaderId);
+        // Whichever path removes the entry first, the timer or the access denial, sends the read;
+        // the other finds it gone and returns false.
+        lock (_readLock)
+        {
+            if (!_cardReads.TryRemove($"{read.TenantId}::{read.PanelId}::{read.ReaderId}", out var removeMe))
+                return false;
+
+            read.SendTimer.Stop();
+            read.SendTimer.Dispose();
+        }
+
+        var subs = _subscriptions.Values.Where(e => e.TenantId == read.TenantId && e.PanelId == read.PanelId && e.ReaderId == read.ReaderId);
 
         if (subs.Count() == 0)
             return false;
-
-        // Whichever path removes the entry first, the timer or the access denial, sends the read;
-        // the other finds it gone and returns false.
-        if (!_cardReads.TryRemove($"{read.TenantId}::{read.ReaderId}", out var removeMe))
-            return false;
-
-        read.SendTimer.Stop();
-        read.SendTimer.Dispose();
 
         foreach (var sub in subs)
             await _realtimeNotificationReporter.SendRawCardRead(sub.ConnectionId, read.PanelId, read.ReaderId,
