@@ -47,6 +47,8 @@ namespace ProtectorNet.Controllers.Gen1
 
                 foreach (var item in toProcess)
                 {
+                    try
+                    {
                     using (MainDatabaseContext db = await databaseLocator.LocateDatabase(item.Id))
                     {
                         var partitions = (await db.Partitions.FilterSoftDeleted().ToListAsync());
@@ -100,12 +102,16 @@ namespace ProtectorNet.Controllers.Gen1
                         if (hasUpdated)
                             await _IEngageLink.UpdateEngageLocks(item.Id, 0);
                     }
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.LogError(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
             {
-                // Catches everything, so a failure stops the remaining tenants but never escapes
-                // the background task.
+                // Catches everything, so a failure never escapes the background task.
                 _logger.LogError(ex.ToString());
             }
         }
