@@ -37,14 +37,14 @@ namespace ProtectorNet.Controllers
         public override IEnumerable<TablePacket> GetPayloadData(IPanelSession session)
         {
             uint affected = 0;
-            // Each listed table with enum value n ORs in (1 << n) - 1, which is its n lowest bits.
-            // For example, value 3 adds 0b111 and value 0 adds nothing.
+            // Each listed table with enum value n ORs in 1 << (n - 1), which is its own bit: the
+            // target tables start at 1, so value 1 adds 0b1 and value 3 adds 0b100.
             foreach (var item in Enum.GetValues(typeof(T)))
             {
                 if (TableVersions.ContainsKey((T)item))
                 {
                     var converted = Convert.ToInt32(item);
-                    affected = affected | ((((uint)1) << converted) - 1);
+                    affected = affected | (((uint)1) << (converted - 1));
                 }
             }
 
