@@ -126,9 +126,10 @@ public class InMemoryPanelStateManager : IPanelStateManager
 		{
 			var result = connectedPanels.TryRemove(panel.MacAddress.ToLower(), out temp);
 
-			// Fires whether or not an entry was actually removed, as long as PanelId is nonzero.
+			// Fires only when an entry was actually removed, as long as PanelId is nonzero.
 			// The shallow clone lets handlers see the panel as it was at removal.
-			if(Disconnected != null
+			if(result
+			   && Disconnected != null
 			   && panel.PanelId != 0) // Only Fire This For Authenticated Panels
 				Disconnected(
 					(panel as ICloneable).Clone() as IPanelSession,
@@ -138,7 +139,7 @@ public class InMemoryPanelStateManager : IPanelStateManager
 						DisconnectionReason = disconnectReason
 					});
 
-			return Task.FromResult(true);
+			return Task.FromResult(result);
 		}
 
 		// Without a MAC no entry can be found, so the panel is only marked inactive and false is
