@@ -114,12 +114,12 @@ namespace ProtectorNet.Controllers
                 // No event is raised for sessions without a panel id. Handlers receive a shallow
                 // clone as sender, so later reassignments of the live session's fields do not show
                 // in it.
-                if (Disconnected != null && panel.PanelId != 0)
+                if (result && Disconnected != null && panel.PanelId != 0)
                 {
                     Disconnected(((ICloneable)panel).Clone(), new PanelDisconnectedEventArgs() { PanelId = panel.PanelId, DisconnectionReason = disconnectReason });
                 }
-                // True whenever a MAC is present, even if nothing was removed.
-                return Task.FromResult(true);
+                // True only when a session was removed for this MAC.
+                return Task.FromResult(result);
             }
             else
                 panel.MarkAsInactive();
