@@ -173,7 +173,7 @@ namespace ProtectorNet.Controllers
                 var payloadSize = BitConverter.ToUInt16(sizeBytes, 0);
 
                 // Get Data
-                var data = buffer.Skip(count + 8).Take(payloadSize).ToArray();
+                var data = buffer.Skip(count + 8).Take(Math.Min(payloadSize, remains - 8)).ToArray();
 
                 if (data.Length != payloadSize)
                 {
