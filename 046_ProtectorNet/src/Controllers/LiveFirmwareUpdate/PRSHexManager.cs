@@ -215,6 +215,9 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
             this.HexLastErrorCode = HexErrorCode.NO_ERROR;
             this.HexTotalLines = 0;
             this.HexMinAddress = this.HexMaxAddress = 0;
+            this.HexLoadedFlag = false;
+            this.StartSector = this.LastSector = 0xFFFF;
+            this.NumOfValidSector = 0;
 
             this.SectorIndex = 0xFFFF;
             this.SentSectorCount = 0;
@@ -294,6 +297,12 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
                         twoByte += (byte)(bArray[charIndex] - '0');
 
                     // Add the byte to Hex Array
+                    if (lineIndex >= MAX_BYTE_PER_LINE)
+                    {
+                        this.HexLastErrorCode = HexErrorCode.HEX_FILE_FORMAT_ERROR;
+                        this.HexTotalLines = 0;
+                        return;
+                    }
                     this.dataArrayHex[this.HexTotalLines][lineIndex] = twoByte;
 
                     lineIndex++;
@@ -418,7 +427,7 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
             // Subtracting the remainder rounds the minimum down to a multiple of 4; for example,
             // 0x9D020006 becomes 0x9D020004.
             HexMinAddress -= HexMinAddress % 4;
-            HexMaxAddress += HexMaxAddress % 4;
+            HexMaxAddress += (4 - HexMaxAddress % 4) % 4;
             this.VirtualStartAddress = HexMinAddress;
             this.FirmwareByteLength = HexMaxAddress - HexMinAddress;
 
