@@ -113,13 +113,14 @@ public sealed class PRSHexUpdateManager : IHexUpdateManager, IDisposable
 
         try
         {
-            // This only logs. The update still goes ahead and restarts from erase even if a
-            // sequence is already running.
+            // When a sequence is already running, the call is logged and ignored so the running
+            // sequence carries on undisturbed.
             if (this.State != HexUpdateStep.Idle)
             {
                 this._log.LogWarning("Start Firmware Update Called for Panel {0} but firmware updater already in state {1} ignoring", 
                     Session.MacAddress, 
                     this.State);
+                return FirmwareUpdateStatusCode.Started;
             }
 
             try
