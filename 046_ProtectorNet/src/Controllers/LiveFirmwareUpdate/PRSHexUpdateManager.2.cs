@@ -239,6 +239,14 @@ public sealed class PRSHexUpdateManager : IHexUpdateManager, IDisposable
         await this.seph.WaitAsync().ConfigureAwait(false);
         try
         {
+            // A sector ack outside the programming step is dropped so it cannot advance the
+            // sector pointer or send flash data while idle, erasing or reading the CRC.
+            if (this.State != HexUpdateStep.Program_Flash)
+            {
+                this._log.LogError("Accept Sector Result Recieved but current state is {0}. Ignoring", this.State);
+                return;
+            }
+
             var sector = hexManager.GetNextSector();
             if (sector != null)
             {

@@ -156,6 +156,14 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
             await seph.WaitAsync();
             try
             {
+                // A sector ack outside the programming step is dropped so it cannot advance the
+                // sector pointer or send flash data while idle, erasing or reading the CRC.
+                if (State != HexUpdateStep.Program_Flash)
+                {
+                    _log.LogError("Accept Sector Result Recieved but current state is {0}. Ignoring", State);
+                    return;
+                }
+
                 // SectorIndex still names the sector sent before this ack, because only
                 // GetNextSector below advances it.
                 bool sectorMatches = sectorNumber == hexManager.SectorIndex;
