@@ -58,6 +58,7 @@ namespace ProtectorNet.Controllers
                     return false;
                 }
 
+                CancelContext();
                 panelContext = new PanelUpdateContext(panel.MacAddress);
                 panelContext.OnTimeout += OnPanelUpdateTimedOut;
                 panelContext.Start();
@@ -136,6 +137,8 @@ namespace ProtectorNet.Controllers
                         // Change timer to fire once never
                         timeoutTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     }
+
+                    timeoutTimer.Dispose();
                 }
             }
         }
