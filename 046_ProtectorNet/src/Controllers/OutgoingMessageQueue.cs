@@ -61,8 +61,8 @@ namespace ProtectorNet.Controllers
         private byte packetIdNumber = 1;
         private bool isPendingResponse;
         /// <summary>
-        /// Set when the timer fires; it makes SendNextCommandPiece re-arm the timer for
-        /// waitingOnResponseFor instead of taking a new packet.
+        /// Set when the timer fires; it makes SendNextCommandPiece resend waitingOnResponseFor
+        /// instead of taking a new packet.
         /// </summary>
         private bool lastCommandTimedOut;
 
@@ -215,7 +215,7 @@ namespace ProtectorNet.Controllers
                         if (this.Panel is not null && this.Panel.SendArgs != null && this.Panel.SendArgs.AcceptSocket != null && this.Panel.SendArgs.AcceptSocket.Connected)
                         {
                             // With waitingOnResponseFor set and lastCommandTimedOut true, this
-                            // call re-arms the timer for the same packet and returns.
+                            // call resends the same packet and re-arms its timer.
                             await this.SendNextCommandPiece(true);
                         }
                         else
@@ -239,7 +239,7 @@ namespace ProtectorNet.Controllers
         }
 
         /// <summary>
-        /// Picks the next step. For a timed-out awaited packet it only re-arms the timer. While a
+        /// Picks the next step. For a timed-out awaited packet it resends that packet. While a
         /// reply is still awaited it returns. Otherwise it takes the head of the priority queue, or
         /// of the normal queue when the priority queue is empty, and hands it to Send. With
         /// shouldResend the head is sent without being removed. Callers must hold _stateLock.
@@ -262,15 +262,14 @@ namespace ProtectorNet.Controllers
             /* Tear down the timer regardless so that we don't timeout while trying to send again*/
             this.TearDownTimer();
 
-            // If we already have a command pending and the last command timed out, restart the timeout timer for it
+            // If we already have a command pending and the last command timed out, resend it
             TablePacket toSend;
             if (this.waitingOnResponseFor != null && this.lastCommandTimedOut)
             {
                 toSend = this.waitingOnResponseFor;
 
-                this.timeoutTimer = new System.Threading.Timer(this.TTLTimerElapsed, this, TimeBeforeCommandExpires, TimeBeforeCommandExpires);
-                this.CanTimeOut = true;
-                this.isSending = false;
+                this.lastCommandTimedOut = false;
+                await this.Send(toSend);
                 return;
             }
 
@@ -355,15 +354,21 @@ namespace ProtectorNet.Controllers
             _log.LogDebug("Panel:{0} Sending Command of Type: {1}", this.Panel.GlobalIdentifier, toSend.PacketType);
 
             // The packet is marked as awaited and then sent; the 10-second timer starts only after
-            // StartSend returns.
+            // StartSend returns or fails.
             if (toSend.RequiresReponse)
             {
                 this.isPendingResponse = true;
                 this.waitingOnResponseFor = toSend;
-                await this.Panel.Server.StartSend(this.Panel.SendArgs, outgoingData);
-                this.isSending = false;
-                this.timeoutTimer = new System.Threading.Timer(this.TTLTimerElapsed, this, TimeBeforeCommandExpires, TimeBeforeCommandExpires);
-                this.CanTimeOut = true;
+                try
+                {
+                    await this.Panel.Server.StartSend(this.Panel.SendArgs, outgoingData);
+                }
+                finally
+                {
+                    this.isSending = false;
+                    this.timeoutTimer = new System.Threading.Timer(this.TTLTimerElapsed, this, TimeBeforeCommandExpires, TimeBeforeCommandExpires);
+                    this.CanTimeOut = true;
+                }
             }
             else
             {
@@ -371,8 +376,14 @@ namespace ProtectorNet.Controllers
                 // piece follows at once, so a run of such packets goes out in one chain of calls.
                 this.isPendingResponse = false;
                 toSend.AcknowledgementReceived = true;
-                await this.Panel.Server.StartSend(this.Panel.SendArgs, outgoingData);
-                this.isSending = false;
+                try
+                {
+                    await this.Panel.Server.StartSend(this.Panel.SendArgs, outgoingData);
+                }
+                finally
+                {
+                    this.isSending = false;
+                }
                 await this.SendNextCommandPiece();
             }
         }
