@@ -554,8 +554,6 @@ namespace ProtectorNet.Controllers
                     return;
                 }
 
-                await _stateManager.AddConnection(session);
-
                 var firmwareSupportCutOff = ProtectorNet.Controllers.Gen1.Abstract.SystemLimitations.FirmwareLimitations.MinFirmwareVersionFor(panelModel.FirmwareDeviceType);   
                 await _linkingManager.TriggerPanel(session.TenantId, null, session, site, panelFromDb, PanelTriggers.OnPanelLoggedIn);
                 await _notificationManager.SendNotifications(session, panelFromDb, _notificationFactory.CommServerNotifications.CreatePanelLoggedInNotification(site, panelFromDb).Finalize());
