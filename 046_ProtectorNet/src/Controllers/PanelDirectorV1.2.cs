@@ -247,7 +247,7 @@ namespace ProtectorNet.Controllers
                     }
                 case PanelPacketType.LiveUpdateCommand_Nack:
                     {
-                        await HandleLiveUpdateCommand_Ack(session, header); break;
+                        await HandleLiveUpdateCommand_Nack(session, header); break;
                     }
                 // An unknown packet type throws instead of being ignored. Every new
                 // PanelPacketType value needs a case here.
@@ -1969,6 +1969,13 @@ namespace ProtectorNet.Controllers
                     await session.FirmwareUpdateManager.AcceptRestartApp();
                     break;
             }
+        }
+
+        [HandlesCommandOfType(PanelPacketType.LiveUpdateCommand_Nack)]
+        private async Task HandleLiveUpdateCommand_Nack(IGen1PanelSession session, IPanelHeader header)
+        {
+            _log.LogWarning("Panel {MacAddress} refused a live update command", session.MacAddress);
+            await Task.FromResult(false);
         }
 
         [HandlesCommandOfType(PanelPacketType.ApbCommand_Ack)]

@@ -578,7 +578,7 @@ namespace ProtectorNet.Controllers
                     await HandleLiveUpdateCommand_Ack(session, header);
                     break;
                 case PanelPacketType.LiveUpdateCommand_Nack:
-                    await HandleLiveUpdateCommand_Ack(session, header);
+                    await HandleLiveUpdateCommand_Nack(session, header);
                     break;
                 case PanelPacketType.UpdateFlashCardMappingTable_Ack:
                     await HandleUpdateCardMappingTable_Ack(session, header);
@@ -2303,6 +2303,17 @@ namespace ProtectorNet.Controllers
                     await session.FirmwareUpdateManager.AcceptRestartApp();
                     break;
             }
+        }
+
+        /// <summary>
+        /// The panel refused a firmware update step. The refusal is logged and is not passed to the
+        /// update manager as a result.
+        /// </summary>
+        [HandlesCommandOfTypeAttribute(PanelPacketType.LiveUpdateCommand_Nack)]
+        private async Task HandleLiveUpdateCommand_Nack(IGen1PanelSession session, IPanelHeader header)
+        {
+            _log.LogWarning("Panel {MacAddress} refused a live update command", session.MacAddress);
+            await Task.FromResult(false);
         }
 
         [HandlesCommandOfTypeAttribute(PanelPacketType.ApbCommand_Ack)]
