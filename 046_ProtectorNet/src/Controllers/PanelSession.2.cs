@@ -305,9 +305,12 @@ public class PanelSession : IGen1PanelSession, IPanelSession, IAmAPanel, IDispos
 			{ }
 		}
 
-		// _lastContact is set by MarkAsActive before the timer starts. Example: with
+		// _lastContact is cleared by MarkAsInactive, so a tick that runs meanwhile does nothing. Example: with
 		// TimeBeforeAutoDisconnect at 90000, more than 90 seconds of silence times the panel out.
-		var difference = DateTime.UtcNow - _lastContact.Value;
+		var lastContact = _lastContact;
+		if(!lastContact.HasValue)
+			return;
+		var difference = DateTime.UtcNow - lastContact.Value;
 		if(difference.TotalMilliseconds > _config.TimeBeforeAutoDisconnect)
 		{
 			//No Clients Are Connected Anymore ... Shut this thread/timer down

@@ -266,10 +266,12 @@ namespace ProtectorNet.Controllers
                 catch (ObjectDisposedException) { }
             }
 
-            var lastContactTicked = lastContact.Value;
+            var lastContactTicked = lastContact;
+            if (!lastContactTicked.HasValue)
+                return;
             // Example: with TimeBeforeAutoDisconnect at 90000 and the last contact 95 seconds ago,
             // the panel is timed out.
-            if (((DateTime.UtcNow - lastContact.Value).TotalMilliseconds) > _config.TimeBeforeAutoDisconnect)
+            if (((DateTime.UtcNow - lastContactTicked.Value).TotalMilliseconds) > _config.TimeBeforeAutoDisconnect)
                 ClientTimedOut();
         }
 
