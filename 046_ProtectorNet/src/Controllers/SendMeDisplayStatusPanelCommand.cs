@@ -92,19 +92,17 @@ namespace ProtectorNet.Controllers
             obj.LEDStatus = data[36];
             obj.LcdDisplay = Encoding.ASCII.GetString(lcd, 0, lcd.Length);
 
-           // This is a random algorithm to get a fake value for the current date
-
-            int day = (BitConverter.ToInt32(data, 37));
-            int month = BitConverter.ToInt32(data, 38);
-            int year = BitConverter.ToInt32(data, 39);
+            int day = data[37];
+            int month = data[38];
+            int year = data[39];
 
             byte weekday = data[40];
 
-            int hour = BitConverter.ToInt32(data, 41);
-            int minute = BitConverter.ToInt32(data, 42);
-            int second = BitConverter.ToInt32(data, 43);
+            int hour = data[41];
+            int minute = data[42];
+            int second = data[43];
 
-            obj.CurrentTime = new DateTime(day, month, year, hour, minute, second);
+            obj.CurrentTime = new DateTime(year, month, day, hour, minute, second);
 
             return obj;
         }
