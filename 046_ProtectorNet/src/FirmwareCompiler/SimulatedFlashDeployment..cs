@@ -120,9 +120,8 @@ namespace FirmwareCompiler
             
             // Rounds the start down to a multiple of 4, e.g. 0x...0006 becomes 0x...0004.
             HexMinAddress -= HexMinAddress % 4;
-            // Adds the remainder rather than rounding up, e.g. 0x...0006 gives 0x...0008 but
-            // 0x...0005 gives 0x...0006.
-            HexMaxAddress += HexMaxAddress % 4;
+            // Rounds the end up to a multiple of 4, e.g. 0x...0005 and 0x...0006 give 0x...0008.
+            HexMaxAddress += (4 - HexMaxAddress % 4) % 4;
 
             VirtualStartAddress = HexMinAddress;
             FirmwareByteLength = (HexMaxAddress - HexMinAddress);

@@ -129,10 +129,10 @@ namespace FirmwareCompiler {
 		}
 
 		public void Done() {
-			// Min is rounded down to a multiple of four and max is raised by its remainder mod 4,
+			// Min is rounded down to a multiple of four and max is rounded up to a multiple of four,
 			// e.g. 0x9D000106 becomes 0x9D000108.
 			HexMinAddress = HexMinAddress - (HexMinAddress % 4);
-			HexMaxAddress = HexMaxAddress + (HexMaxAddress % 4);
+			HexMaxAddress = HexMaxAddress + ((4 - (HexMaxAddress % 4)) % 4);
 
 			VirtualStartAddress = HexMinAddress;
 
