@@ -1216,10 +1216,9 @@ namespace ProtectorNet.Notifications
             int CustomerId = site.CustomerId;
             int panelPartitionId = hardwarePanel.PartitionId;
             DateTime eventUTCDate = panelEvent.EventDate.ToUniversalTime().UtcDateTime;
-            // Unlike every other method, the local time here is EventDate.ToLocalTime(). That is
-            // the instant shown in the zone of the machine running the code, not the panel's own
-            // reading. For example, 14:30 at +02:00 on a machine at +00:00 gives 12:30.
-            DateTime eventLocalDate = panelEvent.EventDate.ToLocalTime().DateTime;
+            // As in every other method, the local time here is the panel's own clock reading, not
+            // the instant shown in the zone of the machine running the code.
+            DateTime eventLocalDate = panelEvent.EventDate.DateTime;
             string notificationType = "READER_UAPM_SWIPE";
 
             return NotificationHelpers.CreateNotification(CustomerId, panelPartitionId, eventUTCDate, eventLocalDate, notificationType)
