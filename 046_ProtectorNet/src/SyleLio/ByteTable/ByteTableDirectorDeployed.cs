@@ -198,6 +198,7 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
                         // the reset, and the loop moves to the next table.
                         if (!context.FirmwareUpToDate)
                         {
+                            data.Remove(table);
                             continue;
                         }
 
@@ -225,10 +226,11 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
                     case PRSMasterTables.Card_Mapping_Table:
 
                         // Card mapping uses the same firmware gate. The version pass below only
-                        // looks at the data dictionary, so a gathered card map table still has its
-                        // version recorded.
+                        // looks at the data dictionary, so a skipped card map table is removed from
+                        // it and its version is not recorded.
                         if (!context.FirmwareUpToDate)
                         {
+                            data.Remove(table);
                             continue;
                         }
 
@@ -434,7 +436,7 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
                 // skipped silently.
                 if (commandCreated)
                 {
-                    await panel.Send(command);
+                    if (command != null) await panel.Send(command);
                 }
                 else
                 {
