@@ -41,7 +41,7 @@ namespace ProtectorNet.ByteTable
         [Required(ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeRequired")]
         public byte ElevatorNum { get; set; }
 
-        [Range(1, 100, ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeRange")]
+        [Range(0, 100, ErrorMessageResourceType = typeof(Validation), ErrorMessageResourceName = "AttributeRange")]
         [DefaultValue((byte)0)]
         public byte InputWaitTime { get; set; } //seconds.  0=permanent
 
