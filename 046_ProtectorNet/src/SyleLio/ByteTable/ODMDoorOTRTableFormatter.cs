@@ -59,6 +59,7 @@ namespace ProtectorNet.ByteTable
                 TableRawByte[idx++] = (byte)(FinishTime >> 8);
                 TableRawByte[idx++] = (byte)(FinishTime >> 16);
                 TableRawByte[idx++] = (byte)(FinishTime >> 24);
+                lastUnlockArrayIndex[dataArray[i].DoorNum]++;
             }
 
             NumOfValidSectorsInBank = CountValidWordsInSector(TableRawByte, NumOfValidWordsInSector);
