@@ -293,6 +293,9 @@ namespace ProtectorNet.ByteTable
                         break;
                 }
                 siteCodeArray[k].numOfSiteCodeUsers = num;
+                rtn = siteCodeArray[k].halfBankNum + (int)(num / 512) + 1;
+                if (rtn > UT_HALF_BANK_COUNT || (j < itemCount && (rtn >= UT_HALF_BANK_COUNT || k + 1 >= SITE_CODE_COUNT)))
+                    status = -1;
                 // Each group gets num / 512 + 1 half-banks. For example, 700 users take 700 / 512
                 // + 1 = 2 half-banks, and 512 users also take 2, because the division is rounded
                 // down before 1 is added.
@@ -451,7 +454,7 @@ namespace ProtectorNet.ByteTable
                         userTableRawByte[address++] = (byte)items[itemIndex].ActionReader2;
 
                         // Reserved
-                        address += 10;
+                        address += 8;
 
                         // Marks the 256-byte sector containing address - 1 as written. Dividing an
                         // absolute address by 256 gives the same index as (bank << 7) + sector.
