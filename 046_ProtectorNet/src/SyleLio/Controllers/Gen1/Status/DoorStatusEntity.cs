@@ -65,7 +65,7 @@ namespace ProtectorNet.Controllers.Gen1.Status
                 DoorEntityType.Monitored,
                 DoorEntityType.EngageLockset
             })]
-        [StatusWarning(new object[] { DoorStatus.ClosedLocked })]
+        [StatusWarning(new object[] { })]
         [StatusCritical(new object[] {
             DoorStatus.OpenForced,
             DoorStatus.HeldOpen,
