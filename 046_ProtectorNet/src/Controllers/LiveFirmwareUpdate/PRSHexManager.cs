@@ -238,7 +238,7 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
             lineIndex = 0xFFFF;
             // lineIndex is 0xFFFF while a colon is expected, and otherwise counts the bytes
             // written into the current record row; a '\n' ends the record and increments
-            // HexTotalLines, so a last line with no newline is never counted or decoded.
+            // HexTotalLines, and a last line with no newline is counted after the loop.
             for (int charIndex = 0; charIndex < bArray.Length; charIndex++)
             {
                 if (lineIndex == 0xFFFF)
@@ -309,6 +309,9 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
                 }
             }
 
+            if (lineIndex != 0xFFFF && lineIndex > 0)
+                this.HexTotalLines++;
+
 
             // The three steps run in order and stop at the first failure, since each one uses what
             // the previous one filled in.
@@ -367,7 +370,7 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
                         // Example: after a type 4 record with data 0x1D 0x02, tempLowAddress is
                         // 0x1D020000; a data record at offset 0x0010 then gives 0x1D020010, the OR
                         // below turns it into 0x9D020010, and its image index is 0x10.
-                        tempAddress += tempLowAddress;		// Add optional expand address
+                        tempAddress += tempLowAddress + tempUpAddress;		// Add optional expand address
                         address = tempAddress | 0x80000000;    // Add Kseg0 paging address
                         if (address < BOOT_SECTOR_BEGIN)
                         {
@@ -394,12 +397,10 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
 
                     case 2:		// Extended data line type
                         tempByte = 0;
-                        tempUpAddress = (UInt32)(dataArrayHex[line][4 + tempByte]) << 16;
-                        tempUpAddress &= 0x00FF0000;
+                        tempUpAddress = (UInt32)(dataArrayHex[line][4 + tempByte]) << 12;
 
                         tempByte++;
-                        tempUpAddress |= (UInt32)(dataArrayHex[line][4 + tempByte]) << 8;
-                        tempUpAddress &= 0x00FFFF00;
+                        tempUpAddress |= (UInt32)(dataArrayHex[line][4 + tempByte]) << 4;
 
                         break;
 

@@ -164,6 +164,9 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
             for (int i = 0; i < sectorData.Length; i++) sectorData[i] = 0xff;
             
             HexLastErrorCode = HexErrorCode.NO_ERROR;
+            HexLoadedFlag = false;
+            StartSector = 0xFFFF;
+            LastSector = 0xFFFF;
             HexTotalLines = 0;
             HexMinAddress = 0;
             HexMaxAddress = 0;
@@ -241,6 +244,9 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
                 }
             }
 
+            if (byteIdx > 0 && byteIdx != Int32.MaxValue)
+                HexTotalLines++;
+
             // Order matters: sector flags need the decoded image, and the CRC range needs
             // StartSector and LastSector.
             if (DecodeHexData()) // Step1: Decode hex image and store in dataFlashImage[] array.
@@ -294,10 +300,11 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
                 switch (recordType)
                 {
                     case 0: 
-                        // Adds the upper 16 bits from the last type 4 record, then forces the
+                        // Adds the upper 16 bits from the last type 4 record and the segment base
+                        // from the last type 2 record, then forces the
                         // kernel-segment bit, e.g. 0x1D00 upper and 0x0010 offset become
                         // 0x9D000010.
-                        address += lineAddress;
+                        address += lineAddress + segAddress;
                         address |= 0x80000000;
                         // Records at or above the boot sector start are left out of the image and
                         // the address bounds.
@@ -320,8 +327,8 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
                         }
                         break;
                     case 2: // extended address
-                        address = (UInt32)(dataArrayHex[eachLine][(4 + 0) + 0] << 16) & 0x00ff0000;
-                        address |= (UInt32)(dataArrayHex[eachLine][(4 + 0) + 1] << 8);
+                        address = (UInt32)(dataArrayHex[eachLine][(4 + 0) + 0] << 12);
+                        address |= (UInt32)(dataArrayHex[eachLine][(4 + 0) + 1] << 4);
                         segAddress = address;
                         break;
                     case 4: // extended linear address
@@ -338,7 +345,7 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
 
             // Rounds the minimum down to a multiple of 4, e.g. 0x9D000006 becomes 0x9D000004.
             HexMinAddress -= HexMinAddress % 4;
-            HexMaxAddress += HexMaxAddress % 4;
+            HexMaxAddress += (4 - HexMaxAddress % 4) % 4;
 
             VirtualStartAddress = HexMinAddress;
             FirmwareByteLength = HexMaxAddress - HexMinAddress;
