@@ -397,7 +397,7 @@ public class PanelDataManagerV1 : IPanelDataManager {
                 // When includeSite is set, Site is assigned before the panel is cached, so the
                 // stored panel carries the site that was current at that moment.
                 if( includeSite ) panel.Site = await FindSite( tenantId, panel.SiteId );
-                _cacheClient.Set( tenantId, uniqueKey, panel, EXPIRE_VALUES_IN );
+                if( !includeDeleted ) _cacheClient.Set( tenantId, uniqueKey, panel, EXPIRE_VALUES_IN );
             }
             return panel;
         }

@@ -554,7 +554,7 @@ namespace ProtectorNet.Controllers
                     // The site is attached before the Set, so the object written to the cache
                     // already has the site found for panel.SiteId.
                     if (includeSite) panel.Site = await FindSite(tenantId, panel.SiteId);
-                    _cacheClient.Set(tenantId, uniqueKey, panel, EXPIRE_VALUES_IN);
+                    if (!includeDeleted) _cacheClient.Set(tenantId, uniqueKey, panel, EXPIRE_VALUES_IN);
                 }
 
                 return panel;
