@@ -67,9 +67,8 @@ namespace ProtectorNet.UDPFirmwareUpdater.Hex
         public byte[] GetLineSelection(int startIndex, int count, out int linesSent)
         {
             linesSent = 0;
-            // Returns null when startIndex is at or past the last line, so the final line is never
-            // returned on its own.
-            if (startIndex >= this.data.Length - 1)
+            // Returns null when startIndex is past the last line.
+            if (startIndex >= this.data.Length)
                 return null;
 
             // Clamps the batch to the end of the data; with 10 lines, start 7 and count 5 gives 3

@@ -74,7 +74,7 @@ namespace ProtectorNet.UDPFirmwareUpdater.Hex
         {
             linesSent = 0;
 
-            if (startIndex >= this.data.Length - 1)
+            if (startIndex >= this.data.Length)
                 return null;
 
             if (startIndex + count >= this.data.Length)
