@@ -143,6 +143,7 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
             // sent.
             _resendTimer = new Timer(async (state) =>
             {
+                await receiveSemaphore.WaitAsync().ConfigureAwait(false);
                 try
                 {
                     
@@ -170,6 +171,9 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
                     
                 } catch(Exception ex) {
                     _log.LogError(ex, "Error during resend timer on " + _id);
+                } finally
+                {
+                    receiveSemaphore.Release();
                 }
 
             }, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
@@ -341,6 +345,9 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
                     {
                         _log.LogError("Waiting on a response of type {0} but received a command of type {1}. Something appears to have gone wrong, reseting state", _lastSent.ExpectedResponse.Command, packet.Command);
                         ResetState(Validation.BadResponse);
+                        // After the reset only a login is handled, as for any session in Unknown.
+                        if (packet.Command != Commands.LoginWithInfo)
+                            return;
                     }
                     else
                     {

@@ -353,8 +353,8 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
 
 
             // A reply of the expected command type releases the wait. Any packet at all clears a
-            // wait that had no expected reply. After a mismatch the state is reset, but the packet
-            // still reaches the switch below.
+            // wait that had no expected reply. After a mismatch the state is reset, and only a
+            // login still reaches the switch below.
             if (_lastSent != null)
             {
                 if (_lastSent.ExpectedResponse != null)
@@ -363,6 +363,8 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
                     {
                         _log.LogError("Waiting on a response of type {0} but received a command of type {1}. Something appears to have gone wrong, reseting state", _lastSent.ExpectedResponse.Command, packet.Command);
                         ResetState(Validation.BadResponse);
+                        if (packet.Command != Commands.LoginWithInfo)
+                            return;
                     }
                     else
                     {
