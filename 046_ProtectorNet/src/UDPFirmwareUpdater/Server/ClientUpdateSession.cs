@@ -239,6 +239,7 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
             // whenever any packet arrives.
             _resendTimer = new Timer(async state =>
             {
+                await receiveSemaphore.WaitAsync().ConfigureAwait(false);
                 try
                 {
                     // Firing with nothing outstanding means the session is in an unexpected state,
@@ -280,6 +281,10 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
                 catch(Exception e)
                 {
                     _log.LogError(e, "Error during resend timer on "+Id);
+                }
+                finally
+                {
+                    receiveSemaphore.Release();
                 }
             },
             null,
