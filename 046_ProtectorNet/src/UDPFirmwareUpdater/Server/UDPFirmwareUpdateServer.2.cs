@@ -67,7 +67,18 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
             this.listener.AllowNatTraversal(true);
             // Shared address use lets the bind succeed while another socket holds the same port.
             this.listener.ExclusiveAddressUse = false;
-            this.listener.Client.Bind(new IPEndPoint(IPAddress.Any, this._udpConfig.ListenPort));
+            try
+            {
+                this.listener.Client.Bind(new IPEndPoint(IPAddress.Any, this._udpConfig.ListenPort));
+            }
+            catch
+            {
+                this.IsRunning = false;
+                this.listener.Close();
+                this.listener = null;
+                this._serviceScope.Dispose();
+                throw;
+            }
 
             while (this.IsRunning && this.listener != null)
             {
@@ -339,6 +350,11 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
 
             // Packet should have 2 bytes of CRC16 at the end
             // Incoming is converted to 16 bit ushort
+            if (parsedData.Count < 2)
+            {
+                valResult = PacketValidationErrorType.PartialPacket;
+                return null;
+            }
             var crcLow = parsedData[parsedData.Count - 2] & 0xFF;
             var crcHigh = (parsedData[parsedData.Count - 1] << 8) & 0xFF00;
 

@@ -161,7 +161,18 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
             // setting for it to take effect.
             this.listener.ExclusiveAddressUse = false;
 
-            this.listener.Client.Bind(new IPEndPoint(IPAddress.Any, this._udpConfig.ListenPort));
+            try
+            {
+                this.listener.Client.Bind(new IPEndPoint(IPAddress.Any, this._udpConfig.ListenPort));
+            }
+            catch
+            {
+                this.IsRunning = false;
+                this.listener.Close();
+                this.listener = null;
+                this._serviceScope.Dispose();
+                throw;
+            }
 
             // Stop sets IsRunning to false and closes the socket, which makes the pending
             // ReceiveAsync throw. The outer catch logs that, and this condition then ends the
