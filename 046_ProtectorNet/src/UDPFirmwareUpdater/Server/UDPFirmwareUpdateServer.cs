@@ -477,7 +477,6 @@ namespace ProtectorNet.UDPFirmwareUpdater.Server
             }
 
             valResult = PacketValidationErrorType.FailedCRC;
-            valResult = PacketValidationErrorType.MalformedEscapeCharacters;
             return null;
         }
 
