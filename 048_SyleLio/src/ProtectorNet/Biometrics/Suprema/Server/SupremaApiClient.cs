@@ -335,6 +335,7 @@ namespace ProtectorNet.Biometrics.Suprema.Server
         {
             [DataMember(Name = "credentials")]
             public EnrollFaceCredential? Credentials { get; set; }
+            [DataMember(Name = "Response")]
             public Response Response { get; set; }
         }
 
@@ -343,6 +344,7 @@ namespace ProtectorNet.Biometrics.Suprema.Server
         {
             [DataMember(Name="FingerprintTemplate")]
             public FingerPrintTempplate? Credentials { get; set; }
+            [DataMember(Name = "Response")]
             public Response Response { get; set; }
         }
         [DataContract]
@@ -367,6 +369,7 @@ namespace ProtectorNet.Biometrics.Suprema.Server
             [DataMember(Name = "ScanFingerprintOption")]
             public ScanFingerprintOption Credentials { get; set; } = new ();
         }
+        [DataContract]
         public class ScanFingerprintOption
         {
             [DataMember(Name="enroll_quality")]
