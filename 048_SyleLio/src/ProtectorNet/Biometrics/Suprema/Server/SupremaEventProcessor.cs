@@ -21,7 +21,7 @@ using ProtectorNet.MultiTenant.Database;
 
 namespace ProtectorNet.Biometrics.Suprema.Server
 {
-    public class SupremaEventProcessor
+    public class SupremaEventProcessor : IDisposable
     {
         private readonly ILogger<SupremaEventProcessor> _logger;
         private readonly INotificationProcessor _notificationProcessor;
@@ -31,6 +31,7 @@ namespace ProtectorNet.Biometrics.Suprema.Server
         private readonly IDeviceFeatureCache _featureCache;
         private readonly IServiceProvider _serviceProvider;
         private readonly IServiceScopeFactory _serviceScopeFactory;
+        private readonly IServiceScope _scope;
 
         public SupremaEventProcessor(
             IServiceScopeFactory serviceScopeFactory,
@@ -49,8 +50,13 @@ namespace ProtectorNet.Biometrics.Suprema.Server
             _featureCache = deviceFeatureCache;
             // The scope is created once and its provider is kept, so scoped services that
             // CreateEvent resolves later are the same instances for the whole life of this object.
-            var scope = serviceScopeFactory.CreateScope();
-            _serviceProvider = scope.ServiceProvider;
+            _scope = serviceScopeFactory.CreateScope();
+            _serviceProvider = _scope.ServiceProvider;
+        }
+
+        public void Dispose()
+        {
+            _scope.Dispose();
         }
 
 
