@@ -145,10 +145,11 @@ namespace ProtectorNet.Biometrics.Suprema.Modules
                 session.ApiToken = loginResult;
                 return session;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // Any exception from the authenticator ends here as null, including a
                 // FormatException from a malformed stored password.
+                _logger.LogError(ex, "Authentication failed for Integrator {IntegratorId}", integrator.Id);
                 return null;
             }
 
