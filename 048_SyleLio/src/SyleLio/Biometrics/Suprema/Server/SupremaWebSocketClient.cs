@@ -10,6 +10,7 @@
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Security;
 using System.Net.WebSockets;
@@ -49,7 +50,7 @@ namespace ProtectorNet.Biometrics.Suprema.Server
             _logger = logger;
         }
 
-        public bool IsConnected => _client != null && _client.State == WebSocketState.Open;
+        public bool IsConnected => _connections.Values.Any(c => c.Client.State == WebSocketState.Open);
 
         public async Task ConnectAsync(string address, string sessionId, Guid tenantId, int integratorId)
         {
@@ -83,11 +84,19 @@ namespace ProtectorNet.Biometrics.Suprema.Server
                 var context = new WebSocketContext
                 {
                     Client = client,
-                    Cancellation = cts,
-                    ReceiveTask = Task.Run(() => ReceiveLoop(tenantId, integratorId, client, cts.Token))
+                    Cancellation = cts
                 };
 
-                _connections[key] = context;
+                if (!_connections.TryAdd(key, context))
+                {
+                    cts.Cancel();
+                    client.Dispose();
+                    cts.Dispose();
+                    Console.WriteLine($"[{tenantId}] Already connected to integrator {integratorId}");
+                    return;
+                }
+
+                context.ReceiveTask = Task.Run(() => ReceiveLoop(tenantId, integratorId, client, cts.Token));
                 Console.WriteLine($"[{tenantId}] Connected to integrator {integratorId} at {address}");
 
             }
@@ -95,13 +104,16 @@ namespace ProtectorNet.Biometrics.Suprema.Server
             {
                 _logger.LogError(ex, $"[{tenantId}] Connection failed for {nameof(SupremaWebSocketClient)} integrator {integratorId}: {ex.Message}");
                 OnError?.Invoke(tenantId, integratorId, "Connection failed: " + ex.Message);
+                client.Dispose();
+                cts.Dispose();
             }
         }
 
 
         /// <summary>
         /// Every way out of this method, whether a server close, an exception, cancellation or a
-        /// non-Open state, ends by raising OnDisconnected and removing the pair's entry.
+        /// non-Open state, ends by removing this connection's entry, disposing it and raising
+        /// OnDisconnected, unless Disconnect already removed that entry.
         /// </summary>
         private async Task ReceiveLoop(Guid tenantId, int integratorId, ClientWebSocket client, CancellationToken token)
         {
@@ -131,11 +143,20 @@ namespace ProtectorNet.Biometrics.Suprema.Server
             }
             catch (Exception ex)
             {
-                _logger.LogError(ex, $"[{nameof(SupremaWebSocketClient)}-{tenantId}] Receive error for integrator {integratorId}: {ex.Message}");
-                OnError?.Invoke(tenantId, integratorId, "Receive error: " + ex.Message);
+                if (!token.IsCancellationRequested)
+                {
+                    _logger.LogError(ex, $"[{nameof(SupremaWebSocketClient)}-{tenantId}] Receive error for integrator {integratorId}: {ex.Message}");
+                    OnError?.Invoke(tenantId, integratorId, "Receive error: " + ex.Message);
+                }
             }
-            OnDisconnected?.Invoke(tenantId, integratorId);
-            _connections.TryRemove((tenantId, integratorId), out _);
+            var key = (tenantId, integratorId);
+            if (_connections.TryGetValue(key, out var context) && context.Client == client
+                && _connections.TryRemove(new KeyValuePair<(Guid TenantId, int IntegratorId), WebSocketContext>(key, context)))
+            {
+                client.Dispose();
+                context.Cancellation.Dispose();
+                OnDisconnected?.Invoke(tenantId, integratorId);
+            }
         }
 
         /// <summary>
