@@ -4,8 +4,8 @@
  * a client from that integrator. They then GET or PUT api/devices/{DeviceId} using the vendor-side
  * id rather than the local key. InitializeConfigurationAsync and ConfigureSingleDeviceAsync send
  * the same fixed Wiegand and trigger-action settings. Reconnect, factory reset and the status list
- * need only an integrator and a vendor id. Errors are rethrown, except in FactoryReset and
- * GetAllDeviceStatusAsync, which return false or an empty list.
+ * need only an integrator and a vendor id. Errors are rethrown, except in FactoryReset,
+ * which returns false.
  */
 using System.Collections.Generic;
 using System.Numerics;
@@ -355,9 +355,9 @@ namespace ProtectorNet.Biometrics.Suprema
             catch (Exception ex)
             {
                 var err = ex.Message;
-                // Any failure yields an empty list, so callers cannot tell an unreachable
-                // integrator from one with no terminals.
-                return new List<DeviceStatusResponse>();
+                // Any failure is rethrown, so callers can tell an unreachable integrator from one
+                // with no terminals.
+                throw;
             }
         }
     }
