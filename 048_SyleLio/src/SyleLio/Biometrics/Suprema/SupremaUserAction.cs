@@ -370,11 +370,11 @@ namespace ProtectorNet.Biometrics.Suprema
                                 var putResponse = await client.ApiCall<GenericReponse<Response>>($"/api/users?id={int.Parse(integrationUser.BioStarUserId)}", HttpMethod.Delete,
                                     tenantId, integratorId.FirstOrDefault()?.BiometricIntegrator, null);
 
-                                // Only response code "0" counts as success. In that case, just the
-                                // first local row matching the integrator, the user and both
+                                // Only response code "0" counts as success. In that case, every
+                                // local row matching the integrator, the user and both
                                 // server ids is marked for removal.
                                 if (putResponse?.Response?.Code == "0")
-                                    db.SupremaCredentials.Remove(db.SupremaCredentials.FirstOrDefault(x => x.BiometricIntegratorId == integratorId.Key &&
+                                    db.SupremaCredentials.RemoveRange(db.SupremaCredentials.Where(x => x.BiometricIntegratorId == integratorId.Key &&
                                      x.userId == userId && x.BioStarUserId == integrationUser.BioStarUserId && x.BioStarCardId == integrationUser.BioStarCardId));
                             }
 
@@ -408,8 +408,8 @@ namespace ProtectorNet.Biometrics.Suprema
 
         /// <summary>
         /// Removes the credential that matches user, type and local card. Whenever the server still
-        /// knows the user, it clears that credential type, deletes the server user and frees the
-        /// card, whatever other credentials remain. The local row is removed even when the server
+        /// knows the user, it clears that credential type; it deletes the server user and frees the
+        /// card only when no other credential of that server user remains. The local row is removed even when the server
         /// calls fail. Returns false only when no matching row exists.
         /// </summary>
         public async Task<bool> RemoveUserCredential(Guid tenantId, int userId, IBiometricIntegrator integrator, int biometricType, int cardId)
@@ -482,8 +482,11 @@ namespace ProtectorNet.Biometrics.Suprema
                         }
 
 
-                        // The server user is deleted in every case. A non-numeric id makes
-                        // int.Parse throw, and the catch below logs it as a warning.
+                        // The server user is deleted only when no other credential of it remains.
+                        // A non-numeric id makes int.Parse throw, and the catch below logs it as a warning.
+                        if (!await db.SupremaCredentials.AnyAsync(s => s.BiometricIntegratorId == biometricCredential.BiometricIntegratorId &&
+                            s.BioStarUserId == biometricCredential.BioStarUserId && s.CredentialType != biometricCredential.CredentialType))
+                        {
                         var result = await client.ApiCall<Response>(
                                     "/api/users?id=" + int.Parse(biometricCredential.BioStarUserId),
                                     HttpMethod.Delete,
@@ -506,6 +509,7 @@ namespace ProtectorNet.Biometrics.Suprema
                         {
                             _logger.LogError("Failed to delete user with BioStarUserId: {BioStarUserId}. StatusCode: {StatusCode}, Reason: {ReasonPhrase}",
                                 biometricCredential.BioStarUserId, result.Code, result.Message);
+                        }
                         }
                     }
                 }
@@ -627,14 +631,17 @@ namespace ProtectorNet.Biometrics.Suprema
                             integrator,
                             null);
 
-                // A null BioStarCardId, which registration stores when no card was created, makes
-                // int.Parse throw here after the user delete has been sent.
+                // Registration stores a null BioStarCardId when no card was created, so the card
+                // is freed only when an id is present.
+                if (!string.IsNullOrEmpty(biometricCredential.BioStarCardId))
+                {
                 var deletedCard = await client.ApiCall<Response>(
                         "/api/cards/unassigned?id=" + int.Parse(biometricCredential.BioStarCardId),
                         HttpMethod.Delete,
                         tenantId,
                         integrator,
                         null);
+                }
 
                 // A failed delete is only logged, and the method still returns true.
                 if (result.Code != default)
