@@ -11,7 +11,7 @@ namespace ProtectorNet.Alarm.Abstract.Enums
             return Enum
                 .GetValues(typeof(AlarmSource))
                 .Cast<AlarmSource>()
-                .Where(e => alarmSource.HasFlag(e))
+                .Where(e => !e.Equals(default(AlarmSource)) && alarmSource.HasFlag(e))
                 .ToList();
         }
     }
