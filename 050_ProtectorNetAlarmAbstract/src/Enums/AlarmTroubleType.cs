@@ -45,7 +45,7 @@ namespace ProtectorNet.Alarm.Abstract.Enums
         USBWiFi = 0x10000000,
         CriticalShutdown = 0x20000000,
         SIMLock = 0x40000000,
-        GSM = unchecked((int) 0x80000000), // i.e. No SIM or disconnected
+        GSM = 0x80000000, // i.e. No SIM or disconnected
         /// <summary>
         /// From here the values start again at 0x1, so they share bits with the first block.
         /// Ethernet equals DeviceTamper and PartitionLimitExceed equals SIMLock, so HasFlag, a
