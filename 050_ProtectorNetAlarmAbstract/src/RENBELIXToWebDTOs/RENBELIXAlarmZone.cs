@@ -13,6 +13,6 @@ namespace ProtectorNet.Alarm.Abstract.RENBELIXToWebDTOs
         public string Label { get; set; }
         public RENBELIXZoneAttributes Attributes { get; set; }
 
-        public RENBELIXZoneBypassState BypassState { get; }
+        public RENBELIXZoneBypassState BypassState { get; set; }
     }
 }
