@@ -63,7 +63,11 @@ namespace ProtectorNet.DataMigrator.Exporter
             ContainerExportModel container = new ContainerExportModel();
             // The entry is added before the try block, so the finally block always removes it,
             // including after a failed export.
-            instances.TryAdd(tenantId, container);
+            if (!instances.TryAdd(tenantId, container))
+            {
+                _log.LogError("Export already in progress for tenant");
+                throw new Exception("Export already in progress for tenant");
+            }
             try
             {
                 MainDatabaseContext db = await _dbLocator.LocateDatabase(tenantId, dbOptions =>
