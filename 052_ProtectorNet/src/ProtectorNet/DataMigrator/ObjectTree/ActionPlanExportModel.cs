@@ -53,8 +53,9 @@ namespace ProtectorNet.DataMigrator.ObjectTree
                 {
                     Contents = RijndaelEncrypter.Decrypt(model.Contents, Encoding.ASCII.GetString(model.Customer.AKey), model.Salt.ToString()!);
                 }
-                catch (FormatException)
+                catch (FormatException ex)
                 {
+                    _log?.LogError(ex, "Contents of action plan {Id} '{Name}' could not be decrypted and were not exported.", model.Id, model.Name);
                     Contents = null;
                 }
             }
