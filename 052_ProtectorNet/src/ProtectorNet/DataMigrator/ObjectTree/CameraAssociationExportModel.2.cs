@@ -70,11 +70,11 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             model.IsPrimary = IsPrimary;
             // Camera.Id is the id from the source installation, so it must be translated through
             // the import references rather than copied.
-            var c = container.References.FindReferenceByOriginalId<Camera>(Camera.Id);
+            var c = Camera == null ? null : container.References.FindReferenceByOriginalId<Camera>(Camera.Id);
             // A camera not yet imported is reported as a missing reference and CameraId is left as
             // it was; the result is still returned.
             if (c == null)
-                result.AddMissingReferenceError<Camera>(Camera.Id);
+                result.AddMissingReferenceError<Camera>(Camera?.Id ?? default);
             else
                 model.CameraId = c.Id;
 

@@ -78,11 +78,11 @@ namespace ProtectorNet.DataMigrator.ObjectTree
 			
             // Camera.Id is the key from the exporting installation, and the lookup maps it to the
             // imported camera; a camera exported as 12 and created here as 57 sets CameraId to 57.
-            Camera cam = container.References.FindReferenceByOriginalId<Camera>(this.Camera.Id);
+            Camera? cam = this.Camera == null ? null : container.References.FindReferenceByOriginalId<Camera>(this.Camera.Id);
             // A missing camera is recorded on the result instead of thrown, and CameraId keeps its
             // previous value.
             if (cam == null)
-                result.AddMissingReferenceError<Camera>(this.Camera.Id);
+                result.AddMissingReferenceError<Camera>(this.Camera?.Id ?? default);
             else
 				model.CameraId = cam.Id;
 
