@@ -299,17 +299,17 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             // even if other options are selected too.
             if ((container.ToImport & DataMigratorOptions.Holidays) == DataMigratorOptions.Holidays)
             {
-                HolidayDoorGroup holidayDoorGroup = container.References.FindReferenceByOriginalId<HolidayDoorGroup>(HolidayGroup.Id);
+                HolidayDoorGroup holidayDoorGroup = HolidayGroup == null ? null : container.References.FindReferenceByOriginalId<HolidayDoorGroup>(HolidayGroup.Id);
 
                 if (holidayDoorGroup == null)
-                    result.AddMissingReferenceError<HolidayDoorGroup>(HolidayGroup.Id);
+                    result.AddMissingReferenceError<HolidayDoorGroup>(HolidayGroup?.Id ?? default);
                 else
                     ((Door)model).HolidayTimeZoneGroupId = holidayDoorGroup.Id;
             }
             else
             {
                 // The group is first matched by the exported group's name.
-                HolidayDoorGroup holidayDoorGroup = container.References.FindReferenceByOriginalFilter<HolidayDoorGroup>((a) => a.Name == HolidayGroup.Name);
+                HolidayDoorGroup holidayDoorGroup = HolidayGroup == null ? null : container.References.FindReferenceByOriginalFilter<HolidayDoorGroup>((a) => a.Name == HolidayGroup.Name);
 
                 if (holidayDoorGroup == null)
                 {
@@ -319,7 +319,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
                     holidayDoorGroup = container.References.FindReferenceByOriginalFilter<HolidayDoorGroup>((a) => a.Name == Generic.NoHolidays);
 
                     if (holidayDoorGroup == null)
-                        result.AddMissingReferenceError<HolidayDoorGroup>(HolidayGroup.Id);
+                        result.AddMissingReferenceError<HolidayDoorGroup>(HolidayGroup?.Id ?? default);
                     else
                         ((Door)model).HolidayTimeZoneGroupId = holidayDoorGroup.Id;
                 }
@@ -330,10 +330,10 @@ namespace ProtectorNet.DataMigrator.ObjectTree
 
         private void ImportDoorTimeZoneReference(IImportContainer container, DoorBase model, ImportableAssignmentResult<DoorBase, DoorExportModel> result)
         {
-            DoorTimeZone doorTimeZone = container.References.FindReferenceByOriginalId<DoorTimeZone>(TimeZone.Id);
+            DoorTimeZone doorTimeZone = TimeZone == null ? null : container.References.FindReferenceByOriginalId<DoorTimeZone>(TimeZone.Id);
 
             if (doorTimeZone == null)
-                result.AddMissingReferenceError<DoorTimeZone>(TimeZone.Id);
+                result.AddMissingReferenceError<DoorTimeZone>(TimeZone?.Id ?? default);
             else
                 ((Door)model).DoorTimeZoneId = doorTimeZone.Id;
         }
