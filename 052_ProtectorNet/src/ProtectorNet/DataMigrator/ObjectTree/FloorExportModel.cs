@@ -51,7 +51,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
 
         /// <summary>
         /// Both lookups search the container by id. If nothing matches, the property becomes null,
-        /// and import then dereferences it.
+        /// and import then reports it as a missing reference.
         /// </summary>
         public FloorExportModel PopulateFromModel(ContainerExportModel container, Floor model, ILogger<DataExportUtility> _log, IServiceProvider serviceProvider)
         {
@@ -82,7 +82,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
 
         /// <summary>
         /// A time zone or holiday group that cannot be resolved is reported as a missing reference
-        /// instead of being skipped. Either property being null throws here.
+        /// instead of being skipped. Either property being null is reported the same way.
         /// </summary>
         public IImportableAssignmentResult<Floor, FloorExportModel> PopulateFromExportModel(Customer customer, IImportContainer container, Floor model)
         {
@@ -95,13 +95,13 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             model.ExpanderIndex = this.ExpanderIndex;
             model.RelayIndex = this.RelayIndex;
 
-            if (container.References.FindReferenceByOriginalId<FloorTimeZone>(this.TimeZone.Id) is FloorTimeZone tzRef)
+            if (this.TimeZone != null && container.References.FindReferenceByOriginalId<FloorTimeZone>(this.TimeZone.Id) is FloorTimeZone tzRef)
                 model.FloorTimeZoneId = tzRef.Id;
-            else assignResult.AddMissingReferenceError<FloorTimeZone>(this.TimeZone.Id);
+            else assignResult.AddMissingReferenceError<FloorTimeZone>(this.TimeZone?.Id ?? default);
 
-            if (container.References.FindReferenceByOriginalId<HolidayFloorGroup>(this.HolidayGroup.Id) is HolidayFloorGroup hfgRef)
+            if (this.HolidayGroup != null && container.References.FindReferenceByOriginalId<HolidayFloorGroup>(this.HolidayGroup.Id) is HolidayFloorGroup hfgRef)
                 model.HolidayTimeZoneGroupId = hfgRef.Id;
-            else assignResult.AddMissingReferenceError<HolidayFloorGroup>(this.HolidayGroup.Id);
+            else assignResult.AddMissingReferenceError<HolidayFloorGroup>(this.HolidayGroup?.Id ?? default);
 
             return assignResult;
         }
