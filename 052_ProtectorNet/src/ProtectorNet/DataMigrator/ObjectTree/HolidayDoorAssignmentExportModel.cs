@@ -66,14 +66,21 @@ public class HolidayDoorAssignmentExportModel
         ImportableAssignmentResult<HolidayDoorGroupAssignment, HolidayDoorAssignmentExportModel> res =
             new(model);
 
-        // TimeZone.Id is read without a null check, unlike Group below.
-        HolidayDoorGroupTimeZone? tz =
-            container.References.FindReferenceByOriginalId<HolidayDoorGroupTimeZone>(TimeZone.Id);
-
-        if (tz == null)
-            res.AddMissingReferenceError<HolidayDoorGroupTimeZone>(TimeZone.Id);
+        // A missing time zone is reported as a plain error, like Group below.
+        if (TimeZone == null)
+        {
+            res.AddError("Holiday Door Assignment does not contain TimeZone reference");
+        }
         else
-            model.TimeZoneId = tz.Id;
+        {
+            HolidayDoorGroupTimeZone? tz =
+                container.References.FindReferenceByOriginalId<HolidayDoorGroupTimeZone>(TimeZone.Id);
+
+            if (tz == null)
+                res.AddMissingReferenceError<HolidayDoorGroupTimeZone>(TimeZone.Id);
+            else
+                model.TimeZoneId = tz.Id;
+        }
 
         // A missing group is reported as a plain error instead of a missing reference, since there
         // is no id to look up.
