@@ -54,9 +54,8 @@ namespace ProtectorNet.DataMigrator.ObjectTree
 
             this.HandleCommonImportProperties(customer, container, model, results);
 
-            // Input is read without a null check, so a door exported with no matching input cannot
-            // be imported here.
-            if(container.References.FindReferenceByOriginalId<PanelInputConfiguration>(Input.Id) is PanelInputConfiguration io)
+            // A door exported with no matching input is recorded as a missing reference.
+            if(Input != null && container.References.FindReferenceByOriginalId<PanelInputConfiguration>(Input.Id) is PanelInputConfiguration io)
             {
                 ((MonitoredDoor)model).InputId = io.Id;
             }
@@ -64,7 +63,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             {
                 // An input that was not imported is recorded as a missing reference instead of
                 // leaving a stale id on the door.
-                results.AddMissingReferenceError<PanelInputConfiguration>(Input.Id);
+                results.AddMissingReferenceError<PanelInputConfiguration>(Input?.Id ?? default);
             }
 
 
