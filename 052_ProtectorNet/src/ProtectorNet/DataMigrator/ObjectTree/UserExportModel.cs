@@ -404,10 +404,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
                                 .Include(a => a.CustomFieldValues)
                                 .Include(a => a.AccessPrivillegeGroups)
                                 .Include(a => a.Partitions)
-                                .SelectMany(e => e.Cards)
-                                .FilterSoftDeleted()
-                                .Where(f => f.SiteCode == cred.SiteCode && f.CardNumber == (int)cred.CardNumber && (f.SiteCode == 0 || f.PinNumber == cred.PinNumber))
-                                .Select(f => f.User).FirstOrDefault();
+                                .FirstOrDefault(e => e.Cards.Any(f => !f.DeletedOn.HasValue && f.SiteCode == cred.SiteCode && f.CardNumber == (int)cred.CardNumber && (f.SiteCode != 0 || f.PinNumber == cred.PinNumber)));
 
                             if (thisMatchedModel == null || (matchedModel != null && matchedModel.Id != thisMatchedModel.Id))
                             {
