@@ -162,12 +162,11 @@ public class ActionPlanTriggerExportModel : IExportableObject<ActionPlanTrigger,
             }
         }
 
-        // This uses ActionPlan.Id with no null check, so the YAML must carry the "ap" entry for
-        // the import to proceed.
-        var actionPlan = container.References.FindReferenceByOriginalId<ActionPlan>(ActionPlan.Id);
+        // When the YAML carries no "ap" entry, the action plan is recorded as a missing reference.
+        var actionPlan = ActionPlan != null ? container.References.FindReferenceByOriginalId<ActionPlan>(ActionPlan.Id) : null;
         if (actionPlan == null)
         {
-            result.AddMissingReferenceError<ActionPlan>(ActionPlan.Id);
+            result.AddMissingReferenceError<ActionPlan>(ActionPlan?.Id ?? default);
         }
         else
         {
