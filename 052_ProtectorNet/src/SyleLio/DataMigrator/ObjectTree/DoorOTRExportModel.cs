@@ -72,10 +72,10 @@ namespace ProtectorNet.DataMigrator.ObjectTree
             model.StopTime = StopTime;
 
             // Door.Id is the id from the exporting system and is mapped to the door created by
-            // this import; a null Door makes this line throw.
-            DoorBase door = container.References.FindReferenceByOriginalId<DoorBase>(Door.Id);
+            // this import; a null Door is recorded as a missing reference.
+            DoorBase door = Door == null ? null : container.References.FindReferenceByOriginalId<DoorBase>(Door.Id);
             if (door == null)
-                result.AddMissingReferenceError<DoorBase>(Door.Id);
+                result.AddMissingReferenceError<DoorBase>(Door?.Id ?? 0);
             else model.DoorId = door.Id;
 
             return result;
