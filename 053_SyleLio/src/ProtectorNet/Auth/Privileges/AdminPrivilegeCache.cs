@@ -67,7 +67,7 @@ public class AdminPrivilegeCache
     /// </summary>
     protected void Process()
     {
-        _details.Clear();
+        _details = new Dictionary<Permissions, PermissionDetails>();
 
         // Higher priority overrides the lower
         foreach (var p in _privileges.OrderByDescending(e => e.Priority))

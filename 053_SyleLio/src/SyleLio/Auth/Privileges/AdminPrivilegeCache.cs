@@ -39,7 +39,7 @@ public class AdminPrivilegeCache
     }
 
     /// <summary>
-    /// Returns the live dictionary, not a copy; a later Update clears and refills that same object.
+    /// Returns the live dictionary, not a copy; a later Update builds a new one and leaves this one as is.
     /// </summary>
     public IReadOnlyDictionary<Permissions, PermissionDetails> GetComputedPrivileges()
     {
@@ -53,7 +53,7 @@ public class AdminPrivilegeCache
     /// </summary>
     protected void Process()
     {
-        _details.Clear();
+        _details = new();
 
         // Rules are processed from the highest Priority down, so the first rule seen for a
         // permission wins. Each deny is recorded before any lower-priority allow that it blocks.
