@@ -38,7 +38,7 @@ namespace ProtectorNet.Auth
 
         public async Task LoadTenant(Guid tenantId)
         {
-            IServiceScope scope = _serviceScopeFactory.CreateScope();
+            using IServiceScope scope = _serviceScopeFactory.CreateScope();
             ITenantDatabaseLocator tenantDbLocator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
 
             using MainDatabaseContext db = await tenantDbLocator.LocateDatabase(tenantId);
@@ -94,7 +94,7 @@ namespace ProtectorNet.Auth
         /// </summary>
         public async Task UpdateTenant(Guid tenantId, AuthConfig authConfig)
         {
-            IServiceScope scope = _serviceScopeFactory.CreateScope();
+            using IServiceScope scope = _serviceScopeFactory.CreateScope();
             ITenantDatabaseLocator tenantDbLocator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
             using MainDatabaseContext db = await tenantDbLocator.LocateDatabase(tenantId);
             {
