@@ -68,9 +68,10 @@ namespace ProtectorNet.Auth
             foreach (var priv in sourcePrivileges)
             {
                 // Several admin source privileges (for example one global and one for this
-                // partition) each rerun this loop and can queue duplicate grants.
+                // partition) may match, but the grants are queued only once.
                 if (priv.AdministratorId.HasValue && admin.InclusivePermissionAdd)
                 {
+                    if (hasAdmin) continue;
                     hasAdmin = true;
 
                     foreach (var perm in actorPermissions)
