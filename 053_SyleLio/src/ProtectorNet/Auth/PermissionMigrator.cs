@@ -58,7 +58,7 @@ public class PermissionMigrator : IPermissionMigrator
                 // administrator and partition, and are always allowed at priority 2.
                 // AdminPrivilegeCache evaluates higher priorities first, so a row at priority 3 or
                 // more for the same permission is seen before these.
-                foreach(var newPerm in newPermissions)
+                foreach(var newPerm in newPermissions.Distinct())
                     db.Privileges.Add(new Privilege
                     {
                         PermissionId = newPerm.ToString(),

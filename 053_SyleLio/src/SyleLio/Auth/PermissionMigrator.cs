@@ -3,6 +3,7 @@ using Microsoft.Extensions.Logging;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.MultiTenant.Database;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using ProtectorNet.Db;
 
@@ -50,9 +51,9 @@ public class PermissionMigrator : IPermissionMigrator
             if (toAdd == null)
                 continue;
 
-            // Duplicate entries in a mapped list are added as separate rows, so "Manage_Users"
-            // produces two identical Users_Management_Picture_Delete privileges.
-            foreach (var newPerm in toAdd)
+            // Duplicate entries in a mapped list are added once, so "Manage_Users" produces a
+            // single Users_Management_Picture_Delete privilege.
+            foreach (var newPerm in toAdd.Distinct())
                 db.Privileges.Add(new Privilege
                 {
                     PermissionId = newPerm.ToString(),
