@@ -62,6 +62,7 @@ namespace ProtectorNet.Cameras.Recording.Services
         /// against this map, so it has to reflect what the server holds.
         /// </summary>
         private readonly ConcurrentDictionary<ConfigType, ConcurrentDictionary<int, DateTime>> _lastUpdated = new ConcurrentDictionary<ConfigType, ConcurrentDictionary<int, DateTime>>();
+        private readonly object _lastUpdatedLock = new object();
 
         public ConfigService(
             ILogger<ConfigService> logger,
@@ -97,12 +98,22 @@ namespace ProtectorNet.Cameras.Recording.Services
                     var item = await _queue.Reader.ReadAsync();
                     // Each item's connection call is awaited before the next item is read, so
                     // items reach the server in the order they were queued.
-                    if (item.Operation == ConfigOperation.Delete)
-                        await Session.Connection.DeleteConfig(item.Type, item.ConfigId, item.Id);
-                    else
-                        await Session.Connection.AddOrUpdateConfig(item.Type, item.ConfigId, item.Contents);
+                    try
+                    {
+                        if (item.Operation == ConfigOperation.Delete)
+                            await Session.Connection.DeleteConfig(item.Type, item.ConfigId, item.Id);
+                        else
+                            await Session.Connection.AddOrUpdateConfig(item.Type, item.ConfigId, item.Contents);
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.LogError(ex, "Failed to send {0} config {1} to Recording Server {2}", item.Type, item.Id, Session.Id);
+                        continue;
+                    }
                     // The map is touched only after the send call returns, so an item still
                     // waiting in the queue does not yet count as present.
+                    lock (_lastUpdatedLock)
+                    {
                     var configLastUpdated = _lastUpdated.GetOrAdd(item.Type, e => new ConcurrentDictionary<int, DateTime>());
                     if (item.Operation != ConfigOperation.Delete)
                     {
@@ -117,6 +128,7 @@ namespace ProtectorNet.Cameras.Recording.Services
                          configLastUpdated.TryRemove(item.Id, out _);
                          if (configLastUpdated.Count == 0)
                             _lastUpdated.TryRemove(item.Type, out _);
+                    }
                     }
 
                 }
@@ -321,6 +333,8 @@ namespace ProtectorNet.Cameras.Recording.Services
                     // connection as ConfigId.
                     var sendingGuid = Guid.NewGuid();
 
+                    lock (_lastUpdatedLock)
+                    {
                     foreach (var key in lastUpdated.Keys)
                     {
                         // The reported times are written into the local map first, so
@@ -331,6 +345,7 @@ namespace ProtectorNet.Cameras.Recording.Services
                         {
                             updatedLocal.AddOrUpdate(configItem.Key, configItem.Value, (e, f) => configItem.Value);
                         }
+                    }
                     }
 
                     // Storages are queued before schedules and cameras, so the single consumer
@@ -510,7 +525,7 @@ namespace ProtectorNet.Cameras.Recording.Services
                         // This compares against the local map rather than a report, so it depends
                         // on SendLatestConfig and the consumer having filled the map. With an
                         // empty map, every schedule becomes an Add.
-                        if (!_lastUpdated.ContainsKey(ConfigType.Schedule) || !_lastUpdated[ConfigType.Schedule].TryGetValue(schedule.Id, out var updated))
+                        if (!_lastUpdated.TryGetValue(ConfigType.Schedule, out var scheduleLastUpdated) || !scheduleLastUpdated.TryGetValue(schedule.Id, out var updated))
                         {
                             this.Add(sendingGuid, schedule);
                             _logger.LogInformation("Add Schedule {0} to Recording Server {1}", schedule.Name, Session.Id);
@@ -527,9 +542,9 @@ namespace ProtectorNet.Cameras.Recording.Services
                     }
                     // Any schedule id in the local map that is missing from the loaded list gets a
                     // delete. Once that delete is sent, the consumer removes the id from the map.
-                    if (_lastUpdated.ContainsKey(ConfigType.Schedule))
+                    if (_lastUpdated.TryGetValue(ConfigType.Schedule, out var scheduleIds))
                     {
-                        foreach (var missingSchedule in _lastUpdated[ConfigType.Schedule].Keys)
+                        foreach (var missingSchedule in scheduleIds.Keys)
                         {
                             if (schedules.Any(e => e.Id == missingSchedule))
                                 continue;
