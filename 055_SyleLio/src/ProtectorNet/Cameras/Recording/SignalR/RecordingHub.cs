@@ -869,7 +869,7 @@ namespace ProtectorNet.Cameras.Recording.SignalR
                 .Include(e => e.VideoEncoderConfigs)
                 .Include(e => e.AudioEncoderConfigs)
                 .Include(e => e.Analytics).ThenInclude(e => e.CellMotion).ThenInclude(e => e.Rules)
-                .FilterSoftDeleted().FirstOrDefaultAsync(e => e.CameraIntegratorId == session.Id && (config.Id > 0 && e.Id == config.Id || e.IpAddress == config.IpAddress));
+                .FilterSoftDeleted().FirstOrDefaultAsync(e => e.CameraIntegratorId == session.Id && (config.Id > 0 && e.Id == config.Id || e.ParentCameraId == null && e.IpAddress == config.IpAddress));
 
                 if (existing != null)
                 {
@@ -1163,7 +1163,7 @@ namespace ProtectorNet.Cameras.Recording.SignalR
                             // at 30, 1920 at 15 and 640 at 30, primary is 1920 at 30 and secondary
                             // 1920 at 15.
                             var orderedProfiles = existing.Profiles
-                                .Where(e => e.Enable)
+                                .Where(e => e.Enable && e.DeletedOn == null)
                                 .OrderByDescending(e => e.VideoEncoderConfiguration.ResolutionWidth)
                                 .ThenByDescending(e => e.VideoEncoderConfiguration.FrameRateLimit)
                                 .ToList();
@@ -1180,7 +1180,7 @@ namespace ProtectorNet.Cameras.Recording.SignalR
                             if (!cam.PrimaryProfileId.HasValue)
                             {
                                 var orderedProfiles = cam.Profiles
-                                    .Where(e => e.Enable)
+                                    .Where(e => e.Enable && e.DeletedOn == null)
                                     .OrderByDescending(e => e.VideoEncoderConfiguration.ResolutionWidth)
                                     .ThenByDescending(e => e.VideoEncoderConfiguration.FrameRateLimit)
                                     .ToList();
