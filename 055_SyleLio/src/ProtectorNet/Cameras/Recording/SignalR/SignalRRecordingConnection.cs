@@ -298,7 +298,15 @@ namespace ProtectorNet.Cameras.Recording.SignalR
 
             // The request id becomes the first argument, so GotoPreset(5, 2, "p1") is sent as (id,
             // 5, 2, "p1"). The recorder is expected to echo that id back in its reply.
-            await _clientProxy.SendCoreAsync(method, args.Prepend(requestId).ToArray(), default);
+            try
+            {
+                await _clientProxy.SendCoreAsync(method, args.Prepend(requestId).ToArray(), default);
+            }
+            catch
+            {
+                _requests.TryRemove(requestId, out _);
+                throw;
+            }
             _logger.LogDebug("Sending {0} {1}({2})", requestId, method, string.Join(", ", args.Select(x => x.ToString())));
             // This source is cancelled when the connection aborts or when a reply wins the race.
             // Either way the delay ends early.
