@@ -79,7 +79,7 @@ namespace ProtectorNet.Cameras.Recording.Actions
                     profileId = localCamera.PrimaryProfileId ?? 0;
                 }
 
-                var snapshot = await actions.GetSnapshot(context.TenantId, camera.CameraIntegratorId, camera.Id, time, profileId, Cameras.Common.Enums.AnalyticsType.None);
+                var snapshot = await actions.GetSnapshot(context.TenantId, camera.CameraIntegratorId, cameraId, time, profileId, Cameras.Common.Enums.AnalyticsType.None);
 
                 // Both a null result and a zero-length snapshot string give an error, so an empty
                 // image is never returned as success.

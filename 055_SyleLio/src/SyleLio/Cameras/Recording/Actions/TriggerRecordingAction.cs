@@ -84,9 +84,9 @@ namespace ProtectorNet.Cameras.Recording.Actions
 
                     profileId = localCamera.PrimaryProfileId ?? 0;
                 }
-                // The buffers are forwarded in seconds, together with the resolved camera's Id and
-                // integrator id.
-                await actions.TriggerRecording(context.TenantId, camera.CameraIntegratorId, camera.Id, preBuffer, postBuffer, profileId);
+                // The buffers are forwarded in seconds, together with the camera id (the parent's for a
+                // local camera that has one) and integrator id.
+                await actions.TriggerRecording(context.TenantId, camera.CameraIntegratorId, cameraId, preBuffer, postBuffer, profileId);
                 return ActionResult.Success();
             };
         }
