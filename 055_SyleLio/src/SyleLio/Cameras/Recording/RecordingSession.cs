@@ -41,6 +41,7 @@ public class RecordingSession : IRecordingSession
     private readonly ILinkingDataManager _linkingDataManager;
     private readonly IDeviceFeatureCache _featureCache;
     private readonly IServiceProvider _serviceProvider;
+    private readonly IServiceScope _serviceScope;
 
     /// <summary>
     /// Token ids are kept per admin username, and an entry is dropped once its list is empty.
@@ -84,7 +85,8 @@ public class RecordingSession : IRecordingSession
         TenantId = tenantId;
         // This scope's provider is kept for the whole session and is not the per-call scope used
         // by GetDb.
-        _serviceProvider = serviceScopeFactory.CreateScope().ServiceProvider;
+        _serviceScope = serviceScopeFactory.CreateScope();
+        _serviceProvider = _serviceScope.ServiceProvider;
 
         // ActivatorUtilities passes this session as the extra constructor argument and resolves
         // the other parameters from _serviceProvider.
@@ -185,14 +187,17 @@ public class RecordingSession : IRecordingSession
 
     public void Close()
     {
-        // Close acts only on authorized sessions. Each child's Connection state is set to the
+        // Close raises the offline event only on authorized sessions. Each child's Connection state is set to the
         // upper-cased CameraConnectionStatus name, "OFFLINE".
         if (Authorized)
         {
             Status.Connection = ServerConnectionStatus.Offline;
-            CreateEvent("RECORDING_SERVER_STATUS", "OFFLINE");
+            var offlineEvent = CreateEvent("RECORDING_SERVER_STATUS", "OFFLINE");
             foreach (var child in Status.Children) child.UpdateState(nameof(Status.Connection), CameraConnectionStatus.Offline.ToString().ToUpper());
+            _ = offlineEvent.ContinueWith(_ => _serviceScope.Dispose());
+            return;
         }
+        _serviceScope.Dispose();
     }
 
     public bool TryAddTransfer(RecordingTransfer transfer) => _transfers.TryAdd(transfer.Id, transfer);
@@ -220,16 +225,22 @@ public class RecordingSession : IRecordingSession
     {
         // The same token added twice appears twice in the list, and RemoveConfigToken removes one
         // copy per call.
-        var tokens = _configTokens.GetOrAdd(adminUsername, new List<Guid>());
-        tokens.Add(tokenId);
+        lock (_configTokens)
+        {
+            var tokens = _configTokens.GetOrAdd(adminUsername, new List<Guid>());
+            tokens.Add(tokenId);
+        }
     }
 
     public void RemoveConfigToken(string adminUsername, Guid tokenId)
     {
-        if (!_configTokens.TryGetValue(adminUsername, out var tokens)) return;
-        if (tokens.Contains(tokenId)) tokens.Remove(tokenId);
-        // Empty lists are removed so that ConfigTokens lists only admins who still hold tokens.
-        if (tokens.Count == 0) _configTokens.TryRemove(adminUsername, out var _);
+        lock (_configTokens)
+        {
+            if (!_configTokens.TryGetValue(adminUsername, out var tokens)) return;
+            if (tokens.Contains(tokenId)) tokens.Remove(tokenId);
+            // Empty lists are removed so that ConfigTokens lists only admins who still hold tokens.
+            if (tokens.Count == 0) _configTokens.TryRemove(adminUsername, out var _);
+        }
     }
 
     #region Request Methods
