@@ -238,7 +238,7 @@ namespace ProtectorNet.Cameras.Recording.Services
         /// </summary>
         public async Task<bool> ValidateActiveLicenseAsync(IAdminSession adminSession)
         {
-            var serviceScope = _serviceScopeFactory.CreateScope();
+            using var serviceScope = _serviceScopeFactory.CreateScope();
             using var db = await GetDbAsync();
 
             var customer = await db.Customers.Where(e => e.Id == adminSession.CustomerId).FirstOrDefaultAsync();
