@@ -31,7 +31,7 @@ public class DeployedEmailConfigManager : IEmailConfigManager
         // to resolve the tenant database locator.
         using var scope = _serviceScopeFactory.CreateScope();
         var dbLocator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
-        var db = await dbLocator.LocateDatabase(tenantId);
+        await using var db = await dbLocator.LocateDatabase(tenantId);
         // Only the first customer row is used. A missing customer or configuration returns null
         // and is not cached, so the next call queries again.
         var customer = await db.Customers.Include(e => e.EmailConfiguration).FirstOrDefaultAsync();
