@@ -26,7 +26,7 @@ public class DeployedEmailConfigManager : IEmailConfigManager
 
     public async Task<EmailConfig?> GetEmailConfiguration(Guid tenantId, int customerId)
     {
-        if (emailSettings.ContainsKey(tenantId) && cacheExpiry[tenantId] > _timeProvider.UtcNow()) return emailSettings[tenantId];
+        if (cacheExpiry.TryGetValue(tenantId, out var expiry) && expiry > _timeProvider.UtcNow() && emailSettings.TryGetValue(tenantId, out var cached)) return cached;
         // The manager is a singleton, so each database lookup creates and disposes its own scope
         // to resolve the tenant database locator.
         using var scope = _serviceScopeFactory.CreateScope();

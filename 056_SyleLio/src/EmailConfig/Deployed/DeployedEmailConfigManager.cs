@@ -45,8 +45,9 @@ namespace ProtectorNet.EmailConfig.Deployed
             // An entry is fresh only while its expiry is strictly later than now. For example, an
             // entry written at t=0s expires at t=120s, so a call at t=119s hits the cache and one
             // at t=120s reloads.
-            if (emailSettings.ContainsKey(tenantId) && cacheExpiry[tenantId] > _timeProvider.UtcNow())
-                return emailSettings[tenantId];
+            if (cacheExpiry.TryGetValue(tenantId, out var expiry) && expiry > _timeProvider.UtcNow()
+                && emailSettings.TryGetValue(tenantId, out var cached))
+                return cached;
 
             // The scope and the locator resolved from it are disposed when the lookup ends.
             using (var scope = _serviceScopeFactory.CreateScope())
