@@ -1816,7 +1816,8 @@ namespace ProtectorNet.EntraID
                     using var bitmap = SKBitmap.Decode(rawPhotoData);
                     if (bitmap == null)
                         throw new Exception("Photo data is not a valid image.");
-                    using var photoBitmap = SKBitmap.FromImage(SKImage.FromBitmap(bitmap));
+                    using var sourceImage = SKImage.FromBitmap(bitmap);
+                    using var photoBitmap = SKBitmap.FromImage(sourceImage);
                     // Every photo is scaled to exactly 100 by 100 pixels, whatever its aspect
                     // ratio, and encoded as WebP at quality 80 to keep stored files small.
                     using var scaledPhotoBitmap = photoBitmap.Resize(new SKSizeI(100, 100), SKFilterQuality.None);
@@ -2148,7 +2149,7 @@ namespace ProtectorNet.EntraID
                 var oldVals = item.Value;
                 //Conflicts are looked up in the card list of the partitions, read once for the whole user set.
                 //No card query per added card.
-                var conflictingCard = cardsInPartition.FirstOrDefault(e => e.SiteCode == card.SiteCode && e.CardNumber == card.CardNumber && e.UserId != user.Id);
+                var conflictingCard = cardsInPartition.FirstOrDefault(e => e.SiteCode == card.SiteCode && e.CardNumber == card.CardNumber && e.UserId != user.Id && e.DeletedOn == null);
                 // The partition cards come first. The batch cache then catches users of the same
                 // set whose new credentials were added but not saved yet.
                 if (conflictingCard == null && cache != null)
