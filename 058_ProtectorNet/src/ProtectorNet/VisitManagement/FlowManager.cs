@@ -229,10 +229,11 @@ public class FlowManager
             .Where(x => x.NodeId == nodeId && x.NextNodeId == oldNextNodeId)
             .SingleOrDefaultAsync();
 
-        // Compares the flags value passed in against every branch in the tenant, not only this
+        // Compares the normalised flags against every other branch in the tenant, not only this
         // node's. Because this check comes before the null check, a matching flag raises
         // DbUpdateException even when the branch does not exist.
-        if (await db.VisitEnrollmentFlowBranches.Where(x => x.Flags == flags).AnyAsync())
+        if (await db.VisitEnrollmentFlowBranches.Where(x => x.Flags == orderedFlag
+                && !(x.NodeId == nodeId && x.NextNodeId == oldNextNodeId)).AnyAsync())
         {
             throw new DbUpdateException("This flag is already exists in the database");
         }
@@ -473,9 +474,10 @@ public class FlowManager
         var dbLocator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
 
         using var db = await dbLocator.LocateDatabase(tenantId);
-        // FindAsync does not load Fields; the collection below is handled without reading the
-        // node's current fields first.
-        var node = await db.VisitEnrollmentNodes.FindAsync(nodeId);
+        // Fields are loaded with the node, so the current fields can be cleared below.
+        var node = await db.VisitEnrollmentNodes
+            .Include(x => x.Fields)
+            .SingleOrDefaultAsync(x => x.Id == nodeId);
         if (node == null)
             throw new KeyNotFoundException();
 
@@ -487,10 +489,10 @@ public class FlowManager
         if (fieldIds.Any())
         {
             node.Fields.Clear();
-            // Only fields with no node are picked up, so ids of fields already attached to any
-            // node are dropped from the new set.
+            // Only fields with no node or on this node are picked up, so ids of fields attached
+            // to another node are dropped from the new set.
             var fields = await db.VisitEnrollmentNodeFields
-                .Where(e => fieldIds.Contains(e.Id) && e.NodeId == null)
+                .Where(e => fieldIds.Contains(e.Id) && (e.NodeId == null || e.NodeId == nodeId))
                 .ToListAsync();
             node.Fields = fields;
         }
