@@ -60,7 +60,7 @@ public class LocalStatusTracker : IStatusTracker
             // them.
             var subs = _subscribers
             .Where(e => e.Key == status.StateId)
-            .SelectMany(e => e.Value)
+            .SelectMany(e => { lock (e.Value) return e.Value.ToList(); })
     .ToList();
             foreach (var action in subs)
                 action(entity, status);
@@ -170,8 +170,11 @@ public class LocalStatusTracker : IStatusTracker
     {
         var list = _subscribers.GetOrAdd(statusId, new List<Action<IStatusEntity, StatusChangedEventArgs>>());
 
-        if (!list.Contains(action))
-            list.Add(action);
+        lock (list)
+        {
+            if (!list.Contains(action))
+                list.Add(action);
+        }
     }
 
     /// <summary>
@@ -181,8 +184,11 @@ public class LocalStatusTracker : IStatusTracker
     {
         var list = _subscribers.GetOrAdd(statusId, new List<Action<IStatusEntity, StatusChangedEventArgs>>());
 
-        if (list.Contains(action))
-            list.Remove(action);
+        lock (list)
+        {
+            if (list.Contains(action))
+                list.Remove(action);
+        }
     }
 
     public void Subscribe(IStatusEntity entity)
