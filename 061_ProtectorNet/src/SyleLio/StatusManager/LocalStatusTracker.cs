@@ -52,7 +52,7 @@ namespace ProtectorNet.StatusManager
                 // Najdi všechny odběry pro daný statusId
                 var subscribers = _subscribers
                     .Where(e => e.Key == status.StateId)
-                    .SelectMany(e => e.Value)
+                    .SelectMany(e => { lock (e.Value) { return e.Value.ToList(); } })
                     .ToList(); // Snapshot, aby byl thread-safe při iteraci
 
                 foreach (var callback in subscribers)
@@ -114,18 +114,24 @@ namespace ProtectorNet.StatusManager
             var list = _subscribers.GetOrAdd(statusId, new List<Action<IStatusEntity, StatusChangedEventArgs>>());
 
             // Prevent duplicate subscription
-            if (!list.Contains(action))
+            lock (list)
             {
-                list.Add(action);
+                if (!list.Contains(action))
+                {
+                    list.Add(action);
+                }
             }
         }
 
         public void UnsubscribeToStatusId(string statusId, Action<IStatusEntity, StatusChangedEventArgs> action)
         {
             var list = _subscribers.GetOrAdd(statusId, new List<Action<IStatusEntity, StatusChangedEventArgs>>());
-            if (list.Contains(action))
+            lock (list)
             {
-                list.Remove(action);
+                if (list.Contains(action))
+                {
+                    list.Remove(action);
+                }
             }
         }
 
