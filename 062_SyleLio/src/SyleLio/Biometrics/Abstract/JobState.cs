@@ -20,7 +20,7 @@ namespace ProtectorNet.Biometrics.Abstract
         /// Failures count as progress, and a zero Total gives 0. Example: Total 3, Succeeded 1 and
         /// Failed 1 give 2/3*100 = 66.67, floored to 66.
         /// </summary>
-        public int Percent => Total == 0 ? 0 : (int)Math.Floor((double)(Succeeded + Failed) / Total * 100);
+        public int Percent => Total == 0 ? 0 : (int)((long)(Succeeded + Failed) * 100 / Total);
 
         public List<DeviceState> Devices { get; set; } = new();
         public bool CancelRequested { get; set; }
