@@ -55,8 +55,8 @@ public class RuleProcessorResult
     {
         return Results
                 .Where(a =>
-                    a.Key.ToLower() == sinkId &&
-                    a.Value.Keys.Contains(ownerId.ToLower()))
+                    a.Key.ToLower() == sinkId.ToLower() &&
+                    a.Value.Keys.Contains(ownerId == null ? "_system" : ownerId.ToLower()))
                 .Any();
     }
 }
