@@ -30,7 +30,7 @@ namespace ProtectorNet.Notifications.Alerts.Alerts
             // Deferred query: it is re-run by Any and again by the loop.
             var partitionRules = rules.Cast<PartitionedAlertRule>().Where(e => e.PartitionId == notification.PartitionId);
             // Quick exit when no rule in the partition listens for this notification type.
-            if (!partitionRules.Any(e => e.NotificationTypes.Contains(notification.NotificationType)))
+            if (!partitionRules.Any(e => DoNotificationTypeCheck(e, notification)))
                 return null;
 
             var storedNotification = notification as StoredNotification;

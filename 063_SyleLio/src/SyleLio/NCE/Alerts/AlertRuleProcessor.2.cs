@@ -30,7 +30,7 @@ namespace ProtectorNet.NCE.Alerts
         public virtual IAlertRule Process<T>(Guid tenantId, IEnumerable<IAlertRule> rules, T notification) where T : class, IProcessableNotification
         {
             //filter quickly
-            if (!rules.Any(e => e.NotificationTypes.Contains(notification.NotificationType)))
+            if (!rules.Any(e => DoNotificationTypeCheck(e, notification)))
                 return null;
 
             foreach (var rule in rules.OrderBy(e => e.Priority))
@@ -191,7 +191,7 @@ namespace ProtectorNet.NCE.Alerts
             // notification rule time check.
             if (end != null && start != null && end.Value.TimeOfDay < start.Value.TimeOfDay)
             {
-                if (end.Value.AddDays(1) > utc && start.Value < utc)
+                if (start.Value.TimeOfDay < utc.TimeOfDay || end.Value.TimeOfDay > utc.TimeOfDay)
                 {
                     return true;
                 }
