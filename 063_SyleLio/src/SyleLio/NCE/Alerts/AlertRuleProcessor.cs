@@ -42,10 +42,10 @@ namespace ProtectorNet.NCE.Alerts
 
         public virtual IAlertRule? Process<T>(Guid tenantId, IEnumerable<IAlertRule> rules, T notification) where T : class, IProcessableNotification
         {
-            // The gate uses an exact, case-sensitive Contains, so rules are searched only when
-            // some rule names the type literally; the rule returned may still be another one, such
-            // as a "*" rule with a lower Priority value.
-            if (rules.Any(e => e.NotificationTypes.Contains(notification.NotificationType)))
+            // The gate uses the full type check, so rules are searched only when some rule's
+            // types allow the notification ("*" and any letter case included); the rule returned
+            // may still be another one with a lower Priority value.
+            if (rules.Any(e => DoNotificationTypeCheck(e, notification)))
             {
                 // Lower Priority values win: if rules at 1 and 5 both pass, the rule at 1 is
                 // returned. Equal priorities keep their input order because OrderBy is stable.
@@ -208,11 +208,11 @@ namespace ProtectorNet.NCE.Alerts
             DateTime? startTime = rule.StartTime.HasValue ? TimeZoneInfo.ConvertTime(DateTime.UtcNow.Date.Add(rule.StartTime.Value.TimeOfDay), tz) : null;
             DateTime? endTime = rule.EndTime.HasValue ? TimeZoneInfo.ConvertTime(DateTime.UtcNow.Date.Add(rule.EndTime.Value.TimeOfDay), tz) : null;
             
-            // An end earlier than the start crosses midnight, so full timestamps are compared from
-            // the start today to the end tomorrow: with 22:00 to 06:00, 23:30 UTC today passes.
+            // An end earlier than the start crosses midnight, so a time of day passes when it is
+            // after the start or before the end: with 22:00 to 06:00, 23:30 and 01:00 UTC pass.
             if (endTime != null && startTime != null && endTime.Value.TimeOfDay < startTime.Value.TimeOfDay)
             {
-                if (endTime.Value.AddDays(1) > notification.OccuredOnUTC && startTime.Value < notification.OccuredOnUTC)
+                if (endTime.Value.TimeOfDay > notification.OccuredOnUTC.TimeOfDay || startTime.Value.TimeOfDay < notification.OccuredOnUTC.TimeOfDay)
                     return true;
             }
             else if (startTime == null || startTime.Value.TimeOfDay < notification.OccuredOnUTC.TimeOfDay)
