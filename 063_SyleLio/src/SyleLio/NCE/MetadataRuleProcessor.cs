@@ -169,8 +169,8 @@ namespace ProtectorNet.NCE
 
             // AddDays does not change TimeOfDay, so this tests for an end earlier than the start,
             // a window crossing midnight; then a match needs the message's time of day before the
-            // end and the message itself earlier than the start plus one day. In the other branch
-            // a null bound leaves that side open.
+            // end and the message itself earlier than the start plus one day, or the message's
+            // time of day after the start. In the other branch a null bound leaves that side open.
             if (ruleEnd != null && ruleStart != null && ruleEnd.Value.TimeOfDay < ruleStart.Value.AddDays(1).TimeOfDay)
             {
                 if (ruleEnd.Value.TimeOfDay > messageCreatedOnLocalTime.TimeOfDay)
@@ -178,6 +178,8 @@ namespace ProtectorNet.NCE
                     if (ruleStart.Value.AddDays(1) > messageCreatedOnLocalTime)
                         return true;
                 }
+                if (ruleStart.Value.TimeOfDay < messageCreatedOnLocalTime.TimeOfDay)
+                    return true;
             }
             else if ((ruleStart == null || ruleStart.Value.TimeOfDay < messageCreatedOnLocalTime.TimeOfDay) && (ruleEnd == null || ruleEnd.Value.TimeOfDay > messageCreatedOnLocalTime.TimeOfDay))
                 return true;
