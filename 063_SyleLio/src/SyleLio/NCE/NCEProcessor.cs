@@ -98,9 +98,9 @@ namespace ProtectorNet.NCE
             // Alert rules are evaluated before routing rules, so RequiresAck is already set when
             // the sinks receive the notification; a null result from the alert processor means no
             // alert rule applied.
-            var alertRules = await _alertRuleManager.GetRules(tenantId);
+            var alertRules = _alertRuleManager != null ? await _alertRuleManager.GetRules(tenantId) : null;
 
-            if (alertRules.Count() > 0)
+            if (alertRules != null && alertRules.Count() > 0)
             {
                 notificationContext.AlertRule = _alertRuleProcessor.Process(tenantId, alertRules, notification);
 
@@ -137,7 +137,11 @@ namespace ProtectorNet.NCE
                 // The Camera sink is added whenever the merged metadata contains ptz, record or
                 // snapshot, even if no routing rule selected it.
                 if (notification.Metadata.Contains("ptz") || notification.Metadata.Contains("record") || notification.Metadata.Contains("snapshot"))
-                    sinkFactories.Add(_sinkManager.FindSinkById("Camera"));
+                {
+                    var cameraFactory = _sinkManager.FindSinkById("Camera");
+                    if (!sinkFactories.Contains(cameraFactory))
+                        sinkFactories.Add(cameraFactory);
+                }
 
                 List<INotificationSink> sinks = new List<INotificationSink>();
                 foreach (var factory in sinkFactories)
