@@ -5,8 +5,8 @@
  * mask, a notification-type filter, a retention period and a priority. Both constructors create
  * accept rules, and an empty or "*" expression matches everything without parsing.
  * WeightedPriority places ownerless rules 10000 behind owned ones: Priority 5 gives 5 with an
- * OwnerId and 10005 without. int.MaxValue is left unchanged, since adding to it would wrap to a
- * negative number.
+ * OwnerId and 10005 without. Priorities above int.MaxValue - 10000 are left unchanged, since
+ * adding to them would wrap to a negative number.
  */
 using System;
 using System.Collections.Generic;
@@ -49,7 +49,7 @@ namespace ProtectorNet.NCE
         /// <inheritdoc />
         public int Priority { get; set; }
         /// <inheritdoc />
-        public int WeightedPriority => Priority + ((string.IsNullOrEmpty(OwnerId) && Priority != int.MaxValue) ? 10000 : 0);
+        public int WeightedPriority => Priority + ((string.IsNullOrEmpty(OwnerId) && Priority <= int.MaxValue - 10000) ? 10000 : 0);
 
         /// <inheritdoc />
         public HashSet<string> NotificationTypes { get; set; }

@@ -59,12 +59,12 @@ public class DynamicLinqNotificationRule : INotificationRule
     public int Priority { get ; set ; }
     /// <summary>
     /// Rules without an owner are pushed 10000 behind owned rules; for example priority 5 becomes
-    /// 10005. int.MaxValue is excluded so the sum cannot overflow.
+    /// 10005. Priorities above int.MaxValue - 10000 are excluded so the sum cannot overflow.
     /// </summary>
     public int WeightedPriority 
     { 
         get
-        {  return Priority + ((string.IsNullOrEmpty(OwnerId) && Priority != int.MaxValue) ? 10000 : 0); }
+        {  return Priority + ((string.IsNullOrEmpty(OwnerId) && Priority <= int.MaxValue - 10000) ? 10000 : 0); }
     }
     public HashSet<string> NotificationTypes { get ; set ; }
     
