@@ -175,11 +175,10 @@ namespace ProtectorNet.NCE
             var end = rule.EndTime == null ? (DateTime?)null : _timeProvider.UtcNow().Date.Add(rule.EndTime.Value.TimeOfDay);
             var utc = notification.OccuredOnUTC;
             // When end is earlier than start the window wraps past midnight, e.g. 22:00 to 06:00.
-            // Here the occurrence is compared as a full DateTime against today's start and
-            // tomorrow's end.
+            // Here the occurrence's time of day must be after start or before end.
             if (end != null && start != null && end.Value.TimeOfDay < start.Value.TimeOfDay)
             {
-                if (end.Value.AddDays(1) > utc && start.Value < utc)
+                if (end.Value.TimeOfDay > utc.TimeOfDay || start.Value.TimeOfDay < utc.TimeOfDay)
                 {
                     return true;
                 }
