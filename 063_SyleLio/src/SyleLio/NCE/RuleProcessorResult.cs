@@ -58,7 +58,7 @@ namespace ProtectorNet.NCE
         public bool HasResultForOwner(string ownerId, string sinkId)
         {
             return Results
-                .Where(a => a.Key.ToLower() == sinkId.ToLower() && a.Value.Keys.Contains(ownerId.ToLower()))
+                .Where(a => a.Key.ToLower() == sinkId.ToLower() && a.Value.Keys.Contains(ownerId == null ? "_system" : ownerId.ToLower()))
                 .Any();
         }
     }
