@@ -130,7 +130,8 @@ public class SinkManager : ISinkManager
         if (_sinkFactories.TryGetValue(sinkIdClean, out INotificationSinkFactory? _))
             throw new SinkAlreadyRegisteredException(sinkIdClean);
 
-        _sinkFactories.TryAdd(sinkIdClean, sinkFactory);
+        if (!_sinkFactories.TryAdd(sinkIdClean, sinkFactory))
+            throw new SinkAlreadyRegisteredException(sinkIdClean);
 
         return Task.FromResult(true);
     }

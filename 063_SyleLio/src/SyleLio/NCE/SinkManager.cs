@@ -126,13 +126,16 @@ namespace ProtectorNet.NCE
         {
             var sinkClean = sinkId.ToLower(CultureInfo.CurrentCulture);
             // Checking and then adding is two separate steps, so two registrations racing on the
-            // same id can both pass the check; TryAdd then keeps only the first one.
+            // same id can both pass the check; TryAdd then keeps only the first one and the other throws.
             if (_sinkFactories.TryGetValue(sinkClean, out var existingSink))
             {
                 throw new SinkAlreadyRegisteredException(sinkClean);
             }
 
-            _sinkFactories.TryAdd(sinkClean, sinkFactory);
+            if (!_sinkFactories.TryAdd(sinkClean, sinkFactory))
+            {
+                throw new SinkAlreadyRegisteredException(sinkClean);
+            }
             return Task.FromResult(true);
         }
 
