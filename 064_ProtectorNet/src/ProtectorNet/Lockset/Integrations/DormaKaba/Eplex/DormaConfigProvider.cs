@@ -88,9 +88,9 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
                         });
                     }
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (ex is not OperationCanceledException || !ct.IsCancellationRequested)
                 {
-                    // Catches any exception for this tenant, including cancellation from ct, then
+                    // Catches any exception for this tenant, except cancellation from ct, then
                     // moves on to the next tenant.
                     _logger.LogError(ex, "Dorma config not found. TenantId={TenantId}", tenant.Id);
                 }
