@@ -920,13 +920,26 @@ public sealed class DormaConfigApplyPort : ILocksetConfigApplyPort
             s => s.RecordId, s => s.DataHash);
         var force = item.Operation == LocksetJobOperation.ForceUpdate;
 
+        // A forced update resends each credential once per job: credentials already sent by an
+        // earlier batch item of this job are not forced again.
+        var sentInJob = force
+            ? (await db.LocksetIntegrationPendingConfigures
+                .Where(p => p.JobId == item.LocksetJobId
+                         && p.LocksetExternalId == lockId
+                         && p.RecordType == LocksetSnapshotRecordType.Credential
+                         && p.JobItemId != item.Id
+                         && p.DataHash != "DELETE")
+                .Select(p => p.RecordId)
+                .ToListAsync(ct)).ToHashSet()
+            : new HashSet<string>();
+
         // A credential counts as changed when the operation is forced, when it has no snapshot, or
         // when its hash differs. For example, 30 desired credentials with 28 matching hashes give
         // 2 to send.
         var changed = desired
             .Select(cred => (Cred: cred, Hash: DormaHashProvider.Credential(cred)))
             .Where(x =>
-                force ||
+                (force && !sentInJob.Contains(x.Cred.Id.ToString())) ||
                 !hashByRecordId.TryGetValue(x.Cred.Id.ToString(), out var stored) ||
                 stored != x.Hash)
             .ToList();
