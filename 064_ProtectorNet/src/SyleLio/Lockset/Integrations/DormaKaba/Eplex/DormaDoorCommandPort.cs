@@ -167,8 +167,8 @@ public sealed class DormaDoorCommandPort : IIntegrationDoorCommandPort
         var config = await db.LocksetIntegrationConfigs.FirstOrDefaultAsync(c => c.Id == p.IntegrationConfigId, ct)
             ?? throw new InvalidOperationException($"IntegrationConfig not found: {p.IntegrationConfigId}");
 
-        var configJson = string.Empty;
-        // configJson stays empty unless IsEncrypted reports the stored value as encrypted. Only
+        var configJson = config.ConfigJson;
+        // configJson keeps the stored value unless IsEncrypted reports it as encrypted. Only
         // then is it decrypted before being handed to the session manager.
         if (_crypto.IsEncrypted(config.ConfigJson)) configJson = _crypto.Decrypt(config.ConfigJson);
 
