@@ -3,8 +3,8 @@
  * into gateway id, lock id and message kind. Ids already set on the raw message win over those
  * from the topic. It picks the event type from the kind before the JSON body is parsed. Each type
  * then fills its own fields from the body, and audit codes are looked up in the static
- * DormaCodeMap. Any exception while reading the body is swallowed, and the event is still emitted
- * with whatever fields were set before the failure.
+ * DormaCodeMap. Any exception while reading the body is swallowed. A TransferStatus event is still
+ * emitted with whatever fields were set before the failure, and any other type yields no event.
  */
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Lockset.Abstract;
@@ -61,7 +61,7 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
             // Defaults.
             var severity    = CanonicalSeverity.Info;
             // These defaults reach the emitted event whenever a branch does not overwrite them,
-            // and whenever something inside the try block throws.
+            // and, for TransferStatus, whenever something inside the try block throws.
             var entityType  = CanonicalEntityType.Gateway;
             string? eventName  = "device.online";
             // Starts as the last topic segment, which is null for a blank topic. The catch block
@@ -73,8 +73,8 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
 
             try
             {
-                // Invalid JSON throws here and lands in the catch, so the event is emitted with
-                // all the defaults above.
+                // Invalid JSON throws here and lands in the catch, so a TransferStatus event is
+                // emitted with all the defaults above and any other type yields no event.
                 using var doc = JsonDocument.Parse(raw.PayloadJson);
                 var root = doc.RootElement;
 
@@ -199,8 +199,11 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
             }
             catch
             {
-                // Swallows every exception from parsing or reading the body. Assignments made
-                // before the throw remain, so the event can carry a partly filled result.
+                // Swallows every exception from parsing or reading the body. Only TransferStatus
+                // is still emitted; assignments made before the throw remain, so it can carry a
+                // partly filled result.
+                if (type != CanonicalEventType.LocksetTransfer)
+                    return Array.Empty<CanonicalEvent>();
                 summary ??= "Raw event received";
             }
 
