@@ -372,6 +372,7 @@ public sealed class DormaGatewayPort : ILocksetGatewayPort
         var client = _sessionManager.GetOrCreate(integrationConfigId, configJson);
         var result = await client.GetAsync<DormaFirmwareStoreStatusDto>(
             DormaEndpoints.GatewayFirmwareStoreStatus(gatewayExternalId), ct);
+        result ??= new DormaFirmwareStoreStatusDto();
         // GatewayId comes from the argument, not from the response. A null Status becomes "Idle",
         // and Percent is an int, so it is never null.
         return new FirmwareStoreStatusDto
