@@ -100,6 +100,9 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
         /// </summary>
         public static void Normalize(LockSettingsDTO dto)
         {
+            if (dto.LockSchedules.Count > MaxScheduleCount)
+                dto.LockSchedules = dto.LockSchedules.Take(MaxScheduleCount).ToList();
+
             // Number değerlerini 1'den başlayarak sırala
             for (int i = 0; i < dto.LockSchedules.Count; i++)
                 dto.LockSchedules[i].Number = i + 1;
