@@ -119,6 +119,7 @@ namespace ProtectorNet.AD
                     }
                     
 
+                    using var deOwner = de;
                     var fields = ADHelpers.Parse(de, user.Item2, _log);
                     
                     // A user whose parsed "isdeleted" value reads "true" in any letter case is
@@ -315,9 +316,9 @@ namespace ProtectorNet.AD
                 _log.LogInformation("Found {0} LDAP Credential Fields to process for user {1}", configuration.LDAPCredentialConfigurationItems.Count, user.LDAPId);
                 foreach (var credentialConfig in configuration.LDAPCredentialConfigurationItems)
                 {
-                    // At most one card per credential item is expected. The lookup does not filter
-                    // on DeletedOn, so a soft-deleted card can be found and reused.
-                    var existing = user.Cards.Where(a => a.LDAPFieldId == credentialConfig.Id).FirstOrDefault();
+                    // At most one card per credential item is expected. Live cards are preferred, and a
+                    // soft-deleted card can be found and reused when no live one exists.
+                    var existing = user.Cards.Where(a => a.LDAPFieldId == credentialConfig.Id).OrderBy(a => a.DeletedOn == null ? 0 : 1).FirstOrDefault();
                     if (credentialConfig.CredentialType == LDAPCredentialType.Pin)
                     {
                         HandlePin(credentialConfig, user, de, existing);
@@ -453,10 +454,12 @@ namespace ProtectorNet.AD
                         // A PIN-only credential keeps the same number in both PinNumber and
                         // CardNumber.
                         existing.CardNumber = pin;
+                        existing.DeletedOn = null;
                     }
                     else
                     {
                         _log.LogWarning("Parsing of Pin entry in field {0} for user {1} failed.", credentialConfig.PinField, user.LDAPId);
+                        existing.DeletedOn ??= _timeProvider.UtcNow();
                     }
                 }
             }
@@ -587,12 +590,15 @@ namespace ProtectorNet.AD
 
             // A credential is only built when the site code is between 1 and 65535 and the card
             // number is nonzero. Otherwise an existing card for this item is soft-deleted.
-            if (!(siteCode != 0 && cardNumber != 0 && siteCode <= ushort.MaxValue && cardNumber <= uint.MaxValue))
+            if (!(siteCode > 0 && cardNumber != 0 && siteCode <= ushort.MaxValue && cardNumber <= uint.MaxValue))
             {
                 _log.LogWarning("Failed to build credential for user {0}, Calculated values of {1}-{2} are not valid", user.LDAPId, siteCode, cardNumber);
 
                 if (existing != null)
+                {
                     existing.DeletedOn = _timeProvider.UtcNow();
+                    _cacheClient.Remove(configuration.TenantId, $"Comm::Card::{existing.SiteCode}::{existing.UnsignedCardNumber}");
+                }
             }
             else
             {
@@ -667,6 +673,7 @@ namespace ProtectorNet.AD
                     else
                     {
                         _log.LogDebug("Existing card record for {0}-{1} on user {2} found. Updating record", siteCode, cardNumber, user.LDAPId);
+                        _cacheClient.Remove(configuration.TenantId, $"Comm::Card::{existing.SiteCode}::{existing.UnsignedCardNumber}");
                         existing.UnsignedCardNumber = cardNumber;
                         existing.SiteCode = siteCode;
                         existing.PinNumber = pinNumber;
@@ -881,6 +888,7 @@ namespace ProtectorNet.AD
                     if (usersAlreadyFound.Count > 1)
                     {
                         var searchResultForMulti = await adManager.FindUser(configuration, newUserPath);
+                        if (searchResultForMulti != null)
                         foreach (var user in usersAlreadyFound)
                         {
                             if (user.LDAPId != new Guid((Byte[])searchResultForMulti.Properties[FIELD_GUID][0]))
@@ -923,7 +931,8 @@ namespace ProtectorNet.AD
 
                         // The update result is not checked here, so a user flagged deleted is
                         // still linked above.
-                        UpdateUser(db, configuration, sr.GetDirectoryEntry(), ADHelpers.Parse(sr), existingUser, customFields);
+                        if (sr != null)
+                            UpdateUser(db, configuration, sr.GetDirectoryEntry(), ADHelpers.Parse(sr), existingUser, customFields);
                     }
                     else
                     {

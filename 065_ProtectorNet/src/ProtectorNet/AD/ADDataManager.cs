@@ -377,10 +377,12 @@ namespace ProtectorNet.AD
                 {
                     existing.PinNumber = p;
                     existing.CardNumber = p;
+                    existing.DeletedOn = null;
                 }
                 else
                 {
                     _log.LogWarning("Parsing of Pin entry in field {0} for user {1} failed.", credentialConfig.PinField, user.LDAPId);
+                    existing.DeletedOn ??= _timeProvider.UtcNow();
                 }
             }
         }
