@@ -229,10 +229,10 @@ namespace ProtectorNet.AD
             {
                 foreach (var credentialConfig in configuration.LDAPCredentialConfigurationItems)
                 {
-                    // The card is matched only by configuration item id, and DeletedOn is not
-                    // checked, so a card soft-deleted earlier can be picked. HandleCardImport's
-                    // update branch then revives it by clearing DeletedOn.
-                    var existing = user.Cards.Where(a => a.LDAPFieldId == credentialConfig.Id).FirstOrDefault();
+                    // The card is matched only by configuration item id, and an active card is
+                    // preferred, but a card soft-deleted earlier can be picked when no active one
+                    // exists. HandleCardImport's update branch then revives it by clearing DeletedOn.
+                    var existing = user.Cards.Where(a => a.LDAPFieldId == credentialConfig.Id).OrderBy(a => a.DeletedOn.HasValue).FirstOrDefault();
                     if (credentialConfig.CredentialType == LDAPCredentialType.Pin)
                     {
                         HandlePin(credentialConfig, user, de, existing);
@@ -528,10 +528,14 @@ namespace ProtectorNet.AD
             // soft-deletes the existing card for this item and stops, so a credential whose
             // directory value was cleared is retired. For example "70000,5" is rejected because
             // 70000 is outside the UInt16 range.
-            if (!(siteCode != 0 && cardNumber != 0 && siteCode <= UInt16.MaxValue && cardNumber <= UInt32.MaxValue)) //card is either wrong site code or non valid value, mark as deleted/incompatible
+            if (!(siteCode > 0 && cardNumber != 0 && siteCode <= UInt16.MaxValue && cardNumber <= UInt32.MaxValue)) //card is either wrong site code or non valid value, mark as deleted/incompatible
             {
                 _log.LogWarning("Failed to build credential for user {0}, Calculated values of {1}-{2} are not valid", user.LDAPId, siteCode, cardNumber);
-                if (existing != null) existing.DeletedOn = _timeProvider.UtcNow();
+                if (existing != null)
+                {
+                    existing.DeletedOn = _timeProvider.UtcNow();
+                    _cacheClient.Remove(configuration.TenantId, $"Comm::Card::{existing.SiteCode}::{existing.UnsignedCardNumber}");
+                }
                 return;
             }
 
@@ -593,6 +597,7 @@ namespace ProtectorNet.AD
             else
             {
                 _log.LogInformation("Existing card record for {0}-{1} on user {2} found. Updating record", siteCode, cardNumber, user.LDAPId);
+                _cacheClient.Remove(configuration.TenantId, $"Comm::Card::{existing.SiteCode}::{existing.UnsignedCardNumber}");
                 existing.UnsignedCardNumber = cardNumber;
                 existing.SiteCode = siteCode;
                 existing.PinNumber = pin;
@@ -1006,6 +1011,7 @@ namespace ProtectorNet.AD
                     // the path is soft-deleted. With two records at one path, Guids A and B, and
                     // the directory reporting B, only B stays active.
                     var matchedSearch = await adManager.FindUser(domain.ConnectionString, newUserPath);
+                    if (matchedSearch == null) continue;
                     foreach (var record in records)
                     {
                         if (record.LDAPId != new Guid((byte[])matchedSearch.Properties[FIELD_GUID][0])) //duplicate records, delete
@@ -1023,8 +1029,8 @@ namespace ProtectorNet.AD
                     foundRecord = await adManager.FindUser(domain.ConnectionString, newUserPath);
                 }
                 // A matched user is linked to every APG of the group, and to each APG's partition
-                // if missing, then refreshed from its directory entry through UpdateUser. The
-                // entry is disposed when the using block ends.
+                // if missing, then refreshed from its directory entry, when found, through
+                // UpdateUser. The entry is disposed when the using block ends.
                 if (dbUser != null)
                 {
                     foreach (var apg in groups)
@@ -1041,9 +1047,12 @@ namespace ProtectorNet.AD
                             _log.LogInformation("Adding User {0} {1} to partition {2}", dbUser.FirstName + " " + dbUser.LastName, dbUser.LDAPId, apg.Partition.Name);
                         }
                     }
-                    using (var de = foundRecord.GetDirectoryEntry())
+                    if (foundRecord != null)
                     {
-                        UpdateUser(db, configuration, de, ADHelpers.Parse(foundRecord), dbUser, customFields);
+                        using (var de = foundRecord.GetDirectoryEntry())
+                        {
+                            UpdateUser(db, configuration, de, ADHelpers.Parse(foundRecord), dbUser, customFields);
+                        }
                     }
                 }
                 else
