@@ -25,10 +25,12 @@ public class ADManager : IADManager, IDisposable
     private readonly ILogger<ADManager> _log;
     private readonly IServiceScopeFactory _serviceScopeFactory;
     /// <summary>
-    /// Guards against overlapping runs. It is set inside the background task and cleared after the
+    /// Guards against overlapping runs. It is set before the background task starts and cleared after the
     /// timer restarts, so a call that arrives meanwhile is logged and dropped rather than queued.
     /// </summary>
     private bool isSynchronizing;
+
+    private Guid currentTenantId;
 
     private Timer? pollingTimer;
 
@@ -144,7 +146,7 @@ public class ADManager : IADManager, IDisposable
                 StringComparison.CurrentCultureIgnoreCase);
         }
 
-        var dirEntry = new System.DirectoryServices.DirectoryEntry(conString);
+        using var dirEntry = new System.DirectoryServices.DirectoryEntry(conString);
         using var src = new System.DirectoryServices.DirectorySearcher(dirEntry);
 
         src.Asynchronous = true;
@@ -162,7 +164,7 @@ public class ADManager : IADManager, IDisposable
         {
             foreach (System.DirectoryServices.SearchResult result in src.FindAll())
             {
-                var entry = result.GetDirectoryEntry();
+                using var entry = result.GetDirectoryEntry();
                 results.Add(new ADGroupInfo
                 {
                     FullName = entry.Name,
@@ -222,6 +224,7 @@ public class ADManager : IADManager, IDisposable
             // StartNew with an async lambda returns the outer task, so this await finishes once
             // the lambda reaches its first await. The sync itself keeps running in the background
             // after DoSync returns.
+            isSynchronizing = true;
             await Task.Factory.StartNew(async () =>
             {
                 try
@@ -471,6 +474,8 @@ public class ADManager : IADManager, IDisposable
     public void Dispose()
     {
         Stop();
+        pollingTimer?.Dispose();
+        pollingTimer = null;
     }
 
     public async Task Start(Guid tenantId)
@@ -488,6 +493,7 @@ public class ADManager : IADManager, IDisposable
             // The manager counts as running even with no watched groups, but the timer only starts
             // when there is something to poll.
             IsRunning = true;
+            currentTenantId = tenantId;
             if (config.GroupsToWatch.Any())
                 StartTimer(config);
         }
@@ -562,7 +568,7 @@ public class ADManager : IADManager, IDisposable
             try
             {
                 // Members are updated before the group record so the group update sees the new
-                // membership. If either step throws, the group is still updated below.
+                // membership. If either step throws, the error is passed on so the group token is not saved.
                 var newUserIds = await _adDataManager.UpdateGroupsUsers(tenantId, db, config, id, searchResult, (List<string>)fields[FIELD_GROUP_MEMBER], customFields);
                 await _adDataManager.UpdateGroup(db, id, searchResult, fields);
                 return newUserIds;
@@ -570,12 +576,13 @@ public class ADManager : IADManager, IDisposable
             catch (Exception e)
             {
                 _log.LogError(e, "Error Processing Group");
+                throw;
             }
         }
         else
         {
             // this group is empty, delete all users
-            var de = searchResult.GetDirectoryEntry();
+            using var de = searchResult.GetDirectoryEntry();
             var members = de.Properties[FIELD_GROUP_MEMBER];
             if (members == null || members.Count == 0)
                 await _adDataManager.RemoveAllGroupsUsers(db, id);
@@ -595,7 +602,7 @@ public class ADManager : IADManager, IDisposable
         {
             _log.LogInformation("AD Manager Timer Elapsed");
             if (!isSynchronizing)
-                await Synchronize(Guid.Empty);
+                await Synchronize(currentTenantId);
         }
         catch (Exception exc)
         {
@@ -638,7 +645,7 @@ public class ADManager : IADManager, IDisposable
         using var dirEntry = new System.DirectoryServices.DirectoryEntry(config.ConnectionString);
         using var src = new System.DirectoryServices.DirectorySearcher(dirEntry);
         src.Asynchronous = false;
-        src.Filter = $"(&(objectClass=user)(objectGUID={userId}))";
+        src.Filter = $"(&(objectClass=user)(objectGUID={string.Concat(userId.ToByteArray().Select(b => "\\" + b.ToString("x2")))}))";
 
         return Task.FromResult(src.FindOne());
     }

@@ -39,7 +39,7 @@ namespace ProtectorNet.AD
         private readonly IServiceScopeFactory _serviceScopeFactory = serviceScopeFactory;
 
         /// <summary>
-        /// Set to true by the background sync task once its database is open, and set back to false
+        /// Set to true before the background sync task starts, and set back to false
         /// after the timer has been restarted. DoSync and TimerElapsed read it to turn away a sync
         /// while one is running.
         /// </summary>
@@ -49,6 +49,8 @@ namespace ProtectorNet.AD
         /// StopTimer parks it by giving it an infinite due time.
         /// </summary>
         private System.Threading.Timer? pollingTimer;
+
+        private Guid currentTenantId;
 
         // Field names within LDAP
         private const string FIELD_DELETED = "isdeleted";
@@ -255,6 +257,7 @@ namespace ProtectorNet.AD
                 config.GroupsToWatch?.Count() ?? 0);
 
             // Start a new task to perform the synchronisation
+            isSynchronizing = true;
             await Task.Factory.StartNew(
                 async () => {
                     // Task.Factory.StartNew with an async lambda returns a Task<Task>. Awaiting it
@@ -268,8 +271,8 @@ namespace ProtectorNet.AD
                         using var scope = _serviceScopeFactory.CreateScope();
                         ITenantDatabaseLocator locator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
                         using var db = await locator.LocateDatabase(tenantId);
-                        // Set only after the database has been opened, and cleared after
-                        // StartTimer at the end of the lambda.
+                        // Already set before the task started, and cleared after StartTimer at
+                        // the end of the lambda.
                         isSynchronizing = true;
                         _log.LogDebug("Starting Synchronizing Task across {0} domain(s)", config.Domains.Count);
                         // The custom field mappings are loaded once and shared by every domain in
@@ -625,11 +628,14 @@ namespace ProtectorNet.AD
             return alreadyProcessed;
         }
         /// <summary>
-        /// Dispose only parks the timer through Stop, and the task that Stop returns is discarded.
+        /// Dispose parks the timer through Stop, discarding the task that Stop returns, and then
+        /// disposes it.
         /// </summary>
         public void Dispose()
         {
             Stop();
+            pollingTimer?.Dispose();
+            pollingTimer = null;
         }
 
        
@@ -650,6 +656,7 @@ namespace ProtectorNet.AD
             if (config != null)
             {
                 IsRunning = true;
+                currentTenantId = tenantId;
                 // Start the background polling only when there is something to watch.
                 if (config.GroupsToWatch.Any())
                     StartTimer(config);
@@ -734,7 +741,7 @@ namespace ProtectorNet.AD
                     {
                         // This assumes that Parse gives member as a list of distinguished-name
                         // strings. If the cast or the update throws, the error is logged and
-                        // control falls through to the UpdateGroup call at the end.
+                        // passed on, so the group cookie is not saved.
                         List<string> members = (List<string>)fields[FIELD_GROUP_MEMBER];
 
                         _log.LogInformation("Group {0} contains {1} member field(s), processing user records", name, members.Count);
@@ -747,6 +754,7 @@ namespace ProtectorNet.AD
                     catch (Exception ex)
                     {
                         _log.LogError(ex, "Error Processing Group");
+                        throw;
                     }
                 }
                 else
@@ -773,7 +781,7 @@ namespace ProtectorNet.AD
 
         /// <summary>
         /// Runs on a thread-pool thread. Because it is async void, this try/catch is the only thing
-        /// that keeps an exception from escaping. It passes Guid.Empty as the tenant id, and it
+        /// that keeps an exception from escaping. It passes the tenant id given to Start, and it
         /// skips the call while a sync is marked as running.
         /// </summary>
         private async void TimerElapsed(object? state)
@@ -782,7 +790,7 @@ namespace ProtectorNet.AD
             {
                 _log.LogInformation("AD Manager Timer Elapsed");
                 // Ensure the previous completion of sync is complete
-                if (!isSynchronizing) await Synchronize(Guid.Empty);
+                if (!isSynchronizing) await Synchronize(currentTenantId);
             }
             catch (Exception ex)
             {
@@ -837,7 +845,7 @@ namespace ProtectorNet.AD
 
             using var de = new System.DirectoryServices.DirectorySearcher(src);
             de.Asynchronous = false;
-            de.Filter = $"(&(objectClass=user)(objectGUID={userId}))";
+            de.Filter = $"(&(objectClass=user)(objectGUID={string.Concat(userId.ToByteArray().Select(b => "\\" + b.ToString("x2")))}))";
             return Task.FromResult((System.DirectoryServices.SearchResult?)de.FindOne());
         }
 
