@@ -237,6 +237,11 @@ namespace ProtectorNet.Controllers
                 statusInfo.timeZone = (int) timeZone.Value;
             if (doorStatus.HasValue)
                 statusInfo.status = (int)doorStatus.Value;
+
+            await _hubContext.Clients.Groups(new List<string>(){ 
+                partitionSuffix, 
+                customerSuffix
+            }).SendAsync("status", (object)statusInfo);
         }
 
         /// <summary>
@@ -256,6 +261,11 @@ namespace ProtectorNet.Controllers
             statusInfo.connected= Connected;
             if (LockConnected.HasValue)
                 statusInfo.lockConnected= LockConnected;
+
+            await _hubContext.Clients.Groups(new List<string>(){ 
+                partitionSuffix, 
+                customerSuffix
+            }).SendAsync("status", (object)statusInfo);
         }
     }
 }

@@ -358,6 +358,13 @@ namespace ProtectorNet.Controllers
                 statusInfo.timeZone = (int)timeZone;
             if (doorStatus != null)
                 statusInfo.status = (int)doorStatus;
+            await _hubContext.Clients
+                .Groups(new List<string>()
+                {
+                    partitionSuffix,
+                    customerSuffix
+                })
+                .SendAsync("status", (object)statusInfo);
         }
 
         public async Task EngageGatewayConnected(Guid tenantId, string serialNumber, int partitionId, int customerId, bool Connected, bool? LockConnected)
@@ -374,6 +381,13 @@ namespace ProtectorNet.Controllers
             // lockConnected is added only when the nullable flag has a value.
             if (LockConnected != null)
                 statusInfo.lockConnected = LockConnected;
+            await _hubContext.Clients
+                .Groups(new List<string>()
+                {
+                    partitionSuffix,
+                    customerSuffix
+                })
+                .SendAsync("status", (object)statusInfo);
         }
 
         public async Task SendRawCardRead(string connectionId, int panelId, int readerId, ushort? siteCode, uint? cardNumber, string data, int numOfBits)
