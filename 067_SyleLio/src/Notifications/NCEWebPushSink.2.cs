@@ -77,6 +77,10 @@ namespace ProtectorNet.Notifications
             IsInitialized = false;
             Disabled = true;
 
+            if (!finishWork)
+                _buffer.TryReceiveAll(out _);
+            _buffer.Complete();
+
             return Task.CompletedTask;
         }
 
@@ -164,7 +168,7 @@ namespace ProtectorNet.Notifications
         {
             // After Shutdown sets Disabled, the loop keeps draining while items stay available and
             // then exits.
-            while (!Disabled || await source.OutputAvailableAsync())
+            while (await source.OutputAvailableAsync())
             {
                 var msg = await source.ReceiveAsync();
 
