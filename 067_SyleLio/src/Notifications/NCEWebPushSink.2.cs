@@ -112,10 +112,10 @@ namespace ProtectorNet.Notifications
                         }
 
                         var adminList = await _dataManager.GetWebPushAdministrators(tenantId, notification.PartitionId);
-                        // Every non-"_system" key must parse as an int here, unlike the TryParse
-                        // below; a non-numeric key throws. Admins named by any rule, allow or
-                        // deny, are excluded from the default list.
-                        var exceptionList = ruleResults.Keys.Where(e => e != "_system").Select(e => Int32.Parse(e));
+                        // Every denied key must parse as an int here, unlike the TryParse below;
+                        // a non-numeric one throws. Denied admins, and those already added, are
+                        // excluded from the default list.
+                        var exceptionList = ruleResults.Where(e => e.Key != "_system" && e.Value.IsDenyRule).Select(e => Int32.Parse(e.Key)).Concat(destinations).ToList();
 
                         destinations.AddRange(adminList.Except(exceptionList));
                         break;

@@ -4,7 +4,7 @@
  * loop started by Init drains that buffer, builds the message text and hands it to the push
  * message queue. An empty destination array is the wildcard signal for every administrator, so a
  * filtered case with no recipients is never posted. Init must run before anything is drained;
- * Shutdown only sets flags, after which Execute drops new input.
+ * Shutdown sets flags and wakes the consumer loop, after which Execute drops new input.
  */
 using Microsoft.Extensions.Logging;
 using ProtectorNet.CacheTools;
@@ -15,6 +15,7 @@ using ProtectorNet.NCE.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
 using ProtectorNet.WebPush;
@@ -33,6 +34,7 @@ namespace ProtectorNet.Notifications
         private readonly IMultiTenantConfigurationManager _multiTenantConfigManager;
         private readonly MessageGenerator _messageGenerator;
         private readonly ILogger<NCEWebPushSink> _log;
+        private CancellationTokenSource _consumeCts = new CancellationTokenSource();
 
 
         public NCEWebPushSink(IWebPushDataManager dataManager,
@@ -82,6 +84,7 @@ namespace ProtectorNet.Notifications
 
             // The consumer loop is started without being awaited, so Init returns at once while
             // the loop keeps running in the background.
+            _consumeCts = new CancellationTokenSource();
             var buffer = ConsumeAsync(_buffer);
 
             IsInitialized = true;
@@ -92,10 +95,11 @@ namespace ProtectorNet.Notifications
 
         public Task Shutdown(bool finishWork)
         {
-            // Only flips the flags that Execute and the consumer loop check; nothing is completed
-            // or awaited here.
+            // Flips the flags that Execute and the consumer loop check and wakes a waiting consumer
+            // loop; nothing is completed or awaited here.
             IsInitialized = false;
             Disabled = true;
+            _consumeCts.Cancel();
 
 
             return Task.CompletedTask;
@@ -139,10 +143,9 @@ namespace ProtectorNet.Notifications
                         else
                         {
                             var adminList = await _dataManager.GetWebPushAdministrators(wrapper.TenantId, wrapper.Notification.PartitionId);
-                            // Every other key, allow or deny, is removed from the full list;
-                            // allowed ids ordered earlier are already in destinations, so none is
-                            // added twice.
-                            var exceptionList = dict.Keys.Where(e => e != "_system").Select(e => int.Parse(e));
+                            // Denied keys are removed from the full list, as are ids already in
+                            // destinations, so none is added twice.
+                            var exceptionList = dict.Where(e => e.Key != "_system" && e.Value.IsDenyRule).Select(e => int.Parse(e.Key)).Concat(destinations).ToList();
 
 
                             destinations.AddRange(adminList.Except(exceptionList));
@@ -225,9 +228,18 @@ namespace ProtectorNet.Notifications
         /// </summary>
         private async Task<ISourceBlock<PushNotificationWrapper>> ConsumeAsync(ISourceBlock<PushNotificationWrapper> source)
         {
-            while (!Disabled || await source.OutputAvailableAsync())
+            var token = _consumeCts.Token;
+            while (!Disabled || _buffer.Count > 0)
             {
-                var msg = await source.ReceiveAsync();
+                PushNotificationWrapper msg;
+                try
+                {
+                    msg = await source.ReceiveAsync(Disabled ? CancellationToken.None : token);
+                }
+                catch (OperationCanceledException)
+                {
+                    continue;
+                }
 
                 try
                 {
