@@ -51,10 +51,12 @@ namespace ProtectorNet.WebPush
 
         /// <summary>
         /// Runs until the token is cancelled; cancellation makes GetConsumingEnumerable throw, and
-        /// that exception escapes this async void method rather than ending the loop quietly.
+        /// that exception is caught here so the loop ends quietly.
         /// </summary>
         private async void Queue()
         {
+            try
+            {
             foreach (WebPushMessageWrapper item in queue.GetConsumingEnumerable(tokenSource.Token))
             {
                 try
@@ -112,6 +114,14 @@ namespace ProtectorNet.WebPush
                         break;
                     }
                 }
+                catch (Exception e)
+                {
+                    _log.LogError(e, "Failed sending push notification for {0}", item.Subscription.Id);
+                }
+            }
+            }
+            catch (OperationCanceledException)
+            {
             }
         }
 
