@@ -33,28 +33,31 @@ namespace ProtectorNet.WebPush
         }
 
         /// <summary>
-        /// Throws on a missing endpoint, and new Uri throws on a malformed one, so one bad
-        /// subscription aborts the rest of the caller's loop.
+        /// Skips a subscription with a missing or malformed endpoint, so one bad
+        /// subscription does not abort the rest of the caller's loop.
         /// </summary>
         void Enqueue(WebPushMessageWrapper message)
         {
             if (String.IsNullOrEmpty(message.Subscription.Endpoint))
-                throw new Exception("No push notification endpoint found for Admin: " + message.Subscription.AdministratorId.ToString() + " Sub: " + message.Subscription.Id.ToString());
+                return;
 
-            var host = new Uri(message.Subscription.Endpoint).Host;
+            if (!Uri.TryCreate(message.Subscription.Endpoint, UriKind.Absolute, out var endpointUri))
+                return;
+
+            var host = endpointUri.Host;
             
-            // The lookup and TryAdd are not atomic: two threads seeing a new host together both
-            // build a queue, and the loser throws from TryAdd.
+            // The lookup and add are not atomic: two threads seeing a new host together may both
+            // build a queue; only the one stored in the dictionary is started and used.
             if (!serverQueues.TryGetValue(host, out var endpointQueue))
             {
                 // ActivatorUtilities supplies the logger, data manager and time provider from the
                 // container; only the host is passed explicitly.
-                endpointQueue = ActivatorUtilities.CreateInstance<EndpointServerQueue>(_serviceProvider, host);
+                var created = ActivatorUtilities.CreateInstance<EndpointServerQueue>(_serviceProvider, host);
 
-                if (!serverQueues.TryAdd(host, endpointQueue))
-                    throw new Exception("Failed to add endpoint server queue for " + host);
+                endpointQueue = serverQueues.GetOrAdd(host, created);
 
-                endpointQueue.Start();
+                if (endpointQueue == created)
+                    endpointQueue.Start();
             }
 
             // The Boolean result is ignored, so a message dropped by a full or stopped queue is

@@ -49,16 +49,19 @@ namespace ProtectorNet.WebPush
         /// </summary>
         void Enqueue(WebPushMessageWrapper message)
         {
-            // A subscription without an endpoint throws out of the calling send, so recipients
-            // after it in that loop are not queued.
+            // A subscription with a missing or malformed endpoint is skipped, so recipients after
+            // it in the calling send are still queued.
             if (string.IsNullOrEmpty(message.Subscription.Endpoint))
-                throw new Exception("No push notification endpoint found for Admin: " +
-                                    message.Subscription.AdministratorId + " Sub: " +
-                                    message.Subscription.Id);
+                return;
+
+            Uri endpointUri = null;
+            if (message.Subscription.Endpoint != "Obsidian" &&
+                !Uri.TryCreate(message.Subscription.Endpoint, UriKind.Absolute, out endpointUri))
+                return;
 
             string endpointHost = message.Subscription.Endpoint == "Obsidian"
                 ? "Obsidian"
-                : new Uri(message.Subscription.Endpoint).Host;
+                : endpointUri.Host;
             
             if (!serverQueues.TryGetValue(endpointHost, out IServerQueue sq))
             {
