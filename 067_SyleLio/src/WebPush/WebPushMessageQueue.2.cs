@@ -47,17 +47,20 @@ namespace ProtectorNet.WebPush
             var host = endpointUri.Host;
             
             // The lookup and add are not atomic: two threads seeing a new host together may both
-            // build a queue; only the one stored in the dictionary is started and used.
+            // build a queue; only the one stored in the dictionary is kept and used. Each is
+            // started before it is added, since until it starts its Enqueue returns false.
             if (!serverQueues.TryGetValue(host, out var endpointQueue))
             {
                 // ActivatorUtilities supplies the logger, data manager and time provider from the
                 // container; only the host is passed explicitly.
                 var created = ActivatorUtilities.CreateInstance<EndpointServerQueue>(_serviceProvider, host);
 
+                created.Start();
+
                 endpointQueue = serverQueues.GetOrAdd(host, created);
 
-                if (endpointQueue == created)
-                    endpointQueue.Start();
+                if (endpointQueue != created)
+                    created.Stop();
             }
 
             // The Boolean result is ignored, so a message dropped by a full or stopped queue is

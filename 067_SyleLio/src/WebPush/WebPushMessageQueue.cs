@@ -77,18 +77,18 @@ namespace ProtectorNet.WebPush
                             _serviceProvider,
                             endpointHost);
 
-                    sq = q;
+                    // The queue is started before it is in the dictionary, since until it starts
+                    // its Enqueue returns false. A queue added first by another send is used instead.
+                    q.Start();
 
-                    if (!serverQueues.TryAdd(endpointHost, sq))
-                        throw new Exception("Failed to add endpoint server queue for " + endpointHost);
-                    
-                    // The queue is started only after it is in the dictionary. Until it starts,
-                    // its Enqueue returns false.
-                    sq.Start();
+                    sq = serverQueues.GetOrAdd(endpointHost, q);
+                    if (!ReferenceEquals(sq, q))
+                        q.Stop();
                 }
                 catch (Exception e)
                 {
                     Console.WriteLine(e);
+                    throw;
                 }
             }
 
