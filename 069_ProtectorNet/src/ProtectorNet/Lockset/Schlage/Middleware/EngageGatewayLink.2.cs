@@ -64,6 +64,8 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
 
         public async Task PostAddEdgeDeviceHandler(System.Timers.Timer timer, SchlageLock door, SchlageGateway gateway, Guid tenantId)
         {
+            bool connected = false;
+            timer.Stop();
             try
             {
                 var result = await LinkList(tenantId, gateway.SerialNumberLong);
@@ -75,6 +77,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
                     // Stop this timer before starting the next one, or every 10-second tick that
                     // still reads "connected" would start another 60-second timer.
                     timer.Stop();
+                    connected = true;
                     System.Timers.Timer _timer = new System.Timers.Timer();
                     _timer.Interval = 60000;
                     // AutoReset is true, but the handler stops the timer on its first tick, so the
@@ -87,6 +90,10 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
             catch (Exception ex)
             {
                 _logger.LogError(ex.StackTrace);
+            }
+            finally
+            {
+                if (!connected) timer.Start();
             }
         }
 
@@ -152,6 +159,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
             // FirstOrDefault on a dictionary returns a default KeyValuePair when nothing matches,
             // so .Value is null for an unknown gateway.
             GatewaySession gwSession = _manager.GetAllSockets().FirstOrDefault(s => s.Key == gatewayReference).Value;
+            if (gwSession == null) return;
             // Passes the session's current _timeout state through as the second argument.
             if (gwSession._timeout)
                 await gwSession.TimeoutGateway(minutes, true);
@@ -163,6 +171,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
         public async Task<string> GatwaySessionEdgeDeviceStatus(string gatewayReference, string action, string deviceSerialNumber, string currentStatus, string linkId)
         {
             GatewaySession gwSession = _manager.GetAllSockets().FirstOrDefault(s => s.Key == gatewayReference).Value;
+            if (gwSession == null) return null;
             switch (action)
             {
                 case "Add":
@@ -184,6 +193,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
         public async Task<bool> GatewaySessionEdgeDeviceConnectionStatus(string gatewayReference, string linkId)
         {
             GatewaySession gwSession = _manager.GetAllSockets().FirstOrDefault(s => s.Key == gatewayReference).Value;
+            if (gwSession == null) return false;
             return gwSession.GetEdgeDeviceConnection(linkId);
         }
 
@@ -399,6 +409,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
             foreach (var item in serialNumbers)
             {
                 GatewaySession gwSession = _manager.GetAllSockets().FirstOrDefault(s => s.Key == zeros + item).Value;
+                if (gwSession == null) continue;
                 ConcurrentDictionary<string, string> statuses = gwSession.GetAllEdgeDeviceStatus();
                 foreach (var status in statuses)
                 {

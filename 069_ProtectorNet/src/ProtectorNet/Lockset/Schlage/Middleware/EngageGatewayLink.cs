@@ -122,6 +122,8 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
         /// </summary>
         public async Task PostAddEdgeDeviceHandler(Timer timer, SchlageLock door, SchlageGateway gateway, Guid tenantId)
         {
+            bool connected = false;
+            timer.Stop();
             try
             {
                 // Passes the gateway's SerialNumberLong as the reference, which is the key used in
@@ -143,6 +145,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
                         // Stopping before the awaited clock update means no further tick starts a
                         // second update once this one has begun.
                         timer.Stop();
+                        connected = true;
                         await UpdateLockTime(door, gateway, tenantId);
 
 
@@ -165,6 +168,10 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
                 // Only the stack trace text is logged, without the exception message.
                 _logger.LogError(ex.StackTrace);
 
+            }
+            finally
+            {
+                if (!connected) timer.Start();
             }
         }
         /// <summary>
@@ -277,6 +284,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
         {
 
             GatewaySession gwSession = _manager.GetAllSockets().FirstOrDefault(s => s.Key == gatewayReference).Value;
+            if (gwSession == null) return;
             // Both branches pass the session's current _timeout value as the second argument, so
             // the session keeps its existing timeout mode while the minutes change.
             if (gwSession._timeout) await gwSession.TimeoutGateway(minutes, true);
@@ -292,6 +300,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
         public async Task<string> GatwaySessionEdgeDeviceStatus(string gatewayReference, string action, string deviceSerialNumber, string currentStatus, string linkId)
         {
             GatewaySession gwSession = _manager.GetAllSockets().FirstOrDefault(s => s.Key == gatewayReference).Value;
+            if (gwSession == null) return null;
 
             switch (action)
             {
@@ -310,6 +319,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
         public async Task<bool> GatewaySessionEdgeDeviceConnectionStatus(string gatewayReference, string linkId)
         {
             GatewaySession gwSession = _manager.GetAllSockets().FirstOrDefault(s => s.Key == gatewayReference).Value;
+            if (gwSession == null) return false;
 
             return gwSession.GetEdgeDeviceConnection(linkId);
         }
@@ -487,6 +497,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
             foreach (var item in serialNumbers)
             {
                 GatewaySession gwSession = _manager.GetAllSockets().FirstOrDefault(s => s.Key == zeros + item).Value;
+                if (gwSession == null) continue;
                 ConcurrentDictionary<string, string> dict = gwSession.GetAllEdgeDeviceStatus();
                 foreach (var d in dict)
                 {
@@ -505,7 +516,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
         /// <summary>
         /// The value "clrOverride" is never sent; it is rewritten to "secure" on the caller's own
         /// requestBody before sending, and overrideFlag records that this happened. Exceptions are
-        /// logged by message only and are not rethrown.
+        /// logged by message only and then rethrown.
         /// </summary>
         public async Task EdgeDeviceLockControl(Guid tenantId, string gatewayReference, string linkId, EngageLockState requestBody)
         {
@@ -540,6 +551,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
             catch (Exception ex)
             {
                 _logger.LogError($"EdgeDeviceLockControl threw exception: {ex.Message}");
+                throw;
             }
         }
 
