@@ -34,8 +34,8 @@ public class SchlageDatabaseDirector
     /// </summary>
     private readonly ConcurrentDictionary<int, SchlageDbUpdateContext> _deviceContexts = new();
     /// <summary>
-    /// Pending update rows in arrival order. It is not readonly because ClearAsync swaps in a
-    /// filtered copy to drop one lock's entries.
+    /// Pending update rows in arrival order. ClearAsync filters one lock's entries out of it in
+    /// place.
     /// </summary>
     private ConcurrentQueue<SchlageLockDbUpdate> _updateQueue = new();
     /// <summary>
@@ -161,6 +161,7 @@ public class SchlageDatabaseDirector
                     // again instead of being sent a second time.
                     case DbDownloadStatus.InProgress:
                         Active = inProgress;
+                        ActiveContext = context;
                         Step = inProgress.State == SchlageLockDbUpdateState.Queued ?
                             DatabaseUpdateStep.Send : DatabaseUpdateStep.Wait;
                         break;
@@ -169,8 +170,9 @@ public class SchlageDatabaseDirector
             }
 
             // Oldest first by CreatedOn, so a lock's updates go out in the order they were
-            // generated.
-            foreach (SchlageLockDbUpdate update in updates.Where(e => e.State != SchlageLockDbUpdateState.Completed).OrderBy(e => e.CreatedOn))
+            // generated. A row just made Active is already being waited on, so it is not queued
+            // to be sent again.
+            foreach (SchlageLockDbUpdate update in updates.Where(e => e != Active && e.State != SchlageLockDbUpdateState.Completed && e.State != SchlageLockDbUpdateState.Skipped).OrderBy(e => e.CreatedOn))
                 _updateQueue.Enqueue(update);
 
             _logger.LogDebug("{DeviceName} DB Update Status={Status} Download={DownloadPercent}% Process={ProcessPercent}% Queue={updates}",
@@ -242,9 +244,12 @@ public class SchlageDatabaseDirector
                     Where(e => e.LockSerialNumber == lockset.SerialNumberShort)
                     .ExecuteDeleteAsync();
 
-                // Rebuilds the queue without this lock's rows, keeping the other rows in their
-                // order.
-                _updateQueue = new(_updateQueue.Where(e => e.LockId != lockset.Id).ToList());
+                // Filters this lock's rows out of the queue in place, keeping the other rows in
+                // their order.
+                int queued = _updateQueue.Count;
+                for (int i = 0; i < queued && _updateQueue.TryDequeue(out var pending); i++)
+                    if (pending.LockId != lockset.Id)
+                        _updateQueue.Enqueue(pending);
 
                 deviceContext.Busy = false;
 
@@ -438,7 +443,7 @@ public class SchlageDatabaseDirector
 
             await db.SaveChangesAsync();
         }
-        catch (HttpRequestException httpEx)
+        catch (HttpRequestException httpEx) when (httpEx.StatusCode == HttpStatusCode.ServiceUnavailable)
         {
             // A 503 means the lock is still processing another database, so it is marked Busy and
             // retried later rather than treated as a failure.
@@ -628,6 +633,8 @@ public class SchlageDatabaseDirector
                                 await UpdateDatabaseState(Active, SchlageLockDbUpdateState.Suspended);
 
                                 Active = default;
+                                ActiveContext.CompletionTime = default;
+                                ActiveContext = default;
                                 Step = DatabaseUpdateStep.Idle;
                                 break;
                             }
