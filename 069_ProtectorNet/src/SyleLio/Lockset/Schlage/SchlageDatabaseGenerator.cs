@@ -555,7 +555,7 @@ namespace ProtectorNet.Lockset.Schlage
 
         /// <summary>
         /// Loads the holidays linked to the door group that either recur or fall today or later in
-        /// UTC. Recurring holidays are moved to the current local year in memory only, since this
+        /// UTC. Recurring holidays are moved to their next local occurrence in memory only, since this
         /// context is never saved. A recurring February 29 throws in the DateTime constructor in a
         /// non-leap year.
         /// </summary>
@@ -566,7 +566,11 @@ namespace ProtectorNet.Lockset.Schlage
                 .Where(e => e.HolidayDoorGroups.Any(e => e.DoorGroupId == holidayGroupId))
                 .ToListAsync();
             foreach (var holiday in holidays.Where(e => e.WillReoccur))
+            {
                 holiday.InitialDate = new DateTime(DateTime.Now.Year, holiday.InitialDate.Month, holiday.InitialDate.Day);
+                if (holiday.InitialDate.Date < DateTime.Now.Date)
+                    holiday.InitialDate = holiday.InitialDate.AddYears(1);
+            }
 
             var result = new List<HolidayBlock>();
             // Holidays are processed in date order, so the 50-block cap keeps the earliest ones.

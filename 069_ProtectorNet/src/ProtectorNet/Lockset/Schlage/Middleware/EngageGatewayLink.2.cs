@@ -996,8 +996,8 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
                 {
                     HolidayBlock temp = new HolidayBlock();
                     // Each holiday is placed in the current local year, whatever year is stored in
-                    // InitialDate.
-                    string currentYear = DateTime.Now.Year.ToString();
+                    // InitialDate; a recurring one whose day has passed goes to the next year.
+                    string currentYear = (DateTime.Now.Year + (holiday.WillReoccur && string.CompareOrdinal(holiday.InitialDate.ToString("MMdd"), DateTime.Now.ToString("MMdd")) < 0 ? 1 : 0)).ToString();
                     temp.StartDateTime = currentYear + holiday.InitialDate.ToString("MMdd") + item.StartTime.ToString("HHmmss");
                     temp.EndDateTime = currentYear + holiday.InitialDate.ToString("MMdd") + item.StopTime.ToString("HHmmss");
                     // For holidays, Schedule maps to a restricted secure state ("rstrctSec"),
