@@ -106,7 +106,7 @@ namespace ProtectorNet.Backups.Backup
         internal BackupDocument(DateTime backupTime)
         {
             this.Sections = new List<BackupSection>();
-            this.Header = new BackupDocumentHeader();
+            this.Header = new BackupDocumentHeader() { BackupDate = backupTime };
         }
 
 
