@@ -35,6 +35,7 @@ namespace ProtectorNet.Backups.Backup
         /// an entry only while its schedule is not Disabled.
         /// </summary>
         private Dictionary<Guid, Timer> _backupTimers = new Dictionary<Guid, Timer>();
+        private readonly object _timersLock = new object();
 
         public BackupScheduler(IMultiTenantConfigurationManager multiTenantConfigurationManager, 
             BackupSettingsManager settingsManager, ProtectorBackupHelper backupHelper, 
@@ -70,15 +71,16 @@ namespace ProtectorNet.Backups.Backup
                 
                 if(settings.BackupInterval == BackupIntervalMode.Disabled) continue;
                 var tenantId = (settings.TenantId != null) ? settings.TenantId.Value : Guid.Empty;
-                var tenant = _multiTenantConfigurationManager.FindTenant(tenantId);
+                var tenant = _multiTenantConfigurationManager.FindTenant(tenantId).GetAwaiter().GetResult();
                 
-                if (tenant != null)
+                if (settings.TenantId == null || tenant != null)
                 {
                     // Created with infinite due time and period, so it stays idle until
                     // CalculateNextBackup sets the real schedule; the tenant id comes back as the
                     // callback state.
                     var timer = new Timer(PerformBackup, tenantId, Timeout.Infinite, Timeout.Infinite);
-                    _backupTimers.Add(tenantId, timer);
+                    lock (_timersLock)
+                        _backupTimers.Add(tenantId, timer);
                     CalculateNextBackup(settings, timer);
                 }
             }
@@ -106,29 +108,32 @@ namespace ProtectorNet.Backups.Backup
             if (settings == null)
                 return;
 
-            Timer timer = null;
-            if (!_backupTimers.ContainsKey(id) && settings.BackupInterval != BackupIntervalMode.Disabled)
+            lock (_timersLock)
             {
-                timer = new Timer(PerformBackup, id, Timeout.Infinite, Timeout.Infinite);
-                _backupTimers.Add(id, timer);
-            }
-            else if (_backupTimers.ContainsKey(id))
-                timer = _backupTimers[id];
+                Timer timer = null;
+                if (!_backupTimers.ContainsKey(id) && settings.BackupInterval != BackupIntervalMode.Disabled)
+                {
+                    timer = new Timer(PerformBackup, id, Timeout.Infinite, Timeout.Infinite);
+                    _backupTimers.Add(id, timer);
+                }
+                else if (_backupTimers.ContainsKey(id))
+                    timer = _backupTimers[id];
 
             
 
-            if (timer != null && settings.BackupInterval == BackupIntervalMode.Disabled)
-            {
-                _log.LogInformation("Backup schedule disabled, removing backup timer for {0}", id);
+                if (timer != null && settings.BackupInterval == BackupIntervalMode.Disabled)
+                {
+                    _log.LogInformation("Backup schedule disabled, removing backup timer for {0}", id);
 
-                timer.Dispose();
-                _backupTimers.Remove(id);
-                return;
-            }
+                    timer.Dispose();
+                    _backupTimers.Remove(id);
+                    return;
+                }
 
-            if (timer != null)
-            {
-                CalculateNextBackup(_settingsManager.Load(id), timer);
+                if (timer != null)
+                {
+                    CalculateNextBackup(_settingsManager.Load(id), timer);
+                }
             }
 
         }
@@ -176,11 +181,14 @@ namespace ProtectorNet.Backups.Backup
         /// </summary>
         public void Migrate(BackupRunnerSettings settings)
         {
-            foreach(var timer in _backupTimers.Values)
-                timer.Dispose();
+            lock (_timersLock)
+            {
+                foreach(var timer in _backupTimers.Values)
+                    timer.Dispose();
 
-            _backupTimers.Clear();
-            UpdateBackupSchedule(settings.TenantId.Value);
+                _backupTimers.Clear();
+                UpdateBackupSchedule(settings.TenantId.Value);
+            }
         }
 
         /// <summary>
@@ -283,12 +291,16 @@ namespace ProtectorNet.Backups.Backup
                     // so the timer disposes itself and leaves the dictionary.
                     if (backupSettings == null)
                     {
-                        var timer = _backupTimers[tenantId];
+                        Timer timer;
+                        lock (_timersLock)
+                        {
+                            if (_backupTimers.TryGetValue(tenantId, out timer))
+                                _backupTimers.Remove(tenantId);
+                        }
                         if (timer != null)
                         {
                             _log.LogInformation("Backup schedule disabled due to Tenant Not Being Found, removing backup timer for {0}", tenantId);
                             await timer.DisposeAsync();
-                            _backupTimers.Remove(tenantId);
                         }
                         return;
                     }
