@@ -60,7 +60,7 @@ namespace App.SystemManager
         public bool Save(BackupRunnerSettings settings)
         {
             string file = "Backup.settings";
-            if (settings.TenantId.HasValue)
+            if (settings.TenantId.HasValue && settings.TenantId.Value != Guid.Empty)
                 file = string.Format("{0}.settings", settings.TenantId.Value.ToString());
             string path = Path.Combine(_pathLocator.SysManagerConfigPath, file);
             // FileMode.Create truncates the file, so any existing settings file is replaced
@@ -91,7 +91,8 @@ namespace App.SystemManager
             settings.TenantId = tenant.Id;
             settings.OutputFileName = tenant.Name.Replace(" ", "", StringComparison.InvariantCultureIgnoreCase) + "_";
             Save(settings);
-            File.Delete(Path.Combine(_pathLocator.SysManagerConfigPath, "Backup.settings"));
+            if (settings.TenantId.HasValue && settings.TenantId.Value != Guid.Empty)
+                File.Delete(Path.Combine(_pathLocator.SysManagerConfigPath, "Backup.settings"));
         }
 
         /// <summary>

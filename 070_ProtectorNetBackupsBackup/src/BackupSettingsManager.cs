@@ -75,7 +75,7 @@ namespace ProtectorNet.Backups.Backup
         public bool Save(BackupRunnerSettings settings)
         {
             var file = "Backup.settings";
-            if(settings.TenantId.HasValue)
+            if(settings.TenantId.HasValue && settings.TenantId.Value != Guid.Empty)
                 file = $"{settings.TenantId.Value.ToString()}.settings";
 
             var filePath = Path.Combine(_pathLocator.SysManagerConfigPath, file);
@@ -106,7 +106,8 @@ namespace ProtectorNet.Backups.Backup
             setting.OutputFileName = tenant.Name.Replace(" ", "", StringComparison.InvariantCultureIgnoreCase) + "_";
             Save(setting);
 
-            File.Delete(Path.Combine(_pathLocator.SysManagerConfigPath, "Backup.settings"));
+            if (setting.TenantId.HasValue && setting.TenantId.Value != Guid.Empty)
+                File.Delete(Path.Combine(_pathLocator.SysManagerConfigPath, "Backup.settings"));
         }
 
         /// <summary>
