@@ -193,6 +193,14 @@ namespace ProtectorNet.Backups.Backup
                         throw new InvalidOperationException($"FIle Expected {actualNBytesRead} bytes to by written, however {actualNBytesWritten} bytes were written");
                     }
 
+                    // AES entries may store no CRC; their data is checked by the cipher's own MAC.
+                    if (crccs.Crc != fileToRestore.Crc
+                        && fileToRestore.Encryption != EncryptionAlgorithm.WinZipAes128
+                        && fileToRestore.Encryption != EncryptionAlgorithm.WinZipAes256)
+                    {
+                        throw new InvalidDataException($"CRC mismatch for entry {fileToRestore.FileName}");
+                    }
+
                     filesRestored.Add(fileDestPath);
                 }
 
