@@ -30,8 +30,9 @@ namespace ProtectorNet.Backups.Backup
         /// <summary>
         /// Static, so these flags are shared by every instance in the process.
         /// </summary>
-        private static bool backupRunning;
+        private static readonly HashSet<Guid> backupsRunning = new HashSet<Guid>();
         private static bool restoreRunning;
+        private static readonly object backupLock = new object();
 
         public ProtectorBackupHelper(IMultiTenantConfigurationManager multiTenantConfigurationManager, 
             ILogger<ProtectorBackupHelper> log, 
@@ -63,8 +64,14 @@ namespace ProtectorNet.Backups.Backup
         {            
             // Both checks run before any work, so a blocked call fails at once with
             // InvalidOperationException.
-            if (backupRunning) throw new InvalidOperationException("Backup Already Running");
-            if (restoreRunning) throw new InvalidOperationException("Cannot Perform a Backup while a restore is running");
+            lock (backupLock)
+            {
+                if (backupsRunning.Contains(tenantId)) throw new InvalidOperationException("Backup Already Running");
+                if (restoreRunning) throw new InvalidOperationException("Cannot Perform a Backup while a restore is running");
+                backupsRunning.Add(tenantId);
+            }
+            try
+            {
             // The connection string is required only when the database is included.
             if (backupSettings.BackupDatabase && string.IsNullOrEmpty(databaseConnectionString))
             {
@@ -249,6 +256,11 @@ namespace ProtectorNet.Backups.Backup
 
                 // Callers get a path when a file is written, and the archive text otherwise.
                 return outputFile;
+            }
+            }
+            finally
+            {
+                lock (backupLock) backupsRunning.Remove(tenantId);
             }
         }
         /// <summary>
