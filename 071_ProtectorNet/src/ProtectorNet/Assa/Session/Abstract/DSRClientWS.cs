@@ -45,6 +45,14 @@ public class DSRClientWS : IDSRClientWS
     }
 
     /// <summary>
+    /// Server certificate validation used for https connections
+    /// </summary>
+    private static bool ValidateDsrServerCertificate(object se, System.Security.Cryptography.X509Certificates.X509Certificate cert, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslerror)
+    {
+        return sslerror == System.Net.Security.SslPolicyErrors.None;
+    }
+
+    /// <summary>
     /// sets a flag as to whether the flag is secure and needs other validations or not
     /// </summary>
     /// <param name="bSecurity"></param>
@@ -125,21 +133,8 @@ public class DSRClientWS : IDSRClientWS
 
         if (BHttpSecurity)
         {
-            ServicePointManager.ServerCertificateValidationCallback += (se, cert, chain, sslerror) =>
-            {
-                if (sslerror == System.Net.Security.SslPolicyErrors.None) return true;
-
-                if (chain.ChainStatus.Length <= 1)
-                {
-                    if (sslerror == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors ||
-                    cert.Subject == cert.Issuer)
-                    {
-                        if (chain.ChainStatus.Length == 0 || chain.ChainStatus[0].Status == System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.UntrustedRoot)
-                            return true;
-                    }
-                }
-                return false;
-            };
+            ServicePointManager.ServerCertificateValidationCallback -= ValidateDsrServerCertificate;
+            ServicePointManager.ServerCertificateValidationCallback += ValidateDsrServerCertificate;
         }
         var binding = CreateDSRCustomBinding();
 
@@ -161,7 +156,7 @@ public class DSRClientWS : IDSRClientWS
                 System.Security.Cryptography.X509Certificates.X509FindType.FindByIssuerName,
                 "localhost");
 
-            acc.ClientCredentials.ServiceCertificate.Authentication.CertificateValidationMode = System.ServiceModel.Security.X509CertificateValidationMode.None;
+            acc.ClientCredentials.ServiceCertificate.Authentication.CertificateValidationMode = System.ServiceModel.Security.X509CertificateValidationMode.ChainTrust;
         }
 
         return acc;
@@ -175,21 +170,8 @@ public class DSRClientWS : IDSRClientWS
     {
         if (BHttpSecurity)
         {
-            ServicePointManager.ServerCertificateValidationCallback += (se, cert, chain, sslerror) =>
-            {
-                if (sslerror == System.Net.Security.SslPolicyErrors.None) return true;
-
-                if (chain.ChainStatus.Length <= 1)
-                {
-                    if (sslerror == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors ||
-                    cert.Subject == cert.Issuer)
-                    {
-                        if (chain.ChainStatus.Length == 0 || chain.ChainStatus[0].Status == System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.UntrustedRoot)
-                            return true;
-                    }
-                }
-                return false;
-            };
+            ServicePointManager.ServerCertificateValidationCallback -= ValidateDsrServerCertificate;
+            ServicePointManager.ServerCertificateValidationCallback += ValidateDsrServerCertificate;
         }
         var binding = CreateDSRCustomBinding();
 
@@ -212,7 +194,7 @@ public class DSRClientWS : IDSRClientWS
                 "localhost");
 
             mgt.ClientCredentials.ServiceCertificate.Authentication.CertificateValidationMode =
-                System.ServiceModel.Security.X509CertificateValidationMode.None;
+                System.ServiceModel.Security.X509CertificateValidationMode.ChainTrust;
         }
 
         return mgt;
@@ -260,9 +242,10 @@ public class DSRClientWS : IDSRClientWS
     /// <returns>A string</returns>
     public async Task<string> RegisterServerForCallback(string serverAddress, int port)
     {
+        ManagementInterfaceClient _managementInterfaceClient = null;
         try
         {
-            ManagementInterfaceClient _managementInterfaceClient = CreateConfiguredManagementInterfaceClient();
+            _managementInterfaceClient = CreateConfiguredManagementInterfaceClient();
             if (_managementInterfaceClient.State == CommunicationState.Faulted) return "";
 
             var callbackUrl = string.Format("https://{0}:{1}/api/dsr/callback", serverAddress, port);
@@ -276,6 +259,10 @@ public class DSRClientWS : IDSRClientWS
         catch (Exception)
         {
             return "error";
+        }
+        finally
+        {
+            _managementInterfaceClient?.Abort();
         }
     }
 }
