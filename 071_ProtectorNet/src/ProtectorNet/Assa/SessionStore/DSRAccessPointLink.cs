@@ -745,7 +745,7 @@ namespace ProtectorNet.Assa.SessionStore
                     clearAccessPointResponse response = await mgmtService.clearAccessPointAsync(accessPoint.AccesPointId);
                     // This call takes no access point argument, so it is not limited to this lock
                     // by anything passed here.
-                    deleteAllOrphanEntitiesResponse responseDeleteOrphan = await acService.deleteAllOrphanEntitiesAsync(new DsrUUID() { requestId = new Guid().ToString() });
+                    deleteAllOrphanEntitiesResponse responseDeleteOrphan = await acService.deleteAllOrphanEntitiesAsync(new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                     bool responseDoorTimeZone = await _odysseyDSRLink.AddDoorTimeZoneToAccessPoint(tenantId, accessPoint.Id, true);
                     foreach (APGReaderAssignment item in apgReaderAssignments)
                     {

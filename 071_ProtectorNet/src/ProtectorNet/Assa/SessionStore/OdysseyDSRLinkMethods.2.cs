@@ -116,7 +116,7 @@ namespace ProtectorNet.Assa.SessionStore
                             var newDoor = new DSRAccessPoint
                             {
                                 Customer = customer,
-                                AccesPointId = dsrAP.AccesPointId,
+                                AccesPointId = confirmed.@return,
                                 SerialNumber = dsrAP.SerialNumber,
                                 ParentPanel = dsr,
                                 ParentPanelId = dsr.Id,
@@ -195,7 +195,7 @@ namespace ProtectorNet.Assa.SessionStore
                     }
                     // The gateway is cleared only after every door is disabled, and before any
                     // settings are sent back.
-                    await clientInterface.clearAllAsync(new DsrUUID { requestId = new Guid().ToString() });
+                    await clientInterface.clearAllAsync(new DsrUUID { requestId = Guid.NewGuid().ToString() });
                     var linkItems = await db.OdysseyDSRLink.Where(e => e.PanelId == dsrId).ToListAsync();
                     // Removing the stored link rows for this gateway keeps them in line with the
                     // gateway that was just cleared.
@@ -211,7 +211,7 @@ namespace ProtectorNet.Assa.SessionStore
                         // assignments of the door's inside reader.
                         var apgReaderAssignments = db.APGReaderAssignments.Where(e => e.ReaderId == accessPoint.InsideReaderId).ToList();
                         var response = await managementInterface.clearAccessPointAsync(accessPoint.AccesPointId);
-                        var responseDeleteOrphan = await clientInterface.deleteAllOrphanEntitiesAsync(new DsrUUID { requestId = new Guid().ToString() });
+                        var responseDeleteOrphan = await clientInterface.deleteAllOrphanEntitiesAsync(new DsrUUID { requestId = Guid.NewGuid().ToString() });
                         // A door without a name is described by its serial number; null unlock,
                         // held-open and REX times are sent as 0.
                         var addDescription = _commonLinkers.ChangeAccessPointDescription(tenantId, dsr, accessPoint.AccesPointId, accessPoint.Name == null ? accessPoint.SerialNumber : accessPoint.Name, clientInterface);
