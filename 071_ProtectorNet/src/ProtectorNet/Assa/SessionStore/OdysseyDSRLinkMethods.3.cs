@@ -111,7 +111,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
             var dayExceptionGroups = await db.OdysseyDSRLink.Where(e => e.SourceType == DSRSourceType.UserHolidayGroup && e.SourceId == apg.HolidayTimeZoneGroupId && e.PanelId == dsrId).Select(e => e.DSRDestId).ToListAsync();
             if (dayExceptionGroups != null && dayExceptionGroups.Count == 1)
             {
-                var dsrSchedule = await accessControlInterface.addDayExceptionGroupToScheduleAsync(linkSchedule.DSRDestId, dayExceptionGroups[0], new DsrUUID() { requestId = new Guid().ToString() });
+                var dsrSchedule = await accessControlInterface.addDayExceptionGroupToScheduleAsync(linkSchedule.DSRDestId, dayExceptionGroups[0], new DsrUUID() { requestId = Guid.NewGuid().ToString() });
             }
             else if (dayExceptionGroups != null && dayExceptionGroups.Count > 1)
             {
@@ -121,7 +121,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                 var dsrSchedules = await accessControlInterface.findSchedulesAsync(new[] { linkSchedule.DSRDestId });
                 var dsrSchedule = dsrSchedules.schedules[0];
                 dsrSchedule.dayExceptionGroupIds = dayExceptionGroups.ToArray();
-                var dsrSchduleResponse = await accessControlInterface.modifyScheduleAsync(dsrSchedule, new DsrUUID() { requestId = new Guid().ToString() });
+                var dsrSchduleResponse = await accessControlInterface.modifyScheduleAsync(dsrSchedule, new DsrUUID() { requestId = Guid.NewGuid().ToString() });
             }
 
             // If any one of the three kinds has no stored link, all three authorizations are
@@ -138,7 +138,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
 
                 // A link row is written only when the server returns an id. With no id, this kind
                 // still has no link, so the next call takes this creation branch again.
-                var response = await accessControlInterface.addAuthorizationAsync(dsrAuthorization, new DsrUUID() { requestId = new Guid().ToString() });
+                var response = await accessControlInterface.addAuthorizationAsync(dsrAuthorization, new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                 if (response.@return != null)
                 {
                     var odysseyDSR = new OdysseyDSRLink { DSRDestId = response.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.APG };
@@ -156,7 +156,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                     userId = dsrSuperIds.ToArray()
                 };
 
-                var superResponse = await accessControlInterface.addAuthorizationAsync(superDSRAuthorization, new DsrUUID() { requestId = new Guid().ToString() });
+                var superResponse = await accessControlInterface.addAuthorizationAsync(superDSRAuthorization, new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                 if (superResponse.@return != null)
                 {
                     var odysseyDSR = new OdysseyDSRLink { DSRDestId = superResponse.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.SupervisorUserAPG };
@@ -173,7 +173,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                     userId = dsrUAPMIds.ToArray()
                 };
 
-                var uapmResponse = await accessControlInterface.addAuthorizationAsync(uapmAuth, new DsrUUID() { requestId = new Guid().ToString() });
+                var uapmResponse = await accessControlInterface.addAuthorizationAsync(uapmAuth, new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                 if (uapmResponse.@return != null)
                 {
                     var odysseyDSR = new OdysseyDSRLink { DSRDestId = uapmResponse.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.UAPMUserAPG };
@@ -201,7 +201,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                                                                                 .ToList();
                         foreach (var oldAuthorization in oldAuthorizations)
                         {
-                            var delResponse = await accessControlInterface.removeAccessPointsFromAuthorizationAsync(new[] { accessPoint.AccesPointId }, oldAuthorization.id, new DsrUUID() { requestId = new Guid().ToString() });
+                            var delResponse = await accessControlInterface.removeAccessPointsFromAuthorizationAsync(new[] { accessPoint.AccesPointId }, oldAuthorization.id, new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                         }
 
                         var oldSuperAuthorizations = dsrSuperAuthorizations.authorizations.ToList()
@@ -209,7 +209,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                                                                                 .ToList();
                         foreach (var oldSuperAuthorization in oldSuperAuthorizations)
                         {
-                            var delSuperResponse = await accessControlInterface.removeAccessPointsFromAuthorizationAsync(new[] { accessPoint.AccesPointId }, oldSuperAuthorization.id, new DsrUUID() { requestId = new Guid().ToString() });
+                            var delSuperResponse = await accessControlInterface.removeAccessPointsFromAuthorizationAsync(new[] { accessPoint.AccesPointId }, oldSuperAuthorization.id, new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                         }
 
                         var oldUAPMAuthorizations = dsrUAPMAuthorizations.authorizations.ToList()
@@ -217,7 +217,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                                                                                 .ToList();
                         foreach (var oldUAPMAuthorization in oldUAPMAuthorizations)
                         {
-                            var delUAPMResponse = await accessControlInterface.removeAccessPointsFromAuthorizationAsync(new[] { accessPoint.AccesPointId }, oldUAPMAuthorization.id, new DsrUUID() { requestId = new Guid().ToString() });
+                            var delUAPMResponse = await accessControlInterface.removeAccessPointsFromAuthorizationAsync(new[] { accessPoint.AccesPointId }, oldUAPMAuthorization.id, new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                         }
                     }
                 }
@@ -229,7 +229,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                 var dsrAuthorization = dsrAuthorizations.authorizations.ToList().Where(e => e.scheduleId == linkSchedule.DSRDestId).FirstOrDefault();
                 if (dsrAuthorization is not null)
                 {
-                    var response = await accessControlInterface.addAccessPointsToAuthorizationAsync(new[] { accessPoint.AccesPointId }, dsrAuthorization.id, new DsrUUID() { requestId = new Guid().ToString() });
+                    var response = await accessControlInterface.addAccessPointsToAuthorizationAsync(new[] { accessPoint.AccesPointId }, dsrAuthorization.id, new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                 }
                 else
                 {
@@ -241,7 +241,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                         userId = dsrUserIds.ToArray()
                     };
 
-                    var response = await accessControlInterface.addAuthorizationAsync(newAuthorization, new DsrUUID() { requestId = new Guid().ToString() });
+                    var response = await accessControlInterface.addAuthorizationAsync(newAuthorization, new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                     if (response.@return is not null)
                     {
                         var odysseyDSR = new OdysseyDSRLink { DSRDestId = response.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.APG };
@@ -255,7 +255,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                 var dsrSuperAuthorization = dsrSuperAuthorizations.authorizations.ToList().Where(e => e.scheduleId == linkSchedule.DSRDestId).FirstOrDefault();
                 if (dsrSuperAuthorization is not null)
                 {
-                    var response = await accessControlInterface.addAccessPointsToAuthorizationAsync(new[] { accessPoint.AccesPointId }, dsrSuperAuthorization.id, new DsrUUID() { requestId = new Guid().ToString() });
+                    var response = await accessControlInterface.addAccessPointsToAuthorizationAsync(new[] { accessPoint.AccesPointId }, dsrSuperAuthorization.id, new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                 }
                 else
                 {
@@ -267,7 +267,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                         userId = dsrSuperIds.ToArray()
                     };
 
-                    var superResponse = await accessControlInterface.addAuthorizationAsync(newSuperAuthorization, new DsrUUID() { requestId = new Guid().ToString() });
+                    var superResponse = await accessControlInterface.addAuthorizationAsync(newSuperAuthorization, new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                     if (superResponse.@return is not null)
                     {
                         var odysseyDSR = new OdysseyDSRLink { DSRDestId = superResponse.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.SupervisorUserAPG };
@@ -281,7 +281,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                 var dsrUAPMAuthorization = dsrUAPMAuthorizations.authorizations.ToList().Where(e => e.scheduleId == linkSchedule.DSRDestId).FirstOrDefault();
                 if (dsrUAPMAuthorization is not null)
                 {
-                    var response = await accessControlInterface.addAccessPointsToAuthorizationAsync(new[] { accessPoint.AccesPointId }, dsrUAPMAuthorization.id, new DsrUUID() { requestId = new Guid().ToString() });
+                    var response = await accessControlInterface.addAccessPointsToAuthorizationAsync(new[] { accessPoint.AccesPointId }, dsrUAPMAuthorization.id, new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                 }
                 else
                 {
@@ -293,7 +293,7 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                         userId = dsrUAPMIds.ToArray()
                     };
 
-                    var commResponse = await accessControlInterface.addAuthorizationAsync(newUAPMAuth, new DsrUUID() { requestId = new Guid().ToString() });
+                    var commResponse = await accessControlInterface.addAuthorizationAsync(newUAPMAuth, new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                     if (commResponse.@return is not null)
                     {
                         var odysseyDSR = new OdysseyDSRLink { DSRDestId = commResponse.@return, PanelId = dsrId, SourceId = apgId, SourceType = DSRSourceType.UAPMUserAPG };

@@ -100,7 +100,7 @@ namespace ProtectorNet.Assa.SessionStore
                                 await accessControlInterface.removeAccessPointModeAsync(accessPointMode.DSRDestId,
                                     new DsrUUID()
                                     {
-                                        requestId = new Guid().ToString()
+                                        requestId = Guid.NewGuid().ToString()
                                     });
                             }
                             //Now remove it from the database
@@ -213,7 +213,7 @@ namespace ProtectorNet.Assa.SessionStore
                             var dsrSchduleResponse = await accessControlInterface.modifyScheduleAsync(sendSchedule,
                                 new DsrUUID()
                                 {
-                                    requestId = new Guid().ToString()
+                                    requestId = Guid.NewGuid().ToString()
                                 });
                             mainScheduleId = sendSchedule.id;
                         }
@@ -238,7 +238,7 @@ namespace ProtectorNet.Assa.SessionStore
                     // isDTZChanged set can find and remove it.
                     var response = await accessControlInterface.addAccessPointModeAsync(modelObject, new DsrUUID()
                     {
-                        requestId = new Guid().ToString()
+                        requestId = Guid.NewGuid().ToString()
                     });
                     var odysseyDSRLink = new OdysseyDSRLink
                     {
@@ -311,7 +311,7 @@ namespace ProtectorNet.Assa.SessionStore
                             var response = await accessControlInterface.removeAccessPointsFromAuthorizationAsync(
                                 new string[] { accessPoint.AccesPointId }, item.id, new DsrUUID()
                                 {
-                                    requestId = new Guid().ToString()
+                                    requestId = Guid.NewGuid().ToString()
                                 });
                         }
 
@@ -329,7 +329,7 @@ namespace ProtectorNet.Assa.SessionStore
                             var superResponse = await accessControlInterface.removeAccessPointsFromAuthorizationAsync(
                                 new string[] { accessPoint.AccesPointId }, dsrSuperAuthorization.id, new DsrUUID()
                                 {
-                                    requestId = new Guid().ToString()
+                                    requestId = Guid.NewGuid().ToString()
                                 });
                         }
 
@@ -348,7 +348,7 @@ namespace ProtectorNet.Assa.SessionStore
                             var superResponse = await accessControlInterface.removeAccessPointsFromAuthorizationAsync(
                                 new string[] { accessPoint.AccesPointId }, dsrUAPM.id, new DsrUUID()
                                 {
-                                    requestId = new Guid().ToString()
+                                    requestId = Guid.NewGuid().ToString()
                                 });
                         }
 

@@ -121,7 +121,7 @@ namespace ProtectorNet.Assa.SessionStore
                                 dsrUser.validity = daytimePeriod;
 
 
-                                await accessControlClient.modifyUserAsync(dsrUser, new DsrUUID { requestId = new Guid().ToString() });
+                                await accessControlClient.modifyUserAsync(dsrUser, new DsrUUID { requestId = Guid.NewGuid().ToString() });
                             }
 
 
@@ -250,7 +250,7 @@ namespace ProtectorNet.Assa.SessionStore
                                  // The gateway user is removed before the local link is deleted.
                                  // If removal throws, the link stays and the outer catch returns
                                  // false.
-                                 await accessControlClient.removeUserCascadingAsync(dsrUser.id, new DsrUUID { requestId = new Guid().ToString() });
+                                 await accessControlClient.removeUserCascadingAsync(dsrUser.id, new DsrUUID { requestId = Guid.NewGuid().ToString() });
 
 
                                 await db.OdysseyDSRLink.Where(e => e.Id == userToBeDeleted.Id).ExecuteDeleteAsync();
@@ -354,7 +354,7 @@ namespace ProtectorNet.Assa.SessionStore
                                 try
                                 {
 
-                                    var response = await accessControlClient.removeUserCascadingAsync(user.id, new DsrUUID { requestId = new Guid().ToString() });
+                                    var response = await accessControlClient.removeUserCascadingAsync(user.id, new DsrUUID { requestId = Guid.NewGuid().ToString() });
                                 }
                                 catch(System.Exception e)
                                 {
