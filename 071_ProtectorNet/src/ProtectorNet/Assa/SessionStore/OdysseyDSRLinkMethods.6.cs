@@ -100,7 +100,7 @@ namespace ProtectorNet.Assa.SessionStore
                                     try
                                     {
                                         var response = await accessControlClient.addUsersToAuthorizationAsync(dsrUserIds.ToArray(), superAuth.id,
-                                            new DsrUUID() { requestId = new Guid().ToString() });
+                                            new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                                     }
                                     catch (Exception ex)
                                     {
@@ -128,7 +128,7 @@ namespace ProtectorNet.Assa.SessionStore
                                             await accessControlClient.
                                                 removeUsersFromAuthorizationAsync(dsrUserIds.ToArray(),
                                                 superAuth.id,
-                                               new DsrUUID() { requestId = new Guid().ToString() });
+                                               new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                                         }
                                     }
                                     catch (Exception ex)
@@ -151,7 +151,7 @@ namespace ProtectorNet.Assa.SessionStore
                                     try
                                     {
                                         var response = await accessControlClient.addUsersToAuthorizationAsync(dsrUAPMCardIds.ToArray(), uapmAuth.id,
-                                            new DsrUUID() { requestId = new Guid().ToString() });
+                                            new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                                     }
                                     catch (Exception ex)
                                     {
@@ -173,7 +173,7 @@ namespace ProtectorNet.Assa.SessionStore
                                             await accessControlClient.
                                               removeUsersFromAuthorizationAsync(dsrUAPMCardIds.ToArray(),
                                               uapmAuth.id,
-                                             new DsrUUID() { requestId = new Guid().ToString() });
+                                             new DsrUUID() { requestId = Guid.NewGuid().ToString() });
 
                                         }
                                     }
@@ -197,7 +197,7 @@ namespace ProtectorNet.Assa.SessionStore
                                     if (authorization.userId != null && dsrUserIds.Count() > 0)
                                     {
                                         await accessControlClient.addUsersToAuthorizationAsync(dsrUserIds.ToArray(), authorization.id,
-                                        new DsrUUID() { requestId = new Guid().ToString() });
+                                        new DsrUUID() { requestId = Guid.NewGuid().ToString() });
 
                                     }
                                 }
@@ -211,10 +211,10 @@ namespace ProtectorNet.Assa.SessionStore
                         catch (Exception ex)
                         {
                             // An error outside the per-authorization handlers, such as a failed
-                            // findAuthorizationsAsync, logs and breaks the gateway loop. Later
-                            // gateways are then not updated, and the method still returns true.
+                            // findAuthorizationsAsync, logs and moves on to the next gateway, and
+                            // the method still returns true.
                             _logger.LogError($"Error: {ex.Message + "\r\n\r\n" + ex.ToString()}", ex);
-                            break;
+                            continue;
                         }
                     }
                 }
@@ -270,7 +270,7 @@ namespace ProtectorNet.Assa.SessionStore
                             try
                             {
                                 var response = await accessControlClient.addUsersToAuthorizationAsync(dsrUserIds.ToArray(), authorization.id,
-                                    new DsrUUID() { requestId = new Guid().ToString() });
+                                    new DsrUUID() { requestId = Guid.NewGuid().ToString() });
                             }
                             catch (Exception ex)
                             {
