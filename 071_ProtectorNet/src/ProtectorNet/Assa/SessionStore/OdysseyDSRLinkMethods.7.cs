@@ -212,6 +212,10 @@ public partial class OdysseyDSRLinkMethods : IOdysseyDSRLink
                     {
                         schedule
                     });
+                // A gateway without a matching day-exception group has nothing to attach, so it is
+                // skipped.
+                if (dsrDayExceptionGroupIds.dayExceptionGroups?.FirstOrDefault() == null)
+                    continue;
 
                 var dsrAuthorizations = await accessControlClient
                     .findAuthorizationsAsync(authorizationIds.ToArray());
