@@ -141,7 +141,8 @@ namespace Backend.Tests.Auth
                 var hall = new Site("Hall", null, "UTC") { Customer = customer, Partition = partition };
                 db.AddRange(customer, partition, ann, hall);
                 await db.SaveChangesAsync();
-                db.AddRange(Privilege.PartitionAllow(Permissions.Add_Sites, ann, partition.Id),
+                // Add_Sites is held both globally and for the partition: each right is still given once.
+                db.AddRange(Privilege.PartitionAllow(Permissions.Add_Sites, ann, partition.Id), Privilege.GlobalAllow(Permissions.Add_Sites, ann),
                     Privilege.ActorAllow(Permissions.View_Sites, ann, partition.Id, hall.Id));
                 var annex = new Site("Annex", null, "UTC") { Customer = customer, Partition = partition };
                 db.Add(annex);
@@ -173,14 +174,18 @@ namespace Backend.Tests.Auth
                 var customer = new Customer { Name = "Northwind", ServerAddress = "127.0.0.1" };
                 var partition = new Partition("Main") { Customer = customer };
                 var ann = NewAdministrator(customer, "ann");
-                db.AddRange(customer, partition, ann);
+                var bob = NewAdministrator(customer, "bob");
+                db.AddRange(customer, partition, ann, bob);
                 await db.SaveChangesAsync();
                 db.AddRange(
+                    new AdministratorPartitionPrivilege { AdministratorId = bob.Id, PartitionId = partition.Id, Permission = "Manage_Users" },
                     new AdministratorPartitionPrivilege { AdministratorId = ann.Id, PartitionId = partition.Id, Permission = "Manage_APB" },
                     new AdministratorPartitionPrivilege { AdministratorId = ann.Id, PartitionId = partition.Id, Permission = "Manage_Teleporters" });
                 await db.SaveChangesAsync();
 
                 await sp.GetRequiredService<IPermissionMigrator>().Migrate(Guid.Empty);
+                // "Manage_Users" lists Delete_Users twice; one privilege is stored.
+                Assert.Equal(1, await db.Privileges.CountAsync(e => e.AdministratorId == bob.Id && e.PermissionId == nameof(Permissions.Delete_Users)));
 
                 var rows = await db.Privileges.AsNoTracking().Where(e => e.AdministratorId == ann.Id)
                     .Select(e => new { e.PermissionId, e.PartitionId, e.Allow }).ToListAsync();
