@@ -7,6 +7,8 @@ using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.NCE;
 using ProtectorNet.Notifications;
+using ProtectorNet.Notifications.Alerts.Alerts;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Backend.Tests.Notifications;
 
@@ -65,5 +67,13 @@ public class AlertTests
         Assert.Equal(HttpStatusCode.OK, ack.StatusCode);
         Assert.Equal((long)alert["id"]!, (long)JObject.Parse(await ack.Content.ReadAsStringAsync())["id"]!);
         Assert.Empty((JArray)JObject.Parse(await client.GetStringAsync("/api/Alerts/Active"))["results"]!);
+    }
+
+    [Fact]
+    public void An_alert_rule_for_every_type_is_picked_for_a_door_forced_notification()
+    {
+        var rule = new PartitionedAlertRule(new AlertRule { PartitionId = 3, NotificationTypesCSV = "*", Requirements = [] });
+        var notification = (StoredNotification)new CreateNotificationContext(1, 3, DateTime.UtcNow, DateTime.Now, StateIds.DOOR_CONTACT_STATE).WithStateVal("forced_open").Finalize();
+        Assert.Same(rule, new PartitionedAlertRuleProcessor(NullLogger<ProtectorNet.NCE.Alerts.AlertRuleProcessor>.Instance).Process(Guid.Empty, [rule], notification));
     }
 }
