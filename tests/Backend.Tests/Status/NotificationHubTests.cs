@@ -1,7 +1,9 @@
+using System.Text.Json;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Alarm.Abstract.Status;
+using ProtectorNet.Controllers;
 using ProtectorNet.DateHelpers;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.StatusManager.Abstract.Enums;
@@ -49,6 +51,31 @@ namespace Backend.Tests.Status
             var message = await received.Task.WaitAsync(TimeSpan.FromSeconds(60));
             Assert.Equal(panel.StatusId, message["statusId"]);
             Assert.Equal("Online", message["Connection"]);
+        }
+
+        [Fact]
+        public async Task ABrowserOnAPartitionGetsASchlageLockStatus()
+        {
+            await using var web = new SignedInWebServer();
+            var factory = web.Factory;
+            await using var hub = new HubConnectionBuilder()
+                .WithUrl(new Uri(factory.Server.BaseAddress, "rt/notificationHub"), options =>
+                {
+                    options.Transports = HttpTransportType.LongPolling;
+                    options.HttpMessageHandlerFactory = _ => factory.Server.CreateHandler();
+                    options.Headers["Cookie"] = web.Cookie;
+                })
+                .Build();
+            var received = new TaskCompletionSource<JsonElement>(TaskCreationOptions.RunContinuationsAsynchronously);
+            hub.On<JsonElement>("status", message => received.TrySetResult(message));
+            await hub.StartAsync();
+            await hub.InvokeAsync("Init", "status", (int?)3);
+
+            await factory.Services.GetRequiredService<IRealtimeNotificationReporter>().SchlageLockStatus(Guid.Empty, "lock-1", 3, 1, false, true, false, "Secure", null, null);
+
+            var message = await received.Task.WaitAsync(TimeSpan.FromSeconds(60));
+            Assert.Equal("lock-1", message.GetProperty("statusId").GetString());
+            Assert.Equal("Secure", message.GetProperty("engageStatus").GetString());
         }
     }
 }
