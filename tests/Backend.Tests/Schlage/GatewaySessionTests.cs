@@ -76,6 +76,16 @@ namespace Backend.Tests.Schlage
         }
 
         [Fact]
+        public async Task AGatewayWithoutASessionIsNotFound()
+        {
+            var link = _factory.Services.GetRequiredService<IEngageGatewayLink>();
+
+            Assert.False(await link.GatewaySessionEdgeDeviceConnectionStatus("000000005678", "1"));
+            Assert.Null(await link.GatwaySessionEdgeDeviceStatus("000000005678", "Get", "A1B2C3D4E5F60001", null, null));
+            Assert.Empty(await link.SendLockStatus(_tenantId, new List<string> { "5678" }));
+        }
+
+        [Fact]
         public async Task AGatewayWithTheWrongPasswordIsRefused()
         {
             await Assert.ThrowsAsync<InvalidOperationException>(() => ConnectAsGateway("wrong"));
