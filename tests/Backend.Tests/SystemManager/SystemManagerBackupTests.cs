@@ -96,6 +96,31 @@ namespace Backend.Tests.SystemManager
         }
 
         [Fact]
+        public async Task RefusesToRestoreABackupWhosePhotoWasCorrupted()
+        {
+            var options = await Database("sysman_crc_test");
+            using var host = new SystemManagerHost { Services = services => services.AddSingleton(options) };
+            using var client = await host.SignedIn();
+            var output = Directory.CreateTempSubdirectory("sysman-backups").FullName;
+            var photos = Directory.CreateDirectory(new DeployedPathLocator().GetUploadPath(null, UploadType.UserProfilePicture)).FullName;
+            // Random bytes do not deflate, so the archive holds them as they are.
+            var content = System.Security.Cryptography.RandomNumberGenerator.GetBytes(512);
+            await File.WriteAllBytesAsync(Path.Combine(photos, $"{Guid.NewGuid()}.jpg"), content);
+            await SaveSettings(client, output, "Disabled", photos: true);
+            await client.PostAsync("/api/BackupSettings/DoBackup", null);
+            var file = Assert.Single(Directory.GetFiles(output, "*.prbak"));
+            var backup = await File.ReadAllBytesAsync(file);
+            var at = backup.AsSpan().IndexOf(content);
+            Assert.True(at >= 0);
+            backup[at + 100] ^= 0xFF;
+            await File.WriteAllBytesAsync(file, backup);
+
+            var restore = await client.PostAsJsonAsync("/api/RestoreDBFromLocalFile", new { FileName = Path.GetFileName(file) });
+
+            Assert.NotEqual(HttpStatusCode.OK, restore.StatusCode);
+        }
+
+        [Fact]
         public async Task RefusesATruncatedBackupUploadedForRestore()
         {
             const string database = "sysman_truncated_test";
