@@ -233,7 +233,6 @@ public class ADManager : IADManager, IDisposable
                     var locator = scope.ServiceProvider.GetRequiredService<MultiTenant.Database.ITenantDatabaseLocator>();
                     var db = await locator.LocateDatabase(tenantId);
 
-                    isSynchronizing = true;
                     _log.LogDebug("Starting Synchronizing Task");
                     var groupToken = _adPersistenceManager.RetreiveToken(PersistenceFileType.Group);
                     var userToken = _adPersistenceManager.RetreiveToken(PersistenceFileType.User);

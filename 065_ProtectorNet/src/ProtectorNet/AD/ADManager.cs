@@ -271,9 +271,6 @@ namespace ProtectorNet.AD
                         using var scope = _serviceScopeFactory.CreateScope();
                         ITenantDatabaseLocator locator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
                         using var db = await locator.LocateDatabase(tenantId);
-                        // Already set before the task started, and cleared after StartTimer at
-                        // the end of the lambda.
-                        isSynchronizing = true;
                         _log.LogDebug("Starting Synchronizing Task across {0} domain(s)", config.Domains.Count);
                         // The custom field mappings are loaded once and shared by every domain in
                         // this run.
@@ -713,8 +710,8 @@ namespace ProtectorNet.AD
 
         /// <summary>
         /// Applies a single group result and returns the ids of the users the data manager reports
-        /// for its members. An empty list is returned when the group is deleted, has no members or
-        /// fails to process.
+        /// for its members. An empty list is returned when the group is deleted or has no members; a
+        /// processing failure is logged and rethrown.
         /// </summary>
         private async Task<List<Guid>> ProcessGroupRecord(Guid tenantId, MainDatabaseContext db, ADConfiguration config, ADDomainInfo domain, Guid id, System.DirectoryServices.SearchResult searchResult, Dictionary<string, object> fields, List<UserDescriptionField> customFields)
         {

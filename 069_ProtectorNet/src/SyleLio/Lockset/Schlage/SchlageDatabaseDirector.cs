@@ -447,15 +447,11 @@ public class SchlageDatabaseDirector
         {
             // A 503 means the lock is still processing another database, so it is marked Busy and
             // retried later rather than treated as a failure.
-            if (httpEx.StatusCode == HttpStatusCode.ServiceUnavailable)
-            {
-                _logger.LogError("Gateway reports lockset {LinkId} is currently processing another DB. Requeuing until gateway reports complete.",
-                    deviceContext.LinkId);
-                deviceContext.Busy = true;
-                _sendWaitReason = BusyWaitReason;
-                return false;
-            }
-            else throw httpEx;
+            _logger.LogError("Gateway reports lockset {LinkId} is currently processing another DB. Requeuing until gateway reports complete.",
+                deviceContext.LinkId);
+            deviceContext.Busy = true;
+            _sendWaitReason = BusyWaitReason;
+            return false;
         }
         catch (Exception ex)
         {

@@ -3,7 +3,8 @@
  * and re-raises whatever arrives as events. ConnectAsync opens the socket, sends the session id as
  * the first text frame, registers the connection and starts ReceiveLoop on the thread pool.
  * ReceiveLoop forwards each received text to OnMessageReceived until the server closes, an error
- * occurs or cancellation is requested, then raises OnDisconnected and unregisters the pair.
+ * occurs or cancellation is requested, then unregisters the pair and raises OnDisconnected, unless
+ * Disconnect already removed it.
  * Disconnect and DisconnectAll cancel and dispose registered sockets, and every method reads or
  * changes the shared _connections map.
  */
@@ -25,7 +26,6 @@ namespace ProtectorNet.Biometrics.Suprema.Server
 {
     public class SupremaWebSocketClient
     {
-        private ClientWebSocket _client;
         private CancellationTokenSource _cts;
         private readonly ILogger<SupremaWebSocketClient> _logger;
         private readonly object _lock = new();

@@ -74,9 +74,6 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
                 var deviceStatus = result.LinkList.Where(e => e.LinkId == door.LinkId).First();
                 if (deviceStatus.LinkCommStatus == "connected")
                 {
-                    // Stop this timer before starting the next one, or every 10-second tick that
-                    // still reads "connected" would start another 60-second timer.
-                    timer.Stop();
                     connected = true;
                     System.Timers.Timer _timer = new System.Timers.Timer();
                     _timer.Interval = 60000;

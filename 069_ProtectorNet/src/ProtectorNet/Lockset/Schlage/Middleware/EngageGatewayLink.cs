@@ -142,9 +142,6 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
                     if (deviceStatus?.LinkCommStatus == "connected")
                     {
 
-                        // Stopping before the awaited clock update means no further tick starts a
-                        // second update once this one has begun.
-                        timer.Stop();
                         connected = true;
                         await UpdateLockTime(door, gateway, tenantId);
 
