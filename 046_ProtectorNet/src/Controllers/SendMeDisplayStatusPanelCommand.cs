@@ -20,8 +20,7 @@ namespace ProtectorNet.Controllers
         #region Properties
 
         /// <summary>
-        /// This property returns a fake date time to indicate the current date/time for a panel. Displaying
-        /// a date/time of 0 can cause the panel to trigger an emergency in soms scenarios, so we fake a date time
+        /// The panel's current date and time, read from bytes 37-43 of the status reply.
         /// </summary>
         public DateTime CurrentTime { get; private set; }
 

@@ -103,7 +103,7 @@ public sealed class PRSHexUpdateManager : IHexUpdateManager, IDisposable
     /// <summary>
     /// Entry point of the update sequence; also re-entered from AcceptVerifyCRC after a CRC
     /// mismatch. Returns Started once the erase command is sent, and the rest of the sequence is
-    /// driven by the panel's replies.
+    /// driven by the panel's replies. While a sequence runs it returns Started and does nothing.
     /// </summary>
     public async Task<FirmwareUpdateStatusCode> Start()
     {

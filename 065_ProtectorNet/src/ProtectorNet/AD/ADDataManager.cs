@@ -326,7 +326,8 @@ namespace ProtectorNet.AD
         /// as an Int32: "1234" gives 1234, "12a4" gives nothing. The code treats a card with site
         /// code 0 as a pin. With no existing record a pin card is added. An existing record with a
         /// site code above 0 is soft-deleted and replaced. An existing pin record gets both
-        /// PinNumber and CardNumber set to the parsed value. A parse failure only logs a warning.
+        /// PinNumber and CardNumber set to the parsed value and is revived. A parse failure logs a
+        /// warning and soft-deletes an existing pin record.
         /// </summary>
         private void HandlePin(LDAPCredentialConfigurationItem credentialConfig, User user, DirectoryEntry de, Card? existing)
         {

@@ -126,8 +126,8 @@ public class RawCardDataSubscription : IRawCardDataSubscription
                 SendTimer = new Timer(1000)
             };
 
-            // When the timer elapses, the read is sent from the timer's thread; a successful send
-            // stops and disposes the timer.
+            // When the timer elapses, the read is sent from the timer's thread; whichever call
+            // removes the entry stops and disposes the timer.
             newRead.SendTimer.Elapsed += (object sender, ElapsedEventArgs e) => SendRawCard(newRead).Wait();
             newRead.SendTimer.Start();
 

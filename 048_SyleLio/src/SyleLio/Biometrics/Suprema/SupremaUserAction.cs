@@ -454,8 +454,8 @@ namespace ProtectorNet.Biometrics.Suprema
                              tenantId,
                              integrator,
                              AddUserVisualFaceRequest);
-                            // A code other than "0" is only logged; the method carries on and
-                            // deletes the user anyway.
+                            // A code other than "0" is only logged; the method carries on to the
+                            // user delete below.
                             if (removeVisualFaceResponse?.Response?.Code != "0")
                             {
                                 _logger.LogWarning("No biometric credential found for UserId: {UserId}, BiometricType: {BiometricType}.", userId, biometricType);

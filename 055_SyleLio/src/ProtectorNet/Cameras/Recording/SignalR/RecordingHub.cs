@@ -859,7 +859,7 @@ namespace ProtectorNet.Cameras.Recording.SignalR
                 }
 
                 // The device matches a camera of this server either by id, when config.Id is
-                // positive, or by IP address; && binds before ||. The full graph of profiles,
+                // positive, or by IP address for a parent camera; && binds before ||. The full graph of profiles,
                 // sources, configurations and analytics is loaded so tokens can be compared in
                 // memory.
                 var existing = await db.LocalCameras
