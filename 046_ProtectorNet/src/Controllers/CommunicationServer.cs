@@ -248,29 +248,7 @@ namespace ProtectorNet.Controllers
             // command handlers stop finding it while teardown is under way.
             await _panelStateManager.RemoveConnection(panel, disconnectReason);
 
-            // Shutdown and Close are wrapped separately so that a failure in one still lets the
-            // other run, and the socket reference is always cleared.
-            if (e.AcceptSocket != null)
-            {
-                try
-                {
-                    e.AcceptSocket.Shutdown(SocketShutdown.Both);
-                }
-                catch { }
-
-                try
-                {
-                    e.AcceptSocket.Close();
-                }
-                catch { }
-
-                e.AcceptSocket = null;
-            }
-
-            // Both args share the same accepted socket; clearing it on the send args makes
-            // StartSend return at its null check instead of sending on a closed socket.
-            if (panel.SendArgs != null)
-                panel.SendArgs.AcceptSocket = null;
+            CloseAcceptedSocket(e, panel.SendArgs);
 
             try
             {
@@ -325,6 +303,35 @@ namespace ProtectorNet.Controllers
         }
 
         /// <summary>
+        /// Shutdown and Close are wrapped separately so that a failure in one still lets the
+        /// other run, and the socket reference is always cleared. Both args share the same
+        /// accepted socket; clearing it on the send args makes StartSend return at its null check
+        /// instead of sending on a closed socket.
+        /// </summary>
+        private static void CloseAcceptedSocket(SocketAsyncEventArgs e, SocketAsyncEventArgs sendArgs)
+        {
+            if (e.AcceptSocket != null)
+            {
+                try
+                {
+                    e.AcceptSocket.Shutdown(SocketShutdown.Both);
+                }
+                catch { }
+
+                try
+                {
+                    e.AcceptSocket.Close();
+                }
+                catch { }
+
+                e.AcceptSocket = null;
+            }
+
+            if (sendArgs != null)
+                sendArgs.AcceptSocket = null;
+        }
+
+        /// <summary>
         /// Handles tenant removal. It flushes the tenant cache and removes rules and rule metadata
         /// for the tenant, then closes every live panel of that tenant with reason ServerShuttingDown.
         /// A socket that fails to shut down or close does not stop the loop; any other exception
@@ -345,28 +352,9 @@ namespace ProtectorNet.Controllers
                 foreach (var panel in panels)
                 {
                     await _panelStateManager.RemoveConnection(panel, PanelDisconnectionReason.ServerShuttingDown);
-                    // As in CloseClientSocket, these socket calls are wrapped one by one, so a
-                    // failing socket does not stop the remaining panels from being processed.
-                    var e = panel.ReceiveArgs;
-                    if (e.AcceptSocket != null)
-                    {
-                        try
-                        {
-                            e.AcceptSocket.Shutdown(SocketShutdown.Both);
-                        }
-                        catch { }
-
-                        try
-                        {
-                            e.AcceptSocket.Close();
-                        }
-                        catch { }
-
-                        e.AcceptSocket = null;
-                    }
-
-                    if (panel.SendArgs != null)
-                        panel.SendArgs.AcceptSocket = null;
+                    // As in CloseClientSocket, a failing socket does not stop the remaining panels
+                    // from being processed.
+                    CloseAcceptedSocket(panel.ReceiveArgs, panel.SendArgs);
 
                     ((IDisposable)panel).Dispose();
                 }

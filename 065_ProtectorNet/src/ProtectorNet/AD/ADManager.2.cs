@@ -402,7 +402,7 @@ public class ADManager : IADManager, IDisposable
         {
             // Each watched group is matched by its binary objectGUID, which must be given as
             // escaped octets and not as the GUID text.
-            retVal.AppendFormat("(objectGUID={0})", GetOctetString(item));
+            retVal.AppendFormat("(objectGUID={0})", GetOctetString(item.Id));
         }
 
         retVal.Append(")");
@@ -498,12 +498,12 @@ public class ADManager : IADManager, IDisposable
         }
     }
 
-    private static string GetOctetString(ADGroupInfo group)
+    private static string GetOctetString(Guid id)
     {
         // Guid.ToByteArray gives the 16 bytes in the same order directory objectGUID values use,
         // and new Guid(byte[]) above reads them back in that order. Each byte becomes "\xx", so a
         // GUID turns into 16 pairs, 48 characters.
-        var bytes = group.Id.ToByteArray();
+        var bytes = id.ToByteArray();
         var sb = "";
         foreach (byte b in bytes)
         {
@@ -644,7 +644,7 @@ public class ADManager : IADManager, IDisposable
         using var dirEntry = new System.DirectoryServices.DirectoryEntry(config.ConnectionString);
         using var src = new System.DirectoryServices.DirectorySearcher(dirEntry);
         src.Asynchronous = false;
-        src.Filter = $"(&(objectClass=user)(objectGUID={string.Concat(userId.ToByteArray().Select(b => "\\" + b.ToString("x2")))}))";
+        src.Filter = $"(&(objectClass=user)(objectGUID={GetOctetString(userId)}))";
 
         return Task.FromResult(src.FindOne());
     }

@@ -564,7 +564,7 @@ namespace ProtectorNet.AD
             }
             System.Text.StringBuilder sb = new System.Text.StringBuilder("(&(objectClass=group)(|");
             foreach (var groupToWatch in config.GroupsToWatch)
-                sb.AppendFormat($"(objectGUID={GetOctetString(groupToWatch)})");
+                sb.AppendFormat($"(objectGUID={GetOctetString(groupToWatch.Id)})");
             sb.Append(")");
             sb.Append(")");
             return sb.ToString();
@@ -664,9 +664,9 @@ namespace ProtectorNet.AD
         /// which is the escaped binary form used in LDAP filters. Sixteen bytes give a 48-character
         /// string.
         /// </summary>
-        private static string GetOctetString(ADGroupInfo group)
+        private static string GetOctetString(Guid id)
         {
-            byte[] guidBinary = group.Id.ToByteArray();
+            byte[] guidBinary = id.ToByteArray();
             String groupOid = "";
             foreach (byte x in guidBinary)
                 groupOid += "\\" + x.ToString("x2");
@@ -842,7 +842,7 @@ namespace ProtectorNet.AD
 
             using var de = new System.DirectoryServices.DirectorySearcher(src);
             de.Asynchronous = false;
-            de.Filter = $"(&(objectClass=user)(objectGUID={string.Concat(userId.ToByteArray().Select(b => "\\" + b.ToString("x2")))}))";
+            de.Filter = $"(&(objectClass=user)(objectGUID={GetOctetString(userId)}))";
             return Task.FromResult((System.DirectoryServices.SearchResult?)de.FindOne());
         }
 
