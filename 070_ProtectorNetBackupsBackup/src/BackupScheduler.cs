@@ -132,7 +132,7 @@ namespace ProtectorNet.Backups.Backup
 
                 if (timer != null)
                 {
-                    CalculateNextBackup(_settingsManager.Load(id), timer);
+                    CalculateNextBackup(settings, timer);
                 }
             }
 

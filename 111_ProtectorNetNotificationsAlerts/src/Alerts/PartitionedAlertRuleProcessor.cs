@@ -27,11 +27,8 @@ namespace ProtectorNet.Notifications.Alerts.Alerts
             if (notification == null)
                 return null;
 
-            // Deferred query: it is re-run by Any and again by the loop.
+            // Deferred query, enumerated once by the loop.
             var partitionRules = rules.Cast<PartitionedAlertRule>().Where(e => e.PartitionId == notification.PartitionId);
-            // Quick exit when no rule in the partition listens for this notification type.
-            if (!partitionRules.Any(e => DoNotificationTypeCheck(e, notification)))
-                return null;
 
             var storedNotification = notification as StoredNotification;
             // The lowest Priority value is tried first, and the first full match wins.

@@ -356,7 +356,7 @@ public partial class PanelsController : SydeRo
 				// use the model's supported door count. The maximum is kept so a capped result can
 				// be reported.
 				maxNumberOfDoorsToAdd = (panel.Is<HardwarePanel>().PRS() ? ((request.NumberOfIO8Expanders ?? 0) * 2) : panelModel.NumOfDoorsSupported);
-				numberOfDoorsToAdd = (panel.Is<HardwarePanel>().PRS() ? ((request.NumberOfIO8Expanders ?? 0) * 2) : panelModel.NumOfDoorsSupported);
+				numberOfDoorsToAdd = maxNumberOfDoorsToAdd;
 				int numberOfDoorsInUse = await _licenseCalculator.GetLicenseValue(session.TenantId, LicenseValueType.Doors);
 				// Doors still free in the license: with 100 licensed and 97 in use, 3 remain. A
 				// panel supporting 4 doors is then capped to 3 below. With none free, the request

@@ -29,10 +29,6 @@ namespace ProtectorNet.NCE.Alerts
 
         public virtual IAlertRule Process<T>(Guid tenantId, IEnumerable<IAlertRule> rules, T notification) where T : class, IProcessableNotification
         {
-            //filter quickly
-            if (!rules.Any(e => DoNotificationTypeCheck(e, notification)))
-                return null;
-
             foreach (var rule in rules.OrderBy(e => e.Priority))
             {
                 if (commonRules.All(ruleChecker => ruleChecker(rule, notification)))

@@ -42,19 +42,13 @@ namespace ProtectorNet.NCE.Alerts
 
         public virtual IAlertRule? Process<T>(Guid tenantId, IEnumerable<IAlertRule> rules, T notification) where T : class, IProcessableNotification
         {
-            // The gate uses the full type check, so rules are searched only when some rule's
-            // types allow the notification ("*" and any letter case included); the rule returned
-            // may still be another one with a lower Priority value.
-            if (rules.Any(e => DoNotificationTypeCheck(e, notification)))
+            // Lower Priority values win: if rules at 1 and 5 both pass, the rule at 1 is
+            // returned. Equal priorities keep their input order because OrderBy is stable.
+            foreach (var rule in rules.OrderBy(e => e.Priority))
             {
-                // Lower Priority values win: if rules at 1 and 5 both pass, the rule at 1 is
-                // returned. Equal priorities keep their input order because OrderBy is stable.
-                foreach (var rule in rules.OrderBy(e => e.Priority))
+                if (commonRules.All(ruleChecker => ruleChecker(rule, notification)))
                 {
-                    if (commonRules.All(ruleChecker => ruleChecker(rule, notification)))
-                    {
-                        return rule;
-                    }
+                    return rule;
                 }
             }
             return null;

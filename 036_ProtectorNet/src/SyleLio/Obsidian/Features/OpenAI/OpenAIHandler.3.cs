@@ -36,7 +36,7 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
                 // several doors, and every match gets that item's time zone.
                 var otrArgs = _openAIArgsMapper.DeSerializeOpenAIArguments<OpenAIArgsMapper.AddDoorOTRArgs>(args);
                 // Soft-deleted doors are left out, so they can never be scheduled.
-                var dbDoors = db.Doors.FilterSoftDeleted().AsEnumerable();
+                var dbDoors = db.Doors.FilterSoftDeleted().ToList();
 
 
                 var doorList = new List<DoorSelections>();
