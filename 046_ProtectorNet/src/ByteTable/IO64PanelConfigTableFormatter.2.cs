@@ -23,7 +23,6 @@ public class IO64PanelConfigTableFormatter : OneBankTableFormatter<IO64PanelConf
     private readonly ILicenseDirector _licenseDirector;
     private readonly ILicenseManager _licenseManager;
     private readonly TCPServerConfiguration _tcpConfig;
-    private readonly ITimeProvider _timeProvider;
 
     public IO64PanelConfigTableFormatter(ILicenseManager licenseManager,
         ITimeProvider timeProvider,
@@ -34,7 +33,6 @@ public class IO64PanelConfigTableFormatter : OneBankTableFormatter<IO64PanelConf
         _licenseManager = licenseManager;
         _licenseDirector = licenseDirector;
         _tcpConfig = tcpConfig;
-        _timeProvider = timeProvider;
     }
 
     public override int StartBank { get; } = 0x74;

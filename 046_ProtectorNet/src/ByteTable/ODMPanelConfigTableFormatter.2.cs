@@ -27,7 +27,6 @@ namespace ProtectorNet.ByteTable
 
         public const string IPV4AddressExpression = @"\b(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\b";
 
-        private readonly ITimeProvider _timeProvider;
         private readonly TCPServerConfiguration _tcpConfig;
         private readonly ILicenseManager _licenseManager;
         private readonly ILicenseDirector _licenseDirector;
@@ -38,7 +37,6 @@ namespace ProtectorNet.ByteTable
             TCPServerConfiguration tcpConfig,
             uint panelId) : base(panelId)
         {
-            _timeProvider = timeProvider;
             _licenseManager = licenseManager;
             _tcpConfig = tcpConfig;
             _licenseDirector= licenseDirector;

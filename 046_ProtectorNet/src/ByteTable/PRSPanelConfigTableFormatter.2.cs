@@ -13,7 +13,6 @@ namespace ProtectorNet.ByteTable;
 public class PRSPanelConfigTableFormatter : PRSOneBankTableFormatter<PRSPanelConfigTable, PRSPanelConfigTableCollection>
 {
     public const string IPV4AddressExpression = @"\b(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\b";
-    private readonly ITimeProvider _timeProvider;
     private readonly TCPServerConfiguration _tcpConfig;
     private readonly ILicenseManager _licenseManager;
     private readonly ILicenseDirector _licenseDirector;
@@ -26,7 +25,6 @@ public class PRSPanelConfigTableFormatter : PRSOneBankTableFormatter<PRSPanelCon
         _tcpConfig = tcpConfig;
         _licenseManager = licenseManager;
         _licenseDirector = licenseDirector;
-        _timeProvider = timeProvider;
     }
 
     public override int StartBank => 0x1A0;

@@ -167,7 +167,7 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
                 // SectorIndex still names the sector sent before this ack, because only
                 // GetNextSector below advances it.
                 bool sectorMatches = sectorNumber == hexManager.SectorIndex;
-                if (State == HexUpdateStep.Program_Flash && !sectorMatches)
+                if (!sectorMatches)
                 {
                     // A result for a sector other than the one sent means the transfer
                     // is desynchronized. Keep going; the panel CRC check decides success,
