@@ -158,7 +158,7 @@ namespace ProtectorNet.Assa.SessionStore
 
                         if (users.users.Count() == 0)
                         {
-                            break;
+                            continue;
                         }
                         else
                         {
@@ -166,14 +166,13 @@ namespace ProtectorNet.Assa.SessionStore
                             {
                                 if (user.HandicapOpener)
                                 {
-                                    // The whole flag array is replaced, so any other flag on the
-                                    // record is dropped, and null clears all flags. The method
-                                    // that runs last on a record decides which flags it keeps.
-                                    dsrUser.userFlags = new ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl.UserFlag[] { ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl.UserFlag.USER_EXTENDED };
+                                    // Only the extended flag is changed; any other flag on the
+                                    // record is kept, and an empty result is sent as null.
+                                    dsrUser.userFlags = ApplyUserFlag(dsrUser.userFlags, ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl.UserFlag.USER_EXTENDED, true);
                                 }
                                 else
                                 {
-                                    dsrUser.userFlags = null;
+                                    dsrUser.userFlags = ApplyUserFlag(dsrUser.userFlags, ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl.UserFlag.USER_EXTENDED, false);
                                 }
 
                                 // There is no per-user try here. A throw ends the whole method
@@ -201,9 +200,19 @@ namespace ProtectorNet.Assa.SessionStore
         }
 
 
+        private static ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl.UserFlag[] ApplyUserFlag(ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl.UserFlag[] flags, ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl.UserFlag flag, bool set)
+        {
+            var result = (flags ?? new ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl.UserFlag[0]).Where(f => f != flag).ToList();
+            if (set)
+            {
+                result.Add(flag);
+            }
+            return result.Count == 0 ? null : result.ToArray();
+        }
+
         /// <summary>
         /// Works like AddUserAsExtended but sets or clears USER_DISABLED from the user's Disabled
-        /// value. It has the same rule: the flag array is replaced, not merged.
+        /// value. It has the same rule: only that flag changes and other flags are kept.
         /// </summary>
         public async Task<bool> EnableDisableDSRUser(Guid tenantId, User user)
         {
@@ -228,21 +237,21 @@ namespace ProtectorNet.Assa.SessionStore
 
                         if (users.users.Count() == 0)
                         {
-                            break;
+                            continue;
                         }
                         else
                         {
                             foreach (var dsrUser in users.users)
                             {
-                                // Disabled true leaves USER_DISABLED as the record's only flag;
-                                // false clears all flags.
+                                // Disabled true adds USER_DISABLED; false removes it. Other
+                                // flags on the record are kept.
                                 if (user.Disabled)
                                 {
-                                    dsrUser.userFlags = new ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl.UserFlag[] { ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl.UserFlag.USER_DISABLED };
+                                    dsrUser.userFlags = ApplyUserFlag(dsrUser.userFlags, ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl.UserFlag.USER_DISABLED, true);
                                 }
                                 else
                                 {
-                                    dsrUser.userFlags = null;
+                                    dsrUser.userFlags = ApplyUserFlag(dsrUser.userFlags, ProtectorNet.Locksets.SolriRex.Services.DsrAccessControl.UserFlag.USER_DISABLED, false);
                                 }
 
                                 var response = await accessControlClient.modifyUserAsync(
@@ -295,7 +304,7 @@ namespace ProtectorNet.Assa.SessionStore
 
                         if (users.users.Count() == 0)
                         {
-                            break;
+                            continue;
                         }
                         else
                         {
