@@ -140,10 +140,9 @@ namespace ProtectorNet.Assa.SessionStore
 			}
 			catch(Exception ex) 
 			{
-				// On any failure the message is logged and returned in place of an id, so callers
-				// get a string either way.
+				// On any failure the message is logged and null is returned in place of an id.
 				_logger.LogError(ex.Message, ex);
-				return ex.Message;
+				return null;
 			}
 			
 
@@ -169,7 +168,7 @@ namespace ProtectorNet.Assa.SessionStore
 		/// </summary>
 		public Action<ITaskManagerHandle> UpdateHolidaysToDSR(Guid tenantId)
 		{
-			return async handle =>
+			return handle => Task.Run(async () =>
 			{
 				// Each run of the action opens the tenant's database itself.
 				using var db = await _databaseLocator.LocateDatabase(tenantId);
@@ -202,7 +201,7 @@ namespace ProtectorNet.Assa.SessionStore
 						await _dSRSchedulerHelper.AddOrModifyHolidayAndModifyExceptionGroup(db, accessControlClient, device.Id, item);
 					}
 				}
-			};
+			}).GetAwaiter().GetResult();
 		}
 
 	}
