@@ -80,6 +80,8 @@ namespace ProtectorNet.Assa.SessionStore
                         {
                             IDSRClientWS clientWS = connection.ClientWS;
                             AccessControlInterfaceClient accessControlInterfaceClient = clientWS.CreateConfiguredAccessControlClient();
+                            try
+                            {
                             // A faulted channel cannot carry calls, so the whole push is skipped
                             // instead of failing on the first request.
                             if (accessControlInterfaceClient != null && accessControlInterfaceClient.InnerChannel.State != CommunicationState.Faulted)
@@ -108,6 +110,22 @@ namespace ProtectorNet.Assa.SessionStore
                                 // Saves whatever the calls above tracked on db; if any earlier
                                 // step throws, this line is never reached and nothing is saved.
                                 await db.SaveChangesAsync();
+                            }
+                            }
+                            finally
+                            {
+                                if (accessControlInterfaceClient != null)
+                                {
+                                    if (accessControlInterfaceClient.State == CommunicationState.Faulted)
+                                    {
+                                        accessControlInterfaceClient.Abort();
+                                    }
+                                    else
+                                    {
+                                        try { accessControlInterfaceClient.Close(); }
+                                        catch { accessControlInterfaceClient.Abort(); }
+                                    }
+                                }
                             }
                         }
                     }
