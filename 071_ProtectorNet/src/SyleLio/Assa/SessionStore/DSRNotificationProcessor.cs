@@ -115,7 +115,7 @@ namespace ProtectorNet.Assa.SessionStore
 				var dsrs = await db.AssaDSR.FilterSoftDeleted().ToListAsync();
 				foreach (var assaDSR in dsrs)
 				{
-					if (!assaDSR.ShowEvents) return "No Events";
+					if (!assaDSR.ShowEvents) continue;
 					// A gateway with no connection for this tenant and address is skipped, and the
 					// loop moves on to the next one.
 					var connection = _odysseyDSRLink.GetDSRConnection(tenantId, assaDSR.DSRAddress);
@@ -251,8 +251,8 @@ namespace ProtectorNet.Assa.SessionStore
 						// unlock notification is sent either way.
 						if (card is not null)
 						{
-							await _panelDataManager.LastAccessGranted(tenantId, card.Id, _localTime.ToUniversalTime());
-							await _panelDataManager.LastCardSwiped(tenantId, card.Id, _localTime.ToUniversalTime());
+							await _panelDataManager.LastAccessGranted(tenantId, card.Id, utctime);
+							await _panelDataManager.LastCardSwiped(tenantId, card.Id, utctime);
 						}
 						break;
 					// Three outcomes. A card credential gives CARD_INVALID with site code, card
@@ -280,7 +280,7 @@ namespace ProtectorNet.Assa.SessionStore
 							.AddReader(door.InsideReader));
 						if (card is not null)
 						{
-							await _panelDataManager.LastCardSwiped(tenantId, card.Id, _localTime.ToUniversalTime());
+							await _panelDataManager.LastCardSwiped(tenantId, card.Id, utctime);
 
 						}
 						break;
