@@ -40,7 +40,7 @@ namespace ProtectorNet.WebAPI.Common.Middleware
                 _logger.LogError(valEx.InnerException?.StackTrace ?? valEx.StackTrace);
                 // Message is the first validation message, or null when there are none; each
                 // entry's field name is its first member name.
-                var response = new { ResponseStatus = new { ErrorErrorCode = "valError", Message = valEx.ValidationResults.Select(a => a.ErrorMessage).FirstOrDefault(), Errors = valEx.ValidationResults.Select(a => new { ErrorCode = "valError", FieldName = a.MemberNames.FirstOrDefault(), Message = a.ErrorMessage }) } };
+                var response = new { ResponseStatus = new { ErrorCode = "valError", Message = valEx.ValidationResults.Select(a => a.ErrorMessage).FirstOrDefault(), Errors = valEx.ValidationResults.Select(a => new { ErrorCode = "valError", FieldName = a.MemberNames.FirstOrDefault(), Message = a.ErrorMessage }) } };
                 await context.Response.WriteAsync(JsonConvert.SerializeObject(response));
                 return;
             }
