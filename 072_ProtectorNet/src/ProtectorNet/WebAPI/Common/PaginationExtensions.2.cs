@@ -23,18 +23,26 @@ namespace ProtectorNet.WebAPI.Common
             if (perPage <= 0)
                 perPage = int.MaxValue;
 
-            return query.HandleOrderBy(orderBy).Skip((pageNum - 1) * perPage).Take(perPage);
+            var skip = (int)System.Math.Min((long)(pageNum - 1) * perPage, int.MaxValue);
+            return query.HandleOrderBy(orderBy).Skip(skip).Take(perPage);
         }
 
         /// <summary>
-        /// Each string is parsed by System.Linq.Dynamic.Core, and every call re-sorts the query.
+        /// Each string is parsed by System.Linq.Dynamic.Core; the first sorts the query and each later one sorts within it.
         /// Page values are not clamped, so page 0 gives a negative Skip.
         /// </summary>
         public static IQueryable<T> ApplyPagination<T>(this IQueryable<T> query, int currentPage, int pageSize, params string[] orderBys)
         {
+            IOrderedQueryable<T> ordered = null;
             foreach (var item in orderBys)
             {
-                query = DynamicQueryableExtensions.OrderBy(query, item);
+                ordered = ordered == null
+                    ? DynamicQueryableExtensions.OrderBy(query, item)
+                    : DynamicQueryableExtensions.ThenBy(ordered, item);
+            }
+            if (ordered != null)
+            {
+                query = ordered;
             }
 
             query = query

@@ -22,7 +22,8 @@ namespace ProtectorNet.WebAPI.Common
             // at 20 per page skips 40 and takes 20.
             pageNum = pageNum > 0 ? pageNum : 1;
             perPage = perPage > 0 ? perPage : int.MaxValue;
-            var result = query.HandleOrderBy(orderBy).Skip((pageNum - 1) * perPage).Take(perPage);
+            var skip = (int)System.Math.Min((long)(pageNum - 1) * perPage, int.MaxValue);
+            var result = query.HandleOrderBy(orderBy).Skip(skip).Take(perPage);
             return result;
         }
 
@@ -32,9 +33,16 @@ namespace ProtectorNet.WebAPI.Common
             int pageSize,
             params string[] orderBys)
         {
+            IOrderedQueryable<T> ordered = null;
             foreach (var ord in orderBys)
             {
-                query = DynamicQueryableExtensions.OrderBy(query, ord);
+                ordered = ordered == null
+                    ? DynamicQueryableExtensions.OrderBy(query, ord)
+                    : DynamicQueryableExtensions.ThenBy(ordered, ord);
+            }
+            if (ordered != null)
+            {
+                query = ordered;
             }
 
             query = query.Skip((currentPage - 1) * pageSize)
