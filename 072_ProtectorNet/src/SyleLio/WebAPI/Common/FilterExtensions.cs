@@ -282,9 +282,11 @@ public static class FilterExtensions
         // Add the GUIDs to the list and get it's expression node
         var values = value.Split("|").Select(e => (TV)Convert.ChangeType(e, typeof(TV))).ToList();
         var list = Expression.Constant(values);
-        var miContains = typeof(List<TV>).GetMethod("All", new Type[] { typeof(TV) });
+        var miContains = typeof(Enumerable).GetMethods().First(m => m.Name == "All" && m.GetParameters().Length == 2).MakeGenericMethod(typeof(TV));
+        var item = Expression.Parameter(typeof(TV), "v");
+        var predicate = Expression.Lambda<Func<TV, bool>>(Expression.Equal(item, left), item);
 
-        return Expression.Lambda<Func<T, bool>>(Expression.Call(list, miContains, left), param);
+        return Expression.Lambda<Func<T, bool>>(Expression.Call(miContains, list, predicate), param);
     }
 
     /// <summary>
