@@ -70,7 +70,7 @@ namespace ProtectorNet.Email.Template
             
             // Only Subject, Body and Name are copied onto the tracked save, so any other fields on
             // the incoming object are ignored.
-            var s = template.Saves?.Where(x => x.Id == save.Id).SingleOrDefault()!;
+            var s = template.Saves?.Where(x => x.Id == save.Id).SingleOrDefault() ?? throw new KeyNotFoundException();
             s.Subject = save.Subject;
             s.Body = save.Body;
             s.Name = save.Name;
@@ -186,7 +186,7 @@ namespace ProtectorNet.Email.Template
                temp.ContentId = inline;
             }
 
-            m.Sender = new MailboxAddress("", from);
+            m.From.Add(new MailboxAddress("", from));
 
             m.To.Add(new MailboxAddress("", to));
             // This comes after the loop because ToMessageBody packages the HTML with the linked
