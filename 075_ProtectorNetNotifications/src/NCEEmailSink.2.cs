@@ -200,11 +200,15 @@ namespace ProtectorNet.Notifications
 
             if (emailConfig != null)
             {
-                var message = new MailMessage();
+                using (var message = new MailMessage())
+                {
                 message.From = new MailAddress(emailConfig.ReplyAddress);
                 message.Subject = Vendor.ProductName + ": " + Enums.ResourceManager.GetString("StateId_" + msg.Notification.NotificationType);
                 message.IsBodyHtml = true;
-                message.Body = await BuildEmailBody(msg.TenantId, msg);
+                var body = await BuildEmailBody(msg.TenantId, msg);
+                if (body == null)
+                    return true;
+                message.Body = body;
 
                 // Recipients go on Bcc so they do not see each other's addresses.
                 foreach (var address in msg.Recepients)
@@ -224,6 +228,7 @@ namespace ProtectorNet.Notifications
                     {
                         _log.LogError(e, "Failure to send email message");
                     }
+                }
                 }
             }
 
@@ -349,8 +354,7 @@ namespace ProtectorNet.Notifications
                 </body>
                 </html>";
 
-                // A failed build is logged and returns null, so the message is still sent with an
-                // empty body.
+                // A failed build is logged and returns null, so no message is sent.
                 return template;
             }
             catch (Exception e)
