@@ -152,11 +152,14 @@ namespace ProtectorNet.Notifications
                         else
                         {
                             var adminList = await _dataManager.GetAdminsByPartition(tenantId, notification.PartitionId);
-                            // Every key other than "_system" must parse as an integer or int.Parse
-                            // throws here; administrators named in any rule result, allow or deny,
-                            // are excluded from the partition list, since their own entry decides
-                            // for them.
-                            var exceptionList = ruleResults.Keys.Where(e => e != "_system").Select(e => int.Parse(e));
+                            // Every key ranked before "_system", and every deny key, must parse as
+                            // an integer or int.Parse throws here; those administrators are
+                            // excluded from the partition list, since their own entry decides for
+                            // them.
+                            var exceptionList = ruleResults.OrderBy(e => e.Value.RulePriority)
+                                .TakeWhile(e => e.Key != "_system")
+                                .Concat(ruleResults.Where(e => e.Key != "_system" && e.Value.IsDenyRule))
+                                .Select(e => int.Parse(e.Key));
                             // The same address can end up in the list twice if an administrator
                             // was added by an earlier entry; duplicates are passed on to Bcc as
                             // they are.

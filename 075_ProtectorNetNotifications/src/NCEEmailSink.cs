@@ -179,12 +179,14 @@ namespace ProtectorNet.Notifications
 
                         var adminList = await _dataManager.GetAdminsByPartition(wrapper.TenantId, wrapper.Notification.PartitionId);
                         
-                        // Every key other than "_system" is parsed with int.Parse, so a
-                        // non-numeric key throws here. The query is deferred and is re-evaluated
-                        // on each Contains call below.
+                        // Every key ranked before "_system", and every deny key, is parsed with
+                        // int.Parse, so a non-numeric key throws here. The query is deferred and is
+                        // re-evaluated on each Contains call below.
                         var exceptionList=  wrapper.RuleResults.Results[SinkType]
-                            .Keys.Where(e => e != "_system")
-                            .Select(e => int.Parse(e));
+                            .OrderBy(e => e.Value.RulePriority)
+                            .TakeWhile(e => e.Key != "_system")
+                            .Concat(wrapper.RuleResults.Results[SinkType].Where(e => e.Key != "_system" && e.Value.IsDenyRule))
+                            .Select(e => int.Parse(e.Key));
 
                         // Example: rule "12" deny at priority 1, rule "7" allow at priority 2, and
                         // "_system" allow at priority 5. Admin 7 is added by its own rule. Then
@@ -232,6 +234,8 @@ namespace ProtectorNet.Notifications
                 mimeMessage.Subject = $"{Vendor.ProductName}: {Enums.ResourceManager.GetString("StateId_" + msg.Wrapper.Notification.NotificationType)}";
 
                 var emailBody = await BuildEmailBody(msg.Wrapper.TenantId, msg);
+                if (emailBody == null)
+                    return false;
 
                 var builder = new BodyBuilder()
                 {
