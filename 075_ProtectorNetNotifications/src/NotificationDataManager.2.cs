@@ -37,7 +37,7 @@ namespace ProtectorNet.Notifications
             if (cachedResult != null)
                 return cachedResult;
 
-            var db = await _dbLocator.LocateDatabase(tenantId);
+            using var db = await _dbLocator.LocateDatabase(tenantId);
             var customer = await _databaseOperations.QueryCustomer(db.Database.GetDbConnection(), customerId);
 
             // Misses are not cached, so a missing customer is queried again on every call.
@@ -55,7 +55,7 @@ namespace ProtectorNet.Notifications
             if (cachedResult != null)
                 return cachedResult;
 
-            var db = await _dbLocator.LocateDatabase(tenantId);
+            using var db = await _dbLocator.LocateDatabase(tenantId);
             var admin = await _databaseOperations.QueryAdministrator(db.Database.GetDbConnection(), administratorId);
 
             if (admin != null)
@@ -74,7 +74,7 @@ namespace ProtectorNet.Notifications
             if (cachedResult != null)
                 return cachedResult;
 
-            var db = await _dbLocator.LocateDatabase(tenantId);
+            using var db = await _dbLocator.LocateDatabase(tenantId);
             var admins = await _databaseOperations.QueryAdminsitratorsByPartition(db.Database.GetDbConnection(), partitionId);
 
             if (admins != null)
