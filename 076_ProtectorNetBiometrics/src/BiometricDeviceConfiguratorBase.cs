@@ -201,6 +201,12 @@ namespace ProtectorNet.Biometrics
 
                         foreach (var device in job.Devices)
                         {
+                            if (job.CancelRequested)
+                                break;
+
+                            // Keeps the active id alive for as long as the run goes on.
+                            _memoryCache.Set(ActiveKey(tenantId, job.IntegationId), job.JobId, TimeSpan.FromHours(1));
+
                             var dev = await db.BiometricDevices
     .Where(b => b.DeviceId == device.DeviceId)
 
@@ -216,7 +222,7 @@ namespace ProtectorNet.Biometrics
                                 // anyone polling the job see which reader is being worked on.
                                 _memoryCache.Set(JobKey(tenantId, job.IntegationId, job.JobId), job, TimeSpan.FromHours(1));
 
-                                await ConfigureSingleDeviceAsync(tenantId, device.DeviceId, device.DeviceName,dev.Model, integrator);
+                                await ConfigureSingleDeviceAsync(tenantId, device.DeviceId, device.DeviceName,dev?.Model, integrator);
 
                                 device.Status = DeviceJobState.Succeeded;
 
