@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Method = RestSharp.Method;
 using System.Collections.Generic;
@@ -16,15 +17,15 @@ using System.Linq;
 namespace ProtectorNet.STID.Server
 {
 	/// <summary>
-	/// The OAuth flag is shared state on a singleton: each call to GetAccessToken overwrites it, so
-	/// concurrent calls with different token kinds can route each other to the wrong port or header
-	/// scheme.
+	/// The OAuth flag is shared state on a singleton, so a lock is held from GetAccessToken until the
+	/// matching ApiCall completes, and concurrent calls are handled one at a time.
 	/// </summary>
 	public class StidServer : IStidServer
     {
         private readonly string StidServerAddress;
         private readonly string StidServerAddressOauth;
         private bool OAuth = false;
+        private readonly SemaphoreSlim OAuthLock = new SemaphoreSlim(1, 1);
 
 		public StidServer()
 		{
@@ -167,6 +168,8 @@ namespace ProtectorNet.STID.Server
 		//------------------------------------------------------------------
 		private async Task<T> ApiCall<T>(string route, HttpMethod method = null, object body = null, string authToken = null)
 		{
+			try
+			{
 			// A new HttpClient is created and disposed for every call, and each request has a
 			// 30-second timeout.
 			using var http = new HttpClient();
@@ -206,6 +209,11 @@ namespace ProtectorNet.STID.Server
 			// An empty or "null" body deserializes to null (default for T), which is returned to
 			// the caller unchecked.
 			return JsonConvert.DeserializeObject<T>(strResults);
+			}
+			finally
+			{
+				OAuthLock.Release();
+			}
 		}
 
 		/// <summary>
@@ -215,6 +223,9 @@ namespace ProtectorNet.STID.Server
 		/// </summary>
 		private async Task<string> GetAccessToken(string accessToken)
 		{
+			await OAuthLock.WaitAsync();
+			try
+			{
 			if (!accessToken.Contains("::"))
 			{
 				OAuth = false;
@@ -231,7 +242,7 @@ namespace ProtectorNet.STID.Server
 				{ "grant_type", "client_credentials" },
 				{ "scope", "global" }
 			};
-			var client = new RestClient(options)
+			using var client = new RestClient(options)
 			{
                 Authenticator = new HttpBasicAuthenticator(userName, password)
             };
@@ -266,6 +277,12 @@ namespace ProtectorNet.STID.Server
 			// port 9092 and the Bearer header until a legacy token resets it.
 			OAuth = true;
 			return tokenResponse.AccessToken;
+			}
+			catch
+			{
+				OAuthLock.Release();
+				throw;
+			}
 		}
 	}
 
