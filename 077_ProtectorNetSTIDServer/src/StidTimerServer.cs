@@ -4,7 +4,7 @@
  * multi-tenant mode, gets a ten-minute visitor timer. That timer revokes expired ActiveVisitorPass
  * cards and stops itself once none remain. Tenants with pending OrangePass cards get a timer that
  * copies provider-assigned numbers onto those cards and enables them. Visitor timers are tracked
- * per tenant in a dictionary, while orange timers share one flag across all tenants.
+ * per tenant in a dictionary, and orange timers are tracked per tenant in another.
  */
 using Microsoft.EntityFrameworkCore;
 using ProtectorNet.Db;
@@ -34,11 +34,16 @@ namespace ProtectorNet.STID.Server
         private readonly TenantSTidServer _stidServer;
         private readonly ILogger<StidTimerServer> _logger;
         /// <summary>
-        /// One flag for every tenant. SetOrangeTimer creates nothing while it is true; it turns
-        /// true only when a tick of UpdateOrangeCardNumber starts and false when that tick disposes
-        /// its timer.
+        /// One flag for every tenant. It turns true only when a tick of UpdateOrangeCardNumber
+        /// starts and false when that tick disposes its timer.
         /// </summary>
         private bool _orangeTimerRunning = false;
+
+        /// <summary>
+        /// Per tenant, holds an entry while an orange timer is live. SetOrangeTimer creates a timer
+        /// only when it adds the entry, and the timer removes it when it disposes itself.
+        /// </summary>
+        private readonly ConcurrentDictionary<Guid, bool> _orangeTimerStatus = new ConcurrentDictionary<Guid, bool>();
 
         public StidTimerServer(ILogger<StidTimerServer> logger, ITenantDatabaseLocator databaseLocator, IMultiTenantConfigurationManager multiTenantConfigurationManager, TenantSTidServer stidServer)
         {
@@ -110,7 +115,7 @@ namespace ProtectorNet.STID.Server
 
         public void SetOrangeTimer(Guid tenantId)
         {
-            if (!_orangeTimerRunning)
+            if (_orangeTimerStatus.TryAdd(tenantId, true))
             {
                 System.Timers.Timer _timer = new System.Timers.Timer();
                 _timer.Interval = 60000; //1 minute in miliseconds
@@ -206,8 +211,8 @@ namespace ProtectorNet.STID.Server
 
         public async Task UpdateOrangeCardNumber(Object sender, System.Timers.ElapsedEventArgs e, System.Timers.Timer timer, Guid tenantId)
         {
-            // Setting the shared flag on each tick keeps SetOrangeTimer from creating another
-            // orange timer for any tenant while this one lives.
+            // The shared flag is set on each tick; the per-tenant entry keeps SetOrangeTimer from
+            // creating another orange timer for this tenant while this one lives.
             _orangeTimerRunning = true;
             try
             {
@@ -230,6 +235,7 @@ namespace ProtectorNet.STID.Server
                         timer.Stop();
                         timer.Dispose();
                         _orangeTimerRunning = false;
+                        _orangeTimerStatus.TryRemove(tenantId, out _);
                         return;
                     }
 
@@ -258,12 +264,11 @@ namespace ProtectorNet.STID.Server
                                 }
                                 // An empty PrivateorStidId leaves the card pending for a later
                                 // tick.
-                                if (res.PrivateorStidId != "")
+                                if (!string.IsNullOrEmpty(res.PrivateorStidId) && int.TryParse(res.PrivateorStidId, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out int cardNumber))
                                 {
                                     // The id is read as hexadecimal, so "1A2B" becomes 6699.
-                                    // Non-hex text throws, aborting the tick before
-                                    // SaveChangesAsync, so nothing matched in this tick is saved.
-                                    dbCard.CardNumber = int.Parse(res.PrivateorStidId, NumberStyles.HexNumber);
+                                    // Text that cannot be read leaves the card pending.
+                                    dbCard.CardNumber = cardNumber;
                                     dbCard.Disabled = false;
                                 }
                             }
@@ -282,6 +287,7 @@ namespace ProtectorNet.STID.Server
                         timer.Stop();
                         timer.Dispose();
                         _orangeTimerRunning = false;
+                        _orangeTimerStatus.TryRemove(tenantId, out _);
                     }
                     else
                     {
