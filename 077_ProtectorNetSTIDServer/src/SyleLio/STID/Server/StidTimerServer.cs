@@ -24,6 +24,7 @@ namespace ProtectorNet.STID.Server
         private readonly IStidServer _stidServer;
         private readonly ILogger<StidTimerServer> _logger;
         private bool _orangeTimerRunning = false;
+        private readonly ConcurrentDictionary<Guid, bool> _orangeTimerStatus = new ConcurrentDictionary<Guid, bool>();
 
         public StidTimerServer(ILogger<StidTimerServer> logger, ITenantDatabaseLocator databaseLocator,
             IMultiTenantConfigurationManager multiTenantConfigurationManager, IStidServer stidServer)
@@ -170,9 +171,9 @@ namespace ProtectorNet.STID.Server
 
         public void SetOrangeTimer(Guid tenantId)
         {
-            // This flag is shared by all tenants; while one tenant's timer runs, another tenant
-            // with pending cards gets no timer here.
-            if (_orangeTimerRunning == false)
+            // Only the call that adds the tenant's entry creates a timer; the timer removes it when
+            // it disposes itself.
+            if (_orangeTimerStatus.TryAdd(tenantId, true))
             {
                 var _timer = new System.Timers.Timer();
                 _timer.Interval = 60000;
@@ -184,9 +185,6 @@ namespace ProtectorNet.STID.Server
 
         public async Task UpdateOrangeCardNumber(object sender, ElapsedEventArgs e, System.Timers.Timer timer, Guid tenantId)
         {
-            // The flag is raised only when the first tick fires, not when the timer is created, so
-            // several tenants started together can each create their own timer before any flag is
-            // set.
             _orangeTimerRunning = true;
             try
             {
@@ -198,11 +196,13 @@ namespace ProtectorNet.STID.Server
 
                 var customer = await dbCtx.Customers.FirstOrDefaultAsync();
 
-                if (cards.Count == 0)
+                // Without a customer row there is no access token to poll with, so the timer stops.
+                if (cards.Count == 0 || customer == null)
                 {
                     timer.Stop();
                     timer.Dispose();
                     _orangeTimerRunning = false;
+                    _orangeTimerStatus.TryRemove(tenantId, out _);
                 }
                 else
                 {
@@ -223,13 +223,12 @@ namespace ProtectorNet.STID.Server
                                 {
                                     // An empty number means the card is not issued yet, so it
                                     // stays disabled and is polled again on the next tick.
-                                    if (result.PrivateorStidId != "")
+                                    if (!string.IsNullOrEmpty(result.PrivateorStidId) && Int32.TryParse(result.PrivateorStidId, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out int cardNumber))
                                     {
                                         // The issued number is read as hexadecimal, so "1A2B" is
-                                        // stored as 6699; a value above 7FFFFFFF or with non-hex
-                                        // characters throws, which the catch below logs and the
-                                        // rest of this pass, including the save, is skipped.
-                                        card.CardNumber = Int32.Parse(result.PrivateorStidId, System.Globalization.NumberStyles.HexNumber);
+                                        // stored as 6699; text that cannot be read leaves the card
+                                        // pending.
+                                        card.CardNumber = cardNumber;
                                         card.Disabled = false;
                                     }
                                 }
@@ -250,6 +249,7 @@ namespace ProtectorNet.STID.Server
                         timer.Stop();
                         timer.Dispose();
                         _orangeTimerRunning = false;
+                        _orangeTimerStatus.TryRemove(tenantId, out _);
                     }
                     else
                     {
