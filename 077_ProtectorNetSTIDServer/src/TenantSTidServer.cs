@@ -102,9 +102,14 @@ public class TenantSTidServer {
     /// </summary>
     public void UpdateCredentials(Guid tenantId, string newVal) {
         if (!_tokens.TryGetValue(tenantId, out TenantStidToken? token)) return;
-        token.APIKey = newVal;
-        token.IsOAuth = !string.IsNullOrEmpty(newVal) && newVal.Contains("::");
-        token.Expiry = null;
+        token.Semaphore.Wait();
+        try {
+            token.APIKey = newVal;
+            token.IsOAuth = !string.IsNullOrEmpty(newVal) && newVal.Contains("::");
+            token.Expiry = null;
+        } finally {
+            token.Semaphore.Release();
+        }
     }
 
     /// <summary>
