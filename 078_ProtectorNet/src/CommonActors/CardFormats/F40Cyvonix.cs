@@ -3,7 +3,7 @@
  * number are scattered through it, some repeated inverted, among ten check bits, each derived from
  * a pair of card bits. Encode builds the layout as a 40-character binary string and packs it into
  * five bytes, most significant first. Decode picks the site and card bits out of fixed byte
- * positions and ignores the inverted copies and check bits.
+ * positions, flipping back bits stored only inverted, and ignores the other copies and check bits.
  */
 namespace ProtectorNet.CommonActors.CardFormats
 {
@@ -17,9 +17,9 @@ namespace ProtectorNet.CommonActors.CardFormats
 
         public override uint? FixedSiteCode => null;
 
-        public override int SiteCodeRange => 0xFFFF;
+        public override int SiteCodeRange => 0xFF;
 
-        public override int CardNumberRange => int.MaxValue;
+        public override int CardNumberRange => 0xFFFF;
 
         public override byte[] Encode(uint siteCode, long cardNumber)
         {
@@ -106,19 +106,20 @@ namespace ProtectorNet.CommonActors.CardFormats
 
         /// <summary>
         /// There is no length check, so fewer than five bytes throws IndexOutOfRangeException.
-        /// Decode reads the bytes in the reverse order of Encode's output: Encode puts card bit 0
-        /// at mask 0x08 of its first byte, and Decode reads it from data[4] &amp; 0x08.
+        /// Decode's table reads the bytes in the reverse order of Encode's output, so it turns them
+        /// round first: Encode puts card bit 0 at mask 0x08 of its first byte, read as data[4] &amp; 0x08.
         /// </summary>
         public override Tuple<uint, long> Decode(byte[] data)
         {
             // Desktop K40 Wiegand Key Card Decoder
+            data = new[] { data[4], data[3], data[2], data[1], data[0] };
 
             uint siteCode = 0;
             if ((data[3] & 0x10) != 0) siteCode = 1;
             if ((data[2] & 0x40) != 0) siteCode = siteCode | 2;
             if ((data[1] & 0x02) != 0) siteCode = siteCode | 4;
             if ((data[4] & 0x40) != 0) siteCode = siteCode | 8;
-            if ((data[4] & 0x80) != 0) siteCode = siteCode | 0x10;
+            if ((data[4] & 0x80) == 0) siteCode = siteCode | 0x10;
             if ((data[0] & 0x04) != 0) siteCode = siteCode | 0x20;
             if ((data[2] & 0x01) != 0) siteCode = siteCode | 0x40;
             if ((data[3] & 0x80) != 0) siteCode = siteCode | 0x80;
@@ -126,7 +127,7 @@ namespace ProtectorNet.CommonActors.CardFormats
             long cardCode = 0;
             if ((data[4] & 0x08) != 0)
                 cardCode = 1;
-            if ((data[3] & 0x40) != 0)
+            if ((data[3] & 0x40) == 0)
                 cardCode = cardCode | 2;
             if ((data[2] & 0x04) != 0)
                 cardCode = cardCode | 4;
@@ -140,9 +141,9 @@ namespace ProtectorNet.CommonActors.CardFormats
                 cardCode = cardCode | 0x40;
             if ((data[4] & 0x01) != 0)
                 cardCode = cardCode | 0x80;
-            if ((data[2] & 0x20) != 0)
+            if ((data[2] & 0x20) == 0)
                 cardCode = cardCode | 0x100;
-            if ((data[2] & 0x08) != 0)
+            if ((data[2] & 0x08) == 0)
                 cardCode = cardCode | 0x200;
             if ((data[3] & 0x08) != 0)
                 cardCode = cardCode | 0x400;
@@ -150,7 +151,7 @@ namespace ProtectorNet.CommonActors.CardFormats
                 cardCode = cardCode | 0x800;
             if ((data[1] & 0x20) != 0)
                 cardCode = cardCode | 0x1000;
-            if ((data[4] & 0x20) != 0)
+            if ((data[4] & 0x20) == 0)
                 cardCode = cardCode | 0x2000;
             if ((data[4] & 0x04) != 0)
                 cardCode = cardCode | 0x4000;
