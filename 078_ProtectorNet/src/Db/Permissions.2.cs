@@ -196,7 +196,7 @@ namespace ProtectorNet.Db
         /// The view_EngageSites is required for this.<br />
         /// Permission to Edit an EngageSite.
         /// </summary>
-        [Permission(PermissionScope.Actor, PermissionCategory.System, PermissionActor.EngageSite, "eye")]
+        [Permission(PermissionScope.Actor, PermissionCategory.System, PermissionActor.EngageSite, "pencil-alt")]
         Edit_EngageSites,
 
         /// <summary>
