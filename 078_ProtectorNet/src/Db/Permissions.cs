@@ -209,7 +209,7 @@ public enum Permissions
     /// </summary>
     [Permission(PermissionScope.Partition, PermissionCategory.System, PermissionActor.EngageSite, "plus")]
     Add_EngageSites,
-    [Permission(PermissionScope.Actor, PermissionCategory.System, PermissionActor.EngageSite, "eye")]
+    [Permission(PermissionScope.Actor, PermissionCategory.System, PermissionActor.EngageSite, "pencil-alt")]
     Edit_EngageSites,
     [Permission(PermissionScope.Actor, PermissionCategory.System, PermissionActor.EngageSite, "trash")]
     Delete_EngageSites,
