@@ -29,8 +29,7 @@ namespace ProtectorLibrary.Common.Linking {
 
 		/// <summary>
 		/// Setting null deletes an existing key, and setting null on a missing key does nothing. A
-		/// stored empty string counts as missing, so writing again adds a second row instead of
-		/// updating.
+		/// stored empty string counts as present, so writing again updates it.
 		/// </summary>
 		public virtual async Task SetGlobalVariable(Guid tenantId, int partitionId, string key, object obj) {
 			var db = await _dbLocator.LocateDatabase(tenantId);
@@ -38,7 +37,7 @@ namespace ProtectorLibrary.Common.Linking {
 			// The lookup picks between update, delete and add; it and the write that follows are
 			// separate calls, so two concurrent writers can both add.
 			var keyInDb = await _databaseOperations.ACE_GetGlobalVariable<string>(connection, partitionId, key);
-			if (!string.IsNullOrEmpty(keyInDb)) {
+			if (keyInDb != null) {
 				if (obj == null) await _databaseOperations.ACE_DeleteGlobalVariable(connection, partitionId, key);
 				else await _databaseOperations.ACE_UpdateGlobalVariable(connection, partitionId, key, obj.ToString());
 			}
