@@ -114,7 +114,7 @@ namespace ProtectorNet.ACE.ActionVariables
         {
             // With wrapStringInQuotes, strings are single-quoted for script use unless this
             // pattern matches them.
-            var looksLikeANumberRegex = new Regex(@"^-?\\d*(\\.\\d+)?$");
+            var looksLikeANumberRegex = new Regex(@"^-?\d*(\.\d+)?$");
             // Recursion stops after three extra passes, and the text is returned as it stands.
             if(recursionDepth > Max_Recursion_Depth)
                 return expression;
@@ -130,25 +130,25 @@ namespace ProtectorNet.ACE.ActionVariables
                     expr = expr.Substring("LastResult.".Length);
                     var val = await context.GetLastResultVariable(expr);
                     if (val is string && wrapStringInQuotes && !looksLikeANumberRegex.Match((string)val).Success)
-                        val = "'" + val?.ToString() + "'";
+                        val = "'" + val?.ToString().Replace("\\", "\\\\").Replace("'", "\\'") + "'";
                     result = result.ReplaceFirst(match.Value, val == null ? string.Empty : val.ToString());
                 } else if(expr.StartsWith("Global.", StringComparison.CurrentCultureIgnoreCase)) {
                     expr = expr.Substring(("Global.".Length));
                     var val = await _globalVariableManager.GetGlobalVariable(context.TenantId, context.PartitionId, expr);
                     if (val is string && wrapStringInQuotes && !looksLikeANumberRegex.Match((string)val).Success)
-                        val = "'" + val?.ToString() + "'";
+                        val = "'" + val?.ToString().Replace("\\", "\\\\").Replace("'", "\\'") + "'";
                     result = result.ReplaceFirst(match.Value, val == null ? string.Empty : val.ToString());
                 } else if(expr.StartsWith("Session.", StringComparison.CurrentCultureIgnoreCase)) {
                     expr = expr.Substring(("Session.".Length));
                     var val = await context.GetSessionVariable(expr);
                     if (val is string && wrapStringInQuotes && !looksLikeANumberRegex.Match((string)val).Success)
-                        val = "'" + val?.ToString() + "'";
+                        val = "'" + val?.ToString().Replace("\\", "\\\\").Replace("'", "\\'") + "'";
                     result = result.ReplaceFirst(match.Value, val == null ? string.Empty : val.ToString());
                 } else if(expr.StartsWith("Trigger.", StringComparison.CurrentCultureIgnoreCase)) {
                     expr = expr.Substring(("Trigger.".Length));
                     var val = context.GetTriggerVariable(expr);
                     if (val is string && wrapStringInQuotes && !looksLikeANumberRegex.Match((string)val).Success)
-                        val = "'" + val?.ToString() + "'";
+                        val = "'" + val?.ToString().Replace("\\", "\\\\").Replace("'", "\\'") + "'";
                     result = result.ReplaceFirst(match.Value, val == null ? string.Empty : val.ToString());
                 }
             }
