@@ -129,8 +129,8 @@ namespace ProtectorNet.ACE.DataManager
                 _collection.Remove(subscription);
                 try
                 {
-                    // Dispose is empty, and any exception from it is swallowed so that removal
-                    // from the list still takes effect.
+                    // Any exception from Dispose is swallowed so that removal from the list
+                    // still takes effect.
                     subscription.Dispose();
                 }
                 catch
@@ -151,6 +151,8 @@ namespace ProtectorNet.ACE.DataManager
 
             public void Dispose()
             {
+                cancelSource.Cancel();
+                cancelSource.Dispose();
             }
 
             internal void Post(IPanelSession session, IPanelEvent panelEvent, DeviceTriggerBase item)
@@ -186,9 +188,8 @@ namespace ProtectorNet.ACE.DataManager
                             itemSource.Complete();
                             return item.Trigger;
                         }
-                        // A 100 ms pause follows every non-matching item. Items keep queuing in
-                        // the buffer meanwhile, so under a high event rate matching lags behind.
-                        await Task.Delay(100);
+                        // Non-matching items are skipped and the next queued item is examined
+                        // at once.
                     }
                     return null;
                 }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default).Unwrap();
