@@ -185,10 +185,10 @@ namespace ProtectorNet.ACE.DocGenerator
             var rangeAttr = prop.GetCustomAttribute<RangeAttribute>();
             if(rangeAttr != null)
             {
-                // The range bounds are boxed values, and a direct int? cast throws unless they are
-                // ints, for example a double range.
-                def.Min = (int?)rangeAttr.Minimum;
-                def.Max = (int?)rangeAttr.Maximum;
+                // The range bounds are boxed values, possibly doubles, so they are converted
+                // before being stored as int.
+                def.Min = (int?)Math.Max(int.MinValue, Math.Min(int.MaxValue, Convert.ToDouble(rangeAttr.Minimum)));
+                def.Max = (int?)Math.Max(int.MinValue, Math.Min(int.MaxValue, Convert.ToDouble(rangeAttr.Maximum)));
             }
 
             // When both attributes are present, StringLength overwrites the Range limits.
@@ -219,7 +219,7 @@ namespace ProtectorNet.ACE.DocGenerator
                 return JSTYPE_STRING;
             else if(type == typeof(string))
                 return JSTYPE_STRING;
-            else if(type.IsPrimitive || (type.IsGenericType && typeof(PrimitiveActionVariable<>) == type.GetGenericTypeDefinition()))
+            else if(type.IsPrimitive || Nullable.GetUnderlyingType(type) != null || type == typeof(DateTime) || type.IsEnum || (type.IsGenericType && typeof(PrimitiveActionVariable<>) == type.GetGenericTypeDefinition()))
             {
                 var numTypes = new []
                 {

@@ -380,9 +380,9 @@ namespace ProtectorNet.ACE.DocGenerator
         }
         /// <summary>
         /// Maps a property type to a script type string, and the order of the checks matters. File
-        /// attachments and plain strings come first and map to string. Primitives and
-        /// PrimitiveActionVariable&lt;T&gt; are then classified by their first generic argument, or
-        /// by themselves when not generic. StringActionVariable, DictionaryActionVariable and
+        /// attachments and plain strings come first and map to string. Primitives, nullables,
+        /// DateTime, enums and PrimitiveActionVariable&lt;T&gt; are then classified by their first
+        /// generic argument, or by themselves when not generic. StringActionVariable, DictionaryActionVariable and
         /// CollectionActionVariable&lt;T&gt; follow, and anything else is object.
         /// </summary>
         private string FormatTypeForJson(Type type)
@@ -399,7 +399,7 @@ namespace ProtectorNet.ACE.DocGenerator
             if (type == typeof(string))
                 return JSTYPE_STRING;
 
-            if (type.IsPrimitive ||
+            if (type.IsPrimitive || Nullable.GetUnderlyingType(type) != null || type == typeof(DateTime) || type.IsEnum ||
                 (type.IsGenericType && typeof(PrimitiveActionVariable<>) == type.GetGenericTypeDefinition()))
             {
                 var numTypes = new[]
@@ -419,8 +419,6 @@ namespace ProtectorNet.ACE.DocGenerator
                 if (boolTypes.Contains(genericArg))
                     return JSTYPE_BOOL;
 
-                // DateTime is not a primitive type, so date is reported only through
-                // PrimitiveActionVariable<>.
                 if (dateTypes.Contains(genericArg))
                     return JSTYPE_DATE;
 
