@@ -49,7 +49,7 @@ namespace ProtectorNet.ACE.Server
             }
 
             _isRunning = true;
-            _log.LogInformation("Action Scheduler started. Max Actions", _config.MaxActionQueueDepth);
+            _log.LogInformation("Action Scheduler started. Max Actions {0}", _config.MaxActionQueueDepth);
             StartProcessing();
         }
 
@@ -93,7 +93,14 @@ namespace ProtectorNet.ACE.Server
                     // concurrently with no limit, and completion order is not queue order.
                     _ = Task.Run(async () =>
                     {
-                        await ProcessItem(action);
+                        try
+                        {
+                            await ProcessItem(action);
+                        }
+                        catch (Exception ex)
+                        {
+                            _log.LogError(ex, "Error Processing");
+                        }
                     });
                 }
             });
