@@ -37,9 +37,16 @@ namespace ProtectorNet.ACE.Server
                     trigger.Interval == null || trigger.Interval <= 0 ? TimeSpan.Zero : TimeSpan.FromMinutes((double)trigger.Interval), TaskType.Linking,
                     new Action<ITaskManagerHandle>(async (handle) =>
                     {
-                        using var scope = _serviceScopeFactory.CreateScope();
-                        var linkingManager = scope.ServiceProvider.GetRequiredService<ILinkingManager>();
-                        await linkingManager.TriggerSystem(tenantId, trigger.CustomerId, trigger.PartitionId, trigger.ActionPlanId, trigger.Logging, SystemTriggers.System);
+                        try
+                        {
+                            using var scope = _serviceScopeFactory.CreateScope();
+                            var linkingManager = scope.ServiceProvider.GetRequiredService<ILinkingManager>();
+                            await linkingManager.TriggerSystem(tenantId, trigger.CustomerId, trigger.PartitionId, trigger.ActionPlanId, trigger.Logging, SystemTriggers.System);
+                        }
+                        catch (Exception ex)
+                        {
+                            _logger.LogError("Failed to run trigger timer: {0}", ex.Message);
+                        }
                     }));
             }catch(Exception ex)
             {

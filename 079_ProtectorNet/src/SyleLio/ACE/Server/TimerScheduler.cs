@@ -46,11 +46,18 @@ namespace ProtectorNet.ACE.Server
                 {
                     // A new scope per firing gives each run its own scoped services, which are
                     // disposed when the run ends.
-                    using (IServiceScope scope = _serviceScopeFactory.CreateScope())
+                    try
                     {
-                        ILinkingManager linkingManager = scope.ServiceProvider.GetRequiredService<ILinkingManager>();
+                        using (IServiceScope scope = _serviceScopeFactory.CreateScope())
+                        {
+                            ILinkingManager linkingManager = scope.ServiceProvider.GetRequiredService<ILinkingManager>();
 
-                        await linkingManager.TriggerSystem(tenantId, trigger.CustomerId, trigger.PartitionId, trigger.ActionPlanId, trigger.Logging, SystemTriggers.System);
+                            await linkingManager.TriggerSystem(tenantId, trigger.CustomerId, trigger.PartitionId, trigger.ActionPlanId, trigger.Logging, SystemTriggers.System);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.LogError("Failed to run trigger timer: {0}", ex.Message);
                     }
                 });
             }
