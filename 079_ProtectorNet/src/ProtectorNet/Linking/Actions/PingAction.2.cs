@@ -116,7 +116,7 @@ namespace ProtectorNet.Linking.Actions
             {
                 public async Task<PingResult> SendPingAsync(string address)
                 {
-                    var pingSender = new Ping();
+                    using var pingSender = new Ping();
                     // Uses the Ping overload without a timeout, so the wait length is whatever
                     // that overload applies.
                     var result = await pingSender.SendPingAsync(address);
