@@ -122,7 +122,7 @@ public class PingAction : ActionBase
             {
                 // A new Ping is made for every call and sent with the library's default timeout;
                 // RoundtripTime is in milliseconds.
-                Ping        pingSender = new Ping();
+                using Ping  pingSender = new Ping();
                 PingReply   result     = await pingSender.SendPingAsync(address);
                 return new PingResult(result.Status, result.RoundtripTime);
             }
