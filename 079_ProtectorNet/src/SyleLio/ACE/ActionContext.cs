@@ -119,7 +119,7 @@ namespace ProtectorNet.ACE
                 var rawVal = await GetSessionVariable(item.Key);
                 if (rawVal is string)
                 {
-                    if (!_variableParser.IsExpression((string)rawVal))
+                    if (_variableParser.IsExpression((string)rawVal))
                     {
                         var asString = await _variableParser.GetExpressionAsString(this, (string)rawVal);
                         // Values that expand to null or empty are left out of the result.
