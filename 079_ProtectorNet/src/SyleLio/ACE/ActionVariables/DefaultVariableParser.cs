@@ -156,12 +156,12 @@ namespace ProtectorNet.ACE.ActionVariables
             var variableName = match.Groups[0].Value.Substring(2, match.Groups[0].Value.Length - 3);
             object val = null;
 
-            // Only LastResult. and Session. names are looked up here, and the name passed on still
-            // carries its prefix.
+            // Only LastResult. and Session. names are looked up here, and the prefix is removed
+            // before the lookup.
             if (variableName.StartsWith("LastResult.", StringComparison.OrdinalIgnoreCase))
-                val = await context.GetLastResultVariable(variableName);
+                val = await context.GetLastResultVariable(variableName.Substring("LastResult.".Length));
             else if (variableName.StartsWith("Session.", StringComparison.OrdinalIgnoreCase))
-                val = await context.GetSessionVariable(variableName);
+                val = await context.GetSessionVariable(variableName.Substring("Session.".Length));
 
             if (val != null)
                 return (T) val;
