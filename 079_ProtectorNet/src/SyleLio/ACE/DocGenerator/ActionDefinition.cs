@@ -227,12 +227,11 @@ namespace ProtectorNet.ACE.DocGenerator
             foreach (var prop in properties)
                 parameters.Add(ParseActionParameter(prop));
 
-            // The second OrderBy re-sorts the whole list, and LINQ sorting is stable. The
-            // effective order is therefore Priority, then Required with false before true, then
-            // Name, with SectionPriority breaking only complete ties.
+            // The effective order is SectionPriority, then Priority, then Required with false
+            // before true, then Name.
             actionDef.Parameters = parameters
                 .OrderBy(a => a.SectionPriority)
-                .OrderBy(a => a.Priority)
+                .ThenBy(a => a.Priority)
                 .ThenBy(a => a.Required)
                 .ThenBy(a => a.Name)
                 .ToList();
@@ -356,8 +355,8 @@ namespace ProtectorNet.ACE.DocGenerator
             // The Range bounds are cast to int, so the limits are stored as whole numbers.
             var rangeAttribute = prop.GetCustomAttribute<RangeAttribute>();
             if (rangeAttribute != null) {
-                parameterDef.Min = (int)rangeAttribute.Minimum;
-                parameterDef.Max = (int)rangeAttribute.Maximum;
+                parameterDef.Min = (int)Convert.ToDouble(rangeAttribute.Minimum);
+                parameterDef.Max = (int)Convert.ToDouble(rangeAttribute.Maximum);
             }
 
             // This runs after Range, so a StringLength attribute overwrites any Range limits, and
