@@ -60,7 +60,7 @@ namespace ProtectorNet.ACE.Server
                 return;
             }
             _isRunning = true;
-            _log.LogInformation("Action Scheduler started. Max Actions", _config.MaxActionQueueDepth);
+            _log.LogInformation("Action Scheduler started. Max Actions {0}", _config.MaxActionQueueDepth);
             StartProcessing();
         }
 
@@ -108,7 +108,14 @@ namespace ProtectorNet.ACE.Server
                     // concurrently. Branches of one plan can overlap and may finish in any order.
                     _ = Task.Run(async () =>
                     {
-                        await ProcessItem(actionWrapper);
+                        try
+                        {
+                            await ProcessItem(actionWrapper);
+                        }
+                        catch (Exception ex)
+                        {
+                            _log.LogError(ex, "Error Processing");
+                        }
                     });
                 }
             });
