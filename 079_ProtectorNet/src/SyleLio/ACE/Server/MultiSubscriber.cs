@@ -67,7 +67,7 @@ namespace ProtectorNet.ACE.Server
                             break;
                         }
 
-                        var item = await itemSource.ReceiveAsync();
+                        var item = await itemSource.ReceiveAsync(cancelSource.Token);
 
                         if (await compareFunc(item.Session, item.PanelEvent, item.Trigger))
                         {
@@ -93,6 +93,7 @@ namespace ProtectorNet.ACE.Server
                 else
                 {
                     source.Unsubscribe(this);
+                    cancelSource.Cancel();
                     return null;
                 }
             }
