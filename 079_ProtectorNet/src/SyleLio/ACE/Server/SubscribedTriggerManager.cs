@@ -104,8 +104,8 @@ namespace ProtectorNet.ACE.Server
             MultiSubscriber collection = _tenantCacheClient.GetOrAdd(tenantId, CACHE_ENTRY_KEY, () => new MultiSubscriber());
             
             // Panel triggers use the panel's own id and name. panelEvent may be null here, in
-            // which case the time falls back to the time provider's UtcNow.
-            collection.Publish(session, panelEvent, new PanelTrigger(session, panel.Id, panel.Id, panel.Name, status, panelEvent?.EventDate.LocalDateTime ?? _timeProvider.UtcNow()));
+            // which case the time falls back to the time provider's UtcNow, converted to local time.
+            collection.Publish(session, panelEvent, new PanelTrigger(session, panel.Id, panel.Id, panel.Name, status, panelEvent?.EventDate.LocalDateTime ?? _timeProvider.UtcNow().ToLocalTime()));
         }
     }
 }
