@@ -27,7 +27,7 @@ namespace ProtectorNet.ACE.Triggers
         {
             AlarmServerId = session.RENBELIXServerId;
             AlarmServerName = session.Name;
-            DeviceType = ACETriggerType.CameraIntegrator;
+            DeviceType = ACETriggerType.AlarmServer;
             StartedOn = DateTime.UtcNow;
             OccurredOn = notification?.OccuredOnLocal ?? DateTime.Now;
             TriggerType = trigger;
