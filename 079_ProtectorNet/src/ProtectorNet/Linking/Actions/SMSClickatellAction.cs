@@ -143,12 +143,12 @@ namespace ProtectorNet.Linking.Actions
                     FormatMessage(message),
                     address);
 
-                var msg = new HttpRequestMessage(HttpMethod.Get, fullUri);
+                using var msg = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
                 var sender = senderFactory.Create();
                 // Each send gets a fresh cookie container, and the action's Timeout is passed
                 // through, which matches SupportsTimeout being true.
-                var result = await sender.SendAsync(msg, new CookieContainer(), false, Timeout);
+                using var result = await sender.SendAsync(msg, new CookieContainer(), false, Timeout);
 
                 // Only the HTTP status is checked. A 2xx response whose body reports an API error
                 // still counts as success.

@@ -110,18 +110,18 @@ namespace ProtectorNet.Linking.Actions
                     new KeyValuePair<string, string>("Body", await Message.GetValue(context))
                 };
 
-                FormUrlEncodedContent content = new FormUrlEncodedContent(postData);
+                using FormUrlEncodedContent content = new FormUrlEncodedContent(postData);
 
                 var sender = senderFactory.Create();
 
-                HttpRequestMessage msg = new HttpRequestMessage(HttpMethod.Post, fullUri);
+                using HttpRequestMessage msg = new HttpRequestMessage(HttpMethod.Post, fullUri);
 
                 // The request carries its own FormUrlEncodedContent built from postData; the
                 // content variable above is not attached to it.
                 msg.Content = new FormUrlEncodedContent(postData);
                 // AccountSid and AuthToken are read again here and passed as the credential, so a
                 // bound value is resolved once for the URI and once for the credential.
-                var result = await sender.SendAsync(msg, new CookieContainer(), false, Timeout, new NetworkCredential(await AccountSid.GetValue(context), await AuthToken.GetValue (context)));
+                using var result = await sender.SendAsync(msg, new CookieContainer(), false, Timeout, new NetworkCredential(await AccountSid.GetValue(context), await AuthToken.GetValue (context)));
 
                 // Any non-success status code becomes an error result carrying the code, without
                 // reading the response body.
