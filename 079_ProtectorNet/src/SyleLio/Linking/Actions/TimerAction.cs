@@ -44,8 +44,8 @@ namespace ProtectorNet.Linking.Actions
                 if (await Delay.GetValue(context) > 0)
                 {
                     // The delay is read a second time, so a bound value is evaluated twice;
-                    // Task.Delay is called directly rather than through delayHelperFactory.
-                    await Task.Delay(await Delay.GetValue(context));
+                    // the wait goes through delayHelperFactory.
+                    await delayHelperFactory.Create().WaitFor(await Delay.GetValue(context));
                 }
 
                 return ActionResult.Success();
