@@ -17,10 +17,12 @@ namespace ProtectorNet.Utilities {
       if (string.IsNullOrEmpty(language))
         return false;
 
-      if (languages.Count == 0)
-        GetAvailableLanguages();
+      lock (_lock) {
+        if (languages.Count == 0)
+          GetAvailableLanguages();
 
-      return languages.Keys.Contains(language);
+        return languages.Keys.Contains(language);
+      }
     }
 
     public static Dictionary<string, string> GetAvailableLanguages() {
