@@ -1,6 +1,7 @@
 /*
  * Queues work items per scope key, and each key owns an unbounded channel drained by a single
- * consumer task created on that key's first Enqueue. Items for one key therefore run in order, one
+ * consumer task created on that key's first Enqueue; an idle key's entry and consumer are retired
+ * and recreated on its next Enqueue. Items for one key therefore run in order, one
  * at a time, while a shared semaphore limits how many keys run an item at once. Each item gets its
  * own DI scope, and a failure is logged without stopping the consumer. StopAsync completes every
  * channel and waits for the consumers to drain.
@@ -30,6 +31,7 @@ namespace ProtectorNet.Utilities.Queueing
           Channel.CreateUnbounded<ScopedWorkItem>(new UnboundedChannelOptions { SingleReader = true, SingleWriter = false });
 
       public int Started;
+      public bool Retired;
       public Task? ConsumerTask;
     }
 
@@ -58,6 +60,7 @@ namespace ProtectorNet.Utilities.Queueing
     }
 
     public void Enqueue(ScopedWorkItem item) {
+      while (true) {
       var state = _scopes.GetOrAdd(item.ScopeKey, _ => new ScopeState());
 
       // Only the caller that flips Started from 0 to 1 starts the consumer, so concurrent Enqueue
@@ -69,9 +72,14 @@ namespace ProtectorNet.Utilities.Queueing
         state.ConsumerTask = ConsumeScopeAsync(item.ScopeKey, state, token);
       }
       // An unbounded channel refuses writes only after it is completed, as happens in StopAsync.
-      if (!state.WorkChannel.Writer.TryWrite(item))
-        throw new InvalidOperationException("Queue write failed.");
-
+      lock (state) {
+        if (state.Retired)
+          continue;
+        if (!state.WorkChannel.Writer.TryWrite(item))
+          throw new InvalidOperationException("Queue write failed.");
+      }
+      return;
+      }
     }
 
     public async Task StopAsync() {
@@ -115,6 +123,14 @@ namespace ProtectorNet.Utilities.Queueing
             }
           }
 
+          // Retire once idle; Enqueue writes under the same lock, so no item is left unread.
+          lock (state) {
+            if (!reader.TryPeek(out _)) {
+              state.Retired = true;
+              _scopes.TryRemove(new KeyValuePair<string, ScopeState>(scopeKey, state));
+              return;
+            }
+          }
         }
       } catch (OperationCanceledException) when (ct.IsCancellationRequested) {
         // expected
