@@ -86,59 +86,59 @@ namespace ProtectorNet.Holidays.DTO
         {
             new HolidayObject
             {
-                // Each value is a late-November date that changes from year to year. Keep entries
+                // Each value is a third-Monday-in-February date that changes from year to year. Keep entries
                 // as one per year, so that index order matches year order like the other lists.
-                Date = "11-25",
+                Date = "02-21",
                 Year = "2022"
             },
             new HolidayObject
             {
-                Date = "11-24",
+                Date = "02-20",
                 Year = "2023"
             },
             new HolidayObject
             {
-                Date = "11-22",
+                Date = "02-19",
                 Year = "2024"
             },
             new HolidayObject
             {
-                Date = "11-28",
+                Date = "02-17",
                 Year = "2025"
             },
             new HolidayObject
             {
-                Date = "11-27",
+                Date = "02-16",
                 Year = "2026"
             },
             new HolidayObject
             {
-                Date = "11-26",
+                Date = "02-15",
                 Year = "2027"
             },
             new HolidayObject
             {
-                Date = "11-24",
+                Date = "02-21",
                 Year = "2028"
             },
             new HolidayObject
             {
-                Date = "11-23",
+                Date = "02-19",
                 Year = "2029"
             },
             new HolidayObject
             {
-                Date = "11-22",
+                Date = "02-18",
                 Year = "2030"
             },
             new HolidayObject
             {
-                Date = "11-28",
+                Date = "02-17",
                 Year = "2031"
             },
             new HolidayObject
             {
-                Date = "11-26",
+                Date = "02-16",
                 Year = "2032"
             }
         };
