@@ -158,7 +158,7 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "12-15", Year = "2025"},
                 new HolidayObject() { Date = "12-05", Year = "2026"},
                 new HolidayObject() { Date = "12-25", Year = "2027"},
-                new HolidayObject() { Date = "12-14", Year = "2028"},
+                new HolidayObject() { Date = "12-13", Year = "2028"},
                 new HolidayObject() { Date = "12-02", Year = "2029"},
                 new HolidayObject() { Date = "12-21", Year = "2030"},
                 new HolidayObject() { Date = "12-10", Year = "2031"},
@@ -172,14 +172,14 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "12-16", Year = "2025"},
                 new HolidayObject() { Date = "12-06", Year = "2026"},
                 new HolidayObject() { Date = "12-26", Year = "2027"},
-                new HolidayObject() { Date = "12-15", Year = "2028"},
+                new HolidayObject() { Date = "12-14", Year = "2028"},
                 new HolidayObject() { Date = "12-03", Year = "2029"},
                 new HolidayObject() { Date = "12-22", Year = "2030"},
                 new HolidayObject() { Date = "12-11", Year = "2031"},
                 new HolidayObject() { Date = "12-29", Year = "2032"},
             };
             // The Atzeret and Torah lists overlap in date with ShminiAtzeret and SimchatTorah for
-            // many years. For example, AtzeretDay2 and ShminiAtzeret both hold 10-07 for 2023. A
+            // every year. For example, AtzeretDay2 and ShminiAtzeret both hold 10-07 for 2023. A
             // date check across all lists can therefore match more than one list, and any count of
             // holidays per day must allow for that.
             AtzeretDay1 = new List<HolidayObject>()
@@ -194,7 +194,7 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "09-30", Year = "2029"},
                 new HolidayObject() { Date = "10-18", Year = "2030"},
                 new HolidayObject() { Date = "10-08", Year = "2031"},
-                new HolidayObject() { Date = "10-26", Year = "2032"},
+                new HolidayObject() { Date = "09-26", Year = "2032"},
             };
             AtzeretDay2 = new List<HolidayObject>()
             {
@@ -208,9 +208,9 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "10-01", Year = "2029"},
                 new HolidayObject() { Date = "10-19", Year = "2030"},
                 new HolidayObject() { Date = "10-09", Year = "2031"},
-                new HolidayObject() { Date = "10-27", Year = "2032"},
+                new HolidayObject() { Date = "09-27", Year = "2032"},
             };
-            // TorahDay1 and SimchatTorah share dates in several years. For example, 2023 is 10-08
+            // TorahDay1 and SimchatTorah share dates in every year. For example, 2023 is 10-08
             // in both.
             TorahDay1 = new List<HolidayObject>()
             {
@@ -224,7 +224,7 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "10-02", Year = "2029"},
                 new HolidayObject() { Date = "10-20", Year = "2030"},
                 new HolidayObject() { Date = "10-10", Year = "2031"},
-                new HolidayObject() { Date = "10-28", Year = "2032"},
+                new HolidayObject() { Date = "09-28", Year = "2032"},
             };
             TorahDay2 = new List<HolidayObject>()
             {
@@ -238,9 +238,9 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "10-03", Year = "2029"},
                 new HolidayObject() { Date = "10-21", Year = "2030"},
                 new HolidayObject() { Date = "10-11", Year = "2031"},
-                new HolidayObject() { Date = "10-29", Year = "2032"},
+                new HolidayObject() { Date = "09-29", Year = "2032"},
             };
-            // The Shavuot lists mostly hold consecutive days per year. For example, 2022 is 06-04,
+            // The Shavuot lists hold consecutive days per year. For example, 2022 is 06-04,
             // 06-05 and 06-06.
             ShavuotDay1 = new List<HolidayObject>()
             {
@@ -262,7 +262,7 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "05-26", Year = "2023"},
                 new HolidayObject() { Date = "06-12", Year = "2024"},
                 new HolidayObject() { Date = "06-02", Year = "2025"},
-                new HolidayObject() { Date = "05-23", Year = "2026"},
+                new HolidayObject() { Date = "05-22", Year = "2026"},
                 new HolidayObject() { Date = "06-11", Year = "2027"},
                 new HolidayObject() { Date = "05-31", Year = "2028"},
                 new HolidayObject() { Date = "05-20", Year = "2029"},
@@ -276,7 +276,7 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "05-27", Year = "2023"},
                 new HolidayObject() { Date = "06-13", Year = "2024"},
                 new HolidayObject() { Date = "06-03", Year = "2025"},
-                new HolidayObject() { Date = "05-24", Year = "2026"},
+                new HolidayObject() { Date = "05-23", Year = "2026"},
                 new HolidayObject() { Date = "06-12", Year = "2027"},
                 new HolidayObject() { Date = "06-01", Year = "2028"},
                 new HolidayObject() { Date = "05-21", Year = "2029"},
@@ -420,7 +420,7 @@ namespace ProtectorNet.Holidays.DTO
             // example, 2029 is 02-28, 03-01 and 03-02, which crosses the month boundary.
             ErevPurim = new List<HolidayObject>()
             {
-                new HolidayObject() { Date = "04-17", Year = "2022"},
+                new HolidayObject() { Date = "03-16", Year = "2022"},
                 new HolidayObject() { Date = "03-06", Year = "2023"},
                 new HolidayObject() { Date = "03-23", Year = "2024"},
                 new HolidayObject() { Date = "03-13", Year = "2025"},
@@ -434,7 +434,7 @@ namespace ProtectorNet.Holidays.DTO
             };
             Purim = new List<HolidayObject>()
             {
-                new HolidayObject() { Date = "04-18", Year = "2022"},
+                new HolidayObject() { Date = "03-17", Year = "2022"},
                 new HolidayObject() { Date = "03-07", Year = "2023"},
                 new HolidayObject() { Date = "03-24", Year = "2024"},
                 new HolidayObject() { Date = "03-14", Year = "2025"},
@@ -448,7 +448,7 @@ namespace ProtectorNet.Holidays.DTO
             };
             ShushanPurim = new List<HolidayObject>()
             {
-                new HolidayObject() { Date = "04-19", Year = "2022"},
+                new HolidayObject() { Date = "03-18", Year = "2022"},
                 new HolidayObject() { Date = "03-08", Year = "2023"},
                 new HolidayObject() { Date = "03-25", Year = "2024"},
                 new HolidayObject() { Date = "03-15", Year = "2025"},
@@ -464,12 +464,12 @@ namespace ProtectorNet.Holidays.DTO
             // 07-31 then 08-01, which crosses from July into August.
             ErevTishaBAv = new List<HolidayObject>()
             {
-                new HolidayObject() { Date = "04-17", Year = "2022"},
+                new HolidayObject() { Date = "08-06", Year = "2022"},
                 new HolidayObject() { Date = "07-26", Year = "2023"},
                 new HolidayObject() { Date = "08-12", Year = "2024"},
                 new HolidayObject() { Date = "08-02", Year = "2025"},
                 new HolidayObject() { Date = "07-22", Year = "2026"},
-                new HolidayObject() { Date = "08-01", Year = "2027"},
+                new HolidayObject() { Date = "08-11", Year = "2027"},
                 new HolidayObject() { Date = "07-31", Year = "2028"},
                 new HolidayObject() { Date = "07-21", Year = "2029"},
                 new HolidayObject() { Date = "08-07", Year = "2030"},
@@ -478,23 +478,23 @@ namespace ProtectorNet.Holidays.DTO
             };
             TishaBAv = new List<HolidayObject>()
             {
-                new HolidayObject() { Date = "04-17", Year = "2022"},
+                new HolidayObject() { Date = "08-07", Year = "2022"},
                 new HolidayObject() { Date = "07-27", Year = "2023"},
                 new HolidayObject() { Date = "08-13", Year = "2024"},
                 new HolidayObject() { Date = "08-03", Year = "2025"},
                 new HolidayObject() { Date = "07-23", Year = "2026"},
-                new HolidayObject() { Date = "08-02", Year = "2027"},
+                new HolidayObject() { Date = "08-12", Year = "2027"},
                 new HolidayObject() { Date = "08-01", Year = "2028"},
                 new HolidayObject() { Date = "07-22", Year = "2029"},
                 new HolidayObject() { Date = "08-08", Year = "2030"},
                 new HolidayObject() { Date = "07-29", Year = "2031"},
                 new HolidayObject() { Date = "07-18", Year = "2032"},
             };
-            // ErevSukkot falls one day before SukkotDay1 for most years. For example, 2023 is
+            // ErevSukkot falls one day before SukkotDay1 for each year. For example, 2023 is
             // 09-29 then 09-30.
             ErevSukkot = new List<HolidayObject>()
             {
-                new HolidayObject() { Date = "04-17", Year = "2022"},
+                new HolidayObject() { Date = "10-09", Year = "2022"},
                 new HolidayObject() { Date = "09-29", Year = "2023"},
                 new HolidayObject() { Date = "10-16", Year = "2024"},
                 new HolidayObject() { Date = "10-06", Year = "2025"},
@@ -506,11 +506,11 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "10-01", Year = "2031"},
                 new HolidayObject() { Date = "09-19", Year = "2032"},
             };
-            // The seven Sukkot lists mostly step one day at a time per year. For example, 2023
+            // The seven Sukkot lists step one day at a time per year. For example, 2023
             // runs 09-30 to 10-06, crossing from September into October.
             SukkotDay1 = new List<HolidayObject>()
             {
-                new HolidayObject() { Date = "04-17", Year = "2022"},
+                new HolidayObject() { Date = "10-10", Year = "2022"},
                 new HolidayObject() { Date = "09-30", Year = "2023"},
                 new HolidayObject() { Date = "10-17", Year = "2024"},
                 new HolidayObject() { Date = "10-07", Year = "2025"},
@@ -524,7 +524,7 @@ namespace ProtectorNet.Holidays.DTO
             };
             SukkotDay2 = new List<HolidayObject>()
             {
-                new HolidayObject() { Date = "04-17", Year = "2022"},
+                new HolidayObject() { Date = "10-11", Year = "2022"},
                 new HolidayObject() { Date = "10-01", Year = "2023"},
                 new HolidayObject() { Date = "10-18", Year = "2024"},
                 new HolidayObject() { Date = "10-08", Year = "2025"},
@@ -532,13 +532,13 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "10-17", Year = "2027"},
                 new HolidayObject() { Date = "10-06", Year = "2028"},
                 new HolidayObject() { Date = "09-25", Year = "2029"},
-                new HolidayObject() { Date = "10-14", Year = "2030"},
-                new HolidayObject() { Date = "10-04", Year = "2031"},
+                new HolidayObject() { Date = "10-13", Year = "2030"},
+                new HolidayObject() { Date = "10-03", Year = "2031"},
                 new HolidayObject() { Date = "09-21", Year = "2032"},
             };
             SukkotDay3 = new List<HolidayObject>()
             {
-                new HolidayObject() { Date = "04-17", Year = "2022"},
+                new HolidayObject() { Date = "10-12", Year = "2022"},
                 new HolidayObject() { Date = "10-02", Year = "2023"},
                 new HolidayObject() { Date = "10-19", Year = "2024"},
                 new HolidayObject() { Date = "10-09", Year = "2025"},
@@ -546,13 +546,13 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "10-18", Year = "2027"},
                 new HolidayObject() { Date = "10-07", Year = "2028"},
                 new HolidayObject() { Date = "09-26", Year = "2029"},
-                new HolidayObject() { Date = "10-15", Year = "2030"},
-                new HolidayObject() { Date = "10-05", Year = "2031"},
+                new HolidayObject() { Date = "10-14", Year = "2030"},
+                new HolidayObject() { Date = "10-04", Year = "2031"},
                 new HolidayObject() { Date = "09-22", Year = "2032"},
             };
             SukkotDay4 = new List<HolidayObject>()
             {
-                new HolidayObject() { Date = "04-17", Year = "2022"},
+                new HolidayObject() { Date = "10-13", Year = "2022"},
                 new HolidayObject() { Date = "10-03", Year = "2023"},
                 new HolidayObject() { Date = "10-20", Year = "2024"},
                 new HolidayObject() { Date = "10-10", Year = "2025"},
@@ -560,13 +560,13 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "10-19", Year = "2027"},
                 new HolidayObject() { Date = "10-08", Year = "2028"},
                 new HolidayObject() { Date = "09-27", Year = "2029"},
-                new HolidayObject() { Date = "10-16", Year = "2030"},
-                new HolidayObject() { Date = "10-06", Year = "2031"},
+                new HolidayObject() { Date = "10-15", Year = "2030"},
+                new HolidayObject() { Date = "10-05", Year = "2031"},
                 new HolidayObject() { Date = "09-23", Year = "2032"},
             };
             SukkotDay5 = new List<HolidayObject>()
             {
-                new HolidayObject() { Date = "04-17", Year = "2022"},
+                new HolidayObject() { Date = "10-14", Year = "2022"},
                 new HolidayObject() { Date = "10-04", Year = "2023"},
                 new HolidayObject() { Date = "10-21", Year = "2024"},
                 new HolidayObject() { Date = "10-11", Year = "2025"},
@@ -574,13 +574,13 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "10-20", Year = "2027"},
                 new HolidayObject() { Date = "10-09", Year = "2028"},
                 new HolidayObject() { Date = "09-28", Year = "2029"},
-                new HolidayObject() { Date = "10-17", Year = "2030"},
-                new HolidayObject() { Date = "10-07", Year = "2031"},
+                new HolidayObject() { Date = "10-16", Year = "2030"},
+                new HolidayObject() { Date = "10-06", Year = "2031"},
                 new HolidayObject() { Date = "09-24", Year = "2032"},
             };
             SukkotDay6 = new List<HolidayObject>()
             {
-                new HolidayObject() { Date = "04-17", Year = "2022"},
+                new HolidayObject() { Date = "10-15", Year = "2022"},
                 new HolidayObject() { Date = "10-05", Year = "2023"},
                 new HolidayObject() { Date = "10-22", Year = "2024"},
                 new HolidayObject() { Date = "10-12", Year = "2025"},
@@ -588,13 +588,13 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "10-21", Year = "2027"},
                 new HolidayObject() { Date = "10-10", Year = "2028"},
                 new HolidayObject() { Date = "09-29", Year = "2029"},
-                new HolidayObject() { Date = "10-18", Year = "2030"},
-                new HolidayObject() { Date = "10-08", Year = "2031"},
+                new HolidayObject() { Date = "10-17", Year = "2030"},
+                new HolidayObject() { Date = "10-07", Year = "2031"},
                 new HolidayObject() { Date = "09-25", Year = "2032"},
             };
             SukkotDay7 = new List<HolidayObject>()
             {
-                new HolidayObject() { Date = "04-17", Year = "2022"},
+                new HolidayObject() { Date = "10-16", Year = "2022"},
                 new HolidayObject() { Date = "10-06", Year = "2023"},
                 new HolidayObject() { Date = "10-23", Year = "2024"},
                 new HolidayObject() { Date = "10-13", Year = "2025"},
@@ -602,15 +602,15 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "10-22", Year = "2027"},
                 new HolidayObject() { Date = "10-11", Year = "2028"},
                 new HolidayObject() { Date = "09-30", Year = "2029"},
-                new HolidayObject() { Date = "10-19", Year = "2030"},
-                new HolidayObject() { Date = "10-09", Year = "2031"},
+                new HolidayObject() { Date = "10-18", Year = "2030"},
+                new HolidayObject() { Date = "10-08", Year = "2031"},
                 new HolidayObject() { Date = "09-26", Year = "2032"},
             };
-            // ShminiAtzeret mostly falls one day after SukkotDay7 for the same year. For example,
+            // ShminiAtzeret falls one day after SukkotDay7 for the same year. For example,
             // 2024 is 10-23 then 10-24.
             ShminiAtzeret = new List<HolidayObject>()
             {
-                new HolidayObject() { Date = "04-17", Year = "2022"},
+                new HolidayObject() { Date = "10-17", Year = "2022"},
                 new HolidayObject() { Date = "10-07", Year = "2023"},
                 new HolidayObject() { Date = "10-24", Year = "2024"},
                 new HolidayObject() { Date = "10-14", Year = "2025"},
@@ -618,15 +618,15 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "10-23", Year = "2027"},
                 new HolidayObject() { Date = "10-12", Year = "2028"},
                 new HolidayObject() { Date = "10-01", Year = "2029"},
-                new HolidayObject() { Date = "10-20", Year = "2030"},
-                new HolidayObject() { Date = "10-10", Year = "2031"},
+                new HolidayObject() { Date = "10-19", Year = "2030"},
+                new HolidayObject() { Date = "10-09", Year = "2031"},
                 new HolidayObject() { Date = "09-27", Year = "2032"},
             };
-            // SimchatTorah mostly falls one day after ShminiAtzeret. For example, 2025 is 10-14
+            // SimchatTorah falls one day after ShminiAtzeret. For example, 2025 is 10-14
             // then 10-15.
             SimchatTorah = new List<HolidayObject>()
             {
-                new HolidayObject() { Date = "04-17", Year = "2022"},
+                new HolidayObject() { Date = "10-18", Year = "2022"},
                 new HolidayObject() { Date = "10-08", Year = "2023"},
                 new HolidayObject() { Date = "10-25", Year = "2024"},
                 new HolidayObject() { Date = "10-15", Year = "2025"},
@@ -634,8 +634,8 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date = "10-24", Year = "2027"},
                 new HolidayObject() { Date = "10-13", Year = "2028"},
                 new HolidayObject() { Date = "10-02", Year = "2029"},
-                new HolidayObject() { Date = "10-21", Year = "2030"},
-                new HolidayObject() { Date = "10-11", Year = "2031"},
+                new HolidayObject() { Date = "10-20", Year = "2030"},
+                new HolidayObject() { Date = "10-10", Year = "2031"},
                 new HolidayObject() { Date = "09-28", Year = "2032"},
             };
         }
