@@ -513,11 +513,11 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date="04-15",Year="2031"},
                 new HolidayObject() { Date="04-03",Year="2032"}};
 
-            // First of three consecutive Purim days. From 2023 on, the rows fall in late February
+            // First of three consecutive Purim days. From 2022 on, the rows fall in late February
             // or March. For 2029 the row is 02-28, the last day of February in a year that is not
             // a leap year, so the 2029 Purim row must be 03-01.
             ErevPurim = new List<HolidayObject>() {
-                new HolidayObject() { Date="04-17",Year="2022"},
+                new HolidayObject() { Date="03-16",Year="2022"},
                 new HolidayObject() { Date="03-06",Year="2023"},
                 new HolidayObject() { Date="03-23",Year="2024"},
                 new HolidayObject() { Date="03-13",Year="2025"},
@@ -533,7 +533,7 @@ namespace ProtectorNet.Holidays.DTO
             // February 2029 has twenty-eight days. In 2032, a leap year, all three days stay in
             // February: 02-25, 02-26 and 02-27.
             Purim = new List<HolidayObject>() {
-                new HolidayObject() { Date="04-18",Year="2022"},
+                new HolidayObject() { Date="03-17",Year="2022"},
                 new HolidayObject() { Date="03-07",Year="2023"},
                 new HolidayObject() { Date="03-24",Year="2024"},
                 new HolidayObject() { Date="03-14",Year="2025"},
@@ -548,7 +548,7 @@ namespace ProtectorNet.Holidays.DTO
             // Each row is the day after Purim for the same year. For 2023, 03-07 becomes 03-08,
             // and for 2032, 02-26 becomes 02-27.
             ShushanPurim = new List<HolidayObject>() {
-                new HolidayObject() { Date="04-19",Year="2022"},
+                new HolidayObject() { Date="03-18",Year="2022"},
                 new HolidayObject() { Date="03-08",Year="2023"},
                 new HolidayObject() { Date="03-25",Year="2024"},
                 new HolidayObject() { Date="03-15",Year="2025"},
@@ -560,10 +560,10 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date="03-10",Year="2031"},
                 new HolidayObject() { Date="02-27",Year="2032"}};
 
-            // Each row is the day before TishaBAv for the same year. From 2023 on, every row falls
+            // Each row is the day before TishaBAv for the same year. From 2022 on, every row falls
             // in late July or August. For 2028 the row is 07-31, the last July day.
             ErevTishaBAv = new List<HolidayObject>() {
-                new HolidayObject() { Date="04-17",Year="2022"},
+                new HolidayObject() { Date="08-06",Year="2022"},
                 new HolidayObject() { Date="07-26",Year="2023"},
                 new HolidayObject() { Date="08-12",Year="2024"},
                 new HolidayObject() { Date="08-02",Year="2025"},
@@ -579,7 +579,7 @@ namespace ProtectorNet.Holidays.DTO
             // 07-31 is 08-01, so the two lists can fall in different months. For 2023, 07-26
             // becomes 07-27.
             TishaBAv = new List<HolidayObject>() {
-                new HolidayObject() { Date="04-17",Year="2022"},
+                new HolidayObject() { Date="08-07",Year="2022"},
                 new HolidayObject() { Date="07-27",Year="2023"},
                 new HolidayObject() { Date="08-13",Year="2024"},
                 new HolidayObject() { Date="08-03",Year="2025"},
@@ -593,7 +593,7 @@ namespace ProtectorNet.Holidays.DTO
             // Each row is the day before SukkotDay1 for the same year. For 2023, 09-29 comes
             // before 09-30, and for 2024, 10-16 comes before 10-17.
             ErevSukkot = new List<HolidayObject>() {
-                new HolidayObject() { Date="04-17",Year="2022"},
+                new HolidayObject() { Date="10-09",Year="2022"},
                 new HolidayObject() { Date="09-29",Year="2023"},
                 new HolidayObject() { Date="10-16",Year="2024"},
                 new HolidayObject() { Date="10-06",Year="2025"},
@@ -605,11 +605,11 @@ namespace ProtectorNet.Holidays.DTO
                 new HolidayObject() { Date="10-01",Year="2031"},
                 new HolidayObject() { Date="09-19",Year="2032"}};
 
-            // From 2023 on, each row falls fifteen days after RoshHashanaDay1 of the same year.
+            // From 2022 on, each row falls fifteen days after RoshHashanaDay1 of the same year.
             // For 2025, 09-22 plus eight days reaches 09-30, and seven more gives 10-07. For 2032,
             // 09-05 plus fifteen days gives 09-20.
             SukkotDay1 =     new List<HolidayObject>() {
-                new HolidayObject() { Date="04-17",Year="2022"},
+                new HolidayObject() { Date="10-10",Year="2022"},
                 new HolidayObject() { Date="09-30",Year="2023"},
                 new HolidayObject() { Date="10-17",Year="2024"},
                 new HolidayObject() { Date="10-07",Year="2025"},
@@ -624,7 +624,7 @@ namespace ProtectorNet.Holidays.DTO
             // Each row is one day after SukkotDay1 for the same year. For 2023, 09-30 is the last
             // September day, so the row here is 10-01.
             SukkotDay2 =     new List<HolidayObject>() {
-                new HolidayObject() { Date="04-17",Year="2022"},
+                new HolidayObject() { Date="10-11",Year="2022"},
                 new HolidayObject() { Date="10-01",Year="2023"},
                 new HolidayObject() { Date="10-18",Year="2024"},
                 new HolidayObject() { Date="10-08",Year="2025"},
@@ -639,7 +639,7 @@ namespace ProtectorNet.Holidays.DTO
             // Each row is one day after SukkotDay2 for the same year. For 2029 this gives 09-26,
             // and for 2024 it gives 10-19.
             SukkotDay3 =     new List<HolidayObject>() {
-                new HolidayObject() { Date="04-17",Year="2022"},
+                new HolidayObject() { Date="10-12",Year="2022"},
                 new HolidayObject() { Date="10-02",Year="2023"},
                 new HolidayObject() { Date="10-19",Year="2024"},
                 new HolidayObject() { Date="10-09",Year="2025"},
@@ -654,7 +654,7 @@ namespace ProtectorNet.Holidays.DTO
             // Each row is one day after SukkotDay3 for the same year. For 2026 this gives 09-29,
             // and for 2032 it gives 09-23.
             SukkotDay4 =     new List<HolidayObject>() {
-                new HolidayObject() { Date="04-17",Year="2022"},
+                new HolidayObject() { Date="10-13",Year="2022"},
                 new HolidayObject() { Date="10-03",Year="2023"},
                 new HolidayObject() { Date="10-20",Year="2024"},
                 new HolidayObject() { Date="10-10",Year="2025"},
@@ -669,7 +669,7 @@ namespace ProtectorNet.Holidays.DTO
             // Each row is one day after SukkotDay4 for the same year. For 2026 this gives 09-30,
             // the last September day, so the 2026 row in SukkotDay6 moves to October.
             SukkotDay5 =     new List<HolidayObject>() {
-                new HolidayObject() { Date="04-17",Year="2022"},
+                new HolidayObject() { Date="10-14",Year="2022"},
                 new HolidayObject() { Date="10-04",Year="2023"},
                 new HolidayObject() { Date="10-21",Year="2024"},
                 new HolidayObject() { Date="10-11",Year="2025"},
@@ -684,7 +684,7 @@ namespace ProtectorNet.Holidays.DTO
             // Each row is one day after SukkotDay5 for the same year. The 2026 row is 10-01
             // because September has thirty days. For 2029 the row stays in September at 09-29.
             SukkotDay6 =     new List<HolidayObject>() {
-                new HolidayObject() { Date="04-17",Year="2022"},
+                new HolidayObject() { Date="10-15",Year="2022"},
                 new HolidayObject() { Date="10-05",Year="2023"},
                 new HolidayObject() { Date="10-22",Year="2024"},
                 new HolidayObject() { Date="10-12",Year="2025"},
@@ -699,7 +699,7 @@ namespace ProtectorNet.Holidays.DTO
             // Each row is one day after SukkotDay6 for the same year. For 2029 this gives 09-30,
             // which pushes the 2029 row in ShminiAtzeret to 10-01.
             SukkotDay7 =     new List<HolidayObject>() {
-                new HolidayObject() { Date="04-17",Year="2022"},
+                new HolidayObject() { Date="10-16",Year="2022"},
                 new HolidayObject() { Date="10-06",Year="2023"},
                 new HolidayObject() { Date="10-23",Year="2024"},
                 new HolidayObject() { Date="10-13",Year="2025"},
@@ -714,7 +714,7 @@ namespace ProtectorNet.Holidays.DTO
             // Each row is one day after SukkotDay7 for the same year. For 2029 the day after 09-30
             // is 10-01, and for 2032 the day after 09-26 is 09-27.
             ShminiAtzeret = new List<HolidayObject>() { // - 8th day of Sukkot
-                new HolidayObject() { Date="04-17",Year="2022"},
+                new HolidayObject() { Date="10-17",Year="2022"},
                 new HolidayObject() { Date="10-07",Year="2023"},
                 new HolidayObject() { Date="10-24",Year="2024"},
                 new HolidayObject() { Date="10-14",Year="2025"},
@@ -730,7 +730,7 @@ namespace ProtectorNet.Holidays.DTO
             // eleventh and last day of the Sukkot group. For 2029 this gives 10-02, and for 2032
             // it gives 09-28.
             SimchatTorah =   new List<HolidayObject>() {
-                new HolidayObject() { Date="04-17",Year="2022"},
+                new HolidayObject() { Date="10-18",Year="2022"},
                 new HolidayObject() { Date="10-08",Year="2023"},
                 new HolidayObject() { Date="10-25",Year="2024"},
                 new HolidayObject() { Date="10-15",Year="2025"},
