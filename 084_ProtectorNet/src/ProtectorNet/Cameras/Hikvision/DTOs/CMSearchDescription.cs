@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Serialization;
 
 namespace ProtectorNet.Cameras.Hikvision.DTOs
@@ -35,7 +36,7 @@ namespace ProtectorNet.Cameras.Hikvision.DTOs
             {
                 get
                 {
-                    return StartTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
+                    return StartTime.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
                 }
                 set { }
             }
@@ -46,7 +47,7 @@ namespace ProtectorNet.Cameras.Hikvision.DTOs
             {
                 get
                 {
-                    return EndTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
+                    return EndTime.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
                 }
                 set { }
             }
