@@ -5,7 +5,7 @@
  *   GET /ISAPI/ContentMgmt/InputProxy/channels           the channel list
  *   GET /ISAPI/ContentMgmt/InputProxy/channels/status    every channel online
  *   GET /ISAPI/ContentMgmt/PTZCtrlProxy/channels/N/...   a ResponseStatus: these channels have no PTZ
- *   GET /ISAPI/Streaming/channels/(100+N)/picture        a PNG snapshot of channel N (a solid colour of its own)
+ *   GET /ISAPI/Streaming/channels/(100*N+1)/picture      a PNG snapshot of channel N's main stream (a solid colour of its own)
  * A request without valid credentials gets 401 and a fresh Digest challenge.
  */
 using System.IO.Compression;
@@ -81,7 +81,7 @@ namespace ProtectorNet.Stubs.HikvisionStandIn
                 Xml(context, 200, "<InputProxyChannelStatusList>" + string.Concat(_cameras.Select((_, i) =>
                     $"<InputProxyChannelStatus><id>{i + 1}</id><online>true</online></InputProxyChannelStatus>")) + "</InputProxyChannelStatusList>");
             else if (path.StartsWith("/ISAPI/Streaming/channels/") && path.EndsWith("/picture")
-                && int.TryParse(path.Split('/')[4], out var stream) && stream - 100 is var channel && channel >= 1 && channel <= _cameras.Length)
+                && int.TryParse(path.Split('/')[4], out var stream) && stream % 100 == 1 && stream / 100 is var channel && channel >= 1 && channel <= _cameras.Length)
             {
                 var png = Png(16, 16, (byte)(channel * 70), (byte)(255 - channel * 50), 128);
                 context.Response.ContentType = "image/jpeg";

@@ -28,7 +28,7 @@ namespace ProtectorNet.Cameras.Hikvision
 
         public async Task<byte[]> RetrieveSnapshot(string cameraId, DateTime time)
         {
-            return await ApiCall<byte[]>($"ISAPI/Streaming/channels/{int.Parse(cameraId) + 100}/picture", HttpMethod.Get);
+            return await ApiCall<byte[]>($"ISAPI/Streaming/channels/{int.Parse(cameraId) * 100 + 1}/picture", HttpMethod.Get);
         }
 
 
@@ -90,7 +90,7 @@ namespace ProtectorNet.Cameras.Hikvision
                     {
                         new CMSearchDescription.TrackInfo()
                         {
-                                TrackId = 101
+                                TrackId = int.Parse(cameraId) * 100 + 1
                         }
                     },
                     TimeSpans = new CMSearchDescription.TimeSpanList()
@@ -125,7 +125,7 @@ namespace ProtectorNet.Cameras.Hikvision
             var http = new HttpClient(
                            new HttpClientHandler()
                            {
-                               ServerCertificateCustomValidationCallback = (HttpRequestMessage sender, X509Certificate2 cert, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) => true,
+                               ServerCertificateCustomValidationCallback = (HttpRequestMessage sender, X509Certificate2 cert, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None,
                                Credentials = new CredentialCache
                                {
                                      { new Uri(_integrator.Address),"Digest",new NetworkCredential(_integrator.Username, Encoding.UTF8.GetString(Convert.FromBase64String(_integrator.Password))) }
@@ -178,7 +178,7 @@ namespace ProtectorNet.Cameras.Hikvision
             var http = new HttpClient(
                            new HttpClientHandler()
                            {
-                               ServerCertificateCustomValidationCallback = (HttpRequestMessage sender, X509Certificate2 cert, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) => true,
+                               ServerCertificateCustomValidationCallback = (HttpRequestMessage sender, X509Certificate2 cert, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None,
                                Credentials = new CredentialCache
                                {
                                      { new Uri(_integrator.Address),"Digest",new NetworkCredential(_integrator.Username, Encoding.UTF8.GetString(Convert.FromBase64String(_integrator.Password))) }
