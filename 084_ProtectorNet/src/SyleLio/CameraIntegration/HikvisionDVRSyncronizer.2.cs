@@ -41,7 +41,7 @@ namespace ProtectorNet.CameraIntegration
 
         public async Task<SyncronizerResult> SyncronizeCameras(Guid tenantId, ICameraIntegrator integrator, int maxAttemptsOnFalied = 3, int delayBetweenFailed = 1000, List<string> groups = null)
         {
-            ServicePointManager.ServerCertificateValidationCallback = (a, x, c, v) => { return true; };
+            ServicePointManager.ServerCertificateValidationCallback = (a, x, c, v) => { return v == SslPolicyErrors.None; };
             var syncId = Guid.NewGuid().ToString();
             _log.LogDebug("Attempting to synchronize integrator {0} of type {1}", integrator.Name, integrator.IntegratorType);
             try
