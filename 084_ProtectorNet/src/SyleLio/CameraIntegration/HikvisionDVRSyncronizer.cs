@@ -27,7 +27,6 @@ namespace ProtectorNet.CameraIntegration
         // Cameras
         public async Task<SyncronizerResult> SyncronizeCameras(Guid tenantId, IThirdPartyCameraIntegrator integrator, int maxAttemptsOnFalied = 3, int delayBetweenFailed = 1000, List<string>? groups = null)
         {
-            System.Net.ServicePointManager.ServerCertificateValidationCallback = (a, e, f, @as) => true;
             var syncId = Guid.NewGuid().ToString();
             this._log.LogDebug("Attempting to synchronize integrator {0} of type {1}", integrator.Name, integrator.IntegratorType);
 
