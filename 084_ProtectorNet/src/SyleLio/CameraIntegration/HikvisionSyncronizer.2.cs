@@ -41,7 +41,7 @@ namespace ProtectorNet.CameraIntegration
 
         public async Task<SyncronizerResult> SyncronizeCameras(Guid tenantId, ICameraIntegrator integrator, int maxAttemptsOnFalied = 3, int delayBetweenFailed = 1000, List<string>? groups = null)
         {
-            ServicePointManager.ServerCertificateValidationCallback = (a, x, c, v) => { return true; };
+            ServicePointManager.ServerCertificateValidationCallback = (a, x, c, v) => { return v == SslPolicyErrors.None; };
             var syncId = Guid.NewGuid().ToString();
             _log.LogDebug("Attempting to syncronize integrator {0} of type {1}", integrator.Name, integrator.IntegratorType);
             try
@@ -81,7 +81,7 @@ namespace ProtectorNet.CameraIntegration
                         matchingDbCamera.LastSynced = _timeProvider.Now();
                         matchingDbCamera.SyncFailed = false;
                         matchingDbCamera.LastSyncId = syncId;
-                        matchingDbCamera.CameraState = CameraStates.Online;
+                        matchingDbCamera.CameraState = statusList.InputProxyChannelsStatus.Any(s => s.id == syncCam.id && s.online) ? CameraStates.Online : CameraStates.Unknown;
                         matchingDbCamera.CameraAddress1 = syncCam.id.ToString();
                         matchingDbCamera.CameraAddress2 = syncCam.sourceInputPortDescriptor.ipAddress;
                         matchingDbCamera.CameraInfo1 = "PTZ Camera";
