@@ -27,7 +27,7 @@ namespace ProtectorNet.CameraIntegration
         // Cameras
         public async Task<SyncronizerResult> SyncronizeCameras(Guid tenantId, IThirdPartyCameraIntegrator integrator, int maxAttemptsOnFalied = 3, int delayBetweenFailed = 1000, List<string>? groups = null)
         {
-            System.Net.ServicePointManager.ServerCertificateValidationCallback = (a, e, f, @as) => true;
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = (a, e, f, @as) => @as == System.Net.Security.SslPolicyErrors.None;
             var syncId = Guid.NewGuid().ToString();
             this._log.LogDebug("Attempting to syncronize integrator {0} of type {1}", integrator.Name, integrator.IntegratorType);
 
@@ -46,7 +46,7 @@ namespace ProtectorNet.CameraIntegration
                         var presets = new List<Cameras.Hikvision.DTOs.PTZPreset>();
                         if (await api.SupportsPTZ(syncCam.id.ToString()))
                         {
-                            abilities = Cameras.Abstract.Enums.CameraAbilities.PTZ_PAN | Cameras.Abstract.Enums.CameraAbilities.PTZ_TILT | Cameras.Abstract.Enums.CameraAbilities.PTZ_ZOOM;
+                            abilities = Cameras.Abstract.Enums.CameraAbilities.PTZ_PAN | Cameras.Abstract.Enums.CameraAbilities.PTZ_TILT | Cameras.Abstract.Enums.CameraAbilities.PTZ_ZOOM | Cameras.Abstract.Enums.CameraAbilities.PTZ_PRESET;
                             var list = await api.GetPresets(syncCam.id.ToString());
                             presets = list;
                         }
