@@ -23,7 +23,8 @@ public class EngageWebServerConnectionStarter : IEngageServerConnectionStarter
     {
         var identity = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
         var security = new PipeSecurity();
-        security.AddAccessRule(new PipeAccessRule(identity, PipeAccessRights.ReadWrite | PipeAccessRights.CreateNewInstance, System.Security.AccessControl.AccessControlType.Allow));
+        security.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.ReadWrite | PipeAccessRights.CreateNewInstance, System.Security.AccessControl.AccessControlType.Allow));
+        security.AddAccessRule(new PipeAccessRule(identity, PipeAccessRights.ReadWrite, System.Security.AccessControl.AccessControlType.Allow));
         while (true)
         {
             _logger.LogInformation("Trying to connect to Schlage WebSever RPC As WebServer");
