@@ -66,7 +66,8 @@ namespace ProtectorNet.UserManager
                 {
                     // A passing check returns null, which is ValidationResult.Success, so only
                     // failures are added below.
-                    ValidationResult result = validationAttribute.GetValidationResult(property.GetValue(this), validationContext);
+                    ValidationContext propertyContext = new(this, validationContext, validationContext.Items) { MemberName = property.Name };
+                    ValidationResult result = validationAttribute.GetValidationResult(property.GetValue(this), propertyContext);
                     if (result is not null)
                     {
                         // The property name is put directly in front of the message with no

@@ -95,7 +95,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 {
                     // GetValidationResult returns null when the value passes, so only failures
                     // reach the list.
-                    var result = attribute.GetValidationResult(propInfo.GetValue(this), validationContext);
+                    var result = attribute.GetValidationResult(propInfo.GetValue(this), new ValidationContext(this, validationContext, validationContext.Items) { MemberName = propInfo.Name });
                     if (result != null)
                     {
                         // Prefixes the property name with no separator. For example, a too-long

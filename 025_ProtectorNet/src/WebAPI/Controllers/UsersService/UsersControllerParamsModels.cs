@@ -527,7 +527,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 foreach (ValidationAttribute attribute in attrStack)
                 {
                     //attribute class will know how to validate the value
-                    System.ComponentModel.DataAnnotations.ValidationResult validation = attribute.GetValidationResult(prop.GetValue(this), validationContext);
+                    System.ComponentModel.DataAnnotations.ValidationResult validation = attribute.GetValidationResult(prop.GetValue(this), new ValidationContext(this, validationContext, validationContext.Items) { MemberName = prop.Name });
                     if (validation != null)
                     {
                         //Rename the validation messages to be the name of the field instead of Error_Message
