@@ -216,19 +216,20 @@ namespace ProtectorNet.UserManager
                in this.GetType().GetProperties().Where(e => e.GetCustomAttributes<ValidationAttribute>().Count() > 0))
             {
                 var attrs = prop.GetCustomAttributes<ValidationAttribute>();
+                var propContext = new ValidationContext(this, validationContext, validationContext.Items) { MemberName = prop.Name };
 
                 foreach (var attr in attrs)
                 {
                     // GetValidationResult returns null on success, so only failures reach the
                     // branch below.
-                    var result = attr.GetValidationResult(prop.GetValue(this), validationContext);
+                    var result = attr.GetValidationResult(prop.GetValue(this), propContext);
 
                     if (result != null)
                     {
-                        // The property name is prefixed with no separator. For example, a failure
-                        // on LastName gets a message that starts with "LastName" directly followed
+                        // The property name is prefixed with a separator. For example, a failure
+                        // on LastName gets a message that starts with "LastName: " followed
                         // by the attribute's text.
-                        result.ErrorMessage = prop.Name + result.ErrorMessage;
+                        result.ErrorMessage = prop.Name + ": " + result.ErrorMessage;
                         results.Add(result);
                     }
                 }
