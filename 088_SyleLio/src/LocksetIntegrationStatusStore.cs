@@ -84,7 +84,7 @@ public sealed class LocksetIntegrationStatusStore
     {
         // Iterates over a copied list, so the dictionary can be written while the loop runs.
         foreach (var kv in _gateways.ToList())
-            if (kv.Value.Provider == provider) _gateways[kv.Key] = kv.Value with { IsOnline = false };
+            if (kv.Value.Provider == provider) _gateways.TryUpdate(kv.Key, kv.Value with { IsOnline = false }, kv.Value);
     }
 
     public void RegisterPulse(Guid tenantId, IntegrationKey provider, string gatewayId, string lockId)
