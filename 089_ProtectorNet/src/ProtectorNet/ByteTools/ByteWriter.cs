@@ -51,15 +51,14 @@ namespace ProtectorNet.ByteTools
             try { logger.Finish(); logger.Dispose(); }
             catch { }
 
-            try { if (dataStream != null) { dataStream.Flush(); if (autoDispose) dataStream.Dispose(); } }
-            catch { }
+            if (dataStream != null) { try { dataStream.Flush(); } finally { if (autoDispose) dataStream.Dispose(); } }
         }
         
         public static void WriteTo(Stream stream, bool autoDispose, Action<ByteWriter> action, string logName = null)
         {
             var writer = new ByteWriter(new ByteLoggerConfig(), stream, logName, autoDispose);
-            action.Invoke(writer);
-            writer.Dispose();
+            try { action.Invoke(writer); }
+            finally { writer.Dispose(); }
         }
 
         public long Position => dataStream.Position;
