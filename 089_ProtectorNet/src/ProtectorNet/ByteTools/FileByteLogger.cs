@@ -102,8 +102,9 @@ namespace ProtectorNet.ByteTools
             {
                 try
                 {
+                    Dispose();
                     data = new Tuple<string,string,byte>[maxSize];
-                    var file = $"{outputDir}\\\\{title}-{DateTime.Now.ToString("yyyy_MM_dd_hh_mm_ss")}.html";
+                    var file = $"{outputDir}\\\\{title}-{DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss")}.html";
                     fs = new FileStream(file, FileMode.Create);
                     writer = new StreamWriter(fs);
                     // Write with format arguments fills {0} with the title and {1} with the
