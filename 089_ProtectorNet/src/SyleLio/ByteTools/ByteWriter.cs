@@ -49,13 +49,19 @@ namespace ProtectorNet.ByteTools
             {
                 if (dataStream != null)
                 {
-                    dataStream.Flush();
-                    if (autoDispose) dataStream.Dispose();
+                    try
+                    {
+                        dataStream.Flush();
+                    }
+                    finally
+                    {
+                        if (autoDispose) dataStream.Dispose();
+                    }
                 }
             }
             catch
             {
-
+                throw;
             }
         }
 
@@ -66,8 +72,14 @@ namespace ProtectorNet.ByteTools
         public static void WriteTo(Stream stream, bool autoDispose, Action<ByteWriter> action, string logName = null) 
         { 
             var bw = new ByteWriter(new ByteLoggerConfig(), stream, logName, autoDispose);
-            action(bw);
-            bw.Dispose();
+            try
+            {
+                action(bw);
+            }
+            finally
+            {
+                bw.Dispose();
+            }
         }
 
 
