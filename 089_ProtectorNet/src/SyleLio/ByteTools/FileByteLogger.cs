@@ -98,10 +98,11 @@ namespace ProtectorNet.ByteTools
                 try
                 {
                     data = new Tuple<string, string, byte>[maxSize];
-                    // The timestamp uses 12-hour hh with no AM/PM, so runs twelve hours apart can
-                    // share a file name and overwrite it.
-                    string filePath = outputDir + "\\\\" + title + "-" + DateTime.Now.ToString("yyyy_MM_dd_hh_mm_ss") +
+                    // The timestamp uses 24-hour HH, so runs twelve hours apart get distinct
+                    // file names.
+                    string filePath = outputDir + "\\\\" + title + "-" + DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss") +
                                       ".html";
+                    if (writer != null) writer.Dispose();
                     fs = new FileStream(filePath, FileMode.Create);
                     writer = new StreamWriter(fs);
                     writer.Write(@"<!DOCTYPE html>
