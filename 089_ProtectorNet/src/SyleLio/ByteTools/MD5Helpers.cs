@@ -10,8 +10,9 @@ namespace ProtectorNet.ByteTools
     {
         public static string GetMD5Hash(string input)
         {
-            MD5 md5Hash = MD5.Create();
-            byte[] data = md5Hash.ComputeHash(Encoding.UTF8.GetBytes(input));
+            byte[] data;
+            using (MD5 md5Hash = MD5.Create())
+                data = md5Hash.ComputeHash(Encoding.UTF8.GetBytes(input));
             StringBuilder sBuilder = new StringBuilder();
             for (int i = 0; i < data.Length; i++)
             {
