@@ -109,9 +109,13 @@ public class AdminActivityFactory: IAdminActivityFactory
         // first save.
         if (db.Entry(targetEntity).State == EntityState.Added)
         {
-            await db.SaveChangesAsync();
+            int saved = await db.SaveChangesAsync();
+            if (s == null)
+                return saved;
             s.TargetId = targetEntity.Id;
         }
+        if (s == null)
+            return await db.SaveChangesAsync();
         foreach (var l in _addedLogs)
         {
             l.Parent = s;
@@ -167,7 +171,7 @@ public class AdminActivityFactory: IAdminActivityFactory
             AdministratorId = adminId.Value,
             CustomerId = GetSession()?.CustomerId ?? 1,
             PartitionId = partitionId,
-            IpAddress = _httpContextAccessor.HttpContext?.Connection?.RemoteIpAddress?.MapToIPv4().ToString(),
+            IpAddress = _httpContextAccessor.HttpContext?.Connection?.RemoteIpAddress is { } ip ? (ip.IsIPv4MappedToIPv6 ? ip.MapToIPv4() : ip).ToString() : null,
             ChangedOn = DateTime.UtcNow,
             TargetId = target?.Id ?? 0,
             TargetName = target is Card card? card.DisplayName: target?.Name,
@@ -198,15 +202,15 @@ public class AdminActivityFactory: IAdminActivityFactory
 
     /// <summary>
     /// Reflection-based comparison of two instances. On a DataContract type only DataMember
-    /// properties count. A null property value throws on ToString.
+    /// properties count.
     /// </summary>
     public List<AdminActivityChange> GenerateChanges<T>(T oldTarget, T newTarget)
     {
         return (from prop in oldTarget!.GetType().GetProperties()
                 where typeof(T).GetCustomAttribute<DataContractAttribute>() == null || prop.GetCustomAttribute<DataMemberAttribute>() != null
                 where !IgnoredProperties.Contains(prop.Name)
-                let originalValue = prop.GetValue(oldTarget).ToString()
-                let newValue = prop.GetValue(newTarget).ToString()
+                let originalValue = prop.GetValue(oldTarget)?.ToString()
+                let newValue = prop.GetValue(newTarget)?.ToString()
                 where originalValue != newValue
                 where !(string.IsNullOrEmpty(originalValue) && prop.PropertyType.IsDefaultValue(newValue) || newValue == "NaN")
                 select new AdminActivityChange
@@ -254,7 +258,7 @@ public class AdminActivityFactory: IAdminActivityFactory
             if (IgnoredProperties.Contains(prop.Metadata.Name))
                 continue;
 
-            if (prop.OriginalValue == null && prop.GetType().IsDefaultValue(prop.CurrentValue) || prop.CurrentValue?.ToString() == "NaN")
+            if (prop.OriginalValue == null && (Nullable.GetUnderlyingType(prop.Metadata.ClrType) ?? prop.Metadata.ClrType).IsDefaultValue(prop.CurrentValue) || prop.CurrentValue?.ToString() == "NaN")
                 continue;
 
             AdminActivityChange change = new AdminActivityChange
