@@ -15,7 +15,7 @@ namespace ProtectorNet.AdminActivity
 		/// Matches {Param3} or {Param3:Suffix}. Group 1 is the number, group 2 the optional suffix:
 		/// "Type" for a type name, otherwise an enum name.
 		/// </summary>
-		private const string PARAMS_REGEX = @"\{Param(\d+?)[:]?(\w+?)?\}";
+		private const string PARAMS_REGEX = @"\{Param(\d+)[:]?(\w+?)?\}";
 		private readonly ILogger<AdminActivityMessageGenerator> _logger;
 
 		public AdminActivityMessageGenerator(ILogger<AdminActivityMessageGenerator> logger)
@@ -139,7 +139,7 @@ namespace ProtectorNet.AdminActivity
 			if (string.IsNullOrEmpty(result))
 			{
 				_logger.LogWarning("Missing Activity Type {ActivityType} in AdministrativeLog resources", type);
-				result = "{Admin} " + type + " {Type} {Name}";
+				result = "{Admin} " + type + " {TargetType} {TargetName}";
 			}
 
 			return result;
@@ -187,7 +187,7 @@ namespace ProtectorNet.AdminActivity
 			bool flags = GetEnumType(enumType)?.GetCustomAttribute<FlagsAttribute>() != null;
 			if(flags)
 			{
-				var values = key.Split(", ").Select(e => Lang.Enums.ResourceManager.GetString(enumType + "_" + e));
+				var values = key.Split(", ").Select(e => Lang.Enums.ResourceManager.GetString(enumType + "_" + e) ?? e);
 				return string.Join(", ", values);
 			}
 			else

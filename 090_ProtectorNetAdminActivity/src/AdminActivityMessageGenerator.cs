@@ -233,12 +233,12 @@ namespace ProtectorNet.AdminActivity
             if (enumType == "ACETriggerType") enumType = "TriggerType";
 
             // For a [Flags] enum, the key is split on ", " and each part is looked up as
-            // "<Enum>_<Part>"; a part without a resource becomes an empty entry with no warning.
+            // "<Enum>_<Part>"; a part without a resource keeps its raw name, with no warning.
             bool isFlag = GetEnumType(enumType)?.GetCustomAttribute<FlagsAttribute>() != null;
             //This will work if key has more than one comma separated enum values
             if (isFlag)
             {
-                var result = key.Split(", ").Select(e => Lang.Enums.ResourceManager.GetString(enumType + "_" + e));
+                var result = key.Split(", ").Select(e => Lang.Enums.ResourceManager.GetString(enumType + "_" + e) ?? e);
                 return string.Join(", ", result);
             }
 
