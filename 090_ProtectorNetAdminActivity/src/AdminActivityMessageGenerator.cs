@@ -24,7 +24,7 @@ namespace ProtectorNet.AdminActivity
         /// "{Param2:TriggerType}" yields "2" and "TriggerType", while "{Param1}" yields "1" and an
         /// empty group 2.
         /// </summary>
-        private const string PARAMS_REGEX = @"\{Param(\d+?)[:]?(\w+?)?\}";
+        private const string PARAMS_REGEX = @"\{Param(\d+)[:]?(\w+?)?\}";
         private readonly ILogger<AdminActivityMessageGenerator> _logger;
 
         #region public
@@ -188,7 +188,7 @@ namespace ProtectorNet.AdminActivity
             if (string.IsNullOrEmpty(result))
             {
                 _logger.LogWarning("Missing Activity Type {ActivityType} in AdministrativeLog resources", type);
-                result = "{Admin} " + type.ToString() + " {Type} {Name}";
+                result = "{Admin} " + type.ToString() + " {TargetType} {TargetName}";
             }
             return result;
         }
