@@ -28,7 +28,7 @@ namespace ProtectorNet.EmailConfig
             {
                 EnableSsl = EnableSSL,
                 UseDefaultCredentials = !useDefaultCredential,
-                Credentials = useDefaultCredential ? new NetworkCredential(Username, Password) : null
+                Credentials = useDefaultCredential ? new NetworkCredential(Username, Password) : CredentialCache.DefaultNetworkCredentials
             };
             return client;
         }
