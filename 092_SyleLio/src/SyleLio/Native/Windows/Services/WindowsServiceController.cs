@@ -97,7 +97,7 @@ public class WindowsServiceController : IServiceController
         if (!String.IsNullOrEmpty(this.Id) && this.Id.IndexOfAny(new[] { '"', '&', '|', '<', '>', '^', '%', '\r', '\n' }) >= 0)
             throw new InvalidOperationException("Service id contains characters that are not allowed");
 
-        var proc = new Process();
+        using var proc = new Process();
         proc.StartInfo.FileName = "cmd";
         // "&" runs net start even when net stop fails, so a stopped service still gets started.
         proc.StartInfo.Arguments = $"/c net stop \"{this.Id}\" & net start \"{this.Id}\"";
