@@ -31,7 +31,6 @@ namespace ProtectorNet.Native.Windows
             foreach (var adapter in interfaces)
             {
                 var properties = adapter.GetIPProperties();
-                var props4 = properties.GetIPv4Properties();
 
                 if ((adapter.NetworkInterfaceType != NetworkInterfaceType.Ethernet && adapter.NetworkInterfaceType != NetworkInterfaceType.Wireless80211) ||
                     adapter.OperationalStatus == OperationalStatus.Down)
@@ -55,6 +54,8 @@ namespace ProtectorNet.Native.Windows
 
                 if (String.IsNullOrEmpty(foundIpAddress))
                     continue; // Skip if no ip address found
+
+                var props4 = properties.GetIPv4Properties();
 
                 result.Add(new NetworkingAdapter()
                 {
@@ -104,7 +105,9 @@ namespace ProtectorNet.Native.Windows
                         nameParams["Username"] = null;
                         nameParams["Password"] = null;
 
-                        system.InvokeMethod("Rename", nameParams, null);
+                        var renameResult = system.InvokeMethod("Rename", nameParams, null);
+                        if (renameResult == null || Convert.ToUInt32(renameResult["ReturnValue"]) != 0)
+                            return Task.FromResult(false);
                     }
                 }
             }
@@ -118,6 +121,7 @@ namespace ProtectorNet.Native.Windows
         /// </summary>
         public Task<bool> UpdateInterface(string macAddress, NetworkingAdapter settings)
         {
+            bool success = false;
             using (var mClass = new System.Management.ManagementClass("Win32_NetworkAdapterConfiguration"))
             {
                 var objects = mClass.GetInstances();
@@ -128,14 +132,14 @@ namespace ProtectorNet.Native.Windows
 
                     var mac = objToUpdate.Properties["MacAddress"]?.Value?.ToString();
 
-                    // An IP-enabled adapter with no MAC is not skipped, so it is reconfigured
-                    // along with the matching one.
-                    if (!String.IsNullOrEmpty(mac) && mac.Replace(":", "").ToUpper() != macAddress.ToUpper())
+                    // An IP-enabled adapter with no MAC is skipped, as it cannot match.
+                    if (String.IsNullOrEmpty(mac) || mac.Replace(":", "").ToUpper() != macAddress.ToUpper())
                         continue; // Skip if mac address is not the line we want to update
 
                     if (settings.IsDHCP) // Change to dhcp if needed
                     {
-                        objToUpdate.InvokeMethod("EnableDHCP", null, null);
+                        var dhcpResult = objToUpdate.InvokeMethod("EnableDHCP", null, null);
+                        success = Succeeded(dhcpResult);
                     } else // Otherwise update settings and save
                     {
                         using (var mParams = objToUpdate.GetMethodParameters("EnableStatic"))
@@ -146,20 +150,29 @@ namespace ProtectorNet.Native.Windows
                             var mResult = objToUpdate.InvokeMethod("EnableStatic", mParams, null);
 
                             // The gateway is set after EnableStatic with metric 1; the results of
-                            // both calls are not checked.
+                            // both calls are checked.
                             using (var mGetWayparams = objToUpdate.GetMethodParameters("SetGateways"))
                             {
                                 mGetWayparams["DefaultIPGateway"] = new String[] { settings.Gateway };
                                 mGetWayparams["GatewayCostMetric"] = new int[] { 1 };
                                 var mGetWayResult = objToUpdate.InvokeMethod("SetGateways", mGetWayparams, null);
+                                success = Succeeded(mResult) && Succeeded(mGetWayResult);
                             }
                         }
                     }
                 }
             }
 
-            // Always returns false, even when the settings were applied.
-            return Task.FromResult(false);
+            // Returns true only when the settings were applied.
+            return Task.FromResult(success);
+        }
+
+        private static bool Succeeded(System.Management.ManagementBaseObject result)
+        {
+            if (result == null)
+                return false;
+            var code = Convert.ToUInt32(result["ReturnValue"]);
+            return code == 0 || code == 1;
         }
     }
 }
