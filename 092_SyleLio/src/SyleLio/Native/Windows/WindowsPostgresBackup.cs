@@ -54,8 +54,8 @@ namespace ProtectorNet.Native.Windows
                 };
 
                 // Each stream ends with a null Data event, so the list can hold null entries.
-                pgDumpProcess.OutputDataReceived += (sender, e) => output.Add(e.Data);
-                pgDumpProcess.ErrorDataReceived += (sender, e) => { hasError = true; output.Add(e.Data); };
+                pgDumpProcess.OutputDataReceived += (sender, e) => { lock (output) output.Add(e.Data); };
+                pgDumpProcess.ErrorDataReceived += (sender, e) => { lock (output) { hasError = true; output.Add(e.Data); } };
 
                 _logger.LogDebug("Executing {0} {1}", pgDumpProcess.StartInfo.FileName, string.Join(" ", pgDumpProcess.StartInfo.ArgumentList));
                 pgDumpProcess.Start();
@@ -66,6 +66,10 @@ namespace ProtectorNet.Native.Windows
                 pgDumpProcess.WaitForExit();
                 _logger.LogInformation("Ran Postgres Backup");
                 _logger.LogInformation("{0}", string.Join("\n", output));
+                if (pgDumpProcess.ExitCode != 0)
+                {
+                    throw new Exception(string.Format("pg_dump exited with code {0}", pgDumpProcess.ExitCode));
+                }
                 return backupPath;
             }
         }
@@ -98,8 +102,8 @@ namespace ProtectorNet.Native.Windows
                     RedirectStandardOutput = true,
                     RedirectStandardError = true
                 };
-                restoreProcess.OutputDataReceived += (sender, e) => output.Add(e.Data);
-                restoreProcess.ErrorDataReceived += (sender, e) => { hasError = true; output.Add(e.Data); };
+                restoreProcess.OutputDataReceived += (sender, e) => { lock (output) output.Add(e.Data); };
+                restoreProcess.ErrorDataReceived += (sender, e) => { lock (output) { hasError = true; output.Add(e.Data); } };
 
                 _logger.LogDebug("Executing {0} {1}", restoreProcess.StartInfo.FileName, string.Join(" ", restoreProcess.StartInfo.ArgumentList));
                 restoreProcess.Start();
