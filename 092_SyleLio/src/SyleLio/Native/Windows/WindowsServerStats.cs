@@ -42,10 +42,12 @@ public class WindowsServerStats : IServerStats
     public async Task<MemoryInfo?> GetMemoryUsage()
     {
         var query = new ObjectQuery("SELECT * FROM CIM_OperatingSystem");
-        var searcher = new ManagementObjectSearcher(query);
+        using var searcher = new ManagementObjectSearcher(query);
+        using var results = searcher.Get();
 
-        foreach (ManagementObject queryObj in searcher.Get())
+        foreach (ManagementObject queryObj in results)
         {
+            using var ownedObj = queryObj;
             // Any unparsable field aborts with null rather than returning partial figures.
             if (!UInt64.TryParse(queryObj["FreePhysicalMemory"].ToString(), out var freePhysicalMemory)) return null;
 
