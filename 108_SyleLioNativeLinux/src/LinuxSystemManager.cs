@@ -133,7 +133,7 @@ public class LinuxSystemManager : ISystemManager
         proc.OutputDataReceived += delegate(object sender, DataReceivedEventArgs args)
         {
             // Data is null at the end of the stream, so the output can end with a null entry.
-            output.Add(args.Data);
+            lock (output) output.Add(args.Data);
         };
         proc.ErrorDataReceived += delegate(object sender, DataReceivedEventArgs args)
         {
@@ -141,7 +141,7 @@ public class LinuxSystemManager : ISystemManager
             // Any non-empty stderr line counts as failure, whatever the exit code, and the
             // combined output is thrown as the message.
             hasError = true;
-            output.Add(args.Data);
+            lock (output) output.Add(args.Data);
         };
         // Exited can fire before the async readers flush, so the wait below lets them finish.
         proc.Exited += (sender, args) => taskSource.SetResult(hasError);

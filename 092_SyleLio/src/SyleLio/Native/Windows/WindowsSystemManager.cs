@@ -60,11 +60,12 @@ namespace ProtectorNet.Native.Windows
                 EnableRaisingEvents = true
             })
             {
-                proc.OutputDataReceived += (sender, e) => output.Add(e.Data);
+                proc.OutputDataReceived += (sender, e) => { lock (output) output.Add(e.Data); };
                 proc.ErrorDataReceived += (sender, e) =>
                 {
+                    if (e.Data == null) return;
                     hasError = true;
-                    output.Add(e.Data);
+                    lock (output) output.Add(e.Data);
                 };
 
                 // Fires only because EnableRaisingEvents is set. Without it the await below never
@@ -76,6 +77,7 @@ namespace ProtectorNet.Native.Windows
                 proc.BeginErrorReadLine();
 
                 await taskSource.Task;
+                proc.WaitForExit();
                 if (hasError) throw new Exception("Failed to execute " + file + ": " + string.Join("\n", output));
 
                 return output;
