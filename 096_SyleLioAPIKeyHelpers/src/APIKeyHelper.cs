@@ -107,7 +107,7 @@ public class APIKeyHelper
     /// <returns>Random salt</returns>
     private static int GenerateSaltForPassword()
     {
-        var rng = new RNGCryptoServiceProvider();
+        using var rng = new RNGCryptoServiceProvider();
         byte[] buff = new byte[4];
         rng.GetNonZeroBytes(buff);
         return (buff[0] << 24) + (buff[1] << 16) + (buff[2] << 8) + buff[3];
