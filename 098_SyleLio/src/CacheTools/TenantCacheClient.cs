@@ -27,8 +27,8 @@ namespace ProtectorNet.CacheTools
         public T Get<T>(Guid tenantId, string key)
         {
             var item = _memoryCache.Get(GetTenantKey(tenantId, key));
-            // A miss returns null, and the cast throws when T is a non-nullable value type.
-            return (T)item;
+            // A miss returns null, which maps to default(T) so value types do not throw.
+            return item == null ? default(T) : (T)item;
         }
 
         public bool TryGet<T>(Guid tenantId, string key, out T value)
@@ -44,10 +44,11 @@ namespace ProtectorNet.CacheTools
 
         public T GetOrAdd<T>(Guid tenantId, string key, Func<T> create)
         {
-            var cachedObject = Get<T>(tenantId, key);
+            var item = _memoryCache.Get(GetTenantKey(tenantId, key));
+            var cachedObject = item == null ? default(T) : (T)item;
             // For value types a cached default such as 0 is never null, so create is not called; a
             // cached null is recomputed on every call.
-            if (cachedObject == null)
+            if (item == null)
             {
                 cachedObject = create();
                 _memoryCache.Set(GetTenantKey(tenantId, key), cachedObject, _defaultCacheTime);
