@@ -433,6 +433,8 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
                 // syncs every site.
                 if (groups != null && groups.Count > 0)
                 {
+                    if (loginData.Header.Result != ValnebexReturnCodes.RequestSucceeded)
+                        throw new SyncronizeFailedException($"Login to Valnebex Nucleus failed. Error {loginData.Header.Result}");
                     await DoRequestByGroups(db, integrator, maxAttemptsOnFalied, delayBetweenFailed, syncId, groups);
                 }
                 else
@@ -621,9 +623,9 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
             for (int i = 1; i <= maxAttemptsOnFalied; i++)
             {
                 // The stored password is Base64-encoded UTF-8 and is decoded before sending.
-                // Neither value is URL-encoded, so an & or = in either one changes the form
+                // Both values are URL-encoded, so reserved characters stay inside their form
                 // fields.
-                ValnebexXmlResponse<LoginResponse> result = await DoRequest<LoginResponse>(GetLoginURI(integrator), i > 1, "POST", "username=" + integrator.Username + "&password=" + (string.IsNullOrEmpty(integrator.Password) ? "" : Encoding.UTF8.GetString(Convert.FromBase64String(integrator.Password))));
+                ValnebexXmlResponse<LoginResponse> result = await DoRequest<LoginResponse>(GetLoginURI(integrator), i > 1, "POST", "username=" + WebUtility.UrlEncode(integrator.Username) + "&password=" + (string.IsNullOrEmpty(integrator.Password) ? "" : WebUtility.UrlEncode(Encoding.UTF8.GetString(Convert.FromBase64String(integrator.Password)))));
                 if (result.Header.Result == ValnebexReturnCodes.RequestSucceeded || i == maxAttemptsOnFalied)
                     return result;
                 if (result.Header.Result == ValnebexReturnCodes.FailedToConnectToVideoServer)
@@ -783,14 +785,15 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
 
             XmlSerializer ser;
             ser = new XmlSerializer(typeof(GroupsListResponse));
-            WebResponse response = await request.GetResponseAsync();
+            using (WebResponse response = await request.GetResponseAsync())
+            {
+                watch.Stop();
+                _log.LogDebug("Completed Web Request to {0} in {1} milliseconds", url, watch.ElapsedMilliseconds);
 
-            watch.Stop();
-            _log.LogDebug("Completed Web Request to {0} in {1} milliseconds", url, watch.ElapsedMilliseconds);
-
-            // A response that is not an HTTP success makes GetResponseAsync throw a WebException.
-            // The callers then wrap it as InternalError.
-            return (GroupsListResponse)ser.Deserialize(response.GetResponseStream());
+                // A response that is not an HTTP success makes GetResponseAsync throw a WebException.
+                // The callers then wrap it as InternalError.
+                return (GroupsListResponse)ser.Deserialize(response.GetResponseStream());
+            }
         }
 
         private async Task<ValnebexXmlResponse<T>> DoRequest<T>(string url, bool isRetry = false, string type = "GET", string postData = null)
@@ -815,12 +818,13 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
             // generic envelope for T.
             XmlSerializer ser = new XmlSerializer(typeof(ValnebexXmlResponse<T>));
             
-            WebResponse response = await request.GetResponseAsync();
+            using (WebResponse response = await request.GetResponseAsync())
+            {
+                watch.Stop();
+                _log.LogDebug("Completed Web Request to {0} in {1} milliseconds", url, watch.ElapsedMilliseconds);
 
-            watch.Stop();
-            _log.LogDebug("Completed Web Request to {0} in {1} milliseconds", url, watch.ElapsedMilliseconds);
-
-            return (ValnebexXmlResponse<T>)ser.Deserialize(response.GetResponseStream());
+                return (ValnebexXmlResponse<T>)ser.Deserialize(response.GetResponseStream());
+            }
         }
 
         #endregion //private routines
