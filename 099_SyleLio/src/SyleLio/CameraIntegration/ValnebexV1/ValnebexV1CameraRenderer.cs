@@ -62,7 +62,7 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
             foreach (var cameraSegment in cameras)
             {
                 var url = $"{rootUri}/integration/generate-index-html?" +
-                          $"UserName={integrator.Username}&password={integrator.Password ?? ""}";
+                          $"UserName={Uri.EscapeDataString(integrator.Username ?? "")}&password={Uri.EscapeDataString(integrator.Password ?? "")}";
 
                 // 2.1 Add the Camera URIs
                 url += BuildCameraString(cameraSegment, matrixSize);
