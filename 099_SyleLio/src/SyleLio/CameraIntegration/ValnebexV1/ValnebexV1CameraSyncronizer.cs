@@ -286,7 +286,7 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
                 password = Encoding.UTF8.GetString(data);
             }
 
-            return $"{GetRoolURI(integrator)}/integration/list-sites?username={integrator.Username}&password={password ?? ""}";
+            return $"{GetRoolURI(integrator)}/integration/list-sites?username={Uri.EscapeDataString(integrator.Username ?? "")}&password={Uri.EscapeDataString(password ?? "")}";
         }
 
         /// <summary>
@@ -303,7 +303,7 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
                 var data = Convert.FromBase64String(integrator.Password);
                 password = Encoding.UTF8.GetString(data);
             }
-            return $"{GetRoolURI(integrator)}/integration/list-devices?username={integrator.Username}&password={password ?? ""}&siteuri={siteUri}";
+            return $"{GetRoolURI(integrator)}/integration/list-devices?username={Uri.EscapeDataString(integrator.Username ?? "")}&password={Uri.EscapeDataString(password ?? "")}&siteuri={Uri.EscapeDataString(siteUri ?? "")}";
         }
 
         /// <summary>
@@ -328,12 +328,16 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
                 httpRequest.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
 
             var ser = new XmlSerializer(typeof(ValnebexXmlResponse<T>));
-            var response = await request.GetResponseAsync();
+            using (var response = await request.GetResponseAsync())
+            {
+                watch.Stop();
+                _log.LogDebug("Completed Web Request to {0} in {1} milliseconds", loggedUrl, watch.ElapsedMilliseconds);
 
-            watch.Stop();
-            _log.LogDebug("Completed Web Request to {0} in {1} milliseconds", loggedUrl, watch.ElapsedMilliseconds);
-
-            return (ValnebexXmlResponse<T>) ser.Deserialize(response.GetResponseStream());
+                using (var stream = response.GetResponseStream())
+                {
+                    return (ValnebexXmlResponse<T>) ser.Deserialize(stream);
+                }
+            }
         }
         #endregion
 
