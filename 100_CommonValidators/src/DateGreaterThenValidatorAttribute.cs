@@ -33,7 +33,7 @@ namespace CommonValidators
             }
 
             string otherPropertyDisplayName = OtherPropertyDisplayName ?? OtherProperty;
-            return string.Format(CultureInfo.CurrentCulture, ErrorMessage, name, otherPropertyDisplayName);
+            return string.Format(CultureInfo.CurrentCulture, ErrorMessage ?? ErrorMessageString, name, otherPropertyDisplayName);
         }
 
         protected override ValidationResult IsValid(object valueRaw, ValidationContext validationContext)
