@@ -26,14 +26,14 @@ namespace CommonValidators
         {
             if (ErrorMessage == null && ErrorMessageResourceName == null)
             {
-                // The default text is the same resource the greater-than rule uses.
-                ErrorMessage = WardenResource.DateGreaterThenValidatorAttribute_FormatErrorMessage__0__must_be_greater_then__1;
+                // The default text states that this field must be earlier than the other field.
+                ErrorMessage = "{0} must be less than {1}.";
             }
 
             string otherPropertyDisplayName = OtherPropertyDisplayName ?? OtherProperty;
-            // ErrorMessageString resolves either ErrorMessage or the configured resource, with {0}
-            // as this field and {1} as the other field.
-            return string.Format(CultureInfo.CurrentCulture, ErrorMessageString, name, otherPropertyDisplayName);
+            // ErrorMessage when set, else the configured resource through ErrorMessageString, with
+            // {0} as this field and {1} as the other field.
+            return string.Format(CultureInfo.CurrentCulture, ErrorMessage ?? ErrorMessageString, name, otherPropertyDisplayName);
         }
 
         protected override ValidationResult IsValid(object valueRaw, ValidationContext validationContext)
