@@ -35,10 +35,10 @@ namespace CommonValidators
 
             // The property is looked up on the runtime type of the instance.
             Object propvalue = type.GetProperty(PropertyName).GetValue(instance, null);
-            // With no desired value, a non-null property makes this field optional, and a null one
-            // also passes, so this form never fails.
-            if (DesiredValue == null && propvalue != null)
-                return ValidationResult.Success;
+            // With no desired value, a property with a value makes this field required, and a null
+            // or empty one passes.
+            if (DesiredValue == null && !string.IsNullOrEmpty(propvalue?.ToString()))
+                return base.IsValid(value, context);
             // The values are compared by their ToString text, so true matches true, and 1 matches
             // "1".
             if (DesiredValue != null && propvalue != null && propvalue.ToString() == DesiredValue.ToString())
