@@ -142,6 +142,6 @@ public class LinuxNetworkConfig : INetworkConfig
             }
         };
         proc.Start();
-        return false;
+        return true;
     }
 }
