@@ -97,8 +97,9 @@ public class LinuxPostgresBackup : IPostgresBackup, IDatabaseBackupProvider
         }
         catch (Exception ex)
         {
-            // Failures are logged, not rethrown, and pg_restore's exit code is not checked.
+            // Failures are logged and rethrown; pg_restore's exit code is not checked.
             _logger.LogError("Failed to restore Postgres database: {0}", ex.Message);
+            throw;
         }
     }
 
