@@ -54,8 +54,8 @@ namespace ProtectorNet.NCE.Expressions
                 expressionList.Add(BaseExpression.Parse(variable, "=", variableValues.ToList()));
             }
 
-            // Example: "Username=abc,def&RemoteIP=1" becomes "(Username.StartsWith(\"abc\") ||
-            // ...) && (...)".
+            // Example: "Username=abc,def&RemoteIP=1" becomes "(Username == \"abc\" ||
+            // Username.StartsWith(\"abc:\") || ...) && (...)".
             return string.Join(" && ", expressionList.Select(e => e.ToLinqExpression()));
         }
     }

@@ -26,8 +26,9 @@ namespace ProtectorNet.NCE.Expressions.Operands
                         expressionItemList.Add($"{Variable.DatabaseKey} == {value}");
                         break;
                     case TypeCode.String:
-                        // Text fields match by prefix, not exact equality.
-                        expressionItemList.Add($"{Variable.DatabaseKey}.StartsWith({Variable.EncodeValue(value)})");
+                        // Text fields match the value exactly, or as the head of a ':'-joined value
+                        // such as "BATTERY_INFO:50:3:1".
+                        expressionItemList.Add($"{Variable.DatabaseKey} == {Variable.EncodeValue(value)} || {Variable.DatabaseKey}.StartsWith({Variable.EncodeValue(value + ":")})");
                         break;
                     default:
                         // Values of other types add no term; if none remain, the result is "()".
