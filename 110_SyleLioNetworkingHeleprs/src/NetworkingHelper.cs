@@ -39,7 +39,7 @@ namespace ProtectorNet.NetworkingHeleprs
 
             try
             {
-                var mc = new ManagementObjectSearcher("SELECT * FROM Win32_Processor");
+                using (var mc = new ManagementObjectSearcher("SELECT * FROM Win32_Processor"))
                 using (var moc = mc.Get())
                 {
                     // Only the first processor with a ProcessorID is used.
@@ -83,8 +83,8 @@ namespace ProtectorNet.NetworkingHeleprs
 
             try
             {
-                var mc = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMedia");
                 var disks = new List<HDInfo>();
+                using (var mc = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMedia"))
                 using (var moc = mc.Get())
                 {
                     foreach (var mo in moc)
