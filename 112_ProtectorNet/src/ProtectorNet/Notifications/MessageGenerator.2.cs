@@ -714,6 +714,6 @@ public partial class MessageGenerator
             // "UNKNOWN_EVENT:a:b:c:d:e" splits into 6 parts and formats as (e, c, d, a, b).
             return Task.FromResult(string.Format(Notifications.UnknownNotificationMessage, split[5], split[3], split[4], split[1], split[2]));
         }
-        return null;
+        return Task.FromResult<string>(null);
     }
 }
