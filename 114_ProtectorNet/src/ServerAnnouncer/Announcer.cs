@@ -129,11 +129,12 @@ namespace ProtectorNet.ServerAnnouncer
                 // The socket binds locally to the same port it sends to, so it can fail if that
                 // port is already bound on this machine.
                 udpClient = new UdpClient(_config.SendingPort, AddressFamily.InterNetwork);
-                udpClient.Connect(ep);
                 udpClient.EnableBroadcast = true;
+                udpClient.Connect(ep);
                 //Use async methods for maximum compatiability with all OS variants
                 Task.Factory.FromAsync(udpClient.BeginSend(packetData, packetData.Length, null, udpClient), udpClient.EndSend).ContinueWith(a =>
                 {
+                    a.GetAwaiter().GetResult();
                     _log.LogDebug("Announcer command sent successfully");
                 }).Wait();
             }
