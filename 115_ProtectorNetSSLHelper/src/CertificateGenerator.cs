@@ -10,6 +10,7 @@ using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.X509;
+using Org.BouncyCastle.X509.Extension;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Crypto.Parameters;
@@ -77,6 +78,7 @@ namespace ProtectorNet.SSLHelper
             // behind.
             certificateGenerator.SetNotBefore(DateTime.Today.AddDays(-1));
             certificateGenerator.SetPublicKey(keyPair.Public);
+            certificateGenerator.AddExtension(X509Extensions.SubjectKeyIdentifier, false, new SubjectKeyIdentifierStructure(keyPair.Public));
             if (subject.Contains("Fenlefen"))
                 certificateGenerator.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(KeyUsage.KeyCertSign | KeyUsage.CrlSign));
 
@@ -126,6 +128,7 @@ namespace ProtectorNet.SSLHelper
             certificateGenerator.SetSubjectDN(new X509Name("CN=" + subject.ToLower()));
             // The issuer must match the root's subject exactly for chain building to link the two.
             certificateGenerator.SetIssuerDN(new X509Name("CN=" + caCertSubject));
+            certificateGenerator.AddExtension(X509Extensions.AuthorityKeyIdentifier, false, new AuthorityKeyIdentifierStructure(DotNetUtilities.FromX509Certificate(caCert)));
             certificateGenerator.SetNotAfter(DateTime.Today.Add(validity));
             certificateGenerator.SetNotBefore(DateTime.Today.AddDays(-1));
             certificateGenerator.SetPublicKey(keyPair.Public);
