@@ -33,16 +33,18 @@ namespace ProtectorNet.SSLHelper
         public override Task<CertificateInfo?> GetActiveCertificate()
         {
             X509Certificate2? certificate = null;
+            X509Certificate2? loadedCertificate = null;
             // The store setting wins over CertPath when both are present.
             if (_webServerOptions.CertStore.HasValue) certificate = _certificateStore.FindCertificateBySubject(_webServerOptions.CertStore.Value, _webServerOptions.CertSubject!);
             else if (!string.IsNullOrEmpty(_webServerOptions.CertPath))
             {
                 string certPath = Path.Combine(_pathLocator.WebServerPath, _webServerOptions.CertPath);
                 // A missing file gives null rather than an exception.
-                if (File.Exists(certPath)) certificate = new X509Certificate2(certPath);
+                if (File.Exists(certPath)) certificate = loadedCertificate = new X509Certificate2(certPath);
             }
 
             if (certificate == null) return Task.FromResult<CertificateInfo?>(null);
+            using (loadedCertificate)
             return Task.FromResult<CertificateInfo?>(new CertificateInfo()
             {
                 Subject = certificate.GetNameInfo(X509NameType.DnsFromAlternativeName, false),
