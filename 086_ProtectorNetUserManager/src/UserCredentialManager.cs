@@ -178,7 +178,7 @@ namespace ProtectorNet.UserManager
             if (credentialType == CredentialType.MobileCredential)
             {
                 var header = _httpRequest.GetTypedHeaders();
-                var webAddr = header.Referer.ToString();
+                var webAddr = header.Referer?.ToString();
 
                 var mobileCredential = await _mobileHelper.EnrollMobileCredentialAsync(db, _session, user, webAddr, name, false, pinNum, sendEnrollmentEmail);
 
@@ -347,9 +347,9 @@ namespace ProtectorNet.UserManager
                             e.FloorsAssigned.Any(f => duplicateFloors.Contains(f.FloorId))))
                         .ToList();
 
-                        if ((record.Partition.MergeAPGConflicts &&
+                        if (record.Partition.MergeAPGConflicts &&
                             (record.StartedOn.HasValue || record.ExpiresOn.HasValue)
-                            && duplicateReaders.Any()) || duplicateFloors.Any())
+                            && (duplicateReaders.Any() || duplicateFloors.Any()))
                             return new AddUserToDBResult(null, new ValidationResult(string.Format(Validation.APGExpiryConflictEdit, string.Join(",", conflictAPG.Select(a => a.Name)))));
 
                         // Conflicting landing, returned as error
@@ -421,7 +421,7 @@ namespace ProtectorNet.UserManager
 
                 // Field required format
                 if (cfRecord.Type == UserDescriptionType.String && !string.IsNullOrEmpty(cfRecord.FormatString))
-                    if (!Regex.Match(cf.Value, cfRecord.FormatString).Success)
+                    if (cf.Value != null && !Regex.Match(cf.Value, cfRecord.FormatString).Success)
                         return new AddUserToDBResult(null, new ValidationResult(string.Format(Validation.CustomFieldFormat, cfRecord.Name, cfRecord.FormatString), new string[] { "cf_" + cf.Name }));
 
                 // Field is a dropdown with custom options, validate options list

@@ -183,10 +183,9 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                             .Where(a => a.ReadersAssigned.Any(r => duplicateReaders.Contains(r.ReaderId)) || a.FloorsAssigned.Any(f => duplicateFloors.Contains(f.FloorId)))
                             .ToList();
 
-                        // && binds before ||, so any shared floor alone triggers this message.
-                        // Shared readers trigger it only under a merging partition with a dated
-                        // group.
-                        if ((accessGroup.Partition.MergeAPGConflicts && (accessGroup.StartedOn.HasValue || accessGroup.ExpiresOn.HasValue) && duplicateReaders.Any()) || duplicateFloors.Any())
+                        // Shared readers or floors trigger this message only under a merging
+                        // partition with a dated group.
+                        if (accessGroup.Partition.MergeAPGConflicts && (accessGroup.StartedOn.HasValue || accessGroup.ExpiresOn.HasValue) && (duplicateReaders.Any() || duplicateFloors.Any()))
                             return new(null, new(string.Format(Lang.Validation.APGExpiryConflictEdit, string.Join(",", conflictingGroups.Select(a => a.Name)))));
 
                         // Any remaining overlap fails, naming the groups from the list above, such
