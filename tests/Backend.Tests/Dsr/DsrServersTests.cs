@@ -1,6 +1,7 @@
 using System.Net;
 using System.Text;
 using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.Assa.Session.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
@@ -91,6 +92,37 @@ namespace Backend.Tests.Dsr
             for (var i = 0; i < 300 && standIn.Callbacks.Count == 0; i++) await Task.Delay(200);
 
             Assert.Equal(new[] { "https://127.0.0.1:11001/api/dsr/callback" }, standIn.Callbacks);
+        }
+
+        // A disabled user who is no handicap opener: pushing the extended flag leaves the DSR's disabled flag in place.
+        [Fact]
+        public async Task Pushing_the_extended_flag_keeps_a_disabled_users_disabled_flag_on_the_DSR()
+        {
+            var standIn = new StandInDsr(new[] { ("0000A1", "SxPx_Batteries") }, TextWriter.Null);
+            await using var dsrServer = await StandInHost.StartAsync(standIn, "http://127.0.0.1:11276");
+            var remoteId = ((AC.addUserResponse)standIn.Handle(new AC.addUser { user = new AC.User { userFlags = new[] { AC.UserFlag.USER_DISABLED } } })).@return;
+            using var first = new TestWebServer();
+            User user;
+            using (var db = await first.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var customer = SignedInWebServer.InTrial(first.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1" });
+                var partition = new Partition("Partition") { Customer = customer };
+                var dsr = new AssaDSR { Name = "DSR", DSRAddress = "127.0.0.1", DSRPort = 11276, IsHttp = true, PanelMacAddress = "127.0.0.1",
+                    PanelModel = "Assa-Lockset", Installed = true, Customer = customer, Partition = partition, Site = new Site("Site", null, "UTC") { Customer = customer, Partition = partition } };
+                user = new User(0, "Bob", "Stone") { Customer = customer, Disabled = true, SecurityLevel = new SecurityLevel { Name = "Normal", Customer = customer } };
+                user.Partitions.Add(new UserPartitions { User = user, Partition = partition });
+                db.AddRange(dsr, user);
+                await db.SaveChangesAsync();
+                db.OdysseyDSRLink.Add(new OdysseyDSRLink { SourceId = user.Id, SourceType = DSRSourceType.User, PanelId = dsr.Id, DSRDestId = remoteId });
+                await db.SaveChangesAsync();
+            }
+            using var restarted = new TestWebServer(first.Database);
+            _ = restarted.Services;
+            for (var i = 0; i < 300 && standIn.Callbacks.Count == 0; i++) await Task.Delay(200);
+
+            Assert.True(await restarted.Services.GetRequiredService<IOdysseyDSRLink>().AddUserAsExtended(Guid.Empty, user));
+
+            Assert.Contains(AC.UserFlag.USER_DISABLED, standIn.Entities.OfType<AC.User>().Single().userFlags ?? Array.Empty<AC.UserFlag>());
         }
 
         [Fact]
