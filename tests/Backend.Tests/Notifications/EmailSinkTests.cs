@@ -96,6 +96,37 @@ public class EmailSinkTests
         Assert.Contains("Check the back door", body);
     }
 
+    // A rule with no owner (the "_system" rule) mails the partition's administrators and ranks before Ann's own rule:
+    // Ann, a system administrator, is one of them and is mailed.
+    [Fact]
+    public async Task An_administrator_whose_own_rule_ranks_after_the_system_rule_is_mailed_with_the_partition_administrators()
+    {
+        using var smtp = new SmtpCatcher();
+        using var server = new TestWebServer();
+        var services = server.Services;
+        var (notification, partition, _) = await Seed(services, smtp.Port);
+        var rules = services.GetRequiredService<IRuleManager>();
+        using (var db = await services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+        {
+            (await db!.Administrators.SingleAsync(a => a.EmailAddress == "ann@example.com")).SystemAdmin = true;
+            var annRule = await db.NotificationRules.SingleAsync();
+            annRule.Priority = 20000;
+            rules.RemoveRule(Guid.Empty, annRule.Id.ToString());
+            db.Add(new NotificationRule
+            {
+                CustomerId = partition.CustomerId, PartitionId = partition.Id, DestinationSinkId = "Email",
+                Accept = true, Expression = "STATE=FORCED_OPEN", NotificationTypesCSV = StateIds.DOOR_CONTACT_STATE
+            });
+            await db.SaveChangesAsync();
+        }
+        await services.GetRequiredService<RuleLoader>().LoadRules(Guid.Empty, rules);
+
+        await services.GetRequiredService<INotificationProcessor>().Process(Guid.Empty, notification);
+
+        var (recipients, _) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(60));
+        Assert.Equal(["ann@example.com"], recipients);
+    }
+
     // A live-camera rule tags it "snapshot", but no camera is linked to the door: the camera sink gives the e-mail sink,
     // which waits for the snapshots, none, and the mail goes out.
     [Fact]
