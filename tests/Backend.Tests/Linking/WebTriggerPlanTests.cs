@@ -9,6 +9,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.ACE.Abstract;
+using ProtectorNet.ACE.ActionVariables;
 using ProtectorNet.ACE.Server;
 using ProtectorNet.CommonActors;
 using ProtectorNet.DateHelpers;
@@ -402,6 +403,26 @@ public sealed class WebTriggerPlanTests : IDisposable
         _ = standIn.RunAsync();
         await CommServerTests.WaitFor(() => standIn.LoggedIn, () => "the stand-in is logged in\n" + log);
         return standIn;
+    }
+
+    [Fact]
+    public async Task A_global_variable_holding_an_empty_value_is_updated_by_the_next_set()
+    {
+        _factory ??= Start(_server);
+        int partitionId;
+        using (var db = await _factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+        {
+            var partition = new Partition("Globals") { Customer = SignedInWebServer.InTrial(_factory.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 }) };
+            db.Partitions.Add(partition);
+            await db.SaveChangesAsync();
+            partitionId = partition.Id;
+        }
+        var globals = _factory.Services.GetRequiredService<IGlobalVariableManager>();
+
+        await globals.SetGlobalVariable(Guid.Empty, partitionId, "Door", "");
+        await globals.SetGlobalVariable(Guid.Empty, partitionId, "Door", "Open");
+
+        Assert.Equal("Open", await globals.GetGlobalVariable(Guid.Empty, partitionId, "Door"));
     }
 
     public void Dispose()
