@@ -61,5 +61,18 @@ namespace Backend.Tests.Schedules
                 $"\"DoorGroups\":[{{\"Id\":{groupId},\"TimeZoneId\":{timeZoneId}}}]}}", Encoding.UTF8, "application/json"));
             Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
         }
+
+        [Fact]
+        public void PresidentsDayIsTheThirdMondayInFebruary()
+        {
+            Assert.Equal(new DateTime(2026, 2, 16), new ProtectorNet.Holidays.HolidayGenerator().GetHolidayDate("2026", HolidayEnums.PresidentsDay));
+        }
+
+        [Fact]
+        public void SukkotDaysFollowOneAnother()
+        {
+            var generator = new ProtectorNet.Holidays.HolidayGenerator();
+            Assert.Equal(new DateTime(2030, 10, 13), generator.GetHolidayDate("2030", HolidayEnums.Sukkot2));
+        }
     }
 }
