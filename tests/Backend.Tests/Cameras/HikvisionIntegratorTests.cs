@@ -57,6 +57,25 @@ public class HikvisionIntegratorTests
     }
 
     [Fact]
+    public async Task The_second_cameras_snapshot_comes_from_its_own_channel()
+    {
+        using var recorder = new StandInRecorder(0, "admin", "secret", "Lobby", "Yard");
+        await using var web = new SignedInWebServer();
+        var (client, id, _) = await AddRecorder(web, recorder.Address, "secret");
+        using (client)
+        {
+            var sync = await client.PostAsync($"/api/CameraIntegrators/{id}/Sync", Json("{}"));
+            Assert.True(sync.IsSuccessStatusCode, await sync.Content.ReadAsStringAsync());
+            var cameras = (JArray)JObject.Parse(await client.GetStringAsync($"/api/CameraIntegrators/{id}/Cameras/All"))["results"]!;
+            var yard = (int)cameras.Single(e => (string)e["name"]! == "Yard")["id"]!;
+
+            var snapshot = await client.GetAsync($"/api/Cameras/{yard}/Snapshot");
+            Assert.Equal(HttpStatusCode.OK, snapshot.StatusCode);
+            Assert.Equal(StandInRecorder.Png(16, 16, 140, 155, 128), await snapshot.Content.ReadAsByteArrayAsync());
+        }
+    }
+
+    [Fact]
     public async Task A_wrong_password_fails_the_sync_with_the_integrators_error()
     {
         using var recorder = new StandInRecorder(0, "admin", "secret", "Lobby");
