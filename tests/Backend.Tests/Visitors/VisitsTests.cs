@@ -127,6 +127,23 @@ namespace Backend.Tests.Visitors
         }
 
         [Fact]
+        public async Task AVisitWithAMobileCredentialIsPlannedFromARequestWithoutAReferer()
+        {
+            await using var web = await Web.Start();
+
+            var planned = await web.Client.PostAsJsonAsync("/api/Visits", new
+            {
+                web.PartitionId, Name = "Supplier meeting", Description = "Q1 review", StartTime = DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-ddTHH:mm:00"),
+                Duration = 60, Duration2 = 30, TimeZone = "UTC", ClientTimeZone = 0, CredentialType = (int)ProtectorNet.CommonActors.CredentialType.MobileCredential, Recurring = 0,
+                Attendees = new[] { web.Users["Alice"] }, Hosts = new[] { web.Users["Hugo"] }, APGs = new[] { web.GroupId },
+            });
+
+            Assert.True(planned.StatusCode == HttpStatusCode.OK, await planned.Content.ReadAsStringAsync());
+            using var db = await web.Db();
+            Assert.Equal(ProtectorNet.CommonActors.CredentialType.MobileCredential, (await db.Cards.SingleAsync(c => c.UserId == web.Users["Alice"])).CredentialType);
+        }
+
+        [Fact]
         public async Task ARequestedVisitApprovedInvitesItsAttendeeAndMailsItsCreatorTheStatus()
         {
             await using var web = await Web.Start();
