@@ -56,6 +56,21 @@ public class VideoSystemTests
     }
 
     [Fact]
+    public async Task A_ValnebexNet_login_refused_fails_a_group_sync_with_the_servers_code()
+    {
+        using var server = new StandInVideoServer(0, "admin", "secret", "Lobby");
+        await using var web = new SignedInWebServer();
+        var (client, id, _) = await AddRecorder(web, server.Address, "wrong", type: 0);
+        using (client)
+        {
+            var sync = await client.PostAsync($"/api/CameraIntegrators/{id}/Sync", Json("{\"Groups\":[\"group-1\"]}"));
+            Assert.Equal(System.Net.HttpStatusCode.BadRequest, sync.StatusCode);
+            Assert.Equal("Failed to syncronize with integrator. Error Code: Login to Valnebex Nucleus failed. Error InvalidPassword",
+                (string)JObject.Parse(await sync.Content.ReadAsStringAsync())["ResponseStatus"]!["Message"]!);
+        }
+    }
+
+    [Fact]
     public async Task An_exacqVision_servers_cameras_are_synced_and_one_linked_to_a_door()
     {
         using var service = new StandInWebService(0, "admin", "secret", "Lobby", "Yard", "Gate");
