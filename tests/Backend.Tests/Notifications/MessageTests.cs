@@ -45,4 +45,13 @@ public class MessageTests
         Assert.Equal("Front panel (5) in group 1. The Relay 1 #On TimeZone Mode changed to Standard TimeZone.",
             await Message(StateIds.OUTPUT_TZ_STATE, "SCHEDULE:ON", c => c.AddPanel(new HardwarePanel { Id = 5 }).AddOutput(new PanelRelayConfiguration { Id = 8 })));
     }
+
+    [Fact]
+    public async Task A_panel_error_that_is_not_an_unknown_event_gives_no_message_and_no_error()
+    {
+        using var server = new TestWebServer();
+        var notification = (StoredNotification)new CreateNotificationContext(1, 1, DateTime.UtcNow, DateTime.Now, StateIds.PANEL_ERROR)
+            .WithStateVal("PANEL_DATABASE_MISMATCH").AddPanel(new HardwarePanel { Id = 5 }).Finalize();
+        Assert.Null((await server.Services.GetRequiredService<MessageGenerator>().ConvertToOld(Guid.Empty, notification, "en-US")).Message);
+    }
 }

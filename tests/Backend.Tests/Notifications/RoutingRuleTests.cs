@@ -43,6 +43,21 @@ public class RoutingRuleTests
     }
 
     [Fact]
+    public void A_rule_value_matches_itself_and_its_colon_form_but_not_a_longer_value()
+    {
+        var db = new MainDatabaseContext(new DbContextOptionsBuilder<MainDatabaseContext>().UseNpgsql("Host=127.0.0.1").Options);
+        var rule = new PartitionedNotificationRule(Tenant, "1", ExpressionHelper.GetParser(db, new List<string> { StateIds.PANEL_STATUS })
+            .Parse("STATE=FIRMWARE_UPDATE_MODE,OFFLINE"), "Database", new[] { StateIds.PANEL_STATUS }, 7);
+        var processor = new PartitionedRuleProcessor(new LocalTimeProvider(), NullLogger<RuleProcessor>.Instance);
+        bool Routed(params object[] value) => processor.Process(Tenant, new INotificationRule[] { rule },
+            new CreateNotificationContext(1, 7, DateTime.UtcNow, DateTime.Now, StateIds.PANEL_STATUS).WithStateVal(value).AddPanel(new HardwarePanel { Id = 5 }).Finalize()).Results.Count > 0;
+
+        Assert.True(Routed("FIRMWARE_UPDATE_MODE"));
+        Assert.True(Routed("OFFLINE", "TIMEDOUT"));
+        Assert.False(Routed("FIRMWARE_UPDATE_MODE_COMPLETE"));
+    }
+
+    [Fact]
     public void A_malformed_rule_expression_is_refused_with_its_message()
     {
         var parser = Parser();
