@@ -34,12 +34,6 @@ namespace ProtectorNet.STID.Server
         private readonly TenantSTidServer _stidServer;
         private readonly ILogger<StidTimerServer> _logger;
         /// <summary>
-        /// One flag for every tenant. It turns true only when a tick of UpdateOrangeCardNumber
-        /// starts and false when that tick disposes its timer.
-        /// </summary>
-        private bool _orangeTimerRunning = false;
-
-        /// <summary>
         /// Per tenant, holds an entry while an orange timer is live. SetOrangeTimer creates a timer
         /// only when it adds the entry, and the timer removes it when it disposes itself.
         /// </summary>
@@ -211,9 +205,8 @@ namespace ProtectorNet.STID.Server
 
         public async Task UpdateOrangeCardNumber(Object sender, System.Timers.ElapsedEventArgs e, System.Timers.Timer timer, Guid tenantId)
         {
-            // The shared flag is set on each tick; the per-tenant entry keeps SetOrangeTimer from
-            // creating another orange timer for this tenant while this one lives.
-            _orangeTimerRunning = true;
+            // The per-tenant entry keeps SetOrangeTimer from creating another orange timer for this
+            // tenant while this one lives.
             try
             {
                 if (_multiTenantConfigurationManager.FindTenant(tenantId) != null)
@@ -228,13 +221,12 @@ namespace ProtectorNet.STID.Server
 
                     Customer? Customer = await tenantDb.Customers.FirstOrDefaultAsync();
 
-                    // With no pending cards, the timer is disposed and the shared flag cleared
+                    // With no pending cards, the timer is disposed and the tenant's entry removed
                     // before any provider call.
                     if (orphanCards.Count == 0)
                     {
                         timer.Stop();
                         timer.Dispose();
-                        _orangeTimerRunning = false;
                         _orangeTimerStatus.TryRemove(tenantId, out _);
                         return;
                     }
@@ -286,7 +278,6 @@ namespace ProtectorNet.STID.Server
                     {
                         timer.Stop();
                         timer.Dispose();
-                        _orangeTimerRunning = false;
                         _orangeTimerStatus.TryRemove(tenantId, out _);
                     }
                     else

@@ -45,23 +45,16 @@ namespace ProtectorNet.ByteTools
             {
 
             }
-            try
+            if (dataStream != null)
             {
-                if (dataStream != null)
+                try
                 {
-                    try
-                    {
-                        dataStream.Flush();
-                    }
-                    finally
-                    {
-                        if (autoDispose) dataStream.Dispose();
-                    }
+                    dataStream.Flush();
                 }
-            }
-            catch
-            {
-                throw;
+                finally
+                {
+                    if (autoDispose) dataStream.Dispose();
+                }
             }
         }
 

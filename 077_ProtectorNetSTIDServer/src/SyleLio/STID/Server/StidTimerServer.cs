@@ -23,7 +23,6 @@ namespace ProtectorNet.STID.Server
         private readonly ConcurrentDictionary<Guid, bool> _visitorTimerStatus;
         private readonly IStidServer _stidServer;
         private readonly ILogger<StidTimerServer> _logger;
-        private bool _orangeTimerRunning = false;
         private readonly ConcurrentDictionary<Guid, bool> _orangeTimerStatus = new ConcurrentDictionary<Guid, bool>();
 
         public StidTimerServer(ILogger<StidTimerServer> logger, ITenantDatabaseLocator databaseLocator,
@@ -185,7 +184,6 @@ namespace ProtectorNet.STID.Server
 
         public async Task UpdateOrangeCardNumber(object sender, ElapsedEventArgs e, System.Timers.Timer timer, Guid tenantId)
         {
-            _orangeTimerRunning = true;
             try
             {
                 var dbCtx = await _databaseLocator.LocateDatabase(tenantId);
@@ -201,7 +199,6 @@ namespace ProtectorNet.STID.Server
                 {
                     timer.Stop();
                     timer.Dispose();
-                    _orangeTimerRunning = false;
                     _orangeTimerStatus.TryRemove(tenantId, out _);
                 }
                 else
@@ -248,7 +245,6 @@ namespace ProtectorNet.STID.Server
                     {
                         timer.Stop();
                         timer.Dispose();
-                        _orangeTimerRunning = false;
                         _orangeTimerStatus.TryRemove(tenantId, out _);
                     }
                     else
