@@ -45,14 +45,14 @@ namespace ProtectorNet.CacheTools
         public T GetOrAdd<T>(Guid tenantId, string key, Func<T> create)
         {
             var item = _memoryCache.Get(GetTenantKey(tenantId, key));
-            var cachedObject = item == null ? default(T) : (T)item;
             // For value types a cached default such as 0 is never null, so create is not called; a
             // cached null is recomputed on every call.
-            if (item == null)
+            if (item != null)
             {
-                cachedObject = create();
-                _memoryCache.Set(GetTenantKey(tenantId, key), cachedObject, _defaultCacheTime);
+                return (T)item;
             }
+            var cachedObject = create();
+            _memoryCache.Set(GetTenantKey(tenantId, key), cachedObject, _defaultCacheTime);
             return cachedObject;
         }
 
