@@ -1,6 +1,6 @@
 /*
  * The answer to an intercom door or elevator unlock: the device and the delay before it opens (moved
- * here from IntercomService.10.cs, which does not build yet, for UserCallService).
+ * here from IntercomService.QueryCallAndDTOs.cs for UserCallService).
  */
 namespace ProtectorNet.WebAPI.Controllers.IntercomService;
 
