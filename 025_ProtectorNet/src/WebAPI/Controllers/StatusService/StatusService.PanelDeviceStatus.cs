@@ -29,8 +29,8 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
     /// <summary>
     /// The door, elevator, input, output and alarm lists of the status pages. Their rows are projected from the panels
     /// the session may view (the status rows of StatusDevice.cs), and each page row is built by the record builders of
-    /// StatusService.2.2.cs and .3.2.cs; the constructor, the definition, the panel list and the paging are StatusService.cs,
-    /// .6.cs and .10.cs.
+    /// StatusService.IOStatusRecords.cs and .AlarmDoorElevatorRecords.cs; the constructor, the definition, the panel list and the paging are StatusService.cs,
+    /// .PaginateStatus.cs and .PanelStatus.cs.
     /// </summary>
     public partial class StatusService : SydeRo
     {
