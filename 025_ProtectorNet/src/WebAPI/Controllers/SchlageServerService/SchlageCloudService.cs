@@ -831,16 +831,16 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                     item.LinkId = "";
                     ServiceExtensionHelpers.DoSoftDelete(item);
 
-                    var SchlageLock = await db.SchlageLocks
+                    var schlageLock = await db.SchlageLocks
                         .FilterSoftDeleted()
                         .Where(e => e.SerialNumberShort == item.SerialNumberShort)
                         .FirstOrDefaultAsync();
 
-                    if (SchlageLock != null)
-                        ServiceExtensionHelpers.DoSoftDelete(SchlageLock);
-                    if (SchlageLock?.InsideReaderId != null)
+                    if (schlageLock != null)
+                        ServiceExtensionHelpers.DoSoftDelete(schlageLock);
+                    if (schlageLock?.InsideReaderId != null)
                     {
-                        var insideReader = db.Readers.Where(a => a.Id == SchlageLock.InsideReaderId).First();
+                        var insideReader = db.Readers.Where(a => a.Id == schlageLock.InsideReaderId).First();
                         ServiceExtensionHelpers.DoSoftDelete(insideReader);
                     }
 

@@ -32,16 +32,16 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
         {
             var tenant = await GetTenant();
             using var db = await GetDb();
-            var ses = await GetAdminSession();
+            var session = await GetAdminSession();
             // Soft-deleted gateways are filtered out, so a deleted gateway gives the same
             // not-found response as an unknown serial.
             var gateway = await db.SchlageGateways.FilterSoftDeleted().Include(e => e.LinkedLocks).FirstOrDefaultAsync(e => e.SerialNumberLong == gatewayRef);
             if (gateway == null) { return BaseController.ReturnNotFoundError(nameof(gatewayRef), gatewayRef); }
-            var linkedGateway = await db.SchlageDevices.FilterSoftDeleted().FirstOrDefaultAsync(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId);
+            var linkedDevice = await db.SchlageDevices.FilterSoftDeleted().FirstOrDefaultAsync(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId);
             // The permission filter runs before the cast to SchlageLock, so a lock the session may
             // not read looks absent and returns not found rather than forbidden.
-            var lock1 = await db.SchlageLocks.FilterDevicesByPermission<DoorBase, HardwarePanel>(ses, ProtectorNet.Db.Permissions.View_Doors).Select(e => e as SchlageLock).FilterSoftDeleted().FirstOrDefaultAsync(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId);
-            if (linkedGateway == null || lock1 == null) { return BaseController.ReturnNotFoundError(nameof(linkId), linkId); }
+            var schlageLock = await db.SchlageLocks.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, ProtectorNet.Db.Permissions.View_Doors).Select(e => e as SchlageLock).FilterSoftDeleted().FirstOrDefaultAsync(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId);
+            if (linkedDevice == null || schlageLock == null) { return BaseController.ReturnNotFoundError(nameof(linkId), linkId); }
             // The gateway link is null when no RPC connection exists, and this is reported as a
             // not-found on gatewayRef.
             if (_engageLink.Gateway == null) { return BaseController.ReturnNotFoundError(nameof(gatewayRef), "RPC Connection Not made"); }

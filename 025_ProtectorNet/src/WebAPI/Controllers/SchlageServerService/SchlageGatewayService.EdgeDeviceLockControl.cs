@@ -24,7 +24,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 		{
 			var tenant = await GetTenant();
 			using var db = await GetDb();
-			var ses = await GetAdminSession();
+			var session = await GetAdminSession();
 
 			var gw = await db.SchlageGateways.FilterSoftDeleted().Include(e => e.LinkedLocks).Where(e => e.SerialNumberLong == gatewayRef).FirstOrDefaultAsync();
 			if (gw == null)
@@ -38,7 +38,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 			var dev = await db.SchlageDevices.FilterSoftDeleted().Where(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId).FirstOrDefaultAsync();
 			// A lock the session lacks rights to is excluded here, so it yields the same not-found
 			// result as a lock that does not exist.
-			var door = await db.SchlageLocks.FilterDevicesByPermission<DoorBase, HardwarePanel>(ses, Permissions.Override_Door_UntilResumed).Select(e=>e as SchlageLock).FilterSoftDeleted().Where(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId).FirstOrDefaultAsync();
+			var door = await db.SchlageLocks.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Override_Door_UntilResumed).Select(e=>e as SchlageLock).FilterSoftDeleted().Where(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId).FirstOrDefaultAsync();
 
 			if (dev == null || door == null)
 				return ReturnNotFoundError(nameof(linkId), linkId);

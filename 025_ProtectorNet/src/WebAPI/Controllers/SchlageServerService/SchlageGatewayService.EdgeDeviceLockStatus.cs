@@ -31,44 +31,44 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
         [HttpGet("/api/Schlage/Gateway/EdgeDeviceLockStatus/{gatewayRef}/{linkId}")]
         public async Task<IActionResult> GetEdgeDeviceLockStatus([FromRoute] string gatewayRef, string linkId, CancellationToken ct = default)
         {
-            TenantConfig tCfg = await GetTenant();
+            TenantConfig tenant = await GetTenant();
             using MainDatabaseContext db = await GetDb();
-            HCCustomSession sx = await GetAdminSession();
+            HCCustomSession session = await GetAdminSession();
             // A missing or soft-deleted gateway ends the request here, before any device or lock
             // lookups run.
-            SchlageGateway? sgw = await db.SchlageGateways.FilterSoftDeleted().Include(e => e.LinkedLocks).Where(e => e.SerialNumberLong == gatewayRef).FirstOrDefaultAsync();
-            if (sgw == null) return BaseController.ReturnNotFoundError(nameof(gatewayRef), gatewayRef);
-            SchlageDevice? sdev = await db.SchlageDevices.FilterSoftDeleted().Where(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId).FirstOrDefaultAsync();
+            SchlageGateway? gateway = await db.SchlageGateways.FilterSoftDeleted().Include(e => e.LinkedLocks).Where(e => e.SerialNumberLong == gatewayRef).FirstOrDefaultAsync();
+            if (gateway == null) return BaseController.ReturnNotFoundError(nameof(gatewayRef), gatewayRef);
+            SchlageDevice? device = await db.SchlageDevices.FilterSoftDeleted().Where(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId).FirstOrDefaultAsync();
 
             // The lock query is filtered by the admin session with the View, Config, Edit and
             // Delete flags combined, and soft-deleted locks are excluded.
-            SchlageLock? slock = await db.SchlageLocks.FilterDevicesByPermission<DoorBase, HardwarePanel>(sx, Permissions.View_Doors).Select(e => e as SchlageLock).FilterSoftDeleted().Where(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId).FirstOrDefaultAsync();
+            SchlageLock? schlageLock = await db.SchlageLocks.FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.View_Doors).Select(e => e as SchlageLock).FilterSoftDeleted().Where(e => e.GatewaySerialNumber == gatewayRef && e.LinkId == linkId).FirstOrDefaultAsync();
             // A missing device record and an unseen lock give the same not-found error on linkId,
             // so the caller cannot tell them apart.
-            if (sdev == null || slock == null) return BaseController.ReturnNotFoundError(nameof(linkId), linkId);
+            if (device == null || schlageLock == null) return BaseController.ReturnNotFoundError(nameof(linkId), linkId);
             // With no gateway connection, the answer is a not-found error on gatewayRef rather
             // than a connection failure.
             if (_engageLink.Gateway == null) return BaseController.ReturnNotFoundError(nameof(gatewayRef), "RPC Connection Not made");
-            EdgeDeviceStatus edeStatus = await _engageLink.Gateway.GetLockStatus(tCfg.Id, gatewayRef, linkId);
+            EdgeDeviceStatus edgeDeviceStatus = await _engageLink.Gateway.GetLockStatus(tenant.Id, gatewayRef, linkId);
             // A status with no edge device is returned unchanged, and no session update is sent.
-            if (edeStatus.EdgeDevice == null) return Ok(new GenericFindResponse<EdgeDeviceStatus>(edeStatus));
-            if (edeStatus.EdgeDevice.LockStatus != null)
+            if (edgeDeviceStatus.EdgeDevice == null) return Ok(new GenericFindResponse<EdgeDeviceStatus>(edgeDeviceStatus));
+            if (edgeDeviceStatus.EdgeDevice.LockStatus != null)
             {
 
-                var curState = edeStatus.EdgeDevice.LockStatus.CurrentLockState;
+                var curState = edgeDeviceStatus.EdgeDevice.LockStatus.CurrentLockState;
                 // Each known code maps to a display name, for example "frznSec" becomes "Frozen
                 // Secure". Other codes send nothing, but the status is still returned below.
                 switch(curState)
                 {
-                    case "sec": await _engageLink.Gateway.GatwaySessionEdgeDeviceStatus(gatewayRef, "Update", slock.SerialNumberShort, "Secure", null); break;
-                    case "pass": await _engageLink.Gateway.GatwaySessionEdgeDeviceStatus(gatewayRef, "Update", slock.SerialNumberShort, "Passage",null); break;
-                    case "momUnlck": await _engageLink.Gateway.GatwaySessionEdgeDeviceStatus(gatewayRef, "Update", slock.SerialNumberShort, "Momentary Unlock", null); break;
-                    case "frznSec": await _engageLink.Gateway.GatwaySessionEdgeDeviceStatus(gatewayRef, "Update", slock.SerialNumberShort, "Frozen Secure", null); break;
-                    case "frznPass": await _engageLink.Gateway.GatwaySessionEdgeDeviceStatus(gatewayRef, "Update", slock.SerialNumberShort, "Frozen Passage", null); break;
+                    case "sec": await _engageLink.Gateway.GatwaySessionEdgeDeviceStatus(gatewayRef, "Update", schlageLock.SerialNumberShort, "Secure", null); break;
+                    case "pass": await _engageLink.Gateway.GatwaySessionEdgeDeviceStatus(gatewayRef, "Update", schlageLock.SerialNumberShort, "Passage",null); break;
+                    case "momUnlck": await _engageLink.Gateway.GatwaySessionEdgeDeviceStatus(gatewayRef, "Update", schlageLock.SerialNumberShort, "Momentary Unlock", null); break;
+                    case "frznSec": await _engageLink.Gateway.GatwaySessionEdgeDeviceStatus(gatewayRef, "Update", schlageLock.SerialNumberShort, "Frozen Secure", null); break;
+                    case "frznPass": await _engageLink.Gateway.GatwaySessionEdgeDeviceStatus(gatewayRef, "Update", schlageLock.SerialNumberShort, "Frozen Passage", null); break;
                     default: break;
                 }
             }
-            return Ok(new GenericFindResponse<EdgeDeviceStatus>(edeStatus));
+            return Ok(new GenericFindResponse<EdgeDeviceStatus>(edgeDeviceStatus));
         }
     }
 }

@@ -45,14 +45,14 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
         [HttpGet("/api/Schlage/Gateway/Scan/{gatewayRef}")]
         public async Task<IActionResult> ScanGateway([FromRoute] string gatewayRef, CancellationToken ct = default)
         {
-            var tenant_config = await GetTenant();
-            using var obj = await GetDb();
+            var tenant = await GetTenant();
+            using var db = await GetDb();
 
             var session = await GetAdminSession();
             // Soft-deleted gateways are excluded first, then the rest are filtered by the combined
             // LockControl and View flags before matching the route value on SerialNumberLong, so
             // an unknown gateway and a gateway without permission both yield null.
-            var gateway = await PermissionQueryableHelpers.FilterActorByPermission(obj.SchlageGateways.FilterSoftDeleted(), session, Permissions.View_Panels)
+            var gateway = await PermissionQueryableHelpers.FilterActorByPermission(db.SchlageGateways.FilterSoftDeleted(), session, Permissions.View_Panels)
                 .Where(e => e.SerialNumberLong == gatewayRef)
                 .FirstOrDefaultAsync();
 
@@ -64,7 +64,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             if (_engageLink.Gateway == null)
                 return ReturnNotFoundError(nameof(gatewayRef), "RPC Connection Not made");
 
-            var gatewayScanObj = await _engageLink.Gateway.ScanList(tenant_config.Id, gatewayRef);
+            var gatewayScanObj = await _engageLink.Gateway.ScanList(tenant.Id, gatewayRef);
 
             ScanGatewayResponse newResponse = new ScanGatewayResponse();
             newResponse.GatewayScanList = new List<ScanGatewayResponseBody>();
@@ -74,13 +74,13 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             {
                 // Only the scanned serial is upper-cased here, so a scanned "ab12" matches a
                 // stored "AB12" only when that device belongs to the gateway's site.
-                var device = await obj.SchlageDevices.FilterSoftDeleted().Where(e => e.SerialNumberShort == item.MainSerialNumber.ToUpper()
+                var device = await db.SchlageDevices.FilterSoftDeleted().Where(e => e.SerialNumberShort == item.MainSerialNumber.ToUpper()
                  && e.SiteReference == gateway.SiteReference).FirstOrDefaultAsync();
                 if (device != null)
                 {
                     // This lookup upper-cases both sides and is not limited to the site, taking
                     // the first matching lock.
-                    var existingLock = await obj.SchlageLocks.FilterSoftDeleted().Where(e => e.SerialNumberShort.ToUpper() == item.MainSerialNumber.ToUpper()).Select(e => new
+                    var existingLock = await db.SchlageLocks.FilterSoftDeleted().Where(e => e.SerialNumberShort.ToUpper() == item.MainSerialNumber.ToUpper()).Select(e => new
                     {
                         Name = e.Name,
                         GatewayName = e.GatewayName

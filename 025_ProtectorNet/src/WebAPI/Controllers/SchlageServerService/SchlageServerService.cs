@@ -274,12 +274,12 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             };
             if (record.DeviceType == "gwe")
             {
-                var Panel = await db.SchlageGateways
+                var gateways = await db.SchlageGateways
                     .FilterSoftDeleted()
                     .Where(e => e.SerialNumberLong == device.SerialNumberLong)
                     .FilterActorByPermission(session, Permissions.Delete_Panels)
                     .ToListAsync();
-                if (Panel.Count == 0) return ReturnNotFoundError(nameof(serialNumber), serialNumber);
+                if (gateways.Count == 0) return ReturnNotFoundError(nameof(serialNumber), serialNumber);
                 device.type = "Gateway";
                 device.Connected = false;
                 if (_engageLink.Gateway != null)
@@ -287,12 +287,12 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             }
             else
             {
-                var Lock = await db.SchlageLocks
+                var locks = await db.SchlageLocks
                     .FilterSoftDeleted()
                     .Where(e => e.SerialNumberLong == device.SerialNumberLong)
                     .FilterDevicesByPermission<DoorBase, HardwarePanel>(session, Permissions.Edit_Doors)
                     .ToListAsync();
-                if (Lock.Count == 0)return ReturnNotFoundError(nameof(serialNumber), serialNumber);
+                if (locks.Count == 0)return ReturnNotFoundError(nameof(serialNumber), serialNumber);
                 device.type = "Lock";
                 device.Connected = false;
                 if (_engageLink.Gateway != null)
