@@ -112,7 +112,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 
                     // Counts the non-deleted elevators already on the requested panel, read fresh
                     // from the database rather than from the loaded parentPanel.
-                    var panelwithject = await db.Panels.FilterSoftDeleted().Where(a => a.Id == request.ParentPanelId)
+                    var elevatorCount = await db.Panels.FilterSoftDeleted().Where(a => a.Id == request.ParentPanelId)
                         .Where(t => t is ElevatorPanel)
                         .Select(t => (ElevatorPanel)t).SelectMany(a => a.Elevators)
                        .FilterSoftDeleted().CountAsync();
@@ -120,13 +120,13 @@ namespace ProtectorNet.WebServices.ElevatorsService
 
                     // A panel holds at most four cabs: with four already present the request is
                     // rejected, and the error is attached to IndexOnPanel.
-                    if (panelwithject >= 4)
+                    if (elevatorCount >= 4)
                     {
                         return await BaseController.ReturnValidationError(request, new ValidationResult(string.Format(Validation.ElevatorMaxCabs, 4), new string[] { "IndexOnPanel" }));
                     }
 
 
-                    Elevator eo;
+                    Elevator elevator;
                     HolidayFloorGroup holidayGroup;
                     FloorTimeZone alwaysTimeZone;
                     FloorTimeZone lockTimeZone;
@@ -135,9 +135,9 @@ namespace ProtectorNet.WebServices.ElevatorsService
 
                     // The new elevator takes its customer and parent from the loaded panel; it is
                     // only tracked by the context here, not yet saved.
-                    eo = new Elevator(parentPanel.Customer, parentPanel, request.Name, request.Description);
-                    eo.ButtonSensing = request.ButtonSensing;
-                    db.Elevators.Add(eo);
+                    elevator = new Elevator(parentPanel.Customer, parentPanel, request.Name, request.Description);
+                    elevator.ButtonSensing = request.ButtonSensing;
+                    db.Elevators.Add(elevator);
 
                     //make the default holiday group
                     holidayGroup = await db.HolidayFloorGroups.Where(a => a.PartitionId == parentPanel.PartitionId && a.DeletedOn == null).OrderBy(a => a.Id).FirstOrDefaultAsync();
@@ -337,7 +337,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
                         // loop. FindNextAvailableFloorForElevator returns an expander and relay
                         // index pair, or null when no relay output is free.
                         var map = parentPanel.CreateRelayMap();
-                        var result = map.FindNextAvailableFloorForElevator(eo.Id);
+                        var result = map.FindNextAvailableFloorForElevator(elevator.Id);
                         if (result == null)
                         {
                             // Running out of relays partway through returns an error with the
@@ -346,14 +346,14 @@ namespace ProtectorNet.WebServices.ElevatorsService
                             return await BaseController.ReturnValidationError(request, new ValidationResult(string.Format(Validation.FloorNoPort)));
                         }
 
-                        Floor fo;
+                        Floor floor;
                         // Every new floor gets the panel's customer, the reused or new card-open
                         // time zone and holiday group, and the expander and relay indexes found
                         // just above.
-                        fo = new Floor()
+                        floor = new Floor()
                         {
                             CustomerId = parentPanel.CustomerId,
-                            Parent = eo,
+                            Parent = elevator,
                             Name = string.Format(DefaultNames.Floor_Name, displayFloorNumber),
                             FloorNumber = displayFloorNumber,
                             FloorTimeZone = alwaysTimeZone,
@@ -363,21 +363,21 @@ namespace ProtectorNet.WebServices.ElevatorsService
                         };
                         // The floor is added both to the elevator's collection and to the Floors
                         // set, so it is tracked through the elevator and directly.
-                        eo.Floors.Add(fo);
-                        db.Floors.Add(fo);
+                        elevator.Floors.Add(floor);
+                        db.Floors.Add(floor);
                     }
 
                     // SaveLinked runs on this same context with the new elevator, recording the
                     // change before partition access is granted.
-                    await this._adminActivityFactory.SaveLinked(db, eo, CommonActors.ActivityType.Added);
+                    await this._adminActivityFactory.SaveLinked(db, elevator, CommonActors.ActivityType.Added);
 
                     // Grants the session access to the new elevator through the panel's partition,
                     // using the same permission flags as the endpoint attribute.
-                    await db.InclusivePartitionAdd(session, this._privilegeCache, Permissions.Add_Elevators, parentPanel.PartitionId, eo);
+                    await db.InclusivePartitionAdd(session, this._privilegeCache, Permissions.Add_Elevators, parentPanel.PartitionId, elevator);
 
-                    // The returned Id is read from eo only after SaveLinked and
+                    // The returned Id is read from elevator only after SaveLinked and
                     // InclusivePartitionAdd have both run on this context.
-                    return new OkObjectResult(new GenericAddResponse() { Id = eo.Id });
+                    return new OkObjectResult(new GenericAddResponse() { Id = elevator.Id });
                 }
             }
             else

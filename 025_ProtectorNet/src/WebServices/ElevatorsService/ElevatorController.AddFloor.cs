@@ -98,24 +98,24 @@ public partial class ElevatorController : SydeRo {
 
         db.Floors.Add(newRecord);
 
-        ValidationResult v3;
+        ValidationResult validationResult;
         // The checks run in a fixed order, and the first one that fails returns its error, so the
         // later ones are skipped.
-        if ((v3 = await ValidateUniqueFloorName(db, newRecord, null, newRecord.Name)) != ValidationResult.Success) {
-            return await ReturnValidationError(request, v3);
+        if ((validationResult = await ValidateUniqueFloorName(db, newRecord, null, newRecord.Name)) != ValidationResult.Success) {
+            return await ReturnValidationError(request, validationResult);
         }
 
-        if ((v3 = await ValidateUniqueFloorNumber(db, newRecord, null, newRecord.FloorNumber)) != ValidationResult.Success) {
-            return await ReturnValidationError(request, v3);
+        if ((validationResult = await ValidateUniqueFloorNumber(db, newRecord, null, newRecord.FloorNumber)) != ValidationResult.Success) {
+            return await ReturnValidationError(request, validationResult);
         }
 
-        if ((v3 = await ValidateFloorTimeZone(db, newRecord, null, newRecord.FloorTimeZoneId)) != ValidationResult.Success) {
-            return await ReturnValidationError(request, v3);
+        if ((validationResult = await ValidateFloorTimeZone(db, newRecord, null, newRecord.FloorTimeZoneId)) != ValidationResult.Success) {
+            return await ReturnValidationError(request, validationResult);
         }
 
-        if ((v3 = await ValidateFloorHolidayGroup(db, newRecord, null, newRecord.HolidayTimeZoneGroupId)) !=
+        if ((validationResult = await ValidateFloorHolidayGroup(db, newRecord, null, newRecord.HolidayTimeZoneGroupId)) !=
             ValidationResult.Success) {
-            return await ReturnValidationError(request, v3);
+            return await ReturnValidationError(request, validationResult);
         }
 
         // Every failure path returns before this call, and the floor's id is read only after it.

@@ -91,8 +91,8 @@ namespace ProtectorNet.WebServices.ElevatorsService
                 // Copying to a list keeps the loop from enumerating the navigation collection
                 // while its entries are being removed.
                 var cameraAssocSave = model.Associations.ToList();
-                foreach (var asa in cameraAssocSave)
-                    ctx.CameraAssociations.Remove(asa);
+                foreach (var association in cameraAssocSave)
+                    ctx.CameraAssociations.Remove(association);
 
                 // Each entry is keyed per tenant; for example, elevator 12 with reader 7 and
                 // floors 30 and 31 clears four entries.

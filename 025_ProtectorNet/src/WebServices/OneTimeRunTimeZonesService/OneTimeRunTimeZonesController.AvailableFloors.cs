@@ -35,9 +35,9 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
         {
             // Declared with using, so the context is disposed when the method returns; the query
             // must therefore run inside the awaited paging call below.
-            using var _db = await GetDb();
+            using var db = await GetDb();
             var scope = await GetAdminSession();
-            var filteredSites = _db.Sites.BindCustomer(scope.CustomerId).FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted();
+            var filteredSites = db.Sites.BindCustomer(scope.CustomerId).FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted();
             // Panels are filtered with the "is" test and then cast, because only ElevatorPanel
             // exposes Elevators.
             var filteredElevators = filteredSites.Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a).SelectMany(a => a.Elevators).FilterSoftDeleted();
