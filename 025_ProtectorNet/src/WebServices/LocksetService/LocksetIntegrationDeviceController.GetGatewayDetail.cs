@@ -57,8 +57,8 @@ namespace ProtectorNet.WebServices.LocksetService
                 ? _crypto.Decrypt(config.ConfigJson)
                 : config.ConfigJson;
 
-            // Find black sheep name
-            var blackSheep = await _deviceRepo.GetByExternalKeyAsync(
+            // Find the stored gateway record (its name)
+            var storedGateway = await _deviceRepo.GetByExternalKeyAsync(
                 session.TenantId, integrationId, "Gateway", externalGatewayId);
 
             // The scope holds the services the context and port are built from, and lives until
@@ -87,10 +87,10 @@ namespace ProtectorNet.WebServices.LocksetService
 
             var port = descriptor.GatewayPortFactory(sp);
             // normalized key for snapshot lookups
-            var normalized1 = externalGatewayId.Trim().ToUpperInvariant();
+            var normalizedGatewayId = externalGatewayId.Trim().ToUpperInvariant();
             // The snapshot is read before the port call so that a successful answer can update it
             // and keep its earlier fields.
-            var snapshot    = _locksetIntegrationStatusStore.GetGateway(session.TenantId, intKey, normalized1);
+            var snapshot    = _locksetIntegrationStatusStore.GetGateway(session.TenantId, intKey, normalizedGatewayId);
 
             try
             {
@@ -108,8 +108,8 @@ namespace ProtectorNet.WebServices.LocksetService
 
                 // A stored display name overrides whatever the gateway reports; the route id is
                 // used only when neither gives a name.
-                if (!string.IsNullOrWhiteSpace(blackSheep?.DisplayName))
-                    gateway.Name = blackSheep.DisplayName;
+                if (!string.IsNullOrWhiteSpace(storedGateway?.DisplayName))
+                    gateway.Name = storedGateway.DisplayName;
                 else if (string.IsNullOrWhiteSpace(gateway.Name))
                     gateway.Name = externalGatewayId;
 
@@ -138,16 +138,16 @@ namespace ProtectorNet.WebServices.LocksetService
 
                 // The saved JSON is the only source for the fallback path below, so it is
                 // refreshed on every successful answer.
-                if (blackSheep != null)
+                if (storedGateway != null)
                 {
-                    blackSheep.PayloadJson = System.Text.Json.JsonSerializer.Serialize(gateway.Metadata ?? new Dictionary<string, object>());
+                    storedGateway.PayloadJson = System.Text.Json.JsonSerializer.Serialize(gateway.Metadata ?? new Dictionary<string, object>());
                     await db.SaveChangesAsync(ct);
                 }
 
                 // Separators are stripped for the MAC field: with no ExternalKey from either
-                // source, route id " aa:bb-cc " becomes "AA:BB-CC" in normalized1 and then
+                // source, route id " aa:bb-cc " becomes "AA:BB-CC" in normalizedGatewayId and then
                 // "AABBCC" here.
-                var normalized       = (gateway.ExternalKey ?? blackSheep?.ExternalKey ?? normalized1)
+                var normalized       = (gateway.ExternalKey ?? storedGateway?.ExternalKey ?? normalizedGatewayId)
                                        .Replace(":", "").Replace("-", "").ToUpperInvariant();
 
                 // Preserve previously known fields when a snapshot already exists.
@@ -156,7 +156,7 @@ namespace ProtectorNet.WebServices.LocksetService
                         ? new GatewayStatusSnapshot(
                             TenantId:        session.TenantId,
                             Provider:        intKey,
-                            GatewayId:       normalized1,
+                            GatewayId:       normalizedGatewayId,
                             PanelMacAddress: normalized,
                             LastSeenAt:      DateTimeOffset.UtcNow,
                             IsOnline:        true,
@@ -178,14 +178,14 @@ namespace ProtectorNet.WebServices.LocksetService
             catch (InvalidOperationException ex)
             {
                 // Gateway didn't respond – return stored fallback data
-                if (blackSheep != null && !string.IsNullOrWhiteSpace(blackSheep.PayloadJson))
+                if (storedGateway != null && !string.IsNullOrWhiteSpace(storedGateway.PayloadJson))
                 {
                     try
                     {
                         // Values come back as JSON elements, not their original types, because the
                         // target is a dictionary of object.
                         var meta = System.Text.Json.JsonSerializer
-                            .Deserialize<Dictionary<string, object>>(blackSheep.PayloadJson);
+                            .Deserialize<Dictionary<string, object>>(storedGateway.PayloadJson);
                         if (meta != null)
                         {
                             // Site and partition come from the current config, so changes made
@@ -201,7 +201,7 @@ namespace ProtectorNet.WebServices.LocksetService
                                 ExternalId  = externalGatewayId,
                                 ExternalKey = externalGatewayId,
                                 SiteId      = config.SiteId.ToString(),
-                                Name        = blackSheep.DisplayName ?? externalGatewayId,
+                                Name        = storedGateway.DisplayName ?? externalGatewayId,
                                 Installed   = await db.LocksetIntegrationDevices.AnyAsync(
                                                   d => d.IntegrationConfigId == config.Id
                                                     && d.EntityType          == "Gateway"

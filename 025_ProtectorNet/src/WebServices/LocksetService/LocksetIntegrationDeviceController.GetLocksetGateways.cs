@@ -228,19 +228,19 @@ namespace ProtectorNet.WebServices.LocksetService
                     // over a new draft.
                     if (localPanel is null && IsStrictMacAddress(ext.ExternalKey))
                     {
-                        if (localPanelByExternalId.TryGetValue(ext.ExternalId, out var existingHl))
+                        if (localPanelByExternalId.TryGetValue(ext.ExternalId, out var existingPanel))
                         {
                             // Separators are removed and letters upper-cased, e.g.
                             // "aa:bb:cc:dd:ee:ff" becomes "AABBCCDDEEFF". A reused panel is not
                             // added to the draft list, so no link is created for it here.
-                            existingHl.PanelMacAddress = ext.ExternalKey.Replace(":", "").Replace("-", "").ToUpperInvariant();
-                            localPanel = existingHl;
+                            existingPanel.PanelMacAddress = ext.ExternalKey.Replace(":", "").Replace("-", "").ToUpperInvariant();
+                            localPanel = existingPanel;
                         }
                         else
                         {
                             // The draft is saved as not installed, so the gateway is still
                             // reported as "New" with "AddAsPanel" until someone installs it.
-                            var hl = new LocksetIntegrationGateway
+                            var draftPanel = new LocksetIntegrationGateway
                             {
                                 CustomerId = config.CustomerId,
                                 SiteId = config.SiteId,
@@ -255,12 +255,12 @@ namespace ProtectorNet.WebServices.LocksetService
                                 ExternalKey = ext.ExternalKey,
                                 IntegrationDataJson = null,
                             };
-                            db.Panels.Add(hl);
+                            db.Panels.Add(draftPanel);
                             // Tracked for linking after the save. The lookup is also updated so a
                             // repeated vendor entry reuses this draft instead of creating another.
-                            newPanelsToBeCreatedByIntegratedDevices[ext.ExternalId] = hl;
-                            localPanelByExternalId[ext.ExternalId] = hl;
-                            localPanel = hl;
+                            newPanelsToBeCreatedByIntegratedDevices[ext.ExternalId] = draftPanel;
+                            localPanelByExternalId[ext.ExternalId] = draftPanel;
+                            localPanel = draftPanel;
                         }
                     }
 

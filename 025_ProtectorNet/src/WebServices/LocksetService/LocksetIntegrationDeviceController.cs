@@ -264,8 +264,8 @@ public partial class LocksetIntegrationDeviceController : SydeRo
             {
                 deviceByExternalId.TryGetValue(l.ExternalId, out var device);
                 Door? door = null;
-                if (device != null && doorIdByDeviceId.TryGetValue(device.Id, out var did))
-                    doorsById.TryGetValue(did, out door);
+                if (device != null && doorIdByDeviceId.TryGetValue(device.Id, out var doorId))
+                    doorsById.TryGetValue(doorId, out door);
 
                 var existsAsDoor = door != null;
                 // A null ExternalId is looked up under the empty string, and a lock with no
@@ -298,8 +298,8 @@ public partial class LocksetIntegrationDeviceController : SydeRo
                 if (string.IsNullOrWhiteSpace(device.ExternalEntityId)) continue;
                 if (externalIds.Contains(device.ExternalEntityId)) continue;
 
-                if (!doorIdByDeviceId.TryGetValue(device.Id, out var did)) continue;
-                if (!doorsById.TryGetValue(did, out var door)) continue;
+                if (!doorIdByDeviceId.TryGetValue(device.Id, out var doorId)) continue;
+                if (!doorsById.TryGetValue(doorId, out var door)) continue;
 
                 result.Add(new LocksetResponse
                 {
