@@ -205,9 +205,9 @@ public class IntercomIntegrationService : SydeRo
             
         // The server must be non-deleted and visible under RSView; otherwise the id is reported as
         // not found.
-        RecordingServer? plainRS = await db.RecordingServers.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Camera_Systems).Where(e => e.Id == request.RecordingServerId).FirstOrDefaultAsync();
-        if (plainRS == null) return ReturnNotFoundError(nameof(request.RecordingServerId), request.RecordingServerId);
-        if (_recordingSessionStore.TryGetSession(session.TenantId, plainRS.Id, out var iSession) &&
+        RecordingServer? recordingServer = await db.RecordingServers.FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Camera_Systems).Where(e => e.Id == request.RecordingServerId).FirstOrDefaultAsync();
+        if (recordingServer == null) return ReturnNotFoundError(nameof(request.RecordingServerId), request.RecordingServerId);
+        if (_recordingSessionStore.TryGetSession(session.TenantId, recordingServer.Id, out var iSession) &&
             iSession is RecordingSession recordingSession)
         {
             // A null result means the search timed out. The model check is skipped only for Akuvox

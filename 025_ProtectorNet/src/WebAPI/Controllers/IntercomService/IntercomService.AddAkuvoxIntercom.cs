@@ -197,11 +197,11 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 // ends the request. Repeated ids in the request each add their own association.
                 foreach (var door in request.Doors)
                 {
-                    var d = await dbContext.Doors.FilterSoftDeleted().FilterDevicesByPermission<DoorBase, HardwarePanel>(session,
+                    var found = await dbContext.Doors.FilterSoftDeleted().FilterDevicesByPermission<DoorBase, HardwarePanel>(session,
                     Permissions.View_Doors, Permissions.View_Sites)
                     .Where(e => e.ParentPanel.PartitionId == recordingServer.PartitionId
                     && e.Id == door.Id).AnyAsync();
-                    if (!d)
+                    if (!found)
                     {
                         return await ReturnValidationError($"Door {door.Id} does not exist");
                     }

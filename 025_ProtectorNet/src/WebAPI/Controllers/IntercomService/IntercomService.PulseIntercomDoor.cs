@@ -60,11 +60,11 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
             // The call must first resolve to a recording session for this tenant, and then to a
             // call inside that session. Either failure is reported against callId.
-            if (!_recordingSessionStore.TryGetSessionByCallId(tenant.Id, callId, out var session1))
+            if (!_recordingSessionStore.TryGetSessionByCallId(tenant.Id, callId, out var recordingSession))
             {
                 return ReturnNotFoundError("callId", callId);
             }
-            if (!session1.Calls.TryGetCall(callId, out var callSession) || callSession.SourceId != id)
+            if (!recordingSession.Calls.TryGetCall(callId, out var callSession) || callSession.SourceId != id)
             {
                 return ReturnNotFoundError("callId", callId);
             }

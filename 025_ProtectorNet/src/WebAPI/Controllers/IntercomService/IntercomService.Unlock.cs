@@ -58,8 +58,8 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
             // The site's time zone is looked up by its standard name, so the recorded local time
             // matches the site's clock rather than the server's.
-            TimeZoneInfo pTz = SystemTimeZoneHelper.FindTimeZoneByStandardName(door.ParentPanel.Site.TimeZone);
-            var nowDateTime = TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZoneInfo.Utc, pTz);
+            TimeZoneInfo siteTimeZone = SystemTimeZoneHelper.FindTimeZoneByStandardName(door.ParentPanel.Site.TimeZone);
+            var nowDateTime = TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZoneInfo.Utc, siteTimeZone);
 
             // The notification carries both a UTC and a site-local timestamp, and the call's
             // extension is stored under the ADMIN state value.
@@ -111,8 +111,8 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 1
                 );
 
-            TimeZoneInfo pTz = SystemTimeZoneHelper.FindTimeZoneByStandardName(elevator.ParentPanel.Site.TimeZone);
-            var nowDateTime = TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZoneInfo.Utc, pTz);
+            TimeZoneInfo siteTimeZone = SystemTimeZoneHelper.FindTimeZoneByStandardName(elevator.ParentPanel.Site.TimeZone);
+            var nowDateTime = TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZoneInfo.Utc, siteTimeZone);
 
             // AddFloor takes both the elevator and the floor, so the event identifies which car
             // the floor belongs to.
