@@ -96,7 +96,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                 }
 
                 // Apply filter to query.
-                IQueryable<IntercomDevice> ids = queryable
+                IQueryable<IntercomDevice> intercomDevices = queryable
                    .Select(e => new IntercomDevice
                    {
                        Id = e.Id,
@@ -118,7 +118,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
 
                 // Paging runs on the projected query, and the lambda wraps each device in an
                 // IntercomStatusRecord.
-                return await PaginateStatusAsync(session, ids, request, async e => new IntercomStatusRecord(e), ct);
+                return await PaginateStatusAsync(session, intercomDevices, request, async e => new IntercomStatusRecord(e), ct);
             }
         }
     }
