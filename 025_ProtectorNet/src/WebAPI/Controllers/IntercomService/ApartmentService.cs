@@ -107,8 +107,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                     list = list.Where(e => e.Intercoms.Any(f => f.Intercom.SiteId == siteId.Value));
 
                 // Runs the query with paging and passes ascending Name as the default ordering.
-                var response = await DefaultPagedResponse(list, request, ct, new OrderByDefinition(OrderByDirection.Asc, nameof(Apartment.Name)));
-                return Ok(response);
+                return Ok(await DefaultPagedResponse(list, request, ct, new OrderByDefinition(OrderByDirection.Asc, nameof(Apartment.Name))));
             }
             finally
             {

@@ -164,14 +164,11 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 case AppWebRtcStep:
                     // These three checks are carried out by the recording server itself, which
                     // receives the step name unchanged.
-                    var onRecordingServerResult = await CheckOnRecordingServer(session.TenantId, recordingServerId, intercom.Id, step);
-                    return Ok(onRecordingServerResult);
+                    return Ok(await CheckOnRecordingServer(session.TenantId, recordingServerId, intercom.Id, step));
                 case ObsidianStep:
-                    var obsidianResult = await CheckObsidian();
-                    return Ok(obsidianResult);
+                    return Ok(await CheckObsidian());
                 case AppPushStep:
-                    var appPushResult = await CheckAppPush(db, intercom);
-                    return Ok(appPushResult);
+                    return Ok(await CheckAppPush(db, intercom));
                 default:
                     return ReturnNotFoundError("step", step);
             }

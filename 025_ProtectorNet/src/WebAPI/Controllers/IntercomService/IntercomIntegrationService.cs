@@ -81,8 +81,7 @@ public class IntercomIntegrationService : SydeRo
         IQueryable<IntercomIntegration> query = db.Intercoms.FilterSoftDeleted().FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.View_Intercoms).Select(e => e.Integration).OptionalFilter(request.Filter);
         if (recordingServerId != null) query = query.Where(e => e.RecordingServerId == recordingServerId);
         // Name ascending is the default sort, applied through the shared paging helper.
-        var response = await DefaultPagedResponse(query, request, ct, new OrderByDefinition(OrderByDirection.ASC, "Name"));
-        return Ok(response);
+        return Ok(await DefaultPagedResponse(query, request, ct, new OrderByDefinition(OrderByDirection.ASC, "Name")));
     }
 
     [HttpGet("/api/IntercomIntegrations/{id}")]

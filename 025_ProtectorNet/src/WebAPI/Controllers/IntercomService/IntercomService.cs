@@ -142,8 +142,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
             // Passes ascending Name as the order definition to the shared paging helper, which
             // produces the page and totals for the request.
-            var response = await DefaultPagedResponse(finalQuery, request, ct, new OrderByDefinition(OrderByDirection.Ascending, nameof(IntercomQueryDTO.Name)));
-            return Ok(response);
+            return Ok(await DefaultPagedResponse(finalQuery, request, ct, new OrderByDefinition(OrderByDirection.Ascending, nameof(IntercomQueryDTO.Name))));
         }
 
         [HttpGet("/api/Intercoms/{id}")]
