@@ -157,8 +157,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 
             var buf = $"{record.Email}:{password}";
             var auth = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(buf));
-            var result = await _engageCloudService.GetSiteOperators(auth, siteReference);
-            return Ok(result);
+            return Ok(await _engageCloudService.GetSiteOperators(auth, siteReference));
         }
 
          /// <summary>
@@ -174,9 +173,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
 
             var buf = $"{request.Email}:{request.Password}";
             var auth = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(buf));
-            var result = await _engageCloudService.GetEngageSites(auth);
-
-            return Ok(result);
+            return Ok(await _engageCloudService.GetEngageSites(auth));
         }
 
         /// <summary>

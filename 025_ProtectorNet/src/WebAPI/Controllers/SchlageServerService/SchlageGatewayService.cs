@@ -83,8 +83,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             // than an error.
             if (this._engageLink.Gateway != null)
             {
-                var results = await this._engageLink.Gateway.ConnectionLocked();
-                return Ok(results);
+                return Ok(await this._engageLink.Gateway.ConnectionLocked());
             }
             return Ok(false);
         }

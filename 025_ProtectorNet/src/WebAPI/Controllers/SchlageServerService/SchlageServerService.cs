@@ -422,8 +422,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
                 }
             }
 
-            var response = await DefaultPagedResponse(sites, request, new OrderByDefinition(OrderByDirection.Asc, nameof(Db.User.FirstName)), new OrderByDefinition(OrderByDirection.Asc, nameof(Db.User.LastName)));
-            return new OkObjectResult(response);
+            return new OkObjectResult(await DefaultPagedResponse(sites, request, new OrderByDefinition(OrderByDirection.Asc, nameof(Db.User.FirstName)), new OrderByDefinition(OrderByDirection.Asc, nameof(Db.User.LastName))));
         }
 
         [HttpGet("/api/Schalge/Gateway/{serialNumber}/Doors")]
@@ -434,8 +433,7 @@ namespace ProtectorNet.WebAPI.Controllers.SchlageServerService
             var schlageGateway = await db.SchlageGateways.FilterSoftDeleted().FilterActorByPermission(session,Permissions.Delete_Panels).Where(e=>e.SerialNumberLong == serialNumber || e.SerialNumberShort== serialNumber).FirstOrDefaultAsync();
             if (schlageGateway == null) return ReturnNotFoundError(nameof(serialNumber), serialNumber);
             var query = db.SchlageLocks.Where(a => a.ParentPanelId == schlageGateway.Id).FilterSoftDeleted();
-            var response = await DefaultPagedResponse(query, request, new Common.DTOs.OrderByDefinition(Common.DTOs.OrderByDirection.Asc, "Name"));
-            return new OkObjectResult(response);
+            return new OkObjectResult(await DefaultPagedResponse(query, request, new Common.DTOs.OrderByDefinition(Common.DTOs.OrderByDirection.Asc, "Name")));
 
         }
 
