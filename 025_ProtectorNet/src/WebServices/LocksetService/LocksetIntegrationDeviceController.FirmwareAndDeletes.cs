@@ -102,9 +102,7 @@ public partial class LocksetIntegrationDeviceController : SydeRo
         var (port, _) = await ResolvePortAsync(integrationKey, config, _scopeFactory, _resolver, _locksetIntegrationContextFactory, session);
 
         using var stream = file.OpenReadStream();
-        var result = await port.UploadFirmwareAsync(stream, file.FileName, config.Id, configJson, ct);
-
-        return Ok(result);
+        return Ok(await port.UploadFirmwareAsync(stream, file.FileName, config.Id, configJson, ct));
     }
 
     /// <summary>

@@ -140,8 +140,7 @@ namespace ProtectorNet.WebServices.LocksetService
                     .Where(d => d.IntegrationConfigId == integrationId && d.ExternalEntityId == gwId && d.EntityType == "Gateway" && d.DeletedOn == null)
                     .FirstOrDefaultAsync(ct);
                 if (device == null) return Ok(new LocksetSettingsDto());
-                var settings = TryDeserializeSettings(device.PayloadJson) ?? new LocksetSettingsDto();
-                return Ok(settings);
+                return Ok(TryDeserializeSettings(device.PayloadJson) ?? new LocksetSettingsDto());
             }
             finally { if (db != null) db.Dispose(); }
         }
@@ -285,8 +284,7 @@ namespace ProtectorNet.WebServices.LocksetService
                 : config.ConfigJson;
 
             var resolveResult = await ResolvePortAsync(integrationKey, config, _scopeFactory, _resolver, _locksetIntegrationContextFactory, session);
-            var status = await resolveResult.port.GetFirmwareStoreStatusAsync(gwId, config.Id, configJson, ct);
-            return Ok(status);
+            return Ok(await resolveResult.port.GetFirmwareStoreStatusAsync(gwId, config.Id, configJson, ct));
         }
 
         [HttpPut("/api/LocksetIntegration/{integrationKey}/{integrationId}/Gateway/{externalGatewayId}/Locksets/{lockId}/Accept")]
