@@ -111,9 +111,7 @@ namespace ProtectorNet.WebServices.ElevatorsService
 			// Changes are saved only after the cache and status entries have already been cleared.
 			await db.SaveChangesAsync();
 
-			var resultDto = new GenericDeleteResponse();
-
-			return new OkObjectResult(resultDto);
+			return new OkObjectResult(new GenericDeleteResponse());
 
 		}
 	}
