@@ -90,7 +90,7 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
             return await PaginateStatusAsync(session, devices, request, async (e) =>
             {
                 //create a new status report
-                var report = new CameraIntegratorStatusRecord
+                return new CameraIntegratorStatusRecord
                 {
                     Id = e.Id,
                     Name = e.Name,
@@ -100,8 +100,6 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                     PartitionId = e.PartitionId,
                     Online = false
                 };
-
-                return report;
             }, ct);
         }
     }
