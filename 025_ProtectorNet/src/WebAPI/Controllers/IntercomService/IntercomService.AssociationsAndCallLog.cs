@@ -35,7 +35,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
     public partial class IntercomService : SydeRo
     {
         [HttpPut("/api/Intercoms/{id}/Elevators/{elevatorId}")]
-        [ProducesResponseType(typeof(BaseResponse), (int)StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
         public async Task<ActionResult<GenericUpdateResponse>> AddOrUpdateElevatorAssociation([FromRoute]int id, [FromRoute]int elevatorId,
             [FromBody]DeviceAssociationConfig request)
         {
@@ -90,7 +90,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
         }
 
         [HttpDelete("/api/Intercoms/{id}/Doors/{doorId}")]
-        [ProducesResponseType(typeof(BaseResponse), (int)StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
         public async Task<ActionResult<GenericDeleteResponse>> RemoveDoorAssociation([FromRoute] int id, [FromRoute] int doorId)
         {
             var session = await GetAdminSession();
@@ -126,7 +126,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
         }
 
         [HttpDelete("/api/Intercoms/{id}/Elevators/{elevatorId}")]
-        [ProducesResponseType(typeof(BaseResponse), (int)StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
         public async Task<ActionResult<GenericDeleteResponse>> RemoveElevatorAssociation([FromRoute] int id, [FromRoute] int elevatorId)
         {
             var session = await GetAdminSession();
@@ -163,7 +163,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
 
 
         [HttpDelete("/api/Intercoms/{id}/CallLogs/{callId}")]
-        [ProducesResponseType(typeof(BaseResponse), (int)StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(BaseResponse), StatusCodes.Status404NotFound)]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteCallLog([FromRoute] int id, [FromRoute] Guid callId)
         {
             var session = await GetAdminSession();
