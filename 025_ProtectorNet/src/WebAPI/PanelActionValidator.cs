@@ -57,8 +57,8 @@ public class PanelActionValidator
     /// </summary>
     public async Task<ValidationResult?> ValidateSpecialActionCode(MainDatabaseContext db, ReaderSpecialActionCode val, int panelId, string propName = "")
     {
-        int firstAuxRelayUsageVal = 16;
-        const int firstAlarmOutput = 32;
+        int firstAuxRelayUsageVal = (int)IORelayUsage.Aux_Out;
+        const int firstAlarmOutput = (int)IORelayUsage.Alarm_Controller_Interface;
         var hasAuxProgrammed = false;
         var hasAlarmProgrammed = false;
 
