@@ -122,8 +122,7 @@ namespace ProtectorNet.WebServices
             var exp = Expression.Lambda<Func<EntityEntry<TEntity>, bool>>(Expression.Equal(selector.Body, Expression.Constant(value)), selector.Parameters);
             // The filter runs in memory over the tracked entries only, and returns null when none
             // matches.
-            var entity = db.ChangeTracker.Entries<TEntity>().AsQueryable().Where(exp).FirstOrDefault();
-            return entity;
+            return db.ChangeTracker.Entries<TEntity>().AsQueryable().Where(exp).FirstOrDefault();
         }
     }
 }

@@ -365,9 +365,7 @@ namespace ProtectorNet.Linking.Actions
 
             // JsonConvert with default settings keeps the PascalCase property names and writes
             // null members instead of omitting them.
-            var output = JsonConvert.SerializeObject( modalParams );
-
-            return output;
+            return JsonConvert.SerializeObject( modalParams );
         }
     }
 }

@@ -216,7 +216,6 @@ public class APIKeyAuthenticationHandler : AuthenticationHandler<AuthenticationS
                 new Claim("Privileges", JsonConvert.SerializeObject(privileges))
             };
 
-        var claimsIdentity = new ClaimsIdentity(claims, AuthenticationScheme);
-        return claimsIdentity;
+        return new ClaimsIdentity(claims, AuthenticationScheme);
     }
 }

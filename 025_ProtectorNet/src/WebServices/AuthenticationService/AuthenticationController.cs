@@ -194,8 +194,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
 
             sw.Restart();
             var backupSettingsWarning = System.IO.File.Exists(System.IO.Path.Combine(_pathLocator.WebServerPath, "Backup.warning"));
-            var result = new OkObjectResult(new DetailsResponse(tenant, _timeProvider, _webServerOptions, _systemManagerOptions, adminDetails, customer, version, licInfo, cameraLicInfo, _licenseManager, lastBackup.GetValueOrDefault( DateTime.MinValue ), backupSettingsWarning, await _dbSizeNotifier.GetDatabaseInfo(session.TenantId, false), alertCount, _vendorFeatures.FeatureFlags, _uiOptions, privList, await _linkCredentialStore.Load() != null, _obsidianSignalRClient.Authorized ));
-            return result;
+            return new OkObjectResult(new DetailsResponse(tenant, _timeProvider, _webServerOptions, _systemManagerOptions, adminDetails, customer, version, licInfo, cameraLicInfo, _licenseManager, lastBackup.GetValueOrDefault( DateTime.MinValue ), backupSettingsWarning, await _dbSizeNotifier.GetDatabaseInfo(session.TenantId, false), alertCount, _vendorFeatures.FeatureFlags, _uiOptions, privList, await _linkCredentialStore.Load() != null, _obsidianSignalRClient.Authorized ));
         }
 
         

@@ -62,9 +62,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
             // any database work.
             if ((request.PartitionIds == null) || (request.PartitionIds.Count() == 0))
             {
-                ActionResult c = await ReturnValidationError(request, new ValidationResult(Validation.PartitionRequired));
-
-                return c;
+                return await ReturnValidationError(request, new ValidationResult(Validation.PartitionRequired));
             }
             // Every requested partition must pass ValidatePartitionSelection with the add
             // permission, or the request fails as not found and no partition gets a group.
@@ -79,18 +77,14 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
                 // partition, so "Summer" clashes with an existing "summer".
                 if (outputList.Any(g => g.PartitionId == partId) || await db.HolidayDeviceGroups.AnyAsync(a => a.PartitionId == partId && a.DeletedOn == null && a.Name.ToLower() == request.Name.ToLower()))
                 {
-                    ActionResult c2 = await ReturnValidationError(request, new ValidationResult(Validation.NameInUse, new string[] { nameof(request.Name) }));
-
-                    return c2;
+                    return await ReturnValidationError(request, new ValidationResult(Validation.NameInUse, new string[] { nameof(request.Name) }));
                 }
                     // Each partition holds at most 8 live groups: with 8 already present the count
                     // is 8, 8 >= 8 holds, and the ninth is refused.
                     if (await db.HolidayDeviceGroups.CountAsync(a => a.PartitionId == partId && a.DeletedOn == null) >= 8)
                 {
 
-                    ActionResult c2 = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.HolidayGroupMax, 8)));
-
-                    return c2;
+                    return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.HolidayGroupMax, 8)));
                 }
 
                 HolidayIOGroup group = new HolidayIOGroup(request.Name, request.Description) { PartitionId = partId };
@@ -261,9 +255,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
                     }
                     catch (Exception)
                     {
-                        var v = await ReturnValidationError("Inputs must be comma seperated identifiers");
-
-                        return v;
+                        return await ReturnValidationError("Inputs must be comma seperated identifiers");
                     }
                     // Only inputs on non-deleted panels in the group's own partition, visible with
                     // the panel update permission, are considered. Listed ids outside that set are
@@ -304,9 +296,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
                     }
                     catch (Exception)
                     {
-                        var v = await ReturnValidationError("Inputs must be comma seperated identifiers");
-
-                        return v;
+                        return await ReturnValidationError("Inputs must be comma seperated identifiers");
                     }
                     // As with inputs, only relays of type IORelayConfiguration on updatable,
                     // non-deleted panels in the group's partition can be added or removed.
@@ -344,9 +334,7 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
                 // failure returns with nothing written.
                 if (!Validate(result))
                 {
-                    ActionResult v = await ReturnValidationError(request, LastValidationResults.ToArray());
-
-                    return v;
+                    return await ReturnValidationError(request, LastValidationResults.ToArray());
                 }
                 // changeCount counts every row written by this save, including reassigned inputs
                 // and outputs, not only the group row.

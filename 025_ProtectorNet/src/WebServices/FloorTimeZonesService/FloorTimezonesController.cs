@@ -118,8 +118,7 @@ public class FloorTimeZonesController : SydeRo
 		// A null or empty partition list is rejected before any partition or name checks run.
 		if(request.PartitionIds == null ||request.PartitionIds.Count() == 0)
 		{
-			var r8 = await ReturnValidationError(request, new [] {new ValidationResult(Validation.PartitionRequired)});
-			return r8;
+			return await ReturnValidationError(request, new [] {new ValidationResult(Validation.PartitionRequired)});
 		}
 
 		if (!await ValidatePartitionSelection(request, session, request.PartitionIds, Permissions.Add_Floor_TimeZones))
@@ -137,8 +136,7 @@ public class FloorTimeZonesController : SydeRo
 					a.PartitionId == partId && a.DeletedOn == null && a.Name.ToLower() == request.Name.ToLower(),
 					default))
 			{
-				var r9 =  await ReturnValidationError(request,new[] { new ValidationResult(Validation.NameInUse, new[] { nameof(request.Name) }) });
-				return r9;
+				return await ReturnValidationError(request,new[] { new ValidationResult(Validation.NameInUse, new[] { nameof(request.Name) }) });
 			}
 			var timeZone = new FloorTimeZone(request.Name, request.Description)
 			{
@@ -196,8 +194,7 @@ public class FloorTimeZonesController : SydeRo
 		// context is disposed.
 		if (!Validate(result))
 		{
-			var r10 = await ReturnValidationError(request, LastValidationResults!.ToArray());
-			return r10;
+			return await ReturnValidationError(request, LastValidationResults!.ToArray());
 		}
 
 		_adminActivityFactory.Create(db,result,ActivityType.Modified);
@@ -247,8 +244,7 @@ public class FloorTimeZonesController : SydeRo
 		// saved.
 		if (!Validate(result))
 		{
-			var r11 = await ReturnValidationError(request, LastValidationResults!.ToArray());
-			return r11;
+			return await ReturnValidationError(request, LastValidationResults!.ToArray());
 		}
 
 		_adminActivityFactory.Create(db, result, ActivityType.Modified);
@@ -290,8 +286,7 @@ public class FloorTimeZonesController : SydeRo
 
 		if (inUse)
 		{
-			var r12 = await ReturnValidationError(id, new[] { new ValidationResult(Validation.TimeZoneInUse, new[] { "Id" }) });
-			return r12;
+			return await ReturnValidationError(id, new[] { new ValidationResult(Validation.TimeZoneInUse, new[] { "Id" }) });
 		}
 
 		// The row is soft-deleted rather than removed, so list, find and uniqueness queries

@@ -802,8 +802,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			}
 			else
 			{
-				var ret = await ReturnValidationError(request, LastValidationResults.ToArray());
-				return ret;
+				return await ReturnValidationError(request, LastValidationResults.ToArray());
 			}
 		}
 		
@@ -871,8 +870,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 				// context.
 				if (hig == null)
 				{
-					var ret2 = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoIOHolidayGroupFound, iohgIInfo.Id)));
-					return ret2;
+					return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoIOHolidayGroupFound, iohgIInfo.Id)));
 				}
 
 				HolidayInputGroupTimeZone? itz = null;
@@ -886,8 +884,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 
 					if (itz == null)
 					{
-						var ret2 = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoHolidayInputTimeZoneFound, iohgIInfo.InputTimeZoneId)));
-						return ret2;
+						return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoHolidayInputTimeZoneFound, iohgIInfo.InputTimeZoneId)));
 					}
 				}
 
@@ -902,8 +899,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 
 					if (otz == null)
 					{
-						var ret2 = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoHolidayOutputTimeZoneFound, iohgIInfo.OutputTimeZoneId)));
-						return ret2;
+						return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoHolidayOutputTimeZoneFound, iohgIInfo.OutputTimeZoneId)));
 					}
 				}
 
@@ -924,8 +920,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 
 				if (hdg == null)
 				{
-					var ret2 = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoDoorHolidayGroupFound, dhgInfo.Id)));
-					return ret2;
+					return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoDoorHolidayGroupFound, dhgInfo.Id)));
 				}
 
 				var tz = await db.HolidayDoorGroupTimeZones
@@ -936,8 +931,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 
 				if (tz == null)
 				{
-					var ret2 = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoDoorHolidayTimeZoneFound, dhgInfo.TimeZoneId)));
-					return ret2;
+					return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoDoorHolidayTimeZoneFound, dhgInfo.TimeZoneId)));
 				}
 
 				if (!holidayDictionary.Keys.Contains(hdg.PartitionId))
@@ -957,8 +951,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 
 				if (hdg == null)
 				{
-					var ret2 = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoFloorHolidayGroupFound, fhgInfo.Id)));
-					return ret2;
+					return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoFloorHolidayGroupFound, fhgInfo.Id)));
 				}
 
 				var tz = await db.HolidayFloorGroupTimeZones
@@ -969,8 +962,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 
 				if (tz == null)
 				{
-					var ret2 = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoFloorHolidayTimeZoneFound, fhgInfo.TimeZoneId)));
-					return ret2;
+					return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoFloorHolidayTimeZoneFound, fhgInfo.TimeZoneId)));
 				}
 
 				if (!holidayDictionary.Keys.Contains(hdg.PartitionId))
@@ -988,8 +980,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 
 				if (hug == null)
 				{
-					var ret22 = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoUserHolidayGroupFound, uhgInfo.Id), Array.Empty<string>()));
-					return ret22;
+					return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoUserHolidayGroupFound, uhgInfo.Id), Array.Empty<string>()));
 				}
 
 				var tz = await db.HolidayUserGroupTimeZones
@@ -1000,8 +991,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 
 				if (tz == null)
 				{
-					var ret22 = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoUserHolidayTimeZoneFound, uhgInfo.TimeZoneId), Array.Empty<string>()));
-					return ret22;
+					return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.NoUserHolidayTimeZoneFound, uhgInfo.TimeZoneId), Array.Empty<string>()));
 				}
 
 				if (!holidayDictionary.Keys.Contains(hug.PartitionId))
@@ -1015,8 +1005,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 			// refused.
 			if (holidayDictionary.Count == 0)
 			{
-				var ret2 = await ReturnValidationError(request, new ValidationResult(Validation.PartitionRequired));
-				return ret2; 
+				return await ReturnValidationError(request, new ValidationResult(Validation.PartitionRequired)); 
 			}
 
 			// Each partition must pass FilterPartitionByPermission with CreateHoliday. One missing
@@ -1031,8 +1020,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 
 				if (partition == null)
 				{
-					var ret2 = await ReturnValidationError(request, new ValidationResult(Validation.PartitionNotFound));
-					return ret2; 
+					return await ReturnValidationError(request, new ValidationResult(Validation.PartitionNotFound)); 
 				}
 				else
 				{
@@ -1044,8 +1032,7 @@ namespace ProtectorNet.WebServices.HolidaysService
 
 					if (testForDuplicates)
 					{
-						var ret2 = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.HolidayDuplicate, holiday.InitialDate.ToString("yyyy-MM-dd")), new[] { "InitialDate" }));
-						return ret2;
+						return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.HolidayDuplicate, holiday.InitialDate.ToString("yyyy-MM-dd")), new[] { "InitialDate" }));
 					}
 
 					// PresetHolidayType is copied only when the request supplies one.

@@ -107,8 +107,7 @@ public class InputTimeZonesController : SydeRo
         // written and are dropped when the context is disposed.
         if (!Validate(result))
         {
-            var r = await ReturnValidationError(request, LastValidationResults.ToArray());
-            return r; // invalid model
+            return await ReturnValidationError(request, LastValidationResults.ToArray()); // invalid model
         }
 
         // The log entry is created before the save so that it is written by the same
@@ -151,8 +150,7 @@ public class InputTimeZonesController : SydeRo
         // never saved.
         if (!Validate(result))
         {
-            var r = await ReturnValidationError(request, LastValidationResults.ToArray());
-            return r; // invalid model
+            return await ReturnValidationError(request, LastValidationResults.ToArray()); // invalid model
         }
 
         _adminActivityFactory.Create(db, result, CommonActors.ActivityType.Updated);
@@ -237,8 +235,7 @@ public class InputTimeZonesController : SydeRo
         // deleted; panels that are already deleted do not block it.
         if (isUsed)
         {
-            var r = await ReturnValidationError(id, new ValidationResult(Lang.Validation.TimeZoneInUse, [nameof(result.Id)]));
-            return r;
+            return await ReturnValidationError(id, new ValidationResult(Lang.Validation.TimeZoneInUse, [nameof(result.Id)]));
         }
 
         // The zone is marked through its own method rather than removed from the DbSet, so the row

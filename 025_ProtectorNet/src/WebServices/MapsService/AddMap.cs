@@ -60,8 +60,7 @@ namespace ProtectorNet.WebServices.MapsService
         /// </summary>
         public IEnumerable<ValidationResult> Validate(ValidationContext context)
         {
-            List<ValidationResult> errors = new List<ValidationResult>();
-            return errors;
+            return new List<ValidationResult>();
         }
     }
 

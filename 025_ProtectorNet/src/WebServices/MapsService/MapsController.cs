@@ -150,8 +150,7 @@ public partial class MapsController : SydeRo
             var tmap = await db.Partitions.FilterSoftDeleted().SelectMany(e => e.Maps).FilterSoftDeleted().FilterActorByPermission(session, Permissions.Edit_Maps).FirstOrDefaultAsync(e => e.Id == id);
             if (tmap == null)
             {
-                var result = await ReturnValidationError(request, new ValidationResult(Validation.MapNotFound, new string[] { "Id" }));
-                return result;
+                return await ReturnValidationError(request, new ValidationResult(Validation.MapNotFound, new string[] { "Id" }));
             }
             map = tmap;
 
@@ -170,9 +169,7 @@ public partial class MapsController : SydeRo
                     mapImage?.Dispose();
                     // The decoder's exception message is placed in the validation error reported
                     // against ImageData.
-                    var result = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.MapImageInvalid,e.Message) , new string[] { "ImageData" }));
-                   
-                    return result;
+                    return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.MapImageInvalid,e.Message) , new string[] { "ImageData" }));
                 }
 
                     
@@ -214,8 +211,7 @@ public partial class MapsController : SydeRo
                 {
                     // Returning here skips SaveChangesAsync, so links already written to other
                     // neighbours in this context are not saved.
-                    var result = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.MapNotFound), new string[] { "AboveMapId" }));
-                    return result;
+                    return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.MapNotFound), new string[] { "AboveMapId" }));
                 }
 
                 // Writing the reverse link keeps the pair symmetric: if map 5 says 7 is above it,
@@ -228,8 +224,7 @@ public partial class MapsController : SydeRo
                 var belowMap = db.Maps.FirstOrDefault(e => e.Id == map.BelowMapId.Value && e.DeletedOn == null && e.PartitionId == map.PartitionId);
                 if (belowMap == null)
                 {
-                    var result = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.MapNotFound), new string[] { "BelowMapId" }));
-                    return result;
+                    return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.MapNotFound), new string[] { "BelowMapId" }));
                 }
                 // Same rule for the opposite direction: the map below points back up to this map.
                 belowMap.AboveMapId = map.Id;
@@ -240,8 +235,7 @@ public partial class MapsController : SydeRo
                 var northMap = db.Maps.FirstOrDefault(e => e.Id == map.NorthMapId.Value && e.DeletedOn == null && e.PartitionId == map.PartitionId);
                 if (northMap == null)
                 {
-                    var result = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.MapNotFound), new string[] { "NorthMapId" }));
-                    return result;
+                    return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.MapNotFound), new string[] { "NorthMapId" }));
                 }
 
                 // North and south are paired, so the north neighbour's SouthMapId becomes this
@@ -254,8 +248,7 @@ public partial class MapsController : SydeRo
                 var southMap = db.Maps.FirstOrDefault(e => e.Id == map.SouthMapId.Value && e.DeletedOn == null && e.PartitionId == map.PartitionId);
                 if (southMap == null)
                 {
-                    var result = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.MapNotFound), new string[] { "SouthMapId" }));
-                    return result;
+                    return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.MapNotFound), new string[] { "SouthMapId" }));
                 }
 
                 // The south neighbour's NorthMapId points back to this map.
@@ -267,8 +260,7 @@ public partial class MapsController : SydeRo
                 var eastMap = db.Maps.FirstOrDefault(e => e.Id == map.EastMapId.Value && e.DeletedOn == null && e.PartitionId == map.PartitionId);
                 if (eastMap == null)
                 {
-                    var result = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.MapNotFound), new string[] { "EastMapId" }));
-                    return result;
+                    return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.MapNotFound), new string[] { "EastMapId" }));
                 }
 
                 // East and west are paired in the same way, so the east neighbour's WestMapId is
@@ -281,8 +273,7 @@ public partial class MapsController : SydeRo
                 var westMap = db.Maps.FirstOrDefault(e => e.Id == map.WestMapId.Value && e.DeletedOn == null && e.PartitionId == map.PartitionId);
                 if (westMap == null)
                 {
-                    var result = await ReturnValidationError(request, new ValidationResult(string.Format(Validation.MapNotFound), new string[] { "WestMapId" }));
-                    return result;
+                    return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.MapNotFound), new string[] { "WestMapId" }));
                 }
                 // The west neighbour's EastMapId points back to this map, which completes the six
                 // directions.

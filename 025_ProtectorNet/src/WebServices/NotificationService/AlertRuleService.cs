@@ -79,9 +79,7 @@ namespace ProtectorNet.WebServices.NotificationService {
                 rules = rules.Where(e => partitions.Contains(e.PartitionId));
             }
 
-            var response = await DefaultPagedResponse(rules, request, new OrderByDefinition(OrderByDirection.Ascending, "Priority"));
-
-            return response;
+            return await DefaultPagedResponse(rules, request, new OrderByDefinition(OrderByDirection.Ascending, "Priority"));
         }
 
         /// <summary>
@@ -168,9 +166,7 @@ namespace ProtectorNet.WebServices.NotificationService {
                         })
                     .OptionalFilter(request.Filter);
 
-            var response = await DefaultPagedResponse(admins, request, new OrderByDefinition(OrderByDirection.Ascending, "Name"));
-
-            return response;
+            return await DefaultPagedResponse(admins, request, new OrderByDefinition(OrderByDirection.Ascending, "Name"));
         }
 
         /// <summary>

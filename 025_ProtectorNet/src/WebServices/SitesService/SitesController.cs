@@ -284,8 +284,7 @@ public class SitesController : SydeRo
         var validation = request.Validate();
         if (validation != null)
         {
-            var x = await ReturnValidationError(request, validation);
-            return x;
+            return await ReturnValidationError(request, validation);
         }
 
         // Finds the highest SortOrder among this site's mappings with the same MappingFlag, since
@@ -485,8 +484,7 @@ public class SitesController : SydeRo
         var validation = request.Validate();
         if (validation != null)
         {
-            var x = await ReturnValidationError(request, validation);
-            return x;
+            return await ReturnValidationError(request, validation);
         }
 
         // The mapping fields are replaced wholesale, with missing numeric values stored as 0.

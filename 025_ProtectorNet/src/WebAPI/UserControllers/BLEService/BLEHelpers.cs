@@ -122,8 +122,7 @@ namespace ProtectorNet.WebAPI.UserControllers.BLEService
 
             // Bits is later written as the first content byte of the payload: 0x38 for this
             // layout.
-            BitStream bs = new BitStream(SiteCode, CardNumber, res, 56);
-            return bs;
+            return new BitStream(SiteCode, CardNumber, res, 56);
         }
 
         public static BitStream Generate36BitCredentialToBitStream(long SiteCode, long CardNumber)
@@ -171,8 +170,7 @@ namespace ProtectorNet.WebAPI.UserControllers.BLEService
             };
 
             // Bits 36 becomes 0x24 as the first content byte of the payload.
-            BitStream bs = new BitStream(SiteCode, CardNumber, res, 36);
-            return bs;
+            return new BitStream(SiteCode, CardNumber, res, 36);
         }
 
         #endregion  Generate General credential in BitStream form WaveLynx 
@@ -381,8 +379,7 @@ namespace ProtectorNet.WebAPI.UserControllers.BLEService
             }
 
             // Encrypt using CBC mode
-            byte[] encrypted = EncryptCBC(padded, credentialKey);
-            return encrypted;
+            return EncryptCBC(padded, credentialKey);
         }
         #endregion Serialize and Package Credential and Diversified Key
 
