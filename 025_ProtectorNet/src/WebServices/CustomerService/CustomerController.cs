@@ -572,14 +572,14 @@ namespace ProtectorNet.WebServices.CustomerService
         private async Task<StatusTree> BuildInputStatusQuery(MainDatabaseContext db, HttpRequest request,
             Permissions permission, IAdminSession session, List<string> onlineMac, List<int> partitionIds)
         {
-            var partone = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, permission);
+            var siteQuery = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, permission);
             if (partitionIds != null)
                 if (partitionIds.Count > 0)
-                    partone = partone.Where(e => partitionIds.Contains(e.PartitionId));
+                    siteQuery = siteQuery.Where(e => partitionIds.Contains(e.PartitionId));
 
             // The site ids are materialized first so the raw status query receives a plain list.
             // With no visible sites, that list is empty.
-            var siteIds = await partone.Select(a => a.Id).ToListAsync();
+            var siteIds = await siteQuery.Select(a => a.Id).ToListAsync();
             var results = await _databaseOperations.QueryAuxInputStatusEntries(db.Database.GetDbConnection(),
                 siteIds);
 
@@ -639,12 +639,12 @@ namespace ProtectorNet.WebServices.CustomerService
         private async Task<StatusTree> BuildOutputStatusQuery(MainDatabaseContext db, HttpRequest request,
             Permissions permission, IAdminSession session, List<string> onlineMac, List<int> partitionIds)
         {
-            var partone = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, permission);
+            var siteQuery = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, permission);
             if (partitionIds != null)
                 if (partitionIds.Count > 0)
-                    partone = partone.Where(e => partitionIds.Contains(e.PartitionId));
+                    siteQuery = siteQuery.Where(e => partitionIds.Contains(e.PartitionId));
 
-            var siteIds = await partone.Select(a => a.Id).ToListAsync();
+            var siteIds = await siteQuery.Select(a => a.Id).ToListAsync();
             var results = await _databaseOperations.QueryAuxOutputStatusEntries(db.Database.GetDbConnection(),
                 siteIds);
 
@@ -699,12 +699,12 @@ namespace ProtectorNet.WebServices.CustomerService
         private async Task<StatusTree> BuildFloorStatusQuery(MainDatabaseContext db, HttpRequest request,
             Permissions permission, IAdminSession session, List<string> onlineMac, List<int> partitionIds)
         {
-            var partone = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, permission);
+            var siteQuery = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, permission);
             if (partitionIds != null)
                 if (partitionIds.Count > 0)
-                    partone = partone.Where(e => partitionIds.Contains(e.PartitionId));
+                    siteQuery = siteQuery.Where(e => partitionIds.Contains(e.PartitionId));
 
-            var siteIds = await partone.Select(a => a.Id).ToListAsync();
+            var siteIds = await siteQuery.Select(a => a.Id).ToListAsync();
 
             var queryResults = await _databaseOperations.QueryFloorStatusEntries(db.Database.GetDbConnection(),
                 siteIds);
@@ -767,12 +767,12 @@ namespace ProtectorNet.WebServices.CustomerService
         private async Task<StatusTree> BuildAlarmPartitionQuery(MainDatabaseContext db, HttpRequest request,
             Permissions permission, IAdminSession session, List<string> onlineMac, List<int> partitionIds)
         {
-            var partone = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, permission);
+            var siteQuery = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, permission);
             if (partitionIds != null)
                 if (partitionIds.Count > 0)
-                    partone = partone.Where(e => partitionIds.Contains(e.PartitionId));
+                    siteQuery = siteQuery.Where(e => partitionIds.Contains(e.PartitionId));
 
-            var siteIds = await partone.Select(a => a.Id).ToListAsync();
+            var siteIds = await siteQuery.Select(a => a.Id).ToListAsync();
 
             var renbelixAlarmPanels = await db.RENBELIXAlarmPanels.FilterSoftDeleted().Where(p => siteIds.Contains(p.SiteId))
                 .ToListAsync();
@@ -786,8 +786,8 @@ namespace ProtectorNet.WebServices.CustomerService
                 if (siteNode == null)
                 {
                     // When a site node is first created, the site's name is read with its own
-                    // query against partone. Single throws unless exactly one site matches.
-                    siteNode = new StatusNode("Site", alarmPanel.SiteId, partone.Where(s => s.Id == alarmPanel.SiteId).Select(s => s.Name).Single(), false, 0);
+                    // query against siteQuery. Single throws unless exactly one site matches.
+                    siteNode = new StatusNode("Site", alarmPanel.SiteId, siteQuery.Where(s => s.Id == alarmPanel.SiteId).Select(s => s.Name).Single(), false, 0);
                     statusTree.Nodes.Add(siteNode);
                 }
 
@@ -869,12 +869,12 @@ namespace ProtectorNet.WebServices.CustomerService
         private async Task<StatusTree> BuildDoorStatusQuery(MainDatabaseContext db, HttpRequest request, Permissions permission,
             IAdminSession session, DoorType types, bool onlyUnmanagedWithStrikes, List<string> onlineMac, List<int> partitionIds)
         {
-            var partone = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, permission);
+            var siteQuery = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, permission);
             if (partitionIds != null)
                 if (partitionIds.Count > 0)
-                    partone = partone.Where(e => partitionIds.Contains(e.PartitionId));
+                    siteQuery = siteQuery.Where(e => partitionIds.Contains(e.PartitionId));
 
-            var siteIds = await partone.Select(a => a.Id).ToListAsync();
+            var siteIds = await siteQuery.Select(a => a.Id).ToListAsync();
 
 
             var results = await _databaseOperations.QueryDoorStatusEntries(db.Database.GetDbConnection(), siteIds);
@@ -898,10 +898,10 @@ namespace ProtectorNet.WebServices.CustomerService
                     // unchecked. Each checked door costs one query.
                     if (int.TryParse(item.DoorStatusId.Split("::").Last(), out var indexOnPanel))
                     {
-                        var stuff = await db.IORelayConfigurationItems.AnyAsync(e =>
+                        var hasStrike = await db.IORelayConfigurationItems.AnyAsync(e =>
                             e.ParentPanelId == item.PanelId && e.DoorIndex == indexOnPanel &&
                             e.RelayUsageVal == (int)IORelayUsage.Door_Strike);
-                        if (!stuff) continue;
+                        if (!hasStrike) continue;
                     }
                 }
 
@@ -943,12 +943,12 @@ namespace ProtectorNet.WebServices.CustomerService
         private async Task<StatusTree> BuildDoorsAndFloorsStatusQuery(MainDatabaseContext db, HttpRequest request, Permissions permission,
             IAdminSession session, List<string> onlineMac, List<int> partitionIds)
         {
-            var partone = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, permission);
+            var siteQuery = db.Sites.FilterSoftDeleted().FilterActorByPermission(session, permission);
             if (partitionIds != null)
                 if (partitionIds.Count > 0)
-                    partone = partone.Where(e => partitionIds.Contains(e.PartitionId));
+                    siteQuery = siteQuery.Where(e => partitionIds.Contains(e.PartitionId));
 
-            var siteIds = await partone.Select(a => a.Id).ToListAsync();
+            var siteIds = await siteQuery.Select(a => a.Id).ToListAsync();
 
 
             var results = await _databaseOperations.QueryDoorStatusEntries(db.Database.GetDbConnection(), siteIds);
@@ -1050,9 +1050,9 @@ namespace ProtectorNet.WebServices.CustomerService
             //Add the panels that have no doors or floors
             var panelIdsUsed = statusTree.Nodes.SelectMany(a => a.Nodes).Select(a => a.Id).ToList();
             // panelIdsUsed holds every second-level node id, meaning each panel already placed.
-            // partone is still a deferred query, so it runs again to fetch the non-deleted panels
+            // siteQuery is still a deferred query, so it runs again to fetch the non-deleted panels
             // of the visible sites that are not yet in the tree.
-            var remainingPanels = await partone.Include(a => a.Panels).ThenInclude(a => a.Site)
+            var remainingPanels = await siteQuery.Include(a => a.Panels).ThenInclude(a => a.Site)
                 .SelectMany(a => a.Panels).FilterSoftDeleted()
                 .Where(a => !panelIdsUsed.Contains(a.Id))
                 .ToListAsync();
@@ -1102,11 +1102,11 @@ namespace ProtectorNet.WebServices.CustomerService
         private async Task<StatusTree> BuildPanelStatusQuery(MainDatabaseContext db, HttpRequest request,
             Permissions permission, IAdminSession session, List<string> onlineMac, List<(string engage, string serial)> onlineLockset, List<int> partitionIds)
         {
-            var partone = db.Sites.FilterActorByPermission(session, permission).FilterSoftDeleted();
+            var siteQuery = db.Sites.FilterActorByPermission(session, permission).FilterSoftDeleted();
             if (partitionIds != null && partitionIds.Count > 0)
-                partone = partone.Where(a => partitionIds.Contains(a.PartitionId));
+                siteQuery = siteQuery.Where(a => partitionIds.Contains(a.PartitionId));
 
-            var panels = await partone
+            var panels = await siteQuery
                 .Select(a => new
                 {
                     a.PartitionId, a.Id,

@@ -206,7 +206,7 @@ namespace ProtectorNet.WebServices.IOService
             {
                 var session = await GetAdminSession();
 
-                var putput = await db.Sites
+                var relay = await db.Sites
                     .FilterSoftDeleted()
                     .SelectMany(a => a.Panels)
                     .FilterSoftDeleted()
@@ -214,12 +214,12 @@ namespace ProtectorNet.WebServices.IOService
                     .SelectMany(a => a.RelayConfigurationItems)
                     .FirstOrDefaultAsync(e => e.Id == id, ct);
 
-                if (putput == null)
+                if (relay == null)
                     return BaseController.ReturnNotFoundError(nameof(id), id);
 
                 // Uses the relay's index on its parent panel; a missing entity, or one that is not
                 // an output status, returns not found.
-                var status = _statusTracker.GetChild(session.TenantId, StatusEntityCategory.Panel, putput.ParentPanelId, StatusEntityCategory.Output, putput.IndexOnPanel) as OutputStatusEntity;
+                var status = _statusTracker.GetChild(session.TenantId, StatusEntityCategory.Panel, relay.ParentPanelId, StatusEntityCategory.Output, relay.IndexOnPanel) as OutputStatusEntity;
                 if (status == null)
                     return BaseController.ReturnNotFoundError(nameof(id), id);
 

@@ -115,9 +115,9 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
                 parts = await session.GetPartitionsWithPermission(Permissions.Manage_STidCredentials);
             // Runs on the same database connection as the EF context; the numeric arguments are
             // passed exactly as written.
-            var num = await _dbOperations.QueryUnusedCard(db.Database.GetDbConnection(),
+            var cardNumber = await _dbOperations.QueryUnusedCard(db.Database.GetDbConnection(),
                 parts.ToList(), 1, 1, 99999);
-            return Ok(num);
+            return Ok(cardNumber);
         }
 
         [HttpGet("/api/stid/readerConfigs/{siteId}")]
