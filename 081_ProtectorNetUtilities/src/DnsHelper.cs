@@ -9,8 +9,7 @@ namespace ProtectorNet.Utilities
   public static class DnsHelper {
     public static string GetFQDN() {
       string hostName = Environment.MachineName;
-      String fqdn = Dns.GetHostEntry(hostName).HostName;
-      return fqdn;
+      return Dns.GetHostEntry(hostName).HostName;
     }
   }
 }

@@ -67,9 +67,7 @@ public static class ExpressionHelper
 
         // The variable list is passed to the parser after all types are processed, with STATE
         // always first.
-        NCE.Expressions.ExpressionParser expressionParser = new NCE.Expressions.ExpressionParser(allVariables);
-
-        return expressionParser;
+        return new NCE.Expressions.ExpressionParser(allVariables);
     }
 
     /// <summary>

@@ -79,9 +79,7 @@ namespace ProtectorNet.UserManager
                 }
             }
 
-            IEnumerable<ValidationResult> results = errors;
-
-            return results;
+            return errors;
         }
     }
 }

@@ -180,9 +180,7 @@ namespace ProtectorNet.UserManager
                 var header = _httpRequest.GetTypedHeaders();
                 var webAddr = header.Referer?.ToString();
 
-                var mobileCredential = await _mobileHelper.EnrollMobileCredentialAsync(db, _session, user, webAddr, name, false, pinNum, sendEnrollmentEmail);
-
-                return mobileCredential;
+                return await _mobileHelper.EnrollMobileCredentialAsync(db, _session, user, webAddr, name, false, pinNum, sendEnrollmentEmail);
             }
 
             var result = await AddCardForUser(
@@ -517,8 +515,7 @@ namespace ProtectorNet.UserManager
 
         private async Task<int> GenerateRandomCardAndPinPinNumber()
         {
-            int randomNumber = RandomNumberGenerator.GetInt32(1, 999999999);
-            return randomNumber;
+            return RandomNumberGenerator.GetInt32(1, 999999999);
         }
 
         private async Task<int> GenerateRandomPinOnlyPinNumber(MainDatabaseContext db, User user, IAdminSession session)

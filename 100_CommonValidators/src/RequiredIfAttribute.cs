@@ -43,8 +43,7 @@ namespace CommonValidators
             // "1".
             if (DesiredValue != null && propvalue != null && propvalue.ToString() == DesiredValue.ToString())
             {
-                ValidationResult result = base.IsValid(value, context);
-                return result;
+                return base.IsValid(value, context);
             }
             return  ValidationResult.Success;
         }

@@ -58,9 +58,7 @@ public class TenantDatabaseLocator : ITenantDatabaseLocator
 
         // The options and the tenant are passed in explicitly; the remaining constructor arguments
         // come from the service provider.
-        var dbContext = ActivatorUtilities.CreateInstance<MainDatabaseContext>(_serviceProvider, optionsBuilder.Options,tenant);
-        
-        return dbContext;
+        return ActivatorUtilities.CreateInstance<MainDatabaseContext>(_serviceProvider, optionsBuilder.Options,tenant);
     }
 
     /// <summary>

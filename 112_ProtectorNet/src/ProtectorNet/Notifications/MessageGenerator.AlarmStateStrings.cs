@@ -24,18 +24,14 @@ public partial class MessageGenerator
                 // instead of failing here.
                 var alarmPartitionName = await WithAlarmPartitionName(tenantId, notification.AlarmPartitionNotification?.AlarmPartitionId);
 
-                var result = string.Format(desc, alarmPartitionName);
-
-                return result;
+                return string.Format(desc, alarmPartitionName);
             }
             case "NO_TROUBLEPRESENT":
             {
                 var desc = Lang.Notifications.AlarmPartitionNoTrouble;
                 var alarmPartitionName = await WithAlarmPartitionName(tenantId, notification.AlarmPartitionNotification?.AlarmPartitionId);
 
-                var result = string.Format(desc, alarmPartitionName);
-
-                return result;
+                return string.Format(desc, alarmPartitionName);
             }
             default:
             {
@@ -59,18 +55,14 @@ public partial class MessageGenerator
                 var desc = Lang.Notifications.AlarmZoneStateOpenClosed;
                 var alarmZoneName = await WithAlarmZoneName(tenantId, notification.AlarmZoneNotification?.AlarmZoneId);
 
-                var result = string.Format(desc, alarmZoneName, Lang.Enums.ZoneOpenClose_ZoneClosed);
-
-                return result;
+                return string.Format(desc, alarmZoneName, Lang.Enums.ZoneOpenClose_ZoneClosed);
             }
             case "OPEN":
             {
                 var desc = Lang.Notifications.AlarmZoneStateOpenClosed;
                 var alarmZoneName = await WithAlarmZoneName(tenantId, notification.AlarmZoneNotification?.AlarmZoneId);
 
-                var result = string.Format(desc, alarmZoneName, Lang.Enums.ZoneOpenClose_ZoneOpen);
-
-                return result;
+                return string.Format(desc, alarmZoneName, Lang.Enums.ZoneOpenClose_ZoneOpen);
             }
             default:
             {
@@ -94,18 +86,14 @@ public partial class MessageGenerator
                 var desc = Lang.Notifications.AlarmZoneTamper;
                 var alarmZoneName = await WithAlarmZoneName(tenantId, notification.AlarmZoneNotification?.AlarmZoneId);
 
-                var result = string.Format(desc, alarmZoneName);
-
-                return result;
+                return string.Format(desc, alarmZoneName);
             }
             case "NO_TAMPER":
             {
                 var desc = Lang.Notifications.AlarmZoneNoTamper;
                 var alarmZoneName = await WithAlarmZoneName(tenantId, notification.AlarmZoneNotification?.AlarmZoneId);
 
-                var result = string.Format(desc, alarmZoneName);
-
-                return result;
+                return string.Format(desc, alarmZoneName);
             }
             default:
             {
@@ -125,18 +113,14 @@ public partial class MessageGenerator
                 var desc = Lang.Notifications.AlarmZoneFault;
                 var alarmZoneName = await WithAlarmZoneName(tenantId, notification.AlarmZoneNotification?.AlarmZoneId);
 
-                var result = string.Format(desc, alarmZoneName);
-
-                return result;
+                return string.Format(desc, alarmZoneName);
             }
             case "NO_FAULT":
             {
                 var desc = Lang.Notifications.AlarmZoneNoFault;
                 var alarmZoneName = await WithAlarmZoneName(tenantId, notification.AlarmZoneNotification?.AlarmZoneId);
 
-                var result = string.Format(desc, alarmZoneName);
-
-                return result;
+                return string.Format(desc, alarmZoneName);
             }
             default:
             {
@@ -160,18 +144,14 @@ public partial class MessageGenerator
                 var desc = Lang.Notifications.AlarmZoneLowBattery;
                 var alarmZoneName = await WithAlarmZoneName(tenantId, notification.AlarmZoneNotification?.AlarmZoneId);
 
-                var result = string.Format(desc, alarmZoneName);
-
-                return result;
+                return string.Format(desc, alarmZoneName);
             }
             case "CHARGED":
             {
                 var desc = Lang.Notifications.AlarmZoneBatteryCharged;
                 var alarmZoneName = await WithAlarmZoneName(tenantId, notification.AlarmZoneNotification?.AlarmZoneId);
 
-                var result = string.Format(desc, alarmZoneName);
-
-                return result;
+                return string.Format(desc, alarmZoneName);
             }
             default:
             {
@@ -195,18 +175,14 @@ public partial class MessageGenerator
                 var desc = Lang.Notifications.AlarmZoneStateNotBypassed;
                 var alarmZoneName = await WithAlarmZoneName(tenantId, notification.AlarmZoneNotification?.AlarmZoneId);
 
-                var result = string.Format(desc, alarmZoneName);
-
-                return result;
+                return string.Format(desc, alarmZoneName);
             }
             case "BYPASSED":
             {
                 var desc = Lang.Notifications.AlarmZoneStateBypassed;
                 var alarmZoneName = await WithAlarmZoneName(tenantId, notification.AlarmZoneNotification?.AlarmZoneId);
 
-                var result = string.Format(desc, alarmZoneName);
-
-                return result;
+                return string.Format(desc, alarmZoneName);
             }
             default:
             {

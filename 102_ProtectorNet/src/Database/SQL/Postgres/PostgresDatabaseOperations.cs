@@ -787,8 +787,7 @@ namespace ProtectorNet.Database.SQL.Postgres
 		public async Task<string> ACE_GetCustomField(IDbConnection connection, int userId, int customFieldId)
 		{
 			var sql = SQL.ace_querycustomfield;
-			var result = await connection.QuerySingleOrDefaultAsync<string>(sql, new { id = customFieldId, userid = userId });
-			return result;
+			return await connection.QuerySingleOrDefaultAsync<string>(sql, new { id = customFieldId, userid = userId });
 		}
 
 		public async Task<bool> ACE_DeleteUserFromGroup(IDbConnection connection, int userId, int groupId)
@@ -801,8 +800,7 @@ namespace ProtectorNet.Database.SQL.Postgres
 		public async Task<T> ACE_GetGlobalVariable<T>(IDbConnection connection, int partitionId, string key)
 		{
 			var sql = SQL.ace_queryglobalvariable;
-			var result = await connection.QueryFirstOrDefaultAsync<T>(sql, new { partitionid = partitionId, keyname = key });
-			return result;
+			return await connection.QueryFirstOrDefaultAsync<T>(sql, new { partitionid = partitionId, keyname = key });
 		}
 
 		public async Task ACE_UpdateGlobalVariable(IDbConnection connection, int partitionId, string key, object obj)
@@ -828,43 +826,37 @@ namespace ProtectorNet.Database.SQL.Postgres
 		public async Task<DeviceAssociationInfo> ACE_FindDoor(IDbConnection connection, int partitionId, int doorId)
 		{
 			var sql = SQL.ace_querydoor;
-			var result = await connection.QueryFirstOrDefaultAsync<DeviceAssociationInfo>(sql, new { id = doorId, p = partitionId });
-			return result;
+			return await connection.QueryFirstOrDefaultAsync<DeviceAssociationInfo>(sql, new { id = doorId, p = partitionId });
 		}
 
 		public async Task<DeviceAssociationInfo> ACE_FindFloor(IDbConnection connection, int partitionId, int floorId)
 		{
 			var sql = SQL.ace_queryfloor;
-			var result = await connection.QueryFirstOrDefaultAsync<DeviceAssociationInfo>(sql, new { id = floorId, p = partitionId });
-			return result;
+			return await connection.QueryFirstOrDefaultAsync<DeviceAssociationInfo>(sql, new { id = floorId, p = partitionId });
 		}
 
 		public async Task<DeviceAssociationInfo> ACE_FindInput(IDbConnection connection, int partitionId, int inputId)
 		{
 			var sql = SQL.ace_queryinput;
-			var result = await connection.QueryFirstOrDefaultAsync<DeviceAssociationInfo>(sql, new { id = inputId, p = partitionId });
-			return result;
+			return await connection.QueryFirstOrDefaultAsync<DeviceAssociationInfo>(sql, new { id = inputId, p = partitionId });
 		}
 
 		public async Task<DeviceAssociationInfo> ACE_FindOutput(IDbConnection connection, int partitionId, int outputId)
 		{
 			var sql = SQL.ace_queryoutput;
-			var result = await connection.QueryFirstOrDefaultAsync<DeviceAssociationInfo>(sql, new { id = outputId, p = partitionId });
-			return result;
+			return await connection.QueryFirstOrDefaultAsync<DeviceAssociationInfo>(sql, new { id = outputId, p = partitionId });
 		}
 
 		public async Task<DeviceAssociationInfo> ACE_FindReader(IDbConnection connection, int partitionId, int readerId)
 		{
 			var sql = SQL.ace_queryreader;
-			var result = await connection.QueryFirstOrDefaultAsync<DeviceAssociationInfo>(sql, new { id = readerId, p = partitionId });
-			return result;
+			return await connection.QueryFirstOrDefaultAsync<DeviceAssociationInfo>(sql, new { id = readerId, p = partitionId });
 		}
 
 		public async Task<SecurityLevel> ACE_FindCrisisLevel(IDbConnection connection, int id)
 		{
 			var sql = SQL.ace_querycrisislevel;
-			var result = await connection.QueryFirstOrDefaultAsync<SecurityLevel>(sql, new { id = id });
-			return result;
+			return await connection.QueryFirstOrDefaultAsync<SecurityLevel>(sql, new { id = id });
 		}
 
 		public async Task<IEnumerable<ActionPlanTrigger>> ACE_QueryTriggers(IDbConnection connection, int partitionId, ACETriggerType deviceType)
@@ -872,15 +864,13 @@ namespace ProtectorNet.Database.SQL.Postgres
 			var sql = SQL.ace_querytriggers;
 			// The parse round trip gives the enum's underlying integer. This is the same result as
 			// casting deviceType directly.
-			var result = await connection.QueryAsync<ActionPlanTrigger>(sql, new { p = partitionId, datatype = (int)Enum.Parse(typeof(ACETriggerType), deviceType.ToString()) });
-			return result;
+			return await connection.QueryAsync<ActionPlanTrigger>(sql, new { p = partitionId, datatype = (int)Enum.Parse(typeof(ACETriggerType), deviceType.ToString()) });
 		}
 
 		public async Task<IEnumerable<ActionPlanTrigger>> ACE_QueryTriggers(IDbConnection connection, int partitionId, int siteId, int panelId, int deviceId, ACETriggerType deviceType)
 		{
 			var sql = SQL.ace_querytriggersbydevice;
-			var result = await connection.QueryAsync<ActionPlanTrigger>(sql, new { p = partitionId, site = siteId, panel = panelId, id = deviceId, datatype = (int)Enum.Parse(typeof(ACETriggerType), deviceType.ToString()) });
-			return result;
+			return await connection.QueryAsync<ActionPlanTrigger>(sql, new { p = partitionId, site = siteId, panel = panelId, id = deviceId, datatype = (int)Enum.Parse(typeof(ACETriggerType), deviceType.ToString()) });
 		}
 
 		public async Task<IEnumerable<ActionPlanTrigger>> ACE_QueryLoginTriggers(IDbConnection connection, bool sysAdmin, List<int> partitionIds)
@@ -892,22 +882,19 @@ namespace ProtectorNet.Database.SQL.Postgres
 			if (partitionIds == null || partitionIds.Count == 0)
 				partitionIds = new List<int> { 0 };
 
-			var result = await connection.QueryAsync<ActionPlanTrigger>(sql, new { datatype = (int)ACETriggerType.Login, sysAdmin = sysAdmin ? 1 : 0, partitions = partitionIds });
-			return result;
+			return await connection.QueryAsync<ActionPlanTrigger>(sql, new { datatype = (int)ACETriggerType.Login, sysAdmin = sysAdmin ? 1 : 0, partitions = partitionIds });
 		}
 
 		public async Task<ActionPlan> ACE_QueryActionPlan(IDbConnection connection, int id)
 		{
 			var sql = SQL.ace_queryactionplan;
-			var result = await connection.QueryFirstOrDefaultAsync<ActionPlan>(sql, new { id = id });
-			return result;
+			return await connection.QueryFirstOrDefaultAsync<ActionPlan>(sql, new { id = id });
 		}
 
 		public async Task<Customer> ACE_QueryCustomerByPartition(IDbConnection connection, int partitionId)
 		{
 			var sql = SQL.ace_querycustomerbypartition;
-			var result = await connection.QueryFirstOrDefaultAsync<Customer>(sql, new { id = partitionId });
-			return result;
+			return await connection.QueryFirstOrDefaultAsync<Customer>(sql, new { id = partitionId });
 		}
 
 		public async Task<bool> ACE_AddUserToGroup(IDbConnection connection, int userId, int groupId)
@@ -920,15 +907,13 @@ namespace ProtectorNet.Database.SQL.Postgres
 		public async Task<int> QueryNotificationCount(IDbConnection connection)
 		{
 			var sql = SQL.querynotificationcount;
-			var result = await connection.QuerySingleOrDefaultAsync<int>(sql);
-			return result;
+			return await connection.QuerySingleOrDefaultAsync<int>(sql);
 		}
 
 		public async Task<int> QueryAdminLogCount(IDbConnection connection)
 		{
 			var sql = SQL.queryadminlogcount;
-			var result = await connection.QuerySingleOrDefaultAsync<int>(sql);
-			return result;
+			return await connection.QuerySingleOrDefaultAsync<int>(sql);
 		}
 
 		public async Task<IEnumerable<APGConflict>> QueryFloorToAPGValidityCheck(IDbConnection connection, int floorId, int newAPGId)
