@@ -645,8 +645,8 @@ namespace ProtectorNet.Notifications
             }
 
             // Without a door part, the door id is null and the name argument is null.
-            string arg0 = await WithDoorName(tenantId, notification.DoorNotification?.DoorId);
-            return string.Format(strLookup, arg0);
+            string doorName = await WithDoorName(tenantId, notification.DoorNotification?.DoorId);
+            return string.Format(strLookup, doorName);
         }
     }
 }

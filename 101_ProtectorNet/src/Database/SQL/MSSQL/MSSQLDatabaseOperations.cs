@@ -113,7 +113,7 @@ namespace ProtectorNet.Database.SQL.MSSQL
 		/// </summary>
 		public async Task<long> QueryUnusedPin(IDbConnection connection, int minVal, int maxVal)
 		{
-			for (var num = 0; num < 1000; num++)
+			for (var attempt = 0; attempt < 1000; attempt++)
 			{
 				// RandomNumberGenerator.GetInt32 excludes its upper bound, so maxVal itself is
 				// never returned. When minVal is not below maxVal, every attempt tries minVal.
@@ -132,7 +132,7 @@ namespace ProtectorNet.Database.SQL.MSSQL
 		/// </summary>
 		public async Task<uint> QueryUnusedCard(IDbConnection connection, int siteCode, int minVal, int maxVal)
 		{
-			for (var num = 0; num < 1000; num++)
+			for (var attempt = 0; attempt < 1000; attempt++)
 			{
 				var cardNum = minVal < maxVal ? RandomNumberGenerator.GetInt32(minVal, maxVal) : minVal;
 				var inUse = await connection.QueryFirstOrDefaultAsync<int>(SQL.qfindunusedcard, new { sitecode = siteCode, cardnumber = cardNum });
@@ -1154,7 +1154,7 @@ namespace ProtectorNet.Database.SQL.MSSQL
 		/// </summary>
 		public async Task<uint> QueryUnusedCard(IDbConnection connection, List<int> partitionIds, int siteCode, int minVal, int maxVal)
 		{
-			for (var num = 0; num < 1000; num++)
+			for (var attempt = 0; attempt < 1000; attempt++)
 			{
 				var cardNum = minVal < maxVal ? RandomNumberGenerator.GetInt32(minVal, maxVal) : minVal;
 				var inUse = await connection.QueryFirstOrDefaultAsync<int>("SELECT count(*) FROM \"Cards\" c JOIN \"UserPartitions\" up ON up.\"User_Id\" = c.\"UserId\" WHERE c.\"DeletedOn\" IS NULL AND c.\"SiteCode\" = @sitecode AND c.\"CardNumber\" = @cardnumber AND up.\"Partition_Id\" IN @partitionids", new { sitecode = siteCode, cardnumber = cardNum, partitionids = partitionIds });

@@ -123,42 +123,42 @@ namespace ProtectorNet.Locksets.Schlage.WebServer.Audits
             // for credentials and 0xFxx for overrides. The 0x8xx and 0xAxx–0xExx ranges fall to
             // the debug log in the final else. Reader audits, 0x3xx, are only logged and never
             // become notifications.
-            var audit1 = (ushort)engageAudit.AuditType;
+            var auditType = (ushort)engageAudit.AuditType;
 
             // Power Audit
-            if (audit1 >= 0x100 && audit1 < 0x200)
+            if (auditType >= 0x100 && auditType < 0x200)
                 notifications.Add (this.ProcessPowerAudit (tenantId, door, locksetState, engageAudit, notificationCreator));
 
             // Bluetooth Audit
-            else if (audit1 >= 0x200 && audit1 < 0x300)
+            else if (auditType >= 0x200 && auditType < 0x300)
                 notifications.Add (this.ProcessBLEAudit (tenantId, door, engageAudit, notificationCreator));
 
             // Reader Audit
-            else if (audit1 >= 0x300 && audit1 < 0x400)
+            else if (auditType >= 0x300 && auditType < 0x400)
                 this._logger.LogInformation("Reader reports {Reader}", engageAudit.AuditType);
 
             // Lockset Config Audit
-            else if (audit1 >= 0x400 && audit1 < 0x500)
+            else if (auditType >= 0x400 && auditType < 0x500)
                 notifications.Add(ProcessLockConfigAudit(tenantId, door, engageAudit, notificationCreator));
 
             // Credentials Audit
-            else if (audit1 >= 0x500 && audit1 < 0x600)
+            else if (auditType >= 0x500 && auditType < 0x600)
                 notifications.AddRange (await this.ProcessCredentialAudit (tenantId, door, locksetState, engageAudit, notificationCreator));
 
             // Database Audit
-            else if (audit1 >= 0x600 && audit1 < 0x700)
+            else if (auditType >= 0x600 && auditType < 0x700)
                 notifications.AddRange (await this.ProcessDBAudit (tenantId, door, locksetState, engageAudit, notificationCreator));
 
             // Door Action Audit
-            else if (audit1 >= 0x700 && audit1 < 0x800)
+            else if (auditType >= 0x700 && auditType < 0x800)
                 notifications.AddRange (await this.ProcessDoorActionAudit (tenantId, door, locksetState, engageAudit, notificationCreator));
 
             // JSON Audit
-            else if (audit1 >= 0x900 && audit1 < 0xA00)
+            else if (auditType >= 0x900 && auditType < 0xA00)
                 notifications.Add (this.ProcessJSONAudit (tenantId, door, engageAudit, notificationCreator));
 
             // Override Audit
-            else if (audit1 >= 0xF00 && audit1 < 0x1000)
+            else if (auditType >= 0xF00 && auditType < 0x1000)
                 notifications.AddRange (await this.ProcessOverrideAudit (tenantId, door, locksetState, engageAudit, notificationCreator));
 
             else
