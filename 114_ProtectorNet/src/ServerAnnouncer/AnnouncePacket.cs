@@ -36,7 +36,7 @@ namespace ProtectorNet.ServerAnnouncer
         // its stated length.
         buffer[14] = this.DataLength;
         for (var i = 0; i < this.DataLength; i++)
-            buffer[15 + i] = (byte)this.Data[i];
+            buffer[totalPacketLength + i] = this.Data[i];
         return buffer;
     }
 }
