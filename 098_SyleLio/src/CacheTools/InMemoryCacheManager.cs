@@ -36,14 +36,14 @@ namespace ProtectorNet.CacheTools
                 // removes it.
                 if (store.Keys.Contains(key))
                 {
-                    var o = store[key];
-                    if (o.Expired)
+                    var entry = store[key];
+                    if (entry.Expired)
                     {
                         store.Remove(key);
                         return null;
                     }
                     else
-                        return o.GetValue();
+                        return entry.GetValue();
                 }
             }
 
@@ -54,30 +54,30 @@ namespace ProtectorNet.CacheTools
         {
             lock (_lockObj)
             {
-                var list = new Dictionary<string, T>();
+                var values = new Dictionary<string, T>();
 
                 foreach (var key in keys)
                 {
                     if (store.Keys.Contains(key))
                     {
-                        var o = store[key];
-                        if (o.Expired)
+                        var entry = store[key];
+                        if (entry.Expired)
                         {
                             store.Remove(key);
                             continue;
                         }
                         else
                         {
-                            var val = o.GetValue();
+                            var val = entry.GetValue();
                             // Values that are not a T are left out of the result instead of
                             // throwing, so a missing key and a wrong type look the same.
                             if (val is T)
-                                list.Add(key, (T)val);
+                                values.Add(key, (T)val);
                         }
                     }
                 }
 
-                return list;
+                return values;
             }
         }
 

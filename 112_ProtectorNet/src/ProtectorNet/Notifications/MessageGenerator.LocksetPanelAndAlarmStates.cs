@@ -218,21 +218,21 @@ namespace ProtectorNet.Notifications
         private async Task<string> HandleFloorTzState(Guid tenantId, StoredNotification notification) {
             // The first field is the programming source and the third is the state. Only an exact
             // "ENABLED" counts as on, and every other value reports the time zone as off.
-            var i = notification.StateVal.Split(':');
+            var parts = notification.StateVal.Split(':');
             
             var result = new StringBuilder();
-            result.Append(await WithProgrammingSource(i[0]));
+            result.Append(await WithProgrammingSource(parts[0]));
             result.Append(" ");
-            result.Append(i[2] == "ENABLED" ? Enums.ResourceManager.GetString("FloorTZChangeNotification_TzOn") : Enums.ResourceManager.GetString("FloorTZChangeNotification_TzOff"));
+            result.Append(parts[2] == "ENABLED" ? Enums.ResourceManager.GetString("FloorTZChangeNotification_TzOn") : Enums.ResourceManager.GetString("FloorTZChangeNotification_TzOff"));
             return result.ToString();
         }
         
         private async Task<string> HandleFloorOverrideState(Guid tenantId, StoredNotification notification) {
-            var i = notification.StateVal.Split(':');
+            var parts = notification.StateVal.Split(':');
             
             // The fields are source:?:timezone. Only the first and third are read, so the value
             // needs at least three colon-separated parts.
-            var tz = string.IsNullOrWhiteSpace(i[2]) ? "0" : i[2];
+            var tz = string.IsNullOrWhiteSpace(parts[2]) ? "0" : parts[2];
             var m = Regex.Match(tz, @"\d+");
             // The value 255 means the floor takes its time zone from elsewhere, so it is shown as
             // the inherited text and not as a number. For example, a third field of "255" or
@@ -243,7 +243,7 @@ namespace ProtectorNet.Notifications
                 tz = Enums.ResourceManager.GetString("DoorTz_TzInherited");
 
             var result = new StringBuilder();
-            result.Append(await WithProgrammingSource(i[0]));
+            result.Append(await WithProgrammingSource(parts[0]));
             result.Append(" ");
             result.Append(string.Format(Enums.ResourceManager.GetString("FloorTZChangeNotification_TzOverride"), tz));
             return result.ToString();            
@@ -253,11 +253,11 @@ namespace ProtectorNet.Notifications
             // In this value the field order is reversed compared with the other floor handlers:
             // the lock type comes first and the programming source second. The lock type selects
             // the resource key FloorLockType_<value>.
-            var i = notification.StateVal.Split(':');
-            var state = Enums.ResourceManager.GetString($"FloorLockType_{i[0]}");
+            var parts = notification.StateVal.Split(':');
+            var state = Enums.ResourceManager.GetString($"FloorLockType_{parts[0]}");
             
             var result = new StringBuilder();
-            result.Append(await WithProgrammingSource(i[1]));
+            result.Append(await WithProgrammingSource(parts[1]));
             result.Append(" ");
             result.Append(string.Format(Enums.ResourceManager.GetString("FloorLockStateNotifications_LockChange"), state));
             return result.ToString();
@@ -277,75 +277,75 @@ namespace ProtectorNet.Notifications
         }
         
         private async Task<string> HandleAlarmPanelStatus(Guid tenantId, StoredNotification notification) {
-            var i = notification.StateVal.Split(':');
+            var parts = notification.StateVal.Split(':');
             
             var result = new StringBuilder();
             result.Append(Lang.Notifications.AlarmPanelStatus);
             result.Append(" ");
             // The first field selects the resource key AlarmPanelConnectedState_<value>. A value
             // with no matching key leaves only the heading and a trailing space.
-            result.Append(ProtectorNet.Lang.Enums.ResourceManager.GetString($"AlarmPanelConnectedState_{i[0]}"));
+            result.Append(ProtectorNet.Lang.Enums.ResourceManager.GetString($"AlarmPanelConnectedState_{parts[0]}"));
             return result.ToString();
         }
         private async Task<string> HandleAlarmPanelError(Guid tenantId, StoredNotification notification) {
-            var i = notification.StateVal.Split(':');
+            var parts = notification.StateVal.Split(':');
 
             var result = new StringBuilder();
             result.Append(Lang.Notifications.AlarmPanelError);
             result.Append(" ");
             // The three flags are battery low, AC failed and backbell, in that fixed order. Each
             // flag is true only for "true" in any letter case. Each flag goes on its own line.
-            result.AppendLine(i[0].ToLower() == "true" ? "Is Battery low = true": "Is Battery low = false");
-            result.AppendLine(i[1].ToLower() == "true" ? "Is AC Failed = true": "Is AC Failed = false");
-            result.Append(i[2].ToLower() == "true" ? "Is Backbell wiresed = true": "Is Backbell wiresed = false");
+            result.AppendLine(parts[0].ToLower() == "true" ? "Is Battery low = true": "Is Battery low = false");
+            result.AppendLine(parts[1].ToLower() == "true" ? "Is AC Failed = true": "Is AC Failed = false");
+            result.Append(parts[2].ToLower() == "true" ? "Is Backbell wiresed = true": "Is Backbell wiresed = false");
             return result.ToString();
         }
 
         private async Task<string> HandleAlarmPanelPrgramming(Guid tenantId, StoredNotification notification) {
-            var i = notification.StateVal.Split(':');
+            var parts = notification.StateVal.Split(':');
             
             // The three fields are source:mode:state. Each one is passed through
             // LocalizeProgrammingValue and then looked up under its own resource key prefix.
             return string.Format(Notifications.AlarmPanelProgramming, await WithAlarmPanelName(tenantId, notification.AlarmPanelNotification?.AlarmPanelId),
-                Enums.ResourceManager.GetString($"ProgrammingSource_{LocalizeProgrammingValue(i[0])}"),
-                Enums.ResourceManager.GetString($"ProgrammingMode_{LocalizeProgrammingValue(i[1])}"), 
-                Enums.ResourceManager.GetString($"ProgrammingState_{LocalizeProgrammingValue(i[2])}"));
+                Enums.ResourceManager.GetString($"ProgrammingSource_{LocalizeProgrammingValue(parts[0])}"),
+                Enums.ResourceManager.GetString($"ProgrammingMode_{LocalizeProgrammingValue(parts[1])}"), 
+                Enums.ResourceManager.GetString($"ProgrammingState_{LocalizeProgrammingValue(parts[2])}"));
         }
         
         private async Task<string> HandlePartitionArm(Guid tenantId, StoredNotification notification) {
-            var i = notification.StateVal.Split(':');
+            var parts = notification.StateVal.Split(':');
             
             // The fields are partition:mode:forced:keypad:keypad, so the value needs five parts.
             // Only a lowercase "true" in the third field selects the forced-arm text. The last two
             // fields are resolved as keypad names.
             return string.Format(Notifications.AlarmPartitionArm, 
                 await WithAlarmPanelName(tenantId, notification.AlarmPanelNotification?.AlarmPanelId),
-                i[0],
-                Enums.ResourceManager.GetString($"PartitionMode_{LocalizeProgrammingValue(i[1])}"),
-                i[2] == "true" ? Enums.ResourceManager.GetString("PartitionModeUserInfo_UserForcedArm"):Enums.ResourceManager.GetString("PartitionModeUserInfo_UserValidArm"),
-                await WithAlarmKeypadNameAsync(tenantId, i[3]),
-                await WithAlarmKeypadNameAsync(tenantId, i[4])
+                parts[0],
+                Enums.ResourceManager.GetString($"PartitionMode_{LocalizeProgrammingValue(parts[1])}"),
+                parts[2] == "true" ? Enums.ResourceManager.GetString("PartitionModeUserInfo_UserForcedArm"):Enums.ResourceManager.GetString("PartitionModeUserInfo_UserValidArm"),
+                await WithAlarmKeypadNameAsync(tenantId, parts[3]),
+                await WithAlarmKeypadNameAsync(tenantId, parts[4])
             );
         }
         private async Task<string> HandlePartitionAlarm(Guid tenantId, StoredNotification notification) {
-            var i = notification.StateVal.Split(':');
+            var parts = notification.StateVal.Split(':');
 
             // Both the second and the third field are looked up under the PartitionMode_ prefix.
             return string.Format(Notifications.AlarmPartitionAlarm, await WithAlarmPanelName(tenantId, notification.AlarmPanelNotification?.AlarmPanelId),
-                i[0],
-                Enums.ResourceManager.GetString($"PartitionMode_{LocalizeProgrammingValue(i[1])}"), 
-                Enums.ResourceManager.GetString($"PartitionMode_{LocalizeProgrammingValue(i[2])}"));
+                parts[0],
+                Enums.ResourceManager.GetString($"PartitionMode_{LocalizeProgrammingValue(parts[1])}"), 
+                Enums.ResourceManager.GetString($"PartitionMode_{LocalizeProgrammingValue(parts[2])}"));
         }
         private async Task<string> HandlePartitionTrouble(Guid tenantId, StoredNotification notification) {
-            var i = notification.StateVal.Split(':');
+            var parts = notification.StateVal.Split(':');
             
             return string.Format(Notifications.AlarmPartitionTrouble, await WithAlarmPanelName(tenantId, notification.AlarmPanelNotification?.AlarmPanelId),
-                i[0], 
-                Enums.ResourceManager.GetString($"PartitionMode_{LocalizeProgrammingValue(i[1])}"));
+                parts[0], 
+                Enums.ResourceManager.GetString($"PartitionMode_{LocalizeProgrammingValue(parts[1])}"));
         }
 
         private async Task<string> HandlePartitionReady(Guid tenantId, StoredNotification notification) {
-            var i = notification.StateVal.Split(':');
+            var parts = notification.StateVal.Split(':');
 
             var text = new StringBuilder();
             text.Append(Notifications.AlarmPartitionReady);
@@ -353,11 +353,11 @@ namespace ProtectorNet.Notifications
             // The second field chooses between the two trouble texts. Its capitalized form is also
             // placed into the composed template as argument {2}, so that template is formatted
             // only after the two parts are joined.
-            text.Append(i[1].Capitalize() == "NORMAL" ? Notifications.AlarmPartitionReadyNoTrouble: Notifications.AlarmPartitionReadyWithTrouble);
+            text.Append(parts[1].Capitalize() == "NORMAL" ? Notifications.AlarmPartitionReadyNoTrouble: Notifications.AlarmPartitionReadyWithTrouble);
             
             return string.Format(text.ToString(), await WithAlarmPanelName(tenantId, notification.AlarmPanelNotification?.AlarmPanelId),
-                i[0], 
-                i[1].Capitalize());
+                parts[0], 
+                parts[1].Capitalize());
         }
         
         private async Task<string> HandleZoneLowBattery(Guid tenantId, StoredNotification notification) {
