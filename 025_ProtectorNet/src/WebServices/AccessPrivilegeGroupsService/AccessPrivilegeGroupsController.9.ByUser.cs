@@ -3,7 +3,7 @@
  * from the base class. The query endpoint builds a read-only query of the access groups the admin
  * can read. It drops the groups the user already has and applies the route and PartitionId
  * filters. It then hands the remaining filters, sorting and paging to IndexQueryAsync. (Moved
- * from AccessPrivilegeGroupsController.9.cs, where the delete endpoint stays.)
+ * from AccessPrivilegeGroupsController.UnassignReader.cs, where the delete endpoint stays.)
  */
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
