@@ -82,12 +82,12 @@ public partial class AccessPrivilegeGroupsController : SydeRo
             }
             else
             {
-                var expirembigiousConfticts = conflicts.Where(e => e.StartedOn.HasValue || e.ExpiresOn.HasValue);
-                if (expirembigiousConfticts.Any())
+                var expiryConflicts = conflicts.Where(e => e.StartedOn.HasValue || e.ExpiresOn.HasValue);
+                if (expiryConflicts.Any())
                 {
                     return await ReturnValidationError(request,
                  new ValidationResult(string.Format(Validation.APGExpiryConflict,
-                     string.Join(",", expirembigiousConfticts.Select(a => a.Name)))));
+                     string.Join(",", expiryConflicts.Select(a => a.Name)))));
                 }
                 else
                 {
@@ -172,11 +172,11 @@ public partial class AccessPrivilegeGroupsController : SydeRo
             grp.ReadersAssigned.Add(assigned);
 
         }
-        var actualSites = db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).
+        var actualElevators = db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).
             Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a).FilterSoftDeleted()
             .SelectMany(a => a.Elevators).FilterSoftDeleted().FilterActorByPermission(session,
             e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Elevators, Permissions.Add_Access_Privilege_Groups);
-        var actualFloors = await actualSites.SelectMany(a => a.Floors).FilterSoftDeleted().ToListAsync();
+        var actualFloors = await actualElevators.SelectMany(a => a.Floors).FilterSoftDeleted().ToListAsync();
         foreach (var fId in floorIds)
         {
             if (actualFloors.Any(a => a.Id == fId) == false)
@@ -184,15 +184,15 @@ public partial class AccessPrivilegeGroupsController : SydeRo
                 return ReturnNotFoundError(nameof(FloorAssignment.FloorId), fId);
             }
 
-            var allUTZ = request.Floors.Where(a => a.FloorId == fId).Select(a => a.TimeZoneId).First();
+            var utzId = request.Floors.Where(a => a.FloorId == fId).Select(a => a.TimeZoneId).First();
             var assigned = new APGFloorAssignment()
             {
                 FloorId = fId,
-                UserTimeZoneId = allUTZ
+                UserTimeZoneId = utzId
             };
             db.APGFloorAssignments.Add(assigned);
             _adminActivityFactory.Create(db, grp, ActivityType.AddedChildToTargetWithTZ,
-                actualFloors.FirstOrDefault(a => a.Id == fId), utz.FirstOrDefault(a => a.Id == allUTZ)!.Name);
+                actualFloors.FirstOrDefault(a => a.Id == fId), utz.FirstOrDefault(a => a.Id == utzId)!.Name);
 
             grp.FloorsAssigned.Add(assigned);
 
@@ -204,19 +204,19 @@ public partial class AccessPrivilegeGroupsController : SydeRo
             e => e.PartitionId, e => e.UserId, Permissions.Manage_Access_Privilege_Group_Membership, Permissions.View_Users)
             .Where(e => userIds.Contains(e.UserId)).Select(e => e.User)
             .ToListAsync();
-        foreach (var user in userIds)
+        foreach (var userId in userIds)
         {
-            if (allUsers.Any(a => a.Id == user) == false)
+            if (allUsers.Any(a => a.Id == userId) == false)
             {
-                return ReturnNotFoundError(nameof(UserPartitions.UserId), user);
+                return ReturnNotFoundError(nameof(UserPartitions.UserId), userId);
             }
             grp.Users.Add(new AccessPrivilegeGroupUsers()
             {
                 AccessPrivilegeGroup = grp,
-                User = allUsers.First(e => e.Id == user)
+                User = allUsers.First(e => e.Id == userId)
             });
 
-            _adminActivityFactory.Create(db, grp, ActivityType.AddedChildToTarget, allUsers.FirstOrDefault(a => a.Id == user));
+            _adminActivityFactory.Create(db, grp, ActivityType.AddedChildToTarget, allUsers.FirstOrDefault(a => a.Id == userId));
 
         }
 
@@ -233,9 +233,9 @@ public partial class AccessPrivilegeGroupsController : SydeRo
         grp.LastEditedOn = DateTime.Now;
         db.AccessPrivilegeGroups.Add(grp);
         await _adminActivityFactory.SaveLinked(db, grp, ActivityType.Added);
-        foreach (var user in userIds)
+        foreach (var userId in userIds)
         {
-            await _linkingManager.TriggerDbUser(session.TenantId, session, db, session.CustomerId, partition.Id, allUsers.First(e => e.Id == user),
+            await _linkingManager.TriggerDbUser(session.TenantId, session, db, session.CustomerId, partition.Id, allUsers.First(e => e.Id == userId),
             UserDbTriggers.Updated, "APGAssignment", grp.Id);
         }
 
