@@ -62,7 +62,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             // Both ternaries prefer the inside door: a reader with only an outside door takes that
             // door's name and id. The door filter keeps DoorId from falling back to 0.
             // Discriminator is the runtime type name of the parent panel.
-            var rq = db.Panels.FilterSoftDeleted()
+            var query = db.Panels.FilterSoftDeleted()
                 .Where(e => e is DoorPanel || e is SchlageGateway || e is AssaDSR || e is LocksetIntegrationGateway)
                 .SelectMany(e => e.Readers)
                 .FilterDoorReaderByPermission(adminSession, Db.Permissions.View_Doors, Db.Permissions.View_Access_Privilege_Groups)
@@ -79,7 +79,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                     });
 
             // The default order is ascending by Name, and the page comes from request.
-            var payload = await DefaultPagedResponse(rq, request, ct, new OrderByDefinition(OrderByDirection.Ascending, "Name"));
+            var payload = await DefaultPagedResponse(query, request, ct, new OrderByDefinition(OrderByDirection.Ascending, "Name"));
             return Ok(payload);
         }
     }
