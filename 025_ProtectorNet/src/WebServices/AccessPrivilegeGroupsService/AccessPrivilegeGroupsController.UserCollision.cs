@@ -47,7 +47,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
             // Reader and floor ids are projected in one query. The DeletedOn filter makes a
             // soft-deleted group count as absent.
-            var newReadersObj = await db
+            var newGroupAccess = await db
                 .AccessPrivilegeGroups
                 .Where(a => a.Id == newAPGId && a.DeletedOn == null)
                 .Select(a => new {
@@ -56,11 +56,11 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 }).FirstOrDefaultAsync();
 
             // No matching group means nothing to compare, so the conflict check is skipped.
-            if (newReadersObj != null)
+            if (newGroupAccess != null)
             {
                 // The check runs on the context's own connection, so it shares that connection
                 // with the query above.
-                conflicts.AddRange(await _databaseOperations.QueryAPGToUserValidityCheck(db.Database.GetDbConnection(), user.Id, newReadersObj.Readers, newReadersObj.Floors));
+                conflicts.AddRange(await _databaseOperations.QueryAPGToUserValidityCheck(db.Database.GetDbConnection(), user.Id, newGroupAccess.Readers, newGroupAccess.Floors));
             }
 
             return conflicts;
