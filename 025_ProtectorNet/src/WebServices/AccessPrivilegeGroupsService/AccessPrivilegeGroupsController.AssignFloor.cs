@@ -88,11 +88,10 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             {
                 // Conflicts are checked only when a floor is newly assigned. A schedule change on
                 // an existing assignment skips this check.
-                var overLapping = await _databaseOperations.QueryFloorToAPGValidityCheck(db.Database.GetDbConnection(),
+                var conflicts = await _databaseOperations.QueryFloorToAPGValidityCheck(db.Database.GetDbConnection(),
                     floorExists.Id, result.Id);
                 // after this point , all validations are done, proceed to check if current TMZ would create APG conflicts
                 // with other groups the user is part of .
-                var conflicts = overLapping;
                 // Without conflict merging, or when this group has a start or expiry date, any
                 // conflicting group rejects the request. With merging and an undated group, only
                 // dated or holiday-overlapping conflicts reject. For example, merging on, this
