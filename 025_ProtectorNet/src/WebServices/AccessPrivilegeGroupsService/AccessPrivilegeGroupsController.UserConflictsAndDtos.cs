@@ -46,8 +46,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
             // The query runs on the context's own DbConnection rather than through EF, and it
             // receives the user id together with both id lists.
-            var usrApgClashes = await _databaseOperations.QueryAPGToUserValidityCheck(db.Database.GetDbConnection(), user.Id, allAccess.Readers, allAccess.Floors);
-            conflicts.AddRange(usrApgClashes);
+            conflicts.AddRange(await _databaseOperations.QueryAPGToUserValidityCheck(db.Database.GetDbConnection(), user.Id, allAccess.Readers, allAccess.Floors));
 
             return conflicts;
         }
