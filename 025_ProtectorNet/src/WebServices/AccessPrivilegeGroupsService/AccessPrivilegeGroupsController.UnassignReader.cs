@@ -49,7 +49,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 // The group is loaded tracked because its assignment is removed through this same
                 // context. Both the Write and Read flags are required.
                 var accessGroup = await db.AccessPrivilegeGroups.FilterSoftDeleted()
-                    .FilterActorByPermission((IAdminSession)session, Permissions.Edit_Access_Privilege_Groups)
+                    .FilterActorByPermission(session, Permissions.Edit_Access_Privilege_Groups)
                     .Include(a => a.ReadersAssigned).ThenInclude(a => a.Reader)
                     .FirstOrDefaultAsync(a => a.Id == id).ConfigureAwait(false);
 
@@ -68,7 +68,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                     )
                 .SelectMany(a => a.Readers).FilterSoftDeleted()
                 .FilterDoorReaderByPermission(
-                    (IAdminSession)session,
+                    session,
                     Permissions.View_Doors,
                     Permissions.Edit_Access_Privilege_Groups)
                 .FirstOrDefaultAsync(a => a.Id == readerId && a.ParentPanel.PartitionId == accessGroup.PartitionId)
