@@ -193,10 +193,8 @@ namespace ProtectorNet.WebServices.AdministratorService
             _adminActivityFactory.Create(db, admin, CommonActors.ActivityType.AdminLockoutReset);
 
             // The id is returned together with the row count that SaveChangesAsync reports.
-            var id1 = admin.Id;
-
             var result = await db.SaveChangesAsync();
-            return Ok(new GenericUpdateResponse(id1, result));
+            return Ok(new GenericUpdateResponse(admin.Id, result));
         }
 
         /// <summary>
@@ -219,10 +217,8 @@ namespace ProtectorNet.WebServices.AdministratorService
 
             admin.PushToken = registerPush.Token;
 
-            var id = admin.Id;
-
             var result = await db.SaveChangesAsync();
-            return Ok(new GenericUpdateResponse(id, result));
+            return Ok(new GenericUpdateResponse(admin.Id, result));
         }
 
         /// <summary>
@@ -253,8 +249,7 @@ namespace ProtectorNet.WebServices.AdministratorService
                 // Only a sysadmin session may delete an administrator who is a system admin.
                 if (admin.SystemAdmin && !session.IsSysAdmin)
                 {
-                    var invalidPermissions = await ReturnValidationError(session, new ValidationResult(Validation.AdminNotSysAdmin));
-                    return invalidPermissions;
+                    return await ReturnValidationError(session, new ValidationResult(Validation.AdminNotSysAdmin));
                 }
 
                 // Even then, the customer's last system admin cannot be deleted: the query counts
@@ -380,10 +375,8 @@ namespace ProtectorNet.WebServices.AdministratorService
             // was present.
             _adminActivityFactory.Create(db, admin, CommonActors.ActivityType.TFARemoved);
 
-            var adminId = admin.Id;
-
             var result = await db.SaveChangesAsync();
-            return Ok(new GenericUpdateResponse(adminId, result));
+            return Ok(new GenericUpdateResponse(admin.Id, result));
         }
 
         /// <summary>
@@ -402,9 +395,8 @@ namespace ProtectorNet.WebServices.AdministratorService
 
             admin.PushToken = null;
 
-            var adminId = admin.Id;
             var result = await db.SaveChangesAsync();
-            return Ok(new GenericUpdateResponse(adminId, result));
+            return Ok(new GenericUpdateResponse(admin.Id, result));
         }
 
         /// <summary>
