@@ -59,15 +59,15 @@ namespace ProtectorNet.WebServices.AdministratorService
 
             var ips = val.Split('|');
 
-            foreach (var ip1 in ips)
+            foreach (var entry in ips)
             {
                 // Any entry ending in '*' is accepted without further checks, so "192.168.*"
                 // passes and so does any other text with a trailing asterisk.
-                if (ip1.EndsWith("*", StringComparison.CurrentCultureIgnoreCase)) continue;
+                if (entry.EndsWith("*", StringComparison.CurrentCultureIgnoreCase)) continue;
 
-                if (!IPAddress.TryParse(ip1, out var ip))
+                if (!IPAddress.TryParse(entry, out var ip))
                 {
-                    return Task.FromResult(new ValidationResult("Invalid IP given in whitelist: " + ip1));
+                    return Task.FromResult(new ValidationResult("Invalid IP given in whitelist: " + entry));
                 }
             }
 
