@@ -27,7 +27,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             var canUpdateAdmin = session.IsSysAdmin || (priviledge?.Allow == true);
             if (!canUpdateAdmin) return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(ProtectorNet.Lang.Validation.AdminCannotResetPassword));
             if (!_authConfigManager.TryGetConfig(session.TenantId, out var authConfig)) return NotFound();
-            var admin = await db.Administrators.Include(e => e.Credentials).Cast<ProtectorNet.Db.Administrator>().Where(a => a.Id == id).BindCustomer(session.CustomerId).FilterSoftDeleted().FirstOrDefaultAsync();
+            var admin = await db.Administrators.Include(e => e.Credentials).Where(a => a.Id == id).BindCustomer(session.CustomerId).FilterSoftDeleted().FirstOrDefaultAsync();
             if (admin == null) return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(ProtectorNet.Lang.Validation.AdminNotFound, new string[] { "Id" }));
             if (admin.AuthenticationMethod != ProtectorNet.CommonActors.AuthenticationMethod.Local) return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(ProtectorNet.Lang.Validation.AdminLDAPPasswordReset));
             // Non-sys-admins may change only their own password.
