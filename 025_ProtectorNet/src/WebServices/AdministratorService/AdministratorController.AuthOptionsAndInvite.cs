@@ -105,13 +105,13 @@ namespace ProtectorNet.WebServices.AdministratorService
             var smtpConfig = await _emailConfigManager.GetEmailConfiguration(session.TenantId, session.CustomerId);
             if (smtpConfig is null)
                 return await ReturnValidationError(id, new ValidationResult(Validation.EmailRequiredForInvites));
-            var dsr = _db.Administrators
+            var administrators = _db.Administrators
                 .Include(a => a.Credentials)
                 .Include(e => e.SecurityGroups)
                 .ThenInclude(e => e.SecurityGroup)
                 .FilterGlobalByPermission(session, Permissions.Edit_Administrators)
                 .BindCustomer(session.CustomerId);
-            var admin = await dsr
+            var admin = await administrators
                 .Where(a => a.Id == id)
                 .FilterSoftDeleted()
                 .FirstOrDefaultAsync();
