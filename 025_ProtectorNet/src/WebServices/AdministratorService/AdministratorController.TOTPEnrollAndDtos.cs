@@ -103,13 +103,12 @@ namespace ProtectorNet.WebServices.AdministratorService
             // `SaveChangesAsync` below, together with the hash, in one call.
             _adminActivityFactory.Create(db, adminToUpdate, ActivityType.TFATOTPAdded);
 
-            var id = adminToUpdate.Id;
             // `changes` is the number of entity state entries EF Core wrote. It goes back to the
             // client alongside the id.
             var changes = await db.SaveChangesAsync();
 
             //Return the ID 
-            return Ok(new DTOs.GenericUpdateResponse(id, changes));
+            return Ok(new DTOs.GenericUpdateResponse(adminToUpdate.Id, changes));
         }
 
     }
