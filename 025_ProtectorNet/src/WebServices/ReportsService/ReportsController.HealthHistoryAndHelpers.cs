@@ -49,9 +49,7 @@ namespace ProtectorNet.WebServices.ReportsService
             // then runs only on names that TryParse accepted.
             var healthTypes = types.Where(e => Enum.TryParse(e, out HealthIssueType type)).Select(e => Enum.Parse<HealthIssueType>(e)).ToList();
 
-            var results = await _reportQueries.BuildHealthHistoryQuery(request, session, db, healthTypes, orderBy);
-
-            return results;
+            return await _reportQueries.BuildHealthHistoryQuery(request, session, db, healthTypes, orderBy);
         }
 
         [RequiresAccessToAnyPartition(Permissions.Reporting_Health_Issues)]
