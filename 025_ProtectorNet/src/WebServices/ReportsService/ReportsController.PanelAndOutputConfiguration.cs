@@ -177,8 +177,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
             // The template placeholder is matched without regard to case, so any casing of the
             // marker in the wrapper is replaced.
-            var finalContent = originalReport.Replace("[[[CONTENT]]]", resultantRows.ToString(), System.StringComparison.CurrentCultureIgnoreCase);
-            return finalContent;
+            return originalReport.Replace("[[[CONTENT]]]", resultantRows.ToString(), System.StringComparison.CurrentCultureIgnoreCase);
         }
 
         [RequiresAccessToAnyPartition(Permission.Reporting_Configuration)]
