@@ -149,9 +149,7 @@ namespace ProtectorNet.WebServices.ReportsService
 			}
 			else
 			{
-				var prelimResults = await _databaseOperations.UserTimeTracking(db.Database.GetDbConnection(), request.StartDate.Value, request.StopDate.Value, inReaderIds, outReaderIds, request.AllowOvernight);
-
-				return prelimResults;
+				return await _databaseOperations.UserTimeTracking(db.Database.GetDbConnection(), request.StartDate.Value, request.StopDate.Value, inReaderIds, outReaderIds, request.AllowOvernight);
 			}
 		}
 
@@ -211,9 +209,7 @@ namespace ProtectorNet.WebServices.ReportsService
 			content.Append("</tr>");
 
 			// The wrapper's placeholder is matched without regard to case here.
-			var contentResult = htmlWrapper.Replace("[[[CONTENT]]]", content.ToString(), StringComparison.CurrentCultureIgnoreCase);
-
-			return contentResult;
+			return htmlWrapper.Replace("[[[CONTENT]]]", content.ToString(), StringComparison.CurrentCultureIgnoreCase);
 		}
 
 		[HttpGet("/api/Reports/AlertHistory")]
@@ -226,9 +222,7 @@ namespace ProtectorNet.WebServices.ReportsService
 
 			CorrectParameterDates(request);
 
-			var results = await BuildAlertHistoryQuery(request, session, db, partitionIds);
-
-			return results;
+			return await BuildAlertHistoryQuery(request, session, db, partitionIds);
 		}
 
 		[HttpGet("/api/Reports/AlertHistory/CSV")]
@@ -451,9 +445,7 @@ namespace ProtectorNet.WebServices.ReportsService
 				}
 			}
 
-			var contentResult = htmlWrapper.Replace("[[[CONTENT]]]", content.ToString());
-
-			return contentResult;
+			return htmlWrapper.Replace("[[[CONTENT]]]", content.ToString());
 		}
 	}
 }
