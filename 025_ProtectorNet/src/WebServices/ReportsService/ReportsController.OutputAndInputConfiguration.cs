@@ -260,7 +260,7 @@ namespace ProtectorNet.WebServices.ReportsService
                         // For this panel type the affected output indexes depend on the action
                         // code, so they are worked out from the code and its three numbers rather
                         // than read directly.
-                        var targets = item.InputActionCodeVal.HasValue ? PRSActionHelper.ParseOutputIndex((PanelActionCode)(int)item.InputActionCodeVal.Value, target, param1, param2) : new List<int>();
+                        var targets = item.InputActionCodeVal.HasValue ? PRSActionHelper.ParseOutputIndex((PanelActionCode)item.InputActionCodeVal.Value, target, param1, param2) : new List<int>();
                         foreach (var ind in targets)
                             if (!indexes.Contains(ind))
                                 indexes.Add(ind);
@@ -329,7 +329,7 @@ namespace ProtectorNet.WebServices.ReportsService
                         int param1 = split[1];
                         int param2 = split[2];
 
-                        targets = item.InputActionCodeVal.HasValue ? PRSActionHelper.ParseOutputIndex((PanelActionCode)(int)item.InputActionCodeVal.Value, target, param1, param2) : new List<int>();
+                        targets = item.InputActionCodeVal.HasValue ? PRSActionHelper.ParseOutputIndex((PanelActionCode)item.InputActionCodeVal.Value, target, param1, param2) : new List<int>();
                     }
                 }                
                 else
