@@ -41,7 +41,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         public async Task<ActionResult<GenericUpdateResponse>> AddOrUpdateFloorAssignment([FromRoute] int id, [FromRoute] int floorId, [FromRoute] int timeZoneId)
         {
             using MainDatabaseContext db = await this.GetDb();
-            var _admin = await GetAdminSession();
+            var session = await GetAdminSession();
 
             string oldTimezone = null;
             // The partition, users and floor assignments, with each assignment's floor and
@@ -51,7 +51,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 .ThenInclude(a => a.Floor).Include(a => a.FloorsAssigned).ThenInclude(a => a.UserTimeZone);
             // A group that exists but is soft-deleted or outside the admin's editor permission
             // gets the same 404 as an unknown id.
-            var result = await selectAg.FilterSoftDeleted().FilterActorByPermission(_admin, Permissions.Edit_Access_Privilege_Groups)
+            var result = await selectAg.FilterSoftDeleted().FilterActorByPermission(session, Permissions.Edit_Access_Privilege_Groups)
                 .FirstOrDefaultAsync(a => a.Id == id);
             if (result == null)
             {
@@ -60,7 +60,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
             // The schedule goes through the same deleted and permission filters, so a schedule the
             // admin cannot see is reported as not found.
-            var tmzExists = await db.UserTimeZones.Where(a => a.Id == timeZoneId).FilterSoftDeleted().FilterActorByPermission(_admin, Permissions.View_User_TimeZones, Permissions.Edit_Access_Privilege_Groups).FirstOrDefaultAsync();
+            var tmzExists = await db.UserTimeZones.Where(a => a.Id == timeZoneId).FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_User_TimeZones, Permissions.Edit_Access_Privilege_Groups).FirstOrDefaultAsync();
             if (tmzExists == null)
             {
                 return ReturnNotFoundError(nameof(timeZoneId), timeZoneId);
@@ -70,7 +70,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             var floorExists = await db.Sites.FilterSoftDeleted()
                 .SelectMany(a => a.Panels).Where(t => t is ElevatorPanel).Select(a => (ElevatorPanel)a)
                 .FilterSoftDeleted().SelectMany(a => a.Elevators).FilterSoftDeleted()
-                .FilterActorByPermission(_admin, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Elevators, Permissions.Edit_Access_Privilege_Groups).SelectMany(a => a.Floors)
+                .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id, Permissions.View_Elevators, Permissions.Edit_Access_Privilege_Groups).SelectMany(a => a.Floors)
                 .FilterSoftDeleted().Where(a => a.Id == floorId).FirstOrDefaultAsync();
             // The floor counts as found only when it is reached through non-deleted sites,
             // elevator panels and elevators that the admin may access by the panel's partition. A
