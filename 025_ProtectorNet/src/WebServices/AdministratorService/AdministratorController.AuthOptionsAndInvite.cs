@@ -42,8 +42,8 @@ namespace ProtectorNet.WebServices.AdministratorService
         public async Task<IActionResult> QueryAuthOptions()
         {
             var session = await GetAdminSession();
-            await using var _db = await GetDb();
-            var customer = await _db.Customers.FirstOrDefaultAsync(e => e.Id == session.CustomerId);
+            await using var db = await GetDb();
+            var customer = await db.Customers.FirstOrDefaultAsync(e => e.Id == session.CustomerId);
             if (customer is null || !_authConfigManager.TryGetConfig(session.TenantId, out var config))
             {
                 return NotFound();
@@ -93,19 +93,19 @@ namespace ProtectorNet.WebServices.AdministratorService
         [HttpPost("/api/Administrators/{id}/ResendRegistrationLink")]
         public async Task<IActionResult> ResendRegistrationLink([FromRoute] int id)
         {
-            await using var _db = await GetDb();
+            await using var db = await GetDb();
             var session = await GetAdminSession();
             if (!_authConfigManager.TryGetConfig(session.TenantId, out var config))
             {
                 return NotFound();
             }
-            var customer = await _db.Customers.FirstOrDefaultAsync(a => a.Id == session.CustomerId);
+            var customer = await db.Customers.FirstOrDefaultAsync(a => a.Id == session.CustomerId);
             if (customer is null)
                 return ReturnNotFoundError("customer", session.CustomerId);
             var smtpConfig = await _emailConfigManager.GetEmailConfiguration(session.TenantId, session.CustomerId);
             if (smtpConfig is null)
                 return await ReturnValidationError(id, new ValidationResult(Validation.EmailRequiredForInvites));
-            var administrators = _db.Administrators
+            var administrators = db.Administrators
                 .Include(a => a.Credentials)
                 .Include(e => e.SecurityGroups)
                 .ThenInclude(e => e.SecurityGroup)
@@ -121,7 +121,7 @@ namespace ProtectorNet.WebServices.AdministratorService
             if (admin.InviteExpiry < _timeProvider.UtcNow())
             {
                 admin.InviteExpiry = _timeProvider.UtcNow().AddDays(config.InviteDuration);
-                await _db.SaveChangesAsync();
+                await db.SaveChangesAsync();
             }
             string webAddress = !string.IsNullOrEmpty(customer.WebAddress) ?
                 customer.WebAddress : Request.GetTypedHeaders().Referer?.ToString() ?? $"{Request.Scheme}://{Request.Host}{Request.PathBase}/";
