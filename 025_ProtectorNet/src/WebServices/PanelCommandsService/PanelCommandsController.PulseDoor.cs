@@ -37,11 +37,11 @@ public partial class PanelCommandsController : SydeRo
     [IgnoreLicenseRequestFilter]
     public async Task<ActionResult<PulseDoorResponse>> PulseDoor([FromRoute] int? siteId, [FromBody] PulseDoor request)
     {
-        using var _ctx = await GetDb();
+        using var db = await GetDb();
 
-        var _session = await GetAdminSession();
+        var session = await GetAdminSession();
 
-        var _sitePanelCollection = _ctx.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted();
+        var sitePanels = db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted();
 
         Dictionary<string, List<Door>> panelCollection;
 
@@ -55,34 +55,34 @@ public partial class PanelCommandsController : SydeRo
 
         if (siteId.HasValue)
         {
-            var doors = await _sitePanelCollection.Where(a => a.SiteId == siteId)
+            var doors = await sitePanels.Where(a => a.SiteId == siteId)
                 .Where(t => t is DoorPanel && t.PanelModel != "Evo-Saffire")
                 .Select(a => (DoorPanel)a)
                 .SelectMany(a => a.Doors).Include(e => e.ParentPanel)
                 .Where(t => t is Door)
                 .Select(a => (Door)a)
-                .FilterDevicesByPermission<Door, HardwarePanel>(_session, Permissions.Pulse_Door)
+                .FilterDevicesByPermission<Door, HardwarePanel>(session, Permissions.Pulse_Door)
                 .FilterSoftDeleted()
                 .ToListAsync();
 
             panelCollection = doors.GroupBy(a => a.ParentPanel.PanelMacAddress).ToDictionary(a => a.Key, a => a.Select(b => b).ToList());
 
-            pulsedLocks = await _ctx.SchlageLocks
+            pulsedLocks = await db.SchlageLocks
                                             .Where(e => e.ParentPanel!.SiteId == siteId)
                                             .FilterSoftDeleted()
                                             .ToDictionaryAsync(a => $"{a.GatewaySerialNumber}:{a.LinkId}", a => a.LinkId);
 
-            pulsedDsr = await _ctx.DSRAccessPoint
+            pulsedDsr = await db.DSRAccessPoint
                                             .Where(e => e.ParentPanel!.SiteId == siteId)
                                             .FilterSoftDeleted()
                                             .ToListAsync();
 
-            evoSaffirePulse = await _ctx.EvoSaffireLocksets
+            evoSaffirePulse = await db.EvoSaffireLocksets
                                                     .Where(e => e.ParentPanel!.SiteId == siteId)
                                                     .Select(e => e.KabaEvoDeviceId!)
                                                     .ToListAsync();
 
-            pulsedLocksIntegration = await _ctx.Set<LocksetIntegrationDoor>()
+            pulsedLocksIntegration = await db.Set<LocksetIntegrationDoor>()
                 .Where(d => d.ParentPanel!.SiteId == siteId)
                 .FilterSoftDeleted()
                 .AsNoTracking()
@@ -93,34 +93,34 @@ public partial class PanelCommandsController : SydeRo
         {
             var targetDoorIds = request.DoorIds.ToArray();
 
-            var doors = await _sitePanelCollection
+            var doors = await sitePanels
                 .Where(t => t is DoorPanel)
                 .SelectMany(a => a.Doors).Include(e => e.ParentPanel)
                 .Where(t => t is Door)
                 .Select(a => (Door)a)
-                .FilterDevicesByPermission<Door, HardwarePanel>(_session, Permissions.Pulse_Door)
+                .FilterDevicesByPermission<Door, HardwarePanel>(session, Permissions.Pulse_Door)
                 .Where(a => targetDoorIds.Contains(a.Id))
                 .FilterSoftDeleted()
                 .ToListAsync();
 
             panelCollection = doors.GroupBy(a => a.ParentPanel.PanelMacAddress).ToDictionary(a => a.Key, a => a.Select(b => b).ToList());
 
-            pulsedLocks = await _ctx.SchlageLocks
+            pulsedLocks = await db.SchlageLocks
                     .Where(e => targetDoorIds.Contains(e.Id))
                     .FilterSoftDeleted()
                 .ToDictionaryAsync(a => $"{a.GatewaySerialNumber}:{a.LinkId}", a => a.LinkId);
 
-            pulsedDsr = await _ctx.DSRAccessPoint
+            pulsedDsr = await db.DSRAccessPoint
                                             .Where(e => targetDoorIds.Contains(e.Id))
                                             .FilterSoftDeleted()
                                             .ToListAsync();
 
-            evoSaffirePulse = await _ctx.EvoSaffireLocksets
+            evoSaffirePulse = await db.EvoSaffireLocksets
                                                     .Where(e => targetDoorIds.Contains(e.Id))
                                                     .Select(e => e.KabaEvoDeviceId!)
                                                     .ToListAsync();
 
-            pulsedLocksIntegration = await _ctx.Set<LocksetIntegrationDoor>()
+            pulsedLocksIntegration = await db.Set<LocksetIntegrationDoor>()
                 .Where(d => targetDoorIds.Contains(d.Id))
                 .FilterSoftDeleted()
                 .ToListAsync();
@@ -143,7 +143,7 @@ public partial class PanelCommandsController : SydeRo
         }
         else
         {
-            _webLink.PulseDoors(_session.TenantId, panelCollection.Select(a => new { a.Key, Value = a.Value.Where(e => e.IndexOnPanel.HasValue).Select(b => b.IndexOnPanel!.Value).ToList() }).ToDictionary(a => a.Key, a => a.Value));
+            _webLink.PulseDoors(session.TenantId, panelCollection.Select(a => new { a.Key, Value = a.Value.Where(e => e.IndexOnPanel.HasValue).Select(b => b.IndexOnPanel!.Value).ToList() }).ToDictionary(a => a.Key, a => a.Value));
 
             var total = 0;
 
@@ -154,7 +154,7 @@ public partial class PanelCommandsController : SydeRo
                 {
                     total++;
 
-                    _adminActivityFactory.Create(_ctx, doorItem, ActivityType.PulseDoor);
+                    _adminActivityFactory.Create(db, doorItem, ActivityType.PulseDoor);
                 }
             }
 
@@ -165,7 +165,7 @@ public partial class PanelCommandsController : SydeRo
                 {
                     total++;
 
-                    _ = Task.Run(async () => await _engageLink.Gateway.EdgeDeviceLockPulseControl(_session.TenantId, item.Key.Split(":")[0], item.Value, new EngageLockState { NextLockState = "momentaryUnlock" }));
+                    _ = Task.Run(async () => await _engageLink.Gateway.EdgeDeviceLockPulseControl(session.TenantId, item.Key.Split(":")[0], item.Value, new EngageLockState { NextLockState = "momentaryUnlock" }));
                 }
 
             }
@@ -174,17 +174,17 @@ public partial class PanelCommandsController : SydeRo
             {
                 total++;
 
-                _ = Task.Run(() => _dsrAccessPointLink.LockControl(_session.TenantId, item, AssaLockControl.Pulse));
+                _ = Task.Run(() => _dsrAccessPointLink.LockControl(session.TenantId, item, AssaLockControl.Pulse));
             }
 
-            if (evoSaffirePulse.Count > 0) { _ = Task.Run(async () => { await _kabaEventServer.PulseDoors(_session.TenantId, evoSaffirePulse); }); }
+            if (evoSaffirePulse.Count > 0) { _ = Task.Run(async () => { await _kabaEventServer.PulseDoors(session.TenantId, evoSaffirePulse); }); }
 
             foreach (var it in pulsedLocksIntegration)
             {
                 total++;
 
                 var payload = new ProtectorNet.Lockset.IntegrationWorker.Commands.IntegrationDoorCommandPayload(
-                    _session.TenantId,
+                    session.TenantId,
                     it.IntegrationConfigId,
                     "Dorma",
                     it.ParentExternalDeviceId!,
@@ -193,7 +193,7 @@ public partial class PanelCommandsController : SydeRo
                     Guid.NewGuid().ToString("N")
                 );
                 _workQueue.Enqueue(new ScopedWorkItem(
-                    $"tenant:{_session.TenantId}:intgw:{payload.GatewayExternalId}",
+                    $"tenant:{session.TenantId}:intgw:{payload.GatewayExternalId}",
                     "door.command",
                     async (sp, ct) => await sp.GetRequiredService<IDoorCommandProcessor>().ExecuteAsync(payload, ct),
                     WorkPriority.High,
@@ -202,7 +202,7 @@ public partial class PanelCommandsController : SydeRo
             }
 
 
-            await _ctx.SaveChangesAsync();
+            await db.SaveChangesAsync();
 
             if (request.DoorIds != null && request.DoorIds.Count > 0)
             {
