@@ -113,8 +113,7 @@ namespace ProtectorNet.Reports
             
             // The start date is converted from UTC into the requester's zone, the same way the row
             // times are.
-            var bytes = this._reportQueries.GenerateTable<MusterReportEntry>(Lang.Reporting.Title_MusterReport, TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo), null, tzInfo, musterQuery.Results, cols.ToArray(), colExpressions.ToArray());
-            return bytes;
+            return this._reportQueries.GenerateTable<MusterReportEntry>(Lang.Reporting.Title_MusterReport, TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo), null, tzInfo, musterQuery.Results, cols.ToArray(), colExpressions.ToArray());
         }
     }
 }

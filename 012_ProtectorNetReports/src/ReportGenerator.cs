@@ -690,8 +690,7 @@ public partial class ReportGenerator : IReportGenerator
             // CorrectParameterDates gets the request before BuildNotificationQuery, which receives
             // the same object; the caller's paging is kept here.
             _reportQueries.CorrectParameterDates(request);
-            var results = await _reportQueries.BuildNotificationQuery(request, session, db, partitionIds, notificationTypes, orderBy, includeDeleted);
-            return results;
+            return await _reportQueries.BuildNotificationQuery(request, session, db, partitionIds, notificationTypes, orderBy, includeDeleted);
         }
         /// <summary>
         /// Generates a list of notifications as a csv file

@@ -256,8 +256,7 @@ namespace ProtectorNet.Reports {
 
             // The placeholder is matched without regard to case, so the wrapper may spell it in
             // any case.
-            var final = content.Replace("[[[CONTENT]]]", recordsSb.ToString(), StringComparison.CurrentCultureIgnoreCase);
-            return final;
+            return content.Replace("[[[CONTENT]]]", recordsSb.ToString(), StringComparison.CurrentCultureIgnoreCase);
         }
 
         /// <summary>

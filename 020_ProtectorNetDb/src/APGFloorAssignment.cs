@@ -55,7 +55,6 @@ public class APGFloorAssignment : IAffectPanelChanges, IBelongToAPartitionIndire
     /// </summary>
     public async Task<int> GetPartitionId(MainDatabaseContext dbContext)
     {
-        var result = await dbContext.AccessPrivilegeGroups.Where(a => a.Id == AccessPrivilegeGroupId).Select(a => a.PartitionId).FirstOrDefaultAsync();
-        return result;
+        return await dbContext.AccessPrivilegeGroups.Where(a => a.Id == AccessPrivilegeGroupId).Select(a => a.PartitionId).FirstOrDefaultAsync();
     }
 }

@@ -47,8 +47,7 @@ namespace ProtectorNet.Db
         /// </summary>
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            List<ValidationResult> errors = new List<ValidationResult>();
-            return errors;
+            return new List<ValidationResult>();
         }
 
         /// <summary>

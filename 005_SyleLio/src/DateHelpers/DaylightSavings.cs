@@ -94,8 +94,7 @@ public static class DaylightSavings
 
     private static DateTimeZone GetZone(TimeZoneInfo timeZone)
     {
-        var dateZone = BclDateTimeZone.FromTimeZoneInfo(timeZone);
-        return dateZone;
+        return BclDateTimeZone.FromTimeZoneInfo(timeZone);
     }
 }
 

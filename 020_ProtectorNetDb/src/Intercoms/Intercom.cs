@@ -171,8 +171,7 @@ namespace ProtectorNet.Db.Intercoms
 
 			// Dates are written to whole seconds with a fixed +00:00 offset appended, and the
 			// stored time is not shifted to UTC first.
-			string result = JsonConvert.SerializeObject(config, new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-ddTHH:mm:ss+00:00" });
-			return result;
+			return JsonConvert.SerializeObject(config, new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-ddTHH:mm:ss+00:00" });
 		}
 
 	}

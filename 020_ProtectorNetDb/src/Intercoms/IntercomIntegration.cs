@@ -95,8 +95,7 @@ namespace ProtectorNet.Db.Intercoms
             // same date format as Intercom.Serialize.
             IntercomIntegration config = this;
 
-            string result = JsonConvert.SerializeObject(config, new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-ddTHH:mm:ss+00:00" });
-            return result;
+            return JsonConvert.SerializeObject(config, new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-ddTHH:mm:ss+00:00" });
         }
     }
     /// <summary>
@@ -211,8 +210,7 @@ namespace ProtectorNet.Db.Intercoms
         {
             SIPService config = this;
 
-            string result = JsonConvert.SerializeObject(config, new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-ddTHH:mm:ss+00:00" });
-            return result;
+            return JsonConvert.SerializeObject(config, new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-ddTHH:mm:ss+00:00" });
         }
 
     }

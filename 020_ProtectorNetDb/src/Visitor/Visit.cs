@@ -288,8 +288,7 @@ public class Visit : ISoftDeletable, IActor, IBelongToAPartition
     }
     public VisitAPG? GetAPG(int apgId)
     {
-        var owner = APGs.SingleOrDefault(a => a.AccessPrivilegeGroupId == apgId);
-        return owner;
+        return APGs.SingleOrDefault(a => a.AccessPrivilegeGroupId == apgId);
     }
 
     public void UpdateStatus(VisitStatus status)

@@ -98,8 +98,7 @@ public class CloudStorage : IFileStorage
         var cloudFilePath = await _cloudStorageService.CheckFileExistAsync(cloudPath);
         if (cloudFilePath != null)
         {
-            var path = relativePath + cloudFilePath;
-            return path;
+            return relativePath + cloudFilePath;
         }
 
         return null;

@@ -114,8 +114,7 @@ public static class DateHelpers
 
     public static string ToAdminDateTimeFormat(this DateTime time, IAdminSession session)
     {
-        var dt = time.ToAdminDateOnlyFormat(session) + " " + time.ToAdminTimeFormat(session);
-        return dt;
+        return time.ToAdminDateOnlyFormat(session) + " " + time.ToAdminTimeFormat(session);
     }
     public static string ToAdminDateOnlyFormat(this DateTime time, IAdminSession session)
     {

@@ -134,8 +134,7 @@ namespace ProtectorNet.ACE.Abstract
         public static ActionResult Success(IActionResult ar)
         {
             // Branches stays null, so HasBranches is false for a plain success.
-            var temp = new ActionResult() { IsCanceled = false, ErrorResult = null, IsSuccessful = true, Result = ar };
-            return temp;
+            return new ActionResult() { IsCanceled = false, ErrorResult = null, IsSuccessful = true, Result = ar };
         }
 
         /// <summary>
@@ -148,8 +147,7 @@ namespace ProtectorNet.ACE.Abstract
         {
             // Result stays null while Branches holds the params array. Calling with no arguments
             // gives an empty array, and HasBranches is then false.
-            var temp = new ActionResult() { IsCanceled = false, ErrorResult = null, IsSuccessful = true, Branches = branchingLastResults };
-            return temp;
+            return new ActionResult() { IsCanceled = false, ErrorResult = null, IsSuccessful = true, Branches = branchingLastResults };
         }
     }
 }

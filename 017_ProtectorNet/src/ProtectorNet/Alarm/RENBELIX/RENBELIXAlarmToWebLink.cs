@@ -269,8 +269,7 @@ namespace ProtectorNet.Alarm.RENBELIX
         private async Task<MainDatabaseContext> GetDb()
         {
             // The caller owns the returned context and must dispose it.
-            var db = await _tenantDatabaseLocator.LocateDatabase(GetTenantId());
-            return db;
+            return await _tenantDatabaseLocator.LocateDatabase(GetTenantId());
         }
         #endregion
         #region Notifications
