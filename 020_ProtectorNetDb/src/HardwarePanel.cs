@@ -232,7 +232,7 @@ namespace ProtectorNet.Db
         [PlaceHolder(typeof(Lang.InputInfo), nameof(Lang.InputInfo.DoorPanel_HTTPServerMode_PlaceHolder))]
         [Display(Name = nameof(Lang.InputInfo.DoorPanel_HTTPServerMode_Label), ResourceType = typeof(Lang.InputInfo))]
         [SupportsModelBinding]
-        public byte HTTPServerModeVal { get => _httpServerMode; set => _httpServerMode = (byte)value; }
+        public byte HTTPServerModeVal { get => _httpServerMode; set => _httpServerMode = value; }
 
         private byte _httpServerMode;
 

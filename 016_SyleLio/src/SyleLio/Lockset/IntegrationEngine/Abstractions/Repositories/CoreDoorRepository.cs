@@ -29,13 +29,13 @@ public class CoreDoorRepository : ICoreDoorRepository
             throw new ArgumentNullException(nameof(existingDoorId));
         }
        
-        var db = await _dbLocator.LocateDatabase(tenantId) as MainDatabaseContext;
+        var db = await _dbLocator.LocateDatabase(tenantId);
         try
         {
             var door =
                 await db!.Doors
                     .FirstOrDefaultAsync(
-                        d => d.Id == (int)existingDoorId.Value.GetHashCode(),
+                        d => d.Id == existingDoorId.Value.GetHashCode(),
                         ct);
 
             // Zero tells the caller that no door with that id exists, and nothing is saved.
