@@ -405,8 +405,7 @@ public class NotificationPurger
 				using (var transaction = db.Database.BeginTransaction()) {
 					// Snapshot ids and storage keys are read before the association and snapshot
 					// rows are deleted, because afterwards they could no longer be looked up.
-					var by = await db.CameraNotificationAssociations.Where(e => deleteIds.Contains(e.NotificationId) && e.HasSnapshot).Select(e => e.Notification.UniqueId).ToListAsync();
-					var snapshotIds = by;
+					var snapshotIds = await db.CameraNotificationAssociations.Where(e => deleteIds.Contains(e.NotificationId) && e.HasSnapshot).Select(e => e.Notification.UniqueId).ToListAsync();
 					var snapshotKeys = await QuerySnapshotKeys(db, snapshotIds);
 					// These are EF Core batch deletes (ExecuteDeleteAsync), which run in the database
 					// without loading entities. Child tables come before StoredNotifications, and
