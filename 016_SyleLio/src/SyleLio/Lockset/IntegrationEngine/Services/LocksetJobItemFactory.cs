@@ -95,12 +95,11 @@ namespace ProtectorNet.Lockset.IntegrationEngine.Services
                 var masterCardId = door.MasterCredentialId;
 
                 // Access groups are taken from the door's inside reader only.
-                var doorApgs = await db.Set<APGReaderAssignment>()
+                var doorApgIds = await db.Set<APGReaderAssignment>()
                     .Where(a => a.ReaderId == readerId)
                     .Select(a => a.AccessPrivilegeGroupId)
                     .ToListAsync(ct);
 
-                var doorApgIds = doorApgs;
                 // When the reader has no groups, hasApgs makes the group branch false instead of
                 // testing membership in an empty list.
                 var hasApgs = doorApgIds.Any();
