@@ -194,10 +194,10 @@ namespace ProtectorNet.Lockset.IntegrationEngine.Workflow
                         catch (System.Exception ex)
                         {
                             // Unexpected exception (bug / unhandled)
-                            var ex2 = $"Step '{step.Name}' threw: {ex.Message}";
+                            var error = $"Step '{step.Name}' threw: {ex.Message}";
 
-                            await FailAsync(instance.Id, stepExecs, i, ex2, token).ConfigureAwait(false);
-                            completion.TrySetResult(ex2);
+                            await FailAsync(instance.Id, stepExecs, i, error, token).ConfigureAwait(false);
+                            completion.TrySetResult(error);
 
                             // IMPORTANT: we already handled workflow failure. Do NOT rethrow into the queue.
                             return;
