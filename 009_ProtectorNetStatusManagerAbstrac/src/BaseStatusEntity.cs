@@ -192,23 +192,23 @@ namespace ProtectorNet.StatusManager.Abstract
                             criticalMin = healthSetting.CriticalValue;
                     }
 
-                    int tmp;
+                    int numericValue;
                     // Minimum thresholds apply only to values that parse as int and are inclusive,
                     // with critical checked last so it wins, e.g. WarningMin 20 and CriticalMin 10
                     // make "15" Warning and "10" Critical, keep the list rating for "25" and skip
                     // "abc".
-                    if ((warningMin != null || criticalMin != null) && int.TryParse(state.Value, out tmp))
+                    if ((warningMin != null || criticalMin != null) && int.TryParse(state.Value, out numericValue))
                     {
-                        if (warningMin != null && tmp <= warningMin)//If under the warning value
+                        if (warningMin != null && numericValue <= warningMin)//If under the warning value
                             state.Health = HealthStatus.Warning;
-                        if (criticalMin != null && tmp <= criticalMin)//If under the critical value
+                        if (criticalMin != null && numericValue <= criticalMin)//If under the critical value
                             state.Health = HealthStatus.Critical;
                     }
-                    if ((metadata.WarningMaxValue != null || metadata.WarningMaxValue != null) && int.TryParse(state.Value, out tmp))
+                    if ((metadata.WarningMaxValue != null || metadata.WarningMaxValue != null) && int.TryParse(state.Value, out numericValue))
                     {
                         // Strictly above WarningMaxValue is Warning, e.g. max 50 turns "51" to
                         // Warning but not "50".
-                        if (metadata.WarningMaxValue != null && tmp > metadata.WarningMaxValue)//If over the warning value
+                        if (metadata.WarningMaxValue != null && numericValue > metadata.WarningMaxValue)//If over the warning value
                             state.Health = HealthStatus.Warning;
                     }
                     
@@ -318,8 +318,7 @@ namespace ProtectorNet.StatusManager.Abstract
             var summary = new EntityHealthSummary(this);
             DateTime? firstReported = null;
 
-            var tmp = States.Values.Where(e => e.Health != HealthStatus.Healthy && (!e.Feature.HasValue || HasFeature(e.Feature.Value)));
-            foreach (var state in tmp)
+            foreach (var state in States.Values.Where(e => e.Health != HealthStatus.Healthy && (!e.Feature.HasValue || HasFeature(e.Feature.Value))))
             {
                 if (state.SupportedTypes.Count > 0 && !state.SupportedTypes.Contains(this.EntityType))
                 {
