@@ -58,7 +58,7 @@ public partial class ReportQueries : IReportQueries
         // filter is applied at the panel level, so an input is kept when its parent panel passes,
         // and the query returns the ids of those panels' input configuration items.
         var possibleInputs = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted()
-            .FilterActorByPermission(session, (Permissions)53, (Permissions)154)
+            .FilterActorByPermission(session, Permissions.View_Panels, Permissions.Reporting_IO)
             .SelectMany(a => a.InputConfigurationItems).Select(a => a.Id)
             .ToListAsync();
         // Yields one partition id per visible input, so the same partition can appear many times
@@ -66,7 +66,7 @@ public partial class ReportQueries : IReportQueries
         // ParentPanel, not from the input itself.
         var possiblePartitions = await db.Panels.FilterSoftDeleted().SelectMany(e => e.InputConfigurationItems).FilterActorByPermission(session,
             e => e.ParentPanel.PartitionId, e => e.Id,
-            (Permissions)154)
+            Permissions.Reporting_IO)
             .Select(a => a.ParentPanel.PartitionId).ToListAsync();
         // The projection is identical across the three reports except for the device columns.
         // CardNumber is null for PIN credentials, hexadecimal for FourByteWiegand (for example,
@@ -142,14 +142,14 @@ public partial class ReportQueries : IReportQueries
             .SelectMany(a => a.Panels).FilterSoftDeleted()
             .SelectMany(a => a.Doors)
             .FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id,
-                (Permissions)150)
+                Permissions.Reporting_DoorActivity)
             .FilterSoftDeleted().Select(a => a.Id).ToListAsync();
         // Partition ids come from AllDoors rather than the site-panel chain and use two permission
         // values. This list can therefore include partitions of doors that the device list above
         // leaves out, and it holds one entry per door, duplicates included.
         var possiblePartitions =
             await db.AllDoors.FilterSoftDeleted().FilterActorByPermission(session, e => e.ParentPanel.PartitionId, e => e.Id,
-                    (Permissions)33, (Permissions)150)
+                    Permissions.View_Doors, Permissions.Reporting_DoorActivity)
                 .Select(a => a.ParentPanel.PartitionId).ToListAsync();
         // The pattern `selectedDoors is {Count: > 0} == false` is true for both null and empty
         // lists, which lets every visible door through.
@@ -216,14 +216,14 @@ public partial class ReportQueries : IReportQueries
         // uses two.
         var possiblePartitions = await db.AllCameras.FilterSoftDeleted()
             .FilterActorByPermission(session, e => e.CameraIntegrator.PartitionId, e => e.Id,
-                (Permissions)164)
+                Permissions.Reporting_CameraActivity)
             .Select(e => e.CameraIntegrator.PartitionId).ToListAsync();
         // An empty selectedCameras keeps every visible camera. The resulting id list is reused
         // later to limit the snapshot-label lookup to these same cameras.
         var possibleCameras = await db.AllCameras.FilterSoftDeleted()
             .FilterActorByPermission(session, e => e.CameraIntegrator.PartitionId, e => e.Id,
-                (Permissions)169,
-                (Permissions)164)
+                Permissions.View_Cameras,
+                Permissions.Reporting_CameraActivity)
             .Where(e=>selectedCameras.Count == 0 || selectedCameras.Contains(e.Id))
             .Select(a => a.Id).ToListAsync();
         // Stays null when no motion region is supplied, so the report carries no motion filter.
