@@ -64,7 +64,7 @@ namespace ProtectorNet.Reports
             // paired with a non-local source. The Event selector builds a resource key from
             // "StateId_" followed by the identifier. ResourceManager.GetString returns null when
             // no entry exists for that key.
-            byte[] output = _reportQueries.GenerateTable(Reporting.Title_NotificationReport, null, null, null, results.Results, new[]
+            return _reportQueries.GenerateTable(Reporting.Title_NotificationReport, null, null, null, results.Results, new[]
             {
                 Reporting.Column_Time,
                 Reporting.Column_Event,
@@ -75,8 +75,6 @@ namespace ProtectorNet.Reports
                 a => Enums.ResourceManager.GetString("StateId_" + a.NotificiationIdentifier),
                 a => a.Message
             });
-
-            return output;
         }
 
         /// <summary>
@@ -211,9 +209,7 @@ namespace ProtectorNet.Reports
 
             // Page number and size are echoed from the request; pages is the figure computed
             // above.
-            AdministrativeReportResponse response = new AdministrativeReportResponse(pages, request.CurrentPage, request.PageSize, result.ToList());
-
-            return response;
+            return new AdministrativeReportResponse(pages, request.CurrentPage, request.PageSize, result.ToList());
         }
 
         /// <summary>
@@ -236,7 +232,7 @@ namespace ProtectorNet.Reports
             // Each row's administrator name is read through its Administrator navigation. Every
             // message is generated with true, true, the same flags used for nested entries on the
             // paged view.
-            byte[] output = _reportQueries.GenerateCSVContent<AdministrativeActivity>(baseQuery, new[]
+            return _reportQueries.GenerateCSVContent<AdministrativeActivity>(baseQuery, new[]
             {
                 Reporting.Column_Time,
                 Reporting.Column_Administrator,
@@ -247,8 +243,6 @@ namespace ProtectorNet.Reports
                 a => a.Administrator.Name,
                 a => _adminActivityMessageGenerator.Generate(a, request.TimeZone, true, true)
             });
-
-            return output;
         }
 
         /// <summary>
@@ -268,7 +262,7 @@ namespace ProtectorNet.Reports
 
             // StartDate and StopDate go to the header as stored on the request, together with the
             // zone looked up again by name.
-            byte[] output = _reportQueries.GenerateTable(Reporting.Title_AdministrativeHistory, request.StartDate, request.StopDate, SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone), baseQuery, new[]
+            return _reportQueries.GenerateTable(Reporting.Title_AdministrativeHistory, request.StartDate, request.StopDate, SystemTimeZoneHelper.FindTimeZoneByStandardName(request.TimeZone), baseQuery, new[]
             {
                 Reporting.Column_Time,
                 Reporting.Column_Administrator,
@@ -279,8 +273,6 @@ namespace ProtectorNet.Reports
                 a => a.Administrator.Name,
                 a => _adminActivityMessageGenerator.Generate(a, request.TimeZone, true, true)
             });
-
-            return output;
         }
 
         /// <summary>
@@ -402,14 +394,13 @@ namespace ProtectorNet.Reports
             var resp = await _reportQueries.BuildActionPlanHistoryQuery(request, session, db, selectedActionPlans,
                 partitionIds, orderBy, notificationTypes, includeDeleted);
 
-            DoorActivityReportResponse result = new DoorActivityReportResponse
+            return new DoorActivityReportResponse
             {
                 TotalPages = resp.TotalPages,
                 CurrentPage = resp.CurrentPage,
                 PageSize = resp.PageSize,
                 Results = resp.Results
             };
-            return result;
         }
 
         /// <summary>
@@ -433,7 +424,7 @@ namespace ProtectorNet.Reports
 
             // Receives the materialized Results list rather than a query. The selectors read
             // UtcTime, ActionPlanName and Message from each AccessHistory row.
-            byte[] actionPlan = _reportQueries.GenerateCSVContent<AccessHistory>(baseQuery.Results, new[]
+            return _reportQueries.GenerateCSVContent<AccessHistory>(baseQuery.Results, new[]
             {
                 Reporting.Column_Time,
                 Reporting.Column_ActionPlan,
@@ -444,8 +435,6 @@ namespace ProtectorNet.Reports
                 a => a.ActionPlanName,
                 a => a.Message
             });
-
-            return actionPlan;
         }
 
         /// <summary>
@@ -603,14 +592,13 @@ namespace ProtectorNet.Reports
             var baseQuery =
                 await _reportQueries.BuildOutputHistoryQuery(request, session, db, partitionIds, selectedOutputs, orderBy, notificationTypes, includeDeleted);
 
-            OutputActivityReportResponse result = new OutputActivityReportResponse
+            return new OutputActivityReportResponse
             {
                 TotalPages = baseQuery.TotalPages,
                 CurrentPage = request.CurrentPage,
                 PageSize = request.PageSize,
                 Results = baseQuery.Results
             };
-            return result;
         }
 
         /// <summary>

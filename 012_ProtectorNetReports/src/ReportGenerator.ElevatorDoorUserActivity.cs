@@ -61,12 +61,10 @@ namespace ProtectorNet.Reports
             // with the admin's date settings. The card column is null when there is no card
             // number; otherwise it joins site code and card with a hyphen, so 12 and 3456 give
             // "12-3456".
-            var output = _reportQueries.GenerateCSVContent(
+            return _reportQueries.GenerateCSVContent(
                 results.Results,
                 new string[] { Reporting.Column_Time, Reporting.Column_Site, Reporting.Column_Elevator, Reporting.Column_Floor, Reporting.Column_User, Reporting.Column_CardNumber, Reporting.Column_Message },
                 new Expression<Func<AccessHistory, string>>[] { a => TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo).ToAdminDateTimeFormat(session), a => a.SiteName, a => a.Elevatorname, a => a.Floorname, a => a.UserName, a => a.CardNumber == null ? null : a.SiteCode + "-" + a.CardNumber, a => a.Message });
-
-            return output;
         }
 
         /// <summary>
@@ -93,7 +91,7 @@ namespace ProtectorNet.Reports
             // The heading's start and stop are marked as UTC and converted into the report zone,
             // so the range is shown as the admin chose it. Both .Value calls throw if a date is
             // still null after correction.
-            var htmlContent = _reportQueries.GenerateHtmlContent<AccessHistory>(
+            return _reportQueries.GenerateHtmlContent<AccessHistory>(
                 Reporting.Title_FloorActivity,
                 TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(request.StartDate.Value, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo),
                 TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(request.StopDate.Value, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo),
@@ -101,8 +99,6 @@ namespace ProtectorNet.Reports
                 results.Results,
                 new string[] { Reporting.Column_Time, Reporting.Column_Site, Reporting.Column_Elevator, Reporting.Column_Floor, Reporting.Column_User, Reporting.Column_CardNumber, Reporting.Column_Message },
                 new Expression<Func<AccessHistory, string>>[] { a => TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo).ToAdminDateTimeFormat(session), a => a.SiteName, a => a.Elevatorname, a => a.Floorname, a => a.UserName, a => a.CardNumber == null ? null : a.SiteCode + "-" + a.CardNumber, a => a.Message });
-
-            return htmlContent;
         }
 
         /// <summary>
@@ -129,7 +125,7 @@ namespace ProtectorNet.Reports
             // Elevator "Car 2" and floor "Lobby" give the cell "Car 2::Lobby". A user "Alice" with
             // no card number gives "Alice::", because concatenating null adds an empty string. The
             // header array has five entries to match the five selectors.
-            var output = _reportQueries.GenerateTable(
+            return _reportQueries.GenerateTable(
                 Reporting.Title_FloorActivity,
                 TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
                 TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo),
@@ -137,8 +133,6 @@ namespace ProtectorNet.Reports
                 results.Results,
                 new string[] { Reporting.Column_Time, Reporting.Column_Site, Reporting.Column_Elevator, Reporting.Column_User, Reporting.Column_Message },
                 new Expression<Func<AccessHistory, string>>[] { a => TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo).ToAdminDateTimeFormat(session), a => a.SiteName, a => a.Elevatorname + "::" + a.Floorname, a => a.UserName + "::" + (a.CardNumber == null ? null : a.SiteCode + "-" + a.CardNumber), a => a.Message });
-
-            return output;
         }
 
         /// <summary>
@@ -264,12 +258,10 @@ namespace ProtectorNet.Reports
 
             // Seven headers and seven selectors, aligned by index. The reader column holds
             // ReaderName alone here, while the PDF merges it into the door cell.
-            var output = _reportQueries.GenerateCSVContent(
+            return _reportQueries.GenerateCSVContent(
                 results.Results,
                 new string[] { Reporting.Column_Time, Reporting.Column_Site, Reporting.Column_Door, Reporting.Column_Reader, Reporting.Column_User, Reporting.Column_CardNumber, Reporting.Column_Message },
                 new Expression<Func<AccessHistory, string>>[] { a => TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo).ToAdminDateTimeFormat(session), a => a.SiteName, a => a.Doorname, a => a.ReaderName, a => a.UserName, a => a.CardNumber == null ? null : a.SiteCode + "-" + a.CardNumber, a => a.Message });
-
-            return output;
         }
 
         /// <summary>
@@ -294,7 +286,7 @@ namespace ProtectorNet.Reports
 
             // The range heading converts the corrected UTC start and stop into the report zone; a
             // date still null after correction throws at .Value.
-            var htmlContent = _reportQueries.GenerateHtmlContent<AccessHistory>(
+            return _reportQueries.GenerateHtmlContent<AccessHistory>(
                 Reporting.Title_DoorActivity,
                 TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(request.StartDate.Value, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo),
                 TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(request.StopDate.Value, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo),
@@ -302,8 +294,6 @@ namespace ProtectorNet.Reports
                 results.Results,
                 new string[] { Reporting.Column_Time, Reporting.Column_Site, Reporting.Column_Door, Reporting.Column_Reader, Reporting.Column_User, Reporting.Column_CardNumber, Reporting.Column_Message },
                 new Expression<Func<AccessHistory, string>>[] { a => TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo).ToAdminDateTimeFormat(session), a => a.SiteName, a => a.Doorname, a => a.ReaderName, a => a.UserName, a => a.CardNumber == null ? null : a.SiteCode + "-" + a.CardNumber, a => a.Message });
-
-            return htmlContent;
         }
 
         /// <summary>
@@ -329,7 +319,7 @@ namespace ProtectorNet.Reports
 
             // Five headers match the five selectors; the Time selector converts each row's UTC
             // time exactly as the CSV does.
-            var output = _reportQueries.GenerateTable(
+            return _reportQueries.GenerateTable(
                 Reporting.Title_DoorActivity,
                 TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
                 TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo),
@@ -337,8 +327,6 @@ namespace ProtectorNet.Reports
                 results.Results,
                 new string[] { Reporting.Column_Time, Reporting.Column_Site, Reporting.Column_Door, Reporting.Column_User, Reporting.Column_Message },
                 new Expression<Func<AccessHistory, string>>[] { a => TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo).ToAdminDateTimeFormat(session), a => a.SiteName, a => a.Doorname + "::" + a.ReaderName, a => a.UserName + "::" + (a.CardNumber == null ? null : a.SiteCode + "-" + a.CardNumber), a => a.Message });
-
-            return output;
         }
 
         /// <summary>
@@ -471,12 +459,10 @@ namespace ProtectorNet.Reports
             // door, otherwise the elevator. A door event with reader "Main In" and door "Lobby"
             // gives "Main In" and "Lobby". An elevator event with no reader or door gives its
             // floor and elevator. Seven headers match seven selectors by index.
-            var output = _reportQueries.GenerateCSVContent(
+            return _reportQueries.GenerateCSVContent(
                 baseQuery.Results,
                 new string[] { Reporting.Column_Time, Reporting.Column_Site, Reporting.Column_User, Reporting.Column_CardNumber, Reporting.Column_Device1, Reporting.Column_Device2, Reporting.Column_Message },
                 new Expression<Func<AccessHistory, string>>[] { a => TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo).ToAdminDateTimeFormat(session), a => a.SiteName, a => a.UserName, a => a.CardNumber == null ? null : a.SiteCode + "-" + a.CardNumber, a => a.ReaderName != null ? a.ReaderName : a.Floorname, a =>  a.Doorname != null ? a.Doorname : a.Elevatorname, a => a.Message });
-
-            return output;
         }
 
         /// <summary>
@@ -506,7 +492,7 @@ namespace ProtectorNet.Reports
             // The heading uses the corrected start and stop, marked as UTC and shifted into the
             // report zone. Rows go through the same selectors as the CSV, so both formats show
             // identical cell values.
-            var htmlContent = _reportQueries.GenerateHtmlContent<AccessHistory>(
+            return _reportQueries.GenerateHtmlContent<AccessHistory>(
                 Reporting.Title_UserActivity,
                 TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(request.StartDate.Value, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo),
                 TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(request.StopDate.Value, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo),
@@ -514,8 +500,6 @@ namespace ProtectorNet.Reports
                 baseQuery.Results,
                 new string[] { Reporting.Column_Time, Reporting.Column_Site, Reporting.Column_User, Reporting.Column_CardNumber, Reporting.Column_Device1, Reporting.Column_Device2, Reporting.Column_Message },
                 new Expression<Func<AccessHistory, string>>[] { a => TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.UtcTime, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo).ToAdminDateTimeFormat(session), a => a.SiteName, a => a.UserName, a => a.CardNumber == null ? null : a.SiteCode + "-" + a.CardNumber, a => a.ReaderName != null ? a.ReaderName : a.Floorname, a => a.Doorname != null ? a.Doorname : a.Elevatorname, a => a.Message });
-
-            return htmlContent;
         }
 
         #endregion

@@ -77,7 +77,7 @@ public partial class ReportGenerator : IReportGenerator
         // Headers and expressions are matched by index, so both arrays must keep the same length
         // and order. Each row's Time cell converts UtcTime into the report zone and then formats
         // it with the session's admin date format.
-        var output =_reportQueries.GenerateTable($"{Lang.Reporting.Title_OutputActivity}",
+        return _reportQueries.GenerateTable($"{Lang.Reporting.Title_OutputActivity}",
             TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
             TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), tzInfo,
             baseQuery.Results,
@@ -89,7 +89,6 @@ public partial class ReportGenerator : IReportGenerator
                 a => a.OutputName,
                 a => a.Message
             });
-        return output;
     }
 
     /// <summary>
@@ -178,7 +177,7 @@ public partial class ReportGenerator : IReportGenerator
         var baseQuery = await _reportQueries.BuildInputHistoryQuery(request, session, db, partitionIds, selectedInputs, orderBy, notificationTypes, includeDeleted);
         // The four expressions line up with the four headers: converted time, panel, input name
         // and message.
-        var output =_reportQueries.GenerateCSVContent(baseQuery.Results, new[]
+        return _reportQueries.GenerateCSVContent(baseQuery.Results, new[]
         {
             Lang.Reporting.Column_Time, Lang.Reporting.Column_Panel, Lang.Reporting.Column_Input, Lang.Reporting.Column_Message
         }, new Expression<Func<AccessHistory, string>>[]
@@ -188,7 +187,6 @@ public partial class ReportGenerator : IReportGenerator
             a => a.InputName,
             a => a.Message
         });
-        return output;
     }
 
     /// <summary>
@@ -203,7 +201,7 @@ public partial class ReportGenerator : IReportGenerator
         request.CurrentPage = 1;
         request.PageSize = int.MaxValue;
         var baseQuery = await _reportQueries.BuildInputHistoryQuery(request, session, db, partitionIds, selectedInputs, orderBy, notificationTypes, includeDeleted);
-        var output =_reportQueries.GenerateTable($"{Lang.Reporting.Title_InputActivity}",
+        return _reportQueries.GenerateTable($"{Lang.Reporting.Title_InputActivity}",
             TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
             TimeZoneInfo.ConvertTime(request.StopDate.Value, TimeZoneInfo.Utc, tzInfo), tzInfo,
             baseQuery.Results,
@@ -215,7 +213,6 @@ public partial class ReportGenerator : IReportGenerator
                 a => a.InputName,
                 a => a.Message
             });
-        return output;
     }
 
     /// <summary>
@@ -319,7 +316,7 @@ public partial class ReportGenerator : IReportGenerator
         // The card cell joins site code and card number with a dash, for example SiteCode 12 and
         // CardNumber 345 give "12-345". When CardNumber is null the cell is null rather than
         // "12-".
-        var output =_reportQueries.GenerateCSVContent(results.Results, new[]
+        return _reportQueries.GenerateCSVContent(results.Results, new[]
         {
             Lang.Reporting.Column_Time, Lang.Reporting.Column_Site, Lang.Reporting.Column_Elevator, Lang.Reporting.Column_Floor,
             Lang.Reporting.Column_User, Lang.Reporting.Column_CardNumber, Lang.Reporting.Column_Message
@@ -329,7 +326,6 @@ public partial class ReportGenerator : IReportGenerator
             a => a.SiteName, a => a.Elevatorname, a => a.Floorname, a => a.UserName, a => a.CardNumber != null ? $"{a.SiteCode}-{a.CardNumber}" : null, 
             a => a.Message
         });
-        return output;
     }
 
     /// <summary>

@@ -86,7 +86,7 @@ namespace ProtectorNet.Reports
 
             // StartDate must have a value here, or .Value throws. It is displayed in the requested
             // zone.
-            var html = _reportQueries.GenerateHtmlContent(
+            return _reportQueries.GenerateHtmlContent(
                 Reporting.Title_MusterReport,
                 TimeZoneInfo.ConvertTime(request.StartDate.Value, TimeZoneInfo.Utc, tzInfo),
                 null, 
@@ -94,8 +94,6 @@ namespace ProtectorNet.Reports
                 reportData.Results,
                 cols.ToArray(),
                 liProps.ToArray());
-
-            return html;
         }
     }
 }

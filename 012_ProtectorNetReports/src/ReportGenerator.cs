@@ -718,7 +718,7 @@ public partial class ReportGenerator : IReportGenerator
             // Headers and selectors pair by position. The first column is the time converted from
             // UTC to the request zone in the administrator's format. The second is the event name
             // from the "StateId_" resource for the identifier, and the third is the raw message.
-            var output = _reportQueries.GenerateCSVContent(results.Results,
+            return _reportQueries.GenerateCSVContent(results.Results,
                 new[] { Reporting.Column_Time, Reporting.Column_Event, Reporting.Column_Message },
                 new Expression<Func<NotificationHistory, string>>[]
                 {
@@ -726,7 +726,6 @@ public partial class ReportGenerator : IReportGenerator
                     a => Enums.ResourceManager.GetString("StateId_" + a.NotificiationIdentifier),
                     a => a.Message,
                 });
-            return output;
         }
 
         /// <summary>
@@ -757,7 +756,7 @@ public partial class ReportGenerator : IReportGenerator
 
             // Uses the same three columns as the CSV export, plus a title and the local date
             // range.
-            var htmlContent = _reportQueries.GenerateHtmlContent(Reporting.Title_NotificationReport,
+            return _reportQueries.GenerateHtmlContent(Reporting.Title_NotificationReport,
                 (DateTime?)localStart, (DateTime?)localStop, tzInfo, results.Results,
                 new[] { Reporting.Column_Time, Reporting.Column_Event, Reporting.Column_Message },
                 new Expression<Func<NotificationHistory, string>>[]
@@ -766,7 +765,6 @@ public partial class ReportGenerator : IReportGenerator
                     a => Enums.ResourceManager.GetString("StateId_" + a.NotificiationIdentifier),
                     a => a.Message,
                 });
-            return htmlContent;
         }
 
     }

@@ -252,10 +252,7 @@ namespace ProtectorNet.Db
         /// </summary>
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            List<ValidationResult> results = new List<ValidationResult>();
-
-
-            return results;
+            return new List<ValidationResult>();
         }
     }
 }

@@ -876,9 +876,7 @@ namespace ProtectorNet.Db
 
         private IEnumerable<ValidationResult> ValidateWIfiSettings(ValidationContext validationContext)
         {
-            List<ValidationResult> results = new List<ValidationResult>();
-
-            return results;
+            return new List<ValidationResult>();
         }
 
         private IEnumerable<ValidationResult> ValidateConnectivityOptions(ValidationContext validationContext)

@@ -163,9 +163,7 @@ public class ODMInputConfiguration : PanelInputConfiguration,
     /// </summary>
     public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
     {
-        var results = new List<ValidationResult>();
- 
-        return results;
+        return new List<ValidationResult>();
     }
 
 }

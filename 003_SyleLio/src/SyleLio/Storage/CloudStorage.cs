@@ -65,10 +65,7 @@ public class CloudStorage : IFileStorage
 
     public async Task<BlobDto> GetFileAsync(string path)
     {
-        var file = await _cloudStorageService.DownloadFileAsync(path);
-
-
-        return file;
+        return await _cloudStorageService.DownloadFileAsync(path);
     }
 
     /// <summary>

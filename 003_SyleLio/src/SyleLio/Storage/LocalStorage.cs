@@ -68,13 +68,11 @@ public class LocalStorage : IFileStorage
         var memoryStream = new MemoryStream(bytes);
 
 
-        BlobDto file = new()
+        return new()
         {
             Ticks = File.GetLastWriteTimeUtc(filePath).Ticks,
             Content = memoryStream
         };
-
-        return file;
     }
 
     /// <summary>

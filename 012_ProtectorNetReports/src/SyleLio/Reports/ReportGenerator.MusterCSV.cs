@@ -105,9 +105,7 @@ namespace ProtectorNet.Reports
                 }
             }
 
-            var csv = _reportQueries.GenerateCSVContent(results.Results, columns.ToArray(), properties.ToArray());
-
-            return csv;
+            return _reportQueries.GenerateCSVContent(results.Results, columns.ToArray(), properties.ToArray());
         }
     }
 }

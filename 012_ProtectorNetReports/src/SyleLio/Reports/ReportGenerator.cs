@@ -71,7 +71,7 @@ namespace ProtectorNet.Reports
             // accepts them. For example, 14:00 UTC becomes 16:00 in a zone two hours ahead. Rows
             // built from requirements have no acknowledgement date, so their acknowledgement time
             // cell is the empty string.
-            byte[] output = this._reportQueries.GenerateCSVContent(results, new string[] { Lang.Reporting.Column_Time, Lang.Reporting.Column_Message, Lang.Reporting.Column_AckTime, Lang.Reporting.Column_AckAdmin, Lang.Reporting.Column_AckMessage },
+            return this._reportQueries.GenerateCSVContent(results, new string[] { Lang.Reporting.Column_Time, Lang.Reporting.Column_Message, Lang.Reporting.Column_AckTime, Lang.Reporting.Column_AckAdmin, Lang.Reporting.Column_AckMessage },
                                                                            new Expression<Func<AlertHistoryCSV, string>>[] {
                                                                                 a => TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.Date, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo).ToAdminDateTimeFormat(session), 
                                                                                 a => a.Message, 
@@ -79,8 +79,6 @@ namespace ProtectorNet.Reports
                                                                                 a => a.AcknowledgementAdmin, 
                                                                                 a => a.AcknowledgementMessage
                                                                            });
-
-            return output;
         }
 
         /// <summary>
@@ -126,7 +124,7 @@ namespace ProtectorNet.Reports
             // formatters are again paired by position. The acknowledgement time is formatted with
             // a format string built from the session's date format and military-time flag, while
             // the alert time uses ToAdminDateTimeFormat.
-            byte[] output = this._reportQueries.GenerateTable(Lang.Reporting.Title_AlertHistory, null, null, null, results, new string[] { Lang.Reporting.Column_Time, Lang.Reporting.Column_Message, Lang.Reporting.Column_AckTime, Lang.Reporting.Column_AckAdmin, Lang.Reporting.Column_AckMessage },
+            return this._reportQueries.GenerateTable(Lang.Reporting.Title_AlertHistory, null, null, null, results, new string[] { Lang.Reporting.Column_Time, Lang.Reporting.Column_Message, Lang.Reporting.Column_AckTime, Lang.Reporting.Column_AckAdmin, Lang.Reporting.Column_AckMessage },
                                                                            new Expression<Func<AlertHistoryPDF, string>>[] {
                                                                                 a => TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.Date, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo).ToAdminDateTimeFormat(session),
                                                                                 a => a.Message,
@@ -135,8 +133,6 @@ namespace ProtectorNet.Reports
                                                                                 a => a.AcknowledgementAdmin,
                                                                                 a => a.AcknowledgementMessage
                                                                            });
-
-            return output;
         }
 
         /// <summary>
@@ -152,9 +148,7 @@ namespace ProtectorNet.Reports
             ReportResponse<AlertHistory> query = await _reportQueries.BuildAlertHistoryQuery(request, session, db, partitionIds);
 
             // ToArray materialises the results so the HTML generator receives a fixed array.
-            string htmlContent = await this._reportQueries.GenerateAlertHistoryHtmlContent<AlertHistory>(Lang.Reporting.Title_AlertHistory, tzInfo, session.DateFormat, session.MilitaryTime, query.Results.ToArray());
-
-            return htmlContent;
+            return await this._reportQueries.GenerateAlertHistoryHtmlContent<AlertHistory>(Lang.Reporting.Title_AlertHistory, tzInfo, session.DateFormat, session.MilitaryTime, query.Results.ToArray());
         }
 
         /// <summary>
@@ -224,9 +218,7 @@ namespace ProtectorNet.Reports
             List<HealthIssueType> healthTypes = types.Where(e => Enum.TryParse<HealthIssueType>(e, out _))
                                                      .Select(e => Enum.Parse<HealthIssueType>(e))
                                                      .ToList();
-            ReportResponse<HealthHistory> results = await this._reportQueries.BuildHealthHistoryQuery(request, session, db, healthTypes, orderBy);
-
-            return results;
+            return await this._reportQueries.BuildHealthHistoryQuery(request, session, db, healthTypes, orderBy);
         }
 
         /// <summary>
@@ -265,7 +257,7 @@ namespace ProtectorNet.Reports
             // Five headers are paired by position with five formatters. The time column is
             // converted from UTC into the request's zone, type and status are written with their
             // enum names, and the message and value are passed through unchanged.
-            byte[] output = this._reportQueries.GenerateCSVContent(results, new string[] { Lang.Reporting.Column_Time, Lang.Reporting.Column_Type, Lang.Reporting.Column_Status, 
+            return this._reportQueries.GenerateCSVContent(results, new string[] { Lang.Reporting.Column_Time, Lang.Reporting.Column_Type, Lang.Reporting.Column_Status, 
                                                                                            Lang.Reporting.Column_Message, Lang.Reporting.Column_Value },
                                                                             new Expression<Func<HealthHistoryCSV, string>>[] { 
                                                                                 a => TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.Date, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo).ToAdminDateTimeFormat(session),
@@ -274,8 +266,6 @@ namespace ProtectorNet.Reports
                                                                                 a => a.Message, 
                                                                                 a => a.Value
                                                                             });
-
-            return output;
         }
 
         /// <summary>
@@ -309,7 +299,7 @@ namespace ProtectorNet.Reports
 
             // The formatters match the CSV version, so the PDF and CSV show identical cell text
             // for the same record.
-            byte[] output = this._reportQueries.GenerateTable(Lang.Reporting.Title_HealthHistory, null, null, null, results, new string[] { Lang.Reporting.Column_Time, Lang.Reporting.Column_Type, Lang.Reporting.Column_Status, 
+            return this._reportQueries.GenerateTable(Lang.Reporting.Title_HealthHistory, null, null, null, results, new string[] { Lang.Reporting.Column_Time, Lang.Reporting.Column_Type, Lang.Reporting.Column_Status, 
                                                                                            Lang.Reporting.Column_Message, Lang.Reporting.Column_Value },
                                                                             new Expression<Func<HealthHistoryPDF, string>>[] { 
                                                                                 a => TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(a.Date, DateTimeKind.Utc), TimeZoneInfo.Utc, tzInfo).ToAdminDateTimeFormat(session),
@@ -318,8 +308,6 @@ namespace ProtectorNet.Reports
                                                                                 a => a.Message, 
                                                                                 a => a.Value
                                                                             });
-
-            return output;
         }
 
         /// <summary>
@@ -336,9 +324,7 @@ namespace ProtectorNet.Reports
 
             ReportResponse<HealthHistory> query = await _reportQueries.BuildHealthHistoryQuery(request, session, db, healthTypes, orderBy);
 
-            string htmlContent = await this._reportQueries.GenerateHealthHistoryHtmlContent<HealthHistory>(Lang.Reporting.Title_HealthHistory, tzInfo, session.DateFormat, session.MilitaryTime, query.Results.ToArray());
-
-            return htmlContent;
+            return await this._reportQueries.GenerateHealthHistoryHtmlContent<HealthHistory>(Lang.Reporting.Title_HealthHistory, tzInfo, session.DateFormat, session.MilitaryTime, query.Results.ToArray());
         }
 
         /// <summary>
@@ -466,9 +452,7 @@ namespace ProtectorNet.Reports
 
             // ToArray runs the in-memory grouping and hands the finished entries to the HTML
             // generator under the time-tracking title.
-            string htmlContent = this._reportQueries.GenerateUserTimeTrackingHtmlContent(Lang.Reporting.Title_UserTimeTracking, results.ToArray());
-
-            return htmlContent;
+            return this._reportQueries.GenerateUserTimeTrackingHtmlContent(Lang.Reporting.Title_UserTimeTracking, results.ToArray());
         }
     }
 }

@@ -99,9 +99,7 @@ namespace ProtectorNet.ACE.ActionVariables
             // lazily.
             using (MemoryStream ms = new MemoryStream(fileData))
             {
-                FileContentWrapper returnVal = new FileContentWrapper(ms, fileName, mimeName);
-
-                return returnVal;
+                return new FileContentWrapper(ms, fileName, mimeName);
             }
         }
 
