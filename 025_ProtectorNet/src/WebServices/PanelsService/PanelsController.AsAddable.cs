@@ -1,6 +1,6 @@
 /*
- * The addable copy of a discovered unknown panel (moved out of PanelsController.8.cs, whose input and relay checks
- * do not build yet, so that the unknown-panel listing of PanelsController.6.cs builds with it).
+ * The addable copy of a discovered unknown panel (moved out of PanelsController.IOValidation.cs, whose input and relay checks
+ * do not build yet, so that the unknown-panel listing of PanelsController.DeleteAndUnknownPanels.cs builds with it).
  */
 using ProtectorNet.Controllers;
 
