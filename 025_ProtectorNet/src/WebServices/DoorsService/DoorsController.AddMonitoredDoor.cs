@@ -25,6 +25,7 @@ using ProtectorNet.WebAPI;
 using ProtectorNet.WebAPI.Common.DTOs;
 using Microsoft.FeatureManagement.Mvc;
 using ProtectorNet.WebAPI.Common;
+using ProtectorNet.Controllers.Gen1.Abstract;
 
 namespace ProtectorNet.WebServices.DoorsService
 {
@@ -48,8 +49,8 @@ namespace ProtectorNet.WebServices.DoorsService
 
             // These two values are paired with the panel model names in the filter below:
             // POE-IO-64 with the first and PRS-IO-Master with the second.
-            int poeInputType = 2;
-            int prsInputType = 253;
+            int poeInputType = (int)IOInputUsage.Door_Contact;
+            int prsInputType = (int)IOInputUsage.Monitored_Door_Contact;
 
             // An input that exists but fails the model and type filter is reported the same way as
             // one that does not exist.
