@@ -146,10 +146,10 @@ public partial class PanelsController : SydeRo
 				// to 0.
 				if (!request.EnableDoorContact)
 				{
-					List<PanelInputConfiguration> list = doorPanel.InputConfigurationItems.Where((PanelInputConfiguration e) => e.InputUsageVal == 2).ToList();
+					List<PanelInputConfiguration> list = doorPanel.InputConfigurationItems.Where((PanelInputConfiguration e) => e.InputUsageVal == (int)IOInputUsage.Door_Contact).ToList();
 					foreach (PanelInputConfiguration item in list)
 					{
-						item.InputUsageVal = 0;
+						item.InputUsageVal = (int)IOInputUsage.Disable;
 					}
 				}
 				panel = doorPanel;

@@ -42,7 +42,7 @@ public partial class PanelsController : SydeRo
 
         // The input usage value an input needs depends on the panel model: 253 for a PRS panel,
         // otherwise 2.
-        var panelType = result.Is().PRS() ? 253 : 2;
+        var doorContactUsage = result.Is().PRS() ? (int)IOInputUsage.Monitored_Door_Contact : (int)IOInputUsage.Door_Contact;
         // Soft-deleted doors are skipped, so their inputs become available again.
         var usedInputs = await db.MonitoredDoors.FilterSoftDeleted()
                                                 .Where(a => a.ParentPanelId == panelId)
@@ -55,7 +55,7 @@ public partial class PanelsController : SydeRo
             .FilterActorByPermission(session, Db.Permissions.View_Panels)
             .BindCustomer(session.CustomerId)
             .SelectMany(a => a.InputConfigurationItems)
-            .Where(a => a.InputUsageVal == panelType &&
+            .Where(a => a.InputUsageVal == doorContactUsage &&
                      !usedInputs.Contains(a.Id) &&
                      a.ParentPanelId == panelId)
             .ToListAsync();

@@ -84,7 +84,7 @@ namespace ProtectorNet.WebServices.PanelsService
                 var readerPorts = hardwarePanel.Readers.Cast<Reader>().Where(r => r.DeletedOn == null).Select(r => r.IndexOnPanel).ToArray();
                 if (hardwarePanel.Is<HardwarePanel>().PRS<HardwarePanel>())
                 {
-                    var strikeCode = 1;
+                    var strikeCode = (int)IORelayUsage.Door_Strike;
                     // Keeps the door indexes of relays used as the door strike (relay usage 1,
                     // IORelayUsage.Door_Strike) whose index
                     // belongs to a live door, sorted ascending, without removing duplicates.
@@ -92,7 +92,7 @@ namespace ProtectorNet.WebServices.PanelsService
                 }
                 else
                 {
-                    var strikeCode = 1;
+                    var strikeCode = (int)IORelayUsage.Door_Strike;
                     // Uses the same rule as the other branch.
                     usedRelays = hardwarePanel.RelayConfigurationItems.Where(a => a.RelayUsageVal == strikeCode && usedDoorPorts.Contains(a.DoorIndex)).Select(a => a.DoorIndex).OrderBy(e => e).ToList();
                 }

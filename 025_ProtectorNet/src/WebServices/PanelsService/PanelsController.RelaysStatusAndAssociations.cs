@@ -34,7 +34,7 @@ public partial class PanelsController
         // listings; IO panel listings do not use this list.
         var exclude = new List<byte>
         {
-            254, 255
+            (byte)IORelayUsage.Not_defined, (byte)IORelayUsage.Not_exist
         };
         // Only panels on sites that are not soft-deleted qualify, and the optional route
         // permission is passed alongside ViewPanel to the permission filter.

@@ -85,7 +85,7 @@ namespace ProtectorNet.WebServices.PanelsService
                         // An input whose usage value is 2 may not change usage while a non-deleted
                         // monitored door on this panel points at it through InputId. The check
                         // runs before this input's fields are copied.
-                        if (existingInput.InputUsageVal == 2 && existingInput.InputUsageVal != newInputConfig.InputUsageVal)
+                        if (existingInput.InputUsageVal == (int)IOInputUsage.Door_Contact && existingInput.InputUsageVal != newInputConfig.InputUsageVal)
                         {
                             var associatedDoor = db.MonitoredDoors.FilterSoftDeleted()
                                 .Where(a => a.ParentPanelId == panel.Id).FirstOrDefault(e => e.InputId == existingInput.Id);

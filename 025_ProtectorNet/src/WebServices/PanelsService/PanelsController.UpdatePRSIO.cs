@@ -73,7 +73,7 @@ namespace ProtectorNet.WebServices.PanelsService
                             // Only when the stored usage value is 253 and the request changes it
                             // does the code look for a monitored door on this panel that uses the
                             // input, and it refuses the change while one exists.
-                            if (existingInput.InputUsageVal == 253 &&
+                            if (existingInput.InputUsageVal == (int)IOInputUsage.Monitored_Door_Contact &&
                                 existingInput.InputUsageVal != newInputConfig.InputUsageVal)
                             {
                                 // check if there has been a door assembly configured for this input, it must be removed first.

@@ -198,14 +198,14 @@ namespace ProtectorNet.WebServices.PanelsService
                 {
                     if (panel.Is().PRS())
                     {
-                        int ignoreType = 255;
+                        int ignoreType = (int)IOInputUsage.Not_exist;
                         // On and off actions are loaded eagerly so they are present in the
                         // response for PRS inputs.
                         inputs = await db.PRSInputConfigurationItems.Where(a => a.ParentPanelId == panel.Id && a.InputUsageVal != ignoreType).OptionalFilter(request.Filter).Include(a => a.OnAction).Include(a => a.OffAction).OrderBy(a => a.IndexOnPanel).ToListAsync<PanelInputConfiguration>();
                     }
                     else
                     {
-                        int cutOff = 255;
+                        int cutOff = (int)IOInputUsage.Not_exist;
                         // Besides dropping usage values of 255 or more, ODM rows need IndexOnPanel
                         // above zero, so the status index derived below never goes negative.
                         inputs = await db.ODMInputConfigurationItems.OptionalFilter(request.Filter).Where(a => a.ParentPanelId == panel.Id && a.InputUsageVal < cutOff && a.IndexOnPanel > 0).OrderBy(a => a.IndexOnPanel).ToListAsync<PanelInputConfiguration>();
