@@ -246,9 +246,9 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // panel, the POE action and the ordered chain of panel actions.
                 foreach (var action in user.PanelActions)
                 {
-                    // An entry is skipped only when it has no panel action and its POEAction casts
-                    // to 255; an entry with either part set is kept.
-                    if (action.PanelAction == null && (int)action.POEAction == 255)
+                    // An entry is skipped only when it has no panel action and its POEAction is
+                    // Do_nothing; an entry with either part set is kept.
+                    if (action.PanelAction == null && action.POEAction == ReaderSpecialActionCode.Do_nothing)
                     {
                         continue;
                     }
