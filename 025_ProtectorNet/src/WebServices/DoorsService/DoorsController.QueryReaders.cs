@@ -54,8 +54,7 @@ namespace ProtectorNet.WebServices.DoorsService
 
 			IQueryable<Reader> hardwareReaders = null;
 			// Door readers are built when no source is given or when Doors or PRS is flagged. Only
-			// readers whose parent panel is an undeleted DoorPanel or AssaDSR are kept; both are
-			// cast to HardwarePanel to read DeletedOn.
+			// readers whose parent panel is an undeleted DoorPanel or AssaDSR are kept.
 			if(readerSource == null || readerSource.Value.HasFlag(ProtectorNet.WebServices.DoorsService.QueryReaders.ReaderSourceTypes.Doors) || readerSource.Value.HasFlag(ProtectorNet.WebServices.DoorsService.QueryReaders.ReaderSourceTypes.PRS))
 				hardwareReaders = db
 					.Readers
@@ -68,8 +67,8 @@ namespace ProtectorNet.WebServices.DoorsService
 					.FilterSoftDeleted()
 					.FilterDoorReaderByPermission(session, Permissions.View_Doors, permission)
 					.Where(e =>
-						(e.ParentPanel is DoorPanel && ((HardwarePanel)e.ParentPanel).DeletedOn == null)
-						|| (e.ParentPanel is AssaDSR && ((HardwarePanel)e.ParentPanel).DeletedOn == null)
+						(e.ParentPanel is DoorPanel && e.ParentPanel.DeletedOn == null)
+						|| (e.ParentPanel is AssaDSR && e.ParentPanel.DeletedOn == null)
 					);
 
 			// When PRS is flagged, door readers narrow to the two PRS door master models even if

@@ -35,7 +35,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 // !SECTION
                 .FilterSoftDeleted()
                 .FilterDoorReaderByPermission(hcsession, Permissions.View_Doors)
-                .Where(e => e.ParentPanel is DoorPanel && ((HardwarePanel)e.ParentPanel).DeletedOn == null);
+                .Where(e => e.ParentPanel is DoorPanel && e.ParentPanel.DeletedOn == null);
 
             // Elevator readers are checked with FilterDevicesByPermission on the elevator, not the
             // reader filter. ReaderId != null drops elevators without a reader before projecting

@@ -144,8 +144,7 @@ public partial class DoorsController : SydeRo
         var query = await db.Sites.FilterSoftDeleted().SelectMany(a => a.Panels).FilterSoftDeleted().SelectMany(a => a.Readers).FilterSoftDeleted()
             .FilterDoorReaderByPermission(session, Permissions.View_Doors, Permissions.None)
             .Where(e => e.Id == id).SelectMany(e => e.AssignedToGroups).Where(e => e.UserTimeZone.DeletedOn == null).Include(e => e.AccessPrivilegeGroup).Include(e => e.Reader).ToListAsync();
-        var result = query.ToList();
-        return Ok(new GenericFindResponse<ICollection<APGReaderAssignment>>(result));
+        return Ok(new GenericFindResponse<ICollection<APGReaderAssignment>>(query.ToList()));
     }
     #endregion
 

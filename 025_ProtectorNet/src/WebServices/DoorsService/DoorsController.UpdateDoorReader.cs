@@ -134,7 +134,7 @@ namespace ProtectorNet.WebServices.DoorsService
             // one of the four listed, or motion is off, every panel reader is counted. Otherwise
             // only persisted readers of this door are counted. Example: a door panel outside the
             // list, with motion on and with this door already owning one inside reader, counts 1.
-            int countedReaders = result.ParentPanel.Readers.Where(a => !(!(new[] { ClearpassBoardFamily.CPR2, ClearpassBoardFamily.CPR6, ClearpassBoardFamily.CPR3, ClearpassBoardFamily.CPR4 }.Contains(((HardwarePanel)result.ParentPanel).FamilyType)) && result.ParentPanel is DoorPanel && ((DoorPanel)result.ParentPanel).IntegratedMotionEnabled) || (a.Id != 0 && existingIds.Contains(a.Id))).Count();
+            int countedReaders = result.ParentPanel.Readers.Where(a => !(!(new[] { ClearpassBoardFamily.CPR2, ClearpassBoardFamily.CPR6, ClearpassBoardFamily.CPR3, ClearpassBoardFamily.CPR4 }.Contains(result.ParentPanel.FamilyType)) && result.ParentPanel is DoorPanel && ((DoorPanel)result.ParentPanel).IntegratedMotionEnabled) || (a.Id != 0 && existingIds.Contains(a.Id))).Count();
             // On a panel matching the ODM check with integrated motion enabled, any counted reader
             // rejects the update, so such a door may not gain or keep a reader through this call.
             if (PanelModelHelpers.ODM(PanelModelHelpers.Is(result.ParentPanel)) && result.ParentPanel is DoorPanel && result.ParentPanel.IntegratedMotionEnabled && countedReaders >= 1)
