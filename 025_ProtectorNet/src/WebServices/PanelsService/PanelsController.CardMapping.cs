@@ -76,8 +76,7 @@ namespace ProtectorNet.WebServices.PanelsService
             // response, and nothing is written.
             if (validation != null)
             {
-                var actionResult = await ReturnValidationError(request, validation);
-                return actionResult;
+                return await ReturnValidationError(request, validation);
             }
 
             // Add new card mapping
@@ -223,8 +222,7 @@ namespace ProtectorNet.WebServices.PanelsService
             var validation = request.Validate();
             if (validation != null)
             {
-                var actionResult = await ReturnValidationError(request, validation);
-                return actionResult;
+                return await ReturnValidationError(request, validation);
             }
 
             // Update values
@@ -241,8 +239,7 @@ namespace ProtectorNet.WebServices.PanelsService
             {
                 // Returning here leaves the field changes above unsaved, and they are dropped when
                 // the context is disposed.
-                var actionResult = await ReturnValidationError(request, LastValidationResults.ToArray());
-                return actionResult;
+                return await ReturnValidationError(request, LastValidationResults.ToArray());
             }
 
             // Update the card mapping on the database

@@ -209,8 +209,7 @@ namespace ProtectorNet.WebServices.PanelsService
                 query = query.Where(a => a.Identifier == modelId);
             }
 
-            var definition = await DefaultPagedResponse(query, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(IPanelModel.Name)));
-            return Ok(definition);
+            return Ok(await DefaultPagedResponse(query, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(IPanelModel.Name))));
         }
 
         [RequiresAccessToAnyPartition(Permissions.View_Panels)]
@@ -233,8 +232,7 @@ namespace ProtectorNet.WebServices.PanelsService
             IQueryable<UnknownPanel> query = panels.AsQueryable();
             // Sorted by FirstConnection ascending, so the panel that connected first is listed
             // first.
-            var definition = await DefaultPagedResponse(query, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(UnknownPanel.FirstConnection)));
-            return Ok(definition);
+            return Ok(await DefaultPagedResponse(query, request, new OrderByDefinition(OrderByDirection.Ascending, nameof(UnknownPanel.FirstConnection))));
         }
 
         [RequiresAccessToAnyPartition(Permissions.Delete_Panels)]

@@ -32,33 +32,31 @@ namespace ProtectorNet.WebServices.PanelsService
                 // The session feeds the permission filter applied to panels.
                 var session = await GetAdminSession();
 
-                var filter1 = db.Sites
+                var panels = db.Sites
                 .FilterSoftDeleted()
                 .SelectMany(s => s.Panels)
                 .FilterActorByPermission(session, Permissions.View_Panels)
                 .FilterSoftDeleted();
                 // A panel with this id that is not an ElevatorPanel is treated as not found.
-                var filter2 = filter1
+                var elevatorPanels = panels
                     .Where(t => t is ElevatorPanel)
                     .Select(t => (ElevatorPanel)t);
-                var filter3 = filter2
+                var record = await elevatorPanels
                     .FirstOrDefaultAsync(a => a.Id == id);
 
-                var record = await filter3;
-                var created = record != null;
-                if (!created)
+                if (record == null)
                 {
                     // The 404 body is the requested id.
                     return new NotFoundObjectResult(id);
                 }
 
-                var floorsByPanel = await db.Elevators
+                var elevators = await db.Elevators
                 .FilterSoftDeleted()
                 .Include(e => e.Floors)
                 .Where(e => e.ParentPanelId == record.Id)
                 .ToListAsync();
                 // Replaces the panel's Elevators with this filtered list, floors included.
-                record.Elevators = floorsByPanel;
+                record.Elevators = elevators;
 
                 var floorMap = record.CreateRelayMap(false);
                 return new OkObjectResult(new GenericFindResponse<ElevatorRelayMap>(floorMap));

@@ -147,13 +147,11 @@ namespace ProtectorNet.WebServices.PanelsService
                 // parent's link stays unchanged.
                 if (linkedAction.ActionType == PanelActionCode.Do_Nothing)
                 {
-                    var resp = new UpdateLinkedActionResponse()
+                    return Ok(new UpdateLinkedActionResponse()
                     {
                         Refresh = deleted || addNew,
                         LinkedActionId = action.LinkedActionIndex
-                    };
-
-                    return Ok(resp);
+                    });
                 }
             }
             else
@@ -177,13 +175,11 @@ namespace ProtectorNet.WebServices.PanelsService
             }
 
             // Refresh is true whenever an action was added or removed.
-            var response = new UpdateLinkedActionResponse()
+            return Ok(new UpdateLinkedActionResponse()
             {
                 Refresh = deleted || addNew,
                 LinkedActionId = action.LinkedActionIndex
-            };
-
-            return Ok(response);
+            });
         }
     }
 }

@@ -144,9 +144,7 @@ namespace ProtectorNet.WebServices.PanelsService
 
             // Name ascending is passed as the default ordering, and the paging values come from
             // the request.
-            var result = await DefaultPagedResponse(stage2Query, request, ct, new OrderByDefinition(OrderByDirection.Ascending, "Name"));
-
-            return new OkObjectResult(result);
+            return new OkObjectResult(await DefaultPagedResponse(stage2Query, request, ct, new OrderByDefinition(OrderByDirection.Ascending, "Name")));
         }
         #endregion Query Panel(s)
 
