@@ -308,9 +308,8 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             // A new credential is generated from the device id stored on the card's mobile
             // credential and is returned directly as the response body.
-            var wlBLECred = await _mobileCredentialHelper.GenerateWLMobileCredential(db, user, card,
-                card.MobileCredential.WaveBLEDeviceId, "w-36");
-            return Ok(wlBLECred);
+            return Ok(await _mobileCredentialHelper.GenerateWLMobileCredential(db, user, card,
+                card.MobileCredential.WaveBLEDeviceId, "w-36"));
         }
     }
 }

@@ -201,8 +201,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         private async Task<int> GenerateRandomCardAndPinPinNumber()
         {
             // Generate 32 bit number.
-            int randomNumber = RandomNumberGenerator.GetInt32(1, 999999999);
-            return randomNumber; 
+            return RandomNumberGenerator.GetInt32(1, 999999999);
 
         }
 

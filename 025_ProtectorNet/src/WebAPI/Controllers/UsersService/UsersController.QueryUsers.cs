@@ -90,36 +90,29 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     // Tags.Any(Name contains "vip").
                     Dictionary<string, Func<ExpressionStarter<User>, FilterCondition, FilterOperator, string, Expression<Func<User, bool>>>> filterMap = new Dictionary<string, Func<ExpressionStarter<User>, FilterCondition, FilterOperator, string, Expression<Func<User, bool>>>>() {
                         { "CardName", (query, cond, op, value) => {
-                            var cards = query.IsStarted ? cond == FilterCondition.And ? query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.Name == value : f.Name.Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.Name == value : f.Name.Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.Name == value : f.Name.Contains(value)));
-                            return cards;
+                            return query.IsStarted ? cond == FilterCondition.And ? query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.Name == value : f.Name.Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.Name == value : f.Name.Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.Name == value : f.Name.Contains(value)));
                         }},
                         { "CardNumber", (query, cond, op, value) => {
-                            var cards = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardNumber.ToString() == value : f.CardNumber.ToString().Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardNumber.ToString() == value : f.CardNumber.ToString().Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardNumber.ToString() == value : f.CardNumber.ToString().Contains(value)));
-                            return cards;
+                            return query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardNumber.ToString() == value : f.CardNumber.ToString().Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardNumber.ToString() == value : f.CardNumber.ToString().Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.CardNumber.ToString() == value : f.CardNumber.ToString().Contains(value)));
                         }},
                         { "SiteCode", (query, cond, op, value) => {
                             // The site code is compared as text, so Contains with "12" matches
                             // site codes 12, 123 and 512.
-                            var cards = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.SiteCode.ToString() == value : f.SiteCode.ToString().Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.SiteCode.ToString()  == value : f.SiteCode.ToString().Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.SiteCode.ToString()  == value : f.SiteCode.ToString().Contains(value)));
-                            return cards;
+                            return query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.SiteCode.ToString() == value : f.SiteCode.ToString().Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.SiteCode.ToString()  == value : f.SiteCode.ToString().Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.SiteCode.ToString()  == value : f.SiteCode.ToString().Contains(value)));
                         }},
                         { "PIN", (query, cond, op, value) => {
-                            var cards = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.PinNumber.ToString() == value : f.PinNumber.ToString().Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.PinNumber.ToString() == value : f.PinNumber.ToString().Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.PinNumber.ToString() == value : f.PinNumber.ToString().Contains(value)));
-                            return cards;
+                            return query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.PinNumber.ToString() == value : f.PinNumber.ToString().Contains(value))) : query.Or(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.PinNumber.ToString() == value : f.PinNumber.ToString().Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Cards.Any(f => op == FilterOperator.EQ ? f.PinNumber.ToString() == value : f.PinNumber.ToString().Contains(value)));
                         }},
                         { "AccessGroup", (query, cond, op, value) => {
                             // Matches on the group name reached through the user's access-group
                             // links, not on the group id.
-                            var accessGroup = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.AccessPrivillegeGroups.Any(f => op == FilterOperator.EQ ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value))) : query.Or(e => e.AccessPrivillegeGroups.Any(f => op == FilterOperator.EQ ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.AccessPrivillegeGroups.Any(f => op == FilterOperator.EQ ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value)));
-                            return accessGroup;
+                            return query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.AccessPrivillegeGroups.Any(f => op == FilterOperator.EQ ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value))) : query.Or(e => e.AccessPrivillegeGroups.Any(f => op == FilterOperator.EQ ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.AccessPrivillegeGroups.Any(f => op == FilterOperator.EQ ? f.AccessPrivilegeGroup.Name == value : f.AccessPrivilegeGroup.Name.Contains(value)));
                         }},
                         { "Partition", (query, cond, op, value) => {
-                            var name = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Partitions.Any(f => op == FilterOperator.EQ ? f.Partition.Name == value : f.Partition.Name.Contains(value))) : query.Or(e => e.Partitions.Any(e => op == FilterOperator.EQ ? e.Partition.Name == value : e.Partition.Name.Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Partitions.Any(e => op == FilterOperator.EQ ? e.Partition.Name == value : e.Partition.Name.Contains(value)));
-                            return name;
+                            return query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Partitions.Any(f => op == FilterOperator.EQ ? f.Partition.Name == value : f.Partition.Name.Contains(value))) : query.Or(e => e.Partitions.Any(e => op == FilterOperator.EQ ? e.Partition.Name == value : e.Partition.Name.Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Partitions.Any(e => op == FilterOperator.EQ ? e.Partition.Name == value : e.Partition.Name.Contains(value)));
                         }},
                         { "Tags", (query, cond, op, value) => {
-                            var tags = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Tags.Any(f => op == FilterOperator.EQ ? f.Name == value : f.Name.Contains(value))) : query.Or(e => e.Tags.Any( e => op == FilterOperator.EQ ? e.Name == value : e.Name.Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Tags.Any( e => op == FilterOperator.EQ ? e.Name == value : e.Name.Contains(value)));
-                            return tags;
+                            return query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.Tags.Any(f => op == FilterOperator.EQ ? f.Name == value : f.Name.Contains(value))) : query.Or(e => e.Tags.Any( e => op == FilterOperator.EQ ? e.Name == value : e.Name.Contains(value))) : (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.Tags.Any( e => op == FilterOperator.EQ ? e.Name == value : e.Name.Contains(value)));
                         } }
                     };
                     // Each visible custom field adds a key of the form CF followed by its id, such
@@ -131,8 +124,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                             // The DescriptionFieldId test keeps a value stored for another custom
                             // field from matching. Contains compares against the lowercased stored
                             // value.
-                            var fa = query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.EQ ? f.Value == value : f.Value.ToLower().Contains(value))) ) : query.Or(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.EQ ? f.Value == value : f.Value.ToLower().Contains(value))) ): (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.EQ ? f.Value == value : f.Value.ToLower().Contains(value))) );
-                            return fa;
+                            return query.IsStarted  ? cond == FilterCondition.And ?  query.And(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.EQ ? f.Value == value : f.Value.ToLower().Contains(value))) ) : query.Or(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.EQ ? f.Value == value : f.Value.ToLower().Contains(value))) ): (Expression<Func<User, bool>>)PredicateBuilder.New<User>(e => e.CustomFieldValues.Any(f => f.DescriptionFieldId == cf.Id && (op == FilterOperator.EQ ? f.Value == value : f.Value.ToLower().Contains(value))) );
                         });
                     }
                     // AsExpandable lets LinqKit inline the ExpressionStarter predicates so Entity
@@ -233,10 +225,9 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     });
                     // Every branch uses FirstName and then LastName as its default ordering and
                     // returns the paged result as 200 OK.
-                    var result = await this.DefaultPagedResponse(usersWrapper, request,
+                    return new OkObjectResult(await this.DefaultPagedResponse(usersWrapper, request,
                             new OrderByDefinition(OrderByDirection.Ascending, "FirstName"),
-                            new OrderByDefinition(OrderByDirection.Ascending, "LastName")).ConfigureAwait(false);
-                    return new OkObjectResult(result);
+                            new OrderByDefinition(OrderByDirection.Ascending, "LastName")).ConfigureAwait(false));
                 }
 
                 // IncludeCustomFields returns a UserInfo per user with flags, dates and security
@@ -269,19 +260,16 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                             }),
                             IsTemporary = qs.IsTemporary
                         });
-                    var result = await this.DefaultPagedResponse(usersResult, request,
+                    return new OkObjectResult(await this.DefaultPagedResponse(usersResult, request,
                         new OrderByDefinition(OrderByDirection.Ascending, "FirstName"),
-                        new OrderByDefinition(OrderByDirection.Ascending, "LastName")).ConfigureAwait(false);
-
-                    return new OkObjectResult(result);
+                        new OrderByDefinition(OrderByDirection.Ascending, "LastName")).ConfigureAwait(false));
                 }
                 else
                 {
                     // Without custom fields, the full User entities are paged and returned.
-                    var result = await this.DefaultPagedResponse(users, request,
+                    return new OkObjectResult(await this.DefaultPagedResponse(users, request,
                         new OrderByDefinition(OrderByDirection.Ascending, "FirstName"),
-                        new OrderByDefinition(OrderByDirection.Ascending, "LastName")).ConfigureAwait(false);
-                    return new OkObjectResult(result);
+                        new OrderByDefinition(OrderByDirection.Ascending, "LastName")).ConfigureAwait(false));
                 }
             }
         }

@@ -358,7 +358,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                         updateCard = user.Cards.Where(c => c.Id == id).FirstOrDefault();
 
 
-                        var addCredentialResp = new AddCredentialResponse()
+                        return new OkObjectResult(new AddCredentialResponse()
                         {
                             UserId = Convert.ToInt32(cred.userId),
                             Credential = new CredentialInfo()
@@ -372,9 +372,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                                 CardType = (int)updateCard.CardType,
                                 CredentialAction = (int)updateCard.CredentialAction
                             }
-                        };
-
-                        return new OkObjectResult(addCredentialResp);
+                        });
                     }
                     catch (Exception)
                     {
@@ -421,7 +419,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                         updateCard = user.Cards.Where(c => c.Id == id).FirstOrDefault();
 
 
-                        var addCredentialResp = new AddCredentialResponse()
+                        return new OkObjectResult(new AddCredentialResponse()
                         {
                             UserId = Convert.ToInt32(cred.userId),
                             Credential = new CredentialInfo()
@@ -435,9 +433,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                                 CardType = (int)updateCard.CardType,
                                 CredentialAction = (int)updateCard.CredentialAction
                             }
-                        };
-
-                        return new OkObjectResult(addCredentialResp);
+                        });
                     }
                     catch (Exception)
                     {

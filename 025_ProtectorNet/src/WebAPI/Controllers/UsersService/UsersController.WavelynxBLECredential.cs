@@ -99,8 +99,7 @@ public partial class UsersController : SydeRo
                 // A new device id is generated on every call and sent to the helper together with
                 // the card.
                 var deviceId = ProtectorNet.WebAPI.UserControllers.BLEService.BLEHelpers.GenerateBLEDeviceId();
-                var wavelynxResponse = await _mobileCredentialHelper.GenerateWLMobileCredential(db, user, result.Card, deviceId, "w-36");
-                return Ok(wavelynxResponse);
+                return Ok(await _mobileCredentialHelper.GenerateWLMobileCredential(db, user, result.Card, deviceId, "w-36"));
             }
         }
         catch (Exception e)
