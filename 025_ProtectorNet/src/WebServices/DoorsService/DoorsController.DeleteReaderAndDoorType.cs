@@ -38,7 +38,7 @@ namespace ProtectorNet.WebServices.DoorsService
         [RequiresAccessToAnyPartition(Permissions.Manage_Door_Readers)]
         public async Task<ActionResult<GenericDeleteResponse>> DeleteReaderFromDoor([FromRoute] int id)
         {
-            using MainDatabaseContext _dbContext = await GetDb();
+            using MainDatabaseContext db = await GetDb();
             // Both delete routes share this method, so the side is taken from the path suffix, and
             // a path ending in "OutsideReader" gives false.
             bool isInside = Request.Path.Value!.EndsWith("InsideReader", StringComparison.CurrentCultureIgnoreCase);
@@ -47,7 +47,7 @@ namespace ProtectorNet.WebServices.DoorsService
             // A door the admin cannot edit is filtered out here and so gets the same 404 as a
             // missing door. Both readers are included so the chosen one can be read without
             // another query.
-            var door = await _dbContext.Sites.FilterSoftDeleted()
+            var door = await db.Sites.FilterSoftDeleted()
                 .SelectMany(a => a.Panels)
                 .FilterSoftDeleted()
                 .Where(t => t is DoorPanel)
@@ -69,7 +69,7 @@ namespace ProtectorNet.WebServices.DoorsService
 
             // The activity is created before the soft delete and is saved by the same
             // SaveChangesAsync as the rest.
-            _adminActivityFactory.Create(_dbContext, reader, CommonActors.ActivityType.Deleted);
+            _adminActivityFactory.Create(db, reader, CommonActors.ActivityType.Deleted);
             reader.DoSoftDelete();
             // The list is copied so the loop goes through a fixed list while the assignments are
             // removed.
@@ -77,7 +77,7 @@ namespace ProtectorNet.WebServices.DoorsService
 
             foreach (var groupsAssignment in groupsInWhichReaderIsAssigned)
             {
-                _dbContext.APGReaderAssignments.Remove(groupsAssignment);
+                db.APGReaderAssignments.Remove(groupsAssignment);
             }
 
             // Both keys are per tenant; for example, reader 7 on panel 3 clears "Comm::Reader::7"
@@ -91,7 +91,7 @@ namespace ProtectorNet.WebServices.DoorsService
                 StatusEntityCategory.Reader, reader.IndexOnPanel);
 
             // The cache and status removals above have already happened even if this save throws.
-            await _dbContext.SaveChangesAsync();
+            await db.SaveChangesAsync();
 
             return new OkObjectResult(new GenericDeleteResponse());
         }
@@ -99,12 +99,12 @@ namespace ProtectorNet.WebServices.DoorsService
         [HttpGet("api/door/type/{id}")]
         public async Task<IActionResult> GetDoorType([FromRoute] int id, CancellationToken ct = default)
         {
-            using MainDatabaseContext _dbContext = await GetDb();
+            using MainDatabaseContext db = await GetDb();
 
             var session = await GetAdminSession();
             // Here the permission filter asks for View | Manage rather than Edit, and runs after
             // the cast to Door.
-            var door = await _dbContext.Sites.FilterSoftDeleted()
+            var door = await db.Sites.FilterSoftDeleted()
                 .Include(a=>a.Panels)
                 .ThenInclude(a=>a.Doors)
                 .ThenInclude(a=>a.ParentPanel)

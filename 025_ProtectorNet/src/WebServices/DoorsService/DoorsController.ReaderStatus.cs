@@ -69,11 +69,11 @@ namespace ProtectorNet.WebServices.DoorsService
 
             // Status is keyed by tenant, parent panel id and the reader's index on that panel, not
             // by reader id. The as cast gives null for a missing child or one of another type.
-            var st = _statusTracker.GetChild(hcsession.TenantId, ProtectorNet.StatusManager.Abstract.StatusEntityCategory.Panel, model.ParentPanelId, ProtectorNet.StatusManager.Abstract.StatusEntityCategory.Reader, model.IndexOnPanel) as ReaderStatusEntity;
-            if (st == null)
+            var readerStatus = _statusTracker.GetChild(hcsession.TenantId, ProtectorNet.StatusManager.Abstract.StatusEntityCategory.Panel, model.ParentPanelId, ProtectorNet.StatusManager.Abstract.StatusEntityCategory.Reader, model.IndexOnPanel) as ReaderStatusEntity;
+            if (readerStatus == null)
                 return ReturnNotFoundError("id", id);
 
-            return Ok(st);
+            return Ok(readerStatus);
         }
     }
 }

@@ -393,13 +393,13 @@ namespace ProtectorNet.WebServices.DoorsService
                                 originalActions.Remove(trackedAction);
                                 dbContext.Entry(trackedAction).State = EntityState.Modified;
                             }
-                            foreach (PanelAction obj in actionChain)
+                            foreach (PanelAction requestedAction in actionChain)
                             {
                                 PanelAction original = originalActions.FirstOrDefault();
                                 if (original != null)
                                 {
                                     originalActions.RemoveAt(0);
-                                    original.Update(obj);
+                                    original.Update(requestedAction);
                                     dbContext.Entry(original).State = EntityState.Modified;
                                     // A reused action already has an Id, so the link from the
                                     // previous action can be set immediately.
@@ -409,7 +409,7 @@ namespace ProtectorNet.WebServices.DoorsService
                                 else
                                 {
                                     PanelAction newAction = new PanelAction { ParentPanelId = result.ParentPanelId };
-                                    newAction.Update(obj);
+                                    newAction.Update(requestedAction);
                                     dbContext.PanelActions.Add(newAction);
                                     // The new action's Id is unknown until saving, so the link
                                     // from the previous action is deferred to the second save.
@@ -449,9 +449,9 @@ namespace ProtectorNet.WebServices.DoorsService
                         }
 
                         //remove all orphan actions
-                        foreach (var obj in originalActions)
+                        foreach (var orphan in originalActions)
                         {
-                            dbContext.PanelActions.Remove(obj);
+                            dbContext.PanelActions.Remove(orphan);
                         }
                     }
                 }
