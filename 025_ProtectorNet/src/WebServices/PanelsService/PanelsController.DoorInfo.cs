@@ -27,7 +27,7 @@ namespace ProtectorNet.WebServices.PanelsService
         public async Task<ActionResult<GetDoorConnectionInfoResponse>> GetDoorInfo([FromRoute] Permissions? permission, [FromRoute] int? doorId, [FromRoute] int panelId)
         {
             // The context is disposed when the method returns, after every query has run.
-            using var _context = await GetDb();
+            using var db = await GetDb();
             // Aperio panel model identifiers
             var AperioDevices = new string[] { "POE-Aperio-2D", "POE-Aperio-4D", "POE-Aperio-8D" };
             //Get The Hardware Panel
@@ -36,7 +36,7 @@ namespace ProtectorNet.WebServices.PanelsService
             // not soft-deleted, can match, and the optional route permission goes to the filter
             // alongside AccessControl. The Include calls matter because every later step reads
             // these collections in memory.
-            HardwarePanel hardwarePanel = await _context.Sites.FilterSoftDeleted()
+            HardwarePanel hardwarePanel = await db.Sites.FilterSoftDeleted()
                 .SelectMany(a => a.Panels)
                 .FilterActorByPermission(session, Permissions.View_Doors, permission)
                 .Where(t => t is DoorPanel || t is SchlageGateway)
@@ -50,9 +50,9 @@ namespace ProtectorNet.WebServices.PanelsService
                 return NotFound(panelId);
 
             var panelModel = await _panelModelManager.FindPanelModel(hardwarePanel.PanelModel);
-            var usedReadersPort = new List<int>();
-            var usedSirens = new List<int>();
-            var usedRelays = new List<int>();
+            var reader1Ports = new List<int>();
+            var reader2Ports = new List<int>();
+            var doorPorts = new List<int>();
             // The door is looked up only among this panel's Db.Door doors, so a door belonging to
             // another panel also gives 404.
             var excludeDoor = doorId == null ? null : hardwarePanel.Doors.Where(t => t is Db.Door).Where(a => a.Id == doorId).FirstOrDefault();
@@ -72,10 +72,10 @@ namespace ProtectorNet.WebServices.PanelsService
                 }
                 // Take(1) keeps only the lowest free door index. For example, live doors at 0 and
                 // 1 on a 4-door model give [2], and with every port taken the list is empty.
-                usedRelays = allAvailbalePorts.Where(port => !usedDoorPorts.Contains(port)).Take(1).ToList();
+                doorPorts = allAvailbalePorts.Where(port => !usedDoorPorts.Contains(port)).Take(1).ToList();
                 // In case of all inlines devices, I've decided to let the user select the excess/allowed door ports only
-                usedReadersPort = new List<int>();
-                usedSirens = new List<int>();
+                reader1Ports = new List<int>();
+                reader2Ports = new List<int>();
             }
             else
             {
@@ -88,13 +88,13 @@ namespace ProtectorNet.WebServices.PanelsService
                     // Keeps the door indexes of relays used as the door strike (relay usage 1,
                     // IORelayUsage.Door_Strike) whose index
                     // belongs to a live door, sorted ascending, without removing duplicates.
-                    usedRelays = hardwarePanel.RelayConfigurationItems.Where(a => a.RelayUsageVal == strikeCode && usedDoorPorts.Contains(a.DoorIndex)).Select(a => a.DoorIndex).OrderBy(e => e).ToList();
+                    doorPorts = hardwarePanel.RelayConfigurationItems.Where(a => a.RelayUsageVal == strikeCode && usedDoorPorts.Contains(a.DoorIndex)).Select(a => a.DoorIndex).OrderBy(e => e).ToList();
                 }
                 else
                 {
                     var strikeCode = (int)IORelayUsage.Door_Strike;
                     // Uses the same rule as the other branch.
-                    usedRelays = hardwarePanel.RelayConfigurationItems.Where(a => a.RelayUsageVal == strikeCode && usedDoorPorts.Contains(a.DoorIndex)).Select(a => a.DoorIndex).OrderBy(e => e).ToList();
+                    doorPorts = hardwarePanel.RelayConfigurationItems.Where(a => a.RelayUsageVal == strikeCode && usedDoorPorts.Contains(a.DoorIndex)).Select(a => a.DoorIndex).OrderBy(e => e).ToList();
                 }
                 // On this path the port count is two per IO8 expander; otherwise it comes from the
                 // model.
@@ -103,39 +103,39 @@ namespace ProtectorNet.WebServices.PanelsService
                     : panelModel.NumOfReadersSupported;
                 int lastIndex = panelReadersCount - 1;
                 // Walking down and reversing afterwards yields ascending lists. Example: four
-                // ports, live readers at 1 and 3, excluded inside reader at 3: readers [0,2,3],
-                // sirens [0,2].
+                // ports, live readers at 1 and 3, excluded inside reader at 3: reader 1 ports [0,2,3],
+                // reader 2 ports [0,2].
                 for (int i = lastIndex; i >= 0; i--)
                 {
                     // A port with no live reader goes into both lists.
                     if (!readerPorts.Contains(i))
                     {
-                        usedReadersPort.Add(i);
-                        usedSirens.Add(i);
+                        reader1Ports.Add(i);
+                        reader2Ports.Add(i);
                         continue;
                     }
 
                     // The inside reader port of the excluded door stays available
                     if (excludeDoor?.InsideReader != null && !excludeDoor.InsideReader.Deleted && i == excludeDoor.InsideReader.IndexOnPanel)
                     {
-                        usedReadersPort.Add(i);
+                        reader1Ports.Add(i);
                         continue;
                     }
 
                     // The outside reader port of the excluded door stays available
                     if (excludeDoor?.OutsideReader != null && !excludeDoor.OutsideReader.Deleted && i == excludeDoor.OutsideReader.IndexOnPanel)
                     {
-                        // The excluded door's outside reader port is offered only in the sirens
+                        // The excluded door's outside reader port is offered only in the reader 2
                         // list.
-                        usedSirens.Add(i);
+                        reader2Ports.Add(i);
                         continue;
                     }
                 }
-                usedReadersPort.Reverse();
-                usedSirens.Reverse();
+                reader1Ports.Reverse();
+                reader2Ports.Reverse();
             }
 
-            return Ok(new GetDoorConnectionInfoResponse(panelModel, usedRelays, usedReadersPort, usedSirens));
+            return Ok(new GetDoorConnectionInfoResponse(panelModel, doorPorts, reader1Ports, reader2Ports));
         }
     }
 }

@@ -209,19 +209,19 @@ namespace ProtectorNet.WebServices.PanelsService
                             if (newRelayConfig.TimeZoneId != existingRelay.TimeZoneId)
                             {
                                 //get timezone
-                                var inputTz = await db.OutputTimeZones.FilterActorByPermission(session,
+                                var outputTz = await db.OutputTimeZones.FilterActorByPermission(session,
                                     Permissions.Edit_Output_TimeZones, Permissions.Manage_Panel_IO).FilterSoftDeleted()
                                     .Where(a => a.PartitionId == panel.PartitionId && a.Id == newRelayConfig.TimeZoneId).FirstOrDefaultAsync();
 
                                 // The output time zone must be non-deleted, in the panel's
                                 // partition and editable by the session.
-                                if (inputTz is null)
+                                if (outputTz is null)
                                 {
                                     return await ReturnValidationError(request, new ValidationResult(
                                     string.Format(Validation.OutputTimeZoneForOutputNotFound, newRelayConfig.Name), new[] { nameof(newRelayConfig.TimeZoneId) }));
                                 }
 
-                                existingRelay.TimeZone = inputTz;
+                                existingRelay.TimeZone = outputTz;
                             }
                         }
                         else

@@ -285,15 +285,15 @@ namespace ProtectorNet.WebServices.PanelsService
                             {
                                 if (newRelayConfig.TimeZoneId != existingRelay.TimeZoneId)
                                 {
-                                    OutputTimeZone inputTz = await db.OutputTimeZones
+                                    OutputTimeZone outputTz = await db.OutputTimeZones
                                         .FilterActorByPermission(session, Permissions.View_Output_TimeZones, Permissions.Manage_Panel_IO).FilterSoftDeleted()
                                         .Where(a => a.PartitionId == result.PartitionId && a.Id == newRelayConfig.TimeZoneId)
                                         .FirstOrDefaultAsync();
 
-                                    if (inputTz == null)
+                                    if (outputTz == null)
                                         return await ReturnValidationError(request, new ValidationResult(string.Format(Validation.OutputTimeZoneForOutputNotFound, newRelayConfig.Name), new[] { "TimeZoneId" }));
                                     else
-                                        existingRelay.TimeZone = inputTz;
+                                        existingRelay.TimeZone = outputTz;
                                 }
                             }
                             else
