@@ -285,7 +285,7 @@ public partial class PanelsController : SydeRo
         // the disconnect, status and cache refresh steps.
         if (panel is SchlageGateway)
         {
-            // CA-5677 - Changing gateway mac address does not save change (Saves lockset to database)
+            // Changing gateway mac address does not save change (Saves lockset to database)
             var changes = await db.SaveChangesAsync();
             return Ok(new GenericUpdateResponse
             {
