@@ -89,17 +89,17 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                         );
                     }
 
-                    var _integrator =  _biometricFactory.CreateUserAction(BiometricIntegratorType.Suprema);
+                    var userAction =  _biometricFactory.CreateUserAction(BiometricIntegratorType.Suprema);
                     // The user is fetched by tenant and by the stored BioStar user id converted to
                     // an integer.
-                    var _face = await _integrator.GetUser<BiometricUserDetailResponse>(session.TenantId, integrator, Convert.ToInt32(faceCred.BioStarUserId));
+                    var userDetail = await userAction.GetUser<BiometricUserDetailResponse>(session.TenantId, integrator, Convert.ToInt32(faceCred.BioStarUserId));
 
                     // Each image comes from the first template only, and a null or empty template
                     // list gives null for that field.
                     return Ok(new{
                         isProfilePhoto = faceCred.IsProfilePhoto,
-                        fingerImage = _face.UserResponse?.FingerTemplates == null || _face.UserResponse.FingerTemplates.Count() <= 0 ? null : _face.UserResponse.FingerTemplates[0]?.Image,
-                        faceImage =  _face.UserResponse?.Credentials?.FaceTemplates == null || _face.UserResponse.Credentials.FaceTemplates.Count() <= 0 ? null : _face.UserResponse.Credentials.FaceTemplates[0]?.NormalizedPhoto
+                        fingerImage = userDetail.UserResponse?.FingerTemplates == null || userDetail.UserResponse.FingerTemplates.Count() <= 0 ? null : userDetail.UserResponse.FingerTemplates[0]?.Image,
+                        faceImage =  userDetail.UserResponse?.Credentials?.FaceTemplates == null || userDetail.UserResponse.Credentials.FaceTemplates.Count() <= 0 ? null : userDetail.UserResponse.Credentials.FaceTemplates[0]?.NormalizedPhoto
                     });
 
 

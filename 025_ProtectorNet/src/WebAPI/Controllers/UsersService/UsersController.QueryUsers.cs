@@ -80,7 +80,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 {
                     // Loads the custom field definitions visible to the session for the requested
                     // permission. Each one becomes its own filter key below.
-                    var fieldsIds = await db.UserDescriptionFields.Include(e => e.FieldOptions).FilterCustomFieldsByPartition(session, Permissions.View_CustomFields, permission).Where(e => e.DeletedOn == null).ToListAsync().ConfigureAwait(false);
+                    var customFields = await db.UserDescriptionFields.Include(e => e.FieldOptions).FilterCustomFieldsByPartition(session, Permissions.View_CustomFields, permission).Where(e => e.DeletedOn == null).ToListAsync().ConfigureAwait(false);
                     // Maps a filter field name to a function that extends the predicate built so
                     // far. If the predicate has not been started, the function starts it with this
                     // test. Otherwise it joins the test with And or Or as the condition says. Eq
@@ -118,7 +118,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     // Each visible custom field adds a key of the form CF followed by its id, such
                     // as CF7. Because the foreach variable is fresh on each pass, every closure
                     // keeps its own field's id.
-                    foreach (var cf in fieldsIds)
+                    foreach (var cf in customFields)
                     {
                         filterMap.Add($"CF{cf.Id}", (query, cond, op, value) => {
                             // The DescriptionFieldId test keeps a value stored for another custom
@@ -190,12 +190,12 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     int siteCode;
                     // "4512" gives one part, while "12-4512" gives site code 12 and card 4512.
                     // With more than one dash, only the first two parts are read.
-                    var cardNumber = request.CardNumber.Split('-');
-                    if (cardNumber.Length < 2)
+                    var cardNumberParts = request.CardNumber.Split('-');
+                    if (cardNumberParts.Length < 2)
                     {
                         // A single number matches a non-deleted card whose card number or site
                         // code equals it. Text that does not parse as a number adds no filter.
-                        if (uint.TryParse(cardNumber[0], out cardNum))
+                        if (uint.TryParse(cardNumberParts[0], out cardNum))
                         {
                             // The parsed uint is cast to int before it is compared with
                             // CardNumber.
@@ -206,7 +206,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     {
                         // Both parts must parse, or no card filter is added and the query is left
                         // as it was.
-                        if (uint.TryParse(cardNumber[1], out cardNum) && int.TryParse(cardNumber[0], out siteCode))
+                        if (uint.TryParse(cardNumberParts[1], out cardNum) && int.TryParse(cardNumberParts[0], out siteCode))
                         {
                             users = users.Where(a => a.Cards.Where(b => b.SiteCode == siteCode && (b.CardNumber == (int)cardNum) && b.DeletedOn == null).Any());
                         }

@@ -99,11 +99,11 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
             // The customer's SecureManualPin flag is only passed on to AddCardForUser when a
             // replacement card is created. FirstAsync throws if the customer row is missing.
-            var enabled = await _db.Customers.Where(a => a.Id == session.CustomerId).Select(a => a.SecureManualPin).FirstAsync();
+            var secureManualPin = await _db.Customers.Where(a => a.Id == session.CustomerId).Select(a => a.SecureManualPin).FirstAsync();
             Card? updateCard = null;
             // Working copies start from the stored credential, so any property missing from the
             // request keeps its current value in the replacement card.
-            int cardType = credential.PinNumber;
+            int cardPin = credential.PinNumber;
             int siteCode = credential.SiteCode;
             uint cardNumber = credential.UnsignedCardNumber;
             bool cardDisabled = credential.Disabled;
@@ -157,13 +157,13 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 object pinValue = request.Properties.Where(p => p.Name == CustomFieldNames.PinNumber).Select(s => s.Value).First();
 
                 // The value is parsed as a decimal int; text such as "12a" fails and returns
-                // InvalidPIN. The parsed number goes into cardType, which is later passed as the
-                // cardType argument of AddCardForUser.
+                // InvalidPIN. The parsed number goes into cardPin, which is later passed as the
+                // pinNumber argument of AddCardForUser.
                 if (!int.TryParse(pinValue.ToString(), out int pinNumber))
                 {
                     return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(Validation.InvalidPIN, new[] { "PinNumber" }));
                 }
-                cardType = pinNumber;
+                cardPin = pinNumber;
             }
 
             // Card number and site code edits only take effect when the stored credential has a
@@ -183,13 +183,13 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 // Without a Kaba id the value is read as decimal; negative or non-numeric text
                 // returns InvalidCard.
-                if (!UInt32.TryParse(siteCodeValue.ToString(), out uint siteCode2))
+                if (!UInt32.TryParse(siteCodeValue.ToString(), out uint newCardNumber))
                 {
                     return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(Validation.InvalidCard, new[] { "PinNumber" }));
                 }
 
                 // The SiteCodeCredential property supplies the new card number, not the site code.
-                cardNumber = siteCode2;
+                cardNumber = newCardNumber;
             }
 
             if (siteCode != 0 && request.Properties.Any(p => p.Name == CustomFieldNames.SiteCodeNumber))
@@ -198,12 +198,12 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // The SiteCodeNumber property supplies the new site code, parsed as a decimal int.
                 object siteCodeValue = request.Properties.Where(p => p.Name == CustomFieldNames.SiteCodeNumber).Select(s => s.Value).First();
 
-                if (!int.TryParse(siteCodeValue.ToString(), out int siteCode2))
+                if (!int.TryParse(siteCodeValue.ToString(), out int newSiteCode))
                 {
                     return await ReturnValidationError(request, new System.ComponentModel.DataAnnotations.ValidationResult(Validation.InvalidSiteCode, new[] { "PinNumber" }));
                 }
 
-                siteCode = siteCode2;
+                siteCode = newSiteCode;
             }
 
             //General props
@@ -470,7 +470,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                     // Creates the replacement card from the merged values. Its credential type
                     // always comes from the old credential, so this path cannot change the type.
-                    var addCardResult = await AddCardForUser(_db, session, user, cardName, enabled, siteCode, cardNumberRep, cardType, credential.CredentialType, credentialActionChanged, false, cardCardType, credentialAction);
+                    var addCardResult = await AddCardForUser(_db, session, user, cardName, secureManualPin, siteCode, cardNumberRep, cardPin, credential.CredentialType, credentialActionChanged, false, cardCardType, credentialAction);
                     if (addCardResult.ValidationResult != System.ComponentModel.DataAnnotations.ValidationResult.Success)
                     {
                         return await ReturnValidationError(request, addCardResult.ValidationResult);

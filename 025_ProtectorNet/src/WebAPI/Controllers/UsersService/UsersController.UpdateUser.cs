@@ -64,7 +64,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             // partitions, panel actions, readers and panel action bodies. It flattens to
             // partition-user links, keeps only links the session holds requiredPermission on, then
             // projects to non-soft-deleted users.
-            var currentPartitions = db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().Include(a => a.Users)
+            var permittedUsers = db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted().Include(a => a.Users)
                         .ThenInclude(a => a.User)
                         .ThenInclude(a => a.Partitions).Include(a => a.Users)
                         .ThenInclude(a => a.User)
@@ -74,7 +74,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                         .ThenInclude(a => a.PanelAction)
                         .SelectMany(a => a.Users)
                         .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, requiredPermission).Select(a => a.User).FilterSoftDeleted();
-            var result = await currentPartitions.Where(a => a.Id == id).FirstOrDefaultAsync();
+            var result = await permittedUsers.Where(a => a.Id == id).FirstOrDefaultAsync();
 
             // A user who does not exist and a user the administrator lacks permission on both
             // produce the same UserNotFound error.
@@ -407,14 +407,14 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
             if (isEdittingPrimaryInfo)
             {
                 //Only check if they have permissions to remove our existing partitions
-                var partitions = await (from s in db.Partitions.SelectMany(e => e.Users)
+                var hasPartitionAccess = await (from s in db.Partitions.SelectMany(e => e.Users)
                                   .FilterActorByPermission(session, e => e.PartitionId, e => e.UserId, Permissions.Edit_Users)
                                   where s.UserId == result.Id
                                   select s).AnyAsync();
 
                 // Partition access must cover at least one of the user's existing links before
                 // primary fields may change.
-                if (!partitions)
+                if (!hasPartitionAccess)
                 {
                     return await ReturnValidationError(
                             request,
@@ -443,12 +443,12 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // Looks up the field by name case-insensitively within the customer. It must be
                 // global (null PartitionId) or belong to one of the user's partitions. Only this
                 // user's value is loaded with it.
-                var r = db.UserDescriptionFields.BindCustomer(session.CustomerId).Include(a => a.FieldValues.Where(v => v.UserId == result.Id))
+                var fieldQuery = db.UserDescriptionFields.BindCustomer(session.CustomerId).Include(a => a.FieldValues.Where(v => v.UserId == result.Id))
                             .Include(a => a.FieldOptions).FilterSoftDeleted()
                             .Where(a => a.Name.ToLower() == modName.ToLower())
                             .Where(a => a.PartitionId == null || partitionIds.Contains(a.PartitionId.GetValueOrDefault()));
 
-                var cfRecord = await r.FirstOrDefaultAsync();
+                var cfRecord = await fieldQuery.FirstOrDefaultAsync();
 
                 // An unknown, soft-deleted or out-of-scope field rejects the whole request.
                 if (cfRecord == null)

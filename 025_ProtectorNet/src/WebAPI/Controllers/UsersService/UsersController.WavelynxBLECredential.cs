@@ -59,7 +59,7 @@ public partial class UsersController : SydeRo
                 // so a user can only be reached through a partition the session has user-view
                 // permission on. The user's own partition links are loaded eagerly because the
                 // trigger loop below iterates them.
-                var partitionsQuery = db.Partitions
+                var usersQuery = db.Partitions
                     .BindCustomer(session.CustomerId)
                     .FilterSoftDeleted()
                     .SelectMany(a => a.Users)
@@ -69,7 +69,7 @@ public partial class UsersController : SydeRo
                     .Select(a => a.User)
                     .FilterSoftDeleted();
 
-                var user = await partitionsQuery.Where(a => a.Id == userId).FirstOrDefaultAsync();
+                var user = await usersQuery.Where(a => a.Id == userId).FirstOrDefaultAsync();
                 // A user outside the session's permitted partitions gets the same not-found reply
                 // as a user that does not exist.
                 if(user == null)
