@@ -36,8 +36,8 @@ namespace ProtectorNet.Backups.Backup
             if (!File.Exists(filePath))
                 return null;
 
-            using (var file2 = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
-            using (var textReader = new StreamReader(file2))
+            using (var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+            using (var textReader = new StreamReader(fileStream))
             using (var reader = new JsonTextReader(textReader))
             {
                 var serializer = new JsonSerializer();
@@ -80,8 +80,8 @@ namespace ProtectorNet.Backups.Backup
 
             var filePath = Path.Combine(_pathLocator.SysManagerConfigPath, file);
 
-            using (var file2 = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
-            using (var textWriter = new StreamWriter(file2))
+            using (var fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
+            using (var textWriter = new StreamWriter(fileStream))
             using (var writer = new JsonTextWriter(textWriter))
             {
                 var serializer = new JsonSerializer();

@@ -21,13 +21,13 @@ public abstract class BaseCardFormat : ICardFormat
     /// </summary>
     protected bool IsEvenParity(long val, long bitMask)
     {
-        long val2 = val & bitMask;
-        int num = 0;
-        while (val2 > 0)
+        long maskedBits = val & bitMask;
+        int setBitCount = 0;
+        while (maskedBits > 0)
         {
-            num += (int)(val2 & 1);
-            val2 >>= 1;
+            setBitCount += (int)(maskedBits & 1);
+            maskedBits >>= 1;
         }
-        return (num % 2) == 0;
+        return (setBitCount % 2) == 0;
     }
 }

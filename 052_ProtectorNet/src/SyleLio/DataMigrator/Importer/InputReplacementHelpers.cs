@@ -95,15 +95,15 @@ internal static class InputReplacementHelpers
     {
         // The partition test stays in the query; only additionalFilter, when given, runs in memory
         // over what comes back.
-        var models1 = models
+        var partitionModels = models
             .Where(a => a.PartitionId == partitionId);
 
-        IEnumerable<T> models2 = models1;
+        IEnumerable<T> filteredModels = partitionModels;
         
         if (additionalFilter is not null)
-            models2 = models1.Where(additionalFilter);
+            filteredModels = partitionModels.Where(additionalFilter);
 
-        var firstModel = models2
+        var firstModel = filteredModels
             .FirstOrDefault();
 
         if (firstModel == null || reccomendation == ErrorActionTaken.None)
@@ -128,16 +128,16 @@ internal static class InputReplacementHelpers
         Func<T, bool> additionalFilter = null, string errorMessage = null)
         where T : class, IBelongToAPartition, IActor
     {
-        var models1 = models
+        var partitionModels = models
             .Where(a => a.PartitionId == partitionId
                         && a.Name == name);
 
-        IEnumerable<T> models2 = models1;
+        IEnumerable<T> filteredModels = partitionModels;
         
         if (additionalFilter is not null)
-            models2 = models1.Where(additionalFilter);
+            filteredModels = partitionModels.Where(additionalFilter);
 
-        var firstModel = models2
+        var firstModel = filteredModels
             .FirstOrDefault();
 
         if (firstModel == null || reccomendation == ErrorActionTaken.None)
@@ -166,17 +166,17 @@ internal static class InputReplacementHelpers
     {
         // Partition and name are matched before deleted rows are removed, and additionalFilter
         // runs last, in memory.
-        var models1 = models
+        var partitionModels = models
             .Where(a => a.PartitionId == partitionId
                         && a.Name == name)
             .FilterSoftDeleted();
 
-        IEnumerable<T> models2 = models1;
+        IEnumerable<T> filteredModels = partitionModels;
         
         if (additionalFilter is not null)
-            models2 = models1.Where(additionalFilter);
+            filteredModels = partitionModels.Where(additionalFilter);
 
-        var firstModel = models2
+        var firstModel = filteredModels
             .FirstOrDefault();
 
         if (firstModel == null || reccomendation == ErrorActionTaken.None)

@@ -100,8 +100,8 @@ namespace ProtectorNet.Assa.SessionStore
 
 			// The session itself decides whether to accept the new connection, and its refusal is
 			// logged and returned as false.
-			var added2 = dsrSession.TryAddConnection(new DSRConnection(dsrSession, serverAddress, port, paritionId, siteId, IsHttp));
-			if (!added2)
+			var connectionAdded = dsrSession.TryAddConnection(new DSRConnection(dsrSession, serverAddress, port, paritionId, siteId, IsHttp));
+			if (!connectionAdded)
 			{
 				_logger.LogWarning("Failed to add new DSR connection {0} to session {1}", serverAddress, key);
 				return false;

@@ -923,12 +923,12 @@ namespace ProtectorNet.Cameras.Recording.SignalR
                         foreach (var videoSource in config.VideoSources)
                         {
                             var existingVideoSource = existing.VideoSources.FirstOrDefault(e => e.Token == videoSource.Token);
-                            var existingVideoSource2 = existingCams.SelectMany(e => e.VideoSources).FirstOrDefault(e => e.Token == videoSource.Token);
+                            var childVideoSource = existingCams.SelectMany(e => e.VideoSources).FirstOrDefault(e => e.Token == videoSource.Token);
 
                             if (existingVideoSource != null)
                                 existingVideoSource.Update(videoSource);
-                            else if (existingVideoSource2 != null)
-                                existingVideoSource2.Update(videoSource);
+                            else if (childVideoSource != null)
+                                childVideoSource.Update(videoSource);
                             else
                             {
                                 videoSource.Name = "Video Source";
@@ -970,24 +970,24 @@ namespace ProtectorNet.Cameras.Recording.SignalR
                         foreach (var videoSourceConfig in config.VideoSourceConfigurations)
                         {
                             var existingVideoSourceConfig = existing.VideoSourceConfigs.FirstOrDefault(e => e.Token == videoSourceConfig.Token);
-                            var existingVideoSourceConfig2 = existingCams.SelectMany(e => e.VideoSourceConfigs).FirstOrDefault(e => e.Token == videoSourceConfig.Token);
+                            var childVideoSourceConfig = existingCams.SelectMany(e => e.VideoSourceConfigs).FirstOrDefault(e => e.Token == videoSourceConfig.Token);
 
                             if (existingVideoSourceConfig != null)
                             {
                                 existingVideoSourceConfig.Update(videoSourceConfig);
                                 existingVideoSourceConfig.VideoSource = existing.VideoSources.FirstOrDefault(e => e.Token == videoSourceConfig.SourceToken);
                             }
-                            else if (existingVideoSourceConfig2 != null)
+                            else if (childVideoSourceConfig != null)
                             {
                                 // A configuration matched on a child is moved to the child camera
                                 // that owns its referenced source, and its source link is reset
                                 // from that camera.
                                 var existingVideoSourceCam = existingCams.FirstOrDefault(e => e.VideoSources.Any(e => e.Token == videoSourceConfig.SourceToken));
 
-                                existingVideoSourceConfig2.LastUpdated = config.LastUpdated;
-                                existingVideoSourceConfig2.Camera = existingVideoSourceCam;
-                                existingVideoSourceConfig2.Update(videoSourceConfig);
-                                existingVideoSourceConfig2.VideoSource = existingVideoSourceCam.VideoSources.FirstOrDefault(e => e.Token == videoSourceConfig.SourceToken);
+                                childVideoSourceConfig.LastUpdated = config.LastUpdated;
+                                childVideoSourceConfig.Camera = existingVideoSourceCam;
+                                childVideoSourceConfig.Update(videoSourceConfig);
+                                childVideoSourceConfig.VideoSource = existingVideoSourceCam.VideoSources.FirstOrDefault(e => e.Token == videoSourceConfig.SourceToken);
                             }
                             else
                             {
@@ -1010,12 +1010,12 @@ namespace ProtectorNet.Cameras.Recording.SignalR
                         foreach (var videoEncoderCfg in config.VideoEncoderConfigurations)
                         {
                             var existingVideoEncoder = existing.VideoEncoderConfigs.FirstOrDefault(e => e.Token == videoEncoderCfg.Token);
-                            var existingVideoEncoder2 = existingCams.SelectMany(e => e.VideoEncoderConfigs).FirstOrDefault(e => e.Token == videoEncoderCfg.Token);
+                            var childVideoEncoder = existingCams.SelectMany(e => e.VideoEncoderConfigs).FirstOrDefault(e => e.Token == videoEncoderCfg.Token);
 
                             if (existingVideoEncoder != null)
                                 existingVideoEncoder.Update(videoEncoderCfg);
-                            else if (existingVideoEncoder2 != null)
-                                existingVideoEncoder2.Update(videoEncoderCfg);
+                            else if (childVideoEncoder != null)
+                                childVideoEncoder.Update(videoEncoderCfg);
                             else
                             {
                                 // A new encoder configuration is placed on the camera that owns
@@ -1040,12 +1040,12 @@ namespace ProtectorNet.Cameras.Recording.SignalR
                         foreach (var audioEncoderCfg in config.AudioEncoderConfigurations)
                         {
                             var existingAudioEncoder = existing.AudioEncoderConfigs.FirstOrDefault(e => e.Token == audioEncoderCfg.Token);
-                            var existingAudioEncoder2 = existingCams.SelectMany(e => e.AudioEncoderConfigs).FirstOrDefault(e => e.Token == audioEncoderCfg.Token);
+                            var childAudioEncoder = existingCams.SelectMany(e => e.AudioEncoderConfigs).FirstOrDefault(e => e.Token == audioEncoderCfg.Token);
 
                             if (existingAudioEncoder != null)
                                 existingAudioEncoder.Update(audioEncoderCfg);
-                            else if (existingAudioEncoder2 != null)
-                                existingAudioEncoder2.Update(audioEncoderCfg);
+                            else if (childAudioEncoder != null)
+                                childAudioEncoder.Update(audioEncoderCfg);
                             else
                             {
                                 var profile = config.Profiles?.FirstOrDefault(e => e.AudioEncoderConfigurationToken == audioEncoderCfg.Token);
@@ -1067,12 +1067,12 @@ namespace ProtectorNet.Cameras.Recording.SignalR
                         foreach (var analyticCfg in config.Analytics)
                         {
                             var existingAnalytics = existing.Analytics.FirstOrDefault(e => e.Token == analyticCfg.Token);
-                            var existingAnalytics2 = existingCams.SelectMany(e => e.Analytics).FirstOrDefault(e => e.Token == analyticCfg.Token);
+                            var childAnalytics = existingCams.SelectMany(e => e.Analytics).FirstOrDefault(e => e.Token == analyticCfg.Token);
 
                             if (existingAnalytics != null)
                                 existingAnalytics.Update(analyticCfg);
-                            else if (existingAnalytics2 != null)
-                                existingAnalytics2.Update(analyticCfg);
+                            else if (childAnalytics != null)
+                                childAnalytics.Update(analyticCfg);
                             else
                             {
                                 // When no profile uses the analytics, its own token serves as the
@@ -1105,12 +1105,12 @@ namespace ProtectorNet.Cameras.Recording.SignalR
                         foreach (var profile in config.Profiles)
                         {
                             var existingProfile = existing.Profiles.FirstOrDefault(e => e.Token == profile.Token);
-                            var existingProfile2 = existingCams.SelectMany(e => e.Profiles).FirstOrDefault(e => e.Token == profile.Token);
+                            var childProfile = existingCams.SelectMany(e => e.Profiles).FirstOrDefault(e => e.Token == profile.Token);
 
                             if (existingProfile != null)
                                 existingProfile.Update(profile);
-                            else if (existingProfile2 != null)
-                                existingProfile2.Update(profile);
+                            else if (childProfile != null)
+                                childProfile.Update(profile);
                             else
                             {
                                 // A new profile goes to the camera owning its video source, and

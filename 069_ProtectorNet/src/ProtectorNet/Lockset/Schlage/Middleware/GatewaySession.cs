@@ -1473,8 +1473,8 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
                 // Dropping the leading brace and turning null into {} leaves the parameters and an
                 // empty HMAC data object. A body of {"x":1} thus becomes {"x":1, the parameters,
                 // then HMAC data {}} before signing.
-                string hmacMessage1 = hmacMessage.Substring(1, hmacMessage.Length - 1).Replace("null", "{}");
-                actualbody = body.Remove(body.Length - 1) + "," + hmacMessage1;
+                string unsignedHmacFields = hmacMessage.Substring(1, hmacMessage.Length - 1).Replace("null", "{}");
+                actualbody = body.Remove(body.Length - 1) + "," + unsignedHmacFields;
                 System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
                 Byte[] keyBytes = encoding.GetBytes(schlalgeSite.SiteKey); //Site Key
                 Byte[] messageBytes = encoding.GetBytes(actualbody);
@@ -1489,10 +1489,10 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
                 hmacReq.HMACData = new EngageHMACBody.HMACDataObject()
                 { HMAC = hmacData, HMACType = "sha1" };
 
-                string hmacMessage2 = Newtonsoft.Json.JsonConvert.SerializeObject(hmacReq);
+                string signedHmacMessage = Newtonsoft.Json.JsonConvert.SerializeObject(hmacReq);
                 // The final body is built the same way from the original body, so it differs from
                 // the signed text only in the HMAC data.
-                actualbody = body.Remove(body.Length - 1) + "," + hmacMessage2.Substring(1, hmacMessage2.Length - 1);
+                actualbody = body.Remove(body.Length - 1) + "," + signedHmacMessage.Substring(1, signedHmacMessage.Length - 1);
                 body = actualbody;
 
                 this._logger.LogInformation("Sending to Lock HMAC Config " + SerialNumber + ": " + body);
