@@ -471,9 +471,7 @@ namespace ProtectorNet.Backups.Backup
                 }
             }
 
-            var documentHeader = JsonConvert.DeserializeObject<BackupDocumentHeader>(Encoding.UTF8.GetString(bytesRead.ToArray()), new VersionConverter());
-
-            return documentHeader;
+            return JsonConvert.DeserializeObject<BackupDocumentHeader>(Encoding.UTF8.GetString(bytesRead.ToArray()), new VersionConverter());
 
 
         }

@@ -157,8 +157,7 @@ namespace ProtectorNet.Backups.Backup
                 connection.Password = connStringParser.Password;
             }
 
-            var server = new Server(connection);
-            return server;
+            return new Server(connection);
         }
     }
 }

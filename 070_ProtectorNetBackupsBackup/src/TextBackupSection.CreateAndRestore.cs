@@ -63,9 +63,7 @@ namespace ProtectorNet.Backups.Backup
                 }
             }
 
-            var text = System.Text.Encoding.ASCII.GetString(bytesBackup.ToArray());
-
-            return text;
+            return System.Text.Encoding.ASCII.GetString(bytesBackup.ToArray());
         }
 
         /// <summary>
@@ -106,18 +104,14 @@ namespace ProtectorNet.Backups.Backup
         {
             byte[] toEncodeAsBytes
                   = System.Text.Encoding.ASCII.GetBytes(toEncode);
-            string returnValue
-                  = Convert.ToBase64String(toEncodeAsBytes);
-            return returnValue;
+            return Convert.ToBase64String(toEncodeAsBytes);
         }
 
         private static string DecodeFrom64(string encodedData)
         {
             byte[] encodedDataAsBytes
                 = Convert.FromBase64String(encodedData);
-            string returnValue =
-               System.Text.Encoding.ASCII.GetString(encodedDataAsBytes);
-            return returnValue;
+            return System.Text.Encoding.ASCII.GetString(encodedDataAsBytes);
         }        
 
         /// <summary>

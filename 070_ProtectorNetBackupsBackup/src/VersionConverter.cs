@@ -22,8 +22,7 @@ namespace ProtectorNet.Backups.Backup
             {
                 // All four keys must be present; a missing one throws KeyNotFoundException.
                 var dic = serializer.Deserialize<Dictionary<string, int>>(reader);
-                var v = new Version(dic["Major"], dic["Minor"], dic["Build"], dic["Revision"]);
-                return v;
+                return new Version(dic["Major"], dic["Minor"], dic["Build"], dic["Revision"]);
             }
             
                     

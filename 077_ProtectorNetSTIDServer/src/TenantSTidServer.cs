@@ -91,8 +91,7 @@ public class TenantSTidServer {
     }
 
     public async Task<STIDResponse> SendVirtualCard(Guid tenantId, long siteId, params long[] cardIds) {
-        var res = await ApiCall<STIDResponse>(tenantId, "SendVirtualCardV1", HttpMethod.Post, new VirtualCardAccess { SiteId = siteId, Ids = cardIds });
-        return res;
+        return await ApiCall<STIDResponse>(tenantId, "SendVirtualCardV1", HttpMethod.Post, new VirtualCardAccess { SiteId = siteId, Ids = cardIds });
     }
 
     /// <summary>

@@ -223,8 +223,7 @@ namespace ProtectorNet.ACE
 						}
 						else
 						{
-							var res = await FindLastResultVariable(variableNameSplit, pos + 1, ary[index]);
-							return res;
+							return await FindLastResultVariable(variableNameSplit, pos + 1, ary[index]);
 						}
 					}
 					else

@@ -792,11 +792,9 @@ namespace ProtectorNet.Biometrics.Suprema
             try
             {
                 IBiometricApiClient client = _apiFactory.Create(integrator);
-                CheckUploadPhotoResponse checkedUploadPhoto = await client.ApiCall<CheckUploadPhotoResponse>(
+                return await client.ApiCall<CheckUploadPhotoResponse>(
                                     "api/users/check/upload_picture",
                                     HttpMethod.Put, tenantId, integrator, new CheckUploadPhotoRequest { Photo = image });
-
-                return checkedUploadPhoto;
             }
             finally
             {
@@ -817,12 +815,10 @@ namespace ProtectorNet.Biometrics.Suprema
             try
             {
                 IBiometricApiClient client = _apiFactory.Create(integrator);
-                EnrollFaceCredentialResponse scannedResult = await client.ApiCall<EnrollFaceCredentialResponse>(
+                return await client.ApiCall<EnrollFaceCredentialResponse>(
                     $"/api/devices/{deviceId}/credentials/face?pose_sensitivity=4",
                     HttpMethod.Get,
                     tenantId, integrator);
-
-                return scannedResult;
             }
             finally
             {
@@ -841,12 +837,11 @@ namespace ProtectorNet.Biometrics.Suprema
             try
             {
                 IBiometricApiClient client = _apiFactory.Create(integrator);
-                ScanFingerPrintCredentialResponse scannedResult = await client.ApiCall<ScanFingerPrintCredentialResponse>(
+                return await client.ApiCall<ScanFingerPrintCredentialResponse>(
                         $"/api/devices/{deviceId}/scan_fingerprint",
                         HttpMethod.Post,
                         tenantId, integrator,
                         new ScanFingerPrintCredentialRequest());
-                return scannedResult;
             }
             catch (Exception err)
             {

@@ -465,13 +465,12 @@ namespace ProtectorNet.DataMigrator.Importer
                     importContainer.Db.Panels,
                     panel =>
                     {
-                        var result = new ElevatorPanel(customer, newPartition, panelModels
+                        return new ElevatorPanel(customer, newPartition, panelModels
                                 .Where(a =>
                                     a.PanelType == PanelClassification.Elevator && a.FirmwareDeviceType == panel.FirmwareType)
                                 .First(), importContainer.References.FindReferenceByOriginalId<Site>(panel.Site.Id).Id,
                             panel.Name, panel.Description, panel.Network.MacAddress, panel.PanelPassword,
                             panel.Expanders);
-                        return result;
                     }, iModel => iModel.Id, false);
             }
             success = await DoImportWithReferences(importContainer, customer, importPart.Panels.OfType<PRSIOPanelExportModel>(), importContainer.Db.Panels,
@@ -493,13 +492,12 @@ namespace ProtectorNet.DataMigrator.Importer
                     importPart.Panels.OfType<PRSElevPanelExportModel>(), importContainer.Db.Panels,
                     panel =>
                     {
-                        var result = new ElevatorPanel(customer, newPartition, panelModels
+                        return new ElevatorPanel(customer, newPartition, panelModels
                                 .Where(a =>
                                     a.PanelType == PanelClassification.Elevator && a.FirmwareDeviceType == panel.FirmwareType)
                                 .First(), importContainer.References.FindReferenceByOriginalId<Site>(panel.Site.Id).Id,
                             panel.Name, panel.Description, panel.Network.MacAddress, panel.PanelPassword,
                             panel.Expanders);
-                        return result;
                     }, iModel => iModel.Id, false);
             }
 

@@ -230,8 +230,7 @@ namespace ProtectorNet.DataMigrator.ObjectTree
                 retval.Replace(match.Groups["Id"].Value, newId.ToString(), match.Groups["Id"].Index, match.Groups["Id"].Length);
             }
 
-            var s = retval.ToString();
-            return s;
+            return retval.ToString();
         }
     }
 }

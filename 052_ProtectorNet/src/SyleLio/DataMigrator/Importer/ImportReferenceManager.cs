@@ -127,8 +127,7 @@ public class ImportReferenceManager : IDisposable
         if (this.store.Keys.Contains(refType.ToLower()))
             if (this.store[refType.ToLower()].Keys.Contains(id))
             {
-                var obj = this.store[refType.ToLower()][id];
-                return obj;
+                return this.store[refType.ToLower()][id];
             }
 
         return null;

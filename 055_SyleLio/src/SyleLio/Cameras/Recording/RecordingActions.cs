@@ -44,8 +44,7 @@ namespace ProtectorNet.Cameras.Recording
             if (session == null)
                 throw new ArgumentException("Recording Server is offline");
 
-            var res = await session.Connection.RetrieveSnapshot(cameraId, profileId ?? 0, snapshotTime, analyticsType);
-            return res;
+            return await session.Connection.RetrieveSnapshot(cameraId, profileId ?? 0, snapshotTime, analyticsType);
         }
 
         /// <summary>

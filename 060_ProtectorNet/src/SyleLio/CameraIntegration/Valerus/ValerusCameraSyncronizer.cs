@@ -299,8 +299,7 @@ namespace ProtectorNet.CameraIntegration.Valerus
 
             req?.Invoke(request);
 
-            var httpResponse = (HttpWebResponse)await request.GetResponseAsync();
-            return httpResponse;
+            return (HttpWebResponse)await request.GetResponseAsync();
         }
 
         /// <summary>
@@ -340,8 +339,7 @@ namespace ProtectorNet.CameraIntegration.Valerus
                 // "SyleLio.CameraIntegration.Valerus.ValerusCameraSyncronizer+StreamResponse[]"
                 // split on '.' leaves "ValerusCameraSyncronizer+StreamResponse[]".
                 _log.LogDebug("Response for {0}: {1} characters", typeof(RT).ToString().Split('.').Last(), stringData.Length);
-                var response = JsonConvert.DeserializeObject<RT>(stringData);
-                return response;
+                return JsonConvert.DeserializeObject<RT>(stringData);
             }
 
         }

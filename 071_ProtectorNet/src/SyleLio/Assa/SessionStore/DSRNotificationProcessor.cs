@@ -724,8 +724,7 @@ namespace ProtectorNet.Assa.SessionStore
 				// long.MaxValue, and that exception reaches the caller's catch.
 				var bits = Convert.ToString(Convert.ToInt64(credentialString, 16), 2);
 				bits = bits.StartsWith("0") ? bits.Substring(2) : bits.Substring(1);
-				var res = _stringConverter.ConvertBinaryStringToHex(bits);
-				return res;
+				return _stringConverter.ConvertBinaryStringToHex(bits);
 			}
 		}
 

@@ -23,8 +23,7 @@ namespace ProtectorNet.WebAPI.Common
             pageNum = pageNum > 0 ? pageNum : 1;
             perPage = perPage > 0 ? perPage : int.MaxValue;
             var skip = (int)System.Math.Min((long)(pageNum - 1) * perPage, int.MaxValue);
-            var result = query.HandleOrderBy(orderBy).Skip(skip).Take(perPage);
-            return result;
+            return query.HandleOrderBy(orderBy).Skip(skip).Take(perPage);
         }
 
         public static IQueryable<T> ApplyPagination<T>(

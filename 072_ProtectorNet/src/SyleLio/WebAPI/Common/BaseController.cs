@@ -34,8 +34,7 @@ ControllerBase
     /// </summary>
     protected string GetRequestIPAddress ()
     {
-        var address = HttpContext.Connection.RemoteIpAddress.ToString();
-        return address;
+        return HttpContext.Connection.RemoteIpAddress.ToString();
     }
 
 

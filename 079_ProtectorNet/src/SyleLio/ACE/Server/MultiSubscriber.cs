@@ -87,8 +87,7 @@ namespace ProtectorNet.ACE.Server
                 if(await Task.WhenAny(timeoutTask, waitTask) == waitTask)
                 {
                     source.Unsubscribe(this);
-                    var result =  await waitTask;
-                    return result;
+                    return await waitTask;
                 }
                 else
                 {

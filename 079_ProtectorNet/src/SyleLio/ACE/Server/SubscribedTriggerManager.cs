@@ -41,8 +41,7 @@ namespace ProtectorNet.ACE.Server
             // Subscribing before Start means events published from this point on are buffered for
             // this listener.
             var subscription = collection.Subscribe();
-            var result = await subscription.Start(timeout, compareFunc);
-            return result;
+            return await subscription.Start(timeout, compareFunc);
         }
 
         /// <summary>

@@ -820,8 +820,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
             try
             {
 
-                var result = await session.SendRequest<T>(method, route, body);
-                return result;
+                return await session.SendRequest<T>(method, route, body);
             }
             catch (Exception ex)
             {

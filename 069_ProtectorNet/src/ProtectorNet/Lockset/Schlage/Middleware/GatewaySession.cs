@@ -1031,8 +1031,7 @@ namespace ProtectorNet.Lockset.Schlage.Middleware
                 if (eventAudit?.EdgeDevice?.Audits?.Any() != true)
                     throw new InvalidOperationException("No audits found in event body.");
 
-                var firstEvent = eventAudit.EdgeDevice.Audits[0].Event;
-                return firstEvent;
+                return eventAudit.EdgeDevice.Audits[0].Event;
             }
             catch (Exception ex)
             {

@@ -25,9 +25,7 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
             services.AddHttpClient("DormaKaba")
                 .ConfigurePrimaryHttpMessageHandler(() =>
                 {
-                    var handler = new HttpClientHandler();
-
-                    return handler;
+                    return new HttpClientHandler();
                 });
 
             services.AddSingleton<DormaHttpClient>();
