@@ -129,25 +129,25 @@ namespace ProtectorNet.NCE
             // 65 (Sunday and Saturday) passes any notification whose OccuredOnUTC falls on either
             // day, whatever the local day was.
             if (notification.OccuredOnUTC.DayOfWeek == DayOfWeek.Sunday)
-                return ((int)rule.DayOfWeek & 0b0000_0001) == 0b0000_0001;
+                return (rule.DayOfWeek & DayOfWeekMultiSelection.Sunday) == DayOfWeekMultiSelection.Sunday;
 
             if (notification.OccuredOnUTC.DayOfWeek == DayOfWeek.Monday)
-                return ((int)rule.DayOfWeek & 0b0000_0010) == 0b0000_0010;
+                return (rule.DayOfWeek & DayOfWeekMultiSelection.Monday) == DayOfWeekMultiSelection.Monday;
 
             if (notification.OccuredOnUTC.DayOfWeek == DayOfWeek.Tuesday)
-                return ((int)rule.DayOfWeek & 0b0000_0100) == 0b0000_0100;
+                return (rule.DayOfWeek & DayOfWeekMultiSelection.Tuesday) == DayOfWeekMultiSelection.Tuesday;
 
             if (notification.OccuredOnUTC.DayOfWeek == DayOfWeek.Wednesday)
-                return ((int)rule.DayOfWeek & 0b0000_1000) == 0b0000_1000;
+                return (rule.DayOfWeek & DayOfWeekMultiSelection.Wednesday) == DayOfWeekMultiSelection.Wednesday;
 
             if (notification.OccuredOnUTC.DayOfWeek == DayOfWeek.Thursday)
-                return ((int)rule.DayOfWeek & 0b0001_0000) == 0b0001_0000;
+                return (rule.DayOfWeek & DayOfWeekMultiSelection.Thursday) == DayOfWeekMultiSelection.Thursday;
 
             if (notification.OccuredOnUTC.DayOfWeek == DayOfWeek.Friday)
-                return ((int)rule.DayOfWeek & 0b0010_0000) == 0b0010_0000;
+                return (rule.DayOfWeek & DayOfWeekMultiSelection.Friday) == DayOfWeekMultiSelection.Friday;
 
             if (notification.OccuredOnUTC.DayOfWeek == DayOfWeek.Saturday)
-                return ((int)rule.DayOfWeek & 0b0100_0000) == 0b0100_0000;
+                return (rule.DayOfWeek & DayOfWeekMultiSelection.Saturday) == DayOfWeekMultiSelection.Saturday;
 
             return false;
         }

@@ -445,7 +445,7 @@ namespace ProtectorNet.Biometrics.Suprema
                     if (biostarUser != null)
                     {
                         // Face data is cleared by sending a PUT whose visual face list is empty.
-                        if (biometricType == 0)
+                        if (biometricType == (int)SupremaCredentialType.Face)
                         {
                             AddUserVisualFaceRequest AddUserVisualFaceRequest = new AddUserVisualFaceRequest() { AddVisualFaceRequest = new AddVisualFaceRequest() { AddVisualFaceBody = new AddVisualFaceBody(new VisualFace[] { }) } };
                             var removeVisualFaceResponse = await client.ApiCall<GenericReponse<Response>>(
@@ -461,7 +461,7 @@ namespace ProtectorNet.Biometrics.Suprema
                                 _logger.LogWarning("No biometric credential found for UserId: {UserId}, BiometricType: {BiometricType}.", userId, biometricType);
                             }
                         }
-                        else if (biometricType == 1)
+                        else if (biometricType == (int)SupremaCredentialType.FingerPrint)
                         {
                             // Fingerprints are cleared the same way, with an empty template array.
                             AddUserFingerPrintRequest fingerprintRequest = new AddUserFingerPrintRequest();
@@ -565,7 +565,7 @@ namespace ProtectorNet.Biometrics.Suprema
 
                 // A biometricType other than 0 or 1 sends nothing and removes nothing, but still
                 // goes on to the count check below.
-                if (biometricType == 0)
+                if (biometricType == (int)SupremaCredentialType.Face)
                 {
                     AddUserVisualFaceRequest faceRequest = new AddUserVisualFaceRequest();
                     faceRequest.AddVisualFaceRequest = new AddVisualFaceRequest() { AddVisualFaceBody = new AddVisualFaceBody(new VisualFace[] { }) };
@@ -588,7 +588,7 @@ namespace ProtectorNet.Biometrics.Suprema
                         db.SupremaCredentials.Remove(biometricCredential);
                     }
                 }
-                else if (biometricType == 1)
+                else if (biometricType == (int)SupremaCredentialType.FingerPrint)
                 {
                     AddUserFingerPrintRequest fingerprintRequest = new AddUserFingerPrintRequest();
                     fingerprintRequest.AddFingerPrintBody = new AddFingerPrintBody(new FingerPrintTemplate[] { });

@@ -47,7 +47,7 @@ namespace ProtectorNet.Assa.SessionStore
                      var accessControlInterface = clientWS.CreateConfiguredAccessControlClient();
                      if (ag != null)
                     {
-                        var odysseyDSRLink = await db.OdysseyDSRLink.Where(e => ((int)e.SourceType==3) && e.SourceId == apgId && e.PanelId == dsr.Id).ToListAsync();
+                        var odysseyDSRLink = await db.OdysseyDSRLink.Where(e => ((int)e.SourceType==(int)DSRSourceType.APG) && e.SourceId == apgId && e.PanelId == dsr.Id).ToListAsync();
                         if (odysseyDSRLink != null)
                         {
                             // Each link is removed on the DSR before its row is deleted. If the
@@ -63,7 +63,7 @@ namespace ProtectorNet.Assa.SessionStore
 
                         // Source type 15 links for the same group and DSR are removed in the same
                         // way as the type 3 links above.
-                        var dsrSuperAuthorization = await db.OdysseyDSRLink.Where(e => (int)e.SourceType==15 && e.SourceId == apgId && e.PanelId == dsrId).ToListAsync();
+                        var dsrSuperAuthorization = await db.OdysseyDSRLink.Where(e => (int)e.SourceType==(int)DSRSourceType.SupervisorUserAPG && e.SourceId == apgId && e.PanelId == dsrId).ToListAsync();
                         if (dsrSuperAuthorization != null)
                         {
                             foreach (var lnk in dsrSuperAuthorization)
@@ -219,17 +219,17 @@ namespace ProtectorNet.Assa.SessionStore
                     // Source types 3, 15 and 17 each give a separate list of DSR authorization ids
                     // for this DSR. All three are limited to the groups the user belongs to.
                     var authorizationIds = await db.OdysseyDSRLink
-                        .Where(e => ((int)e.SourceType==3) && e.PanelId == dsr.Id && assignedAPGs.Contains(e.SourceId))
+                        .Where(e => ((int)e.SourceType==(int)DSRSourceType.APG) && e.PanelId == dsr.Id && assignedAPGs.Contains(e.SourceId))
                         .Select(e => e.DSRDestId)
                         .ToListAsync();
 
                     var superAuthorizationIds = await db.OdysseyDSRLink
-                        .Where(e => ((int)e.SourceType==15) && e.PanelId == dsr.Id && assignedAPGs.Contains(e.SourceId))
+                        .Where(e => ((int)e.SourceType==(int)DSRSourceType.SupervisorUserAPG) && e.PanelId == dsr.Id && assignedAPGs.Contains(e.SourceId))
                         .Select(e => e.DSRDestId)
                         .ToListAsync();
 
                     var uapmAuthorizationIds = await db.OdysseyDSRLink
-                        .Where(e => ((int)e.SourceType==17) && e.PanelId == dsr.Id && assignedAPGs.Contains(e.SourceId))
+                        .Where(e => ((int)e.SourceType==(int)DSRSourceType.UAPMUserAPG) && e.PanelId == dsr.Id && assignedAPGs.Contains(e.SourceId))
                         .Select(e => e.DSRDestId)
                         .ToListAsync();
 

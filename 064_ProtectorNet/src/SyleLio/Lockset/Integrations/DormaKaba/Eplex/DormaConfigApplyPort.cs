@@ -494,7 +494,7 @@ public sealed class DormaConfigApplyPort : ILocksetConfigApplyPort
     pending.SentAt    = now;
     // This sets the same five-minute window that ConfirmationTimeoutMinutes gives the other
     // handlers.
-    pending.ExpiresAt = now.AddMinutes(5);
+    pending.ExpiresAt = now.AddMinutes(ConfirmationTimeoutMinutes);
     item.Status = IntegrationJobItemStatus.WaitingCompletionResult;
     item.ProcessedAt = now;
 

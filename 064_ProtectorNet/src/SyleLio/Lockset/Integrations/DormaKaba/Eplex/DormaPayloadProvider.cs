@@ -473,7 +473,7 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
                 if (userTimeZoneIds.Any())
                 {
                     var tzSpans = await db.UserTimeSpans.FilterSoftDeleted()
-                        .Where(s => userTimeZoneIds.Contains(s.TimeZoneId) && s.TimeSpanStateVal == 1)
+                        .Where(s => userTimeZoneIds.Contains(s.TimeZoneId) && s.TimeSpanStateVal == (int)UserTimeZoneMode.Allowed)
                         .Select(s => new
                         {
                             DayOfWeek = (DayOfWeek)s.DayOfWeekVal,
