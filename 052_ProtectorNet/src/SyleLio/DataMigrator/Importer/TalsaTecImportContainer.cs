@@ -92,7 +92,7 @@ public class TalsaTecImportContainer : IImportContainer, IDisposable
         if (string.IsNullOrEmpty(err))
             return;
         
-        this.errors.Add(new ImportSaveErrorResult((object)obj, err, actionTaken));
+        this.errors.Add(new ImportSaveErrorResult(obj, err, actionTaken));
     }
 
     /// <summary>

@@ -130,18 +130,18 @@ namespace ProtectorNet.Assa.SessionStore
                                 // above compares only hours and minutes.
                                 var startTime = new LocalTime
                                 {
-                                    hour = (int)timeSpan.StartTime.Hour,
-                                    minute = (int)timeSpan.StartTime.Minute,
-                                    second = (int)timeSpan.StartTime.Second,
-                                    millisecond = (int)timeSpan.StartTime.Millisecond
+                                    hour = timeSpan.StartTime.Hour,
+                                    minute = timeSpan.StartTime.Minute,
+                                    second = timeSpan.StartTime.Second,
+                                    millisecond = timeSpan.StartTime.Millisecond
                                 };
 
                                 var endTime = new LocalTime
                                 {
-                                    hour = (int)timeSpan.StopTime.Hour,
-                                    minute = (int)timeSpan.StopTime.Minute,
-                                    second = (int)timeSpan.StopTime.Second,
-                                    millisecond = (int)timeSpan.StopTime.Millisecond
+                                    hour = timeSpan.StopTime.Hour,
+                                    minute = timeSpan.StopTime.Minute,
+                                    second = timeSpan.StopTime.Second,
+                                    millisecond = timeSpan.StopTime.Millisecond
                                 };
 
                                 var timePeriod = new TimePeriod
