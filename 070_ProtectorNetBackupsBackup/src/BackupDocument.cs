@@ -393,8 +393,8 @@ namespace ProtectorNet.Backups.Backup
                         }
                     }
                 }
-                using (var tem = new MemoryStream(bytesRead.ToArray()))
-                using (var reader = new StreamReader(tem))
+                using (var sectionHeaderStream = new MemoryStream(bytesRead.ToArray()))
+                using (var reader = new StreamReader(sectionHeaderStream))
                 using (JsonTextReader jReader = new JsonTextReader(reader))
                 {
                     // Only ContentType and Options are stored in this JSON.

@@ -180,10 +180,10 @@ namespace ProtectorNet.Email.Template
                    continue;
                }
 
-               var temp = body.LinkedResources.Add(imagePath);
+               var imagePart = body.LinkedResources.Add(imagePath);
                // Setting the content id to the matched text lets the HTML's cid: reference point
                // at this part.
-               temp.ContentId = inline;
+               imagePart.ContentId = inline;
             }
 
             m.From.Add(new MailboxAddress("", from));

@@ -369,13 +369,13 @@ namespace ProtectorNet.Lockset.Schlage
 
             // Item1, the padded plain hex, becomes the sorting string, and Item2, the encrypted
             // hex, becomes the stored credential string.
-            var temp = EngageEncryptSiteCodeCardNumber(card.SiteCode, card.CardNumber, EngageSite.SiteKey, card.CardType, card.CredentialBitString);
+            var encodedCredential = EngageEncryptSiteCodeCardNumber(card.SiteCode, card.CardNumber, EngageSite.SiteKey, card.CardType, card.CredentialBitString);
             var lockCred = new SchlageLockCredential
             {
                 UserId = user.Id,
                 CardId = card.Id,
-                CredentialString = temp.Item2,
-                SortingString = temp.Item1,
+                CredentialString = encodedCredential.Item2,
+                SortingString = encodedCredential.Item1,
                 LockSerialNumber = Lockset.SerialNumberShort,
                 CredentialScheduleNumber = user.IsMaster ? "1" : string.Join(",", ScheduleMap[userTZ]),
                 TimeZoneId = userTZ,
