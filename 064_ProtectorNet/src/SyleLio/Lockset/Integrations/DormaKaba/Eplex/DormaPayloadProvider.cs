@@ -549,15 +549,15 @@ namespace ProtectorNet.Lockset.Integrations.DormaKaba.Eplex
                 .ToList();
 
             var schedules = new List<LockScheduleDTO>();
-            int num = 1;
+            int scheduleNumber = 1;
             foreach (var bucket in buckets)
             {
                 // Buckets after the fifteenth are dropped together with all the days they carried;
                 // the numbers kept run from 1 upward without gaps.
-                if (num > maxSchedules) break;
+                if (scheduleNumber > maxSchedules) break;
                 var s = new LockScheduleDTO
                 {
-                    Number = num++,
+                    Number = scheduleNumber++,
                     StartTotalMinutes = bucket.Key.StartMin,
                     EndTotalMinutes = bucket.Key.EndMin,
                     PassageMode = bucket.Key.PassageMode
