@@ -1,3 +1,0 @@
-namespace ProtectorNet.Backups.Backup
-{
-}

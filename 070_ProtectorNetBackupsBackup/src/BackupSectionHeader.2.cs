@@ -1,4 +1,0 @@
-
-namespace ProtectorNet.Backups.Backup
-{
-}
