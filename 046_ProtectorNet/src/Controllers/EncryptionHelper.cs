@@ -37,14 +37,14 @@ public static class EncryptionHelper
 
     internal static byte[] DecryptPacket(IGen1PanelSession session, int packetSize, byte[] content, out PanelPacketType packetType, out int dataLength)
     {
-        byte[] dstArray = new byte[280];
+        byte[] decrypted = new byte[PACKET_SIZE];
         int length = packetSize >> 4;
-        int num = packetSize;
-        dataLength = num;
+        int payloadLength = packetSize;
+        dataLength = payloadLength;
         if (packetSize < 0 || packetSize > PACKET_SIZE || length * 16 > content.Length)
         {
             packetType = PanelPacketType.NullPacket;
-            return dstArray;
+            return decrypted;
         }
         using (var aesManaged = new AesManaged())
         {
@@ -53,48 +53,48 @@ public static class EncryptionHelper
             aesManaged.Padding = PaddingMode.None;
             using ICryptoTransform cryptoTransform = aesManaged.CreateDecryptor();
             for (var index = 0; index < length; ++index)
-                cryptoTransform.TransformBlock(content, index * 16, 16, dstArray, index * 16);
+                cryptoTransform.TransformBlock(content, index * 16, 16, decrypted, index * 16);
             
-            if (dstArray[0] != (byte) session.SessionId || dstArray[1] != (byte) (session.SessionId >> 8))
+            if (decrypted[0] != (byte) session.SessionId || decrypted[1] != (byte) (session.SessionId >> 8))
             {
                 packetType = PanelPacketType.NullPacket;
-                return dstArray;
+                return decrypted;
             }
 
-            if (dstArray[3] > 15)
+            if (decrypted[3] > 15)
             {
                 packetType = PanelPacketType.NullPacket;
-                return dstArray;
+                return decrypted;
             }
 
-            num -= (ushort) (dstArray[3] + 4);
-            dataLength = num;
-            packetType = (PanelPacketType) dstArray[2];
-            return dstArray;
+            payloadLength -= (ushort) (decrypted[3] + 4);
+            dataLength = payloadLength;
+            packetType = (PanelPacketType) decrypted[2];
+            return decrypted;
         }
     }
 
     internal static byte[] EncryptPacket(ServerPacketType packetType, byte[] toEncrypt, ushort sessionNum, byte[] key, out int targetDataLength)
     {
-        byte[] dstArray1 = new byte[280];
+        byte[] plainPacket = new byte[PACKET_SIZE];
         int num = 0;
         int index = 0;
-        Array.Clear(dstArray1, 0, dstArray1.Length);
-        dstArray1[index++] = (byte) sessionNum;
-        dstArray1[index++] = (byte) (sessionNum >> 8);
-        dstArray1[index++] = (byte) packetType;
-        dstArray1[index++] = 0;
-        Array.Copy(toEncrypt, 0, dstArray1, index, toEncrypt.Length);
-        int num1 = toEncrypt.Length + 4;
-        int length = num1 / 16;
-        num = num1 % 16;
+        Array.Clear(plainPacket, 0, plainPacket.Length);
+        plainPacket[index++] = (byte) sessionNum;
+        plainPacket[index++] = (byte) (sessionNum >> 8);
+        plainPacket[index++] = (byte) packetType;
+        plainPacket[index++] = 0;
+        Array.Copy(toEncrypt, 0, plainPacket, index, toEncrypt.Length);
+        int headerAndDataLength = toEncrypt.Length + 4;
+        int length = headerAndDataLength / 16;
+        num = headerAndDataLength % 16;
         if (num > 0)
             ++length;
         targetDataLength = (ushort) (length << 4);
-        dstArray1[3] = (byte) (16 - num);
-        if (dstArray1[3] == 16)
-            dstArray1[3] = 0;
-        var dstArray2 = new byte[(int) targetDataLength];
+        plainPacket[3] = (byte) (16 - num);
+        if (plainPacket[3] == 16)
+            plainPacket[3] = 0;
+        var encrypted = new byte[targetDataLength];
         using (var aesManaged = new AesManaged())
         {
             aesManaged.Mode = CipherMode.ECB;
@@ -104,11 +104,11 @@ public static class EncryptionHelper
             num = 0;
             while (num < length)
             {
-                cryptoTransform.TransformBlock(dstArray1, num * 16, 16, dstArray2, num * 16);
+                cryptoTransform.TransformBlock(plainPacket, num * 16, 16, encrypted, num * 16);
                 ++num;
             }
         }
 
-        return dstArray2;
+        return encrypted;
     }
 }
