@@ -81,12 +81,9 @@ namespace ProtectorNet.Linking.Actions
         if (!(target is ReaderTrigger))
           return false;
         int partitionId = context.PartitionId;
-        int num = await SiteId.GetValue(context);
-        int siteId = num;
-        num = await ReaderId.GetValue(context);
-        int readerId = num;
-        num = await AccessPrivilegeGroupId.GetValue(context);
-        int accessPrivilegeGroupId = num;
+        int siteId = await SiteId.GetValue(context);
+        int readerId = await ReaderId.GetValue(context);
+        int accessPrivilegeGroupId = await AccessPrivilegeGroupId.GetValue(context);
         // State is a flag set. The event's trigger type must be wholly contained in it: if State
         // is 0x3, a trigger of 0x2 passes and 0x4 fails. When the group id is 0, only events with
         // no user match. When it is non-zero, the event must carry a user who belongs to that
