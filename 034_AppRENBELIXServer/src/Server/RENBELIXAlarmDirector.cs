@@ -356,10 +356,10 @@ namespace App.RENBELIXServer.Server
                             try
                             {
                                 // Zone attributes are refreshed before the zone state.
-                                var result1 = device.Attributes.Refresh(_session.SecurityBase.InstallerCredentials);
+                                var attributesResult = device.Attributes.Refresh(_session.SecurityBase.InstallerCredentials);
 
-                                IRequestResult result2 = device.Refresh(_session.SecurityBase.InstallerCredentials);
-                                _logger.LogDebug("Partition {0} zone {1} is refreshed: {2}", partitionObject.SystemIndex, device.SystemIndex, result2.ResultDescription);
+                                IRequestResult zoneResult = device.Refresh(_session.SecurityBase.InstallerCredentials);
+                                _logger.LogDebug("Partition {0} zone {1} is refreshed: {2}", partitionObject.SystemIndex, device.SystemIndex, zoneResult.ResultDescription);
                             }
                             catch (InteractiveSdkException ex)
                             {
