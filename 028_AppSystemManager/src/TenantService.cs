@@ -648,26 +648,26 @@ namespace App.SystemManager
 
                             if (devRecord == null) // new device (gateways are also added as panels)
                             {
-                                var temp = new SchlageDevice();
-                                temp.Name = item.FriendlyName;
-                                temp.DeviceReference = item.DeviceReference;
-                                temp.DeviceType = item.DeviceType;
-                                temp.SerialNumberShort = item.SerialNumberShort;
-                                temp.SerialNumberLong = item.SerialNumberLong;
-                                temp.SiteReference = record.SerialNumber;
-                                temp.GatewaySerialNumber = "";
-                                temp.GatewayName = "";
-                                temp.Timestamp = item.TimeStamp;
-                                temp.LinkId = "";
+                                var newDevice = new SchlageDevice();
+                                newDevice.Name = item.FriendlyName;
+                                newDevice.DeviceReference = item.DeviceReference;
+                                newDevice.DeviceType = item.DeviceType;
+                                newDevice.SerialNumberShort = item.SerialNumberShort;
+                                newDevice.SerialNumberLong = item.SerialNumberLong;
+                                newDevice.SiteReference = record.SerialNumber;
+                                newDevice.GatewaySerialNumber = "";
+                                newDevice.GatewayName = "";
+                                newDevice.Timestamp = item.TimeStamp;
+                                newDevice.LinkId = "";
                                 // Every new device gets the same door time-zone id, and gateway
                                 // and link fields start as empty strings.
-                                temp.DoorTimeZoneId = 3;
-                                record.Devices.Add(temp);
+                                newDevice.DoorTimeZoneId = 3;
+                                record.Devices.Add(newDevice);
 
                                 // A new gateway also becomes a hardware panel, tied to customer 1,
                                 // the site row with id 1 and the partition of the smart-lock site
                                 // record.
-                                if (temp.IsGateway)
+                                if (newDevice.IsGateway)
                                 {
                                     var customer = await db.Customers.Where(a => a.Id == 1).FirstOrDefaultAsync();
                                     var partition = await db.Partitions.Where(a => a.DeletedOn == null).Where(a => a.Id == record.PartitionId).FirstOrDefaultAsync();
