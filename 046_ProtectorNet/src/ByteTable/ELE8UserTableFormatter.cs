@@ -337,7 +337,7 @@ namespace ProtectorNet.ByteTable
                         if (userNameField < 0) userNameField = 0;
 
                         temp = (byte)userNameField;
-                        userNameTableRawByte[startingAddress] = (byte)temp;
+                        userNameTableRawByte[startingAddress] = temp;
                     }
 
                     // Rewinds to the start of the record so the user record uses the same offset

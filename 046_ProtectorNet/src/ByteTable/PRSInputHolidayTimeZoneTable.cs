@@ -140,7 +140,7 @@ namespace ProtectorNet.ByteTable
 
                     tablePacket.SetPayloadHeader(lcPayloadInfo);
                     tablePacket.SetPayload(payload);
-                    tablePacket.SetPacketIdentifiers(commandSeqNo, startingBank, (byte) startingSectorNumber);
+                    tablePacket.SetPacketIdentifiers(commandSeqNo, startingBank, startingSectorNumber);
 
                     tablePackets.Add(tablePacket);
                 }

@@ -63,7 +63,7 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
             var oldProps = changed.Select(c => (object)new
             {
                 Name = c.prop,
-                Value = (object)record?[c.prop]?.ToObject<object>()
+                Value = record?[c.prop]?.ToObject<object>()
             }).ToList();
 
             // The old values are captured before this PUT, so the undo holds the pre-update state.
