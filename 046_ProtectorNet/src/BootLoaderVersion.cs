@@ -103,9 +103,9 @@ namespace ProtectorNet {
 
 			// A low nibble above seven caps MajorVersion at seven and stores the excess as the
 			// mode, e.g. 9 gives major 7 and mode 2; otherwise Mode keeps its prior value.
-			if (unorganizedVersion > 7) {
-				MajorVersion = (uint)(unorganizedVersion - (unorganizedVersion - 7));
-				Mode = (FirmwareVersion.FirmwareMode)(byte)(unorganizedVersion - 7);
+			if (unorganizedVersion > MaxMajorVersion) {
+				MajorVersion = (uint)(unorganizedVersion - (unorganizedVersion - MaxMajorVersion));
+				Mode = (FirmwareVersion.FirmwareMode)(byte)(unorganizedVersion - MaxMajorVersion);
 			} else {
 				MajorVersion = (uint)unorganizedVersion;
 			}

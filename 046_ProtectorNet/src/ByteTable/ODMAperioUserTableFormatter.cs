@@ -545,7 +545,7 @@ namespace ProtectorNet.ByteTable
 			}
 			
 			//Set up the numOfValidSectorsInBank and numOfWordsInSector to send the Panel
-			for (i=0; i < 98; i++)
+			for (i=0; i < UT_BANK_COUNT; i++)
 			{
 				// In user banks, sectors are counted from 0 up to the first unflagged one. Runs
 				// fill a bank's sectors in order, so the flagged sectors are contiguous.

@@ -115,7 +115,7 @@ namespace ProtectorNet.ByteTable
         /// <summary>
         /// One slot per possible site code; the constructor marks every slot with all-ones values.
         /// </summary>
-        SiteCodeFormat[] siteCodeArray = new SiteCodeFormat[64];
+        SiteCodeFormat[] siteCodeArray = new SiteCodeFormat[SITE_CODE_COUNT];
 
         /// <summary>
         /// 13008896 = 397 × 32768, exactly banks 0 to 396, the range PopulateDataArray writes.
@@ -125,13 +125,13 @@ namespace ProtectorNet.ByteTable
         /// Per-bank count of sectors to send; a byte is enough because a bank has at most 128
         /// sectors.
         /// </summary>
-        byte[] numOfValidSectorsInBank = new byte[512];
+        byte[] numOfValidSectorsInBank = new byte[BANK_COUNT_MAX];
         /// <summary>
         /// Indexed by (bank &lt;&lt; 7) + sector, which equals an image offset divided by 256.
         /// During PopulateDataArray an entry is first a written-flag of 1, then becomes the number
         /// of 16-bit words to send from that sector.
         /// </summary>
-        byte[] numOfValidWordsInSector = new byte[512 * 128];
+        byte[] numOfValidWordsInSector = new byte[BANK_COUNT_MAX * SECTOR_COUNT_MAX];
         /// <summary>
         /// Upper bank limit for packet generation; it stays 0 until PopulateDataArray sets it to
         /// 199, or to 397 when any user has per-reader dates.
@@ -600,11 +600,11 @@ namespace ProtectorNet.ByteTable
                         // Flags the sector holding the slot's last byte; since (offset − 1) / 256
                         // equals (bank << 7) + sector, the image offset indexes the counter array
                         // directly.
-                        numOfValidWordsInSector[(int)((enhancedDataOffset - 1) / 256)] = 1;
+                        numOfValidWordsInSector[(int)((enhancedDataOffset - 1) / SECTOR_SIZE)] = 1;
                     }
 
                     //Validate sector
-                    numOfValidWordsInSector[(int)((offset - 1) / 256)] = 1;
+                    numOfValidWordsInSector[(int)((offset - 1) / SECTOR_SIZE)] = 1;
                 } //  for site_index
 
                 // The main record's sector was flagged the same way; the loop then moves to the
@@ -616,7 +616,7 @@ namespace ProtectorNet.ByteTable
             //
             //Write SITE CODE configuration
             //
-            const int base_addr = 198 * 32768;
+            const int base_addr = SITE_CODE_BANK * BANK_SIZE;
             // Index entries are 8 bytes apart from the start of bank 198 (198 × 32768); each one
             // flags its own sector.
             byteIndex = (uint)base_addr;
@@ -628,7 +628,7 @@ namespace ProtectorNet.ByteTable
 
                 byteIndex = (uint)(base_addr + 8 * j);
                 uindex = byteIndex;
-                numOfValidWordsInSector[(int)(uindex / 256)] = 1;
+                numOfValidWordsInSector[(int)(uindex / SECTOR_SIZE)] = 1;
                 userTableRawByte[uindex++] = (byte)siteCodeArray[j].SiteCode;
                 userTableRawByte[uindex++] = (byte)(siteCodeArray[j].SiteCode >> 8);
                 userTableRawByte[uindex++] = (byte)siteCodeArray[j].BankNum;

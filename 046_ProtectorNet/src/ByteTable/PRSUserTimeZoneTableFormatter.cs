@@ -234,7 +234,7 @@ namespace ProtectorNet.ByteTable
                     // means bytes 1 to 255 are all 0xff.
                     for (; count > 0; count--)
                     {
-                        if (tableRawByte[(i - START_BANK) * BANK_SIZE + j * 256 + count] == 0xff)
+                        if (tableRawByte[(i - START_BANK) * BANK_SIZE + j * SECTOR_SIZE + count] == 0xff)
                             continue;
                         break;
                     }
@@ -243,9 +243,9 @@ namespace ProtectorNet.ByteTable
                     // gives 29 / 2 + 1 = 15 words (30 bytes), and offset 30 gives 16 words (32
                     // bytes).
                     if (count != 0)
-                        numOfValidWordsInSector[i * 128 + j] = (byte)(count / 2 + 1);
+                        numOfValidWordsInSector[i * SECTOR_COUNT_MAX + j] = (byte)(count / 2 + 1);
 
-                    if (numOfValidWordsInSector[i * 128 + j] != 0)
+                    if (numOfValidWordsInSector[i * SECTOR_COUNT_MAX + j] != 0)
                         counts++;
                 }
 
@@ -263,9 +263,9 @@ namespace ProtectorNet.ByteTable
                 byte counts = 0, countBlank = 0;
                 for (var j = 0; j < SECTOR_COUNT_MAX; j++)
                 {
-                    if (numOfValidWordsInSector[i * 128 + j] == 0)
+                    if (numOfValidWordsInSector[i * SECTOR_COUNT_MAX + j] == 0)
                     {
-                        numOfValidWordsInSector[i * 128 + j] = 1;
+                        numOfValidWordsInSector[i * SECTOR_COUNT_MAX + j] = 1;
                         countBlank++;
                     }
                     else

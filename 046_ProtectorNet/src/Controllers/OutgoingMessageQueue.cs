@@ -157,7 +157,7 @@ namespace ProtectorNet.Controllers
 
                 if (isPriority)
                 {
-                    if (priorityQueue.Count >= 500000)
+                    if (priorityQueue.Count >= MaxInQueue)
                     {
                         return CommandDeniedReason.TooManyCommandsInQue;
                     }
@@ -165,7 +165,7 @@ namespace ProtectorNet.Controllers
                 }
                 else
                 {
-                    if (queue.Count >= 500000)
+                    if (queue.Count >= MaxInQueue)
                     {
                         return CommandDeniedReason.TooManyCommandsInQue;
                     }
