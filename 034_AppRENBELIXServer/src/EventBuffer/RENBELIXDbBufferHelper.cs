@@ -310,8 +310,7 @@ public class RENBELIXDbBufferHelper
         {
             using (var connection = new SqliteConnection(_connectionString))
             {
-                var response = await connection.QueryFirstOrDefaultAsync<RENBELIXServerOptions>("Select * FROM ServerConfig WHERE Id = 1");
-                return response;
+                return await connection.QueryFirstOrDefaultAsync<RENBELIXServerOptions>("Select * FROM ServerConfig WHERE Id = 1");
             }
         }
         catch (Exception ex)

@@ -51,8 +51,7 @@ namespace ProtectorNet.Biometrics.Factories
                 // GetRequiredService throws when it is absent instead of returning null.
                 case BiometricIntegratorType.Suprema:
                     // Use the DI container to get the registered SupremaApiClient
-                    SupremaApiClient supremaServerClient = _serviceProvider.GetRequiredService<SupremaApiClient>();
-                    return supremaServerClient;
+                    return _serviceProvider.GetRequiredService<SupremaApiClient>();
                 // Unknown types fail here rather than yielding null, so callers never have to
                 // check for a missing client.
                 default:

@@ -38,8 +38,7 @@ public class IO64OutputTimeZoneTable : IValidatableObject
 
     public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
     {
-        var result = new List<ValidationResult>();
-        return result;
+        return new List<ValidationResult>();
     }
 
     #endregion

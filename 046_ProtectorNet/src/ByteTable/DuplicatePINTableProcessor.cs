@@ -117,7 +117,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         int CalculateMostAccess(PRSUserTable c)
         {
-            int tmp = new int?[]
+            return new int?[]
             {
                 c.TimeZoneReader1,c.TimeZoneReader2,c.TimeZoneReader3,c.TimeZoneReader4,
                 c.TimeZoneReader5,c.TimeZoneReader6,c.TimeZoneReader7,c.TimeZoneReader8,
@@ -138,7 +138,6 @@ namespace ProtectorNet.ByteTable
                 c.TimeZoneFloor57,c.TimeZoneFloor58,c.TimeZoneFloor59,c.TimeZoneFloor60,
                 c.TimeZoneFloor61,c.TimeZoneFloor62,c.TimeZoneFloor63,c.TimeZoneFloor64
             }.Count(v => v != -1 && v != null);
-            return tmp;
         }
 
         /// <summary>
@@ -146,12 +145,11 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         int CalculateMostAccess(ODMUserTable c)
         {
-            int tmp = new int?[]
+            return new int?[]
             {
                 c.TimeZoneReader1,c.TimeZoneReader2,c.TimeZoneReader3,c.TimeZoneReader4,
                 c.TimeZoneReader5,c.TimeZoneReader6,c.TimeZoneReader7,c.TimeZoneReader8
             }.Count(v => v != -1 && v != null);
-            return tmp;
         }
 
         /// <summary>
@@ -160,7 +158,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         int CalculateMostAccess(TempUserEntry c)
         {
-            int tmp = new int?[]
+            return new int?[]
             {
                 c.TimeZoneReader1,c.TimeZoneReader2,c.TimeZoneReader3,c.TimeZoneReader4,
                 c.TimeZoneReader5,c.TimeZoneReader6,c.TimeZoneReader7,c.TimeZoneReader8,
@@ -181,7 +179,6 @@ namespace ProtectorNet.ByteTable
                 c.TimeZoneFloor57,c.TimeZoneFloor58,c.TimeZoneFloor59,c.TimeZoneFloor60,
                 c.TimeZoneFloor61,c.TimeZoneFloor62,c.TimeZoneFloor63,c.TimeZoneFloor64
             }.Count(v => v != -1 && v != null);
-            return tmp;
         }
     
         /// <summary>

@@ -25,8 +25,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            List<ValidationResult> results = new List<ValidationResult>();
-            return results;
+            return new List<ValidationResult>();
         }
         #endregion
 

@@ -136,8 +136,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            var results = new List<ValidationResult>();
-            return results;
+            return new List<ValidationResult>();
         }
         #endregion
 

@@ -17,8 +17,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            List<ValidationResult> result = new List<ValidationResult>();
-            return result;
+            return new List<ValidationResult>();
         }
 
         /// <summary>

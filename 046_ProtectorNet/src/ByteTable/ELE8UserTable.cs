@@ -658,8 +658,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            List<ValidationResult> validationResults = new List<ValidationResult>();
-            return validationResults;
+            return new List<ValidationResult>();
         }
 
     }

@@ -24,8 +24,7 @@ public class IO64CombinedConfigTable : IValidatableObject
 
     public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
     {
-        var result = new List<ValidationResult>();
-        return result;
+        return new List<ValidationResult>();
     }
 
     /// <summary>

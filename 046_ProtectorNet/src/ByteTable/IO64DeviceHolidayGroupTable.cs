@@ -27,8 +27,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            var validationResults = new List<ValidationResult>();
-                 return validationResults;
+            return new List<ValidationResult>();
         }
 
         [Key]

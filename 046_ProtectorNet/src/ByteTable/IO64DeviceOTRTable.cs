@@ -30,8 +30,7 @@ namespace ProtectorNet.ByteTable
         bool isPlaceHolder=false;
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            var validationResults = new List<ValidationResult>();
-            return validationResults;
+            return new List<ValidationResult>();
         }
 
         /// <summary>

@@ -22,8 +22,7 @@ namespace ProtectorNet.ByteTable
     {
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            var validationResults = new List<ValidationResult>();
-            return validationResults;
+            return new List<ValidationResult>();
         }
 
         /// <summary>

@@ -17,8 +17,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            var rv = new List<ValidationResult>();
-            return rv;
+            return new List<ValidationResult>();
         }
 
         /// <summary>

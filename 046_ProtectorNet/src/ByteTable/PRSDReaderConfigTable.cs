@@ -59,8 +59,7 @@ public class PRSDReaderConfigTable : IValidatableObject, ISupportDefaultValues
 
     public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
     {
-        var result= new List<ValidationResult>();
-        return result;
+        return new List<ValidationResult>();
     }
 
     public void SetDefaults()

@@ -58,8 +58,7 @@ namespace ProtectorNet.ByteTable
         
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            List<ValidationResult> results = new List<ValidationResult>();
-            return results;
+            return new List<ValidationResult>();
         }
 
         #endregion

@@ -20,8 +20,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            var res = new List<ValidationResult>();
-            return res;
+            return new List<ValidationResult>();
         }
 
         [Key, Column(Order = 1), Range(1, Int32.MaxValue), Required(ErrorMessageResourceName = "AttributeRequired", ErrorMessageResourceType = typeof(Lang.Validation))]

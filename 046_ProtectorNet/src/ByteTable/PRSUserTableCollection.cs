@@ -28,14 +28,13 @@ namespace ProtectorNet.ByteTable
             // The panel check compares every row with the first row's PanelId, so all rows must
             // share one panel; an empty collection uses 0 as the expected value and has no rows to
             // compare.
-            var results = new List<ValidationResult>
+            return new List<ValidationResult>
             {
                 ValidateMaxCapacity(100000),
 	            //Check that the PanelIds of all the elements in the data collection match
 	            ValidateColumnShouldbeConsistent(nameof(PRSUserTable.PanelId), a => a.PanelId, Count > 0 ? this[0].PanelId : 0),
 	            ValidateSiteCodeCount(MaxSiteCodes)
 			};
-	        return results;
         }
 
         /// <summary>

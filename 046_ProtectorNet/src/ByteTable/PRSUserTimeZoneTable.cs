@@ -20,8 +20,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            var validationResults = new List<ValidationResult>();
-            return validationResults;
+            return new List<ValidationResult>();
         }
 
         /// <summary>

@@ -159,8 +159,7 @@ namespace ProtectorNet.ByteTable
         /// </summary>
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            var result = new List<ValidationResult>();
-            return result;
+            return new List<ValidationResult>();
         }
 
         [Key]

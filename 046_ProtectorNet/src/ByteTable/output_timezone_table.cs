@@ -138,8 +138,7 @@ namespace ProtectorNet.ByteTable
     {
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            var result = new List<ValidationResult>();
-            return result;
+            return new List<ValidationResult>();
         }
 
         public int CustomerId { get; set; }

@@ -67,8 +67,7 @@ namespace ProtectorNet.Controllers
                 packet.SetPayload(temp.ToArray());
             }
 
-            var packets = new List<TablePacket>() { packet };
-            return packets;
+            return new List<TablePacket>() { packet };
         }
     }
 

@@ -93,8 +93,7 @@ namespace ProtectorNet.Controllers
         public async Task<T?> FindPanel<T>(Guid tenantId, uint panelId) where T : IPanelSession
         {
             var connected = await Connected(tenantId);
-            var panel = connected.OfType<T>().Where(a => a.PanelId == panelId).FirstOrDefault();
-            return panel;
+            return connected.OfType<T>().Where(a => a.PanelId == panelId).FirstOrDefault();
         }
 
 

@@ -9,8 +9,7 @@ namespace ProtectorNet.Controllers
 
         public static StopFireAlarmPanelCommand PopulateFieldsFromData(byte[] data)
         {
-            StopFireAlarmPanelCommand obj = new StopFireAlarmPanelCommand();
-            return obj;
+            return new StopFireAlarmPanelCommand();
         }
     }
 }

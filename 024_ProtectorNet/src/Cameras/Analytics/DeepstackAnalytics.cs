@@ -51,8 +51,7 @@ public class DeepstackAnalytics : IAnalyticsEngine
         var jsonOutput = await httpRes.Content.ReadAsStringAsync();
 
         // and parse json response
-        var res = JsonConvert.DeserializeObject<T>(jsonOutput) ?? throw new Exception("Failed to deserialize Deepstack response " + jsonOutput);
-        return res;
+        return JsonConvert.DeserializeObject<T>(jsonOutput) ?? throw new Exception("Failed to deserialize Deepstack response " + jsonOutput);
     }
 }
 

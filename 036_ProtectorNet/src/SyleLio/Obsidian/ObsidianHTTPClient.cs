@@ -209,8 +209,7 @@ namespace ProtectorNet.Obsidian
             if (tenant == null)
                 return null;
 
-            var response = await SendJSONAsync<ServerLinkResponse>("Link/Multitenant", HttpMethod.Put, tenantId, await GetAccessToken());
-            return response;
+            return await SendJSONAsync<ServerLinkResponse>("Link/Multitenant", HttpMethod.Put, tenantId, await GetAccessToken());
         }
 
         /// <summary>
@@ -254,8 +253,7 @@ namespace ProtectorNet.Obsidian
 
         public async Task<List<Guid>> LinkedTenants()
         {
-            var tenants = await SendJSONAsync<List<Guid>>("Link/Tenants", HttpMethod.Get, null, await GetAccessToken());
-            return tenants;
+            return await SendJSONAsync<List<Guid>>("Link/Tenants", HttpMethod.Get, null, await GetAccessToken());
         }
 
         /// <summary>

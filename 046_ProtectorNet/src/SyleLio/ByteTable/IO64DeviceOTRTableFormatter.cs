@@ -128,8 +128,7 @@ namespace ProtectorNet.ByteTable
         private UInt32 DateTimeToString(DateTime dateTime)
         {
             var baseTick = DateTime.Parse("01/01/2000 0:00:00 AM").Ticks;
-            UInt32 id = (uint)((dateTime.Ticks - baseTick) / TimeSpan.TicksPerSecond);
-            return id;
+            return (uint)((dateTime.Ticks - baseTick) / TimeSpan.TicksPerSecond);
         }
     }
 }

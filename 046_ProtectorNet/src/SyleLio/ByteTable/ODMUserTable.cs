@@ -11,8 +11,7 @@ namespace ProtectorNet.ByteTable
     {
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            var results = new List<ValidationResult>();
-            return results;
+            return new List<ValidationResult>();
         }
 
         [Key]

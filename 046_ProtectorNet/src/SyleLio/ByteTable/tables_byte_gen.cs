@@ -113,7 +113,7 @@ public class ODMDoorOTRTable : IValidatableObject
   /// </summary>
   public static ODMDoorOTRTable CreatePlaceHolder(int panelId)
   {
-    var ret = new ODMDoorOTRTable
+    return new ODMDoorOTRTable
     {
       PanelId = panelId,
       isPlaceHolder = true,
@@ -121,7 +121,6 @@ public class ODMDoorOTRTable : IValidatableObject
       StopTime = new DateTime(2012, 1, 1, 0, 0, 1, DateTimeKind.Unspecified),
       Mode = 0
     };
-    return ret;
   }
 
   public bool IsPlaceHolder => isPlaceHolder;

@@ -795,9 +795,8 @@ namespace ProtectorNet.Controllers
             {
                 var dbLocator = scope.ServiceProvider.GetRequiredService<ITenantDatabaseLocator>();
                 using var db = await dbLocator.LocateDatabase(tenantId);
-                bool hasAPB = await db.Panels.Where(t => t is DoorPanel).Where(a => a.Id == panelId && a.Doors.Any(t => t is Door && ((Door) t).EnableAPB))
+                return await db.Panels.Where(t => t is DoorPanel).Where(a => a.Id == panelId && a.Doors.Any(t => t is Door && ((Door) t).EnableAPB))
                     .AnyAsync();
-                return hasAPB;
             }
         }
 

@@ -376,8 +376,7 @@ namespace ProtectorNet.Lockset.Schlage.Common
             char p4 = (((CardNo.Substring(4, 7)).Split('1').Length - 1) % 2) != 0 ? '0' : '1';
             char p5 = (((CardNo.Substring(11, 5)).Split('1').Length - 1) % 2) == 0 ? '0' : '1';
             char p6 = (((CardNo.Substring(16, 4) + CardNo.Substring(21, 2)).Split('1').Length - 1) % 2) != 0 ? '0' : '1';
-            string stringBin = p1.ToString() + sitecode.Substring(0, 6) + p2.ToString() + sitecode.Substring(6, 6) + CardNo.Substring(0, 11) + p3.ToString() + CardNo.Substring(11, 5) + p4.ToString() + CardNo.Substring(16, 4) + p5.ToString() + CardNo.Substring(20, 4) + p6.ToString();
-            return stringBin;
+            return p1.ToString() + sitecode.Substring(0, 6) + p2.ToString() + sitecode.Substring(6, 6) + CardNo.Substring(0, 11) + p3.ToString() + CardNo.Substring(11, 5) + p4.ToString() + CardNo.Substring(16, 4) + p5.ToString() + CardNo.Substring(20, 4) + p6.ToString();
         }
 
         /// <summary>
@@ -390,8 +389,7 @@ namespace ProtectorNet.Lockset.Schlage.Common
             CardNo = CardNo.PadLeft(32, '0');
             sitecode = sitecode.PadLeft(16, '0');
             char b2 = (((sitecode + CardNo).Split('1').Length - 1) % 2) == 0 ? '1' : '0';
-            string bitString = "0" + sitecode + CardNo + b2;
-            return bitString;
+            return "0" + sitecode + CardNo + b2;
         }
 
         /// <summary>

@@ -55,8 +55,7 @@ namespace ProtectorNet.Controllers.Gen1.CommServer.Commands
             command.InitPayloadBuffer(0, (int)memoryStream.Length);
             command.SetPayload(memoryStream.ToArray());
 
-            var retval = new List<TablePacket>() { command };
-            return retval;
+            return new List<TablePacket>() { command };
         }
     }
 }
