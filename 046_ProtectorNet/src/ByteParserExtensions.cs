@@ -50,7 +50,7 @@ namespace ProtectorNet {
             var hour = parser.ReadByte();
 
             Nibble val = default(Nibble);
-            val.values = (byte)data;
+            val.values = data;
             var interval = val.GetHighValue();
             var dow = val.GetLowValue();
             // A low nibble of 0 to 6 is a day of week and, with the high nibble as interval, goes

@@ -146,13 +146,13 @@ namespace ProtectorNet.ByteTable
                 // DisableReader (0x80) is the highest.
                 TableRawByte[currentAddress++] = (byte)readerFlagFieldValue;
 
-                TableRawByte[currentAddress++] = (byte)(c.SpecialActionCode0);
-                TableRawByte[currentAddress++] = (byte)(c.SpecialActionCode1);
-                TableRawByte[currentAddress++] = (byte)(c.SpecialActionCode2);
-                TableRawByte[currentAddress++] = (byte)(c.SpecialActionCode3);
-                TableRawByte[currentAddress++] = (byte)(c.SpecialActionCode4);
-                TableRawByte[currentAddress++] = (byte)(c.SpecialActionCode5);
-                TableRawByte[currentAddress++] = (byte)(c.SpecialActionCode6);
+                TableRawByte[currentAddress++] = c.SpecialActionCode0;
+                TableRawByte[currentAddress++] = c.SpecialActionCode1;
+                TableRawByte[currentAddress++] = c.SpecialActionCode2;
+                TableRawByte[currentAddress++] = c.SpecialActionCode3;
+                TableRawByte[currentAddress++] = c.SpecialActionCode4;
+                TableRawByte[currentAddress++] = c.SpecialActionCode5;
+                TableRawByte[currentAddress++] = c.SpecialActionCode6;
                 TableRawByte[currentAddress++] = (byte)(0x00);
                 // The elevator link is found by matching ReaderNum. If several elevators match,
                 // the first one in list order wins.
@@ -198,9 +198,9 @@ namespace ProtectorNet.ByteTable
 
                     TableRawByte[currentAddress++] = (elevBitFieldValues);
 
-                    TableRawByte[currentAddress++] = (byte)(c.SecurityLevel);
-                    TableRawByte[currentAddress++] = (byte)(c.InputWaitTime);
-                    TableRawByte[currentAddress++] = (byte)(c.RelayPulseTime);
+                    TableRawByte[currentAddress++] = c.SecurityLevel;
+                    TableRawByte[currentAddress++] = c.InputWaitTime;
+                    TableRawByte[currentAddress++] = c.RelayPulseTime;
                     TableRawByte[currentAddress++] = (byte)(c.ReaderNum);
                     TableRawByte[currentAddress++] = (byte)(c.StartRelayIndex);
                     TableRawByte[currentAddress++] = (byte)(c.EndRelayIndex);
@@ -221,12 +221,12 @@ namespace ProtectorNet.ByteTable
 
                 TableRawByte[currentAddress++] = (byte)(c.Usage);
                 TableRawByte[currentAddress++] = CalculateInputBitFieldValues(c);
-                TableRawByte[currentAddress++] = (byte)(c.TimeZone);
-                TableRawByte[currentAddress++] = (byte)(c.HolidayTimeZone);
-                TableRawByte[currentAddress++] = (byte)(c.Target);
-                TableRawByte[currentAddress++] = (byte)(c.DetectionTime);
-                TableRawByte[currentAddress++] = (byte)(c.ActionCode);
-                TableRawByte[currentAddress++] = (byte)(c.ActionFlags);
+                TableRawByte[currentAddress++] = c.TimeZone;
+                TableRawByte[currentAddress++] = c.HolidayTimeZone;
+                TableRawByte[currentAddress++] = c.Target;
+                TableRawByte[currentAddress++] = c.DetectionTime;
+                TableRawByte[currentAddress++] = c.ActionCode;
+                TableRawByte[currentAddress++] = c.ActionFlags;
                 // Only the low 16 bits of each action parameter are stored, little-endian. For
                 // example, 0x12345 is stored as 0x45, 0x23.
                 Int32 param = c.ActionParam1;
@@ -248,12 +248,12 @@ namespace ProtectorNet.ByteTable
 
                 TableRawByte[currentAddress++] = (byte)(c.Usage);
                 TableRawByte[currentAddress++] = CalculateOutputBitFieldValues(c);
-                TableRawByte[currentAddress++] = (byte)(c.TimeZone);
-                TableRawByte[currentAddress++] = (byte)(c.HolidayTimeZone);
-                TableRawByte[currentAddress++] = (byte)(c.Target);
+                TableRawByte[currentAddress++] = c.TimeZone;
+                TableRawByte[currentAddress++] = c.HolidayTimeZone;
+                TableRawByte[currentAddress++] = c.Target;
                 // Byte 5 of each output record is always zero.
                 TableRawByte[currentAddress++] = (byte)(0x0);
-                TableRawByte[currentAddress++] = (byte)(c.ElevatorIndex);
+                TableRawByte[currentAddress++] = c.ElevatorIndex;
 
                 i++;
             }

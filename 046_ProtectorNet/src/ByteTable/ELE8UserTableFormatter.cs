@@ -504,7 +504,7 @@ namespace ProtectorNet.ByteTable
                         // 12544 is 98 << 7, the first sector slot of bank 98.
                         numOfValidWordsInSector[12544 + count] = 1;
 
-                        userTableRawByte[siteCodeBuf + (count << 8) + i] = (byte)siteCodeArray[(count << 8) + i >> 2].bankNum;
+                        userTableRawByte[siteCodeBuf + (count << 8) + i] = siteCodeArray[(count << 8) + i >> 2].bankNum;
                         userTableRawByte[siteCodeBuf + (count << 8) + i + 1] = (byte)(siteCodeArray[(count << 8) + i >> 2].numOfSiteCodeUsers);
                         userTableRawByte[siteCodeBuf + (count << 8) + i + 2] = (byte)(siteCodeArray[(count << 8) + i >> 2].numOfSiteCodeUsers >> 8);
                         userTableRawByte[siteCodeBuf + (count << 8) + i + 3] = (byte)(siteCodeArray[(count << 8) + i >> 2].numOfSiteCodeUsers >> 16);

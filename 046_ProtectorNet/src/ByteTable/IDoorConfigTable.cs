@@ -394,7 +394,7 @@ namespace ProtectorNet.ByteTable
                     // sector, the number of valid sectors in the bank, and the word count of this
                     // sector. For example, bank 414 (0x019E) in sector 2 gives 0x9E, 0x01, 0x02,
                     // then the two counts.
-                    byte[] header = new byte[] { (byte)bank, (byte)(bank >> 8), (byte)sector, NumOfValidSectorsInBank, NumOfValidWordsInSector[(int)sector] };
+                    byte[] header = new byte[] { (byte)bank, (byte)(bank >> 8), sector, NumOfValidSectorsInBank, NumOfValidWordsInSector[(int)sector] };
 
                     packet.InitPayloadBuffer(header.Length, NumOfValidWordsInSector[(int)sector] * 2);
 

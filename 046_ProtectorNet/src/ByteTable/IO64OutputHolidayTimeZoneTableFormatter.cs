@@ -93,7 +93,7 @@ namespace ProtectorNet.ByteTable
                 if (NumOfValidWordsInSector[sector] != 0)
                 {
                     var newTablePacket = new TablePacket(PanelId, ServerPacketType.UpdateFlashOutputHtzTable, PanelPacketType.UpdateFlashOutputHtzTable_Ack, PanelPacketType.UpdateFlashOutputHtzTable_Nack, incTableId);
-                    var payloadHeaderBuffer = new byte[] { bank, sector, (byte)NumOfValidSectorsInBank, (byte)NumOfValidWordsInSector[sector] };
+                    var payloadHeaderBuffer = new byte[] { bank, sector, NumOfValidSectorsInBank, NumOfValidWordsInSector[sector] };
                     newTablePacket.InitPayloadBuffer(payloadHeaderBuffer.Length, NumOfValidWordsInSector[sector] * 2);
                     var newPayload = new byte[NumOfValidWordsInSector[sector] * 2];
                     for (int i = 0; i < newPayload.Length; i++)

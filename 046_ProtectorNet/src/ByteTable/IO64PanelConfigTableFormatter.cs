@@ -306,7 +306,7 @@ public class IO64PanelConfigTableFormatter : OneBankTableFormatter<IO64PanelConf
                     (currentBank), //bank
                     (currentSector), //sector
                     (NumOfValidSectorsInBank),
-                    (byte)NumOfValidWordsInSector[currentSector],
+                    NumOfValidWordsInSector[currentSector],
                 };
 
                 packet.InitPayloadBuffer(header.Length, (int)NumOfValidWordsInSector[currentSector] * 2);

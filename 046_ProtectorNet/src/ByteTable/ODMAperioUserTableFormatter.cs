@@ -120,7 +120,7 @@ namespace ProtectorNet.ByteTable
 				}
 
 				//Setup next bank to send
-				var utbs = GetTheNextBankSector((byte)currentBank,(byte)currentSector);
+				var utbs = GetTheNextBankSector(currentBank,currentSector);
 
 				// Getting the same position twice in a row would repeat forever, so the walk stops
 				// with an exception instead.

@@ -82,7 +82,7 @@ namespace ProtectorNet.ByteTable
                         , PanelPacketType.UpdateFlashUserHtzTable_Nack
                         , TransactionId);
 
-                    byte[] packet_header = new byte[4] { bank, sector, (byte)NumOfValidSectorsInBank, NumOfValidWordsInSector[sector] };
+                    byte[] packet_header = new byte[4] { bank, sector, NumOfValidSectorsInBank, NumOfValidWordsInSector[sector] };
                     p.InitPayloadBuffer(packet_header.Length, NumOfValidWordsInSector[sector] * 2);
 
                     byte[] data = new byte[NumOfValidWordsInSector[sector] * 2];

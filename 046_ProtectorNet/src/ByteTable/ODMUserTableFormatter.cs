@@ -505,7 +505,7 @@ namespace ProtectorNet.ByteTable
                     if(siteCodeArray[(i << 8) + j >> 2].bankNum != 255)
                     {
                         numOfValidWordsInSector[12544 + i] = 1;
-                        userTableRawByte[3211264 + (i << 8) + j] = (byte)siteCodeArray[(i << 8) + j >> 2].bankNum;
+                        userTableRawByte[3211264 + (i << 8) + j] = siteCodeArray[(i << 8) + j >> 2].bankNum;
                         userTableRawByte[3211264 + (i << 8) + j + 1] = (byte)siteCodeArray[(i << 8) + j >> 2].numOfSiteCodeUsers;
                         userTableRawByte[3211264 + (i << 8) + j + 2] = (byte)(siteCodeArray[(i << 8) + j >> 2].numOfSiteCodeUsers >> 8);
                         userTableRawByte[3211264 + (i << 8) + j + 3] = (byte)(siteCodeArray[(i << 8) + j >> 2].numOfSiteCodeUsers >> 16);

@@ -729,7 +729,7 @@ namespace ProtectorNet.ByteTable
                                 numSectorsOfBank++;
                             }
                         }
-                        numOfValidSectorsInBank[bankIndex] += (byte)numSectorsOfBank;
+                        numOfValidSectorsInBank[bankIndex] += numSectorsOfBank;
                     }
                 }
             }

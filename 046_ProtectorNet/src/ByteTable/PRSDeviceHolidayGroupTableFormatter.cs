@@ -140,7 +140,7 @@ namespace ProtectorNet.ByteTable
                     var packet = new TablePacket(PanelId, (ServerPacketType)serverPacketType, (PanelPacketType)panelComPacketType, (PanelPacketType)panelAckPacketType, comId);
                     // The bank goes low byte first, so 404 (0x0194) becomes 0x94, 0x01. The
                     // valid-sector and word counts are cut to one byte each.
-                    byte[] pH = new byte[] { (byte)requestedBank, (byte)(requestedBank >> 8), (byte)requestedSector, (byte)NumOfValidSectorsInBank, (byte)NumOfValidWordsInSector[requestedSector] };
+                    byte[] pH = new byte[] { (byte)requestedBank, (byte)(requestedBank >> 8), requestedSector, NumOfValidSectorsInBank, NumOfValidWordsInSector[requestedSector] };
                     packet.InitPayloadBuffer(pH.Length, NumOfValidWordsInSector[requestedSector] * 2);
                     byte[] p = new byte[NumOfValidWordsInSector[requestedSector] * 2];
                     // Sector n is read from byte n * 256. Words are 2 bytes, so 10 valid words

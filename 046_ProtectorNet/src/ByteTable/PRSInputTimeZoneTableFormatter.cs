@@ -83,14 +83,14 @@ public class PRSInputTimeZoneTableFormatter : PRSOneBankTableFormatter<PRSInputT
             }
             // Sectors with no valid words send no packet, but requestId still increments, so
             // request ids can have gaps.
-            if (NumOfValidWordsInSector[(byte)nextSector] != 0)
+            if (NumOfValidWordsInSector[nextSector] != 0)
             {
                 var packet = new TablePacket(this.PanelId, ServerPacketType.UpdateFlashInputTzTable, PanelPacketType.UpdateFlashInputTzTable_Ack, PanelPacketType.UpdateFlashInputTzTable_Nack, requestId);
                 // The bank goes low byte first, then the sector, the bank's valid sector count and
                 // this sector's word count.
-                byte[] header = [(byte)nextBank, (byte)(nextBank >> 8), nextSector, (byte)NumOfValidSectorsInBank, (byte)NumOfValidWordsInSector[(byte)nextSector]];
+                byte[] header = [(byte)nextBank, (byte)(nextBank >> 8), nextSector, NumOfValidSectorsInBank, NumOfValidWordsInSector[nextSector]];
                 // Words are two bytes each, so 10 words give a 20-byte payload.
-                var payloadLenth = NumOfValidWordsInSector[(byte)nextSector] * 2;
+                var payloadLenth = NumOfValidWordsInSector[nextSector] * 2;
                 packet.InitPayloadBuffer(header.Length, payloadLenth);
 
                 var fillData = new byte[payloadLenth];

@@ -77,7 +77,7 @@ namespace ProtectorNet.ByteTable
                 if(NumOfValidWordsInSector[requestedSector] != 0)
                 {
                     var packet = new TablePacket(PanelId, (ServerPacketType)serverPacketType, (PanelPacketType)panelComPacketType, (PanelPacketType)panelAckPacketType, comId);
-                    byte[] pH = new byte[] { (byte)requestedBank, (byte)(requestedBank >> 8), (byte)requestedSector, (byte)NumOfValidSectorsInBank, (byte)NumOfValidWordsInSector[requestedSector] };
+                    byte[] pH = new byte[] { (byte)requestedBank, (byte)(requestedBank >> 8), requestedSector, NumOfValidSectorsInBank, NumOfValidWordsInSector[requestedSector] };
                     packet.InitPayloadBuffer(pH.Length, NumOfValidWordsInSector[requestedSector] * 2);
                     byte[] p = new byte[NumOfValidWordsInSector[requestedSector] * 2];
                     for(int i = 0; i < p.Length; i++)

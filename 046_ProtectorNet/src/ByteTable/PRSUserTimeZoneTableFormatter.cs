@@ -123,8 +123,8 @@ namespace ProtectorNet.ByteTable
                         (byte) bank,
                         (byte) (bank >> 8),
                         sector,
-                        (byte) numOfValidSectorsInBank[bank],
-                        (byte) numOfValidWordsInSector[bank * SECTOR_COUNT_MAX + sector],
+                        numOfValidSectorsInBank[bank],
+                        numOfValidWordsInSector[bank * SECTOR_COUNT_MAX + sector],
                     };
                     // The payload length is the word count times 2 bytes.
                     packet.InitPayloadBuffer(payloadHeader.Length, numOfValidWordsInSector[bank * SECTOR_COUNT_MAX + sector] * 2);

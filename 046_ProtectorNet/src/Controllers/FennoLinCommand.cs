@@ -26,7 +26,7 @@ namespace ProtectorNet.Controllers
             byte allDoors = 0xFE;
             // The index is cut to its low byte, so 254 would read as all doors and values above
             // 255 wrap.
-            data[0] = this.DoorIndex.HasValue ? (byte)(this.DoorIndex.Value) : (byte)allDoors;
+            data[0] = this.DoorIndex.HasValue ? (byte)(this.DoorIndex.Value) : allDoors;
             var packet = new TablePacket(this.PanelId, this.PacketType, this.SuccessResponse, this.FailedResponse);
             packet.InitPayloadBuffer(0, data.Length);
             packet.SetPayload(data);

@@ -97,7 +97,7 @@ namespace ProtectorNet.Controllers
                         // The first four bytes of the decrypted buffer are skipped before the
                         // packet id is read.
                         m.MoveTo(4);
-                        hdr.PacketId = (byte)m.ReadByte();
+                        hdr.PacketId = m.ReadByte();
                         hdr.PacketType = packetType;
                         hdr.Content = m.ReadBytes(decryptedLength - 1);
                         // Consumption uses the encrypted length from the header, not

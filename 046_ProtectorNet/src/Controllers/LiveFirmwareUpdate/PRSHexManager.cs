@@ -356,13 +356,13 @@ namespace ProtectorNet.Controllers.LiveFirmwareUpdate
             for (int line = 0; line < HexTotalLines; line++)
             {
                 // Decode hex line
-                byte byteCnt = (byte)(dataArrayHex[line][0]);
+                byte byteCnt = dataArrayHex[line][0];
                 UInt32 tempAddress = (UInt32)(dataArrayHex[line][1]);
                 tempAddress <<= 8;
                 tempAddress += (UInt32)(dataArrayHex[line][2]);
 
                 // Retrieve hex line type
-                byte hexLineType = (byte)(dataArrayHex[line][3]);
+                byte hexLineType = dataArrayHex[line][3];
 
                 switch (hexLineType)
                 {

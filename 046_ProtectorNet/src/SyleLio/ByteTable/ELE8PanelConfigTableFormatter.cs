@@ -270,14 +270,14 @@ namespace ProtectorNet.ByteTable
 		{
 			var nibble = new Nibble();
 			nibble.SetValue((int)panelConfig.CardFormat26Bit, (int)panelConfig.CardFormat32Bit);
-			return ((byte)nibble.values);
+			return (nibble.values);
 		}
 
 		private byte GetCardFormat36_34(ELE8PanelConfigTable panelConfig)
 		{
 			var nibble = new Nibble();
 			nibble.SetValue((int)panelConfig.CardFormat34Bit, (int)panelConfig.CardFormat36Bit);
-			return ((byte)nibble.values);
+			return (nibble.values);
 		}
 
 		private byte GetCardFormat40_37(ELE8PanelConfigTable panelConfig)
@@ -285,7 +285,7 @@ namespace ProtectorNet.ByteTable
 			var nibble = new Nibble();
 			// Only the 37-bit choice is stored, and the other half of the byte is always zero.
 			nibble.SetValue((int)panelConfig.CardFormat37Bit, 0x00);
-			return ((byte)nibble.values);
+			return (nibble.values);
 		}
 
 		public override IEnumerable<TablePacket> GetTablePackets()
@@ -304,8 +304,8 @@ namespace ProtectorNet.ByteTable
 			{
 				if (nextPair != null)
 				{
-					currentBank = (byte)nextPair.Item1;
-					currentSector = (byte)nextPair.Item2;
+					currentBank = nextPair.Item1;
+					currentSector = nextPair.Item2;
 				}
 
 				// Sectors with no valid words produce no packet, but PanelMessageID still
@@ -315,7 +315,7 @@ namespace ProtectorNet.ByteTable
 					TablePacket i = new TablePacket(PanelId, ServerPacketType.UpdateFlashPanelCfgTable, PanelPacketType.UpdateFlashPanelCfgTable_Ack, PanelPacketType.UpdateFlashPanelCfgTable_Nack, PanelMessageID);
 					// The four-byte header is bank, sector, total valid sectors and this sector's
 					// word count.
-					var headerInfo = new byte[] { currentBank, currentSector, (byte)NumOfValidSectorsInBank, (byte)NumOfValidWordsInSector[currentSector] };
+					var headerInfo = new byte[] { currentBank, currentSector, NumOfValidSectorsInBank, NumOfValidWordsInSector[currentSector] };
 					i.InitPayloadBuffer(headerInfo.Length, (int)NumOfValidWordsInSector[currentSector]*2);
 					var dataBuffer = new byte[NumOfValidWordsInSector[currentSector] * 2];
 					for (int j = 0; j < dataBuffer.Length; j++)

@@ -77,7 +77,7 @@ namespace ProtectorNet.ByteTable
                         , (PanelPacketType)0x61
                         , TransactionId);
 
-                    byte[] packet_header = new byte[4] { bank, sector, (byte)NumOfValidSectorsInBank, NumOfValidWordsInSector[sector] };
+                    byte[] packet_header = new byte[4] { bank, sector, NumOfValidSectorsInBank, NumOfValidWordsInSector[sector] };
                     p.InitPayloadBuffer(packet_header.Length, NumOfValidWordsInSector[sector] * 2);
 
                     byte[] data = new byte[NumOfValidWordsInSector[sector] * 2];

@@ -81,7 +81,7 @@ namespace ProtectorNet.ByteTable
                         , (PanelPacketType)0x5D
                         , TransactionId);
 
-                    byte[] packet_header = new byte[4] { bank, sector, (byte)NumOfValidSectorsInBank, NumOfValidWordsInSector[sector] };
+                    byte[] packet_header = new byte[4] { bank, sector, NumOfValidSectorsInBank, NumOfValidWordsInSector[sector] };
                     p.InitPayloadBuffer(packet_header.Length, NumOfValidWordsInSector[sector] * 2);
 
                     byte[] data = new byte[NumOfValidWordsInSector[sector] * 2];

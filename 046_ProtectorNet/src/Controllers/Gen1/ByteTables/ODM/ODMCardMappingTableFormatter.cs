@@ -100,7 +100,7 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables.ODM
                     TablePacket tablePacket = new TablePacket(this.PanelId, ServerPacketType.UpdateFlashCardMappingTable, PanelPacketType.UpdateFlashCardMappingTable_Ack, PanelPacketType.UpdateFlashCardMappingTable_Nack, packetIdentifier);
                     // The bank fits one byte here (99). The header is then bank, sector, total
                     // valid sectors and the word count of this sector.
-                    byte[] payloadHeader = { bank, sector, (byte)this.NumOfValidSectorsInBank, (byte)(this.NumOfValidWordsInSector[sector]) };
+                    byte[] payloadHeader = { bank, sector, this.NumOfValidSectorsInBank, this.NumOfValidWordsInSector[sector] };
                     tablePacket.InitPayloadBuffer(payloadHeader.Length, this.NumOfValidWordsInSector[sector] * 2);
 
                     // Get array of size this.NumOfValidWordsInSector[sector]

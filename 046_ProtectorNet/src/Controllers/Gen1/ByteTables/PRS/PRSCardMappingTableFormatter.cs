@@ -93,7 +93,7 @@ namespace ProtectorNet.Controllers.Gen1.ByteTables.PRS
                     TablePacket tablePacket = new TablePacket(this.PanelId, ServerPacketType.UpdateFlashCardMappingTable, PanelPacketType.UpdateFlashCardMappingTable_Ack, PanelPacketType.UpdateFlashCardMappingTable_Nack, packetIdentifier);
                     // The bank is sent as two bytes, low byte first: 411 is 0x019B, sent as 0x9B
                     // then 0x01. Sector, sector count and word count follow.
-                    byte[] payloadHeader = { (byte)bank, (byte)(bank >> 8), (byte)sector, (byte)this.NumOfValidSectorsInBank, (byte)(this.NumOfValidWordsInSector[sector]) };
+                    byte[] payloadHeader = { (byte)bank, (byte)(bank >> 8), sector, this.NumOfValidSectorsInBank, this.NumOfValidWordsInSector[sector] };
                     tablePacket.InitPayloadBuffer(payloadHeader.Length, this.NumOfValidWordsInSector[sector] * 2);
                         
                     // Get array of size  this.NumOfValidWordsInSector[sector]
