@@ -32,7 +32,7 @@ namespace Backend.Tests.Reports
             var fonts = Path.Combine(factory.Services.GetRequiredService<IPathLocator>().WWWRootPath, "content", "webfonts");
             Directory.CreateDirectory(fonts);
             foreach (var font in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..",
-                "031_ProtectorNetAppDeployed", "bin", "WebServer", "wwwroot", "content", "webfonts")))
+                "ProtectorNet.App.Deployed", "bin", "WebServer", "wwwroot", "content", "webfonts")))
                 File.Copy(font, Path.Combine(fonts, Path.GetFileName(font)), true);
             return factory;
         }

@@ -18,7 +18,7 @@ namespace Backend.Tests.SystemManager
             Directory.CreateDirectory(Path.Combine(webServer, "Logs"));
             File.Delete(Path.Combine(webServer, "Logs", "WebServer.log"));
             // The web server's nlog.config, ${basedir} being the web server's folder of the installed layout.
-            var config = File.ReadAllText(Path.Combine(SystemManagerHost.StubsDir, "..", "031_ProtectorNetAppDeployed", "nlog.config"));
+            var config = File.ReadAllText(Path.Combine(SystemManagerHost.StubsDir, "..", "ProtectorNet.App.Deployed", "nlog.config"));
             using (var logs = new LogFactory())
             {
                 logs.Setup().LoadConfigurationFromXml(config.Replace("${basedir}", webServer));
