@@ -107,7 +107,7 @@ namespace ProtectorNet.ByteTable
                 {
                     var newTablePacket = new TablePacket(PanelId, ServerPacketType.UpdateFlashInputTzTable, PanelPacketType.UpdateFlashInputTzTable_Ack, PanelPacketType.UpdateFlashInputTzTable_Nack, incTableId);
                     // The header holds the bank, the sector, the number of valid sectors, and the
-                    // word count, each cast to one byte.
+                    // word count.
                     var payloadHeaderBuffer = new byte[] { bank, sector, NumOfValidSectorsInBank, NumOfValidWordsInSector[sector] };
                     newTablePacket.InitPayloadBuffer(payloadHeaderBuffer.Length, NumOfValidWordsInSector[sector] * 2);
                     var newPayload = new byte[NumOfValidWordsInSector[sector] * 2];
