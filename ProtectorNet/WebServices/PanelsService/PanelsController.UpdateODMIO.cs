@@ -89,7 +89,7 @@ public partial class PanelsController : SydeRo
                 existingInput.SoftwareInputInitValue = input.SoftwareInputInitValue;
                 existingInput.UseLinkedInput = input.UseLinkedInput;
                 existingInput.UseLinkedRelay = input.UseLinkedRelay;
-                existingInput.LinkedIOIndex = input.LinkedIOIndex == null ? null : input.LinkedIOIndex;
+                existingInput.LinkedIOIndex = input.LinkedIOIndex;
 
                 var ioChanges = FindChanges<PanelInputConfiguration, int>(db, existingInput.Id, a => a.Entity.Id);
 
