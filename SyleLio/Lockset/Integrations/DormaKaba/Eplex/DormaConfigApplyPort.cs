@@ -492,8 +492,6 @@ public sealed class DormaConfigApplyPort : ILocksetConfigApplyPort
 
     // 4. Sent → Pending configure güncelle
     pending.SentAt    = now;
-    // This sets the same five-minute window that ConfirmationTimeoutMinutes gives the other
-    // handlers.
     pending.ExpiresAt = now.AddMinutes(ConfirmationTimeoutMinutes);
     item.Status = IntegrationJobItemStatus.WaitingCompletionResult;
     item.ProcessedAt = now;
