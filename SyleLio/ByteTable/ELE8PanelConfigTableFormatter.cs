@@ -270,14 +270,14 @@ namespace ProtectorNet.ByteTable
 		{
 			var nibble = new Nibble();
 			nibble.SetValue((int)panelConfig.CardFormat26Bit, (int)panelConfig.CardFormat32Bit);
-			return (nibble.values);
+			return nibble.values;
 		}
 
 		private byte GetCardFormat36_34(ELE8PanelConfigTable panelConfig)
 		{
 			var nibble = new Nibble();
 			nibble.SetValue((int)panelConfig.CardFormat34Bit, (int)panelConfig.CardFormat36Bit);
-			return (nibble.values);
+			return nibble.values;
 		}
 
 		private byte GetCardFormat40_37(ELE8PanelConfigTable panelConfig)
@@ -285,7 +285,7 @@ namespace ProtectorNet.ByteTable
 			var nibble = new Nibble();
 			// Only the 37-bit choice is stored, and the other half of the byte is always zero.
 			nibble.SetValue((int)panelConfig.CardFormat37Bit, 0x00);
-			return (nibble.values);
+			return nibble.values;
 		}
 
 		public override IEnumerable<TablePacket> GetTablePackets()
