@@ -526,10 +526,10 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 return await ReturnValidationError(request, new ValidationResult(Validation.AdminCannotResetPassword, new string[] { nameof(request.Username) }));
             }
 
-            var header = Request.GetTypedHeaders();
-            var webAddress = await db.Customers.Where(e => e.Id == admin.CustomerId).Select(e => e.WebAddress).FirstAsync();
+            var customer = await db.Customers.Where(e => e.Id == admin.CustomerId).Select(e => new { e.WebAddress, e.ServerAddress }).FirstAsync();
+            var webAddress = customer.WebAddress;
             if (String.IsNullOrEmpty(webAddress))
-                webAddress = header.Referer.ToString();
+                webAddress = $"{Request.Scheme}://{customer.ServerAddress}:{_webServerOptions.Port}{Request.PathBase}/";
 
             //retire existing requests
             var currentRequests = await db.PasswordResetRequests.Where(a => a.Username.ToLower() == request.Username.ToLower() && a.IsValid && a.ConfirmedOn == null).ToListAsync();

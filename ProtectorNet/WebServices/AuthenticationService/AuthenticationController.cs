@@ -234,10 +234,11 @@ namespace ProtectorNet.WebServices.AuthenticationService
 			if (admin.AuthenticationMethod == AuthenticationMethod.Ldap)
 				return await ReturnValidationError(request, new ValidationResult(Validation.AdminCannotResetPassword, new string[] { "Username" }));
 
-			string webAddress = await db.Customers.Where(e => e.Id == admin.CustomerId).Select(e => e.WebAddress).FirstAsync();
+			var customer = await db.Customers.Where(e => e.Id == admin.CustomerId).Select(e => new { e.WebAddress, e.ServerAddress }).FirstAsync();
+			string webAddress = customer.WebAddress;
 
 			if (String.IsNullOrEmpty(webAddress))
-				webAddress = $"{this.Request.Scheme}://{this.Request.Host}{this.Request.PathBase}/";
+				webAddress = $"{this.Request.Scheme}://{customer.ServerAddress}:{_webServerOptions.Port}{this.Request.PathBase}/";
 
 			var currentRequests = await db.PasswordResetRequests.Where(a => a.Username.ToLower() == request.Username.ToLower() && a.IsValid && a.ConfirmedOn == null).ToListAsync();
 
