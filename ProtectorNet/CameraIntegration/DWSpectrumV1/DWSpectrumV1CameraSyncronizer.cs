@@ -42,10 +42,10 @@ namespace ProtectorNet.CameraIntegration.DWSpectrumV1
             _timeProvider = timeProvider;
             _dbLocator = dbLocator;
 
-            // Allows a self-signed certificate from the integrated server to be accepted, as is required in an offline mode.
+            // Accepts the integrated server's certificate only when it passes validation.
             _httpClient = new HttpClient(new HttpClientHandler
             {
-                ServerCertificateCustomValidationCallback = (message, certificate2, arg3, arg4) => true
+                ServerCertificateCustomValidationCallback = (message, certificate2, arg3, arg4) => arg4 == System.Net.Security.SslPolicyErrors.None
             });
         }
 

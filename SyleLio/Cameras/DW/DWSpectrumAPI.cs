@@ -31,7 +31,7 @@ namespace ProtectorNet.Cameras.DW
 
         private static readonly HttpClient _http = new(new HttpClientHandler
         {
-            ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) => true
+            ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None
         });
 
         /// <summary>The last token per server address and user, shared by every instance.</summary>
