@@ -63,13 +63,13 @@ namespace ProtectorNet.Obsidian
                 handler = new HttpClientHandler();
                 handler.UseProxy = false;
             }
-            else // If debug override address, atteempt to ignore cert errors from self signed
+            else // If debug override address, accept its certificate only when it passes validation
             {
                 handler = new HttpClientHandler();
 
                 handler.ServerCertificateCustomValidationCallback = (sender, cert, chain, sslPolicyErrors) =>
                 {
-                    return true;
+                    return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                 };
 
                 handler.UseProxy = false;
