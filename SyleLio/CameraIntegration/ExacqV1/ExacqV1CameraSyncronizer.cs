@@ -43,7 +43,7 @@ namespace ProtectorNet.CameraIntegration.ExacqV1 {
            int maxAttemptsOnFailed = 3,
            int delayBetweenFailed = 1000
        ) {
-            ServicePointManager.ServerCertificateValidationCallback = (a, e, f, @as) => true;
+            ServicePointManager.ServerCertificateValidationCallback = (a, e, f, @as) => @as == System.Net.Security.SslPolicyErrors.None;
 
             try {
                 var serverList = await GetServers(integrator, maxAttemptsOnFailed, delayBetweenFailed);
@@ -82,7 +82,7 @@ namespace ProtectorNet.CameraIntegration.ExacqV1 {
             int delayBetweenFailed = 1000,
             List<string>? groups = null
         ) {
-            ServicePointManager.ServerCertificateValidationCallback = (a, e, f, @as) => true;
+            ServicePointManager.ServerCertificateValidationCallback = (a, e, f, @as) => @as == System.Net.Security.SslPolicyErrors.None;
             var syncId = Guid.NewGuid().ToString();
             _log.LogDebug("Attempting to syncronize integrator {0} of type {1}", integrator.Name, integrator.IntegratorType);
             try {
