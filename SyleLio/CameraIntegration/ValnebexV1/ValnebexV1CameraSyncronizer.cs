@@ -322,10 +322,10 @@ namespace ProtectorNet.CameraIntegration.ValnebexV1
 
             var request = WebRequest.Create(url);
 
-            // The video server runs using its own server certificate, so the certificate callback is
-            // set on this request only and does not affect other connections made by the process.
+            // The certificate callback is set on this request only and does not affect other
+            // connections made by the process; it accepts the certificate only when it passes validation.
             if (request is HttpWebRequest httpRequest)
-                httpRequest.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
+                httpRequest.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None;
 
             var ser = new XmlSerializer(typeof(ValnebexXmlResponse<T>));
             using (var response = await request.GetResponseAsync())
