@@ -219,7 +219,7 @@ namespace App.SystemManager.Controllers
                 connectionString = tenant.ConnectionString;
             }
             var backupSettings = _backupSettingsManager.Load(tenantId != null ? tenantId.Value : Guid.Empty);
-            var fullUrl = Path.Combine(backupSettings.OutputFolder, request.FileName);
+            var fullUrl = Path.Combine(backupSettings.OutputFolder, Path.GetFileName(request.FileName));
             if (!System.IO.File.Exists(fullUrl)) throw new FileNotFoundException(fullUrl);
             await DoRestore(tenantId, fullUrl, request.Password, _webServerOptions.DatabaseProvider, connectionString, _pathLocator.WebServerPath, _pathLocator.InstallPath);
             return new RestoreDBFromLocalFileResponse();

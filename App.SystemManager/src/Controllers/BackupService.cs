@@ -312,7 +312,7 @@ namespace App.SystemManager.Controllers
             }
             var backupSettings = _backupSettingsManager.Load(tenantId ?? Guid.Empty);
 
-            var fullUrl = Path.Combine(backupSettings.OutputFolder, request.FileName);
+            var fullUrl = Path.Combine(backupSettings.OutputFolder, Path.GetFileName(request.FileName));
 
             if (!System.IO.File.Exists(fullUrl))
                 throw new FileNotFoundException(fullUrl);

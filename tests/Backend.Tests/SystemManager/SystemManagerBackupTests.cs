@@ -83,6 +83,10 @@ namespace Backend.Tests.SystemManager
 
             await Sql(database, "DELETE FROM doors");
             File.Delete(photo);
+            // A backup kept outside the backup folder is not restored by its path.
+            var elsewhere = Path.Combine(Directory.CreateTempSubdirectory("sysman-elsewhere").FullName, "moved.prbak");
+            File.Copy(Path.Combine(output, file), elsewhere);
+            Assert.NotEqual(HttpStatusCode.OK, (await client.PostAsJsonAsync("/api/RestoreDBFromLocalFile", new { FileName = elsewhere })).StatusCode);
             var restore = await client.PostAsJsonAsync("/api/RestoreDBFromLocalFile", new { FileName = file });
             Assert.Equal(HttpStatusCode.OK, restore.StatusCode);
 
