@@ -69,21 +69,25 @@ public partial class PanelCommandsController : SydeRo
 
             pulsedLocks = await db.SchlageLocks
                                             .Where(e => e.ParentPanel!.SiteId == siteId)
+                                            .FilterDevicesByPermission<SchlageLock, HardwarePanel>(session, Permissions.Pulse_Door)
                                             .FilterSoftDeleted()
                                             .ToDictionaryAsync(a => $"{a.GatewaySerialNumber}:{a.LinkId}", a => a.LinkId);
 
             pulsedDsr = await db.DSRAccessPoint
                                             .Where(e => e.ParentPanel!.SiteId == siteId)
+                                            .FilterDevicesByPermission<DSRAccessPoint, HardwarePanel>(session, Permissions.Pulse_Door)
                                             .FilterSoftDeleted()
                                             .ToListAsync();
 
             evoSaffirePulse = await db.EvoSaffireLocksets
                                                     .Where(e => e.ParentPanel!.SiteId == siteId)
+                                                    .FilterDevicesByPermission<EvoSaffireLockset, HardwarePanel>(session, Permissions.Pulse_Door)
                                                     .Select(e => e.KabaEvoDeviceId!)
                                                     .ToListAsync();
 
             pulsedLocksIntegration = await db.Set<LocksetIntegrationDoor>()
                 .Where(d => d.ParentPanel!.SiteId == siteId)
+                .FilterDevicesByPermission<LocksetIntegrationDoor, HardwarePanel>(session, Permissions.Pulse_Door)
                 .FilterSoftDeleted()
                 .AsNoTracking()
                 .ToListAsync()
@@ -107,21 +111,25 @@ public partial class PanelCommandsController : SydeRo
 
             pulsedLocks = await db.SchlageLocks
                     .Where(e => targetDoorIds.Contains(e.Id))
+                    .FilterDevicesByPermission<SchlageLock, HardwarePanel>(session, Permissions.Pulse_Door)
                     .FilterSoftDeleted()
                 .ToDictionaryAsync(a => $"{a.GatewaySerialNumber}:{a.LinkId}", a => a.LinkId);
 
             pulsedDsr = await db.DSRAccessPoint
                                             .Where(e => targetDoorIds.Contains(e.Id))
+                                            .FilterDevicesByPermission<DSRAccessPoint, HardwarePanel>(session, Permissions.Pulse_Door)
                                             .FilterSoftDeleted()
                                             .ToListAsync();
 
             evoSaffirePulse = await db.EvoSaffireLocksets
                                                     .Where(e => targetDoorIds.Contains(e.Id))
+                                                    .FilterDevicesByPermission<EvoSaffireLockset, HardwarePanel>(session, Permissions.Pulse_Door)
                                                     .Select(e => e.KabaEvoDeviceId!)
                                                     .ToListAsync();
 
             pulsedLocksIntegration = await db.Set<LocksetIntegrationDoor>()
                 .Where(d => targetDoorIds.Contains(d.Id))
+                .FilterDevicesByPermission<LocksetIntegrationDoor, HardwarePanel>(session, Permissions.Pulse_Door)
                 .FilterSoftDeleted()
                 .ToListAsync();
         }
