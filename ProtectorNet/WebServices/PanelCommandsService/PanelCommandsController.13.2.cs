@@ -64,6 +64,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
 
                 schlageLocks = await ket.SchlageLocks
                     .Where(e => e.ParentPanel.SiteId == siteId)
+                    .FilterDevicesByPermission<SchlageLock, HardwarePanel>(session, Permissions.OverrideDoors)
                     .FilterSoftDeleted()
                     .ToDictionaryAsync(a => a.IndexOnPanel.Value, a => a.ParentPanel.PanelMacAddress);
             }
@@ -89,6 +90,7 @@ namespace ProtectorNet.WebServices.PanelCommandsService
                 schlageLocks = await ket.SchlageLocks
                     .Where(e => doorIds.Contains(e.Id))
                     .Include(e => e.ParentPanel)
+                    .FilterDevicesByPermission<SchlageLock, HardwarePanel>(session, Permissions.OverrideDoors)
                     .FilterSoftDeleted()
                     .ToDictionaryAsync(a => a.IndexOnPanel.Value, a => a.ParentPanel.PanelMacAddress);
             }
