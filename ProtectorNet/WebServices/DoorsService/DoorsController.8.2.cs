@@ -61,7 +61,7 @@ namespace ProtectorNet.WebServices.DoorsService
             // The panel is looked up through the admin's permissions. A panel the admin cannot see
             // gives PanelNotFound, even though the input itself was found.
             var panelHW = await _context.Panels.Where(t => t is IOPanel).Select(a => (IOPanel)a)
-                .FilterActorByPermission(session, Permissions.GuardianActions | Permissions.ShowPanelPage)
+                .FilterActorByPermission(session, Permissions.Add_Doors)
                 .Where(a => a.Id == input.ParentPanelId).FirstOrDefaultAsync();
             if (panelHW == null)
                 return await ReturnValidationError(request, new ValidationResult(Validation.PanelNotFound, new[] { "InputId" }));
@@ -80,7 +80,7 @@ namespace ProtectorNet.WebServices.DoorsService
             // Runs only after SaveChangesAsync, so the door exists in the database with an Id
             // before it is added to the panel's partition. If this call fails, the door stays
             // saved without that partition entry.
-            await _context.InclusivePartitionAdd(session, _privilegeCache, Permissions.GuardianActions | Permissions.ShowPanelPage, panelHW.PartitionId, newMonitoredDoor);
+            await _context.InclusivePartitionAdd(session, _privilegeCache, Permissions.Add_Doors, panelHW.PartitionId, newMonitoredDoor);
             return new OkObjectResult(new GenericAddResponse { Id = newMonitoredDoor.Id });
         }
     }
