@@ -167,7 +167,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             return Ok(new GenericFindResponse<DoorOneTimeRunTimeZone>(otr));
         }
 
-        [RequiresAccessToAnyPartition(Permissions.View_Floor_OneTimeRuns)]
+        [RequiresAccessToAnyPartition(Permissions.View_Door_OneTimeRuns)]
         [HttpGet("/api/OneTimeRunTimeZones/Doors/group/{id}")]
         public async Task<ActionResult<GenericFindResponse<DoorOneTimeRunTimeZoneGroup>>> GetGroup([FromRoute] Guid id)
         {
@@ -179,7 +179,7 @@ namespace ProtectorNet.WebServices.OneTimeRunTimeZonesService
             List<DoorOneTimeRunTimeZone> otr = await db.DoorOneTimeRunTimeZones.Include(e => e.Door)
                     .FilterSoftDeleted()
                     .Where(a => a.GroupId == id)
-                    .FilterActorByPermission(session, Permissions.View_Floor_OneTimeRuns)
+                    .FilterActorByPermission(session, Permissions.View_Door_OneTimeRuns)
                     .ToListAsync();
 
             // ToListAsync gives an empty list when nothing matches, and that empty list is the

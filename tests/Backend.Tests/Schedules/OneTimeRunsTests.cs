@@ -1,7 +1,10 @@
 using System.Net;
+using System.Security.Claims;
+using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
@@ -66,6 +69,27 @@ namespace Backend.Tests.Schedules
             Assert.Equal(HttpStatusCode.BadRequest, twice.StatusCode);
             using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
                 Assert.Equal("Open day", (await db.DoorOneTimeRunTimeZones.SingleAsync()).Name);
+            // A run on two dates is a group; an administrator who may view the partition's door runs, and not its floor runs,
+            // opens it.
+            var mornings = await client.PostAsync("/api/OneTimeRunTimeZones/Doors", Schedule.Json(
+                $"{{\"Name\":\"Mornings\",\"Doors\":[{{\"Id\":{doorId},\"Mode\":{(int)DoorTimeZoneMode.Unlock}}}],\"Dates\":[" +
+                $"{{\"StartTime\":\"{tuesday.AddDays(7).AddHours(8):s}\",\"StopTime\":\"{tuesday.AddDays(7).AddHours(10):s}\"}}," +
+                $"{{\"StartTime\":\"{tuesday.AddDays(14).AddHours(8):s}\",\"StopTime\":\"{tuesday.AddDays(14).AddHours(10):s}\"}}]}}"));
+            Assert.True(mornings.StatusCode == HttpStatusCode.OK, await mornings.Content.ReadAsStringAsync());
+            Guid groupId;
+            using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+                groupId = (await db.DoorOneTimeRunTimeZones.FirstAsync(a => a.Name == "Mornings")).GroupId!.Value;
+            web.Factory.Services.GetRequiredService<IPrivilegeCache>().AddOrUpdatePrivileges(Guid.Empty, 2, false, [],
+                [Privilege.PartitionAllow(Permissions.View_Door_OneTimeRuns, (Administrator)null!, partitionId)]);
+            using var viewer = web.Factory.CreateClient();
+            viewer.DefaultRequestHeaders.Add("Cookie", web.CookieOf(new ClaimsIdentity(
+            [
+                new Claim(ClaimTypes.Name, "viewer"), new Claim(ClaimTypes.Role, "regular"), new Claim("TenantId", Guid.Empty.ToString()),
+                new Claim("AdministratorId", "2"), new Claim("CustomerId", "1"), new Claim("Language", "en-US"),
+            ], CookieAuthenticationDefaults.AuthenticationScheme)));
+            var group = await viewer.GetAsync($"/api/OneTimeRunTimeZones/Doors/group/{groupId}");
+            Assert.True(group.StatusCode == HttpStatusCode.OK, await group.Content.ReadAsStringAsync());
+            Assert.Equal(doorId, (int)Assert.Single(JObject.Parse(await group.Content.ReadAsStringAsync())["result"]!["doors"]!)["id"]!);
         }
     }
 }
