@@ -147,6 +147,15 @@ namespace Backend.Tests.Intercoms
             Assert.Equal("Flat 1", call["apartment"]!.ToString());
             var opened = Assert.Single(call["notifications"]!);
             Assert.Equal(("INTERCOM_ACCESS_GRANTED", s.DoorId), (opened["stateType"]!.ToString(), (int)opened["deviceId"]!));
+
+            // Another intercom's id does not reach this call's log.
+            int siteId;
+            using (var db = await s.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+                siteId = await db!.Intercoms.Where(a => a.Id == s.IntercomId).Select(a => a.SiteId).SingleAsync();
+            var otherId = await Id(s.Client.PostAsync("/api/Intercoms/Generic", Json($"{{\"Name\":\"Back gate\",\"Extension\":102,\"RecordingServerId\":{s.ServerId}," +
+                $"\"SiteId\":{siteId},\"Doors\":[],\"Elevators\":[]}}")));
+            Assert.Equal(HttpStatusCode.NotFound, (await s.Client.DeleteAsync($"/api/Intercoms/{otherId}/CallLogs/{callId}")).StatusCode);
+            Assert.Equal(callId, (Guid)(await Call())["id"]!);
         }
 
         [Fact]

@@ -178,7 +178,7 @@ namespace ProtectorNet.WebAPI.Controllers.IntercomService
                 if (intercom == null)
                     return ReturnNotFoundError(nameof(id), id);
 
-                var callLog = await db.CallLogs.Where(e => e.SourceType == CallSourceType.Intercom && e.Id == callId).FirstOrDefaultAsync();
+                var callLog = await db.CallLogs.Where(e => e.SourceType == CallSourceType.Intercom && e.SourceId == intercom.Id && e.Id == callId).FirstOrDefaultAsync();
 
                 if (callLog == null)
                     return ReturnNotFoundError(nameof(callId), callId);
