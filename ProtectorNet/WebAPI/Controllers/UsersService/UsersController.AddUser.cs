@@ -204,9 +204,9 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 // If there is a fingerprint or when there is a CRP and the image should be taken from the CRP then send a message
                 if (request.BiometricTemplates.Count > 0 || request.Cards.Any(a => a.UseProfilePhotoAsSource))
                 {
-                    // The integrator is looked up by the request's `BiometricIntegrationId` and is
-                    // null when no row matches.
-                    var biometricVendor = _db.BiometricIntegrators.FirstOrDefault(b => b.Id == request.BiometricIntegrationId);
+                    // The integrator is looked up by the request's `BiometricIntegrationId` within
+                    // the session's customer and is null when no row matches.
+                    var biometricVendor = _db.BiometricIntegrators.FirstOrDefault(b => b.Id == request.BiometricIntegrationId && b.Partition.CustomerId == session.CustomerId);
                     var profileCard = addUserToDBResult.User.Cards.Where(e => e.CredentialType == CredentialType.BiometricCredential).FirstOrDefault();
                     // The user action is always created for the `OrchestratedProtectorNet`
                     // integrator type; the vendor found above is passed separately to each call.

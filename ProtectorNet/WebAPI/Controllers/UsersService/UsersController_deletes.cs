@@ -79,9 +79,9 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                 if(request?.BiometricIntegrationId != null && request?.BiometricIntegrationId > 0)
                 {
-                    // The integrator is matched by Id alone; if none is found it stays null and
-                    // the biometric step is skipped.
-                    bioIntegrator = await db.BiometricIntegrators.Where(b => b.Id == request.BiometricIntegrationId).FirstOrDefaultAsync();
+                    // The integrator is matched by Id within the session's customer; if none is
+                    // found it stays null and the biometric step is skipped.
+                    bioIntegrator = await db.BiometricIntegrators.Where(b => b.Id == request.BiometricIntegrationId && b.Partition.CustomerId == session.CustomerId).FirstOrDefaultAsync();
                 }
 
                 if (user == null)
