@@ -50,7 +50,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
             // A group the session may not see, or one that is soft-deleted, is treated the same as
             // a missing id.
-            var accessGroup = await db.AccessPrivilegeGroups.FilterActorByPermission(session, Permissions.None, null).FilterSoftDeleted().Where(x => x.Id == id).FirstOrDefaultAsync(ct);
+            var accessGroup = await db.AccessPrivilegeGroups.FilterActorByPermission(session, Permissions.View_Access_Privilege_Groups).FilterSoftDeleted().Where(x => x.Id == id).FirstOrDefaultAsync(ct);
 
             // The 404 response names the "id" route parameter as the cause.
             if (accessGroup is null)
@@ -64,7 +64,7 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             // the admin may not view never appear. Example: if an elevator has floors 1, 2 and 3
             // and the group holds floor 2, only 1 and 3 remain.
             var query = db.Elevators.FilterSoftDeleted().Where(x => x.ParentPanel.PartitionId == accessGroup.PartitionId)
-                .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators, Permissions.None).SelectMany(a=> a.Floors).FilterSoftDeleted()
+                .FilterDevicesByPermission<Elevator, ElevatorPanel>(session, Permissions.View_Elevators, Permissions.View_Access_Privilege_Groups).SelectMany(a=> a.Floors).FilterSoftDeleted()
                 .OptionalFilter(request.Filter).Where(e => !assigned.Any(a => a.FloorId == e.Id)).Select(r => new FloorAssignmentInfo
                 {
                     Name = r.Name,

@@ -1,14 +1,17 @@
 using System.Net;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FeatureManagement;
+using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.PanelChangeTracker;
+using ProtectorNet.WebAPI;
 using Backend.Tests.Status;
 using static Backend.Tests.HardwareConfiguration.PanelsTests;
 
@@ -118,7 +121,7 @@ namespace Backend.Tests.AccessPrivileges
         /// </summary>
         private sealed class TagVendor : VendorSpecific.VendorFeatures
         {
-            public override VendorFeatureFlags FeatureFlags => base.FeatureFlags | VendorFeatureFlags.TagBasedAccess;
+            public override VendorFeatureFlags FeatureFlags => base.FeatureFlags | VendorFeatureFlags.TagBasedAccess | VendorFeatureFlags.Elevators;
         }
 
         [Fact]
@@ -135,6 +138,7 @@ namespace Backend.Tests.AccessPrivileges
             }));
             var locator = factory.Services.GetRequiredService<ITenantDatabaseLocator>();
             int groupId, tagId;
+            string viewerCookie;
             using (var db = await locator.LocateDatabase(Guid.Empty))
             {
                 var customer = SignedInWebServer.InTrial(factory.Services, new Customer { Name = "Customer", ServerAddress = "127.0.0.1", ServerPort = 11000 });
@@ -145,8 +149,16 @@ namespace Backend.Tests.AccessPrivileges
                 await db.SaveChangesAsync();
                 var group = new AccessPrivilegeGroup(partition, holidays, "Night staff") { HolidayTimeZoneGroupId = holidays.Id };
                 db.Add(group);
+                // An administrator who may view the partition's groups and elevators, and nothing more.
+                var viewer = new Administrator("Vic", "Viewer", "viewer", "viewer@example.com", false) { Customer = customer, Language = "en-US" };
+                db.Add(viewer);
+                await db.SaveChangesAsync();
+                db.AddRange(Privilege.PartitionAllow(Permissions.View_Access_Privilege_Groups, viewer, partition.Id), Privilege.PartitionAllow(Permissions.View_Elevators, viewer, partition.Id));
                 await db.SaveChangesAsync();
                 (groupId, tagId) = (group.Id, tag.Id);
+                using var scope = factory.Services.CreateScope();
+                viewerCookie = SignedInWebServer.CookieOf(factory, await new DefaultHttpContext { RequestServices = scope.ServiceProvider }
+                    .BuildAdminSession(db, scope.ServiceProvider.GetRequiredService<IPrivilegeCache>(), Guid.Empty, viewer));
             }
             using var client = factory.CreateClient();
             client.DefaultRequestHeaders.Add("Cookie", SignedInWebServer.CookieOf(factory, SignedInWebServer.SysAdmin()));
@@ -163,6 +175,13 @@ namespace Backend.Tests.AccessPrivileges
             var taken = await client.DeleteAsync($"/api/AccessPrivilegeGroups/{groupId}/Tags/{tagId}");
             Assert.True(taken.StatusCode == HttpStatusCode.OK, await taken.Content.ReadAsStringAsync());
             Assert.Empty(await Tags());
+
+            // The group's viewer is given its unassigned floors (none: the partition has no elevator).
+            using var viewerClient = factory.CreateClient();
+            viewerClient.DefaultRequestHeaders.Add("Cookie", viewerCookie);
+            var floors = await viewerClient.GetAsync($"/api/AccessPrivilegeGroups/{groupId}/Floors/Unassigned");
+            Assert.True(floors.StatusCode == HttpStatusCode.OK, await floors.Content.ReadAsStringAsync());
+            Assert.Empty(JObject.Parse(await floors.Content.ReadAsStringAsync())["results"]!);
         }
     }
 }
