@@ -1,8 +1,8 @@
 /*
  * Three mobile endpoints share one pattern: open a database context, resolve the signed-in user's
  * card, and return Unauthorized when there is none. The elevator listing gives master users every
- * elevator. Other users get only the elevators reached through floors assigned to their access
- * privilege groups, and the permitted floors are attached to each elevator in memory. The
+ * elevator. Other users get only the elevators reached through floors assigned to their enabled
+ * access privilege groups, and the permitted floors are attached to each elevator in memory. The
  * visitor-pass listing splits one user's passes for a reader into active or inactive and pages
  * them. The pulse endpoint checks that remote unlock is allowed, finds the elevator, sends the
  * card over the panel link and then records both last-access timestamps.
@@ -61,7 +61,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
 			else
             {
                 // The chain runs card, then user, then privilege groups, then assigned floors, so
-                // only floors granted through the user's groups are collected.
+                // only floors granted through the user's enabled groups are collected.
                 assignedFloors = await db.Cards
                     .FilterSoftDeleted()
 					.Where(e => e.Id == card.Id)
@@ -69,6 +69,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
 					.FilterSoftDeleted()
 					.SelectMany(e => e.AccessPrivillegeGroups)
 					.Select(e => e.AccessPrivilegeGroup)
+					.Where(e => !e.Disabled)
 					.FilterSoftDeleted()
 					.SelectMany(e => e.FloorsAssigned)
 					.Select(e => e.Floor)
@@ -83,6 +84,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
 					.FilterSoftDeleted()
 					.SelectMany(e => e.AccessPrivillegeGroups)
 					.Select(e => e.AccessPrivilegeGroup)
+					.Where(e => !e.Disabled)
 					.FilterSoftDeleted()
 					.SelectMany(e => e.FloorsAssigned)
 					.Select(e => e.Floor.Parent)

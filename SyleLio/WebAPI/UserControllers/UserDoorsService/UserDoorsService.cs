@@ -95,13 +95,13 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
 
             // Master users see every undeleted reader whose panel has at least one door and sits
             // in one of their partitions. Other users see only readers reached through their
-            // access privilege groups.
+            // enabled access privilege groups.
             if (card.User.IsMaster)
                 groupedByReaders = db.Readers.FilterSoftDeleted().Include(e => e.ParentPanel).ThenInclude(e => e.Partition)
                     .Where(e => e.ParentPanel.Doors.Count() > 0 && card.User.Partitions.Select(x => x.PartitionId).Contains(e.ParentPanel.PartitionId));
             else
                 groupedByReaders = db.Cards.FilterSoftDeleted().Where(e => e.Id == card.Id)
-                .Select(e => e.User).FilterSoftDeleted().SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup)
+                .Select(e => e.User).FilterSoftDeleted().SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).Where(e => !e.Disabled)
                 .FilterSoftDeleted().SelectMany(e => e.ReadersAssigned).Where(e => e.Reader.DeletedOn == null)
                 .Select(e => e.Reader);
 
@@ -176,15 +176,16 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
             }
             else
             {
-                // Non-master users get only the floors granted by their access privilege groups.
+                // Non-master users get only the floors granted by their enabled access privilege
+                // groups.
                 assignedFloors = await db.Cards.FilterSoftDeleted().Where(e => e.Id == card.Id).Select(e => e.User).FilterSoftDeleted()
-                    .SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).FilterSoftDeleted().SelectMany(e => e.FloorsAssigned).Select(e => e.Floor).ToListAsync();
+                    .SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).Where(e => !e.Disabled).FilterSoftDeleted().SelectMany(e => e.FloorsAssigned).Select(e => e.Floor).ToListAsync();
 
 
                 // Elevators are derived from the assigned floors, so a non-master user only sees
                 // an elevator if at least one of its floors is granted.
                 baseQuery = await db.Cards.FilterSoftDeleted().Where(e => e.Id == card.Id).Select(e => e.User).FilterSoftDeleted().
-                    SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).FilterSoftDeleted().SelectMany(e => e.FloorsAssigned)
+                    SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).Where(e => !e.Disabled).FilterSoftDeleted().SelectMany(e => e.FloorsAssigned)
                     .Select(e => e.Floor.Parent).Include(e => e.Reader).Include(e => e.ParentPanel).ThenInclude(e => e.Site).ThenInclude(e => e.Partition).FilterSoftDeleted().Where(e => e.ParentPanel.PartitionId == partitionId).Distinct().ToListAsync();
             }
 
@@ -236,11 +237,11 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
             else
             {
                 assignedFloors = await db.Cards.FilterSoftDeleted().Where(e => e.Id == card.Id).Select(e => e.User).FilterSoftDeleted()
-                    .SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).FilterSoftDeleted().SelectMany(e => e.FloorsAssigned).Select(e => e.Floor).ToListAsync();
+                    .SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).Where(e => !e.Disabled).FilterSoftDeleted().SelectMany(e => e.FloorsAssigned).Select(e => e.Floor).ToListAsync();
 
 
                 baseQuery = await db.Cards.FilterSoftDeleted().Where(e => e.Id == card.Id).Select(e => e.User).FilterSoftDeleted().
-                    SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).FilterSoftDeleted().SelectMany(e => e.FloorsAssigned)
+                    SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).Where(e => !e.Disabled).FilterSoftDeleted().SelectMany(e => e.FloorsAssigned)
                     .Select(e => e.Floor.Parent).Include(e => e.Reader).Include(e => e.ParentPanel).ThenInclude(e => e.Site).ThenInclude(e => e.Partition).FilterSoftDeleted().Distinct().ToListAsync();
             }
 
@@ -284,7 +285,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                     .Where(e => e.ParentPanel.Doors.Count() > 0 && e.ParentPanel.PartitionId == partitionId && card.User.Partitions.Select(x => x.PartitionId).Contains(e.ParentPanel.PartitionId));
             else
                 groupedByReaders = db.Cards.FilterSoftDeleted().Where(e => e.Id == card.Id)
-                .Select(e => e.User).FilterSoftDeleted().SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup)
+                .Select(e => e.User).FilterSoftDeleted().SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).Where(e => !e.Disabled)
                 .FilterSoftDeleted().SelectMany(e => e.ReadersAssigned).Where(e => e.Reader.DeletedOn == null)
                 .Select(e => e.Reader).Where(e => e.ParentPanel.PartitionId == partitionId);
 
@@ -521,7 +522,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
         /// <summary>
         /// Returns the reader only when this card's user may use it, otherwise null. Masters may
         /// use any undeleted reader on an undeleted panel in their partitions; other users only
-        /// readers granted by their access privilege groups.
+        /// readers granted by their enabled access privilege groups.
         /// </summary>
         private async Task<Reader> FindReaderByUserPermission(Card card, int readerId)
         {
@@ -539,7 +540,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
             {
                 // The reader must be undeleted and its parent panel must not be soft-deleted.
                 return await db.Users.Where(e => e.Id == card.UserId)
-                .SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup)
+                .SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).Where(e => !e.Disabled)
                 .FilterSoftDeleted().SelectMany(e => e.ReadersAssigned)
                 .Select(e => e.Reader).Include(e => e.ParentPanel).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == readerId && e.ParentPanel.DeletedOn == null);
             }
@@ -566,7 +567,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                 // assigned through a privilege group. The reader and its panel must both be
                 // undeleted.
                 return await db.Users.Where(e => e.Id == card.UserId)
-                .SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup)
+                .SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).Where(e => !e.Disabled)
                 .FilterSoftDeleted().SelectMany(e => e.FloorsAssigned).
                 Select(e => e.Floor).Select(e => e.Parent)
                 .Include(e => e.Reader).ThenInclude(e => e.ParentPanel).Include(e => e.ParentPanel)
