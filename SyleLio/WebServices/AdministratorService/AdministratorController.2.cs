@@ -103,7 +103,9 @@ namespace ProtectorNet.WebServices.AdministratorService
             IQueryable<Administrator> query = db.Administrators.FilterSoftDeleted();
             HCCustomSession session = await GetAdminSession();
 
-            query = query.Include(a => a.Authenticator);
+            query = query.Include(a => a.Authenticator)
+                .BindCustomer(session.CustomerId)
+                .FilterGlobalByPermission(session, Permissions.View_Administrators);
 
             // An explicit Id takes precedence and the name, display name and email filters are
             // ignored.
