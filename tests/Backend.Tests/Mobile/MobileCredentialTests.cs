@@ -209,6 +209,15 @@ namespace Backend.Tests.Mobile
             Assert.Contains(reader.Id, doors.SelectMany(a => a["readers"]!).Select(a => (int)a["id"]!));
             await Ok(await web.Phone(access).PostAsync($"/api/Mobile/Doors/Pulse/{reader.Id}", null));
             await WaitFor(() => panel.PulsedDoors.Contains(reader.IndexOnPanel), () => "the reader's door is pulsed\n" + log);
+            // A partition's doors are listed to a master user of that partition only: moved to another one, Bob gets none of them.
+            using var db = await web.Db();
+            var user = await db.Users.Include(a => a.Partitions).SingleAsync(a => a.Id == web.UserId);
+            var partitionId = user.Partitions.Single().PartitionId;
+            Assert.Contains(reader.Id, JArray.Parse(await Ok(await web.Phone(access).GetAsync($"/api/Mobile/Doors/{partitionId}"))).SelectMany(a => a["readers"]!).Select(a => (int)a["id"]!));
+            db.RemoveRange(user.Partitions);
+            db.Add(new UserPartitions { User = user, Partition = new Partition("Annex") { CustomerId = user.CustomerId } });
+            await db.SaveChangesAsync();
+            Assert.Empty(JArray.Parse(await Ok(await web.Phone(access).GetAsync($"/api/Mobile/Doors/{partitionId}"))));
         }
 
         [Fact]

@@ -1,9 +1,9 @@
 /*
  * Lists the doors the signed-in cardholder may open in one partition, grouped by site. The
  * caller's card is resolved first, then a reader query is built: every door-bearing reader for
- * master users, or readers reached through the user's enabled access groups otherwise. That query
- * runs twice, once to gather site ids for a name lookup and once to build reader templates, which
- * are then bucketed per site.
+ * master users of that partition, or readers reached through the user's enabled access groups
+ * otherwise. That query runs twice, once to gather site ids for a name lookup and once to build
+ * reader templates, which are then bucketed per site.
  */
 using System.Linq.Expressions;
 using Microsoft.AspNetCore.Authorization;
@@ -35,10 +35,10 @@ public partial class UserDoorsService : UserServiceBase
         if (card.User.IsMaster)
         {
             // Master users get every reader whose parent panel has at least one door and sits in
-            // the requested partition.
+            // the requested partition, when that partition is one of theirs.
             doorsInPartitionQuery = dbContext.Readers
                 .FilterSoftDeleted().Include(e => e.ParentPanel)
-                .Where(e => e.ParentPanel.Doors.Count > 0 && e.ParentPanel.PartitionId == partitionId);
+                .Where(e => e.ParentPanel.Doors.Count > 0 && e.ParentPanel.PartitionId == partitionId && card.User.Partitions.Select(x => x.PartitionId).Contains(e.ParentPanel.PartitionId));
         }
         else
         {

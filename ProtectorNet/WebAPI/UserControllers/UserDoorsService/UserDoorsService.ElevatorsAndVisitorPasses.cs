@@ -1,11 +1,11 @@
 /*
  * Three mobile endpoints share one pattern: open a database context, resolve the signed-in user's
  * card, and return Unauthorized when there is none. The elevator listing gives master users every
- * elevator. Other users get only the elevators reached through floors assigned to their enabled
- * access privilege groups, and the permitted floors are attached to each elevator in memory. The
- * visitor-pass listing splits one user's passes for a reader into active or inactive and pages
- * them. The pulse endpoint checks that remote unlock is allowed, finds the elevator, sends the
- * card over the panel link and then records both last-access timestamps.
+ * elevator in their partitions. Other users get only the elevators reached through floors
+ * assigned to their enabled access privilege groups, and the permitted floors are attached to each
+ * elevator in memory. The visitor-pass listing splits one user's passes for a reader into active
+ * or inactive and pages them. The pulse endpoint checks that remote unlock is allowed, finds the
+ * elevator, sends the card over the panel link and then records both last-access timestamps.
  */
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -55,6 +55,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
 					.Include(e => e.ParentPanel)
 					.ThenInclude(e => e.Site)
 					.ThenInclude(e => e.Partition)
+					.Where(e => card.User.Partitions.Select(x => x.PartitionId).Contains(e.ParentPanel.PartitionId))
 					.FilterSoftDeleted()
 					.Distinct().ToListAsync();
 			}

@@ -1,11 +1,11 @@
 /*
  * Returns the elevators in one partition that the signed-in cardholder may use, each shaped into
  * an ElevatorTemplate with its reader, site, partition and floors. The caller's card is loaded
- * first. A master user gets every elevator on a panel in the partition. Any other user gets only
- * elevators reached through floors granted by privilege groups that are not Disabled. Floors are
- * fetched in a separate query and attached to each elevator by matching ParentlId to the
- * elevator's Id. The mobile credential's visitor-access flag then sets one reader value shared by
- * every elevator.
+ * first. A master user gets every elevator on a panel in the partition, when it is one of their
+ * partitions. Any other user gets only elevators reached through floors granted by privilege
+ * groups that are not Disabled. Floors are fetched in a separate query and attached to each
+ * elevator by matching ParentlId to the elevator's Id. The mobile credential's visitor-access
+ * flag then sets one reader value shared by every elevator.
  */
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Html;
@@ -70,7 +70,8 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                     .FilterSoftDeleted()
                     .Distinct()
                     .Where(e => e.ParentPanel.Elevators.Count > 0
-                        && e.ParentPanel.PartitionId == partitionId)
+                        && e.ParentPanel.PartitionId == partitionId
+                        && card.User.Partitions.Select(x => x.PartitionId).Contains(e.ParentPanel.PartitionId))
                     .ToListAsync();
             }
             else
