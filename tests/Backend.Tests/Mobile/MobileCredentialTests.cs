@@ -12,6 +12,7 @@ using Newtonsoft.Json.Linq;
 using ProtectorNet.Auth.Abstract;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Config.Abstract;
+using ProtectorNet.Controllers.Gen1.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Stubs.PanelStandIn;
@@ -304,12 +305,42 @@ namespace Backend.Tests.Mobile
         }
 
         [Fact]
-        public async Task ThePhoneHasNoElevatorsInTheTrial()
+        public async Task ThePhoneHasNoElevatorsInTheTrialThenTheLiftFloorsItsEnabledGroupsGrant()
         {
             await using var web = await Web.Start();
             var (access, _) = await web.SignedInPhone();
 
             Assert.Empty(JArray.Parse(await Ok(await web.Phone(access).GetAsync("/api/Mobile/Elevators"))));
+            // Bob, no longer a master user, is granted the lobby of a lift with a reader through an enabled group: the phone
+            // lists that lift with that floor, in all and in its partition, and calls it; with the group disabled, none.
+            using var db = await web.Db();
+            var user = await db.Users.Include(a => a.Customer).SingleAsync(a => a.Id == web.UserId);
+            var partition = await db.Partitions.SingleAsync();
+            var site = new Site("Tower", "", TimeZoneInfo.Utc.StandardName) { Partition = partition, Customer = user.Customer };
+            var holidays = new HolidayUserGroup(1, "Holidays") { Partition = partition };
+            db.AddRange(site, holidays);
+            await db.SaveChangesAsync();
+            var model = await web.Factory.Services.GetRequiredService<IPanelModelManager>().FindPanelModel("POE-Elevator-64");
+            var panel = new ElevatorPanel(user.Customer, partition, model, site.Id, "Lifts", "", "0012F3000001", 0, 1) { Installed = true };
+            var lift = new Elevator(user.Customer, panel, "Lift A", "") { Reader = new Reader(user.Customer, panel, "Lift A reader", "", 1) };
+            var floor = new Floor
+            {
+                Name = "Lobby", FloorNumber = 1, ExpanderIndex = 1, RelayIndex = 1, Parent = lift, Customer = user.Customer,
+                FloorTimeZone = new FloorTimeZone("Card always") { Partition = partition }, HolidayTimeZoneGroup = new HolidayFloorGroup("Holidays") { Partition = partition },
+            };
+            var group = new AccessPrivilegeGroup { Name = "Lift users", Partition = partition, HolidayTimeZoneGroupId = holidays.Id };
+            db.AddRange(floor, new AccessPrivilegeGroupUsers { AccessPrivilegeGroup = group, User = user },
+                new APGFloorAssignment { AccessPrivilegeGroup = group, Floor = floor, UserTimeZone = new UserTimeZone("Office hours") { Partition = partition } });
+            user.IsMaster = false;
+            await db.SaveChangesAsync();
+            var listed = Assert.Single(JArray.Parse(await Ok(await web.Phone(access).GetAsync("/api/Mobile/Elevators"))));
+            Assert.Equal((lift.Id, floor.Id), ((int)listed["id"]!, (int)Assert.Single(listed["floors"]!)["floorId"]!));
+            Assert.Equal(lift.Id, (int)Assert.Single(JArray.Parse(await Ok(await web.Phone(access).GetAsync($"/api/Mobile/Elevators/{partition.Id}"))))["id"]!);
+            await Ok(await web.Phone(access).PostAsync($"/api/Mobile/Elevators/Pulse/{lift.Reader.Id}", null));
+            group.Disabled = true;
+            await db.SaveChangesAsync();
+            Assert.Empty(JArray.Parse(await Ok(await web.Phone(access).GetAsync("/api/Mobile/Elevators"))));
+            Assert.Empty(JArray.Parse(await Ok(await web.Phone(access).GetAsync($"/api/Mobile/Elevators/{partition.Id}"))));
         }
 
         [Fact]

@@ -105,7 +105,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                     .Where(e => !e.Disabled)
                     .FilterSoftDeleted()
                     .SelectMany(e => e.FloorsAssigned)
-                    .Select(e => e.Floor.Parent)
+                    .Join(db.Elevators, e => e.Floor.ParentlId, e => e.Id, (a, e) => e)
                     .Include(e => e.Reader)
                     .Include(e => e.ParentPanel)
                     .ThenInclude(e => e.Site)

@@ -140,7 +140,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                 .FilterSoftDeleted()
                 .SelectMany(e => e.FloorsAssigned)
                 .Select(e => e.Floor)
-                .Select(e => e.Parent)
+                .Join(db.Elevators, e => e.ParentlId, e => e.Id, (a, e) => e)
                 .Include(e => e.Reader)
                 .Include(e => e.ParentPanel)
                 .Where(e => e.Reader.DeletedOn == null && e.ReaderId == readerId && e.Reader.ParentPanel.DeletedOn == null)

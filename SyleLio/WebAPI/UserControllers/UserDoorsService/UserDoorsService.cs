@@ -186,7 +186,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                 // an elevator if at least one of its floors is granted.
                 baseQuery = await db.Cards.FilterSoftDeleted().Where(e => e.Id == card.Id).Select(e => e.User).FilterSoftDeleted().
                     SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).Where(e => !e.Disabled).FilterSoftDeleted().SelectMany(e => e.FloorsAssigned)
-                    .Select(e => e.Floor.Parent).Include(e => e.Reader).Include(e => e.ParentPanel).ThenInclude(e => e.Site).ThenInclude(e => e.Partition).FilterSoftDeleted().Where(e => e.ParentPanel.PartitionId == partitionId).Distinct().ToListAsync();
+                    .Join(db.Elevators, e => e.Floor.ParentlId, e => e.Id, (a, e) => e).Include(e => e.Reader).Include(e => e.ParentPanel).ThenInclude(e => e.Site).ThenInclude(e => e.Partition).FilterSoftDeleted().Where(e => e.ParentPanel.PartitionId == partitionId).Distinct().ToListAsync();
             }
 
             foreach (var item in baseQuery)
@@ -242,7 +242,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
 
                 baseQuery = await db.Cards.FilterSoftDeleted().Where(e => e.Id == card.Id).Select(e => e.User).FilterSoftDeleted().
                     SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).Where(e => !e.Disabled).FilterSoftDeleted().SelectMany(e => e.FloorsAssigned)
-                    .Select(e => e.Floor.Parent).Include(e => e.Reader).Include(e => e.ParentPanel).ThenInclude(e => e.Site).ThenInclude(e => e.Partition).FilterSoftDeleted().Distinct().ToListAsync();
+                    .Join(db.Elevators, e => e.Floor.ParentlId, e => e.Id, (a, e) => e).Include(e => e.Reader).Include(e => e.ParentPanel).ThenInclude(e => e.Site).ThenInclude(e => e.Partition).FilterSoftDeleted().Distinct().ToListAsync();
             }
 
             foreach (var item in baseQuery)
@@ -542,7 +542,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                 return await db.Users.Where(e => e.Id == card.UserId)
                 .SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).Where(e => !e.Disabled)
                 .FilterSoftDeleted().SelectMany(e => e.ReadersAssigned)
-                .Select(e => e.Reader).Include(e => e.ParentPanel).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == readerId && e.ParentPanel.DeletedOn == null);
+                .Join(db.Readers, e => e.ReaderId, e => e.Id, (a, e) => e).Include(e => e.ParentPanel).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == readerId && e.ParentPanel.DeletedOn == null);
             }
         }
 
@@ -569,7 +569,7 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
                 return await db.Users.Where(e => e.Id == card.UserId)
                 .SelectMany(e => e.AccessPrivillegeGroups).Select(e => e.AccessPrivilegeGroup).Where(e => !e.Disabled)
                 .FilterSoftDeleted().SelectMany(e => e.FloorsAssigned).
-                Select(e => e.Floor).Select(e => e.Parent)
+                Select(e => e.Floor).Join(db.Elevators, e => e.ParentlId, e => e.Id, (a, e) => e)
                 .Include(e => e.Reader).ThenInclude(e => e.ParentPanel).Include(e => e.ParentPanel)
                 .FirstOrDefaultAsync(e => e.Reader.DeletedOn == null && e.ReaderId == readerId && e.Reader.ParentPanel.DeletedOn == null);
             }
