@@ -199,6 +199,14 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
         public async Task<ActionResult<GenericCreateResponse>> Create([FromBody] Db.AccessPrivilegeGroup request)
         {
             var db = await GetDb();
+            var session = await GetAdminSession();
+            var partition = await db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
+                .FilterPartitionByPermission(session, Db.Permissions.Add_Access_Privilege_Groups).FirstOrDefaultAsync(a => a.Id == request.PartitionId);
+            if (partition == null)
+            {
+                return ReturnNotFoundError("PartitionId", request.PartitionId);
+            }
+            request.Partition = partition;
 
             db.AccessPrivilegeGroups.Add(request);
             _adminActivityFactory.Create<AccessPrivilegeGroup>(db, request, request.Id, ActivityType.Added);
