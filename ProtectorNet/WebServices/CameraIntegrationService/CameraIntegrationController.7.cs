@@ -76,9 +76,9 @@ namespace ProtectorNet.WebServices.CameraIntegrationService
             using var DbContext = await GetDb();
             var SessionContext = await GetAdminSession();
 
-            IQueryable<CameraIntegrator> q = DbContext.CameraIntegrators;
-            // Any other flag value leaves the query unfiltered, so integrators from all partitions
-            // are returned.
+            IQueryable<CameraIntegrator> q = DbContext.CameraIntegrators.FilterActorByPermission(SessionContext, Permissions.View_Camera_Systems);
+            // Any other flag value leaves the partition unfiltered, so the integrators the admin
+            // may view in all partitions are returned.
             if (request.includePartition == PartitionIncludeFlag.IncludeSpecifiedPartition)
             {
                 q = q.Where(a => a.PartitionId == partitionId);
