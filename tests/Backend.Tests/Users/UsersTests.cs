@@ -1,10 +1,13 @@
 using System.Net;
+using System.Security.Claims;
 using System.Text;
+using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Storage;
@@ -150,6 +153,26 @@ namespace Backend.Tests.Users
             }
             var badge = await web.Client.PutAsync($"/api/Users/{id}", Json(JObject.Parse("{\"Properties\":[{\"Name\":\"Custom_Badge\",\"Value\":\"ab\"}]}")));
             Assert.Contains("Custom field, 'Badge', must contain ^[0-9]{4}$.", await badge.Content.ReadAsStringAsync());
+            // An administrator who may manage the users' reader actions of the partition, and not edit its users, sends a reader
+            // action by its lowercase name, as the rest of the update reads it.
+            int operatorId;
+            using (var db = await web.Db())
+            {
+                var operatorAdmin = new Administrator("Otto", "Operator", "operator", "operator@example.com", false) { Customer = await db.Customers.SingleAsync() };
+                db.Add(operatorAdmin);
+                await db.SaveChangesAsync();
+                operatorId = operatorAdmin.Id;
+            }
+            web.Factory.Services.GetRequiredService<IPrivilegeCache>().AddOrUpdatePrivileges(Guid.Empty, operatorId, false, [],
+                [Privilege.PartitionAllow(Permissions.Manage_Users_Actions, (Administrator)null!, web.PartitionId)]);
+            using var operatorClient = web.Factory.CreateClient();
+            operatorClient.DefaultRequestHeaders.Add("Cookie", SignedInWebServer.CookieOf(web.Factory, new ClaimsIdentity(
+            [
+                new Claim(ClaimTypes.Name, "operator"), new Claim(ClaimTypes.Role, "regular"), new Claim("TenantId", Guid.Empty.ToString()),
+                new Claim("AdministratorId", operatorId.ToString()), new Claim("CustomerId", "1"), new Claim("Language", "en-US"),
+            ], CookieAuthenticationDefaults.AuthenticationScheme)));
+            var action = await operatorClient.PutAsync($"/api/Users/{id}", Json(JObject.Parse("{\"Properties\":[{\"Name\":\"rpa_1\",\"Value\":\"\"}]}")));
+            Assert.True(action.StatusCode == HttpStatusCode.OK, await action.Content.ReadAsStringAsync());
         }
 
         [Fact]

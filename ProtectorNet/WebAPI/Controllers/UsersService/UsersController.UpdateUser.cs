@@ -50,9 +50,9 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 || x.Name.ToLower() == nameof(Db.User.Disabled).ToLower()
                 || x.Name.ToLower() == nameof(Db.User.UserSource).ToLower()
                 || x.Name.ToLower() == nameof(Card.CardNumber).ToLower());
-            // This prefix test is case-sensitive: only names starting with exactly "RPA_" raise
+            // Names starting with "rpa_" in any case, as the reader actions below take them, raise
             // the required permission from Edit_Users to Manage_Users_Actions for the lookup below.
-            var isEdittingPanelAccess = request.Properties.Any(x => x.Name.StartsWith("RPA_"));
+            var isEdittingPanelAccess = request.Properties.Any(x => x.Name.ToLower().StartsWith("rpa_"));
             var requiredPermission = Permissions.Edit_Users;
 
             if (isEdittingPanelAccess)
