@@ -57,6 +57,8 @@ namespace Backend.Tests.Visitors
                 return web;
             }
 
+            public HttpClient Browser() => SignInWebTests.Browser(_server);
+
             public ITaskManager Tasks => _server.Factory.Services.GetRequiredService<ITaskManager>();
 
             public async Task<MainDatabaseContext> Db() =>
@@ -141,6 +143,34 @@ namespace Backend.Tests.Visitors
             Assert.True(planned.StatusCode == HttpStatusCode.OK, await planned.Content.ReadAsStringAsync());
             using var db = await web.Db();
             Assert.Equal(ProtectorNet.CommonActors.CredentialType.MobileCredential, (await db.Cards.SingleAsync(c => c.UserId == web.Users["Alice"])).CredentialType);
+        }
+
+        [Fact]
+        public async Task ATemporaryUserIsAddedOnlyToAPartitionTheAdministratorMayAddUsersTo()
+        {
+            await using var web = await Web.Start();
+            var visitor = new { FirstName = "Carl", LastName = "Example", Email = "carl@example.com", IsTemporary = true, web.PartitionId };
+
+            // An administrator who may manage the partition's users' credentials but not add users is refused.
+            var group = await web.Client.PostAsJsonAsync("/api/SecurityGroups", new { Name = "Front desk", Members = Array.Empty<int>(), Privileges = new { } });
+            var groupId = (int)JObject.Parse(await group.Content.ReadAsStringAsync())["id"]!;
+            Assert.Equal(HttpStatusCode.OK, (await web.Client.PutAsJsonAsync($"/api/SecurityGroups/{groupId}/Privileges", new
+            {
+                Privileges = new Dictionary<string, Dictionary<int, object>>
+                {
+                    ["View_Users"] = new() { [web.PartitionId] = new { Mode = "All" } },
+                    ["Manage_Users_Credentials"] = new() { [web.PartitionId] = new { Mode = "All" } },
+                },
+            })).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await web.Client.PostAsJsonAsync("/api/Administrators", new { FirstName = "Dan", LastName = "Ray", Username = "danray", EmailAddress = "dan@example.com", Password = "Secret#2025", PasswordConfirmation = "Secret#2025", AuthenticationMethod = "Local", Language = "en-US", SecurityGroups = new[] { groupId }, Privileges = new { } })).StatusCode);
+            using var dan = web.Browser();
+            Assert.Equal(HttpStatusCode.OK, (await SignInWebTests.SignIn(dan, "danray", "Secret#2025")).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await dan.PostAsJsonAsync("/api/Visits/createTempUser", visitor)).StatusCode);
+
+            var added = await web.Client.PostAsJsonAsync("/api/Visits/createTempUser", visitor);
+            Assert.True(added.StatusCode == HttpStatusCode.OK, await added.Content.ReadAsStringAsync());
+            using var db = await web.Db();
+            Assert.Equal(1, await db.Users.CountAsync(u => u.Email == "carl@example.com"));
         }
 
         [Fact]

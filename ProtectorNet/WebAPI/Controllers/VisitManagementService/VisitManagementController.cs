@@ -1332,6 +1332,11 @@ namespace ProtectorNet.WebAPI.Controllers.VisitManagementService
             if (!ValidateModelState(out invalidModel)) return invalidModel!;
 
             var session = await GetAdminSession();
+            if (!session.HasPermission(request.PartitionId, Permissions.Add_Users))
+            {
+                return Forbid();
+            }
+
             using var db = await GetDb();
 
             var result = await _userMgr.CreateUser(db, new AddUser
