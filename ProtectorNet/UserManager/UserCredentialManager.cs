@@ -51,6 +51,7 @@ namespace ProtectorNet.UserManager
         private readonly ITempUserManager _tempUserManager;
         private readonly IPrivilegeCache _privilegeCache;
         private readonly AuthOptions _authOptions;
+        private readonly WebServerOptions _webServerOptions;
         private readonly HCCustomSession _session;
         private readonly HttpRequest _httpRequest;
         private readonly string _webAddress;
@@ -67,13 +68,15 @@ namespace ProtectorNet.UserManager
             IEmailConfigManager emailConfigManager,
             IPrivilegeCache privilegeCache,
             IMobileCredentialHelper mobileCredentialHelper,
-            AuthOptions authenticationOptions
+            AuthOptions authenticationOptions,
+            WebServerOptions webServerOptions
         )
         {
             _serviceScopeFactory = serviceScopeFactory;
             _databaseOperations = databaseOperations;
             _timeProvider = timeProvider;
             _authOptions = authenticationOptions;
+            _webServerOptions = webServerOptions;
             _pathLocator = pathLocator;
             _dbOperations = dbOperations;
             _adminActivityFactory = adminActivityFactory;
@@ -177,8 +180,7 @@ namespace ProtectorNet.UserManager
 
             if (credentialType == CredentialType.MobileCredential)
             {
-                var header = _httpRequest.GetTypedHeaders();
-                var webAddr = header.Referer?.ToString();
+                var webAddr = $"{_httpRequest.Scheme}://{customer.ServerAddress}:{_webServerOptions.Port}{_httpRequest.PathBase}/";
 
                 return await _mobileHelper.EnrollMobileCredentialAsync(db, _session, user, webAddr, name, false, pinNum, sendEnrollmentEmail);
             }

@@ -35,14 +35,13 @@ public class VisitEmailManager : IEmailManager
 	private readonly string _webAddress;
 
 	public VisitEmailManager(IPrivilegeCache privilegeCache, IEmailConfigManager emailConfigManager, IEmailTemplateManager emailTemplateManager,
-		IServiceScopeFactory serviceScopeFactory, IHttpContextAccessor httpContextAccessor)
+		IServiceScopeFactory serviceScopeFactory, IHttpContextAccessor httpContextAccessor, WebServerOptions webServerOptions)
 	{
 		_emailConfigManager = emailConfigManager;
 		_serviceScopeFactory = serviceScopeFactory;
 		_emailTemplateManager = emailTemplateManager;
 		HttpContext context = httpContextAccessor.HttpContext;
-		RequestHeaders headers = context?.Request.GetTypedHeaders();
-		_webAddress = headers?.Referer?.ToString();
+		_webAddress = context is null ? "" : $"{context.Request.Scheme}://{{0}}:{webServerOptions.Port}{context.Request.PathBase}/";
 		if (context?.User?.Identity != null
 				&& context.User.Identity.IsAuthenticated
 				&& (context?.User.Identity.AuthenticationType == "Cookies"
@@ -91,7 +90,7 @@ public class VisitEmailManager : IEmailManager
 			using MainDatabaseContext db = await dbLocator.LocateDatabase(tenantId);
 			customer = await db.Customers.SingleOrDefaultAsync();
 		}
-		string webAddress = customer?.WebAddress ?? _webAddress;
+		string webAddress = customer?.WebAddress ?? string.Format(_webAddress, customer?.ServerAddress);
 		string link;
 		switch (attendee.Visit.CredentialType)
 		{
@@ -206,7 +205,7 @@ public class VisitEmailManager : IEmailManager
 			using MainDatabaseContext db = await dbLocator.LocateDatabase(tenantId);
 			customer = await db.Customers.Where(e => e.Id == _session.CustomerId).SingleOrDefaultAsync();
 		}
-		string webAddress = customer?.WebAddress ?? _webAddress;
+		string webAddress = customer?.WebAddress ?? string.Format(_webAddress, customer?.ServerAddress);
 		string link = webAddress + "#visitManagement/edit/" + visit.Id.ToString();
 
 		List<Tuple<string, string>> variables =

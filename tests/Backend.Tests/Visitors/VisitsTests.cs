@@ -98,6 +98,8 @@ namespace Backend.Tests.Visitors
         public async Task AVisitInvitesItsAttendeesOneChecksInAndTheOtherIsCancelled()
         {
             await using var web = await Web.Start();
+            // The customer has no web address: the links go to its server address, not to the page the request names.
+            web.Client.DefaultRequestHeaders.Referrer = new Uri("http://elsewhere.example/");
 
             var id = await web.Planned(DateTime.UtcNow.AddMinutes(30), "Alice", "Bob");
 
@@ -108,6 +110,7 @@ namespace Backend.Tests.Visitors
             string key;
             using (var db = await web.Db())
                 key = (await db.VisitAttendees.SingleAsync(a => a.VisitId == id && a.UserId == web.Users["Alice"])).CheckInKey!;
+            Assert.Contains("http://127.0.0.1:11001/#visitorAccess/checkin/" + key, MimeKit.MimeMessage.Load(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(invitation))).HtmlBody);
 
             var checkIn = await web.Client.PostAsJsonAsync("/api/Visits/checkin", new { CheckInKey = key });
             Assert.True(checkIn.IsSuccessStatusCode, await checkIn.Content.ReadAsStringAsync());
