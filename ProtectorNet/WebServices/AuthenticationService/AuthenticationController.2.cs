@@ -599,7 +599,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
                 return await ReturnValidationError(request, new ValidationResult(Validation.AdminNotFound, new string[] { nameof(request.Username) }));
             }
 
-            var resetRequest = await db.PasswordResetRequests.Where(a => a.Username.ToLower() == request.Username.ToLower() && a.IsValid && a.ConfirmedOn == null).FirstOrDefaultAsync();
+            var resetRequest = await db.PasswordResetRequests.Where(a => a.Username.ToLower() == request.Username.ToLower() && a.IsValid && a.ConfirmedOn == null && a.RequestedOn > _timeProvider.UtcNow().AddHours(-PasswordResetRequest.HoursBeforeInvalid)).FirstOrDefaultAsync();
 
             if (resetRequest == null) // no valid request found to fulfill
             {

@@ -478,7 +478,7 @@ namespace ProtectorNet.WebServices.AuthenticationService
 				return await ReturnValidationError(request, new ValidationResult(Validation.AdminNotFound, new string[] { "Username" }));
 
 			var resetRequest = await db.PasswordResetRequests
-				.Where(a => a.Username.ToLower() == request.Username.ToLower() && a.IsValid && a.ConfirmedOn == null).FirstOrDefaultAsync();
+				.Where(a => a.Username.ToLower() == request.Username.ToLower() && a.IsValid && a.ConfirmedOn == null && a.RequestedOn > _timeProvider.UtcNow().AddHours(-PasswordResetRequest.HoursBeforeInvalid)).FirstOrDefaultAsync();
 			
 			
 			if (resetRequest == null)

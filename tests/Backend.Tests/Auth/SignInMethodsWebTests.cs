@@ -92,9 +92,17 @@ namespace Backend.Tests.Auth
 
             // The code the e-mail's link carries, as the server keeps it.
             using var db = await server.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
-            var code = RijndaelEncrypter.Decrypt((await db.PasswordResetRequests.SingleAsync()).ConfirmationCode);
+            var sent = await db.PasswordResetRequests.SingleAsync();
+            var code = RijndaelEncrypter.Decrypt(sent.ConfirmationCode);
             var reset = new { Username = "annlee", ConfirmationCode = "WRONG", Password = "Better#2025", PasswordConfirmation = "Better#2025" };
             Assert.Equal(HttpStatusCode.BadRequest, (await browser.PostAsJsonAsync("/api/ResetPassword/Confirm", reset)).StatusCode);
+            // Its code is refused once the request is older than PasswordResetRequest.HoursBeforeInvalid.
+            var requestedOn = sent.RequestedOn;
+            sent.RequestedOn = requestedOn.AddHours(-ProtectorNet.Db.PasswordResetRequest.HoursBeforeInvalid - 1);
+            await db.SaveChangesAsync();
+            Assert.Equal(HttpStatusCode.BadRequest, (await browser.PostAsJsonAsync("/api/ResetPassword/Confirm", reset with { ConfirmationCode = code })).StatusCode);
+            sent.RequestedOn = requestedOn;
+            await db.SaveChangesAsync();
             Assert.Equal(HttpStatusCode.OK, (await browser.PostAsJsonAsync("/api/ResetPassword/Confirm", reset with { ConfirmationCode = code })).StatusCode);
 
             Assert.Equal(HttpStatusCode.Unauthorized, (await SignInWebTests.SignIn(browser, "annlee", "Secret#2024")).StatusCode);
