@@ -126,7 +126,7 @@ namespace ProtectorNet.CameraIntegration.DWSpectrumV1
             var sitesData = await GetCameras(integrator, maxAttemptsOnFailed, delayBetweenFailed);
             
             var results = new List<DWSpectrumCamera>();
-            foreach (CameraResponse camera in sitesData)
+            foreach (CameraResponse camera in sitesData ?? Enumerable.Empty<CameraResponse>())
             {
                 string cameraType = "Camera";
                 List<string> presetList = new List<string>();
