@@ -1,11 +1,14 @@
 using System.Net;
 using System.Text;
+using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.Auth.Abstract;
 using ProtectorNet.Db;
 using ProtectorNet.Db.VMS;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Storage.Snapshots;
+using ProtectorNet.WebAPI;
 using Backend.Tests.Status;
 
 namespace Backend.Tests.Storage
@@ -50,6 +53,19 @@ namespace Backend.Tests.Storage
             Assert.Null(await storage.ReadAsync(Guid.Empty, keys[0]));
             Assert.Null(await storage.ReadAsync(Guid.Empty, keys[1]));
             Assert.NotNull(await storage.ReadAsync(Guid.Empty, keys[2]));
+            // An administrator who may only view the camera systems purges none.
+            var partition = new Partition("Main") { Customer = customer };
+            var viewer = new Administrator("Vic", "Viewer", "viewer", "viewer@example.com", false) { Customer = customer, Language = "en-US" };
+            db.AddRange(partition, viewer);
+            await db.SaveChangesAsync();
+            db.Add(Privilege.PartitionAllow(Permissions.View_Camera_Systems, viewer, partition.Id));
+            await db.SaveChangesAsync();
+            using var scope = services.CreateScope();
+            using var asViewer = web.Factory.CreateClient();
+            asViewer.DefaultRequestHeaders.Add("Cookie", web.CookieOf(await new DefaultHttpContext { RequestServices = scope.ServiceProvider }
+                .BuildAdminSession(db, scope.ServiceProvider.GetRequiredService<IPrivilegeCache>(), Guid.Empty, viewer)));
+            Assert.Equal(HttpStatusCode.Forbidden, (await asViewer.DeleteAsync("/api/Snapshots")).StatusCode);
+            Assert.Equal([snapshots[2].Id], await db.CameraSnapshots.Select(e => e.Id).ToListAsync());
             await storage.DeleteAsync(Guid.Empty, keys[2]);
         }
     }

@@ -243,7 +243,7 @@ public class CameraSnapshotService : SydeRo
     /// </summary>
     /// <returns>The number of snapshot rows removed.</returns>
     [HttpDelete("/api/Snapshots")]
-    [RequiresAccessToAnyPartition(Permissions.View_Camera_Systems)]
+    [RequiresAccessToAnyPartition(Permissions.Delete_Camera_Systems)]
     [ProducesResponseType(200)]
     public async Task<ActionResult<GenericUpdateResponse>> PurgeSnapshots([FromQuery] int? cameraId, [FromQuery] int? intercomId,
         [FromQuery] DateTime? olderThan)
