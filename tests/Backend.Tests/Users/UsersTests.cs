@@ -2,6 +2,7 @@ using System.Net;
 using System.Security.Claims;
 using System.Text;
 using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
@@ -12,6 +13,7 @@ using ProtectorNet.Db;
 using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Storage;
 using ProtectorNet.PanelChangeTracker;
+using ProtectorNet.WebAPI;
 using Backend.Tests.Status;
 
 namespace Backend.Tests.Users
@@ -281,6 +283,21 @@ namespace Backend.Tests.Users
             await using var web = await Web.Start();
             var image = Json(new JObject { ["Name"] = "Logo", ["PartitionId"] = web.PartitionId,
                 ["Src"] = "data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==" });
+
+            // An administrator who may only view the images adds none.
+            using var asViewer = web.Factory.CreateClient();
+            using (var db = await web.Db())
+            {
+                var viewer = new Administrator("Vic", "Viewer", "viewer", "viewer@example.com", false) { CustomerId = (await db.Partitions.SingleAsync(e => e.Id == web.PartitionId)).CustomerId, Language = "en-US" };
+                db.Add(viewer);
+                await db.SaveChangesAsync();
+                db.Add(Privilege.PartitionAllow(Permissions.View_TemplateImages, viewer, web.PartitionId));
+                await db.SaveChangesAsync();
+                using var scope = web.Factory.Services.CreateScope();
+                asViewer.DefaultRequestHeaders.Add("Cookie", SignedInWebServer.CookieOf(web.Factory, await new DefaultHttpContext { RequestServices = scope.ServiceProvider }
+                    .BuildAdminSession(db, scope.ServiceProvider.GetRequiredService<IPrivilegeCache>(), Guid.Empty, viewer)));
+            }
+            Assert.Equal(HttpStatusCode.NotFound, (await asViewer.PostAsync("/api/PBImages", image)).StatusCode);
 
             var added = JObject.Parse(await (await web.Client.PostAsync("/api/PBImages", image)).Content.ReadAsStringAsync());
             var again = JObject.Parse(await (await web.Client.PostAsync("/api/PBImages", image)).Content.ReadAsStringAsync());

@@ -707,7 +707,7 @@ namespace ProtectorNet.WebAPI.Controllers.PhotoBadgeService
                 var partition = await db.Partitions
                     .BindCustomer(session.CustomerId)
                     .FilterSoftDeleted()
-                    .FilterPartitionByPermission(session, Permissions.View_TemplateImages)
+                    .FilterPartitionByPermission(session, Permissions.Add_CardTemplates)
                     .Where(e => e.Id == request.PartitionId)
                     .FirstOrDefaultAsync();
                 if (partition == null) return ReturnNotFoundError(nameof(request.PartitionId), request.PartitionId);
