@@ -50,6 +50,7 @@ namespace App.SystemManager.Controllers
     }
 
     [HttpPut("/api/Settings")]
+    [Authorize(Roles = "SystemAdmin")]
     public async Task<IActionResult> UpdateSettings([FromBody] UpdateSettingsRequest request)
     {
       int changes = 0;

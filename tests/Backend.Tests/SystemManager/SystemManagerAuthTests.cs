@@ -28,7 +28,7 @@ namespace Backend.Tests.SystemManager
 
         /// <summary>
         /// A second administrator, added by the system administrator, signs in; without the
-        /// SystemAdmin role it may not list the administrators.
+        /// SystemAdmin role it may not list the administrators nor change the settings (host name, time).
         /// </summary>
         [Fact]
         public async Task AddedAdministratorSignsInWithoutSystemAdminRights()
@@ -50,6 +50,7 @@ namespace Backend.Tests.SystemManager
 
             using var operatorClient = await host.SignedIn("operator", "operator-pw");
             Assert.Equal(HttpStatusCode.Forbidden, (await operatorClient.GetAsync("/api/Administrators")).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await operatorClient.PutAsJsonAsync("/api/Settings", new { Hostname = "appliance-3", NTPEnabled = true })).StatusCode);
         }
     }
 }
