@@ -222,6 +222,9 @@ namespace ProtectorNet.WebServices.DataMigratorService
             while (bytesRead > 0)
             {
                 result.AddRange(buffer.Take(bytesRead));
+                //250 MB
+                if (result.Count > 250000000)
+                    throw new Exception(string.Format(Validation.FileSizeExceeded, 250));
                 bytesRead = dataReader.Read(buffer, 0, buffer.Length);
             }
             return result.ToArray();

@@ -1,3 +1,4 @@
+using System.IO.Compression;
 using System.Net;
 using System.Net.Http.Headers;
 using Microsoft.EntityFrameworkCore;
@@ -94,6 +95,26 @@ namespace Backend.Tests.DataMigrator
             Assert.Equal(timeZones, imported.TimeZones);
             Assert.Equal(users, imported.Users);
             Assert.Equal(new[] { "Back door", "Front door" }, doors);
+        }
+
+        /// <summary>A small archive whose data.yaml unpacks to more than the 250 MB that is read of it is refused as too large.</summary>
+        [Fact]
+        public async Task AnArchiveThatUnpacksPastTheLimitIsRefusedAsTooLarge()
+        {
+            await using var web = new SignedInWebServer();
+            using var client = Client(web);
+            await Backend.Tests.Auth.SignInWebTests.FirstRun(client);
+            using var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            using (var entry = archive.CreateEntry("data.yaml").Open())
+            {
+                var blankLines = System.Text.Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat(new string(' ', 999) + "\n", 1000)));
+                for (var i = 0; i < 260; i++)
+                    entry.Write(blankLines);
+            }
+            var summary = await client.PostAsync("/api/DataMigrator/Summarize", Upload(zip.ToArray()));
+            Assert.Equal(HttpStatusCode.BadRequest, summary.StatusCode);
+            Assert.Contains("File Size exceeded", await summary.Content.ReadAsStringAsync());
         }
     }
 }
