@@ -283,6 +283,10 @@ public class DataMigratorController : SydeRo
                 while (n > 0)
                 {
                     list.AddRange(buffer.Take(n));
+                    if (list.Count > 250000000) //250 megabytes
+                    {
+                        throw new Exception(string.Format(Validation.FileSizeExceeded, 250));
+                    }
                     n = unzippedStream.Read(buffer, 0, buffer.Length);
                 }
 
