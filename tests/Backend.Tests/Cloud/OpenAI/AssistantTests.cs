@@ -1,5 +1,8 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Security.Claims;
+using Microsoft.AspNetCore.Http.Connections;
+using Microsoft.AspNetCore.SignalR.Client;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
@@ -148,6 +151,36 @@ namespace Backend.Tests.Cloud.OpenAI
             // A new conversation makes a new key: the old one no longer signs in.
             keys.TryAddOpenAISigningKey(Guid.Empty, 1);
             Assert.Equal(HttpStatusCode.Unauthorized, await Doors(key));
+        }
+
+        [Fact]
+        public async Task AnAssistantReplyReachesOnlyTheAdministratorItIsFor()
+        {
+            await using var web = new SignedInWebServer();
+            var factory = web.Factory.WithWebHostBuilder(b => b.ConfigureTestServices(s => s.AddSingleton<IVendorFeatures>(new AssistantVendorFeatures())));
+            // Administrator 2 of the same tenant, in a browser of their own.
+            var other = SignedInWebServer.SysAdmin();
+            other.RemoveClaim(other.FindFirst(ClaimTypes.Name)!);
+            other.RemoveClaim(other.FindFirst("AdministratorId")!);
+            other.AddClaims([new Claim(ClaimTypes.Name, "other"), new Claim("AdministratorId", "2")]);
+            await using var hub = new HubConnectionBuilder()
+                .WithUrl(new Uri(factory.Server.BaseAddress, "rt/notificationHub"), options =>
+                {
+                    options.Transports = HttpTransportType.LongPolling;
+                    options.HttpMessageHandlerFactory = _ => factory.Server.CreateHandler();
+                    options.Headers["Cookie"] = SignedInWebServer.CookieOf(factory, other);
+                })
+                .Build();
+            var received = new List<string>();
+            var own = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            hub.On<JsonObject>("openai", e => { received.Add(e["streamResponse"]!.ToString()); if ((int)e["administratorId"]! == 2) own.TrySetResult(); });
+            await hub.StartAsync();
+
+            var handler = factory.Services.GetServices<IObsidianFeature>().OfType<OpenAIHandler>().Single();
+            await handler.ProcessOpenAIResponse(Guid.Empty, 1, new OpenAIStreamResponse { Message = "For administrator 1", MessageType = "Message", ResponseId = "r1" });
+            await handler.ProcessOpenAIResponse(Guid.Empty, 2, new OpenAIStreamResponse { Message = "For administrator 2", MessageType = "Message", ResponseId = "r2" });
+            await own.Task.WaitAsync(TimeSpan.FromSeconds(60));
+            Assert.Equal(new[] { "For administrator 2" }, received);
         }
     }
 }
