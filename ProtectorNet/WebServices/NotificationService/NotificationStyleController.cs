@@ -192,12 +192,13 @@ namespace ProtectorNet.WebServices.NotificationService
             using var db = await GetDb();
             var session = await GetAdminSession();
             // Reading a style needs only PartitionRead on its partition; the style is reached
-            // through its partition, so styles of soft-deleted partitions are not found.
+            // through its partition, so styles of soft-deleted partitions are not found. Another
+            // administrator's style is found only by a system administrator, as on update.
             var style = await db.Partitions
                 .FilterSoftDeleted()
                 .FilterPartitionByPermission(session, Permissions.View_Notification_Settings)
                 .SelectMany(e => e.NotificationStyles)
-                .FirstOrDefaultAsync(e => e.Id == id);
+                .FirstOrDefaultAsync(e => e.Id == id && (e.AdministratorId == null || e.AdministratorId == session.AdministratorId || session.IsSysAdmin));
 
             if (style is null) return new NotFoundObjectResult(id);
             return new OkObjectResult(new GenericFindResponse<NotificationStyle>(style));

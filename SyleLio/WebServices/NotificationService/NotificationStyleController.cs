@@ -138,12 +138,13 @@ namespace ProtectorNet.WebServices.NotificationService
             var session = await GetAdminSession();
 
             // The style is only reachable through a partition the session can view, so a style in
-            // a soft-deleted or unpermitted partition returns 404.
+            // a soft-deleted or unpermitted partition returns 404, as does another administrator's
+            // style unless the session is a system administrator.
             var style = await db.Partitions
                 .FilterSoftDeleted()
                 .FilterPartitionByPermission(session, Permissions.ViewGlobalRule | Permissions.ViewAdminRule)
                 .SelectMany(e => e.NotificationStyles)
-                .FirstOrDefaultAsync(e => e.Id == id);
+                .FirstOrDefaultAsync(e => e.Id == id && (e.AdministratorId == null || e.AdministratorId == session.AdministratorId || session.IsSysAdmin));
 
             if (style is null)
                 return new NotFoundObjectResult(id);
