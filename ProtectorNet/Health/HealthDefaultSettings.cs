@@ -23,9 +23,10 @@ namespace ProtectorNet.Health
         /// WarningValue, CriticalValue or a frequency keep whatever HealthSettings assigns by
         /// default. In the ThumbprintManagerHealth entry the critical value (20) sits below the
         /// warning value (30). That is the reverse of the other entries, where critical is the
-        /// higher number, such as 75 and 90 for DatabaseSize.
+        /// higher number, such as 75 and 90 for DatabaseSize. Each read builds new instances, so a
+        /// change made to them for one tenant reaches no other.
         /// </summary>
-        public static List<HealthSettings> Defaults = new List<HealthSettings>()
+        public static List<HealthSettings> Defaults => new List<HealthSettings>()
         {
             new HealthSettings()
             {

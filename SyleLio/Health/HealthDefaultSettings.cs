@@ -59,10 +59,10 @@ namespace ProtectorNet.Health
         /// <summary>
         /// One entry per check type, written for a tenant only when that type has no saved row.
         /// Frequencies are in hours, for example TimeSpan.FromDays(7).TotalHours gives 168. Values
-        /// are percentages. These are shared instances, so any change made to them affects every
-        /// tenant loaded after it.
+        /// are percentages. Each read builds new instances, so a change made to them for one
+        /// tenant reaches no other.
         /// </summary>
-        public static List<HealthSettings> Defaults = new List<HealthSettings>
+        public static List<HealthSettings> Defaults => new List<HealthSettings>
         {
             new HealthSettings
             {

@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
@@ -99,6 +100,64 @@ namespace Backend.Tests.Status
                 await conn.OpenAsync();
                 await using var drop = new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{name}\" WITH (FORCE)", conn);
                 await drop.ExecuteNonQueryAsync();
+            }
+        }
+
+        /// <summary>
+        /// Two tenants without saved rows, loaded one after another as the web server's start loads them, each keep the
+        /// database-size threshold their own customer gives.
+        /// </summary>
+        [Fact]
+        public async Task EachTenantLoadedKeepsTheDefaultsOfItsOwnCustomer()
+        {
+            var name = "backend_test_" + Guid.NewGuid().ToString("N")[..12];
+            var tenants = new[] { (Id: Guid.NewGuid(), Percent: 60), (Id: Guid.NewGuid(), Percent: 70) };
+            var file = Path.Combine(Path.GetTempPath(), name + ".json");
+            File.WriteAllText(file, JsonSerializer.Serialize(tenants.Select(t => new { t.Id, Name = $"t{t.Percent}", Enabled = true, EndPoints = new[] { $"t{t.Percent}" },
+                ConnectionString = new NpgsqlConnectionStringBuilder(Server) { Database = $"{name}_{t.Percent}" }.ToString() })));
+            var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["MultiTenantMode"] = "true", ["TenantsFile"] = file }).Build();
+            try
+            {
+                using var sp = new ServiceCollection()
+                    .AddLogging()
+                    .AddSingleton<IConfiguration>(config)
+                    .AddSingleton(new WebServerOptions { DatabaseProvider = DatabaseProviderType.Postgre })
+                    .AddSingleton(new SystemManagerOptions())
+                    .AddSingleton<IPanelChangeTracker, NoPanelChanges>()
+                    .AddSingleton<IMultiTenantConfigurationManager, MultiTenantConfigurationManager>()
+                    .Configure<SSPMultiTenantSettings>(config)
+                    .AddMultiTenantDatabase()
+                    .AddPostgresDatabaseOperations()
+                    .AddSingleton<IHealthSettingsManager, HealthSettingsManager>()
+                    .BuildServiceProvider();
+                foreach (var t in tenants)
+                {
+                    await sp.GetRequiredService<IDatabaseMigrator>().PerformMigration(t.Id);
+                    using var db = await sp.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(t.Id);
+                    db.Customers.Add(new ProtectorNet.Db.Customer { Name = "Customer", ServerAddress = "127.0.0.1", DatabaseNotifyPercent = t.Percent });
+                    await db.SaveChangesAsync();
+                }
+                var settings = sp.GetRequiredService<IHealthSettingsManager>();
+                foreach (var t in tenants)
+                    await settings.LoadTenant(t.Id);
+
+                foreach (var t in tenants)
+                {
+                    Assert.True(settings.TryGetSettings(t.Id, HealthIssueType.TenantDatabaseSize, out var size));
+                    Assert.Equal(t.Percent, size.WarningValue);
+                }
+            }
+            finally
+            {
+                NpgsqlConnection.ClearAllPools();
+                await using var conn = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(Server) { Database = "postgres" }.ToString());
+                await conn.OpenAsync();
+                foreach (var t in tenants)
+                {
+                    await using var drop = new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{name}_{t.Percent}\" WITH (FORCE)", conn);
+                    await drop.ExecuteNonQueryAsync();
+                }
+                File.Delete(file);
             }
         }
     }
