@@ -256,8 +256,8 @@ public class NotificationHub : HCHubBase
     }
 
     /// <summary>
-    /// Repeats every check from SubscribeToVirtualKeypad, so leaving the group needs the same
-    /// rights and a panel that still supports the keypad.
+    /// Repeats the rights and panel checks of SubscribeToVirtualKeypad; a keypad that cannot be
+    /// used at the moment does not keep the connection in its group.
     /// </summary>
     public async Task<string> UnsubscribeVirtualKeypad(int alarmPanelId)
     {
@@ -282,10 +282,6 @@ public class NotificationHub : HCHubBase
 
         if (panel == null)
             return VirtualKeypadStatus.ServerError.ToString();
-        
-        var command = _alarmFactory.GetIxroViamand(panel.Type);
-        if (!await command.CanUseKeypad(panel))
-            return VirtualKeypadStatus.NotSupported.ToString();
         
         var tenantPrefix = $"tenant::{connection.Session.TenantId}::";
         await Groups.RemoveFromGroupAsync(Context.ConnectionId, $"{tenantPrefix}virtualKeypad::{alarmPanelId}");

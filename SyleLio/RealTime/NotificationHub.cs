@@ -201,8 +201,8 @@ namespace ProtectorNet.RealTime
         }
 
         /// <summary>
-        /// Goes through the same permission, panel and keypad checks as subscribing before leaving
-        /// the group.
+        /// Goes through the same permission and panel checks as subscribing before leaving the
+        /// group; a keypad in use does not keep the connection in it.
         /// </summary>
         public async Task<string> UnsubscribeVirtualKeypad(int alarmPanelId)
         {
@@ -222,11 +222,6 @@ namespace ProtectorNet.RealTime
             var panel = await ServiceExtensionHelpers.FilterSoftDeleted(db.AlarmPanels).FilterActorByPermission(session, e => e.Site.PartitionId, e => e.Id, Permissions.UsePanelPinPadNoLimitToCustomer).Where(e => e.Id == alarmPanelId).FirstOrDefaultAsync();
             if (panel == null)
                 return VirtualKeypadStatus.Error.ToString();
-
-            var command = _alarmFactory.GetIxroViamand(panel.Type);
-
-            if (!await command.CanUseKeypad(panel))
-                return VirtualKeypadStatus.AlreadyUsed.ToString();
 
             string tenantPrefix = "tenant::" + connection.Session.TenantId + "::";
             await Groups.RemoveFromGroupAsync(Context.ConnectionId, tenantPrefix + "virtualKeypad::" + alarmPanelId);

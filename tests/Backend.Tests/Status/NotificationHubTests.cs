@@ -2,9 +2,13 @@ using System.Text.Json;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
+using ProtectorNet.Alarm.Abstract.Enums;
 using ProtectorNet.Alarm.Abstract.Status;
 using ProtectorNet.Controllers;
 using ProtectorNet.DateHelpers;
+using ProtectorNet.Db;
+using ProtectorNet.Db.Alarm;
+using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.StatusManager.Abstract.Enums;
 
@@ -76,6 +80,40 @@ namespace Backend.Tests.Status
             var message = await received.Task.WaitAsync(TimeSpan.FromSeconds(60));
             Assert.Equal("lock-1", message.GetProperty("statusId").GetString());
             Assert.Equal("Secure", message.GetProperty("engageStatus").GetString());
+        }
+
+        [Fact]
+        public async Task ABrowserLeavesTheKeypadOfAPanelWhoseKeypadCannotBeUsed()
+        {
+            await using var web = new SignedInWebServer();
+            var factory = web.Factory;
+            int panelId;
+            using (var db = await factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var customer = new Customer { Name = "Customer", ServerAddress = "127.0.0.1" };
+                var panel = new RENBELIXAlarmPanel
+                {
+                    Name = "Hall", Type = AlarmPanelType.RENBELIX, IntegrationId = "100000000001", IntegrationAccessCode = "1", InstallerCode = "1", MasterCode = "1",
+                    Site = new Site("Site", null, "UTC") { Customer = customer, Partition = new Partition("Partition") { Customer = customer } },
+                    AlarmServer = new RENBELIXAlarmServer { Name = "Alarm bridge", TimeZone = "UTC", AlarmType = AlarmPanelType.RENBELIX, PublicKey = "key" },
+                };
+                db!.AlarmPanels.Add(panel);
+                await db.SaveChangesAsync();
+                panelId = panel.Id;
+            }
+            await using var hub = new HubConnectionBuilder()
+                .WithUrl(new Uri(factory.Server.BaseAddress, "rt/notificationHub"), options =>
+                {
+                    options.Transports = HttpTransportType.LongPolling;
+                    options.HttpMessageHandlerFactory = _ => factory.Server.CreateHandler();
+                    options.Headers["Cookie"] = web.Cookie;
+                })
+                .Build();
+            await hub.StartAsync();
+
+            // The panel's bridge is not connected, so its keypad cannot be used: it is not joined, but it can be left.
+            Assert.Equal("NotSupported", await hub.InvokeAsync<string>("SubscribeToVirtualKeypad", panelId));
+            Assert.Equal("Success", await hub.InvokeAsync<string>("UnsubscribeVirtualKeypad", panelId));
         }
     }
 }
