@@ -100,7 +100,7 @@ namespace ProtectorNet.WebServices.ReportsService
             var execQuery = (await query.ToListAsync())!;
             PermissionResult permissions = session.PermissionSet.GetPermissionsFor(Permissions.USER_INFO_VIEW);
 
-            var fields = await db.UserDescriptionFields.ToListAsync();
+            var fields = await db.UserDescriptionFields.BindCustomer(session.CustomerId).FilterSoftDeleted().ToListAsync();
 
             var columns = new List<string>
             {
