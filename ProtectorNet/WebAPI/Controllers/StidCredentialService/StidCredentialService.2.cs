@@ -204,6 +204,14 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
                 return ReturnNotFoundError(nameof(session.CustomerId), session.CustomerId);
             if (customer.StidAccessToken == null)
                 return ReturnNotFoundError(nameof(customer.StidAccessToken), customer.StidAccessToken);
+            var permittedUsers = db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
+                .SelectMany(a => a.Users)
+                .FilterActorByPermission(session,
+                    e => e.PartitionId, e => e.UserId, Permissions.MGT_USER, null)
+                .Select(a => a.User);
+            if (await db.Cards.AnyAsync(e => e.CustomerId == session.CustomerId && e.StidSiteId == body.SiteId
+                    && e.StidCardId == body.VirtualCardId && e.User != null && !permittedUsers.Any(u => u.Id == e.User.Id)))
+                return ReturnNotFoundError(nameof(body.VirtualCardId), body.VirtualCardId);
             body.AccessToken = customer.StidAccessToken;
             var result = await _stidServer.EditVirtualCard(body);
 
@@ -382,6 +390,14 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
                 return ReturnNotFoundError(nameof(session.CustomerId), session.CustomerId);
             if (customer.StidAccessToken == null)
                 return ReturnNotFoundError(nameof(customer.StidAccessToken), customer.StidAccessToken);
+            var permittedUsers = db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
+                .SelectMany(a => a.Users)
+                .FilterActorByPermission(session,
+                    e => e.PartitionId, e => e.UserId, Permissions.MGT_USER, null)
+                .Select(a => a.User);
+            if (body.Ids != null && await db.Cards.AnyAsync(e => e.CustomerId == session.CustomerId && e.StidSiteId == body.SiteId
+                    && body.Ids.Contains(e.StidCardId.Value) && e.User != null && !permittedUsers.Any(u => u.Id == e.User.Id)))
+                return ReturnNotFoundError(nameof(body.Ids), string.Join(",", body.Ids));
             body.AccessToken = customer.StidAccessToken;
 
             var result = await _stidServer.SendVirtualCard(body);
@@ -406,6 +422,14 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
             if (body.Ids == null || body.Ids.Length == 0)
                 return await ReturnValidationError(body, new ValidationResult(
                     "Please Input at least one card id", new[] { nameof(body.Ids) }));
+            var permittedUsers = db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
+                .SelectMany(a => a.Users)
+                .FilterActorByPermission(session,
+                    e => e.PartitionId, e => e.UserId, Permissions.MGT_USER, null)
+                .Select(a => a.User);
+            if (await db.Cards.AnyAsync(e => e.CustomerId == session.CustomerId && e.StidSiteId == body.SiteId
+                    && body.Ids.Contains(e.StidCardId.Value) && e.User != null && !permittedUsers.Any(u => u.Id == e.User.Id)))
+                return ReturnNotFoundError(nameof(body.Ids), string.Join(",", body.Ids));
             var result = await _stidServer.RevokeVirtualCard(customer.StidAccessToken, body.SiteId, body.Ids[0]);
             for (var i = 1; i < body.Ids.Length; i++)
                 result = await _stidServer.RevokeVirtualCard(customer.StidAccessToken, body.SiteId, body.Ids[i]);
@@ -426,6 +450,14 @@ namespace ProtectorNet.WebAPI.Controllers.StidCredentialService
                 return ReturnNotFoundError(nameof(session.CustomerId), session.CustomerId);
             if (customer.StidAccessToken == null)
                 return ReturnNotFoundError(nameof(customer.StidAccessToken), customer.StidAccessToken);
+            var permittedUsers = db.Partitions.BindCustomer(session.CustomerId).FilterSoftDeleted()
+                .SelectMany(a => a.Users)
+                .FilterActorByPermission(session,
+                    e => e.PartitionId, e => e.UserId, Permissions.MGT_USER, null)
+                .Select(a => a.User);
+            if (await db.Cards.AnyAsync(e => e.CustomerId == session.CustomerId && e.StidSiteId == body.SiteId
+                    && e.StidCardId == body.Ids[0] && e.User != null && !permittedUsers.Any(u => u.Id == e.User.Id)))
+                return ReturnNotFoundError(nameof(body.Ids), body.Ids[0]);
 
             var result = await _stidServer.DeleteVirtualCard(customer.StidAccessToken, body.SiteId, body.Ids[0]);
 
