@@ -634,6 +634,15 @@ namespace ProtectorNet.Notifications
                 }
             }
             {
+                var v = GetReleatedAlarmServerId(); if (v != null)
+                {
+                    newNot.AlarmServerNotification = new AlarmServerNotification()
+                    {
+                        AlarmServerId = v.Value
+                    };
+                }
+            }
+            {
                 var v = GetRelatedAlarmPartitionId(); if (v != null)
                 {
                     newNot.AlarmPartitionNotification = new AlarmPartitionNotification()

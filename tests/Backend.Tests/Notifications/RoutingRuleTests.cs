@@ -58,6 +58,14 @@ public class RoutingRuleTests
     }
 
     [Fact]
+    public void An_alarm_server_status_notification_keeps_its_alarm_server()
+    {
+        var notification = (StoredNotification)new CreateNotificationContext(1, 7, DateTime.UtcNow, DateTime.Now, StateIds.ALARM_SERVER_STATUS)
+            .WithStateVal("ONLINE").AddAlarmServer(4).Finalize();
+        Assert.Equal(4, notification.AlarmServerNotification?.AlarmServerId);
+    }
+
+    [Fact]
     public void A_malformed_rule_expression_is_refused_with_its_message()
     {
         var parser = Parser();
