@@ -548,11 +548,11 @@ namespace ProtectorNet.Reports
                 }
                 else if (attachmentType == ReportAttachementType.Pdf)
                 {
-                    var csv = await ActionPlanActivityCSV(reportBase, session, db, selectedActionPlans, partitionIds, orderBy, notificationTypes, includeDeleted);
+                    var pdf = await ActionPlanActivityPDF(reportBase, session, db, selectedActionPlans, partitionIds, orderBy, notificationTypes, includeDeleted);
 
-                    string fileName = await _reportQueries.GenerateFileName(Reporting.File_ActionPlanActivity, "csv", request, session.DateFormat, session.MilitaryTime);
+                    string fileName = await _reportQueries.GenerateFileName(Reporting.File_ActionPlanActivity, "pdf", request, session.DateFormat, session.MilitaryTime);
 
-                    await SendEmailCSV(session.TenantId, session.Email, csv, fileName, reportName, ccAdmins);
+                    await SendEmailPDF(session.TenantId, session.Email, pdf, fileName, reportName, ccAdmins);
                 }
                 else
                 {

@@ -141,5 +141,32 @@ namespace Backend.Tests.Reports
                 await Task.Delay(100);
             }
         }
+
+        /// <summary>
+        /// Action plan activity asked for as a PDF reaches its owner as a PDF.
+        /// </summary>
+        [Fact]
+        public async Task ActionPlanActivityAskedForAsPdfIsMailedAsPdf()
+        {
+            using var smtp = new Backend.Tests.Notifications.SmtpCatcher();
+            await using var web = new SignedInWebServer();
+            var services = WithReports(web).Services;
+            var (db, session, _, _) = await Seed(services, smtp.Port);
+            db.Dispose();
+            Assert.True(await services.GetRequiredService<IReportGenerator>().EmailHelper(new ReportEmailSetting
+            {
+                Name = "Plans yesterday", TenantId = Guid.Empty, AdministratorId = session.AdministratorId, Type = ReportType.ActionPlansActivity,
+                Frequency = ReportEmailFrequency.Daily, ReportLength = ReportLength.Yesterday, AttachementType = ReportAttachementType.Pdf,
+                Config = "{}", Timezone = "UTC", NextDate = DateTime.UtcNow, ReportTime = 360, OrderBy = "Time (Descending)"
+            }));
+            var (_, data) = await smtp.Message.WaitAsync(TimeSpan.FromSeconds(60));
+            var attachment = Assert.IsType<MimeKit.MimePart>(Assert.Single(MimeKit.MimeMessage.Load(new MemoryStream(System.Text.Encoding.ASCII.GetBytes(data))).Attachments));
+            Assert.EndsWith(".pdf", attachment.FileName);
+            var pdf = new MemoryStream();
+            await attachment.Content.DecodeToAsync(pdf);
+            pdf.Position = 0;
+            using (var document = PdfReader.Open(pdf, PdfDocumentOpenMode.Import))
+                Assert.True(document.PageCount >= 1);
+        }
     }
 }
