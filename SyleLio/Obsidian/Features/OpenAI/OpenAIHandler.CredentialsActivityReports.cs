@@ -57,18 +57,18 @@ public partial class OpenAIHandler : IObsidianFeature
                 if (response.UserId == 0 && response.Credential == null)
                 {
                     message = "Error occured while adding user " + argums.UserName + " " + response.ResponseStatus.Message;
-                    await _rtCommunicator.Clients.Group($"tenant::{_tenantId}::direct::administrator::{_administratorId}").SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, message, "Run Failed"));
+                    await AdministratorClients(_tenantId, _administratorId).SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, message, "Run Failed"));
                     await SendResponseToOpenAIRun(_tenantId, _administratorId, toolCallId, message);
                 }
                 else
                 {
                     response.Credential.Name = argums.UserName;
-                    await _rtCommunicator.Clients.Group($"tenant::{_tenantId}::direct::administrator::{_administratorId}").SendAsync("openai", new OpenAIFunctionCallEvent(_tenantId, _administratorId, "", response, toolCallId, response.UserId, "FunctionCall-CredAdded"));
+                    await AdministratorClients(_tenantId, _administratorId).SendAsync("openai", new OpenAIFunctionCallEvent(_tenantId, _administratorId, "", response, toolCallId, response.UserId, "FunctionCall-CredAdded"));
                 }
             }
             else
             {
-                await _rtCommunicator.Clients.Group($"tenant::{_tenantId}::direct::administrator::{_administratorId}").SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, "Error occured while adding credential to user " + argums.UserName + " User does not exist.", "Run Failed"));
+                await AdministratorClients(_tenantId, _administratorId).SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, "Error occured while adding credential to user " + argums.UserName + " User does not exist.", "Run Failed"));
                 await SendResponseToOpenAIRun(_tenantId, _administratorId, toolCallId, "Error occured while adding credential to user " + argums.UserName + " User does not exist.");
             }
         }
@@ -106,19 +106,19 @@ public partial class OpenAIHandler : IObsidianFeature
                 if (response.UserId == 0 && response.Id == 0)
                 {
                     message = "Error occured while adding mobile credentials for " + argums.Name + " ";
-                    await _rtCommunicator.Clients.Group($"tenant::{_tenantId}::direct::administrator::{_administratorId}").SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, message, "Run Failed"));
+                    await AdministratorClients(_tenantId, _administratorId).SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, message, "Run Failed"));
                     await SendResponseToOpenAIRun(_tenantId, _administratorId, toolCallId, message);
                 }
                 else
                 {
                     response.Name = argums.Name;
-                    await _rtCommunicator.Clients.Group($"tenant::{_tenantId}::direct::administrator::{_administratorId}").SendAsync("openai", new OpenAIFunctionCallEvent(_tenantId, _administratorId, "", response, toolCallId, user.Id, "FunctionCall-MobileCredsAdded"));
+                    await AdministratorClients(_tenantId, _administratorId).SendAsync("openai", new OpenAIFunctionCallEvent(_tenantId, _administratorId, "", response, toolCallId, user.Id, "FunctionCall-MobileCredsAdded"));
                 }
             }
             else
             {
                 string message = "Error occured while adding mobile credential to user " + argums.Name + " User does not exist.";
-                await _rtCommunicator.Clients.Group($"tenant::{_tenantId}::direct::administrator::{_administratorId}").SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, message, "Run Failed"));
+                await AdministratorClients(_tenantId, _administratorId).SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, message, "Run Failed"));
                 await SendResponseToOpenAIRun(_tenantId, _administratorId, toolCallId, message);
             }
         }
@@ -312,7 +312,7 @@ public partial class OpenAIHandler : IObsidianFeature
             if (response == null || response.Id == 0)
             {
                 message = "Error occured while adding " + argums.FirstName + " " + argums.LastName + "Please try again.";
-                await _rtCommunicator.Clients.Group($"tenant::{_tenantId}::direct::administrator::{_administratorId}").SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, message, "Run Failed"));
+                await AdministratorClients(_tenantId, _administratorId).SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, message, "Run Failed"));
                 await SendResponseToOpenAIRun(_tenantId, _administratorId, toolCallId, message);
             }
             else
@@ -349,11 +349,11 @@ public partial class OpenAIHandler : IObsidianFeature
                 if (responseCreds.Credential == null)
                 {
                     message = "Error occured while adding user" + argums.FirstName + " " + argums.LastName;
-                    await _rtCommunicator.Clients.Group($"tenant::{_tenantId}::direct::administrator::{_administratorId}").SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, message, "Run Failed"));
+                    await AdministratorClients(_tenantId, _administratorId).SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, message, "Run Failed"));
                     await SendResponseToOpenAIRun(_tenantId, _administratorId, toolCallId, message);
                 }
                 else
-                    await _rtCommunicator.Clients.Group($"tenant::{_tenantId}::direct::administrator::{_administratorId}").SendAsync("openai", new OpenAIFunctionCallEvent(_tenantId, _administratorId, "", argums, toolCallId, responseCreds.UserId, "FunctionCall-UserAndCredsAdded"));
+                    await AdministratorClients(_tenantId, _administratorId).SendAsync("openai", new OpenAIFunctionCallEvent(_tenantId, _administratorId, "", argums, toolCallId, responseCreds.UserId, "FunctionCall-UserAndCredsAdded"));
             }
         }
         finally

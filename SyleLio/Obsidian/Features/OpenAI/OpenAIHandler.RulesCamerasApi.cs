@@ -430,7 +430,7 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
             }
             catch (Exception ex)
             {
-                await _rtCommunicator.Clients.Group($"tenant::{tenantId}::direct::administrator::{administratorId}").SendAsync("openai",
+                await AdministratorClients(tenantId, administratorId).SendAsync("openai",
                     new OpenAIResponseEvent(tenantId, administratorId, ex.Message, "Run Failed", ""));
             }
         }
@@ -446,7 +446,7 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
                 UndoRoute = undoRoute,
                 UndoBody = undoBody
             };
-            await _rtCommunicator.Clients.Group($"tenant::{tenantId}::direct::administrator::{administratorId}").SendAsync("openai", undoable);
+            await AdministratorClients(tenantId, administratorId).SendAsync("openai", undoable);
         }
     }
 }

@@ -39,6 +39,10 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
 
         private const int TokenExhaustionBuffer = 10000;
 
+        // The hub group of one administrator of a tenant, which NotificationHub joins on connect.
+        private IClientProxy AdministratorClients(Guid tenantId, int administratorId) =>
+            _rtCommunicator.Clients.Group($"tenant::{tenantId}::direct::administrator::{administratorId}");
+
         public OpenAIHandler(IHubContext<NotificationHub> rtCommunicator,
             IOpenAISignInKeyStore openAISignInKeyStore,
             ITenantDatabaseLocator tenantDatabaseLocator, ObsidianHTTPClient obsidianHttpClient,
@@ -157,7 +161,7 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
         {
             try
             {
-                await _rtCommunicator.Clients.Group($"tenant::{_tenantId}::direct::administrator::{_administratorId}").SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, streamResponse.Message,
+                await AdministratorClients(_tenantId, _administratorId).SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, streamResponse.Message,
                 streamResponse.MessageType, streamResponse.ResponseId));
             }
             catch (Exception ex)
@@ -177,11 +181,11 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
             if (string.IsNullOrEmpty(WebAddress)) WebAddress = "https://" + "" + customer.ServerAddress + ":" + _webServerOptions.Port;
             if (string.IsNullOrEmpty(authToken))
             {
-                await _rtCommunicator.Clients.Group($"tenant::{_tenantId}::direct::administrator::{_administratorId}").SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, "error occured while making a request to Odyssey", "Run Failed", ""));
+                await AdministratorClients(_tenantId, _administratorId).SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, "error occured while making a request to Odyssey", "Run Failed", ""));
                 return;
             }
-            await _rtCommunicator.Clients.Group($"tenant::{_tenantId}::direct::administrator::{_administratorId}").SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, "", "Run Completed", ""));
-            await _rtCommunicator.Clients.Group($"tenant::{_tenantId}::direct::administrator::{_administratorId}").SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, "", "Function Response Started", ""));
+            await AdministratorClients(_tenantId, _administratorId).SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, "", "Run Completed", ""));
+            await AdministratorClients(_tenantId, _administratorId).SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, "", "Function Response Started", ""));
             if (await IsTokenBudgetExhausted(_tenantId))
             {
                 await _rtCommunicator.Clients.All.SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, "Token Usage for this request exceeded. Please subscribe to AI Package to continue using AI Assistant.", "Run Failed", ""));
@@ -261,12 +265,12 @@ namespace ProtectorNet.Obsidian.Features.OpenAI
                 {
                     message = $"Error occured while adding user " + $"{userArgs.FirstName} {userArgs.LastName}" + $" {response.ResponseStatus.Message}";
 
-                    await _rtCommunicator.Clients.Group($"tenant::{_tenantId}::direct::administrator::{_administratorId}").SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, message, "Run Failed", ""));
+                    await AdministratorClients(_tenantId, _administratorId).SendAsync("openai", new OpenAIResponseEvent(_tenantId, _administratorId, message, "Run Failed", ""));
                     await SendResponseToOpenAIRun(_tenantId, _administratorId, toolCallId, message);
                     return;
                 }
 
-                await _rtCommunicator.Clients.Group($"tenant::{_tenantId}::direct::administrator::{_administratorId}").SendAsync("openai", new OpenAIFunctionCallEvent(_tenantId, _administratorId, "", userArgs, toolCallId, response.Id, "FunctionCall-UserAdded", ""));
+                await AdministratorClients(_tenantId, _administratorId).SendAsync("openai", new OpenAIFunctionCallEvent(_tenantId, _administratorId, "", userArgs, toolCallId, response.Id, "FunctionCall-UserAdded", ""));
             }
             finally { db?.Dispose(); }
         }
