@@ -328,9 +328,7 @@ public class Visit : ISoftDeletable, IActor, IBelongToAPartition
         else
         {
             var utcTime = TimeZoneInfo.ConvertTimeToUtc(Date.ToDateTime(start), TimeZoneInfo.FindSystemTimeZoneById(TimeZone));
-            // When the zone reports daylight saving time at the converted instant, one hour is
-            // added to the UTC result. The constructor has no such step.
-            t_start = timeZoneInfo.IsDaylightSavingTime(utcTime) ? utcTime.AddHours(1) : utcTime;
+            t_start = utcTime;
         }
 
         

@@ -209,6 +209,7 @@ namespace Backend.Tests.Visitors
         /// <summary>
         /// A room's local day ahead of UTC takes its first slots from the last slots of the UTC day before: at UTC+2
         /// the UTC 23:45 slot is the local 01:45 slot, at UTC+13 the UTC 12:30 slot is the local 01:30 slot.
+        /// A visit at 09:00 on a summer day in Berlin (UTC+2) starts at 07:00 UTC, as made and as updated.
         /// </summary>
         [Fact]
         public void ARoomsLocalDayTakesItsFirstSlotsFromTheUtcDayBefore()
@@ -216,6 +217,14 @@ namespace Backend.Tests.Visitors
             Assert.Equal((UInt128)1 << 7, ProtectorNet.Db.Visitor.Reservation.MergeBits((UInt128)1 << 95, (UInt128)0, 8));
             Assert.Equal((UInt128)1 << 6, ProtectorNet.Db.Visitor.Reservation.MergeBits((UInt128)1 << 50, (UInt128)0, 52));
             Assert.Equal((UInt128)1 << 8, ProtectorNet.Db.Visitor.Reservation.MergeBits((UInt128)0, (UInt128)1, 8));
+
+            var summer = new DateOnly(2027, 7, 15);
+            var visit = new ProtectorNet.Db.Visitor.Visit(1, 1, "Audit", null, summer, new TimeOnly(9, 0), 60, 30, "Europe/Berlin",
+                ProtectorNet.CommonActors.CredentialType.QRCode, ProtectorNet.CommonActors.Recurrence.None, null);
+            Assert.Equal(new DateTime(2027, 7, 15, 7, 0, 0), visit.UtcStartTime);
+            visit.Update("Audit", null, summer, new TimeOnly(9, 0), 60, 30, "Europe/Berlin");
+            Assert.Equal(new[] { new DateTime(2027, 7, 15, 7, 0, 0), new DateTime(2027, 7, 15, 8, 0, 0), new DateTime(2027, 7, 15, 8, 30, 0) },
+                new[] { visit.UtcStartTime, visit.UtcEndTime, visit.UtcAutoCheckOutTime });
         }
 
         [Fact]
