@@ -41,6 +41,11 @@ namespace Backend.Tests.Status
             Assert.Equal(1, await Statistic(client, "PanelCount"));
             Assert.Equal(1, await Statistic(client, "OnlinePanels"));
             Assert.Equal(0, await Statistic(client, "DoorCount"));
+
+            Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"/api/Dashboards/{id}")).StatusCode);
+            using var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
+            Assert.Equal([ProtectorNet.CommonActors.ActivityType.Added, ProtectorNet.CommonActors.ActivityType.Deleted],
+                await db.AdministrativeActivity.Where(e => e.TargetType == nameof(DashboardLayout) && e.TargetId == id).OrderBy(e => e.Id).Select(e => e.ActivityType).ToListAsync());
         }
 
         /// <summary>

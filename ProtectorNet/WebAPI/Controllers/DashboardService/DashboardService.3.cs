@@ -209,7 +209,7 @@ namespace ProtectorNet.WebAPI.Controllers.DashboardService
 
             // Soft delete keeps the row; the read queries hide it through FilterSoftDeleted.
             dashboard.DoSoftDelete();
-            _adminActivityFactory.Create(db, dashboard, ActivityType.Added);
+            _adminActivityFactory.Create(db, dashboard, ActivityType.Deleted);
             await db.SaveChangesAsync();
             return new GenericDeleteResponse(id);
         }

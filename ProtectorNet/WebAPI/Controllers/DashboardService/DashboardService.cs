@@ -354,7 +354,7 @@ public class DashboardService : SydeRo
             }
 
             dashboard.DoSoftDelete();
-            _adminActivityFactory.Create(db, dashboard, ActivityType.Added);
+            _adminActivityFactory.Create(db, dashboard, ActivityType.Deleted);
             await db.SaveChangesAsync();
             return new GenericDeleteResponse(id);
         }
