@@ -136,7 +136,7 @@ namespace ProtectorNet.Reports
                     CameraProfile = new Db.CameraProfile()
                     {
                         Id = entry.CameraProfileId.Value,
-                        Name = entry.CameraName
+                        Name = entry.CameraProfileName
                     }
                 },
                 CameraIntegratorNotification = entry.CameraIntegratorId == null ? null : new Db.CameraIntegratorNotification()

@@ -40,6 +40,12 @@ namespace Backend.Tests.Reports
             var html = await client.GetStringAsync("/api/Reports/DoorActivity/HTML?" + query);
             Assert.Contains("Front door", html);
             Assert.DoesNotContain("[[[CONTENT]]]", html);
+
+            // A row's camera profile keeps the profile's own name beside its camera's.
+            var mapped = ProtectorNet.Reports.ReportMapper.ToStoredNotification(new ProtectorNet.Db.ReportEntry
+                { Id = 7, CameraId = 2, CameraName = "Lobby camera", CameraProfileId = 3, CameraProfileName = "Night" });
+            Assert.Equal("Lobby camera", mapped.CameraNotification.Camera.Name);
+            Assert.Equal("Night", mapped.CameraProfileNotification.CameraProfile.Name);
         }
 
         [Fact]
