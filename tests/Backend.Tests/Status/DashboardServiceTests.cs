@@ -76,7 +76,7 @@ namespace Backend.Tests.Status
 
         /// <summary>
         /// Each dataset of /api/Reports/Summary counts its notifications per hour of the last day,
-        /// the newest hour last.
+        /// the newest hour last. A dataset given no string is an empty one.
         /// </summary>
         [Fact]
         public async Task TheDailySummaryCountsEachDatasetsNotificationsPerHour()
@@ -112,6 +112,11 @@ namespace Backend.Tests.Status
             Assert.Equal(2, rows[0].Sum());
             Assert.Equal(1, rows[1][23]);
             Assert.Equal(1, rows[1].Sum());
+
+            var none = ProtectorNet.WebAPI.Controllers.DashboardService.SummaryDataset.Parse(null);
+            Assert.Empty(none.Partitions);
+            Assert.Empty(none.Devices);
+            Assert.Empty(none.Notifications);
         }
 
         private static StringContent Json(string json) => new(json, Encoding.UTF8, "application/json");

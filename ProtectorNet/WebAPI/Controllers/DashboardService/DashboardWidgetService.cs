@@ -363,7 +363,7 @@ public class SummaryDataset
     /// </summary>
     public static SummaryDataset Parse(string dataset)
     {
-        var sections = dataset.Split(",");
+        var sections = dataset?.Split(",");
         var result = new SummaryDataset();
 
         // An empty string returns an empty dataset, which matches all notifications of the base

@@ -13,7 +13,7 @@ namespace ProtectorNet.WebAPI.Controllers.DashboardService
 		/// </summary>
 		public static SummaryDataset Parse(string dataset)
 		{
-			var parts = dataset.Split(",");
+			var parts = dataset?.Split(",");
 			var summaryDataset = new SummaryDataset();
 			// An empty string yields a dataset with no filters.
 			if (string.IsNullOrEmpty(dataset)) return summaryDataset;
