@@ -12,6 +12,6 @@ public interface IIntegrationEntityLinkRepository
     Task<int?> FindCoreDoorIdAsync(Guid tenantId, IntegrationKey integrationKey, ExternalRef locksetExternalId, CancellationToken ct);
     Task<int?> FindCorePanelIdAsync(Guid tenantId, IntegrationKey integrationKey, ExternalRef gatewayExternalId, CancellationToken ct);
     Task UpsertDoorLinkAsync(MainDatabaseContext db, LocksetIntegrationDevice localDevice, int coreDoorId, CancellationToken ct);
-    Task UpsertExternalSiteIdAsync(int customerId, int siteId, int partitionId, string integrationKey, string externalSiteId, CancellationToken ct = default);
+    Task UpsertExternalSiteIdAsync(Guid tenantId, int customerId, int siteId, int partitionId, string integrationKey, string externalSiteId, CancellationToken ct = default);
     Task UpsertPanelLinkAsync(Guid tenantId, IntegrationKey integrationKey, ExternalRef gatewayExternalId, int corePanelId, CancellationToken ct);
 }

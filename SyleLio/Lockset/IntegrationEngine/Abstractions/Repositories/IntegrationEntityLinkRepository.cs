@@ -134,11 +134,11 @@ public class IntegrationEntityLinkRepository : IIntegrationEntityLinkRepository
     }
 
     public async Task UpsertExternalSiteIdAsync(
-        int customerId, int siteId, int partitionId,
+        Guid tenantId, int customerId, int siteId, int partitionId,
         string integrationKey, string externalSiteId,
         CancellationToken ct = default)
     {
-        var db = await _dbLocator.LocateDatabase(Guid.Empty);
+        var db = await _dbLocator.LocateDatabase(tenantId);
         try
         {
             var config = await db.LocksetIntegrationConfigs
