@@ -8,6 +8,9 @@ using Microsoft.FeatureManagement;
 using Newtonsoft.Json.Linq;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
+using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow;
+using ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
 using ProtectorNet.Lockset.IntegrationWorker.Hosting;
 using ProtectorNet.Lockset.IntegrationWorker.Status;
 using ProtectorNet.MultiTenant.Database;
@@ -143,6 +146,19 @@ namespace Backend.Tests.Locksets
             var config = db.LocksetIntegrationConfigs.Single(c => c.Id == (int)made["integrationConfigId"]!);
             Assert.Equal((siteId.ToString(), web.SiteId, true), (config.ExternalSiteId, config.SiteId, config.IsEnabled));
             Assert.DoesNotContain("eplex-secret", config.ConfigJson);
+
+            // The site link step records a site id on the config and makes no site on the cloud.
+            var linked = Guid.NewGuid().ToString();
+            using (var scope = web.Factory.Services.CreateScope())
+            {
+                var ctx = scope.ServiceProvider.GetRequiredService<ILocksetIntegrationContextFactory>().CreateForInitConfig(scope.ServiceProvider, IntegrationKey.From("Dorma"));
+                (ctx.CustomerId, ctx.SiteId, ctx.PartitionId, ctx.IntegrationConfigId, ctx.ExternalSiteId) = (web.CustomerId, web.SiteId, web.PartitionId, config.Id, linked);
+                ctx.ConfigJson = scope.ServiceProvider.GetRequiredService<ProtectorNet.Lockset.Abstract.Configuration.LocksetConfigJsonCrypto>().Decrypt(config.ConfigJson);
+                Assert.True((await scope.ServiceProvider.GetRequiredService<UpsertExternalSiteLinkStep>().ExecuteAsync(ctx, default)).Success);
+            }
+            Assert.Single(web.Cloud.Sites);
+            using (var after = await web.Db())
+                Assert.Equal(linked, after.LocksetIntegrationConfigs.Single(c => c.Id == config.Id).ExternalSiteId);
         }
 
         [Fact]

@@ -1,12 +1,13 @@
 /*
- * Requires the ExternalSiteId that an earlier step put in the context, then calls the config
- * port's CreateSiteAsync again with the customer, site and partition, passing that id as the last
- * text argument. The call's return value is discarded, success is reported once it returns, and
- * exceptions from the port are not caught here.
+ * Requires the ExternalSiteId that an earlier step put in the context, then records it on the
+ * integration config of the customer, site and partition through the entity link repository.
+ * Success is reported once it returns, and exceptions from the repository are not caught here.
  */
+using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Lockset.Abstract;
 using ProtectorNet.Lockset.Abstract.Configuration;
 using ProtectorNet.Lockset.Abstract.Models;
+using ProtectorNet.Lockset.Abstract.Repositories;
 
 namespace ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
 
@@ -27,14 +28,14 @@ public sealed class UpsertExternalSiteLinkStep : ILocksetIntegrationStep
         if (portFactory is null)
             return StepResult.Fail("ConfigPortFactory is null but RequiresExternalSite=true.");
 
-        var port = portFactory(ctx.ServiceProvider);
+        var links = ctx.ServiceProvider.GetRequiredService<IIntegrationEntityLinkRepository>();
 
-        await port.CreateSiteAsync(
+        await links.UpsertExternalSiteIdAsync(
+            ctx.TenantId,
             ctx.CustomerId!.Value,
             ctx.SiteId!.Value,
             ctx.PartitionId!.Value,
-            ctx.IntegrationConfigId,
-            ctx.ConfigJson,
+            ctx.IntegrationKey.Value,
             ctx.ExternalSiteId,
             ct);
 
