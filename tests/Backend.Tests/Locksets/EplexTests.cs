@@ -9,6 +9,8 @@ using Newtonsoft.Json.Linq;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Models.Types;
+using ProtectorNet.Lockset.IntegrationEngine.CoreSync;
 using ProtectorNet.Lockset.IntegrationEngine.Workflow;
 using ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
 using ProtectorNet.Lockset.IntegrationWorker.Hosting;
@@ -201,6 +203,38 @@ namespace Backend.Tests.Locksets
             // The trial licence holds no locksets (the licence stays in force).
             Assert.Equal(HttpStatusCode.BadRequest, door.StatusCode);
             Assert.Contains("License does not allow the installation of additional locksets", await door.Content.ReadAsStringAsync());
+
+            // A lock already linked to a door is synced into that door: the door is renamed and the lock keeps its one door link.
+            int doorId, deviceId;
+            using (var db = await web.Db())
+            {
+                var customer = db.Customers.Single(c => c.Id == web.CustomerId);
+                var partition = db.Partitions.Single(p => p.Id == web.PartitionId);
+                var hq = db.Sites.Single(s => s.Id == web.SiteId);
+                var area = new Area("Outside", 0) { Site = hq, Partition = partition };
+                var coreDoor = new Door
+                {
+                    Name = "Front door", ParentPanel = new DoorPanel { Name = "Lobby", PanelMacAddress = "001122334455", PanelModel = "PRS-Door-Master", Customer = customer, Partition = partition, Site = hq },
+                    IndexOnPanel = 0, Customer = customer, SecurityLevel = new SecurityLevel { Name = "Normal", Customer = customer },
+                    DoorTimeZone = new DoorTimeZone("Always") { Partition = partition }, HolidayTimeZoneGroup = new HolidayDoorGroup("Holidays") { Partition = partition },
+                    InsideArea = area, OutsideArea = area
+                };
+                var device = new LocksetIntegrationDevice { IntegrationConfigId = configId, EntityType = "Lockset", ExternalEntityId = "synced-lock", ParentExternalEntityId = gateway, Status = "Active", CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow };
+                db.AddRange(coreDoor, device);
+                await db.SaveChangesAsync();
+                db.Add(new LocksetIntegrationDeviceLink { IntegrationDeviceId = device.Id, LocalEntityType = "Door", LocalEntityId = coreDoor.Id, LinkedAt = DateTime.UtcNow });
+                await db.SaveChangesAsync();
+                (doorId, deviceId) = (coreDoor.Id, device.Id);
+            }
+            using (var scope = web.Factory.Services.CreateScope())
+                Assert.Equal(doorId, await scope.ServiceProvider.GetRequiredService<CoreDoorSyncService>().UpsertFromLocksetAsync(Guid.Empty, IntegrationKey.From("Dorma"),
+                    new LocksetSnapshot { GatewayExternalId = new(gateway), LocksetExternalId = new("synced-lock"), Name = "Lobby lock", Online = true }, default));
+            using (var db = await web.Db())
+            {
+                Assert.Equal("Lobby lock", db.Doors.Single(d => d.Id == doorId).Name);
+                var link = Assert.Single(db.LocksetIntegrationDeviceLinks.Where(l => l.IntegrationDeviceId == deviceId).ToList());
+                Assert.Equal(("Door", doorId), (link.LocalEntityType, link.LocalEntityId));
+            }
         }
 
         [Fact]
