@@ -154,6 +154,12 @@ namespace Backend.Tests.Dsr
 
             Assert.Equal(HttpStatusCode.BadRequest, accessPoints.StatusCode);
             Assert.Contains("Connection refused", await accessPoints.Content.ReadAsStringAsync());
+
+            // A new address moves the live connection from the old address to the new one.
+            var moved = await client.PutAsync($"/api/dsr/editdsr/{dsrId}", Json("{\"Properties\":[{\"Name\":\"DSRAddress\",\"Value\":\"127.0.0.3\"}]}"));
+            Assert.True(moved.StatusCode == HttpStatusCode.OK, await moved.Content.ReadAsStringAsync());
+            Assert.Equal(new[] { "127.0.0.3" }, web.Factory.Services.GetRequiredService<IDSRSessionStore>().GetSessionsByTenant(Guid.Empty)
+                .SelectMany(s => s.Connections).Select(c => c.ServerAddress));
         }
     }
 }

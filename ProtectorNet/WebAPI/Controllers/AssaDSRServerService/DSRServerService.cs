@@ -412,6 +412,7 @@ namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService
                 if (result is null)
                     return await ReturnValidationError(request, new ValidationResult(Validation.DSRNotFound));
 
+                var oldAddress = result.DSRAddress;
                 await ModelBinder.ModelBinder.Bind(result, request.Properties, db,
                     new ModelBinderCustomCheck<AssaDSR, MainDatabaseContext>[]
                     {
@@ -429,9 +430,9 @@ namespace ProtectorNet.WebAPI.Controllers.AssaDSRServerService
                     // int.Parse throws on non-numeric text, and nothing in this method catches it.
                     var newPort = newDSR.Name == "DSRPort" ? int.Parse(newDSR.Value.ToString()) : result.DSRPort;
                     var newIsHttp = newDSR.Name == "IsHttp" ? bool.Parse(newDSR.Value.ToString()) : result.IsHttp;
-                    // The old connection is looked up by the record's DSRAddress, and the new one
-                    // is opened only if the removal succeeded.
-                    var isDeleted=_sessionStore.TryRemoveConnection(session, result.DSRAddress);
+                    // The old connection is looked up by the address the record had before binding,
+                    // and the new one is opened only if the removal succeeded.
+                    var isDeleted=_sessionStore.TryRemoveConnection(session, oldAddress);
                     if (isDeleted)
                     {
                         var isCreated = await _sessionStore.TryAddConnection(session.TenantId, newAddress, newPort, result.PartitionId, result.SiteId,newIsHttp);
