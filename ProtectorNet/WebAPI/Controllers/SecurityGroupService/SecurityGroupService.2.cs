@@ -364,7 +364,7 @@ public class SecurityGroupService : SydeRo
             return new GenericUpdateResponse(id, 0);
         }
 
-        securityGroup.Administrators.Remove(association);_adminActivityFactory.Create(db, securityGroup, ActivityType.AddedChildToTarget, administrator);
+        securityGroup.Administrators.Remove(association);_adminActivityFactory.Create(db, securityGroup, ActivityType.RemovedChildFromTarget, administrator);
         var removeChangeResult = await db.SaveChangesAsync();
         await _privilegeCache.UpdateAdmin(session.TenantId, administrator.Id);
         return new GenericUpdateResponse(id, removeChangeResult);
