@@ -2,7 +2,13 @@ using System.Net;
 using System.Text;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using ProtectorNet.CommonActors;
+using ProtectorNet.Controllers.Gen1.Abstract;
+using ProtectorNet.Db;
+using ProtectorNet.MultiTenant.Database;
 using ProtectorNet.Stubs.HikvisionStandIn;
 using Backend.Tests.Reports;
 using Backend.Tests.Status;
@@ -49,6 +55,22 @@ public class HikvisionIntegratorTests
             Assert.True(link.IsSuccessStatusCode, await link.Content.ReadAsStringAsync());
             var assigned = JObject.Parse(await client.GetStringAsync($"/api/Doors/{door}/CamerasAssigned"))["results"]!;
             Assert.Equal([lobby], assigned.Select(e => (int)e["id"]!));
+            // A link to a monitored door alone is listed with that door's name among the camera's links.
+            using (var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty))
+            {
+                var front = await db!.AllDoors.Include(a => a.ParentPanel).ThenInclude(a => a.Partition).ThenInclude(a => a.Customer).SingleAsync(a => a.Id == door);
+                var (partition, model) = (front.ParentPanel.Partition, await web.Factory.Services.GetRequiredService<IPanelModelManager>().FindPanelModel("POE-IO-64"));
+                var panel = new IOPanel(partition.Customer, partition, model, front.ParentPanel.SiteId, "Dock IO", "", "0012F3000030", 0, 1);
+                var input = new IOInputConfiguration { Name = "Input 1", IndexOnPanel = 1, InputUsage = IOInputUsage.Disable, Customer = partition.Customer };
+                panel.InputConfigurationItems.Add(input);
+                db.Add(panel);
+                await db.SaveChangesAsync();
+                db.Add(new CameraAssociation { CameraId = lobby, MonitoredDoor = new MonitoredDoor(partition.Customer, panel, input, "Dock door", "") { InputId = input.Id } });
+                await db.SaveChangesAsync();
+            }
+            var links = await client.GetAsync($"/api/Cameras/{lobby}/Associations");
+            Assert.True(links.IsSuccessStatusCode, await links.Content.ReadAsStringAsync());
+            Assert.Equal(["Dock door", "Front door"], JObject.Parse(await links.Content.ReadAsStringAsync())["results"]!.Select(e => (string)e["deviceName"]!).Order());
 
             var snapshot = await client.GetAsync($"/api/Cameras/{lobby}/Snapshot");
             Assert.Equal(HttpStatusCode.OK, snapshot.StatusCode);

@@ -69,11 +69,11 @@ namespace ProtectorNet.WebAPI.Controllers.CameraIntegrationService
             using var db = await GetDb();
             var session = await GetAdminSession();
 
-            // Associations are included twice so that both Door and Elevator are loaded through
+            // Associations are included three times so that Door, Elevator and MonitoredDoor are loaded through
             // ThenInclude. The camera must pass FilterSoftDeleted and FilterActorByPermission with
             // Permissions.View_Cameras before the id match, so a camera the session may not see gives the
             // same not-found result as a missing id.
-            var camera = await db.AllCameras.Include(e => e.Associations).ThenInclude(e => e.Door).Include(e => e.Associations).ThenInclude(e => e.Elevator).FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Cameras).Where(e => e.Id == id).FirstOrDefaultAsync();
+            var camera = await db.AllCameras.Include(e => e.Associations).ThenInclude(e => e.Door).Include(e => e.Associations).ThenInclude(e => e.Elevator).Include(e => e.Associations).ThenInclude(e => e.MonitoredDoor).FilterSoftDeleted().FilterActorByPermission(session, Permissions.View_Cameras).Where(e => e.Id == id).FirstOrDefaultAsync();
 
             if (camera == null)
                 return ReturnNotFoundError(nameof(id), id);
