@@ -108,6 +108,14 @@ namespace Backend.Tests.Users
             await web.Client.PutAsync($"/api/Users/{id}/Tags/{vip["id"]}", null);
             var unassigned = await (await web.Client.GetAsync($"/api/Users/{id}/Tags/Unassigned")).Content.ReadAsStringAsync();
             Assert.Equal("Night", string.Join(",", JObject.Parse(unassigned)["results"]?.Select(a => (string)a["name"]!) ?? new[] { unassigned }));
+            // A tag edited with its own name keeps it, a user tag may take a door tag's name, and another user tag's name is refused.
+            StringContent Named(string name) => Json(JObject.Parse($"{{\"Properties\":[{{\"Name\":\"Name\",\"Value\":\"{name}\"}}]}}"));
+            var kept = await web.Client.PutAsync($"/api/Tags/{vip["id"]}", Named("VIP"));
+            Assert.True(kept.StatusCode == HttpStatusCode.OK, await kept.Content.ReadAsStringAsync());
+            await web.Client.PostAsync("/api/Tags", Json(JObject.Parse("{\"Name\":\"Lobby\",\"Type\":\"Doors\"}")));
+            var renamed = await web.Client.PutAsync($"/api/Tags/{vip["id"]}", Named("Lobby"));
+            Assert.True(renamed.StatusCode == HttpStatusCode.OK, await renamed.Content.ReadAsStringAsync());
+            Assert.Equal(HttpStatusCode.BadRequest, (await web.Client.PutAsync($"/api/Tags/{vip["id"]}", Named("Night"))).StatusCode);
         }
 
         [Fact]

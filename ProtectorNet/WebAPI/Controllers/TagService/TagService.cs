@@ -173,7 +173,7 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
             if (p != null)
                 newName = p.Value.ToString();
 
-            if (db.Tags.Any(a => a.Name == newName))
+            if (db.Tags.Any(a => a.Id != id && a.Name == newName && a.Category == result.Category))
                 return await ReturnValidationError(request, new ValidationResult(Lang.Validation.NameInUse, new[] { nameof(Tag.Name) }));
 
             result.Name = newName;
