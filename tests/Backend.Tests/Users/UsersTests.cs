@@ -104,7 +104,7 @@ namespace Backend.Tests.Users
             var card = await db.Cards.SingleAsync(a => a.UserId == id);
             Assert.Equal((12, 4512, 1234), (card.SiteCode, card.CardNumber, card.PinNumber));
             var vip = JObject.Parse(await (await web.Client.PostAsync("/api/Tags", Json(JObject.Parse("{\"Name\":\"VIP\",\"Type\":\"Users\"}")))).Content.ReadAsStringAsync());
-            await web.Client.PostAsync("/api/Tags", Json(JObject.Parse("{\"Name\":\"Night\",\"Type\":\"Users\"}")));
+            var night = JObject.Parse(await (await web.Client.PostAsync("/api/Tags", Json(JObject.Parse("{\"Name\":\"Night\",\"Type\":\"Users\"}")))).Content.ReadAsStringAsync());
             await web.Client.PutAsync($"/api/Users/{id}/Tags/{vip["id"]}", null);
             var unassigned = await (await web.Client.GetAsync($"/api/Users/{id}/Tags/Unassigned")).Content.ReadAsStringAsync();
             Assert.Equal("Night", string.Join(",", JObject.Parse(unassigned)["results"]?.Select(a => (string)a["name"]!) ?? new[] { unassigned }));
@@ -116,6 +116,10 @@ namespace Backend.Tests.Users
             var renamed = await web.Client.PutAsync($"/api/Tags/{vip["id"]}", Named("Lobby"));
             Assert.True(renamed.StatusCode == HttpStatusCode.OK, await renamed.Content.ReadAsStringAsync());
             Assert.Equal(HttpStatusCode.BadRequest, (await web.Client.PutAsync($"/api/Tags/{vip["id"]}", Named("Night"))).StatusCode);
+            // A deleted tag's deletion is logged.
+            var deleted = await web.Client.DeleteAsync($"/api/Tags/{night["id"]}");
+            Assert.True(deleted.StatusCode == HttpStatusCode.OK, await deleted.Content.ReadAsStringAsync());
+            Assert.True(await db.AdministrativeActivity.AnyAsync(a => a.TargetType == nameof(Tag) && a.TargetId == (int)night["id"]! && a.ActivityType == ProtectorNet.CommonActors.ActivityType.Deleted));
         }
 
         [Fact]

@@ -215,10 +215,10 @@ namespace ProtectorNet.WebAPI.Controllers.TagService
                 return await ReturnValidationError(null, new ValidationResult(Lang.Validation.NotFound));
 
             // Remove only marks the tracked tag, and the row is deleted by the SaveChangesAsync
-            // that follows; the response carries just the id.
+            // that follows, which also writes the activity entry; the response carries just the id.
             db.Tags.Remove(result);
-            var changeCount = await db.SaveChangesAsync();
             _adminActivityFactory.Create(db, result, ActivityType.Deleted);
+            var changeCount = await db.SaveChangesAsync();
             return new OkObjectResult(new GenericDeleteResponse() { Id = id });
         }
     }
