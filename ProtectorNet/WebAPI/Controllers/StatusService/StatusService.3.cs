@@ -193,37 +193,37 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                     {
                         Online_Healthy = new ElevatorHealthDetail
                         {
-                            Count = elevators.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)) && elevatorHealth.Any(e => e == (int)HealthStatus.Healthy)),
-                            Percentage = (elevators.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)))) ? (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Healthy) * 100) / elevatorHealth.Count() : 0.0
+                            Count = elevators.Where((p, i) => panelsOnline.Contains(p.Identifier) && elevatorHealth.ElementAt(i) == (int)HealthStatus.Healthy).Count(),
+                            Percentage = (elevators.Any(p => panelsOnline.Contains(p.Identifier))) ? (double)(elevators.Where((p, i) => panelsOnline.Contains(p.Identifier) && elevatorHealth.ElementAt(i) == (int)HealthStatus.Healthy).Count() * 100) / elevatorHealth.Count() : 0.0
 
                         },
                         Online_Degraded = new ElevatorHealthDetail
                         {
-                            Count = elevators.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)) && elevatorHealth.Any(e => e == (int)HealthStatus.Warning)),
-                            Percentage = (elevators.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)))) ? (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Warning) * 100) / elevatorHealth.Count() : 0.0
+                            Count = elevators.Where((p, i) => panelsOnline.Contains(p.Identifier) && elevatorHealth.ElementAt(i) == (int)HealthStatus.Warning).Count(),
+                            Percentage = (elevators.Any(p => panelsOnline.Contains(p.Identifier))) ? (double)(elevators.Where((p, i) => panelsOnline.Contains(p.Identifier) && elevatorHealth.ElementAt(i) == (int)HealthStatus.Warning).Count() * 100) / elevatorHealth.Count() : 0.0
                         },
                         Online_Unhealthy = new ElevatorHealthDetail
                         {
-                            Count = elevators.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)) && elevatorHealth.Any(e => e == (int)HealthStatus.Critical)),
-                            Percentage = (elevators.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)))) ? (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Critical) * 100) / elevatorHealth.Count() : 0.0
+                            Count = elevators.Where((p, i) => panelsOnline.Contains(p.Identifier) && elevatorHealth.ElementAt(i) == (int)HealthStatus.Critical).Count(),
+                            Percentage = (elevators.Any(p => panelsOnline.Contains(p.Identifier))) ? (double)(elevators.Where((p, i) => panelsOnline.Contains(p.Identifier) && elevatorHealth.ElementAt(i) == (int)HealthStatus.Critical).Count() * 100) / elevatorHealth.Count() : 0.0
                         }
                     },
                     Offline_Health = new ElevatorOfflineHealthSummary
                     {
                         Offline_Healthy = new ElevatorHealthDetail
                         {
-                            Count = elevators.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)) && elevatorHealth.Any(e => e == (int)HealthStatus.Healthy)),
-                            Percentage = (elevators.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)))) ? (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Healthy) * 100) / elevatorHealth.Count() : 0.0
+                            Count = elevators.Where((p, i) => !panelsOnline.Contains(p.Identifier) && elevatorHealth.ElementAt(i) == (int)HealthStatus.Healthy).Count(),
+                            Percentage = (elevators.Any(p => !panelsOnline.Contains(p.Identifier))) ? (double)(elevators.Where((p, i) => !panelsOnline.Contains(p.Identifier) && elevatorHealth.ElementAt(i) == (int)HealthStatus.Healthy).Count() * 100) / elevatorHealth.Count() : 0.0
                         },
                         Offline_Degraded = new ElevatorHealthDetail
                         {
-                            Count = elevators.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)) && elevatorHealth.Any(e => e == (int)HealthStatus.Warning)),
-                            Percentage = (elevators.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)))) ? (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Warning) * 100) / elevatorHealth.Count() : 0.0
+                            Count = elevators.Where((p, i) => !panelsOnline.Contains(p.Identifier) && elevatorHealth.ElementAt(i) == (int)HealthStatus.Warning).Count(),
+                            Percentage = (elevators.Any(p => !panelsOnline.Contains(p.Identifier))) ? (double)(elevators.Where((p, i) => !panelsOnline.Contains(p.Identifier) && elevatorHealth.ElementAt(i) == (int)HealthStatus.Warning).Count() * 100) / elevatorHealth.Count() : 0.0
                         },
                         Offline_Unhealthy = new ElevatorHealthDetail
                         {
-                            Count = elevators.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)) && elevatorHealth.Any(e => e == (int)HealthStatus.Critical)),
-                            Percentage = (elevators.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => elevators.Select(p => p.Identifier).Contains(e)))) ? (double)(elevatorHealth.Count(x => x == (int)HealthStatus.Critical) * 100) / elevatorHealth.Count() : 0.0
+                            Count = elevators.Where((p, i) => !panelsOnline.Contains(p.Identifier) && elevatorHealth.ElementAt(i) == (int)HealthStatus.Critical).Count(),
+                            Percentage = (elevators.Any(p => !panelsOnline.Contains(p.Identifier))) ? (double)(elevators.Where((p, i) => !panelsOnline.Contains(p.Identifier) && elevatorHealth.ElementAt(i) == (int)HealthStatus.Critical).Count() * 100) / elevatorHealth.Count() : 0.0
                         }
                     }
                 }
@@ -358,36 +358,36 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                     {
                         Online_Healthy = new IOHealthDetail
                         {
-                            Count = inputDevices.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)) && inputHealth.Any(e => e == HealthStatus.Healthy.ToString())),
-                            Percentage = (inputDevices.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(inputHealth.Count(x => x == HealthStatus.Healthy.ToString()) * 100) / inputHealth.Count() : 0.0
+                            Count = inputDevices.Where((p, i) => panelsOnline.Contains(p.Identifier) && inputHealth.ElementAt(i) == HealthStatus.Healthy.ToString()).Count(),
+                            Percentage = (inputDevices.Any(p => panelsOnline.Contains(p.Identifier))) ? (double)(inputDevices.Where((p, i) => panelsOnline.Contains(p.Identifier) && inputHealth.ElementAt(i) == HealthStatus.Healthy.ToString()).Count() * 100) / inputHealth.Count() : 0.0
                         },
                         Online_Degraded = new IOHealthDetail
                         {
-                            Count = inputDevices.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)) && inputHealth.Any(e => e == HealthStatus.Warning.ToString())),
-                            Percentage = (inputDevices.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(inputHealth.Count(x => x == HealthStatus.Warning.ToString()) * 100) / inputHealth.Count() : 0.0
+                            Count = inputDevices.Where((p, i) => panelsOnline.Contains(p.Identifier) && inputHealth.ElementAt(i) == HealthStatus.Warning.ToString()).Count(),
+                            Percentage = (inputDevices.Any(p => panelsOnline.Contains(p.Identifier))) ? (double)(inputDevices.Where((p, i) => panelsOnline.Contains(p.Identifier) && inputHealth.ElementAt(i) == HealthStatus.Warning.ToString()).Count() * 100) / inputHealth.Count() : 0.0
                         },
                         Online_Unhealthy = new IOHealthDetail
                         {
-                            Count = inputDevices.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)) && inputHealth.Any(e => e == HealthStatus.Critical.ToString())),
-                            Percentage = (inputDevices.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(inputHealth.Count(x => x == HealthStatus.Critical.ToString()) * 100) / inputHealth.Count() : 0.0
+                            Count = inputDevices.Where((p, i) => panelsOnline.Contains(p.Identifier) && inputHealth.ElementAt(i) == HealthStatus.Critical.ToString()).Count(),
+                            Percentage = (inputDevices.Any(p => panelsOnline.Contains(p.Identifier))) ? (double)(inputDevices.Where((p, i) => panelsOnline.Contains(p.Identifier) && inputHealth.ElementAt(i) == HealthStatus.Critical.ToString()).Count() * 100) / inputHealth.Count() : 0.0
                         }
                     },
                     Offline_Health = new IOOfflineHealthSummary
                     {
                         Offline_Healthy = new IOHealthDetail
                         {
-                            Count = inputDevices.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)) && inputHealth.Any(e => e == HealthStatus.Healthy.ToString())),
-                            Percentage = (inputDevices.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(inputHealth.Count(x => x == HealthStatus.Healthy.ToString()) * 100) / inputHealth.Count() : 0.0
+                            Count = inputDevices.Where((p, i) => !panelsOnline.Contains(p.Identifier) && inputHealth.ElementAt(i) == HealthStatus.Healthy.ToString()).Count(),
+                            Percentage = (inputDevices.Any(p => !panelsOnline.Contains(p.Identifier))) ? (double)(inputDevices.Where((p, i) => !panelsOnline.Contains(p.Identifier) && inputHealth.ElementAt(i) == HealthStatus.Healthy.ToString()).Count() * 100) / inputHealth.Count() : 0.0
                         },
                         Offline_Degraded = new IOHealthDetail
                         {
-                            Count = inputDevices.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)) && inputHealth.Any(e => e == HealthStatus.Warning.ToString())),
-                            Percentage = (inputDevices.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(inputHealth.Count(x => x == HealthStatus.Warning.ToString()) * 100) / inputHealth.Count() : 0.0
+                            Count = inputDevices.Where((p, i) => !panelsOnline.Contains(p.Identifier) && inputHealth.ElementAt(i) == HealthStatus.Warning.ToString()).Count(),
+                            Percentage = (inputDevices.Any(p => !panelsOnline.Contains(p.Identifier))) ? (double)(inputDevices.Where((p, i) => !panelsOnline.Contains(p.Identifier) && inputHealth.ElementAt(i) == HealthStatus.Warning.ToString()).Count() * 100) / inputHealth.Count() : 0.0
                         },
                         Offline_Unhealthy = new IOHealthDetail
                         {
-                            Count = inputDevices.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)) && inputHealth.Any(e => e == HealthStatus.Critical.ToString())),
-                            Percentage = (inputDevices.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => inputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(inputHealth.Count(x => x == HealthStatus.Critical.ToString()) * 100) / inputHealth.Count() : 0.0
+                            Count = inputDevices.Where((p, i) => !panelsOnline.Contains(p.Identifier) && inputHealth.ElementAt(i) == HealthStatus.Critical.ToString()).Count(),
+                            Percentage = (inputDevices.Any(p => !panelsOnline.Contains(p.Identifier))) ? (double)(inputDevices.Where((p, i) => !panelsOnline.Contains(p.Identifier) && inputHealth.ElementAt(i) == HealthStatus.Critical.ToString()).Count() * 100) / inputHealth.Count() : 0.0
                         }
                     }
                 }
@@ -503,37 +503,37 @@ namespace ProtectorNet.WebAPI.Controllers.StatusService
                     {
                         Online_Healthy = new IOHealthDetail
                         {
-                            Count = outputDevices.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)) && outputHealth.Any(e => e == HealthStatus.Healthy.ToString())),
-                            Percentage = (outputDevices.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(outputHealth.Count(x => x == HealthStatus.Healthy.ToString()) * 100) / outputHealth.Count() : 0.0
+                            Count = outputDevices.Where((p, i) => panelsOnline.Contains(p.Identifier) && outputHealth.ElementAt(i) == HealthStatus.Healthy.ToString()).Count(),
+                            Percentage = (outputDevices.Any(p => panelsOnline.Contains(p.Identifier))) ? (double)(outputDevices.Where((p, i) => panelsOnline.Contains(p.Identifier) && outputHealth.ElementAt(i) == HealthStatus.Healthy.ToString()).Count() * 100) / outputHealth.Count() : 0.0
                         },
                         Online_Degraded = new IOHealthDetail
                         {
-                            Count = outputDevices.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)) && outputHealth.Any(e => e == HealthStatus.Warning.ToString())),
-                            Percentage = (outputDevices.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(outputHealth.Count(x => x == HealthStatus.Warning.ToString()) * 100) / outputHealth.Count() : 0.0
+                            Count = outputDevices.Where((p, i) => panelsOnline.Contains(p.Identifier) && outputHealth.ElementAt(i) == HealthStatus.Warning.ToString()).Count(),
+                            Percentage = (outputDevices.Any(p => panelsOnline.Contains(p.Identifier))) ? (double)(outputDevices.Where((p, i) => panelsOnline.Contains(p.Identifier) && outputHealth.ElementAt(i) == HealthStatus.Warning.ToString()).Count() * 100) / outputHealth.Count() : 0.0
 
                         },
                         Online_Unhealthy = new IOHealthDetail
                         {
-                            Count = outputDevices.Count(p => p.Identifier == panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)) && outputHealth.Any(e => e == HealthStatus.Critical.ToString())),
-                            Percentage = (outputDevices.Any(p => p.Identifier == panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(outputHealth.Count(x => x == HealthStatus.Critical.ToString()) * 100) / outputHealth.Count() : 0.0
+                            Count = outputDevices.Where((p, i) => panelsOnline.Contains(p.Identifier) && outputHealth.ElementAt(i) == HealthStatus.Critical.ToString()).Count(),
+                            Percentage = (outputDevices.Any(p => panelsOnline.Contains(p.Identifier))) ? (double)(outputDevices.Where((p, i) => panelsOnline.Contains(p.Identifier) && outputHealth.ElementAt(i) == HealthStatus.Critical.ToString()).Count() * 100) / outputHealth.Count() : 0.0
                         }
                     },
                     Offline_Health = new IOOfflineHealthSummary
                     {
                         Offline_Healthy = new IOHealthDetail
                         {
-                            Count = outputDevices.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)) && outputHealth.Any(e => e == HealthStatus.Healthy.ToString())),
-                            Percentage = (outputDevices.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(outputHealth.Count(x => x == HealthStatus.Healthy.ToString()) * 100) / outputHealth.Count() : 0.0
+                            Count = outputDevices.Where((p, i) => !panelsOnline.Contains(p.Identifier) && outputHealth.ElementAt(i) == HealthStatus.Healthy.ToString()).Count(),
+                            Percentage = (outputDevices.Any(p => !panelsOnline.Contains(p.Identifier))) ? (double)(outputDevices.Where((p, i) => !panelsOnline.Contains(p.Identifier) && outputHealth.ElementAt(i) == HealthStatus.Healthy.ToString()).Count() * 100) / outputHealth.Count() : 0.0
                         },
                         Offline_Degraded = new IOHealthDetail
                         {
-                            Count = outputDevices.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)) && outputHealth.Any(e => e == HealthStatus.Warning.ToString())),
-                            Percentage = (outputDevices.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(outputHealth.Count(x => x == HealthStatus.Warning.ToString()) * 100) / outputHealth.Count() : 0.0
+                            Count = outputDevices.Where((p, i) => !panelsOnline.Contains(p.Identifier) && outputHealth.ElementAt(i) == HealthStatus.Warning.ToString()).Count(),
+                            Percentage = (outputDevices.Any(p => !panelsOnline.Contains(p.Identifier))) ? (double)(outputDevices.Where((p, i) => !panelsOnline.Contains(p.Identifier) && outputHealth.ElementAt(i) == HealthStatus.Warning.ToString()).Count() * 100) / outputHealth.Count() : 0.0
                         },
                         Offline_Unhealthy = new IOHealthDetail
                         {
-                            Count = outputDevices.Count(p => p.Identifier != panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)) && outputHealth.Any(e => e == HealthStatus.Critical.ToString())),
-                            Percentage = (outputDevices.Any(p => p.Identifier != panelsOnline.FirstOrDefault(e => outputDevices.Select(p => p.Identifier).Contains(e)))) ? (double)(outputHealth.Count(x => x == HealthStatus.Critical.ToString()) * 100) / outputHealth.Count() : 0.0
+                            Count = outputDevices.Where((p, i) => !panelsOnline.Contains(p.Identifier) && outputHealth.ElementAt(i) == HealthStatus.Critical.ToString()).Count(),
+                            Percentage = (outputDevices.Any(p => !panelsOnline.Contains(p.Identifier))) ? (double)(outputDevices.Where((p, i) => !panelsOnline.Contains(p.Identifier) && outputHealth.ElementAt(i) == HealthStatus.Critical.ToString()).Count() * 100) / outputHealth.Count() : 0.0
                         }
                     }
                 }
