@@ -52,7 +52,7 @@ namespace Backend.Tests.Status
         }
 
         /// <summary>
-        /// The health filter keeps the panels whose live health is the one asked for, the online
+        /// The health filter keeps the panels whose live health is the one asked for (Unknown: those with none), the online
         /// filter the panels tracked online; panels group by their own site, and only by site or partition.
         /// </summary>
         [Fact]
@@ -76,6 +76,7 @@ namespace Backend.Tests.Status
             int[] Panels(List<JToken> listed) => listed.Select(e => (int)e["id"]!).ToArray();
             Assert.Equal([lobby], Panels(await Results(client, "/api/Status/Panels?Health=Critical")));
             Assert.Equal([store], Panels(await Results(client, "/api/Status/Panels?Health=Healthy")));
+            Assert.Empty(await Results(client, "/api/Status/Panels?Health=Unknown"));
             faulty.Connection = ConnectionStatus.Offline;
             Assert.Equal([store], Panels(await Results(client, "/api/Status/Panels?Online=true")));
             Assert.Equal([lobby], Panels(await Results(client, "/api/Status/Panels?Online=false")));

@@ -183,6 +183,7 @@ public partial class StatusService : SydeRo
 			HealthStatus.Healthy => entities.Where(e => e.GetHealthSummary(true) == HealthStatus.Healthy),
 			HealthStatus.Warning => entities.Where(e => e.GetHealthSummary(true) == HealthStatus.Healthy || e.GetHealthSummary(true) == HealthStatus.Critical),
 			HealthStatus.Critical => entities.Where(e => e.GetHealthSummary(true) == HealthStatus.Healthy || e.GetHealthSummary(true) == HealthStatus.Warning),
+			HealthStatus.Unknown => entities.Where(e => e.GetHealthSummary(true) != HealthStatus.Unknown),
 			_ => new List<IStatusEntity>()
 		};
 	}
