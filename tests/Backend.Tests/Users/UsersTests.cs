@@ -187,6 +187,37 @@ namespace Backend.Tests.Users
             ], CookieAuthenticationDefaults.AuthenticationScheme)));
             var action = await operatorClient.PutAsync($"/api/Users/{id}", Json(JObject.Parse("{\"Properties\":[{\"Name\":\"rpa_1\",\"Value\":\"\"}]}")));
             Assert.True(action.StatusCode == HttpStatusCode.OK, await action.Content.ReadAsStringAsync());
+            // A door-master reader whose user holds a chain of two actions, each with its own row, is sent two actions: the
+            // first is linked to the second row's action.
+            UserReaderPanelAction head, next;
+            using (var db = await web.Db())
+            {
+                var customer = await db.Customers.SingleAsync();
+                var partition = await db.Partitions.SingleAsync();
+                var panel = new DoorPanel { Name = "Lobby", PanelMacAddress = "001122334455", PanelModel = "PRS-Door-Master", Customer = customer, Partition = partition,
+                    Site = new Site("HQ", "", "UTC") { Customer = customer, Partition = partition } };
+                var reader = new Reader { Name = "Front", IndexOnPanel = 0, ParentPanel = panel, Customer = customer };
+                db.AddRange(reader, new PanelAction { ParentPanel = panel }, new PanelAction { ParentPanel = panel });
+                await db.SaveChangesAsync();
+                head = new UserReaderPanelAction { UserId = id, Reader = reader, PanelAction = new PanelAction { ParentPanel = panel } };
+                db.Add(head);
+                await db.SaveChangesAsync();
+                next = new UserReaderPanelAction { UserId = id, Reader = reader, PanelAction = new PanelAction { ParentPanel = panel } };
+                db.Add(next);
+                await db.SaveChangesAsync();
+                head.PanelAction.LinkedActionIndex = next.PanelActionId;
+                await db.SaveChangesAsync();
+            }
+            var chain = await web.Client.PutAsync($"/api/Users/{id}", Json(new JObject { ["Properties"] = new JArray(new JObject
+            {
+                ["Name"] = $"RPA_{head.ReaderId}", ["Value"] = "[{\"Param1\":1},{\"Param1\":2}]",
+            }) }));
+            Assert.True(chain.StatusCode == HttpStatusCode.OK, await chain.Content.ReadAsStringAsync());
+            using (var db = await web.Db())
+            {
+                Assert.NotEqual(next.Id, next.PanelActionId);
+                Assert.Equal(next.PanelActionId, (await db.PanelActions.SingleAsync(a => a.Id == head.PanelActionId)).LinkedActionIndex);
+            }
         }
 
         [Fact]

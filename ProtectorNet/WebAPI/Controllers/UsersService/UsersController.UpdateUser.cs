@@ -267,7 +267,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
 
                                     if (lastPanelAction != null)
                                     {
-                                        lastPanelAction.LinkedActionIndex = existingAct.Id;
+                                        lastPanelAction.LinkedActionIndex = existingAct.PanelActionId;
                                     }
 
                                     lastPanelAction = existingAct.PanelAction;
