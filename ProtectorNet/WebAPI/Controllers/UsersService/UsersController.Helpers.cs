@@ -103,7 +103,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
         /// and userId-1.png and userId-2.png for the accessories, all under the tenant's and user's
         /// folder.
         /// </summary>
-        private async void DeleteUserProfileImages(Guid tenantId, IAdminSession session, int userId)
+        private async Task DeleteUserProfileImages(Guid tenantId, IAdminSession session, int userId)
         {
             await _fileStorage.DeleteFileAsync($"Uploads/UserProfilePictures/{tenantId}/{userId}/{userId.ToString()}" + ".png",
                 session, UploadType.UserProfilePicture, userId + ".png");

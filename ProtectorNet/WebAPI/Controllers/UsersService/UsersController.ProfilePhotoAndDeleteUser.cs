@@ -220,7 +220,7 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                     }
                     // Profile images and the admin activity record are produced only on a full
                     // delete.
-                    DeleteUserProfileImages(session.TenantId, session, result.Id);
+                    await DeleteUserProfileImages(session.TenantId, session, result.Id);
                     _adminActivityFactory.Create(db, result, ActivityType.Deleted);
                 }
                 else
