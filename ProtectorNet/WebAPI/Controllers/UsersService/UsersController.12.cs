@@ -425,14 +425,12 @@ namespace ProtectorNet.WebAPI.Controllers.UsersService
                 //remove old version of photo templates and biometric templates photo which was saved in prestigios
                 if (imageType == ProfileImageType.PhotoTemplate || imageType == ProfileImageType.Biometric)
                 {
-                    if (imageType == ProfileImageType.Biometric)
-                    {
-                        // Both the old ImageInfo rows and their UserImage links are removed before
-                        // the new link is added, so a user keeps one biometric image after saving.
-                        dbContext.ImageInfoes.RemoveRange(user.UserImages.Where(x => x.ImageInfo.ProfileImageTypeID == ProfileImageType.Biometric).Select(x => x.ImageInfo));
-                        dbContext.UserImages.RemoveRange(user.UserImages.Where(x => x.ImageInfo.ProfileImageTypeID == ProfileImageType.Biometric));
-                        dbContext.UserImages.Add(image);
-                    }
+                    // Both the old ImageInfo rows and their UserImage links of the uploaded type are
+                    // removed before the new link is added, so a user keeps one image of that type
+                    // after saving.
+                    dbContext.ImageInfoes.RemoveRange(user.UserImages.Where(x => x.ImageInfo.ProfileImageTypeID == imageType).Select(x => x.ImageInfo));
+                    dbContext.UserImages.RemoveRange(user.UserImages.Where(x => x.ImageInfo.ProfileImageTypeID == imageType));
+                    dbContext.UserImages.Add(image);
                 }
                 else
                 {
