@@ -5,7 +5,6 @@
  */
 using Microsoft.Extensions.DependencyInjection;
 using ProtectorNet.Lockset.Abstract;
-using ProtectorNet.Lockset.Abstract.Configuration;
 using ProtectorNet.Lockset.Abstract.Models;
 using ProtectorNet.Lockset.Abstract.Repositories;
 
