@@ -119,6 +119,10 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
             {
                 return await ReturnValidationError(id, new[] { new ValidationResult(Validation.APGCannotChangeLDAPUsers) });
             }
+            if (apg.GroupSource == ObjectSource.EntraId)
+            {
+                return await ReturnValidationError(id, new[] { new ValidationResult(Validation.APGCannotChangeEntraIDUsers) });
+            }
 
             // Look for the user in the database - but do NOT bind sites as it will also filter related cards and readers
             // But we will check sites with permissions

@@ -95,11 +95,15 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 return new OkObjectResult(new GenericUpdateResponse(id, 0));
             }
 
-            // Membership of directory-synced groups comes from LDAP, so a local removal is refused
-            // with a validation error and nothing is changed.
+            // Membership of directory-synced groups comes from LDAP or Entra ID, so a local removal
+            // is refused with a validation error and nothing is changed.
             if (result.GroupSource == ObjectSource.LDAP)
             {
                 return await ReturnValidationError(id, new ValidationResult(Validation.APGCannotChangeLDAPUsers));
+            }
+            if (result.GroupSource == ObjectSource.EntraId)
+            {
+                return await ReturnValidationError(id, new ValidationResult(Validation.APGCannotChangeEntraIDUsers));
             }
 
             // This depends on result.Users holding this user's link row. First() throws if it is
