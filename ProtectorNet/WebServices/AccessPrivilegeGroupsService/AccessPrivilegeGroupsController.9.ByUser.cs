@@ -125,9 +125,9 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
 
                         default:
 
-                            // In this branch the partition match and the APGType2 exclusion apply,
-                            // but the reader exclusion does not.
-                            query = query.Filter(a => a.Partition.HierarchyCode!.Contains(partitions));
+                            // In this branch the partition match (when a partitions segment is
+                            // given) and the APGType2 exclusion apply, but the reader exclusion does not.
+                            query = query.Filter(a => partitions == null || a.Partition.HierarchyCode!.Contains(partitions));
 
                             //SelectedAPGType2
                             query = query.Filter(a => !RTUserData.SelectedAPGType2.WithAccess.Contains(a.Id));
@@ -137,11 +137,11 @@ namespace ProtectorNet.WebServices.AccessPrivilegeGroupsService
                 else
                 {
 
-                    // With no unselect segment, both exclusions and the partition match all apply
-                    // together.
+                    // With no unselect segment, both exclusions apply together, with the partition
+                    // match when a partitions segment is given.
                     query = query.Filter(a => !RTUserData.SelectedAPGType2.WithAccess.Contains(a.Id));
                     query = query.Filter(a => !RTUserData.SelectedReader.WithAccess.Contains(a.Id));
-                    query = query.Filter(a => a.Partition.HierarchyCode!.Contains(partitions));
+                    query = query.Filter(a => partitions == null || a.Partition.HierarchyCode!.Contains(partitions));
                 }
 
                 // Partition filter
