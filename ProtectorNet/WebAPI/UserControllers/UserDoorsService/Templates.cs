@@ -237,9 +237,9 @@ namespace ProtectorNet.WebAPI.UserControllers.UserDoorsService
             Status = _Status;
             CredentialType = _CredentialType;
             PartitionId = _PartitionId;
-            // The status comes from the first attendee whose UserId matches, from any visit in the
-            // list. With no attendees, or no match, it falls back to NotCheckedin.
-            CheckinStatus = _Attendes.Count > 0 ? (_Attendes.Where(e => e.UserId == UserId).FirstOrDefault() != null ? (_Attendes.Where(e => e.UserId == UserId).FirstOrDefault()!).CheckInStatus : CheckInStatus.NotYet) : CheckInStatus.NotYet;
+            // The status comes from the first attendee whose UserId and VisitId match, as the keys
+            // below do. With no attendees, or no match, it falls back to NotCheckedin.
+            CheckinStatus = _Attendes.Count > 0 ? (_Attendes.Where(e => e.UserId == UserId && e.VisitId == _VisitId).FirstOrDefault() != null ? (_Attendes.Where(e => e.UserId == UserId && e.VisitId == _VisitId).FirstOrDefault()!).CheckInStatus : CheckInStatus.NotYet) : CheckInStatus.NotYet;
             // The check-in key is taken only while the user is NotCheckedin. It comes from the
             // first attendee matching user, visit and NotCheckedin status, and otherwise it is a
             // single space. For example, with attendee {UserId 7, VisitId 3, NotCheckedin, key K}
