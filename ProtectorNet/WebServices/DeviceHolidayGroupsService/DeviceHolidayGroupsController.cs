@@ -229,13 +229,13 @@ namespace ProtectorNet.WebServices.DeviceHolidayGroupsService
                 HolidayIOGroup? result = await db.HolidayDeviceGroups.FilterActorByPermission(session, Db.Permissions.Edit_Device_Holiday_Groups).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == id);
                 if (result == null) return ReturnNotFoundError(nameof(id), id);
 
-                HolidayUserGroup? defaultGroup = null;
-                // DefaultGroupId names a user holiday group that receives inputs and outputs
+                HolidayIOGroup? defaultGroup = null;
+                // DefaultGroupId names a device holiday group that receives inputs and outputs
                 // removed from this group. If it is absent, removed members get a null
                 // HolidayGroupId.
                 if (request.DefaultGroupId != null)
                 {
-                    defaultGroup = await db.HolidayUserGroups.FilterActorByPermission(session, Db.Permissions.Edit_Device_Holiday_Groups).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == request.DefaultGroupId.Value);
+                    defaultGroup = await db.HolidayDeviceGroups.FilterActorByPermission(session, Db.Permissions.Edit_Device_Holiday_Groups).FilterSoftDeleted().FirstOrDefaultAsync(e => e.Id == request.DefaultGroupId.Value);
                     if (defaultGroup == null) return ReturnNotFoundError(nameof(request.DefaultGroupId), request.DefaultGroupId.Value);
                 }
 

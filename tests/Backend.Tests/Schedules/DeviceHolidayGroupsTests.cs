@@ -38,6 +38,9 @@ namespace Backend.Tests.Schedules
             Assert.True(renamed.StatusCode == HttpStatusCode.OK, await renamed.Content.ReadAsStringAsync());
             var kept = await client.PutAsync($"/api/DeviceHolidayGroups/{inputs}", Schedule.Json("{\"Properties\":[{\"Name\":\"Name\",\"Value\":\"Sensors\"}]}"));
             Assert.True(kept.StatusCode == HttpStatusCode.OK, await kept.Content.ReadAsStringAsync());
+            // Members taken out of a group may be moved to another device holiday group.
+            var emptied = await client.PutAsync($"/api/DeviceHolidayGroups/{inputs}", Schedule.Json($"{{\"DefaultGroupId\":{outputs},\"Properties\":[{{\"Name\":\"Inputs\",\"Value\":\"\"}}]}}"));
+            Assert.True(emptied.StatusCode == HttpStatusCode.OK, await emptied.Content.ReadAsStringAsync());
             var deleted = await client.DeleteAsync($"/api/DeviceHolidayGroups/{outputs}");
             Assert.True(deleted.StatusCode == HttpStatusCode.OK, await deleted.Content.ReadAsStringAsync());
             using var db = await web.Factory.Services.GetRequiredService<ITenantDatabaseLocator>().LocateDatabase(Guid.Empty);
