@@ -143,6 +143,7 @@ namespace ProtectorNet.WebServices.DBConfigurationService
             // Recorded after the purge, so this activity entry is not removed by it; the count
             // below reflects the remaining notifications.
             _adminActivityFactory.Create(db, customer, ActivityType.PurgedNotifications, request.AgeInDays.ToString());
+            await db.SaveChangesAsync();
 
             PurgeNotificationsResponse result = new PurgeNotificationsResponse();
             result.Records = await this._dbOperations.QueryNotificationCount(db.Database.GetDbConnection());
