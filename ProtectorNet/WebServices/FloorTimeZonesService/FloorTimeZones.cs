@@ -84,8 +84,7 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
             // their numeric value, so Sunday is checked first.
             var tsByDay = TimeSpans?.GroupBy(a => a.DayOfWeek).OrderBy(a => (int)a.Key);
             // Shared across all day groups rather than reset per day. Each span that reaches 1439
-            // or more advances it. Once it is Saturday, a further such span leaves the inner loop
-            // early.
+            // or more advances it, up to Saturday.
             DayOfWeek currentDayOfWeek = DayOfWeek.Sunday;
             List<ValidationResult> validationResults = new();
             if(TimeSpans != null && TimeSpans.Count > 0)
@@ -178,8 +177,8 @@ namespace ProtectorNet.WebServices.FloorTimeZonesService
             // Deferred and null-propagating, as in AddFloorTimeZone. Days are ordered by their
             // numeric value, starting from Sunday.
             var tsByDay = TimeSpans?.GroupBy(a => a.DayOfWeek).OrderBy(a => (int)a.Key);
-            // Shared across day groups. Once it reaches Saturday, a further span stopping at 1439
-            // or more leaves the inner loop early.
+            // Shared across day groups. Each span stopping at 1439 or more advances it, up to
+            // Saturday.
             DayOfWeek currentDayOfWeek = DayOfWeek.Sunday;
             List<ValidationResult> validationResults = new();
             if (TimeSpans != null && TimeSpans.Count > 0)
