@@ -68,7 +68,7 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
         private IEnumerable<ValidationResult> ValidateTimeSpans()
         {
             // Spans are grouped per day and the days are walked in enum order, Sunday (0) through
-            // Saturday (6). A day with no spans gets no group, so it is not checked here.
+            // Saturday (6). A day with no spans gets no group, so it is reported after the groups.
             var timeSpanList = TimeSpans.GroupBy(a => a.DayOfWeek).OrderBy(a => (int)a.Key);
             DayOfWeek currentDayOfWeek = DayOfWeek.Sunday;
             var combinedResults = new List<ValidationResult>();
@@ -115,6 +115,8 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
                         nextTime = 0;
                     }
                 }
+                foreach (var missingDay in Enum.GetValues<DayOfWeek>().Except(timeSpanList.Select(a => a.Key)))
+                    combinedResults.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, 0, missingDay)));
             }
             else combinedResults.Add(new ValidationResult(Validation.NoTimespanProvided, new[] { nameof(TimeSpans) }));
             // Success is added only when no error was found, so callers never get Success mixed in

@@ -33,8 +33,8 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
 
         private IEnumerable<ValidationResult> ValidateTimeSpans()
         {
-            // Days are checked Sunday (0) to Saturday (6); only days that appear in TimeSpans are
-            // checked.
+            // Days are checked Sunday (0) to Saturday (6); a day that does not appear in TimeSpans
+            // is reported after them.
             var timeSpanList = TimeSpans.GroupBy(a => a.DayOfWeek).OrderBy(a => (int)a.Key);
             DayOfWeek currentDayOfWeek = DayOfWeek.Sunday;
             var combinedResults = new List<ValidationResult>();
@@ -76,6 +76,8 @@ namespace ProtectorNet.WebServices.OutputTimeZonesService
                         nextTime = 0;
                     }
                 }
+                foreach (var missingDay in Enum.GetValues<DayOfWeek>().Except(timeSpanList.Select(a => a.Key)))
+                    combinedResults.Add(new ValidationResult(string.Format(Validation.TimeSpanInvalidStopTime, 0, missingDay)));
             }
             else combinedResults.Add(new ValidationResult(Validation.NoTimespanProvided, new[] { nameof(TimeSpans) }));
             // Success is returned only when the list holds no errors.

@@ -59,6 +59,11 @@ namespace Backend.Tests.Schedules
             var renamed = await client.PutAsync($"/api/OutputTimeZones/{id}", new StringContent(
                 "{\"Properties\":[{\"Name\":\"Name\",\"Value\":\"OFFICE HOURS\"}]}", Encoding.UTF8, "application/json"));
             Assert.True(renamed.StatusCode == HttpStatusCode.OK, await renamed.Content.ReadAsStringAsync());
+            // Every day must be defined: a week of Monday alone is refused, as a new zone and as new spans.
+            var monday = Span(1, 0, 1439, 1);
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/api/OutputTimeZones", Body(partitionId, "Mondays", new[] { monday }))).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.PutAsync($"/api/OutputTimeZones/{id}/TimeSpans", new StringContent(
+                $"{{\"Id\":{id},\"TimeSpans\":[{monday}]}}", Encoding.UTF8, "application/json"))).StatusCode);
         }
 
         [Fact]
