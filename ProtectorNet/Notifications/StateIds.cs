@@ -660,7 +660,7 @@ namespace ProtectorNet.Notifications
         /// exact strings written here.
         /// </summary>
         [AvailableActors(ActorTypes.CAMERA_INTEGRATOR, ActorTypes.RECORDING_STORAGE)]
-        [AvailableStateValues("NOT_FOUND", "FUlL", "WRITE_ERROR")]
+        [AvailableStateValues("NOT_FOUND", "FULL", "WRITE_ERROR")]
         [StateCategory(StateCategories.CAMERA)]
         public const string RECORDING_STORAGE_ERROR = nameof(RECORDING_STORAGE_ERROR);
 

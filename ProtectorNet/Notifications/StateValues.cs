@@ -491,7 +491,7 @@ namespace ProtectorNet.Notifications
         /// give them meaning.
         /// </summary>
         public const string STORAGE_NOT_FOUND = "NOT_FOUND";
-        public const string STORAGE_FULL = "FUlL";
+        public const string STORAGE_FULL = "FULL";
         public const string STORAGE_WRITE_ERROR = "WRITE_ERROR";
 
         #endregion

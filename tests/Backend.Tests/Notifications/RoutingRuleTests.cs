@@ -79,6 +79,8 @@ public class RoutingRuleTests
         var db = new MainDatabaseContext(new DbContextOptionsBuilder<MainDatabaseContext>().UseNpgsql("Host=127.0.0.1").Options);
         var parser = ExpressionHelper.GetParser(db, new List<string> { StateIds.READER_DEBUG });
         Assert.NotNull(parser.Parse("STATE=DOOR_IS_IN_DUALCARD_NOT_SUPERVISOR"));
+        // So does a recording storage error rule, with the storage-full value in its upper-case form.
+        Assert.NotNull(ExpressionHelper.GetParser(db, new List<string> { StateIds.RECORDING_STORAGE_ERROR }).Parse("STATE=FULL"));
     }
 
     [Fact]
