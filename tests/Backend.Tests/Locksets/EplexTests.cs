@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.Lockset.Abstract;
+using ProtectorNet.Lockset.Abstract.Events;
 using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Models.Types;
 using ProtectorNet.Lockset.IntegrationEngine.CoreSync;
 using ProtectorNet.Lockset.IntegrationEngine.Workflow;
@@ -16,6 +17,7 @@ using ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
 using ProtectorNet.Lockset.IntegrationWorker.Hosting;
 using ProtectorNet.Lockset.IntegrationWorker.Status;
 using ProtectorNet.MultiTenant.Database;
+using ProtectorNet.StatusManager.Abstract;
 using ProtectorNet.Stubs.EplexCloudStandIn;
 using Backend.Tests.Status;
 
@@ -235,6 +237,25 @@ namespace Backend.Tests.Locksets
                 var link = Assert.Single(db.LocksetIntegrationDeviceLinks.Where(l => l.IntegrationDeviceId == deviceId).ToList());
                 Assert.Equal(("Door", doorId), (link.LocalEntityType, link.LocalEntityId));
             }
+
+            // A gateway panel whose gateway device row is gone is tracked as a panel of its own id.
+            int panelId;
+            using (var db = await web.Db())
+            {
+                panelId = db.LocksetIntegrationGateways.Single(g => g.ExternalDeviceId == gateway).Id;
+                foreach (var row in db.LocksetIntegrationDevices.Where(d => d.ExternalEntityId == gateway && d.EntityType == "Gateway"))
+                    row.DeletedOn = DateTime.UtcNow;
+                await db.SaveChangesAsync();
+            }
+            var tracker = web.Factory.Services.GetRequiredService<IStatusTracker>();
+            tracker.RemoveStatusEntity(Guid.Empty, StatusEntityCategory.Panel, panelId);
+            using (var scope = web.Factory.Services.CreateScope())
+                await scope.ServiceProvider.GetServices<ICanonicalEventHandler>().Single(h => h.GetType().Name == "StatusTrackerEventHandler").HandleAsync(new CanonicalEvent
+                {
+                    TenantId = Guid.Empty, IntegrationKey = IntegrationKey.From("Dorma"), Type = CanonicalEventType.DeviceStatusChanged, EventName = "device.online",
+                    Severity = CanonicalSeverity.Info, EntityType = CanonicalEntityType.Gateway, OccurredAt = DateTime.UtcNow, GatewayExternalId = gateway,
+                }, default);
+            Assert.Equal(panelId, tracker.Get(Guid.Empty, StatusEntityCategory.Panel, panelId)?.EntityId);
         }
 
         [Fact]

@@ -169,7 +169,7 @@ internal class StatusTrackerEventHandler : ICanonicalEventHandler
                             var entity = _statusTracker.GetOrAdd(tenantId
                                 , StatusEntityCategory.Panel
                                 , panelDbId2
-                                , _ => new PanelStatusEntity(tenantId, (uint)panelDbId, panelMac ?? "", PanelEntityType.LocksetIntegration
+                                , _ => new PanelStatusEntity(tenantId, (uint)panelDbId2, panelMac ?? "", PanelEntityType.LocksetIntegration
                                     , partitionId, siteId, _timeProvider, _featureCache));
                             entity.UpdateState("Connection", isOnline
                                 ? ReaderConnectionStatus.Online
