@@ -10,10 +10,12 @@ using ProtectorNet.CommonActors;
 using ProtectorNet.Db;
 using ProtectorNet.Lockset.Abstract;
 using ProtectorNet.Lockset.Abstract.Events;
+using ProtectorNet.Lockset.Abstract.Models;
 using ProtectorNet.Lockset.IntegrationEngine.Abstractions.Models.Types;
 using ProtectorNet.Lockset.IntegrationEngine.CoreSync;
 using ProtectorNet.Lockset.IntegrationEngine.Workflow;
 using ProtectorNet.Lockset.IntegrationEngine.Workflow.Steps.Provisioning;
+using ProtectorNet.Lockset.IntegrationWorker.Commands;
 using ProtectorNet.Lockset.IntegrationWorker.Hosting;
 using ProtectorNet.Lockset.IntegrationWorker.Status;
 using ProtectorNet.MultiTenant.Database;
@@ -279,6 +281,25 @@ namespace Backend.Tests.Locksets
             // Configuring a gateway sends its lock doors' configuration; the trial holds no lock doors, so none is queued.
             var configure = await Ok(web.Client.PostAsync($"/api/lockset-integrations/Dorma/gateways/{gateway}/configure", Json(new JObject { ["IntegrationConfigId"] = configId })));
             Assert.Equal(0, (int)configure["externalRequestId"]!);
+
+            // An item that fails by an exception is the job's last one: the job closes as Failed.
+            var job = new LocksetIntegrationJob { IntegrationConfigId = configId, LocksetExternalId = theLock, Status = "Running", TriggeredAt = DateTime.UtcNow, CreatedAt = DateTime.UtcNow };
+            using (var db = await web.Db())
+            {
+                db.Add(job);
+                await db.SaveChangesAsync();
+            }
+            var item = new LocksetIntegrationJobItem { LocksetJobId = job.Id, LocksetExternalId = theLock, RecordType = "Settings", Operation = "Update", Status = "Running", CreatedAt = DateTime.UtcNow };
+            using (var db = await web.Db())
+            {
+                db.Add(item);
+                await db.SaveChangesAsync();
+            }
+            using (var scope = web.Factory.Services.CreateScope())
+                await Assert.ThrowsAnyAsync<InvalidOperationException>(() => scope.ServiceProvider.GetRequiredService<IConfigApplyProcessor>().ExecuteAsync(
+                    new ConfigApplyPlan(Guid.Empty, 0, configId, IntegrationKey.From("Other"), gateway, theLock, job.Id, item.Id, "", "{}"), default));
+            using (var db = await web.Db())
+                Assert.Equal(("Failed", "Failed"), (db.LocksetIntegrationJobItems.Single(i => i.Id == item.Id).Status, db.LocksetIntegrationJobs.Single(j => j.Id == job.Id).Status));
         }
 
         [Fact]

@@ -116,6 +116,7 @@ public sealed class ConfigApplyProcessor : IConfigApplyProcessor
             item.ProcessedAt = DateTime.UtcNow;
             item.RetryCount++;
             await db.SaveChangesAsync(CancellationToken.None);
+            await MaybeFinalizeJobAsync(db, item.LocksetJobId, CancellationToken.None);
             _logger.LogError(ex, "ConfigApplyProcessor exception. ItemId={Id} Lock={Lock}",
                 item.Id, item.LocksetExternalId);
             throw;
