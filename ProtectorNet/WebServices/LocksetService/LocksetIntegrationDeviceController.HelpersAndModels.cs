@@ -53,7 +53,10 @@ namespace ProtectorNet.WebServices.LocksetService
                              ILocksetIntegrationContextFactory ctxFactory,
                              HCCustomSession session)
         {
-            using var scope = scopeFactory.CreateScope();
+            // The caller uses the port and context after this returns, so the scope they are built
+            // from is disposed with the request.
+            var scope = scopeFactory.CreateScope();
+            HttpContext.Response.RegisterForDispose(scope);
             IServiceProvider sp = scope.ServiceProvider;
             IntegrationKey key = IntegrationKey.From(integrationKey);
             var reg = resolver.Resolve(key);
