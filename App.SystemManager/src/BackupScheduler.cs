@@ -163,7 +163,10 @@ namespace App.SystemManager
 
             switch (settings.BackupInterval)
             {
+                // A month has no fixed length, so a monthly schedule wakes daily and PerformBackup
+                // skips the other days.
                 case BackupIntervalMode.Daily:
+                case BackupIntervalMode.Monthly:
                     if (passedBackupTimeToday)
                         firstBackup = firstBackup.AddDays(1);
                     timeToNextBackup = TimeSpan.FromDays(1).TotalMilliseconds;
@@ -199,6 +202,9 @@ namespace App.SystemManager
                     // The state is the Guid that was given when the timer was created.
                     Guid tenantId = (Guid)state;
                     BackupRunnerSettings backupSettings = _settingsManager.Load(tenantId);
+                    // A monthly schedule backs up on its day, or on the last day of a shorter month.
+                    if (backupSettings.BackupInterval == BackupIntervalMode.Monthly && DateTime.Today.Day != Math.Min(backupSettings.MonthlyDayOfMonth, DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month)))
+                        return;
                     _log.LogInformation("Performing scheduled backup for {0}", tenantId);
                     _backupHelper.PerformBackup(backupSettings,
                                                 tenantId,

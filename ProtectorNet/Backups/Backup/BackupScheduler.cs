@@ -1,5 +1,5 @@
 /*
- * Keeps one System.Threading.Timer per tenant that fires a backup on a daily or weekly schedule
+ * Keeps one System.Threading.Timer per tenant that fires a backup on a daily, weekly or monthly schedule
  * read from that tenant's settings file, and also runs backups on demand. Initialize builds the
  * timers at startup, and UpdateBackupSchedule and Migrate rebuild them after settings change. Each
  * firing reloads the settings, passes them with a connection string to the shared backup helper,
@@ -241,7 +241,10 @@ namespace ProtectorNet.Backups.Backup
             bool today = DateTime.Today + settings.SelectedTime.Value.TimeOfDay < DateTime.Now;
             switch (settings.BackupInterval)
             {
+                // A month has no fixed length, so a monthly schedule wakes daily and PerformBackup
+                // skips the other days.
                 case BackupIntervalMode.Daily:
+                case BackupIntervalMode.Monthly:
                     if (today)
                         nextBackup = nextBackup.AddDays(1);
 
@@ -304,6 +307,9 @@ namespace ProtectorNet.Backups.Backup
                         }
                         return;
                     }
+                    // A monthly schedule backs up on its day, or on the last day of a shorter month.
+                    if (backupSettings.BackupInterval == BackupIntervalMode.Monthly && DateTime.Today.Day != Math.Min(backupSettings.MonthlyDayOfMonth, DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month)))
+                        return;
                         
                     _log.LogInformation("Performing scheduled backup for {0}", tenantId);
                     _backupHelper.PerformBackup(backupSettings, tenantId, _webServerOptions.DatabaseProvider, await GetConnectionString(backupSettings.TenantId), true);

@@ -161,6 +161,8 @@ namespace Backend.Tests.SystemManager
             for (var i = 0; i < 600 && Directory.GetFiles(output, "*.prbak").Length == 0; i++)
                 await Task.Delay(100);
             Assert.Single(JObject.Parse(await client.GetStringAsync("/api/AvailableBackupFiles"))["files"]);
+            // A monthly schedule whose time of day has passed today is kept.
+            Assert.Equal(HttpStatusCode.OK, (await SaveSettings(client, output, "Monthly", DateTime.Today)).StatusCode);
             // No schedule again for the hosts started after this one, which read these settings at their start.
             await SaveSettings(client, output, "Disabled");
         }
