@@ -31,9 +31,9 @@ public static class AlarmArmStateExtensions
 	{
 		PartitionArmedState.PartitionDisarmed => AlarmArmState.Disarmed,
 		PartitionArmedState.AwayArmed or
+		PartitionArmedState.AwayInstantArmed or
 		PartitionArmedState.AwayArmedMaximumProtectionInstant => AlarmArmState.ArmedInstant,
 		PartitionArmedState.StayArmed or
-		PartitionArmedState.AwayInstantArmed or
 		PartitionArmedState.StayArmedMaximumProtection or
 		PartitionArmedState.StayInstantArmedMaximumProtection => AlarmArmState.ArmedStay,
 		PartitionArmedState.StayInstantArmed => AlarmArmState.ArmedActive,

@@ -92,7 +92,7 @@ public static class AlarmArmStateExtensions
     }
 
     /// <summary>
-    /// Several SDK stay and night variants collapse into one platform state, so a round trip can
+    /// Several SDK away, stay and night variants collapse into one platform state, so a round trip can
     /// change the SDK value; unlisted states give null.
     /// </summary>
     public static ArmedAlarmState? FromRENBELIX(this PartitionArmedState state)
@@ -100,6 +100,7 @@ public static class AlarmArmStateExtensions
         return state switch
         {
             PartitionArmedState.ArmedAway => ArmedAlarmState.Away,
+            PartitionArmedState.ArmedAwayInstant => ArmedAlarmState.Away,
             PartitionArmedState.ArmedStayInstant => ArmedAlarmState.Stay,
             PartitionArmedState.ArmedStayDelayed => ArmedAlarmState.Stay,
             PartitionArmedState.ArmedStayNight => ArmedAlarmState.Night,

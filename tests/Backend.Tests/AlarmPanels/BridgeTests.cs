@@ -102,6 +102,8 @@ namespace Backend.Tests.AlarmPanels
 
             await link.ArmPartitionAsync("100000000001", 1, AlarmArmState.Away);
             Assert.Equal(PartitionArmedState.AwayArmed, _fixture.Panel.Partitions[1].Armed);
+            // A partition armed away with no entry delay reports the away state, as its trigger does.
+            Assert.Equal(AlarmArmState.Away, PartitionArmedState.ArmedAwayInstant.FromRENBELIX());
 
             int before = AlarmHubDouble.Received.Count;
             _fixture.Panel.SetZone(1, true);
