@@ -16,9 +16,10 @@ namespace ProtectorNet.App.Deployed
         private readonly IPathLocator _pathLocator;
         private string _certPath => Path.Combine(_pathLocator.ConfigPath, "certificate.pfx");
 
-        public StartupHelper(Logger logger)
+        public StartupHelper(Logger logger, IPathLocator pathLocator)
         {
             _logger = logger;
+            _pathLocator = pathLocator;
         }
 
         /// <summary>
