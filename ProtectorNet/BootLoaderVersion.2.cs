@@ -98,10 +98,10 @@ namespace ProtectorNet
 
             if (lowValue > MaxMajorVersion)
             {
-                // This always gives MaxMajorVersion, 7; the amount above 7 becomes the mode, e.g.
-                // low nibble 9 gives version 7 and mode 2.
-                MajorVersion = (uint)(lowValue - (lowValue - MaxMajorVersion));
-                Mode = (FirmwareVersion.FirmwareMode)(byte)(((byte)lowValue) - MaxMajorVersion);
+                // The top bit marks a testing build and the lower three bits are the version,
+                // e.g. low nibble 9 gives version 1 and mode Testing.
+                MajorVersion = (uint)(lowValue - (MaxMajorVersion + 1));
+                Mode = FirmwareVersion.FirmwareMode.Testing;
             }
             else
             {

@@ -101,11 +101,12 @@ namespace ProtectorNet {
 
 			int unorganizedVersion = nibble.GetLowValue();
 
-			// A low nibble above seven caps MajorVersion at seven and stores the excess as the
-			// mode, e.g. 9 gives major 7 and mode 2; otherwise Mode keeps its prior value.
+			// A low nibble above seven marks a testing build whose lower three bits are the
+			// major version, e.g. 9 gives major 1 and mode Testing; otherwise Mode keeps its
+			// prior value.
 			if (unorganizedVersion > MaxMajorVersion) {
-				MajorVersion = (uint)(unorganizedVersion - (unorganizedVersion - MaxMajorVersion));
-				Mode = (FirmwareVersion.FirmwareMode)(byte)(unorganizedVersion - MaxMajorVersion);
+				MajorVersion = (uint)(unorganizedVersion - (MaxMajorVersion + 1));
+				Mode = FirmwareVersion.FirmwareMode.Testing;
 			} else {
 				MajorVersion = (uint)unorganizedVersion;
 			}

@@ -27,6 +27,13 @@ public class PanelLoginParsingTests
         Assert.Equal(new DateTime(2025, 12, 31), prelogin.FirmwareVersion.FirmwareDate.Date);
         Assert.Equal(FirmwareDeviceType.ODM, prelogin.FirmwareVersion.TypeOfDevice);
         Assert.Equal(OEMPartner.Valnebex, prelogin.OEMPartner);
+
+        // Low nibble 9: the top bit marks a testing build, the lower three bits its major version 1.
+        var testing = new FirmwareVersion();
+        testing.SetValue("25123109");
+        Assert.Equal((1u, FirmwareVersion.FirmwareMode.Testing), (testing.MajorVersion, testing.Mode));
+        var bootloader = new ProtectorNet.BootLoaderVersion("05031579");
+        Assert.Equal((1u, FirmwareVersion.FirmwareMode.Testing), (bootloader.MajorVersion, bootloader.Mode));
     }
 
     [Fact]

@@ -169,12 +169,12 @@ public struct FirmwareVersion
 					// is this a release?
 					if (tmp > MaxMajorVersion)
 					{
-						// Above MaxMajorVersion, tmp - (tmp - 7) always equals 7, so MajorVersion
-						// is pinned at 7 and the excess goes to Mode. For example, tmp 8 gives
-						// MajorVersion 7 and Mode 1 (Testing).
-						MajorVersion = (uint)(tmp - (tmp - MaxMajorVersion));
+						// Above MaxMajorVersion the nibble's top bit marks a testing build and
+						// its lower three bits are the major version. For example, tmp 9 gives
+						// MajorVersion 1 and Mode Testing.
+						MajorVersion = (uint)(tmp - (MaxMajorVersion + 1));
 						// When tmp is 7 or less, the else branch sets Mode to Release.
-						Mode = (FirmwareMode)(byte)((byte)tmp - MaxMajorVersion);
+						Mode = FirmwareMode.Testing;
 					}
 					else
 					{
