@@ -416,13 +416,13 @@ namespace ProtectorNet.ByteTable
                     if (dataArray[currentUserIndex].ExpiresOn == null)
                         dataArray[currentUserIndex].ExpiresOn = new DateTime(2099, 1, 1);
 
-                    temp32 = 0;
-                    if (dataArray[currentUserIndex].ExpiresOn.Value.Year > 2000)
-                        temp32 = (byte)(dataArray[currentUserIndex].ExpiresOn.Value.Year - 2000);
-
                     //Converting utc time to actual site/panel time
                     dataArray[currentUserIndex].ExpiresOn =
                         TimeZoneInfo.ConvertTimeFromUtc(dataArray[currentUserIndex].ExpiresOn.Value, siteTimeZone);
+
+                    temp32 = 0;
+                    if (dataArray[currentUserIndex].ExpiresOn.Value.Year > 2000)
+                        temp32 = (byte)(dataArray[currentUserIndex].ExpiresOn.Value.Year - 2000);
 
                     temp32 <<= 4;
                     temp32 |= (byte)(dataArray[currentUserIndex].ExpiresOn.Value.Month);

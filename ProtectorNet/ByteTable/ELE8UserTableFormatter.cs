@@ -416,16 +416,15 @@ namespace ProtectorNet.ByteTable
 
                     userTableRawByte[startingAddress++] = (byte)userOptions;
 
-                    // A missing expiry gets a fixed default. Here the year offset is taken before
-                    // the time zone conversion below, while month, day, hour and minute come from
-                    // the converted value.
+                    // A missing expiry gets a fixed default. Like the start time, it is converted
+                    // to the site time zone before any of its fields are packed.
                     if (tables[index].ExpiresOn == null)
                         tables[index].ExpiresOn = new DateTime(2099, 1, 1);
 
+                    tables[index].ExpiresOn = TimeZoneInfo.ConvertTimeFromUtc((DateTime)tables[index].ExpiresOn!, siteTimeZone);
+
                     lg = 0x00;
                     if (tables[index].ExpiresOn!.Value.Year > 2000) lg = (byte)(tables[index].ExpiresOn!.Value.Year - 2000); // Beware that, year should be less than 128.
-
-                    tables[index].ExpiresOn = TimeZoneInfo.ConvertTimeFromUtc((DateTime)tables[index].ExpiresOn!, siteTimeZone);
 
                     lg <<= 4;
                     lg |= (byte)tables[index].ExpiresOn!.Value.Month;

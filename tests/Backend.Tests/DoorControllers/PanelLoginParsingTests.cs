@@ -1,4 +1,5 @@
 using System;
+using ProtectorNet.ByteTable;
 using ProtectorNet.CommonActors;
 using ProtectorNet.Controllers;
 using ProtectorNet.Controllers.Gen1.Abstract;
@@ -74,5 +75,17 @@ public class PanelLoginParsingTests
         var command = WhatsYourBootLoaderVersionPanelCommand.PopulateFieldsFromData(reply);
 
         Assert.Equal(new DateTime(2005, 3, 15), command.BootloaderVersion.Date);
+    }
+
+    [Fact]
+    public void Elevator_user_table_packs_the_expiry_in_site_time()
+    {
+        // 2025-01-01 02:00 UTC is 2024-12-31 21:00 at a UTC-5 site.
+        var site = TimeZoneInfo.CreateCustomTimeZone("UTC-5", TimeSpan.FromHours(-5), "UTC-5", "UTC-5");
+        var formatter = new ELE8UserTableFormatter(1);
+        formatter.PopulateDataArray(Guid.Empty, null!, site, new ELE8UserTableCollection(new[] { new ELE8UserTable { SiteCode = 0, CardNumber = 1, ExpiresOn = new DateTime(2025, 1, 1, 2, 0, 0) } }));
+
+        var raw = (byte[])typeof(ELE8UserTableFormatter).GetField("userTableRawByte", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(formatter)!;
+        Assert.Equal(24 << 17 | 12 << 13 | 31 << 8 | 21 << 3, raw[9] | raw[10] << 8 | raw[11] << 16);
     }
 }
