@@ -118,9 +118,9 @@ namespace ProtectorNet.ByteTable
         }
 
         /// <summary>
-        /// A file is deleted only when its whole base name equals a decimal panel id. For example,
-        /// panelIds {12} deletes "12.prt" but leaves "12_0000.prt" and "120.prt". An empty panelIds
-        /// array deletes nothing.
+        /// A file is deleted only when its base name is a decimal panel id followed by '_', as the
+        /// stored tables are named. For example, panelIds {12} deletes "12_0000.prt" but leaves
+        /// "120_0000.prt". An empty panelIds array deletes nothing.
         /// </summary>
         public async Task ClearStoredTables(Guid tenantId, params uint[] panelIds)
         {
@@ -131,8 +131,8 @@ namespace ProtectorNet.ByteTable
                 {
                     var fileId = Path.GetFileNameWithoutExtension(file.Name);
                     // The id list is converted to strings again for every file, so matching is
-                    // exact text comparison, not numeric.
-                    if (panelIds.Select(a => a.ToString()).Contains(fileId))
+                    // a text comparison of the name's start, not numeric.
+                    if (panelIds.Any(a => fileId.StartsWith(a + "_")))
                     {
                         _log.LogDebug("Deleting file - {0} - because it matches a panelIds", file.Name);
                         await DeleteFile(file, false);
