@@ -241,10 +241,10 @@ public partial class ByteTableDirectorDeployed : IByteTableDirector
                         }
                         else
                         {
-                        // When tables are not auto-sent, the stored files for the panel are
-                        // deleted after generation; when autoSend was requested but generation
-                        // failed, stored files are kept.
-                        if (!autoSend) await ClearStoredTables(tenantId, (uint)panel.Item1.Id);
+                        // When tables are not auto-sent, the stored files stay for the panel's
+                        // next login and are deleted only when generation failed; when autoSend
+                        // was requested but generation failed, stored files are kept.
+                        if (!autoSend && !tablesCreated) await ClearStoredTables(tenantId, (uint)panel.Item1.Id);
                         await panel.Item2.SetComplete();
 
                         }

@@ -266,9 +266,10 @@ namespace ProtectorNet.ByteTable
                             else
                             {
                                 // This branch runs when autoSend is false or no tables were
-                                // created. Only the first case removes the panel's stored file,
-                                // whose base name equals the panel id.
-                                if (!autoSend) await ClearStoredTables(tenantId, (uint) panel.Item1.Id);                                    
+                                // created. Tables made without sending stay stored for the panel's
+                                // next login; only a failed generation without autoSend removes the
+                                // panel's stored files, whose names start with the panel id.
+                                if (!autoSend && !tablesCreated) await ClearStoredTables(tenantId, (uint) panel.Item1.Id);                                    
                                 await panel.Item2.SetComplete();                                
                             }
                         }
