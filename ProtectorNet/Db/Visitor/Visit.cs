@@ -327,8 +327,7 @@ public class Visit : ISoftDeletable, IActor, IBelongToAPartition
         }
         else
         {
-            var utcTime = TimeZoneInfo.ConvertTimeToUtc(Date.ToDateTime(start), TimeZoneInfo.FindSystemTimeZoneById(TimeZone));
-            t_start = utcTime;
+            t_start = TimeZoneInfo.ConvertTimeToUtc(Date.ToDateTime(start), TimeZoneInfo.FindSystemTimeZoneById(TimeZone));
         }
 
         
